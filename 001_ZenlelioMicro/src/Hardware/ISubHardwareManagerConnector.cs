@@ -1,0 +1,12 @@
+/*
+ * Connector contract that is initialized with a HardwareManager and later uninitialized.
+ */
+namespace Zenlelio.Micro.Hardware
+{
+	public interface ISubHardwareManagerConnector
+	{
+		void Initialize(HardwareManager manager);
+
+		void Uninitialize();
+	}
+}

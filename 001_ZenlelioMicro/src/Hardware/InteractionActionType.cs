@@ -1,0 +1,16 @@
+/*
+ * Bit flags for interaction outcomes; values combine, so ApplySetting | Marker equals 6.
+ */
+using System;
+
+namespace Zenlelio.Micro.Hardware
+{
+	[Flags]
+	public enum InteractionActionType
+	{
+		None = 0,
+		NoDataAvailable = 1,
+		ApplySetting = 2,
+		Marker = 4
+	}
+}

@@ -1,0 +1,22 @@
+/*
+ * Declares a class part type that adds nothing to ClassifierBasePart beyond a parameterless
+ * constructor.
+ */
+using Zenlelio.Micro.Analyzing.Mathematics;
+using Zenlelio.Micro.Analyzing.Primitives;
+using Zenlelio.Micro.Analyzing.Regions;
+using Zenlelio.Micro.Analyzing.Result;
+using Zenlelio.Micro.Media.Images;
+
+namespace Zenlelio.Micro.Analyzing.Classify
+{
+	/// <summary>
+	/// Klasse für  ClassifierNearNeighbor2.
+	/// </summary>
+	internal class ClassifierNearNeighbor2 : ClassifierBasePart
+	{
+		public ClassifierNearNeighbor2() : base()
+		{
+		}
+	}
+}

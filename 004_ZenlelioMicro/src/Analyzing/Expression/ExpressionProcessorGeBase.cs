@@ -1,0 +1,19 @@
+namespace Zenlelio.Micro.Analyzing.Expression
+{
+    using Measurement;
+
+    /// <summary>
+    /// ExpressionProcessorGeBase
+    /// </summary>
+    internal abstract class ExpressionProcessorGeBase
+    {
+        #region Public
+
+        /// <summary>
+        /// The table.
+        /// </summary>
+        public FeatureWriterX Table;
+
+        #endregion
+    }
+}

@@ -1,0 +1,38 @@
+/*
+ * Hands setup and segmentation to SegmenterBuiltinBinaryBase: Initialize passes its own key to
+ * InitializeBase, and Segment calls SegmentBase.
+ */
+using System.Windows;
+using Zenlelio.Micro.Analyzing;
+using Zenlelio.Micro.Analyzing.Apl;
+using Zenlelio.Micro.Analyzing.Parameters;
+using Zenlelio.Micro.Analyzing.Regions;
+using Zenlelio.Micro.Analyzing.Wrappers;
+using CyriTix;
+using CyriTix.Primitives;
+using Zenlelio.Micro.Measurement;
+using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.Tools;
+using CyriTix.Processing.ExtensionMethods;
+using Zenlelio.Micro.Analyzing.Primitives;
+
+namespace Zenlelio.Micro.Analyzing.Processing
+{
+    [Segmenter("SegmenterBuiltinExternalMask", typeof(SegmenterBuiltinExternalMask))]
+    public class SegmenterBuiltinExternalMask : SegmenterBuiltinBinaryBase
+    {
+        public const string SegmenterKey = "SegmenterBuiltinExternalMask";
+
+        public override void Initialize(ImageAnalysisSetting ias)
+        {
+            InitializeBase(ias, SegmenterKey);
+        }
+
+        public override SegmentReturnPara Segment(Analyzer2dParameter ap, bool interactive)
+        {
+            // Always passes true as the second argument, so the caller's interactive flag is not
+            // forwarded.
+            return SegmentBase(ap, true);
+        }
+    }
+}

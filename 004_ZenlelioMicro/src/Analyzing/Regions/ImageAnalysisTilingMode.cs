@@ -1,0 +1,16 @@
+/*
+ * Whether analysis runs untiled or with default, explicit or automatic tiling.
+ */
+namespace Zenlelio.Micro.Analyzing.Regions
+{
+  /// <summary>
+  /// Tiling used by the analysis.
+  /// </summary>
+  public enum ImageAnalysisTilingMode
+  {
+    NoTiling,
+    TilingDefault,
+    Tiling,
+    AutoTiling
+  }
+}

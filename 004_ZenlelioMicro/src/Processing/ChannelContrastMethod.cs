@@ -1,0 +1,22 @@
+namespace Zenlelio.Micro.Processing
+{
+  using System;
+  using System.CodeDom.Compiler;
+  using System.Xml.Serialization;
+
+  [Serializable]
+  [XmlType(AnonymousType = true, Namespace = "http://www.openmicroscopy.org/Schemas/OME/2010-06")]
+  [GeneratedCode("xsd", "4.0.30319.1")]
+  public enum ChannelContrastMethod
+  {
+    Brightfield,
+    Phase,
+    DIC,
+    HoffmanModulation,
+    ObliqueIllumination,
+    PolarizedLight,
+    Darkfield,
+    Fluorescence,
+    Other
+  }
+}

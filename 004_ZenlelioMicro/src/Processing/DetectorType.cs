@@ -1,0 +1,27 @@
+namespace Zenlelio.Micro.Processing
+{
+  using System;
+  using System.CodeDom.Compiler;
+  using System.Xml.Serialization;
+
+  [Serializable]
+  [GeneratedCode("xsd", "4.0.30319.1")]
+  [XmlType(AnonymousType = true, Namespace = "http://www.openmicroscopy.org/Schemas/OME/2010-06")]
+  public enum DetectorType
+  {
+    CCD,
+    IntensifiedCCD,
+    AnalogVideo,
+    PMT,
+    Photodiode,
+    Spectroscopy,
+    LifetimeImaging,
+    CorrelationSpectroscopy,
+    FTIR,
+    EMCCD,
+    APD,
+    CMOS,
+    EBCCD,
+    Other
+  }
+}

@@ -1,0 +1,12 @@
+/*
+ * Chooses whether an import runs interactively, automatically or sequentially.
+ */
+namespace Zenlelio.Micro.Processing.Import
+{
+  public enum ImageImportMode
+  {
+    Interactive,
+    Automatic,
+    Sequential
+  }
+}

@@ -1,0 +1,43 @@
+/*
+ * Fixes the operation to multiplication and exposes the base ArithFactor as a public Factor,
+ * offered from -20 to 20 in steps of 0.001.
+ */
+using Zenlelio.Micro;
+using CyriTix.Primitives;
+using Zenlelio.Micro.Processing.Primitives;
+using Zenlelio.Micro.Reflection;
+
+namespace Zenlelio.Micro.Processing {
+  /// <summary>
+  /// Multiplies two images. Subclass of <see cref="DyadicArithmeticBase"/>. 
+  /// </summary>
+  [Function("Multiplication", "Multiplies two images.")]
+  public class Multiplication : DyadicArithmeticBase {
+    /// <summary>
+    /// Initializes a new instance of the <see cref="Multiplication"/> class.
+    /// </summary>
+    public Multiplication() {
+      Operation = DyadicArithmeticMode.Multiplication;
+      // The entry sets only the range and step; the factor itself starts at 1 from the base
+      // constructor.
+      Metadata.Add(new FunctionPropertyMetadata("Factor", new RangeMetadata(-20, 20, 0.001)));
+    }
+    #region Metadata
+    #region Properties
+    /// <summary>
+    /// Gets or sets the multiplication factor.
+    /// </summary>
+    /// <value>The multiplication factor.</value>
+    [FunctionProperty]
+    public double Factor {
+      get {
+        return ArithFactor;
+      }
+      set {
+        ArithFactor = value;
+      }
+    }
+    #endregion
+    #endregion
+  }
+}

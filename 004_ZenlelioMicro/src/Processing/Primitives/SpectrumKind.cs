@@ -1,0 +1,19 @@
+/*
+ * Chooses which form of a Fourier spectrum is produced; Complex is the default value 0.
+ */
+using Zenlelio.Micro.Reflection;
+
+namespace Zenlelio.Micro.Processing.Primitives
+{
+  [LocalizedEnum(GroupKey = "SpectrumKind")]
+  public enum SpectrumKind
+  {
+    Complex,
+
+    LogMagnitude,
+
+    LogPower,
+
+    Phase
+  }
+}

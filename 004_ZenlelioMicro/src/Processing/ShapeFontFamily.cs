@@ -1,0 +1,17 @@
+namespace Zenlelio.Micro.Processing
+{
+  using System;
+  using System.CodeDom.Compiler;
+  using System.Xml.Serialization;
+
+  [Serializable]
+  [GeneratedCode("xsd", "4.0.30319.1")]
+  [XmlType(AnonymousType = true, Namespace = "http://www.openmicroscopy.org/Schemas/ROI/2010-06")]
+  public enum ShapeFontFamily
+  {
+    Arial,
+    Courier,
+    Helvetica,
+    TimesNewRoman
+  }
+}

@@ -1,0 +1,16 @@
+namespace Zenlelio.Micro.Processing
+{
+  using System;
+  using System.CodeDom.Compiler;
+  using System.Xml.Serialization;
+
+  [Serializable]
+  [XmlType(AnonymousType = true, Namespace = "http://www.openmicroscopy.org/Schemas/ROI/2010-06")]
+  [GeneratedCode("xsd", "4.0.30319.1")]
+  public enum ShapeLineCap
+  {
+    Butt,
+    Line,
+    Square
+  }
+}

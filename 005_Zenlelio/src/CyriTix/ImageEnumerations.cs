@@ -1,0 +1,172 @@
+using System;
+using System.Runtime.InteropServices;
+using Zenlelio.Micro.Reflection;
+
+namespace CyriTix
+{
+    public enum AutoMappingMode
+    {
+        /// <summary>
+        /// BestFit and MinMax name how display mapping is chosen automatically.
+        /// </summary>
+        BestFit,
+        MinMax
+    }
+
+    public enum BoundsOrigin
+    {
+        /// <summary>
+        /// Absolute bounds are in image coordinates; Relative bounds are against a reference.
+        /// </summary>
+        Absolute,
+        Relative
+    }
+
+    public enum CachingMode
+    {
+        /// <summary>
+        /// OnDemand is the default value.
+        /// </summary>
+        OnDemand,
+        Never,
+        Always
+    }
+
+    /// <summary>
+    /// Color component of an image.
+    /// </summary>
+    public enum ImageComponent
+    {
+        /// <summary>
+        /// The order Blue, Green, Red follows the byte order of the Bgr pixel types.
+        /// </summary>
+        Blue,
+        Green,
+        Red,
+        Gray
+    }
+
+    /// <summary>
+    /// Dimensions of an image; the value is the character of the dimension.
+    /// </summary>
+    [LocalizedEnum]
+    public enum ImageDimension
+    {
+        /// <summary>
+        /// Each value is the character code of the letter, for example X is 88, so it can be turned
+        /// straight into a dimension letter.
+        /// </summary>
+        None = 0,
+        X = 'X',
+        Y = 'Y',
+        Z = 'Z',
+        C = 'C',
+        T = 'T',
+        R = 'R',
+        S = 'S',
+        I = 'I',
+        B = 'B',
+        M = 'M',
+        H = 'H',
+        V = 'V'
+    }
+
+    [Flags]
+    public enum ImageInitializeModes
+    {
+        None = 0,
+        Bounds = 1 << 0,
+        SubBlocks = 1 << 1,
+        Metadata = 1 << 2,
+        Pixels = 1 << 3,
+        MetadataNodes = 1 << 4,
+        Attachments = 1 << 5,
+        AllResolutions = 1 << 6,
+        /// <summary>
+        /// All leaves out Attachments and KeepExistingData.
+        /// </summary>
+        All = Bounds | SubBlocks | Metadata | Pixels | MetadataNodes | AllResolutions,
+        /// <summary>
+        /// Same as All except for Pixels.
+        /// </summary>
+        AllButNoContent = Bounds | SubBlocks | Metadata | MetadataNodes | AllResolutions,
+        /// <summary>
+        /// KeepExistingData is at bit 8, apart from the content flags.
+        /// </summary>
+        KeepExistingData = 1 << 8
+    }
+
+    internal enum ImageInterpolation
+    {
+        NearestNeighbour,
+        Linear,
+        Cubic,
+        Sinc,
+        CubicSpline,
+        BSplineOne,
+        BSplineThree,
+        None
+    }
+
+    [ComVisible(true)]
+    [Flags]
+    public enum ImageOrientation
+    {
+        /// <summary>
+        /// Flip, Reverse and Rotate combine, so all eight orientations are covered.
+        /// </summary>
+        Original = 0,
+        Flip = 1,
+        Reverse = 2,
+        FlipReverse = Flip | Reverse,
+        Rotate = 4,
+        FlipRotate = Flip | Rotate,
+        ReverseRotate = Reverse | Rotate,
+        FlipReverseRotate = Flip | Reverse | Rotate
+    }
+
+    [Flags]
+    public enum ImageSubBlockInitializeModes
+    {
+        /// <summary>
+        /// All is Bounds | Metadata | Pixels = 7.
+        /// </summary>
+        None = 0,
+        Bounds = 1 << 0,
+        Metadata = 1 << 1,
+        Pixels = 1 << 2,
+        All = Bounds | Metadata | Pixels
+    }
+
+    public enum ImageSubsetSplitMode
+    {
+        ByDimensionality,
+        BySubBlocks
+    }
+
+    public enum PyramidType
+    {
+        None,
+        SingleSubblock,
+        MultiSubblock
+    }
+
+    public enum ReferenceDimensionalitySubset
+    {
+        Current2D,
+        AllT,
+        AllZ,
+        AllTAndZ
+    }
+
+    public enum SaveCompressionMode
+    {
+        /// <summary>
+        /// AsIs keeps the current compression of each block.
+        /// </summary>
+        Uncompressed,
+        AsIs,
+        Compressed,
+        ForceCompressed
+    }
+}

@@ -1,0 +1,24 @@
+using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Diagnostics;
+
+namespace CyriTix.Primitives
+{
+    /// <summary>
+    /// Ways to fill pixels that lie outside the image when an operation reads past its edge.
+    /// </summary>
+    public enum BorderMode
+    {
+        None,
+        Reflect,
+            Repeat,
+        Continue,
+        ValidData,
+        Periodic,
+        GrayMean,
+        Zero,
+        GrayMax,
+        CosineZero,
+        CosineMean,
+
+    }
+}

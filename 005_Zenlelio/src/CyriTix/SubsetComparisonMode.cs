@@ -1,0 +1,33 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+
+namespace CyriTix
+{
+    /// <summary>
+    /// Tells how to compare subsets.
+    /// </summary>
+    [SuppressMessage("Microsoft.Design", "CA1027:MarkEnumsWithFlags")]
+    [Flags]
+    public enum SubsetComparisonMode
+    {
+        /// <summary>
+        /// Compares C,T,Z,R,S,H dimensions.
+        /// </summary>
+        Default = 0,
+
+        /// <summary>
+        /// Ignore M-index (block index).
+        /// </summary>
+        IgnoreM = 1,
+
+        /// <summary>
+        /// Ignore dimensions which are invalid either by the
+        /// actual selector or by the referenced dimensions.
+        /// 
+        /// Note: Be cautios when using this mode, since it avoid
+        /// comparing dimensions the user may want to see.
+        /// That means potentially wrong images by mistake.
+        /// </summary>
+        ExcludeInvalidDimensions = 2
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+
+namespace CyriTix.View
+{
+    /// <summary>Specifies the color modes used to visualize the channels.</summary>
+    [Flags]
+    public enum ChannelColorModes
+    {
+        /// <summary>
+        /// Indeterminate mode.
+        /// <remarks>
+        /// Indeterminate mode means that the color mode is not known or determinable.
+        /// </remarks>
+        /// </summary>
+        Indeterminate = 0,
+        /// <summary>Single channel visualization mode.</summary>
+        None = 0x1,
+        /// <summary>Color channel visualization mode.</summary>
+        Color = 0x2,
+        /// <summary>Palette channel visualization mode.</summary>
+        Palette = 0x4,
+        /// <summary>Dye channel visualization mode.</summary>
+        Dye = 0x8,
+        /// <summary>Custom channel visualization mode.</summary>
+        Custom = 0x10,
+        /// <summary>Depth channel visualization mode.</summary>
+        Depth = 0x20,
+        /// <summary>Combination of <see cref="Color"/>, <see cref="Dye"/> 
+        /// and <see cref="Custom"/>.</summary>
+        Monochrome = (Color | Dye | Custom),
+        /// <summary>All channel color modes.</summary>
+        All = (None | Color | Dye | Palette | Custom | Depth)
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Zenlelio.Micro
+{
+    [Flags]
+    public enum CompareResults
+    {
+        /// <summary>
+        /// Flags: AllEqual is 0, so test it with ==, not HasFlag.
+        /// </summary>
+        AllEqual = 0,
+        DataNotEqual = 1,
+        DataLengthNotEqual = 2,
+        ConstrainedDataEqual = 4,
+        ComparableObjectMissing = 8,
+    }
+}

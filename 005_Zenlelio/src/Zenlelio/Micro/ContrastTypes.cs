@@ -1,0 +1,46 @@
+using System;
+namespace Zenlelio.Micro
+{
+	/// <summary>
+	/// Combinable flags. Unknown is 0, so HasFlag(Unknown) is true for every value.
+	/// </summary>
+	[Flags]
+	public enum ContrastTypes
+	{
+		Unknown = 0,
+		PH0 = 1,
+		PH1 = 2,
+		PH2 = 4,
+		PH3 = 8,
+		DIC1 = 16,
+		DIC2 = 32,
+		DIC3 = 64,
+		VAR1 = 128,
+		VAR2 = 256,
+		PGC = 512,
+		BrightField = 1024,
+		DarkField = 2048,
+		DIC0 = 4096,
+		PlasDIC35 = 8192,
+		PlasDIC5 = 16384,
+		RAC = 32768,
+		RLBrightField = 65536,
+		RLDarkField = 131072,
+		RLDIC = 262144,
+		RLCDIC = 524288,
+		RLCDIC1 = 1048576,
+		RLCDIC2 = 2097152,
+		RLTIC = 4194304,
+		RLPol = 16777216,
+		TLPol = 33554432,
+		NoContrast = 67108864,
+		BrightFieldPlus = 134217728,
+		Relief = 268435456,
+		/// <summary>
+		/// Group masks; test membership with (value &amp; AllTLPhase) != 0.
+		/// </summary>
+		AllTLPhase = PH0 | PH1 | PH2 | PH3,
+		AllTLDIC = DIC0 | DIC1 | DIC2 | DIC3, // 16 32 64 4096
+		AllRLDIC = RLDIC | RLCDIC | RLCDIC1 | RLCDIC2
+	}
+}

@@ -1,0 +1,21 @@
+namespace Zenlelio.Micro.Data
+{
+    /// <summary>
+    /// Auto is 0 and therefore the default abscissa type.
+    /// </summary>
+    public enum AbscissaAxisType
+	{
+		/// <summary>
+		/// Auto
+		/// </summary>
+		Auto,
+		/// <summary>
+		/// Text
+		/// </summary>
+		Text,
+		/// <summary>
+		/// Date
+		/// </summary>
+		Date
+	}
+}

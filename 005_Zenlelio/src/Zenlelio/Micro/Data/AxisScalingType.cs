@@ -1,0 +1,21 @@
+namespace Zenlelio.Micro.Data
+{
+    /// <summary>
+    /// Auto is 0 and therefore the default scaling.
+    /// </summary>
+    public enum AxisScalingType
+	{
+		/// <summary>
+		/// Auto
+		/// </summary>
+		Auto,
+		/// <summary>
+		/// Normalized
+		/// </summary>
+		Normalized,
+		/// <summary>
+		/// Fixed
+		/// </summary>
+		Fixed
+	}
+}

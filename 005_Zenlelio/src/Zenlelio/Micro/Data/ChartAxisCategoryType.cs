@@ -1,0 +1,23 @@
+using System;
+
+namespace Zenlelio.Micro.Data
+{
+    /// <summary>
+    /// Number is 0 and therefore the default category type.
+    /// </summary>
+    public enum ChartAxisCategoryType
+	{
+		/// <summary>
+		/// Number
+		/// </summary>
+		Number,
+		/// <summary>
+		/// DateTime
+		/// </summary>
+		DateTime,
+		/// <summary>
+		/// Time
+		/// </summary>
+		Time
+	}
+}

@@ -1,0 +1,29 @@
+namespace Zenlelio.Micro.Data
+{
+    /// <summary>
+    /// None is 0, so an unset field means no caliper area.
+    /// </summary>
+    public enum ChartCaliperSensitiveArea
+	{
+		/// <summary>
+		/// None
+		/// </summary>
+		None,
+		/// <summary>
+		/// LowArea
+		/// </summary>
+		LowArea,
+		/// <summary>
+		/// HighArea
+		/// </summary>
+		HighArea,
+		/// <summary>
+		/// ConnectorLineArea
+		/// </summary>
+		ConnectorLineArea,
+		/// <summary>
+		/// ConnectorCenterArea
+		/// </summary>
+		ConnectorCenterArea
+	}
+}

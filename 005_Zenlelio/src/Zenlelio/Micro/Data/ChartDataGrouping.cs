@@ -1,0 +1,17 @@
+namespace Zenlelio.Micro.Data
+{
+    /// <summary>
+    /// Separate is 0 and therefore the default grouping.
+    /// </summary>
+    public enum ChartDataGrouping
+	{
+		/// <summary>
+		/// Separate
+		/// </summary>
+		Separate,
+		/// <summary>
+		/// Interleaved
+		/// </summary>
+		Interleaved
+	}
+}

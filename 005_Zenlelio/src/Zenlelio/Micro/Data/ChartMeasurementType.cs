@@ -1,0 +1,21 @@
+namespace Zenlelio.Micro.Data
+{
+    /// <summary>
+    /// ChartPicker is 0; no member stands for no measurement.
+    /// </summary>
+    public enum ChartMeasurementType
+	{
+		/// <summary>
+		/// ChartPicker
+		/// </summary>
+		ChartPicker,
+		/// <summary>
+		/// ChartCaliperX
+		/// </summary>
+		ChartCaliperX,
+		/// <summary>
+		/// ChartCaliperY
+		/// </summary>
+		ChartCaliperY
+	}
+}

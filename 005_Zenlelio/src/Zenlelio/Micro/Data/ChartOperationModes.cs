@@ -1,0 +1,25 @@
+namespace Zenlelio.Micro.Data
+{
+    /// <summary>
+    /// None is 0 and therefore the default mode.
+    /// </summary>
+    public enum ChartOperationModes
+	{
+		/// <summary>
+		/// Default mode.
+		/// </summary>
+		None,
+		/// <summary>
+		/// the user can force a selection
+		/// </summary>
+		Select,
+		/// <summary>
+		/// Zoom by a rectangle.
+		/// </summary>
+		ZoomRectangle,
+		/// <summary>
+		/// panning window
+		/// </summary>
+		Panning
+	}
+}

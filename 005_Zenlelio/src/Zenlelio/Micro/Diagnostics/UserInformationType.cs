@@ -1,0 +1,22 @@
+using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.Resources;
+
+namespace Zenlelio.Micro.Diagnostics;
+
+/// <summary>
+/// Display names come from ResourceStrings under the UserInformationType group; values are explicit
+/// so stored numbers stay stable.
+/// </summary>
+[LocalizedEnumAttribute(GroupKey = "UserInformationType", ResourcesType = typeof(ResourceStrings))]
+public enum UserInformationType
+{
+	None = 0,
+	Info = 1,
+	PopupInfo = 2,
+	ImportantInfo = 3,
+	Warning = 4,
+	Error = 5,
+	Choice = 6,
+	WaitInfo = 7,
+	Close = 8
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Zenlelio.Micro.Document;
+
+/// <summary>
+/// Flags: LoadAndSave is Load | Save (1 | 2 = 3).
+/// </summary>
+[Flags]
+public enum FileTypeUsage
+{
+	None = 0,
+	Load = 1,
+	Save = 2,
+	LoadAndSave = 3
+}

@@ -1,0 +1,23 @@
+namespace Zenlelio.Micro;
+
+/// <summary>
+/// Defines modes to use when searching for files with regular expressions.
+/// </summary>
+[Flags]
+public enum FindFileModes
+{
+    /// <summary>
+    /// No specific behaviour requested.
+    /// </summary>
+    None = 0,
+
+    /// <summary>
+    /// Find the first matching file only and stop.
+    /// </summary>
+    FirstMatch = 1,
+
+    /// <summary>
+    /// Recursively searches in sub-folders.
+    /// </summary>
+    Recursive = 2,
+}

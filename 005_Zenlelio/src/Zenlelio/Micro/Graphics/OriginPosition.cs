@@ -1,0 +1,11 @@
+namespace Zenlelio.Micro.Graphics
+{
+    public enum OriginPosition
+    {
+        /// <summary>
+        /// Tells whether a position is taken from the top-left corner or the center.
+        /// </summary>
+        TopLeft,
+        Center
+    }
+}

@@ -1,0 +1,6 @@
+namespace Zenlelio.Micro.Interfaces;
+
+public interface IGetStringValue
+{
+	string Value { get; }
+}

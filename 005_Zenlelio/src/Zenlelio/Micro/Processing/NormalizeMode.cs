@@ -1,0 +1,37 @@
+using Zenlelio.Micro.Reflection;
+
+namespace Zenlelio.Micro.Processing
+{
+    /// <summary>
+    /// Specifies how result values are normalized into the range of the output pixel type.
+    /// </summary>
+    [ScriptingAPI]
+    [LocalizedEnum(GroupKey = "Normalization")]
+    public enum NormalizeMode
+    {
+        /// <summary>
+        /// Values outside the range are clipped.
+        /// </summary>
+        Clip = 0,
+
+        /// <summary>
+        /// Values are scaled automatically.
+        /// </summary>
+        Auto = 1,
+
+        /// <summary>
+        /// Values outside the range wrap around.
+        /// </summary>
+        Wrap = 2,
+
+        /// <summary>
+        /// Values are shifted and then clipped.
+        /// </summary>
+        ShiftClip = 3,
+
+        /// <summary>
+        /// The absolute value is taken.
+        /// </summary>
+        Absolute = 4
+    }
+}

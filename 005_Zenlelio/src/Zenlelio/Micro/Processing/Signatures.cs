@@ -1,0 +1,368 @@
+#region Using Directives
+
+using System;
+using CyriTix;
+using CyriTix.Primitives;
+using Zenlelio.Micro.Reflection;
+
+#endregion Using Directives
+
+namespace Zenlelio.Micro.Processing
+{
+    #region Enumerations
+
+    /// <summary>
+    /// Defines parts of an <see cref="IImage"/> object which are affected by an operation.
+    /// </summary>
+    [Flags]
+    public enum AffectedImageParts
+    {
+        /// <summary>
+        /// Unspecified or no information about the affected image part.
+        /// </summary>
+        Unspecified = 0x00,
+
+        /// <summary>
+        /// Pixels affected.
+        /// </summary>
+        Pixels = 0x01,
+
+        /// <summary>
+        /// <see cref="PixelType">Pixel type</see> of an <see cref="IImage"/> changed.
+        /// </summary>
+        PixelType = 0x02,
+
+        /// <summary>
+        /// Image bounds and resolution changed.
+        /// </summary>
+        ImageBounds = 0x04,
+
+        /// <summary>
+        /// <see cref="ImageMetadata"/> associated with an image has been changed.
+        /// </summary>
+        ImageMetadata = 0x08,
+
+        /// <summary>
+        /// The <see cref="ImageMetadata"/> structure has been changed.
+        /// </summary>
+        ImageStructure = 0x10,
+
+        /// <summary>
+        /// <see cref="Attachments"/> associated with an image has been changed.
+        /// </summary>
+        Attachments = 0x20
+    }
+
+    /// <summary>
+    /// An enumeration of the physical image dimension provided by <see cref="ImageDimension"/> for specifying
+    /// the processing direction of an used algorithm.
+    /// </summary>
+    [Flags]
+    [LocalizedEnum(GroupKey = "CyriTix.ImageDimension")]
+    public enum ProcessingDimensions
+    {
+        /// <summary>
+        /// <see cref="X"/> dimension.
+        /// </summary>
+        X = 0x01,
+
+        /// <summary>
+        /// <see cref="Y"/> dimension.
+        /// </summary>
+        Y = 0x02,
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.Z"/> dimension. 
+        /// </summary>
+        Z = 0x04,
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.T"/> dimension.
+        /// </summary>
+        T = 0x08,
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.C"/> dimension.
+        /// </summary>
+        C = 0x10,
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.A"/> dimension.
+        /// </summary>
+        A = 0x20,
+
+        /// <summary>
+        /// Represents a <see cref="X"/>, <see cref="Y"/> plane ( 2D ).
+        /// </summary>
+        XY = X | Y,
+
+        /// <summary>
+        /// Represents an <see cref="X"/>, <see cref="Z"/> plane ( 2D ).
+        /// </summary>
+        XZ = X | Z,
+
+        /// <summary>
+        /// Represents an <see cref="Y"/>, <see cref="Z"/> plane ( 2D ).
+        /// </summary>
+        YZ = Y | Z,
+
+        /// <summary>
+        /// Equals a fully qualified image volume (3D).
+        /// </summary>
+        XYZ = X | Y | Z
+    }
+
+    /// <summary>
+    /// An enumeration of the third physical image dimension are allowed to process. This enumeration does not include
+    /// <see cref="X"/> and <see cref="Y"/>.
+    /// </summary>
+    [LocalizedEnum(GroupKey = "CyriTix.ImageDimension")]
+    [ScriptingAPI]
+    public enum ThirdProcessingDimension
+    {
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.Z"/> dimension.
+        /// </summary>
+        Z       = 'Z',
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.T"/> dimension.
+        /// </summary>
+        T       = 'T',
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.C"/> dimension.
+        /// </summary>
+        C       = 'C',
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.R"/> dimension.
+        /// </summary>
+        R       = 'R',
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.V"/> dimension.
+        /// </summary>
+        V       = 'V',
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.I"/> dimension.
+        /// </summary>
+        I       = 'I',
+
+        /// <summary>
+        /// <see cref="CyriTix.ImageDimension.H"/> dimension.
+        /// </summary>
+        H       = 'H',
+
+        /// <summary>
+        /// Identifies no dimension.
+        /// </summary>
+        None    = 0
+    }
+
+    /// <summary>
+    /// Specifies channel processing modes.
+    /// </summary>
+    [ScriptingAPI]
+    [LocalizedEnum]
+    public enum ChannelProcessingMode
+    {
+        /// <summary>
+        /// The selected channel is processed.
+        /// </summary>
+        ProcessChannel,
+
+        /// <summary>
+        /// The selected channel is skipped and not processed.
+        /// </summary>
+        SkipChannel,
+
+        /// <summary>
+        /// The selected channel is skipped and not processed, but copied to the output document.
+        /// </summary>
+        CopyChannel
+    }
+
+    /// <summary>
+    /// Specifies the <see cref="VariableYExecutor"/> mode to run.
+    /// </summary>
+    /// <seealso cref="VariableYExecutor"/>
+    public enum SplitMode
+    {
+        /// <summary>
+        /// All Y lines build a group.
+        /// </summary>
+        Group,
+
+        /// <summary>
+        /// Every Y line is handle individual.
+        /// </summary>
+        Single
+    }
+
+    /// <summary>
+    /// Defines options to handle the regions around an image processing <see cref="Roi"/>.
+    /// </summary>
+    /// <example>
+    /// Let's assume a typical image processing operation, which convolves the input image over a rectangular
+    /// image area, and the ROI is even smaller. Then you have to handle the exterior region of the operation.
+    /// If you have specified <c>RoiExterior.Mean</c> as exterior behavior, then all pixels which were skipped
+    /// by this operation are replaced by the mean value of this image area.
+    /// </example>
+    public enum RoiExterior
+    {
+        /// <summary>
+        /// The region around a <see cref="Roi"/> will be filled with 0.
+        /// </summary>
+        Zero,
+
+        /// <summary>
+        /// The region around a <see cref="Roi"/> will be filled with the mean value of the rectangular image area.
+        /// </summary>
+        Mean,
+
+        /// <summary>
+        /// The region around a <see cref="Roi"/> will holds the corresponding reference values.
+        /// </summary>
+        /// <remarks>
+        /// If there are insufficient reference values, then an exception will be throw.
+        /// </remarks>
+        ReferenceValues,
+
+        /// <summary>
+        /// No changes will be applied.
+        /// </summary>
+        /// <remarks>
+        /// If no <see cref="Roi"/> is defined many algorithms behave like as they operates on the whole image.
+        /// </remarks>
+        KeepValues,
+
+        /// <summary>
+        /// Makes no sense for many algorithms and will lead to an exception like 'RoiExterior.None' is not supported.
+        /// </summary>
+        None
+    }
+
+    /// <summary>
+    /// Defines options to control the data flow structured by <see cref="ImageDimension"/> based on the <see cref="TraversalStrategy"/>.
+    /// </summary>
+    /// <seealso cref="ImageDimension"/>
+    /// <seealso cref="TraversalStrategy"/>
+    [LocalizedEnum]
+    public enum TraversalStrategy
+    {
+        /// <summary>
+        /// The Y dimension will travel in the outer most loop, Z is the inner dimension.
+        /// </summary>
+        DepthFirst,
+
+        /// <summary>
+        /// The Y dimension will travel in the inner most loop, Z is the outer dimension.
+        /// </summary>
+        BreadthFirst
+    }
+
+    /// <summary>
+    /// Defines a bit mask of the supported <see cref="PixelType"/> formats of an <see cref="IImageProcessingFunction"/> object.
+    /// </summary>
+    /// <seealso cref="PixelType"/>
+    /// <seealso cref="IImageProcessingFunction"/>
+    [Flags]
+    public enum SupportedPixelTypes
+    {
+        /// <summary>
+        /// No information available.
+        /// </summary>
+        Unspecified = 0x00000000,
+
+        /// <summary>
+        /// Support for the <see cref="PixelType.Gray8"/> type.
+        /// </summary>
+        Gray8 = 0x01,
+
+        /// <summary>
+        /// Support for the <see cref="PixelType.Gray16"/> type.
+        /// </summary>
+        Gray16 = 0x02,
+
+        /// <summary>
+        /// Support for the <see cref="PixelType.Gray32Float"/> type.
+        /// </summary>
+        Gray32Float = 0x04,
+
+        /// <summary>
+        /// Support for the <see cref="PixelType.Bgr24"/> type.
+        /// </summary>
+        Bgr24 = 0x08,
+
+        /// <summary>
+        /// Support for the <see cref="PixelType.Bgr48"/> type.
+        /// </summary>
+        Bgr48 = 0x10,
+
+        /// <summary>
+        /// Support for the <see cref="PixelType.Bgr96Float"/> type.
+        /// </summary>
+        Bgr96Float = 0x20,
+
+        /// <summary>
+        /// Support for the <see cref="PixelType.Bgra32"/> type.
+        /// </summary>
+        Bgra32 = 0x40,
+
+        /// <summary>
+        /// Support for the <see cref="PixelType.Gray64ComplexFloat"/> type.
+        /// </summary>
+        Gray64ComplexFloat = 0x80,
+
+        /// <summary>
+        /// Support for the <see cref="PixelType.Bgr192ComplexFloat"/> type.
+        /// </summary>
+        Bgr192ComplexFloat = 0x100,
+
+        /// <summary>
+        /// Support for all available pixel types.
+        /// </summary>
+        All = 0x1ff
+    }
+
+    /// <summary>
+    /// Specified supported image types of an <see cref="IImageProcessingFunction"/> object.
+    /// </summary>
+    /// <seealso cref="IImageProcessingFunction"/>
+    [Flags]
+    public enum SupportedImageTypes
+    {
+        /// <summary>
+        /// No information available.
+        /// </summary>
+        Unspecified = 0x00000000,
+
+        /// <summary>
+        /// Support for <see cref="ImageDocument"/> based types.
+        /// </summary>
+        ImageDocument = 0x01,
+
+        /// <summary>
+        /// Support for <see cref="ImageAccessor"/> based types.
+        /// </summary>
+        ImageAccessor = 0x02,
+
+        /// <summary>
+        /// Support for <see cref="SubBlock"/> based types.
+        /// </summary>
+        SubBlock = 0x04,
+
+        /// <summary>
+        /// Support for <see cref="SubBlockCollection"/> based types. This is equals to Document level processing.
+        /// </summary>
+        SubBlockCollection = 0x08,
+
+        /// <summary>
+        /// Support for all <see cref="IImage"/> related operations like SubBlockCollection based function.
+        /// </summary>
+        IImage = 0x1F
+    }
+    #endregion Enumerations
+}

@@ -1,0 +1,15 @@
+namespace Zenlelio.Micro.Security
+{
+	/// <summary>
+	/// Tracks persistence state: an object is inserted, changed, deleted, or unchanged since the
+	/// last save.
+	/// </summary>
+	public enum State
+	{
+		None,
+		Clean,
+		Insert,
+		Dirty,
+		Delete
+	}
+}

@@ -1,0 +1,18 @@
+namespace Zenlelio.Micro
+{
+	/// <summary>
+	/// State that controls how/if a parameter will be shown. The control of the
+	/// visability of a paremeter is the responsibility of the component in question.
+	/// ShowAlways/ShowNever makes it possible to overrule the controling component.
+	/// </summary>
+	public enum ShowAllMode
+	{
+		/// <summary>
+		/// ShowAlways is 0, so an unset field shows the item regardless of the IsAdvanced flag.
+		/// </summary>
+		ShowAlways,		// always show the Drawable. This will override the "IsAdvanced" flag.
+		HideInAdvMode,	// hide always in advanced mode, this will not override the "IsAdvanced" flag.
+		ShowInAdvMode,	// show only in advanced mode, this will not override the "IsAdvanced" flag.
+		ShowNever,		// never show the Drawable. This will override the "IsAdvanced" flag.
+	}
+}

@@ -1,0 +1,28 @@
+using Zenlelio.Micro.Reflection;
+
+namespace Zenlelio.Micro.Storage
+{
+    [PlugIn(typeof(IUriResolver))]
+    public class FileUriResolver : IUriResolver
+    {
+        public const string UriScheme = "file";
+
+        string IUriResolver.UriScheme => UriScheme;
+
+        /// <summary>
+        /// Any file URI resolves, whether or not the file exists. Its AbsolutePath becomes the file
+        /// name.
+        /// </summary>
+        public bool TryResolve(Uri uri, out IStorageItem? storageItem)
+        {
+            if (uri != null && uri.IsFile)
+            {
+                storageItem = new FileStorageItem(uri.AbsolutePath);
+                return true;
+            }
+
+            storageItem = null;
+            return false;
+        }
+    }
+}

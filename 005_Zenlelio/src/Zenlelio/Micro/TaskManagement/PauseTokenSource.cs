@@ -1,0 +1,98 @@
+using System;
+using System.Threading;
+using Boolean = System.Boolean;
+
+namespace Zenlelio.Micro.TaskManagement;
+
+public class PauseTokenSource
+{
+    private static readonly PauseTokenSource StaticSourceNotPausable;
+
+    private static readonly PauseTokenSource StaticSourceSet;
+
+    /// <summary>
+    /// 0 not pausable, 1 running and pausable, 2 pause requested, 3 pause requested from the set
+    /// constructor.
+    /// </summary>
+    private int state;
+
+    private ManualResetEvent kernelEvent;
+
+    static PauseTokenSource()
+    {
+        StaticSourceSet = new PauseTokenSource( true );
+        StaticSourceNotPausable = new PauseTokenSource( false );
+    }
+
+    public PauseTokenSource()
+    {
+        state = 1;
+    }
+
+    public PauseTokenSource( Boolean set )
+    {
+        // true gives 3, pause requested but not CanBePaused. false gives 0, which Pause never
+        // changes.
+        state = set ? 3 : 0;
+    }
+
+    public Boolean CanBePaused => state == 1;
+
+    public PauseToken Token => new PauseToken( this );
+
+    public Boolean IsPauseRequested => state >= 2;
+
+    internal WaitHandle WaitHandle
+    {
+        get
+        {
+            if (kernelEvent == null)
+            {
+                // Created signaled and reset below if a pause is already requested, so lazy
+                // creation matches the state. When threads race, only the first event is kept and
+                // the loser is disposed.
+                var newEvent = new ManualResetEvent( true );
+                if (Interlocked.CompareExchange( ref kernelEvent, newEvent, null ) != null)
+                {
+                    newEvent.Dispose();
+                }
+
+                if (IsPauseRequested)
+                {
+                    kernelEvent.Reset();
+                }
+            }
+
+            return kernelEvent;
+        }
+    }
+
+    public void Pause()
+    {
+        // Pauses only from state 1. The event is reset only if a waiter already created it.
+        if (!IsPauseRequested && Interlocked.CompareExchange( ref state, 2, 1 ) == 1 && kernelEvent != null)
+        {
+            kernelEvent.Reset();
+        }
+    }
+
+    public void Continue()
+    {
+        // Sets 1 unconditionally, which also makes a 0 or 3 source pausable.
+        state = 1;
+        if (kernelEvent != null && !kernelEvent.WaitOne( 0 ))
+        {
+            kernelEvent.Set();
+        }
+    }
+
+    internal static PauseTokenSource InternalGetStaticSource( Boolean set )
+    {
+        if (!set)
+        {
+            return StaticSourceNotPausable;
+        }
+
+        return StaticSourceSet;
+    }
+}

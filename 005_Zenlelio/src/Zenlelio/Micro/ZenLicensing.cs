@@ -1,0 +1,98 @@
+using System.Runtime.ExceptionServices;
+using System.Security;
+using Zenlelio.Micro;
+using Zenlelio.Micro.Reflection;
+
+namespace Zenlelio.Micro
+{
+	/// <summary>
+	/// Contains all available ZEN products.
+	/// </summary>
+	public enum ZENProductID
+	{
+		/// <summary>
+		/// Values are implicit, 0 to 7, so inserting a member shifts every later number.
+		/// </summary>
+		lite,
+		system,
+		desk,
+		pro,
+		SlideScan,
+		LiveScan,
+		SEM,
+		Mat2013
+	}
+
+	/// <summary>
+	/// Contains all available ZEN licenses.
+	/// </summary>
+	[LocalizedEnum]
+	public enum ZENLicenseID
+    {
+        /// <summary>
+        /// None is 0 and All is last. Numbering is implicit, so adding a license in the middle
+        /// renumbers All and every later member, changing any stored numeric value.
+        /// </summary>
+        None,
+        AdvancedProcessing,
+        Analysis3D,
+        Andor,
+        AB_base,
+        AB_CellCycle,
+        AB_Membrane,
+        AB_Morphology,
+        AB_Motility,
+        AB_Physiology,
+        AssetArchive,
+        Autofocus,
+        Canon,
+        Colocalization,
+        DCV,
+        DevelopmentInternals,
+        ExperimentDesigner,
+        ExtendedFocus,
+        FCS_Confocor,
+        FCS_GAaSP,
+        FCS_PCH,
+        FRAP,
+        FRET,
+        Hamamatsu,
+        Hitachi,
+        HDRcameras,
+        HDRconfocal,
+		ImageAnalysis,
+		Linkam,
+        Lightsheet_Processing,
+        LudlStage,
+        LudlWheel,
+        MacroEnvironment,
+        ManualExtendedFocus,
+        Measurement,
+        MultiChannel,
+        MultiSpotBleach1,
+        MultiSpotBleach2,
+        NonUSA,
+		PAL_M,
+        Panorama,
+        PCO,
+        Physiology,
+        PIFOC,
+        Polychrome,
+        PVCAM,
+        ReportTemplateEditor,
+        RICS,
+        ShuttleFind,
+		SIM,
+        Sutter,
+        Tiles,
+        TimeLapse,
+        Topo,
+        Tracking,
+        Uniblitz,
+        Unmixing,
+        VisArt3d,
+        ZPiezoStage,
+        ZStack,
+        All
+	}
+}

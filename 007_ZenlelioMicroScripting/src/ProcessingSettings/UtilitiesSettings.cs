@@ -1,0 +1,15 @@
+/*
+ * Supplies scripts with a new noise setting object on each call and keeps no state of its own.
+ */
+using Zenlelio.Micro.Application.Acquisition.Snap;
+
+namespace Zenlelio.Micro.Scripting.ProcessingSettings
+{
+    public class UtilitiesSettings : System.Runtime.InteropServices.StandardOleMarshalObject
+    {
+        public NoiseVariateSetting NoiseVariateSetting()
+        {
+            return new NoiseVariateSetting();
+        }
+    }
+}

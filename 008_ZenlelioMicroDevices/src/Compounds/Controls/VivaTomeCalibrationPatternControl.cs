@@ -1,0 +1,20 @@
+/*
+ * Code-behind for an empty user control marked as supporting advanced mode. Its constructor only
+ * loads the markup.
+ */
+using System.Windows;
+using Zenlelio.Micro.Devices.Compounds.ViewModels;
+using Zenlelio.Micro.CoreControls;
+using Zenlelio.Micro.Reflection;
+
+namespace Zenlelio.Micro.Devices.Compounds.Controls
+{
+    [SupportsAdvancedMode(true)]
+    public partial class VivaTomeCalibrationPatternControl : ExtendedUserControl
+    {
+        public VivaTomeCalibrationPatternControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+/*
+ * Code-behind for a user control with no logic of its own; its content and bindings come from the
+ * XAML, which the constructor loads through InitializeComponent.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using Zenlelio.Micro.LM.Devices;
+using Zenlelio.Micro.LM.Devices.Compounds;
+
+namespace Zenlelio.Micro.Devices.Compounds.Controls
+{
+    /// <summary>
+    /// Interaction logic for VivaTomeGridChangerControl.xaml
+    /// </summary>
+    [Zenlelio.Micro.Reflection.SupportsAdvancedMode(true)]
+    public partial class VivaTomeGridChangerControl : Zenlelio.Micro.CoreControls.ExtendedUserControl
+    {
+        public VivaTomeGridChangerControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

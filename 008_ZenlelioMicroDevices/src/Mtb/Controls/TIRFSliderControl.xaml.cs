@@ -1,0 +1,21 @@
+/*
+ * Code-behind for a XAML user control that adds no logic of its own beyond loading its markup
+ * through InitializeComponent.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using Zenlelio.Micro.CoreControls;
+using Zenlelio.Micro.Properties;
+
+namespace Zenlelio.Micro.Devices.Mtb.Controls
+{
+  public partial class TIRFSliderControl : ExtendedUserControl
+  {
+    public TIRFSliderControl()
+    {
+      InitializeComponent();
+    }
+
+  }
+
+}

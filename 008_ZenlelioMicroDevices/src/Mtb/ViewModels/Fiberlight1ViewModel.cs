@@ -1,0 +1,18 @@
+/*
+ * Registers the full lamp view-model for the MTBFiberlight1 type, changing only the popup headline
+ * after the base setup.
+ */
+using Zenlelio.Micro.Reflection;
+
+namespace Zenlelio.Micro.Devices.Mtb.ViewModels
+{
+    [DeviceViewModel(MicroDeviceTypeValues.MTBFiberlight1)]
+    public class Fiberlight1ViewModel : LampViewModel
+    {
+        protected override void InitializeLightPathButtonInformation()
+        {
+            base.InitializeLightPathButtonInformation();
+            base.LightPathButtonInformation.PopupHeadline = "Fiber Light 1";
+        }
+    }
+}

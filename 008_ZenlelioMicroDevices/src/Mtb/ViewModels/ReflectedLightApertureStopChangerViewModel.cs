@@ -1,0 +1,28 @@
+/*
+ * A changer view model registered under the MTBRLApertureStopChanger key; its only job is to
+ * configure its light-path button.
+ */
+using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.Utilities;
+
+using DevicesResources = Zenlelio.Micro.Resources.Resources.Devices;
+
+
+namespace Zenlelio.Micro.Devices.Mtb.ViewModels
+{
+    [DeviceViewModel ( @"MTBRLApertureStopChanger" )]
+    public class ReflectedLightApertureStopChangerViewModel : ChangerViewModel
+    {
+        /// <summary>
+        /// Uses Advanced behaviour, opens ChangerControl, and shows the filter wheel icon with the
+        /// RL Aperture Stop Changer headline.
+        /// </summary>
+        protected override void InitializeLightPathButtonInformation ()
+        {
+            LightPathButtonInformation.LightPathButtonBehaviour = Devices.ViewModels.LightPathButtonBehaviour.Advanced;
+            LightPathButtonInformation.ControlSource = "Zenlelio.Micro.Devices.GUI;Zenlelio.Micro.Devices.Mtb.Controls.ChangerControl";
+            LightPathButtonInformation.AddIconSource ( "Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.PathOfLightFilterWheel" );
+            LightPathButtonInformation.PopupHeadline = "RL Aperture Stop Changer";
+        }
+    }
+}

@@ -1,0 +1,45 @@
+/*
+ * Configures the reflector changer as a combined light-path button with the generic changer popup,
+ * the reflector icon and advanced mode shown. SetIconVisibilities is overridden with an empty
+ * body, so the base visibility handling is skipped when the availability state changes.
+ */
+using System.Windows;
+
+using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.Resources.Icons;
+using Zenlelio.Micro.Devices.ViewModels;
+
+namespace Zenlelio.Micro.Devices.Mtb.ViewModels
+{
+	/// <summary>
+	/// View model of reflector changer
+	/// </summary>
+	[DeviceViewModel("MTBReflectorChanger")]
+	public class ReflectorViewModel : ChangerViewModel
+	{
+		/// <summary>
+		/// This method creates a image using the <see cref="PathOfLightReflector"/> class and 
+		/// sets the icon source and the control source.
+		/// </summary>
+		protected override void InitializeLightPathButtonInformation()
+		{
+			// Advanced mode is visible, as for the objective changer.
+			LightPathButtonInformation.AdvancedModeVisibility = Visibility.Visible;
+
+			LightPathButtonInformation.LightPathButtonBehaviour = LightPathButtonBehaviour.CombinedLightPathButton;
+
+			LightPathButtonInformation.ControlSource = "Zenlelio.Micro.Devices.GUI;Zenlelio.Micro.Devices.Mtb.Controls.ChangerControl";
+			// The base initialization is not called, so the control and icon sources are set here.
+			LightPathButtonInformation.AddIconSource("Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.PathOfLightReflector");
+
+			LightPathButtonInformation.PopupHeadline = "Reflector";
+		}
+
+        /// <summary>
+        /// This method will be called, when the CanAvailableStateChanged event of the device is called
+        /// </summary>
+        protected override void SetIconVisibilities()            
+        {
+        }
+	}
+}

@@ -1,0 +1,19 @@
+/*
+ * Right-hand transmitted-light other lamp on the lamp changer; it keeps all base lamp behaviour
+ * and only sets a fixed popup headline.
+ */
+namespace Zenlelio.Micro.Devices.Mtb.ViewModels
+{
+    using CoreControls.Localization;
+    using Reflection;
+
+    [DeviceViewModel("MTBOtherLamp_MTBTLLampChanger_right")]
+    public class TransmittedLightOtherLampRightViewModel : OtherLampViewModel
+    {
+        protected override void InitializeLightPathButtonInformation()
+        {
+            base.InitializeLightPathButtonInformation();
+            this.LightPathButtonInformation.PopupHeadline = "TL Other Lamp (right)";
+        }
+    }
+}

@@ -1,0 +1,33 @@
+/*
+ * Code-behind for the date/time scaling options panel; it holds no logic beyond building its
+ * elements.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using Zenlelio.Micro.CoreControls;
+using Zenlelio.Micro.Data.Views;
+using Zenlelio.Micro.ClassExtensions;
+using Zenlelio.Micro.Data;
+using Zenlelio.Micro;
+using Zenlelio.IMTools.RemotingServer.Client;
+using System.Windows.Controls.DataVisualization;
+using System.Windows.Controls.DataVisualization.Charting;
+using System.Windows.Controls;
+using MahApps.Metro.Controls;
+using MahApps.Metro.Controls.Dialogs;
+
+namespace Zenlelio.Micro.Data.Controls
+{
+  /// <summary>
+  /// Interaction logic for DateTimeScalingViewControl.xaml
+  /// </summary>
+  public partial class DateTimeScalingViewControl : ExtendedUserControl
+  {
+    public DateTimeScalingViewControl()
+    {
+      // InitializeComponent creates the panel's elements from markup, so it must run before
+      // anything touches them.
+      InitializeComponent();
+    }
+  }
+}

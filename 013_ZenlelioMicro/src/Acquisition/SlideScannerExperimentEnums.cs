@@ -1,0 +1,26 @@
+/*
+ * Names the scan experiment stages and the kinds of image a slide scan produces, from label and
+ * preview to the final scan.
+ */
+namespace Zenlelio.Micro.Acquisition
+{
+    public enum ScanExperiments
+    {
+        PreScan,
+        FocusMap,
+        FocusMapFine,
+        ScanTL,
+    }
+
+    public enum ScanImages
+    {
+        Default,
+        Label,
+        Preview,
+        Prescan,
+        FocusMap,
+        FocusMapFine,
+        Scan,
+        TempPreview,
+    }
+}

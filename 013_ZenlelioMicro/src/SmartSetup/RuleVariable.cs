@@ -1,0 +1,99 @@
+/*
+ * A named string setting with a default, read by conditions and actions through their variable
+ * collections. The current value starts at the default, can be overridden per copy, and can be
+ * returned to the default with Reset.
+ */
+namespace Zenlelio.Micro.SmartSetup
+{
+   public class RuleVariable : IXPersistable
+   {
+      #region Constants
+
+      public const string PersistenceElement = "Variable";
+
+      #endregion
+
+      #region Fields
+
+      private string name;
+      private string defaultValue;
+      private string value;
+
+      #endregion
+
+      #region Constructors
+
+      public RuleVariable(string name, string defaultValue)
+      {
+         this.name = name;
+         this.defaultValue = defaultValue;
+         this.value = defaultValue;
+      }
+
+      /// <summary>
+      /// Copies the current value as well as the default, so overrides carry over to the copy.
+      /// </summary>
+      public RuleVariable(RuleVariable template)
+      {
+         this.name = template.name;
+         this.defaultValue = template.defaultValue;
+         this.value = template.value;
+      }
+
+      internal RuleVariable()
+      {
+      }
+
+      #endregion
+
+      #region Properties
+
+      public string Name
+      {
+         get { return name; }
+      }
+
+      public string DefaultValue
+      {
+         get { return defaultValue; }
+      }
+
+      public string Value
+      {
+         get { return value; }
+         set { this.value = value; }
+      }
+
+      #endregion
+
+      #region Methods
+
+      public void Reset()
+      {
+         this.value = this.defaultValue;
+      }
+
+      #endregion
+
+      #region IXPersistable Members
+
+      /// <summary>
+      /// Only the name and value are stored; a missing attribute gives an empty string.
+      /// defaultValue is neither saved nor loaded, so after loading it stays null and Reset sets
+      /// value to null.
+      /// </summary>
+      public void LoadFromXml(IXStorage st)
+      {
+         name = st.GetAttributeValue("name", string.Empty);
+         value = st.GetAttributeValue("value", string.Empty);
+      }
+
+      public void SaveToXml(IXStorage st)
+      {
+         st.SetAttributeValue("name", name);
+         st.SetAttributeValue("value", value);
+      }
+
+      #endregion
+   }
+}

@@ -1,0 +1,147 @@
+/*
+ * Wraps an open LibTIFF handle for reading. It selects directories, reads scanlines into a
+ * caller's buffer and passes strip and tile lookups through to the native library. Planar RGB data
+ * is turned into interleaved BGR by native copy helpers. Closing follows the same once-only
+ * pattern as the writer.
+ */
+using System;
+using Zenlelio.Micro.Interfaces;
+
+internal partial class CLibTiffRead : ILibTiffRead
+{
+    private unsafe tiff* pTiff;
+
+    public unsafe CLibTiffRead(tiff* tif)
+    {
+        this.pTiff = tif;
+    }
+
+    private unsafe CLibTiffRead()
+    {
+        this.pTiff = null;
+    }
+
+    ~CLibTiffRead()
+    {
+        Dispose(false);
+    }
+
+    protected unsafe void InternalDispose(bool disposing)
+    {
+        if (pTiff != null)
+        {
+            Close();
+            pTiff = null;
+        }
+    }
+
+    /// <summary>
+    /// Two checks run in turn. First, values above 65535 are rejected, because the later ushort
+    /// cast would truncate them, for example 65536 to 0. Second, the index must be below the file's
+    /// directory count, so with 3 directories only 0, 1 and 2 are accepted.
+    /// </summary>
+    public virtual unsafe void Seek(int dirNo)
+    {
+        if (dirNo > 0xFFFF)
+        {
+            throw new ArgumentOutOfRangeException("Invalid dirNo.");
+        }
+
+        int numDirs = NativeMethods.TIFFNumberOfDirectories(this.pTiff);
+        if (dirNo >= numDirs)
+        {
+            throw new ArgumentOutOfRangeException("Invalid dirNo.");
+        }
+        NativeMethods.TIFFSetDirectory(this.pTiff, (ushort)dirNo);
+    }
+
+    public virtual void ReadImage(LibTiffReadImageInfo readInfo)
+    {
+        InternalReadImage(readInfo);
+    }
+
+    public virtual unsafe void Close()
+    {
+        tiff* tifPtr = this.pTiff;
+
+        if (tifPtr != null)
+        {
+            NativeMethods.TIFFClose(tifPtr);
+            this.pTiff = null;
+        }
+    }
+
+    /// <summary>
+    /// Turns the native nonzero-means-true result into a bool.
+    /// </summary>
+    public virtual unsafe bool IsTiled()
+    {
+        return NativeMethods.TIFFIsTiled(this.pTiff) != 0;
+    }
+
+    public virtual unsafe int ComputeStrip(int row, short sample)
+    {
+        return (int)NativeMethods.TIFFComputeStrip(this.pTiff, (uint)row, (ushort)sample);
+    }
+
+    public virtual unsafe int ComputeTile(int x, int y, int z, short s)
+    {
+        return (int)NativeMethods.TIFFComputeTile(this.pTiff, (uint)x, (uint)y, (uint)z, (ushort)s);
+    }
+
+    /// <summary>
+    /// Row r is read into PtrBuffer + LineStride * r, always from sample plane 0. With LineStride
+    /// 1024, row 3 starts at byte offset 3072. The buffer must hold at least height times
+    /// LineStride bytes.
+    /// </summary>
+    private unsafe void InternalReadLines(LibTiffReadImageInfo readInfo, uint height)
+    {
+        NativeMethods.TIFFScanlineSize(pTiff);
+
+        for (uint row = 0; row < height; row++)
+        {
+            void* lineBuffer = (void*)((byte*)readInfo.PtrBuffer.ToPointer() + readInfo.LineStride * (int)row);
+            NativeMethods.TIFFReadScanline(pTiff, lineBuffer, row, 0);
+        }
+    }
+
+    /// <summary>
+    /// The native helper reads the separate R, G and B planes and writes them interleaved in B, G,
+    /// R order into the buffer from readInfo.
+    /// </summary>
+    private unsafe void InternalReadLinesPlanarBGR24(LibTiffReadImageInfo readInfo, uint width, uint height)
+    {
+        NativeMethods.CopyPlanarRGB24toInterleavedBGR24(readInfo, pTiff, width, height);
+    }
+
+    private unsafe void InternalReadLinesPlanarBGR48(LibTiffReadImageInfo readInfo, uint width, uint height)
+    {
+        NativeMethods.CopyPlanarRGB48toInterleavedBGR48(readInfo, pTiff, width, height);
+    }
+
+    private unsafe void InternalReadLinesPlanarBgr96Float(LibTiffReadImageInfo readInfo, uint width, uint height)
+    {
+        NativeMethods.CopyPlanarRGB96FtoInterleavedBGR96F(readInfo, pTiff, width, height);
+    }
+
+    /// <summary>
+    /// Both paths close the handle, since it refers only to native state.
+    /// </summary>
+    protected virtual void Dispose(bool disposing)
+    {
+        if (disposing)
+        {
+            InternalDispose(true);
+        }
+        else
+        {
+            InternalDispose(false);
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+}

@@ -1,0 +1,33 @@
+/*
+ * Code-behind for the ocular light switch panel; it only loads its XAML, leaving all behavior to
+ * the markup and its data bindings.
+ */
+using Zenlelio.Micro.BindingFramework;
+using Zenlelio.Micro.Resources;
+
+using System.Windows;
+using System.Windows.Controls;
+
+using Zenlelio.Micro.Acquisition.ViewModels;
+using Zenlelio.Micro.Acquisition.Components;
+using Zenlelio.Micro.CoreControls;
+using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
+
+namespace Zenlelio.Micro.Acquisition.Controls
+{
+    #region OcularLightSwitchControl
+
+    public partial class OcularLightSwitchControl : ExtendedUserControl
+    {
+        #region ctor
+
+        public OcularLightSwitchControl()
+        {
+            // Loads the XAML, the control's only setup step.
+            InitializeComponent();
+        }
+        #endregion  
+    }
+
+    #endregion
+}

@@ -1,0 +1,34 @@
+/*
+ * Code-behind for a support points options view that only loads its XAML-defined content in the
+ * constructor; any behaviour comes from the markup and its bindings.
+ */
+namespace Zenlelio.Micro.Acquisition.Controls
+{
+	#region Using Directives
+
+	using System.Windows;
+	using System.Windows.Controls;
+	
+	using Zenlelio.Micro.Acquisition.ViewModels;
+	using Zenlelio.Micro.CoreControls;
+	
+	#endregion Using Directives
+
+	/// <summary>
+	/// Interaction logic for SupportPointsOptionsControl.xaml
+	/// </summary>
+	public partial class SupportPointsOptionsControl
+	{
+		#region Construction
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="SupportPointsOptionsControl"/> class.
+		/// </summary>
+		public SupportPointsOptionsControl()
+		{
+			this.InitializeComponent();
+		}
+
+		#endregion Construction
+	}
+}

@@ -1,0 +1,34 @@
+/*
+ * Python runtime for feedback scripts. Its start-up text loads the program's core,
+ * acquisition-engine and device assemblies, imports the time units and feedback types, and defines
+ * the names ZenService, DeviceNames and ParameterNames, which scripts can use without setting them
+ * up themselves.
+ */
+using Zenlelio.Micro.ScriptEditor.Scripting;
+
+namespace Zenlelio.Micro.Acquisition.Windows {
+    public class FeedbackPythonRuntime : PythonRuntime {
+        public FeedbackPythonRuntime()
+            : base() {
+        }
+
+        protected override string GetInitText() {
+            return @"
+import clr
+clr.AddReferenceByPartialName(""Zenlelio.Micro"")
+clr.AddReferenceByPartialName(""Zenlelio.Micro.LM.AcquisitionEngine"")
+clr.AddReferenceByPartialName(""Zenlelio.Micro.LM.Devices"")
+
+import Zenlelio.Micro
+import Zenlelio.Micro.LM.AcquisitionEngine
+
+from Zenlelio.Micro import TimeUnit, TimeUnitExtended
+from Zenlelio.Micro.AcquisitionFeedback import *
+
+ZenService = FeedbackLibrary()
+DeviceNames = Zenlelio.Micro.Devices.ComponentLocations
+ParameterNames = Zenlelio.Micro.Devices.DeviceProperty
+";
+        }
+    }
+}

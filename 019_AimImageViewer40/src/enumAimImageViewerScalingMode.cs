@@ -1,0 +1,10 @@
+namespace AimImageViewer40 {
+    
+    
+    public enum enumAimImageViewerScalingMode {
+        
+        eAimImageViewerScalingModeAutomatic = 0,
+        
+        eAimImageViewerScalingModeTimeRange = 1,
+    }
+}

@@ -1,0 +1,22 @@
+using System.Windows;
+using Zenlelio.Micro.UI.Service;
+using Zenlelio.Micro.Controls;
+using Zenlelio.Micro.QueryManager;
+
+
+namespace Zenlelio.Micro.AIM
+{
+	/// <summary>
+	/// Interaction logic for SimpleInputFrame.xaml
+	/// </summary>
+	public partial class AimSimpleInputFrame : System.Windows.Controls.UserControl
+	{
+		/// <summary>
+		/// The input layout is defined in the XAML.
+		/// </summary>
+		public AimSimpleInputFrame()
+		{
+			this.InitializeComponent();
+		}
+	}
+}

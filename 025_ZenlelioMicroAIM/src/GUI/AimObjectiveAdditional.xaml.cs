@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using AIM.Acquisition;
+using Zenlelio.Micro.AIM.Properties.Illumination;
+using Zenlelio.Micro.AIM.Properties.Objective;
+using Zenlelio.Micro.Controls;
+
+namespace Zenlelio.Micro.AIM.GUI
+{
+    /// <summary>
+    /// Interaction logic for AimObjectiveAdditional.xaml
+    /// </summary>
+    public partial class AimObjectiveAdditional : UserControl
+    {
+        public AimObjectiveAdditional()
+        {
+            // Builds the visual tree declared in the XAML for the additional objective settings.
+            InitializeComponent();
+        }
+    }
+}

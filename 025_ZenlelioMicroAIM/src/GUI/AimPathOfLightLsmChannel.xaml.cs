@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Zenlelio.Micro.AIM.GUI
+{
+    /// <summary>
+    /// Interaktionslogik für AimPathOfLightLsmChannel.xaml
+    /// </summary>
+    public partial class AimPathOfLightLsmChannel : UserControl
+    {
+        /// <summary>
+        /// Layout and behaviour are defined in the XAML; InitializeComponent must run before any
+        /// element is used.
+        /// </summary>
+        public AimPathOfLightLsmChannel()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+using Zenlelio.Micro.Controls;
+using Zenlelio.Micro.Localization;
+using Zenlelio.Micro.Resources.Icons;
+using Zenlelio.Micro.Controls.Primitives;
+using Zenlelio.Micro.Interface.Dll;
+
+
+namespace Zenlelio.Micro.AIM.GUI
+{
+    /// <summary>
+    /// Interaction logic for AimPathOfLightLsmChannelSirius.xaml
+    /// </summary>
+    public partial class AimPathOfLightLsmChannelSirius : UserControl
+    {
+        /// <summary>
+        /// Create a new Display control.
+        /// </summary>
+        public AimPathOfLightLsmChannelSirius()
+        {
+            // The channel panel is fully defined in XAML; this constructor only loads it.
+            InitializeComponent();
+        }
+    }
+}

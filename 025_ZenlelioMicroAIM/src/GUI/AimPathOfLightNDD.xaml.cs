@@ -1,0 +1,20 @@
+namespace Zenlelio.Micro.AIM.GUI
+{
+  using System.Windows;
+  using System.Windows.Controls;
+  using Zenlelio.Micro.AIM.Service.Base;
+
+  /// <summary>
+  /// Interaction logic for AimPathOfLightNDD.xaml
+  /// </summary>
+  public partial class AimPathOfLightNDD : UserControl
+  {
+    /// <summary>
+    /// Builds the light-path view from its XAML; the markup holds all layout.
+    /// </summary>
+    public AimPathOfLightNDD()
+    {
+      this.InitializeComponent();
+    }
+  }
+}

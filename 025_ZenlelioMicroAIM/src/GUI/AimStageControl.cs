@@ -1,0 +1,29 @@
+using System.Windows.Controls;
+using Zenlelio.Micro.UI.Service;
+using Zenlelio.Micro.Controls;
+using Zenlelio.Micro.LSM.Service;
+using Zenlelio.Micro.ImageUI.Service;
+using Zenlelio.Micro.ImageUI;
+using System.Windows;
+using Zenlelio.Micro.UI;
+
+namespace Zenlelio.Micro.AIM.GUI
+{
+	/// <summary>
+	/// Interaction logic for AIM_GUI_StageControl.xaml
+	/// </summary>
+    [ObbevikSupportsInfo(false), 
+	ObbevikSupportsAdvancedMode(true),
+	ObbevikIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderStage))]
+    public partial class AimStageControl : System.Windows.Controls.UserControl
+    {
+        /// <summary>
+        /// The stage panel supports advanced mode but has no info view; everything it shows is
+        /// defined in the XAML.
+        /// </summary>
+        public AimStageControl()
+        {            
+            this.InitializeComponent();
+        }		        
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using Zenlelio.Micro.AIM.Dynamics;
+
+namespace Zenlelio.Micro.AIM.Viewer
+{
+    /// <summary>
+    /// Interaction logic for AimImagePalette.xaml
+    /// </summary>
+    public partial class AimImagePalette : UserControl
+    {
+        public AimImagePalette()
+        {
+            // Builds the visual tree declared in the XAML; the palette has no code-behind logic of
+            // its own.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace Zenlelio.Micro.AIM.Viewer
+{
+  using System.Windows;
+  using System.Windows.Controls;
+  using Zenlelio.Micro.AIM.API.Presentation;
+
+  public partial class AimImageViewerBlockDimensions : UserControl
+  {
+    /// <summary>
+    /// Builds the dimensions panel from its XAML.
+    /// </summary>
+    public AimImageViewerBlockDimensions()
+    {
+      this.InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,20 @@
+namespace Zenlelio.Micro.AIM.Viewer
+{
+  using System.Windows;
+  using System.Windows.Controls;
+  using Zenlelio.Micro.AIM.API.Presentation;
+
+  /// <summary>
+  /// Interaction logic for AimImageViewerBlockPlayer.xaml
+  /// </summary>
+  public partial class AimImageViewerBlockPlayer : UserControl
+  {
+    /// <summary>
+    /// Builds the block player panel from its XAML.
+    /// </summary>
+    public AimImageViewerBlockPlayer()
+    {
+      this.InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Zenlelio.Micro.AIM.API.Presentation;
+
+namespace Zenlelio.Micro.AIM.Viewer
+{
+  public partial class AimImageViewerTxControl : UserControl
+  {
+    /// <summary>
+    /// Builds the panel from its XAML markup.
+    /// </summary>
+    public AimImageViewerTxControl()
+    {
+      InitializeComponent();
+    }
+  }
+}

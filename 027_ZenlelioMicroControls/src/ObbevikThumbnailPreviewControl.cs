@@ -1,0 +1,5 @@
+using System.Windows;
+
+namespace Zenlelio.Micro.Controls
+{
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Zenlelio.Micro.Resources.Icons
+{
+    public partial class OverlayEllipse : UserControl
+    {
+        #region « constructors and destructor »
+
+        /// <summary>
+        /// The drawing is defined entirely in XAML; this only loads it.
+        /// </summary>
+        public OverlayEllipse()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}
