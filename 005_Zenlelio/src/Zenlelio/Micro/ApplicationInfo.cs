@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 using System.IO;
 using System.Linq;
 using System.Reflection;

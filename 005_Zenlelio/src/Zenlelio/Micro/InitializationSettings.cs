@@ -3,6 +3,7 @@ namespace Zenlelio.Micro;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 using System.IO;
 using System.Threading;
 using System.Xml.Linq;

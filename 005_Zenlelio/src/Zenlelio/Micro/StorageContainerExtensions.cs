@@ -3,6 +3,7 @@ using Zenlelio.Micro.Storage;
 
 using System;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro
 {

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 using System.Globalization;
 using System.Text.RegularExpressions;
 

@@ -61,7 +61,7 @@ namespace Zenlelio.Micro.Reflection
         ///     The enumeration type.
         /// </param>
         /// <exception cref="System.ArgumentNullException">enumType</exception>
-        [return: System.Diagnostics.CodeAnalysis.NotNull]
+        [return: NotNull]
         internal static string GetGroupKey(Type enumType)
         {
             if (enumType == null)

@@ -1,0 +1,15 @@
+using System;
+
+namespace Zenlelio.Micro.Reflection
+{
+    /// <summary>
+    ///     Indicates that the value of the marked element could be null sometimes, so a check for
+    ///     null is necessary before its usage.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+                    AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.ReturnValue |
+                    AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.GenericParameter)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+}
