@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using CyriTix;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Processing

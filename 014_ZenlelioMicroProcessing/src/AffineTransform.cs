@@ -16,14 +16,11 @@ using Zenlelio.Micro.Reflection;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
 using CyriTix;
-using Zenlelio.Micro.Extensibility;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Shared.Services;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Utilities;
-using Zenlelio.Micro.Xml;
 using Microsoft.Win32;
 using Zenlelio.Micro.Diagnostics;
 

@@ -12,7 +12,6 @@ using Zenlelio.Micro.Processing.Primitives;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Processing.Helpers;
 
 namespace Zenlelio.Micro.Processing
 {

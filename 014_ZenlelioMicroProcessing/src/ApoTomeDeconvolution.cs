@@ -4,7 +4,6 @@
  * warning for such inputs and does not call base.OnInputChanged for them.
  */
 using System.Text;
-using Zenlelio.Micro.Helpers;
 using System.Windows;
 
 namespace Zenlelio.Micro.Processing
@@ -12,7 +11,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Derived <see cref="DeconvolutionApplication"/> Application Frame object for running a SIM deconvolution process.
     /// </summary>
-    [Reflection.Function("ApoTomeDeconvolution", Description = "Derived application frame object for running a SIM deconvolution process.", Category = Reflection.FunctionCategory.Base)]
+    [Micro.Reflection.Function("ApoTomeDeconvolution", Description = "Derived application frame object for running a SIM deconvolution process.", Category = Reflection.FunctionCategory.Base)]
     public class ApoTomeDeconvolution : DeconvolutionApplication
     {
         /// <summary>

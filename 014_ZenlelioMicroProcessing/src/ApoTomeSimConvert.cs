@@ -14,7 +14,6 @@ using Zenlelio.Micro.Processing.Primitives;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Processing.Helpers;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -16,7 +16,6 @@ using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Reflection;
 
 using Zenlelio.Micro.Processing.Components;
-using Zenlelio.Micro.Jobs;
 
 
 

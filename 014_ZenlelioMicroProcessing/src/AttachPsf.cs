@@ -14,7 +14,6 @@ using System.Linq;
 using System.Windows;
 using System.Collections.Generic;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.BatchProcessing;
 using Zenlelio.Micro.Localization;
 using Zenlelio.Micro.Document;
 using CyriTix;

@@ -19,7 +19,6 @@ namespace Zenlelio.Micro.Processing
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
-    using CyriTix.Repository;
     using CyriTix;
 
     [Function("BarcodeDetector", "detects and delivers barcodes")]

@@ -15,7 +15,6 @@ namespace Zenlelio.Micro.Processing
     using System.IO;
     using System.Linq;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Collections;
     using Zenlelio.Micro.Document;
     using CyriTix;
     using CyriTix.View;

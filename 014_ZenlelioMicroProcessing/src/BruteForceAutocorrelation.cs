@@ -9,13 +9,9 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using CyriTix;
-using CyriTix.View.Operations;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.ProcessInfrastructure;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Utilities;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Utilities.RegularExpressions;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -20,7 +20,6 @@ using CyriTix;
 using CyriTix.AccessModel;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.ProcessingEditor;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

@@ -19,14 +19,10 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using CyriTix.Primitives;
 
-using CyriTix.ImageSubset;
 
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Processing.Diagnostics;
-using Zenlelio.Micro.Processing.Helpers;
-using Zenlelio.Micro.Processing.Iml;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -10,13 +10,10 @@
 using System.Collections.Generic;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Profiling;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Threading;
 using Zenlelio.Micro.Utilities;
 namespace Zenlelio.Micro.Processing
 {

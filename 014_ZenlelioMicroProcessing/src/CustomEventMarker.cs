@@ -5,7 +5,6 @@
  */
 using System;
 using System.Windows.Media;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Processing

@@ -13,7 +13,6 @@ using System.Data;
 using System.Linq;
 
 using Zenlelio.Micro.Data;
-using Zenlelio.Micro.Data.Design;
 using Zenlelio.Micro.Data.Views;
 
 namespace Zenlelio.Micro.Processing

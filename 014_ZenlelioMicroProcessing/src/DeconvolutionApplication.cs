@@ -17,7 +17,6 @@ namespace Zenlelio.Micro.Processing
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Processing.Numerics;
     using Zenlelio.Micro.Reflection;
-    using Zenlelio.Micro.Threading;
     using Zenlelio.Micro.Utilities;
 
     using Primitives = Zenlelio.Micro.Processing.Primitives;

@@ -7,17 +7,9 @@ using System.Collections.Concurrent;
 using System.Windows;
 
 using Zenlelio.Micro.AIM;
-using Zenlelio.Micro.Collections;
-using Zenlelio.Micro.ImageView;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.InteractiveUI;
-using Zenlelio.Micro.Logging;
-using Zenlelio.Micro.LM.Common;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Setting;
-using Zenlelio.Micro.Shapes;
-using Zenlelio.Micro.Vision.DataProvider;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -11,14 +11,10 @@ using System;
 using System.Windows;
 
 using Zenlelio.Micro;
-using Zenlelio.Micro.Globalization;
 using Zenlelio.Micro.Reflection;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Logging;
-using Zenlelio.Micro.PropertyUI;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Processing.Properties;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Processing.Primitives;
 

@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Processing {
         
         #region Public Properties
 
-        [FunctionPropertyAttribute(Reflection.FunctionPropertyCategories.Input)]
+        [FunctionPropertyAttribute(Micro.Reflection.FunctionPropertyCategories.Input)]
         public IImage Input {
             get { return InputImages.GetItemSafe(0); }
             set {
@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing {
             }
         }
 
-        [FunctionPropertyAttribute(Reflection.FunctionPropertyCategories.Calibrate)]
+        [FunctionPropertyAttribute(Micro.Reflection.FunctionPropertyCategories.Calibrate)]
         public IImage CalibrationImage {
             get { return calibrationImage; }
             set {
@@ -143,7 +143,7 @@ namespace Zenlelio.Micro.Processing {
             }
         }
 
-        [FunctionPropertyAttribute(Reflection.FunctionPropertyCategories.Output)]
+        [FunctionPropertyAttribute(Micro.Reflection.FunctionPropertyCategories.Output)]
         public IImage Output {
             get { return OutputImages.GetItemSafe(0); }
             set { OutputImages.SetItemSafe(0, value); }

@@ -7,9 +7,7 @@
 namespace Zenlelio.Micro.Processing
 {
     using Imaging;
-    using Imaging.BioImage.Metadata;
     using Imaging.Primitives;
-    using Zenlelio.Micro.IO;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Diagnostics;
 

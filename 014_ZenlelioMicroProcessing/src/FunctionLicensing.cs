@@ -8,7 +8,6 @@
 using System;
 using System.Collections.Generic;
 using Zenlelio.Micro.Analyzing.Processing;
-using CyriTix.IA;
 using Zenlelio.Micro.Processing.Components;
 
 using ZENLicenseID = Zenlelio.Micro.ZENLicenseID;

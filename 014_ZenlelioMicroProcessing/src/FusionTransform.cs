@@ -18,7 +18,6 @@ namespace Zenlelio.Micro.Processing
     using System.Windows;
 
     using CyriTix;
-    using CyriTix.Extensions;
     using CyriTix.Primitives;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Processing.Numerics;

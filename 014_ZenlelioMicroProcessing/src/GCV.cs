@@ -18,10 +18,7 @@ using Zenlelio.Micro.Processing.Components;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Primitives.Ipp;
-using Zenlelio.Micro.Processing.Resources;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Software;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Processing

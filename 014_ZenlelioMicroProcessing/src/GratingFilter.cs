@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// This function provides effectively a bandstop to suppress residual single frequency components.
     /// </summary>
-    [Reflection.Function("GratingFilter", Description = 
+    [Micro.Reflection.Function("GratingFilter", Description = 
         "This function provides effectively a bandstop to suppress residual single frequency components.")]
     public class GratingFilter : ImageProcessingFunction1In1Out
     {

@@ -9,7 +9,6 @@
 using System;
 using System.Linq;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Processing.Logging;
 using Zenlelio.Micro.Processing.Numerics;
 
 namespace Zenlelio.Micro.Processing

@@ -8,7 +8,6 @@
 namespace Zenlelio.Micro.Processing
 {
     using CyriTix;
-    using Zenlelio.Micro.Ipp;
     using Zenlelio.Micro.Processing.Ipp;
     using Zenlelio.Micro.Processing.Ipp.Internal;
     using Zenlelio.Micro.Reflection;

@@ -13,11 +13,9 @@ using System.Drawing;
 using System.Linq;
 using System.Windows;
 using Zenlelio.Micro;
-using Zenlelio.Micro.AM.Ipp.Wrappers;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 

@@ -12,15 +12,11 @@ using System.Linq;
 using System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Onsite;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Cluster;
-using Zenlelio.Micro.Colors;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
-using Zenlelio.Micro.Processing.PixelOperations;
 using Path = System.IO.Path;
 
 namespace Zenlelio.Micro.Processing
@@ -60,7 +56,7 @@ namespace Zenlelio.Micro.Processing
 			this.Metadata.Add(new FunctionPropertyMetadata("SizeT", "ImageGeneratorIP_SizeT", new RangeMetadata(1, 256) { SmallChange = 1.0 }, 1, ShowAllMode.Advanced));
 			this.Metadata.Add(new FunctionPropertyMetadata("MinimumGrayValue", "ImageGeneratorIP_MinimumGrayValue", new RangeMetadata(0, 255) { SmallChange = 1.0 }, 0.0f, ShowAllMode.Always));
 			this.Metadata.Add(new FunctionPropertyMetadata("MaximumGrayValue", "ImageGeneratorIP_MaximumGrayValue", new RangeMetadata(0, 255) { SmallChange = 1.0f }, 255.0f, ShowAllMode.Always));
-			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("PixelType", MetadataListItemCollection.ForEnum(typeof(Micro.Imaging.PixelType), "PixelTypes"), Micro.Imaging.PixelType.Gray8, ShowAllMode.Always));
+			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("PixelType", MetadataListItemCollection.ForEnum(typeof(Imaging.PixelType), "PixelTypes"), Imaging.PixelType.Gray8, ShowAllMode.Always));
 			var pixelTypeMetaData = this.Metadata["PixelType"].GetValueMetadata<MetadataListItemCollection> ();
 
 			// Floating-point types are removed from the choice list, so only the remaining types
@@ -81,7 +77,7 @@ namespace Zenlelio.Micro.Processing
 			this.SphereDiameter = this.Metadata["SphereDiameter"].GetDefaultValue<double>();
 			this.NumberOfSpheres = this.Metadata["NumberOfSpheres"].GetDefaultValue<Int32>();
 
-			this.PixelType = this.Metadata["PixelType"].GetDefaultValue<Micro.Imaging.PixelType>();
+			this.PixelType = this.Metadata["PixelType"].GetDefaultValue<Imaging.PixelType>();
 			this.MaximumGrayValue = this.Metadata["MaximumGrayValue"].GetDefaultValue<Single>();
 			this.MinimumGrayValue = this.Metadata["MinimumGrayValue"].GetDefaultValue<Single>();
 			// Only Width and Height come from metadata here; Z, C and T keep whatever SubsetBounds
@@ -168,7 +164,7 @@ namespace Zenlelio.Micro.Processing
 		public ImageGeneratorPattern Pattern { get; set; }
 
 		[FunctionProperty()]
-		public Micro.Imaging.PixelType PixelType { get; set; }
+		public Imaging.PixelType PixelType { get; set; }
 
 		[FunctionProperty()]
 		public Double SphereDiameter { get; set; }
@@ -176,14 +172,14 @@ namespace Zenlelio.Micro.Processing
 		[FunctionProperty()]
 		public Int32 NumberOfSpheres { get; set; }
 
-		public static double GetMinimumGrayValue(Micro.Imaging.PixelType pixelType)
+		public static double GetMinimumGrayValue(Imaging.PixelType pixelType)
 		{
 			// Bounds the minimum at -65535, so a type with a lower native minimum is reported as
 			// -65535.
 			return Math.Max(-65535, PixelHelper.GetMinValue(pixelType));
 		}
 
-		public static double GetMaximumGrayValue(Micro.Imaging.PixelType pixelType)
+		public static double GetMaximumGrayValue(Imaging.PixelType pixelType)
 		{
 			// Example: a type whose maximum is 255 keeps 255, while a type with a far larger
 			// maximum is capped at 65535.
@@ -436,7 +432,7 @@ namespace Zenlelio.Micro.Processing
 			base.ExecuteImageAccessor2dArray(outputImageAccessorArray, outputImageAccessorArray);
 		}
 
-		protected override void Execute2d(Micro.Imaging.Primitives.Image2d[] input, Micro.Imaging.Primitives.Image2d[] output, TileContext tileContext)
+		protected override void Execute2d(Imaging.Primitives.Image2d[] input, Imaging.Primitives.Image2d[] output, TileContext tileContext)
 		{
 			// The tile is sized from the output rectangle. YStart passes the tile's row offset to
 			// the primitive.
@@ -450,7 +446,7 @@ namespace Zenlelio.Micro.Processing
 			prim.ExecuteSite = null;
 		}
 
-		protected override void Execute3d(Micro.Imaging.Primitives.Image3d[] input, Micro.Imaging.Primitives.Image3d[] output, BlockContext blockContext)
+		protected override void Execute3d(Imaging.Primitives.Image3d[] input, Imaging.Primitives.Image3d[] output, BlockContext blockContext)
 		{
 			// Each block is sized from the output box. YStart and ZStart pass its offsets to the
 			// primitive.

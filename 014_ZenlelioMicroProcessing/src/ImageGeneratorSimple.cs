@@ -5,7 +5,6 @@
  */
 using System.Collections.Generic;
 using System.Linq;
-using Zenlelio.Micro.Cluster;
 using CyriTix;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Metadata;
@@ -37,7 +36,7 @@ namespace Zenlelio.Micro.Processing
 						Imaging.PixelType.Gray16, "@PixelTypes_Gray16|16 bit integer", 
 						Imaging.PixelType.Bgr24, "@PixelTypes_Bgr24|3x8 bit colour integer", 
 						Imaging.PixelType.Bgr48, "@PixelTypes_Bgr48|3x16 bit colour integer"}),
-						Micro.Imaging.PixelType.Gray8, ShowAllMode.Always));
+						Imaging.PixelType.Gray8, ShowAllMode.Always));
 			
 			// Pattern is set to match the new default, because the base default Checker is not
 			// offered here.

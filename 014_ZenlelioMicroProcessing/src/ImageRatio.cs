@@ -9,8 +9,6 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Processing;
-using CyriTix.Processing.Statistics;
 
 namespace Zenlelio.Micro.Processing
 {

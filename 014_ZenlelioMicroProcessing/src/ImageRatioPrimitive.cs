@@ -9,10 +9,6 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Primitives.NetFx;
-using CyriTix.Processing.Pixels;
-using CyriTix.Primitives.Intrinsics;
-using CyriTix.Primitives.Mathematical;
 
 namespace Zenlelio.Micro.Processing
 {

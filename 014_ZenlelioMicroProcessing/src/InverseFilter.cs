@@ -10,7 +10,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Inverse Filter on the basis of FFT. Works only on float and double data.
     /// </summary>
-    [Reflection.FunctionAttribute("InverseFilter")]
+    [Micro.Reflection.FunctionAttribute("InverseFilter")]
     public class InverseFilter : Convolution
     {
         public InverseFilter()

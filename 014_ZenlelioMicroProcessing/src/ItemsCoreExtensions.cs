@@ -14,7 +14,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.Numerics;

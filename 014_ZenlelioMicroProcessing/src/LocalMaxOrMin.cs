@@ -14,7 +14,6 @@ namespace Zenlelio.Micro.Processing
     using System.Windows;
 
     using Zenlelio.Micro;
-    using Zenlelio.Micro.Globalization;
     using CyriTix;
     using CyriTix.Primitives;
     using Zenlelio.Micro.Processing.Primitives;

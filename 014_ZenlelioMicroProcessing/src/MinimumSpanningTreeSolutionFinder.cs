@@ -12,12 +12,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
-using Zenlelio.Micro.Processing.Contracts;
-using Zenlelio.Micro.Processing.Filters;
-using Zenlelio.Micro.Processing.Filters.FramingProcessing;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Processing.Numerics;
-using Zenlelio.Micro.LM.Processing;
 using System.Diagnostics;
 
 namespace Zenlelio.Micro.Processing

@@ -11,14 +11,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Zenlelio.Micro.AICS.Primitives;
-using CyriTix.Dcx;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
 using CyriTix;
-using CyriTix.ViewModel;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro;
 

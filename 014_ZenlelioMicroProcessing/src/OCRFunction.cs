@@ -8,7 +8,6 @@
 using System;
 using System.Collections.Specialized;
 using System.Drawing;
-using DTKOCRLib;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;

@@ -14,15 +14,11 @@ using System.Windows;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Tools.ImageHandler;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Processing.Numerics;
-using Zenlelio.Micro.Document.Persistence.Implementation;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Processing.Components;
 using Zenlelio.Micro.Utilities;
-using Zenlelio.Micro.Document.Metadata;
 using CyriTix;
 using Zenlelio.Micro.Reflection;
 
@@ -229,7 +225,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        void RunPadding(ref ImageDocument outImage, Micro.Imaging.IImage image)
+        void RunPadding(ref ImageDocument outImage, Imaging.IImage image)
         {
             var padding = new CopyImageFlat();
             padding.Input = image.CreateAccessor();

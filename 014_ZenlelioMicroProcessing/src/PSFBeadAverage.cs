@@ -20,7 +20,6 @@ using Zenlelio.Micro.Processing.DataStructures;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.Components;
-using Zenlelio.Micro.Processing.Tools;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing

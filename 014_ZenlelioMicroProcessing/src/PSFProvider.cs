@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Linq;
 
-using Zenlelio.Micro.API.Document;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
 using Zenlelio.Micro.Metadata;

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Threading;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Pixel;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing

@@ -6,7 +6,6 @@
 using System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Pixel;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing

@@ -7,10 +7,7 @@
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Framework.Core;
-using CyriTix.Density;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Overlaps;
 
 namespace Zenlelio.Micro.Processing
 {

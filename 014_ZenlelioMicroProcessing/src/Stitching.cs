@@ -23,7 +23,6 @@ namespace Zenlelio.Micro.Processing
     using CyriTix.Primitives;
     using CyriTix.View;
     using Zenlelio.Micro.Metadata;
-    using Zenlelio.Micro.Monads.Either;
     using Zenlelio.Micro.Processing.BatchProcessing;
     using Zenlelio.Micro.Processing.Components;
     using Zenlelio.Micro.Processing.DataStructures;

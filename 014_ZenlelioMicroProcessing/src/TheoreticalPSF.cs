@@ -21,8 +21,6 @@ namespace Zenlelio.Micro.Processing
 	using Zenlelio.Micro.Processing.Numerics;
 	using CyriTix.Primitives;
 	using CyriTix;
-	using Zenlelio.Micro.Processing.Graphics;
-	using Zenlelio.Micro.Processing.Drawing;
 
 	/// <summary>
 	/// Class that generates theoretical point spread functions.

@@ -18,7 +18,6 @@ using Zenlelio.Micro;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.ProcessingEditor;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

@@ -9,8 +9,6 @@
  */
 using System.Linq;
 using CyriTix;
-using CyriTix.BioImage.Metadata;
-using CyriTix.Geometry;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Components;
 using Zenlelio.Micro.Processing.Numerics;

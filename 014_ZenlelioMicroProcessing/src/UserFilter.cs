@@ -9,14 +9,7 @@ using System.Windows.Media;
 using Zenlelio.Micro.AIM;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Setting;
-using Zenlelio.Micro.Collections;
 using Zenlelio.Micro;
-using Zenlelio.Micro.InteractiveUI;
-using Zenlelio.Micro.Shapes;
-using Zenlelio.Micro.Blocks;
-using Zenlelio.Micro.Vision.DataProvider;
-using Zenlelio.Micro.LM.Common;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Processing.Primitives;
 

@@ -15,9 +15,7 @@ using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Properties;
 using Zenlelio.Micro.Processing.Reflection;
-using Zenlelio.Micro.Processing.Threading;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Processing

@@ -16,9 +16,7 @@ using Zenlelio.Micro.Reflection;
 using CyriTix;
 using CyriTix.AccessModel;
 using CyriTix.Primitives;
-using CyriTix.Visualization;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Authorization;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
 

@@ -6,7 +6,6 @@ using Zenlelio.Micro;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.TW.Processing.Primitives;
 using Zenlelio.Micro.Utilities;
 
 

@@ -8,7 +8,6 @@ using Zenlelio.Micro;
 using Zenlelio.Micro.Reflection;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Pixel;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -204,7 +204,6 @@ namespace CZItoTIFFConverterConsole
 
                     stopTask = true;
                     GC.WaitForPendingFinalizers();
-                    GC.WaitForFullGCComplete(1000);
                    
                     while(!t.IsCompleted)
                         Thread.Sleep(100);

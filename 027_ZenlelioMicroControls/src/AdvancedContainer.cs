@@ -16,7 +16,7 @@ using System.ComponentModel;
 
 
 
-namespace Zenlelio.Micro.Controls
+namespace Zenlelio.Micro.CoreControls
 {
     
     /// <summary>

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 
-namespace Zenlelio.Micro.Controls
+namespace Zenlelio.Micro.CoreControls
 {
     /// <summary>
     /// Template Content with support for AdvancedMode
@@ -28,7 +28,15 @@ namespace Zenlelio.Micro.Controls
         public AdvancedContent()
         {
             InitializeComponent();
+            Loaded += (sender, e) => RaiseEvent(new RoutedEventArgs(AdvancedContentAddedEvent, this));
         }
+
+        /// <summary>
+        /// Raised (bubbling) each time the content is loaded into the element tree, so that an
+        /// ancestor can count the advanced content inside it.
+        /// </summary>
+        public static readonly RoutedEvent AdvancedContentAddedEvent =
+            EventManager.RegisterRoutedEvent("AdvancedContentAdded", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(AdvancedContent));
 
     }
 }

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Zenlelio.Micro.App;
+using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Utilities;
 
 

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using Zenlelio.Micro.CoreControls;
 
 namespace Zenlelio.Micro.Controls
 {

@@ -7,10 +7,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
+using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.UI;
 using Zenlelio.Micro.UI.Configuration;
 
-namespace Zenlelio.Micro.Controls
+namespace Zenlelio.Micro.CoreControls
 {
 	/// <summary>
 	/// ViewOptionsAreaControl.xaml 的交互逻辑
@@ -40,6 +41,32 @@ namespace Zenlelio.Micro.Controls
 		{
 			get { return this.viewOptionsPanel; }
 			set { this.viewOptionsPanel = value; }
+		}
+
+		/// <summary>
+		/// The positions of the items, as text; the area only stores it and hands it on (two-way).
+		/// </summary>
+		public static readonly DependencyProperty ItemPositionsProperty =
+			DependencyProperty.Register("ItemPositions", typeof(string), typeof(ViewOptionsAreaControl),
+				new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+		public string ItemPositions
+		{
+			get { return (string)GetValue(ItemPositionsProperty); }
+			set { SetValue(ItemPositionsProperty, value); }
+		}
+
+		/// <summary>
+		/// The object whose view options the area shows; it becomes the DataContext.
+		/// </summary>
+		public static readonly DependencyProperty DataContextHookProperty =
+			DependencyProperty.Register("DataContextHook", typeof(object), typeof(ViewOptionsAreaControl),
+				new PropertyMetadata(null, (d, e) => ((ViewOptionsAreaControl)d).DataContext = e.NewValue));
+
+		public object DataContextHook
+		{
+			get { return GetValue(DataContextHookProperty); }
+			set { SetValue(DataContextHookProperty, value); }
 		}
 
 		#endregion

@@ -15,7 +15,6 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Resource;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.AcquisitionEngine;
 using Zenlelio.Micro.Acquisition.Processing;

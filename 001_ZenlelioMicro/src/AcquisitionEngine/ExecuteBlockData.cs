@@ -10,7 +10,6 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Hardware;
-using Zenlelio.Micro.Resource;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.AcquisitionEngine

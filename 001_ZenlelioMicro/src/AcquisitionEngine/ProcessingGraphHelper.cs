@@ -13,16 +13,11 @@ using System.Collections.Generic;
 using System.Threading;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Acquisition.Processing;
-using Zenlelio.Micro.Collections;
-using Zenlelio.Micro.Conversion;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Helper;
 using Zenlelio.Micro.Hardware;
 using CyriTix;
-using CyriTix.Storage;
 using Zenlelio.Micro.Utilities;
-using Zenlelio.Micro.Zen.ImageProcessing;
 
 namespace Zenlelio.Micro.AcquisitionEngine
 {

@@ -7,7 +7,6 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Resource;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.AcquisitionEngine;

@@ -9,7 +9,6 @@
  * exceed their action's timeout. Initialize must succeed before any Perform call, since the action
  * fields stay null until then.
  */
-using ZEN.Acquisition.Experiment;
 
 namespace Zenlelio.Micro.Hardware
 {
@@ -18,7 +17,6 @@ namespace Zenlelio.Micro.Hardware
     using System.Diagnostics;
     using System.IO;
     using System.Timers;
-    using Experiment;
     using Imaging;
     using Micro.Common;
     using Micro.Devices;

@@ -16,12 +16,9 @@ namespace Zenlelio.Micro.Hardware
   using System.Linq;
   using System.Reflection;
   using System.Threading;
-  using Zenlelio.Micro.Acquisition.Contracts;
-  using Zenlelio.Micro.Common.Acquisition;
   using Zenlelio.Micro.Devices;
   using Zenlelio.Micro.Diagnostics;
   using Zenlelio.Micro.Reflection;
-  using Zenlelio.Micro.SerializationHelpers;
 
   /// <summary>
   /// The hardware manager. This is a singleton class.

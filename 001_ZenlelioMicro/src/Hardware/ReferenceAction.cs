@@ -72,5 +72,13 @@ namespace Zenlelio.Micro.Hardware
       // newly loaded key.
       reference = null;
     }
+
+    public void SaveToXml(IXStorage st)
+    {
+      if (st == null) throw new NullReferenceException();
+
+      st.SetAttributeValue("Name", Name);
+      st.SetAttributeValue("Reference", referenceName);
+    }
   }
 }

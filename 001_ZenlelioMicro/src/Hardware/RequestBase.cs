@@ -5,7 +5,6 @@
  */
 using System;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Acquisition.DataStorage;
 
 namespace Zenlelio.Micro.Hardware
 {

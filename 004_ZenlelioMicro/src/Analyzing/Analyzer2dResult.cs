@@ -24,12 +24,10 @@ namespace Zenlelio.Micro.Analyzing
    using Zenlelio.Micro.Analyzing.Graphics;
    using Zenlelio.Micro.Analyzing.Measurement;
    using Zenlelio.Micro.Analyzing.Regions;
-   using Zenlelio.Micro.Analyzing.RuleSet;
    using Zenlelio.Micro.Data;
    using Zenlelio.Micro.Data.Views;
    using Zenlelio.Micro.Document;
    using Zenlelio.Micro.Graphics;
-   using Zenlelio.Micro.Graphics.Measure2d;
 
    /// <summary>
    /// Class for disk I/O.

@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.Analyzing
                         // keeps this enum disjoint from the Intensity one. A Geometric-group
                         // feature with hierarchy Texture passes neither filter and appears in no
                         // region enum.
-                        if (group != Graphics.FeatureGroup.Geometric && group != Graphics.FeatureGroup.PointGeometric)
+                        if (group != FeatureGroup.Geometric && group != FeatureGroup.PointGeometric)
                             continue;
                         if (hierarchy != FeatureHierarchy.Position && hierarchy != FeatureHierarchy.Geometric && hierarchy != FeatureHierarchy.Image
                             && hierarchy != FeatureHierarchy.Position1 && hierarchy != FeatureHierarchy.Geometric1)
@@ -301,7 +301,7 @@ namespace Zenlelio.Micro.Analyzing
                         // Needs group exactly Geometric together with hierarchy Intensity, so an
                         // Intensity feature whose group is PointGeometric is dropped here,
                         // although the Geometric filter accepts PointGeometric groups.
-                        if (group != Graphics.FeatureGroup.Geometric || hierarchy != FeatureHierarchy.Intensity)
+                        if (group != FeatureGroup.Geometric || hierarchy != FeatureHierarchy.Intensity)
                             continue;
                     }
                     // Some regions categories.
@@ -309,7 +309,7 @@ namespace Zenlelio.Micro.Analyzing
                     {
                         // Same rule as the Geometric filter, with RegionsGeometric in place of
                         // Geometric as the group accepted alongside PointGeometric.
-                        if (group != Graphics.FeatureGroup.RegionsGeometric && group != Graphics.FeatureGroup.PointGeometric)
+                        if (group != FeatureGroup.RegionsGeometric && group != FeatureGroup.PointGeometric)
                             continue;
                         if (hierarchy != FeatureHierarchy.Position && hierarchy != FeatureHierarchy.Geometric && hierarchy != FeatureHierarchy.Image
                             && hierarchy != FeatureHierarchy.Position1 && hierarchy != FeatureHierarchy.Geometric1)
@@ -318,11 +318,11 @@ namespace Zenlelio.Micro.Analyzing
                     else if (filter == "RegionsIntensity")
                     {
                         // As for Intensity, but the group must be exactly RegionsGeometric.
-                        if (group != Graphics.FeatureGroup.RegionsGeometric || hierarchy != FeatureHierarchy.Intensity)
+                        if (group != FeatureGroup.RegionsGeometric || hierarchy != FeatureHierarchy.Intensity)
                             continue;
                     }
                     // Some draw categories.
-                    else if (filter != "Draw" || group != Graphics.FeatureGroup.Draw)
+                    else if (filter != "Draw" || group != FeatureGroup.Draw)
                         continue;
 
                     // Summary.

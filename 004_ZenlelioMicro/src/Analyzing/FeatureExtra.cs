@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.Analyzing
             // Inserisce le features nell'elenco.
             for (var i = 0; i < num; i++)
             {
-                results.Add(new AvailableMeasurementFeatureInfo(names[i], Micro.Graphics.FeatureGroup.None, FeatureHierarchy.User, unitTypes[i], string.Empty, null));
+                results.Add(new AvailableMeasurementFeatureInfo(names[i], FeatureGroup.None, FeatureHierarchy.User, unitTypes[i], string.Empty, null));
             }
 
             // Restituisce l'informazione.

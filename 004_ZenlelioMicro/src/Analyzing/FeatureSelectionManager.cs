@@ -20,7 +20,6 @@ namespace Zenlelio.Micro.Analyzing
     using System.Globalization;
     using System.IO;
     using System.Threading;
-    using Zenlelio.Micro.Commands;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Document;
     using Zenlelio.Micro.Graphics;

@@ -5,7 +5,6 @@
  * singleton, so opening a document changes the manager's valid features.
  */
 using Zenlelio.Micro.Document;
-using Zenlelio.IM.Micro.Framework;
 using System;
 using System.IO;
 

@@ -3,7 +3,6 @@
  * documents and limits both loading and saving to the .czmss extension.
  */
 using Zenlelio.Micro.Document;
-using Zenlelio.IM.Micro.Framework;
 
 namespace Zenlelio.Micro.Analyzing
 {

@@ -10,7 +10,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.ComponentModel;
-using Zenlelio.IM.Micro.Framework;
 using System.Collections.ObjectModel;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Utilities;

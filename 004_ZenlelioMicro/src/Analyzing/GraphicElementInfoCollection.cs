@@ -3,7 +3,6 @@
  * after it. Loading creates one item per child and takes the key from the item's Name attribute,
  * not from the element name.
  */
-using Zenlelio.IM.Micro.Framework;
 
 namespace Zenlelio.Micro.Analyzing
 {

@@ -5,7 +5,6 @@
  * table and merges in the elements currently registered in FeatureSelectionManager.
  */
 using Zenlelio.Micro.Document;
-using Zenlelio.IM.Micro.Framework;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@
  * creates empty programs and limits loading and saving to the .czimp extension.
  */
 using Zenlelio.Micro.Document;
-using Zenlelio.IM.Micro.Framework;
 
 namespace Zenlelio.Micro.Analyzing
 {

@@ -15,7 +15,6 @@ using System.Linq.Expressions;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Components;
-using Zenlelio.Micro.Processing.Components.Subscans;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;

@@ -15,7 +15,6 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Util;
 using Zenlelio.Micro.Processing.Reflection;
 
 namespace Zenlelio.Micro.Processing

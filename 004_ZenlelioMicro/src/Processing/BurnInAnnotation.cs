@@ -15,7 +15,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
-using Zenlelio.Micro.Buckets.Selectors;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Graphics;
 using CyriTix;

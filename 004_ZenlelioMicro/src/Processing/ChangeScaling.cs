@@ -12,7 +12,6 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.BatchProcessing;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Document.DocumentImp;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

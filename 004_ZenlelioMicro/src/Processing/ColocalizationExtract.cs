@@ -11,8 +11,6 @@ using System.Diagnostics.Contracts;
 using System.Windows.Media;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using CyriTix.Metadata;
-using CyriTix.Metadata.Attributes;
 using CyriTix.Primitives;
 using CyriTix.View;
 using Zenlelio.Micro.Metadata;

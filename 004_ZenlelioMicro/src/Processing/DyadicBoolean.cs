@@ -8,9 +8,7 @@
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Reflection.Editors;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Reflection.UITypeEditors;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Processing

@@ -10,7 +10,6 @@ namespace Zenlelio.Micro.Processing
     using System;
     using System.Collections.Generic;
     using Zenlelio.Micro.Interfaces;
-    using Zenlelio.Micro.Processing.Ffmpeg;
 
     /// <summary>Writes movies with MPEG-4 compression.</summary>
     internal class ExportImageWriterMovieFfmpegMovMp4 : ExportImageWriterMovieFfmpegBase

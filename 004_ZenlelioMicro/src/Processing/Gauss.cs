@@ -14,8 +14,6 @@ using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Processing.Primitives;
-using CyriTix.Site;
-using CyriTix.Formats;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Processing.Reflection;
 

@@ -9,14 +9,11 @@
  */
 using System;
 using System.Linq;
-using Zenlelio.Micro.FileFormats ;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
-using CyriTix.Persistence;
 using CyriTix.View;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.IO.XmlResource;
 using Zenlelio.Micro.Processing.Reflection;
 
 

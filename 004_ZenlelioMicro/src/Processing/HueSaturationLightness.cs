@@ -8,7 +8,6 @@ using System;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Primitives.Info;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Reflection;

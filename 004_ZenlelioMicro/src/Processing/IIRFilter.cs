@@ -9,7 +9,6 @@
 using Zenlelio.Micro.Reflection;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Site;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -7,13 +7,8 @@
  * time, using the same table for gray, red, green and blue.
  */
 using System;
-using Zenlelio.Micro.Collections;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Primitives.Info;
-using CyriTix.Primitives.Measurements.Parameters;
-using Zenlelio.Micro.IO;
-using Zenlelio.Micro.Modules;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Processing.Primitives;

@@ -10,7 +10,6 @@ using System.Windows;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Registration;
 using Zenlelio.Micro.Localization;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Components;

@@ -12,7 +12,6 @@
 using System;
 using System.Windows;
 using CyriTix;
-using CyriTix.ImageDataRepositories;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Primitives;

@@ -15,8 +15,6 @@ using System.Linq;
 using Zenlelio.Micro;
 using CyriTix;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Commands;
-using Zenlelio.Micro.FunctionCollections;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.BatchProcessing;

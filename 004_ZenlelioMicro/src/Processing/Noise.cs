@@ -7,7 +7,6 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 

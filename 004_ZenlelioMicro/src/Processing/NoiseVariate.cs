@@ -9,14 +9,9 @@
  */
 using System;
 using System.Collections.Generic;
-using Zenlelio.Micro.Collections;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Primitives.Info;
-using CyriTix.Primitives.Measurements.Parameters;
-using Zenlelio.Micro.IO;
-using Zenlelio.Micro.Modules;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.Reflection;

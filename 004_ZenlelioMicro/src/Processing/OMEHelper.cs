@@ -13,12 +13,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Zenlelio.IM.Imaging.ImageFiles;
-using Zenlelio.IM.Processing;
 using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Processing.OMECore;
 using Zenlelio.Micro.Processing.OMESerialization;
 
 namespace Zenlelio.Micro.Processing

@@ -22,7 +22,6 @@ using System.Xml.Serialization;
 
 using Zenlelio.Micro.Interfaces;
 
-using Zenlelio.IM.LibTiff;
 
 namespace Zenlelio.Micro.Processing
 {

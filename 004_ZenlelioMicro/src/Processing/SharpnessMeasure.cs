@@ -13,7 +13,6 @@ using System.Xml.Linq;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Tools;
 using Zenlelio.Micro.Utilities;
 
 

@@ -18,10 +18,7 @@ using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 using CyriTix.View;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Processing.Metadata;
 using Zenlelio.Micro.Processing.Reflection;
-using Zenlelio.Micro.Processing.Reflection.Editors;
-using Zenlelio.Micro.Reflection.UITypeEditors;
 
 namespace Zenlelio.Micro.Processing
 {

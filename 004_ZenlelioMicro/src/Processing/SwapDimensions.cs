@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CyriTix;
 using Zenlelio.Micro.Reflection;
-using CyriTix.Utilities;
 using Zenlelio.Micro.Processing.Components;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Document;

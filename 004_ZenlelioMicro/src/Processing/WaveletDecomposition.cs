@@ -14,7 +14,6 @@ using System.Linq;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Drawing;
 using System.Windows;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Processing.Primitives;

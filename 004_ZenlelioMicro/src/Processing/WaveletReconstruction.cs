@@ -11,7 +11,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using Zenlelio.IO.Xml.Library;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Metadata;

@@ -11,7 +11,6 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Processing.Reflection;
-using Zenlelio.Micro.Processing.Serialization;
 using System.Windows;
 using Zenlelio.Micro.Processing.Components;
 

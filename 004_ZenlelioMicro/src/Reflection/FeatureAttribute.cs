@@ -15,6 +15,7 @@ namespace Zenlelio.Micro.Reflection
 
   using Zenlelio.Micro.Analyzing;
   using Zenlelio.Micro.Graphics;
+  using FeatureGroup = Zenlelio.Micro.Analyzing.FeatureGroup;
 
   /// <summary>
   /// Attribute for a Feature
@@ -203,6 +204,8 @@ namespace Zenlelio.Micro.Reflection
 
 
     public bool NeedNoRegions { get; private set; }
+
+    public bool isForLabel { get; set; }
     #endregion Public Properties
 
     #region Explicit interface implementation

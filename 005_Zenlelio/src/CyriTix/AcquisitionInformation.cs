@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Zenlelio.Micro.Metadata;
 using CyriTix;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {

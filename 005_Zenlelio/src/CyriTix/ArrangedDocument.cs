@@ -3,6 +3,7 @@ using CyriTix.View;
 using Zenlelio.Micro.Utilities;
 using System.IO;
 using System.Windows;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {

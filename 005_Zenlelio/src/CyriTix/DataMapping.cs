@@ -1,3 +1,5 @@
+using Zenlelio.Micro;
+
 namespace CyriTix
 {
    #region Using Directives

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {

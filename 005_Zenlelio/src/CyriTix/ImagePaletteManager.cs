@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 
 using CyriTix.View;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {

@@ -22,6 +22,7 @@ using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {
@@ -66,9 +67,10 @@ namespace CyriTix
         private ValueComparer ipHistogramStatus;
 
         /// <summary>
-        /// A very small, invisible bitmap to return instead of null.
+        /// A very small, invisible bitmap to return instead of null. Typed object so that the
+        /// class loads where the WPF assemblies are absent (Mono).
         /// </summary>
-        private static BitmapSource invalidBitmap;
+        private static object invalidBitmap;
 
         /// <summary>
         /// Handles the creation of a unique cross process channel within an AIM application.
@@ -416,12 +418,13 @@ namespace CyriTix
                     // invisible.
                     byte[] alpha = new byte[4];
                     alpha[3] = 40;
-                    invalidBitmap = BitmapSource.Create(1, 1, 96, 96, System.Windows.Media.PixelFormats.Bgra32, null, alpha, 4);
+                    BitmapSource bitmap = BitmapSource.Create(1, 1, 96, 96, System.Windows.Media.PixelFormats.Bgra32, null, alpha, 4);
                     // Frozen so one shared instance can be used from any thread. A race on the
                     // first access only creates a duplicate.
-                    invalidBitmap.Freeze();
+                    bitmap.Freeze();
+                    invalidBitmap = bitmap;
                 }
-                return invalidBitmap;
+                return (BitmapSource)invalidBitmap;
             }
         }
 

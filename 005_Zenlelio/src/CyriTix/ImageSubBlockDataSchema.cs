@@ -1,3 +1,5 @@
+using Zenlelio.Micro;
+
 namespace CyriTix
 {
 using Zenlelio.Micro.Common;

@@ -6,6 +6,7 @@ using Zenlelio.Micro.Reflection;
 using System.ComponentModel;
 using System.Windows;
 using System.IO;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {

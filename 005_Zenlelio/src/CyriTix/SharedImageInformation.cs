@@ -9,6 +9,7 @@ using System.Security.Principal;
 using System.Threading;
 
 using System.Text;
+using Zenlelio.Micro;
 
 
 namespace CyriTix

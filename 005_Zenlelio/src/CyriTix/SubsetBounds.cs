@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Windows;
+using Zenlelio.Micro;
 
 #endregion
 

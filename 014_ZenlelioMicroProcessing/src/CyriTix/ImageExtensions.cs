@@ -11,19 +11,10 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Zenlelio.Micro.Analyzing.IA;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.FileIO.Mapper.Component;
-using CyriTix.IA;
 using CyriTix.Primitives;
-using Zenlelio.Micro.IO;
-using Zenlelio.Micro.Logging;
-using Zenlelio.Micro.Processing.Fourier.TransferFunctions;
-using Zenlelio.Micro.Tools.ImageHandler;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Exceptions;
-using Zenlelio.Micro.Document.Persistence.Internal;
 
 namespace CyriTix
 {

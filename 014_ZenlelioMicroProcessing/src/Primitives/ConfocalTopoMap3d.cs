@@ -10,16 +10,11 @@
 using System;
 using System.Linq;
 using CyriTix;
-using CyriTix.Extensions;
-using CyriTix.IO;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.Fft;
-using Zenlelio.Micro.Processing.Fft.Resources;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Processing.Numerics;
 using System.Threading.Tasks;
-using Zenlelio.Micro.Processing.Resources;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

@@ -7,7 +7,6 @@
  * CoverageRegion. Otherwise it initializes two outputs MidWidth wide and passes the data and the
  * calibration to ExecuteOnData.
  */
-using Zenlelio.Micro.Helpers;
 using CyriTix;
 using CyriTix.Primitives;
 using System;

@@ -13,7 +13,6 @@ using System.Windows;
 
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;

@@ -13,7 +13,6 @@ using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Primitives.Ipp;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

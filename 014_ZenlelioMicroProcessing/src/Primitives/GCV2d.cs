@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Processing.Primitives
 {
     using CyriTix;
     using CyriTix.Primitives;
-    using Zenlelio.Micro.Processing.Primitives.Fourier;
 
     /// <summary>
     /// FFT 2d Inverse Filter.

@@ -8,7 +8,6 @@ using System;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
-using Zenlelio.Micro.Simd;
 
 
 

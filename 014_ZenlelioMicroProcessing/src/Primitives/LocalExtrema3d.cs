@@ -10,10 +10,8 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Processing.DataStructures;
 using Zenlelio.Micro.Processing.Numerics;
-using Zenlelio.Micro.Processing.Primitives.Smoother;
 using Int32Box = CyriTix.Primitives.Int32Box;
 
 namespace Zenlelio.Micro.Processing.Primitives

@@ -12,12 +12,10 @@ using System;
 
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Primitives.VectorOps;
 
 using Zenlelio.Micro.Processing;
 using Microsoft.SqlServer.Server;
 using Zenlelio.Micro.Processing.Ipp;
-using Zenlelio.Micro.Processing.Metadata;
 
 #endregion
 

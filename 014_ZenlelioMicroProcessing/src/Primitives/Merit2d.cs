@@ -6,7 +6,6 @@
  */
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
-using Zenlelio.Micro.Simd;
 using CyriTix;
 using Zenlelio.Micro;
 

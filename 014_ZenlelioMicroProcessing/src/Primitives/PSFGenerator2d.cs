@@ -209,7 +209,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                                         fft2d.TileContext.InputBoundingRect = fft2d.TileContext.InputRect;
                                         fft2d.TileContext.OutputBoundingRect = fft2d.TileContext.InputRect;
                                         fft2d.TileContext.OutputRect = fft2d.TileContext.InputRect;
-                                        using (Image2d output = new Image2d(temp2.Width, temp2.Height, Micro.Imaging.PixelType.Gray64ComplexFloat,
+                                        using (Image2d output = new Image2d(temp2.Width, temp2.Height, Imaging.PixelType.Gray64ComplexFloat,
                                             Image2dBorder.Empty))
                                         {
                                             fft2d.Execute(temp2, output);

@@ -9,7 +9,6 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.Transform;
 using Zenlelio.Micro.Processing.Numerics;
 using System.Threading.Tasks;
 

@@ -15,7 +15,6 @@ using System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
 using CyriTix.View;
-using Zenlelio.Micro.Processing.Drawing;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

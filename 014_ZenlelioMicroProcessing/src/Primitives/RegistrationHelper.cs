@@ -19,7 +19,6 @@ namespace Zenlelio.Micro.Processing.Primitives
     using Zenlelio.Micro.Diagnostics;
     using CyriTix;
     using CyriTix.Primitives;
-    using Zenlelio.Micro.Processing.ImageContentValidators;
     using Zenlelio.Micro.Processing.Numerics;
 
     /// <summary>

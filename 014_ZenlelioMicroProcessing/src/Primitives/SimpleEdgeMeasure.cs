@@ -6,7 +6,6 @@
  */
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Processing.Drawing;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

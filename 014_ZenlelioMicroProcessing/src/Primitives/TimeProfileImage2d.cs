@@ -8,7 +8,6 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Processing.Primitives.Smoother;
 using Zenlelio.Micro.Processing;
 
 namespace  Zenlelio.Micro.Processing.Primitives

@@ -10,7 +10,6 @@ using System;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
-using Zenlelio.Micro.Processing.Resources;
 using Zenlelio.Micro.Processing.Ipp;
 
 namespace Zenlelio.Micro.Processing.Primitives

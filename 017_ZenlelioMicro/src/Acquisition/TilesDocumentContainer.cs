@@ -6,6 +6,7 @@
  * single TilesDocumentController made in the constructor is the one handed to every
  * TilesDocumentView this container creates.
  */
+using Zenlelio.Micro.Document;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;

@@ -14,23 +14,13 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing._Analyzing;
 using Zenlelio.Micro.Analyzing.Processing;
-using Zenlelio.Micro.Analyzing.Segmentation;
 using Zenlelio.Micro.Processing._Analyzing.Apl;
-using Zenlelio.Micro.Processing.StructuringElements;
-using Zenlelio.Micro.Processing.VectorAlgebra;
 using Zenlelio.Micro.Analyzing.Measurement;
-using Zenlelio.Micro.Measurement;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Diagnostics;
-using CyriTix.Diagnostics;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.Geometries2d;
-using Zenlelio.Micro.Processing.Morphology;
-using Zenlelio.Micro.Processing.IP;
 using Zenlelio.Micro.Analyzing.Graphics;
-using Zenlelio.Micro.Processing.IP.Conversion;
-using Zenlelio.Micro.Processing.Workers;
 
 namespace Zenlelio.Micro.Analyzing.Apl
 {

@@ -12,15 +12,12 @@ using Zenlelio.Micro.Analyzing.Graphics;
 using Zenlelio.Micro.Analyzing.Measurement;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Segmentation;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.ProcessingPath;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.StructuringElements;
 
 namespace Zenlelio.Micro.Analyzing.Apl
 {

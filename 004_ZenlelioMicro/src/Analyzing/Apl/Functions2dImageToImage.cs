@@ -13,17 +13,13 @@
 using System;
 using System.Windows;
 using CyriTix;
-using CyriTix.Analyzing.Apl;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Analyzing.Expression;
 using Zenlelio.Micro.Analyzing.Processing.Primitives;
-using Zenlelio.Micro.Scripting.Client;
 using System.Collections.Generic;
 using Zenlelio.Micro.Processing.Ipp;
-using Zenlelio.Micro.Scripting.Client.Engine.DynamicLanguageEngine;
 
 namespace Zenlelio.Micro.Analyzing.Apl
 {

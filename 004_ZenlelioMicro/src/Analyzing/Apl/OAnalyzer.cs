@@ -8,11 +8,9 @@
 using System;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Measurement;
-using Zenlelio.Micro.Analyzing.Results;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Tasking;
 
 namespace Zenlelio.Micro.Analyzing.Apl
 {

@@ -9,7 +9,6 @@
  */
 using System.Collections.Generic;
 using Zenlelio.Micro.Analyzing.Mathematics;
-using Zenlelio.Micro.Analyzing.Features;
 
 namespace Zenlelio.Micro.Analyzing.Classify
 {

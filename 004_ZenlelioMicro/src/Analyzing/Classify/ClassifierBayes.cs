@@ -7,7 +7,6 @@
  * InvCov (f - mu) and picks the lowest score. The parts are saved and loaded as XML.
  */
 using Zenlelio.Micro.Analyzing.Mathematics;
-using Zenlelio.Micro.ClassifierTrainer;
 
 namespace Zenlelio.Micro.Analyzing.Classify
 {

@@ -8,10 +8,7 @@
  * state, so Learn or LoadFromXml must run before classifying.
  */
 using Zenlelio.Micro.Analyzing.Mathematics;
-using Zenlelio.Micro.Analyzing.Primitives;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Result;
-using Zenlelio.Micro.Media.Images;
 
 namespace Zenlelio.Micro.Analyzing.Classify
 {

@@ -6,10 +6,7 @@
  * class parts are written to XML, and the means they carry are the learned state.
  */
 using Zenlelio.Micro.Analyzing.Mathematics;
-using Zenlelio.Micro.Analyzing.Primitives;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Result;
-using Zenlelio.Micro.Media.Images;
 
 namespace Zenlelio.Micro.Analyzing.Classify
 {

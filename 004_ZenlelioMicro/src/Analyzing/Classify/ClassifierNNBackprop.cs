@@ -4,10 +4,7 @@
  * to 0 and returns 0 without reading pFeatures or writing pClasses.
  */
 using Zenlelio.Micro.Analyzing.Mathematics;
-using Zenlelio.Micro.Analyzing.Primitives;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Result;
-using Zenlelio.Micro.Media.Images;
 
 namespace Zenlelio.Micro.Analyzing.Classify
 {

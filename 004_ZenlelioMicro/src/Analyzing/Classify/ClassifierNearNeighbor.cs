@@ -4,10 +4,7 @@
  * reports 0 for any input.
  */
 using Zenlelio.Micro.Analyzing.Mathematics;
-using Zenlelio.Micro.Analyzing.Primitives;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Media.Images;
-using Zenlelio.Micro.Analyzing.Result;
 
 namespace Zenlelio.Micro.Analyzing.Classify
 {

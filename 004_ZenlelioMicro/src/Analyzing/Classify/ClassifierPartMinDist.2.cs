@@ -4,10 +4,7 @@
  * ClassifierMinDist uses the parameterless one when loading parts from XML.
  */
 using Zenlelio.Micro.Analyzing.Mathematics;
-using Zenlelio.Micro.Analyzing.Primitives;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Result;
-using Zenlelio.Micro.Media.Images;
 
 namespace Zenlelio.Micro.Analyzing.Classify
 {

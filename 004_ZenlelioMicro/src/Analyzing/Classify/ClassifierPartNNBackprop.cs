@@ -3,10 +3,7 @@
  * the second passing class ID and name to the base.
  */
 using Zenlelio.Micro.Analyzing.Mathematics;
-using Zenlelio.Micro.Analyzing.Primitives;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Result;
-using Zenlelio.Micro.Media.Images;
 
 namespace Zenlelio.Micro.Analyzing.Classify
 {

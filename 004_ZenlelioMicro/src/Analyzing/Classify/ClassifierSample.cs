@@ -13,7 +13,6 @@ namespace Zenlelio.Micro.Analyzing.Classify
     using System.Diagnostics.CodeAnalysis;
 
     using Zenlelio.Micro.Analyzing.Regions;
-    using Zenlelio.Micro.Analyzing.Regions.Extra;
     using CyriTix.Primitives;
     using Zenlelio.Micro;
     using CyriTix;

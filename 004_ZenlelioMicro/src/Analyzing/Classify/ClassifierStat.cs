@@ -8,7 +8,6 @@
  */
 using System.Collections.Generic;
 using Zenlelio.Micro.Analyzing.Mathematics;
-using Zenlelio.Micro.Analyzing.Features;
 
 namespace Zenlelio.Micro.Analyzing.Classify
 {

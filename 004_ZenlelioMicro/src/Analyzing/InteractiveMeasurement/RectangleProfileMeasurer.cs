@@ -15,7 +15,6 @@ using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;
-using Zenlelio.Micro.Tools;
 
 namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 {

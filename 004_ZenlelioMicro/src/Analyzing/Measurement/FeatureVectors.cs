@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 
-using Zenlelio.Micro.Microscopy;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Document;
 

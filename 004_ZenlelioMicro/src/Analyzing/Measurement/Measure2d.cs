@@ -19,13 +19,9 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 
     using Zenlelio.Micro.Analyzing;
     using Zenlelio.Micro.Analyzing.Expression;
-    using Zenlelio.Micro.Analyzing.Measurement.Serialization;
     using Zenlelio.Micro.Analyzing.Regions;
-    using Zenlelio.Micro.Analyzing.Shapes;
     using Zenlelio.Micro.Document;
     using Zenlelio.Micro.Graphics;
-    using Zenlelio.Micro.Graphics.Primitives;
-    using Zenlelio.Micro.Graphics.Primitives.GraphicCollections;
     using CyriTix;
     using CyriTix.Primitives;
     using Zenlelio.Micro.Metadata;

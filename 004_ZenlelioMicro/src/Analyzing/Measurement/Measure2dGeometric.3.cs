@@ -12,7 +12,6 @@ using System;
 using System.Linq;
 using Zenlelio.Micro.Analyzing.Regions;
 using System.Windows;
-using Zenlelio.Micro.CL;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Reflection;
 

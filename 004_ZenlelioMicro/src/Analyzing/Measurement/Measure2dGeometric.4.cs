@@ -16,7 +16,6 @@ using System.Windows;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using Zenlelio.Micro.Measuring;
 using Zenlelio.Micro.Reflection;
 
 #endregion

@@ -18,7 +18,6 @@ using System.Xml.Serialization;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.IPP;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Scripting;
 

@@ -20,6 +20,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 	using Zenlelio.Micro.Processing.Primitives;
 	using CyriTix;
 	using Zenlelio.Micro.Graphics;
+	using FeatureGroup = Zenlelio.Micro.Analyzing.FeatureGroup;
 	using Attributes = Zenlelio.Micro.Reflection;
 
 	/// <summary>

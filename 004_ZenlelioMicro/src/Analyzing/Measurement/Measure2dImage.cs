@@ -13,7 +13,6 @@ using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.Messages;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources;

@@ -16,6 +16,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
  using System;
  using System.Windows;
  using Zenlelio.Micro.Graphics;
+ using FeatureGroup = Zenlelio.Micro.Analyzing.FeatureGroup;
  using CyriTix;
  using CyriTix.Primitives;
  using Zenlelio.Micro.Analyzing.Regions;

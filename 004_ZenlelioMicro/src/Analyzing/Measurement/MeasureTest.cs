@@ -15,7 +15,6 @@ using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Regions;
 using CyriTix;
-using CyriTix.Numerics;
 using CyriTix.Primitives;
 
 namespace Zenlelio.Micro.Analyzing.Measurement

@@ -10,7 +10,6 @@ using System.Windows;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-using Zenlelio.IO.Xml;
 using Zenlelio.Micro;
 using CyriTix;
 

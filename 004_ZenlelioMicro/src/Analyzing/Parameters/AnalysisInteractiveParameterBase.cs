@@ -11,10 +11,8 @@ using System;
 using System.Text;
 using System.ComponentModel;
 
-using Zenlelio.IO.Xml;
 using Zenlelio.Micro;
 using CyriTix;
-using CyriTix.Threshold;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Apl;

@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.ComponentModel;
 
-using Zenlelio.IO.Xml;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Reflection;
 

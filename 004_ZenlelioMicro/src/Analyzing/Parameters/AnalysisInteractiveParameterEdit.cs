@@ -5,11 +5,8 @@
  */
 using System.Windows;
 
-using Zenlelio.IO.Xml;
 using Zenlelio.Micro.Reflection;
-using CyriTix.Brush;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Regions.Selection;
 using Zenlelio.Micro.Analyzing.Apl;
 using CyriTix;
 using Zenlelio.Micro.Analyzing;

@@ -12,10 +12,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-using Zenlelio.IO.Xml;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Regions.Selection;
 using Zenlelio.Micro.Analyzing.Apl;
 using CyriTix;
 

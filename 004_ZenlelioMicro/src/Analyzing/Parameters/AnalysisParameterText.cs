@@ -8,7 +8,6 @@ using System.Linq;
 
 namespace Zenlelio.Micro.Analyzing.Parameters
 {
-  using Zenlelio.Micro.Analyzing.Utilities;
   using Zenlelio.Micro.Reflection;
 
   /// <summary>

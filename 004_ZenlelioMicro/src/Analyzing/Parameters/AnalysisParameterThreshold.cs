@@ -12,7 +12,6 @@ using System.Linq;
 
 namespace Zenlelio.Micro.Analyzing.Parameters
 {
-  using Zenlelio.Micro.Analyzing.Utilities;
   using CyriTix;
   using Zenlelio.Micro.Reflection;
 

@@ -10,15 +10,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using Zenlelio.Micro.Analyzing.Apl;
-using Zenlelio.Micro.Analyzing.Depot;
-using Zenlelio.Micro.Analyzing.Imaging;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Utilities;
-using Zenlelio.Micro.Analyzing.Validation;
 using CyriTix;
-using Zenlelio.Micro.Interop;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Regions;
 using Zenlelio.Micro.Utilities;
 using RectangleF = System.Drawing.RectangleF;
 

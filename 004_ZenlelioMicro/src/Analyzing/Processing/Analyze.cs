@@ -10,9 +10,7 @@ using System.Windows;
 using System.Xml;
 using System;
 using CyriTix;
-using Zenlelio.Micro.Configuration;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.IO;
 
 
 namespace Zenlelio.Micro.Analyzing.Processing

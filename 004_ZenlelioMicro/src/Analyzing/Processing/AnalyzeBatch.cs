@@ -13,10 +13,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
     using System.Windows;
     using System.Threading;
     using Zenlelio.Micro.Analyzing.Regions;
-    using Zenlelio.Micro.Analyzing.Widgets;
     using Zenlelio.Micro.Document;
     using CyriTix;
-    using Zenlelio.Micro.IO;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;

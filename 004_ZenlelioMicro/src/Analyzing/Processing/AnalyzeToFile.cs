@@ -12,7 +12,6 @@ namespace Zenlelio.Micro.Analyzing.Processing
     using Zenlelio.Micro.Analyzing.Regions;
     using Zenlelio.Micro.Document;
     using CyriTix;
-    using Zenlelio.Micro.IO;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Reflection;
 

@@ -19,16 +19,13 @@ namespace Zenlelio.Micro.Analyzing.Processing
     using System.Windows.Media;
 
     using Zenlelio.Micro.Analyzing.Apl;
-    using Zenlelio.Micro.Analyzing.Export;
     using Zenlelio.Micro.Analyzing.Measurement;
-    using Zenlelio.Micro.Analyzing.Output;
     using Zenlelio.Micro.Analyzing.Regions;
     using Zenlelio.Micro.Data;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Graphics;
     using CyriTix;
     using CyriTix.View;
-    using Zenlelio.Micro.IO;
     using Zenlelio.Micro.Metadata;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Processing.BatchProcessing;

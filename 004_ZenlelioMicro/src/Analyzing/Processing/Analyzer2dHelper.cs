@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using Zenlelio.Micro.Analyzing.Regions;
 using CyriTix;
-using CyriTix.Utility.Primitives;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Analyzing.Measurement;
 using CyriTix.View;

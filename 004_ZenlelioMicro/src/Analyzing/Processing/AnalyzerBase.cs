@@ -8,7 +8,6 @@
  */
 namespace Zenlelio.Micro.Analyzing.Processing
 {
-  using Zenlelio.Micro.AnalyzingTool;
   using CyriTix;
   using CyriTix.View;
   using Zenlelio.Micro.Metadata;

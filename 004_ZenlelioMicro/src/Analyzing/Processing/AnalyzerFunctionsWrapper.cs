@@ -15,10 +15,7 @@ using System.Windows.Media.Effects;
 using System.Windows.Media;
 using System.ServiceModel;
 using Zenlelio.Micro;
-using Zenlelio.Micro.Disposing;
-using Zenlelio.Micro.Analyzing.IO;
 using CyriTix;
-using Zenlelio.Micro.Configuration;
 using Zenlelio.Micro.Data;
 
 namespace Zenlelio.Micro.Analyzing.Processing

@@ -6,7 +6,6 @@
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Measurement;
-using Zenlelio.Micro.Analyzing.Resources;
 using Zenlelio.Micro.Document;
 using CyriTix;
 using Zenlelio.Micro.Data;

@@ -13,7 +13,6 @@ using System.Text;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Measurement;
-using Zenlelio.Micro.Analyzing.Resources;
 using Zenlelio.Micro.Document;
 using CyriTix;
 

@@ -23,18 +23,12 @@ namespace Zenlelio.Micro.Analyzing.Processing
     using Zenlelio.Micro;
     using CyriTix;
     using CyriTix.Primitives;
-    using Zenlelio.Micro.EventList;
-    using Zenlelio.Micro.Measuring;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Document;
     using Zenlelio.Micro.Metadata;
-    using Zenlelio.Micro.Conversion;
     using CyriTix.View;
-    using CyriTix.Views;
     using Zenlelio.Micro.Analyzing.Regions;
-    using Zenlelio.Micro.Analyzing.Tasks;
-    using Zenlelio.Micro.Analyzing.Results;
 
     #endregion
 

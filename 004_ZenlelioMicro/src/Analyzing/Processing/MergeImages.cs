@@ -7,8 +7,6 @@
 using System.Windows.Media;
 
 using CyriTix;
-using CyriTix.Auxiliary;
-using Zenlelio.Micro.ImageSegmentation;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Analyzing;

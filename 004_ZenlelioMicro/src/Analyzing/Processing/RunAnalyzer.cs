@@ -7,18 +7,12 @@
  */
 using System;
 
-using Zenlelio.Micro.Auxiliaries;
-using Zenlelio.Micro.Base.Events;
-using Zenlelio.Micro.Base.Interfaces;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.Applications;
-using Zenlelio.Micro.Processing.CommonFunctions;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.TwoD.NetworkInterface;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Analyzing.Regions;
 

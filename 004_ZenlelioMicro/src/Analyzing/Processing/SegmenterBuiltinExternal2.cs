@@ -12,12 +12,9 @@ using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Parameters;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Wrappers;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Measurement;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Tools;
 
 namespace Zenlelio.Micro.Analyzing.Processing
 {

@@ -7,14 +7,9 @@ using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Parameters;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Wrappers;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Measurement;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Tools;
-using CyriTix.Processing.ExtensionMethods;
-using Zenlelio.Micro.Analyzing.Primitives;
 
 namespace Zenlelio.Micro.Analyzing.Processing
 {

@@ -12,7 +12,6 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Analyzing.Regions;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Analyzing.Results;
 using System.Windows;
 using System.Windows.Media;
 using Zenlelio.Micro.Analyzing.Parameters;

@@ -22,17 +22,12 @@ using System.Windows.Media;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Analyzing.Processing;
-using Zenlelio.Micro.Analyzing.Procedures;
 using Zenlelio.Micro.Analyzing.Parameters;
-using Zenlelio.Micro.Analyzing.Classification;
 using Zenlelio.Micro.Analyzing.Expression;
-using Zenlelio.Micro.Aux;
 using Zenlelio.Micro.Document;
 using CyriTix;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.Licensing.Constant;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Xml;
 
 namespace Zenlelio.Micro.Analyzing.Regions
 {

@@ -8,7 +8,6 @@
  */
 using Zenlelio.Micro.Graphics;
 using System;
-using Zenlelio.Micro.IO;
 
 namespace Zenlelio.Micro.Analyzing.Regions {
     #region ImageAnalysisSettingChangedEventArgs Class

@@ -12,11 +12,9 @@ using System; // datatypes
 using System.Linq;
 
 using System.Windows.Media;
-using Zenlelio.Micro.IO;
 using CyriTix;
 using CyriTix.Primitives;
 
-using Zenlelio.Micro.Analyzing.IO;
 
 namespace Zenlelio.Micro.Analyzing.Regions
 {

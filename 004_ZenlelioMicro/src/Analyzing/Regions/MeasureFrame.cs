@@ -15,8 +15,6 @@ using Zenlelio.Micro;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.Transforms;
-using Zenlelio.Micro.Processing.Filters;
 using System.ComponentModel;
 using Zenlelio.Micro.Analyzing;
 

@@ -14,9 +14,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows;
-using Zenlelio.Micro.Device;
-using Zenlelio.Micro.Geometry;
-using Zenlelio.Micro.Resource;
 
 namespace Zenlelio.Micro.Analyzing.Regions
 {

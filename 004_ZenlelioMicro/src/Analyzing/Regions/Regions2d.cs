@@ -21,7 +21,6 @@ namespace Zenlelio.Micro.Analyzing.Regions
     using Zenlelio.Micro.Analyzing.Measurement;
     using CyriTix;
     using CyriTix.Primitives;
-    using Zenlelio.Micro.Geometric.Basic;
 
     /// <summary>
     ///     Represents a collection of regions.

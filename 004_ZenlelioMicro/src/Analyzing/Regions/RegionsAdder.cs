@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyriTix;
-using Zenlelio.Micro.Plugin;
 
 namespace Zenlelio.Micro.Analyzing.Regions {
   internal class RegionsAdder {

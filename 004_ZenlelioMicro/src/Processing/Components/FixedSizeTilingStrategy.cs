@@ -12,7 +12,6 @@ using System.Linq;
 using System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Logging;
 
 namespace Zenlelio.Micro.Processing.Components {
   /// <summary> a constant tiling strategy </summary>

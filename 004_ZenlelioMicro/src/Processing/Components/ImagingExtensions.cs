@@ -18,7 +18,6 @@ namespace Zenlelio.Micro.Processing.Components
     using System.Windows;
     using System.Xml.Serialization;
 
-    using Zenlelio.Micro.CodeGeneration;
     using CyriTix;
     using CyriTix.Primitives;
     using CyriTix.View;

@@ -11,7 +11,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Processing.Diagnostics;
 
 namespace Zenlelio.Micro.Processing.Components
 {

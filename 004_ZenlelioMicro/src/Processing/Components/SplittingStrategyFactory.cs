@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.Micro.Reflection;
 using CyriTix;
-using Zenlelio.Micro.Processing.Diagnostics;
 
 namespace Zenlelio.Micro.Processing.Components
 {

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 
 using System.Windows;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.Diagnostics.Tracing;
 
 using CyriTix;
 using CyriTix.Primitives;

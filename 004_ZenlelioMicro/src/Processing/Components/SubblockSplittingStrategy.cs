@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Processing.Diagnostics;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Components

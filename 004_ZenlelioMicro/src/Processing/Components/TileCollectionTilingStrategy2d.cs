@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Zenlelio.Micro.Diagnostics.Tracing;
 using CyriTix;
 using CyriTix.Primitives;
 

@@ -6,7 +6,6 @@
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Components;
-using Zenlelio.Micro.Processing.Diagnostics;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 

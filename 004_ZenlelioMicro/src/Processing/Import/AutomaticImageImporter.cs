@@ -18,13 +18,10 @@ using System.Text.RegularExpressions;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
-using Zenlelio.IO.Managed;
-using Zenlelio.IO.Managed.Codecs;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix;
 using CyriTix.Codecs;
-using Zenlelio.Micro.Logging.Database;
 using Zenlelio.Micro.Processing.Ipp;
 
 namespace Zenlelio.Micro.Processing.Import

@@ -13,13 +13,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Zenlelio.IO.Managed;
-using Zenlelio.IO.Managed.Codecs;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix;
 using CyriTix.Codecs;
-using Zenlelio.Micro.Logging.Database;
 
 namespace Zenlelio.Micro.Processing.Import
 {

@@ -3,7 +3,6 @@
  */
 using System.IO;
 using System.Windows;
-using Zenlelio.Micro.IO;
 
 namespace Zenlelio.Micro.Processing.Import
 {

@@ -1,7 +1,6 @@
 /*
  * Hands out the ImageImporterSettings that an import works from.
  */
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Import

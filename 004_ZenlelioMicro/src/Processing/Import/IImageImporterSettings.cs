@@ -4,7 +4,6 @@
  * restored.
  */
 using System.Collections.Generic;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Import

@@ -10,7 +10,6 @@ using System;
 using System.ComponentModel;
 using CyriTix;
 using CyriTix.Codecs;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

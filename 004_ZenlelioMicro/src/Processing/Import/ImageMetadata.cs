@@ -12,7 +12,6 @@ namespace Zenlelio.Micro.Processing.Import
 
     using CyriTix;
     using Zenlelio.Micro.Metadata;
-    using Zenlelio.Micro.Processing.Properties;
 
     internal class ImageMetadata : Dictionary<ZviTagIds, object>
     {

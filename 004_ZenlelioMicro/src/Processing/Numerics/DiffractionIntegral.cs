@@ -10,7 +10,6 @@
  */
 using System;
 
-using Zenlelio.Micro.Processing.Conversion;
 
 
 

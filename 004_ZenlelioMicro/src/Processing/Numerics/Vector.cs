@@ -994,4 +994,32 @@ namespace Zenlelio.Micro.Processing.Numerics
 
 		#endregion
 	}
+
+	/// <summary>
+	/// The Matrix operations that give vectors.
+	/// </summary>
+	public static class MatrixVectorExtensions
+	{
+		/// <summary>
+		/// The first column (<paramref name="column"/> true) or the first row of the matrix.
+		/// </summary>
+		public static Vector GetVector(this Matrix matrix, bool column)
+		{
+			int length = column ? matrix.Height : matrix.Width;
+			var result = new Vector(length);
+			for (int i = 0; i < length; i++)
+			{
+				result[i] = column ? matrix[i, 0] : matrix[0, i];
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Solves matrix · x = b for x; the matrix must be square and regular.
+		/// </summary>
+		public static Vector Solve(this Matrix matrix, Vector b)
+		{
+			return new Vector(matrix.SolveLinear(b));
+		}
+	}
 }

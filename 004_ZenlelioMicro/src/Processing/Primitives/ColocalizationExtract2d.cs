@@ -8,7 +8,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using CyriTix;
-using CyriTix.Calibration;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.ScatterPlot;
 

@@ -16,7 +16,6 @@ using Zenlelio.Micro.Document;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Settings;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

@@ -12,8 +12,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.RegionOfInterest;
-using CyriTix.RegionOfInterest.DrawingShapes;
 using Zenlelio.Micro.Processing;
 
 namespace Zenlelio.Micro.Processing.Primitives

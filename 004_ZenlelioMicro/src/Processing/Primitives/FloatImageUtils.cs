@@ -7,7 +7,6 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Drawing;
 using System.Text;
 using System.Globalization;
 using System.Linq;

@@ -4,7 +4,6 @@
  */
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.ImageProcessing;
 
 using System.ServiceModel;
 

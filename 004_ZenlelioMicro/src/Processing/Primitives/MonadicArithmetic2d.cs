@@ -7,8 +7,6 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Numerics;
-using Zenlelio.Micro.Processing.Arithmetic;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

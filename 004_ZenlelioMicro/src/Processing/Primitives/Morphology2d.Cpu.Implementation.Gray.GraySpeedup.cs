@@ -1,6 +1,4 @@
 using Microsoft.Win32.SafeHandles;
-using Zenlelio.Micro.Interop.Native;
-using Zenlelio.Micro.Tools;
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;

@@ -12,7 +12,6 @@
 namespace Zenlelio.Micro.Processing.Primitives {
     using System;
     using System.Collections.Generic;
-    using Zenlelio.Micro.IPlus.Interfaces;
     using Zenlelio.Micro.Processing.Ipp;
 
     /// <summary>

@@ -11,13 +11,9 @@
 
 using System;
 using System.Drawing;
-using Zenlelio.Micro.BaseUtilities;
-using Zenlelio.Micro.BaseUtilities.Logging;
 using CyriTix;
-using CyriTix.Interop;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Util;
 
 #endregion
 

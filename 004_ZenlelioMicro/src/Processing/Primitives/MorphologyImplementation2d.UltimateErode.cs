@@ -13,7 +13,6 @@
 
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Zenlelio.Micro.Processing.Replacements;
 
 #endregion
 

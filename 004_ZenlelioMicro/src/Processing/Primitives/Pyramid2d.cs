@@ -11,7 +11,6 @@ using System;
 using Windows = System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Interop;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Processing.Numerics;
 
@@ -167,7 +166,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             return padBorder;
         }
 
-        public Windows.Int32Rect GetTilingReference(Windows.Int32Rect inputBoundingRectangle, Windows.Int32Rect outputBoundingRectangle)
+        public System.Windows.Int32Rect GetTilingReference(System.Windows.Int32Rect inputBoundingRectangle, System.Windows.Int32Rect outputBoundingRectangle)
         {
             // Width is doubled first when X is tiled, then both sizes are halved Level times and
             // clamped to 1; a 256×256 output with X tiled at level 2 gives 512>>2 = 128 wide and
@@ -176,7 +175,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Int32 outputWidth = Math.Max(1, width >> Level);
             Int32 outputHeight = Math.Max(1, outputBoundingRectangle.Height >> Level);
 
-            Windows.Int32Rect outputReference = new Windows.Int32Rect(0, 0, outputWidth, outputHeight);
+            System.Windows.Int32Rect outputReference = new System.Windows.Int32Rect(0, 0, outputWidth, outputHeight);
 
             if (DecimationFilter != DecimationFilter.Downsampling)
             {                

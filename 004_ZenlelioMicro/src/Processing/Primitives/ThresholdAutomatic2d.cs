@@ -7,8 +7,6 @@
 using System.Diagnostics.CodeAnalysis;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.RegionOfInterest;
-using CyriTix.RegionOfInterest.DrawingShapes;
 
 namespace Zenlelio.Micro.Processing.Primitives
 { 

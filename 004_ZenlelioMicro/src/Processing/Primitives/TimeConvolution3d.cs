@@ -10,7 +10,6 @@ using System.Linq;
 
 using CyriTix;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Common.SIMD;
 using CyriTix.Primitives;
 
 namespace Zenlelio.Micro.Processing.Primitives

@@ -9,7 +9,6 @@ using System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Metadata;
-using CyriTix.Primitives.Ipp;
 
 
 namespace Zenlelio.Micro.Processing.Primitives

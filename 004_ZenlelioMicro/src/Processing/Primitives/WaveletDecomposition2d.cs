@@ -13,7 +13,6 @@ using System.ComponentModel;
 using Windows = System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Interop;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
@@ -152,7 +151,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             return padBorder;
         }
 
-        public Windows.Int32Rect GetTilingReference(Windows.Int32Rect inputBoundingRectangle, Windows.Int32Rect outputBoundingRectangle)
+        public System.Windows.Int32Rect GetTilingReference(System.Windows.Int32Rect inputBoundingRectangle, System.Windows.Int32Rect outputBoundingRectangle)
         {
             // With no tiling dimension the rectangle is returned unchanged and the lookup tables
             // keep whatever they held before.
@@ -181,7 +180,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             // The reference is taken before AdjustSizes, so it reports the unadjusted tile size
             // while the lookup tables are built for the adjusted one.
-            Windows.Int32Rect outputReference = new Windows.Int32Rect(0, 0, outputWidth, outputHeight);
+            System.Windows.Int32Rect outputReference = new System.Windows.Int32Rect(0, 0, outputWidth, outputHeight);
             AdjustSizes(ref outputWidth, ref outputHeight);
 
             // Both tables share the larger adjusted size as their maximum.

@@ -13,7 +13,6 @@ using System.ComponentModel;
 using Windows = System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Interop;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Processing.Numerics;
 using Precision = System.Double;

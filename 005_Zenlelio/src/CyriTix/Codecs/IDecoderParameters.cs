@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using Zenlelio.Micro.Diagnostics;
+using Zenlelio.Micro;
 
 namespace CyriTix.Codecs
 {

@@ -4,6 +4,7 @@ using System.Security.AccessControl;
 using System.Threading;
 using System.Windows.Media.Imaging;
 using Zenlelio.Micro.Diagnostics;
+using Zenlelio.Micro;
 
 namespace CyriTix.Codecs
 {

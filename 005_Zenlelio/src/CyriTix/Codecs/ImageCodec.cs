@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Zenlelio.Micro.Win32;
+using Zenlelio.Micro;
 
 namespace CyriTix.Codecs
 {

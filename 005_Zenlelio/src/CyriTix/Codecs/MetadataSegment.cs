@@ -4,7 +4,7 @@ using Zenlelio.Micro.Utilities;
 
 namespace CyriTix.Codecs
 {
-	public class MetadataSegment : ObbevikRawSegment
+	public class MetadataSegment : ZisRawSegment
 	{
 		/// <summary>
 		/// The header block always takes 256 bytes; only the first eight hold data, two

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using Zenlelio.Micro.Diagnostics;
-using CyriTix.Compression;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
 

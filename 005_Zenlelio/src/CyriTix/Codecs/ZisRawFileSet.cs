@@ -13,6 +13,7 @@ using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
 using SystemIO = System.IO;
+using Zenlelio.Micro;
 
 #endregion Imports
 

@@ -10,8 +10,6 @@ namespace CyriTix.Codecs
 
     using Microsoft.Win32.SafeHandles;
 
-    using Zenlelio.Micro.CommonTools;
-    using Zenlelio.Micro.BioApplications.Basics;
     using Zenlelio.Micro.Diagnostics;
 
     #endregion

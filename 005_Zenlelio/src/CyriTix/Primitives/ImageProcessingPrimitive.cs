@@ -3,6 +3,7 @@ using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix.Processing;
 using Zenlelio.Micro.Processing;
+using Zenlelio.Micro;
 
 namespace CyriTix.Primitives
 {

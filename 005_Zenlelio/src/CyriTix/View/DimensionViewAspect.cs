@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro;
 
 
 namespace CyriTix.View

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro;
 
 namespace CyriTix.View
 {

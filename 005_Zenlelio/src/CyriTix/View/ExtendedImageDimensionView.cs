@@ -1,4 +1,6 @@
 using System;
+using Zenlelio.Micro;
+using Zenlelio.Micro.Core;
 
 namespace CyriTix.View
 {

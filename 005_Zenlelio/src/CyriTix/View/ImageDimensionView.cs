@@ -6,6 +6,7 @@ using System.Text;
 using Zenlelio.Micro.Common;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro;
 
 namespace CyriTix.View
 {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
+using Zenlelio.Micro;
+using Zenlelio.Micro.Core;
 
 namespace CyriTix.View
 {

@@ -1,3 +1,5 @@
+using Zenlelio.Micro;
+
 namespace CyriTix.View
 {
     using System;

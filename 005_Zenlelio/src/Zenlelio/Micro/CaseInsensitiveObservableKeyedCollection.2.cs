@@ -1,3 +1,5 @@
+using Zenlelio.Micro.Core;
+
 namespace Zenlelio.Micro
 {
 	public abstract class CaseInsensitiveObservableKeyedCollection<TKey, TItem> : ObservableKeyedCollection<TKey, TItem>

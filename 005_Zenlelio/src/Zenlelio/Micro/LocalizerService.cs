@@ -18,6 +18,7 @@ using Designer.Presentation;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Document;
 using System.Windows.Data;
+using System.ComponentModel;
 
 namespace Zenlelio.Micro
 {

@@ -1,3 +1,5 @@
+using System.Windows.Interop;
+
 namespace Zenlelio.Micro
 {
     using System.ComponentModel;

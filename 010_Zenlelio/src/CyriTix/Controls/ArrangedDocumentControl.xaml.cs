@@ -9,6 +9,7 @@
  * "PixelPositionInfo" notification from the document then drives ShowPixelPositionData. Listening
  * is switched off while the control is hidden and switched on again when it becomes visible.
  */
+using Zenlelio.Micro;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

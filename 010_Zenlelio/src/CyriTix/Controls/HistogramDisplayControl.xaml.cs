@@ -9,6 +9,7 @@
  */
 namespace CyriTix.Controls
 {
+    using Zenlelio.Micro.Graphics;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;

@@ -7,6 +7,7 @@
  * points at the sides and stacked slice lines above and below. Mouse hit tests over those areas
  * step T or Z, and the model subscriptions are held only while the control is visible.
  */
+using static Zenlelio.Micro.Controls.Util.Adorners;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

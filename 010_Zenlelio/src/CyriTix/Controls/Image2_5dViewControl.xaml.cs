@@ -7,6 +7,7 @@
  * captures zeroes the element's margin, re-runs layout and restores the 5,0,0,5 margin afterwards,
  * while loading, visibility changes and viewer swaps activate or deactivate the view model.
  */
+using Zenlelio.Micro;
 using System;
 using System.ComponentModel;
 using System.IO;

@@ -10,6 +10,7 @@
  */
 namespace CyriTix.Controls
 {
+    using Zenlelio.Micro;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;

@@ -7,6 +7,7 @@
  * to AddSelectionToDimensionSubsets. The viewer's OperationMode decides how every mouse handler
  * behaves, and a middle-button drag switches to Pan only until that button is released.
  */
+using Zenlelio.Micro;
 using System;
 using System.Collections.Generic;
 using Zenlelio.Micro.Application;

@@ -8,6 +8,7 @@
  */
 namespace CyriTix.Controls
 {
+    using Zenlelio.Micro;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;

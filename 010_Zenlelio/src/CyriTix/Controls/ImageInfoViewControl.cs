@@ -13,6 +13,7 @@
  */
 #region UsingDirectives
 
+using Zenlelio.Micro;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -10,6 +10,7 @@
  * maxX/Y/ZScaled pane sizes, so UpdateMaxScaledParameters must run after any zoom or bounds change
  * before positions are clamped.
  */
+using Zenlelio.Micro;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -11,6 +11,7 @@
  */
 namespace CyriTix.Controls
 {
+	using Zenlelio.Micro;
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;

@@ -8,6 +8,7 @@
  * on every refill, focusing a layer makes its document the active one, and dropped documents or
  * files are handed to the viewer's AddDocument.
  */
+using Zenlelio.Micro;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

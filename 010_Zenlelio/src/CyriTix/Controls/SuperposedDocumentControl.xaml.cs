@@ -9,6 +9,7 @@
  */
 #region References
 
+using Zenlelio.Micro;
 using System;
 using System.Collections.Generic;
 using System.Windows;

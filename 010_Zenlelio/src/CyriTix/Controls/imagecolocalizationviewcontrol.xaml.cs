@@ -7,6 +7,7 @@
  */
 namespace CyriTix.Controls
 {
+  using Zenlelio.Micro;
   using System.Windows;
 
   using Zenlelio.Micro.Application;

@@ -7,6 +7,7 @@
  * the view model's zoom, and the arrow keys scroll by the view model's Viewport. Mouse moves turn
  * the pointer position into image pixels for the pixel info object and the status bar.
  */
+using Zenlelio.Micro;
 using System;
 using System.Windows;
 using System.Windows.Controls;

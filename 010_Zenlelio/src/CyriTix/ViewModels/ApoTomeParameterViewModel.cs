@@ -8,6 +8,7 @@
  */
 namespace CyriTix.ViewModels
 {
+    using Zenlelio.Micro;
     public class ApoTomeParameterViewModel : BindableObject
     {
         private MetadataListItemCollection viewModeListItems;

@@ -7,6 +7,7 @@
  * document raises DataChanged. Every lookup yields nothing until Viewer is set, and
  * DecoderValuesChanged fires whenever the viewer's CurrentImageAccessor changes.
  */
+using Zenlelio.Micro;
 using System;
 using System.ComponentModel;
 

@@ -4,6 +4,8 @@
  */
 namespace CyriTix.ViewModels
 {
+    using Zenlelio.Micro;
+    using Zenlelio.Micro.Graphics;
     using Graphics;
 
     public class GraphicLayer3D

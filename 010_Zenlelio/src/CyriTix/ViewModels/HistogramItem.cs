@@ -6,6 +6,7 @@
  * SetBrush, so a fully transparent solid brush is always replaced by the theme brush named
  * Chart_ScaleStroke1.
  */
+using Zenlelio.Micro;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
 

@@ -10,6 +10,7 @@
  * measured minimum and maximum intensities, and thumbnail refreshes are batched through a
  * dispatcher timer.
  */
+using Zenlelio.Micro;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

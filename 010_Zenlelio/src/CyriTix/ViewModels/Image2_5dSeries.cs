@@ -7,6 +7,7 @@
  * WriteElement. The IXPersistable members route loading and saving through Render3dExtensions with
  * the storage element of the given IXStorage.
  */
+using Zenlelio.Micro;
 using System;
 using System.Collections.Concurrent;
 using System.Dynamic;

@@ -7,6 +7,7 @@
  * flag. New, Save, SaveAs and Export store a Clone of the selected series. Each command checks its
  * Can* property and returns without doing anything when that property is false.
  */
+using Zenlelio.Micro;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -7,6 +7,7 @@
  * copied. Bounds is clipped to ImageBounds, and setting ImageBounds clips the current Bounds
  * again.
  */
+using Zenlelio.Micro;
 using System;
 using System.Runtime.Serialization;
 using System.Text;

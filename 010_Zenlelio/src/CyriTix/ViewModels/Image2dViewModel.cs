@@ -8,6 +8,7 @@
  * Most overlay commands set OperationMode and forward to Overlay.Command. Burn-in runs
  * asynchronously and publishes its output when it completes.
  */
+using Zenlelio.Micro;
 using System;
 using System.Windows;
 using System.Windows.Media;

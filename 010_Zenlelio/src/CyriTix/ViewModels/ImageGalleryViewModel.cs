@@ -1,3 +1,4 @@
+using Zenlelio.Micro;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

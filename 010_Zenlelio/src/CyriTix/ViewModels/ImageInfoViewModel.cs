@@ -13,6 +13,7 @@
  */
 namespace CyriTix.ViewModels
 {
+  using Zenlelio.Micro;
   using System;
   using System.Collections.Generic;
   using System.Collections.ObjectModel;

@@ -11,6 +11,7 @@
  */
 namespace CyriTix.ViewModels
 {
+    using Zenlelio.Micro;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

@@ -7,6 +7,7 @@
  * run out, play wraps, reverses or stops depending on the mode and AutoLoop. Dimensions must be
  * set before any play or move method is called.
  */
+using Zenlelio.Micro;
 using System;
 using System.Windows.Threading;
 using CyriTix.View;

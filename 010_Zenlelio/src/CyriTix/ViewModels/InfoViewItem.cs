@@ -5,6 +5,7 @@
  * raises change notification and, when an application context exists, is stored under the entry's
  * id.
  */
+using Zenlelio.Micro;
 using System.Collections.Generic;
 
 namespace CyriTix.ViewModels

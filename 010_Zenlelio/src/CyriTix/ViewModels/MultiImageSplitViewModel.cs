@@ -10,6 +10,10 @@
  */
 namespace CyriTix.ViewModels
 {
+  using Zenlelio.Micro;
+  using Zenlelio.Micro.Diagnostics;
+  using Zenlelio.Micro.Graphics;
+  using Zenlelio.Micro.Processing.Numerics;
   using Application;
   using Graphics;
   using Metadata;

@@ -8,6 +8,7 @@
  * OnDeactivated. Turning IsSynchronized off stops listening to the active viewer, so the other
  * viewers are left alone.
  */
+using Zenlelio.Micro;
 using System;
 using System.ComponentModel;
 using System.Reflection;

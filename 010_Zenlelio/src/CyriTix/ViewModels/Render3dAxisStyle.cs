@@ -5,6 +5,7 @@
  * the supported features re-raises that property whenever its effective value changes. The style
  * saves as three boolean attributes and reads them back from the same attributes.
  */
+using Zenlelio.Micro;
 using System;
 using System.Xml;
 using System.Xml.Serialization;

@@ -7,6 +7,7 @@
  * precedence. WriteXml nests Transparency and IsoSurface elements under the channel's attributes,
  * and ReadXml with its two helpers walks that same shape back.
  */
+using Zenlelio.Micro;
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;

@@ -7,6 +7,8 @@
  * ChannelSetting3D elements to existing items by position and name and can append new ones;
  * writing emits each item's element in collection order.
  */
+using Zenlelio.Micro;
+using Zenlelio.Micro.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

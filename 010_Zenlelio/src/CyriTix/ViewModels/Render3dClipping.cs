@@ -9,6 +9,7 @@
  * and the fill is derived from the border. RenderMode, set from inside the assembly, reapplies the
  * transparency rule through OnRenderModeChanged.
  */
+using Zenlelio.Micro;
 using System;
 using System.Windows.Media;
 using System.Xml;

@@ -9,6 +9,7 @@
  */
 namespace CyriTix.ViewModels
 {
+    using Zenlelio.Micro;
     using System;
     using System.Collections.ObjectModel;
     using System.ComponentModel;

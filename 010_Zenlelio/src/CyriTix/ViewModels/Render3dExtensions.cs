@@ -8,6 +8,7 @@
  * LeaveElement always finish past that element's end tag, so serializers can call them as their
  * last step.
  */
+using Zenlelio.Micro;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -5,6 +5,7 @@
  * ReadXml applies attributes through these setters, so XML input gets the same clamping and
  * checks. WriteXml emits the current values as attributes in the form ReadXml parses.
  */
+using Zenlelio.Micro;
 using System;
 using System.Xml;
 using System.Xml.Schema;

@@ -9,6 +9,8 @@
  */
 namespace CyriTix.ViewModels
 {
+    using Zenlelio.Micro;
+    using Zenlelio.Micro.Reflection;
     using System;
     using System.Collections.ObjectModel;
     using System.Data;

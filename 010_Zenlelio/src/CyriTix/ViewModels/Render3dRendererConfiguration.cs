@@ -6,6 +6,7 @@
  * value other than 100 switches auto off. WriteXml omits the memory while auto is on, and ReadXml
  * switches auto off before it reads, so after ReadXml returns, auto memory is always off.
  */
+using Zenlelio.Micro;
 using System;
 using System.Xml;
 using System.Xml.Serialization;

@@ -7,6 +7,7 @@
  */
 namespace CyriTix.ViewModels
 {
+    using Zenlelio.Micro;
     using System;
     using System.Collections.Generic;
     using System.Linq;

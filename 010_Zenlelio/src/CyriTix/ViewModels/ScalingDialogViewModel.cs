@@ -7,6 +7,7 @@
  * DistanceUnitItem. Two static switch helpers translate between the unit enum and its short
  * strings in both directions.
  */
+using Zenlelio.Micro;
 using System;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Metadata;

@@ -9,6 +9,7 @@
  * Initialize must run first because it creates the working scaling and resets Use; Closing removes
  * the wizard's lines, and SaveScaling writes the result and raises Close.
  */
+using Zenlelio.Micro;
 using System;
 using System.ComponentModel;
 using System.Globalization;

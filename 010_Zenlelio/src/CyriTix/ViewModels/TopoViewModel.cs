@@ -11,6 +11,7 @@
 namespace CyriTix.ViewModels
 {
     #region Using Directives
+    using Zenlelio.Micro;
     using Zenlelio.Micro.Graphics.Models3D;
     using CyriTix.AccessModel;
     using CyriTix.Controls;

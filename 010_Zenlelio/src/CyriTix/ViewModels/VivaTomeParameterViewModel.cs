@@ -8,6 +8,7 @@
  */
 namespace CyriTix.ViewModels
 {
+    using Zenlelio.Micro;
     using Utilities;
 
     public class VivaTomeParameterViewModel : BindableObject

@@ -7,6 +7,7 @@
  * localized message boxes on the failures they detect, and reopen the document after a rename or
  * import.
  */
+using Zenlelio.Micro;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;

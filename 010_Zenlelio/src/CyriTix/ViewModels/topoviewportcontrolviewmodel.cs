@@ -2,6 +2,7 @@
  * Holds the measurement tool chosen for the 3D surface view and raises a change notification
  * through BindableObject only when a different tool object is assigned.
  */
+using Zenlelio.Micro;
 using System;
 
 using CyriTix.Controls;

@@ -5,6 +5,7 @@
  * its field and raises no change notification. A view bound to these properties is therefore not
  * told about changes made through them.
  */
+using Zenlelio.Micro;
 using System.Windows;
 
 namespace CyriTix.ViewModels

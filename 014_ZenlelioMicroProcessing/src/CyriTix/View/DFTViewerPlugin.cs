@@ -11,11 +11,9 @@
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix.Primitives;
-using Zenlelio.Micro.IPAccess.Primitives;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Properties;
 using Zenlelio.Micro.Reflection;
 
 namespace CyriTix.View

@@ -25,14 +25,12 @@ using System.Windows.Resources;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Document;
 using CyriTix;
-using CyriTix.Module.Plugins;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 
-using CyriTix.Module;
 
 namespace CyriTix.View
 {

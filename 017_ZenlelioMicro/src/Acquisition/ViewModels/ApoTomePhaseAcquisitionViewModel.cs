@@ -7,6 +7,7 @@
  * default. AdaptExperimentBlocksPhaseSetupActivation switches the phase setup of every acquisition
  * block on or off, depending on whether a generic camera is set.
  */
+using Zenlelio.Micro.Processing;
 using System;
 using System.ComponentModel;
 using Zenlelio.Micro.Acquisition;

@@ -10,6 +10,7 @@
  * owner, loads the initialization settings before it derives the sample-carrier mode flags, and
  * then subscribes to application, options, licensor, experiment document and device events.
  */
+using Zenlelio.Micro.Document;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

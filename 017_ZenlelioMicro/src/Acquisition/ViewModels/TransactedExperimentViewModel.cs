@@ -9,6 +9,7 @@
  * experiment, initializes the hardware if the microscope is already ready, builds the summary, and
  * creates the hardware context last.
  */
+using Zenlelio.Micro.Processing;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

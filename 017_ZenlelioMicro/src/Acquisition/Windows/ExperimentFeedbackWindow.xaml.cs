@@ -7,6 +7,7 @@
  * that last had focus. Each script is compiled with IronPython only to check syntax, and Accept
  * saves nothing while any of them fails.
  */
+using Zenlelio.Micro.Analyzing.Controls;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

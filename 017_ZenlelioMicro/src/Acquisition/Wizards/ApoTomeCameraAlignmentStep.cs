@@ -41,12 +41,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             base.BeginStepCore(stepOptions);
             // The camera document is set only when arriving by Next; going Back keeps the one
-            // already in place. An Abort hint ends the step with an exception before any camera or
+            // already in place. A NotAccepted hint ends the step with an exception before any camera or
             // hardware setting is changed.
-            if (stepOptions.StepDirection == WizardStepDirection.Next)
+            if (stepOptions.StepDirection == WizardStepDirection.Forward)
             {
                 InitializeWizardResult result = ParentWizard.SetCameraDocument();
-                if (result.CallerHint == WizardCallerHint.Abort)
+                if (result.CallerHint == WizardCallerHint.NotAccepted)
                 {
                     throw new System.Exception("Could not set camera live document");
                 }

@@ -547,10 +547,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // hardware, the view models and the sniffer, in that order.
             base.BeginStepCore(stepOptions);
 
-            // The sniffer created below receives ParentWizard.DifferenceImageDocument. A Fail hint
+            // The sniffer created below receives ParentWizard.DifferenceImageDocument. A NotAccepted hint
             // aborts the step with an exception before any camera or hardware setting is changed.
             InitializeWizardResult initializeResult = this.ParentWizard.SetDifferenceDocument();
-            if (WizardCallerHint.Fail == initializeResult.CallerHint)
+            if (WizardCallerHint.NotAccepted == initializeResult.CallerHint)
             {
                 throw new Exception("Could not set camera difference document");
             }

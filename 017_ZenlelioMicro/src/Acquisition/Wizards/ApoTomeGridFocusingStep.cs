@@ -411,7 +411,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         protected override EndWizardStepResult OnEndingStepCore(WizardStepOptions stepOptions)
         {
-            if (stepOptions.StepDirection != WizardStepDirection.Default)
+            if (stepOptions.StepDirection != WizardStepDirection.Forward)
             {
                 return base.OnEndingStepCore(stepOptions);
             }

@@ -372,7 +372,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			base.BeginStepCore(stepOptions);
 
 			var result = ParentWizard.SetNoDocument();
-			if (result.CallerHint == WizardCallerHint.ResultOk)
+			if (result.CallerHint == WizardCallerHint.NotAccepted)
 			{
 				throw new Exception("Could not remove camera document");
 			}

@@ -102,11 +102,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             base.BeginStepCore(stepOptions);
 
             // The camera document is set only when entering the step forward; coming back to it
-            // reuses the current one. A Cancel result aborts the step with an exception.
+            // reuses the current one. A NotAccepted result aborts the step with an exception.
             if (stepOptions.StepDirection == WizardStepDirection.Forward)
             {
                 InitializeWizardResult initResult = ParentWizard.SetCameraDocument();
-                if (initResult.CallerHint == WizardCallerHint.Cancel)
+                if (initResult.CallerHint == WizardCallerHint.NotAccepted)
                     throw new Exception("Could not set camera live document");
             }
 

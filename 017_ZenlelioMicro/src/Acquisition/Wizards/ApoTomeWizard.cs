@@ -9,6 +9,7 @@
  * switches and is written back to settings on close, when the camera setting and normal
  * calibration mode are restored and the context is released.
  */
+using Zenlelio.Micro.Document;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

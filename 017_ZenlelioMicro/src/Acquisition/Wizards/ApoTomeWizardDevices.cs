@@ -7,6 +7,7 @@
  * processing device's eligible list against the acquisition device manager. Optional devices stay
  * null unless found, so callers should test the matching Is…Available property before using one.
  */
+using Zenlelio.Micro.Processing;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;

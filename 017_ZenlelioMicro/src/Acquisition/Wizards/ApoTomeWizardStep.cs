@@ -713,7 +713,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			base.BeginStepCore( stepOptions );
 
 			InitializeWizardResult result = ParentWizard.SetNoDocument();
-			if( result.CallerHint == WizardCallerHint.Error )
+			if( result.CallerHint == WizardCallerHint.NotAccepted )
 			{
 				// A general Exception aborts the step begin when removing the camera document
 				// reports an error.
@@ -755,7 +755,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			ParentWizard.UpdateFocusRoiFromImage();
 
 			// Any direction other than Next skips all hardware work and track validation.
-			if( stepOptions.StepDirection != WizardStepDirection.Next )
+			if( stepOptions.StepDirection != WizardStepDirection.Forward )
 			{
 				return base.OnEndingStepCore( stepOptions );
 			}

@@ -598,7 +598,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         protected override EndWizardStepResult OnEndingStepCore(WizardStepOptions stepOptions)
         {
-            if (stepOptions.StepDirection != WizardStepDirection.Backwards && !stepOptions.IsFinishPending)
+            if (stepOptions.StepDirection != WizardStepDirection.Backward && !stepOptions.IsFinishPending)
             {
                 this.CanMoveToPreviousStep = this.CanMoveToNextStep = false;
                 CompletionStatus wizardCoreResult = this.dualCameraWizardCore.PostStepActions(DualCameraCalibrationWizardStep.FunctionCalibrationStep);

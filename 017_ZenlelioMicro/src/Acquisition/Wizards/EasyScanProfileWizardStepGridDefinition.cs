@@ -305,7 +305,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             view.Overlay.IsMeasureEnabled = false;
             view.Overlay.IsCustomButtonBarVisible = false;
             view.Overlay.IsCustomizeButtonVisible = false;
-            view.Overlay.ScalingChangeMode = Zenlelio.Micro.ViewModels.ScalingChangeMode.KeepPixels;
+            view.Overlay.ScalingChangeMode = Zenlelio.Micro.ViewModels.ScalingChangeMode.PixelSize;
             view.Overlay.IsAutoColor = false;
             view.Overlay.NewElementColor = new SolidColorBrush(Colors.Green);
             view.Overlay.StrokeThickness = 2;

@@ -11,6 +11,7 @@
  * the crosshair ratio and camera frame, stops live, releases the hardware and disposes the device
  * view models.
  */
+using Zenlelio.Micro.Document;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

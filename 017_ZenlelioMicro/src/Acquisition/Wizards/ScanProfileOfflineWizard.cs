@@ -9,6 +9,7 @@
  * OnWizardClosing reverses the registrations, the camera frame and the hardware-usage lock, and a
  * cancelled run also drops any adapted profile that InitializeCore created.
  */
+using Zenlelio.Micro.Document;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -178,7 +179,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             : base(typeof(Acquisition.Controls.ScanProfileWizardMainControl), Localizer.Instance.GetString("ScanProfileWizard_OfflineWizardName", "Advanced Scan Profile Wizard"))
         {
             // pre set
-            StepSelectionMode = Zenlelio.Micro.Application.Wizards.WizardStepSelectionMode.FreeAccessible;
+            StepSelectionMode = Zenlelio.Micro.Application.Wizards.WizardStepSelectionMode.FreeSelection;
             StepsPresentationMode = Zenlelio.Micro.Application.Wizards.WizardStepsPresentationMode.List;
             ProgressMode = Zenlelio.Micro.Application.Wizards.WizardProgressMode.Sidebar;
 

@@ -421,7 +421,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
 
             // next move is 'next'
-            if (!newPreviewAvailable && Wizard.SlideInPreviewPosition && stepOptions.StepDirection == WizardStepDirection.First &&
+            if (!newPreviewAvailable && Wizard.SlideInPreviewPosition && stepOptions.StepDirection == WizardStepDirection.Forward &&
                         !stepOptions.IsFinishPending)
             {
                 if (Wizard.SlideInPreviewPosition)

@@ -10,6 +10,7 @@
  * initialization, restores the reflector and camera, releases the context and disconnects every
  * device.
  */
+using Zenlelio.Micro.Document;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -163,7 +163,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // The first forward attempt without an image starts a snap and returns a result built
             // with true, holding the move. After a successful snap, OnSnap calls MoveToNextStep,
             // this check is reached again with SnapDocument set, and the move goes through.
-            if (stepOptions.StepDirection == WizardStepDirection.MoveFoward && SnapDocument == null)
+            if (stepOptions.StepDirection == WizardStepDirection.Forward && SnapDocument == null)
             {
                 StartSnap();
                 return new EndWizardStepResult(true);

@@ -7,6 +7,7 @@
  * filled shape. Nothing is rebuilt afterwards, so the drawings show the rating as it was at
  * construction.
  */
+using Zenlelio.Micro.LM;
 using Zenlelio.Micro.LM.Implementation;
 using Zenlelio.Micro.LM.Processing.Implementation;
 using Zenlelio.Micro.LM.Processing.Implementation.SmartDescriptionServices;

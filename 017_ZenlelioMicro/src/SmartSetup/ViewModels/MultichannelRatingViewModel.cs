@@ -6,6 +6,7 @@
  * The proposal view models replace the whole view model when ratings change rather than updating
  * it.
  */
+using Zenlelio.Micro.LM;
 using Zenlelio.Micro.LM.Implementation;
 using Zenlelio.Micro.LM.Processing.Implementation;
 using Zenlelio.Micro.LM.Processing.Implementation.SmartDescriptionServices;

@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         {
             // Finish follows IsLastStep when the step is entered moving forward; EndStepCore does
             // the same when leaving backward.
-            bool forward = stepOptions.StepDirection == WizardStepDirection.Next;
+            bool forward = stepOptions.StepDirection == WizardStepDirection.Forward;
             if (forward)
             {
                 this.ParentWizard.IsFinishEnabled = this.IsLastStep;
@@ -58,7 +58,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
         protected override void EndStepCore(WizardStepOptions stepOptions)
         {
-            bool forward = stepOptions.StepDirection == WizardStepDirection.Next;
+            bool forward = stepOptions.StepDirection == WizardStepDirection.Forward;
             if (!forward)
             {
                 this.ParentWizard.IsFinishEnabled = this.IsLastStep;

@@ -32,13 +32,13 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
         protected override void BeginStepCore(Application.Wizards.WizardStepOptions stepOptions)
         {
-            bool forward = stepOptions.StepDirection == WizardStepDirection.Next;
+            bool forward = stepOptions.StepDirection == WizardStepDirection.Forward;
             this.ClassViewModel.BeginViewModel(forward,Key);
             this.ParentWizard.IsFinishEnabled = this.IsLastStep;
         }
         protected override void EndStepCore(Application.Wizards.WizardStepOptions stepOptions)
         {
-            bool forward = stepOptions.StepDirection == WizardStepDirection.Next;
+            bool forward = stepOptions.StepDirection == WizardStepDirection.Forward;
             this.ClassViewModel.EndViewModel(forward);
         }
 

@@ -9,6 +9,7 @@
  * flags stopping each direction from re-triggering the other. Accept writes the drawn shapes back
  * into the main measurement layer before tearing down, while Cancel discards them.
  */
+using Zenlelio.Micro.Document;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

@@ -7,6 +7,7 @@
  * Every handler reaches the DeconvolutionViewModel through GetViewModel, which accepts it directly
  * or wrapped in an ObjectDataProvider, and does nothing when neither is present.
  */
+using Zenlelio.Micro.Processing;
 using System.Collections.ObjectModel;
 using DeconvolutionDiagnostics;
 using System;

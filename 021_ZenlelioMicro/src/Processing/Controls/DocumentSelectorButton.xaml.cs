@@ -7,6 +7,7 @@
  * popup's selection event to its Closed handler, so a reopened popup hands over a document only
  * after a new selection.
  */
+using Zenlelio.Micro.Document;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,6 +6,7 @@
  * it. It watches each counted element's Unloaded event to decrement the count. Every change ends
  * in UpdateAdvancedModeVisibility, which does nothing until a ToolWindow ancestor can be found.
  */
+using Zenlelio.Micro.Controls;
 using System.Windows;
 using System.Windows.Automation.Peers;
 

@@ -2,6 +2,7 @@
  * Bundles the relay dictionary, the global dictionary, the current output path and an optional
  * IndexedName for use at batch level. All properties are set only in the constructors.
  */
+using Zenlelio.Micro.App;
 using System.Collections.Generic;
 using Zenlelio.Micro.Document;
 

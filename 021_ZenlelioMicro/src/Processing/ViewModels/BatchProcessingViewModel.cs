@@ -10,6 +10,7 @@
  * and loaded as XML storage, and parameters are copied and pasted through the clipboard as XML
  * text.
  */
+using Zenlelio.Micro.App;
 using System;
 using System.Windows;
 using System.Windows.Controls;

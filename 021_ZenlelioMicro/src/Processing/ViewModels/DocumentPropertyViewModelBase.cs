@@ -6,6 +6,7 @@
  * name. Turning IsUserSettable off clears the document and the name, and Update drops a disposed
  * document before the base update runs.
  */
+using Zenlelio.Micro.Document;
 using System;
 using System.Collections.Generic;
 using System.Linq;

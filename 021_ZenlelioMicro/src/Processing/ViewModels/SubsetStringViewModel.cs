@@ -10,6 +10,7 @@
  * silences those notifications, and blocks writes to SubsetString, while a batch of changes is in
  * progress.
  */
+using Zenlelio.Micro.Document;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -10,6 +10,7 @@
  */
 namespace Zenlelio.Micro.Processing.ViewModels
 {
+	using Zenlelio.Micro.Reflection;
 	using System;
 	using System.Collections.Specialized;
 	using System.ComponentModel;

@@ -6,6 +6,7 @@
  */
 namespace Zenlelio.Micro.Processing.ViewModels
 {
+	using Zenlelio.Micro.Reflection;
 	using System;
 	using System.ComponentModel;
 	using Reflection;

@@ -5,21 +5,12 @@
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Measurement;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Segmentation;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.Geometries2d;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using CyriTix.Diagnostics;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Processing.Builder;
-using Zenlelio.Micro.Processing.MatrixAlgebra;
-using Zenlelio.Micro.Processing.Morphology;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.StructuringElements;
-using Zenlelio.Micro.Processing.VectorAlgebra;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.Workers;
 
 namespace Zenlelio.Micro.Processing._Analyzing.Apl
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 
-namespace Zenlelio.Micro.Core
+namespace Zenlelio.Micro
 {
     /// <summary>
     /// KeyedCollection that raises CollectionChanged after each change, so handlers see the updated

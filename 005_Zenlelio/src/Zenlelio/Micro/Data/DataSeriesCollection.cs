@@ -1,4 +1,5 @@
 using System;
+using Zenlelio.Micro.Core;
 
 namespace Zenlelio.Micro.Data
 {

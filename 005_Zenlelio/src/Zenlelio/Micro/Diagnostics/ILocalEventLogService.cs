@@ -2,6 +2,8 @@ using System.Diagnostics.CodeAnalysis;
 
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Utilities;
+using System;
+using System.Collections.Generic;
 
 namespace Zenlelio.Micro.Diagnostics;
 

@@ -3,6 +3,8 @@ using System.Diagnostics.CodeAnalysis;
 using Zenlelio.Micro.Reflection;
 using System.Globalization;
 using System.Text.RegularExpressions;
+using System;
+using System.Collections.Generic;
 
 namespace Zenlelio.Micro.Document;
 

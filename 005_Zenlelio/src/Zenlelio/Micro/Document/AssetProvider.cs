@@ -1,5 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 namespace Zenlelio.Micro.Document;
 public abstract class AssetProvider
 {

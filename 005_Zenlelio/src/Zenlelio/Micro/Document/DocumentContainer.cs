@@ -4,6 +4,7 @@ using System;
 using System.Runtime.Remoting;
 using System.Windows;
 using System.Windows.Controls;
+using Zenlelio.Micro.App;
 
 #endregion Using directives
 

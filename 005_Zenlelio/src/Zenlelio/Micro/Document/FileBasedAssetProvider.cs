@@ -1,5 +1,8 @@
 using System.Diagnostics;
 using Zenlelio.Micro.Interfaces;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 
 namespace Zenlelio.Micro.Document;
 

@@ -1,3 +1,5 @@
+using Zenlelio.Micro.Reflection;
+
 namespace Zenlelio.Micro.Graphics
 {
   using System;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using Zenlelio.Micro.Diagnostics;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics
 {

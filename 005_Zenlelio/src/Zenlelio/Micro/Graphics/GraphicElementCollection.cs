@@ -1,4 +1,5 @@
 using System;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics
 {

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using System;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics
 {

@@ -5,6 +5,7 @@ using CyriTix;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Metadata;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics
 {

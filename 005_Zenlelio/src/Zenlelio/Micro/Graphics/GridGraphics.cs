@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics
 {

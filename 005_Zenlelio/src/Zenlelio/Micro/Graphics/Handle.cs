@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Shapes;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics
 {

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using CyriTix;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Media;
 using System.Windows;
 using Zenlelio.Micro;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics
 {

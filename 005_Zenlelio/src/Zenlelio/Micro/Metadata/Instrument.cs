@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Zenlelio.Micro.Processing;
+using System.Windows.Interop;
 
 namespace Zenlelio.Micro.Metadata
 {

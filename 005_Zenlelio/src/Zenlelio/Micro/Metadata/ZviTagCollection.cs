@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32.Storage;
+using Zenlelio.Micro.Core;
 
 namespace Zenlelio.Micro.Metadata
 {

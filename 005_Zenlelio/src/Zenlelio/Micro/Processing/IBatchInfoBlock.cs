@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Zenlelio.Micro.Document;
+using Zenlelio.Micro.App;
 
 namespace Zenlelio.Micro.Processing
 {

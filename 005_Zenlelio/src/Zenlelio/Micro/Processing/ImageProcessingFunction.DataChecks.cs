@@ -1,3 +1,6 @@
+using CyriTix;
+using System.Windows.Interop;
+
 namespace Zenlelio.Micro.Processing
 {
     using System;

@@ -1,5 +1,6 @@
 using System.Collections;
 using Zenlelio.Micro.Interfaces;
+using System;
 
 namespace Zenlelio.Micro.Reflection;
 

@@ -1,4 +1,5 @@
 using Zenlelio.Micro.Interfaces;
+using System.Collections.Generic;
 
 namespace Zenlelio.Micro.Reflection;
 

@@ -1,4 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
+using System.Collections.Generic;
+using System.IO;
 
 namespace Zenlelio.Micro.Storage
 {

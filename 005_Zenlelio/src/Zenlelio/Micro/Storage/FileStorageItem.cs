@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Zenlelio.Micro.Reflection;
+using System.IO;
 
 namespace Zenlelio.Micro.Storage
 {

@@ -1,4 +1,5 @@
 using Zenlelio.Micro.Reflection;
+using System;
 
 namespace Zenlelio.Micro.Storage
 {

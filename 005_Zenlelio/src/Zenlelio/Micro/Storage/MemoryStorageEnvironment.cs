@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
 namespace Zenlelio.Micro.Storage
 {
     /// <summary>

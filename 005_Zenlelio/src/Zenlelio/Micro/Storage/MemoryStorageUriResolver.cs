@@ -1,4 +1,6 @@
 using Zenlelio.Micro.Reflection;
+using System;
+using System.Collections.Generic;
 
 namespace Zenlelio.Micro.Storage
 {

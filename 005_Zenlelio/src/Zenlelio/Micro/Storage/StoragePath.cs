@@ -1,4 +1,6 @@
 using System.Text.RegularExpressions;
+using System;
+using System.Collections.Generic;
 
 namespace Zenlelio.Micro.Storage
 {

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using Zenlelio.Micro.Utilities;
+using System.IO;
 
 namespace Zenlelio.Micro.Storage
 {

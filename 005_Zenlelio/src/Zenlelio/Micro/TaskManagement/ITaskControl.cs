@@ -1,4 +1,6 @@
 using System.Threading;
+using System;
+using Zenlelio.Micro.Cameras;
 
 namespace Zenlelio.Micro.TaskManagement;
 

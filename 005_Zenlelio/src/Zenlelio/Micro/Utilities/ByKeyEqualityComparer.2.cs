@@ -1,4 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
+using System;
+using System.Collections.Generic;
 
 namespace Zenlelio.Micro.Utilities;
 

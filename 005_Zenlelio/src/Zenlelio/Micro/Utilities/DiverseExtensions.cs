@@ -7,6 +7,10 @@ using System.Xml.Linq;
 using Microsoft.Extensions.Logging;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.SharedPatterns;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Zenlelio.Micro.Cameras;
 
 namespace Zenlelio.Micro.Utilities;
 

@@ -1,3 +1,6 @@
+using System;
+using System.Threading;
+
 namespace Zenlelio.Micro.Utilities;
 
 /// <summary>

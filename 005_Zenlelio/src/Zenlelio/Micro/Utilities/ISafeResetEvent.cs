@@ -1,4 +1,5 @@
 using System.Threading;
+using System;
 
 namespace Zenlelio.Micro.Utilities;
 

@@ -1,8 +1,9 @@
-namespace Zenlelio.Micro.Utilities
+namespace Zenlelio.Micro.Util
 {
     using System;
     using System.Reflection;
     using System.IO.MemoryMappedFiles;
+    using MemoryMappedFile = System.IO.MemoryMappedFiles.MemoryMappedFile;
     using System.Runtime.InteropServices;
     using System.Threading;
 
@@ -19,10 +20,19 @@ namespace Zenlelio.Micro.Utilities
         static string appName;
         static MemoryMappedFile memoryMappedFile = null;
         public IsAppRunning(string name)
+            : this(name, true)
+        {
+        }
+
+        /// <summary>
+        /// allowSetForegroundWindow false leaves that permission to the caller.
+        /// </summary>
+        public IsAppRunning(string name, bool allowSetForegroundWindow)
         {
             // -1 is ASFW_ANY: any process may bring a window forward, so a later instance's
             // SetForegroundWindow on this process's window can succeed.
-            NativeMethods.AllowSetForegroundWindow(-1);
+            if (allowSetForegroundWindow)
+                API.AllowSetForegroundWindow(-1);
 
             if (string.IsNullOrEmpty(name))
             {
@@ -117,29 +127,29 @@ namespace Zenlelio.Micro.Utilities
             IntPtr handle = GetWindowHandle();
 
             // IsWindow catches a stale handle left behind by an instance that has exited.
-            return handle != IntPtr.Zero && NativeMethods.IsWindow(handle);
+            return handle != IntPtr.Zero && API.IsWindow(handle);
         }
 
         public static void FlashWindow(IntPtr windowPointer)
         {
             //Bring the instance forward.
-            NativeMethods.SetForegroundWindow(windowPointer);
-            if (NativeMethods.IsIconic(windowPointer))    //If the window is minimized...
+            API.SetForegroundWindow(windowPointer);
+            if (API.IsIconic(windowPointer))    //If the window is minimized...
             {
-                NativeMethods.ShowWindow(windowPointer, NativeMethods.SW_RESTORE);    //..un-minimize it.
+                API.ShowWindow(windowPointer, API.SW_RESTORE);    //..un-minimize it.
             }
 
             //FlashWindow, from http://www.pinvoke.net/default.aspx/user32/FlashWindow.html, original used FLASHW_TRAY.
-            NativeMethods.FLASHWINFO fInfo = new NativeMethods.FLASHWINFO();
+            API.FLASHWINFO fInfo = new API.FLASHWINFO();
             // FlashWindowEx requires cbSize to hold the struct size.
             fInfo.cbSize = (uint)Marshal.SizeOf(fInfo);
             fInfo.hwnd = windowPointer;
-            fInfo.dwFlags = NativeMethods.FLASHW_ALL;
+            fInfo.dwFlags = API.FLASHW_ALL;
             // With FLASHW_ALL the caption and taskbar button flash twice. A timeout of 0 uses the
             // cursor blink rate.
             fInfo.uCount = 2;
             fInfo.dwTimeout = 0;
-            NativeMethods.FlashWindowEx(ref fInfo);
+            API.FlashWindowEx(ref fInfo);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Zenlelio.Micro.SharedPatterns.Collections;
+using System.Collections.Generic;
 
 namespace Zenlelio.Micro.Utilities;
 

@@ -1,3 +1,5 @@
+using System;
+
 namespace Zenlelio.Micro.Utilities;
 
 /// <summary>

@@ -1,6 +1,8 @@
 using System.Diagnostics;
 using Microsoft.Extensions.Logging;
 using Zenlelio.Micro.Diagnostics;
+using System;
+using System.Threading;
 
 namespace Zenlelio.Micro.Utilities;
 

@@ -1,6 +1,7 @@
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
+using System.IO;
 
 namespace Zenlelio.Micro.Utilities;
 

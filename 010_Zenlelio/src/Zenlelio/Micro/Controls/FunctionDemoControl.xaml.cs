@@ -10,6 +10,7 @@
  */
 namespace Zenlelio.Micro.Controls
 {
+    using Zenlelio.Micro.Core;
     using Microsoft.Win32;
     using System;
     using System.ComponentModel;

@@ -6,6 +6,7 @@
  * for assemblies that are not dynamic, its file location and size. Company and file version are
  * taken from the matching custom attributes when present.
  */
+using Zenlelio.Micro.Core;
 using System;
 using System.Reflection;
 

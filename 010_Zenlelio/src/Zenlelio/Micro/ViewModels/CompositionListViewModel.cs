@@ -7,6 +7,7 @@
  * other loaded attribute type, listing the types that carry it. The constructor calls Update, so
  * the list is filled as soon as the view model exists.
  */
+using Zenlelio.Micro.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,6 +8,7 @@
  */
 namespace Zenlelio.Micro.ViewModels
 {
+    using CyriTix;
     using System;
     using System.Windows;
     using System.Windows.Input;

@@ -8,6 +8,7 @@
  */
 namespace Zenlelio.Micro.ViewModels
 {
+    using Zenlelio.Micro.Core;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

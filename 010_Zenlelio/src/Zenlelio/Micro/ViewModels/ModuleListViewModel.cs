@@ -6,6 +6,7 @@
  * module path. Company and a four-part version number come from the module's file version
  * information.
  */
+using Zenlelio.Micro.Core;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.ViewModels
             {
                 var navigationDirection = NavigationDirection.None;
                 
-                // OwnerContext values 1 to 4 map to Left, Right, Top and Bottom; any other value
+                // OwnerContext values 1 to 4 map to Left, Right, Up and Down; any other value
                 // leaves the direction at None, and nothing is set.
                 var handleIndex = (int) CurrentDragHandle.OwnerContext;
                 switch (handleIndex)
@@ -41,10 +41,10 @@ namespace Zenlelio.Micro.ViewModels
                         navigationDirection = NavigationDirection.Right;
                         break;
                     case 3:
-                        navigationDirection = NavigationDirection.Top;
+                        navigationDirection = NavigationDirection.Up;
                         break;
                     case 4:
-                        navigationDirection = NavigationDirection.Bottom;
+                        navigationDirection = NavigationDirection.Down;
                         break;
                 }
                 if (navigationDirection != NavigationDirection.None)

@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Windows.Threading;
+using Zenlelio.Micro.Core;
 
 namespace Zenlelio.Micro.Data.Views
 {

@@ -1,6 +1,7 @@
 using System.Data;
 using System.Threading;
 using System.Windows.Threading;
+using Zenlelio.Micro.Core;
 
 namespace Zenlelio.Micro.Data.Views
 {

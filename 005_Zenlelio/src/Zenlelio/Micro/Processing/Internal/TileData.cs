@@ -1,4 +1,5 @@
 using System.Threading;
+using System.Windows.Interop;
 
 namespace Zenlelio.Micro.Processing.Internal
 {

@@ -1,3 +1,7 @@
+using CyriTix;
+using CyriTix.Primitives;
+using System.Windows.Interop;
+
 namespace Zenlelio.Micro.Processing.Primitives
 {
 	using System;

@@ -1,3 +1,5 @@
+using System.Windows.Interop;
+
 namespace Zenlelio.Micro.Processing.Primitives
 {
 	using Imaging;

@@ -7,6 +7,7 @@ using Zenlelio.Micro.Interface;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Properties;
 using Zenlelio.Micro.App;
+using Zenlelio.Micro.Interfaces;
 
 
 namespace Zenlelio.Micro.UI.Service

@@ -9,6 +9,7 @@
  */
 namespace Zenlelio.Micro.Data.Controls
 {
+    using Zenlelio.Micro.UI.Configuration;
     using System.ComponentModel;
     using System.Windows;
     using System.Windows.Controls;

@@ -10,6 +10,7 @@
  * with the mouse overrides, and a drop onto another pane is reported through ItemDropped with the
  * item and both collections.
  */
+using Zenlelio.Micro.Controls;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -9,6 +9,7 @@
  * menu, create a multi-image document, or raise ItemClosing for the owner. Selected and Unselected
  * from containers are passed by reflection to Selector's non-public SetSelectedHelper.
  */
+using Zenlelio.Micro.Controls;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,6 +6,8 @@
  * It runs when ItemsSource changes and on every scheduler tick while visible. Setting
  * DocumentContainer links the container back to this control.
  */
+using Zenlelio.Micro.Controls;
+using Zenlelio.Micro.Document;
 using System;
 using System.Collections;
 using System.Reflection;

@@ -6,6 +6,7 @@
  * DocumentContainer and IsOptionsControlCollapsed are plain dependency properties with no
  * callbacks here. Instances register with ObjectObserver when UI element tracking is on.
  */
+using Zenlelio.Micro.Document;
 using System;
 using System.ComponentModel;
 using System.Windows;

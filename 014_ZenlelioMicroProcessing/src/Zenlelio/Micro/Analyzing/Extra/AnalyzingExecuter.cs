@@ -12,14 +12,12 @@ using System.IO;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Processing;
 using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Apl;
-using Zenlelio.Micro.Analyzing.Metadata;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Script;
 using Zenlelio.Micro.Analyzing.Processing;

@@ -18,15 +18,11 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using Zenlelio.Micro.Data;
-using Zenlelio.Micro.Data.Expressions;
 using CyriTix;
-using CyriTix.MetadataSet;
-using CyriTix.Metadata;
 using CyriTix.View;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Apl;
-using Zenlelio.Micro.Analyzing.Metadata;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Analyzing.Script;

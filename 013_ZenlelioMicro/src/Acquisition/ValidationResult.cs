@@ -1,0 +1,51 @@
+/*
+ * Outcome of validating an experiment or one of its setups: valid, or invalid with the messages
+ * that say why. Results of sub setups are merged into the result of their parent.
+ */
+using System;
+
+namespace Zenlelio.Micro.Acquisition
+{
+    public class ValidationResult
+    {
+        public ValidationResult()
+            : this(true, string.Empty)
+        {
+        }
+
+        public ValidationResult(bool isValid, string errorMessage)
+        {
+            this.IsValid = isValid;
+            this.ErrorMessage = errorMessage ?? string.Empty;
+        }
+
+        public bool IsValid { get; private set; }
+
+        public string ErrorMessage { get; private set; }
+
+        /// <summary>
+        /// Takes over the outcome of another result: this one becomes invalid if that one is, and
+        /// its message is added on a line of its own.
+        /// </summary>
+        public void Merge(ValidationResult other)
+        {
+            if (other == null)
+            {
+                return;
+            }
+
+            this.IsValid &= other.IsValid;
+            if (!string.IsNullOrEmpty(other.ErrorMessage))
+            {
+                this.ErrorMessage = string.IsNullOrEmpty(this.ErrorMessage)
+                    ? other.ErrorMessage
+                    : this.ErrorMessage.TrimEnd() + Environment.NewLine + other.ErrorMessage;
+            }
+        }
+
+        public override string ToString()
+        {
+            return this.IsValid ? "Valid" : this.ErrorMessage;
+        }
+    }
+}

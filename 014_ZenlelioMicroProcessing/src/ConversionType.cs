@@ -1,0 +1,13 @@
+/*
+ * The orientation change of a PSF conversion.
+ */
+namespace Zenlelio.Micro.Processing
+{
+    public enum ConversionType
+    {
+        CartesianToCartesian,
+        CartesianToPolar,
+        PolarToCartesian,
+        PolarToPolar,
+    }
+}

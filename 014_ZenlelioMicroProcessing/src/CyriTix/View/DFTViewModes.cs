@@ -1,0 +1,12 @@
+/*
+ * What the DFT viewer shows.
+ */
+namespace CyriTix.View
+{
+    public enum DFTViewModes
+    {
+        Spectrum,
+        Magnitude,
+        Inverse,
+    }
+}

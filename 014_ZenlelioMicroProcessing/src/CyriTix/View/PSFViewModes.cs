@@ -1,0 +1,17 @@
+/*
+ * What the PSF viewer shows; Axial adds the axial view. Values combine as flags.
+ */
+using System;
+
+namespace CyriTix.View
+{
+    [Flags]
+    public enum PSFViewModes
+    {
+        None = 0,
+        PSF = 0x1,
+        OTF = 0x2,
+        SliceOTF = 0x4,
+        Axial = 0x8,
+    }
+}

@@ -1,0 +1,15 @@
+/*
+ * How stitching treats the planes off the principal plane.
+ */
+namespace Zenlelio.Micro.Processing
+{
+    public enum OffPrincipalPlaneStitchMode
+    {
+        ByReference,
+        Individually,
+        Independent,
+        AllIndependent,
+        AdjustOffPlane,
+        Skip,
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * The ratio imaging modes.
+ */
+namespace Zenlelio.Micro.Processing
+{
+    public enum RatioMode
+    {
+        SingleWavelength,
+        DualWavelength,
+        Ratio,
+        Ratio2,
+    }
+}

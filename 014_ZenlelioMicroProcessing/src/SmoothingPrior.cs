@@ -1,0 +1,13 @@
+/*
+ * The smoothing applied to a PSF estimate.
+ */
+namespace Zenlelio.Micro.Processing
+{
+    public enum SmoothingPrior
+    {
+        None,
+        Gaussian,
+        DifferenceOfGaussians,
+        LogCurvature,
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * How stitching compares overlapping tiles.
+ */
+namespace Zenlelio.Micro.Processing
+{
+    public enum StitchingComparer
+    {
+        NormalizedCorrelation,
+        NormalizedCorrelationIpp,
+        RMS,
+        Hierarchical,
+    }
+}

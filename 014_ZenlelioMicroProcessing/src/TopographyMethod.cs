@@ -1,0 +1,11 @@
+/*
+ * How a height is found along z.
+ */
+namespace Zenlelio.Micro.Processing
+{
+    public enum TopographyMethod
+    {
+        Maximum,
+        Centroid,
+    }
+}

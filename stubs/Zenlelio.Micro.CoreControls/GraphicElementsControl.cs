@@ -1,0 +1,9 @@
+// Stand-in for GraphicElementsControl of the absent control library Zenlelio.Micro.CoreControls: shows a list of graphic elements (its items).
+using System.Windows.Controls;
+
+namespace Zenlelio.Micro.CoreControls
+{
+    public class GraphicElementsControl : ItemsControl
+    {
+    }
+}
