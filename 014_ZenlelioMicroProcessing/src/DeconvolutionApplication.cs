@@ -19,7 +19,6 @@ namespace Zenlelio.Micro.Processing
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
 
-    using Primitives = Zenlelio.Micro.Processing.Primitives;
 
     [Function("DeconvolutionApplication", "Application frame object for running a complete deconvolution process")]
     public partial class DeconvolutionApplication : ImageProcessingFunction, IBatchableFunction, IXPersistable

@@ -16,6 +16,7 @@ namespace Zenlelio.Micro.Processing
     using Zenlelio.Micro.Processing.Primitives;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
+    using CyriTix.Primitives;
 
     [Function("DisparityWarping", "Generates a local region based disparity map")]
     public class DisparityWarping : ImageProcessingFunction

@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Processing
 {
     using CyriTix;
     using Zenlelio.Micro.Processing.Ipp;
-    using Zenlelio.Micro.Processing.Ipp.Internal;
     using Zenlelio.Micro.Reflection;
 
     /// <summary>

@@ -17,6 +17,7 @@ using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Measurement;
 using CyriTix;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing
 {

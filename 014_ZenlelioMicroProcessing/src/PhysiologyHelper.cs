@@ -22,6 +22,7 @@ using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro;
+using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     /// <summary>

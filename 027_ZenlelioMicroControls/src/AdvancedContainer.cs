@@ -55,6 +55,14 @@ namespace Zenlelio.Micro.CoreControls
         // link
         // http://msdn.microsoft.com/en-us/library/ms743695.aspx
 
+        /// <summary>
+        /// Values of an advanced-mode visibility: None shows no advanced-mode toggle.
+        /// </summary>
+        public static class AdvancedMode
+        {
+            public const Visibility None = Visibility.Collapsed;
+        }
+
         #region PropertyChanged Members
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>

@@ -4,11 +4,13 @@ using System.Windows.Controls;
 namespace Zenlelio.Micro.Controls
 {
     /// <summary>
-    /// Chooses whether the points are drawn as an open line or as a closed shape.
+    /// Chooses how the points are drawn: an open line, a spline, single pixels or a closed shape.
     /// </summary>
     public enum CurveDrawModeEnum
     {
         Polyline,
+        Spline,
+        Pixel,
         Polygon
     }
     /// <summary>

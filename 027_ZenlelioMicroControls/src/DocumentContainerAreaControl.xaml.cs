@@ -11,6 +11,7 @@ using System.Windows.Controls.Primitives;
 using Zenlelio.Micro.App;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Controls.Util;
+using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Interface;
 

@@ -12,6 +12,7 @@ using Zenlelio.Micro.UI.Configuration;
 using System.Globalization;
 using Zenlelio.Micro.Win32;
 using Zenlelio.Micro.Interface;
+using Zenlelio.Micro.Interfaces;
 using System.Windows.Interop;
 using Zenlelio.Micro.Utilities;
 using System.Runtime.InteropServices;

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input; 
 
 using Zenlelio.Micro.Interface;
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.App;
 
 namespace Zenlelio.Micro.Controls

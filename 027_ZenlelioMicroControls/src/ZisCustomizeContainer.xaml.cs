@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows;

@@ -6,7 +6,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Zenlelio.Micro.Controls.Util.Adorners;
+using static Zenlelio.Micro.Controls.Util.Adorners;
 
 namespace Zenlelio.Micro.Controls
 {

@@ -6,6 +6,7 @@ namespace Zenlelio.Micro.Controls
   using System.Windows.Media;
   using Zenlelio.Micro.Utilities;
   using Zenlelio.Micro.Interface;
+  using Zenlelio.Micro.Interfaces;
 
   /// <summary>
   /// Interaction logic for ZisTabItem.xaml

@@ -13,7 +13,7 @@ namespace Zenlelio.Micro.Controls
         /// place does not fire StyleChanged, so add columns before assigning or assign a new
         /// collection.
         /// </summary>
-        public static readonly DependencyProperty ZisTableColumnsProperty = DependencyProperty.Register("ZisTableColumns", typeof(ZisTableColumnCollection), typeof(ZisTable), new PropertyMetadata(new PropertyChangedCallback(StyleChanged)));
+        public static readonly DependencyProperty ZisTableColumnsProperty = DependencyProperty.Register("ZisTableColumns", typeof(ObbevikTableColumnCollection), typeof(ZisTable), new PropertyMetadata(new PropertyChangedCallback(StyleChanged)));
         public static readonly DependencyProperty IsSelectableProperty = DependencyProperty.Register("IsSelectable", typeof(bool), typeof(ZisTable), new PropertyMetadata(true, new PropertyChangedCallback(StyleChanged)));
         /// <summary>
         /// Shared callback for both properties; UpdateStyle branches on the property name, so
@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Controls
             InitializeComponent();
             // Each instance gets its own collection here rather than a shared default from the
             // metadata, which would otherwise be one object across all tables.
-            ZisTableColumns = new ZisTableColumnCollection();
+            ZisTableColumns = new ObbevikTableColumnCollection();
         }
 
         public bool IsSelectable
@@ -39,9 +39,9 @@ namespace Zenlelio.Micro.Controls
             set { SetValue(IsSelectableProperty, value); }
         }
 
-        public ZisTableColumnCollection ZisTableColumns
+        public ObbevikTableColumnCollection ZisTableColumns
         {
-            get { return (ZisTableColumnCollection)GetValue(ZisTableColumnsProperty); }
+            get { return (ObbevikTableColumnCollection)GetValue(ZisTableColumnsProperty); }
             set { SetValue(ZisTableColumnsProperty, value); }
         }
 
@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Controls
             {
                 GridView1.Columns.Clear();
                 int count = 0;
-                foreach (ZisTableColumn col in ZisTableColumns)
+                foreach (ObbevikTableColumn col in ZisTableColumns)
                 {
                     GridView1.Columns.Add(col);
                     count++;

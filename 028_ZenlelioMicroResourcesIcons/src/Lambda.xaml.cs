@@ -19,7 +19,7 @@ namespace Zenlelio.Micro.Resources.Icons {
     /// </summary>
     protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e) {
       base.OnPropertyChanged(e);
-      Zenlelio.Micro.Resources.Icons.IconEventHandler.OnPropertyChanged(this, e);
+      Zenlelio.Micro.Resources.IconEventHandler.OnPropertyChanged(this, e);
     }
   }
 }

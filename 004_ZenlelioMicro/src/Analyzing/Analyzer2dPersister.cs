@@ -24,6 +24,7 @@ namespace Zenlelio.Micro.Analyzing
     using Zenlelio.Micro.Utilities;
     using Zenlelio.Micro.Data;
     using System.Windows;
+    using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
 
     /// <summary>
     /// This type persists an Analyzer2dResult. It also maintains the cache.

@@ -8,6 +8,7 @@
  */
 using System;
 using CyriTix;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing
 {

@@ -11,6 +11,7 @@ using System;
 using System.Windows;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
+using Vector = Zenlelio.Micro.Processing.Numerics.Vector;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -20,6 +20,7 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.Metadata;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing
 {

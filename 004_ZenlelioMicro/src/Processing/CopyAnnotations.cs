@@ -15,6 +15,7 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Components;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -13,6 +13,7 @@ using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.App;
 
 
 namespace Zenlelio.Micro.Processing

@@ -19,6 +19,7 @@ namespace Zenlelio.Micro.Processing
     using Imaging.Primitives;
     using Reflection;
     using Utilities;
+    using Zenlelio.Micro.Reflection;
 
     /// <summary>
     /// Adds down-sampled subblocks to the input image to speed up zooming.

@@ -15,6 +15,7 @@ using Zenlelio.Micro.Document;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Processing;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {

@@ -21,7 +21,6 @@ namespace Zenlelio.Micro.Processing.Primitives
     using CyriTix;
     using CyriTix.Primitives;
     using Zenlelio.Micro.Processing.Ipp;
-    using Zenlelio.Micro.Processing.Ipp.Internal;
     using Zenlelio.Micro.Utilities;
 
     /// <summary>

@@ -5,6 +5,7 @@
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

@@ -8,6 +8,7 @@ using System;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
+using Zenlelio.Micro.Reflection;
 
 
 

@@ -8,6 +8,7 @@ using System;
 using CyriTix.Primitives;
 using CyriTix;
 using Zenlelio.Micro.Processing.Numerics;
+using Zenlelio.Micro.Reflection;
 
 
 namespace Zenlelio.Micro.Processing.Primitives

@@ -8,6 +8,7 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
 using CyriTix;
 using Zenlelio.Micro;
+using Zenlelio.Micro.Reflection;
 
 
 namespace Zenlelio.Micro.Processing.Primitives

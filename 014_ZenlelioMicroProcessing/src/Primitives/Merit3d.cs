@@ -7,6 +7,7 @@
 using CyriTix.Primitives;
 using CyriTix;
 using Zenlelio.Micro.Processing.Numerics;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

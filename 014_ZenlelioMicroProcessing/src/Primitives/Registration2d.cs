@@ -13,6 +13,7 @@ using Zenlelio.Micro.Processing;
 using CyriTix.Primitives;
 using CyriTix;
 using Zenlelio.Micro;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

@@ -12,6 +12,7 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.Processing;
 using CyriTix;
 using Zenlelio.Micro;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

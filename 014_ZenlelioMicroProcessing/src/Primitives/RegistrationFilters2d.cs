@@ -7,6 +7,7 @@ using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;
+using Zenlelio.Micro.Reflection;
 
 
 namespace Zenlelio.Micro.Processing.Primitives

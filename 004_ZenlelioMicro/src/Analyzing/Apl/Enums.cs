@@ -4,6 +4,7 @@
  * LocalizedDescription resource keys, and the other enums give explicit values that match their
  * declaration order.
  */
+using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Analyzing.Apl
 {
 	/// <summary>

@@ -1,6 +1,7 @@
 namespace Zenlelio.Micro.Analyzing.Expression
 {
     using Measurement;
+    using Zenlelio.Micro.Analyzing.Measurement;
 
     /// <summary>
     /// ExpressionProcessorGeBase

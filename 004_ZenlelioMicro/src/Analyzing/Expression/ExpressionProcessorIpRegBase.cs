@@ -10,6 +10,7 @@ namespace Zenlelio.Micro.Analyzing.Expression
 {
     using Zenlelio.Micro.Analyzing.Regions;
     using Measurement;
+    using Zenlelio.Micro.Analyzing.Measurement;
 
     /// <summary>
     /// Array addressing base calss for region 2d processing.

@@ -5,6 +5,7 @@
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Measurement;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.Expression
 {

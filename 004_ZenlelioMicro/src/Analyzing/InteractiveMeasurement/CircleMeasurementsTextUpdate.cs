@@ -13,6 +13,7 @@ using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 {

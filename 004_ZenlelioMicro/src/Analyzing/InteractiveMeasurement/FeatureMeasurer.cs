@@ -26,6 +26,7 @@ using CyriTix.View;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 {

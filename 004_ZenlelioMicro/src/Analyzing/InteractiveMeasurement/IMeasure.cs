@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using CyriTix.View;
 using System.ComponentModel;
 using Zenlelio.Micro.Graphics;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 {

@@ -22,6 +22,7 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.Primitives;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 {

@@ -26,6 +26,7 @@ using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement {
 	internal class IntMeasurer {

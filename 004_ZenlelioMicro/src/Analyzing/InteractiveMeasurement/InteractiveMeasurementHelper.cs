@@ -17,6 +17,7 @@ using CyriTix;
 using Zenlelio.Micro.Metadata;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 {

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 {

@@ -17,6 +17,7 @@ using Zenlelio.Micro.Analyzing.Apl;
 using System.Windows.Threading;
 using System.Windows;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.Analyzing.Parameters;
 
 namespace Zenlelio.Micro.Analyzing.Processing
 {

@@ -12,6 +12,7 @@ using System.ServiceModel;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Graphics;
 using System.Globalization;
+using Zenlelio.Micro.Base;
 
 namespace Zenlelio.Micro.Analyzing.Regions
 {

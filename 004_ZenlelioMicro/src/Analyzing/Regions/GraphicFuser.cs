@@ -13,6 +13,7 @@ using System.Windows.Media;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Graphics;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.Regions
 {

@@ -39,10 +39,10 @@ namespace Zenlelio.Micro.Processing.Components
         /// if there is no need to do so.</param>
         /// <param name="values">The values for which list items are to be created with the given list item factory function.</param>
         /// <param name="getListItem">The function that returns a new list item for a given value.</param>
-        [CodeGeneration.NotNull]
+        [NotNull]
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "1", Justification = "Interactive")]
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "2", Justification = "Interactive")]
-        public static void EnsureContent<T>([CodeGeneration.NotNull] this MetadataListItemCollection collection, [CodeGeneration.NotNull] IEnumerable<T> values, [CodeGeneration.NotNull] Func<T, MetadataListItem> getListItem)
+        public static void EnsureContent<T>([NotNull] this MetadataListItemCollection collection, [NotNull] IEnumerable<T> values, [NotNull] Func<T, MetadataListItem> getListItem)
         {
             // The collection is left untouched when its items' Value properties already equal the
             // given values in the same order, compared with object equality after boxing.
@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Processing.Components
         /// for the whole RGB channel (&lt;c&gt;RelatedData&lt;/c&gt; != null) and your zoom factor is below 100%, causing a single
         /// pixel to represent multiple pixels from the underlying image.
         /// </remarks>
-        public static Bgr48Pixel ExtractRgbPixelInfo([CodeGeneration.NotNull] this PixelPositionInfo value)
+        public static Bgr48Pixel ExtractRgbPixelInfo([NotNull] this PixelPositionInfo value)
         {
             // A null argument falls through to the default pixel instead of throwing, even though
             // the parameter is marked NotNull.
@@ -124,9 +124,9 @@ namespace Zenlelio.Micro.Processing.Components
         /// obtained from the list item factory applied to the given values, thus, not all items are replaced, or added or removed,
         /// if there is no need to do so.</param>
         /// <param name="values">The values for which list items are to be created with the given list item factory function.</param>
-        [CodeGeneration.NotNull]
+        [NotNull]
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "1", Justification = "Interactive")]
-        public static void EnsureContent([CodeGeneration.NotNull] this MetadataListItemCollection collection, [CodeGeneration.NotNull] IEnumerable<Enum> values)
+        public static void EnsureContent([NotNull] this MetadataListItemCollection collection, [NotNull] IEnumerable<Enum> values)
         {
             // The enum overload only supplies MetadataListItem.ForEnum as the factory. The generic
             // overload does the comparison, so its null checks on collection and values apply here

@@ -327,10 +327,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.Ipp.Marker)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.Marker)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("Marker", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
-					Writer.WriteString(Write110_Marker((global::Zenlelio.Micro.Processing.Ipp.Marker)o));
+					Writer.WriteString(Write110_Marker((global::Zenlelio.Micro.Processing.Marker)o));
 					Writer.WriteEndElement();
 					return;
 				}

@@ -15,6 +15,7 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro;
 
 namespace CyriTix.View
 {

@@ -19,6 +19,7 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro;
 
 namespace CyriTix.View
 {

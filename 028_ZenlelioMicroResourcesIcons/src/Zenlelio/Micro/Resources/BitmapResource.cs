@@ -96,9 +96,9 @@ namespace Zenlelio.Micro.Resources
             {
                 // The key is appended to the pack path, so "open.png" resolves to
                 // Resources/open.png inside this assembly.
-                Uri uri = new Uri("Zenlelio.Micro.Resources;component/Resources/" + key, UriKind.RelativeOrAbsolute);
+                Uri uri = new Uri("Zenlelio.Micro;component/Resources/" + key, UriKind.RelativeOrAbsolute);
 
-                Stream stream = Application.GetResourceStream(uri).Stream;
+                Stream stream = System.Windows.Application.GetResourceStream(uri).Stream;
 
                 BitmapImage image = new BitmapImage();
                 image.BeginInit();

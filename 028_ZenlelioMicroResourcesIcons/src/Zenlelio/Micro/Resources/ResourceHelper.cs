@@ -22,8 +22,8 @@ namespace Zenlelio.Micro.Resources
         retValue = null;
         // parsing path
         string[] splitSource = resourcePath.Split(';');
-        // if assembly is not given - use this assembly
-        if (splitSource[0].Length < 1) splitSource[0] = "Zenlelio.Micro.Resources";
+        // if assembly is not given, or names the icons' own assembly (now built into this one) - use this assembly
+        if (splitSource[0].Length < 1 || splitSource[0] == "Zenlelio.Micro.Resources") splitSource[0] = typeof(ResourceHelper).Assembly.FullName;
         // create "usercontrol"/"ressource" from assembly
         System.Runtime.Remoting.ObjectHandle handle = System.Activator.CreateInstance(splitSource[0], splitSource[1]);
         // Unwraps the created instance; a type that cannot be found or constructed throws and ends

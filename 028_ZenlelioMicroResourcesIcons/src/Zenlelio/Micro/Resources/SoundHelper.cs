@@ -66,8 +66,8 @@ namespace Zenlelio.Micro.Resources
 					try
 					{
 						// Falls back to the embedded resource under sounds in this assembly.
-						Uri uriSound = new Uri("Zenlelio.Micro.Resources;component/sounds/" + sound, UriKind.RelativeOrAbsolute);
-						Stream streamInfo = Application.GetResourceStream(uriSound).Stream;
+						Uri uriSound = new Uri("Zenlelio.Micro;component/sounds/" + sound, UriKind.RelativeOrAbsolute);
+						Stream streamInfo = System.Windows.Application.GetResourceStream(uriSound).Stream;
 						player.Stream = streamInfo;
 					}
 					catch (System.Exception ex)

@@ -3,27 +3,16 @@ using System.Windows;
 using System.Windows.Data;
 using Zenlelio.Micro.App;
 using System.Windows.Input;
-using Zenlelio.Micro.Forms;
-using Zenlelio.Micro.AIM.Data;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.UI;
-using Zenlelio.Micro.Drawing;
 using Zenlelio.Micro.Interface;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.Config;
-using Zenlelio.Micro.Script;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.AIM.Tools;
-using Zenlelio.Micro.Commands;
-using Zenlelio.Micro.Controls.Threading;
 using AimViewerGuiServer40;
-using Zenlelio.Micro.Licensing;
 using Zenlelio.Micro.Security;
 using System.Runtime.InteropServices;
-using Zenlelio.Micro.Script.Resources;
 using Zenlelio.Micro.AIM;
 using AIMUILib;
-using Zenlelio.Micro.Processes;
 using Zenlelio.Micro.UI.Service;
 
 namespace Zenlelio.Micro.AIM
@@ -77,7 +66,7 @@ namespace Zenlelio.Micro.AIM
         /// base.Initialize must run first, because the distributor is read from
         /// ZisApplication.Current, which that setup provides. The parent argument is not used here.
         /// </summary>
-        public void Initialize(string rootPath, string appKey, Application parent)
+        public void Initialize(string rootPath, string appKey, System.Windows.Application parent)
         {
             //initialize base
             base.Initialize(rootPath, appKey);

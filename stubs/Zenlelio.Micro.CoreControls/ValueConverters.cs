@@ -1,0 +1,139 @@
+// Stand-in for ValueConverters of the absent control library Zenlelio.Micro.CoreControls: shared instances of the common value converters.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Media;
+
+namespace Zenlelio.Micro.CoreControls
+{
+    /// <summary>
+    /// Ready-made converters for bindings made in code.
+    /// </summary>
+    public static class ValueConverters
+    {
+        /// <summary>true: Visible, otherwise Collapsed.</summary>
+        public static readonly IValueConverter BoolToVisibilityCollapsed =
+            new Converter(v => Equals(v, true) ? Visibility.Visible : Visibility.Collapsed, v => Equals(v, Visibility.Visible));
+
+        /// <summary>true: Visible, otherwise Hidden.</summary>
+        public static readonly IValueConverter BoolToVisibilityHidden =
+            new Converter(v => Equals(v, true) ? Visibility.Visible : Visibility.Hidden, v => Equals(v, Visibility.Visible));
+
+        /// <summary>Negates a bool, both ways.</summary>
+        public static readonly IValueConverter InvertBool =
+            new Converter(v => !Equals(v, true), v => !Equals(v, true));
+
+        /// <summary>null: Collapsed, otherwise Visible.</summary>
+        public static readonly IValueConverter ObjectToVisibilityCollapsed =
+            new Converter(v => v == null ? Visibility.Collapsed : Visibility.Visible, null);
+
+        /// <summary>A Color becomes a SolidColorBrush.</summary>
+        public static readonly IValueConverter ColorToBrush =
+            new Converter(v => v is Color ? new SolidColorBrush((Color)v) : null, v => v is SolidColorBrush ? (object)((SolidColorBrush)v).Color : null);
+
+        /// <summary>A wavelength in nm becomes the brush of its spectral colour (grey outside 380-780 nm).</summary>
+        public static readonly IValueConverter WavelengthToBrush =
+            new Converter(v => new SolidColorBrush(WavelengthToColor(System.Convert.ToDouble(v, CultureInfo.InvariantCulture))), null);
+
+        /// <summary>true when the value's text equals the converter parameter.</summary>
+        public static readonly IValueConverter StringMatchToBoolean = new StringMatchConverter(true);
+
+        /// <summary>Visible when the value's text equals the converter parameter, otherwise Hidden.</summary>
+        public static readonly IValueConverter StringMatchToHidden = new StringMatchConverter(false);
+
+        /// <summary>true when all values are true.</summary>
+        public static readonly IMultiValueConverter MultiBoolsToBool = new MultiBoolsConverter(false);
+
+        /// <summary>Visible when all values are true, otherwise Collapsed.</summary>
+        public static readonly IMultiValueConverter MultiBoolsToVisibilityCollapsed = new MultiBoolsConverter(true);
+
+        /// <summary>A Size becomes "width x height unit".</summary>
+        public static readonly SizeToUnitStringConverter SizeToUnitString = new SizeToUnitStringConverter();
+
+        private static Color WavelengthToColor(double nm)
+        {
+            double r = 0, g = 0, b = 0;
+            if (nm >= 380 && nm < 440) { r = (440 - nm) / 60; b = 1; }
+            else if (nm >= 440 && nm < 490) { g = (nm - 440) / 50; b = 1; }
+            else if (nm >= 490 && nm < 510) { g = 1; b = (510 - nm) / 20; }
+            else if (nm >= 510 && nm < 580) { r = (nm - 510) / 70; g = 1; }
+            else if (nm >= 580 && nm < 645) { r = 1; g = (645 - nm) / 65; }
+            else if (nm >= 645 && nm <= 780) { r = 1; }
+            else { return Colors.Gray; }
+
+            return Color.FromRgb((byte)(r * 255), (byte)(g * 255), (byte)(b * 255));
+        }
+
+        private sealed class Converter : IValueConverter
+        {
+            private readonly Func<object, object> convert;
+            private readonly Func<object, object> convertBack;
+
+            public Converter(Func<object, object> convert, Func<object, object> convertBack)
+            {
+                this.convert = convert;
+                this.convertBack = convertBack;
+            }
+
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return convert(value);
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                if (convertBack == null)
+                {
+                    throw new NotSupportedException();
+                }
+
+                return convertBack(value);
+            }
+        }
+
+        private sealed class StringMatchConverter : IValueConverter
+        {
+            private readonly bool toBoolean;
+
+            public StringMatchConverter(bool toBoolean)
+            {
+                this.toBoolean = toBoolean;
+            }
+
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                bool match = string.Equals(System.Convert.ToString(value, culture), System.Convert.ToString(parameter, culture));
+                return toBoolean ? (object)match : (match ? Visibility.Visible : Visibility.Hidden);
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                bool selected = toBoolean ? Equals(value, true) : Equals(value, Visibility.Visible);
+                return selected ? parameter : Binding.DoNothing;
+            }
+        }
+
+        private sealed class MultiBoolsConverter : IMultiValueConverter
+        {
+            private readonly bool toVisibility;
+
+            public MultiBoolsConverter(bool toVisibility)
+            {
+                this.toVisibility = toVisibility;
+            }
+
+            public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+            {
+                bool all = values != null && values.All(v => Equals(v, true));
+                return toVisibility ? (object)(all ? Visibility.Visible : Visibility.Collapsed) : all;
+            }
+
+            public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+            {
+                throw new NotSupportedException();
+            }
+        }
+    }
+}
