@@ -12,7 +12,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Measurement;
 using Zenlelio.Micro.Scripting.Enumerations;
 
 namespace Zenlelio.Micro.Scripting

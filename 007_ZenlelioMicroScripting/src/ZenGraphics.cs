@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
-using Zenlelio.Micro.Files;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Scripting.Enumerations;
 using Zenlelio.Micro.Scripting.Core;

@@ -14,7 +14,6 @@ using System.Runtime.InteropServices;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Settings;
 using Zenlelio.Micro.Scripting.Enumerations;
 using CyriTix;
 using Zenlelio.Micro.Metadata;

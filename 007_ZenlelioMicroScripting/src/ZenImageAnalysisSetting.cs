@@ -14,7 +14,6 @@ using System.Windows.Media;
 using Enumerations = Zenlelio.Micro.Scripting.Enumerations;
 
 using Zenlelio.Micro.Analyzing;
-using Zenlelio.Micro.Analyzing.Extended;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Graphics;
 using CyriTix;

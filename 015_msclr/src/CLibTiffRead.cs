@@ -6,6 +6,9 @@
  */
 using System;
 using Zenlelio.Micro.Interfaces;
+using Zenlelio.Native;
+using BitMiracle.LibTiff.Classic;
+using CyriTix;
 
 internal partial class CLibTiffRead : ILibTiffRead
 {
@@ -143,5 +146,59 @@ internal partial class CLibTiffRead : ILibTiffRead
     {
         Dispose(true);
         GC.SuppressFinalize(this);
+    }
+
+    /// <summary>
+    /// The bytes of the tag's value (for a counted array, the array); null when the tag is absent.
+    /// </summary>
+    public virtual unsafe byte[] GetFieldAsByte(int tag)
+    {
+        FieldValue[] value = NativeMethods.TIFFGetField(this.pTiff, tag);
+        return value == null ? null : value[value.Length - 1].GetBytes();
+    }
+
+    /// <summary>
+    /// Null when the tag is absent.
+    /// </summary>
+    public virtual unsafe int? GetFieldAsInt(int tag)
+    {
+        FieldValue[] value = NativeMethods.TIFFGetField(this.pTiff, tag);
+        return value == null ? (int?)null : value[0].ToInt();
+    }
+
+    /// <summary>
+    /// The pixel type of the current directory; null when no pixel type fits its bits per sample,
+    /// samples per pixel and sample format.
+    /// </summary>
+    public virtual PixelType? GetPixelType()
+    {
+        int bits = GetFieldAsInt((int)TiffTag.BITSPERSAMPLE) ?? 1;
+        int samples = GetFieldAsInt((int)TiffTag.SAMPLESPERPIXEL) ?? 1;
+        bool isFloat = GetFieldAsInt((int)TiffTag.SAMPLEFORMAT) == (int)SampleFormat.IEEEFP;
+
+        if (samples == 1 && bits == 8 && !isFloat) return PixelType.Gray8;
+        if (samples == 1 && bits == 16 && !isFloat) return PixelType.Gray16;
+        if (samples == 1 && bits == 32 && isFloat) return PixelType.Gray32Float;
+        if (samples == 3 && bits == 8 && !isFloat) return PixelType.Bgr24;
+        if (samples == 3 && bits == 16 && !isFloat) return PixelType.Bgr48;
+        if (samples == 3 && bits == 32 && isFloat) return PixelType.Bgr96Float;
+        if (samples == 4 && bits == 8 && !isFloat) return PixelType.Bgra32;
+        return null;
+    }
+
+    private void InternalReadImage(LibTiffReadImageInfo readInfo)
+    {
+        uint width = (uint)readInfo.Width;
+        uint height = (uint)readInfo.Height;
+        bool planar = GetFieldAsInt((int)TiffTag.PLANARCONFIG) == (int)PlanarConfig.SEPARATE;
+
+        if (planar && readInfo.PixelType == PixelType.Bgr24)
+            InternalReadLinesPlanarBGR24(readInfo, width, height);
+        else if (planar && readInfo.PixelType == PixelType.Bgr48)
+            InternalReadLinesPlanarBGR48(readInfo, width, height);
+        else if (planar && readInfo.PixelType == PixelType.Bgr96Float)
+            InternalReadLinesPlanarBgr96Float(readInfo, width, height);
+        else
+            InternalReadLines(readInfo, height);
     }
 }

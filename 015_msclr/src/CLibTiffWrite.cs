@@ -4,6 +4,7 @@
  */
 using System;
 using Zenlelio.Micro.Interfaces;
+using Zenlelio.Native;
 
 internal class CLibTiffWrite : ILibTiffWrite
 {
@@ -105,5 +106,36 @@ internal class CLibTiffWrite : ILibTiffWrite
     {
         Dispose(true);
         GC.SuppressFinalize(this);
+    }
+
+    /// <summary>
+    /// Returns 1 when libtiff accepted the value, 0 otherwise.
+    /// </summary>
+    public virtual unsafe int SetField(int tag, params object[] value)
+    {
+        return NativeMethods.TIFFSetField(pTiff, tag, value);
+    }
+
+    /// <summary>
+    /// The write calls return the number of bytes written, or -1 on an error.
+    /// </summary>
+    public virtual unsafe int WriteEncodedStrip(int stripno, byte[] buffer, int bufferSize)
+    {
+        return NativeMethods.TIFFWriteEncodedStrip(pTiff, stripno, buffer, bufferSize);
+    }
+
+    public virtual unsafe int WriteRawStrip(int stripno, byte[] buffer, int bufferSize)
+    {
+        return NativeMethods.TIFFWriteRawStrip(pTiff, stripno, buffer, bufferSize);
+    }
+
+    public virtual unsafe int WriteEncodedTile(int tileNo, byte[] buffer, int bufferSize)
+    {
+        return NativeMethods.TIFFWriteEncodedTile(pTiff, tileNo, buffer, bufferSize);
+    }
+
+    public virtual unsafe int WriteRawTile(int tileNo, byte[] buffer, int bufferSize)
+    {
+        return NativeMethods.TIFFWriteRawTile(pTiff, tileNo, buffer, bufferSize);
     }
 }

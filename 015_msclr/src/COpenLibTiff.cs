@@ -3,6 +3,8 @@
  * instance is first created.
  */
 using Zenlelio.Micro.Interfaces;
+using Zenlelio.Native;
+using System.IO;
 
 internal class COpenLibTiff : IOpenLibTiff
 {
@@ -24,5 +26,28 @@ internal class COpenLibTiff : IOpenLibTiff
             NativeMethods.TIFFSetWarningHandlerExt(0);
         }
         return libTIFFOpen;
+    }
+
+    /// <summary>
+    /// Returns null when the file can't be opened, or exists and overwriteExisting is false;
+    /// GetErrorMessage then tells what libtiff reported.
+    /// </summary>
+    public virtual unsafe ILibTiffWrite TIFFOpen(string filename, string mode, bool overwriteExisting)
+    {
+        if (!overwriteExisting && mode.IndexOf('w') >= 0 && File.Exists(filename))
+            return null;
+        tiff* tif = NativeMethods.TIFFOpen(filename, mode);
+        return tif == null ? null : new CLibTiffWrite(tif);
+    }
+
+    public virtual unsafe ILibTiffRead TiffOpenRead(string filename)
+    {
+        tiff* tif = NativeMethods.TIFFOpen(filename, "r");
+        return tif == null ? null : new CLibTiffRead(tif);
+    }
+
+    public virtual string GetErrorMessage()
+    {
+        return NativeMethods.LastMessage;
     }
 }

@@ -25,13 +25,13 @@ namespace Zenlelio.Micro.Controls
             set
             {
                 SetValue(AutoSizeModeProperty, (object)value);
-                foreach (ZisToolArea toolArea in Children)
+                foreach (ObbevikToolArea toolArea in Children)
 	            {
                     toolArea.AutoSizeMode = AutoSizeMode;
                     toolArea.OnToolWindowSizeChangedByCaptionClick(null, new EventArgs());
 	            }
                 // Pushes the mode to every column a second time, after all of them have resized.
-                foreach (ZisToolArea toolArea in Children)
+                foreach (ObbevikToolArea toolArea in Children)
                 {
                     toolArea.AutoSizeMode = AutoSizeMode;
                 }
@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.Controls
             if (PropertyName == "AutoSize")
             {
                 checkAutoSize = true;
-                foreach (ZisToolArea toolArea in Children)
+                foreach (ObbevikToolArea toolArea in Children)
 	            {
                     toolArea.AutoSizeMode = AutoSizeMode;
 	            }
@@ -106,7 +106,7 @@ namespace Zenlelio.Micro.Controls
         /// <summary>
         /// The empty column added while dragging as a drop target. Null when no drag column exists.
         /// </summary>
-        ZisToolArea tempToolArea = null;
+        ObbevikToolArea tempToolArea = null;
         /// <summary>
         /// Deferred request for ArrangeOverride to reapply AutoSizeMode and resize every column. It
         /// is cleared once consumed.
@@ -127,9 +127,9 @@ namespace Zenlelio.Micro.Controls
             for (int i = 0; i < Children.Count; i++)
             {
                 UIElement currentElement = Children[i];
-                if (currentElement is ZisToolArea)
+                if (currentElement is ObbevikToolArea)
                 {
-                    ZisToolArea toolArea = currentElement as ZisToolArea;
+                    ObbevikToolArea toolArea = currentElement as ObbevikToolArea;
                     foreach (UIElement item in toolArea.Items)
                     {
                         if (item is ZisToolGroup)
@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Controls
                             }
                         }
                     }
-                    (currentElement as ZisToolArea).PanelIndex = index;
+                    (currentElement as ObbevikToolArea).PanelIndex = index;
                     index++;
                 }
             }
@@ -205,12 +205,12 @@ namespace Zenlelio.Micro.Controls
             object o = e.Data.GetData(typeof(ZisToolGroup));
             if (o is ZisToolGroup)
             {
-                if ((o as ZisToolGroup).Parent != null && (o as ZisToolGroup).Parent is ZisToolArea)
+                if ((o as ZisToolGroup).Parent != null && (o as ZisToolGroup).Parent is ObbevikToolArea)
                 {
                     if (tempToolArea != null)
                     {
                         //remove it from it's old tool area
-                        ((o as ZisToolGroup).Parent as ZisToolArea).Items.Remove(o as ZisToolGroup);
+                        ((o as ZisToolGroup).Parent as ObbevikToolArea).Items.Remove(o as ZisToolGroup);
                         (o as ZisToolGroup).PanelIndex = tempToolArea.PanelIndex;
                         OnDropZisToolArea(tempToolArea, e, false);
                     }
@@ -233,14 +233,14 @@ namespace Zenlelio.Micro.Controls
             {
                 UIElement currentElement = Children[i];
                 if (
-                    ((currentElement is ZisToolArea) && ((currentElement as ZisToolArea).Items.Count > 0)) ||
-                    (currentElement == tempToolArea) || ((currentElement as ZisToolArea).FixedContent != null))
+                    ((currentElement is ObbevikToolArea) && ((currentElement as ObbevikToolArea).Items.Count > 0)) ||
+                    (currentElement == tempToolArea) || ((currentElement as ObbevikToolArea).FixedContent != null))
                 {
                         currentElement.Arrange(new Rect(left, 0d, columnWidth, arrangeSize.Height));
 
-                        if ((currentElement as ZisToolArea).Width != columnWidth)
+                        if ((currentElement as ObbevikToolArea).Width != columnWidth)
                         {
-                            (currentElement as ZisToolArea).Width = columnWidth;
+                            (currentElement as ObbevikToolArea).Width = columnWidth;
                         }
                         // Example: with three shown columns of 380, they sit at 0, 380 and 760.
                         left += columnWidth;
@@ -255,7 +255,7 @@ namespace Zenlelio.Micro.Controls
             if (checkAutoSize)
             {
                 checkAutoSize = false;
-                foreach (ZisToolArea toolArea in Children)
+                foreach (ObbevikToolArea toolArea in Children)
                 {
                     toolArea.AutoSizeMode = AutoSizeMode;
                     toolArea.OnToolWindowSizeChangedByCaptionClick(null, new EventArgs());
@@ -401,7 +401,7 @@ namespace Zenlelio.Micro.Controls
             if (windowOrGroup == null)
                 return;
 
-            if (((windowOrGroup.Parent as ZisToolArea).Parent) != this)
+            if (((windowOrGroup.Parent as ObbevikToolArea).Parent) != this)
                 return;
 
 
@@ -412,7 +412,7 @@ namespace Zenlelio.Micro.Controls
             // so the threshold moves below it.
             if (Children.Count == 1)
             {
-                object fixedContent = (Children[0] as ZisToolArea).FixedContent;
+                object fixedContent = (Children[0] as ObbevikToolArea).FixedContent;
                 if (fixedContent != null && fixedContent is FrameworkElement)
                 {
                     top += (fixedContent as FrameworkElement).ActualHeight;
@@ -438,7 +438,7 @@ namespace Zenlelio.Micro.Controls
             {
                 lockArrange = true;
                 AddColumn(0, false);
-                tempToolArea = new ZisToolArea();
+                tempToolArea = new ObbevikToolArea();
                 tempToolArea.Width = CalcColumnWidth();
                 tempToolArea.PanelIndex = Children.Count;
                 Children.Add(tempToolArea);
@@ -579,11 +579,11 @@ namespace Zenlelio.Micro.Controls
             for (int i = 0; i < Children.Count; i++)
             {
                 UIElement currentElement = Children[i];
-                if (currentElement is ZisToolArea)
+                if (currentElement is ObbevikToolArea)
                 {
-                    for (int j = 0; j < (currentElement as ZisToolArea).Items.Count; j++)
+                    for (int j = 0; j < (currentElement as ObbevikToolArea).Items.Count; j++)
                     {
-                        ZisToolGroup group = ((currentElement as ZisToolArea).Items[j] as ZisToolGroup);
+                        ZisToolGroup group = ((currentElement as ObbevikToolArea).Items[j] as ZisToolGroup);
                         if (group != null)
                         {
                             for (int k = 0; k < group.Children.Count; k++)
@@ -606,11 +606,11 @@ namespace Zenlelio.Micro.Controls
             for (int i = 0; i < Children.Count; i++)
             {
                 UIElement currentElement = Children[i];
-                if (currentElement is ZisToolArea)
+                if (currentElement is ObbevikToolArea)
                 {
-                    for (int j = 0; j < (currentElement as ZisToolArea).Items.Count; j++)
+                    for (int j = 0; j < (currentElement as ObbevikToolArea).Items.Count; j++)
                     {
-                        ZisToolGroup group = ((currentElement as ZisToolArea).Items[j] as ZisToolGroup);
+                        ZisToolGroup group = ((currentElement as ObbevikToolArea).Items[j] as ZisToolGroup);
                         if (group != null)
                         {
                             for (int k = 0; k < group.Children.Count; k++)
@@ -644,12 +644,12 @@ namespace Zenlelio.Micro.Controls
                 bool isVisible = false;
                 UIElement currentElement = Children[i];
                 if (
-                    ((currentElement is ZisToolArea) && ((currentElement as ZisToolArea).Items.Count > 0) ||
-                    ((currentElement as ZisToolArea).FixedContent != null)))
+                    ((currentElement is ObbevikToolArea) && ((currentElement as ObbevikToolArea).Items.Count > 0) ||
+                    ((currentElement as ObbevikToolArea).FixedContent != null)))
                 {
-                    for (int j = 0; j < (currentElement as ZisToolArea).Items.Count; j++)
+                    for (int j = 0; j < (currentElement as ObbevikToolArea).Items.Count; j++)
                     {
-                        ZisToolGroup group = ((currentElement as ZisToolArea).Items[j] as ZisToolGroup);
+                        ZisToolGroup group = ((currentElement as ObbevikToolArea).Items[j] as ZisToolGroup);
                         if (group != null)
                         {
                             if (group.Visibility == Visibility.Visible)
@@ -667,8 +667,8 @@ namespace Zenlelio.Micro.Controls
                     i = -1;
                 }
                 if (
-                    (currentElement is ZisToolArea) && ((currentElement as ZisToolArea).Items.Count > 0) &&
-                    (!isVisible) && ((currentElement as ZisToolArea).FixedContent == null))
+                    (currentElement is ObbevikToolArea) && ((currentElement as ObbevikToolArea).Items.Count > 0) &&
+                    (!isVisible) && ((currentElement as ObbevikToolArea).FixedContent == null))
                 {
                     columnsToRemove ++;
                     Children.Remove(currentElement);
@@ -703,7 +703,7 @@ namespace Zenlelio.Micro.Controls
                 return;
             }
 
-            if ((windowOrGroup.Parent as ZisToolArea).Parent != this)
+            if ((windowOrGroup.Parent as ObbevikToolArea).Parent != this)
                 return;
 
 
@@ -714,18 +714,18 @@ namespace Zenlelio.Micro.Controls
 
             var point = e.GetPosition(this);
 
-            ZisToolArea toolArea = (sender as ZisToolArea);
+            ObbevikToolArea toolArea = (sender as ObbevikToolArea);
 
 
             if (toolArea.FixedContent == null || point.Y > (toolArea.FixedContent as FrameworkElement).ActualHeight)
             {
-                (sender as ZisToolArea).FrameGridVisibility = Visibility.Visible;
+                (sender as ObbevikToolArea).FrameGridVisibility = Visibility.Visible;
             }
         }
 
         public void OnDragLeaveZisToolArea(object sender, DragEventArgs e)
         {
-            (sender as ZisToolArea).FrameGridVisibility = Visibility.Hidden;
+            (sender as ObbevikToolArea).FrameGridVisibility = Visibility.Hidden;
         }
 
         /// <summary>
@@ -744,7 +744,7 @@ namespace Zenlelio.Micro.Controls
             {
                 return;
             }
-            ZisToolArea toolArea = (ZisToolArea)sender;
+            ObbevikToolArea toolArea = (ObbevikToolArea)sender;
             ZisToolGroup windowOrGroup = o as ZisToolGroup;
             if (windowOrGroup == null)
             {
@@ -753,7 +753,7 @@ namespace Zenlelio.Micro.Controls
             // Only accept groups that belong to this container
             if (windowOrGroup.Parent != null)
             {
-                if ((windowOrGroup.Parent as ZisToolArea).Parent != this)
+                if ((windowOrGroup.Parent as ObbevikToolArea).Parent != this)
                     return;
             }
 
@@ -782,7 +782,7 @@ namespace Zenlelio.Micro.Controls
                 if ((windowOrGroup.Prev.Visibility == Visibility.Visible) && (windowOrGroup.Prev.PanelIndex > toolArea.PanelIndex))
                 {
                     windowOrGroup.Prev.SetContentToZero();
-                    ((windowOrGroup.Prev.Parent as ZisToolArea).Items.Remove(windowOrGroup.Prev));
+                    ((windowOrGroup.Prev.Parent as ObbevikToolArea).Items.Remove(windowOrGroup.Prev));
                     windowOrGroup.Prev.PanelIndex = toolArea.PanelIndex;
                     toolWindowOrGroup[indexToolWindowOrGroup--] = windowOrGroup.Prev;
                 }
@@ -800,7 +800,7 @@ namespace Zenlelio.Micro.Controls
             // With RemoveGroup false, the caller has already detached the group (OnDrop).
             if (RemoveGroup)
             {
-                ((windowOrGroup.Parent as ZisToolArea).Items.Remove(windowOrGroup));
+                ((windowOrGroup.Parent as ObbevikToolArea).Items.Remove(windowOrGroup));
             }
             toolArea.Items.Add(windowOrGroup);
 
@@ -809,7 +809,7 @@ namespace Zenlelio.Micro.Controls
                 if ((windowOrGroup.Next.Visibility == Visibility.Visible) && (windowOrGroup.Next.PanelIndex <= toolArea.PanelIndex ))
                 {
                     windowOrGroup.Next.SetContentToZero();
-                    (windowOrGroup.Next.Parent as ZisToolArea).Items.Remove(windowOrGroup.Next);
+                    (windowOrGroup.Next.Parent as ObbevikToolArea).Items.Remove(windowOrGroup.Next);
                     toolArea.Items.Add(windowOrGroup.Next);
                     windowOrGroup.Next.PanelIndex = toolArea.PanelIndex;
                 }
@@ -819,7 +819,7 @@ namespace Zenlelio.Micro.Controls
                     break;
             }
 
-            (sender as ZisToolArea).FrameGridVisibility = Visibility.Hidden;
+            (sender as ObbevikToolArea).FrameGridVisibility = Visibility.Hidden;
             // The drop column is no longer treated as temporary, so RemoveTempToolArea keeps it if
             // it now has groups and removes it if it is empty.
             if (tempToolArea != null)
@@ -877,7 +877,7 @@ namespace Zenlelio.Micro.Controls
             ((ZisApplicationContext)ZisApplication.Current).CurrentUserProfile.Set(typeName, "Columns", Children.Count);
 
             // Need to wirte out: Columns , Per Columns: ZisToolgroups::PanelIndex
-            foreach (ZisToolArea toolArea in Children)
+            foreach (ObbevikToolArea toolArea in Children)
             {
                 foreach (ZisToolGroup toolGroup in toolArea.Items)
 	            {
@@ -920,16 +920,16 @@ namespace Zenlelio.Micro.Controls
 
             if (columns > 0)
             {
-                ZisToolArea[] oldToolAreas = new ZisToolArea[Children.Count];
+                ObbevikToolArea[] oldToolAreas = new ObbevikToolArea[Children.Count];
 
                 for (int i = 0; i < Children.Count; i++)
                 {
-                    oldToolAreas[i] = Children[i] as ZisToolArea;
+                    oldToolAreas[i] = Children[i] as ObbevikToolArea;
                 }
                 Children.Clear();
                 for (int i = 0; i < columns; i++)
                 {
-                    ZisToolArea newToolArea = new ZisToolArea();
+                    ObbevikToolArea newToolArea = new ObbevikToolArea();
                     if (i < oldToolAreas.Length)
                     {
                         newToolArea.FixedContent = oldToolAreas[i].FixedContent;
@@ -968,8 +968,8 @@ namespace Zenlelio.Micro.Controls
                             // The item was removed, so the index steps back to avoid skipping the
                             // next item.
                             j--;
-                            if (destinationIndex>=0 && Children[destinationIndex] is ZisToolArea)
-                                (Children[destinationIndex] as ZisToolArea).Items.Add(toolGroup);
+                            if (destinationIndex>=0 && Children[destinationIndex] is ObbevikToolArea)
+                                (Children[destinationIndex] as ObbevikToolArea).Items.Add(toolGroup);
 
                                 //Load size, maximizedState and position of the toolwindows
                             if (toolGroup != null)

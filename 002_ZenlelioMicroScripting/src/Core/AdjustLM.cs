@@ -8,11 +8,8 @@
  * instance shared by every AdjustLM.
  */
 using Zenlelio.Micro.Scripting.ProcessingSettings;
-using Zenlelio.Micro.Scripting.Internal;
 using System.Collections.Generic;
 using Zenlelio.Micro.Scripting.Enumerations;
-using Zenlelio.Micro.Scripting.Processing;
-using Zenlelio.Micro.LM.Processing;
 using Zenlelio.Micro.Processing.Primitives;
 namespace Zenlelio.Micro.Scripting.Core
 {

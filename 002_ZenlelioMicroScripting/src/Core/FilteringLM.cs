@@ -7,7 +7,6 @@
  * false or with the parameters from the last run.
  */
 using Zenlelio.Micro.Scripting.ProcessingSettings;
-using Zenlelio.Micro.Scripting.Internal;
 using Zenlelio.Micro.Scripting.Enumerations;
 
 namespace Zenlelio.Micro.Scripting.Core

@@ -15,13 +15,9 @@ namespace Zenlelio.Micro.Scripting.Core
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Processing.Numerics;
     using Zenlelio.Micro.Processing.Primitives;
-    using Zenlelio.Micro.Execution;
-    using Zenlelio.Micro.Processing.Registration;
-    using Zenlelio.Micro.Application.HSM.Wrapper;
     using System.Collections.Generic;
     using Zenlelio.Micro.Graphics;
     using CyriTix.Primitives;
-    using Zenlelio.Micro.Algorithm.ZernikeFit;
 
 
     /// <summary>

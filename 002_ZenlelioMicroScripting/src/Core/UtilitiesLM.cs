@@ -9,10 +9,8 @@
 using System;
 
 using CyriTix;
-using CyriTix.Processing;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Images;
 using Zenlelio.Micro.Scripting.Enumerations;
 
 namespace Zenlelio.Micro.Scripting.Core

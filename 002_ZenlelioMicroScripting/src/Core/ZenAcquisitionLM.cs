@@ -14,15 +14,12 @@ using System.ComponentModel;
 using System.IO;
 using System.Threading;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Acquisition.Tiles;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Compounds;
 using CyriTix;
-using Zenlelio.Micro.LM.Acquisition;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Scripting.Utilities;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Scripting.Core

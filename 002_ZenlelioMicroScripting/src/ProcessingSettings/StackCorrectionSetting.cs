@@ -4,13 +4,9 @@
  * through the ThirdDimensionSetting base and exposes them through IStackCorrectionSetting.
  */
 using System;
-using Zenlelio.Micro.LM.Processing;
 using Zenlelio.Micro.Scripting.ProcessingSettings;
-using Zenlelio.Micro.Scripting.Internal;
 using Zenlelio.Micro.Processing;
 using System.Runtime.InteropServices;
-using Zenlelio.Micro.Scripting.Atl;
-using Zenlelio.Micro.Scripting.Processing;
 using Zenlelio.Micro.Scripting.Enumerations;
 
 namespace Zenlelio.Micro.Scripting.ProcessingSettings

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {

@@ -9,21 +9,11 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.AcquisitionTasks;
-using Zenlelio.Micro.CV;
-using Zenlelio.Micro.CV.ImageFilters;
 using CyriTix;
-using Zenlelio.Micro.Scripting.Core.ImageInput;
-using Zenlelio.Micro.Scripting.Core.ImageInput.Tiff;
-using Zenlelio.Micro.Scripting.Core.ImageOutput;
-using Zenlelio.Micro.Scripting.Core.ImageOutput.Jpeg;
-using Zenlelio.Micro.Scripting.Core.ImageOutput.Settings;
-using Zenlelio.Micro.Scripting.Core.ImageOutput.TiffOutput;
 using Zenlelio.Micro.Scripting.Enumerations;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Scripting.ProcessingSettings;
-using Zenlelio.Micro.Tasks;
 
 
 namespace Zenlelio.Micro.Scripting.Core

@@ -15,7 +15,6 @@ using System.Drawing;
 
 using Zenlelio.Micro.Acquisition;
 using CyriTix;
-using icp2;
 using Zenlelio.Micro.Processing;
 namespace Zenlelio.Micro.Scripting.Core
 {

@@ -30,7 +30,6 @@ namespace Zenlelio.Micro.Scripting.Core {
 	/// must have default values. 
     /// </summary>
 	
-	[ComVisible(false)]
 	public partial class ProcessingCore {
 		/// <summary>
 		/// SequenceBase2d

@@ -31,7 +31,6 @@ namespace Zenlelio.Micro.Scripting.Core {
 	/// must have default values. 
     /// </summary>
 	
-	[ComVisible(false)]
 	public partial class ProcessingCore {
 		/// <summary>
 		/// ShadingCorrection

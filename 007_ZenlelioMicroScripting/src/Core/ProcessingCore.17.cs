@@ -34,7 +34,6 @@ namespace Zenlelio.Micro.Scripting.Core {
 	/// must have default values. 
     /// </summary>
 	
-	[ComVisible(false)]
 	public partial class ProcessingCore {
 		/// <summary>
 		/// RegionGrowing

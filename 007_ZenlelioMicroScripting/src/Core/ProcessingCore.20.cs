@@ -16,7 +16,6 @@ using Zenlelio.Micro.Document;
 using CyriTix;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Numerics;
-using Zenlelio.Micro.Processing.ProcessingMerge;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Scripting.ProcessingSettings;
 
@@ -25,7 +24,6 @@ namespace Zenlelio.Micro.Scripting.Core
     /// <summary>
     /// Class for scripting the various image processing algorithms available directly within the application.
     /// </summary>
-    [ComVisible(false)]
     public partial class ProcessingCore
     {
         /// <summary>

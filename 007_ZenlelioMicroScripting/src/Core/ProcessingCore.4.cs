@@ -11,13 +11,8 @@
  */
 using System;
 using System.Runtime.InteropServices;
-using Zenlelio.Micro.Application.Contexts;
-using Zenlelio.Micro.Scripting.Common;
-using Zenlelio.Micro.Scripting.ScriptEditor.Model;
 using CyriTix;
-using Zenlelio.Micro.Document.ViewModel;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Application.Documents;
 using Zenlelio.Micro.Processing.Primitives;
 
 namespace Zenlelio.Micro.Scripting.Core

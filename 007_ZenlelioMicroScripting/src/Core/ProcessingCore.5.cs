@@ -11,17 +11,12 @@
 using System;
 using Zenlelio.Micro.Analyzing.Processing;
 using CyriTix;
-using Zenlelio.Micro.Measuring.Actions;
-using Zenlelio.Micro.Measuring.Operations;
-using Zenlelio.Micro.Measuring.Setup;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Import;
-using Zenlelio.Micro.Processing.Measuring;
 using Zenlelio.Micro.Processing.Primitives;
 
 namespace Zenlelio.Micro.Scripting.Core
 {
-    [System.Runtime.InteropServices.ComVisible(false)]
     public partial class ProcessingCore
     {
         #region IIRFilter

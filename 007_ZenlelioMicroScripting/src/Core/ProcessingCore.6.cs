@@ -20,7 +20,6 @@ namespace Zenlelio.Micro.Scripting.Core
 	/// The interface ensures compatibility over different versions. but is not
 	/// considered as a stable API.
 	/// </summary>
-	[ComVisible(false)]
 	public partial class ProcessingCore
 	{
 		#region Image processing

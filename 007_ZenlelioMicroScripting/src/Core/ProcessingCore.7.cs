@@ -32,7 +32,6 @@ namespace Zenlelio.Micro.Scripting.Core {
 	/// must have default values. 
     /// </summary>
 	
-	[ComVisible(false)]
 	public partial class ProcessingCore {
 		/// <summary>
 		/// Rotate

@@ -16,7 +16,6 @@ using Zenlelio.Micro.Acquisition;
 using CyriTix;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Reflection;
-using Zenlelio.Micro.Processing.SplitScenes;
 
 namespace Zenlelio.Micro.Scripting.Core
 {

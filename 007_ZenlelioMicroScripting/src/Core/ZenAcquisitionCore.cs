@@ -8,7 +8,6 @@ using System.Windows;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Scripting.Core.Experiments;
 using Zenlelio.Micro.Scripting.Enumerations;
 
 namespace Zenlelio.Micro.Scripting.Core

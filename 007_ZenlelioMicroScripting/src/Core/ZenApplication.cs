@@ -25,8 +25,6 @@ namespace Zenlelio.Micro.Scripting.Core
     using Zenlelio.Micro.Data;
     using Zenlelio.Micro.Document;
     using CyriTix;
-    using CyriTix.View.Enumerations;
-    using Zenlelio.Micro.ScriptEditor.Scripting;
     using Zenlelio.Micro.Scripting;
     using Zenlelio.Micro.Scripting.Enumerations;
     using Zenlelio.Micro.Utilities;

@@ -12,9 +12,6 @@ using Microsoft.Win32.SafeHandles;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.Imaging;
-using Zenlelio.Micro.Tools;
-using Zenlelio.Micro.Acquisition.Scripting;
 
 namespace Zenlelio.Micro.Scripting.Core
 {

@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using Zenlelio.Micro.Scripting.Enumerations;
 using Zenlelio.Micro.Scripting.Core;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Files;
 
 namespace Zenlelio.Micro.Scripting.Core
 {

@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Scripting.Core {
 	using System;
 	using System.Runtime.InteropServices;
 	using System.Windows.Interop;
-	using Zenlelio.Micro.Scripting.Controls;
 
     public class ZenWindows : StandardOleMarshalObject {
         public ZenWindow CreateWindow() {

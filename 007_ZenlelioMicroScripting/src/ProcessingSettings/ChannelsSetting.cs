@@ -3,7 +3,6 @@
  * parameterless constructor and kept for reuse.
  */
 using System.Collections.Generic;
-using Zenlelio.Micro.Application.Acquisition.Snap;
 using System.Runtime.InteropServices;
 
 namespace Zenlelio.Micro.Scripting.ProcessingSettings

@@ -1,7 +1,6 @@
 /*
  * Supplies scripts with a new noise setting object on each call and keeps no state of its own.
  */
-using Zenlelio.Micro.Application.Acquisition.Snap;
 
 namespace Zenlelio.Micro.Scripting.ProcessingSettings
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using ZisRawTypes;
+using static CyriTix.Codecs.ZisRawTypes;
 using System.Text;
 
 namespace CyriTix.Codecs

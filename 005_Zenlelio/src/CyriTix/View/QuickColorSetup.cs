@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
+using Zenlelio.Micro;
 
 namespace CyriTix.View
 {

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using Zenlelio.Micro;
 
 namespace CyriTix.View
 {

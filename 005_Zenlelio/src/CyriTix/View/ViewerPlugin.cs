@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro;
 
 namespace CyriTix.View
 {

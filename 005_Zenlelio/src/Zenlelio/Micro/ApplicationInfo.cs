@@ -326,9 +326,9 @@ namespace Zenlelio.Micro
 			}
 		}
 
-		[GeneratedRegex(@"\|.*", RegexOptions.IgnoreCase, "de-DE")]
-		private static partial Regex BranchNameRegex();
-		[GeneratedRegex(@"\d+\.\d+\.\d+\.\d+", RegexOptions.IgnoreCase, "de-DE")]
-		private static partial Regex VersionNumberRegex();
+		private static readonly Regex BranchNameRegexInstance = new Regex(@"\|.*", RegexOptions.IgnoreCase);
+		private static Regex BranchNameRegex() => BranchNameRegexInstance;
+		private static readonly Regex VersionNumberRegexInstance = new Regex(@"\d+\.\d+\.\d+\.\d+", RegexOptions.IgnoreCase);
+		private static Regex VersionNumberRegex() => VersionNumberRegexInstance;
 	}
 }

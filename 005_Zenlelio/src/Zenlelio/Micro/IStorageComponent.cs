@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro;
 

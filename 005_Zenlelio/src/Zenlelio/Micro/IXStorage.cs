@@ -220,7 +220,7 @@ public interface IXStorage
     /// Retrieve all child elements by the given name.
     /// </summary>
     /// <param name="name">Name fo the child elements.</param>
-    IXStorage[] GetElements(string name);
+    IXStorage[] GetElements(string name = null);
 
     /// <summary>
     /// Adds child element with the given name.

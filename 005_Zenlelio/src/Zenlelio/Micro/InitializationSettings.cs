@@ -99,7 +99,7 @@ public class InitializationSettings : IInitializationSettings
     /// </summary>
     /// <value>The service implementing the constants in an accessible manner.</value>
     /// <seealso cref="IInitializationSettingsService" />
-    [Obsolete("Do not use for new code! Prefer constructor injection from the DI container instead.\r\nIf this is not applicable with reasonable effort use ApplicationServiceProvider.GetService<...>().\r\n\r\nSee https://devops.example/wiki/Instance-Creation-with-AutoFac-DI-Container", false, DiagnosticId = "ZMCA_LegacyOnly")]
+    [Obsolete("Do not use for new code! Prefer constructor injection from the DI container instead.\r\nIf this is not applicable with reasonable effort use ApplicationServiceProvider.GetService<...>().\r\n\r\nSee https://devops.example/wiki/Instance-Creation-with-AutoFac-DI-Container", false)]
     [NotNull]
     public static IInitializationSettingsService Instance =>
         ApplicationServiceProvider.Instance.GetService<IInitializationSettingsService>();

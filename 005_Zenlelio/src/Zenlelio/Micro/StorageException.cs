@@ -34,7 +34,7 @@ namespace Zenlelio.Micro
         /// </summary>
         /// <param name="info">Serialized object data about the exception being thrown.</param>
         /// <param name="context">Streaming context.</param>
-        [Obsolete("Legacy serialization support APIs are obsolete", DiagnosticId = "SYSLIB0051")]
+        [Obsolete("Legacy serialization support APIs are obsolete")]
         protected StorageException(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         /// <summary>

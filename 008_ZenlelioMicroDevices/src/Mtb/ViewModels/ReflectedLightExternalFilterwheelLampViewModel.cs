@@ -3,7 +3,6 @@
  * path. The tooltip shows the configured device name, with fixed text as fallback, and the popup
  * headline is set after the base setup.
  */
-using Zenlelio.Micro.Devices.Mtb.Cube;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

@@ -3,8 +3,6 @@
  * light path. Its tooltip shows the configured device name with a fixed fallback, and the popup
  * headline is set after the base setup.
  */
-using Zenlelio.Micro.Devices.Mtb.Cube;
-using Zenlelio.Micro.Devices.Mtb.Shutter;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

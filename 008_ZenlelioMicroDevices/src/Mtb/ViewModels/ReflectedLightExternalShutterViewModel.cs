@@ -3,8 +3,6 @@
  * configuration, shows the configured name as tooltip with a fixed fallback, and sets its popup
  * headline after the base setup.
  */
-using Zenlelio.Micro.Devices.Mtb.Cube;
-using Zenlelio.Micro.Devices.Mtb.Shutter;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

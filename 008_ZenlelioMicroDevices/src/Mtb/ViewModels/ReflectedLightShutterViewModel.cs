@@ -2,7 +2,6 @@
  * Shutter view model for the reflected-light shutter; it keeps the base shutter button setup and
  * only replaces the popup headline.
  */
-using Zenlelio.Micro.Devices.Mtb.Shutter;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

@@ -2,7 +2,6 @@
  * Lamp view model for the fluorescence LED; it keeps the base lamp setup and only replaces the
  * popup headline.
  */
-using Zenlelio.Micro.Devices.Mtb.Microscope;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

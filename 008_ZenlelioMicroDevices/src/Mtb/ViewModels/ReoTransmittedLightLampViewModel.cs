@@ -3,7 +3,6 @@
  * popup control and the cold light icon. The base initialization is not called, so all needed
  * settings are made here.
  */
-using Zenlelio.Micro.Devices.Mtb.Microscope;
 using Zenlelio.Micro.GUI.Controls;
 using Zenlelio.Micro.Reflection;
 

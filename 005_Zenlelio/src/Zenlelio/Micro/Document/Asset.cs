@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 using System.IO;
 using System.Linq;
 using System.Threading;

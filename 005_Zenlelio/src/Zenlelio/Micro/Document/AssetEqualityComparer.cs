@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Document

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 using System;
 using System.Collections.Generic;
 using System.IO;

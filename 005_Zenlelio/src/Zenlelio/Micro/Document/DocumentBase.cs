@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 using System.Globalization;
 using System.IO;
 using System.Linq;

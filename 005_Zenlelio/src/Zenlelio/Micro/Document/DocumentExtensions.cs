@@ -8,7 +8,7 @@ namespace Zenlelio.Micro.Document
     /// mostly adaptations of the bizarre methods used to save Carl
     /// Zenlelio image files in a modal dialog environment.
     /// </summary>
-    [Obsolete(DocumentExtensions.ObsoleteMessage, DiagnosticId = "ZMCA_LegacyOnly")]
+    [Obsolete(DocumentExtensions.ObsoleteMessage)]
     public static class DocumentExtensions
     {
         public const string ObsoleteMessage =
@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Document
         /// <param name="document">The target document.</param>
         /// <param name="fileName">The fileName paramter for SaveAs.</param>
         /// <returns>The task that performs the save.</returns>
-        [Obsolete(ObsoleteMessage, DiagnosticId = "ZMCA_LegacyOnly")]
+        [Obsolete(ObsoleteMessage)]
         public static Task SaveAsAsync(this IDocument document, string fileName) =>
             SaveCoreAsync(
                 document,
@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Document
         /// </summary>
         /// <param name="document">The target document.</param>
         /// <returns>The task that performs the save.</returns>
-        [Obsolete(ObsoleteMessage, DiagnosticId = "ZMCA_LegacyOnly")]
+        [Obsolete(ObsoleteMessage)]
         public static Task SaveAsync(this IDocument document) =>
             SaveCoreAsync(
                 document,
@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Document
                     document.BeginSave();
                 });
 
-        [Obsolete(ObsoleteMessage, DiagnosticId = "ZMCA_LegacyOnly")]
+        [Obsolete(ObsoleteMessage)]
         public static Task SaveCopyAsync(this IDocument document, string fileName) =>
             SaveCoreAsync(
                 document,
@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Document
                     document.BeginSaveCopy(fileName);
                 });
 
-        [Obsolete(ObsoleteMessage, DiagnosticId = "ZMCA_LegacyOnly")]
+        [Obsolete(ObsoleteMessage)]
         public static Task SaveCoreAsync<TDocument>(TDocument document, Action<TDocument> beginSaveAction)
             where TDocument: IDocument
         {

@@ -1,6 +1,7 @@
 namespace Zenlelio.Micro.Graphics
 {
   using System;
+  using Zenlelio.Micro.Reflection;
   using System.Collections.Generic;
   using System.Collections.Specialized;
   using System.Windows;

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Interfaces
 {

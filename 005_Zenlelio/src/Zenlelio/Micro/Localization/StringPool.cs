@@ -170,7 +170,7 @@ namespace Zenlelio.Micro.Localization
                                 // Each provider registers its managers through the adapter, which
                                 // takes LockObject again; that works because Monitor locks are
                                 // reentrant on the same thread.
-                                IResourcesProvider provider = pluginProvider.CreatePlugInInstance<IResourcesProvider>(plugin, pluginData: null);
+                                IResourcesProvider provider = pluginProvider.CreatePlugInInstance<IResourcesProvider>(plugin, args: null);
                                 provider.Initialize(adapter);
                             }
                         }
@@ -353,9 +353,9 @@ namespace Zenlelio.Micro.Localization
             return text;
         }
 
-        [GeneratedRegex("[0-9a-zA-Z]", RegexOptions.CultureInvariant)]
-        private static partial Regex AlphaNumericRegex();
-        [GeneratedRegex(@"^F(?:[1-9]|1[0-9]|2[0-4])$", RegexOptions.CultureInvariant)]
-        private static partial Regex F1ToF24Regex();
+        private static readonly Regex AlphaNumericRegexInstance = new Regex("[0-9a-zA-Z]", RegexOptions.CultureInvariant);
+        private static Regex AlphaNumericRegex() => AlphaNumericRegexInstance;
+        private static readonly Regex F1ToF24RegexInstance = new Regex(@"^F(?:[1-9]|1[0-9]|2[0-4])$", RegexOptions.CultureInvariant);
+        private static Regex F1ToF24Regex() => F1ToF24RegexInstance;
     }
 }

@@ -1,3 +1,5 @@
+using CyriTix;
+
 namespace Zenlelio.Micro.Metadata
 {
     /// <summary>

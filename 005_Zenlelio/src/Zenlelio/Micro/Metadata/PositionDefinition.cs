@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Zenlelio.Micro.Utilities;
+using CyriTix;
 
 namespace Zenlelio.Micro.Metadata
 {

@@ -1,5 +1,6 @@
 using System;
 using Zenlelio.Micro.Utilities;
+using CyriTix;
 
 namespace Zenlelio.Micro.Metadata
 {

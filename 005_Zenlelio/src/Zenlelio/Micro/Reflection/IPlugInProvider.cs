@@ -1,6 +1,7 @@
 using System.Collections;
 using Zenlelio.Micro.Interfaces;
 using System;
+using System.Collections.Generic;
 
 namespace Zenlelio.Micro.Reflection;
 
@@ -24,20 +25,9 @@ namespace Zenlelio.Micro.Reflection;
 ///     * Honest dependencies: All dependencies of a class are visible.
 ///     * No dependency on a (ZEN-specific) service locator.
 /// </summary>
-[Obsolete(ObsoleteMessage, DiagnosticId = "ZMCA_LegacyOnly")]
+[Obsolete(PlugInProviderMessages.ObsoleteMessage)]
 public interface IPlugInProvider : IService
 {
-    /// <summary>
-    /// This constant is the message of the Obsolete attribute on this interface, so every use site
-    /// under diagnostic ZMCA_LegacyOnly shows it; a const is needed because attribute arguments
-    /// must be compile-time constants. It uses "\r\n" line breaks and holds the same guidance as
-    /// the summary above plus a pointer to further reading, so change both together. Being
-    /// internal, it is readable only inside this assembly. The members InitializePlugIns and
-    /// UninitializePlugIns carry their own Obsolete messages with the same diagnostic id, so
-    /// suppressing that id for the interface also hides those member warnings.
-    /// </summary>
-    internal const string ObsoleteMessage =
-        "Do not use IPlugInProvider in new code. It is OK to continue\r\nits use where it is already used.\r\nNew code should use constructor injection if possible.\r\nIf constructor injection cannot be used, use IPlugInResolver.\r\n\r\nPlugInProvider has some extra features that are not directly available\r\nin IPlugInResolver:\r\n* IConditionalPlugIn: Use a plugin factory instead.\r\n* Passing arguments to plugin constructors: Use a factory instead.\r\n* UninitializePlugIns: Use disposable wrappers instead.\r\n* Plug-in filtering by attribute type and (Key:\r\nImplement filtering logic via plugin factories or use a key property\r\ndirectly on the plugin interface.\r\n* Plug-In sorting: Sort the plug-ins in a factory or after retrieval.\r\n\r\nImmediate benefit of using IPlugInResolver\r\n* Much easier mocking. No need for a complex test setup.\r\n\r\nConstructor injection has the following main additional benefits:\r\n* Honest dependencies: All dependencies of a class are visible.\r\n* No dependency on a (ZEN-specific) service locator.\r\n\r\nSee https://wiki.example/Instance-Creation-with-AutoFac-DI-Container for more information.";
 
     /// <summary>
     ///     Gets the information on all available plug-ins.
@@ -79,14 +69,29 @@ public interface IPlugInProvider : IService
     /// </summary>
     /// <param name="contractType">The plug-in interface type.</param>
     /// <param name="plugIns">The plug-ins.</param>
-    [Obsolete("Use PlugInProviderExtensions.GetPluginInstances<T>(this IPlugInProvider plugInProvider) instead.",
-        DiagnosticId = "ZMCA_LegacyOnly")]
+    [Obsolete("Use PlugInProviderExtensions.GetPluginInstances<T>(this IPlugInProvider plugInProvider) instead.")]
     void InitializePlugIns(Type contractType, IList plugIns);
 
     /// <summary>
     ///     Uninitializes the specified plug-ins.
     /// </summary>
     /// <param name="plugIns">The plug-ins.</param>
-    [Obsolete("Use Releasable.Wrap<T>(T item) instead.", DiagnosticId = "ZMCA_LegacyOnly")]
+    [Obsolete("Use Releasable.Wrap<T>(T item) instead.")]
     void UninitializePlugIns(IList plugIns);
+}
+
+/// <summary>Holds the message of the Obsolete attribute of <see cref="IPlugInProvider"/> (an interface cannot hold it on this runtime).</summary>
+internal static class PlugInProviderMessages
+{
+    /// <summary>
+    /// This constant is the message of the Obsolete attribute on this interface, so every use site
+    /// under diagnostic ZMCA_LegacyOnly shows it; a const is needed because attribute arguments
+    /// must be compile-time constants. It uses "\r\n" line breaks and holds the same guidance as
+    /// the summary above plus a pointer to further reading, so change both together. Being
+    /// internal, it is readable only inside this assembly. The members InitializePlugIns and
+    /// UninitializePlugIns carry their own Obsolete messages with the same diagnostic id, so
+    /// suppressing that id for the interface also hides those member warnings.
+    /// </summary>
+    internal const string ObsoleteMessage =
+        "Do not use IPlugInProvider in new code. It is OK to continue\r\nits use where it is already used.\r\nNew code should use constructor injection if possible.\r\nIf constructor injection cannot be used, use IPlugInResolver.\r\n\r\nPlugInProvider has some extra features that are not directly available\r\nin IPlugInResolver:\r\n* IConditionalPlugIn: Use a plugin factory instead.\r\n* Passing arguments to plugin constructors: Use a factory instead.\r\n* UninitializePlugIns: Use disposable wrappers instead.\r\n* Plug-in filtering by attribute type and (Key:\r\nImplement filtering logic via plugin factories or use a key property\r\ndirectly on the plugin interface.\r\n* Plug-In sorting: Sort the plug-ins in a factory or after retrieval.\r\n\r\nImmediate benefit of using IPlugInResolver\r\n* Much easier mocking. No need for a complex test setup.\r\n\r\nConstructor injection has the following main additional benefits:\r\n* Honest dependencies: All dependencies of a class are visible.\r\n* No dependency on a (ZEN-specific) service locator.\r\n\r\nSee https://wiki.example/Instance-Creation-with-AutoFac-DI-Container for more information.";
 }

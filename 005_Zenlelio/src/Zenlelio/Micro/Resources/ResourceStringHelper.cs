@@ -39,10 +39,10 @@ namespace Zenlelio.Micro.Resources
         /// <summary>
         /// Ensures that a respurce Id contains only chars that fir to the given resource manager.
         /// </summary>
-        public static string MakeValidLocalizeId(string id)
+        public static string MakeValidLocalizeId(this string id)
         {
             // Ids without a dot are returned unchanged, avoiding a new string.
-            if (!id.Contains('.'))
+            if (!id.Contains("."))
             {
                 return id;
             }

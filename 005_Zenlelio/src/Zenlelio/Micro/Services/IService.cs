@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Services;

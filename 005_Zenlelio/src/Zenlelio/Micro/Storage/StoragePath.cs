@@ -116,12 +116,12 @@ namespace Zenlelio.Micro.Storage
             }
         }
 
-        [GeneratedRegex("/{2,}")]
-        private static partial Regex MultipleSlashesRegex();
+        private static readonly Regex MultipleSlashesRegexInstance = new Regex("/{2,}");
+        private static Regex MultipleSlashesRegex() => MultipleSlashesRegexInstance;
 
         // first part ends with a slash, last part must not contain slashes but a
         // trailing slash may occur. (nothing else)
-        [GeneratedRegex("^(.*?\\/)([^/]*)\\/?$")]
-        private static partial Regex LastPartOfPath();
+        private static readonly Regex LastPartOfPathInstance = new Regex("^(.*?\\/)([^/]*)\\/?$");
+        private static Regex LastPartOfPath() => LastPartOfPathInstance;
     }
 }

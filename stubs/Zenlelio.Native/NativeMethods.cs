@@ -1,0 +1,163 @@
+// Stand-in for the native libtiff functions that the C++/CLI TIFF wrappers of 015 call: each tiff* handle stands for one
+// BitMiracle.LibTiff.NET Tiff object, so the wrappers read and write real TIFF files.
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using BitMiracle.LibTiff.Classic;
+using Zenlelio.Micro.Interfaces;
+
+namespace Zenlelio.Native
+{
+    internal static unsafe class NativeMethods
+    {
+        private static readonly Dictionary<IntPtr, Tiff> files = new Dictionary<IntPtr, Tiff>();
+
+        /// <summary>
+        /// The handler that keeps the last message for GetErrorMessage.
+        /// </summary>
+        internal const int TiffHandler = 1;
+
+        internal static string LastMessage { get; private set; }
+
+        private sealed class MessageHandler : TiffErrorHandler
+        {
+            public override void ErrorHandler(Tiff tif, string method, string format, params object[] args)
+            {
+                LastMessage = method + ": " + string.Format(format, args);
+            }
+
+            public override void WarningHandler(Tiff tif, string method, string format, params object[] args)
+            {
+                LastMessage = method + ": " + string.Format(format, args);
+            }
+        }
+
+        private sealed class SilentHandler : TiffErrorHandler
+        {
+            public override void ErrorHandler(Tiff tif, string method, string format, params object[] args) { }
+            public override void WarningHandler(Tiff tif, string method, string format, params object[] args) { }
+        }
+
+        internal static void TIFFSetErrorHandler(int handler)
+        {
+            Tiff.SetErrorHandler(handler == TiffHandler ? (TiffErrorHandler)new MessageHandler() : new SilentHandler());
+        }
+
+        internal static void TIFFSetWarningHandler(int handler)
+        {
+            TIFFSetErrorHandler(handler);
+        }
+
+        internal static void TIFFSetErrorHandlerExt(int handler) { }
+
+        internal static void TIFFSetWarningHandlerExt(int handler) { }
+
+        /// <summary>
+        /// Returns null when the file can't be opened; LastMessage then tells why.
+        /// </summary>
+        internal static tiff* TIFFOpen(string fileName, string mode)
+        {
+            LastMessage = null;
+            Tiff tif = Tiff.Open(fileName, mode);
+            if (tif == null)
+                return null;
+            IntPtr handle = Marshal.AllocHGlobal(sizeof(tiff));
+            lock (files)
+                files.Add(handle, tif);
+            return (tiff*)handle;
+        }
+
+        private static Tiff Get(tiff* tif)
+        {
+            lock (files)
+                return files[(IntPtr)tif];
+        }
+
+        internal static void TIFFClose(tiff* tif)
+        {
+            Tiff file;
+            lock (files)
+            {
+                file = files[(IntPtr)tif];
+                files.Remove((IntPtr)tif);
+            }
+            file.Dispose();
+            Marshal.FreeHGlobal((IntPtr)tif);
+        }
+
+        internal static int TIFFNumberOfDirectories(tiff* tif) { return Get(tif).NumberOfDirectories(); }
+
+        internal static int TIFFSetDirectory(tiff* tif, ushort dirNo) { return Get(tif).SetDirectory((short)dirNo) ? 1 : 0; }
+
+        internal static int TIFFIsTiled(tiff* tif) { return Get(tif).IsTiled() ? 1 : 0; }
+
+        internal static uint TIFFComputeStrip(tiff* tif, uint row, ushort sample) { return (uint)Get(tif).ComputeStrip((int)row, (short)sample); }
+
+        internal static uint TIFFComputeTile(tiff* tif, uint x, uint y, uint z, ushort sample) { return (uint)Get(tif).ComputeTile((int)x, (int)y, (int)z, (short)sample); }
+
+        internal static int TIFFScanlineSize(tiff* tif) { return Get(tif).ScanlineSize(); }
+
+        internal static int TIFFReadScanline(tiff* tif, void* buffer, uint row, ushort sample)
+        {
+            Tiff file = Get(tif);
+            byte[] line = new byte[file.ScanlineSize()];
+            if (!file.ReadScanline(line, (int)row, (short)sample))
+                return -1;
+            Marshal.Copy(line, 0, (IntPtr)buffer, line.Length);
+            return 1;
+        }
+
+        internal static FieldValue[] TIFFGetField(tiff* tif, int tag) { return Get(tif).GetField((TiffTag)tag); }
+
+        internal static int TIFFSetField(tiff* tif, int tag, object[] value) { return Get(tif).SetField((TiffTag)tag, value) ? 1 : 0; }
+
+        internal static int TIFFWriteDirectory(tiff* tif) { return Get(tif).WriteDirectory() ? 1 : 0; }
+
+        internal static uint TIFFDefaultStripSize(tiff* tif, uint request) { return (uint)Get(tif).DefaultStripSize((int)request); }
+
+        internal static int TIFFFlush(tiff* tif) { return Get(tif).Flush() ? 1 : 0; }
+
+        internal static int TIFFWriteEncodedStrip(tiff* tif, int strip, byte[] buffer, int size) { return Get(tif).WriteEncodedStrip(strip, buffer, size); }
+
+        internal static int TIFFWriteRawStrip(tiff* tif, int strip, byte[] buffer, int size) { return Get(tif).WriteRawStrip(strip, buffer, size); }
+
+        internal static int TIFFWriteEncodedTile(tiff* tif, int tile, byte[] buffer, int size) { return Get(tif).WriteEncodedTile(tile, buffer, size); }
+
+        internal static int TIFFWriteRawTile(tiff* tif, int tile, byte[] buffer, int size) { return Get(tif).WriteRawTile(tile, buffer, size); }
+
+        internal static void CopyPlanarRGB24toInterleavedBGR24(LibTiffReadImageInfo readInfo, tiff* tif, uint width, uint height)
+        {
+            CopyPlanarToInterleavedBgr(readInfo, tif, width, height, 1);
+        }
+
+        internal static void CopyPlanarRGB48toInterleavedBGR48(LibTiffReadImageInfo readInfo, tiff* tif, uint width, uint height)
+        {
+            CopyPlanarToInterleavedBgr(readInfo, tif, width, height, 2);
+        }
+
+        internal static void CopyPlanarRGB96FtoInterleavedBGR96F(LibTiffReadImageInfo readInfo, tiff* tif, uint width, uint height)
+        {
+            CopyPlanarToInterleavedBgr(readInfo, tif, width, height, 4);
+        }
+
+        /// <summary>
+        /// Reads the R, G and B planes of each row and writes them as B, G, R pixels of sampleSize
+        /// bytes each into row r of the buffer (PtrBuffer + LineStride * r).
+        /// </summary>
+        private static void CopyPlanarToInterleavedBgr(LibTiffReadImageInfo readInfo, tiff* tif, uint width, uint height, int sampleSize)
+        {
+            Tiff file = Get(tif);
+            byte[][] planes = { new byte[file.ScanlineSize()], new byte[file.ScanlineSize()], new byte[file.ScanlineSize()] };
+            byte[] line = new byte[width * 3 * sampleSize];
+            for (int row = 0; row < height; row++)
+            {
+                for (short plane = 0; plane < 3; plane++)
+                    file.ReadScanline(planes[plane], row, plane);
+                for (int x = 0; x < width; x++)
+                    for (int c = 0; c < 3; c++)
+                        Buffer.BlockCopy(planes[2 - c], x * sampleSize, line, (x * 3 + c) * sampleSize, sampleSize);
+                Marshal.Copy(line, 0, readInfo.PtrBuffer + readInfo.LineStride * row, line.Length);
+            }
+        }
+    }
+}
