@@ -115,5 +115,20 @@ namespace AimFcsDisplay40 {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [System.Runtime.InteropServices.DispId(27)]
         public virtual extern void IsWriteToMethodButtonEnabled(ref bool pbValue);
+
+        [System.Runtime.InteropServices.DispId(28)]
+        public virtual extern uint BackgroundColor { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)] get; [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)] set; }
+
+        public virtual extern event AimFcsDisplay40._IAimFcsDisplayFitParametersEvents_FitStartedEventHandler FitStarted;
+
+        public virtual extern event AimFcsDisplay40._IAimFcsDisplayFitParametersEvents_WriteToMethodEventHandler WriteToMethod;
+
+        public virtual extern event AimFcsDisplay40._IAimFcsDisplayFitParametersEvents_ShowLimitsChangedEventHandler ShowLimitsChanged;
+
+        public virtual extern event AimFcsDisplay40._IAimFcsDisplayFitParametersEvents_ButtonStateChangedEventHandler ButtonStateChanged;
+
+        public virtual extern event AimFcsDisplay40._IAimFcsDisplayFitParametersEvents_ModelListChangedEventHandler ModelListChanged;
+
+        public virtual extern event AimFcsDisplay40._IAimFcsDisplayFitParametersEvents_SelectedModelChangedEventHandler SelectedModelChanged;
     }
 }

@@ -42,5 +42,11 @@ namespace AimFcsDisplay40 {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [System.Runtime.InteropServices.DispId(16)]
         public virtual extern void DrawToDevice([System.Runtime.InteropServices.In] int Destination, [System.Runtime.InteropServices.In] int Left, [System.Runtime.InteropServices.In] int Top, [System.Runtime.InteropServices.In] int Width, [System.Runtime.InteropServices.In] int Height, [System.Runtime.InteropServices.In] double TextFactor, [System.Runtime.InteropServices.In] double LineFactor, [System.Runtime.InteropServices.In] double MarkerTextFactor, [System.Runtime.InteropServices.In] bool Fill);
+
+        [System.Runtime.InteropServices.DispId(17)]
+        public virtual extern uint BackgroundColor { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)] get; [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)] set; }
+
+        [System.Runtime.InteropServices.DispId(18)]
+        public virtual extern uint ScaleAxisColor { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)] get; [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)] set; }
     }
 }

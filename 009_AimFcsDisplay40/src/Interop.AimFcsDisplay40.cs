@@ -47,6 +47,12 @@ namespace AimFcsDisplay40
         [System.Runtime.InteropServices.DispIdAttribute(16)]
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         void DrawToDevice([System.Runtime.InteropServices.InAttribute()] int Destination, [System.Runtime.InteropServices.InAttribute()] int Left, [System.Runtime.InteropServices.InAttribute()] int Top, [System.Runtime.InteropServices.InAttribute()] int Width, [System.Runtime.InteropServices.InAttribute()] int Height, [System.Runtime.InteropServices.InAttribute()] double TextFactor, [System.Runtime.InteropServices.InAttribute()] double LineFactor, [System.Runtime.InteropServices.InAttribute()] double MarkerTextFactor, [System.Runtime.InteropServices.InAttribute()] bool Fill);
+
+        [System.Runtime.InteropServices.DispIdAttribute(17)]
+        uint BackgroundColor { get; set; }
+
+        [System.Runtime.InteropServices.DispIdAttribute(18)]
+        uint ScaleAxisColor { get; set; }
     }
     
     /// <summary>
@@ -182,6 +188,9 @@ namespace AimFcsDisplay40
         [System.Runtime.InteropServices.DispIdAttribute(27)]
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         void IsWriteToMethodButtonEnabled(ref bool pbValue);
+
+        [System.Runtime.InteropServices.DispIdAttribute(28)]
+        uint BackgroundColor { get; set; }
     }
     
     /// <summary>
@@ -472,6 +481,21 @@ namespace AimFcsDisplay40
         [System.Runtime.InteropServices.DispIdAttribute(24)]
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         void SetScrollbarPosition([System.Runtime.InteropServices.InAttribute()] AimFcsDisplay40.enumAimFcsDisplayScrollBar ScrollBar, [System.Runtime.InteropServices.InAttribute()] int Position);
+
+        [System.Runtime.InteropServices.DispIdAttribute(25)]
+        uint BackgroundColor { get; set; }
+
+        [System.Runtime.InteropServices.DispIdAttribute(26)]
+        uint TextColor { get; set; }
+
+        [System.Runtime.InteropServices.DispIdAttribute(27)]
+        int ExternalScrollbarSize { get; set; }
+
+        [System.Runtime.InteropServices.DispIdAttribute(28)]
+        int ExternalDisplayWidth { get; set; }
+
+        [System.Runtime.InteropServices.DispIdAttribute(29)]
+        int ExternalDisplayHeight { get; set; }
     }
     
     /// <summary>

@@ -770,6 +770,12 @@ namespace AimFcsDisplay40
           [In] double LineFactor,
           [In] double MarkerTextFactor,
           [In] bool Fill);
+
+        [DispId(17)]
+        public virtual extern uint BackgroundColor { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] set; }
+
+        [DispId(18)]
+        public virtual extern uint ScaleAxisColor { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] set; }
     }
 
     /// <summary>
@@ -820,6 +826,12 @@ namespace AimFcsDisplay40
           [In] double LineFactor,
           [In] double MarkerTextFactor,
           [In] bool Fill);
+
+        [DispId(17)]
+        public virtual extern uint BackgroundColor { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] set; }
+
+        [DispId(18)]
+        public virtual extern uint ScaleAxisColor { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] set; }
     }
 
     /// <summary>
@@ -899,5 +911,11 @@ namespace AimFcsDisplay40
           [In] double LineFactor,
           [In] double MarkerTextFactor,
           [In] bool Fill);
+
+        [DispId(17)]
+        public virtual extern uint BackgroundColor { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] set; }
+
+        [DispId(18)]
+        public virtual extern uint ScaleAxisColor { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] set; }
     }
 }

@@ -583,7 +583,7 @@ namespace AimImageViewer40
       
       public void Dispose()
       {
-         this.Finalize();
+         typeof(object).GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, null);
          GC.SuppressFinalize(this);
       }
    }
@@ -730,6 +730,13 @@ namespace AimImageViewer40
       [DispId(35)]
       [return: MarshalAs(UnmanagedType.IUnknown)]
       public virtual extern object GetVectorOverlay([In()] int Index);
+
+      public virtual extern event AimImageViewer40._IAimImageViewerContextEvents_AcquisitionLineChangedEventHandler AcquisitionLineChanged;
+      public virtual extern event AimImageViewer40._IAimImageViewerContextEvents_AcquisitionPointChangedEventHandler AcquisitionPointChanged;
+      public virtual extern event AimImageViewer40._IAimImageViewerContextEvents_RangeSelectChangedEventHandler RangeSelectChanged;
+      public virtual extern event AimImageViewer40._IAimImageViewerContextEvents_CropEventHandler Crop;
+      public virtual extern event AimImageViewer40._IAimImageViewerContextEvents_ReuseEventHandler Reuse;
+      public virtual extern event AimImageViewer40._IAimImageViewerContextEvents_OverlayDeleteEventHandler OverlayDelete;
    }
    
    //

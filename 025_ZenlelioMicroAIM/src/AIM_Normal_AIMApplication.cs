@@ -1,6 +1,5 @@
 using Zenlelio.Micro.App;
 using Zenlelio.Micro.AIM.GUI;
-using Zenlelio.Micro.AIM.LogicalVariable;
 
 using System;
 using System.Windows;
@@ -19,12 +18,12 @@ namespace Zenlelio.Micro.AIM
     /// </summary>
     public class AIMApplicationContext : ObbevikApplication
     {
-        private ObbevikUIServiceDistributor distributor;
+        private ZisUIServiceDistributor distributor;
         /// <summary>
         /// wrapper for the IObbevikServiceDistributor.
         /// In this class we can access all services by calling wrapper.YourServiceMethod();
         /// </summary>
-        private ObbevikServiceDistributorWrapper wrapper;
+        private ZisServiceDistributorWrapper wrapper;
 
         /// <summary>
         /// Created lazily by Current and also stored in the base class's application field, so both
@@ -95,36 +94,36 @@ namespace Zenlelio.Micro.AIM
         /// <param name="rootPath"></param>
         /// <param name="appKey"></param>
         /// <param name="parent"></param>
-        public void Initialize(string rootPath, string appKey, Application parent)
+        public void Initialize(string rootPath, string appKey, System.Windows.Application parent)
         {
             // The base must be initialized first, because the service distributor read below comes
             // from the base application context.
             base.Initialize(rootPath, appKey);
 
             RegisterCommands();
-            distributor = ((ObbevikApplicationContext)ObbevikApplication.Current).ServiceDistributor;
+            distributor = ((ZisApplicationContext)ObbevikApplication.Current).ServiceDistributor;
             if (distributor == null)
                 throw new NullReferenceException("errorUnexpected");
             // Each creator is registered under its own InstanceType, which is the name later
             // passed to CreateInstance, such as "AboutWindow".
             distributor.RegisterWindowCreator(new ObbevikUiMessageBoxWindowCreator());
-            distributor.RegisterWindowCreator(new ObbevikUiTimedMessageBoxWindowCreator());
-            distributor.RegisterWindowCreator(new ObbevikUiStartUpWindowCreator());
+            distributor.RegisterWindowCreator(new ZisUiTimedMessageBoxWindowCreator());
+            distributor.RegisterWindowCreator(new ZisUiStartUpWindowCreator());
             distributor.RegisterWindowCreator(new ObbevikUiAboutWindowCreator());
-            distributor.RegisterWindowCreator(new ObbevikUiMacroWindowCreator());
-            distributor.RegisterWindowCreator(new ObbevikUiImageDocumentWindowCreator());
+            distributor.RegisterWindowCreator(new ZisUiMacroWindowCreator());
+            distributor.RegisterWindowCreator(new ZisUiImageDocumentWindowCreator());
             distributor.RegisterWindowCreator(new ObbevikUiCustomizeWindowCreator());
-            distributor.RegisterWindowCreator(new ObbevikUiVSTAMacroWindowCreator());
+            distributor.RegisterWindowCreator(new ZisUiVSTAMacroWindowCreator());
             distributor.RegisterWindowCreator(new ObbevikUiSimpleInputWindowCreator());
-            distributor.RegisterWindowCreator(new ObbevikUiDyeDatabaseWindowCreator());
+            distributor.RegisterWindowCreator(new ZisUiDyeDatabaseWindowCreator());
             distributor.RegisterWindowCreator(new ObbevikUiFileExportWindowCreator());
             distributor.RegisterWindowCreator(new ObbevikUiCountrateWindowCreator());
-            distributor.RegisterWindowCreator(new ObbevikUiOverlayCoordinateLabelDialogCreator());
-            distributor.RegisterWindowCreator(new ObbevikUiRemainingOperationsWindowCreator());
+            distributor.RegisterWindowCreator(new ZisUiOverlayCoordinateLabelDialogCreator());
+            distributor.RegisterWindowCreator(new ZisUiRemainingOperationsWindowCreator());
 
             // The wrapper is handed the distributor only later, when the splash closes or the main
             // window is up, so scripts cannot reach services during startup.
-            wrapper = new ObbevikServiceDistributorWrapper();
+            wrapper = new ZisServiceDistributorWrapper();
             if (wrapper == null)
                 throw new NullReferenceException("errorUnexpected");
 
@@ -321,10 +320,10 @@ namespace Zenlelio.Micro.AIM
     /// Builds the modal message box. Its title comes from the inner control, and the data source
     /// provider is set as the window's data context.
     /// </summary>
-    internal class ObbevikUiMessageBoxWindowCreator : IObbevikWindowCreator
+    internal class ObbevikUiMessageBoxWindowCreator : IZisWindowCreator
     {
         private string instanceType = "MessageBox";
-        #region IObbevikWindowCreator Members
+        #region IZisWindowCreator Members
         public object CreateInstance(System.Windows.Data.DataSourceProvider dataSourceProvider)
         {
             AimMessageBoxFrame messageBox;

@@ -4,7 +4,6 @@ using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Localization;
 using Zenlelio.Micro.Resources.Icons;
 using Zenlelio.Micro.Utilities;
-using AIM.Core;
 
 namespace Zenlelio.Micro.AIM
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Localization;
-using Zenlelio.Micro.Configuration;
 
 namespace Zenlelio.Micro.AIM
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.AIM.Dynamics;
 
 namespace Zenlelio.Micro.AIM
 {

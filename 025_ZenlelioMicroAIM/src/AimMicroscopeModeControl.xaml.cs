@@ -1,9 +1,6 @@
 using System.Windows.Controls;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.AIM.ViewModel;
-using Zenlelio.Micro.Context;
 using Zenlelio.Micro.Interface;
-using Zenlelio.Micro.Logging;
 
 namespace Zenlelio.Micro.AIM
 {

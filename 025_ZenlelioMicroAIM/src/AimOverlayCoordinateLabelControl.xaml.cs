@@ -2,8 +2,6 @@ using System.Windows.Controls;
 using System.Windows;
 using Zenlelio.Micro.Interface;
 using Zenlelio.Micro.Utilities;
-using Si = Zenlelio.Micro.AIM.Globals.AimSi;
-using si = Zenlelio.Micro.AIM.AimSiData;
 
 namespace Zenlelio.Micro.AIM
 {

@@ -4,7 +4,6 @@ using System. Text;
 using System. Windows;
 using System. Windows. Controls;
 using System. Windows. Data;
-using AIM.Utility;
 
 namespace Zenlelio. Micro. AIM
 {

@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.AIM
             IntPtr h, pw, pp;
             IntPtr h_parent, h_owner;
 
-            WindowInteropHelper helper = new WindowInteropHelper(Application.Current.MainWindow);
+            WindowInteropHelper helper = new WindowInteropHelper(System.Windows.Application.Current.MainWindow);
             h_owner = helper.Handle;
             nativePid = GetCurrentProcessId();
             nativeTid = GetCurrentThreadId();

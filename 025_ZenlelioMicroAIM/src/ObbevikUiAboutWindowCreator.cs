@@ -3,9 +3,9 @@ using System.Windows.Data;
 
 namespace Zenlelio.Micro.AIM
 {
-	class ObbevikUiAboutWindowCreator : Interface.IObbevikWindowCreator
+	class ObbevikUiAboutWindowCreator : Interface.IZisWindowCreator
 	{
-		#region IObbevikWindowCreator Members
+		#region IZisWindowCreator Members
 
 		public object CreateInstance(System.Windows.Data.DataSourceProvider dataSourceProvider)
 		{
@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.AIM
 			if (instanceWindow != null)
 			{
 				// Owning by the main window keeps the dialog above it and centred on it.
-				instanceWindow.Owner = Application.Current.MainWindow;
+				instanceWindow.Owner = System.Windows.Application.Current.MainWindow;
 				ObjectDataProvider objectDataProvider = dataSourceProvider as ObjectDataProvider;
 				Interface.IObbevikDataSourceCollection instance = objectDataProvider.ObjectInstance as Interface.IObbevikDataSourceCollection;
 				instanceWindow.DataContext = dataSourceProvider;

@@ -2,14 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using Zenlelio.Micro.Interface;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Win32;
 
 namespace Zenlelio.Micro.AIM
 {
-	class ObbevikUiCountrateWindowCreator : Interface.IObbevikWindowCreator
+	class ObbevikUiCountrateWindowCreator : Interface.IZisWindowCreator
 	{
-		#region IObbevikWindowCreator Members
+		#region IZisWindowCreator Members
 
 		public object CreateInstance(System.Windows.Data.DataSourceProvider dataSourceProvider)
 		{
@@ -33,7 +32,7 @@ namespace Zenlelio.Micro.AIM
 
 			if (instanceWindow != null)
 			{
-				instanceWindow.Owner = Application.Current.MainWindow;
+				instanceWindow.Owner = System.Windows.Application.Current.MainWindow;
 				ObjectDataProvider objectDataProvider = dataSourceProvider as ObjectDataProvider;
 				Interface.IObbevikDataSourceCollection instance = objectDataProvider.ObjectInstance as Interface.IObbevikDataSourceCollection;
 				instanceWindow.DataContext = dataSourceProvider;

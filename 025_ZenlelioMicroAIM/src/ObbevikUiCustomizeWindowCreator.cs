@@ -8,9 +8,9 @@ namespace Zenlelio.Micro.AIM
 	/// <summary>
 	/// Builds the customisation window and shows it at once, owned by the main window.
 	/// </summary>
-	class ObbevikUiCustomizeWindowCreator : IObbevikWindowCreator
+	class ObbevikUiCustomizeWindowCreator : IZisWindowCreator
 	{
-		#region IObbevikWindowCreator Members
+		#region IZisWindowCreator Members
 
     /// <summary>
     /// Create an instance of the visual object.
@@ -39,7 +39,7 @@ namespace Zenlelio.Micro.AIM
 			window.Topmost = false;
 			window.ShowInTaskbar = false;
 			window.ResizeMode = ResizeMode.NoResize;
-      window.Content = new ObbevikCustomizeControl();
+      window.Content = new ZisCustomizeControl();
 
 			// The window was assigned just above, so this check always passes.
 			if (window != null)
@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.AIM
     /// <summary>
     /// Instance type to create. This can be used in order to
     /// find the parameters feeding the creator in the 
-    /// <see cref="IObbevikWindowCreator.CreateInstance"/> method.
+    /// <see cref="IZisWindowCreator.CreateInstance"/> method.
     /// </summary>
     public string InstanceType
     {

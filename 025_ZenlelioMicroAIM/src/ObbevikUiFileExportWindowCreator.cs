@@ -11,10 +11,10 @@ namespace Zenlelio.Micro.AIM
     /// Builds the modal export dialog in the same way as the message box creator, registered as
     /// "FileExportDialog".
     /// </summary>
-    internal class ObbevikUiFileExportWindowCreator : IObbevikWindowCreator
+    internal class ObbevikUiFileExportWindowCreator : IZisWindowCreator
     {
         private string instanceType = "FileExportDialog";
-        #region IObbevikWindowCreator Members
+        #region IZisWindowCreator Members
         public object CreateInstance(System.Windows.Data.DataSourceProvider dataSourceProvider)
         {
             AimFileExportFrame fileExport;
@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.AIM
         }
         #endregion
 
-        #region IObbevikWindowCreator Members
+        #region IZisWindowCreator Members
         public string InstanceType
         {
             get

@@ -3,9 +3,9 @@ using System.Windows.Data;
 
 namespace Zenlelio.Micro.AIM
 {
-	class ObbevikUiSimpleInputWindowCreator : Interface.IObbevikWindowCreator
+	class ObbevikUiSimpleInputWindowCreator : Interface.IZisWindowCreator
 	{
-		#region IObbevikWindowCreator Members
+		#region IZisWindowCreator Members
 
 		public object CreateInstance(System.Windows.Data.DataSourceProvider dataSourceProvider)
 		{
@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.AIM
 
 			if (instanceWindow != null)
 			{
-				instanceWindow.Owner = Application.Current.MainWindow;
+				instanceWindow.Owner = System.Windows.Application.Current.MainWindow;
 				ObjectDataProvider objectDataProvider = dataSourceProvider as ObjectDataProvider;
 				Interface.IObbevikDataSourceCollection instance = objectDataProvider.ObjectInstance as Interface.IObbevikDataSourceCollection;
 				instanceWindow.DataContext = dataSourceProvider;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using Zenlelio.Micro.AIM.Dynamics;
-using Zenlelio.Micro.AIM.Properties;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Interface;
 
@@ -55,7 +54,7 @@ namespace Zenlelio.Micro.AIM
             {
                 // With the main window as owner, the dialog stays above it and is centred and
                 // minimised along with it.
-                window.Owner = Application.Current.MainWindow;
+                window.Owner = System.Windows.Application.Current.MainWindow;
 
                 System.Windows.Data.ObjectDataProvider adp = dataSourceProvider as System.Windows.Data.ObjectDataProvider;
                 WindowCanChangeData tempObject = adp.ObjectInstance as WindowCanChangeData;

@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.AIM
 
             if (wMsg != null)
             {
-                wMsg.Owner = Application.Current.MainWindow;
+                wMsg.Owner = System.Windows.Application.Current.MainWindow;
 
                 // Only ObjectDataProvider is supported by this creator.
                 ObjectDataProvider dataProvider = dataSourceProvider as ObjectDataProvider;

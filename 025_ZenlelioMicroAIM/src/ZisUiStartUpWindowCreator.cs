@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.AIM
 			if (win!=null)
 			{
 				// Owning by the main window keeps it above that window and closes it with it.
-				win.Owner = Application.Current.MainWindow;
+				win.Owner = System.Windows.Application.Current.MainWindow;
 				ObjectDataProvider obj = dataSourceProvider as ObjectDataProvider;
 				object tmp = obj.ObjectInstance;
 				win.DataContext = dataSourceProvider;

@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.AIM
 
 
                 wMsg.Content = arguments[1] as ContentControl;
-                wMsg.Owner = Application.Current.MainWindow;
+                wMsg.Owner = System.Windows.Application.Current.MainWindow;
                 // Show is modeless, so this returns at once while the window stays open.
                 wMsg.Show();
             }

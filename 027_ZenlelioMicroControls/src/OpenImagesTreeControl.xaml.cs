@@ -43,9 +43,9 @@ namespace Zenlelio.Micro.Controls
         /// <param name="e"></param>
         private void OnMouseItemDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            // Only a ZisDocument selection switches documents; with no selection or any other kind
+            // Only a ObbevikDocument selection switches documents; with no selection or any other kind
             // of node the double-click does nothing.
-            ZisDocument doc = treeView.SelectedItem as ZisDocument;
+            ObbevikDocument doc = treeView.SelectedItem as ObbevikDocument;
             if(doc != null)
             {
                 DocumentContainerCollection docCollection = ((ZisApplicationContext)ZisApplication.Current).

@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Controls {
 
             DocumentContainer container = e.NewValue as DocumentContainer;
             if (container == null) { return; }
-            ZisDocument document = container.Document;
+            ObbevikDocument document = container.Document;
             if (document == null) { return; }
             // Documents whose type has no window template get no thumbnail.
             if (!((ZisApplicationContext)ZisApplication.Current).UIConfiguration.DocumentWindowTemplates.Contains(document.DocumentType)) { return; }

@@ -371,7 +371,7 @@ namespace Zenlelio.Micro.Controls
                             if (toolGroupHeaderControl != null)
                                 {
                                 object objColumnIndex = toolGroupHeaderControl.GetValue(ToolAreaControl.ColumnIndexProperty);
-                                int columnIndex = ZisConverters.ObjectToInt(objColumnIndex, 0);
+                                int columnIndex = ObjectToConverters.ObjectToInt32(objColumnIndex, 0);
                                 // ColumnIndex values above 2 fall through, so those headers stay
                                 // in the main panel.
                                 if (columnIndex >= 1)

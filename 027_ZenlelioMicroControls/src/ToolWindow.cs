@@ -432,7 +432,7 @@ namespace Zenlelio.Micro.Controls
             TypeInformation typeInformation = supportsAdvancedModeAttributeCollection[source];
             if (typeInformation == null)
                 return Visibility.Collapsed;
-            bool isSupported = ZisConverters.ObjectToBool(typeInformation.Value, false);
+            bool isSupported = ObjectToConverters.ObjectToBoolean(typeInformation.Value, false);
             if (!isSupported)
                 return Visibility.Collapsed;
             return Visibility.Visible;
@@ -455,7 +455,7 @@ namespace Zenlelio.Micro.Controls
             TypeInformation typeInformation = supportsUsedAttributeCollection[source];
             if (typeInformation == null)
                 return Visibility.Collapsed;
-            bool isUsed = ZisConverters.ObjectToBool(typeInformation.Value, false);
+            bool isUsed = ObjectToConverters.ObjectToBoolean(typeInformation.Value, false);
             if (!isUsed)
                 return Visibility.Collapsed;
             return Visibility.Visible;

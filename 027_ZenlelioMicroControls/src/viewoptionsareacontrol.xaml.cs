@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.CoreControls
 				}
 				groupKey = args[0];
 				// An unreadable advanced flag falls back to false.
-				bool showAdvanced = Utilities.ZisConverters.ObjectToBool(args[1], false);
+				bool showAdvanced = Utilities.ObjectToConverters.ObjectToBoolean(args[1], false);
 
 				string items = s.Substring(sIndex + 1, eIndex - sIndex - 1);
 				s = s.Substring(eIndex + 1);
@@ -194,7 +194,7 @@ namespace Zenlelio.Micro.CoreControls
 						string itemKey = itmKeys[0];
 						// An unreadable checked flag falls back to true, so the item stays
 						// visible.
-						bool isChecked = Utilities.ZisConverters.ObjectToBool(itmKeys[1], true);
+						bool isChecked = Utilities.ObjectToConverters.ObjectToBoolean(itmKeys[1], true);
 
 						foreach (ViewOptionsItemControl ic in groupControl.Items)
 						{

@@ -25,7 +25,6 @@ using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Graphics;
 using CyriTix.View;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.Measurements;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;

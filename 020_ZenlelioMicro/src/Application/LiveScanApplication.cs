@@ -6,7 +6,6 @@
  * enabled.
  */
 using System;
-using Zenlelio.Micro.Application.Configuration;
 
 namespace Zenlelio.Micro.Application
 {

@@ -6,7 +6,6 @@
  * this edition is active. Tab visibility depends on the device manager and on licence flags.
  */
 using System;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Application

@@ -6,7 +6,6 @@
  * selected with its OcularLightPath group expanded.
  */
 using System;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Application

@@ -9,7 +9,6 @@
 using System;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Reflection;
 

@@ -6,7 +6,6 @@
  * manager, and Analysis only with measurement or image analysis enabled.
  */
 using System;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Application

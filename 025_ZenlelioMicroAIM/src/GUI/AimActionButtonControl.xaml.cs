@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Disk;
-using AIM.Utility;
-using Zenlelio.Micro.AIM.Dynamics;
 
 namespace Zenlelio.Micro.AIM.GUI
 {

@@ -15,9 +15,9 @@ namespace Zenlelio.Micro.AIM.GUI
 	/// <summary>
 	/// Interaction logic for AimBeamPathControl.xaml
 	/// </summary>
-	[ObbevikSupportsAdvancedMode(true)]
-	[ObbevikSupportsInfo(false)]
-    [ObbevikIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderPathofLight))]
+	[ZisSupportsAdvancedMode(true)]
+	[ZisSupportsInfo(false)]
+    [ZisIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderPathofLight))]
 	public partial class AimBeamPathControl : UserControl
 	{
 		/// <summary>

@@ -3,18 +3,16 @@ using System.Windows;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Resources.Icons;
 using Zenlelio.Micro.Scripting;
-using Zenlelio.Micro.Scripting.GlobalDataTypes;
-using AimRemote;
 
 namespace Zenlelio.Micro.AIM.GUI
 {
   /// <summary>
   /// Interaction logic for AimBleachingControl.xaml
   /// </summary>
-[ObbevikIconAttribute (typeof(ToolheaderBleaching)),
-ObbevikSupportsInfo(false),
-ObbevikSupportsEnabled(true),
-ObbevikSupportsAdvancedMode(true)]
+[ZisIconAttribute (typeof(ToolheaderBleaching)),
+ZisSupportsInfo(false),
+ZisSupportsEnabled(true),
+ZisSupportsAdvancedMode(true)]
   public partial class AimBleachingControl : UserControl
   {
     /// <summary>

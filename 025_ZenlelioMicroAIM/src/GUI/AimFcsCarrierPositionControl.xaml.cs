@@ -9,9 +9,9 @@ namespace Zenlelio.Micro.AIM.GUI
     /// <summary>
     /// Interaction logic for AimFcsCarrierPositionControl.xaml
     /// </summary>
-	[ObbevikSupportsAdvancedMode(true)]
-	[ObbevikSupportsInfo(false)]
-    [ObbevikIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderCarrierPosition))]
+	[ZisSupportsAdvancedMode(true)]
+	[ZisSupportsInfo(false)]
+    [ZisIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderCarrierPosition))]
     public partial class AimFcsCarrierPositionControl : UserControl
     {
         public AimFcsCarrierPositionControl()

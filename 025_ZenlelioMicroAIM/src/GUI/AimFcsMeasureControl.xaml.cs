@@ -4,20 +4,15 @@ namespace Zenlelio.Micro.AIM.GUI
   using System.Windows;
   using System.Windows.Controls;
   using System.Windows.Controls.Primitives;
-  using Zenlelio.Micro.AIM.API.Base;
-  using Zenlelio.Micro.AIM.API.Datamodel.BlockModule.Imaging.FCS;
-  using Zenlelio.Micro.AIM.Service;
-  using Zenlelio.Micro.AIM.Service.Base;
-  using Zenlelio.Micro.AIM.Service.ConfocalModule;
   using Zenlelio.Micro.Controls;
   using Zenlelio.Micro.Resources.Icons;
 
   /// <summary>
   /// Interaction logic for AimFcsMeasureControl.xaml
   /// </summary>
-  [ObbevikSupportsAdvancedMode(true)]
-  [ObbevikSupportsInfo(false)]
-  [ObbevikIcon(typeof(ToolheaderMeasure))]
+  [ZisSupportsAdvancedMode(true)]
+  [ZisSupportsInfo(false)]
+  [ZisIcon(typeof(ToolheaderMeasure))]
   public partial class AimFcsMeasureControl : System.Windows.Controls.UserControl
   {
     /// <summary>

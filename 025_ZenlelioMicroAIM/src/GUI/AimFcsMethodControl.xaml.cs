@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
 using Zenlelio.Micro.Interface;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Resources.Icons;
 
@@ -10,9 +9,9 @@ namespace Zenlelio.Micro.AIM.GUI
   /// <summary>
   /// Interaction logic for AimFcsMethodControl.xaml
   /// </summary>
-[ObbevikIconAttribute (typeof(ToolheaderArchive)),
-ObbevikSupportsAdvancedMode(true),
- ObbevikSupportsInfo(false)]
+[ZisIconAttribute (typeof(ToolheaderArchive)),
+ZisSupportsAdvancedMode(true),
+ ZisSupportsInfo(false)]
   public partial class AimFcsMethodControl : UserControl
   {
     /// <summary>

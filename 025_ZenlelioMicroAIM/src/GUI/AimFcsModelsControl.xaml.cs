@@ -1,13 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Milestone.Libraries;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Localization;
 using Zenlelio.Micro.Resources.Icons;
-using Zenlelio.Micro.Configuration;
-using Zenlelio.Micro.AIM.GUI.Blocks;
-using Zenlelio.Micro.ProgramControl.Subsystems.ExperimentValidation;
-using Zenlelio.Micro.Interface.Dll;
 
 namespace Zenlelio.Micro.AIM.GUI
 {

@@ -1,10 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Properties.Common;
-using Zenlelio.IM.AIM.Applications;
-using Zenlelio.IM.AIM.Applications.Script;
-using Zenlelio.Micro.AIM.Config;
-using Zenlelio.Micro.AIM.Properties.Configuration;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Resources.Icons;
 

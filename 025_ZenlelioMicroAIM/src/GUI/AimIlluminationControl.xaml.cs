@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.AIM.Config;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Resources.Icons;
 

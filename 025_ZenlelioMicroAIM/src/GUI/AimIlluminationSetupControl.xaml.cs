@@ -1,10 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Disk;
-using Zenlelio.Micro.AIM.Config;
-using Zenlelio.Micro.AIM.Helper;
-using Zenlelio.Micro.AIMBL.Properties.Laser;
-using Zenlelio.Micro.Config;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Interface;
 using Zenlelio.Micro.Resources;

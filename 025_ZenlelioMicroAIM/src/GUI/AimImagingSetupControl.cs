@@ -3,9 +3,9 @@ namespace Zenlelio.Micro.AIM.GUI
 	/// <summary>
 	/// Interaction logic for ImagingSetup.xaml
 	/// </summary>
-    [Zenlelio.Micro.Controls.ObbevikSupportsInfo(false)] 
-    [Zenlelio.Micro.Controls.ObbevikSupportsAdvancedMode(true)]
-    [Zenlelio.Micro.Controls.ObbevikIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderImagingSetup))]
+    [Zenlelio.Micro.Controls.ZisSupportsInfo(false)] 
+    [Zenlelio.Micro.Controls.ZisSupportsAdvancedMode(true)]
+    [Zenlelio.Micro.Controls.ZisIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderImagingSetup))]
     public partial class AimImagingSetupControl : System.Windows.Controls.UserControl
     {
         /// <summary>

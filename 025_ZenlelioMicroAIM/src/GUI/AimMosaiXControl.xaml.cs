@@ -5,10 +5,10 @@ namespace Zenlelio.Micro.AIM.GUI
   /// <summary>
   /// Interaction logic for AimMosaiXControl.xaml
   /// </summary>
-  [Zenlelio.Micro.Controls.ObbevikIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderMosaix))]
-  [Zenlelio.Micro.Controls.ObbevikSupportsInfo(false)]
-  [Zenlelio.Micro.Controls.ObbevikSupportsAdvancedMode(true)]
-  [Zenlelio.Micro.Controls.ObbevikSupportsEnabled(true)]
+  [Zenlelio.Micro.Controls.ZisIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderMosaix))]
+  [Zenlelio.Micro.Controls.ZisSupportsInfo(false)]
+  [Zenlelio.Micro.Controls.ZisSupportsAdvancedMode(true)]
+  [Zenlelio.Micro.Controls.ZisSupportsEnabled(true)]
   public partial class AimMosaiXControl : UserControl
   {
     public AimMosaiXControl()

@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Acquisition;
-using Zenlelio.Micro.AIM.Properties.Illumination;
-using Zenlelio.Micro.AIM.Properties.Objective;
 using Zenlelio.Micro.Controls;
 
 namespace Zenlelio.Micro.AIM.GUI

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Zenlelio.IL.AimUiLib;
 
 
 namespace Zenlelio.Micro.AIM.GUI

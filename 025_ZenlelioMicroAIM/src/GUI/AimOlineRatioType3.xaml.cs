@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.AIM.Dynamics;
-using Zenlelio.Micro.AIM.Properties.FluorDefine;
-using Zenlelio.Micro.AIM.Properties.Quantification;
 
 namespace Zenlelio.Micro.AIM.GUI
 {

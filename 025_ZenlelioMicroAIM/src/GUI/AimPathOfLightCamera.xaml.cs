@@ -2,15 +2,6 @@ namespace Zenlelio.Micro.AIM.GUI
 {
   using System.Windows;
   using System.Windows.Controls;
-  using Zenlelio.Micro.AIM.API.Datamodel;
-  using Zenlelio.Micro.AIM.API.Device;
-  using Zenlelio.Micro.AIM.API.View;
-  using Zenlelio.Micro.AIM.Resources;
-  using Zenlelio.Micro.AIM.Resources.Language;
-  using Zenlelio.Micro.AIM.Service;
-  using Zenlelio.Micro.AIM.Service.Base;
-  using Zenlelio.Micro.CLR;
-  using Zenlelio.Micro.UI.Extensibility.Base;
 
   /// <summary>
   /// Interaction logic for AimPathOfLightCamera.xaml

@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Forms.Integration;
-using Zenlelio.Micro.AIM.Keywords;
-using Zenlelio.IL.AimViewerGuiServer40;
 using Zenlelio.Micro.Interface;
 using System.Windows;
 

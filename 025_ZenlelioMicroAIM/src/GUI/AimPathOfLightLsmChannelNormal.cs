@@ -5,7 +5,6 @@ using Zenlelio.Micro.AIM;
 using Zenlelio.Micro.UI;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.UI.Utilities;
 
 namespace Zenlelio.Micro.AIM.GUI
 {

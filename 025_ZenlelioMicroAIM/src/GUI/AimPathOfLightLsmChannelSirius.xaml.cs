@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Localization;
 using Zenlelio.Micro.Resources.Icons;
-using Zenlelio.Micro.Controls.Primitives;
-using Zenlelio.Micro.Interface.Dll;
 
 
 namespace Zenlelio.Micro.AIM.GUI

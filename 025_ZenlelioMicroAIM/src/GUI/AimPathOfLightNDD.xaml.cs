@@ -2,7 +2,6 @@ namespace Zenlelio.Micro.AIM.GUI
 {
   using System.Windows;
   using System.Windows.Controls;
-  using Zenlelio.Micro.AIM.Service.Base;
 
   /// <summary>
   /// Interaction logic for AimPathOfLightNDD.xaml

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Milestone.Libraries;
 using Zenlelio.Micro.AIM.GUI;
-using Zenlelio.Micro.Locking;
-using Zenlelio.Micro.Configuration;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Controls;
 

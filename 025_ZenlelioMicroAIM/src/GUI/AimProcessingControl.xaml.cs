@@ -7,8 +7,8 @@ namespace Zenlelio.Micro.AIM.GUI
   /// <summary>
   /// Interaction logic for AimProcessingControl.xaml
   /// </summary>
-  [ObbevikSupportsAdvancedModeAttribute(false)]
-  [ObbevikSupportsInfo(false)]
+  [ZisSupportsAdvancedModeAttribute(false)]
+  [ZisSupportsInfo(false)]
   public partial class AimProcessingControl : System.Windows.Controls.UserControl
   {
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Processing;
 using Zenlelio.Micro.Controls;
 
 namespace Zenlelio.Micro.AIM.GUI

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Acquisition;
-using Zenlelio.Micro.AIM.Properties.Laser;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.Laser;
 using Zenlelio.Micro.Resources.Icons;
 
 namespace Zenlelio.Micro.AIM.GUI

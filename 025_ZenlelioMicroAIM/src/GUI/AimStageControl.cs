@@ -1,9 +1,6 @@
 using System.Windows.Controls;
 using Zenlelio.Micro.UI.Service;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.LSM.Service;
-using Zenlelio.Micro.ImageUI.Service;
-using Zenlelio.Micro.ImageUI;
 using System.Windows;
 using Zenlelio.Micro.UI;
 
@@ -12,9 +9,9 @@ namespace Zenlelio.Micro.AIM.GUI
 	/// <summary>
 	/// Interaction logic for AIM_GUI_StageControl.xaml
 	/// </summary>
-    [ObbevikSupportsInfo(false), 
-	ObbevikSupportsAdvancedMode(true),
-	ObbevikIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderStage))]
+    [ZisSupportsInfo(false), 
+	ZisSupportsAdvancedMode(true),
+	ZisIcon(typeof(Zenlelio.Micro.Resources.Icons.ToolheaderStage))]
     public partial class AimStageControl : System.Windows.Controls.UserControl
     {
         /// <summary>

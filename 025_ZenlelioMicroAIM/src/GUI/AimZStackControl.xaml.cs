@@ -8,10 +8,10 @@ namespace Zenlelio.Micro.AIM.GUI
 	/// <summary>
 	/// Interaktionslogik für AimZStackControl.xaml
 	/// </summary>
-	[ObbevikSupportsEnabled(true)]
-	[ObbevikSupportsAdvancedMode(true)]
-	[ObbevikSupportsInfo(false)]
-    [ObbevikIcon(typeof(Resources.Icons.ToolheaderZStack))]
+	[ZisSupportsEnabled(true)]
+	[ZisSupportsAdvancedMode(true)]
+	[ZisSupportsInfo(false)]
+    [ZisIcon(typeof(Resources.Icons.ToolheaderZStack))]
 	public partial class AimZStackControl : UserControl
 	{
 		/// <summary>

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Milestone.Libraries;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.Localization;

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Zenlelio.Micro.AIM.Dynamics;
 using Zenlelio.Micro.AIM.GUI;
 
 namespace Zenlelio.Micro.AIM.Viewer

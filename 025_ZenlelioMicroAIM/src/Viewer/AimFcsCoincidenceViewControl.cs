@@ -1,12 +1,5 @@
 using System.Windows;
-using Zenlelio.Micro.CLA.Data;
-using Zenlelio.Micro.CLA.Data.Physics;
-using Zenlelio.Micro.CLA.Data.Physics.FcsMeasurement;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.FcsData;
-using Zenlelio.Micro.ImageUI;
-using Zenlelio.Micro.ImageUI.Service;
-using Zenlelio.Micro.Usa.DataFormats;
 using Zenlelio.Micro.Utilities;
 
 

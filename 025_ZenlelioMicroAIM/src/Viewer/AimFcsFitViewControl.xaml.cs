@@ -1,14 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Statistics;
-using Zenlelio.Micro.AIM.Config;
-using Zenlelio.Micro.AIM.Dynamics;
-using Zenlelio.Micro.AIM.Helpers;
-using Zenlelio.Micro.AIM.Helpers.Configuration;
-using Zenlelio.Micro.Config;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Interface;
-using Zenlelio.Micro.IntDataTypes;
 using Zenlelio.Micro.Resources.Icons;
 
 namespace Zenlelio.Micro.AIM.Viewer

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Interface;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Resources.Icons;
-using Zenlelio.Micro.Resources.Strings;
 using System.Resources;
 
 

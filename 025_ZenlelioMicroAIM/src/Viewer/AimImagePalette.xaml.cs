@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Zenlelio.Micro.AIM.Dynamics;
 
 namespace Zenlelio.Micro.AIM.Viewer
 {

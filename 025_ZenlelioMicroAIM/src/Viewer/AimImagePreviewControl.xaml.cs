@@ -1,12 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Disk;
-using AIM.Imaging.Lsm;
-using AIM.Imaging.Tiff;
-using AIM.Data.Info;
-using AIM.Utility;
-using AIM.IO;
-using AIM.Acquisition;
 
 
 namespace Zenlelio.Micro.AIM.Viewer

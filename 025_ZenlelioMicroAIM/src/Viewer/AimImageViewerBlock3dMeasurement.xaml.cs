@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Acquisition;
-using Zenlelio.Micro.AIM.Dynamics;
 using Zenlelio.Micro.AIM.GUI;
 using Zenlelio.Micro.Controls;
 

@@ -2,13 +2,6 @@ namespace Zenlelio.Micro.AIM.Viewer
 {
   using System.Windows;
   using System.Windows.Controls;
-  using Zenlelio.Micro.AIM.API.Datamodel;
-  using Zenlelio.Micro.AIM.API.Datamodel.BlockModule.Shared;
-  using Zenlelio.Micro.AIM.API.Presentation;
-  using Zenlelio.Micro.AIM.Service;
-  using Zenlelio.Micro.AIM.Service.Base;
-  using Zenlelio.Micro.AIM.Service.BlockModule.Shared;
-  using Zenlelio.Micro.AIM.Service.ConfocalModule;
   using Zenlelio.Micro.Controls;
 
   /// <summary>

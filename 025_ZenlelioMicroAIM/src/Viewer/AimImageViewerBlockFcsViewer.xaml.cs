@@ -1,13 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using AIM.Acquisition;
-using Zenlelio.Micro.AIM.Config;
-using Zenlelio.Micro.AIM.Dynamics;
 using Zenlelio.Micro.AIM.GUI;
-using Zenlelio.Micro.Config;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Interface;
-using Zenlelio.Micro.IntDataTypes;
 using Zenlelio.Micro.Resources.Icons;
 
 namespace Zenlelio.Micro.AIM.Viewer

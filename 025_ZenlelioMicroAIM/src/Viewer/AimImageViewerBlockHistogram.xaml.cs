@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.AIM.API.Presentation;
-using Zenlelio.Micro.AIM.API.Service;
-using Zenlelio.Micro.AIM.Service;
 
 namespace Zenlelio.Micro.AIM.Viewer
 {

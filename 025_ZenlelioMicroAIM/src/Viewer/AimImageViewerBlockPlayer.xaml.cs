@@ -2,7 +2,6 @@ namespace Zenlelio.Micro.AIM.Viewer
 {
   using System.Windows;
   using System.Windows.Controls;
-  using Zenlelio.Micro.AIM.API.Presentation;
 
   /// <summary>
   /// Interaction logic for AimImageViewerBlockPlayer.xaml

@@ -2,9 +2,6 @@ namespace Zenlelio.Micro.AIM.Viewer
 {
   using System.Windows;
   using System.Windows.Controls;
-  using Zenlelio.Micro.AIM.API.Datamodel.BlockModule.Imaging.Topography;
-  using Zenlelio.Micro.AIM.API.Service;
-  using Zenlelio.Micro.AIM.Service;
 
   /// <summary>
   /// Interaction logic for AimImageViewerBlockTopographySeries.xaml

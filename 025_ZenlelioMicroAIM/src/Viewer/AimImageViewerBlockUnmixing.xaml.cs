@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Localization;
-using Zenlelio.Micro.Interface.Dll;
-using Zenlelio.Micro.Controls.Helpers;
 
 namespace Zenlelio.Micro.AIM.Viewer
 {

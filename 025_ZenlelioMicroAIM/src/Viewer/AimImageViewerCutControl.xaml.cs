@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Localization;
-using Zenlelio.Micro.Interface.Dll;
 
 namespace Zenlelio.Micro.AIM.Viewer
 {

@@ -2,13 +2,6 @@ namespace Zenlelio.Micro.AIM.Viewer
 {
   using System.Windows.Controls;
   using System.Windows.Controls.Primitives;
-  using Zenlelio.Micro.AIM.API.File;
-  using Zenlelio.Micro.AIM.Base.OldDataModel;
-  using Zenlelio.Micro.AIM.Base.OldDataModel.Filebrowser;
-  using Zenlelio.Micro.AIM.Resources;
-  using Zenlelio.Micro.AIM.Resources.Language;
-  using Zenlelio.Micro.AIM.Service;
-  using Zenlelio.Micro.AIM.Service.ConfocalModule;
   using Zenlelio.Micro.Resources.Icons;
 
   /// <summary>

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.ImageUI.Service;
-using Zenlelio.Micro.ImageUI.Utilities;
-using Zenlelio.Micro.CLA.Data.Physics;
 using Zenlelio.Micro.UI.Service;
 
 namespace Zenlelio.Micro.AIM.Viewer

@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.AIM.Dynamics;
 using Zenlelio.Micro.AIM.GUI;
-using Zenlelio.Micro.AIM.Helpers;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Interface;
-using Zenlelio.Micro.IntDataTypes;
 
 namespace Zenlelio.Micro.AIM.Viewer
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Shell;
 
 namespace Zenlelio.Micro.AIM.Viewer
 {

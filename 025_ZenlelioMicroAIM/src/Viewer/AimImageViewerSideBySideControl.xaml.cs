@@ -1,7 +1,5 @@
 using Zenlelio.Micro.Interface;
 using System.Windows.Controls;
-using Zenlelio.IL.AimViewerGuiServer40;
-using Zenlelio.Micro.AIM.Keywords;
 using Zenlelio.Micro.Resources.Icons;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Scripting;

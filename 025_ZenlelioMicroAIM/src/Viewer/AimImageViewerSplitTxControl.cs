@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.CLA.Data.Physics;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.ImageUI.Service;
-using Zenlelio.Micro.Usa.DataFormats;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.AIM.Viewer

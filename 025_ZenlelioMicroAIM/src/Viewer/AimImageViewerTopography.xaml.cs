@@ -2,12 +2,6 @@ namespace Zenlelio.Micro.AIM.Viewer
 {
   using System.Windows;
   using System.Windows.Controls;
-  using Zenlelio.Micro.AIM.API.Base;
-  using Zenlelio.Micro.AIM.API.Datamodel;
-  using Zenlelio.Micro.AIM.API.Datamodel.BlockModule.Imaging.Topography;
-  using Zenlelio.Micro.AIM.API.Presentation;
-  using Zenlelio.Micro.AIM.Service;
-  using Zenlelio.Micro.AIM.Service.BlockModule.Imaging.Topography;
 
   /// <summary>
   /// Interaction logic for AimImageViewerTopography.xaml

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.AIM.API.Presentation;
 
 namespace Zenlelio.Micro.AIM.Viewer
 {

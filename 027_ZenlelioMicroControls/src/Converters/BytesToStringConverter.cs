@@ -27,7 +27,7 @@ namespace Zenlelio.Micro.Controls.Converters
             }
 
             // Any numeric input is read as a double, so fractional byte counts are allowed.
-            double byteText = Zenlelio.Micro.Utilities.ObbevikConverters.ObjectToDouble(value);
+            double byteText = Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToDouble(value);
 
             string resultText;
             // The TB limit is written with 1024.0 so the product is computed as a double; four int

@@ -15,7 +15,7 @@ namespace Zenlelio.Micro.Controls.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double dblValue = ZisConverters.ObjectToDouble(value);
+            double dblValue = ObjectToConverters.ObjectToDouble(value);
             if (dblValue < 0)
             {
                 dblValue = 0;

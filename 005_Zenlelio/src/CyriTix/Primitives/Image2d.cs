@@ -4,7 +4,7 @@ namespace CyriTix.Primitives
     /// Class for two dimensional imaging data
     /// </summary>
     [System.Diagnostics.DebuggerDisplay(@"Image2d Name: {Name} [{width} x {height}]: {pixelType} Bytes: {BufferSize} Disposed: {isDisposed} Border: {Border}")]
-    public partial class Image2d : System.ComponentModel.INotifyPropertyChanged, IImage2d, Interfaces.ISupportsUnsafeAccess, System.IDisposable, Zenlelio.Micro.Interfaces.IImage2dExtensions
+    public partial class Image2d : System.ComponentModel.INotifyPropertyChanged, IImage2d, Zenlelio.Micro.Interfaces.ISupportsUnsafeAccess, System.IDisposable, Zenlelio.Micro.Interfaces.IImage2dExtensions
     {
         #region Constructors
 
@@ -1267,7 +1267,7 @@ namespace CyriTix.Primitives
             // AttachExternalMemory compares sizes.
             imageSubBlock.BeginImageDataAccess();
 
-            Interfaces.ISupportsUnsafeAccess supportsUnsafeAccess = imageSubBlock.Data.Memory as Interfaces.ISupportsUnsafeAccess;
+            Zenlelio.Micro.Interfaces.ISupportsUnsafeAccess supportsUnsafeAccess = imageSubBlock.Data.Memory as Zenlelio.Micro.Interfaces.ISupportsUnsafeAccess;
             if (supportsUnsafeAccess == null)
             {
                 throw new System.ArgumentException("MemoryUnit does not implement ISupportsUnsafeAccess");
@@ -2730,9 +2730,9 @@ namespace CyriTix.Primitives
             }
         }
 
-        private Interfaces.ISupportsUnsafeAccess AllocatePrivateMemory(int size)
+        private Zenlelio.Micro.Interfaces.ISupportsUnsafeAccess AllocatePrivateMemory(int size)
         {
-            Interfaces.ISupportsUnsafeAccess memory;
+            Zenlelio.Micro.Interfaces.ISupportsUnsafeAccess memory;
             // UseManagedMemory is read only here, at allocation time. Switching it leaves existing
             // buffers as they are until their next reallocation.
             if (this.UseManagedMemory)
@@ -2747,7 +2747,7 @@ namespace CyriTix.Primitives
             return memory;
         }
 
-        private void DisposePrivateMemory(ref Interfaces.ISupportsUnsafeAccess memory)
+        private void DisposePrivateMemory(ref Zenlelio.Micro.Interfaces.ISupportsUnsafeAccess memory)
         {
             bool lockTaken = false; object localObject = default;
             try
@@ -2833,7 +2833,7 @@ namespace CyriTix.Primitives
 
         // Actual data handling is encapsulated in the private members of this class
         private bool isDataOwner = true;
-        private Interfaces.ISupportsUnsafeAccess dataBufferMemory;
+        private Zenlelio.Micro.Interfaces.ISupportsUnsafeAccess dataBufferMemory;
         private System.IntPtr dataBuffer;
         private bool dataBufferValid;
         /// <summary>
@@ -2842,7 +2842,7 @@ namespace CyriTix.Primitives
         /// </summary>
         private object syncObject = new object();
 
-        private Interfaces.ISupportsUnsafeAccess dataLinesWithBorderMemory;
+        private Zenlelio.Micro.Interfaces.ISupportsUnsafeAccess dataLinesWithBorderMemory;
         private System.IntPtr dataLinesWithBorder;
         private System.IntPtr dataLines;
         private bool dataLinesValid;

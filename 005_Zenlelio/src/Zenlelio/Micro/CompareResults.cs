@@ -13,5 +13,14 @@ namespace Zenlelio.Micro
         DataLengthNotEqual = 2,
         ConstrainedDataEqual = 4,
         ComparableObjectMissing = 8,
+
+        /// <summary>
+        /// The names the comparers' callers use: Equal and SameContent for AllEqual, NumberOfItemsDoesNotMatch
+        /// for DataLengthNotEqual, and NotEqual as the mask of every bit that means the data differ.
+        /// </summary>
+        Equal = AllEqual,
+        SameContent = AllEqual,
+        NumberOfItemsDoesNotMatch = DataLengthNotEqual,
+        NotEqual = DataNotEqual | DataLengthNotEqual | ComparableObjectMissing,
     }
 }

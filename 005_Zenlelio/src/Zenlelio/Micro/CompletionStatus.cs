@@ -24,5 +24,10 @@ namespace Zenlelio.Micro
 		/// failing, the function has no valid data processing state and NO 'write' will be executed
 		/// </summary>
 		ErrorOccurred = 3,
+
+		/// <summary>
+		/// The name the job control and its callers use for <see cref="ErrorOccurred"/>.
+		/// </summary>
+		Error = ErrorOccurred,
 	}
 }

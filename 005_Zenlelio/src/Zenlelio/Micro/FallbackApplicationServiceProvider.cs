@@ -47,6 +47,31 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>
+        /// No service is registered here after start, so this event is never raised.
+        /// </summary>
+        public event EventHandler<ServiceRegisteredEventArgs> ServiceRegistered
+        {
+            add { }
+            remove { }
+        }
+
+        /// <summary>
+        /// Returns the fallback service of the type, or else the one that <paramref name="defaultService"/>
+        /// creates, which is kept for later calls.
+        /// </summary>
+        T IApplicationServiceProvider.GetService<T>(Func<IService> defaultService)
+        {
+            var result = GetService(typeof(T)) as T;
+            if (result == null && defaultService != null)
+            {
+                result = defaultService() as T;
+                services[typeof(T)] = result;
+            }
+
+            return result;
+        }
+
+        /// <summary>
         /// Returns information about all the service registrations.
         /// </summary>
         /// <remarks>Returns null when an external service provider has been set.</remarks>
@@ -398,7 +423,7 @@ namespace Zenlelio.Micro
                 return this.emptyList;
             }
 
-            public void InitializePlugIns(Type contractType, object host, System.Collections.IList plugIns)
+            public void InitializePlugIns(Type contractType, System.Collections.IList plugIns)
             {
             }
 

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Zenlelio.Micro.Function;
+using Zenlelio.Micro.Jobs;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

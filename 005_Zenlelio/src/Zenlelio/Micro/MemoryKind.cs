@@ -33,5 +33,11 @@ public enum MemoryKind
     /// <summary>
     /// Use connected service for memory mapping.
     /// </summary>
-    MmfService
+    MmfService,
+
+    /// <summary>
+    /// The names some callers use: File for <see cref="FileStream"/>, Native for <see cref="Unmanaged"/>.
+    /// </summary>
+    File = FileStream,
+    Native = Unmanaged
 }

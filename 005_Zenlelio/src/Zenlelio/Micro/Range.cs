@@ -91,5 +91,13 @@ namespace Zenlelio.Micro
         {
             return new Range<T>(min, max);
         }
+
+        /// <summary>
+        /// Creates the empty range, whose minimum and maximum are the default value of <typeparamref name="T"/>.
+        /// </summary>
+        public static Range<T> Zero<T>() where T : IComparable<T>
+        {
+            return new Range<T>(default(T), default(T));
+        }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Xml;
-using Zenlelio.Micro.SharedPatterns;
-using Range = Zenlelio.Micro.SharedPatterns.Range;
 
 namespace Zenlelio.Micro
 {
@@ -19,12 +17,12 @@ namespace Zenlelio.Micro
         /// <summary>
         /// For example, a range from 1 to 3 becomes "1 .. 3".
         /// </summary>
-        public static string ToSerializableString(Range<int> range)
+        public static string ToSerializableString(this Range<int> range)
         {
             return FormatSerializableString(XmlConvert.ToString(range.Min), XmlConvert.ToString(range.Max));
         }
 
-        public static string ToSerializableString(Range<double> range)
+        public static string ToSerializableString(this Range<double> range)
         {
             return FormatSerializableString(XmlConvert.ToString(range.Min), XmlConvert.ToString(range.Max));
         }

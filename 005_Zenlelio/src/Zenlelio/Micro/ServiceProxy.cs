@@ -33,7 +33,7 @@ namespace Zenlelio.Micro
       return this.service;
     }
 
-    private void OnServiceRegistered(object sender, ApplicationServiceProvider.ServiceRegisteredEventArgs args)
+    private void OnServiceRegistered(object sender, Interfaces.ServiceRegisteredEventArgs args)
     {
       // Only registrations for exactly T are handled; registrations of other service types are
       // ignored.

@@ -14,5 +14,14 @@ namespace Zenlelio.Micro
 		HideInAdvMode,	// hide always in advanced mode, this will not override the "IsAdvanced" flag.
 		ShowInAdvMode,	// show only in advanced mode, this will not override the "IsAdvanced" flag.
 		ShowNever,		// never show the Drawable. This will override the "IsAdvanced" flag.
+		/// <summary>
+		/// The names the functions use: None (no override), On and Always for <see cref="ShowAlways"/>, Off and
+		/// Never for <see cref="ShowNever"/>.
+		/// </summary>
+		None = ShowAlways,
+		On = ShowAlways,
+		Always = ShowAlways,
+		Off = ShowNever,
+		Never = ShowNever,
 	}
 }

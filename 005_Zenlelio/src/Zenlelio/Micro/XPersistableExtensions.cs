@@ -262,6 +262,16 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>
+        /// loads the given xml object from the root element of the given storage item
+        /// </summary>
+        public static T LoadFromXmlFile<T>(this T persistableObject, IStorageItem storageItem)
+            where T : IXPersistable
+        {
+            LoadFromXmlFile(st => persistableObject.LoadFromXml(st), storageItem);
+            return persistableObject;
+        }
+
+        /// <summary>
         /// loads xml data from the given storage item and hands the root storage to the parse action
         /// </summary>
         /// <param name="parseXml"></param>

@@ -17,7 +17,6 @@ namespace Zenlelio.Micro
   using System.Linq;
   using System.Xml;
   using System.Xml.Linq;
-  using Zenlelio.Micro.SharedPatterns;
   using Zenlelio.Micro.Security;
   using Zenlelio.Micro.Storage;
 
@@ -1262,8 +1261,8 @@ namespace Zenlelio.Micro
         this IXStorage st,
         IComparer<string> nameComparer)
     {
-      ArgumentNullException.ThrowIfNull(st);
-      ArgumentNullException.ThrowIfNull(nameComparer);
+      CheckArgument.ThrowIfNull(st, nameof(st));
+      CheckArgument.ThrowIfNull(nameComparer, nameof(nameComparer));
 
       if (!st.HasElements)
       {
@@ -1296,8 +1295,8 @@ namespace Zenlelio.Micro
         IComparer<IXStorage> elementComparer,
         int maxRecursionDepth = -1)
     {
-      ArgumentNullException.ThrowIfNull(st);
-      ArgumentNullException.ThrowIfNull(elementComparer);
+      CheckArgument.ThrowIfNull(st, nameof(st));
+      CheckArgument.ThrowIfNull(elementComparer, nameof(elementComparer));
 
       if (!st.HasElements)
       {

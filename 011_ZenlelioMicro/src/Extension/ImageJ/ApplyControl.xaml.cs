@@ -17,7 +17,6 @@ using Zenlelio.Micro.Extensions.ImageJ;
 using Zenlelio.Micro.ImageJPlugin;
 using CyriTix;
 using CyriTix.View;
-using Zenlelio.Micro.Job;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Processing.ViewModels;

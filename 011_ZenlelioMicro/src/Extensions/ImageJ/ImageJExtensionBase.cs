@@ -23,16 +23,13 @@ namespace Zenlelio.Micro.Extensions.ImageJ
     using System.Xml.Linq;
 
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Application.Configuration;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.ImageJPlugin;
-    using Zenlelio.Micro.Localization.Editor;
     using Zenlelio.Micro.Processing.ViewModels;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
     using Zenlelio.Micro.ViewModels;
 
-    using ICSharpCode.SharpZipLib.Zip;
 
     /// <summary>
     /// An extension that adds the ImageJ functions found in the ImageJ installation

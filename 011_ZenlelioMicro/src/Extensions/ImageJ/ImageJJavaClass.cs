@@ -6,7 +6,6 @@ using System;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.GUI;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ImageJPlugin;
 

@@ -21,7 +21,6 @@ using Zenlelio.Micro;
 using CyriTix;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.GUI;
 using Zenlelio.Micro.Utilities;
 using Localizer = Zenlelio.Micro.Application.Localizer;
 using Zenlelio.Micro.ImageJPlugin;

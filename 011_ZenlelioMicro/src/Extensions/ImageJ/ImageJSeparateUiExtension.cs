@@ -14,7 +14,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Data;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
 

@@ -15,14 +15,10 @@ using System.Linq;
 using System.Threading;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Extensions.CZI.Helpers;
 using Zenlelio.Micro.ImageJPlugin;
-using Zenlelio.Micro.ImageJPlugin.Properties;
-using Zenlelio.Micro.ImageJPlugin.Views.Dialogs;
 using CyriTix;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Scripting.AutomationWrappers;
 
 
 namespace Zenlelio.Micro.Extensions.ImageJ

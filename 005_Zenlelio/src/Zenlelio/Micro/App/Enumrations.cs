@@ -165,6 +165,21 @@ namespace Zenlelio.Micro.App
         /// <summary>
         /// 系统模块的共享模板文件夹。
         /// </summary>
-        SystemTemplates = 23
+        SystemTemplates = 23,
+        ApplicationExecutingDirectory = 24,
+        Personal = 25,
+        Pictures = 26,
+        Plugins = 27,
+        Data = 28,
+        Templates = 29,
+        SystemExecutingDirectory = 30,
+        SystemPlugins = 31,
+        SystemSystem = 32,
+        AllUserDocumentsData = 33,
+        AllUserDocumentsTemplates = 34,
+        DocumentsData = 35,
+        DocumentsTemplates = 36,
+        Macro = 37,
+        ProjectTemplates = 38
     }
 }

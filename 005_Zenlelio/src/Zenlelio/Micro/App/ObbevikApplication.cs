@@ -1,8 +1,6 @@
-using Zenlelio.Micro.Auto;
-
 namespace Zenlelio.Micro.App
 {
-    public class ObbevikApplication : ObbevikApplicationContext
+    public class ObbevikApplication : ZisApplicationContext
     {
         protected static ObbevikApplication application;
 

@@ -27,7 +27,7 @@ namespace Zenlelio.Micro.App
         /// </summary>
         public string StringValue
         {
-            get { return Zenlelio.Micro.Utilities.ZisConverters.ObjectToString(this.value, ""); }
+            get { return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToString(this.value, ""); }
             set { this.value = value; }
         }
 

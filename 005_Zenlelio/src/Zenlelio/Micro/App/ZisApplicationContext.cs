@@ -22,9 +22,12 @@ using Zenlelio.Micro.BusinessObjects;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.UI.Configuration;
 using Zenlelio.Micro.UI.Service;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.App
 {
+    using Application = System.Windows.Application;
+
     public class ZisApplicationContext
     {
         public static RoutedCommand ExecuteCommand = new RoutedCommand("ExecuteCommand", typeof(Window));
@@ -54,7 +57,7 @@ namespace Zenlelio.Micro.App
         private IndexedNamesCollection indexedNamesCollection = null;
         private StringDictionary commandLineOptions = new StringDictionary();
 
-        protected string[] specialFolderPaths = new string[30];
+        protected string[] specialFolderPaths = new string[39];
 
         protected string key = "App";
         protected string companyName = "CalraLin";
@@ -809,7 +812,7 @@ namespace Zenlelio.Micro.App
 
         public string GetFolderPath(SpecialFolderId pathId)
         {
-            // Any folder that was never assigned falls back to the root path. An id of 30 or more
+            // Any folder that was never assigned falls back to the root path. An id of 39 or more
             // is outside the array and throws.
             string path = this.specialFolderPaths[(int)pathId];
             if (path == null)
@@ -889,6 +892,14 @@ namespace Zenlelio.Micro.App
 
                 return this.colorTable;
             }
+        }
+
+        /// <summary>
+        /// The view that a source of the UI configuration ("assembly;type") names, or null.
+        /// </summary>
+        public virtual object ResolveView(Zenlelio.Micro.Mvc.ViewRequest request)
+        {
+            return Zenlelio.Micro.Utilities.Helpers.ObjectFromSource(request.Source);
         }
 
         public virtual void InitializeCore(string rootPath, string appKey, object parent)

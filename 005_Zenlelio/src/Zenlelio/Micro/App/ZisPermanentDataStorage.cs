@@ -8,9 +8,12 @@ using Zenlelio.Micro.Core;
 using Zenlelio.Micro.Base;
 using Zenlelio.Micro.Win32;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.App
 {
+    using Application = System.Windows.Application;
+
     public class ValueChangedArgs : EventArgs
     {
         private string section;

@@ -210,7 +210,7 @@ namespace Zenlelio.Micro.BusinessObjects {
     /// Will convert value from string
     /// </summary>
     public virtual double DoubleValue {
-      get { return ZisConverters.ObjectToDouble(value); }
+      get { return ObjectToConverters.ObjectToDouble(value); }
       set { SetValue(value); }
     }
 

@@ -342,7 +342,7 @@ namespace Zenlelio.Micro.Core
         /// <returns></returns>
         public string GetStringValue()
         {
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToString(value);
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToString(value);
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace Zenlelio.Micro.Core
         /// <returns></returns>
         public string GetStringValue(string nodeKeyOrPath)
         {
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToString(GetValue(nodeKeyOrPath));
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToString(GetValue(nodeKeyOrPath));
         }
 
         /// <summary>
@@ -361,7 +361,7 @@ namespace Zenlelio.Micro.Core
         /// <returns></returns>
         public bool GetBoolValue()
         {
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToBool(value);
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToBoolean(value);
         }
 
         /// <summary>
@@ -371,7 +371,7 @@ namespace Zenlelio.Micro.Core
         /// <returns></returns>
         public bool GetBoolValue(string nodeKeyOrPath)
         {
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToBool(GetValue(nodeKeyOrPath));
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToBoolean(GetValue(nodeKeyOrPath));
         }
 
         /// <summary>
@@ -380,7 +380,7 @@ namespace Zenlelio.Micro.Core
         /// <returns></returns>
         public int GetIntValue()
         {
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToInt(value);
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToInt(value);
         }
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace Zenlelio.Micro.Core
         /// <returns></returns>
         public int GetIntValue(string nodeKeyOrPath)
         {
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToInt(GetValue(nodeKeyOrPath));
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToInt(GetValue(nodeKeyOrPath));
         }
 
         /// <summary>
@@ -399,7 +399,7 @@ namespace Zenlelio.Micro.Core
         /// <returns></returns>
         public long GetLongValue()
         {
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToLong(value);
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToInt64(value);
         }
 
         /// <summary>
@@ -409,7 +409,7 @@ namespace Zenlelio.Micro.Core
         /// <returns></returns>
         public long GetLongValue(string nodeKeyOrPath)
         {
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToLong(GetValue(nodeKeyOrPath));
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToInt64(GetValue(nodeKeyOrPath));
         }
 
         /// <summary>
@@ -418,7 +418,7 @@ namespace Zenlelio.Micro.Core
         /// <returns></returns>
         public double GetDoubleValue()
         {
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToDouble(value, true);
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToDouble(value, true);
         }
 
         /// <summary>
@@ -430,7 +430,7 @@ namespace Zenlelio.Micro.Core
         {
             // Unlike the no-argument overload, this calls ObjectToDouble without the extra true
             // flag, so the two overloads may convert differently.
-            return Zenlelio.Micro.Utilities.ZisConverters.ObjectToDouble(GetValue(nodeKeyOrPath));
+            return Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToDouble(GetValue(nodeKeyOrPath));
         }
 
         /// <summary>
@@ -650,7 +650,7 @@ namespace Zenlelio.Micro.Core
                     if (String.Compare(prop.Name, "Key", true) == 0)
                     {
                         // the name property converted to key if exists
-                        newNode.Key = Zenlelio.Micro.Utilities.ZisConverters.ObjectToString(val);
+                        newNode.Key = Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToString(val);
                     }
                     else
                     {

@@ -35,7 +35,7 @@ namespace Zenlelio.Micro.Core
             if (args.PropertyName == watchedPropertyName &&
                 owner != null)
             {
-                owner.OnPropertyChanged(this.notifiedPropertyName);
+                owner.RaisePropertyChanged(this.notifiedPropertyName);
             }
         }
     }

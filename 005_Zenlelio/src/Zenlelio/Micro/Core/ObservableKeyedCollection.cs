@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 
@@ -10,6 +11,19 @@ namespace Zenlelio.Micro
     /// </summary>
     public abstract class ObservableKeyedCollection<TKey, TItem> : KeyedCollection<TKey, TItem>, INotifyCollectionChanged
     {
+        protected ObservableKeyedCollection()
+        {
+        }
+
+        /// <summary>
+        /// Keys are compared with <paramref name="comparer"/>; the key lookup dictionary is created once the
+        /// collection holds more than <paramref name="dictionaryCreationThreshold"/> items.
+        /// </summary>
+        protected ObservableKeyedCollection(IEqualityComparer<TKey> comparer, int dictionaryCreationThreshold)
+            : base(comparer, dictionaryCreationThreshold)
+        {
+        }
+
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
         protected override void InsertItem(int index, TItem item)

@@ -6,7 +6,6 @@ namespace Zenlelio.Micro.Diagnostics
 	using System.Diagnostics;
 	using System.Linq;
 	using System.Threading;
-	using Zenlelio.IM.Framework.Logging;
 
 	/// <summary>
 	/// The local event log class.

@@ -167,7 +167,7 @@ namespace Zenlelio.Micro.Diagnostics
                 if (!initializeDone && log4netAssembly == null)
 #pragma warning restore 618
                 {
-                    var sw = new DebugStopwatch();
+                    var sw = new StopwatchTracer();
 #pragma warning disable 618
                     var isLockTaken = false;
                     try
@@ -287,7 +287,7 @@ namespace Zenlelio.Micro.Diagnostics
                 Trace.WriteLine("Log4Net is not available.");
                 return;
             }
-            var sw = new DebugStopwatch();
+            var sw = new StopwatchTracer();
             // Looks up the Log overload using the runtime type of the TRACE level object, so its
             // signature matches without naming log4net's Level type.
             traceMethod = loggerImpl.GetType().GetMethod("Log", new Type[] { typeof(Type), Log4NetAdapter.TraceLevel.GetType(), typeof(string), typeof(Exception) });

@@ -1250,7 +1250,7 @@ namespace Zenlelio.Micro.Document
         /// </summary>
         public bool CanOpen(string uriString)
 		{
-			return CanOpenCore(ResolveUri(uriString));
+			return CanOpenCore(ResolveUri(uriString).UriString);
 		}
 
 		/// <summary>
@@ -1258,7 +1258,7 @@ namespace Zenlelio.Micro.Document
 		/// </summary>
 		public bool CanSaveAs(string uriString)
 		{
-			return CanSaveAsCore(ResolveUri(uriString));
+			return CanSaveAsCore(ResolveUri(uriString).UriString);
 		}
 
 
@@ -1703,19 +1703,19 @@ namespace Zenlelio.Micro.Document
 		/// <summary>
 		/// Determines if the specified URI can be opened.
 		/// </summary>
-		/// <param name="storageItem">URI to open.</param>
+		/// <param name="fileName">File to open.</param>
 		/// <returns>
 		/// Returns true if the URI can be opened; false if not.
 		/// </returns>
-		protected virtual bool CanOpenCore(IStorageItem storageItem)
+		protected virtual bool CanOpenCore(string fileName)
 		{
 			return false;
 		}
 
-		protected virtual bool CanSaveAsCore(IStorageItem storageItem)
+		protected virtual bool CanSaveAsCore(string fileName)
 		{
 			var imageFileTypesService = ApplicationServiceProvider.Instance.GetService<IFileTypeInfoPoolService>();
-			var fileTypeInfo = imageFileTypesService.GetInfo(storageItem.Name);
+			var fileTypeInfo = imageFileTypesService.GetInfo(Path.GetFileName(fileName));
 			// Saving is allowed only for file types registered with the Save usage flag, looked up
 			// by the target's name.
 			return fileTypeInfo != null && (fileTypeInfo.Usage & FileTypeUsage.Save) != 0;
@@ -1982,10 +1982,10 @@ namespace Zenlelio.Micro.Document
 		/// <summary>
 		/// Abstract method to define how a DocumentBase Open
 		/// </summary>
-		/// <param name="storageItem">IStorageItem of the DocumentBase.</param>
+		/// <param name="fileName">File of the DocumentBase.</param>
 		/// <param name="readOnly">Open as read only.</param>
 		/// <param name="loadOnDemand">Use the image manager to load the file later.</param>
-		protected abstract void OpenCore([DisallowNull] IStorageItem storageItem, bool readOnly, bool loadOnDemand);
+		protected abstract void OpenCore([DisallowNull] string fileName, bool readOnly, bool loadOnDemand);
 
 		/// <summary>
 		/// Gets if the file is opened in readOnly mode.
@@ -2038,7 +2038,7 @@ namespace Zenlelio.Micro.Document
 			try
 			{
 				// Open always requests load-on-demand.
-				OpenCore(storage, readOnly, true);
+				OpenCore(storage.UriString, readOnly, true);
 				InternalEndOpen(storage);
 			}
 			catch (Exception ex)
@@ -2058,9 +2058,9 @@ namespace Zenlelio.Micro.Document
 		/// <summary>
 		/// Abstract method to define how a DocumentBase is saved.
 		/// </summary>
-		/// <param name="storageItem">The storage item to save to.</param>
+		/// <param name="fileName">File to save to.</param>
 		/// <param name="saveCopy">If only a copy is saved.</param>
-		protected abstract void SaveCore([DisallowNull] IStorageItem storageItem, bool saveCopy);
+		protected abstract void SaveCore([DisallowNull] string fileName, bool saveCopy);
 
 		/// <summary>
 		/// Saves the DocumentBase.
@@ -2362,7 +2362,7 @@ namespace Zenlelio.Micro.Document
 			Exception error = null;
 			try
 			{
-				SaveCore(storage, saveCopy);
+				SaveCore(storage.UriString, saveCopy);
 			}
 			catch (Exception ex)
 			{
@@ -2545,7 +2545,7 @@ namespace Zenlelio.Micro.Document
 		protected virtual void AsyncSaveWorkerDoWorkCore(IStorageItem storage, bool saveCopy,
 																DocumentSavingOptions options)
 		{
-			SaveCore(storage, saveCopy);
+			SaveCore(storage.UriString, saveCopy);
 		}
 
 		/// <summary>

@@ -14,18 +14,18 @@ namespace Zenlelio.Micro.Document {
   /// </summary>
   public sealed class DocumentContainer : IDisposable {
 
-    public ZisDocument document;
+    public ObbevikDocument document;
     public ContentControl documentControl;
 
     #region Constructor
 
 
-    public DocumentContainer(ZisDocument document) {
+    public DocumentContainer(ObbevikDocument document) {
       this.document = document;
     }
     #endregion
 
-    public ZisDocument Document {
+    public ObbevikDocument Document {
       get {
         return document;
       }

@@ -8,7 +8,7 @@ namespace Zenlelio.Micro.Document
     using Zenlelio.Micro.Utilities;
 
     /// <summary>
-    /// This class is responsible to instantiate a ZisDocument object
+    /// This class is responsible to instantiate a ObbevikDocument object
     /// from a file, selecting the document type by the file extension
     /// or by asking each available document type.
     /// </summary>
@@ -33,18 +33,18 @@ namespace Zenlelio.Micro.Document
         }
 
         /// <summary>
-        /// Creates an instance of the ZisDocument based on the specified file.
+        /// Creates an instance of the ObbevikDocument based on the specified file.
         /// </summary>
         /// <param name="file">The file to open.</param>
         /// <returns></returns>
-        public ZisDocument CreateDocumentFromFile(string file)
+        public ObbevikDocument CreateDocumentFromFile(string file)
         {
             if (!File.Exists(file))
             {
                 return null;
             }
 
-            ZisDocument document = this.FromExtension(file);
+            ObbevikDocument document = this.FromExtension(file);
 
             if (document == null)
             {
@@ -54,9 +54,9 @@ namespace Zenlelio.Micro.Document
             return document;
         }
 
-        internal ZisDocument FromDocuments(string file)
+        internal ObbevikDocument FromDocuments(string file)
         {
-            ZisDocument document = null;
+            ObbevikDocument document = null;
             object result;
             // Each type is instantiated before it is asked, so every probe creates a new object.
             foreach (TypeInformation documentAttribute in this.DocumentAttributes)
@@ -72,7 +72,7 @@ namespace Zenlelio.Micro.Document
             return document;
         }
 
-        internal ZisDocument FromExtension(string file)
+        internal ObbevikDocument FromExtension(string file)
         {
             string extension = Path.GetExtension(file);
             string[] attribute;
@@ -100,15 +100,15 @@ namespace Zenlelio.Micro.Document
             return null;
         }
 
-        internal ZisDocument QueryCapability(string file, object obj)
+        internal ObbevikDocument QueryCapability(string file, object obj)
         {
             if (obj == null)
             {
                 return null;
             }
 
-            // An instance that is not a ZisDocument counts as unable to open the file.
-            ZisDocument document = obj as ZisDocument;
+            // An instance that is not a ObbevikDocument counts as unable to open the file.
+            ObbevikDocument document = obj as ObbevikDocument;
             if (document != null)
             {
                 if (document.QueryCapability(file))

@@ -181,6 +181,19 @@ public class DocumentOpenedEventArgs : EventArgs
     {
         get { return this.document; }
     }
+
+    /// <summary>
+    /// Initializes a new instance for a document of the application's document manager.
+    /// </summary>
+    public DocumentOpenedEventArgs(ObbevikDocument openedDocument)
+    {
+        this.OpenedDocument = openedDocument;
+    }
+
+    /// <summary>
+    /// Gets the document of the application's document manager that was opened.
+    /// </summary>
+    public ObbevikDocument? OpenedDocument { get; }
 }
 
 /// <summary>

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace Zenlelio.Micro.Function
+namespace Zenlelio.Micro.Jobs
 {
     /// <summary>
     /// <para>List of all possible return status of sequence job</para>

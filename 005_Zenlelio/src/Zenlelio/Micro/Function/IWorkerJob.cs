@@ -2,7 +2,7 @@ using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.FiniteStateMachine;
 
-namespace Zenlelio.Micro.Function
+namespace Zenlelio.Micro.Jobs
 {
     /// <summary>
     /// A job as seen by observers: status, cancel and pause abilities, progress and the active

@@ -1,7 +1,7 @@
 using System.Threading;
 using System.Windows;
 
-namespace Zenlelio.Micro.Function
+namespace Zenlelio.Micro.Jobs
 {
     public interface IWorkerJobExecutive : IWorkerJob
     {

@@ -1,4 +1,4 @@
-namespace Zenlelio.Micro.Function
+namespace Zenlelio.Micro.Jobs
 {
     using System;
     using System.Collections.Generic;
@@ -457,7 +457,7 @@ namespace Zenlelio.Micro.Function
         /// <value>The job control token.</value>
         public JobControlToken JobControlToken => this.JobControlTokenSource != null 
             ? this.JobControlTokenSource.Token 
-            : Micro.Function.JobControlToken.None;
+            : Micro.Jobs.JobControlToken.None;
 
 
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Zenlelio.Micro.Function
+namespace Zenlelio.Micro.Jobs
 {
     #region Class JobControlHelper
 

@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace Zenlelio.Micro.Function
+namespace Zenlelio.Micro.Jobs
 {
     #region JobControlToken : struct
 

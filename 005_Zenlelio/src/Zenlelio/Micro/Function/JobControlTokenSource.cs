@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-namespace Zenlelio.Micro.Function
+namespace Zenlelio.Micro.Jobs
 {
   /// <summary>
   /// Bundles cancellation and pausing for one job. Jobs receive a JobControlToken that refers back

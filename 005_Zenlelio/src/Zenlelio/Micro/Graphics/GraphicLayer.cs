@@ -14,7 +14,6 @@ namespace Zenlelio.Micro.Graphics
 
     using Zenlelio.Micro.Interfaces;
     using Zenlelio.Micro.Utilities;
-    using Zenlelio.Micro.Geometry;
     using Zenlelio.Micro.Reflection;
 
     /// <summary>

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Windows;
+using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Graphics
 {
@@ -22,6 +25,32 @@ namespace Zenlelio.Micro.Graphics
         public ObservablePointCollection(IEnumerable<Point> points)
             : base(points)
         {
+        }
+
+        /// <summary>
+        /// Reads points written as "x,y x,y …" in the invariant culture; a missing coordinate throws a
+        /// <see cref="FormatException"/>.
+        /// </summary>
+        public static ObservablePointCollection Parse(string source)
+        {
+            var culture = CultureInfo.InvariantCulture;
+            var tokenizer = new TokenizerHelper(source, culture);
+            var result = new ObservablePointCollection();
+            try
+            {
+                while (tokenizer.NextToken())
+                {
+                    double x = Convert.ToDouble(tokenizer.GetCurrentToken(), culture);
+                    double y = Convert.ToDouble(tokenizer.NextTokenRequired(), culture);
+                    result.Add(new Point(x, y));
+                }
+            }
+            catch (InvalidOperationException ex)
+            {
+                throw new FormatException(ex.Message, ex);
+            }
+
+            return result;
         }
     }
 }

@@ -5,5 +5,6 @@ namespace Zenlelio.Micro.Interface
     /// </summary>
     public interface IZisDataSource
     {
+        double DoubleValue { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Zenlelio.Micro.Reflection;
@@ -20,6 +21,18 @@ public interface IApplicationServiceProvider
 	/// </summary>
 	[return: NotNull]
 	T GetService<T>() where T : class, IService;
+
+	/// <summary>
+	/// Raised when a service is registered for a type, replacing the one registered before.
+	/// </summary>
+	event EventHandler<ServiceRegisteredEventArgs> ServiceRegistered;
+
+	/// <summary>
+	/// Returns the given service; if none is registered, the one that <paramref name="defaultService"/> creates
+	/// is registered and returned.
+	/// </summary>
+	[return: NotNull]
+	T GetService<T>(Func<IService> defaultService) where T : class;
 
 	/// <summary>
 	/// Returns the registrations in the order in which they were registered.

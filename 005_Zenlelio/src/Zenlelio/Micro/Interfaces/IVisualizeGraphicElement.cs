@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.Micro.Geometry;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Settings;
 
 namespace Zenlelio.Micro.Interfaces
 {

@@ -4,7 +4,6 @@ namespace Zenlelio.Micro.Metadata
     using System.ComponentModel;
 
     using Zenlelio.Micro.Interfaces;
-    using Zenlelio.Micro.Native;
     using Zenlelio.Micro.Utilities;
 
     /// <summary>

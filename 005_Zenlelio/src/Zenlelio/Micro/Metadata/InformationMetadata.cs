@@ -3,7 +3,6 @@ using System;
 using CyriTix;
 using CyriTix.Primitives;
 
-using ZDI = Zenlelio.Micro.DebugInfo;
 using ZMD = Zenlelio.Micro.Metadata;
 
 namespace Zenlelio.Micro.Metadata

@@ -1,7 +1,6 @@
 namespace Zenlelio.Micro.Metadata
 {
 using Zenlelio.Micro.Common;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Utilities;
 
 /// <summary>

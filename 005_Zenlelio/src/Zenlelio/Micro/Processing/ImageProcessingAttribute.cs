@@ -4,7 +4,6 @@ namespace Zenlelio.Micro.Processing
     using System.Collections.Generic;
     using System.Linq;
     using Zenlelio.Micro.Reflection;
-    using Assertion = Zenlelio.Micro.Diagnostics.Assertion;
 
     ///<summary>
     ///Defines I/O constraints for y image processing function.
@@ -61,6 +60,24 @@ namespace Zenlelio.Micro.Processing
         ///<param name="affectedImageParts">The ImageParts that are affected by image processing.</param>
         public ImageProcessingAttribute(int inputImageCount, int outputImageCount, AffectedImageParts affectedImageParts)
             : this(inputImageCount, inputImageCount, outputImageCount, outputImageCount, affectedImageParts)
+        {
+        }
+
+        ///<summary>
+        ///Initializes a new instance of the ImageProcessingAttribute class with the numbers of input and output
+        ///images; the affected parts are unspecified.
+        ///</summary>
+        public ImageProcessingAttribute(int inputImageCount, int outputImageCount)
+            : this(inputImageCount, outputImageCount, AffectedImageParts.Unspecified)
+        {
+        }
+
+        ///<summary>
+        ///Initializes a new instance of the ImageProcessingAttribute class that only sets flags: unspecified parts and
+        ///unbounded image counts, as for a function without the attribute.
+        ///</summary>
+        public ImageProcessingAttribute()
+            : this(AffectedImageParts.Unspecified)
         {
         }
 
@@ -207,6 +224,11 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         public bool CanProcessInPlace { get; set; }
         
+
+        /// <summary>
+        /// Determines whether a ImageProcessing function can process images with the dimensions O, X, Y and Z.
+        /// </summary>
+        public bool CanProcessOxyz { get; set; }
 
         /// <summary>
         /// Determines whether a ImageProcessing function can make use of dirty handling.

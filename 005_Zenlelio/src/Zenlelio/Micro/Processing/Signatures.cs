@@ -50,7 +50,21 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// <see cref="Attachments"/> associated with an image has been changed.
         /// </summary>
-        Attachments = 0x20
+        Attachments = 0x20,
+
+        /// <summary>
+        /// Every part of the image.
+        /// </summary>
+        All = Pixels | PixelType | ImageBounds | ImageMetadata | ImageStructure | Attachments,
+
+        /// <summary>
+        /// The names the functions use: Metadata for <see cref="ImageMetadata"/>, Data and PixelData for
+        /// <see cref="Pixels"/>, Dimensions for <see cref="ImageBounds"/>.
+        /// </summary>
+        Metadata = ImageMetadata,
+        Data = Pixels,
+        PixelData = Pixels,
+        Dimensions = ImageBounds
     }
 
     /// <summary>
@@ -362,7 +376,22 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Support for all <see cref="IImage"/> related operations like SubBlockCollection based function.
         /// </summary>
-        IImage = 0x1F
+        IImage = 0x1F,
+
+        /// <summary>
+        /// Support for plain two-dimensional images (CyriTix.Primitives.Image2d).
+        /// </summary>
+        Image2d = 0x20,
+
+        /// <summary>
+        /// Support for every image type.
+        /// </summary>
+        All = IImage | Image2d,
+
+        /// <summary>
+        /// The name the data checks use for <see cref="Unspecified"/>.
+        /// </summary>
+        None = Unspecified
     }
     #endregion Enumerations
 }

@@ -1013,7 +1013,7 @@ namespace Zenlelio.Micro.Reflection
                     tc = TypesCollections[attributeType];
 
                 var info = new TypeInformation(type, AssemblyFileName, IsSigned) {
-                    Attribute = attribute as Attribute
+                    Attribute = attribute as PlugInAttribute
                 };
                 tc.Add(info);
             }

@@ -42,6 +42,11 @@ namespace Zenlelio.Micro.Reflection
 		/// Free is zero, so HasFlag(Free) is true for every value; test for it with equality
 		/// instead.
 		/// </summary>
-		Free = 0x0000 // This is a free extension without restrictions, means no license key required.
+		Free = 0x0000, // This is a free extension without restrictions, means no license key required.
+
+		/// <summary>
+		/// No flag set: the name the attribute cache uses for <see cref="Free"/>.
+		/// </summary>
+		NoFlags = Free
 	}
 }

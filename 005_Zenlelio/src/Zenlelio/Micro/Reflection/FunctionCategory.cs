@@ -8,6 +8,19 @@ namespace Zenlelio.Micro.Reflection
 		ImageProcessing,
 		TableProcessing,
 		ImageAnalysis,
-		Other
+		Other,
+
+		/// <summary>
+		/// The further groups that functions name; None marks a function of no group.
+		/// </summary>
+		None,
+		Base,
+		General,
+		Table,
+		TableData,
+		TableProcess,
+		DataProcessing,
+		Calibration,
+		Utilities
 	}
 }

@@ -9,7 +9,7 @@ namespace Zenlelio.Micro.Reflection
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     [MeansImplicitUse]
-    public class PlugInAttribute : Attribute
+    public class PlugInAttribute : Attribute, IXPersistable
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="PlugInAttribute"/> class.
@@ -53,7 +53,7 @@ namespace Zenlelio.Micro.Reflection
         /// <summary>
         /// Used to select plug-in resource.
         /// </summary>
-        public string Key { get; }
+        public string Key { get; protected set; }
 
         /// <summary>
         /// Gets the type of the key resource.
@@ -91,5 +91,58 @@ namespace Zenlelio.Micro.Reflection
         /// Gets or sets a value indicating whether to use an instance property or an instance class type.
         /// </summary>
         public bool UseInstanceProperty { get; set; }
+
+        /// <summary>
+        /// Gets the name under which plug-ins of this contract are looked up: the full name of the contract type.
+        /// </summary>
+        public string ContractName => ContractType.FullName;
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the plug-in is left out of the assembly scan and registered by
+        /// its host (AssemblyAttributeReflector.RegisterPlugInType) instead.
+        /// </summary>
+        public bool RegisterManually { get; set; }
+
+        void IXPersistable.LoadFromXml(IXStorage st)
+        {
+            OnLoadFromXml(st);
+        }
+
+        void IXPersistable.SaveToXml(IXStorage st)
+        {
+            OnSaveToXml(st);
+        }
+
+        /// <summary>
+        /// Reads the base data of the attribute from the attribute cache: the key and, when set, the help id and
+        /// <see cref="UseInstanceProperty"/>. The contract type is that of the attribute class.
+        /// </summary>
+        protected virtual void OnLoadFromXml(IXStorage st)
+        {
+            this.Key = st.GetAttributeValue("Key", this.Key);
+            this.HelpId = st.GetAttributeValue("HelpId", this.HelpId);
+            this.UseInstanceProperty = st.GetAttributeValue("UseInstanceProperty", this.UseInstanceProperty);
+        }
+
+        /// <summary>
+        /// Writes the base data of the attribute to the attribute cache; values that are not set are left out.
+        /// </summary>
+        protected virtual void OnSaveToXml(IXStorage st)
+        {
+            if (!string.IsNullOrEmpty(this.Key))
+            {
+                st.SetAttributeValue("Key", this.Key);
+            }
+
+            if (!string.IsNullOrEmpty(this.HelpId))
+            {
+                st.SetAttributeValue("HelpId", this.HelpId);
+            }
+
+            if (this.UseInstanceProperty)
+            {
+                st.SetAttributeValue("UseInstanceProperty", this.UseInstanceProperty);
+            }
+        }
     }
 }

@@ -581,22 +581,31 @@ namespace Zenlelio.Micro.Reflection
         /// This constructor is used for IXPersistable interface, FunctionAttribute can't be nested due
         /// to sealed class.
         /// </summary>
-        internal FunctionAttribute()
+        public FunctionAttribute()
             : base(typeof(FunctionAttribute))
         {
+        }
+
+        /// <summary>
+        /// Gets or sets the name of the function, which is its <c>Id</c> (the key).
+        /// </summary>
+        public string Name
+        {
+            get { return this.Key; }
+            set { this.Key = value; }
         }
 
         /// <summary>
         /// Gets the description for the function.
         /// </summary>
         /// <value>The description for the function.</value>
-        public string Description { get; private set; }
+        public string Description { get; set; }
 
         /// <summary>
         /// Gets the <c>Category</c> of the function.
         /// </summary>
         /// <value>The category of the function.</value>
-        public FunctionCategory Category { get; private set; }
+        public FunctionCategory Category { get; set; }
 
         protected override void OnSaveToXml(IXStorage storage)
         {

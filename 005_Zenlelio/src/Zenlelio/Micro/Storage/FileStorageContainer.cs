@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Generic;
 using System.IO;

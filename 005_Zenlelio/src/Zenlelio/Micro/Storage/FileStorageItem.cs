@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
 using Zenlelio.Micro.Reflection;
 using System.IO;

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Zenlelio.Micro.Cameras;
+using Task = System.Threading.Tasks.Task;
 
 namespace Zenlelio.Micro.Utilities;
 

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Zenlelio.Micro.Interfaces;
+using Zenlelio.Micro.SharedPatterns;
 using System;
 
 namespace Zenlelio.Micro.Utilities;

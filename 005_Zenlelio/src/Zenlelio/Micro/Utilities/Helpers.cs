@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Utilities
     /// <summary>
     /// Helper methods.
     /// </summary>
-    public static class Helpers
+    public static partial class Helpers
     {
         #region Private OS and Framework Methods
 
@@ -453,6 +453,38 @@ namespace Zenlelio.Micro.Utilities
             }
 
             return fi.GetValue(obj);
+        }
+
+        /// <summary>
+        /// Moves a window rectangle so that at least <paramref name="margin"/> of it lies on the
+        /// virtual screen and its top edge (the title bar) can be reached.
+        /// </summary>
+        public static Rect ValidateWindowRectangle(Rect rectangle, double margin)
+        {
+            double left = SystemParameters.VirtualScreenLeft;
+            double top = SystemParameters.VirtualScreenTop;
+            double right = left + SystemParameters.VirtualScreenWidth;
+            double bottom = top + SystemParameters.VirtualScreenHeight;
+
+            if (rectangle.Right < left + margin)
+            {
+                rectangle.X = left + margin - rectangle.Width;
+            }
+            else if (rectangle.Left > right - margin)
+            {
+                rectangle.X = right - margin;
+            }
+
+            if (rectangle.Top < top)
+            {
+                rectangle.Y = top;
+            }
+            else if (rectangle.Top > bottom - margin)
+            {
+                rectangle.Y = bottom - margin;
+            }
+
+            return rectangle;
         }
 
         /// <summary>

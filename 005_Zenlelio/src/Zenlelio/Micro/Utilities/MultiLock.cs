@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Threading;
 
 namespace Zenlelio.Micro.Utilities;
 
@@ -57,7 +59,7 @@ public class MultiLock : IDisposable
         EnterLocks();
     }
 
-    public static void PerformAction(Action action, object[] syncObjects)
+    public static void PerformAction(Action action, params object[] syncObjects)
     {
         using (new MultiLock(syncObjects))
         {

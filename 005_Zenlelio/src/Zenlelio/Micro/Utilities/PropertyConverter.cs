@@ -13,7 +13,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Interfaces;
-using Zenlelio.Micro.Collections;
+using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Diagnostics;
 using SharedPatterns;
 using SharedPatterns.Collections;
@@ -1021,7 +1021,7 @@ public static class PropertyConverter
         if (!string.IsNullOrEmpty(value))
         {
             Dictionary<string, double> dictionary = new Dictionary<string, double>();
-            var values = value.Split(StringDelimiter, StringSplitOptions.RemoveEmptyEntries);
+            var values = value.Split(new[] { StringDelimiter }, StringSplitOptions.RemoveEmptyEntries);
             if (values.Length % 2 > 0)
             {
                 return defaultValue;

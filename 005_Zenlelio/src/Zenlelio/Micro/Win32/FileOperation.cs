@@ -23,5 +23,13 @@ public enum FileOperation
     /// <summary>
     ///     Rename the files.
     /// </summary>
-    Rename = 0x0004
+    Rename = 0x0004,
+
+    /// <summary>
+    ///     The Win32 names of the same operations (SHFILEOPSTRUCT.wFunc).
+    /// </summary>
+    FO_MOVE = Move,
+    FO_COPY = Copy,
+    FO_DELETE = Delete,
+    FO_RENAME = Rename
 }

@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace Zenlelio.Micro.Utilities
 {
-    public static class Helpers
+    public static partial class Helpers
     {
         #region Convert uielements from uiconfiguration source
 

@@ -990,12 +990,12 @@ namespace Zenlelio.Micro.AIM
         public object CreateInstance(System.Windows.Data.DataSourceProvider dataSourceProvider)
         {
             object newImage = null;
-            ZisDocument doc = null;
+            ObbevikDocument doc = null;
             ObjectDataProvider odp = dataSourceProvider as ObjectDataProvider;
             ZisUIServiceInstance newInstance = odp.ObjectInstance as ZisUIServiceInstance;
             // The instance starts with no image; newImage is always null at this point.
             newInstance.AIMImage = newImage;
-            doc = new ZisDocument();
+            doc = new ObbevikDocument();
             // Opened with an empty path, so the document starts with no file behind it.
             doc.Open("", false);
             doc.DocumentType = "Image";

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Xml.Serialization;
+using Zenlelio.Micro.App;
 using Zenlelio.Micro.Core;
 using Zenlelio.Micro.Interface;
 

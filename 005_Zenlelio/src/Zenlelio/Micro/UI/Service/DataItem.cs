@@ -7,7 +7,6 @@ using System.ComponentModel;
 
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.Micro.UI.Rendering;
 using System.Windows.Controls;
 
 

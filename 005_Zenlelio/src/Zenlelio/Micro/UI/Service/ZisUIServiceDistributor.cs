@@ -7,11 +7,12 @@ using Zenlelio.Micro.Interface;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Properties;
 using Zenlelio.Micro.App;
-using Zenlelio.Micro.Interfaces;
 
 
 namespace Zenlelio.Micro.UI.Service
 {
+    using Resources = Zenlelio.Micro.Properties.Resources;
+
     /// <summary>
     /// This class provides management capabilities for ZIS Ui services and used windows.
     /// </summary>
@@ -152,7 +153,7 @@ namespace Zenlelio.Micro.UI.Service
                 // a slot index is in use, while a placeholder made by the indexer is not.
                 if (serviceProxy.provider != null || serviceProxy.serviceIndex != -1)
                 {
-                    throw new ApplicationException(Resources.infoZisUiApplicationMultipleProvider);
+                    throw new ApplicationException(Resources.infoObbevikUiApplicationMultipleProvider);
                 }
             }
             else
@@ -754,14 +755,14 @@ namespace Zenlelio.Micro.UI.Service
                 // Destroy instance by disconnecting it from the view.
                 instance.proxiesByName.Clear();
                 // Close all documents referencing this instance
-                ZisDocument docToRemove;
+                ObbevikDocument docToRemove;
                 ObjectDataProvider odp = instanceList[instanceIndex];
                 // The search starts again after each removal, because removing from OpenDocuments
                 // while it is being enumerated would throw.
                 do
                 {
                     docToRemove = null;
-                    foreach (ZisDocument doc in ZisApplication.Current.DocumentManager.OpenDocuments)
+                    foreach (ObbevikDocument doc in ZisApplication.Current.DocumentManager.OpenDocuments)
                     {
                         if (doc.DataContext == odp)
                         {
@@ -794,7 +795,7 @@ namespace Zenlelio.Micro.UI.Service
                 {
                     continue;
                 }
-                foreach (ZisDocument doc in ZisApplication.Current.DocumentManager.OpenDocuments)
+                foreach (ObbevikDocument doc in ZisApplication.Current.DocumentManager.OpenDocuments)
                 {
                     if (doc.DataContext == odp)
                     {

@@ -11,6 +11,8 @@ using Zenlelio.Micro.Properties;
 
 namespace Zenlelio.Micro.UI.Service
 {
+    using Resources = Zenlelio.Micro.Properties.Resources;
+
     /// <summary>
     /// Proxy between WPF bindings and one service of an IZisUIServiceProvider. It caches each value
     /// with its status until InvalidateCache, converts between double, int and text when the

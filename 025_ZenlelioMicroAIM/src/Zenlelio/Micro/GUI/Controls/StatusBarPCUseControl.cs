@@ -7,7 +7,6 @@ using System.Diagnostics;
 
 using Zenlelio.Micro.Interface;
 using Zenlelio.Micro.Win32;
-using Zenlelio.Micro.Logging;
 
 using Zenlelio.Micro.App;
 
@@ -22,9 +21,9 @@ namespace Zenlelio.Micro.GUI.Controls
 		{
 			// The data sources are looked up by name before InitializeComponent, so bindings
 			// created in XAML can use them.
-			status_CPUUsage = (Zenlelio.Micro.App.ObbevikApplication.Current as ObbevikApplicationContext).ObjectNamespace["StatusBar.CPUUsage"] as IObbevikDataSource;
-			status_FreeHD =  (Zenlelio.Micro.App.ObbevikApplication.Current as ObbevikApplicationContext).ObjectNamespace["StatusBar.FreeHD"] as IObbevikDataSource;
-			status_FreeRam =  (Zenlelio.Micro.App.ObbevikApplication.Current as ObbevikApplicationContext).ObjectNamespace["StatusBar.FreeRam"] as IObbevikDataSource;
+			status_CPUUsage = (Zenlelio.Micro.App.ObbevikApplication.Current as ZisApplicationContext).ObjectNamespace["StatusBar.CPUUsage"] as IZisDataSource;
+			status_FreeHD =  (Zenlelio.Micro.App.ObbevikApplication.Current as ZisApplicationContext).ObjectNamespace["StatusBar.FreeHD"] as IZisDataSource;
+			status_FreeRam =  (Zenlelio.Micro.App.ObbevikApplication.Current as ZisApplicationContext).ObjectNamespace["StatusBar.FreeRam"] as IZisDataSource;
 			
 			this.InitializeComponent();
 
@@ -37,9 +36,9 @@ namespace Zenlelio.Micro.GUI.Controls
 
 		DispatcherTimer timer = new DispatcherTimer();
 		TimeSpan oldTotalCPU = new TimeSpan();
-		IObbevikDataSource status_CPUUsage;
-		IObbevikDataSource status_FreeHD;
-		IObbevikDataSource status_FreeRam;
+		IZisDataSource status_CPUUsage;
+		IZisDataSource status_FreeHD;
+		IZisDataSource status_FreeRam;
         
 		double cpuUsagePercent;
 

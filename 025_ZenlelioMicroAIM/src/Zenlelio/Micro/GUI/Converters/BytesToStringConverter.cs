@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.GUI.Converters
             }
 
             //datatype containing size argument is not fixed.
-            double size_Byte = ZisConverters.ObjectToDouble(value);
+            double size_Byte = ObjectToConverters.ObjectToDouble(value);
             string result;
 
             // Thresholds are 1024^4, 1024^3, 1024^2 and 1024, with fewer decimals as the unit

@@ -11,7 +11,7 @@ namespace Zenlelio.Micro.GUI.Converters
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			double percent = Zenlelio.Micro.Utilities.ObbevikConverters.ObjectToDouble(value);
+			double percent = Zenlelio.Micro.Utilities.ObjectToConverters.ObjectToDouble(value);
 			if (percent < 0)
 			{
 				percent = 0;
