@@ -6,6 +6,7 @@
  */
 using System.Runtime.ExceptionServices;
 using Zenlelio.Micro.Interfaces;
+using Zenlelio.Native;
 
 partial class CCrack2Polygon: ICracks2Polygon
 {
@@ -88,5 +89,46 @@ partial class CCrack2Polygon: ICracks2Polygon
             }
         }
         return result;
+    }
+
+    /// <summary>
+    /// Fills the native table with the net movement of the four cracks packed in each byte value (two
+    /// bits each, lowest first), so that the polygon routine can step over four cracks at once.
+    /// </summary>
+    unsafe static void InitCracksMovementTable()
+    {
+        fixed (SCHAR_Point* table = NativeMethods.CracksMovementTable)
+        {
+            for (int b = 0; b < 256; b++)
+            {
+                SCHAR_Point* p = table + b;
+                p->x = 0;
+                p->y = 0;
+                for (int i = 0; i < 4; i++)
+                    DoOneCrack(p, (byte)((b >> (i * 2)) & 3));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Hands the cracks to the native routine, which writes at most pointsCnt points. False means
+    /// they didn't fit: pointsUsed then tells how many are needed.
+    /// </summary>
+    public unsafe bool CrackToPolygon(ushort[] cracks, int cracksCount, System.Windows.Point start, double bitmapPixelWidthScale, double bitmapPixelHeightScale, double offsetX, double offsetY, System.Drawing.Point[] points, int pointsCnt, ref int pointsUsed)
+    {
+        ScaleInfo scale;
+        scale.ScaleX = bitmapPixelWidthScale;
+        scale.ScaleY = bitmapPixelHeightScale;
+        scale.OffsetX = offsetX;
+        scale.OffsetY = offsetY;
+        uint used = (uint)pointsCnt;
+        int result;
+        fixed (ushort* pCracks = cracks)
+        fixed (System.Drawing.Point* pPoints = points)
+        {
+            result = NativeMethods.Cracks2PolygonWithScaleSkip(pCracks, cracksCount, (_POINTL*)pPoints, &used, (int)start.X, (int)start.Y, &scale);
+        }
+        pointsUsed = (int)used;
+        return result != 0;
     }
 }

@@ -51,16 +51,16 @@ internal class CScaleBMSourceForMovieFrame
     {
         switch (scaleInfo.resizeMode)
         {
-            case MovieResizeMode.StretchUniform:
+            case MovieResizeMode.FitAll:
                 return GetBitmapSourceForMovie_StretchUniform(ref scaleInfo);
 
-            case MovieResizeMode.StretchUniformToFill:
+            case MovieResizeMode.FitAndCrop:
                 return GetBitmapSourceForMovie_StretchUniformToFill(ref scaleInfo);
 
-            case MovieResizeMode.StretchFill:
+            case MovieResizeMode.FitAndStretch:
                 return GetBitmapSourceForMovie_StretchFill(ref scaleInfo);
 
-            case MovieResizeMode.StretchNone:
+            case MovieResizeMode.Crop:
                 return GetBitmapSourceForMovie_StretchNone(ref scaleInfo);
         }
         return null;

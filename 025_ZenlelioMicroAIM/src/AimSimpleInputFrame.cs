@@ -1,5 +1,4 @@
 using System.Windows;
-using Zenlelio.Micro.UI.Service;
 using Zenlelio.Micro.Controls;
 
 

@@ -1,3 +1,5 @@
+using Zenlelio.Native;
+
 internal partial class Module1 {
     /// <summary>
     /// Each field here has FixedAddressValueType, so its address stays put for the life of the app

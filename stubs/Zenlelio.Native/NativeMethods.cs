@@ -1,5 +1,6 @@
-// Stand-in for the native libtiff functions that the C++/CLI TIFF wrappers of 015 call: each tiff* handle stands for one
-// BitMiracle.LibTiff.NET Tiff object, so the wrappers read and write real TIFF files.
+// Stand-in for the native functions that the C++/CLI wrappers of 015 and 029 call: libtiff (each tiff* handle stands for one
+// BitMiracle.LibTiff.NET Tiff object, so the wrappers read and write real TIFF files), the processor-feature query, the
+// crack-to-polygon routine and the native heap.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -97,6 +98,8 @@ namespace Zenlelio.Native
 
         internal static int TIFFScanlineSize(tiff* tif) { return Get(tif).ScanlineSize(); }
 
+        internal static int TIFFTileRowSize(tiff* tif) { return Get(tif).TileRowSize(); }
+
         internal static int TIFFReadScanline(tiff* tif, void* buffer, uint row, ushort sample)
         {
             Tiff file = Get(tif);
@@ -158,6 +161,103 @@ namespace Zenlelio.Native
                         Buffer.BlockCopy(planes[2 - c], x * sampleSize, line, (x * 3 + c) * sampleSize, sampleSize);
                 Marshal.Copy(line, 0, readInfo.PtrBuffer + readInfo.LineStride * row, line.Length);
             }
+        }
+
+        /// <summary>
+        /// The cached answer of CCrack2Polygon's processor check: 0 absent, 1 present, any other value not yet asked.
+        /// </summary>
+        internal static int ProcessorFeatureState = -1;
+
+        /// <summary>
+        /// Answers the Win32 processor-feature query. Feature 10 (PF_XMMI64_INSTRUCTIONS_AVAILABLE, SSE2) is part of
+        /// every 64-bit x86 processor; no other feature is known here.
+        /// </summary>
+        internal static int IsProcessorFeaturePresent(uint feature)
+        {
+            return feature == 10U && RuntimeInformation.ProcessArchitecture == Architecture.X64 ? 1 : 0;
+        }
+
+        /// <summary>
+        /// The net movement of the four cracks packed in each byte; CCrack2Polygon's static constructor fills it.
+        /// </summary>
+        internal static readonly SCHAR_Point[] CracksMovementTable = new SCHAR_Point[256];
+
+        /// <summary>
+        /// Turns packed cracks (two bits each, eight to a ushort, lowest first: 0 east, 1 north, 2 west, 3 south)
+        /// that start at (startX, startY) into polygon points in bitmap pixels, (int)(scale * (p - offset)). The start point
+        /// comes first; a point is kept where the direction changes and it falls on another bitmap pixel than the point
+        /// before; the end point is always added. Where four cracks are less than one bitmap pixel, whole bytes are stepped through
+        /// CracksMovementTable. *pointsUsed holds the room of points on entry and the number of points on return;
+        /// when they don't fit, nothing is written and 0 is returned.
+        /// </summary>
+        internal static int Cracks2PolygonWithScaleSkip(ushort* cracks, int cracksCount, _POINTL* points, uint* pointsUsed, int startX, int startY, ScaleInfo* scale)
+        {
+            List<_POINTL> result = new List<_POINTL>();
+            bool coarse = Math.Max(scale->ScaleX, scale->ScaleY) * 4 < 1;
+            int x = startX, y = startY, lastDirection = -1;
+            AddScaledPoint(result, x, y, scale, false);
+            int i = 0;
+            while (i < cracksCount)
+            {
+                if (coarse && i % 4 == 0 && i + 4 <= cracksCount)
+                {
+                    SCHAR_Point step = CracksMovementTable[(byte)(cracks[i / 8] >> ((i / 4 % 2) * 8))];
+                    x += step.x;
+                    y += step.y;
+                    AddScaledPoint(result, x, y, scale, false);
+                    lastDirection = -1;
+                    i += 4;
+                    continue;
+                }
+                int direction = (cracks[i / 8] >> ((i % 8) * 2)) & 3;
+                if (direction != lastDirection)
+                    AddScaledPoint(result, x, y, scale, false);
+                switch (direction)
+                {
+                    case 0: x++; break;
+                    case 1: y--; break;
+                    case 2: x--; break;
+                    case 3: y++; break;
+                }
+                lastDirection = direction;
+                i++;
+            }
+            AddScaledPoint(result, x, y, scale, true);
+
+            uint room = *pointsUsed;
+            *pointsUsed = (uint)result.Count;
+            if (result.Count > room)
+                return 0;
+            for (int n = 0; n < result.Count; n++)
+                points[n] = result[n];
+            return 1;
+        }
+
+        private static void AddScaledPoint(List<_POINTL> points, int x, int y, ScaleInfo* scale, bool always)
+        {
+            _POINTL point;
+            point.x = (int)(scale->ScaleX * (x - scale->OffsetX));
+            point.y = (int)(scale->ScaleY * (y - scale->OffsetY));
+            if (always || points.Count == 0 || points[points.Count - 1].x != point.x || points[points.Count - 1].y != point.y)
+                points.Add(point);
+        }
+
+        /// <summary>
+        /// The native heap: New allocates, Delete and DeleteArray free (a null pointer is ignored).
+        /// </summary>
+        internal static void* New(ulong size)
+        {
+            return (void*)Marshal.AllocHGlobal((IntPtr)(long)size);
+        }
+
+        internal static void Delete(void* block)
+        {
+            Marshal.FreeHGlobal((IntPtr)block);
+        }
+
+        internal static void DeleteArray(void* block)
+        {
+            Marshal.FreeHGlobal((IntPtr)block);
         }
     }
 }

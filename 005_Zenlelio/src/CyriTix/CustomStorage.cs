@@ -1,3 +1,4 @@
+using Zenlelio.Micro;
 using Zenlelio.Micro.Interfaces;
 
 namespace CyriTix

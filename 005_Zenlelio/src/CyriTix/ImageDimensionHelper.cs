@@ -1,4 +1,5 @@
 using System;
+using Zenlelio.Micro;
 using System.Diagnostics.CodeAnalysis;
 
 namespace CyriTix

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Zenlelio.Micro.Analysis;
-using Zenlelio.Micro.AS.BioApplications.Client;
-using Zenlelio.Micro.AS.Services.Imaging;
-using Zenlelio.Micro.AS.Services.Imaging.Data;
 using CyriTix.Codecs;
-using CyriTix.Scheduling;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;

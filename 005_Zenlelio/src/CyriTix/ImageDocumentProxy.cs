@@ -4,12 +4,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using CyriTix.Codecs;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Os;
-using Zenlelio.Micro.PerCom;
-using Zenlelio.Micro.PerCom.Client;
-using Zenlelio.Micro.Persistence;
 using Zenlelio.Micro.Utilities;
 
 /// <summary>

@@ -122,7 +122,32 @@ namespace CyriTix
         Rotate = 4,
         FlipRotate = Flip | Rotate,
         ReverseRotate = Reverse | Rotate,
-        FlipReverseRotate = Flip | Reverse | Rotate
+        FlipReverseRotate = Flip | Reverse | Rotate,
+
+        // The same eight orientations under the names that the camera and image code use: Flip
+        // turns the image upside down, Reverse mirrors it left to right, Rotate turns it 90
+        // degrees clockwise (and exchanges the axes).
+        Normal = Original,
+        None = Original,
+        ImageOriginal = Original,
+        VFlip = Flip,
+        FlipVertically = Flip,
+        HFlip = Reverse,
+        FlipHorizontally = Reverse,
+        Rotate180 = FlipReverse,
+        Transpose = Rotate,
+        Rot90CW = Rotate,
+        Rotate90Clockwise = Rotate,
+        MirrorAtMinus45Diagonal = FlipRotate,
+        MirrorAt45Diagonal = ReverseRotate,
+        Rot90CCW = FlipReverseRotate,
+        Rotate90CounterClockwise = FlipReverseRotate,
+        RotateFlipReverse = FlipReverseRotate,
+
+        /// <summary>
+        /// No valid orientation: the value read back when a stored orientation cannot be parsed.
+        /// </summary>
+        Unknown = -1
     }
 
     [Flags]

@@ -5,7 +5,6 @@ namespace CyriTix
 using System.Linq;
 using Zenlelio.Micro.Common;
 using Zenlelio.Micro.Data;
-using Zenlelio.Micro.Memento;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
 

@@ -4,7 +4,6 @@ namespace CyriTix
 {
 using Zenlelio.Micro.Common;
 using Zenlelio.Micro.Data;
-using Zenlelio.Micro.Memento;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
 

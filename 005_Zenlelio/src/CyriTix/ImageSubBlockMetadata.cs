@@ -6,9 +6,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Zenlelio.Micro.Common;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Persistence;
 using Zenlelio.Micro.Utilities;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 using System.Threading;
 using System.Windows;
-using Zenlelio.Micro.CoreEx.Imaging;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

@@ -5,6 +5,7 @@
  */
 using System;
 using System.Runtime.InteropServices;
+using Zenlelio.Native;
 
 namespace msclr
 {

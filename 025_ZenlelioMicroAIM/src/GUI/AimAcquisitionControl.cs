@@ -1,7 +1,6 @@
 using System.Windows;
 
 
-using Zenlelio.Micro.UI.Service;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Utilities;
 

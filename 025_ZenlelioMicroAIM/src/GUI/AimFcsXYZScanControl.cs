@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Interface;
 using Zenlelio.Micro.UI;
-using Zenlelio.Micro.UI.Service;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.AIM.GUI

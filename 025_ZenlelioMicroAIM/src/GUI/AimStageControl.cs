@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Zenlelio.Micro.UI.Service;
 using Zenlelio.Micro.Controls;
 using System.Windows;
 using Zenlelio.Micro.UI;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.UI.Service;
 
 namespace Zenlelio.Micro.AIM.Viewer
 {

@@ -1,4 +1,5 @@
 using System;
+using Zenlelio.Micro;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;

@@ -12,24 +12,24 @@ namespace CyriTix.Codecs
 		/// Only these two compressions are decoded through WPF bitmap decoders; callers should
 		/// check this before calling DecodeStream.
 		/// </summary>
-		public static bool CanDecode(ObbevikRawCompression compression)
+		public static bool CanDecode(ZisRawCompression compression)
 		{
 			switch (compression)
 			{
-				case ObbevikRawCompression.JpgFile:
-				case ObbevikRawCompression.JpegXrFile:
+				case ZisRawCompression.JpgFile:
+				case ZisRawCompression.JpegXrFile:
 					return true;
 			}
 			return false;
 		}
 
-		public static void DecodeStream(Stream stream, ImageSubBlock subBlock, ObbevikRawCompression compression)
+		public static void DecodeStream(Stream stream, ImageSubBlock subBlock, ZisRawCompression compression)
 		{
 			try
 			{
 				switch (compression)
 				{
-					case ObbevikRawCompression.JpegXrFile:
+					case ZisRawCompression.JpegXrFile:
 						{
 							// The embedded color profile is ignored so pixel values reach the
 							// sub-block unchanged; PreservePixelFormat keeps the stored bit depth.
@@ -42,7 +42,7 @@ namespace CyriTix.Codecs
 							subBlock.CopyPixelsFromBitmapSource(decoder.Frames[0]);
 						}
 						break;
-					case ObbevikRawCompression.JpgFile:
+					case ZisRawCompression.JpgFile:
 						{
 							var options = BitmapCreateOptions.PreservePixelFormat;
 							var cache = BitmapCacheOption.OnLoad;

@@ -7,11 +7,11 @@ namespace CyriTix.Codecs
 	internal static class PixelStreamEncoder
 	{
 		public static Stream GetEncodedStream(ImageSubBlock subBlock, 
-			ObbevikRawCompression compression, int quality)
+			ZisRawCompression compression, int quality)
 		{
 			switch (compression)
 			{
-				case ObbevikRawCompression.JpegXrFile:
+				case ZisRawCompression.JpegXrFile:
 					var wmp = new WmpBitmapEncoder();
 					// Quality is clamped to 1..100 and mapped to 0.01..1.0; 100 switches to
 					// lossless.
@@ -28,7 +28,7 @@ namespace CyriTix.Codecs
 					msWmp.Seek(0, SeekOrigin.Begin);
 					return msWmp;
 
-				case ObbevikRawCompression.JpgFile:
+				case ZisRawCompression.JpgFile:
 					var jpg = new JpegBitmapEncoder();
 					// At 100 the encoder's own default quality is kept. Other values are truncated
 					// to a byte, so values above 255 wrap around.

@@ -5,7 +5,6 @@ using CyriTix;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-    using CyriTix.Geometry;
     using CyriTix.View;
 
 namespace CyriTix.Codecs

@@ -6,12 +6,12 @@ using System.Reflection;
 using System.Text;
 
 using CyriTix;
+using Zenlelio.Micro;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 
-using IXStorage = Zenlelio.IO.Storage2.IStorage;
 
 #endregion
 namespace CyriTix.Codecs {

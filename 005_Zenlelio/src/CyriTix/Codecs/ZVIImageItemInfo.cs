@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Win32.Storage;
 using Zenlelio.Micro.Document;

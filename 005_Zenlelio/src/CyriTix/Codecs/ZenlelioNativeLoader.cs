@@ -53,12 +53,12 @@ namespace CyriTix.Codecs
       }
       catch (Exception)
       {
-        // Loading may fail; the native binaries are then treated as unavailable.
+        // Loading may fail; the native module's classes are then those compiled into this assembly.
       }
 
       if (zna == null)
       {
-        return false;
+        zna = typeof(ZenlelioNativeLoader).Assembly;
       }
 
       zenlelioNativeAssembly = zna;

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using Zenlelio.Micro.Win32.Storage;
 using Zenlelio.Micro.Interfaces;
 using CyriTix;
-using CyriTix.Codecs.Tiff;
 
 namespace CyriTix.Codecs
 {

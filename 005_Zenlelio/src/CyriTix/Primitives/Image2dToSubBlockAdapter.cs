@@ -3,7 +3,6 @@ namespace CyriTix.Primitives
     using System;
     using System.Linq;
 
-    using Zenlelio.Micro.IO;
 
     /// <summary>Helper class to generate ImageSubBlocks from Image2d instances.</summary>
     public static class Image2dToSubBlockAdapter

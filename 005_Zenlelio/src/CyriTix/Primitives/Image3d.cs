@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Zenlelio.IV;
 using System.Diagnostics;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
+using Interfaces = Zenlelio.Micro.Interfaces;
+using Micro = Zenlelio.Micro;
 
 namespace CyriTix.Primitives
 {

@@ -1,5 +1,4 @@
 using System;
-using CyriTix.Internal;
 using System.Windows;
 
 namespace CyriTix.Primitives

@@ -1,5 +1,6 @@
 using System;
 using Zenlelio.Micro.Utilities;
+using Interfaces = Zenlelio.Micro.Interfaces;
 
 namespace CyriTix.Primitives
 {

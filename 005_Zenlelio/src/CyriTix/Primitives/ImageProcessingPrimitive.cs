@@ -1,7 +1,6 @@
 using System;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Diagnostics;
-using CyriTix.Processing;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro;
 

@@ -1,7 +1,6 @@
 namespace CyriTix.Primitives
 {
 	using System;
-	using Processing;
 	using CyriTix;
 	/// <summary>
 	/// Image/Processing primitive class for most common task: having one input image and one output image.

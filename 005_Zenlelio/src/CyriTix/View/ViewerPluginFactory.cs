@@ -4,6 +4,7 @@ namespace CyriTix.View
     using System.Collections.Generic;
     using System.Reflection;
 
+    using Zenlelio.Micro;
     using Zenlelio.Micro.Document;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;

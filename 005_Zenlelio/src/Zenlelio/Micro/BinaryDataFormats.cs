@@ -1,7 +1,5 @@
 using CyriTix;
-using CyriTix.Utilities;
 
-using ZDI = Zenlelio.Micro.DebugInfo;
 
 namespace Zenlelio.Micro
 {

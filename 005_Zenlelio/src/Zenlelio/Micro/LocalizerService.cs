@@ -13,7 +13,6 @@ using System.Windows.Resources;
 using System.Windows.Controls;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Enum;
 using Designer.Presentation;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Document;

@@ -5,6 +5,7 @@
  * ExtendedUserControl handler, and every command reaching this handler is marked handled.
  */
 using System.Windows;
+using Zenlelio.Micro;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;

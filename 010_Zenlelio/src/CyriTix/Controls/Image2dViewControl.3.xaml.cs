@@ -10,6 +10,7 @@
  * viewer's ActualSharpness.
  */
 using System;
+using Zenlelio.Micro;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -10,6 +10,7 @@
 namespace CyriTix.Controls
 {
     using System;
+    using Zenlelio.Micro;
     using System.ComponentModel;
     using System.Windows;
     using System.Windows.Input;

@@ -5,6 +5,7 @@
  * other commands go to the base handler unchanged.
  */
 using System;
+using Zenlelio.Micro;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -10,6 +10,7 @@
 #region Using Directives
 
 using System;
+using Zenlelio.Micro;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;

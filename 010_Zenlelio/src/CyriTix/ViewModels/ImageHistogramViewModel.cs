@@ -10,6 +10,7 @@
  * per plane to write CSV files.
  */
 using System;
+using Zenlelio.Micro;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

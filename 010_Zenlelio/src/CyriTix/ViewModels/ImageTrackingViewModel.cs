@@ -9,6 +9,7 @@
  * of these paths raises the three list notifications itself.
  */
 using System;
+using Zenlelio.Micro;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;

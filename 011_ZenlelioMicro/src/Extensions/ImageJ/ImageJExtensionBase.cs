@@ -22,6 +22,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
     using System.Xml;
     using System.Xml.Linq;
 
+    using ICSharpCode.SharpZipLib.Zip;
     using Zenlelio.Micro.Application;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.ImageJPlugin;

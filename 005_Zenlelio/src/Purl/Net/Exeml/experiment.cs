@@ -125,7 +125,7 @@ namespace Purl.Net.Exeml {
         public virtual void ReadXml(XmlReader reader) {
             if (reader == null) throw new ArgumentNullException("reader");
             // Matches the local name only, without checking the namespace.
-            if (reader.LocalName == "experiment") {
+            if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "experiment") {
                 if (reader.IsEmptyElement) {
                     reader.Read();
                     return;

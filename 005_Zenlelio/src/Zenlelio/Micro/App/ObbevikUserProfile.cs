@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
-using Zenlelio.Micro.Auto;
 using Zenlelio.Micro.Interface;
 using System.Windows;
 using Zenlelio.Micro.Core;

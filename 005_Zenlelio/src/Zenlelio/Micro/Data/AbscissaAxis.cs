@@ -4,15 +4,10 @@ using System.Windows.Media;
 using Zenlelio.Micro.Graphics;
 using System.Collections.Generic;
 using System.Windows;
-using Zenlelio.Micro.Overlays;
-using Zenlelio.Micro.Overlays.Data;
-using Zenlelio.Micro.Geometry;
 using System.Resources;
 using Zenlelio.Micro.Data;
 using System.Windows.Controls;
 using System.Windows.Automation.Peers;
-using Zenlelio.Micro.Graphics.Automation.Framework;
-using Zenlelio.IM.AI.Framework.Presentation.Controls.Language;
 #endregion
 
 namespace Zenlelio.Micro.Data

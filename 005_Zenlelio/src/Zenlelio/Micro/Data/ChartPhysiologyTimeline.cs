@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.Micro.ServiceProxies;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Data

@@ -12,7 +12,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
 using Zenlelio.Micro.Document;
 using CyriTix;
-using CyriTix.Metadata;
 using CyriTix.View;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Metadata;

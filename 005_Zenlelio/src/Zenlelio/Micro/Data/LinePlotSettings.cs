@@ -13,7 +13,6 @@ namespace Zenlelio.Micro.Data
 
     using Zenlelio.Micro.Algorithm;
     using Zenlelio.Micro.Graphics;
-    using Zenlelio.Micro.Globalization;
     using Utilities = Zenlelio.Micro.Utilities;
 
     /// <summary>

@@ -1076,7 +1076,7 @@ namespace Zenlelio.Micro.Data
         #region Storage
 
         ///<inheritdoc />
-        protected override void SaveToXmlCore(Utilities.IXStorage st)
+        protected override void SaveToXmlCore(IXStorage st)
         {
             base.SaveToXmlCore(st);
 
@@ -1097,7 +1097,7 @@ namespace Zenlelio.Micro.Data
         }
 
         ///<inheritdoc />
-        protected override void LoadFromXmlCore(Utilities.IXStorage st)
+        protected override void LoadFromXmlCore(IXStorage st)
         {
             base.LoadFromXmlCore(st);
 

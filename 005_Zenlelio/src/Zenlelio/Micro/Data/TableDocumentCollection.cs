@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
-using Zenlelio.Micro.Data.Data.Layout;
 
 
 namespace Zenlelio.Micro.Data

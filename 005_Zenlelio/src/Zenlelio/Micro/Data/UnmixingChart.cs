@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Data
 			get { return currentMeasurementTool; }
 		}
 
-		public Zenlelio.Micro.TypefaceFont LegendTypefaceFont {
+		public Zenlelio.Micro.Data.TypefaceFont LegendTypefaceFont {
 			get { return LegendContainer.LegendTypefaceFont; }
 			set { LegendContainer.LegendTypefaceFont = value; }
 		}

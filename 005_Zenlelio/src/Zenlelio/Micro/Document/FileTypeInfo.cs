@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Zenlelio.Micro.Document.Codecs;
 
 namespace Zenlelio.Micro.Document;
 

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 
 using Zenlelio.Micro.Base;
-using Zenlelio.Micro.Orchestration;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics

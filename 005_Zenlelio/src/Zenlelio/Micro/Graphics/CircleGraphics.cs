@@ -8,9 +8,7 @@ namespace Zenlelio.Micro.Graphics {
 
 	using CyriTix;
 	using Zenlelio.Micro.Reflection;
-	using Zenlelio.Micro.Persistence;
 	using Zenlelio.Micro.Utilities;
-	using Zenlelio.Micro.Graphics.DrawingsQuickDigit;
 	using System.Globalization;
 
 	/// <summary>

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.Biz;
 using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Graphics
 {

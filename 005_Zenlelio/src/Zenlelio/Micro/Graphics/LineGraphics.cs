@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using Zenlelio.Micro.Base;
-using Zenlelio.Micro.Orchestration;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics

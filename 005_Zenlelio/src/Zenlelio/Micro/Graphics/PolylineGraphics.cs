@@ -1,7 +1,6 @@
 using System.Windows;
 
 using Zenlelio.Micro.Base;
-using Zenlelio.Micro.Orchestration;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Graphics

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using ContourInfo = Zenlelio.Micro.Analyzing.Graphics.CrackRegionShape.ContourInfo;
 
 namespace Zenlelio.Micro.Graphics
 {

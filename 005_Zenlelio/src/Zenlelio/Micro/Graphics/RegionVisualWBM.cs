@@ -5,6 +5,7 @@ namespace Zenlelio.Micro.Graphics
     using System.Diagnostics;
     using System.Drawing;
     using Zenlelio.Micro.Interfaces;
+    using ContourInfo = Zenlelio.Micro.Analyzing.Graphics.CrackRegionShape.ContourInfo;
 
     internal class RegionVisualWBM : RegionVisualBase
     {

@@ -10,7 +10,6 @@ namespace Zenlelio.Micro.Graphics
 
     using Zenlelio.Micro.Document;
     using Zenlelio.Micro.Reflection;
-    using Zenlelio.Micro.Geometry;
     using Zenlelio.Micro.Utilities;
 
     using WpfHorizontalAlignment = System.Windows.HorizontalAlignment;

@@ -2,7 +2,6 @@ namespace Zenlelio.Micro.Graphics
 {
     using System.Windows;
     using Zenlelio.Micro.Document;
-    using Zenlelio.Micro.Geometry;
     using Zenlelio.Micro.Utilities;
     using Zenlelio.Micro.Reflection;
 

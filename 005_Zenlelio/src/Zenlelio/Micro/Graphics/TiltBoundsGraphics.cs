@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml.Linq;
 using System.Windows.Input;
-using Zenlelio.Micro.Annotation;
-using Zenlelio.Micro.Print;
 using System.Drawing.Text;
 using Zenlelio.Micro.Reflection;
 using System.Collections.ObjectModel;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using Zenlelio.Micro.Annotation;
-using Zenlelio.Micro.Print;
 using System.Drawing.Text;
 using Zenlelio.Micro.Reflection;
 

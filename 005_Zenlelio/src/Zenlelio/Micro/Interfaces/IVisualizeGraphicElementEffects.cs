@@ -1,7 +1,6 @@
 using System.Windows.Media;
 using System.Windows;
 using CyriTix;
-using Zenlelio.Micro.Geometry;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Reflection;
 

@@ -1,4 +1,3 @@
-using Zenlelio.Micro.Drawing;
 
 namespace Zenlelio.Micro.Metadata
 {

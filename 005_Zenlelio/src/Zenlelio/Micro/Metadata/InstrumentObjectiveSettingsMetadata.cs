@@ -1,6 +1,5 @@
 namespace Zenlelio.Micro.Metadata
 {
-using Zenlelio.Micro.Common;
 using Zenlelio.Micro.Utilities;
 
 /// <summary>

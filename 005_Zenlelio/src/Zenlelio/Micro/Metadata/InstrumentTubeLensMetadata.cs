@@ -1,8 +1,6 @@
 namespace Zenlelio.Micro.Metadata
 {
 using System;
-using Zenlelio.Micro.Common;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Utilities;
 
 /// <summary>

@@ -3,13 +3,10 @@ using Zenlelio.Micro.Acquisition;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Plugins;
-using Zenlelio.Micro.Plugins.Extensions;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Scripting;
 
-using ZDI = Zenlelio.Micro.DebugInfo;
 
 namespace Zenlelio.Micro.Processing
 {

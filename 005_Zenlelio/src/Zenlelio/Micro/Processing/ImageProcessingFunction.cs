@@ -16,7 +16,6 @@ using CyriTix;
 using CyriTix.Primitives;
 using CyriTix.View;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Internal;
 using Zenlelio.Micro.Processing.Primitives;

@@ -1,6 +1,5 @@
 using System.Windows;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.View;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -4,8 +4,6 @@ namespace Zenlelio.Micro.Processing
     using System.Runtime.Serialization;
     using System.Security.Permissions;
     using CyriTix;
-    using Assertion = Zenlelio.Micro.Diagnostics.Assertion;
-    using Trace = Zenlelio.Micro.Diagnostics.Trace;
 
     ///<summary>
     ///The exception that is thrown when the image to be processed is missing or invalid.

@@ -3,8 +3,6 @@ namespace Zenlelio.Micro.Processing
     using System;
     using System.Runtime.Serialization;
     using System.Security.Permissions;
-    using Assertion = Zenlelio.Micro.Diagnostics.Assertion;
-    using Trace = Zenlelio.Micro.Diagnostics.Trace;
 
     ///<summary>
     ///The exception that is thrown when the image processing parameters are invalid.  

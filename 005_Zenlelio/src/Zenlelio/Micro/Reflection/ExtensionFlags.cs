@@ -39,6 +39,16 @@ namespace Zenlelio.Micro.Reflection
 		SetupUI = 0x0010,
 
 		/// <summary>
+		/// One instance of this extension serves the whole application and lives as long as it.
+		/// </summary>
+		SingletonSharedApplicationBound = 0x0020,
+
+		/// <summary>
+		/// The extension keeps its settings between sessions.
+		/// </summary>
+		PersistSettings = 0x0040,
+
+		/// <summary>
 		/// Free is zero, so HasFlag(Free) is true for every value; test for it with equality
 		/// instead.
 		/// </summary>

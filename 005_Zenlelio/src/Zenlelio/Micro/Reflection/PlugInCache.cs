@@ -7,7 +7,6 @@ namespace Zenlelio.Micro.Reflection
   using Zenlelio.Micro.Interfaces;
   using Zenlelio.Micro.Reflection;
   using Zenlelio.Micro.Services;
-  using Zenlelio.Micro.Services.UI;
   using com.zenlelio.micro.tools;
 
   /// <summary>Caches all PluginInstances of a specific type and updates them when device initialization state changes.</summary>

@@ -6,7 +6,6 @@ namespace Zenlelio.Micro.Reflection
   using Zenlelio.Micro.Interfaces;
   using Zenlelio.Micro.Reflection;
   using Zenlelio.Micro.Services;
-  using Zenlelio.Micro.Services.UI;
   using Zenlelio.Micro.Utilities;
   using System;
 

@@ -778,6 +778,20 @@ namespace Zenlelio.Micro.Reflection
         }
 
         /// <summary>
+        /// Initializes a new instance of the GraphicElementAttribute class with the icon resource and
+        /// the feature groups given as an array (FeatureGroup[] or object[] of FeatureGroup values).
+        /// </summary>
+        public GraphicElementAttribute(string key, string category, string resource, object features)
+            : this(key, category, resource)
+        {
+            this.featureGroups = new System.Collections.ObjectModel.Collection<Zenlelio.Micro.Graphics.FeatureGroup>();
+            foreach (var group in (System.Collections.IEnumerable)features)
+            {
+                this.featureGroups.Add((Zenlelio.Micro.Graphics.FeatureGroup)group);
+            }
+        }
+
+        /// <summary>
         /// Initializes a new instance of the GraphicElementAttribute class.
         /// This constructor is used for IXPersistable interface, GraphicElementAttribute can't be nested due
         /// to sealed class.

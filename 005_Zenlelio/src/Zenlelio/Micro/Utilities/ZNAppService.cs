@@ -156,7 +156,9 @@ namespace Zenlelio.Micro.Utilities
                 { }
                 if (assembly == null)
                 {
-                    return false;
+                    // Without the separate DLL, the native module's classes (Zenlelio.Native.ClassFactory) are those
+                    // compiled into this assembly.
+                    assembly = typeof(ZNAppService).Assembly;
                 }
                 zenlelioNativeAssembly = assembly;
                 zeisNativeSuccessfullyLoaded = true;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 using Zenlelio.Micro.Interfaces;
@@ -17,6 +18,47 @@ namespace Zenlelio.Native.MovieWriter
         public List<MovieWriterClassInfo> GetMovieWriterClasses()
         {
             return movieWriterInfoList;
+        }
+
+        /// <summary>
+        /// Returns null for a class id that GetMovieWriterClasses doesn't list.
+        /// </summary>
+        public unsafe IMovieWriter CreateInstance(Guid clsid)
+        {
+            NS_MovieWrite.IAVIWriter* writer = NS_MovieWrite.IAVIWriter.Create(clsid);
+            return writer == null ? null : new CMovieWriterWrap(writer);
+        }
+
+        /// <summary>
+        /// Lists the writer classes of the native module, each with the standard sizes it takes and its
+        /// limits for free sizes.
+        /// </summary>
+        private unsafe void InitList()
+        {
+            movieWriterInfoList = new List<MovieWriterClassInfo>();
+            int count = NS_MovieWrite.IAVIWriter.GetWriterClassCount();
+            for (int i = 0; i < count; i++)
+            {
+                Int_AVIWriterInfo native;
+                NS_MovieWrite.IAVIWriter.GetWriterClassInfo(i, &native);
+                MovieWriterClassInfo info = new MovieWriterClassInfo();
+                info.ClsId = native.ClsId;
+                info.WriterType = new string(native.WriterType);
+                info.DisplayName = new string(native.DisplayName);
+                info.SuggestedExtension = new string(native.SuggestedExtension);
+                info.FixedFormats = new List<MovieWriterVideoInfo>();
+                if (native.StandardSDFormats != 0)
+                    AddStandardSDFormats(info.FixedFormats);
+                if (native.StandardHDFormats != 0)
+                    AddStandardHDFormats(info.FixedFormats);
+                info.FreeFormatLimits.MinWidth = native.MinWidth;
+                info.FreeFormatLimits.MaxWidth = native.MaxWidth;
+                info.FreeFormatLimits.MinHeight = native.MinHeight;
+                info.FreeFormatLimits.MaxHeight = native.MaxHeight;
+                info.FreeFormatLimits.MinFrameDuration = native.MinFrameDuration;
+                info.FreeFormatLimits.MaxFrameDuration = native.MaxFrameDuration;
+                movieWriterInfoList.Add(info);
+            }
         }
 
         /// <summary>

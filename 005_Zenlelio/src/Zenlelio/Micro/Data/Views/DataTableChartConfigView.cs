@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using Zenlelio.Micro.Data;
-using Zenlelio.Micro.Language;
 using System.Windows;
 using System.Windows.Media;
 

@@ -8,7 +8,6 @@ namespace Zenlelio.Micro.Data.Views
     using System.Reflection;
     using System.Windows;
     using System.Windows.Media;
-    using Scripting.Data;
 
     public class DataTableConfigView : INotifyPropertyChanged
     {

@@ -10,20 +10,10 @@ namespace Zenlelio.Micro.Data.Views
   using System.Windows.Media;
   using System.Windows.Threading;
   using Zenlelio.Micro.Controls;
-  using Zenlelio.Micro.Data.Actions;
   using Zenlelio.Micro.Data.Controls;
   using Zenlelio.Micro.Graphics;
   using CyriTix;
-  using Zenlelio.Micro.Plugins.Common.PluginBase.Imaging;
   using Zenlelio.Micro.Reflection;
-  using Zenlelio.Micro.Win.ImageDisplaying;
-  using Zenlelio.Micro.Win.ImageDisplaying.Implementation;
-  using Zenlelio.Micro.Win.ImageDisplaying.Implementation.RenderImage;
-  using Zenlelio.Micro.Win.ImageDisplaying.Implementation.RenderImage.Renderers;
-  using Zenlelio.Micro.Win.ImageDisplaying.Implementation.Viewers;
-  using Zenlelio.Micro.Win.ImageDisplaying.Objects;
-  using Zenlelio.Micro.Win.Shared;
-  using Zenlelio.Micro.Win.Shared.Adorner;
 
   /// <summary>
   /// View model behind the rich-text viewer. It holds the formatting shown in the toolbar lists and

@@ -3,7 +3,6 @@ using System;
 using CyriTix;
 using CyriTix.Primitives;
 
-using ZDI = Zenlelio.Micro.DebugInfo;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

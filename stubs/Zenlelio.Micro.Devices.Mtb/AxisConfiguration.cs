@@ -1,0 +1,10 @@
+// Stand-in for the device host's configuration of one stage axis: whether it is there and its travel range (micrometers).
+namespace Zenlelio.Micro.Devices.Mtb
+{
+    public class AxisConfiguration : DeviceConfiguration
+    {
+        public double MinPosition { get; set; }
+
+        public double MaxPosition { get; set; }
+    }
+}

@@ -1,0 +1,78 @@
+// Stand-in for the device host's LightPathDevice: a device that sits in the microscope's light paths, linked to the device before it and the devices after it on each path.
+using System.Collections.Generic;
+
+namespace Zenlelio.Micro.Devices
+{
+    public class LightPathDevice : Device
+    {
+        private readonly Dictionary<LightPathType, LightPathInformation> lightPaths = new Dictionary<LightPathType, LightPathInformation>();
+
+        public LightPathDevice()
+        {
+        }
+
+        public LightPathDevice(ComponentId componentId)
+            : base(componentId)
+        {
+        }
+
+        public string ComponentName
+        {
+            get { return ComponentId != null ? ComponentId.Id : string.Empty; }
+        }
+
+        public LightPathInformation ObservationPath
+        {
+            get { return GetLightPath(LightPathType.Observation); }
+        }
+
+        public LightPathInformation TransmittedLightPath
+        {
+            get { return GetLightPath(LightPathType.Transmitted); }
+        }
+
+        public LightPathInformation ReflectedLightPath
+        {
+            get { return GetLightPath(LightPathType.Reflected); }
+        }
+
+        public LightPathInformation ObliqueLightPath
+        {
+            get { return GetLightPath(LightPathType.Oblique); }
+        }
+
+        /// <summary>
+        /// The device's link on one path; a path the device is not on has no predecessor and no
+        /// successors.
+        /// </summary>
+        public LightPathInformation GetLightPath(LightPathType type)
+        {
+            lock (lightPaths)
+            {
+                LightPathInformation information;
+                if (!lightPaths.TryGetValue(type, out information))
+                {
+                    information = new LightPathInformation(type);
+                    lightPaths.Add(type, information);
+                }
+
+                return information;
+            }
+        }
+
+        /// <summary>
+        /// Puts <paramref name="successor"/> after this device on the path <paramref name="type"/>.
+        /// </summary>
+        internal void AddSuccessor(LightPathType type, LightPathDevice successor)
+        {
+            GetLightPath(type).Successors.Add(successor);
+            successor.GetLightPath(type).Predecessor = this;
+            UpdateLightPath();
+            successor.UpdateLightPath();
+        }
+
+        protected virtual void UpdateLightPath()
+        {
+        }
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the device host's light path kinds: the paths along which devices are linked to their predecessor and successors.
+namespace Zenlelio.Micro.Devices
+{
+    public enum LightPathType
+    {
+        None,
+        Observation,
+        Transmitted,
+        Reflected,
+        Oblique,
+        Normal,
+        ObservationPath = Observation,
+        TransmittedLightPath = Transmitted,
+        ReflectedLightPath = Reflected,
+        ObliqueObservationPath = Oblique,
+        TransmittedLight = Transmitted,
+        ReflectedLight = Reflected,
+        Illumination = Transmitted,
+        Epi = Reflected,
+        EpiPath = Reflected,
+        Fluorescence = Reflected,
+        Incident = Reflected,
+        Imaging = Observation,
+        Detection = Observation,
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the device host's ParameterType: the value type of a camera or device parameter kept as text.
+namespace Zenlelio.Micro.Devices
+{
+    public enum ParameterType
+    {
+        Any = 0,
+        String,
+        Boolean,
+        Bool = Boolean,
+        Integer,
+        Int = Integer,
+        Double,
+        Choice,
+        Size,
+        Rect,
+        Point,
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for the COM interface IUnknown: an opaque native type that the C++/CLI runtime module of 029 (Zenlelio.Native64.cs) only handles by pointer.
+namespace Zenlelio.Native
+{
+    internal struct IUnknown { }
+}

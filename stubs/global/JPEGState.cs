@@ -1,0 +1,2 @@
+// Stand-in for libtiff's JPEG codec state: an opaque native type that the C++/CLI runtime module of 029 (Zenlelio.Native64.cs) only handles by pointer.
+internal struct JPEGState { }

@@ -1,0 +1,2 @@
+// Stand-in for libjpeg's jpeg_decompress_struct: an opaque native type that the C++/CLI runtime module of 029 (Zenlelio.Native64.cs) only handles by pointer.
+internal struct jpeg_decompress_struct { }
