@@ -2277,6 +2277,12 @@ namespace CyriTix.Primitives
             }
         }
 
+        public unsafe void AcquirePointer(ref byte* ptr)
+        {
+            BeginAccess();
+            ptr = (byte*)this.dataBuffer;
+        }
+
         /// <summary>
         /// Releases all temporily created memory - Use this methods only in special cases - It cost performance
         /// </summary>

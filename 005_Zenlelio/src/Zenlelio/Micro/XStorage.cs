@@ -716,7 +716,7 @@ namespace Zenlelio.Micro
         /// </summary>
         /// <param name="name"></param>
         /// <returns></returns>
-        public IXStorage[] GetElements(string name)
+        public IXStorage[] GetElements(string name = null)
         {
             List<IXStorage> result = new List<IXStorage>();
             // A null name returns every child element, whatever its name.

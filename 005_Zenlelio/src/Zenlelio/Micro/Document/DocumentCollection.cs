@@ -186,6 +186,49 @@ namespace Zenlelio.Micro.Document
       }
     }
 
+    event EventHandler IDocumentCollection.WeakCurrentChanged
+    {
+      add { CurrentChanged += value; }
+      remove { CurrentChanged -= value; }
+    }
+
+    DocumentBase IDocumentCollection.CreateNewItemCopy(DocumentBase document)
+    {
+      // The new item takes the stored content of the given document.
+      T copy = CreateNewItem();
+      var source = document as IXPersistable;
+      var target = copy as IXPersistable;
+      if (source != null && target != null)
+      {
+        source.CopyViaXml(target);
+      }
+
+      return copy;
+    }
+
+    DocumentInfoCollection IDocumentCollection.FindTemplateFiles(FindFileModes modes, SpecialFolder[] specialFolders)
+    {
+      var infos = new DocumentInfoCollection();
+      ((IDocumentCollection)this).FindTemplateFiles(modes, infos, specialFolders);
+      return infos;
+    }
+
+    void IDocumentCollection.FindTemplateFiles(FindFileModes modes, DocumentInfoCollection collectionToUpdate, SpecialFolder[] specialFolders)
+    {
+      ApplicationEnvironment.Instance.FindFiles(subFolder, specialFolders, "*", GetLoadFileExtensions(), modes, collectionToUpdate);
+    }
+
+    void IDocumentCollection.RefreshFromFileInfos(DocumentInfoCollection infos, bool fullRefreshOfDocuments)
+    {
+      // A full refresh first drops the items whose files are gone.
+      if (fullRefreshOfDocuments)
+      {
+        Purge();
+      }
+
+      RefreshFromFileInfos(infos);
+    }
+
     #endregion
     #region  Public Methods
     /// <summary>

@@ -123,6 +123,16 @@ namespace Zenlelio.Micro.Security
     }
 
     /// <summary>
+    /// This method is not supported, as for a user.
+    /// </summary>
+    /// <param name="field">The name of the field.</param>
+    /// <returns>Never returns; the call always fails.</returns>
+    public bool IsDirty(string field)
+    {
+      throw new NotImplementedException();
+    }
+
+    /// <summary>
     /// Gets or sets the SID.
     /// </summary>
     /// <value>The SID.</value>

@@ -10,7 +10,7 @@ namespace Zenlelio.Micro.Security
 	/// <summary>
 	/// This class provides basic management operations for groups.
 	/// </summary>
-	internal sealed class GroupsService : IGroupsService
+	internal sealed class GroupsService : IGroupsService, IXPersistable
 	{
 		#region Constants
 		/// <summary>

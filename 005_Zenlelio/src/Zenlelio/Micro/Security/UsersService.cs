@@ -9,7 +9,7 @@ namespace Zenlelio.Micro.Security
 	/// <summary>
 	/// This class provides basic management operations for users.
 	/// </summary>
-	internal sealed class UsersService : IUsersService
+	internal sealed class UsersService : IUsersService, IXPersistable
 	{
 		#region Constants
 

@@ -10,7 +10,7 @@ namespace Zenlelio.Micro.Win32
     /// The Win32 functions, constants and COM interfaces that the memory mapped files, safe
     /// handles, OLE streams and pixel helpers call.
     /// </summary>
-    internal static class NativeMethods
+    internal static partial class NativeMethods
     {
         public const uint FILE_MAP_WRITE = 0x0002;
 
