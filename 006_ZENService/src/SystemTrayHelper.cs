@@ -28,7 +28,6 @@ namespace ZENService
     using Zenlelio.Micro.Devices;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Hardware;
-    using Zenlelio.Micro.LM.Acquisition;
 
     using ZENService.Resources;
 

@@ -26,7 +26,6 @@ using CyriTix.View;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Scripting.Core;
-using Zenlelio.Micro.Scripting.Core.ZenProcessing;
 using Zenlelio.Micro.Scripting.Enumerations;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Utilities;
@@ -337,7 +336,7 @@ namespace Zenlelio.Micro.Scripting
             // the whole image's size.
             ZenImage image = CreateSubImage(subsetString);
             image.CopyPixelsFromArray(ref pixels, pixelType);
-            ProcessingCore.FuseSubset2In(this.Core, image.Core, subsetString, true);
+            ZenProcessing.ProcessingCore.FuseSubset2In(this.Core, image.Core, subsetString, true);
         }
 
         public void CopyPixelsFromArray(ref byte[] pixels, ZenPixelType pixelType)

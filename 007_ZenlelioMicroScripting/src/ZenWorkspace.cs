@@ -14,19 +14,19 @@ namespace Zenlelio.Micro.Scripting
 {
     public class ZenWorkspace : StandardOleMarshalObject
     {
-        private Zenlelio.Micro.Application.Workspace workspace;
+        private Zenlelio.Micro.Workspace workspace;
 
         public ZenWorkspace()
         {
             
         }
-        internal ZenWorkspace(Zenlelio.Micro.Application.Workspace workspace)
+        internal ZenWorkspace(Zenlelio.Micro.Workspace workspace)
         {
             this.workspace = workspace;
         }
 
         
-        internal Zenlelio.Micro.Application.Workspace Workspace
+        internal Zenlelio.Micro.Workspace Workspace
         {
             get
             {

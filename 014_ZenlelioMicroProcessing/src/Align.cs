@@ -32,7 +32,7 @@ namespace Zenlelio.Micro.Processing
     /// </summary>
     [FunctionAttribute("Align",
         "This function aligns a 2D image to a reference using 3 fiducial points.")]
-    [ImageProcessing(2, 1, AffectedImageParts.Input1 | AffectedImageParts.Input3,
+    [ImageProcessing(2, 1, AffectedImageParts.Pixels,
         CanProcessMultiBlockImages = false)]
     public sealed class Align : FunctionBase, IXPersistable
     {

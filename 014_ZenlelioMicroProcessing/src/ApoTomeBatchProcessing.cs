@@ -16,7 +16,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [FunctionAttribute("ApoTomeBatchProcessing", Description = "")]
-    [ImageProcessingAttribute(1, 1, AffectedImageParts.ImageChannelElements | AffectedImageParts.ImageDimensionElements | AffectedImageParts.MetadataStore | AffectedImageParts.BaseHardContentAll)]
+    [ImageProcessingAttribute(1, 1, AffectedImageParts.ImageStructure | AffectedImageParts.ImageBounds | AffectedImageParts.ImageMetadata | AffectedImageParts.All)]
     public class ApoTomeBatchProcessing : ApoTomeSimConvert, IBatchableFunction
     {
         /// <summary>

@@ -5,13 +5,14 @@
  */
 using System.Text;
 using System.Windows;
+using CyriTix;
 
 namespace Zenlelio.Micro.Processing
 {
     /// <summary>
     /// Derived <see cref="DeconvolutionApplication"/> Application Frame object for running a SIM deconvolution process.
     /// </summary>
-    [Micro.Reflection.Function("ApoTomeDeconvolution", Description = "Derived application frame object for running a SIM deconvolution process.", Category = Reflection.FunctionCategory.Base)]
+    [Micro.Reflection.Function("ApoTomeDeconvolution", Description = "Derived application frame object for running a SIM deconvolution process.", Category = Zenlelio.Micro.Reflection.FunctionCategory.Base)]
     public class ApoTomeDeconvolution : DeconvolutionApplication
     {
         /// <summary>

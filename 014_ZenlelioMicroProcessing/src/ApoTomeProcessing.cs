@@ -23,7 +23,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
 	[Function("ApoTomeProcessing", "This function processes ApoTome raw data into sectioned and widefield images.")]
-	[ImageProcessing(AffectedImageParts.Component, CanProcessMultiBlockImages = true)]
+	[ImageProcessing(AffectedImageParts.Pixels, CanProcessMultiBlockImages = true)]
 	public class ApoTomeProcessing : ImageProcessingFunction1In1Out, IDynamicMetadata
 	{
 		/// <summary>
@@ -549,7 +549,7 @@ namespace Zenlelio.Micro.Processing
 				{
 					// Colour input gets a complex BGR pixel type and grey input a complex grey
 					// one; the output image is re-initialised from the first input with that type.
-					PixelType complexPixelType = PixelHelper.GetIsColor(inputs2d[0].PixelType) ? PixelType.ComplexInt32Bgr : PixelType.ComplexInt32Gray;
+					PixelType complexPixelType = PixelHelper.GetIsColor(inputs2d[0].PixelType) ? PixelType.Bgr192ComplexFloat : PixelType.Gray64ComplexFloat;
 					outputs2d[0].InitializeFrom(inputs2d[0], Image2dInitializeModes.None, complexPixelType);
 				}
 			}

@@ -18,7 +18,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [FunctionAttribute("ApoTomeSimConvert", Description = "This function processes ApoTome raw data into sectioned and widefield images.")]
-    [ImageProcessingAttribute(AffectedImageParts.MetadataStore | AffectedImageParts.ImageChannelElements | AffectedImageParts.ImageDimensionElements, CanProcessMultiBlockImages = true)]
+    [ImageProcessingAttribute(AffectedImageParts.ImageMetadata | AffectedImageParts.ImageStructure | AffectedImageParts.ImageBounds, CanProcessMultiBlockImages = true)]
     public class ApoTomeSimConvert : ApoTomeProcessing
     {
         public ApoTomeSimConvert()

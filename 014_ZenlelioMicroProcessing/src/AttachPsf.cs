@@ -28,7 +28,7 @@ using Zenlelio.Micro.Utilities;
 namespace Zenlelio.Micro.Processing
 {
     [Function("AttachPsf")]
-    [ImageProcessing(1, 0, AffectedImageParts.DisplaySetting)]
+    [ImageProcessing(1, 0, AffectedImageParts.ImageMetadata)]
     public class AttachPsf : FunctionBase, IBatchableFunction, IXPersistable, IDynamicMetadata
     {
         private FileInfo psfFile;

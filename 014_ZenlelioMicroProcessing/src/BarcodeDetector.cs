@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing
     using CyriTix;
 
     [Function("BarcodeDetector", "detects and delivers barcodes")]
-    [ImageProcessing(1, 0, SupportedImageTypes = SupportedImageTypes._02D, CanProcessMultiBlockImages = false, CanProcessInPlace = true, CanExecuteAsync = true, CanUseDirtyHandling = false, CanProcessRois = true)]
+    [ImageProcessing(1, 0, SupportedImageTypes = SupportedImageTypes.Image2d, CanProcessMultiBlockImages = false, CanProcessInPlace = true, CanExecuteAsync = true, CanUseDirtyHandling = false, CanProcessRois = true)]
     public class BarcodeDetector : ImageProcessingFunction
     {
         /// <summary>
@@ -245,7 +245,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Only 8-bit and unsigned 16-bit grayscale inputs are accepted; every other pixel type
             // returns false.
-            var supported = new PixelType[] { PixelType.Gray8, PixelType.Gray16Unsigned };
+            var supported = new PixelType[] { PixelType.Gray8, PixelType.Gray16 };
             return supported.Contains(pixelType);
         }
 

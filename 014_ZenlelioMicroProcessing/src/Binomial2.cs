@@ -31,8 +31,8 @@ namespace Zenlelio.Micro.Processing
     /// </summary>
     [Function("Binomial (component-based)"),
     ImageProcessing(1, 1, // need 1 input image, produce 1 output image
-        AffectedImageParts.PixelValues, // change pixel values
-        SupportedImageTypes = SupportedImageTypes.Bitmap | SupportedImageTypes.Image2d | SupportedImageTypes.Image3d | SupportedImageTypes.Image4d | SupportedImageTypes.Image5d,
+        AffectedImageParts.Pixels, // change pixel values
+        SupportedImageTypes = SupportedImageTypes.Image2d | SupportedImageTypes.IImage,
         CanProcessMultiBlockImages = true, // this function can process multi-block images
         CanProcessInPlace = false // this function cannot process in-place
     )]

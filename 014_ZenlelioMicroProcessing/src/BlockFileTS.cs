@@ -20,8 +20,8 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// The BlockFile function convert a multichannel block file into a normal(simple image) file that display as time stitching.
     /// </summary>
-	[ImageProcessing(1, 1, AffectedImageParts.BlockData | AffectedImageParts.DisplaySetting | AffectedImageParts.Sizes,
-        SupportedImageTypes = SupportedImageTypes.MultiblockImage,
+	[ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata | AffectedImageParts.ImageBounds,
+        SupportedImageTypes = SupportedImageTypes.SubBlockCollection,
         CanProcessMultiBlockImages = true,
 		CanProcessRois = false,
 		CanProcessInPlace = false,

@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Processing
     /// A function to concatenate images of a folder. Used for TimeStitching, where you need one file of generally homogenous blocks. The folder must contain a meta-file as created by the split into homogenous blocks-function. The metadata from the first file of the folder are used for the concatenated file.
     /// </summary>
     [Function("BlockFolderTS", "Concatenates blocks from a folder to a homogneous Image, using TimeStitiching.")]
-    [ImageProcessing(SupportedImageTypes = SupportedImageTypes.Image4D, CanProcessMultiBlockImages = true, CanProcessRois = false, CanProcessInPlace = false, CanUseDirtyHandling = false)]
+    [ImageProcessing(SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = true, CanProcessRois = false, CanProcessInPlace = false, CanUseDirtyHandling = false)]
     public class BlockFolderTS : ImageProcessingFunction
     {
         /// <summary>

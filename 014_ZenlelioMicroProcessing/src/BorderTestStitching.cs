@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Processing
                     // create a new sub image
                     ImageSubBlock subBlock = new ImageSubBlock();
                     // set PixelType and size
-                    subBlock.Initialize(PixelType.Mono16U, img2.Width, img2.Height);
+                    subBlock.Initialize(PixelType.Gray16, img2.Width, img2.Height);
                     // copy data as needed
                     img2.CopyPixelsToSubBlock(subBlock, new Int32Rect(0,0, img2.Width, img2.Height));
                     // The sub-block is placed in channel 0, and its pixel type is always Mono16U,

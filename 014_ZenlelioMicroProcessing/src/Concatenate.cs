@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing
   using Zenlelio.Micro.Utilities;
   
   [Function("Concatenation", "Performs image concatenation in arbitrary dimensions.")]
-  [ImageProcessingAttribute(AffectedImageParts.InputOutput, CanProcessMultiBlockImages = true)]
+  [ImageProcessingAttribute(AffectedImageParts.All, CanProcessMultiBlockImages = true)]
   public class Concatenate : ImageProcessingFunction, IDynamicMetadata
   {
     /// <summary>

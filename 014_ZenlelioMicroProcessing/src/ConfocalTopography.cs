@@ -30,14 +30,14 @@ namespace Zenlelio.Micro.Processing
     /// </summary>
     [Function("ConfocalTopography", "Performs the creation of a texture and a topographical map from a confocal microscope.")]
     [ImageProcessing(1, 1,
-        AffectedImageParts.PixelData | AffectedImageParts.Channels | AffectedImageParts.Dimensions | AffectedImageParts.Metadata,
+        AffectedImageParts.PixelData | AffectedImageParts.ImageStructure | AffectedImageParts.Dimensions | AffectedImageParts.Metadata,
         CanProcessInPlace = false,
         CanProcessMultiBlockImages = false,
         CanProcessRois = false,
         IsPixelOperation = false,
         SupportedImageTypes = SupportedImageTypes.Image2d,
-        SupportedPixelTypes = SupportedPixelTypes.IntegerNonComplex,
-        NativelySupportedPixelTypes = SupportedPixelTypes.IntegerNonComplex)]
+        SupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32,
+        NativelySupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32)]
     public partial class ConfocalTopography : ImageProcessingFunction, ITileMemoryOptimizer
     {
         #region fields

@@ -622,7 +622,7 @@ namespace Zenlelio.Micro.Processing
 
             if (PixelHelper.GetIsColor(container.PixelType))
             {
-                pixelType = PixelType.RGB48;
+                pixelType = PixelType.Bgr48;
             }
             else
             {

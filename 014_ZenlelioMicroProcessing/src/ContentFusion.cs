@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing
     /// <remarks>
     /// The reference image must be preselected as a subset of the source.
     /// </remarks>
-    [ImageProcessingAttribute(1, 1, AffectedImageParts.Subsets)]
+    [ImageProcessingAttribute(1, 1, AffectedImageParts.ImageStructure)]
     [FunctionAttribute("ContentFusion", "Performs maximum informational content based fusion.")]
     public class ContentFusion : MultiDimensionalIPFunction1In1Out
     {

@@ -114,8 +114,8 @@ namespace Zenlelio.Micro.Processing
 
             // IndexA requires a Point2d32f disparity, and any other processing dimension requires
             // Point3d32f.
-            if ((ProcessingDimension == ImageDimension.IndexA && disparity.PixelType != PixelType.Point2d32f)
-                || (ProcessingDimension != ImageDimension.IndexA && disparity.PixelType != PixelType.Point3d32f))
+            if ((ProcessingDimension == ImageDimension.IndexA && disparity.PixelType != PixelType.Gray64ComplexFloat)
+                || (ProcessingDimension != ImageDimension.IndexA && disparity.PixelType != PixelType.Bgr96Float))
             {
                 throw ProcessingExceptionHelper.UnsupportedInputPixelType(
                     Name,

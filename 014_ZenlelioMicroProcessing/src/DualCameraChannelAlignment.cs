@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Processing
     [Function("DualCameraChannelAlignment", "This function aligns 2D channels in a multidimensional image for DualCamera.")]
     public class DualCameraChannelAlignment : RigidRegistrationTemplate
     {
-        private const ImageDimension ChannelDimension = ImageDimension.Channel;
+        private const ImageDimension ChannelDimension = ImageDimension.C;
         private const ThirdProcessingDimension ChannelSlices = ThirdProcessingDimension.None;
 
         /// <summary>

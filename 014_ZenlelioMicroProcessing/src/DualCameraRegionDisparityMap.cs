@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Processing
     [Function("DualCameraRegionDisparityMap", "This function aligns channels in a multidimensional image for DualCamera. It generates a local region based disparity map.")]
     public class DualCameraRegionDisparityMap : RegionDisparityMap
     {
-        private const ImageDimension ChannelDimension = ImageDimension.Channel;
+        private const ImageDimension ChannelDimension = ImageDimension.C;
         private const ThirdProcessingDimension ChannelSlices = ThirdProcessingDimension.None;
 
         /// <summary>

@@ -747,7 +747,7 @@ namespace Zenlelio.Micro.Processing
         SpecialFilter instance = new SpecialFilter(RegistrationFilter.EnhancedGradient);
         // EnhancedGradient writes Float32 output; Execute2d also resets each output tile to
         // Float32 to match.
-        ImageAccessor output = ImageAccessor.CreateStandaloneInstance(input.Bounds, PixelType.Float32);
+        ImageAccessor output = ImageAccessor.CreateStandaloneInstance(input.Bounds, PixelType.Gray32Float);
         instance.Input = input;
         instance.Output = output;
         instance.Dimension3rd = dimension3rd;
@@ -776,7 +776,7 @@ namespace Zenlelio.Micro.Processing
         {
           // Only the gradient filter changes the tile format; the other filter keeps the tile as
           // the framework prepared it.
-          output2d.Initialize(input2d.Width, input2d.Height, PixelType.Float32);
+          output2d.Initialize(input2d.Width, input2d.Height, PixelType.Gray32Float);
         }
 
         RegistrationFilters2d primitive = this.Get2dPrimitive();

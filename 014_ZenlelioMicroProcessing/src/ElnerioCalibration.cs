@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Processing
         bounds.SizeC = reference.Bounds.SizeC;
         if (outputImage == OutputImages[0])
         {
-          output.Initialize(PixelType.Float, bounds);
+          output.Initialize(PixelType.Gray32Float, bounds);
         }
         else
         {

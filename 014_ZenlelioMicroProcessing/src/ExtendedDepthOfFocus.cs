@@ -14,7 +14,7 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing {
-  [ImageProcessing(1, 1, AffectedImageParts.Bitmap | AffectedImageParts.Document | AffectedImageParts.Metadata, RequiredImageDimensions = Dimensions.ThreeD, SupportedImageTypes = SupportedImageTypes.Plain, CanProcessMultiBlockImages = false)]
+  [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.All | AffectedImageParts.Metadata, RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.Z, SupportedImageTypes = SupportedImageTypes.ImageDocument, CanProcessMultiBlockImages = false)]
   [Function("ExtendedDepthOfFocus", "Runs the extended depth of focus algorithm.")]
   public partial class ExtendedDepthOfFocus : FunctionBase {
 

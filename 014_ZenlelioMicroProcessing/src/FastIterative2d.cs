@@ -4,8 +4,8 @@
  * regularized Meinel updates compute a per-pixel ratio and write the scaled estimate to the first
  * output. They also record a merit value and the smallest and largest value written. Normalization
  * instead rescales pixels with Factor and Offset. Callers set Operation and its parameters, call
- * ExecuteOnData, then read MeritValue, MinimumValue and MaximumValue, which hold the results of
- * the last update pass.
+ * Execute (or ExecuteOnData on locked data), then read MeritValue, MinimumValue and MaximumValue,
+ * which hold the results of the last update pass.
  */
 using System;
 
@@ -63,7 +63,22 @@ namespace Zenlelio.Micro.Processing
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.Single || pixelType == PixelType.Complex_Single);
+            return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat);
+        }
+
+        /// <summary>
+        /// Runs the selected pass on the input and output images, locked while their buffers are
+        /// in use.
+        /// </summary>
+        public override void Execute()
+        {
+            var images = new Image2d[InputArray.Length + OutputArray.Length];
+            InputArray.CopyTo(images, 0);
+            OutputArray.CopyTo(images, InputArray.Length);
+            using (new ImageDataLock(images))
+            {
+                ExecuteOnData(Array.ConvertAll(InputArray, image => image.Data), Array.ConvertAll(OutputArray, image => image.Data));
+            }
         }
 
         public unsafe void ExecuteOnData(Image2dData[] inputs2d, Image2dData[] outputs2d)

@@ -153,7 +153,7 @@ namespace Zenlelio.Micro.Processing
             // Texture and height map share the input's X and Y size and sit in channels 0 and 1.
             accessor.AddTexture(pixelTextureType, new SubsetBounds(bounds.SizeX, bounds.SizeY) { StartC = 0 });
 
-            accessor.AddHeightMap(PixelType.Float, new SubsetBounds(bounds.SizeX, bounds.SizeY) { StartC = 1 });
+            accessor.AddHeightMap(PixelType.Gray32Float, new SubsetBounds(bounds.SizeX, bounds.SizeY) { StartC = 1 });
 
             // Scaling is cloned so that removing Z does not alter the input document; the output
             // has no z-axis.
@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Processing
             if (blockContext != null)
             {
                 // Initialize output
-                outputs3d[1].Initialize(inputs3d[0].Width, inputs3d[0].Height, 1, PixelType.Float, Image3dBorder.Empty);
+                outputs3d[1].Initialize(inputs3d[0].Width, inputs3d[0].Height, 1, PixelType.Gray32Float, Image3dBorder.Empty);
                 var inpox = blockContext.InputBox;
                 x = inpox.X;
                 y = blockContext.InputBox.Y;

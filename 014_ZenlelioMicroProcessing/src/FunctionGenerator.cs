@@ -13,7 +13,7 @@ using Zenlelio.Micro.Processing.Primitives;
 namespace Zenlelio.Micro.Processing
 {
    [Function("FunctionGenerator")]
-   [ImageProcessing(0, 1, AffectedImageParts.GeneratingImage)]
+   [ImageProcessing(0, 1, AffectedImageParts.All)]
    public sealed class FunctionGenerator : Zenlelio.Micro.FunctionBase
    {
       [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]

@@ -516,7 +516,7 @@ namespace Zenlelio.Micro.Processing
       absSubsetBounds = new SubsetBounds( absSubsetBounds.SizeX, absSubsetBounds.SizeY );
       // Color input gets a Gray64cplx intermediate and other input gets Gray32cplx. Execute2d
       // initializes output tiles with this type.
-      currentPixelType = acc1.PixelType.GetIsColor() ? PixelType.Gray64cplx : PixelType.Gray32cplx;
+      currentPixelType = acc1.PixelType.GetIsColor() ? PixelType.Bgr192ComplexFloat : PixelType.Gray64ComplexFloat;
 
       // acc2 holds the transformed image for all later passes and is disposed once the channel is
       // done.
@@ -622,7 +622,7 @@ namespace Zenlelio.Micro.Processing
       SubsetBounds absSubsetBounds = Get3dPrimitive().GetBounds( acc1.Container as ImageDocument );
       // Uses the sizes only, including depth, so the origin is zero.
       absSubsetBounds = new SubsetBounds( absSubsetBounds.SizeX, absSubsetBounds.SizeY ) { SizeZ = absSubsetBounds.SizeZ };
-      currentPixelType = acc1.PixelType.GetIsColor() ? PixelType.Gray64cplx : PixelType.Gray32cplx;
+      currentPixelType = acc1.PixelType.GetIsColor() ? PixelType.Bgr192ComplexFloat : PixelType.Gray64ComplexFloat;
 
       using ( ImageAccessor acc2 = ImageAccessor.CreateStandaloneInstance( absSubsetBounds, currentPixelType ) )
       {

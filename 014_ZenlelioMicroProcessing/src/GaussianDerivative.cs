@@ -8,13 +8,11 @@
  */
 #region Using directives
 
-using Is = CyriTix.ImageStatistics;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
-using Edm = CyriTix.ExtensibleDataManagement;
 
 #endregion
 

@@ -1,5 +1,5 @@
 /*
- * Wraps HaarGradientMagnitude2d as a processing function with one input, one output and a StepSize
+ * Wraps ParallelHaarGradientMagnitude2d as a processing function with one input, one output and a StepSize
  * property. Every query and execution builds a fresh primitive from the current StepSize, so the
  * border reported to the framework and the filter that runs always use the same step. Execute2d
  * sizes the output to the input as Gray32Float, hands the execute site to the primitive for the
@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Supported pixel types come from a fresh primitive, so they always match what
             // Execute2d will run.
-            return new Primitives.HaarGradientMagnitude2d().SupportsInputPixelType(pixelType);
+            return new Primitives.ParallelHaarGradientMagnitude2d().SupportsInputPixelType(pixelType);
         }
 
         /// <summary>
@@ -98,9 +98,9 @@ namespace Zenlelio.Micro.Processing
         /// <returns>
         /// Underlying primitive .
         /// </returns>
-        private Primitives.HaarGradientMagnitude2d Get2dPrimitive()
+        private Primitives.ParallelHaarGradientMagnitude2d Get2dPrimitive()
         {
-            return new Primitives.HaarGradientMagnitude2d { StepSize = this.StepSize };
+            return new Primitives.ParallelHaarGradientMagnitude2d { StepSize = this.StepSize };
         }
     }
 }

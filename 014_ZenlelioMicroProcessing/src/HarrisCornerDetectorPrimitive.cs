@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Processing
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Gray32f || pixelType == PixelType.Gray8 || pixelType == PixelType.Bgr24 || pixelType == PixelType.Gray16 || pixelType == PixelType.Bgr48;
+            return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Bgr24 || pixelType == PixelType.Gray16 || pixelType == PixelType.Bgr48;
         }
 
 
@@ -93,32 +93,32 @@ namespace Zenlelio.Micro.Processing
                     var mx = new Image2d();
                     // The matrix, averaged and map images take Input's structure but always use
                     // Gray32f pixels, whatever Input's type.
-                    mx.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32f);
+                    mx.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
                     var my = new Image2d();
-                    my.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32f);
+                    my.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
                     var mxy = new Image2d();
-                    mxy.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32f);
+                    mxy.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
 
                     CalculateHarrisMatrix(smoothedInput, mx, my, mxy);
                     calculateHarrisMatrixTimingSection.Stop();
 
                     var averageHarrisMatrixTimingSection = new TimingSection(this, 4, "Average Harris Matrix");
                     var mxAveraged = new Image2d();
-                    mxAveraged.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32f);
+                    mxAveraged.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
                     gaussPrimitive.Execute(mx, mxAveraged);
 
                     var myAveraged = new Image2d();
-                    myAveraged.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32f);
+                    myAveraged.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
                     gaussPrimitive.Execute(my, myAveraged);
 
                     var mxyAveraged = new Image2d();
-                    mxyAveraged.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32f);
+                    mxyAveraged.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
                     gaussPrimitive.Execute(mxy, mxyAveraged);
                     averageHarrisMatrixTimingSection.Stop();
 
                     var calculateHarrisMapTimingSection = new TimingSection(this, 5, "Calculate Harris Map");
                     var map = new Image2d();
-                    map.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32f);
+                    map.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
                     // Zeroed first, so any pixel the map step does not write holds 0 rather than
                     // leftover buffer contents.
                     map.Clear(0f);

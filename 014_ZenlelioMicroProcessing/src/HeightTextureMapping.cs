@@ -24,7 +24,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("HeightTextureMapping", "Maps texture contained in a Z-stack image with help of a height map.")]
-    [ImageProcessing(2, 1, AffectedImageParts.XyTile | AffectedImageParts.ImageDimensions | AffectedImageParts.PixelData, CanProcessMultiBlockImages = true)]
+    [ImageProcessing(2, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageBounds | AffectedImageParts.PixelData, CanProcessMultiBlockImages = true)]
     public partial class HeightTextureMapping : FunctionBase
     {
         public HeightTextureMapping()
@@ -252,7 +252,7 @@ namespace Zenlelio.Micro.Processing
                         // The map accessor is already limited to this tile's region, so no sub-box
                         // and no overlap are passed, and only Float32 map pixels are accepted.
                         mapImages   = image3dFactory.CreateInputImages(map, Int32Box.Empty, 0,
-                            pt => pt == PixelType.Float32,                       Image3dBorder.Empty);
+                            pt => pt == PixelType.Gray32Float,                       Image3dBorder.Empty);
                         // Each output image has depth 1 and the tile's width and height, one for
                         // each input image.
                         outputImages = image3dFactory.CreateOutputImages(inputImages, tile.Width, tile.Height, 1, Image3dBorder.Empty);

@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Every output document is Float32 with the reference document's bounds, whatever the
             // input pixel type.
-            outputImageDocument.Initialize(PixelType.Float32, referenceImageDocument.Bounds);
+            outputImageDocument.Initialize(PixelType.Gray32Float, referenceImageDocument.Bounds);
         }
 
         protected override void ExecuteImageAccessorArray(ImageAccessor[] inputImageAccessorArray, ImageAccessor[] outputImageAccessorArray)
@@ -154,8 +154,8 @@ namespace Zenlelio.Micro.Processing
             // Both output tiles are sized to OutputRect with no border. For example, a 256×256
             // output rect yields two 256×256 Float32 tiles, however much padding the input tiles
             // carry.
-            outputs2d[0].Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, PixelType.Float32, Image2dBorder.Empty);
-            outputs2d[1].Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, PixelType.Float32, Image2dBorder.Empty);
+            outputs2d[0].Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, PixelType.Gray32Float, Image2dBorder.Empty);
+            outputs2d[1].Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, PixelType.Gray32Float, Image2dBorder.Empty);
 
             // A new primitive per tile keeps per-tile results, such as MorePixelsForInterpolation,
             // separate until they are folded into the shared field below.

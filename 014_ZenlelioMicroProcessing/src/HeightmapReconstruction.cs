@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Processing
         protected override void InitializeOutputImageDocumentOverride(ImageDocument referenceImageDocument, ImageDocument outputImageDocument)
         {
             // The single output document is always Float32 with the reference document's bounds.
-            outputImageDocument.Initialize(PixelType.Float32, referenceImageDocument.Bounds);
+            outputImageDocument.Initialize(PixelType.Gray32Float, referenceImageDocument.Bounds);
         }
 
         protected override void PostExecuteOverride()
@@ -120,7 +120,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The output tile matches OutputRect exactly and has no border. For example, a 512×512
             // rect gives a 512×512 Float32 tile.
-            outputs2d[0].Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, PixelType.Float32, Image2dBorder.Empty);
+            outputs2d[0].Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, PixelType.Gray32Float, Image2dBorder.Empty);
             
             HeightmapReconstruction2d primitive = new HeightmapReconstruction2d();
             // Progress is reported with the base's loop index and total before the primitive runs,

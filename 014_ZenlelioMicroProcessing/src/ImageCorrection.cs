@@ -16,7 +16,7 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Exponential;
+using static Zenlelio.Micro.Processing.Exponential;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing

@@ -61,9 +61,9 @@ namespace Zenlelio.Micro.Processing
 
 			// Floating-point types are removed from the choice list, so only the remaining types
 			// can be picked.
-			pixelTypeMetaData.RemoveByEnum(Imaging.PixelType.Single);
-			pixelTypeMetaData.RemoveByEnum(Imaging.PixelType.BgrFloat);
-			pixelTypeMetaData.RemoveByEnum(Imaging.PixelType.BgraFloat);
+			pixelTypeMetaData.RemoveByEnum(Imaging.PixelType.Gray32Float);
+			pixelTypeMetaData.RemoveByEnum(Imaging.PixelType.Bgr96Float);
+			pixelTypeMetaData.RemoveByEnum(Imaging.PixelType.Bgr96Float);
 
 			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Pattern", MetadataListItemCollection.ForEnum(typeof(ImageGeneratorPattern)), ImageGeneratorPattern.Checker, ShowAllMode.Always));
 			this.Metadata.Add(new FunctionPropertyMetadata("SphereDiameter", "ImageGeneratorIP_SphereDiameter", new RangeMetadata(2, 200) {SmallChange = 0.1, LargeChange = 1.0}, 4.0, ShowAllMode.Always));

@@ -19,7 +19,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing
 {
-    [ImageProcessing(1, 1, AffectedImageParts.AllData, SupportedImageTypes = SupportedImageTypes.Byte | SupportedImageTypes.UShort | SupportedImageTypes.ULong | SupportedImageTypes.Float | SupportedImageTypes.Double)]
+    [ImageProcessing(1, 1, AffectedImageParts.All, SupportedImageTypes = SupportedImageTypes.IImage)]
     internal abstract class ImageProcessingComponents1In1OutBase : FunctionBase, IRequiresExplicitOutputInitialization
     {
         protected abstract ImageProcessingPrimitive2d1In1Out GetPrimitive();

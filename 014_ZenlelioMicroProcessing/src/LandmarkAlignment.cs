@@ -21,7 +21,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("LandmarkAlignment", "This function aligns the views in a multi view image by segmenting and aligning fiducials.")]
-    [ImageProcessing(1, 1, AffectedImageParts.Content | AffectedImageParts.Metadata | AffectedImageParts.ChannelDescriptors, SupportedImageTypes = SupportedImageTypes.Composite, CanProcessMultiBlockImages = true)]
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.Metadata | AffectedImageParts.ImageMetadata, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = true)]
     public partial class LandmarkAlignment : MultiDimensionalIPFunction1In1Out
     {
         #region Members and Construction

@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Processing
 
     #region Public Methods
 
-    public override bool SupportsInputPixelType(PixelType pixelType) => pixelType == PixelType.UnsignedShort || pixelType == PixelType.UnsignedInt;
+    public override bool SupportsInputPixelType(PixelType pixelType) => pixelType == PixelType.Gray16 || pixelType == PixelType.Gray8;
 
     public override void Execute()
     {

@@ -323,6 +323,20 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
+        /// <summary>
+        /// Sets the memory load for block memory optimization.
+        /// </summary>
+        /// <param name="memoryLoad">The memory load.</param>
+        public void SetMemoryLoad(double memoryLoad)
+        {
+            this.memoryLoad = memoryLoad;
+        }
+
+        /// <summary>
+        /// Stored by SetMemoryLoad.
+        /// </summary>
+        private double memoryLoad = 1.0d;
+
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             // Support is always taken from a freshly built 2D primitive, even when 3D processing
@@ -484,7 +498,7 @@ namespace Zenlelio.Micro.Processing
             // The output, when present, is an 8-bit image the same size as the input tile.
             if (outputs2d != null && outputs2d.Length > 0)
             {
-                outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.Bit8);
+                outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.Gray8);
                 output = outputs2d[0];
             }
 
@@ -526,7 +540,7 @@ namespace Zenlelio.Micro.Processing
             Image3d output = null;
             if (outputs3d != null && outputs3d.Length > 0)
             {
-                outputs3d[0].Initialize(inputs3d[0].Width, inputs3d[0].Height, inputs3d[0].Depth, PixelType.Bit8, Image3dBorder.Empty);
+                outputs3d[0].Initialize(inputs3d[0].Width, inputs3d[0].Height, inputs3d[0].Depth, PixelType.Gray8, Image3dBorder.Empty);
                 output = outputs3d[0];
             }
 

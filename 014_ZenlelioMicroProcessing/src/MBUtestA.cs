@@ -136,7 +136,7 @@ public class MBUtestA : ImageProcessingFunction
 		{	// create surivaval area and add it to in and out images
 			// A one-bit image with the input's bounds sits at index 1 of both arrays, so the same
 			// image is read and written on every pass.
-			ImageAccessor imageAccessor = ImageAccessor.CreateStandaloneInstance(argInputImageAccessorArray[0].Bounds, PixelType.Bit);
+			ImageAccessor imageAccessor = ImageAccessor.CreateStandaloneInstance(argInputImageAccessorArray[0].Bounds, PixelType.Gray8);
 			inputImageAccessorArray = new ImageAccessor[]{argInputImageAccessorArray[0], imageAccessor};
 			outputImageAccessorArray = new ImageAccessor[]{argOutputImageAccessorArray[0], imageAccessor};
 		}

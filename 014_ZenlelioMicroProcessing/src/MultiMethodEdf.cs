@@ -30,8 +30,8 @@ namespace Zenlelio.Micro.Processing
     [ImageProcessing(
         1,
         1,
-        AffectedImageParts.ContentImage3d,
-        RequiredImageDimensions = Dimensions.XYIZMTCP)]
+        AffectedImageParts.Pixels,
+        RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.I | Dimensions.Z | Dimensions.M | Dimensions.T | Dimensions.C)]
     public sealed class MultiMethodEdf : FunctionBase, IExposeFunctionProperties, IDynamicMetadata, IBatchableFunction, IXPersistable
     {
         /// <summary>

@@ -21,8 +21,8 @@ using Zenlelio.Micro;
 namespace Zenlelio.Micro.Processing
 {
 	[Zenlelio.Micro.Reflection.Function("MultiViewAlignment", "This function aligns the views in a multi view image using intensities.")]
-	[ImageProcessing(1, 1, AffectedImageParts.ScalingX | AffectedImageParts.ScalingY | AffectedImageParts.ScalingZ, CanProcessMultiBlockImages = true,
-		SupportedImageTypes = SupportedImageTypes.Dimensions2D3D)]
+	[ImageProcessing(1, 1, AffectedImageParts.ImageMetadata, CanProcessMultiBlockImages = true,
+		SupportedImageTypes = SupportedImageTypes.IImage)]
 	public class MultiViewAlignment : MultiDimensionalIPFunction1In1Out
 	{
 		#region members

@@ -29,8 +29,8 @@ namespace Zenlelio.Micro.Processing
     /// image.
     /// </summary>
     [ImageProcessingAttribute(AffectedImageParts.Metadata,
-        SupportedImageTypes = SupportedImageTypes.Input,
-        RequiredImageDimensions = Dimensions.ThreeDims)]
+        SupportedImageTypes = SupportedImageTypes.IImage,
+        RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.Z)]
     [FunctionAttribute("PSFBeadAverage", "Averages the beads in a multiple sphere image to a single bead.")]
     public class PSFBeadAverage : ImageProcessingFunction1In1Out, IDynamicMetadata
     {
@@ -53,7 +53,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private Vector scale;
 
-        private const ImageDimension InternalFusionDimension = ImageDimension.RDimension;
+        private const ImageDimension InternalFusionDimension = ImageDimension.R;
 
         TransformableItemsCollection transformItems;
 
@@ -313,7 +313,7 @@ namespace Zenlelio.Micro.Processing
                     bound.SizeZ = 1;
                 }
                 // Colour input gives 8-bit RGB output, and everything else gives Int16.
-                PixelType rgbFormat = PixelHelper.GetIsColor(referenceImageDocument.PixelType) ? PixelType.UInt8RGB : PixelType.Int16;
+                PixelType rgbFormat = PixelHelper.GetIsColor(referenceImageDocument.PixelType) ? PixelType.Bgr24 : PixelType.Gray16;
                 outputImageDocument.Initialize(rgbFormat, bound);
                 outputImageDocument.SetMetadata(referenceImageDocument.Metadata.Clone());
             }

@@ -10,7 +10,7 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using CyriTix.View.PSFViewerPlugin;
+using static CyriTix.View.PSFViewerPlugin;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
@@ -376,7 +376,7 @@ namespace Zenlelio.Micro.Processing
                 if (complexExpansion && !this.Input.PixelType.IsComplex())
                 {
                     var output2 = new ImageDocument();
-                    ChangePixelType changePixelType = new ChangePixelType() { Input = this.Input, Output = output2, PixelType = PixelType.Float32Complex, IsJobmanagerVisible = this.IsJobmanagerVisible };
+                    ChangePixelType changePixelType = new ChangePixelType() { Input = this.Input, Output = output2, PixelType = PixelType.Gray64ComplexFloat, IsJobmanagerVisible = this.IsJobmanagerVisible };
 
                     if (container2 != null)
                     {

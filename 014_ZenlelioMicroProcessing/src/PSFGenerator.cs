@@ -1061,7 +1061,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // Only complex pixels are accepted, matching the polar PSF data produced by both
                 // light-sheet passes.
-                return pixelType == PixelType.Complex;
+                return pixelType == PixelType.Gray64ComplexFloat;
             }
 
             protected override void PreExecuteOverride()

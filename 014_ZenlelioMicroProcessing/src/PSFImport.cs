@@ -35,7 +35,7 @@ namespace Zenlelio.Micro.Processing
 	/// This Plugin creates a PSF in standard PSF/OTF format from an image containing a single bead.
 	/// </summary>
 	[ImageProcessing(AffectedImageParts.Metadata | AffectedImageParts.Attachments,
-		SupportedImageTypes=SupportedImageTypes.ZenlelioImage, RequiredImageDimensions=Dimensions.Three)]
+		SupportedImageTypes=SupportedImageTypes.ImageDocument, RequiredImageDimensions=Dimensions.X | Dimensions.Y | Dimensions.Z)]
 	[Function("PSFImport", "Creates a PSF from the given input image, containing one single sphere.")]
 	public partial class PSFImport : ImageProcessingFunction1In1Out, IDynamicMetadata
 	{

@@ -72,12 +72,12 @@ namespace Zenlelio.Micro.Processing
             // filter has neighbouring pixels at the edges of the overlap.
             fixedInt16Image.InitializeFrom(fixedSubblock,
                 new Int32Rect(fixedOverlapBounds.StartX, fixedOverlapBounds.StartY, fixedOverlapBounds.SizeX,
-                    fixedOverlapBounds.SizeY), sobel2d.GetBorder2d(), true, PixelType.Float, true);
+                    fixedOverlapBounds.SizeY), sobel2d.GetBorder2d(), true, PixelType.Gray32Float, true);
 
             var movingInt16Image = new Image2d();
             movingInt16Image.InitializeFrom(movingSubblock,
                 new Int32Rect(movingOverlapBounds.StartX, movingOverlapBounds.StartY, movingOverlapBounds.SizeX,
-                    movingOverlapBounds.SizeY), sobel2d.GetBorder2d(), true, PixelType.Float, true);
+                    movingOverlapBounds.SizeY), sobel2d.GetBorder2d(), true, PixelType.Gray32Float, true);
 
             // Output images copy the input's size, pixel type and border, so the filter result has
             // the same geometry as the crop.
@@ -96,12 +96,12 @@ namespace Zenlelio.Micro.Processing
             // whole area including the margin is then passed to FillBorders together with the
             // inner image rectangle; with Image2dBorder.Empty, as the IPP finder passes, the
             // margin is zero.
-            fixedImage2d.InitializeFrom(afterSobelFixedInt16, marginFixed, PixelType.Float);
+            fixedImage2d.InitializeFrom(afterSobelFixedInt16, marginFixed, PixelType.Gray32Float);
             FillBorders.Execute(fixedImage2d.Data,
                 new Int32Rect(-fixedImage2d.Border.left, -fixedImage2d.Border.top, fixedImage2d.TotalWidth,
                     fixedImage2d.TotalHeight), new Int32Rect(0, 0, fixedImage2d.Width, fixedImage2d.Height));
 
-            movingImage2d.InitializeFrom(afterSobelMovingInt16, marginMoving, PixelType.Float);
+            movingImage2d.InitializeFrom(afterSobelMovingInt16, marginMoving, PixelType.Gray32Float);
             FillBorders.Execute(movingImage2d.Data,
                 new Int32Rect(-movingImage2d.Border.left, -movingImage2d.Border.top, movingImage2d.TotalWidth,
                     movingImage2d.TotalHeight), new Int32Rect(0, 0, movingImage2d.Width, movingImage2d.Height));
@@ -210,10 +210,10 @@ namespace Zenlelio.Micro.Processing
                 {
                     fixedImage2d.InitializeFrom(this.fixedSubblock,
                         new Int32Rect(overlapFixedBounds.StartX, overlapFixedBounds.StartY, overlapFixedBounds.SizeX,
-                            overlapFixedBounds.SizeY), Image2dBorder.Empty, true, PixelType.Float, true);
+                            overlapFixedBounds.SizeY), Image2dBorder.Empty, true, PixelType.Gray32Float, true);
                     movingImage2d.InitializeFrom(this.movingSubblock,
                         new Int32Rect(overlapMovingBounds.StartX, overlapMovingBounds.StartY, overlapMovingBounds.SizeX,
-                            overlapMovingBounds.SizeY), Image2dBorder.Empty, true, PixelType.Float, true);
+                            overlapMovingBounds.SizeY), Image2dBorder.Empty, true, PixelType.Gray32Float, true);
                 }
 
                 var crossCorrelationImage2d = disposables[2];
@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Processing
                 crossCorrelationImage2d.Initialize(
                     fixedImage2d.Width + movingImage2d.Width - 1,
                     fixedImage2d.Height + movingImage2d.Height - 1,
-                    PixelType.Float,
+                    PixelType.Gray32Float,
                     Image2dBorder.Empty);
 
                 Image2dBasics.DoUnsafe(

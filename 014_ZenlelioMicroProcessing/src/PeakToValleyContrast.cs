@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Processing
             // The as-cast yields null when the reference is not a wrapper. The output is always
             // Double with the reference bounds, whatever the input pixel type.
             SkipChannelsOutsideWrappedRegion(referenceImageDocument as ImageDocumentWrapper, outputImageDocument);
-            outputImageDocument.Initialize(PixelType.Double, referenceImageDocument.Bounds);
+            outputImageDocument.Initialize(PixelType.Gray32Float, referenceImageDocument.Bounds);
         }
 
         /// <summary>
@@ -319,7 +319,7 @@ namespace Zenlelio.Micro.Processing
             // The output block takes the size of OutputBox and has no border, so it matches the
             // output region rather than the bordered input block.
             output3d[0].Initialize(blockContext.OutputBox.Width, blockContext.OutputBox.Height, blockContext.OutputBox.Depth,
-                PixelType.Double, Image3dBorder.Empty);
+                PixelType.Gray32Float, Image3dBorder.Empty);
 
             // A fresh primitive is built per block, so its MinimumValue and MaximumValue cover
             // only this block and must be merged below.

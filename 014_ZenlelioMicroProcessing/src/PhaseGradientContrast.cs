@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Processing
     /// Calculates a phase gradient contrast image from a left and a right input image.
     /// </summary>
     [Function("PhaseGradientContrast")]
-    [ImageProcessing(2, 1, AffectedImageParts.Xy, CanProcessMultiBlockImages = true, CanProcessRois = true)]
+    [ImageProcessing(2, 1, AffectedImageParts.Pixels, CanProcessMultiBlockImages = true, CanProcessRois = true)]
     [PreviewProvider(typeof(RoiBoundsPreviewProvider))]
     public class PhaseGradientContrast : FunctionBase, IDynamicMetadata
     {

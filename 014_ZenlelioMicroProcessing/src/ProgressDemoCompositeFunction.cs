@@ -14,7 +14,7 @@ namespace Zenlelio.Micro.Processing
     using CyriTix;
     using Zenlelio.Micro.Reflection;
 
-    [ImageProcessing(1, 1, AffectedImageParts.Pixels, CanProcessInPlace = true, CanProcessMultiBlockImages = false, CanProcessRois = false, IsPixelOperation = true, NativelySupportedPixelTypes = SupportedPixelTypes.All, SupportedImageTypes = SupportedImageTypes.Image2DOnly, SupportedPixelTypes = SupportedPixelTypes.All)]
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels, CanProcessInPlace = true, CanProcessMultiBlockImages = false, CanProcessRois = false, IsPixelOperation = true, NativelySupportedPixelTypes = SupportedPixelTypes.All, SupportedImageTypes = SupportedImageTypes.Image2d, SupportedPixelTypes = SupportedPixelTypes.All)]
     [Zenlelio.Micro.Reflection.Function("Progress Demo (composite function)", "Demonstrates progress management for a composite function within the existing framework.")]
     class ProgressDemoCompositeFunction : ImageProcessingFunction1In1Out
     {

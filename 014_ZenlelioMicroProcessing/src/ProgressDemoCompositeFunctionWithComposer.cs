@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing
     /// Apparently when using composers the Name and ClassName of a Function instance gets corrupted. Please see ExecuteSubfunction()
     /// </summary>
     [Zenlelio.Micro.Reflection.Function("Progress Demo (composite function with composer)", "Demonstrates progress management for a composite function within the existing framework using a FunctionComposer.")]
-    [ImageProcessing(1, 1, AffectedImageParts.Pixels, CanProcessInPlace = true, CanProcessMultiBlockImages = false, CanProcessRois = false, IsPixelOperation = true, NativelySupportedPixelTypes = SupportedPixelTypes.All, SupportedImageTypes = SupportedImageTypes.Image2DOnly, SupportedPixelTypes = SupportedPixelTypes.All)]
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels, CanProcessInPlace = true, CanProcessMultiBlockImages = false, CanProcessRois = false, IsPixelOperation = true, NativelySupportedPixelTypes = SupportedPixelTypes.All, SupportedImageTypes = SupportedImageTypes.Image2d, SupportedPixelTypes = SupportedPixelTypes.All)]
     class ProgressDemoCompositeFunctionWithComposer : FunctionBase
     {
         /// <summary>

@@ -252,7 +252,7 @@ namespace Zenlelio.Micro.Processing
             SubsetBounds outputBounds = this.TransformBounds(bounds);
             if ((document = this.Output as ImageDocument) != null)
             {
-                document.Initialize(PixelType.Float32, outputBounds);
+                document.Initialize(PixelType.Gray32Float, outputBounds);
             }
         }
 

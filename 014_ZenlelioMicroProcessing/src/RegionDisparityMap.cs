@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The output holds float displacement values: F32Y for 2D processing, GrayFloat when a
             // third dimension is processed.
-            CyriTix.PixelType pt = (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.Off) ? CyriTix.PixelType.F32Y : CyriTix.PixelType.GrayFloat;
+            CyriTix.PixelType pt = (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.Off) ? CyriTix.PixelType.Gray32Float : CyriTix.PixelType.Gray32Float;
 
             outputImageDocument.Initialize(pt, referenceImageDocument.Bounds);
             outputImageDocument.SetMetadata(referenceImageDocument.Metadata.Clone());
@@ -568,7 +568,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // This chooses the same pixel types as the enclosing class, so tile maps and the
                 // fused output share one format.
-                CyriTix.PixelType pt = (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.Off) ? CyriTix.PixelType.F32Y : CyriTix.PixelType.GrayFloat;
+                CyriTix.PixelType pt = (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.Off) ? CyriTix.PixelType.Gray32Float : CyriTix.PixelType.Gray32Float;
 
                 outputImageDocument.Initialize(pt, referenceImageDocument.Bounds);
                 outputImageDocument.SetMetadata(referenceImageDocument.Metadata.Clone());
@@ -626,7 +626,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // The 3D output is re-initialized as GrayFloat with an empty border before the
                 // affine map writes into it.
-                outputs3d[0].Initialize(outputs3d[0].Width, outputs3d[0].Height, outputs3d[0].Depth, CyriTix.PixelType.GrayFloat, CyriTix.Primitives.Image3dBorder.Empty);
+                outputs3d[0].Initialize(outputs3d[0].Width, outputs3d[0].Height, outputs3d[0].Depth, CyriTix.PixelType.Gray32Float, CyriTix.Primitives.Image3dBorder.Empty);
 
                 // A new primitive with a centred matrix is built for each block from currentView
                 // and the stored bounds.
@@ -643,7 +643,7 @@ namespace Zenlelio.Micro.Processing
             protected override void Execute2d(CyriTix.Primitives.Image2d[] inputs2d, CyriTix.Primitives.Image2d[] outputs2d, TileContext tileContext)
             {
                 // The 2D output is re-initialized in place as F32Y, replacing its earlier data.
-                outputs2d[0].InitializeFrom(outputs2d[0], CyriTix.Primitives.Image2dInitializeModes.Dispose, CyriTix.PixelType.F32Y);
+                outputs2d[0].InitializeFrom(outputs2d[0], CyriTix.Primitives.Image2dInitializeModes.Dispose, CyriTix.PixelType.Gray32Float);
 
                 Zenlelio.Micro.Processing.Primitives.AffineMap2d affineMap2d = this.Get2dPrimitive();
 

@@ -67,9 +67,9 @@ namespace Zenlelio.Micro.Processing
         {
 			switch (pixelType)
             {
-                case PixelType.Float:
-                case PixelType.UInt16:
-                case PixelType.UByte:
+                case PixelType.Gray32Float:
+                case PixelType.Gray16:
+                case PixelType.Gray8:
 					return true;
 				default:
 					return false;

@@ -28,7 +28,6 @@ using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Processing.Utils;
 using Zenlelio.Micro.Reflection;
-using Bounds = CyriTix.Bounds;
 using Point = System.Windows.Point;
 
 namespace Zenlelio.Micro.Processing

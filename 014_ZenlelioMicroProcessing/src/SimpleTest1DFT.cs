@@ -38,19 +38,19 @@ internal class SimpleTest1DFT : ImageProcessingFunction1In1Out
 	protected override void Execute2d(Image2d input, Image2d output, Zenlelio.Micro.Processing.TileContext tileContext)
 	{	int operatorMode = 0; // Do not use ipp, redo as with int ipp 
 		if (operatorMode == 2
-				&& input.PixelType == PixelType.Bit)
+				&& input.PixelType == PixelType.Gray8)
 		{	// input is Bit out will be Bit
-			output.InitializeFrom(input, Image2dBorder.Empty, PixelType.Bit);
+			output.InitializeFrom(input, Image2dBorder.Empty, PixelType.Gray8);
 		}
 		else if (this.Reverse
-				&& input.PixelType == PixelType.Gray32)
+				&& input.PixelType == PixelType.Gray32Float)
 		{	// input is Float32 and reverse, out will be Bit
-			output.InitializeFrom(input, Image2dBorder.Empty, PixelType.Bit);
+			output.InitializeFrom(input, Image2dBorder.Empty, PixelType.Gray8);
 		}
 		else if (!this.Reverse
-				&& input.PixelType == PixelType.Bit)
+				&& input.PixelType == PixelType.Gray8)
 		{	// input is Bit, Float32 output is expected
-			output.InitializeFrom(input, Image2dBorder.Empty, PixelType.Gray32);
+			output.InitializeFrom(input, Image2dBorder.Empty, PixelType.Gray32Float);
 		}
         else
         {   throw new System.ArgumentException("SimpleTest1DFT: PixelType not supported");

@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Processing
       {
          SmoothEdgeDetection2d primitive = Get2dPrimitive();
 
-         output2d.Initialize(input2d.Width, input2d.Height, PixelType.Bit16);
+         output2d.Initialize(input2d.Width, input2d.Height, PixelType.Gray16);
 
          primitive.ExecuteSite = this.ExecuteSite;
 

@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.Processing
     /// Used for automatically inserting microscopy images in a mosaic structure
     /// </summary>
     [Function("Stitching", "Stitches a mosaic image.")]
-    [ImageProcessing(AffectedImageParts.ImageSubBlocks, SupportedImageTypes = SupportedImageTypes.Image2D, CanProcessMultiBlockImages = false, CanProcessRois = false)]
+    [ImageProcessing(AffectedImageParts.ImageStructure, SupportedImageTypes = SupportedImageTypes.Image2d, CanProcessMultiBlockImages = false, CanProcessRois = false)]
     public partial class Stitching : ImageProcessingFunction, IBatchableFunction, IXPersistable, IDynamicMetadata
     {
         /// <summary>

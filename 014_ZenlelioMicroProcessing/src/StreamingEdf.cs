@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Processing
     /// Declared for monochrome Z-stacks only; CheckData enforces the Z requirement again at run
     /// time.
     /// </summary>
-    [ImageProcessing(1, 1, AffectedImageParts.TilesRuns, SupportedImageTypes = SupportedImageTypes.Monochrome, RequiredImageDimensions = Dimensions.Z, CanProcessMultiBlockImages = false)]
+    [ImageProcessing(1, 1, AffectedImageParts.ImageStructure, SupportedImageTypes = SupportedImageTypes.IImage, RequiredImageDimensions = Dimensions.Z, CanProcessMultiBlockImages = false)]
     [Function("StreamingEdf", "Runs the extended depth of focus algorithm.")]
     public class StreamingEdf : FunctionBase, IExposeFunctionProperties
     {

@@ -72,8 +72,8 @@ namespace Zenlelio.Micro.Processing
                 case PixelType.Bgr96Float:
                 case PixelType.Bgra32:
                     return true;
-                case PixelType.Gray1:
-                case PixelType.Bgr24P:
+                case PixelType.Bgr48:
+                case PixelType.Gray64ComplexFloat:
                 default:
                     return false; // For LSM things we don´t need these.
             }

@@ -32,8 +32,8 @@ namespace Zenlelio.Micro.Processing
     /// </summary>
     [ImageProcessing(1, 1,
         RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.C | Dimensions.T,
-        SupportedImageTypes = SupportedImageTypes.Grayscale,
-        AffectedImageParts = AffectedImageParts.Size | AffectedImageParts.Metadata,
+        SupportedImageTypes = SupportedImageTypes.IImage,
+        AffectedImageParts = AffectedImageParts.ImageBounds | AffectedImageParts.Metadata,
         CanProcessRois = false, CanProcessInPlace = false, CanProcessMultiBlockImages = true)]
     [Function("TimeStitching", "Fills the voids in an image resulting from a heterogeneous experiment.")]
     public class TimeStitching : ImageProcessingFunction1In1Out

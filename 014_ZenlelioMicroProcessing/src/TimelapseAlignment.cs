@@ -15,7 +15,7 @@ namespace Zenlelio.Micro.Processing
     /// This function aligns time points in a multidimensional image.
     /// </summary>
     [Function("TimelapseAlignment", "This function aligns time points in a multidimensional image.")]
-    [ImageProcessing(1, 1, AffectedImageParts.None, CanProcessInPlace = false)]
+    [ImageProcessing(1, 1, AffectedImageParts.Unspecified, CanProcessInPlace = false)]
     public sealed class TimelapseAlignment : RigidRegistrationTemplate
     {
         /// <summary>

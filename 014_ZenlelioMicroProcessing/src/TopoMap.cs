@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.Processing
         CanProcessRois = false, 
         IsPixelOperation = false, 
         SupportedImageTypes = SupportedImageTypes.Image2d, 
-        SupportedPixelTypes = SupportedPixelTypes.RealPixelTypes | SupportedPixelTypes.IntegerNonComplex,
+        SupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Gray32Float | SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgr96Float | SupportedPixelTypes.Bgra32,
         NativelySupportedPixelTypes = SupportedPixelTypes.Gray32Float)]
     public class TopoMap : MultiDimensionalIPFunction
     {
@@ -443,7 +443,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// ImageProcessingFunction: Executes this instance.
         /// </summary>
-        protected override void Execute3d(Image3d[] inputs3d, Image3d[] outputs3d, CyriTix.Primitives.BlockContext blockContext)
+        protected override void Execute3d(Image3d[] inputs3d, Image3d[] outputs3d, BlockContext blockContext)
         {
             // GetPrimitive builds the primitive from the current field values, so this block runs
             // the pass selected last in ExecuteCore.

@@ -32,7 +32,7 @@ namespace Zenlelio.Micro.Processing
         CanProcessRois = false,
         CanProcessInPlace = false,
         CanProcessMultiBlockImages = false,
-        SupportedImageTypes = SupportedImageTypes.Normal,
+        SupportedImageTypes = SupportedImageTypes.IImage,
         SupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Gray32Float,
         NativelySupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Gray32Float)]
     [Function("TopoZStackSimulator", "Performs the forward model simulation of a z-stack using texture and a topographical map.")]

@@ -321,7 +321,7 @@ namespace Zenlelio.Micro.Processing
             movingImage.InitializeFrom(
               Tiles[overlap.IndexTile2].Subblock,
               new Int32Rect(overlap.MovingBounds.StartX, overlap.MovingBounds.StartY, overlap.MovingBounds.SizeX, overlap.MovingBounds.SizeY),
-              sobel.GetBorder2d(), true, PixelType.Float32, true);
+              sobel.GetBorder2d(), true, PixelType.Gray32Float, true);
 
             var dest = new Image2d(movingImage.Width, movingImage.Height, movingImage.PixelType);
             movingImage.DeflateSize(sobel.GetBorder2d());

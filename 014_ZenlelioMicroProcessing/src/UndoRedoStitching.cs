@@ -219,7 +219,7 @@ namespace Zenlelio.Micro.Processing
     /// near the correct positions.
     /// </summary>
     [Function("RedoStitching", "Redoes the stitching of a mosaic image.")]
-    [ImageProcessing(AffectedImageParts.Metadata | AffectedImageParts.Subblocks | AffectedImageParts.Pyramid, CanProcessMultiBlockImages = false, CanProcessRois = false, SupportedImageTypes = SupportedImageTypes.Mosaic)]
+    [ImageProcessing(AffectedImageParts.Metadata | AffectedImageParts.ImageStructure, CanProcessMultiBlockImages = false, CanProcessRois = false, SupportedImageTypes = SupportedImageTypes.SubBlockCollection)]
     public class RedoStitching : UndoRedoStitchingBase
     {
         protected override string BoundsTagName

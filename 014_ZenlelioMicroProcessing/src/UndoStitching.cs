@@ -11,7 +11,7 @@ namespace Zenlelio.Micro.Processing
   /// <summary>
   /// This class represents a <see cref="ImageProcessing"/> function.
   /// </summary>
-  [ImageProcessing(AffectedImageParts.Image | AffectedImageParts.SubItems, SupportedImageTypes = SupportedImageTypes.Tiled, CanProcessMultiBlockImages = false, CanProcessRois = false)]
+  [ImageProcessing(AffectedImageParts.Pixels | AffectedImageParts.ImageStructure, SupportedImageTypes = SupportedImageTypes.SubBlockCollection, CanProcessMultiBlockImages = false, CanProcessRois = false)]
   [Function("UndoStitching", "Undoes the stitching of a mosaic image.")]
   public class UndoStitching : UndoRedoStitchingBase
   {

@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing
 	/// <summary>
 	/// Performs the creation of a texture and a topographical map from an aperture correlation microscope
 	/// </summary>
-	[ImageProcessing(2, 1, AffectedImageParts.PrimaryImageAndMetaData | AffectedImageParts.ChannelDataAndMetaData, IsPixelOperation = false,
+	[ImageProcessing(2, 1, AffectedImageParts.All, IsPixelOperation = false,
 		CanProcessInPlace = false, CanProcessMultiBlockImages=false, CanProcessRois = false,
 		SupportedPixelTypes = SupportedPixelTypes.All,
 		NativelySupportedPixelTypes = SupportedPixelTypes.All,

@@ -11,7 +11,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Text;
-using Zenlelio.Micro.Algorithm.ZernikeFit;
+using static Zenlelio.Micro.Algorithm.ZernikeFit;
 using Zenlelio.Micro.Algorithm;
 using CyriTix.Primitives;
 using CyriTix;

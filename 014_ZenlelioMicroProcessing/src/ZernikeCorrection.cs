@@ -12,7 +12,7 @@
 using System;
 using System.Collections;
 using Zenlelio.Micro.Algorithm;
-using Zenlelio.Micro.Algorithm.ZernikeFit;
+using static Zenlelio.Micro.Algorithm.ZernikeFit;
 using CyriTix;
 using System.Windows;
 using Image2d = CyriTix.Primitives.Image2d;

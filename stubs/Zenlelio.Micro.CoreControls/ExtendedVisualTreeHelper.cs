@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.CoreControls
             return element == null ? null : FindVisualParent(GetParent(element), type, false);
         }
 
-        public static T FindAncestor<T>(DependencyObject element) where T : DependencyObject
+        public static T FindAncestor<T>(this DependencyObject element) where T : DependencyObject
         {
             return FindAncestor(element, typeof(T)) as T;
         }

@@ -4,7 +4,7 @@ namespace Zenlelio.Micro.Devices
     /// <summary>
     /// Static description of a device: what it is called and how it is driven.
     /// </summary>
-    public class DeviceConfiguration
+    public class DeviceConfiguration : IXPersistable
     {
         /// <summary>
         /// How a device is driven; the names are the ones the device code compares against.
@@ -69,5 +69,38 @@ namespace Zenlelio.Micro.Devices
         /// The device takes light (a camera or detector).
         /// </summary>
         public bool IsDetector { get; set; }
+
+        /// <summary>
+        /// Reads the description as the service stores it for its clients: the id as an attribute,
+        /// the rest as elements.
+        /// </summary>
+        public virtual void LoadFromXml(IXStorage st)
+        {
+            Id = st.GetAttributeValue("Id", Id ?? string.Empty);
+            Name = st.GetElementValue("Name", string.Empty);
+            UniqueName = st.GetElementValue("UniqueName", string.Empty);
+            Model = st.GetElementValue("Model", string.Empty);
+            MotorizationMode motorization;
+            Motorization = System.Enum.TryParse(st.GetElementValue("Motorization", string.Empty), out motorization) ? motorization : MotorizationMode.Motorized;
+            IsAvailable = st.GetElementValue("IsAvailable", true);
+            IsBroken = st.GetElementValue("IsBroken", false);
+            IsBrokenReason = st.GetElementValue("IsBrokenReason", string.Empty);
+            IsEmitter = st.GetElementValue("IsEmitter", false);
+            IsDetector = st.GetElementValue("IsDetector", false);
+        }
+
+        public virtual void SaveToXml(IXStorage st)
+        {
+            st.SetAttributeValue("Id", Id ?? string.Empty);
+            st.SetElementValue("Name", Name ?? string.Empty);
+            st.SetElementValue("UniqueName", UniqueName ?? string.Empty);
+            st.SetElementValue("Model", Model ?? string.Empty);
+            st.SetElementValue("Motorization", Motorization.ToString());
+            st.SetElementValue("IsAvailable", IsAvailable);
+            st.SetElementValue("IsBroken", IsBroken);
+            st.SetElementValue("IsBrokenReason", IsBrokenReason ?? string.Empty);
+            st.SetElementValue("IsEmitter", IsEmitter);
+            st.SetElementValue("IsDetector", IsDetector);
+        }
     }
 }

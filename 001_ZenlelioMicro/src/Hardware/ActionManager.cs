@@ -471,7 +471,7 @@ namespace Zenlelio.Micro.Hardware
                     {
                         if (oldEntry.Action == entry.Action)
                         {
-                            if (entry.ParameterGroup.IsEqual(oldEntry.ParameterGroup))
+                            if (entry.ParameterGroup.IsEqual(oldEntry.ParameterGroup, true))
                             {
                                 removableEntries.Add(oldEntry);
                             }

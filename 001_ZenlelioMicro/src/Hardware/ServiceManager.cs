@@ -189,7 +189,7 @@ namespace Zenlelio.Micro.Hardware
             {
                 // Queued before the waits, so the notice is handed to the response worker while it
                 // still exists.
-                TakeResponseAsync(new ResponseTask(null, "UninitializingService"));
+                TakeResponseAsync(new ResponseTask(null, "UninitializingService", null));
 
                 // A timeout is only logged; teardown continues even if initialization never
                 // finished.
@@ -561,7 +561,7 @@ namespace Zenlelio.Micro.Hardware
                 sb.AppendLine();
             }
 
-            sb.Append(exception.GetDeepMessage());
+            sb.Append(ExceptionHelper.GetDeepMessage(exception));
             userLog.Error(sb.ToString());
         }
 
@@ -881,7 +881,7 @@ namespace Zenlelio.Micro.Hardware
 
                 // The Stop runs at once on its own thread instead of waiting behind the request
                 // queue.
-                new Thread(commandRequest.PerformCommandSync).Start();
+                new Thread(() => commandRequest.PerformCommandSync()).Start();
                 return;
             }
 

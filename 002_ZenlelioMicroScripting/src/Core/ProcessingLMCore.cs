@@ -18,6 +18,7 @@ namespace Zenlelio.Micro.Scripting.Core
     using System.Collections.Generic;
     using Zenlelio.Micro.Graphics;
     using CyriTix.Primitives;
+    using static Zenlelio.Micro.Algorithm.ZernikeFit;
 
 
     /// <summary>
@@ -29,10 +30,10 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Applies the affine transform function to input and returns the result in a new document
         /// that this method never disposes on success. forceSizes defaults to true, interpolation
-        /// to Linear and dimension3rd to FocusStacks. All three are copied unchanged onto the
+        /// to Linear and dimension3rd to Z. All three are copied unchanged onto the
         /// function before it runs.
         /// </summary>
-        public ImageDocument AffineTransform(ImageDocument input, bool forceSizes = true, Interpolation interpolation = Interpolation.Linear, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument AffineTransform(ImageDocument input, bool forceSizes = true, Interpolation interpolation = Interpolation.Linear, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             // using disposes the function whether the method returns or throws. This includes the
             // success path, where the return statement inside the try has already chosen output as
@@ -95,11 +96,11 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Runs ApoTome processing on input. The defaults are Basic mode, Applied correction,
-        /// LeaveScale, sectioned order 1, epsilon 0.05, saturation threshold 5, Std filter
+        /// Clip, sectioned order 1, epsilon 0.05, saturation threshold 5, Std filter
         /// components, filter size 20 and no grating filter. A call overriding only filterSize, for
         /// example filterSize: 30, keeps all the other defaults.
         /// </summary>
-        public ImageDocument ApoTomeProcessing(ImageDocument input, ApoTomeProcessingMode processingMode = ApoTomeProcessingMode.Basic, SimCorrectionMode correctionMode = SimCorrectionMode.Applied, NormalizeMode normalizeMode = NormalizeMode.LeaveScale, int sectionedOrder = 1, double sABCEpsilon = 0.05, int saturationThreshold = 5, FourierFilterComponents filterComponents = FourierFilterComponents.Std, double filterSize = 20, bool useGratingFilter = false)
+        public ImageDocument ApoTomeProcessing(ImageDocument input, ApoTomeProcessingMode processingMode = ApoTomeProcessingMode.Basic, SimCorrectionMode correctionMode = SimCorrectionMode.Applied, NormalizeMode normalizeMode = NormalizeMode.Clip, int sectionedOrder = 1, double sABCEpsilon = 0.05, int saturationThreshold = 5, FourierFilterComponents filterComponents = FourierFilterComponents.SecondAndFifthHarmonic, double filterSize = 20, bool useGratingFilter = false)
         {
             // The function instance lives only for this call. A second call builds a new one, so
             // nothing set here survives into the next run.
@@ -211,10 +212,10 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Processes input with a calibration document that the caller supplies as a separate
-        /// ImageDocument. The defaults are DenseCameraRefinedChannelTransform mode, Automatic
-        /// compensation with factor 1, LeaveScale normalization and no shading correction.
+        /// ImageDocument. The defaults are DenseCameraRefinedChannelTransform mode, Calibration
+        /// compensation with factor 1, Clip normalization and no shading correction.
         /// </summary>
-        public ImageDocument ElnerioProcessing(ImageDocument input, ImageDocument calibrationImage, ElnerioProcessingMode processingMode = ElnerioProcessingMode.DenseCameraRefinedChannelTransform, CompensationMode compensationMode = CompensationMode.Automatic, double compensationFactor = 1, NormalizeMode normalization = NormalizeMode.LeaveScale, bool useShadingCorrection = false)
+        public ImageDocument ElnerioProcessing(ImageDocument input, ImageDocument calibrationImage, ElnerioProcessingMode processingMode = ElnerioProcessingMode.DenseCameraRefinedChannelTransform, CompensationMode compensationMode = CompensationMode.Calibration, double compensationFactor = 1, NormalizeMode normalization = NormalizeMode.Clip, bool useShadingCorrection = false)
         {
             using (var function = new ElnerioProcessing())
             {
@@ -228,7 +229,7 @@ namespace Zenlelio.Micro.Scripting.Core
                     function.Output = output;
                     function.ProcessingMode = processingMode;
                     function.CompensationMode = compensationMode;
-                    // compensationFactor is set even when compensationMode is Automatic. This
+                    // compensationFactor is set even when compensationMode is Calibration. This
                     // method does not choose between them, and the function receives both.
                     function.CompensationFactor = compensationFactor;
                     function.Normalization = normalization;
@@ -292,9 +293,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Aligns the channels of input and returns the aligned copy. The defaults are
         /// QuadraticTranslationXYZ registration, Linear interpolation, Medium quality and
-        /// FocusStacks as the third dimension.
+        /// Z as the third dimension.
         /// </summary>
-        public ImageDocument ChannelAlignment(ImageDocument input, Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, Interpolation interpolation = Interpolation.Linear, RegistrationQuality quality = RegistrationQuality.Medium, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument ChannelAlignment(ImageDocument input, Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, Interpolation interpolation = Interpolation.Linear, RegistrationQuality quality = RegistrationQuality.Medium, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new ChannelAlignment())
             {
@@ -309,9 +310,9 @@ namespace Zenlelio.Micro.Scripting.Core
                     function.Interpolation = interpolation;
                     function.Quality = quality;
                     // One registration method forces the third dimension. With
-                    // RigidChromaticAberrationAutoFocus, a call passing dimension3rd FocusStacks
+                    // RigidChromaticAberrationAutoFocus, a call passing dimension3rd Z
                     // still runs with Single. With the default QuadraticTranslationXYZ, the
-                    // caller's FocusStacks is kept. For that one method the dimension3rd parameter
+                    // caller's Z is kept. For that one method the dimension3rd parameter
                     // is ignored.
                     function.Dimension3rd = registrationMethod == Zenlelio.Micro.Processing.Primitives.RegistrationMethod.RigidChromaticAberrationAutoFocus ? ThirdProcessingDimension.Single : dimension3rd;
                     // Runs with the possibly overridden third dimension.
@@ -342,9 +343,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Fuses the channels of input into a new document. stackAlignment defaults to
         /// default(AlignmentQuality), the enum's zero value, rather than to a named member.
-        /// fusionMethod defaults to WidefieldDeconvolution.
+        /// fusionMethod defaults to Wavelets.
         /// </summary>
-        public ImageDocument ChannelFusion(ImageDocument input, AlignmentQuality stackAlignment = default(AlignmentQuality), TopoMapAlgorithm fusionMethod = TopoMapAlgorithm.WidefieldDeconvolution)
+        public ImageDocument ChannelFusion(ImageDocument input, AlignmentQuality stackAlignment = default(AlignmentQuality), TopoMapAlgorithm fusionMethod = TopoMapAlgorithm.Wavelets)
         {
             using (var function = new ChannelFusion())
             {
@@ -384,10 +385,10 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Joins up to eight input documents along concatenateDimension into one new document.
-        /// numberOfInputs defaults to 2 and DIMENSION_X is the default dimension. forceToUniformity
+        /// numberOfInputs defaults to 2 and X is the default dimension. forceToUniformity
         /// and createMultiBlockImage both default to false.
         /// </summary>
-        public ImageDocument Concatenate(ImageDocument input1, ImageDocument input2, ImageDocument input3, ImageDocument input4, ImageDocument input5, ImageDocument input6, ImageDocument input7, ImageDocument input8, int numberOfInputs = 2, ImageDimension concatenateDimension = ImageDimension.DIMENSION_X, bool forceToUniformity = false, bool createMultiBlockImage = false)
+        public ImageDocument Concatenate(ImageDocument input1, ImageDocument input2, ImageDocument input3, ImageDocument input4, ImageDocument input5, ImageDocument input6, ImageDocument input7, ImageDocument input8, int numberOfInputs = 2, ImageDimension concatenateDimension = ImageDimension.X, bool forceToUniformity = false, bool createMultiBlockImage = false)
         {
             using (var function = new Concatenate())
             {
@@ -442,10 +443,10 @@ namespace Zenlelio.Micro.Scripting.Core
         /// Deconvolves input with the point spread function pSF by the constrained iterative
         /// method. saveAfterNIterations and refreshOutput have no defaults and must always be
         /// passed. The other defaults are regularization parameter 0.00178, no likelihood, Identity
-        /// regularization, Combined execution, the input image as first estimate, Nonadaptive
+        /// regularization, Execute execution, the input image as first estimate, Nonadaptive
         /// optimization, at most 40 iterations, auto-stop 1 and volume expansion on.
         /// </summary>
-        public ImageDocument ConstrainedIterative(ImageDocument input, ImageDocument pSF, int saveAfterNIterations, bool refreshOutput, NormalizeMode normalization = NormalizeMode.LeaveScale, double regularizationParameter = 0.00178, Likelihood likelihood = Likelihood.None, Regularization regularization = Regularization.Identity, DcvExecutionOption executionOption = DcvExecutionOption.Combined, EstimatePrecondition firstEstimate = EstimatePrecondition.InputImage, DcvOptimization optimization = DcvOptimization.Nonadaptive, int maximumNumberOfIterations = 40, double autoStopPercentage = 1, bool useVolumeExpansion = true)
+        public ImageDocument ConstrainedIterative(ImageDocument input, ImageDocument pSF, int saveAfterNIterations, bool refreshOutput, NormalizeMode normalization = NormalizeMode.Clip, double regularizationParameter = 0.00178, Likelihood likelihood = Likelihood.Poisson, Regularization regularization = Regularization.Identity, DcvExecutionOption executionOption = DcvExecutionOption.Execute, EstimatePrecondition firstEstimate = EstimatePrecondition.Input, DcvOptimization optimization = DcvOptimization.Nonadaptive, int maximumNumberOfIterations = 40, double autoStopPercentage = 1, bool useVolumeExpansion = true)
         {
             using (var function = new ConstrainedIterative())
             {
@@ -505,9 +506,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Fuses the content of input into a new document. It has the same stackAlignment and
         /// fusionMethod defaults as ChannelFusion, and additionally passes dimension3rd, which
-        /// defaults to FocusStacks.
+        /// defaults to Z.
         /// </summary>
-        public ImageDocument ContentFusion(ImageDocument input, AlignmentQuality stackAlignment = default(AlignmentQuality), TopoMapAlgorithm fusionMethod = TopoMapAlgorithm.WidefieldDeconvolution, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument ContentFusion(ImageDocument input, AlignmentQuality stackAlignment = default(AlignmentQuality), TopoMapAlgorithm fusionMethod = TopoMapAlgorithm.Wavelets, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new ContentFusion())
             {
@@ -545,10 +546,10 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Runs the convolution function on input with pSF and returns the result. The ten settings
-        /// default to Identity regularization with parameter 0.00178, no GCV, LeaveScale, Combined
+        /// default to Identity regularization with parameter 0.00178, no GCV, Clip, Execute
         /// execution, XYZ dimension, Numerator operand, Optimal padding and no window.
         /// </summary>
-        public ImageDocument Convolution(ImageDocument input, ImageDocument pSF, Regularization regularization = Regularization.Identity, double regularizationParameter = 0.00178, bool useGCV = false, NormalizeMode normalization = NormalizeMode.LeaveScale, DcvExecutionOption executionOption = DcvExecutionOption.Combined, PsfDimension dimension = PsfDimension.XYZ, ConvolutionOperand operand = ConvolutionOperand.Numerator, ConvolutionBorder padding = ConvolutionBorder.Optimal, DftWindowMode window = DftWindowMode.NoWindow)
+        public ImageDocument Convolution(ImageDocument input, ImageDocument pSF, Regularization regularization = Regularization.Identity, double regularizationParameter = 0.00178, bool useGCV = false, NormalizeMode normalization = NormalizeMode.Clip, DcvExecutionOption executionOption = DcvExecutionOption.Execute, PsfDimension dimension = PsfDimension.XYZ, ConvolutionOperand operand = ConvolutionOperand.Numerator, ConvolutionBorder padding = ConvolutionBorder.Optimal, DftWindowMode window = DftWindowMode.Rectangular)
         {
             using (var function = new Convolution())
             {
@@ -599,9 +600,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Runs the correlation function on input with the given resolution info and returns
         /// nothing. resolutionInfo is a PSFChannelInfo value, not an image, and has no default.
-        /// padding defaults to ConvolutionBorder.Default and dimension3rd to FocusStacks.
+        /// padding defaults to ConvolutionBorder.Default and dimension3rd to Z.
         /// </summary>
-        public void Correlation(ImageDocument input, PSFChannelInfo resolutionInfo, ConvolutionBorder padding = ConvolutionBorder.Default, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public void Correlation(ImageDocument input, PSFChannelInfo resolutionInfo, ConvolutionBorder padding = ConvolutionBorder.Default, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new Correlation())
             {
@@ -633,10 +634,10 @@ namespace Zenlelio.Micro.Scripting.Core
         /// Runs the deconvolution application function on input. The five settings after input have
         /// no defaults and must be passed. The rest default to the Iterative algorithm, Applied SIM
         /// correction, saving after 0 iterations, at most 40 iterations, auto-stop 1, Nonadaptive
-        /// optimization, manual strength true, Combined execution and the input image as first
+        /// optimization, manual strength true, Execute execution and the input image as first
         /// estimate.
         /// </summary>
-        public ImageDocument DeconvolutionApplication(ImageDocument input, double regularizationValue, NormalizeMode normalization, Likelihood likelihood, Regularization regularization, ImageCorrectionModes correctionMode, DcvAlgorithm algorithm = DcvAlgorithm.Iterative, SimCorrectionMode simCorrectionMode = SimCorrectionMode.Applied, int saveAfterNIterations = 0, int maximumNumberOfIterations = 40, double autoStopPercentage = 1, DcvOptimization optimization = DcvOptimization.Nonadaptive, bool? useManualStrength = true, DcvExecutionOption executionOption = DcvExecutionOption.Combined, EstimatePrecondition firstEstimate = EstimatePrecondition.InputImage)
+        public ImageDocument DeconvolutionApplication(ImageDocument input, double regularizationValue, NormalizeMode normalization, Likelihood likelihood, Regularization regularization, ImageCorrectionModes correctionMode, DcvAlgorithm algorithm = DcvAlgorithm.FastIterative, SimCorrectionMode simCorrectionMode = SimCorrectionMode.Applied, int saveAfterNIterations = 0, int maximumNumberOfIterations = 40, double autoStopPercentage = 1, DcvOptimization optimization = DcvOptimization.Nonadaptive, bool? useManualStrength = true, DcvExecutionOption executionOption = DcvExecutionOption.Execute, EstimatePrecondition firstEstimate = EstimatePrecondition.Input)
         {
             using (var function = new DeconvolutionApplication())
             {
@@ -697,7 +698,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// the function class differs, so a script can switch between the two by changing the
         /// method name alone.
         /// </summary>
-        public ImageDocument DeconvolutionApplicationSimple(ImageDocument input, double regularizationValue, NormalizeMode normalization, Likelihood likelihood, Regularization regularization, ImageCorrectionModes correctionMode, DcvAlgorithm algorithm = DcvAlgorithm.Iterative, SimCorrectionMode simCorrectionMode = SimCorrectionMode.Applied, int saveAfterNIterations = 0, int maximumNumberOfIterations = 40, double autoStopPercentage = 1, DcvOptimization optimization = DcvOptimization.Nonadaptive, bool? useManualStrength = true, DcvExecutionOption executionOption = DcvExecutionOption.Combined, EstimatePrecondition firstEstimate = EstimatePrecondition.InputImage)
+        public ImageDocument DeconvolutionApplicationSimple(ImageDocument input, double regularizationValue, NormalizeMode normalization, Likelihood likelihood, Regularization regularization, ImageCorrectionModes correctionMode, DcvAlgorithm algorithm = DcvAlgorithm.FastIterative, SimCorrectionMode simCorrectionMode = SimCorrectionMode.Applied, int saveAfterNIterations = 0, int maximumNumberOfIterations = 40, double autoStopPercentage = 1, DcvOptimization optimization = DcvOptimization.Nonadaptive, bool? useManualStrength = true, DcvExecutionOption executionOption = DcvExecutionOption.Execute, EstimatePrecondition firstEstimate = EstimatePrecondition.Input)
         {
             using (var function = new DeconvolutionApplicationSimple())
             {
@@ -922,10 +923,10 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Deconvolves input with pSF by the fast iterative method. The parameters mirror
         /// ConstrainedIterative with three differences: strength replaces regularizationParameter,
-        /// likelihood defaults to Gaussian rather than None, and regularization defaults to
+        /// likelihood defaults to PoissonMeinel rather than Poisson, and regularization defaults to
         /// default(Regularization), the zero value, rather than Identity.
         /// </summary>
-        public ImageDocument FastIterative(ImageDocument input, ImageDocument pSF, int saveAfterNIterations, bool refreshOutput, NormalizeMode normalization = NormalizeMode.LeaveScale, double strength = 0.00178, Likelihood likelihood = Likelihood.Gaussian, Regularization regularization = default(Regularization), DcvExecutionOption executionOption = DcvExecutionOption.Combined, EstimatePrecondition firstEstimate = EstimatePrecondition.InputImage, DcvOptimization optimization = DcvOptimization.Nonadaptive, int maximumNumberOfIterations = 40, double autoStopPercentage = 1, bool useVolumeExpansion = true)
+        public ImageDocument FastIterative(ImageDocument input, ImageDocument pSF, int saveAfterNIterations, bool refreshOutput, NormalizeMode normalization = NormalizeMode.Clip, double strength = 0.00178, Likelihood likelihood = Likelihood.PoissonMeinel, Regularization regularization = default(Regularization), DcvExecutionOption executionOption = DcvExecutionOption.Execute, EstimatePrecondition firstEstimate = EstimatePrecondition.Input, DcvOptimization optimization = DcvOptimization.Nonadaptive, int maximumNumberOfIterations = 40, double autoStopPercentage = 1, bool useVolumeExpansion = true)
         {
             using (var function = new FastIterative())
             {
@@ -978,10 +979,10 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Applies the fusion transform to input. fusion defaults to false and blendingOverlap to
-        /// 0. forceSizes, interpolation and dimension3rd default to true, Linear and FocusStacks,
+        /// 0. forceSizes, interpolation and dimension3rd default to true, Linear and Z,
         /// the same as in AffineTransform.
         /// </summary>
-        public ImageDocument FusionTransform(ImageDocument input, bool fusion = false, int blendingOverlap = 0, bool forceSizes = true, Interpolation interpolation = Interpolation.Linear, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument FusionTransform(ImageDocument input, bool fusion = false, int blendingOverlap = 0, bool forceSizes = true, Interpolation interpolation = Interpolation.Linear, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new FusionTransform())
             {
@@ -1023,9 +1024,9 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Computes a Gaussian derivative of input. sigmaValue and resolution are floats with
-        /// defaults of 2.5 and 1.0, and dimension3rd defaults to FocusStacks.
+        /// defaults of 2.5 and 1.0, and dimension3rd defaults to Z.
         /// </summary>
-        public ImageDocument GaussianDerivative(ImageDocument input, ProcessingDimensions dimension = ProcessingDimensions.X, float sigmaValue = 2.5f, float resolution = 1.0f, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument GaussianDerivative(ImageDocument input, ProcessingDimensions dimension = ProcessingDimensions.X, float sigmaValue = 2.5f, float resolution = 1.0f, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new GaussianDerivative())
             {
@@ -1363,10 +1364,10 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Merges differently exposed images in input into one high dynamic range document.
         /// exposureTimes, biasMode, inputBias, outputPixelType and outputBias are required.
-        /// cameraRangeLimit defaults to 100 and dimension3rd to FocusStacks. The bias-mode and
+        /// cameraRangeLimit defaults to 100 and dimension3rd to Z. The bias-mode and
         /// pixel-type enums are nested in HighDynamicRangeMerge.
         /// </summary>
-        public ImageDocument HighDynamicRangeMerge(ImageDocument input, double[] exposureTimes, HighDynamicRangeMerge.HdrBiasMode biasMode, ushort inputBias, HighDynamicRangeMerge.HdrOutputPixelType outputPixelType, ushort outputBias, double cameraRangeLimit = 100, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument HighDynamicRangeMerge(ImageDocument input, double[] exposureTimes, HighDynamicRangeMerge.HdrBiasMode biasMode, ushort inputBias, HighDynamicRangeMerge.HdrOutputPixelType outputPixelType, ushort outputBias, double cameraRangeLimit = 100, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new HighDynamicRangeMerge())
             {
@@ -1413,7 +1414,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Equalizes the histogram of input and returns the result in a new document.
         /// </summary>
-        public ImageDocument HistogramEqualization(ImageDocument input, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument HistogramEqualization(ImageDocument input, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new HistogramEqualization())
             {
@@ -1448,12 +1449,12 @@ namespace Zenlelio.Micro.Scripting.Core
         }
 
         /// <summary>
-        /// Applies image corrections to input. correctionMode defaults to None, ShadingCorrection
-        /// and BackgroundCorrection combined with bitwise OR. executionOption defaults to Combined
-        /// and dimension3rd to FocusStacks. StackCorrection further down has the identical
+        /// Applies image corrections to input. correctionMode defaults to Background, Flicker
+        /// and Decay combined with bitwise OR. executionOption defaults to Execute
+        /// and dimension3rd to Z. StackCorrection further down has the identical
         /// signature and assignments with a different function.
         /// </summary>
-        public ImageDocument ImageCorrection(ImageDocument input, ImageCorrectionModes correctionMode = ImageCorrectionModes.None | ImageCorrectionModes.ShadingCorrection | ImageCorrectionModes.BackgroundCorrection, DcvExecutionOption executionOption = DcvExecutionOption.Combined, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument ImageCorrection(ImageDocument input, ImageCorrectionModes correctionMode = ImageCorrectionModes.Background | ImageCorrectionModes.Flicker | ImageCorrectionModes.Decay, DcvExecutionOption executionOption = DcvExecutionOption.Execute, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new ImageCorrection())
             {
@@ -1463,7 +1464,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 {
                     function.Output = output;
                     // The combined mode value is passed whole. A caller who wants only shading
-                    // correction passes ImageCorrectionModes.ShadingCorrection alone.
+                    // correction passes ImageCorrectionModes.Background alone.
                     function.CorrectionMode = correctionMode;
                     function.ExecutionOption = executionOption;
                     function.Dimension3rd = dimension3rd;
@@ -1494,9 +1495,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Generates a synthetic image without any input document. With all defaults it requests
         /// 1024 by 1024 pixels, one plane each in Z, C and T, gray values from 0 to 255, the
-        /// WhiteLight pattern, Gray8 pixels and FocusStacks as the third dimension.
+        /// WhiteLight pattern, Gray8 pixels and Z as the third dimension.
         /// </summary>
-        public ImageDocument ImageGenerator(int width = 1024, int height = 1024, int sizeZ = 1, int sizeC = 1, int sizeT = 1, float minimumGrayValue = 0F, float maximumGrayValue = 255F, Zenlelio.Micro.Processing.Primitives.ImageGeneratorPattern pattern = Zenlelio.Micro.Processing.Primitives.ImageGeneratorPattern.WhiteLight, PixelType pixelType = PixelType.Gray8, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument ImageGenerator(int width = 1024, int height = 1024, int sizeZ = 1, int sizeC = 1, int sizeT = 1, float minimumGrayValue = 0F, float maximumGrayValue = 255F, Zenlelio.Micro.Processing.Primitives.ImageGeneratorPattern pattern = Zenlelio.Micro.Processing.Primitives.ImageGeneratorPattern.WhiteLight, PixelType pixelType = PixelType.Gray8, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new ImageGenerator())
             {
@@ -1628,10 +1629,10 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Applies an inverse filter to input with the point spread function psf. The defaults are
-        /// XYZ dimension, Identity regularization with parameter 0.00178, LeaveScale and no GCV.
+        /// XYZ dimension, Identity regularization with parameter 0.00178, Clip and no GCV.
         /// These match the regularization defaults of Convolution, in a different parameter order.
         /// </summary>
-        public ImageDocument InverseFilter(ImageDocument input, ImageDocument psf, PsfDimension dimension = PsfDimension.XYZ, Regularization regularization = Regularization.Identity, double regularizationParameter = 0.00178, NormalizeMode normalization = NormalizeMode.LeaveScale, bool useGCV = false)
+        public ImageDocument InverseFilter(ImageDocument input, ImageDocument psf, PsfDimension dimension = PsfDimension.XYZ, Regularization regularization = Regularization.Identity, double regularizationParameter = 0.00178, NormalizeMode normalization = NormalizeMode.Clip, bool useGCV = false)
         {
             using (var function = new InverseFilter())
             {
@@ -1680,7 +1681,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// and logCurvature -6.0 with the LogCurvature smoothing prior, plus zero strength, radius
         /// and shell thickness. The fusion, blending and sizing defaults match FusionTransform.
         /// </summary>
-        public ImageDocument LandmarkAlignment(ImageDocument input, string registrationSubset, double sigma = 1.5, double deltaSigma = 0.4, double logCurvature = -6.0, SmoothingPrior smoothingPrior = SmoothingPrior.LogCurvature, bool detectMinima = false, bool isotropicOutput = false, bool useLandmarkRemoval = false, bool diagnosticInfo = false, bool fusion = false, int blendingOverlap = 0, bool forceSizes = true, Interpolation interpolation = Interpolation.Linear, ImageDimension registerDimension = default(ImageDimension), double strength = 0, double radius = 0, double shellThickness = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument LandmarkAlignment(ImageDocument input, string registrationSubset, double sigma = 1.5, double deltaSigma = 0.4, double logCurvature = -6.0, SmoothingPrior smoothingPrior = SmoothingPrior.LogCurvature, bool detectMinima = false, bool isotropicOutput = false, bool useLandmarkRemoval = false, bool diagnosticInfo = false, bool fusion = false, int blendingOverlap = 0, bool forceSizes = true, Interpolation interpolation = Interpolation.Linear, ImageDimension registerDimension = default(ImageDimension), double strength = 0, double radius = 0, double shellThickness = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new LandmarkAlignment())
             {
@@ -1742,9 +1743,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Registers input using landmarks. registrationSubset is required. The rest default to the
         /// zero ImageDimension, detectMinima false, no smoothing prior, logCurvature negative
-        /// infinity, sigma 0, deltaSigma 0 and FocusStacks.
+        /// infinity, sigma 0, deltaSigma 0 and Z.
         /// </summary>
-        public ImageDocument LandmarkRegistration(ImageDocument input, string registrationSubset, ImageDimension registerDimension = default(ImageDimension), bool detectMinima = false, SmoothingPrior smoothingPrior = SmoothingPrior.None, double logCurvature = Double.NegativeInfinity, double sigma = 0, double deltaSigma = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument LandmarkRegistration(ImageDocument input, string registrationSubset, ImageDimension registerDimension = default(ImageDimension), bool detectMinima = false, SmoothingPrior smoothingPrior = SmoothingPrior.None, double logCurvature = Double.NegativeInfinity, double sigma = 0, double deltaSigma = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new LandmarkRegistration())
             {
@@ -1840,7 +1841,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// Detects local extrema of input. It uses the same detection settings and defaults as
         /// LandmarkRegistration, without the registration subset and register dimension.
         /// </summary>
-        public ImageDocument LocalExtrema(ImageDocument input, bool detectMinima = false, SmoothingPrior smoothingPrior = SmoothingPrior.None, double logCurvature = Double.NegativeInfinity, double sigma = 0, double deltaSigma = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument LocalExtrema(ImageDocument input, bool detectMinima = false, SmoothingPrior smoothingPrior = SmoothingPrior.None, double logCurvature = Double.NegativeInfinity, double sigma = 0, double deltaSigma = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new LocalExtrema())
             {
@@ -1993,7 +1994,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// pre-registration and no diagnostics, plus the fusion, sizing and dimension defaults
         /// shared with LandmarkAlignment.
         /// </summary>
-        public ImageDocument MultiViewAlignment(ImageDocument input, string registrationSubset, bool isotropicOutput = false, RegistrationQuality quality = RegistrationQuality.Medium, RegisterMethod registrationMethod = RegisterMethod.Rigid, PreRegisterMethods preRegistrationMethod = PreRegisterMethods.QuadraticTranslationXY_Shell, bool diagnosticInfo = false, bool fusion = false, int blendingOverlap = 0, bool forceSizes = true, Interpolation interpolation = Interpolation.Linear, ImageDimension registerDimension = default(ImageDimension), ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument MultiViewAlignment(ImageDocument input, string registrationSubset, bool isotropicOutput = false, RegistrationQuality quality = RegistrationQuality.Medium, RegisterMethod registrationMethod = RegisterMethod.Rigid, PreRegisterMethods preRegistrationMethod = PreRegisterMethods.QuadraticTranslationXY_Shell, bool diagnosticInfo = false, bool fusion = false, int blendingOverlap = 0, bool forceSizes = true, Interpolation interpolation = Interpolation.Linear, ImageDimension registerDimension = default(ImageDimension), ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new MultiViewAlignment())
             {
@@ -2047,7 +2048,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// Runs multi-view registration with only dimension3rd set. No input document is assigned
         /// and nothing is returned, so only errors are visible to the caller.
         /// </summary>
-        public void MultiViewRegistration(ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public void MultiViewRegistration(ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new MultiViewRegistration())
             {
@@ -2073,10 +2074,10 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Deconvolves input with pSF by the nearest neighbour method. Unlike the other
-        /// deconvolution wrappers, normalization defaults to Re_Normalize. strength defaults to
-        /// 0.25, sharpness to 1, execution to Combined and numberOfNeighbours to 1.
+        /// deconvolution wrappers, normalization defaults to Auto. strength defaults to
+        /// 0.25, sharpness to 1, execution to Execute and numberOfNeighbours to 1.
         /// </summary>
-        public ImageDocument NearestNeighbour(ImageDocument input, ImageDocument pSF, NormalizeMode normalization = NormalizeMode.Re_Normalize, double strength = 0.25, double sharpness = 1, DcvExecutionOption executionOption = DcvExecutionOption.Combined, int numberOfNeighbours = 1)
+        public ImageDocument NearestNeighbour(ImageDocument input, ImageDocument pSF, NormalizeMode normalization = NormalizeMode.Auto, double strength = 0.25, double sharpness = 1, DcvExecutionOption executionOption = DcvExecutionOption.Execute, int numberOfNeighbours = 1)
         {
             using (var function = new NearestNeighbour())
             {
@@ -2206,7 +2207,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// Converts the PSF in input to destinationType, which defaults to WideField, and returns
         /// the converted document.
         /// </summary>
-        public ImageDocument PSFConverter(ImageDocument input, PsfTypes destinationType = PsfTypes.WideField, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument PSFConverter(ImageDocument input, PsfTypes destinationType = PsfTypes.WideField, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new PSFConverter())
             {
@@ -2246,10 +2247,10 @@ namespace Zenlelio.Micro.Scripting.Core
         /// required: transversePlane, extendThreshold, the illumination and detection wavelengths,
         /// and the pinhole size. Most optical parameters default to Double.NaN, and only
         /// embeddingRefractiveIndex has a numeric default, 1.334. type defaults to WideFieldGreen
-        /// combined with ApoTome, pupil geometry to BoxCarDeconvolution and theory to
-        /// ParaxialScalar.
+        /// combined with ApoTome, pupil geometry to Circular and theory to
+        /// Scalar.
         /// </summary>
-        public ImageDocument PSFGenerator(ImageDocument input, bool transversePlane, double extendThreshold, double illuminationWavelength, double detectionWavelength, double pinholeSize, PsfTypes type = PsfTypes.WideFieldGreen | PsfTypes.ApoTome, PupilGeometry pupilGeometry = PupilGeometry.BoxCarDeconvolution, double nAObjective = Double.NaN, double immersionRefractiveIndex = Double.NaN, double designImmersionRefractiveIndex = Double.NaN, double coverSlipRefractiveIndex = Double.NaN, double designCoverSlipRefractiveIndex = Double.NaN, double coverSlipThickness = Double.NaN, double designCoverSlipThickness = Double.NaN, double embeddingRefractiveIndex = 1.334, double embeddingThickness = Double.NaN, double designWorkingDistance = Double.NaN, double transverseScale = Double.NaN, double axialScale = Double.NaN, Zenlelio.Micro.Processing.Numerics.DiffractionTheory theory = Zenlelio.Micro.Processing.Numerics.DiffractionTheory.ParaxialScalar, bool forceToNonAberrated = false, bool fuseMultiviewPSF = true)
+        public ImageDocument PSFGenerator(ImageDocument input, bool transversePlane, double extendThreshold, double illuminationWavelength, double detectionWavelength, double pinholeSize, PsfTypes type = PsfTypes.WideFieldGreen | PsfTypes.ApoTome, PupilGeometry pupilGeometry = PupilGeometry.Circular, double nAObjective = Double.NaN, double immersionRefractiveIndex = Double.NaN, double designImmersionRefractiveIndex = Double.NaN, double coverSlipRefractiveIndex = Double.NaN, double designCoverSlipRefractiveIndex = Double.NaN, double coverSlipThickness = Double.NaN, double designCoverSlipThickness = Double.NaN, double embeddingRefractiveIndex = 1.334, double embeddingThickness = Double.NaN, double designWorkingDistance = Double.NaN, double transverseScale = Double.NaN, double axialScale = Double.NaN, Zenlelio.Micro.Processing.Numerics.DiffractionTheory theory = Zenlelio.Micro.Processing.Numerics.DiffractionTheory.Scalar, bool forceToNonAberrated = false, bool fuseMultiviewPSF = true)
         {
             using (var function = new PSFGenerator())
             {
@@ -2344,9 +2345,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Builds a region disparity map from input. The defaults are QuadraticTranslationXYZ
         /// registration, the zero ImageDimension, 3 regions in X, 3 in Y and 1 along the third
-        /// dimension, Medium quality, 10 percent tile overlap and FocusStacks.
+        /// dimension, Medium quality, 10 percent tile overlap and Z.
         /// </summary>
-        public ImageDocument RegionDisparityMap(ImageDocument input, Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, ImageDimension registerDimension = default(ImageDimension), int regionsX = 3, int regionsY = 3, int regions3rd = 1, RegistrationQuality quality = RegistrationQuality.Medium, double tileOverlapPercentage = 10, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument RegionDisparityMap(ImageDocument input, Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, ImageDimension registerDimension = default(ImageDimension), int regionsX = 3, int regionsY = 3, int regions3rd = 1, RegistrationQuality quality = RegistrationQuality.Medium, double tileOverlapPercentage = 10, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new RegionDisparityMap())
             {
@@ -2430,9 +2431,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Rigidly registers input. registerDimension comes first among the settings here, unlike
         /// in the other registration wrappers. The defaults are the zero ImageDimension,
-        /// QuadraticTranslationXYZ, Linear, Medium and FocusStacks.
+        /// QuadraticTranslationXYZ, Linear, Medium and Z.
         /// </summary>
-        public ImageDocument RigidRegistration(ImageDocument input, ImageDimension registerDimension = default(ImageDimension), Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, Interpolation interpolation = Interpolation.Linear, RegistrationQuality quality = RegistrationQuality.Medium, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument RigidRegistration(ImageDocument input, ImageDimension registerDimension = default(ImageDimension), Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, Interpolation interpolation = Interpolation.Linear, RegistrationQuality quality = RegistrationQuality.Medium, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new RigidRegistration())
             {
@@ -2516,7 +2517,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// the second argument, binds to this overload rather than to the settings-object overload
         /// at the end of the class, because the enum argument is an exact match.
         /// </summary>
-        public ImageDocument StackCorrection(ImageDocument input, ImageCorrectionModes correctionMode = ImageCorrectionModes.None | ImageCorrectionModes.ShadingCorrection | ImageCorrectionModes.BackgroundCorrection, DcvExecutionOption executionOption = DcvExecutionOption.Combined, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument StackCorrection(ImageDocument input, ImageCorrectionModes correctionMode = ImageCorrectionModes.Background | ImageCorrectionModes.Flicker | ImageCorrectionModes.Decay, DcvExecutionOption executionOption = DcvExecutionOption.Execute, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new StackCorrection())
             {
@@ -2619,9 +2620,9 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Creates a text image without an input document. The defaults are 513 by 517 pixels, one
-        /// plane each in Z, C and T, Gray8 and FocusStacks.
+        /// plane each in Z, C and T, Gray8 and Z.
         /// </summary>
-        public ImageDocument TextImageCreator(int width = 513, int height = 517, int sizeZ = 1, int sizeC = 1, int sizeT = 1, PixelType pixelType = PixelType.Gray8, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument TextImageCreator(int width = 513, int height = 517, int sizeZ = 1, int sizeC = 1, int sizeT = 1, PixelType pixelType = PixelType.Gray8, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new TextImageCreator())
             {
@@ -2667,7 +2668,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// ZStackAlignment and ChannelAlignment, and always sends dimension3rd as given, without
         /// the override ChannelAlignment applies for one registration method.
         /// </summary>
-        public ImageDocument TimelapseAlignment(ImageDocument input, Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, Interpolation interpolation = Interpolation.Linear, RegistrationQuality quality = RegistrationQuality.Medium, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument TimelapseAlignment(ImageDocument input, Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, Interpolation interpolation = Interpolation.Linear, RegistrationQuality quality = RegistrationQuality.Medium, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new TimelapseAlignment())
             {
@@ -2748,7 +2749,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// Builds a time profile image from input along curveRoi, a GraphicElement with no default.
         /// The defaults select the selected channel, Z plane 1 and a width of 1.
         /// </summary>
-        public ImageDocument TimeProfileImage(ImageDocument input, GraphicElement curveRoi, TimeProfileImage.ChannelSelection selectionC = Zenlelio.Micro.Processing.TimeProfileImage.ChannelSelection.SelectedChannel, int selectionZ = 1, int width = 1)
+        public ImageDocument TimeProfileImage(ImageDocument input, GraphicElement curveRoi, TimeProfileImage.ChannelSelection selectionC = Zenlelio.Micro.Processing.TimeProfileImage.ChannelSelection.Visible, int selectionZ = 1, int width = 1)
         {
             using (var function = new TimeProfileImage())
             {
@@ -2789,10 +2790,10 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Computes a topographic map of input. levels defaults to 0, wavelet to Haar and the
-        /// method to WidefieldDeconvolution, the same TopoMapAlgorithm default as ChannelFusion and
-        /// ContentFusion. dimension3rd defaults to FocusStacks.
+        /// method to Wavelets, the same TopoMapAlgorithm default as ChannelFusion and
+        /// ContentFusion. dimension3rd defaults to Z.
         /// </summary>
-        public ImageDocument TopoMap(ImageDocument input, int levels = 0, Wavelet wavelet = Wavelet.Haar, TopoMapAlgorithm topoMapMethod = TopoMapAlgorithm.WidefieldDeconvolution, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument TopoMap(ImageDocument input, int levels = 0, Wavelet wavelet = Wavelet.Haar, TopoMapAlgorithm topoMapMethod = TopoMapAlgorithm.Wavelets, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new TopoMap())
             {
@@ -2858,10 +2859,10 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Runs Zernike correction with two inputs, input and input2. The defaults are offset 0,
-        /// auto off, precision 0, expansion degree 0, the Adapted radius and the
-        /// PointSpreadFunction output mode, an enum nested in ZernikeCorrection2d.
+        /// auto off, precision 0, expansion degree 0, the Diagonal radius and the
+        /// Additive output mode, an enum nested in ZernikeCorrection2d.
         /// </summary>
-        public ImageDocument ZernikeCorrection(ImageDocument input, ImageDocument input2, double offset = 0, bool auto = false, int precision = 0, int expansionDegree = 0, AutomaticRadiusModes zernikeRadius = AutomaticRadiusModes.Adapted, ZernikeCorrection2d.ZernikeCorrectionOutputMode mode = ZernikeCorrection2d.ZernikeCorrectionOutputMode.PointSpreadFunction)
+        public ImageDocument ZernikeCorrection(ImageDocument input, ImageDocument input2, double offset = 0, bool auto = false, int precision = 0, int expansionDegree = 0, AutomaticRadiusModes zernikeRadius = AutomaticRadiusModes.Diagonal, ZernikeCorrection2d.ZernikeCorrectionOutputMode mode = ZernikeCorrection2d.ZernikeCorrectionOutputMode.Additive)
         {
             using (var function = new ZernikeCorrection())
             {
@@ -2905,9 +2906,9 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Computes Zernike coefficients of input into a new document. expansionDegree defaults to
-        /// 0 and automaticRadiusMode to Adapted, as in ZernikeCorrection.
+        /// 0 and automaticRadiusMode to Diagonal, as in ZernikeCorrection.
         /// </summary>
-        public ImageDocument ZernikeCoefficients(ImageDocument input, int expansionDegree = 0, AutomaticRadiusModes automaticRadiusMode = AutomaticRadiusModes.Adapted)
+        public ImageDocument ZernikeCoefficients(ImageDocument input, int expansionDegree = 0, AutomaticRadiusModes automaticRadiusMode = AutomaticRadiusModes.Diagonal)
         {
             using (var function = new ZernikeCoefficients())
             {
@@ -2945,7 +2946,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <summary>
         /// Aligns the planes of a Z stack in input, with the same defaults as TimelapseAlignment.
         /// </summary>
-        public ImageDocument ZStackAlignment(ImageDocument input, Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, Interpolation interpolation = Interpolation.Linear, RegistrationQuality quality = RegistrationQuality.Medium, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.FocusStacks)
+        public ImageDocument ZStackAlignment(ImageDocument input, Zenlelio.Micro.Processing.Primitives.RegistrationMethod registrationMethod = Zenlelio.Micro.Processing.Primitives.RegistrationMethod.QuadraticTranslationXYZ, Interpolation interpolation = Interpolation.Linear, RegistrationQuality quality = RegistrationQuality.Medium, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (var function = new ZStackAlignment())
             {

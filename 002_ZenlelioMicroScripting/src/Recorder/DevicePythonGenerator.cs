@@ -5,6 +5,7 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Document;
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Scripting.Recorder

@@ -15,7 +15,7 @@ namespace Zenlelio.Micro.Analyzing
     public class FeatureHeaderDescriptor : System.ComponentModel.INotifyPropertyChanged, IXPersistable
     {
         private string name; public string Name { get { return this.name; } set { this.name = value; this.OnPropertyChanged("Name"); } }
-        private Micro.MeasureUnit unit; public Micro.MeasureUnit Unit { get { return this.unit; } set { this.unit = value; this.OnPropertyChanged("Unit"); } }
+        private MeasureUnit unit; public MeasureUnit Unit { get { return this.unit; } set { this.unit = value; this.OnPropertyChanged("Unit"); } }
 
         /// <summary>
         /// Initializes a new instance of the FeatureHeaderDescriptor class.

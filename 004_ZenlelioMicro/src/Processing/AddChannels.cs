@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.Processing
 	///This function produces an output image that contains all data from the two input images.
 	/// </summary>
 	[Function("AddChannels", "Produces an output image that contains all data from the two input images.")]
-	[ImageProcessing(2, 1, AffectedImageParts.XYC, SupportedImageTypes = SupportedImageTypes.Pyramidal, CanProcessMultiBlockImages = false, CanProcessRois = false, CanProcessInPlace = true)]
+	[ImageProcessing(2, 1, AffectedImageParts.ImageBounds, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false, CanProcessRois = false, CanProcessInPlace = true)]
 	public sealed class AddChannels : ConcatBase
 	{
 		/// <summary>

@@ -19,7 +19,7 @@ namespace Zenlelio.Micro.Processing
         1,
         1,
         AffectedImageParts.PixelData,
-        SupportedImageTypes = SupportedImageTypes.Image2D,
+        SupportedImageTypes = SupportedImageTypes.Image2d,
         CanProcessMultiBlockImages = false,
         CanExecuteAsync = true,
         CanUseDirtyHandling = false,

@@ -25,8 +25,8 @@ namespace Zenlelio.Micro.Processing
 [ImageProcessing(
     1,
     1,
-    AffectedImageParts.Scaling,
-    SupportedImageTypes = SupportedImageTypes.Image2D,
+    AffectedImageParts.ImageMetadata,
+    SupportedImageTypes = SupportedImageTypes.Image2d,
     CanProcessMultiBlockImages = false,
     CanExecuteAsync = false,
     CanUseDirtyHandling = false,

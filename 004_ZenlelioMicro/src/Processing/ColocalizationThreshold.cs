@@ -13,7 +13,7 @@ namespace Zenlelio.Micro.Processing
     using Zenlelio.Micro.Processing.Primitives;
     using Zenlelio.Micro.Processing.Numerics;
     using Zenlelio.Micro.Utilities;
-    using Reflection;
+    using Zenlelio.Micro.Reflection;
     using Imaging.Primitives;
     using Graphics;
 

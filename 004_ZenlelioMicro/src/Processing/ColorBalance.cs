@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Processing
         1,
         1,
         AffectedImageParts.PixelData,
-        SupportedImageTypes = SupportedImageTypes.Image2D | SupportedImageTypes.Tiled2D,
+        SupportedImageTypes = SupportedImageTypes.Image2d | SupportedImageTypes.IImage,
         SupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Bgr24 |
                               SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr48,
         NativelySupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Bgr24 |

@@ -12,8 +12,8 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("CombineRgb", "Combines RGB components to a single RGB image.")]
-    [ImageProcessing(3, 1, AffectedImageParts.OnlyPixels, CanExecuteAsync = true, CanProcessInPlace = false, CanProcessMultiBlockImages = false, CanProcessRois = false, CanUseDirtyHandling = false,
-        SupportedImageTypes = SupportedImageTypes.Planar)]
+    [ImageProcessing(3, 1, AffectedImageParts.Pixels, CanExecuteAsync = true, CanProcessInPlace = false, CanProcessMultiBlockImages = false, CanProcessRois = false, CanUseDirtyHandling = false,
+        SupportedImageTypes = SupportedImageTypes.IImage)]
     public class CombineRgb : ComponentCombiner
     {
         public CombineRgb()

@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Processing
 	/// <summary>
 	///   Generic concatenation of two images along an arbitrary dimension.
 	/// </summary>
-	[ImageProcessing(2, 1, AffectedImageParts.Data | AffectedImageParts.Metadata | AffectedImageParts.Dimensions, SupportedImageTypes = SupportedImageTypes.Image, CanProcessMultiBlockImages = false, CanProcessInPlace = true)]
+	[ImageProcessing(2, 1, AffectedImageParts.Data | AffectedImageParts.Metadata | AffectedImageParts.Dimensions, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false, CanProcessInPlace = true)]
 	public abstract class ConcatBase : FunctionBase
 	{
 		ImageDimension concatDim;

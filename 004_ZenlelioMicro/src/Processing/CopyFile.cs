@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Processing
     /// Thin wrapper around win32 <see cref="NativeMethods.CopyFileEx"/>.
     /// </summary>
     [Function( "CopyFile" )]
-    [ImageProcessing( 1, 1, AffectedImageParts.None )]
+    [ImageProcessing( 1, 1, AffectedImageParts.Unspecified )]
     public class CopyFile
         : FunctionBase
     {

@@ -18,7 +18,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("Delineate", "Performs a Delineate operation.")]
-    [ImageProcessing(1, 1, AffectedImageParts.Unknown)]
+    [ImageProcessing(1, 1, AffectedImageParts.Unspecified)]
     public class Delineate : ImageProcessingFunction1In1Out, IDynamicMetadata
     {
         /// <summary>

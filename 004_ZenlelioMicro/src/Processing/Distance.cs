@@ -14,7 +14,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing
 {
-    [ImageProcessing(1, 1, AffectedImageParts.Pixels, SupportedImageTypes = SupportedImageTypes.Default, CanProcessMultiBlockImages = true, CanProcessInPlace = false)]
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels, SupportedImageTypes = SupportedImageTypes.None, CanProcessMultiBlockImages = true, CanProcessInPlace = false)]
     public class Distance : FunctionBase
     {
         /// <summary>

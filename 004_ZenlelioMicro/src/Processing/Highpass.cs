@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Processing
         /// Specifies the kernel size to be used for lowpass filtering.
         /// </summary>
         [FunctionProperty(FunctionPropertyCategories.RequiredParameter)]
-        [ScalesWith(ImageDimension.XYZ)]
+        [ScalesWith(ImageDimension.X | ImageDimension.Y | ImageDimension.Z)]
         public int KernelSize
         {
             get

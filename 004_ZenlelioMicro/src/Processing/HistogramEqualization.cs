@@ -32,7 +32,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Adapts the image contrast by using the cumulative image histogram.
     /// </summary>
-    [ImageProcessing( 1, 1, AffectedImageParts.ImageData, SupportedImageTypes = SupportedImageTypes.All )]
+    [ImageProcessing( 1, 1, AffectedImageParts.Pixels, SupportedImageTypes = SupportedImageTypes.All )]
     public partial class HistogramEqualization
         : FunctionBase
         , IDynamicMetadata
@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the relative (to the maximal intensity in input) threshold through.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.FirstUserDefined, 3, ShowAll = ShowAllMode.WhenLoaded )]
+        [FunctionProperty( FunctionPropertyCategories.FirstUserDefined, 3, ShowAll = ShowAllMode.Always )]
         [ValueRange( false, MinInclusive = 0.9, MaxInclusive = 1.0, SmallStep = 0.001, LargeStep = 0.010 )]
         public double HighThreshold
         {
@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the relative (to the maximal intensity in input) threshold through.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.FirstUserDefined, 4, ShowAll = ShowAllMode.WhenLoaded )]
+        [FunctionProperty( FunctionPropertyCategories.FirstUserDefined, 4, ShowAll = ShowAllMode.Always )]
         [ValueRange( false, MinInclusive = 0.0, MaxInclusive = 0.1, SmallStep = 0.001, LargeStep = 0.010 )]
         public double LowThreshold
         {

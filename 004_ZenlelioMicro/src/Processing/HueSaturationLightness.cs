@@ -14,7 +14,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing
 {
-  [ImageProcessing(CanExecuteAsync = true, CanProcessOxyz = true, CanProcessRois = true, CanUseDirtyHandling = false, SupportedImageTypes = SupportedImageTypes.Hsm, CanProcessMultiBlockImages = false)]
+  [ImageProcessing(CanExecuteAsync = true, CanProcessOxyz = true, CanProcessRois = true, CanUseDirtyHandling = false, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false)]
   [Function("HueSaturationLightness", "Adjusts and burns in a Hue Lightness Saturation change to the RGB image.")]
   [PreviewProvider(typeof(ImagePyramidPreviewProvider))]
   public class HueSaturationLightness : ImageProcessingFunction1In1Out

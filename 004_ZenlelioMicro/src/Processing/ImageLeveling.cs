@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Processing
 {
   // this function uses Zenlelio.Micro.Processing.Primitives.ApplyLookUpTable2d
 
-  [ImageProcessing(CanExecuteAsync = true, CanProcessInPlace = true, CanProcessOxyz = true, CanProcessRois = true, CanUseDirtyHandling = false, SupportedImageTypes = SupportedImageTypes.Hsm, CanProcessMultiBlockImages = false)]
+  [ImageProcessing(CanExecuteAsync = true, CanProcessInPlace = true, CanProcessOxyz = true, CanProcessRois = true, CanUseDirtyHandling = false, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false)]
   [Function("ImageLeveling", "Changes the brightness, contrast and gamma of an image taking gamma, start and end plus output range as parameters.")]
   public class ImageLeveling : ImageProcessingFunction1In1Out
   {

@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Processing
     /// Adds down-sampled subblocks to the input image to speed up zooming.
     /// </summary>
     [Function("MultipleResolutionRecursivePyramid", "Adds down-sampled subblocks to the input image to speed up zooming.")]
-    [ImageProcessing(1, 0, AffectedImageParts.AllSubBlocks, SupportedImageTypes = SupportedImageTypes.ImageWithoutMosaic, CanProcessMultiBlockImages = true, CanProcessRois = false, SuppressPyramid = true)]
+    [ImageProcessing(1, 0, AffectedImageParts.ImageStructure, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = true, CanProcessRois = false, SuppressPyramid = true)]
     public class MultipleResolutionRecursivePyramid : FunctionBase
     {
         /// <summary>

@@ -16,7 +16,7 @@ using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Reflection;
-using Threader = Zenlelio.Micro.Processing.Primitives.Threader;
+using Threader = Zenlelio.Micro.Processing.Threader;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -21,7 +21,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
 	[FunctionAttribute("Shrink")]
-	[ImageProcessing(1, 1, AffectedImageParts.Metadata | AffectedImageParts.Bounds | AffectedImageParts.SubBlocks | AffectedImageParts.ImageData, CanProcessMultiBlockImages = true)]
+	[ImageProcessing(1, 1, AffectedImageParts.Metadata | AffectedImageParts.ImageBounds | AffectedImageParts.ImageStructure | AffectedImageParts.Pixels, CanProcessMultiBlockImages = true)]
 	public class Shrink : FunctionBase, IDynamicMetadata
 	{
 		/// <summary>
@@ -136,7 +136,7 @@ namespace Zenlelio.Micro.Processing
 				this.linearShrinkingFactor = value;
 			}
 		}
-		[FunctionPropertyAttribute(FunctionPropertyCategories.Generic, 2, ShowAll = ShowAllMode.Yes)]
+		[FunctionPropertyAttribute(FunctionPropertyCategories.Generic, 2, ShowAll = ShowAllMode.Always)]
 		public Shrink.BackgroundMode Background
 		{
 			get

@@ -12,8 +12,8 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("SplitRgb", "Splits RGB image into its components.")]
-    [ImageProcessing(1, 3, AffectedImageParts.OnlyPixels, CanExecuteAsync = true, CanProcessInPlace = false, CanProcessMultiBlockImages = false, CanProcessRois = false, CanUseDirtyHandling = false,
-        SupportedImageTypes = SupportedImageTypes.Planar)]
+    [ImageProcessing(1, 3, AffectedImageParts.Pixels, CanExecuteAsync = true, CanProcessInPlace = false, CanProcessMultiBlockImages = false, CanProcessRois = false, CanUseDirtyHandling = false,
+        SupportedImageTypes = SupportedImageTypes.IImage)]
     public class SplitRgb : ComponentSplitter
     {
         public SplitRgb()

@@ -25,8 +25,8 @@ using Zenlelio.Micro.Utilities;
 namespace Zenlelio.Micro.Processing
 {
     [Function("SplitScenes", "Splits a multi scene image into the single scenes selected.")]
-    [ImageProcessing(1, 0, AffectedImageParts.OnlyMetadata | AffectedImageParts.OnlyPixels, CanProcessMultiBlockImages = false, CanProcessRois = false,
-        SupportedImageTypes = SupportedImageTypes.Jagged, CanUseDirtyHandling = false)]
+    [ImageProcessing(1, 0, AffectedImageParts.ImageMetadata | AffectedImageParts.Pixels, CanProcessMultiBlockImages = false, CanProcessRois = false,
+        SupportedImageTypes = SupportedImageTypes.IImage, CanUseDirtyHandling = false)]
     public class SplitScenes : ImageProcessingFunction, IBatchableFunction, IXPersistable, IDynamicMetadata
     {
         #region Private Fields
@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.Processing
 
         #region Properties
 
-        [FunctionProperty(FunctionPropertyCategories.Compression, 3, ShowAll = ShowAllMode.WhenAcquisition)]
+        [FunctionProperty(FunctionPropertyCategories.Compression, 3, ShowAll = ShowAllMode.Always)]
         public CompressionMethod Compression { get; set; }
 
         [FunctionProperty(FunctionPropertyCategories.Primary)]

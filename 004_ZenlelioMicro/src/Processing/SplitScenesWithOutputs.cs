@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing
 	/// Extracts one or multiple subsets of multiscene images.
 	/// </summary>
 	[Function("SplitScenesWithOutputs", "Splits a multi scene image into the single scenes selected.")]
-	[ImageProcessing(1, 1, 1, Int32.MaxValue, AffectedImageParts.Metadata | AffectedImageParts.SubBlock, SupportedImageTypes = SupportedImageTypes.Scattered, CanProcessRois = false, CanProcessMultiBlockImages = false)]
+	[ImageProcessing(1, 1, 1, Int32.MaxValue, AffectedImageParts.Metadata | AffectedImageParts.ImageStructure, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessRois = false, CanProcessMultiBlockImages = false)]
 	public class SplitScenesWithOutputs : ImageProcessingFunction1In1Out, IExposeFunctionProperties
 	{
 		#region Fields

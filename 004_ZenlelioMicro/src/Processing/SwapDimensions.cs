@@ -23,9 +23,9 @@ namespace Zenlelio.Micro.Processing
 	/// </summary>
 	[Function("SwapDimensions")]
 	[ImageProcessingAttribute(1, 0,
-		AffectedImageParts = ImageParts.Bounds,
+		AffectedImageParts.ImageBounds,
 		CanProcessMultiBlockImages = true,
-		SupportedImageTypes = SupportedImageTypes.Bitmap,
+		SupportedImageTypes = SupportedImageTypes.IImage,
 		SupportedPixelTypes = SupportedPixelTypes.All,
 		NativelySupportedPixelTypes = SupportedPixelTypes.All,
 		SuppressPyramid = true)]

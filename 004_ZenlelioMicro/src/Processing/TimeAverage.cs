@@ -21,9 +21,9 @@ namespace Zenlelio.Micro.Processing
     /// ROIs are not processed.
     /// </summary>
     [Function("TimeAverage", "Performs an unweighted gliding average over time.")]
-    [ImageProcessing(1, 1, AffectedImageParts.FunctionProperty | AffectedImageParts.Metadata,
-        RequiredImageDimensions = Dimensions.Time,
-        NativelySupportedPixelTypes = SupportedPixelTypes.All8And16BitFormats,
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.Metadata,
+        RequiredImageDimensions = Dimensions.T,
+        NativelySupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32,
         CanProcessMultiBlockImages = false,
         CanProcessRois = false
         )]

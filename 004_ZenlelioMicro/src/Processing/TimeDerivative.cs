@@ -17,9 +17,9 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("TimeDerivative", "Performs an unweighted gliding average over time.")]
-    [ImageProcessing(1, 1, AffectedImageParts.FunctionProperty | AffectedImageParts.Metadata,
-        RequiredImageDimensions = Dimensions.Time,
-        NativelySupportedPixelTypes = SupportedPixelTypes.All8And16BitFormats,
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.Metadata,
+        RequiredImageDimensions = Dimensions.T,
+        NativelySupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32,
         CanProcessMultiBlockImages = false,
         CanProcessRois = false
         )]

@@ -22,8 +22,8 @@ namespace Zenlelio.Micro.Processing
 	[PreviewProvider (typeof(ImagePyramidPreviewProvider))]
 	[Function("WhiteBalance", "Corrects the white spot and adjusts the rest of the image to fit the new white color.")]
 	[ImageProcessing(1, 1,
-		AffectedImageParts = ImageParts.Pixels,
-		SupportedImageTypes = SupportedImageTypes.BitmapAndArray,
+		AffectedImageParts.Pixels,
+		SupportedImageTypes = SupportedImageTypes.IImage,
 		SupportedPixelTypes = SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32,
 		NativelySupportedPixelTypes = SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32)]
 	public class WhiteBalance : ImageProcessingFunction1In1Out, IDynamicMetadata

@@ -14,7 +14,7 @@ using CyriTix;
 
 namespace Zenlelio.Micro.Processing
 {
-	[Function("WhiteBalanceCorrection", "Corrects image towards warmer or colder colors."), PreviewProvider(typeof(ImagePyramidPreviewProvider)), ImageProcessing(1, 1, AffectedImageParts.ImageData, SupportedImageTypes = SupportedImageTypes.All, SupportedPixelTypes = SupportedPixelTypes.Unsigned, NativelySupportedPixelTypes = SupportedPixelTypes.Unsigned)]
+	[Function("WhiteBalanceCorrection", "Corrects image towards warmer or colder colors."), PreviewProvider(typeof(ImagePyramidPreviewProvider)), ImageProcessing(1, 1, AffectedImageParts.Pixels, SupportedImageTypes = SupportedImageTypes.All, SupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32, NativelySupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32)]
 	public class WhiteBalanceCorrection : ImageProcessingFunction1In1Out
 	{
 		private int temperatureDelta;

@@ -12,7 +12,7 @@ namespace Zenlelio.Micro.Processing
   using Zenlelio.Micro.Processing.Components;
   using Zenlelio.Micro.Reflection;
 
-  [ImageProcessingAttribute(1, 0, AffectedImageParts.Data | AffectedImageParts.Scaling | AffectedImageParts.Rois | AffectedImageParts.Metadata, SupportedImageTypes = SupportedImageTypes.Gray, CanProcessMultiBlockImages = true, CanProcessRois = false, SuppressPyramid = true)]
+  [ImageProcessingAttribute(1, 0, AffectedImageParts.Data | AffectedImageParts.ImageMetadata | AffectedImageParts.Attachments | AffectedImageParts.Metadata, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = true, CanProcessRois = false, SuppressPyramid = true)]
   [FunctionAttribute("MultipleResolutionRecursivePyramidDev", "Publishes the internal parameters of the algorithm.")]
   internal class MultipleResolutionRecursivePyramidDev : MultipleResolutionRecursivePyramid, IDynamicMetadata
   {

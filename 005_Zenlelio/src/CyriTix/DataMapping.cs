@@ -2301,7 +2301,7 @@ namespace CyriTix
             else
             {
                // create init mapping for 255, 127, 63 spline
-               double[][] splineCoefficients = Algorithm.Spline.GetSplineCoefficients(this.splinePoints, true);
+               double[][] splineCoefficients = Zenlelio.Micro.Algorithm.Spline.GetSplineCoefficients(this.splinePoints, true);
 
                if (this.componentHighValue != 0)
                {
@@ -2315,7 +2315,7 @@ namespace CyriTix
                   double normalizedSourceValue = factor * (i - newLow);
 
                   // normalized to 1.0
-                  double normalizedValue = Algorithm.Spline.CalculateNormalizedSplineValue(normalizedSourceValue, splineCoefficients, this.splinePoints);
+                  double normalizedValue = Zenlelio.Micro.Algorithm.Spline.CalculateNormalizedSplineValue(normalizedSourceValue, splineCoefficients, this.splinePoints);
 
                   // normalized to bit range
                   double val = normalizedValue * this.componentHighValue;
@@ -2392,7 +2392,7 @@ namespace CyriTix
             else
             {
                // create init mapping for 255, 127, 63 spline
-               double[][] splineCoefficients = Algorithm.Spline.GetSplineCoefficients(this.splinePoints, true);
+               double[][] splineCoefficients = Zenlelio.Micro.Algorithm.Spline.GetSplineCoefficients(this.splinePoints, true);
 
                if (this.componentHighValue != 0)
                {
@@ -2410,7 +2410,7 @@ namespace CyriTix
                   float normalizedSourceValue = fFactor * (i - fLowValue);
 
                   // normalized to 1.0
-                  float normalizedValue = (float)Algorithm.Spline.CalculateNormalizedSplineValue(normalizedSourceValue, splineCoefficients, this.splinePoints);
+                  float normalizedValue = (float)Zenlelio.Micro.Algorithm.Spline.CalculateNormalizedSplineValue(normalizedSourceValue, splineCoefficients, this.splinePoints);
 
                   // normalized to bit range
                   float val = normalizedValue * fComponentHighValue;
@@ -2501,7 +2501,7 @@ namespace CyriTix
             else
             {
                // create init mapping for 255, 127, 63 spline
-               double[][] splineCoefficients = Algorithm.Spline.GetSplineCoefficients(this.splinePoints, true);
+               double[][] splineCoefficients = Zenlelio.Micro.Algorithm.Spline.GetSplineCoefficients(this.splinePoints, true);
 
                // Bin width and origin are expressed in window-relative units, so each bin center
                // maps to a 0..1 spline input.
@@ -2514,7 +2514,7 @@ namespace CyriTix
                   float normalizedSourceValue = (float)((i + 0.5) * oneBin) + zeroBin;
 
                   // normalized to 1.0
-                  float normalizedValue = (float)Algorithm.Spline.CalculateNormalizedSplineValue(normalizedSourceValue, splineCoefficients, this.splinePoints);
+                  float normalizedValue = (float)Zenlelio.Micro.Algorithm.Spline.CalculateNormalizedSplineValue(normalizedSourceValue, splineCoefficients, this.splinePoints);
 
                   // normalized to bit range
                   float val = normalizedValue * 255;

@@ -32,7 +32,7 @@ namespace CyriTix
                 && removeMultiSubblock)
                || (blk.PyramidType == PyramidType.SingleSubblock
                    && removeSingleSubblock)
-               || (blk.PyramidType == PyramidType.NotPart && blk.IsDownscaled);
+               || (blk.PyramidType == PyramidType.None && blk.IsDownscaled);
       });
 
     }
@@ -45,7 +45,7 @@ namespace CyriTix
     {
       // A downscaled block counts as a pyramid even when it is not part of one.
       return imgDoc.SubBlocks.Any(subBlock =>
-                        subBlock.PyramidType != PyramidType.NotPart ||
+                        subBlock.PyramidType != PyramidType.None ||
                         subBlock.IsDownscaled);
     }
 

@@ -1930,6 +1930,60 @@ namespace CyriTix
         }
 
         /// <summary>
+        /// Reads the pixel at the start of <paramref name="bounds"/> (X and Y in the coordinates
+        /// of <see cref="Bounds"/>).
+        /// </summary>
+        /// <returns>The pixel (Gray8Pixel, Gray16Pixel, …), or "-" outside the block or for other pixel types.</returns>
+        public object ReadPixel(SubsetBounds bounds)
+        {
+            SubsetBounds blockBounds = this.Bounds;
+            SubsetBounds pixelBounds = this.PixelBounds;
+            if (bounds == null || blockBounds.SizeX <= 0 || blockBounds.SizeY <= 0)
+            {
+                return "-";
+            }
+
+            long x = (long)(bounds.StartX - blockBounds.StartX) * pixelBounds.SizeX / blockBounds.SizeX;
+            long y = (long)(bounds.StartY - blockBounds.StartY) * pixelBounds.SizeY / blockBounds.SizeY;
+            if (x < 0 || y < 0 || x >= pixelBounds.SizeX || y >= pixelBounds.SizeY)
+            {
+                return "-";
+            }
+
+            int bytesPerPixel = PixelHelper.GetBytesPerPixel(this.PixelType);
+            var pixel = new byte[bytesPerPixel];
+            lock (this.imageDataLock)
+            {
+                BinaryData data = this.BeginImageDataAccess();
+                long offset = (y * pixelBounds.SizeX + x) * bytesPerPixel;
+                if (data == null || offset + bytesPerPixel > data.Length)
+                {
+                    return "-";
+                }
+
+                System.Runtime.InteropServices.Marshal.Copy(new IntPtr(data.GetPtr().ToInt64() + offset), pixel, 0, bytesPerPixel);
+            }
+
+            switch (this.PixelType)
+            {
+                case PixelType.Gray8:
+                    return new Gray8Pixel(pixel[0]);
+                case PixelType.Gray16:
+                    return new Gray16Pixel(BitConverter.ToUInt16(pixel, 0));
+                case PixelType.Gray32Float:
+                    return new Gray32FloatPixel(BitConverter.ToSingle(pixel, 0));
+                case PixelType.Bgr24:
+                    return new Bgr24Pixel(pixel[0], pixel[1], pixel[2]);
+                case PixelType.Bgra32:
+                    return new Bgra32Pixel(pixel[0], pixel[1], pixel[2], pixel[3]);
+                case PixelType.Bgr48:
+                    return new Bgr48Pixel(BitConverter.ToUInt16(pixel, 0), BitConverter.ToUInt16(pixel, 2), BitConverter.ToUInt16(pixel, 4));
+                default:
+                    return "-";
+            }
+        }
+
+        /// <summary>
         /// Calculates the checksum.
         /// </summary>
         public long CalculateChecksum()

@@ -262,7 +262,7 @@ namespace CyriTix
         public ImageSubBlockCollection GetExactSubset(SubsetBounds bounds, bool withoutM, double scale, double epsilon)
         {
             ImageSubBlockCollection result = new ImageSubBlockCollection();
-            SubsetComparisonMode mode = withoutM ? SubsetComparisonMode.ExcludeM : SubsetComparisonMode.None;
+            SubsetComparisonMode mode = withoutM ? SubsetComparisonMode.IgnoreM : SubsetComparisonMode.Default;
             mode |= SubsetComparisonMode.ExcludeInvalidDimensions;
             foreach (var item in this)
             {

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro;
 
 namespace CyriTix
 {

@@ -709,29 +709,30 @@ namespace Zenlelio.Micro.Scripting.Core
         }
 
         /// <summary>
-        /// MaxValue is the default, so every mode except ZenLabelUniqueMode.MinValue maps to
-        /// MaxValue.
+        /// MaxValue is the default and maps to RegionID; only ZenLabelUniqueMode.MinValue maps to
+        /// Color.
         /// </summary>
         private static AnalyzerFunctionsWrapper.LabelUniqueMode GetLabelRegionsValue(Enumerations.ZenLabelUniqueMode mode)
         {
-            AnalyzerFunctionsWrapper.LabelUniqueMode value = AnalyzerFunctionsWrapper.LabelUniqueMode.MaxValue;
+            AnalyzerFunctionsWrapper.LabelUniqueMode value = AnalyzerFunctionsWrapper.LabelUniqueMode.RegionID;
             if (mode == ZenLabelUniqueMode.MinValue)
             {
-                value = AnalyzerFunctionsWrapper.LabelUniqueMode.MinValue;
+                value = AnalyzerFunctionsWrapper.LabelUniqueMode.Color;
             }
 
             return value;
         }
 
         /// <summary>
-        /// ByClassName is the default; only ZenLabelClassMode.ByClassId maps to ByClassId.
+        /// ByClassName is the default and maps to RegionClass; only ZenLabelClassMode.ByClassId maps to
+        /// RegionClassColor.
         /// </summary>
         private static AnalyzerFunctionsWrapper.LabelClassMode GetLabelRegionsValue(Enumerations.ZenLabelClassMode mode)
         {
-            AnalyzerFunctionsWrapper.LabelClassMode value = AnalyzerFunctionsWrapper.LabelClassMode.ByClassName;
+            AnalyzerFunctionsWrapper.LabelClassMode value = AnalyzerFunctionsWrapper.LabelClassMode.RegionClass;
             if (mode == ZenLabelClassMode.ByClassId)
             {
-                value = AnalyzerFunctionsWrapper.LabelClassMode.ByClassId;
+                value = AnalyzerFunctionsWrapper.LabelClassMode.RegionClassColor;
             }
 
             return value;

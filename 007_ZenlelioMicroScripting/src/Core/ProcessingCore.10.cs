@@ -9,16 +9,10 @@ namespace Zenlelio.Micro.Scripting.Core {
 	using System.Linq;
 	using System.Runtime.InteropServices;	
 	using global::CyriTix;
-	using global::CyriTix.Interval;
-	using global::Zenlelio.Micro.Acquisition.Dal;
 	using global::Zenlelio.Micro.Acquisition;
 	using global::Zenlelio.Micro;
 	using global::Zenlelio.Micro.Processing;
-	using global::Zenlelio.Micro.Processing.Filter;
-	using global::Zenlelio.Micro.Processing.Arithmetic;
-	using global::Zenlelio.Micro.Processing.Analysis;
 	using global::Zenlelio.Micro.Processing.Numerics;
-	using global::Zenlelio.Micro.Analyzing.Objects;
 	using global::Zenlelio.Micro.Analyzing;
 	using global::Zenlelio.Micro.Processing.Primitives;
 	
@@ -40,7 +34,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 		/// <returns>Returns the results of the Separation function as an ImageDocument object.&lt;br /&gt;&lt;br /&gt;&lt;b&gt;Function description&lt;/b&gt;&lt;br /&gt;This function produces from every pixel a unique value from channel C, according to the pixels intensity in the channels R and G. The result is a pseudo color image, which can also used in the analysis modules. In this way, for example, two modified sample preparations can be analyzed as one image.</returns>
 		/// <exception cref="global::System.OperationCanceledException">If the calculation has been cancelled</exception>
 		/// <exception cref="global::Zenlelio.Micro.Processing.ImageProcessingException">If an unexpected error occurs</exception>
-		public ImageDocument Separation(ImageDocument input, SeparationModes separationMode = SeparationModes.NearestColor, Int32 count = 1) {
+		public ImageDocument Separation(ImageDocument input, SeparationModes separationMode = SeparationModes.Morphology, Int32 count = 1) {
 			// Disposed on every exit from the block.
 			using (Separation ip = new Separation()) {
 				// The caller-owned input is set outside the try.
@@ -49,10 +43,10 @@ namespace Zenlelio.Micro.Scripting.Core {
 				ImageDocument output = new ImageDocument();
 				try {
 					ip.Output = output;
-					// Defaults to NearestColor.
+					// Defaults to Morphology.
 					ip.SeparationMode = separationMode;
 					// count defaults to 1 and is passed through unchecked; Separation(img, count:
-					// 4) runs NearestColor with a count of 4.
+					// 4) runs Morphology with a count of 4.
 					ip.Count = count;
 					// Success or failure is read from LastError afterwards.
 					Execute(ip);

@@ -10,16 +10,10 @@ namespace Zenlelio.Micro.Scripting.Core {
 	using System.Linq;
 	using System.Runtime.InteropServices;	
 	using global::CyriTix;
-	using global::CyriTix.Interval;
-	using global::Zenlelio.Micro.Acquisition.Dal;
 	using global::Zenlelio.Micro.Acquisition;
 	using global::Zenlelio.Micro;
 	using global::Zenlelio.Micro.Processing;
-	using global::Zenlelio.Micro.Processing.Filter;
-	using global::Zenlelio.Micro.Processing.Arithmetic;
-	using global::Zenlelio.Micro.Processing.Analysis;
 	using global::Zenlelio.Micro.Processing.Numerics;
-	using global::Zenlelio.Micro.Analyzing.Objects;
 	using global::Zenlelio.Micro.Analyzing;
 	using global::Zenlelio.Micro.Processing.Primitives;
 	
@@ -43,7 +37,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 		/// <returns>Returns the results of the ShadingCorrection function as an ImageDocument object.&lt;br /&gt;&lt;br /&gt;&lt;b&gt;Function description&lt;/b&gt;&lt;br /&gt;This function eliminates shading in one image with subtracting another image showing only shading without image detail (i.e. photos of empty microscope field) from the specimen image.</returns>
 		/// <exception cref="global::System.OperationCanceledException">If the calculation has been cancelled</exception>
 		/// <exception cref="global::Zenlelio.Micro.Processing.ImageProcessingException">If an unexpected error occurs</exception>
-		public ImageDocument ShadingCorrection(ImageDocument input, ImageDocument input2, ShadingCorrectionMode mode = ShadingCorrectionMode.Subtract, Double offset = 0, Boolean auto = false) {
+		public ImageDocument ShadingCorrection(ImageDocument input, ImageDocument input2, ShadingCorrectionMode mode = ShadingCorrectionMode.Additive, Double offset = 0, Boolean auto = false) {
 			// Disposed on every exit, after the catch has dealt with the output.
 			using (ShadingCorrection ip = new ShadingCorrection()) {
 				// input maps to Input and input2 to Input2, so swapping the arguments swaps their

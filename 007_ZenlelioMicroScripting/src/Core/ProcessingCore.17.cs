@@ -13,16 +13,10 @@ namespace Zenlelio.Micro.Scripting.Core {
 	using System.Linq;
 	using System.Runtime.InteropServices;	
 	using global::CyriTix;
-	using global::CyriTix.Interval;
-	using global::Zenlelio.Micro.Acquisition.Dal;
 	using global::Zenlelio.Micro.Acquisition;
 	using global::Zenlelio.Micro;
 	using global::Zenlelio.Micro.Processing;
-	using global::Zenlelio.Micro.Processing.Filter;
-	using global::Zenlelio.Micro.Processing.Arithmetic;
-	using global::Zenlelio.Micro.Processing.Analysis;
 	using global::Zenlelio.Micro.Processing.Numerics;
-	using global::Zenlelio.Micro.Analyzing.Objects;
 	using global::Zenlelio.Micro.Analyzing;
 	using global::Zenlelio.Micro.Processing.Primitives;
 	
@@ -49,7 +43,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 		/// <returns>Returns the results of the RegionGrowing function as an ImageDocument object.&lt;br /&gt;&lt;br /&gt;&lt;b&gt;Function description&lt;/b&gt;&lt;br /&gt;RegionGrowing function parses all pixles with same intensity or color as the seed point and all same-intensity/color neighbours of these. This will be repeated until no more pixels will be found.</returns>
 		/// <exception cref="global::System.OperationCanceledException">If the calculation has been cancelled</exception>
 		/// <exception cref="global::Zenlelio.Micro.Processing.ImageProcessingException">If an unexpected error occurs</exception>
-		public ImageDocument RegionGrowing(ImageDocument input, GrowCriterion criterion = GrowCriterion.Intensity, GrowConnectivity connectivity = GrowConnectivity.FourConnectivity, Double intensityTolerance = 10, Double colorTolerance = 10, Boolean createBinary = true, Int32 seedX = 0, Int32 seedY = 0) {
+		public ImageDocument RegionGrowing(ImageDocument input, GrowCriterion criterion = GrowCriterion.Range, GrowConnectivity connectivity = GrowConnectivity.Connectivity4, Double intensityTolerance = 10, Double colorTolerance = 10, Boolean createBinary = true, Int32 seedX = 0, Int32 seedY = 0) {
 			// The processor lives only for this call; the using block disposes it on return and on
 			// every throw, after the catch below has already disposed the output.
 			using (RegionGrowing ip = new RegionGrowing()) {

@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="normalization">The normalization.</param>
         /// <param name="dimension3rd">The dimension3rd.</param>
         /// <returns>The output document.</returns>
-        public ImageDocument Sobel( ImageDocument input, NormalizeMode normalization = NormalizeMode.SegmentationNegative, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.OnlyFirst )
+        public ImageDocument Sobel( ImageDocument input, NormalizeMode normalization = NormalizeMode.Clip, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.None )
         {
             // The local shares its name with the filter type, so inside the block every use of
             // Sobel refers to this instance. The using block disposes the filter on every exit,
@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="spectrumMode">The spectrum mode.</param>
         /// <param name="dimension3rd">The dimension3rd.</param>
         /// <returns>The output document.</returns>
-        public ImageDocument Spectrum( ImageDocument input, SpectrumKind spectrumMode = SpectrumKind.PhaseOnly, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.OnlyFirst )
+        public ImageDocument Spectrum( ImageDocument input, SpectrumKind spectrumMode = SpectrumKind.Phase, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.None )
         {
             // Follows the same lifecycle as Sobel: filter disposed by using, output created after
             // Input is attached, and output returned only when LastError is null.
@@ -99,10 +99,10 @@ namespace Zenlelio.Micro.Scripting.Core
                 try
                 {
                     Spectrum.Output = output;
-                    // When omitted, spectrumMode defaults to PhaseOnly. The value is forwarded
+                    // When omitted, spectrumMode defaults to Phase. The value is forwarded
                     // without any check here.
                     Spectrum.SpectrumMode = spectrumMode;
-                    // Defaults to OnlyFirst, the same default Sobel uses.
+                    // Defaults to None, the same default Sobel uses.
                     Spectrum.Dimension3rd = dimension3rd;
                     // Execute runs only after all three settings are in place. Moving a setter
                     // below this call would leave the filter running with its previous value.
@@ -134,7 +134,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="input">The input image.</param>
         /// <param name="outputPixelType">Type of the output and format of the pixel data.</param>
         /// <returns>Array of documents: hue, lightness and saturation.</returns>
-        public ImageDocument[] SplitHls( ImageDocument input, PixelType outputPixelType = PixelType.Default )
+        public ImageDocument[] SplitHls( ImageDocument input, PixelType outputPixelType = PixelType.Gray8 )
         {
             // Three outputs are created one at a time, each inside its own try. The catch blocks
             // therefore unwind like a stack, and only documents that already exist get disposed.
@@ -160,7 +160,7 @@ namespace Zenlelio.Micro.Scripting.Core
                         {
                             SplitHls.OutputLightness = outputLightness;
                             // The pixel type applies to all three outputs because it is a single
-                            // setting on the filter. It defaults to PixelType.Default.
+                            // setting on the filter. It defaults to PixelType.Gray8.
                             SplitHls.OutputPixelType = outputPixelType;
                             Execute( SplitHls );
                             // The return order is hue, lightness, saturation, which differs from
@@ -379,7 +379,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="offset">The added or subtracted offset.</param>
         /// <param name="auto">If set to <c>true</c>, the function estimates the parameters itself; otherwise, user input is expected.</param>
         /// <returns>The output document.</returns>
-        public ImageDocument SubblockShadingCorrection( ImageDocument input, ImageDocument input2, ShadingCorrectionMode mode = ShadingCorrectionMode.Division, double offset = 0, bool auto = false )
+        public ImageDocument SubblockShadingCorrection( ImageDocument input, ImageDocument input2, ShadingCorrectionMode mode = ShadingCorrectionMode.Multiplicative, double offset = 0, bool auto = false )
         {
             // Takes two inputs, both attached before the output is created. Neither input is
             // disposed on any path.
@@ -427,7 +427,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="input2">The input2 document.</param>
         /// <param name="normalization">The normalization.</param>
         /// <returns>The output document.</returns>
-        public ImageDocument Subtraction( ImageDocument input, ImageDocument input2, NormalizeMode normalization = NormalizeMode.SegmentationNegative )
+        public ImageDocument Subtraction( ImageDocument input, ImageDocument input2, NormalizeMode normalization = NormalizeMode.Clip )
         {
             // Attaches two inputs and one output. The argument order matters because the two
             // inputs go to different properties.
@@ -441,7 +441,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 try
                 {
                     Subtraction.Output = output;
-                    // Defaults to SegmentationNegative, the same default Sobel and TimeDerivative
+                    // Defaults to Clip, the same default Sobel and TimeDerivative
                     // use.
                     Subtraction.Normalization = normalization;
                     Execute( Subtraction );
@@ -506,7 +506,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="count">Number of iterations. If switch 'Converge' is set, parameter 'Count' will be ignored.</param>
         /// <param name="compatAV4">Switch which must be set if the function should behave like AxioVision Release 4.x, i.e. to ensure compatibility to AxioVision Release 4.x. Attention: Do not use this switch in new applications!</param>
         /// <returns>The output document.</returns>
-        public ImageDocument Thinning( ImageDocument input, bool prune, bool converge, ThinningElement thinningElement = ThinningElement.ThinningElementA, int count = 1, bool compatAV4 = false )
+        public ImageDocument Thinning( ImageDocument input, bool prune, bool converge, ThinningElement thinningElement = ThinningElement.Arcelli, int count = 1, bool compatAV4 = false )
         {
             // The output document follows the usual pattern: created after Input is attached and
             // disposed on any failure.
@@ -614,7 +614,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="invertResult">Switch which must be set if the result should be inverted after the threshold operation.</param>
         /// <param name="processTiles">Switch which determines if the parameters should be processed in independent tiles.</param>
         /// <returns>The output document.</returns>
-        public ImageDocument ThresholdAutomatic( ImageDocument input, ThresholdingMethod method = ThresholdingMethod.Default, bool createBinary = true, bool invertResult = false, bool processTiles = false )
+        public ImageDocument ThresholdAutomatic( ImageDocument input, ThresholdingMethod method = ThresholdingMethod.Otsu, bool createBinary = true, bool invertResult = false, bool processTiles = false )
         {
             // Like Threshold, but the filter chooses the limits, so only the method and three
             // switches are set.
@@ -782,7 +782,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="inputSmoothingIterations">The number of iterations of the smoothing operation (filter 3*3*1) which should be applied before the time derivative is calculated.</param>
         /// <param name="normalization">The normalization.</param>
         /// <returns>The output document.</returns>
-        public ImageDocument TimeDerivative( ImageDocument input, int orderOfDerivative = 1, int inputSmoothingIterations = 0, NormalizeMode normalization = NormalizeMode.SegmentationNegative )
+        public ImageDocument TimeDerivative( ImageDocument input, int orderOfDerivative = 1, int inputSmoothingIterations = 0, NormalizeMode normalization = NormalizeMode.Clip )
         {
             // Forwards three settings before Execute, following the same ownership rules as the
             // other single-output methods.
@@ -825,7 +825,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="structureElement">Selecteded structuring element.</param>
         /// <param name="count">Number of iterations.</param>
         /// <returns>The output document.</returns>
-        public ImageDocument TopHatBlack( ImageDocument input, StructureElement structureElement = StructureElement.Element8, int count = 1 )
+        public ImageDocument TopHatBlack( ImageDocument input, StructureElement structureElement = StructureElement.Square, int count = 1 )
         {
             // The last of the wrappers follows the same lifecycle: filter in a using block, output
             // disposed on failure, and output returned on a null LastError.
@@ -836,7 +836,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 try
                 {
                     TopHatBlack.Output = output;
-                    // The defaults are StructureElement.Element8 and a count of 1. Both are
+                    // The defaults are StructureElement.Square and a count of 1. Both are
                     // forwarded without checks.
                     TopHatBlack.StructureElement = structureElement;
                     TopHatBlack.Count = count;

@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// runs a Haar wavelet with one level over XY dimensions, non-stationary, and with no third
         /// dimension.
         /// </summary>
-        public ImageDocument WaveletDecomposition(ImageDocument input, Wavelet wavelet = Wavelet.HaarWavelet, int levels = 1, ProcessingDimensions dimension = ProcessingDimensions.eXYDimension, bool stationary = false, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.eNone)
+        public ImageDocument WaveletDecomposition(ImageDocument input, Wavelet wavelet = Wavelet.Haar, int levels = 1, ProcessingDimensions dimension = ProcessingDimensions.XY, bool stationary = false, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.None)
         {
             using (WaveletDecomposition function = new WaveletDecomposition())
             {
@@ -242,7 +242,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// Takes the same parameter list and defaults as WaveletDecomposition, so a script that
         /// passes identical arguments to both gets identical settings on each function object.
         /// </summary>
-        public ImageDocument WaveletReconstruction(ImageDocument input, Wavelet wavelet = Wavelet.HaarWavelet, int levels = 1, ProcessingDimensions dimension = ProcessingDimensions.eXYDimension, bool stationary = false, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.eNone)
+        public ImageDocument WaveletReconstruction(ImageDocument input, Wavelet wavelet = Wavelet.Haar, int levels = 1, ProcessingDimensions dimension = ProcessingDimensions.XY, bool stationary = false, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.None)
         {
             using (WaveletReconstruction function = new WaveletReconstruction())
             {

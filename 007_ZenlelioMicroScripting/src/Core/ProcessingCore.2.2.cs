@@ -10,16 +10,10 @@ namespace Zenlelio.Micro.Scripting.Core {
 	using System.Linq;
 	using System.Runtime.InteropServices;	
 	using global::CyriTix;
-	using global::CyriTix.Interval;
-	using global::Zenlelio.Micro.Acquisition.Dal;
 	using global::Zenlelio.Micro.Acquisition;
 	using global::Zenlelio.Micro;
 	using global::Zenlelio.Micro.Processing;
-	using global::Zenlelio.Micro.Processing.Filter;
-	using global::Zenlelio.Micro.Processing.Arithmetic;
-	using global::Zenlelio.Micro.Processing.Analysis;
 	using global::Zenlelio.Micro.Processing.Numerics;
-	using global::Zenlelio.Micro.Analyzing.Objects;
 	using global::Zenlelio.Micro.Analyzing;
 	using global::Zenlelio.Micro.Processing.Primitives;
 	
@@ -48,7 +42,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 		/// <returns>Returns the results of the Resample function as an ImageDocument object.&lt;br /&gt;&lt;br /&gt;&lt;b&gt;Function description&lt;/b&gt;&lt;br /&gt;This function resamples images.</returns>
 		/// <exception cref="global::System.OperationCanceledException">If the calculation has been cancelled</exception>
 		/// <exception cref="global::Zenlelio.Micro.Processing.ImageProcessingException">If an unexpected error occurs</exception>
-		public ImageDocument Resample(ImageDocument input, Boolean forceSizes = true, Interpolation interpolation = Interpolation.Bilinear, Double scaleX = 1, Double scaleY = 1, Double scale3rd = 1, Double shiftX = 0, Double shiftY = 0, Double shift3rd = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z) {
+		public ImageDocument Resample(ImageDocument input, Boolean forceSizes = true, Interpolation interpolation = Interpolation.Linear, Double scaleX = 1, Double scaleY = 1, Double scale3rd = 1, Double shiftX = 0, Double shiftY = 0, Double shift3rd = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z) {
 			// Disposed when the block exits, whether the method returns or throws.
 			using (Resample ip = new Resample()) {
 				// Caller-owned, and set outside the try so the catch never touches it.

@@ -218,7 +218,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// normalization defaults to NormalizeMode.None, so Addition(a, b) passes None to the
         /// operation unless the caller names another mode.
         /// </summary>
-        public ImageDocument Addition(ImageDocument input, ImageDocument input2, NormalizeMode normalization = NormalizeMode.None)
+        public ImageDocument Addition(ImageDocument input, ImageDocument input2, NormalizeMode normalization = NormalizeMode.Clip)
         {
             using (Addition function = new Addition())
             {
@@ -595,7 +595,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// limits are set one by one. With the defaults, Left, Top, Right and Bottom are 30 while
         /// Front3rd and Back3rd stay 0.
         /// </summary>
-        public ImageDocument BorderTest(ImageDocument input, bool showTiles = true, BorderMode borderMode = BorderMode.ShowTileBorder, int left = 30, int top = 30, int right = 30, int bottom = 30, int front3rd = 0, int back3rd = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
+        public ImageDocument BorderTest(ImageDocument input, bool showTiles = true, BorderMode borderMode = BorderMode.None, int left = 30, int top = 30, int right = 30, int bottom = 30, int front3rd = 0, int back3rd = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             using (BorderUtility function = new BorderUtility())
             {
@@ -658,7 +658,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="input">Input image to change the border values.</param>
         /// <param name="size">Size of the border. Border is applied symmetrical.</param>
         /// <returns>Image with the border color.</returns>
-        public ImageDocument BorderTest(ImageDocument input, int size = 30, BorderMode borderMode = BorderMode.ShowTileBorder)
+        public ImageDocument BorderTest(ImageDocument input, int size = 30, BorderMode borderMode = BorderMode.None)
         {
             // Short form with one size for all six borders. ShowTiles and Dimension3rd are never
             // set here, so they keep whatever values the BorderUtility object starts with.
@@ -880,10 +880,10 @@ namespace Zenlelio.Micro.Scripting.Core
         }
 
         /// <summary>
-        /// pixelType defaults to PixelType.GrayScale16, so ChangePixelType(img) hands that type to
+        /// pixelType defaults to PixelType.Gray16, so ChangePixelType(img) hands that type to
         /// the operation.
         /// </summary>
-        public ImageDocument ChangePixelType(ImageDocument input, PixelType pixelType = PixelType.GrayScale16)
+        public ImageDocument ChangePixelType(ImageDocument input, PixelType pixelType = PixelType.Gray16)
         {
             using (ChangePixelType function = new ChangePixelType())
             {

@@ -10,16 +10,10 @@ namespace Zenlelio.Micro.Scripting.Core {
 	using System.Linq;
 	using System.Runtime.InteropServices;	
 	using global::CyriTix;
-	using global::CyriTix.Interval;
-	using global::Zenlelio.Micro.Acquisition.Dal;
 	using global::Zenlelio.Micro.Acquisition;
 	using global::Zenlelio.Micro;
 	using global::Zenlelio.Micro.Processing;
-	using global::Zenlelio.Micro.Processing.Filter;
-	using global::Zenlelio.Micro.Processing.Arithmetic;
-	using global::Zenlelio.Micro.Processing.Analysis;
 	using global::Zenlelio.Micro.Processing.Numerics;
-	using global::Zenlelio.Micro.Analyzing.Objects;
 	using global::Zenlelio.Micro.Analyzing;
 	using global::Zenlelio.Micro.Processing.Primitives;
 	
@@ -42,7 +36,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 		/// <returns>Returns the results of the CombineHls function as an ImageDocument object.&lt;br /&gt;&lt;br /&gt;&lt;b&gt;Function description&lt;/b&gt;&lt;br /&gt;This function combines three images to one image using HLS color model.</returns>
 		/// <exception cref="global::System.OperationCanceledException">If the calculation has been cancelled</exception>
 		/// <exception cref="global::Zenlelio.Micro.Processing.ImageProcessingException">If an unexpected error occurs</exception>
-		public ImageDocument CombineHls(ImageDocument inputHue, ImageDocument inputLightness, ImageDocument inputSaturation, PixelType outputPixelType = PixelType.Rgb) {
+		public ImageDocument CombineHls(ImageDocument inputHue, ImageDocument inputLightness, ImageDocument inputSaturation, PixelType outputPixelType = PixelType.Bgr24) {
 			// Disposed on every exit path, after the catch has disposed the output where needed.
 			using (CombineHls ip = new CombineHls()) {
 				// The inputs are assigned in hue, saturation, lightness order rather than

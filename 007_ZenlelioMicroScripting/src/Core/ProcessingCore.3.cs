@@ -138,7 +138,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// See <see cref="ColocalizationExtract.Dimension3rd"/>
         /// </summary>
         /// <returns>A new image document that contains the result.</returns>
-        public ImageDocument ColocalizationExtract(ImageDocument input, int indexHorizontal = 0, int indexVertical = 0, Primitives.Quadrants quadrant = Primitives.Quadrants.LowLow, int thresholdHorizontal = 1200, int thresholdVertical = 1200, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.MaxProjection)
+        public ImageDocument ColocalizationExtract(ImageDocument input, int indexHorizontal = 0, int indexVertical = 0, Primitives.Quadrants quadrant = Primitives.Quadrants.BackGround, int thresholdHorizontal = 1200, int thresholdVertical = 1200, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.None)
         {
             // Input, Output and Dimension3rd are set through the MultiDimensionalIPFunction1In1Out
             // and MultiDimensionalIPFunction types. The index, quadrant and threshold settings are
@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Scripting.Core
                     ((MultiDimensionalIPFunction1In1Out)function).Output = output;
                     // Both index parameters default to 0, so a call passing only input uses the
                     // same value for horizontal and vertical. The thresholds default to 1200 each,
-                    // the quadrant to LowLow and the third dimension to MaxProjection.
+                    // the quadrant to BackGround and the third dimension to None.
                     function.IndexHorizontal = indexHorizontal;
                     function.IndexVertical = indexVertical;
                     function.Quadrant = quadrant;
@@ -194,7 +194,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// See <see cref="ColocalizationTable.Dimension3rd"/>
         /// </summary>
         /// <returns>Analysis target index and result export done as functions side effects.</returns>
-        public void ColocalizationTable(ImageDocument input, int indexHorizontal = 0, int indexVertical = 0, int thresholdHorizontal = 1200, int thresholdVertical = 1200, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.MaxProjection)
+        public void ColocalizationTable(ImageDocument input, int indexHorizontal = 0, int indexVertical = 0, int thresholdHorizontal = 1200, int thresholdVertical = 1200, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.None)
         {
             // No output document is created or attached, so nothing here needs disposing on
             // failure. The caller receives either an exception or a normal return with no value.
@@ -203,7 +203,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 function.Input = input;
                 // The parameters and defaults match ColocalizationExtract except that no quadrant
                 // is chosen: indices 0 and 0, thresholds 1200 and 1200, third dimension
-                // MaxProjection.
+                // None.
                 function.IndexHorizontal = indexHorizontal;
                 function.IndexVertical = indexVertical;
                 function.ThresholdHorizontal = thresholdHorizontal;
@@ -287,7 +287,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// See <see cref="ColourConversion.Model"/>
         /// </summary>
         /// <returns>A new image document that contains the result.</returns>
-        public ImageDocument ColourConversion(ImageDocument input, Primitives.ColorConversionModel model = Primitives.ColorConversionModel.RGB)
+        public ImageDocument ColourConversion(ImageDocument input, Primitives.ColorConversionModel model = Primitives.ColorConversionModel.RgbToHls)
         {
             // The script-facing method is called ColourConversion while the function type it
             // creates is ColorConversion.

@@ -9,16 +9,10 @@ namespace Zenlelio.Micro.Scripting.Core {
 	using System.Linq;
 	using System.Runtime.InteropServices;	
 	using global::CyriTix;
-	using global::CyriTix.Interval;
-	using global::Zenlelio.Micro.Acquisition.Dal;
 	using global::Zenlelio.Micro.Acquisition;
 	using global::Zenlelio.Micro;
 	using global::Zenlelio.Micro.Processing;
-	using global::Zenlelio.Micro.Processing.Filter;
-	using global::Zenlelio.Micro.Processing.Arithmetic;
-	using global::Zenlelio.Micro.Processing.Analysis;
 	using global::Zenlelio.Micro.Processing.Numerics;
-	using global::Zenlelio.Micro.Analyzing.Objects;
 	using global::Zenlelio.Micro.Analyzing;
 	using global::Zenlelio.Micro.Processing.Primitives;
 	
@@ -41,7 +35,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 		/// <returns>Returns the results of the CombineRgb function as an ImageDocument object.&lt;br /&gt;&lt;br /&gt;&lt;b&gt;Function description&lt;/b&gt;&lt;br /&gt;This function combines three images to one image using RGB color modell.</returns>
 		/// <exception cref="global::System.OperationCanceledException">If the calculation has been cancelled</exception>
 		/// <exception cref="global::Zenlelio.Micro.Processing.ImageProcessingException">If an unexpected error occurs</exception>
-		public ImageDocument CombineRgb(ImageDocument inputRed, ImageDocument inputGreen, ImageDocument inputBlue, PixelType outputPixelType = PixelType.Rgb) {
+		public ImageDocument CombineRgb(ImageDocument inputRed, ImageDocument inputGreen, ImageDocument inputBlue, PixelType outputPixelType = PixelType.Bgr24) {
 			// Disposed on leaving the block, on success and on failure alike.
 			using (CombineRgb ip = new CombineRgb()) {
 				// Each input goes to its own property, so only which argument is passed as
@@ -55,7 +49,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 				try {
 					ip.Output = output;
 					// For example, CombineRgb(r, g, b) with no fourth argument requests
-					// PixelType.Rgb.
+					// PixelType.Bgr24.
 					ip.OutputPixelType = outputPixelType;
 					// Failure is reported back through ip.LastError, which is checked next; an
 					// exception from Execute goes straight to the catch.

@@ -27,7 +27,7 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="strength">Defines the factor of enhancement.</param>
 		/// <param name="dimension3rd">Chooses the third dimension to be processed.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument EnhanceContour(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.NormalizeMode normalization = Zenlelio.Micro.Processing.NormalizeMode.Off, int strength = 3, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
+		public CyriTix.ImageDocument EnhanceContour(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.NormalizeMode normalization = Zenlelio.Micro.Processing.NormalizeMode.Clip, int strength = 3, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
 		{
 			// The using block disposes the operation on every exit path. This includes the normal
 			// path, where the return statement below has already taken the output, so the
@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="count">Chooses the number of repetitions for the morphologic operation and the Noise Filter. The number of iterations corresponds to the number of repetitions for a morphologic operation.</param>
 		/// <param name="binary">Chooses whether the image has to be binarized prior to processing</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument Erode(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.Primitives.StructureElement structureElement = Zenlelio.Micro.Processing.Primitives.StructureElement.square3x3, int count = 1, bool binary = false)
+		public CyriTix.ImageDocument Erode(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.Primitives.StructureElement structureElement = Zenlelio.Micro.Processing.Primitives.StructureElement.Square, int count = 1, bool binary = false)
 		{
 			// Follows the same attach, configure, execute and check sequence as EnhanceContour;
 			// the settings here are a structure element, a repetition count and a binarize flag.
@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Scripting.Core
 
 					//Set other parameters:
 					function.StructureElement = structureElement;
-					// Count has no lower-bound check. Erode(img) runs once with the square3x3
+					// Count has no lower-bound check. Erode(img) runs once with the Square
 					// element and no binarization.
 					function.Count = count;
 					// This only sets the Binary property; no conversion of the input image happens
@@ -162,7 +162,7 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="is3D">Sets 3D parameter to true for 3D calculation.</param>
 		/// <param name="dummyProperty">Does not do anything.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument ErrorTester(CyriTix.ImageDocument input, int width, int height, int startX, int startY, Zenlelio.Micro.Processing.ErrorLocation errorLocation = Zenlelio.Micro.Processing.ErrorLocation.@internal, bool is3D = false, bool dummyProperty = false)
+		public CyriTix.ImageDocument ErrorTester(CyriTix.ImageDocument input, int width, int height, int startX, int startY, Zenlelio.Micro.Processing.ErrorLocation errorLocation = Zenlelio.Micro.Processing.ErrorLocation.None, bool is3D = false, bool dummyProperty = false)
 		{
 			// Passes a rectangular region (startX, startY, width, height) and an errorLocation
 			// choice to the ErrorTester operation. The four region values are required parameters
@@ -321,7 +321,7 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="window">Chooses the FFT windowing mode.</param>
 		/// <param name="dimension3rd">Chooses the third dimension to be processed.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument FFT(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.DftWindowMode window = Zenlelio.Micro.Processing.DftWindowMode.off, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
+		public CyriTix.ImageDocument FFT(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.DftWindowMode window = Zenlelio.Micro.Processing.DftWindowMode.Rectangular, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
 		{
 			// Window and dimension3rd are the only settings. FFT(img) runs with the window mode
 			// off and Z as the third dimension.
@@ -373,7 +373,7 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="window">Chooses the FFT windowing mode.</param>
 		/// <param name="dimension3rd">Chooses the third dimension to be processed.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument FFTForward(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.ProcessingDimensions dimension = Zenlelio.Micro.Processing.ProcessingDimensions.XY, bool blockShift = false, bool transformTiles = false, Zenlelio.Micro.Processing.DftWindowMode window = Zenlelio.Micro.Processing.DftWindowMode.off, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
+		public CyriTix.ImageDocument FFTForward(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.ProcessingDimensions dimension = Zenlelio.Micro.Processing.ProcessingDimensions.XY, bool blockShift = false, bool transformTiles = false, Zenlelio.Micro.Processing.DftWindowMode window = Zenlelio.Micro.Processing.DftWindowMode.Rectangular, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
 		{
 			// All five settings are optional, so FFTForward(img) runs with dimension XY, no block
 			// shift, no tile transform, the window mode off, and Z as the third dimension.
@@ -427,9 +427,9 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="window">Chooses the FFT windowing mode.</param>
 		/// <param name="dimension3rd">Chooses the third dimension to be processed.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument FFTInverse(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.Primitives.FTNormalization normalization = Zenlelio.Micro.Processing.Primitives.FTNormalization.One_OverN, Zenlelio.Micro.Processing.DftWindowMode window = Zenlelio.Micro.Processing.DftWindowMode.off, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
+		public CyriTix.ImageDocument FFTInverse(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.Primitives.FTNormalization normalization = Zenlelio.Micro.Processing.Primitives.FTNormalization.Exact, Zenlelio.Micro.Processing.DftWindowMode window = Zenlelio.Micro.Processing.DftWindowMode.Rectangular, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
 		{
-			// The default normalization is the FTNormalization member One_OverN. The filter
+			// The default normalization is the FTNormalization member Exact. The filter
 			// methods' normalization parameters are of the different NormalizeMode type, so the
 			// two cannot be interchanged.
 			using (Zenlelio.Micro.Processing.FFTInverse function = new Zenlelio.Micro.Processing.FFTInverse())
@@ -625,10 +625,10 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="structureElement">Chooses the structure element for the binary and morphologic operations.</param>
 		/// <param name="count">Chooses the number of repetitions for the morphologic operation and the Noise Filter. The number of iterations corresponds to the number of repetitions for a morphologic operation.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument Gradient(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.Primitives.StructureElement structureElement = Zenlelio.Micro.Processing.Primitives.StructureElement.square3x3, int count = 1)
+		public CyriTix.ImageDocument Gradient(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.Primitives.StructureElement structureElement = Zenlelio.Micro.Processing.Primitives.StructureElement.Square, int count = 1)
 		{
 			// Shares Erode's structure element and count parameters with the same defaults
-			// (square3x3 and 1), but has no binary flag.
+			// (Square and 1), but has no binary flag.
 			using (Zenlelio.Micro.Processing.Gradient function = new Zenlelio.Micro.Processing.Gradient())
 			{
 				//Set the input parameters:
@@ -672,7 +672,7 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="normalization">Chooses the method for normalizing pixel intensities.</param>
 		/// <param name="dimension3rd">Chooses the third dimension to be processed.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument GradientMax(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.NormalizeMode normalization = Zenlelio.Micro.Processing.NormalizeMode.Off, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
+		public CyriTix.ImageDocument GradientMax(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.NormalizeMode normalization = Zenlelio.Micro.Processing.NormalizeMode.Clip, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
 		{
 			// Only normalization and the third dimension can be configured. Unlike Highpass, the
 			// normalization default here is Off.
@@ -720,7 +720,7 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="normalization">Chooses the method for normalizing pixel intensities.</param>
 		/// <param name="dimension3rd">Chooses the third dimension to be processed.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument GradientSum(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.NormalizeMode normalization = Zenlelio.Micro.Processing.NormalizeMode.Off, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
+		public CyriTix.ImageDocument GradientSum(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.NormalizeMode normalization = Zenlelio.Micro.Processing.NormalizeMode.Clip, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
 		{
 			// Has the same parameters and defaults as GradientMax; the two methods differ only in
 			// which operation type they construct.
@@ -768,11 +768,11 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="input2">The name of the second input image to be used.</param>
 		/// <param name="structureElement">Chooses the structure element for the binary and morphologic operations.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument GrayReconstruction(CyriTix.ImageDocument input, CyriTix.ImageDocument input2, Zenlelio.Micro.Processing.Primitives.StructureElement structureElement = Zenlelio.Micro.Processing.Primitives.StructureElement.cross)
+		public CyriTix.ImageDocument GrayReconstruction(CyriTix.ImageDocument input, CyriTix.ImageDocument input2, Zenlelio.Micro.Processing.Primitives.StructureElement structureElement = Zenlelio.Micro.Processing.Primitives.StructureElement.Cross)
 		{
 			// The only method here that takes two input images. Both are attached before the
 			// output exists, so an input setter that throws leaves nothing to dispose. The
-			// structure element defaults to cross, not the square3x3 used by Erode and Gradient.
+			// structure element defaults to cross, not the Square used by Erode and Gradient.
 			using (Zenlelio.Micro.Processing.GrayReconstruction function = new Zenlelio.Micro.Processing.GrayReconstruction())
 			{
 				//Set the input parameters:
@@ -821,10 +821,10 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="kernelSize">Chooses the size of the filter matrix.</param>
 		/// <param name="dimension3rd">Chooses the third dimension to be processed.</param>
 		/// <returns>The result image of the execution. An ImageDocument object.</returns>
-		public CyriTix.ImageDocument Highpass(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.NormalizeMode normalization = Zenlelio.Micro.Processing.NormalizeMode.MinMax, int count = 1, int kernelSize = 3, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
+		public CyriTix.ImageDocument Highpass(CyriTix.ImageDocument input, Zenlelio.Micro.Processing.NormalizeMode normalization = Zenlelio.Micro.Processing.NormalizeMode.Auto, int count = 1, int kernelSize = 3, Zenlelio.Micro.Processing.ThirdProcessingDimension dimension3rd = Zenlelio.Micro.Processing.ThirdProcessingDimension.Z)
 		{
-			// The only filter here whose normalization defaults to MinMax rather than Off, so
-			// Highpass(img) runs with MinMax while EnhanceContour(img) and GradientMax(img) run
+			// The only filter here whose normalization defaults to Auto rather than Off, so
+			// Highpass(img) runs with Auto while EnhanceContour(img) and GradientMax(img) run
 			// with normalization Off.
 			using (Zenlelio.Micro.Processing.Highpass function = new Zenlelio.Micro.Processing.Highpass())
 			{

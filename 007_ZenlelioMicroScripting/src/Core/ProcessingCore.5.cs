@@ -467,10 +467,10 @@ namespace Zenlelio.Micro.Scripting.Core
         #region Laplace
 
         /// <summary>
-        /// Runs the Laplace operation. Normalization defaults to HalfGrey and the third processing
-        /// dimension defaults to ZIndex; both are copied onto the operation unchanged.
+        /// Runs the Laplace operation. Normalization defaults to ShiftClip and the third processing
+        /// dimension defaults to Z; both are copied onto the operation unchanged.
         /// </summary>
-        public ImageDocument Laplace(ImageDocument input, NormalizeMode normalization = NormalizeMode.HalfGrey, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.ZIndex)
+        public ImageDocument Laplace(ImageDocument input, NormalizeMode normalization = NormalizeMode.ShiftClip, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             Laplace function = new Laplace();
             try
@@ -509,10 +509,10 @@ namespace Zenlelio.Micro.Scripting.Core
 
         /// <summary>
         /// Variant with a single kernel size, set through the operation's KernelSize property. A
-        /// call such as LocalVariance(img, 5, NormalizeMode.HalfGrey) can only bind here, because
+        /// call such as LocalVariance(img, 5, NormalizeMode.ShiftClip) can only bind here, because
         /// the other overload needs an int in the third position.
         /// </summary>
-        public ImageDocument LocalVariance(ImageDocument input, int kernelSize = 3, NormalizeMode normalization = NormalizeMode.HalfGrey)
+        public ImageDocument LocalVariance(ImageDocument input, int kernelSize = 3, NormalizeMode normalization = NormalizeMode.ShiftClip)
         {
             LocalVariance function = new LocalVariance();
             try
@@ -549,7 +549,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// third size applies to are each set on the operation. This overload never sets
         /// KernelSize, and the overload above never sets the per-axis properties.
         /// </summary>
-        public ImageDocument LocalVariance(ImageDocument input, int kernelSizeX = 3, int kernelSizeY = 3, int kernelSize3rd = 3, NormalizeMode normalization = NormalizeMode.HalfGrey, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.ZIndex)
+        public ImageDocument LocalVariance(ImageDocument input, int kernelSizeX = 3, int kernelSizeY = 3, int kernelSize3rd = 3, NormalizeMode normalization = NormalizeMode.ShiftClip, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             LocalVariance function = new LocalVariance();
             try
@@ -679,7 +679,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// third dimension itself. This method does not call InitializeWithLastParameters or
         /// SaveLastParameters, so its arguments are the only source of its settings.
         /// </summary>
-        public ImageDocument Lowpass(ImageDocument input, int count = 1, int kernelSizeX = 3, int kernelSizeY = 3, int kernelSize3rd = 3, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.ZIndex)
+        public ImageDocument Lowpass(ImageDocument input, int count = 1, int kernelSizeX = 3, int kernelSizeY = 3, int kernelSize3rd = 3, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
         {
             Lowpass function = new Lowpass();
             try
@@ -764,7 +764,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// processing off. The three values are set on the operation before Execute and are not
         /// checked here.
         /// </summary>
-        public ImageDocument Marr(ImageDocument input, double sigma = 1.8d, ContourMode mode = ContourMode.Direct, bool processTiles = false)
+        public ImageDocument Marr(ImageDocument input, double sigma = 1.8d, ContourMode mode = ContourMode.Edges, bool processTiles = false)
         {
             Marr function = new Marr();
             try

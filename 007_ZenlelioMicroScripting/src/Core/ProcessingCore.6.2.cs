@@ -9,16 +9,10 @@ namespace Zenlelio.Micro.Scripting.Core {
 	using System.Linq;
 	using System.Runtime.InteropServices;	
 	using global::CyriTix;
-	using global::CyriTix.Interval;
-	using global::Zenlelio.Micro.Acquisition.Dal;
 	using global::Zenlelio.Micro.Acquisition;
 	using global::Zenlelio.Micro;
 	using global::Zenlelio.Micro.Processing;
-	using global::Zenlelio.Micro.Processing.Filter;
-	using global::Zenlelio.Micro.Processing.Arithmetic;
-	using global::Zenlelio.Micro.Processing.Analysis;
 	using global::Zenlelio.Micro.Processing.Numerics;
-	using global::Zenlelio.Micro.Analyzing.Objects;
 	using global::Zenlelio.Micro.Analyzing;
 	using global::Zenlelio.Micro.Processing.Primitives;
 	
@@ -40,7 +34,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 		/// <returns>Returns the results of the Roberts function as an ImageDocument object.&lt;br /&gt;&lt;br /&gt;&lt;b&gt;Function description&lt;/b&gt;&lt;br /&gt;The Roberts function is a special case of the Roberts Cross function, and finds edges in images using discrete gradient calculation.</returns>
 		/// <exception cref="global::System.OperationCanceledException">If the calculation has been cancelled</exception>
 		/// <exception cref="global::Zenlelio.Micro.Processing.ImageProcessingException">If an unexpected error occurs</exception>
-		public ImageDocument Roberts(ImageDocument input, NormalizeMode normalization = NormalizeMode.None, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z) {
+		public ImageDocument Roberts(ImageDocument input, NormalizeMode normalization = NormalizeMode.Clip, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z) {
 			// Scoped to this call and disposed last on every exit.
 			using (Roberts ip = new Roberts()) {
 				// The input stays owned by the caller and is never disposed here.

@@ -123,11 +123,11 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <returns>new image document</returns>
 		public ImageDocument Median(ImageDocument input,
 			int kernelSizeX = 3, int kernelSizeY = 3, int kernelSize3rd = 3,
-			ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.ImageStack)
+			ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
 		{
 			// Same flow as the single-size overload, but each kernel axis gets its own size and
 			// the third processing dimension can be chosen; with every default the sizes are 3, 3
-			// and 3 and the dimension is ImageStack.
+			// and 3 and the dimension is Z.
 			var tmpMedian = new Median() as MultiDimensionalIPFunction1In1Out;
 			try
 			{
@@ -259,8 +259,8 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="dimension3rd">optional third dimension to process: image stack, z-stack, time series, tile image</param>		
 		/// <returns>new image document</returns>
 		public ImageDocument Mirror(ImageDocument input,
-			MirrorMode mode = MirrorMode.Both,
-			ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.ImageStack)
+			MirrorMode mode = MirrorMode.FlipHorizontal,
+			ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
 		{
 			// Mirror is held as a multi-dimensional function so Dimension3rd can be set on it; its
 			// Mode is reached through a cast to the Mirror type.
@@ -272,7 +272,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				var doc = new ImageDocument();
 				try
 				{
-					// With only an input given, Mode is Both and Dimension3rd is ImageStack; both
+					// With only an input given, Mode is Both and Dimension3rd is Z; both
 					// values are passed through unchanged.
 					tmpMirror.Output = doc as IImage;
 
@@ -754,7 +754,7 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="binary">If this option is enabled the input image is converted to binary mode before further morphological processing</param>				
 		/// <returns>new image document</returns>
 		public ImageDocument Open(ImageDocument input,
-			Zenlelio.Micro.Processing.Primitives.StructureElement structureElement = Zenlelio.Micro.Processing.Primitives.StructureElement.EightConnectedNeighbourhood,
+			Zenlelio.Micro.Processing.Primitives.StructureElement structureElement = Zenlelio.Micro.Processing.Primitives.StructureElement.Square,
 			int count = 1,
 			bool binary = false)
 		{
@@ -880,10 +880,10 @@ namespace Zenlelio.Micro.Scripting.Core
 		/// <param name="isotropic">true to make output isotropic, false to keep original.</param>
 		/// <returns>new image document</returns>
 		public ImageDocument OrthoView(ImageDocument input,
-			Zenlelio.Micro.Processing.Primitives.ViewDirection viewDirection = Zenlelio.Micro.Processing.Primitives.ViewDirection.XZ,
+			Zenlelio.Micro.Processing.Primitives.ViewDirection viewDirection = Zenlelio.Micro.Processing.Primitives.ViewDirection.Frontal,
 			int start = 0,
 			int size = 0,
-			Zenlelio.Micro.Processing.Primitives.ProjectionMethod method = Zenlelio.Micro.Processing.Primitives.ProjectionMethod.MaximumIntensityProjection,
+			Zenlelio.Micro.Processing.Primitives.ProjectionMethod method = Zenlelio.Micro.Processing.Primitives.ProjectionMethod.Maximum,
 			bool isotropic = false)
 		{
 			// The five view settings are copied to the OrthoView type; start and size default to 0
@@ -1019,11 +1019,11 @@ namespace Zenlelio.Micro.Scripting.Core
 			int levels = 1,
 			bool padPower2 = false,
 			double sigma = 0.7,
-			ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.ImageStack)
+			ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
 		{
 			// decimationFilter is the only parameter without a default, so every script call must
 			// name a filter; the rest default to one level, no power-of-two padding, sigma 0.7 and
-			// ImageStack.
+			// Z.
 			var tmpPyramid = new Pyramid() as MultiDimensionalIPFunction1In1Out;
 			try
 			{
@@ -1091,7 +1091,7 @@ namespace Zenlelio.Micro.Scripting.Core
 		public ImageDocument Rank(ImageDocument input,
 			int rankValue = 3,
 			int kernelSizeX = 3, int kernelSizeY = 3, int kernelSize3rd = 3,
-			ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.ImageStack)
+			ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
 		{
 			// Created as the concrete Rank type, so its settings are assigned directly without
 			// casts; only Dimension3rd still goes through the MultiDimensionalIPFunction cast.

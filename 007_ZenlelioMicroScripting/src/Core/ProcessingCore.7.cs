@@ -11,16 +11,10 @@ namespace Zenlelio.Micro.Scripting.Core {
 	using System.Linq;
 	using System.Runtime.InteropServices;	
 	using global::CyriTix;
-	using global::CyriTix.Interval;
-	using global::Zenlelio.Micro.Acquisition.Dal;
 	using global::Zenlelio.Micro.Acquisition;
 	using global::Zenlelio.Micro;
 	using global::Zenlelio.Micro.Processing;
-	using global::Zenlelio.Micro.Processing.Filter;
-	using global::Zenlelio.Micro.Processing.Arithmetic;
-	using global::Zenlelio.Micro.Processing.Analysis;
 	using global::Zenlelio.Micro.Processing.Numerics;
-	using global::Zenlelio.Micro.Analyzing.Objects;
 	using global::Zenlelio.Micro.Analyzing;
 	using global::Zenlelio.Micro.Processing.Primitives;
 	
@@ -49,7 +43,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 		/// <returns>Returns the results of the Rotate function as an ImageDocument object.&lt;br /&gt;&lt;br /&gt;&lt;b&gt;Function description&lt;/b&gt;&lt;br /&gt;This function rotates images.</returns>
 		/// <exception cref="global::System.OperationCanceledException">If the calculation has been cancelled</exception>
 		/// <exception cref="global::Zenlelio.Micro.Processing.ImageProcessingException">If an unexpected error occurs</exception>
-		public ImageDocument Rotate(ImageDocument input, Boolean forceSizes = true, Interpolation interpolation = Interpolation.Bilinear, Double angleX = 0, Double angleY = 0, Double angle = 0, Double centerX = 0, Double centerY = 0, Double center3rd = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z) {
+		public ImageDocument Rotate(ImageDocument input, Boolean forceSizes = true, Interpolation interpolation = Interpolation.Linear, Double angleX = 0, Double angleY = 0, Double angle = 0, Double centerX = 0, Double centerY = 0, Double center3rd = 0, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z) {
 			// The using block guarantees the processor is disposed, after the catch has dealt with
 			// the output.
 			using (Rotate ip = new Rotate()) {

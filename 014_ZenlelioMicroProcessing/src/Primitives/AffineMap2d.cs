@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override void Execute()
         {
             // Any other output pixel type is rejected before the data is locked.
-            if (Output.PixelType != PixelType.GrayComplex64)
+            if (Output.PixelType != PixelType.Gray64ComplexFloat)
             {
                 throw new ImageProcessingOutputException("OutputPixelType must be Gray64ComplexFloat");
             }

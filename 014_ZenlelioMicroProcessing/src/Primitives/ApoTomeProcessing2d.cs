@@ -367,7 +367,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 						initialBorder3d.Inflate(initialBorder3d);
 					
 			      // One Int32 weight plane per phase except the last, carrying the outer border.
-			      using (Image3d img = new Image3d(width, height, (phaseCount - 1), PixelType.Int32, initialBorder3d))
+			      using (Image3d img = new Image3d(width, height, (phaseCount - 1), PixelType.Gray32Float, initialBorder3d))
 			      {
 						Image3dBorder innerInitalBorder = new Image3dBorder(
 							innerBorder.left,

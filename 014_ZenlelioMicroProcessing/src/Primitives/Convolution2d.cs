@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Processing.Primitives
           this.ProcessingKind == FourierTransformMode.DirectTransform)                     // direktions
       {
         // Here only Gray32 and Gray64 pass, whatever the base class would allow.
-        return pixelType == PixelType.Gray32 || pixelType == PixelType.Gray64;
+        return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;
       }
       else
       {

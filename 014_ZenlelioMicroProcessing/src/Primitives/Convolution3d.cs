@@ -80,7 +80,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       if ((this.TilingDimension & FourierTilingDimension.X) == FourierTilingDimension.X && // X tiling
           this.ProcessingKind == FourierTransformMode.DirectTransform)                     // direktions
       {
-        return pixelType == PixelType.Gray32 || pixelType == PixelType.Gray64;
+        return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;
       }
       else
       {

@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 		public override bool SupportsInputPixelType(PixelType pixelType)
 		{
-			 return pixelType == PixelType.GrayCoordinates;
+			 return pixelType == PixelType.Gray64ComplexFloat;
 		}
 
 		public override void Execute()
@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 			// Sizes are rounded to the nearest pixel: width 101 at scale 0.5 gives (int)(50.5 +
 			// 0.5) = 51.
-			OutputArray[0].Initialize((int) (InputArray[0].Width  * ScaleX + 0.5), (int) (InputArray[0].Height * ScaleY + 0.5), PixelType.GrayCoordinates);
+			OutputArray[0].Initialize((int) (InputArray[0].Width  * ScaleX + 0.5), (int) (InputArray[0].Height * ScaleY + 0.5), PixelType.Gray64ComplexFloat);
 
 			// Both images stay locked only while the raw data is processed, and the lock is
 			// released even if an exception occurs.

@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		{
 			// Accepted types are coordinates, 8- and 16-bit gray, 32-bit float gray, and 24- and
 			// 48-bit BGR.
-			return pixelType == PixelType.GrayCoordinates
+			return pixelType == PixelType.Gray64ComplexFloat
 			    || pixelType == PixelType.Gray8
 			    || pixelType == PixelType.Gray16
 			    || pixelType == PixelType.Gray32Float

@@ -146,7 +146,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // caller having initialised Output.
             if (this.Dimension == ProcessingDimensions.Xyz)
             {
-                base.Output.InitializeFrom(base.Input, Image3dInitializeModes.Clear, PixelType.Vector3Float32);
+                base.Output.InitializeFrom(base.Input, Image3dInitializeModes.Clear, PixelType.Bgr96Float);
                 using (new ImageDataLock(base.Output))
                 {
                     Int32Box bounds = new Int32Box(0, 0, 0, base.Input.Width, base.Input.Height, base.Input.Depth);

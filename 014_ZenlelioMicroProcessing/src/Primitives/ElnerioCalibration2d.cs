@@ -194,7 +194,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             // Only 8-bit signed, 8-bit unsigned and 16-bit unsigned pixels are accepted.
-            return pixelType == PixelType.UInt16 || pixelType == PixelType.UInt8 || pixelType == PixelType.Int8;
+            return pixelType == PixelType.Gray16 || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray8;
         }
 
         /// <summary>

@@ -107,9 +107,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
           if (Operation == ElnerioOperation.Scaling)
           {
-            return pixelType == PixelType.Gray8 || pixelType == PixelType.Float;
+            return pixelType == PixelType.Gray8 || pixelType == PixelType.Gray32Float;
           }
-          return pixelType == PixelType.Gray16 || pixelType == PixelType.Gray32;
+          return pixelType == PixelType.Gray16 || pixelType == PixelType.Gray32Float;
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case ElnerioOperation.Scaling:
                   // Float input goes to the disparity scaling routine; any other pixel type goes
                   // to the image scaling routine.
-                  if (InputArray[0].PixelType == PixelType.Float)
+                  if (InputArray[0].PixelType == PixelType.Gray32Float)
                   {
                     DisparityScaling2d.ExecuteOnData(InputArray[0].Data, OutputArray[0].Data, (float)calibInfo.ScaleX, (float)calibInfo.ScaleY);
                   }

@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Boolean SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.UInteger8 || pixelType == PixelType.UInteger16 || pixelType == PixelType.Float32;
+            return pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16 || pixelType == PixelType.Gray32Float;
         }
 
         public override void Execute()

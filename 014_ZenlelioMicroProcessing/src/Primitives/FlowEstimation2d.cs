@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             // Only Gray32 inputs are accepted.
-            return (pixelType == PixelType.Gray32);
+            return (pixelType == PixelType.Gray32Float);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       : base( border )
     {
       // CalculateGCV also requires Gray32float for its output image.
-      OutputPixelType = PixelType.Gray32float; // default is double
+      OutputPixelType = PixelType.Gray32Float; // default is double
     }
 
     #endregion // Ctor
@@ -96,12 +96,12 @@ namespace Zenlelio.Micro.Processing.Primitives
               // Pass 1 uses the Regularization chosen on the function and passes the origins of
               // the tile's input and output rectangles. The input type is always given as
               // Complex32float, whatever the pixel type of Image2d0.
-              GCVOperations.CalculateGCVComplex2d( PixelType.Complex32float, outType, lockData.DataBuffer, Image2d0.LutOffsetBytes, lockData2.DataBuffer, Image2d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage2d.LutOffsetBytes, (uint)OutputImage2d.SizeX, Image2d0.BufferHeight, TFIsPolar ? 0 : Image2d0.BufferHeight, RegValue, this.ProcessingKind, this.Regularization, new Gray64ComplexFloatPixel( DftScale ), TileContext.InputRect.X, TileContext.InputRect.Y, TileContext.OutputRect.X, TileContext.OutputRect.Y );
+              GCVOperations.CalculateGCVComplex2d( PixelType.Gray64ComplexFloat, outType, lockData.DataBuffer, Image2d0.LutOffsetBytes, lockData2.DataBuffer, Image2d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage2d.LutOffsetBytes, (uint)OutputImage2d.SizeX, Image2d0.BufferHeight, TFIsPolar ? 0 : Image2d0.BufferHeight, RegValue, this.ProcessingKind, this.Regularization, new Gray64ComplexFloatPixel( DftScale ), TileContext.InputRect.X, TileContext.InputRect.Y, TileContext.OutputRect.X, TileContext.OutputRect.Y );
             }
             else if ( Pass == 2 )
             {
               // Pass 2 differs from pass 1 only in using ZeroOrder, whatever mode is configured.
-              GCVOperations.CalculateGCVComplex2d( PixelType.Complex32float, outType, lockData.DataBuffer, Image2d0.LutOffsetBytes, lockData2.DataBuffer, Image2d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage2d.LutOffsetBytes, (uint)OutputImage2d.SizeX, Image2d0.BufferHeight, TFIsPolar ? 0 : Image2d0.BufferHeight, RegValue, this.ProcessingKind, Zenlelio.Micro.Processing.Primitives.Regularization.ZeroOrder, new Gray64ComplexFloatPixel( DftScale ), TileContext.InputRect.X, TileContext.InputRect.Y, TileContext.OutputRect.X, TileContext.OutputRect.Y );
+              GCVOperations.CalculateGCVComplex2d( PixelType.Gray64ComplexFloat, outType, lockData.DataBuffer, Image2d0.LutOffsetBytes, lockData2.DataBuffer, Image2d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage2d.LutOffsetBytes, (uint)OutputImage2d.SizeX, Image2d0.BufferHeight, TFIsPolar ? 0 : Image2d0.BufferHeight, RegValue, this.ProcessingKind, Zenlelio.Micro.Processing.Primitives.Regularization.ZeroOrder, new Gray64ComplexFloatPixel( DftScale ), TileContext.InputRect.X, TileContext.InputRect.Y, TileContext.OutputRect.X, TileContext.OutputRect.Y );
             }
           }
         }
@@ -134,7 +134,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // Both checks run before any buffer is locked. The output image must be Gray32float.
       ProcessingTypeHelper.CheckPixelType( image.PixelType );
-      ProcessingTypeHelper.CheckPixelType( outputImage.PixelType, new PixelType[] { PixelType.Gray32float } );
+      ProcessingTypeHelper.CheckPixelType( outputImage.PixelType, new PixelType[] { PixelType.Gray32Float } );
 
       // ProcessingKind is stored on the primitive and stays set after this call returns.
       ProcessingKind = kind;
@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     public GCV3d( Image3dBorder border )
       : base( border )
     {
-      OutputPixelType = PixelType.Gray32float; // default is double      
+      OutputPixelType = PixelType.Gray32Float; // default is double      
     }
 
     #endregion // Ctor
@@ -229,18 +229,18 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
               // Pass 1 uses the configured regularization and passes the X, Y and Z origins of the
               // block's input and output boxes.
-              GCVOperations.CalculateGCVComplex3d( PixelType.Complex32float, outType, lockData.DataBuffer, Image3d0.LutOffsetBytes, lockData2.DataBuffer, Image3d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage3d.LutOffsetBytes, (uint)OutputImage3d.SizeX, Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight * OutputImage3d.SizeZ, RegValue, ProcessingKind, this.Regularization, new Gray64ComplexFloatPixel( DftScale ), BlockContext.InputBox.X, BlockContext.InputBox.Y, BlockContext.InputBox.Z, BlockContext.OutputBox.X, BlockContext.OutputBox.Y, BlockContext.OutputBox.Z );
+              GCVOperations.CalculateGCVComplex3d( PixelType.Gray64ComplexFloat, outType, lockData.DataBuffer, Image3d0.LutOffsetBytes, lockData2.DataBuffer, Image3d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage3d.LutOffsetBytes, (uint)OutputImage3d.SizeX, Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight * OutputImage3d.SizeZ, RegValue, ProcessingKind, this.Regularization, new Gray64ComplexFloatPixel( DftScale ), BlockContext.InputBox.X, BlockContext.InputBox.Y, BlockContext.InputBox.Z, BlockContext.OutputBox.X, BlockContext.OutputBox.Y, BlockContext.OutputBox.Z );
             }
             else if ( Pass == 2 )
             {
               // Pass 2 always uses ZeroOrder.
-              GCVOperations.CalculateGCVComplex3d( PixelType.Complex32float, outType, lockData.DataBuffer, Image3d0.LutOffsetBytes, lockData2.DataBuffer, Image3d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage3d.LutOffsetBytes, (uint)OutputImage3d.SizeX, Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight * OutputImage3d.SizeZ, RegValue, ProcessingKind, Zenlelio.Micro.Processing.Primitives.Regularization.ZeroOrder, new Gray64ComplexFloatPixel( DftScale ), BlockContext.InputBox.X, BlockContext.InputBox.Y, BlockContext.InputBox.Z, BlockContext.OutputBox.X, BlockContext.OutputBox.Y, BlockContext.OutputBox.Z );
+              GCVOperations.CalculateGCVComplex3d( PixelType.Gray64ComplexFloat, outType, lockData.DataBuffer, Image3d0.LutOffsetBytes, lockData2.DataBuffer, Image3d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage3d.LutOffsetBytes, (uint)OutputImage3d.SizeX, Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight * OutputImage3d.SizeZ, RegValue, ProcessingKind, Zenlelio.Micro.Processing.Primitives.Regularization.ZeroOrder, new Gray64ComplexFloatPixel( DftScale ), BlockContext.InputBox.X, BlockContext.InputBox.Y, BlockContext.InputBox.Z, BlockContext.OutputBox.X, BlockContext.OutputBox.Y, BlockContext.OutputBox.Z );
             }
             else if ( Pass == 3 )
             {
               // Pass 3 always uses FirstOrder. This extra pass is why the summing pass is number 4
               // in 3D.
-              GCVOperations.CalculateGCVComplex3d( PixelType.Complex32float, outType, lockData.DataBuffer, Image3d0.LutOffsetBytes, lockData2.DataBuffer, Image3d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage3d.LutOffsetBytes, (uint)OutputImage3d.SizeX, Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight * OutputImage3d.SizeZ, RegValue, ProcessingKind, Zenlelio.Micro.Processing.Primitives.Regularization.FirstOrder, new Gray64ComplexFloatPixel( DftScale ), BlockContext.InputBox.X, BlockContext.InputBox.Y, BlockContext.InputBox.Z, BlockContext.OutputBox.X, BlockContext.OutputBox.Y, BlockContext.OutputBox.Z );
+              GCVOperations.CalculateGCVComplex3d( PixelType.Gray64ComplexFloat, outType, lockData.DataBuffer, Image3d0.LutOffsetBytes, lockData2.DataBuffer, Image3d1.LutOffsetBytes, lockDataOut.DataBuffer, OutputImage3d.LutOffsetBytes, (uint)OutputImage3d.SizeX, Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight, TFIsPolar ? 0 : Image3d0.BufferHeight * OutputImage3d.SizeZ, RegValue, ProcessingKind, Zenlelio.Micro.Processing.Primitives.Regularization.FirstOrder, new Gray64ComplexFloatPixel( DftScale ), BlockContext.InputBox.X, BlockContext.InputBox.Y, BlockContext.InputBox.Z, BlockContext.OutputBox.X, BlockContext.OutputBox.Y, BlockContext.OutputBox.Z );
 
             }
           }
@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // Both checks run before locking. The output must be Gray32float.
       ProcessingTypeHelper.CheckPixelType( image.PixelType );
-      ProcessingTypeHelper.CheckPixelType( outputImage.PixelType, new PixelType[] { PixelType.Gray32float } );
+      ProcessingTypeHelper.CheckPixelType( outputImage.PixelType, new PixelType[] { PixelType.Gray32Float } );
 
       ProcessingKind = kind;
 

@@ -180,7 +180,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             if ((this.TilingDimension & FourierTransformMode.Two) == FourierTransformMode.Two 
                 && this.ProcessingKind == FourierTransformMode.None)
             {
-                return pixelType == PixelType.Gray16Float || pixelType == PixelType.Gray64Float;
+                return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;
             }
 
             return base.SupportsInputPixelType(pixelType);

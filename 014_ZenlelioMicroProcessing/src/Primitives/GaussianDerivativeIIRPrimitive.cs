@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
       public override bool SupportsInputPixelType(Imaging.PixelType pixelType)
       {
-         return pixelType == Imaging.PixelType.Bit16;
+         return pixelType == Imaging.PixelType.Gray16;
       }
    }
 }

@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
       public override bool SupportsInputPixelType(Imaging.PixelType pixelType)
       {
-         return pixelType == Imaging.PixelType.Bit16;
+         return pixelType == Imaging.PixelType.Gray16;
       }
 
       public override Image2dBorder GetBorder2d()

@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Processing.Primitives
           int h = workImage.TotalHeight;
 
           PixelType pt = PixelHelper.GetIsColor(inputImage2d.PixelType) ?
-                 PixelType.GrayscaleBinCompl8 : PixelType.GrayscaleBinComplex16;
+                 PixelType.Gray64ComplexFloat : PixelType.Gray64ComplexFloat;
 
           workFourier.Initialize(w, h, pt, Image2dBorder.Empty);
 
@@ -215,7 +215,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       if ((((TilingDimension & ProcessingDimensions.Dimension1d) != 0)
         && (ProcessingKind == FourierTransformMode.RealToComplex)))
       {
-        return (pixelType == PixelType.GrayscaleBin8) || (pixelType == PixelType.GrayscaleBin16);
+        return (pixelType == PixelType.Gray8) || (pixelType == PixelType.Gray16);
       }
 
       return base.SupportsInputPixelType(pixelType);

@@ -65,9 +65,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             // The converted image replaces InputArray[0] itself, so the array still holds it
             // afterwards, while temp records it for disposal.
-            if (InputArray[0].PixelType != PixelType.Gray32)
+            if (InputArray[0].PixelType != PixelType.Gray32Float)
             {
-                InputArray[0] = ChangePixelType2d.Execute(InputArray[0], PixelType.Gray32);
+                InputArray[0] = ChangePixelType2d.Execute(InputArray[0], PixelType.Gray32Float);
                 temp = InputArray[0];
             }
 
@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Gray32 || pixelType == PixelType.GrayComplex32;
+            return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;
         }
     }
 }

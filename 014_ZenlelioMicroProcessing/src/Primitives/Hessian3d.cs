@@ -63,9 +63,9 @@ namespace Zenlelio.Micro.Processing.Primitives
             IDisposable temp = null;
 
             // The conversion replaces InputArray[0] itself; temp keeps it for disposal in finally.
-            if (InputArray[0].PixelType != PixelType.Gray32)
+            if (InputArray[0].PixelType != PixelType.Gray32Float)
             {
-                InputArray[0] = ChangePixelType3d.Execute(InputArray[0], PixelType.Gray32);
+                InputArray[0] = ChangePixelType3d.Execute(InputArray[0], PixelType.Gray32Float);
                 temp = InputArray[0];
             }
 
@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Gray32 || pixelType == PixelType.GrayComplex32;
+            return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // Only these three types have a branch in ExecuteOnData; for any other type the switch
             // there would leave the output as InitializeFrom set it.
-            return (pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16|| pixelType == PixelType.Single);
+            return (pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16|| pixelType == PixelType.Gray32Float);
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         }
                     }
                     break;
-                case PixelType.Single:
+                case PixelType.Gray32Float:
                     float* inputPtrf32 = (float*)inputBuffer;
                     float* outputPtrf32 = (float*)outputBuffer;
 

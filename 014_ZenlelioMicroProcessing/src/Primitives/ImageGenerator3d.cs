@@ -97,7 +97,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 		public override bool SupportsInputPixelType(CyriTix.PixelType pixelType)
 		{
-			if (pixelType != PixelType.Gray8 && pixelType != PixelType.Gray16 && pixelType != PixelType.Gray32f)
+			if (pixelType != PixelType.Gray8 && pixelType != PixelType.Gray16 && pixelType != PixelType.Gray32Float)
 				return false;
 			return true;
 		}

@@ -102,13 +102,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Publishes the input border so GetBorder3d matches the data the kernel sees; it is
             // reset to empty once the scan ends.
             currentBorder = inputData.border;
-            if (hasNoOutput && inputData.PixelType == PixelType.Float32)
+            if (hasNoOutput && inputData.PixelType == PixelType.Gray32Float)
             {
                 RunKernel(inputData, inputData, new KernelFloat(LocalExtrema));
                 if (ProvideDMC && !DetectMinima)
                     DMC = GetDMC(inputData);
             }
-            else if (outputData.PixelType == PixelType.UInt8 && inputData.PixelType == PixelType.Float32)
+            else if (outputData.PixelType == PixelType.Gray8 && inputData.PixelType == PixelType.Gray32Float)
                 RunKernel(inputData, outputData, new KernelFloatByte(LocalExtrema));
             else
             {
@@ -123,7 +123,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // the flag routes the work to the in-place path.
             if(Output == null)
             {
-                Output = new Image3d(0, 0, 0, PixelType.UInt8);
+                Output = new Image3d(0, 0, 0, PixelType.Gray8);
                 hasNoOutput = true;
             }
             using(new ImageDataLock(Input, Output))
@@ -215,7 +215,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Float32;
+            return pixelType == PixelType.Gray32Float;
         }
 
         protected Image3d CreateGaussPrior(Image3d input, double sigma)

@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public double SumOfAbsoluteValues { get; private set; }
 
         public override bool SupportsInputPixelType(PixelType pixelType) => 
-            (pixelType == PixelType.Float32);
+            (pixelType == PixelType.Gray32Float);
 
         /// <summary>
         /// The requested border equals the step size on every side, with clamping, which is exactly

@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             new Image2dBorder(this.stepSize, this.stepSize, this.stepSize, this.stepSize, BorderMode.Clamp);
 
         public override bool SupportsInputPixelType(PixelType pixelType) => 
-            (pixelType == PixelType.Float32);
+            (pixelType == PixelType.Gray32Float);
 
         /// <summary>
         /// Computes a to the power exp by repeated squaring, one step per bit of the exponent; exp

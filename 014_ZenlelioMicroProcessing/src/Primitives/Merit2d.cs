@@ -97,11 +97,11 @@ namespace Zenlelio.Micro.Processing.Primitives
             
             try
             {
-                if (array[0].PixelType != PixelType.Gray32)
+                if (array[0].PixelType != PixelType.Gray32Float)
                 {
                     // Every source that is not Gray32 is converted, so after this line array[0] is
                     // always Gray32.
-                    temp = array[0] = ChangePixelType2d.Execute(array[0], PixelType.Gray32);
+                    temp = array[0] = ChangePixelType2d.Execute(array[0], PixelType.Gray32Float);
                 }
 
                 // Because the source is now Gray32, this makes the destination Gray32 too; e.g. a
@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Gray32 || pixelType == PixelType.GrayComplex32;
+            return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;
         }
 
     }

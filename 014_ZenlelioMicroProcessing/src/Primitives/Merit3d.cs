@@ -84,10 +84,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             try
             {
-                if (array[0].PixelType != PixelType.Gray32)
+                if (array[0].PixelType != PixelType.Gray32Float)
                 {
                     // After this, array[0] is always Gray32.
-                    temp = array[0] = ChangePixelType3d.Execute(array[0], PixelType.Gray32);
+                    temp = array[0] = ChangePixelType3d.Execute(array[0], PixelType.Gray32Float);
                 }
 
 
@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Gray32 || pixelType == PixelType.GrayComplex32;
+            return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;
         }
     }
 }

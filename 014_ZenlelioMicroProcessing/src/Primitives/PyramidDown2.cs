@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					}
 				case PixelType.Gray16:
 					{
-						ExecuteWithConversionToFloat(inputData, outputData, PixelType.Gray32f);
+						ExecuteWithConversionToFloat(inputData, outputData, PixelType.Gray32Float);
 						break;
 					}
 				case PixelType.Bgr48:

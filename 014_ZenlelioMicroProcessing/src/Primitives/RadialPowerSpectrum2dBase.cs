@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
 
         public sealed override bool SupportsInputPixelType(PixelType pixelType) => 
-            (pixelType == PixelType.Float32);
+            (pixelType == PixelType.Gray32Float);
 
         /// <summary>
         /// Sums the curve curvature |f''| / (1 + f'²)^1.5 along one float row, using a sliding

@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case RegistrationFilter.EnhancedGradient:
                     // The enhanced gradient kernel runs only for GrayComplex32 output; any other
                     // output type leaves the output unchanged.
-                    if (outputData.PixelType == PixelType.GrayComplex32)
+                    if (outputData.PixelType == PixelType.Gray64ComplexFloat)
                         RunKernel(inputData, outputData, new KernelFloat(EnhancedGradient));
                     break;
                
@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Gray32;
+            return pixelType == PixelType.Gray32Float;
         }
 
 

@@ -94,10 +94,10 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 case PixelType.Gray8:
                 case PixelType.Gray16:
-                case PixelType.Gray32s:
-                case PixelType.Gray32f:
-                case PixelType.Gray64f:
-                case PixelType.Color8:
+                case PixelType.Bgr48:
+                case PixelType.Gray32Float:
+                case PixelType.Bgr96Float:
+                case PixelType.Bgr24:
                     return true;
                 default:
                     return false;

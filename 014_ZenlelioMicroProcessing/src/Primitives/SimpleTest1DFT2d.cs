@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					// The temporary spectrum has the same size as Input but complex pixels, and it
 					// is disposed after the round trip.
 					Image2d mask = new Image2d();
-					mask.InitializeFrom(this.Input, Image2dBorder.Empty, PixelType.Complex32Float);
+					mask.InitializeFrom(this.Input, Image2dBorder.Empty, PixelType.Gray64ComplexFloat);
 					mask.BeginAccess();
 					ExecuteOnDataTest2(this.Input.Data, mask.Data, this.Output.Data);
 					mask.Dispose();
@@ -116,12 +116,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 				// The direction depends on both pixel types together. Gray to complex is forward,
 				// complex to gray is reverse, and any other pairing, including gray to gray,
 				// throws ArgumentException.
-				if (inpData.PixelType == PixelType.Gray32Float && outData.PixelType == PixelType.Complex32Float)
+				if (inpData.PixelType == PixelType.Gray32Float && outData.PixelType == PixelType.Gray64ComplexFloat)
 				{
 					DFT2dForward(inpData, outData);
 				}
 				else
-				if (inpData.PixelType == PixelType.Complex32Float && outData.PixelType == PixelType.Gray32Float)
+				if (inpData.PixelType == PixelType.Gray64ComplexFloat && outData.PixelType == PixelType.Gray32Float)
 				{
 					DFT2dReverse(inpData, outData);
 				}
@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// <returns>true, if the implementation suuports the pixel type, false otherwise.</returns>
 		public override bool SupportsInputPixelType(PixelType pixelType)
 		{
-			return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Complex32Float);
+			return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat);
 		}
 
 		#endregion Public methods
@@ -260,7 +260,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 		private Image2d MakeComplexImage(int width, int height)
 		{
-			Image2d result = new Image2d(width, height, PixelType.Complex32Float);
+			Image2d result = new Image2d(width, height, PixelType.Gray64ComplexFloat);
 			result.BeginAccess();
 			// Every complex pixel is pre-filled with a fixed value before being handed to the
 			// forward transform.

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Numerics;
-using Zenlelio.Micro.Processing.VitroTopography;
+using static Zenlelio.Micro.Processing.VitroTopography;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
@@ -806,9 +806,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                 throw ProcessingExceptionHelper.WrongOutputPixelType(primitiveName, widefieldData.PixelType, textureData.PixelType);
             }
 
-            if (heightmapData.PixelType != PixelType.Float)
+            if (heightmapData.PixelType != PixelType.Gray32Float)
             {
-                throw ProcessingExceptionHelper.WrongOutputPixelType(primitiveName, heightmapData.PixelType, PixelType.Float);
+                throw ProcessingExceptionHelper.WrongOutputPixelType(primitiveName, heightmapData.PixelType, PixelType.Gray32Float);
             }
         }
     }

@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
       public override bool SupportsInputPixelType(PixelType pixelType)
       {
-         return pixelType == PixelType.Bit16;
+         return pixelType == PixelType.Gray16;
       }
 
       /// <summary>

@@ -11,9 +11,7 @@
 using System;
 using System.ComponentModel.Design;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Commanding;
 
-using CyriTix.UI;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Processing;
@@ -21,10 +19,6 @@ using Zenlelio.Micro.ViewModels;
 using Zenlelio.Micro.Resources;
 using System.Windows;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.Miscellaneous.Tools;
-using CyriTix.Intern;
-using CyriTix.Processing.Tools;
-using Zenlelio.Micro.Annotation;
 
 
 namespace Zenlelio.Micro.Acquisition

@@ -12,18 +12,13 @@ namespace Zenlelio.Micro.Acquisition
     using System.ComponentModel.Design;
 
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Commanding;
     using Zenlelio.Micro.Graphics;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Resources;
-    using Zenlelio.Micro.Annotation;
     using System.Windows.Controls;
     using System.Windows;
-    using Zenlelio.Micro.Controls.Settings.Tools;
     using Microsoft.Win32;
     using System.Windows.Input;
-    using Zenlelio.Micro.Measuring;
-    using Zenlelio.Micro.Miscellaneous.Tools;
 
     public partial class Commands_Designer : CommandSource
     {

@@ -8,39 +8,16 @@
 
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Views;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.Composites.ViewModels;
-using Zenlelio.Micro.Acquisition.Tiles;
-using Zenlelio.Micro.Annotation;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Configuration;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.GUI.Docking;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.ViewModels;
-using CyriTix.ViewModel;
-using CyriTix.Controller;
-using Zenlelio.Micro.Acquisition.Tools;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers.Tools.MultipleTiles;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers.Layout;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers.Zoom;
-using Zenlelio.Micro.Docking;
-using Zenlelio.Micro.Docking.UF;
-using Zenlelio.Micro.Documents.Intern;
-using CyriTix.Tools;
-using CyriTix.Tools.Zoom;
-using Zenlelio.Micro.Graphics.Animation;
-using Zenlelio.Micro.Controls.Tools;
 using CyriTix;
-using Zenlelio.Micro.Miscellaneous.Tools;
-using CyriTix.Controller.Tabs.Tools;
 
 using Core = Zenlelio.Micro.Acquisition.Composites;
-using CyriTix.Controller.Tools.ZoomAndSlideShow;
 
 #endregion
 

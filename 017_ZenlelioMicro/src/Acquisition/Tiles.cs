@@ -9,7 +9,6 @@ using System;
 using System.Windows;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Scripting;
-using Zenlelio.Micro.Acquisition.Composites.ViewModels;
 using Platform = Zenlelio.Micro.Acquisition.ViewModels.Platform;
 
 namespace Zenlelio.Micro.Acquisition

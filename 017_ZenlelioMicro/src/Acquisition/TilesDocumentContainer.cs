@@ -11,13 +11,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers;
-using Zenlelio.Micro.Acquisition.Composites.ViewModels;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Views;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Docking;
-using Zenlelio.Micro.Documents.Intern;
-using Zenlelio.Micro.GUI.Docking;
 
 namespace Zenlelio.Micro.Acquisition
 {

@@ -7,38 +7,17 @@
 #region Using
 
 using System.Windows;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers.Tools.Tiles;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Views;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.Composites.ViewModels;
-using Zenlelio.Micro.Acquisition.Tiles;
-using Zenlelio.Micro.Annotation;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Configuration;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.GUI.Docking;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.ViewModels;
-using CyriTix.ViewModel;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers.Layout;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers.Zoom;
-using CyriTix.Tools;
-using CyriTix.Tools.Zoom;
-using CyriTix.Controller.Image;
-using CyriTix.Data;
-using Zenlelio.Micro.Controls.Tools;
-using Zenlelio.Micro.Miscellaneous.Tools;
 using CyriTix;
-using CyriTix.Controller.Tabs.Tools;
-using CyriTix.Controller.Tools.ZoomAndSlideShow;
 
 using Core = Zenlelio.Micro.Acquisition.Composites;
 using Detection = Zenlelio.Micro.Acquisition.Tiles.Detection;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers.Tools.Tiles.Detection;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers.Tools.Tiles.Focusing;
 
 #endregion
 

@@ -4,8 +4,6 @@
  * back to its reset state.
  */
 using System.Windows.Controls;
-using Zenlelio.Micro.Docking;
-using Zenlelio.Micro.GUI.Docking;
 
 namespace Zenlelio.Micro.Application
 {

@@ -5,7 +5,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
-using Zenlelio.Micro.LM.DevelopmentHost.Properties;
 
 namespace Zenlelio.Micro.Application
 {

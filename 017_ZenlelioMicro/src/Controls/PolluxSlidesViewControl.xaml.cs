@@ -25,12 +25,10 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Acquisition.Windows;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Filesystem;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Controls

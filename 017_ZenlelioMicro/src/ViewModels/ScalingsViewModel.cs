@@ -22,7 +22,6 @@ using Microsoft.Win32;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Devices.Scaling;
 using CyriTix;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Metadata;

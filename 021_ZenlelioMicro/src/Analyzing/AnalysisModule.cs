@@ -8,7 +8,6 @@
 using System.IO;
 using Zenlelio.Micro.Analyzing.Extra;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Analyzing.Script;
 
 namespace Zenlelio.Micro.Analyzing

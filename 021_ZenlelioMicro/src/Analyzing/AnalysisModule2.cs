@@ -9,7 +9,6 @@ using System.IO;
 using Zenlelio.Micro.Analyzing.Extra;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Analyzing.Script;
-using Zenlelio.Micro.Application.Configuration;
 
 namespace Zenlelio.Micro.Analyzing
 {

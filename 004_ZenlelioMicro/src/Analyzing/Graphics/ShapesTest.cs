@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Media;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Graphics;
+using CrackCode = Zenlelio.Micro.Analyzing.Regions.CrackCode;
 
 namespace Zenlelio.Micro.Analyzing.Graphics
 {

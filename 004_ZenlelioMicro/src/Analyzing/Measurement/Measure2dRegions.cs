@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
   /// <summary>
   /// Regions - Features.
   /// </summary>
-  [MeasurementModule(isGroup: false)]
+  [MeasurementModule(false)]
   public class Measure2dRegions:Measure2dBase
   {
     #region Fields

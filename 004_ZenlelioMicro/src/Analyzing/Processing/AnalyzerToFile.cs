@@ -9,7 +9,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     using Zenlelio.Micro.Reflection;
 
     [FunctionAttribute("AnalyzerToFile", "AnalyzerToFile function")]
-    [ImageProcessingAttribute(AffectedImageParts.None, SupportedImageTypes = SupportedImageTypes.YXZ_CTimelapse, CanProcessMultiBlockImages = false, CanExecuteAsync = false, CanUseDirtyHandling = false, CanProcessInPlace = true, CanProcessRois = false)]
+    [ImageProcessingAttribute(AffectedImageParts.Unspecified, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false, CanExecuteAsync = false, CanUseDirtyHandling = false, CanProcessInPlace = true, CanProcessRois = false)]
     public class AnalyzerToFile : Analyzer
     {
         public AnalyzerToFile()

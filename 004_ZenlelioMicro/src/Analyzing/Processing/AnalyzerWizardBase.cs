@@ -235,7 +235,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 		/// The image, ROI, region class and graphic elements stay in the shared parameter after the
 		/// update and are seen by later calls.
 		/// </summary>
-		public virtual void UpdateSegmenter(CyriTix.ImageAccessor imageAccessor, System.Windows.Int32Rect roi, Regions.RegionClass rc, Graphics.GraphicElementCollection ges)
+		public virtual void UpdateSegmenter(CyriTix.ImageAccessor imageAccessor, System.Windows.Int32Rect roi, Regions.RegionClass rc, Zenlelio.Micro.Graphics.GraphicElementCollection ges)
 		{
 			this.AnalyzerParameter.InputImageAccessor = imageAccessor;
 			this.AnalyzerParameter.Roi = roi;

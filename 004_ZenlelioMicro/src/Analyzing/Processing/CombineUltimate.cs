@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     /// <seealso cref="TestExecuteParallel"/>
     /// <since>6.1</since>
     [Function("CombineUltimate", "Combines several images via an arbitrary expression.")]
-    [ImageProcessing(AffectedImageParts.All, SupportedImageTypes=SupportedImageTypes.SingleCore, CanProcessMultiBlockImages=false,CanExecuteAsync=false,CanUseDirtyHandling=false,CanProcessInPlace=true,CanProcessRois=false)]
+    [ImageProcessing(AffectedImageParts.All, SupportedImageTypes=SupportedImageTypes.IImage, CanProcessMultiBlockImages=false,CanExecuteAsync=false,CanUseDirtyHandling=false,CanProcessInPlace=true,CanProcessRois=false)]
     public sealed class CombineUltimate : ImageProcessingFunction
     {
         /// <summary>

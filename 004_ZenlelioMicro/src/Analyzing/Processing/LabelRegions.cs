@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     /// Declared for 2D image collections only, without host tiling, async execution, ROIs or
     /// in-place output; ExecuteCore splits planes and tiles on its own.
     /// </summary>
-    [ImageProcessing(AffectedImageParts.Data, CanProcessMultiBlockImages = false, CanExecuteAsync = false, CanUseDirtyHandling = false, CanProcessInPlace = false, CanProcessRois = false, SupportedImageTypes = SupportedImageTypes.Image2dCollection)]
+    [ImageProcessing(AffectedImageParts.Data, CanProcessMultiBlockImages = false, CanExecuteAsync = false, CanUseDirtyHandling = false, CanProcessInPlace = false, CanProcessRois = false, SupportedImageTypes = SupportedImageTypes.IImage)]
     [Function("LabelRegions", "Labels the regions into an image.")]
     public sealed class LabelRegions : ImageProcessingFunction1In1Out
     {

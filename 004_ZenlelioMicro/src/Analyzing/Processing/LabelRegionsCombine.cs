@@ -27,8 +27,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
   /// <summary>
   /// Combines regions of several images to one image.
   /// </summary>
-  [ImageProcessing(AffectedImageParts.Arbitrary,
-   SupportedImageTypes = SupportedImageTypes.TwoDimensionalImage,
+  [ImageProcessing(AffectedImageParts.All,
+   SupportedImageTypes = SupportedImageTypes.IImage,
    CanProcessMultiBlockImages = false, CanExecuteAsync = false, CanUseDirtyHandling = false,
    CanProcessInPlace = false, CanProcessRois = false)]
 	[Function("LabelRegionsCombine", 

@@ -86,6 +86,19 @@ namespace Zenlelio.Micro.Processing.Components
         {
             #region ILogger2 methods
 
+            public bool IsTraceEnabled
+            {
+                get { return false; }
+            }
+
+            public void Trace(object message)
+            {
+            }
+
+            public void TraceFormat(string format, params object[] args)
+            {
+            }
+
             public bool IsDebugEnabled
             {
                 get { return false; }
@@ -127,7 +140,7 @@ namespace Zenlelio.Micro.Processing.Components
             /// <param name="message"></param>
             public void Info(object message)
             {
-                Log(UserInformationType.Information, message);
+                Log(UserInformationType.Info, message);
             }
 
             public void InfoFormat(string format, params object[] args)
@@ -168,7 +181,7 @@ namespace Zenlelio.Micro.Processing.Components
         /// </summary>
         private sealed class Multilogger : ILog2
         {
-            private readonly IEnumerable<ILog2> loggers;
+            private readonly List<ILog2> loggers;
 
             public Multilogger(params ILog2[] loggers)
             {
@@ -180,7 +193,22 @@ namespace Zenlelio.Micro.Processing.Components
                 // Copying the array keeps later changes to the caller's array from altering which
                 // loggers receive messages.
                 Array.Copy(loggers, l, loggers.Length);
-                this.loggers = l;
+                this.loggers = l.ToList();
+            }
+
+            public bool IsTraceEnabled
+            {
+                get { return loggers.Any(logger => logger.IsTraceEnabled); }
+            }
+
+            public void Trace(object message)
+            {
+                loggers.ForEach(logger => logger.Trace(message));
+            }
+
+            public void TraceFormat(string format, params object[] args)
+            {
+                loggers.ForEach(logger => logger.TraceFormat(format, args));
             }
 
             public bool IsDebugEnabled
@@ -257,6 +285,19 @@ namespace Zenlelio.Micro.Processing.Components
         /// </summary>
         private sealed class NullLogger : ILog2
         {
+            public bool IsTraceEnabled
+            {
+                get { return false; }
+            }
+
+            public void Trace(object message)
+            {
+            }
+
+            public void TraceFormat(string format, params object[] args)
+            {
+            }
+
             public bool IsDebugEnabled
             {
                 get { return false; }

@@ -51,13 +51,13 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // Each repeatable child kind has a buffer and a count. The buffer starts null and is
             // grown only when an element of that kind turns up, so the count, not the buffer
             // length, says how many entries are valid.
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel[] a_12 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaChannel[] a_12 = null;
             int ca_12 = 0;
             global::System.Object[] a_20_0 = null;
             int ca_20_0 = 0;
-            global::Zenlelio.Micro.Processing.OMESerialization.Plane[] a_26_3 = null;
+            global::Zenlelio.Micro.Processing.Plane[] a_26_3 = null;
             int ca_26_3 = 0;
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_32_0 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_32_0 = null;
             int ca_32_0 = 0;
             // There is one flag per single-valued member. Once a flag is set, a second match for
             // the same name no longer enters its branch and goes to UnknownNode instead. Only
@@ -171,10 +171,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // full path, with zero items collected.
             if ((Reader.IsEmptyElement == true)) {
                 Reader.Skip();
-                o.Channel = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel[])(ShrinkArray(((System.Array) (a_12)), ca_12, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel), true)));
+                o.Channel = ((global::Zenlelio.Micro.Processing.OMESchemaChannel[])(ShrinkArray(((System.Array) (a_12)), ca_12, typeof(global::Zenlelio.Micro.Processing.OMESchemaChannel), true)));
                 o.Items = ((object[])(ShrinkArray(((System.Array) (a_20_0)), ca_20_0, typeof(object), true)));
                 o.Plane = ((Plane[])(ShrinkArray(((System.Array) (a_26_3)), ca_26_3, typeof(Plane), true)));
-                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_32_0)), ca_32_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_32_0)), ca_32_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
                 return o;
             }
             // ReadStartElement consumes the start tag. MoveToContent then skips whitespace,
@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                         // EnsureArrayIndex returns the same buffer when index ca_12 fits, or a
                         // larger copy when it does not. That is why its result is stored back into
                         // a_12. With three Channel children, ca_12 ends at 3.
-                        a_12 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel[])(EnsureArrayIndex(((global::System.Array) (a_12)), ca_12, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel))));
+                        a_12 = ((global::Zenlelio.Micro.Processing.OMESchemaChannel[])(EnsureArrayIndex(((global::System.Array) (a_12)), ca_12, typeof(global::Zenlelio.Micro.Processing.OMESchemaChannel))));
                         a_12[ca_12++] = this.Read80_OMESchemaChannel(false, true);
                     }
                     else if (((id87_TiffData == Reader.LocalName) 
@@ -222,12 +222,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                     }
                     else if (((id89_Plane == Reader.LocalName) 
                                 && (id2_Item == Reader.NamespaceURI))) {
-                        a_26_3 = ((global::Zenlelio.Micro.Processing.OMESerialization.Plane[])(EnsureArrayIndex(((global::System.Array) (a_26_3)), ca_26_3, typeof(global::Zenlelio.Micro.Processing.OMESerialization.Plane))));
+                        a_26_3 = ((global::Zenlelio.Micro.Processing.Plane[])(EnsureArrayIndex(((global::System.Array) (a_26_3)), ca_26_3, typeof(global::Zenlelio.Micro.Processing.Plane))));
                         a_26_3[ca_26_3++] = this.Read83_Plane(false, true);
                     }
                     else if (((id8_AnnotationRef == Reader.LocalName) 
                                 && (id9_Item == Reader.NamespaceURI))) {
-                        a_32_0 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_32_0)), ca_32_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                        a_32_0 = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_32_0)), ca_32_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                         a_32_0[ca_32_0++] = this.Read7_OMESchemaAnnotationRef(false, true);
                     }
                     else {
@@ -249,10 +249,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // ShrinkArray trims each buffer to its count. For example, a Plane buffer grown beyond
             // the two Planes actually read becomes an array of length 2.
-            o.Channel = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel[])(ShrinkArray(((System.Array) (a_12)), ca_12, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel), true)));
+            o.Channel = ((global::Zenlelio.Micro.Processing.OMESchemaChannel[])(ShrinkArray(((System.Array) (a_12)), ca_12, typeof(global::Zenlelio.Micro.Processing.OMESchemaChannel), true)));
             o.Items = ((object[])(ShrinkArray(((System.Array) (a_20_0)), ca_20_0, typeof(object), true)));
-            o.Plane = ((global::Zenlelio.Micro.Processing.OMESerialization.Plane[])(ShrinkArray(((System.Array) (a_26_3)), ca_26_3, typeof(global::Zenlelio.Micro.Processing.OMESerialization.Plane), true)));
-            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_32_0)), ca_32_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+            o.Plane = ((global::Zenlelio.Micro.Processing.Plane[])(ShrinkArray(((System.Array) (a_26_3)), ca_26_3, typeof(global::Zenlelio.Micro.Processing.Plane), true)));
+            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_32_0)), ca_32_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
             // ReadEndElement consumes the Pixels end tag, so the caller's loop goes on with the
             // next sibling.
             ReadEndElement();
@@ -264,7 +264,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// inside goes to UnknownNode because no child elements are expected. The image reader
         /// calls it once for each such child.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef Read86_MicrobeamManipulationRef(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.MicrobeamManipulationRef Read86_MicrobeamManipulationRef(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) isNull = this.ReadNull();
@@ -276,7 +276,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if ((isNull == true)) {
                 return null;
             }
-            global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef o = new global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef();
+            global::Zenlelio.Micro.Processing.MicrobeamManipulationRef o = new global::Zenlelio.Micro.Processing.MicrobeamManipulationRef();
             // A single flag guards ID, so the whole attribute loop has only one recognized name.
             bool[] paramsRead = new bool[1];
             while (Reader.MoveToNextAttribute()) {
@@ -328,7 +328,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Nested parts are read by the matching reader methods, including Read85 for Pixels and
         /// Read86 for the microbeam refs.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaImage Read87_OMESchemaImage(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.OMESchemaImage Read87_OMESchemaImage(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) isNull = this.ReadNull();
@@ -340,14 +340,14 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if ((isNull == true)) {
                 return null;
             }
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaImage o = new global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaImage();
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef[] a_17_0 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaImage o = new global::Zenlelio.Micro.Processing.OMESchemaImage();
+            global::Zenlelio.Micro.Processing.OMESchemaDatasetRef[] a_17_0 = null;
             int ca_17_0 = 0;
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef[] a_25_0 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaROIRef[] a_25_0 = null;
             int ca_25_0 = 0;
-            global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef[] a_35_0 = null;
+            global::Zenlelio.Micro.Processing.MicrobeamManipulationRef[] a_35_0 = null;
             int ca_35_0 = 0;
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_36_0 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_36_0 = null;
             int ca_36_0 = 0;
             // Slots 0 to 10 guard the child elements, and slots 14 and 15 guard the attributes. A
             // flag stays false when its item is absent, and the member then keeps its default.
@@ -376,10 +376,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             Reader.MoveToElement();
             if ((Reader.IsEmptyElement == true)) {
                 Reader.Skip();
-                o.DatasetRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef[])(ShrinkArray(((System.Array) (a_17_0)), ca_17_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef), true)));
-                o.ROIRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef[])(ShrinkArray(((System.Array) (a_25_0)), ca_25_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef), true)));
-                o.MicrobeamManipulationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef[])(ShrinkArray(((System.Array) (a_35_0)), ca_35_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef), true)));
-                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_36_0)), ca_36_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+                o.DatasetRef = ((global::Zenlelio.Micro.Processing.OMESchemaDatasetRef[])(ShrinkArray(((System.Array) (a_17_0)), ca_17_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaDatasetRef), true)));
+                o.ROIRef = ((global::Zenlelio.Micro.Processing.OMESchemaROIRef[])(ShrinkArray(((System.Array) (a_25_0)), ca_25_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaROIRef), true)));
+                o.MicrobeamManipulationRef = ((global::Zenlelio.Micro.Processing.MicrobeamManipulationRef[])(ShrinkArray(((System.Array) (a_35_0)), ca_35_0, typeof(global::Zenlelio.Micro.Processing.MicrobeamManipulationRef), true)));
+                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_36_0)), ca_36_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
                 return o;
             }
             Reader.ReadStartElement();
@@ -433,7 +433,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                     }
                     else if (((id75_DatasetRef == Reader.LocalName) 
                                 && (id2_Item == Reader.NamespaceURI))) {
-                        a_17_0 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef[])(EnsureArrayIndex(((global::System.Array) (a_17_0)), ca_17_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef))));
+                        a_17_0 = ((global::Zenlelio.Micro.Processing.OMESchemaDatasetRef[])(EnsureArrayIndex(((global::System.Array) (a_17_0)), ca_17_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaDatasetRef))));
                         a_17_0[ca_17_0++] = this.Read69_OMESchemaDatasetRef(false, true);
                     }
                     else if (!paramsRead[6] 
@@ -471,19 +471,19 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                     }
                     else if (((id18_ROIRef == Reader.LocalName) 
                                 && (id19_Item == Reader.NamespaceURI))) {
-                        a_25_0 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef[])(EnsureArrayIndex(((global::System.Array) (a_25_0)), ca_25_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef))));
+                        a_25_0 = ((global::Zenlelio.Micro.Processing.OMESchemaROIRef[])(EnsureArrayIndex(((global::System.Array) (a_25_0)), ca_25_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaROIRef))));
                         a_25_0[ca_25_0++] = this.Read11_OMESchemaROIRef(false, true);
                     }
                     else if (((id91_MicrobeamManipulationRef == Reader.LocalName) 
                                 && (id2_Item == Reader.NamespaceURI))) {
-                        a_35_0 = ((global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef[])(EnsureArrayIndex(((global::System.Array) (a_35_0)), ca_35_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef))));
+                        a_35_0 = ((global::Zenlelio.Micro.Processing.MicrobeamManipulationRef[])(EnsureArrayIndex(((global::System.Array) (a_35_0)), ca_35_0, typeof(global::Zenlelio.Micro.Processing.MicrobeamManipulationRef))));
                         // Each MicrobeamManipulationRef is read by Read86 and appended, with its
                         // own count, ca_35_0.
                         a_35_0[ca_35_0++] = this.Read86_MicrobeamManipulationRef(false, true);
                     }
                     else if (((id8_AnnotationRef == Reader.LocalName) 
                                 && (id9_Item == Reader.NamespaceURI))) {
-                        a_36_0 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_36_0)), ca_36_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                        a_36_0 = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_36_0)), ca_36_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                         a_36_0[ca_36_0++] = this.Read7_OMESchemaAnnotationRef(false, true);
                     }
                     else {
@@ -498,10 +498,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // The four buffers are trimmed to their counts before the end tag is consumed. Each
             // assignment touches only its own member.
-            o.DatasetRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef[])(ShrinkArray(((System.Array) (a_17_0)), ca_17_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef), true)));
-            o.ROIRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef[])(ShrinkArray(((System.Array) (a_25_0)), ca_25_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef), true)));
-            o.MicrobeamManipulationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef[])(ShrinkArray(((System.Array) (a_35_0)), ca_35_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.MicrobeamManipulationRef), true)));
-            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_36_0)), ca_36_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+            o.DatasetRef = ((global::Zenlelio.Micro.Processing.OMESchemaDatasetRef[])(ShrinkArray(((System.Array) (a_17_0)), ca_17_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaDatasetRef), true)));
+            o.ROIRef = ((global::Zenlelio.Micro.Processing.OMESchemaROIRef[])(ShrinkArray(((System.Array) (a_25_0)), ca_25_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaROIRef), true)));
+            o.MicrobeamManipulationRef = ((global::Zenlelio.Micro.Processing.MicrobeamManipulationRef[])(ShrinkArray(((System.Array) (a_35_0)), ca_35_0, typeof(global::Zenlelio.Micro.Processing.MicrobeamManipulationRef), true)));
+            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_36_0)), ca_36_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
             ReadEndElement();
             return o;
         }
@@ -512,7 +512,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// expects the name id7_Annotation in namespace id9_Item, unlike the other readers here.
         /// Read89 and Read90 repeat the same steps and each adds one more child.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotation Read88_OMESchemaAnnotation(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.OMESchemaAnnotation Read88_OMESchemaAnnotation(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) isNull = this.ReadNull();
@@ -524,8 +524,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if ((isNull == true)) {
                 return null;
             }
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotation o = new global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotation();
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_13_0 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaAnnotation o = new global::Zenlelio.Micro.Processing.OMESchemaAnnotation();
+            global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_13_0 = null;
             int ca_13_0 = 0;
             // Slot 0 guards Description, and slots 2 and 3 guard the attributes.
             bool[] paramsRead = new bool[4];
@@ -553,7 +553,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             Reader.MoveToElement();
             if ((Reader.IsEmptyElement == true)) {
                 Reader.Skip();
-                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
                 return o;
             }
             Reader.ReadStartElement();
@@ -575,7 +575,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                                 && (id9_Item == Reader.NamespaceURI))) {
                         // AnnotationRef children are read by Read7 and appended, so one annotation
                         // can refer to any number of others.
-                        a_13_0 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                        a_13_0 = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                         a_13_0[ca_13_0++] = this.Read7_OMESchemaAnnotationRef(false, true);
                     }
                     else {
@@ -590,7 +590,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // On the full path the AnnotationRef array is trimmed to the number of refs read, for
             // example 1 for a single ref.
-            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
             ReadEndElement();
             return o;
         }
@@ -600,7 +600,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// way as the base annotation reader, and adds one BinaryFile child read by Read64. Its
         /// xsi:type check expects the name id6_Item in namespace id9_Item.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.FileAnnotation Read89_FileAnnotation(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.FileAnnotation Read89_FileAnnotation(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) isNull = this.ReadNull();
@@ -612,8 +612,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if ((isNull == true)) {
                 return null;
             }
-            global::Zenlelio.Micro.Processing.OMESerialization.FileAnnotation o = new global::Zenlelio.Micro.Processing.OMESerialization.FileAnnotation();
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_13_0 = null;
+            global::Zenlelio.Micro.Processing.FileAnnotation o = new global::Zenlelio.Micro.Processing.FileAnnotation();
+            global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_13_0 = null;
             int ca_13_0 = 0;
             // There are five slots: 0 for Description, 2 and 3 for the attributes, and 4 for
             // BinaryFile.
@@ -640,7 +640,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             Reader.MoveToElement();
             if ((Reader.IsEmptyElement == true)) {
                 Reader.Skip();
-                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
                 return o;
             }
             Reader.ReadStartElement();
@@ -658,7 +658,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                     }
                     else if (((id8_AnnotationRef == Reader.LocalName) 
                                 && (id9_Item == Reader.NamespaceURI))) {
-                        a_13_0 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                        a_13_0 = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                         a_13_0[ca_13_0++] = this.Read7_OMESchemaAnnotationRef(false, true);
                     }
                     else if (!paramsRead[4] 
@@ -677,7 +677,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 Reader.MoveToContent();
                 CheckReaderCount(ref whileIterations40, ref readerCount40);
             }
-            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
             ReadEndElement();
             return o;
         }
@@ -686,7 +686,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Reads a ProjectRef element. It keeps only the ID attribute and passes any content inside
         /// to UnknownNode, taking the same steps as Read86 for a different result type.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaProjectRef Read9_OMESchemaProjectRef(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.OMESchemaProjectRef Read9_OMESchemaProjectRef(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) isNull = this.ReadNull();
@@ -698,7 +698,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if ((isNull == true)) {
                 return null;
             }
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaProjectRef o = new global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaProjectRef();
+            global::Zenlelio.Micro.Processing.OMESchemaProjectRef o = new global::Zenlelio.Micro.Processing.OMESchemaProjectRef();
             bool[] paramsRead = new bool[1];
             while (Reader.MoveToNextAttribute()) {
                 if (!paramsRead[0] 
@@ -745,7 +745,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Reads a numeric annotation: the base annotation steps plus one Value child holding a
         /// 64-bit integer.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.LongAnnotation Read90_LongAnnotation(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.LongAnnotation Read90_LongAnnotation(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) isNull = this.ReadNull();
@@ -757,8 +757,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if ((isNull == true)) {
                 return null;
             }
-            global::Zenlelio.Micro.Processing.OMESerialization.LongAnnotation o = new global::Zenlelio.Micro.Processing.OMESerialization.LongAnnotation();
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_13_0 = null;
+            global::Zenlelio.Micro.Processing.LongAnnotation o = new global::Zenlelio.Micro.Processing.LongAnnotation();
+            global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_13_0 = null;
             int ca_13_0 = 0;
             // Slot 4 guards Value, so only the first Value child is parsed and any later one goes
             // to UnknownNode.
@@ -785,7 +785,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             Reader.MoveToElement();
             if ((Reader.IsEmptyElement == true)) {
                 Reader.Skip();
-                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+                o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
                 return o;
             }
             Reader.ReadStartElement();
@@ -803,7 +803,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                     }
                     else if (((id8_AnnotationRef == Reader.LocalName) 
                                 && (id9_Item == Reader.NamespaceURI))) {
-                        a_13_0 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                        a_13_0 = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(EnsureArrayIndex(((global::System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                         a_13_0[ca_13_0++] = this.Read7_OMESchemaAnnotationRef(false, true);
                     }
                     else if (!paramsRead[4] 
@@ -828,7 +828,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // As in the other annotation readers, the AnnotationRef buffer is trimmed before
             // ReadEndElement consumes the closing tag.
-            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+            o.AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(ShrinkArray(((System.Array) (a_13_0)), ca_13_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
             ReadEndElement();
             return o;
         }

@@ -320,9 +320,9 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // a_1 and a_7 collect the excitation and emission references as children are read.
             // Because the buffers grow ahead of use, ca_1 and ca_7 count the slots that are
             // actually filled.
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[] a_1 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaFilterRef[] a_1 = null;
             int ca_1 = 0;
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[] a_7 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaFilterRef[] a_7 = null;
             int ca_7 = 0;
             // The attributes and the DichroicRef child share this flag array. Each uses its own
             // index, so taking an attribute never blocks the child.
@@ -384,8 +384,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 // were read, so the buffers are still null, and ShrinkArray with its nullable
                 // argument true returns null. The properties therefore end up null rather than
                 // empty arrays.
-                o.ExcitationFilterRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(this.ShrinkArray(((System.Array)(a_1)), ca_1, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef), true)));
-                o.EmissionFilterRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(this.ShrinkArray(((System.Array)(a_7)), ca_7, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef), true)));
+                o.ExcitationFilterRef = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(this.ShrinkArray(((System.Array)(a_1)), ca_1, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef), true)));
+                o.EmissionFilterRef = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(this.ShrinkArray(((System.Array)(a_7)), ca_7, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef), true)));
                 return o;
             }
             this.Reader.ReadStartElement();
@@ -403,7 +403,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                         // EnsureArrayIndex makes room before each store. The first call creates a
                         // 32-slot buffer, and a full buffer is copied into one twice as long, so
                         // the 33rd reference moves the array to 64 slots.
-                        a_1 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(this.EnsureArrayIndex(((System.Array)(a_1)), ca_1, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef))));
+                        a_1 = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(this.EnsureArrayIndex(((System.Array)(a_1)), ca_1, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef))));
                         // ca_1 is the slot written to and, after the increment, the running count;
                         // after three references it holds 3.
                         a_1[ca_1++] = this.Read2_OMESchemaFilterRef(false, true);
@@ -424,7 +424,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                             // their own buffer and count.
                             if (((this.Reader.LocalName == this.id196_EmissionFilterRef) 
                                         && (this.Reader.NamespaceURI == this.id2_Item))) {
-                                a_7 = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(this.EnsureArrayIndex(((System.Array)(a_7)), ca_7, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef))));
+                                a_7 = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(this.EnsureArrayIndex(((System.Array)(a_7)), ca_7, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef))));
                                 a_7[ca_7++] = this.Read2_OMESchemaFilterRef(false, true);
                             }
                             else {
@@ -451,8 +451,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // ShrinkArray trims each buffer to its count, so a 32-slot buffer holding 3 references
             // becomes a 3-element array. When the count already equals the buffer length, the
             // buffer is used as it is.
-            o.ExcitationFilterRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(this.ShrinkArray(((System.Array)(a_1)), ca_1, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef), true)));
-            o.EmissionFilterRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(this.ShrinkArray(((System.Array)(a_7)), ca_7, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef), true)));
+            o.ExcitationFilterRef = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(this.ShrinkArray(((System.Array)(a_1)), ca_1, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef), true)));
+            o.EmissionFilterRef = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(this.ShrinkArray(((System.Array)(a_7)), ca_7, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef), true)));
             // The end tag is consumed only after both arrays are set, leaving the reader at the
             // filter set's next sibling.
             this.ReadEndElement();

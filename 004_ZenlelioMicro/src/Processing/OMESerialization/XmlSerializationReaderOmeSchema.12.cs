@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// stores that child in the single Item member. It returns with the Reader positioned after
         /// the element's end tag, or after the element itself if it was self-closing.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.BinaryFile Read64_BinaryFile(
+        private Zenlelio.Micro.Processing.BinaryFile Read64_BinaryFile(
                     bool isNullable, bool checkType) {
             // The xsi:type attribute is looked up only when checkType is true. Both calls in this
             // document pass true, so any explicit type given on the element is checked.
@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.BinaryFile o = new Zenlelio.Micro.Processing.OMESerialization.BinaryFile();
+            Zenlelio.Micro.Processing.BinaryFile o = new Zenlelio.Micro.Processing.BinaryFile();
             // There is one flag per single-valued member. Slot 0 is the BinData/External child and
             // slots 1 to 3 are the three attributes. A flag is set on the first match, so a second
             // occurrence falls through to UnknownNode instead of overwriting the value.
@@ -164,42 +164,42 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// surrounding spaces, or an empty string match no case and throw, which aborts the read
         /// rather than falling back to a default.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType Read65_OMESchemaPixelType(string s) {
+        private Zenlelio.Micro.Processing.OMESchemaPixelType Read65_OMESchemaPixelType(string s) {
             switch (s) {
                 case @"int8":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.int8;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.int8;
                 case @"int16":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.int16;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.int16;
                 case @"int32":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.int32;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.int32;
                 case @"uint8":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.uint8;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.uint8;
                 case @"uint16":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.uint16;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.uint16;
                 case @"uint32":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.uint32;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.uint32;
                 // "float" and "double" are C# keywords, so the members are written with the @
                 // prefix. The matched text is still the plain word.
                 case @"float":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.@float;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.@float;
                 case @"bit":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.bit;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.bit;
                 case @"double":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.@double;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.@double;
                 case @"complex":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.complex;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.complex;
                 // The hyphen in "double-complex" cannot appear in an identifier, so this text maps
                 // to the member doublecomplex.
                 case @"double-complex":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.doublecomplex;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.doublecomplex;
                 // "invalid" is an accepted value in its own right and maps to a member, unlike
                 // unknown text, which throws.
                 case @"invalid":
-                    return Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType.invalid;
+                    return Zenlelio.Micro.Processing.OMESchemaPixelType.invalid;
                 default:
                     // CreateUnknownConstantException builds an exception naming the bad text and
                     // the enum type. Throwing it stops the whole document read.
-                    throw this.CreateUnknownConstantException(s, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaPixelType));
+                    throw this.CreateUnknownConstantException(s, typeof(Zenlelio.Micro.Processing.OMESchemaPixelType));
             }
         }
         
@@ -209,7 +209,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// BinaryFile in the id67_Item namespace. Each child may appear once, in any order. It is
         /// called once for each OTF found inside an Instrument.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF Read66_OMESchemaOTF(
+        private Zenlelio.Micro.Processing.OMESchemaOTF Read66_OMESchemaOTF(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -225,7 +225,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF();
+            Zenlelio.Micro.Processing.OMESchemaOTF o = new Zenlelio.Micro.Processing.OMESchemaOTF();
             // There are eight flags: slots 0 to 2 guard the three children and slots 3 to 7 guard
             // the five attributes.
             bool[] paramsRead = new bool[8];
@@ -363,7 +363,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// children. These repeatable children may be interleaved in any order and are collected
         /// into one array per kind, each in document order.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaInstrument Read67_OMESchemaInstrument(
+        private Zenlelio.Micro.Processing.OMESchemaInstrument Read67_OMESchemaInstrument(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -377,23 +377,23 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaInstrument o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaInstrument();
+            Zenlelio.Micro.Processing.OMESchemaInstrument o = new Zenlelio.Micro.Processing.OMESchemaInstrument();
             // Each repeatable kind has a buffer (a_) and a count of filled slots (n_). The buffer
             // stays null until the first element of its kind arrives, and the count is always the
             // next free index.
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSource[] a_50_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaLightSource[] a_50_0 = null;
             int n_50_0 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetector[] a_51_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaDetector[] a_51_0 = null;
             int n_51_0 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaObjective[] a_52_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaObjective[] a_52_0 = null;
             int n_52_0 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterSet[] a_53_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaFilterSet[] a_53_0 = null;
             int n_53_0 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilter[] a_54_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaFilter[] a_54_0 = null;
             int n_54_0 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaDichroic[] a_55_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaDichroic[] a_55_0 = null;
             int n_55_0 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF[] a_56_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaOTF[] a_56_0 = null;
             int n_56_0 = 0;
             // Only slot 0 (Microscope) and slot 8 (ID) are used. The repeatable kinds have no flag
             // because any number of them is allowed.
@@ -421,13 +421,13 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 // Every buffer is still null with a count of zero here. ShrinkArray with its last
                 // argument true returns null for a null buffer, so these properties become null
                 // rather than empty arrays.
-                o.LightSource = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSource[])(this.ShrinkArray(((System.Array)(a_50_0)), n_50_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSource), true)));
-                o.Detector = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetector[])(this.ShrinkArray(((System.Array)(a_51_0)), n_51_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetector), true)));
-                o.Objective = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaObjective[])(this.ShrinkArray(((System.Array)(a_52_0)), n_52_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaObjective), true)));
-                o.FilterSet = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterSet[])(this.ShrinkArray(((System.Array)(a_53_0)), n_53_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterSet), true)));
-                o.Filter = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilter[])(this.ShrinkArray(((System.Array)(a_54_0)), n_54_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilter), true)));
-                o.Dichroic = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaDichroic[])(this.ShrinkArray(((System.Array)(a_55_0)), n_55_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaDichroic), true)));
-                o.OTF = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF[])(this.ShrinkArray(((System.Array)(a_56_0)), n_56_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF), true)));
+                o.LightSource = ((Zenlelio.Micro.Processing.OMESchemaLightSource[])(this.ShrinkArray(((System.Array)(a_50_0)), n_50_0, typeof(Zenlelio.Micro.Processing.OMESchemaLightSource), true)));
+                o.Detector = ((Zenlelio.Micro.Processing.OMESchemaDetector[])(this.ShrinkArray(((System.Array)(a_51_0)), n_51_0, typeof(Zenlelio.Micro.Processing.OMESchemaDetector), true)));
+                o.Objective = ((Zenlelio.Micro.Processing.OMESchemaObjective[])(this.ShrinkArray(((System.Array)(a_52_0)), n_52_0, typeof(Zenlelio.Micro.Processing.OMESchemaObjective), true)));
+                o.FilterSet = ((Zenlelio.Micro.Processing.OMESchemaFilterSet[])(this.ShrinkArray(((System.Array)(a_53_0)), n_53_0, typeof(Zenlelio.Micro.Processing.OMESchemaFilterSet), true)));
+                o.Filter = ((Zenlelio.Micro.Processing.OMESchemaFilter[])(this.ShrinkArray(((System.Array)(a_54_0)), n_54_0, typeof(Zenlelio.Micro.Processing.OMESchemaFilter), true)));
+                o.Dichroic = ((Zenlelio.Micro.Processing.OMESchemaDichroic[])(this.ShrinkArray(((System.Array)(a_55_0)), n_55_0, typeof(Zenlelio.Micro.Processing.OMESchemaDichroic), true)));
+                o.OTF = ((Zenlelio.Micro.Processing.OMESchemaOTF[])(this.ShrinkArray(((System.Array)(a_56_0)), n_56_0, typeof(Zenlelio.Micro.Processing.OMESchemaOTF), true)));
                 return o;
             }
             this.Reader.ReadStartElement();
@@ -453,7 +453,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                             // EnsureArrayIndex returns the same buffer when index n fits, or a
                             // larger copy when it does not. The result must be stored back, or the
                             // write on the next line would go past the end of the old array.
-                            a_50_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSource[])(this.EnsureArrayIndex(((System.Array)(a_50_0)), n_50_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSource))));
+                            a_50_0 = ((Zenlelio.Micro.Processing.OMESchemaLightSource[])(this.EnsureArrayIndex(((System.Array)(a_50_0)), n_50_0, typeof(Zenlelio.Micro.Processing.OMESchemaLightSource))));
                             // The element is stored at index n and then the count is raised. For
                             // the children LightSource, Detector, LightSource, a_50_0 ends up
                             // holding the two light sources in document order with n_50_0 equal to
@@ -467,14 +467,14 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                                 // Detectors are collected in the same way, independently of the
                                 // other kinds. Their relative order follows the order in the
                                 // document.
-                                a_51_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetector[])(this.EnsureArrayIndex(((System.Array)(a_51_0)), n_51_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetector))));
+                                a_51_0 = ((Zenlelio.Micro.Processing.OMESchemaDetector[])(this.EnsureArrayIndex(((System.Array)(a_51_0)), n_51_0, typeof(Zenlelio.Micro.Processing.OMESchemaDetector))));
                                 a_51_0[n_51_0] = this.Read47_OMESchemaDetector(false, true);
                                 n_51_0 = n_51_0 + 1;
                             }
                             else {
                                 if (((object)(this.Reader.LocalName) == (object)(this.id53_Objective) 
                                             && (object)(this.Reader.NamespaceURI) == (object)(this.id2_Item))) {
-                                    a_52_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaObjective[])(this.EnsureArrayIndex(((System.Array)(a_52_0)), n_52_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaObjective))));
+                                    a_52_0 = ((Zenlelio.Micro.Processing.OMESchemaObjective[])(this.EnsureArrayIndex(((System.Array)(a_52_0)), n_52_0, typeof(Zenlelio.Micro.Processing.OMESchemaObjective))));
                                     // Objectives use their own buffer and count. An objective
                                     // between two filters does not affect the order of either
                                     // list.
@@ -484,14 +484,14 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                                 else {
                                     if (((object)(this.Reader.LocalName) == (object)(this.id56_FilterSet) 
                                                 && (object)(this.Reader.NamespaceURI) == (object)(this.id2_Item))) {
-                                        a_53_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterSet[])(this.EnsureArrayIndex(((System.Array)(a_53_0)), n_53_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterSet))));
+                                        a_53_0 = ((Zenlelio.Micro.Processing.OMESchemaFilterSet[])(this.EnsureArrayIndex(((System.Array)(a_53_0)), n_53_0, typeof(Zenlelio.Micro.Processing.OMESchemaFilterSet))));
                                         a_53_0[n_53_0] = this.Read52_OMESchemaFilterSet(false, true);
                                         n_53_0 = n_53_0 + 1;
                                     }
                                     else {
                                         if (((object)(this.Reader.LocalName) == (object)(this.id58_Filter) 
                                                     && (object)(this.Reader.NamespaceURI) == (object)(this.id2_Item))) {
-                                            a_54_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilter[])(this.EnsureArrayIndex(((System.Array)(a_54_0)), n_54_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilter))));
+                                            a_54_0 = ((Zenlelio.Micro.Processing.OMESchemaFilter[])(this.EnsureArrayIndex(((System.Array)(a_54_0)), n_54_0, typeof(Zenlelio.Micro.Processing.OMESchemaFilter))));
                                             // Filter and FilterSet are separate kinds with
                                             // separate buffers, even though their names share a
                                             // prefix.
@@ -501,14 +501,14 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                                         else {
                                             if (((object)(this.Reader.LocalName) == (object)(this.id61_Dichroic) 
                                                         && (object)(this.Reader.NamespaceURI) == (object)(this.id2_Item))) {
-                                                a_55_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaDichroic[])(this.EnsureArrayIndex(((System.Array)(a_55_0)), n_55_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaDichroic))));
+                                                a_55_0 = ((Zenlelio.Micro.Processing.OMESchemaDichroic[])(this.EnsureArrayIndex(((System.Array)(a_55_0)), n_55_0, typeof(Zenlelio.Micro.Processing.OMESchemaDichroic))));
                                                 a_55_0[n_55_0] = this.Read56_OMESchemaDichroic(false, true);
                                                 n_55_0 = n_55_0 + 1;
                                             }
                                             else {
                                                 if (((object)(this.Reader.LocalName) == (object)(this.id62_OTF) 
                                                             && (object)(this.Reader.NamespaceURI) == (object)(this.id2_Item))) {
-                                                    a_56_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF[])(this.EnsureArrayIndex(((System.Array)(a_56_0)), n_56_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF))));
+                                                    a_56_0 = ((Zenlelio.Micro.Processing.OMESchemaOTF[])(this.EnsureArrayIndex(((System.Array)(a_56_0)), n_56_0, typeof(Zenlelio.Micro.Processing.OMESchemaOTF))));
                                                     // Each OTF is read fully by Read66, including its
                                                     // nested BinaryFile, before the next sibling is
                                                     // examined.
@@ -542,13 +542,13 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // buffers for larger copies during it. ShrinkArray trims each buffer to its count: two
             // light sources in a larger buffer become an array of length 2, and a kind that never
             // appeared becomes null.
-            o.LightSource = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSource[])(this.ShrinkArray(((System.Array)(a_50_0)), n_50_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSource), true)));
-            o.Detector = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetector[])(this.ShrinkArray(((System.Array)(a_51_0)), n_51_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetector), true)));
-            o.Objective = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaObjective[])(this.ShrinkArray(((System.Array)(a_52_0)), n_52_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaObjective), true)));
-            o.FilterSet = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterSet[])(this.ShrinkArray(((System.Array)(a_53_0)), n_53_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterSet), true)));
-            o.Filter = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilter[])(this.ShrinkArray(((System.Array)(a_54_0)), n_54_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilter), true)));
-            o.Dichroic = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaDichroic[])(this.ShrinkArray(((System.Array)(a_55_0)), n_55_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaDichroic), true)));
-            o.OTF = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF[])(this.ShrinkArray(((System.Array)(a_56_0)), n_56_0, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaOTF), true)));
+            o.LightSource = ((Zenlelio.Micro.Processing.OMESchemaLightSource[])(this.ShrinkArray(((System.Array)(a_50_0)), n_50_0, typeof(Zenlelio.Micro.Processing.OMESchemaLightSource), true)));
+            o.Detector = ((Zenlelio.Micro.Processing.OMESchemaDetector[])(this.ShrinkArray(((System.Array)(a_51_0)), n_51_0, typeof(Zenlelio.Micro.Processing.OMESchemaDetector), true)));
+            o.Objective = ((Zenlelio.Micro.Processing.OMESchemaObjective[])(this.ShrinkArray(((System.Array)(a_52_0)), n_52_0, typeof(Zenlelio.Micro.Processing.OMESchemaObjective), true)));
+            o.FilterSet = ((Zenlelio.Micro.Processing.OMESchemaFilterSet[])(this.ShrinkArray(((System.Array)(a_53_0)), n_53_0, typeof(Zenlelio.Micro.Processing.OMESchemaFilterSet), true)));
+            o.Filter = ((Zenlelio.Micro.Processing.OMESchemaFilter[])(this.ShrinkArray(((System.Array)(a_54_0)), n_54_0, typeof(Zenlelio.Micro.Processing.OMESchemaFilter), true)));
+            o.Dichroic = ((Zenlelio.Micro.Processing.OMESchemaDichroic[])(this.ShrinkArray(((System.Array)(a_55_0)), n_55_0, typeof(Zenlelio.Micro.Processing.OMESchemaDichroic), true)));
+            o.OTF = ((Zenlelio.Micro.Processing.OMESchemaOTF[])(this.ShrinkArray(((System.Array)(a_56_0)), n_56_0, typeof(Zenlelio.Micro.Processing.OMESchemaOTF), true)));
             // This consumes the Instrument closing tag once every array has been set.
             this.ReadEndElement();
             return o;
@@ -559,7 +559,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// text is reported through UnknownNode and skipped. The ID is stored as a string, and
         /// nothing here looks up the experiment it names.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaExperimentRef Read68_OMESchemaExperimentRef(
+        private Zenlelio.Micro.Processing.OMESchemaExperimentRef Read68_OMESchemaExperimentRef(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -574,7 +574,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaExperimentRef o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaExperimentRef();
+            Zenlelio.Micro.Processing.OMESchemaExperimentRef o = new Zenlelio.Micro.Processing.OMESchemaExperimentRef();
             // A single flag guards the ID attribute.
             bool[] paramsRead = new bool[1];
             while (this.Reader.MoveToNextAttribute()) {
@@ -624,7 +624,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Reads a DatasetRef element in the same way as ExperimentRef. Only the ID attribute is
         /// kept and all content is reported and skipped. The reference stays as text.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef Read69_OMESchemaDatasetRef(
+        private Zenlelio.Micro.Processing.OMESchemaDatasetRef Read69_OMESchemaDatasetRef(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -638,7 +638,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaDatasetRef();
+            Zenlelio.Micro.Processing.OMESchemaDatasetRef o = new Zenlelio.Micro.Processing.OMESchemaDatasetRef();
             bool[] paramsRead = new bool[1];
             while (this.Reader.MoveToNextAttribute()) {
                 if (!paramsRead[0] 
@@ -686,7 +686,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// reported and skipped. Unlike the other reference readers here, its explicit type
         /// namespace is checked against id9_Item rather than id2_Item.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef Read7_OMESchemaAnnotationRef(
+        private Zenlelio.Micro.Processing.OMESchemaAnnotationRef Read7_OMESchemaAnnotationRef(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -702,7 +702,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef();
+            Zenlelio.Micro.Processing.OMESchemaAnnotationRef o = new Zenlelio.Micro.Processing.OMESchemaAnnotationRef();
             bool[] paramsRead = new bool[1];
             while (this.Reader.MoveToNextAttribute()) {
                 if (!paramsRead[0] 
@@ -748,7 +748,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// matched against any Instrument read by Read67. Linking the two is left to whoever uses
         /// the result.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaInstrumentRef Read70_OMESchemaInstrumentRef(
+        private Zenlelio.Micro.Processing.OMESchemaInstrumentRef Read70_OMESchemaInstrumentRef(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -763,7 +763,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaInstrumentRef o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaInstrumentRef();
+            Zenlelio.Micro.Processing.OMESchemaInstrumentRef o = new Zenlelio.Micro.Processing.OMESchemaInstrumentRef();
             bool[] paramsRead = new bool[1];
             while (this.Reader.MoveToNextAttribute()) {
                 if (!paramsRead[0] 
@@ -811,7 +811,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Temperature, AirPressure, Humidity and CO2Percent. Each one that is present sets its
         /// value together with its Specified flag. Any child content is reported and skipped.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaImagingEnvironment Read71_OMESchemaImagingEnvironment(
+        private Zenlelio.Micro.Processing.OMESchemaImagingEnvironment Read71_OMESchemaImagingEnvironment(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -826,7 +826,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaImagingEnvironment o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaImagingEnvironment();
+            Zenlelio.Micro.Processing.OMESchemaImagingEnvironment o = new Zenlelio.Micro.Processing.OMESchemaImagingEnvironment();
             // There are four flags, one per attribute. This element takes no children.
             bool[] paramsRead = new bool[4];
             while (this.Reader.MoveToNextAttribute()) {
@@ -917,7 +917,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// coordinate has a Specified flag that is set only when its attribute is present. Any
         /// child content is reported and skipped.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.StageLabel Read72_StageLabel(
+        private Zenlelio.Micro.Processing.StageLabel Read72_StageLabel(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -932,7 +932,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.StageLabel o = new Zenlelio.Micro.Processing.OMESerialization.StageLabel();
+            Zenlelio.Micro.Processing.StageLabel o = new Zenlelio.Micro.Processing.StageLabel();
             bool[] paramsRead = new bool[4];
             while (this.Reader.MoveToNextAttribute()) {
                 if (!paramsRead[0] 
@@ -1016,7 +1016,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Reads an OTFRef element into an object holding only its ID. The string is not resolved
         /// against OTF objects read by Read66.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OTFRef Read73_OTFRef(
+        private Zenlelio.Micro.Processing.OTFRef Read73_OTFRef(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -1031,7 +1031,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OTFRef o = new Zenlelio.Micro.Processing.OMESerialization.OTFRef();
+            Zenlelio.Micro.Processing.OTFRef o = new Zenlelio.Micro.Processing.OTFRef();
             bool[] paramsRead = new bool[1];
             while (this.Reader.MoveToNextAttribute()) {
                 if (!paramsRead[0] 
@@ -1080,25 +1080,25 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// with a digit. "Other" maps to the member of the same name. "3x3", "2X2" or an empty
         /// string throw.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.DetectorSettingsBinning Read74_DetectorSettingsBinning(
+        private Zenlelio.Micro.Processing.DetectorSettingsBinning Read74_DetectorSettingsBinning(
                     string s) {
             switch (s) {
                 // For example, "1x1" gives Item1x1. The lower-case x is part of the required text.
                 case @"1x1":
-                    return Zenlelio.Micro.Processing.OMESerialization.DetectorSettingsBinning.Item1x1;
+                    return Zenlelio.Micro.Processing.DetectorSettingsBinning.Item1x1;
                 case @"2x2":
-                    return Zenlelio.Micro.Processing.OMESerialization.DetectorSettingsBinning.Item2x2;
+                    return Zenlelio.Micro.Processing.DetectorSettingsBinning.Item2x2;
                 case @"4x4":
-                    return Zenlelio.Micro.Processing.OMESerialization.DetectorSettingsBinning.Item4x4;
+                    return Zenlelio.Micro.Processing.DetectorSettingsBinning.Item4x4;
                 case @"8x8":
-                    return Zenlelio.Micro.Processing.OMESerialization.DetectorSettingsBinning.Item8x8;
+                    return Zenlelio.Micro.Processing.DetectorSettingsBinning.Item8x8;
                 // "Other" is matched with its capital O. "other" does not match and throws.
                 case @"Other":
-                    return Zenlelio.Micro.Processing.OMESerialization.DetectorSettingsBinning.Other;
+                    return Zenlelio.Micro.Processing.DetectorSettingsBinning.Other;
                 default:
                     // An unknown binning text throws the exception built by
                     // CreateUnknownConstantException, which ends the read.
-                    throw this.CreateUnknownConstantException(s, typeof(Zenlelio.Micro.Processing.OMESerialization.DetectorSettingsBinning));
+                    throw this.CreateUnknownConstantException(s, typeof(Zenlelio.Micro.Processing.DetectorSettingsBinning));
             }
         }
         
@@ -1108,7 +1108,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// the five value attributes sets its Specified flag when it is present. Child content is
         /// reported and skipped.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetectorSettings Read75_OMESchemaDetectorSettings(
+        private Zenlelio.Micro.Processing.OMESchemaDetectorSettings Read75_OMESchemaDetectorSettings(
                     bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = (checkType ? this.GetXsiType() : null);
             bool isNull = false;
@@ -1123,7 +1123,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetectorSettings o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetectorSettings();
+            Zenlelio.Micro.Processing.OMESchemaDetectorSettings o = new Zenlelio.Micro.Processing.OMESchemaDetectorSettings();
             // There are six flags, all for attributes. This element accepts no children.
             bool[] paramsRead = new bool[6];
             while (this.Reader.MoveToNextAttribute()) {

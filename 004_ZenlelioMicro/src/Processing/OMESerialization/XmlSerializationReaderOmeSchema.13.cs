@@ -48,13 +48,13 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // The null return has to come after the type check, so a nil element with a wrong type
             // still fails.
             if (isNull) return null;
-            global::Zenlelio.Micro.Processing.OMESerialization.LightPath o = new global::Zenlelio.Micro.Processing.OMESerialization.LightPath();
+            global::Zenlelio.Micro.Processing.LightPath o = new global::Zenlelio.Micro.Processing.LightPath();
             // a_0 and a_2 are growable buffers for the excitation and emission references, and
             // ci_0 and ci_2 count the slots actually filled. Only the first ci entries are
             // meaningful, because the buffers are usually longer than their contents.
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[] a_0 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaFilterRef[] a_0 = null;
             int ci_0 = 0;
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[] a_2 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaFilterRef[] a_2 = null;
             int ci_2 = 0;
             // Only slot 1, the DichroicRef guard, is ever set. The two list-valued members need no
             // guard because they accept repeats.
@@ -78,8 +78,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 // With nothing read, both buffers are still null, and ShrinkArray is told the
                 // member is nullable, so both filter-reference arrays come back null rather than
                 // empty.
-                o.@ExcitationFilterRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])ShrinkArray((System.Array)a_0, ci_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef), true));
-                o.@EmissionFilterRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])ShrinkArray((System.Array)a_2, ci_2, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef), true));
+                o.@ExcitationFilterRef = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])ShrinkArray((System.Array)a_0, ci_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef), true));
+                o.@EmissionFilterRef = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])ShrinkArray((System.Array)a_2, ci_2, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef), true));
                 return o;
             }
             {
@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                             // needed, before the child's FilterRef is stored there. Three
                             // ExcitationFilterRef children, for example, fill slots 0, 1 and 2 and
                             // leave ci_0 at 3.
-                            a_0 = (global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])EnsureArrayIndex((Array)a_0, ci_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef));
+                            a_0 = (global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])EnsureArrayIndex((Array)a_0, ci_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef));
                             a_0[ci_0++] = Read2_OMESchemaFilterRef(false, true);
                         }
                         else if (!paramsRead[1] && ((Reader.LocalName == id57_DichroicRef) && (Reader.NamespaceURI == id2_Item))) {
@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                             // This is the same growth-and-append step as for excitation filters,
                             // using a separate buffer, so the two kinds of reference never mix
                             // even when their elements alternate.
-                            a_2 = (global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])EnsureArrayIndex((Array)a_2, ci_2, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef));
+                            a_2 = (global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])EnsureArrayIndex((Array)a_2, ci_2, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef));
                             a_2[ci_2++] = Read2_OMESchemaFilterRef(false, true);
                         }
                         else {
@@ -140,8 +140,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 // Trims each buffer to exactly its filled count. For example, a buffer grown for
                 // three entries with ci_0 at 3 becomes a three-element array, and a buffer that
                 // was never created stays null.
-                o.@ExcitationFilterRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])ShrinkArray((System.Array)a_0, ci_0, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef), true));
-                o.@EmissionFilterRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef[])ShrinkArray((System.Array)a_2, ci_2, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterRef), true));
+                o.@ExcitationFilterRef = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])ShrinkArray((System.Array)a_0, ci_0, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef), true));
+                o.@EmissionFilterRef = ((global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])(global::Zenlelio.Micro.Processing.OMESchemaFilterRef[])ShrinkArray((System.Array)a_2, ci_2, typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef), true));
                 // Consumes the closing tag, which leaves the cursor on whatever follows the
                 // LightPath for the calling reader.
                 ReadEndElement();
@@ -153,16 +153,16 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Maps attribute text onto ChannelIlluminationType. The comparison is exact and
         /// case-sensitive, so "Transmitted" maps while "transmitted" or " Transmitted" does not.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.ChannelIlluminationType Read77_ChannelIlluminationType(string s) {
+        private global::Zenlelio.Micro.Processing.ChannelIlluminationType Read77_ChannelIlluminationType(string s) {
             switch (s) {
-                case @"Transmitted": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelIlluminationType.Transmitted;
-                case @"Epifluorescence": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelIlluminationType.Epifluorescence;
-                case @"Oblique": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelIlluminationType.Oblique;
-                case @"NonLinear": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelIlluminationType.NonLinear;
-                case @"Other": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelIlluminationType.Other;
+                case @"Transmitted": return global::Zenlelio.Micro.Processing.ChannelIlluminationType.Transmitted;
+                case @"Epifluorescence": return global::Zenlelio.Micro.Processing.ChannelIlluminationType.Epifluorescence;
+                case @"Oblique": return global::Zenlelio.Micro.Processing.ChannelIlluminationType.Oblique;
+                case @"NonLinear": return global::Zenlelio.Micro.Processing.ChannelIlluminationType.NonLinear;
+                case @"Other": return global::Zenlelio.Micro.Processing.ChannelIlluminationType.Other;
                 // Any text outside the listed names, including an empty string, throws instead of
                 // falling back to Other.
-                default: throw CreateUnknownConstantException(s, typeof(global::Zenlelio.Micro.Processing.OMESerialization.ChannelIlluminationType));
+                default: throw CreateUnknownConstantException(s, typeof(global::Zenlelio.Micro.Processing.ChannelIlluminationType));
             }
         }
 
@@ -171,31 +171,31 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// case-sensitive matching. Both a long name such as "TotalInternalReflection" and a short
         /// form such as "TIRF" are accepted, and they map to distinct members.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode Read78_ChannelAcquisitionMode(string s) {
+        private global::Zenlelio.Micro.Processing.ChannelAcquisitionMode Read78_ChannelAcquisitionMode(string s) {
             switch (s) {
-                case @"WideField": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.WideField;
-                case @"LaserScanningConfocalMicroscopy": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.LaserScanningConfocalMicroscopy;
-                case @"SpinningDiskConfocal": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.SpinningDiskConfocal;
-                case @"SlitScanConfocal": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.SlitScanConfocal;
-                case @"MultiPhotonMicroscopy": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.MultiPhotonMicroscopy;
-                case @"StructuredIllumination": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.StructuredIllumination;
-                case @"SingleMoleculeImaging": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.SingleMoleculeImaging;
-                case @"TotalInternalReflection": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.TotalInternalReflection;
-                case @"FluorescenceLifetime": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.FluorescenceLifetime;
-                case @"SpectralImaging": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.SpectralImaging;
-                case @"FluorescenceCorrelationSpectroscopy": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.FluorescenceCorrelationSpectroscopy;
-                case @"NearFieldScanningOpticalMicroscopy": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.NearFieldScanningOpticalMicroscopy;
-                case @"SecondHarmonicGenerationImaging": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.SecondHarmonicGenerationImaging;
-                case @"PALM": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.PALM;
-                case @"STORM": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.STORM;
-                case @"STED": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.STED;
-                case @"TIRF": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.TIRF;
-                case @"FSM": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.FSM;
-                case @"LCM": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.LCM;
-                case @"Other": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode.Other;
+                case @"WideField": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.WideField;
+                case @"LaserScanningConfocalMicroscopy": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.LaserScanningConfocalMicroscopy;
+                case @"SpinningDiskConfocal": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.SpinningDiskConfocal;
+                case @"SlitScanConfocal": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.SlitScanConfocal;
+                case @"MultiPhotonMicroscopy": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.MultiPhotonMicroscopy;
+                case @"StructuredIllumination": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.StructuredIllumination;
+                case @"SingleMoleculeImaging": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.SingleMoleculeImaging;
+                case @"TotalInternalReflection": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.TotalInternalReflection;
+                case @"FluorescenceLifetime": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.FluorescenceLifetime;
+                case @"SpectralImaging": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.SpectralImaging;
+                case @"FluorescenceCorrelationSpectroscopy": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.FluorescenceCorrelationSpectroscopy;
+                case @"NearFieldScanningOpticalMicroscopy": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.NearFieldScanningOpticalMicroscopy;
+                case @"SecondHarmonicGenerationImaging": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.SecondHarmonicGenerationImaging;
+                case @"PALM": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.PALM;
+                case @"STORM": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.STORM;
+                case @"STED": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.STED;
+                case @"TIRF": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.TIRF;
+                case @"FSM": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.FSM;
+                case @"LCM": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.LCM;
+                case @"Other": return global::Zenlelio.Micro.Processing.ChannelAcquisitionMode.Other;
                 // Unrecognised text aborts the channel read with an exception, so adding a new
                 // mode means adding both an enum member and a case here.
-                default: throw CreateUnknownConstantException(s, typeof(global::Zenlelio.Micro.Processing.OMESerialization.ChannelAcquisitionMode));
+                default: throw CreateUnknownConstantException(s, typeof(global::Zenlelio.Micro.Processing.ChannelAcquisitionMode));
             }
         }
 
@@ -203,19 +203,19 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Maps ContrastMethod attribute text onto ChannelContrastMethod. For example, "DIC" gives
         /// ChannelContrastMethod.DIC, while "Dic" reaches the default case.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod Read79_ChannelContrastMethod(string s) {
+        private global::Zenlelio.Micro.Processing.ChannelContrastMethod Read79_ChannelContrastMethod(string s) {
             switch (s) {
-                case @"Brightfield": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod.Brightfield;
-                case @"Phase": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod.Phase;
-                case @"DIC": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod.DIC;
-                case @"HoffmanModulation": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod.HoffmanModulation;
-                case @"ObliqueIllumination": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod.ObliqueIllumination;
-                case @"PolarizedLight": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod.PolarizedLight;
-                case @"Darkfield": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod.Darkfield;
-                case @"Fluorescence": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod.Fluorescence;
-                case @"Other": return global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod.Other;
+                case @"Brightfield": return global::Zenlelio.Micro.Processing.ChannelContrastMethod.Brightfield;
+                case @"Phase": return global::Zenlelio.Micro.Processing.ChannelContrastMethod.Phase;
+                case @"DIC": return global::Zenlelio.Micro.Processing.ChannelContrastMethod.DIC;
+                case @"HoffmanModulation": return global::Zenlelio.Micro.Processing.ChannelContrastMethod.HoffmanModulation;
+                case @"ObliqueIllumination": return global::Zenlelio.Micro.Processing.ChannelContrastMethod.ObliqueIllumination;
+                case @"PolarizedLight": return global::Zenlelio.Micro.Processing.ChannelContrastMethod.PolarizedLight;
+                case @"Darkfield": return global::Zenlelio.Micro.Processing.ChannelContrastMethod.Darkfield;
+                case @"Fluorescence": return global::Zenlelio.Micro.Processing.ChannelContrastMethod.Fluorescence;
+                case @"Other": return global::Zenlelio.Micro.Processing.ChannelContrastMethod.Other;
                 // Rejects anything not listed, including an empty string, by throwing.
-                default: throw CreateUnknownConstantException(s, typeof(global::Zenlelio.Micro.Processing.OMESerialization.ChannelContrastMethod));
+                default: throw CreateUnknownConstantException(s, typeof(global::Zenlelio.Micro.Processing.ChannelContrastMethod));
             }
         }
 
@@ -225,7 +225,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// AnnotationRef children. The cursor contract matches the LightPath reader: enter on the
         /// start tag, leave after the end tag.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaProject Read8_OMESchemaProject(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.OMESchemaProject Read8_OMESchemaProject(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? GetXsiType() : null;
             bool isNull = false;
             if (isNullable)
@@ -238,8 +238,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 }
             }
             if (isNull) return null;
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaProject o = new global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaProject();
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_6 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaProject o = new global::Zenlelio.Micro.Processing.OMESchemaProject();
+            global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_6 = null;
             int ci_6 = 0;
             // Slots 0 to 2 guard the single-valued child elements and slots 4 and 5 guard the
             // attributes. Slot 3 is never set because AnnotationRef is a list.
@@ -267,7 +267,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // ExperimenterRef and GroupRef stay unset, and AnnotationRef comes back null.
             if (Reader.IsEmptyElement) {
                 Reader.Skip();
-                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_6, ci_6, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true));
+                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_6, ci_6, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true));
                 return o;
             }
             {
@@ -298,7 +298,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                             // AnnotationRef is matched in namespace id9_Item, not id2_Item, so an
                             // AnnotationRef in the main element namespace falls through to
                             // UnknownNode.
-                            a_6 = (global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])EnsureArrayIndex((Array)a_6, ci_6, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef));
+                            a_6 = (global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])EnsureArrayIndex((Array)a_6, ci_6, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef));
                             a_6[ci_6++] = Read7_OMESchemaAnnotationRef(false, true);
                         }
                         else {
@@ -316,7 +316,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 }
                 // Trims the annotation buffer to the count read. With no AnnotationRef children it
                 // stays null.
-                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_6, ci_6, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true));
+                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_6, ci_6, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true));
                 ReadEndElement();
                 return o;
             }
@@ -329,7 +329,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// references. Most value-type attributes also set a matching Specified flag, so callers
         /// can tell a missing attribute apart from one written as zero.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel Read80_OMESchemaChannel(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.OMESchemaChannel Read80_OMESchemaChannel(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? GetXsiType() : null;
             bool isNull = false;
             if (isNullable)
@@ -342,8 +342,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 }
             }
             if (isNull) return null;
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel o = new global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannel();
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_7 = null;
+            global::Zenlelio.Micro.Processing.OMESchemaChannel o = new global::Zenlelio.Micro.Processing.OMESchemaChannel();
+            global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_7 = null;
             int ci_7 = 0;
             // There are 19 guard slots: 0 to 5 for child elements (4 is unused because
             // AnnotationRef is a list) and 6 to 18 for the attributes in the order they are
@@ -437,7 +437,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // AnnotationRef is null.
             if (Reader.IsEmptyElement) {
                 Reader.Skip();
-                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_7, ci_7, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true));
+                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_7, ci_7, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true));
                 return o;
             }
             {
@@ -471,7 +471,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                         else if ((Reader.LocalName == id8_AnnotationRef) && (Reader.NamespaceURI == id9_Item)) {
                             // Annotation references accumulate in a_7 exactly as in the other
                             // readers, counted by ci_7.
-                            a_7 = (global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])EnsureArrayIndex((Array)a_7, ci_7, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef));
+                            a_7 = (global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])EnsureArrayIndex((Array)a_7, ci_7, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef));
                             a_7[ci_7++] = Read7_OMESchemaAnnotationRef(false, true);
                         }
                         else if (!paramsRead[5] && ((Reader.LocalName == id83_LightPath) && (Reader.NamespaceURI == id2_Item))) {
@@ -493,7 +493,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 }
                 // The annotation list is finalised only after the loop, so references gathered on
                 // either side of other children all end up in one array, in document order.
-                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_7, ci_7, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true));
+                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_7, ci_7, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true));
                 ReadEndElement();
                 return o;
             }
@@ -503,7 +503,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Reads a UUID element whose optional FileName attribute goes to FileName and whose text
         /// content goes to Value. It accepts no child elements.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.TiffDataUUID Read81_TiffDataUUID(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.TiffDataUUID Read81_TiffDataUUID(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? GetXsiType() : null;
             bool isNull = false;
             if (isNullable)
@@ -516,7 +516,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 }
             }
             if (isNull) return null;
-            global::Zenlelio.Micro.Processing.OMESerialization.TiffDataUUID o = new global::Zenlelio.Micro.Processing.OMESerialization.TiffDataUUID();
+            global::Zenlelio.Micro.Processing.TiffDataUUID o = new global::Zenlelio.Micro.Processing.TiffDataUUID();
             // Only slot 0, the FileName guard, is used; slot 1 is never set.
             bool[] paramsRead = new bool[2];
             while (Reader.MoveToNextAttribute()) {
@@ -577,7 +577,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// other four simply keep whatever value the new TiffData already holds when their
         /// attribute is missing.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.TiffData Read82_TiffData(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.TiffData Read82_TiffData(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? GetXsiType() : null;
             bool isNull = false;
             if (isNullable)
@@ -590,7 +590,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 }
             }
             if (isNull) return null;
-            global::Zenlelio.Micro.Processing.OMESerialization.TiffData o = new global::Zenlelio.Micro.Processing.OMESerialization.TiffData();
+            global::Zenlelio.Micro.Processing.TiffData o = new global::Zenlelio.Micro.Processing.TiffData();
             bool[] paramsRead = new bool[6];
             while (Reader.MoveToNextAttribute()) {
                 if (!paramsRead[1] && ((Reader.LocalName == id189_IFD) && (Reader.NamespaceURI == id6_Item))) {
@@ -664,7 +664,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// flag. DeltaT, ExposureTime and PositionX, Y and Z are floats, each with a Specified
         /// flag. The children are an optional HashSHA1 and any number of AnnotationRef elements.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.Plane Read83_Plane(bool isNullable, bool checkType) {
+        private global::Zenlelio.Micro.Processing.Plane Read83_Plane(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? GetXsiType() : null;
             bool isNull = false;
             if (isNullable)
@@ -677,8 +677,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 }
             }
             if (isNull) return null;
-            global::Zenlelio.Micro.Processing.OMESerialization.Plane o = new global::Zenlelio.Micro.Processing.OMESerialization.Plane();
-            global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_10 = null;
+            global::Zenlelio.Micro.Processing.Plane o = new global::Zenlelio.Micro.Processing.Plane();
+            global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_10 = null;
             int ci_10 = 0;
             // Slots 2 to 9 guard the attributes and slot 0 guards HashSHA1. Slot 1 is never set.
             bool[] paramsRead = new bool[10];
@@ -736,7 +736,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             Reader.MoveToElement();
             if (Reader.IsEmptyElement) {
                 Reader.Skip();
-                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_10, ci_10, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true));
+                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_10, ci_10, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true));
                 return o;
             }
             {
@@ -756,7 +756,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                         else if ((Reader.LocalName == id8_AnnotationRef) && (Reader.NamespaceURI == id9_Item)) {
                             // AnnotationRef children in namespace id9_Item collect into a_10,
                             // counted by ci_10.
-                            a_10 = (global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])EnsureArrayIndex((Array)a_10, ci_10, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef));
+                            a_10 = (global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])EnsureArrayIndex((Array)a_10, ci_10, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef));
                             a_10[ci_10++] = Read7_OMESchemaAnnotationRef(false, true);
                         }
                         else {
@@ -773,7 +773,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 }
                 // The collected annotation references are trimmed to ci_10 entries, and the buffer
                 // stays null when there were none.
-                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_10, ci_10, typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true));
+                o.@AnnotationRef = ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])ShrinkArray((System.Array)a_10, ci_10, typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true));
                 ReadEndElement();
                 return o;
             }
@@ -784,17 +784,17 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// with "XY" followed by one ordering of Z, C and T. The match is exact and case-sensitive,
         /// so "XYZCT" maps and "xyzct" does not.
         /// </summary>
-        private global::Zenlelio.Micro.Processing.OMESerialization.PixelsDimensionOrder Read84_PixelsDimensionOrder(string s) {
+        private global::Zenlelio.Micro.Processing.PixelsDimensionOrder Read84_PixelsDimensionOrder(string s) {
             switch (s) {
-                case @"XYZCT": return global::Zenlelio.Micro.Processing.OMESerialization.PixelsDimensionOrder.XYZCT;
-                case @"XYZTC": return global::Zenlelio.Micro.Processing.OMESerialization.PixelsDimensionOrder.XYZTC;
-                case @"XYCTZ": return global::Zenlelio.Micro.Processing.OMESerialization.PixelsDimensionOrder.XYCTZ;
-                case @"XYCZT": return global::Zenlelio.Micro.Processing.OMESerialization.PixelsDimensionOrder.XYCZT;
-                case @"XYTCZ": return global::Zenlelio.Micro.Processing.OMESerialization.PixelsDimensionOrder.XYTCZ;
-                case @"XYTZC": return global::Zenlelio.Micro.Processing.OMESerialization.PixelsDimensionOrder.XYTZC;
+                case @"XYZCT": return global::Zenlelio.Micro.Processing.PixelsDimensionOrder.XYZCT;
+                case @"XYZTC": return global::Zenlelio.Micro.Processing.PixelsDimensionOrder.XYZTC;
+                case @"XYCTZ": return global::Zenlelio.Micro.Processing.PixelsDimensionOrder.XYCTZ;
+                case @"XYCZT": return global::Zenlelio.Micro.Processing.PixelsDimensionOrder.XYCZT;
+                case @"XYTCZ": return global::Zenlelio.Micro.Processing.PixelsDimensionOrder.XYTCZ;
+                case @"XYTZC": return global::Zenlelio.Micro.Processing.PixelsDimensionOrder.XYTZC;
                 // Any other spelling, including a valid-looking order such as "YXZCT" or an empty
                 // string, throws.
-                default: throw CreateUnknownConstantException(s, typeof(global::Zenlelio.Micro.Processing.OMESerialization.PixelsDimensionOrder));
+                default: throw CreateUnknownConstantException(s, typeof(global::Zenlelio.Micro.Processing.PixelsDimensionOrder));
             }
         }
     }

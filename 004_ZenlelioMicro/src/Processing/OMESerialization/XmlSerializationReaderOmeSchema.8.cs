@@ -228,7 +228,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// WellSampleRef and AnnotationRef arrays. Read25_OMESchemaPlate calls it once per
         /// PlateAcquisition child.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition Read23_OMESchemaPlateAcquisition(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaPlateAcquisition Read23_OMESchemaPlateAcquisition(bool isNullable, bool checkType) {
             // The xsi:type attribute is looked up only when checkType is true; otherwise xsiType
             // stays null and the type check below cannot fire.
             System.Xml.XmlQualifiedName xsiType = ((System.Xml.XmlQualifiedName)(checkType ? this.GetXsiType() : null));
@@ -251,13 +251,13 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition();
+            Zenlelio.Micro.Processing.OMESchemaPlateAcquisition o = new Zenlelio.Micro.Processing.OMESchemaPlateAcquisition();
             // Each repeated child kind gets a buffer plus a count of filled slots: a_6 and ca_6
             // for WellSampleRef, a_10 and ca_10 for AnnotationRef. A buffer starts null and is
             // allocated only when its first matching child appears.
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaWellSampleRef[] a_6 = null;
+            Zenlelio.Micro.Processing.OMESchemaWellSampleRef[] a_6 = null;
             int ca_6 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_10 = null;
+            Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_10 = null;
             int ca_10 = 0;
             // Holds one flag per single-valued member, set once that member is read: index 0
             // guards Description and indices 3 to 7 guard the five attributes. A second match for
@@ -339,8 +339,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 // Arrays are finalised on this path as well. With no children read, ShrinkArray
                 // called with its last argument true returns null, so WellSampleRef and
                 // AnnotationRef end up null rather than empty.
-                o.WellSampleRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaWellSampleRef[])(this.ShrinkArray(a_6, ca_6, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaWellSampleRef), true)));
-                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+                o.WellSampleRef = ((Zenlelio.Micro.Processing.OMESchemaWellSampleRef[])(this.ShrinkArray(a_6, ca_6, typeof(Zenlelio.Micro.Processing.OMESchemaWellSampleRef), true)));
+                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
                 return o;
             }
             // Consumes the start tag, then moves to the first child or to the end tag.
@@ -375,7 +375,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                             // EnsureArrayIndex returns the same buffer while slot ca_6 exists and
                             // a larger copy once it is full. The result must be assigned back
                             // before indexing.
-                            a_6 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaWellSampleRef[])(this.EnsureArrayIndex(a_6, ca_6, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaWellSampleRef))));
+                            a_6 = ((Zenlelio.Micro.Processing.OMESchemaWellSampleRef[])(this.EnsureArrayIndex(a_6, ca_6, typeof(Zenlelio.Micro.Processing.OMESchemaWellSampleRef))));
                             // The count is post-incremented, so it always equals the number of
                             // filled slots; ShrinkArray later uses it as the final length.
                             a_6[ca_6++] = this.Read22_OMESchemaWellSampleRef(false, true);
@@ -385,7 +385,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                             // namespace used by the other children here.
                             if (((this.Reader.LocalName == this.id8_AnnotationRef) 
                                         && (this.Reader.NamespaceURI == this.id9_Item))) {
-                                a_10 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                                a_10 = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                                 a_10[ca_10++] = this.Read7_OMESchemaAnnotationRef(false, true);
                             }
                             else {
@@ -409,8 +409,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // Each buffer is trimmed to its count; for example, ca_6 = 3 in a larger buffer yields
             // a three-element WellSampleRef array. A kind that never appeared stays null.
-            o.WellSampleRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaWellSampleRef[])(this.ShrinkArray(a_6, ca_6, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaWellSampleRef), true)));
-            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+            o.WellSampleRef = ((Zenlelio.Micro.Processing.OMESchemaWellSampleRef[])(this.ShrinkArray(a_6, ca_6, typeof(Zenlelio.Micro.Processing.OMESchemaWellSampleRef), true)));
+            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
             // Consumes this element's end tag, leaving the reader on the node after the
             // acquisition for the calling loop in Read25_OMESchemaPlate.
             this.ReadEndElement();
@@ -607,16 +607,16 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// and "number" are the only accepted values. Read25_OMESchemaPlate calls it for both
         /// ColumnNamingConvention and RowNamingConvention.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.NamingConvention Read24_NamingConvention(string s) {
+        private Zenlelio.Micro.Processing.NamingConvention Read24_NamingConvention(string s) {
             switch (s) {
                 case @"letter":
-                    return Zenlelio.Micro.Processing.OMESerialization.NamingConvention.letter;
+                    return Zenlelio.Micro.Processing.NamingConvention.letter;
                 case @"number":
-                    return Zenlelio.Micro.Processing.OMESerialization.NamingConvention.number;
+                    return Zenlelio.Micro.Processing.NamingConvention.number;
                 // Any other text, such as "Letter" or " letter" with a leading space, throws
                 // through CreateUnknownConstantException and aborts the read of the whole plate.
                 default:
-                    throw this.CreateUnknownConstantException(s, typeof(Zenlelio.Micro.Processing.OMESerialization.NamingConvention));
+                    throw this.CreateUnknownConstantException(s, typeof(Zenlelio.Micro.Processing.NamingConvention));
             }
         }
         
@@ -809,7 +809,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Read23_OMESchemaPlateAcquisition, and the xsi:type check compares against the same
         /// id6_Item and id24_Item pair.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlate Read25_OMESchemaPlate(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaPlate Read25_OMESchemaPlate(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = ((System.Xml.XmlQualifiedName)(checkType ? this.GetXsiType() : null));
             bool isNull = false;
             if (isNullable) {
@@ -824,17 +824,17 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlate o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlate();
+            Zenlelio.Micro.Processing.OMESchemaPlate o = new Zenlelio.Micro.Processing.OMESchemaPlate();
             // Four buffer-and-count pairs collect ScreenRef, Well, AnnotationRef and
             // PlateAcquisition children independently, so interleaved children keep their order
             // within each kind.
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateScreenRef[] a_10 = null;
+            Zenlelio.Micro.Processing.OMESchemaPlateScreenRef[] a_10 = null;
             int ca_10 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaWell[] a_14 = null;
+            Zenlelio.Micro.Processing.OMESchemaWell[] a_14 = null;
             int ca_14 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_15 = null;
+            Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_15 = null;
             int ca_15 = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition[] a_16 = null;
+            Zenlelio.Micro.Processing.OMESchemaPlateAcquisition[] a_16 = null;
             int ca_16 = 0;
             // Fifteen flags: index 0 for Description and indices 5 to 14 for the ten attributes. A
             // repeated flagged attribute is reported rather than overwriting the first value.
@@ -956,10 +956,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // finalised, and since none were filled, they are null.
             if (this.Reader.IsEmptyElement) {
                 this.Reader.Skip();
-                o.ScreenRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateScreenRef[])(this.ShrinkArray(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateScreenRef), true)));
-                o.Well = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaWell[])(this.ShrinkArray(a_14, ca_14, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaWell), true)));
-                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_15, ca_15, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
-                o.PlateAcquisition = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition[])(this.ShrinkArray(a_16, ca_16, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition), true)));
+                o.ScreenRef = ((Zenlelio.Micro.Processing.OMESchemaPlateScreenRef[])(this.ShrinkArray(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESchemaPlateScreenRef), true)));
+                o.Well = ((Zenlelio.Micro.Processing.OMESchemaWell[])(this.ShrinkArray(a_14, ca_14, typeof(Zenlelio.Micro.Processing.OMESchemaWell), true)));
+                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_15, ca_15, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
+                o.PlateAcquisition = ((Zenlelio.Micro.Processing.OMESchemaPlateAcquisition[])(this.ShrinkArray(a_16, ca_16, typeof(Zenlelio.Micro.Processing.OMESchemaPlateAcquisition), true)));
                 return o;
             }
             this.Reader.ReadStartElement();
@@ -986,7 +986,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                         // Read17_OMESchemaPlateScreenRef and appended to a_10.
                         if (((this.Reader.LocalName == this.id285_ScreenRef) 
                                     && (this.Reader.NamespaceURI == this.id24_Item))) {
-                            a_10 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateScreenRef[])(this.EnsureArrayIndex(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateScreenRef))));
+                            a_10 = ((Zenlelio.Micro.Processing.OMESchemaPlateScreenRef[])(this.EnsureArrayIndex(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESchemaPlateScreenRef))));
                             a_10[ca_10++] = this.Read17_OMESchemaPlateScreenRef(false, true);
                         }
                         else {
@@ -994,7 +994,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                             // to a_14 in document order.
                             if (((this.Reader.LocalName == this.id26_Well) 
                                         && (this.Reader.NamespaceURI == this.id24_Item))) {
-                                a_14 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaWell[])(this.EnsureArrayIndex(a_14, ca_14, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaWell))));
+                                a_14 = ((Zenlelio.Micro.Processing.OMESchemaWell[])(this.EnsureArrayIndex(a_14, ca_14, typeof(Zenlelio.Micro.Processing.OMESchemaWell))));
                                 a_14[ca_14++] = this.Read21_OMESchemaWell(false, true);
                             }
                             else {
@@ -1003,7 +1003,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                                 // Read7_OMESchemaAnnotationRef.
                                 if (((this.Reader.LocalName == this.id8_AnnotationRef) 
                                             && (this.Reader.NamespaceURI == this.id9_Item))) {
-                                    a_15 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_15, ca_15, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                                    a_15 = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_15, ca_15, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                                     a_15[ca_15++] = this.Read7_OMESchemaAnnotationRef(false, true);
                                 }
                                 else {
@@ -1012,7 +1012,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                                     // xsi:nil on an acquisition is not turned into null.
                                     if (((this.Reader.LocalName == this.id30_PlateAcquisition) 
                                                 && (this.Reader.NamespaceURI == this.id24_Item))) {
-                                        a_16 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition[])(this.EnsureArrayIndex(a_16, ca_16, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition))));
+                                        a_16 = ((Zenlelio.Micro.Processing.OMESchemaPlateAcquisition[])(this.EnsureArrayIndex(a_16, ca_16, typeof(Zenlelio.Micro.Processing.OMESchemaPlateAcquisition))));
                                         a_16[ca_16++] = this.Read23_OMESchemaPlateAcquisition(false, true);
                                     }
                                     else {
@@ -1036,10 +1036,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // Trimmed in one pass after the loop; for example, 96 Well children grow a_14 as
             // needed and end as an array of exactly 96 wells.
-            o.ScreenRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateScreenRef[])(this.ShrinkArray(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateScreenRef), true)));
-            o.Well = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaWell[])(this.ShrinkArray(a_14, ca_14, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaWell), true)));
-            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_15, ca_15, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
-            o.PlateAcquisition = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition[])(this.ShrinkArray(a_16, ca_16, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaPlateAcquisition), true)));
+            o.ScreenRef = ((Zenlelio.Micro.Processing.OMESchemaPlateScreenRef[])(this.ShrinkArray(a_10, ca_10, typeof(Zenlelio.Micro.Processing.OMESchemaPlateScreenRef), true)));
+            o.Well = ((Zenlelio.Micro.Processing.OMESchemaWell[])(this.ShrinkArray(a_14, ca_14, typeof(Zenlelio.Micro.Processing.OMESchemaWell), true)));
+            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_15, ca_15, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
+            o.PlateAcquisition = ((Zenlelio.Micro.Processing.OMESchemaPlateAcquisition[])(this.ShrinkArray(a_16, ca_16, typeof(Zenlelio.Micro.Processing.OMESchemaPlateAcquisition), true)));
             // Consumes the plate's end tag, so the reader is left on whatever follows the plate.
             this.ReadEndElement();
             return o;

@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Read28_OMESchemaScreen for each Reagent child, with isNullable false so xsi:nil is not
         /// honoured there.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent Read26_OMESchemaReagent(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaReagent Read26_OMESchemaReagent(bool isNullable, bool checkType) {
             // xsi:type is only looked up when the caller asks for a type check; a missing xsi:type
             // leaves xsiType null and passes the check below.
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
@@ -73,10 +73,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent();
+            Zenlelio.Micro.Processing.OMESchemaReagent o = new Zenlelio.Micro.Processing.OMESchemaReagent();
             // Collects AnnotationRef children; the array starts null and a_8_0_cur_indx counts how
             // many slots are filled, which can be fewer than the array length.
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_8_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_8_0 = null;
             int a_8_0_cur_indx = 0;
             // One flag per single-valued member, indexed 0 for Description and 2 to 4 for the
             // attributes; slot 1 stays unused because AnnotationRef is repeatable and needs no
@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 this.Reader.Skip();
                 // With the last argument true, ShrinkArray gives null when no AnnotationRef was
                 // read, so callers see a null property rather than an empty array.
-                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_8_0, a_8_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_8_0, a_8_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
                 return o;
             }
             // Moves past the start tag onto the first child; MoveToContent then skips whitespace
@@ -138,7 +138,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                         // EnsureArrayIndex returns the same array when the index still fits and a
                         // larger copy otherwise; the result must be assigned back before the store
                         // on the next line.
-                        a_8_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_8_0, a_8_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                        a_8_0 = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_8_0, a_8_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                         // Read7_OMESchemaAnnotationRef consumes the whole child element, leaving
                         // the reader on the next sibling for the loop.
                         a_8_0[a_8_0_cur_indx++] = this.Read7_OMESchemaAnnotationRef(false, true);
@@ -159,7 +159,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // The array is trimmed to the filled count before the end tag is read; the same
             // null-when-empty rule applies as on the empty-element path.
-            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_8_0, a_8_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_8_0, a_8_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
             // Consumes the reagent's end tag so the caller's loop resumes at the next sibling.
             this.ReadEndElement();
             return o;
@@ -365,7 +365,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// content between its tags is reported and passed over. Called once per PlateRef child by
         /// Read28_OMESchemaScreen.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef Read27_OMESchemaScreenPlateRef(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaScreenPlateRef Read27_OMESchemaScreenPlateRef(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) {
@@ -380,7 +380,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef();
+            Zenlelio.Micro.Processing.OMESchemaScreenPlateRef o = new Zenlelio.Micro.Processing.OMESchemaScreenPlateRef();
             // A single flag for ID; a repeated ID attribute is reported rather than overwriting
             // the first value.
             bool[] paramsRead = new bool[1];
@@ -427,7 +427,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// growable array and fill counter, and all three are trimmed and assigned on both the
         /// empty-element and the full path.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreen Read28_OMESchemaScreen(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaScreen Read28_OMESchemaScreen(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) {
@@ -442,15 +442,15 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreen o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreen();
+            Zenlelio.Micro.Processing.OMESchemaScreen o = new Zenlelio.Micro.Processing.OMESchemaScreen();
             // Reagent, PlateRef and AnnotationRef children are collected separately, so children
             // of different kinds may be interleaved in any order and each array keeps its own
             // document order.
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent[] a_31_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaReagent[] a_31_0 = null;
             int a_31_0_cur_indx = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef[] a_32_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaScreenPlateRef[] a_32_0 = null;
             int a_32_0_cur_indx = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_34_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_34_0 = null;
             int a_34_0_cur_indx = 0;
             // Flags 4 to 10 cover the attributes and flag 0 the Description child; slots 1 to 3
             // stay unused because the matching members are repeatable arrays.
@@ -495,9 +495,9 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             // nothing was collected.
             if (this.Reader.IsEmptyElement) {
                 this.Reader.Skip();
-                o.Reagent = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent[])(this.ShrinkArray(a_31_0, a_31_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent), true)));
-                o.PlateRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef[])(this.ShrinkArray(a_32_0, a_32_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef), true)));
-                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_34_0, a_34_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+                o.Reagent = ((Zenlelio.Micro.Processing.OMESchemaReagent[])(this.ShrinkArray(a_31_0, a_31_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaReagent), true)));
+                o.PlateRef = ((Zenlelio.Micro.Processing.OMESchemaScreenPlateRef[])(this.ShrinkArray(a_32_0, a_32_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaScreenPlateRef), true)));
+                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_34_0, a_34_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
                 return o;
             }
             // From here the reader is inside the screen and each loop pass consumes exactly one
@@ -516,15 +516,15 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                         paramsRead[0] = true;
                     }
                     else if ((this.Reader.LocalName == this.id33_Reagent && this.Reader.NamespaceURI == this.id24_Item)) {
-                        a_31_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent[])(this.EnsureArrayIndex(a_31_0, a_31_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent))));
+                        a_31_0 = ((Zenlelio.Micro.Processing.OMESchemaReagent[])(this.EnsureArrayIndex(a_31_0, a_31_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaReagent))));
                         a_31_0[a_31_0_cur_indx++] = this.Read26_OMESchemaReagent(false, true);
                     }
                     else if ((this.Reader.LocalName == this.id268_PlateRef && this.Reader.NamespaceURI == this.id24_Item)) {
-                        a_32_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef[])(this.EnsureArrayIndex(a_32_0, a_32_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef))));
+                        a_32_0 = ((Zenlelio.Micro.Processing.OMESchemaScreenPlateRef[])(this.EnsureArrayIndex(a_32_0, a_32_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaScreenPlateRef))));
                         a_32_0[a_32_0_cur_indx++] = this.Read27_OMESchemaScreenPlateRef(false, true);
                     }
                     else if ((this.Reader.LocalName == this.id8_AnnotationRef && this.Reader.NamespaceURI == this.id9_Item)) {
-                        a_34_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_34_0, a_34_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                        a_34_0 = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_34_0, a_34_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                         a_34_0[a_34_0_cur_indx++] = this.Read7_OMESchemaAnnotationRef(false, true);
                     }
                     else {
@@ -539,9 +539,9 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // All three arrays are trimmed to their fill counts; with three reagents read into a
             // larger buffer, only those three entries end up in Reagent.
-            o.Reagent = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent[])(this.ShrinkArray(a_31_0, a_31_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaReagent), true)));
-            o.PlateRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef[])(this.ShrinkArray(a_32_0, a_32_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaScreenPlateRef), true)));
-            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_34_0, a_34_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+            o.Reagent = ((Zenlelio.Micro.Processing.OMESchemaReagent[])(this.ShrinkArray(a_31_0, a_31_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaReagent), true)));
+            o.PlateRef = ((Zenlelio.Micro.Processing.OMESchemaScreenPlateRef[])(this.ShrinkArray(a_32_0, a_32_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaScreenPlateRef), true)));
+            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_34_0, a_34_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
             // Leaves the reader just past the screen's end tag, ready for the caller's next
             // sibling.
             this.ReadEndElement();
@@ -553,7 +553,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// AnnotationRef children, reusing the same attribute, empty-element and child loop order
         /// as the screen reader.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaExperimenter Read29_OMESchemaExperimenter(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaExperimenter Read29_OMESchemaExperimenter(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) {
@@ -570,10 +570,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaExperimenter o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaExperimenter();
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroupRef[] a_35_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaExperimenter o = new Zenlelio.Micro.Processing.OMESchemaExperimenter();
+            Zenlelio.Micro.Processing.OMESchemaGroupRef[] a_35_0 = null;
             int a_35_0_cur_indx = 0;
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[] a_36_0 = null;
+            Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a_36_0 = null;
             int a_36_0_cur_indx = 0;
             // Flags 2 to 9 track the attributes; slots 0 and 1 correspond to the two array members
             // and are never set.
@@ -618,8 +618,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             this.Reader.MoveToElement();
             if (this.Reader.IsEmptyElement) {
                 this.Reader.Skip();
-                o.GroupRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroupRef[])(this.ShrinkArray(a_35_0, a_35_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroupRef), true)));
-                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_36_0, a_36_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+                o.GroupRef = ((Zenlelio.Micro.Processing.OMESchemaGroupRef[])(this.ShrinkArray(a_35_0, a_35_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaGroupRef), true)));
+                o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_36_0, a_36_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
                 return o;
             }
             this.Reader.ReadStartElement();
@@ -632,11 +632,11 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                     // GroupRef is matched in the id2_Item namespace and read by
                     // Read6_OMESchemaGroupRef, which must consume the full child element.
                     if ((this.Reader.LocalName == this.id13_GroupRef && this.Reader.NamespaceURI == this.id2_Item)) {
-                        a_35_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroupRef[])(this.EnsureArrayIndex(a_35_0, a_35_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroupRef))));
+                        a_35_0 = ((Zenlelio.Micro.Processing.OMESchemaGroupRef[])(this.EnsureArrayIndex(a_35_0, a_35_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaGroupRef))));
                         a_35_0[a_35_0_cur_indx++] = this.Read6_OMESchemaGroupRef(false, true);
                     }
                     else if ((this.Reader.LocalName == this.id8_AnnotationRef && this.Reader.NamespaceURI == this.id9_Item)) {
-                        a_36_0 = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_36_0, a_36_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef))));
+                        a_36_0 = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.EnsureArrayIndex(a_36_0, a_36_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef))));
                         a_36_0[a_36_0_cur_indx++] = this.Read7_OMESchemaAnnotationRef(false, true);
                     }
                     else {
@@ -651,8 +651,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // GroupRef and AnnotationRef become null when no such children were present, because
             // ShrinkArray is called with its nullable flag set.
-            o.GroupRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroupRef[])(this.ShrinkArray(a_35_0, a_35_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroupRef), true)));
-            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef[])(this.ShrinkArray(a_36_0, a_36_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaAnnotationRef), true)));
+            o.GroupRef = ((Zenlelio.Micro.Processing.OMESchemaGroupRef[])(this.ShrinkArray(a_35_0, a_35_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaGroupRef), true)));
+            o.AnnotationRef = ((Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])(this.ShrinkArray(a_36_0, a_36_0_cur_indx, typeof(Zenlelio.Micro.Processing.OMESchemaAnnotationRef), true)));
             this.ReadEndElement();
             return o;
         }
@@ -661,7 +661,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Reads a settings element that has no data members: every non-namespace attribute and
         /// every child node is reported, and an empty object is returned.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaSettings Read3_OMESchemaSettings(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaSettings Read3_OMESchemaSettings(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) {
@@ -678,7 +678,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaSettings o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaSettings();
+            Zenlelio.Micro.Processing.OMESchemaSettings o = new Zenlelio.Micro.Processing.OMESchemaSettings();
             // UnknownNode is called without an expected-names list because the element accepts no
             // attributes at all.
             while (this.Reader.MoveToNextAttribute()) {
@@ -716,7 +716,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Reads a group leader, keeping only its ID attribute; content between the tags is
         /// reported and passed over. Called by Read32_OMESchemaGroup for its Leader child.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaLeader Read30_OMESchemaLeader(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaLeader Read30_OMESchemaLeader(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) {
@@ -731,7 +731,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaLeader o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaLeader();
+            Zenlelio.Micro.Processing.OMESchemaLeader o = new Zenlelio.Micro.Processing.OMESchemaLeader();
             // A repeated ID attribute is reported and the first value is kept.
             bool[] paramsRead = new bool[1];
             while (this.Reader.MoveToNextAttribute()) {
@@ -771,7 +771,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Reads a group contact with the same shape as the leader reader: an ID attribute and no
         /// accepted children.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaContact Read31_OMESchemaContact(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaContact Read31_OMESchemaContact(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) {
@@ -786,7 +786,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaContact o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaContact();
+            Zenlelio.Micro.Processing.OMESchemaContact o = new Zenlelio.Micro.Processing.OMESchemaContact();
             bool[] paramsRead = new bool[1];
             while (this.Reader.MoveToNextAttribute()) {
                 if (!paramsRead[0] && (this.Reader.LocalName == this.id129_ID && this.Reader.NamespaceURI == this.id6_Item)) {
@@ -825,7 +825,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Builds a group from Name and ID attributes and at most one each of Description, Leader
         /// and Contact, all matched in the id2_Item namespace.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroup Read32_OMESchemaGroup(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaGroup Read32_OMESchemaGroup(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) {
@@ -840,7 +840,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroup o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaGroup();
+            Zenlelio.Micro.Processing.OMESchemaGroup o = new Zenlelio.Micro.Processing.OMESchemaGroup();
             // Flags 0 to 2 cover the three single children and 3 to 4 the attributes, so each of
             // the five members is taken at most once.
             bool[] paramsRead = new bool[5];
@@ -903,7 +903,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Reads maker details from four string attributes; the element is expected to have no
         /// content, and anything inside it is reported.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaManufacturerSpec Read33_OMESchemaManufacturerSpec(bool isNullable, bool checkType) {
+        private Zenlelio.Micro.Processing.OMESchemaManufacturerSpec Read33_OMESchemaManufacturerSpec(bool isNullable, bool checkType) {
             System.Xml.XmlQualifiedName xsiType = checkType ? this.GetXsiType() : null;
             bool isNull = false;
             if (isNullable) {
@@ -919,7 +919,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             if (isNull) {
                 return null;
             }
-            Zenlelio.Micro.Processing.OMESerialization.OMESchemaManufacturerSpec o = new Zenlelio.Micro.Processing.OMESerialization.OMESchemaManufacturerSpec();
+            Zenlelio.Micro.Processing.OMESchemaManufacturerSpec o = new Zenlelio.Micro.Processing.OMESchemaManufacturerSpec();
             // One flag per attribute, indexes 0 to 3, in the same order as the attribute checks
             // below.
             bool[] paramsRead = new bool[4];
@@ -975,28 +975,28 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// case-sensitive comparison, so "Inverted" maps but "inverted" or " Inverted" with a space
         /// does not.
         /// </summary>
-        private Zenlelio.Micro.Processing.OMESerialization.OMESchemaMicroscopeType Read34_OMESchemaMicroscopeType(string s) {
+        private Zenlelio.Micro.Processing.OMESchemaMicroscopeType Read34_OMESchemaMicroscopeType(string s) {
             string tmp = s;
             // Comparisons run in declaration order and the first match returns; a null input
             // matches none of them.
             if ((tmp == "Upright")) {
-                return Zenlelio.Micro.Processing.OMESerialization.OMESchemaMicroscopeType.Upright;
+                return Zenlelio.Micro.Processing.OMESchemaMicroscopeType.Upright;
             }
             if ((tmp == "Inverted")) {
-                return Zenlelio.Micro.Processing.OMESerialization.OMESchemaMicroscopeType.Inverted;
+                return Zenlelio.Micro.Processing.OMESchemaMicroscopeType.Inverted;
             }
             if ((tmp == "Dissection")) {
-                return Zenlelio.Micro.Processing.OMESerialization.OMESchemaMicroscopeType.Dissection;
+                return Zenlelio.Micro.Processing.OMESchemaMicroscopeType.Dissection;
             }
             if ((tmp == "Electrophysiology")) {
-                return Zenlelio.Micro.Processing.OMESerialization.OMESchemaMicroscopeType.Electrophysiology;
+                return Zenlelio.Micro.Processing.OMESchemaMicroscopeType.Electrophysiology;
             }
             if ((tmp == "Other")) {
-                return Zenlelio.Micro.Processing.OMESerialization.OMESchemaMicroscopeType.Other;
+                return Zenlelio.Micro.Processing.OMESchemaMicroscopeType.Other;
             }
             // Any text outside the five names, including null or an empty string, ends here and
             // throws with the offending text and the target type.
-            throw this.CreateUnknownConstantException(s, typeof(Zenlelio.Micro.Processing.OMESerialization.OMESchemaMicroscopeType));
+            throw this.CreateUnknownConstantException(s, typeof(Zenlelio.Micro.Processing.OMESchemaMicroscopeType));
         }
     }
 }

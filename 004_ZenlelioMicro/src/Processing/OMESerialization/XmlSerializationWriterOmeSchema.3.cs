@@ -311,12 +311,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// accepted and a subclass throws an unknown type exception, because no xsi:type would be
         /// written to describe it.
         /// </summary>
-        private void Write137_TiffDataUUID(string n, string ns, global::Zenlelio.Micro.Processing.OMESerialization.TiffDataUUID o, bool isNullable, bool needType) {
+        private void Write137_TiffDataUUID(string n, string ns, global::Zenlelio.Micro.Processing.TiffDataUUID o, bool isNullable, bool needType) {
             if ((object)o == null) {
                 if (isNullable) WriteNullTagLiteral(n, ns);
                 return;
             }
-            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESerialization.TiffDataUUID)) throw CreateUnknownTypeException(o);
+            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.TiffDataUUID)) throw CreateUnknownTypeException(o);
             // Passing o lets the base class record the object as in progress, so meeting the same
             // object again inside its own subtree raises a circular reference error.
             // WriteEndElement(o) releases it.
@@ -392,12 +392,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// order comes only from the call order here, so reordering the calls changes the
         /// document's element order.
         /// </summary>
-        private void Write14_OMESchemaMicrobeamManipulation(string n, string ns, global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaMicrobeamManipulation o, bool isNullable, bool needType) {
+        private void Write14_OMESchemaMicrobeamManipulation(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaMicrobeamManipulation o, bool isNullable, bool needType) {
             if ((object)o == null) {
                 if (isNullable) WriteNullTagLiteral(n, ns);
                 return;
             }
-            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaMicrobeamManipulation)) throw CreateUnknownTypeException(o);
+            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaMicrobeamManipulation)) throw CreateUnknownTypeException(o);
             WriteStartElement(n, ns, o, false, null);
             if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
             // A null ID writes no attribute. The element itself is still produced.
@@ -413,24 +413,24 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 // ROIRef children are written in the ROI namespace while their parent stays in the
                 // OME namespace. A null array writes none, and a null entry is skipped because
                 // isNullable is false.
-                global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef[] a = (global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef[])((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef[])o.@ROIRef);
+                global::Zenlelio.Micro.Processing.OMESchemaROIRef[] a = (global::Zenlelio.Micro.Processing.OMESchemaROIRef[])((global::Zenlelio.Micro.Processing.OMESchemaROIRef[])o.@ROIRef);
                 int ia;
                 if (a != null) {
                     for (ia = 0; ia < a.Length; ia++) {
-                        Write11_OMESchemaROIRef(@"ROIRef", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIRef)a[ia]), false, false);
+                        Write11_OMESchemaROIRef(@"ROIRef", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaROIRef)a[ia]), false, false);
                     }
                 }
             }
             // ExperimenterRef is a single optional child. When it is null, the callee writes
             // nothing, since isNullable is false.
-            Write5_OMESchemaExperimenterRef(@"ExperimenterRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaExperimenterRef)o.@ExperimenterRef), false, false);
+            Write5_OMESchemaExperimenterRef(@"ExperimenterRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaExperimenterRef)o.@ExperimenterRef), false, false);
             {
                 // Every LightSourceSettings entry becomes its own element after the
                 // ExperimenterRef, in array order.
-                global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSourceSettings[] a = (global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSourceSettings[])((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSourceSettings[])o.@LightSourceSettings);
+                global::Zenlelio.Micro.Processing.OMESchemaLightSourceSettings[] a = (global::Zenlelio.Micro.Processing.OMESchemaLightSourceSettings[])((global::Zenlelio.Micro.Processing.OMESchemaLightSourceSettings[])o.@LightSourceSettings);
                 if (a != null) {
                     for (int ia = 0; ia < a.Length; ia++) {
-                        Write12_OMESchemaLightSourceSettings(@"LightSourceSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSourceSettings)a[ia]), false, false);
+                        Write12_OMESchemaLightSourceSettings(@"LightSourceSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaLightSourceSettings)a[ia]), false, false);
                     }
                 }
             }
@@ -443,21 +443,21 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Writes a wrapper in the ROI namespace whose only content is the Shape sequence. With
         /// needType set, the xsi:type names ROIUnion.
         /// </summary>
-        private void Write140_OMESchemaROIUnion(string n, string ns, global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIUnion o, bool isNullable, bool needType) {
+        private void Write140_OMESchemaROIUnion(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaROIUnion o, bool isNullable, bool needType) {
             if ((object)o == null) {
                 if (isNullable) WriteNullTagLiteral(n, ns);
                 return;
             }
-            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaROIUnion)) throw CreateUnknownTypeException(o);
+            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaROIUnion)) throw CreateUnknownTypeException(o);
             WriteStartElement(n, ns, o, false, null);
             if (needType) WriteXsiType(@"ROIUnion", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
             {
-                global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaShape[] a = (global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaShape[])((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaShape[])o.@Shape);
+                global::Zenlelio.Micro.Processing.OMESchemaShape[] a = (global::Zenlelio.Micro.Processing.OMESchemaShape[])((global::Zenlelio.Micro.Processing.OMESchemaShape[])o.@Shape);
                 if (a != null) {
                     // Shapes are written in array order, each as an element named Shape. A null
                     // array leaves the union empty.
                     for (int ia = 0; ia < a.Length; ia++) {
-                        Write113_OMESchemaShape(@"Shape", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaShape)a[ia]), false, false);
+                        Write113_OMESchemaShape(@"Shape", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaShape)a[ia]), false, false);
                     }
                 }
             }
@@ -530,12 +530,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Produces an empty element whose only content is the ID attribute: no children and no
         /// text.
         /// </summary>
-        private void Write145_OMESchemaChannelRef(string n, string ns, global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannelRef o, bool isNullable, bool needType) {
+        private void Write145_OMESchemaChannelRef(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaChannelRef o, bool isNullable, bool needType) {
             if ((object)o == null) {
                 if (isNullable) WriteNullTagLiteral(n, ns);
                 return;
             }
-            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaChannelRef)) throw CreateUnknownTypeException(o);
+            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaChannelRef)) throw CreateUnknownTypeException(o);
             WriteStartElement(n, ns, o, false, null);
             if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
             WriteAttribute(@"ID", @"", ((string)o.@ID));
@@ -561,12 +561,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Writes an optional origin attribute, then Name and Description as plain string elements
         /// in the OMERO namespace, then InstrumentRef and ObjectiveSettings in the OME namespace.
         /// </summary>
-        private void Write147_ProfileSetImageProfile(string n, string ns, global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetImageProfile o, bool isNullable, bool needType) {
+        private void Write147_ProfileSetImageProfile(string n, string ns, global::Zenlelio.Micro.Processing.ProfileSetImageProfile o, bool isNullable, bool needType) {
             if ((object)o == null) {
                 if (isNullable) WriteNullTagLiteral(n, ns);
                 return;
             }
-            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetImageProfile)) throw CreateUnknownTypeException(o);
+            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.ProfileSetImageProfile)) throw CreateUnknownTypeException(o);
             WriteStartElement(n, ns, o, false, null);
             if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06");
             // The attribute here is lowercase "origin", while the channel profile writes "Origin".
@@ -589,8 +589,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // InstrumentRef always comes before ObjectiveSettings, and either one is left out when
             // it is null.
-            Write70_OMESchemaInstrumentRef(@"InstrumentRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaInstrumentRef)o.@InstrumentRef), false, false);
-            Write58_OMESchemaObjectiveSettings(@"ObjectiveSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaObjectiveSettings)o.@ObjectiveSettings), false, false);
+            Write70_OMESchemaInstrumentRef(@"InstrumentRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaInstrumentRef)o.@InstrumentRef), false, false);
+            Write58_OMESchemaObjectiveSettings(@"ObjectiveSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaObjectiveSettings)o.@ObjectiveSettings), false, false);
             if (o.@originSpecified) {
             }
             WriteEndElement(o);
@@ -601,12 +601,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// single LightSourceSettings, OTFRef, DetectorSettings and FilterSetRef children in that
         /// order. Each child is left out when it is null.
         /// </summary>
-        private void Write148_ProfileSetChannelProfile(string n, string ns, global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetChannelProfile o, bool isNullable, bool needType) {
+        private void Write148_ProfileSetChannelProfile(string n, string ns, global::Zenlelio.Micro.Processing.ProfileSetChannelProfile o, bool isNullable, bool needType) {
             if ((object)o == null) {
                 if (isNullable) WriteNullTagLiteral(n, ns);
                 return;
             }
-            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetChannelProfile)) throw CreateUnknownTypeException(o);
+            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.ProfileSetChannelProfile)) throw CreateUnknownTypeException(o);
             WriteStartElement(n, ns, o, false, null);
             if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06");
             if (o.@OriginSpecified) {
@@ -624,10 +624,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             }
             // Here LightSourceSettings is one object, unlike the array in the microbeam writer. It
             // goes through the same element writer.
-            Write12_OMESchemaLightSourceSettings(@"LightSourceSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSourceSettings)o.@LightSourceSettings), false, false);
-            Write73_OTFRef(@"OTFRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OTFRef)o.@OTFRef), false, false);
-            Write75_OMESchemaDetectorSettings(@"DetectorSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetectorSettings)o.@DetectorSettings), false, false);
-            Write59_OMESchemaFilterSetRef(@"FilterSetRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterSetRef)o.@FilterSetRef), false, false);
+            Write12_OMESchemaLightSourceSettings(@"LightSourceSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaLightSourceSettings)o.@LightSourceSettings), false, false);
+            Write73_OTFRef(@"OTFRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OTFRef)o.@OTFRef), false, false);
+            Write75_OMESchemaDetectorSettings(@"DetectorSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaDetectorSettings)o.@DetectorSettings), false, false);
+            Write59_OMESchemaFilterSetRef(@"FilterSetRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaFilterSetRef)o.@FilterSetRef), false, false);
             if (o.@OriginSpecified) {
             }
             WriteEndElement(o);
@@ -637,33 +637,33 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Writes every ImageProfile element before any ChannelProfile element, because the two
         /// kinds are held in separate arrays. A null array contributes nothing.
         /// </summary>
-        private void Write149_ProfileSet(string n, string ns, global::Zenlelio.Micro.Processing.OMESerialization.ProfileSet o, bool isNullable, bool needType) {
+        private void Write149_ProfileSet(string n, string ns, global::Zenlelio.Micro.Processing.ProfileSet o, bool isNullable, bool needType) {
             if ((object)o == null) {
                 if (isNullable) WriteNullTagLiteral(n, ns);
                 return;
             }
-            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESerialization.ProfileSet)) throw CreateUnknownTypeException(o);
+            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.ProfileSet)) throw CreateUnknownTypeException(o);
             WriteStartElement(n, ns, o, false, null);
             if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06");
             {
-                global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetImageProfile[] a = (global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetImageProfile[])((global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetImageProfile[])o.@ImageProfile);
+                global::Zenlelio.Micro.Processing.ProfileSetImageProfile[] a = (global::Zenlelio.Micro.Processing.ProfileSetImageProfile[])((global::Zenlelio.Micro.Processing.ProfileSetImageProfile[])o.@ImageProfile);
                 int ia;
                 if (a != null) {
                     for (ia = 0; ia < a.Length; ia++) {
                         // Each entry is written with needType false, so it must be exactly a
                         // ProfileSetImageProfile. A subclass instance throws an unknown type
                         // exception.
-                        Write147_ProfileSetImageProfile(@"ImageProfile", @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetImageProfile)a[ia]), false, false);
+                        Write147_ProfileSetImageProfile(@"ImageProfile", @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06", ((global::Zenlelio.Micro.Processing.ProfileSetImageProfile)a[ia]), false, false);
                     }
                 }
             }
             {
-                global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetChannelProfile[] a = (global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetChannelProfile[])((global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetChannelProfile[])o.@ChannelProfile);
+                global::Zenlelio.Micro.Processing.ProfileSetChannelProfile[] a = (global::Zenlelio.Micro.Processing.ProfileSetChannelProfile[])((global::Zenlelio.Micro.Processing.ProfileSetChannelProfile[])o.@ChannelProfile);
                 if (a != null) {
                     for (int ia = 0; ia < a.Length; ia++) {
                         // Channel profiles follow the image profiles, in array order, under the
                         // element name ChannelProfile.
-                        Write148_ProfileSetChannelProfile(@"ChannelProfile", @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetChannelProfile)a[ia]), false, false);
+                        Write148_ProfileSetChannelProfile(@"ChannelProfile", @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06", ((global::Zenlelio.Micro.Processing.ProfileSetChannelProfile)a[ia]), false, false);
                     }
                 }
             }
@@ -750,12 +750,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// Any change to the profile's content must be made in both writers to keep the outputs
         /// aligned.
         /// </summary>
-        private void Write150_ProfileSetImageProfile(string n, string ns, global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetImageProfile o, bool isNullable, bool needType) {
+        private void Write150_ProfileSetImageProfile(string n, string ns, global::Zenlelio.Micro.Processing.ProfileSetImageProfile o, bool isNullable, bool needType) {
             if ((object)o == null) {
                 if (isNullable) WriteNullTagLiteral(n, ns);
                 return;
             }
-            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetImageProfile)) throw CreateUnknownTypeException(o);
+            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.ProfileSetImageProfile)) throw CreateUnknownTypeException(o);
             WriteStartElement(n, ns, o, false, null);
             // This named xsi:type is the only behavior that separates this writer from the earlier
             // one.
@@ -773,8 +773,8 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                     WriteElementString(@"Description", @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06", ((global::System.String)o.@Description));
                 }
             }
-            Write70_OMESchemaInstrumentRef(@"InstrumentRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaInstrumentRef)o.@InstrumentRef), false, false);
-            Write58_OMESchemaObjectiveSettings(@"ObjectiveSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaObjectiveSettings)o.@ObjectiveSettings), false, false);
+            Write70_OMESchemaInstrumentRef(@"InstrumentRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaInstrumentRef)o.@InstrumentRef), false, false);
+            Write58_OMESchemaObjectiveSettings(@"ObjectiveSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaObjectiveSettings)o.@ObjectiveSettings), false, false);
             if (o.@originSpecified) {
             }
             WriteEndElement(o);
@@ -785,12 +785,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
         /// a requested xsi:type is named ProfileSetChannelProfile, so content changes belong in
         /// both places.
         /// </summary>
-        private void Write151_ProfileSetChannelProfile(string n, string ns, global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetChannelProfile o, bool isNullable, bool needType) {
+        private void Write151_ProfileSetChannelProfile(string n, string ns, global::Zenlelio.Micro.Processing.ProfileSetChannelProfile o, bool isNullable, bool needType) {
             if ((object)o == null) {
                 if (isNullable) WriteNullTagLiteral(n, ns);
                 return;
             }
-            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESerialization.ProfileSetChannelProfile)) throw CreateUnknownTypeException(o);
+            if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.ProfileSetChannelProfile)) throw CreateUnknownTypeException(o);
             WriteStartElement(n, ns, o, false, null);
             if (needType) WriteXsiType(@"ProfileSetChannelProfile", @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06");
             if (o.@OriginSpecified) {
@@ -806,10 +806,10 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                     WriteElementString(@"Description", @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06", ((global::System.String)o.@Description));
                 }
             }
-            Write12_OMESchemaLightSourceSettings(@"LightSourceSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaLightSourceSettings)o.@LightSourceSettings), false, false);
-            Write73_OTFRef(@"OTFRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OTFRef)o.@OTFRef), false, false);
-            Write75_OMESchemaDetectorSettings(@"DetectorSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaDetectorSettings)o.@DetectorSettings), false, false);
-            Write59_OMESchemaFilterSetRef(@"FilterSetRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaFilterSetRef)o.@FilterSetRef), false, false);
+            Write12_OMESchemaLightSourceSettings(@"LightSourceSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaLightSourceSettings)o.@LightSourceSettings), false, false);
+            Write73_OTFRef(@"OTFRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OTFRef)o.@OTFRef), false, false);
+            Write75_OMESchemaDetectorSettings(@"DetectorSettings", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaDetectorSettings)o.@DetectorSettings), false, false);
+            Write59_OMESchemaFilterSetRef(@"FilterSetRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaFilterSetRef)o.@FilterSetRef), false, false);
             if (o.@OriginSpecified) {
             }
             WriteEndElement(o);
@@ -833,7 +833,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
             TopLevelElement();
             // The root is written with isNullable and needType false, so its runtime type must be
             // exactly OMESchemaOME or the element writer throws.
-            Write116_OMESchemaOME(@"OME", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaOME)o), false, false);
+            Write116_OMESchemaOME(@"OME", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaOME)o), false, false);
         }
 
         /// <summary>
@@ -850,7 +850,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
                 return;
             }
             TopLevelElement();
-            Write8_OMESchemaProject(@"Project", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESerialization.OMESchemaProject)o), false, false);
+            Write8_OMESchemaProject(@"Project", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaProject)o), false, false);
         }
     }
 

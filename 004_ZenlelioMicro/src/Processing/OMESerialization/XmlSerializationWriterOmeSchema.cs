@@ -45,262 +45,262 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 				// is written as an empty element with no content.
 				if (t == typeof(object)) {
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ProfileSetChannelProfile)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ProfileSetChannelProfile)) {
 					// The last argument is true, so the profile writer adds an xsi:type attribute.
 					// The element name n stays the caller's, so the type attribute is what
 					// identifies the profile kind in the output.
-					Write151_ProfileSetChannelProfile(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.ProfileSetChannelProfile)o, isNullable, true);
+					Write151_ProfileSetChannelProfile(n, ns, (global::Zenlelio.Micro.Processing.ProfileSetChannelProfile)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ProfileSetImageProfile)) {
-					Write150_ProfileSetImageProfile(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.ProfileSetImageProfile)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ProfileSetImageProfile)) {
+					Write150_ProfileSetImageProfile(n, ns, (global::Zenlelio.Micro.Processing.ProfileSetImageProfile)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaROIUnion)) {
-					Write140_OMESchemaROIUnion(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaROIUnion)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaROIUnion)) {
+					Write140_OMESchemaROIUnion(n, ns, (global::Zenlelio.Micro.Processing.OMESchemaROIUnion)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.XMLAnnotationValue)) {
-					Write139_XMLAnnotationValue(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.XMLAnnotationValue)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.XMLAnnotationValue)) {
+					Write139_XMLAnnotationValue(n, ns, (global::Zenlelio.Micro.Processing.XMLAnnotationValue)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.TiffDataUUID)) {
-					Write137_TiffDataUUID(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.TiffDataUUID)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.TiffDataUUID)) {
+					Write137_TiffDataUUID(n, ns, (global::Zenlelio.Micro.Processing.TiffDataUUID)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotation)) {
-					Write88_OMESchemaAnnotation(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotation)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotation)) {
+					Write88_OMESchemaAnnotation(n, ns, (global::Zenlelio.Micro.Processing.OMESchemaAnnotation)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaManufacturerSpec)) {
-					Write33_OMESchemaManufacturerSpec(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaManufacturerSpec)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaManufacturerSpec)) {
+					Write33_OMESchemaManufacturerSpec(n, ns, (global::Zenlelio.Micro.Processing.OMESchemaManufacturerSpec)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaReference)) {
-					Write4_OMESchemaReference(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaReference)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaReference)) {
+					Write4_OMESchemaReference(n, ns, (global::Zenlelio.Micro.Processing.OMESchemaReference)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPlateScreenRef)) {
-					Write119_OMESchemaPlateScreenRef(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPlateScreenRef)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaPlateScreenRef)) {
+					Write119_OMESchemaPlateScreenRef(n, ns, (global::Zenlelio.Micro.Processing.OMESchemaPlateScreenRef)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaSettings)) {
-					Write3_OMESchemaSettings(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaSettings)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaSettings)) {
+					Write3_OMESchemaSettings(n, ns, (global::Zenlelio.Micro.Processing.OMESchemaSettings)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaFilterRef)) {
-					Write2_OMESchemaFilterRef(n, ns, (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaFilterRef)o, isNullable, true);
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterRef)) {
+					Write2_OMESchemaFilterRef(n, ns, (global::Zenlelio.Micro.Processing.OMESchemaFilterRef)o, isNullable, true);
 					return;
 				}
-				else if (t == typeof(global::MicrobeamManipulationType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.MicrobeamManipulationType)) {
 					Writer.WriteStartElement(n, ns);
 					// A null type name is passed with the OME namespace. Later branches for the
 					// same enumeration types pass an explicit type name instead.
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write13_MicrobeamManipulationType((global::MicrobeamManipulationType)o));
+					Writer.WriteString(Write13_MicrobeamManipulationType((global::Zenlelio.Micro.Processing.MicrobeamManipulationType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ExperimentType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ExperimentType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write15_ExperimentType((global::ExperimentType)o));
+					Writer.WriteString(Write15_ExperimentType((global::Zenlelio.Micro.Processing.ExperimentType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.SPW2010_06.NamingConvention)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.NamingConvention)) {
 					Writer.WriteStartElement(n, ns);
 					// Unlike the neighbouring enumeration branches, this one names the type
 					// explicitly, and it uses the SPW namespace rather than OME.
 					WriteXsiType("NamingConvention", @"http://www.openmicroscopy.org/Schemas/SPW/2010-06");
-					Writer.WriteString(Write24_NamingConvention((global::Zenlelio.Micro.Processing.SPW2010_06.NamingConvention)o));
+					Writer.WriteString(Write24_NamingConvention((global::Zenlelio.Micro.Processing.NamingConvention)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::OMESchemaMicroscopeType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaMicroscopeType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write34_OMESchemaMicroscopeType((global::OMESchemaMicroscopeType)o));
+					Writer.WriteString(Write34_OMESchemaMicroscopeType((global::Zenlelio.Micro.Processing.OMESchemaMicroscopeType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::OMESchemaArcType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaArcType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write36_OMESchemaArcType((global::OMESchemaArcType)o));
+					Writer.WriteString(Write36_OMESchemaArcType((global::Zenlelio.Micro.Processing.OMESchemaArcType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.FilamentType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.FilamentType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write38_FilamentType((global::Zenlelio.Micro.Processing.OME2010_06.FilamentType)o));
+					Writer.WriteString(Write38_FilamentType((global::Zenlelio.Micro.Processing.FilamentType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::OMESchemaLaserType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaLaserType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write41_OMESchemaLaserType((global::OMESchemaLaserType)o));
+					Writer.WriteString(Write41_OMESchemaLaserType((global::Zenlelio.Micro.Processing.OMESchemaLaserType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.LaserLaserMedium)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.LaserLaserMedium)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write42_LaserLaserMedium((global::Zenlelio.Micro.Processing.OME2010_06.LaserLaserMedium)o));
+					Writer.WriteString(Write42_LaserLaserMedium((global::Zenlelio.Micro.Processing.LaserLaserMedium)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.LaserPulse)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.LaserPulse)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write43_LaserPulse((global::Zenlelio.Micro.Processing.OME2010_06.LaserPulse)o));
+					Writer.WriteString(Write43_LaserPulse((global::Zenlelio.Micro.Processing.LaserPulse)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.DetectorType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.DetectorType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write46_DetectorType((global::Zenlelio.Micro.Processing.OME2010_06.DetectorType)o));
+					Writer.WriteString(Write46_DetectorType((global::Zenlelio.Micro.Processing.DetectorType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveCorrection)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ObjectiveCorrection)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write48_ObjectiveCorrection((global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveCorrection)o));
+					Writer.WriteString(Write48_ObjectiveCorrection((global::Zenlelio.Micro.Processing.ObjectiveCorrection)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveImmersion)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ObjectiveImmersion)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write49_ObjectiveImmersion((global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveImmersion)o));
+					Writer.WriteString(Write49_ObjectiveImmersion((global::Zenlelio.Micro.Processing.ObjectiveImmersion)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaFilterType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write54_OMESchemaFilterType((global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaFilterType)o));
+					Writer.WriteString(Write54_OMESchemaFilterType((global::Zenlelio.Micro.Processing.OMESchemaFilterType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveSettingsMedium)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ObjectiveSettingsMedium)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write57_ObjectiveSettingsMedium((global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveSettingsMedium)o));
+					Writer.WriteString(Write57_ObjectiveSettingsMedium((global::Zenlelio.Micro.Processing.ObjectiveSettingsMedium)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.BinDataCompression)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.BinDataCompression)) {
 					Writer.WriteStartElement(n, ns);
 					// Compression enumerations are typed in the BinaryFile schema namespace, not
 					// the OME namespace used for the instrument and channel enumerations.
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/BinaryFile/2010-06");
-					Writer.WriteString(Write60_BinDataCompression((global::Zenlelio.Micro.Processing.OME2010_06.BinDataCompression)o));
+					Writer.WriteString(Write60_BinDataCompression((global::Zenlelio.Micro.Processing.BinDataCompression)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ExternalCompression)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ExternalCompression)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/BinaryFile/2010-06");
-					Writer.WriteString(Write62_ExternalCompression((global::Zenlelio.Micro.Processing.OME2010_06.ExternalCompression)o));
+					Writer.WriteString(Write62_ExternalCompression((global::Zenlelio.Micro.Processing.ExternalCompression)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPixelType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaPixelType)) {
 					Writer.WriteStartElement(n, ns);
 					// The pixel type gets the explicit xsi:type name PixelType, which differs from
 					// its C# type name.
 					WriteXsiType("PixelType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write65_OMESchemaPixelType((global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPixelType)o));
+					Writer.WriteString(Write65_OMESchemaPixelType((global::Zenlelio.Micro.Processing.OMESchemaPixelType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.DetectorSettingsBinning)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.DetectorSettingsBinning)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write74_DetectorSettingsBinning((global::Zenlelio.Micro.Processing.OME2010_06.DetectorSettingsBinning)o));
+					Writer.WriteString(Write74_DetectorSettingsBinning((global::Zenlelio.Micro.Processing.DetectorSettingsBinning)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ChannelIlluminationType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ChannelIlluminationType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write77_ChannelIlluminationType((global::Zenlelio.Micro.Processing.OME2010_06.ChannelIlluminationType)o));
+					Writer.WriteString(Write77_ChannelIlluminationType((global::Zenlelio.Micro.Processing.ChannelIlluminationType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ChannelAcquisitionMode)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ChannelAcquisitionMode)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write78_ChannelAcquisitionMode((global::Zenlelio.Micro.Processing.OME2010_06.ChannelAcquisitionMode)o));
+					Writer.WriteString(Write78_ChannelAcquisitionMode((global::Zenlelio.Micro.Processing.ChannelAcquisitionMode)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ChannelContrastMethod)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ChannelContrastMethod)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write79_ChannelContrastMethod((global::Zenlelio.Micro.Processing.OME2010_06.ChannelContrastMethod)o));
+					Writer.WriteString(Write79_ChannelContrastMethod((global::Zenlelio.Micro.Processing.ChannelContrastMethod)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.PixelsDimensionOrder)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.PixelsDimensionOrder)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write84_PixelsDimensionOrder((global::Zenlelio.Micro.Processing.OME2010_06.PixelsDimensionOrder)o));
+					Writer.WriteString(Write84_PixelsDimensionOrder((global::Zenlelio.Micro.Processing.PixelsDimensionOrder)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotation[])) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaAnnotation[])) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ArrayOfChoice1", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotation[] a = (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotation[])o;
+					global::Zenlelio.Micro.Processing.OMESchemaAnnotation[] a = (global::Zenlelio.Micro.Processing.OMESchemaAnnotation[])o;
 					if (a != null) {
 						// Entries are written in array order, and null entries are skipped
 						// silently, so an array of two items where one is null writes one child
 						// element.
 						for (int ia = 0; ia < a.Length; ia++) {
-							global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotation ai = (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotation)a[ia];
+							global::Zenlelio.Micro.Processing.OMESchemaAnnotation ai = (global::Zenlelio.Micro.Processing.OMESchemaAnnotation)a[ia];
 							if (ai != null) {
 								// The is-checks pick the element name from the runtime type. If
 								// one annotation class derived from another, the derived class
 								// would need to be tested first, or it would be written under its
 								// base class's name.
-								if (ai is global::Zenlelio.Micro.Processing.OME2010_06.LongAnnotation) {
+								if (ai is global::Zenlelio.Micro.Processing.LongAnnotation) {
 									// Both flags are false because the element name already
 									// identifies the annotation kind. No xsi:type or nil marker is
 									// needed inside the array.
-									Write90_LongAnnotation("LongAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.LongAnnotation)ai, false, false);
+									Write90_LongAnnotation("LongAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.LongAnnotation)ai, false, false);
 								}
-								else if (ai is global::Zenlelio.Micro.Processing.OME2010_06.ListAnnotation) {
-									Write95_ListAnnotation("ListAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.ListAnnotation)ai, false, false);
+								else if (ai is global::Zenlelio.Micro.Processing.ListAnnotation) {
+									Write95_ListAnnotation("ListAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.ListAnnotation)ai, false, false);
 								}
-								else if (ai is global::Zenlelio.Micro.Processing.OME2010_06.TagAnnotation) {
-									Write97_TagAnnotation("TagAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.TagAnnotation)ai, false, false);
+								else if (ai is global::Zenlelio.Micro.Processing.TagAnnotation) {
+									Write97_TagAnnotation("TagAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.TagAnnotation)ai, false, false);
 								}
-								else if (ai is global::Zenlelio.Micro.Processing.OME2010_06.TermAnnotation) {
-									Write98_TermAnnotation("TermAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.TermAnnotation)ai, false, false);
+								else if (ai is global::Zenlelio.Micro.Processing.TermAnnotation) {
+									Write98_TermAnnotation("TermAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.TermAnnotation)ai, false, false);
 								}
-								else if (ai is global::Zenlelio.Micro.Processing.OME2010_06.BooleanAnnotation) {
-									Write96_BooleanAnnotation("BooleanAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.BooleanAnnotation)ai, false, false);
+								else if (ai is global::Zenlelio.Micro.Processing.BooleanAnnotation) {
+									Write96_BooleanAnnotation("BooleanAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.BooleanAnnotation)ai, false, false);
 								}
-								else if (ai is global::Zenlelio.Micro.Processing.OME2010_06.CommentAnnotation) {
-									Write93_CommentAnnotation("CommentAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.CommentAnnotation)ai, false, false);
+								else if (ai is global::Zenlelio.Micro.Processing.CommentAnnotation) {
+									Write93_CommentAnnotation("CommentAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.CommentAnnotation)ai, false, false);
 								}
-								else if (ai is global::Zenlelio.Micro.Processing.OME2010_06.FileAnnotation) {
-									Write89_FileAnnotation("FileAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.FileAnnotation)ai, false, false);
+								else if (ai is global::Zenlelio.Micro.Processing.FileAnnotation) {
+									Write89_FileAnnotation("FileAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.FileAnnotation)ai, false, false);
 								}
-								else if (ai is global::Zenlelio.Micro.Processing.OME2010_06.TimestampAnnotation) {
-									Write99_TimestampAnnotation("TimestampAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.TimestampAnnotation)ai, false, false);
+								else if (ai is global::Zenlelio.Micro.Processing.TimestampAnnotation) {
+									Write99_TimestampAnnotation("TimestampAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.TimestampAnnotation)ai, false, false);
 								}
-								else if (ai is global::Zenlelio.Micro.Processing.OME2010_06.DoubleAnnotation) {
-									Write94_DoubleAnnotation("DoubleAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.DoubleAnnotation)ai, false, false);
+								else if (ai is global::Zenlelio.Micro.Processing.DoubleAnnotation) {
+									Write94_DoubleAnnotation("DoubleAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.DoubleAnnotation)ai, false, false);
 								}
-								else if (ai is global::Zenlelio.Micro.Processing.OME2010_06.XMLAnnotation) {
-									Write92_XMLAnnotation("XMLAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.OME2010_06.XMLAnnotation)ai, false, false);
+								else if (ai is global::Zenlelio.Micro.Processing.XMLAnnotation) {
+									Write92_XMLAnnotation("XMLAnnotation", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", (global::Zenlelio.Micro.Processing.XMLAnnotation)ai, false, false);
 								}
 								else if (ai != null) {
 									throw CreateUnknownTypeException(ai);
@@ -313,17 +313,17 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ShapeFillRule)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ShapeFillRule)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
-					Writer.WriteString(Write108_ShapeFillRule((global::ShapeFillRule)o));
+					Writer.WriteString(Write108_ShapeFillRule((global::Zenlelio.Micro.Processing.ShapeFillRule)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ShapeLineCap)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ShapeLineCap)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
-					Writer.WriteString(Write109_ShapeLineCap((global::ShapeLineCap)o));
+					Writer.WriteString(Write109_ShapeLineCap((global::Zenlelio.Micro.Processing.ShapeLineCap)o));
 					Writer.WriteEndElement();
 					return;
 				}
@@ -334,197 +334,197 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ShapeFontFamily)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ShapeFontFamily)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
-					Writer.WriteString(Write111_ShapeFontFamily((global::ShapeFontFamily)o));
+					Writer.WriteString(Write111_ShapeFontFamily((global::Zenlelio.Micro.Processing.ShapeFontFamily)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ShapeFontStyle)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ShapeFontStyle)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
-					Writer.WriteString(Write112_ShapeFontStyle((global::ShapeFontStyle)o));
+					Writer.WriteString(Write112_ShapeFontStyle((global::Zenlelio.Micro.Processing.ShapeFontStyle)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::MicrobeamManipulationType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.MicrobeamManipulationType)) {
 					// This branch repeats a type test already made by an earlier branch. It gives
 					// the explicit xsi:type name MicrobeamManipulationType and uses the Write117
 					// helper for the text.
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("MicrobeamManipulationType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write117_MicrobeamManipulationType((global::MicrobeamManipulationType)o));
+					Writer.WriteString(Write117_MicrobeamManipulationType((global::Zenlelio.Micro.Processing.MicrobeamManipulationType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ExperimentType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ExperimentType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ExperimentType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write118_ExperimentType((global::ExperimentType)o));
+					Writer.WriteString(Write118_ExperimentType((global::Zenlelio.Micro.Processing.ExperimentType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::OMESchemaMicroscopeType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaMicroscopeType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("MicroscopeType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write120_OMESchemaMicroscopeType((global::OMESchemaMicroscopeType)o));
+					Writer.WriteString(Write120_OMESchemaMicroscopeType((global::Zenlelio.Micro.Processing.OMESchemaMicroscopeType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::OMESchemaArcType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaArcType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ArcType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write121_OMESchemaArcType((global::OMESchemaArcType)o));
+					Writer.WriteString(Write121_OMESchemaArcType((global::Zenlelio.Micro.Processing.OMESchemaArcType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.FilamentType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.FilamentType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("FilamentType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write122_FilamentType((global::Zenlelio.Micro.Processing.OME2010_06.FilamentType)o));
+					Writer.WriteString(Write122_FilamentType((global::Zenlelio.Micro.Processing.FilamentType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::OMESchemaLaserType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaLaserType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("LaserType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write123_OMESchemaLaserType((global::OMESchemaLaserType)o));
+					Writer.WriteString(Write123_OMESchemaLaserType((global::Zenlelio.Micro.Processing.OMESchemaLaserType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.LaserLaserMedium)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.LaserLaserMedium)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("LaserLaserMedium", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write124_LaserLaserMedium((global::Zenlelio.Micro.Processing.OME2010_06.LaserLaserMedium)o));
+					Writer.WriteString(Write124_LaserLaserMedium((global::Zenlelio.Micro.Processing.LaserLaserMedium)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.LaserPulse)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.LaserPulse)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("LaserPulse", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write125_LaserPulse((global::Zenlelio.Micro.Processing.OME2010_06.LaserPulse)o));
+					Writer.WriteString(Write125_LaserPulse((global::Zenlelio.Micro.Processing.LaserPulse)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.DetectorType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.DetectorType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("DetectorType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write126_DetectorType((global::Zenlelio.Micro.Processing.OME2010_06.DetectorType)o));
+					Writer.WriteString(Write126_DetectorType((global::Zenlelio.Micro.Processing.DetectorType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveCorrection)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ObjectiveCorrection)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ObjectiveCorrection", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write127_ObjectiveCorrection((global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveCorrection)o));
+					Writer.WriteString(Write127_ObjectiveCorrection((global::Zenlelio.Micro.Processing.ObjectiveCorrection)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveImmersion)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ObjectiveImmersion)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ObjectiveImmersion", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write128_ObjectiveImmersion((global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveImmersion)o));
+					Writer.WriteString(Write128_ObjectiveImmersion((global::Zenlelio.Micro.Processing.ObjectiveImmersion)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaFilterType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.OMESchemaFilterType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("FilterType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write129_OMESchemaFilterType((global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaFilterType)o));
+					Writer.WriteString(Write129_OMESchemaFilterType((global::Zenlelio.Micro.Processing.OMESchemaFilterType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveSettingsMedium)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ObjectiveSettingsMedium)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ObjectiveSettingsMedium", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write130_ObjectiveSettingsMedium((global::Zenlelio.Micro.Processing.OME2010_06.ObjectiveSettingsMedium)o));
+					Writer.WriteString(Write130_ObjectiveSettingsMedium((global::Zenlelio.Micro.Processing.ObjectiveSettingsMedium)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.BinDataCompression)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.BinDataCompression)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("BinDataCompression", @"http://www.openmicroscopy.org/Schemas/BinaryFile/2010-06");
-					Writer.WriteString(Write131_BinDataCompression((global::Zenlelio.Micro.Processing.OME2010_06.BinDataCompression)o));
+					Writer.WriteString(Write131_BinDataCompression((global::Zenlelio.Micro.Processing.BinDataCompression)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ExternalCompression)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ExternalCompression)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ExternalCompression", @"http://www.openmicroscopy.org/Schemas/BinaryFile/2010-06");
-					Writer.WriteString(Write132_ExternalCompression((global::Zenlelio.Micro.Processing.OME2010_06.ExternalCompression)o));
+					Writer.WriteString(Write132_ExternalCompression((global::Zenlelio.Micro.Processing.ExternalCompression)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.DetectorSettingsBinning)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.DetectorSettingsBinning)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("DetectorSettingsBinning", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write133_DetectorSettingsBinning((global::Zenlelio.Micro.Processing.OME2010_06.DetectorSettingsBinning)o));
+					Writer.WriteString(Write133_DetectorSettingsBinning((global::Zenlelio.Micro.Processing.DetectorSettingsBinning)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ChannelIlluminationType)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ChannelIlluminationType)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ChannelIlluminationType", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write134_ChannelIlluminationType((global::Zenlelio.Micro.Processing.OME2010_06.ChannelIlluminationType)o));
+					Writer.WriteString(Write134_ChannelIlluminationType((global::Zenlelio.Micro.Processing.ChannelIlluminationType)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ChannelAcquisitionMode)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ChannelAcquisitionMode)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ChannelAcquisitionMode", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write135_ChannelAcquisitionMode((global::Zenlelio.Micro.Processing.OME2010_06.ChannelAcquisitionMode)o));
+					Writer.WriteString(Write135_ChannelAcquisitionMode((global::Zenlelio.Micro.Processing.ChannelAcquisitionMode)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.ChannelContrastMethod)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ChannelContrastMethod)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ChannelContrastMethod", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write136_ChannelContrastMethod((global::Zenlelio.Micro.Processing.OME2010_06.ChannelContrastMethod)o));
+					Writer.WriteString(Write136_ChannelContrastMethod((global::Zenlelio.Micro.Processing.ChannelContrastMethod)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.OME2010_06.PixelsDimensionOrder)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.PixelsDimensionOrder)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("PixelsDimensionOrder", @"http://www.openmicroscopy.org/Schemas/OME/2010-06");
-					Writer.WriteString(Write138_PixelsDimensionOrder((global::Zenlelio.Micro.Processing.OME2010_06.PixelsDimensionOrder)o));
+					Writer.WriteString(Write138_PixelsDimensionOrder((global::Zenlelio.Micro.Processing.PixelsDimensionOrder)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ShapeFillRule)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ShapeFillRule)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ShapeFillRule", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
-					Writer.WriteString(Write141_ShapeFillRule((global::ShapeFillRule)o));
+					Writer.WriteString(Write141_ShapeFillRule((global::Zenlelio.Micro.Processing.ShapeFillRule)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ShapeLineCap)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ShapeLineCap)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ShapeLineCap", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
-					Writer.WriteString(Write142_ShapeLineCap((global::ShapeLineCap)o));
+					Writer.WriteString(Write142_ShapeLineCap((global::Zenlelio.Micro.Processing.ShapeLineCap)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ShapeFontFamily)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ShapeFontFamily)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ShapeFontFamily", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
-					Writer.WriteString(Write143_ShapeFontFamily((global::ShapeFontFamily)o));
+					Writer.WriteString(Write143_ShapeFontFamily((global::Zenlelio.Micro.Processing.ShapeFontFamily)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::ShapeFontStyle)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ShapeFontStyle)) {
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ShapeFontStyle", @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
-					Writer.WriteString(Write144_ShapeFontStyle((global::ShapeFontStyle)o));
+					Writer.WriteString(Write144_ShapeFontStyle((global::Zenlelio.Micro.Processing.ShapeFontStyle)o));
 					Writer.WriteEndElement();
 					return;
 				}
-				else if (t == typeof(global::Zenlelio.Micro.Processing.SPW2010_06.ProfileSource)) {
+				else if (t == typeof(global::Zenlelio.Micro.Processing.ProfileSource)) {
 					// The profile source enumeration is typed in the OMERO schema namespace, the
 					// only branch here that uses it.
 					Writer.WriteStartElement(n, ns);
 					WriteXsiType("ProfileSource", @"http://www.openmicroscopy.org/Schemas/OMERO/2010-06");
-					Writer.WriteString(Write146_ProfileSource((global::Zenlelio.Micro.Processing.SPW2010_06.ProfileSource)o));
+					Writer.WriteString(Write146_ProfileSource((global::Zenlelio.Micro.Processing.ProfileSource)o));
 					Writer.WriteEndElement();
 					return;
 				}
@@ -549,7 +549,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 		/// Description, the experimenter and group references, then every project reference and
 		/// annotation reference in array order.
 		/// </summary>
-		private void Write10_OMESchemaDataset(string n, string ns, global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaDataset o, bool isNullable, bool needType) {
+		private void Write10_OMESchemaDataset(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaDataset o, bool isNullable, bool needType) {
 			if (o == null) {
 				if (isNullable) WriteNullTagLiteral(n, ns);
 				return;
@@ -557,7 +557,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 			// Without needType, only the exact dataset type is accepted. A subclass would throw
 			// here rather than be written without the xsi:type a reader would need to recognise
 			// it.
-			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaDataset)) throw CreateUnknownTypeException(o);
+			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaDataset)) throw CreateUnknownTypeException(o);
 			WriteStartElement(n, ns, o, false);
 			// When the caller asked for a type, xsi:type is added straight after the start tag,
 			// before any other attribute.
@@ -578,28 +578,28 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 			{
 				// isNullable is false, so a missing ExperimenterRef writes nothing, not a nil
 				// element. The same applies to GroupRef below.
-				Write5_OMESchemaExperimenterRef("ExperimenterRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaExperimenterRef)o.@ExperimenterRef), false, false);
+				Write5_OMESchemaExperimenterRef("ExperimenterRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaExperimenterRef)o.@ExperimenterRef), false, false);
 			}
 			{
-				Write6_OMESchemaGroupRef("GroupRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaGroupRef)o.@GroupRef), false, false);
+				Write6_OMESchemaGroupRef("GroupRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaGroupRef)o.@GroupRef), false, false);
 			}
 			{
 				// A null ProjectRef array writes no elements. Within the array, null entries are
 				// skipped by the callee because isNullable is false there as well.
-				global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaProjectRef[] a = (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaProjectRef[])((global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaProjectRef[])o.@ProjectRef);
+				global::Zenlelio.Micro.Processing.OMESchemaProjectRef[] a = (global::Zenlelio.Micro.Processing.OMESchemaProjectRef[])((global::Zenlelio.Micro.Processing.OMESchemaProjectRef[])o.@ProjectRef);
 				if (a != null) {
 					for (int ia = 0; ia < a.Length; ia++) {
-						Write9_OMESchemaProjectRef("ProjectRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaProjectRef)a[ia]), false, false);
+						Write9_OMESchemaProjectRef("ProjectRef", @"http://www.openmicroscopy.org/Schemas/OME/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaProjectRef)a[ia]), false, false);
 					}
 				}
 			}
 			{
-				global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotationRef[] a = (global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotationRef[])((global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotationRef[])o.@AnnotationRef);
+				global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[] a = (global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef[])o.@AnnotationRef);
 				if (a != null) {
 					for (int ia = 0; ia < a.Length; ia++) {
 						// Annotation references are qualified with the SA namespace even though
 						// the Dataset element itself is in the OME namespace.
-						Write7_OMESchemaAnnotationRef("AnnotationRef", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", ((global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaAnnotationRef)a[ia]), false, false);
+						Write7_OMESchemaAnnotationRef("AnnotationRef", @"http://www.openmicroscopy.org/Schemas/SA/2010-06", ((global::Zenlelio.Micro.Processing.OMESchemaAnnotationRef)a[ia]), false, false);
 					}
 				}
 			}
@@ -612,12 +612,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 		/// Writes a line shape as a Line element with the endpoint coordinates X1, Y1, X2 and Y2 as
 		/// attributes, always in that order, in the ROI namespace.
 		/// </summary>
-		private void Write100_OMESchemaLine(string n, string ns, global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaLine o, bool isNullable, bool needType) {
+		private void Write100_OMESchemaLine(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaLine o, bool isNullable, bool needType) {
 			if (o == null) {
 				if (isNullable) WriteNullTagLiteral(n, ns);
 				return;
 			}
-			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaLine)) throw CreateUnknownTypeException(o);
+			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaLine)) throw CreateUnknownTypeException(o);
 			WriteStartElement(n, ns, o, false);
 			if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
 			{
@@ -641,12 +641,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 		/// Writes a text shape: its X and Y position as attributes, then its text as a Value child
 		/// element in the ROI namespace.
 		/// </summary>
-		private void Write101_OMESchemaText(string n, string ns, global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaText o, bool isNullable, bool needType) {
+		private void Write101_OMESchemaText(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaText o, bool isNullable, bool needType) {
 			if (o == null) {
 				if (isNullable) WriteNullTagLiteral(n, ns);
 				return;
 			}
-			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaText)) throw CreateUnknownTypeException(o);
+			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaText)) throw CreateUnknownTypeException(o);
 			WriteStartElement(n, ns, o, false);
 			if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
 			{
@@ -667,12 +667,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 		/// Writes a polyline. Points are copied verbatim as one attribute, and Closed is written
 		/// only when it is true.
 		/// </summary>
-		private void Write102_OMESchemaPolyline(string n, string ns, global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPolyline o, bool isNullable, bool needType) {
+		private void Write102_OMESchemaPolyline(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaPolyline o, bool isNullable, bool needType) {
 			if (o == null) {
 				if (isNullable) WriteNullTagLiteral(n, ns);
 				return;
 			}
-			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPolyline)) throw CreateUnknownTypeException(o);
+			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaPolyline)) throw CreateUnknownTypeException(o);
 			WriteStartElement(n, ns, o, false);
 			if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
 			{
@@ -695,12 +695,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 		/// Writes a point shape with its X and Y coordinates as culture-independent float
 		/// attributes.
 		/// </summary>
-		private void Write103_OMESchemaPoint(string n, string ns, global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPoint o, bool isNullable, bool needType) {
+		private void Write103_OMESchemaPoint(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaPoint o, bool isNullable, bool needType) {
 			if (o == null) {
 				if (isNullable) WriteNullTagLiteral(n, ns);
 				return;
 			}
-			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPoint)) throw CreateUnknownTypeException(o);
+			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaPoint)) throw CreateUnknownTypeException(o);
 			WriteStartElement(n, ns, o, false);
 			if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
 			{
@@ -716,12 +716,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 		/// Writes a rectangle as X, Y, Width and Height attributes. A rectangle at 10,20 of size 5
 		/// by 8 becomes X="10" Y="20" Width="5" Height="8".
 		/// </summary>
-		private void Write104_OMESchemaRectangle(string n, string ns, global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaRectangle o, bool isNullable, bool needType) {
+		private void Write104_OMESchemaRectangle(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaRectangle o, bool isNullable, bool needType) {
 			if (o == null) {
 				if (isNullable) WriteNullTagLiteral(n, ns);
 				return;
 			}
-			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaRectangle)) throw CreateUnknownTypeException(o);
+			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaRectangle)) throw CreateUnknownTypeException(o);
 			WriteStartElement(n, ns, o, false);
 			if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
 			{
@@ -742,12 +742,12 @@ namespace Zenlelio.Micro.Processing.OMESerialization {
 		/// <summary>
 		/// Writes a path shape whose only content is the Definition attribute.
 		/// </summary>
-		private void Write105_OMESchemaPath(string n, string ns, global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPath o, bool isNullable, bool needType) {
+		private void Write105_OMESchemaPath(string n, string ns, global::Zenlelio.Micro.Processing.OMESchemaPath o, bool isNullable, bool needType) {
 			if (o == null) {
 				if (isNullable) WriteNullTagLiteral(n, ns);
 				return;
 			}
-			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OME2010_06.OMESchemaPath)) throw CreateUnknownTypeException(o);
+			if (!needType && o.GetType() != typeof(global::Zenlelio.Micro.Processing.OMESchemaPath)) throw CreateUnknownTypeException(o);
 			WriteStartElement(n, ns, o, false);
 			if (needType) WriteXsiType(null, @"http://www.openmicroscopy.org/Schemas/ROI/2010-06");
 			{

@@ -10,7 +10,6 @@
  */
 using Image3dData =CyriTix.Primitives.Image3dData;
 using Image3dBorder=CyriTix.Primitives.Image3dBorder;
-using Pixel = CyriTix.Pixel;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
 using System.Drawing;

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Media;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Processing.ScatterPlot;
+using static Zenlelio.Micro.Processing.ScatterPlot;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

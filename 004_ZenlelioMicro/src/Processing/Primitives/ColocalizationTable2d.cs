@@ -7,7 +7,7 @@ using System;
 using System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.Processing.ScatterPlot;
+using static Zenlelio.Micro.Processing.ScatterPlot;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

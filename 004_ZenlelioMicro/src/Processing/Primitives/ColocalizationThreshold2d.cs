@@ -12,7 +12,7 @@
 using System;
 using System.Threading.Tasks;
 
-using Zenlelio.Micro.Processing.ScatterPlot;
+using static Zenlelio.Micro.Processing.ScatterPlot;
 using CyriTix;
 using CyriTix.Primitives;
 

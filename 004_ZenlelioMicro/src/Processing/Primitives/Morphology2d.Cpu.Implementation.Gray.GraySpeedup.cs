@@ -8,7 +8,6 @@ namespace Zenlelio.Micro.Processing.Primitives
     internal partial class MorphologyImplementation2d
     {
         #region For performance reasons kernels are inlined into methodes.
-#if PUREC1
         private static unsafe partial class Gray2dKernel
         {
             private unsafe delegate void KernLeftRightByte (int index, byte* top, byte* mid, byte* bot, byte* result);
@@ -96,7 +95,6 @@ namespace Zenlelio.Micro.Processing.Primitives
 			    };
             }
         };
-#endif
         #endregion
 
         #region Cumulative pixel sum only

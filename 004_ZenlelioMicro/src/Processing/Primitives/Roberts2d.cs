@@ -8,9 +8,9 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
-using ByteImage = CyriTix.Primitives.Image2d<byte>;
-using WordImage = CyriTix.Primitives.Image2d<ushort>;
-using FloatImage = CyriTix.Primitives.Image2d<float>;
+using ByteImage = CyriTix.Primitives.Image2d;
+using WordImage = CyriTix.Primitives.Image2d;
+using FloatImage = CyriTix.Primitives.Image2d;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {

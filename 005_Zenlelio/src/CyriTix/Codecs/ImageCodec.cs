@@ -83,7 +83,7 @@ namespace CyriTix.Codecs
 
             if (options.ReportProgress)
             {
-                ApplicationJobManager jobMgr = ApplicationJobManager.Instance;
+                Zenlelio.Micro.Interfaces.IJobManager jobMgr = ApplicationJobManager.Instance;
 
                 // The codec itself is the progress source for the job, which reads it through
                 // IGetProgressInfo while SaveCore runs.

@@ -9,6 +9,7 @@ using System.Xml.Linq;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
+using Zenlelio.Micro;
 
 #endregion Imports
 
@@ -496,7 +497,7 @@ namespace CyriTix.Codecs
 				}
 				else
 				{
-					subBlock.ReadPixelsFromStream(stream, this.DataSize, hasInvalidPixels: false);
+					subBlock.ReadPixelsFromStream(stream, this.DataSize, false);
 				}
 
 				if (t1 != null)

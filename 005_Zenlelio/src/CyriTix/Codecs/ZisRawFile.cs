@@ -171,7 +171,7 @@ namespace CyriTix.Codecs
           {
             this.mappedFile.Dispose();
           }
-          this.mappedFile = new Win32.MemoryMappedFile();
+          this.mappedFile = new Zenlelio.Micro.Win32.MemoryMappedFile();
           // The file is kept when the mapping closes; Truncate and ReadOnly are added only when
           // requested.
           MemoryCreationModes mode = MemoryCreationModes.KeepFileOnClose;

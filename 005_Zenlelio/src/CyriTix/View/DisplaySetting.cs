@@ -207,7 +207,7 @@ namespace CyriTix.View
 
                 this.OnPropertyChanged("IsMergeChannelsEnabled");
 
-                ChannelColorModes newMode = this.showLambdaCoded ? ChannelColorModes.LutValues : ChannelColorModes.Image;
+                ChannelColorModes newMode = this.showLambdaCoded ? ChannelColorModes.Palette : ChannelColorModes.Color;
 
                 for (int i = 0; i < this.Channels.Count; i++)
                 {

@@ -49,6 +49,52 @@ namespace CyriTix.View
             }
         }
 
+        /// <summary>
+        /// Reads the table from a lookup table entry of a CZLUT attachment: its size (int32), its
+        /// name (80 bytes, UTF-8, zero-terminated), the number of components (int32) and the
+        /// component entries.
+        /// </summary>
+        /// <param name="bytes">The attachment.</param>
+        /// <param name="offset">The offset of the entry.</param>
+        /// <returns>The size of the entry in bytes.</returns>
+        public unsafe int InitializeFromEntry(byte[] bytes, int offset)
+        {
+            const int NameLength = 80;
+            if (offset < 0 || offset + 8 + NameLength > bytes.Length)
+            {
+                throw new System.IO.InvalidDataException("The lookup table entry is truncated.");
+            }
+
+            int size = BitConverter.ToInt32(bytes, offset);
+            var nameBytes = new byte[NameLength];
+            Array.Copy(bytes, offset + 4, nameBytes, 0, NameLength);
+            name = StringFromUTF8Bytes(nameBytes, 0);
+            int components = BitConverter.ToInt32(bytes, offset + 4 + NameLength);
+            int componentOffset = offset + 8 + NameLength;
+            fixed (byte* start = bytes)
+            {
+                for (int component = 0; component < components; component++)
+                {
+                    if (componentOffset + 12 > bytes.Length)
+                    {
+                        throw new System.IO.InvalidDataException("The lookup table entry is truncated.");
+                    }
+
+                    int componentSize = BitConverter.ToInt32(bytes, componentOffset);
+                    int count = BitConverter.ToInt32(bytes, componentOffset + 8);
+                    if (componentSize < 12 || count < 0 || componentOffset + 12 + (long)count * sizeof(short) > bytes.Length)
+                    {
+                        throw new System.IO.InvalidDataException("The lookup table entry is invalid.");
+                    }
+
+                    InitializeFromComponentEntry((IntPtr)(start + componentOffset));
+                    componentOffset += componentSize;
+                }
+            }
+
+            return size;
+        }
+
         private static short GetEntry(short[] table, int index)
         {
             if (table == null)

@@ -9,5 +9,13 @@ namespace Zenlelio.Micro
         Pending,
         Valid,
         SuperValid,
+        /// <summary>
+        /// Asks a component for all of its parameters (the hardware manager after initialization).
+        /// </summary>
+        Full,
+        /// <summary>
+        /// A parameter that could not be read or applied.
+        /// </summary>
+        Failed,
     }
 }

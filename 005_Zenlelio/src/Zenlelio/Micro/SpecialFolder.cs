@@ -166,5 +166,11 @@ public enum SpecialFolder
     /// Write access.
     /// Default local AppData directory. Not roamed.
     /// </summary>
-    LocalAppData = 27
+    LocalAppData = 27,
+
+    /// <summary>
+    /// Write access. (PC+W+CW)
+    /// Folder of streamed camera recordings; like ImageAutoSave it follows the "SavingPath" option.
+    /// </summary>
+    CameraStreaming = 28
 }

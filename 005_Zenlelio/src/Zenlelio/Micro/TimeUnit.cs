@@ -16,7 +16,15 @@ public enum TimeUnit
     s,
     min,
     h,
-    days
+    days,
+    /// <summary>
+    /// The long names of the units, as the experiment blocks and physiology code name them.
+    /// </summary>
+    Millisecond = ms,
+    Second = s,
+    Minute = min,
+    Hour = h,
+    Day = days
 }
 
 /// <summary>

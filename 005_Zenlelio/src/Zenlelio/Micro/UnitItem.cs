@@ -434,7 +434,7 @@ namespace Zenlelio.Micro
 			return GetFormattedValue(unitFormat, valueFormat, provider).Text;
 		}
 
-		public FormattedValue GetFormattedValue(string unitFormat, string valueFormat, IFormatProvider provider)
+		public FormattedValue GetFormattedValue(string unitFormat = null, string valueFormat = null, IFormatProvider provider = null)
 		{
 			if (unitFormat == null)
 			{

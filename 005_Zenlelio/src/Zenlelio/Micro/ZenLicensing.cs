@@ -20,7 +20,11 @@ namespace Zenlelio.Micro
 		SlideScan,
 		LiveScan,
 		SEM,
-		Mat2013
+		Mat2013,
+		/// <summary>
+		/// No product is required (the default of a hardware component).
+		/// </summary>
+		None
 	}
 
 	/// <summary>

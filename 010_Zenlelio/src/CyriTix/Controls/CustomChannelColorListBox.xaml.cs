@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Zenlelio.IMTools.Diagnostics;
 using Zenlelio.Micro.CoreControls;
 using CyriTix.View;
 using Zenlelio.Micro.ViewModels;

@@ -4,7 +4,6 @@
  */
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Interfaces;
-using CyriTix.ViewModel;
 using System.Windows;
 
 namespace CyriTix.Controls

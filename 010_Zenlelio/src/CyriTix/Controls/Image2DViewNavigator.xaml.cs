@@ -23,7 +23,6 @@ using Zenlelio.Micro.CoreControls;
 
 using CyriTix;
 using CyriTix.ViewModels;
-using CyriTix.Imaging;
 using CyriTix.View;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Resources.Icons;

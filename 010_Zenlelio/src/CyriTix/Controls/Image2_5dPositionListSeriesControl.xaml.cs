@@ -14,7 +14,6 @@ using System.Windows.Input;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.Scripting.ViewModel;
 
 namespace CyriTix.Controls
 {

@@ -9,7 +9,6 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Interfaces;
-using CyriTix.ViewModel;
 
 namespace CyriTix.Controls
 {

@@ -16,7 +16,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Dependencies;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix.View;

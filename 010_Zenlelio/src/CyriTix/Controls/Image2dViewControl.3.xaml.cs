@@ -22,17 +22,12 @@ using System.Windows.Data;
 using System.Windows.Threading;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.CoreControls.ValueConverters;
-using Zenlelio.Micro.Controls.SimpleControls;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Document.Command;
 using Zenlelio.Micro.Graphics;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.ViewModels;
-using Zenlelio.Micro.Document.Scalings;
-using Zenlelio.Micro.CoreControls.Themes;
 
 namespace CyriTix.Controls
 {

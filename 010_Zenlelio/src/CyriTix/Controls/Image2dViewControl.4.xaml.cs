@@ -17,7 +17,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Graphics;
-using CyriTix.ImageProcessing;
 using CyriTix.View;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
@@ -28,7 +27,6 @@ using Point = System.Windows.Point;
 using System.Windows.Media.Animation;
 using Zenlelio.Micro.Application;
 using System.Windows.Ink;
-using Zenlelio.Micro.BL.Interfaces;
 using Microsoft.Win32;
 using Zenlelio.Micro.Metadata;
 

@@ -24,10 +24,7 @@ using Microsoft.Win32;
 
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.IO.Managed;
-using CyriTix.Internal;
 using CyriTix.ViewModels;
-using Zenlelio.Micro.Pos;
 using CyriTix.View;
 using Zenlelio.Micro.ViewModels;
 

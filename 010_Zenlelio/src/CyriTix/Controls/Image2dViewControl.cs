@@ -23,28 +23,16 @@ using System.Windows.Interop;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Geometry;
 using Zenlelio.Micro.Graphics;
-using CyriTix.Algorithms;
-using CyriTix.Controls.ImageMeasurementHelper;
-using CyriTix.External;
-using CyriTix.Geometry;
-using CyriTix.ImagingExtensions;
-using CyriTix.LowLevel;
 using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.Math;
-using Zenlelio.Micro.Modalities;
-using Zenlelio.Micro.OperationContext;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.ViewModels;
-using Zenlelio.Micro.Graphics.Geometry;
 using HorizontalAlignment = System.Windows.HorizontalAlignment;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using VerticalAlignment = System.Windows.VerticalAlignment;
-using CyriTix.ImagingExtensionsNG;
 
 namespace CyriTix.Controls
 {

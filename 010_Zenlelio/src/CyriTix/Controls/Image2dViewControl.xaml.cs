@@ -25,27 +25,16 @@ namespace CyriTix.Controls
     using System.Xml.Serialization;
     using TextAlignment = System.Windows.TextAlignment;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Bcf;
-    using Zenlelio.Micro.Charting;
     using Zenlelio.Micro.CoreControls;
-    using Zenlelio.Micro.CoreControls.Data;
-    using Zenlelio.Micro.CoreControls.Themes;
-    using Zenlelio.Micro.CoreControls.Widget;
     using Zenlelio.Micro.Document;
     using Zenlelio.Micro.Graphics;
     using CyriTix.View;
     using CyriTix.ViewModels;
     using Zenlelio.Micro.Interfaces;
-    using Zenlelio.Micro.IoC;
-    using Zenlelio.Micro.Logging;
-    using Zenlelio.Micro.MessengerTokens;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Resources;
-    using Zenlelio.Micro.Schemas.MicroImageDocument;
-    using Zenlelio.Micro.Schemas.MicroImageLayer;
     using Zenlelio.Micro.Security;
-    using Zenlelio.Micro.User;
     using Zenlelio.Micro.ViewModels;
 
     /// <summary>

@@ -15,17 +15,12 @@ using Zenlelio.Micro.CoreControls;
 using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.Resources.Internal;
 using Zenlelio.Micro.ViewModels;
-using Zenlelio.Micro.ViewModels.Internal;
 using Zenlelio.Micro.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Diagnostics.CodeAnalysis;
-using Zenlelio.Micro.ViewModels.Internal.ImageAcquisition;
-using Zenlelio.Efm.Application.Internal;
-using CyriTix.ViewModels.Internal.ImageProcessing;
 using Zenlelio.Micro.Resources;
 
 namespace CyriTix.Controls

@@ -11,7 +11,6 @@ namespace CyriTix.Controls
 
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Controls;
-    using CyriTix.Helper;
     using CyriTix.ViewModels;
 
     using Zenlelio.Micro.Diagnostics;

@@ -21,7 +21,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Xps.Packaging;
 using System.Windows.Xps;
 using Microsoft.Win32;
-using Zenlelio.Micro.BaseInterfaces;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Data.Controls;
 using Zenlelio.Micro.Data.Views;

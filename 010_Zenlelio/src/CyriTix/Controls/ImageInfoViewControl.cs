@@ -41,7 +41,6 @@ using CyriTix.Windows;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Renderer;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Utilities;
 

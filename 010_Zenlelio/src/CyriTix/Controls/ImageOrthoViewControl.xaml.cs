@@ -23,7 +23,6 @@ using System.Windows.Threading;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using CyriTix.Helpers;
 using CyriTix.View;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Application;

@@ -28,22 +28,18 @@ namespace CyriTix.Controls
 	using Microsoft.Win32;
 
 	using Zenlelio.Micro.Application;
-	using Zenlelio.Micro.Application.Properties;
 	using Zenlelio.Micro.CoreControls;
 	using Zenlelio.Micro.Data;
 	using Zenlelio.Micro.Data.Controls;
 	using Zenlelio.Micro.Data.Views;
 	using Zenlelio.Micro.Document;
 	using Zenlelio.Micro.Graphics;
-	using CyriTix.Annotations;
-	using CyriTix.Graphics;
 	using CyriTix.View;
 	using CyriTix.ViewModels;
 	using Zenlelio.Micro.Interfaces;
 	using Zenlelio.Micro.Processing;
 	using Zenlelio.Micro.Reflection;
 	using Zenlelio.Micro.Utilities;
-	using Zenlelio.Micro.Utilities.Math;
 	using Zenlelio.Micro.ViewModels;
 
 	/// <summary>

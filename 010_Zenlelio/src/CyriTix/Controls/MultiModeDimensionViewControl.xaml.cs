@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
 
-using CyriTix.ViewModel;
 using Zenlelio.Micro.Application;
 
 namespace CyriTix.Controls

@@ -23,7 +23,6 @@ namespace CyriTix.Controls
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Graphics;
-    using CyriTix.View.Operations2d;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Resources;
     using Zenlelio.Micro.ViewModels;

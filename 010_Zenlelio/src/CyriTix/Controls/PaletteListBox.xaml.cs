@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.CoreControls.Interactivity;
 using CyriTix.View;
 
 namespace CyriTix.Controls

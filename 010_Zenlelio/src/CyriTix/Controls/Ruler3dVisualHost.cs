@@ -15,7 +15,6 @@ namespace CyriTix.Controls
     using Zenlelio.Micro.Application;
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Graphics;
-    using Zenlelio.Micro.Schemas.Imaging;
     using System.Windows;
     
     /// <summary>
@@ -333,7 +332,7 @@ namespace CyriTix.Controls
                     // negative offsets still get lines.
                     long scalePosNum = i - position;
                     var value = i * unitInterval;
-                    if (this.scaleHChangeDirection == ChangeDirection.Reversed)
+                    if (this.scaleHChangeDirection == ChangeDirection.Descending)
                     {
                         // Reversed lines count back from the full-width end: index 0 maps to 20 *
                         // 25 = 500, and index 1 maps to 475.
@@ -348,7 +347,7 @@ namespace CyriTix.Controls
 
                     if (scalePosNum % smallStep == 0)
                     {
-                        if (this.scaleHChangeDirection == ChangeDirection.Reversed)
+                        if (this.scaleHChangeDirection == ChangeDirection.Descending)
                         {
                             // A reversed line at the far edge is pulled in by one pixel (500
                             // becomes 499) so it stays inside the drawn area.
@@ -387,7 +386,7 @@ namespace CyriTix.Controls
                 {
                     long scalePosNum = j - position;
                     var value = j * unitInterval;
-                    if (this.scaleVChangeDirection == ChangeDirection.Reversed)
+                    if (this.scaleVChangeDirection == ChangeDirection.Descending)
                     {
                         value = (arrowEndNumber - j) * unitInterval;
                     }
@@ -399,7 +398,7 @@ namespace CyriTix.Controls
 
                     if (scalePosNum % smallStep == 0)
                     {
-                        if (this.scaleVChangeDirection == ChangeDirection.Reversed)
+                        if (this.scaleVChangeDirection == ChangeDirection.Descending)
                         {
                             if (value + 0.5 >= this.Height)
                             {
@@ -473,7 +472,7 @@ namespace CyriTix.Controls
                     Point p1 = rulerRect.TopRight;
                     Point p2 = new Point(this.visualWidth, this.visualHeight * 0.5 * 0.5);
                     Point p3 = rulerRect.BottomRight;
-                    if (scaleChangeDirection == ChangeDirection.Reversed)
+                    if (scaleChangeDirection == ChangeDirection.Descending)
                     {
                         // Reversed rulers put the band's gap and the arrow tip on the left side
                         // instead.
@@ -519,7 +518,7 @@ namespace CyriTix.Controls
 
                 // Reversed rulers draw the axis name at the left end. Forward rulers draw it after
                 // the tick loop, at the right end.
-                if (scaleChangeDirection == ChangeDirection.Reversed)
+                if (scaleChangeDirection == ChangeDirection.Descending)
                 {
                     drawingContext.DrawText(axisFt, new Point(0, 16));
                 }
@@ -534,7 +533,7 @@ namespace CyriTix.Controls
                     // 50.
                     double unit = scalePosNum * beginValue;
                     var value = i * unitInterval;
-                    if (scaleChangeDirection == ChangeDirection.Reversed)
+                    if (scaleChangeDirection == ChangeDirection.Descending)
                     {
                         value = (arrowEndNumber - i) * unitInterval;
                     }
@@ -552,7 +551,7 @@ namespace CyriTix.Controls
                             value = 1;
                         }
 
-                        if (scaleChangeDirection == ChangeDirection.Reversed)
+                        if (scaleChangeDirection == ChangeDirection.Descending)
                         {
                             if (value + 0.5 >= this.Width)
                             {
@@ -572,7 +571,7 @@ namespace CyriTix.Controls
                                                          this.fontSize, this.brush);
                             // In reversed rulers the unit name ends at the tick instead of
                             // starting there.
-                            if (scaleChangeDirection == ChangeDirection.Reversed)
+                            if (scaleChangeDirection == ChangeDirection.Descending)
                             {
                                 drawingContext.DrawText(scaleFt, new Point(value - scaleFt.Width, 16));
                             }
@@ -595,7 +594,7 @@ namespace CyriTix.Controls
                             double newValue = value - smallScaleFt.Width / 2;
                             newValue = (newValue + smallScaleFt.Width) > this.Width ? this.Width - smallScaleFt.Width : newValue;
                             newValue = newValue < 0 ? 0 : newValue;
-                            if (scaleChangeDirection == ChangeDirection.Reversed)
+                            if (scaleChangeDirection == ChangeDirection.Descending)
                             {
                                 // Labels that would run into the axis name are left out, while the
                                 // tick itself stays. The axis name is on the left in reversed
@@ -628,7 +627,7 @@ namespace CyriTix.Controls
                     }
                 }
 
-                if (scaleChangeDirection == ChangeDirection.Forward)
+                if (scaleChangeDirection == ChangeDirection.Ascending)
                 {
                     FormattedText axisFt1 = new FormattedText(this.axisName, CultureInfo.CurrentUICulture,
                                                          FlowDirection.LeftToRight,

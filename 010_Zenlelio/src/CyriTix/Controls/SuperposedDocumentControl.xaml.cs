@@ -21,7 +21,6 @@ using Zenlelio.Micro.CoreControls;
 using CyriTix;
 using CyriTix.Controls;
 using CyriTix.ViewModels;
-using CyriTix.ViewModels.Elements;
 using Zenlelio.Micro.Resources;
 
 #endregion //References

@@ -10,7 +10,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using CyriTix.Processing.Bayer;
 
 namespace CyriTix.Controls
 {

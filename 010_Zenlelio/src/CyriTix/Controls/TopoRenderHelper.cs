@@ -10,6 +10,7 @@
  * triangulation to HelixToolkit's MeshBuilder; the class holds no state, so calls need no order.
  */
 using System;
+using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;

@@ -13,7 +13,6 @@ namespace CyriTix.Controls
     using System.ComponentModel;
     using System.Windows;
     using System.Windows.Media.Media3D;
-    using CyriTix.UI;
 
     public class VolumeMeasurementTool : TopoMeasurementTool
     {

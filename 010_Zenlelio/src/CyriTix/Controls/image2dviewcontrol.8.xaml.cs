@@ -15,11 +15,9 @@ namespace CyriTix.Controls
   using System.Windows;
   using System.Windows.Controls;
   using Zenlelio.Micro;
-  using Zenlelio.Micro.AddIn;
   using Zenlelio.Micro.Application;
   using Zenlelio.Micro.Controls;
   using Zenlelio.Micro.CoreControls;
-  using Zenlelio.Micro.Documents;
   using CyriTix.ViewModels;
   using Zenlelio.Micro.Reflection;
   using Zenlelio.Micro.Windows;

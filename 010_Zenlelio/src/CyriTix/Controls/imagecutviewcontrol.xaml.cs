@@ -17,7 +17,6 @@ using Zenlelio.Micro.CoreControls;
 using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.Processing.Processors;
 using Zenlelio.Micro.Reflection;
 
 namespace CyriTix.Controls

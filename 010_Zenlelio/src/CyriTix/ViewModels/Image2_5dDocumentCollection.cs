@@ -12,7 +12,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Reflection;
 
 namespace CyriTix.ViewModels

@@ -16,7 +16,6 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Zenlelio.Micro.AddIns;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Resources;
 

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
-using Zenlelio.Micro.AddIns;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Resources;
 

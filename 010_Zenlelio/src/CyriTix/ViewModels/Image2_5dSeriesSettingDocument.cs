@@ -3,7 +3,6 @@
  * offers the shared open dialog and returns the loaded document, or null when nothing was
  * imported.
  */
-using Zenlelio.Micro.AddIns;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Resources;
 

@@ -22,9 +22,7 @@ namespace CyriTix.ViewModels {
 	using System.Windows.Threading;
 	using Zenlelio.Micro;
 	using Zenlelio.Micro.Application;
-	using Zenlelio.Micro.Configuration;
 	using Zenlelio.Micro.Graphics.Models3D;
-	using CyriTix.Scan;
 	using CyriTix.View;
 	using Zenlelio.Micro.Metadata;
 	using Zenlelio.Micro.Reflection;

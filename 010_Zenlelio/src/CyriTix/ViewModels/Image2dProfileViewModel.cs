@@ -26,7 +26,6 @@ using System.Windows.Media;
 using Microsoft.Win32;
 using System.IO;
 
-using Zenlelio.Micro.CoreControls.Utilities;
 using Zenlelio.Micro;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
@@ -41,7 +40,6 @@ using Zenlelio.Micro.Utilities;
 using CyriTix;
 using Zenlelio.Micro.Metadata;
 using System.Text;
-using Zenlelio.Micro.Features;
 
 namespace CyriTix.ViewModels
 {

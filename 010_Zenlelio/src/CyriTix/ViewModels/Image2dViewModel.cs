@@ -16,7 +16,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.CoreControls.Effects;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Graphics;
 using CyriTix.View;

@@ -25,7 +25,6 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix.View;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Schemas;
 
 #endregion Using Directives
 

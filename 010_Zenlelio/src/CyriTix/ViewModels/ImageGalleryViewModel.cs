@@ -17,7 +17,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.CoreControls.Themes;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;

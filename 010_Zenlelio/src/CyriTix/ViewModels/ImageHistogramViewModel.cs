@@ -29,7 +29,6 @@ using Microsoft.Win32;
 
 using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.CoreControls.Effects;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Data.Views;
 using Zenlelio.Micro.Graphics;
@@ -37,7 +36,6 @@ using CyriTix.View;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
-using CyriTix.Util;
 using Zenlelio.Micro.Analyzing;
 
 namespace CyriTix.ViewModels

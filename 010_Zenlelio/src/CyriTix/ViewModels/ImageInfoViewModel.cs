@@ -33,7 +33,6 @@ namespace CyriTix.ViewModels
   using Zenlelio.Micro.Data.ViewModels;
   using Zenlelio.Micro.Document;
   using CyriTix.View;
-  using CyriTix.ViewModels.Services;
   using Zenlelio.Micro.Metadata;
   using Zenlelio.Micro.Processing;
   using Zenlelio.Micro.Reflection;

@@ -31,7 +31,6 @@ namespace CyriTix.ViewModels
     using CyriTix.View;
     using Zenlelio.Micro.Interfaces;
     using Zenlelio.Micro.Metadata;
-    using Zenlelio.Micro.Schemas;
     using Zenlelio.Micro.ViewModels;
     using Zenlelio.Micro.Utilities;
 

@@ -138,13 +138,13 @@ namespace CyriTix.ViewModels
 
             switch (item.Key)
             {
-                case ImagePlane.Xy:
+                case ImagePlane.XY:
                     result = Equals(Xy, item.Value);
                     break;
-                case ImagePlane.Xz:
+                case ImagePlane.XZ:
                     result = Equals(Xz, item.Value);
                     break;
-                case ImagePlane.Yz:
+                case ImagePlane.YZ:
                     result = Equals(Yz, item.Value);
                     break;
             }
@@ -204,15 +204,15 @@ namespace CyriTix.ViewModels
 
                 switch (key)
                 {
-                    case ImagePlane.Xy:
+                    case ImagePlane.XY:
                         value = xy;
                         break;
 
-                    case ImagePlane.Xz:
+                    case ImagePlane.XZ:
                         value = xz;
                         break;
 
-                    case ImagePlane.Yz:
+                    case ImagePlane.YZ:
                         value = yz;
                         break;
 
@@ -227,15 +227,15 @@ namespace CyriTix.ViewModels
             {
                 switch (key)
                 {
-                    case ImagePlane.Xy:
+                    case ImagePlane.XY:
                         Xy = value;
                         break;
 
-                    case ImagePlane.Xz:
+                    case ImagePlane.XZ:
                         Xz = value;
                         break;
 
-                    case ImagePlane.Yz:
+                    case ImagePlane.YZ:
                         Yz = value;
                         break;
                 }
@@ -294,9 +294,9 @@ namespace CyriTix.ViewModels
             // length 5 with arrayIndex 2 is filled at positions 2, 3 and 4.
             int index = arrayIndex;
 
-            array[index++] = new KeyValuePair<ImagePlane, TItem>(ImagePlane.Xy, Xy);
-            array[index++] = new KeyValuePair<ImagePlane, TItem>(ImagePlane.Xz, Xz);
-            array[index++] = new KeyValuePair<ImagePlane, TItem>(ImagePlane.Yz, Yz);
+            array[index++] = new KeyValuePair<ImagePlane, TItem>(ImagePlane.XY, Xy);
+            array[index++] = new KeyValuePair<ImagePlane, TItem>(ImagePlane.XZ, Xz);
+            array[index++] = new KeyValuePair<ImagePlane, TItem>(ImagePlane.YZ, Yz);
         }
 
         bool ICollection<KeyValuePair<ImagePlane, TItem>>.Remove(KeyValuePair<ImagePlane, TItem> item)
@@ -317,15 +317,15 @@ namespace CyriTix.ViewModels
                 switch (i)
                 {
                     case 0:
-                        item = new KeyValuePair<ImagePlane, TItem>(ImagePlane.Xy, Xy);
+                        item = new KeyValuePair<ImagePlane, TItem>(ImagePlane.XY, Xy);
                         break;
 
                     case 1:
-                        item = new KeyValuePair<ImagePlane, TItem>(ImagePlane.Xz, Xz);
+                        item = new KeyValuePair<ImagePlane, TItem>(ImagePlane.XZ, Xz);
                         break;
 
                     case 2:
-                        item = new KeyValuePair<ImagePlane, TItem>(ImagePlane.Yz, Yz);
+                        item = new KeyValuePair<ImagePlane, TItem>(ImagePlane.YZ, Yz);
                         break;
 
                     default:

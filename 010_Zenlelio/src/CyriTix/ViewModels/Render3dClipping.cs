@@ -163,11 +163,11 @@ namespace CyriTix.ViewModels
                 ImageDimension dimension;
                 switch (Plane)
                 {
-                    case ImagePlane.Xy:
-                    case ImagePlane.Xz:
+                    case ImagePlane.XY:
+                    case ImagePlane.XZ:
                         dimension = ImageDimension.X;
                         break;
-                    case ImagePlane.Yz:
+                    case ImagePlane.YZ:
                         dimension = ImageDimension.Y;
                         break;
                     default:
@@ -186,11 +186,11 @@ namespace CyriTix.ViewModels
 
                 switch (Plane)
                 {
-                    case ImagePlane.Xy:
+                    case ImagePlane.XY:
                         dimension = ImageDimension.Y;
                         break;
-                    case ImagePlane.Xz:
-                    case ImagePlane.Yz:
+                    case ImagePlane.XZ:
+                    case ImagePlane.YZ:
                         dimension = ImageDimension.Z;
                         break;
                     default:
@@ -597,15 +597,15 @@ namespace CyriTix.ViewModels
 
             switch (plane)
             {
-                case ImagePlane.Xy:
+                case ImagePlane.XY:
                     result = BorderXy;
                     break;
 
-                case ImagePlane.Xz:
+                case ImagePlane.XZ:
                     result = BorderXz;
                     break;
 
-                case ImagePlane.Yz:
+                case ImagePlane.YZ:
                     result = BorderYz;
                     break;
             }

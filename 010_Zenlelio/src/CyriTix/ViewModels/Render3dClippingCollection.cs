@@ -63,19 +63,19 @@ namespace CyriTix.ViewModels
         [NotNull]
         public Render3dClipping Xy
         {
-            get { return this[ImagePlane.Xy]; }
+            get { return this[ImagePlane.XY]; }
         }
 
         [NotNull]
         public Render3dClipping Xz
         {
-            get { return this[ImagePlane.Xz]; }
+            get { return this[ImagePlane.XZ]; }
         }
 
         [NotNull]
         public Render3dClipping Yz
         {
-            get { return this[ImagePlane.Yz]; }
+            get { return this[ImagePlane.YZ]; }
         }
 
         public bool IsWedgeEnabled

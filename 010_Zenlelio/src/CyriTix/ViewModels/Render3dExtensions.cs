@@ -25,8 +25,6 @@ using System.Xml.Serialization;
 using HelixToolkit.Wpf;
 using Zenlelio.Micro.Reflection;
 using CyriTix.View;
-using CyriTix.Window;
-using Zenlelio.Micro.Tools;
 
 
 namespace CyriTix.ViewModels

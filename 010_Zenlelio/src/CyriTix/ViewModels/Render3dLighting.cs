@@ -10,7 +10,6 @@ using System;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using CyriTix.Window;
 
 
 namespace CyriTix.ViewModels

@@ -25,7 +25,6 @@ using Zenlelio.Micro;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Application;
-using CyriTix.Presentation;
 using CyriTix.View;
 
 

@@ -25,7 +25,6 @@ using System.Runtime.Serialization;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Reflection;
 using CyriTix.View;
-using CyriTix.View.ViewModels;
 
 namespace CyriTix.ViewModels
 {

@@ -18,10 +18,8 @@ using System.Xml;
 using System.Xml.Serialization;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.IO;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources;
-using Zenlelio.Micro.Schemas;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
 

@@ -876,10 +876,10 @@ namespace CyriTix.View
             #endregion
             #region private data
 
-            private Micro.Processing.ImageProcessingFunction.FunctionComposer composer;
+            private Zenlelio.Micro.Processing.ImageProcessingFunction.FunctionComposer composer;
 
-            private Processing.Spectrum dftSpectrum;
-            private Processing.FFTInverse fftInverse;
+            private Zenlelio.Micro.Processing.Spectrum dftSpectrum;
+            private Zenlelio.Micro.Processing.FFTInverse fftInverse;
             private DFTViewModes viewMode;
 
             #endregion

@@ -619,7 +619,7 @@ namespace CyriTix.View
 		#region [Main function] 
 
 		// main function
-		[ImageProcessing(AffectedImageParts.Data | AffectedImageParts.ChannelSettings | AffectedImageParts.FileProperties, CanProcessMultiBlockImages = true)]
+		[ImageProcessing(AffectedImageParts.Data | AffectedImageParts.ImageMetadata, CanProcessMultiBlockImages = true)]
 		internal class SimDisplay : ApoTomeProcessing, IJobControl
 		{
 			/// <summary>

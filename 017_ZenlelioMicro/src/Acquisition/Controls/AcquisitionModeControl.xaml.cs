@@ -12,14 +12,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 
-using Zenlelio.Micro.BindingFramework;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Resources.Icons;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.Components;
 using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 using Zenlelio.Micro.Devices.Cameras.ViewModels;
 using System.Windows.Data;

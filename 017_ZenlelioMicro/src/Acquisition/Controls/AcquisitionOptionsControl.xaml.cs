@@ -2,7 +2,6 @@
  * Code-behind for the capture options panel; it only loads its XAML, so the panel's behavior comes
  * from the markup and its bindings.
  */
-using Zenlelio.Micro.BindingFramework;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Resources.Icons;
@@ -10,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.Components;
 using Zenlelio.Micro.CoreControls;
 using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 

@@ -5,14 +5,12 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Zenlelio.Micro.BindingFramework;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.ApoTome;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Resources.Icons;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.Components;
 using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 using Zenlelio.Micro.CoreControls;
 

@@ -8,7 +8,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Zenlelio.Micro.Acquisition.Automation;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices;
 

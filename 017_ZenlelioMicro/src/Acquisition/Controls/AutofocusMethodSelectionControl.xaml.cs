@@ -5,12 +5,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Zenlelio.Micro.Acquisition.Automation;
 using Zenlelio.Micro.Acquisition.Controls;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.CoreControls.Primitives;
-using Zenlelio.Micro.LM.Acquisition;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

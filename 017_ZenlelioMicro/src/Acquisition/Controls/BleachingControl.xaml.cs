@@ -5,11 +5,9 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Zenlelio.Micro.BindingFramework;
 using Zenlelio.Micro.Resources;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.Components;
 using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 using Zenlelio.Micro.CoreControls;
 

@@ -4,15 +4,9 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Acquisition.Automation;
-using Zenlelio.Micro.LM.Acquisition;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.CoreControls.Primitives;
 using CyriTix.Controls;
-using Zenlelio.Micro.Tools;
-using Zenlelio.Micro.Logging;
-using Zenlelio.Micro.LM.Devices;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

@@ -21,12 +21,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
     using Zenlelio.Micro.Controls;
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Acquisition.ViewModels;
-    using Zenlelio.Micro.Dialogs;
     using Zenlelio.Micro.Acquisition;
-    using Zenlelio.Micro.ExtendedIO;
-    using Zenlelio.Micro.Threading;
     using Zenlelio.Micro.Services;
-    using Zenlelio.Micro.SystemControl;
     using Zenlelio.Micro.Devices;
     using Zenlelio.Micro.Reflection;
     /// <summary>

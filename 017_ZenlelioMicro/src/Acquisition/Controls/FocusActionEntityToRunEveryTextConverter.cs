@@ -8,7 +8,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using Zenlelio.Micro.CoreControls.Converters;
-using Zenlelio.Micro.LM.Processing;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

@@ -6,7 +6,6 @@
 using System;
 using System.Globalization;
 using Zenlelio.Micro.CoreControls.Converters;
-using Zenlelio.Micro.LM.Processing;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

@@ -9,7 +9,6 @@ using Zenlelio.Micro.LM;
 using Zenlelio.Micro.Reflection;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
-using Zenlelio.Micro.LM.Processing;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

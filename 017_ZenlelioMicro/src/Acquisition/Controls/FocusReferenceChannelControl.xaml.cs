@@ -13,10 +13,8 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.CoreControls.ExtensionMethods;
 using Zenlelio.Micro.Reflection;
 using System.ComponentModel;
-using Zenlelio.Micro.LM.Processing;
 using System.Windows.Markup;
 
 namespace Zenlelio.Micro.Acquisition.Controls

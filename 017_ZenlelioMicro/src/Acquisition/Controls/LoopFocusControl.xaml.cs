@@ -10,7 +10,6 @@ using System.Windows;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.LM.Processing;
 using System.Windows.Markup;
 
 namespace Zenlelio.Micro.Acquisition.Controls

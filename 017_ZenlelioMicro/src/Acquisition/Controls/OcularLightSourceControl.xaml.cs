@@ -2,7 +2,6 @@
  * Code-behind for an ocular light source panel defined in XAML; the class adds nothing beyond
  * loading the markup on construction.
  */
-using Zenlelio.Micro.Acquisition.Settings;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
 using System.Windows;

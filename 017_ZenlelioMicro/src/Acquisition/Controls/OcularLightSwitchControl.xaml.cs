@@ -2,14 +2,12 @@
  * Code-behind for the ocular light switch panel; it only loads its XAML, leaving all behavior to
  * the markup and its data bindings.
  */
-using Zenlelio.Micro.BindingFramework;
 using Zenlelio.Micro.Resources;
 
 using System.Windows;
 using System.Windows.Controls;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.Components;
 using Zenlelio.Micro.CoreControls;
 using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 

@@ -8,7 +8,6 @@ namespace Zenlelio.Micro.Acquisition.Controls
   using System.Windows.Controls;
 
   using Zenlelio.Micro.CoreControls;
-  using Zenlelio.Micro.GUI.CommandBindings;
   using Zenlelio.Micro.Resources;
 
   using Button = System.Windows.Controls.Button;

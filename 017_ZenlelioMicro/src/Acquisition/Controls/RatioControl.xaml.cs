@@ -11,7 +11,6 @@ using Zenlelio.Micro.CoreControls;
 using CyriTix;
 using CyriTix.Controls;
 using CyriTix.View;
-using Zenlelio.Micro.LM.Devices;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Acquisition.Controls

@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Acquisition.CommonHelper;
 using Zenlelio.Micro.CoreControls;
 
 namespace Zenlelio.Micro.Acquisition.Controls

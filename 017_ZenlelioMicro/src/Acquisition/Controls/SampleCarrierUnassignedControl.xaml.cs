@@ -3,7 +3,6 @@
  * experiment; the constructor only loads the XAML-defined content through InitializeComponent.
  */
 using System.Windows;
-using Zenlelio.Micro.Acquisition.CommonHelper;
 using Zenlelio.Micro.CoreControls;
 
 

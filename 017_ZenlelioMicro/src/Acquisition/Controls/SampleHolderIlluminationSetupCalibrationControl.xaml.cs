@@ -6,14 +6,12 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Zenlelio.Micro.BindingFramework;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Resources.Icons;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.Components;
 using Zenlelio.Micro.CoreControls;
 using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 using Zenlelio.Micro.Diagnostics;

@@ -20,7 +20,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using Zenlelio.Micro.Acquisition.CommonHelper;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
 

@@ -10,7 +10,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using Zenlelio.Micro.Acquisition.Tiles;
 using Zenlelio.Micro.Acquisition;
 using CyriTix;
 using System.Windows;

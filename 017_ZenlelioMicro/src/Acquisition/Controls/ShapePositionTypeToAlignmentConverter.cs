@@ -12,7 +12,6 @@ namespace Zenlelio.Micro.Acquisition.Controls
     using System.Windows.Controls;
     using System.Windows.Data;
 
-    using Zenlelio.Micro.LM.Acquisition;
 
     /// <summary>
     /// Convert the ShapePositionType enum value to the HorizontalAlignment or VerticalAlignment value

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.Tiles;
 using CyriTix.ViewModels;
 using System.Collections.ObjectModel;
 using Zenlelio.Micro.CoreControls;

@@ -5,7 +5,6 @@
  */
 using System.Windows;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.Globalization;
 using Zenlelio.Micro.Diagnostics;
 
 namespace Zenlelio.Micro.Acquisition.Controls

@@ -4,7 +4,6 @@
  */
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.LM.Acquisition;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

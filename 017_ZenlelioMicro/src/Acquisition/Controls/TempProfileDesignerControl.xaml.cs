@@ -2,12 +2,8 @@
  * Code-behind for a WPF panel whose layout and behaviour come entirely from its XAML markup. The
  * class is marked as not supporting advanced mode, and constructing it only loads that markup.
  */
-using Zenlelio.Micro.Acquisition.Storages;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.Devices.Mtb;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Acquisition.Controls

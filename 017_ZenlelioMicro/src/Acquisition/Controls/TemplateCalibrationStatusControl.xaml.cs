@@ -12,12 +12,10 @@ namespace Zenlelio.Micro.Acquisition.Controls
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
 
-    using Zenlelio.Micro.Conditions;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.GUI;
     using CyriTix;
-    using Zenlelio.Micro.LM.Acquisition;
     using Zenlelio.Micro.Acquisition.Wizards;
 
     /// <summary>

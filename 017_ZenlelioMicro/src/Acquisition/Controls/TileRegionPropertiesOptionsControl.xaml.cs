@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.LM.Acquisition.ViewModels;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

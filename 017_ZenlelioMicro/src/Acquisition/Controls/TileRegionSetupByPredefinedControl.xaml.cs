@@ -6,7 +6,6 @@
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.ViewModels.Commands;
 using Zenlelio.Micro.CoreControls;
 
 namespace Zenlelio.Micro.Acquisition.Controls

@@ -14,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.LM.Devices;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

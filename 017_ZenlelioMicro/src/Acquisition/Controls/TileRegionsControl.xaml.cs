@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.ViewModels.Commands;
 using Zenlelio.Micro.CoreControls;
 using System.ComponentModel;
 

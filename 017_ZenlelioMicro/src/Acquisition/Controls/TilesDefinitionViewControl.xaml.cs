@@ -20,7 +20,6 @@ using System.Windows.Forms.Integration;
 using Microsoft.Win32;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro;
-using Zenlelio.Micro.ComponentModel;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Resources;

@@ -9,9 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Acquisition.GUI;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.Acquisition.Tiles;
 using Zenlelio.Micro.Acquisition;
 
 namespace Zenlelio.Micro.Acquisition.Controls

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Devices;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

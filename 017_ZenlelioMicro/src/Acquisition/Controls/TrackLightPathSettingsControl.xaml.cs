@@ -5,10 +5,8 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Acquisition.Automation;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Acquisition.Controls

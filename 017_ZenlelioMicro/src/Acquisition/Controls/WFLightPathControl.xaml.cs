@@ -4,16 +4,11 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Acquisition.Automation;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.CoreControls.Controls;
-using Zenlelio.Micro.CoreControls.Primitives;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Controls;
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.Devices.Compounds;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

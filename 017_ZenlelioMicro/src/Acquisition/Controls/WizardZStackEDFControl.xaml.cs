@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.LM.Processing;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
 #endregion

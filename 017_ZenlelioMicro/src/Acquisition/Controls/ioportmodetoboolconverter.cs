@@ -7,7 +7,6 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Markup;
-using Zenlelio.Micro.Devices.MtbRt.IOCard;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

@@ -18,7 +18,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.CodeDom.Compiler;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.ScriptEditor;
 using System.Windows.Markup;
 using Zenlelio.Micro.CoreControls;
 using System.Windows.Media.Effects;

@@ -11,7 +11,6 @@ using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.ScriptEditor;
 
 
 namespace Zenlelio.Micro.Acquisition.Controls

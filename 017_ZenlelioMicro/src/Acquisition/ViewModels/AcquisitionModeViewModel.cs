@@ -15,7 +15,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
-using Zenlelio.Micro.Acquisition.Tiles;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
@@ -23,7 +22,6 @@ using Zenlelio.Micro.Devices.Cameras.ViewModels;
 using Zenlelio.Micro.Devices.Compounds.ViewModels;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Devices.Mtb.ViewModels;
-using Zenlelio.Micro.Devices.VivaTome;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Devices.ViewModels;
 

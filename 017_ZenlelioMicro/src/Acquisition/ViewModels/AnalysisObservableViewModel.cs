@@ -14,7 +14,6 @@ using System.Reflection;
 using System.Text;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using Zenlelio.Micro.Acquisition.Processing.Analysis;
-using Zenlelio.Micro.ScriptEditor;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

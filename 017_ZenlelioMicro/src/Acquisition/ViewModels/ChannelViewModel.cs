@@ -24,7 +24,6 @@ using Zenlelio.Micro.Document;
 using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Acquisition;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

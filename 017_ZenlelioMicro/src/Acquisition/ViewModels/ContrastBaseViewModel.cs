@@ -18,7 +18,6 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
     using Zenlelio.Micro.Algorithm;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Devices.GUI;
     using Zenlelio.Micro.LM;
     using Zenlelio.Micro.Utilities;
 

@@ -17,17 +17,13 @@ using System.Runtime.ExceptionServices;
 using System.Security;
 using System.Windows;
 using System.Windows.Data;
-using Zenlelio.Micro.Acquisition.Actions.Analyzing.Dialog;
-using Zenlelio.Micro.Acquisition.Actions.Analyzing.Dialog.ViewModel;
 using Zenlelio.Micro.Acquisition.Windows;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Modularization;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Scripting;
-using Zenlelio.Micro.Scripting.UI;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

@@ -14,16 +14,10 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using Zenlelio.Micro.Acquisition.Controls;
-using Zenlelio.Micro.Acquisition.GUI.ACQ;
-using Zenlelio.Micro.Acquisition.UIStructures;
-using Zenlelio.Micro.Acquisition.ViewModels.ACQ;
-using Zenlelio.Micro.Annotations;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
-using Zenlelio.Micro.Devices.Piezos;
-using Zenlelio.Micro.Devices.Scanners;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Utilities;
 

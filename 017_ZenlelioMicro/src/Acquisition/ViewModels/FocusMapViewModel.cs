@@ -20,13 +20,11 @@ using System.Windows;
 
 using ICSharpCode.AvalonEdit.Editing;
 
-using Zenlelio.Micro.Acquisition.Properties;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Devices.Compounds.ViewModels;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Devices.Mtb.ViewModels;
-using Zenlelio.Micro.Devices.Mtb.ViewModels.Converters;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;

@@ -16,7 +16,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;

@@ -7,12 +7,7 @@
  */
 using System;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
-using Zenlelio.Micro.Application.States;
-using Zenlelio.Micro.ClientCommunication;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.LM.Controls;
-using Zenlelio.Micro.LM.GUI;
 
 
 namespace Zenlelio.Micro.Acquisition.ViewModels

@@ -11,7 +11,6 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using System.Windows.Media;
     using Zenlelio.Micro.Devices.Cameras;
     using Zenlelio.Micro.Document;
-    using Zenlelio.Micro.IO;
     using System.IO;
 
     /// <summary>The <see cref="HardwareSettingFavorite"/> class represents one button in the <see cref="HardwareSettingFavoritesView"/>.</summary>

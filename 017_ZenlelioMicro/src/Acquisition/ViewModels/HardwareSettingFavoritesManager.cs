@@ -14,7 +14,6 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Devices;
     using Zenlelio.Micro.Devices.Cameras;
-    using Zenlelio.Micro.IO;
     using Zenlelio.Micro.Utilities;
     using System;
     using System.Collections.Generic;

@@ -1,7 +1,6 @@
 /*
  * Declares an illumination setup view model whose constructor adds nothing to SetupViewModelBase.
  */
-using Zenlelio.Micro.CoreControls.Controls;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Resources;

@@ -22,7 +22,6 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
-using Zenlelio.Micro.Devices.Scaling;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
@@ -33,7 +32,6 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Processing.ViewModels;
-using Zenlelio.Micro.Processing.ViewModels.Infos;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ViewModels;
 

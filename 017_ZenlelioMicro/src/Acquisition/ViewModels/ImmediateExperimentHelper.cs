@@ -17,10 +17,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Document;
     using CyriTix;
-    using Zenlelio.Micro.Json;
     using Zenlelio.Micro.Metadata;
-    using Zenlelio.Micro.Devices.Scaling;
-    using Zenlelio.Micro.Options;
 
     public class ImmediateExperimentHelper
     {

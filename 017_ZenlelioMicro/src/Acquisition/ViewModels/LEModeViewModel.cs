@@ -13,7 +13,6 @@ using System.Linq;
 using System.Windows.Data;
 using Zenlelio.Micro.Acquisition.Windows;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Devices.Scaling;
 using Zenlelio.Micro.Utilities;
 
 

@@ -21,7 +21,6 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using Zenlelio.Micro.Application;
     using Zenlelio.Micro.Devices;
     using Zenlelio.Micro.Devices.Cameras;
-    using Zenlelio.Micro.Devices.Scaling;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Document;
     using CyriTix;

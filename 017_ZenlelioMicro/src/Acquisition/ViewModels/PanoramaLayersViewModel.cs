@@ -7,8 +7,6 @@
  * image. Removing any other image graphic makes the panorama model recount its images.
  */
 using System.ComponentModel;
-using Zenlelio.Micro.Collections;
-using Zenlelio.Micro.Geometry;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.ViewModels;
 

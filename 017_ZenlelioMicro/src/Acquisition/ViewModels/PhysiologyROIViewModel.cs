@@ -28,7 +28,6 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Metadata.Nodes;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;

@@ -22,7 +22,6 @@ using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Localization;
 using Zenlelio.Micro.Resources;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels

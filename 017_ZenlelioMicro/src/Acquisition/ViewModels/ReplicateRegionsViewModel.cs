@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Zenlelio.Micro.Acquisition.TilesHelper;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Diagnostics;

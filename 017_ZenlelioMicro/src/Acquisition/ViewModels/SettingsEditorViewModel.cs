@@ -21,12 +21,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
   using System.Windows;
 
   using Zenlelio.Micro.Application;
-  using Zenlelio.Micro.AutoFocus.Quality;
   using Zenlelio.Micro.Devices;
   using Zenlelio.Micro.Document;
   using Zenlelio.Micro.Reflection;
   using Zenlelio.Micro.Resources;
-  using Zenlelio.Micro.Tracing;
 
   #endregion Using
 

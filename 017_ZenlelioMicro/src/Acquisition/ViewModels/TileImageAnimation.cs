@@ -10,7 +10,6 @@
 using System;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Zenlelio.IVUtils;
 using System.Windows;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels

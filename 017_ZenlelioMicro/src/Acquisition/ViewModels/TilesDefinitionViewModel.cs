@@ -6,16 +6,13 @@
  * tab, and this view's interpolation setting is pushed back to it.
  */
 using System.ComponentModel;
-using Zenlelio.IVUtils;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
 using CyriTix.Primitives;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.ViewModels;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.LM.GUI;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.Devices.GUI;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows;

@@ -21,15 +21,11 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using CyriTix.DataUtils;
 using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Metadata.PrintTypes;
-using Zenlelio.Micro.Projects;
 using Zenlelio.Micro.Scripting;
 using Zenlelio.Micro.Utilities;
-using Zenlelio.Micro.Utilities.Imaging;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

@@ -20,7 +20,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Acquisition.TilesHelper;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Interfaces;

@@ -22,7 +22,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Zenlelio.Micro.Acquisition.Tiles;
 using Zenlelio.Micro.Acquisition.Windows;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Controls;
@@ -35,7 +34,6 @@ using CyriTix;
 using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Devices;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

@@ -20,7 +20,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 
-using Zenlelio.Micro.AddIns;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Controls;
@@ -46,7 +45,6 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices;
 using System.Windows.Controls;
 using CyriTix.ViewModels;
-using Zenlelio.Micro.Acquisition.Tiles;
 /* ADDITIONAL USING DIRECTIVES - END */
 
 namespace Zenlelio.Micro.Acquisition.ViewModels

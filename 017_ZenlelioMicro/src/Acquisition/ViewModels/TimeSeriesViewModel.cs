@@ -25,8 +25,6 @@ using Zenlelio.Micro.Devices.MtbRt;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using CyriTix.Metadata;
-using Zenlelio.Micro.LM.Acquisition;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Windows;

@@ -19,8 +19,6 @@ using System.Runtime.CompilerServices;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.LM.Devices.Mtb;
-using Zenlelio.Micro.Plugins;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels

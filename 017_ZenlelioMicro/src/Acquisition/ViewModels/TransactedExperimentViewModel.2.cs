@@ -12,7 +12,6 @@
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;

@@ -17,7 +17,6 @@ using System.Text;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Acquisition.Tiles;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
@@ -29,11 +28,6 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
-using Zenlelio.Micro.LM.Acquisition;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.Devices.Compounds;
-using Zenlelio.Micro.LM.Devices.Mtb;
-using Zenlelio.Micro.LM.Processing;
 
 using ICSharpCode.AvalonEdit.Document;
 using System.Xml.Linq;

@@ -15,51 +15,26 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-using Zenlelio.Micro.AdvancedWpf.ViewModels;
 using Zenlelio.Micro.Reflection;
 
-using Zenlelio.Micro.Acquisition.ViewModels.Helper;
-using Zenlelio.Micro.Devices.GUI.Generator;
-using Zenlelio.Micro.Devices.GUI.Metadata;
-using Zenlelio.Micro.Devices.Metadata;
 using CyriTix.View;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.GUI;
-using Zenlelio.Micro.Processing.GUI.Plugin;
-using Zenlelio.Micro.Processing.GUI.Panels;
 using Zenlelio.Micro.Processing.ViewModels;
 
-using Zenlelio.Micro.Application.ViewModel.Recipe;
-using Zenlelio.Micro.Process.Recipe;
-using Zenlelio.Micro.Processing.Pipeline;
-using Zenlelio.Micro.Processing.ViewModels.Recipe;
-using Zenlelio.Micro.LM.Scripting;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.AdvancedWpf.Commands;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.CoreControls.Commands.Enhanced;
-using Zenlelio.Micro.CoreControls.Dialogs;
-using Zenlelio.Micro.CoreControls.Panel;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
-using Zenlelio.Micro.Devices.Cameras.Parameters;
 using Zenlelio.Micro.Devices.Compounds;
-using Zenlelio.Micro.Devices.GUI;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Globalization;
 using Zenlelio.Micro.GUI;
 using CyriTix;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.LM.Acquisition.Scripting;
-using Zenlelio.Micro.LM.Commands;
-using Zenlelio.Micro.LM.Interfaces;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Tiles;
-using Zenlelio.Micro.Tiles.Commands;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

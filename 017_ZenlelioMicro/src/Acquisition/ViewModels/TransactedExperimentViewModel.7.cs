@@ -16,7 +16,6 @@ using System.Linq;
 using System.Windows.Threading;
 using System.IO;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Acquisition.GUI;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Document;

@@ -24,7 +24,6 @@ namespace Zenlelio.Micro.Acquisition.Windows
   using Zenlelio.Micro.Acquisition.ViewModels;
   using Zenlelio.Micro.Application;
   using Zenlelio.Micro.CoreControls;
-  using Zenlelio.Micro.ScriptEditor.GUI;
 
   using Color = System.Windows.Media.Color;
 

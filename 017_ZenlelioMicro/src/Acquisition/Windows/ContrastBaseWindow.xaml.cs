@@ -9,7 +9,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Zenlelio.Micro.Acquisition.Plugins.Vm;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.LM;

@@ -23,11 +23,8 @@ using Zenlelio.Micro.Acquisition.Processing.Analysis;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Configuration;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.ScriptEditor.Controls;
-using Zenlelio.Micro.ScriptEditor.IViews;
 using ScriptRuntime = Microsoft.Scripting.Hosting.ScriptRuntime;
 
 namespace Zenlelio.Micro.Acquisition.Windows

@@ -4,7 +4,6 @@
  * the names ZenService, DeviceNames and ParameterNames, which scripts can use without setting them
  * up themselves.
  */
-using Zenlelio.Micro.ScriptEditor.Scripting;
 
 namespace Zenlelio.Micro.Acquisition.Windows {
     public class FeedbackPythonRuntime : PythonRuntime {

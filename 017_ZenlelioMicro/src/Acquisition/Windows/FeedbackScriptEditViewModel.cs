@@ -12,9 +12,6 @@ using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.ScriptEditor.IViews;
-using Zenlelio.Micro.ScriptEditor.Scripting;
-using Zenlelio.Micro.ScriptEditor.ViewModels;
 
 namespace Zenlelio.Micro.Acquisition.Windows {
     public class FeedbackScriptEditViewModel : IntellisenseScriptEditViewModel {

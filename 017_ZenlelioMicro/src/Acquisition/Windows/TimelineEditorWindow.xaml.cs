@@ -12,7 +12,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Zenlelio.Micro.Acquisition.Ribbon;
 using Zenlelio.Micro.Acquisition.Controls.TimeLineEditor;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using System.Collections.ObjectModel;

@@ -11,7 +11,6 @@ using System;
 using System.Linq;
 using System.Windows;
 
-using Zenlelio.Micro.Assembly;
 using CyriTix;
 using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
 using Zenlelio.Micro.Graphics;

@@ -18,10 +18,7 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using CyriTix;
-using Zenlelio.Micro.Acquisition.Normalization;
 using Graphics = Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.Acquisition.Controls.Layouts;
-using Zenlelio.Micro.Acquisition.Controls.Setups;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

@@ -20,7 +20,6 @@ using Zenlelio.Micro.Devices.ApoTome;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using CyriTix.Graphics;
 using CyriTix.View;
 using CyriTix.ViewModels;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using Zenlelio.Micro.Devices.ApoTome;
-using Zenlelio.Micro.Devices.ApoTome.ApoTomeUtilities;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

@@ -18,8 +18,6 @@ using Zenlelio.Micro.Devices.Mtb.ViewModels;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix;
-using CyriTix.Acquisition;
-using Zenlelio.Micro.Processing.Agents.Base;
 using Zenlelio.Micro.Scripting;
 
 namespace Zenlelio.Micro.Acquisition.Wizards

@@ -7,8 +7,6 @@ using Zenlelio.Micro.Acquisition.Controls;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
-using CyriTix.Acquisition;
-using Zenlelio.Micro.Misc;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Acquisition.Wizards

@@ -17,12 +17,8 @@ using System.Windows;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Acquisition.ImageWizards;
-using Zenlelio.Micro.Acquisition.Templates;
-using Zenlelio.Micro.Acquisition.UI;
 using Zenlelio.Micro.Acquisition.Wizards;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Data;
@@ -37,7 +33,6 @@ using CyriTix;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
 
-using Zenlelio.Micro.LM.Devices;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

@@ -4,7 +4,6 @@
  */
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.Data.Analyzers;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

@@ -19,17 +19,13 @@ using Zenlelio.Micro.Cameras.Primitives;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras.ViewModels;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.Helpers;
 using CyriTix;
-using Zenlelio.Micro.LM.Devices.Cameras;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.LM.Devices.Cameras.DualCamera;
 using Zenlelio.Micro.Document;
 
 

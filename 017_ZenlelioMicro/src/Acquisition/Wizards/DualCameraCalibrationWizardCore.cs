@@ -16,14 +16,12 @@ using System.Windows;
 using System.Windows.Data;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
 using CyriTix.View;
-using Zenlelio.Micro.LM.Devices;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Utilities;
 

@@ -20,7 +20,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.Cameras;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Devices;
-    using Zenlelio.Micro.Dimensions;
     using CyriTix;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Processing.Numerics;

@@ -17,7 +17,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
   using System.Text;
 
   using Zenlelio.Micro.Application;
-  using Zenlelio.Micro.Application.Configuration;
   using Zenlelio.Micro.Application.Wizards;
   using Zenlelio.Micro.Diagnostics;
   using Zenlelio.Micro.Document;
@@ -29,7 +28,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
   using Zenlelio.Micro.LM;
   using ICSharpCode.AvalonEdit.Document;
   using Zenlelio.Micro.Devices.Mtb;
-  using Zenlelio.Micro.Processing.Correction;
 
   #region channel configuration step
   /// <summary>

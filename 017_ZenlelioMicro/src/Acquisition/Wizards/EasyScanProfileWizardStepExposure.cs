@@ -13,7 +13,6 @@ using System;
 using System.Windows;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;

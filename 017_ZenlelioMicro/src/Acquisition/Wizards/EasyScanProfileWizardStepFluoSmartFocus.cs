@@ -14,11 +14,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using System;
     using System.Windows;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Application.Configuration;
     using Zenlelio.Micro.Application.Wizards;
     using Zenlelio.Micro.Devices;
-    using Zenlelio.Micro.Acquisition.GUI.Properties;
-    using Zenlelio.Micro.Acquisition.Navigation.GUI;
     using Zenlelio.Micro.Acquisition.ViewModels;
     using Zenlelio.Micro.Diagnostics;
     using CyriTix;

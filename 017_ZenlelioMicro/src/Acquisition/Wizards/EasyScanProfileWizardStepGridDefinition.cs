@@ -13,13 +13,11 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;
-using Zenlelio.Micro.LM.Acquisition;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

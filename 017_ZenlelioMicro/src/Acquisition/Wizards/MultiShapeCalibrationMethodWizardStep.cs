@@ -10,7 +10,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 	using Zenlelio.Micro;
 	using Zenlelio.Micro.Acquisition;
 	using Zenlelio.Micro.Acquisition.Wizards;
-	using Zenlelio.Micro.Acquisition.Wizards.GUI;
 	using Zenlelio.Micro.Application.Wizards;
 
 	public class MultiShapeCalibrationMethodWizardStep : WizardStepBase

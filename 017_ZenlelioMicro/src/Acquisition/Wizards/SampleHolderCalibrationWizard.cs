@@ -22,8 +22,6 @@ using System.Windows.Media;
 using Zenlelio.Micro.Acquisition.Controls;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
-using Zenlelio.Micro.Application.ConfigurationElements;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;

@@ -11,15 +11,12 @@ using System.Resources;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.GUI;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Drawing;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Parameters.UI;
 using CyriTix;
 
 namespace Zenlelio.Micro.Acquisition.Wizards

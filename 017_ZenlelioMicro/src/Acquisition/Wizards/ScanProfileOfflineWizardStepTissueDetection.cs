@@ -15,32 +15,21 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
-using Zenlelio.IM.AS;
-using Zenlelio.IM.AS.Calibration;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Acquisition.Wizards;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application.Wizards;
-using Zenlelio.Micro.ControlsLib.Controls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix;
-using Zenlelio.Micro.Drawing;
 using Zenlelio.Micro.Graphics;
 using CyriTix.View;
 using CyriTix.ViewModels;
-using Zenlelio.Micro.LM.Acquisition;
-using Zenlelio.Micro.LM.Acquisition.Overview;
-using Zenlelio.Micro.LM.Acquisition.ViewModel;
-using Zenlelio.Micro.LM.Processing;
-using Zenlelio.Micro.LM.Processing.Histogram;
 
 using PointD = Zenlelio.Micro.Graphics.PointD;
 using Zenlelio.Micro.ViewModels;
-using Zenlelio.Micro.Acquisition.Overview;
 
 
 #endregion

@@ -16,7 +16,6 @@ using System.IO;
 using System.Windows;
 
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Devices;

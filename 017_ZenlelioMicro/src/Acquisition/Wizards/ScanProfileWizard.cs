@@ -28,7 +28,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.Acquisition.Controls;
     using Zenlelio.Micro.Acquisition.ViewModels;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Application.Configuration;
     using Zenlelio.Micro.Application.Wizards;
     using Zenlelio.Micro.Controls;
     using Zenlelio.Micro.Devices;

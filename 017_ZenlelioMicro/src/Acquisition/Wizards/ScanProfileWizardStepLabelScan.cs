@@ -14,9 +14,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using System.Windows;
     using System.Windows.Media;
 
-    using Zenlelio.Micro.Acquisition.Scripts;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Application.Configuration;
     using Zenlelio.Micro.Application.Wizards;
     using Zenlelio.Micro.Cameras.Primitives;
     using Zenlelio.Micro.Devices;
@@ -27,7 +25,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using CyriTix;
     using CyriTix.View;
     using CyriTix.ViewModels;
-    using Zenlelio.Micro.LM.Devices.Cameras;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Utilities;
     using Zenlelio.Micro.ViewModels;

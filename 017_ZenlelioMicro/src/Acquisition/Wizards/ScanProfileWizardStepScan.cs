@@ -15,7 +15,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Devices;
@@ -25,12 +24,8 @@ using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;
-using Zenlelio.Micro.LM.Acquisition.ViewModels;
-using Zenlelio.Micro.LM.Applications.MtbBrowser;
 
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Mvvm;
-using Zenlelio.Micro.Tiles.Acquisition;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

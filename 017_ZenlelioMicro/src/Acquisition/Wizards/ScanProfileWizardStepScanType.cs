@@ -13,9 +13,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.Diagnostics;
     using CyriTix;
     using CyriTix.View;
-    using CyriTix.ViewData;
     using CyriTix.ViewModels;
-    using Zenlelio.Micro.LM.AcquisitionModel;
 
     /// <summary>
     /// implementing the wizard step, which allows to select the scan type for the resulting profile.

@@ -18,9 +18,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Media;
-	using Zenlelio.Micro.Acquisition.GUI.ParameterEditors;
 	using Zenlelio.Micro.Application;
-	using Zenlelio.Micro.Application.Configuration;
 	using Zenlelio.Micro.Application.Wizards;
 	using Zenlelio.Micro.Devices;
 	using Zenlelio.Micro.Diagnostics;
@@ -29,8 +27,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 	using CyriTix;
 	using CyriTix.View;
 	using CyriTix.ViewModels;
-	using Zenlelio.Micro.LM.Devices;
-	using Zenlelio.Micro.LM.Processing;
 	using Zenlelio.Micro.ViewModels;
 
 	///	<summary>

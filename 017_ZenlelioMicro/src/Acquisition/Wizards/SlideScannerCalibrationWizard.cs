@@ -29,12 +29,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.Acquisition.ViewModels;
     using Zenlelio.Micro.Analyzing;
     using Zenlelio.Micro.Analyzing.Apl;
-    using Zenlelio.Micro.Analyzing.Euclid;
     using Zenlelio.Micro.Analyzing.Measurement;
     using Zenlelio.Micro.Analyzing.Regions;
     using Zenlelio.Micro.Analyzing.ViewModels;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Application.Configuration;
     using Zenlelio.Micro.Application.Wizards;
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Devices;
@@ -50,7 +48,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Resources;
-    using Zenlelio.Micro.Xml;
     using CyriTix.ViewModels;
 
     using Zenlelio.Micro.Acquisition.Controls;

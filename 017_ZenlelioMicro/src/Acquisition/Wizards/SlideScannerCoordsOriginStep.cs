@@ -10,18 +10,12 @@
  * right after that call. BeginStepCore subscribes to OpticArray changes and EndStepCore removes
  * the subscription, so the two must stay paired.
  */
-using Zenlelio.Micro.Acquisition.Primitives;
-using Zenlelio.Micro.LM.Acquisition;
-using Zenlelio.Micro.Acquisition.AcquisitionModes;
-using Zenlelio.Micro.Acquisition.ProcessingProfiles;
-using Zenlelio.Micro.Acquisition.GUI;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Measurement;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Cameras.Primitives;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.GUI.ImageDisplaying;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.Primitives;

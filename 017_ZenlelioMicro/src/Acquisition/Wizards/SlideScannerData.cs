@@ -16,7 +16,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using Zenlelio.Micro;
-using Zenlelio.Micro.Acquisition.Tiles;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Devices.Mtb;
 using CyriTix;

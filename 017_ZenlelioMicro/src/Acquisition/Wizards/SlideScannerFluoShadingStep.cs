@@ -13,23 +13,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Zenlelio.Micro.Acquisition.Tiles;
-using Zenlelio.Micro.Acquisition.Tiles.Imaging;
-using Zenlelio.Micro.AcquisitionVM.GUI.Controls;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
-using Zenlelio.Micro.Devices.LowLevel;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.Devices.OpticArray;
-using Zenlelio.Micro.Documents;
 using Zenlelio.Micro.GUI;
-using Zenlelio.Micro.Special;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.CoreControls.Controls;
 using CCController = Zenlelio.Micro.Acquisition.Tiles.Imaging.CoreControllerForNav;
-using Zenlelio.Micro.Processing.Backgrounds;
 using System.IO;
 
 namespace Zenlelio.Micro.Acquisition.Wizards

@@ -10,8 +10,6 @@
  */
 using System;
 using System.Windows.Input;
-using Zenlelio.Micro.Analyzing.LM.Apl;
-using Zenlelio.Micro.Analyzing.LM.Processing;
 using Zenlelio.Micro.Analyzing.Measurement;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Application.Wizards;

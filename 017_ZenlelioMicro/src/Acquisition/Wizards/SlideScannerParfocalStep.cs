@@ -13,13 +13,9 @@ using System.ComponentModel;
 using System.Windows.Input;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Acquisition.GUI;
 using Zenlelio.Micro.Acquisition.Wizards;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices.Cameras;
-using Zenlelio.Micro.Geometry;
-using Zenlelio.Micro.LM.Acquisition.GUI;
-using Zenlelio.Micro.LM.Devices;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

@@ -18,21 +18,12 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Analyzing;
-using Zenlelio.Micro.Analyzing.Models;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Processing.Primitives;
-using Zenlelio.Micro.Processing.Primitives.Tmg;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Acquisition;
 using Zenlelio.Micro.Analyzing.Measurement;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.Excitation;
-using Zenlelio.Micro.LM.Exploring;
-using Zenlelio.Micro.LM.Magnification;
-using Zenlelio.Micro.LM.Objectives;
-using Zenlelio.Micro.LM.Devices.Scanner;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

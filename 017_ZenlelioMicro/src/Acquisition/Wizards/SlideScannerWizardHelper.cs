@@ -11,16 +11,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenlelio.Micro.Acquisition.Tiles;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.Tiles;
-using Zenlelio.Micro.Tiles.Primitives;
 using Zenlelio.Micro.LM;
 using CyriTix;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.Devices.Cameras;
-using Zenlelio.Micro.LM.Devices.Compounds;
-using Zenlelio.Micro.Tiles.PrimitiveConstruction;
 using System.IO;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Graphics;
@@ -30,16 +23,10 @@ using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Diagnostics;
 using System.Windows.Controls;
-using Zenlelio.Micro.LM.Processing;
 using System.Windows;
 using System.Threading;
 using Zenlelio.Micro.Scripting;
-using Zenlelio.Micro.ScriptEditor;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.FunctionSetup;
-using Zenlelio.Micro.LM.Acquisition;
-using Zenlelio.Micro.Primitives;
-using Zenlelio.Micro.Processing.GUI;
 using Zenlelio.Micro.Reflection;
 
 

@@ -17,7 +17,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
     using Zenlelio.Micro.Application.Wizards;
     using Zenlelio.Micro.Diagnostics;
     using CyriTix;
-    using Zenlelio.Micro.LM.Acquisition.GUI.Applications;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Resources;
 

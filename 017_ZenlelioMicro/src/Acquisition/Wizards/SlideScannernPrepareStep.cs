@@ -16,12 +16,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using Zenlelio.Micro.Acquisition.Tiles;
-using Zenlelio.Micro.BulkImaging;
-using Zenlelio.Micro.Collections;
-using Zenlelio.Micro.Drawing;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.Text;
 
 // HCT is a system for automated slide scanning
 namespace Zenlelio.Micro.Acquisition.Wizards
@@ -36,9 +31,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.Devices.Cameras;
     using CyriTix;
     using CyriTix.Primitives;
-    using Zenlelio.Micro.LM.Devices;
-    using Zenlelio.Micro.LM.Devices.Cameras;
-    using Zenlelio.Micro.LM.Processing;
     using Zenlelio.Micro.Processing;
 
     using Microsoft.Win32;

@@ -19,10 +19,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.Graphics;
     using CyriTix;
     using CyriTix.View;
-    using CyriTix.ViewData;
     using CyriTix.ViewModels;
-    using Zenlelio.Micro.LM.Devices;
-    using Zenlelio.Micro.Devices.Cameras.Measurements;
     using Zenlelio.Micro.Metadata;
 
     using Zenlelio.Micro.Processing;

@@ -19,7 +19,6 @@ using System.Windows;
 
 using Zenlelio.Micro.Acquisition.Controls;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;

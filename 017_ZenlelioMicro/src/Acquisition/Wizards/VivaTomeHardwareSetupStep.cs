@@ -15,7 +15,6 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.LM.Devices.Mtb;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

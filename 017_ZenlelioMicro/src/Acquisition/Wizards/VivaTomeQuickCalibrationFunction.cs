@@ -25,7 +25,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 	using Zenlelio.Micro.Devices;
 	using Zenlelio.Micro.Devices.Cameras;
 	using Zenlelio.Micro.Devices.Mtb;
-	using Zenlelio.Micro.Devices.VivaTome;
 	using Zenlelio.Micro.Document;
 	using CyriTix;
 	using Zenlelio.Micro.Processing;

@@ -11,8 +11,6 @@ using System.Windows;
 
 using Zenlelio.Micro.Acquisition.Controls;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Reporting;
-using Zenlelio.Micro.Application.Reporting.ReportModelData;
 using Zenlelio.Micro.Application.Wizards;
 
 

@@ -18,12 +18,9 @@ using System.Windows.Media;
 
 using Zenlelio.Micro.Acquisition.Controls;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
-using Zenlelio.Micro.Application.Configuration.StepDefinition;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Document.DocumentPersister;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;

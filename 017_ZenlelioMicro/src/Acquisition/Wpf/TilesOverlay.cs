@@ -10,21 +10,13 @@
  */
 using System.Collections.Generic;
 using System.Windows;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controls;
-using Zenlelio.Micro.Acquisition.Utilities;
 using Zenlelio.Micro.Acquisition.ViewModels;
-using Zenlelio.Micro.Annotation;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Configuration;
-using Zenlelio.Micro.Controls.Tools;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using Zenlelio.Micro.Miscellaneous.Tools;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.ViewModels;
-using CyriTix.ViewModel;
-using Zenlelio.Micro.Acquisition.Composites.Wpf.Controllers.Tools.Tiles;
 
 using Core = Zenlelio.Micro.Acquisition.Composites;
 

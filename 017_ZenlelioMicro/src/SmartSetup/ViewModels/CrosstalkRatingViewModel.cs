@@ -8,30 +8,12 @@
  * construction.
  */
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Implementation;
-using Zenlelio.Micro.LM.Processing.Implementation;
-using Zenlelio.Micro.LM.Processing.Implementation.SmartDescriptionServices;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.Micro.AcquisitionImplementation;
-using Zenlelio.Micro.ApplicationInterfaces;
-using Zenlelio.Micro.ApplicationServices;
-using Zenlelio.Micro.AppStatus;
-using Zenlelio.Micro.Compounds.Implementation;
-using Zenlelio.Micro.ConfigurationReaderWriter;
-using Zenlelio.Micro.ConfigurationServices;
-using Zenlelio.Micro.DeviceEvents;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.HardwareState;
 using CyriTix;
-using CyriTix.Interface.Instruments;
-using Zenlelio.Micro.Intf;
 using Zenlelio.Micro.Resources;
-using Zenlelio.Micro.ScientificDescription;
-using Zenlelio.Micro.SmartSetup.Properties;
-using Zenlelio.Micro.Tiles;
-using Zenlelio.Micro.WorkflowInterfaces;
 
 namespace Zenlelio.Micro.SmartSetup.ViewModels
 {

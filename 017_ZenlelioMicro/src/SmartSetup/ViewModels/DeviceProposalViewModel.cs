@@ -4,7 +4,6 @@
  * keyed by a 1-based variant number.
  */
 namespace Zenlelio.Micro.SmartSetup.ViewModels {
-    using Zenlelio.Micro.LM.Devices;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

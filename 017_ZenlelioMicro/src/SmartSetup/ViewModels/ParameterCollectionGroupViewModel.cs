@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 
 using Zenlelio.Micro;
 using CyriTix;
-using Zenlelio.Micro.Drawing;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.LM;
 

@@ -21,7 +21,6 @@ using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Devices;
 using Purl.Net.Exeml;
 using Zenlelio.Micro.Resources;
 

@@ -20,9 +20,6 @@ using Zenlelio.Micro;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.Devices.Mtb;
-using Zenlelio.Micro.Display;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Cameras.Primitives;
 using Zenlelio.Micro.Diagnostics;                  
@@ -31,7 +28,6 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 {
     using Zenlelio.Micro.Acquisition;
     using Zenlelio.Micro.Acquisition.ViewModels;
-    using Zenlelio.Micro.LM.Acquisition;
 
     public class SmartSetupViewModel : SetupViewModelBase
     {          

@@ -6,32 +6,13 @@
  * up the same instance instead of making their own. Each track view model receives the channel
  * collection view model so it can reuse the channel view models indexed there.
  */
-using Zenlelio.Micro.LM.Acquisition.Implementation;
-using Zenlelio.Micro.LM.Implementation;
-using Zenlelio.Micro.LM.Processing.Implementation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Zenlelio.Micro.AcquisitionImplementation;
-using Zenlelio.Micro.ApplicationInterfaces;
-using Zenlelio.Micro.ApplicationServices;
-using Zenlelio.Micro.AppStatus;
-using Zenlelio.Micro.Compounds.Implementation;
-using Zenlelio.Micro.ConfigurationReaderWriter;
-using Zenlelio.Micro.ConfigurationServices;
-using Zenlelio.Micro.DeviceEvents;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.HardwareState;
 using CyriTix;
-using CyriTix.Interface.Instruments;
-using Zenlelio.Micro.Intf;
 using Zenlelio.Micro.Resources;
-using Zenlelio.Micro.ScientificDescription;
-using Zenlelio.Micro.SmartSetup.Properties;
-using Zenlelio.Micro.Tiles;
-using Zenlelio.Micro.TrackChannel;
-using Zenlelio.Micro.WorkflowInterfaces;
 
 namespace Zenlelio.Micro.SmartSetup.ViewModels
 {

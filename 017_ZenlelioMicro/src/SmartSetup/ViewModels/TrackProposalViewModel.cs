@@ -7,33 +7,14 @@
  * raises property changes, so bound views read them again and they are rebuilt. Source and sink
  * names are instead recomputed on every read, straight from the model's channel proposals.
  */
-using Zenlelio.Micro.LM.Acquisition.Implementation;
-using Zenlelio.Micro.LM.Implementation;
-using Zenlelio.Micro.LM.Processing.Implementation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Misc.ConfigurationReaderWriter;
-using Zenlelio.Micro.AcquisitionImplementation;
-using Zenlelio.Micro.ApplicationInterfaces;
-using Zenlelio.Micro.ApplicationServices;
-using Zenlelio.Micro.AppStatus;
-using Zenlelio.Micro.Compounds.Implementation;
-using Zenlelio.Micro.ConfigurationReaderWriter;
-using Zenlelio.Micro.ConfigurationServices;
-using Zenlelio.Micro.DeviceEvents;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.HardwareState;
 using CyriTix;
-using CyriTix.Interface.Instruments;
-using Zenlelio.Micro.Intf;
 using Zenlelio.Micro.Resources;
-using Zenlelio.Micro.ScientificDescription;
-using Zenlelio.Micro.SmartSetup.Logic;
-using Zenlelio.Micro.SmartSetup.Properties;
-using Zenlelio.Micro.Tiles;
-using Zenlelio.Micro.WorkflowInterfaces;
 
 namespace Zenlelio.Micro.SmartSetup.ViewModels
 {

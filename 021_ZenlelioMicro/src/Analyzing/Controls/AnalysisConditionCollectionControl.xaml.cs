@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Apl;
-using Zenlelio.Micro.Analyzing.Primitives;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Analyzing.Parameters;
 

@@ -15,7 +15,6 @@ using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Parameters;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.ViewModels;
-using Zenlelio.Micro.Schemas;
 
 using Zenlelio.Micro.Reflection;
 

@@ -5,11 +5,8 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Analyzing.Primitives;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.ApplicationCore;
-using Zenlelio.Micro.Application.Processing;
 using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.Analyzing.Parameters;
 

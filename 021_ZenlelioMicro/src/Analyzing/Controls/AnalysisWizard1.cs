@@ -15,7 +15,6 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
@@ -24,7 +23,6 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Tools;
 using Zenlelio.Micro.ViewModels;
 
 namespace Zenlelio.Micro.Analyzing.Controls

@@ -7,9 +7,7 @@ using System.Windows.Controls;
 
 using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.Application.Wizards;
-using Zenlelio.Micro.Controls.Misc;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.Workflow;
 
 namespace Zenlelio.Micro.Analyzing.Controls
 {

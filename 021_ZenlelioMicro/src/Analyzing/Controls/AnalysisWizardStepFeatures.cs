@@ -10,7 +10,6 @@ namespace Zenlelio.Micro.Analyzing.Controls
     using System;
     using Zenlelio.Micro.Analyzing.Regions;
     using Zenlelio.Micro.Analyzing.ViewModels;
-    using Zenlelio.Micro.Analyzing.Applications;
 
     [Zenlelio.Micro.Reflection.AnalysisWizardStepAttribute(Key, typeof(AnalysisWizardStepFeatures), typeof(Analyzing.Controls.AnalysisWizardStepFeaturesControl))]
     public class AnalysisWizardStepFeatures : AnalysisWizardStepBase

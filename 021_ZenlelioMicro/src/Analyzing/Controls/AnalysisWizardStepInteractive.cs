@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Analyzing.Controls
     using System;
     using Zenlelio.Micro.Analyzing.Regions;
     using Zenlelio.Micro.Analyzing.ViewModels;
-    using Zenlelio.Micro.Analyzing.Applications;
 
     [Zenlelio.Micro.Reflection.AnalysisWizardStepAttribute(Key, typeof(AnalysisWizardStepInteractive), typeof(Analyzing.Controls.AnalysisWizardStepInteractiveControl))]
     public class AnalysisWizardStepInteractive : AnalysisWizardStepBase

@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Analyzing.Controls
 {
     using Zenlelio.Micro.Analyzing.ViewModels;
     using Zenlelio.Micro.Analyzing.Regions;
-    using Zenlelio.Micro.Analyzing.Applications;
 
     /// <summary>
     /// Interaction logic for AnalysisWizardStepStartControl.xaml

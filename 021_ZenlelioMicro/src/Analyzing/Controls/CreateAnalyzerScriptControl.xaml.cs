@@ -5,12 +5,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.Analyzing.Parameters;
-using Zenlelio.Micro.Analyzing.Plugins;
 using Zenlelio.Micro.Analyzing.Script;
 using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.CoreControls.Dialogs;
 
 namespace Zenlelio.Micro.Analyzing.Controls
 {

@@ -3,7 +3,6 @@
  * or behaviour has to come from the ExtendedUserControl base or from added XAML.
  */
 using System.Windows.Controls;
-using Zenlelio.Micro.Analyzing.Controls.Helper;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Reflection;
 

@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.Analyzing.Controls.Helper;
-using Zenlelio.Micro.Analyzing.Controls.Dialogs;
 using System.Windows;
 
 namespace Zenlelio.Micro.Analyzing.Controls

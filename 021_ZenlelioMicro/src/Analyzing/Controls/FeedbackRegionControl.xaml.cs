@@ -13,12 +13,10 @@ using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Extra;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Annotations;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using CyriTix;
 using Zenlelio.Micro.Resources;
-using Zenlelio.Micro.Schemas.Apl.LM.Analyzer;
 
 namespace Zenlelio.Micro.Analyzing.Controls
 {

@@ -18,7 +18,6 @@ namespace Zenlelio.Micro.Analyzing.Controls
     using System.Windows.Input;
     using System.Windows.Media;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Analyzing.Resources;
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Resources;
     using Zenlelio.Micro.Scripting;

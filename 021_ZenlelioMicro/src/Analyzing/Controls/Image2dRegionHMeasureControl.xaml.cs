@@ -8,9 +8,7 @@
 using System.Windows;
 using Microsoft.Win32;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.CoreControls.ViewModels;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.ImageAnalysis2d;
 using Zenlelio.Micro.Analyzing.Controls;
 using Zenlelio.Micro.Analyzing.ViewModels;
 using CyriTix;
@@ -19,7 +17,6 @@ using Zenlelio.Micro.Graphics;
 using System.Windows.Controls;
 
 
-using Zenlelio.Micro.Analyzing.Types;
 
 namespace Zenlelio.Micro.Analyzing.Controls
 {

@@ -11,8 +11,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Analyzing;
 
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.ImageAnalysis;
-using Zenlelio.Micro.ImageAnalysis.Units;
 
 
 

@@ -11,8 +11,6 @@ using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Analyzing.Classes.GUI.Viewmodel;
-using Zenlelio.Micro.Analyzing.Modules.GUI.CoreControlExtension;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.Application;

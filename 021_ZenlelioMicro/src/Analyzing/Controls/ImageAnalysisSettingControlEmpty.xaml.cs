@@ -5,7 +5,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Analyzing.Modules;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.CoreControls;

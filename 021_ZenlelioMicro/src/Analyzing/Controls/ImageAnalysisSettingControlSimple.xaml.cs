@@ -7,8 +7,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.Analyzing.Controls;
-using Zenlelio.Micro.Analyzing.Modules;
-using Zenlelio.Micro.Analyzing.Modules.GUI.CoreControlExtension;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.CoreControls;

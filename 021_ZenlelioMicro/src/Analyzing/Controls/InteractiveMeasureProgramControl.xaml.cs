@@ -6,12 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Types;
-using Zenlelio.Micro.Aos;
-using Zenlelio.Micro.Aos.ComponentModel;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Data.ViewModels;
-using Zenlelio.Micro.Drawing;
 using Zenlelio.Micro.Graphics;
 using CyriTix.Controls;
 using CyriTix.ViewModels;

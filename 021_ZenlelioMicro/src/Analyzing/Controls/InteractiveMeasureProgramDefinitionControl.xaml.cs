@@ -19,7 +19,6 @@ using System.Windows.Input;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.GUI;
-using Zenlelio.Micro.Measurement;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Analyzing.Controls

@@ -5,19 +5,13 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Zenlelio.Micro.Aos;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.CoreControls.ViewModels;
 using Zenlelio.Micro.Data.Controls;
 using Zenlelio.Micro.Data.ViewModels;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Jobs;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Analyzing.Types;
-using Zenlelio.Micro.Drawing;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.Configuration;
-using Zenlelio.Micro.ApplicationFramework;
 using CyriTix.ViewModels;
 
 

@@ -21,7 +21,6 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Extra;
-using Zenlelio.Micro.Analyzing.Features;
 using Zenlelio.Micro.Analyzing.Parameters;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Script;
@@ -29,7 +28,6 @@ using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
 using CyriTix;
-using Zenlelio.Micro.Schemas;
 
 
 namespace Zenlelio.Micro.Analyzing.Controls

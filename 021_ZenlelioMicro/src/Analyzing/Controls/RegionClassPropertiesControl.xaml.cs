@@ -11,7 +11,6 @@ namespace Zenlelio.Micro.Analyzing.Controls
     using System.Windows.Controls;
     using System.Windows.Data;
     using Zenlelio.Micro.Analyzing.Parameters;
-    using Zenlelio.Micro.Analyzing.Primitives;
     using Zenlelio.Micro.Analyzing.Regions;
     using Zenlelio.Micro.Analyzing.ViewModels;
     using Zenlelio.Micro.Analyzing.Controls;

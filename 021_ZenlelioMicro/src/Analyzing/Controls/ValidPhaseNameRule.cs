@@ -7,7 +7,6 @@
 using System.Windows.Controls;
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Zenlelio.Micro.Analyzing.Features;
 using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.Analyzing.Regions;
 

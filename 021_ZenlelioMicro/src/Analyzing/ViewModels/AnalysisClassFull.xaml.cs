@@ -14,8 +14,6 @@ using CyriTix;
 using CyriTix.ViewModels;
 using CyriTix.View;
 using Zenlelio.Micro.Scripting;
-using Zenlelio.Micro.Devices.Microscopy;
-using Zenlelio.Micro.ImageAnalysis;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using System.Windows.Threading;

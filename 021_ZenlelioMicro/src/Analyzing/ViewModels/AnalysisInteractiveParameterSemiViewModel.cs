@@ -10,11 +10,9 @@ using System.Windows.Input;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Measurement;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Application.ViewModels;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;
-using Zenlelio.Micro.MachineData;
 using Zenlelio.Micro.ViewModels;
 
 namespace Zenlelio.Micro.Analyzing.ViewModels

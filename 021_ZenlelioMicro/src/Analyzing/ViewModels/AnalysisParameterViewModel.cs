@@ -12,7 +12,6 @@ using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;
-using Zenlelio.Micro.MachineData;
 using Zenlelio.Micro.ViewModels;
 
 namespace Zenlelio.Micro.Analyzing.ViewModels

@@ -6,17 +6,12 @@
  * analyzer held by the function view model and otherwise uses the one built in the constructor.
  * Picking an entry only selects it; ApplySelectedCommand must run for the function to use it.
  */
-using Zenlelio.Micro.IO;
-using Zenlelio.Micro.Application.Processing;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.ApplicationCore;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Analyzing.Rails;
 using Zenlelio.Micro.Analyzing.Regions;
 using CyriTix;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Analyzing.Processing;
-using Zenlelio.Micro.ApplicationCore.Processing;
 using Zenlelio.Micro.Processing.ViewModels;
 
 namespace Zenlelio.Micro.Analyzing.ViewModels

@@ -3,13 +3,11 @@
  * folder are stored on one AnalyzeBatch with tiling and dirty handling turned off, each change is
  * announced to the view, and IGetFunction returns that function.
  */
-using Zenlelio.IO;
 using Zenlelio.Micro;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Analyzing.GUI;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Processing.ViewModels;

@@ -6,13 +6,11 @@
  * IGetFunction returns that instance.
  */
 using System;
-using Zenlelio.IO;
 using Zenlelio.Micro;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Analyzing.GUI;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Processing.ViewModels;

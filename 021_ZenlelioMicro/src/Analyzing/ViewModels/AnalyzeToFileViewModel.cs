@@ -4,13 +4,11 @@
  * and dirty handling turned off, and each setter raises a change notice. IGetFunction returns that
  * same instance, so it already carries every value the user entered.
  */
-using Zenlelio.IO;
 using Zenlelio.Micro;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Analyzing.GUI;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Processing.ViewModels;

@@ -3,13 +3,11 @@
  * stored on an Analyze function created with tiling and dirty handling turned off, and
  * IGetFunction returns that function.
  */
-using Zenlelio.IO;
 using Zenlelio.Micro;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Analyzing.GUI;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Processing.ViewModels;

@@ -14,7 +14,6 @@ using System.Windows.Threading;
 using System.Runtime.CompilerServices;
 using Zenlelio.Micro.Utilities;
 
-using Zenlelio.IO;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.GUI;
@@ -22,7 +21,6 @@ using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Analyzing;
-using Zenlelio.Micro.Analyzing.GUI;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Processing;
 #nullable enable

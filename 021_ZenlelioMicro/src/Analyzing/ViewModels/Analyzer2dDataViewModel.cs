@@ -24,17 +24,13 @@ using CyriTix.ViewModels;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Analyzing.Substances;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Analyzing.Measurement;
 using Zenlelio.Micro.Analyzing.Controls;
-using Zenlelio.Micro.Analyzing.ViewModels.Calculators;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Analyzing.Extra;
-using Zenlelio.Micro.Analyzing.ViewModels.Extra;
-using Zenlelio.Micro.Analyzing.ViewModels.Measurement;
 using Zenlelio.Micro.Analyzing.Expression;
 
 namespace Zenlelio.Micro.Analyzing.ViewModels

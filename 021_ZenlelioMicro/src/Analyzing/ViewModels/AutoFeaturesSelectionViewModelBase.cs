@@ -11,11 +11,9 @@ using System.Text;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 
-using Zenlelio.IO;
 using Zenlelio.Micro;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Analyzing;
-using Zenlelio.Micro.Analyzing.GUI;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Processing.ViewModels;

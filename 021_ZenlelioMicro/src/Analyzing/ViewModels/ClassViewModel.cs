@@ -33,13 +33,11 @@ using CyriTix.View;
 using Zenlelio.Micro.Analyzing.Controls;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Controls;
-using Zenlelio.Micro.ControlsResources;
 using Zenlelio.Micro.Data;
 using System.Xml.Serialization;
 using System.Security;
 using Zenlelio.Micro.Utilities;
 using System.Windows;
-using Zenlelio.Micro.Resources.XML;
 using Zenlelio.Micro.Diagnostics;
 using System.Windows.Documents;
 using System.Windows.Media;
@@ -47,18 +45,10 @@ using System.Windows.Controls;
 using System.Collections;
 using Zenlelio.Micro.Analyzing.Graphics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.ViewModels.Actions;
 using System.Windows.Input;
-using Zenlelio.Micro.Analyzing.Dim;
 using Zenlelio.Micro.Metadata;
-using CyriTix.DisplayImplementation;
-using CyriTix.Services;
-using Zenlelio.Micro.Analyzing.Roi;
-using CyriTix.Calculator;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Acquisition.Display;
 using System.Windows.Threading;
-using Zenlelio.Micro.Calculus;
 
 #region Class ClassViewModel
 

@@ -7,12 +7,10 @@
 using System;
 using System.Runtime.CompilerServices;
 
-using Zenlelio.IO;
 using Zenlelio.Micro;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Analyzing;
-using Zenlelio.Micro.Analyzing.GUI;
 using Zenlelio.Micro.Analyzing.Processing;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Processing.ViewModels;

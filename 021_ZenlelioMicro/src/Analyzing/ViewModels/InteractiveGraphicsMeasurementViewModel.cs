@@ -29,7 +29,6 @@ using CyriTix.Primitives;
 using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.Acquisition.Model;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Analyzing.Measurement;
 using Zenlelio.Micro.Analyzing.Regions;

@@ -17,14 +17,10 @@ using System.ComponentModel;
 using System.Windows.Data;
 using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Data.Views;
-using Zenlelio.Micro.Display;
 using Zenlelio.Micro.Graphics;
 using CyriTix.ViewModels;
-using Zenlelio.Micro.LM.Display;
-using Zenlelio.Micro.LM.Graphics;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ViewModels;
 

@@ -17,7 +17,6 @@ using System.ComponentModel;
 using Zenlelio.Micro.Analyzing;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Analyzing.Controls;
-using Zenlelio.Micro.Tools.Measurement;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Reflection;

@@ -12,7 +12,6 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.LM.Graphics;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ViewModels;

@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 
 using CyriTix;
 using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
-using Zenlelio.Micro.Graphic;
 
 namespace Zenlelio.Micro.Analyzing.ViewModels
 {

@@ -11,8 +11,6 @@ using System;
 using System.ComponentModel;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.Configurations;
-using Zenlelio.Micro.Serialization;
 
 namespace Zenlelio.Micro.Analyzing.ViewModels
 {

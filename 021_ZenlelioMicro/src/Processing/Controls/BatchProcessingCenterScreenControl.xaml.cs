@@ -15,8 +15,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using CyriTix;
-using Zenlelio.Micro.Interfaces.GUI;
-using Zenlelio.Micro.Payload;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;

@@ -17,7 +17,6 @@ namespace Zenlelio.Micro.Processing.Controls
     using Zenlelio.Micro.Data;
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Processing.ViewModels;
-    using Zenlelio.Micro.Processing.FunctionInterface;
     using Zenlelio.Micro.Processing;
 
     public partial class FilterTableControl : ExtendedUserControl

@@ -6,9 +6,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using CyriTix.Controls;
-using CyriTix.Contracts;
 using CyriTix.View;
-using CyriTix.ViewModel;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
 

@@ -14,7 +14,7 @@ namespace Zenlelio.Micro.Processing.Controls
     {
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {   
-            var win = Application.Current.MainWindow;
+            var win = System.Windows.Application.Current.MainWindow;
 
             // No template is chosen when there is no main window or when it is in design mode.
             if (win == null)
@@ -81,8 +81,8 @@ namespace Zenlelio.Micro.Processing.Controls
                     return (o as FrameworkElement).Resources[key];
             }
             // Falls back to application resources, and returns null if the key is found nowhere.
-            if (Application.Current.Resources.Contains(key))
-                return Application.Current.Resources[key];
+            if (System.Windows.Application.Current.Resources.Contains(key))
+                return System.Windows.Application.Current.Resources[key];
             return null;
         }    
     

@@ -13,7 +13,7 @@ namespace Zenlelio.Micro.Processing.Controls
     {
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            var win = Application.Current.MainWindow;
+            var win = System.Windows.Application.Current.MainWindow;
 
             if (win == null || DesignerProperties.GetIsInDesignMode(win))
                 return null;

@@ -6,7 +6,6 @@ using System.Windows.Automation.Peers;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Utilities.UIAutomation;
 
 namespace Zenlelio.Micro.Processing.Controls
 {

@@ -16,7 +16,6 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Utilities.UIAutomation;
 
 namespace Zenlelio.Micro.Processing.Controls
 {

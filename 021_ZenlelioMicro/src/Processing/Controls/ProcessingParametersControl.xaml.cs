@@ -12,7 +12,6 @@ using System.Windows.Automation.Peers;
 
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Utilities.UIAutomation;
 
 namespace Zenlelio.Micro.Processing.Controls
 {

@@ -68,19 +68,19 @@ namespace Zenlelio.Micro.Processing.Controls
         {
             this.timeUnits = new List<TimeUnit>
             {
-                TimeUnit.msec,
-                TimeUnit.sec,
+                TimeUnit.ms,
+                TimeUnit.s,
                 TimeUnit.min,
-                TimeUnit.hour,
-                TimeUnit.day
+                TimeUnit.h,
+                TimeUnit.days
             };
             this.timeValueUnits = new OrderedDictionary
             {
-                {TimeUnit.msec, 0x3e8},
-                {TimeUnit.sec, 0x3c},
+                {TimeUnit.ms, 0x3e8},
+                {TimeUnit.s, 0x3c},
                 {TimeUnit.min, 0x3c},
-                {TimeUnit.hour, 0x3c},
-                {TimeUnit.day, 0x18}
+                {TimeUnit.h, 0x3c},
+                {TimeUnit.days, 0x18}
             };
         }
 

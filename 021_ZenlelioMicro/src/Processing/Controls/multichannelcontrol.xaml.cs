@@ -18,8 +18,6 @@ using Zenlelio.Micro.CoreControls;
 using CyriTix;
 using CyriTix.Controls;
 using CyriTix.View;
-using CyriTix.Visualization;
-using CyriTix.Visualization.Viewports;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Resources;
 

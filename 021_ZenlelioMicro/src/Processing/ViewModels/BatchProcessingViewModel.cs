@@ -35,10 +35,7 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
 using Zenlelio.Micro.Processing.Controls;
-using Zenlelio.Micro.Acquisition.LowLevel.StepAndRepeat;
-using Zenlelio.Micro.Acquisition.LowLevel.ZStack;
 using System.Threading;
-using Zenlelio.Micro.Acquisition.Input.AutoFocus;
 using System.Runtime.ExceptionServices;
 
 namespace Zenlelio.Micro.Processing.ViewModels

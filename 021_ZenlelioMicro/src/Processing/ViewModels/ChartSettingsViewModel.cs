@@ -11,7 +11,6 @@
 using System.Collections.Generic;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Data;
-using Zenlelio.Micro.Dispatching;
 using System;
 
 namespace Zenlelio.Micro.Processing.ViewModels

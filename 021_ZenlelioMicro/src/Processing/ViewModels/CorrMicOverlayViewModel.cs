@@ -6,9 +6,7 @@
  */
 using System;
 using System.Linq;
-using Zenlelio.Micro.Proxy;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.AppInterfaces;
 
 
 namespace Zenlelio.Micro.Processing.ViewModels

@@ -15,7 +15,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.ViewModels;
-using Zenlelio.Micro.CoreControls.Primitives;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

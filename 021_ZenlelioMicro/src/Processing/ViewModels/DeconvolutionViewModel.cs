@@ -15,16 +15,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using System.Windows;
-using Zenlelio.IP.Metadata;
-using Zenlelio.Micro.Acquisition.Primitives;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Primitives;
-using Zenlelio.Micro.BindingHelper;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.EventLog;
-using Zenlelio.Micro.Exceptions;
-using Zenlelio.Micro.Extended;
-using Zenlelio.Micro.Helpers;
 using CyriTix;
 using CyriTix.Primitives;
 using CyriTix.ViewModels;
@@ -33,8 +25,6 @@ using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources;
-using Zenlelio.Micro.Schemas.XStorage;
-using Zenlelio.Micro.Tools.Processing.IntGeom;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Processing.ViewModels

@@ -10,14 +10,11 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Zenlelio.Micro.Acquisition.Imaging.ViewSettings;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;
-using Zenlelio.Micro.LM.Proc;
-using Zenlelio.Micro.Processing.Data;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

@@ -6,7 +6,6 @@
  */
 using System.Drawing;
 using System.Windows.Controls;
-using Zenlelio.Micro.CoreControls.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Processing.ViewModels;
 

@@ -6,7 +6,6 @@
 using System;
 using System.IO;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Tools;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Processing.Reflection;
 

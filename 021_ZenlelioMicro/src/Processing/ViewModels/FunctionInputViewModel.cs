@@ -20,11 +20,9 @@ using System.Windows.Threading;
 using JetBrains.Annotations;
 
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix.ViewModels;
-using Zenlelio.Micro.Processing.Plug;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

@@ -22,7 +22,6 @@ namespace Zenlelio.Micro.Processing.ViewModels
     using CyriTix;
     using Zenlelio.Micro.Interfaces;
     using Zenlelio.Micro.Processing.Components;
-    using Zenlelio.Micro.Processing.LM.Processing;
     using Zenlelio.Micro.Processing.Reflection;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;

@@ -4,7 +4,6 @@
  * DisposeDoc and PreloadDocument act on the document separately from disposing the item.
  */
 using System;
-using Zenlelio.Micro.IO;
 
 using Zenlelio.Micro.Document;
 

@@ -2,7 +2,6 @@
  * Combines function access, batching, IXPersistable persistence and change notification; callers
  * hand over the input image with SetInput and can reset the function parameters.
  */
-using Zenlelio.Micro.IO;
 using System.ComponentModel;
 
 using CyriTix;

@@ -14,7 +14,6 @@ using System.Text;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Reflection;
 using CyriTix;
-using Zenlelio.Micro.Schemas;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

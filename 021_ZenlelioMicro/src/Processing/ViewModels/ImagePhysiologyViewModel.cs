@@ -30,16 +30,12 @@ using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
-using CyriTix.Measurements;
 using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Windows;
-using Zenlelio.Micro.Windows.Tools;
-using Zenlelio.Micro.XSerialization;
 
-using Zenlelio.Micro.LM.Processing.ViewModels;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

@@ -23,6 +23,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
     using CyriTix;
     using Zenlelio.Micro.Processing.Import;
     using Zenlelio.Micro.Reflection;
+    using Zenlelio.Micro.Processing.Controls;
 
     /// <summary>
     ///  The Class provides logic for the AutomaticImageSelection UI

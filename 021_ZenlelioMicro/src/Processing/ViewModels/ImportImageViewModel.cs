@@ -17,11 +17,10 @@ using System.Threading;
 using System.Windows.Input;
 using Zenlelio.Micro.Document;
 using CyriTix;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Processing.Import;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.CoreControls.Controls;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Processing.Controls;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

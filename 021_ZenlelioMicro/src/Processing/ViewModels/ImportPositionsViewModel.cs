@@ -19,6 +19,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
     using Zenlelio.Micro.Processing.Import;
     using Zenlelio.Micro.Processing.ViewModels;
+    using Zenlelio.Micro.Processing.Controls;
 
     /// <summary>
     /// View model for the position parameters

@@ -39,8 +39,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // The field already defaults to false, so this assignment raises no notification.
             this.UseActiveScaling = false;
 
-            this.SelectedScalingUnitItemX = ScalingMeasuredUnit.Micrometer;
-            this.SelectedScalingUnitItemY = ScalingMeasuredUnit.Micrometer;
+            this.SelectedScalingUnitItemX = ScalingMeasuredUnit.Micrometers;
+            this.SelectedScalingUnitItemY = ScalingMeasuredUnit.Micrometers;
             this.ScaleX = 1;
             this.ScaleY = 1;
 
@@ -197,8 +197,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             this.ScaleX = 1;
             this.ScaleY = 1;
-            this.SelectedScalingUnitItemX = ScalingMeasuredUnit.Micrometer;
-            this.SelectedScalingUnitItemY = ScalingMeasuredUnit.Micrometer;
+            this.SelectedScalingUnitItemX = ScalingMeasuredUnit.Micrometers;
+            this.SelectedScalingUnitItemY = ScalingMeasuredUnit.Micrometers;
             
             // UseActiveScaling's setter raises nothing when the value was already false, so these
             // names are notified explicitly to force a refresh.

@@ -22,6 +22,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
 	using Zenlelio.Micro.Processing.Import;
 	using Zenlelio.Micro.Processing.ViewModels;
+	using Zenlelio.Micro.Processing.Controls;
 
     /// <summary>
     /// View model for the image selection for sequential images

@@ -18,7 +18,6 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using System;
 using System.Windows.Media;
-using Zenlelio.Micro.Physiology.Helper;
 using Zenlelio.Micro.Processing.ViewModels;
 
 namespace Zenlelio.Micro.Processing.ViewModels

@@ -18,6 +18,7 @@ using Zenlelio.Micro.LM;
 using Zenlelio.Micro.Processing.Import;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Processing.Controls;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

@@ -2,7 +2,6 @@
  * Binds the MultiMethodEdf function's parameters through the batchable base view model and adds no
  * members of its own; the parameterless constructor relies on the base class default.
  */
-using Zenlelio.Micro.LM.Proc;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.ViewModels

@@ -27,7 +27,6 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Tasking;
 using Zenlelio.Micro.Utilities;
 
 #endregion

@@ -16,12 +16,8 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.Application.Configuration;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.FilenameParsing;
 using CyriTix;
-using CyriTix.Acquisition;
-using Zenlelio.Micro.Windows.Commands;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

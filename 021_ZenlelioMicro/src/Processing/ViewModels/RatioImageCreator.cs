@@ -16,9 +16,7 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Acquisition.Physiology;
 using Zenlelio.Micro.Acquisition.Processing;
-using Zenlelio.Micro.Acquisition.Template;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix;

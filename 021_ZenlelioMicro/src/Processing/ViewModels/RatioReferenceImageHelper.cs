@@ -12,8 +12,6 @@ using Zenlelio.Micro.Acquisition.Processing;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Controls;
 using CyriTix;
-using Zenlelio.Micro.IPS;
-using Zenlelio.Micro.Scripting.Models.CustomWPFFiles;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

@@ -24,12 +24,7 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Reflection;
-using CyriTix.Image.PixelFormats;
-using Zenlelio.Micro.Processing.Image;
-using CyriTix.Acquisition;
 using Zenlelio.Micro.Processing.ViewModels;
-using Zenlelio.Micro.Metadata.Management;
-using Zenlelio.Micro.LM.Metadata.Management;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

@@ -14,7 +14,6 @@ using System.Threading;
 using System.Windows;
 using CyriTix;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Threading.Windows;
 using Zenlelio.Micro.Processing.Reflection;
 
 namespace Zenlelio.Micro.Processing.ViewModels

@@ -18,7 +18,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using CyriTix;
 using Zenlelio.Micro.Processing.Controls;
-using Zenlelio.Micro.Management;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.ViewModels

@@ -16,7 +16,6 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Globalization;
 using CyriTix;
 using CyriTix.View;
 

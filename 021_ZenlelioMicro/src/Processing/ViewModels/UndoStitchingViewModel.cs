@@ -6,10 +6,8 @@
  * merged, and SetInput assigns the image to the function's input.
  */
 using System.Windows;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Reflection;
 using CyriTix;
-using Zenlelio.Micro.Management;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Input;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources;
+using Zenlelio.Micro.Processing.Controls;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

@@ -2,15 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro
 {
     /// <summary>
     /// KeyedCollection that raises CollectionChanged after each change, so handlers see the updated
-    /// contents.
+    /// contents. While its events are frozen it raises none; unfreezing raises one Reset if the
+    /// collection changed meanwhile.
     /// </summary>
-    public abstract class ObservableKeyedCollection<TKey, TItem> : KeyedCollection<TKey, TItem>, INotifyCollectionChanged
+    public abstract class ObservableKeyedCollection<TKey, TItem> : KeyedCollection<TKey, TItem>, INotifyCollectionChanged, IFreezeEvents
     {
+        private int freezeCount;
+        private bool changedWhileFrozen;
+
         protected ObservableKeyedCollection()
         {
         }
@@ -26,12 +31,41 @@ namespace Zenlelio.Micro
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
+        /// <summary>
+        /// Freezes (true) or unfreezes (false) the change events; calls nest.
+        /// </summary>
+        public bool FreezeEvents(bool freeze)
+        {
+            if (freeze)
+            {
+                freezeCount++;
+            }
+            else if (freezeCount > 0 && --freezeCount == 0 && changedWhileFrozen)
+            {
+                changedWhileFrozen = false;
+                CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
+
+            return true;
+        }
+
+        private void Raise(NotifyCollectionChangedEventArgs e)
+        {
+            if (freezeCount > 0)
+            {
+                changedWhileFrozen = true;
+            }
+            else
+            {
+                CollectionChanged?.Invoke(this, e);
+            }
+        }
+
         protected override void InsertItem(int index, TItem item)
         {
             base.InsertItem(index, item);
 
-            if (CollectionChanged != null)
-                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+            Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
         }
 
         protected override void RemoveItem(int index)
@@ -40,8 +74,7 @@ namespace Zenlelio.Micro
             object item = base[index];
             base.RemoveItem(index);
 
-            if (CollectionChanged != null)
-                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+            Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
         }
 
         protected override void ClearItems()
@@ -50,8 +83,7 @@ namespace Zenlelio.Micro
 
             // Reset carries no items, as NotifyCollectionChangedEventArgs requires for that
             // action.
-            if (CollectionChanged != null)
-                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void SetItem(int index, TItem item)
@@ -59,8 +91,7 @@ namespace Zenlelio.Micro
             object prevValue = base[index];
             base.SetItem(index, item);
 
-            if (CollectionChanged != null)
-                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, prevValue, index));
+            Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, prevValue, index));
         }
     }
 

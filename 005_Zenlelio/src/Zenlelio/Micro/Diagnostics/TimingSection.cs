@@ -49,6 +49,15 @@ namespace Zenlelio.Micro.Diagnostics
         /// </summary>
         public void Stop()
         {
+            Stop(null);
+        }
+
+        /// <summary>
+        /// Ends the measurement and writes it with a message about what was done; later calls do
+        /// nothing.
+        /// </summary>
+        public void Stop(string message)
+        {
             if (stopped)
             {
                 return;
@@ -56,7 +65,7 @@ namespace Zenlelio.Micro.Diagnostics
 
             stopped = true;
             stopwatch.Stop();
-            Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "Timing: {0}: {1:0.###} ms", text, stopwatch.Elapsed.TotalMilliseconds));
+            Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "Timing: {0}: {1:0.###} ms{2}", text, stopwatch.Elapsed.TotalMilliseconds, string.IsNullOrEmpty(message) ? string.Empty : " " + message));
         }
 
         public void Dispose()

@@ -18,5 +18,6 @@ public enum UserInformationType
 	Error = 5,
 	Choice = 6,
 	WaitInfo = 7,
-	Close = 8
+	Close = 8,
+	Notification = 9
 }

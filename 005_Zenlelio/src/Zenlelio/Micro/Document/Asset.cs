@@ -884,7 +884,7 @@ namespace Zenlelio.Micro.Document
 			var downloadPath = GetLocalPath(targetDirectory, relativeUri);
 			var path = Path.GetFullPath(Path.Combine(targetDirectory, downloadPath));
 
-			var directoryRoot = Path.EndsInDirectorySeparator(targetDirectory)
+			var directoryRoot = targetDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()) || targetDirectory.EndsWith(Path.AltDirectorySeparatorChar.ToString())
 				? targetDirectory
 				: targetDirectory + Path.DirectorySeparatorChar;
 			// Rejects URIs containing ".." or absolute parts that would resolve outside

@@ -315,7 +315,7 @@ namespace Zenlelio.Micro.Document
         {
             // A writable file-based provider rooted at the file's folder is created only to reach
             // that file's metadata, which is loaded before this instance is merged into it.
-            var provider = new FileBasedAssetProvider("unused", Path.GetDirectoryName(fileName)!, writable: true);
+            var provider = new FileBasedAssetProvider("unused", Path.GetDirectoryName(fileName)!, isReadOnly: false);
             var asset = new Asset(provider, Path.GetFileName(fileName));
             asset.Metadata.Merge(this, allowOverwrite);
             if (updateFile)

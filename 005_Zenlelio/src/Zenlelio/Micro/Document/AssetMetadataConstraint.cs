@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Zenlelio.Micro.Document;
 
@@ -214,7 +215,7 @@ public class AssetMetadataConstraint : IEquatable<AssetMetadataConstraint>
 
     public override string ToString()
     {
-        return MetadataId + (IsRegex ? RegexMatches : MatchesExactly).ToString() + string.Join('|', AllowedValues);
+        return MetadataId + (IsRegex ? RegexMatches : MatchesExactly).ToString() + string.Join("|", AllowedValues);
     }
 
     public sealed override bool Equals(

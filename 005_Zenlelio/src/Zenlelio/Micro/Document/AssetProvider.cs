@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System.Linq;
 namespace Zenlelio.Micro.Document;
 public abstract class AssetProvider
 {

@@ -88,18 +88,18 @@ namespace Zenlelio.Micro.Document
         protected override void StartListening(object source)
         {
             DocumentBase doc = (DocumentBase)source;
-            doc.DataChanged += new EventHandler<DataChangedEventArgs>(OnDataChanged);
+            doc.DataChanged += new EventHandler<EventArgs>(OnDataChanged);
         }
 
         protected override void StopListening(object source)
         {
             DocumentBase doc = (DocumentBase)source;
             // A new delegate equal in target and method removes the one added in StartListening.
-            doc.DataChanged -= new EventHandler<DataChangedEventArgs>(OnDataChanged);
+            doc.DataChanged -= new EventHandler<EventArgs>(OnDataChanged);
         }
 
 
-        void OnDataChanged(object sender, DataChangedEventArgs e)
+        void OnDataChanged(object sender, EventArgs e)
         {
             // DeliverEvent passes the event to every listener still alive for this sender.
             DeliverEvent(sender, e);

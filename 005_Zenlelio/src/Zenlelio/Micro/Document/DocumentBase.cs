@@ -1055,7 +1055,7 @@ namespace Zenlelio.Micro.Document
 					file.Load(fileName, 0);
 					// Resolving needs the application's main window handle. If resolving fails,
 					// the original name is returned.
-					if (link.Resolve(new WindowInteropHelper(Application.Current.MainWindow).Handle, 0) == 0)
+					if (link.Resolve(new WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle, 0) == 0)
 					{
 						// 260 characters is the classic Windows MAX_PATH buffer passed to GetPath.
 						var path = new System.Text.StringBuilder(260);
@@ -1429,7 +1429,17 @@ namespace Zenlelio.Micro.Document
 
 			// OnDataChanged is reached through DispatchedAction, not called directly on the
 			// raising thread.
-			DispatchedAction.Invoke(ev => OnDataChanged(e), e);
+			DispatchedAction.Invoke(ev =>
+			{
+				if (e is DataChangedEventArgs dataChangedEventArgs)
+				{
+					OnDataChanged(dataChangedEventArgs);
+				}
+				else
+				{
+					OnDataChanged(e);
+				}
+			}, e);
 		}
 
 
@@ -1576,6 +1586,15 @@ namespace Zenlelio.Micro.Document
 		}
 
 		/// <summary>
+		/// Called when the data has changed, with the hints of the change.
+		/// </summary>
+		/// <param name="e">The hints of the change.</param>
+		protected virtual void OnDataChanged(DataChangedEventArgs e)
+		{
+			OnDataChanged((EventArgs)e);
+		}
+
+		/// <summary>
 		/// Called when the document data is changed.
 		/// </summary>
 		/// <param name="e">
@@ -1719,6 +1738,15 @@ namespace Zenlelio.Micro.Document
 			// Saving is allowed only for file types registered with the Save usage flag, looked up
 			// by the target's name.
 			return fileTypeInfo != null && (fileTypeInfo.Usage & FileTypeUsage.Save) != 0;
+		}
+
+		/// <summary>
+		/// Sets the file of the document.  Usually this is called by the OpenCore and SaveCore methods.
+		/// </summary>
+		/// <param name="fileInfo">The file.</param>
+		protected void SetFileInfo(FileInfo fileInfo)
+		{
+			FileInfo = fileInfo;
 		}
 
 		/// <summary>

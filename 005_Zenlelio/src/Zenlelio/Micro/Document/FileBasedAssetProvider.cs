@@ -3,6 +3,8 @@ using Zenlelio.Micro.Interfaces;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System;
+using System.Linq;
 
 namespace Zenlelio.Micro.Document;
 

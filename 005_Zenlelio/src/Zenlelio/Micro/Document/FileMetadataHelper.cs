@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.IO.Abstractions;
+using System;
 
 namespace Zenlelio.Micro.Document;
 

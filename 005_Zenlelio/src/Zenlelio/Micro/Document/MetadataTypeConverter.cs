@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Utilities;
+using System;
 
 namespace Zenlelio.Micro.Document;
 

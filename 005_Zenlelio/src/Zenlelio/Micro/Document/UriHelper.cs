@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 namespace Zenlelio.Micro.Document;
 
 /// <summary>

@@ -258,7 +258,7 @@ namespace Zenlelio.Micro.Metadata
             if (this.HasInterval && count == 0)
             {
                 return ListCategory.Monotonic | ListCategory.Linear |
-                    (interval.Increment > 0 ? ListCategory.Inc : (interval.Increment < 0 ? ListCategory.Dec : ListCategory.Eq));
+                    (interval.Increment > 0 ? ListCategory.Ascending : (interval.Increment < 0 ? ListCategory.Descending : ListCategory.Constant));
             }
 
             var values = new List<double>();

@@ -344,15 +344,15 @@ namespace Zenlelio.Micro.Processing
                 }
                 if (typeof(ImageSubBlock).IsAssignableFrom(imageType))
                 {
-                    return (supportedImageTypes & SupportedImageTypes.ImageSubBlock) == SupportedImageTypes.ImageSubBlock;
+                    return (supportedImageTypes & SupportedImageTypes.SubBlock) == SupportedImageTypes.SubBlock;
                 }
                 if (typeof(ImageSubBlockCollection).IsAssignableFrom(imageType))
                 {
-                    return (supportedImageTypes & SupportedImageTypes.ImageSubBlockCollection) == SupportedImageTypes.ImageSubBlockCollection;
+                    return (supportedImageTypes & SupportedImageTypes.SubBlockCollection) == SupportedImageTypes.SubBlockCollection;
                 }
                 if (typeof(IImage).IsAssignableFrom(imageType))
                 {
-                    const SupportedImageTypes allImageTypes = SupportedImageTypes.ImageDocument | SupportedImageTypes.ImageAccessor | SupportedImageTypes.ImageSubBlock | SupportedImageTypes.ImageSubBlockCollection | SupportedImageTypes.IImage;
+                    const SupportedImageTypes allImageTypes = SupportedImageTypes.ImageDocument | SupportedImageTypes.ImageAccessor | SupportedImageTypes.SubBlock | SupportedImageTypes.SubBlockCollection | SupportedImageTypes.IImage;
                     // A plain IImage passes only when every image type flag is set.
                     return (supportedImageTypes & allImageTypes) == allImageTypes;
                 }

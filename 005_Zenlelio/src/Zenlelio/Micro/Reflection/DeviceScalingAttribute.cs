@@ -23,6 +23,7 @@ namespace Zenlelio.Micro.Reflection
     /// Initializes a new instance of the <see cref="DeviceScalingAttribute"/> class.
     /// </summary>
     public DeviceScalingAttribute()
+      : base(typeof(DeviceScalingAttribute))
     {
     }
 

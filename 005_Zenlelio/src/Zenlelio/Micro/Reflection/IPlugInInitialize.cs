@@ -10,7 +10,7 @@ namespace Zenlelio.Micro.Reflection
 		/// The type of context is left open here, so an implementer has to cast it to the type it
 		/// expects.
 		/// </summary>
-		void InitializeAsPlugIn(object context);
+		bool InitializeAsPlugIn(object context);
 
 		/// <summary>
 		/// Reverses InitializeAsPlugIn.

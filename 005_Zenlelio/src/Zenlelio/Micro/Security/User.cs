@@ -11,7 +11,7 @@ namespace Zenlelio.Micro.Security
 	/// <summary>
 	/// A sealed class wich contains data of a user.
 	/// </summary>
-	internal sealed class User : IUser
+	internal sealed class User : IUser, IXPersistable
 	{
 		#region Fields
 		private bool isApproved = true;

@@ -22,7 +22,7 @@ public static class ObjectToConverters
     /// different values than it does today. E.g. if "12,35" (# thousands, cents separated by a comma) is parsed as an int
     /// returns <c>1235</c> instead of <c>defaultInt</c> or, worse yet, <c>12</c> as we'd see in the floating point case.
     /// </remarks>
-    public static int ObjectToInt32(object? item, int defaultInt, bool invariantCulture)
+    public static int ObjectToInt32(this object? item, int defaultInt, bool invariantCulture)
     {
         if (item != null)
         {
@@ -67,14 +67,14 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="defaultInt">The default value.</param>
     /// <returns>int value</returns>
-    public static int ObjectToInt32(object? item, int defaultInt) => ObjectToInt32(item, defaultInt, invariantCulture: true);
+    public static int ObjectToInt32(this object? item, int defaultInt) => ObjectToInt32(item, defaultInt, invariantCulture: true);
 
     /// <summary>
     /// Converts an object to int.
     /// </summary>
     /// <param name="item">The item.</param>
     /// <returns>int value</returns>
-    public static int ObjectToInt(object? item) => ObjectToInt32(item, 0);
+    public static int ObjectToInt(this object? item) => ObjectToInt32(item, 0);
 
     /// <summary>
     /// Converts an object to long.
@@ -82,7 +82,7 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="defaultLong">The default value.</param>
     /// <returns>long value</returns>
-    public static long ObjectToInt64(object? item, long defaultLong, bool invariantCulture)
+    public static long ObjectToInt64(this object? item, long defaultLong, bool invariantCulture)
     {
         if (item != null)
         {
@@ -122,7 +122,7 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="defaultLong">The default value.</param>
     /// <returns>long value</returns>
-    public static long ObjectToInt64(object? item, long defaultLong) => ObjectToInt64(item, defaultLong, invariantCulture: true);
+    public static long ObjectToInt64(this object? item, long defaultLong) => ObjectToInt64(item, defaultLong, invariantCulture: true);
 
     public static object? ConvertByTypeString(object value, string typeName)
     {
@@ -223,7 +223,7 @@ public static class ObjectToConverters
     /// </summary>
     /// <param name="item">The item.</param>
     /// <returns>long value</returns>
-    public static long ObjectToInt64(object? item) => ObjectToInt64(item, 0);
+    public static long ObjectToInt64(this object? item) => ObjectToInt64(item, 0);
 
     /// <summary>
     /// Converts an object to double.
@@ -231,7 +231,7 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="defaultDouble">The default value.</param>
     /// <returns>double value</returns>
-    public static double ObjectToDouble(object? item, double defaultDouble, bool invariantCulture)
+    public static double ObjectToDouble(this object? item, double defaultDouble, bool invariantCulture)
     {
         if (item != null)
         {
@@ -271,7 +271,7 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="invariantCulture">Convert using the invariant culture.</param>
     /// <returns>double value</returns>
-    public static double ObjectToDouble(object? item, bool invariantCulture) => ObjectToDouble(item, double.NaN, invariantCulture);
+    public static double ObjectToDouble(this object? item, bool invariantCulture) => ObjectToDouble(item, double.NaN, invariantCulture);
 
     /// <summary>
     /// Converts an object to double.
@@ -279,14 +279,14 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="defaultDouble">The default value.</param>
     /// <returns>double value</returns>
-    public static double ObjectToDouble(object? item, double defaultDouble) => ObjectToDouble(item, defaultDouble, invariantCulture: false);
+    public static double ObjectToDouble(this object? item, double defaultDouble) => ObjectToDouble(item, defaultDouble, invariantCulture: false);
 
     /// <summary>
     /// Converts an object to double.
     /// </summary>
     /// <param name="item">The item.</param>
     /// <returns>double value</returns>
-    public static double ObjectToDouble(object? item) => ObjectToDouble(item, double.NaN, invariantCulture: false);
+    public static double ObjectToDouble(this object? item) => ObjectToDouble(item, double.NaN, invariantCulture: false);
 
     /// <summary>
     /// Converts an object to bool.
@@ -294,7 +294,7 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="defaultBool">The default value.</param>
     /// <returns>bool value</returns>
-    public static bool ObjectToBoolean(object? item, bool defaultBool)
+    public static bool ObjectToBoolean(this object? item, bool defaultBool)
     {
         if (item != null)
         {
@@ -321,9 +321,9 @@ public static class ObjectToConverters
     /// </summary>
     /// <param name="item">The item.</param>
     /// <returns>bool value</returns>
-    public static bool ObjectToBoolean(object? item) => ObjectToBoolean(item, false);
+    public static bool ObjectToBoolean(this object? item) => ObjectToBoolean(item, false);
 
-    public static string? ObjectToInvariantString(object? item, string? defaultValue)
+    public static string? ObjectToInvariantString(this object? item, string? defaultValue)
     {
         // Strings come back as they are; only doubles and DateTimes get a culture-independent
         // format here.
@@ -351,7 +351,7 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="defaultString">The default value.</param>
     /// <returns>string value</returns>
-    public static string? ObjectToString(object? item, string? defaultString)
+    public static string? ObjectToString(this object? item, string? defaultString)
     {
         if (item != null)
         {
@@ -366,7 +366,7 @@ public static class ObjectToConverters
     /// </summary>
     /// <param name="item">The item.</param>
     /// <returns>string value</returns>
-    public static string? ObjectToString(object? item) => ObjectToString(item, null);
+    public static string? ObjectToString(this object? item) => ObjectToString(item, null);
 
     /// <summary>
     /// Converts an object to DateTime
@@ -374,7 +374,7 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="defaultValue">The default value.</param>
     /// <returns>DateTime value</returns>
-    public static DateTime ObjectToDateTime(object? item, DateTime defaultValue)
+    public static DateTime ObjectToDateTime(this object? item, DateTime defaultValue)
     {
         if (item is DateTime dtItem)
         {
@@ -403,7 +403,7 @@ public static class ObjectToConverters
     /// <param name="item">The item.</param>
     /// <param name="defaultValue">The default value.</param>
     /// <returns>TimeSpan value</returns>
-    public static TimeSpan ObjectToTimeSpan(object? item, TimeSpan defaultValue)
+    public static TimeSpan ObjectToTimeSpan(this object? item, TimeSpan defaultValue)
     {
         if (item is TimeSpan)
         {
@@ -430,7 +430,7 @@ public static class ObjectToConverters
     /// </summary>
     /// <param name="value">Value expected as byte.</param>
     /// <returns>The byte string.</returns>
-    public static string? ObjectToBytesString(object? value) => ObjectToBytesString(value, false);
+    public static string? ObjectToBytesString(this object? value) => ObjectToBytesString(value, false);
 
     /// <summary>
     /// Converts an object to a formatted bytes string.<br/>
@@ -443,7 +443,7 @@ public static class ObjectToConverters
     /// <param name="value">Value expected as byte.</param>
     /// <param name="use1024Base">if set to <c>true</c> the 1024 based formular is used.</param>
     /// <returns>The byte string.</returns>
-    public static string? ObjectToBytesString(object? value, bool use1024Base)
+    public static string? ObjectToBytesString(this object? value, bool use1024Base)
     {
         string? bytes = null;
         double binaryToUnityDivisionTBytes = 1000000000000;

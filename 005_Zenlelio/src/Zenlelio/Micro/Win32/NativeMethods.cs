@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
+using System.Text;
 using Zenlelio.Micro.Win32.SafeHandles;
 
 namespace Zenlelio.Micro.Win32
@@ -10,7 +11,7 @@ namespace Zenlelio.Micro.Win32
     /// The Win32 functions, constants and COM interfaces that the memory mapped files, safe
     /// handles, OLE streams and pixel helpers call.
     /// </summary>
-    internal static partial class NativeMethods
+    public static partial class NativeMethods
     {
         public const uint FILE_MAP_WRITE = 0x0002;
 
@@ -125,6 +126,133 @@ namespace Zenlelio.Micro.Win32
 
         [DllImport("kernel32.dll")]
         public static extern void GetSystemInfo(out SYSTEM_INFO lpSystemInfo);
+
+        /// <summary>
+        /// The shell's link object (CLSID_ShellLink), which resolves .lnk files.
+        /// </summary>
+        [ComImport]
+        [Guid("00021401-0000-0000-C000-000000000046")]
+        public class CShellLink
+        {
+        }
+
+        /// <summary>
+        /// The shell link interface, in vtable order up to Resolve.
+        /// </summary>
+        [ComImport]
+        [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+        [Guid("000214F9-0000-0000-C000-000000000046")]
+        public interface IShellLinkW
+        {
+            [PreserveSig]
+            int GetPath([Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszFile, int cchMaxPath, ref _WIN32_FIND_DATAW pfd, uint fFlags);
+
+            [PreserveSig]
+            int GetIDList(out IntPtr ppidl);
+
+            [PreserveSig]
+            int SetIDList(IntPtr pidl);
+
+            [PreserveSig]
+            int GetDescription([Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszName, int cchMaxName);
+
+            [PreserveSig]
+            int SetDescription([MarshalAs(UnmanagedType.LPWStr)] string pszName);
+
+            [PreserveSig]
+            int GetWorkingDirectory([Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszDir, int cchMaxPath);
+
+            [PreserveSig]
+            int SetWorkingDirectory([MarshalAs(UnmanagedType.LPWStr)] string pszDir);
+
+            [PreserveSig]
+            int GetArguments([Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszArgs, int cchMaxPath);
+
+            [PreserveSig]
+            int SetArguments([MarshalAs(UnmanagedType.LPWStr)] string pszArgs);
+
+            [PreserveSig]
+            int GetHotkey(out short pwHotkey);
+
+            [PreserveSig]
+            int SetHotkey(short wHotkey);
+
+            [PreserveSig]
+            int GetShowCmd(out int piShowCmd);
+
+            [PreserveSig]
+            int SetShowCmd(int iShowCmd);
+
+            [PreserveSig]
+            int GetIconLocation([Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszIconPath, int cchIconPath, out int piIcon);
+
+            [PreserveSig]
+            int SetIconLocation([MarshalAs(UnmanagedType.LPWStr)] string pszIconPath, int iIcon);
+
+            [PreserveSig]
+            int SetRelativePath([MarshalAs(UnmanagedType.LPWStr)] string pszPathRel, uint dwReserved);
+
+            [PreserveSig]
+            int Resolve(IntPtr hwnd, uint fFlags);
+        }
+
+        /// <summary>
+        /// IPersistFile of the shell link object, through which a .lnk file is loaded.
+        /// </summary>
+        [ComImport]
+        [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+        [Guid("0000010b-0000-0000-C000-000000000046")]
+        public interface IPersistFile
+        {
+            void GetClassID(out Guid pClassID);
+
+            [PreserveSig]
+            int IsDirty();
+
+            void Load([MarshalAs(UnmanagedType.LPWStr)] string pszFileName, uint dwMode);
+
+            void Save([MarshalAs(UnmanagedType.LPWStr)] string pszFileName, [MarshalAs(UnmanagedType.Bool)] bool fRemember);
+
+            void SaveCompleted([MarshalAs(UnmanagedType.LPWStr)] string pszFileName);
+
+            void GetCurFile([MarshalAs(UnmanagedType.LPWStr)] out string ppszFileName);
+        }
+
+        /// <summary>
+        /// The file data that IShellLinkW.GetPath fills (WIN32_FIND_DATAW).
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        public struct _WIN32_FIND_DATAW
+        {
+            public uint dwFileAttributes;
+            public System.Runtime.InteropServices.ComTypes.FILETIME ftCreationTime;
+            public System.Runtime.InteropServices.ComTypes.FILETIME ftLastAccessTime;
+            public System.Runtime.InteropServices.ComTypes.FILETIME ftLastWriteTime;
+            public uint nFileSizeHigh;
+            public uint nFileSizeLow;
+            public uint dwReserved0;
+            public uint dwReserved1;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            public string cFileName;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
+            public string cAlternateFileName;
+        }
+
+        /// <summary>
+        /// A null module handle: GetModuleFileName then names the executable of the process.
+        /// </summary>
+        public static readonly HandleRef NullHandleRef = new HandleRef(null, IntPtr.Zero);
+
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "GetModuleFileNameW")]
+        public static extern int GetModuleFileName(HandleRef hModule, StringBuilder lpFilename, int nSize);
+
+        /// <summary>
+        /// The bytes free to the calling user, the size of the disk and the bytes free on it, for
+        /// the disk that holds the given folder.
+        /// </summary>
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "GetDiskFreeSpaceExW")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool GetDiskFreeSpaceEx(string lpDirectoryName, out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes);
 
         /// <summary>
         /// Sets count bytes at dest to value.

@@ -210,7 +210,7 @@ namespace Zenlelio.Micro.Controls {
             XDocument chemicalMimeTypeDocument;
             // The resource stream is disposed only after XDocument.Load has read the whole
             // document.
-            using ( var chemical_mime_database = Application.GetResourceStream(chemical_mimes).Stream ) {
+            using ( var chemical_mime_database = System.Windows.Application.GetResourceStream(chemical_mimes).Stream ) {
                 chemicalMimeTypeDocument = XDocument.Load(XmlReader.Create(chemical_mime_database));
             }
             // A single buffer is reused for every mime-type element and cleared at the end of each

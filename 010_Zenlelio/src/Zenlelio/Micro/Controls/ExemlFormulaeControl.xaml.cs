@@ -29,6 +29,11 @@ namespace Zenlelio.Micro.Controls {
         }
 
 
+        protected override FrameworkElement Editor {
+            get { return editor; }
+        }
+
+
         internal override void OnReadOnlyViewClicked(object sender, MouseButtonEventArgs e) {
             // Rendered formulas are DockPanels (see FormulaRendererBase.Render), so a click whose
             // original source is such a panel does not reach the base read-only handling.

@@ -10,7 +10,6 @@ using System.Windows.Resources;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Resources.Localization;
 
 namespace Zenlelio.Micro.Controls
 {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Resources.Localization;
 
 namespace Zenlelio.Micro.Controls
 {

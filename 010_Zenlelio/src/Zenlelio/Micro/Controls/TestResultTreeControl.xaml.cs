@@ -8,7 +8,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro;
-using Zenlelio.Micro.Processing.Test.Common;
 using Zenlelio.Micro.Resources;
 
 #endregion //References

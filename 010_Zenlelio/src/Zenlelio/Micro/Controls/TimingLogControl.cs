@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.Resources.Localization;
 
 namespace Zenlelio.Micro.Controls
 {

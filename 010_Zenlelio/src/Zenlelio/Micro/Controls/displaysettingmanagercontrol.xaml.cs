@@ -136,7 +136,7 @@ namespace Zenlelio.Micro.Controls
                 dialog.FileName = "*" + defaultExtension;
 
                 // Show save file dialog box
-                bool? selected = dialog.ShowDialog(Application.Current.MainWindow, "DisplaySettingPath");
+                bool? selected = dialog.ShowDialog(System.Windows.Application.Current.MainWindow, "DisplaySettingPath");
 
                 // Process save file dialog box results.
                 if (selected.GetValueOrDefault(false) == true)

@@ -11,11 +11,9 @@
 using System;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.Schemas.Zenlelio.Micro.CoreControls.ViewModel;
 using System.ServiceModel;
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.Micro.Configuration.Binarization;
 using System.Windows.Input; 
 using System.Windows.Controls;
 namespace Zenlelio.Micro.ViewModels

@@ -11,7 +11,6 @@ using Zenlelio.Micro.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.ViewModels

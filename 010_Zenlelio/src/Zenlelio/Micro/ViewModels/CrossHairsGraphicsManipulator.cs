@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.ViewModels

@@ -28,7 +28,6 @@ namespace Zenlelio.Micro.ViewModels
     using Zenlelio.Micro.Application;
     using Zenlelio.Micro.Interfaces;
     using CyriTix.ViewModels;
-    using Zenlelio.Micro.Data.DataContract;
     using System.Linq;
     public partial class LayersViewModel : ExtendedViewModelBase, IFontSelectorData
     {

@@ -13,25 +13,13 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using Zenlelio.Micro.Application.Configuration;
-using Zenlelio.Micro.Autofocus;
-using Zenlelio.Micro.CoreControls.ColorControl;
-using Zenlelio.Micro.Diagnostics.Trace;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.Graphics.Tools;
-using Zenlelio.Micro.Hardware.Configuration;
 using CyriTix;
-using CyriTix.ChannelManagement;
 using CyriTix.ViewModels;
-using CyriTix.ViewModels.Tools;
 using Zenlelio.Micro.Interfaces;
-using Zenlelio.Micro.IO.Xml.Serialization;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Persistence;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources;
-using Zenlelio.Micro.ViewModels.ImageDocuments;
-using Zenlelio.Micro.Zenvision.Processing;
 
 namespace Zenlelio.Micro.ViewModels
 {

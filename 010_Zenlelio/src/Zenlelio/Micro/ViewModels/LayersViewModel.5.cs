@@ -22,7 +22,6 @@ using System.Collections.Generic;
 using CyriTix;
 using Zenlelio.Micro.ViewModels;
 using System.ComponentModel;
-using Zenlelio.Micro.Schemas;
 using System.Windows.Media.Media3D;
 
 namespace Zenlelio.Micro.ViewModels

@@ -12,7 +12,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.Measure.ViewModels;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.ViewModels

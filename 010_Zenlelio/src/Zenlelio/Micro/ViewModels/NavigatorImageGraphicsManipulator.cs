@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Input;
-using Zenlelio.Micro.AcquisitionManagement;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Reflection;
 

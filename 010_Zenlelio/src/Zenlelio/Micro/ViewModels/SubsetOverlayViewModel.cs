@@ -13,7 +13,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using Zenlelio.Micro.BL;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Graphics;
 using CyriTix.ViewModels;
@@ -23,7 +22,6 @@ using System.Diagnostics.CodeAnalysis;
 using Zenlelio.Micro.Application;
 using View = CyriTix.View;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Graphics.Constants;
 
 namespace Zenlelio.Micro.ViewModels
 {

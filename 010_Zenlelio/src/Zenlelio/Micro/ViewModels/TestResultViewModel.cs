@@ -21,7 +21,6 @@ namespace Zenlelio.Micro.ViewModels
     using Microsoft.Win32;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Reflection;
-    using Zenlelio.Micro.Schemas;
 
     public class TestResultViewModel : ViewModelBase
     {

@@ -14,7 +14,6 @@ using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.LM;
 using Zenlelio.Micro.Windows;
 using Zenlelio.Micro.ViewModels;
-using Zenlelio.Micro.ViewModels.InteractivityCore;
 
 namespace Zenlelio.Micro.Windows
 {

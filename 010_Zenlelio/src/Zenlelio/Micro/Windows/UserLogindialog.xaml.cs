@@ -7,7 +7,6 @@
  */
 using System.Windows;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.CoreControls.Themes;
 using Zenlelio.Micro.Security;
 
 namespace Zenlelio.Micro.Windows

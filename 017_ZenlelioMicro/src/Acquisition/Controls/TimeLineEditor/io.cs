@@ -15,7 +15,6 @@ using System.Windows.Shapes;
 using System.Windows.Media;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.LM.Acquisition.GUI;
 
 namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 {

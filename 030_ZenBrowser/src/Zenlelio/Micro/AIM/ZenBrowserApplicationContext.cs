@@ -1059,7 +1059,7 @@ namespace Zenlelio.Micro.AIM
 
             if (window != null)
             {
-                window.Owner = Application.Current.MainWindow;
+                window.Owner = System.Windows.Application.Current.MainWindow;
                 ObjectDataProvider odp = dataSourceProvider as ObjectDataProvider;
                 ZisUIServiceInstance newInstance = odp.ObjectInstance as ZisUIServiceInstance;
                 window.DataContext = dataSourceProvider;
@@ -1115,7 +1115,7 @@ namespace Zenlelio.Micro.AIM
 
             if (window != null)
             {
-                window.Owner = Application.Current.MainWindow;
+                window.Owner = System.Windows.Application.Current.MainWindow;
                 ObjectDataProvider odp = dataSourceProvider as ObjectDataProvider;
                 ZisUIServiceInstance newInstance = odp.ObjectInstance as ZisUIServiceInstance;
                 window.DataContext = dataSourceProvider;
@@ -1171,7 +1171,7 @@ namespace Zenlelio.Micro.AIM
 
             if (window != null)
             {
-                window.Owner = Application.Current.MainWindow;
+                window.Owner = System.Windows.Application.Current.MainWindow;
                 ObjectDataProvider odp = dataSourceProvider as ObjectDataProvider;
                 ZisUIServiceInstance newInstance = odp.ObjectInstance as ZisUIServiceInstance;
                 window.DataContext = dataSourceProvider;

@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Data.Controls
   using System.Windows.Controls;
   using Zenlelio.Micro.Controls;
     using System.Windows;
-    using Zenlelio.Micro.Authorization;
   using Zenlelio.Micro.Data.Views;
 
   /// <summary>

@@ -15,7 +15,6 @@ namespace Zenlelio.Micro.Data.Controls
     using System.Windows.Controls;
     using Zenlelio.Micro;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Application.Configuration;
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Data.Views;
 

@@ -4,7 +4,6 @@
  * datagrid tool, and adds the tab to the left tool area of the shared configuration.
  * Uninitializing removes nothing.
  */
-using Zenlelio.Micro.Application.Configuration;
 
 namespace Zenlelio.Micro.Data.Controls
 {

@@ -76,7 +76,7 @@ namespace Zenlelio.Micro.Data.Controls
             // example, with DateTimeType Date, setting true stores false.
             set
             {
-                if (value && (this.DateTimeType == ChartDateTimeType.DateTime || this.DateTimeType == ChartDateTimeType.Time))
+                if (value && (this.DateTimeType == ChartDateTimeType.DateTime || this.DateTimeType == ChartDateTimeType.OnlyTime))
                 {
                     this.SetValue(DateTimeControl.ShowMillisecondsProperty, value);
                     // The box is written here as well because the changed callback does not fire
@@ -237,14 +237,14 @@ namespace Zenlelio.Micro.Data.Controls
                     // so ShowMilliseconds must be set after DateTimeType to take effect.
                     datetimeControl.datetimeEditBox.ShowMilliseconds = false;
                 }
-                else if (newValue == ChartDateTimeType.Date)
+                else if (newValue == ChartDateTimeType.OnlyDate)
                 {
                     datetimeControl.datetimeEditBox.ShowDate = true;
                     datetimeControl.datetimeEditBox.ShowTime = false;
                     datetimeControl.datetimeEditBox.ShowSeconds = false;
                     datetimeControl.datetimeEditBox.ShowMilliseconds = false;
                 }
-                else if (newValue == ChartDateTimeType.Time)
+                else if (newValue == ChartDateTimeType.OnlyTime)
                 {
                     datetimeControl.datetimeEditBox.ShowDate = false;
                     datetimeControl.datetimeEditBox.ShowTime = true;

@@ -128,11 +128,11 @@ namespace Zenlelio.Micro.Data.Controls
                     // stays checked by default.
                     if (sortDescriptionCollection[i].Direction == ListSortDirection.Descending)
                     {
-                        filterItem.SortState = SortToggleButtonState.Descending;
+                        filterItem.SortState = SortToggleButtonState.Desc;
                     }
                     else
                     {
-                        filterItem.SortState = SortToggleButtonState.Ascending;
+                        filterItem.SortState = SortToggleButtonState.Asc;
                     }
                     // E.g. with three sort descriptions, rules 1 and 2 read "Then by" and rule 0
                     // keeps its default label.
@@ -293,7 +293,7 @@ namespace Zenlelio.Micro.Data.Controls
         {
             // Records the choice on the selected rule; the clicked row is the selected one because
             // ListBoxItem_OnPreviewMouseDown ran first.
-            this.tableSortItems[this.listbox.SelectedIndex].SortState = SortToggleButtonState.Ascending;
+            this.tableSortItems[this.listbox.SelectedIndex].SortState = SortToggleButtonState.Asc;
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Zenlelio.Micro.Data.Controls
         private void ToggleButtonDESC_Checked(object sender, RoutedEventArgs e)
         {
             // SortState feeds the template's DataTrigger that keeps the Descending button checked.
-            this.tableSortItems[this.listbox.SelectedIndex].SortState = SortToggleButtonState.Descending;
+            this.tableSortItems[this.listbox.SelectedIndex].SortState = SortToggleButtonState.Desc;
         }
         
         /// <summary>

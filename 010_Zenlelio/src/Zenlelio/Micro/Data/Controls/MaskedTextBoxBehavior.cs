@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private static void ValidateTextBox(TextBox tb)
         {
-            if (GetMask(tb) != TextBoxMaskType.Simple)
+            if (GetMask(tb) != TextBoxMaskType.Any)
             {
                 string valValue = string.Empty;
                 bool valid = ValidateValue(GetMask(tb), tb.Text, GetMinimumValue(tb), GetMaximumValue(tb), out valValue);
@@ -457,7 +457,7 @@ namespace Zenlelio.Micro.Data.Controls
 
                     return false;
 
-                case TextBoxMaskType.Double:
+                case TextBoxMaskType.Decimal:
                     try
                     {
                         double valDbl = Convert.ToDouble(value);
@@ -503,7 +503,7 @@ namespace Zenlelio.Micro.Data.Controls
         {
             switch (mask)
             {
-                case TextBoxMaskType.Simple:
+                case TextBoxMaskType.Any:
                     return true;
 
                 case TextBoxMaskType.Integer:
@@ -513,7 +513,7 @@ namespace Zenlelio.Micro.Data.Controls
                     }
                     break;
 
-                case TextBoxMaskType.Double:
+                case TextBoxMaskType.Decimal:
                     if ((str == NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)
                         || (str == NumberFormatInfo.CurrentInfo.NegativeSign))
                     {
@@ -522,7 +522,7 @@ namespace Zenlelio.Micro.Data.Controls
                     break;
             }
 
-            if (mask.Equals(TextBoxMaskType.Integer) || mask.Equals(TextBoxMaskType.Double))
+            if (mask.Equals(TextBoxMaskType.Integer) || mask.Equals(TextBoxMaskType.Decimal))
             {
                 // Validate the rest of the characters.
                 foreach (Char c in str)

@@ -6,15 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Data.Views;
-using Zenlelio.Micro.ClassExtensions;
 using Zenlelio.Micro.Data;
-using Zenlelio.IMTools.RemotingServer.Client;
-using Zenlelio.Micro.Data.Meta;
-using Zenlelio.Micro.Tools;
 using Zenlelio.Micro;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.Controls;
-using Zenlelio.Micro.Enums;
 
 namespace Zenlelio.Micro.Data.Controls
 {

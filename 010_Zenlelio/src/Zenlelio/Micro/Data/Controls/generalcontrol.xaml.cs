@@ -10,10 +10,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Data.Views;
-using Zenlelio.Micro.ClassExtensions;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro;
-using Zenlelio.IMTools.RemotingServer.Client;
 
 namespace Zenlelio.Micro.Data.Controls
 {

@@ -6,11 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Data.Views;
-using Zenlelio.Micro.ClassExtensions;
 using Zenlelio.Micro.Data;
-using Zenlelio.IMTools.RemotingServer.Client;
 using Zenlelio.Micro;
-using Zenlelio.Micro.Tools;
  
 namespace Zenlelio.Micro.Data.Controls
 {

@@ -21,7 +21,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using Zenlelio.Micro.Application;
-using Zenlelio.Micro.CoreControls.Themes;
 using Zenlelio.Micro.Data.Controls;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;

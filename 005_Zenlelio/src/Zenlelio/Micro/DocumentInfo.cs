@@ -1,0 +1,37 @@
+using System.IO;
+
+namespace Zenlelio.Micro
+{
+    /// <summary>
+    /// A document file that a search found, with the special folder it was found in.
+    /// </summary>
+    public class DocumentInfo
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DocumentInfo"/> class.
+        /// </summary>
+        /// <param name="fileInfo">The file.</param>
+        /// <param name="specialFolder">The special folder the file was found in.</param>
+        public DocumentInfo(FileInfo fileInfo, SpecialFolder specialFolder)
+        {
+            FileInfo = fileInfo;
+            SpecialFolder = specialFolder;
+        }
+
+        /// <summary>
+        /// Gets the file.
+        /// </summary>
+        public FileInfo FileInfo { get; }
+
+        /// <summary>
+        /// Gets the special folder the file was found in.
+        /// </summary>
+        public SpecialFolder SpecialFolder { get; }
+
+        /// <inheritdoc />
+        public override string ToString()
+        {
+            return FileInfo == null ? string.Empty : FileInfo.Name;
+        }
+    }
+}
