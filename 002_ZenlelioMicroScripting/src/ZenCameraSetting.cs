@@ -128,7 +128,7 @@ namespace Zenlelio.Micro.Scripting
                 // for this path to point at a saved file.
                 if (string.IsNullOrEmpty(fullName))
                 {
-                    string docFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocuments);
+                    string docFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                     fullName = Path.Combine(docFolder, CameraSettingCollection.SubFolder, name);
                 }
                 return fullName;
@@ -179,7 +179,7 @@ namespace Zenlelio.Micro.Scripting
             folder = Path.GetDirectoryName(fileName);
             if (!Directory.Exists(folder))
             {
-                folder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocuments);
+                folder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                 fileName = Path.Combine(folder, CameraSettingCollection.SubFolder, fileName);
             }
             // The name and fullName change only after Save returns, so a save that throws leaves
@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Scripting
             folder = Path.GetDirectoryName(fileName);
             if (!Directory.Exists(folder))
             {
-                folder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocuments);
+                folder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                 fileName = Path.Combine(folder, CameraSettingCollection.SubFolder, fileName);
             }
             this.cameraSetting = new InitializationSettingsService();
@@ -244,7 +244,7 @@ namespace Zenlelio.Micro.Scripting
             folder = Path.GetDirectoryName(fileName);
             if (!Directory.Exists(folder))
             {
-                folder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocuments);
+                folder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                 fileName = Path.Combine(folder, CameraSettingCollection.SubFolder, fileName);
             }
             // This is a shell delete with no confirmation and no error dialog. The allow-undo flag

@@ -28,6 +28,7 @@ namespace ZENService
     using Zenlelio.Micro.Devices;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Hardware;
+    using Zenlelio.Micro.Interfaces;
 
     using ZENService.Resources;
 

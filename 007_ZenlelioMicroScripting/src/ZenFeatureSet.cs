@@ -138,7 +138,7 @@ namespace Zenlelio.Micro.Scripting
       // selection subfolder, then Cells plus the extension.
       if ( !Directory.Exists( dirName ) )
       {
-        dirName = ApplicationEnvironment.Instance.GetFolderPath( Zenlelio.Micro.SpecialFolder.MyDocuments );
+        dirName = ApplicationEnvironment.Instance.GetFolderPath( Zenlelio.Micro.SpecialFolder.UserDocuments );
         fileName = Path.Combine( dirName, Zenlelio.Micro.Analyzing.FeatureSelectionDocumentCollection.SubFolder, fileName );
       }
       
@@ -157,7 +157,7 @@ namespace Zenlelio.Micro.Scripting
       dirName = Path.GetDirectoryName( fileName );
       if ( !Directory.Exists( dirName ) )
       {
-        dirName = ApplicationEnvironment.Instance.GetFolderPath( Zenlelio.Micro.SpecialFolder.MyDocuments );
+        dirName = ApplicationEnvironment.Instance.GetFolderPath( Zenlelio.Micro.SpecialFolder.UserDocuments );
         fileName = Path.Combine( dirName, Zenlelio.Micro.Analyzing.FeatureSelectionDocumentCollection.SubFolder, fileName );
       }
 
@@ -209,7 +209,7 @@ namespace Zenlelio.Micro.Scripting
       dirName = Path.GetDirectoryName( newFileName );
       if ( !Directory.Exists( dirName ) )
       {
-        dirName = ApplicationEnvironment.Instance.GetFolderPath( Zenlelio.Micro.SpecialFolder.MyDocuments );
+        dirName = ApplicationEnvironment.Instance.GetFolderPath( Zenlelio.Micro.SpecialFolder.UserDocuments );
         newFileName = Path.Combine( dirName, Zenlelio.Micro.Analyzing.FeatureSelectionDocumentCollection.SubFolder, newFileName );
       }
 

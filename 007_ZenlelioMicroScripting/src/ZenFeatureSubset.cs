@@ -146,7 +146,7 @@ namespace Zenlelio.Micro.Scripting
             // Path.Combine restarts at a rooted argument.
             if (!Directory.Exists(directoryName))
             {
-                directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocument);
+                directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                 fileName = Path.Combine(directoryName, FeatureSubsetDocumentCollection.SubFolder, fileName);
             }
 
@@ -172,7 +172,7 @@ namespace Zenlelio.Micro.Scripting
 
             if (!Directory.Exists(directoryName))
             {
-                directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocument);
+                directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                 fileName = Path.Combine(directoryName, FeatureSubsetDocumentCollection.SubFolder, fileName);
             }
 
@@ -225,7 +225,7 @@ namespace Zenlelio.Micro.Scripting
 
                 if (!Directory.Exists(directoryName))
                 {
-                    directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocument);
+                    directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                     newFileName = Path.Combine(directoryName, FeatureSubsetDocumentCollection.SubFolder, newFileName);
                 }
 

@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Scripting
             // back unchanged, since Path.Combine starts over at a rooted part.
             if (!Directory.Exists(directoryName))
             {
-                directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocument);
+                directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                 fileName = Path.Combine(directoryName, InteractiveMeasureProgramCollection.SubFolder, fileName);
             }
 
@@ -171,7 +171,7 @@ namespace Zenlelio.Micro.Scripting
 
             if (!Directory.Exists(directoryName))
             {
-                directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocument);
+                directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                 fileName = Path.Combine(directoryName, InteractiveMeasureProgramCollection.SubFolder, fileName);
             }
 
@@ -224,7 +224,7 @@ namespace Zenlelio.Micro.Scripting
 
                 if (!Directory.Exists(directoryName))
                 {
-                    directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocument);
+                    directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
                     newFileName = Path.Combine(directoryName, InteractiveMeasureProgramCollection.SubFolder, newFileName);
                 }
 

@@ -114,6 +114,8 @@ namespace Zenlelio.Micro.Cameras
   public class TaskProgressIndeterminate : ITaskProgress,
     ICloneable, IXmlDomPersistable
   {
+    private string statusText;
+
     public TaskProgressIndeterminate()
     {
       this.statusText = string.Empty;

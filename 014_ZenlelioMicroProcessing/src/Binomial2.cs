@@ -116,6 +116,27 @@ namespace Zenlelio.Micro.Processing
         #region IRequiresExplicitOutputInitialization Members
 
         /// <summary>
+        /// Initializes the output document from the input before the run, as
+        /// <see cref="GetOutputBounds"/> maps it: the same bounds, with a clone of the input's
+        /// metadata.
+        /// </summary>
+        public void InitializeOutputDocuments()
+        {
+            ImageDocument output = Output as ImageDocument;
+            ImageDocument input = Input as ImageDocument;
+            if (input == null)
+            {
+                throw new ImageProcessingInputException(0, Name, "Input is not set or not an ImageDocument.", null, null);
+            }
+            if (output == null)
+            {
+                throw new ImageProcessingOutputException(0, Name, "Output is not set or not an ImageDocument.", null, null);
+            }
+            output.InitializeFrom(input);
+            output.SetMetadata(input.Metadata.Clone());
+        }
+
+        /// <summary>
         /// The output covers exactly the input bounds. BoundsTransform uses this mapping to place
         /// each sub-image and tile in the output.
         /// </summary>

@@ -9,6 +9,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using CyriTix;
+using CyriTix.Primitives;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
@@ -62,6 +63,74 @@ namespace Zenlelio.Micro.Processing
 			// Taking the larger value with Minimum keeps the range from being inverted. For
 			// example, a 2x2 input gives -1, so the maximum becomes Minimum.
 			mt.Maximum = Math.Max(max, mt.Minimum);
+		}
+
+		/// <summary>
+		/// Runs the 2D autocorrelation on every plane of the input (each index of the dimensions
+		/// other than X and Y), read as Gray32Float, and writes each MaxTranslation x
+		/// MaxTranslation result into the output plane at the same indices. Stops between planes
+		/// when cancellation is pending.
+		/// </summary>
+		protected override unsafe void ExecuteCore()
+		{
+			var primitive = GetPrimitive();
+			using (var inputAccessor = Input.CreateAccessor(Input.Bounds))
+			using (var outputAccessor = Output.CreateAccessor(Output.Bounds))
+			using (var inputPlanes = inputAccessor.Split2d())
+			using (var outputPlanes = outputAccessor.Split2d())
+			{
+				int count = Math.Min(inputPlanes.Count, outputPlanes.Count);
+				for (int i = 0; i < count && !CancellationPending; i++)
+				{
+					int width = inputPlanes[i].Bounds.SizeX;
+					int height = inputPlanes[i].Bounds.SizeY;
+					var pixels = new float[width * height];
+					inputPlanes[i].CopyPixelsToArray(pixels, PixelType.Gray32Float);
+
+					using (var input2d = new Image2d(width, height, PixelType.Gray32Float))
+					using (var output2d = new Image2d())
+					{
+						CopyRows(pixels, input2d, true);
+						primitive.InitializeOutputImage(output2d);
+						primitive.Input = input2d;
+						primitive.Output = output2d;
+						primitive.Execute();
+
+						var result = new float[output2d.Width * output2d.Height];
+						CopyRows(result, output2d, false);
+						outputPlanes[i].CopyPixelsFromArray(result, PixelType.Gray32Float);
+					}
+
+					ProgressPercentage = (int)(100.0 * (i + 1) / count);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Copies a packed float array into the rows of a Gray32Float image (toImage) or back.
+		/// </summary>
+		private static unsafe void CopyRows(float[] pixels, Image2d image, bool toImage)
+		{
+			using (new ImageDataLock(image))
+			{
+				byte* buffer = (byte*)image.Data.GetDataBuffer();
+				int stride = image.Data.Stride;
+				for (int y = 0; y < image.Height; y++)
+				{
+					float* row = (float*)(buffer + (long)y * stride);
+					for (int x = 0; x < image.Width; x++)
+					{
+						if (toImage)
+						{
+							row[x] = pixels[y * image.Width + x];
+						}
+						else
+						{
+							pixels[y * image.Width + x] = row[x];
+						}
+					}
+				}
+			}
 		}
 
 		/// <summary>

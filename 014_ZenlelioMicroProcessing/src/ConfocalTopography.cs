@@ -188,7 +188,7 @@ namespace Zenlelio.Micro.Processing
 
             // XYZ processing with Block_Y bands splits the image along Y only, so each block
             // contains every z plane of its rows.
-            this.ProcessingDimension = ImageDimension.XYZ;
+            this.ProcessingDimension = ImageDimension.Z;
             this.BlockMode = Image3dTileMode.Block_Y;
 
             // store an own stage position list in float format, do not use the Zenlelio.Micro.Image metadata approach.

@@ -612,11 +612,11 @@ namespace Zenlelio.Micro.Processing
             // stays off for later runs until it is set again.
             if (container.Bounds.IsZStack)
             {
-                ProcessingDimension = ImageDimension.XYZ;
+                ProcessingDimension = ImageDimension.Z;
             }
             else
             {
-                ProcessingDimension = ImageDimension.XY;
+                ProcessingDimension = ImageDimension.None;
                 useVolumeExpansion = false;
             }
 

@@ -537,7 +537,7 @@ namespace Zenlelio.Micro.Processing
                 // The total is 3 passes for XY processing and 5 for stacks, plus one for Auto
                 // normalization with tiling; a tiled stack with Auto at pass 2 reads "Convolution,
                 // Pass 2/6...".
-                int pass = ProcessingDimension == ImageDimension.XY ? 3 : 5;
+                int pass = ProcessingDimension == ImageDimension.None ? 3 : 5;
 
                 if (Normalization == NormalizeMode.Auto && UseTiling)
                 {
@@ -618,7 +618,7 @@ namespace Zenlelio.Micro.Processing
             }
 
             // A bead PSF processes the whole stack; every other dimension processes XY planes.
-            ProcessingDimension = Dimension == PsfDimension.Bead ? ImageDimension.Stack : ImageDimension.XY;
+            ProcessingDimension = Dimension == PsfDimension.Bead ? ImageDimension.Z : ImageDimension.None;
 
             // output pixelType
 

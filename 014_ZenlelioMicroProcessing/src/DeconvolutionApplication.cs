@@ -1817,6 +1817,16 @@ namespace Zenlelio.Micro.Processing
             orderExtraction.ImageAccessorSplitMode = splitMode;
         }
 
+        /// <summary>
+        /// Invoked by the Input setter with the new input: it becomes the input of the
+        /// deconvolution frame. ApoTomeDeconvolution overrides this to turn away non-SIM images.
+        /// </summary>
+        protected virtual void OnInputChanged(ImageDocument newInput)
+        {
+            SetNewInputImage(newInput);
+            OnPropertyChanged(nameof(Input));
+        }
+
         private void SetNewInputImage(IImage newImage)
         {
             CheckForSimMetadata(newImage);

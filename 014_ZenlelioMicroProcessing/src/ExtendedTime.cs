@@ -13,7 +13,6 @@ namespace Zenlelio.Micro.Processing
 
     using Zenlelio.Micro.Processing.Primitives;
 
-    using ContentFusionPrimitive_ = Zenlelio.Micro.Processing.Primitives.ContentFusionPrimitive;
 
     [Function("ExtendedTime", "Performs channel fusion.")]
     internal class ExtendedTime : ContentFusion

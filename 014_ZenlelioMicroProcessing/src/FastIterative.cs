@@ -568,11 +568,11 @@ namespace Zenlelio.Micro.Processing
 
             if (inputDocument.Bounds.IsZStack)
             {
-                this.ProcessingDimension = ImageDimension.XYZ;
+                this.ProcessingDimension = ImageDimension.Z;
             }
             else
             {
-                this.ProcessingDimension = ImageDimension.XY;
+                this.ProcessingDimension = ImageDimension.None;
                 // Plain 2D input turns volume expansion off; the field stays off for later runs
                 // until it is set again.
                 this.useVolumeExpansion = false;

@@ -220,7 +220,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Both branches go through the composer, passing the weight computed for the current
             // subset.
-            if (ProcessingDimension == ImageDimension.XY)
+            if (ProcessingDimension == ImageDimension.None)
             {
                 composer.ExecuteImageAccessor2dArray(inputImageAccessorArray, outputImageAccessorArray, progressWeights);
             }

@@ -158,6 +158,27 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
+        /// <summary>
+        /// Initializes the output document from the input before the run, as
+        /// <see cref="GetOutputBounds"/> maps it: the same bounds, with a clone of the input's
+        /// metadata.
+        /// </summary>
+        public void InitializeOutputDocuments()
+        {
+            ImageDocument output = Output as ImageDocument;
+            ImageDocument input = Input as ImageDocument;
+            if (input == null)
+            {
+                throw new ImageProcessingInputException(0, Name, "Input is not set or not an ImageDocument.", null, null);
+            }
+            if (output == null)
+            {
+                throw new ImageProcessingOutputException(0, Name, "Output is not set or not an ImageDocument.", null, null);
+            }
+            output.InitializeFrom(input);
+            output.SetMetadata(input.Metadata.Clone());
+        }
+
         public SubsetBounds GetOutputBounds(SubsetBounds inputBounds)
         {
             return inputBounds.Clone();

@@ -22,8 +22,6 @@ namespace Zenlelio.Micro.Processing
     using Zenlelio.Micro.Processing.Primitives;
     using Zenlelio.Micro.Utilities;
 
-    using ContentFusionPrimitive_ = Zenlelio.Micro.Processing.Primitives.ContentFusionPrimitive;
-    using EdfPrimitive_ = Zenlelio.Micro.Processing.Primitives.EdfPrimitive;
     using FusionMethod_ = ExtendedFocusMethod;
 
     [Function("ExtendedFocus")]

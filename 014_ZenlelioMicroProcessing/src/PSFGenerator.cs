@@ -664,6 +664,14 @@ namespace Zenlelio.Micro.Processing
         #region methods
 
         /// <summary>
+        /// Invoked whenever the property Input changes value.
+        /// </summary>
+        protected virtual void OnInputChanged()
+        {
+            OnPropertyChanged("Input");
+        }
+
+        /// <summary>
         /// Updates the multi channel parameters.
         /// </summary>
         /// <param name="images">The images to check the channel dimension for.</param>

@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Processing
             // stays float.MinValue.
             minimumValue = float.MaxValue;
             maximumValue = float.MinValue;
-            ProcessingDimension = ImageDimension.XYZMapping;
+            ProcessingDimension = ImageDimension.Z;
 
             base.PreExecuteOverride();
         }

@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Processing
 		/// detection, 1 uses illumination only and 2 detection only; any other value throws there.
 		/// </summary>
 		private int spimPass;
-		private IntegrationRule rule = IntegrationRule.Gauss;
+		private IntegrationRule rule = IntegrationRule.GaussLegendre;
 		/// <summary>
 		/// Starts at the point count of a fresh DiffractionIntegral; GetPSFExtend(double)
 		/// overwrites it with 100, 200 or 300.
@@ -439,9 +439,9 @@ namespace Zenlelio.Micro.Processing
 			// instance, and the old rule is restored before returning.
 			Integrator extendIntegrator = new Integrator();
 			extendIntegrator.IntegrandArrayWeight = this.ExtendIntegrandOuter;
-			extendIntegrator.Rule = IntegrationRule.Gauss;
+			extendIntegrator.Rule = IntegrationRule.GaussLegendre;
 			var oldRule = this.IntegrationRule;
-			this.IntegrationRule = IntegrationRule.Gauss;
+			this.IntegrationRule = IntegrationRule.GaussLegendre;
 			extendIntegrator.MaxPoints = 200;
 			DiffractionParameters param = par.DetectionDistribution.Parameters;
 			// The scan ranges are 50 lateral and 50 axial resolution units, e.g. W 0.5, NAp 1.0
@@ -512,7 +512,7 @@ namespace Zenlelio.Micro.Processing
 		/// </summary>
 		private Number ExtendIntegrandOuter(double[] x, double[] w, params object[] list)
 		{
-			Integrator extendIntegratorO = new Integrator() { Rule = IntegrationRule.Gauss, RunParallel = (bool)list[5], IntegrandArray = this.ExtendIntegrandArray };
+			Integrator extendIntegratorO = new Integrator() { Rule = IntegrationRule.GaussLegendre, RunParallel = (bool)list[5], IntegrandArray = this.ExtendIntegrandArray };
 			ExecutionSiteHelper helper = (ExecutionSiteHelper)list[4];
 			double max = 0;
 			double lim = (double)list[0];
@@ -1105,7 +1105,7 @@ namespace Zenlelio.Micro.Processing
 				{
 					this.inner = new Integrator();
 					this.inner.IntegrandArray = this.InnerIntegrand;
-					this.inner.Rule = IntegrationRule.Gauss;
+					this.inner.Rule = IntegrationRule.GaussLegendre;
 					this.inner.RunParallel = true;
 				}
 
@@ -1162,9 +1162,9 @@ namespace Zenlelio.Micro.Processing
 				double latScale = (double)list[2];
 				int dIndex = (int)list[3];
 				this.IntegrandArray = this.OuterIntegrand;
-				this.Rule = IntegrationRule.Gauss;
+				this.Rule = IntegrationRule.GaussLegendre;
 				var oldRule = this.illuminationDistributions[dIndex].Rule;
-				this.illuminationDistributions[dIndex].Rule = IntegrationRule.Gauss;
+				this.illuminationDistributions[dIndex].Rule = IntegrationRule.GaussLegendre;
 				// The arguments after the bounds become OuterIntegrand's list in the order z,
 				// latScale, intEnd, channel.
 				double y = this.Integrate(0, intEnd, zCoordinate, latScale, intEnd, dIndex).Re;
@@ -1287,9 +1287,9 @@ namespace Zenlelio.Micro.Processing
 			{
 				DiffractionParameters param = this.detectionDistributions[channelIndex].Parameters;
 				this.IntegrandArray = this.CircleIntegrand;
-				this.Rule = IntegrationRule.Gauss;
+				this.Rule = IntegrationRule.GaussLegendre;
 				var oldRule = this.detectionDistributions[channelIndex].Rule;
-				this.detectionDistributions[channelIndex].Rule = IntegrationRule.Gauss;
+				this.detectionDistributions[channelIndex].Rule = IntegrationRule.GaussLegendre;
 				double mll = 0.61 * param.W / param.NAp;
 				double rp = this.pinholeSizeAU * mll;
 				double rmax = Math.Max(mll * 50, 2 * rp); // pinhole siye can reach domains of high intensities

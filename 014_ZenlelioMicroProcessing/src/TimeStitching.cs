@@ -30,10 +30,9 @@ namespace Zenlelio.Micro.Processing
     /// Declares one input and one output, requires X, Y, C and T, accepts grayscale only and never
     /// works in place, so every block is written into a separate output document.
     /// </summary>
-    [ImageProcessing(1, 1,
+    [ImageProcessing(1, 1, AffectedImageParts.ImageBounds | AffectedImageParts.Metadata,
         RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.C | Dimensions.T,
         SupportedImageTypes = SupportedImageTypes.IImage,
-        AffectedImageParts = AffectedImageParts.ImageBounds | AffectedImageParts.Metadata,
         CanProcessRois = false, CanProcessInPlace = false, CanProcessMultiBlockImages = true)]
     [Function("TimeStitching", "Fills the voids in an image resulting from a heterogeneous experiment.")]
     public class TimeStitching : ImageProcessingFunction1In1Out

@@ -26,14 +26,14 @@ class ZisUiImageDocumentWindowCreator : IZisWindowCreator
     public object  CreateInstance(DataSourceProvider dataSourceProvider)
     {
         object image = null;
-        ZisDocument doc = null;
+        ObbevikDocument doc = null;
 
         ObjectDataProvider odp = dataSourceProvider as ObjectDataProvider;
         ZisUIServiceInstance uiService = odp.ObjectInstance as ZisUIServiceInstance;
         // Resets the service's current image before the new document is made.
         uiService.AIMImage = image;
 
-        doc = new ZisDocument();
+        doc = new ObbevikDocument();
         doc.Open("", false);
         doc.DocumentType = "Image";
         // The document binds against the provider itself, not the object it wraps.

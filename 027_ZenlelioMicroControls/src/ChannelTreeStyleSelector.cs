@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Controls
                 testcontainer = VisualTreeHelper.GetParent(testcontainer as Visual);
                 if (testcontainer is TreeViewItem)
                 {
-                    return (Style)Application.Current.MainWindow.FindResource("TreeViewItem2");
+                    return (Style)System.Windows.Application.Current.MainWindow.FindResource("TreeViewItem2");
                 }
             }
             Style result = null;
@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Controls
             // (null).
             try
             {
-                result = (Style)Application.Current.MainWindow.FindResource("TreeViewItem1");
+                result = (Style)System.Windows.Application.Current.MainWindow.FindResource("TreeViewItem1");
             }
             catch
             {

@@ -312,7 +312,7 @@ namespace Zenlelio.Micro.Controls
 
          // The style must be found from the main window. WPF's FindResource throws when the key is
          // missing.
-         thumb.Style = Application.Current.MainWindow.FindResource("CurveGripButtonStyle") as Style;
+         thumb.Style = System.Windows.Application.Current.MainWindow.FindResource("CurveGripButtonStyle") as Style;
          thumb.Width = 10;
          thumb.Height = 10;
 

@@ -266,8 +266,8 @@ namespace Zenlelio.Micro.Controls
 			if (ContainerCount > 1)
 			{
 				// get the width of the screen it part of
-				Point containerAreaMinPoint = this.TranslatePoint(new Point(0, 0), Application.Current.MainWindow);
-				var screen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle);
+				Point containerAreaMinPoint = this.TranslatePoint(new Point(0, 0), System.Windows.Application.Current.MainWindow);
+				var screen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle);
 				if (screen != null)
 				{
 					// Column 1 gets the rest of the current screen's working area to the right of
@@ -398,7 +398,7 @@ namespace Zenlelio.Micro.Controls
 			else if (e.Command == ContainerSettingsCommand)
 			{
 				WindowFrame wnd = new WindowFrame();
-				wnd.Owner = Application.Current.MainWindow;
+				wnd.Owner = System.Windows.Application.Current.MainWindow;
 				wnd.DataContext = this;
 				wnd.Title = "Container Settings";
 				Point position = Mouse.GetPosition(null);
@@ -790,7 +790,7 @@ namespace Zenlelio.Micro.Controls
 
 			// Focus is pulled to the main window on every press inside the area, before the drag
 			// checks run.
-			Application.Current.MainWindow.Focus();
+			System.Windows.Application.Current.MainWindow.Focus();
 
 			// A press on a text run does not record a drag start point.
 			Run run = e.OriginalSource as Run;
@@ -821,7 +821,7 @@ namespace Zenlelio.Micro.Controls
 
 			dragAdorner.Opacity = 0.7;
 
-			AdornerLayer layer = AdornerLayer.GetAdornerLayer(Application.Current.MainWindow.Content as Visual);
+			AdornerLayer layer = AdornerLayer.GetAdornerLayer(System.Windows.Application.Current.MainWindow.Content as Visual);
 
 			layer.Add(dragAdorner);
 
@@ -844,7 +844,7 @@ namespace Zenlelio.Micro.Controls
 			// The press point is converted into the coordinate space of the main window content,
 			// where the adorner layer lives. The offset then keeps the grab point under the
 			// cursor.
-			Point p = this.TranslatePoint(position, Application.Current.MainWindow.Content as UIElement);
+			Point p = this.TranslatePoint(position, System.Windows.Application.Current.MainWindow.Content as UIElement);
 			double left = moveTo.X - p.X;
 			double top = moveTo.Y - p.Y;
 			dragAdorner.SetOffsets(left, top);
@@ -954,7 +954,7 @@ namespace Zenlelio.Micro.Controls
 				e.Effects = DragDropEffects.None;
 			}
 
-			UpdateDragAdornerLocation(e.GetPosition(Application.Current.MainWindow));
+			UpdateDragAdornerLocation(e.GetPosition(System.Windows.Application.Current.MainWindow));
 		}
 
 		/// <summary>

@@ -13,7 +13,6 @@ using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Resources;
 using System.Windows.Media.Animation;
 using Zenlelio.Micro.App;
-using Zenlelio.Micro.App.ModuleInterface;
 
 namespace Zenlelio.Micro.Controls {
     /// <summary>

@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Controls
 
             ArrangeAfterProfileChanged();
 
-            Application.Current.MainWindow = this;
+            System.Windows.Application.Current.MainWindow = this;
 
             this.Drop += new DragEventHandler(this.MainWindow_Drop);
 
@@ -209,7 +209,7 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         public void StoreToProfile()
         {
-            MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
+            MainWindow mainWindow = System.Windows.Application.Current.MainWindow as MainWindow;
             if (null == mainWindow) { return; }
             if (null == mainWindow.toolAreaTabControl) { return; }
             zisApplication.CurrentUserProfile.Set(profileSection, "IsMaximizedOver2Screens", IsMaximizedOver2Screens());
@@ -254,7 +254,7 @@ namespace Zenlelio.Micro.Controls
 
         /// <summary>
         /// Reads the same keys that StoreToProfile writes. It is also called from the constructor
-        /// before Application.Current.MainWindow is set to this window, so on that first call the
+        /// before System.Windows.Application.Current.MainWindow is set to this window, so on that first call the
         /// early return can skip everything after RestoreWindow.
         /// </summary>
         public void ArrangeAfterProfileChanged()
@@ -262,7 +262,7 @@ namespace Zenlelio.Micro.Controls
             // restore Main and MainDataContainerWindow
             zisApplication.CurrentUserProfile.RestoreWindow(this);
 
-            MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
+            MainWindow mainWindow = System.Windows.Application.Current.MainWindow as MainWindow;
             if (null == mainWindow) { return; }
             if (null == mainWindow.toolAreaTabControl) { return; }            
 

@@ -21,9 +21,9 @@ namespace Zenlelio.Micro.Controls
                 {
                     // Returning null lets the default item style apply when the resource is
                     // absent.
-                    if (!Application.Current.Resources.Contains("MenuItemSeparatorStyle"))
+                    if (!System.Windows.Application.Current.Resources.Contains("MenuItemSeparatorStyle"))
                         return null;
-                    return Application.Current.Resources["MenuItemSeparatorStyle"] as Style;
+                    return System.Windows.Application.Current.Resources["MenuItemSeparatorStyle"] as Style;
                 }
             }
             return null;

@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Controls
                 floatingWindow.WindowStyle = WindowStyle.None;
                 floatingWindow.Width = this.ActualWidth;
                 floatingWindow.SizeToContent = SizeToContent.Height;
-                floatingWindow.Owner = Application.Current.MainWindow;
+                floatingWindow.Owner = System.Windows.Application.Current.MainWindow;
                 floatingWindow.AllowsTransparency = true;
                 floatingWindow.Background = null;
                 floatingWindow.AllowDrop = true;
@@ -194,12 +194,12 @@ namespace Zenlelio.Micro.Controls
 
                 //get window coordinates
 
-                Transform windowTransform = this.TransformToAncestor(Application.Current.MainWindow) as Transform;
+                Transform windowTransform = this.TransformToAncestor(System.Windows.Application.Current.MainWindow) as Transform;
                 Matrix m = windowTransform.Value;
                 // Panel's top-left in main-window coordinates, then offset by the main window's
                 // position to get screen-like coordinates for the floating window.
                 Point floatParentPosition = new Point(0, 0) * m;
-                Point newPosition = new Point(floatParentPosition.X + Application.Current.MainWindow.Left, floatParentPosition.Y + Application.Current.MainWindow.Top);
+                Point newPosition = new Point(floatParentPosition.X + System.Windows.Application.Current.MainWindow.Left, floatParentPosition.Y + System.Windows.Application.Current.MainWindow.Top);
 
 
                 Rect newRect = Rect.Empty;
@@ -279,10 +279,10 @@ namespace Zenlelio.Micro.Controls
             // Only the position is stored; the size is recomputed on the next undock.
             lastFloatingWindowPosition = new Rect(floatingWindow.Left, floatingWindow.Top, 0, 0);
 
-            Transform windowTransform = this.TransformToAncestor(Application.Current.MainWindow) as Transform;
+            Transform windowTransform = this.TransformToAncestor(System.Windows.Application.Current.MainWindow) as Transform;
             Matrix m = windowTransform.Value;
             Point p1 = new Point(0, 0) * m;
-            Point p2 = new Point(p1.X + Application.Current.MainWindow.Left, p1.Y + Application.Current.MainWindow.Top);
+            Point p2 = new Point(p1.X + System.Windows.Application.Current.MainWindow.Left, p1.Y + System.Windows.Application.Current.MainWindow.Top);
 
             DoubleAnimation a = new DoubleAnimation(floatingWindow.Left, p2.X, new Duration(new TimeSpan(0, 0, 0, 0, 300)));
             Storyboard.SetTargetProperty(a, new PropertyPath("Left"));

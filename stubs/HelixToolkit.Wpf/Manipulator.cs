@@ -54,6 +54,12 @@ namespace HelixToolkit.Wpf
 
         protected Vector3D HitPlaneNormal { get; set; }
 
+        /// <summary>The camera of the viewport that shows this handle.</summary>
+        protected ProjectionCamera Camera
+        {
+            get { return this.ParentViewport?.Camera as ProjectionCamera; }
+        }
+
         /// <summary>The Viewport3D that shows this handle, or null while it is not in one.</summary>
         protected Viewport3D ParentViewport
         {
@@ -75,6 +81,12 @@ namespace HelixToolkit.Wpf
         protected Point3D ToWorld(Point3D point)
         {
             return this.GetTransformToWorld().Transform(point);
+        }
+
+        /// <summary>Transforms a direction of this handle's space to world space.</summary>
+        protected Vector3D ToWorld(Vector3D vector)
+        {
+            return this.GetTransformToWorld().Transform(vector);
         }
 
         /// <summary>Transforms a world point to this handle's space.</summary>

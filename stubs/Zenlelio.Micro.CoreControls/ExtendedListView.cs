@@ -1,4 +1,5 @@
 // Stand-in for ExtendedListView of the absent control library Zenlelio.Micro.CoreControls: a ListView with an optional list control bar and heading.
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -20,6 +21,11 @@ namespace Zenlelio.Micro.CoreControls
             get { return (bool)GetValue(IsListControlEnabledProperty); }
             set { SetValue(IsListControlEnabledProperty, value); }
         }
+
+        /// <summary>
+        /// The buttons of the list control bar.
+        /// </summary>
+        public Collection<ListControlItem> ListControlItems { get; } = new Collection<ListControlItem>();
 
         /// <summary>
         /// Whether the heading above the list is shown.

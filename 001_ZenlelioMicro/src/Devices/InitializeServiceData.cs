@@ -19,6 +19,19 @@ namespace Zenlelio.Micro.Devices
             this.LanguageId = string.Empty;
             this.SubHardwareManagers = string.Empty;
             this.ExperimentControllers = DefaultExperimentControllers;
+            this.ApplicationName = string.Empty;
+            this.ApplicationVersion = string.Empty;
+            this.UserID = string.Empty;
+            this.UserFirstName = string.Empty;
+            this.UserLastName = string.Empty;
+            this.UserAddress = string.Empty;
+            this.UserCity = string.Empty;
+            this.UserState = string.Empty;
+            this.UserEmail = string.Empty;
+            this.UserPhone = string.Empty;
+            this.UserFax = string.Empty;
+            this.UserCompanyName = string.Empty;
+            this.UserCompanyLogo = string.Empty;
         }
 
         /// <summary>
@@ -32,12 +45,55 @@ namespace Zenlelio.Micro.Devices
 
         public bool IsIOCardSimulated { get; set; }
 
+        /// <summary>
+        /// The client application and its user, which the service writes into the metadata of the
+        /// images it acquires.
+        /// </summary>
+        public string ApplicationName { get; set; }
+
+        public string ApplicationVersion { get; set; }
+
+        public string UserID { get; set; }
+
+        public string UserFirstName { get; set; }
+
+        public string UserLastName { get; set; }
+
+        public string UserAddress { get; set; }
+
+        public string UserCity { get; set; }
+
+        public string UserState { get; set; }
+
+        public string UserEmail { get; set; }
+
+        public string UserPhone { get; set; }
+
+        public string UserFax { get; set; }
+
+        public string UserCompanyName { get; set; }
+
+        public string UserCompanyLogo { get; set; }
+
         public void LoadFromXml(IXStorage st)
         {
             this.LanguageId = st.GetElementValue("LanguageId", string.Empty);
             this.SubHardwareManagers = st.GetElementValue("SubHardwareManagers", string.Empty);
             this.ExperimentControllers = st.GetElementValue("ExperimentControllers", DefaultExperimentControllers);
             this.IsIOCardSimulated = st.GetElementValue("IsIOCardSimulated", false);
+            this.ApplicationName = st.GetElementValue("ApplicationName", string.Empty);
+            this.ApplicationVersion = st.GetElementValue("ApplicationVersion", string.Empty);
+            this.UserID = st.GetElementValue("UserID", string.Empty);
+            this.UserFirstName = st.GetElementValue("UserFirstName", string.Empty);
+            this.UserLastName = st.GetElementValue("UserLastName", string.Empty);
+            this.UserAddress = st.GetElementValue("UserAddress", string.Empty);
+            this.UserCity = st.GetElementValue("UserCity", string.Empty);
+            this.UserState = st.GetElementValue("UserState", string.Empty);
+            this.UserEmail = st.GetElementValue("UserEmail", string.Empty);
+            this.UserPhone = st.GetElementValue("UserPhone", string.Empty);
+            this.UserFax = st.GetElementValue("UserFax", string.Empty);
+            this.UserCompanyName = st.GetElementValue("UserCompanyName", string.Empty);
+            this.UserCompanyLogo = st.GetElementValue("UserCompanyLogo", string.Empty);
         }
 
         public void SaveToXml(IXStorage st)
@@ -46,6 +102,19 @@ namespace Zenlelio.Micro.Devices
             st.SetElementValue("SubHardwareManagers", this.SubHardwareManagers);
             st.SetElementValue("ExperimentControllers", this.ExperimentControllers);
             st.SetElementValue("IsIOCardSimulated", this.IsIOCardSimulated);
+            st.SetElementValue("ApplicationName", this.ApplicationName ?? string.Empty);
+            st.SetElementValue("ApplicationVersion", this.ApplicationVersion ?? string.Empty);
+            st.SetElementValue("UserID", this.UserID ?? string.Empty);
+            st.SetElementValue("UserFirstName", this.UserFirstName ?? string.Empty);
+            st.SetElementValue("UserLastName", this.UserLastName ?? string.Empty);
+            st.SetElementValue("UserAddress", this.UserAddress ?? string.Empty);
+            st.SetElementValue("UserCity", this.UserCity ?? string.Empty);
+            st.SetElementValue("UserState", this.UserState ?? string.Empty);
+            st.SetElementValue("UserEmail", this.UserEmail ?? string.Empty);
+            st.SetElementValue("UserPhone", this.UserPhone ?? string.Empty);
+            st.SetElementValue("UserFax", this.UserFax ?? string.Empty);
+            st.SetElementValue("UserCompanyName", this.UserCompanyName ?? string.Empty);
+            st.SetElementValue("UserCompanyLogo", this.UserCompanyLogo ?? string.Empty);
         }
     }
 }

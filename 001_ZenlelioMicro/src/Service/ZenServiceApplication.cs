@@ -84,6 +84,9 @@ namespace Zenlelio.Micro.Service
         /// <param name="shutdown">Shutdown this service</param>
 		public void Initialize(Assembly executingAssembly, string applicationKey, Action shutdown)
         {
+            // The services that the subsystems register and look up live in this process's provider.
+            ApplicationServiceProvider.InjectApplicationServiceProvider(new ApplicationServiceContainer());
+
             #region prepare command line options
 
             var options = ApplicationEnvironment.PrepareCommandLineOptions();
@@ -146,7 +149,7 @@ namespace Zenlelio.Micro.Service
 
             // The settings file is loaded and registered as IInitializationSettingsService before
             // ServiceManager.Initialize runs.
-            string initializationSettingsFilePath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserPreferences),
+            string initializationSettingsFilePath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData),
                                                     "ServiceInitializationSettings.config");
 
             var initializationSettingsService = new InitializationSettingsService();

@@ -263,7 +263,7 @@ namespace Zenlelio.Micro.Processing
             var old = this.ProcessingDimension;
             // The 2D array path runs with ProcessingDimension set to XY, which is restored at the
             // end.
-            this.ProcessingDimension = ImageDimension.XY;
+            this.ProcessingDimension = ImageDimension.None;
 
             // Each chosen plane is masked by the selection. MaskRegions may return the plane
             // itself, so the finally block disposes only the accessors that differ from the split

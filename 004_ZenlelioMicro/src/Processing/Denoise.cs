@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Processing
 			// time-lapse uses T, and anything else uses XY.
 			ProcessingDimension = bounds.IsZStack ?
 				ImageDimension.Z : (bounds.IsTimeLapse ?
-				ImageDimension.T : ImageDimension.XY);
+				ImageDimension.T : ImageDimension.None);
 			base.PreExecuteOverride();
 		}
 
@@ -354,7 +354,7 @@ namespace Zenlelio.Micro.Processing
 				ImageAccessor tmpTiledInputAccessor = GetObjectAsImageAccessor(tmpTiledInput);
 				SubsetBounds intersectingInputBounds = GetIntersectingInputBounds(tmpTiledInputAccessor.Bounds);
 
-				return this.ProcessingDimension == ImageDimension.XY ?
+				return this.ProcessingDimension == ImageDimension.None ?
 				new ImageAccessorCollection[1] { tmpTiledInputAccessor.Split2d(intersectingInputBounds) } :
 				new ImageAccessorCollection[1] { tmpTiledInputAccessor.Split3d(ProcessingDimension, intersectingInputBounds) };
 			}
@@ -782,7 +782,7 @@ namespace Zenlelio.Micro.Processing
 			ImageDimension oldDimension = ProcessingDimension;
 			// Subbands are processed as single 2D planes, so the dimension is switched to XY here
 			// and restored afterwards.
-			ProcessingDimension = ImageDimension.XY;
+			ProcessingDimension = ImageDimension.None;
 
 			ImageAccessor decompositionImageAccessor = GetObjectAsImageAccessor(decomposition.Output);
 			ImageAccessorCollection decompositionCollection = decompositionImageAccessor.Split2d();

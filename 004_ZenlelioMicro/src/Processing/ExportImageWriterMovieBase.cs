@@ -98,11 +98,11 @@ namespace Zenlelio.Micro.Processing
             // A null writer turns the call into a no-op, and the image is skipped.
             if (movieWriter != null)
             {
-                // Without movie options the frame uses MovieResizeMode.Fit; the bitmap and its
+                // Without movie options the frame uses MovieResizeMode.FitAll; the bitmap and its
                 // stream time come straight from addInfo.
-                AddFrameInfo frameInfo = new AddFrameInfo(addInfo.Bitmap, addInfo.StreamTime, movieOptions != null ? movieOptions.ResizeMode : MovieResizeMode.Fit);
+                AddFrameInfo frameInfo = new AddFrameInfo(addInfo.Bitmap, addInfo.StreamTime, movieOptions != null ? movieOptions.ResizeMode : MovieResizeMode.FitAll);
 
-                // The only ways out are a NextFrame result or the cancel exception; the loop keeps
+                // The only ways out are an AddFrameOK result or the cancel exception; the loop keeps
                 // asking until one of them happens.
                 while (true)
                 {
@@ -110,14 +110,14 @@ namespace Zenlelio.Micro.Processing
                     // identical frame.
                     AddFrameRV addFRV = movieWriter.AddFrame(frameInfo);
 
-                    if (addFRV == AddFrameRV.NextFrame)
+                    if (addFRV == AddFrameRV.AddFrameOK)
                     {
                         return;
                     }
 
-                    // TryAgain means the writer could not take the frame yet; cancellation is
+                    // AddFrameOutOfMemory means the writer could not take the frame yet; cancellation is
                     // checked only on this path.
-                    if (addFRV == AddFrameRV.TryAgain)
+                    if (addFRV == AddFrameRV.AddFrameOutOfMemory)
                     {
                         // With no cancel callback, the wait cannot be interrupted from here.
                         if (addInfo.CheckForCancel != null)

@@ -387,25 +387,25 @@ namespace Zenlelio.Micro.Processing
 
             switch (movieExpSettings.ResizeMode)
             {
-                case Interfaces.MovieResizeMode.Uniform:
+                case Interfaces.MovieResizeMode.FitAll:
                     {
                         videoExportSettings.ImageSizeMapping = VideoExportSettings.ImageSizeMappingMode.StretchUniform;
 
                         break;
                     }
-                case Interfaces.MovieResizeMode.UniformToFill:
+                case Interfaces.MovieResizeMode.FitAndCrop:
                     {
                         videoExportSettings.ImageSizeMapping = VideoExportSettings.ImageSizeMappingMode.StretchUniformToFill;
 
                         break;
                     }
-                case Interfaces.MovieResizeMode.Fill:
+                case Interfaces.MovieResizeMode.FitAndStretch:
                     {
                         videoExportSettings.ImageSizeMapping = VideoExportSettings.ImageSizeMappingMode.StretchFill;
 
                         break;
                     }
-                case Interfaces.MovieResizeMode.None:
+                case Interfaces.MovieResizeMode.Crop:
                     {
                         videoExportSettings.ImageSizeMapping = VideoExportSettings.ImageSizeMappingMode.StretchNone;
 

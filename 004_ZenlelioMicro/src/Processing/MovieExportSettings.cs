@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Processing
             this.height = 576;
             this.frameDuration = 18000;
             this.aspectRatio = MovieAspectRatio.AspectRatio16To9;
-            this.resizeMode = MovieResizeMode.Uniform;
+            this.resizeMode = MovieResizeMode.FitAll;
             this.sourceFrameDurationMode = SourceFrameDurationMode.OneToOne;
             this.sourceFrameDuration = 18000;
             // An empty writer id with null options means no writer is chosen yet; the fields are

@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Processing
                 // function's own setting is unchanged afterwards.
                 var oldProcDim = ProcessingDimension;
 
-                this.ProcessingDimension = ImageDimension.XY;
+                this.ProcessingDimension = ImageDimension.None;
                 ExecuteImageAccessor2d(inputImageAccessorArray == null ? null : inputImageAccessorArray[0],
                   outputImageAccessorArray == null ? null : outputImageAccessorArray[0]);
                 this.ProcessingDimension = oldProcDim;

@@ -65,7 +65,7 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// Gets the application root path.
 		/// </summary>
-		public string AppRootPath => ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.User);
+		public string AppRootPath => ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
 
 		/// <summary>
 		/// Opens the given resource file, or a matching embedded resource if the file does not exist.

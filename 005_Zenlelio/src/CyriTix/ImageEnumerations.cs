@@ -43,7 +43,12 @@ namespace CyriTix
         Blue,
         Green,
         Red,
-        Gray
+        Gray,
+
+        /// <summary>
+        /// All color components together (the color pixel type is kept).
+        /// </summary>
+        RGB
     }
 
     /// <summary>

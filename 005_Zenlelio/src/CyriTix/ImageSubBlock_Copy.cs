@@ -241,13 +241,14 @@ namespace CyriTix
             bool valid = this.DoMemoryOperation(
                 delegate(object parameter, IntPtr source, int sourceCount)
                 {
-                    // Pixels are converted only for a non-negative start line, or when a data
-                    // mapping is given. The mapping is dereferenced here, so a null mapping throws
-                    // when the start line is negative.
-                    if (sourceRect.Y >= 0 || !dataMapping.IsIdentity)
+                    // The block's memory region of the bounds (sourceRect) goes to rect of the
+                    // buffer, scaled between the two; only pixels of this block are read. The
+                    // plane starts bandOffsetY lines before the pointer given here.
+                    var blockClipRect = thisRect.Intersect(sourceClipRect);
+                    if (blockClipRect.Width > 0 && blockClipRect.Height > 0)
                     {
-                        long sourceAddress = (long)source + this.PixelBounds.StartX * thisStride + (sourceRect.Y - bandOffsetY) * thisStride;
-                        PixelConverter.Convert(sourceAddress, thisRect, thisStride, pixelType, buffer, destinationRect, stride, pixelType, sourceClipRect, clipRect, dataMapping, true);
+                        var planeAddress = new IntPtr((long)source - (long)bandOffsetY * thisStride);
+                        PixelConverter.CopyPixels(planeAddress, thisStride, sourceRect, this.PixelType, blockClipRect, buffer, stride, rect, pixelType, clipRect, dataMapping, cancel);
                     }
                 },
                 null,
@@ -363,8 +364,12 @@ namespace CyriTix
                 {
                     // Mirrors the read path with source and destination swapped. No data mapping
                     // is applied when writing.
-                    long destinationAddress = (long)destination + this.PixelBounds.StartX * thisStride + (sourceRect.Y - bandOffsetY) * thisStride;
-                    PixelConverter.Convert(buffer, destinationRect, stride, pixelType, destinationAddress, thisRect, thisStride, pixelType, sourceClipRect, clipRect, null, false);
+                    var blockClipRect = thisRect.Intersect(sourceClipRect);
+                    if (blockClipRect.Width > 0 && blockClipRect.Height > 0)
+                    {
+                        var planeAddress = new IntPtr((long)destination - (long)bandOffsetY * thisStride);
+                        PixelConverter.CopyPixels(buffer, stride, rect, pixelType, clipRect, planeAddress, thisStride, sourceRect, this.PixelType, blockClipRect, null, cancel);
+                    }
                 },
                 null,
                 offsetY,

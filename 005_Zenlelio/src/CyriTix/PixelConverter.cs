@@ -554,6 +554,304 @@ namespace CyriTix
             CopyPixels(sourceBuffer, sourceStride, sourceRect, sourcePixelType, sourceClipRect, destinationBuffer, destinationStride, destinationRect, destinationPixelType, destinationClipRect, dataMapping, CancellationToken.None);
         }
 
+        /// <summary>
+        /// Copies sourceRect of the source buffer into destinationRect of the destination buffer,
+        /// converting the pixel type and scaling by nearest neighbour where the two sizes differ.
+        /// Both rectangles are pixel positions from the start of their buffer. Only source pixels
+        /// inside sourceClipRect are read and only destination pixels inside destinationClipRect
+        /// are written (Int32Rect.Empty: no clipping); the other destination pixels keep their
+        /// values. An empty rectangle takes the other one. With a data mapping, each component
+        /// is mapped through its window and gamma onto the full range of the destination type.
+        /// </summary>
+        public unsafe static void CopyPixels(IntPtr sourceBuffer, int sourceStride, System.Windows.Int32Rect sourceRect, PixelType sourcePixelType, System.Windows.Int32Rect sourceClipRect, IntPtr destinationBuffer, int destinationStride, System.Windows.Int32Rect destinationRect, PixelType destinationPixelType, System.Windows.Int32Rect destinationClipRect, CyriTix.DataMapping dataMapping, CancellationToken cancel)
+        {
+            if (sourceRect.IsEmpty)
+            {
+                sourceRect = destinationRect;
+            }
+            if (destinationRect.IsEmpty)
+            {
+                destinationRect = sourceRect;
+            }
+            if (sourceRect.IsEmpty || sourceRect.Width <= 0 || sourceRect.Height <= 0 || destinationRect.Width <= 0 || destinationRect.Height <= 0)
+            {
+                return;
+            }
+
+            // The destination pixels to write: destinationRect within destinationClipRect.
+            int x0 = destinationRect.X, y0 = destinationRect.Y;
+            int x1 = x0 + destinationRect.Width, y1 = y0 + destinationRect.Height;
+            if (!destinationClipRect.IsEmpty)
+            {
+                x0 = Math.Max(x0, destinationClipRect.X);
+                y0 = Math.Max(y0, destinationClipRect.Y);
+                x1 = Math.Min(x1, destinationClipRect.X + destinationClipRect.Width);
+                y1 = Math.Min(y1, destinationClipRect.Y + destinationClipRect.Height);
+            }
+            if (x0 >= x1 || y0 >= y1)
+            {
+                return;
+            }
+
+            // The source pixels that may be read: sourceRect within sourceClipRect.
+            int sx0 = sourceRect.X, sy0 = sourceRect.Y;
+            int sx1 = sx0 + sourceRect.Width, sy1 = sy0 + sourceRect.Height;
+            if (!sourceClipRect.IsEmpty)
+            {
+                sx0 = Math.Max(sx0, sourceClipRect.X);
+                sy0 = Math.Max(sy0, sourceClipRect.Y);
+                sx1 = Math.Min(sx1, sourceClipRect.X + sourceClipRect.Width);
+                sy1 = Math.Min(sy1, sourceClipRect.Y + sourceClipRect.Height);
+            }
+
+            int sourceBpp = PixelHelper.GetBytesPerPixel(sourcePixelType);
+            int destinationBpp = PixelHelper.GetBytesPerPixel(destinationPixelType);
+
+            // Source column of each destination column; -1 where it lies outside the source clip.
+            int width = x1 - x0;
+            int[] columns = new int[width];
+            for (int i = 0; i < width; i++)
+            {
+                int sx = sourceRect.X + (int)((long)(x0 + i - destinationRect.X) * sourceRect.Width / destinationRect.Width);
+                columns[i] = (sx >= sx0 && sx < sx1) ? sx : -1;
+            }
+
+            bool plainCopy = sourcePixelType == destinationPixelType && dataMapping == null;
+            bool unscaledX = sourceRect.Width == destinationRect.Width;
+            double[] lookup = dataMapping != null ? GetMappingLookup(dataMapping, sourcePixelType) : null;
+            double destinationMaximum = PixelHelper.GetIsInteger(destinationPixelType) ? PixelHelper.GetMaxValue(destinationPixelType) : 1.0;
+            double* value = stackalloc double[6];
+            // Between 8 and 16 bit integer components the high byte is kept, as the pixel
+            // structures convert (Gray16Pixel.ToGray8Pixel, Gray8Pixel.ToGray16Pixel).
+            int depthShift = 0;
+            if (PixelHelper.GetIsInteger(sourcePixelType) && PixelHelper.GetIsInteger(destinationPixelType))
+            {
+                depthShift = PixelHelper.GetComponentBitCount(destinationPixelType) - PixelHelper.GetComponentBitCount(sourcePixelType);
+            }
+
+            for (int y = y0; y < y1; y++)
+            {
+                if (cancel.IsCancellationRequested)
+                {
+                    return;
+                }
+                int sy = sourceRect.Y + (int)((long)(y - destinationRect.Y) * sourceRect.Height / destinationRect.Height);
+                if (sy < sy0 || sy >= sy1)
+                {
+                    continue;
+                }
+                byte* sourceLine = (byte*)sourceBuffer.ToPointer() + (long)sy * sourceStride;
+                byte* destinationLine = (byte*)destinationBuffer.ToPointer() + (long)y * destinationStride;
+
+                if (plainCopy && unscaledX && columns[0] >= 0 && columns[width - 1] >= 0)
+                {
+                    long bytes = (long)width * sourceBpp;
+                    Buffer.MemoryCopy(sourceLine + (long)columns[0] * sourceBpp, destinationLine + (long)x0 * destinationBpp, bytes, bytes);
+                    continue;
+                }
+
+                for (int i = 0; i < width; i++)
+                {
+                    int sx = columns[i];
+                    if (sx < 0)
+                    {
+                        continue;
+                    }
+                    byte* source = sourceLine + (long)sx * sourceBpp;
+                    byte* destination = destinationLine + (long)(x0 + i) * destinationBpp;
+                    if (plainCopy)
+                    {
+                        for (int b = 0; b < sourceBpp; b++)
+                        {
+                            destination[b] = source[b];
+                        }
+                        continue;
+                    }
+                    bool complex = ReadPixel(source, sourcePixelType, value);
+                    if (dataMapping != null)
+                    {
+                        for (int c = 0; c < 3; c++)
+                        {
+                            value[c] = MapValue(dataMapping, lookup, value[c]) * destinationMaximum;
+                            value[c + 3] = 0;
+                        }
+                        complex = false;
+                    }
+                    else if (depthShift != 0)
+                    {
+                        for (int c = 0; c < 3; c++)
+                        {
+                            value[c] = depthShift > 0 ? value[c] * 256 : Math.Floor(value[c] / 256);
+                        }
+                    }
+                    WritePixel(destination, destinationPixelType, value, complex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads one pixel into blue, green, red (0..2) and their imaginary parts (3..5); a gray
+        /// value is given to all three channels. Returns true for a complex source.
+        /// </summary>
+        private unsafe static bool ReadPixel(byte* source, PixelType pixelType, double* value)
+        {
+            value[3] = value[4] = value[5] = 0;
+            switch (pixelType)
+            {
+                case PixelType.Gray8:
+                    value[0] = value[1] = value[2] = *source;
+                    return false;
+                case PixelType.Gray16:
+                    value[0] = value[1] = value[2] = *(ushort*)source;
+                    return false;
+                case PixelType.Gray32Float:
+                    value[0] = value[1] = value[2] = *(float*)source;
+                    return false;
+                case PixelType.Bgr24:
+                case PixelType.Bgra32:
+                    value[0] = source[0];
+                    value[1] = source[1];
+                    value[2] = source[2];
+                    return false;
+                case PixelType.Bgr48:
+                    value[0] = ((ushort*)source)[0];
+                    value[1] = ((ushort*)source)[1];
+                    value[2] = ((ushort*)source)[2];
+                    return false;
+                case PixelType.Bgr96Float:
+                    value[0] = ((float*)source)[0];
+                    value[1] = ((float*)source)[1];
+                    value[2] = ((float*)source)[2];
+                    return false;
+                case PixelType.Gray64ComplexFloat:
+                    value[0] = value[1] = value[2] = ((float*)source)[0];
+                    value[3] = value[4] = value[5] = ((float*)source)[1];
+                    return true;
+                case PixelType.Bgr192ComplexFloat:
+                    // Real and imaginary part of blue, then green, then red.
+                    value[0] = ((float*)source)[0];
+                    value[3] = ((float*)source)[1];
+                    value[1] = ((float*)source)[2];
+                    value[4] = ((float*)source)[3];
+                    value[2] = ((float*)source)[4];
+                    value[5] = ((float*)source)[5];
+                    return true;
+                default:
+                    throw new ArgumentException("Unsupported pixel type " + pixelType);
+            }
+        }
+
+        /// <summary>
+        /// Writes one pixel from the values that ReadPixel gives. Integer types round and clamp;
+        /// gray takes the mean of the channels; a complex source gives integer types the log
+        /// magnitude (as Gray64ComplexFloatPixel.ToByte) and float types the real part.
+        /// </summary>
+        private unsafe static void WritePixel(byte* destination, PixelType pixelType, double* value, bool complexSource)
+        {
+            switch (pixelType)
+            {
+                case PixelType.Gray8:
+                    *destination = ToByte(Gray(value, complexSource, 255));
+                    break;
+                case PixelType.Gray16:
+                    *(ushort*)destination = ToUInt16(Gray(value, complexSource, 65535));
+                    break;
+                case PixelType.Gray32Float:
+                    *(float*)destination = (float)((value[0] + value[1] + value[2]) / 3);
+                    break;
+                case PixelType.Bgr24:
+                case PixelType.Bgra32:
+                    for (int c = 0; c < 3; c++)
+                    {
+                        destination[c] = ToByte(Component(value, c, complexSource, 255));
+                    }
+                    if (pixelType == PixelType.Bgra32)
+                    {
+                        destination[3] = 0xff;
+                    }
+                    break;
+                case PixelType.Bgr48:
+                    for (int c = 0; c < 3; c++)
+                    {
+                        ((ushort*)destination)[c] = ToUInt16(Component(value, c, complexSource, 65535));
+                    }
+                    break;
+                case PixelType.Bgr96Float:
+                    for (int c = 0; c < 3; c++)
+                    {
+                        ((float*)destination)[c] = (float)value[c];
+                    }
+                    break;
+                case PixelType.Gray64ComplexFloat:
+                    ((float*)destination)[0] = (float)((value[0] + value[1] + value[2]) / 3);
+                    ((float*)destination)[1] = (float)((value[3] + value[4] + value[5]) / 3);
+                    break;
+                case PixelType.Bgr192ComplexFloat:
+                    for (int c = 0; c < 3; c++)
+                    {
+                        ((float*)destination)[2 * c] = (float)value[c];
+                        ((float*)destination)[2 * c + 1] = (float)value[c + 3];
+                    }
+                    break;
+                default:
+                    throw new ArgumentException("Unsupported pixel type " + pixelType);
+            }
+        }
+
+        private unsafe static double Gray(double* value, bool complexSource, double maximum)
+        {
+            return (Component(value, 0, complexSource, maximum) + Component(value, 1, complexSource, maximum) + Component(value, 2, complexSource, maximum)) / 3;
+        }
+
+        private unsafe static double Component(double* value, int channel, bool complexSource, double maximum)
+        {
+            if (complexSource)
+            {
+                double magnitude = Math.Sqrt(value[channel] * value[channel] + value[channel + 3] * value[channel + 3]);
+                return Math.Log(1 + magnitude) * 0.04 * maximum;
+            }
+            return value[channel];
+        }
+
+        private static byte ToByte(double value)
+        {
+            return value < 254.5 ? (value > -0.5 ? (byte)(value + 0.5) : (byte)0) : (byte)255;
+        }
+
+        private static ushort ToUInt16(double value)
+        {
+            return value < 65534.5 ? (value > -0.5 ? (ushort)(value + 0.5) : (ushort)0) : (ushort)65535;
+        }
+
+        /// <summary>
+        /// The mapped values (0..1) of every value of an 8 or 16 bit source, or null for float sources.
+        /// </summary>
+        private static double[] GetMappingLookup(DataMapping dataMapping, PixelType sourcePixelType)
+        {
+            if (!PixelHelper.GetIsInteger(sourcePixelType))
+            {
+                return null;
+            }
+            int count = PixelHelper.GetComponentBitCount(sourcePixelType) > 8 ? 65536 : 256;
+            var lookup = new double[count];
+            for (int i = 0; i < count; i++)
+            {
+                lookup[i] = MapValue(dataMapping, null, i);
+            }
+            return lookup;
+        }
+
+        private static double MapValue(DataMapping dataMapping, double[] lookup, double value)
+        {
+            if (lookup != null)
+            {
+                return lookup[(int)value];
+            }
+            double normalized = dataMapping.GetNormalizedMappedValue(value);
+            double gamma = dataMapping.Gamma;
+            return gamma == 1.0 || normalized <= 0 ? normalized : Math.Pow(normalized, gamma);
+        }
+
         public static void FillByte(byte[] buffer, byte data)
         {
             FillByte(buffer, 0, buffer.Length, data);

@@ -10,7 +10,7 @@ namespace CyriTix
     /// </summary>
     public static class PixelHelper
     {
-        public static int GetBytesPerPixel(PixelType pixelType)
+        public static int GetBytesPerPixel(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -39,7 +39,7 @@ namespace CyriTix
             }
         }
 
-        public static double GetMinValue(PixelType pixelType)
+        public static double GetMinValue(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -69,7 +69,7 @@ namespace CyriTix
             }
         }
 
-        public static double GetMaxValue(PixelType pixelType)
+        public static double GetMaxValue(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -97,7 +97,7 @@ namespace CyriTix
             }
         }
 
-        public static double GetMaxValue(PixelType pixelType, int bitsPerPixel)
+        public static double GetMaxValue(this PixelType pixelType, int bitsPerPixel)
         {
             // Zero or a negative value means no bit depth was recorded, so the full range of the
             // pixel type is used.
@@ -113,13 +113,13 @@ namespace CyriTix
             return GetMaxValue(pixelType);
         }
 
-        public static int GetBitsPerPixel(PixelType pixelType)
+        public static int GetBitsPerPixel(this PixelType pixelType)
         {
             // For example, Bgr24 gives 3 × 8 = 24 and Bgr192ComplexFloat gives 24 × 8 = 192.
             return GetBytesPerPixel(pixelType)*8;
         }
 
-        public static int GetBitsPerPixel(PixelType pixelType, int componentBitCount)
+        public static int GetBitsPerPixel(this PixelType pixelType, int componentBitCount)
         {
             // Zero or a negative value falls back to the whole byte size of the type.
             if (componentBitCount > 0)
@@ -232,7 +232,7 @@ namespace CyriTix
             }
         }
 
-        public static bool GetIsColor(PixelType pixelType)
+        public static bool GetIsColor(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -250,7 +250,7 @@ namespace CyriTix
         /// <summary>
         /// The float and complex types count as non-integer.
         /// </summary>
-        public static bool GetIsInteger(PixelType pixelType)
+        public static bool GetIsInteger(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -268,7 +268,7 @@ namespace CyriTix
         /// <summary>
         /// Only single-channel real types count as scalar; complex grey types do not.
         /// </summary>
-        public static bool IsScalar(PixelType pixelType)
+        public static bool IsScalar(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -281,7 +281,7 @@ namespace CyriTix
             }
         }
 
-        public static bool IsComplex(PixelType pixelType)
+        public static bool IsComplex(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -293,7 +293,7 @@ namespace CyriTix
             }
         }
 
-        public static int GetComponentCount(PixelType pixelType)
+        public static int GetComponentCount(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -318,7 +318,7 @@ namespace CyriTix
             }
         }
 
-        public static PixelType GetComponentPixelType(PixelType pixelType)
+        public static PixelType GetComponentPixelType(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -343,7 +343,7 @@ namespace CyriTix
             return pixelType;
         }
 
-        public static int GetComponentValueCount(PixelType pixelType)
+        public static int GetComponentValueCount(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -371,7 +371,7 @@ namespace CyriTix
             return 256;
         }
 
-        public static int GetComponentBitCount(PixelType pixelType)
+        public static int GetComponentBitCount(this PixelType pixelType)
         {
             switch (pixelType)
             {
@@ -397,7 +397,7 @@ namespace CyriTix
             return 8;
         }
 
-        public static int GetComponentBitCount(PixelType pixelType, int bitsPerPixel)
+        public static int GetComponentBitCount(this PixelType pixelType, int bitsPerPixel)
         {
             // Zero or a negative value falls back to the fixed width of the type.
             if (bitsPerPixel > 0)
@@ -414,7 +414,7 @@ namespace CyriTix
         /// Maps a grey type to the colour type with the same component type. Types that are already
         /// colour are returned unchanged.
         /// </summary>
-        public static PixelType GetColorPixelType(PixelType pixelType)
+        public static PixelType GetColorPixelType(this PixelType pixelType)
         {
             switch (pixelType)
             {

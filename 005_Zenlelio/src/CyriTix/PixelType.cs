@@ -19,10 +19,6 @@ namespace CyriTix
         Bgr96Float = 8,
         Bgra32 = 9,
         Gray64ComplexFloat = 10,
-        Bgr192ComplexFloat = 11,
-
-        // Names that the camera code uses for the 8 bit gray type, its default.
-        UnsignedInt8 = Gray8,
-        Default = Gray8
+        Bgr192ComplexFloat = 11
     }
 }

@@ -42,6 +42,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         private System.Nullable<Zenlelio.Micro.Scripting.Enumerations.ZenThirdProcessingDimension> dimension3rd = null;
     }
 
+    /// <summary>
+    /// Processing settings for the Binomial function.
+    /// </summary>
+    public interface IBinomialSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        BinomialChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes

@@ -163,6 +163,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         }
     }
 
+    /// <summary>
+    /// Processing settings for the ColorBalance function.
+    /// </summary>
+    public interface IColorBalanceSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        ColorBalanceChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes

@@ -19,6 +19,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         }
     }
 
+    /// <summary>
+    /// Processing settings for the GradientMax function.
+    /// </summary>
+    public interface IGradientMaxSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        GradientMaxChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes
@@ -52,6 +64,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
                 this.normalization = value;
             }
         }
+    }
+
+    /// <summary>
+    /// Processing settings for the GradientSum function.
+    /// </summary>
+    public interface IGradientSumSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        GradientSumChannelSetting GetChannel(int index);
     }
 
     // COM API attributes
@@ -89,6 +113,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         }
     }
 
+    /// <summary>
+    /// Processing settings for the Roberts function.
+    /// </summary>
+    public interface IRobertsSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        RobertsChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes
@@ -124,6 +160,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         }
     }
 
+    /// <summary>
+    /// Processing settings for the Sobel function.
+    /// </summary>
+    public interface ISobelSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        SobelChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes
@@ -157,6 +205,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
                 this.normalization = value;
             }
         }
+    }
+
+    /// <summary>
+    /// Processing settings for the Laplace function.
+    /// </summary>
+    public interface ILaplaceSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        LaplaceChannelSetting GetChannel(int index);
     }
 
     // COM API attributes
@@ -208,6 +268,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
                 this.strength = value;
             }
         }
+    }
+
+    /// <summary>
+    /// Processing settings for the EnhanceContour function.
+    /// </summary>
+    public interface IEnhanceContourSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        EnhanceContourChannelSetting GetChannel(int index);
     }
 
     // COM API attributes
@@ -277,6 +349,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         }
     }
 
+    /// <summary>
+    /// Processing settings for the Gauss function.
+    /// </summary>
+    public interface IGaussSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        GaussChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes
@@ -342,6 +426,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
                 this.kernelSize = value;
             }
         }
+    }
+
+    /// <summary>
+    /// Processing settings for the Highpass function.
+    /// </summary>
+    public interface IHighpassSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        HighpassChannelSetting GetChannel(int index);
     }
 
     // COM API attributes
@@ -427,6 +523,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         }
     }
 
+    /// <summary>
+    /// Processing settings for the LocalVariance function.
+    /// </summary>
+    public interface ILocalVarianceSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        LocalVarianceChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes
@@ -510,6 +618,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         }
     }
 
+    /// <summary>
+    /// Processing settings for the Lowpass function.
+    /// </summary>
+    public interface ILowpassSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        LowpassChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes
@@ -577,6 +697,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         }
     }
 
+    /// <summary>
+    /// Processing settings for the Median function.
+    /// </summary>
+    public interface IMedianSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        MedianChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes
@@ -610,6 +742,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
                 this.mode = value;
             }
         }
+    }
+
+    /// <summary>
+    /// Processing settings for the Mirror function.
+    /// </summary>
+    public interface IMirrorSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        MirrorChannelSetting GetChannel(int index);
     }
 
     // COM API attributes
@@ -693,6 +837,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
                 this.rankValue = value;
             }
         }
+    }
+
+    /// <summary>
+    /// Processing settings for the Rank function.
+    /// </summary>
+    public interface IRankSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        RankChannelSetting GetChannel(int index);
     }
 
     // COM API attributes
@@ -824,6 +980,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
                 this.scale3rd = value;
             }
         }
+    }
+
+    /// <summary>
+    /// Processing settings for the Resample function.
+    /// </summary>
+    public interface IResampleSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        ResampleChannelSetting GetChannel(int index);
     }
 
     // COM API attributes
@@ -973,6 +1141,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
         }
     }
 
+    /// <summary>
+    /// Processing settings for the Rotate function.
+    /// </summary>
+    public interface IRotateSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        RotateChannelSetting GetChannel(int index);
+    }
+
     // COM API attributes
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     // end COM API attributes
@@ -1038,6 +1218,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
                 this.shift3rd = value;
             }
         }
+    }
+
+    /// <summary>
+    /// Processing settings for the Shift function.
+    /// </summary>
+    public interface IShiftSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        ShiftChannelSetting GetChannel(int index);
     }
 
     // COM API attributes
@@ -1121,6 +1313,18 @@ namespace Zenlelio.Micro.Scripting.ProcessingSettings
                 this.sigmaValue = value;
             }
         }
+    }
+
+    /// <summary>
+    /// Processing settings for the Sigma function.
+    /// </summary>
+    public interface ISigmaSetting
+    {
+        /// <summary>
+        /// Gets the processing settings of a channel.
+        /// </summary>
+        /// <param name="index">The zero based channel number.</param>
+        SigmaChannelSetting GetChannel(int index);
     }
 
     // COM API attributes

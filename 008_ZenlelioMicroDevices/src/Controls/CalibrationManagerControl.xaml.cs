@@ -197,7 +197,7 @@ namespace Zenlelio.Micro.Devices.Controls
                         // The search arguments are kept in locals so the same values go both into
                         // the first FindFiles call and into the tuple used for later refreshes.
                         string subFolder = "PrescanShadingDefinition";
-                        SpecialFolder[] rootFolders = new SpecialFolder[] { SpecialFolder.MyExperiments };
+                        SpecialFolder[] rootFolders = new SpecialFolder[] { SpecialFolder.UserDocuments };
                         string filePattern = "*";
                         string[] fileExtensions = new string[] { ".czi" };
                         FindFileModes fileNameFindMode = FindFileModes.None;

@@ -9,9 +9,11 @@
  * slider applies only the value where it rests.
  */
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading;
+using System.Windows;
 
 namespace Zenlelio.Micro.Devices.ViewModels
 {
@@ -32,6 +34,10 @@ namespace Zenlelio.Micro.Devices.ViewModels
         private readonly object applyLock = new object();
 
         private Timer applyTimer;
+
+        private readonly Dictionary<string, ParametersSubset> subsettableParameters = new Dictionary<string, ParametersSubset>();
+
+        private Visibility subsettableParametersVisibility = Visibility.Collapsed;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -159,6 +165,32 @@ namespace Zenlelio.Micro.Devices.ViewModels
         public string ConnectedToHardwareSettingToolTip
         {
             get { return "Hardware setting"; }
+        }
+
+        /// <summary>
+        /// The parameter subsets that can be switched on and off one by one, by name (filled by
+        /// the subsettable device view models).
+        /// </summary>
+        public Dictionary<string, ParametersSubset> SubsettableParameters
+        {
+            get { return this.subsettableParameters; }
+        }
+
+        /// <summary>
+        /// Whether the panel of the parameter subsets is shown.
+        /// </summary>
+        public Visibility SubsettableParametersVisibility
+        {
+            get
+            {
+                return this.subsettableParametersVisibility;
+            }
+
+            set
+            {
+                this.subsettableParametersVisibility = value;
+                this.OnPropertyChanged("SubsettableParametersVisibility");
+            }
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             try
             {
-                string directory = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramFiles),
+                string directory = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Program),
                     ScanProfileCollection.TemplateSubFolder);
 
                 string file = Path.Combine(directory,"ParfocalityCorrection.xml");

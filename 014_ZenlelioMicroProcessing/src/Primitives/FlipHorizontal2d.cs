@@ -18,6 +18,39 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
         }
 
+        /// <summary>
+        /// Mirrors the input left to right into the output, pixel by pixel whatever the pixel type (each
+        /// pixel is GetBytesPerPixel bytes). Works in place too: each row is copied out first.
+        /// </summary>
+        public unsafe void ExecuteOnData(Image2dData inputData, Image2dData outputData)
+        {
+            int width = inputData.Width;
+            int height = inputData.Height;
+            int bytesPerPixel = inputData.GetBytesPerPixel();
+            int rowBytes = width * bytesPerPixel;
+            byte* input = (byte*)inputData.GetDataBuffer();
+            byte* output = (byte*)outputData.GetDataBuffer();
+            var row = new byte[rowBytes];
+            for (int y = 0; y < height; y++)
+            {
+                byte* source = input + (long)y * inputData.Stride;
+                for (int i = 0; i < rowBytes; i++)
+                {
+                    row[i] = source[i];
+                }
+
+                byte* target = output + (long)y * outputData.Stride;
+                for (int x = 0; x < width; x++)
+                {
+                    int from = (width - 1 - x) * bytesPerPixel;
+                    for (int b = 0; b < bytesPerPixel; b++)
+                    {
+                        target[x * bytesPerPixel + b] = row[from + b];
+                    }
+                }
+            }
+        }
+
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             return true;

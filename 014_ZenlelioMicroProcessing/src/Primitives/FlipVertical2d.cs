@@ -28,6 +28,40 @@ namespace Zenlelio.Micro.Processing.Primitives
             Output.EndAccess();
         }
 
+        /// <summary>
+        /// Mirrors the input top to bottom into the output, pixel by pixel whatever the pixel type (each
+        /// pixel is GetBytesPerPixel bytes). Works in place too: each row of the input is copied out first.
+        /// </summary>
+        public unsafe void ExecuteOnData(Image2dData inputData, Image2dData outputData)
+        {
+            int width = inputData.Width;
+            int height = inputData.Height;
+            int bytesPerPixel = inputData.GetBytesPerPixel();
+            int rowBytes = width * bytesPerPixel;
+            byte* input = (byte*)inputData.GetDataBuffer();
+            byte* output = (byte*)outputData.GetDataBuffer();
+            var rows = new byte[height][];
+            for (int y = 0; y < height; y++)
+            {
+                rows[y] = new byte[rowBytes];
+                byte* source = input + (long)y * inputData.Stride;
+                for (int i = 0; i < rowBytes; i++)
+                {
+                    rows[y][i] = source[i];
+                }
+            }
+
+            for (int y = 0; y < height; y++)
+            {
+                byte* target = output + (long)y * outputData.Stride;
+                byte[] from = rows[height - 1 - y];
+                for (int i = 0; i < rowBytes; i++)
+                {
+                    target[i] = from[i];
+                }
+            }
+        }
+
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             return true;

@@ -102,6 +102,63 @@ namespace Zenlelio.Micro.Processing.Primitives
             Execute();
         }
 
+        /// <summary>
+        /// Convolves the float input with a normalized Gaussian of Sigma along Dimension (X: along
+        /// each row, Y: along each column), with a radius of three sigma and the edge pixels
+        /// repeated outside the image. A Sigma of zero or less copies the input.
+        /// </summary>
+        /// <param name="inputData">The input data.</param>
+        /// <param name="outputData">The output data.</param>
+        public unsafe void ExecuteOnData(Image2dData inputData, Image2dData outputData)
+        {
+            int width = inputData.Width;
+            int height = inputData.Height;
+            int radius = Sigma > 0 ? (int)System.Math.Ceiling(3 * Sigma) : 0;
+            var kernel = new double[2 * radius + 1];
+            double total = 0;
+            for (int k = -radius; k <= radius; k++)
+            {
+                kernel[k + radius] = Sigma > 0 ? System.Math.Exp(-(k * k) / (2 * Sigma * Sigma)) : 1.0;
+                total += kernel[k + radius];
+            }
+
+            for (int k = 0; k < kernel.Length; k++)
+            {
+                kernel[k] /= total;
+            }
+
+            bool alongX = Dimension != ProcessingDimensions.Y;
+            int length = alongX ? width : height;
+            int lines = alongX ? height : width;
+            var line = new float[length];
+            byte* input = (byte*)inputData.GetDataBuffer();
+            byte* output = (byte*)outputData.GetDataBuffer();
+            for (int n = 0; n < lines; n++)
+            {
+                for (int t = 0; t < length; t++)
+                {
+                    int x = alongX ? t : n;
+                    int y = alongX ? n : t;
+                    line[t] = ((float*)(input + (long)y * inputData.Stride))[x];
+                }
+
+                for (int t = 0; t < length; t++)
+                {
+                    double sum = 0;
+                    for (int k = -radius; k <= radius; k++)
+                    {
+                        int u = t + k;
+                        u = u < 0 ? 0 : (u >= length ? length - 1 : u);
+                        sum += kernel[k + radius] * line[u];
+                    }
+
+                    int x = alongX ? t : n;
+                    int y = alongX ? n : t;
+                    ((float*)(output + (long)y * outputData.Stride))[x] = (float)sum;
+                }
+            }
+        }
+
         #region ImageProcessingPrimitive Overrides...
 
         /// <summary>

@@ -114,6 +114,152 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             return false;
         }
+        /// <summary>
+        /// Merges the exposure series (one exposure per slice of Input) into one radiance plane,
+        /// written to every slice of Output. The bias (per BiasMode) is taken off each value;
+        /// values at or above CameraRangeLimit percent of the input range count as saturated and
+        /// are left out. Each remaining value is scaled to the longest exposure (exposure time
+        /// times exposure factor; 1 where not given) and weighted by its distance from the bias
+        /// and from the saturation limit. A pixel saturated in every slice takes the scaled value
+        /// of its shortest exposure. OutputBias is added, and integer outputs are clamped.
+        /// </summary>
+        public override unsafe void Execute()
+        {
+            using (new ImageDataLock(Input, Output))
+            {
+                int width = Input.Width;
+                int height = Input.Height;
+                int depth = Input.Depth;
+                double maxValue = Input.PixelType == PixelType.Gray8 ? byte.MaxValue : ushort.MaxValue;
+                double limit = maxValue * cameraRangeLimit / 100.0;
+
+                double[] exposures = new double[depth];
+                double longest = 0;
+                int shortestSlice = 0;
+                for (int z = 0; z < depth; z++)
+                {
+                    double time = exposureTimes != null && z < exposureTimes.Length && exposureTimes[z] > 0 ? exposureTimes[z] : 1.0;
+                    double factor = exposureFactors != null && z < exposureFactors.Length && exposureFactors[z] > 0 ? exposureFactors[z] : 1.0;
+                    exposures[z] = time * factor;
+                    longest = Math.Max(longest, exposures[z]);
+                    if (exposures[z] < exposures[shortestSlice])
+                    {
+                        shortestSlice = z;
+                    }
+                }
+
+                double[][] planes = new double[depth][];
+                for (int z = 0; z < depth; z++)
+                {
+                    planes[z] = ReadPlane(Input, z, width, height);
+                }
+
+                double bias = GetBias(planes);
+                double[] sum = new double[width * height];
+                double[] weights = new double[width * height];
+                for (int z = 0; z < depth; z++)
+                {
+                    double scale = longest / exposures[z];
+                    double[] plane = planes[z];
+                    for (int i = 0; i < plane.Length; i++)
+                    {
+                        double value = plane[i];
+                        if (value >= limit)
+                        {
+                            continue;
+                        }
+
+                        // Hat weight: highest halfway between bias and saturation, with a small
+                        // floor so that dark but valid values still count.
+                        double weight = Math.Max(Math.Min(value - bias, limit - value), 0) + 1e-3;
+                        sum[i] += weight * (value - bias) * scale;
+                        weights[i] += weight;
+                    }
+                }
+
+                double[] radiance = new double[width * height];
+                double shortestScale = longest / exposures[shortestSlice];
+                for (int i = 0; i < radiance.Length; i++)
+                {
+                    radiance[i] = weights[i] > 0
+                        ? sum[i] / weights[i]
+                        : (planes[shortestSlice][i] - bias) * shortestScale;
+                    radiance[i] = Math.Max(radiance[i], 0) + outputBias;
+                }
+
+                for (int z = 0; z < Output.Depth; z++)
+                {
+                    WritePlane(Output, z, width, height, radiance);
+                }
+            }
+        }
+
+        /// <summary>The bias that BiasMode names: the input bias (also for InputTag and BiasImage, whose values the callers hand in as InputBias), the smallest input value, or zero.</summary>
+        private double GetBias(double[][] planes)
+        {
+            switch (biasMode)
+            {
+                case HighDynamicRangeMerge.HdrBiasMode.ZeroValue:
+                    return 0;
+                case HighDynamicRangeMerge.HdrBiasMode.InputMinimum:
+                    double minimum = double.MaxValue;
+                    foreach (double[] plane in planes)
+                    {
+                        foreach (double value in plane)
+                        {
+                            minimum = Math.Min(minimum, value);
+                        }
+                    }
+
+                    return minimum == double.MaxValue ? 0 : minimum;
+                default:
+                    return inputBias;
+            }
+        }
+
+        private static unsafe double[] ReadPlane(Image3d image, int z, int width, int height)
+        {
+            double[] values = new double[width * height];
+            Image2dData slice = image.Data.GetImage2dDataSlice(z);
+            byte* buffer = (byte*)slice.GetDataBuffer();
+            for (int y = 0; y < height; y++)
+            {
+                byte* row = buffer + (long)y * slice.Stride;
+                for (int x = 0; x < width; x++)
+                {
+                    values[y * width + x] = image.PixelType == PixelType.Gray8 ? row[x] : ((ushort*)row)[x];
+                }
+            }
+
+            return values;
+        }
+
+        private static unsafe void WritePlane(Image3d image, int z, int width, int height, double[] values)
+        {
+            Image2dData slice = image.Data.GetImage2dDataSlice(z);
+            byte* buffer = (byte*)slice.GetDataBuffer();
+            for (int y = 0; y < height; y++)
+            {
+                byte* row = buffer + (long)y * slice.Stride;
+                for (int x = 0; x < width; x++)
+                {
+                    double value = values[y * width + x];
+                    switch (image.PixelType)
+                    {
+                        case PixelType.Gray8:
+                            row[x] = (byte)Math.Min(byte.MaxValue, Math.Round(value));
+                            break;
+                        case PixelType.Gray16:
+                            ((ushort*)row)[x] = (ushort)Math.Min(ushort.MaxValue, Math.Round(value));
+                            break;
+                        default:
+                            ((float*)row)[x] = (float)value;
+                            break;
+                    }
+                }
+            }
+        }
+
         #region private member fields
         /// <summary>
         /// The defaults are InputTag bias mode, an input and output bias of 32, a camera range

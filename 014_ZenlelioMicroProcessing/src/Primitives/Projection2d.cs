@@ -123,6 +123,78 @@ namespace Zenlelio.Micro.Processing.Primitives
 		}
 
 		/// <summary>
+		/// Single-threaded Projection(Data): each entry is the sum of its row, read as 16-bit
+		/// samples like the parallel path.
+		/// </summary>
+		private static unsafe float[] Projection(Image2dData imageData)
+		{
+			var arr = new float[imageData.height];
+			byte** ppInp = (byte**)imageData.dataLines;
+			for (int j = 0; j < imageData.height; j++)
+			{
+				ushort* pInp = (ushort*)ppInp[j];
+				float sum = 0;
+				for (int i = 0; i < imageData.width; i++)
+				{
+					sum += pInp[i];
+				}
+
+				arr[j] = sum;
+			}
+
+			return arr;
+		}
+
+		/// <summary>
+		/// Single-threaded Projection(Data, angle): the parallel path run as one stratum, so both
+		/// give the same profile.
+		/// </summary>
+		private static unsafe float[] Projection(Image2dData imageData, double angle)
+		{
+			var arr = new float[imageData.height];
+			fixed (float* pArr = arr)
+			{
+				ParallelProjection(imageData, pArr, angle, 1);
+			}
+
+			return arr;
+		}
+
+		/// <summary>
+		/// Maps output pixel (i, j) back into the source with the rotation (r00 r01; r10 r11) and
+		/// the offset (xz, yz), wraps the position periodically into [-0.5, iXf) x [-0.5, iYf),
+		/// and returns the corner pixel (xm, ym), its neighbour (xp, yp) = (xm + 1, ym + 1) and
+		/// the bilinear fractions xd, yd.
+		/// </summary>
+		private static void Inverse2dPeriodicLinear(ref float r00, ref float r01, ref float r10, ref float r11,
+			float xz, float yz, float iXf, float iYf,
+			int i, int j, out int xp, out int yp, out int xm, out int ym, out float xd, out float yd)
+		{
+			float x = r00 * i + r01 * j + xz;
+			float y = r10 * i + r11 * j + yz;
+			float width = iXf + 0.5f;
+			float height = iYf + 0.5f;
+			if (width > 0)
+			{
+				while (x >= iXf) x -= width;
+				while (x < -0.5f) x += width;
+			}
+
+			if (height > 0)
+			{
+				while (y >= iYf) y -= height;
+				while (y < -0.5f) y += height;
+			}
+
+			xm = (int)Math.Floor(x);
+			ym = (int)Math.Floor(y);
+			xd = x - xm;
+			yd = y - ym;
+			xp = xm + 1;
+			yp = ym + 1;
+		}
+
+		/// <summary>
 		/// The TPL-based ExecuteOnData() implementation for Projection(Data, angle).
 		/// </summary>
 		private static unsafe float[] ExecuteOnDataParallel(Image2dData imageData, double angle)
@@ -192,12 +264,15 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// <summary>
 		/// TPL-based CPU function for Projection(Data, angle).
 		/// </summary>
-		private static unsafe void ParallelProjection(Image2dData imageData, float* pProj, double angle)
+		private static unsafe void ParallelProjection(Image2dData imageData, float* pProj, double angle, int threadCount = 0)
 		{
 			int xSize = imageData.width;
 			int ySize = imageData.height;
 
-			int threadCount = Environment.ProcessorCount * 2;
+			if (threadCount <= 0)
+			{
+				threadCount = Environment.ProcessorCount * 2;
+			}
 			int stratumSize = ySize / threadCount;
 
 			Matrix m = new Matrix(3, 4, true);

@@ -46,6 +46,104 @@ namespace Zenlelio.Micro.Processing.Primitives {
       }
     }
     /// <summary>
+    /// Copies the texture (input 0) to output 0 and writes the repaired height map of input 1 to
+    /// output 1 (Gray16). Heights below lowThreshold or above highThreshold are gaps. Each gap
+    /// is filled by linear interpolation between the valid heights on either side, once along
+    /// its row and once along its column; where both fill it, the mean is taken, else the one
+    /// that does. A gap that neither fills (no valid height on both sides in its row or column)
+    /// keeps its input value. Four passes over the rows report progress; a cancelled run stops
+    /// between rows and leaves the rest of the output unwritten.
+    /// </summary>
+    unsafe static private void ExecuteOnData(
+      Image2dData textureIn, Image2dData heightIn,
+      Image2dData textureOut, Image2dData heightOut,
+      double lowThreshold, double highThreshold,
+      ExecutionSiteHelper executionSite
+    ) {
+      int width = heightIn.Width;
+      int height = heightIn.Height;
+      int bytesPerPixel = textureIn.GetBytesPerPixel();
+      int textureBytes = System.Math.Min(textureIn.Width, textureOut.Width) * bytesPerPixel;
+      int textureRows = System.Math.Min(textureIn.Height, textureOut.Height);
+      byte* texIn = (byte*)textureIn.GetDataBuffer();
+      byte* texOut = (byte*)textureOut.GetDataBuffer();
+      for (int y = 0; y < textureRows; y++) {
+        byte* source = texIn + (long)y * textureIn.Stride;
+        byte* target = texOut + (long)y * textureOut.Stride;
+        for (int i = 0; i < textureBytes; i++) {
+          target[i] = source[i];
+        }
+      }
+
+      // pass 1: heights as float, gaps as NaN
+      var original = new float[width * height];
+      var marked = new float[width * height];
+      byte* hIn = (byte*)heightIn.GetDataBuffer();
+      for (int y = 0; y < height; y++) {
+        byte* row = hIn + (long)y * heightIn.Stride;
+        for (int x = 0; x < width; x++) {
+          float value;
+          switch (heightIn.PixelType) {
+            case PixelType.Gray8: value = row[x]; break;
+            case PixelType.Gray16: value = ((ushort*)row)[x]; break;
+            default: value = ((float*)row)[x]; break;
+          }
+          original[y * width + x] = value;
+          marked[y * width + x] = (value < lowThreshold || value > highThreshold) ? float.NaN : value;
+        }
+        if (executionSite.SetProgress_CheckCancel()) return;
+      }
+
+      // pass 2: along the rows
+      var horizontal = new float[width * height];
+      for (int i = 0; i < horizontal.Length; i++) horizontal[i] = float.NaN;
+      fixed (float* pMarked = marked, pHorizontal = horizontal) {
+        for (int y = 0; y < height; y++) {
+          RepairRowCopy(pMarked + y * width, pHorizontal + y * width, width);
+          if (executionSite.SetProgress_CheckCancel()) return;
+        }
+      }
+
+      // pass 3: along the columns
+      var vertical = new float[width * height];
+      var column = new float[height];
+      var repaired = new float[height];
+      fixed (float* pColumn = column, pRepaired = repaired) {
+        for (int x = 0; x < width; x++) {
+          for (int y = 0; y < height; y++) {
+            column[y] = marked[y * width + x];
+            repaired[y] = float.NaN;
+          }
+          RepairRowCopy(pColumn, pRepaired, height);
+          for (int y = 0; y < height; y++) {
+            vertical[y * width + x] = repaired[y];
+          }
+        }
+      }
+      executionSite.IncreaseProgress(height);
+      if (executionSite.CancellationPending) return;
+
+      // pass 4: merge and write
+      byte* hOut = (byte*)heightOut.GetDataBuffer();
+      int outWidth = System.Math.Min(width, heightOut.Width);
+      int outHeight = System.Math.Min(height, heightOut.Height);
+      for (int y = 0; y < outHeight; y++) {
+        ushort* row = (ushort*)(hOut + (long)y * heightOut.Stride);
+        for (int x = 0; x < outWidth; x++) {
+          int i = y * width + x;
+          float h = horizontal[i], v = vertical[i];
+          float value = !float.IsNaN(h) && !float.IsNaN(v) ? (h + v) * 0.5f
+            : !float.IsNaN(h) ? h
+            : !float.IsNaN(v) ? v
+            : original[i];
+          value = value < 0 ? 0 : (value > 65535 ? 65535 : value);
+          row[x] = (ushort)(value + 0.5f);
+        }
+        if (executionSite.SetProgress_CheckCancel()) return;
+      }
+    }
+
+    /// <summary>
     /// Writes only the filled gaps into pOut; positions that are valid in the input are never
     /// written.
     /// </summary>

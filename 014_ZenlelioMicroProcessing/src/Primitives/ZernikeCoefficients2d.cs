@@ -62,6 +62,34 @@ namespace Zenlelio.Micro.Processing.Primitives
          }
       }
 
+      /// <summary>
+      /// Fits Zernike polynomials up to ExpansionDegree to the 16-bit heights of the input: each
+      /// pixel is a data point (column, row, height). The fit (ZernikeFit, with
+      /// AutomaticRadiusMode) gives the coefficients, the radius and the center.
+      /// </summary>
+      public unsafe void ExecuteOnData(Image2dData inputData)
+      {
+         int width = inputData.Width;
+         int height = inputData.Height;
+         var dataPoints = new System.Windows.Media.Media3D.Point3D[width * height];
+         byte* buffer = (byte*)inputData.GetDataBuffer();
+         for (int y = 0; y < height; y++)
+         {
+            ushort* row = (ushort*)(buffer + (long)y * inputData.Stride);
+            for (int x = 0; x < width; x++)
+            {
+               dataPoints[y * width + x] = new System.Windows.Media.Media3D.Point3D(x, y, row[x]);
+            }
+         }
+
+         var fit = new ZernikeFit { AutomaticRadiusMode = AutomaticRadiusMode };
+         fit.CalculateZernikeFit(ExpansionDegree, dataPoints);
+         zernikeCoefficients = fit.ZernikeCoefficients;
+         zernikeRadius = fit.ZernikeRadius;
+         zernikeCenter = fit.ZernikeCenter;
+         log.DebugFormat("Zernike fit of degree {0}: radius {1}, center {2}", ExpansionDegree, zernikeRadius, zernikeCenter);
+      }
+
       public override bool SupportsInputPixelType(PixelType pixelType)
       {
          return pixelType == PixelType.Gray16;

@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Cameras
         public PixelType ImagePixelType
         {
             // UnsignedInt8 is the pixel type reported when the stored text gives no enum value.
-            get { return PropertyConverter.GetEnumFromString<PixelType>(Value(ImagePixelTypeParameterKey), PixelType.UnsignedInt8); }
+            get { return PropertyConverter.GetEnumFromString<PixelType>(Value(ImagePixelTypeParameterKey), PixelType.Gray8); }
             set { SetValue(ImagePixelTypeParameterKey, PropertyConverter.GetInvariantStringFromEnum(value)); }
         }
 
@@ -327,7 +327,7 @@ namespace Zenlelio.Micro.Cameras
         public PixelType LiveImagePixelType
         {
             // Same UnsignedInt8 fallback as ImagePixelType, read from the live key.
-            get { return PropertyConverter.GetEnumFromString<PixelType>(Value(LiveImagePixelTypeParameterKey), PixelType.UnsignedInt8); }
+            get { return PropertyConverter.GetEnumFromString<PixelType>(Value(LiveImagePixelTypeParameterKey), PixelType.Gray8); }
             set { SetValue(LiveImagePixelTypeParameterKey, PropertyConverter.GetInvariantStringFromEnum(value)); }
         }
 

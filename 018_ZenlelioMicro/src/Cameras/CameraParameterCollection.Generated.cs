@@ -1208,8 +1208,8 @@ namespace Zenlelio.Micro.Cameras
     {
       get
       {
-        // The pixel type is kept as enum text, with PixelType.Default as the fallback.
-        return PropertyConverter.GetEnumFromString<PixelType>(Value(CameraParameterCollection.CameraPixelTypeParameterKey), PixelType.Default);
+        // The pixel type is kept as enum text, with PixelType.Gray8 as the fallback.
+        return PropertyConverter.GetEnumFromString<PixelType>(Value(CameraParameterCollection.CameraPixelTypeParameterKey), PixelType.Gray8);
       }
       set
       {

@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             // Starting dimension only: assigning ImageAnalysisSetting overwrites it with the
             // setting's accessor dimension, and PreExecuteOverride forces XYZ again before each
             // run.
-            this.ProcessingDimension = ImageDimension.X | ImageDimension.Y | ImageDimension.Z;
+            this.ProcessingDimension = ImageDimension.Z;
 
             // By default a run segments and measures, and the results are embedded in the input
             // document.
@@ -384,7 +384,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
             // Forced to XYZ here because ExecuteCore returns without analyzing for any other
             // dimension.
-            base.ProcessingDimension = ImageDimension.X | ImageDimension.Y | ImageDimension.Z;
+            base.ProcessingDimension = ImageDimension.Z;
 
             if (this.ImageAnalysisSetting == null)
             {
@@ -469,7 +469,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 return;
             }
 
-            if (this.ProcessingDimension != ImageDimension.X | ImageDimension.Y | ImageDimension.Z)
+            if (this.ProcessingDimension != ImageDimension.Z)
             {
                 // Problem is there aren't any images in the c and t dimension.
                 // We know with the processing dimension that the c and t dimensions will not be stacked together.

@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             this.UseDirtyHandling = false;
             this.CanProcessInplace = false;
             this.AcceptTileSize = true;
-            this.ProcessingDimension = ImageDimension.XY;
+            this.ProcessingDimension = ImageDimension.None;
 
             this.LabelRegionsKind = LabelRegionsKind.Region;
             this.LabelRegionsValue = LabelRegionsValue.Constant;
@@ -261,7 +261,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// </summary>
         protected override void ExecuteCore()
         {
-            if (ProcessingDimension != ImageDimension.XY)
+            if (ProcessingDimension != ImageDimension.None)
             {
                 return;
             }
@@ -350,7 +350,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 // The output plane is narrowed to the input plane's bounds and split per channel,
                 // so imageAccessors[c] is the channel plane that receives this class.
                 SubsetBounds sb = inputSub.Bounds.Clone();
-                ImageAccessorCollection subs = outputSub.Split3d(ImageDimension.XY, sb);
+                ImageAccessorCollection subs = outputSub.Split3d(ImageDimension.None, sb);
 
                 ImageAccessorCollection imageAccessors = subs[0].Split2d();
                 if (0 > c || c >= imageAccessors.Count)

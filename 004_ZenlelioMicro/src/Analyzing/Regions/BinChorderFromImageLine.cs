@@ -56,7 +56,6 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
 			switch (image.PixelType) {
 				case PixelType.Gray8:
-				case PixelType.Gray12:
 				case PixelType.Gray16:
 					this.image = image;
 					this.fthresholdLow = thresholdLow;
@@ -66,6 +65,44 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				default:
 					return false;
 			}
+		}
+
+		/// <summary>
+		/// Scans row Cury of the image into chords with the Line2Chords overload of its pixel type,
+		/// hands the row index out through cury and moves on to the next row. A row at or past Height
+		/// gives only the int.MaxValue marker.
+		/// </summary>
+		public unsafe int NextChords(ChordBin[] chords, out int cury)
+		{
+			cury = Cury;
+			int count = 0;
+			if (cury < Height) {
+				image.BeginAccess();
+				try {
+					byte* line = (byte*)image.GetDataBufferAtOffset() + (long)cury * image.Stride;
+					switch (image.PixelType) {
+						case PixelType.Gray8:
+							count = Line2Chords(line, cury, Width, Height, chords);
+							break;
+						case PixelType.Gray16:
+							count = Line2Chords((ushort*)line, cury, Width, Height, chords);
+							break;
+						case PixelType.Gray32Float:
+							count = Line2Chords((float*)line, cury, Width, Height, chords);
+							break;
+						default:
+							chords[0].X = int.MaxValue;
+							break;
+					}
+				} finally {
+					image.EndAccess();
+				}
+			} else {
+				chords[0].X = int.MaxValue;
+			}
+
+			Cury = cury + 1;
+			return count;
 		}
 
 		/// <summary>

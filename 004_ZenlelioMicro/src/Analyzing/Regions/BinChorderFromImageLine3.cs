@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 case PixelType.Gray8:
                 case PixelType.Gray16:
-                case PixelType.Gray32f:
+                case PixelType.Gray32Float:
                     break;
                 // On this return the images, thresholds and code from any earlier successful call
                 // stay in place.
@@ -178,6 +178,57 @@ namespace Zenlelio.Micro.Analyzing.Regions
         }
 
         #endregion
+
+        /// <summary>
+        /// Scans row Cury of the three images into chords with the Line2Chords overload of the
+        /// first image's pixel type, hands the row index out through cury and moves on to the next
+        /// row. A row at or past Height gives only the int.MaxValue marker.
+        /// </summary>
+        public unsafe int NextChords(ChordBin[] chords, out int cury)
+        {
+            cury = Cury;
+            int count = 0;
+            if (cury < Height)
+            {
+                image1.BeginAccess();
+                image2.BeginAccess();
+                image3.BeginAccess();
+                try
+                {
+                    byte* line1 = (byte*)image1.GetDataBufferAtOffset() + (long)cury * image1.Stride;
+                    byte* line2 = (byte*)image2.GetDataBufferAtOffset() + (long)cury * image2.Stride;
+                    byte* line3 = (byte*)image3.GetDataBufferAtOffset() + (long)cury * image3.Stride;
+                    switch (image1.PixelType)
+                    {
+                        case PixelType.Gray8:
+                            count = Line2Chords(line1, line2, line3, cury, Width, Height, chords);
+                            break;
+                        case PixelType.Gray16:
+                            count = Line2Chords((ushort*)line1, (ushort*)line2, (ushort*)line3, cury, Width, Height, chords);
+                            break;
+                        case PixelType.Gray32Float:
+                            count = Line2Chords((float*)line1, (float*)line2, (float*)line3, cury, Width, Height, chords);
+                            break;
+                        default:
+                            chords[0].X = int.MaxValue;
+                            break;
+                    }
+                }
+                finally
+                {
+                    image3.EndAccess();
+                    image2.EndAccess();
+                    image1.EndAccess();
+                }
+            }
+            else
+            {
+                chords[0].X = int.MaxValue;
+            }
+
+            Cury = cury + 1;
+            return count;
+        }
 
         /// <summary>
         /// <para>cury处于整个图像中该处理的行号 </para>

@@ -2558,7 +2558,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         this.MaxParticleSize = DefaultMaxParticleSize;
         this.MaxDisplaySize = DefaultMaxDisplaySize;
         this.GenerateFrameGraphics = false;
-        this.imageAccessorDimension = ImageDimension.XYZ;
+        this.imageAccessorDimension = ImageDimension.Z;
 
         // Elements are handled in file order. The RegionClass cases test Version, so a Version
         // element must come before them to take effect; SaveToXml writes Version first. Some cases
@@ -2600,7 +2600,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     break;
                 case "SubImageDimension":
                     this.imageAccessorDimension = st.GetConvertedElementValue<ImageDimension>(
-                        "SubImageDimension", ImageDimension.XYZ);
+                        "SubImageDimension", ImageDimension.Z);
                     break;
                 case "RegionClass":                   
                         // Files older than SettingVersion get the interactive-parameter upgrade

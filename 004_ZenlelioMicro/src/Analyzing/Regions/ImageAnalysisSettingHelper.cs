@@ -778,7 +778,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             }
 
             // Get accessor of first z and first t
-            ImageAccessorCollection col = imageDocument.CreateAccessor().Split3d(ImageDimension.XY);
+            ImageAccessorCollection col = imageDocument.CreateAccessor().Split3d(ImageDimension.None);
             // Only the first XY stack of the 3D split is used, and its channel names are read
             // through its container document. An image that splits into no stacks fails the check,
             // and the document must not be null.

@@ -63,12 +63,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                 // second filter
                 Gradient2dSpecialized grad = new Gradient2dSpecialized();
-                grad.Dimension = ProcessingDimensions.XDimension;
+                grad.Dimension = ProcessingDimensions.X;
                 // Input is reused as the buffer for the X gradient, so the source image is
                 // overwritten from here on.
                 grad.Execute(ImageTmpFloat0, Input);
 
-                grad.Dimension = ProcessingDimensions.YDimension;
+                grad.Dimension = ProcessingDimensions.Y;
                 grad.Execute(ImageTmpFloat0, ImageTmpFloat1);
 
                 // third step
@@ -94,9 +94,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.UInt16
-                || pixelType == PixelType.Byte
-                || pixelType == PixelType.Float;
+            return pixelType == PixelType.Gray16
+                || pixelType == PixelType.Gray8
+                || pixelType == PixelType.Gray32Float;
         }
     }
 }

@@ -40,10 +40,10 @@ namespace Zenlelio.Micro.Processing.Primitives {
       return 
         pixelType == PixelType.Gray8 || 
         pixelType == PixelType.Gray16 ||
-        pixelType == PixelType.Gray32 || 
-        pixelType == PixelType.Gray8Color24 || 
-        pixelType == PixelType.Gray16Color24 ||
-        pixelType == PixelType.Gray8Color32;
+        pixelType == PixelType.Gray32Float || 
+        pixelType == PixelType.Bgr24 || 
+        pixelType == PixelType.Bgr48 ||
+        pixelType == PixelType.Bgra32;
     }
 
     public override void Execute() { 
@@ -957,16 +957,16 @@ namespace Zenlelio.Micro.Processing.Primitives {
       public bool IsScalar {
         get { return (inputImage.PixelType == PixelType.Gray8) ||
             (inputImage.PixelType == PixelType.Gray16) ||
-            (inputImage.PixelType == PixelType.Gray32); }
+            (inputImage.PixelType == PixelType.Gray32Float); }
       }
 
       /// <summary>
       /// Decides whether Grow uses ValuesColor. Any other supported pixel type is treated as gray.
       /// </summary>
       public bool IsColored {
-        get { return (inputImage.PixelType == PixelType.Gray8Color24) ||
-            (inputImage.PixelType == PixelType.Gray16Color24) ||
-            (inputImage.PixelType == PixelType.Gray8Color32); }
+        get { return (inputImage.PixelType == PixelType.Bgr24) ||
+            (inputImage.PixelType == PixelType.Bgr48) ||
+            (inputImage.PixelType == PixelType.Bgra32); }
       }
 
     }

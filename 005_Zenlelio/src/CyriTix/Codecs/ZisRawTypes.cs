@@ -25,7 +25,15 @@ namespace CyriTix.Codecs
         /// The bits from 5 to 7 have no counterpart in ZisRawTypes.CreationFlags.
         /// </summary>
         MemoryMapSubBlockDataAfterAppend = 1 << 6,
-        IsReopenMode = 1 << 7
+        IsReopenMode = 1 << 7,
+        /// <summary>
+        /// Layout choices of a file that the acquisition writes (StorageHelper): attachments allowed, an index
+        /// of stream offsets and sizes, a stream of logical positions, or a layout for sequential reading.
+        /// </summary>
+        AllowAttachmentStream = 1 << 8,
+        IndexStreamOffsetSizes = 1 << 9,
+        UseLogicalPositionStream = 1 << 10,
+        OptimizeForSequentialAccess = 1 << 11
     }
 
     public static class ZisRawTypes

@@ -32,6 +32,7 @@ namespace CyriTix.Primitives
         /// Extent is zero, so it is only the absence of every other flag.
         /// </summary>
         Extent = 0,
+        None = Extent,
         ExtentWithBorder = 1 << 0,
         CopyContent = 1 << 1,
         All = ExtentWithBorder | CopyContent,

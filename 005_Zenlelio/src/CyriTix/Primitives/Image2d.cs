@@ -2671,6 +2671,34 @@ namespace CyriTix.Primitives
             }
         }
 
+        /// <summary>
+        /// Builds the line table: one pointer for each line of the bordered buffer, each to the
+        /// first pixel inside the left border; dataLines points to the entry of the first line
+        /// inside the top border, so that row -1 and column -1 reach into the border.
+        /// </summary>
+        private unsafe void AllocateDataLines()
+        {
+            int totalHeight = System.Math.Max(1, this.TotalHeight);
+            ulong size = (ulong)totalHeight * (ulong)System.IntPtr.Size;
+            if (this.dataLinesWithBorderMemory == null || this.dataLinesWithBorderMemory.ByteLength < size)
+            {
+                this.DisposeDataLines();
+                this.dataLinesWithBorderMemory = this.AllocatePrivateMemory((int)size);
+            }
+
+            this.LockDataLines();
+            byte** lines = (byte**)this.dataLinesWithBorder;
+            byte* buffer = (byte*)this.dataBuffer;
+            int stride = this.Stride;
+            int left = this.border.left * PixelHelper.GetBytesPerPixel(this.PixelType);
+            for (int i = 0; i < this.TotalHeight; i++)
+            {
+                lines[i] = buffer == null ? null : buffer + (long)i * stride + left;
+            }
+
+            this.dataLines = (System.IntPtr)(lines + this.border.top);
+        }
+
         private void EnsureDataBuffer()
         {
             // For exceptions: Workaround to allow actually not disposed Image to be reactivated in lazy binding mode

@@ -146,6 +146,22 @@ namespace CyriTix.Primitives
 		}
 
 		/// <summary>
+		/// Gets the address of the whole buffer: the first byte of the first border line.
+		/// </summary>
+		public unsafe IntPtr GetDataBuffer()
+		{
+			// The line table points inside the border (see Image2d.AllocateDataLines): the buffer
+			// starts border.top lines above and border.left pixels left of the first entry.
+			if (this.dataLines == IntPtr.Zero)
+			{
+				return IntPtr.Zero;
+			}
+
+			byte* firstLine = ((byte**)this.dataLines)[-this.border.top];
+			return (IntPtr)(firstLine - this.border.left * this.GetBytesPerPixel());
+		}
+
+		/// <summary>
 		/// Calculates the stride within memory. Equivalent to BytesPerLine. 
 		/// </summary>
 		/// <returns>

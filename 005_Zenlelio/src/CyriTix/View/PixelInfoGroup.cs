@@ -19,7 +19,7 @@ namespace CyriTix.View
 				{
 					if (item.Pixel is Gray16Pixel)
 					{
-						var p = (item.Pixel as Gray16Pixel);
+						var p = (Gray16Pixel)item.Pixel;
 						if (p.Value > valMax)
 						{
 							pixMax = item;
@@ -28,7 +28,7 @@ namespace CyriTix.View
 					}
 					else if (item.Pixel is Gray8Pixel)
 					{
-						var p = (item.Pixel as Gray8Pixel);
+						var p = (Gray8Pixel)item.Pixel;
 						if (p.Value > valMax)
 						{
 							pixMax = item;
@@ -37,7 +37,7 @@ namespace CyriTix.View
 					}
 					else if (item.Pixel is Gray32FloatPixel)
 					{
-						var p = (item.Pixel as Gray32FloatPixel);
+						var p = (Gray32FloatPixel)item.Pixel;
 						if (p.Value > valMax)
 						{
 							pixMax = item;
@@ -46,7 +46,7 @@ namespace CyriTix.View
 					}
 					else if (item.Pixel is Gray64ComplexFloatPixel)
 					{
-						var p = (item.Pixel as Gray64ComplexFloatPixel);
+						var p = (Gray64ComplexFloatPixel)item.Pixel;
 						if (p.Abs() > valMax)
 						{
 							pixMax = item;

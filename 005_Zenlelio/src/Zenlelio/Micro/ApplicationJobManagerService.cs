@@ -22,7 +22,7 @@ namespace Zenlelio.Micro
         private readonly ISet<ProgressJob> jobs = new HashSet<ProgressJob>();
         private readonly object syncObject = new object();
         /// <summary>
-        /// Null if no dispatcher was found at construction. JobAdded is then never raised and no
+        /// Null if no dispatcher was found at construction. WeakJobAdded is then never raised and no
         /// auto-purge is scheduled.
         /// </summary>
         [CanBeNull] private readonly Dispatcher dispatcher;
@@ -43,9 +43,9 @@ namespace Zenlelio.Micro
             // Dispatcher and events existence of. 
             // When the manager needs to do dispatched work, or fire events, 
             // it does them only if the dispatcher is defined in the constructor.
-            if (Application.Current != null)
+            if (System.Windows.Application.Current != null)
             {
-                this.dispatcher = Application.Current.Dispatcher;
+                this.dispatcher = System.Windows.Application.Current.Dispatcher;
             }
             else if (SynchronizationContext.Current is DispatcherSynchronizationContext)
             {
@@ -60,7 +60,7 @@ namespace Zenlelio.Micro
         /// <summary>
         /// Fired when a ProgressJob is added.
         /// </summary>
-        public event EventHandler JobAdded;
+        public event EventHandler WeakJobAdded;
 
         /// <summary>
         /// Adds a job to the application wide job controller.
@@ -78,7 +78,7 @@ namespace Zenlelio.Micro
             }
 
             // Both run later on the dispatcher thread, outside the lock. The purge is queued
-            // first, so at equal priority it runs before JobAdded.
+            // first, so at equal priority it runs before WeakJobAdded.
             if (this.dispatcher != null)
             {
                 if (shouldPurge)
@@ -90,9 +90,9 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>
-        /// Cancels all running jobs.
+        /// Cancels all running jobs and waits at most timeoutMilliseconds for those with handles.
         /// </summary>
-        public void CancelAllJobs()
+        public void CancelAllJobsAndWait(int timeoutMilliseconds)
         {
             // First every job is asked to cancel. Then the cancel handles of jobs that expose them
             // are set.
@@ -124,7 +124,7 @@ namespace Zenlelio.Micro
                 WaitHandle[] uniqueHandles = waitHandles.Distinct().ToArray();
                 try
                 {
-                    WaitHandle.WaitAll(uniqueHandles);
+                    WaitHandle.WaitAll(uniqueHandles, timeoutMilliseconds);
                 }
                 catch (NotSupportedException)
                 {
@@ -234,9 +234,9 @@ namespace Zenlelio.Micro
 
         private void OnJobAdded()
         {
-            if (this.JobAdded != null)
+            if (this.WeakJobAdded != null)
             {
-                this.JobAdded(this, EventArgs.Empty);
+                this.WeakJobAdded(this, EventArgs.Empty);
             }
         }
     }

@@ -9,11 +9,18 @@ namespace Zenlelio.Micro
 	/// </summary>
 	public sealed class ApplicationServiceProvider
 	{
+		private static IApplicationServiceProvider instance;
+		private static IApplicationServiceProvider fallback;
+
 		/// <summary>
-		/// Null until InjectApplicationServiceProvider is called, and null again after
-		/// ClearServiceProvider. Callers that dereference it before injection throw.
+		/// The provider given to InjectApplicationServiceProvider; until one is injected (and again
+		/// after ClearServiceProvider) the fallback provider with its minimal services.
 		/// </summary>
-		public static IApplicationServiceProvider Instance { get; private set; }
+		public static IApplicationServiceProvider Instance
+		{
+			get { return instance ?? (fallback ?? (fallback = new FallbackApplicationServiceProvider())); }
+			private set { instance = value; }
+		}
 
 		public static void ClearServiceProvider()
 		{

@@ -1,6 +1,7 @@
 /*
  * Removes from a collection every item that matches a condition, one by one through the
- * collection's own Remove, so that observable collections report each removal.
+ * collection's own Remove, so that observable collections report each removal; reads and writes
+ * list items by index without range errors; filters out null items.
  */
 using System;
 using System.Collections.Generic;
@@ -32,6 +33,42 @@ namespace Zenlelio.Micro
             }
 
             return matches.Count;
+        }
+
+        /// <summary>
+        /// Gets the item at <paramref name="index"/>, or the default value where the list has no such item.
+        /// </summary>
+        public static T GetItemSafe<T>(this IList<T> list, int index)
+        {
+            return list != null && index >= 0 && index < list.Count ? list[index] : default(T);
+        }
+
+        /// <summary>
+        /// Sets the item at <paramref name="index"/>, first adding default items up to it where the
+        /// list is shorter. Returns true if the item changed.
+        /// </summary>
+        public static bool SetItemSafe<T>(this IList<T> list, int index, T value)
+        {
+            while (list.Count <= index)
+            {
+                list.Add(default(T));
+            }
+
+            if (EqualityComparer<T>.Default.Equals(list[index], value))
+            {
+                return false;
+            }
+
+            list[index] = value;
+            return true;
+        }
+
+        /// <summary>
+        /// The items that are not null.
+        /// </summary>
+        public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> items) where T : class
+        {
+            return items.Where(item => item != null);
         }
     }
 }

@@ -29,5 +29,10 @@ namespace Zenlelio.Micro
 		/// The name the job control and its callers use for <see cref="ErrorOccurred"/>.
 		/// </summary>
 		Error = ErrorOccurred,
+
+		/// <summary>
+		/// The name FunctionBase uses for <see cref="ErrorOccurred"/>.
+		/// </summary>
+		Failed = ErrorOccurred,
 	}
 }

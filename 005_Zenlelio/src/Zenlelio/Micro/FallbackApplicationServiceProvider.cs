@@ -47,12 +47,20 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>
-        /// No service is registered here after start, so this event is never raised.
+        /// Never raised: RegisterService only replaces the cached service.
         /// </summary>
         public event EventHandler<ServiceRegisteredEventArgs> ServiceRegistered
         {
             add { }
             remove { }
+        }
+
+        /// <summary>
+        /// Keeps <paramref name="service"/> as the service of <paramref name="contractType"/>.
+        /// </summary>
+        public void RegisterService(Type contractType, IService service)
+        {
+            services[contractType] = service;
         }
 
         /// <summary>

@@ -427,16 +427,16 @@ namespace Zenlelio.Micro
             if (this.Completed != null)
             {
                 if (ctx != null)
-                    ctx.Post(t => OnCompleted(new FunctionCompletedEventArgs(this,this.jobControl.LastError, this.jobControl.IsCancellationRequested)), null);
+                    ctx.Post(t => OnCompleted(new FunctionCompletedEventArgs(this,this.jobControl.LastError, this.jobControl.IsCancellationRequested, null)), null);
                 else
-                    OnCompleted(new FunctionCompletedEventArgs(this, this.jobControl.LastError, this.jobControl.IsCancellationRequested));
+                    OnCompleted(new FunctionCompletedEventArgs(this, this.jobControl.LastError, this.jobControl.IsCancellationRequested, null));
             }
         }
 
         private void RaiseProgressChangedEvent(int newProgressPercentage, int oldProgressPercentage)
         {
             if (this.ProgressChanged != null)
-                this.ProgressChanged(this, new UpdateProgressChangedEventArgs(newProgressPercentage, oldProgressPercentage));
+                this.ProgressChanged(this, new UpdateProgressChangedEventArgs(newProgressPercentage, oldProgressPercentage, null));
         }
         #region IGetJobHandles
 

@@ -15,7 +15,7 @@ namespace Zenlelio.Micro
         /// <param name="key">The key.</param>
         /// <returns>The localized string.</returns>
         [Obsolete("Use IService<IFunctionLocalizer> instead or get the name from a function instance.")]
-        public static string LocalizeFunctionName(string key)
+        public static string LocalizeFunctionName(this string key)
         {
             // "_" is the fallback when the key has no resource, so that marker means the name is
             // not localized.

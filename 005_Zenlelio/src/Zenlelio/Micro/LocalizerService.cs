@@ -13,7 +13,6 @@ using System.Windows.Resources;
 using System.Windows.Controls;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Reflection;
-using Designer.Presentation;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Document;
 using System.Windows.Data;
@@ -444,7 +443,7 @@ namespace Zenlelio.Micro
                             if (uri != null)
                             {
                                 key = uri.ToString();
-                                StreamResourceInfo streamResourceInfo = Application.GetResourceStream(uri);
+                                StreamResourceInfo streamResourceInfo = System.Windows.Application.GetResourceStream(uri);
                                 if (streamResourceInfo == null)
                                 {
                                     // A resource that cannot be found is skipped without a log.

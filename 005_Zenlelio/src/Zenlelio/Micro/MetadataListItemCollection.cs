@@ -33,6 +33,33 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>
+        /// Creates the items from consecutive pairs of value and text; a text of the form
+        /// "@localizeId|default text" is localized.
+        /// </summary>
+        public MetadataListItemCollection(params object[] valueTextPairs)
+        {
+            if (valueTextPairs == null)
+            {
+                throw new ArgumentNullException(nameof(valueTextPairs));
+            }
+
+            if (valueTextPairs.Length % 2 != 0)
+            {
+                throw new ArgumentException("The arguments must be pairs of value and text.", nameof(valueTextPairs));
+            }
+
+            var values = new object[valueTextPairs.Length / 2];
+            var texts = new string[values.Length];
+            for (int i = 0; i < values.Length; i++)
+            {
+                values[i] = valueTextPairs[2 * i];
+                texts[i] = (string)valueTextPairs[2 * i + 1];
+            }
+
+            AddItems(values, texts);
+        }
+
+        /// <summary>
         /// Creates the items of every value of an enumeration type, with their localized texts.
         /// </summary>
         /// <param name="enumType">The enumeration type.</param>

@@ -172,5 +172,32 @@ public enum SpecialFolder
     /// Write access. (PC+W+CW)
     /// Folder of streamed camera recordings; like ImageAutoSave it follows the "SavingPath" option.
     /// </summary>
-    CameraStreaming = 28
+    CameraStreaming = 28,
+
+    /// <summary>
+    /// Write access. (PC) Preferences of the local user (settings files of the service, travel times).
+    /// c:\Documents and Setings\LocalUser\ApplicationData\Micro-Shared\MMo\Preferences
+    /// </summary>
+    UserPreferences = 29,
+
+    /// <summary>
+    /// Read access. (PC) Configuration files of the application (actions, processing graph).
+    /// c:\ProgramData\Micro-Shared\MMo\Configuration
+    /// </summary>
+    ApplicationConfiguration = 30,
+
+    /// <summary>
+    /// Write access. (PC) Default image folder of the local user.
+    /// </summary>
+    UserImages = 31,
+
+    /// <summary>
+    /// Write access. (PC) Folder of the log files.
+    /// </summary>
+    UserLog = 32,
+
+    /// <summary>
+    /// Read access only. (PC) Folder of the application's assemblies.
+    /// </summary>
+    ApplicationAssemblies = 33
 }

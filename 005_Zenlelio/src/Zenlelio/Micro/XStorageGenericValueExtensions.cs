@@ -3,8 +3,8 @@ using System;
 namespace Zenlelio.Micro
 {
     /// <summary>
-    /// Typed reading of attribute and element values, for the value types that <see cref="IXStorage"/>
-    /// reads, and enums (stored by name).
+    /// Typed reading of attribute and element values: the value types that <see cref="IXStorage"/>
+    /// reads, enums (stored by name) and other convertible types (from their invariant text).
     /// </summary>
     public static class XStorageGenericValueExtensions
     {
@@ -45,10 +45,47 @@ namespace Zenlelio.Micro
             }
             else
             {
-                throw new NotSupportedException(string.Format("Attribute values of type {0} are not supported.", typeof(T)));
+                // Other types are read from the text, in the invariant culture.
+                string text = st.GetAttributeValue(name, (string)null);
+                value = string.IsNullOrEmpty(text) ? defaultValue : Convert.ChangeType(text, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             return (T)value;
+        }
+
+        /// <summary>
+        /// Gets the text of the element itself as a value, or <paramref name="defaultValue"/> when
+        /// it is empty or can't be read (numbers in the invariant culture).
+        /// </summary>
+        public static T GetValue<T>(this IXStorage st, T defaultValue)
+        {
+            string text = st.Value;
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                return defaultValue;
+            }
+
+            try
+            {
+                if (typeof(T).IsEnum)
+                {
+                    return (T)Enum.Parse(typeof(T), text.Trim(), true);
+                }
+
+                return (T)Convert.ChangeType(text.Trim(), typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (FormatException)
+            {
+                return defaultValue;
+            }
+            catch (OverflowException)
+            {
+                return defaultValue;
+            }
+            catch (ArgumentException)
+            {
+                return defaultValue;
+            }
         }
 
         /// <summary>
@@ -100,7 +137,9 @@ namespace Zenlelio.Micro
             }
             else
             {
-                throw new NotSupportedException(string.Format("Element values of type {0} are not supported.", typeof(T)));
+                // Other types are read from the text, in the invariant culture.
+                string text = st.GetElementValue(name, (string)null);
+                value = string.IsNullOrEmpty(text) ? defaultValue : Convert.ChangeType(text, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             return (T)value;

@@ -2,7 +2,7 @@ using Zenlelio.Micro.Algorithm;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Device;
+using Zenlelio.Micro.Devices;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 {

@@ -12,7 +12,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
     using System.Windows.Controls;
     using System.Windows.Data;
     using CoreControls;
-    using CoreControls.Localization;
+    using Zenlelio.Micro.Localization;
     using CoreControls.UIElementBuilder;
     using Devices.Mtb.Controls;
     using Reflection;

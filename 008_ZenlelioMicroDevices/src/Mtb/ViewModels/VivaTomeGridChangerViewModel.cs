@@ -7,7 +7,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 {
     using System;
     using System.ComponentModel;
-    using CoreControls.Localization;
+    using Zenlelio.Micro.Localization;
     using Devices.ViewModels;
     using Reflection;
     using Resources.Icons;

@@ -4,7 +4,7 @@
  */
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 {
-    using CoreControls.Localization;
+    using Zenlelio.Micro.Localization;
     using Reflection;
 
     [DeviceViewModel("MTBCSUPortSwitch")]

@@ -12,7 +12,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
     using System;
     using System.ComponentModel;
     using System.Windows.Input;
-    using CoreControls.Localization;
+    using Zenlelio.Micro.Localization;
     using Devices.ViewModels;
     using Reflection;
     using Resources.Icons;

@@ -8,7 +8,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Windows
 {
     using System;
     using System.Diagnostics.CodeAnalysis;
-    using CoreControls.Localization;
+    using Zenlelio.Micro.Localization;
     using Devices.Mtb.Controls;
     using Devices.Mtb.ViewModels;
     using Devices.Windows;

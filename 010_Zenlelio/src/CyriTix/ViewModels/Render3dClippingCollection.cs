@@ -174,7 +174,7 @@ namespace CyriTix.ViewModels
         {
             foreach (var item in this)
             {
-                item.ResetAll(item.IsEnabled, false);
+                item.ResetAll(item.IsEnabled, false, false);
             }
         }
         #endregion

@@ -11,7 +11,7 @@ using CyriTix;
 namespace Zenlelio.Micro.Extensions.ImageJ
 {
     [Function("__ImageJImport__")]
-    [ImageProcessing(0, 1, 0, 1, AffectedImageParts.None,
+    [ImageProcessing(0, 1, 0, 1, AffectedImageParts.Unspecified,
         CanProcessInPlace = true,
         CanProcessRois = false)]
     public class ImageJImportFunction : ImageJFunction<ImageJImport>

@@ -10,7 +10,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Extensions.ImageJ
 {
     [Function(FunctionKey)]
-    [ImageProcessing(0, 1, 0, 1, AffectedImageParts.None, CanProcessInPlace = true, CanProcessRois = false)]
+    [ImageProcessing(0, 1, 0, 1, AffectedImageParts.Unspecified, CanProcessInPlace = true, CanProcessRois = false)]
     public class ImageJMacroFunction : ImageJFunction<ImageJMacro>
     {
         internal const string FunctionKey = "__ImageJMacro__";

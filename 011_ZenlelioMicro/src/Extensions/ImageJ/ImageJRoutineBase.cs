@@ -22,7 +22,7 @@ using CyriTix;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Utilities;
-using Localizer = Zenlelio.Micro.Application.Localizer;
+using Localizer = Zenlelio.Micro.Localizer;
 using Zenlelio.Micro.ImageJPlugin;
 using Zenlelio.Micro.ImageJPlugin._Core;
 

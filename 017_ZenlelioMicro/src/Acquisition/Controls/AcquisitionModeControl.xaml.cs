@@ -18,7 +18,6 @@ using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Resources.Icons;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
-using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 using Zenlelio.Micro.Devices.Cameras.ViewModels;
 using System.Windows.Data;
 using System.Globalization;

@@ -11,7 +11,6 @@ using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Resources.Icons;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
-using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 using Zenlelio.Micro.CoreControls;
 
 namespace Zenlelio.Micro.Acquisition.Controls

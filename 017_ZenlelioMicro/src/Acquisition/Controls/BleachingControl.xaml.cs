@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Zenlelio.Micro.Resources;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
-using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 using Zenlelio.Micro.CoreControls;
 
 namespace Zenlelio.Micro.Acquisition.Controls

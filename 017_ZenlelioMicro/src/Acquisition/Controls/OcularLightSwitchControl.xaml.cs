@@ -9,7 +9,6 @@ using System.Windows.Controls;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {

@@ -13,7 +13,6 @@ using Zenlelio.Micro.Resources.Icons;
 
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
-using ViewModelLocator = Zenlelio.Micro.Acquisition.ViewModels.ViewModelLocator;
 using Zenlelio.Micro.Diagnostics;
 
 namespace Zenlelio.Micro.Acquisition.Controls

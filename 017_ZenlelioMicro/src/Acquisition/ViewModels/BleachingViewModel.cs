@@ -565,7 +565,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 		/// </summary>
 		/// <param name="sender">The sender.</param>
 		/// <param name="e">The <see cref="Zenlelio.Micro.Utilities.EventArgs{System.Boolean}"/> instance containing the event data.</param>
-		private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Utilities.EventArgs<bool> e)
+		private void DeviceManager_MicroscopeInitializationStateChanged(object sender, EventArgs<bool> e)
 		{
 			// True means the microscope is now initialized; false means it went down.
 			if (e.Data)

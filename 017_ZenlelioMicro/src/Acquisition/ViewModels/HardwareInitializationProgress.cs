@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     /// </summary>
     /// <param name="sender">The sender of the event.</param>
     /// <param name="e">The event arguments.</param>
-    private void DeviceManagerMicroscopeInitializationStateChanged(object sender, Utilities.EventArgs<bool> e)
+    private void DeviceManagerMicroscopeInitializationStateChanged(object sender, EventArgs<bool> e)
     {
       lock (this.locker)
       {

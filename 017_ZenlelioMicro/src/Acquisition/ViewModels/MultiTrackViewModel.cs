@@ -115,8 +115,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             MultiImagingDeviceHelper.Instance.PropertyChanged += new PropertyChangedEventHandler(MultiImagingDeviceHelper_PropertyChanged);
             this.OwnerViewModel = owner;
 
-            DeviceManager.Instance.MicroscopeInitializationStateChanged -= new EventHandler<Zenlelio.Micro.Utilities.EventArgs<bool>>(DeviceManager_MicroscopeInitializationStateChanged);
-            DeviceManager.Instance.MicroscopeInitializationStateChanged += new EventHandler<Zenlelio.Micro.Utilities.EventArgs<bool>>(DeviceManager_MicroscopeInitializationStateChanged);
+            DeviceManager.Instance.MicroscopeInitializationStateChanged -= new EventHandler<Zenlelio.Micro.EventArgs<bool>>(DeviceManager_MicroscopeInitializationStateChanged);
+            DeviceManager.Instance.MicroscopeInitializationStateChanged += new EventHandler<Zenlelio.Micro.EventArgs<bool>>(DeviceManager_MicroscopeInitializationStateChanged);
             if (DeviceManager.Instance.IsMicroscopeInitialized)
             {
                 this.InitializeDevices();
@@ -1707,7 +1707,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// The event data tells whether the microscope is now initialized; true sets up the devices
         /// and false tears them down.
         /// </summary>
-        private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Zenlelio.Micro.Utilities.EventArgs<bool> e)
+        private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Zenlelio.Micro.EventArgs<bool> e)
         {
             if (e.Data)
             {

@@ -298,7 +298,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     /// <summary>
     /// Event handler for changed microscope initialization state.
     /// </summary>
-    private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Zenlelio.Micro.Utilities.EventArgs<bool> e)
+    private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Zenlelio.Micro.EventArgs<bool> e)
     {
       // A true value means the microscope became initialized; false tears the subscription down
       // again.

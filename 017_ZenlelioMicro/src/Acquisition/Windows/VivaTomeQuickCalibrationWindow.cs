@@ -158,7 +158,7 @@ namespace Zenlelio.Micro.Acquisition.Windows
             }
         }
 
-        private void QuickCalibrationControl_Completed(object sender, Utilities.EventArgs<bool> e)
+        private void QuickCalibrationControl_Completed(object sender, EventArgs<bool> e)
         {
             // True means success and switches the button to OK; false leaves it reading Cancel.
             // Either way a later click closes, because the status is no longer Running.

@@ -188,8 +188,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             this.vivaTomeWizardCore.CalibrationCompleted -= new EventHandler<VivaTomeCalibrationCompletedEventArgs>(this.VivaTomeWizardCore_CalibrationCompleted);
             this.vivaTomeWizardCore.CalibrationCompleted += new EventHandler<VivaTomeCalibrationCompletedEventArgs>(this.VivaTomeWizardCore_CalibrationCompleted);
 
-            this.vivaTomeWizardCore.CalibrationStarted -= new EventHandler<Micro.Utilities.EventArgs<string>>(this.VivaTomeWizardCore_CalibrationStarted);
-            this.vivaTomeWizardCore.CalibrationStarted += new EventHandler<Micro.Utilities.EventArgs<string>>(this.VivaTomeWizardCore_CalibrationStarted);
+            this.vivaTomeWizardCore.CalibrationStarted -= new EventHandler<Micro.EventArgs<string>>(this.VivaTomeWizardCore_CalibrationStarted);
+            this.vivaTomeWizardCore.CalibrationStarted += new EventHandler<Micro.EventArgs<string>>(this.VivaTomeWizardCore_CalibrationStarted);
 
             // The status starts at Waiting with a zero size; UpdateStatus would zero the size
             // anyway for any status except Successful.
@@ -284,10 +284,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// <param name="e">
         /// A <see cref="Zenlelio.Micro.Utilities.EventArgs"/> that contains additional information.
         /// </param>
-        private void VivaTomeWizardCore_CalibrationStarted(object sender, Zenlelio.Micro.Utilities.EventArgs<string> e)
+        private void VivaTomeWizardCore_CalibrationStarted(object sender, Zenlelio.Micro.EventArgs<string> e)
         {
             // One-shot, like the completion handler.
-            this.vivaTomeWizardCore.CalibrationStarted -= new EventHandler<Zenlelio.Micro.Utilities.EventArgs<string>>(this.VivaTomeWizardCore_CalibrationStarted);
+            this.vivaTomeWizardCore.CalibrationStarted -= new EventHandler<Zenlelio.Micro.EventArgs<string>>(this.VivaTomeWizardCore_CalibrationStarted);
             // A null or empty message means the calculation started normally; any other text is
             // treated as the reason it failed to start.
             if (string.IsNullOrEmpty(e.Data))
@@ -344,7 +344,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         private void DeleteStepData()
         {
             // Both removals are harmless when a one-shot handler has already detached itself.
-            this.vivaTomeWizardCore.CalibrationStarted -= new EventHandler<Zenlelio.Micro.Utilities.EventArgs<string>>(this.VivaTomeWizardCore_CalibrationStarted);
+            this.vivaTomeWizardCore.CalibrationStarted -= new EventHandler<Zenlelio.Micro.EventArgs<string>>(this.VivaTomeWizardCore_CalibrationStarted);
             this.vivaTomeWizardCore.CalibrationCompleted -= new EventHandler<VivaTomeCalibrationCompletedEventArgs>(this.VivaTomeWizardCore_CalibrationCompleted);
         }
         #endregion

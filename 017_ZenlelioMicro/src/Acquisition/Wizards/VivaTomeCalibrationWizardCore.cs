@@ -163,7 +163,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// The payload string is empty when the calculation started and holds the error message
         /// when StartCalibration refused to start.
         /// </summary>
-        public event EventHandler<Micro.Utilities.EventArgs<string>> CalibrationStarted;
+        public event EventHandler<Micro.EventArgs<string>> CalibrationStarted;
         /// <summary>
         /// Carries the processed image size, which is an empty Size whenever the calculation was
         /// cancelled, failed or gave no valid size.
@@ -859,11 +859,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             VivaTomeCalibrationWizardResult startCalibrationResult = this.StartCalibration();
             if (startCalibrationResult.Status == VivaTomeCalibrationWizardStatus.Normal)
             {
-                this.OnCalibrationStarted(new Micro.Utilities.EventArgs<string>(string.Empty));
+                this.OnCalibrationStarted(new Micro.EventArgs<string>(string.Empty));
             }
             else
             {
-                this.OnCalibrationStarted(new Micro.Utilities.EventArgs<string>(startCalibrationResult.Message));
+                this.OnCalibrationStarted(new Micro.EventArgs<string>(startCalibrationResult.Message));
             }
         }
 
@@ -1449,7 +1449,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
         }
 
-        private void OnCalibrationStarted(Micro.Utilities.EventArgs<string> e)
+        private void OnCalibrationStarted(Micro.EventArgs<string> e)
         {
             if (this.CalibrationStarted != null)
             {

@@ -107,7 +107,7 @@ namespace Zenlelio.Micro.Processing.Controls
                                               "Choose the directory containing the images to be imported.",
                                           SelectedPath =
                                               ApplicationEnvironment.Instance.GetFolderPath(
-                                                  SpecialFolder.MyDocuments)
+                                                  SpecialFolder.UserDocuments)
                                       };
             if (!string.IsNullOrEmpty(this.directoryTextBox.Text) && Directory.Exists(this.directoryTextBox.Text))
             {

@@ -94,6 +94,18 @@ namespace Purl.Net.Exeml {
             return copy;
         }
 
+        /// <summary>Gets the element as a whole XML document.</summary>
+        public static string WriteDocument(this IXmlSerializableElement element) {
+            if (element == null) throw new ArgumentNullException("element");
+            var text = new StringWriter(CultureInfo.InvariantCulture);
+            using (var writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true })) {
+                writer.WriteStartDocument();
+                element.WriteElement(writer);
+                writer.WriteEndDocument();
+            }
+            return text.ToString();
+        }
+
         /// <summary>Writes the element as a whole XML document into the file, replacing it.</summary>
         public static void WriteDocument(this IXmlSerializableElement element, FileInfo file) {
             if (element == null) throw new ArgumentNullException("element");

@@ -234,7 +234,7 @@ namespace Zenlelio.Micro.Data
 			if ( String.Compare( System.IO.Path.GetExtension( uriString ), ".rtf", true ) == 0 )
 			{
 				// befor open
-				OnOpening( new DocumentOpenEventArgs( uriString, false ) );
+				OnOpening( new DocumentOpenEventArgs( ResolveUri( uriString ), false ) );
 
 				try
 				{
@@ -267,13 +267,13 @@ namespace Zenlelio.Micro.Data
 					MessageBox.Show( ex.Message );
 				}
 
-				OnOpened( new DocumentOpenEventArgs( uriString, false ) );
+				OnOpened( new DocumentOpenEventArgs( ResolveUri( uriString ), false ) );
 			}
 
 			if ( String.Compare( Path.GetExtension( uriString ), ".txt", true ) == 0 )
 			{
 				// befor open
-				OnOpening( new DocumentOpenEventArgs( uriString, false ) );
+				OnOpening( new DocumentOpenEventArgs( ResolveUri( uriString ), false ) );
 
 				try
 				{
@@ -304,7 +304,7 @@ namespace Zenlelio.Micro.Data
 					MessageBox.Show( ex.Message );
 				}
 
-				OnOpened( new DocumentOpenEventArgs( uriString, false ) );
+				OnOpened( new DocumentOpenEventArgs( ResolveUri( uriString ), false ) );
 			}
             // Raised on every open, whichever branch ran and whether or not loading failed.
             RaiseDataChanged();
@@ -370,7 +370,7 @@ namespace Zenlelio.Micro.Data
 		/// <returns></returns>
 		protected override object GetThumbnailCore()
 		{
-			var image = new OpenImagesTable();
+			var image = new Zenlelio.Micro.Resources.Icons.OpenImagesTable();
 			image.VerticalAlignment = VerticalAlignment.Center;
 			image.HorizontalAlignment = HorizontalAlignment.Center;
 			image.Width = 59;

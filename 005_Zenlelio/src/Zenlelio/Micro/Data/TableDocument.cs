@@ -897,7 +897,7 @@ namespace Zenlelio.Micro.Data
         /// <returns></returns>
         protected override object GetThumbnailCore()
         {
-            var icon = new OpenImagesTable();
+            var icon = new Zenlelio.Micro.Resources.Icons.OpenImagesTable();
             icon.VerticalAlignment = VerticalAlignment.Center;
             icon.HorizontalAlignment = HorizontalAlignment.Center;
             icon.Width = 59;
@@ -1183,7 +1183,7 @@ namespace Zenlelio.Micro.Data
         {
             // Opening and Opened are both raised with the document's FileName. On failure Opened
             // is skipped.
-            OnOpening(new DocumentOpenEventArgs(FileName, false));
+            OnOpening(new DocumentOpenEventArgs(StorageItem, false));
             FileStream fStream;
             try
             {
@@ -1299,13 +1299,13 @@ namespace Zenlelio.Micro.Data
                 return false;
             }
 
-            OnOpened(new DocumentOpenEventArgs(FileName, false));
+            OnOpened(new DocumentOpenEventArgs(StorageItem, false));
             return true;
         }
 
         private bool _loadCSV(string fileName)
         {
-            OnOpening(new DocumentOpenEventArgs(fileName, false));
+            OnOpening(new DocumentOpenEventArgs(ResolveUri(fileName), false));
 
             bool res = false;
             try
@@ -1332,7 +1332,7 @@ namespace Zenlelio.Micro.Data
                 throw;
             }
 
-            OnOpened(new DocumentOpenEventArgs(fileName, false));
+            OnOpened(new DocumentOpenEventArgs(ResolveUri(fileName), false));
             return res;
         }
 
@@ -2174,7 +2174,7 @@ namespace Zenlelio.Micro.Data
             }
             catch (XmlException Exp)
             {
-                Controls.ExtendedMessageBox.Show(Exp.Message);
+                Zenlelio.Micro.Controls.ExtendedMessageBox.Show(Exp.Message);
                 return false;
             }
             table.Rows.Clear();

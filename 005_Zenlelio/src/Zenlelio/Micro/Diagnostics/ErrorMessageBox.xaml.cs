@@ -113,26 +113,26 @@ namespace Zenlelio.Micro.Diagnostics
 			
             // An explicit title, even an empty string, is kept; only null falls back to the main
             // window's title, and stays null when there is no main window.
-            if(title == null && Application.Current.MainWindow != null)
+            if(title == null && System.Windows.Application.Current.MainWindow != null)
 			{
-				title = Application.Current.MainWindow.Title;
+				title = System.Windows.Application.Current.MainWindow.Title;
 			}
 
 	        Title = title;
 
 	        // A window cannot own itself, so the owner is set only when this box is not the main
 	        // window.
-	        if(this != Application.Current.MainWindow)
+	        if(this != System.Windows.Application.Current.MainWindow)
 	        {
 	            bool isValid;
 
-	            if (Application.Current.MainWindow != null)
+	            if (System.Windows.Application.Current.MainWindow != null)
 	            {
 	                // Owner is attached only when the main window is initialized, loaded and
 	                // visible; otherwise the box is shown unowned.
-	                if (Application.Current.MainWindow.IsInitialized == true &&
-	                    Application.Current.MainWindow.IsLoaded == true &&
-	                    Application.Current.MainWindow.IsVisible == true)
+	                if (System.Windows.Application.Current.MainWindow.IsInitialized == true &&
+	                    System.Windows.Application.Current.MainWindow.IsLoaded == true &&
+	                    System.Windows.Application.Current.MainWindow.IsVisible == true)
 	                {
 	                    isValid = true;
 	                }
@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.Diagnostics
 
 	            if(isValid)
 	            {
-	                Owner = Application.Current.MainWindow;
+	                Owner = System.Windows.Application.Current.MainWindow;
 	            }
 	        }
 

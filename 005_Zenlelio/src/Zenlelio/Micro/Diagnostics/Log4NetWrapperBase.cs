@@ -339,6 +339,15 @@ namespace Zenlelio.Micro.Diagnostics
             get { return currentLevel == Log4NetLoggingLevel.Debug || currentLevel == Log4NetLoggingLevel.Trace; }
         }
 
+        /// <summary>
+        /// Gets or sets whether full (debug) logging is on; switching it off returns to Info.
+        /// </summary>
+        public static bool IsFullLoggingLevelEnabled
+        {
+            get { return currentLevel == Log4NetLoggingLevel.Debug || currentLevel == Log4NetLoggingLevel.Trace; }
+            set { CurrentLoggingLevel = value ? Log4NetLoggingLevel.Debug : Log4NetLoggingLevel.Info; }
+        }
+
         #endregion
 
         #region Method

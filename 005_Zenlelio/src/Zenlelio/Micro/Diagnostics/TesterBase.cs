@@ -169,15 +169,15 @@ namespace Zenlelio.Micro.Diagnostics
         public void AddNewListItem(TestResult result)
         {
             // On an STA thread the item is added directly. Other threads marshal through
-            // Application.Current's dispatcher and block until the add has run, so
-            // Application.Current must exist.
+            // System.Windows.Application.Current's dispatcher and block until the add has run, so
+            // System.Windows.Application.Current must exist.
             if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
             {
                 ListItems.Add(result);
             }
             else
             {
-                Application.Current.Dispatcher.Invoke(new Action<TestResult>((t) => ListItems.Add(t)), result);
+                System.Windows.Application.Current.Dispatcher.Invoke(new Action<TestResult>((t) => ListItems.Add(t)), result);
             }
         }
 

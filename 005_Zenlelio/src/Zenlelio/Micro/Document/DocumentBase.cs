@@ -583,6 +583,14 @@ namespace Zenlelio.Micro.Document
 			}
 		}
 
+		/// <summary>
+		/// Sets the <see cref="DocumentType"/>.
+		/// </summary>
+		protected void SetDocumentType(string type)
+		{
+			DocumentType = type;
+		}
+
 		#region IDocument Members
 
 		/// <summary>

@@ -22,7 +22,7 @@ public class FileTypeInfo
 						System.Type documentType,
 						string group,
 						FileTypeUsage usage,
-						System.Type? codecType)
+						System.Type? codecType = null)
    {
 	  this.extension = extension;
 	  this.description = description;

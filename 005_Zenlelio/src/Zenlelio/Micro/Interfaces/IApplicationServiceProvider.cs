@@ -28,6 +28,12 @@ public interface IApplicationServiceProvider
 	event EventHandler<ServiceRegisteredEventArgs> ServiceRegistered;
 
 	/// <summary>
+	/// Registers <paramref name="service"/> for the contract <paramref name="contractType"/>, replacing the one
+	/// registered before.
+	/// </summary>
+	void RegisterService(Type contractType, IService service);
+
+	/// <summary>
 	/// Returns the given service; if none is registered, the one that <paramref name="defaultService"/> creates
 	/// is registered and returned.
 	/// </summary>

@@ -8,7 +8,7 @@ namespace Zenlelio.Micro.Interfaces
         /// <summary>
         /// Gets a bool setting value.
         /// </summary>
-        public static bool GetValue(this IInitializationSettings setting, string? section, string name, bool defaultValue)
+        public static bool GetValue(this IInitializationSettingsService setting, string? section, string name, bool defaultValue)
         {
             // The default is sent as an invariant string, and it is also used if the stored text
             // fails to parse.
@@ -19,7 +19,7 @@ namespace Zenlelio.Micro.Interfaces
         /// <summary>
         /// Gets an int setting value.
         /// </summary>
-        public static int GetValue(this IInitializationSettings setting, string? section, string name, int defaultValue)
+        public static int GetValue(this IInitializationSettingsService setting, string? section, string name, int defaultValue)
         {
             var defaultValueAsString = PropertyConverter.GetInvariantStringFromInt32(defaultValue);
             return PropertyConverter.GetInt32FromString(setting.GetValue(section, name, defaultValueAsString), defaultValue);
@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Interfaces
         /// <summary>
         /// Gets an long setting value.
         /// </summary>
-        public static long GetValue(this IInitializationSettings setting, string? section, string name, long defaultValue)
+        public static long GetValue(this IInitializationSettingsService setting, string? section, string name, long defaultValue)
         {
             var defaultValueAsString = PropertyConverter.GetInvariantStringFromInt64(defaultValue);
             return PropertyConverter.GetInt64FromString(setting.GetValue(section, name, defaultValueAsString), defaultValue);
@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.Interfaces
         /// <summary>
         /// Gets a double setting value.
         /// </summary>
-        public static double GetValue(this IInitializationSettings setting, string? section, string name, double defaultValue)
+        public static double GetValue(this IInitializationSettingsService setting, string? section, string name, double defaultValue)
         {
             var defaultValueAsString = PropertyConverter.GetInvariantStringFromDouble(defaultValue);
             // Doubles are read back in invariant form, so values written with SetValue round-trip
@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.Interfaces
         /// <summary>
         /// Sets a bool or boolean setting value.
         /// </summary>
-        public static void SetValue(this IInitializationSettings setting, string? section, string name, bool value)
+        public static void SetValue(this IInitializationSettingsService setting, string? section, string name, bool value)
         {
             setting.SetValue(section, name, PropertyConverter.GetInvariantStringFromBoolean(value));
         }
@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Interfaces
         /// <summary>
         /// Sets a double setting value.
         /// </summary>
-        public static void SetValue(this IInitializationSettings setting, string? section, string name, double value)
+        public static void SetValue(this IInitializationSettingsService setting, string? section, string name, double value)
         {
             setting.SetValue(section, name, PropertyConverter.GetInvariantStringFromDouble(value));
         }
@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Interfaces
         /// <summary>
         /// Sets an int setting value.
         /// </summary>
-        public static void SetValue(this IInitializationSettings setting, string? section, string name, int value)
+        public static void SetValue(this IInitializationSettingsService setting, string? section, string name, int value)
         {
             setting.SetValue(section, name, PropertyConverter.GetInvariantStringFromInt32(value));
         }
@@ -72,7 +72,7 @@ namespace Zenlelio.Micro.Interfaces
         /// <summary>
         /// Sets a long setting value.
         /// </summary>
-        public static void SetValue(this IInitializationSettings setting, string? section, string name, long value)
+        public static void SetValue(this IInitializationSettingsService setting, string? section, string name, long value)
         {
             setting.SetValue(section, name, PropertyConverter.GetInvariantStringFromInt64(value));
         }
@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Interfaces
         /// Gets a key-value pairs list from more than one string value.
         /// Subsequent symbols will be skipped as well.
         /// </summary>
-        public static List<KeyValuePair<string, string>> GetKeyValuePairList(this IInitializationSettings setting, string? section, string name)
+        public static List<KeyValuePair<string, string>> GetKeyValuePairList(this IInitializationSettingsService setting, string? section, string name)
         {
             var keyValues = new List<KeyValuePair<string, string>>();
             // A missing setting reads as the empty string and yields an empty list.

@@ -223,6 +223,19 @@ namespace Zenlelio.Micro.Metadata
         }
 
         /// <summary>
+        /// Returns the default value if the element is not defined.
+        /// </summary>
+        public T GetValue<T>(string name, T defaultValue)
+        {
+            if (typeof(T) == typeof(TimeSpan))
+            {
+                return (T)(object)this.GetValue(name, (TimeSpan)(object)defaultValue);
+            }
+
+            return this.Storage.GetElementValue<T>(name, defaultValue);
+        }
+
+        /// <summary>
         /// Attempts to locate the specified child element, and returns a value indicating if the value was found.
         /// </summary>
         public bool HasValue(string name)

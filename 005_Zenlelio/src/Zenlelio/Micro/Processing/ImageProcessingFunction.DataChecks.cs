@@ -1,5 +1,6 @@
 using CyriTix;
 using System.Windows.Interop;
+using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing
 {
@@ -52,7 +53,7 @@ namespace Zenlelio.Micro.Processing
                     this.AddInputCheck((int index, IImage image) => { return IsMultiBlock(image); }, (string function, int index, IImage image) => ProcessingExceptionHelper.CannotProcessMultiBlockImages(function, index, null));
                 }
 
-                if (this.attribute != null && this.attribute.SupportedPixelTypes != SupportedPixelTypes.None)
+                if (this.attribute != null && this.attribute.SupportedPixelTypes != SupportedPixelTypes.Unspecified)
                 {
                     this.AddInputCheck((int index, IImage image) => { return IsSupported(this.attribute.SupportedPixelTypes, image); }, (string function, int index, IImage image) => { return ProcessingExceptionHelper.UnsupportedInputPixelType(function, image.PixelType, index, null); });
                 }

@@ -256,7 +256,7 @@ namespace Zenlelio.Micro.Processing
 				var functionAttribute = function.GetType().GetCustomAttributes(typeof(FunctionAttribute), false).Cast<FunctionAttribute>().FirstOrDefault();
 				// A function with no FunctionAttribute is still examined; only one that declares a
 				// different category is excluded.
-				if (functionAttribute != null && functionAttribute.Category != FunctionCategories.ImageProcessing)
+				if (functionAttribute != null && functionAttribute.Category != FunctionCategory.ImageProcessing)
 				{
 					return Enumerable.Empty<ImageDocument>();
 				}

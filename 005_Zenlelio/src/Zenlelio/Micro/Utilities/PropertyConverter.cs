@@ -79,13 +79,22 @@ public static class PropertyConverter
 
     private const char StringDelimiter = '|';
 
-    private static readonly Dictionary<string, SolidColorBrush> BrushCache = new();
 
     private static readonly BooleanConverter CachedBooleanConverter = new();
     private static readonly DoubleConverter CachedDoubleConverter = new();
     private static readonly Int32Converter CachedInt32Converter = new();
-    private static readonly BrushConverter CachedBrushConverter = new();
-    private static readonly ColorConverter CachedColorConverter = new();
+
+    /// <summary>
+    /// The WPF brush and color converters and the brush cache, in a class of their own so that they
+    /// are loaded only when a brush or color is converted (text, number and boolean conversions then
+    /// run without PresentationCore, as under Mono).
+    /// </summary>
+    private static class WpfCache
+    {
+        internal static readonly Dictionary<string, SolidColorBrush> BrushCache = new();
+        internal static readonly BrushConverter CachedBrushConverter = new();
+        internal static readonly ColorConverter CachedColorConverter = new();
+    }
 
     /// <summary>
     /// Gets the boolean from string.
@@ -213,7 +222,7 @@ public static class PropertyConverter
     /// </summary>
     /// <param name="doublesString">The doubles string.</param>
     public static double[] GetDoubleArrayFromInvariantString(
-        string doublesString)
+        this string doublesString)
     {
         if (string.IsNullOrEmpty(doublesString))
         {
@@ -706,7 +715,7 @@ public static class PropertyConverter
                     }
                     else
                     {
-                        result = CachedBrushConverter.ConvertFromInvariantString(value) as Brush;
+                        result = WpfCache.CachedBrushConverter.ConvertFromInvariantString(value) as Brush;
                     }
                 }
                 catch (Exception ex)
@@ -767,7 +776,7 @@ public static class PropertyConverter
                 }
                 else // try both but be more permissive
                 {
-                    result = (Color)CachedColorConverter.ConvertFromInvariantString(value);
+                    result = (Color)WpfCache.CachedColorConverter.ConvertFromInvariantString(value);
                 }
             }
             catch (ArgumentException)
@@ -1351,7 +1360,7 @@ public static class PropertyConverter
     public static string GetInvariantStringFromColor(Color value)
     {
         var target = Color.FromArgb(value.A, value.R, value.G, value.B);
-        return (string)CachedColorConverter.ConvertToInvariantString(
+        return (string)WpfCache.CachedColorConverter.ConvertToInvariantString(
             target);
     }
 
@@ -1641,15 +1650,15 @@ public static class PropertyConverter
     
     private static SolidColorBrush GetCachedBrush(string value)
     {
-        lock (BrushCache)
+        lock (WpfCache.BrushCache)
         {
-            if (!BrushCache.TryGetValue(value, out var brush))
+            if (!WpfCache.BrushCache.TryGetValue(value, out var brush))
             {
-                brush = CachedBrushConverter.ConvertFromInvariantString(value) as SolidColorBrush;
+                brush = WpfCache.CachedBrushConverter.ConvertFromInvariantString(value) as SolidColorBrush;
                 if (brush != null)
                 {
                     brush.Freeze();
-                    BrushCache[value] = brush;
+                    WpfCache.BrushCache[value] = brush;
                 }
             }
 

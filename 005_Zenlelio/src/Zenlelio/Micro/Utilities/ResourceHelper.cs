@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Utilities
 		public static BitmapSource LoadBitmapFromResource(Assembly assembly, string key)
 		{
 			Uri resourceUri = GetResourceUri(assembly, key);
-			Stream stream = Application.GetResourceStream(resourceUri).Stream;
+			Stream stream = System.Windows.Application.GetResourceStream(resourceUri).Stream;
 			var image = new BitmapImage();
 			image.BeginInit();
 			image.StreamSource = stream;

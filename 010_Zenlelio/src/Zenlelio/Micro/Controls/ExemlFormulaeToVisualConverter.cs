@@ -261,7 +261,7 @@ namespace Zenlelio.Micro.Controls {
                 var contentTypeRepresentation = new TextBlock();
                 // TryFindResource returns null when the application has no such style, so the
                 // caption keeps the default style.
-                contentTypeRepresentation.Style = (Style)Application.Current.TryFindResource("TextBlockStyle");
+                contentTypeRepresentation.Style = (Style)System.Windows.Application.Current.TryFindResource("TextBlockStyle");
                 string contentType = formula.ContentType;
                 MimeType mimetype = ExemlFormulaMimeTypeManager.Instance[contentType];
                 // Shows the catalogue's display name if there is one, otherwise the raw type. For

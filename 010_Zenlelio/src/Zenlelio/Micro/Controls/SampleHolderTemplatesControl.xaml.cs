@@ -231,7 +231,7 @@ namespace Zenlelio.Micro.Controls
 
 			if (templateDocumentInfo != null)
 			{
-				e.CanExecute = (templateDocumentInfo.SpecialFolder != SpecialFolder.ProgramLocation);
+				e.CanExecute = (templateDocumentInfo.SpecialFolder != SpecialFolder.Program);
 			}
 			else
 			{

@@ -19,7 +19,7 @@ namespace Zenlelio.Micro.ViewModels {
    internal class ExemlDataObject : IDataObject {
       private readonly DataObject dataObject;
 
-      public ExemlDataObject(IXmlSerializableElement element) {
+      public ExemlDataObject(Purl.Net.Exeml.IXmlSerializableElement element) {
          // The document is written here, so later changes to the element do not reach the
          // clipboard contents.
          this.dataObject = new DataObject(DataFormats.UnicodeText, element.WriteDocument());

@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.ViewModels
 		private void initalizeFromFile()
 		{
 			FormDefinitionDocument document = new FormDefinitionDocument();
-            string filePath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationData), "Form Definition", this.formDefinitionFileName);
+            string filePath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.WorkgroupData), "Form Definition", this.formDefinitionFileName);
 			try
 			{   
                 document.Open(filePath);

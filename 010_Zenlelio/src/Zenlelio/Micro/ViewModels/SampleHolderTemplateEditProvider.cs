@@ -117,7 +117,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             // Creates the user templates subfolder on first use, so SaveAs always has an existing
             // target directory.
-            string folder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.User), documentcollection.SubFolder);
+            string folder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData), documentcollection.SubFolder);
 
             if (!Directory.Exists(folder))
                 Directory.CreateDirectory(folder);

@@ -426,7 +426,7 @@ namespace Zenlelio.Micro.ViewModels
             // When the collection's template files give no match, the Workgroup special folder is
             // searched with the same collection passed in, and the collection is scanned again.
             // Null when neither search matches.
-            SpecialFolder[] folders = new SpecialFolder[] { SpecialFolder.Workgroup };
+            SpecialFolder[] folders = new SpecialFolder[] { SpecialFolder.WorkgroupData };
 
             ApplicationEnvironment.Instance.FindFiles(documentCollection.SubFolder, folders, "*", documentCollection.GetLoadFileExtensions(), 
               FindFileModes.NoTemplateFiles, documentInfos);

@@ -97,7 +97,7 @@ namespace Zenlelio.Micro.ViewModels
             var openFileDialog = new OpenFileDialog();
             openFileDialog.Title = "Select a UnitTest dll";
             openFileDialog.Filter = "UnitTests Dll (*Tests.dll)|*Tests.dll|any Dll (*.dll)|*.dll";
-            openFileDialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Personal);
+            openFileDialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
             var result = openFileDialog.ShowDialog();
             // ShowDialog returns a nullable bool; null or false means the user cancelled, so
             // nothing is loaded.

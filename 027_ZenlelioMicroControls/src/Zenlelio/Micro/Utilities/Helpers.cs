@@ -17,6 +17,31 @@ namespace Zenlelio.Micro.Utilities
             return (UIElement)Zenlelio.Micro.App.ObbevikApplication.Current.ResolveView(new Zenlelio.Micro.Mvc.ViewRequest(source));
         }
 
+        /// <summary>
+        /// As <see cref="UIElementFromSource(string)"/>, with the wait cursor on <paramref name="owner"/>
+        /// while the view is created (the owner's cursor is restored afterwards), as ObjectFromString does.
+        /// </summary>
+        public static UIElement UIElementFromSource(string source, FrameworkElement owner)
+        {
+            System.Windows.Input.Cursor oldCursor = owner?.Cursor;
+            try
+            {
+                if (owner != null)
+                {
+                    owner.Cursor = System.Windows.Input.Cursors.Wait;
+                }
+
+                return UIElementFromSource(source);
+            }
+            finally
+            {
+                if (owner != null)
+                {
+                    owner.Cursor = oldCursor;
+                }
+            }
+        }
+
         #endregion
     }
 }

@@ -236,28 +236,6 @@ namespace Zenlelio.Micro.Analyzing.Script
                 Push(node, left, typeof(bool));
             }
 
-            public override bool Walk(Arg node)
-            {
-                return true;
-            }
-
-            public override void PostWalk(Arg node)
-            {
-                // Re-pushes the argument expression's text and type under the Arg node, so the
-                // enclosing call finds exactly one entry per argument.
-                var nnode = Pop();
-                Push(node, nnode.Text, nnode.Type);
-            }
-
-            public override bool Walk(BackQuoteExpression node)
-            {
-                return true;
-            }
-
-            public override void PostWalk(BackQuoteExpression node)
-            {
-            }
-
             public override bool Walk(BinaryExpression node)
             {
                 return true;
@@ -419,7 +397,7 @@ namespace Zenlelio.Micro.Analyzing.Script
             {
                 // The arguments sit above the call target on the stack, so they are popped first,
                 // and GetPopList returns them in source order.
-                var list = GetPopList(node.Args.Count);
+                var list = GetPopList(node.Args.Count + node.Kwargs.Count);
 
                 string text = string.Empty;
 
@@ -696,13 +674,13 @@ namespace Zenlelio.Micro.Analyzing.Script
             /// </summary>
             public override void PostWalk(UnaryExpression node)
             {
-                var op = node.Op;
+                var op = node.Operator;
 
                 string opstr = string.Empty;
 
                 switch (op)
                 {
-                    case PythonOperator.LogicalNot:
+                    case PythonOperator.Not:
                         opstr = "!";
                         break;
 
@@ -710,7 +688,7 @@ namespace Zenlelio.Micro.Analyzing.Script
                         opstr = "+";
                         break;
 
-                    case PythonOperator.OnesComplement:
+                    case PythonOperator.Invert:
                         opstr = "~";
                         break;
 
@@ -963,15 +941,6 @@ namespace Zenlelio.Micro.Analyzing.Script
                 Push(node, ";\n");
             }
 
-            public override bool Walk(ExecStatement node)
-            {
-                return true;
-            }
-
-            public override void PostWalk(ExecStatement node)
-            {
-            }
-
 
             public override bool Walk(ExpressionStatement node)
             {
@@ -1157,15 +1126,6 @@ namespace Zenlelio.Micro.Analyzing.Script
             {
             }
 
-            public override bool Walk(PrintStatement node)
-            {
-                return true;
-            }
-
-            public override void PostWalk(PrintStatement node)
-            {
-            }
-
             public override bool Walk(PythonAst node)
             {
                 return true;
@@ -1344,7 +1304,7 @@ namespace Zenlelio.Micro.Analyzing.Script
             {
             }
 
-            public override bool Walk(Parameter node)
+            public override bool Walk(IronPython.Compiler.Ast.Parameter node)
             {
                 // Pushes the bare name in Walk, before the function body is walked, which is what
                 // lets PostWalk(FunctionDefinition) find the parameters beneath the body entry.
@@ -1353,7 +1313,7 @@ namespace Zenlelio.Micro.Analyzing.Script
                 return true;
             }
 
-            public override void PostWalk(Parameter node)
+            public override void PostWalk(IronPython.Compiler.Ast.Parameter node)
             {
             }
 
@@ -1363,15 +1323,6 @@ namespace Zenlelio.Micro.Analyzing.Script
             }
 
             public override void PostWalk(RelativeModuleName node)
-            {
-            }
-
-            public override bool Walk(SublistParameter node)
-            {
-                return true;
-            }
-
-            public override void PostWalk(SublistParameter node)
             {
             }
 
@@ -1406,15 +1357,6 @@ namespace Zenlelio.Micro.Analyzing.Script
                 return text;
             }
 
-
-            private string GenArg(Arg node)
-            {
-                string text = string.Empty;
-
-                text = Gen(node.Expression);
-
-                return text;
-            }
 
             /// <summary>
             /// Generates the value once, then writes target=value for each target with nothing
@@ -1539,8 +1481,8 @@ namespace Zenlelio.Micro.Analyzing.Script
             }
 
             /// <summary>
-            /// Writes target(arg,arg) with commas and no spaces, generating each Arg through
-            /// GenArg.
+            /// Writes target(arg,arg) with commas and no spaces: the positional arguments, then the
+            /// values of the keyword arguments in their order (their names are not written).
             /// </summary>
             private string GenCallExpression(CallExpression node)
             {
@@ -1563,6 +1505,16 @@ namespace Zenlelio.Micro.Analyzing.Script
                     var arg = args[i];
 
                     text += Gen(arg);
+                }
+
+                for (int i = 0; i < node.Kwargs.Count; i++)
+                {
+                    if (args.Count + i > 0)
+                    {
+                        text += ",";
+                    }
+
+                    text += Gen(node.Kwargs[i].Expression);
                 }
 
                 text += ")";
@@ -1839,7 +1791,7 @@ namespace Zenlelio.Micro.Analyzing.Script
             /// *args and **kwargs parameters yield empty text; only plain parameters give their
             /// name.
             /// </summary>
-            private string GenParameter(Parameter node)
+            private string GenParameter(IronPython.Compiler.Ast.Parameter node)
             {
                 string text = string.Empty;
 
@@ -1916,10 +1868,6 @@ namespace Zenlelio.Micro.Analyzing.Script
                 {
                     text = GenAndExpression(node as AndExpression);
                 }
-                else if (node is Arg)
-                {
-                    text = GenArg(node as Arg);
-                }
                 else if (node is AssertStatement)
                 {
 
@@ -1929,10 +1877,6 @@ namespace Zenlelio.Micro.Analyzing.Script
                     text = GenAssignmentStatement(node as AssignmentStatement);
                 }
                 else if (node is AugmentedAssignStatement)
-                {
-
-                }
-                else if (node is BackQuoteExpression)
                 {
 
                 }
@@ -1969,10 +1913,6 @@ namespace Zenlelio.Micro.Analyzing.Script
 
                 }
                 else if (node is ErrorExpression)
-                {
-
-                }
-                else if (node is ExecStatement)
                 {
 
                 }
@@ -2040,17 +1980,13 @@ namespace Zenlelio.Micro.Analyzing.Script
                 {
                     text = GenOrExpression(node as OrExpression);
                 }
-                else if (node is Parameter)
+                else if (node is IronPython.Compiler.Ast.Parameter)
                 {
-                    text = GenParameter(node as Parameter);
+                    text = GenParameter(node as IronPython.Compiler.Ast.Parameter);
                 }
                 else if (node is ParenthesisExpression)
                 {
                     text = GenParenthesisExpression(node as ParenthesisExpression);
-                }
-                else if (node is PrintStatement)
-                {
-
                 }
                 else if (node is RaiseStatement)
                 {

@@ -360,7 +360,7 @@ namespace Zenlelio.Micro.Analyzing.Script
 			// Starting from an empty list keeps repeated resets from piling up duplicate names.
 			environmentVariables.Clear();
 
-			var appPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationData);
+			var appPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
 			appPath = Path.Combine(appPath, "PythonScript");
 
 			var externalLibsPath = (appPath + ";" + ProcessingGlobals.Instance.AppRootPath);
@@ -623,7 +623,7 @@ ZenImage = ZenImageLM
 					// type, and the short format stays empty.
 					MemberInfo[] nameMembers = xx2.FindMembers(MemberTypes.Method | MemberTypes.Property,
 						BindingFlags.Instance | BindingFlags.Public,
-						checkMember, "Name");
+						new MemberFilter(checkMember), "Name");
 					if (nameMembers.Length > 0)
 					{
 						var value = xx2.InvokeMember("Name", BindingFlags.Public | BindingFlags.Instance
@@ -678,7 +678,7 @@ ZenImage = ZenImageLM
 			var ipContext = HostingHelpers.GetLanguageContext(scriptEngine) as IronPython.Runtime.PythonContext;
 			var sourceUnit = ipContext.CreateSnippet(text, SourceCodeKind.Statements);
 			var ctx1 = new Microsoft.Scripting.Runtime.CompilerContext(sourceUnit, ipContext.GetCompilerOptions(), Microsoft.Scripting.ErrorSink.Null);
-			var pyOptions = new IronPython.PythonOptions();
+			var pyOptions = new IronPython.Runtime.PythonOptions();
 
 			var parser = Parser.CreateParser(ctx1, pyOptions);
 			PythonAst ast = null;

@@ -433,30 +433,6 @@ namespace Zenlelio.Micro.Analyzing.Script
             Push(node, text, typeof(bool));
         }
 
-        public override bool Walk(Arg node)
-        {
-            return true;
-        }
-
-        /// <summary>
-        /// Passes the argument's entry through unchanged so that CallExpression finds exactly one
-        /// entry per argument, with its type kept.
-        /// </summary>
-        public override void PostWalk(Arg node)
-        {
-            CNode t = Pop();
-            Push(node, t.Text, t.Type);
-        }
-
-        public override bool Walk(BackQuoteExpression node)
-        {
-            return true;
-        }
-
-        public override void PostWalk(BackQuoteExpression node)
-        {
-        }
-
         public override bool Walk(BinaryExpression node)
         {
             return true;
@@ -497,7 +473,7 @@ namespace Zenlelio.Micro.Analyzing.Script
                     opText = "-"; break;
                 case PythonOperator.Multiply:
                     opText = "*"; break;
-                case PythonOperator.Divide:
+                case PythonOperator.TrueDivide:
                     opText = "/"; break;
                 case PythonOperator.Mod:
                     opText = "%"; break;
@@ -582,7 +558,7 @@ namespace Zenlelio.Micro.Analyzing.Script
         /// </summary>
         public override void PostWalk(CallExpression node)
         {
-            System.Collections.Generic.List<string> args = GetPopList(node.Args.Count);
+            System.Collections.Generic.List<string> args = GetPopList(node.Args.Count + node.Kwargs.Count);
             string text = String.Empty;
             for ( int i = 0; i < args.Count;i++)
             {
@@ -908,7 +884,7 @@ namespace Zenlelio.Micro.Analyzing.Script
         /// </summary>
         public override void PostWalk(UnaryExpression node)
         {
-            PythonOperator op = node.Op;
+            PythonOperator op = node.Operator;
             string op_text = String.Empty;
             switch (op)
             {
@@ -977,7 +953,7 @@ namespace Zenlelio.Micro.Analyzing.Script
                     opText = "-="; break;
                 case PythonOperator.Multiply:
                     opText = "*="; break;
-                case PythonOperator.Divide:
+                case PythonOperator.TrueDivide:
                     opText = "/="; break;
                 case PythonOperator.Mod:
                     opText = "%="; break;
@@ -1033,7 +1009,7 @@ namespace Zenlelio.Micro.Analyzing.Script
         public override void PostWalk(ClassDefinition node)
         {
             string text1 = Pop().Text;
-            System.Collections.Generic.IList<IronPython.Compiler.Ast.Expression> bases = node.Bases;
+            System.Collections.Generic.IReadOnlyList<IronPython.Compiler.Ast.Expression> bases = node.Bases;
             string text = String.Empty;
             for (int index = 0; index < bases.Count; ++index)
             {
@@ -1082,15 +1058,6 @@ namespace Zenlelio.Micro.Analyzing.Script
         public override void PostWalk(EmptyStatement node)
         {
             Push(node, ";\n");
-        }
-
-        public override bool Walk(ExecStatement node)
-        {
-            return true;
-        }
-
-        public override void PostWalk(ExecStatement node)
-        {
         }
 
         public override bool Walk(ExpressionStatement node)
@@ -1259,15 +1226,6 @@ namespace Zenlelio.Micro.Analyzing.Script
         public override void PostWalk(ImportStatement node)
         {
 
-        }
-
-        public override bool Walk(PrintStatement node)
-        {
-            return true;
-        }
-
-        public override void PostWalk(PrintStatement node)
-        {
         }
 
         public override bool Walk(PythonAst node)
@@ -1450,7 +1408,7 @@ namespace Zenlelio.Micro.Analyzing.Script
         /// parameter. The ParameterNode is added with no type, in declaration order, so that
         /// assignments in the body can set its type by name.
         /// </summary>
-        public override bool Walk(Parameter node)
+        public override bool Walk(IronPython.Compiler.Ast.Parameter node)
         {
 
             string text = node.Name;
@@ -1462,7 +1420,7 @@ namespace Zenlelio.Micro.Analyzing.Script
             return true;
         }
 
-        public override void PostWalk(Parameter node)
+        public override void PostWalk(IronPython.Compiler.Ast.Parameter node)
         {
         }
 
@@ -1472,15 +1430,6 @@ namespace Zenlelio.Micro.Analyzing.Script
         }
 
         public override void PostWalk(RelativeModuleName node)
-        {
-        }
-
-        public override bool Walk(SublistParameter node)
-        {
-            return true;
-        }
-
-        public override void PostWalk(SublistParameter node)
         {
         }
 

@@ -531,7 +531,7 @@ namespace Zenlelio.Micro.UI.Configuration
         /// <summary>
         /// Builds one tool area per tab; tabIndex is passed in but not used here.
         /// </summary>
-        public static void AddGroupsToTabItem(UIConfiguration conf, ObbevikToolAreaContainer panel, UIToolGroupCollection toolItemCollection, int tabIndex)
+        public static void AddGroupsToTabItem(UIConfiguration conf, ZisToolAreaContainer panel, UIToolGroupCollection toolItemCollection, int tabIndex)
         {
             ObbevikToolArea toolArea = new ObbevikToolArea();
             panel.Children.Add(toolArea);
@@ -576,7 +576,7 @@ namespace Zenlelio.Micro.UI.Configuration
             }
         }
 
-        public static void AddTabItems(UIConfiguration conf, ObbevikTabControl tabControl, UIToolAreaTabItemCollection toolItemCollection)
+        public static void AddTabItems(UIConfiguration conf, ZisTabControl tabControl, UIToolAreaTabItemCollection toolItemCollection)
         {
             // Clears existing tabs so the tool area can be rebuilt from the configuration.
             tabControl.Items.Clear();
@@ -632,7 +632,7 @@ namespace Zenlelio.Micro.UI.Configuration
 
                 tabControl.Items.Add(tabItem);
 
-                var panel = new ObbevikToolAreaContainer();
+                var panel = new ZisToolAreaContainer();
                 
                 if (panel != null)
                 {

@@ -1,0 +1,11 @@
+// Stand-in for ShadingReferenceError of the native camera image primitives (absent assembly): the result of a shading reference operation; its callers test only for success, which they name Success, Ok, NOERR or None.
+namespace Zenlelio.Micro.Cameras.Primitives
+{
+    public enum ShadingReferenceError
+    {
+        Success = 0,
+        Ok = Success,
+        NOERR = Success,
+        None = Success,
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the device host's LED light source (several LED modules on the reflected light path).
+namespace Zenlelio.Micro.Devices.Mtb
+{
+    public class Colibri : LightPathDevice
+    {
+        public Colibri()
+        {
+        }
+
+        public Colibri(ComponentId componentId)
+            : base(componentId)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the device host's shutter of the HXP 120 lamp.
+namespace Zenlelio.Micro.Devices.Mtb
+{
+    public class HXP120Shutter : LightPathDevice
+    {
+        public HXP120Shutter()
+        {
+        }
+
+        public HXP120Shutter(ComponentId componentId)
+            : base(componentId)
+        {
+        }
+    }
+}
