@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Hardware
         #region Public Methods
         public void Initialize()
         {
-            string folderPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
+            string folderPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserPreferences);
             string filePath = Path.Combine(folderPath, this.uniqueName + ".xml");
             // If the file is missing or cannot be read, the collections stay as they are (empty on
             // first use) and only an error is logged.
@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Hardware
         
 		public void Uninitialize()
         {
-            string folderPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
+            string folderPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserPreferences);
             string filePath = Path.Combine(folderPath, this.uniqueName + ".xml");
             // Saving needs the folder to exist already; this method does not create it.
             if (Directory.Exists(folderPath))

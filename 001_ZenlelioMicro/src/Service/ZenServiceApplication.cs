@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.Service
 
             // The settings file is loaded and registered as IInitializationSettingsService before
             // ServiceManager.Initialize runs.
-            string initializationSettingsFilePath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData),
+            string initializationSettingsFilePath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserPreferences),
                                                     "ServiceInitializationSettings.config");
 
             var initializationSettingsService = new InitializationSettingsService();

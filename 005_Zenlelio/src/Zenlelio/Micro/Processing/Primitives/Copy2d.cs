@@ -100,5 +100,46 @@ namespace Zenlelio.Micro.Processing.Primitives
 			// Width and Height are set to.
 			this.ExecuteOnData(inputData, outputData, 0, 0, -1, -1);
 		}
+
+		/// <summary>
+		/// Copies the whole input into the output (see <see cref="ExecuteOnData(Image2dData, Image2dData, int, int, int, int)"/>).
+		/// </summary>
+		public static void Execute(Image2dData inputData, Image2dData outputData)
+		{
+			new Copy2d().ExecuteOnData(inputData, outputData);
+		}
+
+		/// <summary>
+		/// Copies the region (x, y, width, height) of the input (inside its border; -1: up to the
+		/// right or bottom edge) to the top left of the output, as far as the output reaches,
+		/// converting to the output's pixel type. Borders are neither read nor written.
+		/// </summary>
+		public void ExecuteOnData(Image2dData inputData, Image2dData outputData, int x, int y, int width, int height)
+		{
+			if (width < 0)
+			{
+				width = inputData.Width - x;
+			}
+			if (height < 0)
+			{
+				height = inputData.Height - y;
+			}
+			width = System.Math.Min(width, outputData.Width);
+			height = System.Math.Min(height, outputData.Height);
+			if (width <= 0 || height <= 0)
+			{
+				return;
+			}
+
+			PixelConverter.CopyPixels(
+				inputData.GetDataBuffer(), inputData.GetStride(), new Int32Rect(inputData.border.left + x, inputData.border.top + y, width, height), inputData.PixelType, Int32Rect.Empty,
+				outputData.GetDataBuffer(), outputData.GetStride(), new Int32Rect(outputData.border.left, outputData.border.top, width, height), outputData.PixelType, Int32Rect.Empty,
+				null);
+		}
+
+		private void Execute2d(Image2d input, Image2d output, int x, int y, int width, int height)
+		{
+			this.ExecuteOnData(input.Data, output.Data, x, y, width, height);
+		}
 	}
 }
