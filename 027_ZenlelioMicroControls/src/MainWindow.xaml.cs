@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Controls
     {
         #region Constructor and fields
 
-        private App.ZisApplication zisApplication = App.ZisApplication.Current;
+        private App.ObbevikApplication zisApplication = App.ZisApplication.Current;
         private string profileSection = "MainWindow";
         private Rect restore2ScreenRect = Rect.Empty;
         private static MainWindow thisWindow = null;
@@ -349,7 +349,7 @@ namespace Zenlelio.Micro.Controls
 
         /// <summary>
         /// Handles enter, over and leave alike. Move is allowed for a file-name drop or a
-        /// ZisToolGroup drag, and None otherwise. Marking the event handled overrides the effect
+        /// ObbevikToolGroup drag, and None otherwise. Marking the event handled overrides the effect
         /// chosen by child controls.
         /// </summary>
         private void OnDragOver(object sender, DragEventArgs e)
@@ -357,7 +357,7 @@ namespace Zenlelio.Micro.Controls
             string[] formats = e.Data.GetFormats();
             
             // is it File drop or LayerNavigator ToolWindowGroup drag
-            if ( e.Data.GetDataPresent("FileNameW") || e.Data.GetData(typeof(ZisToolGroup)) != null )
+            if ( e.Data.GetDataPresent("FileNameW") || e.Data.GetData(typeof(ObbevikToolGroup)) != null )
             { 
                 e.Effects = DragDropEffects.Move; 
             }
@@ -420,7 +420,7 @@ namespace Zenlelio.Micro.Controls
 
         private void myAnimatedButton_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            API.ShellExecute(IntPtr.Zero, "open", @"http://www.product-site.example", null, null, (int)ShowWindowCommands.ShowNormal);
+            API.ShellExecute(IntPtr.Zero, "open", @"http://www.product-site.example", null, null, (int)API.SW.SHOWNORMAL);
         }
 
         #endregion

@@ -95,13 +95,13 @@ namespace Zenlelio.Micro.Controls
         public void OnDrop(object sender, DragEventArgs e)
         {
             // The drop is marked handled, with a Move effect, before it is forwarded. The
-            // forwarding happens only when the logical parent is a ObbevikToolAreaContainer.
+            // forwarding happens only when the logical parent is a ZisToolAreaContainer.
             e.Handled = true;
             e.Effects = DragDropEffects.Move;
-            ObbevikToolAreaContainer containerParent = this.Parent as ObbevikToolAreaContainer;
+            ZisToolAreaContainer containerParent = this.Parent as ZisToolAreaContainer;
             if (null != containerParent)
             {
-                containerParent.OnDropObbevikToolArea(sender, e, true);
+                containerParent.OnDropZisToolArea(sender, e, true);
             }
         }
 
@@ -112,10 +112,10 @@ namespace Zenlelio.Micro.Controls
         /// <param name="e">event (DragEventArgs)</param>
         public void OnDragEnter(object sender, DragEventArgs e)
         {
-            ObbevikToolAreaContainer containerParent = this.Parent as ObbevikToolAreaContainer;
+            ZisToolAreaContainer containerParent = this.Parent as ZisToolAreaContainer;
             if (null != containerParent)
             {
-                containerParent.OnDragEnterObbevikToolArea(sender, e);
+                containerParent.OnDragEnterZisToolArea(sender, e);
             }
         }
 
@@ -126,10 +126,10 @@ namespace Zenlelio.Micro.Controls
         /// <param name="e">event (DragEventArgs)</param>
         public void OnDragLeave(object sender, DragEventArgs e)
         {
-            ObbevikToolAreaContainer containerParent = this.Parent as ObbevikToolAreaContainer;
+            ZisToolAreaContainer containerParent = this.Parent as ZisToolAreaContainer;
             if (null != containerParent)
             {
-                containerParent.OnDragLeaveObbevikToolArea(sender, e);
+                containerParent.OnDragLeaveZisToolArea(sender, e);
             }
         }
 

@@ -271,6 +271,11 @@ namespace Zenlelio.Micro.Controls
         Window floatingWindow;
 
         /// <summary>
+        /// The borderless window that holds the content while the tool window floats.
+        /// </summary>
+        internal Window FloatingWindow { get { return floatingWindow; } }
+
+        /// <summary>
         /// Animates the floating window back over the panel, then returns the content and expansion
         /// state here. Requires floatingWindow to be set; calling it while docked throws.
         /// </summary>

@@ -118,8 +118,8 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         private void EnumToolAreas()
         {
-            ZisToolGroup last = null;
-            ZisToolGroup first = null;
+            ObbevikToolGroup last = null;
+            ObbevikToolGroup first = null;
 
             #region Features for drag/drop
             
@@ -132,13 +132,13 @@ namespace Zenlelio.Micro.Controls
                     ObbevikToolArea toolArea = currentElement as ObbevikToolArea;
                     foreach (UIElement item in toolArea.Items)
                     {
-                        if (item is ZisToolGroup)
+                        if (item is ObbevikToolGroup)
                         {
-                            ZisToolGroup toolWindowOrGroup = (item as ZisToolGroup);
+                            ObbevikToolGroup toolWindowOrGroup = (item as ObbevikToolGroup);
                             if (toolWindowOrGroup.Visibility == Visibility.Visible)
                             {
                                 toolWindowOrGroup.Prev = last;
-                                last = toolWindowOrGroup as ZisToolGroup;
+                                last = toolWindowOrGroup as ObbevikToolGroup;
                                 if (first != null)
                                 {
                                     first.Next = last;
@@ -202,16 +202,16 @@ namespace Zenlelio.Micro.Controls
         {
             //Pevent dropping directly on the main toolarea container
             e.Effects = DragDropEffects.None;
-            object o = e.Data.GetData(typeof(ZisToolGroup));
-            if (o is ZisToolGroup)
+            object o = e.Data.GetData(typeof(ObbevikToolGroup));
+            if (o is ObbevikToolGroup)
             {
-                if ((o as ZisToolGroup).Parent != null && (o as ZisToolGroup).Parent is ObbevikToolArea)
+                if ((o as ObbevikToolGroup).Parent != null && (o as ObbevikToolGroup).Parent is ObbevikToolArea)
                 {
                     if (tempToolArea != null)
                     {
                         //remove it from it's old tool area
-                        ((o as ZisToolGroup).Parent as ObbevikToolArea).Items.Remove(o as ZisToolGroup);
-                        (o as ZisToolGroup).PanelIndex = tempToolArea.PanelIndex;
+                        ((o as ObbevikToolGroup).Parent as ObbevikToolArea).Items.Remove(o as ObbevikToolGroup);
+                        (o as ObbevikToolGroup).PanelIndex = tempToolArea.PanelIndex;
                         OnDropZisToolArea(tempToolArea, e, false);
                     }
                 }
@@ -392,12 +392,12 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         public void OnDragLeave(object sender, DragEventArgs e)
         {
-            object o = e.Data.GetData(typeof(ZisToolGroup));
+            object o = e.Data.GetData(typeof(ObbevikToolGroup));
             if (o == null)
             {
                 return;
             }
-            ZisToolGroup windowOrGroup = o as ZisToolGroup;
+            ObbevikToolGroup windowOrGroup = o as ObbevikToolGroup;
             if (windowOrGroup == null)
                 return;
 
@@ -583,7 +583,7 @@ namespace Zenlelio.Micro.Controls
                 {
                     for (int j = 0; j < (currentElement as ObbevikToolArea).Items.Count; j++)
                     {
-                        ZisToolGroup group = ((currentElement as ObbevikToolArea).Items[j] as ZisToolGroup);
+                        ObbevikToolGroup group = ((currentElement as ObbevikToolArea).Items[j] as ObbevikToolGroup);
                         if (group != null)
                         {
                             for (int k = 0; k < group.Children.Count; k++)
@@ -610,7 +610,7 @@ namespace Zenlelio.Micro.Controls
                 {
                     for (int j = 0; j < (currentElement as ObbevikToolArea).Items.Count; j++)
                     {
-                        ZisToolGroup group = ((currentElement as ObbevikToolArea).Items[j] as ZisToolGroup);
+                        ObbevikToolGroup group = ((currentElement as ObbevikToolArea).Items[j] as ObbevikToolGroup);
                         if (group != null)
                         {
                             for (int k = 0; k < group.Children.Count; k++)
@@ -649,7 +649,7 @@ namespace Zenlelio.Micro.Controls
                 {
                     for (int j = 0; j < (currentElement as ObbevikToolArea).Items.Count; j++)
                     {
-                        ZisToolGroup group = ((currentElement as ObbevikToolArea).Items[j] as ZisToolGroup);
+                        ObbevikToolGroup group = ((currentElement as ObbevikToolArea).Items[j] as ObbevikToolGroup);
                         if (group != null)
                         {
                             if (group.Visibility == Visibility.Visible)
@@ -692,12 +692,12 @@ namespace Zenlelio.Micro.Controls
         public void OnDragEnterZisToolArea(object sender, DragEventArgs e)
         {
    
-            object o = e.Data.GetData(typeof(ZisToolGroup));
+            object o = e.Data.GetData(typeof(ObbevikToolGroup));
             if (o == null)
             {
                 return;
             }
-            ZisToolGroup windowOrGroup = o as ZisToolGroup;
+            ObbevikToolGroup windowOrGroup = o as ObbevikToolGroup;
             if (windowOrGroup == null)
             {
                 return;
@@ -739,13 +739,13 @@ namespace Zenlelio.Micro.Controls
 
             long Children_Count = Children.Count;
 
-            object o = e.Data.GetData(typeof(ZisToolGroup));
+            object o = e.Data.GetData(typeof(ObbevikToolGroup));
             if (o == null)
             {
                 return;
             }
             ObbevikToolArea toolArea = (ObbevikToolArea)sender;
-            ZisToolGroup windowOrGroup = o as ZisToolGroup;
+            ObbevikToolGroup windowOrGroup = o as ObbevikToolGroup;
             if (windowOrGroup == null)
             {
                 return;
@@ -770,8 +770,8 @@ namespace Zenlelio.Micro.Controls
                 if (windowOrGroup == null)
                     break;
             }
-            ZisToolGroup[] toolWindowOrGroup = new ZisToolGroup[cntItemsLeft];
-            windowOrGroup = o as ZisToolGroup;
+            ObbevikToolGroup[] toolWindowOrGroup = new ObbevikToolGroup[cntItemsLeft];
+            windowOrGroup = o as ObbevikToolGroup;
 
             int lu = toolWindowOrGroup.Length;
             // The chain is walked backwards, so the array is filled from its end to keep the
@@ -782,7 +782,7 @@ namespace Zenlelio.Micro.Controls
                 if ((windowOrGroup.Prev.Visibility == Visibility.Visible) && (windowOrGroup.Prev.PanelIndex > toolArea.PanelIndex))
                 {
                     windowOrGroup.Prev.SetContentToZero();
-                    ((windowOrGroup.Prev.Parent as ObbevikToolArea).Items.Remove(windowOrGroup.Prev));
+                    (windowOrGroup.Prev.Parent as ObbevikToolArea).Items.Remove(windowOrGroup.Prev);
                     windowOrGroup.Prev.PanelIndex = toolArea.PanelIndex;
                     toolWindowOrGroup[indexToolWindowOrGroup--] = windowOrGroup.Prev;
                 }
@@ -795,12 +795,12 @@ namespace Zenlelio.Micro.Controls
                 toolWindowOrGroup[i].SetContentToZero();
                 toolArea.Items.Add(toolWindowOrGroup[i]);
             }
-            windowOrGroup = o as ZisToolGroup;
+            windowOrGroup = o as ObbevikToolGroup;
             windowOrGroup.SetContentToZero();
             // With RemoveGroup false, the caller has already detached the group (OnDrop).
             if (RemoveGroup)
             {
-                ((windowOrGroup.Parent as ObbevikToolArea).Items.Remove(windowOrGroup));
+                (windowOrGroup.Parent as ObbevikToolArea).Items.Remove(windowOrGroup);
             }
             toolArea.Items.Add(windowOrGroup);
 
@@ -879,7 +879,7 @@ namespace Zenlelio.Micro.Controls
             // Need to wirte out: Columns , Per Columns: ZisToolgroups::PanelIndex
             foreach (ObbevikToolArea toolArea in Children)
             {
-                foreach (ZisToolGroup toolGroup in toolArea.Items)
+                foreach (ObbevikToolGroup toolGroup in toolArea.Items)
 	            {
                     string subKey = typeName;
                     ZisToolGroupHeader header = null;
@@ -940,12 +940,12 @@ namespace Zenlelio.Micro.Controls
                 {
                     for (int j = 0; j < oldToolAreas[i].Items.Count; j++)
                     {
-                        ZisToolGroup group = oldToolAreas[i].Items[j] as ZisToolGroup;
+                        ObbevikToolGroup group = oldToolAreas[i].Items[j] as ObbevikToolGroup;
                     }
 
                     for (int j = 0; j < oldToolAreas[i].Items.Count; j++)
                     {
-                        ZisToolGroup toolGroup = oldToolAreas[i].Items[j] as ZisToolGroup;
+                        ObbevikToolGroup toolGroup = oldToolAreas[i].Items[j] as ObbevikToolGroup;
                         ZisToolGroupHeader header = toolGroup.Children[0] as ZisToolGroupHeader;
                         int destinationIndex = 0;
                         if (header != null)

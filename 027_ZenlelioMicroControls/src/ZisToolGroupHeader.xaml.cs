@@ -69,20 +69,20 @@ namespace Zenlelio.Micro.Controls
         #region Private Methods
 
         /// <summary>
-        /// Show the hand cursor when hosted in a ZisToolGroup.
+        /// Show the hand cursor when hosted in a ObbevikToolGroup.
         /// </summary>
         private void OnPreviewMouseMove(object sender, MouseEventArgs e)
         {
             // The hand cursor only shows when this header is the direct logical child of a
-            // ZisToolGroup.
-            if (this.Parent is ZisToolGroup)
+            // ObbevikToolGroup.
+            if (this.Parent is ObbevikToolGroup)
             {
                 Cursor = Cursors.Hand;
             }
         }
 
         /// <summary>
-        /// Start drag and drop of the parent ZisToolGroup.
+        /// Start drag and drop of the parent ObbevikToolGroup.
         /// </summary>
         /// <param name="sender">sender control</param>
         /// <param name="e">mouse args.</param>
@@ -104,10 +104,10 @@ namespace Zenlelio.Micro.Controls
             if (Parent != null)
             {
                 DataObject dataObject = new DataObject();
-                // The parent element is stored under the ZisToolGroup type key, so drop targets
+                // The parent element is stored under the ObbevikToolGroup type key, so drop targets
                 // have to query that key. Any non-null Parent is sent, whether or not it is a
-                // ZisToolGroup.
-                dataObject.SetData(typeof(ZisToolGroup), Parent);
+                // ObbevikToolGroup.
+                dataObject.SetData(typeof(ObbevikToolGroup), Parent);
                 // DoDragDrop blocks until the drop completes or is cancelled.
                 DragDrop.DoDragDrop(Parent, dataObject, DragDropEffects.Move);
             }

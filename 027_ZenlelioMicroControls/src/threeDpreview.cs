@@ -17,11 +17,13 @@ namespace Zenlelio.Micro.Controls
 	{
 		Large,
 		Small,
-		Non
+		Non,
+		ItemSelected
 	}
 	public enum ViewOptionsAreaMode
 	{
 		Multi,
-		Single
+		Single,
+		Contents
 	}
 }

@@ -160,7 +160,7 @@ namespace Zenlelio.Micro.UI.Configuration
 
             foreach (var toolItem in uiDocumentWindowTempl[documentType].Panes)
             {
-                var item = new ObbevikTabItem()
+                var item = new ZisTabItem()
                 {
                     Header = toolItem.Header
                 };
@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.UI.Configuration
             {
                 if (!String.IsNullOrEmpty(uiToolGroup.Header))
                 {
-                    var header = new ObbevikToolGroupHeader()
+                    var header = new ZisToolGroupHeader()
                     {
                         Text = uiToolGroup.Header
                     };
@@ -236,7 +236,7 @@ namespace Zenlelio.Micro.UI.Configuration
             {
                 if (!String.IsNullOrEmpty(uiToolGroup.Header))
                 {
-                    var header = new ObbevikToolGroupHeader()
+                    var header = new ZisToolGroupHeader()
                     {
                         Text = uiToolGroup.Header
                     };
@@ -266,7 +266,7 @@ namespace Zenlelio.Micro.UI.Configuration
         {
             foreach (var uiToolItem in toolItemCollection)
             {
-               var tabItem = new ObbevikTabItem()
+               var tabItem = new ZisTabItem()
                 {
                     Header = uiToolItem.Header
                 };
@@ -343,7 +343,7 @@ namespace Zenlelio.Micro.UI.Configuration
                                 // if that yields nothing, it is looked up as a bitmap.
                                 if (uiCommand.Icon.Contains(";"))
                                 {
-                                    vectorIcon = ResourceHelper.GetGraphic(uiCommand.Icon, 16);
+                                    vectorIcon = Zenlelio.Micro.Resources.ResourceHelper.GetGraphic(uiCommand.Icon, 16);
                                 }
                                 if (vectorIcon == null)
                                 {
@@ -377,7 +377,7 @@ namespace Zenlelio.Micro.UI.Configuration
                         if (element != null) toolBar.Items.Add(element);
                     }
                 }
-                if (uiToolBar.Dock == UIDock.Top)
+                if (uiToolBar.Dock == Dock.Top)
                 {
                     if (toolBarTrayTop.ToolBars.Count > 0)
                     {
@@ -563,7 +563,7 @@ namespace Zenlelio.Micro.UI.Configuration
 
                 if (!String.IsNullOrEmpty(uiToolGroup.Header))
                 {
-                    var header = new ObbevikToolGroupHeader()
+                    var header = new ZisToolGroupHeader()
                     {
                         Key = uiToolGroup.Key,
                         Text = uiToolGroup.Header
@@ -584,7 +584,7 @@ namespace Zenlelio.Micro.UI.Configuration
 
             foreach (var uiToolItem in toolItemCollection)
             {
-                var tabItem = new ObbevikTabItem()
+                var tabItem = new ZisTabItem()
                 {
                     Header = uiToolItem.Header
                 };
@@ -615,7 +615,7 @@ namespace Zenlelio.Micro.UI.Configuration
                         Path = new PropertyPath(uiToolItem.VisibilityBinding)
                     };
 
-                    BindingOperations.SetBinding(tabItem, ObbevikTabItem.VisibilityProperty, visibilityBinding);
+                    BindingOperations.SetBinding(tabItem, ZisTabItem.VisibilityProperty, visibilityBinding);
                 }
 
                 if (!string.IsNullOrEmpty(uiToolItem.SelectedBinding))
