@@ -125,36 +125,39 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// sum; Normalized divides it by the sum of Input2 (GetNormalizationFactor over the
 		/// number of pixels); PhaseOnly correlates the phases only (peak near 1).
 		/// </summary>
-		public override unsafe void Execute()
+		public override void Execute()
 		{
 			using (new ImageDataLock(Input, Input2, Output))
 			{
-				int width = Input.TotalWidth;
-				int height = Input.TotalHeight;
-				double[] fixedValues = ReadTotal(Input, width, height);
-				double[] movingValues = ReadTotal(Input2, width, height);
-				double[] result = CircularCrossCorrelation.Compute(fixedValues, movingValues, width, height, normalize == FftCorrelationNormalization.PhaseOnly, true);
+				double factor = normalize == FftCorrelationNormalization.Normalized ? GetNormalizationFactor(Input, Input2) : 0;
+				Correlation2dDFT.Correlate(Input, Input2, Output, normalize == FftCorrelationNormalization.PhaseOnly, true, factor);
+			}
+		}
 
-				double scale = 1.0;
-				if (normalize == FftCorrelationNormalization.Normalized)
-				{
-					double factor = GetNormalizationFactor(Input, Input2);
-					if (factor != 0)
-					{
-						scale = (double)width * height / factor;
-					}
-				}
+		/// <summary>
+		/// The correlation that Correlation2dDFT (direct) and Correlation2dFFT share: reads both
+		/// whole buffers, correlates them and writes the result into Output's whole buffer,
+		/// scaled by the number of pixels over the normalization factor where that is not 0.
+		/// The caller holds the images' data lock.
+		/// </summary>
+		internal static unsafe void Correlate(Image2d input, Image2d input2, Image2d output, bool phaseOnly, bool direct, double normalizationFactor)
+		{
+			int width = input.TotalWidth;
+			int height = input.TotalHeight;
+			double[] fixedValues = ReadTotal(input, width, height);
+			double[] movingValues = ReadTotal(input2, width, height);
+			double[] result = CircularCrossCorrelation.Compute(fixedValues, movingValues, width, height, phaseOnly, direct);
+			double scale = normalizationFactor != 0 ? (double)width * height / normalizationFactor : 1.0;
 
-				int outWidth = Math.Min(width, Output.TotalWidth);
-				int outHeight = Math.Min(height, Output.TotalHeight);
-				byte* buffer = (byte*)Output.Data.GetDataBuffer();
-				for (int y = 0; y < outHeight; y++)
+			int outWidth = Math.Min(width, output.TotalWidth);
+			int outHeight = Math.Min(height, output.TotalHeight);
+			byte* buffer = (byte*)output.Data.GetDataBuffer();
+			for (int y = 0; y < outHeight; y++)
+			{
+				float* row = (float*)(buffer + (long)y * output.Data.Stride);
+				for (int x = 0; x < outWidth; x++)
 				{
-					float* row = (float*)(buffer + (long)y * Output.Data.Stride);
-					for (int x = 0; x < outWidth; x++)
-					{
-						row[x] = (float)(result[y * width + x] * scale);
-					}
+					row[x] = (float)(result[y * width + x] * scale);
 				}
 			}
 		}

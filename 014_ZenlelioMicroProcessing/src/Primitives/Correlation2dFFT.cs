@@ -167,60 +167,13 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// sum; Normalized divides it by the sum of Input2 (GetNormalizationFactor over the
 		/// number of pixels); PhaseOnly correlates the phases only (peak near 1).
 		/// </summary>
-		public override unsafe void Execute()
+		public override void Execute()
 		{
 			using (new ImageDataLock(Input, Input2, Output))
 			{
-				int width = Input.TotalWidth;
-				int height = Input.TotalHeight;
-				double[] fixedValues = ReadTotal(Input, width, height);
-				double[] movingValues = ReadTotal(Input2, width, height);
-				double[] result = CircularCrossCorrelation.Compute(fixedValues, movingValues, width, height, normalize == FftCorrelationNormalization.PhaseOnly, false);
-
-				double scale = 1.0;
-				if (normalize == FftCorrelationNormalization.Normalized)
-				{
-					double factor = GetNormalizationFactor(Input, Input2);
-					if (factor != 0)
-					{
-						scale = (double)width * height / factor;
-					}
-				}
-
-				int outWidth = Math.Min(width, Output.TotalWidth);
-				int outHeight = Math.Min(height, Output.TotalHeight);
-				byte* buffer = (byte*)Output.Data.GetDataBuffer();
-				for (int y = 0; y < outHeight; y++)
-				{
-					float* row = (float*)(buffer + (long)y * Output.Data.Stride);
-					for (int x = 0; x < outWidth; x++)
-					{
-						row[x] = (float)(result[y * width + x] * scale);
-					}
-				}
+				double factor = normalize == FftCorrelationNormalization.Normalized ? GetNormalizationFactor(Input, Input2) : 0;
+				Correlation2dDFT.Correlate(Input, Input2, Output, normalize == FftCorrelationNormalization.PhaseOnly, false, factor);
 			}
-		}
-
-		/// <summary>
-		/// The image's whole float buffer (border included) as a width x height array; what lies
-		/// outside a smaller image is zero.
-		/// </summary>
-		private static unsafe double[] ReadTotal(Image2d image, int width, int height)
-		{
-			var values = new double[width * height];
-			int w = Math.Min(width, image.TotalWidth);
-			int h = Math.Min(height, image.TotalHeight);
-			byte* buffer = (byte*)image.Data.GetDataBuffer();
-			for (int y = 0; y < h; y++)
-			{
-				float* row = (float*)(buffer + (long)y * image.Data.Stride);
-				for (int x = 0; x < w; x++)
-				{
-					values[y * width + x] = row[x];
-				}
-			}
-
-			return values;
 		}
 
 		public override bool SupportsInputPixelType(PixelType pixelType)
