@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Security;
 
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.LM.Devices.Cameras;
 
 namespace Zenlelio.Micro.Cameras
 {

@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Processing
 				array = PropertyConverter.GetInt32ArrayFromInvariantString(attributeValue);
 			}
 			string attributeValue2 = st.GetAttributeValue("DateTime", string.Empty);
-			List<string> list = null;
+			IList<string> list = null;
 			if (!string.IsNullOrEmpty(attributeValue2))
 			{
 				list = PropertyConverter.GetStringListFromString(attributeValue2, null);

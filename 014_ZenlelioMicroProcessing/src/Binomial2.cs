@@ -122,18 +122,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         public void InitializeOutputDocuments()
         {
-            ImageDocument output = Output as ImageDocument;
-            ImageDocument input = Input as ImageDocument;
-            if (input == null)
-            {
-                throw new ImageProcessingInputException(0, Name, "Input is not set or not an ImageDocument.", null, null);
-            }
-            if (output == null)
-            {
-                throw new ImageProcessingOutputException(0, Name, "Output is not set or not an ImageDocument.", null, null);
-            }
-            output.InitializeFrom(input);
-            output.SetMetadata(input.Metadata.Clone());
+            ImageProcessingComponents1In1OutBase.InitializeOutputDocuments(Input, Output, Name);
         }
 
         /// <summary>

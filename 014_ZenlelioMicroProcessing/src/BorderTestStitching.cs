@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Processing
                 // The bottom border takes the remainder after the top, so an odd extra height puts
                 // the extra row at the bottom, just as the right border does for width.
                 border2.Bottom = Math.Max(0, zh - b.SizeY - (int)border2.Top);
-                border2.Mode = BorderMode.Black;
+                border2.Mode = BorderMode.Zero;
 
                 // new 2d image
                 var img2 = new Image2d();

@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing
         /// Initializes a new instance of the <see cref="ChannelAlignment"/> class.
         /// </summary>
         public ChannelAlignment()
-            : base(ImageDimension.Channel)
+            : base(ImageDimension.C)
         {
         }
 

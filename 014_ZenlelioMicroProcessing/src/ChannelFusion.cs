@@ -33,7 +33,7 @@ namespace Zenlelio.Micro.Processing
         {
             this.Metadata["Dimension3rd"].ShowAll = ShowAllMode.IfNot3d;
             this.Metadata["StackAlignment"].Text = Localizer.Instance.GetString("StackAlignment", "Channel alignment");
-            this.Dimension3rd = ThirdProcessingDimension.Channel;
+            this.Dimension3rd = ThirdProcessingDimension.C;
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Processing
                     }
                     else if (bounds.IsMultiChannel)
                     {
-                        this.Dimension3rd = ThirdProcessingDimension.Channel;
+                        this.Dimension3rd = ThirdProcessingDimension.C;
                     }
                 }
             }
@@ -77,11 +77,11 @@ namespace Zenlelio.Micro.Processing
             base.PreExecuteOverride();
 
             // Do not process planes.
-            if (this.ProcessingDimension != ImageDimension.ChannelIndex && (int)this.ProcessingDimension != 0)
+            if (this.ProcessingDimension != ImageDimension.C && (int)this.ProcessingDimension != 0)
             {
                 // Any processing dimension other than the channel index or the zero value is
                 // rejected with an input-size error.
-                throw ProcessingExceptionHelper.WrongInputSize(ToString(), ImageDimension.ChannelIndex, 1, "> 1");
+                throw ProcessingExceptionHelper.WrongInputSize(ToString(), ImageDimension.C, 1, "> 1");
             }
         }
 

@@ -225,7 +225,7 @@ namespace Zenlelio.Micro.Processing
       bool oldDataChangedState = true;
       // Events are switched off on the real output even when writing to the temporary document, so
       // per-cell writes do not each raise a notification.
-      outTableDoc.EnableEvents(false, out oldDataChangedState);
+      outTableDoc.EnableEvents(false, ref oldDataChangedState);
 
       // now the calculation
       string outColumnCaption = this.operationList[(int)Operation].Text;
@@ -353,7 +353,7 @@ namespace Zenlelio.Micro.Processing
 
       // Reenable document change events
       bool boolDataChangedState = false;
-      outTableDoc.EnableEvents(true, out boolDataChangedState);
+      outTableDoc.EnableEvents(true, ref boolDataChangedState);
     }
 
     #region Implemenation of IDynamicMetadata

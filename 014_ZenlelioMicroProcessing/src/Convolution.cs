@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Processing
             Window = Metadata["Window"].GetDefaultValue<DftWindowMode>();
 
             // Dimension
-            MetadataListItemCollection dimensionList = new MetadataListItemCollection { PsfDimension.Transverse, @"@PSFDimension_Transverse|Transverse", PsfDimension.AxialXZSection, @"@PSFDimension_AxialXZSection|Axial X-Z section", PsfDimension.AxialZYSection, @"@PSFDimension_AxialZYSection|Axial Z-Y section" };
+            MetadataListItemCollection dimensionList = new MetadataListItemCollection(PsfDimension.Transverse, @"@PSFDimension_Transverse|Transverse", PsfDimension.AxialXZSection, @"@PSFDimension_AxialXZSection|Axial X-Z section", PsfDimension.AxialZYSection, @"@PSFDimension_AxialZYSection|Axial Z-Y section");
             Metadata.Add(new FunctionPropertyMetadata("Dimension", dimensionList, PsfDimension.Bead, ShowAllMode.None));
             // Dimension's setter runs OnDimensionChanged whenever the value differs from the
             // field, which turns automatic dimension detection off until Input is set.
@@ -176,13 +176,13 @@ namespace Zenlelio.Micro.Processing
             Operand = Metadata["Operand"].GetDefaultValue<ConvolutionOperand>();
 
             // Normalization
-            MetadataListItemCollection normalizeModes = new MetadataListItemCollection { NormalizeMode.Clip, @"@Normalization_Clip|Clip", NormalizeMode.Auto, @"@Normalization_Auto|Auto" };
+            MetadataListItemCollection normalizeModes = new MetadataListItemCollection(NormalizeMode.Clip, @"@Normalization_Clip|Clip", NormalizeMode.Auto, @"@Normalization_Auto|Auto");
 
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Normalization", normalizeModes, NormalizeMode.Clip));
             Normalization = Metadata["Normalization"].GetDefaultValue<NormalizeMode>();
 
             // Regularization
-            MetadataListItemCollection regularizationModes = new MetadataListItemCollection { Regularization.ZeroOrder, @"@Regularization_ZeroOrder|G-difference", Regularization.FirstOrder, @"@Regularization_FirstOrder|Goods roughness"};
+            MetadataListItemCollection regularizationModes = new MetadataListItemCollection(Regularization.ZeroOrder, @"@Regularization_ZeroOrder|G-difference", Regularization.FirstOrder, @"@Regularization_FirstOrder|Goods roughness");
 
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Regularization", regularizationModes, Regularization.ZeroOrder));
             Regularization = Metadata["Regularization"].GetDefaultValue<Regularization>();

@@ -123,7 +123,7 @@ namespace Zenlelio.Micro.Processing
 				base.PreExecuteOverride();
 				// Only plain 2D images or z-stacks pass; any other third dimension stops the run
 				// with an exception before processing starts.
-				if (base.Dimension3rd != ThirdProcessingDimension.NotUsed && base.Dimension3rd != ThirdProcessingDimension.ZStack)
+				if (base.Dimension3rd != ThirdProcessingDimension.None && base.Dimension3rd != ThirdProcessingDimension.Z)
 				{
 					throw new ImageProcessingException("Only 2d images and 3d z-stacks are supported.");
 				}

@@ -35,7 +35,7 @@ namespace Zenlelio.Micro.Processing
         /// Border fill for the fixed image only; the moving image is always padded with Repeat
         /// regardless of this setting.
         /// </summary>
-        BorderMode borderMode = BorderMode.Wrap;
+        BorderMode borderMode = BorderMode.Periodic;
         FftCorrelationNormalization normalizationMode = FftCorrelationNormalization.PhaseOnly;
         /// <summary>
         /// Largest accepted shift per axis as a percentage of the fixed subblock's width and

@@ -1930,7 +1930,7 @@ namespace Zenlelio.Micro.Processing
                 IsJobmanagerVisible = false,
 
                 CorrectionMode = Primitives.ImageCorrectionModes.None,
-                Dimension3rd = ThirdProcessingDimension.ZStack
+                Dimension3rd = ThirdProcessingDimension.Z
             };
 
             // LocalIntensity here matches the default registered for SimCorrectionMode in the
@@ -1953,8 +1953,8 @@ namespace Zenlelio.Micro.Processing
 
                 ScaleX = 1d,
                 ScaleY = 1d,
-                Interpolation = Interpolation.Bilinear,
-                Dimension3rd = ThirdProcessingDimension.ZStack
+                Interpolation = Interpolation.Linear,
+                Dimension3rd = ThirdProcessingDimension.Z
             };
             // Of all the sub-functions, only the constrained iterative one shares this function's
             // execute site here.

@@ -135,7 +135,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Splitting along the dimension being processed is rejected, except when both are
             // Unknown.
-            if (UsedImageDimension == RegisterDimension && UsedImageDimension != ImageDimension.Unknown)
+            if (UsedImageDimension == RegisterDimension && UsedImageDimension != ImageDimension.None)
             {
                 var error = Localizer.Instance.GetStringFormat("DimensionSplitter_RegisterDimensionError", "RegisterDimension and Dimension3rd are both {0}.", MetadataListItem.ForEnum(RegisterDimension).Text);
                 throw new ImageProcessingParameterException("RegisterDimension", Name, error);
@@ -333,7 +333,7 @@ namespace Zenlelio.Micro.Processing
                 // Dimension3rd is hidden when the only option is None or there are none.
                 var isSingleNone = md3rd == null || md3rd.Count == 0 || (md3rd.Count == 1 && ((ThirdProcessingDimension)md3rd[0].Value).Equals(ThirdProcessingDimension.None));
                 Metadata["Dimension3rd"].Visibility = isSingleNone ? Visibility.Collapsed : Visibility.Visible;
-                Metadata["RegisterDimension"].Visibility = registerDimension == ImageDimension.Unknown ? Visibility.Collapsed : Visibility.Visible;
+                Metadata["RegisterDimension"].Visibility = registerDimension == ImageDimension.None ? Visibility.Collapsed : Visibility.Visible;
             }
 
         }

@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing
         /// Initializes a new instance of the <see cref="DualCameraChannelAlignment" /> class.
         /// </summary>
         public DualCameraChannelAlignment()
-            : base(ImageDimension.Channel)
+            : base(ImageDimension.C)
         {
             // With ForceSizes false, the AffineTransform created in ExecuteCore receives false for
             // its ForceSizes setting.

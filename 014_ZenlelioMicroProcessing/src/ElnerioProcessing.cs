@@ -230,7 +230,7 @@ namespace Zenlelio.Micro.Processing {
                 ProcessingDimension = ImageDimension.T;
             }
             else {
-                ProcessingDimension = ImageDimension.Undefined;
+                ProcessingDimension = ImageDimension.None;
             }
             UseTiling = false;
 
@@ -513,7 +513,7 @@ namespace Zenlelio.Micro.Processing {
                 var oldDim = ProcessingDimension;
                 // Scaling works on single calibration planes, so the stack dimension is switched
                 // off and restored before returning.
-                ProcessingDimension = ImageDimension.Undefined;
+                ProcessingDimension = ImageDimension.None;
                 operation = ElnerioProcessing2d.ElnerioOperation.Scaling;
                 {
                     var newAccessorCollection = new ImageAccessorCollection();

@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Processing
 
       // Because the mode is not Zero, RunPSFAdaptation asks the adapter for a circularization
       // margin.
-      margin.Mode = BorderMode.Replicate;
+      margin.Mode = BorderMode.Repeat;
 
       // Offers the 3D choice and three 2D choices. PreExecuteOverride maps only ThreeDimensional
       // to 3D processing.
@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Processing
 
       RunCoreLoopOnIntersectedBounds = false;
 
-      margin.Mode = BorderMode.Replicate;
+      margin.Mode = BorderMode.Repeat;
       // No choices and no default here, so Dimension keeps the default value of its enum type.
       Metadata.Add( new FunctionPropertyMetadata( "Dimension" ) );
 
@@ -569,7 +569,7 @@ namespace Zenlelio.Micro.Processing
           System.Windows.Int32Rect slice = new System.Windows.Int32Rect( 0, 0, accPsf.Bounds.SizeX, 1 );
           using ( this.polarSliceTfImage = new Image2d( "PolarOTF_GCV" ) )
           {
-            this.polarSliceTfImage.InitializeFrom( accPsf, slice, Image2dBorder.Empty, Image2dInitializeModes.CopyData, accPsf.PixelType );
+            this.polarSliceTfImage.InitializeFrom( accPsf, slice, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, accPsf.PixelType );
 
             // Execute2d sees a single input and falls back to polarSliceTfImage.
             regularizationParameter = FindGcvMinimum( new ImageAccessor[] { acc2 } );

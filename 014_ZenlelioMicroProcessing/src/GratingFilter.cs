@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.Processing
             margin.Bottom = Math.Max(0, adaptedBounds.SizeY - bounds.SizeY - margin.Top);
             margin.Front = Math.Max(0, (adaptedBounds.SizeZ - bounds.SizeZ) / 2);
             margin.Back = Math.Max(0, adaptedBounds.SizeZ - bounds.SizeZ - margin.Front);
-            margin.Mode = BorderMode.Mirror;
+            margin.Mode = BorderMode.Reflect;
 
             // The filter array is computed for the adapted bounds, so it matches the padded frame
             // rather than the original one.

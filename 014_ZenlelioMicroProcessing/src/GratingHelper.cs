@@ -125,7 +125,7 @@ namespace Zenlelio.Micro.Processing
 
             public Projection()
             {
-                PhaseDimension = ImageDimension.PHASE;
+                PhaseDimension = ImageDimension.H;
                 // Reserves input slot 0, which the Input property reads and replaces.
                 this.InputImages.Add(new ImageDocument());
                 this.UseDirtyHandling = false;
@@ -194,16 +194,16 @@ namespace Zenlelio.Micro.Processing
                 }
                 // Picks the first present dimension in the order channel, Z, time, falling back to
                 // single images.
-                base.ProcessingDimension = bounds.IsMultiChannel ? ImageDimension.CHANNEL : (bounds.IsZStack ? ImageDimension.Z : (bounds.IsTimeLapse ? ImageDimension.TIME : ImageDimension.IMAGE));
+                base.ProcessingDimension = bounds.IsMultiChannel ? ImageDimension.C : (bounds.IsZStack ? ImageDimension.Z : (bounds.IsTimeLapse ? ImageDimension.T : ImageDimension.IMAGE));
                 // The phase dimension cannot be the processing dimension, because each phase needs
                 // its own accumulator row. On a collision, processing falls back to channels or
                 // single images; for example, PhaseDimension Z on a z-stack without channels
                 // becomes IMAGE.
                 if (base.ProcessingDimension == this.PhaseDimension)
                 {
-                    if (base.ProcessingDimension != ImageDimension.CHANNEL)
+                    if (base.ProcessingDimension != ImageDimension.C)
                     {
-                        base.ProcessingDimension = bounds.IsMultiChannel ? ImageDimension.CHANNEL : ImageDimension.IMAGE;
+                        base.ProcessingDimension = bounds.IsMultiChannel ? ImageDimension.C : ImageDimension.IMAGE;
                     }
                     else
                     {

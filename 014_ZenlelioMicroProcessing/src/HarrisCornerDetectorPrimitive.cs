@@ -93,32 +93,32 @@ namespace Zenlelio.Micro.Processing
                     var mx = new Image2d();
                     // The matrix, averaged and map images take Input's structure but always use
                     // Gray32f pixels, whatever Input's type.
-                    mx.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
+                    mx.InitializeFrom(Input, Image2dInitializeModes.Extent, PixelType.Gray32Float);
                     var my = new Image2d();
-                    my.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
+                    my.InitializeFrom(Input, Image2dInitializeModes.Extent, PixelType.Gray32Float);
                     var mxy = new Image2d();
-                    mxy.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
+                    mxy.InitializeFrom(Input, Image2dInitializeModes.Extent, PixelType.Gray32Float);
 
                     CalculateHarrisMatrix(smoothedInput, mx, my, mxy);
                     calculateHarrisMatrixTimingSection.Stop();
 
                     var averageHarrisMatrixTimingSection = new TimingSection(this, 4, "Average Harris Matrix");
                     var mxAveraged = new Image2d();
-                    mxAveraged.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
+                    mxAveraged.InitializeFrom(Input, Image2dInitializeModes.Extent, PixelType.Gray32Float);
                     gaussPrimitive.Execute(mx, mxAveraged);
 
                     var myAveraged = new Image2d();
-                    myAveraged.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
+                    myAveraged.InitializeFrom(Input, Image2dInitializeModes.Extent, PixelType.Gray32Float);
                     gaussPrimitive.Execute(my, myAveraged);
 
                     var mxyAveraged = new Image2d();
-                    mxyAveraged.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
+                    mxyAveraged.InitializeFrom(Input, Image2dInitializeModes.Extent, PixelType.Gray32Float);
                     gaussPrimitive.Execute(mxy, mxyAveraged);
                     averageHarrisMatrixTimingSection.Stop();
 
                     var calculateHarrisMapTimingSection = new TimingSection(this, 5, "Calculate Harris Map");
                     var map = new Image2d();
-                    map.InitializeFrom(Input, Image2dInitializeModes.UseStructure, PixelType.Gray32Float);
+                    map.InitializeFrom(Input, Image2dInitializeModes.Extent, PixelType.Gray32Float);
                     // Zeroed first, so any pixel the map step does not write holds 0 rather than
                     // leftover buffer contents.
                     map.Clear(0f);

@@ -70,10 +70,10 @@ namespace Zenlelio.Micro.Processing
         protected override void ExecuteCore()
         {
             var ssf = SplittingStrategyFactory.Default;
-            splittingStrategy = ssf.GetSubblockSplittingStrategy(ThirdProcessingDimension.Channel);
+            splittingStrategy = ssf.GetSubblockSplittingStrategy(ThirdProcessingDimension.C);
             splittingStrategy = ssf.WithIgnoreScaledBlocks(splittingStrategy);
 
-            boundsTransform = new BoundsTransform(GetOutputBounds, ThirdProcessingDimension.Channel);
+            boundsTransform = new BoundsTransform(GetOutputBounds, ThirdProcessingDimension.C);
 
             // The blocks are materialized first so their count is known before any tile is
             // processed, because totalTiles needs it.
@@ -95,11 +95,11 @@ namespace Zenlelio.Micro.Processing
             // transform, and ProcessTile uses it to place tile results.
             boundsTransform.SetGlobalOffset(atomicInputImage.GetBounds(), atomicOutputImage.GetBounds());
 
-            var outputAssembler = CopyPixelsOutputAssembler.GetOutputAssembler(atomicOutputImage, false, ThirdProcessingDimension.Channel);
+            var outputAssembler = CopyPixelsOutputAssembler.GetOutputAssembler(atomicOutputImage, false, ThirdProcessingDimension.C);
             tilingStrategy = new StandardTilingStrategy2d(Image2dTileMode.Matrix, int.MaxValue, 0f, Environment.ProcessorCount);
             tilingStrategy.Configure(atomicInputImage);
             var inputBounds = atomicInputImage.GetBounds();
-            var inputTiles = tilingStrategy.CreateTiles(inputBounds.ToBox(ThirdProcessingDimension.Channel)).ToArray();
+            var inputTiles = tilingStrategy.CreateTiles(inputBounds.ToBox(ThirdProcessingDimension.C)).ToArray();
 
             // The estimate assumes every block has as many tiles as this one. For example, 3
             // blocks with 8 tiles each gives 24. Math.Max keeps a larger earlier estimate.
@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing
                 // The primitive's border and pixel-type check shape the input tiles that are
                 // created for the rectangle of this tile.
                 var inputImages = imageFactory.CreateInputImages(atomicInputImage, inputTile.ToRect(), f, primitive.SupportsInputPixelType, primitive.GetBorder2d());
-                outputImages = imageFactory.CreateOutputImages(inputImages, Image2dInitializeModes.CopyShape);
+                outputImages = imageFactory.CreateOutputImages(inputImages, Image2dInitializeModes.Extent);
 
                 // Input and output images are paired by position, so both arrays must have the
                 // same order.
@@ -165,15 +165,23 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         public void InitializeOutputDocuments()
         {
-            ImageDocument output = Output as ImageDocument;
-            ImageDocument input = Input as ImageDocument;
+            InitializeOutputDocuments(Input, Output, Name);
+        }
+
+        /// <summary>
+        /// Initializes the output document of a one-in, one-out function from its input.
+        /// </summary>
+        internal static void InitializeOutputDocuments(IImage inputImage, IImage outputImage, string name)
+        {
+            ImageDocument output = outputImage as ImageDocument;
+            ImageDocument input = inputImage as ImageDocument;
             if (input == null)
             {
-                throw new ImageProcessingInputException(0, Name, "Input is not set or not an ImageDocument.", null, null);
+                throw new ImageProcessingInputException(0, name, "Input is not set or not an ImageDocument.", null, null);
             }
             if (output == null)
             {
-                throw new ImageProcessingOutputException(0, Name, "Output is not set or not an ImageDocument.", null, null);
+                throw new ImageProcessingOutputException(0, name, "Output is not set or not an ImageDocument.", null, null);
             }
             output.InitializeFrom(input);
             output.SetMetadata(input.Metadata.Clone());

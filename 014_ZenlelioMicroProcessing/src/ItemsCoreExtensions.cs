@@ -545,7 +545,7 @@ namespace Zenlelio.Micro.Processing
                             {
 
                                 var info = String.Format("Insufficient number of beads for View {0}, re-evaluating with new threshold...", view.Index);
-                                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Information, info));
+                                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, info));
                             }
                             // Note that the threshold must be adjusted in view, not in points!
                             view.Points.Threshold -= decreaseThreshold; // Repetitive lowering of threshold for filtering of point fits.
@@ -578,7 +578,7 @@ namespace Zenlelio.Micro.Processing
                                         // index.
                                         var info = String.Format("Found {0} corresponding beads for view {1} and {2} using threshold {3}.", nPairs, index - 1, index, view.Points.Threshold);
 
-                                        LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Information, info));
+                                        LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, info));
                                     }
                                     break;
                                 }

@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Processing
 
             // With the defaults, slice 0 alone is processed with a 5-wide kernel in Maximum mode,
             // viewed along Z.
-            this.ViewDirection = ViewDirection.Normal;
+            this.ViewDirection = ViewDirection.Frontal;
             this.MinimumOrMaximumMode = Primitives.LocalMaxOrMin3d.LocalMinOrMaxMode.Maximum;
             this.StartZ = 0;
             this.SizeZ = 1;
@@ -268,7 +268,7 @@ namespace Zenlelio.Micro.Processing
             // value leaves the previous mode in place.
             switch (this.ViewDirection)
             {
-                case ViewDirection.Normal:
+                case ViewDirection.Frontal:
                     this.BlockMode = Image3dTileMode.SliceZ;
                     break;
 

@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Processing
             // any block is processed.
             this.minimumValue = float.NaN;
             this.maximumValue = float.NaN;
-            this.ViewDirection = ViewDirection.Normal;
+            this.ViewDirection = ViewDirection.Frontal;
 
             // change default property settings
             this.TileMode = Image2dTileMode.TileY;
@@ -257,7 +257,7 @@ namespace Zenlelio.Micro.Processing
 
                 switch (this.ViewDirection)
                 {
-                    case ViewDirection.Normal:
+                    case ViewDirection.Frontal:
                         // Normal view: a 512 by 512 by 40 stack gives a 512 by 512 by 1 map. The Z
                         // scale is dropped because the output no longer has depth.
                         outBounds.SetSize(this.FrontalDimension, 1);
@@ -316,7 +316,7 @@ namespace Zenlelio.Micro.Processing
 
                 switch (this.ViewDirection)
                 {
-                    case ViewDirection.Normal:
+                    case ViewDirection.Frontal:
                         newBounds.SetSize(this.FrontalDimension, 1);
                         break;
                     case ViewDirection.Frontal:
@@ -363,7 +363,7 @@ namespace Zenlelio.Micro.Processing
 
                     switch (this.ViewDirection)
                     {
-                        case ViewDirection.Normal:
+                        case ViewDirection.Frontal:
                             break;
                         case ViewDirection.Frontal:
                             // Frontal: Y holds the former Z scaling. With X at 0.5 and Y at 2 the
@@ -423,7 +423,7 @@ namespace Zenlelio.Micro.Processing
             // previous mode.
             switch (this.ViewDirection)
             {
-                case ViewDirection.Normal:
+                case ViewDirection.Frontal:
                     this.BlockMode = Image3dTileMode.SliceZ;
                     break;
 
@@ -448,7 +448,7 @@ namespace Zenlelio.Micro.Processing
 
             switch (this.ViewDirection)
             {
-                case ViewDirection.Normal:
+                case ViewDirection.Frontal:
                     break;
                 case ViewDirection.Frontal:
                     // Frontal: the block's Z range becomes output rows. A block covering slices 10

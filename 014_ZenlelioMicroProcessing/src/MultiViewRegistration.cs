@@ -582,8 +582,8 @@ namespace Zenlelio.Micro.Processing
                         // the hardware rotation must be applied before this call.
                         if (fit.RotX != 0 && fit.RotY != 0)
                         {
-                            RegistrationInfo info1 = GetRegistrationInfo(ViewDirection.OrthoXZ, input, reference, registerDimension, regMethod, method, estimates);
-                            RegistrationInfo info2 = GetRegistrationInfo(ViewDirection.OrthoYZ, input, reference, registerDimension, regMethod, method, estimates);
+                            RegistrationInfo info1 = GetRegistrationInfo(ViewDirection.Transverse, input, reference, registerDimension, regMethod, method, estimates);
+                            RegistrationInfo info2 = GetRegistrationInfo(ViewDirection.Sagittal, input, reference, registerDimension, regMethod, method, estimates);
 
                             // Both projections see Z, so the one with the lower RMSE supplies it.
                             // Y always comes from the XZ result and X from the YZ result. For
@@ -606,7 +606,7 @@ namespace Zenlelio.Micro.Processing
                         {
                             // With only an X rotation, the XZ projection gives Z from its first
                             // component and Y from its second; X keeps its earlier value.
-                            var info = GetRegistrationInfo(ViewDirection.OrthoXZ, input, reference, registerDimension, regMethod, method, estimates);
+                            var info = GetRegistrationInfo(ViewDirection.Transverse, input, reference, registerDimension, regMethod, method, estimates);
                             fit.Translation[2] = info.Translation[0];
                             fit.Translation[1] = info.Translation[1];
                         }
@@ -614,7 +614,7 @@ namespace Zenlelio.Micro.Processing
                         {
                             // With only a Y rotation, the YZ projection gives X from its first
                             // component and Z from its second; Y keeps its earlier value.
-                            var info = GetRegistrationInfo(ViewDirection.OrthoYZ, input, reference, registerDimension, regMethod, method, estimates);
+                            var info = GetRegistrationInfo(ViewDirection.Sagittal, input, reference, registerDimension, regMethod, method, estimates);
                             fit.Translation[0] = info.Translation[0];
                             fit.Translation[2] = info.Translation[1];
                         }
@@ -634,8 +634,8 @@ namespace Zenlelio.Micro.Processing
                             // Plain translation registers both projections with the default method
                             // and without pre-registration or estimates, then combines them with
                             // the same RMSE rule as the hardware case.
-                            var xz = GetRegistrationInfo(ViewDirection.OrthoXZ, input, reference, registerDimension);
-                            var yz = GetRegistrationInfo(ViewDirection.OrthoYZ, input, reference, registerDimension);
+                            var xz = GetRegistrationInfo(ViewDirection.Transverse, input, reference, registerDimension);
+                            var yz = GetRegistrationInfo(ViewDirection.Sagittal, input, reference, registerDimension);
                             if (xz.Rmse < yz.Rmse)
                             {
                                 fit.Translation[2] = xz.Translation[0];
@@ -654,8 +654,8 @@ namespace Zenlelio.Micro.Processing
 
                     case PreRegisterMethods.TransRotationXY:
                         {
-                            var xz = GetRegistrationInfo(ViewDirection.OrthoXZ, input, reference, registerDimension);
-                            var yz = GetRegistrationInfo(ViewDirection.OrthoYZ, input, reference, registerDimension);
+                            var xz = GetRegistrationInfo(ViewDirection.Transverse, input, reference, registerDimension);
+                            var yz = GetRegistrationInfo(ViewDirection.Sagittal, input, reference, registerDimension);
 
                             if (xz.Rmse < yz.Rmse)
                             {
@@ -683,7 +683,7 @@ namespace Zenlelio.Micro.Processing
                         {
                             // Single-axis variant: only the XZ projection is registered, so the X
                             // translation and the Y and Z rotations keep their values.
-                            var xz = GetRegistrationInfo(ViewDirection.OrthoXZ, input, reference, registerDimension);
+                            var xz = GetRegistrationInfo(ViewDirection.Transverse, input, reference, registerDimension);
                             fit.Translation[2] = xz.Translation[0];
                             fit.Translation[1] = xz.Translation[1];
 
@@ -696,7 +696,7 @@ namespace Zenlelio.Micro.Processing
                         {
                             // Mirror of the X case: only the YZ projection is registered, so the Y
                             // translation and the X and Z rotations keep their values.
-                            var yz = GetRegistrationInfo(ViewDirection.OrthoYZ, input, reference, registerDimension);
+                            var yz = GetRegistrationInfo(ViewDirection.Sagittal, input, reference, registerDimension);
                             fit.Translation[0] = yz.Translation[0];
                             fit.Translation[2] = yz.Translation[1];
 
@@ -829,10 +829,10 @@ namespace Zenlelio.Micro.Processing
                         // Any other direction leaves RotZ as the base set it.
                         switch (this.currentDirection)
                         {
-                            case ViewDirection.OrthoXZ:
+                            case ViewDirection.Transverse:
                                 fit.RotZ = -rotX;
                                 break;
-                            case ViewDirection.OrthoYZ:
+                            case ViewDirection.Sagittal:
                                 fit.RotZ = -rotY;
                                 break;
                             case ViewDirection.OrthoXY:

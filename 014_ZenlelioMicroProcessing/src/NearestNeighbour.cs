@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Processing
 			RunCoreLoopOnIntersectedBounds = false;  // processing without using input image bounds
 			CanRoiProcessing = false;                // No support for ROI processing
 
-			margin.Mode = BorderMode.Wrapping;
+			margin.Mode = BorderMode.Periodic;
 
 			// Set before the metadata below, which takes this value as its default.
 			NumberOfNeighbours = 1;

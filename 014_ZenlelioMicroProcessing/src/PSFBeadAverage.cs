@@ -75,13 +75,13 @@ namespace Zenlelio.Micro.Processing
             // Frontal dimension Z with start 0. Size is set per view direction just before each
             // projection, so it is left unset here.
             this.orthoView.Method = ProjectionMethod.Maximum;
-            this.orthoView.FrontalDimension = ImageDimension.ZDimension;
+            this.orthoView.FrontalDimension = ImageDimension.Z;
             this.orthoView.Isotropic = false;
             this.orthoView.Start = 0;
 
             // create fusion transformation to project 2D subsections to 3D output position
             this.fusion = new FusionTransform();
-            this.fusion.Dimension3rd = ThirdProcessingDimension.ZDimension;
+            this.fusion.Dimension3rd = ThirdProcessingDimension.Z;
 
             // add beads proximity magnitude adjusting meta data
             this.Metadata.Add(
@@ -327,7 +327,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Set before the base call, so the base pre-execution already sees Z as the processing
             // dimension.
-            this.ProcessingDimension = ImageDimension.ZDimension;
+            this.ProcessingDimension = ImageDimension.Z;
             base.PreExecuteOverride();
         }
 
@@ -456,7 +456,7 @@ namespace Zenlelio.Micro.Processing
         private List<Vector[]> GetBeadLocations3d(IImage image, double progWeigth)
         {
             this.localExtremaFrontal.Input = image;
-            this.localExtremaFrontal.Dimension3rd = ThirdProcessingDimension.ZDimension;
+            this.localExtremaFrontal.Dimension3rd = ThirdProcessingDimension.Z;
 
             this.composer.ExecuteSubFunction(this.localExtremaFrontal, progWeigth);
 
@@ -492,7 +492,7 @@ namespace Zenlelio.Micro.Processing
 
                 switch (viewDirection)
                 {
-                    case ViewDirection.XY:
+                    case ViewDirection.Frontal:
                         {
                             // The projection depth is the extent of the collapsed axis: XY
                             // collapses Z, XZ collapses Y and YZ collapses X. Unknown directions
@@ -500,12 +500,12 @@ namespace Zenlelio.Micro.Processing
                             this.orthoView.Size = bounds.SizeZ;
                             break;
                         }
-                    case ViewDirection.XZ:
+                    case ViewDirection.Transverse:
                         {
                             this.orthoView.Size = bounds.SizeY;
                             break;
                         }
-                    case ViewDirection.YZ:
+                    case ViewDirection.Sagittal:
                         {
                             this.orthoView.Size = bounds.SizeX;
                             break;
@@ -519,13 +519,13 @@ namespace Zenlelio.Micro.Processing
                 this.composer.ExecuteSubFunction(this.orthoView, progWeigth);
 
                 // then extract local extrema from frontal image
-                this.localExtremaFrontal.Dimension3rd = ThirdProcessingDimension.NoDimension;
+                this.localExtremaFrontal.Dimension3rd = ThirdProcessingDimension.None;
             }
             else
             { 
                 //ignore orthoproj-input and find extrema in system input image
                 //set processing dimension accordingly
-                this.localExtremaFrontal.Dimension3rd = ThirdProcessingDimension.ZDimension;
+                this.localExtremaFrontal.Dimension3rd = ThirdProcessingDimension.Z;
                 this.localExtremaFrontal.RoiBounds = this.RoiBounds;
             }
             this.localExtremaFrontal.Input = normalImage;
@@ -553,17 +553,17 @@ namespace Zenlelio.Micro.Processing
 
             switch (viewDirection)
             {
-                case ViewDirection.XY:
+                case ViewDirection.Frontal:
                     {
                         this.orthoView.Size = bounds.SizeZ;
                         break;
                     }
-                case ViewDirection.XZ:
+                case ViewDirection.Transverse:
                     {
                         this.orthoView.Size = bounds.SizeY;
                         break;
                     }
-                case ViewDirection.YZ:
+                case ViewDirection.Sagittal:
                     {
                         this.orthoView.Size = bounds.SizeX;
                         break;
@@ -578,7 +578,7 @@ namespace Zenlelio.Micro.Processing
 
             // then extract local extrema from frontal image
             this.localExtremaFrontal.Input = this.orthoView.Output;
-            this.localExtremaFrontal.Dimension3rd = ThirdProcessingDimension.NoDimension;
+            this.localExtremaFrontal.Dimension3rd = ThirdProcessingDimension.None;
 
             this.composer.ExecuteSubFunction(this.localExtremaFrontal, progWeigth);
 
@@ -593,9 +593,9 @@ namespace Zenlelio.Micro.Processing
                 // Each projection gets a third of the weight, and GetProjectedBeadLocations halves
                 // it again, so each sub-function run counts for a sixth.
                 progWeigth /= 3;
-                List<Vector[]> locFrontal = GetProjectedBeadLocations(image, ViewDirection.XY, progWeigth);
-                List<Vector[]> locTransverse = GetProjectedBeadLocations(image, ViewDirection.XZ, progWeigth);
-                List<Vector[]> locSagittal = GetProjectedBeadLocations(image, ViewDirection.YZ, progWeigth);
+                List<Vector[]> locFrontal = GetProjectedBeadLocations(image, ViewDirection.Frontal, progWeigth);
+                List<Vector[]> locTransverse = GetProjectedBeadLocations(image, ViewDirection.Transverse, progWeigth);
+                List<Vector[]> locSagittal = GetProjectedBeadLocations(image, ViewDirection.Sagittal, progWeigth);
 
                 return GetLocationsFromProjections(locFrontal, locTransverse, locSagittal);
         }

@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Processing
             psf.Output = outputPsf;
             psf.dstType = dstType;
             // Z stacks are processed with Z as the third dimension; single planes get none.
-            psf.Dimension3rd = inputPsf.Bounds.IsZStack ? ThirdProcessingDimension.Z : ThirdProcessingDimension.NotDefined;
+            psf.Dimension3rd = inputPsf.Bounds.IsZStack ? ThirdProcessingDimension.Z : ThirdProcessingDimension.None;
             psf.Execute();
 
             // Errors surface through LastError rather than from Execute, so they are rethrown here
@@ -229,12 +229,12 @@ namespace Zenlelio.Micro.Processing
                             dft3d.Inverse = false;
                             // Z stacks are transformed over all three axes, single planes over XY
                             // only.
-                            dft3d.Dimension = bounds.IsZStack ? ProcessingDimensions.ZXY : ProcessingDimensions.XY;
+                            dft3d.Dimension = bounds.IsZStack ? ProcessingDimensions.XYZ : ProcessingDimensions.XY;
                             break;
 
                         case TransformType.OtfToPsf:
                             dft3d.Inverse = true;
-                            dft3d.Dimension = bounds.IsZStack ? ProcessingDimensions.ZXY : ProcessingDimensions.XY;
+                            dft3d.Dimension = bounds.IsZStack ? ProcessingDimensions.XYZ : ProcessingDimensions.XY;
                             break;
 
                         // Slice conversions always transform XY only, even for a Z stack.
@@ -396,7 +396,7 @@ namespace Zenlelio.Micro.Processing
                 }
                 // Uses the original input's bounds; PreExecuteOverride recomputes this from
                 // Dimension before running.
-                this.Dimension3rd = input.Bounds.IsZStack ? ThirdProcessingDimension.Z : ThirdProcessingDimension.NotDefined;
+                this.Dimension3rd = input.Bounds.IsZStack ? ThirdProcessingDimension.Z : ThirdProcessingDimension.None;
 
                 this.Output = output;
                 // Block shifting with no normalization; any later scaling is left to the caller,
@@ -441,7 +441,7 @@ namespace Zenlelio.Micro.Processing
 
                 // Recomputed from the requested dimension, so a slice conversion of a Z stack runs
                 // with no third dimension.
-                this.Dimension3rd = Dimension == ProcessingDimensions.ZXY ? ThirdProcessingDimension.Z : ThirdProcessingDimension.NotDefined;
+                this.Dimension3rd = Dimension == ProcessingDimensions.XYZ ? ThirdProcessingDimension.Z : ThirdProcessingDimension.None;
                 
                 base.PreExecuteOverride();
             }

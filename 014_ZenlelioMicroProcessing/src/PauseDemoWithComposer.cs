@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing
         protected override void ExecuteCore()
         {
             // ExecuteCore depends on PreExecuteOverride having created the composer first.
-            composer.ExecuteSubFunction(new PauseDemo());
+            composer.ExecuteSubFunction(new PauseDemo(), 1.0);
         }
 
         protected override void PostExecuteOverride()

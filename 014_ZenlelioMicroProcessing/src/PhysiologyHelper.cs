@@ -75,12 +75,12 @@ namespace Zenlelio.Micro.Processing
             ImageMetadataNode node = null;
             // Only the time range is compared, so bounds that differ in channel or position but
             // cover the same time points map to the same node.
-            var timeRange = bounds.GetRange(ImageDimension.Time);
+            var timeRange = bounds.GetRange(ImageDimension.T);
             foreach (var imageMetadataNode in metadataNodes)
             {
                 // Nodes that are not time-lapse are never reused, even when their range would
                 // match.
-                if (imageMetadataNode.Bounds.IsTimeLapse && timeRange.Equals(imageMetadataNode.Bounds.GetRange(ImageDimension.Time)))
+                if (imageMetadataNode.Bounds.IsTimeLapse && timeRange.Equals(imageMetadataNode.Bounds.GetRange(ImageDimension.T)))
                 {
                     node = imageMetadataNode;
                     break;
@@ -108,10 +108,10 @@ namespace Zenlelio.Micro.Processing
             if (metadataNodes == null || bounds == null) return null;
 
             ImageMetadataNode node = null;
-            var timeRange = bounds.GetRange(ImageDimension.Time);
+            var timeRange = bounds.GetRange(ImageDimension.T);
             foreach (var imageMetadataNode in metadataNodes)
             {
-                if (imageMetadataNode.Bounds.IsTimeLapse && timeRange.Equals(imageMetadataNode.Bounds.GetRange(ImageDimension.Time)))
+                if (imageMetadataNode.Bounds.IsTimeLapse && timeRange.Equals(imageMetadataNode.Bounds.GetRange(ImageDimension.T)))
                 {
                     node = imageMetadataNode;
                     break;
@@ -1391,10 +1391,10 @@ namespace Zenlelio.Micro.Processing
             if (imageDocument == null) return null;
 
             var bounds = imageDocument.Bounds.Clone();
-            if (bounds.GetValid(ImageDimension.Channel))
+            if (bounds.GetValid(ImageDimension.C))
             {
-                bounds.SetStart(ImageDimension.Channel, currentChannelId);
-                bounds.SetSize(ImageDimension.Channel, 1);
+                bounds.SetStart(ImageDimension.C, currentChannelId);
+                bounds.SetSize(ImageDimension.C, 1);
             }
             return imageDocument.CreateAccessor(bounds);
         }
@@ -1407,16 +1407,16 @@ namespace Zenlelio.Micro.Processing
         public static ImageAccessor CreateImageAccessor(ImageDocument imageDocument, int currentChannelId, int currentTimePoint, List<SubsetBounds> imageSubblocksBounds, SubsetBounds currentSubsetBounds)
         {
             var bounds = currentSubsetBounds.Clone();
-            if (bounds.GetValid(ImageDimension.Channel))
+            if (bounds.GetValid(ImageDimension.C))
             {
-                bounds.SetStart(ImageDimension.Channel, currentChannelId);
-                bounds.SetSize(ImageDimension.Channel, 1);
+                bounds.SetStart(ImageDimension.C, currentChannelId);
+                bounds.SetSize(ImageDimension.C, 1);
             }
 
-            if (bounds.GetValid(ImageDimension.Time))
+            if (bounds.GetValid(ImageDimension.T))
             {
-                bounds.SetStart(ImageDimension.Time, currentTimePoint);
-                bounds.SetSize(ImageDimension.Time, 1);
+                bounds.SetStart(ImageDimension.T, currentTimePoint);
+                bounds.SetSize(ImageDimension.T, 1);
             }
 
             ImageSubBlock subBlock = null;

@@ -168,7 +168,7 @@ namespace Zenlelio.Micro.Processing
 
             // With the third dimension off, Regions3rd is ignored and counts as one tile layer.
             int r3 = this.Regions3rd;
-            if (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.Off)
+            if (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.None)
                 r3 = 1;
 
             // The overlap setting is shown only when more than one tile will be produced, e.g. 3 x
@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The output holds float displacement values: F32Y for 2D processing, GrayFloat when a
             // third dimension is processed.
-            CyriTix.PixelType pt = (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.Off) ? CyriTix.PixelType.Gray32Float : CyriTix.PixelType.Gray32Float;
+            CyriTix.PixelType pt = (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.None) ? CyriTix.PixelType.Gray32Float : CyriTix.PixelType.Gray32Float;
 
             outputImageDocument.Initialize(pt, referenceImageDocument.Bounds);
             outputImageDocument.SetMetadata(referenceImageDocument.Metadata.Clone());
@@ -209,12 +209,12 @@ namespace Zenlelio.Micro.Processing
                 // 0.1 and 80 becomes 0.5.
                 double overlap = Zenlelio.Micro.Processing.Numerics.IpMath.Clip(this.TileOverlapPercentage, 50, 0) / 100;
 
-                int r3 = (this.Dimension3rd == ThirdProcessingDimension.Off) ? 1 : this.Regions3rd;
+                int r3 = (this.Dimension3rd == ThirdProcessingDimension.None) ? 1 : this.Regions3rd;
                 int imageSizeY = allBounds.SizeY;
                 int imageSizeX = allBounds.SizeX;
                 // The Z extent is the size along UsedImageDimension, or 1 when no third dimension
                 // is processed.
-                int imageSizeZ = (this.Dimension3rd != ThirdProcessingDimension.Off) ? allBounds.GetSize(this.UsedImageDimension) : 1;
+                int imageSizeZ = (this.Dimension3rd != ThirdProcessingDimension.None) ? allBounds.GetSize(this.UsedImageDimension) : 1;
 
                 // Math.Max keeps the layer thickness at least 1 when Regions3rd exceeds the depth,
                 // e.g. a depth of 5 with 20 layers still gives 1.
@@ -223,7 +223,7 @@ namespace Zenlelio.Micro.Processing
                 int tileSizeX = imageSizeX / this.RegionsX;
 
                 // just for progress information and image size after overlab for fusion this may differ with odd image size
-                int tileSize = (this.Dimension3rd != ThirdProcessingDimension.Off) ? Math.Min(tileSizeZ, Math.Min(tileSizeX, tileSizeY)) : Math.Min(tileSizeX, tileSizeY);
+                int tileSize = (this.Dimension3rd != ThirdProcessingDimension.None) ? Math.Min(tileSizeZ, Math.Min(tileSizeX, tileSizeY)) : Math.Min(tileSizeX, tileSizeY);
                 // The overlap is based on the smallest tile edge and rounded. Example: a 1000 x
                 // 1000 image with 3 x 3 regions gives tiles of 333, and 333 * 0.1 * 0.5 + 0.5 =
                 // 17.15, so halfOverlap is 17 and fullOverlap is 34.
@@ -337,7 +337,7 @@ namespace Zenlelio.Micro.Processing
                             // The ranges are one-based, so every zero-based start is shifted by 1.
                             // The used third dimension gets its own range, for example appending a
                             // range for Z.
-                            if (this.ProcessingDimension != ThirdProcessingDimension.Off)
+                            if (this.ProcessingDimension != ThirdProcessingDimension.None)
                             {
                                 CyriTix.ImageDimension[] dims = allBounds.GetContainedDimensions(false);
 
@@ -390,7 +390,7 @@ namespace Zenlelio.Micro.Processing
 
                                 // The third-dimension start is shifted by the layer start instead
                                 // of replaced, keeping any offset inside the tile.
-                                if (this.ProcessingDimension != ThirdProcessingDimension.Off)
+                                if (this.ProcessingDimension != ThirdProcessingDimension.None)
                                     isb.Bounds.SetStart(this.UsedImageDimension, isb.Bounds.GetStart(this.UsedImageDimension) + start);
 
                                 resultMosaicDocument.SubBlocks.Add(isb);
@@ -402,7 +402,7 @@ namespace Zenlelio.Micro.Processing
                             // all sub-blocks added so far.
                             resultMosaicDocument.RaiseDataChanged();
 
-                            if (this.ProcessingDimension == ThirdProcessingDimension.Off)
+                            if (this.ProcessingDimension == ThirdProcessingDimension.None)
                             {
                                 // Each tile adds an identity transform (zero translation and
                                 // rotation, unit scale), so fusion places the tiles only by their
@@ -568,7 +568,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // This chooses the same pixel types as the enclosing class, so tile maps and the
                 // fused output share one format.
-                CyriTix.PixelType pt = (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.Off) ? CyriTix.PixelType.Gray32Float : CyriTix.PixelType.Gray32Float;
+                CyriTix.PixelType pt = (this.Dimension3rd == Zenlelio.Micro.Processing.ThirdProcessingDimension.None) ? CyriTix.PixelType.Gray32Float : CyriTix.PixelType.Gray32Float;
 
                 outputImageDocument.Initialize(pt, referenceImageDocument.Bounds);
                 outputImageDocument.SetMetadata(referenceImageDocument.Metadata.Clone());

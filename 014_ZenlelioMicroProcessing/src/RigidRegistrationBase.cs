@@ -310,7 +310,7 @@ namespace Zenlelio.Micro.Processing
             if (numPyramidLevels > 1) {
                 imageBounds.SizeX *= 2;
                 imageBounds.SizeY *= 2;
-                if (Dimension3rd != ThirdProcessingDimension.NotProcess) {
+                if (Dimension3rd != ThirdProcessingDimension.None) {
                     imageBounds.SetSize(UsedImageDimension, imageBounds.GetSize(UsedImageDimension) * 2);
                 }
             }
@@ -334,14 +334,14 @@ namespace Zenlelio.Micro.Processing
                 }
 
                 if (DiagnosticInfo) {
-                    var type = Dimension3rd == ThirdProcessingDimension.NotProcess ? "2D" : "3D";
+                    var type = Dimension3rd == ThirdProcessingDimension.None ? "2D" : "3D";
                     var info = $"{type} registration of view C{inputSubset[view - 1].Bounds.StartC},T{inputSubset[view - 1].Bounds.StartT},V{inputSubset[view - 1].Bounds.StartV} and C{inputSubset[view].Bounds.StartC},T{inputSubset[view].Bounds.StartT},V{inputSubset[view].Bounds.StartV}";
-                    LocalEventLog.Instance.Add(new Zenlelio.Micro.Diagnostics.UserInformation(UserInformationType.Information, info));
+                    LocalEventLog.Instance.Add(new Zenlelio.Micro.Diagnostics.UserInformation(UserInformationType.Info, info));
                 }
 
                 // Depth used for the initial estimate and the origin; it is 1 for 2D processing so
                 // the third coordinate stays at the start.
-                var nDim = Dimension3rd != ThirdProcessingDimension.NotProcess ? imageBounds.GetSize(ProcessingDimension) : 1;
+                var nDim = Dimension3rd != ThirdProcessingDimension.None ? imageBounds.GetSize(ProcessingDimension) : 1;
                 fit.SetInitalEstimate(imageBounds.SizeX, imageBounds.SizeY, nDim);
 
                 // With FitLast the estimate starts from the inverse of the previous view's fit
@@ -420,7 +420,7 @@ namespace Zenlelio.Micro.Processing
                 if (!fit.CheckDataIntersection()) {
                     var key = TransformableItemsCollection.GetTransformableItemKey(((ImageDocument)InputImages[0]).Bounds, inputSubset[view].Bounds, UsedImageDimension, RegisterDimension) + view;
                     var info = $"The data in {key} failed to register!";
-                    LocalEventLog.Instance.Add(new Zenlelio.Micro.Diagnostics.UserInformation(UserInformationType.Information, info));
+                    LocalEventLog.Instance.Add(new Zenlelio.Micro.Diagnostics.UserInformation(UserInformationType.Info, info));
                     fit.Reset();
                 }
                 // With AccumulateFit each view's item is its fit combined with all earlier fits,
@@ -449,7 +449,7 @@ namespace Zenlelio.Micro.Processing
 
                 if (DiagnosticInfo) {
                     var info = $"Registration RMSE: {Math.Sqrt(fit.MatchMSE):f2} [gv/pixel]";
-                    LocalEventLog.Instance.Add(new Zenlelio.Micro.Diagnostics.UserInformation(UserInformationType.Information, info));
+                    LocalEventLog.Instance.Add(new Zenlelio.Micro.Diagnostics.UserInformation(UserInformationType.Info, info));
                 }
             }
             // Disposes whichever pyramid was the last reference, including the first one when no
@@ -547,7 +547,7 @@ namespace Zenlelio.Micro.Processing
                 // The image is resampled with linear interpolation but its mask with nearest
                 // neighbour, so the mask keeps only its original 0/1 values.
                 using (var transTempImage = Transform(inputImage, fit, Zenlelio.Micro.Processing.Numerics.Interpolation.Linear, true, progWeight))
-                using (var transValidTempImage = Transform(validTempImage, fit, Zenlelio.Micro.Processing.Numerics.Interpolation.NearestNeighbor, true, progWeight))
+                using (var transValidTempImage = Transform(validTempImage, fit, Zenlelio.Micro.Processing.Numerics.Interpolation.NearestNeighbour, true, progWeight))
                 using (var gradient = GetGradient(fit, new ImageAccessor[] { tempImage, transTempImage, validImage, transValidTempImage }, out gradientOfMerit, out hessianOfMerit, progWeight)) {
                     // Using chi-square per pixel due to different sized registration containers
                     var chiSquaredPerPixel = MSE * Math.Exp(2 * fit.Gamma) / Math.Abs(fit.Skew.Determinant());
@@ -860,7 +860,7 @@ namespace Zenlelio.Micro.Processing
                 // ExecuteImageAccessorArray resampled, again linear for the image and nearest
                 // neighbour for the mask.
                 using (var transformedImage = Transform(sourceImage, fitTry, Zenlelio.Micro.Processing.Numerics.Interpolation.Linear, true, progWeight))
-                using (var transformedImage1 = Transform(sourceImage1, fitTry, Zenlelio.Micro.Processing.Numerics.Interpolation.NearestNeighbor, true, progWeight)) {
+                using (var transformedImage1 = Transform(sourceImage1, fitTry, Zenlelio.Micro.Processing.Numerics.Interpolation.NearestNeighbour, true, progWeight)) {
                     var imagesToDispose = new ImageAccessor[] { (ImageAccessor)list[0], transformedImage,
                         (ImageAccessor)list[2], transformedImage1,(ImageAccessor)list[4]
                     };
@@ -1004,7 +1004,7 @@ namespace Zenlelio.Micro.Processing
         {
             // For 2D processing every flag that needs a third axis is removed rather than
             // rejected.
-            if (Dimension3rd == ThirdProcessingDimension.NotProcess) {
+            if (Dimension3rd == ThirdProcessingDimension.None) {
                 options &= ~RigidOptions.RotationX;
                 options &= ~RigidOptions.RotationY;
                 options &= ~RigidOptions.TranslationZ;

@@ -52,12 +52,12 @@ namespace Zenlelio.Micro.Processing
         {
             // The angle may range from -360 to 360 in steps of 0.001, with a default of 90.
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Angle", new RangeMetadata(-360, 360, 0.001), 90d, ShowAllMode.Hide));
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Interpolation", MetadataListItemCollection.ForEnum(typeof(Interpolation), "Interpolation"), Interpolation.NearestNeighbor, ShowAllMode.Show));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Interpolation", MetadataListItemCollection.ForEnum(typeof(Interpolation), "Interpolation"), Interpolation.NearestNeighbour, ShowAllMode.Show));
             Metadata.Add(new FunctionPropertyMetadata("EdgeSmoothing", null, true, ShowAllMode.Show));
 
             Angle = Metadata["Angle"].GetDefaultValue<double>();
             Metadata["Angle"].Visibility = Visibility.Visible;
-            interpolation =  Interpolation.NearestNeighbor;
+            interpolation =  Interpolation.NearestNeighbour;
             edgeSmoothing = true;
         }
 

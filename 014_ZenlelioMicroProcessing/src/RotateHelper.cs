@@ -298,10 +298,10 @@ namespace Zenlelio.Micro.Processing
         static readonly ImageDimension[] ImageDimensionsToCheck
                                              = new ImageDimension[]{
                                                         ImageDimension.STAGE_POSITIONS,
-                                                        ImageDimension.Z_POSITIONS,
-                                                        ImageDimension.TIMELAPSE,
-                                                        ImageDimension.SCENES,
-                                                        ImageDimension.TILES
+                                                        ImageDimension.Z,
+                                                        ImageDimension.T,
+                                                        ImageDimension.S,
+                                                        ImageDimension.M
                                                     };
 
         /// <summary>

@@ -397,7 +397,7 @@ namespace Zenlelio.Micro.Processing
             // SetOffPrincipalPlaneStitchMode rejects any mode for them.
             switch (dimension)
             {
-                case ImageDimension.Unknown:
+                case ImageDimension.None:
                 case ImageDimension.B:
                 case ImageDimension.M:
                 case ImageDimension.X:
@@ -1381,7 +1381,7 @@ namespace Zenlelio.Micro.Processing
             OffPrincipalPlaneStitchMode mode;
             switch (dimension)
             {
-                case ImageDimension.Unknown:
+                case ImageDimension.None:
                 case ImageDimension.B:
                 case ImageDimension.H:
                 case ImageDimension.I:
@@ -1774,7 +1774,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     switch (dimension)
                     {
-                        case ImageDimension.Unknown:
+                        case ImageDimension.None:
                         case ImageDimension.B:
                         case ImageDimension.X:
                         case ImageDimension.Y:
@@ -1784,7 +1784,7 @@ namespace Zenlelio.Micro.Processing
                     }
                 });
                 // Returns Unknown when every dimension is in use.
-                return freeDimensions.FirstOrDefault(ImageDimension.Unknown);
+                return freeDimensions.FirstOrDefault(ImageDimension.None);
             }
         }
 

@@ -190,7 +190,7 @@ namespace Zenlelio.Micro.Processing
                 // Each channel index moves the text 25 pixels down from y = 100, so channel 2 is
                 // drawn at y = 150. At high channel indices the text can land below a short plane
                 // and be clipped.
-                if (bounds.Contains(ImageDimension.Channel))
+                if (bounds.Contains(ImageDimension.C))
                     p.Y += bounds.StartC * 25;
 
                 // Lists each non-XY dimension present in the plane with its start index, in the
@@ -234,9 +234,9 @@ namespace Zenlelio.Micro.Processing
                 if (Dimension3rd == ThirdProcessingDimension.Z)
                     ProcessingDimension = ImageDimension.Z;
                 else if (Dimension3rd == ThirdProcessingDimension.C)
-                    ProcessingDimension = ImageDimension.Channel;
+                    ProcessingDimension = ImageDimension.C;
                 else if (Dimension3rd == ThirdProcessingDimension.T)
-                    ProcessingDimension = ImageDimension.Time;
+                    ProcessingDimension = ImageDimension.T;
                 else
                     ProcessingDimension = default(ImageDimension);
             }

@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing
         /// Initializes a new instance of the <see cref="TimelapseAlignment"/> class.
         /// </summary>
         public TimelapseAlignment()
-            : base(ImageDimension.Time)
+            : base(ImageDimension.T)
         {
         }
 

@@ -89,8 +89,8 @@ namespace Zenlelio.Micro.Processing
 
             // Both transforms work along z and stay hidden from the job manager; the decomposition
             // gets its own output document, which ExecuteCore reads as the coefficient image.
-            wavDecom = new WaveletDecomposition { IsJobmanagerVisible = false, Dimension = ProcessingDimensions.z, Output =  new  Imaging.ImageDocument()};
-            wavRecon = new WaveletReconstruction { IsJobmanagerVisible = false, Dimension = ProcessingDimensions.z };
+            wavDecom = new WaveletDecomposition { IsJobmanagerVisible = false, Dimension = ProcessingDimensions.Z, Output =  new  Imaging.ImageDocument()};
+            wavRecon = new WaveletReconstruction { IsJobmanagerVisible = false, Dimension = ProcessingDimensions.Z };
 
             changePixelType = new ChangePixelType();
 
@@ -483,7 +483,7 @@ namespace Zenlelio.Micro.Processing
 
             // Complex coefficients get a new Gray16 target whose bounds the reconstruction wavelet
             // derives from the coefficient bounds along z.
-            return ImageAccessor.CreateStandaloneInstance(this.wavRecon.Wavelet.GetBounds(waveletFused.Bounds, ref levels, ProcessingDimensions.z, false), PixelType.Gray16);
+            return ImageAccessor.CreateStandaloneInstance(this.wavRecon.Wavelet.GetBounds(waveletFused.Bounds, ref levels, ProcessingDimensions.Z, false), PixelType.Gray16);
         }
         #endregion
     }

@@ -217,10 +217,10 @@ namespace Zenlelio.Micro.Processing
         /// </exception>
         protected override void ExecuteCore()
         {
-            bool changesPending;
+            bool changesPending = false;
             // Suppresses change notifications while cells are written one by one; they are
             // switched back on at the end of this method.
-            outTableDoc.EnableEvents(false, out changesPending);
+            outTableDoc.EnableEvents(false, ref changesPending);
             //  Selected columns
             bool inplace = false;
             TableDocument outTable;
@@ -301,8 +301,8 @@ namespace Zenlelio.Micro.Processing
                 outTableDoc.CopyFrom(outTable);
             }
 
-            bool changed;
-            outTableDoc.EnableEvents(true, out changed);
+            bool changed = false;
+            outTableDoc.EnableEvents(true, ref changed);
         }        
 
         #endregion

@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing
         /// Initializes a new instance of the <see cref="ZStackAlignment"/> class.
         /// </summary>
         public ZStackAlignment()
-            : base(ImageDimension.ZStack)
+            : base(ImageDimension.Z)
         {
         }
 

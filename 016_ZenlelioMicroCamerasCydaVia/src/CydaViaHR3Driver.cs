@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Interop;
 
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Environment;
 using Zenlelio.Micro.Win32;
 
 namespace Zenlelio.Micro.Cameras.CydaVia

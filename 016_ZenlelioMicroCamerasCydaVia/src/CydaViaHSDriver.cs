@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Zenlelio.Micro.Win32;
-using Zenlelio.Micro.LM.Acquisition;
 using CyriTix.Codecs;
 using System.Windows;
 

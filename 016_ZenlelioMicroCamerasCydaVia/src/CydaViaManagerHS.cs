@@ -11,8 +11,6 @@ namespace Zenlelio.Micro.Cameras.CydaVia
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
     using Zenlelio.Micro.Diagnostics;
-    using Zenlelio.Micro.LM.Acquisition;
-    using Zenlelio.Micro.LM.Devices.Cameras;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Win32;
 

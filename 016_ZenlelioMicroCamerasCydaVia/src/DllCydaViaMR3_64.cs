@@ -9,7 +9,6 @@
  */
 using System;
 using System.Runtime.InteropServices;
-using Zenlelio.Micro.LM.Devices.Cameras;
 
 namespace Zenlelio.Micro.Cameras.CydaVia
 {

@@ -45,12 +45,12 @@ namespace Zenlelio.Micro.Controls
       
         /// <summary>
         /// Bindings in the popup read from the application's object namespace, so
-        /// ObbevikApplication.Current has to be a ObbevikApplicationContext.
+        /// ObbevikApplication.Current has to be a ZisApplicationContext.
         /// </summary>
         public ColorChooserPopup()
         {
             InitializeComponent();
-            DataContext = ((ObbevikApplicationContext)ObbevikApplication.Current).ObjectNamespace;
+            DataContext = ((ZisApplicationContext)ObbevikApplication.Current).ObjectNamespace;
 
             predefinedColors.SelectionChanged += new SelectionChangedEventHandler(Colors_SelectionChanged);
             userDefinedColors.SelectionChanged += new SelectionChangedEventHandler(Colors_SelectionChanged);
@@ -101,11 +101,11 @@ namespace Zenlelio.Micro.Controls
                 string colorName = advancedColorChooser.ColorName;
                 // Add color to UserList. 
                 ColorInformation newColor = new ColorInformation(CurrentColor, colorName);
-                ((ObbevikApplicationContext)ObbevikApplication.Current).ColorTable.UserDefinedColors.Add(newColor);
+                ((ZisApplicationContext)ObbevikApplication.Current).ColorTable.UserDefinedColors.Add(newColor);
 
                 // Update Current item.
                 CollectionView cvPredef = CollectionViewSource.GetDefaultView(
-                    ((ObbevikApplicationContext)ObbevikApplication.Current).ColorTable.UserDefinedColors) as CollectionView;
+                    ((ZisApplicationContext)ObbevikApplication.Current).ColorTable.UserDefinedColors) as CollectionView;
                 // Making the new colour the current item raises Items_CurrentChanged, which
                 // updates the selection again.
                 if (cvPredef != null)

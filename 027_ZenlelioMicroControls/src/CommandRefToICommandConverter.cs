@@ -16,9 +16,9 @@ namespace Zenlelio.Micro.Controls
             if (value.GetType() != typeof(string))
                 return null;
 
-            // The cast fails unless the current application is a ObbevikApplicationContext; a
+            // The cast fails unless the current application is a ZisApplicationContext; a
             // name missing from RoutedCommands fails as its indexer does.
-            return ((ObbevikApplicationContext)ObbevikApplication.Current).RoutedCommands[value.ToString()];
+            return ((ZisApplicationContext)ObbevikApplication.Current).RoutedCommands[value.ToString()];
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

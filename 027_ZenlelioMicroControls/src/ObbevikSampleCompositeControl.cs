@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using Zenlelio.Micro.Interface;
 using Zenlelio.Micro.App;
-using Zenlelio.Micro.Calibration;
 
 namespace Zenlelio.Micro.Controls
 {
@@ -11,7 +10,7 @@ namespace Zenlelio.Micro.Controls
     /// All desired methods are already created now, the control can be modified now.
     /// </summary>
       
-    [ObbevikSupportsAdvancedMode(true)]
+    [ZisSupportsAdvancedMode(true)]
     public partial class ObbevikSampleCompositeControl : UserControl
     {
         /// <summary>
@@ -28,7 +27,7 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         static ObbevikSampleCompositeControl()
         {
-            ((ObbevikApplicationContext)ObbevikApplication.Current).ObjectNamespace.RegisterDataContext("SampleControlViewModel", viewModel);
+            ((ZisApplicationContext)ObbevikApplication.Current).ObjectNamespace.RegisterDataContext("SampleControlViewModel", viewModel);
         }
         
         /// <summary>

@@ -2,7 +2,6 @@ using System.Windows;
 
 using System.Windows.Input;
 using System.Windows.Controls;
-using Zenlelio.Micro.Interface.UI;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Resources;
 using System.Windows.Threading;

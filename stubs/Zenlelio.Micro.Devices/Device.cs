@@ -202,6 +202,14 @@ namespace Zenlelio.Micro.Devices
         }
 
         /// <summary>
+        /// A function that applies the device's pending target values when it runs.
+        /// </summary>
+        public ApplyParametersFunction GetApplyParametersFunction(bool isJobManagerVisible = true)
+        {
+            return new ApplyParametersFunction(this, isJobManagerVisible);
+        }
+
+        /// <summary>
         /// Sends the pending target values of every parameter collection of the device.
         /// </summary>
         public void ApplyAll()

@@ -153,7 +153,7 @@ namespace Zenlelio.Micro.Processing
 		protected override void InitializeOutputImageDocumentOverride(ImageDocument referenceImageDocument, ImageDocument outputImageDocument)
 		{
 			// Output is 8-bit: Bgr24 for colour input, GrayU8 otherwise.
-			PixelType pixelType = referenceImageDocument.PixelType.GetIsColor() ? PixelType.Bgr24 : PixelType.GrayU8;
+			PixelType pixelType = referenceImageDocument.PixelType.GetIsColor() ? PixelType.Bgr24 : PixelType.Gray8;
 			if (ImageAccessorSplitMode == ImageSubsetSplitMode.None)
 			{
 				SubsetBounds subsetBounds = referenceImageDocument.Bounds.Clone();
@@ -193,7 +193,7 @@ namespace Zenlelio.Micro.Processing
 			// fifth of the per-subset weight.
 			double weight = globalWeights / 5;
 
-			PixelType pixelType = inputImageAccessor.PixelType.GetIsColor() ? PixelType.Bgr96f : PixelType.Gray32f;
+			PixelType pixelType = inputImageAccessor.PixelType.GetIsColor() ? PixelType.Bgr96Float : PixelType.Gray32Float;
 			var tmp = ImageAccessor.CreateStandaloneInstance(inputImageAccessor.Bounds, pixelType);
 			var grad = outputImageAccessor;
 
@@ -250,7 +250,7 @@ namespace Zenlelio.Micro.Processing
 					break;
 				case Pass.Canny:
 					Canny2d canny = new Canny2d();
-					outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.GrayU8);
+					outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.Gray8);
 					outputs2d[1].InitializeFrom(inputs2d[0], Image2dInitializeModes.Preserve);
 					// The primitive starts from the maximum found so far for this plane and the
 					// larger value is kept, so over successive Execute2d calls gradMax ends as the
@@ -263,7 +263,7 @@ namespace Zenlelio.Micro.Processing
 					break;
 				case Pass.Threshold:
 					ContourThreshold2d threshold = new ContourThreshold2d();
-					outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.GrayU8);
+					outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.Gray8);
 					// Threshold is relative: e.g. gradMax 200 and Threshold 0.25 give an absolute
 					// 50, and the default 0 gives 0.
 					threshold.Threshold = gradMax[partition] * Threshold;

@@ -212,7 +212,7 @@ namespace Zenlelio.Micro.Processing
                 // Overlay output is one BGR24 channel shown in its own colours, so channel
                 // colouring and merging are turned off.
                 bounds.SizeC = 1;
-                outputImageDocument.Initialize(PixelType.BGR24, bounds);
+                outputImageDocument.Initialize(PixelType.Bgr24, bounds);
 
                 ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting = new DisplaySetting();
                 ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting.Channels.Add(new ChannelSetting());
@@ -318,7 +318,7 @@ namespace Zenlelio.Micro.Processing
             // height before the primitive writes to it.
             if (CreateOverlay)
             {
-                outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.BGR24);
+                outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.Bgr24);
             }
 
             // A fresh primitive from GetPrimitive carries the current indices, thresholds,

@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Processing
 		public override Image2dBorder GetBorder2d()
 		{
 			// Requests a one-pixel border whose pixels are filled by clamping to the edge values.
-			return new Image2dBorder(1, BorderMode.Clamp);
+			return new Image2dBorder(1, BorderMode.Repeat);
 		}
 
 		public override SubsetBounds GetBounds(SubsetBounds referenceBounds)
@@ -237,14 +237,14 @@ namespace Zenlelio.Micro.Processing
 			composer = new ImageProcessingFunction.FunctionComposer(this);
 			decomposition = new WaveletDecomposition
 			{
-				Dimension = ProcessingDimensions._2d,
+				Dimension = ProcessingDimensions.XY,
 				Dimension3rd = ThirdProcessingDimension.Process,
 				UseDirtyHandling = false,
 				Wavelet = Method
 			};
 			reconstruction = new WaveletReconstruction
 			{
-				Dimension = ProcessingDimensions._2d,
+				Dimension = ProcessingDimensions.XY,
 				Dimension3rd = ThirdProcessingDimension.Process,
 				UseDirtyHandling = false,
 				Wavelet = Method
@@ -471,7 +471,7 @@ namespace Zenlelio.Micro.Processing
 					var inputImage = new Image2d();
 					try
 					{
-						inputImage.InitializeFrom(a, new Image2dBorder(2, BorderMode.Replicate), inputImag.PixelType);
+						inputImage.InitializeFrom(a, new Image2dBorder(2, BorderMode.Repeat), inputImag.PixelType);
 						// Squaring a copy with a two-pixel replicated border and lowpassing it
 						// with a 5 x 5 kernel gives cont the local mean energy of the coefficient.
 						new Lowpass2d(5).Execute(inputImage * inputImage, cont);
@@ -563,7 +563,7 @@ namespace Zenlelio.Micro.Processing
 					var inputImage = new Image2d();
 					try
 					{
-						inputImage.InitializeFrom(a, new Image2dBorder(2, BorderMode.Replicate), PixelType.Gray32Float);
+						inputImage.InitializeFrom(a, new Image2dBorder(2, BorderMode.Repeat), PixelType.Gray32Float);
 						new Lowpass2d(5).Execute(inputImage * inputImage, energyImage);
 					}
 					finally
@@ -640,7 +640,7 @@ namespace Zenlelio.Micro.Processing
 				for (int l = 0; l < levels; ++l)
 				{
 					ImageAccessor diagonalSubband =
-						decomposition.SplitSubbands(l, ProcessingDimensions._2d, true)[subband];
+						decomposition.SplitSubbands(l, ProcessingDimensions.XY, true)[subband];
 					int dsizeX = diagonalSubband.Bounds.SizeX;
 					int dsize = dsizeX * diagonalSubband.Bounds.SizeY;
 					// Row stride in bytes for four-byte floats.
@@ -742,8 +742,8 @@ namespace Zenlelio.Micro.Processing
 			// The coarsest level is never shrunk, because it has no next level to pair with.
 			for (int level = 0; level < levels - 1; ++level)
 			{
-				ImageAccessor[] task = decomposition.SplitSubbands(level, ProcessingDimensions._2d, true);
-				ImageAccessor[] other = decomposition.SplitSubbands(level + 1, ProcessingDimensions._2d, true);
+				ImageAccessor[] task = decomposition.SplitSubbands(level, ProcessingDimensions.XY, true);
+				ImageAccessor[] other = decomposition.SplitSubbands(level + 1, ProcessingDimensions.XY, true);
 
 				// When the next level is narrower or shorter than 4 pixels, the level is skipped
 				// but its progress is still counted.
@@ -772,7 +772,7 @@ namespace Zenlelio.Micro.Processing
 			// the bounds and wavelet allow.
 			int l = maxLevels;
 			ImageDocument input = inputImageAccessorArray[0].CreateDocument();
-			WaveletHelper.GetBounds2d(input.Bounds, Method, ref l, ProcessingDimensions._2d, false, false);
+			WaveletHelper.GetBounds2d(input.Bounds, Method, ref l, ProcessingDimensions.XY, false, false);
 
 			decomposition.Input = input;
 			decomposition.Levels = l;

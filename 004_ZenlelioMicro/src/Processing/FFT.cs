@@ -528,7 +528,7 @@ namespace Zenlelio.Micro.Processing
 				case FourierTransformMode.RealToComplex:
 					// Real input gives complex color or gray output and records the input pixel
 					// type and third dimension as the reference.
-					outputPixelType = isColor ? PixelType.ComplexColor : PixelType.ComplexGray;
+					outputPixelType = isColor ? PixelType.Bgr192ComplexFloat : PixelType.Gray64ComplexFloat;
 					metaData.RefPixelType = inputImageDocument.PixelType;
 					metaData.ThirdDimension = Dimension3rd;
 					break;
@@ -542,7 +542,7 @@ namespace Zenlelio.Micro.Processing
 					{
 						// Complex-to-complex in either direction also records the input type as
 						// reference.
-						outputPixelType = isColor ? PixelType.ComplexColor : PixelType.ComplexGray;
+						outputPixelType = isColor ? PixelType.Bgr192ComplexFloat : PixelType.Gray64ComplexFloat;
 						metaData.RefPixelType = inputImageDocument.PixelType;
 						metaData.ThirdDimension = Dimension3rd;
 						break;

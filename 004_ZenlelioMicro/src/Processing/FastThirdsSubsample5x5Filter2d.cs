@@ -79,11 +79,11 @@ namespace Zenlelio.Micro.Processing
         {
             // Any pixel type other than these seven returns false.
             return pixelType == PixelType.Int16
-                || pixelType == PixelType.UInt8
+                || pixelType == PixelType.Gray8
                 || pixelType == PixelType.Int32
                 || pixelType == PixelType.Real64
-                || pixelType == PixelType.Real32
-                || pixelType == PixelType.UInt16
+                || pixelType == PixelType.Gray32Float
+                || pixelType == PixelType.Gray16
                 || pixelType == PixelType.UInt32;
         }
 

@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Processing
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             // Only Float32 input is accepted.
-            return pixelType == PixelType.Float32;
+            return pixelType == PixelType.Gray32Float;
         }
     }
 }

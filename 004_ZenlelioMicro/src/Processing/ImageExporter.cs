@@ -2569,7 +2569,7 @@ namespace Zenlelio.Micro.Processing
                         break;
                         }
 
-                    case PixelType.Float:
+                    case PixelType.Gray32Float:
                         {
                         if (capabilities.Pixelfmts.Contains(PixelFormats.Gray32Float))
                             {

@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Output is 8-bit, Bgr24 for colour and GrayU8 otherwise, and its display mapping is
             // reset to 0..1 below.
-            PixelType pixelType = referenceImageDocument.PixelType.GetIsColor() ? PixelType.Bgr24 : PixelType.GrayU8;
+            PixelType pixelType = referenceImageDocument.PixelType.GetIsColor() ? PixelType.Bgr24 : PixelType.Gray8;
             if (ImageAccessorSplitMode == ImageSubsetSplitMode.None)
             {
                 SubsetBounds subsetBounds = referenceImageDocument.Bounds.Clone();
@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.Processing
             // Three sub-steps (LoG, smoothing, Marr2d) each get a third of the subset's weight.
             double weight = globalWeights / 3;
 
-            PixelType pixelType = inputImageAccessor.PixelType.GetIsColor() ? PixelType.Bgr96f : PixelType.Gray32f;
+            PixelType pixelType = inputImageAccessor.PixelType.GetIsColor() ? PixelType.Bgr96Float : PixelType.Gray32Float;
             // Both intermediates are float (Bgr96f for colour, Gray32f otherwise) and sized to the
             // input bounds.
             var tmp = ImageAccessor.CreateStandaloneInstance(inputImageAccessor.Bounds, pixelType);
@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Processing
 		
         protected override void Execute2d(Image2d[] inputs2d, Image2d[] outputs2d, TileContext tileContext)
         {
-            PixelType pixelType = inputs2d[0].PixelType.GetIsColor() ? PixelType.Bgr24 : PixelType.GrayU8;
+            PixelType pixelType = inputs2d[0].PixelType.GetIsColor() ? PixelType.Bgr24 : PixelType.Gray8;
             // The output keeps the input's geometry but switches to the 8-bit type that matches
             // colour or gray.
             outputs2d[0].InitializeFrom(inputs2d[0], Image2dInitializeModes.Preserve, pixelType);

@@ -393,7 +393,7 @@ namespace Zenlelio.Micro.Processing
 
             if (colorPixel && !complexPixel)
             {
-                return PixelType.Color96Float;
+                return PixelType.Bgr96Float;
             }
             if ((colorPixel && complexPixel))
             {
@@ -401,7 +401,7 @@ namespace Zenlelio.Micro.Processing
             }
             if (!colorPixel && complexPixel)
             {
-                return PixelType.Complex64Float;
+                return PixelType.Gray64ComplexFloat;
             }
             return PixelType.Gray32Float;
         }
@@ -440,7 +440,7 @@ namespace Zenlelio.Micro.Processing
 
             if (colorPixel && !complexPixel)
             {
-                return PixelType.Color96Float;
+                return PixelType.Bgr96Float;
             }
             if ((colorPixel && complexPixel))
             {
@@ -448,7 +448,7 @@ namespace Zenlelio.Micro.Processing
             }
             if (!colorPixel && complexPixel)
             {
-                return PixelType.Complex64Float;
+                return PixelType.Gray64ComplexFloat;
             }
             return PixelType.Gray32Float;
         }

@@ -305,7 +305,7 @@ namespace Zenlelio.Micro.Processing
             Zenlelio.Micro.Processing.Primitives.Spectrum3d primitive = Get3dPrimitive();
             // Untiled runs use X_Y_Z_, which also enables in-place Z expansion in Spectrum3d.
             // Tiled passes 1, 2 and 3 map to X, Y and Z.
-            primitive.TilingDimension = !UseTiling ? ProcessingDimensions.X_Y_Z_ : (pass == 1 ? ProcessingDimensions.X : (pass == 2 ? ProcessingDimensions.Y : ProcessingDimensions.Z));
+            primitive.TilingDimension = !UseTiling ? ProcessingDimensions.XYZ : (pass == 1 ? ProcessingDimensions.X : (pass == 2 ? ProcessingDimensions.Y : ProcessingDimensions.Z));
             primitive.BlockContext = blockContext;
             ((ImageProcessingPrimitive)primitive).ExecuteSite = ExecuteSite;
             primitive.Execute(input, output);
@@ -340,7 +340,7 @@ namespace Zenlelio.Micro.Processing
         {
             Zenlelio.Micro.Processing.Primitives.Spectrum3d primitive = new Zenlelio.Micro.Processing.Primitives.Spectrum3d();
             // Defaults to all three axes unless the DFT metadata records a processing dimension.
-            primitive.ProcessingDimension = ProcessingDimensions.X_Y_Z_;
+            primitive.ProcessingDimension = ProcessingDimensions.XYZ;
             ProcessingDFTMetadata dftParameter = FFTHelpers.GetDFTParameter(Input);
             if (dftParameter.HasProcessingDimension)
                 primitive.ProcessingDimension = dftParameter.ProcessingDimension.Value;

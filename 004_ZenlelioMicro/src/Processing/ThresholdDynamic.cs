@@ -188,7 +188,7 @@ namespace Zenlelio.Micro.Processing
                     {
                         // For complex colour input, the component type is replaced by 32-bit float
                         // grey.
-                        componentPixelType = PixelType._32fSingleComponentGrayScale;
+                        componentPixelType = PixelType.Gray32Float;
                     }
 
                     changePixelType.Input = input;
@@ -212,7 +212,7 @@ namespace Zenlelio.Micro.Processing
                 }
 
                 // The smoothed image is always 8-bit single-component, whatever the input type.
-                var output = ImageAccessor.CreateStandaloneInstance(input.Bounds, PixelType._8uSingleComponentGrayScale);
+                var output = ImageAccessor.CreateStandaloneInstance(input.Bounds, PixelType.Gray8);
 
                 resources.AddRange(output.GetAllSubBlocks());
 

@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Processing
 
             // The smoothed image and the contour buffer are 8-bit, with three components for
             // colour input.
-            var pixelType = inputImageAccessor.PixelType.GetIsColor() ? PixelType._8uThreeComponentColor : PixelType._8uSingleComponentGrayScale;
+            var pixelType = inputImageAccessor.PixelType.GetIsColor() ? PixelType.Bgr24 : PixelType.Gray8;
 
             var imageAccessor = ImageAccessor.CreateStandaloneInstance(inputImageAccessor.Bounds, pixelType);
             var contour = ImageAccessor.CreateStandaloneInstance(inputImageAccessor.Bounds, pixelType);
@@ -255,7 +255,7 @@ namespace Zenlelio.Micro.Processing
                     var function = new Valleys2d();
 
                     outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType._16sSingleComponentGrayScale);
-                    outputs2d[1].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType._8uSingleComponentGrayScale);
+                    outputs2d[1].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.Gray8);
 
                     function.MaxGradient = curvMax[pixelPlane];
                     function.ExecuteSite = ExecuteSite;

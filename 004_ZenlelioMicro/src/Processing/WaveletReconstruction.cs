@@ -761,7 +761,7 @@ namespace Zenlelio.Micro.Processing
 			var primitive = Get2dPrimitive();
 			// Color types collapse to Color or ColorComplex, depending on whether they are
 			// complex; all other pixel types are used unchanged.
-			var pt = currentOutputPixelType.GetIsColor() ? currentOutputPixelType.IsComplex() ? PixelType.ColorComplex : PixelType.Color : currentOutputPixelType;
+			var pt = currentOutputPixelType.GetIsColor() ? currentOutputPixelType.IsComplex() ? PixelType.Bgr192ComplexFloat : PixelType.Color : currentOutputPixelType;
 
 			output2d.Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, pt);
 
@@ -1083,7 +1083,7 @@ namespace Zenlelio.Micro.Processing
 			var primitive = Get3dPrimitive();
 			// Same pixel-type rule as Execute2d. The output block is allocated without a border,
 			// at the size of the output box.
-			var pt = currentOutputPixelType.GetIsColor() ? currentOutputPixelType.IsComplex() ? PixelType.ColorComplex : PixelType.Color : currentOutputPixelType;
+			var pt = currentOutputPixelType.GetIsColor() ? currentOutputPixelType.IsComplex() ? PixelType.Bgr192ComplexFloat : PixelType.Color : currentOutputPixelType;
 			output3d.Initialize(blockContext.OutputBox.Width, blockContext.OutputBox.Height, blockContext.OutputBox.Depth, pt, Image3dBorder.Empty);
 			
 			primitive.BlockContext = blockContext;

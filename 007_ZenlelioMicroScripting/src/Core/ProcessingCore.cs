@@ -479,7 +479,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="function">Any document returning core function wrapped in a generalized function.</param>
         /// <param name="parameter">The parameter to pre initialize the function. If left empty, a user dialog is displayed for user input.</param>
         /// <returns>Result image document.</returns>
-        public ZenImage InteractiveFunctionExecute(FunctionBase function, Zenlelio.Micro.Scripting.ProcessingSettings.FunctionSetting parameter, Dictionary<string, object> additionalProperties = null, List<InteractiveScriptingControl> controls = null)
+        public ZenImage InteractiveFunctionExecute(FunctionBase function, Zenlelio.Micro.Scripting.ProcessingSettings.FunctionSetting parameter = null, Dictionary<string, object> additionalProperties = null, List<InteractiveScriptingControl> controls = null)
         {
             // When a setting is supplied, FunctionSettingsHelper applies it through a cast to
             // ImageProcessingFunction. A FunctionBase of any other type makes that cast throw

@@ -15,8 +15,6 @@ namespace Zenlelio.Micro.Devices.Controls {
     using System.Windows.Input;
     using System.Windows.Media;
     using Zenlelio.Micro.Application;
-    using Zenlelio.Micro.Application.Configuration;
-    using Zenlelio.Micro.Application.Security;
     using Zenlelio.Micro.CoreControls;
     using Zenlelio.Micro.Devices.Mtb;
     using Zenlelio.Micro.Devices.ViewModels;

@@ -8,8 +8,6 @@ namespace Zenlelio.Micro.Devices.Controls {
 	using System.Windows.Threading;
 	using Zenlelio.Micro.CoreControls;
 	using Zenlelio.Micro.Devices;
-	using Zenlelio.Micro.Devices.LM;
-	using Zenlelio.Micro.Devices.LM.Hardware;
 	using Zenlelio.Micro.Devices.Mtb;
 	using Zenlelio.Micro.Devices.ViewModels;
 	using Zenlelio.Micro.Reflection;

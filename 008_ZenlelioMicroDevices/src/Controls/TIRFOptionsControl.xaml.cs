@@ -6,8 +6,6 @@ namespace Zenlelio.Micro.Devices.Controls {
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Threading;
-	using Zenlelio.Micro.Devices.LM;
-	using Zenlelio.Micro.Devices.LM.Hardware;
 	using Zenlelio.Micro.Devices.Mtb;
 	using Zenlelio.Micro.Reflection;
 

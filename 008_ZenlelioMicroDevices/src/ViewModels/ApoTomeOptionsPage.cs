@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Devices.ViewModels {
   using System.Windows.Controls;
   using Zenlelio.Micro;
   using Zenlelio.Micro.Application;
-  using Zenlelio.Micro.Application.Configuration;
   using Zenlelio.Micro.Devices;
   using Zenlelio.Micro.Reflection;
   using Zenlelio.Micro.Resources;

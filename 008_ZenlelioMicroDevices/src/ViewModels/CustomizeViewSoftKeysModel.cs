@@ -12,10 +12,8 @@ namespace Zenlelio.Micro.Devices.ViewModels {
   using System.Windows;
   using Zenlelio.Micro;
   using Zenlelio.Micro.Application;
-  using Zenlelio.Micro.Application.Configuration;
   using Zenlelio.Micro.Cameras;
   using Zenlelio.Micro.Devices.Mtb;
-  using Zenlelio.Micro.Processing.MeasurementFramework;
   using Zenlelio.Micro.Reflection;
   using Zenlelio.Micro.Utilities;
 

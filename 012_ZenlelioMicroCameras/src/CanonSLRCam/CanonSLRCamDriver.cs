@@ -19,12 +19,8 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 
 using CyriTix;
-using Zenlelio.Micro.Accessibility;
-using Zenlelio.Micro.CoreServices;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.MemoryLeak;
-using Zenlelio.Micro.Tiling2.Operators;
 using Zenlelio.Micro.Cameras.Primitives;
 using EDSDKLib;
 

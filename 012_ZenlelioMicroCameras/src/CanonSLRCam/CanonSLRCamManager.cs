@@ -9,13 +9,9 @@
 using System;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Annotations;
-using Zenlelio.Micro.LM.Acquisition;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Zenlelio.Micro.LM.Devices.Cameras.Controls;
 using Zenlelio.Micro.Cameras;
-using Zenlelio.Micro.LM.Devices.Cameras.Controls.Primitives;
 using System.Windows;
 using System.Threading;
 using System.Windows.Threading;

@@ -31,7 +31,6 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Ipp;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.RawImageDecoders;
-using Zenlelio.Micro.Cameras.Manager;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;

@@ -14,10 +14,8 @@ namespace Zenlelio.Micro.Acquisition
     using System.Collections.Generic;
     using System.Globalization;
     using System.Text;
-    using Zenlelio.Micro.Acquisition.Tiles;
     using Zenlelio.Micro.Devices;
     using Zenlelio.Micro.Diagnostics;
-    using Zenlelio.Micro.LM.Devices.Cameras;
 
     /// <summary>
     /// This class represents the experiment manager (client).
@@ -39,6 +37,12 @@ namespace Zenlelio.Micro.Acquisition
         /// The identifier prefix to map a specific experiment to a sent service request.
         /// </summary>
         private const string SenderIdPrefix = "Experiment_#";
+
+        /// <summary>
+        /// The name of the service's experiment controller that experiment commands are addressed
+        /// to: the service names its controller after the configured controller list.
+        /// </summary>
+        public const string ControllerId = InitializeServiceData.DefaultExperimentControllers;
 
         /// <summary>
         /// Holds the name delivered by the last Information state. Finalization clears it to an

@@ -212,7 +212,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					Math.Min(Input.Height, Input2.Height),
 					Math.Min(Input.Width, Input2.Width),
 					Math.Min(Input.Height, Input2.Height),
-					BorderMode.ZeroApodizedFill
+					BorderMode.CosineZero
 					);
 
 			if (padding == ConvolutionBorder.ApodizingMean)
@@ -221,7 +221,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					Math.Min(Input.Height, Input2.Height),
 					Math.Min(Input.Width, Input2.Width),
 					Math.Min(Input.Height, Input2.Height),
-					BorderMode.MeanApodizedFill
+					BorderMode.CosineMean
 					);
 
 			if (padding == ConvolutionBorder.MeanPadding)
@@ -230,7 +230,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					Math.Min(Input.Height, Input2.Height),
 					Math.Min(Input.Width, Input2.Width),
 					Math.Min(Input.Height, Input2.Height),
-					BorderMode.MeanFill
+					BorderMode.GrayMean
 					);
 			// Any Padding value not matched above falls through to a constant fill with the same
 			// extents.

@@ -204,7 +204,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					Math.Min(Input.Height, Input2.Height),
 					Math.Min(Input.Width, Input2.Width),
 					Math.Min(Input.Height, Input2.Height),
-					BorderMode.ZeroApodizedFill
+					BorderMode.CosineZero
 					);
 
 			if (padding == ConvolutionBorder.ApodizingMean)
@@ -213,7 +213,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					Math.Min(Input.Height, Input2.Height),
 					Math.Min(Input.Width, Input2.Width),
 					Math.Min(Input.Height, Input2.Height),
-					BorderMode.MeanApodizedFill
+					BorderMode.CosineMean
 					);
 
 			if (padding == ConvolutionBorder.MeanPadding)
@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					Math.Min(Input.Height, Input2.Height),
 					Math.Min(Input.Width, Input2.Width),
 					Math.Min(Input.Height, Input2.Height),
-					BorderMode.MeanFill
+					BorderMode.GrayMean
 					);
 			// Fallback for any Padding value not matched above: constant fill with the same
 			// extents.

@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       }
 
       /// <summary>Reads a Gray8, Gray16 or Gray32Float image into a row-major float array.</summary>
-      private static unsafe float[] ReadValues(Image2dData data)
+      internal static unsafe float[] ReadValues(Image2dData data)
       {
          int width = data.Width;
          var values = new float[width * data.Height];
@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       }
 
       /// <summary>Writes a row-major float array into a Gray32Float image of at least that size.</summary>
-      private static unsafe void WriteValues(Image2dData data, float[] values, int width, int height)
+      internal static unsafe void WriteValues(Image2dData data, float[] values, int width, int height)
       {
          byte* buffer = (byte*)data.GetDataBuffer();
          for (int y = 0; y < height; y++)

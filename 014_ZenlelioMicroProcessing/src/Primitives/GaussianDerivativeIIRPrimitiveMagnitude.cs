@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		{
 			int width = inputData.Width;
 			int height = inputData.Height;
-			float[] values = ReadValues(inputData);
+			float[] values = GaussianDerivativeIIRPrimitive.ReadValues(inputData);
 			double[] smoothing = GaussianKernels.Smoothing(sigma);
 			double[] derivative = GaussianKernels.Derivative(sigma);
 			float[] dx = GaussianKernels.Convolve(GaussianKernels.Convolve(values, width, height, false, smoothing), width, height, true, derivative);
@@ -64,44 +64,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 				values[i] = (float)System.Math.Sqrt(dx[i] * dx[i] + dy[i] * dy[i]);
 			}
 
-			WriteValues(outputData, values, width, height);
-		}
-
-		/// <summary>Reads a Gray8, Gray16 or Gray32Float image into a row-major float array.</summary>
-		private static unsafe float[] ReadValues(Image2dData data)
-		{
-			int width = data.Width;
-			var values = new float[width * data.Height];
-			byte* buffer = (byte*)data.GetDataBuffer();
-			for (int y = 0; y < data.Height; y++)
-			{
-				byte* row = buffer + (long)y * data.Stride;
-				for (int x = 0; x < width; x++)
-				{
-					switch (data.PixelType)
-					{
-						case PixelType.Gray8: values[y * width + x] = row[x]; break;
-						case PixelType.Gray16: values[y * width + x] = ((ushort*)row)[x]; break;
-						default: values[y * width + x] = ((float*)row)[x]; break;
-					}
-				}
-			}
-
-			return values;
-		}
-
-		/// <summary>Writes a row-major float array into a Gray32Float image of at least that size.</summary>
-		private static unsafe void WriteValues(Image2dData data, float[] values, int width, int height)
-		{
-			byte* buffer = (byte*)data.GetDataBuffer();
-			for (int y = 0; y < height; y++)
-			{
-				float* row = (float*)(buffer + (long)y * data.Stride);
-				for (int x = 0; x < width; x++)
-				{
-					row[x] = values[y * width + x];
-				}
-			}
+			GaussianDerivativeIIRPrimitive.WriteValues(outputData, values, width, height);
 		}
 
 		public override bool SupportsInputPixelType(PixelType pixelType)

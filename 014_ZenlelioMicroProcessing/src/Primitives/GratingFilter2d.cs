@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       border.Right = Math.Max(0, enlargedWidth - paddedWidth - border.Left);
       border.Top = Math.Max(0, (enlargedHeight - paddedHeight) / 2);
       border.Bottom = Math.Max(0, enlargedHeight - paddedHeight - border.Top);
-			border.Mode = BorderMode.PadMean;
+			border.Mode = BorderMode.GrayMean;
       border.RelatedData = GetMeans(inputImage2d);
 
 
@@ -105,7 +105,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
           forwardFFT.TileContext = new TileContext(new Int32Rect());
           forwardFFT.Normalization = FTNormalization.None;
-          forwardFFT.ProcessingDimension = ProcessingDimensions.Dimension1d | ProcessingDimensions.Dimension2d;
+          forwardFFT.ProcessingDimension = ProcessingDimensions.X | ProcessingDimensions.XY;
 
           // A real-to-complex transform of a W x H image needs only W / 2 + 1 complex columns over
           // the full height; for the multiple-of-4 widths used here this equals NHP1 of the width
@@ -126,7 +126,7 @@ namespace Zenlelio.Micro.Processing.Primitives
           // Forward pass: the real padded image becomes the half spectrum, tiled along one
           // dimension.
           forwardFFT.ProcessingKind = FourierTransformMode.RealToComplex;
-          forwardFFT.TilingDimension = ProcessingDimensions.Dimension1d;
+          forwardFFT.TilingDimension = ProcessingDimensions.X;
           forwardFFT.Input = workImage;
           forwardFFT.Output = workFourier;
 
@@ -138,7 +138,7 @@ namespace Zenlelio.Micro.Processing.Primitives
           forwardFFT.TileContext.InputBoundingRect = forwardFFT.TileContext.InputRect = ftOutputrect;
           forwardFFT.TileContext.OutputBoundingRect = forwardFFT.TileContext.OutputRect = ftOutputrect;
           forwardFFT.ProcessingKind = FourierTransformMode.FilterFourierDomain;
-          forwardFFT.TilingDimension = ProcessingDimensions.Dimension2d;
+          forwardFFT.TilingDimension = ProcessingDimensions.XY;
           forwardFFT.Input = workFourier;
           forwardFFT.Output = workFourier;
 
@@ -146,9 +146,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 
           FFT2d inverseFFT = new FFT2d();
           inverseFFT.Normalization = FTNormalization.None;
-          inverseFFT.ProcessingDimension = ProcessingDimensions.Dimension1d | ProcessingDimensions.Dimension2d;
+          inverseFFT.ProcessingDimension = ProcessingDimensions.X | ProcessingDimensions.XY;
           inverseFFT.ProcessingKind = FourierTransformMode.ComplexToReal;
-          inverseFFT.TilingDimension = ProcessingDimensions.Dimension1d;
+          inverseFFT.TilingDimension = ProcessingDimensions.X;
           inverseFFT.TileContext = new TileContext(new Int32Rect());
           
 
@@ -212,7 +212,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// </summary>
     public override bool SupportsInputPixelType(PixelType pixelType)
     {
-      if ((((TilingDimension & ProcessingDimensions.Dimension1d) != 0)
+      if ((((TilingDimension & ProcessingDimensions.X) != 0)
         && (ProcessingKind == FourierTransformMode.RealToComplex)))
       {
         return (pixelType == PixelType.Gray8) || (pixelType == PixelType.Gray16);

@@ -211,7 +211,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 				float fy = iy < waveY.Length ? waveY[iy] : 0f;
 				for (int x = 0; x < width; x++)
 				{
-					values[x] = MapToGray((x < waveX.Length ? waveX[x] : 0f) * fy);
+					values[x] = MapToGray(Pattern, this.minimumGrayValue, this.maximumGrayValue, (x < waveX.Length ? waveX[x] : 0f) * fy);
 				}
 
 				WriteRow(buffer + (long)y * outputData.Stride, outputData.PixelType, values);
@@ -224,20 +224,20 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// horizontal and vertical ramps are clipped there) and map their midpoint to the middle of
 		/// the range. ImageGenerator gives Uniform the minimum as both ends.
 		/// </summary>
-		private float MapToGray(float value)
+		internal static float MapToGray(ImageGeneratorPattern pattern, float minimumGrayValue, float maximumGrayValue, float value)
 		{
-			float unit = (Pattern == ImageGeneratorPattern.Ramp || Pattern == ImageGeneratorPattern.Gaussian)
+			float unit = (pattern == ImageGeneratorPattern.Ramp || pattern == ImageGeneratorPattern.Gaussian)
 				? value
 				: (value + 1f) * 0.5f;
 			unit = unit < 0f ? 0f : (unit > 1f ? 1f : unit);
-			return this.minimumGrayValue + unit * (this.maximumGrayValue - this.minimumGrayValue);
+			return minimumGrayValue + unit * (maximumGrayValue - minimumGrayValue);
 		}
 
 		/// <summary>
 		/// Writes the gray values of one row into a Gray8, Gray16 or Gray32Float line, rounded and
 		/// clipped for the integer types.
 		/// </summary>
-		private static unsafe void WriteRow(byte* line, PixelType pixelType, float[] values)
+		internal static unsafe void WriteRow(byte* line, PixelType pixelType, float[] values)
 		{
 			for (int x = 0; x < values.Length; x++)
 			{

@@ -145,49 +145,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 					float fy = iy < waveY.Length ? waveY[iy] : 0f;
 					for (int x = 0; x < width; x++)
 					{
-						values[x] = MapToGray((x < waveX.Length ? waveX[x] : 0f) * fy * fz);
+						values[x] = ImageGenerator2d.MapToGray(Pattern, this.minimumGrayValue, this.maximumGrayValue, (x < waveX.Length ? waveX[x] : 0f) * fy * fz);
 					}
 
-					WriteRow(buffer + (long)y * slice.Stride, slice.PixelType, values);
-				}
-			}
-		}
-
-		/// <summary>
-		/// The pattern value of one pixel mapped onto the gray range: Ramp and Gaussian run from 0
-		/// to 1 and map onto Minimum..Maximum directly; the other patterns run from -1 to 1 (the
-		/// horizontal and vertical ramps are clipped there) and map their midpoint to the middle of
-		/// the range. ImageGenerator gives Uniform the minimum as both ends.
-		/// </summary>
-		private float MapToGray(float value)
-		{
-			float unit = (Pattern == ImageGeneratorPattern.Ramp || Pattern == ImageGeneratorPattern.Gaussian)
-				? value
-				: (value + 1f) * 0.5f;
-			unit = unit < 0f ? 0f : (unit > 1f ? 1f : unit);
-			return this.minimumGrayValue + unit * (this.maximumGrayValue - this.minimumGrayValue);
-		}
-
-		/// <summary>
-		/// Writes the gray values of one row into a Gray8, Gray16 or Gray32Float line, rounded and
-		/// clipped for the integer types.
-		/// </summary>
-		private static unsafe void WriteRow(byte* line, PixelType pixelType, float[] values)
-		{
-			for (int x = 0; x < values.Length; x++)
-			{
-				float v = values[x];
-				switch (pixelType)
-				{
-					case PixelType.Gray8:
-						line[x] = (byte)(v < 0 ? 0 : (v > 255 ? 255 : v + 0.5f));
-						break;
-					case PixelType.Gray16:
-						((ushort*)line)[x] = (ushort)(v < 0 ? 0 : (v > 65535 ? 65535 : v + 0.5f));
-						break;
-					default:
-						((float*)line)[x] = v;
-						break;
+					ImageGenerator2d.WriteRow(buffer + (long)y * slice.Stride, slice.PixelType, values);
 				}
 			}
 		}

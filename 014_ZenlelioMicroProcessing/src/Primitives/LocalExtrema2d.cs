@@ -313,7 +313,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
 
             // return border with res 1 to accommodate the neighborhood calculations
-            return new Image2dBorder(nGapBorder, BorderMode.Mirror);
+            return new Image2dBorder(nGapBorder, BorderMode.Reflect);
         }
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                     // copy foreground with pieces of the original image and return that one
                     smoothedImage =
-                        ChangeBorder(lImage, new Image2dBorder(1, BorderMode.Mirror));
+                        ChangeBorder(lImage, new Image2dBorder(1, BorderMode.Reflect));
                 }
                 
                 // return smoothed result
@@ -486,7 +486,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                     // copy foreground with pieces of the original image and return that one
                     outputImage =
-                        ChangeBorder(lImage, new Image2dBorder(1, BorderMode.Mirror));
+                        ChangeBorder(lImage, new Image2dBorder(1, BorderMode.Reflect));
                 }
 
                 // return smoothed result

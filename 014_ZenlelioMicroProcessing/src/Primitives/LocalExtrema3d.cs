@@ -209,7 +209,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // full Gaussian margin on the other four.
                 return new Image3dBorder(extremaBorder + 1, gaussBorder, gaussBorder, extremaBorder + 1, gaussBorder, gaussBorder);
             }
-            return new Image3dBorder(extremaBorder, BorderMode.Replicate);
+            return new Image3dBorder(extremaBorder, BorderMode.Repeat);
         }
 
 
@@ -272,7 +272,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     input.DeflateSize(extremaBorder);
                     // Copies the smoothed core into an image with a one-pixel replicate border, so
                     // the extrema scan has neighbours at the edges.
-                    return this.ChangeBorder(gaussInput, new Image3dBorder(1, BorderMode.Replicate));
+                    return this.ChangeBorder(gaussInput, new Image3dBorder(1, BorderMode.Repeat));
                 }
             }
             else return input;
@@ -335,7 +335,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     input.DeflateSize(realGaussBorder);
                     gaussInput.DeflateSize(extremaBorder);
                     input.DeflateSize(extremaBorder);
-                    return this.ChangeBorder(gaussInput, new Image3dBorder(1, BorderMode.Replicate));
+                    return this.ChangeBorder(gaussInput, new Image3dBorder(1, BorderMode.Repeat));
                 }
             }
             else return input;

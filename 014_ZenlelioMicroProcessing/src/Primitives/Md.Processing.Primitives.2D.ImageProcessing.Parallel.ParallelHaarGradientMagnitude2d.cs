@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// what VerifyInput later demands.
         /// </summary>
         public override Image2dBorder GetBorder2d() => 
-            new Image2dBorder(this.stepSize, this.stepSize, this.stepSize, this.stepSize, BorderMode.Clamp);
+            new Image2dBorder(this.stepSize, this.stepSize, this.stepSize, this.stepSize, BorderMode.Repeat);
 
         public override void Execute()
         {

@@ -107,7 +107,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
 
         public override Image2dBorder GetBorder2d() => 
-            new Image2dBorder(this.stepSize, this.stepSize, this.stepSize, this.stepSize, BorderMode.Clamp);
+            new Image2dBorder(this.stepSize, this.stepSize, this.stepSize, this.stepSize, BorderMode.Repeat);
 
         public override bool SupportsInputPixelType(PixelType pixelType) => 
             (pixelType == PixelType.Gray32Float);

@@ -195,12 +195,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                     if (source.Border != Image2dBorder.Empty)
                     {
                         Image2d src = new Image2d();
-                        src.InitializeFrom(source, Image2dInitializeModes.CopyData); // empty border
+                        src.InitializeFrom(source, Image2dInitializeModes.CopyContent); // empty border
                         temp.Add(src);
                         source = src;
 
                         Image2d dst = new Image2d();
-                        dst.InitializeFrom(destination, Image2dInitializeModes.CopyData); // empty border
+                        dst.InitializeFrom(destination, Image2dInitializeModes.CopyContent); // empty border
                         temp.Add(dst);
                         destination = dst;
                     }

@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             return new Image2dBorder(1,
                                       FilterType == RegistrationFilter.SmoothDifference
                                           ? BorderMode.Reflect
-                                          : BorderMode.Symmetric);
+                                          : BorderMode.Reflect);
         }
     }
 }

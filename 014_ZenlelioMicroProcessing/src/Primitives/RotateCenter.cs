@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         public static void Execute(Image2d input, Image2d output, double angle)
         {
-            Execute(input, output, angle, Processing.Numerics.Interpolation.Nearest, false);
+            Execute(input, output, angle, Processing.Numerics.Interpolation.NearestNeighbour, false);
         }
 
         public static void Execute(Image2d input, Image2d output, double angle, Zenlelio.Micro.Processing.Numerics.Interpolation interpolation, bool edgeSmoothing)
@@ -131,7 +131,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // Placing default next to Nearest makes any value other than Linear or Cubic fall
                 // back to nearest-neighbour.
                 default:
-                case Zenlelio.Micro.Processing.Numerics.Interpolation.Nearest:
+                case Zenlelio.Micro.Processing.Numerics.Interpolation.NearestNeighbour:
                     rotateInterpolation = IppPrimitives.Interpolation.Nearest;
                     break;
                 case Zenlelio.Micro.Processing.Numerics.Interpolation.Linear:

@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 			// The border grows with KernelLength: a kernel of 4 requests 3 and 4 pixels on the two
 			// nonzero sides, and pixels outside the image are clamped.
-			return new Image2dBorder(KernelLength - 1, 0, KernelLength, 0, BorderMode.Clamp);
+			return new Image2dBorder(KernelLength - 1, 0, KernelLength, 0, BorderMode.Repeat);
 		}
 	}
 }

@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // The border equals the full kernel length, not half of it. Example: a length of 5 asks for
       // 5 mirrored pixels on each side.
-      return new Image2dBorder(kernelLength, BorderMode.Mirror);
+      return new Image2dBorder(kernelLength, BorderMode.Reflect);
     }
 
     #endregion

@@ -867,7 +867,7 @@ namespace Zenlelio.Micro.Analyzing
 				int drawShapesID = 0;
 				// DecodeShapesID splits the composite shapes ID into a class ID and a draw type,
 				// and only the class ID is compared.
-				Zenlelio.Micro.Analyzing.Measurement.Measure2dDraw.DecodeShapesID(reg.ShapesID, ref drawShapesID, ref drawShapesType);
+				Zenlelio.Micro.Analyzing.Measurement.Measure2dDraw.DecodeShapesID(reg.ShapesID, out drawShapesID, out drawShapesType);
 				if (drawShapesID == selID)
 				{
 					return true;
@@ -915,7 +915,7 @@ namespace Zenlelio.Micro.Analyzing
 			DrawShapesType drawShapesType = default(DrawShapesType);
 			int drawShapesID = 0;
 
-			Zenlelio.Micro.Analyzing.Measurement.Measure2dDraw.DecodeShapesID(args.ShapesHit.ShapesID, ref drawShapesID, ref drawShapesType);
+			Zenlelio.Micro.Analyzing.Measurement.Measure2dDraw.DecodeShapesID(args.ShapesHit.ShapesID, out drawShapesID, out drawShapesType);
 			if (rc.ID != drawShapesID)
 			{
 				RaiseShapeHit(-1);

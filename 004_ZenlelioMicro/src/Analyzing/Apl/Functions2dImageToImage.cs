@@ -1036,7 +1036,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
             // The Gaussian runs on a FLOAT32 pooled image shaped like imageIn, so the smoothed
             // values are held in floating point before they are written to the pixel type of
             // imageOut.
-            var imageConvert = TempImages.GetImage(imageIn, PixelType.FLOAT32);
+            var imageConvert = TempImages.GetImage(imageIn, PixelType.Gray32Float);
             // The three images are inflated by the border size of imageIn, so the copies and the
             // filter also cover the border area. The DeflateSize calls later undo this by the same
             // amount.
@@ -2725,8 +2725,8 @@ namespace Zenlelio.Micro.Analyzing.Apl
             BeginFunction("IIRFilter");
             // Input and output each get a FLOAT32 pooled twin, and ChangePixelType2d converts the
             // input into its twin before filtering.
-            var imageCopy = TempImages.GetImage(imageIn, PixelType.FLOAT32);
-            var imageCopyOut = TempImages.GetImage(imageOut, PixelType.FLOAT32);
+            var imageCopy = TempImages.GetImage(imageIn, PixelType.Gray32Float);
+            var imageCopyOut = TempImages.GetImage(imageOut, PixelType.Gray32Float);
 
             var funcConvert = new ChangePixelType2d { PixelType = imageCopy.PixelType };
             funcConvert.Execute(imageIn, imageCopy);
@@ -2762,9 +2762,9 @@ namespace Zenlelio.Micro.Analyzing.Apl
             BeginFunction("Valleys");
             // Valleys runs on a FLOAT32 copy of the input and gets two more FLOAT32 pooled images
             // as scratch space; all three are returned after the result is written to imageOut.
-            var imageCopy = TempImages.GetImage(imageIn, PixelType.FLOAT32);
-            var imageTmpFloat0 = TempImages.GetImage(imageIn, PixelType.FLOAT32);
-            var imageTmpFloat1 = TempImages.GetImage(imageIn, PixelType.FLOAT32);
+            var imageCopy = TempImages.GetImage(imageIn, PixelType.Gray32Float);
+            var imageTmpFloat0 = TempImages.GetImage(imageIn, PixelType.Gray32Float);
+            var imageTmpFloat1 = TempImages.GetImage(imageIn, PixelType.Gray32Float);
             var funcConvert = new ChangePixelType2d { PixelType = imageCopy.PixelType };
             funcConvert.Execute(imageIn, imageCopy);
             var func = new Valleys2dFunction
@@ -2794,9 +2794,9 @@ namespace Zenlelio.Micro.Analyzing.Apl
             BeginFunction("Canny");
             // Canny follows the same pattern as Valleys: float copy of the input, two float
             // scratch images, result in imageOut, and all three temporaries returned at the end.
-            var imageCopy = TempImages.GetImage(imageIn, PixelType.FLOAT32);
-            var imageTmpFloat0 = TempImages.GetImage(imageIn, PixelType.FLOAT32);
-            var imageTmpFloat1 = TempImages.GetImage(imageIn, PixelType.FLOAT32);
+            var imageCopy = TempImages.GetImage(imageIn, PixelType.Gray32Float);
+            var imageTmpFloat0 = TempImages.GetImage(imageIn, PixelType.Gray32Float);
+            var imageTmpFloat1 = TempImages.GetImage(imageIn, PixelType.Gray32Float);
             var funcConvert = new ChangePixelType2d { PixelType = imageCopy.PixelType };
             funcConvert.Execute(imageIn, imageCopy);
             var func = new Canny2dFunction
@@ -2825,9 +2825,9 @@ namespace Zenlelio.Micro.Analyzing.Apl
         {
             BeginFunction("Marr");
             // Marr uses the same float copy and two scratch images as Valleys and Canny.
-            var imageCopy = TempImages.GetImage(imageIn, PixelType.FLOAT32);
-            var imageTmpFloat0 = TempImages.GetImage(imageIn, PixelType.FLOAT32);
-            var imageTmpFloat1 = TempImages.GetImage(imageIn, PixelType.FLOAT32);
+            var imageCopy = TempImages.GetImage(imageIn, PixelType.Gray32Float);
+            var imageTmpFloat0 = TempImages.GetImage(imageIn, PixelType.Gray32Float);
+            var imageTmpFloat1 = TempImages.GetImage(imageIn, PixelType.Gray32Float);
             var funcConvert = new ChangePixelType2d { PixelType = imageCopy.PixelType };
             funcConvert.Execute(imageIn, imageCopy);
             // Contour mode is mapped with Edges as the fallback for any value not listed.
@@ -2909,7 +2909,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
             // instead.
             if (imageIn != imageOut)
             {
-                if (imageIn.PixelType != PixelType.UINT8)
+                if (imageIn.PixelType != PixelType.Gray8)
                     imageCopy = imageOut;
                 else
                     copyRequired = true;

@@ -380,7 +380,7 @@ namespace Zenlelio.Micro.Analyzing
                 // with ushort, and 2 Float with float. A case is emitted for each pair, and any
                 // other pixel type matches no case, so nothing is processed.
                 List<string> typesIp = new List<string>() { "byte", "ushort", "float" };
-                List<PixelType> pixelTypes = new List<PixelType>() { PixelType.Byte, PixelType.Ushort, PixelType.Float };
+                List<PixelType> pixelTypes = new List<PixelType>() { PixelType.Gray8, PixelType.Gray16, PixelType.Gray32Float };
 
                 for (int pixelIndex = 0; pixelIndex < pixelTypes.Count; pixelIndex++)
                 {

@@ -19,6 +19,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 
     using Zenlelio.Micro.Analyzing;
     using Zenlelio.Micro.Analyzing.Expression;
+    using Expression = Zenlelio.Micro.Analyzing.Expression.Expression;
     using Zenlelio.Micro.Analyzing.Regions;
     using Zenlelio.Micro.Document;
     using Zenlelio.Micro.Graphics;

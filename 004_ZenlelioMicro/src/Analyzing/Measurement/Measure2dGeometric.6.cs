@@ -434,7 +434,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             LineGraphics line = new LineGraphics();
             line.Stroke = Color;
 
-            Point normal = Calc.Normal(p0, p1, pn);
+            Point normal;
+            Common.NormalPoint(p0, p1, pn, out normal);
 
             line.X1 = normal.X;
             line.Y1 = normal.Y;

@@ -374,7 +374,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
      {
        case PixelType.Gray8: return GetPixelValuesByte(ChordOffsetX, ChordOffsetY);
        case  PixelType.Gray16: return GetPixelValuesWord(ChordOffsetX, ChordOffsetY);
-       case PixelType.GrayFloat: return GetPixelValuesFloat(ChordOffsetX, ChordOffsetY);
+       case PixelType.Gray32Float: return GetPixelValuesFloat(ChordOffsetX, ChordOffsetY);
        default:
          throw new InvalidOperationException(
                  "Only the scalar image types (Gray8, Gray16, GrayFloat) are allowed.");
@@ -389,7 +389,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
      {
        case PixelType.Gray8: return GetValuesByte(ref xcoord, ref ycoord, ref zcoord, ChordOffsetX, ChordOffsetY);
        case  PixelType.Gray16: return GetValuesWord(ref xcoord, ref ycoord, ref zcoord, ChordOffsetX, ChordOffsetY);
-       case PixelType.GrayFloat: return GetValuesFloat(ref xcoord, ref ycoord, ref zcoord, ChordOffsetX, ChordOffsetY);
+       case PixelType.Gray32Float: return GetValuesFloat(ref xcoord, ref ycoord, ref zcoord, ChordOffsetX, ChordOffsetY);
        default:
          throw new InvalidOperationException(
                  "Only the scalar image types (Gray8, Gray16, GrayFloat) are allowed.");
@@ -585,7 +585,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySumInner1Word(densSumInner, Image);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySumInner1Float(densSumInner, Image);
            break;
          default:
@@ -630,7 +630,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySumOuter1Word(densSumOuter, Image);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySumOuter1Float(densSumOuter, Image);
            break;
          default:
@@ -816,7 +816,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            MinMaxWord(minMax, ChordOffsetX, ChordOffsetY);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            MinMaxFloat(minMax, ChordOffsetX, ChordOffsetY);
            break;
          default:
@@ -889,7 +889,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            MinMaxMaskWord(minMaxMask, ChordOffsetX, ChordOffsetY, maskImage);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            MinMaxMaskFloat(minMaxMask, ChordOffsetX, ChordOffsetY, maskImage);
            break;
          default:
@@ -953,7 +953,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            MinPosWord(minMax, ref minPos);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            MinPosFloat(minMax, ref minPos);
            break;
          default:
@@ -1006,7 +1006,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            MaxPosWord(minMax, ref maxPos);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            MaxPosFloat(minMax, ref maxPos);
            break;
          default:
@@ -1051,7 +1051,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        case PixelType.Gray16:
          FitWord(out a, out b, out c);
          break;
-       case PixelType.GrayFloat:
+       case PixelType.Gray32Float:
          FitFloat(out a, out b, out c);
          break;
        default:
@@ -1546,7 +1546,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        case PixelType.Gray16:
          IntensityMoments1Word(moments);
          break;
-       case PixelType.GrayFloat:
+       case PixelType.Gray32Float:
          IntensityMoments1Float(moments);
          break;
        default:
@@ -1568,7 +1568,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        case PixelType.Gray16:
          IntensityMoments2Word(moments);
          break;
-       case PixelType.GrayFloat:
+       case PixelType.Gray32Float:
          IntensityMoments2Float(moments);
          break;
        default:
@@ -1590,7 +1590,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        case PixelType.Gray16:
          IntensityMoments3Word(moments);
          break;
-       case PixelType.GrayFloat:
+       case PixelType.Gray32Float:
          IntensityMoments3Float(moments);
          break;
        default:
@@ -1709,7 +1709,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
              ProfileWordClip(profile, coords, coordCount, (UInt16**)lines, imageWidth, imageHeight);
            }
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            if (boundRegionInImage)
            {
              ProfileFloat(profile, coords, coordCount, (float**)lines);
@@ -1784,7 +1784,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySum1Word(densSum, Image);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySum1Float(densSum, Image);
            break;
          default:
@@ -1820,7 +1820,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        case PixelType.Gray16:
          IntensitySum1Word(densSumAbs, Image);
          break;
-       case PixelType.GrayFloat:
+       case PixelType.Gray32Float:
          IntensitySum1AbsFloat(densSumAbs, Image);
          break;
        default:
@@ -1893,7 +1893,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        case PixelType.Gray16:
          val = GetPixelValueWord(Image);
          break;
-       case PixelType.GrayFloat:
+       case PixelType.Gray32Float:
          val = GetPixelValueFloat(Image);
          break;
        default:
@@ -1929,7 +1929,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySum2Word(densSum, Image);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySum2Float(densSum, Image);
            break;
          default:
@@ -1989,7 +1989,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySum3Word(densSum, Image);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySum3Float(densSum, Image);
            break;
          default:
@@ -2047,7 +2047,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySum4Word(densSum, Image);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySum4Float(densSum, Image);
            break;
          default:
@@ -2288,7 +2288,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySum1MaskWord(densSumMask, Image, maskImage);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySum1MaskFloat(densSumMask, Image, maskImage);
            break;
          default:
@@ -2325,7 +2325,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySum2MaskWord(densSumMask, Image, maskImage);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySum2MaskFloat(densSumMask, Image, maskImage);
            break;
          default:
@@ -2363,7 +2363,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySum3MaskWord(densSumMask, Image, maskImage);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySum3MaskFloat(densSumMask, Image, maskImage);
            break;
          default:
@@ -2401,7 +2401,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          case PixelType.Gray16:
            IntensitySum4MaskWord(densSumMask, Image, maskImage);
            break;
-         case PixelType.GrayFloat:
+         case PixelType.Gray32Float:
            IntensitySum4MaskFloat(densSumMask, Image, maskImage);
            break;
          default:
@@ -3228,7 +3228,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        case PixelType.Gray16:
          IntensityVolume1Word(out volume, Image, startZ, endZ);
          break;
-       case PixelType.GrayFloat:
+       case PixelType.Gray32Float:
          IntensityVolume1Float(out volume, Image, startZ, endZ);
          break;
        default:

@@ -169,8 +169,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 string name = AdditionalChannelName;
                 // The channel image is created from the base accessor as 8-bit unsigned; the
                 // Smooth image has the same pixel type and receives the Lowpass output.
-                additionalImage = AnalyzerData.AddImage(name, baseAccessor, ImageComponent.BitsPerPixel8, PixelType.Unsigned8);
-                Image2d imageLowPass = AnalyzerData.AddImage(name + "Smooth", PixelType.Unsigned8);
+                additionalImage = AnalyzerData.AddImage(name, baseAccessor, ImageComponent.BitsPerPixel8, PixelType.Gray8);
+                Image2d imageLowPass = AnalyzerData.AddImage(name + "Smooth", PixelType.Gray8);
                 if (length <= 5)
                 {
                     ii.Lowpass(additionalImage, imageLowPass, length, 1);
@@ -200,8 +200,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 AnalyzerData.SetImageSize(helper.ImageAccessor2d, borderSize);
 
                 string name = AdditionalChannelName;
-                additionalImage = AnalyzerData.AddImage(name, baseAccessor, ImageComponent.BitsPerPixel8, PixelType.Unsigned8);
-                Image2d imageLowPass = AnalyzerData.AddImage(name + "Smooth", PixelType.Unsigned8);
+                additionalImage = AnalyzerData.AddImage(name, baseAccessor, ImageComponent.BitsPerPixel8, PixelType.Gray8);
+                Image2d imageLowPass = AnalyzerData.AddImage(name + "Smooth", PixelType.Gray8);
                 ii.Lowpass(additionalImage, length);
             }
 

@@ -872,7 +872,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 // One result image per class, named by the class ID; the classifier writes into it
                 // and SplitBinary traces it.
                 string keyc = "imageClass" + para.RegionClass.ID;
-                Image2d imgClassResult = AnalyzerData.AddImage(keyc, PixelType.Unsigned16);
+                Image2d imgClassResult = AnalyzerData.AddImage(keyc, PixelType.Gray16);
                 imagesClass.Add(imgClassResult);
             }
 

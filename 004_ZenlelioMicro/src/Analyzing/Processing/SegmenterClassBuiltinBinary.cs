@@ -196,8 +196,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
 			// produced, so regions receives nothing here.
 			if (regionClass.IgnoreRegions == true && interactive == false)
 			{
-				Image2d clearBinaryImage = analyzerData.AddImage("RegionsMaskImage", PixelType.U8);
-				Image2d frameImage2 = analyzerData.AddImage("RegionsFrameImage", PixelType.U8);
+				Image2d clearBinaryImage = analyzerData.AddImage("RegionsMaskImage", PixelType.Gray8);
+				Image2d frameImage2 = analyzerData.AddImage("RegionsFrameImage", PixelType.Gray8);
 
 				functionsRegionsToImage.LabelRegions(mf.Regions, frameImage2, 255);
 				functionsImageToImage.Threshold(imageOut, clearBinaryImage, 1, 255, true, false);

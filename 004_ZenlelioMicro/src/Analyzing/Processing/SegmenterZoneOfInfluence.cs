@@ -243,10 +243,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
             if (ap.RegionsCollection.Count > 0 && ap.RegionsCollection[0].Count > 0)
             {
                 Regions2d rs = ap.RegionsCollection[0];
-                Image2d imLabelMarker = this.AnalyzerData.AddImage("imLabelMarker", PixelType.Gray_8u);
-                Image2d imDist = this.AnalyzerData.AddImage("imDist", PixelType.Gray_8u);
+                Image2d imLabelMarker = this.AnalyzerData.AddImage("imLabelMarker", PixelType.Gray8);
+                Image2d imDist = this.AnalyzerData.AddImage("imDist", PixelType.Gray8);
                 Image2d imDist16 = this.AnalyzerData.AddImage("imDist16", PixelType.Gray_16s);
-                Image2d imLabelRing = this.AnalyzerData.AddImage("imLabelRing", PixelType.Gray_8u);
+                Image2d imLabelRing = this.AnalyzerData.AddImage("imLabelRing", PixelType.Gray8);
 
                 // Inflating by one pixel lets the fills also cover the border pixels that the
                 // distance transform and watershed read.

@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         protected override void Execute3d(Image3d input, Image3d output, BlockContext tileContext)
         {
             // The output block takes its layout from the input block before the chain runs.
-            output.InitializeFrom(input, Image3dInitializeModes.None);
+            output.InitializeFrom(input, Image3dInitializeModes.Extent);
 
             // A separate clone per call keeps the primitives used for one block apart from those
             // of any other block and from the configured set.

@@ -82,23 +82,23 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 // unchanged instead of raising an error.
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelRegionByte(image, reg, label);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelRegionWord(image, reg, label);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelRegionFloat(image, reg, label);
                     return;
                 // The same label is copied to R, G and B, so label 7 yields (7, 7, 7).
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelRegionByteBGR(image, reg, label, label, label);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelRegionWordBGR(image, reg, label, label, label);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelRegionFloatBGR(image, reg, label, label, label);
                     return;
             }
@@ -116,22 +116,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 // caller.
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelInnerContourByte(image, reg, label);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelInnerContourWord(image, reg, label);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelInnerContourFloat(image, reg, label);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelInnerContourByteBGR(image, reg, label, label, label);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelInnerContourWordBGR(image, reg, label, label, label);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelInnerContourFloatBGR(image, reg, label, label, label);
                     return;
             }
@@ -147,22 +147,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelOuterContourByte(image, reg, label);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelOuterContourWord(image, reg, label);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelOuterContourFloat(image, reg, label);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelOuterContourByteBGR(image, reg, label, label, label);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelOuterContourWordBGR(image, reg, label, label, label);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelOuterContourFloatBGR(image, reg, label, label, label);
                     return;
             }
@@ -179,22 +179,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 default:
                     return;
                 // For single-channel images the red value alone becomes the intensity.
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelRegionByte(image, reg, labelR);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelRegionWord(image, reg, labelR);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelRegionFloat(image, reg, labelR);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelRegionByteBGR(image, reg, labelR, labelG, labelB);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelRegionWordBGR(image, reg, labelR, labelG, labelB);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelRegionFloatBGR(image, reg, labelR, labelG, labelB);
                     return;
             }
@@ -210,22 +210,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelInnerContourByte(image, reg, labelR);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelInnerContourWord(image, reg, labelR);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelInnerContourFloat(image, reg, labelR);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelInnerContourByteBGR(image, reg, labelR, labelG, labelB);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelInnerContourWordBGR(image, reg, labelR, labelG, labelB);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelInnerContourFloatBGR(image, reg, labelR, labelG, labelB);
                     return;
             }
@@ -240,22 +240,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelOuterContourByte(image, reg, labelR);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelOuterContourWord(image, reg, labelR);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelOuterContourFloat(image, reg, labelR);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelOuterContourByteBGR(image, reg, labelR, labelG, labelB);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelOuterContourWordBGR(image, reg, labelR, labelG, labelB);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelOuterContourFloatBGR(image, reg, labelR, labelG, labelB);
                     return;
             }
@@ -271,24 +271,24 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     // The cast happens here, before the byte writer is called, so any fraction is
                     // already gone by the time the pixel is written.
                     LabelRegionByte(image, reg, (int)label);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelRegionWord(image, reg, (int)label);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelRegionFloat(image, reg, label);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelRegionByteBGR(image, reg, (int)label, (int)label, (int)label);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelRegionWordBGR(image, reg, (int)label, (int)label, (int)label);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelRegionFloatBGR(image, reg, label, label, label);
                     return;
             }
@@ -304,22 +304,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelInnerContourByte(image, reg, (int)label);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelInnerContourWord(image, reg, (int)label);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelInnerContourFloat(image, reg, label);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelInnerContourByteBGR(image, reg, (int)label, (int)label, (int)label);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelInnerContourWordBGR(image, reg, (int)label, (int)label, (int)label);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelInnerContourFloatBGR(image, reg, label, label, label);
                     return;
             }
@@ -335,22 +335,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelOuterContourByte(image, reg, (int)label);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelOuterContourWord(image, reg, (int)label);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelOuterContourFloat(image, reg, label);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelOuterContourByteBGR(image, reg, (int)label, (int)label, (int)label);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelOuterContourWordBGR(image, reg, (int)label, (int)label, (int)label);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelOuterContourFloatBGR(image, reg, label, label, label);
                     return;
             }
@@ -366,22 +366,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelRegionByte(image, reg, (int)labelR);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelRegionWord(image, reg, (int)labelR);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelRegionFloat(image, reg, labelR);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelRegionByteBGR(image, reg, (int)labelR, (int)labelG, (int)labelB);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelRegionWordBGR(image, reg, (int)labelR, (int)labelG, (int)labelB);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelRegionFloatBGR(image, reg, labelR, labelG, labelB);
                     return;
             }
@@ -397,22 +397,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelInnerContourByte(image, reg, (int)labelR);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelInnerContourWord(image, reg, (int)labelR);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelInnerContourFloat(image, reg, labelR);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelInnerContourByteBGR(image, reg, (int)labelR, (int)labelG, (int)labelB);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelInnerContourWordBGR(image, reg, (int)labelR, (int)labelG, (int)labelB);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelInnerContourFloatBGR(image, reg, labelR, labelG, labelB);
                     return;
             }
@@ -428,22 +428,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelOuterContourByte(image, reg, (int)labelR);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelOuterContourWord(image, reg, (int)labelR);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelOuterContourFloat(image, reg, labelR);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelOuterContourByteBGR(image, reg, (int)labelR, (int)labelG, (int)labelB);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelOuterContourWordBGR(image, reg, (int)labelR, (int)labelG, (int)labelB);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelOuterContourFloatBGR(image, reg, labelR, labelG, labelB);
                     return;
             }
@@ -460,27 +460,27 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     // Gray images take the red channel only; green and blue are ignored.
                     LabelRegionByte(image, reg, color.R);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     // The shift leaves the low byte zero, so the largest value this path writes is
                     // 65280, not 65535.
                     LabelRegionWord(image, reg, color.R << 8);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     // Float images receive the raw 0-255 channel value, with no scaling into a 0-1
                     // range.
                     LabelRegionFloat(image, reg, color.R);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelRegionByteBGR(image, reg, color.R, color.G, color.B);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelRegionWordBGR(image, reg, color.R << 8, color.G << 8, color.B << 8);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelRegionFloatBGR(image, reg, color.R, color.G, color.B);
                     return;
             }
@@ -496,22 +496,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelInnerContourByte(image, reg, color.R);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelInnerContourWord(image, reg, color.R << 8);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelInnerContourFloat(image, reg, color.R);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelInnerContourByteBGR(image, reg, color.R, color.G, color.B);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelInnerContourWordBGR(image, reg, color.R << 8, color.G << 8, color.B << 8);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelInnerContourFloatBGR(image, reg, color.R, color.G, color.B);
                     return;
             }
@@ -526,22 +526,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelOuterContourByte(image, reg, color.R);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelOuterContourWord(image, reg, color.R << 8);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelOuterContourFloat(image, reg, color.R);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelOuterContourByteBGR(image, reg, color.R, color.G, color.B);
                     return;
-                case PixelType.UInt16BGR:
+                case PixelType.Bgr48:
                     LabelOuterContourWordBGR(image, reg, color.R << 8, color.G << 8, color.B << 8);
                     return;
-                case PixelType.FloatBGR:
+                case PixelType.Bgr96Float:
                     LabelOuterContourFloatBGR(image, reg, color.R, color.G, color.B);
                     return;
             }
@@ -562,20 +562,20 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     // The (byte) and (ushort) casts keep only the low 8 or 16 bits in the default
                     // unchecked context. For example, label 300 becomes 44 and 70000 becomes 4464.
                     LabelRegionByte(image, reg, (byte)label, space);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelRegionWord(image, reg, (ushort)label, space);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     // On Float images the int label is passed without narrowing, so the full int
                     // value reaches the writer.
                     LabelRegionFloat(image, reg, label, space);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelRegionByteBGR(image, reg, (byte)label, (byte)label, (byte)label, space);
                     return;
             }
@@ -590,16 +590,16 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelRegionByte(image, reg, (byte)label, space);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelRegionWord(image, reg, (ushort)label, space);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelRegionFloat(image, reg, label, space);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelRegionByteBGR(image, reg, (byte)label, (byte)label, (byte)label, space);
                     return;
             }
@@ -614,16 +614,16 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelRegionByte(image, reg, color.R, space);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelRegionWord(image, reg, color.R, space);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelRegionFloat(image, reg, color.R, space);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     // Only the 8-bit BGR type uses all three channels here, because there is no
                     // case for the 16-bit or float BGR types.
                     LabelRegionByteBGR(image, reg, color.R, color.G, color.B, space);
@@ -640,16 +640,16 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 default:
                     return;
-                case PixelType.UInt8:
+                case PixelType.Gray8:
                     LabelRegionByte(image, reg, color.R);
                     return;
-                case PixelType.UInt16:
+                case PixelType.Gray16:
                     LabelRegionWord(image, reg, color.R);
                     return;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     LabelRegionFloat(image, reg, color.R);
                     return;
-                case PixelType.UInt8BGR:
+                case PixelType.Bgr24:
                     LabelRegionMixByteBGR(image, reg, color.R, color.G, color.B);
                     return;
             }

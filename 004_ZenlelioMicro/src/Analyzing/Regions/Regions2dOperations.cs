@@ -1692,7 +1692,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 regs.GetBoundingRectangle(out startX, out startY, out extentX, out extentY);
                 
                 Image2d
-                img = new Image2d(startX + extentX, startY + extentY, PixelType.UInt8, Image2dBorder.Empty);
+                img = new Image2d(startX + extentX, startY + extentY, PixelType.Gray8, Image2dBorder.Empty);
 
                 LabelRegions2d.LabelRegions(img, regs, DisplayRegionsModes.Class);
 

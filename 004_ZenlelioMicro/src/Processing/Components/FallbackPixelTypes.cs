@@ -78,13 +78,13 @@ namespace Zenlelio.Micro.Processing.Components
             var table = new[]
                 {
                     Tuple.Create(
-                        PixelType.UInt8,
+                        PixelType.Gray8,
                         new[]
                             {
                                 PixelType.Int8,
-                                PixelType.UInt16,
+                                PixelType.Gray16,
                                 PixelType.Int32,
-                                PixelType.Complex,
+                                PixelType.Gray64ComplexFloat,
                                 PixelType.UInt64,
                                 PixelType.UInt32,
                                 PixelType.Int16
@@ -93,60 +93,60 @@ namespace Zenlelio.Micro.Processing.Components
                         PixelType.Int8,
                         new[]
                             {
-                                PixelType.UInt16,
-                                PixelType.Complex,
+                                PixelType.Gray16,
+                                PixelType.Gray64ComplexFloat,
                                 PixelType.UInt32,
                                 PixelType.UInt64,
                                 PixelType.Int16,
-                                PixelType.UInt8,
+                                PixelType.Gray8,
                                 PixelType.Int32
                             }),
                     Tuple.Create(
-                        PixelType.UInt16,
+                        PixelType.Gray16,
                         new[]
                             {
                                 PixelType.UInt64,
                                 PixelType.UInt32,
                                 PixelType.Int16,
                                 PixelType.Int8,
-                                PixelType.Complex,
-                                PixelType.UInt8,
+                                PixelType.Gray64ComplexFloat,
+                                PixelType.Gray8,
                                 PixelType.Int32
                             }),
                     Tuple.Create(
-                        PixelType.UInt16,
+                        PixelType.Gray16,
                         new[]
                             {
                                 PixelType.UInt64,
                                 PixelType.UInt32,
                                 PixelType.Int16,
                                 PixelType.Int8,
-                                PixelType.Complex,
-                                PixelType.UInt8,
+                                PixelType.Gray64ComplexFloat,
+                                PixelType.Gray8,
                                 PixelType.Int32
                             }),
                     Tuple.Create(
                         PixelType.UInt32,
                         new[]
                             {
-                                PixelType.UInt16,
+                                PixelType.Gray16,
                                 PixelType.Int16,
                                 PixelType.UInt64,
                                 PixelType.Int8,
-                                PixelType.Complex,
-                                PixelType.UInt8,
+                                PixelType.Gray64ComplexFloat,
+                                PixelType.Gray8,
                                 PixelType.Int32
                             }),
                     Tuple.Create(
                         PixelType.Int32,
                         new[]
                             {
-                                PixelType.UInt8,
+                                PixelType.Gray8,
                                 PixelType.SReal,
-                                PixelType.Complex,
+                                PixelType.Gray64ComplexFloat,
                                 PixelType.Int8,
                                 PixelType.UInt64,
-                                PixelType.UInt16,
+                                PixelType.Gray16,
                                 PixelType.Int16,
                                 PixelType.UInt32
                             }),
@@ -155,37 +155,37 @@ namespace Zenlelio.Micro.Processing.Components
                         new[]
                             {
                                 PixelType.Int32,
-                                PixelType.UInt8,
-                                PixelType.Complex,
+                                PixelType.Gray8,
+                                PixelType.Gray64ComplexFloat,
                                 PixelType.Int8,
                                 PixelType.UInt64,
-                                PixelType.UInt16,
+                                PixelType.Gray16,
                                 PixelType.Int16,
                                 PixelType.UInt32
                             }),
                     Tuple.Create(
-                        PixelType.Complex,
+                        PixelType.Gray64ComplexFloat,
                         new[]
                             {
                                 PixelType.Int8,
                                 PixelType.UInt64,
-                                PixelType.UInt16,
+                                PixelType.Gray16,
                                 PixelType.Int16,
                                 PixelType.UInt32,
                                 PixelType.Int32,
-                                PixelType.UInt8
+                                PixelType.Gray8
                             }),
                     Tuple.Create(
                         PixelType.UInt64,
                         new[]
                             {
-                                PixelType.UInt16,
+                                PixelType.Gray16,
                                 PixelType.Int16,
                                 PixelType.UInt32,
-                                PixelType.Complex,
+                                PixelType.Gray64ComplexFloat,
                                 PixelType.Int8,
                                 PixelType.Int32,
-                                PixelType.UInt8
+                                PixelType.Gray8
                             }),
                     Tuple.Create(
                         PixelType.Int16,
@@ -193,11 +193,11 @@ namespace Zenlelio.Micro.Processing.Components
                             {
                                 PixelType.UInt32,
                                 PixelType.UInt64,
-                                PixelType.UInt16,
-                                PixelType.Complex,
+                                PixelType.Gray16,
+                                PixelType.Gray64ComplexFloat,
                                 PixelType.Int8,
                                 PixelType.Int32,
-                                PixelType.UInt8
+                                PixelType.Gray8
                             }),
                 };
 

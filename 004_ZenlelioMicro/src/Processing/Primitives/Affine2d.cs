@@ -131,7 +131,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 {
                     return new Image2dBorder(5, BorderMode.Copy);
                 }
-                return new Image2dBorder(5, BorderMode.Mirror);
+                return new Image2dBorder(5, BorderMode.Reflect);
             }
 
             return Image2dBorder.Empty;

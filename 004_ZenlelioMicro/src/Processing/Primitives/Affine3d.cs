@@ -268,13 +268,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                  (ThirdDimension != default(ImageDimension) && ThirdDimension != ImageDimension.B &&
                   ThirdDimension != ImageDimension.M && ThirdDimension != ImageDimension.S &&
                   referenceBounds.GetSize(ThirdDimension) <= 5)))
-                return new Image3dBorder(5, BorderMode.Clamp);
+                return new Image3dBorder(5, BorderMode.Repeat);
 
             // Inputs larger than five pixels along X, Y and a checked third axis get a five-pixel
             // mirrored border. Smaller inputs get clamping instead, and the third axis is not
             // checked for B, M, S or the default value. The loaded implementation gets no border
             // at all.
-            return new Image3dBorder(5, BorderMode.Mirror);
+            return new Image3dBorder(5, BorderMode.Reflect);
         }
 
         private Affine3d GetCPPPrimitive()

@@ -308,7 +308,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 			// Average keeps the input type because sums are normalized later. Max uses Double for
 			// Double input, Bgr_96_Float for colour input and Gray32Float otherwise.
-			PixelType outputPixelType = FusionMethod == ProjectionMethod.Average ? input.PixelType : (input.PixelType == PixelType.Double ? PixelType.Double : (PixelHelper.GetIsColor(input.PixelType) ? PixelType.Bgr_96_Float : PixelType.Gray32Float));
+			PixelType outputPixelType = FusionMethod == ProjectionMethod.Average ? input.PixelType : (input.PixelType == PixelType.Double ? PixelType.Double : (PixelHelper.GetIsColor(input.PixelType) ? PixelType.Bgr96Float : PixelType.Gray32Float));
 			int width = this.TileContext.OutputRect.Width;
 			int height = this.TileContext.OutputRect.Height;
 

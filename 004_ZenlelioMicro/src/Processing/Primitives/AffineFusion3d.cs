@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             
             // create output
             PixelType targetPixelType = FusionMethod == ProjectionMethod.Average ? input.PixelType :
-                (input.PixelType == PixelType.Word ? PixelType.Word : (PixelHelper.GetIsColor(input.PixelType) ? PixelType.Char : PixelType.Integer));
+                (input.PixelType == PixelType.Gray16 ? PixelType.Gray16 : (PixelHelper.GetIsColor(input.PixelType) ? PixelType.Char : PixelType.Integer));
 
             // Average keeps the input pixel type. Maximum keeps Word, maps color types to Char and
             // maps all others to Integer, so a Float input fused by maximum gives an Integer

@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // no copying.
             if (TilingDimension == ProcessingDimensions.Dim1D)
                 SwapX((byte**)(void*)inputData.dataLines, (byte**)(void*)outputData.dataLines, elementSize, width, height);
-            else if (TilingDimension == ProcessingDimensions.Dim2D)
+            else if (TilingDimension == ProcessingDimensions.XY)
                 SwapY((byte**)(void*)inputData.dataLines, (byte**)(void*)outputData.dataLines, width * elementSize, height);
             else if (TilingDimension != ProcessingDimensions.MultiDim)
             {

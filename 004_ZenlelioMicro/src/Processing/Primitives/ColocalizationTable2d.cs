@@ -53,9 +53,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             switch (pixelType)
             {
-                case PixelType.UInt8:
-                case PixelType.UInt16:
-                case PixelType.Float32:
+                case PixelType.Gray8:
+                case PixelType.Gray16:
+                case PixelType.Gray32Float:
                 case PixelType.Int16:
                     return true;
 

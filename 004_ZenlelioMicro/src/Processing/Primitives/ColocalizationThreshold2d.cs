@@ -830,7 +830,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     }
                 // Float data may hold negative values and any range. The extremes start at
                 // float.MinValue, the most negative float, and at float.MaxValue.
-                case PixelType.GrayFloat32:
+                case PixelType.Gray32Float:
                     {
                         float* inpHorPtr = (float*)inputDataArray[0].GetDataBuffer().ToPointer();
                         float* inpVerPtr = (float*)inputDataArray[1].GetDataBuffer().ToPointer();
@@ -1478,7 +1478,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             return pixelType == PixelType.Gray8 ||
                 pixelType == PixelType.Gray16 ||
-                pixelType == PixelType.GrayFloat32 ||
+                pixelType == PixelType.Gray32Float ||
                 pixelType == PixelType.GrayComplex128;
         }
 

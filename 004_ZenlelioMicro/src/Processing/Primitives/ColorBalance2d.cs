@@ -65,9 +65,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             switch (pixelType)
             {
-                case PixelType.Rgb24Unsigned:
+                case PixelType.Bgr24:
                 case PixelType.Rgb192Unsigned:
-                case PixelType.Rgb48Unsigned:
+                case PixelType.Bgr48:
                     return true;
             }
 

@@ -106,8 +106,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 case PixelType.Gray8:
                 case PixelType.Gray16:
-                case PixelType.Rgb24Unsigned:
-                case PixelType.Rgb48Unsigned:
+                case PixelType.Bgr24:
+                case PixelType.Bgr48:
                 case PixelType.Rgb192Unsigned:
                     return true;
                 default:
@@ -238,7 +238,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         break;
                     }
 
-                case PixelType.Rgb24Unsigned:
+                case PixelType.Bgr24:
                     {
                         byte** inLines = (byte**)inputData.GetDataLines();
                         ushort[] red = redLUT.Table;
@@ -320,7 +320,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         break;
                     }
 
-                case PixelType.Rgb48Unsigned:
+                case PixelType.Bgr48:
                     {
                         // Same blue, green, red order as Rgb24Unsigned but with 16-bit components,
                         // so table entries are stored without narrowing.
@@ -829,8 +829,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 case PixelType.Gray8:
                 case PixelType.Gray16:
-                case PixelType.Rgb24Unsigned:
-                case PixelType.Rgb48Unsigned:
+                case PixelType.Bgr24:
+                case PixelType.Bgr48:
                     return true;
                 default:
                     return false;

@@ -74,10 +74,10 @@ namespace Zenlelio.Micro.Processing.Primitives
                             // type: byte for Bgr24, ushort for BgrUInt48 and float for BgrFloat.
                             RGBtoHLS((byte**)(void*)input.dataLines, (byte**)(void*)output.dataLines, x, y);
                             break;
-                        case PixelType.BgrUInt48:
+                        case PixelType.Bgr48:
                             RGBtoHLS((ushort**)(void*)input.dataLines, (ushort**)(void*)output.dataLines, x, y);
                             break;
-                        case PixelType.BgrFloat:
+                        case PixelType.Bgr96Float:
                             RGBtoHLS((float**)(void*)input.dataLines, (float**)(void*)output.dataLines, x, y);
                             break;
                         default:
@@ -90,10 +90,10 @@ namespace Zenlelio.Micro.Processing.Primitives
                         case PixelType.Bgr24:
                             HLStoRGB((byte**)(void*)input.dataLines, (byte**)(void*)output.dataLines, x, y);
                             break;
-                        case PixelType.BgrUInt48:
+                        case PixelType.Bgr48:
                             HLStoRGB((ushort**)(void*)input.dataLines, (ushort**)(void*)output.dataLines, x, y);
                             break;
-                        case PixelType.BgrFloat:
+                        case PixelType.Bgr96Float:
                             HLStoRGB((float**)(void*)input.dataLines, (float**)(void*)output.dataLines, x, y);
                             break;
                         default:
@@ -134,8 +134,8 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // These are the three pixel types ExecuteOnData dispatches on; any other type would
             // throw there.
-            return pixelType == PixelType.BgrFloat || pixelType == PixelType.Bgr24 ||
-                pixelType == PixelType.BgrUInt48;
+            return pixelType == PixelType.Bgr96Float || pixelType == PixelType.Bgr24 ||
+                pixelType == PixelType.Bgr48;
         }
 
         ExecutionSiteHelper siteHelper = new ExecutionSiteHelper();
@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Gray8:
                     RGBtoHLSByte(image0, image1, image2, imageOut0, imageOut1, imageOut2);
                     break;
-                case PixelType.GrayUInt16:
+                case PixelType.Gray16:
                     RGBtoHLSWord(image0, image1, image2, imageOut0, imageOut1, imageOut2, vbpp);
                     break;
                 default:

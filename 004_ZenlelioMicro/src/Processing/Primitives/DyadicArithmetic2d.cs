@@ -185,13 +185,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             case PixelType.Gray8:
               AddByte((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB24:
+            case PixelType.Bgr24:
               AddByteRgb((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray16:
               AddWord((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB48:
+            case PixelType.Bgr48:
               AddWordRgb((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray32Float:
@@ -213,13 +213,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             case PixelType.Gray8:
               SubByte((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB24:
+            case PixelType.Bgr24:
               SubByteRgb((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray16:
               SubWord((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB48:
+            case PixelType.Bgr48:
               SubWordRgb((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray32Float:
@@ -241,13 +241,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             case PixelType.Gray8:
               MulByte((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB24:
+            case PixelType.Bgr24:
               MulByteRgb((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray16:
               MulWord((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB48:
+            case PixelType.Bgr48:
               MulWordRgb((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray32Float:
@@ -269,13 +269,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             case PixelType.Gray8:
               DivByte((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB24:
+            case PixelType.Bgr24:
               DivByteRgb((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray16:
               DivWord((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB48:
+            case PixelType.Bgr48:
               DivWordRgb((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray32Float:
@@ -297,13 +297,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             case PixelType.Gray8:
               CombineByte((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB24:
+            case PixelType.Bgr24:
               CombineByteRgb((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray16:
               CombineWord((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB48:
+            case PixelType.Bgr48:
               CombineWordRgb((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray32Float:
@@ -332,13 +332,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             case PixelType.Gray8:
               MinByte((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB24:
+            case PixelType.Bgr24:
               MinByteRgb((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray16:
               MinWord((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB48:
+            case PixelType.Bgr48:
               MinWordRgb((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray32Float:
@@ -360,13 +360,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             case PixelType.Gray8:
               MaxByte((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB24:
+            case PixelType.Bgr24:
               MaxByteRgb((byte**)inpData1.dataLines, inpData2, (byte**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray16:
               MaxWord((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
-            case PixelType.RGB48:
+            case PixelType.Bgr48:
               MaxWordRgb((ushort**)inpData1.dataLines, inpData2, (ushort**)outData.dataLines, sizeX, sizeY);
               break;
             case PixelType.Gray32Float:
@@ -602,14 +602,11 @@ namespace Zenlelio.Micro.Processing.Primitives
         case PixelType.Gray8:
         case PixelType.Gray16:
         case PixelType.Gray32Float:
-        case PixelType.RGB24:
-        case PixelType.RGB48:
+        case PixelType.Bgr24:
+        case PixelType.Bgr48:
         case PixelType.Bgr96Float:
         case PixelType.Gray64ComplexFloat:
           return true;
-        case PixelType.RGB96Float:
-        case PixelType.Unknown:
-          return false;
         default:
           throw new ArgumentOutOfRangeException(nameof(pixelType));
       }

@@ -104,18 +104,18 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Gray8:
                     RunKernel(inputData, outputData, new KernelByte(ECFunc), Strength);
                     break;
-                case PixelType.BGR8:
+                case PixelType.Bgr24:
                     RunKernel(inputData, outputData, new KernelByte(ECFuncBGR), Strength);
                     break;
 
                 case PixelType.Gray16:
                     RunKernel(inputData, outputData, new KernelWord(ECFunc), Strength);
                     break;
-                case PixelType.BGR16:
+                case PixelType.Bgr48:
                     RunKernel(inputData, outputData, new KernelWord(ECFuncBGR), Strength);
                     break;
 
-                case PixelType.GrayFloat:
+                case PixelType.Gray32Float:
                     RunKernel(inputData, outputData, new KernelFloat(ECFunc), Strength);
                     break;
                 default:
@@ -126,7 +126,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         //SupportsInputPixelType method
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.GrayFloat || pixelType == PixelType.Gray8 || pixelType == PixelType.BGR8 || pixelType == PixelType.Gray16 || pixelType == PixelType.BGR16);
+            return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Bgr24 || pixelType == PixelType.Gray16 || pixelType == PixelType.Bgr48);
         }
 
         //GetBorder method
@@ -134,7 +134,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // Every axis reads one voxel to either side, so the outermost voxels need a one-voxel
             // border made of replicated edge voxels.
-            return new Image3dBorder(1, BorderMode.Replicate);
+            return new Image3dBorder(1, BorderMode.Repeat);
         }
 
         #region Filterfunctions

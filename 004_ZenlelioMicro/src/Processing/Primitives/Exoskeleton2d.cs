@@ -88,8 +88,8 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             return pixelType == PixelType.Binary ||
-                pixelType == PixelType.GrayU8 ||
-                pixelType == PixelType.GrayU16;
+                pixelType == PixelType.Gray8 ||
+                pixelType == PixelType.Gray16;
         }
 
         // Returns a Border2d object representing the borders of this operator.

@@ -438,7 +438,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       // border.
       if (!border.IsEmpty && border.Mode == BorderMode.None)
       {
-        border.Mode = BorderMode.Mirror;
+        border.Mode = BorderMode.Reflect;
       }
       return border;
     }

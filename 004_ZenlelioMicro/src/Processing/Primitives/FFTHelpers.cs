@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             // Only the two complex float pixel types count as complex; every other pixel type is
             // handled as real input.
-            bool isComplex = input.PixelType == PixelType.c32f || input.PixelType == PixelType.c64f;
+            bool isComplex = input.PixelType == PixelType.Gray64ComplexFloat || input.PixelType == PixelType.c64f;
             // A real, unmarked image going forward needs no DFT metadata and is the plain forward
             // case.
             if (subType == null && !isComplex && !isInvers)
@@ -94,9 +94,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // A transform of a real source can only go back to real, and only when an inverse
                 // is requested; a real source with isInvers false reaches the Invalid return
                 // below.
-                if (refType != PixelType.c32f && refType != PixelType.c64f && isInvers)
+                if (refType != PixelType.Gray64ComplexFloat && refType != PixelType.c64f && isInvers)
                     return FourierTransformMode.ComplexToReal;
-                if (refType == PixelType.c32f || refType == PixelType.c64f)
+                if (refType == PixelType.Gray64ComplexFloat || refType == PixelType.c64f)
                     return FourierTransformMode.ComplexToComplexInverse;
             }
             else if (isComplex)
@@ -369,13 +369,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                 if (kind == FourierTransformMode.ComplexToComplex)
                 {
                     IpMath.Swap(ref width, ref height);
-                    processingDimension = ProcessingDimensions.Dim2D;
+                    processingDimension = ProcessingDimensions.XY;
                     kind = FourierTransformMode.RealToComplex;
                 }
 
                 // Complex-to-real writes into a 16-bit signed destination; every other kind writes
                 // complex float.
-                PixelType destPixelType = (kind == FourierTransformMode.ComplexToReal) ? PixelType.s16 : PixelType.c32f;
+                PixelType destPixelType = (kind == FourierTransformMode.ComplexToReal) ? PixelType.s16 : PixelType.Gray64ComplexFloat;
                 using (Image2d dest = new Image2d(width, height, destPixelType, Image2dBorder.Empty))
                 {
                     FFT2d fft1 = new FFT2d(test, dest);

@@ -730,17 +730,17 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                 switch (pixelType)
                 {
-                    case PixelType.UInt8:
+                    case PixelType.Gray8:
 
                         this.ScanLinePixelTypeDependent(width, line, (byte*)pixels, tl);
                         break;
 
-                    case PixelType.UInt16:
+                    case PixelType.Gray16:
 
                         this.ScanLinePixelTypeDependent(width, line, (ushort*)pixels, tl);
                         break;
 
-                    case PixelType.Float32:
+                    case PixelType.Gray32Float:
 
                         this.ScanLinePixelTypeDependent(width, line, (float*)pixels, tl);
                         break;

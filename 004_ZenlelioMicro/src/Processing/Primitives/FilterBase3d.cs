@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // a SigmaValue above 64 (integer division) would select SigmaFunc. The Z size plays no
             // part. For float input simple is false, yet the float whole-volume case always uses
             // SigmaFuncLinear.
-            bool simple = !((inputData.PixelType == PixelType.Float) ||
+            bool simple = !((inputData.PixelType == PixelType.Gray32Float) ||
                 (((Math.Sqrt(KernelSizeX * KernelSizeY) >= 13) && (SigmaValue > (maxDataValue / 4)))));
 
             // Dimension is tested as bit flags, and each selected axis runs in the fixed order X,
@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         if ((Dimension & ProcessingDimensions.Z) != 0)
                         { RunKernelZ(inputData, outputData, new KernelWordSeparable(SigmaFuncLinearSep), new object[] { SigmaValue / 3, maxDataValue }); }
                         break;
-                    case PixelType.Float:
+                    case PixelType.Gray32Float:
                         if ((Dimension & ProcessingDimensions.X) != 0)
                         { RunKernelX(inputData, outputData, new KernelFloatSeparable(SigmaFuncLinearSep), new object[] { SigmaValue / 3, maxDataValue }); }
                         if ((Dimension & ProcessingDimensions.Y) != 0)
@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         else
                         { RunKernel(inputData, outputData, new KernelWord(SigmaFunc), new object[] { SigmaValue, new ushort[maxDataValue], maxDataValue }); }
                         break;
-                    case PixelType.Float:
+                    case PixelType.Gray32Float:
                         RunKernel(inputData, outputData, new KernelFloat(SigmaFuncLinear), new object[] { SigmaValue, maxDataValue });
                         break;
                     default:
@@ -170,7 +170,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             // Must match the pixel types handled by both switches in ExecuteOnData.
-            return pixelType == PixelType.Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16;
+            return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16;
         }
 
         public override Image3dBorder GetBorder3d()
@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Gray16:
                     RunKernel(inputData, outputData, new KernelWord(RobertsFunc), new object[0]);
                     break;
-                case PixelType.Float:
+                case PixelType.Gray32Float:
                     RunKernel(inputData, outputData, new KernelFloat(RobertsFunc), new object[0]);
                     break;
                 default:
@@ -248,7 +248,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16;
+            return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16;
         }
 
         public override Image3dBorder GetBorder3d()

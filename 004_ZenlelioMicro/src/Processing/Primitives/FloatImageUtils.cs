@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			double result = 0; 
 			Image2dBasics.DoUnsafe(delegate(Image2d img)
 			{
-				if (img.PixelType != PixelType.Float)
+				if (img.PixelType != PixelType.Gray32Float)
 				{
 					throw new ArgumentException("Pixeltype has to be float for mean computation");
 				}
@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			double result = 0;
 			Image2dBasics.DoUnsafe(delegate(Image2d img)
 			{
-				if (img.PixelType != PixelType.Float)
+				if (img.PixelType != PixelType.Gray32Float)
 				{
 					throw new ArgumentException("Pixeltype has to be float for mean computation");
 				}

@@ -70,8 +70,74 @@ namespace Zenlelio.Micro.Processing.Primitives
             else
             {
                 // The managed path accepts only Float32.
-                Boolean supports = (pixelType == PixelType.Float32);
+                Boolean supports = (pixelType == PixelType.Gray32Float);
                 return supports;
+            }
+        }
+
+        /// <summary>
+        /// Recursive Gauss filter of Float32 data: rows with SigmaX when Dimension holds X, then
+        /// columns with SigmaY when it holds Y. With UseCPP set the native primitive runs instead.
+        /// </summary>
+        public virtual unsafe void ExecuteOnData(Image2dData inputData, Image2dData outputData)
+        {
+            if (this.UseCPP)
+            {
+                Gauss2d cppPrimitive = this.GetCPPPrimitive();
+                cppPrimitive.ExecuteOnData(inputData, outputData);
+                cppPrimitive.ExecuteSite = null;
+                return;
+            }
+
+            if (inputData.PixelType != PixelType.Gray32Float)
+            {
+                throw ProcessingExceptionHelper.UnsupportedInputPixelType(this.GetType().Name, inputData.PixelType, 0);
+            }
+
+            int width = outputData.width;
+            int height = outputData.height;
+            float** inputLines = (float**)inputData.dataLines;
+            float** outputLines = (float**)outputData.dataLines;
+
+            if ((this.Dimension & ProcessingDimensions.X) != 0)
+            {
+                Double[] coefficients = GaussIIRHelper.Coeffs(this.SigmaX);
+                for (int y = 0; y < height; y++)
+                {
+                    GaussIIRHelper.IIRGauss_X(inputLines[y], outputLines[y], width, coefficients);
+                }
+            }
+            else
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        outputLines[y][x] = inputLines[y][x];
+                    }
+                }
+            }
+
+            if ((this.Dimension & ProcessingDimensions.Y) != 0)
+            {
+                Double[] coefficients = GaussIIRHelper.Coeffs(this.SigmaY);
+                float[] column = new float[height];
+                float[] filtered = new float[height];
+                fixed (float* pColumn = column, pFiltered = filtered)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        for (int y = 0; y < height; y++)
+                        {
+                            pColumn[y] = outputLines[y][x];
+                        }
+                        GaussIIRHelper.IIRGauss_X(pColumn, pFiltered, height, coefficients);
+                        for (int y = 0; y < height; y++)
+                        {
+                            outputLines[y][x] = pFiltered[y];
+                        }
+                    }
+                }
             }
         }
 

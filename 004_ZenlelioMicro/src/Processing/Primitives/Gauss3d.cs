@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 return GetCPPPrimitive().SupportsInputPixelType(pixelType);
             }
 
-            return (pixelType == PixelType.GrayFloat);
+            return (pixelType == PixelType.Gray32Float);
         }
 
         private Gauss3d GetCPPPrimitive()

@@ -24,8 +24,8 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // For Dim2D the output is first recreated at the input size as GrayFloat, before the
             // images are locked.
-            if (Dimension == ProcessingDimensions.Dim2D)
-                Output.InitializeFrom(Input, Image2dInitializeModes.Size, PixelType.GrayFloat);
+            if (Dimension == ProcessingDimensions.XY)
+                Output.InitializeFrom(Input, Image2dInitializeModes.Size, PixelType.Gray32Float);
 
             using (new ImageDataLock(new Image2d[] { Input, Output }))
             {
@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// <returns>true if pixelType supported, false otherwise.</returns>
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.GrayU16;
+            return pixelType == PixelType.Gray16;
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // GradientFunction reads exactly one neighbour on each side, and mirroring supplies it
             // at the image edges.
-            return new Image2dBorder(1, BorderMode.Mirror);
+            return new Image2dBorder(1, BorderMode.Reflect);
         }
 
         /// <summary>
@@ -62,16 +62,16 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             switch (Dimension)
             {
-                case ProcessingDimensions.DimX:
+                case ProcessingDimensions.X:
                     RunKernelX(inputData, outputData, new KernelFloatSeparable(GradientFunction));
                     break;
-                case ProcessingDimensions.DimY:
+                case ProcessingDimensions.Y:
                     RunKernelY(inputData, outputData, new KernelFloatSeparable(GradientFunction));
                     break;
-                case ProcessingDimensions.Dim2D:
+                case ProcessingDimensions.XY:
                     // Dim2D only runs when the output is GrayFloat; with any other output type the
                     // call returns without writing.
-                    if (outputData.PixelType == PixelType.GrayFloat)
+                    if (outputData.PixelType == PixelType.Gray32Float)
                     {
                         RunKernel(inputData, outputData, new KernelFloat(GradientFunction));
                     }

@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Gray16:
                     RunKernel(inputData, outputData, new KernelWord(GradientMaxFunc));
                     break;
-                case PixelType.GrayFloat:
+                case PixelType.Gray32Float:
                     RunKernel(inputData, outputData, new KernelFloat(GradientMaxFunc));
                     break;
                 default:
@@ -79,7 +79,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         //SupportsInputPixelType method
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.GrayFloat || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16);
+            return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16);
         }
 
         //GetBorder method
@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // One voxel of replicated padding on every side lets the kernel read the neighbours of
             // the outermost voxels.
-            return new Image3dBorder(1, BorderMode.Replicate);
+            return new Image3dBorder(1, BorderMode.Repeat);
         }
     }
 }

@@ -69,7 +69,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Gray16:
                     RunKernel(inputData, outputData, new KernelWord(GradientSumFunc));
                     break;
-                case PixelType.GrayFloat:
+                case PixelType.Gray32Float:
                     RunKernel(inputData, outputData, new KernelFloat(GradientSumFunc));
                     break;
                 default:
@@ -80,14 +80,14 @@ namespace Zenlelio.Micro.Processing.Primitives
         //SupportsInputPixelType method
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.GrayFloat || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16);
+            return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16);
         }
 
         //GetBorder method
         public override Image3dBorder GetBorder3d()
         {
             // The neighbours read at the volume edges come from one replicated voxel on each side.
-            return new Image3dBorder(1, BorderMode.Replicate);
+            return new Image3dBorder(1, BorderMode.Repeat);
         }
     }
 }

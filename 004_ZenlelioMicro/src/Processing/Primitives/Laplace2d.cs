@@ -39,9 +39,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // Laplace of Laplace has only a float kernel, so any other input type is rejected
             // before the dispatch.
-            if (this.LaplaceOfLaplace && inputData.PixelType != PixelType.Float32)
+            if (this.LaplaceOfLaplace && inputData.PixelType != PixelType.Gray32Float)
             {
-                throw ProcessingExceptionHelper.UnsupportedInputPixelType(this.GetType().Name, inputData.PixelType, PixelType.Gray8);
+                throw ProcessingExceptionHelper.UnsupportedInputPixelType(this.GetType().Name, inputData.PixelType, 0);
             }
 
             // use unsafe kernels
@@ -69,7 +69,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         this.RunKernel(inputData, outputData, new KernelWord(this.LapFuncBGR));
                         break;
                     }
-                case PixelType.Float32:
+                case PixelType.Gray32Float:
                     {
                         if (this.LaplaceOfLaplace)
                         {
@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 default:
                     {
                         // Any pixel type not listed, such as GrayFloat64, throws.
-                        throw ProcessingExceptionHelper.UnsupportedInputPixelType(this.GetType().Name, inputData.PixelType, PixelType.Gray8);
+                        throw ProcessingExceptionHelper.UnsupportedInputPixelType(this.GetType().Name, inputData.PixelType, 0);
                     }
             }
         }
@@ -144,7 +144,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // Float32 is accepted as well, but Laplace of Laplace is accepted only for Float32,
             // and ExecuteOnData checks that at run time.
-            return pixelType == PixelType.Float32 || ( pixelType == PixelType.Gray8 || pixelType == PixelType.Bgr24 || pixelType == PixelType.Gray16 || pixelType == PixelType.Bgr48 );
+            return pixelType == PixelType.Gray32Float || ( pixelType == PixelType.Gray8 || pixelType == PixelType.Bgr24 || pixelType == PixelType.Gray16 || pixelType == PixelType.Bgr48 );
         }
 
         public override Image2dBorder GetBorder2d()
@@ -152,7 +152,79 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Laplace of Laplace reads two pixels beyond each edge and the plain Laplace reads
             // one, both mirrored.
             int kernelBorder = this.LaplaceOfLaplace ? 2 : 1;
-            return new Image2dBorder(kernelBorder, BorderMode.Mirror);
+            return new Image2dBorder(kernelBorder, BorderMode.Reflect);
+        }
+
+        /// <summary>
+        /// The 4-neighbour Laplace n + s + w + e - 4c; the three input rows start one pixel (one
+        /// BGR triple) left of the first output pixel.
+        /// </summary>
+        private unsafe void LapFunc(byte*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            byte* p0 = ppInp[0], p1 = ppInp[1], p2 = ppInp[2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = this.NormalizeByte(p0[i + 1] + p2[i + 1] + p1[i] + p1[i + 2] - 4 * p1[i + 1]);
+            }
+        }
+
+        private unsafe void LapFuncBGR(byte*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            byte* p0 = ppInp[0], p1 = ppInp[1], p2 = ppInp[2];
+            for (int i = 0; i < sizeX * 3; i++)
+            {
+                pOut[i] = this.NormalizeByte(p0[i + 3] + p2[i + 3] + p1[i] + p1[i + 6] - 4 * p1[i + 3]);
+            }
+        }
+
+        private unsafe void LapFunc(ushort*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            ushort* p0 = ppInp[0], p1 = ppInp[1], p2 = ppInp[2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = this.NormalizeWord(p0[i + 1] + p2[i + 1] + p1[i] + p1[i + 2] - 4 * p1[i + 1]);
+            }
+        }
+
+        private unsafe void LapFuncBGR(ushort*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            ushort* p0 = ppInp[0], p1 = ppInp[1], p2 = ppInp[2];
+            for (int i = 0; i < sizeX * 3; i++)
+            {
+                pOut[i] = this.NormalizeWord(p0[i + 3] + p2[i + 3] + p1[i] + p1[i + 6] - 4 * p1[i + 3]);
+            }
+        }
+
+        private unsafe void LapFunc(float*[] ppInp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            // With the two-pixel border of Laplace of Laplace the kernel gets five rows; the
+            // plain Laplace uses the middle three.
+            int c = kernelSizeY / 2;
+            float* p0 = ppInp[c - 1], p1 = ppInp[c], p2 = ppInp[c + 1];
+            for (int i = 0; i < sizeX; i++)
+            {
+                int x = i + kernelSizeX / 2;
+                pOut[i] = this.NormalizeFloat(p0[x] + p2[x] + p1[x - 1] + p1[x + 1] - 4 * p1[x]);
+            }
+        }
+
+        /// <summary>
+        /// The Laplace applied twice: the 5x5 kernel that the 4-neighbour kernel gives convolved
+        /// with itself (20 at the centre, -8 at the direct neighbours, 2 at the diagonals and 1 two
+        /// pixels away on the axes).
+        /// </summary>
+        private unsafe void LapOfLapFunc(float*[] ppInp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float* r0 = ppInp[0], r1 = ppInp[1], r2 = ppInp[2], r3 = ppInp[3], r4 = ppInp[4];
+            for (int i = 0; i < sizeX; i++)
+            {
+                int x = i + 2;
+                float v = 20 * r2[x]
+                    - 8 * (r1[x] + r3[x] + r2[x - 1] + r2[x + 1])
+                    + 2 * (r1[x - 1] + r1[x + 1] + r3[x - 1] + r3[x + 1])
+                    + (r0[x] + r4[x] + r2[x - 2] + r2[x + 2]);
+                pOut[i] = this.NormalizeFloat(v);
+            }
         }
 	}
 }

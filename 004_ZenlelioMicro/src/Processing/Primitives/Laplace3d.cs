@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // Checked before the switch so that gray integer and BGR inputs throw instead of
             // running the single operator.
-            if (LaplaceOfLaplace && inputData.PixelType != PixelType.GrayFloat)
+            if (LaplaceOfLaplace && inputData.PixelType != PixelType.Gray32Float)
             {
                 throw ProcessingExceptionHelper.UnsupportedInputPixelType(GetType().Name, inputData.PixelType);
             }
@@ -60,16 +60,16 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Gray8:
                     RunKernel(inputData, outputData, new KernelByte(LapFunc));
                     break;
-                case PixelType.BGR8:
+                case PixelType.Bgr24:
                     RunKernel(inputData, outputData, new KernelByte(LapFuncBGR));
                     break;
                 case PixelType.Gray16:
                     RunKernel(inputData, outputData, new KernelWord(LapFunc));
                     break;
-                case PixelType.BGR16:
+                case PixelType.Bgr48:
                     RunKernel(inputData, outputData, new KernelWord(LapFuncBGR));
                     break;
-                case PixelType.GrayFloat:
+                case PixelType.Gray32Float:
                     if (LaplaceOfLaplace)
                     {
                         RunKernel(inputData, outputData, new KernelFloat(LapOfLapFunc));
@@ -129,7 +129,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         //SupportsInputPixelType method
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.GrayFloat || pixelType == PixelType.Gray8 || pixelType == PixelType.BGR8 || pixelType == PixelType.Gray16 || pixelType == PixelType.BGR16);
+            return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Bgr24 || pixelType == PixelType.Gray16 || pixelType == PixelType.Bgr48);
         }
 
         //GetBorder method
@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // needs two voxels of padding; the single operator needs one.
             int border = LaplaceOfLaplace ? 2 : 1;
 
-            return new Image3dBorder(border, BorderMode.Replicate);
+            return new Image3dBorder(border, BorderMode.Repeat);
         }
 
         #region Filterfunctions

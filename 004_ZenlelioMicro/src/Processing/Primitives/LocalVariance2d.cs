@@ -123,7 +123,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Bgr48:
                     this.RunKernel(inputData, outputData, new KernelWord(this.LocalVarianceFuncBGR), kernelSum, (float)this.NormalizationValue, Factor);
                     break;
-                case PixelType.Float32:
+                case PixelType.Gray32Float:
                     // The final flag is false for Float32 input and true for GrayFloat64 input
                     // with Float32 output.
                     this.RunKernel(inputData, outputData, new KernelFloat(this.LocalVarianceFunc), kernelSum, (float)this.NormalizationValue, Factor, false);
@@ -136,7 +136,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         // float, float to byte or float to word, each with a BGR form.
                         switch (outputData.PixelType)
                         {
-                            case PixelType.Float32:
+                            case PixelType.Gray32Float:
                                 this.RunKernel(inputData, outputData, new KernelFloat(this.LocalVarianceFunc), kernelSum, (float)this.NormalizationValue, Factor, true);
                                 break;
                             case PixelType.Gray8:
@@ -152,19 +152,19 @@ namespace Zenlelio.Micro.Processing.Primitives
                                 this.RunKernel(inputData, outputData, new KernelFloatWord(this.LocalVarianceFuncBGR), kernelSum, (float)this.NormalizationValue, Factor);
                                 break;
                             default:
-                                throw ProcessingExceptionHelper.WrongOutputPixelType(this.GetType().Name, outputData.PixelType, PixelType.Float32);
+                                throw ProcessingExceptionHelper.WrongOutputPixelType(this.GetType().Name, outputData.PixelType, PixelType.Gray32Float);
 
                         }
                     }
                     else
                     {
                         // GrayFloat64 input on an instance not built as 3D is rejected.
-                        throw ProcessingExceptionHelper.UnsupportedInputPixelType(this.GetType().Name, inputData.PixelType, PixelType.Gray8);
+                        throw ProcessingExceptionHelper.UnsupportedInputPixelType(this.GetType().Name, inputData.PixelType, 0);
                     }
                     break;
                 }
                 default:
-                    throw ProcessingExceptionHelper.UnsupportedInputPixelType(this.GetType().Name, inputData.PixelType, PixelType.Gray8);
+                    throw ProcessingExceptionHelper.UnsupportedInputPixelType(this.GetType().Name, inputData.PixelType, 0);
             }
         }
 
@@ -214,7 +214,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // GrayFloat64 is not in this list, even though ExecuteOnData accepts it for 3D
             // instances.
-            return pixelType == PixelType.Float32 || ( pixelType == PixelType.Gray8 || pixelType == PixelType.Bgr24 || pixelType == PixelType.Gray16 || pixelType == PixelType.Bgr48 );
+            return pixelType == PixelType.Gray32Float || ( pixelType == PixelType.Gray8 || pixelType == PixelType.Bgr24 || pixelType == PixelType.Gray16 || pixelType == PixelType.Bgr48 );
         }
 
         public override Image2dBorder GetBorder2d()
@@ -223,7 +223,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // on the X sides and 1 on the Y sides.
             int borderX = this.KernelSizeX / 2;
             int borderY = this.KernelSizeY / 2;
-            return new Image2dBorder(borderX, borderY, borderX, borderY, BorderMode.Mirror);
+            return new Image2dBorder(borderX, borderY, borderX, borderY, BorderMode.Reflect);
         }
     }
 }

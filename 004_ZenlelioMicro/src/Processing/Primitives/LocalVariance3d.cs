@@ -74,7 +74,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         //SupportsInputPixelType method
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.GrayFloat || pixelType == PixelType.Gray8 || pixelType == PixelType.BGR8 || pixelType == PixelType.Gray16 || pixelType == PixelType.BGR16);
+            return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Bgr24 || pixelType == PixelType.Gray16 || pixelType == PixelType.Bgr48);
         }
 
         //GetBorder method
@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             int rightpadding = KernelSizeY / 2;
             int frontpadding = KernelSizeZ / 2;
             int backpadding = KernelSizeZ / 2;
-            return new Image3dBorder(toppadding, leftpadding, frontpadding, bottompadding, rightpadding, backpadding, BorderMode.Replicate);
+            return new Image3dBorder(toppadding, leftpadding, frontpadding, bottompadding, rightpadding, backpadding, BorderMode.Repeat);
         }
     }
 }

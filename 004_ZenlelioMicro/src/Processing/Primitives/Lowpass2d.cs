@@ -15,6 +15,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     using System;
     using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
+    using Zenlelio.Micro.Processing.Numerics;
 
     public partial class Lowpass2d : FilterBase2d
     {
@@ -159,40 +160,40 @@ namespace Zenlelio.Micro.Processing.Primitives
             // or 16-bit, grey or BGR.
             switch (inputData.PixelType)
             {
-                case PixelType.p8bit:
+                case PixelType.Gray8:
                     this.RunKernel(inputData, outputData, new KernelByte(Lowpass2d.LowpassFunc), this.InitialKernelSum(inputData), (float)this.NormalizationValue);
                     break;
-                case PixelType.p8bit_BGR:
+                case PixelType.Bgr24:
                     this.RunKernel(inputData, outputData, new KernelByte(Lowpass2d.LowpassFuncBGR), this.InitialKernelSum(inputData), (float)this.NormalizationValue);
                     break;
-                case PixelType.p16bit:
+                case PixelType.Gray16:
                     this.RunKernel(inputData, outputData, new KernelWord(Lowpass2d.LowpassFunc), this.InitialKernelSum(inputData), (float)this.NormalizationValue);
                     break;
 
-                case PixelType.p16bit_BGR:
+                case PixelType.Bgr48:
                     this.RunKernel(inputData, outputData, new KernelWord(Lowpass2d.LowpassFuncBGR), this.InitialKernelSum(inputData), (float)this.NormalizationValue);
                     break;
 
-                case PixelType.p32bit:
+                case PixelType.Gray32Float:
                     switch (outputData.PixelType)
                     {
-                        case PixelType.p32bit:
+                        case PixelType.Gray32Float:
                             this.RunKernel(inputData, outputData, new KernelFloat(Lowpass2d.LowpassFunc), this.InitialKernelSumFloat(inputData), (float)this.NormalizationValue);
                             break;
 
-                        case PixelType.p8bit:
+                        case PixelType.Gray8:
                             this.RunKernel(inputData, outputData, new KernelFloatByte(Lowpass2d.LowpassFunc), this.InitialKernelSumFloat(inputData), (float)this.NormalizationValue);
                             break;
 
-                        case PixelType.p8bit_BGR:
+                        case PixelType.Bgr24:
                             this.RunKernel(inputData, outputData, new KernelFloatByte(Lowpass2d.LowpassFuncBGR), this.InitialKernelSumFloat(inputData), (float)this.NormalizationValue);
                             break;
 
-                        case PixelType.p16bit:
+                        case PixelType.Gray16:
                             this.RunKernel(inputData, outputData, new KernelFloatWord(Lowpass2d.LowpassFunc), this.InitialKernelSumFloat(inputData), (float)this.NormalizationValue);
                             break;
 
-                        case PixelType.p16bit_BGR:
+                        case PixelType.Bgr48:
                             this.RunKernel(inputData, outputData, new KernelFloatWord(Lowpass2d.LowpassFuncBGR), this.InitialKernelSumFloat(inputData), (float)this.NormalizationValue);
                             break;
 
@@ -226,7 +227,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // Asks a freshly loaded native instance on every call.
                 return this.GetCPPPrimitive().SupportsInputPixelType(pixelType);
             }
-            return ((((pixelType == PixelType.p32bit) || (pixelType == PixelType.p8bit)) || ((pixelType == PixelType.p8bit_BGR) || (pixelType == PixelType.p16bit))) || (pixelType == PixelType.p16bit_BGR));
+            return ((((pixelType == PixelType.Gray32Float) || (pixelType == PixelType.Gray8)) || ((pixelType == PixelType.Bgr24) || (pixelType == PixelType.Gray16))) || (pixelType == PixelType.Bgr48));
         }
 
         public override Image2dBorder GetBorder2d()
@@ -234,7 +235,193 @@ namespace Zenlelio.Micro.Processing.Primitives
             // A 5x3 kernel gives 2 columns on the left and right and 1 row on the top and bottom.
             int borderLeft = this.KernelSizeX / 2;
             int borderTop = this.KernelSizeY / 2;
-            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.Inside);
+            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.ValidData);
+        }
+
+        /// <summary>
+        /// The column-sum buffer that the integer kernels share along one run: one entry per
+        /// sample of an input line including the border columns.
+        /// </summary>
+        private int[] InitialKernelSum(Image2dData inputData)
+        {
+            return new int[(inputData.width + this.KernelSizeX - 1) * PixelHelper.GetBytesPerPixel(inputData.PixelType)];
+        }
+
+        private float[] InitialKernelSumFloat(Image2dData inputData)
+        {
+            return new float[(inputData.width + this.KernelSizeX - 1) * PixelHelper.GetBytesPerPixel(inputData.PixelType) / sizeof(float)];
+        }
+
+        private static unsafe void LowpassFunc(byte*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float norm = (float)list[1];
+            int[] sums = SumColumns(ppInp, sizeX, kernelSizeX, kernelSizeY, 1, (int[])list[0]);
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = IpMath.ClipByte(WindowSum(sums, i, kernelSizeX, 1) * norm);
+            }
+        }
+
+        private static unsafe void LowpassFuncBGR(byte*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float norm = (float)list[1];
+            int[] sums = SumColumns(ppInp, sizeX, kernelSizeX, kernelSizeY, 3, (int[])list[0]);
+            for (int i = 0; i < sizeX * 3; i++)
+            {
+                pOut[i] = IpMath.ClipByte(WindowSum(sums, i, kernelSizeX, 3) * norm);
+            }
+        }
+
+        private static unsafe void LowpassFunc(ushort*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float norm = (float)list[1];
+            int[] sums = SumColumns(ppInp, sizeX, kernelSizeX, kernelSizeY, 1, (int[])list[0]);
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = IpMath.ClipWord(WindowSum(sums, i, kernelSizeX, 1) * norm);
+            }
+        }
+
+        private static unsafe void LowpassFuncBGR(ushort*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float norm = (float)list[1];
+            int[] sums = SumColumns(ppInp, sizeX, kernelSizeX, kernelSizeY, 3, (int[])list[0]);
+            for (int i = 0; i < sizeX * 3; i++)
+            {
+                pOut[i] = IpMath.ClipWord(WindowSum(sums, i, kernelSizeX, 3) * norm);
+            }
+        }
+
+        private static unsafe void LowpassFunc(float*[] ppInp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float norm = (float)list[1];
+            float[] sums = SumColumns(ppInp, sizeX, kernelSizeX, kernelSizeY, 1, (float[])list[0]);
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = WindowSum(sums, i, kernelSizeX, 1) * norm;
+            }
+        }
+
+        private static unsafe void LowpassFunc(float*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float norm = (float)list[1];
+            float[] sums = SumColumns(ppInp, sizeX, kernelSizeX, kernelSizeY, 1, (float[])list[0]);
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = IpMath.ClipByte(WindowSum(sums, i, kernelSizeX, 1) * norm);
+            }
+        }
+
+        /// <summary>
+        /// Gray float input written to a colour output: the mean goes to all three channels.
+        /// </summary>
+        private static unsafe void LowpassFuncBGR(float*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float norm = (float)list[1];
+            float[] sums = SumColumns(ppInp, sizeX, kernelSizeX, kernelSizeY, 1, (float[])list[0]);
+            for (int i = 0; i < sizeX; i++)
+            {
+                byte value = IpMath.ClipByte(WindowSum(sums, i, kernelSizeX, 1) * norm);
+                pOut[3 * i] = value;
+                pOut[3 * i + 1] = value;
+                pOut[3 * i + 2] = value;
+            }
+        }
+
+        private static unsafe void LowpassFunc(float*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float norm = (float)list[1];
+            float[] sums = SumColumns(ppInp, sizeX, kernelSizeX, kernelSizeY, 1, (float[])list[0]);
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = IpMath.ClipWord(WindowSum(sums, i, kernelSizeX, 1) * norm);
+            }
+        }
+
+        private static unsafe void LowpassFuncBGR(float*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float norm = (float)list[1];
+            float[] sums = SumColumns(ppInp, sizeX, kernelSizeX, kernelSizeY, 1, (float[])list[0]);
+            for (int i = 0; i < sizeX; i++)
+            {
+                ushort value = IpMath.ClipWord(WindowSum(sums, i, kernelSizeX, 1) * norm);
+                pOut[3 * i] = value;
+                pOut[3 * i + 1] = value;
+                pOut[3 * i + 2] = value;
+            }
+        }
+
+        /// <summary>
+        /// Sums the kernelSizeY rows of every sample of the window line (sizeX + kernelSizeX - 1
+        /// pixels of the given number of channels).
+        /// </summary>
+        private static unsafe int[] SumColumns(byte*[] ppInp, int sizeX, int kernelSizeX, int kernelSizeY, int channels, int[] sums)
+        {
+            int count = (sizeX + kernelSizeX - 1) * channels;
+            for (int i = 0; i < count; i++)
+            {
+                int sum = 0;
+                for (int j = 0; j < kernelSizeY; j++)
+                {
+                    sum += ppInp[j][i];
+                }
+                sums[i] = sum;
+            }
+            return sums;
+        }
+
+        private static unsafe int[] SumColumns(ushort*[] ppInp, int sizeX, int kernelSizeX, int kernelSizeY, int channels, int[] sums)
+        {
+            int count = (sizeX + kernelSizeX - 1) * channels;
+            for (int i = 0; i < count; i++)
+            {
+                int sum = 0;
+                for (int j = 0; j < kernelSizeY; j++)
+                {
+                    sum += ppInp[j][i];
+                }
+                sums[i] = sum;
+            }
+            return sums;
+        }
+
+        private static unsafe float[] SumColumns(float*[] ppInp, int sizeX, int kernelSizeX, int kernelSizeY, int channels, float[] sums)
+        {
+            int count = (sizeX + kernelSizeX - 1) * channels;
+            for (int i = 0; i < count; i++)
+            {
+                float sum = 0;
+                for (int j = 0; j < kernelSizeY; j++)
+                {
+                    sum += ppInp[j][i];
+                }
+                sums[i] = sum;
+            }
+            return sums;
+        }
+
+        /// <summary>
+        /// The window sum of output sample i: kernelSizeX column sums of the same channel,
+        /// starting at the window's left edge.
+        /// </summary>
+        private static float WindowSum(int[] sums, int i, int kernelSizeX, int channels)
+        {
+            long sum = 0;
+            for (int k = 0; k < kernelSizeX; k++)
+            {
+                sum += sums[i + k * channels];
+            }
+            return sum;
+        }
+
+        private static float WindowSum(float[] sums, int i, int kernelSizeX, int channels)
+        {
+            float sum = 0;
+            for (int k = 0; k < kernelSizeX; k++)
+            {
+                sum += sums[i + k * channels];
+            }
+            return sum;
         }
 
         private Lowpass2d GetCPPPrimitive()

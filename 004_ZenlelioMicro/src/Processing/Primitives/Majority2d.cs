@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Int32 borderUp    = KernelSizeY / 2;
             Int32 borderDown  = KernelSizeY / 2;
 
-            return new Image2dBorder (borderLeft, borderUp, borderRight, borderDown, BorderMode.SetZero);
+            return new Image2dBorder (borderLeft, borderUp, borderRight, borderDown, BorderMode.Zero);
         }
 
         /// <summary>

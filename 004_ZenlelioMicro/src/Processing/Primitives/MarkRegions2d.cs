@@ -47,8 +47,8 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             return
                 pixelType == PixelType.Binary
-                || pixelType == PixelType.GrayU8
-                || pixelType == PixelType.GrayU16;
+                || pixelType == PixelType.Gray8
+                || pixelType == PixelType.Gray16;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // ExecuteOnData accepts only Binary and GrayU8 input and throws ArgumentException for
             // every other type, GrayU16 included.
-            if (inputData.PixelType != PixelType.Binary && inputData.PixelType != PixelType.GrayU8)
+            if (inputData.PixelType != PixelType.Binary && inputData.PixelType != PixelType.Gray8)
             {
                 throw new ArgumentException("InvalidPixelType", "inputData");
             }

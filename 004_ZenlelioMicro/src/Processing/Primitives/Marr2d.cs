@@ -33,7 +33,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.Float32) || (pixelType == PixelType.Word16);
+            return (pixelType == PixelType.Gray32Float) || (pixelType == PixelType.Gray16);
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             if (this.Mode == ContourMode.X)
             {
-                return new Image2dBorder(0, 1, 0, 1, BorderMode.Mirror);
+                return new Image2dBorder(0, 1, 0, 1, BorderMode.Reflect);
             }
 
             return Image2dBorder.Empty;

@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Float;
+            return pixelType == PixelType.Gray32Float;
         }
 
     }

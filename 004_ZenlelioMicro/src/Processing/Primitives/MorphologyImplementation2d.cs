@@ -264,11 +264,11 @@ namespace Zenlelio.Micro.Processing.Primitives
 				case PixelTypeInt.Gray16Int:
 					return PixelType.Gray16;
 				case PixelTypeInt.Gray32Int:
-					return PixelType.Float32;
+					return PixelType.Gray32Float;
 				case PixelTypeInt.Float32Int:
-					return PixelType.Float32;
+					return PixelType.Gray32Float;
 				case PixelTypeInt.PackedBinInt:
-					return PixelType.Float32;
+					return PixelType.Gray32Float;
 			}
 			return PixelType.Gray8;
 		}

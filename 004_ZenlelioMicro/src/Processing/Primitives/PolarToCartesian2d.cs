@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.Gray8) || (pixelType == PixelType.Float32);
+            return (pixelType == PixelType.Gray8) || (pixelType == PixelType.Gray32Float);
         }
 
         public override Image2dBorder GetBorder2d()

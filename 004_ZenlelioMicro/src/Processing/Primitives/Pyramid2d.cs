@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             // Non-float input returns without writing the output; SupportsInputPixelType admits
             // only Float.
-            if (pixeltype != PixelType.Float)
+            if (pixeltype != PixelType.Gray32Float)
                 return;
 
             if (TilingDimension == ProcessingDimensions.XY)
@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Int32 borderBottom = outputBounds.SizeY - inputBounds.SizeY;
 
             if (borderRight > 0 || borderBottom > 0)
-                padBorder = new Image3dBorder(0, 0, 0, borderRight, borderBottom, 0, BorderMode.Symmetric);
+                padBorder = new Image3dBorder(0, 0, 0, borderRight, borderBottom, 0, BorderMode.Reflect);
 
             return padBorder;
         }
@@ -191,7 +191,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Float;
+            return pixelType == PixelType.Gray32Float;
         }
 
         public override SubsetBounds GetBounds(SubsetBounds referenceBounds)
@@ -213,7 +213,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             if (filter is PyramidFilter)
             {
                 Int32 halfKernelSize = (filter as PyramidFilter).Kernel.Length;
-                return WaveletHelper.GenerateIndizes(halfKernelSize, size, maxSize, BorderMode.Replicate, WaveletHelper.IndexMode.FullArray);
+                return WaveletHelper.GenerateIndizes(halfKernelSize, size, maxSize, BorderMode.Repeat, WaveletHelper.IndexMode.FullArray);
             }
             else
                 throw new NotSupportedException();

@@ -176,7 +176,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			int zOff = level0.GetSize(this.Dim3rd) - inputBounds.GetSize(this.Dim3rd);
 
 			if (xOff > 0 || yOff > 0 || zOff > 0)
-				border = new Image3dBorder(0, 0, 0, xOff, yOff, zOff, BorderMode.Rep);
+				border = new Image3dBorder(0, 0, 0, xOff, yOff, zOff, BorderMode.Repeat);
 
 			return border;
 		}
@@ -242,7 +242,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			if (pf != null)
 			{
 				int kn = pf.Kernel.Length;
-				return WaveletHelper.GenerateIndizes(kn, size, maxSize, BorderMode.Mirror, WaveletHelper.IndexMode.FullArray);
+				return WaveletHelper.GenerateIndizes(kn, size, maxSize, BorderMode.Reflect, WaveletHelper.IndexMode.FullArray);
 			}
 
 			throw new NotSupportedException();

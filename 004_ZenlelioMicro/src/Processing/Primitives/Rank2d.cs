@@ -106,11 +106,11 @@ namespace Zenlelio.Micro.Processing.Primitives
                 int length = ((int)PixelHelper.GetMaxValue(base.Output.PixelTypeOrg)) + 1;
                 switch (inputData.PixelType)
                 {
-                    case PixelType.p8bit:
+                    case PixelType.Gray8:
                         this.RunKernel(inputData, outputData, new KernelByte(Rank2d.RankFunc), this.RankValue, new ushort[length]);
                         return;
 
-                    case PixelType.p16bit:
+                    case PixelType.Gray16:
                         this.RunKernel(inputData, outputData, new KernelWord(Rank2d.RankFunc), this.RankValue, new ushort[length]);
                         return;
                 }
@@ -133,7 +133,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // Loads a new native instance on every query.
                 return this.GetCPPPrimitive().SupportsInputPixelType(pixelType);
             }
-            return ((pixelType == PixelType.p8bit) || (pixelType == PixelType.p16bit));
+            return ((pixelType == PixelType.Gray8) || (pixelType == PixelType.Gray16));
         }
 
         public override Image2dBorder GetBorder2d()
@@ -141,7 +141,81 @@ namespace Zenlelio.Micro.Processing.Primitives
             // The inside border is half the odd kernel per side, so 7x7 gives 3.
             int borderLeft = this.KernelSizeX / 2;
             int borderTop = this.KernelSizeY / 2;
-            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.Inside);
+            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.ValidData);
+        }
+
+        /// <summary>
+        /// Writes the value of the given rank (0 = minimum, window size - 1 = maximum) of each
+        /// KernelSizeX x KernelSizeY window, from a histogram that slides along the line.
+        /// </summary>
+        private static unsafe void RankFunc(byte*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            int rank = (int)list[0];
+            ushort[] histogram = (ushort[])list[1];
+            Array.Clear(histogram, 0, histogram.Length);
+            for (int j = 0; j < kernelSizeY; j++)
+            {
+                for (int k = 0; k < kernelSizeX; k++)
+                {
+                    histogram[ppInp[j][k]]++;
+                }
+            }
+            for (int i = 0; i < sizeX; i++)
+            {
+                if (i > 0)
+                {
+                    for (int j = 0; j < kernelSizeY; j++)
+                    {
+                        histogram[ppInp[j][i - 1]]--;
+                        histogram[ppInp[j][i + kernelSizeX - 1]]++;
+                    }
+                }
+                int count = histogram[0];
+                int value = 0;
+                while (count <= rank)
+                {
+                    value++;
+                    count += histogram[value];
+                }
+                pOut[i] = (byte)value;
+            }
+        }
+
+        /// <summary>
+        /// Writes the value of the given rank (0 = minimum, window size - 1 = maximum) of each
+        /// KernelSizeX x KernelSizeY window, from a histogram that slides along the line.
+        /// </summary>
+        private static unsafe void RankFunc(ushort*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            int rank = (int)list[0];
+            ushort[] histogram = (ushort[])list[1];
+            Array.Clear(histogram, 0, histogram.Length);
+            for (int j = 0; j < kernelSizeY; j++)
+            {
+                for (int k = 0; k < kernelSizeX; k++)
+                {
+                    histogram[ppInp[j][k]]++;
+                }
+            }
+            for (int i = 0; i < sizeX; i++)
+            {
+                if (i > 0)
+                {
+                    for (int j = 0; j < kernelSizeY; j++)
+                    {
+                        histogram[ppInp[j][i - 1]]--;
+                        histogram[ppInp[j][i + kernelSizeX - 1]]++;
+                    }
+                }
+                int count = histogram[0];
+                int value = 0;
+                while (count <= rank)
+                {
+                    value++;
+                    count += histogram[value];
+                }
+                pOut[i] = (ushort)value;
+            }
         }
 
         private Rank2d GetCPPPrimitive()

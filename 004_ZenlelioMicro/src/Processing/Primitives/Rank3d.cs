@@ -107,7 +107,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     break;
                 // GrayFloat is listed but shares the default throw, and SupportsInputPixelType
                 // likewise rejects it.
-                case PixelType.GrayFloat:
+                case PixelType.Gray32Float:
                 default:
                     throw ProcessingExceptionHelper.UnsupportedInputPixelType(GetType().Name, inputData.PixelType);
             }
@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             int rightpadding = KernelSizeY / 2;
             int frontpadding = KernelSizeZ / 2;
             int backpadding = KernelSizeZ / 2;
-            return new Image3dBorder(toppadding, leftpadding, frontpadding, bottompadding, rightpadding, backpadding, BorderMode.Replicate);
+            return new Image3dBorder(toppadding, leftpadding, frontpadding, bottompadding, rightpadding, backpadding, BorderMode.Repeat);
         }
     }
 }

@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override Image2dBorder GetBorder2d()
         {
             // Reports a one-pixel border whose values are replicated from the edge pixels.
-            return new Image2dBorder(1, BorderMode.Replicate);
+            return new Image2dBorder(1, BorderMode.Repeat);
         }
     }
 }

@@ -143,16 +143,16 @@ namespace Zenlelio.Micro.Processing.Primitives
                         case PixelType.Bgr24:
                             OffsetSubBgr24((byte**)(void*)input.dataLines, input2, (byte**)(void*)output.dataLines, average, x, y);
                             break;
-                        case PixelType.GrayUInt16:
+                        case PixelType.Gray16:
                             OffsetSubGray16((ushort**)(void*)input.dataLines, input2, (ushort**)(void*)output.dataLines, average, x, y);
                             break;
-                        case PixelType.BgrUInt48:
+                        case PixelType.Bgr48:
                             OffsetSubBgr48((ushort**)(void*)input.dataLines, input2, (ushort**)(void*)output.dataLines, average, x, y);
                             break;
-                        case PixelType.GrayFloat:
+                        case PixelType.Gray32Float:
                             OffsetSubGray32Float((float**)(void*)input.dataLines, input2, (float**)(void*)output.dataLines, average, x, y);
                             break;
-                        case PixelType.BgrFloat:
+                        case PixelType.Bgr96Float:
                             OffsetSubBgr96Float((float**)(void*)input.dataLines, input2, (float**)(void*)output.dataLines, average, x, y);
                             break;
                         default:
@@ -167,19 +167,19 @@ namespace Zenlelio.Micro.Processing.Primitives
                         case PixelType.Gray8:
                             DivideGray8((byte**)(void*)input.dataLines, input2, (byte**)(void*)output.dataLines, average, x, y);
                             break;
-                        case PixelType.GrayUInt16:
+                        case PixelType.Gray16:
                             DivideGray16((ushort**)(void*)input.dataLines, input2, (ushort**)(void*)output.dataLines, average, x, y);
                             break;
                         case PixelType.Bgr24:
                             DivideBgr24((byte**)(void*)input.dataLines, input2, (byte**)(void*)output.dataLines, average, x, y);
                             break;
-                        case PixelType.BgrUInt48:
+                        case PixelType.Bgr48:
                             DivideBgr48((ushort**)(void*)input.dataLines, input2, (ushort**)(void*)output.dataLines, average, x, y);
                             break;
-                        case PixelType.GrayFloat:
+                        case PixelType.Gray32Float:
                             DivideGray32Float((float**)(void*)input.dataLines, input2, (float**)(void*)output.dataLines, average, x, y);
                             break;
-                        case PixelType.BgrFloat:
+                        case PixelType.Bgr96Float:
                             DivideBgr96Float((float**)(void*)input.dataLines, input2, (float**)(void*)output.dataLines, average, x, y);
                             break;
                         default:
@@ -192,9 +192,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             // Accepts exactly the six pixel types handled in both mode branches of ExecuteOnData.
-            if (pixelType != PixelType.Gray8 && pixelType != PixelType.GrayUInt16 &&
-                pixelType != PixelType.GrayFloat && pixelType != PixelType.Bgr24 &&
-                pixelType != PixelType.BgrUInt48 && pixelType != PixelType.BgrFloat)
+            if (pixelType != PixelType.Gray8 && pixelType != PixelType.Gray16 &&
+                pixelType != PixelType.Gray32Float && pixelType != PixelType.Bgr24 &&
+                pixelType != PixelType.Bgr48 && pixelType != PixelType.Bgr96Float)
             {
                 return false;
             }

@@ -102,14 +102,14 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // SigmaValue exceeds length/4 in integer division, which is 64 for 8-bit. For
                 // example, 5x5 with sigma 80 goes linear, while sigma 40 or a 13x13 window uses
                 // the histogram kernel.
-                bool flag = (inputData.PixelType != PixelType.p8bit) ? true : ((Math.Sqrt((double)(this.KernelSizeX * this.KernelSizeY)) < 13.0) && (this.SigmaValue > (length / 4)));
+                bool flag = (inputData.PixelType != PixelType.Gray8) ? true : ((Math.Sqrt((double)(this.KernelSizeX * this.KernelSizeY)) < 13.0) && (this.SigmaValue > (length / 4)));
                 // With a Dimension other than XY, the 2D kernels and flag are not used. The X pass
                 // runs before the Y pass, and a value with neither bit set writes nothing.
                 if (this.Dimension != ProcessingDimensions.XY)
                 {
                     switch (inputData.PixelType)
                     {
-                        case PixelType.p8bit:
+                        case PixelType.Gray8:
                             if ((this.Dimension & ProcessingDimensions.X) != 0)
                             {
                                 this.RunKernelX(inputData, outputData, new KernelByteSeparable(Sigma2d.SigmaFuncLinearSep), this.SigmaValue, length);
@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                             }
                             return;
 
-                        case PixelType.p16bit:
+                        case PixelType.Gray16:
                             if ((this.Dimension & ProcessingDimensions.X) != 0)
                             {
                                 this.RunKernelX(inputData, outputData, new KernelWordSeparable(Sigma2d.SigmaFuncLinearSep), this.SigmaValue, length);
@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                             }
                             return;
 
-                        case PixelType.p32bit:
+                        case PixelType.Gray32Float:
                             if ((this.Dimension & ProcessingDimensions.X) != 0)
                             {
                                 this.RunKernelX(inputData, outputData, new KernelFloatSeparable(Sigma2d.SigmaFuncLinearSep), this.SigmaValue, length);
@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 switch (inputData.PixelType)
                 {
-                    case PixelType.p8bit:
+                    case PixelType.Gray8:
                         if (flag)
                         {
                             this.RunKernel(inputData, outputData, new KernelByte(Sigma2d.SigmaFuncLinear), this.SigmaValue, length);
@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         }
                         break;
 
-                    case PixelType.p16bit:
+                    case PixelType.Gray16:
                         if (flag)
                         {
                             this.RunKernel(inputData, outputData, new KernelWord(Sigma2d.SigmaFuncLinear), this.SigmaValue, length);
@@ -172,7 +172,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         }
                         break;
 
-                    case PixelType.p32bit:
+                    case PixelType.Gray32Float:
                         // Float data always takes the linear kernel, so no histogram is built.
                         this.RunKernel(inputData, outputData, new KernelFloat(Sigma2d.SigmaFuncLinear), this.SigmaValue, length);
                         break;
@@ -198,7 +198,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // Loads a new native instance on every query.
                 return this.GetCPPPrimitive().SupportsInputPixelType(pixelType);
             }
-            return (((pixelType == PixelType.p32bit) || (pixelType == PixelType.p8bit)) || (pixelType == PixelType.p16bit));
+            return (((pixelType == PixelType.Gray32Float) || (pixelType == PixelType.Gray8)) || (pixelType == PixelType.Gray16));
         }
 
         public override Image2dBorder GetBorder2d()
@@ -206,8 +206,243 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Half the odd kernel per side, so 3x9 gives 1 column and 4 rows.
             int borderLeft = this.KernelSizeX / 2;
             int borderTop = this.KernelSizeY / 2;
-            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.Inside);
+            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.ValidData);
         }
+        /// <summary>
+        /// Sigma filter: the mean of the window pixels that lie within SigmaValue of the centre
+        /// pixel (the centre always counts), over the whole KernelSizeX x KernelSizeY window.
+        /// </summary>
+        private static unsafe void SigmaFuncLinear(byte*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            int cx = kernelSizeX / 2;
+            byte* centreLine = ppInp[kernelSizeY / 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                double centre = centreLine[i + cx];
+                double sum = 0;
+                int count = 0;
+                for (int j = 0; j < kernelSizeY; j++)
+                {
+                    byte* line = ppInp[j] + i;
+                    for (int k = 0; k < kernelSizeX; k++)
+                    {
+                        double value = line[k];
+                        if (Math.Abs(value - centre) <= sigma)
+                        {
+                            sum += value;
+                            count++;
+                        }
+                    }
+                }
+                pOut[i] = (byte)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinearSep(byte* pInp, byte* pOut, int size, int kernelSize, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            int c = kernelSize / 2;
+            for (int i = 0; i < size; i++)
+            {
+                double centre = pInp[i + c];
+                double sum = 0;
+                int count = 0;
+                for (int k = 0; k < kernelSize; k++)
+                {
+                    double value = pInp[i + k];
+                    if (Math.Abs(value - centre) <= sigma)
+                    {
+                        sum += value;
+                        count++;
+                    }
+                }
+                pOut[i] = (byte)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinear(ushort*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            int cx = kernelSizeX / 2;
+            ushort* centreLine = ppInp[kernelSizeY / 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                double centre = centreLine[i + cx];
+                double sum = 0;
+                int count = 0;
+                for (int j = 0; j < kernelSizeY; j++)
+                {
+                    ushort* line = ppInp[j] + i;
+                    for (int k = 0; k < kernelSizeX; k++)
+                    {
+                        double value = line[k];
+                        if (Math.Abs(value - centre) <= sigma)
+                        {
+                            sum += value;
+                            count++;
+                        }
+                    }
+                }
+                pOut[i] = (ushort)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinearSep(ushort* pInp, ushort* pOut, int size, int kernelSize, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            int c = kernelSize / 2;
+            for (int i = 0; i < size; i++)
+            {
+                double centre = pInp[i + c];
+                double sum = 0;
+                int count = 0;
+                for (int k = 0; k < kernelSize; k++)
+                {
+                    double value = pInp[i + k];
+                    if (Math.Abs(value - centre) <= sigma)
+                    {
+                        sum += value;
+                        count++;
+                    }
+                }
+                pOut[i] = (ushort)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinear(float*[] ppInp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            int cx = kernelSizeX / 2;
+            float* centreLine = ppInp[kernelSizeY / 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                double centre = centreLine[i + cx];
+                double sum = 0;
+                int count = 0;
+                for (int j = 0; j < kernelSizeY; j++)
+                {
+                    float* line = ppInp[j] + i;
+                    for (int k = 0; k < kernelSizeX; k++)
+                    {
+                        double value = line[k];
+                        if (Math.Abs(value - centre) <= sigma)
+                        {
+                            sum += value;
+                            count++;
+                        }
+                    }
+                }
+                pOut[i] = (float)(sum / count);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinearSep(float* pInp, float* pOut, int size, int kernelSize, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            int c = kernelSize / 2;
+            for (int i = 0; i < size; i++)
+            {
+                double centre = pInp[i + c];
+                double sum = 0;
+                int count = 0;
+                for (int k = 0; k < kernelSize; k++)
+                {
+                    double value = pInp[i + k];
+                    if (Math.Abs(value - centre) <= sigma)
+                    {
+                        sum += value;
+                        count++;
+                    }
+                }
+                pOut[i] = (float)(sum / count);
+            }
+        }
+
+        /// <summary>
+        /// The same result from a histogram of the window that slides along the line: the values
+        /// from centre - sigma to centre + sigma are summed from their counts.
+        /// </summary>
+        private static unsafe void SigmaFunc(byte*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            ushort[] histogram = (ushort[])list[1];
+            int length = (int)list[2];
+            Array.Clear(histogram, 0, histogram.Length);
+            for (int j = 0; j < kernelSizeY; j++)
+            {
+                for (int k = 0; k < kernelSizeX; k++)
+                {
+                    histogram[ppInp[j][k]]++;
+                }
+            }
+            byte* centreLine = ppInp[kernelSizeY / 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                if (i > 0)
+                {
+                    for (int j = 0; j < kernelSizeY; j++)
+                    {
+                        histogram[ppInp[j][i - 1]]--;
+                        histogram[ppInp[j][i + kernelSizeX - 1]]++;
+                    }
+                }
+                int centre = centreLine[i + kernelSizeX / 2];
+                int low = Math.Max(0, (int)Math.Ceiling(centre - sigma));
+                int high = Math.Min(length - 1, (int)Math.Floor(centre + sigma));
+                long sum = 0;
+                int count = 0;
+                for (int value = low; value <= high; value++)
+                {
+                    sum += (long)value * histogram[value];
+                    count += histogram[value];
+                }
+                pOut[i] = (byte)((double)sum / count + 0.5);
+            }
+        }
+
+        /// <summary>
+        /// The same result from a histogram of the window that slides along the line: the values
+        /// from centre - sigma to centre + sigma are summed from their counts.
+        /// </summary>
+        private static unsafe void SigmaFunc(ushort*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            ushort[] histogram = (ushort[])list[1];
+            int length = (int)list[2];
+            Array.Clear(histogram, 0, histogram.Length);
+            for (int j = 0; j < kernelSizeY; j++)
+            {
+                for (int k = 0; k < kernelSizeX; k++)
+                {
+                    histogram[ppInp[j][k]]++;
+                }
+            }
+            ushort* centreLine = ppInp[kernelSizeY / 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                if (i > 0)
+                {
+                    for (int j = 0; j < kernelSizeY; j++)
+                    {
+                        histogram[ppInp[j][i - 1]]--;
+                        histogram[ppInp[j][i + kernelSizeX - 1]]++;
+                    }
+                }
+                int centre = centreLine[i + kernelSizeX / 2];
+                int low = Math.Max(0, (int)Math.Ceiling(centre - sigma));
+                int high = Math.Min(length - 1, (int)Math.Floor(centre + sigma));
+                long sum = 0;
+                int count = 0;
+                for (int value = low; value <= high; value++)
+                {
+                    sum += (long)value * histogram[value];
+                    count += histogram[value];
+                }
+                pOut[i] = (ushort)((double)sum / count + 0.5);
+            }
+        }
+
 
         private Sigma2d GetCPPPrimitive()
         {

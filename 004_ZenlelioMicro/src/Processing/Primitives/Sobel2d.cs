@@ -176,7 +176,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override Image2dBorder GetBorder2d()
         {
             // One zero-filled pixel on every side of the input.
-            return new Image2dBorder(1, BorderMode.SetZero);
+            return new Image2dBorder(1, BorderMode.Zero);
         }
 
         /// <summary>
@@ -197,6 +197,62 @@ namespace Zenlelio.Micro.Processing.Primitives
             cppPrimitive.Normalization = this.Normalization;
             cppPrimitive.ExecuteSite = this.ExecuteSite;
             return cppPrimitive;
+        }
+
+        /// <summary>
+        /// Gradient magnitude of the 3x3 Sobel operator, sqrt(gx^2 + gy^2), at each pixel; the
+        /// three input rows start one pixel left of the first output pixel.
+        /// </summary>
+        private static float SobelMagnitude(float a00, float a01, float a02, float a10, float a12, float a20, float a21, float a22)
+        {
+            float gx = (a02 + 2 * a12 + a22) - (a00 + 2 * a10 + a20);
+            float gy = (a20 + 2 * a21 + a22) - (a00 + 2 * a01 + a02);
+            return (float)System.Math.Sqrt(gx * gx + gy * gy);
+        }
+
+        private unsafe void SobelFunc(byte*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            byte* p0 = ppInp[0], p1 = ppInp[1], p2 = ppInp[2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = this.NormalizeByte(SobelMagnitude(p0[i], p0[i + 1], p0[i + 2], p1[i], p1[i + 2], p2[i], p2[i + 1], p2[i + 2]));
+            }
+        }
+
+        private unsafe void SobelFuncBGR(byte*[] ppInp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            byte* p0 = ppInp[0], p1 = ppInp[1], p2 = ppInp[2];
+            for (int i = 0; i < sizeX * 3; i++)
+            {
+                pOut[i] = this.NormalizeByte(SobelMagnitude(p0[i], p0[i + 3], p0[i + 6], p1[i], p1[i + 6], p2[i], p2[i + 3], p2[i + 6]));
+            }
+        }
+
+        private unsafe void SobelFunc(ushort*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            ushort* p0 = ppInp[0], p1 = ppInp[1], p2 = ppInp[2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = this.NormalizeWord(SobelMagnitude(p0[i], p0[i + 1], p0[i + 2], p1[i], p1[i + 2], p2[i], p2[i + 1], p2[i + 2]));
+            }
+        }
+
+        private unsafe void SobelFuncBGR(ushort*[] ppInp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            ushort* p0 = ppInp[0], p1 = ppInp[1], p2 = ppInp[2];
+            for (int i = 0; i < sizeX * 3; i++)
+            {
+                pOut[i] = this.NormalizeWord(SobelMagnitude(p0[i], p0[i + 3], p0[i + 6], p1[i], p1[i + 6], p2[i], p2[i + 3], p2[i + 6]));
+            }
+        }
+
+        private unsafe void SobelFunc(float*[] ppInp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            float* p0 = ppInp[0], p1 = ppInp[1], p2 = ppInp[2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                pOut[i] = this.NormalizeFloat(SobelMagnitude(p0[i], p0[i + 1], p0[i + 2], p1[i], p1[i + 2], p2[i], p2[i + 1], p2[i + 2]));
+            }
         }
     }
 }

@@ -96,14 +96,14 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             switch (inputData.PixelType)
             {
-                case PixelType.UInt8:
-                    this.RunKernel<KernelByte>(inputData, outputData, new KernelByte(SobelFunc));
+                case PixelType.Gray8:
+                    this.RunKernel(inputData, outputData, new KernelByte(SobelFunc));
                     break;
-                case PixelType.UInt16:
-                    this.RunKernel<KernelWord>(inputData, outputData, new KernelWord(SobelFunc));
+                case PixelType.Gray16:
+                    this.RunKernel(inputData, outputData, new KernelWord(SobelFunc));
                     break;
-                case PixelType.Float32:
-                    this.RunKernel<KernelFloat>(inputData, outputData, new KernelFloat(SobelFunc));
+                case PixelType.Gray32Float:
+                    this.RunKernel(inputData, outputData, new KernelFloat(SobelFunc));
                     break;
                 default:
                     // Any type other than UInt8, UInt16 and Float32 is rejected, matching
@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Boolean SupportsInputPixelType(PixelType pixelType)
         {
-            Boolean supports = (pixelType == PixelType.Float32 || pixelType == PixelType.UInt8 || pixelType == PixelType.UInt16);
+            Boolean supports = (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16);
             return supports;
         }
 
@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // One voxel of replicated border on every side covers the reach of a 3-wide kernel at
             // the image faces.
-            Image3dBorder result = new Image3dBorder(1, BorderMode.Replicated);
+            Image3dBorder result = new Image3dBorder(1, BorderMode.Repeat);
             return result;
         }
     }

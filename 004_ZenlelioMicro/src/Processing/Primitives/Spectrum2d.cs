@@ -352,7 +352,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		public override bool SupportsInputPixelType(PixelType pixelType)
 		{
 			// Every pixel type except RGB8 is accepted.
-			return (pixelType != PixelType.RGB8);
+			return (pixelType != PixelType.Bgr24);
 		}
 
 		/// <summary>

@@ -92,7 +92,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // place there. Passes over X or Y alone skip it.
                 if (TilingDimension == ProcessingDimensions.Z)
                     ConjugateExpandZ((byte***)(void*)inputData.dataSlices, (byte***)(void*)outputData.dataSlices, bytesPerPixel, height, depth);
-                else if (TilingDimension == ProcessingDimensions.X_Y_Z_)
+                else if (TilingDimension == ProcessingDimensions.XYZ)
                     ConjugateExpandZ((byte***)(void*)outputData.dataSlices, (byte***)(void*)outputData.dataSlices, bytesPerPixel, height, depth);
             }
             // Runs last, after the expansion. It acts along Z only when Z is both the tiled and
@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             if (imageAccessor.Bounds.Dimensionality > 3)
                 throw new ArgumentException("Dimensionality > 3 in a 3d processing function!");
-            if (ProcessingDimension == ProcessingDimensions.X_Y_Z_)
+            if (ProcessingDimension == ProcessingDimensions.XYZ)
             {
                 // A full 3D transform reads the single pixel at the start of X, Y and the third
                 // dimension, one plane thick.

@@ -72,9 +72,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.UInt16
-                || pixelType == PixelType.Byte
-                || pixelType == PixelType.Float;
+            return pixelType == PixelType.Gray16
+                || pixelType == PixelType.Gray8
+                || pixelType == PixelType.Gray32Float;
         }
         #endregion methods
     }

@@ -79,11 +79,11 @@ internal partial class TmEuclideanDistance2d : ImageProcessingPrimitive2d1In1Out
          // Distances are always built in a Float32 image first, because DoSquareRoot rejects any
          // other input type. For Gray8 or Gray16 outputs, a temporary Float32 image of the input
          // size holds them.
-         if (outData.PixelType != PixelType.Float32)
+         if (outData.PixelType != PixelType.Gray32Float)
          {
             // this is the preferred way, results are integers only 
 
-            Image2d intermediateImage = new Image2d(inpData.Width, inpData.Height, PixelType.Float32);
+            Image2d intermediateImage = new Image2d(inpData.Width, inpData.Height, PixelType.Gray32Float);
 
             // The temporary image needs its own lock before its Data can be used by the two steps
             // below.
@@ -116,7 +116,7 @@ internal partial class TmEuclideanDistance2d : ImageProcessingPrimitive2d1In1Out
       {
          // Only these three types are accepted, and DoSquareRoot accepts the same three as
          // outputs.
-         return pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16 || pixelType == PixelType.Float32;
+         return pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16 || pixelType == PixelType.Gray32Float;
       }
 
       /** Determines how much border is to be fetched across the
@@ -376,7 +376,7 @@ internal partial class TmEuclideanDistance2d : ImageProcessingPrimitive2d1In1Out
       {
          // Squared distances only ever live in Float32 images here, so any other input type is
          // rejected.
-         if (inputImage.PixelType != PixelType.Float32)
+         if (inputImage.PixelType != PixelType.Gray32Float)
          {
             throw new Zenlelio.Micro.Processing.ImageProcessingInputException();
          }
@@ -390,7 +390,7 @@ internal partial class TmEuclideanDistance2d : ImageProcessingPrimitive2d1In1Out
             case PixelType.Gray16:
                this.DoSquareRootToGray16(inputImage, outputImage);
                break;
-            case PixelType.Float32:
+            case PixelType.Gray32Float:
                this.DoSquareRootToFloat32(inputImage, outputImage);
                break;
             default:

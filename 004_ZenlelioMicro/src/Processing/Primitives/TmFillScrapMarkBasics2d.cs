@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case 2: // Find connectivity of label pairs
                     {
                         int m = 1;
-                        BorderMode bm = BorderMode.Mirror;
+                        BorderMode bm = BorderMode.Reflect;
                         return new Image2dBorder(m, bm);
                     }
                 case 3: // Compute final output

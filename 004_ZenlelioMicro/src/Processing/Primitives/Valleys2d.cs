@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 		public override bool SupportsInputPixelType(PixelType pixelType)
 		{
-			return pixelType == PixelType.Gray32f;
+			return pixelType == PixelType.Gray32Float;
 		}
 
 		public override Image2dBorder GetBorder2d()

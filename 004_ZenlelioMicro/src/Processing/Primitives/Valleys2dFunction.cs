@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             //scalar types only
             if (!Input.PixelType.IsScalar()) return;
             // only works for floats
-            if (Input.PixelType != PixelType.Float) return;
+            if (Input.PixelType != PixelType.Gray32Float) return;
 
             using (var lck = new ImageDataLock(Input, Output, ImageTmpFloat0, ImageTmpFloat1))
             {
@@ -82,9 +82,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.UInt16
-                || pixelType == PixelType.Byte
-                || pixelType == PixelType.Float;
+            return pixelType == PixelType.Gray16
+                || pixelType == PixelType.Gray8
+                || pixelType == PixelType.Gray32Float;
         }
     }
 }

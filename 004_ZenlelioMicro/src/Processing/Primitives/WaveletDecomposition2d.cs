@@ -146,7 +146,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Int32 right = Math.Max(0, width - inputBounds.SizeX);
             Int32 bottom = Math.Max(0, height - inputBounds.SizeY);
             if (right > 0 || bottom > 0)
-                padBorder = new Image3dBorder(0, 0, 0, right, bottom, 0, BorderMode.Symmetric);                
+                padBorder = new Image3dBorder(0, 0, 0, right, bottom, 0, BorderMode.Reflect);                
             
             return padBorder;
         }
@@ -192,7 +192,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.Float || pixelType == PixelType.UShort);
+            return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray16);
         }
 
         public override Image2dBorder GetBorder2d()
@@ -257,7 +257,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Int32 halfKernelSize = 0;
             // These defaults apply when the filter is neither Mallat nor Antonini: zero reach,
             // Wrap borders and a full array.
-            BorderMode borderMode = BorderMode.Wrap;
+            BorderMode borderMode = BorderMode.Periodic;
             WaveletHelper.IndexMode indexMode = WaveletHelper.IndexMode.FullArray;
 
             if (filter is MallatFilter)
@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // Dual-tree Mallat filters get a quarter-size index table with mirrored
                     // borders.
                     indexMode = WaveletHelper.IndexMode.QuarterArray;
-                    borderMode = BorderMode.Mirror;
+                    borderMode = BorderMode.Reflect;
                 }
 
                 // The reach is half the kernel length, e.g. an 8-tap kernel gives 4.
@@ -286,7 +286,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // Antonini filters carry two lengths, so the larger one sets the reach, always
                 // with mirrored borders.
                 halfKernelSize = Math.Max(antonini.KSizeH, antonini.KSizeL);
-                borderMode = BorderMode.Mirror;
+                borderMode = BorderMode.Reflect;
             }
 
             return WaveletHelper.GenerateIndizes(halfKernelSize, size, maxSize, borderMode, indexMode);

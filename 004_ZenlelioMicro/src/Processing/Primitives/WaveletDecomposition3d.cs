@@ -74,21 +74,21 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             // With all three axes the X pass writes outputData, then the Y and Z passes transform
             // it in place in that order; this class has no MakeComplex step.
-            if (ProcessingDimension == (ProcessingDimensions.XY | ProcessingDimensions.Depth) && TilingDimension == (ProcessingDimensions.XY | ProcessingDimensions.Depth))
+            if (ProcessingDimension == (ProcessingDimensions.XY | ProcessingDimensions.Z) && TilingDimension == (ProcessingDimensions.XY | ProcessingDimensions.Z))
             {
                 RunKernelX(inputData, outputData, kernel, new Object[] { CoordLookupX, Filter });
                 RunKernelY(outputData, outputData, kernel, new Object[] { CoordLookupY, Filter });
                 RunKernelZ(outputData, outputData, kernel, new Object[] { CoordLookupZ, Filter });
             }
-            else if ((ProcessingDimension == (ProcessingDimensions.XY | ProcessingDimensions.Depth) || ProcessingDimension == (ProcessingDimensions.Y | ProcessingDimensions.Depth))
-                     && TilingDimension == (ProcessingDimensions.Y | ProcessingDimensions.Depth))
+            else if ((ProcessingDimension == (ProcessingDimensions.XY | ProcessingDimensions.Z) || ProcessingDimension == (ProcessingDimensions.Y | ProcessingDimensions.Z))
+                     && TilingDimension == (ProcessingDimensions.Y | ProcessingDimensions.Z))
             {
                 // When tiling is exactly Y plus depth, only Y and Z run, even if
                 // ProcessingDimension also includes X.
                 RunKernelY(inputData, outputData, kernel, new Object[] { CoordLookupY, Filter });
                 RunKernelZ(outputData, outputData, kernel, new Object[] { CoordLookupZ, Filter });
             }
-            else if (ProcessingDimension == (ProcessingDimensions.X | ProcessingDimensions.Depth) && TilingDimension == (ProcessingDimensions.X | ProcessingDimensions.Depth))
+            else if (ProcessingDimension == (ProcessingDimensions.X | ProcessingDimensions.Z) && TilingDimension == (ProcessingDimensions.X | ProcessingDimensions.Z))
             {
                 // X plus depth runs the X pass and then the Z pass in place; single-axis cases
                 // fall through to the branches below.
@@ -99,7 +99,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 RunKernelX(inputData, outputData, kernel, new Object[] { CoordLookupX, Filter });
             else if ((((int)ProcessingDimension & (int)ProcessingDimensions.Y) != 0) && (((int)TilingDimension & (int)ProcessingDimensions.Y) != 0))
                 RunKernelY(inputData, outputData, kernel, new Object[] { CoordLookupY, Filter });
-            else if ((((int)ProcessingDimension & (int)ProcessingDimensions.Depth) != 0) && (((int)TilingDimension & (int)ProcessingDimensions.Depth) != 0))
+            else if ((((int)ProcessingDimension & (int)ProcessingDimensions.Z) != 0) && (((int)TilingDimension & (int)ProcessingDimensions.Z) != 0))
                 RunKernelZ(inputData, outputData, kernel, new Object[] { CoordLookupZ, Filter });
             else
                 WaveletHelper.ZeroPaddedCopy(inputData, outputData);
@@ -167,7 +167,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Int32 bottom = Math.Max(0, height - inputBounds.SizeY);
             Int32 third = Math.Max(0, depth - inputBounds.GetSize(ThirdDimension));
             if (right > 0 || bottom > 0 || third > 0)
-                padBorder = new Image3dBorder(0, 0, 0, right, bottom, third, BorderMode.Symmetric);                
+                padBorder = new Image3dBorder(0, 0, 0, right, bottom, third, BorderMode.Reflect);                
             
             return padBorder;
         }
@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // Decimated output halves every processed axis, depth included, Level times and
                 // clamps to 1, e.g. 32 slices at level 3 give 4; stationary output splits only the
                 // height among AllLevels and leaves depth as is.
-                outputDepth = ((ProcessingDimension & ProcessingDimensions.Depth) != 0) ? Math.Max(1, outputDepth >> (int)Level) : outputDepth;
+                outputDepth = ((ProcessingDimension & ProcessingDimensions.Z) != 0) ? Math.Max(1, outputDepth >> (int)Level) : outputDepth;
             }
             else
                 outputHeight /= (int)AllLevels;
@@ -217,7 +217,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.Float || pixelType == PixelType.UShort);
+            return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray16);
         }
 
         public override Image3dBorder GetBorder3d()
@@ -285,7 +285,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Int32 halfKernelSize = 0;
             // These defaults apply when the filter is neither Mallat nor Antonini: zero reach,
             // Wrap borders and a full array.
-            BorderMode borderMode = BorderMode.Wrap;
+            BorderMode borderMode = BorderMode.Periodic;
             WaveletHelper.IndexMode indexMode = WaveletHelper.IndexMode.FullArray;
 
             if (filter is MallatFilter)
@@ -302,7 +302,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // Dual-tree Mallat filters get a quarter-size index table with mirrored
                     // borders.
                     indexMode = WaveletHelper.IndexMode.QuarterArray;
-                    borderMode = BorderMode.Mirror;
+                    borderMode = BorderMode.Reflect;
                 }
 
                 // The reach is half the kernel length, e.g. an 8-tap kernel gives 4.
@@ -314,7 +314,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // The larger of the two Antonini lengths sets the reach, always with mirrored
                 // borders.
                 halfKernelSize = Math.Max(antonini.KSizeH, antonini.KSizeL);
-                borderMode = BorderMode.Mirror;
+                borderMode = BorderMode.Reflect;
             }
 
             return WaveletHelper.GenerateIndizes(halfKernelSize, size, maxSize, borderMode, indexMode);

@@ -84,13 +84,13 @@ namespace Zenlelio.Micro.Processing.Primitives
 				// X overrides Y because X is filtered after Y in ExecuteOnData. With both axis
 				// flags set the result is XAxis, and with neither it is None.
 				ProcessingDimensions result = ProcessingDimensions.None;
-				if ((ProcessingDimension & ProcessingDimensions.YAxis) != ProcessingDimensions.None)
+				if ((ProcessingDimension & ProcessingDimensions.Y) != ProcessingDimensions.None)
 				{
-					result = ProcessingDimensions.YAxis;
+					result = ProcessingDimensions.Y;
 				}
-				if ((ProcessingDimension & ProcessingDimensions.XAxis) != ProcessingDimensions.None)
+				if ((ProcessingDimension & ProcessingDimensions.X) != ProcessingDimensions.None)
 				{
-					result = ProcessingDimensions.XAxis;
+					result = ProcessingDimensions.X;
 				}
 				return result;
 			}
@@ -135,10 +135,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 				using (new ImageDataLock(intermediate))
 				{
 					Image2dData intermediateData = intermediate.Data;
-					if ((this.ProcessingDimension & ProcessingDimensions.YAxis) != ProcessingDimensions.None
-						&& (this.TilingDimension & ProcessingDimensions.YAxis) != ProcessingDimensions.None)
+					if ((this.ProcessingDimension & ProcessingDimensions.Y) != ProcessingDimensions.None
+						&& (this.TilingDimension & ProcessingDimensions.Y) != ProcessingDimensions.None)
 					{
-						if (lastDimension == ProcessingDimensions.YAxis)
+						if (lastDimension == ProcessingDimensions.Y)
 						{
 							// When Y is the last axis, Y writes directly to the output.
 							intermediateData = outputData;
@@ -157,10 +157,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 						inputData = intermediateData;
 					}
 
-					if ((this.ProcessingDimension & ProcessingDimensions.XAxis) != ProcessingDimensions.None
-						&& (this.TilingDimension & ProcessingDimensions.XAxis) != ProcessingDimensions.None)
+					if ((this.ProcessingDimension & ProcessingDimensions.X) != ProcessingDimensions.None
+						&& (this.TilingDimension & ProcessingDimensions.X) != ProcessingDimensions.None)
 					{
-						if (lastDimension == ProcessingDimensions.XAxis)
+						if (lastDimension == ProcessingDimensions.X)
 						{
 							intermediateData = outputData;
 						}
@@ -172,8 +172,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 			}
 			else
 			{
-				if ((this.ProcessingDimension & ProcessingDimensions.YAxis) != ProcessingDimensions.None
-					&& (this.TilingDimension & ProcessingDimensions.YAxis) != ProcessingDimensions.None)
+				if ((this.ProcessingDimension & ProcessingDimensions.Y) != ProcessingDimensions.None
+					&& (this.TilingDimension & ProcessingDimensions.Y) != ProcessingDimensions.None)
 				{
 					if (this.Wavelet >= Wavelet.DualTreeQShift)
 					{
@@ -188,8 +188,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 					inputData = intermediateData;
 				}
 
-				if ((this.ProcessingDimension & ProcessingDimensions.XAxis) != ProcessingDimensions.None
-					&& (this.TilingDimension & ProcessingDimensions.XAxis) != ProcessingDimensions.None)
+				if ((this.ProcessingDimension & ProcessingDimensions.X) != ProcessingDimensions.None
+					&& (this.TilingDimension & ProcessingDimensions.X) != ProcessingDimensions.None)
 				{
 					// x axis processing
 					this.RunKernelX(inputData, outputData, kernel, new object[] { this.CoordLookupX, this.Filter });
@@ -321,8 +321,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 			{
 				// Each processed axis is shifted right by Level, with a minimum of 1. Width 1024
 				// at Level 3 gives 128, while width 4 gives 4 >> 3 = 0, which is raised to 1.
-				width = (ProcessingDimension & ProcessingDimensions.XAxis) != ProcessingDimensions.None ? Math.Max(1, width >> Level) : width;
-				height = (ProcessingDimension & ProcessingDimensions.YAxis) != ProcessingDimensions.None ? Math.Max(1, height >> Level) : height;
+				width = (ProcessingDimension & ProcessingDimensions.X) != ProcessingDimensions.None ? Math.Max(1, width >> Level) : width;
+				height = (ProcessingDimension & ProcessingDimensions.Y) != ProcessingDimensions.None ? Math.Max(1, height >> Level) : height;
 			}
 			else
 			{
@@ -406,7 +406,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		{
 			Int32Rect result = rect;
 			//adjust region to result
-			if (this.Stationary && this.TilingDimension == ProcessingDimensions.XAxis && this.ProcessingDimension == ProcessingDimensions.Combined)
+			if (this.Stationary && this.TilingDimension == ProcessingDimensions.X && this.ProcessingDimension == ProcessingDimensions.Combined)
 			{
 				result.Height /= 2;
 			}
@@ -428,11 +428,11 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 			if (this.Stationary)
 			{
-				if ((this.ProcessingDimension & ProcessingDimensions.XAxis) != ProcessingDimensions.None)
+				if ((this.ProcessingDimension & ProcessingDimensions.X) != ProcessingDimensions.None)
 				{
 					width /= 2;
 				}
-				if ((this.ProcessingDimension & ProcessingDimensions.YAxis) != ProcessingDimensions.None)
+				if ((this.ProcessingDimension & ProcessingDimensions.Y) != ProcessingDimensions.None)
 				{
 					height /= 2;
 				}
@@ -470,7 +470,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			// These are the defaults when the filter is neither Mallat nor Antonini: no kernel
 			// offset, mirrored borders and full-array indexing.
 			int kernelOffset = 0;
-			BorderMode borderStyle = BorderMode.Mirror;
+			BorderMode borderStyle = BorderMode.Reflect;
 			WaveletHelper.IndexMode indexMode = WaveletHelper.IndexMode.FullArray;
 
 			if (regWavelet is MallatFilter)

@@ -118,9 +118,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         // y and y over z, matching the last pass ExecuteOnData runs. For example,
         // ProcessingDimension xz gives x, and no processed axis gives 0.
         ProcessingDimensions dim = 0;
-        if ((ProcessingDimension & ProcessingDimensions.z) > 0) dim = ProcessingDimensions.z;
-        if ((ProcessingDimension & ProcessingDimensions.y) > 0) dim = ProcessingDimensions.y;
-        if ((ProcessingDimension & ProcessingDimensions.x) > 0) dim = ProcessingDimensions.x;
+        if ((ProcessingDimension & ProcessingDimensions.Z) > 0) dim = ProcessingDimensions.Z;
+        if ((ProcessingDimension & ProcessingDimensions.Y) > 0) dim = ProcessingDimensions.Y;
+        if ((ProcessingDimension & ProcessingDimensions.X) > 0) dim = ProcessingDimensions.X;
         return dim;
       }
     }
@@ -135,7 +135,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // Compares for exact equality, so only the named two- and three-axis tiling values count as
       // combined; single axes and outOfFrame give false.
-      get { return TilingDimension == ProcessingDimensions.xy || TilingDimension == ProcessingDimensions.xz || TilingDimension == ProcessingDimensions.yz || TilingDimension == ProcessingDimensions.xyz; }
+      get { return TilingDimension == ProcessingDimensions.XY || TilingDimension == ProcessingDimensions.XZ || TilingDimension == ProcessingDimensions.YZ || TilingDimension == ProcessingDimensions.XYZ; }
     }
 
     #endregion properties
@@ -184,23 +184,23 @@ namespace Zenlelio.Micro.Processing.Primitives
             // targets outputData directly, so the final result never needs a copy out of tmp. For
             // example, with xyz on both: z goes input to tmp, y goes tmp to tmp, and x goes tmp to
             // output.
-            if ((ProcessingDimension & ProcessingDimensions.z) > 0 && (TilingDimension & ProcessingDimensions.z) > 0)
+            if ((ProcessingDimension & ProcessingDimensions.Z) > 0 && (TilingDimension & ProcessingDimensions.Z) > 0)
             {
-              if (lastDimension == ProcessingDimensions.z) tmpData = outputData;
+              if (lastDimension == ProcessingDimensions.Z) tmpData = outputData;
               RunKernelZ(inputData, tmpData, kernel, CoordLookupZ, Filter);
               // Rebinding inputData makes the next pass read this pass's result instead of the
               // original coefficients.
               inputData = tmpData;
             }
-            if ((ProcessingDimension & ProcessingDimensions.y) > 0 && (TilingDimension & ProcessingDimensions.y) > 0)
+            if ((ProcessingDimension & ProcessingDimensions.Y) > 0 && (TilingDimension & ProcessingDimensions.Y) > 0)
             {
-              if (lastDimension == ProcessingDimensions.y) tmpData = outputData;
+              if (lastDimension == ProcessingDimensions.Y) tmpData = outputData;
               RunKernelY(inputData, tmpData, kernel, CoordLookupY, Filter);
               inputData = tmpData;
             }
-            if ((ProcessingDimension & ProcessingDimensions.x) > 0 && (TilingDimension & ProcessingDimensions.x) > 0)
+            if ((ProcessingDimension & ProcessingDimensions.X) > 0 && (TilingDimension & ProcessingDimensions.X) > 0)
             {
-              if (lastDimension == ProcessingDimensions.x) tmpData = outputData;
+              if (lastDimension == ProcessingDimensions.X) tmpData = outputData;
               RunKernelX(inputData, tmpData, kernel, CoordLookupX, Filter);
             }
           }
@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       }
       else
       {
-        if ((ProcessingDimension & ProcessingDimensions.z) > 0 && (TilingDimension & ProcessingDimensions.z) > 0)
+        if ((ProcessingDimension & ProcessingDimensions.Z) > 0 && (TilingDimension & ProcessingDimensions.Z) > 0)
         {
           // With combined tiling, the z result is written back into the input buffer so that later
           // passes can continue from it. With z tiling alone, this is the only pass and it writes
@@ -217,16 +217,16 @@ namespace Zenlelio.Micro.Processing.Primitives
           RunKernelZ(inputData, tmpData, kernel, CoordLookupZ, Filter);
           inputData = tmpData;
         }
-        if ((ProcessingDimension & ProcessingDimensions.y) > 0 && (TilingDimension & ProcessingDimensions.y) > 0)
+        if ((ProcessingDimension & ProcessingDimensions.Y) > 0 && (TilingDimension & ProcessingDimensions.Y) > 0)
         {
           // Writes back into the input only when x is tiled too (xy or xyz), because x then
           // follows and produces the output. For yz tiling, y is the final pass and writes the
           // output.
-          Image3dData tmpData = ((TilingDimension == ProcessingDimensions.xy) || (TilingDimension == ProcessingDimensions.xyz)) ? inputData : outputData;
+          Image3dData tmpData = ((TilingDimension == ProcessingDimensions.XY) || (TilingDimension == ProcessingDimensions.XYZ)) ? inputData : outputData;
           RunKernelY(inputData, tmpData, kernel, CoordLookupY, Filter);
           inputData = tmpData;
         }
-        if ((ProcessingDimension & ProcessingDimensions.x) > 0 && (TilingDimension & ProcessingDimensions.x) > 0)
+        if ((ProcessingDimension & ProcessingDimensions.X) > 0 && (TilingDimension & ProcessingDimensions.X) > 0)
         {
           // The x pass is always last in this branch and always writes the output.
           RunKernelX(inputData, outputData, kernel, CoordLookupX, Filter);
@@ -350,9 +350,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         // Decimated levels shrink each processed axis by a factor of 2 to the power Level, but
         // never below 1. For example, width 100 at Level 2 becomes 25, and width 2 at Level 3
         // becomes 1 instead of 0.
-        width = (ProcessingDimension & ProcessingDimensions.x) > 0 ? Math.Max(1, width >> Level) : width;
-        height = (ProcessingDimension & ProcessingDimensions.y) > 0 ? Math.Max(1, height >> Level) : height;
-        depth = (ProcessingDimension & ProcessingDimensions.z) > 0 ? Math.Max(1, depth >> Level) : depth;
+        width = (ProcessingDimension & ProcessingDimensions.X) > 0 ? Math.Max(1, width >> Level) : width;
+        height = (ProcessingDimension & ProcessingDimensions.Y) > 0 ? Math.Max(1, height >> Level) : height;
+        depth = (ProcessingDimension & ProcessingDimensions.Z) > 0 ? Math.Max(1, depth >> Level) : depth;
       }
       else
       {
@@ -383,7 +383,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// </returns>
     public override bool SupportsInputPixelType(PixelType pixelType)
     {
-      return pixelType == PixelType.GreyFloat || pixelType == PixelType.GreyFloatComplex;
+      return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;
     }
 
     /// <summary>
@@ -439,27 +439,27 @@ namespace Zenlelio.Micro.Processing.Primitives
       {
         switch (TilingDimension)
         {
-          case ProcessingDimensions.x:
+          case ProcessingDimensions.X:
             switch (ProcessingDimension)
             {
-              case ProcessingDimensions.xy:
+              case ProcessingDimensions.XY:
                 reference.Height /= 2;
                 break;
-              case ProcessingDimensions.xz:
+              case ProcessingDimensions.XZ:
                 reference.Depth /= 2;
                 break;
-              case ProcessingDimensions.xyz:
+              case ProcessingDimensions.XYZ:
                 reference.Height /= 2;
                 reference.Depth /= 2;
                 break;
             }
             break;
-          case ProcessingDimensions.y:
+          case ProcessingDimensions.Y:
             {
               switch (ProcessingDimension)
               {
-                case ProcessingDimensions.yz:
-                case ProcessingDimensions.xyz:
+                case ProcessingDimensions.YZ:
+                case ProcessingDimensions.XYZ:
                   reference.Depth /= 2;
                   break;
               }
@@ -477,9 +477,9 @@ namespace Zenlelio.Micro.Processing.Primitives
       bool isCt = Wavelet >= Wavelet.FwtBiorthogonalFilter2;
       if (Stationary)
       {
-        if ((ProcessingDimension & ProcessingDimensions.x) > 0) width = width / 2;
-        if ((ProcessingDimension & ProcessingDimensions.y) > 0) height = height / 2;
-        if ((ProcessingDimension & ProcessingDimensions.z) > 0) depth = depth / 2;
+        if ((ProcessingDimension & ProcessingDimensions.X) > 0) width = width / 2;
+        if ((ProcessingDimension & ProcessingDimensions.Y) > 0) height = height / 2;
+        if ((ProcessingDimension & ProcessingDimensions.Z) > 0) depth = depth / 2;
       }
       else if (!isCt)
       {
@@ -509,7 +509,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       // must match the upsampling that GetFilter applies.
       var waveletFilter = WaveletHelper.GetWaveletFilter(Wavelet, Level, true);
       int kernelHalfCenter = 0;
-      BorderMode border = BorderMode.Replicate;
+      BorderMode border = BorderMode.Repeat;
       WaveletHelper.IndexMode indexMode = WaveletHelper.IndexMode.FullArray;
       if (waveletFilter is MallatFilter)
       {

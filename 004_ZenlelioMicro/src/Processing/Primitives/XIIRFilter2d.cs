@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Float;
+            return pixelType == PixelType.Gray32Float;
         }
         #endregion methods
     }

@@ -396,7 +396,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
       // padding is filled by mirroring. Empty margins pass through unchanged.
       Image2dBorder result = InputMargin;
       if (!result.IsEmpty && result.Mode == BorderMode.Undefined) {
-        result.Mode = BorderMode.Mirrored;
+        result.Mode = BorderMode.Reflect;
       }
 
       return result;

@@ -2132,6 +2132,16 @@ namespace CyriTix.Primitives
             return Image2dToBitmapConverter.GetBitmap(this, false);
         }
         /// <summary>
+        /// Initializes the layout (size and pixel type, no pixels) from the specified <see cref="Image2d"/>:
+        /// the form the processing functions call before a primitive writes the output.
+        /// </summary>
+        /// <param name="image2dReference">Source whose layout is taken</param>
+        public void InitializeFrom(Image2d image2dReference)
+        {
+            this.InitializeFrom(image2dReference, Image2dInitializeModes.Extent);
+        }
+
+        /// <summary>
         /// Initializes from specified <see cref="Image2d"/>.
         /// </summary>
         /// <param name="image2dReference">Source to clone</param>

@@ -162,6 +162,20 @@ namespace CyriTix.Primitives
 		}
 
 		/// <summary>
+		/// Gets the data of the lines top to top + count - 1 as an image of its own, on the same
+		/// buffer: the lines above and below the strip serve as its border, so a filter can run
+		/// on strips side by side.
+		/// </summary>
+		public Image2dData GetLineStratumData(int top, int count)
+		{
+			Image2dData stratum = this;
+			stratum.height = count;
+			stratum.topOrg = this.topOrg + top;
+			stratum.dataLines = this.dataLines + top * IntPtr.Size;
+			return stratum;
+		}
+
+		/// <summary>
 		/// Calculates the stride within memory. Equivalent to BytesPerLine. 
 		/// </summary>
 		/// <returns>
@@ -172,6 +186,14 @@ namespace CyriTix.Primitives
 			// Stride uses the bordered width. For example, width 100, border total width 4 and 3
 			// bytes per pixel give 312.
 			return this.TotalWidth * this.GetBytesPerPixel();
+		}
+
+		/// <summary>
+		/// Gets the stride (<see cref="GetStride"/>), the form the processing primitives read.
+		/// </summary>
+		public int Stride
+		{
+			get { return this.GetStride(); }
 		}
 
 		/// <summary>

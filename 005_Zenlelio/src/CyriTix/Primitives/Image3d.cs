@@ -639,6 +639,14 @@ namespace CyriTix.Primitives
 
         #region InitializeFrom
 
+        /// <summary>
+        /// Initializes the layout (size and pixel type, no voxels) from the given image.
+        /// </summary>
+        public void InitializeFrom(Image3d image)
+        {
+            this.InitializeFrom(image, Image3dInitializeModes.Extent);
+        }
+
         public void InitializeFrom(Image3d image, Image3dInitializeModes modes)
         {
             InitializeFrom(image, modes, image.PixelType);

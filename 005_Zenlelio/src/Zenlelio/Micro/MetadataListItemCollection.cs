@@ -122,6 +122,15 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>
+        /// Adds one item (the collection initializer form { value, text }); a text of the form
+        /// "@localizeId|default text" is localized.
+        /// </summary>
+        public void Add(object value, string text)
+        {
+            AddItems(new[] { value }, new[] { text });
+        }
+
+        /// <summary>
         /// Adds an item for each value, whose text is the value's text.
         /// </summary>
         public void AddItems(IEnumerable<string> values)

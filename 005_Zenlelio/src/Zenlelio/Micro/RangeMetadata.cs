@@ -16,6 +16,15 @@ namespace Zenlelio.Micro
         private bool isDiscrete;
 
         /// <summary>
+        /// Creates the range 0 to 1 that FunctionMetadataDictionary.GetValueMetadata creates for a
+        /// property without metadata; the caller sets the limits.
+        /// </summary>
+        public RangeMetadata()
+            : this(0.0, 1.0)
+        {
+        }
+
+        /// <summary>
         /// Creates a range with a small step of 1.
         /// </summary>
         public RangeMetadata(double minimum, double maximum)

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Diagnostics;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro
 {
@@ -136,7 +137,7 @@ namespace Zenlelio.Micro
                     // Ignore if there is no change or the 'All' license is missing.
                     return;
                 }
-                InitializationSettings initSettings = InitializationSettings.Instance;
+                var initSettings = InitializationSettings.Instance;
                 // The new ProductID must be saved before UpdateIsEnabled, which reads it back from
                 // the settings.
                 initSettings.SetValue(SectionName, "ProductID", (int)value);
@@ -862,7 +863,7 @@ namespace Zenlelio.Micro
             // available again or the user cancels.
             while (Licensor.IsAFeatureConsumedButNoLongerAvailable())
             {
-                if (ExtendedMessageBox.Show(Application.Current.MainWindow, "No license found! Maybe Dongle disconnected. Press OK, to retry or Cancel to exit ZEN.",
+                if (ExtendedMessageBox.Show(System.Windows.Application.Current.MainWindow, "No license found! Maybe Dongle disconnected. Press OK, to retry or Cancel to exit ZEN.",
                     ApplicationInfo.Instance.Title, MessageBoxButton.OKCancel, MessageBoxImage.Hand) == MessageBoxResult.Cancel)
                 {
                     quit = true;
@@ -875,7 +876,7 @@ namespace Zenlelio.Micro
                 // during shutdown.
                 scheduler.Stop();
                 scheduler.Tick -= OnSchedulerTick;
-                Application.Current.MainWindow.Close();
+                System.Windows.Application.Current.MainWindow.Close();
             }
         }
 
@@ -951,7 +952,7 @@ namespace Zenlelio.Micro
         private void UpdateIsEnabled()
         {
             Initialize();
-            InitializationSettings initSettings = InitializationSettings.Instance;
+            var initSettings = InitializationSettings.Instance;
             // With 'All', the user-chosen edition from the settings replaces licensedProduct too.
             // The static IsLicensedZEN* properties then follow that choice.
             if (IsLicensedCore(ZENLicenseID.All)) // Enabled product may differ from licensed product.

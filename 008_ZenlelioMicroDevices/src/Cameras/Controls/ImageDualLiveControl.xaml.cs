@@ -17,7 +17,6 @@ using System.Windows.Media.Animation;
 
 using Zenlelio.Micro.Reflection;
 using CyriTix.ViewModels;
-using CyriTix.Services;
 using CyriTix.View;
 using CyriTix.Controls;
 

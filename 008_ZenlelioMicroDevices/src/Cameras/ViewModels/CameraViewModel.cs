@@ -31,7 +31,6 @@ using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Devices.Cameras;
 using Zenlelio.Micro.Utilities;
 
 #endregion

@@ -9,9 +9,7 @@
  */
 namespace Zenlelio.Micro.Devices.Cameras.ViewModels
 {
-    using Zenlelio.Micro.GUI.Commands;
     using Zenlelio.Micro.Reflection;
-    using Zenlelio.Micro.Reflection.ViewModels;
 
     #region Side Port
 

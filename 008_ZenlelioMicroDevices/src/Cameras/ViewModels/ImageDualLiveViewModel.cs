@@ -22,7 +22,6 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
     using CyriTix.Primitives;
     using CyriTix.View;
     using CyriTix.ViewModels;
-    using Zenlelio.Micro.LM.Devices;
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Processing.Primitives;
     using Zenlelio.Micro.Reflection;

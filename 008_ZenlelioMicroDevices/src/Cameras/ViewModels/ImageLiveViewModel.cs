@@ -10,10 +10,8 @@
  */
 using System.Windows;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Acquisition.GUI;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.Devices.Scaling;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;

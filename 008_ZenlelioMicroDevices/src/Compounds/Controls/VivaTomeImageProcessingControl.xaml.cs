@@ -4,8 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.Devices.Compounds;
 
 namespace Zenlelio.Micro.Devices.Compounds.Controls
 {

@@ -9,7 +9,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.Devices.State;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources.Icons;

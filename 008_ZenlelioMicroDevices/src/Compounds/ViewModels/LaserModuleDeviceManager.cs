@@ -10,7 +10,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.Devices.State;
 
 namespace Zenlelio.Micro.Devices.Compounds.ViewModels
 {

@@ -5,8 +5,6 @@
  */
 using System.Windows;
 using System.Xaml;
-using Zenlelio.Micro.Application.Navigation;
-using Zenlelio.Micro.Application.Navigation.Requests;
 using Zenlelio.Micro.Devices.Compounds.Controls;
 using Zenlelio.Micro.Devices.Compounds.ViewModels;
 using Zenlelio.Micro.Devices.MtbRt;

@@ -16,8 +16,6 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices.Mtb.Controls;
-using Zenlelio.Micro.Devices.Mtb.GUI;
-using Zenlelio.Micro.Devices.Theme;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Reflection;
 

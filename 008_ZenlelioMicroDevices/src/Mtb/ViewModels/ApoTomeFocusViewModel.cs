@@ -7,13 +7,8 @@ using System;
 using System.ComponentModel;
 using System.Windows.Threading;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Devices.Application;
 using Zenlelio.Micro.Devices.ViewModels;
-using Zenlelio.Micro.Vc.Interfaces;
-using Zenlelio.Micro.CoreControls.Interaction;
-using Zenlelio.Micro.CoreControls.Screens;
 using Zenlelio.Micro.GUI;
-using Zenlelio.Micro.Devices.Mtb.GUI;
 using System.Windows.Controls;
 using System.Windows;
 

@@ -8,11 +8,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Devices.Presentation;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources.Icons;
-using Zenlelio.Micro.Scripting.States;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 {

@@ -14,7 +14,6 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources.Icons;
 using Zenlelio.Micro.Scripting;
-using Zenlelio.Micro.Scripting.States;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

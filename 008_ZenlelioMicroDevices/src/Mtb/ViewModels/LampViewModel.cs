@@ -13,14 +13,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Data;
 using Zenlelio.Micro;
-using Zenlelio.Micro.Acquisition.Views;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Devices.Presentation;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources.Icons;
 using Zenlelio.Micro.Scripting;
-using Zenlelio.Micro.Scripting.States;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

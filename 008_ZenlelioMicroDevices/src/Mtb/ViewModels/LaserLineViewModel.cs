@@ -9,10 +9,7 @@ using Zenlelio.Micro.Algorithm;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources.Icons;
-using Zenlelio.Micro.Resources.Menu;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Acquisition.GUI;
-using Zenlelio.Micro.Devices.Mtb.Controls.Icons;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 {

@@ -12,7 +12,6 @@ using System.Windows.Data;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Mtb.Controls;
-using Zenlelio.Micro.Devices.Mtb.Views.RCC;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources.Icons;

@@ -7,7 +7,6 @@ using System.Windows;
 
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.GUI.Controls;
-using Zenlelio.Micro.Devices.Mtb.Views.LLED;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 {

@@ -6,8 +6,6 @@
  */
 using System.Windows;
 using Zenlelio.Micro.CoreControls;
-using Zenlelio.Micro.Devices.Mtb.Core;
-using Zenlelio.Micro.Devices.Mtb.Views.RCC;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

@@ -21,7 +21,6 @@ using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices.MtbRt.Controls;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Processing.ViewModels;
-using Zenlelio.Micro.Processing.Views;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources.Icons;
 

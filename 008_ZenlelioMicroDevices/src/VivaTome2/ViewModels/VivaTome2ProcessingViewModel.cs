@@ -15,13 +15,10 @@ namespace Zenlelio.Micro.Devices.VivaTome2.ViewModels
     using System.ComponentModel;
     using System.Windows;
 
-    using Zenlelio.Micro.Acquisition.Applications.Contracts;
     using Zenlelio.Micro.Cameras.Primitives;
     using Zenlelio.Micro.Devices.Compounds.ViewModels;
     using Zenlelio.Micro.Devices.ViewModels;
     using Zenlelio.Micro.Diagnostics;
-    using Zenlelio.Micro.LM.Devices.Cameras;
-    using Zenlelio.Micro.LM.Devices.Mtb;
     using Zenlelio.Micro.Reflection;
     
     /// <summary>

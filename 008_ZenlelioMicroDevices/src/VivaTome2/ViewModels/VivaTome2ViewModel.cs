@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Zenlelio.Micro.CoreControls.InfoBubbles;
 using Zenlelio.Micro.Devices.Compounds.ViewModels;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Reflection;

@@ -4,7 +4,6 @@
  * data to the typed helper for that hardware type.
  */
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Devices.Acquisition.Windows;
 using Zenlelio.Micro.Devices.VivaTome2.Controls;
 using Zenlelio.Micro.Devices.VivaTome2.ViewModels;
 using Zenlelio.Micro.Devices.Windows;

@@ -4,7 +4,6 @@
  * the base setup. Attach forwards data to the helper typed for processing objects.
  */
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Devices.Acquisition.Windows;
 using Zenlelio.Micro.Devices.VivaTome2.Controls;
 using Zenlelio.Micro.Devices.VivaTome2.ViewModels;
 using Zenlelio.Micro.Devices.Windows;

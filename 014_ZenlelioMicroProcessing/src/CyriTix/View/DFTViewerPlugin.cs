@@ -231,8 +231,8 @@ namespace CyriTix.View
                         case ThirdProcessingDimension.T:
                             dim3rd = Imaging.ImageDimension.T;
                             break;
-                        case ThirdProcessingDimension.Channel:
-                            dim3rd = Imaging.ImageDimension.Channel;
+                        case ThirdProcessingDimension.C:
+                            dim3rd = Imaging.ImageDimension.C;
                             break;
                         default:
                             // A third-dimension value that is not recognised leaves dim3rd at -1,
@@ -457,7 +457,7 @@ namespace CyriTix.View
                         // For a transform along a third dimension other than Z, the last character
                         // of the dimension name is replaced by the actual dimension's name, such
                         // as T or Channel. An unrecognised dim3rd of -1 appends "-1".
-                        if ((dftDim & ProcessingDimensions.ThirdDimension) != 0 && dim3rd != Imaging.ImageDimension.Z)
+                        if ((dftDim & ProcessingDimensions.Z) != 0 && dim3rd != Imaging.ImageDimension.Z)
                         {
                             string s = dimString.Remove(dimString.Length - 1);
                             dimString = s + dim3rd.ToString();
@@ -523,31 +523,31 @@ namespace CyriTix.View
                 // halfX 4, displayed x=1 reads column 5, and x=6 reads column 2.
                 xSize++; // 64bit, mit read/write
                 int halfX = xSize / 2;
-                if ((dftDim & ProcessingDimensions.FirstDimension) != 0 && x < halfX)
+                if ((dftDim & ProcessingDimensions.X) != 0 && x < halfX)
                 {
                     posBounds.StartX = halfX + x;
                 }
-                else if ((dftDim & ProcessingDimensions.FirstDimension) != 0 && x >= halfX)
+                else if ((dftDim & ProcessingDimensions.X) != 0 && x >= halfX)
                 {
                     posBounds.StartX = x - halfX;
                 }
                 int halfY = ySize / 2;
-                if ((dftDim & ProcessingDimensions.SecondDimension) != 0 && y < halfY)
+                if ((dftDim & ProcessingDimensions.Y) != 0 && y < halfY)
                 {
                     posBounds.StartY = halfY + y;
                 }
-                else if ((dftDim & ProcessingDimensions.SecondDimension) != 0 && y >= halfY)
+                else if ((dftDim & ProcessingDimensions.Y) != 0 && y >= halfY)
                 {
                     posBounds.StartY = y - halfY;
                 }
 
                 // The third dimension is shifted the same way, using the accessor's current plane.
                 int halfT = thirdDimSize / 2;
-                if ((dftDim & ProcessingDimensions.ThirdDimension) != 0 && thirdDim < halfT)
+                if ((dftDim & ProcessingDimensions.Z) != 0 && thirdDim < halfT)
                 {
                     posBounds.SetStart(dim3rd, halfT + thirdDim);
                 }
-                else if ((dftDim & ProcessingDimensions.ThirdDimension) != 0 && thirdDim >= halfT)
+                else if ((dftDim & ProcessingDimensions.Z) != 0 && thirdDim >= halfT)
                 {
                     posBounds.SetStart(dim3rd, thirdDim - halfT);
                 }
@@ -562,7 +562,7 @@ namespace CyriTix.View
                 // Mirrors X around column xSize, which is the centre of the view. Example:
                 // container width 5 gives xSize 4. Displayed x=1 reads column 3 conjugated, x=4
                 // reads column 0 unchanged, and x=6 reads column 2.
-                if (dftDim == ProcessingDimensions.FirstDimension || dftDim == ProcessingDimensions.Triple)
+                if (dftDim == ProcessingDimensions.X || dftDim == ProcessingDimensions.Triple)
                 {
                     if (x <= xSize)
                     {
@@ -576,7 +576,7 @@ namespace CyriTix.View
                     {
                         posBounds.StartX = x - xSize;
                     }
-                    if ((dftDim & ProcessingDimensions.ThirdDimension) != 0)
+                    if ((dftDim & ProcessingDimensions.Z) != 0)
                     {
                         int pos;
                         // Example with 8 planes: plane 1 becomes 3, then 5; plane 4 becomes 0;
@@ -596,7 +596,7 @@ namespace CyriTix.View
                         posBounds.SetStart(dim3rd, System.Math.Min(thirdDimSize - 1, pos));
                     }
                 }
-                else if (dftDim == ProcessingDimensions.SecondDimension || dftDim == ProcessingDimensions.Triple2)
+                else if (dftDim == ProcessingDimensions.Y || dftDim == ProcessingDimensions.Triple2)
                 {
                     // Mirrors Y around the middle row ySize/2. Example: height 8 gives displayed
                     // y=1 reading row 3 conjugated, y=4 reading row 0, and y=6 reading row 2.
@@ -612,7 +612,7 @@ namespace CyriTix.View
                     {
                         posBounds.StartY = y - ySize / 2;
                     }
-                    if ((dftDim & ProcessingDimensions.ThirdDimension) != 0)
+                    if ((dftDim & ProcessingDimensions.Z) != 0)
                     {
                         int pos;
                         if (thirdDim <= thirdDimSize / 2)
@@ -668,7 +668,7 @@ namespace CyriTix.View
                         posBounds.StartY = ySize / 2 + ySize - y;
                         invertableSign = true;
                     }
-                    if ((dftDim & ProcessingDimensions.ThirdDimension) != 0)
+                    if ((dftDim & ProcessingDimensions.Z) != 0)
                     {
                         int pos;
                         if (thirdDim <= thirdDimSize / 2)

@@ -652,7 +652,7 @@ namespace CyriTix.View
           IsJobmanagerVisible = false,
           UseDirtyHandling = false,
           Dimension3rd = ThirdProcessingDimension.Ignore,
-          BorderMode = Imaging.Primitives.BorderMode.Mirror,
+          BorderMode = Imaging.Primitives.BorderMode.Reflect,
           ShowTiles = false,
           Top = 0,
           Right = 0,

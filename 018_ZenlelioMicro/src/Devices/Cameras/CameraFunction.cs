@@ -14,7 +14,6 @@ using Zenlelio.Micro;
 using Zenlelio.Micro.Document;
 using CyriTix;
 using CyriTix.View;
-using Zenlelio.Micro.LM.Devices;
 using Zenlelio.Micro.Interfaces;
 using System.Threading;
 

@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                 // point images get kernelFloat with weights that already sum to one, for example
                 // 1/35 (about 0.0286) each for 7x5. All other pixel types get kernelInt filled
                 // with ones.
-                if ((pixelType == PixelType.Float) || (pixelType == PixelType.Double))
+                if ((pixelType == PixelType.Gray32Float))
                 {
                     float weight = 1f;
                     // A zero size makes divisor zero. This guard keeps the weight at 1 instead of

@@ -99,7 +99,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                     // Abs is only computed for floating point pixels; other types are copied.
                     case Functional2dIppMode.Abs:
 
-                        if ((imageInput1.PixelType == PixelType.Float) || (imageInput1.PixelType == PixelType.Double))
+                        if ((imageInput1.PixelType == PixelType.Gray32Float))
                         {
                             // Buffers are taken at each image's offset with their own strides.
                             // Width and height come from the input only, so the output must be at

@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                     case FunctionalInplace2dIppMode.Abs:
 
                         // Abs is only applied to floating point pixels; other types stay unchanged.
-                        if ((imageInputOutput.PixelType == PixelType.Float) || (imageInputOutput.PixelType == PixelType.Double))
+                        if ((imageInputOutput.PixelType == PixelType.Gray32Float))
                         {
                             // The region is the image's own width and height at its offset buffer,
                             // so each pixel is read and written in the same place.

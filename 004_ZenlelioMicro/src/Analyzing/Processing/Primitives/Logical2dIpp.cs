@@ -103,10 +103,8 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                 // for the four integer types.
                 switch (imageInput1.PixelType)
                 {
-                    case PixelType.Byte:
-                    case PixelType.UShort:
-                    case PixelType.ULong:
-                    case PixelType.Word:
+                    case PixelType.Gray8:
+                    case PixelType.Gray16:
                         // A mode outside And, Or and Xor also falls through without writing.
                         switch (mode)
                         {

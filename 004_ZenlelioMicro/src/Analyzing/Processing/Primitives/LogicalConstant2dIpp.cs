@@ -80,10 +80,9 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
         {
             // Input and output must share the same pixel type, and only integer pixel types are supported.
             if (imageOutput1.PixelType != imageInput1.PixelType ||
-            ((imageInput1.PixelType != PixelType.Byte) &&
-            (imageInput1.PixelType != PixelType.ULong) &&
-             (imageInput1.PixelType != PixelType.Word) &&
-            (imageInput1.PixelType != PixelType.UShort)))
+            ((imageInput1.PixelType != PixelType.Gray8) &&
+             (imageInput1.PixelType != PixelType.Gray16) &&
+            (imageInput1.PixelType != PixelType.Gray16)))
             {
                 // The method returns silently when either rule fails, and the output keeps its
                 // previous contents.

@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
             Image3d i2 = new Image3d();
             // The working image takes its setup from the already inflated Input, so both images
             // start at the same enlarged size.
-            i2.InitializeFrom(Input, Image3dInitializeModes.AddEmptyFrame);
+            i2.InitializeFrom(Input, Image3dInitializeModes.CopyBorders);
 
             // Each step writes i2 from i1 and then swaps the two. With three steps the writes go
             // Input to work, work to Input, Input to work, and the last swap leaves the final

@@ -75,11 +75,11 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                     case SpecialFilterType.ScharrHorizontal:
                         // Scharr runs only on Bits16 input; any other pixel type skips the call
                         // and leaves the output untouched.
-                        if (imageInput1.PixelType == PixelType.Bits16)
+                        if (imageInput1.PixelType == PixelType.Gray16)
                             Ipp.IppPrimitives.FilterScharrHorizontal(imageInput1.PixelType, imageInput1.GetDataBufferAtOffset(), imageInput1.Stride, imageOutput1.GetDataBufferAtOffset(), imageOutput1.Stride, imageInput1.Width, imageInput1.Height);
                         break;
                     case SpecialFilterType.ScharrVertical:
-                        if (imageInput1.PixelType == PixelType.Bits16)
+                        if (imageInput1.PixelType == PixelType.Gray16)
                             Ipp.IppPrimitives.FilterScharrVertical(imageInput1.PixelType, imageInput1.GetDataBufferAtOffset(), imageInput1.Stride, imageOutput1.GetDataBufferAtOffset(), imageOutput1.Stride, imageInput1.Width, imageInput1.Height);
                         break;
                 }

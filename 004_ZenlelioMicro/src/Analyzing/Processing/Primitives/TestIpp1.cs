@@ -35,19 +35,19 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
             try
             {
                 // Input of any other pixel type skips every branch.
-                if (imageIn.PixelType == PixelType.Bits16)
+                if (imageIn.PixelType == PixelType.Gray16)
                 {
                     switch (imageOut.PixelType)
                     {
-                        case PixelType.Bits8:
+                        case PixelType.Gray8:
                             {
                                 break;
                             }
-                        case PixelType.Bits16:
+                        case PixelType.Gray16:
                             {
                                 break;
                             }
-                        case PixelType.Bits32f:
+                        case PixelType.Gray32Float:
                             {
                                 break;
                             }

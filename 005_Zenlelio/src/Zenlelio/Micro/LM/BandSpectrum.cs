@@ -475,6 +475,23 @@ namespace Zenlelio.Micro.LM
 		}
 
 		/// <summary>
+		/// Multiplies a spectrum with a scalar. A band spectrum only tells where it is positive, so
+		/// a positive factor leaves it as it is and any other factor gives Zero.
+		/// </summary>
+		/// <param name="spectrum"></param>
+		/// <param name="scalar"></param>
+		/// <returns></returns>
+		public static BandSpectrum Multiply([NotNull] BandSpectrum spectrum, double scalar)
+		{
+			if (spectrum == null)
+			{
+				throw new ArgumentNullException("spectrum");
+			}
+
+			return scalar > 0 ? spectrum : BandSpectrum.Zero;
+		}
+
+		/// <summary>
 		/// Integrates the spectrum.
 		/// </summary>
 		/// <param name="spectrum"></param>

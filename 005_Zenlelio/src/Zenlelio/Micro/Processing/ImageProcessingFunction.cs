@@ -267,6 +267,35 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>
+        /// ITileMemoryOptimizer: the number of pixels (voxels) per block for the given accessors: the
+        /// <see cref="TileSize"/>, limited so that one block of every input and output, for every thread,
+        /// fits into the memory that <see cref="MaxMemoryLoadPercentage"/> allows.
+        /// </summary>
+        public int GetOptimalBlockSize(ImageAccessor[] inputAccessorArray, ImageAccessor[] outputAccessorArray)
+        {
+            long bytesPerPixel = 0;
+            foreach (ImageAccessor[] accessors in new[] { inputAccessorArray, outputAccessorArray })
+            {
+                if (accessors == null)
+                    continue;
+                foreach (ImageAccessor accessor in accessors)
+                {
+                    if (accessor != null)
+                        bytesPerPixel += PixelHelper.GetBytesPerPixel(accessor.PixelType);
+                }
+            }
+
+            if (bytesPerPixel == 0)
+                return this.TileSize;
+
+            double memoryLoad = Math.Max(1d, Math.Min(100d, this.MaxMemoryLoadPercentage > 0 ? this.MaxMemoryLoadPercentage : 100d));
+            double allowedMemory = MemoryInfo.CurrentAvailablePhysicalOrVirtualMemory * memoryLoad / 100d;
+            int threads = Math.Max(1, this.MaxThreadCount > 0 ? this.MaxThreadCount : Environment.ProcessorCount);
+            double maxPixels = allowedMemory / bytesPerPixel / threads;
+            return (int)Math.Max(1d, Math.Min(this.TileSize, maxPixels));
+        }
+
+        /// <summary>
         /// Gets or sets the maximum number of threads to use.
         /// </summary>
         /// <value>The maximum number of threads in parallel loop operations.</value>

@@ -53,7 +53,7 @@ namespace Zenlelio.Micro.Reflection
             // Joins the bare contract types, without the key suffix that
             // TypeInformation.ContractName adds. The separator matches
             // TypeInformation.CsvSeparator.
-            get { return string.Join(";", Attributes.Select(a => a.ContractType)); }
+            get { return string.Join(";", Attributes.Select(a => a.ContractType != null ? a.ContractType.ToString() : a.ContractName)); }
         }
 
         private void ThrowIfNotValid()

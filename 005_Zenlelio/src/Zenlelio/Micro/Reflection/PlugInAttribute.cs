@@ -46,6 +46,38 @@ namespace Zenlelio.Micro.Reflection
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="PlugInAttribute"/> class for a contract that is named
+        /// by a string (e.g. "DirectDevice") instead of a type.
+        /// </summary>
+        public PlugInAttribute(string contractName)
+            : this(contractName, string.Empty)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="PlugInAttribute"/> class for a contract that is named
+        /// by a string, with a key.
+        /// </summary>
+        public PlugInAttribute(string contractName, string key)
+        {
+            this.contractName = contractName;
+            this.Key = key;
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="PlugInAttribute"/> class for a contract that is named
+        /// by a string, with a key type (the key is built as in the typed form).
+        /// </summary>
+        public PlugInAttribute(string contractName, Type keyType)
+        {
+            this.contractName = contractName;
+            this.Key = keyType.FullName + "," + Path.GetFileNameWithoutExtension(keyType.Module.Name);
+            this.KeyType = keyType;
+        }
+
+        private readonly string contractName;
+
+        /// <summary>
         /// Gets the contract type.
         /// </summary>
         public Type ContractType { get; }
@@ -93,9 +125,10 @@ namespace Zenlelio.Micro.Reflection
         public bool UseInstanceProperty { get; set; }
 
         /// <summary>
-        /// Gets the name under which plug-ins of this contract are looked up: the full name of the contract type.
+        /// Gets the name under which plug-ins of this contract are looked up: the full name of the contract type,
+        /// or the contract name given as a string.
         /// </summary>
-        public string ContractName => ContractType.FullName;
+        public string ContractName => ContractType != null ? ContractType.FullName : contractName;
 
         /// <summary>
         /// Gets or sets a value indicating whether the plug-in is left out of the assembly scan and registered by

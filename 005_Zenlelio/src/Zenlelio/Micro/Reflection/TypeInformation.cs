@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Reflection
         {
             get
             {
-                string contract = Attribute.ContractType.SimpleAssemblyQualifiedName();
+                string contract = Attribute.ContractType != null ? Attribute.ContractType.SimpleAssemblyQualifiedName() : Attribute.ContractName;
                 string key = Attribute.Key;
                 // The key is the only thing that tells apart two registrations of one contract in
                 // this text. For example, contract text C with key "Main" gives "C (Key=Main)",

@@ -1124,7 +1124,7 @@ public static class PropertyConverter
     /// Gets the invariant string from boolean.
     /// </summary>
     /// <param name="value">if set to <c>true</c> [value].</param>
-    public static string GetInvariantStringFromBoolean(bool value)
+    public static string GetInvariantStringFromBoolean(this bool value)
     {
         return ((string)CachedBooleanConverter.ConvertToInvariantString(value)).ToLowerInvariant();
     }
@@ -1149,12 +1149,12 @@ public static class PropertyConverter
     /// Gets the invariant string from double.
     /// </summary>
     /// <param name="value">The value.</param>
-    public static string GetInvariantStringFromDouble(double value)
+    public static string GetInvariantStringFromDouble(this double value)
     {
         return value.ToString("G14", CultureInfo.InvariantCulture);
     }
 
-    public static string GetInvariantStringFromDouble(double value, int digits)
+    public static string GetInvariantStringFromDouble(this double value, int digits)
     {
         return (string)CachedDoubleConverter.ConvertToInvariantString(Math.Round(value, digits));
     }
@@ -1233,7 +1233,7 @@ public static class PropertyConverter
     /// Gets the invariant string from enum.
     /// </summary>
     /// <param name="value">The value.</param>
-    public static string GetInvariantStringFromEnum<T>(T value)
+    public static string GetInvariantStringFromEnum<T>(this T value)
     {
         var ec = new EnumConverter(typeof(T));
         return ec.ConvertToInvariantString(value);
@@ -1264,7 +1264,7 @@ public static class PropertyConverter
     /// Gets the invariant string from int.
     /// </summary>
     /// <param name="value">The value.</param>
-    public static string GetInvariantStringFromInt32(int value)
+    public static string GetInvariantStringFromInt32(this int value)
     {
         return (string)CachedInt32Converter.ConvertToInvariantString(value);
     }
@@ -1357,7 +1357,7 @@ public static class PropertyConverter
         return conv.ConvertToInvariantString(value);
     }
 
-    public static string GetInvariantStringFromColor(Color value)
+    public static string GetInvariantStringFromColor(this Color value)
     {
         var target = Color.FromArgb(value.A, value.R, value.G, value.B);
         return (string)WpfCache.CachedColorConverter.ConvertToInvariantString(

@@ -127,6 +127,9 @@ namespace Zenlelio.Micro.Win32
         [DllImport("kernel32.dll")]
         public static extern void GetSystemInfo(out SYSTEM_INFO lpSystemInfo);
 
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "LoadLibraryW")]
+        public static extern IntPtr LoadLibrary(string lpFileName);
+
         /// <summary>
         /// The shell's link object (CLSID_ShellLink), which resolves .lnk files.
         /// </summary>

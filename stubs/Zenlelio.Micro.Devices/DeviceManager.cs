@@ -1,0 +1,197 @@
+// Stand-in for the application's device manager (the client of the ZEN service): it hands requests to the service over the WCF duplex contract, raises the service's responses, keeps the actual parameters and the microscope configuration that the service reports, and finds devices in the microscope stand-in.
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using System.Threading.Tasks;
+using Zenlelio.Micro.Service;
+
+namespace Zenlelio.Micro.Devices
+{
+    public sealed class DeviceManager
+    {
+        /// <summary>
+        /// The address of the service's endpoint (006_ZENService/App.config).
+        /// </summary>
+        public const string DefaultServiceAddress = "net.tcp://localhost:8733/ZenService";
+
+        private static readonly Lazy<DeviceManager> LazyInstance = new Lazy<DeviceManager>(() => new DeviceManager());
+
+        private readonly object channelLock = new object();
+        private readonly object queueLock = new object();
+        private readonly ParameterCollectionGroup actualParameterGroup = new ParameterCollectionGroup();
+        private Task queueTail = Task.FromResult(0);
+        private DuplexChannelFactory<IServiceDuplex> factory;
+        private IServiceDuplex channel;
+        private string mergedConfigurationXml = string.Empty;
+        private bool isMicroscopeInitialized;
+
+        private DeviceManager()
+        {
+            ServiceAddress = DefaultServiceAddress;
+        }
+
+        public event EventHandler<ServiceResponseAvailableEventArgs> ServiceResponseAvailable;
+
+        public event EventHandler<EventArgs<bool>> MicroscopeInitializationStateChanged;
+
+        public static DeviceManager Instance
+        {
+            get { return LazyInstance.Value; }
+        }
+
+        public string ServiceAddress { get; set; }
+
+        /// <summary>
+        /// True from the service's microscope configuration on, false again when the service
+        /// uninitializes.
+        /// </summary>
+        public bool IsMicroscopeInitialized
+        {
+            get { return isMicroscopeInitialized; }
+            private set
+            {
+                if (isMicroscopeInitialized != value)
+                {
+                    isMicroscopeInitialized = value;
+                    MicroscopeInitializationStateChanged?.Invoke(this, new EventArgs<bool>(value));
+                }
+            }
+        }
+
+        public void SendServiceRequest(ServiceRequest request)
+        {
+            if (request == null)
+            {
+                throw new ArgumentNullException("request");
+            }
+
+            IServiceDuplex service = GetChannel();
+            try
+            {
+                service.TakeRequest(new ServiceRequestPackage(request));
+            }
+            catch (CommunicationException)
+            {
+                DropChannel();
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Sends the request after those enqueued before it, without waiting.
+        /// </summary>
+        public void EnqueueServiceRequest(ServiceRequest request)
+        {
+            lock (queueLock)
+            {
+                queueTail = queueTail.ContinueWith(t => SendServiceRequest(request), TaskScheduler.Default);
+            }
+        }
+
+        public Device FindDevice(ComponentId componentId)
+        {
+            return Microscope.Instance.FindDevice(componentId);
+        }
+
+        public IEnumerable<Device> FindDevices(ComponentId componentId)
+        {
+            Device device = FindDevice(componentId);
+            return device == null ? new Device[0] : new[] { device };
+        }
+
+        public ParameterCollectionGroup GetActualParameterGroup()
+        {
+            lock (actualParameterGroup)
+            {
+                return actualParameterGroup.CloneViaXml();
+            }
+        }
+
+        public string GetActualParameterGroupXml()
+        {
+            lock (actualParameterGroup)
+            {
+                return actualParameterGroup.GetXmlString("ParameterCollectionGroup");
+            }
+        }
+
+        public string GetMergedConfigurationXml()
+        {
+            return mergedConfigurationXml;
+        }
+
+        private IServiceDuplex GetChannel()
+        {
+            lock (channelLock)
+            {
+                if (channel == null)
+                {
+                    var binding = new NetTcpBinding(SecurityMode.None);
+                    factory = new DuplexChannelFactory<IServiceDuplex>(new InstanceContext(new Callback(this)), binding, new EndpointAddress(ServiceAddress));
+                    channel = factory.CreateChannel();
+                    channel.TakeLogOn();
+                }
+
+                return channel;
+            }
+        }
+
+        private void DropChannel()
+        {
+            lock (channelLock)
+            {
+                if (factory != null)
+                {
+                    factory.Abort();
+                }
+
+                factory = null;
+                channel = null;
+            }
+        }
+
+        private void OnResponse(ServiceResponse response)
+        {
+            if (response == null)
+            {
+                return;
+            }
+
+            switch (response.Id)
+            {
+                case "ParameterCollections":
+                    var parameters = response.GetPayload<ParameterCollectionGroup>();
+                    lock (actualParameterGroup)
+                    {
+                        actualParameterGroup.Merge(parameters);
+                    }
+                    break;
+                case "MicroscopeConfiguration":
+                    mergedConfigurationXml = response.GetPayload<XStorageResponseData>().GetXmlString("MicroscopeConfiguration");
+                    IsMicroscopeInitialized = true;
+                    break;
+                case "UninitializingService":
+                    IsMicroscopeInitialized = false;
+                    break;
+            }
+
+            ServiceResponseAvailable?.Invoke(this, new ServiceResponseAvailableEventArgs(response));
+        }
+
+        [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
+        private sealed class Callback : IServiceDuplexCallback
+        {
+            private readonly DeviceManager owner;
+
+            public Callback(DeviceManager owner)
+            {
+                this.owner = owner;
+            }
+
+            public void TakeResponse(ServiceResponsePackage response)
+            {
+                owner.OnResponse(response == null ? null : response.ServiceResponse);
+            }
+        }
+    }
+}
