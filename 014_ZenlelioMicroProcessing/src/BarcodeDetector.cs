@@ -167,7 +167,7 @@ namespace Zenlelio.Micro.Processing
             // configure detector
             UseTiling = false;
             TileMode = Image2dTileMode.Default;
-            ImageAccessorSplitMode = ImageSubsetSplitMode.Default;
+            ImageAccessorSplitMode = ImageSubsetSplitMode.ByDimensionality;
             // The default mask for this instance; Execute2d pushes it to the reader in place of
             // the 0xFF default configuration.
             BarcodeTypesToRead = 0xFFFFFF;

@@ -637,7 +637,7 @@ namespace Zenlelio.Micro.Processing
             // receives the caller's split mode; the saved mode is then restored, so the property
             // keeps its value.
             ImageSubsetSplitMode saveMode = this.ImageAccessorSplitMode;
-            this.ImageAccessorSplitMode = ImageSubsetSplitMode.None;
+            this.ImageAccessorSplitMode = ImageSubsetSplitMode.ByDimensionality;
             convolution.ImageAccessorSplitMode = saveMode;
             base.PreExecuteOverride();
             this.ImageAccessorSplitMode = saveMode;

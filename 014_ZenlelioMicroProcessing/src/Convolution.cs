@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Processing
 
             // DFT Window
             Metadata.Add(new FunctionPropertyMetadata(
-                "Window", MetadataListItemCollection.ForEnum(typeof(DftWindowMode)), DftWindowMode.None, ShowAllMode.All));
+                "Window", MetadataListItemCollection.ForEnum(typeof(DftWindowMode)), DftWindowMode.None, ShowAllMode.ShowAlways));
 
             // Each setting is registered as metadata, and the property then takes that metadata's
             // default, so the metadata holds the initial values.
@@ -706,7 +706,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The requested split mode is ignored; input accessors are always requested with no
             // split.
-            return base.GetInputSubsetImageAccessors(ImageSubsetSplitMode.None);
+            return base.GetInputSubsetImageAccessors(ImageSubsetSplitMode.ByDimensionality);
         }
 
         /// <summary>
@@ -715,7 +715,7 @@ namespace Zenlelio.Micro.Processing
         protected override ImageAccessorCollection[] GetOutputSubsetImageAccessors(ImageSubsetSplitMode splitMode)
         {
             // Output accessors likewise always use no split, whatever mode was asked for.
-            return base.GetOutputSubsetImageAccessors(ImageSubsetSplitMode.None);
+            return base.GetOutputSubsetImageAccessors(ImageSubsetSplitMode.ByDimensionality);
         }
 
 
@@ -989,7 +989,7 @@ namespace Zenlelio.Micro.Processing
             
             // In mosaic mode the margins are measured against the first mosaic tile, otherwise
             // against the whole document.
-            SubsetBounds subsetBounds = ImageAccessorSplitMode == ImageSubsetSplitMode.Mosaic ? document.GetBoundsOfFirstMosaicTile() : document.Bounds;
+            SubsetBounds subsetBounds = ImageAccessorSplitMode == ImageSubsetSplitMode.BySubBlocks ? document.GetBoundsOfFirstMosaicTile() : document.Bounds;
 
             // An adapter is reused across runs unless its split mode no longer matches this
             // function's.

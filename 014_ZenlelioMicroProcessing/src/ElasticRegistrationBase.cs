@@ -364,8 +364,8 @@ namespace Zenlelio.Micro.Processing
       // GetReferencePyramid.
       this.quality = RegistrationQuality.Medium;
       // Shows Quality among the major properties and demotes Dimension3rd to a minor one.
-      this.Metadata.Add(new FunctionPropertyMetadata("Quality") { ShowAll = ShowAllMode.Major });
-      this.Metadata["Dimension3rd"].ShowAll = ShowAllMode.Minor;
+      this.Metadata.Add(new FunctionPropertyMetadata("Quality") { ShowAll = ShowAllMode.ShowAlways });
+      this.Metadata["Dimension3rd"].ShowAll = ShowAllMode.ShowInAdvMode;
     }
 
     private ImageAccessorCollection GetReferencePyramid(ImageAccessorCollection inputSubset, out int numLevels, out int registerLevels)

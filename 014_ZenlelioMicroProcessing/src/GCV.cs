@@ -1034,7 +1034,7 @@ namespace Zenlelio.Micro.Processing
       }
 
       // A mosaic run sizes the margin from the first tile. Other runs use the whole document.
-      SubsetBounds boundsOfFirstTile = ( this.ImageAccessorSplitMode == ImageSubsetSplitMode.Mosaic ) ?
+      SubsetBounds boundsOfFirstTile = ( this.ImageAccessorSplitMode == ImageSubsetSplitMode.BySubBlocks ) ?
       PSFAdaptationHelper.GetBoundsOfFirstMosaicTile( doc ) : doc.Bounds;
 
       // A new adapter is created only when none exists or its split mode differs.

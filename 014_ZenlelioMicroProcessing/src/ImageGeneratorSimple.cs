@@ -58,7 +58,7 @@ namespace Zenlelio.Micro.Processing
 			{
 				if (m.ShowAll == ShowAllMode.Advanced || m.ShowAll == ShowAllMode.Default)
 				{
-					m.ShowAll = ShowAllMode.Simple;
+					m.ShowAll = ShowAllMode.ShowAlways;
 				}
 			}
 		}

@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.Processing
 				{
 					if (this.DiagnosticInfo)
 					{
-						LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Diagnostics, "Attempt to find correct scaling"));
+						LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, "Attempt to find correct scaling"));
 					}
 					TransformableItems transformableItems2 = new TransformableItems(null);
 					transformableItems2.SetResolution(null, inputScale, inputScale.Min());
@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.Processing
 						if (this.DiagnosticInfo)
 						{
 							string message = string.Format("Found new scaling, changing it from {0} to {1}", inputScale, newInputScale);
-							LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Diagnostics, message));
+							LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, message));
 						}
 						transformableItems = base.GetTransformableItems(viewDimension, newInputScale);
 					}

@@ -636,7 +636,7 @@ namespace Zenlelio.Micro.Processing
                 if (DiagnosticInfo && nKeys > 0)
                 {
                     string message = string.Format("Finding corresponding landmarks of view C{0},T{1},V{2}...", locationBounds[nKeys].StartC, locationBounds[nKeys].StartT, locationBounds[nKeys].StartV);
-                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Function, message));
+                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, message));
                 }
 
                 // The resolution uses the input scale, with its smallest component as the last
@@ -652,7 +652,7 @@ namespace Zenlelio.Micro.Processing
                     var pairMatched = (nKeys < retCol[key].Count);
                     var nPairs = (pairMatched) ? retCol[key, nKeys].Points.NPairs : 0;
                     string message = string.Format("Found {0} corresponding landmarks for view pair {1} and {2}.", nPairs, nKeys-1, nKeys);
-                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Function, message));
+                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, message));
                 }
 
                 // On cancellation the loop stops and the views collected so far are still
@@ -733,7 +733,7 @@ namespace Zenlelio.Micro.Processing
             if (DiagnosticInfo)
             {
                 string message = string.Format("Finding local extrema of View C({0}), T({1}), V({2})", bounds.StartC, bounds.StartT, bounds.StartV);
-                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Function, message));
+                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, message));
             }
 
             this.viewExtremaLocations.Clear();
@@ -758,7 +758,7 @@ namespace Zenlelio.Micro.Processing
             if (DiagnosticInfo)
             {
                 string message = string.Format("Found {0} extrema", this.ExtremaLocations[this.ExtremaLocations.Count - 1].Length);
-                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Function, message));
+                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, message));
             }
         }
 

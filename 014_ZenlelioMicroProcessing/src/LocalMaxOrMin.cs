@@ -272,11 +272,11 @@ namespace Zenlelio.Micro.Processing
                     this.BlockMode = Image3dTileMode.SliceZ;
                     break;
 
-                case ViewDirection.Frontal:
+                case ViewDirection.Transverse:
                     this.BlockMode = Image3dTileMode.SliceY;
                     break;
 
-                case ViewDirection.Profile:
+                case ViewDirection.Sagittal:
                     this.BlockMode = Image3dTileMode.SliceX;
                     break;
             }

@@ -268,7 +268,7 @@ namespace Zenlelio.Micro.Processing
                         }
 
                         break;
-                    case ViewDirection.Frontal:
+                    case ViewDirection.Transverse:
                         // Frontal view: the depth becomes the height, so the same stack gives a
                         // 512 by 40 map. The order matters, because the depth must be read before
                         // it is set to 1.
@@ -285,7 +285,7 @@ namespace Zenlelio.Micro.Processing
                         }
 
                         break;
-                    case ViewDirection.Profile:
+                    case ViewDirection.Sagittal:
                         // Profile view: the depth becomes the width, so the stack gives a 40 by
                         // 512 map, and X takes over Z's scaling below.
                         outBounds.SizeX = outBounds.GetSize(this.FrontalDimension);
@@ -319,11 +319,11 @@ namespace Zenlelio.Micro.Processing
                     case ViewDirection.Frontal:
                         newBounds.SetSize(this.FrontalDimension, 1);
                         break;
-                    case ViewDirection.Frontal:
+                    case ViewDirection.Transverse:
                         newBounds.SizeY = newBounds.GetSize(this.FrontalDimension);
                         newBounds.SetSize(this.FrontalDimension, 1);
                         break;
-                    case ViewDirection.Profile:
+                    case ViewDirection.Sagittal:
                         newBounds.SizeX = newBounds.GetSize(this.FrontalDimension);
                         newBounds.SetSize(this.FrontalDimension, 1);
                         break;
@@ -365,14 +365,14 @@ namespace Zenlelio.Micro.Processing
                     {
                         case ViewDirection.Frontal:
                             break;
-                        case ViewDirection.Frontal:
+                        case ViewDirection.Transverse:
                             // Frontal: Y holds the former Z scaling. With X at 0.5 and Y at 2 the
                             // factor is 4, so 40 rows grow to about 160 and the pixels become
                             // square.
                             resample.ScaleY = yDim.Value / xDim.Value;
                             this.RunSubFunction(resample);
                             break;
-                        case ViewDirection.Profile:
+                        case ViewDirection.Sagittal:
                             // Profile: X holds the former Z scaling, so the factor is X over Y.
                             // With X at 2 and Y at 0.5 the 40 columns grow fourfold.
                             resample.ScaleX = xDim.Value / yDim.Value;
@@ -427,11 +427,11 @@ namespace Zenlelio.Micro.Processing
                     this.BlockMode = Image3dTileMode.SliceZ;
                     break;
 
-                case ViewDirection.Frontal:
+                case ViewDirection.Transverse:
                     this.BlockMode = Image3dTileMode.SliceY;
                     break;
 
-                case ViewDirection.Profile:
+                case ViewDirection.Sagittal:
                     this.BlockMode = Image3dTileMode.SliceX;
                     break;
             }
@@ -450,13 +450,13 @@ namespace Zenlelio.Micro.Processing
             {
                 case ViewDirection.Frontal:
                     break;
-                case ViewDirection.Frontal:
+                case ViewDirection.Transverse:
                     // Frontal: the block's Z range becomes output rows. A block covering slices 10
                     // to 19 writes rows 10 to 19.
                     outputBox.Y = blockContext.InputBox.Z;
                     outputBox.Height = blockContext.InputBox.Depth;
                     break;
-                case ViewDirection.Profile:
+                case ViewDirection.Sagittal:
                     // Profile: the block's Z range becomes output columns in the same way.
                     outputBox.X = blockContext.InputBox.Z;
                     outputBox.Width = blockContext.InputBox.Depth;

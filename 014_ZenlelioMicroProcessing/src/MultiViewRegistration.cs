@@ -231,7 +231,7 @@ namespace Zenlelio.Micro.Processing
                 // every run.
                 if (this.DiagnosticInfo)
                 {
-                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Simple, "Pre-registration..."));
+                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, "Pre-registration..."));
                 }
 
                 // The base estimate is built first. The steps below overwrite its rotation and
@@ -340,7 +340,7 @@ namespace Zenlelio.Micro.Processing
 
                 if (this.DiagnosticInfo)
                 {
-                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Simple, "Pre-registration done."));
+                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, "Pre-registration done."));
                 }
             }
             #endregion // Overloads
@@ -761,7 +761,7 @@ namespace Zenlelio.Micro.Processing
                         {
                             if (this.DiagnosticInfo)
                             {
-                                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Simple, "Pre-registration (all views)..."));
+                                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, "Pre-registration (all views)..."));
                             }
 
                             // The parameterless GetTransformableItems produces the items that the
@@ -770,7 +770,7 @@ namespace Zenlelio.Micro.Processing
 
                             if (this.DiagnosticInfo)
                             {
-                                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Simple, "Pre-registration done."));
+                                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, "Pre-registration done."));
                             }
                         }
                     }

@@ -1269,7 +1269,7 @@ namespace Zenlelio.Micro.Processing
                 ForceSizes = true,
                 Dimension3rd = ThirdProcessingDimension.C,
                 IsJobmanagerVisible = this.IsJobmanagerVisible,
-                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.None
+                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.ByDimensionality
             };
             return func;
         }
@@ -1291,7 +1291,7 @@ namespace Zenlelio.Micro.Processing
                 Dimension3rd = ThirdProcessingDimension.Z,
                 ForceSizes = true,
                 IsJobmanagerVisible = this.IsJobmanagerVisible,
-                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.None
+                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.ByDimensionality
             };
             return func;
         }
@@ -1315,7 +1315,7 @@ namespace Zenlelio.Micro.Processing
                 ForceSizes = true,
                 Dimension3rd = ThirdProcessingDimension.C,
                 IsJobmanagerVisible = this.IsJobmanagerVisible,
-                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.None
+                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.ByDimensionality
             };
             return func;
         }
@@ -1334,7 +1334,7 @@ namespace Zenlelio.Micro.Processing
                 Shift3rd = 0,
                 Dimension3rd = ThirdProcessingDimension.C,
                 IsJobmanagerVisible = this.IsJobmanagerVisible,
-                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.None
+                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.ByDimensionality
             };
             return func;
         }
@@ -1351,7 +1351,7 @@ namespace Zenlelio.Micro.Processing
                 Output = output,
                 PixelType = pixelType,
                 IsJobmanagerVisible = this.IsJobmanagerVisible,
-                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.None
+                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.ByDimensionality
             };
             return func;
         }
@@ -1369,7 +1369,7 @@ namespace Zenlelio.Micro.Processing
                 DestinationType = dstType,
                 ComplexExpansion = complexExpansion,
                 IsJobmanagerVisible = this.IsJobmanagerVisible,
-                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.None,
+                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.ByDimensionality,
                 Dimension3rd = input.Bounds.IsZStack ? ThirdProcessingDimension.Z : ThirdProcessingDimension.C
             };
             return func;
@@ -1597,7 +1597,7 @@ namespace Zenlelio.Micro.Processing
             PSFAdaptation.CopyCenter func = new PSFAdaptation.CopyCenter(input, output, dstBounds)
             {
                 IsJobmanagerVisible = this.IsJobmanagerVisible,
-                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.None
+                ImageAccessorSplitMode = this.AllowSubblockSplitting ? this.ImageAccessorSplitMode : ImageSubsetSplitMode.ByDimensionality
             };
             return func;
         }

@@ -2,6 +2,7 @@ using Zenlelio.Micro.App;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Interface;
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.UI.Configuration;
 using Zenlelio.Micro.Utilities;
 using System;
@@ -147,7 +148,7 @@ namespace Zenlelio.Micro.Controls
 				dvc.Source = pane.Source;
 
 				// set viewer - this is to access the viewing functionality of each of the views
-				IZisDocumentView docView = tabItem.Content as IZisDocumentView;
+				IDocumentView docView = tabItem.Content as IDocumentView;
 				if (docView != null)
 				{
 					dvc.Viewer = docView.Viewer;
@@ -238,7 +239,7 @@ namespace Zenlelio.Micro.Controls
 					{
 						selectedItem.Content = Helpers.UIElementFromSource(dvc.Source);
 
-						IZisDocumentView docView = selectedItem.Content as IZisDocumentView;
+						IDocumentView docView = selectedItem.Content as IDocumentView;
 						if (docView != null)
 						{
 							dvc.Viewer = docView.Viewer;

@@ -652,7 +652,7 @@ namespace Zenlelio.Micro.Controls
             double topLeft = cornerRadius.TopLeft;
             // Only the top-left radius is checked and used, so all corners are drawn with that one
             // radius.
-            bool flag = !DoubleUtil.IsZero(topLeft);
+            bool flag = !DoubleUtility.IsZero(topLeft);
 
             // Draw border
             if (!IsZero(borderThickness) &&
@@ -768,9 +768,8 @@ namespace Zenlelio.Micro.Controls
                 {
                     if (flag)
                     {
-                        // Create radii
-                        Radii innerRadii = new Radii(cornerRadius, borderThickness, false);
-                        double radiusX = innerRadii.TopLeft;
+                        // Inner radius: the corner radius less half the top border
+                        double radiusX = Math.Max(0.0, cornerRadius.TopLeft - 0.5 * borderThickness.Top);
 
                         dc.DrawRoundedRectangle(
                             background,
@@ -793,10 +792,10 @@ namespace Zenlelio.Micro.Controls
         //  if BorderThickness is 0 we don't draw the border
         public static bool IsZero(Thickness thickness)
         {
-            return DoubleUtil.IsZero(thickness.Left) &&
-                   DoubleUtil.IsZero(thickness.Top) &&
-                   DoubleUtil.IsZero(thickness.Right) &&
-                   DoubleUtil.IsZero(thickness.Bottom);
+            return DoubleUtility.IsZero(thickness.Left) &&
+                   DoubleUtility.IsZero(thickness.Top) &&
+                   DoubleUtility.IsZero(thickness.Right) &&
+                   DoubleUtility.IsZero(thickness.Bottom);
         }
 
         //  if BorderThickness is uniform, we have a shortcut for

@@ -80,7 +80,7 @@ namespace Zenlelio.Micro.Controls
 			// Assumes the container is a ContentPresenter whose templated parent is a
 			// ContentControl; any other container throws here, outside the try.
 			ContentControl ParentControl = myContainer.TemplatedParent as ContentControl;
-			ObbevikUiServiceProviderProxy uiInfo = ParentControl.DataContext as ObbevikUiServiceProviderProxy;
+			ZisUiServiceProviderProxy uiInfo = ParentControl.DataContext as ZisUiServiceProviderProxy;
 			if (uiInfo == null) return null;
 			ServiceStatus status;
 			try

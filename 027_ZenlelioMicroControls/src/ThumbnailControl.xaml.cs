@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Controls
                 control.buttonGrid.VerticalAlignment = VerticalAlignment.Top;
                 control.closeButton.Margin = new Thickness(3, 0, 0, 0);
             }
-            else if (control.ThumbnailPreviewMode == ThumbnailPreviewMode.Big)
+            else if (control.ThumbnailPreviewMode == ThumbnailPreviewMode.Large)
             {
                 control.thumbnailImage.Visibility = Visibility.Visible;
                 control.thumbnailImage.Margin = new Thickness(-3, 0, 0, 0);
@@ -200,7 +200,7 @@ namespace Zenlelio.Micro.Controls
             headerText.Text = Header;
             string text = headerText.Text;
             // With no MaxWidth set, the header is never shortened.
-            if (string.IsNullOrEmpty(text) || DoubleUtil.IsNaN(MaxWidth))
+            if (string.IsNullOrEmpty(text) || double.IsNaN(MaxWidth))
             {
                 return;
             }

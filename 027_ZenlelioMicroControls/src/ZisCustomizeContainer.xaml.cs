@@ -163,7 +163,7 @@ namespace Zenlelio.Micro.Controls
                 {
                     // Only solid brushes can seed the picker; for other brushes it opens with its
                     // own default colour.
-                    colorpicker.CurrentColor = solidColorBrush.Color;
+                    colorpicker.Color = solidColorBrush.Color;
                 }
                 colorpicker.IsOpen = true;
             }
@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Controls
 
             // Applies the colour whenever the popup closes, including when it closes without a new
             // choice.
-            currentButton.Background = new SolidColorBrush(colorpicker.CurrentColor);
+            currentButton.Background = new SolidColorBrush(colorpicker.Color);
         }
 
         internal void UpdateButtonStates()

@@ -21,5 +21,13 @@ namespace Zenlelio.Micro.Resources.Icons
         }
 
         #endregion
+
+        public static readonly DependencyProperty IsOnProperty = DependencyProperty.Register("IsOn", typeof(bool), typeof(PathofLightLampHBO), new UIPropertyMetadata(false));
+
+        public bool IsOn
+        {
+            get { return (bool)GetValue(IsOnProperty); }
+            set { SetValue(IsOnProperty, value); }
+        }
     }
 }

@@ -14,5 +14,13 @@ namespace Zenlelio.Micro.Resources.Icons
 		{
 			this.InitializeComponent();
 		}
+
+		public static readonly DependencyProperty IsOnProperty = DependencyProperty.Register("IsOn", typeof(bool), typeof(PathofLightLampHalogen), new UIPropertyMetadata(false));
+
+		public bool IsOn
+		{
+		    get { return (bool)GetValue(IsOnProperty); }
+		    set { SetValue(IsOnProperty, value); }
+		}
 	}
 }

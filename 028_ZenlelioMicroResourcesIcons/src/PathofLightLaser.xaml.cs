@@ -16,5 +16,13 @@ namespace Zenlelio.Micro.Resources.Icons {
     {
       InitializeComponent();
     }
+
+    public static readonly DependencyProperty LaserTypeProperty = DependencyProperty.Register("LaserType", typeof(LaserType), typeof(PathofLightLaser), new UIPropertyMetadata(LaserType.Laser));
+
+    public LaserType LaserType
+    {
+      get { return (LaserType)GetValue(LaserTypeProperty); }
+      set { SetValue(LaserTypeProperty, value); }
+    }
   }
 }

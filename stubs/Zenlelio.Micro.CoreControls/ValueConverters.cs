@@ -52,6 +52,45 @@ namespace Zenlelio.Micro.CoreControls
         /// <summary>A Size becomes "width x height unit".</summary>
         public static readonly SizeToUnitStringConverter SizeToUnitString = new SizeToUnitStringConverter();
 
+        /// <summary>An objective's magnification becomes the brush of its colour ring (ISO 8578 code).</summary>
+        public static readonly IValueConverter MagnificationToBrush =
+            new Converter(v => v == null ? null : new SolidColorBrush(MagnificationToColor(System.Convert.ToDouble(v, CultureInfo.InvariantCulture))), null);
+
+        /// <summary>An objective's immersion media become the brush of its immersion ring (ISO 8578 code); none: no brush.</summary>
+        public static readonly IValueConverter ImmersionTypeToBrush =
+            new Converter(v => ImmersionToBrush(System.Convert.ToString(v, CultureInfo.InvariantCulture)), null);
+
+        /// <summary>An objective's contrast methods carry no colour code: no brush.</summary>
+        public static readonly IValueConverter ContrastMethodToBrush =
+            new Converter(v => null, null);
+
+        private static Color MagnificationToColor(double magnification)
+        {
+            if (magnification < 1.5) { return Colors.Black; }
+            if (magnification < 3) { return Colors.Brown; }
+            if (magnification < 6) { return Colors.Red; }
+            if (magnification < 12) { return Colors.Yellow; }
+            if (magnification < 23) { return Colors.Green; }
+            if (magnification < 36) { return Colors.Turquoise; }
+            if (magnification < 56) { return Colors.LightSkyBlue; }
+            if (magnification < 80) { return Colors.DarkBlue; }
+            return Colors.White;
+        }
+
+        private static Brush ImmersionToBrush(string immersions)
+        {
+            if (string.IsNullOrEmpty(immersions)) { return null; }
+            bool oil = immersions.IndexOf("Oil", StringComparison.OrdinalIgnoreCase) >= 0;
+            bool water = immersions.IndexOf("Water", StringComparison.OrdinalIgnoreCase) >= 0;
+            bool glycerin = immersions.IndexOf("Glyc", StringComparison.OrdinalIgnoreCase) >= 0;
+            int media = (oil ? 1 : 0) + (water ? 1 : 0) + (glycerin ? 1 : 0);
+            if (media > 1) { return Brushes.Red; }
+            if (oil) { return Brushes.Black; }
+            if (water) { return Brushes.White; }
+            if (glycerin) { return Brushes.Orange; }
+            return null;
+        }
+
         private static Color WavelengthToColor(double nm)
         {
             double r = 0, g = 0, b = 0;

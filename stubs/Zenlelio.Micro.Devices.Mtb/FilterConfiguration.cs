@@ -3,5 +3,12 @@ namespace Zenlelio.Micro.Devices.Mtb
 {
     public class FilterConfiguration : SpectralInfluencerConfiguration
     {
+        /// <summary>
+        /// Name shown in the changer's header: the element's name.
+        /// </summary>
+        public string DisplayName
+        {
+            get { return Name; }
+        }
     }
 }

@@ -80,6 +80,11 @@ namespace Zenlelio.Micro.Devices
             return componentId != null && HasDevice(componentId.Primary);
         }
 
+        public bool HasDevice(Type deviceType)
+        {
+            return deviceType != null && GetDeviceByType(deviceType) != null;
+        }
+
         public Device GetDeviceByLocation(string location)
         {
             lock (devices)

@@ -314,7 +314,7 @@ namespace Zenlelio.Micro.Scripting.Core
                     // still runs with Single. With the default QuadraticTranslationXYZ, the
                     // caller's Z is kept. For that one method the dimension3rd parameter
                     // is ignored.
-                    function.Dimension3rd = registrationMethod == Zenlelio.Micro.Processing.Primitives.RegistrationMethod.RigidChromaticAberrationAutoFocus ? ThirdProcessingDimension.Single : dimension3rd;
+                    function.Dimension3rd = registrationMethod == Zenlelio.Micro.Processing.Primitives.RegistrationMethod.RigidChromaticAberrationAutoFocus ? ThirdProcessingDimension.None : dimension3rd;
                     // Runs with the possibly overridden third dimension.
                     Execute(function);
                     if (null == function.LastError)

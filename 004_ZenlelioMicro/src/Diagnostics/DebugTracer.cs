@@ -15,5 +15,10 @@ namespace Zenlelio.Micro.Diagnostics
         {
             System.Diagnostics.Trace.WriteLine(message);
         }
+
+        public static void WriteLine(string format, params object[] args)
+        {
+            System.Diagnostics.Trace.WriteLine(string.Format(format, args));
+        }
     }
 }

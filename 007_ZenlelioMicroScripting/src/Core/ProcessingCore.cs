@@ -32,7 +32,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="targetFolder">The target folder for saving.</param>
         /// <param name="compressionMethod">the desired compression method.</param>
         /// <param name="isSceneInfoIncluded">indicates whether to enable inserting scene info into tiff metadata.</param>
-        public void SplitScenes(ImageDocument input, DirectoryInfo targetFolder, CompressionMethod compressionMethod, bool isSceneInfoIncluded)
+        public void SplitScenes(ImageDocument input, DirectoryInfo targetFolder, Zenlelio.Micro.Processing.SplitScenes.CompressionMethod compressionMethod, bool isSceneInfoIncluded)
         {
             // The function is created outside the try block, so the finally block disposes it
             // whether the run succeeds or an error is rethrown.

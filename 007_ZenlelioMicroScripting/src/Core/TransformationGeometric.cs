@@ -212,9 +212,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>The flipped resultimage</returns>
         public ZenImage FlipHorizontal(ZenImage input)
         {
-            // Fixed mode AroundYAxis with third dimension None. It takes no settings and reads no
+            // Fixed mode FlipHorizontal with third dimension None. It takes no settings and reads no
             // stored settings, so the result never depends on the last used Mirror settings.
-            return new ZenImage(ZenProcessing.ProcessingCore.Mirror(input.Core, MirrorMode.AroundYAxis, ThirdProcessingDimension.None));
+            return new ZenImage(ZenProcessing.ProcessingCore.Mirror(input.Core, MirrorMode.FlipHorizontal, ThirdProcessingDimension.None));
         }
 
         #endregion
@@ -228,9 +228,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>The flipped resultimage</returns>
         public ZenImage FlipVertical(ZenImage input)
         {
-            // Same as FlipHorizontal but with mode AroundXAxis. The two flips differ only in this
+            // Same as FlipHorizontal but with mode FlipVertical. The two flips differ only in this
             // axis.
-            return new ZenImage(ZenProcessing.ProcessingCore.Mirror(input.Core, MirrorMode.AroundXAxis, ThirdProcessingDimension.None));
+            return new ZenImage(ZenProcessing.ProcessingCore.Mirror(input.Core, MirrorMode.FlipVertical, ThirdProcessingDimension.None));
         }
 
         #endregion
@@ -260,8 +260,8 @@ namespace Zenlelio.Micro.Scripting.Core
                 // Stored settings are loaded first and then Mode and Dimension3rd are overwritten.
                 // In the opposite order the stored values would replace the caller's arguments.
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(function);
-                // Enum.Parse converts by member name. If mode's name is AroundYAxis, it becomes
-                // MirrorMode.AroundYAxis, so each ZenMirrorMode name must also exist in
+                // Enum.Parse converts by member name. If mode's name is FlipHorizontal, it becomes
+                // MirrorMode.FlipHorizontal, so each ZenMirrorMode name must also exist in
                 // MirrorMode, otherwise Parse throws ArgumentException.
                 function.Mode = (MirrorMode)System.Enum.Parse(typeof(MirrorMode), mode.ToString());
                 function.Dimension3rd = (ThirdProcessingDimension)System.Enum.Parse(typeof(ThirdProcessingDimension), dimension3rd.ToString());
@@ -306,7 +306,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(function);
 
                 // Converts in the reverse direction, processing enum to scripting enum, so the
-                // values can pass through the public overload. A stored MirrorMode.AroundXAxis
+                // values can pass through the public overload. A stored MirrorMode.FlipVertical
                 // becomes the ZenMirrorMode member with the same name.
                 var mode = (ZenMirrorMode)System.Enum.Parse(typeof(ZenMirrorMode), function.Mode.ToString());
                 var dimension3rd = (ZenThirdProcessingDimension)System.Enum.Parse(typeof(ZenThirdProcessingDimension), function.Dimension3rd.ToString());

@@ -148,6 +148,18 @@ namespace Zenlelio.Micro.Devices.ViewModels
         }
 
         /// <summary>
+        /// True while the device is connected and its configuration says it is there; the device's
+        /// controls are enabled only then.
+        /// </summary>
+        public bool IsAlive
+        {
+            get
+            {
+                return this.device != null && this.device.IsAlive;
+            }
+        }
+
+        /// <summary>
         /// True when the device belongs to a hardware setting rather than to the microscope
         /// itself (a setting being edited, not the stand).
         /// </summary>
@@ -289,6 +301,10 @@ namespace Zenlelio.Micro.Devices.ViewModels
         {
             this.OnPropertyChanged("Header");
             this.OnPropertyChanged("ToolTip");
+            if (e.PropertyName == "IsConnected" || e.PropertyName == "Configuration" || string.IsNullOrEmpty(e.PropertyName))
+            {
+                this.OnPropertyChanged("IsAlive");
+            }
         }
 
         public virtual void OnPropertyChanged(string propertyName)

@@ -15,10 +15,10 @@ namespace Zenlelio.Micro.Application
         {
             get
             {
-                return ZENLicensor.LicensedProduct == ZENProductID.zenPro
-                    || ZENLicensor.LicensedProduct == ZENProductID.zenSystem
-                    || ZENLicensor.LicensedProduct == ZENProductID.zenSlideScan
-                    || (ZENLicensor.IsLicensed(ZENLicenseID.zenLite) && ZENLicensor.IsMoreThenLiteAllowed());
+                return ZENLicensor.LicensedProduct == ZENProductID.pro
+                    || ZENLicensor.LicensedProduct == ZENProductID.system
+                    || ZENLicensor.LicensedProduct == ZENProductID.SlideScan
+                    || (ZENLicensor.IsLicensed(ZENProductID.lite, "1.0") && ZENLicensor.IsMoreThenLiteAllowed());
             }
         }
 
@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.Application
                 !ZENLicensor.Instance.IsEnabledZENpro ||
                 !ZENLicensor.Instance.IsEnabledZENsystem)
             {
-                ZENLicensor.Instance.EnabledProduct = ZENProductID.zenSystem;
+                ZENLicensor.Instance.EnabledProduct = ZENProductID.system;
             }
 
             ApplicationContext.Current.UseDevices(false, null);

@@ -15,8 +15,8 @@ namespace Zenlelio.Micro.Application
         {
             get
             {
-                return ZENLicensor.IsLicensed(ZENProductID.zenLiveScan, "1.2")
-                    || (ZENLicensor.IsLicensed(ZENLicenseID.zenLite) && ZENLicensor.IsMoreThenLiteAllowed());
+                return ZENLicensor.IsLicensed(ZENProductID.LiveScan, "1.2")
+                    || (ZENLicensor.IsLicensed(ZENProductID.lite, "1.0") && ZENLicensor.IsMoreThenLiteAllowed());
             }
         }
 
@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.Application
 
         public override void Initialize()
         {
-            ZENLicensor.Instance.EnabledProduct = ZENProductID.zenLiveScan;
+            ZENLicensor.Instance.EnabledProduct = ZENProductID.LiveScan;
             
             ApplicationContext.Current.UseDevices(true, new DeviceManagerServiceProfile()
             {

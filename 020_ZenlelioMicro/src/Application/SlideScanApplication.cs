@@ -17,8 +17,8 @@ namespace Zenlelio.Micro.Application
         {
             get
             {
-                return ZENLicensor.LicensedProduct == ZENProductID.zenSlideScan
-                    || (ZENLicensor.IsLicensed(ZENLicenseID.zenLite) && ZENLicensor.IsMoreThenLiteAllowed());
+                return ZENLicensor.LicensedProduct == ZENProductID.SlideScan
+                    || (ZENLicensor.IsLicensed(ZENProductID.lite, "1.0") && ZENLicensor.IsMoreThenLiteAllowed());
             }
         }
 
@@ -67,7 +67,7 @@ namespace Zenlelio.Micro.Application
             else if (tabName == "Acquisition")
             {
                 // need this check because user might have no license for acquisition at all
-                return ApplicationContext.Current.IsDeviceManagerAvailable && ZENLicensor.IsLicensed(ZENLicenseID.zenLite);
+                return ApplicationContext.Current.IsDeviceManagerAvailable && ZENLicensor.IsLicensed(ZENProductID.lite, "1.0");
             }
             else if (tabName == "Analysis")
             {
@@ -78,7 +78,7 @@ namespace Zenlelio.Micro.Application
 
         public override void Initialize()
         {
-            ZENLicensor.Instance.EnabledProduct = ZENProductID.zenSlideScan;
+            ZENLicensor.Instance.EnabledProduct = ZENProductID.SlideScan;
             // This is set before the devices start, and it stays false until Uninitialize sets it
             // back to true.
             Options.Instance.SetValue("IsSaveStateAllowed", false);

@@ -17,8 +17,8 @@ namespace Zenlelio.Micro.Application
         {
             get
             {
-                return ZENLicensor.LicensedProduct == ZENProductID.zenSystem
-                    || (ZENLicensor.IsLicensed(ZENLicenseID.zenLite) && ZENLicensor.IsMoreThenLiteAllowed());
+                return ZENLicensor.LicensedProduct == ZENProductID.system
+                    || (ZENLicensor.IsLicensed(ZENProductID.lite, "1.0") && ZENLicensor.IsMoreThenLiteAllowed());
             }
         }
 
@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Application
 
         public override void Initialize()
         {
-            ZENLicensor.Instance.EnabledProduct = ZENProductID.zenSystem;
+            ZENLicensor.Instance.EnabledProduct = ZENProductID.system;
             // The option is on for the whole time this edition is active.
             Options.Instance.SetValue("IsSaveStateAllowed", true);
 

@@ -31,9 +31,9 @@ namespace Zenlelio.Micro.Application
         {
             get
             {
-                return ZENLicensor.LicensedProduct == ZENProductID.zenLite
-                    || ZENLicensor.LicensedProduct == ZENProductID.zenDesk
-                    || ZENLicensor.IsLicensed(ZENLicenseID.zenLite);
+                return ZENLicensor.LicensedProduct == ZENProductID.lite
+                    || ZENLicensor.LicensedProduct == ZENProductID.desk
+                    || ZENLicensor.IsLicensed(ZENProductID.lite, "1.0");
             }
         }
 
@@ -109,7 +109,7 @@ namespace Zenlelio.Micro.Application
 
         public override void Initialize()
         {
-            ZENLicensor.Instance.EnabledProduct = ZENProductID.zenLite;
+            ZENLicensor.Instance.EnabledProduct = ZENProductID.lite;
 
             DeviceManagerServiceProfile profile = new DeviceManagerServiceProfile()
             {

@@ -16,8 +16,8 @@ namespace Zenlelio.Micro.Application
         {
             get
             {
-                return ZENLicensor.LicensedProduct == ZENProductID.zenDesk
-                    || (ZENLicensor.IsLicensed(ZENLicenseID.zenLite) && ZENLicensor.IsMoreThenLiteAllowed());
+                return ZENLicensor.LicensedProduct == ZENProductID.desk
+                    || (ZENLicensor.IsLicensed(ZENProductID.lite, "1.0") && ZENLicensor.IsMoreThenLiteAllowed());
             }
         }
 
@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Application
 
         public override void Initialize()
         {
-            ZENLicensor.Instance.EnabledProduct = ZENProductID.zenDesk;
+            ZENLicensor.Instance.EnabledProduct = ZENProductID.desk;
 
             // initialize for analysis purposes       
             ApplicationContext.Current.UseDevices(false, new DeviceManagerServiceProfile()

@@ -17,8 +17,8 @@ namespace Zenlelio.Micro.Application
         {
             get
             {
-                return ZENLicensor.LicensedProduct == ZENProductID.zenPro
-                    || (ZENLicensor.IsLicensed(ZENLicenseID.zenLite) && ZENLicensor.IsMoreThenLiteAllowed());
+                return ZENLicensor.LicensedProduct == ZENProductID.pro
+                    || (ZENLicensor.IsLicensed(ZENProductID.lite, "1.0") && ZENLicensor.IsMoreThenLiteAllowed());
             }
         }
 
@@ -71,7 +71,7 @@ namespace Zenlelio.Micro.Application
 
         public override void Initialize()
         {
-            ZENLicensor.Instance.EnabledProduct = ZENProductID.zenPro;
+            ZENLicensor.Instance.EnabledProduct = ZENProductID.pro;
             // This is set to true on every start, so the option is on while this edition runs,
             // whatever its earlier value.
             Options.Instance.SetValue("IsSaveStateAllowed", true);

@@ -40,11 +40,11 @@ namespace Zenlelio.Micro.ViewModels
                 {
                     return false;
                 }
-                if (ZENLicensor.IsLicensed(ZENLicenseID.CellCycleAnalyst) ||
-                    ZENLicensor.IsLicensed(ZENLicenseID.MembraneAnalyst) ||
-                    ZENLicensor.IsLicensed(ZENLicenseID.MorphologyAnalyst) ||
-                    ZENLicensor.IsLicensed(ZENLicenseID.MotilityAnalyst) ||
-                    ZENLicensor.IsLicensed(ZENLicenseID.PhysiologyAnalyst))
+                if (ZENLicensor.IsLicensed(ZENLicenseID.AB_CellCycle) ||
+                    ZENLicensor.IsLicensed(ZENLicenseID.AB_Membrane) ||
+                    ZENLicensor.IsLicensed(ZENLicenseID.AB_Morphology) ||
+                    ZENLicensor.IsLicensed(ZENLicenseID.AB_Motility) ||
+                    ZENLicensor.IsLicensed(ZENLicenseID.AB_Physiology))
                 {
                     return true;
                 }
@@ -109,11 +109,11 @@ namespace Zenlelio.Micro.ViewModels
         {
             // Licenses are copied on every start so the manager's list matches the licensor's
             // current state.
-            AssayBuilderManager.Instance.IsLicensedCellCycleAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.CellCycleAnalyst);
-            AssayBuilderManager.Instance.IsLicensedMembraneAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.MembraneAnalyst);
-            AssayBuilderManager.Instance.IsLicensedMorphologyAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.MorphologyAnalyst);
-            AssayBuilderManager.Instance.IsLicensedMotilityAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.MotilityAnalyst);
-            AssayBuilderManager.Instance.IsLicensedPhysiologyAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.PhysiologyAnalyst);
+            AssayBuilderManager.Instance.IsLicensedCellCycleAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.AB_CellCycle);
+            AssayBuilderManager.Instance.IsLicensedMembraneAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.AB_Membrane);
+            AssayBuilderManager.Instance.IsLicensedMorphologyAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.AB_Morphology);
+            AssayBuilderManager.Instance.IsLicensedMotilityAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.AB_Motility);
+            AssayBuilderManager.Instance.IsLicensedPhysiologyAnalyst = ZENLicensor.IsLicensed(ZENLicenseID.AB_Physiology);
 
             // The saved cursor is restored both in the catch, before the message box, and in
             // finally.

@@ -5243,4 +5243,287 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
    }
  
    #endregion Nested Types
+   #region Region pixel kernels
+
+   /// <summary>
+   /// Visits the pixels of the region's chords, shifted by (ofsX, ofsY) and clipped to the
+   /// image, that lie where the mask (when given) is not zero; the mask is read at the same image
+   /// coordinates.
+   /// </summary>
+   static unsafe void VisitRegion(Image2d image, Region2d region, int ofsX, int ofsY, Image2d maskImage, Action<int, int, double> visit)
+   {
+     Chord[] chords = region == null ? null : region.GetChords();
+     if (chords == null || ReferenceEquals(image, null))
+       return;
+     image.BeginAccess();
+     if (!ReferenceEquals(maskImage, null))
+       maskImage.BeginAccess();
+     try
+     {
+       Image2dData data = image.Data;
+       byte** lines = (byte**)data.dataLines;
+       byte** maskLines = ReferenceEquals(maskImage, null) ? null : (byte**)maskImage.Data.dataLines;
+       PixelType pixelType = data.PixelType;
+       for (int i = 0; i < chords.Length; i++)
+       {
+         int y = chords[i].Y + ofsY;
+         if (y < 0 || y >= data.height)
+           continue;
+         int xStart = Math.Max(0, chords[i].X + ofsX);
+         int xEnd = Math.Min(data.width, chords[i].X + ofsX + chords[i].Length);
+         byte* line = lines[y];
+         for (int x = xStart; x < xEnd; x++)
+         {
+           if (maskLines != null && maskLines[y][x] == 0)
+             continue;
+           double value;
+           switch (pixelType)
+           {
+             case PixelType.Gray8: value = line[x]; break;
+             case PixelType.Gray16: value = ((ushort*)line)[x]; break;
+             case PixelType.Gray32Float: value = ((float*)line)[x]; break;
+             default:
+               throw new InvalidOperationException("Only the scalar image types (Gray8, Gray16, GrayFloat) are allowed.");
+           }
+           visit(x, y, value);
+         }
+       }
+     }
+     finally
+     {
+       if (!ReferenceEquals(maskImage, null))
+         maskImage.EndAccess();
+       image.EndAccess();
+     }
+   }
+
+   /// <summary>
+   /// Power sums of the region's intensities: sums[k] = sum of value^k for k = 0..order (sums[0]
+   /// is the pixel count).
+   /// </summary>
+   void IntensitySums(double[] sums, Image2d image, int order, Image2d maskImage, bool absolute)
+   {
+     for (int k = 0; k <= order; k++)
+       sums[k] = 0;
+     VisitRegion(image, Region, ChordOffsetX, ChordOffsetY, maskImage, (x, y, value) =>
+     {
+       if (absolute)
+         value = Math.Abs(value);
+       double power = 1;
+       for (int k = 0; k <= order; k++)
+       {
+         sums[k] += power;
+         power *= value;
+       }
+     });
+   }
+   void IntensitySum1Byte(double[] sums, Image2d image) { IntensitySums(sums, image, 1, null, false); }
+   void IntensitySum1MaskByte(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 1, maskImage, false); }
+   void IntensitySum1Word(double[] sums, Image2d image) { IntensitySums(sums, image, 1, null, false); }
+   void IntensitySum1MaskWord(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 1, maskImage, false); }
+   void IntensitySum1Float(double[] sums, Image2d image) { IntensitySums(sums, image, 1, null, false); }
+   void IntensitySum1MaskFloat(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 1, maskImage, false); }
+   void IntensitySum2Byte(double[] sums, Image2d image) { IntensitySums(sums, image, 2, null, false); }
+   void IntensitySum2MaskByte(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 2, maskImage, false); }
+   void IntensitySum2Word(double[] sums, Image2d image) { IntensitySums(sums, image, 2, null, false); }
+   void IntensitySum2MaskWord(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 2, maskImage, false); }
+   void IntensitySum2Float(double[] sums, Image2d image) { IntensitySums(sums, image, 2, null, false); }
+   void IntensitySum2MaskFloat(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 2, maskImage, false); }
+   void IntensitySum3Byte(double[] sums, Image2d image) { IntensitySums(sums, image, 3, null, false); }
+   void IntensitySum3MaskByte(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 3, maskImage, false); }
+   void IntensitySum3Word(double[] sums, Image2d image) { IntensitySums(sums, image, 3, null, false); }
+   void IntensitySum3MaskWord(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 3, maskImage, false); }
+   void IntensitySum3Float(double[] sums, Image2d image) { IntensitySums(sums, image, 3, null, false); }
+   void IntensitySum3MaskFloat(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 3, maskImage, false); }
+   void IntensitySum4Byte(double[] sums, Image2d image) { IntensitySums(sums, image, 4, null, false); }
+   void IntensitySum4MaskByte(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 4, maskImage, false); }
+   void IntensitySum4Word(double[] sums, Image2d image) { IntensitySums(sums, image, 4, null, false); }
+   void IntensitySum4MaskWord(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 4, maskImage, false); }
+   void IntensitySum4Float(double[] sums, Image2d image) { IntensitySums(sums, image, 4, null, false); }
+   void IntensitySum4MaskFloat(double[] sums, Image2d image, Image2d maskImage) { IntensitySums(sums, image, 4, maskImage, false); }
+   void IntensitySum1AbsFloat(double[] sums, Image2d image) { IntensitySums(sums, image, 1, null, true); }
+
+   /// <summary>
+   /// Minimum (minMax[0]) and maximum (minMax[1]) of the image under the region shifted by
+   /// (ofsX, ofsY); both stay 0 for an empty region.
+   /// </summary>
+   internal static void MinMaxWord(Image2d image, Region2d region, float[] minMax, int ofsX, int ofsY)
+   {
+     MinMax(image, region, minMax, ofsX, ofsY, null);
+   }
+
+   internal static void MinMaxMaskWord(Image2d image, Region2d region, float[] minMax, int ofsX, int ofsY, Image2d maskImage)
+   {
+     MinMax(image, region, minMax, ofsX, ofsY, maskImage);
+   }
+
+   static void MinMax(Image2d image, Region2d region, float[] minMax, int ofsX, int ofsY, Image2d maskImage)
+   {
+     float min = float.MaxValue;
+     float max = float.MinValue;
+     VisitRegion(image, region, ofsX, ofsY, maskImage, (x, y, value) =>
+     {
+       if (value < min)
+         min = (float)value;
+       if (value > max)
+         max = (float)value;
+     });
+     if (min > max)
+       min = max = 0;
+     minMax[0] = min;
+     minMax[1] = max;
+   }
+
+   void MinMaxByte(float[] minMax, int ofsX, int ofsY) { MinMax(Image, Region, minMax, ofsX, ofsY, null); }
+   void MinMaxFloat(float[] minMax, int ofsX, int ofsY) { MinMax(Image, Region, minMax, ofsX, ofsY, null); }
+   void MinMaxMaskByte(float[] minMax, int ofsX, int ofsY, Image2d maskImage) { MinMax(Image, Region, minMax, ofsX, ofsY, maskImage); }
+   void MinMaxMaskFloat(float[] minMax, int ofsX, int ofsY, Image2d maskImage) { MinMax(Image, Region, minMax, ofsX, ofsY, maskImage); }
+
+   /// <summary>
+   /// The first pixel (in chord order) whose value equals the given extreme, in region
+   /// coordinates (without the chord offset).
+   /// </summary>
+   void FindPosition(float value, ref Point position)
+   {
+     bool found = false;
+     Point result = position;
+     int ofsX = ChordOffsetX;
+     int ofsY = ChordOffsetY;
+     VisitRegion(Image, Region, ofsX, ofsY, null, (x, y, v) =>
+     {
+       if (!found && (float)v == value)
+       {
+         result = new Point(x - ofsX, y - ofsY);
+         found = true;
+       }
+     });
+     position = result;
+   }
+
+   void MinPosByte(float[] minMax, ref Point position) { FindPosition(minMax[0], ref position); }
+   void MinPosWord(float[] minMax, ref Point position) { FindPosition(minMax[0], ref position); }
+   void MinPosFloat(float[] minMax, ref Point position) { FindPosition(minMax[0], ref position); }
+   void MaxPosByte(float[] minMax, ref Point position) { FindPosition(minMax[1], ref position); }
+   void MaxPosWord(float[] minMax, ref Point position) { FindPosition(minMax[1], ref position); }
+   void MaxPosFloat(float[] minMax, ref Point position) { FindPosition(minMax[1], ref position); }
+
+   /// <summary>
+   /// Intensity-weighted moments in region coordinates (the pixel's position without the chord
+   /// offset), in the layout of MomentsCentral2/3: [0]=sum v, [1]=sum v x, [2]=sum v y, [3]=sum v x^2,
+   /// [4]=sum v x y, [5]=sum v y^2, [6..9]=sum v x^3, v x^2 y, v x y^2, v y^3; order 1 fills 0..2,
+   /// order 2 fills 0..5, order 3 all ten.
+   /// </summary>
+   void IntensityMoments(double[] moments, int order)
+   {
+     int count = order == 1 ? 3 : order == 2 ? 6 : 10;
+     Array.Clear(moments, 0, count);
+     int ofsX = ChordOffsetX;
+     int ofsY = ChordOffsetY;
+     VisitRegion(Image, Region, ofsX, ofsY, null, (px, py, v) =>
+     {
+       double x = px - ofsX;
+       double y = py - ofsY;
+       moments[0] += v;
+       moments[1] += v * x;
+       moments[2] += v * y;
+       if (order < 2)
+         return;
+       moments[3] += v * x * x;
+       moments[4] += v * x * y;
+       moments[5] += v * y * y;
+       if (order < 3)
+         return;
+       moments[6] += v * x * x * x;
+       moments[7] += v * x * x * y;
+       moments[8] += v * x * y * y;
+       moments[9] += v * y * y * y;
+     });
+   }
+   void IntensityMoments1Byte(double[] moments) { IntensityMoments(moments, 1); }
+   void IntensityMoments1Word(double[] moments) { IntensityMoments(moments, 1); }
+   void IntensityMoments1Float(double[] moments) { IntensityMoments(moments, 1); }
+   void IntensityMoments2Byte(double[] moments) { IntensityMoments(moments, 2); }
+   void IntensityMoments2Word(double[] moments) { IntensityMoments(moments, 2); }
+   void IntensityMoments2Float(double[] moments) { IntensityMoments(moments, 2); }
+   void IntensityMoments3Byte(double[] moments) { IntensityMoments(moments, 3); }
+   void IntensityMoments3Word(double[] moments) { IntensityMoments(moments, 3); }
+   void IntensityMoments3Float(double[] moments) { IntensityMoments(moments, 3); }
+
+   /// <summary>
+   /// Counts the region's pixels into histogram bins: bin = value >> shift, values beyond the
+   /// last bin count in the last one. The region is clipped to the image, so the fast and the
+   /// clipping forms are the same.
+   /// </summary>
+   void CountHistogram(UInt32[] histArray, int shift)
+   {
+     int last = histArray.Length - 1;
+     VisitRegion(Image, Region, ChordOffsetX, ChordOffsetY, null, (x, y, value) =>
+     {
+       int bin = ((int)value) >> shift;
+       histArray[bin < last ? bin : last]++;
+     });
+   }
+
+   void HistogramByte(UInt32[] histArray, int shift) { CountHistogram(histArray, shift); }
+   void HistogramWord(UInt32[] histArray, int shift) { CountHistogram(histArray, shift); }
+   void HistogramClipByte(UInt32[] histArray, int imageWidth, int imageHeight, int shift) { CountHistogram(histArray, shift); }
+   void HistogramClipWord(UInt32[] histArray, int imageWidth, int imageHeight, int shift) { CountHistogram(histArray, shift); }
+
+   /// <summary>
+   /// Histogram of the image values inside the region (shifted by ofsX, ofsY) where the mask is
+   /// not zero.
+   /// </summary>
+   static void HistogramMask(Region2d region, Image2d image, Image2d maskImage, UInt32[] histArray, int shift, int ofsX, int ofsY)
+   {
+     int last = histArray.Length - 1;
+     VisitRegion(image, region, ofsX, ofsY, maskImage, (x, y, value) =>
+     {
+       int bin = ((int)value) >> shift;
+       histArray[bin < last ? bin : last]++;
+     });
+   }
+
+   static void HistogramMaskByte(Region2d region, Image2d image, Image2d maskImage, UInt32[] histArray, int shift, int ofsX, int ofsY) { HistogramMask(region, image, maskImage, histArray, shift, ofsX, ofsY); }
+   static void HistogramMaskWord(Region2d region, Image2d image, Image2d maskImage, UInt32[] histArray, int shift, int ofsX, int ofsY) { HistogramMask(region, image, maskImage, histArray, shift, ofsX, ofsY); }
+
+   /// <summary>
+   /// The values of the region's pixels in chord order.
+   /// </summary>
+   double[] GetPixelValues(int ofsX, int ofsY)
+   {
+     var values = new System.Collections.Generic.List<double>();
+     VisitRegion(Image, Region, ofsX, ofsY, null, (x, y, value) => values.Add(value));
+     return values.ToArray();
+   }
+
+   double[] GetPixelValuesByte(int ofsX, int ofsY) { return GetPixelValues(ofsX, ofsY); }
+   double[] GetPixelValuesWord(int ofsX, int ofsY) { return GetPixelValues(ofsX, ofsY); }
+   double[] GetPixelValuesFloat(int ofsX, int ofsY) { return GetPixelValues(ofsX, ofsY); }
+
+   /// <summary>
+   /// The image position (x, y) and value (z) of each pixel of the region, in chord order;
+   /// returns the pixel count.
+   /// </summary>
+   int GetValues(ref double[] xcoord, ref double[] ycoord, ref double[] zcoord, int ofsX, int ofsY)
+   {
+     var xs = new System.Collections.Generic.List<double>();
+     var ys = new System.Collections.Generic.List<double>();
+     var zs = new System.Collections.Generic.List<double>();
+     VisitRegion(Image, Region, ofsX, ofsY, null, (x, y, value) =>
+     {
+       xs.Add(x);
+       ys.Add(y);
+       zs.Add(value);
+     });
+     xcoord = xs.ToArray();
+     ycoord = ys.ToArray();
+     zcoord = zs.ToArray();
+     return zs.Count;
+   }
+
+   int GetValuesByte(ref double[] xcoord, ref double[] ycoord, ref double[] zcoord, int ofsX, int ofsY) { return GetValues(ref xcoord, ref ycoord, ref zcoord, ofsX, ofsY); }
+   int GetValuesWord(ref double[] xcoord, ref double[] ycoord, ref double[] zcoord, int ofsX, int ofsY) { return GetValues(ref xcoord, ref ycoord, ref zcoord, ofsX, ofsY); }
+   int GetValuesFloat(ref double[] xcoord, ref double[] ycoord, ref double[] zcoord, int ofsX, int ofsY) { return GetValues(ref xcoord, ref ycoord, ref zcoord, ofsX, ofsY); }
+
+   #endregion
 }

@@ -72,7 +72,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             set { kernelSizeZ = value; }
         }
 
-        public virtual void ExecuteOnData(Image3dData inputData, Image3dData outputData)
+        public virtual unsafe void ExecuteOnData(Image3dData inputData, Image3dData outputData)
         {
             // Compares the rounded odd sizes with the whole volume, so a KernelSizeZ set to 4
             // needs a depth of at least 5.
@@ -99,7 +99,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Dimension is tested as bit flags, and each selected axis runs in the fixed order X,
             // Y, Z, each reading inputData and writing outputData. If no axis bit is set, no
             // kernel runs, but an unsupported pixel type still throws.
-            if (Dimension != ProcessingDimensions.All)
+            if (Dimension != ProcessingDimensions.XYZ)
             {
                 switch (inputData.PixelType)
                 {
@@ -156,6 +156,181 @@ namespace Zenlelio.Micro.Processing.Primitives
                         throw ProcessingExceptionHelper.UnsupportedInputPixelType(GetType().Name, inputData.PixelType, 0);
                 }
             }
+        }
+
+        /// <summary>
+        /// Sigma filter kernels: the mean of the window voxels that lie within sigma of the centre
+        /// voxel (the centre always counts). The separable form works along one line.
+        /// </summary>
+        private static unsafe void SigmaFuncLinearSep(byte* pInp, byte* pOut, int size, int kernelSize, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            int c = kernelSize / 2;
+            for (int i = 0; i < size; i++)
+            {
+                double centre = pInp[i + c];
+                double sum = 0;
+                int count = 0;
+                for (int k = 0; k < kernelSize; k++)
+                {
+                    double value = pInp[i + k];
+                    if (Math.Abs(value - centre) <= sigma)
+                    {
+                        sum += value;
+                        count++;
+                    }
+                }
+                pOut[i] = (byte)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinear(byte*[,] p3Inp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            byte* centreLine = p3Inp[kernelSizeZ / 2, kernelSizeY / 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                double centre = centreLine[i + kernelSizeX / 2];
+                double sum = 0;
+                int count = 0;
+                for (int z = 0; z < kernelSizeZ; z++)
+                {
+                    for (int y = 0; y < kernelSizeY; y++)
+                    {
+                        byte* line = p3Inp[z, y] + i;
+                        for (int x = 0; x < kernelSizeX; x++)
+                        {
+                            double value = line[x];
+                            if (Math.Abs(value - centre) <= sigma)
+                            {
+                                sum += value;
+                                count++;
+                            }
+                        }
+                    }
+                }
+                pOut[i] = (byte)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinearSep(ushort* pInp, ushort* pOut, int size, int kernelSize, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            int c = kernelSize / 2;
+            for (int i = 0; i < size; i++)
+            {
+                double centre = pInp[i + c];
+                double sum = 0;
+                int count = 0;
+                for (int k = 0; k < kernelSize; k++)
+                {
+                    double value = pInp[i + k];
+                    if (Math.Abs(value - centre) <= sigma)
+                    {
+                        sum += value;
+                        count++;
+                    }
+                }
+                pOut[i] = (ushort)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinear(ushort*[,] p3Inp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            ushort* centreLine = p3Inp[kernelSizeZ / 2, kernelSizeY / 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                double centre = centreLine[i + kernelSizeX / 2];
+                double sum = 0;
+                int count = 0;
+                for (int z = 0; z < kernelSizeZ; z++)
+                {
+                    for (int y = 0; y < kernelSizeY; y++)
+                    {
+                        ushort* line = p3Inp[z, y] + i;
+                        for (int x = 0; x < kernelSizeX; x++)
+                        {
+                            double value = line[x];
+                            if (Math.Abs(value - centre) <= sigma)
+                            {
+                                sum += value;
+                                count++;
+                            }
+                        }
+                    }
+                }
+                pOut[i] = (ushort)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinearSep(float* pInp, float* pOut, int size, int kernelSize, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            int c = kernelSize / 2;
+            for (int i = 0; i < size; i++)
+            {
+                double centre = pInp[i + c];
+                double sum = 0;
+                int count = 0;
+                for (int k = 0; k < kernelSize; k++)
+                {
+                    double value = pInp[i + k];
+                    if (Math.Abs(value - centre) <= sigma)
+                    {
+                        sum += value;
+                        count++;
+                    }
+                }
+                pOut[i] = (float)(sum / count);
+            }
+        }
+
+        private static unsafe void SigmaFuncLinear(float*[,] p3Inp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            double sigma = Convert.ToDouble(list[0]);
+            float* centreLine = p3Inp[kernelSizeZ / 2, kernelSizeY / 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                double centre = centreLine[i + kernelSizeX / 2];
+                double sum = 0;
+                int count = 0;
+                for (int z = 0; z < kernelSizeZ; z++)
+                {
+                    for (int y = 0; y < kernelSizeY; y++)
+                    {
+                        float* line = p3Inp[z, y] + i;
+                        for (int x = 0; x < kernelSizeX; x++)
+                        {
+                            double value = line[x];
+                            if (Math.Abs(value - centre) <= sigma)
+                            {
+                                sum += value;
+                                count++;
+                            }
+                        }
+                    }
+                }
+                pOut[i] = (float)(sum / count);
+            }
+        }
+
+        /// <summary>
+        /// The form for wide, strong kernels (list: sigma, a histogram buffer, its length): the
+        /// same sigma mean, counted over the window.
+        /// </summary>
+        private static unsafe void SigmaFunc(byte*[,] p3Inp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            SigmaFuncLinear(p3Inp, pOut, sizeX, kernelSizeX, kernelSizeY, kernelSizeZ, list[0]);
+        }
+
+        /// <summary>
+        /// The form for wide, strong kernels (list: sigma, a histogram buffer, its length): the
+        /// same sigma mean, counted over the window.
+        /// </summary>
+        private static unsafe void SigmaFunc(ushort*[,] p3Inp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            SigmaFuncLinear(p3Inp, pOut, sizeX, kernelSizeX, kernelSizeY, kernelSizeZ, list[0]);
         }
 
         public override void Execute()
@@ -249,6 +424,53 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16;
+        }
+
+        /// <summary>
+        /// 3D Roberts cross: the four differences across the space diagonals of the 2x2x2 cube
+        /// that starts at the voxel, combined as sqrt(d1^2 + d2^2 + d3^2 + d4^2), then scaled by
+        /// NormOffset and NormFactor (0 and 1 unless Execute set them) and clipped to the output.
+        /// </summary>
+        private static unsafe float RobertsMagnitude(float v000, float v100, float v010, float v001, float v110, float v101, float v011, float v111)
+        {
+            float d1 = v000 - v111;
+            float d2 = v100 - v011;
+            float d3 = v010 - v101;
+            float d4 = v001 - v110;
+            return (float)Math.Sqrt(d1 * d1 + d2 * d2 + d3 * d3 + d4 * d4);
+        }
+
+        private unsafe void RobertsFunc(byte*[,] p3Inp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            byte* r11 = p3Inp[1, 1], r21 = p3Inp[1, 2], r12 = p3Inp[2, 1], r22 = p3Inp[2, 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                int x = i + 1;
+                float v = (RobertsMagnitude(r11[x], r11[x + 1], r21[x], r12[x], r21[x + 1], r12[x + 1], r22[x], r22[x + 1]) + NormOffset) * NormFactor;
+                pOut[i] = (byte)Math.Max(0f, Math.Min(255f, v + 0.5f));
+            }
+        }
+
+        private unsafe void RobertsFunc(ushort*[,] p3Inp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            ushort* r11 = p3Inp[1, 1], r21 = p3Inp[1, 2], r12 = p3Inp[2, 1], r22 = p3Inp[2, 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                int x = i + 1;
+                float v = (RobertsMagnitude(r11[x], r11[x + 1], r21[x], r12[x], r21[x + 1], r12[x + 1], r22[x], r22[x + 1]) + NormOffset) * NormFactor;
+                pOut[i] = (ushort)Math.Max(0f, Math.Min(65535f, v + 0.5f));
+            }
+        }
+
+        private unsafe void RobertsFunc(float*[,] p3Inp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            float* r11 = p3Inp[1, 1], r21 = p3Inp[1, 2], r12 = p3Inp[2, 1], r22 = p3Inp[2, 2];
+            for (int i = 0; i < sizeX; i++)
+            {
+                int x = i + 1;
+                float v = (RobertsMagnitude(r11[x], r11[x + 1], r21[x], r12[x], r21[x + 1], r12[x + 1], r22[x], r22[x + 1]) + NormOffset) * NormFactor;
+                pOut[i] = v;
+            }
         }
 
         public override Image3dBorder GetBorder3d()

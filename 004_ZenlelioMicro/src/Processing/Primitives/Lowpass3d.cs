@@ -88,6 +88,109 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
         #endregion Properties
 
+        public override void Execute()
+        {
+            SiteHelper.Message = "Lowpass 3d ...";
+            using (new ImageDataLock(new[] { Input, Output }))
+            {
+                ExecuteOnData(Input.Data, Output.Data);
+            }
+        }
+
+        /// <summary>
+        /// Replaces every voxel by the mean of its KernelSizeX x KernelSizeY x KernelSizeZ window,
+        /// channel by channel for BGR volumes.
+        /// </summary>
+        public unsafe void ExecuteOnData(Image3dData inputData, Image3dData outputData)
+        {
+            switch (inputData.PixelType)
+            {
+                case PixelType.Gray8:
+                    RunKernel(inputData, outputData, new KernelByte(LowpassFunc), 1);
+                    break;
+                case PixelType.Bgr24:
+                    RunKernel(inputData, outputData, new KernelByte(LowpassFunc), 3);
+                    break;
+                case PixelType.Gray16:
+                    RunKernel(inputData, outputData, new KernelWord(LowpassFunc), 1);
+                    break;
+                case PixelType.Bgr48:
+                    RunKernel(inputData, outputData, new KernelWord(LowpassFunc), 3);
+                    break;
+                case PixelType.Gray32Float:
+                    RunKernel(inputData, outputData, new KernelFloat(LowpassFunc), 1);
+                    break;
+                default:
+                    throw ProcessingExceptionHelper.UnsupportedInputPixelType(GetType().Name, inputData.PixelType, 0);
+            }
+        }
+
+        private static unsafe void LowpassFunc(byte*[,] p3Inp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            int channels = (int)list[0];
+            double count = kernelSizeX * kernelSizeY * kernelSizeZ;
+            for (int i = 0; i < sizeX * channels; i++)
+            {
+                double sum = 0;
+                for (int z = 0; z < kernelSizeZ; z++)
+                {
+                    for (int y = 0; y < kernelSizeY; y++)
+                    {
+                        byte* line = p3Inp[z, y] + i;
+                        for (int x = 0; x < kernelSizeX; x++)
+                        {
+                            sum += line[x * channels];
+                        }
+                    }
+                }
+                pOut[i] = (byte)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void LowpassFunc(ushort*[,] p3Inp, ushort* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            int channels = (int)list[0];
+            double count = kernelSizeX * kernelSizeY * kernelSizeZ;
+            for (int i = 0; i < sizeX * channels; i++)
+            {
+                double sum = 0;
+                for (int z = 0; z < kernelSizeZ; z++)
+                {
+                    for (int y = 0; y < kernelSizeY; y++)
+                    {
+                        ushort* line = p3Inp[z, y] + i;
+                        for (int x = 0; x < kernelSizeX; x++)
+                        {
+                            sum += line[x * channels];
+                        }
+                    }
+                }
+                pOut[i] = (ushort)(sum / count + 0.5);
+            }
+        }
+
+        private static unsafe void LowpassFunc(float*[,] p3Inp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
+        {
+            int channels = (int)list[0];
+            double count = kernelSizeX * kernelSizeY * kernelSizeZ;
+            for (int i = 0; i < sizeX * channels; i++)
+            {
+                double sum = 0;
+                for (int z = 0; z < kernelSizeZ; z++)
+                {
+                    for (int y = 0; y < kernelSizeY; y++)
+                    {
+                        float* line = p3Inp[z, y] + i;
+                        for (int x = 0; x < kernelSizeX; x++)
+                        {
+                            sum += line[x * channels];
+                        }
+                    }
+                }
+                pOut[i] = (float)(sum / count);
+            }
+        }
+
         //SupportsInputPixelType method
         public override bool SupportsInputPixelType(PixelType pixelType)
         {

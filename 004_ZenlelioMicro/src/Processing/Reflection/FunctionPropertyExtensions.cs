@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Processing.Reflection {
 		/// ShowAll mode is NewlyCreated.
 		/// </summary>
 		public static bool IsVisible(this IFunctionProperty prop) {
-			return prop.Metadata.Visibility == global::Zenlelio.Micro.FunctionPropertyVisibility.Visible && prop.Metadata.ShowAll != global::Zenlelio.Micro.ShowAllMode.NewlyCreated;
+			return prop.Metadata.Visibility == global::System.Windows.Visibility.Visible && prop.Metadata.ShowAll != global::Zenlelio.Micro.ShowAllMode.NewlyCreated;
 		}
 
 		public static void LoadFromXmlChild(this IFunctionProperty item, global::Zenlelio.Micro.IXStorage storage) {

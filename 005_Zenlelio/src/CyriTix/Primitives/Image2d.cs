@@ -1251,6 +1251,87 @@ namespace CyriTix.Primitives
             return leftChannel;
 
         }
+        /// <summary>
+        /// Splits all components of a color image into the gray images of the array (component i,
+        /// in memory order B, G, R, A, into images[i]); entries past the component count stay as they are.
+        /// </summary>
+        public static void SplitComponents(ref Image2d[] images, Image2d imageSrc)
+        {
+            int count = System.Math.Min(images.Length, GetComponentCount(imageSrc.PixelType));
+            for (int i = 0; i < count; i++)
+            {
+                CopyComponent(imageSrc, images[i], i);
+            }
+        }
+
+        /// <summary>
+        /// Copies one component of imageSrc into images[0], as a gray image of the component type.
+        /// </summary>
+        public static void GetComponent(ref Image2d[] images, Image2d imageSrc, int pixelComponentIndex)
+        {
+            CopyComponent(imageSrc, images[0], pixelComponentIndex);
+        }
+
+        private static int GetComponentCount(PixelType pixelType)
+        {
+            return PixelHelper.GetBytesPerPixel(pixelType) / PixelHelper.GetBytesPerPixel(PixelHelper.GetComponentPixelType(pixelType));
+        }
+
+        private static unsafe void CopyComponent(Image2d imageSrc, Image2d imageDst, int component)
+        {
+            PixelType componentType = PixelHelper.GetComponentPixelType(imageSrc.PixelType);
+            imageDst.InitializeFrom(imageSrc, Image2dInitializeModes.ExtentWithBorder, componentType);
+            imageDst.PixelPlane = component;
+            imageDst.PixelTypeOrg = imageSrc.PixelType;
+            int srcBytes = PixelHelper.GetBytesPerPixel(imageSrc.PixelType);
+            int dstBytes = PixelHelper.GetBytesPerPixel(componentType);
+            try
+            {
+                imageSrc.BeginAccess();
+                imageDst.BeginAccess();
+                Image2dData src = imageSrc.Data;
+                Image2dData dst = imageDst.Data;
+                byte** srcLines = (byte**)src.dataLines;
+                byte** dstLines = (byte**)dst.dataLines;
+                // Border lines and columns are split as well.
+                for (int y = -src.border.top; y < src.height + src.border.bottom; y++)
+                {
+                    byte* srcLine = srcLines[y] - src.border.left * srcBytes + component * dstBytes;
+                    byte* dstLine = dstLines[y] - dst.border.left * dstBytes;
+                    for (int x = 0; x < src.TotalWidth; x++)
+                    {
+                        Zenlelio.Micro.Utilities.CopyPrimitives.Copy(srcLine + x * srcBytes, dstLine + x * dstBytes, dstBytes);
+                    }
+                }
+            }
+            finally
+            {
+                imageDst.EndAccess();
+                imageSrc.EndAccess();
+            }
+        }
+
+        /// <summary>
+        /// Generates the border pixels outside the valid region after a copy (see
+        /// FillBorders.Execute); copiedRect is the region the whole buffer covers.
+        /// </summary>
+        private void InternalFillBorders(Image2dBorder borderOrg, System.Windows.Int32Rect copiedRect, System.Windows.Int32Rect validRect)
+        {
+            if (this.border.IsEmpty)
+            {
+                return;
+            }
+            try
+            {
+                this.BeginAccess();
+                Zenlelio.Micro.Processing.Primitives.FillBorders.Execute(this.Data, copiedRect, validRect);
+            }
+            finally
+            {
+                this.EndAccess();
+            }
+        }
+
         #region IImage2d Members
 
 

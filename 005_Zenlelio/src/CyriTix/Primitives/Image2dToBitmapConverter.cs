@@ -87,5 +87,100 @@ namespace CyriTix.Primitives
                 image2d.EndAccess();
             }
         }
+
+        private static void ConvertGray8(Bitmap bitmap, Image2d image2d) { Convert(bitmap, image2d, 1, false, false); }
+
+        private static void ConvertGray16(Bitmap bitmap, Image2d image2d) { Convert(bitmap, image2d, 1, false, false); }
+
+        private static void ConvertGray32Float(Bitmap bitmap, Image2d image2d) { Convert(bitmap, image2d, 1, false, false); }
+
+        private static void ConvertGray64ComplexFloat(Bitmap bitmap, Image2d image2d) { Convert(bitmap, image2d, 1, true, false); }
+
+        private static void ConvertBgr24(Bitmap bitmap, Image2d image2d) { Convert(bitmap, image2d, 3, false, false); }
+
+        private static void ConvertBgr48(Bitmap bitmap, Image2d image2d) { Convert(bitmap, image2d, 3, false, false); }
+
+        private static void ConvertBgr96Float(Bitmap bitmap, Image2d image2d) { Convert(bitmap, image2d, 3, false, false); }
+
+        private static void ConvertBgr192ComplexFloat(Bitmap bitmap, Image2d image2d) { Convert(bitmap, image2d, 3, true, false); }
+
+        private static void ConvertBgra32(Bitmap bitmap, Image2d image2d) { Convert(bitmap, image2d, 4, false, true); }
+
+        /// <summary>
+        /// Writes the image into the 32 bit ARGB bitmap. 8-bit values are taken as they are,
+        /// 16-bit values by their high byte; float values are stretched from the image's minimum
+        /// to its maximum; complex values give their magnitude.
+        /// </summary>
+        private static unsafe void Convert(Bitmap bitmap, Image2d image2d, int channels, bool complex, bool alpha)
+        {
+            Image2dData data = image2d.Data;
+            PixelType componentType = PixelHelper.GetComponentPixelType(image2d.PixelType);
+            int bytesPerPixel = data.GetBytesPerPixel();
+            int width = data.width;
+            int height = data.height;
+            byte** lines = (byte**)data.dataLines;
+            System.Func<int, int, int, double> read = (x, y, c) =>
+            {
+                byte* p = lines[y] + x * bytesPerPixel;
+                switch (componentType)
+                {
+                    case PixelType.Gray8:
+                        return p[c];
+                    case PixelType.Gray16:
+                        return ((ushort*)p)[c] / 257.0;
+                    default:
+                        if (complex)
+                        {
+                            float re = ((float*)p)[2 * c];
+                            float im = ((float*)p)[2 * c + 1];
+                            return System.Math.Sqrt(re * re + im * im);
+                        }
+                        return ((float*)p)[c];
+                }
+            };
+
+            double offset = 0.0;
+            double scale = 1.0;
+            if (componentType == PixelType.Gray32Float)
+            {
+                double min = double.MaxValue;
+                double max = double.MinValue;
+                for (int y = 0; y < height; y++)
+                    for (int x = 0; x < width; x++)
+                        for (int c = 0; c < channels; c++)
+                        {
+                            double v = read(x, y, c);
+                            min = System.Math.Min(min, v);
+                            max = System.Math.Max(max, v);
+                        }
+                offset = min;
+                scale = max > min ? 255.0 / (max - min) : 0.0;
+            }
+
+            System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(
+                new Rectangle(0, 0, width, height),
+                System.Drawing.Imaging.ImageLockMode.WriteOnly,
+                System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            try
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    byte* target = (byte*)bitmapData.Scan0 + y * bitmapData.Stride;
+                    for (int x = 0; x < width; x++, target += 4)
+                    {
+                        for (int c = 0; c < 3; c++)
+                        {
+                            double v = (read(x, y, channels == 1 ? 0 : c) - offset) * scale;
+                            target[c] = (byte)System.Math.Min(255.0, System.Math.Max(0.0, System.Math.Round(v)));
+                        }
+                        target[3] = alpha ? (byte)read(x, y, 3) : (byte)255;
+                    }
+                }
+            }
+            finally
+            {
+                bitmap.UnlockBits(bitmapData);
+            }
+        }
     }
 }

@@ -7,6 +7,7 @@ using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
 using Interfaces = Zenlelio.Micro.Interfaces;
 using Micro = Zenlelio.Micro;
+using Zenlelio.Micro;
 
 namespace CyriTix.Primitives
 {
@@ -723,7 +724,7 @@ namespace CyriTix.Primitives
                     {
                         this[currentSlice].BeginAccess();
                         image[currentSlice].BeginAccess();
-                        Processing.Primitives.Copy2d.Execute(image[currentSlice].Data, this[currentSlice].Data);
+                        Micro.Processing.Primitives.Copy2d.Execute(image[currentSlice].Data, this[currentSlice].Data);
                         this[currentSlice].EndAccess();
                         image[currentSlice].EndAccess();
                     }
@@ -765,8 +766,8 @@ namespace CyriTix.Primitives
                 {
                     // First adjust the border so as not to exceed the image
                     borderOrg = border;
-                    border = Processing.Primitives.FillBorders.StripBorder(border, sourceBox, validBox);
-                    data.border = Processing.Primitives.FillBorders.GetModifiedBorder(border, sourceBox, validBox, true);
+                    border = Micro.Processing.Primitives.FillBorders.StripBorder(border, sourceBox, validBox);
+                    data.border = Micro.Processing.Primitives.FillBorders.GetModifiedBorder(border, sourceBox, validBox, true);
                     // The buffer is reallocated only when the border that is actually stored
                     // differs from the requested one.
                     if (data.border != borderOrg)
@@ -847,7 +848,7 @@ namespace CyriTix.Primitives
                 if (upper > 0 || lower > 0)
                 {
                     BeginAccess();
-                    Processing.Primitives.FillBorders.Execute(data, copiedBox, validBox, true);
+                    Micro.Processing.Primitives.FillBorders.Execute(data, copiedBox, validBox, true);
                     EndAccess();
                     if (data.border != borderOrg)
                     {
@@ -1076,6 +1077,125 @@ namespace CyriTix.Primitives
         }
 
         #endregion // GetArray
+
+        /// <summary>
+        /// Copies the interior values to the array, indexed [z, y, x], converting each pixel's
+        /// first value to the element type.
+        /// </summary>
+        public void GetArray<T>(T[, ,] target)
+        {
+            BeginAccess();
+            try
+            {
+                for (int z = 0; z < Depth; z++)
+                    for (int y = 0; y < Height; y++)
+                        for (int x = 0; x < Width; x++)
+                            target[z, y, x] = (T)Convert.ChangeType(GetValueDouble(x, y, z), typeof(T));
+            }
+            finally
+            {
+                EndAccess();
+            }
+        }
+
+        /// <summary>
+        /// Gets the first value of the pixel at x, y in slice z (negative and past-the-end
+        /// coordinates reach into the border).
+        /// </summary>
+        public unsafe double GetValueDouble(int x, int y, int z)
+        {
+            Image2d slice = this[z];
+            slice.BeginAccess();
+            try
+            {
+                byte* pixel = GetPixelAddress(slice.Data, x, y);
+                switch (PixelType.GetComponentPixelType())
+                {
+                    case PixelType.Gray8:
+                        return *pixel;
+                    case PixelType.Gray16:
+                        return *(ushort*)pixel;
+                    default:
+                        return *(float*)pixel;
+                }
+            }
+            finally
+            {
+                slice.EndAccess();
+            }
+        }
+
+        /// <summary>
+        /// Sets every component of the pixel at x, y in slice z to the value (the real part for
+        /// complex types; the imaginary part becomes 0).
+        /// </summary>
+        public unsafe void SetValue(int x, int y, int z, double value)
+        {
+            Image2d slice = this[z];
+            slice.BeginAccess();
+            try
+            {
+                byte* pixel = GetPixelAddress(slice.Data, x, y);
+                PixelType componentType = PixelType.GetComponentPixelType();
+                int count = PixelHelper.GetBytesPerPixel(PixelType) / PixelHelper.GetBytesPerPixel(componentType);
+                bool complex = PixelType == PixelType.Gray64ComplexFloat || PixelType == PixelType.Bgr192ComplexFloat;
+                for (int i = 0; i < count; i++)
+                {
+                    double v = complex && (i % 2) == 1 ? 0.0 : value;
+                    switch (componentType)
+                    {
+                        case PixelType.Gray8:
+                            pixel[i] = (byte)Math.Min(byte.MaxValue, Math.Max(0, Math.Round(v)));
+                            break;
+                        case PixelType.Gray16:
+                            ((ushort*)pixel)[i] = (ushort)Math.Min(ushort.MaxValue, Math.Max(0, Math.Round(v)));
+                            break;
+                        default:
+                            ((float*)pixel)[i] = (float)v;
+                            break;
+                    }
+                }
+            }
+            finally
+            {
+                slice.EndAccess();
+            }
+        }
+
+        private static unsafe byte* GetPixelAddress(Image2dData sliceData, int x, int y)
+        {
+            return ((byte**)sliceData.dataLines)[y] + x * sliceData.GetBytesPerPixel();
+        }
+
+        /// <summary>
+        /// Copies every slice of the image, border slices and border pixels included, into this
+        /// image of the same geometry; other pixel types get the interior converted.
+        /// </summary>
+        private void CopyPixelsWithBordersFrom(Image3d image)
+        {
+            for (int z = -data.border.Front; z < data.depth + data.border.Back; z++)
+            {
+                Image2d source = image[z];
+                Image2d target = this[z];
+                if (source == null || target == null)
+                    continue;
+                source.BeginAccess();
+                target.BeginAccess();
+                try
+                {
+                    if (source.PixelType == target.PixelType && source.BufferSize == target.BufferSize)
+                        CopyPrimitives.Copy(source.GetDataBuffer(), target.GetDataBuffer(), target.BufferSize);
+                    else
+                        Micro.Processing.Primitives.Copy2d.Execute(source.Data, target.Data);
+                }
+                finally
+                {
+                    target.EndAccess();
+                    source.EndAccess();
+                }
+            }
+        }
+
 
         #region Helper
 

@@ -78,10 +78,10 @@ namespace CyriTix.Primitives
         /// <param name="uniformLength">Uniformly width</param>
         public Image3dBorder(int uniformLength)
         {
-            // Mode defaults to ConstantBlack here and in the six-width constructor that takes no
+            // Mode defaults to Zero (constant black) here and in the six-width constructor that takes no
             // mode.
             left = top = front = right = bottom = back = uniformLength;
-            mode = (int)BorderMode.ConstantBlack;
+            mode = (int)BorderMode.Zero;
             // A struct constructor must assign every field before it returns, so each constructor
             // sets relatedData and useAsMargin even though they hold default values.
             relatedData = null;
@@ -116,7 +116,7 @@ namespace CyriTix.Primitives
             this.right = right;
             this.bottom = bottom;
             this.back = back;
-            this.mode = (int)BorderMode.ConstantBlack;
+            this.mode = (int)BorderMode.Zero;
             this.relatedData = null;
             this.useAsMargin = false;
         }

@@ -154,6 +154,27 @@ namespace CyriTix.Primitives
         #endregion
 
         /// <summary>
+        /// Gets the data of one slice as 2d image data on the same buffer. Slice 0 is the first
+        /// interior slice; negative indices and indices from Depth on reach into the front and
+        /// back border slices.
+        /// </summary>
+        public unsafe Image2dData GetImage2dDataSlice(int slice)
+        {
+            return new Image2dData
+            {
+                width = this.width,
+                height = this.height,
+                pixelType = this.pixelType,
+                dataLines = (IntPtr)((byte***)this.dataSlices)[slice],
+                border = this.border.BorderSlice,
+                leftOrg = this.leftOrg,
+                topOrg = this.topOrg,
+                widthOrg = this.widthOrg,
+                heightOrg = this.heightOrg
+            };
+        }
+
+        /// <summary>
         /// returns stride of image data
         /// </summary>
         /// <returns></returns>

@@ -1,4 +1,5 @@
 using System;
+using Zenlelio.Micro;
 using Zenlelio.Micro.Utilities;
 using Interfaces = Zenlelio.Micro.Interfaces;
 
@@ -49,7 +50,7 @@ namespace CyriTix.Primitives
 		{
             // Fill keeps the full 64-bit length without clamping.
             long length = (long)ownerUnsafe.ByteLength;
-            DoMemoryOperation(
+            ownerUnsafe.DoMemoryOperation(
                 (parameter, buffer, bufferSize) =>
                 {
                     PixelConverter.Fill(buffer, bufferSize, owner.PixelType, red, green, blue);
@@ -68,7 +69,7 @@ namespace CyriTix.Primitives
             int length = (int)ownerUnsafe.ByteLength;
             if (ownerUnsafe.ByteLength > int.MaxValue)
                 length = int.MaxValue;
-            DoMemoryOperation(
+            ownerUnsafe.DoMemoryOperation(
                 (parameter, buffer, bufferSize) =>
                 {
                     // The array is pinned only while the copy runs. The copy goes from image
@@ -90,7 +91,7 @@ namespace CyriTix.Primitives
             int length = (int)ownerUnsafe.ByteLength;
             if (ownerUnsafe.ByteLength > int.MaxValue)
                 length = int.MaxValue;
-            DoMemoryOperation(
+            ownerUnsafe.DoMemoryOperation(
                 (parameter, buffer, bufferSize) =>
                 {
                     ArrayHelper.DoPinnedOperation(pixels, 0, (unused, arrayBuffer, arrayBufferSize) =>

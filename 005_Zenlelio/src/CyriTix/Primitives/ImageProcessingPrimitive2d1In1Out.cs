@@ -1,3 +1,4 @@
+using Zenlelio.Micro.Processing;
 namespace CyriTix.Primitives
 {
 	using System;

@@ -8,6 +8,10 @@ namespace Zenlelio.Micro
 	public enum ContrastTypes
 	{
 		Unknown = 0,
+		/// <summary>
+		/// No contrast type: the name that the smart setup rules use for Unknown.
+		/// </summary>
+		None = Unknown,
 		PH0 = 1,
 		PH1 = 2,
 		PH2 = 4,

@@ -23,7 +23,12 @@ public enum JobStatus
     /// <summary>
     /// The system has completed.
     /// </summary>
-    Completed
+    Completed,
+
+    /// <summary>
+    /// The name the job list uses for <see cref="Completed"/>.
+    /// </summary>
+    Finished = Completed
 }
 
 /// <summary>

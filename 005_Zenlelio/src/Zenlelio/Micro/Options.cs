@@ -208,6 +208,26 @@ namespace Zenlelio.Micro {
             var svc = this.GetService();
             return svc.GetValue(optionCategory, name, defaultValue);
         }
+        /// <summary>
+        /// Gets the given item value of type int, bool, double or string through the overload of
+        /// that type.
+        /// </summary>
+        public T GetValue<T>(string name, T defaultValue) {
+            object value;
+            if (typeof(T) == typeof(bool)) {
+                value = this.GetValue(name, (bool)(object)defaultValue);
+            } else if (typeof(T) == typeof(int)) {
+                value = this.GetValue(name, (int)(object)defaultValue);
+            } else if (typeof(T) == typeof(double)) {
+                value = this.GetValue(name, (double)(object)defaultValue);
+            } else if (typeof(T) == typeof(string)) {
+                value = this.GetValue(name, (string)(object)defaultValue);
+            } else {
+                throw new NotSupportedException(typeof(T).FullName);
+            }
+            return (T)value;
+        }
+
         #endregion // Get Options Item with priority of write (user -> workgroup -> app)
 
         #region SetValue methods
@@ -341,6 +361,25 @@ namespace Zenlelio.Micro {
             // with file paths.
             svc.SetValue(optionCategory, name, value);
         }
+        /// <summary>
+        /// Sets the given item value of type int, bool, double or string through the overload of
+        /// that type.
+        /// </summary>
+        public void SetValue<T>(string name, T value) {
+            object boxed = value;
+            if (boxed is bool) {
+                this.SetValue(name, (bool)boxed);
+            } else if (boxed is int) {
+                this.SetValue(name, (int)boxed);
+            } else if (boxed is double) {
+                this.SetValue(name, (double)boxed);
+            } else if (typeof(T) == typeof(string)) {
+                this.SetValue(name, (string)boxed);
+            } else {
+                throw new NotSupportedException(typeof(T).FullName);
+            }
+        }
+
         #endregion // SetValue methods
 
         /// <summary>

@@ -17,5 +17,9 @@ namespace Zenlelio.Micro
         /// A parameter that could not be read or applied.
         /// </summary>
         Failed,
+        /// <summary>
+        /// A value that the software itself corrected (e.g. clamped into the device's range), not the user.
+        /// </summary>
+        InternallyChanged,
     }
 }

@@ -67,6 +67,11 @@ namespace Zenlelio.Micro
         /// </summary>
         public bool IsService { get; set; }
 
+        /// <summary>
+        /// Gets or sets the part of the image that the job works on; null when none is given.
+        /// </summary>
+        public CyriTix.SubsetBounds Position { get; set; }
+
         public JobStatus Status
         {
             get { return this.status; }

@@ -47,5 +47,13 @@ namespace Zenlelio.Micro
 		ShowAdvanced = ShowInAdvMode,
 		Expert = ShowInAdvMode,
 		HideSimpleMode = ShowInAdvMode,
+		/// <summary>
+		/// Advanced content that the parameter grid shows expanded.
+		/// </summary>
+		ExpandedAdvanced = 4,
+		/// <summary>
+		/// A property just created and not yet shown: it counts as hidden.
+		/// </summary>
+		NewlyCreated = 5,
 	}
 }

@@ -199,5 +199,11 @@ public enum SpecialFolder
     /// <summary>
     /// Read access only. (PC) Folder of the application's assemblies.
     /// </summary>
-    ApplicationAssemblies = 33
+    ApplicationAssemblies = 33,
+
+    /// <summary>
+    /// Write access. (PC) The application's folder under the common application data.
+    /// c:\ProgramData\Micro-Shared\MMo
+    /// </summary>
+    CommonApplicationData = 34
 }

@@ -42,5 +42,13 @@ public enum TimeUnitExtended
     s,
     min,
     h,
-    days
+    days,
+    /// <summary>
+    /// The plural names of the units, as the time series and time line code names them.
+    /// </summary>
+    Milliseconds = ms,
+    Seconds = s,
+    Minutes = min,
+    Hours = h,
+    Days = days
 }

@@ -97,6 +97,12 @@ namespace Zenlelio.Micro
         VisArt3d,
         ZPiezoStage,
         ZStack,
-        All
+        All,
+        /// <summary>
+        /// Module licenses, after All so that the stored numbers above stay.
+        /// </summary>
+        ModuleImageAnalysis,
+        ModuleInlineDocumentation,
+        ModuleMeasureInlineDocumentation
 	}
 }

@@ -554,8 +554,8 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
     /// <param name="e">The event args</param>
     private void LightPathButtonInformation_IconCreated(object sender, System.EventArgs e)
     {
-      // Only icons of type PathOfLightLaser are changed; any other sender is left as it is.
-      Zenlelio.Micro.Resources.Icons.PathOfLightLaser icon = sender as Zenlelio.Micro.Resources.Icons.PathOfLightLaser;
+      // Only icons of type PathofLightLaser are changed; any other sender is left as it is.
+      Zenlelio.Micro.Resources.Icons.PathofLightLaser icon = sender as Zenlelio.Micro.Resources.Icons.PathofLightLaser;
       if (icon == null)
       {
         return;

@@ -100,8 +100,8 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
 
         private void LightPathButtonInformation_IconCreated(object sender, EventArgs e)
         {
-            // Only PathOfLightLaser icons are adjusted; any other icon type is left as created.
-            var icon = sender as PathOfLightLaser;
+            // Only PathofLightLaser icons are adjusted; any other icon type is left as created.
+            var icon = sender as PathofLightLaser;
 
             if (icon == null)
             {

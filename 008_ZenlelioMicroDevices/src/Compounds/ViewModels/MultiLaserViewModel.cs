@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         private void LightPathButtonInformation_IconCreated(object sender, EventArgs e)
         {
             // Icons of any other type are ignored.
-            var icon = sender as PathOfLightLaser;
+            var icon = sender as PathofLightLaser;
 
             if (icon == null)
             {

@@ -774,7 +774,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
             // external lamp
             var buttonExtLamp = new ExtendedLightPathButton { Uid = "Colibri_ExtLamp_LightPathButtonUid" };
 
-            PathOfLightLampHalogen lamp = new PathOfLightLampHalogen();
+            PathofLightLampHalogen lamp = new PathofLightLampHalogen();
 
             // Bound outside any view-model check, since its source is LampHelper.Instance. The
             // lamp button therefore hides or shows even when no view model is present.

@@ -465,7 +465,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
     private void LightPathButtonInformation_IconCreated(object sender, EventArgs e)
     {
-      PathOfLightLaser icon = sender as PathOfLightLaser;
+      PathofLightLaser icon = sender as PathofLightLaser;
       if (icon == null)
       {
         return;

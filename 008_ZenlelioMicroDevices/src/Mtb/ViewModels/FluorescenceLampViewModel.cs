@@ -332,7 +332,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         private void LightPathButtonInformation_IconCreated(object sender, EventArgs e)
         {
             // Only the HBO lamp icon is bound; other icons are ignored.
-            PathOfLightLampHBO pathOfLightLampHBO = sender as PathOfLightLampHBO;
+            PathofLightLampHBO pathOfLightLampHBO = sender as PathofLightLampHBO;
             if (pathOfLightLampHBO == null)
             {
                 return;
@@ -342,7 +342,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             binding.Source = this;
             // The icon's IsOn follows IsActive here, not the intensity as with the halogen lamp.
             binding.Path = new PropertyPath("IsActive", new object[0]);
-            pathOfLightLampHBO.SetBinding(PathOfLightLampHBO.IsOnProperty, binding);
+            pathOfLightLampHBO.SetBinding(PathofLightLampHBO.IsOnProperty, binding);
         }
 
         private void SetLampLevelDependencies()

@@ -351,7 +351,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         private void LightPathButtonInformation_IconCreated(object sender, EventArgs e)
         {
             // The event is raised for each created icon; only the halogen lamp icon is bound.
-            PathOfLightLampHalogen pathOfLightLampHalogen = sender as PathOfLightLampHalogen;
+            PathofLightLampHalogen pathOfLightLampHalogen = sender as PathofLightLampHalogen;
             if (pathOfLightLampHalogen == null)
             {
                 return;
@@ -362,7 +362,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             Binding binding = new Binding();
             binding.Source = this;
             binding.Path = new PropertyPath("IsOn", new object[0]);
-            pathOfLightLampHalogen.SetBinding(PathOfLightLampHalogen.IsOnProperty, binding);
+            pathOfLightLampHalogen.SetBinding(PathofLightLampHalogen.IsOnProperty, binding);
         }
 
         private void EnforceValues()

@@ -108,32 +108,32 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 	    /// <param name="e"></param>
 	    protected override void LightPathButtonInformation_IconCreated(object sender, System.EventArgs e)
 	    {
-			// Only PathOfLightObjective icons are bound; any other sender is left as it is.
-			var icon = sender as PathOfLightObjective;
+			// Only PathofLightObjective icons are bound; any other sender is left as it is.
+			var icon = sender as PathofLightObjective;
 			if (icon == null)
 				return;
 
 			// The binding source is this view model, so the PropertyChanged raised for IsInverted
 			// updates the icon.
-			icon.SetBinding(PathOfLightObjective.InvertedProperty, new Binding { Source = this, Path = new PropertyPath("IsInverted") });
+			icon.SetBinding(PathofLightObjective.InvertedProperty, new Binding { Source = this, Path = new PropertyPath("IsInverted") });
 
 			// The three colour paths start at SelectedChangerItem, so a new selection re-evaluates
 			// them; each value converter turns the item's value into a brush.
-			icon.SetBinding(PathOfLightObjective.ContrastMethodColorProperty, new Binding
+			icon.SetBinding(PathofLightObjective.ContrastMethodColorProperty, new Binding
 			{
 				Source = this,
 				Converter = ValueConverters.ContrastMethodToBrush,
 				Path = new PropertyPath("SelectedChangerItem.ContrastMethods")
 			});
 				
-			icon.SetBinding(PathOfLightObjective.MagnificationColorProperty, new Binding
+			icon.SetBinding(PathofLightObjective.MagnificationColorProperty, new Binding
 			{
 				Source = this,
 				Converter = ValueConverters.MagnificationToBrush,
 				Path = new PropertyPath("SelectedChangerItem.Magnification")
 			});
 				
-			icon.SetBinding(PathOfLightObjective.ImmersionTypeColorProperty, new Binding
+			icon.SetBinding(PathofLightObjective.ImmersionTypeColorProperty, new Binding
 			{
 				Source = this,
 				Converter = ValueConverters.ImmersionTypeToBrush,

@@ -433,7 +433,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         private void LightPathButtonInformation_IconCreated(object sender, System.EventArgs e)
         {
             // Only the halogen lamp icon is bound; other icon types are left unchanged.
-            var icon = sender as PathOfLightLampHalogen;
+            var icon = sender as PathofLightLampHalogen;
 
             if (icon == null)
             {
@@ -445,7 +445,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             var binding = new System.Windows.Data.Binding();
             binding.Source = this;
             binding.Path = new PropertyPath("IsOn");
-            icon.SetBinding(PathOfLightLampHalogen.IsOnProperty, binding);
+            icon.SetBinding(PathofLightLampHalogen.IsOnProperty, binding);
         }
 
         /// <summary>

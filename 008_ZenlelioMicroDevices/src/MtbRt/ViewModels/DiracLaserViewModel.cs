@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
     /// </summary>
     private void LightPathButtonInformation_IconCreated(object sender, EventArgs e)
     {
-      var pathOfLight = sender as PathOfLightLaser;
+      var pathOfLight = sender as PathofLightLaser;
       if (pathOfLight == null)
         return;
 

@@ -852,7 +852,7 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
        /// </summary>
        private void LightPathButtonInformation_IconCreated(object sender, EventArgs e)
        {
-           Zenlelio.Micro.Resources.Icons.PathOfLightLaser icon = sender as Zenlelio.Micro.Resources.Icons.PathOfLightLaser;
+           Zenlelio.Micro.Resources.Icons.PathofLightLaser icon = sender as Zenlelio.Micro.Resources.Icons.PathofLightLaser;
            if (icon == null)
            {
                return;

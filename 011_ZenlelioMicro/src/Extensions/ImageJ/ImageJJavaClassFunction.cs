@@ -5,7 +5,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
 
     /// <summary>Function that runs an ImageJ Java class on an image.</summary>
     [Function(FunctionKey)]
-    [ImageProcessing(InputXYCount = 1, OutputXYCount = 1, CanProcessRois = false, CanProcessInPlace = true)]
+    [ImageProcessing(1, 1, CanProcessRois = false, CanProcessInPlace = true)]
     public class ImageJJavaClassFunction : ImageJFunction<ImageJJavaClass>
     {
         /// <summary>

@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             OpenFileDialog dialog = new OpenFileDialog();
 
             string absolutePath = Path.Combine(
-                    ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Data),
+                    ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Program),
                     @"Resources\SpectralDatabase");
             dialog.InitialDirectory = absolutePath;
 
@@ -165,7 +165,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             OpenFileDialog dialog = new OpenFileDialog();
 
             string absolutePath = Path.Combine(
-                    ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Data),
+                    ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Program),
                     @"Resources\SpectralDatabase\SpectralDatabase.xml");
             dialog.InitialDirectory = absolutePath;
 

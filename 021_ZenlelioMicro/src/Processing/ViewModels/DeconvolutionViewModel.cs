@@ -995,7 +995,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
           // None hides and empties likelihood, regularization and first estimate and collapses the
           // iterative group. The optimization list is left as it was.
-          case DcvAlgorithm.None:
+          case DcvAlgorithm.NearestNeighbour:
             likelihoodListItems = new MetadataListItemCollection();
             likelihoodVisibility = Visibility.Collapsed;
             OnPropertyChanged("LikelihoodListItems");
@@ -1018,7 +1018,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
           // Regularized offers Gauss as its only likelihood, kept hidden, and exposes ZeroOrder
           // and FirstOrder regularization. First estimate is hidden but its list is kept, and the
           // optimization list is not rebuilt.
-          case DcvAlgorithm.Regularized:
+          case DcvAlgorithm.RegularizedInverse:
             likelihoodListItems = new MetadataListItemCollection();
             likelihoodListItems.Add(new MetadataListItem(Likelihood.Gauss, "Gauss", "Likelihood_Gauss"));
             likelihoodVisibility = Visibility.Collapsed;
@@ -1041,9 +1041,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
             OnPropertyChanged("IterativeVisibility");
             break;
 
-          // iYYBegin offers the two Poisson variants, regularization None, first estimates Input,
+          // FastIterative offers the two Poisson variants, regularization None, first estimates Input,
           // Last and Mean, optimization None or NumericalGradient, and shows the iterative group.
-          case DcvAlgorithm.iYYBegin:
+          case DcvAlgorithm.FastIterative:
             likelihoodListItems = new MetadataListItemCollection();
             likelihoodListItems.Add(new MetadataListItem(Likelihood.PoissonMeinel, "PoissonMeinel", "Likelihood_PoissonMeinel"));
             likelihoodListItems.Add(new MetadataListItem(Likelihood.PoissonRichardsonLucy, "PoissonRichardsonLucy", "Likelihood_PoissonRichardsonLucy"));
@@ -1080,7 +1080,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
           // Iterative offers Gauss or Poisson, all four regularization orders and four first
           // estimates including Zero, with LineSearch or Analytical optimization.
-          case DcvAlgorithm.Iterative:
+          case DcvAlgorithm.ConstrainedIterative:
             likelihoodListItems = new MetadataListItemCollection();
             likelihoodListItems.Add(new MetadataListItem(Likelihood.Gauss, "Gauss", "Likelihood_Gauss"));
             likelihoodListItems.Add(new MetadataListItem(Likelihood.Poisson, "Poisson", "Likelihood_Poisson"));
@@ -1144,7 +1144,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
       {
         // GetMetaDataFromEnumeration is handed one value of each enum type. The specific value
         // passed is not what the list is filtered on here.
-        algorithmListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(DcvAlgorithm.None);
+        algorithmListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(DcvAlgorithm.NearestNeighbour);
         executionOptionListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(DcvExecutionOption.Recalculate);
         simCorrectionListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(SimCorrectionMode.Fast);
 
@@ -1204,10 +1204,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
           {
             // Non-3D input cannot use None. The item is removed and a current None is switched to
             // Regularized through the Algorithm setter, which keeps the shown strength.
-            RemoveAlgorithmItem(DcvAlgorithm.None);
-            if (Algorithm == DcvAlgorithm.None)
+            RemoveAlgorithmItem(DcvAlgorithm.NearestNeighbour);
+            if (Algorithm == DcvAlgorithm.NearestNeighbour)
             {
-              Algorithm = DcvAlgorithm.Regularized;
+              Algorithm = DcvAlgorithm.RegularizedInverse;
             }
           }
 
@@ -1216,12 +1216,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
           {
             // SIM input, recognised by document subtype or by the PSF instrument, keeps only
             // Regularized and shows the SIM correction options.
-            RemoveAlgorithmItem(DcvAlgorithm.None);
-            RemoveAlgorithmItem(DcvAlgorithm.iYYBegin);
-            RemoveAlgorithmItem(DcvAlgorithm.Iterative);
+            RemoveAlgorithmItem(DcvAlgorithm.NearestNeighbour);
+            RemoveAlgorithmItem(DcvAlgorithm.FastIterative);
+            RemoveAlgorithmItem(DcvAlgorithm.ConstrainedIterative);
 
             // Force Regularized 
-            Algorithm = DcvAlgorithm.Regularized;
+            Algorithm = DcvAlgorithm.RegularizedInverse;
             SimCorrectionVisibility = Visibility.Visible;
           }
         }
@@ -1447,7 +1447,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         get
         {
           // GCV can be started for Regularized and Iterative and for no other algorithm.
-          if (Algorithm == DcvAlgorithm.Regularized || Algorithm == DcvAlgorithm.Iterative)
+          if (Algorithm == DcvAlgorithm.RegularizedInverse || Algorithm == DcvAlgorithm.ConstrainedIterative)
           {
             return true;
           }
@@ -1742,7 +1742,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         // Formula: 10 × (0.5 + converter result). With the "NN" parameter for None and "Beta"
         // otherwise, a converter result of 0 shows as 5 and a result of 0.2 shows as 7.
         var converter = new DoubleToDcvStrengthConverter();
-        string strengthParam = algorithm == DcvAlgorithm.None ? "NN" : "Beta";
+        string strengthParam = algorithm == DcvAlgorithm.NearestNeighbour ? "NN" : "Beta";
 
         return 10.0 * (0.5 + (double)converter.Convert(regularizationValue, null, strengthParam, null));
       }
@@ -1759,7 +1759,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         // 0.5 = 0.2, which the converter turns into a regularization value under the algorithm's
         // parameter.
         var converter = new DoubleToDcvStrengthConverter();
-        string strengthParam = algorithm == DcvAlgorithm.None ? "NN" : "Beta";
+        string strengthParam = algorithm == DcvAlgorithm.NearestNeighbour ? "NN" : "Beta";
         return (double)converter.ConvertBack(strength / 10.0 - 0.5, null, strengthParam, null);
       }
 
@@ -1823,7 +1823,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         DcvAlgorithm algorithm = defaults.Algorithm;
 
         // switch first to regularized algorithm
-        defaults.Algorithm = DcvAlgorithm.Regularized;
+        defaults.Algorithm = DcvAlgorithm.RegularizedInverse;
         // Each pass creates a context around the defaults with a strong reference, since
         // `defaults` is otherwise only held by weak references, then copies its values.
         this.SetDefaults(new DcvDataContext(defaults, useStrongReference: true));
@@ -1832,17 +1832,17 @@ namespace Zenlelio.Micro.Processing.ViewModels
         if (!PsfDataContext.IsSimMicroscope(Function) && PsfParameter.Instrument != Instrument.Sim)
         {
           // switch to none algorithm
-          defaults.Algorithm = DcvAlgorithm.None;
-          // Outside SIM, the defaults are also applied while None, Iterative and iYYBegin are
+          defaults.Algorithm = DcvAlgorithm.NearestNeighbour;
+          // Outside SIM, the defaults are also applied while None, Iterative and FastIterative are
           // selected in turn, so values are written under each of these algorithms.
           this.SetDefaults(new DcvDataContext(defaults, useStrongReference: true));
 
           // switch to I-DCV algorithm
-          defaults.Algorithm = DcvAlgorithm.Iterative;
+          defaults.Algorithm = DcvAlgorithm.ConstrainedIterative;
           this.SetDefaults(new DcvDataContext(defaults, useStrongReference: true));
 
           // switch to I-YYBEGIN algorithm
-          defaults.Algorithm = DcvAlgorithm.iYYBegin;
+          defaults.Algorithm = DcvAlgorithm.FastIterative;
           this.SetDefaults(new DcvDataContext(defaults, useStrongReference: true));
 
           // Finally selects the default function's initial algorithm. For SIM the context stays on
@@ -1912,9 +1912,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
         IsDecayEnabled = defaultContext.IsDecayEnabled;
         IsBkgrndEnabled = defaultContext.IsBkgrndEnabled;
 
-        // Optimization is copied only for iYYBegin and Iterative, the algorithms that have an
+        // Optimization is copied only for FastIterative and Iterative, the algorithms that have an
         // optimization list.
-        if (Algorithm == DcvAlgorithm.iYYBegin || Algorithm == DcvAlgorithm.Iterative)
+        if (Algorithm == DcvAlgorithm.FastIterative || Algorithm == DcvAlgorithm.ConstrainedIterative)
         {
           Optimization = defaultContext.Optimization;
         }
@@ -1957,22 +1957,22 @@ namespace Zenlelio.Micro.Processing.ViewModels
           {
             // Same non-3D rule as the global context. The algorithm is global, so forcing
             // Regularized here changes it for every channel.
-            RemoveAlgorithmItem(DcvAlgorithm.None);
-            if (Algorithm == DcvAlgorithm.None)
+            RemoveAlgorithmItem(DcvAlgorithm.NearestNeighbour);
+            if (Algorithm == DcvAlgorithm.NearestNeighbour)
             {
-              Algorithm = DcvAlgorithm.Regularized;
+              Algorithm = DcvAlgorithm.RegularizedInverse;
             }
 
             // For SIM microscopy let us exclude all algorithms except regularized
             if (PsfDataContext.IsSimMicroscope(DcvContext.Function) || DcvContext.PsfParameter.Instrument == Instrument.Sim)
             {
               // Reached only for non-3D input. SIM input keeps only Regularized and forces it.
-              this.RemoveAlgorithmItem(DcvAlgorithm.None);
-              this.RemoveAlgorithmItem(DcvAlgorithm.iYYBegin);
-              this.RemoveAlgorithmItem(DcvAlgorithm.Iterative);
+              this.RemoveAlgorithmItem(DcvAlgorithm.NearestNeighbour);
+              this.RemoveAlgorithmItem(DcvAlgorithm.FastIterative);
+              this.RemoveAlgorithmItem(DcvAlgorithm.ConstrainedIterative);
 
               // Force Regularized 
-              this.Algorithm = DcvAlgorithm.Regularized;
+              this.Algorithm = DcvAlgorithm.RegularizedInverse;
             }
           }
         }
@@ -2098,7 +2098,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
       {
         get
         {
-          if (Algorithm == DcvAlgorithm.Regularized || Algorithm == DcvAlgorithm.Iterative)
+          if (Algorithm == DcvAlgorithm.RegularizedInverse || Algorithm == DcvAlgorithm.ConstrainedIterative)
           {
             return true;
           }
@@ -2524,22 +2524,22 @@ namespace Zenlelio.Micro.Processing.ViewModels
         DcvAlgorithm algorithm = defaults.Algorithm;
 
         // switch first to regularized algorithm
-        defaults.Algorithm = DcvAlgorithm.Regularized;
+        defaults.Algorithm = DcvAlgorithm.RegularizedInverse;
         this.SetDefaults(new DcvDataContext(defaults, useStrongReference: true));
 
         // Only R-DCV and I-DCV may be used with images that don't have 3d shape 
         if (!PsfDataContext.IsSimMicroscope(DcvContext.Function) && DcvContext.PsfParameter.Instrument != Instrument.Sim)
         {
           // switch to none algorithm
-          defaults.Algorithm = DcvAlgorithm.None;
+          defaults.Algorithm = DcvAlgorithm.NearestNeighbour;
           this.SetDefaults(new DcvDataContext(defaults, useStrongReference: true));
 
           // switch to I-DCV algorithm
-          defaults.Algorithm = DcvAlgorithm.Iterative;
+          defaults.Algorithm = DcvAlgorithm.ConstrainedIterative;
           this.SetDefaults(new DcvDataContext(defaults, useStrongReference: true));
 
           // switch to I-YYBEGIN algorithm
-          defaults.Algorithm = DcvAlgorithm.iYYBegin;
+          defaults.Algorithm = DcvAlgorithm.FastIterative;
           this.SetDefaults(new DcvDataContext(defaults, useStrongReference: true));
 
           Algorithm = algorithm;
@@ -2628,7 +2628,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         IsBkgrndEnabled = defaultContext.IsBkgrndEnabled;
         ExecutionOption = DcvExecutionOption.Recalculate;
 
-        if (Algorithm == DcvAlgorithm.iYYBegin || Algorithm == DcvAlgorithm.Iterative)
+        if (Algorithm == DcvAlgorithm.FastIterative || Algorithm == DcvAlgorithm.ConstrainedIterative)
         {
           Optimization = defaultContext.Optimization;
         }

@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                         // Add accepts an output of the input's type or a SingleFloatBuffer output.
                         // For example, two SingleBuffer inputs may write to SingleFloatBuffer but
                         // not to SingleShortBuffer.
-                        if (imageOutput1.PixelType != PixelType.SingleFloatBuffer && imageOutput1.PixelType != imageInput1.PixelType)
+                        if (imageOutput1.PixelType != PixelType.Gray32Float && imageOutput1.PixelType != imageInput1.PixelType)
                         {
                             return;
                         }
@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                     case Arithmetic2dIppMode.AddProduct:
                         // AddProduct only ever writes into a float output, whatever the inputs'
                         // type.
-                        if (imageOutput1.PixelType != PixelType.SingleFloatBuffer)
+                        if (imageOutput1.PixelType != PixelType.Gray32Float)
                         {
                             return;
                         }
@@ -159,9 +159,9 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                         // nothing.
                         switch (imageInput1.PixelType)
                         {
-                            case PixelType.SingleBuffer:
-                            case PixelType.SingleShortBuffer:
-                            case PixelType.SingleFloatBuffer:
+                            case PixelType.Gray8:
+                            case PixelType.Gray16:
+                            case PixelType.Gray32Float:
                                 IppPrimitives.AbsDiff(
                                     imageInput1.PixelType,
                                     imageInput1.GetDataBufferAtOffset(),
@@ -181,9 +181,9 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                             // For SingleBuffer and SingleShortBuffer inputs, this mode squares
                             // imageInput1 alone into the float output and never reads imageInput2.
                             // Only float inputs use both images, through AddProduct.
-                            case PixelType.SingleBuffer:
-                            case PixelType.SingleShortBuffer:
-                                if (imageOutput1.PixelType == PixelType.SingleFloatBuffer)
+                            case PixelType.Gray8:
+                            case PixelType.Gray16:
+                                if (imageOutput1.PixelType == PixelType.Gray32Float)
                                 {
                                     IppPrimitives.AddSquare(
                                         imageInput1.PixelType,
@@ -195,9 +195,9 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                                         imageInput1.Height);
                                 }
                                 break;
-                            case PixelType.SingleFloatBuffer:
+                            case PixelType.Gray32Float:
                                 {
-                                    if (imageOutput1.PixelType == PixelType.SingleFloatBuffer)
+                                    if (imageOutput1.PixelType == PixelType.Gray32Float)
                                     {
                                         IppPrimitives.AddProduct(
                                               imageInput1.PixelType,

@@ -108,8 +108,8 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                         // type check above yet is left unwritten.
                         switch (imageInput1.PixelType)
                         {
-                            case PixelType.SingleBuffer:
-                            case PixelType.SingleShortBuffer:
+                            case PixelType.Gray8:
+                            case PixelType.Gray16:
                                 IppPrimitives.AbsDiffConstant(
                                        imageInput1.PixelType,
                                        imageInput1.GetDataBufferAtOffset(),

@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                     // Add allows an output of the input's type or a SingleFloatBuffer accumulator
                     // of any input type. For example, SingleShortBuffer into SingleFloatBuffer
                     // passes, while SingleShortBuffer into SingleBuffer returns.
-                    if (imageOutput1.PixelType != PixelType.SingleFloatBuffer && imageOutput1.PixelType != imageInput1.PixelType)
+                    if (imageOutput1.PixelType != PixelType.Gray32Float && imageOutput1.PixelType != imageInput1.PixelType)
                     {
                         return;
                     }
@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                     break;
                 case ArithmeticInplace2dIppMode.AddSquare:
                     // Squares are only collected into a float image.
-                    if (imageOutput1.PixelType != PixelType.SingleFloatBuffer)
+                    if (imageOutput1.PixelType != PixelType.Gray32Float)
                     {
                         return;
                     }
@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                         // A float output always takes the accumulator routine, which receives no
                         // shift, including when the input is float too. Only the same-type path
                         // passes parameter.
-                        if (imageOutput1.PixelType == PixelType.SingleFloatBuffer)
+                        if (imageOutput1.PixelType == PixelType.Gray32Float)
                         {
                             IppPrimitives.AddInplaceFloatAccumulator(
                                 imageInput1.PixelType,
@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                         break;
 
                     case ArithmeticInplace2dIppMode.AddSquare:
-                        if (imageOutput1.PixelType == PixelType.SingleFloatBuffer)
+                        if (imageOutput1.PixelType == PixelType.Gray32Float)
                         {
                             IppPrimitives.AddSquare(
                                 imageInput1.PixelType,

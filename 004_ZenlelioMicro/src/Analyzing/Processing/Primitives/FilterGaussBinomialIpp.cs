@@ -45,8 +45,8 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
             // sum to 1.
             switch (imageIn.PixelType)
             {
-                case PixelType.SingleFloatBuffer:
-                case PixelType.RgbFloatBuffer:
+                case PixelType.Gray32Float:
+                case PixelType.Bgr96Float:
                     kernelf = new float[9];
                     kernelf[0] = kernelf[2] = kernelf[6] = kernelf[8] = 0.0625f;
                     kernelf[1] = kernelf[3] = kernelf[5] = kernelf[7] = 0.125f;

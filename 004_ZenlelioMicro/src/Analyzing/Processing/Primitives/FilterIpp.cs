@@ -97,10 +97,10 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                 // output keeps its contents.
                 switch (imageIn.PixelType)
                 {
-                    case PixelType.SingleBuffer:
-                    case PixelType.SingleShortBuffer:
-                    case PixelType.RgbBuffer:
-                    case PixelType.RgbShortBuffer:
+                    case PixelType.Gray8:
+                    case PixelType.Gray16:
+                    case PixelType.Bgr24:
+                    case PixelType.Bgr48:
                         // fixed pins the array so the garbage collector cannot move it while the
                         // native routine reads it through the raw pointer. A null or empty array
                         // yields a null pointer.
@@ -126,8 +126,8 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                         }
 
                         break;
-                    case PixelType.SingleFloatBuffer:
-                    case PixelType.RgbFloatBuffer:
+                    case PixelType.Gray32Float:
+                    case PixelType.Bgr96Float:
                         // Float images use the float kernel, and the divisor is still passed.
                         // FilterGaussBinomialIpp supplies weights already divided by 16 for this
                         // path.

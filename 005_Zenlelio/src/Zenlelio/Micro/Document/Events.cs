@@ -215,6 +215,17 @@ public class DocumentOpenEventArgs : EventArgs
     }
 
     /// <summary>
+    /// Initializes a new instance for a file given by its path (the form the documents that open
+    /// files by name use).
+    /// </summary>
+    /// <param name="fileName">The path of the file; null for none.</param>
+    /// <param name="readOnly">Indicates whether the document should be opened in read-only mode.</param>
+    public DocumentOpenEventArgs(string fileName, bool readOnly)
+        : this(fileName == null ? null : new Zenlelio.Micro.Storage.FileStorageItem(fileName), readOnly)
+    {
+    }
+
+    /// <summary>
     /// Gets the IStorageItem associated with the DocumentOpenEventArgs.
     /// </summary>
     public IStorageItem? StorageItem { get; }
@@ -266,6 +277,18 @@ public class DocumentSaveEventArgs : CancelEventArgs
         this.OldStorageItem = oldStorage;
         this.NewStorageItem = newStorage;
         this.IsCopy = asCopy;
+    }
+
+    /// <summary>
+    /// Initializes a new instance for a save from one file path to another (not a copy), the form
+    /// the documents that save files by name use.
+    /// </summary>
+    /// <param name="oldFileName">The previous path; null when the document had none.</param>
+    /// <param name="newFileName">The path saved to.</param>
+    public DocumentSaveEventArgs(string oldFileName, string newFileName)
+        : this(oldFileName == null ? null : new Zenlelio.Micro.Storage.FileStorageItem(oldFileName),
+               newFileName == null ? null : new Zenlelio.Micro.Storage.FileStorageItem(newFileName), false)
+    {
     }
 
     /// <summary>

@@ -733,6 +733,46 @@ public static class PropertyConverter
         return result;
     }
     
+    /// <summary>
+    /// Reads a font style written in its invariant form ("Normal", "Italic", "Oblique"); the default
+    /// for an empty or unknown value.
+    /// </summary>
+    public static FontStyle GetFontStyleFromInvariantString(string value, FontStyle defaultValue)
+    {
+        if (string.IsNullOrEmpty(value))
+        {
+            return defaultValue;
+        }
+        try
+        {
+            return (FontStyle)new FontStyleConverter().ConvertFromInvariantString(value);
+        }
+        catch (Exception ex) when (ex is FormatException || ex is NotSupportedException || ex is ArgumentException)
+        {
+            return defaultValue;
+        }
+    }
+
+    /// <summary>
+    /// Reads a font weight written in its invariant form ("Normal", "Bold", "700"...); the default
+    /// for an empty or unknown value.
+    /// </summary>
+    public static FontWeight GetFontWeightFromInvariantString(string value, FontWeight defaultValue)
+    {
+        if (string.IsNullOrEmpty(value))
+        {
+            return defaultValue;
+        }
+        try
+        {
+            return (FontWeight)new FontWeightConverter().ConvertFromInvariantString(value);
+        }
+        catch (Exception ex) when (ex is FormatException || ex is NotSupportedException || ex is ArgumentException)
+        {
+            return defaultValue;
+        }
+    }
+
     public static Color GetColorFromString(string value, Color defaultValue) 
     {
         Color result = defaultValue;

@@ -12,7 +12,7 @@ public static class SupportsUnsafeAccessExtensions
             (_, buffer, bufferSize) => { NativeMethods.memset(buffer, value, bufferSize); },
             0,
             0,
-            supportsUnsafeAccess.ByteLength,
+            (long)supportsUnsafeAccess.ByteLength,
             10000,
             MemoryAccessFlags.Write);
     }
@@ -50,7 +50,7 @@ public static class SupportsUnsafeAccessExtensions
                 var effectiveChunkSize = Math.Min(chunkSize, (int)count);
 
                 // if only a few bytes are left don't call the operation
-                effectiveChunkSize = Math.Min(effectiveChunkSize, (int)(supportsUnsafeAccess.ByteLength - offset));
+                effectiveChunkSize = Math.Min(effectiveChunkSize, (int)((long)supportsUnsafeAccess.ByteLength - offset));
 
                 if (effectiveChunkSize > 0)
                 {
@@ -88,7 +88,7 @@ public static class SupportsUnsafeAccessExtensions
             // full ByteLength.
             if (buffer is not null)
             {
-                operation((IntPtr)buffer, supportsUnsafeAccess.ByteLength);
+                operation((IntPtr)buffer, (long)supportsUnsafeAccess.ByteLength);
             }
         }
         finally

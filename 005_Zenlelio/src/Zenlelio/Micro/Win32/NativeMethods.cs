@@ -127,8 +127,28 @@ namespace Zenlelio.Micro.Win32
         [DllImport("kernel32.dll")]
         public static extern void GetSystemInfo(out SYSTEM_INFO lpSystemInfo);
 
+        /// <summary>
+        /// Loads a library; IntPtr.Zero when it can't be loaded, also where the system has no
+        /// kernel32 loader (Mono on Linux throws EntryPointNotFoundException for it).
+        /// </summary>
+        public static IntPtr LoadLibrary(string lpFileName)
+        {
+            try
+            {
+                return LoadLibraryW(lpFileName);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                return IntPtr.Zero;
+            }
+            catch (DllNotFoundException)
+            {
+                return IntPtr.Zero;
+            }
+        }
+
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "LoadLibraryW")]
-        public static extern IntPtr LoadLibrary(string lpFileName);
+        private static extern IntPtr LoadLibraryW(string lpFileName);
 
         /// <summary>
         /// The shell's link object (CLSID_ShellLink), which resolves .lnk files.

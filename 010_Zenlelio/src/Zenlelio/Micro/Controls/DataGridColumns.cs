@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Controls
         UpdateSource(textBox, TextBox.TextProperty);
         // Returning false keeps the cell in edit mode while the TextBox reports a validation
         // error; editors other than a TextBox always commit.
-        return !Validation.GetHasError(textBox);
+        return !System.Windows.Controls.Validation.GetHasError(textBox);
       }
 
       return true;

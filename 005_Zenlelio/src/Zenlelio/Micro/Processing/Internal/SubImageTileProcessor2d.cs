@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Processing.Internal
             }
          }
 
-         if( context.TileMode == BlockMode.NoTiling )
+         if( context.TileMode == Image2dTileMode.None )
          {
             // Int32.MaxValue as the pixel limit asks the collection for the whole rect as one
             // tile.

@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Processing.Internal
             }
          }
 
-         if( context.BlockMode == BlockMode.NoTiling )
+         if( context.BlockMode == Image3dTileMode.None )
          {
             // Int32.MaxValue as the voxel limit yields the whole box as one block.
             Image3dTileCollection tileCollection = new Image3dTileCollection( context.BlockMode, context.TilingReferenceBox.X, context.TilingReferenceBox.Y, context.TilingReferenceBox.Z, context.TilingReferenceBox.Width, context.TilingReferenceBox.Height, context.TilingReferenceBox.Depth, Int32.MaxValue );

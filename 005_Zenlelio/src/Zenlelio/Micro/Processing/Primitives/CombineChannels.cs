@@ -113,6 +113,25 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
 
         /// <summary>
+        /// Merges the gray data into the B, G and R components of the output data.
+        /// </summary>
+        public void Execute(Image2dData imageRedIn, Image2dData imageGreenIn, Image2dData imageBlueIn, Image2dData imageBGROut)
+        {
+            SplitChannels.CopyComponent(imageBlueIn, -1, imageBGROut, 0);
+            SplitChannels.CopyComponent(imageGreenIn, -1, imageBGROut, 1);
+            SplitChannels.CopyComponent(imageRedIn, -1, imageBGROut, 2);
+        }
+
+        /// <summary>
+        /// Merges the real and imaginary data into the complex output data.
+        /// </summary>
+        public void Execute(Image2dData imageRealIn, Image2dData imageImagIn, Image2dData imageOut)
+        {
+            SplitChannels.CopyComponent(imageRealIn, -1, imageOut, 0);
+            SplitChannels.CopyComponent(imageImagIn, -1, imageOut, 1);
+        }
+
+        /// <summary>
         /// Only the four single-channel types are accepted; every colour type returns false.
         /// </summary>
         public bool SupportsInputPixelType(PixelType pixelType)

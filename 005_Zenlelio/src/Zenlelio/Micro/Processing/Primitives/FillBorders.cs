@@ -159,6 +159,140 @@ namespace Zenlelio.Micro.Processing.Primitives
 					throw new System.ArgumentException("This border mode is not yet implemented");
 			}
 		}
+
+		/// <summary>
+		/// Generates border data in the buffer of a 2d image after copying or processing.
+		/// copiedRectangle is the region that the whole buffer (border included) covers, and
+		/// validRectangle the region where real data lies, both in the same coordinates; the
+		/// columns and rows of the buffer outside the valid region are generated.
+		/// </summary>
+		public static unsafe void Execute(Image2dData image, Int32Rect copiedRectangle, Int32Rect validRectangle)
+		{
+			if (image.dataLines == IntPtr.Zero || image.border.Mode == BorderMode.None)
+			{
+				return;
+			}
+
+			int totalWidth = image.TotalWidth;
+			int totalHeight = image.TotalHeight;
+			int bytesPerPixel = image.GetBytesPerPixel();
+
+			// Valid columns and rows, in buffer positions (0 is the first border column / line).
+			int validLeft = Math.Min(Math.Max(0, validRectangle.X - copiedRectangle.X), totalWidth);
+			int validRight = Math.Min(Math.Max(0, validRectangle.X + validRectangle.Width - copiedRectangle.X), totalWidth);
+			int validTop = Math.Min(Math.Max(0, validRectangle.Y - copiedRectangle.Y), totalHeight);
+			int validBottom = Math.Min(Math.Max(0, validRectangle.Y + validRectangle.Height - copiedRectangle.Y), totalHeight);
+			if (validRight <= validLeft || validBottom <= validTop)
+			{
+				return;
+			}
+
+			int deltaLeft = validLeft;
+			int deltaRight = totalWidth - validRight;
+			int deltaTop = validTop;
+			int deltaBottom = totalHeight - validBottom;
+			if (deltaLeft == 0 && deltaRight == 0 && deltaTop == 0 && deltaBottom == 0)
+			{
+				return;
+			}
+
+			byte** lines = (byte**)image.dataLines;
+			int lineOffset = -image.border.top;
+			int pixelOffset = -image.border.left * bytesPerPixel;
+			float[] fillValues = GetFillValues(image.PixelType, image.border.Mode, image.border.relatedData);
+
+			switch (image.border.Mode)
+			{
+				case BorderMode.GrayMean:
+				case BorderMode.Zero:
+				case BorderMode.GrayMax:
+					{
+						// x-borders of the valid lines, then the whole lines above and below.
+						for (int y = validTop; y < validBottom; y++)
+						{
+							byte* line = lines[y + lineOffset] + pixelOffset;
+							FillMem(line, fillValues, deltaLeft, image.PixelType);
+							FillMem(line + validRight * bytesPerPixel, fillValues, deltaRight, image.PixelType);
+						}
+						for (int y = 0; y < validTop; y++)
+						{
+							FillMem(lines[y + lineOffset] + pixelOffset, fillValues, totalWidth, image.PixelType);
+						}
+						for (int y = validBottom; y < totalHeight; y++)
+						{
+							FillMem(lines[y + lineOffset] + pixelOffset, fillValues, totalWidth, image.PixelType);
+						}
+					}
+					break;
+				case BorderMode.Reflect:
+					{
+						// Mirrors around the first and last valid column / line without repeating it.
+						for (int y = validTop; y < validBottom; y++)
+						{
+							byte* line = lines[y + lineOffset] + pixelOffset;
+							for (int x = 0; x < validLeft; x++)
+							{
+								int source = Math.Min(validLeft + (validLeft - x), validRight - 1);
+								CopyPrimitives.Copy(line + source * bytesPerPixel, line + x * bytesPerPixel, bytesPerPixel);
+							}
+							for (int x = validRight; x < totalWidth; x++)
+							{
+								int source = Math.Max(validRight - 2 - (x - validRight), validLeft);
+								CopyPrimitives.Copy(line + source * bytesPerPixel, line + x * bytesPerPixel, bytesPerPixel);
+							}
+						}
+						int lineBytes = totalWidth * bytesPerPixel;
+						for (int y = 0; y < validTop; y++)
+						{
+							int source = Math.Min(validTop + (validTop - y), validBottom - 1);
+							CopyPrimitives.Copy(lines[source + lineOffset] + pixelOffset, lines[y + lineOffset] + pixelOffset, lineBytes);
+						}
+						for (int y = validBottom; y < totalHeight; y++)
+						{
+							int source = Math.Max(validBottom - 2 - (y - validBottom), validTop);
+							CopyPrimitives.Copy(lines[source + lineOffset] + pixelOffset, lines[y + lineOffset] + pixelOffset, lineBytes);
+						}
+					}
+					break;
+				case BorderMode.CosineMean:
+				case BorderMode.CosineZero:
+					{
+						// Rolls from the edge pixel (weight 1 next to the data) to the fill value.
+						float[] weightLeft = GetCosineBuffer(deltaLeft);
+						float[] weightRight = GetCosineBuffer(deltaRight);
+						for (int y = validTop; y < validBottom; y++)
+						{
+							byte* line = lines[y + lineOffset] + pixelOffset;
+							for (int step = 1; step <= deltaLeft; step++)
+							{
+								MeanRollMem(line + validLeft * bytesPerPixel, line + (validLeft - step) * bytesPerPixel,
+									weightLeft[deltaLeft - step], 1, image.PixelType, fillValues);
+							}
+							for (int step = 1; step <= deltaRight; step++)
+							{
+								MeanRollMem(line + (validRight - 1) * bytesPerPixel, line + (validRight - 1 + step) * bytesPerPixel,
+									weightRight[deltaRight - step], 1, image.PixelType, fillValues);
+							}
+						}
+						float[] weightTop = GetCosineBuffer(deltaTop);
+						float[] weightBottom = GetCosineBuffer(deltaBottom);
+						for (int step = 1; step <= deltaTop; step++)
+						{
+							MeanRollMem(lines[validTop + lineOffset] + pixelOffset, lines[validTop - step + lineOffset] + pixelOffset,
+								weightTop[deltaTop - step], totalWidth, image.PixelType, fillValues);
+						}
+						for (int step = 1; step <= deltaBottom; step++)
+						{
+							MeanRollMem(lines[validBottom - 1 + lineOffset] + pixelOffset, lines[validBottom - 1 + step + lineOffset] + pixelOffset,
+								weightBottom[deltaBottom - step], totalWidth, image.PixelType, fillValues);
+						}
+					}
+					break;
+				default:
+					// Repeat, Continue, ValidData and Periodic also end up here.
+					throw new System.ArgumentException("This border mode is not yet implemented");
+			}
+		}
 		#endregion
 		#region check and strip borders
 		/// <summary>
@@ -457,6 +591,88 @@ namespace Zenlelio.Micro.Processing.Primitives
 			FillMem((byte*)pDst, val, size / PixelHelper.GetBytesPerPixel(pixelType), pixelType);
 		}
 
+
+		/// <summary>
+		/// Writes the fill values to count pixels: component c of each pixel gets val[c].
+		/// </summary>
+		private unsafe static void FillMem(byte* pDst, float[] val, int count, PixelType pixelType)
+		{
+			int elements = count * GetElementCount(pixelType);
+			int elementsPerPixel = GetElementCount(pixelType);
+			for (int i = 0; i < elements; i++)
+			{
+				SetElement(pDst, i, pixelType, GetComponentValue(val, i % elementsPerPixel));
+			}
+		}
+
+		/// <summary>
+		/// Mixes count pixels: pDst = Val * pSrc + (1 - Val) * mean, component by component.
+		/// </summary>
+		private unsafe static void MeanRollMem(byte* pSrc, byte* pDst, float Val, int count, PixelType pixelType, float[] mean)
+		{
+			int elementsPerPixel = GetElementCount(pixelType);
+			int elements = count * elementsPerPixel;
+			for (int i = 0; i < elements; i++)
+			{
+				float value = Val * GetElement(pSrc, i, pixelType) + (1.0f - Val) * GetComponentValue(mean, i % elementsPerPixel);
+				SetElement(pDst, i, pixelType, value);
+			}
+		}
+
+		private static float GetComponentValue(float[] values, int component)
+		{
+			return component < values.Length ? values[component] : values[values.Length - 1];
+		}
+
+		private static int GetElementSize(PixelType pixelType)
+		{
+			switch (pixelType)
+			{
+				case PixelType.Gray8:
+				case PixelType.Bgr24:
+				case PixelType.Bgra32:
+					return 1;
+				case PixelType.Gray16:
+				case PixelType.Bgr48:
+					return 2;
+				default:
+					return 4;
+			}
+		}
+
+		private static int GetElementCount(PixelType pixelType)
+		{
+			return PixelHelper.GetBytesPerPixel(pixelType) / GetElementSize(pixelType);
+		}
+
+		private unsafe static float GetElement(byte* p, int index, PixelType pixelType)
+		{
+			switch (GetElementSize(pixelType))
+			{
+				case 1:
+					return p[index];
+				case 2:
+					return ((ushort*)p)[index];
+				default:
+					return ((float*)p)[index];
+			}
+		}
+
+		private unsafe static void SetElement(byte* p, int index, PixelType pixelType, float value)
+		{
+			switch (GetElementSize(pixelType))
+			{
+				case 1:
+					p[index] = (byte)Math.Min(byte.MaxValue, Math.Max(0, Math.Round(value)));
+					break;
+				case 2:
+					((ushort*)p)[index] = (ushort)Math.Min(ushort.MaxValue, Math.Max(0, Math.Round(value)));
+					break;
+				default:
+					((float*)p)[index] = value;
+					break;
+			}
+		}
 
 		private static float[] GetMaxValues(PixelType pixelType)
 		{

@@ -101,6 +101,96 @@ namespace Zenlelio.Micro.Processing.Primitives
 			}
 		}
 
+		private void ExecuteSplitBgr(Image2dData imageIn, Image2dData imageRedOut, Image2dData imageGreenOut, Image2dData imageBlueOut)
+		{
+			// Memory order is B, G, R.
+			CopyComponent(imageIn, 0, imageBlueOut, -1);
+			CopyComponent(imageIn, 1, imageGreenOut, -1);
+			CopyComponent(imageIn, 2, imageRedOut, -1);
+		}
+
+		private void ExecuteSplitComplex(Image2dData imageIn, Image2dData imageRealOut, Image2dData imageImagOut)
+		{
+			CopyComponent(imageIn, 0, imageRealOut, -1);
+			CopyComponent(imageIn, 1, imageImagOut, -1);
+		}
+
+		/// <summary>
+		/// Copies component srcComponent of every pixel of src (border included) to component
+		/// dstComponent of dst, converting the values to the component type of dst. A component
+		/// is one value of the component pixel type (two floats for complex types); -1 stands
+		/// for the whole pixel of a gray image.
+		/// </summary>
+		internal static unsafe void CopyComponent(Image2dData src, int srcComponent, Image2dData dst, int dstComponent)
+		{
+			PixelType srcType = srcComponent < 0 ? src.PixelType : GetChannelPixelType(src.PixelType);
+			PixelType dstType = dstComponent < 0 ? dst.PixelType : GetChannelPixelType(dst.PixelType);
+			srcComponent = System.Math.Max(0, srcComponent);
+			dstComponent = System.Math.Max(0, dstComponent);
+			int srcPixelBytes = src.GetBytesPerPixel();
+			int dstPixelBytes = dst.GetBytesPerPixel();
+			int srcOffset = srcComponent * PixelHelper.GetBytesPerPixel(srcType);
+			int dstOffset = dstComponent * PixelHelper.GetBytesPerPixel(dstType);
+			int srcValues = srcType == PixelType.Gray64ComplexFloat ? 2 : 1;
+			int dstValues = dstType == PixelType.Gray64ComplexFloat ? 2 : 1;
+			byte** srcLines = (byte**)src.dataLines;
+			byte** dstLines = (byte**)dst.dataLines;
+			int top = System.Math.Min(src.border.top, dst.border.top);
+			int bottom = System.Math.Min(src.height + src.border.bottom, dst.height + dst.border.bottom);
+			int left = System.Math.Min(src.border.left, dst.border.left);
+			int right = System.Math.Min(src.width + src.border.right, dst.width + dst.border.right);
+			for (int y = -top; y < bottom; y++)
+			{
+				byte* srcLine = srcLines[y];
+				byte* dstLine = dstLines[y];
+				for (int x = -left; x < right; x++)
+				{
+					byte* ps = srcLine + x * srcPixelBytes + srcOffset;
+					byte* pd = dstLine + x * dstPixelBytes + dstOffset;
+					for (int v = 0; v < dstValues; v++)
+					{
+						float value = v < srcValues ? ReadValue(ps, v, srcType) : 0.0f;
+						WriteValue(pd, v, dstType, value);
+					}
+				}
+			}
+		}
+
+		private static PixelType GetChannelPixelType(PixelType pixelType)
+		{
+			// A complex colour channel keeps both parts.
+			return pixelType == PixelType.Bgr192ComplexFloat ? PixelType.Gray64ComplexFloat : pixelType.GetComponentPixelType();
+		}
+
+		private static unsafe float ReadValue(byte* p, int index, PixelType componentType)
+		{
+			switch (componentType)
+			{
+				case PixelType.Gray8:
+					return p[index];
+				case PixelType.Gray16:
+					return ((ushort*)p)[index];
+				default:
+					return ((float*)p)[index];
+			}
+		}
+
+		private static unsafe void WriteValue(byte* p, int index, PixelType componentType, float value)
+		{
+			switch (componentType)
+			{
+				case PixelType.Gray8:
+					p[index] = (byte)System.Math.Min(byte.MaxValue, System.Math.Max(0, System.Math.Round(value)));
+					break;
+				case PixelType.Gray16:
+					((ushort*)p)[index] = (ushort)System.Math.Min(ushort.MaxValue, System.Math.Max(0, System.Math.Round(value)));
+					break;
+				default:
+					((float*)p)[index] = value;
+					break;
+			}
+		}
+
 		public bool SupportsInputPixelType(PixelType pixelType)
 		{
 			switch (pixelType)

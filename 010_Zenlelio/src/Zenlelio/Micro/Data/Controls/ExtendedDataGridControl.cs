@@ -20,6 +20,7 @@ using System.Collections.ObjectModel;
 using Zenlelio.Micro.Application;
 using System.ComponentModel;
 using System.Windows.Controls.Primitives;
+using Zenlelio.Micro.Utilities;
 
 
 namespace Zenlelio.Micro.Data.Controls

@@ -1,0 +1,16 @@
+// Blank placeholder icon: the product's art for this overlay tool is absent.
+using System.Windows.Controls;
+
+namespace Zenlelio.Micro.Resources.Icons
+{
+    /// <summary>
+    /// Interaction logic for OverlayClosedPolyline.xaml
+    /// </summary>
+    public partial class OverlayClosedPolyline : UserControl
+    {
+        public OverlayClosedPolyline()
+        {
+            InitializeComponent();
+        }
+    }
+}

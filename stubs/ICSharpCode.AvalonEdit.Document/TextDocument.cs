@@ -1,0 +1,14 @@
+// Stand-in for TextDocument of the AvalonEdit text editor (package not served): the text that an editor shows and edits.
+namespace ICSharpCode.AvalonEdit.Document
+{
+    public class TextDocument
+    {
+        private string text = string.Empty;
+
+        public string Text
+        {
+            get { return text; }
+            set { text = value ?? string.Empty; }
+        }
+    }
+}

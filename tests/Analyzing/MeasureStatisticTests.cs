@@ -1,0 +1,32 @@
+using System;
+using Xunit;
+using Zenlelio.Micro.Analyzing.Measurement;
+
+namespace Tests.Analyzing
+{
+    /// <summary>
+    /// The statistics over measured regions accumulate power sums per tile and merge them; the
+    /// value comes from the merged sums (Calc).
+    /// </summary>
+    public class MeasureStatisticTests
+    {
+        [Fact]
+        public void MergedStandardDeviationEqualsThatOfAllValues()
+        {
+            var first = new MeasureStatisticStd();
+            first.Accumulate(2.0);
+            first.Accumulate(4.0);
+            var second = new MeasureStatisticStd();
+            second.Accumulate(9.0);
+
+            first.Accumulate(second);
+
+            // Values 2, 4, 9: mean 5, population variance (9 + 1 + 16) / 3.
+            Assert.Equal(Math.Sqrt(26.0 / 3.0), first.GetValue(), 12);
+
+            var mean = new MeasureStatisticMean2();
+            mean.Accumulate(3.0, 15.0);
+            Assert.Equal(5.0, mean.GetValue(), 12);
+        }
+    }
+}
