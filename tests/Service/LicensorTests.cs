@@ -17,5 +17,13 @@ namespace Tests.Service
             Assert.False(ZENLicensor.IsLicensed(ZENLicenseID.All));
             Assert.False(ZENLicensor.IsLicensed(ZENLicenseID.Tiles));
         }
+
+        [Fact]
+        public void ARefusedModuleIsNamedInTheLicenceException()
+        {
+            // The message comes through the string pool, whose fallback is LegacyOnlyGlobalStrings.
+            var exception = new ZENLicenseException(ZENLicenseID.Tiles);
+            Assert.StartsWith("You do not have a license for the ", exception.Message);
+        }
     }
 }

@@ -187,22 +187,22 @@ namespace Zenlelio.Micro.Processing.Primitives
                 {
                     pOut[i] = IpMath.ClipByte((v + normOffset) * normFactor);
                 }
-                else if (normalization == NormalizeMode.None)
+                else if (normalization == NormalizeMode.Wrap)
                 {
                     // The cast keeps the low 8 bits, so v = -60 is stored as 196 and v = 300 as
                     // 44.
                     pOut[i] = (byte)v;
                 }
-                else if (normalization == NormalizeMode.ClipRealTo0)
+                else if (normalization == NormalizeMode.Clip)
                 {
                     pOut[i] = IpMath.ClipByte(v);
                 }
-                else if (normalization == NormalizeMode.ClipRealTo128)
+                else if (normalization == NormalizeMode.ShiftClip)
                 {
                     // Moves zero to 127, so v = -60 gives 67 and a flat region gives 127.
                     pOut[i] = IpMath.ClipByte(v + 127);
                 }
-                else if (normalization == NormalizeMode.ClipAbsToPlus)
+                else if (normalization == NormalizeMode.Absolute)
                 {
                     // Magnitude only: v = -60 and v = 60 both give 60.
                     pOut[i] = IpMath.ClipByte(System.Math.Abs(v));
@@ -256,19 +256,19 @@ namespace Zenlelio.Micro.Processing.Primitives
                 {
                     pOut[i] = IpMath.ClipWord((v + normOffset) * normFactor);
                 }
-                else if (normalization == NormalizeMode.None)
+                else if (normalization == NormalizeMode.Wrap)
                 {
                     pOut[i] = (ushort)v;
                 }
-                else if (normalization == NormalizeMode.ClipRealTo0)
+                else if (normalization == NormalizeMode.Clip)
                 {
                     pOut[i] = IpMath.ClipWord(v);
                 }
-                else if (normalization == NormalizeMode.ClipRealTo128)
+                else if (normalization == NormalizeMode.ShiftClip)
                 {
                     pOut[i] = IpMath.ClipWord(v + 32767);
                 }
-                else if (normalization == NormalizeMode.ClipAbsToPlus)
+                else if (normalization == NormalizeMode.Absolute)
                 {
                     pOut[i] = IpMath.ClipWord(System.Math.Abs(v));
                 }

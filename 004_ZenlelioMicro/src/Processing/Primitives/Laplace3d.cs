@@ -184,21 +184,21 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // Offset 0 and factor 6.375 turn v = 20 into 127.5 before clipping.
                     pOut[i] = IpMath.ClipByte((v + normOffset) * normFactor);
                 }
-                else if (normalization == NormalizeMode.None)
+                else if (normalization == NormalizeMode.Wrap)
                 {
                     // The low 8 bits are kept, so v = -60 is stored as 196.
                     pOut[i] = (byte)v;
                 }
-                else if (normalization == NormalizeMode.ClipRealTo0)
+                else if (normalization == NormalizeMode.Clip)
                 {
                     pOut[i] = IpMath.ClipByte(v);
                 }
-                else if (normalization == NormalizeMode.ClipRealTo128)
+                else if (normalization == NormalizeMode.ShiftClip)
                 {
                     // Zero moves to 127, so v = -60 gives 67 and a flat region gives 127.
                     pOut[i] = IpMath.ClipByte(v + 127);
                 }
-                else if (normalization == NormalizeMode.ClipAbsToPlus)
+                else if (normalization == NormalizeMode.Absolute)
                 {
                     // Sign is dropped: -60 and 60 both give 60.
                     pOut[i] = IpMath.ClipByte(Math.Abs(v));
@@ -246,19 +246,19 @@ namespace Zenlelio.Micro.Processing.Primitives
                 {
                     pOut[i] = IpMath.ClipWord((v + normOffset) * normFactor);
                 }
-                else if (normalization == NormalizeMode.None)
+                else if (normalization == NormalizeMode.Wrap)
                 {
                     pOut[i] = (ushort)v;
                 }
-                else if (normalization == NormalizeMode.ClipRealTo0)
+                else if (normalization == NormalizeMode.Clip)
                 {
                     pOut[i] = IpMath.ClipWord(v);
                 }
-                else if (normalization == NormalizeMode.ClipRealTo128)
+                else if (normalization == NormalizeMode.ShiftClip)
                 {
                     pOut[i] = IpMath.ClipWord(v + 32767);
                 }
-                else if (normalization == NormalizeMode.ClipAbsToPlus)
+                else if (normalization == NormalizeMode.Absolute)
                 {
                     pOut[i] = IpMath.ClipWord(Math.Abs(v));
                 }
