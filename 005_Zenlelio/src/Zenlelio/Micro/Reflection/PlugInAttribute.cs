@@ -69,10 +69,9 @@ namespace Zenlelio.Micro.Reflection
         /// by a string, with a key type (the key is built as in the typed form).
         /// </summary>
         public PlugInAttribute(string contractName, Type keyType)
+            : this((Type)null, keyType)
         {
             this.contractName = contractName;
-            this.Key = keyType.FullName + "," + Path.GetFileNameWithoutExtension(keyType.Module.Name);
-            this.KeyType = keyType;
         }
 
         private readonly string contractName;
