@@ -6,5 +6,10 @@ namespace Zenlelio.Micro.Devices.Mtb
         public double MinPosition { get; set; }
 
         public double MaxPosition { get; set; }
+
+        /// <summary>
+        /// Smallest step the axis makes, in micrometers.
+        /// </summary>
+        public double StepWidth { get; set; }
     }
 }

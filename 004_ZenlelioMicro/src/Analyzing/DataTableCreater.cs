@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Analyzing
 
 
       // One accessor per 2D slice; each slice's bounds select its own persisted analysis result.
-      var iaList = imageDocument.CreateAccessor().Split3d(ImageDimension.Plane|ImageDimension.Channel|ImageDimension.Focus);
+      var iaList = imageDocument.CreateAccessor().Split3d(ImageDimension.Plane|ImageDimension.C|ImageDimension.Focus);
 
       int[][] regionLut = null;
       int[][] regionsLut = null;

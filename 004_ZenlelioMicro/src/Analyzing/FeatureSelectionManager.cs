@@ -1131,7 +1131,7 @@ namespace Zenlelio.Micro.Analyzing
                 // The default path is the common application data folder, the document's subfolder
                 // and a file named Default; ChangeExtension then adds the document extension.
                 // Example: folder D, subfolder S and extension .x give D\S\Default.x.
-                string directoryPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationCommonData), GraphicElementsDocument.SubFolder + Path.DirectorySeparatorChar + "Default");
+                string directoryPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationData), GraphicElementsDocument.SubFolder + Path.DirectorySeparatorChar + "Default");
                 directoryPath = Path.ChangeExtension(directoryPath, extension[0]);
 
                 // Saved only if the document accepts the path and FeatureManager allows
@@ -1139,7 +1139,7 @@ namespace Zenlelio.Micro.Analyzing
                 // this branch again.
                 if (this.graphicElementsDocument.CanSaveAs(directoryPath) && FeatureManager.Instance.IsPersistenceEnabled)
                 {
-                    ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.ApplicationCommonData, GraphicElementsDocument.SubFolder);
+                    ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.CommonApplicationData, GraphicElementsDocument.SubFolder);
                     this.graphicElementsDocument.SaveAs(directoryPath);
                     // Storing the new path makes the next start open this file instead of creating
                     // another default.
@@ -1200,12 +1200,12 @@ namespace Zenlelio.Micro.Analyzing
                         // first extension is used.
                         if (extensions != null && extensions.Length > 0 && FeatureManager.Instance.IsPersistenceEnabled)
                         {
-                            string directoryPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationCommonData), FeatureSelectionDocumentCollection.SubFolder + Path.DirectorySeparatorChar + "Default");
+                            string directoryPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationData), FeatureSelectionDocumentCollection.SubFolder + Path.DirectorySeparatorChar + "Default");
                             directoryPath = Path.ChangeExtension(directoryPath, extensions[0]);
 
                             if (featureSelectionDocument.CanSaveAs(directoryPath))
                             {
-                                ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.ApplicationCommonData, FeatureSelectionDocumentCollection.SubFolder);
+                                ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.CommonApplicationData, FeatureSelectionDocumentCollection.SubFolder);
                                 featureSelectionDocument.SaveAs(directoryPath);
                                 InitializationSettings.Instance.SetValue("FeatureSelectionManager", "ActiveFeatureSelectionDocument", directoryPath);
                             }
@@ -1252,12 +1252,12 @@ namespace Zenlelio.Micro.Analyzing
                         string[] extensions = this.FeatureSubsetDocuments.GetSaveFileExtensions();
                         if (extensions != null && extensions.Length > 0 && FeatureManager.Instance.IsPersistenceEnabled)
                         {
-                            string directoryPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationCommonData), FeatureSubsetDocumentCollection.SubFolder + Path.DirectorySeparatorChar + "Default");
+                            string directoryPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationData), FeatureSubsetDocumentCollection.SubFolder + Path.DirectorySeparatorChar + "Default");
                             directoryPath = Path.ChangeExtension(directoryPath, extensions[0]);
 
                             if (featureSubsetDocument.CanSaveAs(directoryPath))
                             {
-                                ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.ApplicationCommonData, FeatureSubsetDocumentCollection.SubFolder);
+                                ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.CommonApplicationData, FeatureSubsetDocumentCollection.SubFolder);
                                 featureSubsetDocument.SaveAs(directoryPath);
                                 InitializationSettings.Instance.SetValue("FeatureSelectionManager", "ActiveFeatureSubsetDocument", directoryPath);
                             }
@@ -1317,12 +1317,12 @@ namespace Zenlelio.Micro.Analyzing
                     string[] extensions = this.InteractiveMeasurePrograms.GetSaveFileExtensions();
                     if (extensions != null && extensions.Length > 0 && FeatureManager.Instance.IsPersistenceEnabled)
                     {
-                        string directoryPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationCommonData), InteractiveMeasureProgramCollection.SubFolder + Path.DirectorySeparatorChar + "Default");
+                        string directoryPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationData), InteractiveMeasureProgramCollection.SubFolder + Path.DirectorySeparatorChar + "Default");
                         directoryPath = Path.ChangeExtension(directoryPath, extensions[0]);
 
                         if (document.CanSaveAs(directoryPath))
                         {
-                            ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.ApplicationCommonData, InteractiveMeasureProgramCollection.SubFolder);
+                            ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.CommonApplicationData, InteractiveMeasureProgramCollection.SubFolder);
                             document.SaveAs(directoryPath);
                             InitializationSettings.Instance.SetValue("FeatureSelectionManager", "ActiveMeasureProgram", directoryPath);
                         }

@@ -130,12 +130,12 @@ namespace Zenlelio.Micro.Analyzing
         {
             // Region is the default catalog and R the default component when the caller gives
             // neither.
-            AddFeature(AddFeatureType.Region, featureName, string.Empty, ImageComponent.R, false);
+            AddFeature(AddFeatureType.Region, featureName, string.Empty, ImageComponent.Red, false);
         }
 
         public void AddFeature(string featureName, bool isDisplayEnabled)
         {
-            AddFeature(AddFeatureType.Region, featureName, string.Empty, ImageComponent.R, isDisplayEnabled);
+            AddFeature(AddFeatureType.Region, featureName, string.Empty, ImageComponent.Red, isDisplayEnabled);
         }
 
 
@@ -151,12 +151,12 @@ namespace Zenlelio.Micro.Analyzing
 
         public void AddFeature(AddFeatureType addFeatureType, string featureName)
         {
-            AddFeature(addFeatureType, featureName, string.Empty, ImageComponent.R, false);
+            AddFeature(addFeatureType, featureName, string.Empty, ImageComponent.Red, false);
         }
 
         public void AddFeature(AddFeatureType addFeatureType, string featureName, bool isDisplayEnabled)
         {
-            AddFeature(addFeatureType, featureName, string.Empty, ImageComponent.R, isDisplayEnabled);
+            AddFeature(addFeatureType, featureName, string.Empty, ImageComponent.Red, isDisplayEnabled);
         }
 
         public void AddFeature(AddFeatureType addFeatureType, string featureName, string imageChannelName, ImageComponent imageComponent)

@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Processing
                 ImageSubBlock imageSubBlock = new ImageSubBlock();
                 // The sub-block is Rgb24, so the premultiplied alpha of the Pbgra32 bitmap is
                 // dropped when the pixels are copied in.
-                imageSubBlock.Initialize(PixelType.Rgb24, subsetBounds);
+                imageSubBlock.Initialize(PixelType.Bgr24, subsetBounds);
                 imageSubBlock.CopyPixelsFromBitmapSource(renderTargetBitmap);
 
                 return imageSubBlock;
@@ -261,19 +261,19 @@ namespace Zenlelio.Micro.Processing
             // e.g. 2 Z × 3 time points = 6 steps.
             ImageDimension[] containedImageDimensions = imageDocumentBounds.GetContainedDimensions(false, false);
             foreach (var dim in containedImageDimensions)
-                if (dim != ImageDimension.Channel)
+                if (dim != ImageDimension.C)
                     executionSiteHelper.Maximum *= imageDocumentBounds.GetSize(dim);
 
             // Each loop level narrows a clone of the bounds to a single index of one dimension,
             // offset from the document's start. For example, Z start 5 and i = 2 give Z start 7
             // with size 1. Dimensions that are not valid keep the bounds unchanged.
-            for (int n = 0; n < imageDocumentBounds.GetSize(ImageDimension.BlockID); n++)
+            for (int n = 0; n < imageDocumentBounds.GetSize(ImageDimension.B); n++)
             {
                 SubsetBounds subsetBounds2 = imageDocumentBounds.Clone();
-                if (imageDocumentBounds.GetValid(ImageDimension.BlockID))
+                if (imageDocumentBounds.GetValid(ImageDimension.B))
                 {
-                    subsetBounds2.SetStart(ImageDimension.BlockID, n + imageDocumentBounds.GetStart(ImageDimension.BlockID));
-                    subsetBounds2.SetSize(ImageDimension.BlockID, 1);
+                    subsetBounds2.SetStart(ImageDimension.B, n + imageDocumentBounds.GetStart(ImageDimension.B));
+                    subsetBounds2.SetSize(ImageDimension.B, 1);
                 }
                 for (int i = 0; i < imageDocumentBounds.GetSize(ImageDimension.ZPosition); i++)
                 {
@@ -284,29 +284,29 @@ namespace Zenlelio.Micro.Processing
                         subsetBounds3.SetSize(ImageDimension.ZPosition, 1);
                     }
 
-                    for (int j = 0; j < imageDocumentBounds.GetSize(ImageDimension.Time); j++)
+                    for (int j = 0; j < imageDocumentBounds.GetSize(ImageDimension.T); j++)
                     {
                         SubsetBounds subsetBounds4 = subsetBounds3.Clone();
-                        if (imageDocumentBounds.GetValid(ImageDimension.Time))
+                        if (imageDocumentBounds.GetValid(ImageDimension.T))
                         {
-                            subsetBounds4.SetStart(ImageDimension.Time, j + imageDocumentBounds.GetStart(ImageDimension.Time));
-                            subsetBounds4.SetSize(ImageDimension.Time, 1);
+                            subsetBounds4.SetStart(ImageDimension.T, j + imageDocumentBounds.GetStart(ImageDimension.T));
+                            subsetBounds4.SetSize(ImageDimension.T, 1);
                         }
-                        for (int k = 0; k < imageDocumentBounds.GetSize(ImageDimension.Scene); k++)
+                        for (int k = 0; k < imageDocumentBounds.GetSize(ImageDimension.S); k++)
                         {
                             SubsetBounds subsetBounds5 = subsetBounds4.Clone();
-                            if (imageDocumentBounds.GetValid(ImageDimension.Scene))
+                            if (imageDocumentBounds.GetValid(ImageDimension.S))
                             {
-                                subsetBounds5.SetStart(ImageDimension.Scene, k + imageDocumentBounds.GetStart(ImageDimension.Scene));
-                                subsetBounds5.SetSize(ImageDimension.Scene, 1);
+                                subsetBounds5.SetStart(ImageDimension.S, k + imageDocumentBounds.GetStart(ImageDimension.S));
+                                subsetBounds5.SetSize(ImageDimension.S, 1);
                             }
-                            for (int i2 = 0; i2 < imageDocumentBounds.GetSize(ImageDimension.Rotation); i2++)
+                            for (int i2 = 0; i2 < imageDocumentBounds.GetSize(ImageDimension.R); i2++)
                             {
                                 SubsetBounds subsetBounds6 = subsetBounds5.Clone();
-                                if (imageDocumentBounds.GetValid(ImageDimension.Rotation))
+                                if (imageDocumentBounds.GetValid(ImageDimension.R))
                                 {
-                                    subsetBounds6.SetStart(ImageDimension.Rotation, i2 + imageDocumentBounds.GetStart(ImageDimension.Rotation));
-                                    subsetBounds6.SetSize(ImageDimension.Rotation, 1);
+                                    subsetBounds6.SetStart(ImageDimension.R, i2 + imageDocumentBounds.GetStart(ImageDimension.R));
+                                    subsetBounds6.SetSize(ImageDimension.R, 1);
                                 }
                                 // Layers are looked up with the accessor's own bounds, so
                                 // metadata-node layers come only from nodes within this plane.
@@ -328,13 +328,13 @@ namespace Zenlelio.Micro.Processing
                                 // Measurements are refreshed before drawing so the burnt-in labels
                                 // show the values of this plane.
                                 UpdateMesurements(imageAccessor, interactiveMeasurementRecorder, elements);
-                                for (int l = 0; l < imageAccessor.Bounds.GetSize(ImageDimension.Channel); l++)
+                                for (int l = 0; l < imageAccessor.Bounds.GetSize(ImageDimension.C); l++)
                                 {
                                     SubsetBounds subsetBounds7 = imageAccessor.Bounds.Clone();
-                                    if (imageAccessor.Bounds.GetValid(ImageDimension.Channel))
+                                    if (imageAccessor.Bounds.GetValid(ImageDimension.C))
                                     {
-                                        subsetBounds7.SetStart(ImageDimension.Channel, l + imageAccessor.Bounds.GetStart(ImageDimension.Channel));
-                                        subsetBounds7.SetSize(ImageDimension.Channel, 1);
+                                        subsetBounds7.SetStart(ImageDimension.C, l + imageAccessor.Bounds.GetStart(ImageDimension.C));
+                                        subsetBounds7.SetSize(ImageDimension.C, 1);
                                     }
                                     SubsetBounds subsetBounds8 = subsetBounds7.Clone();
                                     // The clone is passed by ref because the call may rewrite it.

@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Processing
             itemList.Add(new MetadataListItem(PixelType.Bgr24, "24 Bit", "PixelTypes_Bgr24"));
             itemList.Add(new MetadataListItem(PixelType.Bgr48, "48 Bit", "PixelTypes_Bgr48"));
             itemList.Add(new MetadataListItem(PixelType.Bgr96Float, "Float RGB (3x32 Bit)", "PixelTypes_Bgr96Float"));
-            itemList.Add(new MetadataListItem(PixelType.Bgr192Complex, "Complex RGB (6x32 Bit)", "PixelTypes_Bgr192ComplexFloat"));
+            itemList.Add(new MetadataListItem(PixelType.Bgr192ComplexFloat, "Complex RGB (6x32 Bit)", "PixelTypes_Bgr192ComplexFloat"));
 
             Metadata.Add(new FunctionPropertyMetadata("PixelType", itemList));
             ImageAccessorSplitMode = ImageSubsetSplitMode.NoXYSplit;
@@ -163,7 +163,7 @@ namespace Zenlelio.Micro.Processing
 
         private static PixelType GetPixelType(ImageDocument inputImageDocument, int channelIndex)
         {
-            ImageSubBlock channelBlock = inputImageDocument.SubBlocks.FirstOrDefault(b => b.Bounds.GetRange(ImageDimension.Channel).Contains(channelIndex));         
+            ImageSubBlock channelBlock = inputImageDocument.SubBlocks.FirstOrDefault(b => b.Bounds.GetRange(ImageDimension.C).Contains(channelIndex));         
             if (channelBlock != null)
             {
                 return channelBlock.PixelType;

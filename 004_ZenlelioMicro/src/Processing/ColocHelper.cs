@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Processing
             Image2d target = new Image2d(inputReferenceImageAccessor.Bounds.SizeX, inputReferenceImageAccessor.Bounds.SizeY, inputReferenceImageAccessor.PixelType);
             if (selectionMask == null || selectionMask.Count == 0)  
             {
-                target.InitializeFrom(inputReferenceImageAccessor, Int32Rect.Empty,Image2dBorder.Empty, CyriTix.Primitives.Image2dInitializeModes.CopyImage, inputReferenceImageAccessor.PixelType);
+                target.InitializeFrom(inputReferenceImageAccessor, Int32Rect.Empty,Image2dBorder.Empty, CyriTix.Primitives.Image2dInitializeModes.CopyContent, inputReferenceImageAccessor.PixelType);
                 return target;
             }
 
@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.Processing
         {
             if (selectionMask == null || selectionMask.Count == 0)  
             {
-                maskRegions.InitializeFrom(inputReferenceImageAccessor, Int32Rect.Empty,Image2dBorder.Empty, CyriTix.Primitives.Image2dInitializeModes.CopyImage, inputReferenceImageAccessor.PixelType);
+                maskRegions.InitializeFrom(inputReferenceImageAccessor, Int32Rect.Empty,Image2dBorder.Empty, CyriTix.Primitives.Image2dInitializeModes.CopyContent, inputReferenceImageAccessor.PixelType);
 
                 return;
             }
@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Processing
             channelList.Clear();
             // For the channel dimension, the items come from the display settings' channel names,
             // and their count follows those settings rather than the bounds size.
-            if (dim == ImageDimension.Channel)
+            if (dim == ImageDimension.C)
             {
                 var dsc = image.GetMetadata().DisplaySetting;
                 for (int i = 0; i < dsc.Channels.Count; i++)
@@ -217,7 +217,7 @@ namespace Zenlelio.Micro.Processing
                 throw ProcessingExceptionHelper.UnsupportedInputType(functionBase.Name, image != null ? image.GetType() : null);
             }
 
-            if (dim3rd == ImageDimension.Undefined)
+            if (dim3rd == ImageDimension.None)
             {
                 throw ProcessingExceptionHelper.UnsupportedParameterValue(functionBase.Name, "Dimension3rd", dim3rd);
             }

@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Processing
                     var ex = res.Exception as ExportImageWriterException;
                     switch (ex.ErrorCategory)
                     {
-                        case ExportImageWriterException.Category.FileOperation:
+                        case ExportImageWriterException.Category.FileIO:
                             // If Filename is absent or not a string, it is null in the resulting
                             // error.
                             string filename = ex.Data[@"Filename"] as string;

@@ -437,7 +437,7 @@ namespace Zenlelio.Micro.Processing
             {
                 var message = this.openLibTiff.GetErrorMessage();
                 string messageForShow = string.IsNullOrWhiteSpace(message) ? "Error writing OME-TIFF file." : message;
-                throw new ExportImageWriterException(messageForShow, ExportImageWriterException.Category.ErrorWhileFileCreation, false);
+                throw new ExportImageWriterException(messageForShow, ExportImageWriterException.Category.FileIO, false);
             }
         }
         #endregion
@@ -716,7 +716,7 @@ namespace Zenlelio.Micro.Processing
                     {
                         // Data carries the file name and a creation flag for the code that handles
                         // the exception.
-                        throw new ExportImageWriterException("Cannot create TIFF-file.", ExportImageWriterException.Category.ErrorWhileFileCreation, true)
+                        throw new ExportImageWriterException("Cannot create TIFF-file.", ExportImageWriterException.Category.FileIO, true)
                         { Data = { { "Filename", fileName }, { "DuringFileCreation", true } } };
                     }
 

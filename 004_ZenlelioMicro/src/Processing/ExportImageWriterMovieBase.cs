@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.Processing
                             {
                                 // Cancellation surfaces as an ExportImageWriterException of
                                 // category AbortedByUser, and the frame stays unwritten.
-                                throw new ExportImageWriterException("Aborted by user.", ExportImageWriterException.Category.AbortedByUser, false);
+                                throw new ExportImageWriterException("Aborted by user.", ExportImageWriterException.Category.UserAborted, false);
                             }
                         }
 

@@ -252,7 +252,7 @@ namespace Zenlelio.Micro.Processing
                 Width = 360,
                 Height = 288,
                 FrameDuration = 3600,
-                AspectRatio = MovieAspectRatio.FourThree
+                AspectRatio = MovieAspectRatio.FourByThree
             });
 
             list.Add(new MovieWriterVideoInfo
@@ -260,7 +260,7 @@ namespace Zenlelio.Micro.Processing
                 Width = 360,
                 Height = 240,
                 FrameDuration = 3003,
-                AspectRatio = MovieAspectRatio.FourThree
+                AspectRatio = MovieAspectRatio.FourByThree
             });
 
             list.Add(new MovieWriterVideoInfo
@@ -268,7 +268,7 @@ namespace Zenlelio.Micro.Processing
                 Width = 720,
                 Height = 576,
                 FrameDuration = 3600,
-                AspectRatio = MovieAspectRatio.FourThree
+                AspectRatio = MovieAspectRatio.FourByThree
             });
 
             list.Add(new MovieWriterVideoInfo
@@ -276,7 +276,7 @@ namespace Zenlelio.Micro.Processing
                 Width = 720,
                 Height = 480,
                 FrameDuration = 3003,
-                AspectRatio = MovieAspectRatio.FourThree
+                AspectRatio = MovieAspectRatio.FourByThree
             });
 
             // The only entry at 1800 ticks, that is 50 frames per second.
@@ -285,7 +285,7 @@ namespace Zenlelio.Micro.Processing
                 Width = 1280,
                 Height = 720,
                 FrameDuration = 1800,
-                AspectRatio = MovieAspectRatio.SixteenNine
+                AspectRatio = MovieAspectRatio.SixteenByNine
             });
 
             // Full HD appears twice, at 25 and at about 29.97 frames per second.
@@ -294,7 +294,7 @@ namespace Zenlelio.Micro.Processing
                 Width = 1920,
                 Height = 1080,
                 FrameDuration = 3600,
-                AspectRatio = MovieAspectRatio.SixteenNine
+                AspectRatio = MovieAspectRatio.SixteenByNine
             });
 
             list.Add(new MovieWriterVideoInfo
@@ -302,7 +302,7 @@ namespace Zenlelio.Micro.Processing
                 Width = 1920,
                 Height = 1080,
                 FrameDuration = 3003,
-                AspectRatio = MovieAspectRatio.SixteenNine
+                AspectRatio = MovieAspectRatio.SixteenByNine
             });
         }
 

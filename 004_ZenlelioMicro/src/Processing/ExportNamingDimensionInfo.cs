@@ -74,7 +74,7 @@ namespace Zenlelio.Micro.Processing
             // Stored under the Channel key like any other dimension, but as a
             // ChannelDimensionInfo, which the generator needs to look up channel names; a channel
             // added through AddDimension leaves the names unavailable.
-            this.dimensionInfos.Add(ImageDimension.Channel, dimInfo);
+            this.dimensionInfos.Add(ImageDimension.C, dimInfo);
         }
 
         /// <summary>

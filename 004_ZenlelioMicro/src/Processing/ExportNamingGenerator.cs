@@ -328,7 +328,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // In this loop only dimensions listed in the naming info are considered; any other
                 // dimension in the picture's bounds is not copied here.
-                if (dim.Key == ImageDimension.Channel)
+                if (dim.Key == ImageDimension.C)
                 {
                     // keep a copy of the enabled channels
                     enabChannels = GetEnabledChannelsWithinRange(
@@ -349,8 +349,8 @@ namespace Zenlelio.Micro.Processing
                             var rangeEnd = enabChannels.Max() + dim.Value.Offset;
                             var rangeStart = enabChannels.Min() + dim.Value.Offset;
                             
-                            bounds.SetStart(ImageDimension.Channel, rangeStart);
-                            bounds.SetSize(ImageDimension.Channel, rangeEnd - rangeStart + 1);
+                            bounds.SetStart(ImageDimension.C, rangeStart);
+                            bounds.SetSize(ImageDimension.C, rangeEnd - rangeStart + 1);
                         }
                         else
                         {
@@ -431,7 +431,7 @@ namespace Zenlelio.Micro.Processing
                 // The Channel key is present, because enabChannels is only set while handling that
                 // key above; a plain DimensionInfo stored there fails the cast, and then no
                 // channel name is added.
-                var chDimInfo = picInfo.NamingDimensionInfo.DimensionInfos[ImageDimension.Channel] as ExportNamingDimensionInfo.ChannelDimensionInfo;
+                var chDimInfo = picInfo.NamingDimensionInfo.DimensionInfos[ImageDimension.C] as ExportNamingDimensionInfo.ChannelDimensionInfo;
                 if (chDimInfo != null)
                 {
                     int minPhysCh = enabChannels.Min();
@@ -471,7 +471,7 @@ namespace Zenlelio.Micro.Processing
             // and replace all possible channel dimension infos with our valid channels (like c2-3 -> c2+3)
             if (bounds.ValidC && bounds.SizeC > 1 && !picInfo.UseChannelNames)
             {
-                var chDimInfo = picInfo.NamingDimensionInfo.DimensionInfos[ImageDimension.Channel];
+                var chDimInfo = picInfo.NamingDimensionInfo.DimensionInfos[ImageDimension.C];
 
                 // Paste all enabled channels
                 string channelNos = CreateChannelNumbersString(enabChannels, chDimInfo);

@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Processing
 		/// </summary>
 		public bool Progress( ExportProgressInfo progressInfo )
 		{
-			functionExecuteSite.SetProgress( progressInfo.FramesProcessed, progressInfo.TotalFrames );
+			functionExecuteSite.SetProgress( progressInfo.FramesProcessed, progressInfo.TotalFrames, null );
 			bool cancellationPending = functionExecuteSite.CancellationPending;
             return !cancellationPending;
 		}

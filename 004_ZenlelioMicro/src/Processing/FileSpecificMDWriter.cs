@@ -240,7 +240,7 @@ namespace Zenlelio.Micro.Processing
                 this.writer.WriteElementString("Z", physZ.ToString());
             }
 
-            UnitItem physTime = info.Metadata.GetPhysicalCoordinate(ImageDimension.Time);
+            UnitItem physTime = info.Metadata.GetPhysicalCoordinate(ImageDimension.T);
             if (physTime != null)
             {
                 this.writer.WriteElementString("T", physTime.ToString());

@@ -213,7 +213,7 @@ namespace Zenlelio.Micro.Processing
         {
             switch(imgDim)
             {
-                case ImageDimension.Time:
+                case ImageDimension.T:
                     {
                         // The accessor is created for the exported subset bounds, so the time is
                         // that of the subset's image rather than of the whole document.

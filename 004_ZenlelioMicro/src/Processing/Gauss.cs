@@ -446,7 +446,7 @@ namespace Zenlelio.Micro.Processing
             // original region is kept.
             if (!border.IsEmpty)
             {
-                output.InitializeFrom(input, Image2dInitializeModes.CloneSize);
+                output.InitializeFrom(input, Image2dInitializeModes.Extent);
 
                 input.InflateSize(border);
                 output.InflateSize(border);

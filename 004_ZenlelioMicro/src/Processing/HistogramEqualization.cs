@@ -420,7 +420,7 @@ namespace Zenlelio.Micro.Processing
             // original channel index. The clone must therefore hold at least Start + Size entries.
             var availableChannelSettings = document.Metadata.DisplaySetting.Channels.Clone();
 
-            var channelRange = document.Bounds.GetRange( ImageDimension.Channel );
+            var channelRange = document.Bounds.GetRange( ImageDimension.C );
 
             // Fix up the channel settings
             currentChannelSettings.Clear();

@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Processing
         }
         protected override void Execute2d(Image2d input, Image2d output, TileContext tileContext)
         {
-            output.InitializeFrom(input, Image2dInitializeModes.KeepSize);
+            output.InitializeFrom(input, Image2dInitializeModes.Extent);
             IIRFilter2d primitive = new IIRFilter2d();
 
             primitive.FilterType = filterType;

@@ -1379,7 +1379,7 @@ namespace Zenlelio.Micro.Processing
                 SubsetInfo.DimensionIndexSubset cIndex = null;
                 if (subset != null)
                     {
-                    cIndex = subset.FindIndexInfo(ImageDimension.Channel);
+                    cIndex = subset.FindIndexInfo(ImageDimension.C);
                     }
 
                 if (cIndex != null)
@@ -1496,7 +1496,7 @@ namespace Zenlelio.Micro.Processing
 
                     if (size > 1)
                         {
-                        if ((dim == ImageDimension.Channel) && options.UseChannelNames)
+                        if ((dim == ImageDimension.C) && options.UseChannelNames)
                             {
                             info.AddChannelDimension(1, start, size, imgDoc.Metadata.Information.Image.Dimensions.Channels);
                             }
@@ -1573,7 +1573,7 @@ namespace Zenlelio.Micro.Processing
                     // composite. The other modes add it only when the range spans more than one
                     // channel. Example: channels 2 to 2 in DistinctChannelsAndComposite mode give
                     // no composite.
-                    if (mcSubset != null && mcSubset.GetMinMax(ImageDimension.Channel, out minC, out maxC))
+                    if (mcSubset != null && mcSubset.GetMinMax(ImageDimension.C, out minC, out maxC))
                         {
                         if (options.MCMode == MultichannelMode.ChannelComposite)
                             {
@@ -1592,7 +1592,7 @@ namespace Zenlelio.Micro.Processing
                     // Channels are left out of the filter because channel choice is already
                     // expressed by the enabled bits, and composite items span all channels in
                     // their bounds.
-                    Filter(subset, new ImageDimension[] { ImageDimension.Channel });
+                    Filter(subset, new ImageDimension[] { ImageDimension.C });
                     }
                 else
                     {
@@ -1697,7 +1697,7 @@ namespace Zenlelio.Micro.Processing
                         {
                         if (expItemA.ImageAccessorFlat.Bounds.Contains(dim))
                             {
-                            if (dim == ImageDimension.Channel)        // For channel dimension also consider if it is the pseudo MC channel
+                            if (dim == ImageDimension.C)        // For channel dimension also consider if it is the pseudo MC channel
                                 {
                                 bool isMCCompositeA = expItemA.IsMultiChannelComposite;
                                 bool isMCCompositeB = expItemB.IsMultiChannelComposite;
@@ -1817,7 +1817,7 @@ namespace Zenlelio.Micro.Processing
                 SubsetInfo.DimensionIndexSubset chIndex = null;
                 if (subset != null)
                     {
-                    chIndex = subset.FindIndexInfo(ImageDimension.Channel);
+                    chIndex = subset.FindIndexInfo(ImageDimension.C);
                     }
 
 
@@ -1835,11 +1835,11 @@ namespace Zenlelio.Micro.Processing
                     if (options.MergeAllScenes && subImg.Bounds.IsMultiScene)
                         {
                         imgColl = new ImageAccessorCollection();
-                        subImg.AddImageAccessors(imgColl, subImg.Bounds, null, 0, ImageDimension.Channel, ImageDimension.Scene);
+                        subImg.AddImageAccessors(imgColl, subImg.Bounds, null, 0, ImageDimension.C, ImageDimension.S);
                         }
                     else
                         {
-                        imgColl = subImg.Split3d(ImageDimension.Channel);
+                        imgColl = subImg.Split3d(ImageDimension.C);
                         }
 
                     // The same split is produced on every pass; the channel an item exports is
@@ -1864,7 +1864,7 @@ namespace Zenlelio.Micro.Processing
                     List<ImageDimension> newDims = new List<ImageDimension>();
                     foreach (var dim in dims)
                         {
-                        if (dim != ImageDimension.Scene)
+                        if (dim != ImageDimension.S)
                             {
                             newDims.Add(dim);
                             }
@@ -1897,11 +1897,11 @@ namespace Zenlelio.Micro.Processing
                 if (options.MergeAllScenes && subImg.Bounds.IsMultiScene)
                     {
                     imgColl = new ImageAccessorCollection();
-                    subImg.AddImageAccessors(imgColl, subImg.Bounds, null, 0, ImageDimension.Channel, ImageDimension.Scene);
+                    subImg.AddImageAccessors(imgColl, subImg.Bounds, null, 0, ImageDimension.C, ImageDimension.S);
                     }
                 else
                     {
-                    imgColl = subImg.Split3d(ImageDimension.Channel);
+                    imgColl = subImg.Split3d(ImageDimension.C);
                     }
 
                 // Channel number -1 tells AddSubImgCollection to enable channels by group or by

@@ -495,7 +495,7 @@ namespace Zenlelio.Micro.Processing
         private void SetROIFromSubsetString(string subSetString)
         {
             // Parsed with start-1 indexing.
-            SubsetInfo subsetinfo = new SubsetInfo(subSetString, IndexingMode.Start1);
+            SubsetInfo subsetinfo = new SubsetInfo(subSetString, IndexingMode.OneBased);
 
             int tmpSubsetX1, tmpSubsetX2, tmpSubsetY1, tmpSubsetY2;
 

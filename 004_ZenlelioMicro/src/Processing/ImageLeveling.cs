@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Processing
     {
       // The copy is needed because the lookup primitive below reads from and writes to output2D.
       // Without it, the output would not start from the input pixels.
-      output2D.InitializeFrom(input2D, Image2dInitializeModes.CopyData);
+      output2D.InitializeFrom(input2D, Image2dInitializeModes.CopyContent);
       var componentValueCount = input2D.PixelType.GetComponentValueCount();
       var lut = new ushort[componentValueCount];
 

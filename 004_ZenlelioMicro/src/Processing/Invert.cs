@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private static PixelType GetPixelType(ImageDocument inputImageDocument, int channelIndex)
         {
-            ImageSubBlock channelBlock = inputImageDocument.SubBlocks.FirstOrDefault(b => b.Bounds.GetRange(ImageDimension.Channel).Contains(channelIndex));         
+            ImageSubBlock channelBlock = inputImageDocument.SubBlocks.FirstOrDefault(b => b.Bounds.GetRange(ImageDimension.C).Contains(channelIndex));         
             if (channelBlock != null)
             {
                 return channelBlock.PixelType;

@@ -195,7 +195,7 @@ namespace Zenlelio.Micro.Processing
             this.width = 720;
             this.height = 576;
             this.frameDuration = 18000;
-            this.aspectRatio = MovieAspectRatio.AspectRatio16To9;
+            this.aspectRatio = MovieAspectRatio.SixteenByNine;
             this.resizeMode = MovieResizeMode.FitAll;
             this.sourceFrameDurationMode = SourceFrameDurationMode.OneToOne;
             this.sourceFrameDuration = 18000;

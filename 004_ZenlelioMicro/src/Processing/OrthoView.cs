@@ -381,7 +381,7 @@ namespace Zenlelio.Micro.Processing
           // transform with no third dimension. The projected data has a single plane.
           outputDoc.Metadata.Information.Processing.DFT.RefWidth = outputImageAccessor.Bounds.SizeX;
           outputDoc.Metadata.Information.Processing.DFT.ProcessingDimension = ProcessingDimensions.XY;
-          outputDoc.Metadata.Information.Processing.DFT.ThirdDimension = ThirdProcessingDimension.Unknown;
+          outputDoc.Metadata.Information.Processing.DFT.ThirdDimension = ThirdProcessingDimension.None;
 
           // The inverse transform writes straight into a document that wraps the output accessor,
           // using exact normalisation.
@@ -392,7 +392,7 @@ namespace Zenlelio.Micro.Processing
             Input = outputDoc,
             Output = outputImageAccessor.CreateDocument(),
 
-            Dimension3rd = ThirdProcessingDimension.Unknown,
+            Dimension3rd = ThirdProcessingDimension.None,
             Normalization = FTNormalization.Exact
           };
 
@@ -493,7 +493,7 @@ namespace Zenlelio.Micro.Processing
       }
 
       // X, Y and any other dimension not listed map to Unknown.
-      return ThirdProcessingDimension.Unknown;
+      return ThirdProcessingDimension.None;
     }
 
     private void Resample(double scaleX, double scaleY)
@@ -512,7 +512,7 @@ namespace Zenlelio.Micro.Processing
         ProcessingSubset = ProcessingSubset,
 
         Interpolation = Interpolation.Linear,
-        Dimension3rd = ThirdProcessingDimension.Unknown
+        Dimension3rd = ThirdProcessingDimension.None
       };
 
       resampleFunction.ScaleX = 1;

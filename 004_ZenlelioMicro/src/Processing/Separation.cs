@@ -124,7 +124,7 @@ namespace Zenlelio.Micro.Processing
       primitive.TileContext = tileContext;
       // The output is sized from the input before the memory check, so the check sees both images
       // with their final geometry.
-      imageOut.InitializeFrom(imageIn, Image2dInitializeModes.Uninitialized);
+      imageOut.InitializeFrom(imageIn, Image2dInitializeModes.Extent);
 
       // The check runs before the primitive, so a job that is too large fails without any
       // processing being done.

@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Used whenever targetFolder is null, so TargetFolder never returns null.
         /// </summary>
-        private static readonly DirectoryInfo defaultPath = new DirectoryInfo(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocuments));
+        private static readonly DirectoryInfo defaultPath = new DirectoryInfo(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments));
         private static readonly ILog2 logger = Log4NetWrapper.GetLogger(typeof(SplitScenes));
         /// <summary>
         /// Set only between PreExecuteOverride and PostExecuteOverride; Execute and GetProgressInfo
@@ -238,7 +238,7 @@ namespace Zenlelio.Micro.Processing
             ImageSavingOptions options = new ImageSavingOptions();
             options.AddXmlMetadata = true;
             options.RememberFileName = true;
-            options.CompressionMode = SaveCompressionMode.Compress;
+            options.CompressionMode = SaveCompressionMode.Compressed;
             options.ReportProgress = false;
             return options;
         }

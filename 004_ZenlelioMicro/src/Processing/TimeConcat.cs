@@ -16,7 +16,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Initializes a new instance of the <see cref="TimeConcat"/> class.
         /// </summary>
-        public TimeConcat() : base(ImageDimension.Time)
+        public TimeConcat() : base(ImageDimension.T)
         {
 
         }

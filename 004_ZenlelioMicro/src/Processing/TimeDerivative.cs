@@ -33,7 +33,7 @@ namespace Zenlelio.Micro.Processing
         {
             var check = DataCheck.GetClassChecks(typeof(TimeDerivative));
             check.AddInputCheck((index, document) => document.Bounds.SizeT >= 3,
-                (name, indexed, document) => ProcessingExceptionHelper.WrongInputSize(name, ImageDimension.Time, document.Bounds.SizeT, ">= 3"));
+                (name, indexed, document) => ProcessingExceptionHelper.WrongInputSize(name, ImageDimension.T, document.Bounds.SizeT, ">= 3"));
         }
 
         private const string OrderOfDerivativeName = "OrderOfDerivative";
@@ -187,7 +187,7 @@ namespace Zenlelio.Micro.Processing
             // Checked per block too, because a block's depth can be smaller than the document's
             // time size checked by the class-level check.
             if (inputCount < 3)
-                throw ProcessingExceptionHelper.WrongInputSize(Name, ImageDimension.Time, inputCount, ">= 3");
+                throw ProcessingExceptionHelper.WrongInputSize(Name, ImageDimension.T, inputCount, ">= 3");
 
             GetPrimitive().TransformBlockContext(blockContext);
         }

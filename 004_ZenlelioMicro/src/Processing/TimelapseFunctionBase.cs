@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing
             // This block mode is only the default on a new instance; PreExecuteOverride replaces
             // it with BlockNoDims before every run.
             BlockMode = Image3dTileMode.BlockAllDimsXYZC;
-            ProcessingDimension = ImageDimension.Time;
+            ProcessingDimension = ImageDimension.T;
             CanRoiProcessing = false;
             // Dimension3rd is read-only and always Time, so its metadata is collapsed rather than
             // offered as a choice.
@@ -105,7 +105,7 @@ namespace Zenlelio.Micro.Processing
             // Setting the mode, dimension and ROI flag here means every run starts from the same
             // state, whatever was set since construction.
             BlockMode = Image3dTileMode.BlockNoDims;
-            ProcessingDimension = ImageDimension.Time;
+            ProcessingDimension = ImageDimension.T;
             CanRoiProcessing = false;
             base.PreExecuteOverride();
             // Repeated after the base call so that ROI processing is still off once the base step

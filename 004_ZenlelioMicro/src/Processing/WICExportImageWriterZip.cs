@@ -146,11 +146,11 @@ namespace Zenlelio.Micro.Processing
                     this.archiver = null;
                     if (File.Exists(filenameForArchive))
                     {
-                        throw new ExportImageWriterException("Cannot create ZIP-file.", ExportImageWriterException.Category.ErrorWhileFileCreation, true, ex)
+                        throw new ExportImageWriterException("Cannot create ZIP-file.", ExportImageWriterException.Category.FileIO, true, ex)
                         { Data = { { "Filename", filenameForArchive }, { "DuringFileCreation", true } } };
                     }
 
-                    throw new ExportImageWriterException("Error with writing", ExportImageWriterException.Category.ErrorWhileFileCreation, false, ex)
+                    throw new ExportImageWriterException("Error with writing", ExportImageWriterException.Category.FileIO, false, ex)
                     { Data = { { "Filename", filenameForArchive }, { "DuringFileCreation", true } } };
                 }
             }

@@ -110,9 +110,9 @@ namespace Zenlelio.Micro.Processing
             Dimension = Metadata["Dimension"].GetDefaultValue<ProcessingDimensions>();
 			// Unknown makes UpdateLevelsMetadata take the 2d primitive until the input supplies a
 			// third dimension.
-			Dimension3rd = ThirdProcessingDimension.Unknown;
+			Dimension3rd = ThirdProcessingDimension.None;
 
-			old3rdDim = ThirdProcessingDimension.Unknown;
+			old3rdDim = ThirdProcessingDimension.None;
 
 
 			// Runs last because it reads the metadata entries and default values set above.
@@ -227,7 +227,7 @@ namespace Zenlelio.Micro.Processing
 				case ProcessingDimensions.X:
 				case ProcessingDimensions.Y:
 				case ProcessingDimensions.XY:
-					Dimension3rd = ThirdProcessingDimension.Unknown;
+					Dimension3rd = ThirdProcessingDimension.None;
 					break;
 			}
 			base.PreExecuteOverride();
@@ -1118,7 +1118,7 @@ namespace Zenlelio.Micro.Processing
 				SubsetBounds bounds = imgDoc.Bounds;
 
 				int maxLevel;
-				maxLevel = Dimension3rd == ThirdProcessingDimension.Unknown ? Get2dPrimitive().GetMaxDecimationLevel(bounds) : Get3dPrimitive().GetMaxDecimationLevel(bounds);
+				maxLevel = Dimension3rd == ThirdProcessingDimension.None ? Get2dPrimitive().GetMaxDecimationLevel(bounds) : Get3dPrimitive().GetMaxDecimationLevel(bounds);
 				SetSlider("Levels", 1, maxLevel, 1);
 				Levels = Math.Min(Levels, maxLevel);
 			}

@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Processing
 			prefix = string.Empty;
 			// The defaults are an empty prefix and the documents folder as resolved by
 			// ApplicationEnvironment.
-			destinationFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyDocuments);
+			destinationFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
 		}
 
 

@@ -403,7 +403,7 @@ namespace CyriTix
             PropertyInfo pi = funcInstance.GetType().GetProperty("Input");
             if (pi == null)
             {
-                funcInstance.SetInputImages(doc);
+                funcInstance.SetInputImages(new IImage[] { doc });
             }
             else
             {

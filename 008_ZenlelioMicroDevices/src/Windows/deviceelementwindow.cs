@@ -77,6 +77,25 @@ namespace Zenlelio.Micro.Devices.Windows
       throw new NotSupportedException();
     }
 
+    /// <summary>
+    /// Shows the device given as data, which must be a T: the window leaves the previous device's
+    /// ConfigurationChanged, connects the new device and hands it to the view model.
+    /// </summary>
+    protected void Attach<T>(object data) where T : Device
+    {
+      T device = data as T;
+      if (device == null)
+        throw new InvalidOperationException("The given object " + data + " is not of the correct type needed for this window.");
+      if (this.viewModel == null)
+        return;
+      if (this.viewModel.Device != null)
+        this.viewModel.Device.ConfigurationChanged -= new EventHandler<EventArgs>(this.Device_ConfigurationChanged);
+      device.ConnectComplete();
+      device.ConfigurationChanged += new EventHandler<EventArgs>(this.Device_ConfigurationChanged);
+      this.viewModel.Device = (Device) device;
+      this.SetDeviceDependentVisuals();
+    }
+
     protected virtual void SetDeviceDependentVisuals()
     {
       if (this.ViewModel == null || this.ViewModel.Device == null || this.ViewModel.Device.Configuration == null)

@@ -6,6 +6,7 @@
  * enabled.
  */
 using System;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Application
 {

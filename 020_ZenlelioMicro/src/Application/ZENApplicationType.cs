@@ -7,6 +7,7 @@
  */
 using System;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Application
 {

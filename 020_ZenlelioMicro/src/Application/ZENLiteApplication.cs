@@ -11,6 +11,7 @@ using Zenlelio.Micro;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Application
 {

@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
         }
  	    internal ClassifierBayes()
         {
-            ClassifierType = Zenlelio.Micro.Analyzing.Features.ClassifierTypes.Bayes;
+            ClassifierType = ClassifierTypes.Bayes;
             m_Delta = null;
             m_DeltaByInvCov = null;
         }

@@ -14,7 +14,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
         #region basic methods
         private ClassifierBox1() 
         {
-            ClassifierType = Zenlelio.Micro.Analyzing.Features.ClassifierTypes.Box;
+            ClassifierType = ClassifierTypes.Box;
         }
 
 		public override void AddClassPart(int classID, string className)

@@ -166,12 +166,12 @@ namespace Zenlelio.Micro.Analyzing.Expression
             // the fixed byte, ushort and float table instead.
             for (int index = 0; index < inputImages2d.Length; index++)
             {
-                inputDataTypes[index] = PixelHelper.GetComponentDataType(inputImages2d[index].PixelType);
+                inputDataTypes[index] = PixelHelper.GetComponentDataTypeName(inputImages2d[index].PixelType);
             }
 
             for (int index = 0; index < outputImages2d.Length; index++)
             {
-                outputDataTypes[index] = PixelHelper.GetComponentDataType(outputImages2d[index].PixelType);
+                outputDataTypes[index] = PixelHelper.GetComponentDataTypeName(outputImages2d[index].PixelType);
             }
 
             StringBuilder code = new StringBuilder();

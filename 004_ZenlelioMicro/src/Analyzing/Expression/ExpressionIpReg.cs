@@ -123,12 +123,12 @@ namespace Zenlelio.Micro.Analyzing.Expression
 
             for (int i = 0; i < inputImages2d.Length; i++)
             {
-                inputTypes[i] = Imaging.PixelHelper.GetComponentDataType(inputImages2d[i].PixelType);
+                inputTypes[i] = Imaging.PixelHelper.GetComponentDataTypeName(inputImages2d[i].PixelType);
             }
 
             for (int i = 0; i < outputImages2d.Length; i++)
             {
-                outputTypes[i] = Imaging.PixelHelper.GetComponentDataType(outputImages2d[i].PixelType);
+                outputTypes[i] = Imaging.PixelHelper.GetComponentDataTypeName(outputImages2d[i].PixelType);
             }
 
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();

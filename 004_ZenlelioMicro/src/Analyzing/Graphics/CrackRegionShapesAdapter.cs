@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
                     /// </summary>
                     private int pos = 0;
 
-                    private Micro.Analyzing.Graphics.CrackRegionShape.ContourInfo outerCrackRegion = null;
+                    private Micro.Analyzing.Graphics.CrackRegionShape.ContourInfo outerCrackRegion;
 
                     private IList<Micro.Analyzing.Graphics.CrackRegionShape.ContourInfo> innerCrackRegions = null;
 
@@ -246,7 +246,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
                     private class CrackRegionAdapter : ICrackRegion
                     {
 
-                        private Micro.Analyzing.Graphics.CrackRegionShape.ContourInfo ci = null;
+                        private Micro.Analyzing.Graphics.CrackRegionShape.ContourInfo ci;
                         public CrackRegionAdapter(Micro.Analyzing.Graphics.CrackRegionShape.ContourInfo ci)
                         {
                             this.ci = ci;

@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
 
         public ShapeType Type
         {
-            get { return ShapeType.CrackRegions; }
+            get { return ShapeType.CrackRegion; }
         }
 
         /// <summary>

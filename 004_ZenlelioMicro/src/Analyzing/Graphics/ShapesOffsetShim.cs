@@ -91,25 +91,25 @@ namespace Zenlelio.Micro.Analyzing.Graphics
             IShapes retVal = null;
             switch (shapes.Type)
             {
-                case Zenlelio.Micro.Graphics.ShapeType.PointShapes:
+                case Zenlelio.Micro.Graphics.ShapeType.Point:
                     retVal = new PointShapesOffsetShim((IPointShapes)shapes, offset);
                     break;
-                case Zenlelio.Micro.Graphics.ShapeType.PolygonShapes:
+                case Zenlelio.Micro.Graphics.ShapeType.Polygon:
                     retVal = new PolygonShapesOffsetShim((IPolygonShapes)shapes, offset);
                     break;
-                case Zenlelio.Micro.Graphics.ShapeType.CrackRegionShapes:
+                case Zenlelio.Micro.Graphics.ShapeType.CrackRegion:
                     retVal = new CrackRegionShapesOffsetShim((ICrackRegionShapes)shapes, offset);
                     break;
-                case Zenlelio.Micro.Graphics.ShapeType.CircleShapes:
+                case Zenlelio.Micro.Graphics.ShapeType.Circle:
                     retVal = new CircleShapesOffsetShim((ICircleShapes)shapes, offset);
                     break;
-                case Zenlelio.Micro.Graphics.ShapeType.LineShapes:
+                case Zenlelio.Micro.Graphics.ShapeType.Line:
                     retVal = new LineShapesOffsetShim((ILineShapes)shapes, offset);
                     break;
-                case Zenlelio.Micro.Graphics.ShapeType.RectangleShapes:
+                case Zenlelio.Micro.Graphics.ShapeType.Rectangle:
                     retVal = new RectangleShapesOffsetShim((IRectangleShapes)shapes, offset);
                     break;
-                case Zenlelio.Micro.Graphics.ShapeType.TextShapes:
+                case Zenlelio.Micro.Graphics.ShapeType.Text:
                     retVal = new TextShapesOffsetShim((ITextShapes)shapes, offset);
                     break;
             }

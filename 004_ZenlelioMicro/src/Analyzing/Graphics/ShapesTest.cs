@@ -145,13 +145,13 @@ namespace Zenlelio.Micro.Analyzing.Graphics
         {
             var pointShapes = new PointShapes(System.Windows.Media.Color.FromRgb(0, 0xff, 0xff));
             var pointShape = new PointShape(new Point(0, 0));
-            pointShape.Style = PointStyle.Plus;
+            pointShape.Style = PointStyle.Cross;
             pointShapes.Add(pointShape);
             pointShape = new PointShape(new Point(10, 0));
             pointShape.Style = PointStyle.Cross;
             pointShapes.Add(pointShape);
             pointShape = new PointShape(new Point(20, 0));
-            pointShape.Style = PointStyle.Rectangle;
+            pointShape.Style = PointStyle.Rect;
             pointShapes.Add(pointShape);
             pointShape = new PointShape(new Point(30, 0));
             pointShape.Style = PointStyle.Circle;

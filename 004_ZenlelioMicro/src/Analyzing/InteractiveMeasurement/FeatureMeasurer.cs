@@ -1973,10 +1973,10 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                         subsetBounds.SetSize(ImageDimension.StackZ, 1);
                     }
 
-                    if (subsetBounds.GetValid(ImageDimension.Time))
+                    if (subsetBounds.GetValid(ImageDimension.T))
                     {
-                        subsetBounds.SetStart(ImageDimension.Time, j);
-                        subsetBounds.SetSize(ImageDimension.Time, 1);
+                        subsetBounds.SetStart(ImageDimension.T, j);
+                        subsetBounds.SetSize(ImageDimension.T, 1);
                     }
 
                     // Create image accessor using the subset id and the subset bounds.

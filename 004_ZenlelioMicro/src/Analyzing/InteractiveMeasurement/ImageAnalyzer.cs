@@ -939,7 +939,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     // accessor as the fallback.
                     if (scale < 1.0)
                     {
-                        Image2d image2D = CreateDownSampleImage(this.csubs[0], ImageComponent.Mono, scale);
+                        Image2d image2D = CreateDownSampleImage(this.csubs[0], ImageComponent.Gray, scale);
 
                         if (image2D != null)
                         {
@@ -980,7 +980,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 {
                     // Each channel is downsampled and counted separately, and its copy is disposed
                     // before the next channel.
-                    Image2d image2D = CreateDownSampleImage(this.csubs[imageIndex], ImageComponent.Mono, scale);
+                    Image2d image2D = CreateDownSampleImage(this.csubs[imageIndex], ImageComponent.Gray, scale);
 
                     if (image2D != null)
                     {
@@ -1904,7 +1904,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 
             // Splits along the channel dimension within imageAccessorBounds; only the first
             // accessor of the result is used afterwards.
-            ImageAccessorCollection csarray = this.imageDocument.CreateAccessor().Split3d(ImageDimension.Channel, this.imageAccessorBounds);
+            ImageAccessorCollection csarray = this.imageDocument.CreateAccessor().Split3d(ImageDimension.C, this.imageAccessorBounds);
 
             if (csarray.Count < 1)
             {
@@ -2269,7 +2269,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     else
                     {
                         this.ComponentsImages = new Image2d[1];
-                        this.ComponentsImages[0] = CreateDownSampleImage(this.ChannelsImageAccessors[0], ImageComponent.Mono, this.downSampleFactor);
+                        this.ComponentsImages[0] = CreateDownSampleImage(this.ChannelsImageAccessors[0], ImageComponent.Gray, this.downSampleFactor);
                     }
                 }
                 else
@@ -2277,7 +2277,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     this.ComponentsImages = new Image2d[this.ChannelsImageAccessors.Count];
                     for (int i = 0; i < this.ChannelsImageAccessors.Count; i++)
                     {
-                        this.ComponentsImages[i] = CreateDownSampleImage(this.ChannelsImageAccessors[i], ImageComponent.Mono, this.downSampleFactor);
+                        this.ComponentsImages[i] = CreateDownSampleImage(this.ChannelsImageAccessors[i], ImageComponent.Gray, this.downSampleFactor);
                     }
                 }
 

@@ -276,7 +276,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement {
 			Analyzer2dData data = new Analyzer2dData();
 			data.SetImageSize(imageAccessor, 1);
 			// im1 takes the accessor's R component at factor 1; im2 is added without a source.
-			Image2d im1 = data.AddImage("im1", imageAccessor, ImageComponent.R);
+			Image2d im1 = data.AddImage("im1", imageAccessor, ImageComponent.Red);
 			Image2d im2 = data.AddImage("im2");
 
 			Analyzer2dFunctions functions = new Analyzer2dFunctions(data);

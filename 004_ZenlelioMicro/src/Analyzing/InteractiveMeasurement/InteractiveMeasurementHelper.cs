@@ -580,7 +580,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             Rect rect,
             ImageDimension dimension)
         {
-            if (imageAccessor == null || rect.IsEmpty || dimension == ImageDimension.Unknown
+            if (imageAccessor == null || rect.IsEmpty || dimension == ImageDimension.None
                 || !imageAccessor.Bounds.GetValid(dimension))
             {
                 return null;
@@ -654,7 +654,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             // IImage to read IsMultiScene.
             if (result && imageAccessor.Container != null && ((IImage)imageAccessor.Container).Bounds.IsMultiScene)
             {
-                IList<int> intersctedDims = GetImageDimensionIntersection(imageAccessor, rect, ImageDimension.Scene);
+                IList<int> intersctedDims = GetImageDimensionIntersection(imageAccessor, rect, ImageDimension.S);
                 if (intersctedDims == null || intersctedDims.Count < 1)
                 {
                     result = false;
@@ -673,7 +673,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             GraphicElement element,
             ImageDimension dimension)
         {
-            if (imageAccessor == null || element == null || dimension == ImageDimension.Unknown
+            if (imageAccessor == null || element == null || dimension == ImageDimension.None
                 || !imageAccessor.Bounds.GetValid(dimension))
             {
                 return null;
@@ -739,7 +739,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 
             if (result && imageAccessor.Container != null && ((IImage)imageAccessor.Container).Bounds.IsMultiScene)
             {
-                IList<int> intersctedDims = GetImageDimensionIntersection(imageAccessor, element, ImageDimension.Scene);
+                IList<int> intersctedDims = GetImageDimensionIntersection(imageAccessor, element, ImageDimension.S);
                 if (intersctedDims == null || intersctedDims.Count < 1)
                 {
                     result = false;

@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
         /// </summary>
         public object GetFormattedValue(UnitItem unitItem)
         {
-            if (MeasureUnit == MeasureUnit.px)
+            if (MeasureUnit == MeasureUnit.pixel)
             {
                 return MeasurementFormat.GetScaledValueFromPixel(DefaultValue, MeasureUnitType, unitItem); 
             }

@@ -178,7 +178,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                             };
                             // The value is formatted with the container's scaling for the channel
                             // dimension; a null Container would throw here.
-                            measureResult.SetFormattedValue(imageAccessor.Container.Metadata.Scaling[ImageDimension.Channel]);
+                            measureResult.SetFormattedValue(imageAccessor.Container.Metadata.Scaling[ImageDimension.C]);
                             measurements.Add(measureResult);
                             break;
                         case "Number":
@@ -192,7 +192,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                                 MeasureUnit = MeasureUnit.pixel,
                                 IsDisplayEnabled = feature.IsDisplayEnabled,
                             };
-                            measureResult1.SetFormattedValue(imageAccessor.Container.Metadata.Scaling[ImageDimension.Channel]);
+                            measureResult1.SetFormattedValue(imageAccessor.Container.Metadata.Scaling[ImageDimension.C]);
                             measurements.Add(measureResult1);
                             break;
                         case "CoordinatesX":

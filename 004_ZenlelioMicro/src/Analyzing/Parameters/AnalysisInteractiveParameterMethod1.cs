@@ -185,7 +185,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
 					limitValue = 2048;
 					break;
 
-				case PixelType.GrayFloat:
+				case PixelType.Gray32Float:
 					stepSize = 1;
 					limitValue = 256;
 					break;

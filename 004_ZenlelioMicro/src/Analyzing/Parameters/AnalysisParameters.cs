@@ -20,7 +20,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
     public class AnalysisParameters :
         ObservableKeyedCollection<string, AnalysisParameterBase>,
         ICloneable,
-        IXPersistable
+        IXPersistable,
+        INotifyPropertyChanged
     {
         #region private data
 
@@ -47,6 +48,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         private int modificationCount;
 
         public event EventHandler<PropertyChangedEventArgs> ItemChanged;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         private IXStorage storage = new XStorage("tmp");
 
@@ -327,6 +330,15 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         #endregion
 
         #region collection interface
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
 
         protected virtual void OnItemChanged(PropertyChangedEventArgs e)
         {

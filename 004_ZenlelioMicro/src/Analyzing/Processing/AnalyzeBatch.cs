@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         {
             UseDirtyHandling = false;
             AnalyzerMode = AnalyzerModes.SegmentAndMeasure;
-            var specialFolder = SpecialFolder.DocumentsFolder;
+            var specialFolder = SpecialFolder.Documents;
             imageFolder = ApplicationEnvironment.Instance.GetFolderPath(specialFolder);
         }
 
@@ -186,7 +186,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     fileIndex = Math.Min(fileIndex, fileCount);
                     // Progress is reported before the file is processed, so the first file shows 1
                     // of n.
-                    ExecuteSite.SetProgress(fileIndex, fileCount);
+                    ExecuteSite.SetProgress(fileIndex, fileCount, null);
 
                     var finalImageDocument = new ImageDocument();
                     if (null == finalImageDocument)

@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         {
             UseDirtyHandling = false;
             AnalyzerMode = AnalyzerModes.SegmentAndMeasure;
-            var specialFolder = SpecialFolder.DocumentsFolder;
+            var specialFolder = SpecialFolder.Documents;
             dataFolder = ApplicationEnvironment.Instance.GetFolderPath(specialFolder);
         }
 

@@ -398,7 +398,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 TableDocumentCollection.Add(td);
                 // Locked for the whole tree walk below and unlocked only after every row has been
                 // added.
-                td.TableConfigView.LockEventHandling(lokHandling: true);
+                td.TableConfigView.LockEventHandling(true);
 
                 #region shapes
                 FeatureVectors fv = new FeatureVectors();
@@ -418,7 +418,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 WriteHierarchy(ri);
                 foreach (var td in TableDocumentCollection)
                 {
-                    td.TableConfigView.LockEventHandling(lokHandling: false);
+                    td.TableConfigView.LockEventHandling(false);
                 }
             }
         }

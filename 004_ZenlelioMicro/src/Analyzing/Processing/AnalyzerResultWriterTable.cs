@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             // Locked here and unlocked only in Close, after all Write calls.
             foreach (TableDocument td in TableDocuments.Values)
             {
-                td.TableConfigView.LockEventHandling(lokHandling: true);
+                td.TableConfigView.LockEventHandling(true);
             }
         }
     }

@@ -378,7 +378,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                         // The provider's single Image2d is sized and filled from this tile's
                         // rectangle of the output channel. After labelling it is copied back into
                         // the same rectangle.
-                        image2d.InitializeFrom(imageAccessor, analysisRegionTile.Rect, Image2dBorder.Empty, Image2dInitializeModes.PlaneSize | Image2dInitializeModes.Data, imageAccessor.PixelType);
+                        image2d.InitializeFrom(imageAccessor, analysisRegionTile.Rect, Image2dBorder.Empty, Image2dInitializeModes.Extent | Image2dInitializeModes.CopyContent, imageAccessor.PixelType);
 
                         // Tile origin relative to the bounding box. Example: left = 100 and Rect.X
                         // = 164 give lefttile = 64. A region pixel at x = 170 becomes 70 after the
@@ -400,7 +400,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     {
                         AnalysisImageTile analysisRegionTile = analysisRegionTiles[k];
                         Image2d image2d = imageProvider.Image;
-                        image2d.InitializeFrom(imageAccessor, analysisRegionTile.Rect, Image2dBorder.Empty, Image2dInitializeModes.PlaneSize | Image2dInitializeModes.Data, imageAccessor.PixelType);
+                        image2d.InitializeFrom(imageAccessor, analysisRegionTile.Rect, Image2dBorder.Empty, Image2dInitializeModes.Extent | Image2dInitializeModes.CopyContent, imageAccessor.PixelType);
 
                         int lefttile = analysisRegionTile.Rect.X - left;
                         int toptile = analysisRegionTile.Rect.Y - top;

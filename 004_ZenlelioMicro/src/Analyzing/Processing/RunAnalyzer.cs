@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         mappingFileName = System.IO.Path.GetFileNameWithoutExtension(mappingFileName);
         dir = imageDocument.FileInfo.Directory.FullName;
         if (string.IsNullOrEmpty(dir))
-          dir = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalApplicationData); ;
+          dir = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData); ;
       }
 
       // execute modal

@@ -840,7 +840,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     }
 
                     // original
-                    Image2d r1 = AnalyzerData.AddImage(key, ia, ImageComponent.R);
+                    Image2d r1 = AnalyzerData.AddImage(key, ia, ImageComponent.Red);
                     imagesRaw.Add(r1);
 
                     if (mustLearnSelect)

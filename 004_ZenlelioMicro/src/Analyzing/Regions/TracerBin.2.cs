@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         public override int Trace(ImageAccessor maskImage)
         {
             Image2d image2d = new Image2d();
-            image2d.InitializeFrom(maskImage, ((System.Windows.Int32Rect)(System.Windows.Int32Rect.Empty)), ((Image2dBorder)(Image2dBorder.Empty)), ((Image2dInitializeModes)(Image2dInitializeModes.CopyImageData)), ((PixelType)(PixelType.Gray8)));
+            image2d.InitializeFrom(maskImage, ((System.Windows.Int32Rect)(System.Windows.Int32Rect.Empty)), ((Image2dBorder)(Image2dBorder.Empty)), ((Image2dInitializeModes)(Image2dInitializeModes.CopyContent)), ((PixelType)(PixelType.Gray8)));
             return Trace(image2d);
         }
 

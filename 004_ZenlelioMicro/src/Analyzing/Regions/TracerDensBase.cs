@@ -312,7 +312,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         private int Trace1<TChordDens1>(ImageAccessor maskImage) where TChordDens1 : ChordDens, new()
         {
             Image2d image2d = new Image2d();
-            image2d.InitializeFrom(maskImage, ((System.Windows.Int32Rect)(System.Windows.Int32Rect.Empty)), ((Image2dBorder)(Image2dBorder.Empty)), ((Image2dInitializeModes)(Image2dInitializeModes.CopyImageData)), ((PixelType)(PixelType.Gray8)));
+            image2d.InitializeFrom(maskImage, ((System.Windows.Int32Rect)(System.Windows.Int32Rect.Empty)), ((Image2dBorder)(Image2dBorder.Empty)), ((Image2dInitializeModes)(Image2dInitializeModes.CopyContent)), ((PixelType)(PixelType.Gray8)));
             return (Trace1<TChordDens1>(image2d));
         }
 

@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Processing.Components
 
 		private void DisposeCore()
 		{
-			DiverseExtensions.DisposeAll(new IDisposable[] { this.cts, this.monitorCancel });
+			DisposableExtensions.DisposeAll(new IDisposable[] { this.cts, this.monitorCancel });
 		}
 	}
 }

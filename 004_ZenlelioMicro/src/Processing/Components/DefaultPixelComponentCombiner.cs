@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Processing.Components {
                for (int k = 0; k < _convertedImages.Length; k++) {
                   _convertedImages[k] = new Image2d();
                   var target = _convertedImages[k];
-                  target.InitializeFrom(images[k], Image2dInitializeModes.AllocateMemory | Image2dInitializeModes.CopyPixels, componentPixelType);
+                  target.InitializeFrom(images[k], Image2dInitializeModes.AllocateMemory | Image2dInitializeModes.CopyContent, componentPixelType);
                }
                image = CombineCore(_convertedImages, numberOfOutputs);
             } finally {

@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Processing.Components
             new LoggerFactory
                 {
                     IsLog4NetEnabled = true,
-                    IsUserInformationEnabled = Application.Current != null
+                    IsUserInformationEnabled = System.Windows.Application.Current != null
                 });
 
         public static LoggerFactory Instance

@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.Processing.Components
 		{
 			// Where drops None and Distinct drops repeats, so the third dimension is added only
 			// when it is a real dimension not already among Column, Row and Mosaic.
-			var dimensions = new[] { ImageDimension.Column, ImageDimension.Row, ImageDimension.Mosaic, dimension3d.ToImageDimension() };
+			var dimensions = new[] { ImageDimension.Column, ImageDimension.Row, ImageDimension.M, dimension3d.ToImageDimension() };
 			var splitDimensions = dimensions.Where(d => d != ImageDimension.None).Distinct();
 			return GetClusterSplittingStrategy(splitDimensions);
 		}

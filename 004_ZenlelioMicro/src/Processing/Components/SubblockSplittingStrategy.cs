@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Processing.Components
 		/// Uses Z slices as the third dimension.
 		/// </summary>
 		public SubblockSplittingStrategy3d()
-			: this(ImageDimension.ZSlice)
+			: this(ImageDimension.Z)
 		{
 
 		}

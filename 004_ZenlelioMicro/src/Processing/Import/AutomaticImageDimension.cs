@@ -152,7 +152,7 @@ namespace Zenlelio.Micro.Processing.Import
             // clears the character; in the reverse order a stored character would be wiped.
             // Example: a fresh instance loads Unassigned and its character is cleared, an empty
             // stored DimensionChar then changes nothing, and the getter returns Unassigned.
-            this.Dimension = Utilities.PropertyConverter.GetEnumFromString<ImageDimension>(st.GetElementValue("Dimension", string.Empty), ImageDimension.Unassigned);
+            this.Dimension = Utilities.PropertyConverter.GetEnumFromString<ImageDimension>(st.GetElementValue("Dimension", string.Empty), ImageDimension.None);
             // Indices and step default to 1, so a missing entry starts and ends at index 1.
             this.StartIndex = st.GetElementValue("StartIndex", 1);
             this.EndIndex = st.GetElementValue("EndIndex", 1);

@@ -288,11 +288,11 @@ namespace Zenlelio.Micro.Processing.Import
             var fileRegex = new StringBuilder("^" + EscapeSpecialChars(upperPrefix));           
             // Decides where the channel name goes: in place of the Channel dimension if one is
             // listed, otherwise after all indexed dimensions.
-            if (this.Settings.Dimensions.Any(automaticImageDimension => automaticImageDimension.Dimension == ImageDimension.Channel && automaticImageDimension.Dimension != null))
+            if (this.Settings.Dimensions.Any(automaticImageDimension => automaticImageDimension.Dimension == ImageDimension.C && automaticImageDimension.Dimension != null))
             {
                 foreach (var imageDimension in this.Settings.Dimensions)
                 {
-                    if (imageDimension.Dimension == ImageDimension.Channel && imageDimension.Dimension != null)
+                    if (imageDimension.Dimension == ImageDimension.C && imageDimension.Dimension != null)
                     {
                         fileRegex.Append(EscapeSpecialChars(channel.ChannelSetting.Name.ToUpper()));
                         // IndexOf gives this dimension's position in the list. Only the last one
@@ -392,7 +392,7 @@ namespace Zenlelio.Micro.Processing.Import
             {
                 // Reached only when no channels are configured, so with UseMultiChannelDefinition
                 // set the Channel dimension is left out of the single pattern.
-                if (imageDimension.Dimension == ImageDimension.Channel && this.Settings.UseMultiChannelDefinition)
+                if (imageDimension.Dimension == ImageDimension.C && this.Settings.UseMultiChannelDefinition)
                 {
                     continue;
                 }
@@ -408,7 +408,7 @@ namespace Zenlelio.Micro.Processing.Import
                     fileRegex.Append("[^");
                     foreach (var dim in this.Settings.Dimensions)
                     {
-                        if (dim.Dimension == ImageDimension.Channel && this.Settings.UseMultiChannelDefinition)
+                        if (dim.Dimension == ImageDimension.C && this.Settings.UseMultiChannelDefinition)
                         {
                             continue;
                         }

@@ -176,7 +176,7 @@ namespace Zenlelio.Micro.Processing.Import
                 foreach (var dimension in settings.Dimensions)
                 {
                     // If the dimensionstring contains a letter, that is within the prefix string, the IndexOf command would not extract the correct index from the filename                    
-                    if (dimension.Dimension == ImageDimension.Channel && settings.Channels != null && settings.Channels.Count > 0
+                    if (dimension.Dimension == ImageDimension.C && settings.Channels != null && settings.Channels.Count > 0
                         && settings.UseMultiChannelDefinition)
                     {
                         // In multi-channel mode the channel comes from the channel name below, not
@@ -215,7 +215,7 @@ namespace Zenlelio.Micro.Processing.Import
                         if (file.File.Name.Contains(settings.Channels[i].ChannelSetting.Name) && settings.UseMultiChannelDefinition)
                         {
                             file.Channel = settings.Channels[i];
-                            file.AddDimensionIndex(ImageDimension.Channel, i);
+                            file.AddDimensionIndex(ImageDimension.C, i);
                             break;
                         }
                         // With one channel and no multi-channel definition, a file with a non-zero
@@ -223,10 +223,10 @@ namespace Zenlelio.Micro.Processing.Import
                         // Channel unset here.
                         if (!settings.UseMultiChannelDefinition && settings.Channels.Count == 1)
                         {
-                            if (file.GetDimensionIndex(ImageDimension.Channel).GetValueOrDefault(0) != 0) // ImageDimension.Channel is already part of the ImageDimension list! 
+                            if (file.GetDimensionIndex(ImageDimension.C).GetValueOrDefault(0) != 0) // ImageDimension.C is already part of the ImageDimension list! 
                             {
                                 file.Channel = settings.Channels[0];
-                                file.AddDimensionIndex(ImageDimension.Channel, 0);
+                                file.AddDimensionIndex(ImageDimension.C, 0);
                                 break;
                             }
                         }
@@ -267,7 +267,7 @@ namespace Zenlelio.Micro.Processing.Import
 
                 switch (dimension.Dimension)
                 {
-                    case ImageDimension.Channel:
+                    case ImageDimension.C:
                         // ChannelHack: is just needed because the Scene Dimension in the Dimensions list is currently not immutable
                         if (settings.Channels == null || settings.Channels.Count == 0)
                         {
@@ -283,7 +283,7 @@ namespace Zenlelio.Micro.Processing.Import
                             fileInfo.ConsistencyInfo = Zenlelio.Micro.Localizer.Instance.GetStringFormat("ImageImport_DimensionIndexOutOfBounds", "C index of file is not within the given C identifier bounds.", "C");
                         }
                         break;
-                    case ImageDimension.Scene: 
+                    case ImageDimension.S: 
                         // fallback
                         if (settings.PositionSettings.Positions == null || settings.PositionSettings.Positions.Count == 0)
                         {
@@ -314,7 +314,7 @@ namespace Zenlelio.Micro.Processing.Import
                             fileInfo.ConsistencyInfo = Zenlelio.Micro.Localizer.Instance.GetStringFormat("ImageImport_DimensionIndexOutOfBounds", "M index of file is not within the given M identifier bounds.", "M");
                         }
                         break;
-                    case ImageDimension.Time:
+                    case ImageDimension.T:
                         if (index < dimension.StartIndex || index >= (dimension.StartIndex + (settings.TimeSeriesSettings.PointsInTime * dimension.Step)))
                         {
                             fileInfo.IsConsistent = false;

@@ -205,7 +205,7 @@ namespace Zenlelio.Micro.Processing.Import
                     var value = dimensions.GetElementValue(name, 0);
                     // Names that do not parse fall back to ImageDimension.Unused. Several such
                     // names all land on that one key, and the last value read wins.
-                    this.AddDimensionIndex(PropertyConverter.GetEnumFromString<ImageDimension>(name, ImageDimension.Unused), value);
+                    this.AddDimensionIndex(PropertyConverter.GetEnumFromString<ImageDimension>(name, ImageDimension.None), value);
                 }
             }
         }

@@ -595,10 +595,10 @@ namespace Zenlelio.Micro.Processing.Import
             // written into the block's metadata.
             block.BeginImageMetadataAccess();
             
-            if (info.HasDimension(ImageDimension.TimeIndex))
+            if (info.HasDimension(ImageDimension.T))
             {
                 // Reads the time index from the file name into the block's time start.
-                block.Bounds.StartT = (int)info.GetDimensionIndex(ImageDimension.TimeIndex).GetValueOrDefault();
+                block.Bounds.StartT = (int)info.GetDimensionIndex(ImageDimension.T).GetValueOrDefault();
 
                 // that's a workaround to overcome different date locale problems
                 if (this.metaData.ContainsKey(ZviTagIds.Acq_StartTime))
@@ -612,28 +612,28 @@ namespace Zenlelio.Micro.Processing.Import
                 block.Metadata.AcquisitionTime = this.createDate + GetAquisitionTimeSpan(this.Settings.TimeSeriesSettings.IntervalTimeUnit, block.Bounds.StartT * this.Settings.TimeSeriesSettings.Intervall);
             }
 
-            if (info.HasDimension(ImageDimension.ZIndex))
+            if (info.HasDimension(ImageDimension.Z))
             {
-                block.Bounds.StartZ = (int)info.GetDimensionIndex(ImageDimension.ZIndex).GetValueOrDefault();
+                block.Bounds.StartZ = (int)info.GetDimensionIndex(ImageDimension.Z).GetValueOrDefault();
 
                 // The focus position is the slice index times the stack interval, matching the
                 // focus tag written in PostProcessing.
                 block.Metadata.FocusPosition = block.Bounds.StartZ * this.Settings.ZStackSettings.Interval;
             }
 
-            if (info.HasDimension(ImageDimension.ChannelIndex))
+            if (info.HasDimension(ImageDimension.C))
             {
-                block.Bounds.StartC = (int)info.GetDimensionIndex(ImageDimension.ChannelIndex).GetValueOrDefault();
+                block.Bounds.StartC = (int)info.GetDimensionIndex(ImageDimension.C).GetValueOrDefault();
             }
 
-            if (info.HasDimension(ImageDimension.MosaicIndex))
+            if (info.HasDimension(ImageDimension.M))
             {
-                block.Bounds.StartM = (int)info.GetDimensionIndex(ImageDimension.MosaicIndex).GetValueOrDefault();
+                block.Bounds.StartM = (int)info.GetDimensionIndex(ImageDimension.M).GetValueOrDefault();
             }
 
-            if (info.HasDimension(ImageDimension.SceneIndex))
+            if (info.HasDimension(ImageDimension.S))
             {
-                block.Bounds.StartS = (int)info.GetDimensionIndex(ImageDimension.SceneIndex).GetValueOrDefault();
+                block.Bounds.StartS = (int)info.GetDimensionIndex(ImageDimension.S).GetValueOrDefault();
 
                 // Stage coordinates are copied only when the scene index has a matching configured
                 // position; a scene beyond the list keeps no stage position.
@@ -647,7 +647,7 @@ namespace Zenlelio.Micro.Processing.Import
             if (this.Settings.IsMosaicImage)
             {
                 // Tiles are numbered row by row: with TilesX 4, index 6 gives row 1 and column 2.
-                long pos = info.GetDimensionIndex(ImageDimension.MosaicIndex).GetValueOrDefault();
+                long pos = info.GetDimensionIndex(ImageDimension.M).GetValueOrDefault();
                 int row = (int)pos / this.Settings.TilesSettings.TilesX;
                 int col = (int)pos % this.Settings.TilesSettings.TilesX;
 
@@ -732,7 +732,7 @@ namespace Zenlelio.Micro.Processing.Import
                         }
                     }
 
-                    this.metaData.AddOrUpdate(ZviTagIds.Author, sb.ToString());
+                    this.metaData.AddOrUpdate(ZviTagIds.DocumentAuthor, sb.ToString());
 
                     sb = new StringBuilder();
                     // Keywords are joined the same way as authors.
@@ -749,12 +749,12 @@ namespace Zenlelio.Micro.Processing.Import
                         }
                     }
 
-                    this.metaData.AddOrUpdate(ZviTagIds.Keywords, sb.ToString());
+                    this.metaData.AddOrUpdate(ZviTagIds.DocumentKeywords, sb.ToString());
 
                     // Title, comment, camera model and application name are mapped onto the
                     // matching tags.
-                    this.metaData.AddOrUpdate(ZviTagIds.Title, metaData.Title);
-                    this.metaData.AddOrUpdate(ZviTagIds.Comment, metaData.Comment);
+                    this.metaData.AddOrUpdate(ZviTagIds.DocumentTitle, metaData.Title);
+                    this.metaData.AddOrUpdate(ZviTagIds.DocumentComments, metaData.Comment);
                     this.metaData.AddOrUpdate(ZviTagIds.Information, metaData.CameraModel);
                     this.metaData.AddOrUpdate(ZviTagIds.Software, metaData.ApplicationName);
 

@@ -78,9 +78,9 @@ namespace Zenlelio.Micro.Processing.Import
                                                                             { ZviTagIds.ImageDepth, 315 },
                                                                             { ZviTagIds.ItemFilepath, 269 },
                                                                             { ZviTagIds.ItemName, 270 },
-                                                                            { ZviTagIds.Comment, 272 },
-                                                                            { ZviTagIds.Author, 305 },
-                                                                            { ZviTagIds.Keywords, 306 }
+                                                                            { ZviTagIds.DocumentComments, 272 },
+                                                                            { ZviTagIds.DocumentAuthor, 305 },
+                                                                            { ZviTagIds.DocumentKeywords, 306 }
                                                                         };
     }
 }

@@ -46,10 +46,10 @@ namespace Zenlelio.Micro.Processing.Import
       // Units match case-insensitively and default to um; stored text that names no
       // ScalingMeasuredUnit makes TryParse fail, and the property then keeps its previous value
       // instead of throwing.
-      if (Enum.TryParse<ScalingMeasuredUnit>(st.GetElementValue(@"SelectedScalingUnitItemX", ScalingMeasuredUnit.um.ToString()), true, out unit))
+      if (Enum.TryParse<ScalingMeasuredUnit>(st.GetElementValue(@"SelectedScalingUnitItemX", ScalingMeasuredUnit.Micrometers.ToString()), true, out unit))
         this.SelectedScalingUnitItemX = unit;
 
-      if (Enum.TryParse<ScalingMeasuredUnit>(st.GetElementValue(@"SelectedScalingUnitItemY", ScalingMeasuredUnit.um.ToString()), true, out unit))
+      if (Enum.TryParse<ScalingMeasuredUnit>(st.GetElementValue(@"SelectedScalingUnitItemY", ScalingMeasuredUnit.Micrometers.ToString()), true, out unit))
       this.SelectedScalingUnitItemY = unit;
 
       this.UseActiveScaling = st.GetElementValue(@"UseActiveScaling", true);

@@ -316,6 +316,64 @@ namespace Zenlelio.Micro.Processing.Numerics
 
         #region Spline calculations
 
+        /// <summary>
+        /// Natural cubic spline through (fx[i], fy[i]) for the first min(fx.Length, fy.Length)
+        /// samples: row i holds the value, first, second and third derivative of the cubic on
+        /// [fx[i], fx[i+1]] at fx[i]; the last row continues the last interval's cubic.
+        /// </summary>
+        private static double[][] CalculateCubicSplines(double[] fx, double[] fy)
+        {
+            int n = Math.Min(fx.Length, fy.Length);
+            double[][] result = new double[n][];
+            if (n == 0)
+            {
+                return result;
+            }
+            if (n == 1)
+            {
+                result[0] = new double[] { fy[0], 0, 0, 0 };
+                return result;
+            }
+
+            // Second derivatives M with M[0] = M[n-1] = 0, by the tridiagonal (Thomas) solve.
+            double[] m = new double[n];
+            double[] c = new double[n];
+            double[] d = new double[n];
+            for (int i = 1; i < n - 1; i++)
+            {
+                double h0 = fx[i] - fx[i - 1];
+                double h1 = fx[i + 1] - fx[i];
+                double diag = 2.0 * (h0 + h1) - h0 * c[i - 1];
+                c[i] = h1 / diag;
+                d[i] = (6.0 * ((fy[i + 1] - fy[i]) / h1 - (fy[i] - fy[i - 1]) / h0) - h0 * d[i - 1]) / diag;
+            }
+            for (int i = n - 2; i > 0; i--)
+            {
+                m[i] = d[i] - c[i] * m[i + 1];
+            }
+
+            for (int i = 0; i < n - 1; i++)
+            {
+                double h = fx[i + 1] - fx[i];
+                double slope = (fy[i + 1] - fy[i]) / h - h * (2.0 * m[i] + m[i + 1]) / 6.0;
+                result[i] = new double[] { fy[i], slope, m[i], (m[i + 1] - m[i]) / h };
+            }
+            double[] last = result[n - 2];
+            double hl = fx[n - 1] - fx[n - 2];
+            result[n - 1] = new double[] { fy[n - 1], last[1] + hl * (last[2] + 0.5 * hl * last[3]), m[n - 1], last[3] };
+            return result;
+        }
+
+        private static unsafe double[][] CalculateCubicSplines(double[] fx, float* fy)
+        {
+            double[] values = new double[fx.Length];
+            for (int i = 0; i < fx.Length; i++)
+            {
+                values[i] = fy[i];
+            }
+            return CalculateCubicSplines(fx, values);
+        }
+
         private static unsafe double[][] CalculateCubicSplines(double[] fx, Number[] fy, bool useRealPart)
         {
             // Only the first min(fx.Length, fy.Length) values are split out, taking either the Re

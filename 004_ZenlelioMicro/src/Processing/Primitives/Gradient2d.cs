@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // For Dim2D the output is first recreated at the input size as GrayFloat, before the
             // images are locked.
             if (Dimension == ProcessingDimensions.XY)
-                Output.InitializeFrom(Input, Image2dInitializeModes.Size, PixelType.Gray32Float);
+                Output.InitializeFrom(Input, Image2dInitializeModes.Extent, PixelType.Gray32Float);
 
             using (new ImageDataLock(new Image2d[] { Input, Output }))
             {
@@ -95,6 +95,25 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // The result is the previous sample minus the next one and is not halved; for
                 // samples 10, 20 and 35 the middle output is 10 - 35 = -25.
                 pOut[i] = ptr[i - 1] - ptr[i + 1];
+            }
+        }
+
+        /// <summary>
+        /// Kernel of the XY case: the length of the gradient whose components are the same
+        /// differences as above (previous minus next sample) along x and along y.
+        /// </summary>
+        unsafe private static void GradientFunction(float*[] ppInp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
+        {
+            int cx = kernelSizeX / 2;
+            int cy = kernelSizeY / 2;
+            float* above = ppInp[cy - 1];
+            float* line = ppInp[cy];
+            float* below = ppInp[cy + 1];
+            for (int i = 0; i < sizeX; i++)
+            {
+                float gx = line[i + cx - 1] - line[i + cx + 1];
+                float gy = above[i + cx] - below[i + cx];
+                pOut[i] = (float)Math.Sqrt(gx * gx + gy * gy);
             }
         }
 

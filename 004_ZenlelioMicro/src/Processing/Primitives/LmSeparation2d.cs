@@ -125,7 +125,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         Image2d temp = new Image2d();
         // Leaving this buffer uninitialized is enough, because every stage re-initializes its
         // target before writing it.
-        temp.InitializeFrom(Input, Image2dInitializeModes.Uninitialized);
+        temp.InitializeFrom(Input, Image2dInitializeModes.Extent);
         temp.BeginAccess();
 
         // Morphology mode
@@ -146,12 +146,12 @@ namespace Zenlelio.Micro.Processing.Primitives
         Image2d input = new Image2d();
         // This image is only scratch space and arrives in ExecuteWatershedMode as temp1; the real
         // mask is still passed as Input.
-        input.InitializeFrom(Input, Image2dInitializeModes.Uninitialized);
+        input.InitializeFrom(Input, Image2dInitializeModes.Extent);
         input.BeginAccess();
 
         // Create temporary output image
         Image2d temp = new Image2d();
-        temp.InitializeFrom(Input, Image2dInitializeModes.Uninitialized);
+        temp.InitializeFrom(Input, Image2dInitializeModes.Extent);
         temp.BeginAccess();
 
         // Watershed mode
@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // Re-initializing from the source geometry lets any buffer serve as target, whatever it held
       // before.
-      output.InitializeFrom(input, Image2dInitializeModes.Uninitialized);
+      output.InitializeFrom(input, Image2dInitializeModes.Extent);
       var mob = new TmMorphologyBasics2d();
       mob.Operation = "UltimateErode";
       // The erosion strength comes from halfCount, which Execute set from Count just before this
@@ -245,7 +245,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// <param name="output">Output mask</param>
     private void ExecuteMorphologyModeExoskeleton(Image2d input, Image2d output)
     {
-      output.InitializeFrom(input, Image2dInitializeModes.Uninitialized);
+      output.InitializeFrom(input, Image2dInitializeModes.Extent);
       var mob = new TmMorphologyBasics2d();
       mob.Operation = "Skiz AV4";
       // The skeleton runs twice as many iterations as the separation level, e.g. Count 3 gives 6.
@@ -267,7 +267,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // The output takes its geometry from the first operand; both operands are images of the
       // input's size in this pipeline.
-      output.InitializeFrom(input1, Image2dInitializeModes.Uninitialized);
+      output.InitializeFrom(input1, Image2dInitializeModes.Extent);
       DyadicBoolean2d db = new DyadicBoolean2d();
       db.Operation = BooleanOperation.And;
       db.ExecuteSite = base.ExecuteSite;
@@ -282,7 +282,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// <param name="output">Output mask</param>
     private void ExecuteMorphologyModeOpen(Image2d input, Image2d output)
     {
-      output.InitializeFrom(input, Image2dInitializeModes.Uninitialized);
+      output.InitializeFrom(input, Image2dInitializeModes.Extent);
       var mob = new TmMorphologyBasics2d();
       mob.Operation = "Open";
       mob.Count = 1;
@@ -334,7 +334,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // The distance transform is computed on the original mask, so pixels far from a region's
       // edge get the largest values.
-      output.InitializeFrom(input, Image2dInitializeModes.Uninitialized);
+      output.InitializeFrom(input, Image2dInitializeModes.Extent);
       EuclideanDistance2d ed = new EuclideanDistance2d();
       ed.ExecuteSite = base.ExecuteSite;
       ed.Execute(input, output);
@@ -351,7 +351,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // Inversion turns the distance maxima at region centers into minima, so the watershed step
       // grows basins from those centers.
-      output.InitializeFrom(input, Image2dInitializeModes.Uninitialized);
+      output.InitializeFrom(input, Image2dInitializeModes.Extent);
       Invert2d invert = new Invert2d();
       invert.ExecuteSite = base.ExecuteSite;
       invert.Execute(input, output);
@@ -374,7 +374,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       inputBorder.InitializeFrom(input, Image2dInitializeModes.BorderCopy);
 
       // Initialize output
-      output.InitializeFrom(input, Image2dInitializeModes.Uninitialized);
+      output.InitializeFrom(input, Image2dInitializeModes.Extent);
 
       // Execute lowpass
       int halfCountLocal = Count;
@@ -393,7 +393,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// <param name="output">Output mask</param>
     private void ExecuteWatershedModeWatersheds(Image2d input, Image2d output)
     {
-      output.InitializeFrom(input, Image2dInitializeModes.Uninitialized);
+      output.InitializeFrom(input, Image2dInitializeModes.Extent);
       var im = new LmWatersheds2d();
       im.Basins = false;
       im.ExecuteSite = base.ExecuteSite;
@@ -413,7 +413,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // Xor clears pixels that are set in both images and sets pixels that are set in only one, so
       // the final mask is the input with the watershed result toggled into it.
-      output.InitializeFrom(input1, Image2dInitializeModes.Uninitialized);
+      output.InitializeFrom(input1, Image2dInitializeModes.Extent);
       DyadicBoolean2d db = new DyadicBoolean2d();
       db.Operation = BooleanOperation.Xor;
       db.ExecuteSite = base.ExecuteSite;

@@ -9,7 +9,6 @@
 using System;
 using Zenlelio.Micro.Devices.ViewModels;
 
-using DevicesResources = Zenlelio.Micro.Resources.Resources.Devices;
 
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

@@ -5,7 +5,6 @@
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 
-using DevicesResources = Zenlelio.Micro.Resources.Resources.Devices;
 
 
 namespace Zenlelio.Micro.Devices.Mtb.ViewModels

@@ -8,6 +8,7 @@
 using System;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices;
+using Zenlelio.Micro.UI.Configuration;
 
 
 namespace Zenlelio.Micro.Acquisition.ViewModels

@@ -88,6 +88,7 @@ namespace Zenlelio.Micro.App
         ///   %U     The name of the user
         ///   %G     A unique number based on a GUID
         ///   %A     Additional token provided by the caller
+        ///   %N     Original name provided by the caller
         /// </summary>
         public string Format
         {
@@ -196,9 +197,17 @@ namespace Zenlelio.Micro.App
         /// </summary>
         public string CreateNewName(string additionalToken)
         {
+            return CreateNewName(additionalToken, null);
+        }
+
+        /// <summary>
+        /// Generates a unique name; originalName takes the place of the %N token.
+        /// </summary>
+        public string CreateNewName(string additionalToken, string originalName)
+        {
             // The index is advanced after the name is built, so the first name uses CurrentIndex
             // and the next call uses CurrentIndex + 1.
-            string name = MakeName(additionalToken);
+            string name = MakeName(additionalToken, originalName);
             ++currentIndex;
             lastName = name;
             return name;
@@ -283,7 +292,7 @@ namespace Zenlelio.Micro.App
         /// <summary>
         /// Generates a name from the format string
         /// </summary>
-        internal string MakeName(string additionalToken)
+        internal string MakeName(string additionalToken, string originalName = null)
         {
             // An empty format falls back to prefix plus index, so with the defaults the name is
             // "Doc_0001".
@@ -312,6 +321,10 @@ namespace Zenlelio.Micro.App
                         // Format patterns
                         case 'A':       // Additional token
                             replace = additionalToken;
+                            break;
+
+                        case 'N':       // Original name
+                            replace = originalName;
                             break;
 
                         case 'D':       // DD

@@ -108,5 +108,22 @@ namespace Zenlelio.Micro.App
 
             Insert(0, value);
         }
+
+        /// <summary>
+        /// Removes the entry of the file, with names compared case-insensitively as in Add;
+        /// returns whether there was one.
+        /// </summary>
+        public bool Remove(string fileName)
+        {
+            foreach (RecentFile current in this)
+            {
+                if (string.Compare(current.FileName, fileName, true) == 0)
+                {
+                    return Remove(current);
+                }
+            }
+
+            return false;
+        }
 	}
 }

@@ -692,6 +692,12 @@ namespace Zenlelio.Micro.Document
             }
         }
 
+        /// <summary>
+        /// Gets whether an update of the document is pending, that is, an update lock set by
+        /// <see cref="BeginUpdate"/> is still held.
+        /// </summary>
+        public bool IsUpdatePending => IsLocked;
+
 
 
         #endregion

@@ -9,7 +9,7 @@ namespace Zenlelio.Micro.Graphics
     /// <summary>
     /// Represents graphics that render a set of anchor points.
     /// </summary>
-    [GraphicElement("AnchorPointsGraphics", RenderGraphicElements.Overlay)]
+    [GraphicElement("AnchorPointsGraphics", "Overlay")]
     public class AnchorPointsGraphics : GraphicElement
     {
         #region Fields
@@ -381,7 +381,7 @@ namespace Zenlelio.Micro.Graphics
             for (int i = 0; i < points.Count; i++)
             {
                 var stroke = this.Stroke;
-                var fill = this.Background;
+                var fill = this.Fill;
                 var dotFill = this.GetFillBrush();
 
                 // Each point's X runs through two mappings. It is first scaled into the Low..High

@@ -87,13 +87,13 @@ namespace Zenlelio.Micro.Graphics
                     // Angles come from the control points, not from the curve's tangent, so a line
                     // ending follows the chord to the neighbouring point.
                     double angle = Math.Atan2(endPoint.Y - this.Points[1].Y, endPoint.X - this.Points[1].X) + Math.PI;
-                    startLineEndingGeometry = CreateLineEndingGeometry(endPoint, angle, this.LineBeginStyle, out endPoint, renderContext.Scale);
+                    startLineEndingGeometry = CreateLineEndingGeometry(endPoint, angle, this.LineBeginStyle, ref endPoint, renderContext.Scale);
 
                     int count = this.Points.Count;
                     Point endLastPoint = this.Points[count - 1];
                     startPoint = new Point(endLastPoint.X, this.Points[count - 1].Y);
                     angle = Math.Atan2(startPoint.Y - this.Points[count - 2].Y, startPoint.X - this.Points[count - 2].X) + Math.PI;
-                    endLineEndingGeometry = CreateLineEndingGeometry(startPoint, angle, this.LineEndStyle, out startPoint, renderContext.Scale);
+                    endLineEndingGeometry = CreateLineEndingGeometry(startPoint, angle, this.LineEndStyle, ref startPoint, renderContext.Scale);
 
                     Point[] pointCollection = new Point[count];
                     this.Points.CopyTo(pointCollection, 0);

@@ -11,6 +11,11 @@ namespace Zenlelio.Micro.Graphics
         E = 0,
         N = 1,
         W = 2,
-        S = 3
+        S = 3,
+
+        /// <summary>
+        /// No crack yet (before the first step of a contour).
+        /// </summary>
+        Dummy = 4
     }
 }

@@ -360,7 +360,7 @@ namespace Zenlelio.Micro.Graphics
                     // The angle points from the second point toward the first, turned by π; for
                     // example (0,0) and (10,0) give atan2(0, -10) + π = 2π.
                     double angle = Math.Atan2(endPoint.Y - this.Points[1].Y, endPoint.X - this.Points[1].X) + Math.PI;
-                    Geometry startLineEndingGeometry = CreateLineEndingGeometry(endPoint, angle, this.LineBeginStyle, out endPoint, renderContext.Scale);
+                    Geometry startLineEndingGeometry = CreateLineEndingGeometry(endPoint, angle, this.LineBeginStyle, ref endPoint, renderContext.Scale);
 
                     int count = this.Points.Count;
                     Point endLastPoint = this.Points[count - 1];
@@ -368,7 +368,7 @@ namespace Zenlelio.Micro.Graphics
                     // Same construction at the far end, using the last point and the point before
                     // it.
                     angle = Math.Atan2(startPoint.Y - this.Points[count - 2].Y, startPoint.X - this.Points[count - 2].X) + Math.PI;
-                    Geometry endLineEndingGeometry = CreateLineEndingGeometry(startPoint, angle, this.LineEndStyle, out startPoint, renderContext.Scale);
+                    Geometry endLineEndingGeometry = CreateLineEndingGeometry(startPoint, angle, this.LineEndStyle, ref startPoint, renderContext.Scale);
 
                     Point[] pointCollection = new Point[count];
                     // The points are copied so that moving an endpoint back behind its line ending

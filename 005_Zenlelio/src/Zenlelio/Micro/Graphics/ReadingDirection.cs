@@ -15,6 +15,11 @@ namespace Zenlelio.Micro.Graphics
         /// <summary>
         /// Direction (-y to +x)
         /// </summary>
-        Two
+        Two,
+
+        /// <summary>
+        /// No direction: a text is not turned with its line
+        /// </summary>
+        None
     }
 }

@@ -176,7 +176,7 @@ namespace Zenlelio.Micro.Graphics
       // The rectangle outline is drawn first, and the profile is drawn over it.
       base.RenderCore(drawingContext, renderContext);
 
-      if (ShowProfile && HandleVisibility == HandleVisibility.Normal)
+      if (ShowProfile && HandleVisibility == Visibility.Visible)
       {
         RenderProfileGraphics(drawingContext, renderContext);
       }
@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.Graphics
         profileGraphics.Baseline.Render(drawingContext, renderContext);
       }
 
-      if (ShowProfile && profileGraphics.SelectedProfiles != null && HandleVisibility == HandleVisibility.Normal)
+      if (ShowProfile && profileGraphics.SelectedProfiles != null && HandleVisibility == Visibility.Visible)
       {
         // Fewer than three sample points leaves no room between the two fixed end points, so
         // nothing is drawn.

@@ -32,6 +32,19 @@ namespace Zenlelio.Micro.Graphics
             public const int Cracks2PolygonTime = 4;
             public const int PointsBufferSize = 5;
             public const int CracksRenderTime = 6;
+
+            /// <summary>
+            /// The same keys under the names the bitmap renderer uses.
+            /// </summary>
+            public enum RenderingPerformanceInfoKind
+            {
+                RenderingPerformance = TotalTime,
+                RenderingPerformanceCracks = CrackRegionsTime,
+                Resolution = BitmapSize,
+                Cracks2PolygonTime = RenderingPerformanceInfo.Cracks2PolygonTime,
+                PointsBufferSize = RenderingPerformanceInfo.PointsBufferSize,
+                CracksRenderTime = RenderingPerformanceInfo.CracksRenderTime
+            }
         }
 
         protected RegionVisualBase(double dpiX, double dpiY) : base()

@@ -1647,7 +1647,7 @@ namespace Zenlelio.Micro.Graphics
             public static ICracksToPolygon CreateCracksToPolygonNative()
             {
                 Zenlelio.Micro.Interfaces.IClassFactoryService classFactoryService =
-                    ApplicationServiceProvider.Instance.GetService(typeof(Zenlelio.Micro.Interfaces.IClassFactoryService)) as Zenlelio.Micro.Interfaces.IClassFactoryService;
+                    ApplicationServiceProvider.Instance.TryGetService<Zenlelio.Micro.Interfaces.IClassFactoryService>();
                 if (classFactoryService != null)
                 {
                     Zenlelio.Micro.Interfaces.ICracks2Polygon cracks2Poly = classFactoryService.CreateCracks2Polygon();

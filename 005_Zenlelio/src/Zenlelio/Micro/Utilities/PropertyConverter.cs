@@ -102,7 +102,7 @@ public static class PropertyConverter
     /// <param name="value">The value.</param>
     /// <param name="defaultValue">if set to <c>true</c> [default value].</param>
     /// <returns>The result.</returns>
-    public static bool GetBooleanFromString(string value, bool defaultValue)
+    public static bool GetBooleanFromString(this string value, bool defaultValue)
     {
         var returnValue = defaultValue;
 
@@ -316,6 +316,22 @@ public static class PropertyConverter
             : result;
     }
 
+    /// <summary>The enum value named by the string; the enum's default value when it names none.</summary>
+    public static TEnum GetEnumFromString<TEnum>(string value) where TEnum : struct, Enum
+    {
+        return GetEnumFromString(value, default(TEnum));
+    }
+
+    /// <summary>
+    /// Gets the line draw style from its invariant string (as GetInvariantStringFromEnum writes it).
+    /// </summary>
+    /// <param name="value">The value.</param>
+    /// <param name="defaultValue">The style when the string names none.</param>
+    public static LineDrawStyle GetLineDrawStyleFromInvariantString(string value, LineDrawStyle defaultValue)
+    {
+        return GetEnumFromString(value, defaultValue);
+    }
+
     public static TEnum? GetNullableEnumFromString<TEnum>(string value)
         where TEnum : struct
     {
@@ -329,7 +345,7 @@ public static class PropertyConverter
     /// </summary>
     /// <param name="value">The value.</param>
     /// <param name="defaultValue">The default value.</param>
-    public static int GetInt32FromString(string value, int defaultValue)
+    public static int GetInt32FromString(this string value, int defaultValue)
     {
         return !int.TryParse(value, out var result) ? defaultValue : result;
     }

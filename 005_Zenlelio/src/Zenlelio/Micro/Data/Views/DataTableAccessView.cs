@@ -39,7 +39,7 @@ namespace Zenlelio.Micro.Data.Views
             table.AttachDataView(ref newDataView);
             // The constructor already subscribes; UnregisterPropertyChangedEvents removes one
             // subscription.
-            table.DataChanged += new EventHandler<DataChangedEventArgs>(Table_DataChanged);
+            table.DataChanged += Table_DataChanged;
         }
 
         #endregion
@@ -1362,7 +1362,7 @@ namespace Zenlelio.Micro.Data.Views
         public void RegisterPropertyChangedEvents()
         {
             if (table != null)
-                table.DataChanged += new EventHandler<DataChangedEventArgs>(Table_DataChanged);
+                table.DataChanged += Table_DataChanged;
         }
 
         /// <summary>
@@ -1371,7 +1371,7 @@ namespace Zenlelio.Micro.Data.Views
         public void UnregisterPropertyChangedEvents()
         {
             if (table != null)
-                table.DataChanged -= new EventHandler<DataChangedEventArgs>(Table_DataChanged);
+                table.DataChanged -= Table_DataChanged;
         }
 
         public TableDocument GetTableCopy(bool applyExistingFilter)
@@ -1390,7 +1390,7 @@ namespace Zenlelio.Micro.Data.Views
 
                 foreach (DataTableColumnView cv in colsView)
                 {
-                    if (cv.Visible)
+                    if (cv.Visible != Visibility.Visible)
                     {
                         DataColumn col = rawTable.Columns[cv.ColumnName];
                         rawTable.Columns.Remove(col);
@@ -1466,7 +1466,7 @@ namespace Zenlelio.Micro.Data.Views
         /// <summary>
         /// Document data changes are passed on to listeners as "DataTable".
         /// </summary>
-        void Table_DataChanged(object sender, DataChangedEventArgs e)
+        void Table_DataChanged(object sender, EventArgs e)
         {
             OnPropertyChanged("DataTable");
         }

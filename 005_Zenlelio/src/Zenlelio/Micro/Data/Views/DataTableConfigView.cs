@@ -266,7 +266,7 @@ namespace Zenlelio.Micro.Data.Views
             List<string> selectedColumnKeys = new List<string>();
             for (int i = 0; i < this.Columns.Count; i++)
             {
-                if (this.Columns[i].Select >= 0 && this.Columns[i].Visible == DataVisibilityEnum.DATA_VISIBLE)
+                if (this.Columns[i].Select >= 0 && this.Columns[i].Visible == Visibility.Visible)
                 {
                     selectedColumnKeys.Add(this.Columns[i].ColumnName);
                 }
@@ -607,7 +607,7 @@ namespace Zenlelio.Micro.Data.Views
             int result = 0;
             for (int i = 0; i < this.columns.Count; i++)
             {
-                if (this.columns[i].Visible == DataVisibilityEnum.DATA_VISIBLE)
+                if (this.columns[i].Visible == Visibility.Visible)
                 {
                     result++;
                 }
@@ -646,7 +646,7 @@ namespace Zenlelio.Micro.Data.Views
 
         public void DisposeViewModel()
         {
-            DataTable tb = this.zisTable;
+            TableDocument tb = this.zisTable;
         }
 
         protected virtual void OnPropertyChanged(string name)

@@ -414,6 +414,18 @@ namespace Zenlelio.Micro.UI.Configuration
             }
         }
 
+        /// <summary>
+        /// Gets the tool area at the left of the main window (the tool area of this configuration).
+        /// </summary>
+        [XmlIgnore]
+        public UIToolArea LeftToolArea
+        {
+            get
+            {
+                return this.ToolArea;
+            }
+        }
+
         public UIToolAreaTabItem DataArea
         {
             get

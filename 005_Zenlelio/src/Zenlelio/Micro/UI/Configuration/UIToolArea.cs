@@ -28,6 +28,52 @@ namespace Zenlelio.Micro.UI.Configuration
             }
             set { tabs = value; }
         }
+
+        [NonSerialized]
+        private UIToolAreaTabItem currentItem;
+
+        /// <summary>
+        /// Raised when another tab becomes the current one.
+        /// </summary>
+        [field: NonSerialized]
+        public event EventHandler<ToolAreaCurrentItemChangedArgs> CurrentItemChanged;
+
+        /// <summary>
+        /// Gets the tabs of the tool area (the same collection as Tabs).
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public UIToolAreaTabItemCollection Items
+        {
+            get { return this.Tabs; }
+        }
+
+        /// <summary>
+        /// Gets or sets the tab that is shown; setting another tab raises CurrentItemChanged.
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public UIToolAreaTabItem CurrentItem
+        {
+            get
+            {
+                return this.currentItem;
+            }
+
+            set
+            {
+                if (this.currentItem == value)
+                {
+                    return;
+                }
+
+                UIToolAreaTabItem oldItem = this.currentItem;
+                this.currentItem = value;
+                EventHandler<ToolAreaCurrentItemChangedArgs> handler = this.CurrentItemChanged;
+                if (handler != null)
+                {
+                    handler(this, new ToolAreaCurrentItemChangedArgs(oldItem, value));
+                }
+            }
+        }
         /// <summary>
         /// 添加一个选项卡配置到集合中。
         /// 如果已存在该选项卡，则合并到对应的选项卡配置中。

@@ -143,6 +143,30 @@ namespace Zenlelio.Micro.UI.Configuration
         }
 
         /// <summary>
+        /// Gets the groups of the tab (the same collection as Groups).
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public UIToolGroupCollection Items
+        {
+            get { return this.Groups; }
+        }
+
+        /// <summary>
+        /// Gets the name of the tab, its key.
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public String Name
+        {
+            get { return this.key; }
+        }
+
+        /// <summary>
+        /// Gets or sets the object that the tab's view binds to while the application runs.
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public object DataContext { get; set; }
+
+        /// <summary>
         /// Add a Group to the current tab item
         /// </summary>
         public void AddGroup(UIToolGroup group)

@@ -23,6 +23,18 @@ namespace Zenlelio.Micro.UI.Configuration
 
         private string visibilityBinding;
 
+        /// <summary>
+        /// Gets the name of the group, its key.
+        /// </summary>
+        [XmlIgnore]
+        public string Name
+        {
+            get
+            {
+                return this.key;
+            }
+        }
+
         [XmlAttribute]
         public string Key
         {

@@ -72,6 +72,18 @@ namespace Zenlelio.Micro.UI.Configuration
         public string IconSource { get { return this.iconSource; } set { this.iconSource = value; } }
 
         /// <summary>
+        /// Gets or sets whether the tool is shown expanded while the application runs.
+        /// </summary>
+        [XmlIgnore]
+        public bool IsExpanded { get; set; }
+
+        /// <summary>
+        /// Gets or sets the object that the tool's view binds to while the application runs.
+        /// </summary>
+        [XmlIgnore]
+        public object DataContextInstance { get; set; }
+
+        /// <summary>
         /// Only non-empty values from other replace the current ones, so null and "" both keep what
         /// is there. Key is never merged. other must not be null.
         /// </summary>

@@ -9,6 +9,7 @@ namespace Zenlelio.Micro.Data.Controls
 {
     using System.Windows;
     using Zenlelio.Micro.Application;
+    using Zenlelio.Micro.UI.Configuration;
 
     public class DataModule : ApplicationExtension
     {

@@ -8,11 +8,7 @@ using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Data.Views;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro;
-using System.Windows.Controls.DataVisualization;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Controls;
-using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 
 namespace Zenlelio.Micro.Data.Controls
 {

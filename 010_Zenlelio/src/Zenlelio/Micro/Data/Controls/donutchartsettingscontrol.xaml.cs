@@ -8,8 +8,6 @@ using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Data.Views;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro;
-using MahApps.Metro.Controls.Dialogs;
-using MahApps.Metro.Controls;
 
 namespace Zenlelio.Micro.Data.Controls
 {

@@ -9,9 +9,6 @@ using Zenlelio.Micro.Data.Views;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro;
 using System.Windows.Media.Effects;
-using MahApps.Metro.Controls.Dialogs;
-using MahApps.Metro.Controls;
-using MahApps.Metro;
 
 namespace Zenlelio.Micro.Data.Controls
 {

@@ -1,0 +1,19 @@
+// Stand-in for the device host's lamp configuration: the intensity range and its unit ("Volt", "%").
+namespace Zenlelio.Micro.Devices.Mtb
+{
+    public class LampConfiguration : DeviceConfiguration
+    {
+        public LampConfiguration()
+        {
+            MinPosition = 0.0;
+            MaxPosition = 100.0;
+            PositionUnit = "%";
+        }
+
+        public double MinPosition { get; set; }
+
+        public double MaxPosition { get; set; }
+
+        public string PositionUnit { get; set; }
+    }
+}
