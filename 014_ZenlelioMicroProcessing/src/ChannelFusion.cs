@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.Processing
                     // over silently.
                     if (!bounds.IsMultiChannel && bounds.Dimensionality > 2)
                     {
-                        LocalEventLog.Instance.Add(new Diagnostics.UserInformation(Diagnostics.UserInformationType.Warning, "Image is not multi-channel!"));
+                        Diagnostics.LocalEventLog.Instance.Add(new Diagnostics.UserInformation(Diagnostics.UserInformationType.Warning, "Image is not multi-channel!"));
                     }
                     else if (bounds.IsMultiChannel)
                     {

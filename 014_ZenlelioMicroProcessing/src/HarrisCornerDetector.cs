@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Processing
 
         public HarrisCornerDetector()
         {
-            TileMode = Image2dTileMode.Line;
+            TileMode = CyriTix.Primitives.Image2dTileMode.Line;
             // Upper bound that AddCornersAsGraphicsInImage uses when it trims each subset's corner
             // list.
             this.Maximum = 1000;
@@ -134,16 +134,16 @@ namespace Zenlelio.Micro.Processing
             {
                 if (Input.Bounds.SizeX >= Input.Bounds.SizeY)
                 {
-                    TileMode = Image2dTileMode.Stripe;
+                    TileMode = CyriTix.Primitives.Image2dTileMode.Stripe;
                 }
                 else
                 {
-                    TileMode = Image2dTileMode.Line;
+                    TileMode = CyriTix.Primitives.Image2dTileMode.Line;
                 }
             }
             else
             {
-                TileMode = Image2dTileMode.None;
+                TileMode = CyriTix.Primitives.Image2dTileMode.None;
             }
         }
 

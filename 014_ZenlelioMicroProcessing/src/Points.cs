@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Zenlelio.Micro.Processing.Numerics;
 
 namespace Zenlelio.Micro.Processing
 {

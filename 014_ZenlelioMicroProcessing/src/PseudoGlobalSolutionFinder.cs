@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Processing
                 // Each row fixes only a difference of offsets, so adding the same amount to every
                 // tile fits equally well and A never has full column rank. Which of those
                 // solutions comes back is decided by SVD.SolveSVD.
-                SVD.EvaluateSVD(A, ref U, ref w, ref V);
+                SVD.EvaluateSVD(A, out U, out w, out V);
                 x0 = SVD.SolveSVD(U, w, V, b);
                 for (int i = 0; i < TransformationTileOverlapManager.Tiles.Count; ++i)
                 {

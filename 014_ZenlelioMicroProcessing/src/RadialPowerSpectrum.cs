@@ -157,7 +157,7 @@ namespace Zenlelio.Micro.Processing
                 // block.
                 RadialPowerSpectrum2dBase primitive = this.GetPrimitive();
                 Image2dFactory factory = new Image2dFactory {
-                    PixelComponentExtractor = NonSplittingComponentExtractor.Instance
+                    PixelComponentExtractor = Components.NonSplittingComponentExtractor.Instance
                 };
                 ImageAccessor[] accessorArray = subblockSplittingStrategy2d.Split(this.Input.CreateAccessor()).ToArray<ImageAccessor>();
                 // Progress rises once per block before that block is processed. With four blocks

@@ -179,7 +179,7 @@ namespace Zenlelio.Micro.Processing
             // only the text pixels have nonzero values.
             var bmp = new Bitmap(bounds.SizeX, bounds.SizeY, PixelFormat.Format24bppRgb);
 
-            using (Graphics g = Graphics.FromImage(bmp))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp))
             {
                 var p = new System.Drawing.Point(10, 100);
                 Brush brush = new SolidBrush(Color.Red);

@@ -508,7 +508,7 @@ namespace Zenlelio.Micro.Processing
 				// Thickness below 1 counts as 1, and the sample width is its integer part.
 				var width = Math.Max(CurveRoi.StrokeThickness, 1.0);
 				var measure05 = new Measure2dGeometric();
-				measure05.Region = Regions2dOperations.CreateRegionFromGraphics(CurveRoi);
+				measure05.Region = Zenlelio.Micro.Analyzing.Regions.Regions2dOperations.CreateRegionFromGraphics(CurveRoi);
 				measure05.PolygonSampleDelta = 1.0;
 				measure05.PolygonSampleWidth = (int)width; // The center line is at width/2
 				Point[] points = measure05.GetPolygonSample();

@@ -1,7 +1,7 @@
 // Stand-in for the device host's focus drive: keeps the z position (micrometers) and speed it is sent to.
 namespace Zenlelio.Micro.Devices.Mtb
 {
-    public class Focus : LightPathDevice
+    public class Focus : Axis
     {
         public Focus()
         {
@@ -19,23 +19,12 @@ namespace Zenlelio.Micro.Devices.Mtb
         }
 
         /// <summary>
-        /// Target z position; reached on Apply.
+        /// Factor of the speed that follows the depth of field of the objective in use; the
+        /// stand-in has no optics and moves at the plain speed.
         /// </summary>
-        public double Position
+        public double DepthOfFieldDependentSpeed
         {
-            get { return GetParameterValue(TargetParameters, "Position", ActualPosition); }
-            set { SetParameterValue(TargetParameters, "Position", value); }
-        }
-
-        public double ActualPosition
-        {
-            get { return GetParameterValue(ActualParameters, "Position", 0.0); }
-        }
-
-        public double Speed
-        {
-            get { return GetParameterValue(TargetParameters, "Speed", GetParameterValue(ActualParameters, "Speed", 0.0)); }
-            set { SetParameterValue(TargetParameters, "Speed", value); }
+            get { return 1.0; }
         }
 
         public double ContinualSpeed
@@ -47,7 +36,7 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// <summary>
         /// Stops a move: the target becomes the position reached.
         /// </summary>
-        public void Stop()
+        public new void Stop()
         {
             Position = ActualPosition;
             SetParameterValue(TargetParameters, "ContinualSpeed", 0.0);

@@ -1,7 +1,7 @@
 // Stand-in for the device host's focus configuration: travel range and step (micrometers), continual speed range and direction.
 namespace Zenlelio.Micro.Devices.Mtb
 {
-    public class FocusConfiguration : DeviceConfiguration
+    public class FocusConfiguration : AxisConfiguration
     {
         public FocusConfiguration()
         {
@@ -11,12 +11,6 @@ namespace Zenlelio.Micro.Devices.Mtb
             MaxContinualSpeed = 100.0;
             IsPositiveDirectionAgainstGravity = true;
         }
-
-        public double MinPosition { get; set; }
-
-        public double MaxPosition { get; set; }
-
-        public double StepWidth { get; set; }
 
         public double MaxContinualSpeed { get; set; }
 

@@ -1,7 +1,7 @@
 // Stand-in for the device host's shutter of the HXP 120 lamp.
 namespace Zenlelio.Micro.Devices.Mtb
 {
-    public class HXP120Shutter : LightPathDevice
+    public class HXP120Shutter : Shutter
     {
         public HXP120Shutter()
         {

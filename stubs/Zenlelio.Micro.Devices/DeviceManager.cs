@@ -7,7 +7,7 @@ using Zenlelio.Micro.Service;
 
 namespace Zenlelio.Micro.Devices
 {
-    public sealed class DeviceManager
+    public sealed class DeviceManager : IDeviceManager
     {
         /// <summary>
         /// The address of the service's endpoint (006_ZENService/App.config).

@@ -34,10 +34,10 @@ namespace Zenlelio.Micro.Processing
 
             // The array alternates enum value and display label, so it must keep an even length;
             // BorderMode.Mirror is shown to users as "Reflection".
-            MetadataListItemCollection itemList2d = new MetadataListItemCollection(new object[] { BorderMode.None, "None", BorderMode.Zero, "Zero", BorderMode.Mirror, "Reflection", BorderMode.GrayMax, "GrayMax", BorderMode.GrayMean, "GrayMean", BorderMode.CosineMean, "CosineMean", BorderMode.CosineZero, "CosineZero" });
+            MetadataListItemCollection itemList2d = new MetadataListItemCollection(new object[] { BorderMode.None, "None", BorderMode.Zero, "Zero", BorderMode.Reflect, "Reflection", BorderMode.GrayMax, "GrayMax", BorderMode.GrayMean, "GrayMean", BorderMode.CosineMean, "CosineMean", BorderMode.CosineZero, "CosineZero" });
 
             ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("ShowTiles", null, true, ShowAllMode.Visible));
-            ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("BorderMode", itemList2d, BorderMode.Mirror, ShowAllMode.Always));
+            ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("BorderMode", itemList2d, BorderMode.Reflect, ShowAllMode.Always));
             ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("Left", new RangeMetadata(0, 512, 1), 30, ShowAllMode.Visible));
             ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("Top", new RangeMetadata(0, 512, 1), 30, ShowAllMode.Visible));
             ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("Right", new RangeMetadata(0, 512, 1), 30, ShowAllMode.Visible));

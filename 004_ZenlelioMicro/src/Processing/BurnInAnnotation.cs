@@ -212,7 +212,7 @@ namespace Zenlelio.Micro.Processing
                 if (inputImageDocument == outputImageDocument)
                 {
                     ImageDocument tempInputImageDocument = new ImageDocument();
-                    tempInputImageDocument.InitializeFrom(inputImageDocument, ImageInitializeModes.ALL);
+                    tempInputImageDocument.InitializeFrom(inputImageDocument, ImageInitializeModes.All);
                     inputImageDocument = tempInputImageDocument;
                 }
 
@@ -227,7 +227,7 @@ namespace Zenlelio.Micro.Processing
                 // Same type and the same document means the output already holds the result; only
                 // a separate output needs a full copy.
                 if (inputImageDocument != outputImageDocument)
-                    outputImageDocument.InitializeFrom(inputImageDocument, ImageInitializeModes.ALL);
+                    outputImageDocument.InitializeFrom(inputImageDocument, ImageInitializeModes.All);
             }
         }
 

@@ -253,7 +253,7 @@ namespace Zenlelio.Micro.Processing
 				}
 
 				writeBitmap = BitmapSource.Create(newBmpWidth, newBmpHeight, 96, 96, destFmt, null,
-											  writeBitmapBuffer.GetPtr(), writeBitmapBuffer.Size, stride);
+											  writeBitmapBuffer.GetPtr(), (int)writeBitmapBuffer.Size, stride);
 			}
 			// Freezing makes the bitmap immutable, so it can be handed to other threads; the
 			// unmanaged buffer is released right after.

@@ -482,7 +482,7 @@ namespace Zenlelio.Micro.Processing
 
             if (!border.IsEmpty)
             {
-                output.InitializeFrom(input, Image3dInitializeModes.CloneSize);
+                output.InitializeFrom(input, Image3dInitializeModes.Extent);
 
                 input.InflateSize(border);
                 output.InflateSize(border);

@@ -240,7 +240,15 @@ namespace Zenlelio.Micro.Processing
 		public static double ParallelMean(Image2d image)
 		{
 			// Forwards unchanged; the result comes entirely from FloatImageUtils.ParallelMean.
-			return FloatImageUtils.ParallelMean(image);
+			return Primitives.FloatImageUtils.ParallelMean(image);
+		}
+
+		/// <summary>
+		/// The sum of all pixel values of a Gray32Float image (its mean times its pixel count).
+		/// </summary>
+		public static double Sum(Image2d image)
+		{
+			return Primitives.FloatImageUtils.ParallelMean(image) * image.Width * image.Height;
 		}
 
 	    #endregion
@@ -326,7 +334,7 @@ namespace Zenlelio.Micro.Processing
 		/// <param name="image1">The image to loop through linewise.</param>
 		/// <param name="lineAction">The actions to use to process every line.
 		/// The IntPtr points to the nested line data.</param>
-		public static void ForEachLine(Image2d image1, Action<int, IntPtr> lineAction)
+		public static void ForEachLine(this Image2d image1, Action<int, IntPtr> lineAction)
         {
 	        if (lineAction == null)
 				throw new ArgumentNullException("lineAction");
@@ -344,7 +352,7 @@ namespace Zenlelio.Micro.Processing
         /// <param name="image1">The image to loop through linewise.</param>
         /// <param name="lineAction">The actions to use to process every line.
         /// The IntPtr points to the nested line data.</param>
-        public static void ParallelForEachLine(Image2d image1, Action<int, IntPtr> lineAction)
+        public static void ParallelForEachLine(this Image2d image1, Action<int, IntPtr> lineAction)
         {
 	        if (lineAction == null)
 				throw new ArgumentNullException("lineAction");

@@ -78,7 +78,7 @@ namespace Zenlelio.Micro.Processing
       Metadata.Add(
         new FunctionPropertyMetadata(
           "Count",
-          new RangeMetadata(minValue: 1, maxValue: 256, increment: 1)
+          new RangeMetadata(1, 256, 1)
         )
       );
       Metadata["Count"].DefaultValue = Count;

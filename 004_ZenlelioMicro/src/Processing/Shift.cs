@@ -230,7 +230,7 @@ namespace Zenlelio.Micro.Processing
 
         protected override void Execute3d(Image3d input, Image3d output, BlockContext blockContext)
         {
-            output.InitializeFrom(input, Image3dInitializeModes.None);
+            output.InitializeFrom(input, Image3dInitializeModes.Extent);
             // The block size comes from the block context, and the block gets a default
             // Image3dBorder.
             output.Initialize(blockContext.OutputBox.Width, blockContext.OutputBox.Height,

@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.Processing
             // mode applies.
             ImageSubsetSplitMode imageSubsetSplitMode = (RoiBounds != null ? ImageSubsetSplitMode.Full : ImageAccessorSplitMode);
             // Example: 2 loops with SubBlocks of SizeM 3 give 1/(2*3) = 1/6 per accessor array.
-            progressWeight = 1.0 / (TotalLoopCount * (imageSubsetSplitMode == ImageSubsetSplitMode.SubBlocks ? inputImageAccessorArray[0].Bounds.SizeM : 1));
+            progressWeight = 1.0 / (TotalLoopCount * (imageSubsetSplitMode == ImageSubsetSplitMode.BySubBlocks ? inputImageAccessorArray[0].Bounds.SizeM : 1));
             ImageAccessorCollection[] accessorCollection1 = inputImageAccessorArray.GetImageAccessorCollection(imageSubsetSplitMode, ProcessingDimension);
             ImageAccessorCollection[] accessorCollection2 = outputImageAccessorArray.GetImageAccessorCollection(imageSubsetSplitMode, ProcessingDimension);
             accessorCollection1.ExecuteImageAccessorCollections(accessorCollection2, base.ExecuteImageAccessorArray);

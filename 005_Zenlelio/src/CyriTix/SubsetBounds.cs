@@ -2754,6 +2754,15 @@ namespace CyriTix
 		}
 
 		/// <summary>
+		/// Gets the contained dimensions without X and Y, with M.
+		/// </summary>
+		/// <returns>An array of dimensions.</returns>
+		public ImageDimension[] GetContainedDimensions()
+		{
+			return GetContainedDimensions(false, true);
+		}
+
+		/// <summary>
 		/// Retrieves the ROI as described by the X/Y range.
 		/// </summary>
 		/// <returns>An equivalent or empty ROI if X or Y are invalid.</returns>

@@ -915,7 +915,7 @@ namespace CyriTix
         {
             foreach (
                 var dim in
-                    subsetBounds.GetContainedDimensions(includeEmpty: true))
+                    subsetBounds.GetContainedDimensions(true))
             {
                 var indexExistsInDimension = false;
                 var dimensionExists = false;

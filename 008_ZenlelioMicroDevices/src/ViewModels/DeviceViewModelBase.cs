@@ -29,6 +29,8 @@ namespace Zenlelio.Micro.Devices.ViewModels
 
         private bool isWarningShown;
 
+        private bool isActivationForced;
+
         private LightPathButtonInformation lightPathButtonInformation = new LightPathButtonInformation();
 
         private readonly object applyLock = new object();
@@ -144,6 +146,48 @@ namespace Zenlelio.Micro.Devices.ViewModels
             {
                 this.isWarningShown = value;
                 this.OnPropertyChanged("IsWarningShown");
+            }
+        }
+
+        /// <summary>
+        /// Whether the device takes part in the hardware settings (the light path button's check
+        /// box); false without a device.
+        /// </summary>
+        public bool IsActivated
+        {
+            get
+            {
+                return this.device != null && this.device.IsActivated;
+            }
+
+            set
+            {
+                if (this.device != null && this.device.IsActivated != value)
+                {
+                    this.device.IsActivated = value;
+                    this.OnPropertyChanged("IsActivated");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Set while another device (a selected direct device) requires this one to be activated; the
+        /// light path button then locks its check box.
+        /// </summary>
+        public bool IsActivationForced
+        {
+            get
+            {
+                return this.isActivationForced;
+            }
+
+            set
+            {
+                if (this.isActivationForced != value)
+                {
+                    this.isActivationForced = value;
+                    this.OnPropertyChanged("IsActivationForced");
+                }
             }
         }
 

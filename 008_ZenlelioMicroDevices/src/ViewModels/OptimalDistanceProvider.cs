@@ -443,7 +443,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
             this.OnOptimalDistanceChanged();
         }
 
-        private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Zenlelio.Micro.Utilities.EventArgs<bool> e)
+        private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Zenlelio.Micro.EventArgs<bool> e)
         {
             // True means the microscope finished initializing and the devices are rebuilt; false
             // means it went down and every wrapper is released.

@@ -13,6 +13,7 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Extensions.ImageJ;
 using Zenlelio.Micro.ImageJPlugin._Core;
+using Zenlelio.Micro.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -320,7 +321,7 @@ namespace Zenlelio.Micro.ImageJPlugin
                 var logMessage = string.Empty;
                 // Re-checks the stored paths with an empty string so the check fills in the text,
                 // then logs success as information and failure as error.
-                var infromationType = IsInstallationOk(RootFolder, Executable, ref logMessage) ? UserInformationType.Information : UserInformationType.Error;
+                var infromationType = IsInstallationOk(RootFolder, Executable, ref logMessage) ? UserInformationType.Info : UserInformationType.Error;
                 LocalEventLog.Instance.Add(new UserInformation(infromationType, objectName, logMessage));
             }
         }

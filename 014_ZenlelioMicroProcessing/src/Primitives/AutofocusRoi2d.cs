@@ -238,9 +238,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// The count.
         /// </param>
         /// <returns>The sequence consisting of the opening.</returns>
-        private static MorphologyBasics2d GetOpen2d(StructureElement structureElement, int count)
+        private static TmMorphologyBasics2d GetOpen2d(StructureElement structureElement, int count)
         {
-            return new MorphologyBasics2d
+            return new TmMorphologyBasics2d
                        {
                            Binary = true,
                            Operation = "Open",

@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // The mask test matches any TilingDimension that includes the X flag, such as X combined
       // with Y, not only X alone.
-      if ((this.TilingDimension & FourierTilingDimension.X) == FourierTilingDimension.X && // X tiling
+      if ((this.TilingDimension & ProcessingDimensions.X) == ProcessingDimensions.X && // X tiling
           this.ProcessingKind == FourierTransformMode.DirectTransform)                     // direktions
       {
         // Here only Gray32 and Gray64 pass, whatever the base class would allow.

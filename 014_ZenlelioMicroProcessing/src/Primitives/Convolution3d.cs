@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // The bitwise mask makes any tiling that contains X count, including X combined with other
       // axes.
-      if ((this.TilingDimension & FourierTilingDimension.X) == FourierTilingDimension.X && // X tiling
+      if ((this.TilingDimension & ProcessingDimensions.X) == ProcessingDimensions.X && // X tiling
           this.ProcessingKind == FourierTransformMode.DirectTransform)                     // direktions
       {
         return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;

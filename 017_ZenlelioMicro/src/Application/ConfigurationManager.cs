@@ -1,10 +1,11 @@
 /*
  * The configuration of the running application in one place: the user interface configuration,
- * the list of recently used files, and the workspaces (named folders of user settings). The
- * active workspace can be chosen at run time; until one is chosen, Workspace.CurrentWorkspace
- * (the command line's or the default one) holds the settings. A workspace is saved as its folder
- * files, exported as a package file (.czw) with one part per file, and created or deleted as a
- * folder below the Workspaces folder.
+ * the list of recently used files, the workspaces (named folders of user settings) and, in
+ * ConfigurationManager.Graphics.cs, the default and user graphics. The active workspace can be
+ * chosen at run time; until one is chosen, Workspace.CurrentWorkspace (the command line's or the
+ * default one) holds the settings. A workspace is saved as its folder files, exported as a package
+ * file (.czw) with one part per file, and created or deleted as a folder below the Workspaces
+ * folder.
  */
 using System;
 using System.IO;
@@ -132,7 +133,14 @@ namespace Zenlelio.Micro.Application
             }
 
             files.Save();
+            this.SaveGraphics(workspace);
         }
+
+        /// <summary>
+        /// Writes the default and user graphics into the folder of the workspace (see
+        /// ConfigurationManager.Graphics.cs).
+        /// </summary>
+        partial void SaveGraphics(Workspace workspace);
 
         /// <summary>
         /// Deletes the folder of a workspace and removes it from the list of workspaces. The

@@ -3072,16 +3072,16 @@ namespace Zenlelio.Micro.Analyzing.Apl
             switch (normalization)
             {
                 case NormalizeModes.Wrap:
-                    return NormalizeMode.WRAP;
+                    return NormalizeMode.Wrap;
                 case NormalizeModes.ShiftClip:
-                    return NormalizeMode.SHIFT_CLIP;
+                    return NormalizeMode.ShiftClip;
                 case NormalizeModes.Absolute:
-                    return NormalizeMode.ABS;
+                    return NormalizeMode.Absolute;
                 case NormalizeModes.Auto:
-                    return NormalizeMode.AUTO;
+                    return NormalizeMode.Auto;
                 case NormalizeModes.Clip:
                 default:
-                    return NormalizeMode.CLIP;
+                    return NormalizeMode.Clip;
             }
         }
 

@@ -167,7 +167,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
       }
 
       base.SkipChannelsOutsideWrappedRegion(documentWrapper, outputImageDocument);
-      ImageInitializeModes initializeMode = ImageInitializeModes.InitializeDimensionsAndFormat | ImageInitializeModes.InitializeMetadata;
+      ImageInitializeModes initializeMode = ImageInitializeModes.InitializeDimensionsAndFormat | ImageInitializeModes.Metadata;
       if (referenceImageDocument.PixelType == outputImageDocument.PixelType && outputImageDocument.Bounds.Dimensionality >= 2 && referenceImageDocument.Bounds.Dimensionality >= 2 && outputImageDocument.Bounds.Matches(referenceImageDocument.Bounds, SubsetComparisonMode.UseDimensionsAvailableInBoth))
       {
         initializeMode |= ImageInitializeModes.CopyAnnotations;
@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
       // The output takes the reference's pixel type, and its pixels are initialized as well as its
       // dimensions, format and metadata.
       PixelType pixelType = referenceImageDocument.PixelType;
-      initializeMode = ImageInitializeModes.InitializeDimensionsAndFormat | ImageInitializeModes.InitializeMetadata | ImageInitializeModes.InitializePixels | ImageInitializeModes.DeleteAnnotations;
+      initializeMode = ImageInitializeModes.InitializeDimensionsAndFormat | ImageInitializeModes.Metadata | ImageInitializeModes.Pixels | ImageInitializeModes.DeleteAnnotations;
       outputImageDocument.InitializeFrom(referenceImageDocument, initializeMode, pixelType);
 
       // Set PixelType and Channel1's name as "0"

@@ -218,7 +218,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
       this.SkipChannelsOutsideWrappedRegion(wrapperDocument, outputImageDocument);
 
       var initializeMode =
-        (ImageInitializeModes.CopyMetadata |
+        (ImageInitializeModes.Metadata |
         ImageInitializeModes.CopyMetadataFreezeCycleIndices |
         ImageInitializeModes.SetArbitraryBounds);
 
@@ -239,7 +239,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
       // its metadata get the same type and bit count, so the metadata describes the allocated
       // data.
       var targetPixelType = referenceImageDocument.PixelType;
-      initializeMode = ImageInitializeModes.CopyMetadata |
+      initializeMode = ImageInitializeModes.Metadata |
         ImageInitializeModes.SetArbitraryBounds | ImageInitializeModes.ResetIndices;
       outputImageDocument.InitializeFrom(referenceImageDocument, initializeMode,
         targetPixelType);

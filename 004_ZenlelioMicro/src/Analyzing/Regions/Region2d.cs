@@ -5444,7 +5444,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 			int width = Width;
 			int height = Height;
 
-			Chord tmp;
+			Chord tmp = new Chord();
 			tmp.Length = width;
 			tmp.X = left;
 			chords = new Chord[height];
@@ -6254,7 +6254,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 					// Endpoint relative to the anchor, the direction of the candidate line.
 					endptc.X = abscoords [fp].X - abscoords [anchor].X;
 					endptc.Y = abscoords [fp].Y - abscoords [anchor].Y;
-					int fcfp = Lfarthest (ref endptc, ref chains, anchor, out fpL);
+					long fcfp = Lfarthest (ref endptc, ref chains, anchor, out fpL);
 					bool acceptable = Lacceptable (distTolerance2, ref endptc, fcfp);
 					chains [fp] = bak;
 					

@@ -476,7 +476,7 @@ namespace Zenlelio.Micro.Processing.Components
       }
 
       // Only the CopyBorder flag keeps the input's border; otherwise the output has none.
-      var border = mode.HasFlag(Image3dInitializeModes.CopyBorder) ? input.Border : Image3dBorder.Empty;
+      var border = mode.HasFlag(Image3dInitializeModes.CopyBorders) ? input.Border : Image3dBorder.Empty;
 
       var target = this.CreateImageCore(input.Width, input.Height, input.Depth, input.PixelType, border);
 

@@ -427,7 +427,7 @@ namespace Zenlelio.Micro.Processing.Components
             // The valid range is None through the combined BorderDefault and FillDefault value.
             // Numbers outside that range, for example from casting an arbitrary integer, throw
             // ArgumentOutOfRangeException.
-            if (mode < Image3dInitializeModes.None || mode > (Image3dInitializeModes.BorderDefault | Image3dInitializeModes.FillDefault))
+            if (mode < Image3dInitializeModes.Extent || mode > (Image3dInitializeModes.BorderDefault | Image3dInitializeModes.FillDefault))
                 throw new ArgumentOutOfRangeException("mode");
 
             // Each flag is translated by name rather than by numeric value, so the two enums do

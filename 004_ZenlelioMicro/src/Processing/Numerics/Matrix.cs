@@ -1,8 +1,9 @@
 /*
  * A dense matrix of doubles, Height rows by Width columns, indexed [row, column]. Column vectors
  * are Height by 1 matrices (the Vector conversion gives one). Transpose and Inverse work in
- * place; the operators allocate: * is the matrix product, ^ the product of the transposed left
- * operand with the right one (AᵀB), | and & the element-wise maximum and minimum.
+ * place; the operators allocate: * is the matrix product (or the product with a scalar), ^ the
+ * product of the transposed left operand with the right one (AᵀB), + and - the element-wise sum
+ * and difference, | and & the element-wise maximum and minimum.
  * Affine transforms act on column vectors. The affine form used by the processing functions is 3
  * by 4: the linear part in the upper left and the translation in the last column, identity where
  * a 2D transform leaves the third axis alone. The square form is the homogeneous (n + 1) by
@@ -405,6 +406,39 @@ namespace Zenlelio.Micro.Processing.Numerics
 		public static Matrix operator |(Matrix a, Matrix b)
 		{
 			return Combine(a, b, Math.Max);
+		}
+
+		/// <summary>
+		/// Element-wise sum.
+		/// </summary>
+		public static Matrix operator +(Matrix a, Matrix b)
+		{
+			return Combine(a, b, (x, y) => x + y);
+		}
+
+		/// <summary>
+		/// Element-wise difference.
+		/// </summary>
+		public static Matrix operator -(Matrix a, Matrix b)
+		{
+			return Combine(a, b, (x, y) => x - y);
+		}
+
+		/// <summary>
+		/// Every element times a scalar.
+		/// </summary>
+		public static Matrix operator *(Matrix a, double b)
+		{
+			var result = new Matrix(a.Height, a.Width);
+			for (int r = 0; r < a.Height; r++)
+			{
+				for (int c = 0; c < a.Width; c++)
+				{
+					result.values[r, c] = a.values[r, c] * b;
+				}
+			}
+
+			return result;
 		}
 
 		/// <summary>

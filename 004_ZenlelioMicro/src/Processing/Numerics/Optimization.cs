@@ -1,11 +1,11 @@
 /*
- * Names one-dimensional minimization methods: bracketing, golden-section search and Brent's
- * method.
+ * Names one-dimensional minimization methods: bracketing, golden-section search, Brent's
+ * method and simulated annealing.
  */
 namespace Zenlelio.Micro.Processing.Numerics
 {
   public enum Optimization
   {
-    Bracket, Golden, Brent
+    Bracket, Golden, Brent, SimulatedAnnealing
   }
 }

@@ -280,6 +280,10 @@ namespace Zenlelio.Micro.Processing.Numerics
                 case Optimization.Brent:
                     Brent(ax, bx, cx, out result[0], out result[1], par);
                     break;
+
+                case Optimization.SimulatedAnnealing:
+                    Anneal(ax, bx, cx, out result[0], out result[1], par);
+                    break;
             }
 
             return result;
@@ -697,6 +701,59 @@ namespace Zenlelio.Micro.Processing.Numerics
         /// <param name="yMin">Result function value at minimum[0].</param>
         /// <param name="par">Parameter list passed to the function f(x, list).</param>
         /// <returns>'true' on success, otherwise 'false'.</returns>
+        /// <summary>
+        /// Simulated annealing between ax and cx, starting at bx: each of GlobalSteps rounds
+        /// proposes a point at a random offset of up to the temperature times the interval width,
+        /// moves there when the value is lower, or when it is higher with probability
+        /// exp(-rise / temperature), and then cools the temperature by a tenth. The random sequence
+        /// is seeded, so equal inputs give equal results. Returns the lowest point seen; both
+        /// outputs stay NaN if an evaluation fails.
+        /// </summary>
+        private bool Anneal(double ax, double bx, double cx, out double xMin, out double yMin, params object[] par)
+        {
+            yMin = xMin = double.NaN;
+            double low = Math.Min(ax, cx);
+            double high = Math.Max(ax, cx);
+            double x = bx;
+            double y;
+            if (!Functional(x, out y, par))
+            {
+                return false;
+            }
+
+            double bestX = x;
+            double bestY = y;
+            var random = new Random(0);
+            double temperature = 1.0;
+            for (int i = 0; i < globalSteps; i++)
+            {
+                double xn = Math.Min(high, Math.Max(low, x + (2.0 * random.NextDouble() - 1.0) * temperature * (high - low)));
+                double yn;
+                if (!Functional(xn, out yn, par))
+                {
+                    return false;
+                }
+
+                if (yn < y || random.NextDouble() < Math.Exp((y - yn) / temperature))
+                {
+                    x = xn;
+                    y = yn;
+                }
+
+                if (y < bestY)
+                {
+                    bestX = x;
+                    bestY = y;
+                }
+
+                temperature *= 0.9;
+            }
+
+            xMin = bestX;
+            yMin = bestY;
+            return true;
+        }
+
         private bool Golden(
             double ax,
             double bx,

@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         /// <param name="image">The image, it gets overwritten with the sum</param>
         /// <param name="f">Floating point to add</param>
-        public static unsafe void ParallelAdd(Image2d image, float f)
+        public static unsafe void ParallelAdd(this Image2d image, float f)
         {
             int width = image.Width;
             // Lines are processed in parallel. Each callback touches only its own line, so no
@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         /// <param name="image">The image</param>
         /// <returns>Mean value</returns>
-		public static double ParallelMean(Image2d image)
+		public static double ParallelMean(this Image2d image)
 		{
 			double result = 0;
 			Image2dBasics.DoUnsafe(delegate(Image2d img)

@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // maxOut / delta, (v + NormOffset) * NormFactor takes NormMin to 0 and NormMax
                     // to maxOut. Example: a span of 255 with NormMin -10 and NormMax 40 gives
                     // delta 50, NormOffset 10 and NormFactor 5.1.
-                    float maxOut = PixelHelper.GetMaxValue(this.Output.PixelTypeOrg) - PixelHelper.GetMinValue(this.Output.PixelTypeOrg);
+                    float maxOut = (float)(PixelHelper.GetMaxValue(this.Output.PixelTypeOrg) - PixelHelper.GetMinValue(this.Output.PixelTypeOrg));
                     float delta = this.NormMax - this.NormMin;
                     this.NormOffset = -this.NormMin;
                     // An empty range would divide by zero, so it is replaced by width 2 with

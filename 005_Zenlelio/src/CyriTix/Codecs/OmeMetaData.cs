@@ -230,16 +230,16 @@ namespace CyriTix.Codecs
 			{
 				case OmePixelType.int8:
 				case OmePixelType.uint8:
-					return isRgb ? PixelType.RGB8 : PixelType.GRAY8;
+					return isRgb ? PixelType.Bgr24 : PixelType.Gray8;
 
 				case OmePixelType.int16:
 				case OmePixelType.uint16:
-					return isRgb ? PixelType.RGB16 : PixelType.GRAY16;
+					return isRgb ? PixelType.Bgr48 : PixelType.Gray16;
 
 				case OmePixelType.@float:
-					// A float RGB channel maps to RGB96FLOAT, which is three 32-bit float samples
-					// per pixel, matching GRAY32FLOAT for the single-sample case.
-					return isRgb ? PixelType.RGB96FLOAT : PixelType.GRAY32FLOAT;
+					// A float RGB channel maps to Bgr96Float, which is three 32-bit float samples
+					// per pixel, matching Gray32Float for the single-sample case.
+					return isRgb ? PixelType.Bgr96Float : PixelType.Gray32Float;
 			};
 			return null;
 		}

@@ -151,6 +151,11 @@ namespace CyriTix.Codecs {
             buffer.Dispose();
         }
         /*------------------------------------------------------------------------*/
+        protected override void SaveCore(string fileName, ImageSavingOptions options) {
+            // The format is registered for loading only.
+            throw new NotSupportedException("Cannot save in OME-TIFF format");
+        }
+        /*------------------------------------------------------------------------*/
         protected override void InitializeSubBlockMetadataCore(ImageSubBlock subBlock, object codecParameters) {
             // All metadata is set once in OpenCore, so no sub-block has anything of its own to
             // add.
@@ -320,6 +325,26 @@ namespace CyriTix.Codecs {
                     return OmePixelType.uint16;
                 case 32:
                     return OmePixelType.uint32;
+            }
+        }
+        /*------------------------------------------------------------------------*/
+        /// <summary>
+        /// Swaps the first and third sample of each pixel in place (TIFF stores RGB, the colour
+        /// pixel types are BGR); the alpha sample of Bgra32 stays where it is.
+        /// </summary>
+        private static unsafe void ConvertRgbToBgr(IntPtr buffer, PixelType pixelType, int lineStride, int width, int height) {
+            int bytesPerSample = pixelType.GetComponentBitCount() / 8;
+            int bytesPerPixel = pixelType.GetBytesPerPixel();
+            for(int y = 0; y < height; y++) {
+                byte* pixel = (byte*)buffer + (long)y * lineStride;
+                for(int x = 0; x < width; x++, pixel += bytesPerPixel) {
+                    byte* blue = pixel + 2 * bytesPerSample;
+                    for(int i = 0; i < bytesPerSample; i++) {
+                        byte red = pixel[i];
+                        pixel[i] = blue[i];
+                        blue[i] = red;
+                    }
+                }
             }
         }
         /*------------------------------------------------------------------------*/

@@ -254,7 +254,7 @@ namespace CyriTix.Codecs
             { 
                 if (!double.IsNaN(pixelsize))
                 {
-                    Zenlelio.Micro.Metadata.DistanceUnitItem pixelsizeDistance = Zenlelio.Micro.Metadata.DistanceUnitItem.FromMicrometers(pixelsize);
+                    Zenlelio.Micro.DistanceUnitItem pixelsizeDistance = Zenlelio.Micro.DistanceUnitItem.FromMicrometers(pixelsize);
 
                     metadata.Scaling[ImageDimension.X] = pixelsizeDistance;
                     metadata.Scaling[ImageDimension.Y] = pixelsizeDistance;

@@ -2,6 +2,7 @@
     using System.IO;
     using System.Windows.Media.Imaging;
 using CyriTix;
+using Zenlelio.Micro;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;

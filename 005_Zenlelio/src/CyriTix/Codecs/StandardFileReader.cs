@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml;
+using Zenlelio.Micro;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Metadata;

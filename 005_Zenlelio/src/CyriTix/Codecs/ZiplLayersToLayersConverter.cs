@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 
+using Zenlelio.Micro;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Metadata;
 using System.Windows.Media;

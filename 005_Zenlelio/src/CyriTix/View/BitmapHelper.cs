@@ -43,7 +43,26 @@ namespace CyriTix.View
 
             int width = Math.Max(1, (int)(effectiveBounds.SizeX * scale + 0.5));
             int height = Math.Max(1, (int)(effectiveBounds.SizeY * scale + 0.5));
-            int stride = (width * 3 + 3) & ~3;
+            int stride;
+            byte[] pixels = RenderBgr24(imageAccessor, effectiveBounds, displaySetting, width, height, cancel, out stride);
+            createBitmapSourceTicksCounter.IncrementBy(System.Diagnostics.Stopwatch.GetTimestamp() - startTicks);
+            if (pixels == null)
+            {
+                return null;
+            }
+
+            var bitmap = BitmapSource.Create(width, height, 96, 96, System.Windows.Media.PixelFormats.Bgr24, null, pixels, stride);
+            bitmap.Freeze();
+            return bitmap;
+        }
+
+        /// <summary>
+        /// Renders bounds (relative to the accessor) into a Bgr24 pixel array of the given size, as
+        /// described at CreateBitmapSource. Returns null if cancelled or if nothing could be read.
+        /// </summary>
+        internal static byte[] RenderBgr24(ImageAccessor imageAccessor, SubsetBounds effectiveBounds, DisplaySetting displaySetting, int width, int height, CancellationToken cancel, out int stride)
+        {
+            stride = (width * 3 + 3) & ~3;
             var rect = new System.Windows.Int32Rect(0, 0, width, height);
             var pixels = new byte[stride * height];
             var channels = displaySetting != null ? displaySetting.Channels : null;
@@ -112,15 +131,12 @@ namespace CyriTix.View
                 }
             }
 
-            createBitmapSourceTicksCounter.IncrementBy(System.Diagnostics.Stopwatch.GetTimestamp() - startTicks);
             if (!valid || cancel.IsCancellationRequested)
             {
                 return null;
             }
 
-            var bitmap = BitmapSource.Create(width, height, 96, 96, System.Windows.Media.PixelFormats.Bgr24, null, pixels, stride);
-            bitmap.Freeze();
-            return bitmap;
+            return pixels;
         }
     }
 }

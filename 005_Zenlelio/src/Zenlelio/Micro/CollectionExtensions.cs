@@ -1,7 +1,8 @@
 /*
  * Removes from a collection every item that matches a condition, one by one through the
  * collection's own Remove, so that observable collections report each removal; reads and writes
- * list items by index without range errors; filters out null items.
+ * list items by index without range errors; filters out null items; calls an action for each item,
+ * in order or in parallel.
  */
 using System;
 using System.Collections.Generic;
@@ -69,6 +70,26 @@ namespace Zenlelio.Micro
         public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> items) where T : class
         {
             return items.Where(item => item != null);
+        }
+
+        /// <summary>
+        /// Calls <paramref name="action"/> for each item, in order.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+            {
+                action(item);
+            }
+        }
+
+        /// <summary>
+        /// Calls <paramref name="action"/> for each item on the thread pool and returns when all
+        /// calls have finished.
+        /// </summary>
+        public static void ParallelForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            System.Threading.Tasks.Parallel.ForEach(items, action);
         }
     }
 }

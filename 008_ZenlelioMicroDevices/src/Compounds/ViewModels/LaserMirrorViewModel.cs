@@ -7,7 +7,6 @@ using System.Windows;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
 
-using State = Zenlelio.Micro.Devices.State;
 
 namespace Zenlelio.Micro.Devices.Compounds.ViewModels
 {

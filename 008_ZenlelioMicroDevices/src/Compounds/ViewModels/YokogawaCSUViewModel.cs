@@ -874,7 +874,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         }
 
         #region callbacks
-        private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Utilities.EventArgs<bool> e)
+        private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Zenlelio.Micro.EventArgs<bool> e)
         {
             // The flag is set to true regardless of the bool carried in the event arguments, and
             // every property is then re-raised, just as in the constructor.

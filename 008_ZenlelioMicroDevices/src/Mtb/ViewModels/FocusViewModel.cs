@@ -11,6 +11,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Devices;
+using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Resources.Icons;
 using Zenlelio.Micro.Scripting;

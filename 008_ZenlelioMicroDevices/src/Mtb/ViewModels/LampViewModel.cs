@@ -378,12 +378,12 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
                     double newIntensity = Math.Max(Configuration.MinPosition, Math.Min(Intensity, Configuration.MaxPosition));
 
                     // Writes the clamped value, formatted invariantly, to the parameter found with
-                    // flag false and marks it Changed; a missing parameter is skipped.
+                    // flag false and marks it InternallyChanged; a missing parameter is skipped.
                     Parameter intensityParameter = this.Device.FindParameter(this.Device.ComponentId, "Intensity", false);
                     if (intensityParameter != null)
                     {
                         intensityParameter.Value = PropertyConverter.GetInvariantStringFromDouble(newIntensity);
-                        intensityParameter.Status = ParameterStatus.Changed;
+                        intensityParameter.Status = ParameterStatus.InternallyChanged;
                     }
 
                     // Makes the same write to the parameter found with flag true, so both entries
@@ -392,7 +392,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
                     if (intensityOriginalParameter != null)
                     {
                         intensityOriginalParameter.Value = PropertyConverter.GetInvariantStringFromDouble(newIntensity);
-                        intensityOriginalParameter.Status = ParameterStatus.Changed;
+                        intensityOriginalParameter.Status = ParameterStatus.InternallyChanged;
                     }
                 }
             }

@@ -33,7 +33,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Windows
             // already connected above.
             if (!DeviceManager.Instance.IsMicroscopeInitialized)
             {
-                DeviceManager.Instance.MicroscopeInitializationStateChanged += new EventHandler<Utilities.EventArgs<bool>>(DeviceManager_MicroscopeInitializationStateChanged);
+                DeviceManager.Instance.MicroscopeInitializationStateChanged += new EventHandler<Zenlelio.Micro.EventArgs<bool>>(DeviceManager_MicroscopeInitializationStateChanged);
             }
 
             base.InitializeWindow();

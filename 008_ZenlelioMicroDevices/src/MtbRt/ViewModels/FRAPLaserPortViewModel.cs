@@ -7,6 +7,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Devices.MtbRt.ViewModels

@@ -8,6 +8,8 @@
  */
 using System.Windows;
 using System.Windows.Controls;
+using Zenlelio.Micro;
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Utilities;
 
 namespace CyriTix.Controls

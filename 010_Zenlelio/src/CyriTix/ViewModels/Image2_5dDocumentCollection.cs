@@ -11,6 +11,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Zenlelio.Micro;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Reflection;
 
@@ -56,7 +57,7 @@ namespace CyriTix.ViewModels
                 // SubFolder is reached through the IDocumentCollection interface. With the
                 // subfolder "2_5d render series", the result is that folder name under the user
                 // application data path.
-                var result = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserApplicationData), ((IDocumentCollection)this).SubFolder);
+                var result = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData), ((IDocumentCollection)this).SubFolder);
                 return result;
             }
         }

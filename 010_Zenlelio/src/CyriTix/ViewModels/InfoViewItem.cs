@@ -6,6 +6,7 @@
  * id.
  */
 using Zenlelio.Micro;
+using Zenlelio.Micro.Interfaces;
 using System.Collections.Generic;
 
 namespace CyriTix.ViewModels
@@ -92,7 +93,7 @@ namespace CyriTix.ViewModels
 
                     // Without an application context, only the field and the notification change
                     // and the settings store is left untouched.
-                    if (Application.ApplicationContext.Current != null)
+                    if (Zenlelio.Micro.Application.ApplicationContext.Current != null)
                     {
                         // Writes only when the stored value differs. The read uses true as its
                         // default, so a missing entry counts as visible.

@@ -1083,7 +1083,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			// Flips the flag and reports the new state in the local event log.
 			this.SoftwareAutofocusSetup.IsDebugModeEnabled = !this.SoftwareAutofocusSetup.IsDebugModeEnabled;
 			var information = "The debug mode for the experiment autofocus is now: " + (this.SoftwareAutofocusSetup.IsDebugModeEnabled ? "On" : "Off");
-			LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Information, information));
+			LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, information));
 		}
 
 		#endregion
@@ -1668,7 +1668,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				{
 					this.owner.StepsizeErrorMessage = information;
 
-					var userInformation = new UserInformation(UserInformationType.Information, exception.Message) { Title = exceptionMessage };
+					var userInformation = new UserInformation(UserInformationType.Info, exception.Message) { Title = exceptionMessage };
 					LocalEventLog.Instance.Add(userInformation);
 				}
 			}

@@ -6,7 +6,6 @@
  * exist, two overlay marks. A one-shot timer sequence finds a focus region and builds the overlay.
  * Leaving the step unhooks the sniffer, stops the timer and removes the overlay.
  */
-extern alias AcquisitionPrimitives;
 using System;
 using System.Collections.Generic;
 using System.Text;

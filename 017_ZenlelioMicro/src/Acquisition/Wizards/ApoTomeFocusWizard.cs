@@ -4,7 +4,6 @@
  * "Acquisition" gets the channel setup step. A missing or other context aborts with a message.
  * After the setup step come optical focusing and then grid focusing.
  */
-extern alias AcquisitionPrimitives;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Reflection;

@@ -766,7 +766,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			if( selectedTrack == null )
 			{
 				// Block the step progress
-				UserInformation userInformation = new UserInformation( UserInformationType.Information, "The ApoTome wizard cannot continue when no channel is selected for calibration" );
+				UserInformation userInformation = new UserInformation( UserInformationType.Info, "The ApoTome wizard cannot continue when no channel is selected for calibration" );
 				LocalEventLog.Instance.Add( userInformation );
 				return new EndWizardStepResult( true );
 			}

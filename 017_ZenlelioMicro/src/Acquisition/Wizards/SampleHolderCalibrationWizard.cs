@@ -507,7 +507,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				if (!GeometryHelper.IntersectLine(horizontalLineGeometry, verticalLineGeometry, ref position))
 				{
 					string message = String.Format(CultureInfo.InvariantCulture, "The determined positions in the {0} container are invalid. The center position of this container could not be calculated.", shapeCorner);
-					LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Information, "Invalid Container Positions", message));
+					LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, "Invalid Container Positions", message));
 					Log.ErrorFormat("GetCircleFromPositionsCalibrationStep(): {0} Details: left position = {1}, right position = {2}, top position = {3}, bottom position = {4}", message, leftPosition, rightPosition, topPosition, bottomPosition);
 					return null;
 				}

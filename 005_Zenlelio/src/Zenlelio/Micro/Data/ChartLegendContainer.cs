@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Data
 
             // If the theme resource is missing or is not a Brush, a fixed grey brush is used
             // instead.
-            Brush scaleTextBrush = Application.Current.TryFindResource("Chart_ScaleText") as Brush;
+            Brush scaleTextBrush = System.Windows.Application.Current.TryFindResource("Chart_ScaleText") as Brush;
             if (scaleTextBrush == null)
             {
                 scaleTextBrush = new SolidColorBrush(Color.FromRgb(161, 166, 179));

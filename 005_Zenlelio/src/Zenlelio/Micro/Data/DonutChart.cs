@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Data
 
             dc.DrawRectangle(chartAreaBrush, chartAreaBorderPen, this.ChartArea);
 
-            var scaleStroke = Application.Current.FindResource("Chart_ScaleStroke1") as Brush;
+            var scaleStroke = System.Windows.Application.Current.FindResource("Chart_ScaleStroke1") as Brush;
             var axisborderPen = new Pen(scaleStroke, 1.0);
 
             dc.DrawLine(axisborderPen, this.ChartArea.TopLeft, this.ChartArea.BottomLeft);

@@ -198,7 +198,7 @@ namespace Zenlelio.Micro.Data
             {
                 // Leaving mode None, or changing to a different mode, drops the current tool and
                 // resets the cursor position. Setting the same non-None mode again keeps the tool.
-                if ((measurementMode == ChartMeasurementMode.None) || (measurementMode != value))
+                if ((measurementMode == ChartMeasurementMode.Normal) || (measurementMode != value))
                 {
                     MeasurementTool = null;
                     // Resetting to (0,0) also resets CurrentMeasureValueX through
@@ -1165,7 +1165,7 @@ namespace Zenlelio.Micro.Data
             {   // draw cross line if current tool is empty
                 // A position of exactly zero in either coordinate counts as "no position", which
                 // is the value set by the MeasurementMode reset.
-                if ((measurementMode != ChartMeasurementMode.None) && (currentMeasureToolPos.X != 0.0) && (currentMeasureToolPos.Y != 0.0))
+                if ((measurementMode != ChartMeasurementMode.Normal) && (currentMeasureToolPos.X != 0.0) && (currentMeasureToolPos.Y != 0.0))
                 {
                     Pen pen = new Pen(Brushes.Red, 1);
                     pen.DashStyle = DashStyles.Dash;
@@ -1231,7 +1231,7 @@ namespace Zenlelio.Micro.Data
                         Point itemPoint = new Point();
                         // On a linear scale, pixels are measured from the axis minimum. For other
                         // scale types the raw value is passed through.
-                        if (xAxis.ScaleType == AxisScaleType.Linear)
+                        if (xAxis.ScaleType == ChartScaleType.Linear)
                         {
                             valueX -= xAxis.MinValue;
                         }
@@ -1240,7 +1240,7 @@ namespace Zenlelio.Micro.Data
 
                         itemPoint.X += PanTransform.X;
 
-                        if (yAxis.ScaleType == AxisScaleType.Linear)
+                        if (yAxis.ScaleType == ChartScaleType.Linear)
                         {
                             valueY -= yAxis.MinValue;
                         }

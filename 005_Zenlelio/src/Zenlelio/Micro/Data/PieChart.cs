@@ -228,7 +228,7 @@ namespace Zenlelio.Micro.Data
 
             // draw coordinate system
 
-            Brush scalebrush = Application.Current.FindResource("Chart_ScaleStroke1") as Brush;
+            Brush scalebrush = System.Windows.Application.Current.FindResource("Chart_ScaleStroke1") as Brush;
             Pen scaleZeroPen = new Pen(scalebrush, 1);
 
             dc.DrawLine(scaleZeroPen, ChartArea.TopLeft, ChartArea.BottomLeft);

@@ -3,6 +3,7 @@ using Zenlelio.Micro.Utilities;
 namespace Zenlelio.Micro.Data
 {
     using System;
+    using System.IO;
     using System.Windows;
     using System.Windows.Media;
     using Zenlelio.Micro.Document;
@@ -183,6 +184,48 @@ namespace Zenlelio.Micro.Data
         }
 
         #endregion IXPersistable Members
+
+        #region DocumentBase Members
+
+        /// <summary>
+        /// Reads the font from the specified XML file.
+        /// </summary>
+        protected override void OpenCore(string fileName, bool readOnly, bool loadOnDemand)
+        {
+            if (!File.Exists(fileName))
+            {
+                throw new FileNotFoundException(fileName);
+            }
+
+            OnOpening(new DocumentOpenEventArgs(fileName, readOnly));
+            this.LoadFromXmlFile(fileName);
+            base.SetFileInfo(new FileInfo(fileName));
+        }
+
+        /// <summary>
+        /// Writes the font to the specified XML file.
+        /// </summary>
+        protected override void SaveCore(string fileName, bool saveCopy)
+        {
+            string sourceFileName = this.FileInfo == null ? null : this.FileInfo.FullName;
+            DocumentSaveEventArgs e = new DocumentSaveEventArgs(sourceFileName, fileName);
+            OnSaving(e);
+            if (e.Cancel)
+            {
+                return;
+            }
+
+            try
+            {
+                this.SaveToXmlFile(GetType().Name, fileName);
+            }
+            finally
+            {
+                OnSaved(e);
+            }
+        }
+
+        #endregion DocumentBase Members
 
         #region Private fields
 

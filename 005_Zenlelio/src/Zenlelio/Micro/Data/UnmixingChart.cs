@@ -816,14 +816,14 @@ namespace Zenlelio.Micro.Data
 						Point itemPoint = new Point();
 						// On a linear axis values are taken as offsets from the axis minimum
 						// before conversion to pixels. Other scale types use the raw value.
-						if (xAxis.ScaleType == AxisScaleType.Linear)
+						if (xAxis.ScaleType == ChartScaleType.Linear)
 							valueX -= xAxis.MinValue;
 
 						double pxValueX = xAxis.GetPixelValue(valueX);
 						itemPoint.X = PlottingArea.Left + pxValueX;
 						itemPoint.X += this.PanTransform.X;
 
-						if (yAxis.ScaleType == AxisScaleType.Linear)
+						if (yAxis.ScaleType == ChartScaleType.Linear)
 							valueY -= yAxis.MinValue;
 
 						double pxValue = yAxis.GetPixelValue(valueY);

@@ -1526,7 +1526,7 @@ namespace Zenlelio.Micro.Data
                     // On a normal scale the value is shifted so that the axis minimum maps to the
                     // start of the axis. For example, with a minimum of 10 a value of 15 is placed
                     // 5 units along. On other scale types the raw value is given to GetPixelValue.
-                    if (xAxisBottom.ScaleType == AxisScaleType.Normal)
+                    if (xAxisBottom.ScaleType == ChartScaleType.Linear)
                         X -= xAxisBottom.MinValue;
                     var xValue = xAxisBottom.GetPixelValue(X);
 
@@ -1534,7 +1534,7 @@ namespace Zenlelio.Micro.Data
 
                     if (lps.Axis == AxisLinePosition.Left)
                     {
-                        if (yAxisLeft.ScaleType == AxisScaleType.Normal)
+                        if (yAxisLeft.ScaleType == ChartScaleType.Linear)
                             Y -= yAxisLeft.MinValue;
                         var yValue = yAxisLeft.GetPixelValue(Y);
 
@@ -1544,7 +1544,7 @@ namespace Zenlelio.Micro.Data
                     }
                     else
                     {
-                        if (yAxisRight.ScaleType == AxisScaleType.Normal)
+                        if (yAxisRight.ScaleType == ChartScaleType.Linear)
                             Y -= yAxisRight.MinValue;
                         var yValue = yAxisRight.GetPixelValue(Y);
 
@@ -1594,7 +1594,7 @@ namespace Zenlelio.Micro.Data
                     // zero, which differs from CalculatePoints.
                     if (xAxisBottom.MinValue > 0)
                     {
-                        if (xAxisBottom.ScaleType == AxisScaleType.Normal)
+                        if (xAxisBottom.ScaleType == ChartScaleType.Linear)
                             X -= xAxisBottom.MinValue;
                     }
                     var xValue = xAxisBottom.GetPixelValue(X);
@@ -1602,7 +1602,7 @@ namespace Zenlelio.Micro.Data
 
                     if (lps.Axis == AxisLinePosition.Left)
                     {
-                        if (yAxisLeft.ScaleType == AxisScaleType.Normal)
+                        if (yAxisLeft.ScaleType == ChartScaleType.Linear)
                             Y -= yAxisLeft.MinValue;
                         var yValue = yAxisLeft.GetPixelValue(Y);
 
@@ -1612,7 +1612,7 @@ namespace Zenlelio.Micro.Data
                     {
                         if (yAxisRight.MinValue > 0)
                         {
-                            if (yAxisRight.ScaleType == AxisScaleType.Normal)
+                            if (yAxisRight.ScaleType == ChartScaleType.Linear)
                                 Y -= yAxisRight.MinValue;
                         }
                         var yValue = yAxisRight.GetPixelValue(Y);

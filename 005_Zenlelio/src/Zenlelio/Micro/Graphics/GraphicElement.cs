@@ -113,9 +113,6 @@ namespace Zenlelio.Micro.Graphics
         /// </summary>
         public const double DefaultHandleSize = 8.0;
 
-
-        private static readonly Dictionary<string, GraphicElement> Defaults = new Dictionary<string, GraphicElement>();
-
         /// <summary>
         /// The format properties that <see cref="ResyncProperty"/> hands on to the parts of an element.
         /// </summary>
@@ -789,12 +786,20 @@ namespace Zenlelio.Micro.Graphics
         /// <summary>
         /// Gets the horizontal center of the bounds.
         /// </summary>
-        public double CenterX => GetBoundsCenterXCore();
+        public double CenterX
+        {
+            get => GetBoundsCenterXCore();
+            set => MoveElementToNewCenter(value, CenterY);
+        }
 
         /// <summary>
         /// Gets the vertical center of the bounds.
         /// </summary>
-        public double CenterY => GetBoundsCenterYCore();
+        public double CenterY
+        {
+            get => GetBoundsCenterYCore();
+            set => MoveElementToNewCenter(CenterX, value);
+        }
 
         /// <summary>
         /// Gets the width of the bounds.
@@ -851,7 +856,15 @@ namespace Zenlelio.Micro.Graphics
         }
 
         /// <summary>
-        /// Moves the element so that its center lies at the given point.
+        /// Moves the element by the given distances.
+        /// </summary>
+        public void MoveElement(double deltaX, double deltaY)
+        {
+            Transform(new TranslateTransform(deltaX, deltaY));
+        }
+
+        /// <summary>
+        /// Moves the element so that its bounds are centered on the point.
         /// </summary>
         public void MoveElementToNewCenter(double centerX, double centerY)
         {
@@ -873,6 +886,14 @@ namespace Zenlelio.Micro.Graphics
         public void AdjustElementToNewBounds(Rect bounds)
         {
             AdjustElementSizeAndCenter(bounds.Left + bounds.Width / 2, bounds.Top + bounds.Height / 2, bounds.Width, bounds.Height);
+        }
+
+        /// <summary>
+        /// Fits the element into the bounds with the given left, top, width and height.
+        /// </summary>
+        public void AdjustElementToNewBounds(double left, double top, double width, double height)
+        {
+            AdjustElementSizeAndCenter(left + width / 2, top + height / 2, width, height);
         }
 
         /// <summary>
@@ -1173,30 +1194,6 @@ namespace Zenlelio.Micro.Graphics
         }
 
         /// <summary>
-        /// Makes the format of this element the default of new elements of its category.
-        /// </summary>
-        public void SetAsDefault()
-        {
-            lock (Defaults)
-            {
-                GraphicElement copy = CreateInstance();
-                copy.CopyRenderPropertiesFrom(this);
-                Defaults[category] = copy;
-            }
-        }
-
-        /// <summary>
-        /// Gets the default format element of a category (null if none has been set).
-        /// </summary>
-        public static GraphicElement GetDefault(string category)
-        {
-            lock (Defaults)
-            {
-                return Defaults.TryGetValue(category ?? string.Empty, out var element) ? element : null;
-            }
-        }
-
-        /// <summary>
         /// Releases what the element holds; the base holds nothing.
         /// </summary>
         public virtual void Uninitialize()
@@ -1244,6 +1241,11 @@ namespace Zenlelio.Micro.Graphics
         /// Raises <see cref="PropertyChanged"/> for the given property.
         /// </summary>
         public void NotifyPropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
+
+        /// <summary>
+        /// Raises <see cref="PropertyChanged"/> for the given property.
+        /// </summary>
+        public void RaisePropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
 
         /// <summary>
         /// Raises <see cref="PropertyChanged"/> for the given property.
@@ -1877,6 +1879,9 @@ namespace Zenlelio.Micro.Graphics
 
         /// <summary>Tells whether the shape supports editing its points.</summary>
         protected virtual bool SupportEditPointsModeCore() => false;
+
+        /// <summary>Tells whether the element draws an image whose interpolation mode can be chosen.</summary>
+        protected virtual bool SupportInterpolationModeCore() => false;
 
         /// <summary>Switches the editing of points.</summary>
         protected virtual void SetEditPointsModeCore(bool isEditPointsMode)

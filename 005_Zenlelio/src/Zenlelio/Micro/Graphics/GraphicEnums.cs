@@ -140,6 +140,10 @@ namespace Zenlelio.Micro.Graphics
     public enum GraphicLayerFlags
     {
         /// <summary>
+        /// No flag set.
+        /// </summary>
+        None = 0,
+        /// <summary>
         /// Single flags each use one bit, so they can be combined with bitwise OR.
         /// </summary>
         Visible = 0x0001,

@@ -291,7 +291,7 @@ namespace Zenlelio.Micro.Metadata
         /// <param name="otherIImage">The <see cref="IImage"/> used to get the metadata, which will be changed.</param>
         /// <param name="subsetInfo">The <see cref="SubsetInfo"/> that was used to created the subset from the image, used as a source for indexes.</param>
         /// <param name="dimensions">An array of all dimensions on which the filtering will be applied.</param>
-        public static void FilterSubsetMetadata(this IImage thisIImage, IImage otherIImage, SubsetInfo subsetInfo, ImageDimension[] dimensions)
+        public static void FilterSubsetMetadata(this IImage thisIImage, IImage otherIImage, SubsetInfo subsetInfo, params ImageDimension[] dimensions)
         {
             var thisBounds = thisIImage.Bounds.Clone();
             var thisMetadata = thisIImage.InternalGetMetadata();

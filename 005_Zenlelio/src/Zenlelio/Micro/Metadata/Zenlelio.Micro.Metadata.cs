@@ -1539,7 +1539,7 @@ namespace Zenlelio.Micro.Metadata
                 dimensionChannel.Color = channelSetting.Color;
                 channelSetting.OriginalColor = channelSetting.Color;
             }
-            channelSetting.ColorMode = rgbColor == (int)0xFFFFFF ? ChannelColorModes.Gray : ChannelColorModes.Custom;
+            channelSetting.ColorMode = rgbColor == (int)0xFFFFFF ? ChannelColorModes.None : ChannelColorModes.Custom;
             channelSetting.Weight = GetTagValue(zviTags, ZviTagIds.MultiChannelWeight, 1.0);
 
             double exposureTime = GetTagValue(zviTags, ZviTagIds.CameraExposureTimeValue, double.NaN);

@@ -403,27 +403,28 @@ namespace Zenlelio.Micro.Processing
 
                 subblock.CopyPixelsToArray(
                     bounds: blockBounds,
-                    arrayRect: Int32Rect.Empty,
-                    array: array,
-                    arrayPixelBytes: pixelBytes,
-                    arrayPixelStart: 0,
-                    arrayPixelType: subblock.PixelType,
-                    sourceRegion: Int32Rect.Empty,
-                    destinationRegion: Int32Rect.Empty,
-                    boundsOrigin: BoundsOrigin.Absolute);
+                    sourceClipRect: Int32Rect.Empty,
+                    pixels: array,
+                    stride: pixelBytes,
+                    offset: 0,
+                    pixelType: subblock.PixelType,
+                    rect: Int32Rect.Empty,
+                    clipRect: Int32Rect.Empty,
+                    dataMapping: null,
+                    origin: BoundsOrigin.Absolute);
 
                 CheckCancel();
 
                 newSubBlock.CopyPixelsFromArray(
                     bounds: blockBounds,
-                    arrayRect: Int32Rect.Empty,
-                    array: array,
-                    arrayPixelBytes: pixelBytes,
-                    arrayPixelStart: 0,
-                    arrayPixelType: subblock.PixelType,
-                    sourceRegion: Int32Rect.Empty,
-                    destinationRegion: Int32Rect.Empty,
-                    boundsOrigin: BoundsOrigin.Absolute);
+                    sourceClipRect: Int32Rect.Empty,
+                    pixels: array,
+                    stride: pixelBytes,
+                    offset: 0,
+                    pixelType: subblock.PixelType,
+                    rect: Int32Rect.Empty,
+                    clipRect: Int32Rect.Empty,
+                    origin: BoundsOrigin.Absolute);
 
                 var md = newSubBlock.Metadata;
                 md.Merge(subblock.Metadata);

@@ -226,7 +226,7 @@ namespace Zenlelio.Micro.Processing
                 RangeMetadata meta = valueMetadata as RangeMetadata;
                 if (meta != null)
                 {
-                    this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(baseKey, meta.Clone(), defaultValue, ShowAllMode.ShowAlways));
+                    this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(baseKey, (IValueMetaData)meta.Clone(), defaultValue, ShowAllMode.ShowAlways));
                     this.Metadata[baseKey].Visibility = Visibility.Collapsed;
                     this.baseKeys.Add(baseKey);
                     return;
@@ -235,7 +235,7 @@ namespace Zenlelio.Micro.Processing
                 MetadataListItem listItem = valueMetadata as MetadataListItem;
                 if (listItem != null)
                 {
-                    this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(baseKey, listItem.Clone(), defaultValue, ShowAllMode.ShowAlways));
+                    this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(baseKey, (IValueMetaData)listItem.Clone(), defaultValue, ShowAllMode.ShowAlways));
                     this.Metadata[baseKey].Visibility = Visibility.Collapsed;
                     this.baseKeys.Add(baseKey);
                     return;

@@ -108,7 +108,7 @@ namespace Zenlelio.Micro.Processing
             // subblock is a pyramid level or downscaled. A cancelled token makes PLINQ throw
             // OperationCanceledException instead of returning.
             return !doc.SubBlocks.AsParallel().WithCancellation(token).Any(subblock =>
-                    ((subblock.PyramidType == PyramidSubBlockType.None) && (!subblock.IsDownscaled)));
+                    ((subblock.PyramidType == PyramidType.None) && (!subblock.IsDownscaled)));
         }
 
         /// <summary>

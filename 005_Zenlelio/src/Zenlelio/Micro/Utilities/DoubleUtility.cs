@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.Utilities
         /// <summary>
         /// Tells whether two values are equal within their rounding error.
         /// </summary>
-        public static bool AreClose(double value1, double value2)
+        public static bool AreClose(this double value1, double value2)
         {
             if (value1 == value2)
             {
@@ -32,7 +32,7 @@ namespace Zenlelio.Micro.Utilities
         /// <summary>
         /// Tells whether a value is zero within its rounding error.
         /// </summary>
-        public static bool IsZero(double value)
+        public static bool IsZero(this double value)
         {
             return Math.Abs(value) < 10.0 * Epsilon;
         }
@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Utilities
         /// Tells whether <paramref name="value1"/> is less than <paramref name="value2"/> and not
         /// close to it.
         /// </summary>
-        public static bool LessThan(double value1, double value2)
+        public static bool LessThan(this double value1, double value2)
         {
             return value1 < value2 && !AreClose(value1, value2);
         }
@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Utilities
         /// <summary>
         /// Tells whether <paramref name="value1"/> is less than or close to <paramref name="value2"/>.
         /// </summary>
-        public static bool LessThanOrClose(double value1, double value2)
+        public static bool LessThanOrClose(this double value1, double value2)
         {
             return value1 < value2 || AreClose(value1, value2);
         }

@@ -1752,7 +1752,7 @@ namespace Zenlelio.Micro.ViewModels
                 var dialog = new SaveFileDialog();
                 // Every dialog here starts in the application data folder given by
                 // ApplicationEnvironment.
-                dialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationData);
+                dialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
                 dialog.Title = "Save Exeml Collection";
                 dialog.Filter = "Exeml spectral data file|*.exeml|HTML file (Word, Excel)|*.html";
                 dialog.CheckFileExists = false;
@@ -1810,7 +1810,7 @@ namespace Zenlelio.Micro.ViewModels
             {
                 string result = null;
                 FolderBrowserDialog dialog = new FolderBrowserDialog();
-                dialog.SelectedPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationData);
+                dialog.SelectedPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
                 dialog.Description = "Save spectral data to a directory";
                 dialog.ShowNewFolderButton = true;
                 var oldCursor = Mouse.OverrideCursor;
@@ -1919,7 +1919,7 @@ namespace Zenlelio.Micro.ViewModels
                 // Returns null on cancel, a missing file or a load error, and load errors are
                 // shown. The full local path becomes a file URI for Load.
                 var dialog = new OpenFileDialog();
-                dialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationData);
+                dialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
                 dialog.Title = "Open Exeml Collection";
                 dialog.Multiselect = false;
                 dialog.Filter = "Exeml spectral data file|*.exeml";
@@ -1960,7 +1960,7 @@ namespace Zenlelio.Micro.ViewModels
                 // The folder counterpart of OpenFileCore. The whole folder tree is loaded through
                 // Load, which may ask the user to pick one of several collections.
                 var dialog = new FolderBrowserDialog();
-                dialog.SelectedPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationData);
+                dialog.SelectedPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
                 dialog.Description = "Open multi-file ExEmL Collection";
                 dialog.ShowNewFolderButton = false;
                 ExemlCollection result = null;
@@ -2092,7 +2092,7 @@ namespace Zenlelio.Micro.ViewModels
                         var oldCursor = Mouse.OverrideCursor;
                         Mouse.OverrideCursor = null;
                         ExtendedMessageBox.Show(
-                            Application.Current.MainWindow,
+                            System.Windows.Application.Current.MainWindow,
                             toNote.Length.ToString(CultureInfo.CurrentUICulture) + " duplicates have been found and stored in " + path);
                         Mouse.OverrideCursor = oldCursor;
                     }
@@ -2117,7 +2117,7 @@ namespace Zenlelio.Micro.ViewModels
                     case 0:
                         result = new ExemlCollection();
                         ExtendedMessageBox.Show(
-                            Application.Current.MainWindow,
+                            System.Windows.Application.Current.MainWindow,
                             "No Exeml data found in " + exemlResource);
                         break;
                     case 1:
@@ -2136,7 +2136,7 @@ namespace Zenlelio.Micro.ViewModels
                         var oldCursor = Mouse.OverrideCursor;
                         Mouse.OverrideCursor = null;
                         var chosen = Dialogs.ShowStringPrompt(
-                            Application.Current.MainWindow,
+                            System.Windows.Application.Current.MainWindow,
                             "Choose collection",
                             "Several collections have been found at\n" + exemlResource
                             + "\n Please select one:",

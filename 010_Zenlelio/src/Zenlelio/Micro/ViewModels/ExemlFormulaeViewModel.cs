@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.ViewModels {
          // offers all files.
          MimeType type = ExemlFormulaMimeTypeManager.Instance[CurrentFormula.ContentType];
          SaveFileDialog sfd = new SaveFileDialog {
-            InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserPictures),
+            InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserImages),
             Title = "Save Formula",
             Filter = (type == null) ? "Formula file|*.*" : type.ToFileFilterString(),
             CheckFileExists = false,
@@ -248,7 +248,7 @@ namespace Zenlelio.Micro.ViewModels {
          type = null;
          path = null;
          OpenFileDialog ofd = new OpenFileDialog {
-            InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserPictures),
+            InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserImages),
             Title = "Import Formula file",
             Multiselect = false,
             Filter = ExemlFormulaMimeTypeManager.Instance.ToFileFilterString(),

@@ -40,11 +40,11 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 if (PixelHelper.GetIsColor(Output.PixelType))
                 {
-                    this.ExecuteOnData((Array)Output.Data, this.Red, this.Green, this.Blue);
+                    this.ExecuteOnData(Output.Data, this.Red, this.Green, this.Blue);
                 }
                 else
                 {
-                    this.ExecuteOnData((Array)Output.Data, this.Red);
+                    this.ExecuteOnData(Output.Data, this.Red);
                 }
             }
             finally

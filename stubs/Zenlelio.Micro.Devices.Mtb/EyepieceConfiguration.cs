@@ -1,0 +1,13 @@
+// Stand-in for the device host's eyepiece configuration: the eyepiece's magnification.
+namespace Zenlelio.Micro.Devices.Mtb
+{
+    public class EyepieceConfiguration : DeviceConfiguration
+    {
+        public EyepieceConfiguration()
+        {
+            Magnification = 10.0;
+        }
+
+        public double Magnification { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the device host's configuration of a Sutter Lambda DG light source: the filters of its excitation and transmission wheels.
+using System.Collections.Generic;
+
+namespace Zenlelio.Micro.Devices.Mtb
+{
+    public class SutterLambdaDGConfiguration : DeviceConfiguration
+    {
+        public SutterLambdaDGConfiguration()
+        {
+            ExcitationFilters = new List<ChangerElementConfiguration>();
+            TransmissionFilters = new List<ChangerElementConfiguration>();
+        }
+
+        public List<ChangerElementConfiguration> ExcitationFilters { get; private set; }
+
+        public List<ChangerElementConfiguration> TransmissionFilters { get; private set; }
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for the device host's HardwareFunction: a function that runs one action of the (simulated) hardware, a move or a calibration, which the stand-in devices finish at once.
+using System;
+
+namespace Zenlelio.Micro.Devices
+{
+    public class HardwareFunction : FunctionBase
+    {
+        private readonly Action action;
+
+        public HardwareFunction(Action action)
+        {
+            this.action = action;
+        }
+
+        protected override void ExecuteCore()
+        {
+            if (this.action != null)
+            {
+                this.action();
+            }
+        }
+    }
+}
