@@ -262,18 +262,9 @@ namespace CyriTix.Codecs
         BinaryData ReadAttachment(string attachmentName);
         void WriteAttachment(BinaryData attachment);
 
-        #region Special attachments - thumbnail, preview and label image
-
-        /// <summary>
-        /// The thumbnail and preview are special attachments and are stored as bitmaps.
-        /// </summary>
-        void WriteThumbnail(BitmapSource bitmap);
-        BitmapSource ReadThumbnail();
-
-        void WritePreview(BitmapSource bitmap);
-        BitmapSource ReadPreview();
-
-        #endregion Special attachments
+        // The thumbnail and preview bitmaps (WPF BitmapSource) are read and written by ZisRawFile
+        // and ZisRawFileSet themselves, not through this interface, so that the CZI codec loads
+        // where WPF is absent (Mono): no caller uses them through the interface.
 
         #endregion Attachment handling
 
