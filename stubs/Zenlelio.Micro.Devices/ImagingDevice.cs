@@ -25,9 +25,15 @@ namespace Zenlelio.Micro.Devices
             get { return TotalMagnification; }
         }
 
+        private Rect frameRectangle = Rect.Empty;
+
+        /// <summary>
+        /// The frame that the device is set to; the whole sensor while none is set.
+        /// </summary>
         public virtual Rect FrameRectangle
         {
-            get { return MaxFrameRect; }
+            get { return frameRectangle.IsEmpty ? MaxFrameRect : frameRectangle; }
+            set { frameRectangle = value; }
         }
 
         public virtual Size MaxFrameSize

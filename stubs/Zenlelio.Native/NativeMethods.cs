@@ -259,5 +259,59 @@ namespace Zenlelio.Native
         {
             Marshal.FreeHGlobal((IntPtr)block);
         }
+            /// <summary>
+        /// The LSM info block of 015 CZenLSMImporter: constructed empty in place; its parts are the block
+        /// itself. Reading from an AIM image needs the native import library (absent): those calls fail.
+        /// </summary>
+        internal static LSMImport.CLSMImageInfo* ConstructLSMImageInfo(LSMImport.CLSMImageInfo* info)
+        {
+            *info = default(LSMImport.CLSMImageInfo);
+            return info;
+        }
+
+        internal static bool IsTiledImage(LSMImport.CLSMImageInfo* info)
+        {
+            return info != null && info->IsTiled;
+        }
+
+        internal static bool IsMultiPositionImage(LSMImport.CLSMImageInfo* info)
+        {
+            return info != null && info->IsMultiPosition;
+        }
+
+        internal static void* GetScalingInformation(LSMImport.CLSMImageInfo* info)
+        {
+            return info;
+        }
+
+        internal static void* GetDisplaySetting(LSMImport.CLSMImageInfo* info)
+        {
+            return info;
+        }
+
+        internal static void* GetHardwareSettingList(LSMImport.CLSMImageInfo* info)
+        {
+            return info;
+        }
+
+        internal static void ReadImageDocumentScalingInformation(ZEN.IAimImage* image, void* scaling, CyriTix.ImageDocument document)
+        {
+            throw new NotSupportedException("Reading LSM scaling needs the native AIM import library, which is not installed.");
+        }
+
+        internal static void ReadImageDocumentDisplaySetting(ZEN.IAimImage* image, void* display, CyriTix.ImageDocument document)
+        {
+            throw new NotSupportedException("Reading LSM display settings needs the native AIM import library, which is not installed.");
+        }
+
+        internal static void ReadImageDocumentHardwareSettingList(ZEN.IAimImage* image, void* hardware, CyriTix.ImageDocument document)
+        {
+            throw new NotSupportedException("Reading LSM hardware settings needs the native AIM import library, which is not installed.");
+        }
+
+        internal static void ReadImageTilePosition(ZEN.IAimImage* image, CyriTix.SubsetBounds bounds, CyriTix.ImageSubBlock subBlock)
+        {
+            throw new NotSupportedException("Reading LSM tile positions needs the native AIM import library, which is not installed.");
+        }
     }
 }

@@ -493,6 +493,52 @@ namespace Zenlelio.Micro.Processing
                     lineAction(iLine, lines[iLine]);
                 }
             }
+
+            public static void ForEachPixelImpl(Image2d image, Action<int, int, IntPtr> pixelAction)
+            {
+                IntPtr[] lines = image.GetDataLinesArray();
+                int bytesPerPixel = image.GetBytesPerPixel();
+                for (int y = 0; y < lines.Length; ++y)
+                {
+                    IntPtr ptr = lines[y];
+                    for (int x = 0; x < image.Width; ++x)
+                    {
+                        pixelAction(x, y, ptr);
+                        ptr += bytesPerPixel;
+                    }
+                }
+            }
+
+            public static void ForEachPixelImpl(Image2d image, Action<IntPtr> pixelAction)
+            {
+                ForEachPixelImpl(image, (x, y, ptr) => pixelAction(ptr));
+            }
+
+            public static void ForEachPixelPairImpl(int w, int h, Image2d image1, Image2d image2,
+                                                    Action<int, int, IntPtr, IntPtr> pixelAction)
+            {
+                IntPtr[] lines1 = image1.GetDataLinesArray();
+                IntPtr[] lines2 = image2.GetDataLinesArray();
+                int bytesPerPixel1 = image1.GetBytesPerPixel();
+                int bytesPerPixel2 = image2.GetBytesPerPixel();
+                for (int y = 0; y < h; ++y)
+                {
+                    IntPtr ptr1 = lines1[y];
+                    IntPtr ptr2 = lines2[y];
+                    for (int x = 0; x < w; ++x)
+                    {
+                        pixelAction(x, y, ptr1, ptr2);
+                        ptr1 += bytesPerPixel1;
+                        ptr2 += bytesPerPixel2;
+                    }
+                }
+            }
+
+            public static void ForEachPixelPairImpl(int w, int h, Image2d image1, Image2d image2,
+                                                    Action<IntPtr, IntPtr> pixelAction)
+            {
+                ForEachPixelPairImpl(w, h, image1, image2, (x, y, ptr1, ptr2) => pixelAction(ptr1, ptr2));
+            }
         }
 
         /// <summary>

@@ -39,12 +39,6 @@ namespace Zenlelio.Micro.Acquisition
         private const string SenderIdPrefix = "Experiment_#";
 
         /// <summary>
-        /// The name of the service's experiment controller that experiment commands are addressed
-        /// to: the service names its controller after the configured controller list.
-        /// </summary>
-        public const string ControllerId = InitializeServiceData.DefaultExperimentControllers;
-
-        /// <summary>
         /// Holds the name delivered by the last Information state. Finalization clears it to an
         /// empty string, so it stays empty until the next run reports a name.
         /// </summary>

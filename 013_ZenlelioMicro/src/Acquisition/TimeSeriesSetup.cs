@@ -20,7 +20,6 @@ using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Devices;
 using CyriTix;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.Tiles;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Acquisition

@@ -81,12 +81,12 @@ namespace Zenlelio.Micro.Processing.Primitives
             int height = sourceData.Height;
             int offsetX = TileContext != null ? TileContext.InputRect.X : 0;
             int offsetY = TileContext != null ? TileContext.InputRect.Y : 0;
-            bool complexGradient = gradientData != null && gradientData.PixelType == PixelType.Gray64ComplexFloat;
+            bool complexGradient = !gradientData.IsEmpty && gradientData.PixelType == PixelType.Gray64ComplexFloat;
 
             byte* source = (byte*)sourceData.GetDataBuffer();
             byte* destination = (byte*)destinationData.GetDataBuffer();
-            byte* gradient = gradientData != null ? (byte*)gradientData.GetDataBuffer() : null;
-            byte* mask = maskData != null ? (byte*)maskData.GetDataBuffer() : null;
+            byte* gradient = !gradientData.IsEmpty ? (byte*)gradientData.GetDataBuffer() : null;
+            byte* mask = !maskData.IsEmpty ? (byte*)maskData.GetDataBuffer() : null;
 
             var row = new double[8];
             var active = new double[rank];

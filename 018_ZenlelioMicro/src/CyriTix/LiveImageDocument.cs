@@ -9,6 +9,7 @@
  */
 using System.Runtime.CompilerServices;
 
+using Zenlelio.Micro;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Document;

@@ -1669,6 +1669,22 @@ namespace CyriTix.Primitives
             return this.dataLines;
         }
 
+        /// <summary>
+        /// Gets the start of every image line inside the borders, as GetDataLines gives them.
+        /// </summary>
+        /// <returns>One pointer per line, Height entries, line 0 first.</returns>
+        public unsafe System.IntPtr[] GetDataLinesArray()
+        {
+            System.IntPtr* lines = (System.IntPtr*)this.GetDataLines();
+            System.IntPtr[] result = new System.IntPtr[this.Height];
+            for (int i = 0; i < result.Length; i++)
+            {
+                result[i] = lines[i];
+            }
+
+            return result;
+        }
+
 
 
         /// <summary>

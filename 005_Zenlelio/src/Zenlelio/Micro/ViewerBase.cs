@@ -286,7 +286,10 @@ namespace Zenlelio.Micro
         /// <returns>
         /// A <see cref="DrawingVisual"/> instance holding a visual representation of the current content.
         /// </returns>
-        protected abstract Visual GetPrintVisual();
+        protected virtual Visual GetPrintVisual()
+        {
+            return null;
+        }
 
         public void SetViewerSubType(string viewerSubType)
         {
@@ -480,8 +483,10 @@ namespace Zenlelio.Micro
 
         #region Event Handlers 
 
-        private void DocumentDataChanged(object sender, DataChangedEventArgs e)
+        private void DocumentDataChanged(object sender, EventArgs args)
         {
+            // Documents raise DataChanged with plain EventArgs; a change that names no hints counts as a change of all.
+            var e = args as DataChangedEventArgs ?? new DataChangedEventArgs(DataChangeHints.All);
             // Inactive viewers do not redraw on changes; they record them for Activate.
             if (this.isActive)
             {

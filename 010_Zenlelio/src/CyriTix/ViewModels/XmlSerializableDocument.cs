@@ -1,7 +1,7 @@
 /*
  * Holds one XML-serializable object of type T and keeps it in a file. Opening has two steps:
  * CanOpenCore(string) checks the name, size and root element, and OpenCore(string) reads the file
- * and lets the abstract OpenCore(XmlReader) build the object that becomes Data. Schema validation
+ * and lets OpenCore(XmlReader) (by default a new T that reads itself) build the object that becomes Data. Schema validation
  * is used when the schemas load. SaveCore writes Data through its WriteElement method. Rename,
  * Delete, Export and Import act on the file through ShellFileOperation with undo allowed, show
  * localized message boxes on the failures they detect, and reopen the document after a rename or
@@ -737,7 +737,12 @@ namespace CyriTix.ViewModels
         /// 	 that gives access to the document's content.
         /// </param>
         /// <returns></returns>
-        protected abstract T OpenCore(XmlReader reader);
+        protected virtual T OpenCore(XmlReader reader)
+        {
+            var data = (T)Activator.CreateInstance(typeof(T), true);
+            data.ReadXml(reader);
+            return data;
+        }
 
         /// <summary>
         /// 	Called when the value of the <see

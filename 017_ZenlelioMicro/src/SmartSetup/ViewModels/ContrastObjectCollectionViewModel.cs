@@ -134,11 +134,11 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
                 // Three separate checks against a single enum value, so at most one of them adds
                 // the item.
-                if (co.IlluminationType == IlluminationType.Transmission)
+                if (co.IlluminationType == IlluminationType.Transmitted)
                 {
                     transmittedLightItems.Add(contrastObject);
                 }
-                if (co.IlluminationType == IlluminationType.Incident)
+                if (co.IlluminationType == IlluminationType.Reflected)
                 {
                     reflectedLightItems.Add(contrastObject);
                 }

@@ -6,6 +6,7 @@
  */
 using System.Collections.Generic;
 using System.IO;
+using CyriTix;
 using Zenlelio.Micro.Cameras;
 using Zenlelio.Micro.Reflection;
 

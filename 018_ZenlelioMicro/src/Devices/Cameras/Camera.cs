@@ -1082,11 +1082,11 @@ namespace Zenlelio.Micro.Devices.Cameras
                 // "EMGain" while the getter keeps returning the lock gain.
                 if (this.EMGainLock)
                 {
-                    return this.GetParameterValue(this.actualParameters, "EMGainLockGain", 50.0);
+                    return GetParameterValue(this.actualParameters, "EMGainLockGain", 50.0);
                 }
                 else
                 {
-                    return this.GetParameterValue(this.actualParameters, "EMGain", 50.0);
+                    return GetParameterValue(this.actualParameters, "EMGain", 50.0);
                 }
             }
 

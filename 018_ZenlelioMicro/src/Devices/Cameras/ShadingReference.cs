@@ -9,6 +9,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using CyriTix;
 
 using Zenlelio.Micro;
 

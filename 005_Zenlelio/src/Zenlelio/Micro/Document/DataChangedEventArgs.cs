@@ -25,6 +25,42 @@ namespace Zenlelio.Micro.Document
             this.hint = hint;
         }
 
+        /// <summary>
+        /// Constructor for a change of the given kinds over the whole document.
+        /// </summary>
+        public DataChangedEventArgs(DataChangeHints hints)
+            : this(hints, null)
+        {
+        }
+
+        /// <summary>
+        /// Constructor for a change of the given kinds inside the given bounds (null: everywhere).
+        /// </summary>
+        public DataChangedEventArgs(DataChangeHints hints, CyriTix.SubsetBounds bounds)
+        {
+            this.hints = hints;
+            this.bounds = bounds;
+            this.hint = (int)hints;
+        }
+
+        /// <summary>
+        /// Gets the kinds of change.
+        /// </summary>
+        public DataChangeHints Hints
+        {
+            get { return hints; }
+        }
+
+        /// <summary>
+        /// Gets the bounds of the changed data; null when the change is not bounded.
+        /// </summary>
+        public CyriTix.SubsetBounds Bounds
+        {
+            get { return bounds; }
+        }
+
         private int hint;
+        private DataChangeHints hints;
+        private CyriTix.SubsetBounds bounds;
     }
 }

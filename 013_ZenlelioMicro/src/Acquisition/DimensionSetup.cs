@@ -1,0 +1,107 @@
+/*
+ * A setup that spans a dimension of the acquired image (time, z, tiles, scenes, tracks, phases...).
+ * Dimension setups nest: each holds the setups of the dimensions acquired inside it, and the
+ * acquisition engine turns the chain of activated setups into its nested loops. They are stored
+ * under "SubDimensionSetups", each under its setup name.
+ */
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using CyriTix;
+
+namespace Zenlelio.Micro.Acquisition
+{
+    public abstract class DimensionSetup : SetupBase
+    {
+        private readonly ObservableCollection<DimensionSetup> subDimensionSetups = new ObservableCollection<DimensionSetup>();
+
+        protected DimensionSetup()
+        {
+            this.subDimensionSetups.CollectionChanged += this.SubDimensionSetups_CollectionChanged;
+        }
+
+        /// <summary>
+        /// The setups acquired inside this one; the engine follows the first activated one.
+        /// </summary>
+        public ObservableCollection<DimensionSetup> SubDimensionSetups
+        {
+            get { return this.subDimensionSetups; }
+        }
+
+        /// <summary>
+        /// The range of this dimension in the acquired image, or null when the setup does not
+        /// know it before the acquisition.
+        /// </summary>
+        public virtual ImageDimensionRange GetExpectedRange()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Validates every sub setup and merges its outcome into the given result.
+        /// </summary>
+        protected void ValidateSubSetups(ValidationResult result, HardwareExperiment parentExperiment, AcquisitionBlock acquisitionBlock)
+        {
+            foreach (DimensionSetup setup in this.subDimensionSetups.ToList())
+            {
+                result.Merge(setup.Validate(parentExperiment, acquisitionBlock));
+            }
+        }
+
+        protected override void LoadFromXmlCore(IXStorage st)
+        {
+            base.LoadFromXmlCore(st);
+            this.subDimensionSetups.Clear();
+            foreach (DimensionSetup setup in AcquisitionBlockHelper.LoadSetups<DimensionSetup>(st.GetElement("SubDimensionSetups")))
+            {
+                this.subDimensionSetups.Add(setup);
+            }
+        }
+
+        protected override void SaveToXmlCore(IXStorage st)
+        {
+            base.SaveToXmlCore(st);
+            if (this.subDimensionSetups.Count > 0)
+            {
+                AcquisitionBlockHelper.SaveSetups(st.AddElement("SubDimensionSetups"), this.subDimensionSetups);
+            }
+        }
+
+        protected override void CopyBaseDataTo(SetupBase clone)
+        {
+            DimensionSetup dimensionClone = clone as DimensionSetup;
+            if (dimensionClone == null)
+            {
+                return;
+            }
+
+            dimensionClone.SubDimensionSetups.Clear();
+            foreach (DimensionSetup setup in this.subDimensionSetups)
+            {
+                dimensionClone.SubDimensionSetups.Add((DimensionSetup)setup.Clone());
+            }
+        }
+
+        private void SubDimensionSetups_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.OldItems != null)
+            {
+                foreach (DimensionSetup setup in e.OldItems)
+                {
+                    this.StopListening(setup);
+                }
+            }
+
+            if (e.NewItems != null)
+            {
+                foreach (DimensionSetup setup in e.NewItems)
+                {
+                    this.StartListening(setup);
+                }
+            }
+
+            this.SetModified();
+            this.OnRoutedPropertyChanged("SubDimensionSetups", this);
+        }
+    }
+}

@@ -1,0 +1,182 @@
+// Added (absent from the first commit): the base of the calibration documents (shading and black references): an XML file in the calibration folder of its document type, naming the component properties it depends on ("componentId:property", as CalibrationDocumentCollection reads them), with a storage folder beside it for its data files.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+
+namespace Zenlelio.Micro.Devices
+{
+    public class CalibrationBase : INotifyPropertyChanged, IDisposable
+    {
+        private readonly List<string> componentIdAndPropertyList = new List<string>();
+        private string deviceName;
+
+        protected CalibrationBase(string documentType)
+        {
+            this.DocumentType = documentType;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The calibration category (also the name of its folder under the calibration folder).
+        /// </summary>
+        public string DocumentType { get; private set; }
+
+        /// <summary>
+        /// The file the calibration was last opened from or saved to (null while it has none).
+        /// </summary>
+        public string FileName { get; private set; }
+
+        /// <summary>
+        /// The position id of the component that the calibration belongs to (e.g. a camera port).
+        /// </summary>
+        public string ComponentIdPosition { get; private set; }
+
+        /// <summary>
+        /// The name of the device that the calibration was made with.
+        /// </summary>
+        public string DeviceName
+        {
+            get { return this.deviceName; }
+            set
+            {
+                if (this.deviceName != value)
+                {
+                    this.deviceName = value;
+                    this.OnPropertyChanged("DeviceName");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The component properties ("componentId:property") whose values the calibration depends on.
+        /// </summary>
+        public IList<string> ComponentIdAndPropertyList
+        {
+            get { return this.componentIdAndPropertyList; }
+        }
+
+        public void Open(string fileName, bool readOnly, bool loadOnDemand)
+        {
+            this.OpenCore(fileName, readOnly, loadOnDemand);
+            this.FileName = fileName;
+        }
+
+        public void Save(string fileName, bool saveCopy)
+        {
+            this.SaveCore(fileName, saveCopy);
+            if (!saveCopy)
+            {
+                this.FileName = fileName;
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected void Initialize(IList<string> componentIdAndPropertyList, string componentIdPosition, string deviceName)
+        {
+            this.componentIdAndPropertyList.Clear();
+            if (componentIdAndPropertyList != null)
+            {
+                this.componentIdAndPropertyList.AddRange(componentIdAndPropertyList);
+            }
+
+            this.ComponentIdPosition = componentIdPosition;
+            this.deviceName = deviceName;
+        }
+
+        protected virtual void OpenCore(string fileName, bool readOnly, bool loadOnDemand)
+        {
+            var storage = new XStorage("Calibration");
+            storage.Load(fileName);
+            this.LoadFromXml(storage);
+        }
+
+        protected virtual void SaveCore(string fileName, bool saveCopy)
+        {
+            var storage = new XStorage("Calibration");
+            this.SaveToXml(storage);
+            string folder = Path.GetDirectoryName(fileName);
+            if (!string.IsNullOrEmpty(folder))
+            {
+                Directory.CreateDirectory(folder);
+            }
+
+            storage.Save(fileName);
+        }
+
+        protected virtual void LoadFromXml(IXStorage storage)
+        {
+            this.DocumentType = storage.GetElementValue("DocumentType", this.DocumentType);
+            this.ComponentIdPosition = storage.GetElementValue("ComponentIdPosition", (string)null);
+            this.deviceName = storage.GetElementValue("DeviceName", (string)null);
+            this.componentIdAndPropertyList.Clear();
+            foreach (IXStorage entry in storage.GetElements("ComponentIdAndProperty"))
+            {
+                this.componentIdAndPropertyList.Add(entry.Value);
+            }
+        }
+
+        protected virtual void SaveToXml(IXStorage storage)
+        {
+            storage.SetElementValue("DocumentType", this.DocumentType);
+            if (this.ComponentIdPosition != null)
+            {
+                storage.SetElementValue("ComponentIdPosition", this.ComponentIdPosition);
+            }
+
+            if (this.deviceName != null)
+            {
+                storage.SetElementValue("DeviceName", this.deviceName);
+            }
+
+            foreach (string componentIdAndProperty in this.componentIdAndPropertyList)
+            {
+                storage.AddElementValue("ComponentIdAndProperty", componentIdAndProperty);
+            }
+        }
+
+        /// <summary>
+        /// The folder that holds the calibration's data files: <paramref name="folder"/>, or with null
+        /// the one beside the calibration's file (its name plus ".Data"); created when missing.
+        /// </summary>
+        protected string GetStorageFolder(string folder)
+        {
+            if (folder == null)
+            {
+                if (this.FileName == null)
+                {
+                    return Path.Combine(Path.GetTempPath(), this.DocumentType + ".Data");
+                }
+
+                folder = this.FileName + ".Data";
+            }
+
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        protected string GetStorageFolder()
+        {
+            return this.GetStorageFolder(null);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = this.PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+}

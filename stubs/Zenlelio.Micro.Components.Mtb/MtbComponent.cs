@@ -1,0 +1,132 @@
+// Stand-in for the MTB hardware components of the service: a component of the hardware manager that drives one device of the microscope stand-in, passing the parameters it is sent to the device and reporting the device's actual values back.
+using System.Collections.Generic;
+using System.Linq;
+using Zenlelio.Micro.Devices;
+using Zenlelio.Micro.Hardware;
+
+namespace Zenlelio.Micro.Components.Mtb
+{
+    public class MtbComponent : HardwareComponent
+    {
+        public MtbComponent(string componentId, Device device, SubHardwareManager manager)
+            : base(componentId, manager)
+        {
+            Device = device;
+        }
+
+        /// <summary>
+        /// The device of the microscope stand-in that this component drives.
+        /// </summary>
+        public Device Device { get; private set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            FillConfiguration();
+        }
+
+        public override void Uninitialize()
+        {
+        }
+
+        /// <summary>
+        /// Takes the device's actual values as this component's parameters.
+        /// </summary>
+        public override void UpdateParameters(ParameterStatus status)
+        {
+            ParameterCollection actual = Device.ActualParameterGroup.Find(Device.ComponentId);
+            if (actual == null)
+            {
+                return;
+            }
+
+            foreach (Parameter deviceParameter in actual.ToList())
+            {
+                string name = GetComponentParameterName(deviceParameter.Name);
+                if (name == null)
+                {
+                    continue;
+                }
+
+                Parameter parameter = GetParameter(name) ?? AddParameter(name);
+                if (parameter.Value != deviceParameter.Value)
+                {
+                    parameter.Value = deviceParameter.Value;
+                }
+
+                parameter.Status = ParameterStatus.Valid;
+            }
+        }
+
+        /// <summary>
+        /// Sends the parameters of this component in the request to the device and applies them;
+        /// the stand-in reaches them at once, so the wait handle is set again before returning.
+        /// </summary>
+        public override bool PerformAsync(RequestBase request)
+        {
+            ResetWaitHandle();
+            try
+            {
+                ParameterCollection parameters = GetRequestParameters(request);
+                if (parameters != null)
+                {
+                    ParameterCollection target = Device.TargetParameterGroup.OpenById(Device.ComponentId);
+                    foreach (Parameter parameter in parameters.ToList())
+                    {
+                        string name = GetDeviceParameterName(parameter.Name);
+                        if (name != null)
+                        {
+                            target.Open(name).SetValue(parameter.Value);
+                        }
+                    }
+
+                    Device.Apply();
+                    UpdateParameters(ParameterStatus.Valid);
+                    UpdateClient(request);
+                }
+
+                return true;
+            }
+            finally
+            {
+                SetWaitHandle();
+            }
+        }
+
+        public override bool Perform(RequestBase request)
+        {
+            return PerformAsync(request) && WaitHandle.WaitOne(Timeout);
+        }
+
+        public override void FillConfiguration()
+        {
+            if (Device.Configuration != null)
+            {
+                Configuration = Device.Configuration;
+            }
+        }
+
+        /// <summary>
+        /// The name of a component parameter on the device; null when the device has none.
+        /// </summary>
+        protected virtual string GetDeviceParameterName(string name)
+        {
+            return name;
+        }
+
+        /// <summary>
+        /// The name of a device parameter on this component; null when the component has none.
+        /// </summary>
+        protected virtual string GetComponentParameterName(string deviceName)
+        {
+            return deviceName;
+        }
+
+        private ParameterCollection GetRequestParameters(RequestBase request)
+        {
+            ApplyParameterCollectionsAsyncRequest applyRequest = request as ApplyParameterCollectionsAsyncRequest;
+            ParameterCollectionGroup group = applyRequest != null ? applyRequest.ParameterGroup : request.GetData<ParameterCollectionGroup>();
+            return group == null ? null : group.Find(Zenlelio.Micro.ComponentId.FromString(ComponentId));
+        }
+    }
+}

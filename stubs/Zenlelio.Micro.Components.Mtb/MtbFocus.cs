@@ -1,0 +1,23 @@
+// Stand-in for the MTB focus drive component of the service: the focus device of the microscope stand-in.
+using Zenlelio.Micro.Devices;
+using Zenlelio.Micro.Devices.Mtb;
+using Zenlelio.Micro.Hardware;
+
+namespace Zenlelio.Micro.Components.Mtb
+{
+    public class MtbFocus : MtbComponent
+    {
+        public MtbFocus(string componentId, Focus focus, SubHardwareManager manager)
+            : base(componentId, focus, manager)
+        {
+        }
+
+        /// <summary>
+        /// The z position reached (micrometers).
+        /// </summary>
+        public double GetPosition()
+        {
+            return ((Focus)Device).ActualPosition;
+        }
+    }
+}
