@@ -54,21 +54,23 @@ namespace Zenlelio.Micro.Devices
         private IXStorage experimentStorage;
 
         public ExperimentCommand()
+            : this(null, null, CommandModeType.NoCommand)
         {
-            this.ControllerId = string.Empty;
-            this.ExperimentId = string.Empty;
-            this.CommandMode = CommandModeType.NoCommand;
+        }
+
+        private ExperimentCommand(string controllerId, string experimentId, CommandModeType commandMode)
+        {
+            this.ControllerId = controllerId ?? string.Empty;
+            this.ExperimentId = experimentId ?? string.Empty;
+            this.CommandMode = commandMode;
         }
 
         /// <summary>
         /// Starts the given experiment on the controller; the command gets a new experiment id.
         /// </summary>
         public ExperimentCommand(string controllerId, HardwareExperiment experiment)
-            : this()
+            : this(controllerId, Guid.NewGuid().ToString(), CommandModeType.Start)
         {
-            this.ControllerId = controllerId ?? string.Empty;
-            this.ExperimentId = Guid.NewGuid().ToString();
-            this.CommandMode = CommandModeType.Start;
             this.experiment = experiment;
         }
 
@@ -76,11 +78,8 @@ namespace Zenlelio.Micro.Devices
         /// Replaces the running experiment with the given id by the updated one.
         /// </summary>
         public ExperimentCommand(string controllerId, string experimentId, HardwareExperiment updatedExperiment)
-            : this()
+            : this(controllerId, experimentId, CommandModeType.UpdateExperiment)
         {
-            this.ControllerId = controllerId ?? string.Empty;
-            this.ExperimentId = experimentId ?? string.Empty;
-            this.CommandMode = CommandModeType.UpdateExperiment;
             this.experiment = updatedExperiment;
         }
 
@@ -89,10 +88,8 @@ namespace Zenlelio.Micro.Devices
         /// running experiments of the controller for an empty id).
         /// </summary>
         public ExperimentCommand(string controllerId, string experimentId, InterruptionModeType interruptionMode)
-            : this()
+            : this(controllerId, experimentId, CommandModeType.NoCommand)
         {
-            this.ControllerId = controllerId ?? string.Empty;
-            this.ExperimentId = experimentId ?? string.Empty;
             switch (interruptionMode)
             {
                 case InterruptionModeType.Stop:
@@ -115,11 +112,8 @@ namespace Zenlelio.Micro.Devices
         /// Jumps the running experiment with the given id to the block with the given number.
         /// </summary>
         public ExperimentCommand(string controllerId, string experimentId, int blockIndex)
-            : this()
+            : this(controllerId, experimentId, CommandModeType.JumpToBlock)
         {
-            this.ControllerId = controllerId ?? string.Empty;
-            this.ExperimentId = experimentId ?? string.Empty;
-            this.CommandMode = CommandModeType.JumpToBlock;
             this.BlockIndex = blockIndex;
         }
 
@@ -127,11 +121,8 @@ namespace Zenlelio.Micro.Devices
         /// Replaces the processing graph of the running experiment with the given id.
         /// </summary>
         public ExperimentCommand(string controllerId, string experimentId, IXPersistable processingGraph)
-            : this()
+            : this(controllerId, experimentId, CommandModeType.UpdateProcessingGraph)
         {
-            this.ControllerId = controllerId ?? string.Empty;
-            this.ExperimentId = experimentId ?? string.Empty;
-            this.CommandMode = CommandModeType.UpdateProcessingGraph;
             if (processingGraph != null)
             {
                 XStorage st = new XStorage("ProcessingGraph");
