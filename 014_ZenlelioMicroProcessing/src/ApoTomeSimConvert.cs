@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.Processing
 
             // Filter stands in for editing UseGratingFilter, FilterSize and FilterComponents
             // directly; PreExecuteOverride maps it onto those three properties.
-            Metadata.Add(new FunctionPropertyMetadata("Filter", MetadataListItemCollection.ForEnum(typeof(ApoTomeFilter), "ApoTomeFilter"), ApoTomeFilter.None, ShowAllMode.False));
+            Metadata.Add(new FunctionPropertyMetadata("Filter", MetadataListItemCollection.ForEnum(typeof(ApoTomeFilter), "ApoTomeFilter"), ApoTomeFilter.Off, ShowAllMode.False));
             (Metadata["UseGratingFilter"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.True;
             (Metadata["FilterComponents"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.True;
             (Metadata["FilterSize"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.True;
@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Processing
         protected override void PreExecuteOverride()
         {
             // map filter properties
-            this.UseGratingFilter = this.Filter == ApoTomeFilter.None ? false : true;
+            this.UseGratingFilter = this.Filter == ApoTomeFilter.Off ? false : true;
 
             // This is a linear search for the key whose text equals the enum name. If no key
             // matches, FilterSize and FilterComponents keep their previous values, while

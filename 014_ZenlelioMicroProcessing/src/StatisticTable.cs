@@ -316,10 +316,10 @@ namespace Zenlelio.Micro.Processing
             bool outTableDocEventsLastState = false;
             // Events stay off for both documents during the whole computation, so the many
             // SetValue calls raise no change notifications.
-            outTableDoc.EnableEvents(false, out outTableDocEventsLastState);
+            outTableDoc.EnableEvents(false, ref outTableDocEventsLastState);
 
             bool inputTableDocEventsLastState = false;
-            inputTableDoc.EnableEvents(false, out inputTableDocEventsLastState);
+            inputTableDoc.EnableEvents(false, ref inputTableDocEventsLastState);
 
             // use a temporary data table so that the original data table doesn't change when the function is aborted
 
@@ -843,9 +843,9 @@ namespace Zenlelio.Micro.Processing
             }
 
             // re-enable the events of both tables
-            outTableDoc.EnableEvents(true, out outTableDocEventsLastState);
+            outTableDoc.EnableEvents(true, ref outTableDocEventsLastState);
             // Events are turned back on before PostExecuteOverride raises the change notification.
-            inputTableDoc.EnableEvents(true, out inputTableDocEventsLastState);
+            inputTableDoc.EnableEvents(true, ref inputTableDocEventsLastState);
         }
         #endregion
 

@@ -1,4 +1,7 @@
-// Stand-in for the device host's condenser (compound of the condenser's changers and focus).
+// Stand-in for the device host's condenser (compound of the condenser's changers and focus): keeps the contrast position, aperture stop and front lens state it is sent to.
+using System.Linq;
+using Zenlelio.Micro.Devices.Mtb;
+
 namespace Zenlelio.Micro.Devices.Compounds
 {
     public class Condenser : LightPathDevice
@@ -10,6 +13,100 @@ namespace Zenlelio.Micro.Devices.Compounds
         public Condenser(ComponentId componentId)
             : base(componentId)
         {
+        }
+
+        public new CondenserConfiguration Configuration
+        {
+            get { return base.Configuration as CondenserConfiguration; }
+        }
+
+        public int ContrastChangerPosition
+        {
+            get { return GetParameterValue(TargetParameters, "ContrastChangerPosition", GetParameterValue(ActualParameters, "ContrastChangerPosition", 0)); }
+            set { SetParameterValue(TargetParameters, "ContrastChangerPosition", value); }
+        }
+
+        public string ContrastChangerPositionName
+        {
+            get { return GetParameterValue(TargetParameters, "ContrastChangerPositionName", string.Empty); }
+            set { SetParameterValue(TargetParameters, "ContrastChangerPositionName", value); }
+        }
+
+        public double ApertureStopValue
+        {
+            get { return GetParameterValue(TargetParameters, "ApertureStopValue", ActualApertureStopValue); }
+            set { SetParameterValue(TargetParameters, "ApertureStopValue", value); }
+        }
+
+        public double ActualApertureStopValue
+        {
+            get { return GetParameterValue(ActualParameters, "ApertureStopValue", 0.0); }
+        }
+
+        /// <summary>
+        /// Front lens state; null while the condenser has not reported it.
+        /// </summary>
+        public bool? IsFrontLensSwungIn
+        {
+            get
+            {
+                string text = GetParameterValue(TargetParameters, "IsFrontLensSwungIn", GetParameterValue(ActualParameters, "IsFrontLensSwungIn", string.Empty));
+                bool value;
+                return bool.TryParse(text, out value) ? value : (bool?)null;
+            }
+
+            set { SetParameterValue(TargetParameters, "IsFrontLensSwungIn", value.HasValue ? value.Value.ToString() : string.Empty); }
+        }
+
+        /// <summary>
+        /// Front lens changer position: 2 swung in, 1 swung out.
+        /// </summary>
+        public int GetFrontLensPositionFromSwungInValue(bool? isSwungIn)
+        {
+            return isSwungIn == true ? 2 : 1;
+        }
+
+        /// <summary>
+        /// Text of a contrast changer position: its element name, or the position number where the name is empty.
+        /// </summary>
+        public static string GetContrastChangerName(string positionName, int position)
+        {
+            return string.IsNullOrEmpty(positionName) ? position.ToString(System.Globalization.CultureInfo.InvariantCulture) : positionName;
+        }
+
+        /// <summary>
+        /// Text of a front lens changer position (2 swung in, 1 swung out).
+        /// </summary>
+        public static string GetFrontLensState(int position)
+        {
+            return position == 2 ? "Front lens in" : "Front lens out";
+        }
+
+        /// <summary>
+        /// The contrast changer element at the actual position, null where there is none.
+        /// </summary>
+        public ChangerElementConfiguration GetCurrentContrastChangerItem()
+        {
+            int position = GetParameterValue(ActualParameters, "ContrastChangerPosition", 0);
+            return Configuration == null ? null : Configuration.ChangerElementsContrastChanger.FirstOrDefault(e => e.Position == position);
+        }
+
+        /// <summary>
+        /// The view model listens for "ContrastChangerActualPosition".
+        /// </summary>
+        public override string GetPropertyMapping(ComponentId componentId, string parameterName, bool actualParameter)
+        {
+            if (actualParameter && parameterName == "ContrastChangerPosition")
+            {
+                return "ContrastChangerActualPosition";
+            }
+
+            return base.GetPropertyMapping(componentId, parameterName, actualParameter);
+        }
+
+        protected override DeviceConfiguration CreateConfiguration()
+        {
+            return new CondenserConfiguration();
         }
     }
 }

@@ -11,5 +11,15 @@ namespace Zenlelio.Micro.Devices.Mtb
             : base(componentId)
         {
         }
+
+        public new ColibriConfiguration Configuration
+        {
+            get { return base.Configuration as ColibriConfiguration; }
+        }
+
+        protected override DeviceConfiguration CreateConfiguration()
+        {
+            return new ColibriConfiguration();
+        }
     }
 }

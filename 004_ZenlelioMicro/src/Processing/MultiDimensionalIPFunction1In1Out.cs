@@ -60,10 +60,10 @@ namespace Zenlelio.Micro.Processing
 
         protected override void ExecuteImageAccessorArray(ImageAccessor[] inputImageAccessorArray, ImageAccessor[] outputImageAccessorArray)
         {
-            // Flat mode skips the dimension dispatch entirely: the first input and output
+            // CopyChannel skips the dimension dispatch entirely: the first input and output
             // accessors are given to a CopyImageFlat sub-function, which is run through
             // RunSubFunction.
-            if(ChannelProcessingMode == ChannelProcessingMode.Flat)
+            if(ChannelProcessingMode == ChannelProcessingMode.CopyChannel)
             {
                 CopyImageFlat copyImageFlat = new CopyImageFlat();
                 (copyImageFlat as ImageProcessingFunction1In1Out).Input = inputImageAccessorArray[0];
@@ -71,9 +71,9 @@ namespace Zenlelio.Micro.Processing
                 this.RunSubFunction(copyImageFlat);
                 return;
             }
-            else if (ChannelProcessingMode == ChannelProcessingMode.Off)
+            else if (ChannelProcessingMode == ChannelProcessingMode.SkipChannel)
             {
-                // Off mode returns without touching the output.
+                // SkipChannel returns without touching the output.
                 return;
             }
 

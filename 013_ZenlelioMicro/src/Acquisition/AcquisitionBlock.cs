@@ -74,6 +74,14 @@ namespace Zenlelio.Micro.Acquisition
             return this.helperSetups.OfType<T>().FirstOrDefault();
         }
 
+        /// <summary>
+        /// The first helper setup of the given type (or derived from it) in the block, or null.
+        /// </summary>
+        public HelperSetup GetHelperSetup(Type setupType)
+        {
+            return this.helperSetups.FirstOrDefault(setupType.IsInstanceOfType);
+        }
+
         protected override void LoadFromXmlCore(IXStorage st)
         {
             base.LoadFromXmlCore(st);

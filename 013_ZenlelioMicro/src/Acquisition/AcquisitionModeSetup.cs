@@ -14,7 +14,6 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Document;
 using CyriTix;
-using Zenlelio.Micro.LM.Devices;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

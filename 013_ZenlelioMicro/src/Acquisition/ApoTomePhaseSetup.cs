@@ -1,6 +1,6 @@
 /*
  * Holds how many grid phases an ApoTome acquisition captures and wires that count into the
- * DimensionSetup framework. PhaseCount feeds the expected Image3DGrid range, is copied by Clone
+ * DimensionSetup framework. PhaseCount feeds the expected phase (H) range, is copied by Clone
  * and stored in XML, and validation rejects the setup when an activated RegionsSetup has online
  * stitching enabled.
  */
@@ -65,7 +65,7 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>     
         public override ImageDimensionRange GetExpectedRange()
         {
-            return new ImageDimensionRange(ImageDimension.Image3DGrid, 0, this.PhaseCount);
+            return new ImageDimensionRange(ImageDimension.H, 0, this.PhaseCount);
         }
 
         /// <summary>

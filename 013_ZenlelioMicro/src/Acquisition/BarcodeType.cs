@@ -11,7 +11,6 @@ using System.Windows;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.LM.TileLayoutAcquisition;
 
 namespace Zenlelio.Micro.Acquisition {
     /// <summary>

@@ -104,10 +104,10 @@ namespace Zenlelio.Micro.Acquisition
     /// </summary>
     [XmlConstructor]
     [XmlChildWriterMethod( typeof( System.Boolean ) )]
-    [Bindable( Zenlelio.Micro.BindingMode.OneWayToDC )]
+    [Bindable( true, BindingDirection.OneWay )]
     [Category( CategoryNames.Bleaching )]
-    [DisplayName( "HasStartIndex_DisplayName", "Has start point" )]
-    [Description( "HasStartIndex_Description", "Describes if the device uses pattern start point." )]
+    [DisplayName( "Has start point" )]
+    [Description( "Describes if the device uses pattern start point." )]
     public bool HasStartIndex
     {
       get { return hasStartIndex; }
@@ -129,8 +129,8 @@ namespace Zenlelio.Micro.Acquisition
     [ExcludeFromRobustnessTests( "Integer parameter with no range" )]
     [XmlChildWriterMethod( typeof( System.Int32 ) )]
     [Category( CategoryNames.Bleaching )]
-    [DisplayName( "StartIndex_DisplayName", "Start point" )]
-    [Description( "StartIndex_Description", "Describes the pattern start index." )]
+    [DisplayName( "Start point" )]
+    [Description( "Describes the pattern start index." )]
     public int StartIndex
     {
       get { return startIndex; }
@@ -151,8 +151,8 @@ namespace Zenlelio.Micro.Acquisition
     [XmlConstructor]
     [XmlChildWriterMethod( typeof( System.Boolean ) )]
     [Category( CategoryNames.Bleaching )]
-    [DisplayName( "HasRepetition_DisplayName", "Has repetition" )]
-    [Description( "HasRepetition_Description", "Describes if the device uses repetition." )]
+    [DisplayName( "Has repetition" )]
+    [Description( "Describes if the device uses repetition." )]
     public bool HasRepetition
     {
       get { return hasRepetition; }
@@ -173,8 +173,8 @@ namespace Zenlelio.Micro.Acquisition
     [XmlConstructor]    
     [XmlChildWriterMethod( typeof( System.Int32 ) )]
     [Category( CategoryNames.Bleaching )]
-    [DisplayName( "Repetition_DisplayName", "Repetition" )]
-    [Description( "Repetition_Description", "Describes the number of faem per pixel (repetition)." )]
+    [DisplayName( "Repetition" )]
+    [Description( "Describes the number of faem per pixel (repetition)." )]
     public int Repetition
     {
       get { return repetition; }
@@ -198,8 +198,8 @@ namespace Zenlelio.Micro.Acquisition
     [XmlConstructor]
     [XmlChildWriterMethod( typeof( System.Double ) )]
     [Category( CategoryNames.Bleaching )]
-    [DisplayName( "PulseDuration_DisplayName", "Pulse duration" )]
-    [Description( "PulseDuration_Description", "Describes the pattern pulse duration." )]
+    [DisplayName( "Pulse duration" )]
+    [Description( "Describes the pattern pulse duration." )]
     public double PulseDuration
     {
       get { return pulseDuration; }

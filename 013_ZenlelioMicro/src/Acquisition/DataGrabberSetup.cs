@@ -337,8 +337,8 @@ namespace Zenlelio.Micro.Acquisition
     /// </summary>
     [XmlChildWriterMethod( typeof( System.Boolean ) )]
     [Category( CategoryNames.CameraSettings )]
-    [DisplayName( "ShadingReferenceUsed_DisplayName", "Shading Reference" )]
-    [Description( "ShadingReferenceUsed_Description", "Specify whether a reference should be taken with this setting." )]
+    [DisplayName( "Shading Reference" )]
+    [Description( "Specify whether a reference should be taken with this setting." )]
     public bool IsShadingReferenceUsed
     {
       // Each property reads and writes one named parameter in DeviceParameters; the getter
@@ -353,8 +353,8 @@ namespace Zenlelio.Micro.Acquisition
     [SettingParameter( "ExposureTime" )]
     [XmlChildWriterMethod( typeof( System.Double ) )]
     [Category( CategoryNames.CameraSettings )]
-    [DisplayName( "ExposureTime_DisplayName", "Exposure Time" )]
-    [Description( "ExposureTime_Description", "Describes the exposure time." )]
+    [DisplayName( "Exposure Time" )]
+    [Description( "Describes the exposure time." )]
     public double ExposureTime
     {
       get { return GetParameterValue( DeviceParameters, "ExposureTime", 0.0 ); }
@@ -366,8 +366,8 @@ namespace Zenlelio.Micro.Acquisition
     /// </summary>
     [SettingParameterAttribute( "Adjust" )]
     [XmlChildWriterMethod( typeof( System.Double ) )]
-    [DisplayName( "ExposureAdjust_DisplayName", "Exposure Adjust" )]
-    [Description( "ExposureAdjust_Description", "Describes the exposure adjust." )]
+    [DisplayName( "Exposure Adjust" )]
+    [Description( "Describes the exposure adjust." )]
     public double ExposureAdjust
     {
       // The property ExposureAdjust maps to the parameter named Adjust, with 0.8 as the default
@@ -382,8 +382,8 @@ namespace Zenlelio.Micro.Acquisition
     [SettingParameterAttribute( "AutoExposure" )]
     [XmlChildWriterMethod( typeof( System.Boolean ) )]
     [Category( CategoryNames.CameraSettings )]
-    [DisplayName( "IsChecked_DisplayName", "Auto exposure" )]
-    [Description( "IsChecked_Description", "Enable/disable auto exposure." )]
+    [DisplayName( "Auto exposure" )]
+    [Description( "Enable/disable auto exposure." )]
     public bool IsAutoExposureChecked
     {
       // Property and parameter names differ here; DeviceParameters_PropertyChangedCore maps
@@ -398,8 +398,8 @@ namespace Zenlelio.Micro.Acquisition
     [SettingParameterAttribute( "EMGain" )]
     [XmlChildWriterMethod( typeof( System.Double ) )]
     [Category( CategoryNames.CameraSettings )]
-    [DisplayName( "EmGain_DisplayName", "EM gain" )]
-    [Description( "EmGain_Description", "Describes the  Camera EM Gain." )]
+    [DisplayName( "EM gain" )]
+    [Description( "Describes the  Camera EM Gain." )]
     public double EMGain
     {
       get { return GetParameterValue (DeviceParameters, "EMGain", 0.0); }

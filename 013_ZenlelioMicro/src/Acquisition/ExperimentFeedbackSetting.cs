@@ -11,7 +11,6 @@ using System;
 using System.Linq;
 using System.Text;
 using Zenlelio.Micro.Analyzing.Regions;
-using Zenlelio.Micro.ApplicationInfrastructure;
 using Zenlelio.Micro.Scripting;
 using Zenlelio.Micro.Reflection;
 

@@ -19,7 +19,6 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using Zenlelio.Micro.Algorithm;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.LM.TileLayoutAcquisition;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

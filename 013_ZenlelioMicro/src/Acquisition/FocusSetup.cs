@@ -13,7 +13,6 @@ using System.Text;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.LM.Devices;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

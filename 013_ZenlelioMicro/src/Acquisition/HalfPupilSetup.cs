@@ -8,7 +8,6 @@ using Zenlelio.Micro;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Acquisition;
 using CyriTix;
-using Zenlelio.Micro.UndoRedo;
 
 namespace Zenlelio.Micro.Acquisition
 {

@@ -12,7 +12,6 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.Collections;
 using Zenlelio.Micro;
 
 #endregion

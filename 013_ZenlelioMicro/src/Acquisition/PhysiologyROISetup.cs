@@ -12,7 +12,6 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.UndoRedo;
 
 namespace Zenlelio.Micro.Acquisition
 {

@@ -13,7 +13,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Drawing.Extensions.Conversion;
 
 namespace Zenlelio.Micro.Acquisition
 {

@@ -15,7 +15,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using System.Windows.Media;
 
-using Zenlelio.Micro.Collections;
 using Zenlelio.Micro.Graphics;
 using CyriTix.View;
 using Zenlelio.Micro.Processing;

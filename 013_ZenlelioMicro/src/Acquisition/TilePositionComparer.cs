@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using Zenlelio.Micro.Acquisition;
-using CyriTix.Regions;
 using System.Windows;
 using System.Windows.Media.Media3D;
 

@@ -632,7 +632,7 @@ namespace Zenlelio.Micro.Acquisition
         /// <returns>The <see cref="TimeSpanUnitItem"/> object.</returns>
         public static TimeSpanUnitItem GetTimeSpanUnitItem(double value, TimeUnit valueUnit)
         {
-            if (valueUnit == TimeUnit.Milliseconds)
+            if (valueUnit == TimeUnit.ms)
             {
                 // Each branch clamps the value between TimeSpan.MinValue and just under
                 // TimeSpan.MaxValue, in the branch's unit, before conversion. Out-of-range input
@@ -643,28 +643,28 @@ namespace Zenlelio.Micro.Acquisition
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
                 return timeSpanItem;
             }
-            if (valueUnit == TimeUnit.Seconds)
+            if (valueUnit == TimeUnit.s)
             {
                 // For example, 1.5 Seconds gives a 1500 ms TimeSpan tagged with the Seconds unit.
-                // Loading compares that tag with TimeUnit.Seconds.ToString() and reads
+                // Loading compares that tag with TimeUnit.s.ToString() and reads
                 // TotalSeconds back as 1.5.
                 TimeSpanUnitItem timeSpanItem = new TimeSpanUnitItem(TimeSpan.FromSeconds(Math.Max(TimeSpan.MinValue.TotalSeconds, Math.Min(value, TimeSpan.MaxValue.TotalSeconds - 1))));
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
                 return timeSpanItem;
             }
-            if (valueUnit == TimeUnit.Minutes)
+            if (valueUnit == TimeUnit.min)
             {
                 TimeSpanUnitItem timeSpanItem = new TimeSpanUnitItem(TimeSpan.FromMinutes(Math.Max(TimeSpan.MinValue.TotalMinutes, Math.Min(value, TimeSpan.MaxValue.TotalMinutes - 1))));
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
                 return timeSpanItem;
             }
-            if (valueUnit == TimeUnit.Hours)
+            if (valueUnit == TimeUnit.h)
             {
                 TimeSpanUnitItem timeSpanItem = new TimeSpanUnitItem(TimeSpan.FromHours(Math.Max(TimeSpan.MinValue.TotalHours, Math.Min(value, TimeSpan.MaxValue.TotalHours - 1))));
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
                 return timeSpanItem;
             }
-            if (valueUnit == TimeUnit.Days)
+            if (valueUnit == TimeUnit.days)
             {
                 TimeSpanUnitItem timeSpanItem = new TimeSpanUnitItem(TimeSpan.FromDays(Math.Max(TimeSpan.MinValue.TotalDays, Math.Min(value, TimeSpan.MaxValue.TotalDays - 1))));
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
@@ -821,7 +821,7 @@ namespace Zenlelio.Micro.Acquisition
             }
 
             // the range will start at t=0
-            return new ImageDimensionRange(ImageDimension.Time, 0, count);
+            return new ImageDimensionRange(ImageDimension.T, 0, count);
         }
 
         public override object Clone()
@@ -976,29 +976,29 @@ namespace Zenlelio.Micro.Acquisition
                         TimeSpanUnitItem timeSpan = new TimeSpanUnitItem(new TimeSpan());
                         xElements[i].LoadElementData(timeSpan);
 
-                        if (timeSpan.DefaultUnitFormat == TimeUnit.Milliseconds.ToString())
+                        if (timeSpan.DefaultUnitFormat == TimeUnit.ms.ToString())
                         {
-                            this.IntervalUnit = TimeUnit.Milliseconds;
+                            this.IntervalUnit = TimeUnit.ms;
                             this.Interval = timeSpan.TotalMilliseconds;
                         }
-                        else if (timeSpan.DefaultUnitFormat == TimeUnit.Seconds.ToString())
+                        else if (timeSpan.DefaultUnitFormat == TimeUnit.s.ToString())
                         {
-                            this.IntervalUnit = TimeUnit.Seconds;
+                            this.IntervalUnit = TimeUnit.s;
                             this.Interval = timeSpan.TotalSeconds;
                         }
-                        else if (timeSpan.DefaultUnitFormat == TimeUnit.Minutes.ToString())
+                        else if (timeSpan.DefaultUnitFormat == TimeUnit.min.ToString())
                         {
-                            this.IntervalUnit = TimeUnit.Minutes;
+                            this.IntervalUnit = TimeUnit.min;
                             this.Interval = timeSpan.TotalMinutes;
                         }
-                        else if (timeSpan.DefaultUnitFormat == TimeUnit.Hours.ToString())
+                        else if (timeSpan.DefaultUnitFormat == TimeUnit.h.ToString())
                         {
-                            this.IntervalUnit = TimeUnit.Hours;
+                            this.IntervalUnit = TimeUnit.h;
                             this.Interval = timeSpan.TotalHours;
                         }
-                        else if (timeSpan.DefaultUnitFormat == TimeUnit.Days.ToString())
+                        else if (timeSpan.DefaultUnitFormat == TimeUnit.days.ToString())
                         {
-                            this.IntervalUnit = TimeUnit.Days;
+                            this.IntervalUnit = TimeUnit.days;
                             this.Interval = timeSpan.TotalDays;
                         }
                     }

@@ -3,7 +3,7 @@
  * long a pulse lasts. All three are saved and restored, the port mode through the converted-value
  * storage calls. Clone copies all three through the setters.
  */
-using Zenlelio.Micro.Devices.MtbRt.IOCard;
+using static Zenlelio.Micro.Devices.MtbRt.IOCard;
 
 namespace Zenlelio.Micro.Acquisition
 {

@@ -6,7 +6,6 @@ using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.UndoRedo;
 
 namespace Zenlelio.Micro.Acquisition
 {

@@ -211,7 +211,7 @@ namespace Zenlelio.Micro.Acquisition
             // a ZSlice range starting at index 0.
             int sliceCount = ZStackCalculations.GetSliceCount(this.First, this.Last, this.Interval);
 
-            return new ImageDimensionRange(ImageDimension.ZSlice, 0, sliceCount);
+            return new ImageDimensionRange(ImageDimension.Z, 0, sliceCount);
         }
 
         #region Load/Save

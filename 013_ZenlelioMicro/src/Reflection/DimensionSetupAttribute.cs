@@ -21,6 +21,21 @@ namespace Zenlelio.Micro.Reflection
             Phase
         }
 
+        /// <summary>
+        /// The reduced experiment runs (snap, continuous, interval validation, preview scan) in
+        /// which a dimension setup stays active; the factory deactivates it in any other.
+        /// </summary>
+        [Flags]
+        public enum SupportedExperimentTypes
+        {
+            None = 0,
+            Snap = 1,
+            Continuous = 2,
+            TimeSeriesIntervalValidation = 4,
+            PreviewScan = 8,
+            All = Snap | Continuous | TimeSeriesIntervalValidation | PreviewScan
+        }
+
         public DimensionSetupAttribute()
         {
         }
@@ -40,5 +55,10 @@ namespace Zenlelio.Micro.Reflection
         public DimensionIndex Index { get; set; }
 
         public ImageDimension Dimension { get; set; }
+
+        /// <summary>
+        /// The reduced runs that keep the setup; all of them unless the attribute names fewer.
+        /// </summary>
+        public SupportedExperimentTypes SupportedExperimentType { get; set; } = SupportedExperimentTypes.All;
     }
 }

@@ -11,7 +11,7 @@ using System.Windows;
 
 namespace Zenlelio.Micro.Analyzing
 {
-    static internal class Common
+    static internal partial class Common
     {
         /// <summary>
         /// Pads with new T() until the index exists. For example, Count 2 and index 4 adds three

@@ -2808,9 +2808,8 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
 			// CrackCodeにするためのTracerを生成する。
 			OutRegionCallback outRegion = delegate(TracerBase tracer1) {
-				// Only contours the tracer reports as Background are stored; any other type is
-				// ignored.
-				if (tracer1.ContourType != TracerBase.ObjectType.Background) {
+				// Only the object (outer) contour is stored; hole contours are ignored.
+				if (tracer1.ContourType != ContourType.Object) {
 					return 0;
 				}
 				// Set overwrites the cracks, area, ID, start corner and frame flags with the

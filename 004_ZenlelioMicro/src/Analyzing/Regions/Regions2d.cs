@@ -839,7 +839,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 classImage = new Image2d(
                     ImageWidth,
                     ImageHeight,
-                    PixelType.Int16,
+                    PixelType.Gray16,
                     Image2dBorder.Empty,
                     true);
             }

@@ -842,12 +842,12 @@ namespace Zenlelio.Micro.Analyzing.Regions
 			{
 				// Otherwise the two arcs are joined into one. Their far ends become each other's
 				// Compl, and the crack lists are linked in an order that depends on whether the
-				// contour is Internal.
+				// contour is a hole (internal contour).
 				TPearl tpearl1 = (TPearl)pearl1.Compl;
 				TPearl tpearl2 = (TPearl)pearl2.Compl;
 				tpearl1.Compl = tpearl2;
 				tpearl2.Compl = tpearl1;
-				if (type == ContourType.Internal)
+				if (type == ContourType.Hole)
 				{
 					pearl1.Cracks.next = pearl2.Cracks;
 				}
@@ -909,11 +909,11 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
 		protected virtual void OutRegion(ContourType curContourType, TracerPearl pearl)
 		{
-			// For an Internal contour the crack list starts at the pearl after bounds; otherwise
+			// For a hole (internal) contour the crack list starts at the pearl after bounds; otherwise
 			// it starts at bounds itself.
 			TracerPearl bounds = pearl.Next;
 			TracerCrack firstcrack;
-			if (curContourType == ContourType.Internal)
+			if (curContourType == ContourType.Hole)
 			{
 				firstcrack = bounds.Next.Cracks;
 			}

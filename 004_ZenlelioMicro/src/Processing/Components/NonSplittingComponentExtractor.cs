@@ -16,7 +16,7 @@ namespace Zenlelio.Micro.Processing.Components
     /// <summary>
     /// Identity-like <see cref="IPixelComponentExtractor"/> which always converts and thus does not extract the main component.
     /// </summary>
-    [Obsolete("Use " + nameof(IPixelComponentExtractor2) + " instead.")]
+    [Obsolete("Use IPixelComponentExtractor2 instead.")]
     public sealed class NonSplittingComponentExtractor : IPixelComponentExtractor
     {
         internal NonSplittingComponentExtractor()

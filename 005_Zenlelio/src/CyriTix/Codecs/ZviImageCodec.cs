@@ -15,6 +15,7 @@ using System.Linq;
 using Zenlelio.Micro.Utilities;
 using System.Reflection;
 using CyriTix.View;
+using Zenlelio.Micro;
 
 namespace CyriTix.Codecs
 {

@@ -8,22 +8,6 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro
 {
 	/// <summary>
-	/// Localization Override rule.
-	/// </summary>
-	public interface IConditionalLocalizationOverride
-	{
-		/// <summary>
-		/// Returns <c>true</c> if this requested Id may be overridden. This should depend on application version or current time.
-		/// </summary>
-		bool MayOverride(string id);
-
-		/// <summary>
-		/// Returns the overridden string by your own implementation.
-		/// </summary>
-		string OverrideLocalization(string id);
-	}
-
-	/// <summary>
 	/// Conditional Localization class, that provides the possibility to override texts w/o serverside reboot or flush.
 	/// If plugins providing an implementation of <see cref="IConditionalLocalizationOverride"/> are present, they will be executed before
 	/// trying to retrieve the text from anywhere else.

@@ -30,7 +30,7 @@ public class HeapInfoProvider
     /// <summary>
     /// Cached after the first successful lookup and only read or written while lockObject is held.
     /// </summary>
-    private nint defaultHeapHandle = nint.Zero;
+    private nint defaultHeapHandle = IntPtr.Zero;
 
     /// <summary>
     /// Gets an instance of <see cref="HeapInfoRecord"/>.
@@ -78,12 +78,12 @@ public class HeapInfoProvider
     [SuppressMessage("Critical Code Smell", "S6640:\"unsafe\" code blocks should be absent", Justification = "Required to read memory")]
     private unsafe HeapType GetHeapType()
     {
-        if (defaultHeapHandle == nint.Zero)
+        if (defaultHeapHandle == IntPtr.Zero)
         {
             defaultHeapHandle = NativeMethods.GetProcessHeap();
             // A zero handle or a nonzero last P/Invoke error counts as failure; GetHeapInfo
             // catches the Win32Exception and keeps Unknown.
-            if (defaultHeapHandle == nint.Zero || Marshal.GetLastPInvokeError() != 0)
+            if (defaultHeapHandle == IntPtr.Zero || Marshal.GetLastWin32Error() != 0)
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }
@@ -91,7 +91,7 @@ public class HeapInfoProvider
 
         // Reads the first 20 bytes of the default heap straight from process memory; bytes 16 to
         // 19 are compared with the signatures below.
-        ReadOnlySpan<byte> heapBuffer = new(defaultHeapHandle.ToPointer(), 20);
+        ReadOnlySpan<byte> heapBuffer = new(((IntPtr)defaultHeapHandle).ToPointer(), 20);
         ReadOnlySpan<byte> heapSignature = heapBuffer[16..20];
 
         HeapType heapType = HeapType.Unknown;
@@ -111,9 +111,9 @@ public class HeapInfoProvider
     private static uint GetNumberOfHeaps()
     {
         // A zero-length buffer is passed only to obtain the count; no handles are copied out.
-        uint numberOfHeaps = NativeMethods.GetProcessHeaps(0, nint.Zero);
+        uint numberOfHeaps = NativeMethods.GetProcessHeaps(0, IntPtr.Zero);
         // Zero is treated as failure, so a returned count is always at least 1.
-        if (numberOfHeaps == 0 || Marshal.GetLastPInvokeError() != 0)
+        if (numberOfHeaps == 0 || Marshal.GetLastWin32Error() != 0)
         {
             throw new Win32Exception(Marshal.GetLastWin32Error());
         }

@@ -25,6 +25,18 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>
+        /// Grows the collection to at least count entries (empty slots are null), so that the
+        /// indices below count can be assigned (SystemInfo.Update fills slots 0 to 11 by index).
+        /// </summary>
+        public void EnsureCapacity(int count)
+        {
+            while (this.Count < count)
+            {
+                this.Add(null);
+            }
+        }
+
+        /// <summary>
         /// Creates a collection with the given items.
         /// </summary>
         public MetadataListItemCollection(IEnumerable<MetadataListItem> items)

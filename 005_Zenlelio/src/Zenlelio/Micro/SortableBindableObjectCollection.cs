@@ -17,7 +17,7 @@ namespace Zenlelio.Micro
             // OrderBy is stable, so items that compare equal keep their relative order.
             IEnumerable<T> tempsorteditems = Items.OrderBy(t=>t, comparer);
             IList sortedItems = tempsorteditems.ToList();
-            foreach (var item in sortedItems)
+            foreach (T item in sortedItems)
             {
                 // Moving items in sorted order places each one at its final index; IndexOf finds
                 // the first equal item, so duplicates by Equals can be misplaced.

@@ -50,5 +50,9 @@ public enum TimeUnitExtended
     Seconds = s,
     Minutes = min,
     Hours = h,
-    Days = days
+    Days = days,
+    /// <summary>
+    /// A unit that the time line editor could not tell.
+    /// </summary>
+    Unknown
 }

@@ -517,7 +517,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
             // Runs only while the view model is alive and the microscope is initialized. Example
             // with a range of 0.1–0.9: a value of 1.2 becomes 0.9, and 0.05 becomes 0.1. The
             // clamped value is written as an invariant string into both the target and the actual
-            // parameter, each marked Modified, without calling ApplyDevice.
+            // parameter, each marked InternallyChanged, without calling ApplyDevice.
             if (this.IsAlive && DeviceManager.Instance.IsMicroscopeInitialized)
             {
                 if (ApertureStopValue < Configuration.MinPositionApertureStop ||
@@ -530,14 +530,14 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
                     if (targetParameterApertureStop != null)
                     {
                         targetParameterApertureStop.Value = Micro.Utilities.PropertyConverter.GetInvariantStringFromDouble(enforcedValue);
-                        targetParameterApertureStop.Status = ParameterStatus.Modified;
+                        targetParameterApertureStop.Status = ParameterStatus.InternallyChanged;
                     }
 
                     Parameter actualParameterApertureStop = Device.FindParameter(ComponentIds.TLApertureStop, "Position", true);
                     if (actualParameterApertureStop != null)
                     {
                         actualParameterApertureStop.Value = Micro.Utilities.PropertyConverter.GetInvariantStringFromDouble(enforcedValue);
-                        actualParameterApertureStop.Status = ParameterStatus.Modified;
+                        actualParameterApertureStop.Status = ParameterStatus.InternallyChanged;
                     }
                 }
             }

@@ -202,8 +202,8 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
             // Removing the handler before adding it keeps exactly one subscription, so calling
             // this method more than once does not make the handler run several times per
             // IconCreated event.
-            LightPathButtonInformation.IconCreated -= new EventHandler<EventArgs>(LightPathButtonInformation_IconCreated);
-            LightPathButtonInformation.IconCreated += new EventHandler<EventArgs>(LightPathButtonInformation_IconCreated);
+            LightPathButtonInformation.IconCreated -= new EventHandler(LightPathButtonInformation_IconCreated);
+            LightPathButtonInformation.IconCreated += new EventHandler(LightPathButtonInformation_IconCreated);
             // The icon is added after the handler is attached, so an IconCreated raised while
             // adding the icon source is not missed.
             LightPathButtonInformation.AddIconSource("Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.PathOfLightIncubation");

@@ -19,6 +19,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
   using Zenlelio.Micro.Acquisition.ViewModels;
   using Zenlelio.Micro.Devices.Controls;
   using Zenlelio.Micro.Devices.ViewModels;
+  using Zenlelio.Micro.Devices.Mtb;
   using Zenlelio.Micro.Devices.Mtb.ViewModels;
   using Zenlelio.Micro.Reflection;
 

@@ -480,18 +480,18 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
                     // The clamped value is written as an invariant-culture string into the
                     // parameters found with the flag false and with the flag true, and each is
-                    // marked Applied. ApplyDevice is not called here.
+                    // marked InternallyChanged. ApplyDevice is not called here.
                     Parameter currentParameter = Device.FindParameter(ComponentIds.DL450Lamp, "Intensity", false);
                     if (currentParameter != null)
                     {
                         currentParameter.Value = PropertyConverter.GetInvariantStringFromDouble(intensity);
-                        currentParameter.Status = ParameterStatus.Applied;
+                        currentParameter.Status = ParameterStatus.InternallyChanged;
                     }
                     Parameter targetParameter = Device.FindParameter(ComponentIds.DL450Lamp, "Intensity", true);
                     if (targetParameter != null)
                     {
                         targetParameter.Value = PropertyConverter.GetInvariantStringFromDouble(intensity);
-                        targetParameter.Status = ParameterStatus.Applied;
+                        targetParameter.Status = ParameterStatus.InternallyChanged;
                     }
                 }
             }

@@ -19,7 +19,7 @@ namespace CyriTix.Controls
     using System.Windows.Controls.Primitives;
     using System.Windows.Input;
     using System.Windows.Media;
-    using Graphics;
+    using Zenlelio.Micro.Graphics;
     using View;
     using ViewModels;
     using Zenlelio.Micro.Utilities;

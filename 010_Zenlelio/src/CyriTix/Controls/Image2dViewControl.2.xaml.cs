@@ -17,6 +17,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Graphics;
 using CyriTix.View;
 using CyriTix.ViewModels;

@@ -23,6 +23,8 @@ using System.Windows.Interop;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Graphics;
 using CyriTix.View;
 using CyriTix.ViewModels;

@@ -129,7 +129,7 @@ namespace CyriTix.Controls
 
             // If no acquisition service is registered, the reuse does nothing and no message is
             // shown.
-            Interfaces.IAcquisitionService acquisitionService = ApplicationServiceProvider.Instance.GetService<Interfaces.IAcquisitionService>();
+            Zenlelio.Micro.Interfaces.IAcquisitionService acquisitionService = ApplicationServiceProvider.Instance.GetService<Zenlelio.Micro.Interfaces.IAcquisitionService>();
             if (acquisitionService != null)
             {
                 acquisitionService.ReuseExperiment(experimentStorage);

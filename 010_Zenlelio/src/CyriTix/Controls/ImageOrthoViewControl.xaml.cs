@@ -36,7 +36,7 @@ namespace CyriTix.Controls
 	/// ImageOrthoViewControl.xaml
 	/// </summary>
 	[ViewControl("ImageOrthoView", typeof(ImageOrthoViewModel))]
-	public partial class ImageOrthoViewControl : CoreControls.ViewControl
+	public partial class ImageOrthoViewControl : Zenlelio.Micro.CoreControls.ViewControl
 	{
 		/// <summary>
 		/// Bound to Viewer.ModificationId in the constructor; each change runs

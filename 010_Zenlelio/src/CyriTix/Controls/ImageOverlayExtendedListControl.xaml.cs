@@ -223,7 +223,7 @@ namespace CyriTix.Controls
             MenuItem item;
             // One checkable item per layer, ticked when that layer is active. Its header is the
             // text that ActiveLayerManualChange_Click later matches against.
-            foreach (Graphics.GraphicLayer layer in this.overlay.Layers)
+            foreach (Zenlelio.Micro.Graphics.GraphicLayer layer in this.overlay.Layers)
             {
                 item = new MenuItem();
                 item.Header = layer.UsageLocalizedString;

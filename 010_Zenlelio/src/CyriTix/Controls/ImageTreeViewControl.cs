@@ -15,7 +15,7 @@ namespace CyriTix.Controls
     /// <summary>
     /// Interaction logic for the ImageTreeViewControl.xaml
     /// </summary>
-    [Reflection.ViewControlAttribute("ImageTreeViewControl", typeof(ImageTreeViewModel))]
+    [Zenlelio.Micro.Reflection.ViewControlAttribute("ImageTreeViewControl", typeof(ImageTreeViewModel))]
     public sealed partial class ImageTreeViewControl : ViewControl
     {
         /// <summary>

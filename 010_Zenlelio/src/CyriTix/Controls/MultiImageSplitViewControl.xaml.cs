@@ -26,6 +26,8 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Reflection;
 using CyriTix.View;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 
 namespace CyriTix.Controls

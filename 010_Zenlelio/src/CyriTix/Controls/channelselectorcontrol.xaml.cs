@@ -12,7 +12,7 @@ namespace CyriTix.Controls
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using System.Windows.Data;
-    using CoreControls;
+    using Zenlelio.Micro.CoreControls;
     using CyriTix.View;
 
     /// <summary>

@@ -41,7 +41,7 @@ namespace CyriTix.Controls
     }    
 
     /// <summary>stores the position of the current mouse postion in the scatterplot</summary>
-    private Micro.Imaging.View.PixelPositionInfo pixelPositionInfo = new Micro.Imaging.View.PixelPositionInfo();
+    private CyriTix.View.PixelPositionInfo pixelPositionInfo = new CyriTix.View.PixelPositionInfo();
 
     public ImageColocalizationViewControl(ImageColocalizationViewModel viewer)
       : base(viewer)

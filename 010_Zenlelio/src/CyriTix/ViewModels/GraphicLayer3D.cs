@@ -6,7 +6,7 @@ namespace CyriTix.ViewModels
 {
     using Zenlelio.Micro;
     using Zenlelio.Micro.Graphics;
-    using Graphics;
+    using Zenlelio.Micro.Graphics;
 
     public class GraphicLayer3D
         :

@@ -8,7 +8,6 @@
  */
 namespace CyriTix.ViewModels
 {
-    using Render3D;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -10,7 +10,6 @@
  */
 namespace CyriTix.ViewModels
 {
-    using Render3D;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

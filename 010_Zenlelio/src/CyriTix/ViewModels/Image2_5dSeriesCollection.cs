@@ -23,7 +23,7 @@ using System.Xml.Serialization;
 
 namespace CyriTix.ViewModels
 {
-    using Application;
+    using Zenlelio.Micro.Application;
 
     using View;
 

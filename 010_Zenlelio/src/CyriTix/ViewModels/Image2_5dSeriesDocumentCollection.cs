@@ -13,7 +13,7 @@ namespace CyriTix.ViewModels
     /// 	Implements a collection containing <see
     /// 	cref = "Image2_5dSeriesDocument" /> instances.
     /// </summary>
-    [PlugIn(typeof(Document.IDocumentCollection))]
+    [PlugIn(typeof(Zenlelio.Micro.Document.IDocumentCollection))]
     public class Image2_5dSeriesDocumentCollection : Image2_5dDocumentCollection<Image2_5dSeriesDocument>
     {
         /// <summary>

@@ -6,7 +6,7 @@ namespace CyriTix.ViewModels
     /// 	Implements a collection containing <see
     /// 	cref = "Image2_5dSeriesSettingDocument" /> instances.
     /// </summary>
-    [PlugIn(typeof(Document.IDocumentCollection))]
+    [PlugIn(typeof(Zenlelio.Micro.Document.IDocumentCollection))]
     public class Image2_5dSeriesSettingDocumentCollection : Image2_5dDocumentCollection<Image2_5dSeriesSettingDocument>
     {
         /// <summary>

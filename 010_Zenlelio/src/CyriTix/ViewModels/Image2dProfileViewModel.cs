@@ -33,6 +33,7 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Data.Views;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 using Zenlelio.Micro.Graphics;
 using CyriTix.View;
@@ -43,7 +44,7 @@ using System.Text;
 
 namespace CyriTix.ViewModels
 {
-    [Reflection.DataContextEntry("Image2DProfileViewModel")]
+    [Zenlelio.Micro.Reflection.DataContextEntry("Image2DProfileViewModel")]
     public class Image2DProfileViewModel : Image2dViewModel
     {
         /// <summary>
@@ -1228,7 +1229,7 @@ namespace CyriTix.ViewModels
             MaxScalingMaximumY = (ulong)(maxValue * 2);
 
             // Fill chart with datas.
-            chartableObjectX.RaiseDataChanged(new ChartableEventArgs(ChartableEventType.DataChanged));
+            chartableObjectX.RaiseDataChanged(new ChartableEventArgs(ChartableEventType.ValuesChanged));
         }
 
         /// <summary>

@@ -21,6 +21,8 @@ using System.Windows.Input;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;

@@ -27,6 +27,7 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.ViewModels;
 using Zenlelio.Micro.Data.Views;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Application;

@@ -19,6 +19,7 @@ using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;

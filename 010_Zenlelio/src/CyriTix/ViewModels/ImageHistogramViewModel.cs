@@ -2033,7 +2033,7 @@ namespace CyriTix.ViewModels
         /// Tile updates must not be suppressed, and the pixel type must not be one of the four
         /// packed formats listed below.
         /// </summary>
-        public static bool SupportsDocument(Document.DocumentBase document)
+        public static bool SupportsDocument(Zenlelio.Micro.Document.DocumentBase document)
         {
             if (!(document is ImageDocument imageDocument))
             {

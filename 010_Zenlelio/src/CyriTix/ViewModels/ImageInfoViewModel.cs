@@ -38,7 +38,6 @@ namespace CyriTix.ViewModels
   using Zenlelio.Micro.Reflection;
   using Zenlelio.Micro.Resources;
 
-  using Abstractions;
 
   /// <summary>
   /// Registered under the name "ImageInfoViewModel" so a view can look it up as its data context;

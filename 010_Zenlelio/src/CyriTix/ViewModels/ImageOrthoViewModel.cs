@@ -25,6 +25,7 @@ namespace CyriTix.ViewModels
     using System.Windows.Media.Media3D;
     using Zenlelio.Micro.Application;
     using Zenlelio.Micro.Document;
+    using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
     using Zenlelio.Micro.Graphics;
     using CyriTix.View;
     using Zenlelio.Micro.Metadata;

@@ -14,8 +14,8 @@ namespace CyriTix.ViewModels
   using Zenlelio.Micro.Diagnostics;
   using Zenlelio.Micro.Graphics;
   using Zenlelio.Micro.Processing.Numerics;
-  using Application;
-  using Graphics;
+  using Zenlelio.Micro.Application;
+  using Zenlelio.Micro.Graphics;
   using Metadata;
   using System;
   using System.Collections.Generic;
@@ -23,11 +23,11 @@ namespace CyriTix.ViewModels
   using System.ComponentModel;
   using System.Windows;
   using Diagnostics;
-  using Document;
+  using Zenlelio.Micro.Document;
   using View;
   using System.Windows.Media;
   using System.Windows.Media.Imaging;
-  using Reflection;
+  using Zenlelio.Micro.Reflection;
   using Processing;
   using Analyzing.InteractiveMeasurement;
   using Processing.Numerics;

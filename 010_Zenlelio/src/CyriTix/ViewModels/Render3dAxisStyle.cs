@@ -16,7 +16,7 @@ namespace CyriTix.ViewModels {
 	/// <summary>
 	/// A model used to style axes in <see cref="T:Fast3DView"/>, the <see cref="Annotation3DAxisControl"/>, and the <see cref="Fast3DView"/> MDRPs.
 	/// </summary>
-	[XmlRoot("AxisStyle", Namespace = Annotation3DLayer.XmlNamespace)]
+	[XmlRoot("AxisStyle", Namespace = Render3dExtensions.XmlNamespace)]
 	public class Render3dAxisStyle : LightweightViewModelBase, IXmlSerializableElement, IXmlSerializable {
 		internal const string XmlElementName = "AxisStyle";
 
@@ -76,7 +76,7 @@ namespace CyriTix.ViewModels {
 			if(writer == null) {
 				throw new ArgumentNullException("writer");
 			}
-			writer.WriteStartElement(XmlElementName, Annotation3DLayer.XmlNamespace);
+			writer.WriteStartElement(XmlElementName, Render3dExtensions.XmlNamespace);
 			WriteXml(writer);
 			writer.WriteEndElement();
 		}

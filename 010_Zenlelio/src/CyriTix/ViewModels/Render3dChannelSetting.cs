@@ -31,9 +31,10 @@ namespace CyriTix.ViewModels {
 	/// <see cref="MultiChannelImageDescriptor"/>.
 	/// </para>
 	/// </summary>
-	[XmlRoot("ChannelSetting3D", Namespace = Annotation3DLayer.XmlNamespace)]
+	[XmlRoot("ChannelSetting3D", Namespace = XmlNamespace)]
 	public class Render3dChannelSetting : LightweightViewModelBase, IXmlSerializableElement, IXmlSerializable {
 		internal const string XmlElementName = "ChannelSetting3D";
+		internal const string XmlNamespace = "http://www.vendor.example/micro/imaging/view/3D/2011";
 
 		private const string TransparencyXmlElementName = "Transparency";
 		private const string OpacityTransferFunctionXmlElementName = "OpacityTransferFunction";
@@ -419,7 +420,7 @@ namespace CyriTix.ViewModels {
 			if(writer == null) {
 				throw new ArgumentNullException("writer");
 			}
-			writer.WriteStartElement(XmlElementName, Annotation3DLayer.XmlNamespace);
+			writer.WriteStartElement(XmlElementName, XmlNamespace);
 			WriteXml(writer);
 			writer.WriteEndElement();
 		}
@@ -441,11 +442,11 @@ namespace CyriTix.ViewModels {
 			// ConvertFromInvariantString.
 			writer.WriteAttributeString("Color", new ColorConverter().ConvertToInvariantString(Channel.Color));
 
-			writer.WriteStartElement(TransparencyXmlElementName, Annotation3DLayer.XmlNamespace);
+			writer.WriteStartElement(TransparencyXmlElementName, XmlNamespace);
 			// Effective value, so false whenever the channel is not selected.
 			writer.WriteAttributeString("IsVisibleInMixedMode", XmlConvert.ToString(IsTransparencyVisibleInMixedMode));
 
-			writer.WriteStartElement(OpacityTransferFunctionXmlElementName, Annotation3DLayer.XmlNamespace);
+			writer.WriteStartElement(OpacityTransferFunctionXmlElementName, XmlNamespace);
 			// Ramp comes before Threshold, and ReadTransparency applies attributes in document
 			// order, so the threshold becomes newer on reload. Because the written effective
 			// values sum to at most 100, neither is trimmed.
@@ -456,11 +457,11 @@ namespace CyriTix.ViewModels {
 
 			writer.WriteEndElement();
 
-			writer.WriteStartElement(SurfaceXmlElementName, Annotation3DLayer.XmlNamespace);
+			writer.WriteStartElement(SurfaceXmlElementName, XmlNamespace);
 			writer.WriteAttributeString("Level", XmlConvert.ToString(SurfaceLevel));
 			writer.WriteAttributeString("IsVisibleInMixedMode", XmlConvert.ToString(IsSurfaceVisibleInMixedMode));
 
-			writer.WriteStartElement(IsClippingEnabledXmlElementName, Annotation3DLayer.XmlNamespace);
+			writer.WriteStartElement(IsClippingEnabledXmlElementName, XmlNamespace);
 			// One attribute per ImagePlane member, named by its enum text, which ReadSurface
 			// parses back with Enum.TryParse.
 			foreach(ImagePlane plane in Enum.GetValues(typeof(ImagePlane))) {
@@ -470,7 +471,7 @@ namespace CyriTix.ViewModels {
 
 			// Lighting is nested inside the IsoSurface element, which is why ReadSurface is the
 			// method that reads it.
-			writer.WriteStartElement(LightingXmlElementName, Annotation3DLayer.XmlNamespace);
+			writer.WriteStartElement(LightingXmlElementName, XmlNamespace);
 			writer.WriteAttributeString("AmbientLightIntensity", XmlConvert.ToString(AmbientLightIntensity));
 			writer.WriteAttributeString("SpecularLightIntensity", XmlConvert.ToString(SpecularLightIntensity));
 			writer.WriteAttributeString("Shininess", XmlConvert.ToString(Shininess));
@@ -520,9 +521,9 @@ namespace CyriTix.ViewModels {
 			// Walks the children until the reader reaches a node with the element's own name,
 			// normally its end tag; unknown nodes are stepped over one Read at a time.
 			while(reader.Name != localName && !reader.EOF) {
-				if(reader.IsStartElement(TransparencyXmlElementName, Annotation3DLayer.XmlNamespace)) {
+				if(reader.IsStartElement(TransparencyXmlElementName, XmlNamespace)) {
 					ReadTransparency(reader);
-				} else if(reader.IsStartElement(SurfaceXmlElementName, Annotation3DLayer.XmlNamespace)) {
+				} else if(reader.IsStartElement(SurfaceXmlElementName, XmlNamespace)) {
 					ReadSurface(reader);
 				} else {
 					reader.Read();
@@ -557,7 +558,7 @@ namespace CyriTix.ViewModels {
 			// Stops on the IsoSurface end tag without consuming it; the caller's loop then steps
 			// over that tag as an unrecognised node.
 			while(reader.Name != localName && !reader.EOF) {
-				if(reader.IsStartElement(IsClippingEnabledXmlElementName, Annotation3DLayer.XmlNamespace)) {
+				if(reader.IsStartElement(IsClippingEnabledXmlElementName, XmlNamespace)) {
 					ImagePlane plane;
 					while(reader.MoveToNextAttribute()) {
 						// Attributes that are not ImagePlane names are ignored.
@@ -565,7 +566,7 @@ namespace CyriTix.ViewModels {
 							IsClippedInSurfaceMode[plane] = XmlConvert.ToBoolean(reader.Value);
 						}
 					}
-				} else if(reader.IsStartElement(LightingXmlElementName, Annotation3DLayer.XmlNamespace)) {
+				} else if(reader.IsStartElement(LightingXmlElementName, XmlNamespace)) {
 					double value;
 					while(reader.MoveToNextAttribute()) {
 						value = XmlConvert.ToDouble(reader.Value);
@@ -608,7 +609,7 @@ namespace CyriTix.ViewModels {
 			reader.Read();
 			reader.MoveToContent();
 			while(reader.Name != localName && !reader.EOF) {
-				if(reader.IsStartElement(OpacityTransferFunctionXmlElementName, Annotation3DLayer.XmlNamespace)) {
+				if(reader.IsStartElement(OpacityTransferFunctionXmlElementName, XmlNamespace)) {
 					double value;
 					while(reader.MoveToNextAttribute()) {
 						value = XmlConvert.ToDouble(reader.Value);

@@ -34,6 +34,12 @@ namespace CyriTix.ViewModels
 	/// </summary>
 	public static class Render3dExtensions
 	{
+		/// <summary>
+		/// The XML namespace of the 3D render settings and their parts (the one Render3dSettings
+		/// reads its child elements in).
+		/// </summary>
+		public const string XmlNamespace = "http://www.zenlelio.example/micro/imaging/view/3D/2011";
+
 		#region Utility
 
 		/// <summary>

@@ -22,7 +22,7 @@ namespace CyriTix.ViewModels
     using System.Xml.Schema;
     using System.Xml.Serialization;
 
-    using Reflection;
+    using Zenlelio.Micro.Reflection;
 
     /// <summary>Defines the information about measurements displayed in 3D.</summary>
     public sealed class Render3dMeasurable : ObservableCollection<Point3D>, IXmlSerializableElement, IXmlSerializable,

@@ -22,8 +22,8 @@ namespace CyriTix.ViewModels
     using System.Xml.Schema;
     using System.Xml.Serialization;
 
-    using Reflection;
-    using Utilities;
+    using Zenlelio.Micro.Reflection;
+    using Zenlelio.Micro.Utilities;
 
     /// <summary>Defines a collection of <see cref="Render3dMeasurable"/> objects.</summary>
     [XmlRoot("Measurables", Namespace = "http://www.zenlelio.example/micro/imaging/view/3D/2011")]

@@ -27,6 +27,7 @@ namespace CyriTix.ViewModels
 	public sealed class Render3dStartStopSeries : Render3dSeries
 	{
 		internal const string XmlElementName = "StartStopSeries";
+		private const string XmlNamespace = "http://www.zenlelio.de/micro/imaging/view/3D/2011";
 		private const string StartXmlElementName = "Start";
 		private const string StopXmlElementName = "Stop";
 		private Render3dRotation start;

@@ -9,7 +9,7 @@
 namespace CyriTix.ViewModels
 {
     using Zenlelio.Micro;
-    using Utilities;
+    using Zenlelio.Micro.Utilities;
 
     public class VivaTomeParameterViewModel : BindableObject
     {

@@ -244,7 +244,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
                 if (ImageJExtensionBase.EnableShift)
                 {
                     //if the image is 16 bit but it is not filling it fully, shift the bits to the highest part wkrather then rescaling
-                    if (image.PixelType == PixelType.Gray16 || image.PixelType == PixelType.Gray12)
+                    if (image.PixelType == PixelType.Gray16)
                     {
                         var info = image.Metadata.Information.Image;
                         var bits = info.ComponentBitCount;
@@ -299,7 +299,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             if (ImageJExtensionBase.EnableShift)
             {
                 //if the image is 16 bit but it is not filling it fully, shift the bits to the highest part wkrather then rescaling
-                if (image.PixelType == PixelType.Gray16 || image.PixelType == PixelType.Gray12)
+                if (image.PixelType == PixelType.Gray16)
                 {
                     var info = image.Metadata.Information.Image;
                     var bits = info.ComponentBitCount;
@@ -506,7 +506,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             {
                 //Step 4. Save ImageJ output image in a 16bit scaled tiff image, so no loss of data occurs according to
                 //ImageJ documentation
-                var sourceName = input != null ? input.Name : ImageJUtils.GetTempName(".tif", null);
+                var sourceName = input != null ? input.Name : ImageJUtils.GetTempName(".tif");
                 // For example, an input named "cells.czi" gives the base name "cellsOut" for a
                 // temporary .tif. With no input document, the base comes from a fresh temporary
                 // .tif name.

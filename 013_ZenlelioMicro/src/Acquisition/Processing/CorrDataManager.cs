@@ -10,7 +10,7 @@
  */
 namespace Zenlelio.Micro.Acquisition.Processing
 {
-    using PairwiseCorrelation;
+    using static PairwiseCorrelation;
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;

@@ -4,7 +4,7 @@
  * and skips the bottom partner. Each other partner is looked up in the shared TileInfoStore under
  * its canonical pair key, and one missing result makes the answer false.
  */
-using PairwiseCorrelation = Zenlelio.Micro.LM.CrossCorrelation.PairwiseCorrelation;
+using PairwiseCorrelation = Zenlelio.Micro.Acquisition.Processing.PairwiseCorrelation;
 
 namespace Zenlelio.Micro.Acquisition.Processing
 {

@@ -387,7 +387,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         private static void CrossCorrValid(PixelType pixelType, IntPtr source, int sourceStep, int sourceWidth, int sourceHeight, IntPtr template, int templateStep, int templateWidth, int templateHeight, IntPtr ptrDest, int destStep)
         {
 #pragma warning disable CS0618 // Type or member is obsolete
-            IppPrimitives.CrossCorrValid_Norm(pixelType, source, sourceStep, sourceWidth, sourceHeight, template, templateStep, templateWidth, templateHeight, PixelType.Gray32f, ptrDest, destStep);
+            IppPrimitives.CrossCorrValid_Norm(pixelType, source, sourceStep, sourceWidth, sourceHeight, template, templateStep, templateWidth, templateHeight, PixelType.Gray32Float, ptrDest, destStep);
 #pragma warning restore CS0618 // Type or member is obsolete
         }
 
@@ -399,7 +399,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         private static void EuclideanValid(PixelType pixelType, IntPtr source, int sourceStep, int sourceWidth, int sourceHeight, IntPtr template, int templateStep, int templateWidth, int templateHeight, IntPtr ptrDest, int destStep)
         {
 #pragma warning disable CS0618 // Type or member is obsolete
-            IppPrimitives.SqrDistanceValid_Norm(pixelType, source, sourceStep, sourceWidth, sourceHeight, template, templateStep, templateWidth, templateHeight, PixelType.Gray32f, ptrDest, destStep);
+            IppPrimitives.SqrDistanceValid_Norm(pixelType, source, sourceStep, sourceWidth, sourceHeight, template, templateStep, templateWidth, templateHeight, PixelType.Gray32Float, ptrDest, destStep);
 #pragma warning restore CS0618 // Type or member is obsolete
         }
     }

@@ -233,7 +233,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 // Step width*4 is the row length in bytes of 32-bit float pixels. Items 2 and 3
                 // give the maximum position and items 5 and 6 the minimum. The float items are not
                 // kept; MaxValue and MinValue read the array again.
-                Tuple<float, int, int, float, int, int> minMax = IppPrimitives.MinMaxIndex(PixelType.Gray32f, new IntPtr(ptr), width * 4, width, height);
+                Tuple<float, int, int, float, int, int> minMax = IppPrimitives.MinMaxIndex(PixelType.Gray32Float, new IntPtr(ptr), width * 4, width, height);
 #pragma warning restore CS0618 // Type or member is obsolete
                 xMin = minMax.Item5;
                 yMin = minMax.Item6;
@@ -244,7 +244,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 #pragma warning disable CS0618 // Type or member is obsolete
                 // Mean and deviation cover all width*height values, using the same pointer and
                 // step as the call above.
-                Tuple<double, double> meanStd = IppPrimitives.MeanStandardDeviation(PixelType.Gray32f, new IntPtr(ptr), width * 4, width, height);
+                Tuple<double, double> meanStd = IppPrimitives.MeanStandardDeviation(PixelType.Gray32Float, new IntPtr(ptr), width * 4, width, height);
 #pragma warning restore CS0618 // Type or member is obsolete
                 meanValue = meanStd.Item1;
                 stdDeviation = meanStd.Item2;

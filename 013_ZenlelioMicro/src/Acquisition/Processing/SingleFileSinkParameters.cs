@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using CyriTix;
-using Zenlelio.Micro.RawImageDecoders;
 
 namespace Zenlelio.Micro.Acquisition.Processing
 {

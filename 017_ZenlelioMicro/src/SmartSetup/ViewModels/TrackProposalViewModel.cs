@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Misc.ConfigurationReaderWriter;
 using Zenlelio.Micro.Devices;
 using CyriTix;
 using Zenlelio.Micro.Resources;

@@ -15,6 +15,7 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.ViewModels;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;

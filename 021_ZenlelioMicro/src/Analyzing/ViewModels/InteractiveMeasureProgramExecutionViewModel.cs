@@ -17,10 +17,12 @@ using System.ComponentModel;
 using System.Windows.Data;
 using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Data.Views;
 using Zenlelio.Micro.Graphics;
 using CyriTix.ViewModels;
+using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ViewModels;
 

@@ -16,6 +16,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.GUI.Controls;
 using Zenlelio.Micro.Processing.ViewModels;

@@ -4,6 +4,7 @@
  */
 using System.IO;
 using System.Linq;
+using System.Windows;
 using System.Windows.Input;
 using Zenlelio.Micro.CoreControls;
 

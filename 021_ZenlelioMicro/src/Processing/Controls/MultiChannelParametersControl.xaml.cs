@@ -4,6 +4,7 @@
  */
 using System.Windows.Automation.Peers;
 using Zenlelio.Micro.CoreControls;
+using Zenlelio.Micro.Utilities.UIAutomation;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
 

@@ -14,6 +14,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
+using Zenlelio.Micro.Utilities.UIAutomation;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
 

@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 
 using Zenlelio.Micro.CoreControls;
+using Zenlelio.Micro.Utilities.UIAutomation;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Controls

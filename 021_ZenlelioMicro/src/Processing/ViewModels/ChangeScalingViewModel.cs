@@ -12,7 +12,7 @@ using Zenlelio.Micro.Document;
 using CyriTix;
 using Zenlelio.Micro.Reflection;
 
-using ChangeScaling = Zenlelio.Micro.LM.Proc.MultiDimensionalScaling;
+using ChangeScaling = Zenlelio.Micro.Processing.ChangeScaling;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

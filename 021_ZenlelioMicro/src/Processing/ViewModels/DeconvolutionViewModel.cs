@@ -16,6 +16,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Document;
 using CyriTix;
 using CyriTix.Primitives;

@@ -11,6 +11,8 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
@@ -53,7 +55,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
 
             // Get current view
-            IViewer currentViewer = null;
+            ViewerBase currentViewer = null;
             // Only the viewer of the container's current view item is used; other views of the
             // same document are ignored.
             if(null != referenceContainer)   currentViewer = referenceContainer.ViewInfos.CurrentItem.Viewer;

@@ -13,6 +13,7 @@ using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 

@@ -25,6 +25,7 @@ using Zenlelio.Micro.Document;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {
@@ -280,7 +281,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
         }
 
-        [CanBeNull]
+        [Zenlelio.Micro.Reflection.CanBeNull]
         private static FunctionViewModel LeftToolAreaFunctionViewModel
         {
             get

@@ -239,7 +239,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
     {
       get
       {
-        var name = (InternalName ?? Name ?? Value).GetLastWordOf('.');
+        var name = Helpers.GetLastWordOf(InternalName ?? Name ?? Value, '.');
         return name;
       }
     }

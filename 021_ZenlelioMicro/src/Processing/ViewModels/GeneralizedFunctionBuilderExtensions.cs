@@ -16,6 +16,8 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Data.Views;
 using Zenlelio.Micro.Diagnostics;

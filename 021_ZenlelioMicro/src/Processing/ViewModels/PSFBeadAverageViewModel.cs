@@ -24,6 +24,7 @@ using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Scripting;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.LM.Application;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Primitives;

@@ -14,6 +14,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Document;
 using CyriTix;
 using CyriTix.View;

@@ -14,7 +14,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 	using Diagnostics;
 	using Graphics;
 	using Imaging;
-	using LM.ProcessingServices;
+	using Zenlelio.Micro.UI.Configuration;
 
 
 

@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         private static void HandleCanceled(FunctionBase function)
         {
             var userInformation = new UserInformation();
-            userInformation.MessageType = UserInformationType.Information;
+            userInformation.MessageType = UserInformationType.Info;
             userInformation.Message =
                 Localizer.Instance.GetStringFormat("ImageProcessingException_Canceled_MessageFormat",
                     "Processing function {0} has been canceled.", 

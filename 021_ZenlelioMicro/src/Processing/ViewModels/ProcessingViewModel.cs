@@ -26,6 +26,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
     using System.Windows.Threading;
 
     using Zenlelio.Micro.Application;
+    using Zenlelio.Micro.Application.Configuration;
 
     using Zenlelio.Micro.Document;
     using Zenlelio.Micro.Reflection;

@@ -71,7 +71,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             get
             {
-                return this.ImageDimension == ImageDimension.Channel;
+                return this.ImageDimension == ImageDimension.C;
             }
         }
 
@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     return this.ImageDimensionView.Text;
                 }
 
-                if(this.ImageDimension == ImageDimension.Channel)
+                if(this.ImageDimension == ImageDimension.C)
                 {
                     return "Channels";
                 }

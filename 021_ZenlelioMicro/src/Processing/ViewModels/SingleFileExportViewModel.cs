@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         #region Public Properties
 
-        [Reflection.NotNull]
+        [NotNull]
         private static readonly RoutedCommand resetToDefaultSettingsCommand = new RoutedCommand();
         public static RoutedCommand ResetToDefaultSettingsCommand
         {
@@ -481,7 +481,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         private Guid defaultImgWriter = Guid.Empty;
 
-        [Reflection.NotNull]
+        [NotNull]
         private readonly SingleFileExport singleFileExport;
     }
 }

@@ -21,6 +21,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using System.Diagnostics.CodeAnalysis;

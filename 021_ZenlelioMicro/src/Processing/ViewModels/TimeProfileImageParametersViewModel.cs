@@ -19,7 +19,6 @@ namespace Zenlelio.Micro.Processing.ViewModels
 	using System.Windows;
 	using Graphics;
 	using Imaging;
-	using LM.Processing.Registration;
 	using Reflection;
 	using Utilities;
 

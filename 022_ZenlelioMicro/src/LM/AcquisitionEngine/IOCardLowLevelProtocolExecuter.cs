@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Zenlelio.Micro.Devices.MtbRt.IOCard;
+using static Zenlelio.Micro.Devices.MtbRt.IOCard;
 using Zenlelio.Micro.Components.MtbRt;
 using Zenlelio.Micro.Components.RTServer;
 using Zenlelio.Micro.Diagnostics;

@@ -24,20 +24,20 @@ namespace Zenlelio.Micro.Diagnostics
             Save = 3
         }
 
-        public TimingSection(object owner, object id, string name)
-            : this(owner, id, name, null)
-        {
-        }
-
         /// <param name="owner">The measuring object, or its type.</param>
         /// <param name="id">The id of the section within its owner.</param>
-        /// <param name="name">The name of the section.</param>
-        /// <param name="context">A detail, e.g. a second name, a <see cref="TimingClass"/> or the id of a document.</param>
-        public TimingSection(object owner, object id, string name, object context)
+        /// <param name="name">The name of the section (may be left out).</param>
+        /// <param name="outputItem">A detail, e.g. the output category ("Imaging"), a second name, a <see cref="TimingClass"/> or the id of a document.</param>
+        public TimingSection(object owner, object id, string name = null, object outputItem = null)
         {
             var ownerType = owner as Type ?? owner?.GetType();
-            text = string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}{3}", ownerType?.Name, id, name, context == null ? string.Empty : " [" + context + "]");
+            text = string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}{3}", ownerType?.Name, id, name, outputItem == null ? string.Empty : " [" + outputItem + "]");
         }
+
+        /// <summary>
+        /// Gets the stopwatch that measures the section (started at creation).
+        /// </summary>
+        public Stopwatch Stopwatch => stopwatch;
 
         /// <summary>
         /// Gets the time measured so far.

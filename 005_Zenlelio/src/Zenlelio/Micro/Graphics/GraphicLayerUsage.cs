@@ -28,7 +28,9 @@ namespace Zenlelio.Micro.Graphics
         Crop,
         StageMarks,
         Positions,
-        Stage
+        Stage,
+        PhysiologyROI,
+        InBackground
     }
 
     /// <summary>

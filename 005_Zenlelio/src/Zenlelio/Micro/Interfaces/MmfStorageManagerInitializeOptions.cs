@@ -37,6 +37,26 @@ namespace Zenlelio.Micro.Interfaces
         public KeepFilesMode FilesMode { get; set; }
 
         /// <summary>
+        /// Keep live statistics of the allocated items: stored in the additional properties under
+        /// this name (MmfStorageManagerInitializeOptionsPropBagKeys.LiveItemStatistics).
+        /// </summary>
+        public bool DoLiveItemStatistics
+        {
+            get { return this.propBag!.TryGetValue(nameof(DoLiveItemStatistics), out var o) && o is bool b && b; }
+            set { this.propBag![nameof(DoLiveItemStatistics)] = value; }
+        }
+
+        /// <summary>
+        /// Log every allocation: stored in the additional properties under this name
+        /// (MmfStorageManagerInitializeOptionsPropBagKeys.LogAllocations).
+        /// </summary>
+        public bool LogAllocations
+        {
+            get { return this.propBag!.TryGetValue(nameof(LogAllocations), out var o) && o is bool b && b; }
+            set { this.propBag![nameof(LogAllocations)] = value; }
+        }
+
+        /// <summary>
         /// Get / Set (already stored) additional properties
         /// </summary>
         public IDictionary<string, object> AdditionalPropertiesWrite => this.propBag!;

@@ -7,7 +7,6 @@ namespace Zenlelio.Micro.Reflection
   using Zenlelio.Micro.Interfaces;
   using Zenlelio.Micro.Reflection;
   using Zenlelio.Micro.Services;
-  using com.zenlelio.micro.tools;
 
   /// <summary>Caches all PluginInstances of a specific type and updates them when device initialization state changes.</summary>
   public class PlugInCache<T> : IEnumerable<T> where T : class
@@ -68,7 +67,7 @@ namespace Zenlelio.Micro.Reflection
       // alive.
       if (deviceManager != null)
         deviceManager.MicroscopeInitializationStateChanged +=
-          new System.EventHandler<Zenlelio.Micro.Utilities.EventArgs<bool>>(this.DeviceManagerMicroscopeInitializationStateChanged);
+          new System.EventHandler<Zenlelio.Micro.EventArgs<bool>>(this.DeviceManagerMicroscopeInitializationStateChanged);
       // Filtering runs now and again on each initialization change, since support can depend on
       // the instrument.
       this.FilterAvailablePlugIns();

@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Zenlelio.Micro.Storage
 {

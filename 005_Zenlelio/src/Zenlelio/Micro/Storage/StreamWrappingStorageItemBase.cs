@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using Zenlelio.Micro.Utilities;
 using System.IO;

@@ -32,6 +32,16 @@ namespace Zenlelio.Micro.Utilities
 
         public ulong ByteLength => (ulong) this.size;
 
+        /// <summary>
+        /// Gives the start of the block; every AcquirePointer must be paired with a ReleasePointer,
+        /// or Dispose reports the counter as out of sync.
+        /// </summary>
+        public unsafe void AcquirePointer(ref byte* pointer)
+        {
+            Interlocked.Increment(ref this.accessCounter);
+            pointer = (byte*)this.buffer;
+        }
+
         public void ReleasePointer()
         {
             // Each release pairs with one acquire; an unmatched release drives the counter

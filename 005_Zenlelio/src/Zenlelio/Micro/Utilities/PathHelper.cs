@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
@@ -181,7 +183,7 @@ public static class PathHelper
             return path;
         }
 
-        if (!extension.StartsWith('.'))
+        if (!extension.StartsWith(".", StringComparison.Ordinal))
         {
             extension = "." + extension;
         }
@@ -209,7 +211,7 @@ public static class PathHelper
             return path;
         }
 
-        if (!extension.StartsWith('.'))
+        if (!extension.StartsWith(".", StringComparison.Ordinal))
         {
             extension = "." + extension;
         }

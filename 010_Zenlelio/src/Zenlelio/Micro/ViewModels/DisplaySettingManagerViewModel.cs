@@ -13,6 +13,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
 

@@ -24,6 +24,7 @@ using CyriTix;
 using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Metadata;

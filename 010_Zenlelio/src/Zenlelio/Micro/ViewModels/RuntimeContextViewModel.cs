@@ -12,6 +12,7 @@ using System.Windows;
 using Microsoft.Win32;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using CyriTix;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;

@@ -462,6 +462,42 @@ namespace Zenlelio.Micro.UI.Configuration
             }
         }
 
+        /// <summary>
+        /// Gets the processing methods (ProcessingMethodes) as entries with their groups and
+        /// functions.
+        /// </summary>
+        [XmlIgnore]
+        public System.Collections.Generic.IEnumerable<Zenlelio.Micro.Application.Configuration.UIProcessingMethodsItem> ProcessingMethods
+        {
+            get
+            {
+                var list = new System.Collections.Generic.List<Zenlelio.Micro.Application.Configuration.UIProcessingMethodsItem>();
+                foreach (var item in this.ProcessingMethodes.Items)
+                {
+                    list.Add(Zenlelio.Micro.Application.Configuration.UIProcessingMethodsItem.FromConfigNode(item.GetConfigNode() as ConfigNode));
+                }
+                return list;
+            }
+        }
+
+        /// <summary>
+        /// Gets the methods of batch processing, read from the Items of the BatchProcessingMethodes node.
+        /// </summary>
+        [XmlIgnore]
+        public System.Collections.Generic.IEnumerable<Zenlelio.Micro.Application.Configuration.UIProcessingMethodsItem> BatchProcessingMethods
+        {
+            get { return Zenlelio.Micro.Application.Configuration.UIProcessingMethodsItem.FromConfigNodes(this.configNode == null ? null : this.configNode.OpenChildNode("BatchProcessingMethodes/Items", true)); }
+        }
+
+        /// <summary>
+        /// Gets the methods of table processing, read from the Items of the TableProcessingMethodes node.
+        /// </summary>
+        [XmlIgnore]
+        public System.Collections.Generic.IEnumerable<Zenlelio.Micro.Application.Configuration.UIProcessingMethodsItem> TableProcessingMethods
+        {
+            get { return Zenlelio.Micro.Application.Configuration.UIProcessingMethodsItem.FromConfigNodes(this.configNode == null ? null : this.configNode.OpenChildNode("TableProcessingMethodes/Items", true)); }
+        }
+
         public UIWindowCollection Windows
         {
             get

@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Data.Views
            // not use up the budget.
            for (int i = columnPositon; i < dataGridViewModel.DataTableConfigView.Columns.Count && columnCount > 0; i++)
             {
-                if (dataGridViewModel.DataTableConfigView.Columns[i].Visible == DataTableVisibility.Visible)
+                if (dataGridViewModel.DataTableConfigView.Columns[i].Visible == System.Windows.Visibility.Visible)
                {
                     // Each column starts where the previous one ended: widths 80 and 60 from X=10
                     // place the second at X=90, and the collection is 140 wide.

@@ -3647,8 +3647,8 @@ namespace Zenlelio.Micro.Data.Views
 		/// Handles the DataChanged event of the Table control.
 		/// </summary>
 		/// <param name="sender">The source of the event.</param>
-		/// <param name="e">The <see cref="DataChangedEventArgs"/> instance containing the event data.</param>
-        private void Table_DataChanged(object sender, DataChangedEventArgs e)
+		/// <param name="e">The event data.</param>
+        private void Table_DataChanged(object sender, EventArgs e)
 		{
 			// Document data changes become a "DataTable" notice unless events are switched off.
 			if (enableEvents)
@@ -3664,7 +3664,7 @@ namespace Zenlelio.Micro.Data.Views
         {
             // Only the file name part is checked, extension included, so "a.xml" counts 5
             // characters.
-            string fileName = e.NewFileName;
+            string fileName = e.NewStorageItem.UserFriendlyUriString;
             fileName = Path.GetFileName(fileName);
             string ext = Path.GetExtension(fileName);
 

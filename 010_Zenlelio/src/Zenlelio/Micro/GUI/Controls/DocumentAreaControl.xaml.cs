@@ -28,6 +28,7 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Document;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using DocumentCollection = System.Collections.ObjectModel.Collection<object>;
 
 namespace Zenlelio.Micro.GUI.Controls

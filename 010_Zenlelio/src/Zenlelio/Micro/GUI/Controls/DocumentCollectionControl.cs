@@ -26,6 +26,8 @@ using System.Windows.Threading;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using CyriTix;
 
 namespace Zenlelio.Micro.GUI.Controls

@@ -8,6 +8,7 @@
  */
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Document;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using System;
 using System.Collections;
 using System.Reflection;

@@ -7,6 +7,7 @@
  * callbacks here. Instances register with ObjectObserver when UI element tracking is on.
  */
 using Zenlelio.Micro.Document;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -1,0 +1,260 @@
+/*
+ * The sample carrier of a tiles experiment and what is to be acquired on it: tile regions
+ * (acquired as grids of tiles) and single tile regions (one tile each), the tile dimension that the
+ * cameras in use give, and the overlap of neighbouring tiles. CalculateTilePositions lays out the
+ * stage positions of every tile region's tiles, one group a region, with the Z that the focus
+ * surface options ask for; the global focus surface runs through the support points of all used
+ * regions and the single tile regions' positions.
+ */
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+
+namespace Zenlelio.Micro.Acquisition
+{
+    public class SampleHolder : IXPersistable
+    {
+        /// <summary>
+        /// The overlap that a new sample holder starts with.
+        /// </summary>
+        public const double DefaultOverlap = 0.1;
+
+        private TileDimension tileDimension;
+        private double overlap = DefaultOverlap;
+
+        public SampleHolder()
+        {
+            Name = string.Empty;
+            TileRegions = new TileRegionCollection();
+            SingleTileRegions = new SingleTileRegionCollection();
+            TileRegions.CollectionChanged += OnTileRegionsChanged;
+        }
+
+        public string Name { get; set; }
+
+        public TileRegionCollection TileRegions { get; private set; }
+
+        public SingleTileRegionCollection SingleTileRegions { get; private set; }
+
+        /// <summary>
+        /// The size of a tile on the stage; set from the cameras in use.
+        /// </summary>
+        public TileDimension TileDimension
+        {
+            get { return tileDimension; }
+            set
+            {
+                tileDimension = value;
+                UpdateTileLayout();
+            }
+        }
+
+        /// <summary>
+        /// The overlap of neighbouring tiles, a fraction (0 .. 1) of the tile size.
+        /// </summary>
+        public double Overlap
+        {
+            get { return overlap; }
+            set
+            {
+                overlap = value;
+                UpdateTileLayout();
+            }
+        }
+
+        /// <summary>
+        /// Whether each scene is written to a file of its own.
+        /// </summary>
+        public bool SplitScenesInSeparateFiles { get; set; }
+
+        /// <summary>
+        /// Whether the tiles are stitched while they are acquired.
+        /// </summary>
+        public bool IsOnlineStitchingEnabled { get; set; }
+
+        /// <summary>
+        /// True when more than one region (tile region or single tile region) is acquired.
+        /// </summary>
+        public bool HasMultipleScenes()
+        {
+            return TileRegions.Count(r => r.IsUsedForAcquisition) + SingleTileRegions.Count(r => r.IsUsedForAcquisition) > 1;
+        }
+
+        /// <summary>
+        /// The tile region with the given id, or null.
+        /// </summary>
+        public TileRegion FindTileRegionWithId(long id)
+        {
+            return TileRegions.FirstOrDefault(r => r.Id == id);
+        }
+
+        /// <summary>
+        /// True when there is at least one point for the global focus surface.
+        /// </summary>
+        public bool HasSurfaceInterpolation()
+        {
+            return GetGlobalSupportPoints().Any();
+        }
+
+        /// <summary>
+        /// The Z of the global focus surface at <paramref name="point"/> (0 when there are no
+        /// support points).
+        /// </summary>
+        public double GetZPositionFromSurface(Point point)
+        {
+            FocusSurface surface = FocusSurface.Fit(GetGlobalSupportPoints());
+            return surface != null ? surface.GetZ(point) : 0;
+        }
+
+        /// <summary>
+        /// Lays out the stage positions of the tiles of every tile region, one group a region in
+        /// the order of <see cref="TileRegions"/>. Each position is the tile centre less the tile
+        /// dimension's centre offset, so that the image centre falls on the tile centre.
+        /// </summary>
+        public TilePositionGroups CalculateTilePositions(FocusSurfaceOptions options)
+        {
+            if (options == null)
+            {
+                throw new ArgumentNullException("options");
+            }
+
+            UpdateTileLayout();
+            FocusSurface globalSurface = options.SurfaceMode == FocusSurfaceMode.GlobalSurface ? FocusSurface.Fit(GetGlobalSupportPoints()) : null;
+
+            var groups = new TilePositionGroups();
+            foreach (TileRegion region in TileRegions)
+            {
+                FocusSurface localSurface = options.SurfaceMode == FocusSurfaceMode.LocalSurface ? FocusSurface.Fit(region.SupportPoints) : null;
+                double regionZ = GetConstantZ(region, options);
+                var regionInfo = new TileRegionInfo(region.Id, region.Name, region.ScanIndex);
+                var positions = new TilePositionCollection();
+                int scanIndex = 0;
+                foreach (IList<Tile> row in region.TileRows)
+                {
+                    foreach (Tile tile in row)
+                    {
+                        var center = new Point(tile.X, tile.Y);
+                        double z = regionZ;
+                        if (globalSurface != null)
+                        {
+                            z = globalSurface.GetZ(center);
+                        }
+                        else if (localSurface != null)
+                        {
+                            z = localSurface.GetZ(center);
+                        }
+
+                        positions.Add(new TilePosition(tile.X - tileDimension.CenterOffsetX, tile.Y - tileDimension.CenterOffsetY, z, ++scanIndex, TilePositionModes.Default, regionInfo));
+                    }
+                }
+
+                groups.PositionGroups.Add(positions);
+            }
+
+            return groups;
+        }
+
+        public void LoadFromXml(IXStorage st)
+        {
+            Name = st.GetElementValue("Name", string.Empty);
+            overlap = st.GetElementValue("Overlap", DefaultOverlap);
+            SplitScenesInSeparateFiles = st.GetElementValue("SplitScenesInSeparateFiles", false);
+            IsOnlineStitchingEnabled = st.GetElementValue("IsOnlineStitchingEnabled", false);
+
+            TileRegions.Clear();
+            IXStorage regions = st.GetElement("TileRegions");
+            if (regions != null)
+            {
+                foreach (IXStorage element in regions.GetElements("TileRegion"))
+                {
+                    var region = new TileRegion();
+                    region.LoadFromXml(element);
+                    TileRegions.Add(region);
+                }
+            }
+
+            SingleTileRegions.Clear();
+            IXStorage singleRegions = st.GetElement("SingleTileRegions");
+            if (singleRegions != null)
+            {
+                foreach (IXStorage element in singleRegions.GetElements("SingleTileRegion"))
+                {
+                    var region = new SingleTileRegion();
+                    region.LoadFromXml(element);
+                    SingleTileRegions.Add(region);
+                }
+            }
+
+            UpdateTileLayout();
+        }
+
+        public void SaveToXml(IXStorage st)
+        {
+            st.SetElementValue("Name", Name);
+            st.SetElementValue("Overlap", Overlap);
+            st.SetElementValue("SplitScenesInSeparateFiles", SplitScenesInSeparateFiles);
+            st.SetElementValue("IsOnlineStitchingEnabled", IsOnlineStitchingEnabled);
+
+            IXStorage regions = st.AddElement("TileRegions");
+            foreach (TileRegion region in TileRegions)
+            {
+                regions.SaveAddElementData("TileRegion", region);
+            }
+
+            IXStorage singleRegions = st.AddElement("SingleTileRegions");
+            foreach (SingleTileRegion region in SingleTileRegions)
+            {
+                singleRegions.SaveAddElementData("SingleTileRegion", region);
+            }
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "SampleHolder '{0}' ({1} tile regions, {2} single tile regions, tile {3}, overlap {4})",
+                Name, TileRegions.Count, SingleTileRegions.Count, tileDimension, overlap);
+        }
+
+        private IEnumerable<SupportPoint> GetGlobalSupportPoints()
+        {
+            return TileRegions.Where(r => r.IsUsedForAcquisition).SelectMany(r => r.SupportPoints)
+                .Concat(SingleTileRegions.Where(r => r.IsUsedForAcquisition).Select(r => new SupportPoint(r.X, r.Y, r.Z)));
+        }
+
+        /// <summary>
+        /// The Z of a region without a surface: its own Z, or for a constant-Z mode that does not
+        /// use the fixed Z the mean Z of its support points.
+        /// </summary>
+        private static double GetConstantZ(TileRegion region, FocusSurfaceOptions options)
+        {
+            bool constantMode = options.SurfaceMode == FocusSurfaceMode.ZConstant || options.SurfaceMode == FocusSurfaceMode.PerRegionZConstant;
+            if (constantMode && !options.UseFixedZPosition && region.SupportPoints.Count > 0)
+            {
+                return region.SupportPoints.Average(p => p.Z);
+            }
+
+            return region.Z;
+        }
+
+        private void OnTileRegionsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.NewItems != null)
+            {
+                foreach (TileRegion region in e.NewItems)
+                {
+                    region.SetTileLayout(tileDimension, overlap);
+                }
+            }
+        }
+
+        private void UpdateTileLayout()
+        {
+            foreach (TileRegion region in TileRegions)
+            {
+                region.SetTileLayout(tileDimension, overlap);
+            }
+        }
+    }
+}

@@ -1,0 +1,45 @@
+/*
+ * A stage position (micrometres) at which the focus is measured; a focus surface is interpolated
+ * through the support points of a region or of the whole sample holder.
+ */
+using System;
+using System.Globalization;
+using System.Windows;
+
+namespace Zenlelio.Micro.Acquisition
+{
+    public class SupportPoint : IPositionedRegion
+    {
+        public SupportPoint()
+        {
+        }
+
+        public SupportPoint(double x, double y, double z)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+        }
+
+        public double X { get; set; }
+
+        public double Y { get; set; }
+
+        public double Z { get; set; }
+
+        public Point CenterPosition
+        {
+            get { return new Point(X, Y); }
+        }
+
+        public object Clone()
+        {
+            return MemberwiseClone();
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "SupportPoint ({0}; {1}; {2})", X, Y, Z);
+        }
+    }
+}

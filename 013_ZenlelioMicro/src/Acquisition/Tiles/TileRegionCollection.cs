@@ -1,0 +1,11 @@
+/*
+ * The tile regions of a sample holder.
+ */
+using System.Collections.ObjectModel;
+
+namespace Zenlelio.Micro.Acquisition
+{
+    public class TileRegionCollection : ObservableCollection<TileRegion>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * The outline of a tile region.
+ */
+namespace Zenlelio.Micro.Acquisition
+{
+    public enum TilesContourType
+    {
+        Rectangle,
+        Ellipse,
+        Polygon,
+    }
+}

@@ -1,0 +1,15 @@
+namespace Zenlelio.Micro.Processing
+{
+    /// <summary>
+    /// The fusion method of the extended depth of focus. The value is the index of the method in
+    /// MultiMethodEdf's method array (wavelets, max contrast, maximum projection, max variance);
+    /// EdfFilter creates the matching transform and stores the name in its XML.
+    /// </summary>
+    public enum ExtendedFocusMethod
+    {
+        Wavelets,
+        Contrast,
+        Maximum,
+        Variance
+    }
+}
