@@ -8,6 +8,7 @@
  */
 using System;
 using Zenlelio.Micro.Application;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Devices
 {

@@ -7,16 +7,45 @@ namespace Zenlelio.Micro.Cameras.Primitives
 {
     public class CameraImageStream : IDisposable
     {
-        private readonly Image2d image2d = new Image2d();
+        private readonly Image2d image2d;
 
         public CameraImageStream()
         {
+            this.image2d = new Image2d();
         }
 
         public CameraImageStream(CameraImageStream source)
+            : this()
         {
             this.image2d.InitializeFrom(source.image2d);
+            this.ValidBits = source.ValidBits;
+            this.DataOrientation = source.DataOrientation;
+            this.AcquisitionTime = source.AcquisitionTime;
         }
+
+        /// <summary>
+        /// A frame around the given image, whose pixels have the given number of valid bits.
+        /// </summary>
+        public CameraImageStream(Image2d image, int validBits)
+        {
+            this.image2d = image;
+            this.ValidBits = validBits;
+        }
+
+        /// <summary>
+        /// The number of bits of a pixel that carry data.
+        /// </summary>
+        public int ValidBits { get; set; }
+
+        /// <summary>
+        /// The orientation in which the frame's data lie.
+        /// </summary>
+        public ImageOrientation DataOrientation { get; set; }
+
+        /// <summary>
+        /// When the frame was taken, if known.
+        /// </summary>
+        public DateTime? AcquisitionTime { get; set; }
 
         public Image2d Image2d
         {
@@ -47,6 +76,16 @@ namespace Zenlelio.Micro.Cameras.Primitives
         {
             this.image2d.Initialize(width, height, pixelType);
         }
+
+        /// <summary>
+        /// Notes a step that was applied to the frame (acquisition, filters) in its history.
+        /// </summary>
+        public void AddToHistory(string description)
+        {
+            this.history.Add(description);
+        }
+
+        private readonly System.Collections.Generic.List<string> history = new System.Collections.Generic.List<string>();
 
         public void Dispose()
         {

@@ -19,5 +19,10 @@ namespace Zenlelio.Micro.Components.Mtb
         {
             return ((Focus)Device).ActualPosition;
         }
+
+        /// <summary>
+        /// The z position that the experiment takes as its reference (micrometers).
+        /// </summary>
+        public double ReferencePosition { get; set; }
     }
 }

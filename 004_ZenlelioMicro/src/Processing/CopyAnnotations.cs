@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Processing
 			}
 
 			// iterate over all elements and adjust their size
-			var annotations = outMeta.Layers.FindFirstLayer(GraphicLayerUsage.Annotations.ToString()).Elements;
+			var annotations = outMeta.Layers.FindFirstLayer(GraphicLayerUsage.Annotation.ToString()).Elements;
 			// Every element in the output's first annotation layer is resized, including any that
 			// were there before the copy. Position and size are both multiplied, so elements keep
 			// the same physical place relative to the image origin. Example: scaleX 2 and scaleY 2
@@ -214,8 +214,8 @@ namespace Zenlelio.Micro.Processing
 			// side an annotation layer. The copy therefore has a layer to read from, and the later
 			// FindFirstLayer lookup has one to find. Elements are taken from a clone of the input
 			// layer rather than from the layer itself.
-			GraphicLayer layerOut = imageDocOut.Metadata.Layers.EnsureLayer(GraphicLayerUsage.Annotations);
-			GraphicLayer layerIn = imageDocIn.Metadata.Layers.EnsureLayer(GraphicLayerUsage.Annotations);
+			GraphicLayer layerOut = imageDocOut.Metadata.Layers.EnsureLayer(GraphicLayerUsage.Annotation);
+			GraphicLayer layerIn = imageDocIn.Metadata.Layers.EnsureLayer(GraphicLayerUsage.Annotation);
 			layerIn.Clone().Elements.CopyTo(layerOut.Elements);
 		}
 

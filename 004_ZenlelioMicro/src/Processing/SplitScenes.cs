@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.Processing
                     StringBuilder fullOutputFileName = BuildOutputFileName(numberFormat, startS, outputFileName, subblocksOutput);
                     string fullName = Path.Combine(TargetFolder.FullName, fullOutputFileName.ToString());
                     ProgressMessage = GetProgressMessage2(i, sizeS, fullOutputFileName);
-                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.UserInformation, ProgressMessage));
+                    LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Info, ProgressMessage));
 
                     logger.DebugFormat("Writing scene with StartS = {0} to {1}...", startS, fullName);
                     save.FileName = fullName;

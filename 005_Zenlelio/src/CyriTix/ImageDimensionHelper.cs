@@ -122,7 +122,7 @@ namespace CyriTix
 		/// ImageDimension.S  ->  'S'
 		/// 
 		/// </remarks>
-		public static char ToChar( ImageDimension dimension )
+		public static char ToChar( this ImageDimension dimension )
 		{
 			switch ( dimension )
 			{

@@ -32,6 +32,12 @@ namespace Zenlelio.Micro.Acquisition
         public static bool IsUsedByClient { get; set; }
 
         /// <summary>
+        /// The dimension setup types that the application edition offers (set by
+        /// LMApplication.RegisterDimensionSetups); the dimension tree switches only these off.
+        /// </summary>
+        public static List<Type> RegisteredDimensionSetups { get; set; } = new List<Type>();
+
+        /// <summary>
         /// The name a setup is stored under: the name its class is registered for, else the name
         /// of its class.
         /// </summary>

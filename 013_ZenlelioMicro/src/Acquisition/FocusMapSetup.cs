@@ -18,7 +18,6 @@ using System.Windows;
 #region Axio Imager
 
 using Zenlelio.Micro;
-using Zenlelio.Micro.Collections;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Compounds;

@@ -9,6 +9,7 @@ using System.IO;
 using Zenlelio.Micro.Analyzing.Extra;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Analyzing.Script;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Analyzing
 {

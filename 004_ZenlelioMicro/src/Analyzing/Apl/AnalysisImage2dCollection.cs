@@ -409,7 +409,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
     /// </summary>
     public Image2d AddRGB(string imageName, ImageAccessor imageAccessor)
     {
-        return AddImage (imageName, imageAccessor, ImageComponent.All, imageAccessor.PixelType);
+        return AddImage (imageName, imageAccessor, ImageComponent.RGB, imageAccessor.PixelType);
     }
 
     public Image2d Add (string imageName, ImageAccessor imageAccessor)

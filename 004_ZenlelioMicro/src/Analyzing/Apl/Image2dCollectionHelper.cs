@@ -135,6 +135,18 @@ Diskussion:
         }
         
         /// <summary>
+        /// The images that are given (up to three channels; null ones are skipped) as one document.
+        /// </summary>
+        public static ImageDocument GetImageDocument(Image2d image0, Image2d image1, Image2d image2, ImageDocument imageDoc)
+        {
+            var images = new List<Image2d>();
+            foreach (Image2d image in new[] { image0, image1, image2 })
+                if (image != null)
+                    images.Add(image);
+            return GetImageDocument(images, imageDoc);
+        }
+
+        /// <summary>
         /// Every subblock takes the first image's width, height and pixel type, so all images are
         /// expected to share them. The document's existing subblocks and channels are discarded
         /// first.

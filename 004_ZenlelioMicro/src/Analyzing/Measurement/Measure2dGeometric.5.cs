@@ -72,7 +72,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             uint tmpPackedCrack = packedCrack;
             int nBitsRead;
 
-            while(nbInvalidPixels-- != 0)
+            while(nbInvalidPixels-- >= 0)
             {
                 // When the counter is still non-negative after the post-decrement, the next word
                 // is ORed into bits 16 to 31, so the 4-bit window can run across the word
@@ -194,7 +194,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 
             x--;
 
-            while(nbInvalidPixels-- != 0)
+            while(nbInvalidPixels-- >= 0)
             {
                 if(nbInvalidPixels >= 0)
                 {

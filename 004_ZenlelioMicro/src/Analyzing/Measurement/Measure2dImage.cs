@@ -646,7 +646,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             // Stage position at the bounds' StartX and StartY; the previous values stay when
             // GetStagePosition returns false.
             Point3D ptPos = new Point3D();
-            if (imageAccessor.GetStagePosition(ref ptPos,
+            if (imageAccessor.GetStagePosition(out ptPos,
                 imageAccessor.Bounds.StartX, imageAccessor.Bounds.StartY))
             {
                 imageStageXPosition0 = ptPos.X;
@@ -682,14 +682,14 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                 case "ImageChannelName": imageChannelName = string.Empty; break;
 
                 case "ImageMultiChannelName":
-                    if (imageAccessor.Container != null) imageChannelName = GetStringData(imageAccessor.Container.CreateAccessor(), "MultiChannelName");
+                    if (imageAccessor.Container != null) imageChannelName = GetStringData(imageAccessor.Container.CreateAccessor(imageAccessor.Container.Bounds), "MultiChannelName");
                     else imageChannelName = string.Empty;
                     break;
 
                 case "ImageIndexChannel": imageChannelName = string.Empty; break;
 
                 case "ImageMultiChannelIndex":
-                    if (imageAccessor.Container != null) imageIndexChannel = GetStringData(imageAccessor.Container.CreateAccessor(), "MultiChannelIndex");
+                    if (imageAccessor.Container != null) imageIndexChannel = GetStringData(imageAccessor.Container.CreateAccessor(imageAccessor.Container.Bounds), "MultiChannelIndex");
                     else imageIndexChannel = string.Empty;
                     break;
 

@@ -4112,11 +4112,11 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
      int imageHeight = image.Height;
      switch (pixelType)
      {
-       case PixelType.Gray8:
+       case PixelType.Bgr24:
          HistogramByteRGB(histograms, image, region, ofsX, ofsY,
            imageWidth, imageHeight);
          break;
-       case PixelType.Gray16:
+       case PixelType.Bgr48:
          HistogramWordRGB(histograms, image, region, ofsX, ofsY,
            imageWidth, imageHeight);
          break;

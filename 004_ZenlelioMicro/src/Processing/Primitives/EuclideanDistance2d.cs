@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Binary || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16;
+            return pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16;
         }
 
         public override void Execute()

@@ -376,7 +376,7 @@ namespace CyriTix.ViewModels
                         {
                             case ImagePlane.XY:
                             case ImagePlane.XZ:
-                            case ImagePlane.ZY:
+                            case ImagePlane.YZ:
                                 this.GetRotationSeries( plane ).ReadXml( reader );
                                 break;
                             default:

@@ -750,7 +750,7 @@ namespace CyriTix.ViewModels
                     break;
             }
 
-            return (Color)hsl;
+            return hsl.ToColor();
         }
 
         /// <summary>Called when an item is removed from the collection.</summary>

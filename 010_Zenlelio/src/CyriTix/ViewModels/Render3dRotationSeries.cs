@@ -487,7 +487,7 @@ namespace CyriTix.ViewModels
                 }
             }
 
-            this.LeaveElement(reader);
+            reader.LeaveElement();
             // An empty name tells bindings that every property may have changed.
             this.OnPropertyChanged(string.Empty);
         }

@@ -6,10 +6,8 @@
  * sub blocks built by Wrap yield their stream.
  */
 using Zenlelio.Micro.Cameras.Primitives;
-using Zenlelio.Micro.Cameras.Processing;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
-using CyriTix.Processing;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Interfaces;
 

@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // Every dimension except Unspecified and the inner ones.
             var result = Enum.GetValues(typeof(ImageDimension))
                              .Cast<ImageDimension>()
-                             .Where(d => d != ImageDimension.Unspecified)
+                             .Where(d => d != ImageDimension.None)
                              .Except(innerDimensions)
                              .ToArray();
             return result;

@@ -9,7 +9,6 @@ using System;
 using System.Runtime.CompilerServices;
 #region Using Directives
 
-using Zenlelio.Micro.Driver;
 using CyriTix;
 #endregion
 

@@ -56,10 +56,10 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 switch (image.PixelType)
                 {
                 case Imaging.PixelType.Gray8:
-                case Imaging.PixelType.Rgb24:
+                case Imaging.PixelType.Bgr24:
                 {
                     int pixels = image.Width;
-                    if (image.PixelType == Imaging.PixelType.Rgb24)
+                    if (image.PixelType == Imaging.PixelType.Bgr24)
                     {
                         pixels *= 3;
                     }
@@ -82,10 +82,10 @@ namespace Zenlelio.Micro.Acquisition.Processing
                     break;
 
                 case Imaging.PixelType.Gray16:
-                case Imaging.PixelType.Rgb48:
+                case Imaging.PixelType.Bgr48:
                 {
                     int pixels = image.Width;
-                    if (image.PixelType == Imaging.PixelType.Rgb48)
+                    if (image.PixelType == Imaging.PixelType.Bgr48)
                     {
                         pixels *= 3;
                     }

@@ -2556,8 +2556,8 @@ namespace Zenlelio.Micro.Devices.Cameras
                 // A new collection with localized labels is built on every read. The item values
                 // are the enum's integer values, which the setter casts back.
                 var collection = new CameraItemCollection();
-                collection.Add(new CameraItem((int)Zenlelio.Micro.Processing.Primitives.UnsharpMaskColorMode.ColorModeLuminance, Localizer.Instance.GetString("UnsharpMaskColorMode_Luminance", "Luminance")));
-                collection.Add(new CameraItem((int)Zenlelio.Micro.Processing.Primitives.UnsharpMaskColorMode.ColorModeRgb, Localizer.Instance.GetString("UnsharpMaskColorMode_RGB", "RGB")));
+                collection.Add(new CameraItem((int)Zenlelio.Micro.Processing.Primitives.UnsharpMaskColorMode.Luminance, Localizer.Instance.GetString("UnsharpMaskColorMode_Luminance", "Luminance")));
+                collection.Add(new CameraItem((int)Zenlelio.Micro.Processing.Primitives.UnsharpMaskColorMode.Rgb, Localizer.Instance.GetString("UnsharpMaskColorMode_RGB", "RGB")));
                 return collection;
             }
         }
@@ -2573,14 +2573,14 @@ namespace Zenlelio.Micro.Devices.Cameras
             get
             {
                 Usm2d.State = UnsharpMaskState;
-                // True only for StretchModeFirstAndLast. The setter maps false to StretchModeOff,
+                // True only for MinMax. The setter maps false to None,
                 // so no other stretch mode can be chosen through this property.
-                return (Usm2d.AutoContrastMode == UnsharpMaskStretchMode.StretchModeFirstAndLast);
+                return (Usm2d.AutoContrastMode == UnsharpMaskStretchMode.MinMax);
             }
 
             set
             {
-                Usm2d.AutoContrastMode = value ? UnsharpMaskStretchMode.StretchModeFirstAndLast : UnsharpMaskStretchMode.StretchModeOff;
+                Usm2d.AutoContrastMode = value ? UnsharpMaskStretchMode.MinMax : UnsharpMaskStretchMode.None;
                 UnsharpMaskState = Usm2d.State;
             }
         }
@@ -3793,7 +3793,7 @@ namespace Zenlelio.Micro.Devices.Cameras
                             sourceSubBlock.Initialize(data.PixelType, data.SizeX, data.SizeY);
 
                             var targetSubBlock = new ImageSubBlock();
-                            targetSubBlock.InitializeFrom(sourceSubBlock, ImageSubBlockInitializeModes.MemberwiseInitialization);
+                            targetSubBlock.InitializeFrom(sourceSubBlock, ImageSubBlockInitializeModes.All);
 
                             // Hardware settings are carried over only when the response metadata
                             // has them.
@@ -3831,7 +3831,7 @@ namespace Zenlelio.Micro.Devices.Cameras
                             sourceSubBlock.Initialize(data.PixelType, data.SizeX, data.SizeY);
 
                             ImageSubBlock targetSubBlock = new ImageSubBlock();
-                            targetSubBlock.InitializeFrom(sourceSubBlock, ImageSubBlockInitializeModes.MemberwiseInitialization);
+                            targetSubBlock.InitializeFrom(sourceSubBlock, ImageSubBlockInitializeModes.All);
 
                             // The shading flag comes from ShadingWithReflector as it stands now.
                             // The calibration is disposed in the finally block whether or not
@@ -3861,7 +3861,7 @@ namespace Zenlelio.Micro.Devices.Cameras
                             sourceSubBlock.Initialize(data.PixelType, data.SizeX, data.SizeY);
 
                             ImageSubBlock targetSubBlock = new ImageSubBlock();
-                            targetSubBlock.InitializeFrom(sourceSubBlock, ImageSubBlockInitializeModes.MemberwiseInitialization);
+                            targetSubBlock.InitializeFrom(sourceSubBlock, ImageSubBlockInitializeModes.All);
 
                             // Built the same way as the shading reference, minus the reflector
                             // flag, and disposed after the delegate call.

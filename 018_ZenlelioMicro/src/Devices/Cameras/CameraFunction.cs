@@ -278,7 +278,7 @@ namespace Zenlelio.Micro.Devices.Cameras
                     var tmp = new ImageSubBlock(this.imageAcquisitionData.ImageName);
                     tmp.Initialize(pixelType, this.imageAcquisitionData.SizeX, this.imageAcquisitionData.SizeY);
                     var imageSubBlock = new ImageSubBlock();
-                    imageSubBlock.InitializeFrom(tmp, ImageSubBlockInitializeModes.InitializeBounds | ImageSubBlockInitializeModes.InitializeMinimum | ImageSubBlockInitializeModes.InitializeMaximum);
+                    imageSubBlock.InitializeFrom(tmp, ImageSubBlockInitializeModes.Bounds | ImageSubBlockInitializeModes.InitializeMinimum | ImageSubBlockInitializeModes.InitializeMaximum);
                     // Metadata is applied to the sub-block before it is added to the document.
                     SetMetadata(document, imageSubBlock);
                     document.SubBlocks.Add(imageSubBlock);
@@ -346,7 +346,7 @@ namespace Zenlelio.Micro.Devices.Cameras
                             bounds.SizeX = this.imageAcquisitionData.SizeX;
                             bounds.SizeY = this.imageAcquisitionData.SizeY;
                             var dimensionIndex = this.imageAcquisitionData.IndexDimension;
-                            if (dimensionIndex != ImageDimension.Unknown)
+                            if (dimensionIndex != ImageDimension.None)
                             {
                                 bounds.SetStart(dimensionIndex, this.imageAcquisitionData.IndexValue);
                             }

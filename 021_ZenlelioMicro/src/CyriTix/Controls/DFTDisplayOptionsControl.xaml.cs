@@ -7,6 +7,7 @@
  */
 using System.Windows;
 using System.Windows.Controls;
+using Zenlelio.Micro;
 using Zenlelio.Micro.CoreControls;
 using CyriTix.View;
 

@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Data
           {
             // Linear axes are given the distance from MinValue. For example, with MinValue 100 a
             // value of 150 passes 50. Other scale types are given the raw value.
-            if (ReferentAxis.ScaleType == ScaleType.Linear)
+            if (ReferentAxis.ScaleType == ChartScaleType.Linear)
             {
               lowPosition = ReferentAxis.GetPixelValue(lowValue - ReferentAxis.MinValue);
             }
@@ -140,7 +140,7 @@ namespace Zenlelio.Micro.Data
           highValue = value;
           if (ReferentAxis != null)
           {
-            if (ReferentAxis.ScaleType == ScaleType.Linear)
+            if (ReferentAxis.ScaleType == ChartScaleType.Linear)
             {
               highPosition = ReferentAxis.GetPixelValue(highValue - ReferentAxis.MinValue);
             }
@@ -179,7 +179,7 @@ namespace Zenlelio.Micro.Data
       if (MeasurementType == ChartMeasurementType.ChartCaliperX)
       {
         Point originPt = ReferentAxis.StartPoint;
-        if (ReferentAxis.ScaleType == ScaleType.Linear)
+        if (ReferentAxis.ScaleType == ChartScaleType.Linear)
         {
           lowPosition = ReferentAxis.GetPixelValue(lowValue - ReferentAxis.MinValue);
         }
@@ -228,7 +228,7 @@ namespace Zenlelio.Micro.Data
         if (!double.IsNaN(highValue))
         {
           // draw high also
-          if (ReferentAxis.ScaleType == ScaleType.Linear)
+          if (ReferentAxis.ScaleType == ChartScaleType.Linear)
           {
             highPosition = ReferentAxis.GetPixelValue(highValue - ReferentAxis.MinValue);
           }
@@ -318,7 +318,7 @@ namespace Zenlelio.Micro.Data
         Point originPt = ReferentAxis.StartPoint;
         Point endPt2 = ReferentAxis.EndPoint;
 
-        if (ReferentAxis.ScaleType == ScaleType.Linear)
+        if (ReferentAxis.ScaleType == ChartScaleType.Linear)
         {
           lowPosition = ReferentAxis.GetPixelValue(lowValue - ReferentAxis.MinValue);
         }
@@ -364,7 +364,7 @@ namespace Zenlelio.Micro.Data
         if (!double.IsNaN(highValue))
         {
           // draw high also
-          if (ReferentAxis.ScaleType == ScaleType.Linear)
+          if (ReferentAxis.ScaleType == ChartScaleType.Linear)
           {
             highPosition = ReferentAxis.GetPixelValue(highValue - ReferentAxis.MinValue);
           }

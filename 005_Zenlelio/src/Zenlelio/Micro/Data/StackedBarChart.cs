@@ -1627,7 +1627,7 @@ namespace Zenlelio.Micro.Data
                         // across all series, indexed at the same position.
                         if (this.selectedGrouping == ChartDataGrouping.Separate)
                         {
-                            percent = GetPercent(value, ds.Values);
+                            percent = GetPercent(value, new Collection<object>(ds.Values));
                         }
                         else
                         {

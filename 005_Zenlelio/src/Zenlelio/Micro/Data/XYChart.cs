@@ -1352,7 +1352,7 @@ namespace Zenlelio.Micro.Data
         /// </summary>
         private double CalculateStDev(int index)
         {
-            ObservableCollection<object> collectionToClearStDev = ChartDataSeriesCollection[index].Values;
+            List<object> collectionToClearStDev = ChartDataSeriesCollection[index].Values;
 
             double avg = 0;
             int total = collectionToClearStDev.Count();
@@ -1380,7 +1380,7 @@ namespace Zenlelio.Micro.Data
         /// </summary>
         private double CalculateStErr(int index)
         {
-            ObservableCollection<object> collectionToClearStErr = ChartDataSeriesCollection[index].Values;
+            List<object> collectionToClearStErr = ChartDataSeriesCollection[index].Values;
             int numElementsOfTheCollection = collectionToClearStErr.Count();
 
             var standardError = 0.0;

@@ -7,7 +7,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// Converts between BGR and lightness/saturation/hue with every component scaled to 0..1. Hue
     /// wraps, so 0 and 1 stand for the same colour.
     /// </summary>
-    public class ColorProcessing
+    public partial class ColorProcessing
     {
         /// <summary>
         /// This is about 1/65535, so a 16-bit value maps to 0..1.

@@ -94,12 +94,12 @@ namespace Zenlelio.Micro.Data.Controls
 							// ascending.
 							if (sortColumnWithSort[1].Contains("DESC"))
 							{
-								tableItem.SortState = SortToggleButtonState.DESC;
+								tableItem.SortState = SortToggleButtonState.Desc;
 							}
 
 							else
 							{
-								tableItem.SortState = SortToggleButtonState.ASC;
+								tableItem.SortState = SortToggleButtonState.Asc;
 							}
 
 							if (tableSortItems.Count > 1)
@@ -227,7 +227,7 @@ namespace Zenlelio.Micro.Data.Controls
 		/// <param name="e"></param>
 		private void ToggleButtonASC_Checked(object sender, RoutedEventArgs e)
 		{
-			tableSortItems[thisDataTableSort.listbox.SelectedIndex].SortState = SortToggleButtonState.ASC;
+			tableSortItems[thisDataTableSort.listbox.SelectedIndex].SortState = SortToggleButtonState.Asc;
 		}
 
 		/// <summary>
@@ -238,7 +238,7 @@ namespace Zenlelio.Micro.Data.Controls
 		/// <param name="e"></param>
 		private void ToggleButtonDESC_Checked(object sender, RoutedEventArgs e)
 		{
-			tableSortItems[thisDataTableSort.listbox.SelectedIndex].SortState = SortToggleButtonState.DESC;
+			tableSortItems[thisDataTableSort.listbox.SelectedIndex].SortState = SortToggleButtonState.Desc;
 		}
 
 		/// <summary>

@@ -1,0 +1,11 @@
+// The autofocus method a user prefers (AutofocusMethodSelection.PrimaryMethod); callers of two versions name the members differently.
+namespace Zenlelio.Micro.Devices
+{
+    public enum AutofocusPrimaryMethod
+    {
+        SoftwareAutofocus,
+        HardwareAutofocus,
+        Software = SoftwareAutofocus,
+        Hardware = HardwareAutofocus
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for the device host's description of one wavelength area of a reflector (filter cube): its excitation and emission bands in nm.
+namespace Zenlelio.Micro.Devices.Mtb
+{
+    public class ReflectorWavelengthArea
+    {
+        public double ExcitationLow { get; set; }
+
+        public double ExcitationHigh { get; set; }
+
+        public double EmissionLow { get; set; }
+
+        public double EmissionHigh { get; set; }
+
+        /// <summary>
+        /// The emission the reflector passes: the middle of its emission band.
+        /// </summary>
+        public double EstimatedEmission
+        {
+            get { return (EmissionLow + EmissionHigh) / 2.0; }
+        }
+    }
+}
