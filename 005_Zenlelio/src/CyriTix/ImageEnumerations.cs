@@ -165,7 +165,9 @@ namespace CyriTix
         Bounds = 1 << 0,
         Metadata = 1 << 1,
         Pixels = 1 << 2,
-        All = Bounds | Metadata | Pixels
+        All = Bounds | Metadata | Pixels,
+        InitializeMinimum = 1 << 3,
+        InitializeMaximum = 1 << 4
     }
 
     public enum ImageSubsetSplitMode

@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Acquisition
         /// <summary>
         /// Same value that loading uses when the AutoApplyMode element is missing or empty.
         /// </summary>
-        private CyriTix.AutoMappingMode displayAutoApplyMode = AutoMappingMode.BestFitAnnotations;
+        private CyriTix.AutoMappingMode displayAutoApplyMode = AutoMappingMode.BestFit;
         private double displayGamma = -1;
 
         /// <summary>
@@ -629,9 +629,9 @@ namespace Zenlelio.Micro.Acquisition
             this.DisplayUpperBestFit = st.GetElementValue("UpperBestFit", this.displayUpperBestFit);
             this.DisplayComponentBitCount = st.GetElementValue("BitCountRange", this.displayComponentBitCount);
             this.DisplayIsAutoApplyEnabled = st.GetElementValue("IsAutoApplyEnabled", this.displayIsAutoApplyEnabled);
-            // A missing or unreadable mode becomes BestFitAnnotations, not the current field
+            // A missing or unreadable mode becomes BestFit, not the current field
             // value.
-            this.DisplayAutoApplyMode = PropertyConverter.GetEnumFromString<AutoMappingMode>(st.GetElementValue("AutoApplyMode", String.Empty), AutoMappingMode.BestFitAnnotations);
+            this.DisplayAutoApplyMode = PropertyConverter.GetEnumFromString<AutoMappingMode>(st.GetElementValue("AutoApplyMode", String.Empty), AutoMappingMode.BestFit);
 
             // Ok this is an ugly hack to detect channel contrast objects of nested classes inside "SelectedChannelContrastObject" (e.g. mapping)
             // But since the ChannelSetup does not assigne any meaning to the SelectedChannelContrastObject property, 

@@ -276,20 +276,20 @@ namespace Zenlelio.Micro.Acquisition
         /// <returns>Auto focus action type</returns>
         public static Zenlelio.Micro.Metadata.FocusActionEventMetadata.FocusActionType GetFocusActionType(AutofocusStrategyMode autofocusStrategyMode)
         {
-            // Each autofocus mode maps one-to-one onto the metadata action type of the same name.
-            // Any other value falls through to None.
+            // Each autofocus mode maps one-to-one onto the metadata action type of its run; software
+            // and hardware together is the hardware run supported by software. Any other value is Unspecified.
             switch (autofocusStrategyMode)
             {
                 case AutofocusStrategyMode.SoftwareAutofocus:
-                    return Zenlelio.Micro.Metadata.FocusActionEventMetadata.FocusActionType.SoftwareAutofocus;
+                    return Zenlelio.Micro.Metadata.FocusActionEventMetadata.FocusActionType.SoftwareAutofocusRun;
 
                 case AutofocusStrategyMode.HardwareAutofocus:
-                    return Zenlelio.Micro.Metadata.FocusActionEventMetadata.FocusActionType.HardwareAutofocus;
+                    return Zenlelio.Micro.Metadata.FocusActionEventMetadata.FocusActionType.HardwareAutofocusRun;
 
                 case AutofocusStrategyMode.SoftwareAndHardwareAutofocus:
-                    return Zenlelio.Micro.Metadata.FocusActionEventMetadata.FocusActionType.SoftwareAndHardwareAutofocus;
+                    return Zenlelio.Micro.Metadata.FocusActionEventMetadata.FocusActionType.HardwareSupportedBySoftwareAutofocusRun;
             }
-            return Zenlelio.Micro.Metadata.FocusActionEventMetadata.FocusActionType.None;
+            return Zenlelio.Micro.Metadata.FocusActionEventMetadata.FocusActionType.Unspecified;
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace Zenlelio.Micro.Acquisition
             // The section "Autofocus", key "SupportApoTome", defaults to false when the setting is
             // absent. When the setting is true, the method returns true at once without consulting
             // the microscope.
-            bool supportApoTome = InitializationSettings.Instance.GetValue("Autofocus", "SupportApoTome", false);
+            bool supportApoTome = bool.TryParse(InitializationSettings.Instance.GetValue("Autofocus", "SupportApoTome", "false"), out bool supported) && supported;
             if (supportApoTome)
             {
                 return true;

@@ -254,7 +254,7 @@ namespace Zenlelio.Micro.Acquisition
 			}
 
 			// Focus surface update strategies => warn for dimension order, if "Time > Tile" is used instead of required "Tile > Time" order
-			if (focusStrategy != null && FocusHelper.GetFocusSurfaceUpdateAction(this.focusStrategy.StrategyMode) != FocusState.None && timeSeriesSetup != null && timeSeriesSetup.IsActivated)
+			if (focusStrategy != null && FocusHelper.GetFocusSurfaceUpdateAction(this.focusStrategy.StrategyMode) != FocusSurfaceUpdateAction.None && timeSeriesSetup != null && timeSeriesSetup.IsActivated)
 			{
 				// The tiles setup must lie somewhere in the chain of first sub-dimensions below
 				// the time series; nothing is reported when tiles are inactive.

@@ -184,8 +184,8 @@ namespace Zenlelio.Micro.Acquisition
         public override ImageDimensionRange GetExpectedRange()
         {
             // The upper bound is the number of activated channels in all tracks. Example: two
-            // tracks, each with two activated channels, give (Imaging, 0, 4).
-            return new ImageDimensionRange(ImageDimensions.Imaging, 0, GetActiveChannels().Count());
+            // tracks, each with two activated channels, give (C, 0, 4).
+            return new ImageDimensionRange(ImageDimension.C, 0, GetActiveChannels().Count());
         }
 
         public IEnumerable<ChannelSetup> GetActiveChannels()
@@ -281,7 +281,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // A channel with no selected contrast object counts as not phase gradient. HasFlag is
             // also true when PhaseGradient is combined with other methods.
-            return channelSetup.SelectedChannelContrastObject != null && channelSetup.SelectedChannelContrastObject.ContrastMethods.HasFlag(ContrastManagerContrastMethods.PhaseGradient);
+            return channelSetup.SelectedChannelContrastObject != null && channelSetup.SelectedChannelContrastObject.ContrastMethods.HasFlag(ContrastManagerContrastMethods.TransmittedLightPGC);
         }
 
         private static bool HasMicroscopeHalfPupilChanger()

@@ -29,6 +29,10 @@ namespace CyriTix.View
         /// and <see cref="Custom"/>.</summary>
         Monochrome = (Color | Dye | Custom),
         /// <summary>All channel color modes.</summary>
-        All = (None | Color | Dye | Palette | Custom | Depth)
+        All = (None | Color | Dye | Palette | Custom | Depth),
+        /// <summary>Black-and-white (grey) channel visualization mode.</summary>
+        BlackAndWhite = 0x40,
+        /// <summary>Predefined channel visualization mode: the channel's set color is used as is.</summary>
+        Predefined = 0x80
     }
 }

@@ -205,5 +205,11 @@ public enum SpecialFolder
     /// Write access. (PC) The application's folder under the common application data.
     /// c:\ProgramData\Micro-Shared\MMo
     /// </summary>
-    CommonApplicationData = 34
+    CommonApplicationData = 34,
+
+    /// <summary>
+    /// Write access. (PC) Settings files of the application (e.g. camera settings).
+    /// c:\ProgramData\Micro-Shared\MMo\Settings
+    /// </summary>
+    ApplicationSettings = 35
 }

@@ -329,7 +329,7 @@ namespace Zenlelio.Micro.Devices.Cameras
                         {
                             // Pixels were written in place, so only a memory change is announced
                             // and the thumbnail is refreshed.
-                            this.imageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.MemoryChanged));
+                            this.imageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Pixels));
                             this.imageDocument.InvalidateThumbnail();
                         }
                         else

@@ -6,5 +6,6 @@ namespace Zenlelio.Micro.Document;
 public enum DocumentCollectionInsertPosition
 {
 	First,
-	Last
+	Last,
+	BeforeActive
 }

@@ -29,7 +29,14 @@ namespace Zenlelio.Micro.Document
         /// <summary>
         /// All adds Metadata to Measurement: 30 | 1 = 31.
         /// </summary>
-        All = Measurement | Metadata
+        All = Measurement | Metadata,
+        ArrayChanged = 1 << 5,
+        DimensionCountChanged = 1 << 6,
+        DimensionChanged = 1 << 7,
+        RepresentationChanged = 1 << 8,
+        ObjectChanged = 1 << 9,
+        DataReplaced = 1 << 10,
+        VisualDataChanged = 1 << 11
     }
 
     /// <summary>

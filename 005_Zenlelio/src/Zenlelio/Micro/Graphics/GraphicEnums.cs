@@ -164,6 +164,9 @@ namespace Zenlelio.Micro.Graphics
         /// not be saved.
         /// </summary>
         NoPersist = 0x0100,
+        InvisibleOnClipboard = 0x0200,
+        InvisibleOnImage = 0x0400,
+        Protected = 0x0800,
     };
 
     /// <summary>

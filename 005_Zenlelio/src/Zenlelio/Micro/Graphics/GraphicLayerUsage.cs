@@ -30,7 +30,10 @@ namespace Zenlelio.Micro.Graphics
         Positions,
         Stage,
         PhysiologyROI,
-        InBackground
+        InBackground,
+        GraphicsWindows,
+        Default,
+        Live
     }
 
     /// <summary>

@@ -1,0 +1,94 @@
+using System.ComponentModel;
+
+namespace Zenlelio.Micro.Acquisition
+{
+    /// <summary>
+    /// Search range of an autofocus run, kept with the focus setup of an experiment.
+    /// </summary>
+    public class AutofocusParameters : INotifyPropertyChanged, IXPersistable
+    {
+        private SearchRangeType searchRangeType = SearchRangeType.Relative;
+        private double lowerLimit;
+        private double upperLimit;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary> Whether the limits are relative to the current focus or absolute positions. </summary>
+        public SearchRangeType SearchRangeType
+        {
+            get { return searchRangeType; }
+            set
+            {
+                if (searchRangeType != value)
+                {
+                    searchRangeType = value;
+                    OnPropertyChanged("SearchRangeType");
+                }
+            }
+        }
+
+        /// <summary> Lower end of the search range. </summary>
+        public double LowerLimit
+        {
+            get { return lowerLimit; }
+            set
+            {
+                if (lowerLimit != value)
+                {
+                    lowerLimit = value;
+                    OnPropertyChanged("LowerLimit");
+                }
+            }
+        }
+
+        /// <summary> Upper end of the search range. </summary>
+        public double UpperLimit
+        {
+            get { return upperLimit; }
+            set
+            {
+                if (upperLimit != value)
+                {
+                    upperLimit = value;
+                    OnPropertyChanged("UpperLimit");
+                }
+            }
+        }
+
+        /// <summary> Returns a copy with the same values and no listeners. </summary>
+        public AutofocusParameters Clone()
+        {
+            return CloneCore();
+        }
+
+        protected AutofocusParameters CloneCore()
+        {
+            AutofocusParameters result = (AutofocusParameters)MemberwiseClone();
+            result.PropertyChanged = null;
+            return result;
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        void IXPersistable.LoadFromXml(IXStorage st)
+        {
+            SearchRangeType type;
+            if (System.Enum.TryParse(st.GetElementValue("SearchRangeType", SearchRangeType.ToString()), out type))
+            {
+                SearchRangeType = type;
+            }
+            LowerLimit = st.GetElementValue("LowerLimit", LowerLimit);
+            UpperLimit = st.GetElementValue("UpperLimit", UpperLimit);
+        }
+
+        void IXPersistable.SaveToXml(IXStorage st)
+        {
+            st.AddElementValue("SearchRangeType", SearchRangeType.ToString());
+            st.AddElementValue("LowerLimit", LowerLimit);
+            st.AddElementValue("UpperLimit", UpperLimit);
+        }
+    }
+}
