@@ -1,4 +1,4 @@
-// Added (absent from the first commit): the base of the calibration documents (shading and black references): an XML file in the calibration folder of its document type, naming the component properties it depends on ("componentId:property", as CalibrationDocumentCollection reads them), with a storage folder beside it for its data files.
+// Added (absent from the first commit): the base of the calibration documents (shading and black references): an XML file in the calibration folder of its document type, naming the component properties it depends on ("componentId:property", as CalibrationDocumentCollection reads them) and the values they had when it was made, with a storage folder beside it for its data files.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -9,6 +9,7 @@ namespace Zenlelio.Micro.Devices
     public class CalibrationBase : INotifyPropertyChanged, IDisposable
     {
         private readonly List<string> componentIdAndPropertyList = new List<string>();
+        private readonly Dictionary<string, string> componentIdAndPropertyValues = new Dictionary<string, string>();
         private string deviceName;
 
         protected CalibrationBase(string documentType)
@@ -55,6 +56,64 @@ namespace Zenlelio.Micro.Devices
         public IList<string> ComponentIdAndPropertyList
         {
             get { return this.componentIdAndPropertyList; }
+        }
+
+        /// <summary>
+        /// Records the current value of every listed component property (the hardware state the
+        /// calibration is made in); a property whose device or parameter is absent records null.
+        /// </summary>
+        // The flag picks actual (true) or target (false) parameter values, as Device.FindParameter's does.
+        public void RefreshComponentIdAndPropertyListFromCurrent(bool actualParameters = false)
+        {
+            this.componentIdAndPropertyValues.Clear();
+            foreach (string componentIdAndProperty in this.componentIdAndPropertyList)
+            {
+                this.componentIdAndPropertyValues[componentIdAndProperty] = GetCurrentValue(componentIdAndProperty, actualParameters);
+            }
+        }
+
+        /// <summary>
+        /// The value recorded for a "componentId:property" entry, null when none is recorded.
+        /// </summary>
+        public string GetComponentIdAndPropertyValue(string componentIdAndProperty)
+        {
+            string value;
+            return componentIdAndProperty != null && this.componentIdAndPropertyValues.TryGetValue(componentIdAndProperty, out value) ? value : null;
+        }
+
+        /// <summary>
+        /// Records a value for a "componentId:property" entry (listing the entry when it is not listed yet).
+        /// </summary>
+        public void SetComponentIdAndPropertyValue(string componentIdAndProperty, string value)
+        {
+            if (!this.componentIdAndPropertyList.Contains(componentIdAndProperty))
+            {
+                this.componentIdAndPropertyList.Add(componentIdAndProperty);
+            }
+
+            this.componentIdAndPropertyValues[componentIdAndProperty] = value;
+        }
+
+        /// <summary>
+        /// True when the other calibration lists the same component properties with the same values.
+        /// </summary>
+        public bool ComponentIdAndPropertyValuesListEquals(CalibrationBase other)
+        {
+            if (other == null || other.componentIdAndPropertyList.Count != this.componentIdAndPropertyList.Count)
+            {
+                return false;
+            }
+
+            foreach (string componentIdAndProperty in this.componentIdAndPropertyList)
+            {
+                if (!other.componentIdAndPropertyList.Contains(componentIdAndProperty)
+                    || !string.Equals(this.GetComponentIdAndPropertyValue(componentIdAndProperty), other.GetComponentIdAndPropertyValue(componentIdAndProperty), StringComparison.Ordinal))
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         public void Open(string fileName, bool readOnly, bool loadOnDemand)
@@ -120,6 +179,16 @@ namespace Zenlelio.Micro.Devices
             {
                 this.componentIdAndPropertyList.Add(entry.Value);
             }
+
+            this.componentIdAndPropertyValues.Clear();
+            foreach (IXStorage entry in storage.GetElements("ComponentIdAndPropertyValue"))
+            {
+                string name = entry.GetAttributeValue("Name", (string)null);
+                if (name != null)
+                {
+                    this.componentIdAndPropertyValues[name] = entry.GetAttributeValue("Value", (string)null);
+                }
+            }
         }
 
         protected virtual void SaveToXml(IXStorage storage)
@@ -138,6 +207,16 @@ namespace Zenlelio.Micro.Devices
             foreach (string componentIdAndProperty in this.componentIdAndPropertyList)
             {
                 storage.AddElementValue("ComponentIdAndProperty", componentIdAndProperty);
+            }
+
+            foreach (KeyValuePair<string, string> pair in this.componentIdAndPropertyValues)
+            {
+                IXStorage entry = storage.AddElement("ComponentIdAndPropertyValue");
+                entry.SetAttributeValue("Name", pair.Key);
+                if (pair.Value != null)
+                {
+                    entry.SetAttributeValue("Value", pair.Value);
+                }
             }
         }
 
@@ -164,6 +243,23 @@ namespace Zenlelio.Micro.Devices
         protected string GetStorageFolder()
         {
             return this.GetStorageFolder(null);
+        }
+
+        /// <summary>
+        /// The value of one "componentId:property" entry on the device that the component id names.
+        /// </summary>
+        private static string GetCurrentValue(string componentIdAndProperty, bool actualParameters)
+        {
+            int separator = componentIdAndProperty.IndexOf(':');
+            if (separator < 0)
+            {
+                return null;
+            }
+
+            ComponentId componentId = ComponentId.FromString(componentIdAndProperty.Substring(0, separator));
+            Device device = componentId != null ? DeviceManager.Instance.FindDevice(componentId) : null;
+            Parameter parameter = device != null ? device.FindParameter(componentId, componentIdAndProperty.Substring(separator + 1), actualParameters) : null;
+            return parameter != null ? parameter.Value : null;
         }
 
         protected virtual void Dispose(bool disposing)
