@@ -214,11 +214,11 @@ namespace Zenlelio.Micro.Analyzing.Apl
 
                 // The ROI width and height are applied as given; they are not clipped against the
                 // original bounds here.
-                bounds.SetStart(ImageDimension.CoordinateX, xAbs);
-                bounds.SetSize(ImageDimension.CoordinateX, wAbs);
+                bounds.SetStart(ImageDimension.X, xAbs);
+                bounds.SetSize(ImageDimension.X, wAbs);
 
-                bounds.SetStart(ImageDimension.CoordinateY, yAbs);
-                bounds.SetSize(ImageDimension.CoordinateY, hAbs);
+                bounds.SetStart(ImageDimension.Y, yAbs);
+                bounds.SetSize(ImageDimension.Y, hAbs);
             }
             else
             {

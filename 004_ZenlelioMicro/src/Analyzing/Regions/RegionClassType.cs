@@ -10,6 +10,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
   {
     Single,
     Collection,
-    Or
+    Or,
+    Link
   }
 }

@@ -33,6 +33,8 @@ namespace CyriTix.View
         /// <summary>Black-and-white (grey) channel visualization mode.</summary>
         BlackAndWhite = 0x40,
         /// <summary>Predefined channel visualization mode: the channel's set color is used as is.</summary>
-        Predefined = 0x80
+        Predefined = 0x80,
+        /// <summary>Tint mode: a linear palette from black to the channel color (drawn as <see cref="Color"/>).</summary>
+        Tints = 0x100
     }
 }

@@ -580,7 +580,7 @@ namespace CyriTix.View
 			{
 				// Solid modes share the cached frozen brush; palette and depth modes get a new
 				// VisualBrush over the strip on each read.
-				if (this.ColorMode == ChannelColorModes.Color || this.ColorMode == ChannelColorModes.Custom || this.ColorMode == ChannelColorModes.Dye)
+				if (this.ColorMode == ChannelColorModes.Color || this.ColorMode == ChannelColorModes.Tints || this.ColorMode == ChannelColorModes.Custom || this.ColorMode == ChannelColorModes.Dye)
 				{
 					return this.Brush;
 				}
@@ -611,7 +611,7 @@ namespace CyriTix.View
 					{
 						palette = ImagePaletteManager.Instance.TryOpen(this.PaletteName);
 					}
-					else if (this.ColorMode == ChannelColorModes.Color || this.ColorMode == ChannelColorModes.Custom)
+					else if (this.ColorMode == ChannelColorModes.Color || this.ColorMode == ChannelColorModes.Tints || this.ColorMode == ChannelColorModes.Custom)
 					{
 						palette = new ImagePalette();
 						palette.PresetLinear(this.Color);

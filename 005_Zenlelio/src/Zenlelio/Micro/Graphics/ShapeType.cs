@@ -18,6 +18,8 @@ namespace Zenlelio.Micro.Graphics
         /// Shape kinds in native order; implicit values shift when members are inserted, which
         /// breaks matching native code.
         /// </summary>
-        CrackRegion    // Changing this enumeration requires VIS-21424 changes 
+        CrackRegion,    // Changing this enumeration requires VIS-21424 changes 
+        Ellipse,
+        Custom
     }
 }
