@@ -432,6 +432,7 @@ namespace Zenlelio.Micro.Analyzing
 		/// 257 &amp; 261 is 257, but Polygon 2 &amp; 261 is 0.
 		/// </summary>
 		All = 261,
+		None = 262,
 	}
 
 	/// <summary>

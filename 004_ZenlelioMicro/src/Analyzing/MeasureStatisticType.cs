@@ -29,7 +29,8 @@ namespace Zenlelio.Micro.Analyzing
 		/// <summary>
 		/// The averge percentage value of the regions
 		/// </summary>
-		MeanPercentage
+		MeanPercentage,
+		Point
 	}
 }
 

@@ -19,6 +19,7 @@ namespace CyriTix
                 case PixelType.Gray16:
                     return 2;
                 case PixelType.Gray32Float:
+                case PixelType.Gray32:
                     return 4;
                 case PixelType.Bgr24:
                     return 3;
@@ -80,6 +81,8 @@ namespace CyriTix
                 case PixelType.Gray32Float:
                     // The float limit is widened to double, where it is exact.
                     return (double) float.MaxValue;
+                case PixelType.Gray32:
+                    return uint.MaxValue;
                 case PixelType.Bgr24:
                     return 255.0;
                 case PixelType.Bgra32:

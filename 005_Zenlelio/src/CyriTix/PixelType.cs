@@ -19,6 +19,10 @@ namespace CyriTix
         Bgr96Float = 8,
         Bgra32 = 9,
         Gray64ComplexFloat = 10,
-        Bgr192ComplexFloat = 11
+        Bgr192ComplexFloat = 11,
+        /// <summary>32-bit unsigned integer grey.</summary>
+        Gray32 = 12,
+        /// <summary>No pixel type (not set).</summary>
+        None = 13
     }
 }

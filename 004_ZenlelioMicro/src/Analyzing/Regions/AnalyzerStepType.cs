@@ -15,6 +15,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
     Features,
     TilingSetup,
     Class,
-    Measure
+    Measure,
+    Start
   }
 }

@@ -9,6 +9,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
   public enum RegionClassParameterType
   {
     AutomaticSegmentation,
-    InteractiveSegmentation
+    InteractiveSegmentation,
+    ListedSegmentation
   }
 }

@@ -211,5 +211,15 @@ public enum SpecialFolder
     /// Write access. (PC) Settings files of the application (e.g. camera settings).
     /// c:\ProgramData\Micro-Shared\MMo\Settings
     /// </summary>
-    ApplicationSettings = 35
+    ApplicationSettings = 35,
+
+    /// <summary>
+    /// Write access. (PC) The user's data folder (the same folder as UserData).
+    /// </summary>
+    User = 36,
+
+    /// <summary>
+    /// Write access. (PC) The workgroup's data folder on this PC (the same folder as WorkgroupData).
+    /// </summary>
+    WorkgroupLocal = 37
 }

@@ -103,6 +103,7 @@ namespace Zenlelio.Micro
         /// </summary>
         ModuleImageAnalysis,
         ModuleInlineDocumentation,
-        ModuleMeasureInlineDocumentation
+        ModuleMeasureInlineDocumentation,
+        FeatureRevisionAreaClassification
 	}
 }

@@ -1408,6 +1408,7 @@ namespace Zenlelio.Micro.Graphics
             switch (style)
             {
                 case LineEndingsStyle.OpenArrow:
+                case LineEndingsStyle.Arrow:
                     geometry = CreatePolyline(false, point + length * along + width * across, point, point + length * along - width * across);
                     break;
                 case LineEndingsStyle.ClosedArrow:

@@ -247,7 +247,11 @@ namespace Zenlelio.Micro.Graphics
         LargeBar,
         OpenArrow,
         ClosedArrow,
-        OpenReverseArrow
+        OpenReverseArrow,
+        /// <summary>A dot (a small filled circle) at the line end.</summary>
+        Dot,
+        /// <summary>A plain arrow head (two strokes) at the line end.</summary>
+        Arrow
     }
 
     public enum LineInterpolationStyle
