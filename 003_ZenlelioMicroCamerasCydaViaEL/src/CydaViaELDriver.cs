@@ -405,8 +405,8 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
 
           var meanRgbValues = AutoWhiteBalanceController.RGBValues.Empty();
 
-          double sumR, sumG, sumB;
-          image.GetPixelSumRGB(out sumR, out sumG, out sumB);
+          double sumR = 0, sumG = 0, sumB = 0;
+          image.GetPixelSumRGB(ref sumR, ref sumG, ref sumB);
           // Means are taken over every pixel of the image, clipped or not. For example, a red sum
           // of 1,000,000 over a 100 x 100 region gives a red mean of 100. Gray is the plain
           // average of the three channel means.
@@ -433,7 +433,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
         // pair of software factors. The AWB mode parameter decides the split.
         WhiteBalanceParameters result;
 
-        WhiteBalanceUsages mode = (WhiteBalanceUsages)PropertyConverter.GetInt32FromString(parameters.Value(CydaViaELDriver.AWBModeParameterKey));
+        WhiteBalanceUsages mode = (WhiteBalanceUsages)PropertyConverter.GetInt32FromString(parameters.Value(CydaViaELDriver.AWBModeParameterKey), 0);
         // The offset maps linearly to the temperature handed to AdjustForTemperature: offset 0.5
         // gives 5500, offset −1.8 gives 3200.
         double temperature = (parameters.WhiteBalanceOffset * 1000 + 5000);
@@ -982,7 +982,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
     {
       // AWBMode stores the enum as an integer string, so parsing it back yields the
       // WhiteBalanceUsages value directly.
-      return (WhiteBalanceUsages)PropertyConverter.GetInt32FromString(parameters.Value(AWBModeParameterKey));
+      return (WhiteBalanceUsages)PropertyConverter.GetInt32FromString(parameters.Value(AWBModeParameterKey), 0);
     }
 
     protected override void InitializeCore(CameraParameterCollection parameters)
@@ -1369,13 +1369,13 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
       var isRGB = (parameters.HasColorMode && parameters.ColorMode == CameraParameterCollection.RGBColorMode);
       if (isRGB)
       {
-        parameters.ImagePixelType = PixelType.R8G8B8;
+        parameters.ImagePixelType = PixelType.Bgr24;
         parameters.LiveImagePixelType = parameters.ImagePixelType;
         parameters.LiveValidBits = parameters.ValidBits = 8;
       }
       else
       {
-        parameters.ImagePixelType = PixelType.Grey8;
+        parameters.ImagePixelType = PixelType.Gray8;
         parameters.LiveImagePixelType = parameters.ImagePixelType;
         parameters.LiveValidBits = parameters.ValidBits = 8;
       }
@@ -1660,18 +1660,18 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
               // rows i × height / n up to (i + 1) × height / n. With height 1944 and four
               // segments, the ranges are 0–486, 486–972, 972–1458 and 1458–1944. The ranges are
               // disjoint, so no two tasks touch the same byte.
-              var tasks = new Task[segmentCount];
+              var tasks = new System.Threading.Tasks.Task[segmentCount];
 
               for (int i = 0; i < tasks.Count(); ++i)
               {
                 // i1 copies the loop variable, so each lambda uses its own segment index rather
                 // than the final value of i.
                 int i1 = i;
-                tasks[i] = Task.Factory.StartNew(() => this.ProcessSegment(destPtr, stride, (int)((double)(i1 + 0) / segmentCount * height), (int)((double)(i1 + 1) / segmentCount * height), this.softwareWhiteBalanceParameters.BlueLUT, this.softwareWhiteBalanceParameters.RedLUT));
+                tasks[i] = System.Threading.Tasks.Task.Factory.StartNew(() => this.ProcessSegment(destPtr, stride, (int)((double)(i1 + 0) / segmentCount * height), (int)((double)(i1 + 1) / segmentCount * height), this.softwareWhiteBalanceParameters.BlueLUT, this.softwareWhiteBalanceParameters.RedLUT));
               }
 
               // Waits for all segments, so the image is complete before it returns to the caller.
-              Task.WaitAll(tasks);
+              System.Threading.Tasks.Task.WaitAll(tasks);
 
               log.DebugFormat("applied white balance in {0} ms, blue factor: {1}, red factor: {2}", sw.ElapsedMilliseconds, this.softwareWhiteBalanceParameters.BlueFactor, this.softwareWhiteBalanceParameters.RedFactor);
             }
@@ -2006,7 +2006,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
 
       if (isBoostNew)
       {
-        this.CheckResult("SetBoost", this.camera.Gain.Hardware.Boost.SetEnable(PropertyConverter.GetBooleanFromString(parameters.Value(GainBoostParameterKey))));
+        this.CheckResult("SetBoost", this.camera.Gain.Hardware.Boost.SetEnable(PropertyConverter.GetBooleanFromString(parameters.Value(GainBoostParameterKey), false)));
       }
 
       if (isGainModeListNew)
@@ -2064,13 +2064,13 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
       // and unknown types fall back to Mono8.
       switch (pixelType)
       {
-        case PixelType.Grey16:
+        case PixelType.Gray16:
           return Defines.ColorMode.Mono12;
 
-        case PixelType.R8G8B8:
+        case PixelType.Bgr24:
           return Defines.ColorMode.BGR8Packed;
 
-        case PixelType.B8G8R8:
+        case PixelType.Bgr48:
           return Defines.ColorMode.BGR10Packed;
 
         default:
@@ -2091,16 +2091,16 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
       {
         case Defines.ColorMode.Mono12:
         case Defines.ColorMode.Mono16:
-          return PixelType.Grey16;
+          return PixelType.Gray16;
 
         case Defines.ColorMode.BGR8Packed:
-          return PixelType.R8G8B8;
+          return PixelType.Bgr24;
 
         case Defines.ColorMode.BGR10Packed:
-          return PixelType.B8G8R8;
+          return PixelType.Bgr48;
 
         default:
-          return PixelType.Grey8;
+          return PixelType.Gray8;
       }
     }
 

@@ -2,6 +2,7 @@
  * Converts between white balance values and the camera's per-channel gain factors, which are kept
  * as integers in hundredths.
  */
+using System.Linq;
 using Zenlelio.Micro.LM;
 using Zenlelio.Micro.Utilities;
 

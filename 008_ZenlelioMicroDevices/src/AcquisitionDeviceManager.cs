@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Devices
         private static readonly Lazy<AcquisitionDeviceManager> LazyInstance = new Lazy<AcquisitionDeviceManager>(() => new AcquisitionDeviceManager());
 
         private readonly object syncRoot = new object();
-        private readonly ObservableCollection<ImagingDevice> imagingDevices = new ObservableCollection<ImagingDevice>();
+        private readonly ImagingDeviceCollection imagingDevices = new ImagingDeviceCollection();
         private ImagingDevice activeImagingDevice;
 
         private AcquisitionDeviceManager()
@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.Devices
         /// <summary>
         /// The devices of the microscope that take images.
         /// </summary>
-        public ObservableCollection<ImagingDevice> ImagingDevices
+        public ImagingDeviceCollection ImagingDevices
         {
             get { return imagingDevices; }
         }
@@ -78,6 +78,7 @@ namespace Zenlelio.Micro.Devices
         public ImagingDevice ActiveImagingDevice
         {
             get { return activeImagingDevice; }
+            set { SetActiveImagingDevice(value); }
         }
 
         /// <summary>

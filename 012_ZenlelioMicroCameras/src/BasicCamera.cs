@@ -38,6 +38,7 @@ using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.RawImageDecoders;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
+using Zenlelio.Micro.Interfaces;
 
 
 namespace Zenlelio.Micro.Cameras
@@ -160,10 +161,7 @@ namespace Zenlelio.Micro.Cameras
             {
                 foreach (KeyValuePair<string, DualCameraCalibration> pair in this.dualCameraCalibrationDictionary)
                 {
-                    // The explicit cast requires every stored calibration to derive from
-                    // DocumentBase. Any other type would raise InvalidCastException in the middle
-                    // of the loop, before Clear runs.
-                    Zenlelio.Micro.Document.DocumentBase doc = (Zenlelio.Micro.Document.DocumentBase)pair.Value;
+                    IDisposable doc = pair.Value;
                     doc.Dispose();
                 }
                 this.dualCameraCalibrationDictionary.Clear();
@@ -386,7 +384,7 @@ namespace Zenlelio.Micro.Cameras
                 this.imageIndex++;
                 // The image is tagged for the dual camera decoder before the base delivery sees
                 // it.
-                image.DecoderId = ZisRawCompression.ZisDualCameraDecoder;
+                image.DecoderId = ZisRawCompression.DualCameraProcessing;
                 base.DeliverImage(image);
             }
         }
@@ -2586,8 +2584,8 @@ namespace Zenlelio.Micro.Cameras
             // Colour profile conversion applies only to RGBFloat and RGB24 images, and only when
             // the profile is requested, available and enabled.
             doPerformColorCorrection =
-                doPerformColorCorrection && (image.PixelType == PixelType.RGBFloat
-                    || image.PixelType == PixelType.RGB24);
+                doPerformColorCorrection && (image.PixelType == PixelType.Bgr96Float
+                    || image.PixelType == PixelType.Bgr24);
 
             if (doPerformLut || doPerformColorCorrection)
             {
@@ -3318,11 +3316,11 @@ namespace Zenlelio.Micro.Cameras
             {
                 if (validBits > 8)
                 {
-                    return PixelType.RGBFloat;
+                    return PixelType.Bgr96Float;
                 }
                 else
                 {
-                    return PixelType.RGB24;
+                    return PixelType.Bgr24;
                 }
             }
             else
@@ -3362,6 +3360,15 @@ namespace Zenlelio.Micro.Cameras
         /// <param name="image">camera image to be acquired</param>
         /// <param name="parameters">camera parameters</param>
         protected virtual bool GetOverviewImage(CameraImageStream image, CameraParameterCollection parameters)
+        {
+            return this.GetAutoExposureImage(image, parameters, false);
+        }
+
+        /// <summary>Obtains a test mode image. The base implementation performs a normal
+        /// auto exposure snap.</summary>
+        /// <param name="image">camera image to be acquired</param>
+        /// <param name="parameters">camera parameters</param>
+        protected virtual bool GetTestImage(CameraImageStream image, CameraParameterCollection parameters)
         {
             return this.GetAutoExposureImage(image, parameters, false);
         }
@@ -4209,8 +4216,8 @@ namespace Zenlelio.Micro.Cameras
             }
 
             // Only RGB pixel types are measured. Others return without changes.
-            if (image.PixelType != PixelType.RGBFloat && image.PixelType != PixelType.RGB24
-                && image.PixelType != PixelType.ExternalRGB)
+            if (image.PixelType != PixelType.Bgr96Float && image.PixelType != PixelType.Bgr24
+                && image.PixelType != PixelType.Bgr48)
             {
                 return;
             }
@@ -5172,8 +5179,8 @@ namespace Zenlelio.Micro.Cameras
                 shadingReferenceData.AcquisitionTime =
                     acquiredImage.AcquisitionTime;
 
-                Zenlelio.Micro.BinaryData references = this.shadingReference.GetBinaryData();
-                shadingReferenceData.Initialize((int)references.Length, 1, PixelType.Unknown);
+                BinaryData references = this.shadingReference.GetBinaryData();
+                shadingReferenceData.Initialize((int)references.Length, 1, PixelType.None);
                 shadingReferenceData.Image2d.BeginAccess();
                 try
                 {
@@ -5375,8 +5382,8 @@ namespace Zenlelio.Micro.Cameras
             {
                 black.AcquisitionTime = darkImage.AcquisitionTime;
 
-                Zenlelio.Micro.BinaryData references = this.blackReference.GetBinaryData();
-                black.Initialize((int)references.Length, 1, PixelType.Unknown);
+                BinaryData references = this.blackReference.GetBinaryData();
+                black.Initialize((int)references.Length, 1, PixelType.None);
                 black.Image2d.BeginAccess();
                 try
                 {

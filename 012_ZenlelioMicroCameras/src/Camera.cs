@@ -25,6 +25,7 @@ using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Interfaces;
 
 
 namespace Zenlelio.Micro.Cameras
@@ -1066,7 +1067,7 @@ namespace Zenlelio.Micro.Cameras
         {
             // Resolves the settings folder under the application data folder and creates it on
             // first use, so callers can write there directly.
-            string basePath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationData);
+            string basePath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationSettings);
             string docsPath = Path.Combine(basePath, Zenlelio.Micro.Devices.Cameras.CameraSettingCollection.SubFolder);
 
             if (!System.IO.Directory.Exists(docsPath))
@@ -1566,7 +1567,7 @@ namespace Zenlelio.Micro.Cameras
                 string error = string.Format("{0}.CheckConnection - disconnected while performing '{1}'.",
                     this.uniqueName, this.GetCommandName(this.currentTask.Operation));
 
-                CameraTaskException exception = new CameraTaskException(CameraErrorCategories.ConnectionError, error);
+                CameraTaskException exception = new CameraTaskException(CameraErrorCategories.CameraDisconnected, error);
 
                 // An error already recorded on the task is kept; only the event carries the new
                 // one.
@@ -1610,7 +1611,7 @@ namespace Zenlelio.Micro.Cameras
                 {
                     // Hardware continuous live keeps running across the pause, so it is neither
                     // stopped here nor restarted later.
-                    ok = !this.restartParameters.HasLiveMode || this.restartParameters.LiveMode != (int)CameraLiveModes.HardwareContinuous;
+                    ok = !this.restartParameters.HasLiveMode || this.restartParameters.LiveMode != (int)Zenlelio.Micro.Cameras.LiveMode.HardwareContinuous;
                 }
                 if (ok)
                 {
@@ -2837,7 +2838,7 @@ namespace Zenlelio.Micro.Cameras
                         string error = string.Format("{0}.PerformCameraTask - disconnected, stopping task '{1}'",
                             this.uniqueName, this.GetCommandName(task.Operation));
 
-                        task.ErrorData = new CameraTaskException(CameraErrorCategories.ConnectionError, error);
+                        task.ErrorData = new CameraTaskException(CameraErrorCategories.CameraDisconnected, error);
 
                         log.ErrorFormat("{0}.PerformCameraTask - raising error {1}", this.uniqueName, error);
 
@@ -3362,7 +3363,7 @@ namespace Zenlelio.Micro.Cameras
         {
             // ScanLive snap mode hands the whole command to GetLiveScanImage and skips the pool
             // handling below.
-            bool isScanMode = parameters.HasSnapMode && parameters.SnapMode == (int)CameraSnapModes.ScanLive;
+            bool isScanMode = parameters.HasSnapMode && parameters.SnapMode == (int)SnapMode.ScanLive;
 
             if (isScanMode)
             {

@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Cameras
         /// </summary>
         private CameraEventData () /* cannot be used! */ { }
 
-        public CameraEventData(CameraTask task, ITaskProgress progress, object genericData = null)
+        public CameraEventData(CameraTask task, ITaskProgress progress = null, object genericData = null)
         {
             this.task     = task;
             this.progress = progress;

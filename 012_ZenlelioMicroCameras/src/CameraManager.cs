@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Cameras
         /// </summary>
         bool wasNotCalledByWatchDog = true;
         CancellationTokenSource cameraWatchTaskCancellationSource;
-        Task cameraWatchTask;
+        System.Threading.Tasks.Task cameraWatchTask;
         /// <summary>
         /// Saved when the watchdog starts. A restart uses it to bound how long it waits for the old
         /// task to stop.
@@ -171,7 +171,7 @@ namespace Zenlelio.Micro.Cameras
 
                 // Only the Running status counts. A task that has been created but not yet
                 // scheduled reports false here.
-                return cameraWatchTask.Status == TaskStatus.Running;
+                return cameraWatchTask.Status == System.Threading.Tasks.TaskStatus.Running;
             }
         }
 
@@ -323,7 +323,7 @@ namespace Zenlelio.Micro.Cameras
             {
                 // The same token is passed to the task and to the loop. Cancelling before the task
                 // starts skips it; cancelling later ends the loop at its next check.
-                cameraWatchTask = Task.Factory.StartNew(() => CameraWatchProc(cameraWatchTaskCancellationSource.Token, (int)interval.TotalMilliseconds), cameraWatchTaskCancellationSource.Token);
+                cameraWatchTask = System.Threading.Tasks.Task.Factory.StartNew(() => CameraWatchProc(cameraWatchTaskCancellationSource.Token, (int)interval.TotalMilliseconds), cameraWatchTaskCancellationSource.Token);
                 cameraWatchTaskInterval = interval;
             }
         }

@@ -51,6 +51,12 @@ namespace Zenlelio.Micro.Cameras
         public bool IsContinuous { get; private set; }
 
         /// <summary>
+        /// Set on a continuous task that was stopped for an interrupting task: the camera starts it again once the
+        /// queue is empty.
+        /// </summary>
+        public bool Restart { get; set; }
+
+        /// <summary>
         /// Step of a continuous task.
         /// </summary>
         public ContinuousState CState { get; set; }

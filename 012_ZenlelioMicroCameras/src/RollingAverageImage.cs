@@ -57,6 +57,28 @@ namespace Zenlelio.Micro.Cameras
 
     
     #region Image Combining Methods
+
+    /// <summary>
+    /// Adds a frame to the rolling average: the average moves towards the frame by 1/n, n counting the frames
+    /// added so far up to ImageCount (a frame of another size or pixel type restarts the average).
+    /// </summary>
+    public void Add(CameraImageStream image)
+    {
+      if (this.averageImage == null || this.averageImage.Width != image.Width || this.averageImage.Height != image.Height || this.averageImage.PixelType != image.PixelType)
+      {
+        this.averageImage = new CameraImageStream(image);
+        this.currentCount = 1;
+        return;
+      }
+
+      if (this.currentCount < this.imageCount)
+      {
+        this.currentCount++;
+      }
+
+      this.averageImage.Average(image, this.currentCount);
+    }
+
     #endregion
 
   }

@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Zenlelio.Micro.Diagnostics;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Cameras
 {

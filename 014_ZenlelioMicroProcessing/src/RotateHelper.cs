@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Stateless static helpers; the only shared data is the read-only dimension list below.
     /// </summary>
-    internal class RotateHelper
+    internal static class RotateHelper
     {
         public static IEnumerable<Tuple<RotatedRect, ImageSubBlock>> GetAllWhereRotatedRectIntersects(
             RStarTree<Tuple<RotatedRect, ImageSubBlock>> rstarTree, DRect r)
@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Processing
         /// the whole float one. For example, Left 1.2 and Right 3.4 become left 1 and width 3,
         /// ending at 4.
         /// </summary>
-        public static DRect ToRectangleRoundUp(WRect r)
+        public static DRect ToRectangleRoundUp(this WRect r)
         {
             var left = Convert.ToInt32(Math.Floor(r.Left));
             var right = Convert.ToInt32(Math.Ceiling(r.Right));

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Application.Wizards
 {
@@ -179,7 +180,7 @@ namespace Zenlelio.Micro.Application.Wizards
         public bool FinishWizard()
         {
             WizardStepOptions options = new WizardStepOptions { StepDirection = WizardStepDirection.Forward, IsFinishPending = true };
-            if (this.CurrentStep != null && this.CurrentStep.OnEndingStep(options).Cancel)
+            if (!this.Validate() || (this.CurrentStep != null && this.CurrentStep.OnEndingStep(options).Cancel))
             {
                 return false;
             }
@@ -263,6 +264,15 @@ namespace Zenlelio.Micro.Application.Wizards
             return new FinishWizardResult();
         }
 
+        /// <summary>The outcome of the last validation before a forward step change or finishing; null before the first.</summary>
+        public ValidationResult LastValidationResult { get; private set; }
+
+        /// <summary>Validates the wizard's data before it moves forward or finishes; the base accepts all.</summary>
+        protected virtual ValidationResult ValidateCore()
+        {
+            return new ValidationResult();
+        }
+
         protected virtual bool ValidateCancelCore()
         {
             return true;
@@ -302,9 +312,20 @@ namespace Zenlelio.Micro.Application.Wizards
             }
         }
 
+        private bool Validate()
+        {
+            this.LastValidationResult = this.ValidateCore() ?? new ValidationResult();
+            return this.LastValidationResult.IsValid;
+        }
+
         private bool MoveToStep(WizardStepBase target, WizardStepDirection direction)
         {
             WizardStepOptions options = new WizardStepOptions { StepDirection = direction, FollowingStep = target };
+            if (direction == WizardStepDirection.Forward && !this.Validate())
+            {
+                return false;
+            }
+
             if (this.CurrentStep != null)
             {
                 if (this.CurrentStep.OnEndingStep(options).Cancel)

@@ -1,4 +1,4 @@
-// Stand-in for ShadingReferenceError of the native camera image primitives (absent assembly): the result of a shading reference operation; its callers test only for success, which they name Success, Ok, NOERR or None.
+// Stand-in for ShadingReferenceError of the native camera image primitives (absent assembly): the result of a shading reference operation; its callers test for success, which they name Success, Ok, NOERR or None, and report any other value by name.
 namespace Zenlelio.Micro.Cameras.Primitives
 {
     public enum ShadingReferenceError
@@ -7,5 +7,8 @@ namespace Zenlelio.Micro.Cameras.Primitives
         Ok = Success,
         NOERR = Success,
         None = Success,
+        InvalidSize = 1,
+        InvalidFrame = 2,
+        NoReference = 3,
     }
 }

@@ -35,6 +35,23 @@ namespace Zenlelio.Micro.CoreControls
         }
 
         /// <summary>
+        /// The element itself or its nearest parent with the given name; null when there is none.
+        /// </summary>
+        public static DependencyObject FindVisualParent(DependencyObject element, string name)
+        {
+            for (DependencyObject current = element; current != null; current = GetParent(current))
+            {
+                FrameworkElement frameworkElement = current as FrameworkElement;
+                if (frameworkElement != null && frameworkElement.Name == name)
+                {
+                    return current;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// The nearest parent (not the element itself) of the given type; null when there is none.
         /// </summary>
         public static DependencyObject FindAncestor(DependencyObject element, Type type)

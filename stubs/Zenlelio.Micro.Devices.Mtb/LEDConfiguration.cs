@@ -1,7 +1,11 @@
-// Stand-in for the device host's configuration of the fluorescence LED of the stand.
+// Stand-in for the device host's configuration of a fluorescence LED (of the stand or of an LED light source): its wavelength in nm.
 namespace Zenlelio.Micro.Devices.Mtb
 {
     public class LEDConfiguration : DeviceConfiguration
     {
+        /// <summary>
+        /// Peak wavelength of the LED in nm.
+        /// </summary>
+        public double Wavelength { get; set; }
     }
 }

@@ -1,7 +1,19 @@
-// Stand-in for the device host's configuration of the microscope manager of the stand (light manager and contrast manager modes).
+// Stand-in for the device host's configuration of the microscope manager of the stand: the contrast methods, contrast manager modes and light manager modes the stand supports.
 namespace Zenlelio.Micro.Devices.Mtb
 {
     public class MicroscopeManagerConfiguration : DeviceConfiguration
     {
+        public MicroscopeManagerConfiguration()
+        {
+            ContrastManagerContrastMethods = ContrastManagerContrastMethods.TransmittedLightBrightfield | ContrastManagerContrastMethods.ReflectedLightFluorescence;
+            ContrastManagerModes = ContrastManagerModes.Off | ContrastManagerModes.OnDemand | ContrastManagerModes.ContrastRetaining;
+            LightManagerModes = LightManagerModes.Off | LightManagerModes.Objective;
+        }
+
+        public ContrastManagerContrastMethods ContrastManagerContrastMethods { get; set; }
+
+        public ContrastManagerModes ContrastManagerModes { get; set; }
+
+        public LightManagerModes LightManagerModes { get; set; }
     }
 }

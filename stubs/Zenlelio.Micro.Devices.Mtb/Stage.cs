@@ -98,6 +98,24 @@ namespace Zenlelio.Micro.Devices.Mtb
             Apply();
         }
 
+        /// <summary>
+        /// Finds the stage's reference by itself. The simulated stage knows its position exactly,
+        /// so the run ends with the stage standing where it was.
+        /// </summary>
+        public HardwareFunction AutoCalibrate()
+        {
+            return new HardwareFunction(Stop);
+        }
+
+        /// <summary>
+        /// Calibration from reference positions that the user picks on the specimen; the simulated
+        /// stage needs no correction, so the run ends with the stage standing where it was.
+        /// </summary>
+        public HardwareFunction ManuallyCalibrate()
+        {
+            return new HardwareFunction(Stop);
+        }
+
         protected override DeviceConfiguration CreateConfiguration()
         {
             return new StageConfiguration();

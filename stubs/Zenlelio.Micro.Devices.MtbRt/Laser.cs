@@ -29,6 +29,28 @@ namespace Zenlelio.Micro.Devices.MtbRt
             get { return GetParameterValue(ActualParameters, "IsEnabled", false); }
         }
 
+        /// <summary>
+        /// Requested wavelength in nm; a fixed laser stays at its configured wavelength.
+        /// </summary>
+        public int Wavelength
+        {
+            get { return GetParameterValue(TargetParameters, "Wavelength", ActualWavelength); }
+            set { SetParameterValue(TargetParameters, "Wavelength", value); }
+        }
+
+        public int ActualWavelength
+        {
+            get { return GetParameterValue(ActualParameters, "Wavelength", Configuration != null ? (int)Configuration.Wavelength : 0); }
+        }
+
+        /// <summary>
+        /// The simulated laser is ready at once after it is switched on.
+        /// </summary>
+        public bool ActualIsWarmingUp
+        {
+            get { return GetParameterValue(ActualParameters, "IsWarmingUp", false); }
+        }
+
         protected override DeviceConfiguration CreateConfiguration()
         {
             return new RTLaserConfiguration();

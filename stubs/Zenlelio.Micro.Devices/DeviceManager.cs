@@ -78,6 +78,28 @@ namespace Zenlelio.Micro.Devices
         }
 
         /// <summary>
+        /// Applies the hardware setting and the camera setting stored in the given files; an empty
+        /// path applies none of that kind. The camera setting goes to the active camera.
+        /// </summary>
+        public void ApplySettings(string hardwareSettingFileName, string cameraSettingFileName)
+        {
+            if (!string.IsNullOrEmpty(hardwareSettingFileName))
+            {
+                var hardwareSetting = new HardwareSetting();
+                hardwareSetting.Open(hardwareSettingFileName, true);
+                hardwareSetting.ApplyToService();
+            }
+
+            var camera = AcquisitionDeviceManager.Instance.ActiveImagingDevice as Zenlelio.Micro.Devices.Cameras.Camera;
+            if (!string.IsNullOrEmpty(cameraSettingFileName) && camera != null)
+            {
+                var cameraSetting = new Zenlelio.Micro.Devices.Cameras.CameraSetting { CameraDevice = camera };
+                cameraSetting.Open(cameraSettingFileName, true);
+                cameraSetting.Apply();
+            }
+        }
+
+        /// <summary>
         /// Sends the request after those enqueued before it, without waiting.
         /// </summary>
         public void EnqueueServiceRequest(ServiceRequest request)
@@ -107,12 +129,38 @@ namespace Zenlelio.Micro.Devices
             }
         }
 
+        /// <summary>
+        /// A copy of the actual parameters the service has reported.
+        /// </summary>
+        public ParameterCollectionGroup ActualParameterGroup
+        {
+            get { return GetActualParameterGroup(); }
+        }
+
         public string GetActualParameterGroupXml()
         {
             lock (actualParameterGroup)
             {
                 return actualParameterGroup.GetXmlString("ParameterCollectionGroup");
             }
+        }
+
+        /// <summary>
+        /// The pending target values of every device of the microscope, as one group.
+        /// </summary>
+        public string GetTargetParameterGroupXml()
+        {
+            var targets = new ParameterCollectionGroup();
+            foreach (ComponentId id in Microscope.Instance.DeviceIds)
+            {
+                Device device = Microscope.Instance.GetDeviceById(id);
+                if (device != null)
+                {
+                    targets.Merge(device.TargetParameterGroup);
+                }
+            }
+
+            return targets.GetXmlString("ParameterCollectionGroup");
         }
 
         public string GetMergedConfigurationXml()

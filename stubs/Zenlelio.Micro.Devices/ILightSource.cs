@@ -1,5 +1,6 @@
 // Stand-in for the device host's light source contract (lamps, LEDs, lasers): a source that is switched on and off and lies on one light path.
 using System;
+using System.Collections.Generic;
 
 namespace Zenlelio.Micro.Devices
 {
@@ -9,13 +10,13 @@ namespace Zenlelio.Micro.Devices
 
         ComponentId ComponentId { get; }
 
-        bool IsActive { get; }
+        bool IsActive();
 
-        bool IsAvailable { get; }
+        bool IsAvailable();
 
         LightPathType GetLightPathType();
 
-        void AddDependentLightSource(ILightSource lightSource);
+        void AddDependentLightSource(IEnumerable<ILightSource> lightSources);
 
         void Activate();
 

@@ -1,5 +1,6 @@
 // Stand-in for the device host's configuration of the whole microscope: the kind of stand and its beam paths by name ("TransmittedLightPath", "ReflectedLightPath", "ObservationPath").
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Zenlelio.Micro.Devices
 {
@@ -16,9 +17,9 @@ namespace Zenlelio.Micro.Devices
         public Dictionary<string, BeamPathNode> BeamPaths { get; private set; }
 
         /// <summary>
-        /// The devices the configuration describes.
+        /// The component ids of the devices the configuration describes.
         /// </summary>
-        public List<LightPathDevice> Devices { get; set; }
+        public ObservableCollection<ComponentId> Devices { get; set; }
 
         /// <summary>
         /// Adds the stand and the beam paths (each a tree of component ids) to the stored description.

@@ -9,6 +9,7 @@ namespace Zenlelio.Micro.Devices
         Bool = Boolean,
         Integer,
         Int = Integer,
+        Int32 = Integer,
         Double,
         Choice,
         Size,

@@ -26,6 +26,36 @@ namespace Zenlelio.Micro.Devices
 
         public string Folder { get; private set; }
 
+        /// <summary>
+        /// Name of the category's folder below the calibration folder.
+        /// </summary>
+        public string SubFolder
+        {
+            get { return Path.GetFileName(this.Folder); }
+        }
+
+        /// <summary>
+        /// The calibration files of the category, as of the last <see cref="Update"/>.
+        /// </summary>
+        public DocumentInfoCollection Calibrations { get; private set; } = new DocumentInfoCollection();
+
+        /// <summary>
+        /// Deletes the file of a calibration.
+        /// </summary>
+        public static void DeleteCalibration(DocumentInfo documentInfo)
+        {
+            if (documentInfo != null && documentInfo.FileInfo != null && documentInfo.FileInfo.Exists)
+            {
+                documentInfo.FileInfo.Delete();
+            }
+        }
+
+        /// <summary>
+        /// Opens a calibration file as its document (set for the collections of a known document class); Update
+        /// then opens every calibration, as DocumentReference of its DocumentInfo.
+        /// </summary>
+        public System.Func<string, object> DocumentFactory { get; set; }
+
         public HashSet<string> TriggeringComponentIdAndPropertySet
         {
             get { return this.triggeringComponentIdAndPropertySet; }
@@ -34,6 +64,7 @@ namespace Zenlelio.Micro.Devices
         public void Update()
         {
             this.triggeringComponentIdAndPropertySet.Clear();
+            this.Calibrations = new DocumentInfoCollection();
             if (!Directory.Exists(this.Folder))
             {
                 return;
@@ -41,8 +72,15 @@ namespace Zenlelio.Micro.Devices
 
             foreach (string file in Directory.GetFiles(this.Folder, "*.xml"))
             {
+                DocumentInfo info = new DocumentInfo(new FileInfo(file), SpecialFolder.UserDocuments);
+                this.Calibrations.Add(info);
                 try
                 {
+                    if (this.DocumentFactory != null)
+                    {
+                        info.DocumentReference = this.DocumentFactory(file);
+                    }
+
                     var st = new XStorage("Calibration");
                     st.Load(file);
                     foreach (IXStorage entry in st.GetElements("ComponentIdAndProperty"))

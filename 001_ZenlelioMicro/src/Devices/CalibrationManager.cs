@@ -23,6 +23,8 @@ namespace Zenlelio.Micro.Devices
 
         private readonly Dictionary<string, CalibrationDocumentCollection> categories = new Dictionary<string, CalibrationDocumentCollection>();
 
+        private readonly List<CalibrationBase> sessionCalibrations = new List<CalibrationBase>();
+
         private CalibrationManager(string folder)
         {
             this.Folder = folder;
@@ -60,6 +62,172 @@ namespace Zenlelio.Micro.Devices
                 this.Refresh();
                 return this.categories;
             }
+        }
+
+        /// <summary>
+        /// Tells the service that calibrations were added or deleted, so that the components that
+        /// depend on them update.
+        /// </summary>
+        /// <summary>
+        /// The calibrations of the document class T (its CalibrationDocument type), each opened as a T by Update.
+        /// </summary>
+        public CalibrationDocumentCollection GetDocumentCollection<T>()
+            where T : CalibrationBase, new()
+        {
+            var attribute = (Zenlelio.Micro.Reflection.CalibrationDocumentAttribute)System.Attribute.GetCustomAttribute(typeof(T), typeof(Zenlelio.Micro.Reflection.CalibrationDocumentAttribute));
+            string documentType = attribute != null ? attribute.DocumentType : typeof(T).Name;
+            CalibrationDocumentCollection collection;
+            if (!this.Categories.TryGetValue(documentType, out collection))
+            {
+                collection = new CalibrationDocumentCollection(documentType, Path.Combine(this.Folder, documentType));
+                this.categories.Add(documentType, collection);
+            }
+
+            collection.DocumentFactory = file =>
+            {
+                T document = new T();
+                document.Open(file, true, false);
+                return document;
+            };
+            return collection;
+        }
+
+        public void SendCalibrationChangedServiceRequest()
+        {
+            DeviceManager.Instance.EnqueueServiceRequest(new ServiceRequest("CalibrationChanged"));
+        }
+
+        /// <summary>
+        /// Stores a new calibration in the folder of its category and lists it there.
+        /// </summary>
+        public bool AddCalibration(CalibrationBase calibration)
+        {
+            return this.AddCalibration(calibration, true);
+        }
+
+        /// <summary>
+        /// Adds a new calibration to its category; with <paramref name="save"/> it is stored as a
+        /// new file in the category's folder, else it is kept for this session only.
+        /// </summary>
+        public bool AddCalibration(CalibrationBase calibration, bool save)
+        {
+            if (calibration == null)
+            {
+                return false;
+            }
+
+            CalibrationDocumentCollection category = this.GetCategory(calibration.DocumentType);
+            if (save)
+            {
+                Directory.CreateDirectory(category.Folder);
+                string fileName;
+                int index = 0;
+                do
+                {
+                    fileName = Path.Combine(category.Folder, string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}_{1:yyyyMMdd_HHmmss}_{2}.xml", calibration.DocumentType, System.DateTime.Now, index++));
+                }
+                while (File.Exists(fileName));
+
+                calibration.Save(fileName, false);
+            }
+            else
+            {
+                lock (this.sessionCalibrations)
+                {
+                    this.sessionCalibrations.Add(calibration);
+                }
+            }
+
+            Log.DebugFormat("AddCalibration(): '{0}' added to category '{1}'.", calibration.FileName, category.DocumentType);
+            return true;
+        }
+
+        /// <summary>
+        /// The calibration of type <typeparamref name="T"/> that was made in the state the devices
+        /// are in now (their actual parameters); null when there is none.
+        /// </summary>
+        public T GetCalibrationFor<T>() where T : CalibrationBase, new()
+        {
+            return this.GetCalibrationFor<T>(DeviceManager.Instance.GetActualParameterGroup());
+        }
+
+        /// <summary>
+        /// The calibration of type <typeparamref name="T"/> whose recorded component properties
+        /// all have the values that <paramref name="parameters"/> holds for them; null when there
+        /// is none. The newest file wins when several match; calibrations kept for the session only
+        /// come after the stored ones.
+        /// </summary>
+        public T GetCalibrationFor<T>(ParameterCollectionGroup parameters) where T : CalibrationBase, new()
+        {
+            CalibrationDocumentCollection category = this.GetCategory(new T().DocumentType);
+            T found = null;
+            if (Directory.Exists(category.Folder))
+            {
+                foreach (string file in Directory.GetFiles(category.Folder, "*.xml"))
+                {
+                    T calibration = new T();
+                    try
+                    {
+                        calibration.Open(file, true, false);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        Log.WarnFormat("GetCalibrationFor(): can't read calibration '{0}': {1}", file, ex.Message);
+                        continue;
+                    }
+
+                    if (IsMadeIn(calibration, parameters) && (found == null || string.CompareOrdinal(calibration.FileName, found.FileName) > 0))
+                    {
+                        found = calibration;
+                    }
+                }
+            }
+
+            if (found == null)
+            {
+                lock (this.sessionCalibrations)
+                {
+                    for (int i = this.sessionCalibrations.Count - 1; i >= 0 && found == null; i--)
+                    {
+                        T calibration = this.sessionCalibrations[i] as T;
+                        if (calibration != null && IsMadeIn(calibration, parameters))
+                        {
+                            found = calibration;
+                        }
+                    }
+                }
+            }
+
+            return found;
+        }
+
+        private static bool IsMadeIn(CalibrationBase calibration, ParameterCollectionGroup parameters)
+        {
+            foreach (string componentIdAndProperty in calibration.ComponentIdAndPropertyList)
+            {
+                int separator = componentIdAndProperty.IndexOf(':');
+                Parameter parameter = separator < 0 || parameters == null
+                    ? null
+                    : parameters.Find(ComponentId.FromString(componentIdAndProperty.Substring(0, separator)), componentIdAndProperty.Substring(separator + 1));
+                if (!string.Equals(calibration.GetComponentIdAndPropertyValue(componentIdAndProperty), parameter != null ? parameter.Value : null, System.StringComparison.Ordinal))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        private CalibrationDocumentCollection GetCategory(string documentType)
+        {
+            CalibrationDocumentCollection category;
+            if (!this.Categories.TryGetValue(documentType, out category))
+            {
+                category = new CalibrationDocumentCollection(documentType, Path.Combine(this.Folder, documentType));
+                this.categories.Add(documentType, category);
+            }
+
+            return category;
         }
 
         /// <summary>

@@ -22,6 +22,7 @@ namespace Zenlelio.Micro.Analyzing
 
    using Zenlelio.Micro;
    using Zenlelio.Micro.Analyzing.Graphics;
+   using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
    using Zenlelio.Micro.Analyzing.Measurement;
    using Zenlelio.Micro.Analyzing.Regions;
    using Zenlelio.Micro.Data;
@@ -788,7 +789,7 @@ namespace Zenlelio.Micro.Analyzing
             // Icon classes get their Regions2d up front, so they appear in RegionsCollection even
             // when they have no regions; other classes get one only when their first region is
             // read.
-            if (regionClass.RegionClassType == RegionType.Icon)
+            if (regionClass.RegionClassType == RegionClassType.Icon)
             {
                Regions2d reg = new Regions2d(regionClass.Name, regionClass.ID);
                regions[regionClass.ID] = reg;

@@ -14,6 +14,11 @@ namespace Zenlelio.Micro.Processing
     BSplineOrder1,
     BSplineOrder2,
     BSplineOrder3,
-    LevelAdaptiveGaussian
+    LevelAdaptiveGaussian,
+    // Names that callers of another version use: they act as the default
+    Gaussian,
+    Tricubic,
+    AntoniniIir,
+    Downsampling,
   }
 }

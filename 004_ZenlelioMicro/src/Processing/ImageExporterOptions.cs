@@ -25,7 +25,9 @@ namespace Zenlelio.Micro.Processing
         public enum TileExportOption
         {
             ExportTileAsIs,
-            ExportNewTilesRelative
+            ExportNewTilesRelative,
+            // Names that callers of another version use: they act as the default
+            ExportExisting,
         }
 
         /// <summary>

@@ -9,6 +9,8 @@ namespace Zenlelio.Micro.Processing
   public enum MultichannelChannelSelectionMode
   {
     AllChannels,
-    SubsetDefinition
+    SubsetDefinition,
+    // Names that callers of another version use: they act as the default
+    AllChannelsOfGroup,
   }
 }

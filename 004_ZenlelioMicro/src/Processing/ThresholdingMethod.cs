@@ -15,6 +15,8 @@ namespace Zenlelio.Micro.Processing
     MaximumPeak,
     IsoData,
     TriangleThreshold,
-    ThreeSigmaThreshold
+    ThreeSigmaThreshold,
+    // Names that callers of another version use: they act as the default
+    Ridler = IsoData,
   }
 }

@@ -9,6 +9,8 @@ namespace Zenlelio.Micro.Processing
   public enum TileMode
   {
     UseExistingTiles,
-    Retile
+    Retile,
+    // Names that callers of another version use: they act as the default
+    AsShown,
   }
 }

@@ -21,6 +21,15 @@ namespace Zenlelio.Micro.Processing
     DualTreeComplex10,
     DualTreeComplex14,
     DualTreeComplex16,
-    DualTreeComplex18
+    DualTreeComplex18,
+    // Names that callers of another version use: they act as the default
+    Daubechies,
+    CdfIntAdapt2_2,
+    Stationary_CDF_3_5,
+    B_15Bspline,
+    DualTreeQShift,
+    FwtBiorthogonalFilter2,
+    Sym4,
+    Db4 = Daubechies4,
   }
 }

@@ -815,6 +815,9 @@ namespace Zenlelio.Micro.Processing
 			FullArray = 0,
 			HalfArray = 1,
 			QuarterArray = 2,
+			// Names that callers of another version use: they act as the default
+			GappedAndDeinterlaced,
+			Interlaced,
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace CyriTix
     /// <see cref="ZisRawImageCodec"/>).
     /// </summary>
     [Document(SavePathOptionKey = "ImagePath")]
-    public class ImageDocument : DocumentBase, IImageContainer
+    public partial class ImageDocument : DocumentBase, IImageContainer
     {
         #region Fields
 

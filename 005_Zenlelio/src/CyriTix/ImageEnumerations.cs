@@ -19,7 +19,15 @@ namespace CyriTix
         /// Absolute bounds are in image coordinates; Relative bounds are against a reference.
         /// </summary>
         Absolute,
-        Relative
+        Relative,
+        // Names that callers of another version use: they act as the default
+        Document,
+        Left,
+        Logical,
+        Physical,
+        TopLeft,
+        Zero,
+        LowerLeft,
     }
 
     public enum CachingMode
@@ -48,7 +56,9 @@ namespace CyriTix
         /// <summary>
         /// All color components together (the color pixel type is kept).
         /// </summary>
-        RGB
+        RGB,
+        // Names that callers of another version use: they act as the default
+        I2,
     }
 
     /// <summary>
@@ -73,7 +83,35 @@ namespace CyriTix
         B = 'B',
         M = 'M',
         H = 'H',
-        V = 'V'
+        V = 'V',
+        // Names that callers of another version use: no letter of the CZI dimensions
+        CartesianXYZ = 256,
+        Column = 257,
+        D2 = 258,
+        Dimension2d = 259,
+        Dimension3d = 260,
+        IMAGE = 261,
+        Image2d = 262,
+        IndexA = 263,
+        LightChannel = 264,
+        MacroImage = 265,
+        MacroX = 266,
+        MacroY = 267,
+        Position = 268,
+        Row = 269,
+        STAGE_POSITIONS = 270,
+        SizeT = 271,
+        Stage = 272,
+        ThreeD = 273,
+        ThreeDimensional = 274,
+        Tile = 275,
+        TwoDimensional = 276,
+        XZ = 277,
+        Zeta = 278,
+        Zfull = 279,
+        // The half pupil index of an acquisition (013 HalfPupilSetup): no letter of the CZI dimensions
+        HalfPupil = 280,
+        Two = 280,
     }
 
     [Flags]
@@ -98,7 +136,12 @@ namespace CyriTix
         /// <summary>
         /// KeepExistingData is at bit 8, apart from the content flags.
         /// </summary>
-        KeepExistingData = 1 << 8
+        KeepExistingData = 1 << 8,
+        // Names that callers of another version use: they act as the default
+        Recipe = 1 << 9,
+        Subsets = 1 << 10,
+        Texts = 1 << 11,
+        Timestamps = 1 << 12,
     }
 
     internal enum ImageInterpolation
@@ -167,20 +210,80 @@ namespace CyriTix
         Pixels = 1 << 2,
         All = Bounds | Metadata | Pixels,
         InitializeMinimum = 1 << 3,
-        InitializeMaximum = 1 << 4
+        InitializeMaximum = 1 << 4,
+        // Names that callers of another version use: they act as the default
+        BinData = 1 << 5,
+        CloneDisplaySettings = 1 << 6,
+        DataPointingBitmap = 1 << 7,
+        DisplaySetting = 1 << 8,
+        Layers = 1 << 9,
+        Location = 1 << 10,
+        PixelType = 1 << 11,
+        Size = 1 << 12,
+        SkipComponentMetadata = 1 << 13,
+        SubImage = 1 << 14,
+        Zero = 1 << 15,
     }
 
     public enum ImageSubsetSplitMode
     {
         ByDimensionality,
-        BySubBlocks
+        BySubBlocks,
+        // Names that callers of another version use: they act as the default
+        Algorithm,
+        All,
+        AllPlanes,
+        ByCompleteImage,
+        ByComponents,
+        ByPlane,
+        ByPlanes,
+        ByTiles,
+        Channel,
+        Dimension,
+        Entire,
+        Frame,
+        Full,
+        FullImages,
+        ImageTiles,
+        Line,
+        MatchingSubset,
+        Natural,
+        NoSplitImageAccessor,
+        NoXYSplit,
+        None,
+        OnePlaneAtATime,
+        PageInBox,
+        Plane,
+        Plane2d,
+        ResolutionValue,
+        SelectedSubset,
+        Single,
+        SingleSites,
+        SlicePane,
+        Split,
+        SplitAtImageDocument,
+        SplitOverT,
+        SplitToSpacetimes,
+        Strips,
+        SubsetPerImage,
+        SubsetPerImagePart,
+        Tile,
+        Tiles,
+        ZPlanes,
+        _2d,
     }
 
     public enum PyramidType
     {
         None,
         SingleSubblock,
-        MultiSubblock
+        MultiSubblock,
+        // Names that callers of another version use: they act as the default
+        MacroPyramid,
+        SubSampleZoomLevel,
+        Subblock,
+        Thumbnail,
+        WholeImage,
     }
 
     public enum ReferenceDimensionalitySubset
@@ -199,6 +302,9 @@ namespace CyriTix
         Uncompressed,
         AsIs,
         Compressed,
-        ForceCompressed
+        ForceCompressed,
+        // Names that callers of another version use: they act as the default
+        LossyCompressed,
+        ReusableCompressed,
     }
 }

@@ -18,6 +18,9 @@ namespace CyriTix
         /// and 1 is the first and 2 the 2nd, etc.
         /// Use zero based indexing if the index is non-negative
         /// </summary>
-        OneBased = 1
+        OneBased = 1,
+        // Names that callers of another version use: they act as the default
+        Absolute,
+        OneBasedInDocCoordinates,
     }
 }

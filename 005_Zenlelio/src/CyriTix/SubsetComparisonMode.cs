@@ -28,6 +28,9 @@ namespace CyriTix
         /// comparing dimensions the user may want to see.
         /// That means potentially wrong images by mistake.
         /// </summary>
-        ExcludeInvalidDimensions = 2
+        ExcludeInvalidDimensions = 2,
+        // Names that callers of another version use: they act as the default
+        Size = 1 << 2,
+        Start = 1 << 3,
     }
 }

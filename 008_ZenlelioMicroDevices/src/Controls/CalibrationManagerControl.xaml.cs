@@ -286,7 +286,7 @@ namespace Zenlelio.Micro.Devices.Controls
                     Win32.ShellFileOperation shellFileOperation = new Win32.ShellFileOperation();
                     shellFileOperation.From = documentInfo.FileInfo.FullName;
                     shellFileOperation.FileOperation = Win32.FileOperation.FO_DELETE;
-                    shellFileOperation.FileOperationFlags = Win32.FileOperationFlags.FOF_SILENT | Win32.FileOperationFlags.FOF_NOCONFIRMATION | Win32.FileOperationFlags.FOF_ALLOWUNDO | Win32.FileOperationFlags.FOF_NOCONFIRMMKDIR | Win32.FileOperationFlags.FOF_NOERRORUI;
+                    shellFileOperation.FileOperationFlags = Win32.FileOperationFlags.Silent | Win32.FileOperationFlags.NoConfirmation | Win32.FileOperationFlags.AllowUndo | Win32.FileOperationFlags.NoConfirmMakingDirectory | Win32.FileOperationFlags.NoErrorUI;
                     shellFileOperation.Execute();
                     // After the delete, the stored search is repeated into the bound collection so
                     // the removed file drops out of the list.

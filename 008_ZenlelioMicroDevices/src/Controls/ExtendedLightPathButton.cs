@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Devices.Controls
 			// Workaround for Windows Components, 
 			// that have been undocked and could be still open
 			// The window will be closed
-			foreach (Window w in Application.Current.Windows) {
+			foreach (Window w in System.Windows.Application.Current.Windows) {
 				// Only the first window whose Name equals the component id under ordinal
 				// comparison is closed. Its advanced-mode value is then read so the new popup
 				// opens in the same mode.

@@ -361,6 +361,19 @@ namespace Zenlelio.Micro.Devices.ViewModels
         }
 
         /// <summary>
+        /// Raises a property change that carries the object it came from, so that listeners can
+        /// tell a change passed on from a sub view model from one of this view model.
+        /// </summary>
+        protected void OnRoutedPropertyChanged(string propertyName, object originalSource)
+        {
+            PropertyChangedEventHandler handler = this.PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new RoutedPropertyChangedEventArgs(propertyName, originalSource));
+            }
+        }
+
+        /// <summary>
         /// Tells the bindings that every property may have changed.
         /// </summary>
         public void RaiseAllPropertiesChanged()

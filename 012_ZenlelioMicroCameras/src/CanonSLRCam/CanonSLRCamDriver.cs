@@ -319,7 +319,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
 
                     // Live frames are always reported as 8-bit planar RGB, whatever resolution is
                     // chosen for snaps.
-                    cameraImageStream.PixelType = PixelType.RGB8_Planar;
+                    cameraImageStream.PixelType = PixelType.Bgr24;
                     cameraImageStream.ValidBits = 8;
 
                     liveImageParameters.LiveImagePixelType = cameraImageStream.PixelType;
@@ -505,7 +505,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
 
                 // ValidBits follows the pixel type that DownloadImage chose: 8 for RGB8_Planar and
                 // 16 for anything else.
-                cameraImageStream.ValidBits = cameraImageStream.PixelType == PixelType.RGB8_Planar ? 8 : 16;
+                cameraImageStream.ValidBits = cameraImageStream.PixelType == PixelType.Bgr24 ? 8 : 16;
 
                 if(parameters.ApplyImageOrientation)
                     cameraImageStream.RealizeOrientation(this.snapImageOrientation);
@@ -986,14 +986,14 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                         // Raw uses its own quality code; the JPEG branch uses the same
                         // large-superfine value that InitializeCore writes.
                         pictQuality = 0x00640f0f;
-                        parameters.ImagePixelType = PixelType.RGB16_Planar;
+                        parameters.ImagePixelType = PixelType.Bgr48;
                         parameters.ImageByteSize = (numberOfPixels * 2) * 3;
                     }
                     else
                     {
                         parameters.ValidBits = 8;
                         pictQuality = 0x00130f0f;
-                        parameters.ImagePixelType = PixelType.RGB8_Planar;
+                        parameters.ImagePixelType = PixelType.Bgr24;
                         parameters.ImageByteSize = numberOfPixels * 3;
                     }
 
@@ -1314,12 +1314,12 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
             if (resolution == CanonSLRStatics.ResolutionType.Raw)
             {
                 parameters.ValidBits = 16;
-                parameters.ImagePixelType = PixelType.RGB16_Planar;
+                parameters.ImagePixelType = PixelType.Bgr48;
             }
             else
             {
                 parameters.ValidBits = 8;
-                parameters.ImagePixelType = PixelType.RGB8_Planar;
+                parameters.ImagePixelType = PixelType.Bgr24;
             }
 
             parameters.CameraPixelType = parameters.ImagePixelType;
@@ -1526,9 +1526,9 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
 
                 // JPEG8Bit gives 8-bit planar RGB; every other resolution is marked as 16-bit.
                 if(this.resolution == CanonSLRStatics.ResolutionType.JPEG8Bit)
-                    snapStream.PixelType = CyriTix.PixelType.RGB8_Planar;
+                    snapStream.PixelType = CyriTix.PixelType.Bgr24;
                 else
-                    snapStream.PixelType = CyriTix.PixelType.RGB16_Planar;
+                    snapStream.PixelType = CyriTix.PixelType.Bgr48;
 
                 if (this.resolution == CanonSLRStatics.ResolutionType.JPEG8Bit)
                 {

@@ -35,9 +35,9 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
 			// Init must run on the UI thread. The WPF application dispatcher is tried first, then
 			// ApplicationEnvironment.MainDispatcher. Invoke blocks until ConstructInternal has
 			// finished, so the object is ready when the constructor returns.
-			if (Application.Current != null && (Dispatcher.CurrentDispatcher != Application.Current.Dispatcher))
+			if (System.Windows.Application.Current != null && (Dispatcher.CurrentDispatcher != System.Windows.Application.Current.Dispatcher))
 			{					
-				Application.Current.Dispatcher.Invoke(new ThreadStart(ConstructInternal));
+				System.Windows.Application.Current.Dispatcher.Invoke(new ThreadStart(ConstructInternal));
 				return;
 			}
 

@@ -16,6 +16,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows;
 using DeviceList = Zenlelio.Micro.Cameras.DShowNET.Device.DsDevice;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Cameras.DSCam
 {
@@ -254,7 +255,7 @@ namespace Zenlelio.Micro.Cameras.DSCam
             width = (int) rect.Width;
             height = (int) parameters.Frame.Height;
 
-            cameraImageStream.PixelType = PixelType.BGR8;
+            cameraImageStream.PixelType = PixelType.Bgr24;
             cameraImageStream.Width = width;
             cameraImageStream.Height = height;
         }
@@ -587,6 +588,57 @@ namespace Zenlelio.Micro.Cameras.DSCam
             }
         }
 
+
+        /// <summary>
+        /// Not used: the grabber is registered for BufferCB (SetCallback(this, 1)).
+        /// </summary>
+        public int SampleCB(double sampleTime, IntPtr sample)
+        {
+            return 0;
+        }
+
+        /// <summary>
+        /// Copies the grabbed frame (24-bit BGR rows, bottom-up, each padded to 4 bytes) into the image of the
+        /// waiting snap and releases it; frames that arrive while no snap waits are dropped.
+        /// </summary>
+        public unsafe int BufferCB(double sampleTime, IntPtr buffer, int bufferLength)
+        {
+            lock (this.acquisitionLock)
+            {
+                if (this.captured || this.cameraImageStream == null)
+                {
+                    return 0;
+                }
+
+                int lineBytes = this.Width * 3;
+                int stride = (lineBytes + 3) & ~3;
+                if (buffer == IntPtr.Zero || bufferLength < stride * this.Height)
+                {
+                    return 0;
+                }
+
+                this.cameraImageStream.Initialize(this.Width, this.Height, PixelType.Bgr24);
+                this.cameraImageStream.Image2d.BeginAccess();
+                try
+                {
+                    byte** lines = (byte**)this.cameraImageStream.Image2d.GetDataLines();
+                    byte* source = (byte*)buffer;
+                    for (int y = 0; y < this.Height; y++)
+                    {
+                        Buffer.MemoryCopy(source + (this.Height - 1 - y) * stride, lines[y], lineBytes, lineBytes);
+                    }
+                }
+                finally
+                {
+                    this.cameraImageStream.Image2d.EndAccess();
+                }
+
+                this.captured = true;
+                this.manualResetEvent.Set();
+            }
+
+            return 0;
+        }
 
         /// <summary>
         /// Empties the graph event queue. Each GetEvent uses a zero timeout, so the loop stops as

@@ -13,6 +13,7 @@ using Zenlelio.Micro.Cameras.DShowNET;
 using Zenlelio.Micro.Cameras.DShowNET.Device;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Cameras.DSCam
 {

@@ -35,6 +35,8 @@ using System.IO;
 using System.Xml;
 using System.Xml.Linq;
 using System.Threading.Tasks;
+using Zenlelio.Micro.Interfaces;
+using CyriTix.Codecs;
 
 namespace Zenlelio.Micro.Cameras.TestCam {
     /// <summary>
@@ -591,16 +593,16 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // Scan mode sets the block-delivery flag and jumps into the Continuous case with goto.
             // Sequence mode has its own routine. Any other mode throws NotImplementedException.
             switch (parameters.ContinuousAcquisitionMode) {
-            case ContinuousAcquisitionMode.Scan:
+            case (int)ContinuousMode.BlockScan:
                 blockContinuousAcquisition = true;
                 blockCount = 0;
-                goto case ContinuousAcquisitionMode.Continuous;
-            case ContinuousAcquisitionMode.Sequence:
+                goto case (int)ContinuousMode.Normal;
+            case (int)ContinuousMode.Burst:
                 PerformSequenceAcquisition(parameters);
                 return;
             default:
                 throw new NotImplementedException(String.Format("{0} does not support continuous mode {1}", UniqueName, parameters.ContinuousAcquisitionMode));
-            case ContinuousAcquisitionMode.Continuous: {
+            case (int)ContinuousMode.Normal: {
                 DisplayFreeMemory("PerformContinuousAcquisition", "before acquisition");
                 // A missing or unparsable UseDecoder value counts as true. The decoder path wraps
                 // raw frames with decoder metadata instead of post-processing them here.
@@ -818,8 +820,8 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             }
             BlackReference.UseLinearGainReference = useGain;
             if (parameters.HasColorMode) {
-                CameraColorMode colorMode = parameters.ColorMode;
-                CameraColorMode rgbMode = CameraParameterCollection.RGBColorMode;
+                int colorMode = parameters.ColorMode;
+                int rgbMode = CameraParameterCollection.RGBColorMode;
             }
             // Reference buffers are sized from the bias image. The dark image, and the gain image
             // when used, are copied into buffers of that size. Any error code other than Ok
@@ -1083,33 +1085,33 @@ namespace Zenlelio.Micro.Cameras.TestCam {
 			// Camera bias ranges from 0 to 128 with a default of 32. SimulateExposureTime adds it
 			// to every pixel value, and SetDerivedParameters enables it only when exposure
 			// simulation is on in file modes.
-			parameters.SetEnabled(CameraParameterCollection.CameraBiasKey, true);
-            displayName = Localizer.Instance.GetGroupedString("CameraControl", CameraParameterCollection.CameraBiasKey, "Camera Bias");
-			parameters.SetLabelInSection(CameraParameterCollection.CameraBiasKey, CameraParameterCollection.AcquireSectionKey(), displayName);
-			parameters.SetReadonly(CameraParameterCollection.CameraBiasKey, false);
-            parameters.SetMinimum(CameraParameterCollection.CameraBiasKey, PropertyConverter.GetInvariantStringFromInt32(0));
-            parameters.SetMaximum(CameraParameterCollection.CameraBiasKey, PropertyConverter.GetInvariantStringFromInt32(128));
-            parameters.SetIncrement(CameraParameterCollection.CameraBiasKey, PropertyConverter.GetInvariantStringFromInt32(1));
-            parameters.SetGuiHint(CameraParameterCollection.CameraBiasKey, GuiHintType.TextBox);
+			parameters.SetEnabled(CameraParameterCollection.CameraBiasParameterKey, true);
+            displayName = Localizer.Instance.GetGroupedString("CameraControl", CameraParameterCollection.CameraBiasParameterKey, "Camera Bias");
+			parameters.SetLabelInSection(CameraParameterCollection.CameraBiasParameterKey, CameraParameterCollection.AcquireSectionKey(), displayName);
+			parameters.SetReadonly(CameraParameterCollection.CameraBiasParameterKey, false);
+            parameters.SetMinimum(CameraParameterCollection.CameraBiasParameterKey, PropertyConverter.GetInvariantStringFromInt32(0));
+            parameters.SetMaximum(CameraParameterCollection.CameraBiasParameterKey, PropertyConverter.GetInvariantStringFromInt32(128));
+            parameters.SetIncrement(CameraParameterCollection.CameraBiasParameterKey, PropertyConverter.GetInvariantStringFromInt32(1));
+            parameters.SetGuiHint(CameraParameterCollection.CameraBiasParameterKey, GuiHintType.TextBox);
             parameters.CameraBias = 32;
-			parameters.SetDisplayOrder(CameraParameterCollection.CameraBiasKey, 402);
+			parameters.SetDisplayOrder(CameraParameterCollection.CameraBiasParameterKey, 402);
 
 			// Profile settings belong to the post-processing section. The chosen profile name is
 			// cached in cameraProfile.
 			parameters.ApplyCameraProfile = false;
-            parameters.SetEnabled(CameraParameterCollection.ApplyCameraProfileKey, true);
-            displayName = Localizer.Instance.GetGroupedString("CameraControl", CameraParameterCollection.ApplyCameraProfileKey, "Apply Camera Profile");
-			parameters.SetLabelInSection(CameraParameterCollection.ApplyCameraProfileKey, CameraParameterCollection.PostProcessingSectionKey(), displayName);
-			parameters.SetGuiHint(CameraParameterCollection.ApplyCameraProfileKey, GuiHintType.CheckBox);
-            parameters.SetMode(CameraParameterCollection.ApplyCameraProfileKey, ParameterMode.ReadWrite);
-            parameters.SetDisplayOrder(CameraParameterCollection.ApplyCameraProfileKey, 430);
+            parameters.SetEnabled(CameraParameterCollection.ApplyCameraProfileParameterKey, true);
+            displayName = Localizer.Instance.GetGroupedString("CameraControl", CameraParameterCollection.ApplyCameraProfileParameterKey, "Apply Camera Profile");
+			parameters.SetLabelInSection(CameraParameterCollection.ApplyCameraProfileParameterKey, CameraParameterCollection.PostProcessingSectionKey(), displayName);
+			parameters.SetGuiHint(CameraParameterCollection.ApplyCameraProfileParameterKey, GuiHintType.CheckBox);
+            parameters.SetMode(CameraParameterCollection.ApplyCameraProfileParameterKey, ParameterMode.ReadWrite);
+            parameters.SetDisplayOrder(CameraParameterCollection.ApplyCameraProfileParameterKey, 430);
 
 			parameters.HasCameraProfile = true;
 			parameters.IsCameraProfileEnabled = true;
-			displayName = Localizer.Instance.GetGroupedString("CameraControl", CameraParameterCollection.CameraProfileKey, "Camera Profile");
-			parameters.SetLabelInSection(CameraParameterCollection.CameraProfileKey, CameraParameterCollection.PostProcessingSectionKey(), displayName);
-            parameters.SetMode(CameraParameterCollection.CameraProfileKey, ParameterMode.ReadWrite);
-            parameters.SetDisplayOrder(CameraParameterCollection.CameraProfileKey, 431);
+			displayName = Localizer.Instance.GetGroupedString("CameraControl", CameraParameterCollection.CameraProfileParameterKey, "Camera Profile");
+			parameters.SetLabelInSection(CameraParameterCollection.CameraProfileParameterKey, CameraParameterCollection.PostProcessingSectionKey(), displayName);
+            parameters.SetMode(CameraParameterCollection.CameraProfileParameterKey, ParameterMode.ReadWrite);
+            parameters.SetDisplayOrder(CameraParameterCollection.CameraProfileParameterKey, 431);
 			cameraProfile = parameters.CameraProfile;
 
 			// Read-only text that DisplayCurrentFile writes with the current source name, and
@@ -1281,7 +1283,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             key = UnitTestIndexParameterKey;
             // Ranges from 0 to 100. It is the unit test index for PerformUnitTest and the pause
             // length in seconds for PauseCamera.
-            CameraParameterCollection.CreateStandardParameter(parameters, key, 0, minimum: 0, maximum: 100, increment: 1);
+            CameraParameterCollection.CreateStandardParameter(parameters, key, 0, min: 0, max: 100, increment: 1);
             displayName = Localizer.Instance.GetGroupedString("CameraControl", key, "UnitTest Index");
 			parameters.SetLabel(key, displayName);
 			parameters.SetEnabled(key, true);
@@ -1394,9 +1396,9 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // Brings each named value back into its declared range.
             ValidateInt32Range(parameters, CameraBitDepthParameterKey);
 
-            ValidateInt32Range(parameters, CameraParameterCollection.CameraBiasKey);
+            ValidateInt32Range(parameters, CameraParameterCollection.CameraBiasParameterKey);
 
-            ValidateDoubleRange(parameters, CameraParameterCollection.ExposureTimeKey);
+            ValidateDoubleRange(parameters, CameraParameterCollection.ExposureTimeParameterKey);
             #endregion
 
             #region pay attention for image mode relevant stuff
@@ -1868,16 +1870,16 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 sw.WriteLine("Initial orientation {0}, frame {1}", p.ImageOrientation.ToString(), p.Frame.ToString());
                 CameraParameterCollection t = new CameraParameterCollection();
                 string testFrame = PropertyConverter.GetInvariantStringFromRect(new Rect(0, 10, 200, 100));
-                t.AddParameter(CameraParameterCollection.FrameKey, testFrame);
+                t.AddParameter(CameraParameterCollection.FrameParameterKey, testFrame);
                 camera.ExecuteCommand(CameraCommands.SetParametersCommandKey, t, null, -1);
                 p = camera.GetParameters();
                 sw.WriteLine("Set test frame to {0}, after validation {1}", testFrame, p.Frame.ToString());
                 t = new CameraParameterCollection();
                 // One collection is reused for the orientation loop, and only its value changes
                 // between commands.
-                t.AddParameter(CameraParameterCollection.ImageOrientationKey, PropertyConverter.GetInvariantStringFromInt32(originalOrientation));
+                t.AddParameter(CameraParameterCollection.ImageOrientationParameterKey, PropertyConverter.GetInvariantStringFromInt32(originalOrientation));
                 for (int i = 0; i < 8; i++) {
-                    t.SetValue(CameraParameterCollection.ImageOrientationKey, PropertyConverter.GetInvariantStringFromInt32(i));
+                    t.SetValue(CameraParameterCollection.ImageOrientationParameterKey, PropertyConverter.GetInvariantStringFromInt32(i));
                     camera.ExecuteCommand(CameraCommands.SetParametersCommandKey, t, null, -1);
                     p = camera.GetParameters();
                     sw.WriteLine("Orientation {0}, MaxFrame {1}x{2}, Frame {3}", p.ImageOrientation.ToString(), p.MaxFrame.Width, p.MaxFrame.Height, p.Frame.ToString());
@@ -1888,13 +1890,13 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                     }
                 }
                 t = new CameraParameterCollection();
-                t.AddParameter(CameraParameterCollection.ImageOrientationKey, PropertyConverter.GetInvariantStringFromInt32(0));
-                t.AddParameter(CameraParameterCollection.FrameKey, PropertyConverter.GetInvariantStringFromRect(originalMax));
+                t.AddParameter(CameraParameterCollection.ImageOrientationParameterKey, PropertyConverter.GetInvariantStringFromInt32(0));
+                t.AddParameter(CameraParameterCollection.FrameParameterKey, PropertyConverter.GetInvariantStringFromRect(originalMax));
                 camera.ExecuteCommand(CameraCommands.SetParametersCommandKey, t, null, -1);
                 p = camera.GetParameters();
                 sw.WriteLine("Set both orientation to {0}==Original and frame to {1}=={2}", p.ImageOrientation.ToString(), p.Frame.ToString(), originalMax.ToString());
                 t = new CameraParameterCollection();
-                t.AddParameter(CameraParameterCollection.FrameKey, string.Empty);
+                t.AddParameter(CameraParameterCollection.FrameParameterKey, string.Empty);
                 // The malformed frames are: empty text, a single number, a negative size, a
                 // fractional rectangle, a negative origin, a rectangle outside the sensor, and an
                 // oversized rectangle.
@@ -1908,7 +1910,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                     case 5: testFrame = PropertyConverter.GetInvariantStringFromRect(new Rect(10000, 10000, 1, 1)); break;
                     case 6: testFrame = PropertyConverter.GetInvariantStringFromRect(new Rect(0, 0, 10000, 10000)); break;
                     }
-                    t.SetValue(CameraParameterCollection.FrameKey, testFrame);
+                    t.SetValue(CameraParameterCollection.FrameParameterKey, testFrame);
                     camera.ExecuteCommand(CameraCommands.SetParametersCommandKey, t, null, -1);
                     p = camera.GetParameters();
                     sw.WriteLine("Illegal Frame : \"{0}\", after validation {1}", testFrame, p.Frame.ToString());
@@ -1916,8 +1918,8 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 // Restores the orientation and frame read at the start, and logs what the camera
                 // accepted.
                 t = new CameraParameterCollection();
-                t.AddParameter(CameraParameterCollection.ImageOrientationKey, PropertyConverter.GetInvariantStringFromInt32(originalOrientation));
-                t.AddParameter(CameraParameterCollection.FrameKey, PropertyConverter.GetInvariantStringFromRect(originalFrame));
+                t.AddParameter(CameraParameterCollection.ImageOrientationParameterKey, PropertyConverter.GetInvariantStringFromInt32(originalOrientation));
+                t.AddParameter(CameraParameterCollection.FrameParameterKey, PropertyConverter.GetInvariantStringFromRect(originalFrame));
                 camera.ExecuteCommand(CameraCommands.SetParametersCommandKey, t, null, -1);
                 p = camera.GetParameters();
                 sw.WriteLine("Restored orientation to {0}, frame to {1}", p.ImageOrientation.ToString(), p.Frame.ToString());
@@ -2122,7 +2124,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // A random exposure from 0 up to but not including 250 ms.
             stressExposure = rnd.NextDouble() * 250.0;
             stressParameters.Clear();
-            stressParameters.AddParameter(CameraParameterCollection.ExposureTimeKey, PropertyConverter.GetInvariantStringFromDouble(stressExposure));
+            stressParameters.AddParameter(CameraParameterCollection.ExposureTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(stressExposure));
             int taskId = stressCamera.QueueCommand(CameraCommands.SetParametersCommandKey, stressParameters);
             stressCamera.StartTask(taskId);
             stressWriter.WriteLine("Setting exposure time to {0:F2}ms", stressExposure);
@@ -2154,7 +2156,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 stressFrame = new Rect(x, y, width, height);
             }
             stressParameters.Clear();
-            stressParameters.AddParameter(CameraParameterCollection.FrameKey, PropertyConverter.GetInvariantStringFromRect(stressFrame));
+            stressParameters.AddParameter(CameraParameterCollection.FrameParameterKey, PropertyConverter.GetInvariantStringFromRect(stressFrame));
             taskId = stressCamera.QueueCommand(CameraCommands.SetParametersCommandKey, stressParameters);
             stressCamera.StartTask(taskId);
             stressWriter.WriteLine("Setting acquisition frame to {{{0},{1},{2},{3}}}", stressFrame.X, stressFrame.Y, stressFrame.Width, stressFrame.Height);
@@ -2513,7 +2515,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                                     subBlock.Bounds.SetStart(ImageDimension.Z, 1);
                                     subBlock.Bounds.SetSize(ImageDimension.Z, 2);
                                     sourceImage.CopyPixelsToSubBlock(subBlock, Int32Rect.Empty);
-                                    subBlock.DoMemoryOperation(new MemoryOperation(AccessReferenceMemory), pixelType, 0L, (long)sourceImage.BufferSize, sourceImage.BufferSize, MemoryAccessFlags.ReadOnly);
+                                    subBlock.DoMemoryOperation(new MemoryOperation(AccessReferenceMemory), pixelType, 0L, (long)sourceImage.BufferSize, sourceImage.BufferSize, MemoryAccessFlags.Read);
                                     image.SubBlocks.Add(subBlock);
 
                                     if (reference.UseLinearGainReference) {
@@ -2702,10 +2704,10 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 int bufferSize = height * stride;
                 for (int i = 0; i < 100; ++i) {
                     image.CopyPixelsFromBuffer(null, Int32Rect.Empty, cameraImageData.ImageData,
-                        bufferSize, stride, pixelType, Int32Rect.Empty, Int32Rect.Empty);
+                        bufferSize, stride, pixelType, Int32Rect.Empty, Int32Rect.Empty, BoundsOrigin.Absolute);
                 }
                 if (mutex != null) {
-                    image.EndAccess(mutex);
+                    image.EndAccess(mutex, true);
                 }
                 // Each result is the total milliseconds divided by the iteration count, giving the
                 // time per operation.
@@ -3092,7 +3094,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             }
 			// The orientation is applied to the geometry only when both the frame and the
 			// orientation values are new.
-			bool adjustGeometry = IsParameterValueNew(parameters, CameraParameterCollection.FrameKey) && IsParameterValueNew(parameters, CameraParameterCollection.ImageOrientationKey);
+			bool adjustGeometry = IsParameterValueNew(parameters, CameraParameterCollection.FrameParameterKey) && IsParameterValueNew(parameters, CameraParameterCollection.ImageOrientationParameterKey);
             if (adjustGeometry) {
                 cameraGeometry.ImageOrientation = parameters.ImageOrientation;
             }
@@ -3138,11 +3140,11 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             if (parameters.AutoExposureFrame != Rect.Empty) {
 				cameraGeometry.ImageSubFrame = parameters.AutoExposureFrame;
                 parameters.AutoExposureFrame = cameraGeometry.ImageSubFrame;
-                parameters.SetDefaultValue(CameraParameterCollection.AutoExposureFrameKey, PropertyConverter.GetInvariantStringFromRect(cameraGeometry.ImageMaxFrame));
+                parameters.SetDefaultValue(CameraParameterCollection.AutoExposureFrameParameterKey, PropertyConverter.GetInvariantStringFromRect(cameraGeometry.ImageMaxFrame));
             }
             // Caches the final Frame and ImageOrientation values.
-            CacheParameter(CameraParameterCollection.FrameKey, PropertyConverter.GetInvariantStringFromRect(parameters.Frame));
-            CacheParameter(CameraParameterCollection.ImageOrientationKey, PropertyConverter.GetInvariantStringFromInt32((int)parameters.ImageOrientation));
+            CacheParameter(CameraParameterCollection.FrameParameterKey, PropertyConverter.GetInvariantStringFromRect(parameters.Frame));
+            CacheParameter(CameraParameterCollection.ImageOrientationParameterKey, PropertyConverter.GetInvariantStringFromInt32((int)parameters.ImageOrientation));
         }
 
         private void SetResolutionParameter(CameraParameterCollection parameters) {
@@ -3186,7 +3188,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 parameters.IsResolutionEnabled = false;
                 break;
             }
-            ValidateListParameter(parameters, CameraParameterCollection.ResolutionKey);
+            ValidateListParameter(parameters, CameraParameterCollection.ResolutionParameterKey);
         }
 
         /// <summary>
@@ -3235,7 +3237,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // bar position and rebuilds the geometry.
             case ImageMode.SolidRamp:
                 parameters.IsColorModeEnabled = false;
-                parameters.SetReadonly(CameraParameterCollection.ColorModeKey, true);
+                parameters.SetReadonly(CameraParameterCollection.ColorModeParameterKey, true);
                 parameters.SetEnabled(CameraBitDepthParameterKey, true);
                 parameters.ValidBits = PropertyConverter.GetInt32FromString(parameters.Value(CameraBitDepthParameterKey), 8);
                 parameters.CameraPixelType = (parameters.ValidBits > 8) ? PixelType.Gray16 : PixelType.Gray8;
@@ -3248,12 +3250,12 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 }
                 parameters.IsExposureTimeEnabled = false;
                 parameters.SetEnabled(SimulateExposureParameterKey, false);
-                parameters.SetEnabled(CameraParameterCollection.CameraBiasKey, false);
+                parameters.SetEnabled(CameraParameterCollection.CameraBiasParameterKey, false);
                 parameters.SetEnabled(TestImageModeParameterKey, false);
                 break;
             case ImageMode.TestDisplay:
                 parameters.IsColorModeEnabled = false;
-                parameters.SetReadonly(CameraParameterCollection.ColorModeKey, true);
+                parameters.SetReadonly(CameraParameterCollection.ColorModeParameterKey, true);
                 parameters.SetEnabled(CameraBitDepthParameterKey, true);
                 parameters.ValidBits = PropertyConverter.GetInt32FromString(parameters.Value(CameraBitDepthParameterKey), 8);
                 parameters.CameraPixelType = (parameters.ValidBits > 8) ? PixelType.Gray16 : PixelType.Gray8;
@@ -3266,18 +3268,18 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 // brightness scales with exposure.
                 parameters.IsExposureTimeEnabled = true;
                 parameters.SetEnabled(SimulateExposureParameterKey, false);
-                parameters.SetEnabled(CameraParameterCollection.CameraBiasKey, false);
+                parameters.SetEnabled(CameraParameterCollection.CameraBiasParameterKey, false);
                 parameters.SetEnabled(TestImageModeParameterKey, false);
                 break;
             case ImageMode.TestImage:
                 parameters.IsColorModeEnabled = true;
-                parameters.SetReadonly(CameraParameterCollection.ColorModeKey, false);
+                parameters.SetReadonly(CameraParameterCollection.ColorModeParameterKey, false);
                 // TestImage uses RGB only when RGB color is selected. The default is 16 bits, and
                 // the pixel type is Color48 or Gray16.
                 isColor = (parameters.ColorMode == CameraParameterCollection.RGBColorMode);
                 parameters.SetEnabled(CameraBitDepthParameterKey, true);
                 parameters.ValidBits = PropertyConverter.GetInt32FromString(parameters.Value(CameraBitDepthParameterKey), 16);
-                parameters.CameraPixelType = isColor ? PixelType.Color48 : PixelType.Gray16;
+                parameters.CameraPixelType = isColor ? PixelType.Bgr48 : PixelType.Gray16;
                 frame = validCameraFrames[parameters.Resolution];
                 int testMode = PropertyConverter.GetInt32FromString(parameters.Value(TestImageModeParameterKey), (int)TestImageGenerator.CameraTestImageMode.Dynamic);
                 if ((testImageGenerator == null) || (frame != maxFrame) || (testMode != testImageMode)) {
@@ -3293,12 +3295,12 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 testImageGenerator.MaxValue = 1 << parameters.ValidBits;
                 parameters.IsExposureTimeEnabled = true;
                 parameters.SetEnabled(SimulateExposureParameterKey, false);
-                parameters.SetEnabled(CameraParameterCollection.CameraBiasKey, false);
+                parameters.SetEnabled(CameraParameterCollection.CameraBiasParameterKey, false);
                 parameters.SetEnabled(TestImageModeParameterKey, true);
                 break;
             default:
                 parameters.IsColorModeEnabled = false;
-                parameters.SetReadonly(CameraParameterCollection.ColorModeKey, true);
+                parameters.SetReadonly(CameraParameterCollection.ColorModeParameterKey, true);
                 // File modes take color, pixel type and bits from the first snap image. Above 8
                 // bits the chosen depth may change but never drops below 10, for example a choice
                 // of 8 on a 12-bit file gives 10.
@@ -3323,7 +3325,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 parameters.IsExposureTimeEnabled = useExposureTime;
                 liveValid = liveInfo.IsValid;
                 parameters.SetEnabled(SimulateExposureParameterKey, true);
-                parameters.SetEnabled(CameraParameterCollection.CameraBiasKey, useExposureTime);
+                parameters.SetEnabled(CameraParameterCollection.CameraBiasParameterKey, useExposureTime);
                 parameters.SetEnabled(TestImageModeParameterKey, false);
                 break;
             }
@@ -3357,13 +3359,13 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // ColorMode follows the image pixel type: one component gives BW, anything else gives
             // RGB.
             parameters.ColorMode = PixelHelper.GetComponentCount(parameters.ImagePixelType) == 1? CameraParameterCollection.BWColorMode : CameraParameterCollection.RGBColorMode;
-            parameters.SetAvailable(CameraParameterCollection.CameraPixelAccuracyKey, true);
+            parameters.SetAvailable(CameraParameterCollection.CameraPixelAccuracyParameterKey, true);
             // Accuracy is 1 / 2^bits and the maximum is 2^bits - 1, for example 1/4096 and 4095
             // for 12 bits.
             parameters.CameraPixelAccuracy = parameters.ImagePixelAccuracy = 1.0 / (1 << parameters.ValidBits);
-            parameters.SetAvailable(CameraParameterCollection.CameraPixelMaximumKey, true);
+            parameters.SetAvailable(CameraParameterCollection.CameraPixelMaximumParameterKey, true);
             parameters.CameraPixelMaximum = (1 << parameters.ValidBits) - 1;
-            parameters.SetAvailable(CameraParameterCollection.CameraPixelMinimumKey, true);
+            parameters.SetAvailable(CameraParameterCollection.CameraPixelMinimumParameterKey, true);
             parameters.CameraPixelMinimum = 0;
             currentMaxValue = (1 << parameters.LiveValidBits) - 1;
             parameters.ImageFrame = parameters.Frame;
@@ -3733,10 +3735,10 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 Action<int> processLine = null;
                 switch (image2d.PixelType) {
                 case PixelType.Gray8:
-                case PixelType.Color24:
+                case PixelType.Bgr24:
                     // For Color24 each row holds three bytes per pixel, so the loop covers width *
                     // 3 components.
-                    if (image2d.PixelType ==  PixelType.Color24) {
+                    if (image2d.PixelType ==  PixelType.Bgr24) {
                         width *= 3;
                     }
                     if (processLine == null) {
@@ -3759,9 +3761,9 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                     Parallel.For(0, height, byteLines);
                     break;
                 case PixelType.Gray16:
-                case PixelType.Color48:
+                case PixelType.Bgr48:
                     // Color48 rows likewise hold three 16-bit components per pixel.
-                    if (image2d.PixelType == PixelType.Color48) {
+                    if (image2d.PixelType == PixelType.Bgr48) {
                         width *= 3;
                     }
                     if (processLine == null) {
@@ -3913,6 +3915,54 @@ namespace Zenlelio.Micro.Cameras.TestCam {
         /// horizontal bar using scale, and both move 5 pixels back on each call. A negative
         /// position wraps to size - 6.
         /// </summary>
+        /// <summary>
+        /// Fills the image with a ramp: each row runs from 0 at the left to the largest value of the valid bits at
+        /// the right.
+        /// </summary>
+        private void GetSolidRampImage(CameraImageStream image, CameraParameterCollection parameters) {
+            int width = image.Width;
+            int height = image.Height;
+            int components = PixelHelper.GetComponentCount(image.PixelType);
+            int bits = parameters.ValidBits > 0 ? parameters.ValidBits : PixelHelper.GetComponentBitCount(image.PixelType);
+            double top = Math.Pow(2.0, Math.Min(bits, 31)) - 1.0;
+            short[] wideLine = new short[width * components];
+            byte[] narrowLine = new byte[width * components];
+            for (int x = 0; x < width; ++x) {
+                double value = width > 1 ? top * x / (width - 1) : 0.0;
+                for (int c = 0; c < components; ++c) {
+                    wideLine[x * components + c] = unchecked((short)(ushort)Math.Min(ushort.MaxValue, value));
+                    narrowLine[x * components + c] = (byte)Math.Min(byte.MaxValue, value);
+                }
+            }
+            bool wide = PixelHelper.GetComponentBitCount(image.PixelType) == 16;
+            image.Image2d.BeginAccess();
+            try {
+                IntPtr[] lines = image.Image2d.GetDataLinesArray();
+                for (int y = 0; y < height; ++y) {
+                    if (wide) {
+                        System.Runtime.InteropServices.Marshal.Copy(wideLine, 0, lines[y], wideLine.Length);
+                    } else {
+                        System.Runtime.InteropServices.Marshal.Copy(narrowLine, 0, lines[y], narrowLine.Length);
+                    }
+                }
+            } finally {
+                image.Image2d.EndAccess();
+            }
+        }
+
+        /// <summary>
+        /// Reads a reference plane's memory through (a check that it is readable), logging its byte sum.
+        /// </summary>
+        private static void AccessReferenceMemory(object parameter, IntPtr buffer, int bufferSize) {
+            long sum = 0;
+            for (int i = 0; i < bufferSize; ++i) {
+                sum += System.Runtime.InteropServices.Marshal.ReadByte(buffer, i);
+            }
+            if (Log4NetWrapperBase.IsFullLoggingLevelEnabled) {
+                log.DebugFormat("AccessReferenceMemory - {0} bytes of {1}, byte sum {2}", bufferSize, parameter, sum);
+            }
+        }
+
         private unsafe void GetDisplayImage16Bits(CameraImageStream cameraImageStream, int exposureTime) {
             int bufferSize = cameraImageStream.Stride * cameraImageStream.Height;
             int width = cameraImageStream.Width; ;
@@ -3981,7 +4031,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 image.Image2d.BeginAccess();
                 imageAccessed = true;
                 accessor.CopyPixelsToBuffer(accessor.Bounds, Int32Rect.Empty, image.Image2d.GetDataBuffer(),
-                    image.Image2d.BufferSize, stride, accessor.PixelType, Int32Rect.Empty, Int32Rect.Empty);
+                    image.Image2d.BufferSize, stride, accessor.PixelType, Int32Rect.Empty, Int32Rect.Empty, null, BoundsOrigin.Absolute);
             } catch (Exception ex) {
                 log.WarnFormat("LoadCameraImageStream - exception {0} loading file {1}", ex.Message, file);
                 return false;

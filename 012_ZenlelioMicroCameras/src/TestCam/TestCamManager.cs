@@ -14,6 +14,7 @@ using Zenlelio.Micro.Cameras.Primitives;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Cameras.TestCam
 {

@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Acquisition
         /// <summary>
         /// The graph that processes the acquired images, or null.
         /// </summary>
-        public ProcessingGraph ProcessingGraph { get; set; }
+        public IProcessingGraph ProcessingGraph { get; set; }
 
         /// <summary>
         /// All dimension setups of the block, each before the setups nested in it.

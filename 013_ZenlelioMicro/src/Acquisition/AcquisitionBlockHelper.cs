@@ -38,6 +38,93 @@ namespace Zenlelio.Micro.Acquisition
         public static List<Type> RegisteredDimensionSetups { get; set; } = new List<Type>();
 
         /// <summary>
+        /// The setup type that each letter of a dimension order names (AcquisitionBlockDimensionTreeHelper.DimensionOrder):
+        /// C channels (tracks), T time series, Z z-stack, R regions, P field positions (tiles).
+        /// </summary>
+        public static readonly Dictionary<char, Type> DimensionMap = new Dictionary<char, Type>
+        {
+            { 'C', typeof(MultiTrackSetup) },
+            { 'T', typeof(TimeSeriesSetup) },
+            { 'Z', typeof(ZStackSetup) },
+            { 'R', typeof(RegionsSetup) },
+            { 'P', typeof(TilesSetup) },
+        };
+
+        /// <summary>
+        /// The dimension setups that every acquisition block carries, active or not: those of the
+        /// dimension map that the application edition offers.
+        /// </summary>
+        public static IEnumerable<Type> EnforcedDimensions
+        {
+            get { return DimensionMap.Values.Where(t => RegisteredDimensionSetups.Contains(t)).ToList(); }
+        }
+
+        /// <summary>
+        /// Adds to the block each enforced dimension setup that its dimension tree lacks.
+        /// </summary>
+        public static void EnsureDefaultSetups(AcquisitionBlock acquisitionBlock)
+        {
+            List<DimensionSetup> setups = new List<DimensionSetup>();
+            WalkDimensionTree(acquisitionBlock.SubDimensionSetups, setups);
+            foreach (Type type in EnforcedDimensions)
+            {
+                if (!ContainsSetup(setups, type))
+                {
+                    acquisitionBlock.SubDimensionSetups.Add(GetSetupFromType(type));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Collects every dimension setup of the tree below the given setups (depth first) into the list.
+        /// </summary>
+        public static void WalkDimensionTree(IEnumerable<DimensionSetup> setups, List<DimensionSetup> result)
+        {
+            if (setups == null)
+            {
+                return;
+            }
+
+            foreach (DimensionSetup setup in setups)
+            {
+                result.Add(setup);
+                WalkDimensionTree(setup.SubDimensionSetups, result);
+            }
+        }
+
+        /// <summary>
+        /// Appends the dimension letters of the activated chain below the given setup.
+        /// </summary>
+        public static void WalkDimensionTree(DimensionSetup setup, System.Text.StringBuilder dimensionOrder)
+        {
+            foreach (DimensionSetup child in setup.SubDimensionSetups)
+            {
+                if (child.IsActivated && DimensionMap.ContainsValue(child.GetType()))
+                {
+                    dimensionOrder.Append(DimensionMap.First(e => e.Value == child.GetType()).Key);
+                    WalkDimensionTree(child, dimensionOrder);
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Creates a dimension setup of the given type.
+        /// </summary>
+        public static DimensionSetup GetSetupFromType(Type setupType)
+        {
+            return (DimensionSetup)Activator.CreateInstance(setupType);
+        }
+
+        /// <summary>
+        /// Whether one of the setups is of the given type.
+        /// </summary>
+        public static bool ContainsSetup(IEnumerable<DimensionSetup> setups, Type setupType)
+        {
+            return setups.Any(s => s.GetType() == setupType);
+        }
+
+        /// <summary>
         /// The name a setup is stored under: the name its class is registered for, else the name
         /// of its class.
         /// </summary>

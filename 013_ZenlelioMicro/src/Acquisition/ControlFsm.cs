@@ -7,7 +7,6 @@
  * back to Idle. The constructor wires everything and then starts the machine itself.
  */
 using System;
-using Zenlelio.Micro.AF;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 namespace Zenlelio.Micro.Acquisition

@@ -8,6 +8,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using CyriTix;
+using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Acquisition
 {

@@ -4,6 +4,7 @@
  * the experiment, and loads and saves its data as XML through LoadFromXmlCore and SaveToXmlCore.
  */
 using System;
+using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Acquisition
 {

@@ -4,9 +4,7 @@
 using System;
 using System.Windows;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Drawing;
 using Zenlelio.Micro.Graphics;
-using Zenlelio.Micro.LM.Devices.Mtb;
 
 namespace Zenlelio.Micro.Acquisition
 {

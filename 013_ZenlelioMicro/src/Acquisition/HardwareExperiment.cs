@@ -20,6 +20,7 @@ using System.Text;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Storage;
+using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Acquisition
 {
@@ -37,6 +38,7 @@ namespace Zenlelio.Micro.Acquisition
 
         private readonly ObservableCollection<ExperimentBlockBase> experimentBlocks = new ObservableCollection<ExperimentBlockBase>();
         private readonly ObservableCollection<int> blockExecutionOrder = new ObservableCollection<int>();
+        private readonly LoopDefinitionCollection loopDefinitions = new LoopDefinitionCollection();
         private readonly HardwareSettingCollection hardwareSettingsPool = new HardwareSettingCollection();
         private readonly List<IExperimentAdditionalSetting> additionalSettings = new List<IExperimentAdditionalSetting>();
         private readonly List<string> modificationBlockers = new List<string>();
@@ -70,6 +72,14 @@ namespace Zenlelio.Micro.Acquisition
         public ObservableCollection<int> BlockExecutionOrder
         {
             get { return this.blockExecutionOrder; }
+        }
+
+        /// <summary>
+        /// The loops over ranges of blocks that the experiment designer defines.
+        /// </summary>
+        public LoopDefinitionCollection LoopDefinitions
+        {
+            get { return this.loopDefinitions; }
         }
 
         public HardwareSettingCollection HardwareSettingsPool
@@ -360,6 +370,18 @@ namespace Zenlelio.Micro.Acquisition
                 }
             }
 
+            this.loopDefinitions.Clear();
+            IXStorage loops = st.GetElement("LoopDefinitions");
+            if (loops != null)
+            {
+                foreach (IXStorage loopStorage in loops.GetElements("LoopDefinition"))
+                {
+                    LoopDefinition loop = new LoopDefinition();
+                    loop.LoadFromXml(loopStorage);
+                    this.loopDefinitions.Add(loop);
+                }
+            }
+
             IXStorage autoSave = st.GetElement("AutoSave");
             if (autoSave != null)
             {
@@ -407,6 +429,15 @@ namespace Zenlelio.Micro.Acquisition
             }
 
             st.SetElementValue("BlockExecutionOrder", string.Join(",", this.blockExecutionOrder.Select(n => n.ToString(CultureInfo.InvariantCulture))));
+            if (this.loopDefinitions.Count > 0)
+            {
+                IXStorage loops = st.AddElement("LoopDefinitions");
+                foreach (LoopDefinition loop in this.loopDefinitions)
+                {
+                    loops.SaveAddElementData("LoopDefinition", loop);
+                }
+            }
+
             st.SaveElementData("HardwareSettingsPool", this.hardwareSettingsPool);
             st.SaveElementData("AutoSave", this.autoSaveData);
 

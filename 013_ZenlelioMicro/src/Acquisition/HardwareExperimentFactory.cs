@@ -1756,7 +1756,7 @@ namespace Zenlelio.Micro.Acquisition
 
                                                                                    Zenlelio.Micro.IlluminationType.Transmitted,
 
-                                                                                   ContrastManagerContrastMethods.Brightfield,
+                                                                                   ContrastManagerContrastMethods.TransmittedLightBrightfield,
 
                                                                                    ContrastTypes.None
 
@@ -2307,7 +2307,7 @@ namespace Zenlelio.Micro.Acquisition
                             // epi-fluorescence nor multi-color fluorescence, for example
                             // brightfield, makes the pyramid fill its background with a color. A
                             // setup with only fluorescence channels fills with a value.
-                            if (channelSetup.SelectedChannelContrastObject.ContrastMethods != ContrastManagerContrastMethods.EpiFluorescence && channelSetup.SelectedChannelContrastObject.ContrastMethods != ContrastManagerContrastMethods.MultiColorFluorescence)
+                            if (channelSetup.SelectedChannelContrastObject.ContrastMethods != ContrastManagerContrastMethods.ReflectedLightFluorescence && channelSetup.SelectedChannelContrastObject.ContrastMethods != ContrastManagerContrastMethods.MultiColorFluorescence)
 
                             {
 
@@ -4287,7 +4287,7 @@ namespace Zenlelio.Micro.Acquisition
 
         /// </remarks>
 
-        private static void DeactivateSubSetups(DimensionSetupAttribute.SupportedExperimentTypes experimentType, BindableObjectCollection<DimensionSetup> dimensionSetups, BindableObjectCollection<BindableObject> helperSetups)
+        private static void DeactivateSubSetups(DimensionSetupAttribute.SupportedExperimentTypes experimentType, IReadOnlyCollection<DimensionSetup> dimensionSetups, IReadOnlyCollection<BindableObject> helperSetups)
 
         {
 
@@ -4701,7 +4701,7 @@ namespace Zenlelio.Micro.Acquisition
             // Reads ProcessingGraph.xml from the settings folder on every call, so each caller
             // gets its own graph instance to configure. A missing file is logged and yields null.
             // An exception while loading is logged instead of thrown.
-            string profilesFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Settings);
+            string profilesFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationSettings);
 
             string defaultFileName = "ProcessingGraph.xml";
 
@@ -5026,7 +5026,7 @@ namespace Zenlelio.Micro.Acquisition
             // methods. A channel without a contrast object is never a phase gradient channel.
             return channelSetup.SelectedChannelContrastObject != null &&
 
-                   channelSetup.SelectedChannelContrastObject.ContrastMethods.HasFlag(ContrastManagerContrastMethods.PhaseGradients);
+                   channelSetup.SelectedChannelContrastObject.ContrastMethods.HasFlag(ContrastManagerContrastMethods.TransmittedLightPGC);
 
         }
 

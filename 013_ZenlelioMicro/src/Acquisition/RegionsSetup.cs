@@ -17,6 +17,22 @@ namespace Zenlelio.Micro.Acquisition
 
         public SampleHolder SampleHolder { get; private set; }
 
+        /// <summary>
+        /// Takes the given sample holder over as this setup's (a null one leaves an empty holder).
+        /// </summary>
+        public void LoadSampleHolder(SampleHolder sampleHolder)
+        {
+            SampleHolder = sampleHolder ?? new SampleHolder();
+        }
+
+        /// <summary>
+        /// Replaces the sample holder with an empty one.
+        /// </summary>
+        public void ResetSampleHolder()
+        {
+            SampleHolder = new SampleHolder();
+        }
+
         public override ImageDimensionRange GetExpectedRange()
         {
             return null;

@@ -9,7 +9,6 @@
  */
 using Compounds = Zenlelio.Micro.LM.Devices.Compounds;
 using Zenlelio.Micro.Acquisition;
-using Zenlelio.Micro.Drawing;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Devices;
 using System.Windows;
@@ -17,7 +16,6 @@ using Zenlelio.Micro.LM;
 using Zenlelio.Micro;
 using System;
 using System.Text;
-using Zenlelio.Micro.LM.Devices.Mtb;
 namespace Zenlelio.Micro.Acquisition
 {
     public class ScanHelpers

@@ -25,7 +25,6 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.Devices.Scaling;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using CyriTix;

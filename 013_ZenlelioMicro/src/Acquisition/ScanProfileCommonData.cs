@@ -10,7 +10,6 @@
  */
 namespace Zenlelio.Micro.Acquisition {
     using Zenlelio.Micro.Graphics;
-    using Zenlelio.Micro.SmartSem;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -6,6 +6,7 @@
  * the common data) and validates itself against the experiment it belongs to.
  */
 using System;
+using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Acquisition
 {

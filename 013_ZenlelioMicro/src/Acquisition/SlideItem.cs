@@ -26,7 +26,6 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.Devices.Scaling;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Graphics;
 using CyriTix;

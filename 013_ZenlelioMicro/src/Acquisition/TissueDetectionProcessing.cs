@@ -26,7 +26,6 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Document;
-using Zenlelio.Micro.LM.Persistance;
 
 namespace Zenlelio.Micro.Acquisition
 {

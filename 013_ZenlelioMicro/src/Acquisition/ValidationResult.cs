@@ -1,10 +1,11 @@
 /*
  * Outcome of validating an experiment or one of its setups: valid, or invalid with the messages
- * that say why. Results of sub setups are merged into the result of their parent.
+ * that say why. Results of sub setups are merged into the result of their parent. Wizards return
+ * one from ValidateCore before they move forward or finish.
  */
 using System;
 
-namespace Zenlelio.Micro.Acquisition
+namespace Zenlelio.Micro.Utilities
 {
     public class ValidationResult
     {
@@ -19,7 +20,22 @@ namespace Zenlelio.Micro.Acquisition
             this.ErrorMessage = errorMessage ?? string.Empty;
         }
 
+        /// <summary>
+        /// A result that also names the object found invalid (null when none) and says whether the
+        /// message is shown to the user.
+        /// </summary>
+        public ValidationResult(bool isValid, string errorMessage, object invalidObject, bool showMessage)
+            : this(isValid, errorMessage)
+        {
+            this.InvalidObject = invalidObject;
+            this.ShowMessage = showMessage;
+        }
+
         public bool IsValid { get; private set; }
+
+        public object InvalidObject { get; private set; }
+
+        public bool ShowMessage { get; private set; }
 
         public string ErrorMessage { get; private set; }
 

@@ -135,6 +135,51 @@ namespace Zenlelio.Micro.Devices
             }
         }
 
+        /// <summary>
+        /// Sends the setting's parameters to the service, which applies them without the sender waiting.
+        /// </summary>
+        public void ApplyToService()
+        {
+            DeviceManager.Instance.SendServiceRequest(new ServiceRequest("HardwareSetting", "ApplyParameterCollectionsAsync", this.ParameterCollections));
+        }
+
+        /// <summary>
+        /// A copy of the setting that holds only its activated parameters; collections left empty are dropped.
+        /// </summary>
+        public HardwareSetting GetAsShortenedHardwareSetting()
+        {
+            HardwareSetting shortened = (HardwareSetting)this.Clone();
+            shortened.ShortenThisInstance();
+            return shortened;
+        }
+
+        /// <summary>
+        /// Removes the parameters that are not activated, and the collections that this leaves empty.
+        /// </summary>
+        public void ShortenThisInstance()
+        {
+            if (this.parameterCollections == null)
+            {
+                return;
+            }
+
+            foreach (ParameterCollection parameters in new List<ParameterCollection>(this.parameterCollections))
+            {
+                foreach (Parameter parameter in new List<Parameter>(parameters))
+                {
+                    if (!parameter.IsActivated)
+                    {
+                        parameters.Remove(parameter);
+                    }
+                }
+
+                if (parameters.Count == 0)
+                {
+                    this.parameterCollections.Remove(parameters);
+                }
+            }
+        }
+
         public void Clear()
         {
             this.ParameterCollections.Clear();

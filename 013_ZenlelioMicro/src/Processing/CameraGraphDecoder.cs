@@ -125,8 +125,8 @@ namespace Zenlelio.Micro.Processing
 					{
 						// The color profile is applied only to RGB pixel types; for any other type
 						// the filter stays off.
-						if (dp.PixelType == PixelType.Rgb24
-	|| dp.PixelType == PixelType.Rgb48)
+						if (dp.PixelType == PixelType.Bgr24
+	|| dp.PixelType == PixelType.Bgr48)
 						{
 							colorFilter.InputProfile = dp.ColorProfile;
 							colorFilter.IsActive = true;

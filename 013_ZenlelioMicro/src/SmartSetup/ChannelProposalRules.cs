@@ -13,10 +13,7 @@
 using System.Collections.Generic;
 
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.LM.Devices;
 using Zenlelio.Micro.Utilities;
-using Zenlelio.Micro.AcqPrimitives;
-using Zenlelio.Micro.ApplicationModel;
 
 #endregion Using Directives
 

@@ -9,7 +9,6 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.LM;
-using Zenlelio.Micro.LM.Devices;
 
 namespace Zenlelio.Micro.SmartSetup
 {

@@ -13,7 +13,6 @@ namespace Zenlelio.Micro.SmartSetup
 	using System.Linq;
 	using Zenlelio.Micro.Cameras.Primitives;
 	using Zenlelio.Micro.Devices;
-	using Zenlelio.Micro.LM.Devices.Cameras;
 
 	#endregion
 

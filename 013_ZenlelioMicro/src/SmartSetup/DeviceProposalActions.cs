@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Generic;
 
-using Zenlelio.Micro.Acquisition.SmartSetup;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Utilities;
 

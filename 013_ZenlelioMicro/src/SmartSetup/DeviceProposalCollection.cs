@@ -14,8 +14,6 @@ namespace Zenlelio.Micro.SmartSetup
 	using System.Linq;
 	using Zenlelio.Micro.Devices;
 	using Zenlelio.Micro.Diagnostics;
-	using Zenlelio.Micro.LM.Devices.Compounds;
-	using Zenlelio.Micro.LM.Devices.Mtb;
 
 	#endregion
 

@@ -6,7 +6,6 @@
  */
 using System;
 
-using Zenlelio.Micro.Acquisition.SmartSetup;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Utilities;
 

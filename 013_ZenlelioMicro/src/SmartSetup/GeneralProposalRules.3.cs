@@ -10,19 +10,8 @@
  */
 using System;
 using Zenlelio.Micro.Cameras.Primitives;
-using Zenlelio.Micro.CaptureFramework;
-using Zenlelio.Micro.CaptureFramework.DataTypes;
 using Zenlelio.Micro.Devices;
 using CyriTix;
-using Zenlelio.Micro.Interfaces.Functions;
-using Zenlelio.Micro.Interfaces.Hardware;
-using Zenlelio.Micro.Interfaces.ImagingProperties;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.Devices.Cameras;
-using Zenlelio.Micro.LM.Devices.Compounds;
-using Zenlelio.Micro.LM.Enums;
-using Zenlelio.Micro.LM.Processing.Structures;
-using Zenlelio.Micro.Runtime;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.SmartSetup

@@ -13,8 +13,6 @@ using System.Windows.Media;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.LogicalPaths;
-using Zenlelio.Micro.Setup.Processing;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.SmartSetup

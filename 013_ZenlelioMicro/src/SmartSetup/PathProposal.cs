@@ -17,8 +17,6 @@ using System.Linq;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.LM;
 using Zenlelio.Micro.Devices.Cameras;
-using Zenlelio.Micro.LM.Devices.Compounds;
-using Zenlelio.Micro.LM.Devices.Mtb;
 
 using Purl.Net.Exeml;
 

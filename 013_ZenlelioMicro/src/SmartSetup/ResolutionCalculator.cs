@@ -14,8 +14,6 @@ using System.Windows;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Mtb;
-using Zenlelio.Micro.LM.Devices.Cameras;
-using Zenlelio.Micro.LM.Devices.Mtb;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.SmartSetup

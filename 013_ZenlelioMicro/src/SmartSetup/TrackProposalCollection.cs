@@ -11,7 +11,6 @@
 using System.Collections.Generic;
 
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.LM.Devices;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.SmartSetup

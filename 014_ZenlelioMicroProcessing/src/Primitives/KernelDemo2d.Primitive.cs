@@ -155,7 +155,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 {
                     if (site != null)
                     {
-                        site.TryCheckCancel();
+                        site.CheckCancel();
                     }
                 });
             }

@@ -14,7 +14,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 	/// <summary>
 	/// This call calculate the arithmetic mean of a number inputs0...n path and stores the result in the output path
 	/// </summary>
-	public class MultipleMean : ImageProcessingPrimitive
+	public partial class MultipleMean : ImageProcessingPrimitive
 	{
 		public MultipleMean(Image2d[] inputs, Image2d output)
 		{

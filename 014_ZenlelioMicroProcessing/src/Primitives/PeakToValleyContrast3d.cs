@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 #region ProcessingKernelDoc
     ///\ingroup KernelDoc
 #endregion
-    public class PeakToValleyContrast3d : ImageProcessingPrimitive3d
+    public partial class PeakToValleyContrast3d : ImageProcessingPrimitive3d
     {
         public enum PeakToValleyMode
         {

@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition
 {

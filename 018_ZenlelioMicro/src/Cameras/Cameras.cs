@@ -36,7 +36,14 @@ namespace Zenlelio.Micro.Cameras
         /// External camera
         /// </summary>
         ExternalCamera = 3,
-        
+        /// <summary>
+        /// Camera kinds that the camera drivers report (GetCameraType): a camera of a plain driver, a
+        /// scientific camera, one camera of a pair, a combined camera.
+        /// </summary>
+        Normal = 4,
+        Scientific = 5,
+        SingleCamera = 6,
+        Combined = 7,
     }
 
     /// <summary>
@@ -76,7 +83,19 @@ namespace Zenlelio.Micro.Cameras
         /// <summary>
         /// Test mode
         /// </summary>
-        Test
+        Test,
+        /// <summary>
+        /// Snap taken from the running live scan (the camera's GetLiveScanImage).
+        /// </summary>
+        ScanLive,
+        /// <summary>
+        /// Snap taken the way live frames are (GetLiveSnapImage).
+        /// </summary>
+        Live,
+        /// <summary>
+        /// Snap taken by a scanning camera (GetScanImage).
+        /// </summary>
+        Scan
     }
 
     /// <summary>
@@ -108,7 +127,11 @@ namespace Zenlelio.Micro.Cameras
         /// Also 5 here, after ExternalSnap at 4, whereas ContinuousMode.BlockScan is 3, so
         /// converting between these enums by integer value does not keep meaning.
         /// </summary>
-        BlockScan
+        BlockScan,
+        /// <summary>
+        /// Live frames streamed by the camera hardware itself (continuous hardware acquisition).
+        /// </summary>
+        HardwareContinuous
     }
 
     /// <summary>
@@ -152,5 +175,7 @@ namespace Zenlelio.Micro.Devices.Cameras
         /// Camera lost connection to desktop PC
         /// </summary>
         CameraDisconnected = 1,
+        // Names that callers of another version use: they act as the default
+        Unknown = Unkown,
     }
 }

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace Zenlelio.Micro.Devices
 {
-    public class CalibrationBase : INotifyPropertyChanged, IDisposable
+    public class CalibrationBase : INotifyPropertyChanged, IDisposable, IXPersistable
     {
         private readonly List<string> componentIdAndPropertyList = new List<string>();
         private readonly Dictionary<string, string> componentIdAndPropertyValues = new Dictionary<string, string>();
@@ -167,6 +167,16 @@ namespace Zenlelio.Micro.Devices
             }
 
             storage.Save(fileName);
+        }
+
+        void IXPersistable.LoadFromXml(IXStorage storage)
+        {
+            this.LoadFromXml(storage);
+        }
+
+        void IXPersistable.SaveToXml(IXStorage storage)
+        {
+            this.SaveToXml(storage);
         }
 
         protected virtual void LoadFromXml(IXStorage storage)

@@ -10,7 +10,6 @@
 using System;
 using Zenlelio.Micro.LM.AcquisitionEngine;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.LM.Devices.ParameterIdSets;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.AcquisitionEngine

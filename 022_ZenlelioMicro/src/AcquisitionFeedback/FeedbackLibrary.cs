@@ -8,7 +8,6 @@
 using System;
 using System.Dynamic;
 using Zenlelio.Micro.Acquisition.Processing.Analysis;
-using Zenlelio.Micro.Acquisition.Processing.Feedbacks;
 using Zenlelio.Micro.AcquisitionEngine;
 using Zenlelio.Micro.Reflection;
 

@@ -1048,7 +1048,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
             var func = new Gauss2d();
             func.SigmaX = sigmaX;
             func.SigmaY = sigmaY;
-            func.Dimension = ProcessingDimensions.Single;
+            func.Dimension = ProcessingDimensions.XY;
 
             // Access is opened on all three images before the try, and each is closed in finally,
             // including when a copy or the filter throws.
@@ -1471,7 +1471,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
             var imageSource = TempImages.GetImageCopyIfEqual(imageIn, imageOut);
 
 
-            // The window is square, UseCPP is off and Dimension is Single; SigmaValue is the
+            // The window is square, UseCPP is off and Dimension is XY; SigmaValue is the
             // double passed in as sigma.
             var func = new Sigma2d
             {
@@ -1479,7 +1479,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
                 KernelSizeX = kernelSize,
                 KernelSizeY = kernelSize,
                 UseCPP = false,
-                Dimension = ProcessingDimensions.Single
+                Dimension = ProcessingDimensions.XY
 
             };
 
@@ -1896,7 +1896,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
             // The dilation reads from its own pooled copy of the input, which is returned right
             // after use.
             var imageWork4 = TempImages.GetImageCopy(imageIn);
-            var func = new MorphologyBasics2d
+            var func = new TmMorphologyBasics2d
             {
                 Binary = false,
                 Operation = "Dilate",
@@ -1909,7 +1909,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
             // The erosion also reads from a fresh copy, again returned as soon as the erosion is
             // done.
             var imageWork1 = TempImages.GetImageCopy(imageIn);
-            var func2 = new MorphologyBasics2d
+            var func2 = new TmMorphologyBasics2d
             {
                 Binary = false,
                 Operation = "Erode",
@@ -1953,11 +1953,11 @@ namespace Zenlelio.Micro.Analyzing.Apl
             {
                 Radius = radius,
                 Strength = strength,
-                ColorMode = UnsharpMaskColorMode.AllChannels,
+                ColorMode = UnsharpMaskColorMode.Rgb,
                 LowThreshold = 0.0,
                 HighThreshold = 100.0,
-                ThresholdMode = UnsharpMaskThresholdMode.Hard,
-                AutoContrastMode = UnsharpMaskStretchMode.Stretch,
+                ThresholdMode = UnsharpMaskThresholdMode.Binary,
+                AutoContrastMode = UnsharpMaskStretchMode.MinMax,
                 AutoContrastTolerance = 0,
                 ClipToValidBits = true
             };
@@ -3320,6 +3320,40 @@ namespace Zenlelio.Micro.Analyzing.Apl
             return EndFunction(imageOut);
         }
 
+        /// <summary>
+        /// Joins three planes (red, green, blue) into one colour image of the matching colour type
+        /// from the image pool; with a missing second or third plane the first image is the input
+        /// as it is.
+        /// </summary>
+        Image2d Convert2Color(Image2d imageIn1, Image2d imageIn2, Image2d imageIn3)
+        {
+            if (imageIn2 == null || imageIn3 == null)
+            {
+                return imageIn1;
+            }
+
+            PixelType colorType = imageIn1.PixelType == PixelType.Gray16 ? PixelType.Bgr48
+                : imageIn1.PixelType == PixelType.Gray32Float ? PixelType.Bgr96Float : PixelType.Bgr24;
+            var image = TempImages.GetImage(imageIn1, colorType);
+            using (new ImageDataLock(imageIn1, imageIn2, imageIn3, image))
+            {
+                Image2dData[] planes = { imageIn3.Data, imageIn2.Data, imageIn1.Data };
+                Image2dData color = image.Data;
+                for (int y = 0; y < color.Height; y++)
+                {
+                    for (int x = 0; x < color.Width; x++)
+                    {
+                        for (int c = 0; c < 3; c++)
+                        {
+                            Image2dDataPixels.Set(color, x, y, c, Image2dDataPixels.Get(planes[c], x, y, 0));
+                        }
+                    }
+                }
+            }
+
+            return image;
+        }
+
         Image2d MorphologyBasics2d(Image2d imageIn, Image2d imageOut, StructureElementTypes structureElement, int count, string op, bool binary)
         {
             // Shared body for the binary and grey morphology wrappers. The images are checked and
@@ -3328,7 +3362,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
             BeginFunction("MorphologyBasics2d");
             CheckImages(imageIn, imageOut);
             var imageCopy = TempImages.GetImageCopy(imageIn);
-            var func = new MorphologyBasics2d
+            var func = new TmMorphologyBasics2d
             {
                 Binary = binary,
                 Operation = op,

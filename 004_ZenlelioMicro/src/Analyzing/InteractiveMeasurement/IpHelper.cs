@@ -1,6 +1,6 @@
 /*
  * Prepares per-pixel edge data from an image: InitializeImage imports it as a 16-bit grey Image2d
- * with a mirrored one-pixel border, runs GradientSum2d into an image of the same size, then
+ * with a one-pixel border, runs GradientSum2d into an image of the same size, then
  * derives normalizedMaxGradient and the direction array. The getters only read those fields, so an
  * image must have been supplied first.
  */
@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             if (imageAccessor != null)
             {
                 var image2d = new Image2d();
-                image2d.InitializeFrom(imageAccessor, new Int32Rect(0, 0, imageAccessor.Bounds.SizeX, imageAccessor.Bounds.SizeY), new Image2dBorder(1), Image2dInitializeModes.FastImport | Image2dInitializeModes.CreateMirrorBorder, PixelType.Gray16);
+                image2d.InitializeFrom(imageAccessor, new Int32Rect(0, 0, imageAccessor.Bounds.SizeX, imageAccessor.Bounds.SizeY), new Image2dBorder(1), Image2dInitializeModes.All, PixelType.Gray16);
                 gradientImage = new Image2d(image2d.Width, image2d.Height, image2d.PixelType, image2d.Border);
 
                 var gradientAccessor = new GradientSum2d();

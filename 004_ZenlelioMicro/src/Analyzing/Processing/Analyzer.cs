@@ -1230,7 +1230,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                                 mf.AnalyzeRegion.Translate(-nsis_dx0, -nsis_iy0);
                                 rcs.Add(mf.AnalyzeRegion);
                                 var id = rc.ID;
-                                rcs.Classify(id);
+                                Regions2dOperations.Classify(rcs, id);
 
                                 ap.RegionsCollection.SetImageSize(frww, frhh);
                             }

@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     {
         #region Methods
 
-        public virtual void Write(Analyzer2dData analyzerData, Region2dInstanceCollection ric, Regions2dCollection regscoll, int mode)
+        public virtual void Write(Analyzer2dData analyzerData, Region2dInstanceCollection ric, Regions2dCollection regscoll, int mode = 0)
         {
         }
 

@@ -80,7 +80,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             // Marks the setting as needing an external mask in addition to the images.
             ias.ScriptDescription.NeedExternalMask = true;
 
-            ias.ImageAccessorDimension = ImageDimension.QuadWavelengthChannel;
+            ias.ImageAccessorDimension = ImageDimension.C;
             // The steps come from ImageAnalysisSettingHelper here, not from the multichannel
             // segmenter's own step list.
             ImageAnalysisSettingHelper.InitializeAnalysisSteps(ias);
@@ -158,7 +158,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 string name = "$Channel$" + para.RegionClass.Name;
 
                 // Each class gets an 8-bit image named "$Channel$" followed by the class name.
-                Image2d img = AnalyzerData.AddImage(name, accessor, ImageComponent.BitsPerPixel8);
+                Image2d img = AnalyzerData.AddImage(name, accessor, ImageComponent.Gray, PixelType.Gray8);
                 images.Add(img);
             }
 

@@ -11,6 +11,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
     Single,
     Collection,
     Or,
-    Link
+    Link,
+    Icon
   }
 }

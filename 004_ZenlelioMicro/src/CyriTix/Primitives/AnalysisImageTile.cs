@@ -199,7 +199,7 @@ namespace CyriTix.Primitives {
         /// </summary>
         public AnalysisImageTileCollection(Int32Rect roi) {
             int value = (int)Math.Sqrt(8 * 1024 * 1024);
-            this.Initialize(Image2dTileMode.CustomTileSize, roi.X, roi.Y, roi.Width, roi.Height, value, value, false);
+            this.Initialize(Image2dTileMode.Square, roi.X, roi.Y, roi.Width, roi.Height, value, value, false);
         }
 
         /// <summary>
@@ -383,7 +383,7 @@ namespace CyriTix.Primitives {
             // Directshow leaves the collection empty, with both counts at 0.
             if (type == Image2dTileMode.Directshow)
                 return;
-            if (type == Image2dTileMode.Whole) {
+            if (type == Image2dTileMode.None) {
                 AnalysisImageTile t = new AnalysisImageTile(left, top, width, height);
                 this.accessTiles.Add(t);
                 this.CountX = 1;
@@ -403,7 +403,7 @@ namespace CyriTix.Primitives {
                 // Full-width bands holding about the same pixel count; for example, a 333 by 333
                 // budget over width 1000 gives bands 110 rows high. The budget is raised to the
                 // width so the band height is at least 1.
-                case Image2dTileMode.FitTileWidth:
+                case Image2dTileMode.Horizontal:
                     if (maxPixelCount < width)
                         maxPixelCount = width;
                     tileSizeX = width;
@@ -411,13 +411,13 @@ namespace CyriTix.Primitives {
                     break;
                 // Full-height columns. Here the width can round down to 0, in which case it is
                 // then clamped to 1.
-                case Image2dTileMode.ResizeBands:
-                case Image2dTileMode.ResizeTileWidth:
+                case Image2dTileMode.Vertical:
+                case Image2dTileMode.VerticalRows:
                     tileSizeY = height;
                     tileSizeX = maxPixelCount / tileSizeY;
                     break;
 
-                case Image2dTileMode.CustomTileSize:
+                case Image2dTileMode.Square:
                     break;
 
                 // Other modes use the whole ROI as one tile size.

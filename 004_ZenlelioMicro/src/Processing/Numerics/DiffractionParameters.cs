@@ -11,7 +11,10 @@ namespace Zenlelio.Micro.Processing.Numerics
 
         public enum Propagation { 
             ToSample, 
-            FromSample 
+            FromSample,
+            // Names that callers of another version use: they act as the default
+            Detection,
+            Illumination,
         }
 
         public readonly double NAp;

@@ -5,6 +5,10 @@ namespace Zenlelio.Micro.Processing.Numerics
 {
   public enum DiffractionTheory
   {
-    Scalar, Vectorial
+    Scalar, Vectorial,
+    // Names that callers of another version use: they act as the default
+    Debye,
+    Richards,
+    Vector = Vectorial,
   };
 }

@@ -366,7 +366,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     break;
             }
 
-            if (Zenlelio.Micro.Diagnostics.Log4NetWrapperBase.IsDebugActivated)
+            if (Zenlelio.Micro.Diagnostics.Log4NetWrapperBase.IsFullLoggingLevelEnabled)
             {
                 log.InfoFormat("{0}.ExecuteOnData - table applied in {1} ms", ToString(),  timer.ElapsedMilliseconds);
             }

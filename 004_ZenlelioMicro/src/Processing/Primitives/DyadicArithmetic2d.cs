@@ -5,7 +5,7 @@
  * calls ExecuteOnData. ExecuteOnData limits the work area to the smallest image and picks a typed
  * routine from the operation and the first input's pixel type. The Norm overloads turn an integer
  * or float result into a byte or ushort output value under the chosen NormalizeMode. The min and
- * max fields are shared state: the Dynamically mode only widens them, and the negative modes read
+ * max fields are shared state: the Auto mode only widens them, and the negative modes read
  * them back to derive factor and offset, so a scaled run relies on a range gathered earlier or set
  * through NormMin and NormMax.
  */
@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// </summary>
     private float factor = 1;
     /// <summary>
-    /// Range of results. The Dynamically mode widens it pixel by pixel and never narrows it, and
+    /// Range of results. The Auto mode widens it pixel by pixel and never narrows it, and
     /// Execute reads it to derive factor and offset. Both start at 0, so a range gathered from that
     /// start always includes 0 unless NormMin and NormMax are set first.
     /// </summary>
@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     private NormalizeMode normalization;
 
     /// <summary>
-    /// Gives direct access to the upper bound, so a caller can seed the range before a Dynamically
+    /// Gives direct access to the upper bound, so a caller can seed the range before an Auto
     /// run or read it afterwards.
     /// </summary>
     public float NormMax
@@ -389,18 +389,18 @@ namespace Zenlelio.Micro.Processing.Primitives
     }
 
     /// <summary>
-    /// Writes one integer result to a byte output under the chosen normalization. The Dynamically
+    /// Writes one integer result to a byte output under the chosen normalization. The Auto
     /// mode writes nothing and only widens min and max, so that pass leaves the output unchanged.
     /// The negative modes scale with offset and factor and add 0.5 before the cast, which rounds
-    /// non-negative values to nearest. None is a plain narrowing cast. WithClipping goes through
-    /// IpMath.ClipByte. UseValueRange adds 127, so a difference of -27 maps to 100 before clipping.
+    /// non-negative values to nearest. Wrap is a plain narrowing cast. Clip goes through
+    /// IpMath.ClipByte. ShiftClip adds 127, so a difference of -27 maps to 100 before clipping.
     /// Absolute clips the magnitude.
     /// </summary>
     private unsafe void Norm(byte* pOut, int val)
     {
       // Range tracking compares against the shared fields and never resets them, so repeated runs
       // keep the widest range seen.
-      if (normalization == NormalizeMode.Dynamically)
+      if (normalization == NormalizeMode.Auto)
       {
         if (val < min)
         {
@@ -415,15 +415,15 @@ namespace Zenlelio.Micro.Processing.Primitives
       {
         *pOut = (byte)((val + offset) * factor + 0.5f);
       }
-      else if (normalization == NormalizeMode.None)
+      else if (normalization == NormalizeMode.Wrap)
       {
         *pOut = (byte)val;
       }
-      else if (normalization == NormalizeMode.WithClipping)
+      else if (normalization == NormalizeMode.Clip)
       {
         *pOut = IpMath.ClipByte(val);
       }
-      else if (normalization == NormalizeMode.UseValueRange)
+      else if (normalization == NormalizeMode.ShiftClip)
       {
         *pOut = IpMath.ClipByte(val + 127);
       }
@@ -434,12 +434,12 @@ namespace Zenlelio.Micro.Processing.Primitives
     }
 
     /// <summary>
-    /// Same branches as the byte overload for a ushort output; UseValueRange shifts by 32767
+    /// Same branches as the byte overload for a ushort output; ShiftClip shifts by 32767
     /// instead, so -767 becomes 32000 before clipping.
     /// </summary>
     private unsafe void Norm(ushort* pOut, int val)
     {
-      if (normalization == NormalizeMode.Dynamically)
+      if (normalization == NormalizeMode.Auto)
       {
         if (val < min)
         {
@@ -454,15 +454,15 @@ namespace Zenlelio.Micro.Processing.Primitives
       {
         *pOut = (ushort)((val + offset) * factor + 0.5f);
       }
-      else if (normalization == NormalizeMode.None)
+      else if (normalization == NormalizeMode.Wrap)
       {
         *pOut = (ushort)val;
       }
-      else if (normalization == NormalizeMode.WithClipping)
+      else if (normalization == NormalizeMode.Clip)
       {
         *pOut = IpMath.ClipWord(val);
       }
-      else if (normalization == NormalizeMode.UseValueRange)
+      else if (normalization == NormalizeMode.ShiftClip)
       {
         *pOut = IpMath.ClipWord(val + 32767);
       }
@@ -478,7 +478,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// </summary>
     private unsafe void Norm(byte* pOut, float val)
     {
-      if (normalization == NormalizeMode.Dynamically)
+      if (normalization == NormalizeMode.Auto)
       {
         if (val < min)
         {
@@ -493,15 +493,15 @@ namespace Zenlelio.Micro.Processing.Primitives
       {
         *pOut = (byte)((val + offset) * factor + 0.5f);
       }
-      else if (normalization == NormalizeMode.None)
+      else if (normalization == NormalizeMode.Wrap)
       {
         *pOut = (byte)val;
       }
-      else if (normalization == NormalizeMode.WithClipping)
+      else if (normalization == NormalizeMode.Clip)
       {
         *pOut = IpMath.ClipByte(val);
       }
-      else if (normalization == NormalizeMode.UseValueRange)
+      else if (normalization == NormalizeMode.ShiftClip)
       {
         *pOut = IpMath.ClipByte(val + 127f);
       }
@@ -512,12 +512,12 @@ namespace Zenlelio.Micro.Processing.Primitives
     }
 
     /// <summary>
-    /// Float-result variant for ushort output with the same branches; UseValueRange adds 32767f
+    /// Float-result variant for ushort output with the same branches; ShiftClip adds 32767f
     /// before clipping.
     /// </summary>
     private unsafe void Norm(ushort* pOut, float val)
     {
-      if (normalization == NormalizeMode.Dynamically)
+      if (normalization == NormalizeMode.Auto)
       {
         if (val < min)
         {
@@ -532,15 +532,15 @@ namespace Zenlelio.Micro.Processing.Primitives
       {
         *pOut = (ushort)((val + offset) * factor + 0.5f);
       }
-      else if (normalization == NormalizeMode.None)
+      else if (normalization == NormalizeMode.Wrap)
       {
         *pOut = (ushort)val;
       }
-      else if (normalization == NormalizeMode.WithClipping)
+      else if (normalization == NormalizeMode.Clip)
       {
         *pOut = IpMath.ClipWord(val);
       }
-      else if (normalization == NormalizeMode.UseValueRange)
+      else if (normalization == NormalizeMode.ShiftClip)
       {
         *pOut = IpMath.ClipWord(val + 32767f);
       }

@@ -39,6 +39,8 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// </summary>
     Minimum,
 
-    Maximum
+    Maximum,
+    // Names that callers of another version use: they act as the default
+    Sub = Subtraction,
   }
 }

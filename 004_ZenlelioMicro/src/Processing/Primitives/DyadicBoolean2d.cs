@@ -25,8 +25,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 case PixelType.Gray8:
                 case PixelType.Gray16:
-                case PixelType.Int32:
-                case PixelType.Real64:
+                case PixelType.Gray32:
                     return true;
             }
             return false;

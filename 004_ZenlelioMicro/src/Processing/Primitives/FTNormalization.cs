@@ -17,6 +17,11 @@ namespace Zenlelio.Micro.Processing.Primitives
   Auto,
 
   [Description ("It is expected that the Sum of source values is expected in the first quadrant.")]
-  None 
+  None,
+    // Names that callers of another version use: they act as the default
+    ByFrameSize,
+    On,
+    OneOverSqrtN,
+    Off = None,
   }
 }

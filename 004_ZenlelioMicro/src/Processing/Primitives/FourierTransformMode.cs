@@ -28,6 +28,20 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// <summary>
     /// Indicates not initialized.
     /// </summary>
-    Invalid
+    Invalid,
+    // Names that callers of another version use: they act as the default
+    Complex,
+    DirectTransform,
+    Even,
+    FilterFourierDomain,
+    ForwardDft,
+    ForwardFFT,
+    GeneralComplexForward,
+    HalfComplexBackward,
+    HalfComplexForward,
+    OTFMode,
+    Odd,
+    Complex2Complex = ComplexToComplex,
+    Complex2Real = ComplexToReal,
   }
 }

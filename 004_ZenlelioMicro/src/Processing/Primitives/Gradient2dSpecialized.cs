@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Image2dBorder GetBorder2d()
         {
-            return new Image2dBorder(borderSize: 1, borderMode: BorderMode.Default);
+            return new Image2dBorder(1, BorderMode.Default);
         }
 
         public override bool SupportsInputPixelType(PixelType pixelType)

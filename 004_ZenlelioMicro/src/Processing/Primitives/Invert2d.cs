@@ -1,5 +1,5 @@
 /*
- * Inverts a 2D image of type Gray8, Gray16, Int32 or Real64. Execute locks the data of both images
+ * Inverts a 2D image of type Gray8, Gray16 or Gray32. Execute locks the data of both images
  * for the duration of ExecuteOnData and releases the lock in a finally block.
  */
 using CyriTix;
@@ -53,8 +53,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 case PixelType.Gray8:
                 case PixelType.Gray16:
-                case PixelType.Int32:
-                case PixelType.Real64:
+                case PixelType.Gray32:
                     return true;
             }
             return false;

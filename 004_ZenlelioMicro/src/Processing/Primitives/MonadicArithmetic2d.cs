@@ -118,11 +118,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     return true;
                 case PixelType.Gray32:
                 case PixelType.Gray32Float:
-                case PixelType.Gray64:
                 case PixelType.Gray64ComplexFloat:
-                case PixelType.Gray8Alpha8:
-                case PixelType.Gray16Alpha16:
-                case PixelType.Gray32Alpha32:
                     return false;
                 default:
                     throw new ArgumentOutOfRangeException("pixelType");
@@ -144,13 +140,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Gray16:
                 case PixelType.Gray32:
                 case PixelType.Gray32Float:
-                case PixelType.Gray64:
                 case PixelType.Gray64ComplexFloat:
                     return true;
-                case PixelType.Gray8Alpha8:
-                case PixelType.Gray16Alpha16:
-                case PixelType.Gray32Alpha32:
-                    return false;
                 default:
                     throw new ArgumentOutOfRangeException("pixelType");
             }

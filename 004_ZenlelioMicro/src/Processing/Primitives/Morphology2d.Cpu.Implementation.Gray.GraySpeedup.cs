@@ -108,7 +108,11 @@ namespace Zenlelio.Micro.Processing.Primitives
                         Pending,
                         OneShot,
                         TwoShotFirst,
-                        TwoShotSecond
+                        TwoShotSecond,
+                        // First, inner and last sweep of a hit-or-miss sequence round.
+                        HitMissFirst,
+                        HitMissLast,
+                        Normal
                     }
 
                     public bool IsSingleImage { get; set; }

@@ -502,6 +502,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             public byte* Get() { return ptr; }
 
             public void Set(byte* ptr) { this.ptr = ptr; }
+
+            public override void WriteMinMaxInc(bool max) { *ptr++ = max ? byte.MaxValue : (byte)0; }
         }
 
         /// <summary>
@@ -520,6 +522,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 this.ptr = ptr;
             }
+            public override EmbdPtr Read(int index) { return new EmbdPtr8(ptr[index]); }
+
             public byte* ReadGet(int index)
             {
                 return (Read(index) as EmbdPtr8).Get();
@@ -544,6 +548,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             public ushort* Get() { return ptr; }
 
             public void Set(ushort* ptr) { this.ptr = ptr; }
+
+            public override void WriteMinMaxInc(bool max) { *ptr++ = max ? ushort.MaxValue : (ushort)0; }
         }
         /// <summary>
         /// Wraps a table of 16-bit line pointers.
@@ -560,6 +566,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 this.ptr = ptr;
             }
+            public override EmbdPtr Read(int index) { return new EmbdPtr16(ptr[index]); }
+
             public ushort* ReadGet(int index)
             {
                 return (Read(index) as EmbdPtr16).Get();
@@ -582,6 +590,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             public float* Get() { return ptr; }
 
             public void Set(float* ptr) { this.ptr = ptr; }
+
+            public override void WriteMinMaxInc(bool max) { *ptr++ = max ? 1f : 0f; }
         }
         /// <summary>
         /// Wraps a table of float line pointers.
@@ -597,6 +607,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 this.ptr = ptr;
             }
+            public override EmbdPtr Read(int index) { return new EmbdPtrFloat(ptr[index]); }
+
             public float* ReadGet(int index)
             {
                 return (Read(index) as EmbdPtrFloat).Get();

@@ -62,7 +62,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             public override void SetTrigger(Trigger trigger)
             {
                 HasConverged = true;
-                TriggerMode = trigger;
+                // A sequence round counts before its first sweep and after its last one.
+                TriggerMode = trigger == Trigger.HitMissFirst ? Trigger.TwoShotFirst : trigger == Trigger.HitMissLast ? Trigger.TwoShotSecond : trigger == Trigger.Normal ? Trigger.Pending : trigger;
 
                 switch (TriggerMode)
                 {

@@ -1,8 +1,8 @@
 /*
  * Computes a Roberts edge filter on 2D images. The input pixel type selects a per-pixel kernel for
  * grey or BGR data at 8-bit, 16-bit or 32-bit float depth, and that kernel is handed to RunKernel.
- * Execute holds a lock on input and output for the whole run. When the normalisation mode is
- * NoAuto, it derives NormFactor and NormOffset from NormMin and NormMax before any data is
+ * Execute holds a lock on input and output for the whole run. When the normalisation mode is a
+ * negative (scaling) mode, it derives NormFactor and NormOffset from NormMin and NormMax before any data is
  * processed.
  */
 using System;
@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             using (ImageDataLock locker = new ImageDataLock(this.Input, this.Output))
             {
                 // Normalization of output data.
-                if (this.Normalization == NormalizeMode.NoAuto)
+                if ((int)this.Normalization < 0)
                 {
                     SiteHelper.Message = "Normalization ...";
                     // maxOut is the span of the output type. With offset = -NormMin and factor =

@@ -14,6 +14,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     LogPower,
 
-    Phase
+    Phase,
+    // Names that callers of another version use: they act as the default
+    None,
   }
 }

@@ -33,5 +33,9 @@ namespace Zenlelio.Micro.Processing.Primitives
     
     [LocalizedBeautifierString("StructureElementOctogon")]
     Octagon,
+    // Names that callers of another version use: they act as the default
+    Rectangular,
+    Hexagon,
+    Ball,
   }
 }

@@ -25,5 +25,9 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// </summary>
     [Description("Corresponds to the camera being rotated 90° about its y-axis followed by an additional -90° rotation about its z-axis, pointing the z-axis horizontally to the front and the z-axis.")]
     Sagittal,
+    // Names that callers of another version use: they act as the default
+    XView,
+    YView,
+    ZView,
   }
 }

@@ -256,7 +256,8 @@ namespace CyriTix.Codecs
 			_TypeMask = 0xff000,
 			_SubTypeMask = 0x00ff,
 			Region = 0x1000,
-
+			// Names that callers of another version use: they act as the default
+			SimpleShape = 12288,
 		}
 
 		private int m_cbStruct;

@@ -47,6 +47,13 @@ namespace CyriTix.Codecs
         BlackImage = 200,
         DualCameraProcessing = 222,
         BasicCameraProcessing = 1000,
-        BasicCamerFilterGraphProcessing = 1001
+        BasicCamerFilterGraphProcessing = 1001,
+        // Raw camera frames whose decoder is the one their decoder parameters name (the test camera's frames).
+        Flex = 1002,
+        // The CydaVia cameras' raw frames (decoded by interpolation in place), as their graph decoders name them.
+        InplaceInterpolationResCam = 1003,
+        InplaceInterpolationCydaViaHsm = 1004,
+        InplaceInterpolationOperamaMr3 = 1005,
+        InplaceInterpolationCydaViaNg = 1006
     }
 }

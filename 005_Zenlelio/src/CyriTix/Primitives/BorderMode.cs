@@ -19,6 +19,27 @@ namespace CyriTix.Primitives
         GrayMax,
         CosineZero,
         CosineMean,
-
+        // Names that callers of another version use: they act as the default
+        Bound,
+        Constant,
+        ConstantFill,
+        Copy,
+        Default,
+        DuplicateAxisDependent,
+        Extend,
+        HorizontalSymmetric,
+        Ignore,
+        ImageBorder,
+        MirrorLower,
+        MirrorUpper,
+        TopBottomLeftRight,
+        Undefined,
+        UpperEqualLower,
+        Value,
+        ValueMirror,
+        VerticalSymmetric,
+        ZeroFluxNeumann,
+        Reflect101,
+        ImageSize,
     }
 }

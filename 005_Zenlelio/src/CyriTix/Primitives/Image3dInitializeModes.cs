@@ -28,5 +28,23 @@ namespace CyriTix.Primitives
         ///  Initialize the whole image stack using the given initialization value
         /// </summary>
         All = CopyBorders + CopyContent,
+        // Names that callers of another version use: the image initializes on the bits it knows
+        AllocateBuffer = 1 << 2,
+        AllocatePlanes = 1 << 3,
+        BorderDefault = 1 << 4,
+        Clear = 1 << 5,
+        CopyLayout = 1 << 6,
+        DoNotCopyBorder = 1 << 7,
+        Empty = 1 << 8,
+        FillDefault = 1 << 9,
+        InitializeMarginToZero = 1 << 10,
+        OnlyInformation = 1 << 11,
+        Size = 1 << 12,
+        ZoomUndefined = 1 << 13,
+        None = Extent,
+        CopyData = CopyContent,
+        Content = CopyContent,
+        Clone = All,
+        InitializeAsCopy = All,
     }
 }

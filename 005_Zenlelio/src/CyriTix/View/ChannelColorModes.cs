@@ -35,6 +35,13 @@ namespace CyriTix.View
         /// <summary>Predefined channel visualization mode: the channel's set color is used as is.</summary>
         Predefined = 0x80,
         /// <summary>Tint mode: a linear palette from black to the channel color (drawn as <see cref="Color"/>).</summary>
-        Tints = 0x100
+        Tints = 0x100,
+        // Names that callers of another version use: they act as the default
+        Grayscale = 1 << 9,
+        HueSaturationIntensity = 1 << 10,
+        SingleColor = 1 << 11,
+        UserColor = 1 << 12,
+        UserPalette = 1 << 13,
+        Tint = Tints,
     }
 }

@@ -34,5 +34,9 @@ namespace Zenlelio.Micro
 		/// The name FunctionBase uses for <see cref="ErrorOccurred"/>.
 		/// </summary>
 		Failed = ErrorOccurred,
+		// Names that callers of another version use: they act as the default
+		Skipped,
+		Succeeded = Normal,
+		Executed = Normal,
 	}
 }

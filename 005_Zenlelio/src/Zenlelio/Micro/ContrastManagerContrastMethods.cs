@@ -33,5 +33,7 @@ namespace Zenlelio.Micro
         ReflectedLightPol = 16384,
         ReflectedLight = ReflectedLightBrightfield + ReflectedLightDarkfield + ReflectedLightDIC
                         + ReflectedLightFluorescence + ReflectedLightPol,
+        // A channel set of several fluorescence dyes (HardwareExperimentFactory: no colour-generating background).
+        MultiColorFluorescence = 32768,
     }
 }

@@ -28,6 +28,11 @@ namespace Zenlelio.Micro
         /// </summary>
         public SpecialFolder SpecialFolder { get; }
 
+        /// <summary>
+        /// Gets or sets the document opened from the file, if it has been opened.
+        /// </summary>
+        public object DocumentReference { get; set; }
+
         /// <inheritdoc />
         public override string ToString()
         {

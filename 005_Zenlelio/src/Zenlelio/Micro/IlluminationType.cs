@@ -35,6 +35,8 @@ namespace Zenlelio.Micro
         /// <summary>
         /// Preview Transmitted.
         /// </summary>
-        PreviewTransmitted = 5
+        PreviewTransmitted = 5,
+        // Names that callers of another version use: they act as the default
+        TransmittedLightDifferentialInterferenceContrast,
     }
 }

@@ -21,5 +21,9 @@ namespace Zenlelio.Micro
         /// A value that the software itself corrected (e.g. clamped into the device's range), not the user.
         /// </summary>
         InternallyChanged,
+        /// <summary>
+        /// A value that the user set in a stored setting: it is not synchronized with the device (AcquisitionModeSetup's detector parameters).
+        /// </summary>
+        ManuallyLocked,
     }
 }

@@ -55,5 +55,28 @@ namespace Zenlelio.Micro
 		/// A property just created and not yet shown: it counts as hidden.
 		/// </summary>
 		NewlyCreated = 5,
+		// Names that callers of another version use: they act as the default
+		Auto,
+		CurrentLevel,
+		DefaultValue,
+		Disable,
+		HiddenInitial,
+		HiddenPerpetual,
+		HideAll,
+		HideShowAll,
+		IfNot3d,
+		Individual,
+		Initial,
+		LinkSource,
+		LinkTargetImageDimension,
+		NoInput,
+		NoOutput,
+		Perpetual,
+		ReadOnly,
+		ShowAll_FunctionEditor_ValueInspector,
+		ShowEmpty,
+		ShowIncompatiblePixelType,
+		ShowNo,
+		ShowReadOnly,
 	}
 }

@@ -221,5 +221,18 @@ public enum SpecialFolder
     /// <summary>
     /// Write access. (PC) The workgroup's data folder on this PC (the same folder as WorkgroupData).
     /// </summary>
-    WorkgroupLocal = 37
+    WorkgroupLocal = 37,
+    // Names that callers of another version use: they act as the default
+    AcquisionDefaultDirectory,
+    ApplicationData,
+    CommonDocuments,
+    CommonExportedImagesFolder,
+    DisplaySetting,
+    DocumentsFolderRoaming,
+    ImportedData,
+    MyDocuments,
+    MyPictures,
+    ProgramData,
+    TemporaryInternetFiles,
+    ZenExperiments,
 }

@@ -104,6 +104,9 @@ namespace Zenlelio.Micro
         ModuleImageAnalysis,
         ModuleInlineDocumentation,
         ModuleMeasureInlineDocumentation,
-        FeatureRevisionAreaClassification
+        FeatureRevisionAreaClassification,
+        // The camera drivers' licences (CameraManager.License): checked like every module, no key grants them here.
+        ConfocalAcquisition_0,
+        CanonSLRCam
 	}
 }

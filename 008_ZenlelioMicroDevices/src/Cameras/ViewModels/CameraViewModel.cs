@@ -32,6 +32,8 @@ using CyriTix.ViewModels;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.LM;
 using Zenlelio.Micro.Utilities;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 #endregion
 

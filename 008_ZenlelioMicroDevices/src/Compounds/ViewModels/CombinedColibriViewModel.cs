@@ -9,6 +9,7 @@
  */
 using System.Windows;
 using Zenlelio.Micro.Devices.ViewModels;
+using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Devices.Compounds.ViewModels

@@ -10,7 +10,6 @@
 namespace Zenlelio.Micro.Devices.Compounds.ViewModels
 {
     using System;
-    using Application.Ribbon;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Devices.Mtb;
     using Zenlelio.Micro.Devices.ViewModels;

@@ -7,7 +7,6 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
 {
     #region packages
 
-    using Application.Ribbon;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Devices.Mtb;
     using Zenlelio.Micro.Devices.ViewModels;

@@ -651,7 +651,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
             // beam combiner button: beam combiner 34
             var buttonCombiner34 = new ExtendedLightPathButton { Uid = "Colibri_Combiner34_LightPathButtonUid" };
 
-            ContentControl combiner34 = new PathOfLightFilterWE();
+            ContentControl combiner34 = new PathofLightFilterWE();
 
             this.SetupBeamCombinerButton(buttonCombiner34, combiner34, "Configuration.BeamCombiner34.Wavelength");
             
@@ -661,7 +661,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
 
             var buttonCombiner12_2 = new ExtendedLightPathButton { Uid = "Colibri_Combiner12_LightPathButtonUid" };
 
-            ContentControl combiner12b = new PathOfLightFilterWE();
+            ContentControl combiner12b = new PathofLightFilterWE();
 
             // This third combiner shows the BeamCombiner1234 wavelength.
             this.SetupBeamCombinerButton(buttonCombiner12_2, combiner12b, "Configuration.BeamCombiner1234.Wavelength");
@@ -673,7 +673,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
             // mirror button: left hand side mirror
             var buttonMirrorLeft = new ExtendedLightPathButton { Uid = "Colibri_Mirror_LightPathButtonUid" };
 
-            ContentControl mirrorLeft = new PathOfLightMirrorLeft();
+            ContentControl mirrorLeft = new PathofLightMirrorLeft();
             
             buttonMirrorLeft.SnapsToDevicePixels = true;
             buttonMirrorLeft.Content = mirrorLeft;
@@ -689,19 +689,19 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
             // Both mirror icons sit in one Grid cell as the button's content. Only their
             // visibility bindings decide which one shows; without a view model both stay visible
             // and overlap.
-            PathOfLightMirrorLeft mirrorExtLeft = new PathOfLightMirrorLeft();
-            PathOfLightMirrorRight mirrorExtRight = new PathOfLightMirrorRight();
+            PathofLightMirrorLeft mirrorExtLeft = new PathofLightMirrorLeft();
+            PathofLightMirrorRight mirrorExtRight = new PathofLightMirrorRight();
             
             if (this.colibriViewModel != null)
             {
-                var visibilityBinding0 = new Binding(
+                var visibilityBindingLeft = new Binding(
                     "IsExternalChecked")
                 { 
                     Source = this.colibriViewModel, 
                     Converter = ValueConverters.BoolToVisibilityHidden 
                     };
 
-                mirrorExtLeft.SetBinding(VisibilityProperty, visibilityBinding0);
+                mirrorExtLeft.SetBinding(VisibilityProperty, visibilityBindingLeft);
 
                 // Same source and converter as the left mirror, differing only by the "negate"
                 // converter parameter.

@@ -867,28 +867,28 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             if ((value & ContrastManagerContrastMethods.Unknown) != 0)
                 contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Unknown", ContrastManagerContrastMethods.Unknown));
-            if ((value & ContrastManagerContrastMethods.BrightfieldInTransmittedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Bright field contrast in transmitted light", ContrastManagerContrastMethods.BrightfieldInTransmittedLight));
-            if ((value & ContrastManagerContrastMethods.PhasecontrastInTransmittedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Phase contrast in transmitted light", ContrastManagerContrastMethods.PhasecontrastInTransmittedLight));
-            if ((value & ContrastManagerContrastMethods.DarkfieldInTransmittedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Dark field contrast in transmitted light", ContrastManagerContrastMethods.DarkfieldInTransmittedLight));
-            if ((value & ContrastManagerContrastMethods.DICInTransmittedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("DIC in transmitted light", ContrastManagerContrastMethods.DICInTransmittedLight));
-            if ((value & ContrastManagerContrastMethods.FluorescenceInTransmittedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Fluorescence contrast in transmitted light", ContrastManagerContrastMethods.FluorescenceInTransmittedLight));
-            if ((value & ContrastManagerContrastMethods.PolarizationInTransmittedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Polarization contrast in transmitted light", ContrastManagerContrastMethods.PolarizationInTransmittedLight));
-            if ((value & ContrastManagerContrastMethods.BrightfieldInReflectedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Bright field contrast in reflected light", ContrastManagerContrastMethods.BrightfieldInReflectedLight));
-            if ((value & ContrastManagerContrastMethods.DarkfieldInReflectedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Dark field contrast in reflected light", ContrastManagerContrastMethods.DarkfieldInReflectedLight));
-            if ((value & ContrastManagerContrastMethods.DICInReflectedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("DIC in reflected light", ContrastManagerContrastMethods.DICInReflectedLight));
-            if ((value & ContrastManagerContrastMethods.FluorescenceInReflectedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Fluorescence contrast in reflected light", ContrastManagerContrastMethods.FluorescenceInReflectedLight));
-            if ((value & ContrastManagerContrastMethods.PolarizationInReflectedLight) != 0)
-                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Polarization contrast in reflected light", ContrastManagerContrastMethods.PolarizationInReflectedLight));
+            if ((value & ContrastManagerContrastMethods.TransmittedLightBrightfield) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Bright field contrast in transmitted light", ContrastManagerContrastMethods.TransmittedLightBrightfield));
+            if ((value & ContrastManagerContrastMethods.TransmittedLightPhase) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Phase contrast in transmitted light", ContrastManagerContrastMethods.TransmittedLightPhase));
+            if ((value & ContrastManagerContrastMethods.TransmittedLightDarkfield) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Dark field contrast in transmitted light", ContrastManagerContrastMethods.TransmittedLightDarkfield));
+            if ((value & ContrastManagerContrastMethods.TransmittedLightDIC) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("DIC in transmitted light", ContrastManagerContrastMethods.TransmittedLightDIC));
+            if ((value & ContrastManagerContrastMethods.TransmittedLightFluorescence) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Fluorescence contrast in transmitted light", ContrastManagerContrastMethods.TransmittedLightFluorescence));
+            if ((value & ContrastManagerContrastMethods.TransmittedLightPol) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Polarization contrast in transmitted light", ContrastManagerContrastMethods.TransmittedLightPol));
+            if ((value & ContrastManagerContrastMethods.ReflectedLightBrightfield) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Bright field contrast in reflected light", ContrastManagerContrastMethods.ReflectedLightBrightfield));
+            if ((value & ContrastManagerContrastMethods.ReflectedLightDarkfield) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Dark field contrast in reflected light", ContrastManagerContrastMethods.ReflectedLightDarkfield));
+            if ((value & ContrastManagerContrastMethods.ReflectedLightDIC) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("DIC in reflected light", ContrastManagerContrastMethods.ReflectedLightDIC));
+            if ((value & ContrastManagerContrastMethods.ReflectedLightFluorescence) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Fluorescence contrast in reflected light", ContrastManagerContrastMethods.ReflectedLightFluorescence));
+            if ((value & ContrastManagerContrastMethods.ReflectedLightPol) != 0)
+                contrastMethodList.Add(new ContrastManagerContrastMethodHelper("Polarization contrast in reflected light", ContrastManagerContrastMethods.ReflectedLightPol));
 
             // Raised even though the collection reference stays the same, so bindings to
             // ContrastMethods re-read it.
@@ -1481,8 +1481,8 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             // Removing before adding keeps exactly one subscription if initialization runs more
             // than once, so each created icon gets its binding only once.
-            this.LightPathButtonInformation.IconCreated -= new EventHandler<EventArgs>(LightPathButtonInformation_IconCreated);
-            this.LightPathButtonInformation.IconCreated += new EventHandler<EventArgs>(LightPathButtonInformation_IconCreated);
+            this.LightPathButtonInformation.IconCreated -= new EventHandler(LightPathButtonInformation_IconCreated);
+            this.LightPathButtonInformation.IconCreated += new EventHandler(LightPathButtonInformation_IconCreated);
         }
 
 

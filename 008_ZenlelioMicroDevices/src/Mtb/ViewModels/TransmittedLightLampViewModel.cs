@@ -13,7 +13,6 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
     using System.Windows.Data;
     using CoreControls;
     using Zenlelio.Micro.Localization;
-    using CoreControls.UIElementBuilder;
     using Devices.Mtb.Controls;
     using Reflection;
 

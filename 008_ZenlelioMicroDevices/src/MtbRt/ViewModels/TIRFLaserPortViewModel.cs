@@ -20,6 +20,7 @@ using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Devices.Mtb.Controls;
 using Zenlelio.Micro.Devices.Mtb.ViewModels;
+using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Devices.MtbRt.ViewModels

@@ -273,7 +273,7 @@ namespace CyriTix.Controls
                     // The Deactivate in OnPreviewMouseDown restores any earlier view before this
                     // overwrites the field.
                     oldMode = image2DContext.OperationMode;
-                    image2DContext.OperationMode = ViewOperationModes.PickPixel;
+                    image2DContext.OperationMode = ViewOperationModes.PickPixelValues;
                     image2DContext.PropertyChanged += OnPickPixelViewModelPropertyChanged;
                     this.pickPixelViewModel = image2DContext;
 

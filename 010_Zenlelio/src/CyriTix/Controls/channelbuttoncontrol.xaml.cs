@@ -38,7 +38,7 @@ namespace CyriTix.Controls
                 "ChannelColorModes",
                 typeof(ChannelColorModes),
                 typeof(ChannelButtonControl),
-                new FrameworkPropertyMetadata(ChannelColorModes.AllColors));
+                new FrameworkPropertyMetadata(ChannelColorModes.All));
 
         /// <summary>
         /// Identifies the

@@ -41,7 +41,7 @@ namespace CyriTix.Controls
             "ChannelColorModes",
             typeof(ChannelColorModes),
             typeof(ChannelSelectorControl),
-            new FrameworkPropertyMetadata(ChannelColorModes.AllColors));
+            new FrameworkPropertyMetadata(ChannelColorModes.All));
 
         /// <summary>
         /// Identifies the

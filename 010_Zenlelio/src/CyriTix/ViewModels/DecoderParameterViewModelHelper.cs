@@ -303,7 +303,7 @@ namespace CyriTix.ViewModels
             doc.RecalculateBounds();
 
             // Now update the view, so that every change is visible
-            doc.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Bounds | DataChangeHints.Image));
+            doc.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Bounds | DataChangeHints.Pixels));
         }
 
         /// <summary>

@@ -16,21 +16,21 @@ namespace CyriTix.ViewModels
   using Zenlelio.Micro.Processing.Numerics;
   using Zenlelio.Micro.Application;
   using Zenlelio.Micro.Graphics;
-  using Metadata;
+  using Zenlelio.Micro.Metadata;
   using System;
   using System.Collections.Generic;
   using System.Collections.ObjectModel;
   using System.ComponentModel;
   using System.Windows;
-  using Diagnostics;
+  using Zenlelio.Micro.Diagnostics;
   using Zenlelio.Micro.Document;
   using View;
   using System.Windows.Media;
   using System.Windows.Media.Imaging;
   using Zenlelio.Micro.Reflection;
-  using Processing;
-  using Analyzing.InteractiveMeasurement;
-  using Processing.Numerics;
+  using Zenlelio.Micro.Processing;
+  using Zenlelio.Micro.Analyzing.InteractiveMeasurement;
+  using Zenlelio.Micro.Processing.Numerics;
 
   [DataContextEntry("MultiImageSplitViewModel")]
   public class MultiImageSplitViewModel : ViewerBase, IOperationModeSetting

@@ -28,8 +28,10 @@ namespace CyriTix.ViewModels
 	/// Provides a typed collection of channel settings.
 	/// </summary>
 	[XmlRoot(ElementName = XmlElementName, Namespace = "http://www.vendor.example/micro/imaging/view/3D/2011")]
-	public class Render3dChannelSettingCollection : ObservableKeyedCollection<ChannelSetting, Render3dChannelSetting>, IXmlSerializableElement
+	public class Render3dChannelSettingCollection : ObservableKeyedCollection<ChannelSetting, Render3dChannelSetting>, IXmlSerializableElement, INotifyPropertyChanged
 	{
+		public event PropertyChangedEventHandler PropertyChanged;
+
 		internal const string XmlElementName = "ChannelSettings";
 
 
@@ -338,6 +340,14 @@ namespace CyriTix.ViewModels
 
 
 		#region Private Methods
+
+		/// <summary>
+		/// Tells bindings that one of the channel lists above changed.
+		/// </summary>
+		private void OnPropertyChanged(string propertyName)
+		{
+			this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
 
 		private void OnChannelSelectionChanged()
 		{

@@ -1383,7 +1383,7 @@ namespace CyriTix.ViewModels
             foreach (ChannelSetting channelSetting in displaySetting.Channels)
             {
                 channelSetting.Reset();
-                channelSetting.ColorMode = ChannelColorModes.GrayScale;
+                channelSetting.ColorMode = ChannelColorModes.Grayscale;
             }
 
             // Kept in a field because the profile and volume tools created later receive this same

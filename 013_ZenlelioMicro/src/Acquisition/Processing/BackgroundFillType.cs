@@ -13,6 +13,10 @@ namespace Zenlelio.Micro.Acquisition.Processing
         /// <summary>
         /// Image border white
         /// </summary>
-        FillWhite
+        FillWhite,
+        // Names the experiment factory sets: Color for colour-generating (transmitted light) channels, whose
+        // background is bright (drawn as FillWhite); Value for fluorescence, filled with the lowest value (as FillBlack).
+        Color,
+        Value
     };
 }

@@ -5,7 +5,6 @@
  */
 using Zenlelio.Micro.Cameras.Primitives;
 using CyriTix;
-using CyriTix.Processing;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Interfaces;
 

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-using Zenlelio.Micro.Configuration;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
 using Zenlelio.Micro.Processing;

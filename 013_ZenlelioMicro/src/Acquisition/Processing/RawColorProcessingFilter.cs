@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
                 CameraImageStream image = camera.Image;
 
-                bool rawImageIsRGB = image.PixelType == Imaging.PixelType.Rgb24 || image.PixelType == Imaging.PixelType.Rgb48;
+                bool rawImageIsRGB = image.PixelType == Imaging.PixelType.Bgr24 || image.PixelType == Imaging.PixelType.Bgr48;
 
                 if (!rawImageIsRGB)
                     return;

@@ -33,7 +33,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 		item.Lock();
 		if(item is ICameraProcessingItem) { //IPCam processing, PreAcquisitionData
 		    var cameraProcessingItem = (item as ICameraProcessingItem);
-		    if((cameraProcessingItem.Image != null) && (cameraProcessingItem.Image.DecoderId != CyriTix.Codecs.ZisRawCompression.None)) {
+		    if((cameraProcessingItem.Image != null) && (cameraProcessingItem.Image.DecoderId != CyriTix.Codecs.ZisRawCompression.Uncompressed)) {
 			var imgStreamReturn = new CameraImageStream();
 			DecoderFactory.DecodeImage(imgStreamReturn, cameraProcessingItem.Image);
 			cameraProcessingItem.Image = imgStreamReturn;
@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 		} else {
 		    var camImageStrm = CameraImageStreamToImageSubBlockAdapter.TryUnwrap(item.DataBlock);
 		    if(camImageStrm != null) {
-			if(camImageStrm.DecoderId != CyriTix.Codecs.ZisRawCompression.None) {
+			if(camImageStrm.DecoderId != CyriTix.Codecs.ZisRawCompression.Uncompressed) {
 			    var imgStreamReturn = new CameraImageStream();
 			    DecoderFactory.DecodeImage(imgStreamReturn, camImageStrm);
 			    // The acquisition time is copied onto the decoded stream before rewrapping.

@@ -29,11 +29,7 @@ using Zenlelio.Micro.Algorithm;
 using Zenlelio.Micro.Diagnostics;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.NewCalraLinNamespace.PleaseMoveThisHelperClassSomewhere;
 using Zenlelio.Micro.Processing;
-using Zenlelio.Micro.Processing.Task;
-using Zenlelio.Micro.Processing.Task.Environment;
-using Zenlelio.Micro.SystemFramework;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
 

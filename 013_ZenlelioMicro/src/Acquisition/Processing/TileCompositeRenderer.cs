@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // Only FillWhite touches dest before drawing, filling it with the largest value of its
             // pixel type. Any other setting, FillBlack included, leaves the existing content of
             // dest wherever no tile is drawn.
-            if (bgrndHandling == BackgroundFillType.FillWhite)
+            if (bgrndHandling == BackgroundFillType.FillWhite || bgrndHandling == BackgroundFillType.Color)
             {
                 PixelType pixelType = ProcessingItemUtils.PixelTypeFromProcessingItem(dest);
                 int maxPixVal = PixelHelper.GetMaxValue(pixelType);
@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         {
             // As in the measuring overload, only FillWhite clears dest; any other setting keeps
             // its content under the tiles.
-            if (bgrndHandling == BackgroundFillType.FillWhite)
+            if (bgrndHandling == BackgroundFillType.FillWhite || bgrndHandling == BackgroundFillType.Color)
             {
                 PixelType pixelType = ProcessingItemUtils.PixelTypeFromProcessingItem(dest);
                 int maxPixVal = PixelHelper.GetMaxValue(pixelType);
@@ -389,10 +389,10 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // FillBlack relies on the constructor's clear-to-zero flag and FillWhite on an
             // explicit clear to the pixel type's maximum; any other value passes false to the
             // constructor and adds no clear.
-            bool clearToZero = (bgrndHandling == BackgroundFillType.FillBlack);
+            bool clearToZero = (bgrndHandling == BackgroundFillType.FillBlack || bgrndHandling == BackgroundFillType.Value);
 
             Image2d result = new Image2d(width, height, pixelType, clearToZero );
-            if (bgrndHandling == BackgroundFillType.FillWhite)
+            if (bgrndHandling == BackgroundFillType.FillWhite || bgrndHandling == BackgroundFillType.Color)
             {
                 result.Clear(PixelHelper.GetMaxValue( pixelType));
             }

@@ -30,6 +30,7 @@ namespace Zenlelio.Micro.Acquisition
             Name = string.Empty;
             TileRegions = new TileRegionCollection();
             SingleTileRegions = new SingleTileRegionCollection();
+            OnlineStitchingParameter = new OnlineStitchingParameter();
             TileRegions.CollectionChanged += OnTileRegionsChanged;
         }
 
@@ -74,6 +75,26 @@ namespace Zenlelio.Micro.Acquisition
         /// Whether the tiles are stitched while they are acquired.
         /// </summary>
         public bool IsOnlineStitchingEnabled { get; set; }
+
+        /// <summary>
+        /// The channel that online stitching works on.
+        /// </summary>
+        public OnlineStitchingParameter OnlineStitchingParameter { get; private set; }
+
+        /// <summary>
+        /// Whether an image pyramid is built while the tiles are acquired.
+        /// </summary>
+        public bool IsOnlinePyramidEnabled { get; set; }
+
+        /// <summary>
+        /// Whether the stage moves continually along a tile row (at <see cref="StageContinualSpeed"/>).
+        /// </summary>
+        public bool UseStageContinualSpeed { get; set; }
+
+        /// <summary>
+        /// The continual stage speed, relative (0 .. 1) to the stage's range; 0 is off.
+        /// </summary>
+        public double StageContinualSpeed { get; set; }
 
         /// <summary>
         /// True when more than one region (tile region or single tile region) is acquired.
@@ -163,6 +184,14 @@ namespace Zenlelio.Micro.Acquisition
             overlap = st.GetElementValue("Overlap", DefaultOverlap);
             SplitScenesInSeparateFiles = st.GetElementValue("SplitScenesInSeparateFiles", false);
             IsOnlineStitchingEnabled = st.GetElementValue("IsOnlineStitchingEnabled", false);
+            IsOnlinePyramidEnabled = st.GetElementValue("IsOnlinePyramidEnabled", false);
+            UseStageContinualSpeed = st.GetElementValue("UseStageContinualSpeed", false);
+            StageContinualSpeed = st.GetElementValue("StageContinualSpeed", 0.0);
+            OnlineStitchingParameter = new OnlineStitchingParameter();
+            if (st.HasElement("OnlineStitchingParameter"))
+            {
+                st.LoadElementData("OnlineStitchingParameter", OnlineStitchingParameter);
+            }
 
             TileRegions.Clear();
             IXStorage regions = st.GetElement("TileRegions");
@@ -197,6 +226,10 @@ namespace Zenlelio.Micro.Acquisition
             st.SetElementValue("Overlap", Overlap);
             st.SetElementValue("SplitScenesInSeparateFiles", SplitScenesInSeparateFiles);
             st.SetElementValue("IsOnlineStitchingEnabled", IsOnlineStitchingEnabled);
+            st.SetElementValue("IsOnlinePyramidEnabled", IsOnlinePyramidEnabled);
+            st.SetElementValue("UseStageContinualSpeed", UseStageContinualSpeed);
+            st.SetElementValue("StageContinualSpeed", StageContinualSpeed);
+            st.SaveElementData("OnlineStitchingParameter", OnlineStitchingParameter);
 
             IXStorage regions = st.AddElement("TileRegions");
             foreach (TileRegion region in TileRegions)

@@ -14,6 +14,7 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.ApoTome;
 using Zenlelio.Micro.Utilities;
+using ApoTomeProcessing = Zenlelio.Micro.Devices.ApoTome.ApoTomeProcessing;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

@@ -101,7 +101,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     // again on every read, so each access searches all directories anew.
                     this.globalHardwareSettings = (HardwareSettingCollection)ApplicationDocumentManager.Instance.Categories[DocumentCategories.HardwareSettings];
                 }
-                return this.globalHardwareSettings.FindDataFiles(FindFileModes.AllDirectories);
+                return this.globalHardwareSettings.FindDataFiles(FindFileModes.Recursive);
             }
         }
 
@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // The initial camera setting is excluded here. Because loading checks stored
                 // camera paths against this list, a favorite that points to the initial setting
                 // loads with an empty camera path.
-                DocumentInfoCollection cameraSettings = ApplicationDocumentManager.Instance.Categories["CameraSetting"].FindDataFiles(FindFileModes.AllDirectories);
+                DocumentInfoCollection cameraSettings = ApplicationDocumentManager.Instance.Categories["CameraSetting"].FindDataFiles(FindFileModes.Recursive);
                 for (int i = 0; i < cameraSettings.Count; i++)
                 {
                     if (cameraSettings[i].FileInfo.FullName == CameraSetting.InitialFullFilename)
@@ -358,7 +358,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 settingReference = settingReference.Replace(sourcePath, UserDocuments);
             }
-            else if (sourcePath == Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.WorkstationDocuments), subFolder))
+            else if (sourcePath == Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.WorkgroupDocuments), subFolder))
             {
                 settingReference = settingReference.Replace(sourcePath, WorkgroupDocuments);
             }
@@ -386,7 +386,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             }
             else if (placeHolderReference.Contains(WorkgroupDocuments))
             {
-                placeHolderReference = placeHolderReference.Replace(WorkgroupDocuments, Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.WorkstationDocuments), subFolder));
+                placeHolderReference = placeHolderReference.Replace(WorkgroupDocuments, Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.WorkgroupDocuments), subFolder));
             }
             else if (placeHolderReference.Contains(ProgramDocuments))
             {

@@ -34,6 +34,8 @@ using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ViewModels;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {    

@@ -461,7 +461,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             if (System.Windows.Application.Current != null)
             {
                 ApplicationCommandManager commandManager = ApplicationCommandManager.Instance;
-                commandManager.RegisterActiveCommandTarget(this, ExtendedCommands.GetMEDFSnap, new ExecutedRoutedEventHandler(this.GetMEDFSnapCommandExecuted), new CanExecuteRoutedEventHandler(this.GetMEDFSnapCanExecute));
+                commandManager.RegisterCommandHandlers(this, ExtendedCommands.GetMEDFSnap, new ExecutedRoutedEventHandler(this.GetMEDFSnapCommandExecuted), new CanExecuteRoutedEventHandler(this.GetMEDFSnapCanExecute));
             }
         }
 
@@ -472,7 +472,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         {
             if (ApplicationContext.Current != null)
             {
-                ApplicationCommandManager.Instance.UnregisterActiveCommandTarget(this);
+                ApplicationCommandManager.Instance.UnregisterCommandHandlers(this);
             }
         }
 

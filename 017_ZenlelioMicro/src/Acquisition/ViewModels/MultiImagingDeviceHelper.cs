@@ -18,6 +18,7 @@ using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Utilities;
 using System.Collections.ObjectModel;
+using Zenlelio.Micro.Devices.Yokogawa;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

@@ -34,6 +34,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using Zenlelio.Micro.Metadata;
     using Zenlelio.Micro.Utilities;
     using Zenlelio.Micro.ViewModels;
+    using DocumentContainer = global::Zenlelio.Micro.Application.DocumentContainer;
 
     /// <summary>
     /// A view containing the image of the current camera.

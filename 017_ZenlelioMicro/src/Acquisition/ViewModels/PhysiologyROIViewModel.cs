@@ -31,6 +31,7 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 #endregion
 
 namespace Zenlelio.Micro.Acquisition.ViewModels

@@ -25,6 +25,7 @@ using Zenlelio.Micro.Graphics;
 using CyriTix.View;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ViewModels;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

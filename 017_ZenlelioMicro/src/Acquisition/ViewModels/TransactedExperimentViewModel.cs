@@ -31,6 +31,7 @@ using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.SmartSetup.ViewModels;
 using Zenlelio.Micro.Utilities;
+using ApoTomeProcessing = Zenlelio.Micro.Devices.ApoTome.ApoTomeProcessing;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

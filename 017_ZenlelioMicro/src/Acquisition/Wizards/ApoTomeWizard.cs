@@ -32,6 +32,7 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 
 namespace Zenlelio.Micro.Acquisition.Wizards

@@ -17,6 +17,7 @@ using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Utilities;
 using System.Collections.Generic;
 using System.Threading;
+using ApoTomeProcessing = Zenlelio.Micro.Devices.ApoTome.ApoTomeProcessing;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

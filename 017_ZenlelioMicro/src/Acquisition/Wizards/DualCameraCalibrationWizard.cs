@@ -27,6 +27,7 @@ using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Document;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 
 namespace Zenlelio.Micro.Acquisition.Wizards

@@ -36,6 +36,7 @@ using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Services;
 using Zenlelio.Micro.Utilities;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

@@ -38,6 +38,7 @@ using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

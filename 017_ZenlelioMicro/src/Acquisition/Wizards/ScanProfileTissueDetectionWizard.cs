@@ -27,6 +27,7 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Acquisition.Controls;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

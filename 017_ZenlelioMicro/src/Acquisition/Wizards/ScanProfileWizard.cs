@@ -46,6 +46,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.Processing.ViewModels;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
+    using DocumentContainer = global::Zenlelio.Micro.Application.DocumentContainer;
 
     /// <summary>
     /// Registered under the wizard key "ScanProfileWizard". As the hardware-context delegate it

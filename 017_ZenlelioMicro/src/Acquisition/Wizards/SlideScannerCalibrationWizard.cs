@@ -51,6 +51,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using CyriTix.ViewModels;
 
     using Zenlelio.Micro.Acquisition.Controls;
+    using DocumentContainer = global::Zenlelio.Micro.Application.DocumentContainer;
 
     #endregion
 

@@ -29,6 +29,7 @@ using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

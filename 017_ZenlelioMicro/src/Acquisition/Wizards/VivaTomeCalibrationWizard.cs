@@ -39,6 +39,7 @@ using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {

@@ -16,6 +16,8 @@ using System.Windows.Data;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using CyriTix;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;

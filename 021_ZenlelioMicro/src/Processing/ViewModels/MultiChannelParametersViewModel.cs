@@ -373,7 +373,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     if (displayChannelCount > 0)
                     {
                         int channelCount = image.Metadata.DisplaySetting.Channels.Count;
-                        ImageDimensionRange channelRange = image.Bounds.GetRange(ImageDimension.Channel);
+                        ImageDimensionRange channelRange = image.Bounds.GetRange(ImageDimension.C);
                         // Only display-setting indices that the image's channel range contains get
                         // an entry, and Index keeps the display-setting index. For example, three
                         // display channels with a range holding 1 and 2 yield two entries, with

@@ -19,7 +19,6 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.Hardware.ActionManager;
 using CyriTix;
-using Zenlelio.Micro.ProtocolEngine;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine

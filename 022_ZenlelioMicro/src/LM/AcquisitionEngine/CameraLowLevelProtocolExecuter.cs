@@ -20,7 +20,6 @@ using Zenlelio.Micro.Components.RTServer;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
-using Zenlelio.Micro.RTProcessing;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {

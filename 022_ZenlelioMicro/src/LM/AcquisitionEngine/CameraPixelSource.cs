@@ -19,7 +19,6 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using CyriTix;
-using Zenlelio.Micro.LM.Acquisition;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine

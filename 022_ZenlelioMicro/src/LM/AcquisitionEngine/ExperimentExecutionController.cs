@@ -12,7 +12,6 @@ using System.Data;
 using System.Text;
 using System.Threading;
 using System.Timers;
-using Zenlelio.IU.Data;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.AcquisitionEngine;
 using Zenlelio.Micro.Components.RTServer;

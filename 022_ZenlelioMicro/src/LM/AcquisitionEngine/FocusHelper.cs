@@ -25,9 +25,7 @@ using Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
-using Zenlelio.Micro.LM.Acquisition;
 using Zenlelio.Micro.Metadata;
-using Zenlelio.Micro.Processing.Workflows;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {

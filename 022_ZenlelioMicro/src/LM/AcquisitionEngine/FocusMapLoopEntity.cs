@@ -30,7 +30,6 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using CyriTix;
 using CyriTix.Primitives;
-using Zenlelio.Micro.LM.Devices.Mtb;
 using Zenlelio.Micro.Processing.Components;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Processing.Numerics;

@@ -5,8 +5,6 @@
 using Zenlelio.Micro.Cameras;
 using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Hardware;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.Devices.Compounds;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {

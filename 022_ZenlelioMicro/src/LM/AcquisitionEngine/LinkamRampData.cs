@@ -2,14 +2,10 @@
  * Declares LinkamRampData, a sealed LinkamRampSetup subclass with only an empty public
  * constructor, tagged with HelperSetup under the name LinkamRampSetup and ContextMode.Begin.
  */
-using Zenlelio.IU.Arrays;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.AcquisitionEngine;
-using Zenlelio.Micro.AIO;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.SettingsEditorConfiguration;
-using Zenlelio.Micro.Tables;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {

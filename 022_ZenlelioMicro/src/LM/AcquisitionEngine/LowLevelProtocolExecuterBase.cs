@@ -19,8 +19,6 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
-using Zenlelio.Micro.LM.Devices.Cameras;
-using Zenlelio.Micro.ParameterDefinition;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine

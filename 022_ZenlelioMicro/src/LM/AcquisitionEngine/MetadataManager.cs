@@ -27,7 +27,6 @@ using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Devices.MtbRt;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
-using Zenlelio.Micro.Hardware.Diagnostics;
 using CyriTix;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;

@@ -5,7 +5,6 @@
  */
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Hardware;
-using Zenlelio.Micro.LM.Acquisition;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Reflection;
 

@@ -11,7 +11,6 @@ using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
-using Zenlelio.Micro.LM.Acquisition;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Reflection;
 

@@ -8,8 +8,6 @@
  */
 using System;
 using System.Diagnostics;
-using Zenlelio.Micro.AcquisitionEngine.LowLevelProtocol.ComponentTasks;
-using Zenlelio.Micro.Components.LowLevelProtocol;
 using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Components.RTServer;
 using Zenlelio.Micro.Devices;

@@ -9,11 +9,9 @@
  */
 using System;
 using System.Collections.Generic;
-using Zenlelio.Micro.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Devices.Compounds.Cameras;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;

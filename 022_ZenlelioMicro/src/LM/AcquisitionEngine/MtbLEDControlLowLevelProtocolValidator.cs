@@ -4,15 +4,11 @@
  * scanned. Fast acquisition is the default, and it is replaced by controlled acquisition, with a
  * reason, when any collection sets an external or gated lamp mode or carries a shutter state.
  */
-using Zenlelio.Micro.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Devices;
-using Zenlelio.Micro.Devices.Compounds.Cameras;
-using Zenlelio.Micro.Devices.Protocol;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
-using Zenlelio.Micro.Primitives;
 using Zenlelio.Micro.Reflection;
 using System.Diagnostics;
 using Zenlelio.Micro.Utilities;

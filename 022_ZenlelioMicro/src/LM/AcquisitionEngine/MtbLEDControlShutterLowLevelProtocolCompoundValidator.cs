@@ -3,13 +3,10 @@
  * the compound base validator's result unchanged, along with whatever the base writes into the
  * validation information passed by reference. It has no LowLevelProtocolValidator attribute.
  */
-using Zenlelio.Micro.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Components.Mtb;
-using Zenlelio.Micro.Devices.Protocol;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
-using Zenlelio.Micro.Primitives;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine

@@ -3,13 +3,10 @@
  * compound base validator's result unchanged, together with any changes the base makes to the
  * validation information passed by reference.
  */
-using Zenlelio.Micro.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Components.Mtb;
-using Zenlelio.Micro.Devices.Protocol;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
-using Zenlelio.Micro.Primitives;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine

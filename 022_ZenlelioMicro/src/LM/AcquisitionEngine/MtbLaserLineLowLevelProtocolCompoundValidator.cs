@@ -3,12 +3,10 @@
  * returns whatever the compound base validator decides, including any changes it makes to the
  * validation information passed by reference.
  */
-using Zenlelio.Micro.AcquisitionEngine.LowLevelProtocol;
+using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Components.Mtb;
-using Zenlelio.Micro.Devices.Protocol;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
-using Zenlelio.Micro.Primitives;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine

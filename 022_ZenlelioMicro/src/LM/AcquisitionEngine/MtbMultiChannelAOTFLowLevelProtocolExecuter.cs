@@ -15,14 +15,7 @@ using System.Text.RegularExpressions;
 
 using Microsoft.Scripting;
 
-using Zenlelio.Micro.Acquisition.Executer;
-using Zenlelio.Micro.Acquisition.Messages.Task;
-using Zenlelio.Micro.Acquisition.Validator;
-using Zenlelio.Micro.Acquisition.Task;
-using Zenlelio.Micro.Acquisition.Trigger;
-using Zenlelio.Micro.Acquisition.Components;
 
-using Zenlelio.Micro.App.Contracts.Hardware;
 
 using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Components.RTServer;

@@ -8,12 +8,9 @@
  */
 using System.Collections.Generic;
 
-using Zenlelio.Micro.Acquisition.Messages.Task;
-using Zenlelio.Micro.Acquisition.Validator;
 
 using ZENLELIO.MTB.Api;
 
-using Zenlelio.Micro.App.Contracts.Hardware;
 
 using Zenlelio.Micro.Components.Mtb;
 

@@ -10,7 +10,6 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
     using Zenlelio.Micro.Components.RTServer;
     using Zenlelio.Micro.Devices;
     using Zenlelio.Micro.Hardware;
-    using Zenlelio.Micro.LM.Devices;
     using Zenlelio.Micro.Reflection;
 
     [LowLevelProtocolValidator(typeof(MtbShutter))]

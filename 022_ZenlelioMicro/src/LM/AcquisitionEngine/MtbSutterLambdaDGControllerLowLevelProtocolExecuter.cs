@@ -18,8 +18,6 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
-using Zenlelio.Micro.LM.Acquisition;
-using Zenlelio.Micro.LM.Devices;
 
 using Zenlelio.Micro.Diagnostics;
 

@@ -10,7 +10,6 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Hardware;
     using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
-    using Zenlelio.Micro.LM.Devices;
     using Zenlelio.Micro.Reflection;
 
     /// <summary>

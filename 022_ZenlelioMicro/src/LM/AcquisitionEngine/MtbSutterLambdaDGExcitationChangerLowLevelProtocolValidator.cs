@@ -8,7 +8,6 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
     using Zenlelio.Micro.Devices;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Hardware;
-    using Zenlelio.Micro.LM.Devices;
     using Zenlelio.Micro.Reflection;
 
     [LowLevelProtocolValidator(typeof(MtbSutterLambdaDGExcitationChanger))]

@@ -17,7 +17,6 @@ using Zenlelio.Micro.Acquisition.Processing;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.LM.Devices.Cameras;
 using Zenlelio.Micro.Processing;
 using System.Linq;
 

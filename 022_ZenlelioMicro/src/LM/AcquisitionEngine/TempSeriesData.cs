@@ -2,14 +2,10 @@
  * Declares TempSeriesData, a sealed TempSeriesSetup subclass that adds nothing but an empty public
  * constructor, tagged with HelperSetup under the name TempSeriesSetup and ContextMode.Begin.
  */
-using Zenlelio.IU.Arrays;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.AcquisitionEngine;
-using Zenlelio.Micro.AIO;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.Reflection;
-using Zenlelio.Micro.SettingsEditorConfiguration;
-using Zenlelio.Micro.Tables;
 using Zenlelio.Micro.Components.RTServer;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine

@@ -13,14 +13,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
 	using Zenlelio.Micro.AcquisitionEngine;
 	using Zenlelio.Micro.Acquisition;
-	using Zenlelio.Micro.LM.Devices;
 	using Zenlelio.Micro.Components;
 	using Zenlelio.Micro.Components.Compounds;
 	using Zenlelio.Micro.Components.Mtb;
 	using Zenlelio.Micro.Diagnostics;
 	using Zenlelio.Micro.Devices;
 	using Zenlelio.Micro.Hardware;
-	using Zenlelio.Micro.LM.Devices.Mtb;
 	using Zenlelio.Micro.Reflection;
 		
 	/// <summary>

@@ -87,7 +87,9 @@ namespace Zenlelio.Micro.Algorithm
         {
             Diagonal,
             Maximum,
-            Minimum
+            Minimum,
+            // Names that callers of another version use: they act as the default
+            Custom,
         };
 
         /// <summary>

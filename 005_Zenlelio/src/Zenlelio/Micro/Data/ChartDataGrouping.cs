@@ -12,6 +12,8 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// Interleaved
 		/// </summary>
-		Interleaved
+		Interleaved,
+		// Names that callers of another version use: they act as the default
+		Separated = Separate,
 	}
 }

@@ -147,7 +147,9 @@ namespace Zenlelio.Micro.Data
     public enum SourceForValuesType
     {
         Fixed,
-        FromColumns
+        FromColumns,
+        // Names that callers of another version use: they act as the default
+        FromFixedValue = Fixed,
     }
 
     /// <summary>

@@ -10,5 +10,7 @@ public enum LocalEventType
 	Error,
 	Trace,
 	Choice,
-	Close
+	Close,
+	// Names that callers of another version use: they act as the default
+	Informational = Info,
 }

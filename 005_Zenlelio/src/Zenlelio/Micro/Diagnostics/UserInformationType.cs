@@ -19,5 +19,9 @@ public enum UserInformationType
 	Choice = 6,
 	WaitInfo = 7,
 	Close = 8,
-	Notification = 9
+	Notification = 9,
+	// Names that callers of another version use: they act as the default
+	Answer,
+	Function,
+	Trace,
 }

@@ -36,7 +36,10 @@ namespace Zenlelio.Micro.Document
         RepresentationChanged = 1 << 8,
         ObjectChanged = 1 << 9,
         DataReplaced = 1 << 10,
-        VisualDataChanged = 1 << 11
+        VisualDataChanged = 1 << 11,
+        // Names that callers of another version use: they act as the default
+        ImageData = 1 << 12,
+        OverlayChanged = 1 << 13,
     }
 
     /// <summary>

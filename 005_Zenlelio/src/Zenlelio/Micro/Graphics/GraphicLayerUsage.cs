@@ -33,7 +33,17 @@ namespace Zenlelio.Micro.Graphics
         InBackground,
         GraphicsWindows,
         Default,
-        Live
+        Live,
+        // Names that callers of another version use: they act as the default
+        Background,
+        Extension,
+        ImageMasking,
+        Measure,
+        Misc,
+        ROI,
+        RegionsOfInterest,
+        UserGraphic,
+        Annotations = Annotation,
     }
 
     /// <summary>

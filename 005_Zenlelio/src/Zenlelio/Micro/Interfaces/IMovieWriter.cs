@@ -51,6 +51,17 @@ namespace Zenlelio.Micro.Interfaces
         SettingsExecution,
         AnalysisExecution,
         InteractiveMeasurementExecution,
+        // Names that callers of another version use: they act as the default
+        NullValue,
+        ProcessingFunctionAction = ProcessingFunctionExecution,
+        FileCommandAction = FileCommand,
+        GUIActionAction = GUIAction,
+        GraphicElementActionAction = GraphicElementAction,
+        ShowWizardAction = WizardExecution,
+        SettingExecutionCommandAction = SettingsExecution,
+        AnalysisExecutionCommandAction = AnalysisExecution,
+        ExperimentExecutionCommandAction = ExperimentExecution,
+        InteractiveMeasurementExecutionCommandAction = InteractiveMeasurementExecution,
     }
 
     public enum MovieResizeMode

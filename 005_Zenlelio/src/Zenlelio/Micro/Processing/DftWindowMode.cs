@@ -31,6 +31,14 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Blackman window.
         /// </summary>
-        Blackman = 4
+        Blackman = 4,
+        // Names that callers of another version use: they act as the default
+        Bartlett,
+        Empty,
+        Hann,
+        Hanning,
+        Unknown,
+        HAMMING = Hamming,
+        None = Rectangular,
     }
 }

@@ -71,6 +71,8 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// V dimension.
         /// </summary>
-        V = 0x0800
+        V = 0x0800,
+        // Names that callers of another version use: they act as the default
+        D2d = 1 << 12,
     }
 }

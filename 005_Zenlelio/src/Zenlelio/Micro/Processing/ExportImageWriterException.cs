@@ -20,7 +20,13 @@ namespace Zenlelio.Micro.Processing {
             FileIO            = 0,
             Internal            = 1,
             NoCodec             = 2,
-            UserAborted         = 3
+            UserAborted         = 3,
+            // Names that callers of another version use: they act as the default
+            None,
+            FormalFileExists,
+            MissingComponent,
+            FileError = FileIO,
+            Cancelled = UserAborted,
         }
 
         private bool canContinue;

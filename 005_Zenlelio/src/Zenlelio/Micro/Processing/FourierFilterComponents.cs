@@ -71,6 +71,8 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// No component.
         /// </summary>
-        None = 0x00
+        None = 0x00,
+        // Names that callers of another version use: they act as the default
+        Y = 1 << 8,
     }
 }

@@ -11,5 +11,12 @@ namespace Zenlelio.Micro.Processing
         Reflected,
         Wide,
         Unknown,
+        // Names that callers of another version use: they act as the default
+        Diascopic,
+        Experimental,
+        LightSheet,
+        Generalized,
+        TPE,
+        WideField = Wide,
     }
 }

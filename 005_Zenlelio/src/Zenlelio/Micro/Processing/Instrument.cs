@@ -13,5 +13,17 @@ namespace Zenlelio.Micro.Processing
         ConfocalLineScanning,
         LightSheet,
         SPIMMicroscope,
+        // Names that callers of another version use: they act as the default
+        Confocal2,
+        Fluorescence,
+        NoForwardModel,
+        _2PM,
+        ApotomeMor,
+        SPIM = SPIMMicroscope,
+        ConfocalMicroscope = Confocal,
+        ConventionalMicroscope = WideField,
+        Spim = SPIMMicroscope,
+        Widefield = WideField,
+        None = NotSet,
     }
 }

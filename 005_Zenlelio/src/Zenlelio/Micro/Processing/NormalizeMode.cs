@@ -32,6 +32,24 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The absolute value is taken.
         /// </summary>
-        Absolute = 4
+        Absolute = 4,
+        // Names that callers of another version use: they act as the default
+        ClipToType,
+        Divide,
+        Dynamically,
+        Inten,
+        KeepBitDepth,
+        LinearScaling,
+        Manual,
+        MinMax,
+        NoAuto,
+        NoNormalization,
+        None,
+        Relative,
+        Sum,
+        ToBitDepth,
+        UseValueRange,
+        Windowing,
+        WithClipping,
     }
 }

@@ -12,5 +12,13 @@ namespace Zenlelio.Micro.Processing
         PhaseRing1,
         PhaseRing2,
         PhaseRing3,
+        // Names that callers of another version use: they act as the default
+        BackFocalPlane,
+        LinearXY,
+        RingPhase9,
+        Conventional,
+        RingPhase1 = PhaseRing1,
+        RingPhase2 = PhaseRing2,
+        RingPhase3 = PhaseRing3,
     }
 }

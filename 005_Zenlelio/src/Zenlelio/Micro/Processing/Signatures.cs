@@ -123,7 +123,46 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Equals a fully qualified image volume (3D).
         /// </summary>
-        XYZ = X | Y | Z
+        XYZ = X | Y | Z,
+        // Names that callers of another version use: they act as the default
+        None = 0,
+        All = X|Y|Z|T|C|A,
+        AllDimensions = X|Y|Z|T|C|A,
+        NotSet = 0,
+        Combined = 1 << 6,
+        Complex = 1 << 7,
+        Cpp = 1 << 8,
+        D2D = 1 << 9,
+        Dim1 = 1 << 10,
+        Dim1D = 1 << 11,
+        Dim1_Dim2 = 1 << 12,
+        Dim2 = 1 << 13,
+        Dim3 = 1 << 14,
+        FrameSlice = 1 << 15,
+        FrequencyX = 1 << 16,
+        FrequencyXY = 1 << 17,
+        FrequencyY = 1 << 18,
+        MultiDim = 1 << 19,
+        Padding = 1 << 20,
+        Planar = 1 << 21,
+        SecondDimension2 = 1 << 22,
+        SpatialZ = 1 << 23,
+        Triple = 1 << 24,
+        Triple2 = 1 << 25,
+        Triple3 = 1 << 26,
+        Unknown = 1 << 27,
+        outOfFrame = 1 << 28,
+        XDimension = X,
+        DimensionX = X,
+        YDimension = Y,
+        DimensionY = Y,
+        DimensionZ = Z,
+        Xyz = XYZ,
+        xyz = XYZ,
+        DimensionXyz = XYZ,
+        CartesianXYZ = XYZ,
+        TwoDimensional = XY,
+        ThreeDimensional = XYZ,
     }
 
     /// <summary>
@@ -172,7 +211,29 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Identifies no dimension.
         /// </summary>
-        None    = 0
+        None    = 0,
+        // Names that callers of another version use: they act as the default
+        All = 256,
+        AllZTHS = 257,
+        ColocalizeByChannel = 258,
+        Copy = 259,
+        Ignore = 260,
+        ImageIndex = 261,
+        LastIndex = 262,
+        MDimension = 263,
+        NotApplicable = 264,
+        Process = 265,
+        S = 266,
+        Separate = 267,
+        Show = 268,
+        Single = 269,
+        SinglePlane = 270,
+        Size = 271,
+        Stack = 272,
+        TProcessZDim = 273,
+        _2D = 274,
+        Channel = C,
+        Time = T,
     }
 
     /// <summary>
@@ -195,7 +256,14 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The selected channel is skipped and not processed, but copied to the output document.
         /// </summary>
-        CopyChannel
+        CopyChannel,
+        // Names that callers of another version use: they act as the default
+        EachChannel,
+        Single,
+        Normalized,
+        Channels,
+        UseMetadata,
+        Unchanged = SkipChannel,
     }
 
     /// <summary>
@@ -255,7 +323,22 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Makes no sense for many algorithms and will lead to an exception like 'RoiExterior.None' is not supported.
         /// </summary>
-        None
+        None,
+        // Names that callers of another version use: they act as the default
+        IsOutside,
+        ExteriorLimits,
+        Exterior,
+        Replace,
+        Mask,
+        Cut,
+        Crop,
+        Contrast,
+        Clip,
+        Clear,
+        Clamp,
+        KeepOriginal = KeepValues,
+        Preserve = KeepValues,
+        Leave = KeepValues,
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ public static class Int32RectExtensions
     /// </summary>
     /// <param name="rect">The rectangle to convert.</param>
     /// <returns>The converted rectangle with integer coordinates and dimensions.</returns>
-    public static Int32Rect FromRect(Rect rect)
+    public static Int32Rect FromRect(this Rect rect)
     {
         // Each component is rounded on its own. For example, a Rect of (0.4,0,1.4,1) gives
         // (0,0,1,1), so the right edge can shift by a pixel.

@@ -36,5 +36,8 @@ public enum ListCategory
     /// <summary>
     ///     Z-Stack, using a linear algorithm (grid algorithm) for z values.
     /// </summary>
-    Linear = 1 << 10
+    Linear = 1 << 10,
+    // Names that callers of another version use: they act as the default
+    ReverseC = 1 << 11,
+    ReverseE = 1 << 12,
 }

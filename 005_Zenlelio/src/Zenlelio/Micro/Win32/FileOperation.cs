@@ -31,5 +31,7 @@ public enum FileOperation
     FO_MOVE = Move,
     FO_COPY = Copy,
     FO_DELETE = Delete,
-    FO_RENAME = Rename
+    FO_RENAME = Rename,
+    // Names that callers of another version use: they act as the default
+    FileOperationDelete = Delete,
 }

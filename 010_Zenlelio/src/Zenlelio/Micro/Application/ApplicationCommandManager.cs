@@ -84,6 +84,22 @@ namespace Zenlelio.Micro.Application
         }
 
         /// <summary>
+        /// The name the data table and measurement views use for <see cref="RegisterCommandHandlers"/>.
+        /// </summary>
+        public void RegisterActiveCommandTarget(object target, ICommand command, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute)
+        {
+            this.RegisterCommandHandlers(target, command, executed, canExecute);
+        }
+
+        /// <summary>
+        /// The name the data table and measurement views use for <see cref="UnregisterCommandHandlers"/>.
+        /// </summary>
+        public void UnregisterActiveCommandTarget(object target)
+        {
+            this.UnregisterCommandHandlers(target);
+        }
+
+        /// <summary>
         /// Registers the handlers of <paramref name="command"/> for every window of the application.
         /// </summary>
         public static void RegisterClassCommandBinding(ICommand command, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute = null)

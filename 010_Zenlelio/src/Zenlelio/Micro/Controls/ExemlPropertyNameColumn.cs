@@ -65,11 +65,11 @@ namespace Zenlelio.Micro.Controls
                 // are not ExemlProperty, or that have a null Name, are skipped. The row being
                 // edited is among Items too, so committing its unchanged name matches itself and
                 // just cancels the edit.
-                string normalized = Extensions.NormalizeSpace(name);
+                string normalized = Purl.Net.Exeml.Xml.NormalizeSpace(name);
                 foreach (object item in DataGridOwner.Items)
                 {
                     ExemlProperty property = item as ExemlProperty;
-                    if (property != null && property.Name != null && normalized.Equals(Extensions.NormalizeSpace(property.Name), StringComparison.OrdinalIgnoreCase))
+                    if (property != null && property.Name != null && normalized.Equals(Purl.Net.Exeml.Xml.NormalizeSpace(property.Name), StringComparison.OrdinalIgnoreCase))
                         return true;
                 }
                 return false;

@@ -265,12 +265,12 @@ namespace Zenlelio.Micro.ViewModels
             // bound to stays the same.
             if (categoryInfo.DocumentInfos == null)
             {
-                categoryInfo.DocumentInfos = displaySettingDocumentCollection.FindDataFiles(FindFileModes.Default);
+                categoryInfo.DocumentInfos = displaySettingDocumentCollection.FindDataFiles(FindFileModes.None);
                 categoryInfo.CollectionViewSource.Source = categoryInfo.DocumentInfos;
             }
             else
             {
-                displaySettingDocumentCollection.FindDataFiles(FindFileModes.Default, categoryInfo.DocumentInfos);
+                displaySettingDocumentCollection.FindDataFiles(FindFileModes.None, categoryInfo.DocumentInfos);
             }
 
             // Re-read after every scan so DocumentsCollectionView always hands out the view

@@ -7,6 +7,7 @@
  */
 using System.Windows;
 using Zenlelio.Micro.CoreControls;
+using Zenlelio.Micro.CoreControls.Themes;
 using Zenlelio.Micro.Security;
 
 namespace Zenlelio.Micro.Windows

@@ -14,7 +14,6 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
     using System.Linq;
     using System.Threading;
 
-    using Zenlelio.Micro.Acquisition.Processing.Analysis.Internals;
     using Zenlelio.Micro.Analyzing;
     using Zenlelio.Micro.Analyzing.Processing;
     using Zenlelio.Micro.Analyzing.Regions;

@@ -8,7 +8,6 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
     using System;
     using System.Linq;
 
-    using Zenlelio.Micro.Acquisition.Helpers;
     using Zenlelio.Micro.Analyzing.Regions;
     using Zenlelio.Micro.Graphics;
 

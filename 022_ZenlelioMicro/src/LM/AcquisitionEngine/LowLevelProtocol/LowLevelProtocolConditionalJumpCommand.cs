@@ -5,10 +5,6 @@
 namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
 {
   using Zenlelio.Micro.Components.RTServer;
-  using Zenlelio.Micro.Devices.Common;
-  using Zenlelio.Micro.LM.Devices;
-  using Zenlelio.Micro.LM.Devices.Compounds;
-  using Zenlelio.Micro.LM.Devices.Mtb;
   using Zenlelio.Micro.Processing;
 
   public class LowLevelProtocolConditionalJumpCommand : LowLevelProtocolCommand

@@ -2,8 +2,6 @@
  * A single digital-output step: the inherited IO command names the port, and this class adds the
  * boolean level to drive it to, saved as a Value attribute.
  */
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.AcquisitionEngine.Primitives;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol

@@ -17,7 +17,6 @@ using System.Threading;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Diagnostics;
-using Zenlelio.Micro.Dynamics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.AcquisitionEngine;
@@ -27,7 +26,6 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.AcquisitionEngine;
 
-using Zenlelio.Micro.Components.Compounds;
 using Zenlelio.Micro.Components.RTServer;
 using Zenlelio.Micro.Components.Mtb;
 

@@ -17,7 +17,7 @@ using System.Threading;
 using Zenlelio.Micro.Components.RTServer;
 using Zenlelio.Micro.LM.AcquisitionEngine;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
-using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol.ProtocolMessages;
+using static Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol.ProtocolMessages;
 using Zenlelio.Micro.Components.RTServer.Messages;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
@@ -678,7 +678,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
             {
                 log.Warn("RunLowLevelProtocol(): Warning occurred! Description: '" + error.Description + "'!");
             }
-            else if (error.Level >= Diagnostics.UserInformationType.Information)
+            else if (error.Level >= Diagnostics.UserInformationType.Info)
             {
                 log.Info("RunLowLevelProtocol(): Information occurred! Description: '" + error.Description + "'!");
             }

@@ -7,15 +7,13 @@
  */
 using System;
 using System.Collections.Generic;
-using Zenlelio.Micro.LM.Devices;
-using Zenlelio.Micro.LM.AcquisitionEngine.Primitives;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
 {
     public partial class LowLevelProtocolMultiDOutCommand : LowLevelProtocolCommand
     {
         public LowLevelProtocolMultiDOutCommand()
-        : this(string.Empty, "", "", "")
+        : this(string.Empty, "", null, null)
         {
         }
 

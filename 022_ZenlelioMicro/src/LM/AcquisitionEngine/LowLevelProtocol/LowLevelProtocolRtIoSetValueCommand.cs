@@ -5,11 +5,6 @@
  * finds to the current list.
  */
 using System.Collections.Generic;
-using Zenlelio.Micro.LM.Acquisition;
-using Zenlelio.Micro.LM.Acquisition.Extended;
-using Zenlelio.Micro.LM.Devices.Mtb;
-using Zenlelio.Micro.LM.Acquisition.Primitives;
-using Zenlelio.Micro.LM.Devices;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
 {

@@ -7,7 +7,6 @@
  */
 using System;
 using System.Collections.Generic;
-using Zenlelio.Micro.LM.Devices;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
 {

@@ -11,11 +11,6 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
   using Zenlelio.Micro.Acquisition;
   using Zenlelio.Micro.Components.RTServer;
   using Zenlelio.Micro.Diagnostics;
-  using Zenlelio.Micro.Impl.Processing.Controller;
-  using Zenlelio.Micro.LM.Devices;
-  using Zenlelio.Micro.LM.Devices.Compounds;
-  using Zenlelio.Micro.LM.Devices.Mtb;
-  using Zenlelio.Micro.LM.Processing;
   using Zenlelio.Micro.Processing;
   using Zenlelio.Micro.Utilities;
   using System;

@@ -2,10 +2,6 @@
  * A timed wait step that holds a wait time in milliseconds and a WaitRelative flag, saved as two
  * attributes through the PropertyConverter string helpers.
  */
-using Zenlelio.Micro.LM.Acquisition;
-using Zenlelio.Micro.LM.Acquisition.Extended;
-using Zenlelio.Micro.LM.Devices.Mtb;
-using Zenlelio.Micro.LM.Acquisition.Primitives;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol

@@ -2,11 +2,6 @@
  * A step that waits for a digital input port, named by the inherited IO command, to reach a level,
  * with a timeout and a TimeOutErrorCode.
  */
-using Zenlelio.Micro.LM.Acquisition;
-using Zenlelio.Micro.LM.Acquisition.Extended;
-using Zenlelio.Micro.LM.Devices.Mtb;
-using Zenlelio.Micro.LM.AcquisitionEngine.Primitives;
-using Zenlelio.Micro.LM.Devices;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol

@@ -418,6 +418,17 @@ namespace Zenlelio.Micro.Resources
       }
     }
 
+    /// <summary>
+    /// The colour picker cursor that pixel-picking controls show, loaded from Pipette.cur.
+    /// </summary>
+    public static System.Windows.Input.Cursor Pipette
+    {
+      get
+      {
+        return GetCursor("Pipette");
+      }
+    }
+
     #endregion
   }
 }

@@ -14,6 +14,7 @@ namespace Zenlelio.Micro.Data.Views
   using Zenlelio.Micro.Graphics;
   using CyriTix;
   using Zenlelio.Micro.Reflection;
+  using SharedResources = Zenlelio.Micro.SharedResources;
 
   /// <summary>
   /// View model behind the rich-text viewer. It holds the formatting shown in the toolbar lists and
@@ -723,6 +724,31 @@ namespace Zenlelio.Micro.Data.Views
     /// </summary>
     public void ApplyTextFormattingValues(double fontSize, FontFamily fontFamily, SolidColorBrush foreground, bool isBold, bool isItalic, bool isUnderline, TextAlignment textAlignment, double indentationValue, TextMarkerStyle textMarkerStyle)
     {
+      this.ApplyTextFormatingValues(fontSize, fontFamily, foreground, isBold, isItalic, isUnderline, indentationValue);
+      this.TextAlignmentListItem = textAlignmentListItems.GetAtValue(textAlignment);
+
+      // These indices follow numberingListItems: None 0, Bullets 1, Numbering 2. Marker styles
+      // other than these three leave the current selection unchanged.
+      if (textMarkerStyle.Equals(TextMarkerStyle.None))
+      {
+        this.NumberingListItem = this.numberingListItems[0];
+      }
+      else if (textMarkerStyle.Equals(TextMarkerStyle.Disc))
+      {
+        this.NumberingListItem = this.numberingListItems[1];
+      }
+      else if (textMarkerStyle.Equals(TextMarkerStyle.Decimal))
+      {
+        this.NumberingListItem = this.numberingListItems[2];
+      }
+    }
+
+    /// <summary>
+    /// The form that the rich text editor calls with what it reads from the selection: the same
+    /// values without alignment and numbering, which keep what the toolbar shows.
+    /// </summary>
+    public void ApplyTextFormatingValues(double fontSize, FontFamily fontFamily, SolidColorBrush foreground, bool isBold, bool isItalic, bool isUnderline, double indentationValue)
+    {
       if (fontSize != 0)
       {
         // Inverse of the conversion in the FontSizeSelection setter, turning a size read from the
@@ -784,23 +810,7 @@ namespace Zenlelio.Micro.Data.Views
       this.IsItalic = isItalic;
       this.IsUnderline = isUnderline;
       this.Increase = this.increase;
-      this.TextAlignmentListItem = textAlignmentListItems.GetAtValue(textAlignment);
       this.IndentationValue = indentationValue;
-
-      // These indices follow numberingListItems: None 0, Bullets 1, Numbering 2. Marker styles
-      // other than these three leave the current selection unchanged.
-      if (textMarkerStyle.Equals(TextMarkerStyle.None))
-      {
-        this.NumberingListItem = this.numberingListItems[0];
-      }
-      else if (textMarkerStyle.Equals(TextMarkerStyle.Disc))
-      {
-        this.NumberingListItem = this.numberingListItems[1];
-      }
-      else if (textMarkerStyle.Equals(TextMarkerStyle.Decimal))
-      {
-        this.NumberingListItem = this.numberingListItems[2];
-      }
     }
 
     public void ApplyDefaultValues()

@@ -9,6 +9,15 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// combined value.
 		/// </summary>
 		ComponentWise,
-		Absolute
+		Absolute,
+		// Names that callers of another version use: they act as the default
+		AllOneChannel,
+		Auto,
+		ConsiderAllCoordinates,
+		Intensity,
+		MagnitudePhase,
+		Serial,
+		// A camera frame's statistics, per colour component (as ComponentWise).
+		Camera,
 	}
 }

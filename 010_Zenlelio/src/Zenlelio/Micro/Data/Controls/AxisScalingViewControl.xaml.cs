@@ -157,7 +157,7 @@ namespace Zenlelio.Micro.Data.Controls
       if (cvm.ActiveAxisViewModel.CategoryType == ChartAxisCategoryType.DateTime)
       {
         this.newAxisControl = new DateTimeScalingViewControl();
-        if (cvm.ActiveAxisViewModel.AxisType == AxisType.XAxis)
+        if (cvm.ActiveAxisViewModel.AxisType == AxisType.Abscissa)
           this.newAxisControl.IsEnabled = false;
         else
           this.newAxisControl.IsEnabled = true;
@@ -167,15 +167,15 @@ namespace Zenlelio.Micro.Data.Controls
         // A combined XY axis reuses the X-axis editor but gets its own Uid.
         switch (cvm.ActiveAxisViewModel.AxisType)
         {
-          case AxisType.XAxis:
+          case AxisType.Abscissa:
             this.newAxisControl = new XAxisScalingViewControl();
             this.newAxisControl.Uid = "AxisScalingData_XAxis_ScalingUid";
             break;
-          case AxisType.YAxis:
+          case AxisType.Ordinate:
             this.newAxisControl = new YAxisScalingViewControl();
             this.newAxisControl.Uid = "AxisScalingData_YAxis_ScalingUid";
             break;
-          case AxisType.XYAxis:
+          case AxisType.XYAbscissa:
             this.newAxisControl = new XAxisScalingViewControl();
             this.newAxisControl.Uid = "AxisScalingView_XYAbscissa_ScalingUid";
             break;

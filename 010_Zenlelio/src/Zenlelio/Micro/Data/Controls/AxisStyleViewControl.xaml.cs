@@ -100,16 +100,16 @@ namespace Zenlelio.Micro.Data.Controls
         {
             switch (axisType)
             {
-                case AxisType.XAxis:
+                case AxisType.Abscissa:
                     this.newAxisControl = new XAxisStyleViewControl();
                     this.newAxisControl.Uid = "AxisStyle_Abscissa_ScalingUid";
                     break;
-                case AxisType.YAxis:
+                case AxisType.Ordinate:
                     this.newAxisControl = new YAxisStyleViewControl();
                     this.newAxisControl.Uid = "AxisStyle_Ordinate_ScalingUid";
                     break;
                 // A combined XY axis uses the X-axis style editor under a distinct Uid.
-                case AxisType.XYAxis:
+                case AxisType.XYAbscissa:
                     this.newAxisControl = new XAxisStyleViewControl();
                     this.newAxisControl.Uid = "AxisStyle_XYAbscissa_ScalingUid";
                     break;

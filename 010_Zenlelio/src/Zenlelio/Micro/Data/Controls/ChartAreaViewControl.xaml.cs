@@ -8,7 +8,6 @@ namespace Zenlelio.Micro.Data.Controls
   using Zenlelio.Micro.Data.Views;
   using System.Windows;
   using Zenlelio.Micro.Properties;
-  using MM.Utils;
 
   public partial class ChartAreaViewControl : ExtendedUserControl
   {

@@ -17,7 +17,6 @@ namespace Zenlelio.Micro.Data.Controls
     using System.Reflection;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Controls.DataVisualization.Charting;
     using System.Windows.Input;
     using System.Windows.Media;
 

@@ -7,8 +7,6 @@ namespace Zenlelio.Micro.Data.Controls
   using System.Windows.Controls;
   using Zenlelio.Micro.CoreControls;
   using Zenlelio.Micro.Data.Views;
-  using MM.Logging;
-  using MM.Utils;
   using Zenlelio.Micro.Properties;
 
   /// <summary>

@@ -925,7 +925,7 @@ namespace Zenlelio.Micro.Data.Controls
 		{
 			if (Viewer != null)
 			{
-				((DataGridViewModel)Viewer).Data.PropertyChanged -= ViewerProperty_Changed;
+				((INotifyPropertyChanged)((DataGridViewModel)Viewer).Data).PropertyChanged -= ViewerProperty_Changed;
 				((DataGridViewModel)Viewer).PropertyChanged -= DataGridViewModel_PropertyChanged;
 				(Viewer as DataGridViewModel).DisposeViewModel();
 				Options.Instance.PropertyChanged -= ApplicationOptions_PropertyChanged;
@@ -937,7 +937,7 @@ namespace Zenlelio.Micro.Data.Controls
 			if (Viewer != null)
 			{
 				UnregisterViewerPropertyChangedEvents();
-				((DataGridViewModel)Viewer).Data.PropertyChanged += ViewerProperty_Changed;
+				((INotifyPropertyChanged)((DataGridViewModel)Viewer).Data).PropertyChanged += ViewerProperty_Changed;
 				((DataGridViewModel)Viewer).PropertyChanged += DataGridViewModel_PropertyChanged;
 				(Viewer as DataGridViewModel).RegisterPropertyChangedEvents();
 				Options.Instance.PropertyChanged += ApplicationOptions_PropertyChanged;

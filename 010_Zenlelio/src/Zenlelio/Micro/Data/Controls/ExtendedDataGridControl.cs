@@ -21,11 +21,12 @@ using Zenlelio.Micro.Application;
 using System.ComponentModel;
 using System.Windows.Controls.Primitives;
 using Zenlelio.Micro.Utilities;
+using DataGridColumn = System.Windows.Controls.DataGridColumn;
 
 
 namespace Zenlelio.Micro.Data.Controls
 {
-    public partial class ExtendedDataGridControl : DataGrid
+    public partial class ExtendedDataGridControl : System.Windows.Controls.DataGrid
     {
         public static readonly DependencyProperty ShowColumnColorProperty = DependencyProperty.Register("ShowColumnColor", typeof(bool), typeof(ExtendedDataGridControl), new UIPropertyMetadata(true));
         public static readonly DependencyProperty ShowColumnRowHeaderProperty = DependencyProperty.Register("ShowColumnRowHeader", typeof(bool), typeof(ExtendedDataGridControl), new UIPropertyMetadata(true));
@@ -1819,7 +1820,7 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private void ExtendedDataGrid_PreviewExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            if (e.Command == DataGrid.DeleteCommand)
+            if (e.Command == System.Windows.Controls.DataGrid.DeleteCommand)
             {                
                 if (MessageBox.Show("Are you sure you want to delete?", "Please confirm.", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 {

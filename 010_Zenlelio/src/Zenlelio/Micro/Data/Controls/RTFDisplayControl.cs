@@ -495,9 +495,9 @@ namespace Zenlelio.Micro.Data.Controls
                         this.richTextBox.BorderBrush = this.InternalViewer.BorderColor;
                     }
                     break;
-                case "BorderTickness":
+                case "BorderThickness":
                     {
-                        this.richTextBox.BorderThickness = this.InternalViewer.BorderTickness;
+                        this.richTextBox.BorderThickness = this.InternalViewer.BorderThickness;
                     }
                     break;
                 case "BackgroundColor":

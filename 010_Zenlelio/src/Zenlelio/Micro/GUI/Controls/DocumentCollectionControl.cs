@@ -29,6 +29,7 @@ using Zenlelio.Micro.Document;
 using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using CyriTix;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.GUI.Controls
 {
@@ -99,7 +100,7 @@ namespace Zenlelio.Micro.GUI.Controls
             "ThumbnailPreviewMode",
             typeof (ThumbnailPreviewMode),
             typeof (DocumentCollectionControl),
-            new UIPropertyMetadata(ThumbnailPreviewMode.Default));
+            new UIPropertyMetadata(ThumbnailPreviewMode.Non));
 
         /// <summary>
         /// Method used as eventhandler for the event

@@ -14,6 +14,7 @@ using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Utilities.UIAutomation;
 
 namespace Zenlelio.Micro.GUI.Controls
 {

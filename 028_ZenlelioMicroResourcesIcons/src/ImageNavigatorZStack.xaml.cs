@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Zenlelio.Micro.Resources.Icons
+{
+    /// <summary>
+    /// Image navigator icon; its art is a blank placeholder.
+    /// </summary>
+    public partial class ImageNavigatorZStack : ContentControl
+    {
+        public ImageNavigatorZStack()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

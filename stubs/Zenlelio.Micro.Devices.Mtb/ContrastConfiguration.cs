@@ -1,0 +1,7 @@
+// Stand-in for the device host's element of a contrast changer (a contrast method position of the intermediate tube): its position and names.
+namespace Zenlelio.Micro.Devices.Mtb
+{
+    public class ContrastConfiguration : ChangerElementConfiguration
+    {
+    }
+}
