@@ -18,5 +18,27 @@ namespace Zenlelio.Micro.Components.Mtb
         {
             return ((Changer)Device).ActualPosition;
         }
+
+        /// <summary>
+        /// The position that the group sets for this changer; success is false when it sets none.
+        /// </summary>
+        public int GetPositionByParameter(ParameterCollectionGroup group, out bool success)
+        {
+            Parameter parameter = FindPositionParameter(group);
+            success = parameter != null;
+            return success ? parameter.ToInt32Value(GetPosition()) : GetPosition();
+        }
+
+        /// <summary>
+        /// Moves the changer to the 1-based position; the stand-in reaches it at once.
+        /// </summary>
+        public bool SetPosition(short position)
+        {
+            Changer changer = (Changer)Device;
+            changer.Position = position;
+            changer.Apply();
+            UpdateParameters(ParameterStatus.Valid);
+            return changer.ActualPosition == position;
+        }
     }
 }

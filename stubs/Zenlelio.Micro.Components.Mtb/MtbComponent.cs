@@ -107,6 +107,45 @@ namespace Zenlelio.Micro.Components.Mtb
         }
 
         /// <summary>
+        /// Whether the device steps through a position list on hardware triggers: the stand-in has no trigger line.
+        /// </summary>
+        public bool HasTrigger
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// The longest position list the device takes for triggered stepping (none without a trigger line).
+        /// </summary>
+        public int MaxTriggerPositionListLength
+        {
+            get { return 0; }
+        }
+
+        /// <summary>
+        /// Starts stepping through the positions of the parameter groups on hardware triggers; fails without a trigger line.
+        /// </summary>
+        public bool StartTriggerBufferMode(List<ParameterCollectionGroup> parameterGroups)
+        {
+            return HasTrigger && parameterGroups != null && parameterGroups.Count <= MaxTriggerPositionListLength;
+        }
+
+        /// <summary>
+        /// Ends triggered stepping.
+        /// </summary>
+        public void StopTriggerBufferMode()
+        {
+        }
+
+        /// <summary>
+        /// This component's "Position" parameter in the group; null when the group holds none.
+        /// </summary>
+        protected Parameter FindPositionParameter(ParameterCollectionGroup group)
+        {
+            return group == null ? null : group.Find(Zenlelio.Micro.ComponentId.FromString(ComponentId), "Position");
+        }
+
+        /// <summary>
         /// The name of a component parameter on the device; null when the device has none.
         /// </summary>
         protected virtual string GetDeviceParameterName(string name)

@@ -24,5 +24,10 @@ namespace Zenlelio.Micro.Components.Mtb
         /// The z position that the experiment takes as its reference (micrometers).
         /// </summary>
         public double ReferencePosition { get; set; }
+
+        /// <summary>
+        /// Whether positions sent to the focus are taken relative to ReferencePosition.
+        /// </summary>
+        public bool IsReferenceMode { get; set; }
     }
 }

@@ -92,6 +92,18 @@ namespace Zenlelio.Micro.Components.Mtb
             {
                 yield return new MtbFocus(id, (Focus)device, this);
             }
+            else if (device is Shutter)
+            {
+                yield return new MtbShutter(id, (Shutter)device, this);
+            }
+            else if (device is Servo)
+            {
+                yield return new MtbServo(id, (Servo)device, this);
+            }
+            else if (device is Lamp)
+            {
+                yield return new MtbContinual(id, device, this);
+            }
             else if (device is Changer)
             {
                 yield return new MtbChanger(id, (Changer)device, this);

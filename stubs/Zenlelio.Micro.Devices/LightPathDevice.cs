@@ -42,6 +42,22 @@ namespace Zenlelio.Micro.Devices
         }
 
         /// <summary>
+        /// The service components' name for the device's link on the reflected light path.
+        /// </summary>
+        public LightPathInformation ReflectedLightPathNode
+        {
+            get { return ReflectedLightPath; }
+        }
+
+        /// <summary>
+        /// The service components' name for the device's link on the transmitted light path.
+        /// </summary>
+        public LightPathInformation TransmittedLightPathNode
+        {
+            get { return TransmittedLightPath; }
+        }
+
+        /// <summary>
         /// The device's link on one path; a path the device is not on has no predecessor and no
         /// successors.
         /// </summary>

@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
   /// <summary>
   /// 2D FFT in several directions depending on the settings.
   /// </summary>
-  public class FFT2d : FilterBase2d {
+  public partial class FFT2d : FilterBase2d {
     /// <summary>
     /// Set only by the margin constructor; the other constructors leave it at its default.
     /// InputMargin and OutputMargin expose it only under their conditions, but GetBounds subtracts

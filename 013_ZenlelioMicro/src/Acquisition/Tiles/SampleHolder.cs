@@ -30,6 +30,7 @@ namespace Zenlelio.Micro.Acquisition
             Name = string.Empty;
             TileRegions = new TileRegionCollection();
             SingleTileRegions = new SingleTileRegionCollection();
+            SingleTileRegionArrays = new SingleTileRegionArrayCollection();
             OnlineStitchingParameter = new OnlineStitchingParameter();
             TileRegions.CollectionChanged += OnTileRegionsChanged;
         }
@@ -39,6 +40,16 @@ namespace Zenlelio.Micro.Acquisition
         public TileRegionCollection TileRegions { get; private set; }
 
         public SingleTileRegionCollection SingleTileRegions { get; private set; }
+
+        /// <summary>
+        /// The position arrays (each a group of single tile regions over an outline).
+        /// </summary>
+        public SingleTileRegionArrayCollection SingleTileRegionArrays { get; private set; }
+
+        /// <summary>
+        /// The template (carrier shapes) the regions are laid out on; null when none is chosen.
+        /// </summary>
+        public SampleHolderTemplate Template { get; set; }
 
         /// <summary>
         /// The size of a tile on the stage; set from the cameras in use.
@@ -217,6 +228,18 @@ namespace Zenlelio.Micro.Acquisition
                 }
             }
 
+            SingleTileRegionArrays.Clear();
+            IXStorage arrays = st.GetElement("SingleTileRegionArrays");
+            if (arrays != null)
+            {
+                foreach (IXStorage element in arrays.GetElements("SingleTileRegionArray"))
+                {
+                    var array = new SingleTileRegionArray();
+                    array.LoadFromXml(element);
+                    SingleTileRegionArrays.Add(array);
+                }
+            }
+
             UpdateTileLayout();
         }
 
@@ -241,6 +264,12 @@ namespace Zenlelio.Micro.Acquisition
             foreach (SingleTileRegion region in SingleTileRegions)
             {
                 singleRegions.SaveAddElementData("SingleTileRegion", region);
+            }
+
+            IXStorage arrays = st.AddElement("SingleTileRegionArrays");
+            foreach (SingleTileRegionArray array in SingleTileRegionArrays)
+            {
+                arrays.SaveAddElementData("SingleTileRegionArray", array);
             }
         }
 

@@ -12,10 +12,12 @@ namespace Zenlelio.Micro.Acquisition
     {
         public SupportPoint()
         {
+            TemplateShapeId = string.Empty;
         }
 
         public SupportPoint(double x, double y, double z)
         {
+            TemplateShapeId = string.Empty;
             X = x;
             Y = y;
             Z = z;
@@ -26,6 +28,11 @@ namespace Zenlelio.Micro.Acquisition
         public double Y { get; set; }
 
         public double Z { get; set; }
+
+        /// <summary>
+        /// The id of the sample holder template shape the point belongs to (empty: none).
+        /// </summary>
+        public string TemplateShapeId { get; set; }
 
         public Point CenterPosition
         {

@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Devices.Cameras
     [Zenlelio.Micro.Reflection.PlugIn(typeof(Zenlelio.Micro.Document.IDocumentCollection))]
     public class CameraSettingCollection : DocumentCollection<CameraSetting>
     {
-        public static readonly string SubFolder = "Camera Settings";
+        public const string SubFolder = "Camera Settings";
 
         #region Initialization and disposal
         /// <summary>

@@ -20,6 +20,7 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Reflection;
+using Helper = Zenlelio.Micro.Hardware.Helper;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {
@@ -321,7 +322,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 			this.Parameters = new LowLevelProtocolParameterEntryList();
 			// Information starts as a success entry, and BeginSetup clears it at the start of
 			// every setup.
-			this.Information = new LowLevelProtocolComponentInformation(Component.ComponentId, Component.Configuration.Name, UserInformationType.Success, "Full success");
+			this.Information = new LowLevelProtocolComponentInformation(Component.ComponentId, Component.Configuration.Name, UserInformationType.Info, "Full success");
 
 			// load all protocols defined for this component
 			this.ProtocolTemplate = GetTemplateFromFile("Generic.xml", component);

@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
     {
         public MtbShutterLowLevelProtocolValidator(IHardwareComponent component) : base(component)
         {
-            ProtocolTemplate = GetTemplateFromFile("Shutter.xml", Component);
+            ProtocolTemplate = LowLevelProtocolExecuterBase.GetTemplateFromFile("Shutter.xml", Component);
         }
 
         protected TemplateProvider ProtocolTemplate { get; private set; }
