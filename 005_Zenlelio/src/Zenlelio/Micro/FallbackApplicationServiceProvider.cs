@@ -60,7 +60,10 @@ namespace Zenlelio.Micro
         /// </summary>
         public void RegisterService(Type contractType, IService service)
         {
-            services[contractType] = service;
+            lock (services)
+            {
+                services[contractType] = service;
+            }
         }
 
         /// <summary>
@@ -73,7 +76,10 @@ namespace Zenlelio.Micro
             if (result == null && defaultService != null)
             {
                 result = defaultService() as T;
-                services[typeof(T)] = result;
+                lock (services)
+                {
+                    services[typeof(T)] = result;
+                }
             }
 
             return result;
@@ -117,35 +123,39 @@ namespace Zenlelio.Micro
         private object GetService(Type type)
         {
             object result;
-            // A type with no fallback is cached as null too, so the lookup chain below runs at
-            // most once per type.
-            if (!services.TryGetValue(type, out result))
+            // Several threads (camera workers, loggers) ask at once: the cache is shared.
+            lock (services)
             {
-                // Try to get a generic fallback service.
-                if (type == typeof(IPlugInProvider))
+                // A type with no fallback is cached as null too, so the lookup chain below runs at
+                // most once per type.
+                if (!services.TryGetValue(type, out result))
                 {
-                    result = new PlugInProviderFallbackService();
-                }
-                else if (type == typeof(IEnvironmentService))
-                {
-                    result = new EnvironmentFallbackService();
-                }
-                else if (type == typeof(ISimpleOptionsService))
-                {
-                    result = new SimpleOptionsFallbackService();
-                }
-                else if (type == typeof(IInitializationSettingsService))
-                {
-                    result = new InitializationSettingsFallbackService();
-                }
-                else if (type == typeof(IObjectNamespaceService))
-                {
-                    result = new ObjectNamespaceFallbackService();
-                }
+                    // Try to get a generic fallback service.
+                    if (type == typeof(IPlugInProvider))
+                    {
+                        result = new PlugInProviderFallbackService();
+                    }
+                    else if (type == typeof(IEnvironmentService))
+                    {
+                        result = new EnvironmentFallbackService();
+                    }
+                    else if (type == typeof(ISimpleOptionsService))
+                    {
+                        result = new SimpleOptionsFallbackService();
+                    }
+                    else if (type == typeof(IInitializationSettingsService))
+                    {
+                        result = new InitializationSettingsFallbackService();
+                    }
+                    else if (type == typeof(IObjectNamespaceService))
+                    {
+                        result = new ObjectNamespaceFallbackService();
+                    }
 
-                // Indexer assignment rather than Add, so a cached null entry never causes a
-                // duplicate-key exception.
-                services[type] = result;
+                    // Indexer assignment rather than Add, so a cached null entry never causes a
+                    // duplicate-key exception.
+                    services[type] = result;
+                }
             }
 
             return result;
