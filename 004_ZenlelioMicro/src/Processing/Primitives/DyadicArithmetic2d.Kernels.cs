@@ -38,20 +38,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void AddByteRgb(byte** in1, Image2dData inpData2, byte** outLines, int sizeX, int sizeY)
     {
-      byte** in2 = (byte**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        byte* pIn1 = in1[y];
-        byte* pIn2 = in2[y];
-        byte* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, a + b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      AddByte(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void AddWord(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
@@ -74,20 +62,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void AddWordRgb(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
     {
-      ushort** in2 = (ushort**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        ushort* pIn1 = in1[y];
-        ushort* pIn2 = in2[y];
-        ushort* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, a + b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      AddWord(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void AddFloat(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
@@ -110,20 +86,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void AddFloatBGR(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
     {
-      float** in2 = (float**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        float* pIn1 = in1[y];
-        float* pIn2 = in2[y];
-        float* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          float a = pIn1[x];
-          float b = pIn2[x];
-          pOut[x] = a + b;
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      AddFloat(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void AddComplex(Gray64ComplexFloatPixel** in1, Image2dData inpData2, Gray64ComplexFloatPixel** outLines, int sizeX, int sizeY)
@@ -164,20 +128,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void SubByteRgb(byte** in1, Image2dData inpData2, byte** outLines, int sizeX, int sizeY)
     {
-      byte** in2 = (byte**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        byte* pIn1 = in1[y];
-        byte* pIn2 = in2[y];
-        byte* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, a - b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      SubByte(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void SubWord(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
@@ -200,20 +152,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void SubWordRgb(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
     {
-      ushort** in2 = (ushort**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        ushort* pIn1 = in1[y];
-        ushort* pIn2 = in2[y];
-        ushort* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, a - b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      SubWord(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void SubFloat(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
@@ -236,20 +176,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void SubFloatBGR(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
     {
-      float** in2 = (float**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        float* pIn1 = in1[y];
-        float* pIn2 = in2[y];
-        float* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          float a = pIn1[x];
-          float b = pIn2[x];
-          pOut[x] = a - b;
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      SubFloat(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void SubComplex(Gray64ComplexFloatPixel** in1, Image2dData inpData2, Gray64ComplexFloatPixel** outLines, int sizeX, int sizeY)
@@ -290,20 +218,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void MulByteRgb(byte** in1, Image2dData inpData2, byte** outLines, int sizeX, int sizeY)
     {
-      byte** in2 = (byte**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        byte* pIn1 = in1[y];
-        byte* pIn2 = in2[y];
-        byte* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, a * b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      MulByte(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void MulWord(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
@@ -326,20 +242,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void MulWordRgb(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
     {
-      ushort** in2 = (ushort**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        ushort* pIn1 = in1[y];
-        ushort* pIn2 = in2[y];
-        ushort* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, a * b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      MulWord(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void MulFloat(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
@@ -362,20 +266,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void MulFloatBGR(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
     {
-      float** in2 = (float**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        float* pIn1 = in1[y];
-        float* pIn2 = in2[y];
-        float* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          float a = pIn1[x];
-          float b = pIn2[x];
-          pOut[x] = a * b;
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      MulFloat(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void MulComplex(Gray64ComplexFloatPixel** in1, Image2dData inpData2, Gray64ComplexFloatPixel** outLines, int sizeX, int sizeY)
@@ -416,20 +308,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void DivByteRgb(byte** in1, Image2dData inpData2, byte** outLines, int sizeX, int sizeY)
     {
-      byte** in2 = (byte**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        byte* pIn1 = in1[y];
-        byte* pIn2 = in2[y];
-        byte* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, b == 0 ? 0f : (float)a / b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      DivByte(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void DivWord(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
@@ -452,20 +332,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void DivWordRgb(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
     {
-      ushort** in2 = (ushort**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        ushort* pIn1 = in1[y];
-        ushort* pIn2 = in2[y];
-        ushort* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, b == 0 ? 0f : (float)a / b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      DivWord(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void DivFloat(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
@@ -488,20 +356,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void DivFloatBGR(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
     {
-      float** in2 = (float**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        float* pIn1 = in1[y];
-        float* pIn2 = in2[y];
-        float* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          float a = pIn1[x];
-          float b = pIn2[x];
-          pOut[x] = b == 0 ? 0f : a / b;
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      DivFloat(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void DivComplex(Gray64ComplexFloatPixel** in1, Image2dData inpData2, Gray64ComplexFloatPixel** outLines, int sizeX, int sizeY)
@@ -542,20 +398,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void CombineByteRgb(byte** in1, Image2dData inpData2, byte** outLines, int sizeX, int sizeY)
     {
-      byte** in2 = (byte**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        byte* pIn1 = in1[y];
-        byte* pIn2 = in2[y];
-        byte* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, a * arithFactor + b * arithFactor2 + arithOffset);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      CombineByte(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void CombineWord(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
@@ -578,20 +422,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void CombineWordRgb(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
     {
-      ushort** in2 = (ushort**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        ushort* pIn1 = in1[y];
-        ushort* pIn2 = in2[y];
-        ushort* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, a * arithFactor + b * arithFactor2 + arithOffset);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      CombineWord(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void CombineFloat(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
@@ -614,20 +446,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void CombineFloatBGR(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
     {
-      float** in2 = (float**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        float* pIn1 = in1[y];
-        float* pIn2 = in2[y];
-        float* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          float a = pIn1[x];
-          float b = pIn2[x];
-          pOut[x] = a * arithFactor + b * arithFactor2 + arithOffset;
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      CombineFloat(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void CombineComplex(Gray64ComplexFloatPixel** in1, Image2dData inpData2, Gray64ComplexFloatPixel** outLines, int sizeX, int sizeY)
@@ -668,20 +488,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void MinByteRgb(byte** in1, Image2dData inpData2, byte** outLines, int sizeX, int sizeY)
     {
-      byte** in2 = (byte**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        byte* pIn1 = in1[y];
-        byte* pIn2 = in2[y];
-        byte* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, Math.Min(a, b));
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      MinByte(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void MinWord(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
@@ -704,20 +512,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void MinWordRgb(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
     {
-      ushort** in2 = (ushort**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        ushort* pIn1 = in1[y];
-        ushort* pIn2 = in2[y];
-        ushort* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, Math.Min(a, b));
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      MinWord(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void MinFloat(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
@@ -740,20 +536,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void MinFloatBGR(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
     {
-      float** in2 = (float**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        float* pIn1 = in1[y];
-        float* pIn2 = in2[y];
-        float* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          float a = pIn1[x];
-          float b = pIn2[x];
-          pOut[x] = Math.Min(a, b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      MinFloat(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void MinComplex(Gray64ComplexFloatPixel** in1, Image2dData inpData2, Gray64ComplexFloatPixel** outLines, int sizeX, int sizeY)
@@ -794,20 +578,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void MaxByteRgb(byte** in1, Image2dData inpData2, byte** outLines, int sizeX, int sizeY)
     {
-      byte** in2 = (byte**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        byte* pIn1 = in1[y];
-        byte* pIn2 = in2[y];
-        byte* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, Math.Max(a, b));
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      MaxByte(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void MaxWord(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
@@ -830,20 +602,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void MaxWordRgb(ushort** in1, Image2dData inpData2, ushort** outLines, int sizeX, int sizeY)
     {
-      ushort** in2 = (ushort**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        ushort* pIn1 = in1[y];
-        ushort* pIn2 = in2[y];
-        ushort* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          int a = pIn1[x];
-          int b = pIn2[x];
-          Norm(pOut + x, Math.Max(a, b));
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      MaxWord(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void MaxFloat(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
@@ -866,20 +626,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private unsafe void MaxFloatBGR(float** in1, Image2dData inpData2, float** outLines, int sizeX, int sizeY)
     {
-      float** in2 = (float**)inpData2.dataLines;
-      int count = sizeX * 3;
-      for (int y = 0; y < sizeY; y++)
-      {
-        float* pIn1 = in1[y];
-        float* pIn2 = in2[y];
-        float* pOut = outLines[y];
-        for (int x = 0; x < count; x++)
-        {
-          float a = pIn1[x];
-          float b = pIn2[x];
-          pOut[x] = Math.Max(a, b);
-        }
-      }
+      // Every channel of a pixel is a value of its own: three values a pixel.
+      MaxFloat(in1, inpData2, outLines, sizeX * 3, sizeY);
     }
 
     private unsafe void MaxComplex(Gray64ComplexFloatPixel** in1, Image2dData inpData2, Gray64ComplexFloatPixel** outLines, int sizeX, int sizeY)
