@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             return 1;
         }
 
-        private unsafe void OffsetSubGray8(byte** inLines, Image2dData input2, byte** outLines, float[] average, int sizeX, int sizeY)
+        private unsafe void OffsetSub8(byte** inLines, Image2dData input2, byte** outLines, float[] average, int sizeX, int sizeY, int channels)
         {
             double scale = GetReferenceScale(255.0, input2);
             int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
@@ -39,9 +39,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                 byte* pOut = outLines[y];
                 for (int x = 0; x < sizeX; x++)
                 {
-                    for (int c = 0; c < 1; c++)
+                    for (int c = 0; c < channels; c++)
                     {
-                        int i = x * 1 + c;
+                        int i = x * channels + c;
                         double v = pIn[i];
                         double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
                         double r = v - refValue + average[Math.Min(c, average.Length - 1)];
@@ -51,23 +51,33 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
         }
 
+        private unsafe void OffsetSubGray8(byte** inLines, Image2dData input2, byte** outLines, float[] average, int sizeX, int sizeY)
+        {
+            OffsetSub8(inLines, input2, outLines, average, sizeX, sizeY, 1);
+        }
+
         private unsafe void OffsetSubBgr24(byte** inLines, Image2dData input2, byte** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(255.0, input2);
+            OffsetSub8(inLines, input2, outLines, average, sizeX, sizeY, 3);
+        }
+
+        private unsafe void OffsetSub16(ushort** inLines, Image2dData input2, ushort** outLines, float[] average, int sizeX, int sizeY, int channels)
+        {
+            double scale = GetReferenceScale(65535.0, input2);
             int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
             for (int y = 0; y < sizeY; y++)
             {
-                byte* pIn = inLines[y];
-                byte* pOut = outLines[y];
+                ushort* pIn = inLines[y];
+                ushort* pOut = outLines[y];
                 for (int x = 0; x < sizeX; x++)
                 {
-                    for (int c = 0; c < 3; c++)
+                    for (int c = 0; c < channels; c++)
                     {
-                        int i = x * 3 + c;
+                        int i = x * channels + c;
                         double v = pIn[i];
                         double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
                         double r = v - refValue + average[Math.Min(c, average.Length - 1)];
-                        pOut[i] = (byte)Math.Max(0, Math.Min(255.0, Math.Round(r, MidpointRounding.AwayFromZero)));
+                        pOut[i] = (ushort)Math.Max(0, Math.Min(65535.0, Math.Round(r, MidpointRounding.AwayFromZero)));
                     }
                 }
             }
@@ -75,43 +85,31 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         private unsafe void OffsetSubGray16(ushort** inLines, Image2dData input2, ushort** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(65535.0, input2);
-            int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
-            for (int y = 0; y < sizeY; y++)
-            {
-                ushort* pIn = inLines[y];
-                ushort* pOut = outLines[y];
-                for (int x = 0; x < sizeX; x++)
-                {
-                    for (int c = 0; c < 1; c++)
-                    {
-                        int i = x * 1 + c;
-                        double v = pIn[i];
-                        double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
-                        double r = v - refValue + average[Math.Min(c, average.Length - 1)];
-                        pOut[i] = (ushort)Math.Max(0, Math.Min(65535.0, Math.Round(r, MidpointRounding.AwayFromZero)));
-                    }
-                }
-            }
+            OffsetSub16(inLines, input2, outLines, average, sizeX, sizeY, 1);
         }
 
         private unsafe void OffsetSubBgr48(ushort** inLines, Image2dData input2, ushort** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(65535.0, input2);
+            OffsetSub16(inLines, input2, outLines, average, sizeX, sizeY, 3);
+        }
+
+        private unsafe void OffsetSub32Float(float** inLines, Image2dData input2, float** outLines, float[] average, int sizeX, int sizeY, int channels)
+        {
+            double scale = GetReferenceScale(double.NaN, input2);
             int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
             for (int y = 0; y < sizeY; y++)
             {
-                ushort* pIn = inLines[y];
-                ushort* pOut = outLines[y];
+                float* pIn = inLines[y];
+                float* pOut = outLines[y];
                 for (int x = 0; x < sizeX; x++)
                 {
-                    for (int c = 0; c < 3; c++)
+                    for (int c = 0; c < channels; c++)
                     {
-                        int i = x * 3 + c;
+                        int i = x * channels + c;
                         double v = pIn[i];
                         double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
                         double r = v - refValue + average[Math.Min(c, average.Length - 1)];
-                        pOut[i] = (ushort)Math.Max(0, Math.Min(65535.0, Math.Round(r, MidpointRounding.AwayFromZero)));
+                        pOut[i] = (float)r;
                     }
                 }
             }
@@ -119,43 +117,31 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         private unsafe void OffsetSubGray32Float(float** inLines, Image2dData input2, float** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(double.NaN, input2);
-            int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
-            for (int y = 0; y < sizeY; y++)
-            {
-                float* pIn = inLines[y];
-                float* pOut = outLines[y];
-                for (int x = 0; x < sizeX; x++)
-                {
-                    for (int c = 0; c < 1; c++)
-                    {
-                        int i = x * 1 + c;
-                        double v = pIn[i];
-                        double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
-                        double r = v - refValue + average[Math.Min(c, average.Length - 1)];
-                        pOut[i] = (float)r;
-                    }
-                }
-            }
+            OffsetSub32Float(inLines, input2, outLines, average, sizeX, sizeY, 1);
         }
 
         private unsafe void OffsetSubBgr96Float(float** inLines, Image2dData input2, float** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(double.NaN, input2);
+            OffsetSub32Float(inLines, input2, outLines, average, sizeX, sizeY, 3);
+        }
+
+        private unsafe void Divide8(byte** inLines, Image2dData input2, byte** outLines, float[] average, int sizeX, int sizeY, int channels)
+        {
+            double scale = GetReferenceScale(255.0, input2);
             int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
             for (int y = 0; y < sizeY; y++)
             {
-                float* pIn = inLines[y];
-                float* pOut = outLines[y];
+                byte* pIn = inLines[y];
+                byte* pOut = outLines[y];
                 for (int x = 0; x < sizeX; x++)
                 {
-                    for (int c = 0; c < 3; c++)
+                    for (int c = 0; c < channels; c++)
                     {
-                        int i = x * 3 + c;
+                        int i = x * channels + c;
                         double v = pIn[i];
                         double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
-                        double r = v - refValue + average[Math.Min(c, average.Length - 1)];
-                        pOut[i] = (float)r;
+                        double r = refValue == 0 ? v : v * (average[Math.Min(c, average.Length - 1)] - offset) / refValue + offset;
+                        pOut[i] = (byte)Math.Max(0, Math.Min(255.0, Math.Round(r, MidpointRounding.AwayFromZero)));
                     }
                 }
             }
@@ -163,43 +149,31 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         private unsafe void DivideGray8(byte** inLines, Image2dData input2, byte** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(255.0, input2);
-            int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
-            for (int y = 0; y < sizeY; y++)
-            {
-                byte* pIn = inLines[y];
-                byte* pOut = outLines[y];
-                for (int x = 0; x < sizeX; x++)
-                {
-                    for (int c = 0; c < 1; c++)
-                    {
-                        int i = x * 1 + c;
-                        double v = pIn[i];
-                        double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
-                        double r = refValue == 0 ? v : v * (average[Math.Min(c, average.Length - 1)] - offset) / refValue + offset;
-                        pOut[i] = (byte)Math.Max(0, Math.Min(255.0, Math.Round(r, MidpointRounding.AwayFromZero)));
-                    }
-                }
-            }
+            Divide8(inLines, input2, outLines, average, sizeX, sizeY, 1);
         }
 
         private unsafe void DivideBgr24(byte** inLines, Image2dData input2, byte** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(255.0, input2);
+            Divide8(inLines, input2, outLines, average, sizeX, sizeY, 3);
+        }
+
+        private unsafe void Divide16(ushort** inLines, Image2dData input2, ushort** outLines, float[] average, int sizeX, int sizeY, int channels)
+        {
+            double scale = GetReferenceScale(65535.0, input2);
             int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
             for (int y = 0; y < sizeY; y++)
             {
-                byte* pIn = inLines[y];
-                byte* pOut = outLines[y];
+                ushort* pIn = inLines[y];
+                ushort* pOut = outLines[y];
                 for (int x = 0; x < sizeX; x++)
                 {
-                    for (int c = 0; c < 3; c++)
+                    for (int c = 0; c < channels; c++)
                     {
-                        int i = x * 3 + c;
+                        int i = x * channels + c;
                         double v = pIn[i];
                         double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
                         double r = refValue == 0 ? v : v * (average[Math.Min(c, average.Length - 1)] - offset) / refValue + offset;
-                        pOut[i] = (byte)Math.Max(0, Math.Min(255.0, Math.Round(r, MidpointRounding.AwayFromZero)));
+                        pOut[i] = (ushort)Math.Max(0, Math.Min(65535.0, Math.Round(r, MidpointRounding.AwayFromZero)));
                     }
                 }
             }
@@ -207,43 +181,31 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         private unsafe void DivideGray16(ushort** inLines, Image2dData input2, ushort** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(65535.0, input2);
-            int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
-            for (int y = 0; y < sizeY; y++)
-            {
-                ushort* pIn = inLines[y];
-                ushort* pOut = outLines[y];
-                for (int x = 0; x < sizeX; x++)
-                {
-                    for (int c = 0; c < 1; c++)
-                    {
-                        int i = x * 1 + c;
-                        double v = pIn[i];
-                        double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
-                        double r = refValue == 0 ? v : v * (average[Math.Min(c, average.Length - 1)] - offset) / refValue + offset;
-                        pOut[i] = (ushort)Math.Max(0, Math.Min(65535.0, Math.Round(r, MidpointRounding.AwayFromZero)));
-                    }
-                }
-            }
+            Divide16(inLines, input2, outLines, average, sizeX, sizeY, 1);
         }
 
         private unsafe void DivideBgr48(ushort** inLines, Image2dData input2, ushort** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(65535.0, input2);
+            Divide16(inLines, input2, outLines, average, sizeX, sizeY, 3);
+        }
+
+        private unsafe void Divide32Float(float** inLines, Image2dData input2, float** outLines, float[] average, int sizeX, int sizeY, int channels)
+        {
+            double scale = GetReferenceScale(double.NaN, input2);
             int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
             for (int y = 0; y < sizeY; y++)
             {
-                ushort* pIn = inLines[y];
-                ushort* pOut = outLines[y];
+                float* pIn = inLines[y];
+                float* pOut = outLines[y];
                 for (int x = 0; x < sizeX; x++)
                 {
-                    for (int c = 0; c < 3; c++)
+                    for (int c = 0; c < channels; c++)
                     {
-                        int i = x * 3 + c;
+                        int i = x * channels + c;
                         double v = pIn[i];
                         double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
                         double r = refValue == 0 ? v : v * (average[Math.Min(c, average.Length - 1)] - offset) / refValue + offset;
-                        pOut[i] = (ushort)Math.Max(0, Math.Min(65535.0, Math.Round(r, MidpointRounding.AwayFromZero)));
+                        pOut[i] = (float)r;
                     }
                 }
             }
@@ -251,46 +213,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         private unsafe void DivideGray32Float(float** inLines, Image2dData input2, float** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(double.NaN, input2);
-            int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
-            for (int y = 0; y < sizeY; y++)
-            {
-                float* pIn = inLines[y];
-                float* pOut = outLines[y];
-                for (int x = 0; x < sizeX; x++)
-                {
-                    for (int c = 0; c < 1; c++)
-                    {
-                        int i = x * 1 + c;
-                        double v = pIn[i];
-                        double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
-                        double r = refValue == 0 ? v : v * (average[Math.Min(c, average.Length - 1)] - offset) / refValue + offset;
-                        pOut[i] = (float)r;
-                    }
-                }
-            }
+            Divide32Float(inLines, input2, outLines, average, sizeX, sizeY, 1);
         }
 
         private unsafe void DivideBgr96Float(float** inLines, Image2dData input2, float** outLines, float[] average, int sizeX, int sizeY)
         {
-            double scale = GetReferenceScale(double.NaN, input2);
-            int refChannels = Image2dDataPixels.GetChannels(input2.PixelType);
-            for (int y = 0; y < sizeY; y++)
-            {
-                float* pIn = inLines[y];
-                float* pOut = outLines[y];
-                for (int x = 0; x < sizeX; x++)
-                {
-                    for (int c = 0; c < 3; c++)
-                    {
-                        int i = x * 3 + c;
-                        double v = pIn[i];
-                        double refValue = Image2dDataPixels.Get(input2, x, y, Math.Min(c, refChannels - 1)) * scale;
-                        double r = refValue == 0 ? v : v * (average[Math.Min(c, average.Length - 1)] - offset) / refValue + offset;
-                        pOut[i] = (float)r;
-                    }
-                }
-            }
+            Divide32Float(inLines, input2, outLines, average, sizeX, sizeY, 3);
         }
     }
 }
