@@ -27,6 +27,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
   using Zenlelio.Micro.Cameras.Primitives;
   using Zenlelio.Micro.Devices;
   using Zenlelio.Micro.Diagnostics;
+  using Zenlelio.Micro.Interfaces;
   using CyriTix;
   using Zenlelio.Micro.LM;
   using Zenlelio.Micro.Utilities;

@@ -527,7 +527,7 @@ namespace Zenlelio.Micro.Processing
                     DistanceUnitItem z = imageDocument.Metadata.Scaling["Z"] as DistanceUnitItem;
                     if (x != null && y != null)
                     {
-                        if (z == null || this.ProcessingDimension == ProcessingDimension.Dimension2D)
+                        if (z == null || this.ProcessingDimension == ImageDimension.None)
                         {
                             Vector scaling = new Vector(new double[] { x.TotalMicrometers, y.TotalMicrometers});
                             registrationMatrix = CurrentView.GetScaledMatrix(scaling);

@@ -12,7 +12,7 @@ using CyriTix;
 
 namespace Zenlelio.Micro.Processing
 {
-    public static class ImageExtensions
+    public static partial class ImageExtensions
     {
         public static void ClearPsfAttachments(this ImageDocument thisImage)
         {

@@ -411,7 +411,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         /// <param name="inputScale">If not accumulative, the scale of the new item, otherwise, the scale of the transformable items</param>
         /// <returns></returns>
-        public Matrix GetScaledMatrix(Vector inputScale, bool writeBack)
+        public Matrix GetScaledMatrix(Vector inputScale, bool writeBack = false)
         {
             // Returns null without a container and the unscaled Matrix when the container has no
             // resolution.

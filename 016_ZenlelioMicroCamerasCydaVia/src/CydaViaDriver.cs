@@ -501,10 +501,10 @@ namespace Zenlelio.Micro.Cameras.CydaVia
           SegmentedBinaryData.SegmentEntry? maybeDataSegment =
             segmentedBinaryData.FindSegment(2);
           byte[] data = new byte[maybeDataSegment.Value.SegmentSize];
-          System.Runtime.InteropServices.Marshal.Copy(maybeDataSegment.Value.SegmentPtr, data, 0, maybeDataSegment.Value.SegmentSize);
+          System.Runtime.InteropServices.Marshal.Copy(maybeDataSegment.Value.SegmentPtr, data, 0, (int)maybeDataSegment.Value.SegmentSize);
           // The camera receives the raw bytes together with their length. Any result other than
           // NOERR throws with the error name instead of returning false.
-          int res = this.CydaVia_RestoreBlackRef(this.CameraId, data, maybeDataSegment.Value.SegmentSize);
+          int res = this.CydaVia_RestoreBlackRef(this.CameraId, data, (int)maybeDataSegment.Value.SegmentSize);
           if (res != (int)DllCydaVia.ErrorType.NOERR)
           {
             throw new Exception(string.Format("Error restoring black reference data: (Error: {0})", ((DllCydaVia.ErrorType)res).ToString()));
@@ -3326,7 +3326,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       // ordinary images and the counter restarts at 0.
       if (this.LineScanImageAcquiredDelegate != null)
       {
-        this.LineScanImageAcquiredDelegate(this.lineImageCounter, out finishEarly);
+        this.LineScanImageAcquiredDelegate(this.lineImageCounter, ref finishEarly);
         if (finishEarly)
         {
           this.DeliverImagesAfterContinuousAcquisition(false);
@@ -4592,7 +4592,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
       // The decoder order for the frame cycle is derived from the parameters and the recorded
       // reference order.
-      this.SetDecodersSequence(parameters, shadingArray, out this.continuousAcquisitionDecodersUsedIndex);
+      this.SetDecodersSequence(parameters, shadingArray, ref this.continuousAcquisitionDecodersUsedIndex);
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
    /// Holds nested declarations only; the empty constructor creates an instance with no state, and
    /// the nested types are used through the class name.
    /// </summary>
-   public class DllCydaVia{
+   public partial class DllCydaVia{
 
       public DllCydaVia() { }
 
@@ -46,7 +46,10 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       public enum ColorMode {
          Unset= -1,
          BW = 0,
-         RGB = 1
+         RGB = 1,
+         // Names that callers of another version use
+         Mono = BW,
+         MONO = BW
       }
 
       public enum ColorTemperature {
@@ -99,6 +102,9 @@ namespace Zenlelio.Micro.Cameras.CydaVia
          WRITEERROR = 27,
          EPROMERR = 28,
          BUSRESETERR = 29,
+         // Names that callers of another version use
+         INDEXERR = 30,
+         NoError = NOERR,
       }
 
       public enum GPOSource {
@@ -183,13 +189,17 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       public enum ReadoutMode {
          SinglePortReadout,
          DualPortReadout,
-         QuadPortReadout
+         QuadPortReadout,
+         // Names that callers of another version use
+         single_port = SinglePortReadout,
+         dual_port = DualPortReadout,
+         quad_port = QuadPortReadout
       }
 
       /// <summary>
       /// A default instance has ColorMode 0, which is BW, not Unset.
       /// </summary>
-      public struct SMCAMINFO {
+      public partial struct SMCAMINFO {
          public int Revision;
          public int Serial;
          public ColorMode ColorMode;

@@ -18,7 +18,11 @@ namespace Zenlelio.Micro.Controls
 		Large,
 		Small,
 		Non,
-		ItemSelected
+		ItemSelected,
+		// Names that callers of another version use
+		PreviewNone = Non,
+		PreviewSmall = Small,
+		PreviewLarge = Large,
 	}
 	public enum ViewOptionsAreaMode
 	{

@@ -263,6 +263,23 @@ namespace Zenlelio.Micro.Cameras.Primitives
             }
         }
 
+        /// <summary>
+        /// Loads the references from a file written from GetBinaryData; NoReference when there is
+        /// no such file.
+        /// </summary>
+        public BlackReferenceError Load(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+            {
+                return BlackReferenceError.NoReference;
+            }
+
+            BinaryData data = new BinaryData();
+            data.SetData(File.ReadAllBytes(fileName));
+            this.LoadBinaryData(data);
+            return BlackReferenceError.Success;
+        }
+
         public void Dispose()
         {
             this.DisposeImages();

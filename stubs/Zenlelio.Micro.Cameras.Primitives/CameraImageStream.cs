@@ -183,6 +183,23 @@ namespace Zenlelio.Micro.Cameras.Primitives
         }
 
         /// <summary>
+        /// Makes the frame a copy of the source frame: its pixels and its header.
+        /// </summary>
+        public void AssignFrom(CameraImageStream source)
+        {
+            this.width = source.Width;
+            this.height = source.Height;
+            this.pixelType = source.PixelType;
+            if (source.image2d.IsMemoryAllocated)
+            {
+                this.Initialize(source.Width, source.Height, source.PixelType);
+                CameraPixels.Write(this.image2d, CameraPixels.Read(source.image2d));
+            }
+
+            this.CopyHeaderFrom(source);
+        }
+
+        /// <summary>
         /// Exchanges pixels and header with the other frame.
         /// </summary>
         public void Swap(CameraImageStream other)

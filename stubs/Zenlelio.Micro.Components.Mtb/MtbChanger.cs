@@ -20,6 +20,14 @@ namespace Zenlelio.Micro.Components.Mtb
         }
 
         /// <summary>
+        /// The names and the positions of the changer's elements.
+        /// </summary>
+        public new ChangerConfiguration Configuration
+        {
+            get { return ((Changer)Device).Configuration; }
+        }
+
+        /// <summary>
         /// The position that the group sets for this changer; success is false when it sets none.
         /// </summary>
         public int GetPositionByParameter(ParameterCollectionGroup group, out bool success)

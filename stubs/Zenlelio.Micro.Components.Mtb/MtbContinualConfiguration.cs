@@ -40,5 +40,10 @@ namespace Zenlelio.Micro.Components.Mtb
         public double MaxPosition { get; private set; }
 
         public string PositionUnit { get; private set; }
+
+        /// <summary>
+        /// The smallest change of position worth telling (0: every change); set by the component.
+        /// </summary>
+        public double StepWidth { get; set; }
     }
 }

@@ -24,6 +24,11 @@ namespace Zenlelio.Micro.Components.RTServer
 
         public bool IsOutput { get; private set; }
 
+        public IOPortType PortType
+        {
+            get { return IOPortType.Digital; }
+        }
+
         public PollingFrequency PollingFrequency { get; set; }
 
         public bool Value

@@ -9,6 +9,11 @@ namespace Zenlelio.Micro.Components.RTServer
 
         string PortKey { get; }
 
+        /// <summary>
+        /// Whether the port is a digital line or a generic (analog) channel.
+        /// </summary>
+        IOPortType PortType { get; }
+
         PollingFrequency PollingFrequency { get; set; }
 
         /// <summary>

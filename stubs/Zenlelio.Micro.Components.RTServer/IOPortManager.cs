@@ -30,6 +30,13 @@ namespace Zenlelio.Micro.Components.RTServer
             get { return SharedInstance; }
         }
 
+        /// <summary>
+        /// Makes the ports ready on first use: the simulated ports are there from the start.
+        /// </summary>
+        public void AutoInitialize()
+        {
+        }
+
         public IList<IIOPort> AvailablePorts
         {
             get { return ports.AsReadOnly(); }

@@ -8,7 +8,7 @@ using System.Windows.Media;
 
 namespace Zenlelio.Micro.CoreControls
 {
-    public class ComboBoxEditAdorner : Adorner
+    public class ComboBoxEditAdorner : Adorner, IDisposable
     {
         private readonly TextBox textBox = new TextBox();
         private readonly VisualCollection visuals;
@@ -26,6 +26,21 @@ namespace Zenlelio.Micro.CoreControls
                 this.textBox.SelectAll();
             };
         }
+
+        /// <summary>
+        /// An editor over the element that leaves <paramref name="leftMargin"/> free on its left and
+        /// reaches <paramref name="rightExtension"/> beyond its right edge.
+        /// </summary>
+        public ComboBoxEditAdorner(UIElement adornedElement, double leftMargin, double rightExtension)
+            : this(adornedElement)
+        {
+            this.LeftMargin = leftMargin;
+            this.RightExtension = rightExtension;
+        }
+
+        public double LeftMargin { get; private set; }
+
+        public double RightExtension { get; private set; }
 
         /// <summary>
         /// Raised when Enter is pressed on an accepted text.
@@ -58,16 +73,44 @@ namespace Zenlelio.Micro.CoreControls
             return this.visuals[index];
         }
 
+        /// <summary>
+        /// Selects the whole text, so typing replaces it.
+        /// </summary>
+        public void SelectDisplayedText()
+        {
+            this.textBox.Focus();
+            this.textBox.SelectAll();
+        }
+
+        /// <summary>
+        /// Detaches the editor's handlers and drops its text box.
+        /// </summary>
+        public void Dispose()
+        {
+            this.textBox.KeyDown -= this.OnTextBoxKeyDown;
+            this.visuals.Clear();
+            this.Save = null;
+            this.Cancel = null;
+        }
+
         protected override Size MeasureOverride(Size constraint)
         {
-            this.textBox.Measure(this.AdornedElement.RenderSize);
-            return this.AdornedElement.RenderSize;
+            Size size = this.EditorSize();
+            this.textBox.Measure(size);
+            return size;
         }
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            this.textBox.Arrange(new Rect(finalSize));
+            Size size = this.EditorSize();
+            this.textBox.Arrange(new Rect(new Point(this.LeftMargin, 0), size));
             return finalSize;
+        }
+
+        private Size EditorSize()
+        {
+            Size size = this.AdornedElement.RenderSize;
+            return new Size(Math.Max(0, size.Width - this.LeftMargin + this.RightExtension), size.Height);
         }
 
         private string Validate()

@@ -67,7 +67,7 @@ namespace Zenlelio.Micro.CoreControls
         /// <summary>
         /// The first child below the element (depth first) of the given type; null when there is none.
         /// </summary>
-        public static DependencyObject FindVisualChild(DependencyObject parent, Type type)
+        public static DependencyObject FindVisualChild(this DependencyObject parent, Type type)
         {
             return FindVisualChild(parent, type, false);
         }
@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.CoreControls
         /// <summary>
         /// The first element below the parent (depth first) with the given name; null when there is none.
         /// </summary>
-        public static DependencyObject FindVisualChild(DependencyObject parent, string name)
+        public static DependencyObject FindVisualChild(this DependencyObject parent, string name)
         {
             foreach (DependencyObject child in FindAllVisualChildren(parent))
             {

@@ -17,6 +17,20 @@ namespace Zenlelio.Micro.Devices.Compounds
             get { return base.Configuration as LaserModuleConfiguration; }
         }
 
+        /// <summary>
+        /// Target state of the module's main shutter (all laser lines); reached on Apply.
+        /// </summary>
+        public bool ShutterIsClosed
+        {
+            get { return GetParameterValue(TargetParameters, "ShutterIsClosed", ActualShutterIsClosed); }
+            set { SetParameterValue(TargetParameters, "ShutterIsClosed", value); }
+        }
+
+        public bool ActualShutterIsClosed
+        {
+            get { return GetParameterValue(ActualParameters, "ShutterIsClosed", true); }
+        }
+
         protected override DeviceConfiguration CreateConfiguration()
         {
             return new LaserModuleConfiguration();

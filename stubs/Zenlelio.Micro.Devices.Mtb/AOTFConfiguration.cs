@@ -1,4 +1,4 @@
-// Stand-in for the device host's AOTF configuration: the functions of its fibers, its output channels and its filter changer.
+// Stand-in for the device host's AOTF configuration: the functions of its fibers, its output channels, its filter changer, its six laser lines and whether it can blank.
 namespace Zenlelio.Micro.Devices.Mtb
 {
     public class AOTFConfiguration : DeviceConfiguration
@@ -19,5 +19,25 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// The beam splitter changer behind the AOTF; null where there is none.
         /// </summary>
         public ChangerConfiguration FilterChanger { get; set; }
+
+        /// <summary>
+        /// The configurations of the six laser lines the AOTF modulates; null where a line is not fitted.
+        /// </summary>
+        public LaserLineConfiguration LaserLine1 { get; set; }
+
+        public LaserLineConfiguration LaserLine2 { get; set; }
+
+        public LaserLineConfiguration LaserLine3 { get; set; }
+
+        public LaserLineConfiguration LaserLine4 { get; set; }
+
+        public LaserLineConfiguration LaserLine5 { get; set; }
+
+        public LaserLineConfiguration LaserLine6 { get; set; }
+
+        /// <summary>
+        /// The AOTF can blank (switch all lines off between exposures) through its controller.
+        /// </summary>
+        public bool IsBlankingAvailable { get; set; }
     }
 }

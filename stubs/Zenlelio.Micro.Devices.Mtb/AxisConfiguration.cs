@@ -3,6 +3,16 @@ namespace Zenlelio.Micro.Devices.Mtb
 {
     public class AxisConfiguration : DeviceConfiguration
     {
+        public AxisConfiguration()
+        {
+            PositionUnit = "µm";
+        }
+
+        /// <summary>
+        /// Unit of the positions: the stand-in's axes move in micrometers.
+        /// </summary>
+        public string PositionUnit { get; set; }
+
         public double MinPosition { get; set; }
 
         public double MaxPosition { get; set; }

@@ -9,5 +9,8 @@ namespace Zenlelio.Micro.Devices.Mtb
         }
 
         public double Magnification { get; set; }
+
+        /// <summary> Depth of field seen through the eyepiece (stereo and macro stands); 0 when not configured. </summary>
+        public double DepthOfField { get; set; }
     }
 }

@@ -15,5 +15,10 @@ namespace Zenlelio.Micro.Devices.Mtb
         public ContrastManagerModes ContrastManagerModes { get; set; }
 
         public LightManagerModes LightManagerModes { get; set; }
+
+        /// <summary>
+        /// Whether the stand can protect the eyes from dazzling light (none on the simulated stand unless configured).
+        /// </summary>
+        public bool IsDazzleProtectionAvailable { get; set; }
     }
 }

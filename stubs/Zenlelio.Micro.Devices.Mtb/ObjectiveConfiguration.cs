@@ -6,5 +6,8 @@ namespace Zenlelio.Micro.Devices.Mtb
         public double Magnification { get; set; }
 
         public double NumericalAperture { get; set; }
+
+        /// <summary> The immersion media the objective is made for. </summary>
+        public Zenlelio.Micro.LM.ObjectiveImmersionTypes Immersions { get; set; }
     }
 }

@@ -65,5 +65,29 @@ namespace Zenlelio.Micro.Devices.Yokogawa
         {
             return new YokogawaCSUConfiguration();
         }
+
+        /// <summary>
+        /// Pinhole diameter of the spinning disk, in micrometres.
+        /// </summary>
+        private const double PinholeDiameter = 50d;
+
+        /// <summary>
+        /// Depth (FWHM, µm) of the confocal optical section through the disk's pinholes:
+        /// √((0.88 λ / (n - √(n² - NA²)))² + (√2 n PH / NA)²), PH the pinhole in the sample (its
+        /// diameter over the magnification). Wavelength in nanometres; 0 for values that give no section.
+        /// </summary>
+        public static double CalculateOpticalSectionDepth(double wavelength, double objectiveMagnification, double numericalAperture, double refractiveIndex)
+        {
+            if (!(wavelength > 0) || !(objectiveMagnification > 0) || !(numericalAperture > 0) || !(refractiveIndex > numericalAperture)
+                || double.IsInfinity(wavelength))
+            {
+                return 0d;
+            }
+
+            double lambda = wavelength / 1000d;
+            double emission = 0.88 * lambda / (refractiveIndex - System.Math.Sqrt(refractiveIndex * refractiveIndex - numericalAperture * numericalAperture));
+            double pinhole = System.Math.Sqrt(2d) * refractiveIndex * (PinholeDiameter / objectiveMagnification) / numericalAperture;
+            return System.Math.Sqrt(emission * emission + pinhole * pinhole);
+        }
     }
 }

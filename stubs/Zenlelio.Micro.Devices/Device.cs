@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Devices
         /// <summary>
         /// Raised after Apply when a changed value has been reached.
         /// </summary>
-        public event EventHandler ActualPositionSettled;
+        public event EventHandler<EventArgs> ActualPositionSettled;
 
         public Action<Device> ActualParametersChangedDelegate { get; set; }
 
@@ -118,9 +118,14 @@ namespace Zenlelio.Micro.Devices
             get { return isConnected && configuration != null && configuration.IsAvailable && !configuration.IsBroken; }
         }
 
+        /// <summary>
+        /// Keeps the device activated whatever IsActivated is set to.
+        /// </summary>
+        public bool IsActivationForced { get; set; }
+
         public bool IsActivated
         {
-            get { return isActivated; }
+            get { return isActivated || IsActivationForced; }
             set
             {
                 isActivated = value;
@@ -169,6 +174,21 @@ namespace Zenlelio.Micro.Devices
         {
             IsConnected = false;
             DeviceManagerObject = null;
+        }
+
+        /// <summary>
+        /// Takes the device's configuration from the stored description of the microscope (the
+        /// element with the device's id), then reports the change.
+        /// </summary>
+        public void UpdateConfiguration(IXStorage storage)
+        {
+            IXStorage element = storage != null && componentId != null ? storage.FindElementById(componentId.Id) : null;
+            if (element != null && configuration != null)
+            {
+                configuration.LoadFromXml(element);
+            }
+
+            UpdateConfiguration();
         }
 
         public void UpdateConfiguration()

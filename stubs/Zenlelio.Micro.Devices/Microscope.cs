@@ -39,6 +39,20 @@ namespace Zenlelio.Micro.Devices
         public MicroscopeConfiguration Configuration { get; private set; }
 
         /// <summary>
+        /// The stand answers: at least one of its devices is alive.
+        /// </summary>
+        public bool IsAlive
+        {
+            get
+            {
+                lock (devices)
+                {
+                    return devices.Values.Any(d => d.IsAlive);
+                }
+            }
+        }
+
+        /// <summary>
         /// Component ids of all devices of the stand.
         /// </summary>
         public IEnumerable<ComponentId> DeviceIds
@@ -113,6 +127,53 @@ namespace Zenlelio.Micro.Devices
         public Device FindDevice(ComponentId componentId)
         {
             return GetDeviceById(componentId);
+        }
+
+        /// <summary>
+        /// The devices on the beam paths of <paramref name="configuration"/> from the node of
+        /// <paramref name="rootId"/> on (all nodes when it is null), keyed by component id. A
+        /// component the stand has no device for comes as a generic device.
+        /// </summary>
+        public static Dictionary<ComponentId, Device> GetAllDevices(MicroscopeConfiguration configuration, ComponentId rootId)
+        {
+            var result = new Dictionary<ComponentId, Device>();
+            if (configuration == null)
+            {
+                return result;
+            }
+
+            var names = new List<string>();
+            foreach (BeamPathNode path in configuration.BeamPaths.Values)
+            {
+                BeamPathNode root = path == null ? null : rootId == null ? path : path.FindSuccessor(rootId);
+                CollectNames(root, names);
+            }
+
+            foreach (string name in names)
+            {
+                Device device = Instance.GetDeviceByLocation(name) ?? new GenericDevice(new ComponentId(name));
+                result[device.ComponentId] = device;
+            }
+
+            return result;
+        }
+
+        private static void CollectNames(BeamPathNode node, List<string> names)
+        {
+            if (node == null)
+            {
+                return;
+            }
+
+            if (!string.IsNullOrEmpty(node.Name) && !names.Contains(node.Name))
+            {
+                names.Add(node.Name);
+            }
+
+            foreach (BeamPathNode successor in node.Successors)
+            {
+                CollectNames(successor, names);
+            }
         }
 
         private static Microscope CreateStand()

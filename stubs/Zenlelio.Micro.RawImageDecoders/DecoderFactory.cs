@@ -38,6 +38,11 @@ namespace Zenlelio.Micro.RawImageDecoders
                 return new BasicRawImageDecoder();
             }
 
+            if (decoderId == ZisRawCompression.BlackImage)
+            {
+                return new BlackImageRawImageDecoder();
+            }
+
             return AssemblyAttributeReflector.Instance.InstanceFromAttributeKey(typeof(RawImageDataDecoder), decoderId.ToString()) as BasicRawImageDecoder;
         }
     }

@@ -14,6 +14,7 @@ namespace uc480
         private const int SensorHeight = 1920;
         private const int MinPixelClock = 5;
         private const int MaxPixelClock = 43;
+        private const int EEPROMSize = 64;
 
         private readonly object sync = new object();
         private readonly Dictionary<int, ImageMemory> memories = new Dictionary<int, ImageMemory>();
@@ -24,6 +25,7 @@ namespace uc480
         private Thread captureThread;
         private volatile bool capturing;
         private int lastErrorCode;
+        private readonly byte[] eeprom = new byte[EEPROMSize];
         private string lastErrorMessage = string.Empty;
 
         private System.Drawing.Rectangle aoi = new System.Drawing.Rectangle(0, 0, SensorWidth, SensorHeight);
@@ -416,6 +418,36 @@ namespace uc480
             {
                 cameraInfo.ID = "Simulated";
                 cameraInfo.SerialNumber = string.Format("{0:D10}", camera.cameraId);
+                return camera.CheckOpen();
+            }
+
+            /// <summary>
+            /// Reads <paramref name="count"/> bytes of the camera's user memory chip from
+            /// <paramref name="offset"/>; a new camera's memory holds zeros.
+            /// </summary>
+            public Status ReadEEPROM(int offset, byte[] data, int count)
+            {
+                if (data == null || offset < 0 || count < 0 || offset + count > EEPROMSize || count > data.Length)
+                {
+                    return camera.Fail(Status.InvalidParameter, "The range lies outside the memory chip.");
+                }
+
+                Array.Copy(camera.eeprom, offset, data, 0, count);
+                return camera.CheckOpen();
+            }
+
+            /// <summary>
+            /// Writes <paramref name="count"/> bytes of <paramref name="data"/> to the camera's user
+            /// memory chip at <paramref name="offset"/>.
+            /// </summary>
+            public Status WriteEEPROM(int offset, byte[] data, int count)
+            {
+                if (data == null || offset < 0 || count < 0 || offset + count > EEPROMSize || count > data.Length)
+                {
+                    return camera.Fail(Status.InvalidParameter, "The range lies outside the memory chip.");
+                }
+
+                Array.Copy(data, 0, camera.eeprom, offset, count);
                 return camera.CheckOpen();
             }
         }

@@ -1013,6 +1013,8 @@ namespace Zenlelio.Micro.Hardware
             /// Trigger parameter collection for execution.
             /// </summary>
             Now,
+            // Names that callers of another version use
+            Dispatch = Now,
         }
     }
 }

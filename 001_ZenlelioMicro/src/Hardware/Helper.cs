@@ -28,6 +28,12 @@ namespace Zenlelio.Micro.Hardware
             return stringValue.Substring(offset, stringValue.Length - (offset + 1));
         }
 
+        /// <summary>The same, with the type name of the data as the name of the xml node.</summary>
+        public static string GetQuotedXml(IXPersistable data)
+        {
+            return GetQuotedXml(data, data.GetType().Name);
+        }
+
         /// <summary>Static helper method to generate a formatted xml string output.</summary>
         /// <param name="xml">XML string to indent.</param>
         /// <returns>A standard indented xml string.</returns>

@@ -35,5 +35,16 @@ namespace Zenlelio.Micro.Analyzing
 		Interactive,
 		Draw,
 		Unknown,
+		// The categories of the graphic elements (Zenlelio.Micro.Graphics.FeatureGroup), which the
+		// element infos take over by name
+		Region1d,
+		Region2d,
+		Region3d,
+		Line,
+		Lines,
+		Point,
+		Points,
+		Angle,
+		Regions2d,
 	}
 }

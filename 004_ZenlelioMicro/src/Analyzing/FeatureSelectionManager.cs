@@ -1070,7 +1070,7 @@ namespace Zenlelio.Micro.Analyzing
                                 // The attribute's Key becomes the info's Name, which the group
                                 // sorting matches against the layout's prefixes.
                                 string key = attribute.Key;
-                                GraphicElementInfo element = new GraphicElementInfo(key, attribute.IconSource, attribute.FeatureGroups, attribute.IsCustom);
+                                GraphicElementInfo element = new GraphicElementInfo(key, attribute.IconSource, new Collection<FeatureGroup>(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(attribute.FeatureGroups, g => (FeatureGroup)Enum.Parse(typeof(FeatureGroup), g.ToString())))), attribute.IsCustom);
                                 ratioElements.Add(element);
                             }
                         }

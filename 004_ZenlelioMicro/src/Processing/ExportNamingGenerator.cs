@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Processing
             }           
 
             // add postfix if enabled
-            if (picInfo.ImgProcessingInfo.ExportMode == PictureExportMode.Raw)
+            if (picInfo.ImgProcessingInfo.ExportMode == ImageProcessingInfo.Mode.ExportRaw)
             {
                 // Raw exports are marked with _ORG, so a raw export and a processed export of the
                 // same subset get different names; for example Sample becomes Sample_ORG.

@@ -27,6 +27,12 @@ namespace Zenlelio.Micro.Processing
 
             bool alongX = (this.Dimension & ProcessingDimensions.X) != 0 || this.Dimension == 0;
             bool alongY = (this.Dimension & ProcessingDimensions.Y) != 0 || this.Dimension == 0;
+            if (this.filterType == IirFilterType.LaplaceOfGauss && alongX && alongY && this.coefficients != null)
+            {
+                image = this.LaplacianOfGaussian(image, width, height);
+                alongX = alongY = false;
+            }
+
             if (alongX)
             {
                 var line = new double[width];

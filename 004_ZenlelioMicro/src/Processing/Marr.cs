@@ -19,7 +19,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("Marr", "Classic Marr-Hildreth edge detection algorithm.")]
-	public class Marr : ImageProcessingFunction1In1Out, IDynamicMetadata
+	public partial class Marr : ImageProcessingFunction1In1Out, IDynamicMetadata
 	{
 		#region Constructor
 

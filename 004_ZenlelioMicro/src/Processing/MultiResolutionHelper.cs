@@ -322,7 +322,7 @@ namespace Zenlelio.Micro.Processing
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public unsafe static void PyramidKernel(float* pInp, float* pOut, int nx, int mx, params object[] list)
 		{
-			CoordinateLookup cl = list[0] as CoordinateLookup;
+			CoordinateLookup cl = (CoordinateLookup)list[0];
 			float[] kernel = (list[1] as PyramidFilter).Kernel;
 
 			int[] index = cl.LookupArray;
@@ -364,7 +364,7 @@ namespace Zenlelio.Micro.Processing
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public unsafe static void PyramidKernelShift(float* pInp, float* pOut, int nx, int mx, params object[] list)
 		{
-			CoordinateLookup cl = list[0] as CoordinateLookup;
+			CoordinateLookup cl = (CoordinateLookup)list[0];
 			float[] kernel = (list[1] as PyramidFilter).Kernel;
 
 			int[] index = cl.LookupArray;

@@ -21,6 +21,7 @@ using System.IO;
 using System.Xml.Serialization;
 
 using Zenlelio.Micro.Interfaces;
+using BitMiracle.LibTiff.Classic;
 
 
 namespace Zenlelio.Micro.Processing

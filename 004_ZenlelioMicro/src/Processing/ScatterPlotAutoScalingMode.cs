@@ -11,6 +11,8 @@ namespace Zenlelio.Micro.Processing
     _2D,
     AllZ,
     AllT,
-    AllZT
+    AllZT,
+    // Names that callers of another version use
+    Minimum = 4,
   }
 }

@@ -20,6 +20,11 @@ namespace Zenlelio.Micro.Processing
     HaarGradientPower,
     User,
     Autocorrelation,
-    OrientedMeritFunction
+    OrientedMeritFunction,
+    MaximumCurvature,
+    TenengradVariance,
+    SharpnessBest,
+    Intensity = Mean,
+    Edge = SimpleEdgeMeasure
   }
 }

@@ -123,7 +123,7 @@ namespace Zenlelio.Micro.Processing
         private void ReadOldParameters(IXStorage parametersElement)
         {
             int parameterCount = 0;
-            foreach (XAttribute attr in parametersElement.StorageElement.Attributes())
+            foreach (XAttribute attr in ((XElement)parametersElement.StorageElement).Attributes())
             {
                 parameterCount++;
             }

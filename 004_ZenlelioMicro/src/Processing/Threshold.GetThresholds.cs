@@ -1,6 +1,7 @@
 /*
  * The histogram rules of ThresholdBase that AssignAutoThresholdValues and ThresholdAutomatic2d
- * call: GetThresholds picks a threshold bin of one band's histogram by the chosen method and
+ * call: GetThresholds picks a threshold bin of one band's histogram by the chosen method (peak,
+ * Otsu, triangle and three sigma through ThresholdBase's Calculate methods, IsoData here) and
  * turns it into a lower limit; the upper limit is the top of the data (objects are the bright
  * pixels). Bins are pixel values for unscaled integer histograms; scaled or float histograms
  * spread their bins evenly from the histogram's Minimum to its Maximum.
@@ -36,59 +37,37 @@ namespace Zenlelio.Micro.Processing
 				return;
 			}
 
-			int t;
+			// The rules work on bin indices: the upper limit is the last occupied bin of a complete
+			// histogram, else the last bin.
+			double top = isComplete ? last : length - 1;
+			double lowBin, highBin;
 			switch (method)
 			{
 				case ThresholdingMethod.MaximumPeak:
-					t = PeakBin(bins, first, last);
+					CalculateMaximumPeak(bins, last + 1, top, out lowBin, out highBin);
 					break;
 				case ThresholdingMethod.IsoData:
-					t = IsoDataBin(bins, first, last);
+					lowBin = IsoDataBin(bins, first, last);
+					highBin = top;
 					break;
 				case ThresholdingMethod.TriangleThreshold:
-					t = TriangleBin(bins, first, last);
+					CalculateTriangleThreshold(bins, last + 1, top, out lowBin, out highBin);
 					break;
 				case ThresholdingMethod.ThreeSigmaThreshold:
-					t = ThreeSigmaBin(bins, first, last);
+					double total = 0, sum = 0, sum2 = 0;
+					for (int i = first; i <= last; i++) { total += bins[i]; sum += (double)i * bins[i]; sum2 += (double)i * i * bins[i]; }
+					double mean = sum / total;
+					CalculateThreeSigma(mean, Math.Sqrt(Math.Max(0, sum2 / total - mean * mean)), top, out lowBin, out highBin);
 					break;
 				default:
-					t = OtsuBin(bins, first, last);
+					double count = 0;
+					for (int i = first; i <= last; i++) count += bins[i];
+					CalculateOtsu(bins, last + 1, count, top, out lowBin, out highBin);
 					break;
 			}
 
-			low = value(t);
-			high = isComplete ? value(last) : value(length - 1);
-		}
-
-		private static int PeakBin(ulong[] bins, int first, int last)
-		{
-			int peak = first;
-			for (int i = first; i <= last; i++)
-				if (bins[i] > bins[peak]) peak = i;
-			return peak;
-		}
-
-		/// <summary>
-		/// The bin that maximises the variance between the classes below and from it on.
-		/// </summary>
-		private static int OtsuBin(ulong[] bins, int first, int last)
-		{
-			double total = 0, sum = 0;
-			for (int i = first; i <= last; i++) { total += bins[i]; sum += (double)i * bins[i]; }
-			double weightBelow = 0, sumBelow = 0, best = -1;
-			int t = first;
-			for (int i = first; i < last; i++)
-			{
-				weightBelow += bins[i];
-				sumBelow += (double)i * bins[i];
-				double weightAbove = total - weightBelow;
-				if (weightBelow == 0 || weightAbove == 0) continue;
-				double meanBelow = sumBelow / weightBelow;
-				double meanAbove = (sum - sumBelow) / weightAbove;
-				double between = weightBelow * weightAbove * (meanBelow - meanAbove) * (meanBelow - meanAbove);
-				if (between > best) { best = between; t = i + 1; }
-			}
-			return t;
+			low = value((int)Math.Round(lowBin));
+			high = value((int)highBin);
 		}
 
 		/// <summary>
@@ -111,39 +90,6 @@ namespace Zenlelio.Micro.Processing
 				t = next;
 			}
 			return Math.Max(first, Math.Min(last, t));
-		}
-
-		/// <summary>
-		/// The bin farthest from the line between the peak and the end of the longer tail.
-		/// </summary>
-		private static int TriangleBin(ulong[] bins, int first, int last)
-		{
-			int peak = PeakBin(bins, first, last);
-			int end = (last - peak) >= (peak - first) ? last : first;
-			if (end == peak) return peak;
-			double dx = end - peak, dy = (double)bins[end] - bins[peak];
-			double norm = Math.Sqrt(dx * dx + dy * dy);
-			int t = peak;
-			double best = -1;
-			int stepDir = end > peak ? 1 : -1;
-			for (int i = peak; i != end; i += stepDir)
-			{
-				double distance = Math.Abs(dy * (i - peak) - dx * ((double)bins[i] - bins[peak])) / norm;
-				if (distance > best) { best = distance; t = i; }
-			}
-			return t;
-		}
-
-		/// <summary>
-		/// Mean plus three standard deviations of the histogram, within the occupied bins.
-		/// </summary>
-		private static int ThreeSigmaBin(ulong[] bins, int first, int last)
-		{
-			double total = 0, sum = 0, sum2 = 0;
-			for (int i = first; i <= last; i++) { total += bins[i]; sum += (double)i * bins[i]; sum2 += (double)i * i * bins[i]; }
-			double mean = sum / total;
-			double sd = Math.Sqrt(Math.Max(0, sum2 / total - mean * mean));
-			return Math.Max(first, Math.Min(last, (int)Math.Round(mean + 3 * sd)));
 		}
 	}
 }

@@ -607,7 +607,7 @@ namespace Zenlelio.Micro.Processing
 		public unsafe static void MallatDecompositionStationary(float* pInp, float* pOut, int nx, int mx, params object[] list)
 		{
 			// Convenience variables
-			var h = list[0] as CoordinateLookup;
+			var h = (CoordinateLookup)list[0];
 			// The first half of kernel holds the low-pass taps and the second half the high-pass
 			// taps, each lenKern long. Every position i yields one low and one high sample with no
 			// decimation: low results go to pOut[0..innerSize) and high results to
@@ -659,7 +659,7 @@ namespace Zenlelio.Micro.Processing
 		public unsafe static void MallatDecompositionDualTree(float* pInp, float* pOut, int nx, int mx, params object[] list)
 		{
 			// Convenience variables
-			CoordinateLookup h = list[0] as CoordinateLookup;
+			CoordinateLookup h = (CoordinateLookup)list[0];
 			// Low and high kernels may differ in length, with the high taps starting at
 			// kern[KSizeL], and each kernel gets its own window. The output layout matches the
 			// stationary pass: low results in the first innerSize slots and high results in the
@@ -739,7 +739,7 @@ namespace Zenlelio.Micro.Processing
 		public unsafe static void MallatReconstructionDualTree(float* pInp, float* pOut, int nx, int mx, params object[] list)
 		{
 			// Convenience variables
-			var h = list[0] as CoordinateLookup;
+			var h = (CoordinateLookup)list[0];
 			// pInp holds low samples in its first innerSize slots and high samples in the next, in
 			// the layout the dual-tree split writes. Each half is filtered with its own kernel and
 			// window, and the two sums are added into one output sample per position.

@@ -5,6 +5,14 @@ namespace CyriTix
     public partial class BinaryData
     {
         /// <summary>
+        /// Opens the data as an image document through a temporary file of its own.
+        /// </summary>
+        public ImageDocument GetImageDocument()
+        {
+            return GetImageDocument(System.Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>
         /// Opens the data as an image (an attachment that holds an image file, e.g. a PSF or a
         /// thumbnail in CZI): the bytes are written to the given file, which is then opened
         /// read-only and stays in place while the document reads from it. A name without folder

@@ -10,6 +10,11 @@ namespace CyriTix
     public partial class ImageDocument
     {
         /// <summary>
+        /// Gets whether an image analysis setting is attached to the image.
+        /// </summary>
+        public bool HasImageAnalysisSetting => this.ImageAnalysisSetting != null;
+
+        /// <summary>
         /// Gets or sets the analysis result last read from the attachments (an Analyzer2dResult).
         /// </summary>
         public object Analyzer2dResult { get; set; }

@@ -28,6 +28,14 @@ namespace CyriTix
         TopLeft,
         Zero,
         LowerLeft,
+        // Names that callers of another version use
+        Global = 9,
+        LocalBounds = 10,
+        Local = 11,
+        Container = 12,
+
+        // Names that callers of another version use
+        Bounds
     }
 
     public enum CachingMode
@@ -59,6 +67,10 @@ namespace CyriTix
         RGB,
         // Names that callers of another version use: they act as the default
         I2,
+        BitsPerPixel8,
+        SingleUShort,
+        C1 = Gray,
+        N = Gray
     }
 
     /// <summary>
@@ -112,6 +124,40 @@ namespace CyriTix
         // The half pupil index of an acquisition (013 HalfPupilSetup): no letter of the CZI dimensions
         HalfPupil = 280,
         Two = 280,
+        // The focus map of an acquisition (013 FocusMapSetup): no letter of the CZI dimensions
+        AutofocusMap = 281,
+        // Names that callers of another version use
+        Channel = C,
+        CHANNEL = C,
+        Time = T,
+        Rotation = R,
+        Phase = H,
+        Illumination = I,
+        Views = V,
+        MOSAIC = M,
+        SCENE = S,
+        Unknown = None,
+        U = 282,
+        X3d = 283,
+        Y3d = 284,
+        ZdimT = 285,
+        QuadWavelengthChannel = 286,
+        RGBIntensity = 287,
+        XYScAc = 288,
+        XYC = 289,
+        YX = 290,
+        Focus = 291,
+        Plane = 292,
+        // Names that callers of another version use
+        StackZ = Z,
+        Unit = 293,
+        // Names that the acquisition's processing filters (013) use for the dimensions and "none"
+        TIndex = T,
+        BIndex = B,
+        SIndex = S,
+        CIndex = C,
+        Mosaic = M,
+        Unset = None,
     }
 
     [Flags]
@@ -142,6 +188,27 @@ namespace CyriTix
         Subsets = 1 << 10,
         Texts = 1 << 11,
         Timestamps = 1 << 12,
+
+        // Names that callers of another version use
+        AdditionalData = 1 << 13,
+        ChannelSettings = 1 << 14,
+        CopyBitmaps = 1 << 15,
+        Displaysettings = 1 << 16,
+        DoNotCopyMetadata = 1 << 17,
+        PhysicalPositions = 1 << 18,
+        ProcessingChannelMap = 1 << 19,
+        Data = Pixels,
+        InitializeDimensionsAndFormat = 1 << 20,
+        CopyAnnotations = 1 << 21,
+        DeleteAnnotations = 1 << 22,
+        AcquisitionInformation = 1 << 23,
+        BoundingInformation = 1 << 24,
+        PlaneSize = 1 << 25,
+        Planes = 1 << 26,
+        CopyMetadataFreezeCycleIndices = 1 << 27,
+        SetArbitraryBounds = 1 << 28,
+        AvoidUnnecessaryAllocation = 1 << 29,
+        ResetIndices = 1 << 30
     }
 
     internal enum ImageInterpolation
@@ -223,6 +290,8 @@ namespace CyriTix
         SkipComponentMetadata = 1 << 13,
         SubImage = 1 << 14,
         Zero = 1 << 15,
+        // Everything but the pixel data and its view (013's processing filters): bounds and metadata
+        AllExceptDataAndView = Bounds | Metadata,
     }
 
     public enum ImageSubsetSplitMode
@@ -271,6 +340,12 @@ namespace CyriTix
         Tiles,
         ZPlanes,
         _2d,
+
+        // Names that callers of another version use
+        Adjacent,
+        ChannelOnly,
+        SubBlock,
+        WholeImage
     }
 
     public enum PyramidType
@@ -284,6 +359,8 @@ namespace CyriTix
         Subblock,
         Thumbnail,
         WholeImage,
+        // A tile of a pyramid layer above the full resolution, made from several sub-blocks (013's pyramid filter)
+        LayerN = MultiSubblock,
     }
 
     public enum ReferenceDimensionalitySubset
@@ -291,7 +368,12 @@ namespace CyriTix
         Current2D,
         AllT,
         AllZ,
-        AllTAndZ
+        AllTAndZ,
+        // Names that callers of another version use
+        CurrentPlane = Current2D,
+        Volume = AllZ,
+        Timelapse = AllT,
+        VolumeAcrossTime = AllTAndZ,
     }
 
     public enum SaveCompressionMode

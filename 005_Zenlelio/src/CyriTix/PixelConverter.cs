@@ -549,6 +549,14 @@ namespace CyriTix
             }
         }
 
+        /// <summary>
+        /// Copies without a data mapping.
+        /// </summary>
+        public static void CopyPixels(IntPtr sourceBuffer, int sourceStride, System.Windows.Int32Rect sourceRect, PixelType sourcePixelType, System.Windows.Int32Rect sourceClipRect, IntPtr destinationBuffer, int destinationStride, System.Windows.Int32Rect destinationRect, PixelType destinationPixelType, System.Windows.Int32Rect destinationClipRect)
+        {
+            CopyPixels(sourceBuffer, sourceStride, sourceRect, sourcePixelType, sourceClipRect, destinationBuffer, destinationStride, destinationRect, destinationPixelType, destinationClipRect, null, CancellationToken.None);
+        }
+
         public static void CopyPixels(IntPtr sourceBuffer, int sourceStride, System.Windows.Int32Rect sourceRect, PixelType sourcePixelType, System.Windows.Int32Rect sourceClipRect, IntPtr destinationBuffer, int destinationStride, System.Windows.Int32Rect destinationRect, PixelType destinationPixelType, System.Windows.Int32Rect destinationClipRect, CyriTix.DataMapping dataMapping)
         {
             CopyPixels(sourceBuffer, sourceStride, sourceRect, sourcePixelType, sourceClipRect, destinationBuffer, destinationStride, destinationRect, destinationPixelType, destinationClipRect, dataMapping, CancellationToken.None);

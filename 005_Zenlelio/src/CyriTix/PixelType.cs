@@ -27,12 +27,10 @@ namespace CyriTix
         // Names that callers of another version use: pixel types no codec or primitive here supports
         Binary,
         Bit,
-        CH,
         Char,
         Color,
         Color192Float,
         Double,
-        FL2,
         Gray10,
         Gray12,
         Gray16Alpha16,
@@ -61,5 +59,18 @@ namespace CyriTix
         Gray32Complex,
         Unspecified = None,
         Unknown = None,
+        // Names that callers of another version use
+        RGB24 = 48,
+        Gray_16s = _16sSingleComponentGrayScale,
+        GrayscaleIntegerMaX = Gray16,
+        Monochrome8 = Gray8,
+        Monochrome16 = Gray16,
+        Monochrome32 = Gray32Float,
+        Rgb24 = Bgr24,
+        Rgb48 = Bgr48,
+        Rgb96 = Bgr96Float,
+        Float = Gray32Float,
+        CH = Gray8,
+        FL2 = Gray32Float
     }
 }

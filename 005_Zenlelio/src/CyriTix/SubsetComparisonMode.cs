@@ -32,5 +32,14 @@ namespace CyriTix
         // Names that callers of another version use: they act as the default
         Size = 1 << 2,
         Start = 1 << 3,
+        // Names that callers of another version use
+        FirstCoversSecond = 1 << 4,
+
+        // Names that callers of another version use
+        IgnoreBounds = 1 << 5,
+        OutBoundsEquals = 1 << 6,
+        UseDimensionsAvailableInBoth = 1 << 7,
+        DimensionType = 1 << 8,
+        MatchPlanesOnly = 1 << 9
     }
 }

@@ -19,6 +19,7 @@ namespace Zenlelio.Micro.Devices.Controls {
     using Zenlelio.Micro.Devices.Mtb;
     using Zenlelio.Micro.Devices.ViewModels;
     using Zenlelio.Micro.Reflection;
+    using Zenlelio.Micro.UI.Configuration;
     using Zenlelio.Micro.Resources;
 
     [PlugInMetadata("VisibilityBinding", "IsSoftKeyTabVisible")]
@@ -303,8 +304,8 @@ namespace Zenlelio.Micro.Devices.Controls {
             {
                 // Takes the text from the tree's current selection, not from dragData.
                 UIMenuItem uiMenuItem = (UIMenuItem)this.sourceTreeView.SelectedItem;
-                string localizedCommand = ApplicationCommandManager.LocalizeCommandText(uiMenuItem.Name, uiMenuItem.Name);
-                dummyText.Add(ApplicationCommandManager.LocalizeCommandText(uiMenuItem.Name, uiMenuItem.Name));
+                string localizedCommand = ApplicationCommandManager.LocalizeCommandText(uiMenuItem.Key, uiMenuItem.Key);
+                dummyText.Add(ApplicationCommandManager.LocalizeCommandText(uiMenuItem.Key, uiMenuItem.Key));
                 // Width is estimated as the character count times the width of a capital A in the
                 // application font, e.g. a 12-character name with an A 8 units wide gives 96.
                 elementWidth = localizedCommand.Length;

@@ -882,7 +882,9 @@ namespace Zenlelio.Micro.Devices.Controls
                 return null;
             }
 
-            return new MicroscopeConfiguration().LoadFromXml(cameraInformationStorage);
+            MicroscopeConfiguration microscopeConfiguration = new MicroscopeConfiguration();
+            microscopeConfiguration.LoadFromXml(cameraInformationStorage);
+            return microscopeConfiguration;
         }
 
         /// <summary>

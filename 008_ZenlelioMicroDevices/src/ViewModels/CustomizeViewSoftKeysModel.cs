@@ -15,6 +15,7 @@ namespace Zenlelio.Micro.Devices.ViewModels {
   using Zenlelio.Micro.Cameras;
   using Zenlelio.Micro.Devices.Mtb;
   using Zenlelio.Micro.Reflection;
+  using Zenlelio.Micro.UI.Configuration;
   using Zenlelio.Micro.Utilities;
 
 
@@ -154,9 +155,9 @@ namespace Zenlelio.Micro.Devices.ViewModels {
         // Command, parameter and name go onto the shared executable; for generated items the name
         // and parameter are the file's full path. Nothing is stored until OnClosing calls
         // PersistExecutables.
-        exe.Command = menuItem.CommandName;
+        exe.Command = menuItem.Command;
         exe.CommandParameter = menuItem.CommandParameter;
-        exe.Name = menuItem.Name;
+        exe.Name = menuItem.Key;
       }
     }
 
@@ -196,7 +197,7 @@ namespace Zenlelio.Micro.Devices.ViewModels {
 
       // set HardwareSetting Items
       DocumentInfoCollection hardwareSettings =
-      ApplicationDocumentManager.Instance.Categories[DocumentCategories.HardwareSettings].FindDataFiles();
+      ApplicationDocumentManager.Instance.Categories[DocumentCategories.HardwareSettings].FindDataFiles(FindFileModes.None);
 
       // A group is added only when at least one file exists, so an empty category produces no
       // empty submenu.
@@ -204,7 +205,7 @@ namespace Zenlelio.Micro.Devices.ViewModels {
         UIMenuItem hardwareSettingRoot = new UIMenuItem(hardwareSettingName);
         foreach (var doc in hardwareSettings) {
           var mi = new UIMenuItem(doc.FileInfo.FullName);
-          mi.CommandName = ExtendedCommands.ApplyHardwareSettingFromParameter.Name;
+          mi.Command = ExtendedCommands.ApplyHardwareSettingFromParameter.Name;
           mi.CommandParameter = doc.FileInfo.FullName;
           hardwareSettingRoot.Items.Add(mi);
         }
@@ -213,7 +214,7 @@ namespace Zenlelio.Micro.Devices.ViewModels {
 
       // set Camera Setting Items
       DocumentInfoCollection cameraSettings =
-        ApplicationDocumentManager.Instance.Categories["CameraSetting"].FindDataFiles();
+        ApplicationDocumentManager.Instance.Categories["CameraSetting"].FindDataFiles(FindFileModes.None);
 
       // Camera setting files are grouped the same way under their own localized root, found by the
       // "CameraSetting" category key.
@@ -221,7 +222,7 @@ namespace Zenlelio.Micro.Devices.ViewModels {
         UIMenuItem cameraSettingRoot = new UIMenuItem(cameraSettingName);
         foreach (var doc in cameraSettings) {
           var mi = new UIMenuItem(doc.FileInfo.FullName);
-          mi.CommandName = ExtendedCommands.ApplyHardwareSettingFromParameter.Name;					
+          mi.Command = ExtendedCommands.ApplyHardwareSettingFromParameter.Name;					
           mi.CommandParameter = doc.FileInfo.FullName;
           cameraSettingRoot.Items.Add(mi);
         }
@@ -234,13 +235,13 @@ namespace Zenlelio.Micro.Devices.ViewModels {
         // Macros are offered only when the Scripts category exists and IsLicensedZENlite is false;
         // each leaf carries the ExecuteScript command with the script's path.
         DocumentInfoCollection scripts =
-           ApplicationDocumentManager.Instance.Categories[DocumentCategories.Scripts].FindDataFiles();
+           ApplicationDocumentManager.Instance.Categories[DocumentCategories.Scripts].FindDataFiles(FindFileModes.None);
 
         if (scripts.Count > 0) {
           UIMenuItem macroRoot = new UIMenuItem(macrosName);
           foreach (var script in scripts) {
             var scriptCommand = new UIMenuItem(script.FileInfo.FullName);
-            scriptCommand.CommandName = ExtendedCommands.ExecuteScript.Name;
+            scriptCommand.Command = ExtendedCommands.ExecuteScript.Name;
             scriptCommand.CommandParameter = script.FileInfo.FullName;
             macroRoot.Items.Add(scriptCommand);
           }

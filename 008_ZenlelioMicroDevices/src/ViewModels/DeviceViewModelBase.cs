@@ -286,6 +286,20 @@ namespace Zenlelio.Micro.Devices.ViewModels
         }
 
         /// <summary>
+        /// True once the device's settings were changed through this view model.
+        /// </summary>
+        public bool IsModified { get; private set; }
+
+        /// <summary>
+        /// Marks the view model as modified, so the dialog or setting holding it is not dropped unsaved.
+        /// </summary>
+        protected void SetModified()
+        {
+            this.IsModified = true;
+            this.OnPropertyChanged("IsModified");
+        }
+
+        /// <summary>
         /// Hands the device's target values to the hardware: at once, or (delayedApplies) once
         /// DeviceApplyTimerInterval has passed without another call.
         /// </summary>

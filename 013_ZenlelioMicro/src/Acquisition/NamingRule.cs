@@ -9,6 +9,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 
+using Zenlelio.Micro.App;
 using Zenlelio.Micro.Document;
 
 namespace Zenlelio.Micro.Acquisition

@@ -7,7 +7,7 @@
  * ApplyToService at once. The constructor only prepares the PulsGeneratorOff setting, and the
  * Create... methods return collections for callers to place in their own settings.
  */
-using Compounds = Zenlelio.Micro.LM.Devices.Compounds;
+using Compounds = Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Devices;

@@ -34,6 +34,7 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Utilities;
+using Matrix = System.Windows.Media.Matrix;
 
 namespace Zenlelio.Micro.Acquisition
 {

@@ -11,7 +11,7 @@ using Zenlelio.Micro.Document;
 
 namespace Zenlelio.Micro.Devices
 {
-    public class HardwareSetting : DocumentBase, IXPersistable, ICloneable
+    public partial class HardwareSetting : DocumentBase, IXPersistable, ICloneable
     {
         public static readonly string Extension = ".czhws";
 

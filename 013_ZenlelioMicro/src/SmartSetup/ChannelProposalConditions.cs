@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.SmartSetup
             {
               // An empty or missing variable falls back to the Standard characteristic, the same
               // as the declared default.
-              standCharacteristic = Zenlelio.Micro.Devices.StandCharacteristic.Standard;
+              standCharacteristic = Zenlelio.Micro.Devices.StandCharacteristic.Standard.ToString();
             }
             // Reads the shared Microscope.Instance; with no instance or no configuration the test
             // is false rather than throwing.

@@ -19,6 +19,33 @@ namespace Zenlelio.Micro.SmartSetup
     /// </summary>
     public class PathProposalActions : RuleActionCollection<PathProposal>
     {
+
+        // Names that the path rules (PathProposalRules) use: the keys below and the variables the actions read
+        public const string Reject = RejectAction;
+        public const string AddBeforeParameter = AddBeforeParameterAction;
+        public const string AddAfterParameter = AddAfterParameterAction;
+        public const string AddContrastTypes = AddContrastTypesAction;
+        public const string AddTag = AddTagAction;
+        public const string AddNameToken = AddNameTokenAction;
+        public const string TurnOnLampBeforePath = TurnOnLampBeforePathAction;
+        public const string TurnOnLEDBeforePath = TurnOnLEDBeforePathAction;
+        public const string TurnOnLaserLineBeforePath = TurnOnLaserLineBeforePathAction;
+        public const string TurnOnRTLaserLineBeforePath = TurnOnRTLaserLineBeforePathAction;
+        public const string TurnOffLampAfterPath = TurnOffLampAfterPathAction;
+        public const string TurnOffLEDAfterPath = TurnOffLEDAfterPathAction;
+        public const string TurnOffLaserLineAfterPath = TurnOffLaserLineAfterPathAction;
+        public const string TurnOffRTLaserLineAfterPath = TurnOffRTLaserLineAfterPathAction;
+        public const string CloseShutterAfterPath = CloseShutterAfterPathAction;
+        public const string AddNodeContrastMethods = AddNodeContrastMethodsAction;
+        public const string AddContrastType = AddContrastTypesAction;
+        public const string ParameterComponentId = "ComponentId";
+        public const string ParameterContrastTypes = "ContrastTypes";
+        public const string ParameterDefault = "Default";
+        public const string ParameterName = "Name";
+        public const string ParameterNameToken = "NameToken";
+        public const string ParameterTag = "Tag";
+        public const string ParameterThreshold = "Threshold";
+        public const string ParameterValue = "Value";
         #region Action constants
 
         /// <summary>
@@ -110,7 +137,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
-        private static void Reject(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void RejectHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Reject takes no rule variables and does not read the action argument; the proposal
             // records the rejection itself.
@@ -122,7 +149,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action.</param>
         /// <param name="proposal">The proposal.</param>
-        private static void AddBeforeParameter (RuleAction<PathProposal> action, PathProposal proposal)
+        private static void AddBeforeParameterHandler (RuleAction<PathProposal> action, PathProposal proposal)
         {
             // All three values arrive as strings, under the variable names registered in
             // CreateItems. The registered default for each is string.Empty, so a rule must supply
@@ -141,7 +168,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action.</param>
         /// <param name="proposal">The proposal.</param>
-        private static void AddAfterParameter(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void AddAfterParameterHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             var componentId = action.GetValue("ComponentId");
             var name = action.GetValue("Name");
@@ -157,7 +184,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action.</param>
         /// <param name="proposal">The proposal.</param>
-        private static void AddContrastTypes(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void AddContrastTypesHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // The variable holds the enum name as text. ContrastTypes.None is passed as the
             // fallback and is also the registered default, so a rule that leaves the variable
@@ -172,7 +199,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action.</param>
         /// <param name="proposal">The proposal.</param>
-        private static void AddTag(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void AddTagHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Tags added here are what the HasTag condition tests through proposal.HasTag, so one
             // rule can mark a proposal for another rule to match.
@@ -186,7 +213,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action.</param>
         /// <param name="proposal">The proposal.</param>
-        private static void AddNameToken(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void AddNameTokenHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // The token is taken exactly as GetValue returns it and handed to the proposal
             // unchanged.
@@ -200,7 +227,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
-        private static void TurnOnLampBeforePath(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void TurnOnLampBeforePathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Precondition: the leaf's ReferenceDevice must be a Devices.Mtb.Lamp. For any other
             // type the as cast gives null, and reading Configuration on the next line then throws
@@ -236,7 +263,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
-        private static void TurnOnLEDBeforePath(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void TurnOnLEDBeforePathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Uses the same intensity derivation as TurnOnLampBeforePath, but requires a
             // Devices.Mtb.FluorescenceLED and enables it with an IsEnabled flag instead of setting
@@ -265,7 +292,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
-        private static void TurnOnLaserLineBeforePath(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void TurnOnLaserLineBeforePathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Requires the leaf's ReferenceDevice to be a Devices.Mtb.LaserLine; otherwise it
             // follows the LED handler step for step, including the inclusive threshold test.
@@ -291,7 +318,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
-        private static void TurnOnRTLaserLineBeforePath(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void TurnOnRTLaserLineBeforePathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Differs from TurnOnLaserLineBeforePath only in casting to Devices.MtbRt.LaserLine.
             // Each laser family therefore has its own rule action, and choosing the wrong one
@@ -318,7 +345,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
-        private static void TurnOffLampAfterPath(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void TurnOffLampAfterPathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Reads the device from Leaf.Head, where the TurnOn handlers use Leaf.ReferenceDevice.
             // Leaf.Head must be a Devices.Mtb.Lamp, or the as cast yields null and the next line
@@ -337,7 +364,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
-        private static void TurnOffLEDAfterPath(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void TurnOffLEDAfterPathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Requires Leaf.Head to be a Devices.Mtb.FluorescenceLED. After use the LED is
             // disabled and its intensity set to 0.0.
@@ -353,7 +380,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
-        private static void TurnOffLaserLineAfterPath(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void TurnOffLaserLineAfterPathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Requires a Devices.Mtb.LaserLine at Leaf.Head; the off parameters match the LED
             // handler's.
@@ -369,7 +396,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
-        private static void TurnOffRTLaserLineAfterPath(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void TurnOffRTLaserLineAfterPathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Requires a Devices.MtbRt.LaserLine at Leaf.Head; the parameters are the same as for
             // the Mtb laser line.
@@ -385,7 +412,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action.</param>
         /// <param name="proposal">The proposal.</param>
-        private static void CloseShutterAfterPath(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void CloseShutterAfterPathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             // Unlike the light source handlers, the target comes from the ComponentId variable
             // rather than from the path. Any component id can be named, and nothing checks that it
@@ -402,7 +429,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         /// <param name="action">The rule action.</param>
         /// <param name="proposal">The proposal.</param>
-        private static void AddNodeContrastMethods(RuleAction<PathProposal> action, PathProposal proposal)
+        private static void AddNodeContrastMethodsHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
             var componentId = action.GetValue("ComponentId");
 
@@ -447,7 +474,7 @@ namespace Zenlelio.Micro.SmartSetup
             Items[RejectAction] = new RuleAction<PathProposal>(
                 RejectAction,
                 "Reject the proposal.",
-                Reject);
+                RejectHandler);
 
             // The RuleVariables list the names the handler reads with GetValue, with their
             // defaults. Each name here must match the string in the handler exactly, or the
@@ -455,7 +482,7 @@ namespace Zenlelio.Micro.SmartSetup
             Items[AddBeforeParameterAction] = new RuleAction<PathProposal>(
                 AddBeforeParameterAction,
                 "Add a 'before' parameter to the proposal with the specified [ComponentId], [Name] and [Value].",
-                AddBeforeParameter,
+                AddBeforeParameterHandler,
                 new RuleVariable("ComponentId", string.Empty),
                 new RuleVariable("Name", string.Empty),
                 new RuleVariable("Value", string.Empty));
@@ -463,7 +490,7 @@ namespace Zenlelio.Micro.SmartSetup
             Items[AddAfterParameterAction] = new RuleAction<PathProposal>(
                 AddAfterParameterAction,
                 "Add an 'after' parameter to the proposal with the specified [ComponentId], [Name] and [Value].",
-                AddAfterParameter,
+                AddAfterParameterHandler,
                 new RuleVariable("ComponentId", string.Empty),
                 new RuleVariable("Name", string.Empty),
                 new RuleVariable("Value", string.Empty));
@@ -473,19 +500,19 @@ namespace Zenlelio.Micro.SmartSetup
             Items[AddContrastTypesAction] = new RuleAction<PathProposal>(
                 AddContrastTypesAction,
                 "Add the specified [ContrastTypes] to the proposal.",
-                AddContrastTypes,
+                AddContrastTypesHandler,
                 new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
 
             Items[AddTagAction] = new RuleAction<PathProposal>(
                 AddTagAction,
                 "Add the specified [Tag] to the proposal.",
-                AddTag,
+                AddTagHandler,
                 new RuleVariable("Tag", string.Empty));
 
             Items[AddNameTokenAction] = new RuleAction<PathProposal>(
                 AddNameTokenAction,
                 "Add the specified [NameToken] to the proposal.",
-                AddNameToken,
+                AddNameTokenHandler,
                 new RuleVariable("NameToken", string.Empty));
 
             // Threshold and Default default to "0.0". Given the handler's inclusive comparison,
@@ -493,28 +520,28 @@ namespace Zenlelio.Micro.SmartSetup
             Items[TurnOnLampBeforePathAction] = new RuleAction<PathProposal>(
                 TurnOnLampBeforePathAction,
                 "Set lamp intensity to the [Default] value, if it is below the [Threshold]; otherwise, use the current value.",
-                TurnOnLampBeforePath,
+                TurnOnLampBeforePathHandler,
                 new RuleVariable("Threshold", "0.0"),
                 new RuleVariable("Default", "0.0"));
 
             Items[TurnOnLEDBeforePathAction] = new RuleAction<PathProposal>(
                 TurnOnLEDBeforePathAction,
                 "Set LED intensity to the [Default] value, if it is below the [Threshold]; otherwise, use the current value.",
-                TurnOnLEDBeforePath,
+                TurnOnLEDBeforePathHandler,
                 new RuleVariable("Threshold", "0.0"),
                 new RuleVariable("Default", "0.0"));
 
             Items[TurnOnLaserLineBeforePathAction] = new RuleAction<PathProposal>(
                 TurnOnLaserLineBeforePathAction,
                 "Set laser line intensity to the [Default] value, if it is below the [Threshold]; otherwise, use the current value.",
-                TurnOnLaserLineBeforePath,
+                TurnOnLaserLineBeforePathHandler,
                 new RuleVariable("Threshold", "0.0"),
                 new RuleVariable("Default", "0.0"));
 
             Items[TurnOnRTLaserLineBeforePathAction] = new RuleAction<PathProposal>(
                 TurnOnRTLaserLineBeforePathAction,
                 "Set RT laser line intensity to the [Default] value, if it is below the [Threshold]; otherwise, use the current value.",
-                TurnOnRTLaserLineBeforePath,
+                TurnOnRTLaserLineBeforePathHandler,
                 new RuleVariable("Threshold", "0.0"),
                 new RuleVariable("Default", "0.0"));
 
@@ -523,27 +550,27 @@ namespace Zenlelio.Micro.SmartSetup
             Items[TurnOffLampAfterPathAction] = new RuleAction<PathProposal>(
                 TurnOffLampAfterPathAction,
                 "Turns off the lamp after the path was used.",
-                TurnOffLampAfterPath);
+                TurnOffLampAfterPathHandler);
 
             Items[TurnOffLEDAfterPathAction] = new RuleAction<PathProposal>(
                 TurnOffLEDAfterPathAction,
                 "Turns off the LED after the path was used.",
-                TurnOffLEDAfterPath);
+                TurnOffLEDAfterPathHandler);
 
             Items[TurnOffLaserLineAfterPathAction] = new RuleAction<PathProposal>(
                 TurnOffLaserLineAfterPathAction,
                 "Turns off the laser line after the path was used.",
-                TurnOffLaserLineAfterPath);
+                TurnOffLaserLineAfterPathHandler);
 
             Items[TurnOffRTLaserLineAfterPathAction] = new RuleAction<PathProposal>(
                 TurnOffRTLaserLineAfterPathAction,
                 "Turns off the RT laser line after the path was used.",
-                TurnOffRTLaserLineAfterPath);
+                TurnOffRTLaserLineAfterPathHandler);
 
             Items[CloseShutterAfterPathAction] = new RuleAction<PathProposal>(
                 CloseShutterAfterPathAction,
                 "Closes the shutter with the specified [ComponentId] after the path was used.",
-                CloseShutterAfterPath,
+                CloseShutterAfterPathHandler,
                 new RuleVariable("ComponentId", string.Empty));
 
             // Declares both variables its handler reads: ComponentId for the node lookup and
@@ -551,7 +578,7 @@ namespace Zenlelio.Micro.SmartSetup
             Items[AddNodeContrastMethodsAction] = new RuleAction<PathProposal>(
                 AddNodeContrastMethodsAction,
                 "Adds the contrast methods of the node with the specified [ComponentId] which match the specified [ContrastTypes].",
-                AddNodeContrastMethods,
+                AddNodeContrastMethodsHandler,
                 new RuleVariable("ComponentId", string.Empty),
                 new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
         }

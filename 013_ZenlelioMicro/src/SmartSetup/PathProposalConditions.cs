@@ -18,6 +18,26 @@ namespace Zenlelio.Micro.SmartSetup
     /// </summary>
     public class PathProposalConditions : RuleConditionCollection<PathProposal>
     {
+
+        // Names that the path rules (PathProposalRules) use: the keys below and the variables the predicates read
+        public const string HasTag = HasTagCondition;
+        public const string HasContrastTypes = HasContrastTypesCondition;
+        public const string HasLightPathType = HasLightPathTypeCondition;
+        public const string HasComponentId = HasComponentIdCondition;
+        public const string HasLeafComponentId = HasLeafComponentIdCondition;
+        public const string HasDeviceType = HasDeviceTypeCondition;
+        public const string HasLeafDeviceType = HasLeafDeviceTypeCondition;
+        public const string HasNodeType = HasNodeTypeCondition;
+        public const string HasLeafNodeType = HasLeafNodeTypeCondition;
+        public const string HasNodeContrastMethods = HasNodeContrastMethodsCondition;
+        public const string HasStandCharacteristic = HasStandCharacteristicCondition;
+        public const string StandCharacteristic = "StandCharacteristic";
+        public const string ParameterComponentId = "ComponentId";
+        public const string ParameterContrastTypes = "ContrastTypes";
+        public const string ParameterDeviceType = "DeviceType";
+        public const string ParameterLightPathType = "LightPathType";
+        public const string ParameterNodeType = "NodeType";
+        public const string ParameterTag = "Tag";
         #region Constants
 
         /// <summary>
@@ -85,7 +105,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the <paramref name="proposal"/> has the specified tag; otherwise, <see langword="false"/>.</returns>
-        private static bool HasTag(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasTagPredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             // Matches tags that the AddTag action puts on the proposal, so a condition can react
             // to what an earlier action did.
@@ -100,7 +120,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition.</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the <paramref name="proposal"/> has the specified contrast types; otherwise, <see langword="false"/>.</returns>
-        private static bool HasContrastTypes(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasContrastTypesPredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             // ContrastTypes.None is the parse fallback and also the registered default. How a flag
             // combination counts as present is decided by proposal.HasContrastTypes.
@@ -115,7 +135,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the *possible* path has the specified light path type; otherwise, <see langword="false"/>.</returns>
-        private static bool HasLightPathType(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasLightPathTypePredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             // The fallback here is LightPathType.ReflectedLight rather than a None value, and it
             // is also the registered default. A rule that leaves the variable unset therefore
@@ -133,7 +153,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the path has a component with the specified component identifier on the <paramref name="proposal"/>; otherwise, <see langword="false"/>.</returns>
-        private static bool HasComponentId(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasComponentIdPredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             var componentId = condition.GetValue("ComponentId");
 
@@ -148,7 +168,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the path has a leaf component with the specified component identifier on the <paramref name="proposal"/>; otherwise, <see langword="false"/>.</returns>
-        private static bool HasLeafComponentId(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasLeafComponentIdPredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             var componentId = condition.GetValue("ComponentId");
 
@@ -161,7 +181,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the  path has a device with the specified device type on the <paramref name="proposal"/>; otherwise, <see langword="false"/>.</returns>
-        private static bool HasDeviceType(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasDeviceTypePredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             // The DeviceType variable must be a name that System.Type.GetType can resolve. For
             // types outside the calling assembly and mscorlib, that means an assembly-qualified
@@ -179,7 +199,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the  path has a leaf device with the specified device type on the <paramref name="proposal"/>; otherwise, <see langword="false"/>.</returns>
-        private static bool HasLeafDeviceType(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasLeafDeviceTypePredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             // Resolves the type the same way as HasDeviceType, but checks it against the leaf
             // device only.
@@ -194,7 +214,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the *possible* path has a node with the specified node type; otherwise, <see langword="false"/>.</returns>
-        private static bool HasNodeType(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasNodeTypePredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             // NodeType.None is both the fallback and the default, so an unset variable asks
             // whether the path has a node of type None.
@@ -209,7 +229,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition (context agnostic).</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the  path has a leaf node with the specified node type on the <paramref name="proposal"/>; otherwise, <see langword="false"/>.</returns>
-        private static bool HasLeafNodeType(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasLeafNodeTypePredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             var nodeType = PropertyConverter.GetEnumFromString(condition.GetValue("NodeType"), NodeType.None);
 
@@ -223,7 +243,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition.</param>
         /// <param name="proposal">The proposal.</param>
         /// <returns><see langword="true"/> if the node with the specified [ComponentId] has the specified [ContrastTypes]; otherwise, <see langword="false"/>.</returns>
-        private static bool HasNodeContrastMethods(RuleCondition<PathProposal> condition, PathProposal proposal)
+        private static bool HasNodeContrastMethodsPredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
             var componentId = condition.GetValue("ComponentId");
 
@@ -245,7 +265,7 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="condition">The rule condition.</param>
         /// <param name="path">The path proposal.</param>
         /// <returns><see langword="true"/> if the *possible* path has the specified [StandCharacteristic]; otherwise, <see langword="false"/>.</returns>
-        private static bool HasStandCharacteristic(RuleCondition<PathProposal> condition, PathProposal path)
+        private static bool HasStandCharacteristicPredicate(RuleCondition<PathProposal> condition, PathProposal path)
         {
             // The characteristic stays a string, and StandCharacteristic.Standard is assigned to
             // it directly, so an unset or empty variable falls back to that constant.
@@ -253,7 +273,7 @@ namespace Zenlelio.Micro.SmartSetup
 
             if (string.IsNullOrEmpty(characteristic))
             {
-                characteristic = StandCharacteristic.Standard;
+                characteristic = Zenlelio.Micro.Devices.StandCharacteristic.Standard.ToString();
             }
 
             // Uses the global Microscope.Instance rather than anything on the proposal, so at a
@@ -302,43 +322,43 @@ namespace Zenlelio.Micro.SmartSetup
             Items[HasTagCondition] = new RuleCondition<PathProposal>(
                 HasTagCondition,
                 "The proposal has the specified [Tag].",
-                HasTag,
+                HasTagPredicate,
                 new RuleVariable("Tag", string.Empty));
 
             Items[HasContrastTypesCondition] = new RuleCondition<PathProposal>(
                 HasContrastTypesCondition,
                 "The proposal has the specified [ContrastTypes].",
-                HasContrastTypes,
+                HasContrastTypesPredicate,
                 new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
 
             Items[HasLightPathTypeCondition] = new RuleCondition<PathProposal>(
                 HasLightPathTypeCondition,
                 "The path has the specified [LightPathType]",
-                HasLightPathType,
+                HasLightPathTypePredicate,
                 new RuleVariable("LightPathType", LightPathType.ReflectedLight.ToString()));
 
             Items[HasComponentIdCondition] = new RuleCondition<PathProposal>(
                 HasComponentIdCondition,
                 "The path has a leaf component with the specified [ComponentId]",
-                HasComponentId,
+                HasComponentIdPredicate,
                 new RuleVariable("ComponentId", string.Empty));
 
             Items[HasLeafComponentIdCondition] = new RuleCondition<PathProposal>(
                 HasLeafComponentIdCondition,
                 "The path has a component with the specified [ComponentId]",
-                HasLeafComponentId,
+                HasLeafComponentIdPredicate,
                 new RuleVariable("ComponentId", string.Empty));
 			
 			 Items[HasDeviceTypeCondition] = new RuleCondition<PathProposal>(
                 HasDeviceTypeCondition,
                 "The path has a leaf device with the specified [DeviceType]",
-                HasDeviceType,
+                HasDeviceTypePredicate,
                 new RuleVariable("DeviceType", string.Empty));
 				
 			Items[HasLeafDeviceTypeCondition] = new RuleCondition<PathProposal>(
                 HasLeafDeviceTypeCondition,
                 "The path has a device with the specified [DeviceType]",
-                HasLeafDeviceType,
+                HasLeafDeviceTypePredicate,
                 new RuleVariable("DeviceType", string.Empty));
 
             // NodeType defaults to NodeType.None as text, the same value the predicate uses as its
@@ -346,13 +366,13 @@ namespace Zenlelio.Micro.SmartSetup
             Items[HasNodeTypeCondition] = new RuleCondition<PathProposal>(
                 HasNodeTypeCondition,
                 "The path has a node with the specified [NodeType].",
-                HasNodeType,
+                HasNodeTypePredicate,
                 new RuleVariable("NodeType", NodeType.None.ToString()));
 
             Items[HasLeafNodeTypeCondition] = new RuleCondition<PathProposal>(
                 HasLeafNodeTypeCondition,
                 "The path has a leaf node with the specified [NodeType].",
-                HasLeafNodeType,
+                HasLeafNodeTypePredicate,
                 new RuleVariable("NodeType", NodeType.None.ToString()));
 
             // Uses the same variable pair as the AddNodeContrastMethods action, so a rule can test
@@ -360,7 +380,7 @@ namespace Zenlelio.Micro.SmartSetup
             Items[HasNodeContrastMethodsCondition] = new RuleCondition<PathProposal>(
                 HasNodeContrastMethodsCondition,
                 "The node with the specified [ComponentId] has the specified [ContrastTypes].",
-                HasNodeContrastMethods,
+                HasNodeContrastMethodsPredicate,
                 new RuleVariable("ComponentId", string.Empty),
                 new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
 
@@ -369,8 +389,8 @@ namespace Zenlelio.Micro.SmartSetup
             Items[HasStandCharacteristicCondition] = new RuleCondition<PathProposal>(
                 HasStandCharacteristicCondition,
                 "The path (microscope) has the specified [StandCharacteristic].",
-                HasStandCharacteristic,
-                new RuleVariable("StandCharacteristic", StandCharacteristic.Standard));
+                HasStandCharacteristicPredicate,
+                new RuleVariable("StandCharacteristic", Zenlelio.Micro.Devices.StandCharacteristic.Standard));
         }
 
         #endregion

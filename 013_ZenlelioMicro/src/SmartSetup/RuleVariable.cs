@@ -31,6 +31,14 @@ namespace Zenlelio.Micro.SmartSetup
       }
 
       /// <summary>
+      /// An enum default, stored as its invariant name (the form the conditions parse back).
+      /// </summary>
+      public RuleVariable(string name, System.Enum defaultValue)
+         : this(name, Zenlelio.Micro.Utilities.PropertyConverter.GetInvariantStringFromEnum(defaultValue))
+      {
+      }
+
+      /// <summary>
       /// Copies the current value as well as the default, so overrides carry over to the copy.
       /// </summary>
       public RuleVariable(RuleVariable template)

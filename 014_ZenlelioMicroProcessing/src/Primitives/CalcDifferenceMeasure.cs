@@ -27,7 +27,9 @@ namespace Zenlelio.Micro.Processing.Primitives
             NormDiffRelL1           = 0x08,
             NormDiffRelL2           = 0x10,
             NormDiffRelLInfinity    = 0x20,
-            NormDiffAll = NormDiffL1 | NormDiffL2 | NormDiffLInfinity | NormDiffRelL1 | NormDiffRelL2 | NormDiffRelLInfinity
+            NormDiffAll = NormDiffL1 | NormDiffL2 | NormDiffLInfinity | NormDiffRelL1 | NormDiffRelL2 | NormDiffRelLInfinity,
+            // Name that callers of another version use: the two L2 measures
+            L2 = NormDiffL2 | NormDiffRelL2
         }
 
         /// <summary>

@@ -32,6 +32,10 @@ namespace Zenlelio.Micro.Processing.Primitives
           NormDiffRelL2 = 16,
           NormDiffRelLInfinity = 32,
           CountPixels = 64,
+          // Names that callers of another version use: no measure, and the measures that the
+          // pyramid's tile composition reads (difference L2, relative L2 and the pixel count)
+          Uninitialized = 0,
+          Intersection_NormDifferenceHalfRootCountL2 = NormDiffL2 | NormDiffRelL2 | CountPixels,
       }
 
       /// <summary>

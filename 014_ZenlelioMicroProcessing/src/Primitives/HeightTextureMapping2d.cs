@@ -12,7 +12,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
-    public class HeightTextureMapping2d : ImageProcessingPrimitive
+    public partial class HeightTextureMapping2d : ImageProcessingPrimitive
     {
         public HeightTextureMapping2d(Image3d input, Image3d input2, Image3d output)
         {

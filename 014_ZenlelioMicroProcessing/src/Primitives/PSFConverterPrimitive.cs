@@ -509,7 +509,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// The source is never changed. Bounds come from an ImageDocument or ImageAccessor, and any
         /// other object leaves them null.
         /// </summary>
-        public ImageMetadataStore GetMetadata(Object referenceImage)
+        public override ImageMetadataStore GetMetadata(Object referenceImage)
         {
             ImageMetadataStore meta = FFTHelpers.GetMetaData(referenceImage);
             if (meta != null)

@@ -323,7 +323,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// Returns null when FFTHelpers supplies no metadata; otherwise the edits below are made on
         /// the result of Clone().
         /// </summary>
-        public ImageMetadataStore GetMetadata(object referenceImage)
+        public override ImageMetadataStore GetMetadata(object referenceImage)
         {
             ImageMetadataStore metaStore = FFTHelpers.GetMetaData(referenceImage);
             if (metaStore != null)

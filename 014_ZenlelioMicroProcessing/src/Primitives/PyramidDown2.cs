@@ -12,7 +12,7 @@ using Zenlelio.Micro.Processing.Ipp;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
-	public class PyramidDown2 : ImageProcessingPrimitive2d1In1Out
+	public partial class PyramidDown2 : ImageProcessingPrimitive2d1In1Out
 	{
 		#region public Methods
 

@@ -23,5 +23,10 @@ namespace Zenlelio.Micro.Devices
         /// The reason the autofocus failed; empty when it found the focus.
         /// </summary>
         public string Error { get; private set; }
+
+        /// <summary>
+        /// What the run recorded (the software autofocus's scores); null when it recorded nothing.
+        /// </summary>
+        public AutofocusResponse AutofocusResponse { get; set; }
     }
 }

@@ -30,6 +30,14 @@ namespace Zenlelio.Micro.Devices
         public string FileName { get; private set; }
 
         /// <summary>
+        /// The calibration's file; null while it has none.
+        /// </summary>
+        public FileInfo FileInfo
+        {
+            get { return this.FileName == null ? null : new FileInfo(this.FileName); }
+        }
+
+        /// <summary>
         /// The position id of the component that the calibration belongs to (e.g. a camera port).
         /// </summary>
         public string ComponentIdPosition { get; private set; }

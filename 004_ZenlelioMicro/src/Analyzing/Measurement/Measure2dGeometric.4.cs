@@ -727,7 +727,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
         public double CenterXP()
         {
             UpdateMomentsPoly1();
-            Center(out double centerX, out double centerY, moments);
+            Center(out double centerX, out double centerY, momentsPoly);
             return centerX;
         }
 
@@ -735,7 +735,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
         public double CenterYP()
         {
             UpdateMomentsPoly1();
-            Center(out double centerX, out double centerY, moments);
+            Center(out double centerX, out double centerY, momentsPoly);
             return centerY;
         }
 

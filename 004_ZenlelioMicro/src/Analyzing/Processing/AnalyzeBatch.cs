@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
                         // Files whose channels fail the setting's phase check are closed and
                         // skipped without analysis.
-                        var isOk = imageAnalysisSetting1.PhaseChannelCheck(finalImageDocument.GetChannelSettingCollection(), null);
+                        var isOk = ImageAnalysisSettingHelper.PhaseChannelCheck(imageAnalysisSetting1, ImageAnalysisSettingHelper.GetChannelSettingCollection(finalImageDocument), null);
                         if (!isOk)
                         {
                             finalImageDocument.Close();

@@ -892,7 +892,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         {
             // Waits at most 10 ms per loop; each time the handle is not yet signaled, DoEvents
             // processes pending dispatcher messages before the next wait.
-            while (!function.GetIsCompleteHandle().WaitOne(10))
+            while (!((IGetJobHandles)function).GetIsCompleteHandle().WaitOne(10))
                 Zenlelio.Micro.Utilities.DispatcherHelper.DoEvents();
         }
     }

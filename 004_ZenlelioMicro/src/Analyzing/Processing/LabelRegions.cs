@@ -484,7 +484,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     return;
                 }
 
-                ColorMapper colorMapper = this.ImageAnalysisSetting.GetColorMapper();
+                RegionClassColorMapper colorMapper = this.ImageAnalysisSetting.GetColorMapper();
                 colorMap = colorMapper.ClassMap;
             }
 

@@ -205,7 +205,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         return;
       }
 
-      outputImageDocument.RemovePyramidSubblocks(includeHiddenScenes: true);
+      outputImageDocument.RemovePyramidSubblocks(true, true);
 
       var wrapperDocument = referenceImageDocument as ImageDocumentWrapper;
       if ((outputImageDocument == referenceImageDocument) ||

@@ -138,7 +138,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
       processor.Execute();
       // The output wrapper is finished only after the merge returns normally.
-      outputImage.Finish(success: true);
+      outputImage.Finish(true);
     }
   }
 }

@@ -19,6 +19,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     using CyriTix.Primitives;
     using Zenlelio.Micro.Processing.Primitives;
     using Zenlelio.Micro.Reflection;
+    using SegmentSourceTypes = Zenlelio.Micro.Analyzing.Regions.SegmentSourceType;
 
     /// <summary>
     /// The attribute ties SegmenterClassKey to this type; the same key is passed to the base

@@ -15,6 +15,7 @@ using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Analyzing.Parameters;
 using CyriTix;
 using CyriTix.Primitives;
+using SegmentSourceTypes = Zenlelio.Micro.Analyzing.Regions.SegmentSourceType;
 
 namespace Zenlelio.Micro.Analyzing.Processing
 {

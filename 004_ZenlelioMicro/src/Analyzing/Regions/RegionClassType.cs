@@ -12,6 +12,8 @@ namespace Zenlelio.Micro.Analyzing.Regions
     Collection,
     Or,
     Link,
-    Icon
+    Icon,
+    Channel,
+    ReportingRegionClass
   }
 }

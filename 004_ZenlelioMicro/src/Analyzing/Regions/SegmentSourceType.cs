@@ -9,6 +9,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
   public enum SegmentSourceType
   {
     ImageChannel,
-    MeasureFrame
+    MeasureFrame,
+    Automatic,
+    Image = ImageChannel,
+    All = ImageChannel,
+    PaletteBackground = 3
   }
 }

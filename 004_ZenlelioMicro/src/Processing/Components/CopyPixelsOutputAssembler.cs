@@ -20,7 +20,7 @@ using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Processing.Components {
 
-   public class CopyPixelsOutputAssembler : OutputAssemblerBase {
+   public partial class CopyPixelsOutputAssembler : OutputAssemblerBase {
       [NotNull]
       private readonly ImageAccessor target;
 

@@ -14,6 +14,7 @@ using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.SharedPatterns.Collections;
 
 using Image2d = CyriTix.Primitives.Image2d;
 

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.Micro.Reflection;
 using CyriTix;
+using Zenlelio.Micro.Processing.Components.Splitters;
 
 namespace Zenlelio.Micro.Processing.Components
 {

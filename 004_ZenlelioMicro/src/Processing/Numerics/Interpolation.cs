@@ -22,6 +22,10 @@ namespace Zenlelio.Micro.Processing.Numerics
     /// against 8 in 3D.
     /// </summary>
     [Description("Bi - or tricubic interpolation between the grey levels of the values with the next lowest and next highest coordinates")]
-    Cubic
+    Cubic,
+
+    // Names that callers of another version use
+    NearestNeighbor = NearestNeighbour,
+    None
   }
 }

@@ -246,7 +246,7 @@ namespace Zenlelio.Micro.Processing.Numerics
     /// <summary>
     /// Some standard operations.
     /// </summary>
-    public static class IpMath
+    public static partial class IpMath
     {
 
         /// <summary>

@@ -366,7 +366,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// <returns>
         /// The copied metadata store, or null if the reference image is not supported.
         /// </returns>
-        public ImageMetadataStore GetMetadata(object referenceImage)
+        public override ImageMetadataStore GetMetadata(object referenceImage)
         {
             // Any other type, including null, falls through to null.
             if (referenceImage is ImageDocument)

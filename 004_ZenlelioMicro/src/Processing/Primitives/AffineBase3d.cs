@@ -349,7 +349,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
         }
 
-        public ImageMetadataStore GetMetadata(object referenceImage)
+        public override ImageMetadataStore GetMetadata(object referenceImage)
         {
             ImageMetadataStore metadataStore = FFTHelpers.GetMetaData(referenceImage);
 

@@ -22,6 +22,9 @@ namespace Zenlelio.Micro.Processing.Primitives
     Edges,
     
     [Description("The the contour operation finds all boundaries within the image and draws them as contours.")]
-    Regions
+    Regions,
+
+    // A name that Marr2d of another version uses (one mirrored line above and below)
+    X
   }
 }

@@ -368,7 +368,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       }
     }
 
-    public Zenlelio.Micro.Metadata.ImageMetadataStore GetMetadata(object referenceImage)
+    public override Zenlelio.Micro.Metadata.ImageMetadataStore GetMetadata(object referenceImage)
     {
       // Edits are made on a clone of the metadata returned for the reference image; null metadata
       // is returned unchanged.

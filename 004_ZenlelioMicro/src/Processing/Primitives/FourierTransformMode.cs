@@ -43,5 +43,13 @@ namespace Zenlelio.Micro.Processing.Primitives
     Odd,
     Complex2Complex = ComplexToComplex,
     Complex2Real = ComplexToReal,
+
+    // Names that callers of another version use
+    ForwardComplex = ComplexToComplex,
+    InverseComplex = ComplexToComplexInverse,
+    ForwardRealToHermitian = RealToComplex,
+    InverseHermitianToReal = ComplexToReal,
+    None,
+    Two
   }
 }

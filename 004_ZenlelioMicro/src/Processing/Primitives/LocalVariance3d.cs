@@ -13,7 +13,7 @@ using Zenlelio.Micro.Processing;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
-    public class LocalVariance3d : FilterBase3d
+    public partial class LocalVariance3d : FilterBase3d
     {
         #region Constructors
         public LocalVariance3d()

@@ -32,6 +32,10 @@ namespace Zenlelio.Micro.Processing.Primitives
      WeightedDftAverage,
 
      [Description("The projected image will be created by the standard deviation of the gray values of each pixel.")]
-     StandardDeviation
+     StandardDeviation,
+
+     // Names that callers of another version use
+     MaximumIntensity = Maximum,
+     StripFusion
    }
 }

@@ -29,5 +29,9 @@ namespace Zenlelio.Micro.Processing.Primitives
     XView,
     YView,
     ZView,
+
+    // Names that callers of another version use
+    OrthoXY,
+    Z
   }
 }

@@ -333,7 +333,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
     /// </summary>
     /// <param name="referenceImage">The reference image.</param>
     /// <returns>ContentMetadata.</returns>
-    public ImageMetadataStore GetMetadata( Object referenceImage ) {
+    public override ImageMetadataStore GetMetadata( Object referenceImage ) {
       // Returns null when the reference has no metadata store. Otherwise the clone keeps the
       // reference's metadata unchanged.
       ImageMetadataStore imageMetadataStore = FFTHelpers.GetMetaData( referenceImage );

@@ -1252,7 +1252,7 @@ namespace Zenlelio.Micro.Processing.Reflection
                 // emptiness pass.
                 var invalidParameter = functionProperties.
                     FirstOrDefault(
-                        item => item.Metadata.Visibility == FunctionPropertyVisibility.Default &&
+                        item => item.Metadata.Visibility == System.Windows.Visibility.Visible &&
                         item.Metadata.ShowAll != ShowAllMode.ShowEmpty &&
                         item.Value == null);
 

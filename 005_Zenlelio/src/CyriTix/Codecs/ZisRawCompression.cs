@@ -54,6 +54,12 @@ namespace CyriTix.Codecs
         InplaceInterpolationResCam = 1003,
         InplaceInterpolationCydaViaHsm = 1004,
         InplaceInterpolationOperamaMr3 = 1005,
-        InplaceInterpolationCydaViaNg = 1006
+        InplaceInterpolationCydaViaNg = 1006,
+        // Names that callers of another version use
+        Codec_CydaViaHR = CydaViaHRRawImage,
+        CydaVia_NG = CydaViaNGRawImage,
+        SolidColor = BlackImage,
+        CydaViaHr3 = 1007,
+        RawRgb48 = 1008
     }
 }

@@ -26,7 +26,7 @@ namespace CyriTix.Primitives
     }
 
     [Flags]
-    public enum Image2dInitializeModes
+    public enum Image2dInitializeModes : long
     {
         /// <summary>
         /// Extent is zero, so it is only the absence of every other flag.
@@ -74,5 +74,14 @@ namespace CyriTix.Primitives
         Pixels = CopyContent,
         Clone = All,
         InitializeAsCopy = All,
+
+        // Names that callers of another version use
+        Default = Extent,
+        DontCopyPixels = NoCopy,
+        MaxPossibleSize = 1L << 31,
+        NoAutomaticOffset = 1L << 32,
+        Plane = 1L << 33,
+        AvoidUnnecessaryAllocation = 1L << 34,
+        SetArbitraryBounds = 1L << 35
     }
 }

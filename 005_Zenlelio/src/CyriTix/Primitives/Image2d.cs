@@ -1315,7 +1315,7 @@ namespace CyriTix.Primitives
         /// Generates the border pixels outside the valid region after a copy (see
         /// FillBorders.Execute); copiedRect is the region the whole buffer covers.
         /// </summary>
-        private void InternalFillBorders(Image2dBorder borderOrg, System.Windows.Int32Rect copiedRect, System.Windows.Int32Rect validRect)
+        protected void InternalFillBorders(Image2dBorder borderOrg, System.Windows.Int32Rect copiedRect, System.Windows.Int32Rect validRect)
         {
             if (this.border.IsEmpty)
             {

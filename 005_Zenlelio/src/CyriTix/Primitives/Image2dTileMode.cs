@@ -92,5 +92,15 @@ namespace CyriTix.Primitives
         Y,
         YLines3x3,
         Zoom2,
+
+        // Names that callers of another version use
+        EntireChannel,
+        Fourier1d,
+        Fourier1dInv,
+        InputOutput,
+        Tiling,
+        UsePreferredTileSize,
+        DataBorder,
+        Size
     }
 }

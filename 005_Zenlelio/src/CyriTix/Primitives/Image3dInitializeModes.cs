@@ -46,5 +46,12 @@ namespace CyriTix.Primitives
         Content = CopyContent,
         Clone = All,
         InitializeAsCopy = All,
+
+        // Names that callers of another version use
+        Default = Extent,
+        AdjustToInput = 1 << 14,
+        DontCopyPixels = 1 << 15,
+        NoAutomaticOffset = 1 << 16,
+        SetSlices = 1 << 17
     }
 }

@@ -80,5 +80,13 @@ namespace CyriTix.Primitives
         ZX,
         ZY,
         Zoom2,
+
+        // Names that callers of another version use
+        BlockUseProcessingDepth,
+        EntireChannel,
+        Fourier1d,
+        Fourier1dInv,
+        InputOutput,
+        Reorder
     }
 }

@@ -10,7 +10,7 @@ namespace CyriTix.Primitives
 	/// Base for processing steps: pixel type support, tile sizing and output metadata derived from
 	/// the input.
 	/// </summary>
-	public abstract class ImageProcessingPrimitive
+	public abstract partial class ImageProcessingPrimitive
 	{
 		private IFunctionExecuteSite executeSite;
 

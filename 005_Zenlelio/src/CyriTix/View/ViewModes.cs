@@ -12,7 +12,16 @@ namespace CyriTix.View
         RGB,
         Custom,
         Dye,
-        Palette
+        Palette,
+        // Names that callers of another version use
+        AdditionalReferencePalette = 8,
+        ReferenceDark = 9,
+        ReferenceMiddle = 10,
+        ReferenceBright = 11,
+        ReferenceHighlight = 12,
+        AdditionalReference = 13,
+        Spectrum = 14,
+        Inverse = 15,
     }
 
     /// <summary>
@@ -26,7 +35,12 @@ namespace CyriTix.View
         MouseMove,
         KeyDown,
         KeyUp,
-        MouseWheel
+        MouseWheel,
+        // Names that callers of another version use
+        Move = 7,
+        Wheel = 8,
+        Normal = 9,
+        TransformWindowLevelCenterWidth = 10,
         
     }
 }

@@ -186,6 +186,14 @@ public abstract class BindableBase : INotifyWeakPropertyChanged, INotifyProperty
     }
 
     /// <summary>
+    /// Raises PropertyChanged for the property that <paramref name="property"/> reads (() => Name).
+    /// </summary>
+    protected void OnPropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property)
+    {
+        OnPropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+    }
+
+    /// <summary>
     /// Performance optimized version of OnPropertyChanged. Used by Shared.
     /// </summary>
     /// <param name="propertyName">The property to change.</param>

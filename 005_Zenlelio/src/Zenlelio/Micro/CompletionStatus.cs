@@ -38,5 +38,11 @@ namespace Zenlelio.Micro
 		Skipped,
 		Succeeded = Normal,
 		Executed = Normal,
+		// Names that callers of another version use
+		Success = 5,
+
+		// Names that callers of another version use
+		Aborted = Cancelled,
+		Finished = Normal
 	}
 }

@@ -24,6 +24,22 @@ namespace Zenlelio.Micro
         public FileInfo FileInfo { get; }
 
         /// <summary>
+        /// Gets the full path of the file; empty when there is no file.
+        /// </summary>
+        public string Name
+        {
+            get { return FileInfo == null ? string.Empty : FileInfo.FullName; }
+        }
+
+        /// <summary>
+        /// Gets the name the file is listed under: its name without the extension.
+        /// </summary>
+        public string ItemName
+        {
+            get { return FileInfo == null ? string.Empty : Path.GetFileNameWithoutExtension(FileInfo.Name); }
+        }
+
+        /// <summary>
         /// Gets the special folder the file was found in.
         /// </summary>
         public SpecialFolder SpecialFolder { get; }

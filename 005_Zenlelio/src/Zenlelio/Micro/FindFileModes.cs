@@ -22,4 +22,8 @@ public enum FindFileModes
     /// Recursively searches in sub-folders.
     /// </summary>
     Recursive = 2,
+    // Names that callers of another version use
+    TopDirectoryOnly = 1 << 2,
+    NoTemplateFiles = 1 << 3,
+    SortByFileNameAscending = 1 << 4,
 }

@@ -38,5 +38,12 @@ namespace Zenlelio.Micro
         PreviewTransmitted = 5,
         // Names that callers of another version use: they act as the default
         TransmittedLightDifferentialInterferenceContrast,
+        Reflector,
+        // Names that the smart setup (013) uses for the same kinds
+        Undefined = None,
+        TransmittedLight = Transmitted,
+        ReflectedLight = Reflected,
+        LightTransmitted = Transmitted,
+        LightReflected = Reflected,
     }
 }

@@ -24,6 +24,14 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>
+        /// Creates an item with a value that is its own text.
+        /// </summary>
+        public MetadataListItem(object value)
+            : this(value, value == null ? null : value.ToString())
+        {
+        }
+
+        /// <summary>
         /// Creates an item with a value and its text.
         /// </summary>
         public MetadataListItem(object value, string text)

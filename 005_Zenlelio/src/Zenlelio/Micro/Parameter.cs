@@ -636,7 +636,7 @@ namespace Zenlelio.Micro
 		/// </summary>
 		/// <param name="defaultValue">The default value that is returned in case the underlying value could not be converted.</param>
 		/// <returns>The parameter value as an Int32.</returns>
-		public int ToInt32Value(int defaultValue)
+		public int ToInt32Value(int defaultValue = 0)
 		{
 			return PropertyConverter.GetInt32FromString(value, defaultValue);
 		}
@@ -646,7 +646,7 @@ namespace Zenlelio.Micro
 		/// </summary>
 		/// <param name="defaultValue">The default value that is returned in case the underlying value could not be converted.</param>
 		/// <returns>The parameter value as a Boolean.</returns>
-		public bool ToBooleanValue(bool defaultValue)
+		public bool ToBooleanValue(bool defaultValue = false)
 		{
 			return PropertyConverter.GetBooleanFromString(value, defaultValue);
 		}
@@ -675,7 +675,7 @@ namespace Zenlelio.Micro
 		/// </summary>
 		/// <param name="defaultValue">The default value that is returned in case the underlying value could not be converted.</param>
 		/// <returns>The parameter value as a Double.</returns>
-		public double ToDoubleValue(double defaultValue)
+		public double ToDoubleValue(double defaultValue = 0.0)
 		{
 			return PropertyConverter.GetDoubleFromInvariantString(value, defaultValue);
 		}

@@ -46,5 +46,13 @@ public enum ScalingMeasuredUnit
     /// <summary>
     /// mil distance.
     /// </summary>
-    Mils
+    Mils,
+    // Names that callers of another version use
+    Meter = Meters,
+    Centimeter = Centimeters,
+    Millimeter = Millimeters,
+    Micrometer = Micrometers,
+    Nanometer = Nanometers,
+    Inch = Inches,
+    Mil = Mils,
 }

@@ -78,5 +78,9 @@ namespace Zenlelio.Micro
 		ShowIncompatiblePixelType,
 		ShowNo,
 		ShowReadOnly,
+
+		// Names that callers of another version use
+		NotNecessary,
+		ShowEditor
 	}
 }

@@ -235,4 +235,23 @@ public enum SpecialFolder
     ProgramData,
     TemporaryInternetFiles,
     ZenExperiments,
+    // Names that callers of another version use
+    LocalApplicationData = LocalAppData,
+    UserDATA = UserData,
+    Application = 50,
+    UserDATAReportTemplates = 51,
+    UserReportTemplates = 52,
+    UserDATATemplates = 53,
+    CurrentUserData = 54,
+    LocalResources = 55,
+    AxioVisionUserPath = 56,
+    Examples = 57,
+    FolderIAS = 58,
+    PythonScripting = 59,
+    // Names that the acquisition engine (022) uses
+    MachineApplicationData = CommonApplicationData,
+    GlobalResourcesDir = ProgramResources,
+    // Names that the smart setup (013, 017) uses
+    Settings = ApplicationSettings,
+    CommonApplicationDataUser = 60,
 }

@@ -24,7 +24,14 @@ public enum TimeUnit
     Second = s,
     Minute = min,
     Hour = h,
-    Day = days
+    Day = days,
+    // Names that callers of another version use
+    MILLISECOND = ms,
+    SECOND = s,
+    MINUTE = min,
+    HOUR = h,
+    DAY = days,
+    Milliseconds = ms
 }
 
 /// <summary>
@@ -54,5 +61,12 @@ public enum TimeUnitExtended
     /// <summary>
     /// A unit that the time line editor could not tell.
     /// </summary>
-    Unknown
+    Unknown,
+    // Names that callers of another version use
+    MILLISECOND = ms,
+    SECOND = s,
+    MINUTE = min,
+    HOUR = h,
+    DAY = days,
+    CYCLE = Cycles
 }

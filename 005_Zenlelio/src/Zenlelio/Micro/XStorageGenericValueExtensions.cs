@@ -9,6 +9,14 @@ namespace Zenlelio.Micro
     public static class XStorageGenericValueExtensions
     {
         /// <summary>
+        /// Gets the text of an element, or null when it is absent.
+        /// </summary>
+        public static string GetElementValue(this IXStorage st, string name)
+        {
+            return st.GetElementValue(name, (string)null);
+        }
+
+        /// <summary>
         /// Gets the value of an attribute, or <paramref name="defaultValue"/> when it is absent.
         /// </summary>
         public static T GetAttributeValue<T>(this IXStorage st, string name, T defaultValue)

@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
                 // Device, so it does not depend on Device having been created. With the fallback
                 // text the result is the formatted Functions value, a space, then Fiber.
                 return string.Format("{0} {1}",
-                                     ((Mtb.Devices.AOTF)(Mtb.Devices.AOTF2)Microscope.Instance.GetDeviceByLocation("MTBAOTF2")).Configuration.Functions,
+                                     ((AOTF)(AOTF2)Microscope.Instance.GetDeviceByLocation("MTBAOTF2")).Configuration.Functions,
                                      directDeviceFiber);
             }
         }
@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             // Create the Device if it is null
             if (this.Device == null)
             {
-                this.Device = new Mtb.Devices.AOTF2();
+                this.Device = new AOTF2();
             }
 
             // Call your Device activation methods
@@ -245,7 +245,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
                 // The shutter is optional: a FindDevice result that is null or of another type is
                 // skipped through the as-cast.
-                LaserModuleShutter shutter = deviceManager.FindDevice(Mtb.Devices.ComponentIds.LaserModuleShutter) as LaserModuleShutter;
+                LaserModuleShutter shutter = deviceManager.FindDevice(ComponentIds.LaserModuleShutter) as LaserModuleShutter;
                 if (shutter != null)
                 {
                     // If there is a LaserModuleShutter integrated,
@@ -275,7 +275,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
                     this.Device.IsBlanked = true;
                     this.Device.Apply();
 
-                    LaserModuleShutter shutter = deviceManager.FindDevice(Mtb.Devices.ComponentIds.LaserModuleShutter) as LaserModuleShutter;
+                    LaserModuleShutter shutter = deviceManager.FindDevice(ComponentIds.LaserModuleShutter) as LaserModuleShutter;
                     if (shutter != null)
                     {
                         // If there is a LaserModuleShutter integrated,
@@ -289,7 +289,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
                 else
                 {
                     //Open MDS from the other laser to set the alignment properly
-                    ParameterCollection mdsGroup = this.Device.TargetParameterGroup.Find(Mtb.Devices.ComponentIds.MDSController);
+                    ParameterCollection mdsGroup = this.Device.TargetParameterGroup.Find(ComponentIds.MDSController);
                     // Find can return null when the parameter tree has no MDS group, in which case
                     // nothing changes.
                     if (mdsGroup != null)
@@ -323,12 +323,12 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             // Clearing first means that re-initialising replaces the laser lines instead of
             // appending a second set of six.
             this.LaserLines.Clear();
-            this.CreateLaserLineAndViewModel<Mtb.Devices.AOTF2LaserLine1, AOTF2LaserLine1ViewModel>(Mtb.Devices.ComponentIds.AOTF2LaserLine1, "AOTF2LaserLine1", microscope);
-            this.CreateLaserLineAndViewModel<Mtb.Devices.AOTF2LaserLine2, AOTF2LaserLine2ViewModel>(Mtb.Devices.ComponentIds.AOTF2LaserLine2, "AOTF2LaserLine2", microscope);
-            this.CreateLaserLineAndViewModel<Mtb.Devices.AOTF2LaserLine3, AOTF2LaserLine3ViewModel>(Mtb.Devices.ComponentIds.AOTF2LaserLine3, "AOTF2LaserLine3", microscope);
-            this.CreateLaserLineAndViewModel<Mtb.Devices.AOTF2LaserLine4, AOTF2LaserLine4ViewModel>(Mtb.Devices.ComponentIds.AOTF2LaserLine4, "AOTF2LaserLine4", microscope);
-            this.CreateLaserLineAndViewModel<Mtb.Devices.AOTF2LaserLine5, AOTF2LaserLine5ViewModel>(Mtb.Devices.ComponentIds.AOTF2LaserLine5, "AOTF2LaserLine5", microscope);
-            this.CreateLaserLineAndViewModel<Mtb.Devices.AOTF2LaserLine6, AOTF2LaserLine6ViewModel>(Mtb.Devices.ComponentIds.AOTF2LaserLine6, "AOTF2LaserLine6", microscope);
+            this.CreateLaserLineAndViewModel<AOTF2LaserLine1, AOTF2LaserLine1ViewModel>(ComponentIds.AOTF2LaserLine1, "AOTF2LaserLine1", microscope);
+            this.CreateLaserLineAndViewModel<AOTF2LaserLine2, AOTF2LaserLine2ViewModel>(ComponentIds.AOTF2LaserLine2, "AOTF2LaserLine2", microscope);
+            this.CreateLaserLineAndViewModel<AOTF2LaserLine3, AOTF2LaserLine3ViewModel>(ComponentIds.AOTF2LaserLine3, "AOTF2LaserLine3", microscope);
+            this.CreateLaserLineAndViewModel<AOTF2LaserLine4, AOTF2LaserLine4ViewModel>(ComponentIds.AOTF2LaserLine4, "AOTF2LaserLine4", microscope);
+            this.CreateLaserLineAndViewModel<AOTF2LaserLine5, AOTF2LaserLine5ViewModel>(ComponentIds.AOTF2LaserLine5, "AOTF2LaserLine5", microscope);
+            this.CreateLaserLineAndViewModel<AOTF2LaserLine6, AOTF2LaserLine6ViewModel>(ComponentIds.AOTF2LaserLine6, "AOTF2LaserLine6", microscope);
 
             this.FillLaserLineCollection();
         }
@@ -388,7 +388,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             // tree is left out.
             if (this.Configuration.LaserLine1 != null && this.Configuration.LaserLine1.IsAvailable)
             {
-                ParameterCollection laserLine1Group = this.Device.TargetParameterGroup.Find(Mtb.Devices.ComponentIds.AOTF2LaserLine1);
+                ParameterCollection laserLine1Group = this.Device.TargetParameterGroup.Find(ComponentIds.AOTF2LaserLine1);
                 if (laserLine1Group != null)
                 {
                     string loc = Localizer.Instance.GetString("AOTFControl_ParameterGroup_Line1", "Line1");
@@ -398,7 +398,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             if (this.Configuration.LaserLine2 != null && this.Configuration.LaserLine2.IsAvailable)
             {
-                ParameterCollection laseringLine2Group = this.Device.TargetParameterGroup.Find(Mtb.Devices.ComponentIds.AOTF2LaserLine2);
+                ParameterCollection laseringLine2Group = this.Device.TargetParameterGroup.Find(ComponentIds.AOTF2LaserLine2);
                 if (laseringLine2Group != null)
                 {
                     string loc = Localizer.Instance.GetString("AOTFControl_ParameterGroup_Line2", "Line2");
@@ -408,7 +408,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             if (this.Configuration.LaserLine3 != null && this.Configuration.LaserLine3.IsAvailable)
             {
-                ParameterCollection laserLine3Group = this.Device.TargetParameterGroup.Find(Mtb.Devices.ComponentIds.AOTF2LaserLine3);
+                ParameterCollection laserLine3Group = this.Device.TargetParameterGroup.Find(ComponentIds.AOTF2LaserLine3);
                 if (laserLine3Group != null)
                 {
                     string loc = Localizer.Instance.GetString("AOTFControl_ParameterGroup_Line3", "Line3");
@@ -418,7 +418,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             if (this.Configuration.LaserLine4 != null && this.Configuration.LaserLine4.IsAvailable)
             {
-                ParameterCollection laserLine4Group = this.Device.TargetParameterGroup.Find(Mtb.Devices.ComponentIds.AOTF2LaserLine4);
+                ParameterCollection laserLine4Group = this.Device.TargetParameterGroup.Find(ComponentIds.AOTF2LaserLine4);
                 if (laserLine4Group != null)
                 {
                     string loc = Localizer.Instance.GetString("AOTFControl_ParameterGroup_Line4", "Line4");
@@ -428,7 +428,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             if (this.Configuration.LaserLine5 != null && this.Configuration.LaserLine5.IsAvailable)
             {
-                ParameterCollection laserLine5Group = this.Device.TargetParameterGroup.Find(Mtb.Devices.ComponentIds.AOTF2LaserLine5);
+                ParameterCollection laserLine5Group = this.Device.TargetParameterGroup.Find(ComponentIds.AOTF2LaserLine5);
                 if (laserLine5Group != null)
                 {
                     string loc = Localizer.Instance.GetString("AOTFControl_ParameterGroup_Line5", "Line5");
@@ -438,7 +438,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             if (this.Configuration.LaserLine6 != null && this.Configuration.LaserLine6.IsAvailable)
             {
-                ParameterCollection laserLine6Group = this.Device.TargetParameterGroup.Find(Mtb.Devices.ComponentIds.AOTF2LaserLine6);
+                ParameterCollection laserLine6Group = this.Device.TargetParameterGroup.Find(ComponentIds.AOTF2LaserLine6);
                 if (laserLine6Group != null)
                 {
                     string loc = Localizer.Instance.GetString("AOTFControl_ParameterGroup_Line6", "Line6");
@@ -450,7 +450,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             // AdaptDeviceManager activates when the first fibre unit is selected.
             if (this.Configuration.IsBlankingAvailable)
             {
-                ParameterCollection blankingGroup = this.Device.TargetParameterGroup.Find(Mtb.Devices.ComponentIds.MDSController);
+                ParameterCollection blankingGroup = this.Device.TargetParameterGroup.Find(ComponentIds.MDSController);
                 if (blankingGroup != null)
                 {
                     string loc = Localizer.Instance.GetString("AOTFControl_ParameterGroup_Blanking", "Blanking");
@@ -525,12 +525,12 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             // Indices one to six are passed with their matching view model and device types. The
             // generic helper connects only the lines the microscope reports, and
             // FillLaserLineCollection runs once after all six.
-            this.AOTFViewModelLogicHelper<AOTF2LaserLine1ViewModel, Mtb.Devices.AOTF2LaserLine1>(this, 1, deviceManager);
-            this.AOTFViewModelLogicHelper<AOTF2LaserLine2ViewModel, Mtb.Devices.AOTF2LaserLine2>(this, 2, deviceManager);
-            this.AOTFViewModelLogicHelper<AOTF2LaserLine3ViewModel, Mtb.Devices.AOTF2LaserLine3>(this, 3, deviceManager);
-            this.AOTFViewModelLogicHelper<AOTF2LaserLine4ViewModel, Mtb.Devices.AOTF2LaserLine4>(this, 4, deviceManager);
-            this.AOTFViewModelLogicHelper<AOTF2LaserLine5ViewModel, Mtb.Devices.AOTF2LaserLine5>(this, 5, deviceManager);
-            this.AOTFViewModelLogicHelper<AOTF2LaserLine6ViewModel, Mtb.Devices.AOTF2LaserLine6>(this, 6, deviceManager);
+            this.AOTFViewModelLogicHelper<AOTF2LaserLine1ViewModel, AOTF2LaserLine1>(this, 1, deviceManager);
+            this.AOTFViewModelLogicHelper<AOTF2LaserLine2ViewModel, AOTF2LaserLine2>(this, 2, deviceManager);
+            this.AOTFViewModelLogicHelper<AOTF2LaserLine3ViewModel, AOTF2LaserLine3>(this, 3, deviceManager);
+            this.AOTFViewModelLogicHelper<AOTF2LaserLine4ViewModel, AOTF2LaserLine4>(this, 4, deviceManager);
+            this.AOTFViewModelLogicHelper<AOTF2LaserLine5ViewModel, AOTF2LaserLine5>(this, 5, deviceManager);
+            this.AOTFViewModelLogicHelper<AOTF2LaserLine6ViewModel, AOTF2LaserLine6>(this, 6, deviceManager);
 
             this.FillLaserLineCollection();
         }
@@ -539,7 +539,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
             // The slider is handled only when the connected configuration's function flags include
             // it, which is why this method must follow ConnectComplete.
-            if (this.Device.Configuration.Functions.HasFlag(Mtb.Devices.AOTFFunctions.TIRFSlider))
+            if (this.Device.Configuration.Functions.HasFlag(AOTFFunctions.TIRFSlider))
             {
                 this.isTIRFAttached = true;
 

@@ -17,6 +17,7 @@ using Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Diagnostics;
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Utilities;
 
@@ -960,7 +961,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             }
         }
 
-        void LoadFromInitializationSettings(InitializationSettings initializationSettings)
+        void LoadFromInitializationSettings(IInitializationSettingsService initializationSettings)
         {
             // Loaded first because when the flag is true its setter computes the range, and the
             // stored RelativeSearchRange below is only read when it is false.
@@ -1019,7 +1020,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
                 Camera.PropertyChanged += CameraPropertyChanged;
         }
 
-        void SaveToInitializationSettings(InitializationSettings initializationSettings)
+        void SaveToInitializationSettings(IInitializationSettingsService initializationSettings)
         {
             // Writes the same keys LoadFromInitializationSettings reads, with booleans and enums
             // turned into invariant strings.

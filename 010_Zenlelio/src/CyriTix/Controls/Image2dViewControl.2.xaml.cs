@@ -9,6 +9,7 @@
  * previewGrid when split mode changes.
  */
 using System;
+using HandleContext = Zenlelio.Micro.Graphics.GraphicElement.HandleContext;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

@@ -9,6 +9,7 @@
  * the current GraphicManipulator, which key down recreates when the selection changes.
  */
 using System;
+using HandleContext = Zenlelio.Micro.Graphics.GraphicElement.HandleContext;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -11,6 +11,7 @@
  * relies on handles found by an earlier selection press.
  */
 using System;
+using Options = Zenlelio.Micro.Options;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -25,6 +25,7 @@ using Zenlelio.Micro.Resources;
 
 namespace CyriTix.Controls
 {
+    using Cursors = System.Windows.Input.Cursors;
     [ViewControl("ImageGalleryViewModel", typeof(ImageGalleryViewModel))]
     public partial class ImageGalleryViewControl : ViewControl
     {

@@ -27,6 +27,7 @@ using Zenlelio.Micro.Resources;
 
 namespace CyriTix.Controls
 {
+    using Cursors = System.Windows.Input.Cursors;
   /// <summary>
   /// Interaction logic for SuperposedDocumentControl.xaml
   /// </summary>

@@ -7,6 +7,7 @@
  * methods do nothing when the document holds no Image2dViewModel.
  */
 using System;
+using Options = Zenlelio.Micro.Options;
 using System.Linq;
 using System.Windows;
 using CyriTix.View;

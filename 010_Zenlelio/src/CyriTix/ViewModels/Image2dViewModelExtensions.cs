@@ -5,6 +5,7 @@
  * to false. Split view on double-click is always enabled.
  */
 using System;
+using Options = Zenlelio.Micro.Options;
 using Zenlelio.Micro.Reflection;
 
 namespace CyriTix.ViewModels

@@ -7,6 +7,7 @@
  * new root object, so every change notification refers to a different instance.
  */
 using System.ComponentModel;
+using Options = Zenlelio.Micro.Options;
 using System.Windows;
 using System.Xml.Linq;
 using Zenlelio.Micro.Document;
@@ -15,6 +16,8 @@ using Zenlelio.Micro.Reflection;
 
 namespace CyriTix.ViewModels
 {
+    using XStorage = Zenlelio.Micro.XStorage;
+    using ZENLicensor = Zenlelio.Micro.ZENLicensor;
     [DataContextEntry("ImageTreeViewModel")]
     public class ImageTreeViewModel : ImageViewModel
     {

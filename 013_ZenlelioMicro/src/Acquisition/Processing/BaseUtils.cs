@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 					.Select(a => new { a, starty = Convert.ToInt32(ScalingCalculator.ConvertDistanceToPixels(a.tile.Rectangle.Y, totalMagnification, imagePixelDistance.Height)) })
 					.Select(a => new { a, sizex = Convert.ToInt32(ScalingCalculator.ConvertDistanceToPixels(a.a.tile.Rectangle.Width, totalMagnification, imagePixelDistance.Width)) })
 					.Select(a => new { a, sizey = Convert.ToInt32(ScalingCalculator.ConvertDistanceToPixels(a.a.a.tile.Rectangle.Height, totalMagnification, imagePixelDistance.Height)) })
-					.Select(a => new TilePositionInfo(new System.Drawing.Rectangle(a.a.a.startx, a.a.starty, a.sizex, a.sizey), new RowCol(a.a.a.tile.RowIndex, a.a.a.tile.ColumnIndex), a.a.a.tile.ScanIndex));
+					.Select(a => new TilePositionInfo(new System.Drawing.Rectangle(a.a.a.a.startx, a.a.a.starty, a.a.sizex, a.sizey), new RowCol(a.a.a.a.tile.RowIndex, a.a.a.a.tile.ColumnIndex), a.a.a.a.tile.ScanIndex));
 		}
 
 		private static void EnsureIppInitialization()

@@ -282,6 +282,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
 				PrefererredStitchingDirection,
 				LastCall,
 				BulkStitch,
+				// Names that callers of another version use
+				PreferredNeighborStitching = PrefererredStitchingDirection,
+				NonPreferredNeighborStitching,
 			}
 
 			private readonly BasisOfDecisionMaking basisOfDecisionMaking;

@@ -18,6 +18,7 @@ using Zenlelio.Micro.Processing.Components;
 using Zenlelio.Micro.Processing.Primitives;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using MeritMethod = Zenlelio.Micro.Processing.ExtendedDepthOfFocus.MeritMethod;
 
 namespace Zenlelio.Micro.Acquisition.Processing
 {

@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
     /// So useful for R3 and GFP.
     /// </summary>
     [PlugIn(typeof(IProcessingFilter))]
-    public class PhaseGradientCalculationFilter : SourceProcessingFilterBase, ITransformProcessingFilter
+    public class PhaseGradientCalculationFilter : SourceProcessingFilterBase, ITransformProcessingFilter, IFunctionExecuteSite
     {
         #region Fields (4) 
 

@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         /// Unlike GetMIndexFromProcessingItem, there is no null check: a null input reaches
         /// processingItem.DataBlock and throws NullReferenceException.
         /// </summary>
-        public static Imaging.PixelType PixelTypeFromProcessingItem(IProcessingItem processingItem)
+        public static Imaging.PixelType PixelTypeFromProcessingItem(this IProcessingItem processingItem)
         {
             ICameraProcessingItem item = processingItem as ICameraProcessingItem;
             if (item == null)
@@ -69,7 +69,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         /// <summary>
         /// Create image sharing memory
         /// </summary>
-        public static Imaging.Primitives.Image2d Image2dFromProcessingItem(IProcessingItem processingItem)
+        public static Imaging.Primitives.Image2d Image2dFromProcessingItem(this IProcessingItem processingItem)
         {
             ICameraProcessingItem item = processingItem as ICameraProcessingItem;
             if (item == null)
@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             }
         }
 
-        public static int GetPixelWidthFromProcessingItem(IProcessingItem processingItem)
+        public static int GetPixelWidthFromProcessingItem(this IProcessingItem processingItem)
         {
             ICameraProcessingItem item = processingItem as ICameraProcessingItem;
             if (item == null)
@@ -99,7 +99,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             }
         }
 
-        public static int GetPixelHeightFromProcessingItem(IProcessingItem processingItem)
+        public static int GetPixelHeightFromProcessingItem(this IProcessingItem processingItem)
         {
             ICameraProcessingItem item = processingItem as ICameraProcessingItem;
             if (item == null)
@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         public static void MarkAsPyramidTile(IProcessingItem processingItem)
         {
             // Needs a DataBlock on the item; sets the pyramid type to LayerN.
-            processingItem.DataBlock.PyramidType = Micro.Imaging.PyramidType.LayerN;
+            processingItem.DataBlock.PyramidType = PyramidType.LayerN;
         }
 
         public static IProcessingItem CreateProcessingItem(

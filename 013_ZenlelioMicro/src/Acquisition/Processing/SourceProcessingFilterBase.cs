@@ -26,6 +26,20 @@ namespace Zenlelio.Micro.Acquisition.Processing
             }
         }
 
+        /// <summary>
+        /// The connected sinks, in the order they were connected.
+        /// </summary>
+        protected IList<ISinkProcessingFilter> DownStreamFilters
+        {
+            get
+            {
+                lock (this.sinks)
+                {
+                    return this.sinks.ToArray();
+                }
+            }
+        }
+
         protected void DeliverDownStream(IProcessingItem dataItem)
         {
             ISinkProcessingFilter[] targets;

@@ -35,6 +35,8 @@ using Size = System.Drawing.Size;
 
 namespace Zenlelio.Micro.Acquisition.Processing
 {
+	using Graphics = System.Drawing.Graphics;
+
 	/// <summary>
 	/// Abstract base: a subclass supplies the off-reference-plane maintainer and its construct,
 	/// destruct and purge hooks. The result of stitching is written into each item's

@@ -97,7 +97,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             if (bgrndHandling == BackgroundFillType.FillWhite || bgrndHandling == BackgroundFillType.Color)
             {
                 PixelType pixelType = ProcessingItemUtils.PixelTypeFromProcessingItem(dest);
-                int maxPixVal = PixelHelper.GetMaxValue(pixelType);
+                int maxPixVal = (int)PixelHelper.GetMaxValue(pixelType);
                 ProcessingItemUtils.Clear(dest, maxPixVal);
             }
 
@@ -178,7 +178,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             if (bgrndHandling == BackgroundFillType.FillWhite || bgrndHandling == BackgroundFillType.Color)
             {
                 PixelType pixelType = ProcessingItemUtils.PixelTypeFromProcessingItem(dest);
-                int maxPixVal = PixelHelper.GetMaxValue(pixelType);
+                int maxPixVal = (int)PixelHelper.GetMaxValue(pixelType);
                 ProcessingItemUtils.Clear(dest, maxPixVal);
             }
 

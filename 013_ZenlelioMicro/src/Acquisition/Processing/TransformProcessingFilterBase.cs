@@ -63,6 +63,14 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
         protected abstract void Process(IProcessingItem item, CancellationToken token);
 
+        /// <summary>
+        /// The processing of an item the filter has nothing to do with: it passes it on unchanged.
+        /// </summary>
+        protected void Process2(IProcessingItem item, CancellationToken token)
+        {
+            this.DeliverDownStream(item);
+        }
+
         protected override void PrepareStartCore()
         {
             base.PrepareStartCore();

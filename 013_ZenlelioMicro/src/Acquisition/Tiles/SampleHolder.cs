@@ -83,6 +83,21 @@ namespace Zenlelio.Micro.Acquisition
         public bool SplitScenesInSeparateFiles { get; set; }
 
         /// <summary>
+        /// The order the tiles are visited in.
+        /// </summary>
+        public TilesScanMode ScanMode { get; set; }
+
+        /// <summary>
+        /// How the tiles cover the tile regions.
+        /// </summary>
+        public TilesCoveringMode TileRegionCoveringMode { get; set; }
+
+        /// <summary>
+        /// Where the tile grids of the tile regions are anchored.
+        /// </summary>
+        public TilesAnchorMode TileRegionAnchorMode { get; set; }
+
+        /// <summary>
         /// Whether the tiles are stitched while they are acquired.
         /// </summary>
         public bool IsOnlineStitchingEnabled { get; set; }
@@ -106,6 +121,27 @@ namespace Zenlelio.Micro.Acquisition
         /// The continual stage speed, relative (0 .. 1) to the stage's range; 0 is off.
         /// </summary>
         public double StageContinualSpeed { get; set; }
+
+        /// <summary>
+        /// Whether support points that stray from the focus surface are dropped, how many
+        /// neighbours the check takes in and at how many standard deviations a point strays; set
+        /// from the acquisition options by <see cref="UpdateFocusSurfacePropertiesFromOptions"/>.
+        /// </summary>
+        public bool IsFocusSurfaceOutlierRemovingEnabled { get; set; }
+
+        public int FocusSurfaceOutlierExpansionDegree { get; set; }
+
+        public double FocusSurfaceOutlierThresholdSigma { get; set; }
+
+        /// <summary>
+        /// Takes the focus surface outlier settings from the acquisition options.
+        /// </summary>
+        public void UpdateFocusSurfacePropertiesFromOptions()
+        {
+            IsFocusSurfaceOutlierRemovingEnabled = AcquisitionOptions.IsFocusSurfaceOutlierRemovingEnabled;
+            FocusSurfaceOutlierExpansionDegree = AcquisitionOptions.FocusSurfaceOutlierExpansionDegree;
+            FocusSurfaceOutlierThresholdSigma = AcquisitionOptions.FocusSurfaceOutlierThresholdSigma;
+        }
 
         /// <summary>
         /// True when more than one region (tile region or single tile region) is acquired.
@@ -194,6 +230,9 @@ namespace Zenlelio.Micro.Acquisition
             Name = st.GetElementValue("Name", string.Empty);
             overlap = st.GetElementValue("Overlap", DefaultOverlap);
             SplitScenesInSeparateFiles = st.GetElementValue("SplitScenesInSeparateFiles", false);
+            ScanMode = ParseEnum(st.GetElementValue("ScanMode", string.Empty), TilesScanMode.Meander);
+            TileRegionCoveringMode = ParseEnum(st.GetElementValue("TileRegionCoveringMode", string.Empty), TilesCoveringMode.CompleteCovering);
+            TileRegionAnchorMode = ParseEnum(st.GetElementValue("TileRegionAnchorMode", string.Empty), TilesAnchorMode.TopLeft);
             IsOnlineStitchingEnabled = st.GetElementValue("IsOnlineStitchingEnabled", false);
             IsOnlinePyramidEnabled = st.GetElementValue("IsOnlinePyramidEnabled", false);
             UseStageContinualSpeed = st.GetElementValue("UseStageContinualSpeed", false);
@@ -248,6 +287,9 @@ namespace Zenlelio.Micro.Acquisition
             st.SetElementValue("Name", Name);
             st.SetElementValue("Overlap", Overlap);
             st.SetElementValue("SplitScenesInSeparateFiles", SplitScenesInSeparateFiles);
+            st.SetElementValue("ScanMode", ScanMode.ToString());
+            st.SetElementValue("TileRegionCoveringMode", TileRegionCoveringMode.ToString());
+            st.SetElementValue("TileRegionAnchorMode", TileRegionAnchorMode.ToString());
             st.SetElementValue("IsOnlineStitchingEnabled", IsOnlineStitchingEnabled);
             st.SetElementValue("IsOnlinePyramidEnabled", IsOnlinePyramidEnabled);
             st.SetElementValue("UseStageContinualSpeed", UseStageContinualSpeed);
@@ -271,6 +313,12 @@ namespace Zenlelio.Micro.Acquisition
             {
                 arrays.SaveAddElementData("SingleTileRegionArray", array);
             }
+        }
+
+        private static T ParseEnum<T>(string text, T fallback) where T : struct
+        {
+            T value;
+            return Enum.TryParse(text, out value) ? value : fallback;
         }
 
         public override string ToString()

@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.Acquisition
                     var tiles = new List<Tile>(columns);
                     for (int column = 0; column < columns; column++)
                     {
-                        tiles.Add(new Tile(column, row, left + (column * stepX), top + (row * stepY)));
+                        tiles.Add(new Tile(column, row, left + (column * stepX), top + (row * stepY), tileDimension.Width, tileDimension.Height, (row * columns) + column + 1));
                     }
 
                     yield return tiles;

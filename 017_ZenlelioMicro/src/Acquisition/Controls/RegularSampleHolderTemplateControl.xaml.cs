@@ -7,6 +7,7 @@
  * text of the matching category entry.
  */
 using System.Windows;
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.CoreControls;
 
@@ -65,7 +66,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
             this.templateViewModel = this.DataContext as TilesSampleHolderTemplateViewModel;
             if (this.templateViewModel != null)
             {
-                InitializationSettings initSettings = InitializationSettings.Instance;
+                var initSettings = InitializationSettings.Instance;
                 this.templateViewModel.SupportPointColumns = initSettings.GetValue("TilesAcquisition", "TemplateSupportPointColumns", 2);
                 this.templateViewModel.SupportPointRows = initSettings.GetValue("TilesAcquisition", "TemplateSupportPointRows", 2);
             }
@@ -75,7 +76,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
         {
             if (this.templateViewModel != null)
             {
-                InitializationSettings initSettings = InitializationSettings.Instance;
+                var initSettings = InitializationSettings.Instance;
                 initSettings.SetValue("TilesAcquisition", "TemplateSupportPointColumns", this.templateViewModel.SupportPointColumns);
                 initSettings.SetValue("TilesAcquisition", "TemplateSupportPointRows", this.templateViewModel.SupportPointRows);
             }

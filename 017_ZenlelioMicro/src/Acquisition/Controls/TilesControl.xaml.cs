@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Application;
@@ -97,7 +98,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
-      InitializationSettings settings = InitializationSettings.Instance;
+      var settings = InitializationSettings.Instance;
       // The current IsExpanded is passed as the default, so the state set in markup stays when
       // nothing has been saved yet.
       tileRegionsExpander.IsExpanded = settings.GetValue(layoutGroup, tileRegionsExpanderLayoutName, tileRegionsExpander.IsExpanded);
@@ -112,7 +113,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
-      InitializationSettings settings = InitializationSettings.Instance;
+      var settings = InitializationSettings.Instance;
       settings.SetValue(layoutGroup, tileRegionsExpanderLayoutName, tileRegionsExpander.IsExpanded);
       settings.SetValue(layoutGroup, positionsExpanderLayoutName, positionsExpander.IsExpanded);
       if (TilesViewModel != null) {

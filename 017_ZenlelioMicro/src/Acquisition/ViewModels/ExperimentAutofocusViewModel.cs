@@ -465,11 +465,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				{
 					if (this.IsMicroscopeInverted)
 					{
-						this.SoftwareAutofocusSetup.DoBacklashCorrection = 1;
+						this.SoftwareAutofocusSetup.DoBacklashCorrection = Direction.PositiveDirection;
 					}
 					else
 					{
-						this.SoftwareAutofocusSetup.DoBacklashCorrection = -1;
+						this.SoftwareAutofocusSetup.DoBacklashCorrection = Direction.NegativeDirection;
 					}
 				}
 				else

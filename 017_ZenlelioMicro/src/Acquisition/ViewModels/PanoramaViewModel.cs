@@ -21,6 +21,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using System.Text;
     using System.Windows;
     using System.Windows.Threading;
+    using Zenlelio.Micro.Interfaces;
     using Zenlelio.Micro.Application;
     using Zenlelio.Micro.Controls;
     using Zenlelio.Micro.Devices;
@@ -2173,7 +2174,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
         private void LoadInitializationSettings()
         {
-            InitializationSettings initializationSettings = InitializationSettings.Instance;
+            var initializationSettings = InitializationSettings.Instance;
             // Each value falls back to its default constant when the store has no entry.
             this.minImageBoundsX = initializationSettings.GetValue(PanoramaInitializationSectionName, "MinImageBoundsX", DefaultMinImageBoundsX);
             this.maxImageBoundsX = initializationSettings.GetValue(PanoramaInitializationSectionName, "MaxImageBoundsX", DefaultMaxImageBoundsX);
@@ -2183,7 +2184,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
         private void SaveInitializationSettings()
         {
-            InitializationSettings initializationSettings = InitializationSettings.Instance;
+            var initializationSettings = InitializationSettings.Instance;
             initializationSettings.SetValue(PanoramaInitializationSectionName, "MinImageBoundsX", this.minImageBoundsX);
             initializationSettings.SetValue(PanoramaInitializationSectionName, "MaxImageBoundsX", this.maxImageBoundsX);
             initializationSettings.SetValue(PanoramaInitializationSectionName, "MinImageBoundsY", this.minImageBoundsY);

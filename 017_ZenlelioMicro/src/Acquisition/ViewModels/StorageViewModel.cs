@@ -780,7 +780,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// <summary>
         /// Gets the command sink.
         /// </summary>
-        protected Zenlelio.Micro.Processing.ViewModels.CommandSink CommandSink
+        protected Zenlelio.Micro.Processing.Controls.CommandSink CommandSink
         {
             get { return commandSink; }
         }
@@ -805,7 +805,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// Created together with the object and never replaced, so every call goes to the same
         /// sink.
         /// </summary>
-        private readonly Zenlelio.Micro.Processing.ViewModels.CommandSink commandSink =
-            new Zenlelio.Micro.Processing.ViewModels.CommandSink();
+        private readonly Zenlelio.Micro.Processing.Controls.CommandSink commandSink =
+            new Zenlelio.Micro.Processing.Controls.CommandSink();
     }
 }

@@ -9,6 +9,7 @@
  * switches and is written back to settings on close, when the camera setting and normal
  * calibration mode are restored and the context is released.
  */
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Document;
 using System;
 using System.Collections.Generic;
@@ -1516,7 +1517,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             return state;
         }
 
-        private void LoadParameters(InitializationSettings initializationSettings)
+        private void LoadParameters(IInitializationSettingsService initializationSettings)
         {
             // A missing key yields -1, so the ROI is restored only when all four values exist and
             // are non-negative. Left 100, top 50, width 96 and height 240 restore that rectangle,
@@ -1532,7 +1533,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
         }
 
-        private void SaveParameters(InitializationSettings initializationSettings)
+        private void SaveParameters(IInitializationSettingsService initializationSettings)
         {
             // The current ROI takes precedence over the saved copy, and values are truncated to
             // whole pixels, so a width of 95.7 is stored as 95. With neither ROI present the

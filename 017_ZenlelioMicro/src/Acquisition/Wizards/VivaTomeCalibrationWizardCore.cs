@@ -13,6 +13,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows;
 
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Cameras.Primitives;
 using Zenlelio.Micro.Devices;
@@ -1105,7 +1106,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// Without settings the built-in defaults are used; with settings, each value falls back to
         /// its default when missing.
         /// </summary>
-        private void LoadParameters(InitializationSettings initializationSettings)
+        private void LoadParameters(IInitializationSettingsService initializationSettings)
         {
             if (this.CalibrationFunction == null)
             {
@@ -1141,7 +1142,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// Only the two UI options are written; the registration values read by LoadParameters are
         /// never written back.
         /// </summary>
-        private void SaveParameters(InitializationSettings initializationSettings)
+        private void SaveParameters(IInitializationSettingsService initializationSettings)
         {
             if (this.CalibrationFunction == null || initializationSettings == null || string.IsNullOrEmpty(UniqueName))
             {

@@ -9,6 +9,7 @@
 using System;
 using System.Timers;
 
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Acquisition.Controls;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Processing;
@@ -149,7 +150,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             timer.Stop();
         }
 
-        private void LoadParameters(InitializationSettings initializationSettings)
+        private void LoadParameters(IInitializationSettingsService initializationSettings)
         {
             // Both enum settings are read with an empty string as the default, and the current
             // value is passed as the fallback argument.
@@ -176,7 +177,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             elnerioFunction.VericalRegions = VerticalRegions;
         }
 
-        private void SaveParameters(InitializationSettings initializationSettings)
+        private void SaveParameters(IInitializationSettingsService initializationSettings)
         {
         }
 

@@ -17,7 +17,7 @@ using Zenlelio.Micro.Components.Cameras;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
-using Zenlelio.Micro.Hardware.ActionManager;
+using static Zenlelio.Micro.Hardware.ActionManager;
 using CyriTix;
 using Zenlelio.Micro.Reflection;
 

@@ -1022,7 +1022,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 log.DebugFormat("GetTemplate():  templateConditions: '" + stringOfTemplateConditions + "'");
                 // Relies on Templates having been created by Initialize, so Initialize must be
                 // called before this.
-                if (this.Templates.GetTemplate(TemplateName, providedValues, templateConditions, ref xmlResult))
+                if (this.Templates.GetTemplate(TemplateName, providedValues, templateConditions, out xmlResult))
                 {
                     return true;
                 }

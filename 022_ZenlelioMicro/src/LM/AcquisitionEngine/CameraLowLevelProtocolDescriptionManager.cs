@@ -17,6 +17,7 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Components.Mtb;
+using ConfigurationBase = Zenlelio.Micro.Devices.DeviceConfiguration;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {

@@ -22,6 +22,7 @@ using Zenlelio.Micro.Components.Compounds;
 using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Compounds;
+using Autofocus = Zenlelio.Micro.Components.Compounds.Autofocus;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;

@@ -15,7 +15,7 @@ using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
-using Zenlelio.Micro.Hardware.ActionManager;
+using static Zenlelio.Micro.Hardware.ActionManager;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine

@@ -20,10 +20,12 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Reflection;
-using Helper = Zenlelio.Micro.Hardware.Helper;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {
+	// Inside the namespace: Zenlelio.Micro.Helper (a namespace) would hide an alias outside it.
+	using Helper = Zenlelio.Micro.Hardware.Helper;
+
 	[LowLevelProtocolExecuter(typeof(HardwareComponent))]
 	public class LowLevelProtocolExecuterBase : ILowLevelProtocolExecuter
 	{

@@ -5,6 +5,7 @@
  * reason, when any collection sets an external or gated lamp mode or carries a shutter state.
  */
 using Zenlelio.Micro.Components.Mtb;
+using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;

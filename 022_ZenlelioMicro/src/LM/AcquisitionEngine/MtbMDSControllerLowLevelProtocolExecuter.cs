@@ -178,7 +178,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // Now create Template LLP with data values.  
 
                         // Step 1: replace KEY-values
-                        IList<Tuple<string, string>> replaceKeyList = new List<Tuple<string, string>>();
+                        List<Tuple<string, string>> replaceKeyList = new List<Tuple<string, string>>();
                         replaceKeyList.Add(new Tuple<string, string>("ComponentId", this.Component.ComponentId));
                         // The blanked flag is inverted for the output: IsBlanked true gives
                         // DOutValue "False" and DOutName "low", and IsBlanked false gives "True"

@@ -20,6 +20,13 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// Bottom
 		/// </summary>
-		Bottom
+		Bottom,
+		// Names that callers of another version use
+		MinXMinY = 4,
+		MinYMinX = 5,
+		LeftVertical = 6,
+		RigthVertical = 7,
+		BottomHorizontal = 8,
+		TopHorizontal = 9,
 	}
 }

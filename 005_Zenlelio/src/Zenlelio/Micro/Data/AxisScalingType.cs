@@ -16,6 +16,10 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// Fixed
 		/// </summary>
-		Fixed
+		Fixed,
+		// Names that callers of another version use
+		Normal = 3,
+		Custom = 4,
+		AutoScale = 5,
 	}
 }

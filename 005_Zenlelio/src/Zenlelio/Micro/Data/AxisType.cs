@@ -16,6 +16,13 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// XYAbscissa
 		/// </summary>
-		XYAbscissa
+		XYAbscissa,
+		// Names that callers of another version use
+		XAxis = Abscissa,
+		YAxis = Ordinate,
+		Numeric = 3,
+		Category = 4,
+		Value = 5,
+		TimeAxis = 6,
 	}
 }

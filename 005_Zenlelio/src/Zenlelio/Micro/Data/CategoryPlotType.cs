@@ -28,6 +28,9 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// Histogram
 		/// </summary>
-		Histogram
+		Histogram,
+		// Names that callers of another version use
+		StackedArea = 6,
+		Slice = 7,
 	}
 }

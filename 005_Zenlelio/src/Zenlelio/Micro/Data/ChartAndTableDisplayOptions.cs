@@ -10,6 +10,11 @@ namespace Zenlelio.Micro.Data
 		VerticalSplit,
 		HorizontalSplit,
 		TableChartVerticalSplit,
-		TableChartHorizontalSplit
+		TableChartHorizontalSplit,
+		// Names that callers of another version use
+		TableAndChartVerticalSplit = 6,
+		TableAndChartHorizontalSplit = 7,
+		TableAndChartVerticalSplit_ChartFirst = 8,
+		TableAndChartHorizontalSplit_ChartFirst = 9,
 	}
 }

@@ -18,6 +18,9 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// Time
 		/// </summary>
-		Time
+		Time,
+		// Names that callers of another version use
+		ByNumber = 3,
+		ByDateTime = 4,
 	}
 }

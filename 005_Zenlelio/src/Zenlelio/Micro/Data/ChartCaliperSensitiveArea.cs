@@ -24,6 +24,15 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// ConnectorCenterArea
 		/// </summary>
-		ConnectorCenterArea
+		ConnectorCenterArea,
+		// Names that callers of another version use
+		ConnectorLine = ConnectorLineArea,
+		Left = 5,
+		Right = 6,
+		Connector = 7,
+		Whole = 8,
+		LeftHook = 9,
+		RightHook = 10,
+		WholeLine = 11,
 	}
 }

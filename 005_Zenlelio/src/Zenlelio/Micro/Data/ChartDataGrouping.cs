@@ -15,5 +15,8 @@ namespace Zenlelio.Micro.Data
 		Interleaved,
 		// Names that callers of another version use: they act as the default
 		Separated = Separate,
+		// Names that callers of another version use
+		Value = 2,
+		Together = 3,
 	}
 }

@@ -16,6 +16,10 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// Only time is shown
 		/// </summary>
-		OnlyTime
+		OnlyTime,
+		// Names that callers of another version use
+		ByDateTime = 3,
+		ByDate = 4,
+		ByTime = 5,
 	}
 }

@@ -46,5 +46,20 @@ namespace Zenlelio.Micro.Data
 		/// Middle Center handle
 		/// </summary>
 		MiddleCenterHandle,
+		// Names that callers of another version use
+		MoveCaption = 10,
+		MoveText = 11,
+		UpperLeft = 12,
+		LowerRight = 13,
+		UpperRight = 14,
+		LowerLeft = 15,
+		Left = 16,
+		Right = 17,
+		Top = 18,
+		Bottom = 19,
+		RowUp = 20,
+		RowDown = 21,
+		ColumnLeft = 22,
+		ColumnRight = 23,
 	}
 }

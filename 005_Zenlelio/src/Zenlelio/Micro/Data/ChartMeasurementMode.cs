@@ -21,6 +21,12 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// selection of ChartMeasurement ChartCaliperY
 		/// </summary>
-		CaliperY
+		CaliperY,
+		// Names that callers of another version use
+		XCaliper = CaliperX,
+		YCaliper = CaliperY,
+		MeasurementMode = 4,
+		None = 5,
+		Intensity = 6,
 	}
 }

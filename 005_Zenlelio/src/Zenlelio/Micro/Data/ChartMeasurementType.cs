@@ -16,6 +16,10 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// ChartCaliperY
 		/// </summary>
-		ChartCaliperY
+		ChartCaliperY,
+		// Names that callers of another version use
+		XCaliper = 3,
+		Point = 4,
+		Line = 5,
 	}
 }

@@ -20,6 +20,13 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// panning window
 		/// </summary>
-		Panning
+		Panning,
+		// Names that callers of another version use
+		Edit = 4,
+		Zoom = 5,
+		Pan = 6,
+		SelectionMode = 7,
+		SetZoomRectangle = 8,
+		PanningMode = 9,
 	}
 }

@@ -32,6 +32,14 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// SeriesArea
 		/// </summary>
-		SeriesArea
+		SeriesArea,
+		// Names that callers of another version use
+		SensitiveAreaLegend = 7,
+		Plot = 8,
+		Legend = 9,
+		XAxisBottom = 10,
+		XAxisTop = 11,
+		YAxisLeft = 12,
+		YAxisRight = 13,
 	}
 }

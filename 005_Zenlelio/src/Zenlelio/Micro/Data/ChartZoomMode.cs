@@ -16,6 +16,8 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// CustomZoom
 		/// </summary>
-		CustomZoom
+		CustomZoom,
+		// Names that callers of another version use
+		IncreaseZoom = 3,
 	}
 }

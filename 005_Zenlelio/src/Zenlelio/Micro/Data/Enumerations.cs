@@ -21,7 +21,10 @@ namespace Zenlelio.Micro.Data
         /// Stands please note!!! workaround for huge original input for the antigrain... chart rendering
         /// which must be implemented not here ... to big size input problems!
         /// </summary>
-        OnlyChartTransparent
+        OnlyChartTransparent,
+        // Names that callers of another version use
+        ChartAlone = 3,
+        DataDisplayWithChart = 4,
     }
 
     /// <summary>
@@ -52,7 +55,10 @@ namespace Zenlelio.Micro.Data
         Top,
         Right,
         Bottom,
-        CustomMove
+        CustomMove,
+        // Names that callers of another version use
+        ChartArea = 5,
+        Custom = 6,
     }
 
     /// <summary>
@@ -85,7 +91,14 @@ namespace Zenlelio.Micro.Data
         HorizontalSectionChart, //rotate classic
         VerticalSectionChart, //rotate classic
         ClassicSectionChart, //normal
-        SquareSectionChart //in future version issue
+        SquareSectionChart, //in future version issue
+        // Names that callers of another version use
+        Horizontal = HorizontalSectionChart,
+        Vertical = VerticalSectionChart,
+        Square = SquareSectionChart,
+        None = 4,
+        NotSectioned = 5,
+        Multi = 6,
     }
 
     /// <summary>
@@ -160,7 +173,9 @@ namespace Zenlelio.Micro.Data
     {
         None,
         OneSided,
-        TwoSided
+        TwoSided,
+        // Names that callers of another version use
+        BothSides = 3,
     }
 
     /// <summary>
@@ -185,7 +200,14 @@ namespace Zenlelio.Micro.Data
         tdNone,
         tdInside,
         tdOutside,
-        tdCross
+        tdCross,
+        // Names that callers of another version use
+        None = tdNone,
+        Inside = tdInside,
+        Outside = tdOutside,
+        Across = tdCross,
+        AfterScale = 4,
+        InsideXScaleStroke = 5,
     }
 
     public enum TickSettingType

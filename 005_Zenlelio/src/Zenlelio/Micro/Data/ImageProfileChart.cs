@@ -434,7 +434,7 @@ namespace Zenlelio.Micro.Data
         /// <param name="pt">The position of mouse.</param>
         /// <param name="measurementTool">The measurement tool that the mouse captured.</param>
         /// <param name="caliperSensArea">The sensitive region that the mouse captured.</param>
-        public void ProcessProfileMouseMove(Point pt, ref ChartMeasurementMode measurementTool, ref ChartCaliperSensitiveArea caliperSensArea)
+        public void ProcessProfileMouseMove(Point pt, out ChartMeasurementMode measurementTool, out ChartCaliperSensitiveArea caliperSensArea)
         {
             // Normal and None are the results when nothing is hit. The ref parameters are reset on
             // every call, so a caller never keeps a stale hit.

@@ -17,7 +17,14 @@ namespace Zenlelio.Micro.Data
             {
                 ps.SetProperty(propertyName, value);
             }
+
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
+
+        /// <summary>
+        /// Raised after <see cref="SetProperty"/> has set a property on all items.
+        /// </summary>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// If one value is different, return null.

@@ -13,4 +13,6 @@ public enum LocalEventType
 	Close,
 	// Names that callers of another version use: they act as the default
 	Informational = Info,
+	// Names that callers of another version use
+	InternalError = 6,
 }

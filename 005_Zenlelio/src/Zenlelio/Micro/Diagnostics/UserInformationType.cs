@@ -24,4 +24,19 @@ public enum UserInformationType
 	Answer,
 	Function,
 	Trace,
+	// Names that callers of another version use
+	Information = 13,
+	Failure = 14,
+
+	// Names that callers of another version use
+	Internal = 15,
+	Success = 16,
+	Critical = 17,
+
+	// Names that the acquisition engine (022) uses; it ranks levels by value (the highest level of
+	// its components wins, an error is any level from ErrorTemporary on), so a success lies below
+	// every level and a temporary error counts as an error.
+	SuccessFull = -1,
+	ErrorTemporary = Error,
+	FatalError = 18
 }

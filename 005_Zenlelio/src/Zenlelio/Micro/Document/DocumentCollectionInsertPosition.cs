@@ -7,5 +7,7 @@ public enum DocumentCollectionInsertPosition
 {
 	First,
 	Last,
-	BeforeActive
+	BeforeActive,
+	// Names that callers of another version use
+	End = Last
 }

@@ -11,5 +11,8 @@ public enum FileTypeUsage
 	None = 0,
 	Load = 1,
 	Save = 2,
-	LoadAndSave = 3
+	LoadAndSave = 3,
+	// Names that callers of another version use
+	FileMask = 1 << 2,
+	OpenImage = 1 << 3,
 }

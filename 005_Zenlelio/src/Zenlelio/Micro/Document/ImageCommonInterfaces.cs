@@ -40,6 +40,22 @@ namespace Zenlelio.Micro.Document
         // Names that callers of another version use: they act as the default
         ImageData = 1 << 12,
         OverlayChanged = 1 << 13,
+        // Names that callers of another version use
+        MetadataChanged = Metadata,
+        Overlay = OverlayChanged,
+        Dimensions = DimensionChanged,
+        FullRefresh = All,
+        MustRedraw = 1 << 14,
+        Structure = 1 << 15,
+        NewData = 1 << 16,
+        SubBlocks = 1 << 17,
+        ContentOnly = 1 << 18,
+        MassChanged = 1 << 19,
+        Data = 1 << 20,
+        Configuration = 1 << 21,
+        Parameters = 1 << 22,
+        LabelAndOverlay = 1 << 23,
+        Appearance = 1 << 24,
     }
 
     /// <summary>

@@ -6,6 +6,14 @@ namespace Zenlelio.Micro.Graphics
     public enum ChangeDirection
     {
         Ascending = 0,
-        Descending = 1
+        Descending = 1,
+        XInc = Ascending,
+        // Names that callers of another version use
+        Forward = Ascending,
+        Reverse = Descending,
+        LeftToRight = 2,
+        RightToLeft = 3,
+        TopToBottom = 4,
+        BottomToTop = 5,
     }
 }

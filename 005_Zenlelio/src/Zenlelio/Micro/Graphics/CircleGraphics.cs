@@ -27,7 +27,9 @@ namespace Zenlelio.Micro.Graphics {
 			Standard,
 			InOut,
 			OutIn,
-			Points
+			Points,
+			// Names that callers of another version use
+			TaugentPoints = 4,
 		}
 
 		#region Fields

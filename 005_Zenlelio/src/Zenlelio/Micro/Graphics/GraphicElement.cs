@@ -16,7 +16,7 @@ namespace Zenlelio.Micro.Graphics
     /// and leaves the geometry to the derived shape through the protected *Core methods: each public
     /// operation (render, transform, persist, hit test...) calls its Core counterpart.
     /// </summary>
-    public abstract class GraphicElement : INotifyPropertyChanged, IXPersistable, ICloneable
+    public abstract partial class GraphicElement : INotifyPropertyChanged, IXPersistable, ICloneable
     {
         /// <summary>
         /// Where a handle sits on its shape; it decides the handle's look.
@@ -55,7 +55,10 @@ namespace Zenlelio.Micro.Graphics
             RectBottom,
             RectBottomRight,
             RectRotater,
-            ReferenceCenter
+            ReferenceCenter,
+            // Names that callers of another version use
+            Default = Rectangle,
+            HandleDrawing = 14,
         }
 
         /// <summary>
@@ -174,7 +177,7 @@ namespace Zenlelio.Micro.Graphics
         private string dataSourceText;
         private string dataSourceFormat;
         private string measurementText = string.Empty;
-        private object use;
+        private bool use;
         private HandleCollection handles;
         private double hairlineThickness = 1.0;
         private double markerSize = 10.0;
@@ -272,9 +275,9 @@ namespace Zenlelio.Micro.Graphics
         }
 
         /// <summary>
-        /// Gets or sets a free usage tag.
+        /// Gets or sets whether the element is in use (e.g. counted in measurements).
         /// </summary>
-        public object Use
+        public bool Use
         {
             get => use;
             set => SetField(ref use, value, nameof(Use));

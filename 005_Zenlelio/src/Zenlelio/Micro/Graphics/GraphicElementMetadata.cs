@@ -55,6 +55,10 @@ namespace Zenlelio.Micro.Graphics
             /// Graphic element has annotation.
             /// </summary>
             HasAnnotation = 64,
+            // Names that callers of another version use
+            Fill = 1 << 7,
+            MoveNavigation = 1 << 8,
+            StretchNavigation = 1 << 9,
         }
 
         /// <summary>

@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Graphics
         public Size RenderedSize => renderedSize;
 
         /// <summary>Gets the number of lines of the text.</summary>
-        public int NumberOfLine => numberOfLine;
+        public int NumberOfLine { get => numberOfLine; set => numberOfLine = value; }
 
         /// <summary>Gets or sets whether the text can be edited.</summary>
         public bool IsEditable

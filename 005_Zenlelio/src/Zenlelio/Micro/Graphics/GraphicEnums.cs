@@ -40,13 +40,20 @@ namespace Zenlelio.Micro.Graphics
         DownwardsDiagonal,
         UpwardsDiagonal,
         Cross,
-        DiagonalCross
+        DiagonalCross,
+        // Names that callers of another version use
+        Empty = None,
+        HorizontalHatch = HorizontalLine,
+        VerticalHatch = VerticalLine,
+        CrossDiagonalHatch = DiagonalCross,
+        ForwardDiagonalHatch = DownwardsDiagonal,
+        BackwardDiagonalHatch = UpwardsDiagonal,
     }
 
     /// <summary>
     /// Defines the possible edit operation flags.
     /// </summary>
-    public enum GraphicEditFlags
+    public enum GraphicEditFlags : long
     {
         /// <summary>
         /// No specific edit will be made to the graphic.
@@ -71,7 +78,52 @@ namespace Zenlelio.Micro.Graphics
         /// <summary>
         /// All possible edit operations are allowed (e.g. coordinates, appearance, moving, resizing)
         /// </summary>
-        All
+        All,
+        // Names that callers of another version use
+        None = NoEdit,
+        ProhibitMove = 1 << 3,
+        ProhibitSize = 1 << 4,
+        Position = 1 << 5,
+        PropertyUpdated = 1 << 6,
+        Start = 1 << 7,
+        StartEnd = 1 << 8,
+        Translated = 1 << 9,
+        Geometry = 1 << 10,
+        Resource = 1 << 11,
+        TransformScale = 1 << 12,
+        Transform = 1 << 13,
+        GEOMETRY = 1 << 14,
+        BOUNDING_BOX = 1 << 15,
+        MovingHandle = 1 << 16,
+        Moving = 1 << 17,
+        AnywherePosition = 1 << 18,
+        AnywhereSize = 1 << 19,
+        Undo = 1 << 20,
+        Resize = 1 << 21,
+        MoveXY = 1 << 22,
+        HandlePosition = 1 << 23,
+        Layout = 1 << 24,
+        LimitMovementToContainerBounds = 1 << 25,
+        Line = 1 << 26,
+        GeometryChanged = 1 << 27,
+        TextChanged = 1 << 28,
+        Translation = 1 << 29,
+        ElementRelocated = 1 << 30,
+        ElementTransformed = 1L << 31,
+        Drawing = 1L << 32,
+        DrawingFinished = 1L << 33,
+        Points = 1L << 34,
+        ImageView = 1L << 35,
+        Size = 1L << 36,
+        Bounds = 1L << 37,
+        Handles = 1L << 38,
+        Text = 1L << 39,
+        New = 1L << 40,
+        // Names that callers of another version use
+        AllGraphicPositionMask = 1L << 41,
+        HorizontalPositionMask = 1L << 42,
+        LinearPositionMask = 1L << 43,
+        VerticalPositionMask = 1L << 44,
     }
 
     /// <summary>
@@ -167,6 +219,30 @@ namespace Zenlelio.Micro.Graphics
         InvisibleOnClipboard = 0x0200,
         InvisibleOnImage = 0x0400,
         Protected = 0x0800,
+        // Names that callers of another version use
+        IsVisible = Visible,
+        MoveLock = ElementsNoMove,
+        NonMovable = ElementsNoMove,
+        SizeLock = ElementsNoResize,
+        SelectionLock = ElementsNoSelect,
+        NonSelectable = ElementsNoSelect,
+        NoInteraction = ElementsNoAction,
+        ExcludeFromSpecialArrangements = 1 << 12,
+        System = 1 << 13,
+        Annotation = 1 << 14,
+        Duplicate = 1 << 15,
+        Resizable = 1 << 16,
+        Locked = 1 << 17,
+        NoRasterize = 1 << 18,
+        NonResolvable = 1 << 19,
+        FrontView = 1 << 20,
+        CanCopy = 1 << 21,
+        ReadOnly = 1 << 22,
+        CanDelete = 1 << 23,
+        Cache = 1 << 24,
+        GenerateImage = 1 << 25,
+        CreationMask = 1 << 26,
+        Volatile = 1 << 27,
     };
 
     /// <summary>
@@ -188,7 +264,15 @@ namespace Zenlelio.Micro.Graphics
         /// <summary>
         /// Graphic Layers fixed layer
         /// </summary>
-        FixedLayer = 0x0004
+        FixedLayer = 0x0004,
+        // Names that callers of another version use
+        ImageSubsetMetadata = 1 << 3,
+        DocumentMetadata = 1 << 4,
+        FixedLayers = FixedLayer,
+        ImageMetadata = 1 << 5,
+        Subset = SubsetLayer,
+        Current = 1 << 6,
+        All = 1 << 7,
     };
 
     /// <summary>
@@ -205,7 +289,25 @@ namespace Zenlelio.Micro.Graphics
         /// <summary>
         /// Existing graphics elements can be edited or removed.
         /// </summary>
-        EditGraphics
+        EditGraphics,
+        // Names that callers of another version use
+        Draw = DrawGraphics,
+        Edit = EditGraphics,
+        Normal = 2,
+        Transform = 3,
+        Touch = 4,
+        Done = 5,
+        Created = 6,
+        Modified = 7,
+        Drawing = 8,
+        Editing = 9,
+        Modifying = 10,
+        Idle = 11,
+        Moving = 12,
+        DrawElement = 13,
+        EditElement = 14,
+        Create = 15,
+        Edition = 16,
     }
 
     /// <summary>
@@ -236,7 +338,14 @@ namespace Zenlelio.Micro.Graphics
         Dash,
         Dot,
         DashDot,
-        DashDotDot
+        DashDotDot,
+        // Names that callers of another version use
+        Dotted = 6,
+        Simple = 7,
+        // Names that callers of another version use
+        Dashed = Dash,
+        Normal = Solid,
+        Common = 8,
     }
 
     public enum LineEndingsStyle
@@ -251,7 +360,11 @@ namespace Zenlelio.Micro.Graphics
         /// <summary>A dot (a small filled circle) at the line end.</summary>
         Dot,
         /// <summary>A plain arrow head (two strokes) at the line end.</summary>
-        Arrow
+        Arrow,
+        // Names that callers of another version use
+        TriangleArrowhead = 9,
+        Arrow2Open = 10,
+        Arrow2Closed = 11,
     }
 
     public enum LineInterpolationStyle
@@ -272,7 +385,12 @@ namespace Zenlelio.Micro.Graphics
     {
         None,
         Stretch,
-        Clip
+        Clip,
+        // Names that callers of another version use
+        Fit = 3,
+        Centered = 4,
+        // Names that callers of another version use
+        Uniform = Fit,
     }
 
     /// <summary>

@@ -44,6 +44,29 @@ namespace Zenlelio.Micro.Graphics
         RegionsOfInterest,
         UserGraphic,
         Annotations = Annotation,
+        // Names that callers of another version use
+        Roi = ROI,
+        BleachRegions = BleachRois,
+        Analysis = 33,
+        Controller = 34,
+        Manipulation = 35,
+        Presentation = 36,
+        Defined = 37,
+        Grid = 38,
+        ScreenRoi = 39,
+        DefaultDrawingLayer = 40,
+        RectRoi = 41,
+        Graphics = 42,
+        FieldOfScan = 43,
+        DataGrid = 44,
+        CustomValue = 45,
+        Measurement = 46,
+        FrontView = 47,
+        TestTile = 48,
+        Bleach = 49,
+        SubsetOverlay = 50,
+        // Names that callers of another version use
+        MEASUREMENT = Measurement,
     }
 
     /// <summary>

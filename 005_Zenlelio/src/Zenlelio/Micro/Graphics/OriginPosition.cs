@@ -6,6 +6,8 @@ namespace Zenlelio.Micro.Graphics
         /// Tells whether a position is taken from the top-left corner or the center.
         /// </summary>
         TopLeft,
-        Center
+        Center,
+        // Names that callers of another version use
+        UpperLeft = 2,
     }
 }

@@ -62,6 +62,15 @@ namespace Zenlelio.Micro.Interfaces
         AnalysisExecutionCommandAction = AnalysisExecution,
         ExperimentExecutionCommandAction = ExperimentExecution,
         InteractiveMeasurementExecutionCommandAction = InteractiveMeasurementExecution,
+        // Names that callers of another version use
+        ScriptOnlyAction = 11,
+        DisplaySetting = 12,
+        HandledDocumentAction = 13,
+        PropertyChanged = 14,
+        PropertySet = 15,
+        FunctionCompleted = 16,
+        RecordAsManual = 17,
+        RecordAsModification = 18,
     }
 
     public enum MovieResizeMode

@@ -31,6 +31,8 @@ namespace Zenlelio.Micro.LM
         /// <summary>
         /// Glycerine.
         /// </summary>
-        Glycerine = 0x08
+        Glycerine = 0x08,
+
+        Glycerol = Glycerine
     }
 }

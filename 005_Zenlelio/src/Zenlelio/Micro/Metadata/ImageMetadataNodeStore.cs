@@ -141,6 +141,14 @@ namespace Zenlelio.Micro.Metadata
             return result;
         }
 
+        /// <summary>
+        /// Synchronizes from the whole of the container.
+        /// </summary>
+        public void SynchronizeFrom(IImageContainer imageContainer)
+        {
+            SynchronizeFrom(imageContainer, imageContainer.Bounds);
+        }
+
         public void SynchronizeFrom(IImageContainer imageContainer, SubsetBounds bounds)
         {
             // The stopwatch is stopped but its value is never read.

@@ -51,5 +51,10 @@ namespace Zenlelio.Micro.Processing
         UseValueRange,
         Windowing,
         WithClipping,
+
+        // Names that callers of another version use
+        Image,
+        Normalized,
+        UseRobustAccumulation
     }
 }

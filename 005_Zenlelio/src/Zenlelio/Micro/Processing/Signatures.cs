@@ -163,6 +163,13 @@ namespace Zenlelio.Micro.Processing
         CartesianXYZ = XYZ,
         TwoDimensional = XY,
         ThreeDimensional = XYZ,
+
+        // Names that callers of another version use
+        _2D = XY,
+        _3D = XYZ,
+        OneDimensional = 1 << 29,
+        OneDimensionalInverse = 1 << 30,
+        OneDimensionalInverse2d = 1 << 31
     }
 
     /// <summary>
@@ -216,7 +223,7 @@ namespace Zenlelio.Micro.Processing
         All = 256,
         AllZTHS = 257,
         ColocalizeByChannel = 258,
-        Copy = 259,
+        Copy = None,
         Ignore = 260,
         ImageIndex = 261,
         LastIndex = 262,
@@ -234,6 +241,13 @@ namespace Zenlelio.Micro.Processing
         _2D = 274,
         Channel = C,
         Time = T,
+        // Names that callers of another version use
+        CurrentPage = 275,
+
+        // Names that callers of another version use
+        OneByOne = 276,
+        SplitByOne = 277,
+        Sum = 278
     }
 
     /// <summary>

@@ -147,6 +147,15 @@ public static class DiverseExtensions
     }
 
     /// <summary>
+    /// Limits value to the range minimum..maximum (DrawScaleBarIntoImage limits its border
+    /// distance with it); when the range is empty the maximum wins.
+    /// </summary>
+    public static int LimitTo(this int value, int minimum, int maximum)
+    {
+        return Math.Min(Math.Max(value, minimum), maximum);
+    }
+
+    /// <summary>
     /// Counts the number of bits that are set to 1 in the binary representation of the specified <paramref name="value"/>.
     /// </summary>
     /// <param name="value">The value to count bits in. The method processes the value as an unsigned 64-bit integer. The sign is ignored.</param>

@@ -34,7 +34,9 @@ namespace Zenlelio.Micro.Utilities
             /// monitor that is nearest to the monitor or window if the
             /// specified monitor or window doesn't "intersect" a display monitor.
             /// </summary>
-            Nearest = 2
+            Nearest = 2,
+            // Names that callers of another version use
+            ReturnDefaultToNearest = 3,
         }
 
         #endregion

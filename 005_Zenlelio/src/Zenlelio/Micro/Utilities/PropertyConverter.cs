@@ -308,7 +308,7 @@ public static class PropertyConverter
         return Enum.Parse(type, value);
     }
 
-    public static TEnum GetEnumFromString<TEnum>(string value,
+    public static TEnum GetEnumFromString<TEnum>(this string value,
         TEnum defaultValue) where TEnum : struct, Enum
     {
         return !Enum.TryParse<TEnum>(value, out var result)
@@ -328,6 +328,16 @@ public static class PropertyConverter
     /// <param name="value">The value.</param>
     /// <param name="defaultValue">The style when the string names none.</param>
     public static LineDrawStyle GetLineDrawStyleFromInvariantString(string value, LineDrawStyle defaultValue)
+    {
+        return GetEnumFromString(value, defaultValue);
+    }
+
+    /// <summary>
+    /// Gets the fill style from its invariant string (as GetInvariantStringFromEnum writes it).
+    /// </summary>
+    /// <param name="value">The value.</param>
+    /// <param name="defaultValue">The style when the string names none.</param>
+    public static FillStyle GetFillStyleFromInvariantString(string value, FillStyle defaultValue)
     {
         return GetEnumFromString(value, defaultValue);
     }

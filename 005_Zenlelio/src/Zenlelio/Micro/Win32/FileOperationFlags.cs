@@ -76,4 +76,6 @@ public enum FileOperationFlags
     FileOperationFlagNoConfirmation = NoConfirmation,
     FileOperationFlagNoErrorUi = NoErrorUI,
     FileOperationFlagSilent = Silent,
+    // Names that callers of another version use
+    FOF_ALLOWUNDO = AllowUndo,
 }

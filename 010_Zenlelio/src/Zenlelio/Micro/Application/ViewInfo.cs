@@ -56,6 +56,14 @@ namespace Zenlelio.Micro.Application
         }
 
         /// <summary>
+        /// Gets whether the viewer of this view has been created.
+        /// </summary>
+        public bool IsViewerCreated
+        {
+            get { return this.viewer != null; }
+        }
+
+        /// <summary>
         /// Gets or sets the viewer of this view; null until the view is created.
         /// </summary>
         public ViewerBase Viewer

@@ -17,6 +17,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.ViewModels
 {
+    using LinearHandle = Zenlelio.Micro.Graphics.GraphicElement.HandleContext;
     /// <summary>
     /// 支持新建
     /// </summary>

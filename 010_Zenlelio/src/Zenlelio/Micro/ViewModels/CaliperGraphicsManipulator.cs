@@ -195,13 +195,13 @@ namespace Zenlelio.Micro.ViewModels
                         {
                             GeometryHelper.NormalPoint(new Point(baseLine1.X1, baseLine1.Y1),
                                 new Point(baseLine1.X2, baseLine1.Y2),
-                                new Point(normalLine.X2, normalLine.Y2), ref startPoint); 
+                                new Point(normalLine.X2, normalLine.Y2), out startPoint); 
                             normalLine.X1 = startPoint.X;
                             normalLine.Y1 = startPoint.Y;
 
                             GeometryHelper.ParallelLinePoint(new Point(baseLine1.X1, baseLine1.Y1),
                                 new Point(baseLine1.X2, baseLine1.Y2),
-                                 new Point(normalLine.X2, normalLine.Y2), ref startPoint, ref endPoint); 
+                                 new Point(normalLine.X2, normalLine.Y2), out startPoint, out endPoint); 
                             if (baseLine2 != null)
                             {
                                 baseLine2.X1 = startPoint.X;
@@ -227,7 +227,7 @@ namespace Zenlelio.Micro.ViewModels
                                 // ParallelLinePoint gives parallel to the old line through
                                 // dragStartPoint, the drag point before this move; both base lines
                                 // are left as they are.
-                                GeometryHelper.ParallelLinePoint(curNormalLingGeometry.StartPoint, curNormalLingGeometry.EndPoint, dragStartPoint,  ref startPoint, ref endPoint); 
+                                GeometryHelper.ParallelLinePoint(curNormalLingGeometry.StartPoint, curNormalLingGeometry.EndPoint, dragStartPoint,  out startPoint, out endPoint); 
                                 normalLine.X1 = startPoint.X;
                                 normalLine.Y1 = startPoint.Y;
                                 normalLine.X2 = endPoint.X;
@@ -243,7 +243,7 @@ namespace Zenlelio.Micro.ViewModels
                                     // exist.
                                     GeometryHelper.NormalPoint(new Point(baseLine2.X1, baseLine2.Y1),
                                         new Point(baseLine2.X2, baseLine2.Y2),
-                                        new Point(normalLine.X1, normalLine.Y1), ref startPoint); 
+                                        new Point(normalLine.X1, normalLine.Y1), out startPoint); 
 
                                     normalLine.X2 = startPoint.X;
                                     normalLine.Y2 = startPoint.Y;
@@ -251,7 +251,7 @@ namespace Zenlelio.Micro.ViewModels
                                     GeometryHelper.ParallelLinePoint(new Point(baseLine2.X1, baseLine2.Y1),
                                         new Point(baseLine2.X2, baseLine2.Y2),
                                         new Point(normalLine.X1, normalLine.Y1),
-                                        ref startPoint, ref endPoint); 
+                                        out startPoint, out endPoint); 
 
                                     baseLine1.X1 = startPoint.X;
                                     baseLine1.Y1 = startPoint.Y;
@@ -269,14 +269,14 @@ namespace Zenlelio.Micro.ViewModels
                                 {
                                     GeometryHelper.NormalPoint(new Point(baseLine1.X1, baseLine1.Y1),
                                         new Point(baseLine1.X2, baseLine1.Y2),
-                                        new Point(normalLine.X2, normalLine.Y2),  ref startPoint); 
+                                        new Point(normalLine.X2, normalLine.Y2),  out startPoint); 
                                     normalLine.X1 = startPoint.X;
                                     normalLine.Y1 = startPoint.Y;
 
                                     GeometryHelper.ParallelLinePoint(new Point(baseLine1.X1, baseLine1.Y1),
                                         new Point(baseLine1.X2, baseLine1.Y2),
                                         new Point(normalLine.X2, normalLine.Y2),
-                                        ref startPoint, ref endPoint); 
+                                        out startPoint, out endPoint); 
                                     if (baseLine2 != null)
                                     {
                                         baseLine2.X1 = startPoint.X;
@@ -299,14 +299,14 @@ namespace Zenlelio.Micro.ViewModels
                         BaseLine2Manipulator.MoveHandle(handle, dragStartPoint, dx, dy);
                         GeometryHelper.NormalPoint(new Point(baseLine2.X1, baseLine2.Y1),
                             new Point(baseLine2.X2, baseLine2.Y2),
-                            new Point(normalLine.X1, normalLine.Y1), ref startPoint);
+                            new Point(normalLine.X1, normalLine.Y1), out startPoint);
 
                         normalLine.X2 = startPoint.X;
                         normalLine.Y2 = startPoint.Y;
 
                         GeometryHelper.ParallelLinePoint(new Point(baseLine2.X1, baseLine2.Y1),
                             new Point(baseLine2.X2, baseLine2.Y2),
-                            new Point(normalLine.X1, normalLine.Y1), ref startPoint, ref endPoint);
+                            new Point(normalLine.X1, normalLine.Y1), out startPoint, out endPoint);
 
                         baseLine1.X1 = startPoint.X;
                         baseLine1.Y1 = startPoint.Y;
@@ -505,7 +505,7 @@ namespace Zenlelio.Micro.ViewModels
                 // mouse. sp is copied into the normal line before the second call overwrites it.
                 GeometryHelper.NormalPoint(new Point(baseLine1.X1, baseLine1.Y1),
                     new Point(baseLine1.X2, baseLine1.Y2),
-                    currentPoint, ref sp);
+                    currentPoint, out sp);
 
                 normalLine.X1 = sp.X;
                 normalLine.Y1 = sp.Y;
@@ -514,7 +514,7 @@ namespace Zenlelio.Micro.ViewModels
 
                 GeometryHelper.ParallelLinePoint(new Point(baseLine1.X1, baseLine1.Y1),
                     new Point(baseLine1.X2, baseLine1.Y2),
-                    currentPoint, ref sp, ref ep);
+                    currentPoint, out sp, out ep);
 
                 baseLine2.X1 = sp.X;
                 baseLine2.Y1 = sp.Y;

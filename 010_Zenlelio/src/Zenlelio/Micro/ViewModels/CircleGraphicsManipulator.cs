@@ -501,7 +501,7 @@ namespace Zenlelio.Micro.ViewModels
                     double radius = circleGraphics.Radius;
                     // The current centre and radius are handed in by reference and replaced with
                     // the fitted values from the collected points.
-                    GeometryHelper.ApproxCircle(circleGraphics.CreationPoints, ref cx, ref cy, ref radius);
+                    GeometryHelper.ApproxCircle(circleGraphics.CreationPoints, out cx, out cy, out radius);
                     // Emptied after the fit, so the next drawing in this mode starts with no
                     // leftover samples.
                     circleGraphics.CreationPoints.Clear();

@@ -10,6 +10,7 @@
 namespace Zenlelio.Micro.ViewModels
 {
     using System;
+    using HandleContext = Zenlelio.Micro.Graphics.GraphicElement.HandleContext;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.ComponentModel;
@@ -325,7 +326,7 @@ namespace Zenlelio.Micro.ViewModels
 
                     // Handles in the Default or HandleDrawing context can move the whole group;
                     // handles in any other context keep the drag on the current element.
-                    if (this.CurrentDragHandle.OwnerContext == HandleContext.Default || this.CurrentDragHandle.OwnerContext == HandleContext.HandleDrawing)
+                    if ((HandleContext)this.CurrentDragHandle.OwnerContext == HandleContext.Default || (HandleContext)this.CurrentDragHandle.OwnerContext == HandleContext.HandleDrawing)
                     {
                         // check that the owner of handle is the manipulator whose index is currentElementId
                         if (this.CurrentDragHandle.Owner == this.graphicManipulators[this.currentElementId].Element)

@@ -33,6 +33,13 @@ namespace Zenlelio.Micro.ViewModels
         /// </summary>
         const string OverlayXmlRootName = "GraphicElementCollection";
         /// <summary>
+        /// Owner contexts of the handles of line-like elements (GraphicElement.GeometryPoint): the
+        /// whole element (moves it), its start and its end.
+        /// </summary>
+        protected const int TotalPositionHandle = (int)GraphicElement.GeometryPoint.Center;
+        protected const int StartHandle = (int)GraphicElement.GeometryPoint.StartLeft;
+        protected const int EndHandle = (int)GraphicElement.GeometryPoint.EndRight;
+        /// <summary>
         /// When false, StateChange is never created on demand, and both RecordStartState and
         /// RecordEndState do nothing.
         /// </summary>

@@ -25,6 +25,8 @@ using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.ViewModels
 {
+    using Cursors = System.Windows.Input.Cursors;
+    using Application = System.Windows.Application;
     /// <summary>
     /// Represents a histogram graphic element.
     /// </summary>

@@ -9,6 +9,7 @@
  * layer, and the next OnViewActivated puts it back after rebuilding the layers.
  */
 using System;
+using Rectangle2D = CyriTix.SubsetBounds;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;

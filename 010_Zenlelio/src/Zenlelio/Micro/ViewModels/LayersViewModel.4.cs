@@ -23,6 +23,7 @@ using Zenlelio.Micro.Metadata;
 
 namespace Zenlelio.Micro.ViewModels
 {
+    using Application = System.Windows.Application;
     public partial class LayersViewModel : ExtendedViewModelBase, IFontSelectorData
     {
         /// <summary>
@@ -39,7 +40,7 @@ namespace Zenlelio.Micro.ViewModels
                 // step. Nothing resets it if a step throws, so an exception leaves it false.
                 this.isReadyForMeasurement = false;
 
-                this.AddBleachRoisLayerInImageMetadata(imageDocument);
+                AddBleachRoisLayerInImageMetadata(imageDocument);
 
                 // The bleach-regions layer is requested from the document's own layer collection
                 // before that collection becomes Layers, so the layer is present in what this

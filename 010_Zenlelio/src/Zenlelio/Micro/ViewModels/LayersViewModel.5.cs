@@ -10,6 +10,7 @@
  * last item, so the follow-up work runs once.
  */
 using System;
+using ScaleBarOrientation = System.Windows.Controls.Orientation;
 using System.Collections.Specialized;
 using System.Reflection;
 using System.Windows;

@@ -75,9 +75,9 @@ namespace Zenlelio.Micro.ViewModels
                     break;
                 case "Rotation":
                     // A rotation is copied into the later subsets only while the measurement is
-                    // shown and the handles are shown just when the element is unselected.
+                    // shown and the element's handles are not shown (it is not selected).
                     // Otherwise the rotation stays on this subset.
-                    if (element.IsMeasurementVisible && element.HandleVisibility == GraphicHandleVisibility.Unselected)
+                    if (element.IsMeasurementVisible && element.HandleVisibility != Visibility.Visible)
                     {
                         SubsetOverlayViewModel.CopyElementToAllNextSubsets(element, false);
                     }
@@ -477,9 +477,9 @@ namespace Zenlelio.Micro.ViewModels
         /// <param name="e">The NotifyCollectionChangedEventArgs</param>
         private void OnNewElementDrawn(NotifyCollectionChangedEventArgs e)
         {
-            if (this.ii != null)
+            if (this.NewElementDrawn != null)
             {
-                this.ii(this, e);
+                this.NewElementDrawn(this, e);
             }
         }
 

@@ -155,7 +155,7 @@ namespace Zenlelio.Micro.ViewModels
                     
                     this.NotifyElementPropertyChanged(this.lengthGraphics, GraphicEditFlags.Layout);
                 }
-                ((BindableObject)this.Element).SetModified();
+                this.Element.SetModified();
                 return;
             }
 
@@ -177,7 +177,7 @@ namespace Zenlelio.Micro.ViewModels
                         case 0:
                             // Both normal line ends are replaced by the helper's points, and the
                             // base line ends follow them while the base line starts stay put.
-                            GeometryHelper.ParallelLinePoint(nline.StartPoint, nline.EndPoint, dragStartPoint, ref point, ref pp2);
+                            GeometryHelper.ParallelLinePoint(nline.StartPoint, nline.EndPoint, dragStartPoint, out point, out pp2);
                             normalLine.X1 = point.X;
                             normalLine.Y1 = point.Y;
                             normalLine.X2 = pp2.X;
@@ -193,14 +193,14 @@ namespace Zenlelio.Micro.ViewModels
                             Point l1p2 = new Point (baseLine2.X2, baseLine2.Y2);
                             Point p2 = new Point(normalLine.X1, normalLine.Y1);
 
-                            GeometryHelper.NormalPoint(l1p1, l1p2, p2, ref point);
+                            GeometryHelper.NormalPoint(l1p1, l1p2, p2, out point);
 
                             baseLine2.X2 = point.X;
                             baseLine2.Y2 = point.Y;
                             normalLine.X2 = point.X;
                             normalLine.Y2 = point.Y;
 
-                            GeometryHelper.ParallelLinePoint(l1p1, l1p2, p2, ref point, ref pp2);
+                            GeometryHelper.ParallelLinePoint(l1p1, l1p2, p2, out point, out pp2);
                             baseLine1.X1 = point.X;
                             baseLine1.Y1 = point.Y;
                             baseLine1.X2 = pp2.X;
@@ -211,14 +211,14 @@ namespace Zenlelio.Micro.ViewModels
                             Point l2p1 = new Point(baseLine1.X1, baseLine1.Y1);
                             Point l2p2 = new Point(baseLine1.X2, baseLine1.Y2);
                             Point p3 = new Point(normalLine.X2, normalLine.Y2);
-                            GeometryHelper.NormalPoint(l2p1, l2p2, p3, ref point);
+                            GeometryHelper.NormalPoint(l2p1, l2p2, p3, out point);
 
                             baseLine1.X2 = point.X;
                             baseLine1.Y2 = point.Y;
                             normalLine.X1 = point.X;
                             normalLine.Y1 = point.Y;
 
-                            GeometryHelper.ParallelLinePoint(l2p1, l2p2, p3, ref point, ref pp2);
+                            GeometryHelper.ParallelLinePoint(l2p1, l2p2, p3, out point, out pp2);
                             baseLine2.X1 = point.X;
                             baseLine2.Y1 = point.Y;
                             baseLine2.X2 = pp2.X;
@@ -247,7 +247,7 @@ namespace Zenlelio.Micro.ViewModels
                             Point l22p = new Point(baseLine2.X1, baseLine2.Y1);
                             Point l22p1 = new Point(baseLine2.X2, baseLine2.Y2);
 
-                            GeometryHelper.ParallelLineDistance(l11p, l22p, l22p1, length, ref point, ref pp2);
+                            GeometryHelper.ParallelLineDistance(l11p, l22p, l22p1, length, out point, out pp2);
 
                             baseLine1.X2 = point.X;
                             baseLine1.Y2 = point.Y;
@@ -278,7 +278,7 @@ namespace Zenlelio.Micro.ViewModels
                             Point l1p1 = new Point(baseLine1.X1, baseLine1.Y1);
                             Point l1p2 = new Point(baseLine1.X2, baseLine1.Y2);
                             Point l2p1 = new Point(baseLine2.X1, baseLine2.Y1);
-                            GeometryHelper.ParallelLineDistance(l1p1, l2p1, l1p2, length, ref point, ref pp2);
+                            GeometryHelper.ParallelLineDistance(l1p1, l2p1, l1p2, length, out point, out pp2);
 
                             baseLine1.X2 = point.X;
                             baseLine1.Y2 = point.Y;
@@ -295,7 +295,7 @@ namespace Zenlelio.Micro.ViewModels
             // Every sub-line edit ends with one layout notification for the whole caliper and
             // marks it modified.
             this.NotifyElementPropertyChanged(this.lengthGraphics, GraphicEditFlags.Layout);
-            ((BindableObject)this.Element).SetModified();
+            this.Element.SetModified();
         }
 
         #endregion
@@ -428,7 +428,7 @@ namespace Zenlelio.Micro.ViewModels
                 // starts stay where the first stage left them and each normal line end stays
                 // joined to a base line end.
                 GeometryHelper.ParallelLinePoint(new Point(normalLine.X1, normalLine.Y1), new Point(normalLine.X2, normalLine.Y2),
-                    currentPoint, ref point, ref pp2);
+                    currentPoint, out point, out pp2);
                 normalLine.X1 = point.X;
                 normalLine.Y1 = point.Y;
                 normalLine.X2 = pp2.X;
@@ -439,7 +439,7 @@ namespace Zenlelio.Micro.ViewModels
                 baseLine2.X2 = pp2.X;
                 baseLine2.Y2 = pp2.Y;
             }
-            ((BindableObject)this.Element).SetModified();
+            this.Element.SetModified();
         }
         #endregion
 

@@ -211,11 +211,11 @@ namespace Zenlelio.Micro.ViewModels
                             Point normalP2 = new Point(normalLine.X2, normalLine.Y2);
                             // baseLineP1 is reused: NormalPoint's result is copied into the normal
                             // line before ParallelLinePoint overwrites it.
-                            GeometryHelper.NormalPoint(baseLinePt1, baseLinePt2, normalP2, ref baseLineP1);
+                            GeometryHelper.NormalPoint(baseLinePt1, baseLinePt2, normalP2, out baseLineP1);
                             normalLine.X1 = baseLineP1.X;
                             normalLine.Y1 = baseLineP1.Y;
 
-                            GeometryHelper.ParallelLinePoint(baseLinePt1, baseLinePt2, normalP2, ref baseLineP1, ref baseLineP2);
+                            GeometryHelper.ParallelLinePoint(baseLinePt1, baseLinePt2, normalP2, out baseLineP1, out baseLineP2);
                             baseLine.X1 = baseLineP1.X;
                             baseLine.Y1 = baseLineP1.Y;
                             baseLine.X2 = baseLineP2.X;
@@ -254,7 +254,7 @@ namespace Zenlelio.Micro.ViewModels
                             // dragStartPoint. During a drag, dragStartPoint is the cursor position
                             // from the previous move.
                             GeometryHelper.ParallelLinePoint(lineGeometry.StartPoint, lineGeometry.EndPoint, dragStartPoint,
-                                                             ref baseLineP1, ref baseLineP2);
+                                                             out baseLineP1, out baseLineP2);
 
                             normalLine.X1 = baseLineP1.X;
                             normalLine.Y1 = baseLineP1.Y;
@@ -269,11 +269,11 @@ namespace Zenlelio.Micro.ViewModels
                             Point baseLinePt1 = new Point(multiCaliperGraphics.BaseLine.X1, multiCaliperGraphics.BaseLine.Y1);
                             Point baseLinePt2 = new Point(multiCaliperGraphics.BaseLine.X2, multiCaliperGraphics.BaseLine.Y2);
                             Point normalP2 = new Point(normalLine.X2, normalLine.Y2);
-                            GeometryHelper.NormalPoint(baseLinePt1, baseLinePt2, normalP2, ref baseLineP1);
+                            GeometryHelper.NormalPoint(baseLinePt1, baseLinePt2, normalP2, out baseLineP1);
                             normalLine.X1 = baseLineP1.X;
                             normalLine.Y1 = baseLineP1.Y;
 
-                            GeometryHelper.ParallelLinePoint(baseLinePt1, baseLinePt2, normalP2, ref baseLineP1, ref baseLineP2);
+                            GeometryHelper.ParallelLinePoint(baseLinePt1, baseLinePt2, normalP2, out baseLineP1, out baseLineP2);
                             baseLine.X1 = baseLineP1.X;
                             baseLine.Y1 = baseLineP1.Y;
                             baseLine.X2 = baseLineP2.X;
@@ -456,7 +456,7 @@ namespace Zenlelio.Micro.ViewModels
                 // The last normal line runs from the point NormalPoint gives on the base line to
                 // the cursor, so its free end tracks the mouse while its start stays on the base
                 // line.
-                GeometryHelper.NormalPoint(baseP1, baseP2, currentPoint, ref normalP1);
+                GeometryHelper.NormalPoint(baseP1, baseP2, currentPoint, out normalP1);
 
                 LineGraphics lastLine = multiCaliperGraphics.NormalLines[multiCaliperGraphics.NormalLines.Count - 1] as LineGraphics;
 
@@ -470,7 +470,7 @@ namespace Zenlelio.Micro.ViewModels
                 {
                     // normalP1 is reused: its value is already in the normal line before
                     // ParallelLinePoint overwrites it with the companion line's start.
-                    GeometryHelper.ParallelLinePoint(baseP1, baseP2, currentPoint, ref normalP1, ref normalP2);
+                    GeometryHelper.ParallelLinePoint(baseP1, baseP2, currentPoint, out normalP1, out normalP2);
                    
                     LineGraphics lastBaseLine = multiCaliperGraphics.BaseLines[multiCaliperGraphics.BaseLines.Count - 1] as LineGraphics;
                     lastBaseLine.X1 = normalP1.X;

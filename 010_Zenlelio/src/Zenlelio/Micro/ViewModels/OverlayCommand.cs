@@ -1153,7 +1153,7 @@ namespace Zenlelio.Micro.ViewModels
                                 // The pointer is released in finally, so the buffer is released
                                 // even when the copy throws. The row stride passed is the bitmap
                                 // width times the bytes per pixel.
-                                buffer.AcquirePointer(out pointer);
+                                buffer.AcquirePointer(ref pointer);
 
                                 // Copy from the buffer into the new document.
                                 ImageAccessor zoomedImageAccessor = document.CreateAccessor();

@@ -226,7 +226,7 @@ namespace Zenlelio.Micro.ViewModels
 
                 // GetDiskFreeSpaceEx writes the bytes available to the calling user into the first
                 // argument. If the call fails, FreeDiskSpace keeps its previous value.
-                if (NativeMethods.GetDiskFreeSpaceEx(path, ref freeBytesAvailable, ref diskBytes, ref freeDiskBytes))
+                if (NativeMethods.GetDiskFreeSpaceEx(path, out freeBytesAvailable, out diskBytes, out freeDiskBytes))
                 {
                     this.FreeDiskSpace = (long)freeBytesAvailable;
                 }

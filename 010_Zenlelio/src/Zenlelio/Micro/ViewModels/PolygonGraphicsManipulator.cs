@@ -155,7 +155,7 @@ namespace Zenlelio.Micro.ViewModels
                 {
                     polygonGraphics.Points.Add(pnt);
                 }
-                (polygonGraphics as BindableObject).SetModified();
+                polygonGraphics.SetModified();
             }
             OnPropertyChanged("EndStateChange");
         }

@@ -373,7 +373,7 @@ namespace Zenlelio.Micro.ViewModels
                             // Only visible elements that implement IHasChannels receive the
                             // current channel settings. Hidden elements keep whatever channel
                             // state they had.
-                            if (element.Visibility == GraphicElementVisibility.Visible)
+                            if (element.Visibility == System.Windows.Visibility.Visible)
                             {
                                 IHasChannels elementWithChannels = element as IHasChannels;
                                 if (elementWithChannels != null)

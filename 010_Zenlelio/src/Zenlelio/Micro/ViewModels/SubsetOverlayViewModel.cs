@@ -345,7 +345,7 @@ namespace Zenlelio.Micro.ViewModels
 		/// <param name="elements">The elements.</param>
         /// <param name="createNew">Flag to create new element</param>
         ///  <param name="hostLayerUsage">host layer usage</param>
-        public void CopyElementsToAllNextSubsets(GraphicElementCollection elements, bool createNew,String hostLayerUsage = null)
+        public void CopyElementsToAllNextSubsets(GraphicElementCollection elements, bool createNew = false, String hostLayerUsage = null)
 		{
 			// Each element goes through the single-element method, so the transfer and dimension
 			// checks are repeated per element; an empty collection does nothing.

@@ -516,7 +516,7 @@ namespace Zenlelio.Micro.ViewModels
                 // longer.
                 if (lockAspectRatio)
                 {
-                    GeometryHelper.NormalPoint(new Point(line0.X1, line0.Y1), new Point(line0.X2, line0.Y2), currentPoint, ref nPoint);
+                    GeometryHelper.NormalPoint(new Point(line0.X1, line0.Y1), new Point(line0.X2, line0.Y2), currentPoint, out nPoint);
                     Vector v0 = new Vector(nPoint.X - line0.X1, nPoint.Y - line0.Y1);
                     Vector v1 = new Vector(currentPoint.X - nPoint.X, currentPoint.Y - nPoint.Y);
 
@@ -552,14 +552,14 @@ namespace Zenlelio.Micro.ViewModels
                 // pointer.
                 if (lockRectangle)
                 {
-                    GeometryHelper.NormalPoint(new Point(line0.X1, line0.Y1), new Point(line0.X2, line0.Y2), currentPoint, ref fPoint);
-                    GeometryHelper.NormalPoint(new Point(line0.X1, line0.Y1), new Point(line0.X2, line0.Y2), initDragStartPoint, ref nPoint);
+                    GeometryHelper.NormalPoint(new Point(line0.X1, line0.Y1), new Point(line0.X2, line0.Y2), currentPoint, out fPoint);
+                    GeometryHelper.NormalPoint(new Point(line0.X1, line0.Y1), new Point(line0.X2, line0.Y2), initDragStartPoint, out nPoint);
 
                     Vector v0 = new Vector(currentPoint.X - fPoint.X, currentPoint.Y - fPoint.Y);
                     Vector v1 = new Vector(initDragStartPoint.X - nPoint.X, initDragStartPoint.Y - nPoint.Y);
                     Vector diff = v1 - v0;
 
-                    GeometryHelper.ParallelLinePoint(new Point(line0.X1, line0.Y1), new Point(line0.X2, line0.Y2), (initDragStartPoint + diff), ref fPoint, ref nPoint);
+                    GeometryHelper.ParallelLinePoint(new Point(line0.X1, line0.Y1), new Point(line0.X2, line0.Y2), (initDragStartPoint + diff), out fPoint, out nPoint);
 
                     line0.X1 = fPoint.X;
                     line0.Y1 = fPoint.Y;
@@ -571,7 +571,7 @@ namespace Zenlelio.Micro.ViewModels
                 // the baseline's end to line2's start, and line3 closes the loop back to the
                 // baseline's start, keeping each line's end on the next line's start.
                 GeometryHelper.ParallelLinePoint(new Point(line0.X1, line0.Y1), new Point(line0.X2, line0.Y2),
-                    currentPoint, ref fPoint, ref nPoint);
+                    currentPoint, out fPoint, out nPoint);
 
                 line2.X1 = nPoint.X;
                 line2.Y1 = nPoint.Y;
@@ -613,7 +613,7 @@ namespace Zenlelio.Micro.ViewModels
             if (lockAspectRatio)
             {
                 Point normalPoint = new Point();
-                GeometryHelper.NormalPoint(new Point(line2.X1, line2.Y1), new Point(line2.X2, line2.Y2), dragStartPoint, ref normalPoint);
+                GeometryHelper.NormalPoint(new Point(line2.X1, line2.Y1), new Point(line2.X2, line2.Y2), dragStartPoint, out normalPoint);
                 Vector normalVector = Point.Subtract(normalPoint, dragStartPoint);
 
                 var distance = normalVector.Length;
@@ -640,7 +640,7 @@ namespace Zenlelio.Micro.ViewModels
             }
 
             GeometryHelper.ParallelLinePoint(new Point(line2.X1, line2.Y1), new Point(line2.X2, line2.Y2),
-                dragStartPoint, ref pointTrans1, ref pointTrans2);
+                dragStartPoint, out pointTrans1, out pointTrans2);
 
             line0.X1 = pointTrans2.X;
             line0.Y1 = pointTrans2.Y;
@@ -694,8 +694,8 @@ namespace Zenlelio.Micro.ViewModels
             {
                 Point normalPoint = new Point();
                 Point newPoint = new Point();
-                GeometryHelper.NormalPoint(new Point(line2.X1, line2.Y1), new Point(line2.X2, line2.Y2), dragStartPoint, ref normalPoint);
-                GeometryHelper.NormalPoint(new Point(line3.X1, line3.Y1), new Point(line3.X2, line3.Y2), dragStartPoint, ref newPoint);
+                GeometryHelper.NormalPoint(new Point(line2.X1, line2.Y1), new Point(line2.X2, line2.Y2), dragStartPoint, out normalPoint);
+                GeometryHelper.NormalPoint(new Point(line3.X1, line3.Y1), new Point(line3.X2, line3.Y2), dragStartPoint, out newPoint);
                 Vector normalVector = Point.Subtract(normalPoint, dragStartPoint);
 
                 var distance = normalVector.Length;
@@ -717,13 +717,13 @@ namespace Zenlelio.Micro.ViewModels
             }
 
             GeometryHelper.NormalPoint(new Point(line2.X1, line2.Y1), new Point(line2.X2, line2.Y2),
-                dragStartPoint, ref pointTrans);
+                dragStartPoint, out pointTrans);
 
             line2.X1 = pointTrans.X;
             line2.Y1 = pointTrans.Y;
 
             GeometryHelper.ParallelLinePoint(new Point(line2.X1, line2.Y1), new Point(line2.X2, line2.Y2),
-                dragStartPoint, ref pointTrans, ref pointTran2);
+                dragStartPoint, out pointTrans, out pointTran2);
 
             line0.X1 = pointTran2.X;
             line0.Y1 = pointTran2.Y;

@@ -11,7 +11,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
   using System.Collections.Generic;
   using System.Threading.Tasks;
 
-  public class LowLevelProtocol : LowLevelProtocolCommand
+  public partial class LowLevelProtocol : LowLevelProtocolCommand
   {
     /// <summary>
     /// Defaults to 1 and is saved as the LoopCount attribute.

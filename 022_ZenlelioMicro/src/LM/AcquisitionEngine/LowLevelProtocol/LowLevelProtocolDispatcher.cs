@@ -1296,7 +1296,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
                     // validated.
                     if (info != null && informationEx != null)
                     {
-                        bool ret = this.validators[component].Validate(ref info);
+                        bool ret = validators[component].Validate(ref info);
                         informationEx.CalculateValidationResult(!ret);
                     }
                 }

@@ -311,6 +311,30 @@ namespace Zenlelio.Micro.Resources
       }
     }
 
+    public static System.Windows.Input.Cursor Rotation
+    {
+      get
+      {
+        return GetCursor("Rotation");
+      }
+    }
+
+    public static System.Windows.Input.Cursor RotationHover
+    {
+      get
+      {
+        return GetCursor("RotationHover");
+      }
+    }
+
+    public static System.Windows.Input.Cursor Stamp
+    {
+      get
+      {
+        return GetCursor("Stamp");
+      }
+    }
+
     public static System.Windows.Input.Cursor Text1
     {
       get

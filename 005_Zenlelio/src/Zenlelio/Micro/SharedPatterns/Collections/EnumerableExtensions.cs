@@ -40,5 +40,17 @@ namespace Zenlelio.Micro.SharedPatterns.Collections
                 return !enumerator.MoveNext();
             }
         }
+
+        /// <summary>
+        /// Runs the action on every item, in order (plain static, beside the extension of
+        /// Zenlelio.Micro.CollectionExtensions).
+        /// </summary>
+        public static void ForEach<T>(IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+            {
+                action(item);
+            }
+        }
     }
 }

@@ -509,7 +509,7 @@ namespace Zenlelio.Micro.Data.Controls
                 // the drag in Canvas_MouseMove then uses that handle.
                 if (sensitiveArea == ChartSensitiveArea.SensitiveAreaLegend)
                 {
-                    this.chart.ProcessMouseMove(pos, out this.handleType);
+                    this.chart.ProcessMouseMove(pos, ref this.handleType);
                 }
             }
             else if (chart.OperationMode == ChartOperationModes.Zoom)
@@ -567,7 +567,7 @@ namespace Zenlelio.Micro.Data.Controls
                 {
                     // While mouse move call the ProcessMouseMove for updating the cursor shape depending
                     // on the mouse move in legend area.
-                    if (this.chart.ProcessMouseMove(pos, out this.handleType))
+                    if (this.chart.ProcessMouseMove(pos, ref this.handleType))
                     {
                         // Change the cursor shape.
                         switch (this.handleType)
@@ -634,10 +634,10 @@ namespace Zenlelio.Micro.Data.Controls
             }
             else if (chart.OperationMode == ChartOperationModes.Zoom)
             {
-                ChartLegendHandleType hiitTest;
+                ChartLegendHandleType hiitTest = default;
                 // In zoom mode ProcessMouseMove serves only as a hit test for the cursor; the
                 // handle it returns is discarded.
-                if (this.chart.ProcessMouseMove(pos, out hiitTest))
+                if (this.chart.ProcessMouseMove(pos, ref hiitTest))
                 {
                     // Change the cursor shape.
                     this.Cursor = Cursors.Cross;
@@ -657,8 +657,8 @@ namespace Zenlelio.Micro.Data.Controls
             } 
             else if (this.chart.OperationMode == ChartOperationModes.Pan)
             {
-                ChartLegendHandleType hiitTest;
-                if (this.chart.ProcessMouseMove(pos, out hiitTest))
+                ChartLegendHandleType hiitTest = default;
+                if (this.chart.ProcessMouseMove(pos, ref hiitTest))
                 {
                     // Change the cursor shape.
                     this.Cursor = Cursors.Hand;

@@ -2050,7 +2050,7 @@ namespace Zenlelio.Micro.Data.Controls
             // A key that is not among the series leaves the data and the charts unchanged.
             if (originalCollection.Contains(dataSerieKey))
             {
-                ObservableCollection<object> sortingOrderCollection = originalCollection[dataSerieKey].Values;
+                List<object> sortingOrderCollection = originalCollection[dataSerieKey].Values;
                 double o1 = 0;
                 double o2 = 0;
 

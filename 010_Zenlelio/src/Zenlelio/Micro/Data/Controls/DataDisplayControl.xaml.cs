@@ -16,6 +16,7 @@ using System.Windows.Controls;
 
 namespace Zenlelio.Micro.Data.Controls
 {
+    using Application = System.Windows.Application;
     using System;
     using System.IO;
     using System.IO.Packaging;

@@ -20,6 +20,7 @@ using System.Windows.Media;
 
 namespace Zenlelio.Micro.Data.Controls
 {
+    using Application = System.Windows.Application;
 	/// <summary>
 	/// Interaction logic for ProfileChartControl.xaml
 	/// </summary>
@@ -540,18 +541,18 @@ namespace Zenlelio.Micro.Data.Controls
 				{
 					case ChartCaliperSensitiveArea.LeftHook:
 						bool leftMoved = false;
-						Chart.ProcessXCaliperMove(mousePoint.X - refPoint.X, 0.0, out leftMoved);
+						Chart.ProcessXCaliperMove(mousePoint.X - refPoint.X, 0.0, ref leftMoved);
 						break;
 					case ChartCaliperSensitiveArea.RightHook:
 						bool rightMoved = false;
-						Chart.ProcessXCaliperMove(0.0, mousePoint.X - refPoint.X, out rightMoved);
+						Chart.ProcessXCaliperMove(0.0, mousePoint.X - refPoint.X, ref rightMoved);
 						break;
 					case ChartCaliperSensitiveArea.ConnectorLine:
 						Chart.ProcessXConnectorMove(mousePoint.Y - refPoint.Y);
 						break;
 					case ChartCaliperSensitiveArea.WholeLine:
 						bool moved = false;
-						Chart.ProcessXCaliperMove(mousePoint.X - refPoint.X, mousePoint.X - refPoint.X, out moved);
+						Chart.ProcessXCaliperMove(mousePoint.X - refPoint.X, mousePoint.X - refPoint.X, ref moved);
 						break;
 				}
 
@@ -568,18 +569,18 @@ namespace Zenlelio.Micro.Data.Controls
 				{
 					case ChartCaliperSensitiveArea.LeftHook:
 						bool upMoved = false;
-						Chart.ProcessYCaliperMove(mousePoint.Y - refPoint.Y, 0.0, out upMoved);
+						Chart.ProcessYCaliperMove(mousePoint.Y - refPoint.Y, 0.0, ref upMoved);
 						break;
 					case ChartCaliperSensitiveArea.RightHook:
 						bool downMoved = false;
-						Chart.ProcessYCaliperMove(0.0, mousePoint.Y - refPoint.Y, out downMoved);
+						Chart.ProcessYCaliperMove(0.0, mousePoint.Y - refPoint.Y, ref downMoved);
 						break;
 					case ChartCaliperSensitiveArea.ConnectorLine:
 						Chart.ProcessYConnectorMove(mousePoint.X - refPoint.X);
 						break;
 					case ChartCaliperSensitiveArea.WholeLine:
 						bool moved = false;
-						Chart.ProcessYCaliperMove(mousePoint.Y - refPoint.Y, mousePoint.Y - refPoint.Y, out moved);
+						Chart.ProcessYCaliperMove(mousePoint.Y - refPoint.Y, mousePoint.Y - refPoint.Y, ref moved);
 						break;
 				}
 
@@ -688,7 +689,7 @@ namespace Zenlelio.Micro.Data.Controls
 							if (e.LeftButton == MouseButtonState.Pressed && doXCaliperMove)
 							{
 								bool leftMoved = false;
-								Chart.ProcessXCaliperMove(mousePoint.X - refPoint.X, 0.0, out leftMoved);
+								Chart.ProcessXCaliperMove(mousePoint.X - refPoint.X, 0.0, ref leftMoved);
 								// When ProcessXCaliperMove reports through leftMoved, the tracked
 								// part switches to the right hook, so later moves are applied to
 								// the other edge; the right hook case does the reverse.
@@ -701,7 +702,7 @@ namespace Zenlelio.Micro.Data.Controls
 							if (e.LeftButton == MouseButtonState.Pressed && doXCaliperMove)
 							{
 								bool rightMoved = false;
-								Chart.ProcessXCaliperMove(0, mousePoint.X - refPoint.X, out rightMoved);
+								Chart.ProcessXCaliperMove(0, mousePoint.X - refPoint.X, ref rightMoved);
 								if (rightMoved)
 									caliperSensArea = ChartCaliperSensitiveArea.LeftHook;
 							}
@@ -718,7 +719,7 @@ namespace Zenlelio.Micro.Data.Controls
 							if (e.LeftButton == MouseButtonState.Pressed && doXCaliperMove)
 							{
 								bool moved = false;
-								Chart.ProcessXCaliperMove(mousePoint.X - refPoint.X, mousePoint.X - refPoint.X, out moved);
+								Chart.ProcessXCaliperMove(mousePoint.X - refPoint.X, mousePoint.X - refPoint.X, ref moved);
 							}
 							break;
 					}
@@ -754,7 +755,7 @@ namespace Zenlelio.Micro.Data.Controls
 							if (e.LeftButton == MouseButtonState.Pressed && doYCaliperMove)
 							{
 								bool upMoved = false;
-								Chart.ProcessYCaliperMove(mousePoint.Y - refPoint.Y, 0.0, out upMoved);
+								Chart.ProcessYCaliperMove(mousePoint.Y - refPoint.Y, 0.0, ref upMoved);
 								// When ProcessYCaliperMove reports through upMoved, later moves
 								// are applied to the other hook, as with the X caliper.
 								if (upMoved)
@@ -766,7 +767,7 @@ namespace Zenlelio.Micro.Data.Controls
 							if (e.LeftButton == MouseButtonState.Pressed && doYCaliperMove)
 							{
 								bool downMoved = false;
-								Chart.ProcessYCaliperMove(0, mousePoint.Y - refPoint.Y, out downMoved);
+								Chart.ProcessYCaliperMove(0, mousePoint.Y - refPoint.Y, ref downMoved);
 								if (downMoved)
 									caliperSensArea = ChartCaliperSensitiveArea.LeftHook;
 							}
@@ -783,7 +784,7 @@ namespace Zenlelio.Micro.Data.Controls
 							if (e.LeftButton == MouseButtonState.Pressed && doYCaliperMove)
 							{
 								bool moved = false;
-								Chart.ProcessYCaliperMove(mousePoint.Y - refPoint.Y, mousePoint.Y - refPoint.Y, out moved);
+								Chart.ProcessYCaliperMove(mousePoint.Y - refPoint.Y, mousePoint.Y - refPoint.Y, ref moved);
 							}
 							break;
 					}

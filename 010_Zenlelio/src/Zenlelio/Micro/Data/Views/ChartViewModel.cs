@@ -3124,14 +3124,14 @@ namespace Zenlelio.Micro.Data.Views
 		/// </summary>
 		public void Switch()
 		{
-			if(this.SelectedDataGrouping == Data.ChartDataGrouping.Separate)
+			if(this.SelectedDataGrouping == Zenlelio.Micro.Data.ChartDataGrouping.Separate)
 			{
-				this.SelectedDataGrouping = Data.ChartDataGrouping.Together;
+				this.SelectedDataGrouping = Zenlelio.Micro.Data.ChartDataGrouping.Together;
 				this.EnabledSectionMode = true;
 			}
 			else
 			{
-				this.SelectedDataGrouping = Data.ChartDataGrouping.Separate;
+				this.SelectedDataGrouping = Zenlelio.Micro.Data.ChartDataGrouping.Separate;
 			}
 		}
 

@@ -1,6 +1,7 @@
+// Stand-in for the device host's parameters of an autofocus run: the search range kept with the focus setup of an experiment.
 using System.ComponentModel;
 
-namespace Zenlelio.Micro.Acquisition
+namespace Zenlelio.Micro.Devices.Compounds
 {
     /// <summary>
     /// Search range of an autofocus run, kept with the focus setup of an experiment.
@@ -61,7 +62,7 @@ namespace Zenlelio.Micro.Acquisition
             return CloneCore();
         }
 
-        protected AutofocusParameters CloneCore()
+        protected virtual AutofocusParameters CloneCore()
         {
             AutofocusParameters result = (AutofocusParameters)MemberwiseClone();
             result.PropertyChanged = null;
@@ -75,6 +76,16 @@ namespace Zenlelio.Micro.Acquisition
 
         void IXPersistable.LoadFromXml(IXStorage st)
         {
+            LoadFromXml(st);
+        }
+
+        void IXPersistable.SaveToXml(IXStorage st)
+        {
+            SaveToXml(st);
+        }
+
+        protected virtual void LoadFromXml(IXStorage st)
+        {
             SearchRangeType type;
             if (System.Enum.TryParse(st.GetElementValue("SearchRangeType", SearchRangeType.ToString()), out type))
             {
@@ -84,7 +95,7 @@ namespace Zenlelio.Micro.Acquisition
             UpperLimit = st.GetElementValue("UpperLimit", UpperLimit);
         }
 
-        void IXPersistable.SaveToXml(IXStorage st)
+        protected virtual void SaveToXml(IXStorage st)
         {
             st.AddElementValue("SearchRangeType", SearchRangeType.ToString());
             st.AddElementValue("LowerLimit", LowerLimit);

@@ -1,0 +1,47 @@
+/*
+ * What views show of an image document besides its pixels: the image subsets (blocks) that an
+ * acquisition wrote one after the other, which a viewer uses to number time points across blocks,
+ * and the angle by which the attached slide label is turned for display.
+ */
+using System.Collections.ObjectModel;
+using CyriTix.View;
+
+namespace CyriTix
+{
+    public partial class ImageDocument
+    {
+        private Collection<ImageSubsetDefinition> imageSubsetDefinitions;
+
+        private double labelRotationAngle;
+
+        /// <summary>
+        /// The image subsets of the document in the order they were acquired; null when the
+        /// document was not written in subsets.
+        /// </summary>
+        public Collection<ImageSubsetDefinition> ImageSubsetDefinitions
+        {
+            get { return this.imageSubsetDefinitions; }
+            set
+            {
+                this.imageSubsetDefinitions = value;
+                this.OnPropertyChanged("ImageSubsetDefinitions");
+            }
+        }
+
+        /// <summary>
+        /// The angle in degrees by which the label attachment is turned for display.
+        /// </summary>
+        public double LabelRotationAngle
+        {
+            get { return this.labelRotationAngle; }
+            set
+            {
+                if (this.labelRotationAngle != value)
+                {
+                    this.labelRotationAngle = value;
+                    this.OnPropertyChanged("LabelRotationAngle");
+                }
+            }
+        }
+    }
+}
