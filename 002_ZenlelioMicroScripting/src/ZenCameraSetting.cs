@@ -253,13 +253,13 @@ namespace Zenlelio.Micro.Scripting
             {
                 From = fileName,
                 FileOperation =
-                    FileOperation.FileOperationDelete,
+                    FileOperation.Delete,
                 FileOperationFlags =
-                    FileOperationFlags.FileOperationFlagSilent |
-                    FileOperationFlags.FileOperationFlagNoConfirmation |
-                    FileOperationFlags.FileOperationFlagAllowUndo |
-                    FileOperationFlags.FileOperationFlagNoConfirmMkDir |
-                    FileOperationFlags.FileOperationFlagNoErrorUi
+                    FileOperationFlags.Silent |
+                    FileOperationFlags.NoConfirmation |
+                    FileOperationFlags.AllowUndo |
+                    FileOperationFlags.NoConfirmMakingDirectory |
+                    FileOperationFlags.NoErrorUI
             };
             fileDelete.Execute();
         }

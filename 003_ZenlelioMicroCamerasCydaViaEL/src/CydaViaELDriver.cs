@@ -1084,7 +1084,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
       int maxPixelClock = cameraParameters.MaxPixelClock;
       {
         CameraParameterCollection.CreateStandardParameter(parameters, PixelClockParameterKey, maxPixelClock);
-        parameters.SetType(PixelClockParameterKey, ParameterType.Int32);
+        parameters.SetType(PixelClockParameterKey, ParameterType.Integer);
         parameters.SetMode(PixelClockParameterKey, ParameterMode.Linked);
         parameters.SetLabelInSection(PixelClockParameterKey, CameraParameterCollection.AcquireSectionKey(), Localizer.Instance.GetString("CameraControl_PixelClock(MHz)", "Pixel clock (MHz)"));
         parameters.SetGuiHint(PixelClockParameterKey, GuiHintType.Integer);
@@ -1182,7 +1182,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
 
       {
         CameraParameterCollection.CreateStandardParameter(parameters, GainBoostParameterKey, 0);
-        parameters.SetType(GainBoostParameterKey, ParameterType.Bool);
+        parameters.SetType(GainBoostParameterKey, ParameterType.Boolean);
         // Gain boost is marked Local, unlike the Linked gains. SetupCamera writes it to the device
         // when it changes.
         parameters.SetMode(GainBoostParameterKey, ParameterMode.Local);

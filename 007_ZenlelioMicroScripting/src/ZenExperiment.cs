@@ -101,7 +101,7 @@ namespace Zenlelio.Micro.Scripting
       if ( this.experiment.FileInfo != null )
         this.experiment.Save();
       else
-        SaveAs( "Experiment" + HardwareExperiment.Extension );
+        SaveAs( "Experiment" + HardwareExperiment.FileExtension );
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ namespace Zenlelio.Micro.Scripting
     {
       var extension = Path.GetExtension( fileName );
       if ( string.IsNullOrEmpty( extension ) )
-        fileName = Path.ChangeExtension( fileName, HardwareExperiment.Extension ); 
+        fileName = Path.ChangeExtension( fileName, HardwareExperiment.FileExtension ); 
      
 
       string dirName = null;
@@ -162,7 +162,7 @@ namespace Zenlelio.Micro.Scripting
     {
       var extension = Path.GetExtension( fileName );
       if ( string.IsNullOrEmpty( extension ) )
-        fileName = Path.ChangeExtension( fileName, HardwareExperiment.Extension );
+        fileName = Path.ChangeExtension( fileName, HardwareExperiment.FileExtension );
 
       string dirName = null;
       dirName = Path.GetDirectoryName( fileName );
@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Scripting
       //Add HardwareExperimentExtension if the file name contains no extension
       var extension = Path.GetExtension( newFileName );
       if ( string.IsNullOrEmpty( extension ) )
-        newFileName = Path.ChangeExtension( newFileName, HardwareExperiment.Extension );
+        newFileName = Path.ChangeExtension( newFileName, HardwareExperiment.FileExtension );
 
 
       string dirName = null;

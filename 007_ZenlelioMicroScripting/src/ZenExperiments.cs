@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Scripting
             // Example: with name "Scan", an opened experiment matches if its Name is "Scan" or
             // "Scan" followed by the experiment extension. Name, not FileName, is compared in both
             // cases.
-            String filename = name + HardwareExperiment.Extension;
+            String filename = name + HardwareExperiment.FileExtension;
 
             foreach (HardwareExperiment exp in ApplicationDocumentManager.Instance.Categories[DocumentCategories.Experiments])
             {

@@ -13,6 +13,7 @@ using Zenlelio.Micro.Helper;
 using CyriTix;
 using Zenlelio.Micro.Scripting.Core;
 using Zenlelio.Micro.Scripting.Enumerations;
+using ZenApplication = Zenlelio.Micro.Scripting.Core.ZenApplication;
 
 namespace Zenlelio.Micro.Scripting
 {

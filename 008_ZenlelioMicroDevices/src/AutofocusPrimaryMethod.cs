@@ -5,7 +5,5 @@ namespace Zenlelio.Micro.Devices
     {
         SoftwareAutofocus,
         HardwareAutofocus,
-        Software = SoftwareAutofocus,
-        Hardware = HardwareAutofocus
     }
 }

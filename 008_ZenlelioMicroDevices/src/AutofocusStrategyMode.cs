@@ -7,8 +7,5 @@ namespace Zenlelio.Micro.Devices
         HardwareAutofocus,
         HardwareAutofocusEnhanced,
         SoftwareAndHardwareAutofocus,
-        Software = SoftwareAutofocus,
-        Hardware = HardwareAutofocus,
-        HardwareSupportedBySoftware = HardwareAutofocusEnhanced
     }
 }

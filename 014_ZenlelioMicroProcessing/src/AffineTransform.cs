@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Processing
             Metadata["ForceSizes"].Text = Localizer.Instance.GetString("Registration_ForceSizes", "ForceSizes");
             // This assumes the base class has already registered a "Dimension3rd" metadata entry,
             // because the indexer is used here without adding one.
-            Metadata["Dimension3rd"].ShowAll = ShowAllMode.False;
+            Metadata["Dimension3rd"].ShowAll = ShowAllMode.ShowNever;
 
             // Every Affine2d and Affine3d primitive is constructed with this flag.
             this.UseCPP = false;
@@ -79,7 +79,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The Input property
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.In)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             // Input and Output are simply slot 0 of the base InputImages and OutputImages lists.
@@ -90,7 +90,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The Output property
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Out)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get { return this.OutputImages.GetItemSafe(0); }
@@ -397,7 +397,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The output tile takes the input's settings without its pixels, then is sized to the
             // context's output rectangle with the input pixel type.
-            outputs2d[0].InitializeFrom(inputs2d[0], Image2dInitializeModes.DontCopyPixels);
+            outputs2d[0].InitializeFrom(inputs2d[0], Image2dInitializeModes.NoCopy);
             outputs2d[0].Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, inputs2d[0].PixelType);
 
             // A fresh primitive is built, and ModifyMatrix adjusts its matrix with the tile

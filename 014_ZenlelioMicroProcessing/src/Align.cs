@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Data)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public IImage Input
         {
             get;
@@ -80,7 +80,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the reference.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Processing)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Reference
         {
             get;
@@ -90,7 +90,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the output.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get;
@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the interpolation method for transformation.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 7)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 7)]
         public Interpolation Interpolation
         {
             // Stored on the transform itself, so it needs no field here and persists through the
@@ -112,7 +112,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the point (1) in the input.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 1)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
         public Point Point1Input
         {
             get { return inputPoints[0]; }
@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the point (1) in the reference.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 4)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 4)]
         public Point Point1Reference
         {
             get { return referencePoints[0]; }
@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the point (2) in the input.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 2)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
         public Point Point2Input
         {
             get { return inputPoints[1]; }
@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the point (2) in the reference.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 5)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 5)]
         public Point Point2Reference
         {
             get { return referencePoints[1]; }
@@ -152,7 +152,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the point (3) in the input.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 3)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 3)]
         public Point Point3Input
         {
             get { return inputPoints[2]; }
@@ -162,7 +162,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the point (3) in the reference.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 6)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 6)]
         public Point Point3Reference
         {
             get { return referencePoints[2]; }

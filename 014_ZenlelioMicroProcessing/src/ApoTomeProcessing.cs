@@ -110,13 +110,13 @@ namespace Zenlelio.Micro.Processing
 			this.FilterSize = this.Metadata["FilterSize"].GetDefaultValue<double>();
 			this.UseGratingFilter = false;
 
-			this.Metadata["CorrectionMode"].ShowAll = ShowAllMode.ShowAdvanced;
-			this.Metadata["SectionedOrder"].ShowAll = ShowAllMode.ShowAdvanced;
-			this.Metadata["SABCEpsilon"].ShowAll = ShowAllMode.ShowAdvanced;
-			this.Metadata["SaturationThreshold"].ShowAll = ShowAllMode.ShowAdvanced;
-			this.Metadata["UseGratingFilter"].ShowAll = ShowAllMode.ShowAdvanced;
-			this.Metadata["FilterComponents"].ShowAll = ShowAllMode.ShowAdvanced;
-			this.Metadata["FilterSize"].ShowAll = ShowAllMode.ShowAdvanced;
+			this.Metadata["CorrectionMode"].ShowAll = ShowAllMode.ShowInAdvMode;
+			this.Metadata["SectionedOrder"].ShowAll = ShowAllMode.ShowInAdvMode;
+			this.Metadata["SABCEpsilon"].ShowAll = ShowAllMode.ShowInAdvMode;
+			this.Metadata["SaturationThreshold"].ShowAll = ShowAllMode.ShowInAdvMode;
+			this.Metadata["UseGratingFilter"].ShowAll = ShowAllMode.ShowInAdvMode;
+			this.Metadata["FilterComponents"].ShowAll = ShowAllMode.ShowInAdvMode;
+			this.Metadata["FilterSize"].ShowAll = ShowAllMode.ShowInAdvMode;
 
 			// Each spacetime becomes one block; the phases along H and the slices along Z stay
 			// together, so the reconstruction sees every phase of a slice.
@@ -550,7 +550,7 @@ namespace Zenlelio.Micro.Processing
 					// Colour input gets a complex BGR pixel type and grey input a complex grey
 					// one; the output image is re-initialised from the first input with that type.
 					PixelType complexPixelType = PixelHelper.GetIsColor(inputs2d[0].PixelType) ? PixelType.Bgr192ComplexFloat : PixelType.Gray64ComplexFloat;
-					outputs2d[0].InitializeFrom(inputs2d[0], Image2dInitializeModes.None, complexPixelType);
+					outputs2d[0].InitializeFrom(inputs2d[0], Image2dInitializeModes.Extent, complexPixelType);
 				}
 			}
 

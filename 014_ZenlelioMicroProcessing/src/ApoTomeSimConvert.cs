@@ -30,25 +30,25 @@ namespace Zenlelio.Micro.Processing
                 ApoTomeProcessingMode.Sectioned, "@ApoTomeProcessingMode_Sectioned|Sectioned",
                 ApoTomeProcessingMode.Widefield, "@ApoTomeProcessingMode_Widefield|Widefield",
                 ApoTomeProcessingMode.RawData, "@ApoTomeProcessingMode_RawData|RawData");
-            Metadata["ProcessingMode"] = new FunctionPropertyMetadata("ProcessingMode", valueData, ApoTomeProcessingMode.Sectioned, ShowAllMode.False);
-            (Metadata["SectionedOrder"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.True;
+            Metadata["ProcessingMode"] = new FunctionPropertyMetadata("ProcessingMode", valueData, ApoTomeProcessingMode.Sectioned, ShowAllMode.ShowNever);
+            (Metadata["SectionedOrder"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
 
-            (Metadata["SABCEpsilon"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.True;
-            (Metadata["SaturationThreshold"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.True;
+            (Metadata["SABCEpsilon"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
+            (Metadata["SaturationThreshold"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
 
             // Filter stands in for editing UseGratingFilter, FilterSize and FilterComponents
             // directly; PreExecuteOverride maps it onto those three properties.
-            Metadata.Add(new FunctionPropertyMetadata("Filter", MetadataListItemCollection.ForEnum(typeof(ApoTomeFilter), "ApoTomeFilter"), ApoTomeFilter.Off, ShowAllMode.False));
-            (Metadata["UseGratingFilter"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.True;
-            (Metadata["FilterComponents"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.True;
-            (Metadata["FilterSize"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.True;
+            Metadata.Add(new FunctionPropertyMetadata("Filter", MetadataListItemCollection.ForEnum(typeof(ApoTomeFilter), "ApoTomeFilter"), ApoTomeFilter.Off, ShowAllMode.ShowNever));
+            (Metadata["UseGratingFilter"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
+            (Metadata["FilterComponents"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
+            (Metadata["FilterSize"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
 
             // Normalization is narrowed in the same way to Clip and Auto, defaulting to Clip.
             Metadata.Remove("Normalization");
             valueData = new MetadataListItemCollection(
                 NormalizeMode.Clip, "@Normalization_Clip|Clip",
                 NormalizeMode.Auto, "@Normalization_Auto|Auto");
-            Metadata.Add(new FunctionPropertyMetadata("Normalization", valueData, NormalizeMode.Clip, ShowAllMode.False));
+            Metadata.Add(new FunctionPropertyMetadata("Normalization", valueData, NormalizeMode.Clip, ShowAllMode.ShowNever));
 
             // The properties are seeded from the metadata defaults, so an unconfigured instance
             // matches what the settings show.
@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Processing
             base.PreExecuteOverride();
 
             // issue warning if roi is smaller than image and roiExterior == Preserve 
-            if (this.RoiBounds != null && roiExterior == RoiExterior.Preserve && this.ProcessingMode != ApoTomeProcessingMode.RawData)
+            if (this.RoiBounds != null && roiExterior == RoiExterior.KeepValues && this.ProcessingMode != ApoTomeProcessingMode.RawData)
             {
                 // The output bounds are cloned so the intersection does not change them. If the
                 // ROI covers less than the whole output, only a warning is logged and execution

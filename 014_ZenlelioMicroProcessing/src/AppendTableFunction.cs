@@ -58,7 +58,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// InputTable property
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public object InputTable
         {
             get { return this.inputTableDoc; }
@@ -71,7 +71,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// OutputTable property
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public object OutputTable
         {
             get { return this.outTableDoc; }

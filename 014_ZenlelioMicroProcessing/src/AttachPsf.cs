@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add (new FunctionPropertyMetadata ("PsfFile", new FileMetadata (SpecialFolder.ProgramData) { FileFilter = "*.czi|*.czi" }));
         }
 
-        [FunctionProperty (FunctionPropertyCategories.Input)]
+        [FunctionProperty (FunctionPropertyCategories.PrimaryInputImage)]
         [CanBeNull]
         public ImageDocument Input
         {
@@ -68,11 +68,11 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty (FunctionPropertyCategories.Parameters, 2)]
+        [FunctionProperty (FunctionPropertyCategories.Parameter, 2)]
         [CanBeNull]
         public string Channel { get; set; }
 
-        [FunctionProperty (FunctionPropertyCategories.Parameters, 3)]
+        [FunctionProperty (FunctionPropertyCategories.Parameter, 3)]
         [CanBeNull]
         public FileInfo PsfFile
         {

@@ -32,7 +32,7 @@ namespace Zenlelio.Micro.Processing
 			RoiWidth = 512;
 		}
 
-		[FunctionProperty(FunctionPropertyCategories.Input)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 		public ImageDocument Input { get; set; }
 
 		[FunctionProperty]

@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         public static object BarReader { get { return barReader; } }
         
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input 
         {
             // The function reads its single image from slot 0 of InputImages.

@@ -63,12 +63,12 @@ namespace Zenlelio.Micro.Processing
             // The UI range runs from 3 to 49 in steps of 2, so it offers odd sizes giving 1 to 24
             // passes.
             this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("KernelSize",
-                new RangeMetadata(MinKernelSize, 49, 2), this.KernelSize, ShowAllMode.General));
+                new RangeMetadata(MinKernelSize, 49, 2), this.KernelSize, ShowAllMode.ShowAlways));
 
             // The choices come from the ThirdProcessingDimension enum and default to _2D, which
             // selects the 2D primitive path in ExecutingBinomial.
             var dim3Metadata = new ImageProcessingFunctionPropertyMetadata("Dimension3rd",
-            MetadataListItemCollection.ForEnum(typeof(ThirdProcessingDimension)), ThirdProcessingDimension._2D, ShowAllMode.General);
+            MetadataListItemCollection.ForEnum(typeof(ThirdProcessingDimension)), ThirdProcessingDimension._2D, ShowAllMode.ShowAlways);
             this.Metadata.Add(dim3Metadata);
         }
         #endregion
@@ -78,20 +78,20 @@ namespace Zenlelio.Micro.Processing
         /// This parameter is ignored if the input data is 2D.
         /// </summary>
 
-        [FunctionProperty(FunctionPropertyCategories.AdvancedGeneral)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public ThirdProcessingDimension Dimension3rd { get; set; }
 
         #region Public properties
         /// <summary>
         /// The image to be smoothed.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.ParameterReadOnce)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Input { get; set; }
 
         /// <summary>
         /// The size of the filter kernel.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.AdvancedGeneral)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSize
         {
             get { return kernelSize; }
@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The smoothed image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.ParameterWriteOnce)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Output { get; set; }
 
         #region IRequiresExplicitOutputInitialization Members
@@ -457,7 +457,7 @@ namespace Zenlelio.Micro.Processing
                     inputTileContents = factory.CreateInputImages(inputImage, inputTile, overhead,
                         primitive.SupportsInputPixelType, primitive.GetBorder2d());
                     outputTiles = factory.CreateOutputImages(inputTileContents,
-                        Image2dInitializeModes.Copy);
+                        Image2dInitializeModes.CopyContent);
                 }
 
                 foreach (var images in inputTileContents.Zip(outputTiles, Tuple.Create))

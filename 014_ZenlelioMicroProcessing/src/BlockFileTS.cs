@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// FillMode
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.BehaviourD)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         public FillMode FillMode
         {
             get { return this.fillMode; }
@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// ZHandling
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.BehaviourD)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         public ZHandling ZHandling
         {
             get { return this.zHandling; }

@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.Processing
         /// <value>
         /// The output.
         /// </value>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Output)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryOutputImage)]
         public virtual IImage Output
         {
             get

@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Processing
 			MaxTranslation = 10;
 		}
 
-		[FunctionProperty(FunctionPropertyCategories.Input)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 		public IImage Input { get; set; }
 
 		[FunctionProperty]
@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Processing
 		[FunctionProperty]
 		public bool SubtractBackground { get; set; }
 
-		[FunctionProperty(FunctionPropertyCategories.Output)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
 		public IImage Output { get; set; }
 
 

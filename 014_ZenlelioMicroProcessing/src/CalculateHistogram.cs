@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// InputTable property
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public object InputTable
         {
             get { return this.inputTableDoc; }
@@ -254,7 +254,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// OutputTable property
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public object OutputTable
         {
             get { return this.outTableDoc; }

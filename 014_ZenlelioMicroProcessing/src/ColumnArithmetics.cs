@@ -72,7 +72,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets the InputTable1 property.
     /// </summary>
-    [Zenlelio.Micro.Reflection.FunctionPropertyAttribute(Zenlelio.Micro.Reflection.FunctionPropertyCategories.Input)]
+    [Zenlelio.Micro.Reflection.FunctionPropertyAttribute(Zenlelio.Micro.Reflection.FunctionPropertyCategories.PrimaryInputImage)]
     public object InputTable1
     {
       get { return inputTableDoc1; }
@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets the InputTable2 property.
     /// </summary>
-    [Zenlelio.Micro.Reflection.FunctionPropertyAttribute(Zenlelio.Micro.Reflection.FunctionPropertyCategories.Input1)]
+    [Zenlelio.Micro.Reflection.FunctionPropertyAttribute(Zenlelio.Micro.Reflection.FunctionPropertyCategories.PrimaryInputImage)]
     public object InputTable2
     {
       get { return inputTableDoc2; }
@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets the OutputTable property.
     /// </summary>
-    [Zenlelio.Micro.Reflection.FunctionPropertyAttribute(Zenlelio.Micro.Reflection.FunctionPropertyCategories.Output)]
+    [Zenlelio.Micro.Reflection.FunctionPropertyAttribute(Zenlelio.Micro.Reflection.FunctionPropertyCategories.PrimaryOutputImage)]
     public object OutputTable
     {
       get { return outTableDoc; }

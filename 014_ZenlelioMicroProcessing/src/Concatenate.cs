@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Processing
 
       // NumberOfInputs may range from 1 to MaxInputs and defaults to 2, which matches the two
       // input slots left visible in the loop below.
-      this.Metadata.Add(new FunctionPropertyMetadata("NumberOfInputs", new RangeMetadata(1, Concatenate.MaxInputs), 2, ShowAllMode.Hide));
+      this.Metadata.Add(new FunctionPropertyMetadata("NumberOfInputs", new RangeMetadata(1, Concatenate.MaxInputs), 2, ShowAllMode.ShowNever));
 
       // These values are removed from the dimension choice list: the enum's default value, B, M
       // and S.
@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets first input image
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Input)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
     public IImage Input1
     {
       // Each InputN property maps to index N-1 of InputImages; Input1 is index 0.
@@ -109,7 +109,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets second input image
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Optional, 1)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
     public IImage Input2
     {
       get { return this.InputImages.GetItemSafe(1); }
@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets third input image
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Optional, 2)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
     public IImage Input3
     {
       get { return this.InputImages.GetItemSafe(2); }
@@ -129,7 +129,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets fourth input image
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Optional, 3)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 3)]
     public IImage Input4
     {
       get { return this.InputImages.GetItemSafe(3); }
@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets fifth input image
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Optional, 4)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 4)]
     public IImage Input5
     {
       get { return this.InputImages.GetItemSafe(4); }
@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets sixth input image
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Optional, 5)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 5)]
     public IImage Input6
     {
       get { return this.InputImages.GetItemSafe(5); }
@@ -159,7 +159,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets seventh input image
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Optional, 6)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 6)]
     public IImage Input7
     {
       get { return this.InputImages.GetItemSafe(6); }
@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets eighth input image
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Optional, 7)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 7)]
     public IImage Input8
     {
       get { return this.InputImages.GetItemSafe(7); }
@@ -179,7 +179,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets the output image property
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Default)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter)]
     public IImage Output 
     {
       // The single output lives at index 0 of OutputImages.

@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing
     /// </summary>
     [Function("ConfocalTopography", "Performs the creation of a texture and a topographical map from a confocal microscope.")]
     [ImageProcessing(1, 1,
-        AffectedImageParts.PixelData | AffectedImageParts.ImageStructure | AffectedImageParts.Dimensions | AffectedImageParts.Metadata,
+        AffectedImageParts.Pixels | AffectedImageParts.ImageStructure | AffectedImageParts.ImageBounds | AffectedImageParts.ImageMetadata,
         CanProcessInPlace = false,
         CanProcessMultiBlockImages = false,
         CanProcessRois = false,
@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Input confocal z-stack image (real input)
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage ConfocalZStack
         {
             // The z-stack lives in input slot 0, the only input this function declares.
@@ -97,7 +97,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Output topography map image (real output)
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage TopoImage
         {
             // Output slot 0 holds the whole result document, in which texture and height map are

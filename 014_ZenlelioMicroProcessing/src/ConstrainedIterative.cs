@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Processing
             this.InitializeMultiChannelParameters(InputImages);
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get
@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.SystemPSF)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage PSF
         {
             get
@@ -198,7 +198,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get
@@ -214,7 +214,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get
@@ -230,7 +230,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double RegularizationParameter
         {
             get
@@ -246,7 +246,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public Likelihood Likelihood
         {
             get
@@ -270,7 +270,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public Regularization Regularization
         {
             get
@@ -286,7 +286,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public DeconvolutionDiagnostics Diagnostics
         {
             get
@@ -297,7 +297,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public DcvExecutionOption ExecutionOption
         {
             get
@@ -313,7 +313,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public EstimatePrecondition FirstEstimate
         {
             get
@@ -535,7 +535,7 @@ namespace Zenlelio.Micro.Processing
                 psfGenerator.IsJobmanagerVisible = false;
                 psfGenerator.Input = Input;
                 psfGenerator.Output = new ImageDocument();
-                psfGenerator.Type = PsfTypes.WF | PsfTypes.intensity;
+                psfGenerator.Type = PsfTypes.WideField | PsfTypes.Intensity;
                 psfGenerator.Bounds = Input.Bounds;
 
                 // Without enough metadata the first input group is reused as the estimate, so the
@@ -556,7 +556,7 @@ namespace Zenlelio.Micro.Processing
                 psfConverter.IsJobmanagerVisible = false;
                 psfConverter.Input = psfGenerator.Output;
                 psfConverter.Output = firstEstimageAsPsf;
-                psfConverter.DestinationType = PsfTypes.intensity;
+                psfConverter.DestinationType = PsfTypes.Intensity;
                 RunSubFunction(psfConverter);
 
                 ImageDocument estimateDoc = psfConverter.Output as ImageDocument;

@@ -69,7 +69,7 @@ namespace Zenlelio.Micro.Processing
                     "FusionMethod",
                     map,
                     TopoMapAlgorithm.Wavelets,
-                    ShowAllMode.NotForGui));
+                    ShowAllMode.ShowNever));
 
             this.FusionMethod = this.Metadata["FusionMethod"].GetDefaultValue<TopoMapAlgorithm>();
 

@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Processing
 
             // DFT Window
             Metadata.Add(new FunctionPropertyMetadata(
-                "Window", MetadataListItemCollection.ForEnum(typeof(DftWindowMode)), DftWindowMode.None, ShowAllMode.ShowAlways));
+                "Window", MetadataListItemCollection.ForEnum(typeof(DftWindowMode)), DftWindowMode.Rectangular, ShowAllMode.ShowAlways));
 
             // Each setting is registered as metadata, and the property then takes that metadata's
             // default, so the metadata holds the initial values.
@@ -162,7 +162,7 @@ namespace Zenlelio.Micro.Processing
 
             // Dimension
             MetadataListItemCollection dimensionList = new MetadataListItemCollection(PsfDimension.Transverse, @"@PSFDimension_Transverse|Transverse", PsfDimension.AxialXZSection, @"@PSFDimension_AxialXZSection|Axial X-Z section", PsfDimension.AxialZYSection, @"@PSFDimension_AxialZYSection|Axial Z-Y section");
-            Metadata.Add(new FunctionPropertyMetadata("Dimension", dimensionList, PsfDimension.Bead, ShowAllMode.None));
+            Metadata.Add(new FunctionPropertyMetadata("Dimension", dimensionList, PsfDimension.Bead, ShowAllMode.ShowAlways));
             // Dimension's setter runs OnDimensionChanged whenever the value differs from the
             // field, which turns automatic dimension detection off until Input is set.
             Dimension = Metadata["Dimension"].GetDefaultValue<PsfDimension>();
@@ -216,7 +216,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The input image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input 
         {
             get
@@ -238,7 +238,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The PSF image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Mask)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public IImage PSF
         {
             get
@@ -256,7 +256,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The output image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get
@@ -272,7 +272,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Regularization type.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Regularization)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public Regularization Regularization 
         { 
             get 
@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Regularization parameter.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Regularization)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double RegularizationParameter 
         { 
             get
@@ -318,7 +318,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Use generalized cross-validation.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Regularization)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public bool UseGCV 
         { 
             get 
@@ -334,7 +334,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Normalization mode.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Regularization)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get
@@ -350,7 +350,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Execution mode.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Regularization)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public DcvExecutionOption ExecutionOption
         {
             get
@@ -841,8 +841,8 @@ namespace Zenlelio.Micro.Processing
 
             // Inverse transforms (Fourier to image domain) tile by the output bounds and forward
             // transforms by the input bounds, so tiles always follow the image-domain side.
-            if (currentProcessingKind == FourierTransformMode.InverseHermitianToReal || 
-                currentProcessingKind == FourierTransformMode.InverseComplex)
+            if (currentProcessingKind == FourierTransformMode.ComplexToReal || 
+                currentProcessingKind == FourierTransformMode.ComplexToComplexInverse)
             {
                 rect = outputBoundingRectangle;
             }
@@ -859,8 +859,8 @@ namespace Zenlelio.Micro.Processing
             Int32Box box;
 
             // Same rule as the 2d case, applied to boxes.
-            if (currentProcessingKind == FourierTransformMode.InverseHermitianToReal ||
-                currentProcessingKind == FourierTransformMode.InverseComplex)
+            if (currentProcessingKind == FourierTransformMode.ComplexToReal ||
+                currentProcessingKind == FourierTransformMode.ComplexToComplexInverse)
             {
                 box = outputBoundingBox;
             }
@@ -1100,7 +1100,7 @@ namespace Zenlelio.Micro.Processing
             Convolution2d primitive = new Convolution2d(showContent.BorderSlice)
             {
                 // Dft...
-                ProcessingDimension = ProcessingDimensions._2D,
+                ProcessingDimension = ProcessingDimensions.XY,
                 TilingDimension = currentTilingDimension,
                 ProcessingKind = currentProcessingKind,
 
@@ -1134,7 +1134,7 @@ namespace Zenlelio.Micro.Processing
             Convolution3d primitive = new Convolution3d(showContent)
             {
                 // Dft...
-                ProcessingDimension = ProcessingDimensions._3D,
+                ProcessingDimension = ProcessingDimensions.XYZ,
                 TilingDimension = currentTilingDimension,
                 ProcessingKind = currentProcessingKind,
 
@@ -1274,22 +1274,22 @@ namespace Zenlelio.Micro.Processing
             {
                 if (!hasComplexOperands)
                 {
-                    return FourierTransformMode.ForwardRealToHermitian;
+                    return FourierTransformMode.RealToComplex;
                 }
                 else
                 {
-                    return FourierTransformMode.ForwardComplex;
+                    return FourierTransformMode.ComplexToComplex;
                 }
             }
             else
             {
                 if (!hasComplexOperands)
                 {
-                    return FourierTransformMode.InverseHermitianToReal;
+                    return FourierTransformMode.ComplexToReal;
                 }
                 else
                 {
-                    return FourierTransformMode.InverseComplex;
+                    return FourierTransformMode.ComplexToComplexInverse;
                 }
             }
         }

@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.Processing
 
 			private List<Peaks> peaks;
 
-			[FunctionProperty(FunctionPropertyCategories.MainInput)]
+			[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 			public IImage Input
 			{
 				get
@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Processing
 				}
 			}
 
-			[FunctionProperty(FunctionPropertyCategories.SecondaryInput)]
+			[FunctionProperty(FunctionPropertyCategories.InputImage)]
 			public IImage Reference
 			{
 				get
@@ -153,7 +153,7 @@ namespace Zenlelio.Micro.Processing
 
 		private bool needsIsoScaling;
 
-		[FunctionProperty(FunctionPropertyCategories.MainInput)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 		public IImage Input
 		{
 			get

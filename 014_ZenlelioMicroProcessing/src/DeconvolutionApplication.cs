@@ -301,7 +301,7 @@ namespace Zenlelio.Micro.Processing
         /// Original input image
         /// </summary>
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1065:DoNotRaiseExceptionsInUnexpectedLocations")]
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get => InputImages[0];
@@ -337,7 +337,7 @@ namespace Zenlelio.Micro.Processing
         /// In this and the following PSF setters, writes are dropped while a BatchContext is set,
         /// so a batch run keeps the provider's PSFs; the getters always forward to the provider.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.PsfProperty)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf1
         {
             get => psfProvider.Psf1;
@@ -350,7 +350,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.PsfProperty)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf2
         {
             get => psfProvider.Psf2;
@@ -363,7 +363,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.PsfProperty)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf3
         {
             get => psfProvider.Psf3;
@@ -376,7 +376,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.PsfProperty)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf4
         {
             get => psfProvider.Psf4;
@@ -389,7 +389,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.PsfProperty)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf5
         {
             get => psfProvider.Psf5;
@@ -402,7 +402,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.PsfProperty)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf6
         {
             get => psfProvider.Psf6;
@@ -415,7 +415,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.PsfProperty)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf7
         {
             get => psfProvider.Psf7;
@@ -428,7 +428,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.PsfProperty)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf8
         {
             get => psfProvider.Psf8;
@@ -441,7 +441,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             // Reads and writes slot 0, the full output; a change notification is raised only when
@@ -644,7 +644,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public bool UseExternalPsf
         {
             get
@@ -669,7 +669,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public bool? UseManualStrength
         {
             get
@@ -717,7 +717,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public Primitives.DcvExecutionOption ExecutionOption
         {
             // Stored on this function's own per-channel entry, which SetMetaDataItemReferenceTo
@@ -733,7 +733,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public double RegularizationValue
         {
             get
@@ -828,7 +828,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public NormalizeMode Normalization
         {
             // Read only from the nearest-neighbour sub-function, while the setter writes all four
@@ -854,7 +854,7 @@ namespace Zenlelio.Micro.Processing
         /// Noise or measurement data distribution model.
         /// </summary>
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1065:DoNotRaiseExceptionsInUnexpectedLocations", Justification = "Reviewed. Suppression is OK here.")]
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public Primitives.Likelihood Likelihood
         {
             get
@@ -933,7 +933,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public Primitives.Regularization Regularization
         {
             get
@@ -983,7 +983,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public Primitives.EstimatePrecondition FirstEstimate
         {
             // Kept on this function's per-channel entry, which is shared with the sub-functions
@@ -998,7 +998,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public Primitives.ImageCorrectionModes CorrectionMode
         {
             // Stored per channel on the image correction sub-function; any channel other than None
@@ -1013,7 +1013,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Multichannelized)]
+        [FunctionProperty(FunctionPropertyCategories.MultiChannel)]
         public DeconvolutionDiagnostics Diagnostics
         {
             // Read-only; the per-channel objects are created in InitializeMultiChannelParameters,
@@ -2096,7 +2096,7 @@ namespace Zenlelio.Micro.Processing
 
             var res = XPersistableComparer.CompareElements(lOldParams, other, null);
             // Identical parameters return true without reloading anything.
-            if (res == CompareResults.Equal)
+            if (res == CompareResults.AllEqual)
             {
                 return true;
             }

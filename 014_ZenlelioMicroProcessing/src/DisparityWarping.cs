@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(new FunctionPropertyMetadata("Interpolation"));
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get { return InputImages.GetItemSafe(0); }
@@ -46,14 +46,14 @@ namespace Zenlelio.Micro.Processing
         
         /// <summary>Gets or sets the disparity image which need to be a multi dimensional image.</summary>
         /// <value>The disparity.</value>
-        [FunctionProperty(FunctionPropertyCategories.ProcessingData)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public IImage Disparity
         {
             get { return InputImages.GetItemSafe(1); }
             set { InputImages.SetItemSafe(1, value); }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get { return OutputImages.GetItemSafe(0); }

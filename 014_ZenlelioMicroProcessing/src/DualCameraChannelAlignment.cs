@@ -41,11 +41,11 @@ namespace Zenlelio.Micro.Processing
             Metadata[nameof(Dimension3rd)].DefaultValue = ChannelSlices;
             Metadata[nameof(Interpolation)].DefaultValue = Interpolation.Linear;
 
-            Metadata[nameof(Dimension3rd)].ShowAll = ShowAllMode.Excluded;
-            Metadata[nameof(RegistrationMethod)].ShowAll = ShowAllMode.Invisible;
-            Metadata[nameof(Interpolation)].ShowAll = ShowAllMode.Excluded;
-            Metadata[nameof(RegisterDimension)].ShowAll = ShowAllMode.Excluded;
-            Metadata[nameof(Quality)].ShowAll = ShowAllMode.Excluded;
+            Metadata[nameof(Dimension3rd)].ShowAll = ShowAllMode.ShowNever;
+            Metadata[nameof(RegistrationMethod)].ShowAll = ShowAllMode.ShowNever;
+            Metadata[nameof(Interpolation)].ShowAll = ShowAllMode.ShowNever;
+            Metadata[nameof(RegisterDimension)].ShowAll = ShowAllMode.ShowNever;
+            Metadata[nameof(Quality)].ShowAll = ShowAllMode.ShowNever;
 
             Metadata[nameof(Interpolation)].Visibility = Visibility.Collapsed;
             Metadata[nameof(Dimension3rd)].Visibility = Visibility.Collapsed;

@@ -97,7 +97,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets or sets the input image
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Input)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
     public IImage Input
     {
       get

@@ -36,11 +36,11 @@ namespace Zenlelio.Micro.Processing
     /// </summary>
     private ElnerioCalibrationInfo elnerioInfo;
 
-    [FunctionProperty(FunctionPropertyCategories.Input)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
     public IImage PatternImage { get { return InputImages.GetItemSafe(0); } set { if (InputImages.SetItemSafe(0, value)) { if (value != null) { elnerioInfo = new ElnerioCalibrationInfo(center, ((ImageDocument)value).Bounds.SizeX); } } } }
     [FunctionProperty(FunctionPropertyCategories.Parameter)]
     public IImage FLChartImage { get { return InputImages.GetItemSafe(1); } set { InputImages.SetItemSafe(1, value); } }
-    [FunctionProperty(FunctionPropertyCategories.Output)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
     public IImage CalibrationImage { get { return OutputImages.GetItemSafe(0); } set { OutputImages.SetItemSafe(0, value); } }
 
     [FunctionProperty()]

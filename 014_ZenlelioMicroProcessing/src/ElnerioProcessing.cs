@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Processing {
         
         #region Public Properties
 
-        [FunctionPropertyAttribute(Micro.Reflection.FunctionPropertyCategories.Input)]
+        [FunctionPropertyAttribute(Micro.Reflection.FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input {
             get { return InputImages.GetItemSafe(0); }
             set {
@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing {
             }
         }
 
-        [FunctionPropertyAttribute(Micro.Reflection.FunctionPropertyCategories.Calibrate)]
+        [FunctionPropertyAttribute(Micro.Reflection.FunctionPropertyCategories.Parameter)]
         public IImage CalibrationImage {
             get { return calibrationImage; }
             set {
@@ -143,7 +143,7 @@ namespace Zenlelio.Micro.Processing {
             }
         }
 
-        [FunctionPropertyAttribute(Micro.Reflection.FunctionPropertyCategories.Output)]
+        [FunctionPropertyAttribute(Micro.Reflection.FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output {
             get { return OutputImages.GetItemSafe(0); }
             set { OutputImages.SetItemSafe(0, value); }
@@ -155,7 +155,7 @@ namespace Zenlelio.Micro.Processing {
         [FunctionProperty]
         public CompensationMode CompensationMode { get; set; }
 
-        [FunctionPropertyAttribute(Zenlelio.Micro.Reflection.FunctionPropertyCategories.AdditionalLutProperties)]
+        [FunctionPropertyAttribute(Zenlelio.Micro.Reflection.FunctionPropertyCategories.Parameter)]
         public double CompensationFactor {
             // Stored per channel, so each channel of a multichannel image can hold its own factor.
             get { return (double)GetCurrentChannelParameterValue("CompensationFactor"); }

@@ -14,7 +14,7 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing {
-  [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.All | AffectedImageParts.Metadata, RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.Z, SupportedImageTypes = SupportedImageTypes.ImageDocument, CanProcessMultiBlockImages = false)]
+  [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.All | AffectedImageParts.ImageMetadata, RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.Z, SupportedImageTypes = SupportedImageTypes.ImageDocument, CanProcessMultiBlockImages = false)]
   [Function("ExtendedDepthOfFocus", "Runs the extended depth of focus algorithm.")]
   public partial class ExtendedDepthOfFocus : FunctionBase {
 
@@ -65,7 +65,7 @@ namespace Zenlelio.Micro.Processing {
     /// </summary>
     private Dictionary<FunctionBase, int> progressWeights;
 
-    [FunctionProperty(FunctionPropertyCategories.EDF, 0)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 0)]
     public MeritMethod FusionMethod {
       get { return fusionMethod; }
       set {
@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Processing {
     /// attribute, and the default of 7 lies inside it.
     /// </summary>
     [ValueRange(true, MaxInclusive = 31, MinInclusive = 1, SmallStep = 2, LargeStep = 4)]
-    [FunctionProperty(FunctionPropertyCategories.EDF, 1)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
     public int EDFLengthScale {
       get { return edfLengthScale; }
       set {
@@ -90,7 +90,7 @@ namespace Zenlelio.Micro.Processing {
       }
     }
     [ValueRange(true, MaxInclusive = 51, MinInclusive = 0, SmallStep = 1, LargeStep = 3)]
-    [FunctionProperty(FunctionPropertyCategories.EDF, 2)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
     public int EDFSmoothing {
       get { return edfSmoothing; }
       set {
@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Processing {
     }
 
     [ValueRange(false, MaxInclusive = 0.8, MinInclusive = 0.0, SmallStep = 0.05, LargeStep = 0.05)]
-    [FunctionProperty(FunctionPropertyCategories.EDF, 3)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 3)]
     public double EDFReconstructionFactor {
       get { return edfReconstructionFactor; }
       set {
@@ -109,7 +109,7 @@ namespace Zenlelio.Micro.Processing {
       }
     }
 
-    [FunctionProperty(FunctionPropertyCategories.EDF, 4, ShowAll = ShowAllMode.True)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 4, ShowAll = ShowAllMode.ShowAlways)]
     public bool EDFDecayFlickerCorrection {
       get { return edfDecayFlickerCorrection; }
       set {
@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.Processing {
       }
     }
 
-    [FunctionProperty(FunctionPropertyCategories.Input)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
     public ImageDocument Input {
       get { return input; }
       set {
@@ -136,7 +136,7 @@ namespace Zenlelio.Micro.Processing {
       }
     }
 
-    [FunctionProperty(FunctionPropertyCategories.Output)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
     public ImageDocument Output {
       get { return output; }
       set {

@@ -19,7 +19,7 @@ namespace Zenlelio.Micro.Processing
     {
         public ExtendedTime()
         {
-            Metadata[nameof(Dimension3rd)].ShowAll = ShowAllMode.VisibleAlways;
+            Metadata[nameof(Dimension3rd)].ShowAll = ShowAllMode.ShowAlways;
             Metadata[nameof(StackAlignment)].Text = Localizer.Instance.GetString("StackAlignment", "Time alignment");
             Dimension3rd = ThirdProcessingDimension.T;
         }

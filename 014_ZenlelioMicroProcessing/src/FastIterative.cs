@@ -131,10 +131,10 @@ namespace Zenlelio.Micro.Processing
                 NormalizeMode.Auto, "@Normalization_Auto|Auto");
 
             this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(
-                "Normalization", normalizeValues, NormalizeMode.Clip, ShowAllMode.No));
+                "Normalization", normalizeValues, NormalizeMode.Clip, ShowAllMode.ShowNever));
 
             this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(
-                "Strength", new RangeMetadata(0, 1, 0.0001), DefaultBeta, ShowAllMode.No));
+                "Strength", new RangeMetadata(0, 1, 0.0001), DefaultBeta, ShowAllMode.ShowNever));
 
             var values = new MetadataListItemCollection(
                 Regularization.None, "@Regularization_None|None",
@@ -142,14 +142,14 @@ namespace Zenlelio.Micro.Processing
                 Regularization.TotalVariation, "@Regularization_TotalVariation|Total Variation");
 
             this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(
-                "Regularization", values, Regularization.None, ShowAllMode.No));
+                "Regularization", values, Regularization.None, ShowAllMode.ShowNever));
 
             values = new MetadataListItemCollection(
                 Likelihood.PoissonMeinel, "@Likelihood_PoissonM|Poisson (Meinel)",
                 Likelihood.PoissonRichardsonLucy, "@Likelihood_PoissonRL|Poisson (Richardson Lucy)");
 
             this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(
-                "Likelihood", values, Likelihood.PoissonMeinel, ShowAllMode.No));
+                "Likelihood", values, Likelihood.PoissonMeinel, ShowAllMode.ShowNever));
 
             values = new MetadataListItemCollection(
                 DcvExecutionOption.Copy, "@DcvExecutionOption_Copy|Copy",
@@ -157,7 +157,7 @@ namespace Zenlelio.Micro.Processing
                 DcvExecutionOption.Skip, "@DcvExecutionOption_Skip|Skip");
 
             this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(
-                "ExecutionOption", values, DcvExecutionOption.Execute, ShowAllMode.No));
+                "ExecutionOption", values, DcvExecutionOption.Execute, ShowAllMode.ShowNever));
 
             // Execution option and first-estimate settings stay registered per channel but are
             // hidden from the user.
@@ -170,7 +170,7 @@ namespace Zenlelio.Micro.Processing
                 EstimatePrecondition.InverseFilter, "@EstimatePrecondition_InverseFilter|InverseFilter");
 
             this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata(
-                "FirstEstimate", values, EstimatePrecondition.Input, ShowAllMode.No));
+                "FirstEstimate", values, EstimatePrecondition.Input, ShowAllMode.ShowNever));
             this.Metadata["FirstEstimate"].Visibility = Visibility.Collapsed;
 
             // Runs after every metadata entry is added so that each channel gets its own copy of
@@ -178,7 +178,7 @@ namespace Zenlelio.Micro.Processing
             this.InitializeMultiChannelParameters(this.InputImages);
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get
@@ -198,7 +198,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Template)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage PSF
         {
             get
@@ -215,7 +215,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get
@@ -232,7 +232,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Setting)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get
@@ -251,7 +251,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Setting)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double Strength
         {
             get
@@ -268,7 +268,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Setting)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public Likelihood Likelihood
         {
             get
@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Setting)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public Regularization Regularization
         {
             get
@@ -309,7 +309,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Setting)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public DeconvolutionDiagnostics Diagnostics
         {
             get
@@ -319,7 +319,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Setting)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public DcvExecutionOption ExecutionOption
         {
             get
@@ -336,7 +336,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Setting)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public EstimatePrecondition FirstEstimate
         {
             get

@@ -52,15 +52,15 @@ namespace Zenlelio.Micro.Processing
             // table, the column selection and the query, and writes its result to the output
             // table.
             Metadata.Add(new FunctionPropertyMetadata("InputTable"));
-            Metadata.Add(new FunctionPropertyMetadata("ColumnSelection", null, string.Empty, ShowAllMode.None));
-            Metadata.Add(new FunctionPropertyMetadata("Query", null, string.Empty, ShowAllMode.None));
-            Metadata.Add(new FunctionPropertyMetadata("OutputTable", null, null, ShowAllMode.None));
+            Metadata.Add(new FunctionPropertyMetadata("ColumnSelection", null, string.Empty, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("Query", null, string.Empty, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("OutputTable", null, null, ShowAllMode.ShowAlways));
         }
 
         /// <summary>
         /// Gets or sets the input table.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public object InputTable
         {
             get
@@ -120,7 +120,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the output table
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public object OutputTable
         {
             get

@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Processing
               FittingShape.Cylinder, "@FittingShape_Cylinder|Cylinder",
               FittingShape.Sphere, "@FittingShape_Sphere|Sphere");
 
-            this.Metadata.Add(new FunctionPropertyMetadata("FittingShape", detectionMethods, FittingShape.Plane, ShowAllMode.Always));
+            this.Metadata.Add(new FunctionPropertyMetadata("FittingShape", detectionMethods, FittingShape.Plane, ShowAllMode.ShowAlways));
             this.Metadata.Add(new FunctionPropertyMetadata("CorrectRoi", false));
 
             this.FittingShape = this.Metadata["FittingShape"].GetDefaultValue<FittingShape>();
@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.Processing
         /// Sets the input for the FitShape function.
         /// </summary>
         /// <value>The input.</value>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             set
@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the output of the FitShape function.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             set
@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Processing
             }
 
             // Output 0 takes the input's content before the primitive runs.
-            outputs3d[0].InitializeFrom(inputs3d[0], Image3dInitializeModes.Content);
+            outputs3d[0].InitializeFrom(inputs3d[0], Image3dInitializeModes.CopyContent);
 
             // The fitting rectangle, shape, correction flag and scaling are passed to a new
             // primitive on each call.

@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Processing
          set;
       }
 
-      [FunctionProperty(FunctionPropertyCategories.Output)]
+      [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
       public CyriTix.IImage Output
       {
          get;

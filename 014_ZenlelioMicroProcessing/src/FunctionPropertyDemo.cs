@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("MultiRange", new RangeMetadata(-10, 100, 0.1), 1.5));
         }
 
-        [FunctionProperty(FunctionPropertyCategories.ViewOnly)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double MultiRange
         {
             // The key must match the name registered in the constructor, and the stored value is
@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private readonly MetadataListItemCollection replacedList1MetadataListItemCollection = new MetadataListItemCollection(0, "null", 1, "eins", 2, "zwei", 3, "drei");
         
-        [FunctionProperty(FunctionPropertyCategories.OptionalInput)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public object InputImage2 { get; set; }
 		
 		[FunctionProperty]

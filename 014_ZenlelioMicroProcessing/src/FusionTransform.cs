@@ -598,7 +598,7 @@ namespace Zenlelio.Micro.Processing
                                     items[i],
                                     blockContext.InputRect,
                                     primBorder,
-                                    Image2dInitializeModes.Default | Image2dInitializeModes.NoAutomaticOffset,
+                                    Image2dInitializeModes.Extent | Image2dInitializeModes.NoAutomaticOffset,
                                     items[i].PixelType);
                             }
                         }
@@ -801,7 +801,7 @@ namespace Zenlelio.Micro.Processing
                                     items[i],
                                     curBlockContext.InputBox,
                                     primBorder,
-                                    Image3dInitializeModes.Default | Image3dInitializeModes.NoAutomaticOffset,
+                                    Image3dInitializeModes.Extent | Image3dInitializeModes.NoAutomaticOffset,
                                     this.UsedImageDimension,
                                     items[i].PixelType);
                             }

@@ -498,7 +498,7 @@ namespace Zenlelio.Micro.Processing
                         if (!tc.InputRect.IsEmpty)                        
                         {
                             inputs2d[index] = new Image2d();
-                            inputs2d[index].InitializeFrom(inputImageAccessors[index], tc.InputRect, border, Image2dInitializeModes.Default, (inputImageAccessors[index].PixelType));
+                            inputs2d[index].InitializeFrom(inputImageAccessors[index], tc.InputRect, border, Image2dInitializeModes.Extent, (inputImageAccessors[index].PixelType));
                         }
                     }
 

@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Processing
       Metadata.Add( new FunctionPropertyMetadata( "Dimension",
                                                   dimensionModes,
                                                   PsfDimension.ThreeDimensional,
-                                                  ShowAllMode.None ) );
+                                                  ShowAllMode.ShowAlways ) );
 
       // Dimension is a plain auto-property, so its default is copied from the metadata here.
       Dimension = Metadata["Dimension"].GetDefaultValue<PsfDimension>();
@@ -157,7 +157,7 @@ namespace Zenlelio.Micro.Processing
       Metadata.Add( new ImageProcessingFunctionPropertyMetadata( "Regularization",
                                                           regularizationModes,
                                                           Regularization.ZeroOrder,
-                                                          ShowAllMode.None ) );
+                                                          ShowAllMode.ShowAlways ) );
 
       // Written through the parameter store that keeps a value per channel.
       Regularization = Metadata["Regularization"].GetDefaultValue<Zenlelio.Micro.Processing.Primitives.Regularization>();
@@ -166,7 +166,7 @@ namespace Zenlelio.Micro.Processing
       Metadata.Add( new ImageProcessingFunctionPropertyMetadata( "RegularizationParameter",
                                                                  null,
                                                                  DefaultBeta,
-                                                                 ShowAllMode.None ) );
+                                                                 ShowAllMode.ShowAlways ) );
 
       // Hides the Dimension choice, because the default is ThreeDimensional.
       UpdateGCVUI();
@@ -202,10 +202,10 @@ namespace Zenlelio.Micro.Processing
 
       Metadata.Add(
       new ImageProcessingFunctionPropertyMetadata(
-      "Regularization", null, Regularization.ZeroOrder, ShowAllMode.None ) );
+      "Regularization", null, Regularization.ZeroOrder, ShowAllMode.ShowAlways ) );
       Metadata.Add(
       new ImageProcessingFunctionPropertyMetadata(
-      "RegularizationParameter", null, DefaultBeta, ShowAllMode.None ) );
+      "RegularizationParameter", null, DefaultBeta, ShowAllMode.ShowAlways ) );
 
       UpdateGCVUI();
 
@@ -223,7 +223,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Returns the input image (get/set)
     /// </summary>
-    [FunctionProperty( FunctionPropertyCategories.Input )]
+    [FunctionProperty( FunctionPropertyCategories.PrimaryInputImage )]
     public IImage Input
     {
       // When the setter reports that the slot changed, OnInputChanged detects Dimension again.
@@ -234,7 +234,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Get/Set the point spread function (PSF)
     /// </summary>
-    [FunctionProperty( FunctionPropertyCategories.Setup )]
+    [FunctionProperty( FunctionPropertyCategories.Parameter )]
     public IImage PSF
     {
       get { return this.InputImages.GetItemSafe( 1 ); }
@@ -987,7 +987,7 @@ namespace Zenlelio.Micro.Processing
       // frequency of 4 gives a DftScale of 0.25.
       GCV2d gcvPrim = new GCV2d( this.margin.BorderSlice )
       {
-        ProcessingDimension = ProcessingDimensions.TwoDimensional,
+        ProcessingDimension = ProcessingDimensions.XY,
         TilingDimension = this.currentTilingDimension,
         ProcessingKind = this.currentProcessingKind,
         Regularization = this.Regularization,
@@ -1003,7 +1003,7 @@ namespace Zenlelio.Micro.Processing
       // The same snapshot for 3D, with the full margin.
       GCV3d gcvPrim = new GCV3d( this.margin )
       {
-        ProcessingDimension = ProcessingDimensions.ThreeDimensional,
+        ProcessingDimension = ProcessingDimensions.XYZ,
         TilingDimension = this.currentTilingDimension,
         ProcessingKind = this.currentProcessingKind,
         Regularization = this.Regularization,
@@ -1076,7 +1076,7 @@ namespace Zenlelio.Micro.Processing
       }
 
       // check for completion
-      if ( this.psfAdapter.CompletionStatus != Zenlelio.Micro.CompletionStatus.Succeeded )
+      if ( this.psfAdapter.CompletionStatus != Zenlelio.Micro.CompletionStatus.Normal )
       {
         throw new Exception( "PSF adapter did not finish" );
       }

@@ -349,7 +349,7 @@ namespace Zenlelio.Micro.Processing
             int projectionLength = projectionArray[0].Length;
             int filterCount = projectionLength > 200 ? 7 : (projectionLength < 100 ? 0 : 3);
             // DFT of array, norm result, average normed results to projection
-            var array = DftArray(projectionArray, DftWindowMode.HAMMING);
+            var array = DftArray(projectionArray, DftWindowMode.Hamming);
             // Holds the per-bin magnitudes averaged over all phase rows, a single row that is then
             // smoothed.
             var denormed = NormProjection(array);

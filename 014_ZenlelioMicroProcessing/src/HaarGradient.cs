@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input IImage.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Configuration)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Input
         {
             get
@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the output IImage.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Result)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output1
         {
             get
@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the output IImage.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Result)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output2
         {
             get

@@ -170,7 +170,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The output tile is set up as float and zeroed, so pixels the primitive doesn't write
             // hold 0.
-            output2d.InitializeFrom(input2d, CyriTix.Primitives.Image2dInitializeModes.None, PixelType.Gray32Float);
+            output2d.InitializeFrom(input2d, CyriTix.Primitives.Image2dInitializeModes.Extent, PixelType.Gray32Float);
             output2d.Clear(0f);
             // GetPrimitive returns a new primitive on each call, so every tile gets its own
             // instance and the properties set here don't reach other tiles.

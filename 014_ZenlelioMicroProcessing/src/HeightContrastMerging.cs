@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>First input image.</summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get => InputImages[0];
@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>Second input image.</summary>
-        [FunctionProperty(FunctionPropertyCategories.Other)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Input2
         {
             get => InputImages[1];
@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>Third input image.</summary>
-        [FunctionProperty(FunctionPropertyCategories.Other)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Input3
         {
             get => InputImages[2];
@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>Output 2d image.</summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get => OutputImages[0];

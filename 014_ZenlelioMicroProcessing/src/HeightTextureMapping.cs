@@ -24,20 +24,20 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("HeightTextureMapping", "Maps texture contained in a Z-stack image with help of a height map.")]
-    [ImageProcessing(2, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageBounds | AffectedImageParts.PixelData, CanProcessMultiBlockImages = true)]
+    [ImageProcessing(2, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageBounds | AffectedImageParts.Pixels, CanProcessMultiBlockImages = true)]
     public partial class HeightTextureMapping : FunctionBase
     {
         public HeightTextureMapping()
         {
         }
 
-        [FunctionProperty(FunctionPropertyCategories.ImageReference)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public IImage HeightMap { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.ImageData)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.ImageOutput)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output { get; set; }
 
         /// <summary>

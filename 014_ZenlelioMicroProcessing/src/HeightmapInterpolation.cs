@@ -40,28 +40,28 @@ namespace Zenlelio.Micro.Processing
             CanRoiProcessing = true;
         }
 
-        [FunctionProperty(FunctionPropertyCategories.ImageData)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get { return InputImages[0]; }
             set { InputImages[0] = value; }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.ImageReference)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public IImage Input2
         {
             get { return InputImages[1]; }
             set { InputImages[1] = value; }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.ImageData2)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public IImage Output
         {
             get { return OutputImages[0]; }
             set { OutputImages[0] = value; }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.ImageOutput)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output2
         {
             get { return OutputImages[1]; }

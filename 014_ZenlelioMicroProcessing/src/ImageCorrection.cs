@@ -65,7 +65,7 @@ namespace Zenlelio.Micro.Processing
             
             // The list offers every non-empty combination of the three flags. The default selects
             // all three corrections together.
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("CorrectionMode", listMetadata, ImageCorrectionModes.Background | ImageCorrectionModes.Flicker | ImageCorrectionModes.Decay, ShowAllMode.None));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("CorrectionMode", listMetadata, ImageCorrectionModes.Background | ImageCorrectionModes.Flicker | ImageCorrectionModes.Decay, ShowAllMode.ShowAlways));
             // The setter writes to the per-channel store, so this seeds the current channel with
             // the metadata default.
             CorrectionMode = Metadata["CorrectionMode"].GetDefaultValue<ImageCorrectionModes>();
@@ -76,7 +76,7 @@ namespace Zenlelio.Micro.Processing
                 DcvExecutionOption.Execute, "@DcvExecutionOption_Execute|Execute",
                 DcvExecutionOption.Skip, "@DcvExecutionOption_Skip|Skip"});
 
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ExecutionOption", listMetadata, DcvExecutionOption.Execute, ShowAllMode.None));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ExecutionOption", listMetadata, DcvExecutionOption.Execute, ShowAllMode.ShowAlways));
             // The option keeps Execute as its default but is collapsed so the user does not see
             // it.
             Metadata["ExecutionOption"].Visibility = System.Windows.Visibility.Collapsed;
@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.Processing
 
         #region Properties
 
-        [FunctionProperty(FunctionPropertyCategories.Advanced)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public ImageCorrectionModes CorrectionMode
         {
             get
@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Advanced)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public DcvExecutionOption ExecutionOption
         {
             get

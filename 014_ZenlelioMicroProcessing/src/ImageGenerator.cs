@@ -49,14 +49,14 @@ namespace Zenlelio.Micro.Processing
 			this.MonitorsInputBounds = false;
 
 			// Fill Metadata
-			this.Metadata.Add(new FunctionPropertyMetadata("Width", new RangeMetadata(32, 4096) { SmallChange = 1.0 }, 1024, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("Height", new RangeMetadata(32, 4096) { SmallChange = 1.0 }, 1024, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("SizeZ", "ImageGeneratorIP_SizeZ", new RangeMetadata(1, 256) { SmallChange = 1.0 }, 1, ShowAllMode.Advanced));
-			this.Metadata.Add(new FunctionPropertyMetadata("SizeC", "ImageGeneratorIP_SizeC", new RangeMetadata(1, 20) { SmallChange = 1.0 }, 1, ShowAllMode.Advanced));
-			this.Metadata.Add(new FunctionPropertyMetadata("SizeT", "ImageGeneratorIP_SizeT", new RangeMetadata(1, 256) { SmallChange = 1.0 }, 1, ShowAllMode.Advanced));
-			this.Metadata.Add(new FunctionPropertyMetadata("MinimumGrayValue", "ImageGeneratorIP_MinimumGrayValue", new RangeMetadata(0, 255) { SmallChange = 1.0 }, 0.0f, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("MaximumGrayValue", "ImageGeneratorIP_MaximumGrayValue", new RangeMetadata(0, 255) { SmallChange = 1.0f }, 255.0f, ShowAllMode.Always));
-			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("PixelType", MetadataListItemCollection.ForEnum(typeof(Imaging.PixelType), "PixelTypes"), Imaging.PixelType.Gray8, ShowAllMode.Always));
+			this.Metadata.Add(new FunctionPropertyMetadata("Width", new RangeMetadata(32, 4096) { SmallChange = 1.0 }, 1024, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("Height", new RangeMetadata(32, 4096) { SmallChange = 1.0 }, 1024, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("SizeZ", "ImageGeneratorIP_SizeZ", new RangeMetadata(1, 256) { SmallChange = 1.0 }, 1, ShowAllMode.ShowInAdvMode));
+			this.Metadata.Add(new FunctionPropertyMetadata("SizeC", "ImageGeneratorIP_SizeC", new RangeMetadata(1, 20) { SmallChange = 1.0 }, 1, ShowAllMode.ShowInAdvMode));
+			this.Metadata.Add(new FunctionPropertyMetadata("SizeT", "ImageGeneratorIP_SizeT", new RangeMetadata(1, 256) { SmallChange = 1.0 }, 1, ShowAllMode.ShowInAdvMode));
+			this.Metadata.Add(new FunctionPropertyMetadata("MinimumGrayValue", "ImageGeneratorIP_MinimumGrayValue", new RangeMetadata(0, 255) { SmallChange = 1.0 }, 0.0f, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("MaximumGrayValue", "ImageGeneratorIP_MaximumGrayValue", new RangeMetadata(0, 255) { SmallChange = 1.0f }, 255.0f, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("PixelType", MetadataListItemCollection.ForEnum(typeof(Imaging.PixelType), "PixelTypes"), Imaging.PixelType.Gray8, ShowAllMode.ShowAlways));
 			var pixelTypeMetaData = this.Metadata["PixelType"].GetValueMetadata<MetadataListItemCollection> ();
 
 			// Floating-point types are removed from the choice list, so only the remaining types
@@ -65,12 +65,12 @@ namespace Zenlelio.Micro.Processing
 			pixelTypeMetaData.RemoveByEnum(Imaging.PixelType.Bgr96Float);
 			pixelTypeMetaData.RemoveByEnum(Imaging.PixelType.Bgr96Float);
 
-			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Pattern", MetadataListItemCollection.ForEnum(typeof(ImageGeneratorPattern)), ImageGeneratorPattern.Checker, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("SphereDiameter", "ImageGeneratorIP_SphereDiameter", new RangeMetadata(2, 200) {SmallChange = 0.1, LargeChange = 1.0}, 4.0, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("NumberOfSpheres", "ImageGeneratorIP_NumberOfSpheres", new RangeMetadata(1, 200) {SmallChange = 1.0}, 5, ShowAllMode.Always));
+			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Pattern", MetadataListItemCollection.ForEnum(typeof(ImageGeneratorPattern)), ImageGeneratorPattern.Checker, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("SphereDiameter", "ImageGeneratorIP_SphereDiameter", new RangeMetadata(2, 200) {SmallChange = 0.1, LargeChange = 1.0}, 4.0, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("NumberOfSpheres", "ImageGeneratorIP_NumberOfSpheres", new RangeMetadata(1, 200) {SmallChange = 1.0}, 5, ShowAllMode.ShowAlways));
 			// Dimension3rd is not added here, so this expects the base class to have registered it
 			// already.
-			this.Metadata["Dimension3rd"].ShowAll = ShowAllMode.Advanced;
+			this.Metadata["Dimension3rd"].ShowAll = ShowAllMode.ShowInAdvMode;
 
 			// Fill Parameter
 			this.Pattern = this.Metadata["Pattern"].GetDefaultValue<ImageGeneratorPattern>();
@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Processing
 			UpdateMetadata();
 		}
 
-		[FunctionProperty(FunctionPropertyCategories.Output)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
 		public IImage Output
 		{
 			get { return this.OutputImages.GetItemSafe(0); }
@@ -215,7 +215,7 @@ namespace Zenlelio.Micro.Processing
 			this.Metadata["SphereDiameter"].Visibility = Bool2Visi(isDual);
 
 			// SizeZ
-			this.Metadata["SizeZ"].ShowAll = isDual ? ShowAllMode.Always : ShowAllMode.Advanced;
+			this.Metadata["SizeZ"].ShowAll = isDual ? ShowAllMode.ShowAlways : ShowAllMode.ShowInAdvMode;
 			RangeMetadata sizeZMetaData = this.Metadata.GetValueMetadata<RangeMetadata>("SizeZ");
 			if (isDual)
 			{

@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing
 		{
 			this.Width = this.Height = 1024;
 			// This runs before the Pattern and PixelType metadata are replaced; the new entries
-			// are ShowAllMode.Always, so they are not affected.
+			// are ShowAllMode.ShowAlways, so they are not affected.
 			HideAdvanced();
 
 			this.Metadata["Pattern"] = new FunctionPropertyMetadata("Pattern", 
@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing
 						ImageGeneratorPattern.Uniform, "@ImageGeneratorIP_Uniform|Uniform", 
 						ImageGeneratorPattern.RampVertical, "@ImageGeneratorIP_RampVertical|RampVertical", 
 						ImageGeneratorPattern.RampHorizontal, "@ImageGeneratorIP_RampHorizontal|RampHorizontal"  }),
-						ImageGeneratorPattern.RampHorizontal, ShowAllMode.Always);
+						ImageGeneratorPattern.RampHorizontal, ShowAllMode.ShowAlways);
 			this.Metadata.Remove("PixelType");
 			this.Metadata.Add(new FunctionPropertyMetadata("PixelType",
 				new MetadataListItemCollection(new object[]  { 
@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Processing
 						Imaging.PixelType.Gray16, "@PixelTypes_Gray16|16 bit integer", 
 						Imaging.PixelType.Bgr24, "@PixelTypes_Bgr24|3x8 bit colour integer", 
 						Imaging.PixelType.Bgr48, "@PixelTypes_Bgr48|3x16 bit colour integer"}),
-						Imaging.PixelType.Gray8, ShowAllMode.Always));
+						Imaging.PixelType.Gray8, ShowAllMode.ShowAlways));
 			
 			// Pattern is set to match the new default, because the base default Checker is not
 			// offered here.
@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Processing
 		{
 			foreach (FunctionPropertyMetadata m in this.Metadata.Values)
 			{
-				if (m.ShowAll == ShowAllMode.Advanced || m.ShowAll == ShowAllMode.Default)
+				if (m.ShowAll == ShowAllMode.ShowInAdvMode || m.ShowAll == ShowAllMode.ShowAlways)
 				{
 					m.ShowAll = ShowAllMode.ShowAlways;
 				}

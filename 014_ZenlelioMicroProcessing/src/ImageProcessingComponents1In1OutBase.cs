@@ -56,10 +56,10 @@ namespace Zenlelio.Micro.Processing
             imageFactory = new Image2dFactory();
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output { get; set; }
 
         public override ProgressInfo GetProgressInfo()

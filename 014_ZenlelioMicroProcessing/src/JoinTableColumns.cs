@@ -55,16 +55,16 @@ namespace Zenlelio.Micro.Processing
             // Registers the five properties the pipeline exposes: the two inputs with their column
             // selections, and the output.
             Metadata.Add(new FunctionPropertyMetadata("InputTable1"));
-            Metadata.Add(new FunctionPropertyMetadata("ColumnSelection1", null, string.Empty, ShowAllMode.None));
+            Metadata.Add(new FunctionPropertyMetadata("ColumnSelection1", null, string.Empty, ShowAllMode.ShowAlways));
             Metadata.Add(new FunctionPropertyMetadata("InputTable2"));
-            Metadata.Add(new FunctionPropertyMetadata("ColumnSelection2", null, string.Empty, ShowAllMode.None));
-            Metadata.Add(new FunctionPropertyMetadata("OutputTable", null, null, ShowAllMode.None));
+            Metadata.Add(new FunctionPropertyMetadata("ColumnSelection2", null, string.Empty, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("OutputTable", null, null, ShowAllMode.ShowAlways));
         }
 
         /// <summary>
         /// Gets or sets the input table.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public object InputTable1
         {
             get
@@ -108,7 +108,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input table2.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Result)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public object InputTable2
         {
             get
@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the output table
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public object OutputTable
         {
             get

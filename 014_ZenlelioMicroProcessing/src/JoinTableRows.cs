@@ -33,21 +33,21 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(new FunctionPropertyMetadata("OutputTable", (IValueMetaData)null, null));
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public object InputTable1
         {
             set { this.inputTableDoc1 = value as TableDocument; }
             get { return inputTableDoc1; }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input2)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public object InputTable2
         {
             set { this.inputTableDoc2 = value as TableDocument; }
             get { return inputTableDoc2; }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public object OutputTable
         {
             set { this.outTableDoc = value as TableDocument; }

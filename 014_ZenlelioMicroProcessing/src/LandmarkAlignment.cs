@@ -21,7 +21,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("LandmarkAlignment", "This function aligns the views in a multi view image by segmenting and aligning fiducials.")]
-    [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.Metadata | AffectedImageParts.ImageMetadata, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = true)]
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata | AffectedImageParts.ImageMetadata, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = true)]
     public partial class LandmarkAlignment : MultiDimensionalIPFunction1In1Out
     {
         #region Members and Construction
@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing
             });
             // The default comes from dualSideFusion's current method, which its constructor sets
             // to Average.
-            Metadata.Add(new FunctionPropertyMetadata("DualSideFusion", valueMetadata, dualSideFusion.FusionMethod, ShowAllMode.HideSimpleMode));
+            Metadata.Add(new FunctionPropertyMetadata("DualSideFusion", valueMetadata, dualSideFusion.FusionMethod, ShowAllMode.ShowInAdvMode));
             Metadata.Add(new FunctionPropertyMetadata("DualSideFusionRoiBounds", null));
             // Both stay hidden until UpdateMetadata, which reveals DualSideFusion only for an
             // input with SizeI above 1; the ROI bounds entry is never made visible here.

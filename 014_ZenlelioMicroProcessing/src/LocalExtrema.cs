@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the input image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.In)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             // The single input is slot 0 of InputImages; the Output property below uses slot 0 of
@@ -97,7 +97,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the output image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Out)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get { return this.OutputImages.GetItemSafe(0); }
@@ -216,7 +216,7 @@ namespace Zenlelio.Micro.Processing
 
             // The instance's own list is returned, with one array per processed view in processing
             // order.
-            if (localExtremaFunc.CompletionStatus == CompletionStatus.Succeeded)
+            if (localExtremaFunc.CompletionStatus == CompletionStatus.Normal)
                 return localExtremaFunc.extremaLocations;
 
             return null;

@@ -41,7 +41,7 @@ public class MBUtestA : ImageProcessingFunction
 		MetadataListItemCollection structElements; 
 		structElements = MetadataListItemCollection.ForEnum(typeof(StructureElement), "MorphologyElements"); 
 		this.Metadata.Add(new FunctionPropertyMetadata("StructureElement", structElements, 
-				this.StructureElement, ShowAllMode.False));
+				this.StructureElement, ShowAllMode.ShowNever));
 		
 		this.Metadata.Add(new FunctionPropertyMetadata("Count", new RangeMetadata(1, 1000, 1)));
 	}
@@ -473,7 +473,7 @@ public class MBUtestA : ImageProcessingFunction
 	/// Null clears the whole input list, not only the first image; any other value replaces or
 	/// appends slot 0.
 	/// </summary>
-	[FunctionProperty(FunctionPropertyCategories.Input)]
+	[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 	public IImage Input
 	{	get{ return (this.InputImages.Count > 0 ? this.InputImages[0] : null);}
 	    set
@@ -492,7 +492,7 @@ public class MBUtestA : ImageProcessingFunction
 	/// <summary>
 	/// Null clears every output; any other value replaces or appends slot 0.
 	/// </summary>
-	[FunctionProperty(FunctionPropertyCategories.Output)]
+	[FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
 	public IImage Output
 	{   get { return (this.OutputImages.Count > 0 ? this.OutputImages[0] : null); }
 	    set

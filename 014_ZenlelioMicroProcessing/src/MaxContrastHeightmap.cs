@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Processing
         #region Function Properties
 
         /// <summary />
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public CyriTix.IImage Output2
         {
             get

@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Necessary)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public ImageDocument Input
         {
             get
@@ -105,7 +105,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Default)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public ImageDocument Output
         {
             get
@@ -296,7 +296,7 @@ namespace Zenlelio.Micro.Processing
 
             // The FusionMethod metadata is replaced with a version that has no item list, defaults
             // to Variance and is always visible.
-            method.Metadata[nameof(method.FusionMethod)] = new FunctionPropertyMetadata(nameof(method.FusionMethod), null, ExtendedDepthOfFocus.MeritMethod.Variance, ShowAllMode.VisibleAlways);
+            method.Metadata[nameof(method.FusionMethod)] = new FunctionPropertyMetadata(nameof(method.FusionMethod), null, ExtendedDepthOfFocus.MeritMethod.Variance, ShowAllMode.ShowAlways);
 
             method.EDFLengthScale = 3;
             method.EDFSmoothing = 5;
@@ -313,7 +313,7 @@ namespace Zenlelio.Micro.Processing
                 FusionMethod = ExtendedDepthOfFocus.MeritMethod.Contrast
             };
 
-            method.Metadata[nameof(method.FusionMethod)] = new FunctionPropertyMetadata(nameof(method.FusionMethod), null, ExtendedDepthOfFocus.MeritMethod.Contrast, ShowAllMode.VisibleAlways);
+            method.Metadata[nameof(method.FusionMethod)] = new FunctionPropertyMetadata(nameof(method.FusionMethod), null, ExtendedDepthOfFocus.MeritMethod.Contrast, ShowAllMode.ShowAlways);
 
             method.EDFLengthScale = 7;
             method.EDFSmoothing = 11;
@@ -326,7 +326,7 @@ namespace Zenlelio.Micro.Processing
         {
             var method = new OrthoView
             {
-                Method = ProjectionMethod.MaximumIntensity,
+                Method = ProjectionMethod.Maximum,
                 ViewDirection = ViewDirection.Z,
                 IsJobmanagerVisible = false
             };
@@ -353,7 +353,7 @@ namespace Zenlelio.Micro.Processing
 
             // The wavelet method fuses along Z, its alignment option reads as z-stack alignment,
             // and its fusion choice is hidden.
-            method.Metadata[nameof(method.Dimension3rd)].ShowAll = ShowAllMode.VisibleAlways;
+            method.Metadata[nameof(method.Dimension3rd)].ShowAll = ShowAllMode.ShowAlways;
             method.Metadata[nameof(method.StackAlignment)].Text = Localizer.Instance.GetString("EDF_ZStackAlignment", "Z-Stack alignment");
 
             method.Metadata[nameof(method.FusionMethod)].Visibility = System.Windows.Visibility.Collapsed;

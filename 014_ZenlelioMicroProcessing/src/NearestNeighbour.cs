@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.Processing
 					);
 
 			Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Normalization",
-				normalizeOptions, NormalizeMode.Auto, ShowAllMode.False));
+				normalizeOptions, NormalizeMode.Auto, ShowAllMode.ShowNever));
 
 			Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Strength", 
 				new RangeMetadata(0.0, 1.0, 0.05), 0.25));
@@ -107,14 +107,14 @@ namespace Zenlelio.Micro.Processing
 				Zenlelio.Micro.Processing.Primitives.DcvExecutionOption.Skip, "@DcvExecutionOption_Skip|Skip"
 				);
 			Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ExecutionOption",
-				executionOptions, DcvExecutionOption.Execute, ShowAllMode.False));
+				executionOptions, DcvExecutionOption.Execute, ShowAllMode.ShowNever));
 			// ExecutionOption stays settable from code but is hidden from the user interface.
 			Metadata["ExecutionOption"].Visibility = System.Windows.Visibility.Collapsed;
 
 			Metadata.Add(new Zenlelio.Micro.FunctionPropertyMetadata("NumberOfNeighbours",
 					new Zenlelio.Micro.RangeMetadata(0, 5, 1),
 					this.NumberOfNeighbours,
-					ShowAllMode.False
+					ShowAllMode.ShowNever
 			));
 
 			// Limits the NumberOfNeighbours range to the Z size of the current input.
@@ -123,7 +123,7 @@ namespace Zenlelio.Micro.Processing
 
 		#region Public interface
 
-		[FunctionProperty(FunctionPropertyCategories.Input)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 		public IImage Input
 		{
 			get
@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// Point spread function image.
 		/// </summary>
-		[FunctionProperty(FunctionPropertyCategories.PSF)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public IImage PSF
 		{
 			get
@@ -155,7 +155,7 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// Output image.
 		/// </summary>
-		[FunctionProperty(FunctionPropertyCategories.Output)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
 		public IImage Output
 		{
 			get
@@ -172,7 +172,7 @@ namespace Zenlelio.Micro.Processing
 		/// Type of normalize mode.
 		/// </summary>
 		/// <returns>Normalize mode.</returns>
-		[FunctionProperty(FunctionPropertyCategories.Advanced)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public NormalizeMode Normalization
 		{
 			get
@@ -188,7 +188,7 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// Amount of deconvolution strength.
 		/// </summary>
-		[FunctionProperty(FunctionPropertyCategories.Advanced)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public double Strength
 		{
 			get
@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.Processing
 			}
 		}
 
-		[FunctionProperty(FunctionPropertyCategories.Advanced)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public double Sharpness
 		{
 			get
@@ -217,7 +217,7 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// to be set by caller (DCV algorithm)
 		/// </summary>
-		[FunctionProperty(FunctionPropertyCategories.Advanced)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public DcvExecutionOption ExecutionOption
 		{
 			get
@@ -498,7 +498,7 @@ namespace Zenlelio.Micro.Processing
 			this.psfAdapter.Output = this.InputImages[2];
 			this.psfAdapter.Dimension = PsfDimension.ThreeD;
 			// Keeps only the Polar flag of the existing destination type and always adds OTF.
-			this.psfAdapter.DestinationType = (this.psfAdapter.DestinationType & PsfTypes.Polar) | PsfTypes.OTF;
+			this.psfAdapter.DestinationType = (this.psfAdapter.DestinationType & PsfTypes.Polar) | PsfTypes.Otf;
 			// True with the Wrapping mode set in the constructor.
 			this.psfAdapter.AddCircularizationMargin = (margin.Mode != BorderMode.Zero);
 
@@ -507,7 +507,7 @@ namespace Zenlelio.Micro.Processing
 			composer.ExecuteSubFunction(psfAdapter, weight);
 			if (this.psfAdapter.CompletionStatus == CompletionStatus.Skipped)
 				return;
-			else if (this.psfAdapter.CompletionStatus != CompletionStatus.Executed)
+			else if (this.psfAdapter.CompletionStatus != CompletionStatus.Normal)
 				throw new Exception("PSF adapter did not finish");
 
 			// retrieve BFP
@@ -539,7 +539,7 @@ namespace Zenlelio.Micro.Processing
 		{
 			var prim = new NearestNeighbour3d(this.margin);
 
-			prim.ProcessingDimension = ProcessingDimensions.CartesianXYZ;
+			prim.ProcessingDimension = ProcessingDimensions.XYZ;
 
 			prim.TilingDimension = this.currentTilingDimension;
 			prim.ProcessingKind = this.currentProcessingKind;

@@ -39,7 +39,7 @@ namespace Zenlelio.Micro.Processing
         ProgressHelper progressHelper;
 
         #region Align
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Subfunctions, 1)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
         public System.Windows.Point Point1Input
         {
             get { return align.Point1Input; }
@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Subfunctions, 4)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Parameter, 4)]
         public System.Windows.Point Point1Reference
         {
             get { return align.Point1Reference; }
@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Subfunctions, 2)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
         public System.Windows.Point Point2Input
         {
             get { return align.Point2Input; }
@@ -69,7 +69,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Subfunctions, 5)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Parameter, 5)]
         public System.Windows.Point Point2Reference
         {
             get { return align.Point2Reference; }
@@ -79,7 +79,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Subfunctions, 3)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Parameter, 3)]
         public System.Windows.Point Point3Input
         {
             get { return align.Point3Input; }
@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Subfunctions, 6)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Parameter, 6)]
         public System.Windows.Point Point3Reference
         {
             get { return align.Point3Reference; }
@@ -99,7 +99,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Subfunctions, 7)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Parameter, 7)]
         public Interpolation Interpolation
         {
             get { return align.Interpolation; }
@@ -110,21 +110,21 @@ namespace Zenlelio.Micro.Processing
         }
         #endregion
 
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Input)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public ImageDocument Input
         {
             get;
             set;
         }
 
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Subject)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public ImageDocument Reference
         {
             get;
             set;
         }
 
-        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.Output)]
+        [Micro.Reflection.FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public ImageDocument Output
         {
             get;

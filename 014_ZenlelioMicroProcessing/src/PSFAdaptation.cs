@@ -117,7 +117,7 @@ namespace Zenlelio.Micro.Processing
 
             // Registers the default as polar PSF; the next line copies that default into the
             // property so field and metadata agree.
-            this.Metadata.Add(new FunctionPropertyMetadata("DestinationType", valList, PsfTypes.Psf | PsfTypes.Polar, ShowAllMode.None) { });
+            this.Metadata.Add(new FunctionPropertyMetadata("DestinationType", valList, PsfTypes.Psf | PsfTypes.Polar, ShowAllMode.ShowAlways) { });
             this.DestinationType = (PsfTypes)this.Metadata["DestinationType"].GetDefaultValue<PsfTypes>();
 
             valList = new MetadataListItemCollection(new Object[] {
@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.Processing
                 PsfDimension.AxialZYSection, "@PSFDimension_AxialZYSection|Axial Z-Y section"
             });
             // Same pattern for the dimension, with Cube as the default.
-            this.Metadata.Add(new FunctionPropertyMetadata("Dimension", valList, PsfDimension.Cube, ShowAllMode.None) { });
+            this.Metadata.Add(new FunctionPropertyMetadata("Dimension", valList, PsfDimension.Cube, ShowAllMode.ShowAlways) { });
             this.Dimension = (PsfDimension)this.Metadata["Dimension"].GetDefaultValue<PsfDimension>();
 
             this.Metadata.Add(new FunctionPropertyMetadata("AddCircularizationMargin"));
@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Processing
 
         #region Functional properties
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get
@@ -165,7 +165,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Reference)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public IImage ReferenceImage
         {
             get
@@ -183,7 +183,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get

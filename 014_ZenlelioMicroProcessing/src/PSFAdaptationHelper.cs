@@ -101,7 +101,7 @@ namespace Zenlelio.Micro.Processing
       }
 
       // Undefined is returned only when the input is not a document after unwrapping.
-      PsfTypes type = PsfTypes.Undefined;
+      PsfTypes type = PsfTypes.None;
 
       CyriTix.ImageDocument psfDoc = psfImage as CyriTix.ImageDocument;
 
@@ -359,7 +359,7 @@ namespace Zenlelio.Micro.Processing
       int frameDepth = refBounds.SizeZ;
 
       // Spatial destination types carry no SpatialPolar bit.
-      if( ( dstType & PsfTypes.SpatialPolar ) == 0 )
+      if( ( dstType & PsfTypes.Polar ) == 0 )
       {
         if( dstDimension == PsfDimension.ZxStack ||
             dstDimension == PsfDimension.ZyStack ||
@@ -425,7 +425,7 @@ namespace Zenlelio.Micro.Processing
         }
       }
       // polar
-      else if( ( dstType & PsfTypes.SpatialPolar ) != 0 )
+      else if( ( dstType & PsfTypes.Polar ) != 0 )
       {
         // Polar destinations keep the reference depth unchanged.
         frameDepth = refBounds.SizeZ;
@@ -578,7 +578,7 @@ namespace Zenlelio.Micro.Processing
 
       int frameDepth = refBounds.SizeZ;
 
-      if( ( dstType & PsfTypes.SpatialPolar ) == 0 )
+      if( ( dstType & PsfTypes.Polar ) == 0 )
       {
         if( dstDimension == PsfDimension.ZxStack ||
             dstDimension == PsfDimension.ZyStack ||
@@ -690,7 +690,7 @@ namespace Zenlelio.Micro.Processing
             if( !channel.HasMultiviewParameter )
             {
               if( channel.Instrument != Instrument._2PM &&
-                  channel.Instrument != Instrument.SPIM )
+                  channel.Instrument != Instrument.SPIMMicroscope )
               {
                 continue;
               }
@@ -716,7 +716,7 @@ namespace Zenlelio.Micro.Processing
         {
           if( channel.ObservationMode != Molecule.Multiview ||
               channel.Instrument == Instrument._2PM ||
-              channel.Instrument == Instrument.SPIM )
+              channel.Instrument == Instrument.SPIMMicroscope )
           {
             return true;
           }
@@ -795,7 +795,7 @@ namespace Zenlelio.Micro.Processing
       }
 
       // Undefined results only for a ZyxStack request with an invalid PSF that needs no generator.
-      return PsfTypes.Undefined;
+      return PsfTypes.None;
     }
 
     /// <summary>

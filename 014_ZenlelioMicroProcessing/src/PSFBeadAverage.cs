@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing
     /// Declared to change only metadata, to take the input image, and to need a three-dimensional
     /// image.
     /// </summary>
-    [ImageProcessingAttribute(AffectedImageParts.Metadata,
+    [ImageProcessingAttribute(AffectedImageParts.ImageMetadata,
         SupportedImageTypes = SupportedImageTypes.IImage,
         RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.Z)]
     [FunctionAttribute("PSFBeadAverage", "Averages the beads in a multiple sphere image to a single bead.")]

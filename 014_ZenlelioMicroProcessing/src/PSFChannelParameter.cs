@@ -670,13 +670,13 @@ namespace Zenlelio.Micro.Processing
                 case PupilGeometry.RingPhase9:
                     diffractionParameters.PupilFunction = PhaseRing0;
                     break;
-                case PupilGeometry.RingPhase1:
+                case PupilGeometry.PhaseRing1:
                     diffractionParameters.PupilFunction = PhaseRing1;
                     break;
-                case PupilGeometry.RingPhase2:
+                case PupilGeometry.PhaseRing2:
                     diffractionParameters.PupilFunction = PhaseRing2;
                     break;
-                case PupilGeometry.RingPhase3:
+                case PupilGeometry.PhaseRing3:
                     diffractionParameters.PupilFunction = PhaseRing3;
                     break;
                 default:
@@ -777,12 +777,12 @@ namespace Zenlelio.Micro.Processing
                         }
                         else
                         {
-                            instrument = Instrument.Widefield;
+                            instrument = Instrument.WideField;
                         }
                     }
                     else
                     {
-                        instrument = Instrument.Spim;
+                        instrument = Instrument.SPIMMicroscope;
                     }
                 }
                 else
@@ -858,7 +858,7 @@ namespace Zenlelio.Micro.Processing
 
                 // Only these instruments need an illumination PSF; for widefield channels, an
                 // illumination integral left by an earlier run stays as it was.
-                if (instrument == Instrument.Confocal || instrument == Instrument.LightSheet || instrument == Instrument.Spim)
+                if (instrument == Instrument.Confocal || instrument == Instrument.LightSheet || instrument == Instrument.SPIMMicroscope)
                 {
                     if (this.illuminationDistribution == null)
                     {
@@ -867,7 +867,7 @@ namespace Zenlelio.Micro.Processing
 
                     // Aplanatic correction is requested for every instrument here except Spim; for
                     // LightSheet, GetDiffractionParameters turns it off anyway.
-                    this.illuminationDistribution.Parameters = this.GetDiffractionParameters(false, instrument != Instrument.Spim);
+                    this.illuminationDistribution.Parameters = this.GetDiffractionParameters(false, instrument != Instrument.SPIMMicroscope);
                     this.illuminationDistribution.MaxPoints = ct.MaxPoints;
                     this.illuminationDistribution.Rule = ct.IntegrationRule;
                     this.illuminationDistribution.Theory = ct.Theory;

@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private WeakReference containerFunction;
         #region member
-        PsfTypes dstType = PsfTypes.PsfStandard;
+        PsfTypes dstType = PsfTypes.Psf;
         PsfTypes srcType;
         /// <summary>
         /// Axis scales in micrometres, filled by OnInputChanged; they stay 1.0 when the input
@@ -54,11 +54,11 @@ namespace Zenlelio.Micro.Processing
             // format.
             var targetTypes = new MetadataListItemCollection(new object[]{
                  PsfTypes.PolarPsf, "@PSFType_PSF, Polar|Polar PSF",
-                 PsfTypes.PsfStandard, "@PSFType_PSF|Cartesian PSF",
+                 PsfTypes.Psf, "@PSFType_PSF|Cartesian PSF",
                  PsfTypes.PolarOtf, "@PSFType_OTF, Polar|Polar OTF",
-                 PsfTypes.OtfStandard, "@PSFType_OTF|Cartesian OTF",
+                 PsfTypes.Otf, "@PSFType_OTF|Cartesian OTF",
                  PsfTypes.PolarSliceOtf, "@PSFType_SliceOTF, Polar|Polar slice OTF",
-                 PsfTypes.SliceOtfStandard, "@PSFType_SliceOTF|Cartesian slice OTF",
+                 PsfTypes.SliceOtf, "@PSFType_SliceOTF|Cartesian slice OTF",
             });
             this.Metadata.Add(new FunctionPropertyMetadata("DestinationType", targetTypes, PsfTypes.PolarPsf));
             // Replaces the PsfStandard field initializer with the metadata default, so a converter

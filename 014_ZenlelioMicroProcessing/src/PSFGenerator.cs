@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             // Slot 0 of InputImages; the image is only a source of metadata, since
@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the output image.
         /// </summary>
         /// <remarks>The image dimensions and pixel type are defined by the generator.</remarks>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get { return OutputImages.GetItemSafe(0); }

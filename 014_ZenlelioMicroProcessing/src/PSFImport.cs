@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.Processing
 	/// <summary>
 	/// This Plugin creates a PSF in standard PSF/OTF format from an image containing a single bead.
 	/// </summary>
-	[ImageProcessing(AffectedImageParts.Metadata | AffectedImageParts.Attachments,
+	[ImageProcessing(AffectedImageParts.ImageMetadata | AffectedImageParts.Attachments,
 		SupportedImageTypes=SupportedImageTypes.ImageDocument, RequiredImageDimensions=Dimensions.X | Dimensions.Y | Dimensions.Z)]
 	[Function("PSFImport", "Creates a PSF from the given input image, containing one single sphere.")]
 	public partial class PSFImport : ImageProcessingFunction1In1Out, IDynamicMetadata
@@ -95,16 +95,16 @@ namespace Zenlelio.Micro.Processing
 			};
 
 			// Visible properties
-			this.Metadata.Add(new FunctionPropertyMetadata("ZStackCorrection", "PSFImport_ZStackCorrection", null, true, ShowAllMode.Visible));
+			this.Metadata.Add(new FunctionPropertyMetadata("ZStackCorrection", "PSFImport_ZStackCorrection", null, true, ShowAllMode.ShowAlways));
 			// Each property is registered before the defaults below are read from Metadata, so
 			// this order must be kept or GetDefaultValue has no entry to look up.
-			this.Metadata.Add(new FunctionPropertyMetadata("CircularAverage", "PSFImport_CircularAverage", null, false, ShowAllMode.Visible));
-			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdCropping", "PSFImport_ThresholdCropping", null, true, ShowAllMode.Visible));
+			this.Metadata.Add(new FunctionPropertyMetadata("CircularAverage", "PSFImport_CircularAverage", null, false, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdCropping", "PSFImport_ThresholdCropping", null, true, ShowAllMode.ShowAlways));
 			// Threshold is a percentage that Execute3d multiplies by 0.01, so the default 0.25
 			// becomes a cutoff of 0.0025 of the normalised intensity.
-			this.Metadata.Add(new FunctionPropertyMetadata("Threshold", "PSFImport_Threshold", new RangeMetadata(0.01, 5, 0.01, 0.1), 0.25, ShowAllMode.Visible));
-			this.Metadata.Add(new FunctionPropertyMetadata("IterativeRestoration", "PSFImport_IterativeRestoration", null, false, ShowAllMode.Hidden));
-			this.Metadata.Add(new FunctionPropertyMetadata("Diameter", "PSFImport_Diameter", new RangeMetadata(0.05, 50, 0.1, 1.0), 1.0, ShowAllMode.Hidden));
+			this.Metadata.Add(new FunctionPropertyMetadata("Threshold", "PSFImport_Threshold", new RangeMetadata(0.01, 5, 0.01, 0.1), 0.25, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("IterativeRestoration", "PSFImport_IterativeRestoration", null, false, ShowAllMode.ShowNever));
+			this.Metadata.Add(new FunctionPropertyMetadata("Diameter", "PSFImport_Diameter", new RangeMetadata(0.05, 50, 0.1, 1.0), 1.0, ShowAllMode.ShowNever));
 
 			// Use metadata defaults
 			this.Threshold = this.Metadata["Threshold"].GetDefaultValue<double>();

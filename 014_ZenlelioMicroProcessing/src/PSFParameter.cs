@@ -231,7 +231,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // Same scheme as Source: the first channel's instrument is kept unless a later
                 // channel differs, which turns the result into None.
-                Instrument ins = Instrument.None;
+                Instrument ins = Instrument.NotSet;
                 if (channelParameters != null && channelParameters.Count > 0)
                 {
                     int idx = 0;
@@ -243,7 +243,7 @@ namespace Zenlelio.Micro.Processing
                         if (idx++ > 0 && ins != c.Instrument)
                         {
                             // only if ALL are the same, we have a valid instrument here...
-                            ins = Instrument.None;
+                            ins = Instrument.NotSet;
                             break;
                         }
                         ins = c.Instrument;

@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Processing
         /// image and matches it to channel N-1, so the slot can already be empty again when the
         /// setter returns.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.External)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf1
         {
             get { return InputImages.GetItemSafe(1); }
@@ -97,7 +97,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.External)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf2
         {
             get { return InputImages.GetItemSafe(2); }
@@ -108,7 +108,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.External)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf3
         {
             get { return InputImages.GetItemSafe(3); }
@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.External)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf4
         {
             get { return InputImages.GetItemSafe(4); }
@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.External)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf5
         {
             get { return InputImages.GetItemSafe(5); }
@@ -141,7 +141,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.External)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf6
         {
             get { return InputImages.GetItemSafe(6); }
@@ -152,7 +152,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.External)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf7
         {
             get { return InputImages.GetItemSafe(7); }
@@ -163,7 +163,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.External)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Psf8
         {
             get { return InputImages.GetItemSafe(8); }
@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.Processing
         /// selected channel. The setter writes all channels or just the selected one by the same
         /// rule.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Processing)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public bool UseExternalPsf
         {
             get

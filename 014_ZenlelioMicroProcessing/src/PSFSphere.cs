@@ -13,7 +13,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing
 {
-	[ImageProcessing(AffectedImageParts.Metadata | AffectedImageParts.Attachments,
+	[ImageProcessing(AffectedImageParts.ImageMetadata | AffectedImageParts.Attachments,
 	SupportedImageTypes = SupportedImageTypes.ImageDocument, RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.Z)]
 	[Function("PSFSphere", "Generates a band limited sphere in standard PSF/OTF format.")]
 	public class PSFSphere : ImageProcessingFunction1In1Out

@@ -29,12 +29,12 @@ namespace Zenlelio.Micro.Processing
             // The polar bit is cleared first so polar and cartesian variants classify the same;
             // only the four exact values below count as frequency-domain, and any other
             // combination of bits falls to the default and is treated as spatial.
-            switch (psfType & ~PsfTypes.PSF_ORIENT_POLAR)
+            switch (psfType & ~PsfTypes.Polar)
             {
-                case PsfTypes.PSF_TYPE_OTF:
-                case PsfTypes.PSF_TYPE_CONF_SLICE:
+                case PsfTypes.Otf:
+                case PsfTypes.SliceOtf:
                 case PsfTypes.PSF_TYPE_TIRFM:
-                case (PsfTypes.PSF_TYPE_TIRFM | PsfTypes.PSF_TYPE_OTF):
+                case (PsfTypes.PSF_TYPE_TIRFM | PsfTypes.Otf):
                     return false;
 
                 default:
@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Processing
         public static bool IsPolar(PsfTypes psfType)
         {
             // Every bit of PSF_ORIENT_POLAR must be set; all other bits in the value are ignored.
-            return (psfType & PsfTypes.PSF_ORIENT_POLAR) == PsfTypes.PSF_ORIENT_POLAR;
+            return (psfType & PsfTypes.Polar) == PsfTypes.Polar;
         }
 
         /// <summary>
@@ -143,53 +143,53 @@ namespace Zenlelio.Micro.Processing
             // slice, and the destination in the same order, so a value carrying several of these
             // bits is classed by the first. A type with none of them, such as TIRFM alone, ends at
             // Other.
-            if ((sourcePSFType & PsfTypes.PSF_TYPE_PSF) != 0)
+            if ((sourcePSFType & PsfTypes.Psf) != 0)
             {
-                if ((destinationPSFType & PsfTypes.PSF_TYPE_PSF) != 0)
+                if ((destinationPSFType & PsfTypes.Psf) != 0)
                 {
                     return TransformType.PsfToPsf;
                 }
 
-                if ((destinationPSFType & PsfTypes.PSF_TYPE_OTF) != 0)
+                if ((destinationPSFType & PsfTypes.Otf) != 0)
                 {
                     return TransformType.PsfToOtf;
                 }
 
-                if ((destinationPSFType & PsfTypes.PSF_TYPE_CONF_SLICE) != 0)
+                if ((destinationPSFType & PsfTypes.SliceOtf) != 0)
                 {
                     return TransformType.PsfToSliceOtf;
                 }
             }
-            else if ((sourcePSFType & PsfTypes.PSF_TYPE_OTF) != 0)
+            else if ((sourcePSFType & PsfTypes.Otf) != 0)
             {
-                if ((destinationPSFType & PsfTypes.PSF_TYPE_PSF) != 0)
+                if ((destinationPSFType & PsfTypes.Psf) != 0)
                 {
                     return TransformType.OtfToPsf;
                 }
 
-                if ((destinationPSFType & PsfTypes.PSF_TYPE_OTF) != 0)
+                if ((destinationPSFType & PsfTypes.Otf) != 0)
                 {
                     return TransformType.OtfToOtf;
                 }
 
-                if ((destinationPSFType & PsfTypes.PSF_TYPE_CONF_SLICE) != 0)
+                if ((destinationPSFType & PsfTypes.SliceOtf) != 0)
                 {
                     return TransformType.OtfToSliceOtf;
                 }
             }
-            else if ((sourcePSFType & PsfTypes.PSF_TYPE_CONF_SLICE) != 0)
+            else if ((sourcePSFType & PsfTypes.SliceOtf) != 0)
             {
-                if ((destinationPSFType & PsfTypes.PSF_TYPE_PSF) != 0)
+                if ((destinationPSFType & PsfTypes.Psf) != 0)
                 {
                     return TransformType.SliceOtfToPsf;
                 }
 
-                if ((destinationPSFType & PsfTypes.PSF_TYPE_OTF) != 0)
+                if ((destinationPSFType & PsfTypes.Otf) != 0)
                 {
                     return TransformType.SliceOtfToOtf;
                 }
 
-                if ((destinationPSFType & PsfTypes.PSF_TYPE_CONF_SLICE) != 0)
+                if ((destinationPSFType & PsfTypes.SliceOtf) != 0)
                 {
                     return TransformType.SliceOtfToSliceOtf;
                 }
@@ -207,9 +207,9 @@ namespace Zenlelio.Micro.Processing
         public static ConversionType GetConversionType(PsfTypes sourcePSFType, PsfTypes destinationPSFType)
         {
             // Only the polar bit of each type decides the result; the domain bits play no part.
-            if ((sourcePSFType & PsfTypes.PSF_ORIENT_POLAR) != 0)
+            if ((sourcePSFType & PsfTypes.Polar) != 0)
             {
-                if ((destinationPSFType & PsfTypes.PSF_ORIENT_POLAR) == 0)
+                if ((destinationPSFType & PsfTypes.Polar) == 0)
                 {
                     // if src is polar but target cartesian
                     return ConversionType.PolarToCartesian;
@@ -220,7 +220,7 @@ namespace Zenlelio.Micro.Processing
             }
 
             // if destination is cartesian
-            if ((destinationPSFType & PsfTypes.PSF_ORIENT_POLAR) == 0)
+            if ((destinationPSFType & PsfTypes.Polar) == 0)
             {
                 return ConversionType.CartesianToCartesian;
             }

@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the input image left object.
         /// </summary>
         /// <value>The input.</value>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage InputLeft
         {
             get { return this.inputLeft; }
@@ -68,14 +68,14 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the input image right object.
         /// </summary>
         /// <value>The input2.</value>
-        [FunctionProperty(FunctionPropertyCategories.Extended)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage InputRight { get; set; }
 
         /// <summary>
         /// Gets or sets the output image object.
         /// </summary>
         /// <value>The output.</value>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output { get; set; }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Processing
         /// Default: 1.0
         /// Range: 0 ... 65535
         /// </encodable>
-        [FunctionProperty(FunctionPropertyCategories.Parameters)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         [ValueRange(MinInclusive = 0, MaxInclusive = 65535, LargeStep = 64, SmallStep = 1)]
         public double Factor { get; set; }
 
@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Processing
         /// Default: 0.0
         /// Range: -2.0 ... 2.0
         /// </encodable>
-        [FunctionProperty(FunctionPropertyCategories.Parameters)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         [ValueRange(MinInclusive = -2.0, MaxInclusive = 2.0, LargeStep = 0.2, SmallStep = 0.1)]
         public double Offset { get; set; }
 
@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Processing
                 // yield the same number of images.
                 var inputsLeft = factory.CreateInputImages(acc, primitive.SupportsInputPixelType, Image2dBorder.Empty).ToArray();
                 var inputsRight = factory.CreateInputImages(accessorInputRight, primitive.SupportsInputPixelType, Image2dBorder.Empty).ToArray();
-                var outputs = factory.CreateOutputImages(inputsLeft, Image2dInitializeModes.None).ToArray();
+                var outputs = factory.CreateOutputImages(inputsLeft, Image2dInitializeModes.Extent).ToArray();
 
                 // Cancellation can stop this loop part way, and the partly filled outputs are
                 // still handed to the assembler.

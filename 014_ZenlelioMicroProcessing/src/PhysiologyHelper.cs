@@ -937,19 +937,19 @@ namespace Zenlelio.Micro.Processing
         {
             switch (timeUnit)
             {
-                case TimeUnit.Millisecond:
+                case TimeUnit.ms:
                     return timeSpan.TotalMilliseconds;
 
-                case TimeUnit.Second:
+                case TimeUnit.s:
                     return timeSpan.TotalSeconds;
 
-                case TimeUnit.Minute:
+                case TimeUnit.min:
                     return timeSpan.TotalMinutes;
 
-                case TimeUnit.Hour:
+                case TimeUnit.h:
                     return timeSpan.TotalHours;
 
-                case TimeUnit.Day:
+                case TimeUnit.days:
                     return timeSpan.TotalDays;
             }
             return 0;
@@ -966,23 +966,23 @@ namespace Zenlelio.Micro.Processing
             {
                 switch (timeUnit)
                 {
-                    case TimeUnit.Millisecond:
+                    case TimeUnit.ms:
                         timeSpan = TimeSpan.FromMilliseconds(timeValue);
                         break;
 
-                    case TimeUnit.Second:
+                    case TimeUnit.s:
                         timeSpan = TimeSpan.FromSeconds(timeValue);
                         break;
 
-                    case TimeUnit.Minute:
+                    case TimeUnit.min:
                         timeSpan = TimeSpan.FromMinutes(timeValue);
                         break;
 
-                    case TimeUnit.Hour:
+                    case TimeUnit.h:
                         timeSpan = TimeSpan.FromHours(timeValue);
                         break;
 
-                    case TimeUnit.Day:
+                    case TimeUnit.days:
                         timeSpan = TimeSpan.FromDays(timeValue);
                         break;
                     default:

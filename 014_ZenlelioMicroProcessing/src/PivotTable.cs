@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(new FunctionPropertyMetadata("OutputTable", (IValueMetaData)null, null));
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public object InputTable
         {
             set { this.inputTableDoc = value as TableDocument; }
@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing
         [FunctionProperty]
         public int DataRegion { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public object OutputTable
         {
             set { this.outTableDoc = value as TableDocument; }

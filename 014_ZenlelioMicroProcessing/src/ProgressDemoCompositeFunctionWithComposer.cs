@@ -44,14 +44,14 @@ namespace Zenlelio.Micro.Processing
             this.Metadata.Add(new FunctionPropertyMetadata("PreferUniformityOverFullRange", true));
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input1Image, 1)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage, 1)]
         public ImageDocument Input
         {
             get;
             set;
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input2Image, 2)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage, 2)]
         public ImageDocument Input2
         {
             get;

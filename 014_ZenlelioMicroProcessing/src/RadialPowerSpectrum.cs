@@ -42,14 +42,14 @@ namespace Zenlelio.Micro.Processing
             this.Binning = 1;
             // The metadata entry for Dimension3rd is collapsed and defaults to None, although the
             // constructor sets the property itself to Z.
-            base.Metadata.Add(new FunctionPropertyMetadata("Dimension3rd", MetadataListItemCollection.ForEnum(typeof(ThirdProcessingDimension)), ThirdProcessingDimension.None, ShowAllMode.None) { Visibility = Visibility.Collapsed });
+            base.Metadata.Add(new FunctionPropertyMetadata("Dimension3rd", MetadataListItemCollection.ForEnum(typeof(ThirdProcessingDimension)), ThirdProcessingDimension.None, ShowAllMode.ShowAlways) { Visibility = Visibility.Collapsed });
         }
 
         /// <summary>
         /// The attribute allows 1 to 20, while the primitive's own setter only rejects values below
         /// one.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 2), ValueRange(true, MinInclusive=1.0, MaxInclusive=20.0)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 2), ValueRange(true, MinInclusive=1.0, MaxInclusive=20.0)]
         public int Binning
         {
             get => 
@@ -60,13 +60,13 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 0)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 0)]
         public ThirdProcessingDimension Dimension3rd { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 1)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
         public bool IsLogarithmic
         {
             get => 
@@ -80,7 +80,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Reported as true only when the current primitive is the IPP type.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Parameters, 2)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
         public bool UseIppImplementation
         {
             get => 
@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output { get; set; }
 
         void IDynamicMetadata.UpdateMetadata()

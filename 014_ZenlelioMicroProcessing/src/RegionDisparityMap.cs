@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Input image.
         /// </summary>
-        [Zenlelio.Micro.Reflection.FunctionProperty(Zenlelio.Micro.Reflection.FunctionPropertyCategories.Input)]
+        [Zenlelio.Micro.Reflection.FunctionProperty(Zenlelio.Micro.Reflection.FunctionPropertyCategories.PrimaryInputImage)]
         public CyriTix.IImage Input
         {
             get { return this.InputImages.GetItemSafe(0); }
@@ -76,7 +76,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Output image.
         /// </summary>
-        [Zenlelio.Micro.Reflection.FunctionProperty(Zenlelio.Micro.Reflection.FunctionPropertyCategories.Output)]
+        [Zenlelio.Micro.Reflection.FunctionProperty(Zenlelio.Micro.Reflection.FunctionPropertyCategories.PrimaryOutputImage)]
         public CyriTix.IImage Output
         {
             get { return this.OutputImages.GetItemSafe(0); }
@@ -497,7 +497,7 @@ namespace Zenlelio.Micro.Processing
             this.OutputImages.Add(new CyriTix.ImageDocument());
 
             this.Metadata.Add(new Zenlelio.Micro.FunctionPropertyMetadata("RegistrationMethod"));
-            this.Metadata.Add(new Zenlelio.Micro.FunctionPropertyMetadata("Quality", null, Zenlelio.Micro.Processing.Primitives.RegistrationQuality.Medium, Zenlelio.Micro.ShowAllMode.Expert));
+            this.Metadata.Add(new Zenlelio.Micro.FunctionPropertyMetadata("Quality", null, Zenlelio.Micro.Processing.Primitives.RegistrationQuality.Medium, Zenlelio.Micro.ShowAllMode.ShowInAdvMode));
             // The UI range for the overlap is 1..50 percent, while ExecuteCore clips values to
             // 0..50.
             this.Metadata.Add(new Zenlelio.Micro.FunctionPropertyMetadata("TileOverlapPercentage", new Zenlelio.Micro.RangeMetadata(1, 50, 1), this.TileOverlapPercentage));
@@ -506,7 +506,7 @@ namespace Zenlelio.Micro.Processing
 
             // Dimension3rd's metadata must already exist in the base class; Regions3rd is then
             // registered as a third-dimension property.
-            this.Metadata["Dimension3rd"].ShowAll = Zenlelio.Micro.ShowAllMode.Standard;
+            this.Metadata["Dimension3rd"].ShowAll = Zenlelio.Micro.ShowAllMode.ShowAlways;
             this.MetadataAdd3rd("Regions3rd", new Zenlelio.Micro.RangeMetadata(1, 20, 1), this.Regions3rd, false);
 
             this.UseTiling = true;

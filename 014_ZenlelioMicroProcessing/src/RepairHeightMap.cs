@@ -35,14 +35,14 @@ namespace Zenlelio.Micro.Processing {
       HighThreshold = Metadata["HighThreshold"].GetDefaultValue<double>();
     }
 
-    [FunctionProperty(FunctionPropertyCategories.Input)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
     public IImage Input
     {
       get { return InputImages.GetItemSafe(0); }
       set { InputImages.SetItemSafe(0, value); }
     }
 
-    [FunctionProperty(FunctionPropertyCategories.Output)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
     public IImage Output
     {
       get { return OutputImages.GetItemSafe(0); }

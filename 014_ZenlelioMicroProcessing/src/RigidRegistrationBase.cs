@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Input <see cref="IImage"/>.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Unresolved)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Input
         {
             get => InputImages.GetItemSafe(0);
@@ -1107,10 +1107,10 @@ namespace Zenlelio.Micro.Processing
                 new FunctionPropertyMetadata("Quality",
                     MetadataListItemCollection.ForEnum(typeof(Zenlelio.Micro.Processing.Primitives.RegistrationQuality), "RegistrationQuality"),
                     Zenlelio.Micro.Processing.Primitives.RegistrationQuality.Medium,
-                    ShowAllMode.Always));
+                    ShowAllMode.ShowAlways));
             // Dimension3rd is kept out of the listed properties, while Quality is published with
             // Medium as its default.
-            Metadata["Dimension3rd"].ShowAll = ShowAllMode.Never;
+            Metadata["Dimension3rd"].ShowAll = ShowAllMode.ShowNever;
         }
 
         private ImageAccessorCollection GetPyramid(ImageAccessor image, int numLevels, double progWeight)

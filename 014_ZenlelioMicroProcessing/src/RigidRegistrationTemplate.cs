@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Processing
                 RegistrationMethod.TranslationIsoScaling));
 
             // The Linear default here matches the initializer of _interpolation.
-            this.Metadata.Add(new FunctionPropertyMetadata(nameof(Interpolation), MetadataListItemCollection.ForEnum(typeof(Interpolation), "Interpolation"), Interpolation.Linear, ShowAllMode.Invisible));
+            this.Metadata.Add(new FunctionPropertyMetadata(nameof(Interpolation), MetadataListItemCollection.ForEnum(typeof(Interpolation), "Interpolation"), Interpolation.Linear, ShowAllMode.ShowNever));
 
             UseTiling = true;
         }
@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the output image.
         /// </summary>
         /// <value>The output.</value>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Output)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get { return OutputImages.GetItemSafe(0); }

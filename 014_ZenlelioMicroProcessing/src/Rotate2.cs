@@ -51,9 +51,9 @@ namespace Zenlelio.Micro.Processing
         public Rotate2()
         {
             // The angle may range from -360 to 360 in steps of 0.001, with a default of 90.
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Angle", new RangeMetadata(-360, 360, 0.001), 90d, ShowAllMode.Hide));
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Interpolation", MetadataListItemCollection.ForEnum(typeof(Interpolation), "Interpolation"), Interpolation.NearestNeighbour, ShowAllMode.Show));
-            Metadata.Add(new FunctionPropertyMetadata("EdgeSmoothing", null, true, ShowAllMode.Show));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Angle", new RangeMetadata(-360, 360, 0.001), 90d, ShowAllMode.ShowNever));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Interpolation", MetadataListItemCollection.ForEnum(typeof(Interpolation), "Interpolation"), Interpolation.NearestNeighbour, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("EdgeSmoothing", null, true, ShowAllMode.ShowAlways));
 
             Angle = Metadata["Angle"].GetDefaultValue<double>();
             Metadata["Angle"].Visibility = Visibility.Visible;

@@ -172,10 +172,10 @@ namespace Zenlelio.Micro.Processing
             // Defaults here mirror the field initializers: empty selection, Min | Max | Count,
             // description on, and no output table.
             Metadata.Add(new FunctionPropertyMetadata("InputTable"));
-            Metadata.Add(new FunctionPropertyMetadata("ColumnSelection", null, string.Empty, ShowAllMode.None));
-            Metadata.Add(new FunctionPropertyMetadata("Operations", null, StatisticalParameters.Min | StatisticalParameters.Max | StatisticalParameters.Count, ShowAllMode.None));
-            Metadata.Add(new FunctionPropertyMetadata("AddDescription", null, true, ShowAllMode.None));
-            Metadata.Add(new FunctionPropertyMetadata("OutputTable", null, null, ShowAllMode.None));
+            Metadata.Add(new FunctionPropertyMetadata("ColumnSelection", null, string.Empty, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("Operations", null, StatisticalParameters.Min | StatisticalParameters.Max | StatisticalParameters.Count, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("AddDescription", null, true, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("OutputTable", null, null, ShowAllMode.ShowAlways));
         }
 
 
@@ -187,7 +187,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input DataTable
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public object InputTable
         {
             get { return inputTableDoc; }
@@ -251,7 +251,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the output DataTable
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public object OutputTable
         {
             get { return outTableDoc; }

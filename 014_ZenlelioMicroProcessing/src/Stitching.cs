@@ -153,85 +153,85 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input image document.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public ImageDocument Input { get; set; }
 
         /// <summary>
         /// Gets or sets a second input image document, used for shading correction.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input2)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage)]
         public ImageDocument Input2 { get; set; }
 
         /// <summary>
         /// Gets or sets the output image document.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public ImageDocument Output { get; set; }
 
         /// <summary>
         /// Gets or sets which correction mode shall be used for stitching.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 0, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 0, ShowAll = ShowAllMode.ShowAlways)]
         public StitchingMode StitchingMode { get; set; }
 
         /// <summary>
         /// Gets or sets the heuristic search area to locate matching candidates for tiles on the second mosaic-level (the center agents).
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 1), ValueRange(MinInclusive = 0, MaxInclusive = 100, SmallStep = 5, LargeStep = 10)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 1), ValueRange(MinInclusive = 0, MaxInclusive = 100, SmallStep = 5, LargeStep = 10)]
         public double SearchDepthTile2 { get; set; }
 
         /// <summary>
         /// Gets or sets the heuristic search area to locate matching candidates for tiles on the first mosaic-level.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 2), ValueRange(MinInclusive = 0, MaxInclusive = 100, SmallStep = 5, LargeStep = 10)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 2), ValueRange(MinInclusive = 0, MaxInclusive = 100, SmallStep = 5, LargeStep = 10)]
         public double SearchDepthTile1 { get; set; }
 
         /// <summary>
         /// Gets or sets the threshold for correlation confidence.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 3, ShowAll = ShowAllMode.On), ValueRange(MinInclusive = -100, MaxInclusive = 100, SmallStep = 5, LargeStep = 10)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 3, ShowAll = ShowAllMode.ShowAlways), ValueRange(MinInclusive = -100, MaxInclusive = 100, SmallStep = 5, LargeStep = 10)]
         public double ConfidenceThreshold { get; set; }
 
         /// <summary>
         /// Gets or sets which method shall be used to find the optimal configuration of the stitching.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 4, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 4, ShowAll = ShowAllMode.ShowAlways)]
         public StitchingOptimizationMode StitchingOptimizationMode { get; set; }
 
         /// <summary>
         /// Gets or sets which overlaps shall be considered for stitching.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 5, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 5, ShowAll = ShowAllMode.ShowAlways)]
         public StitchingOverlapMode StitchingOverlaps { get; set; }
 
         /// <summary>
         /// Gets or sets a value indicating if debugging should be done. Intermediate and composite results shall be shown.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 6)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 6)]
         public bool DoDebugging { get; set; }
 
         /// <summary>
         /// Gets or sets a value indicating if a sobel filter shall be applied before analysing the matches.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 7, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 7, ShowAll = ShowAllMode.ShowAlways)]
         public bool DoSobel { get; set; }
 
         /// <summary>
         /// Gets or sets a value indicating if the search depths shall be set automatically.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 8, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 8, ShowAll = ShowAllMode.ShowAlways)]
         public bool SetSearchDepthsAutomatically { get; set; }
 
         /// <summary>
         /// Gets or sets what padding shall be used.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 9, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 9, ShowAll = ShowAllMode.ShowAlways)]
         public int PaddingPercentage { get; set; }
 
         /// <summary>
         /// Gets or sets the maximal shift, the image shall be optimized up to.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 10, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 10, ShowAll = ShowAllMode.ShowAlways)]
         public Vector MaximalShiftVector
         {
             get
@@ -248,19 +248,19 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the minimal overlap shall be used in moving direction.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 11, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 11, ShowAll = ShowAllMode.ShowAlways)]
         public int MinimalMovingOverlap { get; set; }
 
         /// <summary>
         /// Gets or sets what similarity comparer to use.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 12, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 12, ShowAll = ShowAllMode.ShowAlways)]
         public StitchingComparer StitchingComparer { get; set; }
 
         /// <summary>
         /// Gets or sets the maximal shift value.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.FunctionParameter, 13, ShowAll = ShowAllMode.On)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 13, ShowAll = ShowAllMode.ShowAlways)]
         public int MaximalShift { get; set; }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>Input zStack image.</summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public ImageDocument Input
         {
             get
@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>Output 2d image.</summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public ImageDocument Output
         {
             get

@@ -58,7 +58,7 @@ namespace Zenlelio.Micro.Processing
                                                                        })));
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get

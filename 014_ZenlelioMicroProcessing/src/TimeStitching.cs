@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing
     /// Declares one input and one output, requires X, Y, C and T, accepts grayscale only and never
     /// works in place, so every block is written into a separate output document.
     /// </summary>
-    [ImageProcessing(1, 1, AffectedImageParts.ImageBounds | AffectedImageParts.Metadata,
+    [ImageProcessing(1, 1, AffectedImageParts.ImageBounds | AffectedImageParts.ImageMetadata,
         RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.C | Dimensions.T,
         SupportedImageTypes = SupportedImageTypes.IImage,
         CanProcessRois = false, CanProcessInPlace = false, CanProcessMultiBlockImages = true)]
@@ -134,7 +134,7 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(metaData);
         }
 
-        [FunctionProperty(FunctionPropertyCategories.PostProcessing)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public FillMode FillMode
         {
             get { return fillMode; }
@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.PostProcessing)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public ZHandling ZHandling
         {
             get { return zHandling; }

@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing
     /// </summary>
     [Function("TopoMap", "Performs the creation of a topographical map out of salient intensity features of the Z,T or C dimension.")]
     [ImageProcessing(1, 1, 
-        AffectedImageParts.PixelData | AffectedImageParts.Dimensions | AffectedImageParts.Metadata,
+        AffectedImageParts.Pixels | AffectedImageParts.ImageBounds | AffectedImageParts.ImageMetadata,
         CanProcessInPlace = false, 
         CanProcessMultiBlockImages = false,
         CanProcessRois = false, 
@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Input image (real input)
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get
@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Output image (real output)
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get

@@ -45,8 +45,8 @@ namespace Zenlelio.Micro.Processing
             // list entry per forward model.
             MetadataListItemCollection m = new MetadataListItemCollection(new object[] {
                 Instrument.NoForwardModel, "No microscope forward model",
-                Instrument.ConventionalMicroscope, "@Instrument_ConventionalMicroscope|ConventionalMicroscope",
-                Instrument.ConfocalMicroscope, "@Instrument_ConfocalMicroscope|ConfocalMicroscope"
+                Instrument.WideField, "@Instrument_ConventionalMicroscope|ConventionalMicroscope",
+                Instrument.Confocal, "@Instrument_ConfocalMicroscope|ConfocalMicroscope"
             });
             
             // construct the function's metadata... (what properties of the function are visible to the user?)
@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The texture image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Texture
         {
             // Texture occupies slot 0 of InputImages and Heightmap occupies slot 1. Output is slot
@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The heightmap used for the depth information.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Necessary, 1)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
         public IImage Heightmap
         {
             get { return InputImages.GetItemSafe(1); }
@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The output of the forward model simulation. Contains a texture projected through a heightmap sampled across a number of z-slices.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get { return OutputImages.GetItemSafe(0); }
@@ -181,12 +181,12 @@ namespace Zenlelio.Micro.Processing
                     Metadata[nameof(SphericalAberration)].Visibility = System.Windows.Visibility.Collapsed;
                     Metadata[nameof(PinholeSize)].Visibility = System.Windows.Visibility.Collapsed;
                     break;
-                case Instrument.ConventionalMicroscope:
+                case Instrument.WideField:
                     Metadata[nameof(NAObjective)].Visibility = System.Windows.Visibility.Visible;
                     Metadata[nameof(SphericalAberration)].Visibility = System.Windows.Visibility.Visible;
                     Metadata[nameof(PinholeSize)].Visibility = System.Windows.Visibility.Collapsed;
                     break;
-                case Instrument.ConfocalMicroscope:
+                case Instrument.Confocal:
                     Metadata[nameof(NAObjective)].Visibility = System.Windows.Visibility.Visible;
                     Metadata[nameof(SphericalAberration)].Visibility = System.Windows.Visibility.Visible;
                     Metadata[nameof(PinholeSize)].Visibility = System.Windows.Visibility.Visible;

@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The input data table
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Input)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryInputImage)]
         public object InputTable
         {
             get { return inputTableDoc; }
@@ -171,7 +171,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The output data table
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Output)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryOutputImage)]
         public object OutputTable
         {
             get { return outTableDoc; }

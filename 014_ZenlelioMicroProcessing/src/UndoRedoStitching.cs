@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get
@@ -219,7 +219,7 @@ namespace Zenlelio.Micro.Processing
     /// near the correct positions.
     /// </summary>
     [Function("RedoStitching", "Redoes the stitching of a mosaic image.")]
-    [ImageProcessing(AffectedImageParts.Metadata | AffectedImageParts.ImageStructure, CanProcessMultiBlockImages = false, CanProcessRois = false, SupportedImageTypes = SupportedImageTypes.SubBlockCollection)]
+    [ImageProcessing(AffectedImageParts.ImageMetadata | AffectedImageParts.ImageStructure, CanProcessMultiBlockImages = false, CanProcessRois = false, SupportedImageTypes = SupportedImageTypes.SubBlockCollection)]
     public class RedoStitching : UndoRedoStitchingBase
     {
         protected override string BoundsTagName

@@ -21,7 +21,7 @@ public class YGrayReconstruction : MBUtestA
 		this.Metadata.Add(new FunctionPropertyMetadata("Input2"));
 	}
 	
-	[FunctionProperty(FunctionPropertyCategories.OptionalInput)]
+	[FunctionProperty(FunctionPropertyCategories.InputImage)]
 	public IImage Input2 { get{ return InputImages.GetItemSafe(2);}
 	    set{InputImages.SetItemSafe(2, value);}}
 }

@@ -124,7 +124,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input IImage.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Configuration)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public new IImage Input
         {
             get { return base.Input; }

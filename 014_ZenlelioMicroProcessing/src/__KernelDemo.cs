@@ -58,7 +58,7 @@ namespace Zenlelio.Micro.Processing
             var func = new Zenlelio.Micro.Processing.Primitives.KernelDemo2d(input, output);
 
             // this must be done explicitly. Otherwise the output kernel is maximum size.
-            output.InitializeFrom(input, Image2dInitializeModes.None);
+            output.InitializeFrom(input, Image2dInitializeModes.Extent);
 
             func.KernelMatrixX = KernelMatrixX;
             func.KernelMatrixY = KernelMatrixY;

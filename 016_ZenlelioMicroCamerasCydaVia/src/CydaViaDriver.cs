@@ -1958,7 +1958,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       parameters.SetAvailable("ContinuousAcquisitionSafeMode", true);
       parameters.SetGuiHint("ContinuousAcquisitionSafeMode", GuiHintType.GuiVisibleDisabled);
       parameters.SetMode("ContinuousAcquisitionSafeMode", ParameterMode.CameraSettings);
-      parameters.SetType("ContinuousAcquisitionSafeMode", ParameterType.Bool);
+      parameters.SetType("ContinuousAcquisitionSafeMode", ParameterType.Boolean);
       parameters.SetValue("ContinuousAcquisitionSafeMode", PropertyConverter.GetInvariantStringFromBoolean(this.continuousAcquisitionSafeMode));
       parameters.SetEnabled("ContinuousAcquisitionSafeMode", true);
 
@@ -1967,7 +1967,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         parameters.SetAvailable(TTLOut2ModeKey, true);
         parameters.SetGuiHint(TTLOut2ModeKey, GuiHintType.GuiKeyVisibleEnabled);
         parameters.SetMode(TTLOut2ModeKey, ParameterMode.CameraSettings);
-        parameters.SetType(TTLOut2ModeKey, ParameterType.Int);
+        parameters.SetType(TTLOut2ModeKey, ParameterType.Integer);
         parameters.SetValue(TTLOut2ModeKey, PropertyConverter.GetInvariantStringFromInt32(0));
 
         // Each item index is a bit mask read by SetOutputSignalState: 1 for readout, 2 for
@@ -1995,7 +1995,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         parameters.SetAvailable(EnableSignalsForFastAcqKey, true);
         parameters.SetGuiHint(EnableSignalsForFastAcqKey, GuiHintType.GuiButtonVisibleEnabled);
         parameters.SetMode(EnableSignalsForFastAcqKey, ParameterMode.CameraSettings);
-        parameters.SetType(EnableSignalsForFastAcqKey, ParameterType.Bool);
+        parameters.SetType(EnableSignalsForFastAcqKey, ParameterType.Boolean);
         // Custom fast-acquisition signals start switched off, so plain shutter control is used
         // until the user enables them.
         parameters.SetValue(EnableSignalsForFastAcqKey, PropertyConverter.GetInvariantStringFromBoolean(false));
@@ -2221,7 +2221,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       if (numberOfPixelClocks > 0)
       {
         CameraParameterCollection.CreateStandardParameter(parameters, PixelClockParameterKey, 0);
-        parameters.SetType(PixelClockParameterKey, ParameterType.Int);
+        parameters.SetType(PixelClockParameterKey, ParameterType.Integer);
         parameters.SetLabelInSection(PixelClockParameterKey, CameraParameterCollection.AcquireSectionKey(), Localizer.Instance.GetString("CameraControl_PixelClock(MHz)", "Readout Speed (MHz)"));
         CameraItemCollection pixelClockItems = new CameraItemCollection();
         int defaultPixelClockIndex = 0;
@@ -2574,14 +2574,14 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
       // More than 8 valid bits gives 16 bits per channel (Rgb48 or Monochrome16); otherwise 8 bits
       // (Rgb24 or Monochrome8).
-      PixelType pixeltype = PixelType.Monochrome8;
+      PixelType pixeltype = PixelType.Gray8;
       if (pixelValidBits > 8)
       {
-        pixeltype = isRGB ? PixelType.Rgb48 : PixelType.Monochrome16;
+        pixeltype = isRGB ? PixelType.Bgr48 : PixelType.Gray16;
       }
       else
       {
-        pixeltype = isRGB ? PixelType.Rgb24 : PixelType.Monochrome8;
+        pixeltype = isRGB ? PixelType.Bgr24 : PixelType.Gray8;
       }
 
       Size pixel = parameters.CameraPixelDistances;
@@ -2609,7 +2609,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       // other modes keep the camera's pixel type.
       if (parameters.HasSnapMode && parameters.SnapMode == 3) // HDR
       {
-        parameters.ImagePixelType = isRGB ? PixelType.Rgb96 : PixelType.Monochrome32;
+        parameters.ImagePixelType = isRGB ? PixelType.Bgr96Float : PixelType.Gray32Float;
         parameters.ValidBits = pixelValidBits + parameters.HDRBits;
       }
       else
@@ -2755,14 +2755,14 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         int data_size = 0;
         this.CydaVia_GetWhiteReferenceDataSize(this.CameraId, ref data_size);
 
-        ExternalImage2d image = new ExternalImage2d(data_size, 1, PixelType.Monochrome8);
+        ExternalImage2d image = new ExternalImage2d(data_size, 1, PixelType.Gray8);
         image.BeginAccess();
 
         try
         {
           this.CheckResult(this.CydaVia_GetWhiteTable(this.CameraId, image.GetDataBuffer()));
 
-          imageStream.InitializeFrom(image, PixelType.Monochrome8, 16, true);
+          imageStream.InitializeFrom(image, PixelType.Gray8, 16, true);
         }
         finally
         {
@@ -3379,7 +3379,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
           // Raw bytes are passed as a single Monochrome8 row whose width is the byte count:
           // 2,159,040 bytes give a width of 2159040. The decoder ID, parameters and context
           // describe the real pixel layout.
-          cameraImageStream.PixelType = PixelType.Monochrome8;
+          cameraImageStream.PixelType = PixelType.Gray8;
 
           cameraImageStream.Width = this.lineBytesize[i];
           cameraImageStream.Height = 1; // one at a time
@@ -3492,7 +3492,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         cameraImageStream.DecoderContext = this.GetDecoderBinaryData();
         cameraImageStream.DataOrientation = default(ImageOrientation);
 
-        cameraImageStream.PixelType = PixelType.Monochrome8;
+        cameraImageStream.PixelType = PixelType.Gray8;
 
         cameraImageStream.Width = bytesize;
         cameraImageStream.Height = 1; // one at a time
@@ -4094,7 +4094,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       {
         // With internal reference support the base class loads the file, and success means its
         // loader returned NOERR.
-        return this.BlackReference.Load(file_name) == BlackReferenceError.NOERR;
+        return this.BlackReference.Load(file_name) == BlackReferenceError.Success;
       }
 
       // An empty name or a missing file returns false without logging.

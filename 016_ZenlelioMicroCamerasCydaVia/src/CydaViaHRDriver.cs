@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// </summary>
         protected override ZisRawCompression GetRawImageDecoderId()
         {
-            return ZisRawCompression.Codec_CydaViaHR;
+            return ZisRawCompression.CydaViaHRRawImage;
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// </summary>
         protected override bool GetNirModeParameter(ref int nir_mode_voltage, ref int vis_mode_voltage)
         {
-            if (CamInfo.ColorMode == DllCydaVia.ColorMode.Mono)
+            if (CamInfo.ColorMode == DllCydaVia.ColorMode.BW)
             {
                 nir_mode_voltage = 32;
                 vis_mode_voltage = 0;
@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// </summary>
         protected override string GetModelSubString()
         {
-            return (CamInfo.ColorMode == DllCydaVia.ColorMode.Mono) ? "MRm3" : "MRc3";
+            return (CamInfo.ColorMode == DllCydaVia.ColorMode.BW) ? "MRm3" : "MRc3";
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		 /// </summary>
 		 protected override void GetResolutions(ref List<ResolutionSetting> mono_resolutions, ref List<ResolutionSetting> color_resolutions)
         {
-            if (CamInfo.ColorMode == DllCydaVia.ColorMode.Mono)
+            if (CamInfo.ColorMode == DllCydaVia.ColorMode.BW)
             {
                 mono_resolutions.Add(new ResolutionSetting(new int[] { 1, 2, 3, 4, 5 }, new int[] { 1, 2, 3, 4, 5 }, "1388x1040", 0, new Size(1388, 1040), false));
             }
@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// </summary>
         protected override int GetDefaultResolution()
         {
-            return (CamInfo.ColorMode == DllCydaVia.ColorMode.Mono) ? 0 : 1;
+            return (CamInfo.ColorMode == DllCydaVia.ColorMode.BW) ? 0 : 1;
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		 protected override double GetRelativeIntensity(int resolutionModeIndex, int binningFactor, CameraParameterCollection parameters)
         {
             double val = GetBinningValueByMode(resolutionModeIndex, binningFactor);
-            return (CamInfo.ColorMode == DllCydaVia.ColorMode.Mono) ? val * val : val;
+            return (CamInfo.ColorMode == DllCydaVia.ColorMode.BW) ? val * val : val;
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// </summary>
         protected override void ValidateMaxFrameSize(int binning, ref Size size, bool isRGB)
         {
-            if (CamInfo.ColorMode == DllCydaVia.ColorMode.Mono && binning == 5)
+            if (CamInfo.ColorMode == DllCydaVia.ColorMode.BW && binning == 5)
             {
                 size.Width = Math.Min(1360, size.Width);
             }
@@ -251,7 +251,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
                 var err = CydaVia_ReadAnalogGain(CameraId, ref gain);
                 var internalError = (DllCydaVia.ErrorType)Math.Abs(err);
 
-                if (internalError != DllCydaVia.ErrorType.NoError)
+                if (internalError != DllCydaVia.ErrorType.NOERR)
                 {
                     return false;
                 }

@@ -2517,8 +2517,8 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 					// mode moves to mode 2.
 					if (forLive)
 					{
-						if (hasDualPort && currentReadoutMode == (int)DllCydaVia.ReadoutMode.single_port ||
-							hasQuadPort && currentReadoutMode != (int)DllCydaVia.ReadoutMode.quad_port)
+						if (hasDualPort && currentReadoutMode == (int)DllCydaVia.ReadoutMode.SinglePortReadout ||
+							hasQuadPort && currentReadoutMode != (int)DllCydaVia.ReadoutMode.QuadPortReadout)
 						{
 							if (hasQuadPort)
 								mode = 2;
@@ -2561,17 +2561,17 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 								// in dual mode, quad is chosen when available. Example: readout
 								// 30000 against 20000 in single mode gives dual; a new readout of
 								// 15000 keeps dual.
-								if (currentReadoutMode == (int)DllCydaVia.ReadoutMode.single_port || currentReadoutMode == (int)DllCydaVia.ReadoutMode.dual_port)
+								if (currentReadoutMode == (int)DllCydaVia.ReadoutMode.SinglePortReadout || currentReadoutMode == (int)DllCydaVia.ReadoutMode.DualPortReadout)
 								{
-									if (currentReadoutMode == (int)DllCydaVia.ReadoutMode.single_port)
+									if (currentReadoutMode == (int)DllCydaVia.ReadoutMode.SinglePortReadout)
 									{
 										if (hasDualPort)
-											mode = (int)DllCydaVia.ReadoutMode.dual_port;
+											mode = (int)DllCydaVia.ReadoutMode.DualPortReadout;
 										CheckResult(CydaVia_SetReadoutMode(CameraId, mode));
 										CheckResult(CydaVia_GetCurrentReadoutTime(CameraId, ref readoutTime));
 									}
 									if (readoutTime > smallestCycleTime && hasQuadPort)
-										mode = (int)DllCydaVia.ReadoutMode.quad_port;
+										mode = (int)DllCydaVia.ReadoutMode.QuadPortReadout;
 								}
 							}
 							// Stepping down happens when the readout time is under half the
@@ -2580,18 +2580,18 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 							// drops to single. currentReadoutMode still holds the old mode here.
 							// Example: quad with readout 4000 and exposure 20000 gives 16000 <
 							// 20000, so single port.
-							if (readoutTime * 2 < smallestCycleTime && currentReadoutMode != (int)DllCydaVia.ReadoutMode.single_port)
+							if (readoutTime * 2 < smallestCycleTime && currentReadoutMode != (int)DllCydaVia.ReadoutMode.SinglePortReadout)
 							{
-								if (currentReadoutMode == (int)DllCydaVia.ReadoutMode.quad_port)
+								if (currentReadoutMode == (int)DllCydaVia.ReadoutMode.QuadPortReadout)
 								{
 									if (readoutTime * 4 < smallestCycleTime)
-										mode = (int)DllCydaVia.ReadoutMode.single_port;
+										mode = (int)DllCydaVia.ReadoutMode.SinglePortReadout;
 									else
-										mode = (int)DllCydaVia.ReadoutMode.dual_port;
+										mode = (int)DllCydaVia.ReadoutMode.DualPortReadout;
 
 								}
 								else
-									mode = (int)DllCydaVia.ReadoutMode.single_port;
+									mode = (int)DllCydaVia.ReadoutMode.SinglePortReadout;
 							}
 
 							// Goes through the caching wrapper, so an unchanged mode costs no
@@ -2871,7 +2871,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		{
 			string model = "c";
 
-			if (CamInfo.ColorMode == DllCydaVia.ColorMode.MONO)
+			if (CamInfo.ColorMode == DllCydaVia.ColorMode.BW)
 				model = "m";
 			string con = " ";
 			this.CydaVia_IsCydaVia506(CameraId, ref isModel506);
@@ -2904,7 +2904,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
 		protected override ZisRawCompression GetRawImageDecoderId()
 		{
-			return ZisRawCompression.CydaVia_NG;
+			return ZisRawCompression.CydaViaNGRawImage;
 		}
 
 		#endregion
@@ -2927,7 +2927,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 			//For it is no API function to get all possible binnings
 			int[] b_arr = new int[maxFramesBW.Count];
 			maxFramesBW.Keys.CopyTo(b_arr, 0);
-			if (CamInfo.ColorMode == DllCydaVia.ColorMode.MONO)
+			if (CamInfo.ColorMode == DllCydaVia.ColorMode.BW)
 			{
 				mono_resolutions.Add(new ResolutionSetting(b_arr, b_arr, max.Width.ToString() + "x" + max.Height.ToString(), (int)DllCydaVia.ResolutionModes.Full, max, false));
 			}
@@ -3048,8 +3048,8 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
 			// These port capabilities decide whether the readout mode and readout port parameters
 			// exist at all.
-			CheckResult(CydaVia_HasReadoutMode(CameraId, (int)DllCydaVia.ReadoutMode.dual_port, ref hasDualPort));
-			CheckResult(CydaVia_HasReadoutMode(CameraId, (int)DllCydaVia.ReadoutMode.quad_port, ref hasQuadPort));
+			CheckResult(CydaVia_HasReadoutMode(CameraId, (int)DllCydaVia.ReadoutMode.DualPortReadout, ref hasDualPort));
+			CheckResult(CydaVia_HasReadoutMode(CameraId, (int)DllCydaVia.ReadoutMode.QuadPortReadout, ref hasQuadPort));
 
 			if (hasDualPort || hasQuadPort)
 			{
@@ -3429,11 +3429,11 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		/// </summary>
 		private string GetReadoutModeString(int value)
 		{
-			if (value == (int)DllCydaVia.ReadoutMode.single_port)
+			if (value == (int)DllCydaVia.ReadoutMode.SinglePortReadout)
 			{
 				return "Single port";
 			}
-			else if (value == (int)DllCydaVia.ReadoutMode.dual_port)
+			else if (value == (int)DllCydaVia.ReadoutMode.DualPortReadout)
 			{
 				return "Dual port";
 			}
@@ -3548,7 +3548,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		/// </summary>
 		protected override int GetDefaultResolution()
 		{
-			if (CamInfo.ColorMode == DllCydaVia.ColorMode.MONO)
+			if (CamInfo.ColorMode == DllCydaVia.ColorMode.BW)
 				return (int)DllCydaVia.ResolutionModes.Full;
 			else
 				return (int)DllCydaVia.ResolutionModes.High;

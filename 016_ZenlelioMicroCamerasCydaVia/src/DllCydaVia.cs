@@ -47,9 +47,6 @@ namespace Zenlelio.Micro.Cameras.CydaVia
          Unset= -1,
          BW = 0,
          RGB = 1,
-         // Names that callers of another version use
-         Mono = BW,
-         MONO = BW
       }
 
       public enum ColorTemperature {
@@ -104,7 +101,6 @@ namespace Zenlelio.Micro.Cameras.CydaVia
          BUSRESETERR = 29,
          // Names that callers of another version use
          INDEXERR = 30,
-         NoError = NOERR,
       }
 
       public enum GPOSource {
@@ -190,10 +186,6 @@ namespace Zenlelio.Micro.Cameras.CydaVia
          SinglePortReadout,
          DualPortReadout,
          QuadPortReadout,
-         // Names that callers of another version use
-         single_port = SinglePortReadout,
-         dual_port = DualPortReadout,
-         quad_port = QuadPortReadout
       }
 
       /// <summary>

@@ -19,10 +19,6 @@ namespace Zenlelio.Micro.Controls
 		Small,
 		Non,
 		ItemSelected,
-		// Names that callers of another version use
-		PreviewNone = Non,
-		PreviewSmall = Small,
-		PreviewLarge = Large,
 	}
 	public enum ViewOptionsAreaMode
 	{

@@ -41,7 +41,6 @@ namespace CyriTix.ViewModels
         Lighting = LightSourceAngle | LightSourceDistance | LightSourceBrightness | SurfaceLighting,
         Surface = IsoSurfaces | SurfaceLighting,
         Projection = PerspectiveProjection | ScalingZ | Stereo,
-        Precision = VariablePrecision,
         TransparencyClipping = Transparency | Clipping,
         All = (1 << 28) - 1
     }

@@ -5,7 +5,5 @@ namespace ZENLELIO.MTB.Api
     {
         Off = 0,
         On = 1,
-        MTBOff = Off,
-        MTBOn = On,
     }
 }

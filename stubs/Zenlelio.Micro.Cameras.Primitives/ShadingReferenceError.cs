@@ -4,9 +4,6 @@ namespace Zenlelio.Micro.Cameras.Primitives
     public enum ShadingReferenceError
     {
         Success = 0,
-        Ok = Success,
-        NOERR = Success,
-        None = Success,
         InvalidSize = 1,
         InvalidFrame = 2,
         NoReference = 3,

@@ -1,4 +1,4 @@
-// Stand-in for the service's MTB sub hardware manager: on initialization it makes one hardware component for each device of the microscope stand-in (the stage as its X and Y axes), and describes the stand for the microscope configuration.
+// Stand-in for the service's MTB sub hardware manager: on initialization it makes one hardware component for each device of the microscope stand-in (the stage as its X and Y axes; the component of the device's kind where there is one), and describes the stand for the microscope configuration.
 using System.Collections.Generic;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Mtb;
@@ -83,7 +83,47 @@ namespace Zenlelio.Micro.Components.Mtb
         private IEnumerable<MtbComponent> CreateComponents(Device device)
         {
             string id = device.ComponentId.Id;
-            if (device is Stage)
+            if (device is DefiniteFocus)
+            {
+                yield return new MtbFocusStabilizer(id, (DefiniteFocus)device, Microscope.Instance.GetDeviceById(ComponentIds.Focus) as Focus, this);
+            }
+            else if (device is ApoTomePhase)
+            {
+                yield return new MtbApoTomePhase(id, (ApoTomePhase)device, this);
+            }
+            else if (device is AOTF)
+            {
+                yield return new MtbMultiChannelAOTF(id, (AOTF)device, new MtbLaserLine[0], this);
+            }
+            else if (device is MicroscopeManager)
+            {
+                yield return new MtbMicroscopeManager(id, (MicroscopeManager)device, this);
+            }
+            else if (device is Eyepiece)
+            {
+                yield return new MtbEyepiece(id, (Eyepiece)device, this);
+            }
+            else if (device is HardwareAutofocus)
+            {
+                yield return new MtbAutoFocus(id, (HardwareAutofocus)device, this);
+            }
+            else if (device is CameraAdapter)
+            {
+                yield return new MtbCameraAdapter(id, device, this);
+            }
+            else if (device is SutterLambdaDG)
+            {
+                yield return new MtbSutterLambdaDGController(id, device, this);
+            }
+            else if (device is Zenlelio.Micro.Devices.Compounds.Autofocus)
+            {
+                yield return new Zenlelio.Micro.Components.Compounds.Autofocus(id, (Zenlelio.Micro.Devices.Compounds.Autofocus)device, this);
+            }
+            else if (device is Zenlelio.Micro.Devices.MtbRt.IOCard)
+            {
+                yield return new Zenlelio.Micro.Components.MtbRt.IOCard(id, (Zenlelio.Micro.Devices.MtbRt.IOCard)device, this);
+            }
+            else if (device is Stage)
             {
                 yield return new MtbAxis(CoreComponentDefinitions.StageAxisXId.Id, (Stage)device, "X", this);
                 yield return new MtbAxis(CoreComponentDefinitions.StageAxisYId.Id, (Stage)device, "Y", this);

@@ -4,6 +4,6 @@ namespace Zenlelio.Micro.CoreControls
     public enum LineModes
     {
         Solid,
-        PointEachFourth
+        PointEachFourth,
     }
 }

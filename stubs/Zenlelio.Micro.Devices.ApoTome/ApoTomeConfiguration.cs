@@ -6,7 +6,15 @@ namespace Zenlelio.Micro.Devices.ApoTome
         public ApoTomeConfiguration()
         {
             Grids = new ApoTomeGrid[0];
+            MinImages = 3;
+            MaxImages = 15;
         }
+
+        /// <summary> Fewest phase images a structured-illumination frame is computed from (three phases of the grid). </summary>
+        public int MinImages { get; set; }
+
+        /// <summary> Most phase images the unit takes for one frame. </summary>
+        public int MaxImages { get; set; }
 
         public ApoTomeClickStopInfo ClickStopInfo { get; set; }
 

@@ -8,6 +8,5 @@ namespace Zenlelio.Micro.Devices
         OpticalSectioning,
         ConventionalFluorescence,
         AcquisitionModeDefault,
-        Optical = OpticalSectioning
     }
 }

@@ -8,8 +8,6 @@ namespace Zenlelio.Micro.Devices
         Fallback,
         Classic,
         Valid,
-        Ok = Valid,
-        Success = Valid,
         None
     }
 }

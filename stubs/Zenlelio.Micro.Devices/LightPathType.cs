@@ -9,18 +9,5 @@ namespace Zenlelio.Micro.Devices
         Reflected,
         Oblique,
         Normal,
-        ObservationPath = Observation,
-        TransmittedLightPath = Transmitted,
-        ReflectedLightPath = Reflected,
-        ObliqueObservationPath = Oblique,
-        TransmittedLight = Transmitted,
-        ReflectedLight = Reflected,
-        Illumination = Transmitted,
-        Epi = Reflected,
-        EpiPath = Reflected,
-        Fluorescence = Reflected,
-        Incident = Reflected,
-        Imaging = Observation,
-        Detection = Observation,
     }
 }

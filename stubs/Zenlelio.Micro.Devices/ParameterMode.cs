@@ -7,7 +7,6 @@ namespace Zenlelio.Micro.Devices
     public enum ParameterMode
     {
         Normal = 0,
-        Standard = Normal,
         ReadOnly = 0x1,
         ReadWrite = 0x2,
         InternalReadOnly = 0x4,

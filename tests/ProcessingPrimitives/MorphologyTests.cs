@@ -1,3 +1,4 @@
+using System;
 using CyriTix;
 using CyriTix.Primitives;
 using Xunit;
@@ -79,6 +80,34 @@ namespace Tests.ProcessingPrimitives
             }
             Assert.InRange(set, 10, 40);
             Assert.NotEqual(0, result[20, 5]);
+        }
+
+        [Fact]
+        public void WatershedsSplitTwoValleysAlongTheirRidge()
+        {
+            // Two valleys with their lowest columns at x 10 and x 30 meet on the ridge at x 20.
+            var input = Gray8(40, 9, (x, y) => (byte)(x < 20 ? Math.Abs(x - 10) * 10 : Math.Abs(x - 30) * 10));
+            var basins = new Image2d(40, 9, PixelType.Gray8);
+            var sheds = new Image2d(40, 9, PixelType.Gray8);
+
+            new Watersheds2d { Input = input, Output = basins, Basins = true }.Execute();
+            new Watersheds2d { Input = input, Output = sheds, Basins = false }.Execute();
+
+            byte[,] b = Pixels(basins);
+            byte[,] s = Pixels(sheds);
+            Assert.NotEqual(0, b[5, 4]);
+            Assert.NotEqual(0, b[35, 4]);
+            Assert.NotEqual(b[5, 4], b[35, 4]);
+            for (int y = 0; y < 9; y++)
+            {
+                for (int x = 0; x < 40; x++)
+                {
+                    if (x < 19) Assert.Equal(b[5, 4], b[x, y]);
+                    if (x > 21) Assert.Equal(b[35, 4], b[x, y]);
+                    if (s[x, y] != 0) Assert.InRange(x, 18, 21);
+                }
+            }
+            Assert.NotEqual(0, s[19, 4] | s[20, 4]);
         }
     }
 }

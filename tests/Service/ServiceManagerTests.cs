@@ -62,7 +62,7 @@ namespace Tests.Service
             var request = new ServiceRequest("ExecuteExperiment", command).CloneViaXml();
 
             ExperimentCommand read = request.GetPayload<ExperimentCommand>();
-            Assert.Equal(ExperimentCommand.CommandModeType.PauseExperiment, read.CommandMode);
+            Assert.Equal(ExperimentCommand.CommandModeType.Pause, read.CommandMode);
             Assert.Equal("42", read.ExperimentId);
         }
     }

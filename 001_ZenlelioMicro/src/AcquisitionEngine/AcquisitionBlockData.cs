@@ -23,7 +23,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.AcquisitionEngine
 {
-    [ExperimentBlock("AcquisitionBlock", ExperimentBlockAttribute.ContextMode.Hardware)]
+    [ExperimentBlock("AcquisitionBlock", ExperimentBlockAttribute.ContextMode.Acquisition)]
     public sealed class AcquisitionBlockData : AcquisitionBlock, IAdditionalSetupInformation
     {
         #region ILog

@@ -345,7 +345,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
             // Only Pause goes round for a second pass; after its wait, the next pass handles the
             // command that ended it. Pause then Resume returns false with wasPaused true, and
             // Pause then Stop returns true. With Unknown from the start, nothing is done.
-            while (this.Request.Command.CommandMode != ExperimentCommand.CommandModeType.Unknown)
+            while (this.Request.Command.CommandMode != ExperimentCommand.CommandModeType.NoCommand)
             {
                 switch (this.Request.Command.CommandMode)
                 {
@@ -354,14 +354,14 @@ namespace Zenlelio.Micro.AcquisitionEngine
                         experimentState.ExperimentState = ExperimentStateData.State.Aborting;
                         this.SendExperimentState(true);
                         return true;
-                    case ExperimentCommand.CommandModeType.JumpBlock:
+                    case ExperimentCommand.CommandModeType.JumpToBlock:
                         Log.DebugFormat("{0} IsStateChanged(): Jump experiment block", this.LogInfo);
                         // Leaves both the state and the JumpBlock command as they are.
                         return true;
                     case ExperimentCommand.CommandModeType.Pause:
                         // Pausing is reported before the root is paused and before the thread
                         // blocks.
-                        experimentState.ExperimentState = ExperimentStateData.State.Pausing;
+                        experimentState.ExperimentState = ExperimentStateData.State.Paused;
                         this.SendExperimentState(true);
                         // pausing loop hierarchically
                         var loopEntityPause = this.Root as LoopEntity;
@@ -402,11 +402,11 @@ namespace Zenlelio.Micro.AcquisitionEngine
                         // Resuming is sent first; Paused is sent after the command is reset to
                         // Unknown, so the state left on the shared object after a resume is
                         // Paused.
-                        experimentState.ExperimentState = ExperimentStateData.State.Resuming;
+                        experimentState.ExperimentState = ExperimentStateData.State.Resumed;
                         this.SendExperimentState(true);
                         experimentState.ExperimentState = ExperimentStateData.State.Paused;
                         // Reset the command mode
-                        this.Request.Command.CommandMode = ExperimentCommand.CommandModeType.Unknown;
+                        this.Request.Command.CommandMode = ExperimentCommand.CommandModeType.NoCommand;
                         this.SendExperimentState(true);
                         // wasPaused tells the caller a pause has just ended; with the command now
                         // Unknown, the next check does not resume again.
@@ -453,25 +453,25 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     experimentState.ExperimentState = ExperimentStateData.State.Aborting;
                     this.SendExperimentState(true);
                     return true;
-                case ExperimentCommand.CommandModeType.JumpBlock:
+                case ExperimentCommand.CommandModeType.JumpToBlock:
                     Log.DebugFormat("{0} IsStateChangedAsync(): Jump experiment block", this.LogInfo);
                     return true;
                 case ExperimentCommand.CommandModeType.Pause:
                     Log.DebugFormat("{0} IsStateChangedAsync(): Paused experiment", this.LogInfo);
-                    experimentState.ExperimentState = ExperimentStateData.State.Pausing;
+                    experimentState.ExperimentState = ExperimentStateData.State.Paused;
                     this.SendExperimentState(true);
                     isPaused = true;
                     return false;
                 case ExperimentCommand.CommandModeType.Resume:
                     Log.DebugFormat("{0} IsStateChangedAsync(): Resumed experiment", this.LogInfo);
-                    experimentState.ExperimentState = ExperimentStateData.State.Resuming;
+                    experimentState.ExperimentState = ExperimentStateData.State.Resumed;
                     this.SendExperimentState(true);
                     // Unlike IsStateChanged, this sends both Resuming and Paused before the
                     // command is reset.
                     experimentState.ExperimentState = ExperimentStateData.State.Paused;
                     this.SendExperimentState(true);
                     // Reset the command mode
-                    this.Request.Command.CommandMode = ExperimentCommand.CommandModeType.Unknown;
+                    this.Request.Command.CommandMode = ExperimentCommand.CommandModeType.NoCommand;
                     return false;
             }
             return false;

@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
 	/// <summary>
 	/// This block delays <see cref="HardwareExperimentData">HardwareExperiment</see> execution and expects a time unit and a duration.
 	/// </summary>
-	[ExperimentBlock("DelayBlock", ExperimentBlockAttribute.ContextMode.Hardware)]
+	[ExperimentBlock("DelayBlock", ExperimentBlockAttribute.ContextMode.Acquisition)]
 	public sealed class DelayBlockData : DelayBlock, IAdditionalSetupInformation
 	{
 		#region ILog
@@ -84,23 +84,23 @@ namespace Zenlelio.Micro.AcquisitionEngine
 		/// </summary>
 		private void SetDurationInSeconds()
 		{
-			if (this.Unit == TimeUnit.Millisecond)
+			if (this.Unit == TimeUnit.ms)
 			{
 				this.DurationInSeconds = TimeSpan.FromMilliseconds(this.Duration).TotalSeconds;
 			}
-			else if (this.Unit == TimeUnit.Second)
+			else if (this.Unit == TimeUnit.s)
 			{
 				this.DurationInSeconds = this.Duration;
 			}
-			else if (this.Unit == TimeUnit.Minute)
+			else if (this.Unit == TimeUnit.min)
 			{
 				this.DurationInSeconds = TimeSpan.FromMinutes(this.Duration).TotalSeconds;
 			}
-			else if (this.Unit == TimeUnit.Hour)
+			else if (this.Unit == TimeUnit.h)
 			{
 				this.DurationInSeconds = TimeSpan.FromHours(this.Duration).TotalSeconds;
 			}
-			else if (this.Unit == TimeUnit.Day)
+			else if (this.Unit == TimeUnit.days)
 			{
 				this.DurationInSeconds = TimeSpan.FromDays(this.Duration).TotalSeconds;
 			}

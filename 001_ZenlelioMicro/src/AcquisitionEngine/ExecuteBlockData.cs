@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
 	/// <summary>
 	/// This block executes a <see cref="HardwareSetting">HardwareSetting</see>.
 	/// </summary>
-	[ExperimentBlock("ExecuteBlock", ExperimentBlockAttribute.ContextMode.Hardware)]
+	[ExperimentBlock("ExecuteBlock", ExperimentBlockAttribute.ContextMode.Acquisition)]
 	public sealed class ExecuteBlockData : ExecuteBlock, IAdditionalSetupInformation
 	{
 		#region ILog

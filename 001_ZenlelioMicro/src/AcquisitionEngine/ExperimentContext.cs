@@ -99,7 +99,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
         {
             // Only a StopExperiment command sets the stop event; a null request or any other
             // command leaves both events untouched.
-            if (e.ExperimentRequest != null && (e.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.StopExperiment))
+            if (e.ExperimentRequest != null && (e.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Stop))
             {
                 ExperimentStopped.Set();
             }

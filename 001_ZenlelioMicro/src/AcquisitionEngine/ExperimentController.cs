@@ -140,7 +140,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     // Paused means the stored command mode is still PauseExperiment.
                     // ResumeExperiment overwrites that mode, so this turns false as soon as a
                     // resume is requested, before the block thread has left its pause loop.
-                    return blocksControllers.Any( e => e.Value != null && e.Value.Context != null && e.Value.Context.ExperimentRequest != null && e.Value.Context.ExperimentRequest.Command != null && e.Value.Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.PauseExperiment);
+                    return blocksControllers.Any( e => e.Value != null && e.Value.Context != null && e.Value.Context.ExperimentRequest != null && e.Value.Context.ExperimentRequest.Command != null && e.Value.Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Pause);
                 }
                 finally
                 {
@@ -167,7 +167,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     // StopExperimentAsync sets StopExperiment, and IsStateChanged never resets it.
                     // This therefore stays true from the stop request until StartExperimentInteral
                     // removes the entry from the dictionary in its finally block.
-                    return blocksControllers.Any(e => e.Value != null && e.Value.Context != null && e.Value.Context.ExperimentRequest != null && e.Value.Context.ExperimentRequest.Command != null && e.Value.Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.StopExperiment);
+                    return blocksControllers.Any(e => e.Value != null && e.Value.Context != null && e.Value.Context.ExperimentRequest != null && e.Value.Context.ExperimentRequest.Command != null && e.Value.Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Stop);
                 }
                 finally
                 {
@@ -388,7 +388,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     // A processing graph update goes straight to the context's helper and does not
                     // wake the block thread. A NullReferenceException from it, such as when the
                     // helper is not set, is logged at debug level and otherwise ignored.
-                    if (request.Command.CommandMode == ExperimentCommand.CommandModeType.UpdateProcessingGraph)
+                    if (request.Command.CommandMode == ExperimentCommand.CommandModeType.Update)
                     {
                         try
                         {
@@ -451,7 +451,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 foreach (ExperimentBlocksController controller in controllers)
                 {
                     // Set command model here for ExperimentStopping property.
-                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.StopExperiment;
+                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.Stop;
 
                     // Derived stop handling runs while blocksControllerLock is held and with the
                     // mode already set to StopExperiment. The assignment after it restores that
@@ -459,7 +459,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     StopExperimentCore(controller.Context);
 
                     // Set command model here again for ExperimentStopping property.
-                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.StopExperiment;
+                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.Stop;
 
                     // Send event that controller state changed
                     RaiseActiveExperimentChangedEvent(controller.Context.ExperimentRequest);
@@ -573,7 +573,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 foreach (ExperimentBlocksController controller in controllers)
                 {
                     Log.DebugFormat("PauseExperiment(): requestedByUser = {0}, controller = {1}", requestedByUser, controller.ToString());
-                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.PauseExperiment;
+                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.Pause;
                     controller.Context.AcquistionBlockPause = DateTime.UtcNow;
 
                     PauseExperimentCore(controller.Context, requestedByUser);
@@ -605,7 +605,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 foreach (ExperimentBlocksController controller in controllers)
                 {
                     Log.DebugFormat("ResumeExperiment(): requestedByUser = {0}, controller = {1}", requestedByUser, controller.ToString());
-                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.ResumeExperiment;
+                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.Resume;
 
                     ResumeExperimentCore(controller.Context, requestedByUser);
                     RaiseActiveExperimentChangedEvent(controller.Context.ExperimentRequest);
@@ -655,7 +655,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     // as a jump and otherwise breaks out of the block loop.
                     JumpExperimentBlockCore(controller.Context, blockIndex, writeEventMarker);
 
-                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.JumpExperimentBlock;
+                    controller.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.JumpToBlock;
                     controller.Context.JumpBlockIndex = blockIndex;
 
                     RaiseActiveExperimentChangedEvent(controller.Context.ExperimentRequest);
@@ -843,8 +843,8 @@ namespace Zenlelio.Micro.AcquisitionEngine
             if (experimentState == null)
                 throw new NullReferenceException();
 
-            if(experimentState.ExperimentState == ExperimentStateData.State.Executing &&
-                context != null && context.ExperimentState.ExperimentState == ExperimentStateData.State.Pausing)
+            if(experimentState.ExperimentState == ExperimentStateData.State.Progression &&
+                context != null && context.ExperimentState.ExperimentState == ExperimentStateData.State.Paused)
                 return;
 
             ServiceManager.Instance.TakeResponseAsync(new ResponseTask(context == null ? null : context.ExperimentRequest, "ExperimentState", experimentState));
@@ -1137,7 +1137,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 var state = context.ExperimentState.Clone() as ExperimentStateData;
                 if (state != null)
                 {
-                    state.ExperimentState = ExperimentStateData.State.ExecutingStarting;
+                    state.ExperimentState = ExperimentStateData.State.Information;
                     ServiceManager.Instance.TakeResponseAsync(new ResponseTask(context.ExperimentRequest, "ExperimentState", state));
                 }
             }
@@ -1213,9 +1213,9 @@ namespace Zenlelio.Micro.AcquisitionEngine
                         // ExecutingFailed with the "stopped" message even when Perform succeeded.
                         // Otherwise success maps to ExecutingStopped with an empty error, and
                         // failure maps to ExecutingFailed with the combined error text.
-                        if (experimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.StopExperiment)
+                        if (experimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Stop)
                         {
-                            state = new ExperimentStateData(ExperimentStateData.State.ExecutingFailed)
+                            state = new ExperimentStateData(ExperimentStateData.State.FinalizedWithError)
                             {
                                 Error = Localizer.Instance.GetString("RootLoopEntity_ExecutionStopped", "Execution was stopped.")
                             };
@@ -1223,7 +1223,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                         else
                         {
                             state = new ExperimentStateData(success ?
-                                ExperimentStateData.State.ExecutingStopped : ExperimentStateData.State.ExecutingFailed)
+                                ExperimentStateData.State.Finalized : ExperimentStateData.State.FinalizedWithError)
                             {
                                 Error = success ? string.Empty : blocksController.Error
                             };
@@ -1233,7 +1233,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 }
                 else
                 {
-                    ExperimentStateData state = new ExperimentStateData(ExperimentStateData.State.ExecutingFailed)
+                    ExperimentStateData state = new ExperimentStateData(ExperimentStateData.State.FinalizedWithError)
                     {
                         Error = Localizer.Instance.GetString("RootLoopEntity_ExecutionStopped", "Execution was stopped.")
                     };
@@ -1244,7 +1244,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
             {
                 // Any exception from StartExperimentCore, registration or the sends ends up here.
                 // A fixed message replaces the exception text.
-                ExperimentStateData state = new ExperimentStateData(ExperimentStateData.State.ExecutingFailed)
+                ExperimentStateData state = new ExperimentStateData(ExperimentStateData.State.FinalizedWithError)
                 {
                     Error = "Execution stopped by unknown error."
                 };
@@ -1269,7 +1269,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                         // IsExperimentRunning no longer count this experiment.
                         blocksControllers.Remove(blocksController.Context.ExperimentRequest.Command.ExperimentId);
                         // Set command mode to StopExperiment b/c in failure case the reset state would not be sended.
-                        blocksController.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.StopExperiment;
+                        blocksController.Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.Stop;
                         RaiseActiveExperimentChangedEvent(blocksController.Context.ExperimentRequest);
                         // Dispose releases the timers, the wait-block cancel event and the
                         // context, and sets Context to null. Nothing may use this controller's
@@ -1879,7 +1879,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 {
                     // The live state is set to Executing before the state message, so the client
                     // sees the delay as running.
-                    Context.ExperimentState.ExperimentState = ExperimentStateData.State.Executing;
+                    Context.ExperimentState.ExperimentState = ExperimentStateData.State.Progression;
                     experimentController.PreDelayBlockExecutionCore(Context);
                     if (delayBlock.IsReallyExecuted)
                     {
@@ -2130,7 +2130,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 Context.ExperimentState.ElapsedTime = (int)DateTime.UtcNow.Subtract(Context.AcquistionBlockStart).TotalMilliseconds;
                 Context.ExperimentState.TotalElapsedTime = (int)DateTime.UtcNow.Subtract(Context.ExperimentStart).TotalMilliseconds;
 
-                if (Context.ExperimentState.ExperimentState == ExperimentStateData.State.Executing && !sendAlways)
+                if (Context.ExperimentState.ExperimentState == ExperimentStateData.State.Progression && !sendAlways)
                 {
                     var block = Context.ExperimentBlock;
                     if (block != null && block.RunMode.HasFlag(AcquisitionBlockRunMode.ConfocalFastTimelapse))
@@ -2152,7 +2152,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 // An Error state, set by an earlier stop, makes every later check return true at
                 // once, so the block loop, delay waits and wait-block polls all end after a stop.
                 wasPaused = false;
-                if (experimentState.ExperimentState == ExperimentStateData.State.Error)
+                if (experimentState.ExperimentState == ExperimentStateData.State.Aborting)
                 {
                     return true;
                 }
@@ -2166,22 +2166,22 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     switch (Context.ExperimentRequest.Command.CommandMode)
                     {
                         // Stopping experiment
-                        case ExperimentCommand.CommandModeType.StopExperiment:
+                        case ExperimentCommand.CommandModeType.Stop:
                             Log.DebugFormat("IsStateChanged(): Stop experiment");
-                            experimentState.ExperimentState = ExperimentStateData.State.Error;
+                            experimentState.ExperimentState = ExperimentStateData.State.Aborting;
                             SendExperimentState(true);
                             return true;
                         // Jump to a block
-                        case ExperimentCommand.CommandModeType.JumpExperimentBlock:
+                        case ExperimentCommand.CommandModeType.JumpToBlock:
                             Log.DebugFormat("IsStateChanged(): Jump experiment block");
                             return true;
                         // Pause experiment
-                        case ExperimentCommand.CommandModeType.PauseExperiment:
+                        case ExperimentCommand.CommandModeType.Pause:
                             // The thread waits on ExperimentChanged, resetting it after each wake,
                             // until the mode leaves PauseExperiment. The Executing message after
                             // the loop is sent before the new mode is examined, so even a stop
                             // during a pause first reports Executing.
-                            experimentState.ExperimentState = ExperimentStateData.State.Pausing;
+                            experimentState.ExperimentState = ExperimentStateData.State.Paused;
                             SendExperimentState(true);
 
                             Log.DebugFormat("IsStateChanged(): Pause experiment");
@@ -2189,20 +2189,20 @@ namespace Zenlelio.Micro.AcquisitionEngine
                             {
                                 Context.ExperimentChanged.WaitOne();
                                 Context.ExperimentChanged.Reset();
-                            } while (Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.PauseExperiment);
+                            } while (Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Pause);
 
-                            experimentState.ExperimentState = ExperimentStateData.State.Executing;
+                            experimentState.ExperimentState = ExperimentStateData.State.Progression;
                             SendExperimentState(true);
                             break;
                         // Resume after pause experiment
-                        case ExperimentCommand.CommandModeType.ResumeExperiment:
+                        case ExperimentCommand.CommandModeType.Resume:
                             Log.DebugFormat("IsStateChanged(): Resume experiment");
                             // Resuming and then Executing are both sent, so clients see the
                             // transition. The mode goes back to NoCommand, so later checks find no
                             // pending command.
-                            experimentState.ExperimentState = ExperimentStateData.State.Resuming;
+                            experimentState.ExperimentState = ExperimentStateData.State.Resumed;
                             SendExperimentState(true);
-                            experimentState.ExperimentState = ExperimentStateData.State.Executing;
+                            experimentState.ExperimentState = ExperimentStateData.State.Progression;
 
                             // Reset to no command mode after resume.
                             Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.NoCommand;

@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
 	/// <summary>
 	/// This block pauses <see cref="HardwareExperimentData">HardwareExperiment</see> execution and can be resumed by the user.
 	/// </summary>
-	[ExperimentBlock("WaitBlock", ExperimentBlockAttribute.ContextMode.Hardware)]
+	[ExperimentBlock("WaitBlock", ExperimentBlockAttribute.ContextMode.Acquisition)]
 	public sealed class WaitBlockData : WaitBlock, IAdditionalSetupInformation
 	{
 		#region ILog

@@ -21,22 +21,12 @@ namespace Zenlelio.Micro.Devices
         public enum CommandModeType
         {
             NoCommand = 0,
-            Unknown = NoCommand,
-            Idle = NoCommand,
             Start = 1,
-            Initialize = Start,
             Stop = 2,
-            StopExperiment = Stop,
-            Abort = Stop,
             Pause = 3,
-            PauseExperiment = Pause,
             Resume = 4,
-            ResumeExperiment = Resume,
             JumpToBlock = 5,
-            JumpBlock = JumpToBlock,
-            JumpExperimentBlock = JumpToBlock,
             Update = 6,
-            UpdateProcessingGraph = Update,
             UpdateExperiment = 7,
             Fractionate = 8
         }
@@ -96,7 +86,7 @@ namespace Zenlelio.Micro.Devices
                     this.CommandMode = CommandModeType.Stop;
                     break;
                 case InterruptionModeType.Abort:
-                    this.CommandMode = CommandModeType.Abort;
+                    this.CommandMode = CommandModeType.Stop;
                     break;
                 case InterruptionModeType.Pause:
                 case InterruptionModeType.Interrupt:
@@ -121,7 +111,7 @@ namespace Zenlelio.Micro.Devices
         /// Replaces the processing graph of the running experiment with the given id.
         /// </summary>
         public ExperimentCommand(string controllerId, string experimentId, IXPersistable processingGraph)
-            : this(controllerId, experimentId, CommandModeType.UpdateProcessingGraph)
+            : this(controllerId, experimentId, CommandModeType.Update)
         {
             if (processingGraph != null)
             {

@@ -22,16 +22,12 @@ namespace Zenlelio.Micro.Devices
             UserMarker,
             UserSetting,
             FocusActions,
-            Focus = FocusActions,
             ExecutionInformation,
             DigitalInput,
             SetInterval,
-            IntervalChange = SetInterval,
             JumpToBlock,
-            Jump = JumpToBlock,
             MarkerBegin,
             EventMarker,
-            Event = EventMarker,
             TriggerMarker
         }
 

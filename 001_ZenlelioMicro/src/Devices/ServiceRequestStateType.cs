@@ -10,9 +10,7 @@ namespace Zenlelio.Micro.Devices
         Ready = 0,
         Progress = 1,
         Complete = 2,
-        Finished = Complete,
         Error = 3,
-        Aborted = Error,
         Rejected = 4
     }
 }

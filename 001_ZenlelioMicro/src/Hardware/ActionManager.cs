@@ -1013,8 +1013,6 @@ namespace Zenlelio.Micro.Hardware
             /// Trigger parameter collection for execution.
             /// </summary>
             Now,
-            // Names that callers of another version use
-            Dispatch = Now,
         }
     }
 }

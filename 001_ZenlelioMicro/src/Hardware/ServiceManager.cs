@@ -825,7 +825,7 @@ namespace Zenlelio.Micro.Hardware
                                 return;
                         }
                     }
-                    else if (expReq.Command.CommandMode == ExperimentCommand.CommandModeType.Initialize)
+                    else if (expReq.Command.CommandMode == ExperimentCommand.CommandModeType.Start)
                     {
                         // normal action is takeking place after this if-block
                     }

@@ -2163,7 +2163,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// destinationType defaults to Normal and dimension to XYZ. The circularization margin and
         /// the PSF generator are both used by default.
         /// </summary>
-        public ImageDocument PSFAdaptation(ImageDocument input, ImageDocument referenceImage, PsfTypes destinationType = PsfTypes.Normal, PsfDimension dimension = PsfDimension.XYZ, bool addCircularizationMargin = true, bool usePSFGenerator = true)
+        public ImageDocument PSFAdaptation(ImageDocument input, ImageDocument referenceImage, PsfTypes destinationType = PsfTypes.None, PsfDimension dimension = PsfDimension.XYZ, bool addCircularizationMargin = true, bool usePSFGenerator = true)
         {
             using (var function = new PSFAdaptation())
             {

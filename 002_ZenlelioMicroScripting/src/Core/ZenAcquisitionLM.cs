@@ -515,7 +515,7 @@ namespace Zenlelio.Micro.Scripting.Core
 					}
 					else
 					{
-						throw new CameraTaskException(CameraErrorCategories.Unknown, function.LastError.Message, function.LastError);
+						throw new CameraTaskException(CameraErrorCategories.Unkown, function.LastError.Message, function.LastError);
 					}
 				}
 			}
@@ -1124,7 +1124,7 @@ namespace Zenlelio.Micro.Scripting.Core
 					}
 					else
 					{
-						throw new CameraTaskException(CameraErrorCategories.Unknown, function.LastError.Message, function.LastError);
+						throw new CameraTaskException(CameraErrorCategories.Unkown, function.LastError.Message, function.LastError);
 					}
 				}
 			}

@@ -261,9 +261,9 @@ namespace Zenlelio.Micro.Scripting.Core
 
             // The loop polls the completion handle every 10 ms and pumps the dispatcher between
             // polls, so a caller on the UI thread does not freeze the dispatcher while it waits.
-            while (!function.GetIsCompleteHandle().WaitOne(10))
+            while (!((IGetJobHandles)function).GetIsCompleteHandle().WaitOne(10))
             {
-                Utilities.DispatcherHelper.DoEvents();
+                Zenlelio.Micro.Utilities.DispatcherHelper.DoEvents();
             }
 
             // A recorded cancellation is rethrown as OperationCanceledException, so scripts can

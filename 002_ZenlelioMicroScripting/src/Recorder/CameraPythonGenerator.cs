@@ -10,6 +10,7 @@ using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Scripting.Core;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Scripting.Recorder
 {

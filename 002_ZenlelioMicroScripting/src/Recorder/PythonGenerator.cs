@@ -204,16 +204,16 @@ namespace Zenlelio.Micro.Scripting.Recorder
 
 			switch (action.ActionType)
 			{
-				case RecordedActionType.ProcessingFunctionAction:
+				case RecordedActionType.ProcessingFunctionExecution:
 					return this.GenerateProcessingFunctionCodelines(action);
 
-				case RecordedActionType.FileCommandAction:
+				case RecordedActionType.FileCommand:
 					return this.GenerateFileCommandCodelines(action);
 
 				case RecordedActionType.NullValue:
 					return "# Recording failed: device is null. Action: " + action.ActionName;
 
-				case RecordedActionType.ExperimentExecutionCommandAction:
+				case RecordedActionType.ExperimentExecution:
 					// The experiment builder needs the typed HardwareExperiment, so any sender of
 					// another type produces a failure comment instead of code.
 					var experiment = action.Sender as HardwareExperiment;
@@ -226,18 +226,18 @@ namespace Zenlelio.Micro.Scripting.Recorder
 						return "# Recording failed: experiment is null. Action: " + action.ActionName;
 					}
 
-				case RecordedActionType.GUIActionAction:
+				case RecordedActionType.GUIAction:
 					return this.GenerateGUIActionCodelines(action);
 
-				case RecordedActionType.GraphicElementActionAction:
+				case RecordedActionType.GraphicElementAction:
 					return this.GenerateGraphicElementActionCodelines(action);
 
-				case RecordedActionType.ShowWizardAction:
+				case RecordedActionType.WizardExecution:
 					// The action name is placed between the quotes as it stands, without escaping.
 					actionCode = "Zen.Application.ShowWizard(\"" + action.ActionName + "\")";
 					break;
 
-				case RecordedActionType.SettingExecutionCommandAction:
+				case RecordedActionType.SettingsExecution:
 					if (action.Sender != null)
 					{
 						// The sender is passed on as the setting itself; the settings builder then
@@ -249,10 +249,10 @@ namespace Zenlelio.Micro.Scripting.Recorder
 						return "# Recording failed: setting is null. Action: " + action.ActionName;
 					}
 
-				case RecordedActionType.AnalysisExecutionCommandAction:
+				case RecordedActionType.AnalysisExecution:
 					return this.GenerateAnalysisExecutionCodelines(action);
 
-				case RecordedActionType.InteractiveMeasurementExecutionCommandAction:
+				case RecordedActionType.InteractiveMeasurementExecution:
 					return this.GenerateInteractiveMeasurementExecutionCodelines(action);
 
 				default:
@@ -1751,8 +1751,8 @@ namespace Zenlelio.Micro.Scripting.Recorder
 
 			foreach (IFunctionProperty property in functionProperties)
 			{
-				if (property.Category == FunctionPropertyCategories.Input ||
-					property.Category == FunctionPropertyCategories.Entry)
+				if (property.Category == FunctionPropertyCategories.PrimaryInputImage ||
+					property.Category == FunctionPropertyCategories.PrimaryInputImage)
 				{
 					document = property.Value as DocumentBase;
 					inputDocuments.Add(document);
@@ -1761,8 +1761,8 @@ namespace Zenlelio.Micro.Scripting.Recorder
 						hasValidInputImage = false;
 					}
 				}
-				else if (property.Category == FunctionPropertyCategories.Output ||
-					property.Category == FunctionPropertyCategories.Exit)
+				else if (property.Category == FunctionPropertyCategories.PrimaryOutputImage ||
+					property.Category == FunctionPropertyCategories.PrimaryOutputImage)
 				{
 					document = property.Value as DocumentBase;
 					outputDocuments.Add(document);

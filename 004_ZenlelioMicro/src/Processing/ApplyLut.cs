@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Processing
     [ImageProcessing(
         1,
         1,
-        AffectedImageParts.PixelData,
+        AffectedImageParts.Pixels,
         SupportedImageTypes = SupportedImageTypes.Image2d,
         CanProcessMultiBlockImages = false,
         CanExecuteAsync = true,

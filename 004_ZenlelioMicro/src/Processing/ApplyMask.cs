@@ -37,7 +37,7 @@ public class ApplyMask : FunctionBase
 /// <summary>
 /// Gets or sets the input image, on which the function operates.
 /// </summary>
-[FunctionProperty(FunctionPropertyCategories.Input)]
+[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 public IImage Input { get; set; }
 
 /// <summary>
@@ -45,13 +45,13 @@ public IImage Input { get; set; }
 /// Note that the <see cref="Input"/> and <see cref="Mask"/> images
 /// must have the same pixel data type and the same number of channels.
 /// </summary>
-[FunctionProperty(FunctionPropertyCategories.OtherAffectors)]
+[FunctionProperty(FunctionPropertyCategories.Parameter)]
 public IImage Mask { get; set; }
 
 /// <summary>
 /// Gets or sets output image (a mask-filtered copy of the <see cref="Input"/>).
 /// </summary>
-[FunctionProperty(FunctionPropertyCategories.Output)]
+[FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
 public IImage Output { get; set; }
 
 /// <summary>
@@ -196,7 +196,7 @@ protected override void ExecuteCore()
             // The filter keeps only 2D images with the input's component count, and Single throws
             // unless exactly one remains.
             image2Ds[1] = imageFactory.CreateInputImages(maskThumbAccessor.CreateAccessor(maskBounds2), pixelType => PixelHelper.GetComponentCount(pixelType) == nComponents, Image2dBorder.Empty).Single();
-            image2Ds[2] = imageFactory.CreateOutputImage(image2Ds[0], Image2dInitializeModes.None);
+            image2Ds[2] = imageFactory.CreateOutputImage(image2Ds[0], Image2dInitializeModes.Extent);
     
             // setup sub processing images
             primitive.Input = image2Ds[0];
@@ -358,7 +358,7 @@ private void ConvertMaskToBgr24(ref ImageAccessor mask)
     var maskImage2D = new Image2d();
     var bgr24Image2D = new Image2d();
     maskImage2D.InitializeFrom(mask, new System.Windows.Int32Rect(0, 0, mask.Bounds.SizeX, mask.Bounds.SizeY), new Image2dBorder(0), Image2dInitializeModes.CopyAttachment | Image2dInitializeModes.CopyAxesInformation, PixelType.Gray8);
-    bgr24Image2D.InitializeFrom(maskImage2D, Image2dInitializeModes.None, PixelType.Bgr24);
+    bgr24Image2D.InitializeFrom(maskImage2D, Image2dInitializeModes.Extent, PixelType.Bgr24);
 
     using (new ImageDataLock(maskImage2D, bgr24Image2D))
     {

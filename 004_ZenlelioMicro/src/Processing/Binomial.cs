@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Processing
 
       // KernelSize metadata: range 3 to 49 in steps of 2, so only odd sizes are offered, with a
       // default of 3.
-      this.Metadata.Add( new ImageProcessingFunctionPropertyMetadata( "KernelSize", new RangeMetadata( 3, 49, 2 ), 3, ShowAllMode.Hide ) );
+      this.Metadata.Add( new ImageProcessingFunctionPropertyMetadata( "KernelSize", new RangeMetadata( 3, 49, 2 ), 3, ShowAllMode.ShowNever ) );
 
       this.ImageAccessorSplitMode = ImageSubsetSplitMode.Strips;
     }
@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Gets the size of the kernel in pixels. Must be an odd number between 3 and 49
     /// </summary>
-    [FunctionProperty( FunctionPropertyCategories.General )]
+    [FunctionProperty( FunctionPropertyCategories.Parameter )]
     [ScalesWith( ImageDimension.X | ImageDimension.Y | ImageDimension.Z )]
     public int KernelSize
     {

@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the input image.
         /// </summary>
         /// <value>The input.</value>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get

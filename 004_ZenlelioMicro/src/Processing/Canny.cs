@@ -33,8 +33,8 @@ namespace Zenlelio.Micro.Processing
 		public Canny()
 		{
 			Metadata.Add(new FunctionPropertyMetadata("ProcessTiles", null, false, ShowAllMode.CurrentLevel));
-			Metadata.Add(new FunctionPropertyMetadata("Sigma", new RangeMetadata(0, 100, 0.01), 1.80, ShowAllMode.None));
-			Metadata.Add(new FunctionPropertyMetadata("Threshold", new RangeMetadata(0, 1.0, 0.01), 0.00, ShowAllMode.None));
+			Metadata.Add(new FunctionPropertyMetadata("Sigma", new RangeMetadata(0, 100, 0.01), 1.80, ShowAllMode.ShowAlways));
+			Metadata.Add(new FunctionPropertyMetadata("Threshold", new RangeMetadata(0, 1.0, 0.01), 0.00, ShowAllMode.ShowAlways));
 
 
 			ProcessTiles = Metadata["ProcessTiles"].GetDefaultValue<bool>();

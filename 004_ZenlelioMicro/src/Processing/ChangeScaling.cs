@@ -102,7 +102,7 @@ public sealed class ChangeScaling : FunctionBase, IBatchableFunction, IXPersista
     /// Gets or sets the input image document.
     /// </summary>
     /// <value>The input.</value>
-    [FunctionProperty(FunctionPropertyCategories.Input)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
     public ImageDocument Input
     {
         get
@@ -126,7 +126,7 @@ public sealed class ChangeScaling : FunctionBase, IBatchableFunction, IXPersista
     /// <summary>
     /// Output is the same image document, not to do serialize job here.
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Output)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
     public ImageDocument Output
     {
         get

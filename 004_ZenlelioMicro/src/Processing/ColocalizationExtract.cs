@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Processing
 
             // The third dimension defaults to Channel, so the two compared planes are normally two
             // channels.
-            this.Metadata["Dimension3rd"].DefaultValue = ThirdProcessingDimension.Channel;
+            this.Metadata["Dimension3rd"].DefaultValue = ThirdProcessingDimension.C;
             this.Metadata["Dimension3rd"].Text = "Colocalization Dimension";
 
             // The properties start from the metadata defaults just registered: both thresholds at
@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Processing
 
             if (inputChanged && Input != null && Input.Bounds.IsMultiChannel)
             {
-                this.Dimension3rd = ThirdProcessingDimension.Channel;
+                this.Dimension3rd = ThirdProcessingDimension.C;
             }
             
             if (lastDim3rd != Dimension3rd || inputChanged)

@@ -211,7 +211,7 @@ namespace Zenlelio.Micro.Processing
             // input arrives. Later updates leave a user-chosen Dimension3rd alone.
             if (this.inputChanged && this.Input != null && this.Input.Bounds.IsMultiChannel)
             {
-                this.Dimension3rd = ThirdProcessingDimension.Channel; // Set to C after image is loaded
+                this.Dimension3rd = ThirdProcessingDimension.C; // Set to C after image is loaded
             }
 
             // Rebuilds the index list and selects the first two entries, 0 and 1, when the

@@ -38,13 +38,13 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add( new FunctionPropertyMetadata( "ThresholdHorizontal" ) );
             Metadata.Add( new FunctionPropertyMetadata( "ThresholdVertical" ) );
 
-            Metadata["Dimension3rd"].DefaultValue = ThirdProcessingDimension.Channel;
+            Metadata["Dimension3rd"].DefaultValue = ThirdProcessingDimension.C;
             Metadata["Dimension3rd"].Text = "Colocalization Dimension";
             // Both thresholds start at zero and are replaced only when Execute2d has run.
             ThresholdVertical = ThresholdHorizontal = 0;
         }
 
-        [FunctionProperty( FunctionPropertyCategories.Input )]
+        [FunctionProperty( FunctionPropertyCategories.PrimaryInputImage )]
         public IImage Input
         {
             get { return InputImages.GetItemSafe( 0 ); }
@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Processing
             // A new multi-channel input forces the channel dimension, so the two indices select
             // channels.
             if ( inputChanged && Input != null && Input.Bounds.IsMultiChannel ) //Auto select good Colocalization 3rd dimension
-                Dimension3rd = ThirdProcessingDimension.Channel;
+                Dimension3rd = ThirdProcessingDimension.C;
 
             // Indices reset to planes 0 and 1 whenever the dimension or the input changes, because
             // old values may not exist in the refilled list; lastDim3rd records the dimension so

@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Processing
     [ImageProcessing(
         1,
         1,
-        AffectedImageParts.PixelData,
+        AffectedImageParts.Pixels,
         SupportedImageTypes = SupportedImageTypes.Image2d | SupportedImageTypes.IImage,
         SupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Bgr24 |
                               SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr48,

@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing
                 PixelType.Bgr24, "@PixelTypes_Bgr24|3x8 bit colour integer",
                 PixelType.Bgr48, "@PixelTypes_Bgr48|3x16 bit colour integer",
                 PixelType.Bgr96Float, "@PixelTypes_Bgr96Float|3x32 bit colour float",
-                PixelType.Bgr192ComplexFloat, "@PixelTypes_Bgr192ComplexFloat|3x64 bit colour complex"), PixelType.Bgr24, ShowAllMode.Never));
+                PixelType.Bgr192ComplexFloat, "@PixelTypes_Bgr192ComplexFloat|3x64 bit colour complex"), PixelType.Bgr24, ShowAllMode.ShowNever));
             OutputPixelType = PixelType.Bgr24;
 
             // The three null slots must exist before any colour property indexes into InputImages,
@@ -32,14 +32,14 @@ namespace Zenlelio.Micro.Processing
             InputImages.Add(null);
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Secondary, 2)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage, 2)]
         public IImage InputBlue
         {
             get { return InputImages[0]; }
             set { InputImages[0] = value; }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Secondary, 1)]
+        [FunctionProperty(FunctionPropertyCategories.InputImage, 1)]
         public IImage InputGreen
         {
             get { return InputImages[1]; }
@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Processing
         /// Red is the primary property shown to the user even though it sits in the last slot,
         /// index 2.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Primary, 0)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage, 0)]
         public IImage InputRed
         {
             get { return InputImages[2]; }

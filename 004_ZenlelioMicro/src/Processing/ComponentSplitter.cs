@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing
             TileMode = Image2dTileMode.PreferLargeTileSize;
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Primary)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get { return InputImages[0]; }

@@ -12,7 +12,7 @@ namespace Zenlelio.Micro.Processing
 	/// Generic Concatenation function
 	/// </summary>
 	[Function("Concat", "Concatenates two images in an arbitrary dimension.")]
-	[ImageProcessing(2, 1, AffectedImageParts.Data | AffectedImageParts.Metadata | AffectedImageParts.Dimensions, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false, CanProcessRois = false, CanProcessInPlace = true)]
+	[ImageProcessing(2, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata | AffectedImageParts.ImageBounds, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false, CanProcessRois = false, CanProcessInPlace = true)]
 	public sealed class Concat : ConcatBase
 	{
 		public Concat()
@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Processing
 			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ConcatenationDimension", list, concatenationDimension, default(ShowAllMode)));
 		}
 
-		[FunctionProperty(FunctionPropertyCategories.Option)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public ImageDimension ConcatenationDimension
 		{
 			get { return this.InternalConcatenationDimension; }

@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Processing
 	/// <summary>
 	///   Generic concatenation of two images along an arbitrary dimension.
 	/// </summary>
-	[ImageProcessing(2, 1, AffectedImageParts.Data | AffectedImageParts.Metadata | AffectedImageParts.Dimensions, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false, CanProcessInPlace = true)]
+	[ImageProcessing(2, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata | AffectedImageParts.ImageBounds, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false, CanProcessInPlace = true)]
 	public abstract class ConcatBase : FunctionBase
 	{
 		ImageDimension concatDim;
@@ -40,13 +40,13 @@ namespace Zenlelio.Micro.Processing
 			this.progress = new ProgressHelper(this.RunSubFunction);
 		}
 
-		[FunctionProperty(FunctionPropertyCategories.Input)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 		public ImageDocument Input { get; set; }
 
-		[FunctionProperty(FunctionPropertyCategories.SecondaryInput)]
+		[FunctionProperty(FunctionPropertyCategories.InputImage)]
 		public ImageDocument Input2 { get; set; }
 
-		[FunctionProperty(FunctionPropertyCategories.Output)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
 		public ImageDocument Output { get; set; }
 
 		internal ImageDimension InternalConcatenationDimension

@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Processing
 	/// Copies all graphical elements from an annotation layer of one image to an annotation layer
 	/// of another.
 	/// </summary>
-	[ImageProcessingAttribute(AffectedImageParts.Metadata,
+	[ImageProcessingAttribute(AffectedImageParts.ImageMetadata,
 	                          SupportedImageTypes = SupportedImageTypes.All,
 	                          CanProcessMultiBlockImages = true,
 	                          CanProcessInPlace = false,
@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// Input image.
 		/// </summary>
-		[FunctionProperty(FunctionPropertyCategories.Input)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 		public ImageDocument Input
 		{
 			get { return this.input; }
@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// Output image.
 		/// </summary>
-		[FunctionProperty(FunctionPropertyCategories.Output)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
 		public ImageDocument Output
 		{
 			get { return this.output; }

@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input image.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.Input )]
+        [FunctionProperty( FunctionPropertyCategories.PrimaryInputImage )]
         public ImageDocument Input
         {
             get; set;
@@ -72,7 +72,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the output image.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.Output )]
+        [FunctionProperty( FunctionPropertyCategories.PrimaryOutputImage )]
         public ImageDocument Output
         {
             get; set;

@@ -12,7 +12,7 @@ namespace Zenlelio.Micro.Processing
     /// Copies the metadata from the input to the ouput document.
     /// </summary>
     [Function("CopyMetadata")]
-    [ImageProcessing(1, 1, AffectedImageParts.Metadata)]
+    [ImageProcessing(1, 1, AffectedImageParts.ImageMetadata)]
     public class CopyMetadata : FunctionBase
     {
         #region Parameters
@@ -21,14 +21,14 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the input document.
         /// </summary>
         /// <value>The input document.</value>
-        [FunctionProperty(FunctionPropertyCategories.Inputs)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public ImageDocument Input { get; set; }
 
         /// <summary>
         /// Gets or sets the output document.
         /// </summary>
         /// <value>The output document.</value>
-        [FunctionProperty(FunctionPropertyCategories.Outputs)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public ImageDocument Output { get; set; }
 
         #endregion

@@ -285,7 +285,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The output starts as a copy of the original, and then the combiner runs on it with
             // the current channel's Threshold.
-            outputs2d[ 0 ].InitializeFrom(inputs2d[ 0 ], Image2dInitializeModes.Clone);
+            outputs2d[ 0 ].InitializeFrom(inputs2d[ 0 ], Image2dInitializeModes.All);
             var combiner = new DelineateCombiner();
             combiner.Threshold = this.Threshold;
             combiner.ExecuteSite = this.ExecuteSite;

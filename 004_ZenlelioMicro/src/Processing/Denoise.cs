@@ -179,13 +179,13 @@ namespace Zenlelio.Micro.Processing
 					"Denoise_DTComplexWT"
 				),
 				Wavelet.DualTreeComplex10,
-				ShowAllMode.Off
+				ShowAllMode.ShowNever
 			);
 
 			// Strength scales the estimated noise variance and ranges from 0 to 2 in steps of
 			// 0.01, defaulting to 1.
 			FunctionPropertyMetadata strength = new FunctionPropertyMetadata(
-				"Strength", new RangeMetadata(0.0, 2.0, 0.01, 0.01), 1.0, ShowAllMode.On
+				"Strength", new RangeMetadata(0.0, 2.0, 0.01, 0.01), 1.0, ShowAllMode.ShowAlways
 			);
 
 			Metadata.Add(wavelet);
@@ -278,7 +278,7 @@ namespace Zenlelio.Micro.Processing
 				composer = null;
 				if (tmpTiledInput != null)
 				{
-					((ImageDocument)tmpTiledInput).DisposeCompletely();
+					((ImageDocument)tmpTiledInput).Dispose();
 					tmpTiledInput = null;
 				}
 			}
@@ -334,7 +334,7 @@ namespace Zenlelio.Micro.Processing
 					RunSubFunction(copy2mosaic);
 					tmpTiledInput = copy2mosaic.Output;
 					referenceDocument = (ImageDocument)copy2mosaic.Output;
-					Input.DeAllocate(DeAllocationLevel.All, 5);
+					GetObjectAsImageAccessor(Input).MakeSpace(2);
 				}
 			}
 			else
@@ -640,7 +640,7 @@ namespace Zenlelio.Micro.Processing
 				for (int l = 0; l < levels; ++l)
 				{
 					ImageAccessor diagonalSubband =
-						decomposition.SplitSubbands(l, ProcessingDimensions.XY, true)[subband];
+						WaveletHelper.SplitSubbands(decomposition, l, ProcessingDimensions.XY, true)[subband];
 					int dsizeX = diagonalSubband.Bounds.SizeX;
 					int dsize = dsizeX * diagonalSubband.Bounds.SizeY;
 					// Row stride in bytes for four-byte floats.
@@ -742,8 +742,8 @@ namespace Zenlelio.Micro.Processing
 			// The coarsest level is never shrunk, because it has no next level to pair with.
 			for (int level = 0; level < levels - 1; ++level)
 			{
-				ImageAccessor[] task = decomposition.SplitSubbands(level, ProcessingDimensions.XY, true);
-				ImageAccessor[] other = decomposition.SplitSubbands(level + 1, ProcessingDimensions.XY, true);
+				ImageAccessor[] task = WaveletHelper.SplitSubbands(decomposition, level, ProcessingDimensions.XY, true);
+				ImageAccessor[] other = WaveletHelper.SplitSubbands(decomposition, level + 1, ProcessingDimensions.XY, true);
 
 				// When the next level is narrower or shorter than 4 pixels, the level is skipped
 				// but its progress is still counted.
@@ -755,7 +755,7 @@ namespace Zenlelio.Micro.Processing
 
 				// The next level's subbands are appended as extra inputs, while the outputs are
 				// this level's subbands, so they are overwritten in place.
-				ImageAccessor[] concatenated = task.ConcatenateArrays(other);
+				ImageAccessor[] concatenated = WaveletHelper.ConcatenateArrays(task, other);
 				composer.ExecuteImageAccessor2dArray(concatenated, task, progress);
 			}
 		}

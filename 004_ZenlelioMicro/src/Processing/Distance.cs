@@ -14,7 +14,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing
 {
-    [ImageProcessing(1, 1, AffectedImageParts.Pixels, SupportedImageTypes = SupportedImageTypes.None, CanProcessMultiBlockImages = true, CanProcessInPlace = false)]
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels, SupportedImageTypes = SupportedImageTypes.Unspecified, CanProcessMultiBlockImages = true, CanProcessInPlace = false)]
     public class Distance : FunctionBase
     {
         /// <summary>
@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Processing
         private EuclideanDistanceExecuter executer;
 
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get;
@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.Processing
         }
 
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get;

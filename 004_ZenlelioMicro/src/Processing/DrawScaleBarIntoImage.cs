@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Processing
 	/// The function adds a scale bar, using a ScaleBarGraphics object,
 	/// to the annotation layer of the input image.
 	/// </summary>
-	[ImageProcessingAttribute(1, 0, AffectedImageParts.PixelData | AffectedImageParts.Metadata // changes meta and pixels
+	[ImageProcessingAttribute(1, 0, AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata // changes meta and pixels
 	                              , SupportedImageTypes = SupportedImageTypes.All
 	                              , CanProcessMultiBlockImages = false // needs to be executed from beginning of the image -> no blocks, only whole image
 	                              , CanProcessInPlace = true // true: makes Outputs = Inputs, false: copies input list into output list
@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// Gets or sets the image the scale bar is added to.
 		/// </summary>
-		[FunctionProperty(FunctionPropertyCategories.Input)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 		public IImage Input {
 			get { return this.InputImages.GetItemSafe(0); }
 			// Writing the same image into output slot 0 is what makes the function work in place.
@@ -205,7 +205,7 @@ namespace Zenlelio.Micro.Processing
 			// skips the whole step, and no bar is added.
 			ImageDocument input = (ImageDocument)this.Input;
 			if (input != null) {
-				Zenlelio.Micro.Graphics.GraphicLayer layer = input.Metadata.Layers.EnsureLayer(GraphicLayerUsage.Annotations);
+				Zenlelio.Micro.Graphics.GraphicLayer layer = input.Metadata.Layers.EnsureLayer(GraphicLayerUsage.Annotation);
 				// All sizes come from the document's region bounds. Example: a 1200 x 900 region
 				// gives smallerRoiDim 900, so the margin bounds are 4 and 300, and a requested 40
 				// is used unchanged.

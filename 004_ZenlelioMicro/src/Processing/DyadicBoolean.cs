@@ -76,7 +76,7 @@ namespace Zenlelio.Micro.Processing
             // tile to the next.
             DyadicBoolean2d primitive = new DyadicBoolean2d();
 
-            imageOut.InitializeFrom(imageIn, Image2dInitializeModes.InitializeAsCopy);
+            imageOut.InitializeFrom(imageIn, Image2dInitializeModes.All);
 
             // Matches only the lower-case names; null or any other string falls back to And.
             switch (Operation)

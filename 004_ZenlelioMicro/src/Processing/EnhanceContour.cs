@@ -270,7 +270,7 @@ namespace Zenlelio.Micro.Processing
         protected override void Execute2d(Image2d input, Image2d output, TileContext tileContext)
         {
             // The output starts as a copy of the input before the primitive runs on it.
-            output.InitializeFrom(input, Image2dInitializeModes.Clone);
+            output.InitializeFrom(input, Image2dInitializeModes.All);
 
             EnhanceContour2d contour2d = (EnhanceContour2d)this.GetPrimitive();
             contour2d.ExecuteSite = this.ExecuteSite;
@@ -291,7 +291,7 @@ namespace Zenlelio.Micro.Processing
         /// <param name="blockContext">The block context.</param>
         protected override void Execute3d(Image3d input, Image3d output, BlockContext blockContext)
         {
-            output.InitializeFrom(input, Image3dInitializeModes.Clone);
+            output.InitializeFrom(input, Image3dInitializeModes.All);
 
             EnhanceContour3d contour3d = (EnhanceContour3d)this.GetPrimitive();
             contour3d.ExecuteSite = this.ExecuteSite;

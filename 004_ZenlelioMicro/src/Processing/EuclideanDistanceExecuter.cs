@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.Processing
 		private readonly string functionName;
 
 		/// <summary>The identity transform</summary>
-		private readonly BoundsTransform identityTransform = new BoundsTransform(x => x, ThirdProcessingDimension.Copy);
+		private readonly BoundsTransform identityTransform = new BoundsTransform(x => x, ThirdProcessingDimension.None);
 
 		/// <summary>The number of remaining progress ticks.</summary>
 		private int progressTicksRemaining;
@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Processing
 			// The transform maps tile rectangles given in input-accessor coordinates to output
 			// coordinates. The global offset between input and output bounds must be set before
 			// any tile is transformed, or tile regions would land in the wrong place.
-			this.BoundsTransform = new BoundsTransform(x => x, ThirdProcessingDimension.Copy);
+			this.BoundsTransform = new BoundsTransform(x => x, ThirdProcessingDimension.None);
 			this.BoundsTransform.SetGlobalOffset(this.Input.Bounds, this.Output.Bounds);
 			
 			foreach (var imageAccessor in imageDimensionalTiles)
@@ -202,8 +202,8 @@ namespace Zenlelio.Micro.Processing
 
 			try
 			{
-				input2D = this.factory.CreateInputImages(imageAccessor, tile, pt => pt == Imaging.PixelType.CH, Image2dBorder.Empty).Single();
-				output2D = this.factory.CreateImage(tile.Width, tile.Height, Imaging.PixelType.FL2, Image2dBorder.Empty);
+				input2D = this.factory.CreateInputImages(imageAccessor, tile, pt => pt == Imaging.PixelType.Gray8, Image2dBorder.Empty).Single();
+				output2D = this.factory.CreateImage(tile.Width, tile.Height, Imaging.PixelType.Gray32Float, Image2dBorder.Empty);
 
 				var seamStore = ComputeTileDistanceIndependent(input2D, output2D);
 				this.allSeamsIndependent.Add(tile, seamStore);
@@ -270,8 +270,8 @@ namespace Zenlelio.Micro.Processing
 						// recomputed values to the same region.
 						var rect = this.BoundsTransform.Transform(imageAccessor.Bounds, tile);
 						ImageAccessor distanceAccessor = this.distances.CreateAccessor(rect);
-						outputDistance2d = this.factory.CreateImage(tile.Width, tile.Height, Imaging.PixelType.FL2, Image2dBorder.Empty);
-						inputDistance2d = this.factory.CreateInputImages(distanceAccessor, tile, pt => pt == Imaging.PixelType.FL2, Image2dBorder.Empty).Single();
+						outputDistance2d = this.factory.CreateImage(tile.Width, tile.Height, Imaging.PixelType.Gray32Float, Image2dBorder.Empty);
+						inputDistance2d = this.factory.CreateInputImages(distanceAccessor, tile, pt => pt == Imaging.PixelType.Gray32Float, Image2dBorder.Empty).Single();
 						// The grid indices x and y are passed rather than the rectangle, so
 						// SeamCollect finds neighbours by index.
 						var propagatedSeams = PropagateSeams(inputDistance2d, outputDistance2d, recursionDirection, x, y, orderedTiles);
@@ -654,7 +654,7 @@ namespace Zenlelio.Micro.Processing
 			try
 			{
 				output2D = this.factory.CreateImage(tile.Width, tile.Height, this.Output.PixelType, Image2dBorder.Empty);
-				input2D = this.factory.CreateInputImages(distanceAccessor, tile, pt => pt == Imaging.PixelType.FL2, Image2dBorder.Empty).Single();
+				input2D = this.factory.CreateInputImages(distanceAccessor, tile, pt => pt == Imaging.PixelType.Gray32Float, Image2dBorder.Empty).Single();
 
 				TmEuclideanDistance2d primitive = new TmEuclideanDistance2d();
 				primitive.ComputeTileSquareRoot(input2D, output2D);
@@ -694,7 +694,7 @@ namespace Zenlelio.Micro.Processing
 			// through BoundsTransform land in it directly.
 			var outputBounds = this.BoundsTransform.Transform(imageAccessor.Bounds);
 
-			this.distances = new ImageDocument(Imaging.PixelType.FL2, outputBounds);
+			this.distances = new ImageDocument(Imaging.PixelType.Gray32Float, outputBounds);
 			this.distanceAssembler = CopyPixelsOutputAssembler.GetOutputAssembler(this.distances.CreateAccessor());
 			this.DoProgressTick();
 

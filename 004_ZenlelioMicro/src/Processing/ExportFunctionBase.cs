@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get

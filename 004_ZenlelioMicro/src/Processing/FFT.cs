@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Processing
 
 			// Registers Window as a metadata property listing every DftWindowMode value with None
 			// as default, and gives it a localized display text.
-			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Window", MetadataListItemCollection.ForEnum(typeof(DftWindowMode)), DftWindowMode.None));
+			this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Window", MetadataListItemCollection.ForEnum(typeof(DftWindowMode)), DftWindowMode.Rectangular));
 			this.Metadata["Window"].Text = Localizer.Instance.GetString("DFTViewerPlugin_Window", "Window");
 
 			ImageAccessorSplitMode = ImageSubsetSplitMode.ByCompleteImage;

@@ -45,10 +45,10 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(normalizationP);
 
             // The 3rd dimension and the window are not visible, because this paramaters are read out of the input parameter.
-            Metadata["Dimension3rd"].ShowAll = ShowAllMode.No;
+            Metadata["Dimension3rd"].ShowAll = ShowAllMode.ShowNever;
             // Dimension3rd is hidden together with Window because PreExecuteOverride overwrites it
             // from the input's DFT parameters.
-            Metadata["Window"].ShowAll = ShowAllMode.No;
+            Metadata["Window"].ShowAll = ShowAllMode.ShowNever;
             
             // Initalize values from metadata with defaults.
             Normalization = Metadata["Normalization"].GetDefaultValue<FTNormalization>();

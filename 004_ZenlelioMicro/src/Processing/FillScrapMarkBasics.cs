@@ -250,7 +250,7 @@ namespace Zenlelio.Micro.Processing
                     // a 2x1 grid returns without touching inputs or outputs.
                     if (IsSingleImage(tileContext))
                     {
-                        outputs[0].InitializeFrom(inputs[0], Image2dInitializeModes.None);
+                        outputs[0].InitializeFrom(inputs[0], Image2dInitializeModes.Extent);
                         tmFillScrapMarkBasics2d.Execute();
                         processingPass = -1;
                         return;
@@ -262,14 +262,14 @@ namespace Zenlelio.Micro.Processing
                     }
                 case 1:
                     // In pass 1 the output is the helper image, so it is set up as Gray32s.
-                    outputs[0].InitializeFrom(inputs[0], Image2dInitializeModes.None, PixelType.Gray32s);
+                    outputs[0].InitializeFrom(inputs[0], Image2dInitializeModes.Extent, PixelType.Gray32s);
                     break;
                 case 2:
                     // Gives the tile the attributes entered for it during pass 1.
                     tmFillScrapMarkBasics2d.Attributes = allCompAttr.FetchTileLabelData(tileContext);
                     break;
                 case 3:
-                    outputs[0].InitializeFrom(inputs[0], Image2dInitializeModes.None, inputPixelType);
+                    outputs[0].InitializeFrom(inputs[0], Image2dInitializeModes.Extent, inputPixelType);
                     // By now Condense has run, so each tile gets the merged image-wide data.
                     tmFillScrapMarkBasics2d.Attributes = allCompAttr.FetchTileLabelData(tileContext);
                     break;

@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing
 
             // The list pairs each BorderMode value with its display text, and None is the default,
             // so no border is added unless a mode is chosen.
-            Metadata.Add(new FunctionPropertyMetadata("ExtendedBorderMode", new MetadataListItemCollection(BorderMode.None, borderModeGrayscaleNoColor, BorderMode.Reflect, borderModeGrayscaleReflect, BorderMode.GrayMean, borderModeGrayscaleGrayMean), BorderMode.None, ShowAllMode.Show));
+            Metadata.Add(new FunctionPropertyMetadata("ExtendedBorderMode", new MetadataListItemCollection(BorderMode.None, borderModeGrayscaleNoColor, BorderMode.Reflect, borderModeGrayscaleReflect, BorderMode.GrayMean, borderModeGrayscaleGrayMean), BorderMode.None, ShowAllMode.ShowAlways));
             // call setter explicitly to trigger default value handling
             ExtendedBorderMode = Metadata["ExtendedBorderMode"].GetDefaultValue<BorderMode>();
 
@@ -83,30 +83,30 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Sigma",
                 new RangeMetadata(0.4, 100.0, 0.01),
                 1.3,
-                ShowAllMode.None)
+                ShowAllMode.ShowAlways)
             {
-                ShowAll = ShowAllMode.Hide
+                ShowAll = ShowAllMode.ShowNever
             });
 
             // add sigmax
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("SigmaX",
                 new RangeMetadata(0.4, 100, 0.01),
                 1.3,
-                ShowAllMode.None)
+                ShowAllMode.ShowAlways)
             {
-                ShowAll = ShowAllMode.Default
+                ShowAll = ShowAllMode.ShowAlways
             });
             // add sigmay
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("SigmaY",
                 new RangeMetadata(0.4, 100.0, 0.01),
                 1.3,
-                ShowAllMode.None)
+                ShowAllMode.ShowAlways)
             {
-                ShowAll = ShowAllMode.Default
+                ShowAll = ShowAllMode.ShowAlways
             });
             // add sigmaz 
             MetadataAdd3rd("Sigma3rd", new RangeMetadata(0.4, 100.0, 0.01), 1.3, true);
-            Metadata["Sigma3rd"].ShowAll = ShowAllMode.Default;
+            Metadata["Sigma3rd"].ShowAll = ShowAllMode.ShowAlways;
 
             // Plane splitting applies only when no ROI is set; ExecuteImageAccessorArray switches
             // to All whenever RoiBounds is present.
@@ -125,7 +125,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Get or sets sigma, used in X and Y.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Standard)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double Sigma
         {
             // Reading Sigma returns SigmaX only, so it does not show a SigmaY or Sigma3rd that was
@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the standard deviation of gaussian disribution in the X direction.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Standard)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         [ScalesWith(ImageDimension.X)]
         public double SigmaX
         {
@@ -158,7 +158,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the standard deviation of gaussian disribution in the Y direction.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Standard)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         [ScalesWith(ImageDimension.Y)]
         public double SigmaY
         {
@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the standard deviation of gaussian disribution in the Z direction.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Standard)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double Sigma3rd
         {
             get { return (double)GetCurrentChannelParameterValue("Sigma3rd"); }

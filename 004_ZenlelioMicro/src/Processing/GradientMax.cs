@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing
 
     #region properties
 
-    [FunctionProperty( FunctionPropertyCategories.General )]
+    [FunctionProperty( FunctionPropertyCategories.Parameter )]
     public NormalizeMode Normalization
     {
       get

@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Processing
                 NormalizationLiteral, 
                 normalizationMetaData,
                 NormalizeMode.Clip,
-            ShowAllMode.Default));
+            ShowAllMode.ShowAlways));
             // safest processing mode 
             ImageAccessorSplitMode = ImageSubsetSplitMode.ByPlanes;
         }
@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Specifies the normalization mode.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.RequiredParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get

@@ -48,13 +48,13 @@ namespace Zenlelio.Micro.Processing
             BlockMode = Image3dTileMode.LookAhead;
 
             // Number of lowpass passes, from 1 to 100, default 1.
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata(CountLiteral, new RangeMetadata(1, 100, 1), 1, ShowAllMode.Default));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata(CountLiteral, new RangeMetadata(1, 100, 1), 1, ShowAllMode.ShowAlways));
             // A step of 2 from 3 keeps the kernel size odd: 3, 5, 7 and so on up to 255.
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata(KernelSizeLiteral, new RangeMetadata(3, 255, 2), 3, ShowAllMode.Default));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata(KernelSizeLiteral, new RangeMetadata(3, 255, 2), 3, ShowAllMode.ShowAlways));
 
             // Every NormalizeMode value is listed and Auto is the default; the setter below stores
             // any value without checking it.
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata(NormalizationLiteral, MetadataListItemCollection.ForEnum(typeof(NormalizeMode), NormalizationLiteral), NormalizeMode.Auto, ShowAllMode.Default));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata(NormalizationLiteral, MetadataListItemCollection.ForEnum(typeof(NormalizeMode), NormalizationLiteral), NormalizeMode.Auto, ShowAllMode.ShowAlways));
 
             // highpass filter need a whole plane, hence we cannt split the input into tiles
             ImageAccessorSplitMode = ImageSubsetSplitMode.ByPlanes;
@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Sets new Normalization.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.RequiredParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get
@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the number of highpass passes.
         /// </summary>
         /// <value>The number of highpass passes.</value>
-        [FunctionProperty(FunctionPropertyCategories.RequiredParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int Count
         {
             get
@@ -99,7 +99,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Specifies the kernel size to be used for lowpass filtering.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.RequiredParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         [ScalesWith(ImageDimension.X | ImageDimension.Y | ImageDimension.Z)]
         public int KernelSize
         {

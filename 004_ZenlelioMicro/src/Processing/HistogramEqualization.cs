@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input image.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.Input )]
+        [FunctionProperty( FunctionPropertyCategories.PrimaryInputImage )]
         public IImage Input
         {
             get
@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the output image.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.Output )]
+        [FunctionProperty( FunctionPropertyCategories.PrimaryOutputImage )]
         public IImage Output
         {
             get
@@ -117,7 +117,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets a value indicating if this function should run on all z planes.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.FirstUserDefined, 1 )]
+        [FunctionProperty( FunctionPropertyCategories.Parameter, 1 )]
         public bool AllZ
         {
             get
@@ -134,7 +134,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets a value indicating if this function should run on all time points.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.FirstUserDefined, 2 )]
+        [FunctionProperty( FunctionPropertyCategories.Parameter, 2 )]
         public bool AllT
         {
             get
@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the relative (to the maximal intensity in input) threshold through.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.FirstUserDefined, 3, ShowAll = ShowAllMode.Always )]
+        [FunctionProperty( FunctionPropertyCategories.Parameter, 3, ShowAll = ShowAllMode.ShowAlways )]
         [ValueRange( false, MinInclusive = 0.9, MaxInclusive = 1.0, SmallStep = 0.001, LargeStep = 0.010 )]
         public double HighThreshold
         {
@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the relative (to the maximal intensity in input) threshold through.
         /// </summary>
-        [FunctionProperty( FunctionPropertyCategories.FirstUserDefined, 4, ShowAll = ShowAllMode.Always )]
+        [FunctionProperty( FunctionPropertyCategories.Parameter, 4, ShowAll = ShowAllMode.ShowAlways )]
         [ValueRange( false, MinInclusive = 0.0, MaxInclusive = 0.1, SmallStep = 0.001, LargeStep = 0.010 )]
         public double LowThreshold
         {

@@ -28,9 +28,9 @@ namespace Zenlelio.Micro.Processing
       : base()
     {
       // Add properties to metadata
-      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Hue", new RangeMetadata(-180, 180, 1), 0, ShowAllMode.Off));
-      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Saturation", new RangeMetadata(0, 200, 1), 100, ShowAllMode.Off));
-      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Lightness", new RangeMetadata(-100, 100, 1), 0, ShowAllMode.Off));
+      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Hue", new RangeMetadata(-180, 180, 1), 0, ShowAllMode.ShowNever));
+      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Saturation", new RangeMetadata(0, 200, 1), 100, ShowAllMode.ShowNever));
+      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Lightness", new RangeMetadata(-100, 100, 1), 0, ShowAllMode.ShowNever));
 
       TileMode = Image2dTileMode.Tiles;
     }

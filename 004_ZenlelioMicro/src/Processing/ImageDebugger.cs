@@ -303,7 +303,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // Fewer than two components per pixel is treated as grayscale. Such a channel is
                 // shown as a white tint instead of keeping its earlier color mode and color.
-                setting.ColorMode = ChannelColorModes.Tint;
+                setting.ColorMode = ChannelColorModes.Tints;
                 // change color to white
                 setting.Color = System.Windows.Media.Colors.White;
             }

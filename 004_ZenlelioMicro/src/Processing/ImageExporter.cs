@@ -1036,7 +1036,7 @@ namespace Zenlelio.Micro.Processing
                 catch (Exception e)
                     {
                     ExportImageWriterException writerException = e as ExportImageWriterException;
-                    if (writerException != null && writerException.ErrorCategory == ExportImageWriterException.Category.Cancelled)
+                    if (writerException != null && writerException.ErrorCategory == ExportImageWriterException.Category.UserAborted)
                         {
                         return new ExecState(ExecStatus.UserAborted);
                         }
@@ -1089,7 +1089,7 @@ namespace Zenlelio.Micro.Processing
                 catch (Exception e)
                     {
                     ExportImageWriterException writerException = e as ExportImageWriterException;
-                    if (writerException != null && writerException.ErrorCategory == ExportImageWriterException.Category.Cancelled)
+                    if (writerException != null && writerException.ErrorCategory == ExportImageWriterException.Category.UserAborted)
                         {
                         return new ExecState(ExecStatus.UserAborted);
                         }

@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets the bitmap to process.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.InParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public IImage Input
         {
             get { return this.InputImages.GetItemSafe(0); }

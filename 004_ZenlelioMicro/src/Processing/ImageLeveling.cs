@@ -34,11 +34,11 @@ namespace Zenlelio.Micro.Processing
       UseTiling = true;
       TileMode = Image2dTileMode.Stripes;
       // Add properties to metadata
-      Metadata.Add(new FunctionPropertyMetadata("BlackValue", new RangeMetadata(0, 1000, 1), 0, ShowAllMode.Off));
-      Metadata.Add(new FunctionPropertyMetadata("WhiteValue", new RangeMetadata(0, 1000, 1), 1000, ShowAllMode.Off));
-      Metadata.Add(new FunctionPropertyMetadata("InputGamma", new RangeMetadata(0.05, 10, 0.05, 0.2), 1.0, ShowAllMode.Off));
-      Metadata.Add(new FunctionPropertyMetadata("OutRangeMin", new RangeMetadata(0, 1000, 1), 0, ShowAllMode.Off));
-      Metadata.Add(new FunctionPropertyMetadata("OutRangeMax", new RangeMetadata(0, 1000, 1), 1000, ShowAllMode.Off));
+      Metadata.Add(new FunctionPropertyMetadata("BlackValue", new RangeMetadata(0, 1000, 1), 0, ShowAllMode.ShowNever));
+      Metadata.Add(new FunctionPropertyMetadata("WhiteValue", new RangeMetadata(0, 1000, 1), 1000, ShowAllMode.ShowNever));
+      Metadata.Add(new FunctionPropertyMetadata("InputGamma", new RangeMetadata(0.05, 10, 0.05, 0.2), 1.0, ShowAllMode.ShowNever));
+      Metadata.Add(new FunctionPropertyMetadata("OutRangeMin", new RangeMetadata(0, 1000, 1), 0, ShowAllMode.ShowNever));
+      Metadata.Add(new FunctionPropertyMetadata("OutRangeMax", new RangeMetadata(0, 1000, 1), 1000, ShowAllMode.ShowNever));
 
     }
 

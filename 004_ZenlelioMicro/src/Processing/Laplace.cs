@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Processing
 
         #region Function Properties
 
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Task)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get { return (NormalizeMode)GetCurrentChannelParameterValue(NormalizationLiteral); }

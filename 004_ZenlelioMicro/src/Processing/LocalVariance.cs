@@ -77,10 +77,10 @@ namespace Zenlelio.Micro.Processing
                 NormalizeMode.Auto, string.Format("@{0}_{1}|{1}", NormalizationLiteral, "Auto"));
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata(NormalizationLiteral, meta, NormalizeMode.Auto));
 
-            Metadata[KernelSizeXLiteral].ShowAll = ShowAllMode.Never;
-            Metadata[KernelSizeYLiteral].ShowAll = ShowAllMode.Never;
-            Metadata[KernelSize3rdLiteral].ShowAll = ShowAllMode.Never;
-            Metadata[KernelSizeLiteral].ShowAll = ShowAllMode.Always;
+            Metadata[KernelSizeXLiteral].ShowAll = ShowAllMode.ShowNever;
+            Metadata[KernelSizeYLiteral].ShowAll = ShowAllMode.ShowNever;
+            Metadata[KernelSize3rdLiteral].ShowAll = ShowAllMode.ShowNever;
+            Metadata[KernelSizeLiteral].ShowAll = ShowAllMode.ShowAlways;
 
             ImageAccessorSplitMode = ImageSubsetSplitMode.Frame;
         }
@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.Processing
 
         #region Function Properties
 
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Task)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         public int KernelSize
         {
             // KernelSize has no storage of its own: reading returns the X size, so after Y is set
@@ -107,7 +107,7 @@ namespace Zenlelio.Micro.Processing
         }
 
 
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Task)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         [ScalesWithAttribute(ImageDimension.X)]
         public int KernelSizeX
         {
@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Task)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         [ScalesWithAttribute(ImageDimension.Y)]
         public int KernelSizeY
         {
@@ -129,7 +129,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Task)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         public int KernelSize3rd
         {
             get { return (int)GetCurrentChannelParameterValue(KernelSize3rdLiteral); }
@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Task)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get { return (NormalizeMode)GetCurrentChannelParameterValue(NormalizationLiteral); }

@@ -50,13 +50,13 @@ namespace Zenlelio.Micro.Processing
 
             // The default of 3 for the kernel sizes stands until UpdateKernelSizeMetadata caps the
             // kernel ranges' maxima at the input's extents.
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Count", new RangeMetadata(1, 100, 1), 1, ShowAllMode.None));
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("KernelSize", new RangeMetadata(3, 255, 2), 3, ShowAllMode.None));
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("KernelSizeX", new RangeMetadata(1, 255, 2), 3, ShowAllMode.None));
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("KernelSizeY", new RangeMetadata(1, 255, 2), 3, ShowAllMode.None));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Count", new RangeMetadata(1, 100, 1), 1, ShowAllMode.ShowAlways));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("KernelSize", new RangeMetadata(3, 255, 2), 3, ShowAllMode.ShowAlways));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("KernelSizeX", new RangeMetadata(1, 255, 2), 3, ShowAllMode.ShowAlways));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("KernelSizeY", new RangeMetadata(1, 255, 2), 3, ShowAllMode.ShowAlways));
             this.MetadataAdd3rd("KernelSize3rd", new RangeMetadata(1, 255, 2), 3, true);
 
-            // These replace the ShowAllMode.None given at registration. The per-axis sizes link to
+            // These replace the ShowAllMode.ShowAlways given at registration. The per-axis sizes link to
             // the target image dimension, while the combined KernelSize links to its source,
             // because it stores nothing of its own.
             this.Metadata["KernelSizeX"].ShowAll = ShowAllMode.LinkTargetImageDimension;
@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the number of passes that are executed with the specified kernel size.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Filter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int Count
         {
             // The unboxing cast needs the stored per-channel value to be exactly an int; any other
@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the kernel size.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Filter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSize
         {
             // Reading returns only KernelSizeX, so after KernelSizeX and KernelSizeY are set to
@@ -106,7 +106,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the horizontal kernel size.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Filter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         [ScalesWith(ImageDimension.X)]
         [ValueRange(true, MinInclusive = 1, MaxInclusive = Int32.MaxValue, SmallStep = 2, LargeStep = 10)]
         public int KernelSizeX
@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the vertical kernel size.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Filter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         [ScalesWith(ImageDimension.Y)]
         [ValueRange(true, MinInclusive = 1, MaxInclusive = Int32.MaxValue, SmallStep = 2, LargeStep = 10)]
         public int KernelSizeY
@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the kernel size of the third dimension (which may be Z or T).
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Filter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         [ValueRange(true, MinInclusive = 1, MaxInclusive = Int32.MaxValue, SmallStep = 2, LargeStep = 10)]
         public int KernelSize3rd
         {
@@ -349,7 +349,7 @@ namespace Zenlelio.Micro.Processing
                         var copy = new CopyImageFlat()
                         {
                             RoiBounds = this.RoiBounds.Clone(),
-                            RoiExterior = RoiExterior.KeepOriginal,
+                            RoiExterior = RoiExterior.KeepValues,
                             Input = internalTempImageAccessor,
                             Output = outputImageAccessor,
                         };
@@ -404,7 +404,7 @@ namespace Zenlelio.Micro.Processing
                     roiBounds.SizeY += borderY;
                     // The third axis is widened only when the exterior keeps original pixels;
                     // otherwise the ROI keeps its extent along that axis.
-                    if (this.RoiExterior == RoiExterior.KeepOriginal)
+                    if (this.RoiExterior == RoiExterior.KeepValues)
                     {
                         roiBounds.SetStart(this.UsedImageDimension, roiBounds.GetStart(this.UsedImageDimension) - border3rd / 2);
                         roiBounds.SetSize(this.UsedImageDimension, roiBounds.GetSize(this.UsedImageDimension) + border3rd);
@@ -447,7 +447,7 @@ namespace Zenlelio.Micro.Processing
                         var copy = new CopyImageFlat()
                         {
                             RoiBounds = this.RoiBounds.Clone(),
-                            RoiExterior = RoiExterior.KeepOriginal,
+                            RoiExterior = RoiExterior.KeepValues,
                             Input = internalTempImageAccessor,
                             Output = outputImageAccessor,
                         };

@@ -30,8 +30,8 @@ namespace Zenlelio.Micro.Processing
 		public Marr()
         {
             Metadata.Add(new FunctionPropertyMetadata("ProcessTiles", null, false, ShowAllMode.CurrentLevel));
-			Metadata.Add(new FunctionPropertyMetadata("Sigma", new RangeMetadata(0, 100, 0.01), 1.80, ShowAllMode.None));
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Mode", MetadataListItemCollection.ForEnum(typeof(ContourMode), "ContourModes"), ContourMode.Edges, ShowAllMode.None));
+			Metadata.Add(new FunctionPropertyMetadata("Sigma", new RangeMetadata(0, 100, 0.01), 1.80, ShowAllMode.ShowAlways));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Mode", MetadataListItemCollection.ForEnum(typeof(ContourMode), "ContourModes"), ContourMode.Edges, ShowAllMode.ShowAlways));
 
 			ProcessTiles = Metadata["ProcessTiles"].GetDefaultValue<bool>();
 			Sigma = Metadata["Sigma"].GetDefaultValue<double>();

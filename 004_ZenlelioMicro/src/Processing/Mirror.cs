@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Processing
             UpdateMirrorUI();
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Specials)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public MirrorMode Mode
         {
             // The value lives in the current-channel parameters rather than in a field.

@@ -46,23 +46,23 @@ namespace Zenlelio.Micro.Processing
             this.Count = 1;
             Metadata.Add( new FunctionPropertyMetadata( "Count", new RangeMetadata( 1, 256, 1 ), 1 ) );
             this.Binary = false;
-            Metadata.Add( new FunctionPropertyMetadata( "Binary", null, false, ShowAllMode.Never ) );
+            Metadata.Add( new FunctionPropertyMetadata( "Binary", null, false, ShowAllMode.ShowNever ) );
             // Converge changes the schedule only for UltimateErode, GrayReconstruction and Thin or
             // Skiz strings. There, passes repeat until every tile reports convergence instead of
             // running Count steps.
             this.Converge = false;
-            Metadata.Add( new FunctionPropertyMetadata( "Converge", null, false, ShowAllMode.Never ) );
+            Metadata.Add( new FunctionPropertyMetadata( "Converge", null, false, ShowAllMode.ShowNever ) );
 
             this.TestMode = 0;
             // 0 is production; any other value reshapes tiling and threading through
             // ApplyTestMode.
             Metadata.Add( new FunctionPropertyMetadata( "TestMode", new RangeMetadata( 0, 0x10000, 1 ), 0 ) );
-            Metadata[ "TestMode" ].ShowAll = ShowAllMode.Never;
+            Metadata[ "TestMode" ].ShowAll = ShowAllMode.ShowNever;
 
             // The second input is passed unchanged to every run of the loop in
             // ExecuteImageAccessor2dArray.
             Metadata[ "Input2" ] = new FunctionPropertyMetadata( "Input2" )
-            { ShowAll = ShowAllMode.Never };
+            { ShowAll = ShowAllMode.ShowNever };
 
             // With TestMode 0 this leaves TileSize and MaxThreadCount as they are.
             ApplyTestMode( this.TestMode );

@@ -19,7 +19,7 @@ using Zenlelio.Micro.Processing.Primitives;
 namespace Zenlelio.Micro.Processing
 {
 	/// <summary>
-	/// Erode, Dilate, Open and Close set the Binary entry to ShowAllMode.False, while TopHatWhite,
+	/// Erode, Dilate, Open and Close set the Binary entry to ShowAllMode.ShowNever, while TopHatWhite,
 	/// TopHatBlack and Gradient set it to True; apart from the Operation name, that is the only
 	/// difference between these seven classes.
 	/// </summary>
@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.Processing
         public Erode()
         {
             Operation = "Erode";
-            Metadata["Binary"].ShowAll = ShowAllMode.False;
+            Metadata["Binary"].ShowAll = ShowAllMode.ShowNever;
         }
     }
 
@@ -39,7 +39,7 @@ namespace Zenlelio.Micro.Processing
         public Dilate()
         {
             Operation = "Dilate";
-            Metadata["Binary"].ShowAll = ShowAllMode.False;
+            Metadata["Binary"].ShowAll = ShowAllMode.ShowNever;
         }
     }
 
@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Processing
         public Open()
         {
             Operation = "Open";
-            Metadata["Binary"].ShowAll = ShowAllMode.False;
+            Metadata["Binary"].ShowAll = ShowAllMode.ShowNever;
         }
     }
 
@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.Processing
         public Close()
         {
             Operation = "Close";
-            Metadata["Binary"].ShowAll = ShowAllMode.False;
+            Metadata["Binary"].ShowAll = ShowAllMode.ShowNever;
         }
     }
 
@@ -69,7 +69,7 @@ namespace Zenlelio.Micro.Processing
         public TopHatWhite()
         {
             Operation = "TopHatWhite";
-            Metadata["Binary"].ShowAll = ShowAllMode.True;
+            Metadata["Binary"].ShowAll = ShowAllMode.ShowAlways;
         }
     }
 
@@ -79,7 +79,7 @@ namespace Zenlelio.Micro.Processing
         public TopHatBlack()
         {
             Operation = "TopHatBlack";
-            Metadata["Binary"].ShowAll = ShowAllMode.True;
+            Metadata["Binary"].ShowAll = ShowAllMode.ShowAlways;
         }
     }
 
@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Processing
         public Gradient()
         {
             Operation = "Gradient";
-            Metadata["Binary"].ShowAll = ShowAllMode.True;
+            Metadata["Binary"].ShowAll = ShowAllMode.ShowAlways;
         }
     }
 
@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Processing
 			// Converge is fixed to false and its entry set to Never, so this operator always runs
 			// with the inherited Converge option switched off.
 			this.Converge = false;
-			this.Metadata["Converge"].ShowAll = ShowAllMode.Never;
+			this.Metadata["Converge"].ShowAll = ShowAllMode.ShowNever;
         }
     }
 
@@ -122,15 +122,15 @@ namespace Zenlelio.Micro.Processing
                                   "TmThinning_ThinningElement",
                                   MetadataListItemCollection.ForEnum(typeof(ThinningElement)),
                                   ThinningElement.Arcelli,
-                                  ShowAllMode.Never));
+                                  ShowAllMode.ShowNever));
 
             // The Prune entry has to be added here, before the Id swap below, because the swap
             // reads the entries for both Prune and Converge.
             this.Prune = false;
-            this.Metadata.Add(new FunctionPropertyMetadata("Prune", null, false, ShowAllMode.Never));
+            this.Metadata.Add(new FunctionPropertyMetadata("Prune", null, false, ShowAllMode.ShowNever));
 
             this.Converge = false;
-            this.Metadata["Converge"].ShowAll = ShowAllMode.Never;
+            this.Metadata["Converge"].ShowAll = ShowAllMode.ShowNever;
 
             // Assiging switchAttributes is not useful for the Thinning operator, so the Prune and Converge attributes are
             // switched. That means, the Converge property is listed before Prune on UI
@@ -139,15 +139,15 @@ namespace Zenlelio.Micro.Processing
             this.Metadata["Prune"].Id = tempConverge;
             this.Metadata["Converge"].Id = tempPruning;
 
-			// CompatAV4 gets ShowAllMode.False, unlike the ThinningElement and Prune entries,
+			// CompatAV4 gets ShowAllMode.ShowNever, unlike the ThinningElement and Prune entries,
 			// which are set to Never.
 			this.CompatAV4 = false;
 			this.Metadata.Add(new FunctionPropertyMetadata(
                                   "CompatAV4",
 								  null,
                                   false,
-                                  ShowAllMode.False));
-            Metadata["StructureElement"].ShowAll = ShowAllMode.True;
+                                  ShowAllMode.ShowNever));
+            Metadata["StructureElement"].ShowAll = ShowAllMode.ShowAlways;
         }
 
         #region Exposed properties and fields
@@ -194,15 +194,15 @@ namespace Zenlelio.Micro.Processing
 			: base()
 		{
 			this.Converge = false;
-			this.Metadata["Converge"].ShowAll = ShowAllMode.Never;
+			this.Metadata["Converge"].ShowAll = ShowAllMode.ShowNever;
 
 			this.CompatAV4 = false;
 			this.Metadata.Add(new FunctionPropertyMetadata(
                                   "CompatAV4",
 								  null,
                                   false,
-                                  ShowAllMode.False));
-            Metadata["StructureElement"].ShowAll = ShowAllMode.True;
+                                  ShowAllMode.ShowNever));
+            Metadata["StructureElement"].ShowAll = ShowAllMode.ShowAlways;
         }
 
         #region Exposed properties and fields
@@ -233,11 +233,11 @@ namespace Zenlelio.Micro.Processing
 			this.Operation = "GrayReconstruction";
 			// Unlike UltimateErode, Thinning and Exoskeleton, this operator shows Count, sets
 			// Converge to true and hides the Input2 entry with Never.
-			this.Metadata["Count"].ShowAll = ShowAllMode.True;
+			this.Metadata["Count"].ShowAll = ShowAllMode.ShowAlways;
 			this.Converge = true;
 
             var metadata = this.Metadata["Input2"];
-            metadata.ShowAll = ShowAllMode.Never;
+            metadata.ShowAll = ShowAllMode.ShowNever;
 		}
 	}
 }

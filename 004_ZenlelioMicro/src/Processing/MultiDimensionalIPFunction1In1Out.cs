@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Input is exposed by image function 1 in 1 out
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get { return this.InputImages.GetItemSafe(0); }
@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Output is exposed by image function 1 in 1 out
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output
         {
             get { return this.OutputImages.GetItemSafe(0); }

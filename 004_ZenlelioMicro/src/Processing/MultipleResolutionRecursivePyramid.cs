@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the input image document.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public ImageDocument Input { get; set; }
 
         /// <summary>

@@ -45,8 +45,8 @@ namespace Zenlelio.Micro.Processing
       TileMode = Image2dTileMode.Stripes;
       BlockMode = Image3dTileMode.Slices;
       // Add properties to metadata
-      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("SignalToNoiseRatio", new RangeMetadata(0.1, 100, 0.01), 4.0, ShowAllMode.Off));
-      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Distribution", MetadataListItemCollection.ForEnum(typeof(DistributionType), "Distribution"), DistributionType.Poisson, ShowAllMode.Off));
+      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("SignalToNoiseRatio", new RangeMetadata(0.1, 100, 0.01), 4.0, ShowAllMode.ShowNever));
+      Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Distribution", MetadataListItemCollection.ForEnum(typeof(DistributionType), "Distribution"), DistributionType.Poisson, ShowAllMode.ShowNever));
 
       // Copies the metadata defaults into the per-channel parameter store so the getters have
       // values to cast.

@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Processing
                         if (tempLibTiff == null)
                         {
                             var exceptionToThrow = new ExportImageWriterException(
-                                "Cannot create TIFF-file.", ExportImageWriterException.Category.FileError, true);
+                                "Cannot create TIFF-file.", ExportImageWriterException.Category.FileIO, true);
                             exceptionToThrow.Data.Add("Filename", fileName);
                             exceptionToThrow.Data.Add("DuringFileCreation", true);
                             throw exceptionToThrow;
@@ -319,7 +319,7 @@ namespace Zenlelio.Micro.Processing
             if (r < 0)
             {
                 throw new ExportImageWriterException("Error writing OME-TIFF file.",
-                    ExportImageWriterException.Category.FileError, false);
+                    ExportImageWriterException.Category.FileIO, false);
             }
         }
         #endregion

@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets rank value to use in the rank filter.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int RankValue
         {
             // Values are stored per channel, and MultiChannelParameterIndex selects which
@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets size of the kernel.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSize
         {
             // There is no separate stored value: the getter reports the X size, so with X 5 and Y
@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the size of the kernel in the X direction.
         /// </summary>
         [ScalesWith(ImageDimension.X)]
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSizeX
         {
             get { return (int)GetCurrentChannelParameterValue("KernelSizeX"); }
@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the size of the kernel in the Y direction.
         /// </summary>
         [ScalesWith(ImageDimension.Y)]
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSizeY
         {
             get { return (int)GetCurrentChannelParameterValue("KernelSizeY"); }
@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the size of the kernel in the third direction.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSize3rd
         {
             get { return (int)GetCurrentChannelParameterValue("KernelSize3rd"); }

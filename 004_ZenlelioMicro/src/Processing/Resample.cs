@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.Processing
             TileMode = Image2dTileMode.DontCare;
             BlockMode = Image3dTileMode.DontCare;
             // In contrast to rotation
-            Metadata.Add(new FunctionPropertyMetadata("ForceSizes", "Registration_ForceSizes", null, true, ShowAllMode.Hidden));
+            Metadata.Add(new FunctionPropertyMetadata("ForceSizes", "Registration_ForceSizes", null, true, ShowAllMode.ShowNever));
             // Every entry must be registered before the default-value reads below, because those
             // reads look the entries up by name in Metadata.
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Interpolation", MetadataListItemCollection.ForEnum(typeof(Interpolation), "Interpolation"), Interpolation.Linear, ShowAllMode.Individual));
@@ -61,7 +61,7 @@ namespace Zenlelio.Micro.Processing
             // Only S is set here and its UI entry hidden; GetOutputBounds and UpdateResampleUI
             // treat S as the plain 2D case.
             Dimension3rd = ThirdProcessingDimension.S;
-            Metadata["Dimension3rd"].ShowAll = ShowAllMode.Hidden;
+            Metadata["Dimension3rd"].ShowAll = ShowAllMode.ShowNever;
             // Seeds each per-channel parameter from its registered default, so an untouched
             // function starts as an identity resample: scales 1, shifts 0, linear interpolation.
             Interpolation = Metadata["Interpolation"].GetDefaultValue<Interpolation>();
@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the interpolation.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.IgnoreForMultiChannelOperations)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public Interpolation Interpolation
         {
             // Stored per channel through the current-channel parameter store, like the scale and
@@ -101,7 +101,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the x scale.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.IgnoreForMultiChannelOperations)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double ScaleX
         {
             get { return (double)GetCurrentChannelParameterValue("ScaleX"); }
@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the y scale.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.IgnoreForMultiChannelOperations)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double ScaleY
         {
             get { return (double)GetCurrentChannelParameterValue("ScaleY"); }
@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the 3rd dimension scale.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.IgnoreForMultiChannelOperations)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double Scale3rd
         {
             get { return (double)GetCurrentChannelParameterValue("Scale3rd"); }
@@ -133,7 +133,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the horizontal shift.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.IgnoreForMultiChannelOperations)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double ShiftX
         {
             get { return (double)GetCurrentChannelParameterValue("ShiftX"); }
@@ -143,7 +143,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the vertical shift.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.IgnoreForMultiChannelOperations)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double ShiftY
         {
             get { return (double)GetCurrentChannelParameterValue("ShiftY"); }
@@ -153,7 +153,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the 3rd dimension shift.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.IgnoreForMultiChannelOperations)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double Shift3rd
         {
             get { return (double)GetCurrentChannelParameterValue("Shift3rd"); }
@@ -260,7 +260,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // With a ROI whose exterior is clamped or left as is, ForceSizes is switched off
                 // for this run only.
-                if (RoiExterior == RoiExterior.Clamp || RoiExterior == RoiExterior.Leave)
+                if (RoiExterior == RoiExterior.Clamp || RoiExterior == RoiExterior.KeepValues)
                 {
                     ForceSizes = false;
                 }
@@ -272,8 +272,8 @@ namespace Zenlelio.Micro.Processing
             {
                 // Interpolations other than nearest neighbour use Overlap tiles, while nearest
                 // neighbour uses LastPixel; the same choice is made for 3D blocks below.
-                TileMode = (Interpolation != Interpolation.NearestNeighbor) ? Image2dTileMode.Overlap : Image2dTileMode.LastPixel;
-                BlockMode = (Interpolation != Interpolation.NearestNeighbor) ? Image3dTileMode.Overlap : Image3dTileMode.LastPixel;
+                TileMode = (Interpolation != Interpolation.NearestNeighbour) ? Image2dTileMode.Overlap : Image2dTileMode.LastPixel;
+                BlockMode = (Interpolation != Interpolation.NearestNeighbour) ? Image3dTileMode.Overlap : Image3dTileMode.LastPixel;
             }
         }
 
@@ -473,7 +473,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Scale3rd counts even for 2D input, so a 2D run with Scale3rd 0.5 and
             // nearest-neighbour interpolation still clears its output.
-            return Interpolation == Interpolation.NearestNeighbor && !ForceSizes && (ScaleX < 1 || ScaleY < 1 || Scale3rd < 1);
+            return Interpolation == Interpolation.NearestNeighbour && !ForceSizes && (ScaleX < 1 || ScaleY < 1 || Scale3rd < 1);
         }
 
         private Matrix Make2DScaleMat()

@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata(NormalizationLiteral,
                 normalizationMetaData,
                 NormalizeMode.Clip,
-                ShowAllMode.Default));
+                ShowAllMode.ShowAlways));
             // safest processing mode 
             ImageAccessorSplitMode = ImageSubsetSplitMode.ByPlanes;
         }
@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Specifies the normalization mode.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.RequiredParameter)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get

@@ -70,27 +70,27 @@ namespace Zenlelio.Micro.Processing
                 localizationHandle: "Registration_ForceSizes",
                 valueMetadata: null,
                 defaultValue: true,
-                shownBy: ShowAllMode.Show));
+                shownBy: ShowAllMode.ShowAlways));
 
             Metadata.Add(
                 new ImageProcessingFunctionPropertyMetadata(
                     name: "Interpolation",
                     valueMetadata: MetadataListItemCollection.ForEnum(typeof(Numerics.Interpolation), "Interpolation"),
                     defaultValue: Numerics.Interpolation.Linear,
-                    shownBy: ShowAllMode.Show));
+                    shownBy: ShowAllMode.ShowAlways));
 
             // These ranges are only starting values; once an input is set, UpdateRotateUI replaces
             // them with plus and minus the image size along each axis.
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("CenterX", new RangeMetadata(-127, 127, 0.01), 0.0, ShowAllMode.Hide));
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("CenterY", new RangeMetadata(-127, 127, 0.01), 0.0, ShowAllMode.Hide));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("CenterX", new RangeMetadata(-127, 127, 0.01), 0.0, ShowAllMode.ShowNever));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("CenterY", new RangeMetadata(-127, 127, 0.01), 0.0, ShowAllMode.ShowNever));
 
             // The third-dimension center starts with a range of -1 to 1 and is widened the same
             // way as CenterX and CenterY when an input is present.
             this.MetadataAdd3rd("Center3rd", new RangeMetadata(-1, 1, 0.01), 0.0, true);
 
             //Overloads for 3D
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("AngleX", new RangeMetadata(-360, 360, 0.001), 0.0, ShowAllMode.Hide));
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("AngleY", new RangeMetadata(-360, 360, 0.001), 0.0, ShowAllMode.Hide));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("AngleX", new RangeMetadata(-360, 360, 0.001), 0.0, ShowAllMode.ShowNever));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("AngleY", new RangeMetadata(-360, 360, 0.001), 0.0, ShowAllMode.ShowNever));
 
             // Angle is the only angle used in 2D, where Make2DRotMat turns the plane by it; in 3D
             // it becomes the last of the three rotations.
@@ -126,7 +126,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the interpolation.
         /// </summary>
         /// <value>The interpolation.</value>
-        [FunctionProperty(FunctionPropertyCategories.Access)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public Numerics.Interpolation Interpolation
         {
             // Values are stored per channel, so each get and set acts on the current channel. A
@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the angle X.
         /// </summary>
         /// <value>The angle X.</value>
-        [FunctionProperty(FunctionPropertyCategories.Access)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double AngleX
         {
             get { return (Double)GetCurrentChannelParameterValue("AngleX"); }
@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the angle Y.
         /// </summary>
         /// <value>The angle Y.</value>
-        [FunctionProperty(FunctionPropertyCategories.Access)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double AngleY
         {
             get { return (Double)GetCurrentChannelParameterValue("AngleY"); }
@@ -162,7 +162,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the angle.
         /// </summary>
         /// <value>The angle.</value>
-        [FunctionProperty(FunctionPropertyCategories.Access)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double Angle
         {
             get { return (Double)GetCurrentChannelParameterValue("Angle"); }
@@ -174,7 +174,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the center X.
         /// </summary>
         /// <value>The center X.</value>
-        [FunctionProperty(FunctionPropertyCategories.Access)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double CenterX
         {
             get { return (Double)GetCurrentChannelParameterValue("CenterX"); }
@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the center Y.
         /// </summary>
         /// <value>The center Y.</value>
-        [FunctionProperty(FunctionPropertyCategories.Access)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double CenterY
         {
             get { return (Double)GetCurrentChannelParameterValue("CenterY"); }
@@ -195,7 +195,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the center of the rotation axis.
         /// </summary>
         /// <value>The center of the rotation axis.</value>
-        [FunctionProperty(FunctionPropertyCategories.Access)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double Center3rd
         {
             get { return (Double)GetCurrentChannelParameterValue("Center3rd"); }

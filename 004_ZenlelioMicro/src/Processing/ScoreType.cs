@@ -24,7 +24,5 @@ namespace Zenlelio.Micro.Processing
     MaximumCurvature,
     TenengradVariance,
     SharpnessBest,
-    Intensity = Mean,
-    Edge = SimpleEdgeMeasure
   }
 }

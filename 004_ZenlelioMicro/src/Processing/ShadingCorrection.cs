@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the mode for the shading correction.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Specific)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public ShadingCorrectionMode Mode
         {
             get
@@ -97,7 +97,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the offset used by the shading correction.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Specific)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double Offset
         {
             get
@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets a value indicating whether the shading reference is simulated from the input image.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Tiles, 1)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
         public bool Auto
         {
             // Read by ExecuteCore and ExecuteImageAccessor2d; when true, a supplied Input2 is
@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Auto stays available only in Camera mode; see UpdateOnTilesModeMetadata.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Tiles, 0)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 0)]
         public TilesShadingModeType TilesShadingMode { get; set; }
         #endregion TilesShadingMode
 

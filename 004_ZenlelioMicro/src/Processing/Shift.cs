@@ -33,10 +33,10 @@ namespace Zenlelio.Micro.Processing
             this.BlockMode = Image3dTileMode.Strip;
             // ShiftX
             this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ShiftX", new RangeMetadata(-127.0, 127.0, 0.01),
-                0.0, ShowAllMode.Off));
+                0.0, ShowAllMode.ShowNever));
             // ShiftY
             this.Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ShiftY", new RangeMetadata(-127.0, 127.0, 0.01),
-                0.0, ShowAllMode.Off));
+                0.0, ShowAllMode.ShowNever));
             // Shift3rd
 
             this.MetadataAdd3rd("Shift3rd", new RangeMetadata(-1.0, 1.0, 0.01),
@@ -214,7 +214,7 @@ namespace Zenlelio.Micro.Processing
 
         protected override void Execute2d(Image2d input, Image2d output, TileContext tileContext)
         {
-            output.InitializeFrom(input, Image2dInitializeModes.None);
+            output.InitializeFrom(input, Image2dInitializeModes.Extent);
             // The output takes its size from the tile context's output rectangle and its pixel
             // type from the input.
             output.Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, input.PixelType);

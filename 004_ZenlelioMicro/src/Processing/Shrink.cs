@@ -21,7 +21,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
 	[FunctionAttribute("Shrink")]
-	[ImageProcessing(1, 1, AffectedImageParts.Metadata | AffectedImageParts.ImageBounds | AffectedImageParts.ImageStructure | AffectedImageParts.Pixels, CanProcessMultiBlockImages = true)]
+	[ImageProcessing(1, 1, AffectedImageParts.ImageMetadata | AffectedImageParts.ImageBounds | AffectedImageParts.ImageStructure | AffectedImageParts.Pixels, CanProcessMultiBlockImages = true)]
 	public class Shrink : FunctionBase, IDynamicMetadata
 	{
 		/// <summary>
@@ -92,7 +92,7 @@ namespace Zenlelio.Micro.Processing
 		private Shrink.Progress progress;
 		private double linearShrinkingFactor = DefaultShrinkingFactor;
 		private double scaleToWorkOn = 1.0;
-		[FunctionPropertyAttribute(FunctionPropertyCategories.Input)]
+		[FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryInputImage)]
 		public ImageDocument Input
 		{
 			get
@@ -105,7 +105,7 @@ namespace Zenlelio.Micro.Processing
 				this.input = value;
 			}
 		}
-		[FunctionPropertyAttribute(FunctionPropertyCategories.Output)]
+		[FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryOutputImage)]
 		public ImageDocument Output
 		{
 			get
@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Processing
 				this.output = value;
 			}
 		}
-		[ValueRange(false, MinInclusive = 1.0, MaxInclusive = 1000.0, SmallStep = 0.1, LargeStep = 10.0), FunctionPropertyAttribute(FunctionPropertyCategories.Generic, 1)]
+		[ValueRange(false, MinInclusive = 1.0, MaxInclusive = 1000.0, SmallStep = 0.1, LargeStep = 10.0), FunctionPropertyAttribute(FunctionPropertyCategories.Parameter, 1)]
 		public double LinearShrinkingFactor
 		{
 			get
@@ -136,7 +136,7 @@ namespace Zenlelio.Micro.Processing
 				this.linearShrinkingFactor = value;
 			}
 		}
-		[FunctionPropertyAttribute(FunctionPropertyCategories.Generic, 2, ShowAll = ShowAllMode.Always)]
+		[FunctionPropertyAttribute(FunctionPropertyCategories.Parameter, 2, ShowAll = ShowAllMode.ShowAlways)]
 		public Shrink.BackgroundMode Background
 		{
 			get

@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets a value indicating the sigma value used in the filter.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double SigmaValue
         {
             get { return (double)GetCurrentChannelParameterValue("SigmaValue"); }
@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets size of the kernel.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSize
         {
             // The combined size has no storage of its own and reports the X size.
@@ -125,7 +125,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the size of the kernel in the X direction.
         /// </summary>
         [ScalesWith(ImageDimension.X)]
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSizeX
         {
             get { return (int)GetCurrentChannelParameterValue("KernelSizeX"); }
@@ -136,7 +136,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the size of the kernel in the Y direction.
         /// </summary>
         [ScalesWith(ImageDimension.Y)]
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSizeY
         {
             get { return (int)GetCurrentChannelParameterValue("KernelSizeY"); }
@@ -146,7 +146,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the size of the kernel in the third direction.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Execute)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int KernelSize3rd
         {
             get { return (int)GetCurrentChannelParameterValue("KernelSize3rd"); }

@@ -153,7 +153,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the normalization. Auto: The dynamic range of the target
         /// data type will be used.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Process)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get
@@ -248,7 +248,7 @@ namespace Zenlelio.Micro.Processing
                 var mode = (ChannelProcessingMode)GetChannelParameterValue("ChannelProcessingMode", dataSetIndex);
                 // Auto channels with unchanged processing get their display mapping reset to the
                 // range 0 to 1; other channels keep the mapping set by the base call.
-                if ((normalization == NormalizeMode.Auto) && (mode == ChannelProcessingMode.Unchanged))
+                if ((normalization == NormalizeMode.Auto) && (mode == ChannelProcessingMode.SkipChannel))
                 {
                     ((DataMapping)displaySetting.Channels[i]).Reset(minValue, maxValue);
                 }
@@ -345,7 +345,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The output takes the input's size and pixel type as a copy before the primitive
             // writes its result into it.
-            output.InitializeFrom(input, Image2dInitializeModes.InitializeAsCopy);
+            output.InitializeFrom(input, Image2dInitializeModes.All);
 
             Sobel2d primitive = (Sobel2d)GetPrimitive();
             // The execution site is attached only for this call and detached afterwards, so the
@@ -370,7 +370,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Same steps as Execute2d for 3D blocks: initialise the output as a copy, run the
             // primitive with the site attached, then widen the channel's range.
-            output.InitializeFrom(input, Image3dInitializeModes.InitializeAsCopy);
+            output.InitializeFrom(input, Image3dInitializeModes.All);
 
             Sobel3d primitive = (Sobel3d)GetPrimitive();
             primitive.ExecuteSite = this.ExecuteSite;

@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Processing
             CanRoiProcessing = false;
             // Adds SpectrumMode as a list of the SpectrumKind values, defaulting to LogMagnitude,
             // with a localized label.
-            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("SpectrumMode", MetadataListItemCollection.ForEnum(typeof(SpectrumKind)), SpectrumKind.LogMagnitude, ShowAllMode.No));
+            Metadata.Add(new ImageProcessingFunctionPropertyMetadata("SpectrumMode", MetadataListItemCollection.ForEnum(typeof(SpectrumKind)), SpectrumKind.LogMagnitude, ShowAllMode.ShowNever));
             Metadata["SpectrumMode"].Text = Localizer.Instance.GetString("DFTViewerPlugin_SpectrumMode", "SpectrumMode");
             ImageAccessorSplitMode = ImageSubsetSplitMode.Full;
             SpectrumMode = SpectrumKind.LogMagnitude;

@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing
                 PixelType.Gray8, "@PixelTypes_Gray8|8 bit integer",
                 PixelType.Gray16, "@PixelTypes_Gray16|16 bit integer",
                 PixelType.Gray32Float, "@PixelTypes_Gray32Float|32 bit float",
-                PixelType.Gray64ComplexFloat, "@PixelTypes_Gray64ComplexFloat|64 bit complex"), PixelType.Gray8, ShowAllMode.Never));
+                PixelType.Gray64ComplexFloat, "@PixelTypes_Gray64ComplexFloat|64 bit complex"), PixelType.Gray8, ShowAllMode.ShowNever));
 
             // The slots must exist before Execute2d writes outputs2d[0] to outputs2d[2], or before
             // the colour properties index into them.
@@ -31,21 +31,21 @@ namespace Zenlelio.Micro.Processing
             OutputImages.Add(null);
         }
 
-        [FunctionProperty(FunctionPropertyCategories.SecondaryOutput, 2)]
+        [FunctionProperty(FunctionPropertyCategories.OutputImage, 2)]
         public IImage OutputBlue
         {
             get { return OutputImages[0]; }
             set { OutputImages[0] = value; }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.SecondaryOutput, 1)]
+        [FunctionProperty(FunctionPropertyCategories.OutputImage, 1)]
         public IImage OutputGreen
         {
             get { return OutputImages[1]; }
             set { OutputImages[1] = value; }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Output, 0)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage, 0)]
         public IImage OutputRed
         {
             get { return OutputImages[2]; }

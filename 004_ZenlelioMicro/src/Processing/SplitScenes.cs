@@ -62,10 +62,10 @@ namespace Zenlelio.Micro.Processing
 
         #region Properties
 
-        [FunctionProperty(FunctionPropertyCategories.Compression, 3, ShowAll = ShowAllMode.Always)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 3, ShowAll = ShowAllMode.ShowAlways)]
         public CompressionMethod Compression { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.Primary)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public virtual IImage Input
         {
             get { return InputImages.GetItemSafe(0); }
@@ -81,10 +81,10 @@ namespace Zenlelio.Micro.Processing
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Compression, 2)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
         public bool IsSceneInfoIncluded { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.Compression, 1)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
         public DirectoryInfo TargetFolder
         {
             // Assigning null restores the user's documents folder instead of leaving the folder

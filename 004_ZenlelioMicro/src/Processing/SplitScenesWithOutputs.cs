@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing
 	/// Extracts one or multiple subsets of multiscene images.
 	/// </summary>
 	[Function("SplitScenesWithOutputs", "Splits a multi scene image into the single scenes selected.")]
-	[ImageProcessing(1, 1, 1, Int32.MaxValue, AffectedImageParts.Metadata | AffectedImageParts.ImageStructure, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessRois = false, CanProcessMultiBlockImages = false)]
+	[ImageProcessing(1, 1, 1, Int32.MaxValue, AffectedImageParts.ImageMetadata | AffectedImageParts.ImageStructure, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessRois = false, CanProcessMultiBlockImages = false)]
 	public class SplitScenesWithOutputs : ImageProcessingFunction1In1Out, IExposeFunctionProperties
 	{
 		#region Fields
@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets an additional output image if more than one scene is selected.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public virtual IImage Output2
         {
             get { return base.OutputImages.GetItemSafe(1); }
@@ -310,7 +310,7 @@ namespace Zenlelio.Micro.Processing
 
             public FunctionPropertyCategories Category
             {
-                get { return FunctionPropertyCategories.Output; }
+                get { return FunctionPropertyCategories.PrimaryOutputImage; }
             }
 
             [NotNull]

@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Processing {
     /// Gets or sets the normalization mode.
     /// </summary>
     /// <value>The normalization mode.</value>
-    [FunctionProperty(FunctionPropertyCategories.ResultMode)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter)]
     public new NormalizeMode Normalization {
       get {
         return base.Normalization;

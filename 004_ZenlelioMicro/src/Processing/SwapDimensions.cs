@@ -72,14 +72,14 @@ namespace Zenlelio.Micro.Processing
 		/// Gets or sets the input image to be processed.
 		/// </summary>
 		/// <value>The input <see cref="ImageDocument" /> to process.</value>
-		[FunctionProperty(FunctionPropertyCategories.Dependencies, 0)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter, 0)]
 		public ImageDocument InputImage { get; set; }
 
 		/// <summary>
 		/// Gets or sets the first dimension to be swapped.
 		/// </summary>
 		/// <value>The first dimension to be swapped.</value>
-		[FunctionProperty(FunctionPropertyCategories.Basic, 1)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
 		public ImageDimension DimensionA
 		{
 			get { return dimensionA; }
@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Processing
 		/// Gets or sets the second dimension to be swapped.
 		/// </summary>
 		/// <value>The second dimension to be swapped.</value>
-		[FunctionProperty(FunctionPropertyCategories.Basic, 2)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
 		public ImageDimension DimensionB
 		{
 			get { return dimensionB; }

@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Processing
 
 		#region Input and Output
 
-		[FunctionProperty(FunctionPropertyCategories.Input)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
 		public IImage Input
 		{
 			get
@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Processing
 			}
 		}
 
-		[FunctionProperty(FunctionPropertyCategories.Output)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
 		public IImage Output
 		{
 			get
@@ -843,12 +843,12 @@ namespace Zenlelio.Micro.Processing
 		/// </summary>
 		public Threshold()
 		{
-			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdLowR", "Thresholds_LowR", new RangeMetadata(0, 255, 1), 0, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdHighR", "Thresholds_HighR", new RangeMetadata(0, 255, 1), 255, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdLowG", "Thresholds_LowG", new RangeMetadata(0, 255, 1), 0, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdHighG", "Thresholds_HighG", new RangeMetadata(0, 255, 1), 255, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdLowB", "Thresholds_LowB", new RangeMetadata(0, 255, 1), 0, ShowAllMode.Always));
-			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdHighB", "Thresholds_HighB", new RangeMetadata(0, 255, 1), 255, ShowAllMode.Always));
+			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdLowR", "Thresholds_LowR", new RangeMetadata(0, 255, 1), 0, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdHighR", "Thresholds_HighR", new RangeMetadata(0, 255, 1), 255, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdLowG", "Thresholds_LowG", new RangeMetadata(0, 255, 1), 0, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdHighG", "Thresholds_HighG", new RangeMetadata(0, 255, 1), 255, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdLowB", "Thresholds_LowB", new RangeMetadata(0, 255, 1), 0, ShowAllMode.ShowAlways));
+			this.Metadata.Add(new FunctionPropertyMetadata("ThresholdHighB", "Thresholds_HighB", new RangeMetadata(0, 255, 1), 255, ShowAllMode.ShowAlways));
 
 			// Set Ids.
 			this.Metadata["CreateBinary"].Id = 10000;

@@ -21,11 +21,11 @@ namespace Zenlelio.Micro.Processing
         {
             // The method list is built from the ThresholdingMethod enum, so any value added to
             // that enum shows up as a choice here.
-            Metadata["Method"] = new FunctionPropertyMetadata("Method", MetadataListItemCollection.ForEnum(typeof(ThresholdingMethod), "Thresholds"), ThresholdingMethod.Otsu, ShowAllMode.Never);
+            Metadata["Method"] = new FunctionPropertyMetadata("Method", MetadataListItemCollection.ForEnum(typeof(ThresholdingMethod), "Thresholds"), ThresholdingMethod.Otsu, ShowAllMode.ShowNever);
             Method = Metadata["Method"].GetDefaultValue<ThresholdingMethod>();
             // Both entries are inherited from ThresholdBase; here they are made always visible.
-            Metadata["CreateBinary"].ShowAll = ShowAllMode.Always;
-            Metadata["InvertResult"].ShowAll = ShowAllMode.Always;
+            Metadata["CreateBinary"].ShowAll = ShowAllMode.ShowAlways;
+            Metadata["InvertResult"].ShowAll = ShowAllMode.ShowAlways;
         }
 
         #endregion

@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Processing
         public ThresholdDynamic()
         {
             // adding properties
-            Metadata.Add(new FunctionPropertyMetadata("KernelSize", new RangeMetadata(1, 255, 2), 3, ShowAllMode.Always));
+            Metadata.Add(new FunctionPropertyMetadata("KernelSize", new RangeMetadata(1, 255, 2), 3, ShowAllMode.ShowAlways));
             // -255..255 is only the starting range; UpdateThresholdDynamicUi widens or narrows it
             // to fit the input pixel type.
             Metadata.Add(new FunctionPropertyMetadata("Threshold", new RangeMetadata(-255, 255)));

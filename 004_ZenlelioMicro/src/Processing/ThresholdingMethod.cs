@@ -16,7 +16,5 @@ namespace Zenlelio.Micro.Processing
     IsoData,
     TriangleThreshold,
     ThreeSigmaThreshold,
-    // Names that callers of another version use: they act as the default
-    Ridler = IsoData,
   }
 }

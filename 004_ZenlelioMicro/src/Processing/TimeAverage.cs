@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Processing
     /// ROIs are not processed.
     /// </summary>
     [Function("TimeAverage", "Performs an unweighted gliding average over time.")]
-    [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.Metadata,
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata,
         RequiredImageDimensions = Dimensions.T,
         NativelySupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32,
         CanProcessMultiBlockImages = false,
@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Processing
         /// negative values.
         /// </summary>
         [ValueRange(true, MinInclusive = MinAveragingLength, MaxInclusive = MaxAveragingLength, SmallStep = AveragingLengthStep, LargeStep = 10*AveragingLengthStep)]
-        [FunctionProperty(FunctionPropertyCategories.Parameters)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int AveragingLength
         {
             get
@@ -71,7 +71,7 @@ namespace Zenlelio.Micro.Processing
         }
 
         [ValueRange(false, MinInclusive = MinScalingFactor, MaxInclusive = MaxScalingFactor, SmallStep = ScalingFactorStep, LargeStep = 2.0)]
-        [FunctionProperty(FunctionPropertyCategories.Parameters)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public double ScalingFactor
         {
             get

@@ -9,7 +9,7 @@ namespace Zenlelio.Micro.Processing
     /// TimeConcatenation processing function class.
     /// </summary>
     [Function("TimeConcatenate", "Concatenates two images or image series in the time dimension.")]
-    [ImageProcessing(2, 1, AffectedImageParts.Data | AffectedImageParts.Metadata, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false, CanProcessRois = false,
+    [ImageProcessing(2, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = false, CanProcessRois = false,
         CanProcessInPlace = true)]
     public sealed class TimeConcat : ConcatBase
     {

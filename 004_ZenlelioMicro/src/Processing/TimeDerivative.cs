@@ -17,7 +17,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Processing
 {
     [Function("TimeDerivative", "Performs an unweighted gliding average over time.")]
-    [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.Metadata,
+    [ImageProcessing(1, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata,
         RequiredImageDimensions = Dimensions.T,
         NativelySupportedPixelTypes = SupportedPixelTypes.Gray8 | SupportedPixelTypes.Gray16 | SupportedPixelTypes.Bgr24 | SupportedPixelTypes.Bgr48 | SupportedPixelTypes.Bgra32,
         CanProcessMultiBlockImages = false,
@@ -90,7 +90,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the order of derivative.
         /// </summary>
         /// <value>The order of derivative.</value>
-        [FunctionProperty(FunctionPropertyCategories.Parameters)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int OrderOfDerivative
         {
             get
@@ -112,7 +112,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the input smoothing iterations.
         /// </summary>
         /// <value>The input smoothing iterations.</value>
-        [FunctionProperty(FunctionPropertyCategories.Parameters)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int InputSmoothingIterations
         {
             get
@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Processing
         /// Gets or sets the normalization.
         /// </summary>
         /// <value>The normalization.</value>
-        [FunctionProperty(FunctionPropertyCategories.Parameters)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public NormalizeMode Normalization
         {
             get

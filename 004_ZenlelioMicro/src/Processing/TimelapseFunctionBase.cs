@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Processing
             CanRoiProcessing = false;
             // Dimension3rd is read-only and always Time, so its metadata is collapsed rather than
             // offered as a choice.
-            Metadata["Dimension3rd"] = new FunctionPropertyMetadata("Dimension3rd", ThirdProcessingDimension.Time)
+            Metadata["Dimension3rd"] = new FunctionPropertyMetadata("Dimension3rd", ThirdProcessingDimension.T)
             {
                 Visibility = Visibility.Collapsed
             };
@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.Processing
         {
             get
             {
-                return ThirdProcessingDimension.Time;
+                return ThirdProcessingDimension.T;
             }
         }
 

@@ -54,11 +54,11 @@ namespace Zenlelio.Micro.Processing
         public Valleys()
         {
             // Hidden by default; UpdateMetadata shows it only when the input is tiled.
-            Metadata.Add(new FunctionPropertyMetadata("ProcessTiles", null, false, ShowAllMode.Never));
-            Metadata.Add(new FunctionPropertyMetadata("Sigma", new RangeMetadata(0, 100, 0.01), 1.8, ShowAllMode.Always));
+            Metadata.Add(new FunctionPropertyMetadata("ProcessTiles", null, false, ShowAllMode.ShowNever));
+            Metadata.Add(new FunctionPropertyMetadata("Sigma", new RangeMetadata(0, 100, 0.01), 1.8, ShowAllMode.ShowAlways));
             // A fraction from 0 to 1 of the per-plane maximum gradient, not an absolute grey
             // value.
-            Metadata.Add(new FunctionPropertyMetadata("Threshold", new RangeMetadata(0, 1, 0.01), 0.0, ShowAllMode.Always));
+            Metadata.Add(new FunctionPropertyMetadata("Threshold", new RangeMetadata(0, 1, 0.01), 0.0, ShowAllMode.ShowAlways));
 
             ProcessTiles = Metadata["ProcessTiles"].GetDefaultValue<bool>();
             Sigma = Metadata["Sigma"].GetDefaultValue<double>();

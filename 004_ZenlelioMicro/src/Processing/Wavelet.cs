@@ -30,6 +30,5 @@ namespace Zenlelio.Micro.Processing
     DualTreeQShift,
     FwtBiorthogonalFilter2,
     Sym4,
-    Db4 = Daubechies4,
   }
 }

@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Processing
 			// Set first so the padding border has a value if UpdateUI below builds a primitive,
 			// which reads BorderSlice.
 			paddingBorder = Image3dBorder.Empty;
-			Metadata.Add(new FunctionPropertyMetadata("ProcessTiles", null, false, ShowAllMode.Never));
+			Metadata.Add(new FunctionPropertyMetadata("ProcessTiles", null, false, ShowAllMode.ShowNever));
             Metadata.Add(new FunctionPropertyMetadata("Wavelet"));
             Metadata.Add(new FunctionPropertyMetadata("Levels", new RangeMetadata(1, 10, 1), 1));
             Metadata.Add(new FunctionPropertyMetadata("Dimension", processingDimensionListMetadata, ProcessingDimensions.XY));

@@ -45,10 +45,10 @@ namespace Zenlelio.Micro.Processing
 
 			// ProcessTiles starts hidden; UpdateProcessingTilesUI shows it only when the input
 			// image has tiled bounds.
-			Metadata.Add(new FunctionPropertyMetadata(ReflectionHelper.GetMemberName(() => ProcessTiles), visible: ShowAllMode.Hidden, defaultValue: false));
+			Metadata.Add(new FunctionPropertyMetadata(ReflectionHelper.GetMemberName(() => ProcessTiles), null, false, ShowAllMode.ShowNever));
 			Metadata.Add(new FunctionPropertyMetadata(ReflectionHelper.GetMemberName(() => Wavelet)));
-			Metadata.Add(new FunctionPropertyMetadata(ReflectionHelper.GetMemberName(() => Levels), visible: ShowAllMode.Visible, metaData: new RangeMetadata(min: 1, max: 10, small: 1), defaultValue: 1));
-			Metadata.Add(new FunctionPropertyMetadata(ReflectionHelper.GetMemberName(() => Dimension), visible: ShowAllMode.Visible, metaData: dims, defaultValue: ProcessingDimensions.XY));
+			Metadata.Add(new FunctionPropertyMetadata(ReflectionHelper.GetMemberName(() => Levels), new RangeMetadata(1, 10, 1), 1, ShowAllMode.ShowAlways));
+			Metadata.Add(new FunctionPropertyMetadata(ReflectionHelper.GetMemberName(() => Dimension), dims, ProcessingDimensions.XY, ShowAllMode.ShowAlways));
 			Metadata[ReflectionHelper.GetMemberName(() => Dimension)].Text = "Wavelet dimension";
 			Metadata.Add(new FunctionPropertyMetadata(ReflectionHelper.GetMemberName(() => Stationary)));
 			// Reading the defaults back from the metadata makes the initial property values match
@@ -624,7 +624,7 @@ namespace Zenlelio.Micro.Processing
 			}
 			else
 			{
-				inputImageAccessor.CopyTo(outputAccessor);
+				outputAccessor.CopyPixelsFromOtherAccessor(inputImageAccessor);
 			}
 
 			for (currentLevel = Levels - 1; currentLevel >= 0; currentLevel--)
@@ -810,7 +810,7 @@ namespace Zenlelio.Micro.Processing
 			}
 			else
 			{
-				inputImageAccessor.CopyTo(outputAccessor);
+				outputAccessor.CopyPixelsFromOtherAccessor(inputImageAccessor);
 			}
 
 			for (currentLevel = Levels - 1; currentLevel >= 0; currentLevel--)

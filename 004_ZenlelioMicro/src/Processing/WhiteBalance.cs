@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Processing
 		/// <value>
 		///   <c>true</c> if automatic; otherwise, <c>false</c>.
 		/// </value>
-		[FunctionProperty(FunctionPropertyCategories.ToolBar)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public bool Auto
 		{
 			// Values are kept per current channel, matching HasMultiChannelPropertiesOverride
@@ -69,7 +69,7 @@ namespace Zenlelio.Micro.Processing
 		/// <value>
 		/// The white spot.
 		/// </value>
-		[FunctionProperty(FunctionPropertyCategories.ToolBar)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public Bgr48Pixel WhiteSpot
 		{
 			get
@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.Processing
 		/// <value>
 		/// The temperature delta.
 		/// </value>
-		[FunctionProperty(FunctionPropertyCategories.ToolBar)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public int TemperatureDelta
 		{
 			get { return (int)GetCurrentChannelParameterValue("TemperatureDelta"); }

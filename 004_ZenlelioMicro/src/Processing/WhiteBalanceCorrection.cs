@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing
 		public WhiteBalanceCorrection()
 		{
 			this.TileMode = Image2dTileMode.RandomAccessTileMode;
-			((FunctionMetadataDictionary)this.Metadata).Add(new FunctionPropertyMetadata("TemperatureDelta", new RangeMetadata(-300, 300, 1, 10), 0, ShowAllMode.No));
+			((FunctionMetadataDictionary)this.Metadata).Add(new FunctionPropertyMetadata("TemperatureDelta", new RangeMetadata(-300, 300, 1, 10), 0, ShowAllMode.ShowNever));
 			this.CanProcessInplace = true;
 		}
 

@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing
             this.Basins = false;
             // Registers Basins in the property metadata with a default of false, matching the
             // value set just above.
-            base.Metadata.Add(new FunctionPropertyMetadata("Basins", "MorphologyProcessing_Basins", null, false, ShowAllMode.Default));
+            base.Metadata.Add(new FunctionPropertyMetadata("Basins", "MorphologyProcessing_Basins", null, false, ShowAllMode.ShowAlways));
         }
 
         public override bool SupportsInputPixelType(PixelType pixelType)

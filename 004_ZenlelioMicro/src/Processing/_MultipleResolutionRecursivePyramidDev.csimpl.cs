@@ -12,7 +12,7 @@ namespace Zenlelio.Micro.Processing
   using Zenlelio.Micro.Processing.Components;
   using Zenlelio.Micro.Reflection;
 
-  [ImageProcessingAttribute(1, 0, AffectedImageParts.Data | AffectedImageParts.ImageMetadata | AffectedImageParts.Attachments | AffectedImageParts.Metadata, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = true, CanProcessRois = false, SuppressPyramid = true)]
+  [ImageProcessingAttribute(1, 0, AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata | AffectedImageParts.Attachments | AffectedImageParts.ImageMetadata, SupportedImageTypes = SupportedImageTypes.IImage, CanProcessMultiBlockImages = true, CanProcessRois = false, SuppressPyramid = true)]
   [FunctionAttribute("MultipleResolutionRecursivePyramidDev", "Publishes the internal parameters of the algorithm.")]
   internal class MultipleResolutionRecursivePyramidDev : MultipleResolutionRecursivePyramid, IDynamicMetadata
   {
@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing
     /// Hides the base property only to attach the function property attribute; reads and writes go
     /// straight to the base value, so both properties always agree.
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Common, 1)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
     public new bool AvoidTileBorderArtifacts
     {
       get
@@ -35,7 +35,7 @@ namespace Zenlelio.Micro.Processing
       }
     }
 
-    [FunctionProperty(FunctionPropertyCategories.Common, 2)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
     public new bool ForceSingleThreadedExecution
     {
       get

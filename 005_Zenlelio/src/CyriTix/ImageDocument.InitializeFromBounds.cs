@@ -21,5 +21,15 @@ namespace CyriTix
         {
             this.InitializeFrom(source, source.PixelType, bounds, false);
         }
+
+        /// <summary>
+        /// The form TimelapseFunctionBase calls before it adds the sub blocks itself: no sub
+        /// blocks, the document bounds set to the given ones.
+        /// </summary>
+        public void Initialize(SubsetBounds bounds)
+        {
+            this.DisposeSubBlocks();
+            this.ChangeBounds(bounds);
+        }
     }
 }

@@ -35,7 +35,8 @@ namespace CyriTix
         Container = 12,
 
         // Names that callers of another version use
-        Bounds
+        Bounds,
+        Start
     }
 
     public enum CachingMode
@@ -69,8 +70,6 @@ namespace CyriTix
         I2,
         BitsPerPixel8,
         SingleUShort,
-        C1 = Gray,
-        N = Gray
     }
 
     /// <summary>
@@ -123,20 +122,9 @@ namespace CyriTix
         Zfull = 279,
         // The half pupil index of an acquisition (013 HalfPupilSetup): no letter of the CZI dimensions
         HalfPupil = 280,
-        Two = 280,
         // The focus map of an acquisition (013 FocusMapSetup): no letter of the CZI dimensions
         AutofocusMap = 281,
         // Names that callers of another version use
-        Channel = C,
-        CHANNEL = C,
-        Time = T,
-        Rotation = R,
-        Phase = H,
-        Illumination = I,
-        Views = V,
-        MOSAIC = M,
-        SCENE = S,
-        Unknown = None,
         U = 282,
         X3d = 283,
         Y3d = 284,
@@ -149,15 +137,7 @@ namespace CyriTix
         Focus = 291,
         Plane = 292,
         // Names that callers of another version use
-        StackZ = Z,
         Unit = 293,
-        // Names that the acquisition's processing filters (013) use for the dimensions and "none"
-        TIndex = T,
-        BIndex = B,
-        SIndex = S,
-        CIndex = C,
-        Mosaic = M,
-        Unset = None,
     }
 
     [Flags]
@@ -197,7 +177,6 @@ namespace CyriTix
         DoNotCopyMetadata = 1 << 17,
         PhysicalPositions = 1 << 18,
         ProcessingChannelMap = 1 << 19,
-        Data = Pixels,
         InitializeDimensionsAndFormat = 1 << 20,
         CopyAnnotations = 1 << 21,
         DeleteAnnotations = 1 << 22,
@@ -238,26 +217,6 @@ namespace CyriTix
         FlipRotate = Flip | Rotate,
         ReverseRotate = Reverse | Rotate,
         FlipReverseRotate = Flip | Reverse | Rotate,
-
-        // The same eight orientations under the names that the camera and image code use: Flip
-        // turns the image upside down, Reverse mirrors it left to right, Rotate turns it 90
-        // degrees clockwise (and exchanges the axes).
-        Normal = Original,
-        None = Original,
-        ImageOriginal = Original,
-        VFlip = Flip,
-        FlipVertically = Flip,
-        HFlip = Reverse,
-        FlipHorizontally = Reverse,
-        Rotate180 = FlipReverse,
-        Transpose = Rotate,
-        Rot90CW = Rotate,
-        Rotate90Clockwise = Rotate,
-        MirrorAtMinus45Diagonal = FlipRotate,
-        MirrorAt45Diagonal = ReverseRotate,
-        Rot90CCW = FlipReverseRotate,
-        Rotate90CounterClockwise = FlipReverseRotate,
-        RotateFlipReverse = FlipReverseRotate,
 
         /// <summary>
         /// No valid orientation: the value read back when a stored orientation cannot be parsed.
@@ -360,7 +319,6 @@ namespace CyriTix
         Thumbnail,
         WholeImage,
         // A tile of a pyramid layer above the full resolution, made from several sub-blocks (013's pyramid filter)
-        LayerN = MultiSubblock,
     }
 
     public enum ReferenceDimensionalitySubset
@@ -369,11 +327,6 @@ namespace CyriTix
         AllT,
         AllZ,
         AllTAndZ,
-        // Names that callers of another version use
-        CurrentPlane = Current2D,
-        Volume = AllZ,
-        Timelapse = AllT,
-        VolumeAcrossTime = AllTAndZ,
     }
 
     public enum SaveCompressionMode

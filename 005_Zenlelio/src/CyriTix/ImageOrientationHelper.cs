@@ -212,8 +212,8 @@ namespace CyriTix
 		public static bool IsImageOrientationValid(ImageOrientation orientation)
 		{
 			// Relies on the enum values being contiguous from Normal to RotateFlipReverse.
-			if ((int)orientation < (int)ImageOrientation.Normal) return false;
-			if ((int)orientation > (int)ImageOrientation.RotateFlipReverse) return false;
+			if ((int)orientation < (int)ImageOrientation.Original) return false;
+			if ((int)orientation > (int)ImageOrientation.FlipReverseRotate) return false;
 			return true;
 		}
 

@@ -57,20 +57,7 @@ namespace CyriTix
         na,
         s16,
         Gray32Complex,
-        Unspecified = None,
-        Unknown = None,
         // Names that callers of another version use
         RGB24 = 48,
-        Gray_16s = _16sSingleComponentGrayScale,
-        GrayscaleIntegerMaX = Gray16,
-        Monochrome8 = Gray8,
-        Monochrome16 = Gray16,
-        Monochrome32 = Gray32Float,
-        Rgb24 = Bgr24,
-        Rgb48 = Bgr48,
-        Rgb96 = Bgr96Float,
-        Float = Gray32Float,
-        CH = Gray8,
-        FL2 = Gray32Float
     }
 }

@@ -285,7 +285,7 @@ namespace Zenlelio.Micro.Devices.Controls
                     // no progress display, no confirmation or error dialogs, and allow undo.
                     Win32.ShellFileOperation shellFileOperation = new Win32.ShellFileOperation();
                     shellFileOperation.From = documentInfo.FileInfo.FullName;
-                    shellFileOperation.FileOperation = Win32.FileOperation.FO_DELETE;
+                    shellFileOperation.FileOperation = Win32.FileOperation.Delete;
                     shellFileOperation.FileOperationFlags = Win32.FileOperationFlags.Silent | Win32.FileOperationFlags.NoConfirmation | Win32.FileOperationFlags.AllowUndo | Win32.FileOperationFlags.NoConfirmMakingDirectory | Win32.FileOperationFlags.NoErrorUI;
                     shellFileOperation.Execute();
                     // After the delete, the stored search is repeated into the bound collection so

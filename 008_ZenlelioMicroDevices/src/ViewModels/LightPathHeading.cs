@@ -34,14 +34,5 @@ namespace Zenlelio.Micro.Devices.ViewModels
         UprightTrino_backward,
         Quattro_left,
 
-        north = North,
-        east = East,
-        south = South,
-        west = West,
-        northEast = NorthEast,
-        southEast = SouthEast,
-        southWest = SouthWest,
-        northWest = NorthWest,
-        undefined = Undefined,
     }
 }

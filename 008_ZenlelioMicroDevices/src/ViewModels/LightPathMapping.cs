@@ -104,11 +104,11 @@ namespace Zenlelio.Micro.Devices.ViewModels
             // side.
             if (isInverted)
             {
-                return LightPathHeading.north;
+                return LightPathHeading.North;
             }
             else
             {
-                return LightPathHeading.south;
+                return LightPathHeading.South;
             }
         }
 
@@ -124,11 +124,11 @@ namespace Zenlelio.Micro.Devices.ViewModels
             // stand such a successor goes north and on an inverted one south.
             if (isInverted)
             {
-                return LightPathHeading.south;
+                return LightPathHeading.South;
             }
             else
             {
-                return LightPathHeading.north;
+                return LightPathHeading.North;
             }
         }
 
@@ -142,43 +142,43 @@ namespace Zenlelio.Micro.Devices.ViewModels
             // Pairs each of the eight compass values with the value 180 degrees round from it.
             // GetPossibleHeading relies on this to keep a successor from being drawn back onto its
             // device: for example, a device at east makes west the forbidden direction.
-            if (heading == LightPathHeading.west)
+            if (heading == LightPathHeading.West)
             {
-                return LightPathHeading.east;
+                return LightPathHeading.East;
             }
-            else if (heading == LightPathHeading.east)
+            else if (heading == LightPathHeading.East)
             {
-                return LightPathHeading.west;
+                return LightPathHeading.West;
             }
-            else if (heading == LightPathHeading.north)
+            else if (heading == LightPathHeading.North)
             {
-                return LightPathHeading.south;
+                return LightPathHeading.South;
             }
-            else if (heading == LightPathHeading.south)
+            else if (heading == LightPathHeading.South)
             {
-                return LightPathHeading.north;
+                return LightPathHeading.North;
             }
-            else if (heading == LightPathHeading.northEast)
+            else if (heading == LightPathHeading.NorthEast)
             {
-                return LightPathHeading.southWest;
+                return LightPathHeading.SouthWest;
             }
-            else if (heading == LightPathHeading.northWest)
+            else if (heading == LightPathHeading.NorthWest)
             {
-                return LightPathHeading.southEast;
+                return LightPathHeading.SouthEast;
             }
-            else if (heading == LightPathHeading.southEast)
+            else if (heading == LightPathHeading.SouthEast)
             {
-                return LightPathHeading.northWest;
+                return LightPathHeading.NorthWest;
             }
-            else if (heading == LightPathHeading.southWest)
+            else if (heading == LightPathHeading.SouthWest)
             {
-                return LightPathHeading.northEast;
+                return LightPathHeading.NorthEast;
             }
 
             // Undefined, and any value other than the eight handled above, comes back as
             // undefined. For a device with an undefined heading, GetPossibleHeading therefore
             // forbids only undefined, which its scan skips anyway.
-            return LightPathHeading.undefined;
+            return LightPathHeading.Undefined;
         }
 
         /// <summary>
@@ -246,18 +246,18 @@ namespace Zenlelio.Micro.Devices.ViewModels
             // Always returns exactly one heading, whatever the number of successors. Path types
             // other than observation and epi leave this value undefined, so the caller receives a
             // single undefined entry rather than an empty list.
-            LightPathHeading outputHeading = LightPathHeading.undefined;
+            LightPathHeading outputHeading = LightPathHeading.Undefined;
 
             switch (lightPathType)
             {
-                case LightPathType.ObservationPath:
+                case LightPathType.Observation:
                     // On an inverted stand the successor goes south if the chain of observation
                     // predecessors reaches a camera adapter on the baseport changer's front port.
                     // Because of the short-circuit &&, IsObservationPathFromFrontPort is evaluated
                     // only when isInverted is true.
                     if (isInverted && IsObservationPathFromFrontPort(device))
                     {
-                        outputHeading = LightPathHeading.south;
+                        outputHeading = LightPathHeading.South;
                     }
                     else
                     {
@@ -267,19 +267,19 @@ namespace Zenlelio.Micro.Devices.ViewModels
                         // east.
                         switch (predecessorHeading)
                         {
-                            case LightPathHeading.east:                                
-                            case LightPathHeading.west:
-                                outputHeading = LightPathHeading.north;
+                            case LightPathHeading.East:                                
+                            case LightPathHeading.West:
+                                outputHeading = LightPathHeading.North;
                                 break;
                             default:
-                                outputHeading = LightPathHeading.east;
+                                outputHeading = LightPathHeading.East;
                                 break;
                         }
                     }
 
                     break;
 
-                case LightPathType.EpiPath:
+                case LightPathType.Reflected:
                     // The epi path passes straight through, so the successor keeps the
                     // predecessor's heading.
                     outputHeading = predecessorHeading;
@@ -331,29 +331,29 @@ namespace Zenlelio.Micro.Devices.ViewModels
             if (observationPathSuccessorComponentId.Contains("Left"))
             {
                 // Passes the device heading first and north second.
-                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.north);
+                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.North);
             }
             else if (observationPathSuccessorComponentId.Contains("Right"))
             {                
-                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.north);
+                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.North);
             }
             else if (observationPathSuccessorComponentId.Contains("BaseportChanger_Frontport"))
             {
                 // The front port of the baseport changer pairs the device heading with south. A
                 // device at south therefore collapses to the northWest and northEast diagonals.
-                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.south);
+                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.South);
             }
             else if (observationPathSuccessorComponentId.Contains("BaseportChanger_Baseport"))
             {
                 // Here the roles swap: south is passed first and the device heading second. A
                 // device at south therefore yields northWest and northEast; any other device gives
                 // south and the device heading, in the order the helper chooses.
-                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, LightPathHeading.south, deviceHeading);
+                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, LightPathHeading.South, deviceHeading);
             }
             else if (observationPathSuccessorComponentId.Contains("InfinitySpacePortChanger"))
             {
                 // Same pairing as the left and right ports.
-                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.north);
+                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.North);
             }
             else if (observationPathSuccessorComponentId.Contains("Tube_Cameraport"))
             {                
@@ -362,15 +362,15 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 // side ports.
                 if (isInverted)
                 {
-                    return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, LightPathHeading.south, deviceHeading);
+                    return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, LightPathHeading.South, deviceHeading);
                 }
 
-                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.north);
+                return DoubleCameraAdapterSuccessorMappingHelper(observationPathSuccessorComponentId, deviceHeading, LightPathHeading.North);
             }
 
             // No recognised id, including the case of no observation successor at all: a fixed
             // south, north pair is returned without consulting the helper.
-            return new List<LightPathHeading>() { LightPathHeading.south, LightPathHeading.north };
+            return new List<LightPathHeading>() { LightPathHeading.South, LightPathHeading.North };
         }
 
         /// <summary>
@@ -384,25 +384,25 @@ namespace Zenlelio.Micro.Devices.ViewModels
         {
             if (first == second)
             {
-                if (first == LightPathHeading.south)
+                if (first == LightPathHeading.South)
                 {
-                    first = LightPathHeading.northWest;
-                    second = LightPathHeading.northEast;
+                    first = LightPathHeading.NorthWest;
+                    second = LightPathHeading.NorthEast;
                 }
-                else if (first == LightPathHeading.north)
+                else if (first == LightPathHeading.North)
                 {
-                    first = LightPathHeading.southWest;
-                    second = LightPathHeading.southEast;                    
+                    first = LightPathHeading.SouthWest;
+                    second = LightPathHeading.SouthEast;                    
                 }
-                else if (first == LightPathHeading.east)
+                else if (first == LightPathHeading.East)
                 {
-                    first = LightPathHeading.southWest;
-                    second = LightPathHeading.northWest;
+                    first = LightPathHeading.SouthWest;
+                    second = LightPathHeading.NorthWest;
                 }
-                else if (first == LightPathHeading.west)
+                else if (first == LightPathHeading.West)
                 {
-                    first = LightPathHeading.southEast;
-                    second = LightPathHeading.northEast;
+                    first = LightPathHeading.SouthEast;
+                    second = LightPathHeading.NorthEast;
                 }
             }
 
@@ -440,7 +440,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
             // Each path type places every successor on one heading by a fixed rule, so several
             // successors on the same path share a heading; only the oblique branch spreads them
             // out. Path types not listed here yield an empty list.
-            if (lightPathType == LightPathType.ObservationPath)
+            if (lightPathType == LightPathType.Observation)
             {
                 foreach (LightPathDevice successor in lightPath.Successors)
                 {
@@ -449,7 +449,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     successorHeadings.Add(LightPathMapping.InvertedSouthNorthMapping(isInverted));
                 }
             }
-            else if (lightPathType == LightPathType.EpiPath)
+            else if (lightPathType == LightPathType.Reflected)
             {
                 foreach (LightPathDevice successor in lightPath.Successors)
                 {
@@ -457,7 +457,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     // successor follows the observation side's north/south rule.
                     if (successor.ComponentId == ComponentIds.ReoRLLamp)
                     {
-                        successorHeadings.Add(LightPathHeading.west);
+                        successorHeadings.Add(LightPathHeading.West);
                     }
                     else
                     {
@@ -466,7 +466,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     
                 }                
             }
-            else if (lightPathType == LightPathType.TransmittedLightPath)
+            else if (lightPathType == LightPathType.Transmitted)
             {
                 foreach (LightPathDevice successor in lightPath.Successors)
                 {
@@ -475,7 +475,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     successorHeadings.Add(LightPathMapping.InvertedNorthSouthMapping(isInverted));
                 }
             }
-            else if (lightPathType == LightPathType.ObliqueObservationPath)
+            else if (lightPathType == LightPathType.Oblique)
             {
                 foreach (LightPathDevice successor in lightPath.Successors)
                 {
@@ -525,11 +525,11 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     // heading.
                     if (successor.ComponentId.Contains("left", true))
                     {
-                        successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.west, deviceHeading));
+                        successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.West, deviceHeading));
                     }
                     else if (successor.ComponentId.Contains("right", true))
                     {
-                        successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.east, deviceHeading));
+                        successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.East, deviceHeading));
                     }
                     else
                     {
@@ -567,14 +567,14 @@ namespace Zenlelio.Micro.Devices.ViewModels
             // Observation successors all continue on the device's own heading without a collision
             // check, so several successors stack on that one heading. Path types other than
             // observation and epi give an empty list.
-            if (lightPathType == LightPathType.ObservationPath)
+            if (lightPathType == LightPathType.Observation)
             {
                 foreach (LightPathDevice successor in lightPath.Successors)
                 {
                     successorHeadings.Add(deviceHeading);
                 }
             }
-            else if (lightPathType == LightPathType.EpiPath)
+            else if (lightPathType == LightPathType.Reflected)
             {
                 foreach (LightPathDevice successor in lightPath.Successors)
                 {
@@ -583,7 +583,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     // that are also part of the observation path keep the device's heading.
                     if (successor.ObservationPath.Predecessor == null && successor.ObservationPath.Successors.Count == 0)
                     {
-                        successorHeadings.Add(LightPathHeading.east);
+                        successorHeadings.Add(LightPathHeading.East);
                     }
                     else
                     {
@@ -615,7 +615,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
 
             // Exactly one east heading is returned however many successors the device has, and
             // none of the other parameters is consulted.
-            return new List<LightPathHeading>() { LightPathHeading.east };
+            return new List<LightPathHeading>() { LightPathHeading.East };
         }
         
         /// <summary>
@@ -655,7 +655,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 else if (successor.ComponentId.Contains("_front", true))
                 {
                     // The front port asks for east.
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.east, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.East, deviceHeading));
                 }
                 else if (successor.ComponentId.Contains("eyepiece", true))
                 {
@@ -705,11 +705,11 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 else if (successor.ComponentId.Contains("left", true))
                 {
                     // The left port asks for west.
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.west, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.West, deviceHeading));
                 }
                 else if (successor.ComponentId.Contains("right", true))
                 {
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.east, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.East, deviceHeading));
                 }
                 else if (successor.ComponentId.Contains("adapter", true))
                 {
@@ -717,7 +717,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     // whichever comes later in the successor list is shifted by
                     // GetPossibleHeading. For example, "left" takes west first and an adapter
                     // after it moves to the next free heading.
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.west, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.West, deviceHeading));
                 }                   
                 else
                 {
@@ -757,22 +757,22 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 }
                 else if (successor.ComponentId.Contains("left", true))
                 {
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.west, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.West, deviceHeading));
                 }
                 else if (successor.ComponentId.Contains("right", true))
                 {
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.east, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.East, deviceHeading));
                 }           
                 else if (successor.ComponentId.Contains("cameraport", true))
                 {
                     // The camera port asks for east and the double-adapter id asks for west, the
                     // same as right and left. Because "left" and "right" are tested first, an id
                     // containing either word never reaches these two tests.
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.east, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.East, deviceHeading));
                 }
                 else if (successor.ComponentId.Contains("double", true))
                 {
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.west, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.West, deviceHeading));
                 }     
                 else
                 {
@@ -817,23 +817,23 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     // the device are therefore kept as they are. The tests run in order, back
                     // before front before left before external before internal, which settles ids
                     // that carry more than one marker.
-                    successorHeadings.Add(LightPathHeading.north);
+                    successorHeadings.Add(LightPathHeading.North);
                 }
                 else if (successor.ComponentId.Contains("front", true))
                 {
-                    successorHeadings.Add(LightPathHeading.east);
+                    successorHeadings.Add(LightPathHeading.East);
                 }
                 else if (successor.ComponentId.Contains("left", true))
                 {
-                    successorHeadings.Add(LightPathHeading.west);
+                    successorHeadings.Add(LightPathHeading.West);
                 }
                 else if (successor.ComponentId.Contains("external", true))
                 {
-                    successorHeadings.Add(LightPathHeading.west);
+                    successorHeadings.Add(LightPathHeading.West);
                 }
                 else if (successor.ComponentId.Contains("internal", true))
                 {
-                    successorHeadings.Add(LightPathHeading.east);
+                    successorHeadings.Add(LightPathHeading.East);
                 }
                 else
                 {
@@ -876,11 +876,11 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 }
                 else if (successor.ComponentId.Contains("left", true))
                 {
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.west, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.West, deviceHeading));
                 }
                 else if (successor.ComponentId.Contains("right", true))
                 {
-                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.east, deviceHeading));
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.East, deviceHeading));
                 }
                 else if (successor.ComponentId.Contains("adapter", true))
                 {
@@ -894,7 +894,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     }
                     else
                     {
-                        successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.east, deviceHeading));
+                        successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.East, deviceHeading));
                     }
                 }
                 else if (successor.ComponentId.Contains("ExtFilterwheel", true))
@@ -943,7 +943,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 {
                     // Successors whose id mentions "changer" are drawn east. All others take the
                     // north/south default directly, so two of them share a heading.
-                    successorHeadings.Add(LightPathHeading.east);
+                    successorHeadings.Add(LightPathHeading.East);
                 }
                 else
                 {
@@ -1000,7 +1000,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     }
                     else
                     {
-                        successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.east, deviceHeading));
+                        successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, LightPathHeading.East, deviceHeading));
                     }                    
                 }
             }
@@ -1044,7 +1044,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 }
                 else
                 {
-                    successorHeadings.Add(LightPathHeading.east);
+                    successorHeadings.Add(LightPathHeading.East);
                 }
             }
 
@@ -1085,7 +1085,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 }
                 else
                 {
-                    successorHeadings.Add(LightPathHeading.east);
+                    successorHeadings.Add(LightPathHeading.East);
                 }
             }
 
@@ -1113,9 +1113,9 @@ namespace Zenlelio.Micro.Devices.ViewModels
             
             foreach (LightPathDevice successor in lightPath.Successors)
             {
-                if (lightPathType == LightPathType.ObservationPath)
+                if (lightPathType == LightPathType.Observation)
                 {
-                    LightPathHeading orientation = LightPathHeading.undefined;
+                    LightPathHeading orientation = LightPathHeading.Undefined;
 
                     // The orientation comes from the heading recorded on DefaultMapping under the
                     // "CSUControl" key, and only when a Microscope instance exists and reports
@@ -1147,11 +1147,11 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     }
                     else if (successor.ComponentId.Contains("left", true))
                     {
-                        successorHeadings.Add(LightPathHeading.northEast);
+                        successorHeadings.Add(LightPathHeading.NorthEast);
                     }
                     else if (successor.ComponentId.Contains("top", true))
                     {
-                        successorHeadings.Add(LightPathHeading.northWest);
+                        successorHeadings.Add(LightPathHeading.NorthWest);
                     }
                 }
                 else
@@ -1191,9 +1191,9 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 // Successors that are the CSU port changer type, and every successor on the epi
                 // path, are placed from the "CSUControl" orientation. All other successors keep
                 // the device's heading.
-                if ((successor is YokogawaCSUPortChanger) || lightPathType == LightPathType.EpiPath)
+                if ((successor is YokogawaCSUPortChanger) || lightPathType == LightPathType.Reflected)
                 {
-                    LightPathHeading orientation = LightPathHeading.undefined;
+                    LightPathHeading orientation = LightPathHeading.Undefined;
 
                     if ((Microscope.Instance != null) && (Microscope.Instance.HasDevice("CSUControl")) &&
                         LightPathMapping.DefaultMapping.ActuallyAssignedHeadings.ContainsKey("CSUControl"))
@@ -1208,11 +1208,11 @@ namespace Zenlelio.Micro.Devices.ViewModels
                     // northWest.
                     if (orientation.ToString().ToLower().Contains("west"))
                     {
-                        successorHeadings.Add(LightPathHeading.northEast);
+                        successorHeadings.Add(LightPathHeading.NorthEast);
                     }
                     else if (orientation.ToString().ToLower().Contains("east"))
                     {
-                        successorHeadings.Add(LightPathHeading.northWest);
+                        successorHeadings.Add(LightPathHeading.NorthWest);
                     }
                     else
                     {
@@ -1352,7 +1352,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
             {
                 foreach (LightPathDevice successor in lightPath.Successors)
                 {
-                    successorHeadings.Add(LightPathHeading.east);
+                    successorHeadings.Add(LightPathHeading.East);
                 }
             }
             
@@ -1388,11 +1388,11 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 // b south.
                 if (successor.ComponentId.Contains("right", true))
                 {
-                    successorHeadings.Add(LightPathHeading.east);
+                    successorHeadings.Add(LightPathHeading.East);
                 }
-                else if ((device.TransmittedLightPath.Predecessor is Specimen) && (!successorHeadings.Contains(LightPathHeading.west)))
+                else if ((device.TransmittedLightPath.Predecessor is Specimen) && (!successorHeadings.Contains(LightPathHeading.West)))
                 {
-                    successorHeadings.Add(LightPathHeading.west);
+                    successorHeadings.Add(LightPathHeading.West);
                 }
                 else
                 {
@@ -1420,9 +1420,9 @@ namespace Zenlelio.Micro.Devices.ViewModels
 
             // On the epi path exactly two headings, west then east, are returned whatever the
             // successor count.
-            if (lightPathType == LightPathType.EpiPath)
+            if (lightPathType == LightPathType.Reflected)
             {
-                return new List<LightPathHeading>() { LightPathHeading.west, LightPathHeading.east };
+                return new List<LightPathHeading>() { LightPathHeading.West, LightPathHeading.East };
             }
 
             // Every other path gives no headings.
@@ -1749,7 +1749,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
             // Devices on the oblique observation path are always shown. This check runs before the
             // dictionary lookup, so even a location registered as hidden or collapsed appears on
             // that path.
-            if (lightPathType == LightPathType.ObliqueObservationPath)
+            if (lightPathType == LightPathType.Oblique)
             {
                 return Visibility.Visible;
             }
@@ -1790,7 +1790,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
             {
                 foreach (LightPathHeading heading in Enum.GetValues(typeof(LightPathHeading)))
                 {
-                    if (!successorHeadings.Contains(heading) && (heading != opposite) && (heading != LightPathHeading.undefined))
+                    if (!successorHeadings.Contains(heading) && (heading != opposite) && (heading != LightPathHeading.Undefined))
                     {
                         return heading;
                     }
@@ -1816,24 +1816,24 @@ namespace Zenlelio.Micro.Devices.ViewModels
             // Hands out only diagonals, going clockwise from southEast, so oblique successors
             // never sit on the straight axes. Once all four diagonals are used, undefined is
             // returned.
-            if (!successorHeadings.Contains(LightPathHeading.southEast))
+            if (!successorHeadings.Contains(LightPathHeading.SouthEast))
             {
-                return LightPathHeading.southEast;
+                return LightPathHeading.SouthEast;
             }
-            else if (!successorHeadings.Contains(LightPathHeading.southWest))
+            else if (!successorHeadings.Contains(LightPathHeading.SouthWest))
             {
-                return LightPathHeading.southWest;
+                return LightPathHeading.SouthWest;
             }
-            else if (!successorHeadings.Contains(LightPathHeading.northWest))
+            else if (!successorHeadings.Contains(LightPathHeading.NorthWest))
             {
-                return LightPathHeading.northWest;
+                return LightPathHeading.NorthWest;
             }
-            else if (!successorHeadings.Contains(LightPathHeading.northEast))
+            else if (!successorHeadings.Contains(LightPathHeading.NorthEast))
             {
-                return LightPathHeading.northEast;
+                return LightPathHeading.NorthEast;
             }
 
-            return LightPathHeading.undefined;
+            return LightPathHeading.Undefined;
         }
 
         /// <summary>

@@ -205,7 +205,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
             {
                 refractiveIndex = 1.000293;
             }
-            else if (immersionTypes == ObjectiveImmersionTypes.Glycerol)
+            else if (immersionTypes == ObjectiveImmersionTypes.Glycerine)
             {
                 refractiveIndex = 1.47;
             }

@@ -207,7 +207,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
 
             // The buffer is filled as delivered; the orientation computed above is applied only at
             // the end, and only when ApplyImageOrientation is set.
-            cameraImageStream.DataOrientation = ImageOrientation.None;
+            cameraImageStream.DataOrientation = ImageOrientation.Original;
             uint err = EDSDK.EDS_ERR_OK;
 
             if (parameters == null)
@@ -547,8 +547,8 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
             parameters.HasWhiteBalancePresets = true;
             parameters.HasMeteringModes = true;
             parameters.HasICCProfiles = true;
-            parameters.CameraOrientation = ImageOrientation.None;
-            parameters.ImageOrientation = ImageOrientation.None;
+            parameters.CameraOrientation = ImageOrientation.Original;
+            parameters.ImageOrientation = ImageOrientation.Original;
 
             // Open session with camera.
             err = EDSDK.EdsOpenSession(this.cameraRef);

@@ -827,7 +827,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // when used, are copied into buffers of that size. Any error code other than Ok
             // becomes an exception carrying its name.
             BlackReferenceError error = BlackReference.SetCameraSize(biasSrc.Width, biasSrc.Height, biasSrc.PixelType, bitDepth);
-            if (error != BlackReferenceError.Ok) {
+            if (error != BlackReferenceError.Success) {
                 throw new Exception(error.ToString());
             }
             biasSrc.CopyToImage2d(BlackReference.BiasReference, Image2dBorder.Empty);
@@ -839,11 +839,11 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // region with the parameter binning, for example 2 for 2x2 binning.
             Int32Rect srcFrame = new Int32Rect(0, 0, biasSrc.Width, biasSrc.Height);
             error = BlackReference.SetReferenceFrame(srcFrame, 1, 1);
-            if (error != BlackReferenceError.Ok) {
+            if (error != BlackReferenceError.Success) {
                 throw new Exception(error.ToString());
             }
             error = BlackReference.SetCorrectionFrame(srcFrame, binning, binning);
-            if (error != BlackReferenceError.Ok) {
+            if (error != BlackReferenceError.Success) {
                 throw new Exception(error.ToString());
             }
             // Serializes the reference into a one-row Gray8 image whose width equals the byte
@@ -891,7 +891,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             ClearShadingReferences();
             int binning = (int)parameters.Binning.Width;
             bool isColor = parameters.HasColorMode && parameters.ColorMode == CameraParameterCollection.RGBColorMode;
-            ShadingReferenceError error = ShadingReferenceError.Ok;
+            ShadingReferenceError error = ShadingReferenceError.Success;
             InitializeShadingReference();
             CameraImageStream shadingSrc = new CameraImageStream();
             GetCameraImage(shadingSrc, shadingImage, parameters);
@@ -899,7 +899,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // Maximum pixel value from the valid bits, for example 12 bits gives 4095.
             ShadingReference.MaxPixelValue = (ushort)((1 << parameters.ValidBits) - 1);
             error = ShadingReference.SetCameraSize(shadingSrc.Width, shadingSrc.Height, shadingSrc.PixelType);
-            if (error != ShadingReferenceError.Ok) {
+            if (error != ShadingReferenceError.Success) {
                 throw new Exception(error.ToString());
             }
             shadingSrc.CopyToImage2d(ShadingReference.ShadingReferenceImage, Image2dBorder.Empty);
@@ -918,11 +918,11 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // Both reference and correction frames use 1x1, unlike the black reference, which
             // applies the parameter binning to its correction frame.
             error = ShadingReference.SetReferenceFrame(srcFrame, 1, 1);
-            if (error != ShadingReferenceError.Ok) {
+            if (error != ShadingReferenceError.Success) {
                 throw new Exception(error.ToString());
             }
             error = ShadingReference.SetCorrectionFrame(srcFrame, 1, 1);
-            if (error != ShadingReferenceError.Ok) {
+            if (error != ShadingReferenceError.Success) {
                 throw new Exception(error.ToString());
             }
             // Serializes the shading reference into a one-row Gray8 image and delivers it the same
@@ -2859,7 +2859,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
 
             if (BlackReference.IsValid) {
                 BlackReferenceError blackReferenceError = BlackReference.SetCorrectionFrame(frame.Int32Rect(), width1, height1);
-                if (blackReferenceError != BlackReferenceError.Ok) {
+                if (blackReferenceError != BlackReferenceError.Success) {
                     sw.WriteLine("BlackReference - SetCorrectionFrame returned error {0}", blackReferenceError.ToString());
                 } else {
                     sw.WriteLine("BlackReference - detected {0} bad pixels", BlackReference.BadPixelCount);
@@ -2872,7 +2872,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                         } else {
                             blackReferenceError = BlackReference.CorrectImage(processedImage, parameters.ExposureTime);
                         }
-                        if (blackReferenceError != BlackReferenceError.Ok) {
+                        if (blackReferenceError != BlackReferenceError.Success) {
                             sw.WriteLine("BlackReference - CorrectImage returned error {0}", blackReferenceError.ToString());
                             break;
                         } else if(i == 0) { //dump first time through
@@ -2887,13 +2887,13 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             SetProgress(runningTotal, scaleUp);
             if (ShadingReference.IsValid) {
                 ShadingReferenceError shadingReferenceError = ShadingReference.SetCorrectionFrame(frame.Int32Rect(), width1, height1);
-                if (shadingReferenceError != ShadingReferenceError.Ok) {
+                if (shadingReferenceError != ShadingReferenceError.Success) {
                     sw.WriteLine("ShadingReference - SetCorrectionFrame returned error {0}", shadingReferenceError.ToString());
                 } else {
                     for (int i = 0; i < 101; ++i) {
                         processedImage.InitializeFrom(cis.Image2d, cis.PixelType, parameters.ValidBits, false);
                         shadingReferenceError = ShadingReference.CorrectImage(processedImage);
-                        if (shadingReferenceError != ShadingReferenceError.Ok) {
+                        if (shadingReferenceError != ShadingReferenceError.Success) {
                             sw.WriteLine("ShadingReference - CorrectImage returned error {0}", shadingReferenceError.ToString());
                             break;
                         } else if (i == 0) { //dump first time through

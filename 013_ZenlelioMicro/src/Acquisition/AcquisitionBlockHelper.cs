@@ -155,7 +155,7 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         public static ExperimentBlockBase CreateBlock(string name, bool forService)
         {
-            return Create<ExperimentBlockBase>(name, forService ? ExperimentBlockAttribute.ContextMode.Hardware : ExperimentBlockAttribute.ContextMode.General);
+            return Create<ExperimentBlockBase>(name, forService ? ExperimentBlockAttribute.ContextMode.Acquisition : ExperimentBlockAttribute.ContextMode.General);
         }
 
         /// <summary>

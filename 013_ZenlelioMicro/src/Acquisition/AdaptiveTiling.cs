@@ -58,13 +58,13 @@ namespace Zenlelio.Micro.Acquisition
             Func<Point, double> zfunc = (p) => tileRegion.Z;
             switch(focusSurfaceMode)
             {
-                case FocusSurfaceMode.SampleHolder:
+                case FocusSurfaceMode.GlobalSurface:
                     if(sampleHolder.HasSurfaceInterpolation())
                     {
                         zfunc = sampleHolder.GetZPositionFromSurface;
                     }
                     break;
-                case FocusSurfaceMode.TileRegion:
+                case FocusSurfaceMode.LocalSurface:
                     if(tileRegion.HasSurfaceInterpolation())
                     {
                         zfunc = tileRegion.GetZPositionFromSurface;

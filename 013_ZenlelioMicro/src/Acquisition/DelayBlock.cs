@@ -6,7 +6,7 @@ namespace Zenlelio.Micro.Acquisition
     public class DelayBlock : ExperimentBlockBase
     {
         private double duration;
-        private TimeUnit unit = TimeUnit.Second;
+        private TimeUnit unit = TimeUnit.s;
 
         public double Duration
         {
@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Acquisition
             base.LoadFromXmlCore(st);
             this.Duration = st.GetElementValue("Duration", 0.0);
             TimeUnit timeUnit;
-            this.Unit = System.Enum.TryParse(st.GetElementValue("Unit", string.Empty), out timeUnit) ? timeUnit : TimeUnit.Second;
+            this.Unit = System.Enum.TryParse(st.GetElementValue("Unit", string.Empty), out timeUnit) ? timeUnit : TimeUnit.s;
         }
 
         protected override void SaveToXmlCore(IXStorage st)

@@ -205,7 +205,7 @@ namespace Zenlelio.Micro.Acquisition
             ParameterCollection acquisitionParameters)
         {
             // default is FalseColor
-            var colorMode = ChannelColorModes.FalseColor;
+            var colorMode = ChannelColorModes.Pseudo;
             // Counts the active channels of the whole MultiTrackSetup, not just those of the
             // channel's own track.
             var activeChannelCount = multiTrackSetup.GetActiveChannels().Count();
@@ -232,7 +232,7 @@ namespace Zenlelio.Micro.Acquisition
             // FalseColor, while one active channel with the same settings gives Gray.
             if (isSingleChannelTCHaInScanningSetup && isTCHaEnabled || channelColor == Colors.Transparent)
             {
-                colorMode = ChannelColorModes.Gray;
+                colorMode = ChannelColorModes.Grayscale;
             }
 
             return colorMode;

@@ -37,5 +37,9 @@ namespace Zenlelio.Micro.Acquisition
     /// <see cref="CenterOfGravityFocusPointStrategy"/>
     /// </summary>
     CenterOfGravityFocusPointStrategy,
+    // Names that the focus strategy screens (017) use: they act as the default
+    FocusOnMultiROIsUserDefinedPoints,
+    CenterArea,
+    FocusOnThreshold,
   }
 } // Zenlelio.Micro.Acquisition

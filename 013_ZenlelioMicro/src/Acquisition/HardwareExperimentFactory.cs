@@ -515,7 +515,7 @@ namespace Zenlelio.Micro.Acquisition
 
                 timeSeriesSetup.Duration = 1;
 
-                timeSeriesSetup.DurationUnit = TimeUnitExtended.Seconds;
+                timeSeriesSetup.DurationUnit = TimeUnitExtended.s;
 
                 // IsFastAsPossible is cleared. The run mode above has also dropped FixTemperature,
                 // so ResetVivaTomeImageAveraging below finds neither trigger and leaves image
@@ -673,7 +673,7 @@ namespace Zenlelio.Micro.Acquisition
 
                 }
 
-                timeSeriesSetup.DurationUnit = TimeUnitExtended.Seconds;
+                timeSeriesSetup.DurationUnit = TimeUnitExtended.s;
 
                 timeSeriesSetup.IsLongAsPossible = false;
 
@@ -1668,7 +1668,7 @@ namespace Zenlelio.Micro.Acquisition
                         // The focus surface mode is checked independently of the strategy reset
                         // above. Any surface mode other than None whose support points come from
                         // software autofocus is switched to a fixed Z position.
-                        if (mode != FocusSurfaceMode.None && focusStrategy.SupportPointsMode == FocusSurfaceSupportPointsMode.SoftwareAutofocus)
+                        if (mode != FocusSurfaceMode.NoSurface && focusStrategy.SupportPointsMode == FocusSurfaceSupportPointsMode.SoftwareAutofocus)
 
                         {
 
@@ -1758,13 +1758,13 @@ namespace Zenlelio.Micro.Acquisition
 
                                                                                    ContrastManagerContrastMethods.TransmittedLightBrightfield,
 
-                                                                                   ContrastTypes.None
+                                                                                   ContrastTypes.Unknown
 
                                                                                    );
 
             channelSetup.Name = channelSetup.SelectedChannelContrastObject.Name;
 
-            // A transparent pseudo color and ContrastTypes.None are two of the values
+            // A transparent pseudo color and ContrastTypes.Unknown are two of the values
             // GetNoChannelState tests when it decides whether a track still looks like the
             // default.
             channelSetup.PseudoColor = Colors.Transparent;
@@ -3218,7 +3218,7 @@ namespace Zenlelio.Micro.Acquisition
 
                              multiTrackSetup.Tracks[0].Channels[0].SelectedChannelContrastObject == null ||
 
-                             multiTrackSetup.Tracks[0].Channels[0].SelectedChannelContrastObject.ContrastTypes != ContrastTypes.None ||
+                             multiTrackSetup.Tracks[0].Channels[0].SelectedChannelContrastObject.ContrastTypes != ContrastTypes.Unknown ||
 
                              multiTrackSetup.Tracks[0].Channels[0].PseudoColor != Colors.Transparent ||
 

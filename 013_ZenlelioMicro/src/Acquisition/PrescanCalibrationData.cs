@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Acquisition
             {
                 // The local directory is created up front, whether or not the file then comes from
                 // the template folder.
-                string directory = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalApplicationData), DirectoryName);
+                string directory = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData), DirectoryName);
 
                 if (!Directory.Exists(directory))
                 {
@@ -92,7 +92,7 @@ namespace Zenlelio.Micro.Acquisition
 
         public void SaveCalibrationData()
         {
-            string directory = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalApplicationData), DirectoryName);
+            string directory = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData), DirectoryName);
             string fileFullName = Path.Combine(directory, FileName);
             this.SaveToXmlFile(DirectoryName, fileFullName);
         }

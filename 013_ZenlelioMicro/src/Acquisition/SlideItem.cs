@@ -1475,7 +1475,7 @@ namespace Zenlelio.Micro.Acquisition
                             Processing.Rotate.Execute(imageDoc, rotatedLabel, 0.0, 0.0, rotAngle,
                                                       (double)(labelDocBitmap.PixelWidth / 2),
                                                       (double)(-labelDocBitmap.PixelHeight / 2),
-                                                      0.0, Interpolation.NearestNeighbor, true);
+                                                      0.0, Interpolation.NearestNeighbour, true);
                             foundRotatedByBarcode = true;
                         }
                         catch (Exception ex)
@@ -1541,7 +1541,7 @@ namespace Zenlelio.Micro.Acquisition
                         Processing.Rotate.Execute(imageDoc, rotatedLabel, 0.0, 0.0, 360d - rotAngle,
                                                     (double)(labelDocBitmap.PixelWidth / 2),
                                                     (double)(-labelDocBitmap.PixelHeight / 2),
-                                                    0.0, Interpolation.NearestNeighbor, true);
+                                                    0.0, Interpolation.NearestNeighbour, true);
                         foundRotatedByBarcode = true;
                     }
                     catch (Exception ex)
@@ -2466,7 +2466,7 @@ namespace Zenlelio.Micro.Acquisition
                     }
                 }
 
-                var labelAttachment = new BinaryData(MemoryKind.File);
+                var labelAttachment = new BinaryData(MemoryKind.FileStream);
                 labelAttachment.DataFormat = BinaryDataFormats.Czi;
                 labelAttachment.Name = BinaryDataNames.Label;
 
@@ -2485,7 +2485,7 @@ namespace Zenlelio.Micro.Acquisition
                     log.ErrorFormat("SlideItem: BuildImageContainer: label image not found: {0}", labelImageFile);
                 }
 
-                var previewAttachment = new BinaryData(MemoryKind.File);
+                var previewAttachment = new BinaryData(MemoryKind.FileStream);
                 previewAttachment.DataFormat = BinaryDataFormats.Czi;
                 previewAttachment.Name = BinaryDataNames.SlidePreview;
 

@@ -32,7 +32,7 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         protected override DocumentCollectionInsertPosition GetDefaultInsertPositionCore()
         {
-            return DocumentCollectionInsertPosition.End;
+            return DocumentCollectionInsertPosition.Last;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Zenlelio.Micro.Acquisition
         /// <summary>
         /// Seconds is the starting unit and the fallback for unrecognized unit text.
         /// </summary>
-        private TimeUnitExtended delayUnitLevel = TimeUnitExtended.Seconds;
+        private TimeUnitExtended delayUnitLevel = TimeUnitExtended.s;
 
         public TimeLineEditorPhaseModeAfterDelay()
         {
@@ -74,25 +74,25 @@ namespace Zenlelio.Micro.Acquisition
             // SaveToXmlCore writes.
             string unitValue = st.GetElementValue("Unit", String.Empty);
 
-            if (unitValue == TimeUnitExtended.Milliseconds.ToString())
+            if (unitValue == TimeUnitExtended.ms.ToString())
             {
-                DelayUnitLevel = TimeUnitExtended.Milliseconds;
+                DelayUnitLevel = TimeUnitExtended.ms;
             }
-            else if (unitValue == TimeUnitExtended.Seconds.ToString())
+            else if (unitValue == TimeUnitExtended.s.ToString())
             {
-                DelayUnitLevel = TimeUnitExtended.Seconds;
+                DelayUnitLevel = TimeUnitExtended.s;
             }
-            else if (unitValue == TimeUnitExtended.Minutes.ToString())
+            else if (unitValue == TimeUnitExtended.min.ToString())
             {
-                DelayUnitLevel = TimeUnitExtended.Minutes;
+                DelayUnitLevel = TimeUnitExtended.min;
             }
-            else if (unitValue == TimeUnitExtended.Hours.ToString())
+            else if (unitValue == TimeUnitExtended.h.ToString())
             {
-                DelayUnitLevel = TimeUnitExtended.Hours;
+                DelayUnitLevel = TimeUnitExtended.h;
             }
-            else if (unitValue == TimeUnitExtended.Days.ToString())
+            else if (unitValue == TimeUnitExtended.days.ToString())
             {
-                DelayUnitLevel = TimeUnitExtended.Days;
+                DelayUnitLevel = TimeUnitExtended.days;
             }
             else if (unitValue == TimeUnitExtended.Unknown.ToString())
             {
@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Acquisition
             {
                 // Unrecognized text, including a member name in different case, falls back to
                 // Seconds.
-                DelayUnitLevel = TimeUnitExtended.Seconds;
+                DelayUnitLevel = TimeUnitExtended.s;
             }
         }
 

@@ -189,31 +189,31 @@ namespace Zenlelio.Micro.Acquisition
             // Delay becomes the span's total in that unit; e.g. a 90-second span stored with
             // format Minute gives Unit Minute and Delay 1.5. A format matching none of the five
             // names changes nothing.
-            if (item.DefaultUnitFormat == TimeUnit.Millisecond.ToString())
+            if (item.DefaultUnitFormat == TimeUnit.ms.ToString())
             {
               // Unit is assigned before Delay, so a handler of the Delay change already sees the
               // matching unit.
-              this.Unit = TimeUnit.Millisecond;
+              this.Unit = TimeUnit.ms;
               this.Delay = item.TotalMilliseconds;
             }
-            else if (item.DefaultUnitFormat == TimeUnit.Second.ToString())
+            else if (item.DefaultUnitFormat == TimeUnit.s.ToString())
             {
-              this.Unit = TimeUnit.Second;
+              this.Unit = TimeUnit.s;
               this.Delay = item.TotalSeconds;
             }
-            else if (item.DefaultUnitFormat == TimeUnit.Minute.ToString())
+            else if (item.DefaultUnitFormat == TimeUnit.min.ToString())
             {
-              this.Unit = TimeUnit.Minute;
+              this.Unit = TimeUnit.min;
               this.Delay = item.TotalMinutes;
             }
-            else if (item.DefaultUnitFormat == TimeUnit.Hour.ToString())
+            else if (item.DefaultUnitFormat == TimeUnit.h.ToString())
             {
-              this.Unit = TimeUnit.Hour;
+              this.Unit = TimeUnit.h;
               this.Delay = item.TotalHours;
             }
-            else if (item.DefaultUnitFormat == TimeUnit.Day.ToString())
+            else if (item.DefaultUnitFormat == TimeUnit.days.ToString())
             {
-              this.Unit = TimeUnit.Day;
+              this.Unit = TimeUnit.days;
               this.Delay = item.TotalDays;
             }
           }
@@ -478,29 +478,29 @@ namespace Zenlelio.Micro.Acquisition
           {
             var item = new TimeSpanUnitItem(new TimeSpan());
             sts[i].LoadElementData(item);
-            if (item.DefaultUnitFormat == TimeUnit.Millisecond.ToString())
+            if (item.DefaultUnitFormat == TimeUnit.ms.ToString())
             {
-              this.Unit = TimeUnit.Millisecond;
+              this.Unit = TimeUnit.ms;
               this.Interval = item.TotalMilliseconds;
             }
-            else if (item.DefaultUnitFormat == TimeUnit.Second.ToString())
+            else if (item.DefaultUnitFormat == TimeUnit.s.ToString())
             {
-              this.Unit = TimeUnit.Second;
+              this.Unit = TimeUnit.s;
               this.Interval = item.TotalSeconds;
             }
-            else if (item.DefaultUnitFormat == TimeUnit.Minute.ToString())
+            else if (item.DefaultUnitFormat == TimeUnit.min.ToString())
             {
-              this.Unit = TimeUnit.Minute;
+              this.Unit = TimeUnit.min;
               this.Interval = item.TotalMinutes;
             }
-            else if (item.DefaultUnitFormat == TimeUnit.Hour.ToString())
+            else if (item.DefaultUnitFormat == TimeUnit.h.ToString())
             {
-              this.Unit = TimeUnit.Hour;
+              this.Unit = TimeUnit.h;
               this.Interval = item.TotalHours;
             }
-            else if (item.DefaultUnitFormat == TimeUnit.Day.ToString())
+            else if (item.DefaultUnitFormat == TimeUnit.days.ToString())
             {
-              this.Unit = TimeUnit.Day;
+              this.Unit = TimeUnit.days;
               this.Interval = item.TotalDays;
             }
           }

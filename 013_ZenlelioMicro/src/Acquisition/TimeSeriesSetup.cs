@@ -683,31 +683,31 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         public static TimeSpanUnitItem GetTimeSpanUnitItem(double value, TimeUnitExtended valueUnit)
         {
-            if (valueUnit == TimeUnitExtended.Milliseconds)
+            if (valueUnit == TimeUnitExtended.ms)
             {
                 TimeSpanUnitItem timeSpanItem = new TimeSpanUnitItem(TimeSpanFromMilliseconds(Math.Max(TimeSpan.MinValue.TotalMilliseconds, Math.Min(value, TimeSpan.MaxValue.TotalMilliseconds - 1))));
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
                 return timeSpanItem;
             }
-            if (valueUnit == TimeUnitExtended.Seconds)
+            if (valueUnit == TimeUnitExtended.s)
             {
                 TimeSpanUnitItem timeSpanItem = new TimeSpanUnitItem(TimeSpan.FromSeconds(Math.Max(TimeSpan.MinValue.TotalSeconds, Math.Min(value, TimeSpan.MaxValue.TotalSeconds - 1))));
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
                 return timeSpanItem;
             }
-            if (valueUnit == TimeUnitExtended.Minutes)
+            if (valueUnit == TimeUnitExtended.min)
             {
                 TimeSpanUnitItem timeSpanItem = new TimeSpanUnitItem(TimeSpan.FromMinutes(Math.Max(TimeSpan.MinValue.TotalMinutes, Math.Min(value, TimeSpan.MaxValue.TotalMinutes - 1))));
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
                 return timeSpanItem;
             }
-            if (valueUnit == TimeUnitExtended.Hours)
+            if (valueUnit == TimeUnitExtended.h)
             {
                 TimeSpanUnitItem timeSpanItem = new TimeSpanUnitItem(TimeSpan.FromHours(Math.Max(TimeSpan.MinValue.TotalHours, Math.Min(value, TimeSpan.MaxValue.TotalHours - 1))));
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
                 return timeSpanItem;
             }
-            if (valueUnit == TimeUnitExtended.Days)
+            if (valueUnit == TimeUnitExtended.days)
             {
                 TimeSpanUnitItem timeSpanItem = new TimeSpanUnitItem(TimeSpan.FromDays(Math.Max(TimeSpan.MinValue.TotalDays, Math.Min(value, TimeSpan.MaxValue.TotalDays - 1))));
                 timeSpanItem.DefaultUnitFormat = PropertyConverter.GetInvariantStringFromEnum(valueUnit);
@@ -910,29 +910,29 @@ namespace Zenlelio.Micro.Acquisition
                         // The unit is set before the value so that the Duration setter rounds for
                         // that unit. For example, a 90-second span tagged Minutes loads as
                         // Duration 1.5 in Minutes.
-                        if (timeSpan.DefaultUnitFormat == TimeUnitExtended.Milliseconds.ToString())
+                        if (timeSpan.DefaultUnitFormat == TimeUnitExtended.ms.ToString())
                         {
-                            this.DurationUnit = TimeUnitExtended.Milliseconds;
+                            this.DurationUnit = TimeUnitExtended.ms;
                             this.Duration = timeSpan.TotalMilliseconds;
                         }
-                        else if (timeSpan.DefaultUnitFormat == TimeUnitExtended.Seconds.ToString())
+                        else if (timeSpan.DefaultUnitFormat == TimeUnitExtended.s.ToString())
                         {
-                            this.DurationUnit = TimeUnitExtended.Seconds;
+                            this.DurationUnit = TimeUnitExtended.s;
                             this.Duration = timeSpan.TotalSeconds;
                         }
-                        else if (timeSpan.DefaultUnitFormat == TimeUnitExtended.Minutes.ToString())
+                        else if (timeSpan.DefaultUnitFormat == TimeUnitExtended.min.ToString())
                         {
-                            this.DurationUnit = TimeUnitExtended.Minutes;
+                            this.DurationUnit = TimeUnitExtended.min;
                             this.Duration = timeSpan.TotalMinutes;
                         }
-                        else if (timeSpan.DefaultUnitFormat == TimeUnitExtended.Hours.ToString())
+                        else if (timeSpan.DefaultUnitFormat == TimeUnitExtended.h.ToString())
                         {
-                            this.DurationUnit = TimeUnitExtended.Hours;
+                            this.DurationUnit = TimeUnitExtended.h;
                             this.Duration = timeSpan.TotalHours;
                         }
-                        else if (timeSpan.DefaultUnitFormat == TimeUnitExtended.Days.ToString())
+                        else if (timeSpan.DefaultUnitFormat == TimeUnitExtended.days.ToString())
                         {
-                            this.DurationUnit = TimeUnitExtended.Days;
+                            this.DurationUnit = TimeUnitExtended.days;
                             this.Duration = timeSpan.TotalDays;
                         }
                     }

@@ -12,7 +12,7 @@ namespace Zenlelio.Micro.Acquisition
         /// Seconds is both the initial unit and the unit chosen when a stored name is not
         /// recognized.
         /// </summary>
-        private TimeUnitExtended unit = TimeUnitExtended.Seconds;
+        private TimeUnitExtended unit = TimeUnitExtended.s;
 
         public TimelineEditorActionSetInterval()
         {
@@ -59,25 +59,25 @@ namespace Zenlelio.Micro.Acquisition
             // gives for one member, which matches what SaveToXmlCore writes.
             string unitValue = st.GetElementValue("Unit", string.Empty);
 
-            if (unitValue == TimeUnitExtended.Milliseconds.ToString())
+            if (unitValue == TimeUnitExtended.ms.ToString())
             {
-                Unit = TimeUnitExtended.Milliseconds;
+                Unit = TimeUnitExtended.ms;
             }
-            else if (unitValue == TimeUnitExtended.Seconds.ToString())
+            else if (unitValue == TimeUnitExtended.s.ToString())
             {
-                Unit = TimeUnitExtended.Seconds;
+                Unit = TimeUnitExtended.s;
             }
-            else if (unitValue == TimeUnitExtended.Minutes.ToString())
+            else if (unitValue == TimeUnitExtended.min.ToString())
             {
-                Unit = TimeUnitExtended.Minutes;
+                Unit = TimeUnitExtended.min;
             }
-            else if (unitValue == TimeUnitExtended.Hours.ToString())
+            else if (unitValue == TimeUnitExtended.h.ToString())
             {
-                Unit = TimeUnitExtended.Hours;
+                Unit = TimeUnitExtended.h;
             }
-            else if (unitValue == TimeUnitExtended.Days.ToString())
+            else if (unitValue == TimeUnitExtended.days.ToString())
             {
-                Unit = TimeUnitExtended.Days;
+                Unit = TimeUnitExtended.days;
             }
             else if (unitValue == TimeUnitExtended.Unknown.ToString())
             {
@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Acquisition
             {
                 // Any unmatched text, such as minutes in lower case, lands here, because the
                 // string comparison is ordinal and case-sensitive.
-                Unit = TimeUnitExtended.Seconds;
+                Unit = TimeUnitExtended.s;
             }
         }
 

@@ -18,8 +18,6 @@ namespace Zenlelio.Micro.Reflection
             None = 0,
             General = 1,
             Acquisition = 2,
-            ACQUISITION = Acquisition,
-            Hardware = Acquisition,
             Begin = 4,
             Grid = 8,
             AcquisitionModeEditor = 16,

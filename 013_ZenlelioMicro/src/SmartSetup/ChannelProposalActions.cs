@@ -120,10 +120,10 @@ namespace Zenlelio.Micro.SmartSetup
             // The ContrastTypes variable is a string converted to the enum, with None given both
             // as the fallback and as the default.
             ContrastTypes contrastTypes =
-              Zenlelio.Micro.Utilities.PropertyConverter.GetEnumFromString<ContrastTypes>(action.GetValue("ContrastTypes"), ContrastTypes.None);
+              Zenlelio.Micro.Utilities.PropertyConverter.GetEnumFromString<ContrastTypes>(action.GetValue("ContrastTypes"), ContrastTypes.Unknown);
             proposal.AddContrastTypes(contrastTypes);
           },
-          new RuleVariable("ContrastTypes", ContrastTypes.None.ToString())
+          new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString())
           );
         #endregion
 
@@ -211,7 +211,7 @@ namespace Zenlelio.Micro.SmartSetup
 
             // Also reached when either device or config is missing, so the proposal then loses the
             // checked brightfield type.
-            ContrastTypes contrastType = (useRingAperture) ? ContrastTypes.BrightfieldRingAperture : ContrastTypes.Brightfield;
+            ContrastTypes contrastType = (useRingAperture) ? ContrastTypes.BrightfieldRingAperture : ContrastTypes.BrightField;
             proposal.RemoveContrastTypes(contrastType);
           },
           new RuleVariable("UseRingAperture", Utilities.PropertyConverter.GetInvariantStringFromBoolean(false))

@@ -172,7 +172,7 @@ namespace Zenlelio.Micro.SmartSetup
             LightPathDevice sink = item.AcquisitionPath.Leaf.ReferenceDevice;
             switch (item.IlluminationType)
             {
-                case IlluminationType.TransmittedLight:
+                case IlluminationType.Transmitted:
                     {
                         transmittedLightItems.Add(item);
                         // Each device list is created on first use. For example, two proposals
@@ -239,14 +239,14 @@ namespace Zenlelio.Micro.SmartSetup
         public void CreateProposals(Rulebook rulebook, PathProposalCollection pathProposals, ref double progress)
         {
             // Construct channel proposals.
-            log.DebugFormat("*** Creating channel proposals for illumination type [{0}]", IlluminationType.TransmittedLight);
+            log.DebugFormat("*** Creating channel proposals for illumination type [{0}]", IlluminationType.Transmitted);
             // Every transmitted light path is paired with every observation path. For example, 3
             // illumination paths and 4 observation paths construct 12 proposals, and each one
             // takes an id whether or not it is kept.
             foreach (var illuminationPathItem in pathProposals.TransmittedLightItems)
                 foreach (var acquisitionPathItem in pathProposals.ObservationItems)
                 {
-                    var channelProposal = new ChannelProposal(IlluminationType.TransmittedLight, illuminationPathItem, acquisitionPathItem);
+                    var channelProposal = new ChannelProposal(IlluminationType.Transmitted, illuminationPathItem, acquisitionPathItem);
                     // The pairwise compatibility check runs before the rulebook, so rules only
                     // ever see pairs that passed it.
                     if (!PathProposal.IsCompatible(channelProposal.IlluminationPath, channelProposal.AcquisitionPath))

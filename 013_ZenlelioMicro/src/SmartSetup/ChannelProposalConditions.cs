@@ -77,10 +77,10 @@ namespace Zenlelio.Micro.SmartSetup
             // The string is converted to ContrastTypes with None as the fallback; the match itself
             // is left to HasContrastTypes.
             ContrastTypes contrastTypes =
-              Zenlelio.Micro.Utilities.PropertyConverter.GetEnumFromString<ContrastTypes>(condition.GetValue("ContrastTypes"), ContrastTypes.None);
+              Zenlelio.Micro.Utilities.PropertyConverter.GetEnumFromString<ContrastTypes>(condition.GetValue("ContrastTypes"), ContrastTypes.Unknown);
             return proposal.HasContrastTypes(contrastTypes);
           },
-          new RuleVariable("ContrastTypes", ContrastTypes.None.ToString())
+          new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString())
           );
         #endregion
 

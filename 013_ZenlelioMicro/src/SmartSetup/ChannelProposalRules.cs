@@ -74,7 +74,7 @@ namespace Zenlelio.Micro.SmartSetup
 			Rules.Add ( new Rule<ChannelProposal> ( "Transmitted Light Channels"
 				, Conditions.Create ( "CC-HasIlluminationType"
 					, new RuleVariable ( "IlluminationType"
-						, PropertyConverter.GetInvariantStringFromEnum ( IlluminationType.LightTransmitted )
+						, PropertyConverter.GetInvariantStringFromEnum ( IlluminationType.Transmitted )
 						)
 					)
 				, transmittedRuleGroup
@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.SmartSetup
 			Rules.Add ( new Rule<ChannelProposal> ( "Reflected Light Channels"
 				, Conditions.Create ( "CC-HasIlluminationType"
 					, new RuleVariable ( "IlluminationType"
-						, PropertyConverter.GetInvariantStringFromEnum ( IlluminationType.LightReflected )
+						, PropertyConverter.GetInvariantStringFromEnum ( IlluminationType.Reflected )
 						)
 					)
 				, reflectedRuleGroup

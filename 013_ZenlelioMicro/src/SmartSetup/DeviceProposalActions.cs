@@ -174,16 +174,16 @@ namespace Zenlelio.Micro.SmartSetup
         "Add the specified [ContrastTypes] to the proposal.",
         (action, proposal) =>
         {
-          // The ContrastTypes variable text is turned into the enum with ContrastTypes.None as the
+          // The ContrastTypes variable text is turned into the enum with ContrastTypes.Unknown as the
           // second argument, and None.ToString() is also the variable's declared default.
-          ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString<ContrastTypes>(action.GetValue("ContrastTypes"), ContrastTypes.None);
+          ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString<ContrastTypes>(action.GetValue("ContrastTypes"), ContrastTypes.Unknown);
 
           proposal.AddContrastTypes(contrastTypes);
 
         },
         new RuleVariable[] 
         {
-          new RuleVariable("ContrastTypes", ContrastTypes.None.ToString())
+          new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString())
         });
 
       this.Items[AddTagAction] = new RuleAction<DeviceProposal>(

@@ -85,8 +85,8 @@ namespace Zenlelio.Micro.SmartSetup
 			// its proposal is created.
 			this.CreateProposalsRecursive(root, LightPathType.Transmitted, rulebook);
 
-			log.DebugFormat("*** Creating device proposals in [{0}]", LightPathType.Fluorescence);
-			this.CreateProposalsRecursive(root, LightPathType.Fluorescence, rulebook);
+			log.DebugFormat("*** Creating device proposals in [{0}]", LightPathType.Reflected);
+			this.CreateProposalsRecursive(root, LightPathType.Reflected, rulebook);
 
 			log.DebugFormat("*** Creating device proposals in [{0}]", LightPathType.Reflected);
 			this.CreateProposalsRecursive(root, LightPathType.Reflected, rulebook);

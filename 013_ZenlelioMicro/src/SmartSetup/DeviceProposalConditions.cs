@@ -76,12 +76,12 @@ namespace Zenlelio.Micro.SmartSetup
         {
           // Parsed exactly as in DA-AddContrastType, so the same variable text names the same
           // contrast type in both places.
-          ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString<ContrastTypes>(condition.GetValue("ContrastTypes"), ContrastTypes.None);
+          ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString<ContrastTypes>(condition.GetValue("ContrastTypes"), ContrastTypes.Unknown);
           return proposal.HasContrastTypes(contrastTypes);
         },
         new RuleVariable[] 
         {
-          new RuleVariable("ContrastTypes", ContrastTypes.None.ToString())
+          new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString())
         });
 
       this.Items[HasLightPathTypeCondition] = new RuleCondition<DeviceProposal>(

@@ -547,7 +547,7 @@ namespace Zenlelio.Micro.SmartSetup
             // renaming, moving or re-versioning that type changes the string passed to the
             // condition.
             group.Actions.Add(new Rule<DeviceProposal> { Name       = "Switch On RT Laser Line",
-                                                         Predicate  = Conditions.Create("DC-HasDeviceType", new RuleVariable("DeviceType", typeof(LaserLine).AssemblyQualifiedName)),
+                                                         Predicate  = Conditions.Create("DC-HasDeviceType", new RuleVariable("DeviceType", typeof(Zenlelio.Micro.Devices.MtbRt.LaserLine).AssemblyQualifiedName)),
                                                          Consequent = Actions.Create("DA-SwitchOnRTLaserLine") });
 
             #endregion

@@ -84,12 +84,12 @@ namespace Zenlelio.Micro.SmartSetup
 				{
 					// The string is turned into the flags value with None passed to the converter,
 					// which is also the declared default.
-					ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString(action.GetValue("ContrastTypes"), ContrastTypes.None);
+					ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString(action.GetValue("ContrastTypes"), ContrastTypes.Unknown);
 					proposal.AddContrastTypes(contrastTypes);
 				},
 				new RuleVariable[]
 				{
-					new RuleVariable("ContrastTypes", ContrastTypes.None.ToString())
+					new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString())
 				}
 			);
 

@@ -52,12 +52,12 @@ namespace Zenlelio.Micro.SmartSetup
 				{
 					// None is both the declared default and the value handed to the converter for
 					// this variable.
-					ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString(condition.GetValue("ContrastTypes"), ContrastTypes.None);
+					ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString(condition.GetValue("ContrastTypes"), ContrastTypes.Unknown);
 					return proposal.HasContrastTypes(contrastTypes);
 				},
 				new RuleVariable[]
 				{
-					new RuleVariable("ContrastTypes", ContrastTypes.None.ToString())
+					new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString())
 				}
 			);
 
@@ -70,12 +70,12 @@ namespace Zenlelio.Micro.SmartSetup
 				{
 					// The proposal's illumination type must equal the parsed value exactly, and an
 					// unset variable compares against Undefined.
-					IlluminationType illuminationType = PropertyConverter.GetEnumFromString(condition.GetValue("IlluminationType"), IlluminationType.Undefined);
+					IlluminationType illuminationType = PropertyConverter.GetEnumFromString(condition.GetValue("IlluminationType"), IlluminationType.None);
 					return proposal.IlluminationType == illuminationType;
 				},
 				new RuleVariable[]
 				{
-					new RuleVariable("IlluminationType", IlluminationType.Undefined.ToString())
+					new RuleVariable("IlluminationType", IlluminationType.None.ToString())
 				}
 			);
 

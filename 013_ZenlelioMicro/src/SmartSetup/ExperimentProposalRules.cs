@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.SmartSetup
 			(
 				"Transmitted Light Experiments",
 				Conditions.Create(ExperimentProposalConditions.HasIlluminationTypeCondition,
-					new RuleVariable("IlluminationType", PropertyConverter.GetInvariantStringFromEnum(IlluminationType.TransmittedLight))
+					new RuleVariable("IlluminationType", PropertyConverter.GetInvariantStringFromEnum(IlluminationType.Transmitted))
 				),
 				transmittedLightActions
 			));
@@ -61,7 +61,7 @@ namespace Zenlelio.Micro.SmartSetup
 			(
 				"Reflected Light Experiments",
 				Conditions.Create(ExperimentProposalConditions.HasIlluminationTypeCondition,
-					new RuleVariable("IlluminationType", PropertyConverter.GetInvariantStringFromEnum(IlluminationType.ReflectedLight))
+					new RuleVariable("IlluminationType", PropertyConverter.GetInvariantStringFromEnum(IlluminationType.Reflected))
 				),
 				reflectedLightActions
 			));

@@ -94,14 +94,14 @@ namespace Zenlelio.Micro.SmartSetup
             this.Items[GeneralProposalActions.AddContrastTypesAction] = new RuleAction<GeneralProposal>(GeneralProposalActions.AddContrastTypesAction, "Add the specified [ContrastTypes] to the proposal.",
                 delegate(RuleAction<GeneralProposal> action, GeneralProposal proposal)
                 {
-                    // The ContrastTypes text is converted to the enum with ContrastTypes.None
+                    // The ContrastTypes text is converted to the enum with ContrastTypes.Unknown
                     // given to the converter as its default, and the variable is declared with
                     // None.ToString() as its default text, so the unset input and the fallback
                     // agree.
-                    ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString<ContrastTypes>(action.GetValue("ContrastTypes"), ContrastTypes.None);
+                    ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString<ContrastTypes>(action.GetValue("ContrastTypes"), ContrastTypes.Unknown);
                     proposal.AddContrastTypes(contrastTypes);
                 },
-                new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
+                new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString()));
 
             this.Items[GeneralProposalActions.AddTagAction] = new RuleAction<GeneralProposal>(GeneralProposalActions.AddTagAction, "Add the specified [Tag] to the proposal.",
                 delegate(RuleAction<GeneralProposal> action, GeneralProposal proposal)

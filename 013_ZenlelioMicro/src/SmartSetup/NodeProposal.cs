@@ -484,12 +484,12 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         public ContrastTypes GetChangerElementContrastTypes()
         {
-            // Returns ContrastTypes.None for a head that is not a Changer and for items that are
+            // Returns ContrastTypes.Unknown for a head that is not a Changer and for items that are
             // neither contrast nor objective configurations.
             var changer = this.head as Changer;
             if (changer == null)
             {
-                return ContrastTypes.None;
+                return ContrastTypes.Unknown;
             }
 
             if (changer.CurrentChangerItem is ContrastConfiguration)
@@ -505,7 +505,7 @@ namespace Zenlelio.Micro.SmartSetup
                 return objective.ContrastMethods;
             }
 
-            return ContrastTypes.None;
+            return ContrastTypes.Unknown;
         }
 
         /// <summary>

@@ -94,10 +94,10 @@ namespace Zenlelio.Micro.SmartSetup
                                                                              // as the fallback, so both the default variable
                                                                              // value "None" and any text that falls back hand
                                                                              // None to AddContrastTypes.
-                                                                             ContrastTypes contrastTypes = Micro.Utilities.PropertyConverter.GetEnumFromString<ContrastTypes>(action.GetValue("ContrastTypes"), ContrastTypes.None);
+                                                                             ContrastTypes contrastTypes = Micro.Utilities.PropertyConverter.GetEnumFromString<ContrastTypes>(action.GetValue("ContrastTypes"), ContrastTypes.Unknown);
                                                                              proposal.AddContrastTypes(contrastTypes);
                                                                          },
-                                                                         new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
+                                                                         new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString()));
             Items[AddTagAction] = new RuleAction<NodeProposal>(AddTagAction,
                                                                "Add the specified [Tag] to the proposal.",
                                                                (action, proposal) =>

@@ -157,14 +157,14 @@ namespace Zenlelio.Micro.SmartSetup
             }
 
             {
-                log.DebugFormat("*** Creating node proposals in [{0}]", LightPathType.Epi);
-                CreateProposalsRecursive(rulebook, root, deviceProposals, null, LightPathType.Epi);
+                log.DebugFormat("*** Creating node proposals in [{0}]", LightPathType.Reflected);
+                CreateProposalsRecursive(rulebook, root, deviceProposals, null, LightPathType.Reflected);
                 progress = 2.0 / 3.0;
             }
 
             {
-                log.DebugFormat("*** Creating node proposals in [{0}]", LightPathType.Illumination);
-                CreateProposalsRecursive(rulebook, root, deviceProposals, null, LightPathType.Illumination);
+                log.DebugFormat("*** Creating node proposals in [{0}]", LightPathType.Transmitted);
+                CreateProposalsRecursive(rulebook, root, deviceProposals, null, LightPathType.Transmitted);
                 progress = 1.0;
             }
         }
@@ -196,10 +196,10 @@ namespace Zenlelio.Micro.SmartSetup
 
                     switch (lightPathType)
                     {
-                        case LightPathType.Illumination:
+                        case LightPathType.Transmitted:
                             transmittedLightRoot = proposal;
                             break;
-                        case LightPathType.Epi:
+                        case LightPathType.Reflected:
                             reflectedLightRoot = proposal;
                             break;
                         case LightPathType.Observation:
@@ -236,10 +236,10 @@ namespace Zenlelio.Micro.SmartSetup
                     {
                         switch (proposal.LightPathType)
                         {
-                            case LightPathType.Illumination:
+                            case LightPathType.Transmitted:
                                 transmittedLightItems.Add(proposal);
                                 break;
-                            case LightPathType.Epi:
+                            case LightPathType.Reflected:
                                 reflectedLightItems.Add(proposal);
                                 break;
                             case LightPathType.Observation:

@@ -72,13 +72,13 @@ namespace Zenlelio.Micro.SmartSetup
                                                                                "The proposal has the specified [ContrastTypes].",
                                                                                (condition, proposal) =>
                                                                                {
-                                                                                   // Unreadable text falls back to ContrastTypes.None,
+                                                                                   // Unreadable text falls back to ContrastTypes.Unknown,
                                                                                    // the same value as the default, and the comparison
                                                                                    // itself is left to the proposal's HasContrastTypes.
-                                                                                   ContrastTypes contrastTypes = Micro.Utilities.PropertyConverter.GetEnumFromString<ContrastTypes>(condition.GetValue("ContrastTypes"), ContrastTypes.None);
+                                                                                   ContrastTypes contrastTypes = Micro.Utilities.PropertyConverter.GetEnumFromString<ContrastTypes>(condition.GetValue("ContrastTypes"), ContrastTypes.Unknown);
                                                                                    return proposal.HasContrastTypes(contrastTypes);
                                                                                },
-                                                                               new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
+                                                                               new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString()));
             Items[HasLightPathTypeCondition] = new RuleCondition<NodeProposal>(HasLightPathTypeCondition,
                                                                                "The node has the specified [LightPathType]",
                                                                                (condition, proposal) =>

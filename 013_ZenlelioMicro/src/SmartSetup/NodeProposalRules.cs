@@ -916,7 +916,7 @@ namespace Zenlelio.Micro.SmartSetup
                             new RuleVariable("ChangerElementType", ChangerElementType.Empty.ToString())),
                         Consequent = new RuleActionGroup<NodeProposal>(
                             Actions.Create("NA-AddContrastType",
-                                new RuleVariable("ContrastTypes", ContrastTypes.TransmittedBrightField.ToString())),
+                                new RuleVariable("ContrastTypes", ContrastTypes.BrightField.ToString())),
                             Actions.Create("NA-AddTag",
                                 new RuleVariable("Tag", "Reflector.Empty"))
                             )
@@ -937,7 +937,7 @@ namespace Zenlelio.Micro.SmartSetup
                             Conditions.CreateNegated("NC-HasAnyEmptyReflectorElement")
                             ),
                         Consequent = Actions.Create("NA-AddContrastType",
-                            new RuleVariable("ContrastTypes", ContrastTypes.TransmittedBrightField.ToString()))
+                            new RuleVariable("ContrastTypes", ContrastTypes.BrightField.ToString()))
                     },
                     new Rule<NodeProposal>()
                     {
@@ -946,7 +946,7 @@ namespace Zenlelio.Micro.SmartSetup
                             new RuleVariable("ChangerElementType", ChangerElementType.Reflector.ToString())),
                         Consequent = new RuleActionGroup<NodeProposal>(
                             Actions.Create("NA-AddContrastType",
-                                new RuleVariable("ContrastTypes", ContrastTypes.TransmittedBrightField.ToString())),
+                                new RuleVariable("ContrastTypes", ContrastTypes.BrightField.ToString())),
                             Actions.Create("NA-AddTag",
                                 new RuleVariable("Tag", "Reflector.Filterset")),
 
@@ -993,7 +993,7 @@ namespace Zenlelio.Micro.SmartSetup
                             new RuleVariable("ChangerElementType", ChangerElementType.Empty.ToString())),
                         Consequent = new RuleActionGroup<NodeProposal>(
                             Actions.Create("NA-AddContrastType",
-                                new RuleVariable("ContrastTypes", ContrastTypes.TransmittedBrightField.ToString())),
+                                new RuleVariable("ContrastTypes", ContrastTypes.BrightField.ToString())),
                             Actions.Create("NA-AddTag",
                                 new RuleVariable("Tag", "Reflector.Empty"))
                             )
@@ -1014,7 +1014,7 @@ namespace Zenlelio.Micro.SmartSetup
                             Conditions.CreateNegated("NC-HasAnyEmptyReflectorElement")
                             ),
                         Consequent = Actions.Create("NA-AddContrastType",
-                            new RuleVariable("ContrastTypes", ContrastTypes.TransmittedBrightField.ToString()))
+                            new RuleVariable("ContrastTypes", ContrastTypes.BrightField.ToString()))
                     },
                     new Rule<NodeProposal>()
                     {
@@ -1023,7 +1023,7 @@ namespace Zenlelio.Micro.SmartSetup
                             new RuleVariable("ChangerElementType", ChangerElementType.Reflector.ToString())),
                         Consequent = new RuleActionGroup<NodeProposal>(
                             Actions.Create("NA-AddContrastType",
-                                new RuleVariable("ContrastTypes", ContrastTypes.TransmittedBrightField.ToString())),
+                                new RuleVariable("ContrastTypes", ContrastTypes.BrightField.ToString())),
                             Actions.Create("NA-AddTag",
                                 new RuleVariable("Tag", "Reflector.Filterset")),
 

@@ -695,7 +695,7 @@ namespace Zenlelio.Micro.SmartSetup
 
             // Illumination and Epi paths are both rated below against the dye's excitation
             // spectrum, while Observation paths are rated against its emission spectrum.
-            bool isLightPath = LightPathType == LightPathType.Illumination || LightPathType == LightPathType.Epi;
+            bool isLightPath = LightPathType == LightPathType.Transmitted || LightPathType == LightPathType.Reflected;
             bool isObservationPath = LightPathType == LightPathType.Observation;
             LightPathDevice head = leaf.Head;
             // The two laser line types come from different namespaces, and the head device's type

@@ -186,10 +186,10 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="proposal">The proposal.</param>
         private static void AddContrastTypesHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
-            // The variable holds the enum name as text. ContrastTypes.None is passed as the
+            // The variable holds the enum name as text. ContrastTypes.Unknown is passed as the
             // fallback and is also the registered default, so a rule that leaves the variable
             // unset asks to add None.
-            var contrastType = PropertyConverter.GetEnumFromString(action.GetValue("ContrastTypes"), ContrastTypes.None);
+            var contrastType = PropertyConverter.GetEnumFromString(action.GetValue("ContrastTypes"), ContrastTypes.Unknown);
             
             proposal.AddContrastTypes(contrastType);
         }
@@ -433,7 +433,7 @@ namespace Zenlelio.Micro.SmartSetup
         {
             var componentId = action.GetValue("ComponentId");
 
-            var contrastType = PropertyConverter.GetEnumFromString(action.GetValue("ContrastTypes"), ContrastTypes.None);
+            var contrastType = PropertyConverter.GetEnumFromString(action.GetValue("ContrastTypes"), ContrastTypes.Unknown);
 
             // The ComponentId must name a node that FindNode returns, because the result is
             // dereferenced directly on the next line.
@@ -495,13 +495,13 @@ namespace Zenlelio.Micro.SmartSetup
                 new RuleVariable("Name", string.Empty),
                 new RuleVariable("Value", string.Empty));
 
-            // The default is ContrastTypes.None as text, the same value the handler uses as its
+            // The default is ContrastTypes.Unknown as text, the same value the handler uses as its
             // parse fallback.
             Items[AddContrastTypesAction] = new RuleAction<PathProposal>(
                 AddContrastTypesAction,
                 "Add the specified [ContrastTypes] to the proposal.",
                 AddContrastTypesHandler,
-                new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
+                new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString()));
 
             Items[AddTagAction] = new RuleAction<PathProposal>(
                 AddTagAction,
@@ -580,7 +580,7 @@ namespace Zenlelio.Micro.SmartSetup
                 "Adds the contrast methods of the node with the specified [ComponentId] which match the specified [ContrastTypes].",
                 AddNodeContrastMethodsHandler,
                 new RuleVariable("ComponentId", string.Empty),
-                new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
+                new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString()));
         }
 
         #endregion

@@ -91,13 +91,13 @@ namespace Zenlelio.Micro.SmartSetup
 			progress = 1.0 / 3.0;
 
 			// Reflected light
-			log.DebugFormat("*** Creating path proposals in [{0}]", LightPathType.ReflectedLight);
-			CreateProposalsRecursive(rulebook, nodeProposals.ReflectedLightItems, LightPathType.ReflectedLight);
+			log.DebugFormat("*** Creating path proposals in [{0}]", LightPathType.Reflected);
+			CreateProposalsRecursive(rulebook, nodeProposals.ReflectedLightItems, LightPathType.Reflected);
 			progress = 2.0 / 3.0;
 
 			// Transmitted light
-			log.DebugFormat("*** Creating path proposals in [{0}]", LightPathType.TransmittedLight);
-			CreateProposalsRecursive(rulebook, nodeProposals.TransmittedLightItems, LightPathType.TransmittedLight);
+			log.DebugFormat("*** Creating path proposals in [{0}]", LightPathType.Transmitted);
+			CreateProposalsRecursive(rulebook, nodeProposals.TransmittedLightItems, LightPathType.Transmitted);
 
 			progress = 1.0;
 		}
@@ -152,11 +152,11 @@ namespace Zenlelio.Micro.SmartSetup
 
 					switch (lightPathType)
 					{
-						case LightPathType.TransmittedLight:
+						case LightPathType.Transmitted:
 							TransmittedLightItems.Add(pathProposal);
 							break;
 
-						case LightPathType.ReflectedLight:
+						case LightPathType.Reflected:
 							ReflectedLightItems.Add(pathProposal);
 							break;
 

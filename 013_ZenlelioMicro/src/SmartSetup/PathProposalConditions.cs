@@ -122,9 +122,9 @@ namespace Zenlelio.Micro.SmartSetup
         /// <returns><see langword="true"/> if the <paramref name="proposal"/> has the specified contrast types; otherwise, <see langword="false"/>.</returns>
         private static bool HasContrastTypesPredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
-            // ContrastTypes.None is the parse fallback and also the registered default. How a flag
+            // ContrastTypes.Unknown is the parse fallback and also the registered default. How a flag
             // combination counts as present is decided by proposal.HasContrastTypes.
-            var contrastTypes = PropertyConverter.GetEnumFromString(condition.GetValue("ContrastTypes"), ContrastTypes.None);
+            var contrastTypes = PropertyConverter.GetEnumFromString(condition.GetValue("ContrastTypes"), ContrastTypes.Unknown);
 
             return proposal.HasContrastTypes(contrastTypes);
         }
@@ -137,10 +137,10 @@ namespace Zenlelio.Micro.SmartSetup
         /// <returns><see langword="true"/> if the *possible* path has the specified light path type; otherwise, <see langword="false"/>.</returns>
         private static bool HasLightPathTypePredicate(RuleCondition<PathProposal> condition, PathProposal proposal)
         {
-            // The fallback here is LightPathType.ReflectedLight rather than a None value, and it
+            // The fallback here is LightPathType.Reflected rather than a None value, and it
             // is also the registered default. A rule that leaves the variable unset therefore
             // tests for reflected light.
-            var lightPathType = PropertyConverter.GetEnumFromString(condition.GetValue("LightPathType"), LightPathType.ReflectedLight);
+            var lightPathType = PropertyConverter.GetEnumFromString(condition.GetValue("LightPathType"), LightPathType.Reflected);
 
             // This is exact equality, not a flag test: the proposal's LightPathType must be this
             // one value.
@@ -247,7 +247,7 @@ namespace Zenlelio.Micro.SmartSetup
         {
             var componentId = condition.GetValue("ComponentId");
 
-            var contrastType = PropertyConverter.GetEnumFromString(condition.GetValue("ContrastTypes"), ContrastTypes.None);
+            var contrastType = PropertyConverter.GetEnumFromString(condition.GetValue("ContrastTypes"), ContrastTypes.Unknown);
 
             // The ComponentId must name a node that FindNode returns, because the result is
             // dereferenced directly. This is the same lookup that the AddNodeContrastMethods
@@ -329,13 +329,13 @@ namespace Zenlelio.Micro.SmartSetup
                 HasContrastTypesCondition,
                 "The proposal has the specified [ContrastTypes].",
                 HasContrastTypesPredicate,
-                new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
+                new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString()));
 
             Items[HasLightPathTypeCondition] = new RuleCondition<PathProposal>(
                 HasLightPathTypeCondition,
                 "The path has the specified [LightPathType]",
                 HasLightPathTypePredicate,
-                new RuleVariable("LightPathType", LightPathType.ReflectedLight.ToString()));
+                new RuleVariable("LightPathType", LightPathType.Reflected.ToString()));
 
             Items[HasComponentIdCondition] = new RuleCondition<PathProposal>(
                 HasComponentIdCondition,
@@ -382,7 +382,7 @@ namespace Zenlelio.Micro.SmartSetup
                 "The node with the specified [ComponentId] has the specified [ContrastTypes].",
                 HasNodeContrastMethodsPredicate,
                 new RuleVariable("ComponentId", string.Empty),
-                new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
+                new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString()));
 
             // The default is the StandCharacteristic.Standard value itself rather than an enum
             // ToString, matching the fallback in HasStandCharacteristic.

@@ -73,13 +73,13 @@ namespace Zenlelio.Micro.SmartSetup
           PropertyConverter.GetInvariantStringFromEnum(LightPathType.Transmitted)
         )),
         actionGroupTransmittedLightPath));
-      // The reflected-light group is keyed to LightPathType.Incident. Proposals of that type are
+      // The reflected-light group is keyed to LightPathType.Reflected. Proposals of that type are
       // the ones that reach the reflected source, shutter and contrast rules.
       Rules.Add(new Rule<PathProposal>("Reflected Light Paths",
         Conditions.Create(PathProposalConditions.HasLightPathType,
         new RuleVariable(
           PathProposalConditions.ParameterLightPathType,
-          PropertyConverter.GetInvariantStringFromEnum(LightPathType.Incident)
+          PropertyConverter.GetInvariantStringFromEnum(LightPathType.Reflected)
         )),
         actionGroupReflectedLightPath));
       // Observation proposals are keyed to LightPathType.Observation and reach the group whose
@@ -1573,7 +1573,7 @@ namespace Zenlelio.Micro.SmartSetup
         Consequent = Actions.Create(PathProposalActions.AddContrastType,
           new RuleVariable(
             PathProposalActions.ParameterContrastTypes,
-            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.TransmittedLightPolarization)
+            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.TLPol)
             ))
       });
     }
@@ -1710,7 +1710,7 @@ namespace Zenlelio.Micro.SmartSetup
           ),
           new RuleVariable(
             PathProposalActions.ParameterContrastTypes,
-            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.ReflectedLightPolarization)
+            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.RLPol)
             ))
       });
     }
@@ -1872,7 +1872,7 @@ namespace Zenlelio.Micro.SmartSetup
           ),
           new RuleVariable(
             PathProposalActions.ParameterContrastTypes,
-            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.TransmittedLightPolarization)
+            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.TLPol)
             ))
       });
     }
@@ -1976,7 +1976,7 @@ namespace Zenlelio.Micro.SmartSetup
           ),
           new RuleVariable(
             PathProposalActions.ParameterContrastTypes,
-            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.ReflectedLightPolarization)
+            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.RLPol)
             ))
       });
     }

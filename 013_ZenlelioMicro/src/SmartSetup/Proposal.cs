@@ -156,7 +156,7 @@ namespace Zenlelio.Micro.SmartSetup
 			ContextTags.Clear();
 			ContextBeforeParameters.Clear();
 			ContextAfterParameters.Clear();
-			ContextContrastTypes = ContrastTypes.None;
+			ContextContrastTypes = ContrastTypes.Unknown;
 		}
 
 		/// <summary>
@@ -195,11 +195,11 @@ namespace Zenlelio.Micro.SmartSetup
 		/// </summary>
 		public bool HasContrastTypes(ContrastTypes contrastTypes)
 		{
-			if ((this.contrastTypes & contrastTypes) != ContrastTypes.None)
+			if ((this.contrastTypes & contrastTypes) != ContrastTypes.Unknown)
 			{
 				return true;
 			}
-			if (isSealed && (contextContrastTypes & contrastTypes) != ContrastTypes.None)
+			if (isSealed && (contextContrastTypes & contrastTypes) != ContrastTypes.Unknown)
 			{
 				return true;
 			}
@@ -263,7 +263,7 @@ namespace Zenlelio.Micro.SmartSetup
 		/// </summary>
 		public ContrastTypes CloneContrastTypes()
 		{
-			var clonedContrastTypes = ContrastTypes.None;
+			var clonedContrastTypes = ContrastTypes.Unknown;
 			clonedContrastTypes |= contrastTypes;
 			if (isSealed)
 			{

@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.SmartSetup
 
     public static string GetPersistenceFilePath()
     {
-      string downloadFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalApplicationData);
+      string downloadFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData);
       // With these constants the name is always "SmartSetupRules_1.1_SP2.xml", placed in the local
       // application data folder.
       string fileName = string.Format("{0}_{1}.{2}", PersistenceFileName, PersistenceFileVersion, PersistenceFileExtension);

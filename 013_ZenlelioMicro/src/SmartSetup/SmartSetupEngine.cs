@@ -437,8 +437,8 @@ namespace Zenlelio.Micro.SmartSetup
             // All three searches run before any result is checked, and each walks the tree from
             // root through the light path of the given type.
             bool observationPathFound = FindLightSink(root, LightPathType.Observation);
-            bool transmittedLightPathFound = FindLightSource(root, LightPathType.TransmittedLight);
-            bool reflectedLightPathFound = FindLightSource(root, LightPathType.ReflectedLight);
+            bool transmittedLightPathFound = FindLightSource(root, LightPathType.Transmitted);
+            bool reflectedLightPathFound = FindLightSource(root, LightPathType.Reflected);
             // An observation detector is always required. Light sources are required only for the
             // kinds of light actually used by the contrast objects.
             if (!observationPathFound)
@@ -1348,7 +1348,7 @@ namespace Zenlelio.Micro.SmartSetup
         {
             // Every notification queues a reset on the application dispatcher, with no check of
             // what changed.
-            Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new ThreadStart(() =>
             {
                 Reset();
             }));

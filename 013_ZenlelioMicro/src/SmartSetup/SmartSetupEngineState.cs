@@ -16,20 +16,5 @@ namespace Zenlelio.Micro.SmartSetup
         TrackProposalsMade,
         Initialized,
         Broken = int.MaxValue,
-        // Names that the smart setup screens (017) use for the same stages
-        NotInitialized = Uninitialized,
-        RulebookInitialized = RulebookLoaded,
-        GeneralProposalsInitialized = GeneralProposalsMade,
-        DeviceProposalsInitialized = DeviceProposalsMade,
-        NodeProposalsInitialized = NodeProposalsMade,
-        ExpandedPhysicalPaths = NodeProposalsMade,
-        PathProposalsInitialized = PathProposalsMade,
-        CoveragesRated = PathProposalsMade,
-        ChannelProposalsInitialized = ChannelProposalsMade,
-        ChannelProposal = ChannelProposalsMade,
-        TrackProposalsInitialized = TrackProposalsMade,
-        Execute = TrackProposalsMade,
-        AllProposalsInitialized = Initialized,
-        InitializedSmartSetup = Initialized
     }
 }

@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.SmartSetup
     {
       // The stored text is turned into ContrastTypes with None as the fallback value, which is
       // also the default this action is registered with.
-      ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString(action.GetValue("ContrastTypes"), ContrastTypes.None);
+      ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString(action.GetValue("ContrastTypes"), ContrastTypes.Unknown);
       proposal.AddContrastTypes(contrastTypes);
     };
 
@@ -140,7 +140,7 @@ namespace Zenlelio.Micro.SmartSetup
         new RuleVariable("ComponentId", ""), new RuleVariable("Name", ""), new RuleVariable("Value", ""));
 
       this.Items[AddContrastTypesAction] = new RuleAction<TrackProposal>(AddContrastTypesAction, "Add the specified [ContrastTypes] to the proposal.", addContrastTypesAction,
-        new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
+        new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString()));
 
       this.Items[AddTagAction] = new RuleAction<TrackProposal>(AddTagAction, "Add the specified [Tag] to the proposal.", addTagAction,
         new RuleVariable("Tag", ""));

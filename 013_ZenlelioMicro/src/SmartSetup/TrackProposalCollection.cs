@@ -90,11 +90,11 @@ namespace Zenlelio.Micro.SmartSetup
 
          switch (item.IlluminationType)
          {
-            case IlluminationType.TransmittedLight:
+            case IlluminationType.Transmitted:
                transmittedLightItems.Add(item);
                break;
 
-            case IlluminationType.ReflectedLight:
+            case IlluminationType.Reflected:
                reflectedLightItems.Add(item);
                break;
 
@@ -188,9 +188,9 @@ namespace Zenlelio.Micro.SmartSetup
                = channelProposals.TransmittedLightSinkIndex[lightPath];
             log.DebugFormat("*** Creating track proposals with 1 light"
                + " sink for illumination type [{0}]",
-               IlluminationType.TransmittedLight);
+               IlluminationType.Transmitted);
             CreateProposals
-               (rulebook, channelProposals1, IlluminationType.TransmittedLight);
+               (rulebook, channelProposals1, IlluminationType.Transmitted);
          }
 
          progress = 1.0 / 3.0;
@@ -207,9 +207,9 @@ namespace Zenlelio.Micro.SmartSetup
                = channelProposals.ReflectedLightSinkIndex[lightPath];
             log.DebugFormat("*** Creating track proposals with 1 light"
                + " sink for illumination type [{0}]",
-               IlluminationType.ReflectedLight);
+               IlluminationType.Reflected);
             CreateProposals(rulebook, channelProposals1,
-               IlluminationType.ReflectedLight);
+               IlluminationType.Reflected);
          }
 
          progress = 2.0 / 3.0;

@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.SmartSetup
     {
       // The text becomes a ContrastTypes value with None as the fallback, and the proposal's own
       // HasContrastTypes decides the match.
-      ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString(condition.GetValue("ContrastTypes"), ContrastTypes.None);
+      ContrastTypes contrastTypes = PropertyConverter.GetEnumFromString(condition.GetValue("ContrastTypes"), ContrastTypes.Unknown);
       return proposal.HasContrastTypes(contrastTypes);
     };
 
@@ -78,7 +78,7 @@ namespace Zenlelio.Micro.SmartSetup
         new RuleVariable("Tag", ""));
 
       this.Items[HasContrastTypesCondition] = new RuleCondition<TrackProposal>(HasContrastTypesCondition, "The proposal has the specified [ContrastTypes].", hasContrastTypesCondition,
-        new RuleVariable("ContrastTypes", ContrastTypes.None.ToString()));
+        new RuleVariable("ContrastTypes", ContrastTypes.Unknown.ToString()));
 
       this.Items[HasIlluminationTypeCondition] = new RuleCondition<TrackProposal>(HasIlluminationTypeCondition, "The track has the specified [IlluminationType]", hasIlluminationTypeCondition,
         new RuleVariable("IlluminationType", IlluminationType.None.ToString()));

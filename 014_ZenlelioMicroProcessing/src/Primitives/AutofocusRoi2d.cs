@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 var threshold = new ThresholdAutomatic2d()
                                 {
                                     CreateBinary = true,
-                                    Method = ThresholdingMethod.Ridler
+                                    Method = ThresholdingMethod.IsoData
                                 };
                 ((ImageProcessingPrimitive2d1In1Out)threshold).Execute(sobel3, inp);
 

@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
         
          this.gradient.ExecuteSite = this.ExecuteSite;
-         this.gradient.Dimension = ProcessingDimensions.Xyz;
+         this.gradient.Dimension = ProcessingDimensions.XYZ;
             
          // With Dimension Xyz, the helper initialises image3d itself as a cleared three-component
          // float image.
@@ -144,7 +144,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // Only the full vector gradient needs this preparation; single-axis calls rely on the
             // caller having initialised Output.
-            if (this.Dimension == ProcessingDimensions.Xyz)
+            if (this.Dimension == ProcessingDimensions.XYZ)
             {
                 base.Output.InitializeFrom(base.Input, Image3dInitializeModes.Clear, PixelType.Bgr96Float);
                 using (new ImageDataLock(base.Output))

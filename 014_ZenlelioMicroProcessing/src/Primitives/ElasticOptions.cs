@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Processing.Primitives
     public enum ElasticOptions
     {
         None = 0,
-        Unknown = 0,
         Rigid = 0x1,
         FitTranslations = 0x2,
         FitAffineTransforms = 0x4,

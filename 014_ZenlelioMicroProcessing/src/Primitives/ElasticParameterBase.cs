@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Model = ElasticOptions.FitTranslations | ElasticOptions.MatchGrey;
             NOuter = 7;
             NInner = 50;
-            PreviousModel = ElasticOptions.Unknown;
+            PreviousModel = ElasticOptions.None;
             WindX = WindY = WindZ = 5;
             MinSize = 30;
             PadSize = 0;

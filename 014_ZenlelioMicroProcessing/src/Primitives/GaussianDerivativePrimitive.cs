@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       {
          SiteHelper.Message = "Gaussian Derivative 2d ...";
 
-         if (Dimension == ProcessingDimensions.XDimension)
+         if (Dimension == ProcessingDimensions.X)
          {
             // Sample i sits at i / Resolution and the mean at m / Resolution, so the peak is the
             // center entry; with SigmaValue 1.5 and Resolution 1, m = 6, the kernel has 13 entries
@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Processing.Primitives
          }
 
          // Independent of the X branch; when Dimension is neither value, nothing is written.
-         if (Dimension == ProcessingDimensions.YDimension)
+         if (Dimension == ProcessingDimensions.Y)
          {
             float[] kernel = new float[((int)Math.Round(FilterWidthFactor * SigmaValue)) * 2 + 1];
             int m = (int)(Math.Round(FilterWidthFactor * SigmaValue));

@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override void Execute()
         {
-            if (Dimension == ProcessingDimensions.DimensionXyz)
+            if (Dimension == ProcessingDimensions.XYZ)
             {
                 Output.InitializeFrom(Input, Image3dInitializeModes.ZoomUndefined, PixelType.Bgr96Float);
             }
@@ -42,16 +42,16 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             switch (Dimension)
             {
-                case ProcessingDimensions.DimensionX:
+                case ProcessingDimensions.X:
                     RunKernelX(inputData, outputData, new KernelFloatSeparable(GradientFunction));
                     break;
-                case ProcessingDimensions.DimensionY:
+                case ProcessingDimensions.Y:
                     RunKernelY(inputData, outputData, new KernelFloatSeparable(GradientFunction));
                     break;
-                case ProcessingDimensions.DimensionZ:
+                case ProcessingDimensions.Z:
                     RunKernelZ(inputData, outputData, new KernelFloatSeparable(GradientFunction));
                     break;
-                case ProcessingDimensions.DimensionXyz:
+                case ProcessingDimensions.XYZ:
                     // If Output lacks three float channels per pixel, this case writes nothing.
                     if (outputData.PixelType == PixelType.Bgr96Float)
                         RunKernel(inputData, outputData, new KernelFloat(GradientFunction));

@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 // The output takes the input's pixel type and size, so the loops below can index
                 // both buffers with one shared count.
-                Output.InitializeFrom(Input, Image2dInitializeModes.Pixels);
+                Output.InitializeFrom(Input, Image2dInitializeModes.CopyContent);
 
                 // The correction value is narrowed to float here once, so every loop below
                 // computes in float.

@@ -240,7 +240,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                                 sigmaImage.InflateSize(oneBorder);
 
                             // create the difference
-                            var subOp = new DyadicArithmetic2d { Operation = DyadicArithmeticMode.Sub };
+                            var subOp = new DyadicArithmetic2d { Operation = DyadicArithmeticMode.Subtraction };
                             // deltaSigmaImage is both an operand and the destination, so the
                             // difference of the two blurs replaces the wider blur's pixels without
                             // a third buffer.

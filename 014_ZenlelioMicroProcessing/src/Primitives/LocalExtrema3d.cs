@@ -320,7 +320,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     gaussInput.InflateSize(realGaussBorder);
 
                     this.gauss.SigmaX = this.gauss.SigmaY = this.gauss.SigmaZ = sigma;
-                    this.gauss.Dimension = ProcessingDimensions.xyz;
+                    this.gauss.Dimension = ProcessingDimensions.XYZ;
                     // Lends this operator's ExecuteSite only for this call, then clears it so the
                     // shared Gauss3d keeps no reference.
                     this.gauss.ExecuteSite = this.ExecuteSite;
@@ -347,7 +347,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // content of the inflated source, border area included.
             Image3d newimage = new Image3d(0, 0, 0, image.PixelType, border);
             image.InflateSize(border);
-            newimage.InitializeFrom(image, Image3dInitializeModes.Content);
+            newimage.InitializeFrom(image, Image3dInitializeModes.CopyContent);
             newimage.DeflateSize(border);
             // The border values just copied are refilled next, based on where the block sits in
             // the full data set.

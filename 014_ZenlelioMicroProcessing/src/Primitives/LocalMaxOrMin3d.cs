@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 #region ProcessingKernelDoc
     ///\ingroup KernelDoc
 #endregion
-    public class LocalMaxOrMin3d : ImageProcessingPrimitive3d
+    public partial class LocalMaxOrMin3d : ImageProcessingPrimitive3d
     {
         [ScriptingAPI]
         public enum LocalMinOrMaxMode

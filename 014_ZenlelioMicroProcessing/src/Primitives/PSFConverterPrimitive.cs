@@ -553,7 +553,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // drops FrequencyY.
                     int dim = (int)ProcessingDimensions.FrequencyX | (int)ProcessingDimensions.FrequencyY;
                     int dim2 = 0;
-                    if ((this.DestinationPSFType & PsfTypes.Slice) != 0)
+                    if ((this.DestinationPSFType & PsfTypes.SliceOtf) != 0)
                     {
                         dim |= (int)ProcessingDimensions.SpatialZ;
                         dim2 = 90;
@@ -562,14 +562,14 @@ namespace Zenlelio.Micro.Processing.Primitives
                     {
                         dim &= ~(int)ProcessingDimensions.SpatialZ;
                         dim2 = 0;
-                        if ((this.DestinationPSFType & PsfTypes.Frequency) != 0)
+                        if ((this.DestinationPSFType & PsfTypes.Otf) != 0)
                         {
                             dim &= ~(int)ProcessingDimensions.FrequencyY;
                         }
                     }
 
                     dftMeta.ProcessingDimension = (ProcessingDimensions)dim;
-                    dftMeta.WindowMode = DftWindowMode.None;
+                    dftMeta.WindowMode = DftWindowMode.Rectangular;
                     dftMeta.BlockShift = true;
                     dftMeta.RefPixelType = PixelType.Gray32Float;
                     dftMeta.ThirdDimension = (ThirdProcessingDimension)dim2;
@@ -630,7 +630,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // restored. Other members of this instance read it, so they should not run on this
             // instance meanwhile.
             var save = this.DestinationPSFType;
-            this.DestinationPSFType = PsfTypes.Spatial;
+            this.DestinationPSFType = PsfTypes.Psf;
             var result = GetBounds(imaged);
             this.DestinationPSFType = save;
             return result;
@@ -643,7 +643,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public Scaling GetSpatialScaling(ImageDocument referenceImage)
         {
             var save = this.DestinationPSFType;
-            this.DestinationPSFType = PsfTypes.Spatial;
+            this.DestinationPSFType = PsfTypes.Psf;
             var result = GetScaling(referenceImage);
             this.DestinationPSFType = save;
             return result;
@@ -654,7 +654,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             int slices = cartesianOutput.Bounds.SizeZ;
             // A slice-wise destination measures Z in frequency, so its step is 1/(slices·ScaleZ).
             // Otherwise the step is ScaleZ itself.
-            double sliceScale = ((this.DestinationPSFType & PsfTypes.Slice) != 0) ? 1d / (slices * ScaleZ) : ScaleZ;
+            double sliceScale = ((this.DestinationPSFType & PsfTypes.SliceOtf) != 0) ? 1d / (slices * ScaleZ) : ScaleZ;
 
             List<double> focusZPositions = new List<double>();
             // Positions count down from slices/2. For 5 slices with ScaleZ 0.2 in space, this
@@ -739,8 +739,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             var src = this.SourcePSFType & PsfTypes.DomainMask;
             var dst = this.DestinationPSFType & PsfTypes.DomainMask;
             if (src == dst) return false;
-            if ((src == PsfTypes.Slice) && (dst == PsfTypes.Frequency)) return false;
-            if ((dst == PsfTypes.Slice) && (src == PsfTypes.Frequency)) return false;
+            if ((src == PsfTypes.SliceOtf) && (dst == PsfTypes.Otf)) return false;
+            if ((dst == PsfTypes.SliceOtf) && (src == PsfTypes.Otf)) return false;
             return true;
         }
 
@@ -932,10 +932,10 @@ namespace Zenlelio.Micro.Processing.Primitives
         private void PolarSliceOTFToOTF(Image2dData inputData, Image2dData outputData)
         {
             FFT2d fft = new FFT2d();
-            fft.ProcessingKind = FourierTransformMode.Complex2Complex;
+            fft.ProcessingKind = FourierTransformMode.ComplexToComplex;
             fft.ProcessingDimension = ProcessingDimensions.FrequencyY;
             fft.TilingDimension = inputData.PixelType == PixelType.Gray32Float ? ProcessingDimensions.FrequencyXY : ProcessingDimensions.FrequencyY;
-            fft.Window = DftWindowMode.None;
+            fft.Window = DftWindowMode.Rectangular;
             fft.BlockShift = true;
             fft.TileContext = this.BlockContext.GetTileContext();
             fft.TileContext.OutputBoundingRect = fft.TileContext.InputBoundingRect;
@@ -950,10 +950,10 @@ namespace Zenlelio.Micro.Processing.Primitives
         private void PolarOTFToSliceOTF(Image2dData inputData, Image2dData outputData)
         {
             FFT2d fft = new FFT2d();
-            fft.ProcessingKind = FourierTransformMode.Complex2Real;
+            fft.ProcessingKind = FourierTransformMode.ComplexToReal;
             fft.ProcessingDimension = ProcessingDimensions.FrequencyY;
             fft.TilingDimension = outputData.PixelType == PixelType.Gray32Float ? ProcessingDimensions.FrequencyXY : ProcessingDimensions.FrequencyY;
-            fft.Window = DftWindowMode.None;
+            fft.Window = DftWindowMode.Rectangular;
             fft.BlockShift = true;
             fft.TileContext = this.BlockContext.GetTileContext();
             fft.TileContext.OutputBoundingRect = fft.TileContext.InputBoundingRect;

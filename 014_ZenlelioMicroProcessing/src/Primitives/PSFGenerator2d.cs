@@ -335,7 +335,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 psfMeta.Type = PSFType;
                 // Scalar and Vector theories map to their sources, and any other theory maps to
                 // Unknown.
-                psfMeta.Source = (PSF.Theory == DiffractionTheory.Scalar)? PsfSource.Scalar : ((PSF.Theory == DiffractionTheory.Vector) ? PsfSource.Vectorial : PsfSource.Unknown);
+                psfMeta.Source = (PSF.Theory == DiffractionTheory.Scalar)? PsfSource.Scalar : ((PSF.Theory == DiffractionTheory.Vectorial) ? PsfSource.Vectorial : PsfSource.Unknown);
 
                 // Extent precedence: half-sizes from Bounds, then the cached extent, then a
                 // freshly computed extent that is stored for later calls.

@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             bool2d = new DyadicBoolean2d();
             hessian2d = new Hessian2d();
             gradient2d = new Gradient2d();
-            gradient2d.Dimension = ProcessingDimensions.TwoDimensional;
+            gradient2d.Dimension = ProcessingDimensions.XY;
         }
 
         private DyadicBoolean2d bool2d;
@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 Image2d mask = new Image2d();
                 // Only the layout of the first difference image is taken; the intersection below
                 // fills its pixels.
-                mask.InitializeFrom(diff, Image2dInitializeModes.None);  // empty border!
+                mask.InitializeFrom(diff, Image2dInitializeModes.Extent);  // empty border!
                 temp.Add(mask);
 
                 IFunctionExecuteSite saveSite = ExecuteSite;
@@ -172,7 +172,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                 saveSite.SetProgress(currentProgress, totalProgress, "Registration ...");
 
-                bool2d.Operation = BooleanOperation.Intersection;
+                bool2d.Operation = BooleanOperation.And;
                 bool2d.ExecuteSite = ExecuteSite;
                 // A pixel enters the mask only where it is set in both difference images, so later
                 // sums use just the overlap.

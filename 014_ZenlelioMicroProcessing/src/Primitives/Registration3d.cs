@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             gradient3d = new Gradient3d();
             // Only the gradient helper needs its dimension set; the mask is built slice by slice
             // with a 2D boolean helper.
-            gradient3d.Dimension = ProcessingDimensions.ThreeDimensional;
+            gradient3d.Dimension = ProcessingDimensions.XYZ;
         }
 
         DyadicBoolean2d bool2d;
@@ -128,9 +128,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                 Image3d mask = new Image3d();
                 // Takes only the layout of the first difference volume; the loop below fills every
                 // slice.
-                mask.InitializeFrom(diff, Image3dInitializeModes.None);
+                mask.InitializeFrom(diff, Image3dInitializeModes.Extent);
                 temp.Add(mask);
-                bool2d.Operation = BooleanOperation.Intersection;
+                bool2d.Operation = BooleanOperation.And;
 
                 // Each z slice is intersected separately, e.g. a volume of depth 40 needs 40
                 // calls; a voxel enters the mask only if it is set in both difference volumes.
@@ -155,12 +155,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                     if (source.Border != Image3dBorder.Empty)
                     {
                         Image3d src = new Image3d();
-                        src.InitializeFrom(source, Image3dInitializeModes.CopyData); // empty border
+                        src.InitializeFrom(source, Image3dInitializeModes.CopyContent); // empty border
                         temp.Add(src);
                         source = src;
 
                         Image3d dst = new Image3d();
-                        dst.InitializeFrom(destination, Image3dInitializeModes.CopyData); // empty border
+                        dst.InitializeFrom(destination, Image3dInitializeModes.CopyContent); // empty border
                         temp.Add(dst);
                         destination = dst;
                     }

@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.ViewModels {
         /// </summary>
         public bool CanDelete {
             get {
-                if (SelectedScaling != null && SelectedScaling.Type == ScalingType.MeasuredScaling && selectedScaling.DisplayName != "Pixel")
+                if (SelectedScaling != null && SelectedScaling.Type == ScalingType.Measured && selectedScaling.DisplayName != "Pixel")
                     return true;
                 return false;
             }
@@ -310,7 +310,7 @@ namespace Zenlelio.Micro.ViewModels {
                     // names. When it names the measured or calibrated type, the active scaling is
                     // already listed first, so the stored entry of the same name is left out. For
                     // calculated or pixel types every stored scaling is added.
-                    if ((this.ActiveScalingType != ScalingType.MeasuredScaling.ToString() && this.ActiveScalingType != ScalingType.CalibratedScaling.ToString()) || (ActiveScaling != null && scaling.Name != ActiveScaling.Name)) {
+                    if ((this.ActiveScalingType != ScalingType.Measured.ToString() && this.ActiveScalingType != ScalingType.Calibrated.ToString()) || (ActiveScaling != null && scaling.Name != ActiveScaling.Name)) {
                         scalingdetail = new ScalingViewModel(scaling);
                         scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneX);                            
 
@@ -418,7 +418,7 @@ namespace Zenlelio.Micro.ViewModels {
         public string ActiveScalingName {
             get {
                 if (LiMiScalingManager.Instance.ActiveScaling != null) {
-                    if (LiMiScalingManager.Instance.ActiveScalingType == ScalingType.MeasuredScaling || LiMiScalingManager.Instance.ActiveScalingType == ScalingType.CalibratedScaling) {
+                    if (LiMiScalingManager.Instance.ActiveScalingType == ScalingType.Measured || LiMiScalingManager.Instance.ActiveScalingType == ScalingType.Calibrated) {
                         return LiMiScalingManager.Instance.ActiveScaling.Name.Substring(0, LiMiScalingManager.Instance.ActiveScaling.Name.Length - Scaling.Extension.Length);
                     } else {
                         return "-" + Localizer.Instance.GetString("ScalingStatusBar_" + LiMiScalingManager.Instance.ActiveScalingType, LiMiScalingManager.Instance.ActiveScalingType.ToString()) + "-";
@@ -490,11 +490,11 @@ namespace Zenlelio.Micro.ViewModels {
                 } else if (LiMiScalingManager.Instance.ActiveScaling != null) {
                     if (ActiveScalingName == "Pixel") {
                         information = Localizer.Instance.GetString("ScalingStatusBar_PixelScaling", "pixel scaling");
-                    } else if (LiMiScalingManager.Instance.ActiveScalingType == ScalingType.MeasuredScaling) {
+                    } else if (LiMiScalingManager.Instance.ActiveScalingType == ScalingType.Measured) {
                         information = Localizer.Instance.GetString("ScalingStatusBar_MeasuredScaling", "measured scaling") + ": " + ActiveScalingName;
-                    } else if (LiMiScalingManager.Instance.ActiveScalingType == ScalingType.CalibratedScaling) {
+                    } else if (LiMiScalingManager.Instance.ActiveScalingType == ScalingType.Calibrated) {
                         information = Localizer.Instance.GetString("ScalingStatusBar_CalibratedScaling", "calibrated scaling") + ": " + ActiveScalingName;
-                    } else if (LiMiScalingManager.Instance.ActiveScalingType == ScalingType.CalculatedScaling) {
+                    } else if (LiMiScalingManager.Instance.ActiveScalingType == ScalingType.Theoretic) {
                         // A semicolon in a calculated scaling's name marks that it is based on
                         // more than one measured scaling, and selects the plural wording.
                         if (LiMiScalingManager.Instance.ActiveScaling.Name.Contains(";")) {
@@ -687,7 +687,7 @@ namespace Zenlelio.Micro.ViewModels {
                 if (ui.GetType() == typeof(DistanceUnitItem)) {
                     DistanceUnitItem dui = scaling[dim] as DistanceUnitItem;
                     switch (measuredUnit) {
-                        case ScalingMeasuredUnit.Meter:
+                        case ScalingMeasuredUnit.Meters:
                             if (dui.TotalMeters >= 1) {
                                 result = (String.Format(CultureInfo.CurrentCulture, "{0:F}", dui.TotalMeters) + " n/px");
                             } else {
@@ -702,7 +702,7 @@ namespace Zenlelio.Micro.ViewModels {
                                 result = String.Format(CultureInfo.CurrentCulture, "{0:F"+ format +"}", dui.TotalMeters) + " m/px";
                             }
                             break;
-                        case ScalingMeasuredUnit.Micrometer:
+                        case ScalingMeasuredUnit.Micrometers:
                             if (dui.TotalMicrometers >= 1) {
                                 result = (String.Format(CultureInfo.CurrentCulture, "{0:F}", dui.TotalMicrometers) + " µm/px");
                             } else {
@@ -713,7 +713,7 @@ namespace Zenlelio.Micro.ViewModels {
                                 result = String.Format(CultureInfo.CurrentCulture, "{0:F"+ format +"}", dui.TotalMicrometers) + " µm/px";
                             }
                             break;
-                        case ScalingMeasuredUnit.Centimeter:
+                        case ScalingMeasuredUnit.Centimeters:
                             if (dui.TotalCentimeters >= 1) {
                                 result = String.Format(CultureInfo.CurrentCulture, "{0:F}", dui.TotalCentimeters) + " cm/px";
                             } else {
@@ -724,7 +724,7 @@ namespace Zenlelio.Micro.ViewModels {
                                 result = String.Format(CultureInfo.CurrentCulture, "{0:F"+ format +"}", dui.TotalCentimeters) + " cm/px";
                             }
                             break;
-                        case ScalingMeasuredUnit.Millimeter:
+                        case ScalingMeasuredUnit.Millimeters:
                             if (dui.TotalMillimeters >= 1) {
                                 result = (String.Format(CultureInfo.CurrentCulture, "{0:F}", dui.TotalMillimeters) + " mm/px");
                             } else {
@@ -735,7 +735,7 @@ namespace Zenlelio.Micro.ViewModels {
                                 result = String.Format(CultureInfo.CurrentCulture, "{0:F"+ format +"}", dui.TotalMillimeters) + " mm/px";
                             }
                             break;
-                        case ScalingMeasuredUnit.Nanometer:
+                        case ScalingMeasuredUnit.Nanometers:
                             if (dui.TotalNanometers >= 1) {
                                 result = (String.Format(CultureInfo.CurrentCulture, "{0:F}", dui.TotalNanometers) + " nm/px");
                             } else {
@@ -746,7 +746,7 @@ namespace Zenlelio.Micro.ViewModels {
                                 result = String.Format(CultureInfo.CurrentCulture, "{0:F"+ format +"}", dui.TotalNanometers) + " nm/px";
                             }                            
                             break;
-                        case ScalingMeasuredUnit.Inch:
+                        case ScalingMeasuredUnit.Inches:
                             if (dui.TotalInches >= 1) {
                                 result = (String.Format(CultureInfo.CurrentCulture, "{0:F}", dui.TotalInches) + " inch/px");
                             } else {
@@ -757,7 +757,7 @@ namespace Zenlelio.Micro.ViewModels {
                                 result = String.Format(CultureInfo.CurrentCulture, "{0:F"+ format +"}", dui.TotalInches) + " inch/px";
                             }                            
                             break;
-                        case ScalingMeasuredUnit.Mil:
+                        case ScalingMeasuredUnit.Mils:
                             if (dui.TotalMils >= 1) {
                                 result = (String.Format(CultureInfo.CurrentCulture, "{0:F}", dui.TotalMils) + " mil/px");
                             } else {
@@ -1041,7 +1041,7 @@ namespace Zenlelio.Micro.ViewModels {
         private void LoadInitializationSettings() {
             var s = InitializationSettings.Instance;
             AutomaticScaling = s.GetValue<bool>(ScalingInitializationSectionName, "AutomaticScaling", true);
-            ActiveMeasuredUnit = PropertyConverter.GetEnumFromString<ScalingMeasuredUnit>(s.GetValue<string>(ScalingInitializationSectionName, "ActiveMeasuredUnit", string.Empty), ScalingMeasuredUnit.Micrometer);
+            ActiveMeasuredUnit = PropertyConverter.GetEnumFromString<ScalingMeasuredUnit>(s.GetValue<string>(ScalingInitializationSectionName, "ActiveMeasuredUnit", string.Empty), ScalingMeasuredUnit.Micrometers);
             if (!AutomaticScaling) { 
                 var name = s.GetValue<string>(ScalingInitializationSectionName, "ActiveScalingName", string.Empty);
                 LiMiScalingManager.Instance.SetActiveScaling(name);

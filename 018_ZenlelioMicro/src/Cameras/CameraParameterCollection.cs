@@ -926,43 +926,43 @@ namespace Zenlelio.Micro.Cameras
             // ImageOriginal goes first. Its int value is also the default for both orientation
             // parameters further down, so this item must remain in the list for those defaults to
             // match one of its entries.
-            orientations.Add(new CameraItem((int)ImageOrientation.ImageOriginal, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.ImageOriginal), localization));
+            orientations.Add(new CameraItem((int)ImageOrientation.Original, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.Original), localization));
             localization = Localizer.Instance.GetString(@"CameraControl_OrientationFlipHorizontally", @"Flip Horizontally");
             // The two flip items follow the same pattern as the first item. In each, the int cast
             // and the invariant name must come from the same enum member, or the numeric value and
             // the stored name of an item would disagree.
-            orientations.Add(new CameraItem((int)ImageOrientation.FlipHorizontally, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.FlipHorizontally), localization));
+            orientations.Add(new CameraItem((int)ImageOrientation.Reverse, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.Reverse), localization));
             localization = Localizer.Instance.GetString(@"CameraControl_OrientationFlipVertically", @"Flip Vertically");
             // Vertical flip, the second of the two mirror-along-an-axis choices. It uses its own
             // resource key and English text, built in the same way as the horizontal flip before
             // it.
-            orientations.Add(new CameraItem((int)ImageOrientation.FlipVertically, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.FlipVertically), localization));
+            orientations.Add(new CameraItem((int)ImageOrientation.Flip, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.Flip), localization));
             localization = Localizer.Instance.GetString(@"CameraControl_OrientationRotate90CW", @"Rotate 90 CW");
             // The two quarter-turn items are kept as separate enum members for each direction. The
             // label texts abbreviate the direction as CW and CCW, while the enum names spell it
             // out.
-            orientations.Add(new CameraItem((int)ImageOrientation.Rotate90Clockwise, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.Rotate90Clockwise), localization));
+            orientations.Add(new CameraItem((int)ImageOrientation.Rotate, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.Rotate), localization));
             localization = Localizer.Instance.GetString(@"CameraControl_OrientationRotate90CCW", @"Rotate 90 CCW");
             // Counterclockwise quarter turn. Its label is fetched under a separate resource key,
             // so translations for the two directions are maintained independently.
-            orientations.Add(new CameraItem((int)ImageOrientation.Rotate90CounterClockwise, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.Rotate90CounterClockwise), localization));
+            orientations.Add(new CameraItem((int)ImageOrientation.FlipReverseRotate, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.FlipReverseRotate), localization));
             localization = Localizer.Instance.GetString(@"CameraControl_OrientationRotate180", @"Rotate 180");
             // Half turn. Together with the two quarter turns, this covers all three non-trivial
             // rotations, and the two flips and two diagonal mirrors make up the remaining choices.
-            orientations.Add(new CameraItem((int)ImageOrientation.Rotate180, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.Rotate180), localization));
+            orientations.Add(new CameraItem((int)ImageOrientation.FlipReverse, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.FlipReverse), localization));
             // The resource keys for the two diagonal mirrors contain the characters + and -. They
             // are verbatim string literals passed exactly as written, so resource files must use
             // these exact keys, including the sign characters.
             localization = Localizer.Instance.GetString(@"CameraControl_OrientationMirrorAt+45Diagonal", @"Mirror At +45 Diagonal");
-            orientations.Add(new CameraItem((int)ImageOrientation.MirrorAt45Diagonal, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.MirrorAt45Diagonal), localization));
+            orientations.Add(new CameraItem((int)ImageOrientation.ReverseRotate, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.ReverseRotate), localization));
             // Last of the eight items. After this Add the list is complete and is not modified
             // again before it is passed to the two orientation parameters.
             localization = Localizer.Instance.GetString(@"CameraControl_OrientationMirrorAt-45Diagonal", @"Mirror At -45 Diagonal");
-            orientations.Add(new CameraItem((int)ImageOrientation.MirrorAtMinus45Diagonal, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.MirrorAtMinus45Diagonal), localization));
+            orientations.Add(new CameraItem((int)ImageOrientation.FlipRotate, PropertyConverter.GetInvariantStringFromEnum(ImageOrientation.FlipRotate), localization));
             // The default is passed as the int cast of ImageOriginal rather than the enum itself,
             // which matches the int values stored in each CameraItem. The orientations list is
             // supplied as the selectable items.
-            CameraParameterCollection.CreateStandardParameter(parameters, CameraParameterCollection.CameraOrientationParameterKey, (int)ImageOrientation.ImageOriginal, orientations);
+            CameraParameterCollection.CreateStandardParameter(parameters, CameraParameterCollection.CameraOrientationParameterKey, (int)ImageOrientation.Original, orientations);
             // This call comes after the creation call for the same key, so it addresses a
             // parameter that already exists. CameraOrientation is made read-only, while
             // ImageOrientation, which is created below with the same items, is left writable.
@@ -1014,7 +1014,7 @@ namespace Zenlelio.Micro.Cameras
             // The same orientations object used for CameraOrientation is passed again here, with
             // the same ImageOriginal default as an int. No read-only call follows for this key, so
             // it remains writable.
-            CameraParameterCollection.CreateStandardParameter(parameters, CameraParameterCollection.ImageOrientationParameterKey, (int)ImageOrientation.ImageOriginal, orientations);
+            CameraParameterCollection.CreateStandardParameter(parameters, CameraParameterCollection.ImageOrientationParameterKey, (int)ImageOrientation.Original, orientations);
             // Only ImageOrientation gets a localized label in this method. The label is fetched
             // with its own resource key and English text, following the pattern used for the item
             // labels.

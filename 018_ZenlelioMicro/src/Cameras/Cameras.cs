@@ -175,7 +175,5 @@ namespace Zenlelio.Micro.Devices.Cameras
         /// Camera lost connection to desktop PC
         /// </summary>
         CameraDisconnected = 1,
-        // Names that callers of another version use: they act as the default
-        Unknown = Unkown,
     }
 }

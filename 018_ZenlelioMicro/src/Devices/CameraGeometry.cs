@@ -140,8 +140,8 @@ namespace Zenlelio.Micro.Devices
             // Rect is a value type, so the sub-frame gets its own copy, and a later change to the
             // frame does not move it.
             this.subFrame = this.frame;
-            this.imageOrientation = ImageOrientation.None;
-            this.cameraOrientation = ImageOrientation.None;
+            this.imageOrientation = ImageOrientation.Original;
+            this.cameraOrientation = ImageOrientation.Original;
         }
 
         public CameraGeometry(int width, int height, ImageOrientation parameterOrientation)
@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Devices
             // storing. Values below Rot90CW keep them; rotations swap them, so 1384 by 1040 with
             // Rot90CW is stored as width 1040, height 1384. Both stored orientations still start
             // as None.
-            if (parameterOrientation < ImageOrientation.Rot90CW)
+            if (parameterOrientation < ImageOrientation.Rotate)
             {
                 this.width = width;
                 this.height = height;
@@ -169,8 +169,8 @@ namespace Zenlelio.Micro.Devices
             this.binning = new Size(1, 1);
             this.frame = new Rect(this.maxSize);
             this.subFrame = this.frame;
-            this.imageOrientation = ImageOrientation.None;
-            this.cameraOrientation = ImageOrientation.None;
+            this.imageOrientation = ImageOrientation.Original;
+            this.cameraOrientation = ImageOrientation.Original;
 
         }
 
@@ -301,12 +301,12 @@ namespace Zenlelio.Micro.Devices
                 // A rotated view sees the stored axes exchanged, so its width is the stored
                 // height. The setter writes the same field the getter reads, and maxSize and
                 // maxFrame keep their values until LoadFromXml rebuilds them.
-                bool transform = imageOrientation >= ImageOrientation.Rot90CW;
+                bool transform = imageOrientation >= ImageOrientation.Rotate;
                 return transform ? this.height : this.width;
             }
             set
             {
-                bool transform = imageOrientation >= ImageOrientation.Rot90CW;
+                bool transform = imageOrientation >= ImageOrientation.Rotate;
                 if (transform == false)
                 {
                     this.width = value;
@@ -323,12 +323,12 @@ namespace Zenlelio.Micro.Devices
             get
             {
                 // This mirrors ImageWidth: under a rotation the image height is the stored width.
-                bool transform = imageOrientation >= ImageOrientation.Rot90CW;
+                bool transform = imageOrientation >= ImageOrientation.Rotate;
                 return transform ? this.width : this.height;
             }
             set
             {
-                bool transform = imageOrientation >= ImageOrientation.Rot90CW;
+                bool transform = imageOrientation >= ImageOrientation.Rotate;
                 if (transform == false)
                 {
                     this.height = value;
@@ -438,12 +438,12 @@ namespace Zenlelio.Micro.Devices
             {
                 // A rotated camera orientation reports the stored height as its width, matching
                 // the swap in TransformSize.
-                bool transform = cameraOrientation >= ImageOrientation.Rot90CW;
+                bool transform = cameraOrientation >= ImageOrientation.Rotate;
                 return transform ? this.height : this.width;
             }
             set
             {
-                bool transform = cameraOrientation >= ImageOrientation.Rot90CW;
+                bool transform = cameraOrientation >= ImageOrientation.Rotate;
                 if (transform == false)
                 {
                     this.width = value;
@@ -459,12 +459,12 @@ namespace Zenlelio.Micro.Devices
         {
             get
             {
-                bool transform = cameraOrientation >= ImageOrientation.Rot90CW;
+                bool transform = cameraOrientation >= ImageOrientation.Rotate;
                 return transform ? this.width : this.height;
             }
             set
             {
-                bool transform = cameraOrientation >= ImageOrientation.Rot90CW;
+                bool transform = cameraOrientation >= ImageOrientation.Rotate;
                 if (transform == false)
                 {
                     this.height = value;
@@ -560,11 +560,11 @@ namespace Zenlelio.Micro.Devices
 
             switch (rv)
             {
-                case ImageOrientation.Rot90CW:
-                    rv = ImageOrientation.Rot90CCW;
+                case ImageOrientation.Rotate:
+                    rv = ImageOrientation.FlipReverseRotate;
                     break;
-                case ImageOrientation.Rot90CCW:
-                    rv = ImageOrientation.Rot90CW;
+                case ImageOrientation.FlipReverseRotate:
+                    rv = ImageOrientation.Rotate;
                     break;
             }
 
@@ -675,7 +675,7 @@ namespace Zenlelio.Micro.Devices
             // Only whether the axes are exchanged matters for a size, because a flip never changes
             // a size. Every orientation ordered at or above Rot90CW swaps, everything below keeps
             // the size.
-            if (orientation < ImageOrientation.Rot90CW)
+            if (orientation < ImageOrientation.Rotate)
             {
                 return size;
             }
@@ -687,16 +687,16 @@ namespace Zenlelio.Micro.Devices
 
         private Point TransformPointFromOriginal(ImageOrientation orientation, Point point)
         {
-            if (orientation == ImageOrientation.None)
+            if (orientation == ImageOrientation.Original)
             {
                 return point;
             }
 
             // The orientation is tested as bit flags, so one value can combine a flip with a
             // transpose.
-            bool vflip = (orientation & ImageOrientation.VFlip) != 0;
-            bool hflip = (orientation & ImageOrientation.HFlip) != 0;
-            bool transpose = (orientation & ImageOrientation.Transpose) != 0;
+            bool vflip = (orientation & ImageOrientation.Flip) != 0;
+            bool hflip = (orientation & ImageOrientation.Reverse) != 0;
+            bool transpose = (orientation & ImageOrientation.Rotate) != 0;
 
             int width = this.width;
             int height = this.height;
@@ -727,7 +727,7 @@ namespace Zenlelio.Micro.Devices
 
         private Point TransformPointToOriginal(ImageOrientation orientation, Point point)
         {
-            if (orientation == ImageOrientation.None)
+            if (orientation == ImageOrientation.Original)
             {
                 return point;
             }
@@ -737,14 +737,14 @@ namespace Zenlelio.Micro.Devices
             // expressed in the rotated view, whose axes are swapped.
             ImageOrientation inverse = Inverse(orientation);
 
-            bool vflip = (inverse & ImageOrientation.VFlip) != 0;
-            bool hflip = (inverse & ImageOrientation.HFlip) != 0;
-            bool transpose = (inverse & ImageOrientation.Transpose) != 0;
+            bool vflip = (inverse & ImageOrientation.Flip) != 0;
+            bool hflip = (inverse & ImageOrientation.Reverse) != 0;
+            bool transpose = (inverse & ImageOrientation.Rotate) != 0;
 
             int width = this.width;
             int height = this.height;
 
-            if (inverse >= ImageOrientation.Rot90CW)
+            if (inverse >= ImageOrientation.Rotate)
             {
                 width = this.height;
                 height = this.width;
@@ -780,7 +780,7 @@ namespace Zenlelio.Micro.Devices
                 return Rect.Empty;
             }
 
-            if (orientation == ImageOrientation.None)
+            if (orientation == ImageOrientation.Original)
             {
                 return rect;
             }
@@ -789,14 +789,14 @@ namespace Zenlelio.Micro.Devices
             // turning a view rect back into stored axes.
             ImageOrientation inverse = Inverse(orientation);
 
-            bool vflip = (inverse & ImageOrientation.VFlip) != 0;
-            bool hflip = (inverse & ImageOrientation.HFlip) != 0;
-            bool transpose = (inverse & ImageOrientation.Transpose) != 0;
+            bool vflip = (inverse & ImageOrientation.Flip) != 0;
+            bool hflip = (inverse & ImageOrientation.Reverse) != 0;
+            bool transpose = (inverse & ImageOrientation.Rotate) != 0;
 
             int width = this.width;
             int height = this.height;
 
-            if (inverse >= ImageOrientation.Rot90CW)
+            if (inverse >= ImageOrientation.Rotate)
             {
                 width = this.height;
                 height = this.width;
@@ -837,14 +837,14 @@ namespace Zenlelio.Micro.Devices
                 return Rect.Empty;
             }
 
-            if (orientation == ImageOrientation.None)
+            if (orientation == ImageOrientation.Original)
             {
                 return rect;
             }
 
-            bool vflip = (orientation & ImageOrientation.VFlip) != 0;
-            bool hflip = (orientation & ImageOrientation.HFlip) != 0;
-            bool transpose = (orientation & ImageOrientation.Transpose) != 0;
+            bool vflip = (orientation & ImageOrientation.Flip) != 0;
+            bool hflip = (orientation & ImageOrientation.Reverse) != 0;
+            bool transpose = (orientation & ImageOrientation.Rotate) != 0;
 
             // The forward mapping always uses the stored width and height, because the incoming
             // rect is already in stored axes.

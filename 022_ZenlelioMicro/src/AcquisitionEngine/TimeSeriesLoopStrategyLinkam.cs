@@ -532,7 +532,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 var st = new XStorage("LinkamRecording");
                 st.SaveElementData(metadata);
                 metaDataHelper.AddEventMarker(
-                    MarkerInformationData.MarkerType.Event, st, 0.5, now, null);
+                    MarkerInformationData.MarkerType.EventMarker, st, 0.5, now, null);
                 
                 // Update the processing device in case the user looks at the finished experiment again
                 ServiceManager.Instance.TakeServiceResponseAsync(null, "LinkamRecording", metadata);

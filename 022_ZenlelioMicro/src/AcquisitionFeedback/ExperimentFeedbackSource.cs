@@ -269,7 +269,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
                     // Running, PauseRequested and Paused all count as running. A paused run
                     // therefore reports running true and paused true, PauseRequested reports
                     // running true and paused false, and every other state gives false.
-                    bool isRunning = currentStateData.ExperimentState == ExperimentStateData.State.Running
+                    bool isRunning = currentStateData.ExperimentState == ExperimentStateData.State.Progression
                         || currentStateData.ExperimentState == ExperimentStateData.State.PauseRequested
                         || currentStateData.ExperimentState == ExperimentStateData.State.Paused;
 

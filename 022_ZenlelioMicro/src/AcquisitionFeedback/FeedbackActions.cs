@@ -143,7 +143,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
         {
             // This form treats the value as milliseconds, so SetTimeSeriesInterval(500) asks for a
             // 500 ms interval.
-            this.SetTimeSeriesInterval(interval, TimeUnit.Milliseconds);
+            this.SetTimeSeriesInterval(interval, TimeUnit.ms);
         }
 
         public void SetTimeSeriesInterval(double interval, TimeUnit unit)

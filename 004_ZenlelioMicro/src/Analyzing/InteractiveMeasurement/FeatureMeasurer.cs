@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             }
 
             // Measure all the subsets.
-            InteractiveMeasurementRecordCollection measurementRecords = MeasureAllSubsets(imageDocument, GraphicLayerUsage.MEASUREMENT.ToString());
+            InteractiveMeasurementRecordCollection measurementRecords = MeasureAllSubsets(imageDocument, GraphicLayerUsage.Measurement.ToString());
 
             // Measure the measurement record to the input data table.
             MeasurementTableHelper.MeasureToTable(measurementRecords, dataTable);
@@ -1967,10 +1967,10 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     SubsetBounds subsetBounds = imageBounds.Clone();
                     // Z and time are narrowed to one index only where the dimension is valid;
                     // otherwise the clone keeps the document's extent for that dimension.
-                    if (subsetBounds.GetValid(ImageDimension.StackZ))
+                    if (subsetBounds.GetValid(ImageDimension.Z))
                     {
-                        subsetBounds.SetStart(ImageDimension.StackZ, i);
-                        subsetBounds.SetSize(ImageDimension.StackZ, 1);
+                        subsetBounds.SetStart(ImageDimension.Z, i);
+                        subsetBounds.SetSize(ImageDimension.Z, 1);
                     }
 
                     if (subsetBounds.GetValid(ImageDimension.T))

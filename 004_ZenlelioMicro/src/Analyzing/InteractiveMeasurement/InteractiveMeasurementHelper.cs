@@ -27,8 +27,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 
         public static bool SupportPixelType(PixelType pixelType)
         {
-            return (pixelType != PixelType.Gray1)
-                && (pixelType != PixelType.Gray8SignedInteger);
+            return (pixelType != PixelType.Bit)
+                && (pixelType != PixelType.Int8);
         }
 
         /// <summary>

@@ -220,7 +220,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             var criterion = GrowCriterion.Range;
             // The output image is cleared to 0 first, so only pixels reached by growing are
             // non-zero when it is split into regions.
-            var im = analyzerData.AddImage("imOut", PixelType.GrayscaleIntegerMaX);
+            var im = analyzerData.AddImage("imOut", PixelType.Gray16);
             imageToImage.Fill(im, 0);
             // Color input passes the three channel images 0, 1 and 2, and grayscale input uses
             // image 0 alone; both grow with the range criterion and 4-connectivity.

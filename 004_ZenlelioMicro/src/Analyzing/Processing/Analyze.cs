@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// <summary>
         /// Specifies the function input image.
         /// </summary>
-        [Micro.Reflection.FunctionProperty(Micro.Reflection.FunctionPropertyCategories.InputOutput)]                                
+        [Micro.Reflection.FunctionProperty(Micro.Reflection.FunctionPropertyCategories.PrimaryInputImage)]                                
         public IImage Input 
         { 
             // The step uses only the first input image; any further images are ignored.

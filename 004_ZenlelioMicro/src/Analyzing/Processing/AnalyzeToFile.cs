@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// Backed by InputImages[0]. Assigning null clears the whole list, and assigning the same
         /// image again does nothing.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input
         {
             get

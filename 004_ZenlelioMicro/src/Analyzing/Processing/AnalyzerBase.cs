@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     {
     }
 
-    [FunctionProperty(FunctionPropertyCategories.Input)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
     public virtual IImage Input
     {
       get

@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// <summary>
         /// Gets or sets the first input image.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.InImage)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryInputImage)]
         public IImage Input1
         {
             get { return this.InputImages.GetItemSafe(0); }
@@ -92,7 +92,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// <summary>
         /// Gets or sets the second input image.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.OptionalInImage, 1)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.InputImage, 1)]
         public IImage Input2
         {
             get { return this.InputImages.GetItemSafe(1); }
@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// <summary>
         /// Gets or sets the third input image.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.OptionalInImage, 2)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.InputImage, 2)]
         public IImage Input3
         {
             get { return this.InputImages.GetItemSafe(2); }
@@ -112,7 +112,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// <summary>
         /// Gets or sets the fourth input image.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.OptionalInImage, 3)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.InputImage, 3)]
         public IImage Input4
         {
             get { return this.InputImages.GetItemSafe(3); }
@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// <summary>
         /// Gets or sets the first output image.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.OutImage)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.PrimaryOutputImage)]
         public IImage Output1
         {
             get { return this.OutputImages.GetItemSafe(0); }
@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// <summary>
         /// Gets or sets the second output image.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Internal, 1)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter, 1)]
         public IImage Output2
         {
             get { return this.OutputImages.GetItemSafe(1); }
@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// <summary>
         /// Gets or sets the third output image.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.Internal, 2)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter, 2)]
         public IImage Output3
         {
             get { return this.OutputImages.GetItemSafe(2); }
@@ -470,7 +470,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     inputImage2dList[index].InitializeFrom(inputSubList[index], tile.Rect, Image2dBorder.Empty, initializeMode2d1, inputSubList[index].PixelType);
                 }
 
-                var initializeMode2d2 = Image2dInitializeModes.None;
+                var initializeMode2d2 = Image2dInitializeModes.Extent;
 
                 for (int index = 0; index < outputSubList.Count; index++)
                 {

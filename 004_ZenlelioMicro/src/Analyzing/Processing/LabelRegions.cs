@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     /// Declared for 2D image collections only, without host tiling, async execution, ROIs or
     /// in-place output; ExecuteCore splits planes and tiles on its own.
     /// </summary>
-    [ImageProcessing(AffectedImageParts.Data, CanProcessMultiBlockImages = false, CanExecuteAsync = false, CanUseDirtyHandling = false, CanProcessInPlace = false, CanProcessRois = false, SupportedImageTypes = SupportedImageTypes.IImage)]
+    [ImageProcessing(AffectedImageParts.Pixels, CanProcessMultiBlockImages = false, CanExecuteAsync = false, CanUseDirtyHandling = false, CanProcessInPlace = false, CanProcessRois = false, SupportedImageTypes = SupportedImageTypes.IImage)]
     [Function("LabelRegions", "Labels the regions into an image.")]
     public sealed class LabelRegions : ImageProcessingFunction1In1Out
     {
@@ -153,7 +153,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
             this.SkipChannelsOutsideWrappedRegion(normalWrapper, outputImageDocument);
 
-            ImageInitializeModes mode = ImageInitializeModes.AcquisitionInformation | ImageInitializeModes.Data;
+            ImageInitializeModes mode = ImageInitializeModes.AcquisitionInformation | ImageInitializeModes.Pixels;
 
             if (referenceImageDocument.PixelType == outputImageDocument.PixelType &&
                 outputImageDocument.Bounds.Dimensionality >= 2 &&
@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             }
             else
             {
-                mode = ImageInitializeModes.AcquisitionInformation | ImageInitializeModes.Data | ImageInitializeModes.PlaneSize | ImageInitializeModes.Planes;
+                mode = ImageInitializeModes.AcquisitionInformation | ImageInitializeModes.Pixels | ImageInitializeModes.PlaneSize | ImageInitializeModes.Planes;
                 outputImageDocument.InitializeFrom(referenceImageDocument, mode, pixelType);
             }
 

@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     /// <summary>
     /// Input1
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Input)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
     public IImage Input1
     {
       // Slot 0 of InputImages; an expression selects it by writing Input1, the other inputs by
@@ -105,7 +105,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     /// <summary>
     /// Output1
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Output)]
+    [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
     public IImage Output1
     {
       get { return base.OutputImages.GetItemSafe(0); }
@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     /// <summary>
     /// Output option Image A
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Options, 1)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
     public IImage Output2
     {
       // Slot 1 of OutputImages, selected when the expression contains Output2; Output3 below is
@@ -128,7 +128,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     /// <summary>
     /// Output option Image B
     /// </summary>
-    [FunctionProperty(FunctionPropertyCategories.Options, 2)]
+    [FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
     public IImage Output3
     {
       get { return base.OutputImages.GetItemSafe(2); }
@@ -258,7 +258,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
       foreach (var channelSetting in
         outputImageDocument.Metadata.DisplaySetting.Channels)
       {
-        channelSetting.ColorMode = ChannelColorModes.Gray;
+        channelSetting.ColorMode = ChannelColorModes.Grayscale;
       }
     }
 

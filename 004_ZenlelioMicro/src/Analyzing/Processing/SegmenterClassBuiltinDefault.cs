@@ -564,7 +564,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     // Only segmentation from the image itself is supported; palette background and
                     // unknown source types end the run here, after the regions and images have
                     // already been added.
-                    case SegmentSourceTypes.Image:
+                    case SegmentSourceTypes.ImageChannel:
                         break;
                     case SegmentSourceTypes.PaletteBackground:
                         // There is no image for this mode
@@ -635,7 +635,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             else
             {
                 // Gray
-                Image2d imSrc = analyzerData.AddImage(channelName, subimage, ImageComponent.C1);
+                Image2d imSrc = analyzerData.AddImage(channelName, subimage, ImageComponent.Gray);
                 // The gray branch follows the same steps as the color branch, but on the single
                 // first component and without HLS conversion.
                 Image2d imSource = imSrc;
@@ -669,7 +669,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 // Source Type
                 switch (scp.RegionClass.SegmentSourceType)
                 {
-                    case SegmentSourceTypes.Image:
+                    case SegmentSourceTypes.ImageChannel:
                         break;
                     case SegmentSourceTypes.PaletteBackground:
                         // There is no image for this mode

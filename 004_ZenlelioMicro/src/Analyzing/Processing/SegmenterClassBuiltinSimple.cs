@@ -182,7 +182,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
 				// Other source types stop here, after the images have been registered but before
 				// they are filled.
-				if (rc.SegmentSourceType != SegmentSourceTypes.All) return;
+				if (rc.SegmentSourceType != SegmentSourceTypes.ImageChannel) return;
 
 				#region Smooth
 				if (s.MustSmooth)
@@ -227,7 +227,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 				#region Input image
 				// The gray path mirrors the colour path with a single image taken from the N
 				// component.
-				Image2d imageN = analyzerData.AddImage(imageChannelKey, subimage, ImageComponent.N);
+				Image2d imageN = analyzerData.AddImage(imageChannelKey, subimage, ImageComponent.Gray);
 
 				Image2d outputImageN = imageN;
 				if (s.MustSmooth)
@@ -245,7 +245,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
 				analyzerData.Images.InflateImages(particleSize);
 
-				if (rc.SegmentSourceType != SegmentSourceTypes.All) return;
+				if (rc.SegmentSourceType != SegmentSourceTypes.ImageChannel) return;
 
 				#region Smooth
 				if (s.MustSmooth)

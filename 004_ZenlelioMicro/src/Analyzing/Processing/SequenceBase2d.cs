@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         protected override void Execute2d(Image2d input, Image2d output, TileContext tileContext)
         {
             // The output takes its layout from the input tile before the sequence writes into it.
-            output.InitializeFrom(input, Image2dInitializeModes.None);
+            output.InitializeFrom(input, Image2dInitializeModes.Extent);
 
             // Cloning on every call gives each tile's sequence its own primitive objects instead
             // of the shared configured ones.

@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
             imageAccessor = imageAccessorCollection[0];
             image2d = new Image2d();
-            image2d.InitializeFrom(imageAccessor, System.Windows.Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.None | Image2dInitializeModes.CopyContent, imageDoc.PixelType);
+            image2d.InitializeFrom(imageAccessor, System.Windows.Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.Extent | Image2dInitializeModes.CopyContent, imageDoc.PixelType);
 
             image2d.BeginAccess();
         }
@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             image2d = new Image2d();
             // Unlike the document constructor, this one takes the pixel type from the accessor
             // itself.
-            image2d.InitializeFrom(this.imageAccessor, System.Windows.Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.None | Image2dInitializeModes.CopyContent, imageAccessor.PixelType);
+            image2d.InitializeFrom(this.imageAccessor, System.Windows.Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.Extent | Image2dInitializeModes.CopyContent, imageAccessor.PixelType);
 
             image2d.BeginAccess();
         }

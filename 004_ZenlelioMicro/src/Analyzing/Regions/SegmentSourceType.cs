@@ -11,8 +11,6 @@ namespace Zenlelio.Micro.Analyzing.Regions
     ImageChannel,
     MeasureFrame,
     Automatic,
-    Image = ImageChannel,
-    All = ImageChannel,
     PaletteBackground = 3
   }
 }

@@ -449,7 +449,7 @@ namespace Zenlelio.Micro.Processing.Components
             lock (syncObject)
             {
                 inputs = imageFactory.CreateInputImages(inputImage, inputTile, memoryOverhead, primitive.SupportsInputPixelType, primitive.GetBorder2d());
-                outputs = imageFactory.CreateOutputImages(inputs, Image2dInitializeModes.None);
+                outputs = imageFactory.CreateOutputImages(inputs, Image2dInitializeModes.Extent);
             }
 
             // Inputs and outputs are paired by position. One primitive serves every pair, with its

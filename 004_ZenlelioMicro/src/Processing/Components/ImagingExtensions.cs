@@ -432,7 +432,7 @@ namespace Zenlelio.Micro.Processing.Components
 
             // Each flag is translated by name rather than by numeric value, so the two enums do
             // not need matching bit layouts.
-            Image2dInitializeModes result = Image2dInitializeModes.None;
+            Image2dInitializeModes result = Image2dInitializeModes.Extent;
             // For example, BorderDefault combined with FillDefault sets both 2D flags, while None
             // leaves the result at None.
             if ((mode & Image3dInitializeModes.BorderDefault) != 0)

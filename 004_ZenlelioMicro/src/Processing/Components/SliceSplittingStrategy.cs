@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing.Components
 	/// </para>
 	/// <para>
 	/// By providing a parameter array, you can define the dimensions that should <strong>not</strong> be used for slicing.
-	/// So for example <c>new SliceSplittingStrategy(ImageDimension.Channel)</c> will enumerate all combinations of Z, M and T coordinates.
+	/// So for example <c>new SliceSplittingStrategy(ImageDimension.C)</c> will enumerate all combinations of Z, M and T coordinates.
 	/// You can provide as many splitting dimensions as you like: Using <c>ImageDimension.Column, ImageDimension.Row</c> would return
 	/// all data channels as output images.
 	/// </para>

@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Processing.Components
 		/// copy the image.</param>
 		/// <param name="concurrencyLevel">The concurrency level.</param>
 		public StandardTilingStrategy2d(Image2dTileMode tilingMode, long maxMemory, float memoryOverhead, int concurrencyLevel)
-			: this(tilingMode, PixelType.Unspecified, maxMemory, memoryOverhead, concurrencyLevel)
+			: this(tilingMode, PixelType.None, maxMemory, memoryOverhead, concurrencyLevel)
 		{
 		}
 

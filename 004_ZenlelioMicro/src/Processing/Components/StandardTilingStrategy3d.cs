@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Processing.Components
         /// The pixel type stays Unknown until Configure supplies the input image's pixel type.
         /// </summary>
         public StandardTilingStrategy3d(Image3dTileMode tilingMode, long maxMemory, float memoryOverhead, int concurrencyLevel)
-            : this(tilingMode, PixelType.Unknown, maxMemory, memoryOverhead, concurrencyLevel)
+            : this(tilingMode, PixelType.None, maxMemory, memoryOverhead, concurrencyLevel)
         {
         }
 

@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Processing.Import
 		/// <summary>
 		/// Interface to import settings, the recomended class is ImageImporterSettings, but you can override it
 		/// </summary>
-		[FunctionProperty(FunctionPropertyCategories.Parameters)]
+		[FunctionProperty(FunctionPropertyCategories.Parameter)]
 		public IImageImporterSettings Settings { get; set; }
 
 		/// <summary>
@@ -120,7 +120,7 @@ namespace Zenlelio.Micro.Processing.Import
 		/// <summary>
 		/// Getter/setter for a single output image
 		/// </summary>
-		[FunctionProperty(FunctionPropertyCategories.OutputData)]
+		[FunctionProperty(FunctionPropertyCategories.PrimaryOutputTable)]
 		public IImage Output
 		{
 			get

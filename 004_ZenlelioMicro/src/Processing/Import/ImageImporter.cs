@@ -203,15 +203,15 @@ namespace Zenlelio.Micro.Processing.Import
         {
             switch (unit)
             {
-                case TimeUnit.Millisecond:
+                case TimeUnit.ms:
                     return TimeSpan.FromMilliseconds(value);
-                case TimeUnit.Second:
+                case TimeUnit.s:
                     return TimeSpan.FromSeconds(value);
-                case TimeUnit.Minute:
+                case TimeUnit.min:
                     return TimeSpan.FromMinutes(value);
-                case TimeUnit.Hour:
+                case TimeUnit.h:
                     return TimeSpan.FromHours(value);
-                case TimeUnit.Day:
+                case TimeUnit.days:
                     return TimeSpan.FromDays(value);
                 default:
                     return new TimeSpan(0, 0, 0);

@@ -9,6 +9,5 @@ namespace Zenlelio.Micro.Processing.Numerics
     // Names that callers of another version use: they act as the default
     Debye,
     Richards,
-    Vector = Vectorial,
   };
 }

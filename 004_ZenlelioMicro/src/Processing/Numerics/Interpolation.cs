@@ -25,7 +25,6 @@ namespace Zenlelio.Micro.Processing.Numerics
     Cubic,
 
     // Names that callers of another version use
-    NearestNeighbor = NearestNeighbour,
-    None
+    None = 3
   }
 }

@@ -21,7 +21,5 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// Sets a pixel where exactly one of A and B is set: A=1 and B=1 give 0, A=1 and B=0 give 1.
     /// </summary>
     Xor,
-    // Names that callers of another version use: they act as the default
-    Intersection = And,
   }
 }

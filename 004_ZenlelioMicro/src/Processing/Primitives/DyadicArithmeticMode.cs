@@ -40,7 +40,5 @@ namespace Zenlelio.Micro.Processing.Primitives
     Minimum,
 
     Maximum,
-    // Names that callers of another version use: they act as the default
-    Sub = Subtraction,
   }
 }

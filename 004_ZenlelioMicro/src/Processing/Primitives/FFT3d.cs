@@ -723,7 +723,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private float[][] CreateWindow(int xSize, int ySize, int zSize, bool isInverse)
     {
-      if (Window == DftWindowMode.None)
+      if (Window == DftWindowMode.Rectangular)
       {
         return null;
       }

@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     }
                     break;
 
-                default://(DftWindowMode.None) 
+                default://(DftWindowMode.Rectangular) 
                     break;
             }
             if(isBlockShifted)
@@ -383,7 +383,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     fft1.ProcessingDimension = processingDimension;
                     fft1.TilingDimension = processingDimension;
                     fft1.TileContext = new TileContext(new Int32Rect(0, 0, width, height));
-                    fft1.Window = DftWindowMode.None;
+                    fft1.Window = DftWindowMode.Rectangular;
                     fft1.Normalization = FTNormalization.None;
                     // The stopwatch is started and stopped around each run without a reset, so the
                     // elapsed time is the total over all runs.

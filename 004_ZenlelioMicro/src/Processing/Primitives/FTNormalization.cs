@@ -22,6 +22,5 @@ namespace Zenlelio.Micro.Processing.Primitives
     ByFrameSize,
     On,
     OneOverSqrtN,
-    Off = None,
   }
 }

@@ -41,14 +41,8 @@ namespace Zenlelio.Micro.Processing.Primitives
     HalfComplexForward,
     OTFMode,
     Odd,
-    Complex2Complex = ComplexToComplex,
-    Complex2Real = ComplexToReal,
 
     // Names that callers of another version use
-    ForwardComplex = ComplexToComplex,
-    InverseComplex = ComplexToComplexInverse,
-    ForwardRealToHermitian = RealToComplex,
-    InverseHermitianToReal = ComplexToReal,
     None,
     Two
   }

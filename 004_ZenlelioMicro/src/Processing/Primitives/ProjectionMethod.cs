@@ -35,7 +35,6 @@ namespace Zenlelio.Micro.Processing.Primitives
      StandardDeviation,
 
      // Names that callers of another version use
-     MaximumIntensity = Maximum,
      StripFusion
    }
 }

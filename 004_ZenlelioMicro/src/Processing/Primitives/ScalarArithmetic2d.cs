@@ -356,7 +356,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
           // buffer has the same element layout. Outputs that already have that type are reused as
           // they are, and their size is checked next.
           if (OutputArray[outputIndex].PixelType != inputArray[0].PixelType) {
-            OutputArray[outputIndex].InitializeFrom(inputArray[0],Image2dInitializeModes.None);
+            OutputArray[outputIndex].InitializeFrom(inputArray[0],Image2dInitializeModes.Extent);
           }
           if (OutputArray[outputIndex].Width != inputArray[0].Width) {
             throw ProcessingExceptionHelper.WrongOutputSize(typeof(ScalarArithmetic2d).Name, ImageDimension.X, OutputArray[outputIndex].Width, inputArray[0].Width, outputIndex);

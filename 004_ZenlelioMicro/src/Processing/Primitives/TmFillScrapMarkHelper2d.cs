@@ -1886,7 +1886,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
         }
 
-        public class Pass3_ComputeOutput
+        public partial class Pass3_ComputeOutput
         {
         }
 

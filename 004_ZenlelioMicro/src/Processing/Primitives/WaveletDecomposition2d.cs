@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     [PrimitiveInfo("6f808d80-bf37-442f-ade8-bbc3855cac43", Name = "WaveletDecomposition", Caption = "Perform Wavelet Decomposition", Description = "Allows decomposition of the image using wavelet filter banks with downsampling or with upsampling.")]
     [OutputPixelType(Type = OutputPixelTypes.SameAsInput)]
     [PrimitiveDocumentation(Topics="MR2d_WaveletDecomposition", Uri="/Primitives/MR2d_WaveletDecomposition.htm")]
-    public class WaveletDecomposition2d : FilterBase2d
+    public partial class WaveletDecomposition2d : FilterBase2d
 	{
 		/// <summary>
 		/// ProcessingDimension chooses which axes are transformed and TilingDimension which axes
@@ -155,7 +155,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // With no tiling dimension the rectangle is returned unchanged and the lookup tables
             // keep whatever they held before.
-            if (TilingDimension == ProcessingDimensions.NotSet)
+            if (TilingDimension == ProcessingDimensions.None)
                 return outputBoundingRectangle;
 
             Int32 outputWidth = outputBoundingRectangle.Width;

@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     [PrimitiveInfo("db7a0c0e-c713-437b-b314-390b4887966b", Name = "WaveletDecomposition", Caption = "Wavelet Decomposition", Description = "Allows decomposition of the image using wavelet filter banks with downsampling or with upsampling.")]
     [OutputPixelType(Type = OutputPixelTypes.SameAsInput)]       
     [PrimitiveDocumentation(Topics = "MR3d_WaveletDecomposition", Uri = "/Primitives/MR3d_WaveletDecomposition.htm")]
-    public class WaveletDecomposition3d : FilterBase3d
+    public partial class WaveletDecomposition3d : FilterBase3d
 	{
 		/// <summary>
 		/// ProcessingDimension chooses the transformed axes, and ExecuteOnData combines it with
@@ -176,7 +176,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // With no tiling dimension the box is returned unchanged and the three lookup tables
             // keep their previous contents.
-            if (TilingDimension == ProcessingDimensions.NotSet)
+            if (TilingDimension == ProcessingDimensions.None)
                 return outputBoundingBox;
 
             Int32 outputWidth = outputBoundingBox.Width;

@@ -17,7 +17,7 @@ using Zenlelio.Micro.Processing;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
-	public class WaveletReconstruction2d : FilterBase2d
+	public partial class WaveletReconstruction2d : FilterBase2d
 	{
 		/// <summary>
 		/// get/set processing dimensions

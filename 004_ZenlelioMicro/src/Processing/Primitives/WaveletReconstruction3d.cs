@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing.Primitives
   /// This class is a collection of various reconstruction operators.
   /// All kinds of fast wavelet transforms (FWT) are supported.
   /// </summary>
-  public class WaveletReconstruction3d : FilterBase3d
+  public partial class WaveletReconstruction3d : FilterBase3d
   {
     #region properties
 

@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             iir.Coefficients = coefficients;
             // The filter runs over all dimensions at once, unlike Gradient2dSpecialized, which
             // works on one axis per run.
-            iir.Dimension = ProcessingDimensions.AllDimensions;
+            iir.Dimension = ProcessingDimensions.All;
 
             iir.Execute(Input, Output);
         }

@@ -499,7 +499,7 @@ namespace Zenlelio.Micro.Processing.Reflection
                 // The start entry uses the core function's ToString, while the completion message
                 // prefers the FunctionBase name.
                 LocalEventLog.Instance.Add(
-                    LocalEventType.Informational, "Function " + CoreFunction + " started.");
+                    LocalEventType.Info, "Function " + CoreFunction + " started.");
 
                 base.OnStarting();
             }

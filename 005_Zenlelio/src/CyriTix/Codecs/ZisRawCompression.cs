@@ -56,9 +56,6 @@ namespace CyriTix.Codecs
         InplaceInterpolationOperamaMr3 = 1005,
         InplaceInterpolationCydaViaNg = 1006,
         // Names that callers of another version use
-        Codec_CydaViaHR = CydaViaHRRawImage,
-        CydaVia_NG = CydaViaNGRawImage,
-        SolidColor = BlackImage,
         CydaViaHr3 = 1007,
         RawRgb48 = 1008
     }

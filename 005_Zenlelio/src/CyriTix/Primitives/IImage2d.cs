@@ -32,7 +32,6 @@ namespace CyriTix.Primitives
         /// Extent is zero, so it is only the absence of every other flag.
         /// </summary>
         Extent = 0,
-        None = Extent,
         ExtentWithBorder = 1 << 0,
         CopyContent = 1 << 1,
         All = ExtentWithBorder | CopyContent,
@@ -70,14 +69,8 @@ namespace CyriTix.Primitives
         Scale = 1 << 28,
         UseData = 1 << 29,
         Zero = 1 << 30,
-        Copy = CopyContent,
-        Pixels = CopyContent,
-        Clone = All,
-        InitializeAsCopy = All,
 
         // Names that callers of another version use
-        Default = Extent,
-        DontCopyPixels = NoCopy,
         MaxPossibleSize = 1L << 31,
         NoAutomaticOffset = 1L << 32,
         Plane = 1L << 33,

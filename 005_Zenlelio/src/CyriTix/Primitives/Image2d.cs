@@ -1067,7 +1067,7 @@ namespace CyriTix.Primitives
                     return;
                 }
 
-                if ((modes & Image2dInitializeModes.CopyContent) != Image2dInitializeModes.None)
+                if ((modes & Image2dInitializeModes.CopyContent) != Image2dInitializeModes.Extent)
                 {
                     if (!border.IsEmpty)
                     {
@@ -1084,7 +1084,7 @@ namespace CyriTix.Primitives
                             sourceRect.X - img.border.left, sourceRect.Y - img.border.top,
                             sourceRect.Width + img.border.TotalWidth, sourceRect.Height + img.border.TotalHeight);
                     }
-                    if ((modes & Image2dInitializeModes.DataInit) != Image2dInitializeModes.None)
+                    if ((modes & Image2dInitializeModes.DataInit) != Image2dInitializeModes.Extent)
                     {
                         img.Clear(img.initPixel);
                     }
@@ -1971,7 +1971,7 @@ namespace CyriTix.Primitives
                 return;
             }
 
-            if ((modes & Image2dInitializeModes.CopyContent) != Image2dInitializeModes.None)
+            if ((modes & Image2dInitializeModes.CopyContent) != Image2dInitializeModes.Extent)
             {
                 if (!border.IsEmpty)
                 {
@@ -2000,7 +2000,7 @@ namespace CyriTix.Primitives
                 CyriTix.SubsetBounds sourceBounds = new CyriTix.SubsetBounds(sourceRect);
 
 
-                if ((modes & Image2dInitializeModes.DataInit) != Image2dInitializeModes.None)
+                if ((modes & Image2dInitializeModes.DataInit) != Image2dInitializeModes.Extent)
                 {
                     // Clearing before the copy leaves the initial pixel wherever the accessor
                     // delivers nothing.

@@ -41,14 +41,8 @@ namespace CyriTix.Primitives
         OnlyInformation = 1 << 11,
         Size = 1 << 12,
         ZoomUndefined = 1 << 13,
-        None = Extent,
-        CopyData = CopyContent,
-        Content = CopyContent,
-        Clone = All,
-        InitializeAsCopy = All,
 
         // Names that callers of another version use
-        Default = Extent,
         AdjustToInput = 1 << 14,
         DontCopyPixels = 1 << 15,
         NoAutomaticOffset = 1 << 16,

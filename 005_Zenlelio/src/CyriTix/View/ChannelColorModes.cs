@@ -4,7 +4,7 @@ namespace CyriTix.View
 {
     /// <summary>Specifies the color modes used to visualize the channels.</summary>
     [Flags]
-    public enum ChannelColorModes : long
+    public enum ChannelColorModes
     {
         /// <summary>
         /// Indeterminate mode.
@@ -42,36 +42,27 @@ namespace CyriTix.View
         SingleColor = 1 << 11,
         UserColor = 1 << 12,
         UserPalette = 1 << 13,
-        Tint = Tints,
         // Names that callers of another version use
-        GreyScale = Grayscale,
         Multiple = 1 << 14,
         Default = 1 << 15,
         Limit = 1 << 16,
-        Gray = 1 << 17,
-        ColorOrLut = 1 << 18,
-        LuminanceLut = 1 << 19,
-        ThermographicLut = 1 << 20,
-        Blue = 1 << 21,
-        Green = 1 << 22,
-        NoColor = 1 << 23,
-        Pseudo = 1 << 24,
-        Red = 1 << 25,
-        Neutral = 1 << 26,
+        ColorOrLut = 1 << 17,
+        LuminanceLut = 1 << 18,
+        ThermographicLut = 1 << 19,
+        Blue = 1 << 20,
+        Green = 1 << 21,
+        Pseudo = 1 << 22,
+        Red = 1 << 23,
+        Neutral = 1 << 24,
         // Single-component data shown in one colour (013's ImageDocumentFactory)
-        Colorized = Color,
         // Names that callers of another version use
-        GrayScale = Grayscale,
-        AllColors = All,
-        Overlay = 1 << 27,
-        PseudoColor = 1 << 28,
-        PseudoPhysicalColor = 1 << 29,
-        RGB = 1 << 30,
-        Original = 1L << 31,
+        Overlay = 1 << 25,
+        PseudoPhysicalColor = 1 << 26,
+        RGB = 1 << 27,
+        Original = 1 << 28,
         // The acquisition's name (013 ExperimentImageDisplaySettingsHelper): false colour is pseudo colour
-        FalseColor = PseudoColor,
-        Spectrum = 1L << 32,
-        OwnColor = 1L << 33,
-        RangeIndicator = 1L << 34,
+        Spectrum = 1 << 29,
+        OwnColor = 1 << 30,
+        RangeIndicator = 1 << 31,
     }
 }

@@ -35,7 +35,9 @@ namespace Zenlelio.Micro
         IH,
         WL,
         WM,
-        WH
+        WH,
+        // Name that the ApoTome wizard (017) uses as its default grid: acts as the default
+        One
     }
     
     public enum ApoTomeGridOrientation

@@ -18,9 +18,6 @@ namespace Zenlelio.Micro
         /// The names the comparers' callers use: Equal and SameContent for AllEqual, NumberOfItemsDoesNotMatch
         /// for DataLengthNotEqual, and NotEqual as the mask of every bit that means the data differ.
         /// </summary>
-        Equal = AllEqual,
-        SameContent = AllEqual,
-        NumberOfItemsDoesNotMatch = DataLengthNotEqual,
         NotEqual = DataNotEqual | DataLengthNotEqual | ComparableObjectMissing,
     }
 }

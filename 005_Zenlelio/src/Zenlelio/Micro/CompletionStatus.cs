@@ -28,21 +28,14 @@ namespace Zenlelio.Micro
 		/// <summary>
 		/// The name the job control and its callers use for <see cref="ErrorOccurred"/>.
 		/// </summary>
-		Error = ErrorOccurred,
 
 		/// <summary>
 		/// The name FunctionBase uses for <see cref="ErrorOccurred"/>.
 		/// </summary>
-		Failed = ErrorOccurred,
 		// Names that callers of another version use: they act as the default
 		Skipped,
-		Succeeded = Normal,
-		Executed = Normal,
 		// Names that callers of another version use
 		Success = 5,
 
-		// Names that callers of another version use
-		Aborted = Cancelled,
-		Finished = Normal
 	}
 }

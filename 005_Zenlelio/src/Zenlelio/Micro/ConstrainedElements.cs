@@ -199,8 +199,8 @@ namespace Zenlelio.Micro
             // A count mismatch is recorded but comparison goes on, so flags combine by bitwise OR,
             // e.g. NumberOfItemsDoesNotMatch | ConstrainedDataEqual.
             CompareResults result = (storagesA.Length != storagesB.Length)
-                                    ? CompareResults.NumberOfItemsDoesNotMatch
-                                    : CompareResults.Equal;
+                                    ? CompareResults.DataLengthNotEqual
+                                    : CompareResults.AllEqual;
 
             foreach (IXStorage toA in storagesA)
             {

@@ -11,7 +11,6 @@ namespace Zenlelio.Micro
 		/// <summary>
 		/// No contrast type: the name that the smart setup rules use for Unknown.
 		/// </summary>
-		None = Unknown,
 		PH0 = 1,
 		PH1 = 2,
 		PH2 = 4,
@@ -42,28 +41,6 @@ namespace Zenlelio.Micro
 		Relief = 268435456,
 		// Names that the smart setup (013, 017) uses
 		BrightfieldRingAperture = 536870912,
-		Brightfield = BrightField,
-		TransmittedBrightField = BrightField,
-		TlBrightfield = BrightField,
-		TlDarkfield = DarkField,
-		TlPol = TLPol,
-		TransmittedLightPolarization = TLPol,
-		TlPH0 = PH0,
-		TlPH1 = PH1,
-		TlPH2 = PH2,
-		TlPH3 = PH3,
-		TlDIC0 = DIC0,
-		TlDIC1 = DIC1,
-		TlDIC2 = DIC2,
-		TlDIC3 = DIC3,
-		RlBrightfield = RLBrightField,
-		RlDarkfield = RLDarkField,
-		RlPol = RLPol,
-		ReflectedLightPolarization = RLPol,
-		RlDIC = RLDIC,
-		RlCDIC = RLCDIC,
-		RlCDIC1 = RLCDIC1,
-		RlCDIC2 = RLCDIC2,
 		/// <summary>
 		/// Group masks; test membership with (value &amp; AllTLPhase) != 0.
 		/// </summary>

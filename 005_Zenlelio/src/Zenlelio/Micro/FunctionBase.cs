@@ -130,7 +130,7 @@ namespace Zenlelio.Micro {
                 if (LastError != null) {
                     OperationCanceledException ex = LastError as OperationCanceledException;
 
-                    return ex == null ? CompletionStatus.Failed : CompletionStatus.Cancelled;
+                    return ex == null ? CompletionStatus.ErrorOccurred : CompletionStatus.Cancelled;
                 }
                 return CompletionStatus.Normal;
             }

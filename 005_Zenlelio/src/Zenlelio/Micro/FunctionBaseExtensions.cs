@@ -55,7 +55,7 @@ namespace Zenlelio.Micro
         /// Get an ordered list of function properties based on the FunctionPropertyAttribute "Order" property.
         /// </summary>
         /// <param name="ipfn">FunctionBase to examine</param>
-        /// <param name="category">The category of FunctionProperty we want to get, e.g. "FunctionPropertyCategories.Miscellaneous"</param>
+        /// <param name="category">The category of FunctionProperty we want to get, e.g. "FunctionPropertyCategories.Parameter"</param>
         /// <returns>An ordered IEnumerable of attribute/value pairs. Use pair.Prop.GetValue(fnBase, null) to get the value from the function. </returns>
         private static System.Collections.Generic.IEnumerable<PropertyInfoFuncAttrPair> GetPropertiesAndAttributesOrdered(this FunctionBase ipfn,
                                                                                                                                             FunctionPropertyCategories category)

@@ -28,7 +28,6 @@ public enum JobStatus
     /// <summary>
     /// The name the job list uses for <see cref="Completed"/>.
     /// </summary>
-    Finished = Completed
 }
 
 /// <summary>

@@ -39,11 +39,5 @@ namespace Zenlelio.Micro
         // Names that callers of another version use: they act as the default
         TransmittedLightDifferentialInterferenceContrast,
         Reflector,
-        // Names that the smart setup (013) uses for the same kinds
-        Undefined = None,
-        TransmittedLight = Transmitted,
-        ReflectedLight = Reflected,
-        LightTransmitted = Transmitted,
-        LightReflected = Reflected,
     }
 }

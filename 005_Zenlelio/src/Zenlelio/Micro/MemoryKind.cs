@@ -38,6 +38,4 @@ public enum MemoryKind
     /// <summary>
     /// The names some callers use: File for <see cref="FileStream"/>, Native for <see cref="Unmanaged"/>.
     /// </summary>
-    File = FileStream,
-    Native = Unmanaged
 }

@@ -47,12 +47,4 @@ public enum ScalingMeasuredUnit
     /// mil distance.
     /// </summary>
     Mils,
-    // Names that callers of another version use
-    Meter = Meters,
-    Centimeter = Centimeters,
-    Millimeter = Millimeters,
-    Micrometer = Micrometers,
-    Nanometer = Nanometers,
-    Inch = Inches,
-    Mil = Mils,
 }

@@ -18,35 +18,12 @@ namespace Zenlelio.Micro
 		/// The names the functions use: None (no override), On and Always for <see cref="ShowAlways"/>, Off and
 		/// Never for <see cref="ShowNever"/>.
 		/// </summary>
-		None = ShowAlways,
-		On = ShowAlways,
-		Always = ShowAlways,
-		Off = ShowNever,
-		Never = ShowNever,
 		/// <summary>
 		/// More names the processing functions use: True, Visible, VisibleAlways, Show, General, Standard and
 		/// Default show the parameter (<see cref="ShowAlways"/>); False, No, Hidden, Hide, Invisible, Excluded
 		/// and NotForGui hide it (<see cref="ShowNever"/>); Advanced, ShowAdvanced, Expert and HideSimpleMode
 		/// show it in advanced mode only (<see cref="ShowInAdvMode"/>).
 		/// </summary>
-		True = ShowAlways,
-		Visible = ShowAlways,
-		VisibleAlways = ShowAlways,
-		Show = ShowAlways,
-		General = ShowAlways,
-		Standard = ShowAlways,
-		Default = ShowAlways,
-		False = ShowNever,
-		No = ShowNever,
-		Hidden = ShowNever,
-		Hide = ShowNever,
-		Invisible = ShowNever,
-		Excluded = ShowNever,
-		NotForGui = ShowNever,
-		Advanced = ShowInAdvMode,
-		ShowAdvanced = ShowInAdvMode,
-		Expert = ShowInAdvMode,
-		HideSimpleMode = ShowInAdvMode,
 		/// <summary>
 		/// Advanced content that the parameter grid shows expanded.
 		/// </summary>

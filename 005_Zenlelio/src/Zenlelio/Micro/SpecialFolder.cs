@@ -236,8 +236,6 @@ public enum SpecialFolder
     TemporaryInternetFiles,
     ZenExperiments,
     // Names that callers of another version use
-    LocalApplicationData = LocalAppData,
-    UserDATA = UserData,
     Application = 50,
     UserDATAReportTemplates = 51,
     UserReportTemplates = 52,
@@ -248,10 +246,6 @@ public enum SpecialFolder
     Examples = 57,
     FolderIAS = 58,
     PythonScripting = 59,
-    // Names that the acquisition engine (022) uses
-    MachineApplicationData = CommonApplicationData,
-    GlobalResourcesDir = ProgramResources,
     // Names that the smart setup (013, 017) uses
-    Settings = ApplicationSettings,
     CommonApplicationDataUser = 60,
 }

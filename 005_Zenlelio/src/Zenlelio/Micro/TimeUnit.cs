@@ -20,18 +20,6 @@ public enum TimeUnit
     /// <summary>
     /// The long names of the units, as the experiment blocks and physiology code name them.
     /// </summary>
-    Millisecond = ms,
-    Second = s,
-    Minute = min,
-    Hour = h,
-    Day = days,
-    // Names that callers of another version use
-    MILLISECOND = ms,
-    SECOND = s,
-    MINUTE = min,
-    HOUR = h,
-    DAY = days,
-    Milliseconds = ms
 }
 
 /// <summary>
@@ -53,20 +41,8 @@ public enum TimeUnitExtended
     /// <summary>
     /// The plural names of the units, as the time series and time line code names them.
     /// </summary>
-    Milliseconds = ms,
-    Seconds = s,
-    Minutes = min,
-    Hours = h,
-    Days = days,
     /// <summary>
     /// A unit that the time line editor could not tell.
     /// </summary>
     Unknown,
-    // Names that callers of another version use
-    MILLISECOND = ms,
-    SECOND = s,
-    MINUTE = min,
-    HOUR = h,
-    DAY = days,
-    CYCLE = Cycles
 }

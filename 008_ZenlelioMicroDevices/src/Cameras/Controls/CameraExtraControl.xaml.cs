@@ -437,7 +437,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
                 }
                 else
                 {
-                    if (device.GetExtraParameterType(key) == ParameterType.Bool)
+                    if (device.GetExtraParameterType(key) == ParameterType.Boolean)
                     {
                         guiHintType = GuiHintType.OnOffButton;
                     }

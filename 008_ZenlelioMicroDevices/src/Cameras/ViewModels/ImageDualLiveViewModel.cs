@@ -1485,7 +1485,7 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
             }
 
             CompletionStatus status = this.subtraction.CompletionStatus;
-            if (status == CompletionStatus.Error)
+            if (status == CompletionStatus.ErrorOccurred)
             {
                 LocalEventLog.Instance.Add(new UserInformation(
                     UserInformationType.Warning,
@@ -1520,10 +1520,10 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
                 {
                     image2d1.InitializeFrom(input1ImageAccessor, default(Int32Rect), default(Image2dBorder), Image2dInitializeModes.SizeAndPixelType | Image2dInitializeModes.CalculateBorders, input1ImageAccessor.PixelType, -1);
                     image2d2.InitializeFrom(input2ImageAccessor, default(Int32Rect), default(Image2dBorder), Image2dInitializeModes.SizeAndPixelType | Image2dInitializeModes.CalculateBorders, input2ImageAccessor.PixelType, -1);
-                    image2dOut.InitializeFrom(image2d1, Image2dInitializeModes.None);
+                    image2dOut.InitializeFrom(image2d1, Image2dInitializeModes.Extent);
 
                     DyadicArithmetic2d dyadicArithmetic2d = new DyadicArithmetic2d();
-                    dyadicArithmetic2d.Operation = DyadicArithmeticMode.Sub;
+                    dyadicArithmetic2d.Operation = DyadicArithmeticMode.Subtraction;
                     dyadicArithmetic2d.Normalization = NormalizeMode.Minimum_TotalMinimum_Maximum_TotalMaximum;
 
                     dyadicArithmetic2d.Input = image2d1;
@@ -1636,7 +1636,7 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
 
                 // Set up subtraction primitive with converted or original first input image
                 DyadicArithmetic2d dyadicArithmetic2d = new DyadicArithmetic2d();
-                dyadicArithmetic2d.Operation = DyadicArithmeticMode.Sub;
+                dyadicArithmetic2d.Operation = DyadicArithmeticMode.Subtraction;
                 dyadicArithmetic2d.Normalization = NormalizeMode.Minimum_TotalMinimum_Maximum_TotalMaximum;
 
                 // Set first input, converted or original

@@ -769,7 +769,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
             mappingInfo.AddSuccessorMapping("MTBCSUDichroicChanger", (device, deviceHeading, predecessorHeading, lightPathType, isInverted) => {
                 // Only the observation path uses the adapter check; every other light-path type
                 // continues to the binocular tube heading.
-                if (lightPathType == LightPathType.ObservationPath)
+                if (lightPathType == LightPathType.Observation)
                 {
                     var parentCameraAdapter = GetParentCameraAdapter(device);
                     if (parentCameraAdapter != null && parentCameraAdapter.ComponentId.Primary.ToLower().Contains("left"))

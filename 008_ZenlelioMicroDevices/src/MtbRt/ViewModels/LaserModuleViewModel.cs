@@ -1325,10 +1325,10 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
       {
          switch (lightPathType)
          {
-            case LightPathType.ObservationPath:
+            case LightPathType.Observation:
                return new List<LightPathHeading> { LightPathHeading.North };
 
-            case LightPathType.ReflectedLightPath:
+            case LightPathType.Reflected:
                return new List<LightPathHeading> { LightPathHeading.West };
 
             default:

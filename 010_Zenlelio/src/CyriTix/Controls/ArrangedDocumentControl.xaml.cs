@@ -292,7 +292,7 @@ namespace CyriTix.Controls
                 this.pixelPositionLayer.Name = PixelPositionLayerUsage;
                 // System and ExcludeFromSpecialArrangements are set together with IsVisible on the
                 // crosshair layer.
-                this.pixelPositionLayer.LayerFlags = (GraphicLayerFlags.IsVisible | GraphicLayerFlags.ExcludeFromSpecialArrangements | GraphicLayerFlags.System);
+                this.pixelPositionLayer.LayerFlags = (GraphicLayerFlags.Visible | GraphicLayerFlags.ExcludeFromSpecialArrangements | GraphicLayerFlags.System);
 
                 // also set inactive opacity
                 this.pixelPositionLayer.InactiveOpacity = 1.0;

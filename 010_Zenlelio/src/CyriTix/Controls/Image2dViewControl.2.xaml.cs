@@ -761,7 +761,7 @@ namespace CyriTix.Controls
             horizontalRuler = new RulerControl();
             horizontalRuler.Height = 20;
             horizontalRuler.SnapsToDevicePixels = true;
-            horizontalRuler.RulerDirection = ChangeDirection.XInc;
+            horizontalRuler.RulerDirection = ChangeDirection.Ascending;
             horizontalRuler.RulerMode = Orientation.Horizontal;
             horizontalRuler.TextOrientation = Orientation.Horizontal;
             horizontalRuler.Uid = "Image2dViewHorizontalRulerUid";
@@ -800,7 +800,7 @@ namespace CyriTix.Controls
             verticalRuler = new RulerControl();
             verticalRuler.Width = 20;
             verticalRuler.SnapsToDevicePixels = true;
-            verticalRuler.RulerDirection = ChangeDirection.XInc;
+            verticalRuler.RulerDirection = ChangeDirection.Ascending;
             verticalRuler.RulerMode = Orientation.Vertical;
             verticalRuler.TextOrientation = Orientation.Vertical;
             verticalRuler.Uid = "Image2dViewVerticalRulerUid";

@@ -191,7 +191,7 @@ namespace CyriTix.Controls
                     }
                     // A layer with SelectionLock cannot be selected on, so the viewer falls back
                     // to Idle.
-                    if ((InternalViewer.Overlay.ActiveLayer.LayerFlags & GraphicLayerFlags.SelectionLock) != 0)
+                    if ((InternalViewer.Overlay.ActiveLayer.LayerFlags & GraphicLayerFlags.ElementsNoSelect) != 0)
                     {
                         InternalViewer.OperationMode = ViewOperationModes.Idle;
                     }
@@ -239,9 +239,9 @@ namespace CyriTix.Controls
                 // The lock bits come from the active layer, so every element gets the same value.
                 // Each of the four MoveLock/SizeLock combinations picks one EditFlags value in the
                 // branches below.
-                bool prohibitMove = ((InternalViewer.Overlay.ActiveLayer.LayerFlags & GraphicLayerFlags.MoveLock) != 0);
-                bool prohibitSize = ((InternalViewer.Overlay.ActiveLayer.LayerFlags & GraphicLayerFlags.SizeLock) != 0);
-                if (prohibitMove && prohibitSize) { element.EditFlags = GraphicEditFlags.None; }
+                bool prohibitMove = ((InternalViewer.Overlay.ActiveLayer.LayerFlags & GraphicLayerFlags.ElementsNoMove) != 0);
+                bool prohibitSize = ((InternalViewer.Overlay.ActiveLayer.LayerFlags & GraphicLayerFlags.ElementsNoResize) != 0);
+                if (prohibitMove && prohibitSize) { element.EditFlags = GraphicEditFlags.NoEdit; }
                 else if (!prohibitMove && prohibitSize)
                 {
                     element.EditFlags = GraphicEditFlags.ProhibitMove;
@@ -795,7 +795,7 @@ namespace CyriTix.Controls
 
                 GraphicLayer layer = graphicLayersControl.Items[i] as GraphicLayer;
                 if ((layer.Visibility == Visibility.Visible) &&
-                    ((layer.LayerFlags & GraphicLayerFlags.NonSelectable) == 0))
+                    ((layer.LayerFlags & GraphicLayerFlags.ElementsNoSelect) == 0))
                 {
                     // if PeekGraphicElement(delete PIN) is on an extra layer, it might be not active
                     // add special treatment, that the selection pick of the deletetool still works

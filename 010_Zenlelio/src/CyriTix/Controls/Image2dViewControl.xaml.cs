@@ -979,7 +979,7 @@ namespace CyriTix.Controls
                     // positive for forward; a direction of 0 keeps the ruler's current direction.
                     if (scalingX.Direction != 0)
                     {
-                        this.HorizontalRuler.RulerDirection = scalingX.Direction < 0 ? ChangeDirection.Reverse : ChangeDirection.Forward;
+                        this.HorizontalRuler.RulerDirection = scalingX.Direction < 0 ? ChangeDirection.Descending : ChangeDirection.Ascending;
                     }
                 }
 
@@ -990,7 +990,7 @@ namespace CyriTix.Controls
 
                     if (scalingY.Direction != 0)
                     {
-                        this.VerticalRuler.RulerDirection = scalingY.Direction < 0 ? ChangeDirection.Reverse : ChangeDirection.Forward;
+                        this.VerticalRuler.RulerDirection = scalingY.Direction < 0 ? ChangeDirection.Descending : ChangeDirection.Ascending;
                     }
                 }
 

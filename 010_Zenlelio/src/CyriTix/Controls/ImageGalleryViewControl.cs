@@ -1009,7 +1009,7 @@ namespace CyriTix.Controls
 
                                     switch(dimension)
                                     {
-                                        case ImageDimension.Channel:
+                                        case ImageDimension.C:
                                             {
                                                 // A channel range wider than one merges and selects
                                                 // all channels; a single channel is selected alone

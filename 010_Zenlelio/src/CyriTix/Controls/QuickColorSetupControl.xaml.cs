@@ -21,7 +21,7 @@ namespace CyriTix.Controls
 
         // default is all supported color modes
         public static readonly DependencyProperty ChannelColorModesProperty = DependencyProperty.Register("ChannelColorModes", typeof(ChannelColorModes), typeof(QuickColorSetupControl),
-                                                                                                          new FrameworkPropertyMetadata(ChannelColorModes.GrayScale | ChannelColorModes.Custom | ChannelColorModes.PseudoColor | ChannelColorModes.PseudoPhysicalColor | ChannelColorModes.RGB | ChannelColorModes.Overlay));
+                                                                                                          new FrameworkPropertyMetadata(ChannelColorModes.Grayscale | ChannelColorModes.Custom | ChannelColorModes.Pseudo | ChannelColorModes.PseudoPhysicalColor | ChannelColorModes.RGB | ChannelColorModes.Overlay));
         /// <summary>
         /// Only SetValue and GetValue are used, so bindings, styles and defaults behave like any
         /// dependency property. XAML may set the value without calling this wrapper, so extra logic

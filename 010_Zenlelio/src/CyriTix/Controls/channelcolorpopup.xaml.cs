@@ -31,7 +31,7 @@ namespace CyriTix.Controls
             "ChannelColorModes",
             typeof(ChannelColorModes),
             typeof(ChannelColorPopup),
-            new FrameworkPropertyMetadata(ChannelColorModes.AllColors, OnDependencyPropertyChanged));
+            new FrameworkPropertyMetadata(ChannelColorModes.All, OnDependencyPropertyChanged));
 
         /// <summary>
         /// Identifies the

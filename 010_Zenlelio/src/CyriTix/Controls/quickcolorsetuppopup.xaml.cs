@@ -41,7 +41,7 @@ namespace CyriTix.Controls
             "ChannelColorModes",
             typeof(ChannelColorModes),
             typeof(QuickColorSetupPopup),
-            new FrameworkPropertyMetadata(ChannelColorModes.AllColors));
+            new FrameworkPropertyMetadata(ChannelColorModes.All));
 
         /// <summary>
         /// The channel setting for the reference color dialog.

@@ -833,13 +833,13 @@ namespace CyriTix.ViewModels
                         referenceSubsetListItems = new MetadataListItemCollection(
                             new object[]
                                 {
-                                    ReferenceDimensionalitySubset.CurrentPlane,
+                                    ReferenceDimensionalitySubset.Current2D,
                                     "@HistogramViewModel_ApplyFor2D|2D",
-                                    ReferenceDimensionalitySubset.Volume,
+                                    ReferenceDimensionalitySubset.AllZ,
                                     "@HistogramViewModel_ApplyForAllT|All T",
-                                    ReferenceDimensionalitySubset.Timelapse,
+                                    ReferenceDimensionalitySubset.AllT,
                                     "@HistogramViewModel_ApplyForAllZ|All Z",
-                                    ReferenceDimensionalitySubset.VolumeAcrossTime,
+                                    ReferenceDimensionalitySubset.AllTAndZ,
                                     "@HistogramViewModel_ApplyForAllT+Z|All T+Z"
                                 });
                     }
@@ -848,9 +848,9 @@ namespace CyriTix.ViewModels
                         referenceSubsetListItems = new MetadataListItemCollection(
                             new object[]
                                 {
-                                    ReferenceDimensionalitySubset.CurrentPlane,
+                                    ReferenceDimensionalitySubset.Current2D,
                                     "@HistogramViewModel_ApplyFor2D|2D",
-                                    ReferenceDimensionalitySubset.Timelapse,
+                                    ReferenceDimensionalitySubset.AllT,
                                     "@HistogramViewModel_ApplyForAllZ|All Z",
                                 });
                     }
@@ -859,9 +859,9 @@ namespace CyriTix.ViewModels
                         referenceSubsetListItems = new MetadataListItemCollection(
                             new object[]
                                 {
-                                    ReferenceDimensionalitySubset.CurrentPlane,
+                                    ReferenceDimensionalitySubset.Current2D,
                                      "@HistogramViewModel_ApplyFor2D|2D",
-                                    ReferenceDimensionalitySubset.Volume,
+                                    ReferenceDimensionalitySubset.AllZ,
                                     "@HistogramViewModel_ApplyForAllT|All T",
                                 });
                     }
@@ -870,7 +870,7 @@ namespace CyriTix.ViewModels
                         referenceSubsetListItems = new MetadataListItemCollection(
                             new object[]
                                 {
-                                    ReferenceDimensionalitySubset.CurrentPlane,
+                                    ReferenceDimensionalitySubset.Current2D,
                                     "@HistogramViewModel_ApplyFor2D|2D"
                                 });
                     }
@@ -2553,7 +2553,7 @@ namespace CyriTix.ViewModels
             double previousLow = channel.Low;
             double previousHigh = channel.High;
 
-            if (selectedReferenceSubset == ReferenceDimensionalitySubset.CurrentPlane || isAutoApplyEnabled)
+            if (selectedReferenceSubset == ReferenceDimensionalitySubset.Current2D || isAutoApplyEnabled)
             {
                 channel.SetMinMax();
             }
@@ -2585,7 +2585,7 @@ namespace CyriTix.ViewModels
                 channel.UpperBestFitThreshold = upperBestFitThreshold;
             }
 
-            if (selectedReferenceSubset == ReferenceDimensionalitySubset.CurrentPlane || isAutoApplyEnabled)
+            if (selectedReferenceSubset == ReferenceDimensionalitySubset.Current2D || isAutoApplyEnabled)
             {
                 channel.SetBestFit();
             }

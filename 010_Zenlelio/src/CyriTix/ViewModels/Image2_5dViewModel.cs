@@ -2129,7 +2129,7 @@ namespace CyriTix.ViewModels {
 				// clone, the view's own display setting is left untouched.
 				foreach (ChannelSetting channelSetting in duplicateDisplaySetting.Channels) {
 					channelSetting.Reset();
-					channelSetting.ColorMode = ChannelColorModes.Gray;
+					channelSetting.ColorMode = ChannelColorModes.Grayscale;
 				}
 			}
 			else {

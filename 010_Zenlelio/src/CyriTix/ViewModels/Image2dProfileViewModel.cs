@@ -1127,8 +1127,8 @@ namespace CyriTix.ViewModels
                             break;
                         }
                         // If image is RGB, there are four rows in imageDoubleArray. Add all four Columns and fill chart with all of them.
-                    case PixelType.Rgb24:
-                    case PixelType.Rgb48:
+                    case PixelType.Bgr24:
+                    case PixelType.Bgr48:
                     case PixelType.Rgb96Float:
                     case PixelType.Rgb192ComplexFloat:
                         {
@@ -1386,7 +1386,7 @@ namespace CyriTix.ViewModels
 
                     // The profile measurers read CurrentImageAccessor rather than the bounds
                     // passed in, so the accessor itself must point at the plane being exported.
-                    this.CurrentImageAccessor.Bounds.SetStart(ImageDimension.Time, t);
+                    this.CurrentImageAccessor.Bounds.SetStart(ImageDimension.T, t);
                     for (int z = 0; notCancelled && z < document.Bounds.SizeZ; z++)
                     {
                         //Only analyze in one level part of the image.
@@ -1429,7 +1429,7 @@ namespace CyriTix.ViewModels
                 // Puts the accessor back on the plane the user was viewing. This runs only if no
                 // exception occurred.
                 this.CurrentImageAccessor.Bounds.SetStart(ImageDimension.Z, storedZPosition);
-                this.CurrentImageAccessor.Bounds.SetStart(ImageDimension.Time, storedTPosition);
+                this.CurrentImageAccessor.Bounds.SetStart(ImageDimension.T, storedTPosition);
                 // A cancel is reported to the job through the error lambda. No exception is thrown
                 // in that case.
                 if (!notCancelled)
@@ -2047,8 +2047,8 @@ namespace CyriTix.ViewModels
                             activePixelType = 2;
                             break;
                         }
-                    case PixelType.Rgb24:
-                    case PixelType.Rgb48:
+                    case PixelType.Bgr24:
+                    case PixelType.Bgr48:
                     case PixelType.Rgb96Float:
                     case PixelType.Rgb192ComplexFloat:
                         {
@@ -2290,8 +2290,8 @@ namespace CyriTix.ViewModels
                             activePixelType = 2;
                             break;
                         }
-                    case PixelType.Rgb24:
-                    case PixelType.Rgb48:
+                    case PixelType.Bgr24:
+                    case PixelType.Bgr48:
                     case PixelType.Rgb96Float:
                     case PixelType.Rgb192ComplexFloat:
                         {

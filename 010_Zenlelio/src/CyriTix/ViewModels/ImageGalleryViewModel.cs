@@ -68,8 +68,8 @@ namespace CyriTix.ViewModels
             /// <summary>
             /// Shared defaults applied by the constructor above.
             /// </summary>
-            public static readonly ImageDimension ColumnDimensionDefault = ImageDimension.Channel;
-            public static readonly ImageDimension RowDimensionDefault = ImageDimension.Unknown;
+            public static readonly ImageDimension ColumnDimensionDefault = ImageDimension.C;
+            public static readonly ImageDimension RowDimensionDefault = ImageDimension.None;
 
             /// <summary>
             /// Unknown on an axis means that axis is unused; both axes set makes the grid
@@ -143,7 +143,7 @@ namespace CyriTix.ViewModels
 
             #region Fields
 
-            private ImageDimension columnDimension = ImageDimension.Channel;
+            private ImageDimension columnDimension = ImageDimension.C;
             private ImageDimension rowDimension;
 
             #endregion //Fields
@@ -797,14 +797,14 @@ namespace CyriTix.ViewModels
         public bool IsSubsetSelectionAvailableForColumn
         {
             // False while the column axis is unused, so no subset can apply to it.
-            get { return selectedColumnDimension != ImageDimension.Unknown; }
+            get { return selectedColumnDimension != ImageDimension.None; }
         }
 
         /// <summary>Gets a value that indicates whether subset selection is available for row.</summary>
         public bool IsSubsetSelectionAvailableForRow
         {
             // False while the row axis is unused.
-            get { return selectedRowDimension != ImageDimension.Unknown; }
+            get { return selectedRowDimension != ImageDimension.None; }
         }
 
         /// <summary>Gets or sets the selected column dimension subset mode.</summary>
@@ -1422,7 +1422,7 @@ namespace CyriTix.ViewModels
             // Re-announced by UpdateSubsetDefinition whenever the axes change.
             get
             {
-                return IsRowOrColumnDimension(ImageDimension.Channel);
+                return IsRowOrColumnDimension(ImageDimension.C);
             }
         }
 
@@ -1738,7 +1738,7 @@ namespace CyriTix.ViewModels
                 // as rows give 4.
                 int rowCount = subsetDefinition.RowCount;
 
-                if (subsetDefinition.RowDimension == ImageDimension.Channel)
+                if (subsetDefinition.RowDimension == ImageDimension.C)
                 {
                     ++rowCount;
                 }
@@ -1756,7 +1756,7 @@ namespace CyriTix.ViewModels
                 // counts.
                 int colCount = subsetDefinition.ColumnCount;
 
-                if (subsetDefinition.ColumnDimension == ImageDimension.Channel)
+                if (subsetDefinition.ColumnDimension == ImageDimension.C)
                 {
                     return colCount + 1;
                 }
@@ -1809,7 +1809,7 @@ namespace CyriTix.ViewModels
         {
             // Example: channels as columns, SizeC 3 and ShowMerged on give true and a fourth
             // column; a single-channel document gives false, so no merged cell is drawn.
-            get { return showMerged && IsRowOrColumnDimension(ImageDimension.Channel) && ImageDocumentBounds != null && ImageDocumentBounds.SizeC > 1; }
+            get { return showMerged && IsRowOrColumnDimension(ImageDimension.C) && ImageDocumentBounds != null && ImageDocumentBounds.SizeC > 1; }
         }
 
         /// <summary>Gets a typeface for the current font.</summary>
@@ -2168,8 +2168,8 @@ namespace CyriTix.ViewModels
                 imageAccessorBounds.SetStart(subsetDefinition.RowDimension, row);
 
                 // Overlay the full image, if Channel is the row or column dimension and the last column respectively is selected
-                if ((subsetDefinition.ColumnDimension == ImageDimension.Channel && column == imageDocument.Bounds.SizeC)
-                || (subsetDefinition.RowDimension == ImageDimension.Channel && row == imageDocument.Bounds.SizeC))
+                if ((subsetDefinition.ColumnDimension == ImageDimension.C && column == imageDocument.Bounds.SizeC)
+                || (subsetDefinition.RowDimension == ImageDimension.C && row == imageDocument.Bounds.SizeC))
                 {
                     imageAccessorBounds.StartC = imageDocument.Bounds.StartC;
                     imageAccessorBounds.SizeC = imageDocument.Bounds.SizeC;
@@ -2180,14 +2180,14 @@ namespace CyriTix.ViewModels
                 // In one dimension the cell's linear index row * ColumnCount + column is mapped
                 // through the axis in use, and the bounds narrow to size 1 along it unless it is
                 // the merged channel cell. Example: 4 columns, row 1, column 2 give index 6.
-                ImageDimension dimension = subsetDefinition.ColumnDimension != ImageDimension.Unknown
+                ImageDimension dimension = subsetDefinition.ColumnDimension != ImageDimension.None
                                           ? subsetDefinition.ColumnDimension
                                           : subsetDefinition.RowDimension;
 
                 int relativeSubsetIndex = galleryItem.Row * subsetDefinition.ColumnCount + galleryItem.Column;
                 int dimensionIndex = ConvertRelativeSubsetIndexToDimensionIndex(relativeSubsetIndex, dimension);
 
-                if (dimension == ImageDimension.Channel && dimensionIndex == imageDocument.Bounds.SizeC)
+                if (dimension == ImageDimension.C && dimensionIndex == imageDocument.Bounds.SizeC)
                 {
                     imageAccessorBounds.StartC = imageDocument.Bounds.StartC;
                     imageAccessorBounds.SizeC = imageDocument.Bounds.SizeC;
@@ -2319,11 +2319,11 @@ namespace CyriTix.ViewModels
             // the result holds no dimension subsets.
             var dimensionSubsets = new List<SubsetInfo.DimensionSubset>();
 
-            if (selectedColumnDimension != ImageDimension.Unknown && subsetDefinition.ColumnIndexSubset != null)
+            if (selectedColumnDimension != ImageDimension.None && subsetDefinition.ColumnIndexSubset != null)
             {
                 dimensionSubsets.Add(new SubsetInfo.DimensionSubset(selectedColumnDimension, subsetDefinition.ColumnIndexSubset));
             }
-            if (selectedRowDimension != ImageDimension.Unknown && subsetDefinition.RowIndexSubset != null)
+            if (selectedRowDimension != ImageDimension.None && subsetDefinition.RowIndexSubset != null)
             {
                 dimensionSubsets.Add(new SubsetInfo.DimensionSubset(selectedRowDimension, subsetDefinition.RowIndexSubset));
             }
@@ -2421,11 +2421,11 @@ namespace CyriTix.ViewModels
             // extend rows/columns for a proper loop for possible merged images
             if (actualShowMerged && subsetDefinition.Is2Dimensional)
             {
-                if (subsetDefinition.RowDimension == ImageDimension.Channel)
+                if (subsetDefinition.RowDimension == ImageDimension.C)
                 {
                     ++rowCount;
                 }
-                else if (subsetDefinition.ColumnDimension == ImageDimension.Channel)
+                else if (subsetDefinition.ColumnDimension == ImageDimension.C)
                 {
                     ++colCount;
                 }
@@ -2494,7 +2494,7 @@ namespace CyriTix.ViewModels
                         // With channels on an axis only the merged cell draws all channels; with
                         // channels elsewhere every cell draws all channels.
                         bool isMergedImage = GetIsMergedImage(row, column, rowCount, colCount, actualShowMerged, subsetDefinition.Is2Dimensional);
-                        bool isMultiChannelImageAccessor = IsRowOrColumnDimension(ImageDimension.Channel) ? isMergedImage : true;
+                        bool isMultiChannelImageAccessor = IsRowOrColumnDimension(ImageDimension.C) ? isMergedImage : true;
                         // Adjust the subImageAccessorBounds to current gallery item
                         AdjustSubBoundsForCurrentGalleryItem(subBounds, row, column, startRow, startColumn, subsetDefinition.Is2Dimensional, isMultiChannelImageAccessor);
 
@@ -2851,7 +2851,7 @@ namespace CyriTix.ViewModels
         {
             // Only with ShowMerged on and channels on an axis is the channel forced visible;
             // otherwise the base decision stands.
-            if (!showMerged || !IsRowOrColumnDimension(ImageDimension.Channel))
+            if (!showMerged || !IsRowOrColumnDimension(ImageDimension.C))
             {
                 return newVisibilityC;
             }
@@ -3018,11 +3018,11 @@ namespace CyriTix.ViewModels
                 // The merged cell adds one column or row along the channel axis before the fit.
                 if (ActualShowMerged)
                 {
-                    if (subsetDefinition.ColumnDimension == ImageDimension.Channel)
+                    if (subsetDefinition.ColumnDimension == ImageDimension.C)
                     {
                         ++columnCount;
                     }
-                    else if (subsetDefinition.RowDimension == ImageDimension.Channel)
+                    else if (subsetDefinition.RowDimension == ImageDimension.C)
                     {
                         ++rowCount;
                     }
@@ -3123,8 +3123,8 @@ namespace CyriTix.ViewModels
 
             // Two-dimensional only when both axes are in use; one Unknown axis gives a wrapped
             // strip.
-            subsetDefinition.Is2Dimensional = rowDimension != ImageDimension.Unknown
-                                            && columnDimension != ImageDimension.Unknown;
+            subsetDefinition.Is2Dimensional = rowDimension != ImageDimension.None
+                                            && columnDimension != ImageDimension.None;
 
             // Same margin rule as ShowDimensionLabels: ruler margin only for a 2D grid without
             // labels.
@@ -3313,21 +3313,21 @@ namespace CyriTix.ViewModels
         {
             switch (imageDimension)
             {
-                case ImageDimension.Unknown:
+                case ImageDimension.None:
                     return new MetadataListItem(imageDimension, "None", "ImageGalleryView_None");
-                case ImageDimension.Channel:
+                case ImageDimension.C:
                     return new MetadataListItem(imageDimension, "Channels", "ImageGalleryView_Channels");
                 case ImageDimension.Z:
                     return new MetadataListItem(imageDimension, "Z-Stack", "ImageGalleryView_ZStack");
-                case ImageDimension.Time:
+                case ImageDimension.T:
                     return new MetadataListItem(imageDimension, "Time Series", "ImageGalleryView_TimeSeries");
-                case ImageDimension.Rotation:
+                case ImageDimension.R:
                     return new MetadataListItem(imageDimension, "Rotation", "ImageGalleryView_Rotation");
-                case ImageDimension.Phase:
+                case ImageDimension.H:
                     return new MetadataListItem(imageDimension, "Phase", "ImageGalleryView_Phase");
-                case ImageDimension.Illumination:
+                case ImageDimension.I:
                     return new MetadataListItem(imageDimension, "Illumination", "ImageGalleryView_Illumination");
-                case ImageDimension.Views:
+                case ImageDimension.V:
                     return new MetadataListItem(imageDimension, "SPIM View", "ImageGalleryView_SPIMView");
                 default:
                     return null;
@@ -3515,7 +3515,7 @@ namespace CyriTix.ViewModels
             {
                 foreach (ChannelSetting channel in newDisplaySetting.Channels)
                 {
-                    channel.ColorMode = ChannelColorModes.GreyScale;
+                    channel.ColorMode = ChannelColorModes.Grayscale;
                 }
             }
 
@@ -3535,7 +3535,7 @@ namespace CyriTix.ViewModels
 
             var newDisplaySetting = DisplaySetting.Clone();
 
-            if (IsRowOrColumnDimension(ImageDimension.Channel))
+            if (IsRowOrColumnDimension(ImageDimension.C))
             {
                 newDisplaySetting.ShowRangeIndicator = false;
                 newDisplaySetting.MergeChannels = true;
@@ -3583,7 +3583,7 @@ namespace CyriTix.ViewModels
             rulerLine.Freeze();
 
             // rows
-            if (subsetDefinition.RowDimension != ImageDimension.Unknown)
+            if (subsetDefinition.RowDimension != ImageDimension.None)
             {
                 // Create label array
                 if (rowLabels == null)
@@ -3648,7 +3648,7 @@ namespace CyriTix.ViewModels
             drawingContext.PushClip(clip);
 
             // columns
-            if (subsetDefinition.ColumnDimension != ImageDimension.Unknown)
+            if (subsetDefinition.ColumnDimension != ImageDimension.None)
             {
                 // Create label array
                 if (columnLabels == null)
@@ -3855,7 +3855,7 @@ namespace CyriTix.ViewModels
             Brush brush = DataLabelBrush;
             var text = new StringBuilder();
 
-            if (IsRowOrColumnDimension(ImageDimension.Channel))
+            if (IsRowOrColumnDimension(ImageDimension.C))
             {
                 int channelCount = DisplaySetting.Channels.Count;
 
@@ -3877,7 +3877,7 @@ namespace CyriTix.ViewModels
                 }
             }
 
-            if (IsRowOrColumnDimension(ImageDimension.Time))
+            if (IsRowOrColumnDimension(ImageDimension.T))
             {
                 // With a known acquisition start, the time line is the difference between this
                 // cell's first sub-block acquisition time and that start; otherwise the
@@ -3982,7 +3982,7 @@ namespace CyriTix.ViewModels
             if (ImageDocumentBounds.IsMultiChannel)
             {
                 string channels = Localizer.Instance.GetString("ImageGalleryView_Channels", "Channels");
-                var dimension = new ImageGalleryDimension(ImageDimension.Channel, ImageDimension.Unknown, channels, true);
+                var dimension = new ImageGalleryDimension(ImageDimension.C, ImageDimension.None, channels, true);
                 dimension.PropertyChanged += GalleryDimension_PropertyChanged;
                 DimensionCombinations.Add(dimension);
             }
@@ -3990,7 +3990,7 @@ namespace CyriTix.ViewModels
             if (ImageDocumentBounds.IsZStack)
             {
                 string zStack = Localizer.Instance.GetString("ImageGalleryView_ZStack", "Z-Stack");
-                var dimension = new ImageGalleryDimension(ImageDimension.Z, ImageDimension.Unknown, zStack, false);
+                var dimension = new ImageGalleryDimension(ImageDimension.Z, ImageDimension.None, zStack, false);
                 dimension.PropertyChanged += GalleryDimension_PropertyChanged;
                 DimensionCombinations.Add(dimension);
             }
@@ -3998,7 +3998,7 @@ namespace CyriTix.ViewModels
             if (ImageDocumentBounds.IsTimeLapse)
             {
                 string time = Localizer.Instance.GetString("ImageGalleryView_Time", "Time");
-                var dimension = new ImageGalleryDimension(ImageDimension.Time, ImageDimension.Unknown, time, false);
+                var dimension = new ImageGalleryDimension(ImageDimension.T, ImageDimension.None, time, false);
                 dimension.PropertyChanged += GalleryDimension_PropertyChanged;
                 DimensionCombinations.Add(dimension);
             }
@@ -4006,7 +4006,7 @@ namespace CyriTix.ViewModels
             if (ImageDocumentBounds.IsMultiChannel && ImageDocumentBounds.IsZStack)
             {
                 string channelsAndZ = Localizer.Instance.GetString("ImageGalleryView_ChannelsAndZ", "Chann. & Z");
-                var dimension = new ImageGalleryDimension(ImageDimension.Channel, ImageDimension.Z, channelsAndZ, false);
+                var dimension = new ImageGalleryDimension(ImageDimension.C, ImageDimension.Z, channelsAndZ, false);
                 dimension.PropertyChanged += GalleryDimension_PropertyChanged;
                 DimensionCombinations.Add(dimension);
             }
@@ -4014,7 +4014,7 @@ namespace CyriTix.ViewModels
             if (ImageDocumentBounds.IsMultiChannel && ImageDocumentBounds.IsTimeLapse)
             {
                 string channelsAndTime = Localizer.Instance.GetString("ImageGalleryView_ChannelsAndTime", "Chann. & Time");
-                var dimension = new ImageGalleryDimension(ImageDimension.Channel, ImageDimension.Time, channelsAndTime, false);
+                var dimension = new ImageGalleryDimension(ImageDimension.C, ImageDimension.T, channelsAndTime, false);
                 dimension.PropertyChanged += GalleryDimension_PropertyChanged;
                 DimensionCombinations.Add(dimension);
             }
@@ -4022,7 +4022,7 @@ namespace CyriTix.ViewModels
             if (ImageDocumentBounds.IsZStack && ImageDocumentBounds.IsTimeLapse)
             {
                 string zAndT = Localizer.Instance.GetString("ImageGalleryView_ZAndTime", "Z & Time");
-                var dimension = new ImageGalleryDimension(ImageDimension.Z, ImageDimension.Time, zAndT, false);
+                var dimension = new ImageGalleryDimension(ImageDimension.Z, ImageDimension.T, zAndT, false);
                 dimension.PropertyChanged += GalleryDimension_PropertyChanged;
                 DimensionCombinations.Add(dimension);
             }
@@ -4033,7 +4033,7 @@ namespace CyriTix.ViewModels
             {
                 // create dummy
                 string none = Localizer.Instance.GetString("ImageGalleryView_None", "None");
-                var dimension = new ImageGalleryDimension(ImageDimension.Time, ImageDimension.Unknown, none, false);
+                var dimension = new ImageGalleryDimension(ImageDimension.T, ImageDimension.None, none, false);
                 DimensionCombinations.Add(dimension);
             }
         }
@@ -4042,7 +4042,7 @@ namespace CyriTix.ViewModels
         {
             // None comes first, so an axis can always be switched off.
             DimensionsListItems.Clear();
-            DimensionsListItems.Add(GetDimensionMetadataListItem(ImageDimension.Unknown));
+            DimensionsListItems.Add(GetDimensionMetadataListItem(ImageDimension.None));
 
             if (ImageDocumentBounds != null)
             {
@@ -4072,18 +4072,18 @@ namespace CyriTix.ViewModels
 
             if (ViewerSubType != "Split")
             {
-                rowDimension = ImageDimension.Unknown;
+                rowDimension = ImageDimension.None;
                 if (ImageDocumentBounds.IsZStack)
                 {
                     columnDimension = ImageDimension.Z;
                 }
                 else if (ImageDocumentBounds.IsTimeLapse)
                 {
-                    columnDimension = ImageDimension.Time;
+                    columnDimension = ImageDimension.T;
                 }
                 else if (ImageDocumentBounds.IsMultiChannel)
                 {
-                    columnDimension = ImageDimension.Channel;
+                    columnDimension = ImageDimension.C;
                 }
             }
 
@@ -4283,11 +4283,11 @@ namespace CyriTix.ViewModels
             {
                 // A 2D grid keeps its subset counts; only the panel size includes the extra merged
                 // column or row.
-                if (subsetDefinition.ColumnDimension == ImageDimension.Channel)
+                if (subsetDefinition.ColumnDimension == ImageDimension.C)
                 {
                     ++columnCount;
                 }
-                else if (subsetDefinition.RowDimension == ImageDimension.Channel)
+                else if (subsetDefinition.RowDimension == ImageDimension.C)
                 {
                     ++rowCount;
                 }
@@ -4627,26 +4627,26 @@ namespace CyriTix.ViewModels
                 ImageDimension columnDimension = subsetDefinition.ColumnDimension;
                 switch (columnDimension)
                 {
-                    case ImageDimension.Time:
+                    case ImageDimension.T:
                         columnLabels = timeLabels;
                         break;
                     case ImageDimension.Z:
                         columnLabels = focusLabels;
                         break;
-                    case ImageDimension.Channel:
+                    case ImageDimension.C:
                         columnLabels = channelLabels;
                         break;
                 }
 
                 switch (subsetDefinition.RowDimension)
                 {
-                    case ImageDimension.Time:
+                    case ImageDimension.T:
                         rowLabels = timeLabels;
                         break;
                     case ImageDimension.Z:
                         rowLabels = focusLabels;
                         break;
-                    case ImageDimension.Channel:
+                    case ImageDimension.C:
                         rowLabels = channelLabels;
                         break;
                 }
@@ -4718,8 +4718,8 @@ namespace CyriTix.ViewModels
             {
                 if (is2Dimensional)
                 {
-                    return (subsetDefinition.RowDimension == ImageDimension.Channel && row == rowCount - 1)
-                        || (subsetDefinition.ColumnDimension == ImageDimension.Channel && column == columnCount - 1);
+                    return (subsetDefinition.RowDimension == ImageDimension.C && row == rowCount - 1)
+                        || (subsetDefinition.ColumnDimension == ImageDimension.C && column == columnCount - 1);
                 }
                 else
                 {
@@ -4739,7 +4739,7 @@ namespace CyriTix.ViewModels
         {
             DisplaySetting displaySetting = DisplaySetting;
 
-            if (IsRowOrColumnDimension(ImageDimension.Channel))
+            if (IsRowOrColumnDimension(ImageDimension.C))
             {
                 if (!isMerged)
                 {
@@ -4764,12 +4764,12 @@ namespace CyriTix.ViewModels
         private SubsetBounds GetBoundsForSingleGalleryItem(SubsetBounds renderImageAccessorBounds)
         {
             SubsetBounds subBounds = renderImageAccessorBounds.Clone();
-            if (subsetDefinition.ColumnDimension != ImageDimension.Unknown)
+            if (subsetDefinition.ColumnDimension != ImageDimension.None)
             {
                 subBounds.SetSize(subsetDefinition.ColumnDimension, 1);
             }
 
-            if (subsetDefinition.RowDimension != ImageDimension.Unknown)
+            if (subsetDefinition.RowDimension != ImageDimension.None)
             {
                 subBounds.SetSize(subsetDefinition.RowDimension, 1);
             }
@@ -4811,12 +4811,12 @@ namespace CyriTix.ViewModels
             {
                 int relSubsetIdx = row * subsetDefinition.ColumnCount + column;
 
-                if (subsetDefinition.ColumnDimension != ImageDimension.Unknown)
+                if (subsetDefinition.ColumnDimension != ImageDimension.None)
                 {
                     int dimIdx = ConvertRelativeSubsetIndexToDimensionIndex(relSubsetIdx, subsetDefinition.ColumnDimension);
                     subBounds.SetStart(subsetDefinition.ColumnDimension, dimIdx + startColumn);
                 }
-                else if (subsetDefinition.RowDimension != ImageDimension.Unknown)
+                else if (subsetDefinition.RowDimension != ImageDimension.None)
                 {
                     int dimIdx = ConvertRelativeSubsetIndexToDimensionIndex(relSubsetIdx, subsetDefinition.RowDimension);
                     subBounds.SetStart(subsetDefinition.RowDimension, dimIdx + startRow);
@@ -4890,13 +4890,13 @@ namespace CyriTix.ViewModels
             else
             {
                 int dimensionInt = 0;
-                if (subsetDefinition.ColumnDimension != ImageDimension.Unknown)
+                if (subsetDefinition.ColumnDimension != ImageDimension.None)
                 {
                     dimensionInt = ConvertDimensionIndexToRelativeSubsetIndex(
                         columnDimensionInt,
                         subsetDefinition.ColumnDimension);
                 }
-                else if (subsetDefinition.RowDimension != ImageDimension.Unknown)
+                else if (subsetDefinition.RowDimension != ImageDimension.None)
                 {
                     dimensionInt = ConvertDimensionIndexToRelativeSubsetIndex(
                         rowDimensionInt,
@@ -4952,7 +4952,7 @@ namespace CyriTix.ViewModels
         private void UpdateColumnSubsetInfoByStep()
         {
             ImageDimension columnDimension = subsetDefinition.ColumnDimension;
-            if (columnDimension != ImageDimension.Unknown)
+            if (columnDimension != ImageDimension.None)
             {
                 columnSubsetInfoByStep = CreateSubsetInfo(columnDimension, 0, columnDimensionSize - 1, columnSubsetIncrement);
             }
@@ -4963,7 +4963,7 @@ namespace CyriTix.ViewModels
         private void UpdateRowSubsetInfoByStep()
         {
             ImageDimension rowDimension = subsetDefinition.RowDimension;
-            if (rowDimension != ImageDimension.Unknown)
+            if (rowDimension != ImageDimension.None)
             {
                 rowSubsetInfoByStep = CreateSubsetInfo(rowDimension, 0, rowDimensionSize - 1, rowSubsetIncrement);
             }
@@ -4978,7 +4978,7 @@ namespace CyriTix.ViewModels
         private void UpdateColumnSubsetInfoByRange()
         {
             ImageDimension columnDimension = subsetDefinition.ColumnDimension;
-            if (columnDimension != ImageDimension.Unknown)
+            if (columnDimension != ImageDimension.None)
             {
                 columnSubsetInfoByRange = CreateSubsetInfo(columnDimension, columnSubsetRangeStart - 1, columnSubsetRangeEnd - 1, 1);
             }
@@ -4989,7 +4989,7 @@ namespace CyriTix.ViewModels
         private void UpdateRowSubsetInfoByRange()
         {
             ImageDimension rowDimension = subsetDefinition.RowDimension;
-            if (rowDimension != ImageDimension.Unknown)
+            if (rowDimension != ImageDimension.None)
             {
                 rowSubsetInfoByRange = CreateSubsetInfo(rowDimension, rowSubsetRangeStart - 1, rowSubsetRangeEnd - 1, 1);
             }
@@ -5018,7 +5018,7 @@ namespace CyriTix.ViewModels
             columnSubsetInfoByStep = null;
             columnSubsetInfoByRange = null;
             ImageDocument renderDocument = GetRenderDocument();
-            if (renderDocument != null && selectedColumnDimension != ImageDimension.Unknown)
+            if (renderDocument != null && selectedColumnDimension != ImageDimension.None)
             {
                 columnSubsetIncrement = 1;
                 OnPropertyChanged(() => ColumnSubsetIncrement);
@@ -5040,7 +5040,7 @@ namespace CyriTix.ViewModels
             rowSubsetInfoByStep = null;
             rowSubsetInfoByRange = null;
             ImageDocument renderDocument = GetRenderDocument();
-            if (renderDocument != null && selectedRowDimension != ImageDimension.Unknown)
+            if (renderDocument != null && selectedRowDimension != ImageDimension.None)
             {
                 rowSubsetIncrement = 1;
                 OnPropertyChanged(() => RowSubsetIncrement);
@@ -5075,7 +5075,7 @@ namespace CyriTix.ViewModels
         {
             bool hasValidSubsetDefinition = false;
 
-            if (subsetDefinition.ColumnDimension != ImageDimension.Unknown)
+            if (subsetDefinition.ColumnDimension != ImageDimension.None)
             {
                 switch (selectedColumnDimensionSubsetMode)
                 {
@@ -5127,7 +5127,7 @@ namespace CyriTix.ViewModels
         {
             bool hasValidSubsetDefinition = false;
 
-            if (subsetDefinition.RowDimension != ImageDimension.Unknown)
+            if (subsetDefinition.RowDimension != ImageDimension.None)
             {
                 switch (selectedRowDimensionSubsetMode)
                 {
@@ -5227,7 +5227,7 @@ namespace CyriTix.ViewModels
 
             // With channels on an axis the setting depends on whether the cached bitmap shows one
             // channel or all of them.
-            if (IsRowOrColumnDimension(ImageDimension.Channel))
+            if (IsRowOrColumnDimension(ImageDimension.C))
             {
                 // Determine whether channelImageAccessor or overlayImageAccessor is shown
                 bool isMultiChannelImageAccessor = bounds.SizeC > 1;
@@ -5766,11 +5766,11 @@ namespace CyriTix.ViewModels
 
             int sizeChannel = 0;
             // sizeChannel is the index of the merged channel cell, which must not enter a subset.
-            if (subsetDefinition.ColumnDimension == ImageDimension.Channel)
+            if (subsetDefinition.ColumnDimension == ImageDimension.C)
             {
                 sizeChannel = columnDimensionSize; // or ColumnCount
             }
-            else if (subsetDefinition.RowDimension == ImageDimension.Channel)
+            else if (subsetDefinition.RowDimension == ImageDimension.C)
             {
                 sizeChannel = rowDimensionSize; // or RowCount
             }
@@ -5789,10 +5789,10 @@ namespace CyriTix.ViewModels
             {
                 // For one dimensional subset settings we allow almost any selection but will restrict it to spiral selections
                 // Swap dimension info X to Y if dimension X is undefined
-                if (subsetDefinition.ColumnDimension == ImageDimension.Unknown)
+                if (subsetDefinition.ColumnDimension == ImageDimension.None)
                 {
                     dimensionX = subsetDefinition.RowDimension;
-                    dimensionY = ImageDimension.Unknown;
+                    dimensionY = ImageDimension.None;
                     indexSubsetX = subsetDefinition.RowIndexSubset;
                     indexSubsetY = null;
                 }
@@ -5811,7 +5811,7 @@ namespace CyriTix.ViewModels
             }
 
             // Dimension X handling
-            if (dimensionX != ImageDimension.Unknown)
+            if (dimensionX != ImageDimension.None)
             {
                 // Overlay channel may be not added to the selection
                 int dimensionIndexXStart = ConvertRelativeSubsetIndexToDimensionIndex(dimensionXStart, dimensionX);
@@ -5820,7 +5820,7 @@ namespace CyriTix.ViewModels
                 // The interval is skipped when it starts at the merged channel cell, and it keeps
                 // the first increment of the axis's index subset, so a selection made while a step
                 // subset is shown keeps that step.
-                if (dimensionX != ImageDimension.Channel || dimensionIndexXStart != sizeChannel)
+                if (dimensionX != ImageDimension.C || dimensionIndexXStart != sizeChannel)
                 {
                     // Increment is already existing if user is doing a range selection
                     int dimensionIncrementX = 1;
@@ -5834,14 +5834,14 @@ namespace CyriTix.ViewModels
             }
 
             // Dimension Y handling
-            if (dimensionY != ImageDimension.Unknown)
+            if (dimensionY != ImageDimension.None)
             {
                 // Overlay channel may be not added to the selection
                 int dimensionIndexYStart = ConvertRelativeSubsetIndexToDimensionIndex(dimensionYStart, dimensionY);
                 int dimensionIndexYEnd = ConvertRelativeSubsetIndexToDimensionIndex(dimensionYEnd, dimensionY);
 
                 // Same rules for the row axis.
-                if (dimensionY != ImageDimension.Channel || dimensionIndexYStart != sizeChannel)
+                if (dimensionY != ImageDimension.C || dimensionIndexYStart != sizeChannel)
                 {
                     int dimensionIncrementY = 1;
                     if (indexSubsetY != null && indexSubsetY.Intervals.Count > 0)
@@ -5866,7 +5866,7 @@ namespace CyriTix.ViewModels
 
             if (IsRangeEnabled)
             {
-                if (subsetDefinition.ColumnDimension != ImageDimension.Unknown && rangeColumnEnd - rangeColumnStart > -1)
+                if (subsetDefinition.ColumnDimension != ImageDimension.None && rangeColumnEnd - rangeColumnStart > -1)
                 {
                     var columnIndexSubset = new SubsetInfo.DimensionIndexSubset();
                     columnIndexSubset.AddInterval(rangeColumnStart - 1, rangeColumnEnd - 1, rangeColumnStep);
@@ -5874,7 +5874,7 @@ namespace CyriTix.ViewModels
                     SubsetInfo.DimensionSubset columnSubset = new SubsetInfo.DimensionSubset(subsetDefinition.ColumnDimension, columnIndexSubset);
                     dimensionSubsets.Add(columnSubset);
                 }
-                if (subsetDefinition.RowDimension != ImageDimension.Unknown && rangeRowEnd - rangeRowStart > -1)
+                if (subsetDefinition.RowDimension != ImageDimension.None && rangeRowEnd - rangeRowStart > -1)
                 {
                     var rowIndexSubset = new SubsetInfo.DimensionIndexSubset();
                     rowIndexSubset.AddInterval(rangeRowStart - 1, rangeRowEnd - 1, rangeRowStep);
@@ -5919,7 +5919,7 @@ namespace CyriTix.ViewModels
         {
             if (is2Dimensional)
             {
-                if (isShowMerged && dimension == ImageDimension.Channel)
+                if (isShowMerged && dimension == ImageDimension.C)
                 {
                     ++suggestedCount;
                 }
@@ -5998,7 +5998,7 @@ namespace CyriTix.ViewModels
             if (imageDocument != null)
             {
                 MetadataListItem timeLapseItem = GetMetadataListItemByName(galleryImageCreationModeItems, CreationModeTimeLapse);
-                if (imageDocument.Bounds.IsTimeLapse && !IsRowOrColumnDimension(ImageDimension.Time))
+                if (imageDocument.Bounds.IsTimeLapse && !IsRowOrColumnDimension(ImageDimension.T))
                 {
                     if (timeLapseItem == null)
                     {
@@ -6051,7 +6051,7 @@ namespace CyriTix.ViewModels
             string timeSeriesStr = Localizer.Instance.GetString("ImageGalleryView_TimeSeries", "Time Series");
             switch (subsetDefinition.ColumnDimension)
             {
-                case ImageDimension.Channel:
+                case ImageDimension.C:
                     RangeColumnLabel = channelsStr;
                     RangeColumnMin = 0;
                     RangeColumnMax = ImageDocumentBounds.SizeC - 1;
@@ -6061,7 +6061,7 @@ namespace CyriTix.ViewModels
                     RangeColumnMin = 0;
                     RangeColumnMax = ImageDocumentBounds.SizeZ - 1;
                     break;
-                case ImageDimension.Time:
+                case ImageDimension.T:
                     RangeColumnLabel = timeSeriesStr;
                     RangeColumnMin = 0;
                     RangeColumnMax = ImageDocumentBounds.SizeT - 1;
@@ -6077,7 +6077,7 @@ namespace CyriTix.ViewModels
 
             switch (subsetDefinition.RowDimension)
             {
-                case ImageDimension.Channel:
+                case ImageDimension.C:
                     RangeRowLabel = channelsStr;
                     RangeRowMin = 0;
                     RangeRowMax = ImageDocumentBounds.SizeC - 1;
@@ -6087,7 +6087,7 @@ namespace CyriTix.ViewModels
                     RangeRowMin = 0;
                     RangeRowMax = ImageDocumentBounds.SizeZ - 1;
                     break;
-                case ImageDimension.Time:
+                case ImageDimension.T:
                     RangeRowLabel = timeSeriesStr;
                     RangeRowMin = 0;
                     RangeRowMax = ImageDocumentBounds.SizeT - 1;
@@ -6172,7 +6172,7 @@ namespace CyriTix.ViewModels
             ImageAccessor renderImageAccessor = GetRenderImageAccessor();
 
             bool is2Dimensional = subsetDefinition.Is2Dimensional;
-            bool isShowMerged = showMerged && IsRowOrColumnDimension(ImageDimension.Channel);
+            bool isShowMerged = showMerged && IsRowOrColumnDimension(ImageDimension.C);
 
             int rowCount = GetRowCountForGalleryImage(is2Dimensional, isShowMerged);
             int columnCount = GetColumnCountForGalleryImage(is2Dimensional, isShowMerged);
@@ -6277,7 +6277,7 @@ namespace CyriTix.ViewModels
                                 break;
                             }
                             bool isMergedImage = GetIsMergedImage(row, column, rowCount, columnCount, isShowMerged, is2Dimensional);
-                            bool isMultiChannelImageAccessor = IsRowOrColumnDimension(ImageDimension.Channel) ? isMergedImage : true;
+                            bool isMultiChannelImageAccessor = IsRowOrColumnDimension(ImageDimension.C) ? isMergedImage : true;
                             // Adjust the subImageAccessorBounds to current gallery item
                             AdjustSubBoundsForCurrentGalleryItem(
                                 singleBounds, row, column, startRow, startColumn, is2Dimensional, isMultiChannelImageAccessor);
@@ -6380,7 +6380,7 @@ namespace CyriTix.ViewModels
 
             // Set the display setting - the gray/color mode of gallery images has already been taken into account during rendering
             outputImageDocument.Metadata.DisplaySetting.Channels.SetSize(1);
-            outputImageDocument.Metadata.DisplaySetting.Channels[0].ColorMode = ChannelColorModes.GreyScale;
+            outputImageDocument.Metadata.DisplaySetting.Channels[0].ColorMode = ChannelColorModes.Grayscale;
 
             // The single channel is described as RGB24 with 8-bit components to match the buffer.
             DimensionChannelMetadata channelMetadata = outputImageDocument.Metadata.Information.Image.Dimensions.Channels.Open(outputImageDocument.Metadata.DisplaySetting.Channels[0].Id);

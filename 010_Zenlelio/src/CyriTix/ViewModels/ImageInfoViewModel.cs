@@ -777,13 +777,13 @@ namespace CyriTix.ViewModels
       {
         // A full refresh rebuilds every section; a hint carrying only MetadataChanged refreshes
         // just the dimension rows, and other hints change nothing here.
-        if (hints.HasFlag(DataChangeHints.FullRefresh))
+        if (hints.HasFlag(DataChangeHints.All))
         {
           this.Update();
         }
         else
         {
-          if (hints.HasFlag(DataChangeHints.MetadataChanged))
+          if (hints.HasFlag(DataChangeHints.Metadata))
           {
             this.UpdateDimensionInfoItems(document);
           }

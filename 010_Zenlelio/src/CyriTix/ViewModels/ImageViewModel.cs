@@ -104,7 +104,7 @@ namespace CyriTix.ViewModels
         /// Bit flags of the channel color modes this view offers. Derived views may narrow them
         /// through SupportedChannelColorModes.
         /// </summary>
-        private ChannelColorModes supportedColorModes = ChannelColorModes.NoColor | ChannelColorModes.Red | ChannelColorModes.Green | ChannelColorModes.Blue | ChannelColorModes.Pseudo;
+        private ChannelColorModes supportedColorModes = ChannelColorModes.None | ChannelColorModes.Red | ChannelColorModes.Green | ChannelColorModes.Blue | ChannelColorModes.Pseudo;
         /// <summary>
         /// Bit set of ViewCapabilities. Each Can* property tests one bit of it. Derived views fill
         /// it through SetCapabilities, AddCapabilities and RemoveCapabilities.
@@ -2529,7 +2529,7 @@ namespace CyriTix.ViewModels
             string lastPath = Options.Instance.GetValue<string>("DisplaySettingPath", null);
             if (string.IsNullOrEmpty(lastPath))
             {
-                string newPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalApplicationData), DisplaySettingDocumentCollection.SubFolder);
+                string newPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData), DisplaySettingDocumentCollection.SubFolder);
 
                 ////Make sure the path is correct:
                 Options.Instance.SetValue("DisplaySettingPath", newPath);
@@ -3697,7 +3697,7 @@ namespace CyriTix.ViewModels
                 this.Overlay.Initialize(imageDocument);
                 // Layers flagged NoInteraction force the mode None. Otherwise the current mode is
                 // kept.
-                this.OperationMode = this.Overlay.ActiveLayer.LayerFlags == GraphicLayerFlags.NoInteraction ? ViewOperationModes.None : this.operationMode;
+                this.OperationMode = this.Overlay.ActiveLayer.LayerFlags == GraphicLayerFlags.ElementsNoAction ? ViewOperationModes.None : this.operationMode;
             }
         }
 
@@ -3852,7 +3852,7 @@ namespace CyriTix.ViewModels
                 }
 
                 // Overlay and label changes reload the overlay from the document.
-                if (hints.HasFlag(DataChangeHints.Overlay) || hints.HasFlag(DataChangeHints.LabelAndOverlay))
+                if (hints.HasFlag(DataChangeHints.OverlayChanged) || hints.HasFlag(DataChangeHints.LabelAndOverlay))
                 {
                     this.InitializeOverlay(imageDocument);
                     invalidateVisual = true;
@@ -4791,7 +4791,7 @@ namespace CyriTix.ViewModels
             string lastPath = Options.Instance.GetValue<string>("DisplaySettingPath", null);
             if (string.IsNullOrEmpty(lastPath))
             {
-                string newPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalApplicationData), DisplaySettingDocumentCollection.SubFolder);
+                string newPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData), DisplaySettingDocumentCollection.SubFolder);
 
                 ////Make sure the path is correct:
                 Options.Instance.SetValue("DisplaySettingPath", newPath);

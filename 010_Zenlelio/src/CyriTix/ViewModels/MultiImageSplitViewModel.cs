@@ -2193,7 +2193,7 @@ namespace CyriTix.ViewModels
           imageCreationParameters.Dimension = ImageDimension.R;
           break;
         default:
-          imageCreationParameters.Dimension = ImageDimension.Unknown;
+          imageCreationParameters.Dimension = ImageDimension.None;
           break;
       }
 
@@ -2216,7 +2216,7 @@ namespace CyriTix.ViewModels
     {
       int sizeOfT = 1;
 
-      if (dimension != ImageDimension.Unknown)
+      if (dimension != ImageDimension.None)
       {
         foreach (var item in this.ArrangedDocuments.Items)
         {
@@ -2278,7 +2278,7 @@ namespace CyriTix.ViewModels
 
       var bounds2 = viewer.ImageAccessorBounds.Clone(); // this is the range which is visible..in the GUI
       ImageDimension imageCreationImageDimension = creationParameters.Dimension;
-      if (imageCreationImageDimension != ImageDimension.Unknown)
+      if (imageCreationImageDimension != ImageDimension.None)
       {
         if (dimensionIndex < bounds.GetSize(imageCreationImageDimension))
         {
@@ -2489,7 +2489,7 @@ namespace CyriTix.ViewModels
       // Only X, Y and the chosen creation dimension are sized; for the current view the new
       // document has a single plane.
       var newDocumentBounds = new SubsetBounds(0, 0, intW, intH);
-      if (imageCreationImageDimension != ImageDimension.Unknown)
+      if (imageCreationImageDimension != ImageDimension.None)
       {
         // there will be a dimension missing due to the splitter  - then set accordingly
         newDocumentBounds.SetSize(imageCreationImageDimension, imageCreationDimensionSize);
@@ -2538,7 +2538,7 @@ namespace CyriTix.ViewModels
         var subBounds = new SubsetBounds(0, 0, intW, intH);
 
         // set the timelapse at the current index
-        if (imageCreationImageDimension != ImageDimension.Unknown)
+        if (imageCreationImageDimension != ImageDimension.None)
         {
           // there will be a dimension missing due to the splitter  - then set accordingly
           subBounds.SetStart(imageCreationImageDimension, dimensionIndex);

@@ -225,7 +225,7 @@ namespace CyriTix.ViewModels
                 if (!IsScalingQuantitative)
                 {
                     features &= ~Render3dFeatures.DepthCoding;
-                    features &= ~Render3dFeatures.Precision;
+                    features &= ~Render3dFeatures.VariablePrecision;
                 }
                 return features;
             }

@@ -277,19 +277,19 @@ namespace CyriTix.ViewModels
             }
             switch (scaleUnit)
             {
-                case ScalingMeasuredUnit.Meter:
+                case ScalingMeasuredUnit.Meters:
                     return unitItem.TotalMeters;
-                case ScalingMeasuredUnit.Centimeter:
+                case ScalingMeasuredUnit.Centimeters:
                     return unitItem.TotalCentimeters;
-                case ScalingMeasuredUnit.Millimeter:
+                case ScalingMeasuredUnit.Millimeters:
                     return unitItem.TotalMillimeters;
-                case ScalingMeasuredUnit.Micrometer:
+                case ScalingMeasuredUnit.Micrometers:
                     return unitItem.TotalMicrometers;
-                case ScalingMeasuredUnit.Nanometer:
+                case ScalingMeasuredUnit.Nanometers:
                     return unitItem.TotalNanometers;
-                case ScalingMeasuredUnit.Inch:
+                case ScalingMeasuredUnit.Inches:
                     return unitItem.TotalInches;
-                case ScalingMeasuredUnit.Mil:
+                case ScalingMeasuredUnit.Mils:
                     return unitItem.TotalMils;
                 default:
                     return Double.NaN;
@@ -306,26 +306,26 @@ namespace CyriTix.ViewModels
             {
 
                 case "m":
-                    return ScalingMeasuredUnit.Meter;
+                    return ScalingMeasuredUnit.Meters;
                 case "cm":
-                    return ScalingMeasuredUnit.Centimeter;
+                    return ScalingMeasuredUnit.Centimeters;
                 case "mm":
-                    return ScalingMeasuredUnit.Millimeter;
+                    return ScalingMeasuredUnit.Millimeters;
                 case "u":
                 case "um":
                 case "µ":
                 case "µm":
-                    return ScalingMeasuredUnit.Micrometer;
+                    return ScalingMeasuredUnit.Micrometers;
                 case "nm":
-                    return ScalingMeasuredUnit.Nanometer;
+                    return ScalingMeasuredUnit.Nanometers;
                 case "i":
                 case "in":
                 case "inch":
-                    return ScalingMeasuredUnit.Inch;
+                    return ScalingMeasuredUnit.Inches;
                 case "mil":
-                    return ScalingMeasuredUnit.Mil;
+                    return ScalingMeasuredUnit.Mils;
                 default:
-                    return ScalingMeasuredUnit.Micrometer;
+                    return ScalingMeasuredUnit.Micrometers;
             }
         }
 
@@ -338,21 +338,21 @@ namespace CyriTix.ViewModels
         {
             switch (unit)
             {
-                case ScalingMeasuredUnit.Meter:
+                case ScalingMeasuredUnit.Meters:
                     return "m";
 
-                case ScalingMeasuredUnit.Centimeter:
+                case ScalingMeasuredUnit.Centimeters:
                     return "cm";
                 
-                case ScalingMeasuredUnit.Millimeter: return "mm";
+                case ScalingMeasuredUnit.Millimeters: return "mm";
 
-                case ScalingMeasuredUnit.Micrometer: return "um";
+                case ScalingMeasuredUnit.Micrometers: return "um";
 
-                case ScalingMeasuredUnit.Nanometer: return "nm";
+                case ScalingMeasuredUnit.Nanometers: return "nm";
 
-                case ScalingMeasuredUnit.Inch: return "inch";
+                case ScalingMeasuredUnit.Inches: return "inch";
                    
-                case ScalingMeasuredUnit.Mil: return "mil";
+                case ScalingMeasuredUnit.Mils: return "mil";
                 
                 default:
                     return "um";

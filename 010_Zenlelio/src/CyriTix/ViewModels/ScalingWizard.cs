@@ -195,31 +195,31 @@ namespace CyriTix.ViewModels
 
                 switch (this.ActiveScalingValueUnit)
                 {
-                    case ScalingMeasuredUnit.Meter:
+                    case ScalingMeasuredUnit.Meters:
                         smallChangedValue = 0.001;
                         break;
 
-                    case ScalingMeasuredUnit.Micrometer:
+                    case ScalingMeasuredUnit.Micrometers:
                         smallChangedValue = 1.0;
                         break;
 
-                    case ScalingMeasuredUnit.Millimeter:
+                    case ScalingMeasuredUnit.Millimeters:
                         smallChangedValue = 0.1;
                         break;
 
-                    case ScalingMeasuredUnit.Centimeter:
+                    case ScalingMeasuredUnit.Centimeters:
                         smallChangedValue = 0.01;
                         break;
 
-                    case ScalingMeasuredUnit.Nanometer:
+                    case ScalingMeasuredUnit.Nanometers:
                         smallChangedValue = 1.0;
                         break;
 
-                    case ScalingMeasuredUnit.Inch:
+                    case ScalingMeasuredUnit.Inches:
                         smallChangedValue = 0.0001;
                         break;
 
-                    case ScalingMeasuredUnit.Mil:
+                    case ScalingMeasuredUnit.Mils:
                         smallChangedValue = 0.001;
                         break;
 
@@ -441,31 +441,31 @@ namespace CyriTix.ViewModels
                     // µm/Pixel give 80. Units not listed are compared in meters.
                     switch (this.activeScalingValueUnit)
                     {
-                        case ScalingMeasuredUnit.Meter:
+                        case ScalingMeasuredUnit.Meters:
                             differenceInterpolatedPixelSize = 100 / ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalMeters * this.activeScalingValue;
                             theoreticalValue = string.Format(CultureInfo.CurrentUICulture, "{0:0.###}", ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalMeters) + " " + this.activeScalingValueUnit.ToLocalizedString() + "/Pixel";
                             break;
-                        case ScalingMeasuredUnit.Centimeter:
+                        case ScalingMeasuredUnit.Centimeters:
                             differenceInterpolatedPixelSize = 100 / ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalCentimeters * this.activeScalingValue;
                             theoreticalValue = string.Format(CultureInfo.CurrentUICulture, "{0:0.###}", ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalCentimeters) + " " + this.activeScalingValueUnit.ToLocalizedString() + "/Pixel";
                             break;
-                        case ScalingMeasuredUnit.Millimeter:
+                        case ScalingMeasuredUnit.Millimeters:
                             differenceInterpolatedPixelSize = 100 / ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalMillimeters * this.activeScalingValue;
                             theoreticalValue = string.Format(CultureInfo.CurrentUICulture, "{0:0.###}", ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalMillimeters) + " " + this.activeScalingValueUnit.ToLocalizedString() + "/Pixel";
                             break;
-                        case ScalingMeasuredUnit.Micrometer:
+                        case ScalingMeasuredUnit.Micrometers:
                             differenceInterpolatedPixelSize = 100 / ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalMicrometers * this.activeScalingValue;
                             theoreticalValue = string.Format(CultureInfo.CurrentUICulture, "{0:0.###}", ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalMicrometers) + " " + this.activeScalingValueUnit.ToLocalizedString() + "/Pixel";
                             break;
-                        case ScalingMeasuredUnit.Nanometer:
+                        case ScalingMeasuredUnit.Nanometers:
                             differenceInterpolatedPixelSize = 100 / ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalNanometers * this.activeScalingValue;
                             theoreticalValue = string.Format(CultureInfo.CurrentUICulture, "{0:0.###}", ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalNanometers) + " " + this.activeScalingValueUnit.ToLocalizedString() + "/Pixel";
                             break;
-                        case ScalingMeasuredUnit.Inch:
+                        case ScalingMeasuredUnit.Inches:
                             differenceInterpolatedPixelSize = 100 / ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalInches * this.activeScalingValue;
                             theoreticalValue = string.Format(CultureInfo.CurrentUICulture, "{0:0.###}", ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalInches) + " " + this.activeScalingValueUnit.ToLocalizedString() + "/Pixel";
                             break;
-                        case ScalingMeasuredUnit.Mil:
+                        case ScalingMeasuredUnit.Mils:
                             differenceInterpolatedPixelSize = 100 / ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalMils * this.activeScalingValue;
                             theoreticalValue = string.Format(CultureInfo.CurrentUICulture, "{0:0.###}", ((DistanceUnitItem)calculateScaling[ImageDimension.X]).TotalMils) + " " + this.activeScalingValueUnit.ToLocalizedString() + "/Pixel";
                             break;
@@ -543,7 +543,7 @@ namespace CyriTix.ViewModels
             this.scaling.Type = ScalingType.Measured;
 
             //units
-            this.activeScalingValueUnit = ScalingMeasuredUnit.Micrometer;
+            this.activeScalingValueUnit = ScalingMeasuredUnit.Micrometers;
             // The known length starts at 100 µm.
             this.activeScalingValueCorrespond = 100;
 
@@ -782,36 +782,36 @@ namespace CyriTix.ViewModels
             // with the µm format.
             switch (this.ActiveScalingValueUnit)
             {
-                case ScalingMeasuredUnit.Meter:
+                case ScalingMeasuredUnit.Meters:
                     distanceUnit = this.activeScalingValue;
                     unitformat = "m";
                     break;
 
-                case ScalingMeasuredUnit.Centimeter:
+                case ScalingMeasuredUnit.Centimeters:
                     distanceUnit = this.activeScalingValue * 0.01;
                     unitformat = "µm";
                     break;
 
-                case ScalingMeasuredUnit.Millimeter:
+                case ScalingMeasuredUnit.Millimeters:
                     distanceUnit = this.activeScalingValue * 0.001;
                     unitformat = "mm";
                     break;
-                case ScalingMeasuredUnit.Micrometer:
+                case ScalingMeasuredUnit.Micrometers:
                     distanceUnit = this.activeScalingValue * 1e-6;
                     unitformat = "µm";
                     break;
 
-                case ScalingMeasuredUnit.Nanometer:
+                case ScalingMeasuredUnit.Nanometers:
                     distanceUnit = this.activeScalingValue * 1e-9;
                     unitformat = "nm";
                     break;
 
-                case ScalingMeasuredUnit.Inch:
+                case ScalingMeasuredUnit.Inches:
                     distanceUnit = this.activeScalingValue * 25.4 * 0.001;
                     unitformat = "in";
                     break;
 
-                case ScalingMeasuredUnit.Mil:
+                case ScalingMeasuredUnit.Mils:
                     distanceUnit = this.activeScalingValue * 25.4 * 0.000001;
                     unitformat = "mil";
                     break;

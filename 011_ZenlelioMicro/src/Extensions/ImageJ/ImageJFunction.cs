@@ -71,13 +71,13 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             this.Metadata.Add(new FunctionPropertyMetadata("PreferredFormat", this.PreferredFormat));
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Input)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
         public ImageDocument Input { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.Output)]
+        [FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
         public ImageDocument Output { get; set; }
 
-        [FunctionProperty(FunctionPropertyCategories.Behavior, 1)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 1)]
         [DefaultValue(true)]
 
         public bool SendInput
@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Behavior, 2)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 2)]
         [DefaultValue(true)]
 
         public bool RetrieveOutput
@@ -113,7 +113,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             }
         }
 
-        [FunctionProperty(FunctionPropertyCategories.Behavior, 3)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 3)]
         [DefaultValue(true)]
         public ImagejConversionStrategy ConversionStrategy
         {
@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
         }
 
         [DefaultValue(ImagejPreferredFormat.Automatic)]
-        [FunctionProperty(FunctionPropertyCategories.Behavior, 4)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter, 4)]
         public ImagejPreferredFormat PreferredFormat
         {
             get { return preferredFormat; }

@@ -646,9 +646,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 return null;
             }
             return new SubsetBounds(new ImageDimensionRange[]{
-                    boundsDataItem.GetRange(ImageDimension.TIndex),
-                    boundsDataItem.GetRange(ImageDimension.BIndex),
-                    boundsDataItem.GetRange(ImageDimension.SIndex)
+                    boundsDataItem.GetRange(ImageDimension.T),
+                    boundsDataItem.GetRange(ImageDimension.B),
+                    boundsDataItem.GetRange(ImageDimension.S)
                 });
         }
 
@@ -765,7 +765,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
             try
             {
-                var hint = this.ReferencePlane.GetPositionAndStitchingHintForDimension(ImageDimension.CIndex);
+                var hint = this.ReferencePlane.GetPositionAndStitchingHintForDimension(ImageDimension.C);
                 if (hint != null)
                 {
                     return hint.Item2;

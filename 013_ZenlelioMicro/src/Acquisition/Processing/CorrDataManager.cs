@@ -915,7 +915,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // The main placement is relative to the anchor's absolute position and uses the
             // correlation between anchor and template.
             PositionedTiles result = new PositionedTiles(
-                isPreferredStitchingDirection ? PositionedTiles.BasisOfDecisionMaking.PreferredNeighborStitching : PositionedTiles.BasisOfDecisionMaking.NonPreferredNeighborStitching,
+                isPreferredStitchingDirection ? PositionedTiles.BasisOfDecisionMaking.PrefererredStitchingDirection : PositionedTiles.BasisOfDecisionMaking.NonPreferredNeighborStitching,
                 processingItem,
                 rowColTemplate.Column,
                 rowColTemplate.Row,

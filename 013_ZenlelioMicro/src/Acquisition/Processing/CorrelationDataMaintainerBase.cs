@@ -283,7 +283,6 @@ namespace Zenlelio.Micro.Acquisition.Processing
 				LastCall,
 				BulkStitch,
 				// Names that callers of another version use
-				PreferredNeighborStitching = PrefererredStitchingDirection,
 				NonPreferredNeighborStitching,
 			}
 

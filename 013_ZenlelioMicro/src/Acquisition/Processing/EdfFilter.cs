@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         private static readonly ImageDimension[] XYZ = { ImageDimension.X, ImageDimension.Y, ImageDimension.Z };
 
         private static readonly ImageDimension[] XYZC =
-            new[] { ImageDimension.X, ImageDimension.Y, ImageDimension.Z, ImageDimension.Channel };
+            new[] { ImageDimension.X, ImageDimension.Y, ImageDimension.Z, ImageDimension.C };
 
         private const string FusionMethodXmlElementName = "FusionMethod";
         private const string ProcessChannelsSeparatelyXmlElementName = "ProcessChannelsSeparately";

@@ -114,8 +114,8 @@ namespace Zenlelio.Micro.Acquisition.Processing
 									// slices match the source dimensions.
 									camera.Height = 0;
 									camera.Width = 0;
-									camera.PixelType = PixelType.Unknown;
-									camera.DecoderId = ZisRawCompression.SolidColor;
+									camera.PixelType = PixelType.None;
+									camera.DecoderId = ZisRawCompression.BlackImage;
 									var parameters = new DecoderParameters(camera.DecoderId, "BlackImage");
 									parameters.Width = cameraProcessingItem.Image.DecodedImageSize.Width;
 									parameters.Height = cameraProcessingItem.Image.DecodedImageSize.Height;

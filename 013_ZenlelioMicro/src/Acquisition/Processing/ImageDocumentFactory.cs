@@ -141,7 +141,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 // shown colorized in white, and multi-component data keeps its color mode.
                 if (PixelHelper.GetComponentCount(pixelType) < 2)
                 {
-                    displaySetting.ColorMode = ChannelColorModes.Colorized; 
+                    displaySetting.ColorMode = ChannelColorModes.Color; 
                     displaySetting.Color = Colors.White;
                 }
 

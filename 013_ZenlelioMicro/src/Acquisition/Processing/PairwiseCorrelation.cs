@@ -759,7 +759,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 																		   y, input.MaxSearchRangeX, input.MaxSearchRangeY);
 			}
 
-			ims = CreateImagesToCorrelate(input, PixelType.Float);
+			ims = CreateImagesToCorrelate(input, PixelType.Gray32Float);
 
 			ProximityResult proximity2;
 			if (input.IsLeftRightArrangement)

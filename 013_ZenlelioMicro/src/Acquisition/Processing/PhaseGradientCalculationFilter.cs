@@ -254,7 +254,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             Array values = Enum.GetValues(typeof(ImageDimension));
             foreach (ImageDimension d in values)
             {
-                if (d == ImageDimension.Unset)
+                if (d == ImageDimension.None)
                 {
                     continue;
                 }

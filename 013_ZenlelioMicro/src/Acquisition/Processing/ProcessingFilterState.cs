@@ -9,7 +9,6 @@ namespace Zenlelio.Micro.Acquisition.Processing
     public enum ProcessingFilterState
     {
         Stopped = 0,
-        Stop = Stopped,
         Pending,
         Starting,
         Ready,

@@ -131,7 +131,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                     bounds,
                     new SubsetBounds(pixelWidth, pixelHeight))
                 {
-                    ImageMemoryKind = MemoryKind.Native
+                    ImageMemoryKind = MemoryKind.Unmanaged
                 };
                 return new ProcessingItem { DataBlock = dataBlock };
             }
@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         public static void MarkAsPyramidTile(IProcessingItem processingItem)
         {
             // Needs a DataBlock on the item; sets the pyramid type to LayerN.
-            processingItem.DataBlock.PyramidType = PyramidType.LayerN;
+            processingItem.DataBlock.PyramidType = PyramidType.MultiSubblock;
         }
 
         public static IProcessingItem CreateProcessingItem(
@@ -166,7 +166,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 bounds,
                 new SubsetBounds(pixelWidth, pixelHeight))
             {
-                ImageMemoryKind = MemoryKind.Native
+                ImageMemoryKind = MemoryKind.Unmanaged
             };
             return new ProcessingItem { DataBlock = dataBlock };
         }

@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
                 var error = blackReference.SetCorrectionFrame(frame.Int32Rect(), hBin, vBin);
 
-                if (error != BlackReferenceError.None)
+                if (error != BlackReferenceError.Success)
                 {
                     throw new Exception(error.ToString());
                 }
@@ -120,7 +120,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                     error = blackReference.CorrectImage(camera.Image, exposureTime);
                 }
 
-                if (error != BlackReferenceError.None)
+                if (error != BlackReferenceError.Success)
                 {
                     log.ErrorFormat("BlackReference error : {0}", error.ToString());
                 }

@@ -83,13 +83,13 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
                 var error = shadingReference.SetCorrectionFrame(frame.Int32Rect(), hBin, vBin);
 
-                if (error == ShadingReferenceError.None)
+                if (error == ShadingReferenceError.Success)
                 {
                     shadingReference.LogStatistics = logStatistics;
                     error = shadingReference.CorrectImage(camera.Image);
                 }
 
-                if (error != ShadingReferenceError.None)
+                if (error != ShadingReferenceError.Success)
                 {
                     log.ErrorFormat("ShadingReference error : {0}", error.ToString());
                 }

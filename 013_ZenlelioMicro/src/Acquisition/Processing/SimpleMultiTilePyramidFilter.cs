@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         public override void AddProcessingItem(IProcessingItem dataItem)
         {
             // Rejects items once the filter is stopped.
-            if (State == ProcessingFilterState.Stop)
+            if (State == ProcessingFilterState.Stopped)
             {
                 throw new InvalidOperationException("Must not add items if State is stopped");
             }

@@ -675,7 +675,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 		/// </summary>
 		private bool RowColFromProcessingItem(IProcessingItem processingItem, out int column, out int row)
 		{
-			int processingItemIndexM = processingItem.Bounds.GetStart(ImageDimension.Mosaic);
+			int processingItemIndexM = processingItem.Bounds.GetStart(ImageDimension.M);
 			return mIndexToRowCol.TryGetColumnRowForMIndex(processingItemIndexM, out column, out row);
 		}
 
@@ -1804,10 +1804,10 @@ namespace Zenlelio.Micro.Acquisition.Processing
 				}
 				return true;
 			}
-			if (referencePlane.HasDimension(ImageDimension.Channel))
+			if (referencePlane.HasDimension(ImageDimension.C))
 			{
 				if (processingItem.Bounds.StartC !=
-					referencePlane.GetPositionForDimension(ImageDimension.Channel))
+					referencePlane.GetPositionForDimension(ImageDimension.C))
 				{
 					return false;
 				}

@@ -16,10 +16,5 @@ namespace Zenlelio.Micro.Acquisition
         FocusMap,
         SupportPointsUsed,
 
-        None = NoSurface,
-        Global = GlobalSurface,
-        Local = LocalSurface,
-        SampleHolder = GlobalSurface,
-        TileRegion = LocalSurface,
     }
 }

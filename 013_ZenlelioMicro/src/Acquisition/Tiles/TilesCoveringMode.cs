@@ -9,6 +9,5 @@ namespace Zenlelio.Micro.Acquisition
         AlignToGlobalGrid,
         Contour,
         StageBoundingBox,
-        AlignedToGlobalGrid = AlignToGlobalGrid
     }
 }

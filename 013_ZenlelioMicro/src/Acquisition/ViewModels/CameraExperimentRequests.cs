@@ -319,7 +319,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // application data folder, so a base folder is always produced even if the configured
             // one was removed.
             if (string.IsNullOrEmpty(saveFilePath) || !System.IO.Directory.Exists(saveFilePath))
-                saveFilePath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalApplicationData);
+                saveFilePath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData);
 
             string path = string.Empty;
 

@@ -769,7 +769,7 @@ namespace CyriTix.View
                 // Stored only on the inverse sub-function. The spectrum sub-function is not given
                 // this setting here.
                 get { return fftInverse.Normalization == FTNormalization.On; }
-                set { fftInverse.Normalization = value ? FTNormalization.On : FTNormalization.Off; }
+                set { fftInverse.Normalization = value ? FTNormalization.On : FTNormalization.None; }
             }
 
             /// <summary>

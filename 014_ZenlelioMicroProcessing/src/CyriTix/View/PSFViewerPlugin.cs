@@ -626,7 +626,7 @@ namespace CyriTix.View
       private PSFConverter psfConverter;
       private PSF16BitExport psfExport;
       private BorderUtility mirrorExtension;
-      private PsfTypes inputType = PsfTypes.NotSet;
+      private PsfTypes inputType = PsfTypes.None;
       /// <summary>
       /// Defaults to axial PSF, the one mode that ExecuteCore mirrors.
       /// </summary>
@@ -792,7 +792,7 @@ namespace CyriTix.View
     private Zenlelio.Micro.Processing.PsfTypes GetContainerPSFType( ImageAccessor image )
     {
       ProcessingPSFMetadata psfMetadata = image.Container.Metadata.Information.Processing.PSF;
-      return psfMetadata.HasType ? psfMetadata.Type.Value : PsfTypes.NotSet;
+      return psfMetadata.HasType ? psfMetadata.Type.Value : PsfTypes.None;
     }
 
     /// <summary>
@@ -884,7 +884,7 @@ namespace CyriTix.View
       if( parameter.HasType )
       {
         PsfTypes inputType = parameter.Type.Value;
-        if( ( inputType & ( PsfTypes.SliceOTF | PsfTypes.OTF ) ) != 0 )
+        if( ( inputType & ( PsfTypes.SliceOtf | PsfTypes.Otf ) ) != 0 )
         {
           PsfTypes selectedMode = this.psfDisplayFunction.ViewMode;
           if( selectedMode != inputType )
@@ -1066,7 +1066,7 @@ namespace CyriTix.View
                 // The condenser NA is kept only for wide-field illumination.
                 var illMode = GetParameterValue( parameters, "Illumination" );
                 // don't show the value if it was used with wide field illinmination
-                if( (Illumination)illMode != Illumination.WideField )
+                if( (Illumination)illMode != Illumination.Wide )
                   keepItem = false;
                 break;
 
@@ -1268,7 +1268,7 @@ namespace CyriTix.View
 
         var output = outputs3d[ 0 ];
         // The output takes the input's geometry with Gray16 pixels.
-        output.InitializeFrom( input, Imaging.Primitives.Image3dInitializeModes.None, Imaging.PixelType.Gray16 );
+        output.InitializeFrom( input, Imaging.Primitives.Image3dInitializeModes.Extent, Imaging.PixelType.Gray16 );
 
         var slices = input.Depth;
         // The pixel count per slice is taken from slice 0 and used for every slice.

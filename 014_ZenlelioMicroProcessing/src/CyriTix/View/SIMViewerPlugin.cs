@@ -619,7 +619,7 @@ namespace CyriTix.View
 		#region [Main function] 
 
 		// main function
-		[ImageProcessing(AffectedImageParts.Data | AffectedImageParts.ImageMetadata, CanProcessMultiBlockImages = true)]
+		[ImageProcessing(AffectedImageParts.Pixels | AffectedImageParts.ImageMetadata, CanProcessMultiBlockImages = true)]
 		internal class SimDisplay : ApoTomeProcessing, IJobControl
 		{
 			/// <summary>
@@ -1128,15 +1128,15 @@ namespace CyriTix.View
 			// from Aborted leave the cache entry as it is.
 			switch (simDisplayFunction.CompletionStatus)
 			{
-				case CompletionStatus.Error:
+				case CompletionStatus.ErrorOccurred:
 					boundsCache.SetState(simDisplayFunction.RoiBounds, BoundsCache.CacheState.NeedsProcessing);
 					break;
-				case CompletionStatus.Finished:
+				case CompletionStatus.Normal:
 					boundsCache.SetState(simDisplayFunction.RoiBounds, BoundsCache.CacheState.Cached);
 					break;
 				// An aborted run leaves the view invalid and triggers no redraw; isRunning is
 				// already cleared, so the next request can start a new run.
-				case CompletionStatus.Aborted:
+				case CompletionStatus.Cancelled:
 					return;
 			}
 
@@ -2135,7 +2135,7 @@ namespace CyriTix.View
 
                 #endregion
 
-                [PublicAPI, FunctionProperty(FunctionPropertyCategories.Output)]
+                [PublicAPI, FunctionProperty(FunctionPropertyCategories.PrimaryOutputImage)]
                 public ImageDocument Output { get; private set; }
 
                 /// <summary>
@@ -2381,7 +2381,7 @@ namespace CyriTix.View
         /// </summary>
         private void Function_Completed(object sender, FunctionCompletedEventArgs e)
         {
-            if (e.Function.CompletionStatus == CompletionStatus.Finished)
+            if (e.Function.CompletionStatus == CompletionStatus.Normal)
             {
                 DcvImageInView = true;
 				lockDocumentChanged = true;

@@ -226,8 +226,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
                     // Accepted pairs are External to External, Aux to External and Aux to Aux; any
                     // other pair, including requested ExternalTrigger with calculated AuxTrigger,
                     // fails.
-                    if ((component.RequestedTriggerMode == ExperimentTriggerMode.ExternalTrigger && component.CalculatedTriggerMode == ExperimentTriggerMode.ExternalTrigger)
-                        || (component.RequestedTriggerMode == ExperimentTriggerMode.AuxTrigger && component.CalculatedTriggerMode == ExperimentTriggerMode.ExternalTrigger)
+                    if ((component.RequestedTriggerMode == ExperimentTriggerMode.External && component.CalculatedTriggerMode == ExperimentTriggerMode.External)
+                        || (component.RequestedTriggerMode == ExperimentTriggerMode.AuxTrigger && component.CalculatedTriggerMode == ExperimentTriggerMode.External)
                         || (component.RequestedTriggerMode == ExperimentTriggerMode.AuxTrigger && component.CalculatedTriggerMode == ExperimentTriggerMode.AuxTrigger))
                         fastAcqAlmostValid = true;
                     else
@@ -243,7 +243,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
             // In the success or almost-valid case only the success row is shown; the return below
             // skips the error texts and the component rows, so an accepted mismatch such as Aux to
             // External is never listed.
-            if (acquisitionModeViewModel.ValidationData.Result == ExperimentValidationResult.Success
+            if (acquisitionModeViewModel.ValidationData.Result == ExperimentValidationResult.Valid
                 || fastAcqAlmostValid) 
             {
                 StackPanel validationStackPanelItemOK = new StackPanel();

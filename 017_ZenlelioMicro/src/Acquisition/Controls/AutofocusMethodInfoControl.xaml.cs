@@ -63,18 +63,18 @@ namespace Zenlelio.Micro.Acquisition.Controls
         // whatever the flag says.
         switch (primaryAutofocusMethod)
         {
-          case AutofocusPrimaryMethod.Hardware:
+          case AutofocusPrimaryMethod.HardwareAutofocus:
             if (isSupportedBySoftwareAutofocus == true)
             {
-              mode = AutofocusStrategyMode.HardwareSupportedBySoftware;
+              mode = AutofocusStrategyMode.HardwareAutofocusEnhanced;
             }
             else
             {
-              mode = AutofocusStrategyMode.Hardware;
+              mode = AutofocusStrategyMode.HardwareAutofocus;
             }
             break;
           default:
-            mode = AutofocusStrategyMode.Software;
+            mode = AutofocusStrategyMode.SoftwareAutofocus;
             break;
         }
         // Only the exact parameter string "ToolTip" selects the localized sentences; any other
@@ -84,13 +84,13 @@ namespace Zenlelio.Micro.Acquisition.Controls
         {
           switch (mode)
           {
-            case AutofocusStrategyMode.Software:
+            case AutofocusStrategyMode.SoftwareAutofocus:
               res = ToolTipSoftwareAutofocus;
               break;
-            case AutofocusStrategyMode.Hardware:
+            case AutofocusStrategyMode.HardwareAutofocus:
               res = ToolTipHardwareAutofocus;
               break;
-            case AutofocusStrategyMode.HardwareSupportedBySoftware:
+            case AutofocusStrategyMode.HardwareAutofocusEnhanced:
               res = ToolTipHardwareSupportedBySofwareAutofocus;
               break;
           }
@@ -101,13 +101,13 @@ namespace Zenlelio.Micro.Acquisition.Controls
           // software.
           switch (mode)
           {
-            case AutofocusStrategyMode.Software:
+            case AutofocusStrategyMode.SoftwareAutofocus:
               res = "SW";
               break;
-            case AutofocusStrategyMode.Hardware:
+            case AutofocusStrategyMode.HardwareAutofocus:
               res = "HW";
               break;
-            case AutofocusStrategyMode.HardwareSupportedBySoftware:
+            case AutofocusStrategyMode.HardwareAutofocusEnhanced:
               res = "HW+";
               break;
           }

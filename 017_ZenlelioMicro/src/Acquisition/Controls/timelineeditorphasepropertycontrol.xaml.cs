@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
         {
             get
             {
-                Zenlelio.Micro.TimeUnitExtended ret          = TimeUnitExtended.Seconds;
+                Zenlelio.Micro.TimeUnitExtended ret          = TimeUnitExtended.s;
 
                 if (false == this.IsVisible)
                 {
@@ -99,7 +99,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
         {
             get
             {
-                Zenlelio.Micro.TimeUnitExtended ret          = TimeUnitExtended.Seconds;
+                Zenlelio.Micro.TimeUnitExtended ret          = TimeUnitExtended.s;
 
                 if (false == this.IsVisible)
                 {

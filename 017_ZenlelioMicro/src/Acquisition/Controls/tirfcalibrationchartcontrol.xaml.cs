@@ -458,7 +458,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                     return;
                 }
             }
-            else if (MeasurementMode == ChartMeasurementMode.XCaliper)
+            else if (MeasurementMode == ChartMeasurementMode.CaliperX)
             {
                 // we have to create new caliper
                 if (Chart.MeasurementTool == null)
@@ -500,7 +500,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 refPoint = curPos;
                 doPickerMove = true;
             }
-            else if (currentMode == ChartMeasurementMode.XCaliper)
+            else if (currentMode == ChartMeasurementMode.CaliperX)
             {
                 // The left or right line moves one edge, Inside moves both edges by the same
                 // amount, and Connector moves by the Y delta. On a press refPoint equals curPos,
@@ -577,12 +577,12 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 Chart.SetCurrentMeasureToolPos(curPos);
             }
             // creation of caliper
-            else if ((MeasurementMode == ChartMeasurementMode.XCaliper || MeasurementMode == ChartMeasurementMode.XYCaliper) &&
+            else if ((MeasurementMode == ChartMeasurementMode.CaliperX || MeasurementMode == ChartMeasurementMode.XYCaliper) &&
                 (Chart.MeasurementTool == null || inCaliperCreationState) && !doZoomRectangle)
             {
                 Cursor = Cursors.Pen;
                 Chart.SetCurrentMeasureToolPos(curPos);
-                if (inCaliperCreationState && (MeasurementMode == ChartMeasurementMode.XCaliper))
+                if (inCaliperCreationState && (MeasurementMode == ChartMeasurementMode.CaliperX))
                 {
                     // While the first caliper click is pending, the connector follows the pointer.
                     // X is measured from the first click and Y from the top of the plotting area.
@@ -610,7 +610,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                     }
                 }
                 // move caliper on left button or caliper mode detected
-                else if (doXCaliperMove || currentMode == ChartMeasurementMode.XCaliper)
+                else if (doXCaliperMove || currentMode == ChartMeasurementMode.CaliperX)
                 {
                     // Over a caliper, a move only tracks the reference point; no caliper geometry
                     // changes here.

@@ -2746,7 +2746,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
                 // An Ok or Classic result marks classic as possible and the other two as not
                 // possible. Classic is checked without erasing the data just stored.
-                if (this.ValidationData.Result == ExperimentValidationResult.Ok || this.ValidationData.Result == ExperimentValidationResult.Classic)
+                if (this.ValidationData.Result == ExperimentValidationResult.Valid || this.ValidationData.Result == ExperimentValidationResult.Classic)
                 {
                     this.ClassicIsPossible = true;
                     this.MixedIsPossible = false;
@@ -2781,13 +2781,13 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     // hardware true and mixed false. An empty list also gives mixed false.
                     foreach (ExperimentValidationData.ComponentValidationData component in this.ValidationData.ComponentsValidations)
                     {
-                        if (component.CalculatedTriggerMode != ExperimentTriggerMode.SoftwareTrigger && component.CalculatedTriggerMode != ExperimentTriggerMode.SyncClock)
+                        if (component.CalculatedTriggerMode != ExperimentTriggerMode.Software && component.CalculatedTriggerMode != ExperimentTriggerMode.SyncClock)
                         {
                             isMixedPossible = false;
                             break;
                         }
 
-                        if (component.CalculatedTriggerMode == ExperimentTriggerMode.SoftwareTrigger)
+                        if (component.CalculatedTriggerMode == ExperimentTriggerMode.Software)
                         {
                             scansWithSoftwareTrigger++;
                         }

@@ -157,8 +157,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // set the spectra brushes (and the bar brush)
             switch (contrastObject.IlluminationType)
             {
-                case IlluminationType.Dia:
-                case IlluminationType.Dic:
+                case IlluminationType.Transmitted:
+                case IlluminationType.TransmittedLightDifferentialInterferenceContrast:
                     // Transmitted types get a flat spectrum of ones and white brushes.
                     this.ExcitationSpectrum = TransmittanceDataCollection.One;
                     this.EmissionSpectrum = TransmittanceDataCollection.One;

@@ -1214,7 +1214,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             bool doesSurfaceHaveToBeUpdated = FocusHelper.GetFocusSurfaceUpdateAction(this.StrategyMode)
                                               != FocusSurfaceUpdateAction.None;
             bool isFocusSurfaceStrategy = FocusHelper.GetFocusSurfaceMode(this.StrategyMode)
-                                          != FocusSurfaceMode.None;
+                                          != FocusSurfaceMode.NoSurface;
 
             if (activationState.IsTilesActivated)
             {

@@ -85,12 +85,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         public void SetTransmittedLight(bool on)
         {
-            SetTransmittedReflectedLight(on, Devices.LightPathType.TransmittedLightPath);
+            SetTransmittedReflectedLight(on, Devices.LightPathType.Transmitted);
         }
 
         public void SetReflectedLight(bool on)
         {
-            SetTransmittedReflectedLight(on, Devices.LightPathType.ReflectedLightPath);
+            SetTransmittedReflectedLight(on, Devices.LightPathType.Reflected);
         }
 
         private void LampHelper_AllLampInitializationsCompleted(object sender, EventArgs e)
@@ -150,11 +150,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (ls != null && ls.IsAvailable())
                 {
                     Devices.LightPathType lpType = ls.GetLightPathType();
-                    if (lpType == Zenlelio.Micro.Devices.LightPathType.ReflectedLightPath)
+                    if (lpType == Zenlelio.Micro.Devices.LightPathType.Reflected)
                     {
                         allReflectedLightSources.Add(ls);
                     }
-                    else if (lpType == Zenlelio.Micro.Devices.LightPathType.TransmittedLightPath)
+                    else if (lpType == Zenlelio.Micro.Devices.LightPathType.Transmitted)
                     {
                         allTransmittedLightSources.Add(ls);
                     }
@@ -162,7 +162,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             }
 
             //transmitted lightsource
-            Devices.ILightSource lightSource = FirstLightSource(allTransmittedLightSources, Devices.LightPathType.TransmittedLightPath, Zenlelio.Micro.Devices.Microscope.Instance.GetDeviceById(Devices.ComponentIds.Specimen) as Zenlelio.Micro.Devices.LightPathDevice);
+            Devices.ILightSource lightSource = FirstLightSource(allTransmittedLightSources, Devices.LightPathType.Transmitted, Zenlelio.Micro.Devices.Microscope.Instance.GetDeviceById(Devices.ComponentIds.Specimen) as Zenlelio.Micro.Devices.LightPathDevice);
             // At most one transmitted source becomes active. If none is reachable from the
             // specimen, the list stays empty and the transmitted switch has nothing to control.
             if (lightSource != null)
@@ -193,7 +193,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             OnPropertyChanged("IsTransmittedLightOn");
 
             //reflected lightsource
-            lightSource = FirstLightSource(allReflectedLightSources, Devices.LightPathType.ReflectedLightPath, Zenlelio.Micro.Devices.Microscope.Instance.GetDeviceById(Devices.ComponentIds.Specimen) as Zenlelio.Micro.Devices.LightPathDevice);
+            lightSource = FirstLightSource(allReflectedLightSources, Devices.LightPathType.Reflected, Zenlelio.Micro.Devices.Microscope.Instance.GetDeviceById(Devices.ComponentIds.Specimen) as Zenlelio.Micro.Devices.LightPathDevice);
             if (lightSource != null)
             {
                 activeReflectedLightSources.Add(lightSource);
@@ -249,7 +249,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             Devices.ILightSource ls = sender as Devices.ILightSource;
             // Only the path of the source that raised the event is recomputed. That source's path
             // type selects which active list is rescanned.
-            if (ls.GetLightPathType() == Devices.LightPathType.ReflectedLightPath)
+            if (ls.GetLightPathType() == Devices.LightPathType.Reflected)
             {
                 //Mtb 20100 FCTLS-1010:Fluoreszenzoptionen werden doppelt markiert
                 bool isRLLightOn = false;
@@ -263,7 +263,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 isReflectedLightOn = isRLLightOn;
                 OnPropertyChanged("IsReflectedLightOn");
             }
-            else if (ls.GetLightPathType() == Devices.LightPathType.TransmittedLightPath)
+            else if (ls.GetLightPathType() == Devices.LightPathType.Transmitted)
             {
                 bool isTLLightOn = false;
                 foreach (Devices.ILightSource tl_light_source in activeTransmittedLightSources)
@@ -281,8 +281,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             List<Zenlelio.Micro.Devices.ILightSource> lightSources = null;
             // A path type other than reflected or transmitted leaves lightSources null, so the
             // call does nothing.
-            if (lightPathType == Devices.LightPathType.ReflectedLightPath) lightSources = activeReflectedLightSources;
-            else if (lightPathType == Devices.LightPathType.TransmittedLightPath) lightSources = activeTransmittedLightSources;
+            if (lightPathType == Devices.LightPathType.Reflected) lightSources = activeReflectedLightSources;
+            else if (lightPathType == Devices.LightPathType.Transmitted) lightSources = activeTransmittedLightSources;
 
             if (lightSources != null)
             {

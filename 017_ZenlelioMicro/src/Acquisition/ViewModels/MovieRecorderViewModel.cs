@@ -385,7 +385,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             channel.IsSelected = true;
             // The channel uses the localized default channel name for both name arguments, with a
             // fluorescence contrast method and a transparent pseudo-color.
-            channel.SelectedChannelContrastObject = new ChannelContrastObject(Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"), Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"), IlluminationType.Undefined, ContrastManagerContrastMethods.Fluorescence, ContrastTypes.Undefined);
+            channel.SelectedChannelContrastObject = new ChannelContrastObject(Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"), Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"), IlluminationType.None, ContrastManagerContrastMethods.Fluorescence, ContrastTypes.Undefined);
             channel.Name = channel.SelectedChannelContrastObject.Name;
             channel.PseudoColor = Colors.Transparent;
             track.Channels.Add(channel);

@@ -1314,7 +1314,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			timeSeriesSetup.Duration = BackgroundImageCount;
 			timeSeriesSetup.IsLongAsPossible = false;
 			timeSeriesSetup.Interval = timeSeriesSetup.MinInterval;
-			timeSeriesSetup.IntervalUnit = TimeUnit.Second;
+			timeSeriesSetup.IntervalUnit = TimeUnit.s;
 			transactedExperimentViewModel.StartExperiment(hardwareExperimentSnap);
 		}
 

@@ -367,7 +367,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         string[] documentExtensions = ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles].GetSaveFileExtensions();
                         if (documentExtensions != null && documentExtensions.Length > 0)
                         {
-                            string baseFolder = System.IO.Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Settings), ScanProfileCollection.SubFolder);
+                            string baseFolder = System.IO.Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationSettings), ScanProfileCollection.SubFolder);
                             string defaultProfile = System.IO.Path.Combine(baseFolder, "DefaultScanProfile");
                             // Takes the first offered save extension. Path.ChangeExtension accepts
                             // it with or without a leading dot, so "DefaultScanProfile" plus "abc"
@@ -421,7 +421,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // Every default rule is saved to the Settings folder's naming rule subfolder as its
             // FileName plus NamingRule.Extension before any is added, so the files exist on disk
             // before the collection holds the rules.
-            string baseFolder = System.IO.Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Settings), NamingRuleCollection.SubFolder);
+            string baseFolder = System.IO.Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationSettings), NamingRuleCollection.SubFolder);
 
             string name;
 

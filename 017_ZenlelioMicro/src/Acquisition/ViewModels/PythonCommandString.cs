@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// Line separator appended after every generated line.
         /// </summary>
         private string wrap = "\n";
-        private Zenlelio.Micro.TimeUnitExtended myTimeLineUnitLevel = Zenlelio.Micro.TimeUnitExtended.Milliseconds;
+        private Zenlelio.Micro.TimeUnitExtended myTimeLineUnitLevel = Zenlelio.Micro.TimeUnitExtended.ms;
         private ObservableCollection<TimelineBlock> blockLocations;
         private double myUnitSize;
         #endregion
@@ -960,23 +960,23 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         private double ConvertTimeUnitToMs(AcquisitionBlock experimentBlock, TimeUnitExtended timeUnitExtended, double timeUnitNum)
         {
             double realTime = 0;
-            if (timeUnitExtended == TimeUnitExtended.Milliseconds)
+            if (timeUnitExtended == TimeUnitExtended.ms)
             {
                 realTime = timeUnitNum;
             }
-            else if (timeUnitExtended == TimeUnitExtended.Seconds)
+            else if (timeUnitExtended == TimeUnitExtended.s)
             {
                 realTime = (timeUnitNum * 1000);
             }
-            else if (timeUnitExtended == TimeUnitExtended.Minutes)
+            else if (timeUnitExtended == TimeUnitExtended.min)
             {
                 realTime = timeUnitNum * 1000 * 60;
             }
-            else if (timeUnitExtended == TimeUnitExtended.Hours)
+            else if (timeUnitExtended == TimeUnitExtended.h)
             {
                 realTime = timeUnitNum * 1000 * 60 * 60;
             }
-            else if (timeUnitExtended == TimeUnitExtended.Days)
+            else if (timeUnitExtended == TimeUnitExtended.days)
             {
                 realTime = timeUnitNum * 1000 * 60 * 60 * 24;
             }

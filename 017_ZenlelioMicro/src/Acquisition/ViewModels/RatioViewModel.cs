@@ -282,7 +282,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 timeSetup.Duration = AverageFrame;
                 timeSetup.IsLongAsPossible = false;
                 timeSetup.Interval = timeSetup.MinInterval;
-                timeSetup.IntervalUnit = Zenlelio.Micro.TimeUnit.Second;
+                timeSetup.IntervalUnit = Zenlelio.Micro.TimeUnit.s;
 
                 owner.StartExperiment(clonedHardwareExperiment);
             }

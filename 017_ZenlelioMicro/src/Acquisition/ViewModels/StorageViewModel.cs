@@ -106,11 +106,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 switch (imgDim)
                 {
-                    case ImageDimension.Channel:
+                    case ImageDimension.C:
                         return Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimC", "Channels");
                     case ImageDimension.ZPlane:
                         return Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimZ", "Z-Stack");
-                    case ImageDimension.Time:
+                    case ImageDimension.T:
                         return Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimT", "Timelapse");
                     case ImageDimension.Scene:
                         return "Scenes";
@@ -264,14 +264,14 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 }
             }
 
-            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.Channel) == null)
+            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.C) == null)
             {
-                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.Channel));
+                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.C));
             }
 
-            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.Time) == null)
+            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.T) == null)
             {
-                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.Time));
+                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.T));
             }
 
             if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.ZPlane) == null)

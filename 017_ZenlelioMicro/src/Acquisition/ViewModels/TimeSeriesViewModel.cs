@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// View level the timeline editor had when it last closed, applied again on the next open;
         /// milliseconds until the editor has been used once.
         /// </summary>
-        private TimeUnitExtended TimeLineEditorViewLevelBackup = TimeUnitExtended.Milliseconds;
+        private TimeUnitExtended TimeLineEditorViewLevelBackup = TimeUnitExtended.ms;
 
 		#endregion Fields
 
@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 	            if (timeUnits == null)
 	            {
 	                timeUnits = new MetadataListItemCollection();
-	                timeUnits.Add(new MetadataListItem(TimeUnit.Milliseconds, "ms", "TimeSeriesControl_UnitMilliseconds"));
+	                timeUnits.Add(new MetadataListItem(TimeUnit.ms, "ms", "TimeSeriesControl_UnitMilliseconds"));
 	                timeUnits.Add(new MetadataListItem(TimeUnit.Seconds, "s", "TimeSeriesControl_UnitSeconds"));
 	                timeUnits.Add(new MetadataListItem(TimeUnit.Minutes, "min", "TimeSeriesControl_UnitMinutes"));
 	                timeUnits.Add(new MetadataListItem(TimeUnit.Hours, "h", "TimeSeriesControl_UnitHours"));
@@ -218,11 +218,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 	            if (timeUnitsExtended == null)
 	            {
 	                timeUnitsExtended = new MetadataListItemCollection();
-	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.Milliseconds, "ms", "TimeSeriesControl_UnitMilliseconds"));
-	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.Seconds, "s", "TimeSeriesControl_UnitSeconds"));
-	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.Minutes, "min", "TimeSeriesControl_UnitMinutes"));
-	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.Hours, "h", "TimeSeriesControl_UnitHours"));
-	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.Days, "days", "TimeSeriesControl_UnitDays"));
+	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.ms, "ms", "TimeSeriesControl_UnitMilliseconds"));
+	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.s, "s", "TimeSeriesControl_UnitSeconds"));
+	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.min, "min", "TimeSeriesControl_UnitMinutes"));
+	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.h, "h", "TimeSeriesControl_UnitHours"));
+	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.days, "days", "TimeSeriesControl_UnitDays"));
 	                timeUnitsExtended.Add(new MetadataListItem(TimeUnitExtended.Cycles, "Cycles", "TimeSeriesControl_UnitCycles"));
 	            }
 
@@ -238,11 +238,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 	        get {
 	            if (timelineEditorTimeUnits == null) {
 	                timelineEditorTimeUnits = new MetadataListItemCollection();
-	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.Milliseconds, "ms", "TimelineEditorWindow_UnitMilliseconds"));
-	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.Seconds, "s", "TimelineEditorWindow_UnitSeconds"));
-	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.Minutes, "min", "TimelineEditorWindow_UnitMinutes"));
-	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.Hours, "h", "TimelineEditorWindow_UnitHours"));
-	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.Days, "days", "TimelineEditorWindow_UnitDays"));
+	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.ms, "ms", "TimelineEditorWindow_UnitMilliseconds"));
+	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.s, "s", "TimelineEditorWindow_UnitSeconds"));
+	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.min, "min", "TimelineEditorWindow_UnitMinutes"));
+	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.h, "h", "TimelineEditorWindow_UnitHours"));
+	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.days, "days", "TimelineEditorWindow_UnitDays"));
 	                timelineEditorTimeUnits.Add(new MetadataListItem(TimeUnitExtended.Cycles, "Cycles", "TimelineEditorWindow_UnitCycles"));
 	            }
 
@@ -554,7 +554,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				// Setup.MinInterval is kept in seconds and converted into the unit currently
 				// chosen for Interval. For example, 0.125 s reads as 125 when the unit is
 				// milliseconds and as about 0.0021 when it is minutes. An unknown unit gives 0.
-				if (this.IntervalUnit == TimeUnit.Milliseconds)
+				if (this.IntervalUnit == TimeUnit.ms)
 				{
 					return TimeSpan.FromSeconds(Setup.MinInterval).TotalMilliseconds;
 				}
@@ -1049,7 +1049,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // = 125 ms. With a single sample and no stop request this is 0 / 0, which is NaN and
             // is rejected below.
             double measuredMinimumInterval = elapsedInterval / (elapsedIntervals.Count - firstMeasurementIndex);
-            TimeUnit measuredMinimumIntervalUnit = TimeUnit.Milliseconds;
+            TimeUnit measuredMinimumIntervalUnit = TimeUnit.ms;
 			// The unit is chosen by thresholds so that the number stays readable. Up to 10000 ms
 			// stays in ms; beyond that it becomes seconds, above 600 s minutes, above 120 min
 			// hours and above 48 h days. For example, 900000 ms becomes 900 s and then 15 min.
@@ -1453,23 +1453,23 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         internal static TimeSpan GetTimeSpanFromExtendedTimeUnit(double duration, TimeUnitExtended durationUnit)
         {
-            if (durationUnit == TimeUnitExtended.Milliseconds)
+            if (durationUnit == TimeUnitExtended.ms)
             {
                 return TimeSeriesSetup.TimeSpanFromMilliseconds(Math.Min(duration, Math.Floor(TimeSpan.MaxValue.TotalMilliseconds - 1.0f)));
             }
-            if (durationUnit == TimeUnitExtended.Seconds)
+            if (durationUnit == TimeUnitExtended.s)
             {
                 return TimeSpan.FromSeconds(Math.Min(duration, Math.Floor(TimeSpan.MaxValue.TotalSeconds - 1.0f)));
             }
-            if (durationUnit == TimeUnitExtended.Minutes)
+            if (durationUnit == TimeUnitExtended.min)
             {
                 return TimeSpan.FromMinutes(Math.Min(duration, Math.Floor(TimeSpan.MaxValue.TotalMinutes - 1.0f)));
             }
-            if (durationUnit == TimeUnitExtended.Hours)
+            if (durationUnit == TimeUnitExtended.h)
             {
                 return TimeSpan.FromHours(Math.Min(duration, Math.Floor(TimeSpan.MaxValue.TotalHours - 1.0f)));
             }
-            if (durationUnit == TimeUnitExtended.Days)
+            if (durationUnit == TimeUnitExtended.days)
             {
                 return TimeSpan.FromDays(Math.Min(duration, Math.Floor(TimeSpan.MaxValue.TotalDays - 1.0f)));
             }
@@ -1481,7 +1481,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         internal static TimeSpan GetTimeSpanFromStandardTimeUnit(double interval, TimeUnit intervalUnit)
         {
-            if (intervalUnit == TimeUnit.Milliseconds)
+            if (intervalUnit == TimeUnit.ms)
             {
                 return TimeSeriesSetup.TimeSpanFromMilliseconds(Math.Min(interval, Math.Floor(TimeSpan.MaxValue.TotalMilliseconds - 1.0f)));
             }
@@ -1670,7 +1670,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     // Fast as possible is sent as an interval of 0 ms, and the local setup is
                     // changed to match.
-                    this.IntervalUnit = TimeUnit.Milliseconds;
+                    this.IntervalUnit = TimeUnit.ms;
                     this.Interval = 0;
 
                     timeSeriesSwitchData.SwitchMode = TimeSeriesSwitchData.Mode.SetInterval;
@@ -1814,7 +1814,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			else
 			{
 			    double minimumExperimentDuration = GetMinimumExperimentDuration(this.HardwareExperiment);
-			    var timeSpan = GetTimeSpanFromStandardTimeUnit(minimumExperimentDuration, TimeUnit.Milliseconds);
+			    var timeSpan = GetTimeSpanFromStandardTimeUnit(minimumExperimentDuration, TimeUnit.ms);
                 if (this.DurationUnit != TimeUnitExtended.Cycles)
                 {
                     timeSpan = GetTimeSpanFromExtendedTimeUnit(this.Duration, this.DurationUnit);

@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
           {
             DocumentContainer documentContainer = DocumentContainerArea.Instance.ContainerFromDocument(this.currentImageDocument);
 
-            if ((documentContainer != null) && (documentContainer.ContainedImageType is ImageDocumentType.LiveImage))
+            if ((documentContainer != null) && (documentContainer.ContainedImageType is ImageDocumentType.Live))
             {
               documentContainer.IsContainedImageUpdating = ExperimentManager.Instance.IsExperimentRunning;
             }
@@ -265,7 +265,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (this.ExperimentImageDocuments.Count > 0)
                 {
                   var imageDocumentSnap = this.ExperimentImageDocuments[0];
-                  imageDocumentTiles.InitializeFrom(imageDocumentSnap, ImageInitializeModes.Data | ImageInitializeModes.MetaData);
+                  imageDocumentTiles.InitializeFrom(imageDocumentSnap, ImageInitializeModes.Pixels | ImageInitializeModes.MetaData);
                   imageDocumentSnap.Close();
                   if (this.TilesViewModel.PreviewImagesHandler != null)
                   {
@@ -281,7 +281,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (this.ExperimentImageDocuments.Count > 0)
                 {
                   var imageDocumentSnap = this.ExperimentImageDocuments[0];
-                  imageDocumentPhysiology.InitializeFrom(imageDocumentSnap, ImageInitializeModes.Data | ImageInitializeModes.MetaData);
+                  imageDocumentPhysiology.InitializeFrom(imageDocumentSnap, ImageInitializeModes.Pixels | ImageInitializeModes.MetaData);
                   imageDocumentSnap.Close();
                   this.PhysiologyROIViewModel.AddNewSnapImage(imageDocumentPhysiology, imageDocumentSnap.FileName);
                   isPreviewImageHandlerAvailable = true;
@@ -661,7 +661,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 DocumentContainer documentContainer = DocumentContainerArea.Instance.Add(imageDocument, alwaysKeepLiveOpen);
                 if (this.experimentType == ExperimentType.Continuous)
                 {
-                  documentContainer.ContainedImageType = ImageDocumentType.LiveImage;
+                  documentContainer.ContainedImageType = ImageDocumentType.Live;
                   // Same live marking as in the run-state branch, so the container's updating flag
                   // follows the manager.
                   documentContainer.IsContainedImageUpdating = ExperimentManager.Instance.IsExperimentRunning;

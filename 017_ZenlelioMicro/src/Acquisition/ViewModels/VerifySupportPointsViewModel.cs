@@ -769,7 +769,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			// and CurrentPoint keeps its previous value.
 			if (this.tilesViewModel.SampleHolder.Template != null)
 			{
-                sortedSupportPoints = this.tilesViewModel.SampleHolder.CalculateSortedSupportPoints(FocusSurfaceMode.Global);
+                sortedSupportPoints = this.tilesViewModel.SampleHolder.CalculateSortedSupportPoints(FocusSurfaceMode.GlobalSurface);
 			}
 
 			// With cloned points, Z changes land on the objects Clone returns instead of the
@@ -926,7 +926,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
 			// The points come back already sorted, and that order sets both the first current
 			// point and the order the next-point commands step through.
-			IList<IPositionedRegion> sortedSupportPoints = this.tilesViewModel.SampleHolder.CalculateSortedSupportPoints(FocusSurfaceMode.Local, false, false);
+			IList<IPositionedRegion> sortedSupportPoints = this.tilesViewModel.SampleHolder.CalculateSortedSupportPoints(FocusSurfaceMode.LocalSurface, false, false);
 
 			FillCurrentPointsCollection(sortedSupportPoints, false);
 
@@ -968,7 +968,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			// message below is shown.
 			if (this.tilesViewModel.SampleHolder.Template != null)
 			{
-                sortedSupportPoints = this.tilesViewModel.SampleHolder.CalculateSortedSupportPoints(FocusSurfaceMode.Global);
+                sortedSupportPoints = this.tilesViewModel.SampleHolder.CalculateSortedSupportPoints(FocusSurfaceMode.GlobalSurface);
 			}
 
 			FillCurrentPointsCollection(sortedSupportPoints, false);

@@ -608,7 +608,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         this.CanMoveToNextStep = true;
                         return new EndWizardStepResult(true);
 
-                    case CompletionStatus.Failed:
+                    case CompletionStatus.ErrorOccurred:
                         LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Error, Localizer.Instance.GetString("DualCameraFunctionCalibrationStep_CompletionStatusError", "The function calibration step ened with errors.")));
                         break;
                 }
@@ -1175,7 +1175,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         break;
                     }
 
-                case CompletionStatus.Failed:
+                case CompletionStatus.ErrorOccurred:
                     {
                         this.UpdateStatus(DualCameraCalibrationExecutionStatus.Failed, new System.Drawing.Size());
                         if (this.disparityMapFunction.LastError != null)
@@ -1249,7 +1249,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         break;
                     }
 
-                case CompletionStatus.Failed:
+                case CompletionStatus.ErrorOccurred:
                     {
                         CanResetCalibration = false;
                         this.UpdateStatus(DualCameraCalibrationExecutionStatus.Failed, new System.Drawing.Size());
@@ -1308,7 +1308,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         break;
                     }
 
-                case CompletionStatus.Failed:
+                case CompletionStatus.ErrorOccurred:
                     {
                         this.UpdateStatus(DualCameraCalibrationExecutionStatus.Failed, new System.Drawing.Size());
                         if (this.rigidRegistration.LastError != null)
@@ -1378,7 +1378,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         break;
                     }
 
-                case CompletionStatus.Failed:
+                case CompletionStatus.ErrorOccurred:
                     {
                         CanResetCalibration = false;
                         this.UpdateStatus(DualCameraCalibrationExecutionStatus.Failed, new System.Drawing.Size());

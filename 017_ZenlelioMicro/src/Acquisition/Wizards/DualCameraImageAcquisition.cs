@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// <returns>Snap acuisition result.
         /// Indicates cancel and error through
         /// <see cref="Micro.CompletionStatus.CanceledByOperator"/> and
-        /// <see cref="Micro.CompletionStatus.Error"/>, respectively.</returns>
+        /// <see cref="Micro.CompletionStatus.ErrorOccurred"/>, respectively.</returns>
         internal CompletionStatus AcquireSnap(IDualCameraAcquisitionCallback callback, out ImageDocument acquiredImage)
         {
             // Clears any signal left from an earlier snap so the wait loop below does not end at
@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
             else
             {
-                return CompletionStatus.Error;
+                return CompletionStatus.ErrorOccurred;
             }
         }
 

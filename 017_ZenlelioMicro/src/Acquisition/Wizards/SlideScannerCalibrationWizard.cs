@@ -691,7 +691,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             this.Devices.StopLive(false);
             SnapImage(true);
             SlideScannerWizardHelper.DrawRect(image, "Test", 10, 10, 200, 200, "test", System.Windows.Media.Brushes.Red, LineDrawStyle.Dash, 3);
-            SlideScannerWizardHelper.DrawCircle(image, "circle", 200, 200, SlideScannerCalibrationWizard.ScaleMoveDistance, 200, true, System.Windows.Media.Brushes.LimeGreen, LineDrawStyle.Normal, 2);
+            SlideScannerWizardHelper.DrawCircle(image, "circle", 200, 200, SlideScannerCalibrationWizard.ScaleMoveDistance, 200, true, System.Windows.Media.Brushes.LimeGreen, LineDrawStyle.Solid, 2);
         }
 
         public ImageDocument SnapImage(Camera cam, string msg, bool showImage)

@@ -923,7 +923,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
 			Scaling scaling = ScalingManager.Instance.ActiveScaling.Clone();
 			scaling.Objective = objName;
-			scaling.Type = ScalingType.CalibratedScaling;
+			scaling.Type = ScalingType.Calibrated;
 			if (scaling.Objective != null)
 			{
 				scaling.Objective = Objective.UniqueName;

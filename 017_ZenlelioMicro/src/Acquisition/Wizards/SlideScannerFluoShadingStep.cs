@@ -217,7 +217,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // The generated-settings file sits in the local application data folder and receives
             // the full, unpruned list, sorted by reflector and then by score.
             allGeneratedSettings.Sort(FluoCalibSetting.CompareByReflectorThenScore);
-            var appFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalApplicationData);
+            var appFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData);
             var fileName = Path.Combine(appFolder, "Generated Fluo Settings.xml");
             allGeneratedSettings.SaveToXmlFile("GeneratedSettings", fileName);
             // sort by calibration slide to move only once for each slide

@@ -858,7 +858,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     // Each edge's fractional index is truncated to its sample point, and a red
                     // circle is drawn there.
                     int index = (int)myEd1[i];
-                    SlideScannerWizardHelper.DrawCircle(CameraImageDocument, @"Scale" + i, samplePoints[index].X, samplePoints[index].Y, 10, 10, true, Brushes.Red, LineDrawStyle.Dashed, 1);
+                    SlideScannerWizardHelper.DrawCircle(CameraImageDocument, @"Scale" + i, samplePoints[index].X, samplePoints[index].Y, 10, 10, true, Brushes.Red, LineDrawStyle.Dash, 1);
                 }
 
             }

@@ -1431,7 +1431,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             var mySoftwareAutofocus = new SoftwareAutofocus();
             mySoftwareAutofocus.ResetParameters();
             var metricSet = new AutofocusSharpnessMeasureSet();
-            metricSet.SharpnessMeasureList.Add(new SharpnessMeasure { ScoreType = ScoreType.Intensity, Parameters = { 1.0 } });
+            metricSet.SharpnessMeasureList.Add(new SharpnessMeasure { ScoreType = ScoreType.Mean, Parameters = { 1.0 } });
             mySoftwareAutofocus.AutofocusParameters.SharpnessMeasureSet = metricSet;
             mySoftwareAutofocus.AutofocusParameters.ActiveCamera = camera.ComponentId;
 
@@ -1599,7 +1599,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
 
             var metricSet = new AutofocusSharpnessMeasureSet();
-            metricSet.SharpnessMeasureList.Add(new SharpnessMeasure { ScoreType = ScoreType.Edge });
+            metricSet.SharpnessMeasureList.Add(new SharpnessMeasure { ScoreType = ScoreType.SimpleEdgeMeasure });
             mySoftwareAutofocus.AutofocusParameters.SharpnessMeasureSet = metricSet;
             mySoftwareAutofocus.AutofocusParameters.ActiveCamera = ScanCamera.ComponentId;
 

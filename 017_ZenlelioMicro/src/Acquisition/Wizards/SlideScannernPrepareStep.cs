@@ -1390,7 +1390,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 this.Devices.SetShutter(this.Devices.TLShutter, false);
 
                 // Light path update statement see ImageSettingMgr
-                this.Devices.TlLamp.UpdateLightPath(LightPathType.Detection);
+                this.Devices.TlLamp.UpdateLightPath(LightPathType.Observation);
 
                 // do not switch off prepared devices
             }

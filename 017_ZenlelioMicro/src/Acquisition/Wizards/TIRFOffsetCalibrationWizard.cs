@@ -1333,7 +1333,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 						foreach ( CameraAdapter cameraAdapter in tirfCameraAdapters )
 						{
 							activeSuccessor =
-								cameraAdapter.GetLightPath( LightPathType.Imaging ).Successors[ 0 ] as Camera;
+								cameraAdapter.GetLightPath( LightPathType.Observation ).Successors[ 0 ] as Camera;
 
 							if ( activeSuccessor.ComponentId.Equals( activeCamera.ComponentId ) )
 							{
@@ -1363,7 +1363,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 							tirfCameraAdapter.Name, tirfCameraAdapter.ComponentId );
 					}
 
-					newCamera = tirfCameraAdapter.GetLightPath( LightPathType.Imaging ).Successors[ 0 ] as Camera;
+					newCamera = tirfCameraAdapter.GetLightPath( LightPathType.Observation ).Successors[ 0 ] as Camera;
 				}
 
 				// A new instance built from the same component id is connected and returned in

@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 if (lightPathDevice != null 
                     && lightPathDevice.Configuration.IsEmitter 
                     && lightPathDevice.ReflectedLightPath.Predecessor != null 
-                    && IsDeviceConnectedToVivaTome(lightPathDevice, LightPathType.ReflectedLight))
+                    && IsDeviceConnectedToVivaTome(lightPathDevice, LightPathType.Reflected))
                 {
                     object lightSourceObject = DeviceFactory.CreateInstance(lightPathDevice.ComponentId);
                     this.lightSources.Add(lightPathDevice);

@@ -135,7 +135,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         /// </summary>
         protected override void InitializeCore(SmartSetupEngine engine)
         {
-            engine.InitializeEngine(SmartSetupEngineState.ChannelProposal);
+            engine.InitializeEngine(SmartSetupEngineState.ChannelProposalsMade);
         }
 
         #endregion

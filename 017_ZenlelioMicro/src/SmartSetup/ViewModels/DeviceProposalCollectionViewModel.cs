@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels {
         /// Moves the engine to the InitializedSmartSetup state.
         /// </summary>
         protected override void InitializeCore(SmartSetupEngine engine) {
-            engine.InitializeEngine(SmartSetupEngineState.InitializedSmartSetup);
+            engine.InitializeEngine(SmartSetupEngineState.Initialized);
         }
     }
 }

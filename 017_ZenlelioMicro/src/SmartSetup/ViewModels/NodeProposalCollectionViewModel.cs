@@ -182,7 +182,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
       // measurement. The Time change notice makes bindings re-read the elapsed value after the
       // stopwatch stops.
       this.Stopwatch.Start();
-      engine.InitializeEngine(SmartSetupEngineState.ExpandedPhysicalPaths);
+      engine.InitializeEngine(SmartSetupEngineState.NodeProposalsMade);
       this.Stopwatch.Stop();
       this.OnPropertyChanged("Time");
 

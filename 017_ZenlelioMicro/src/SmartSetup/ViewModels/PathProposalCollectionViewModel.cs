@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
     /// </summary>
     protected override void InitializeCore (SmartSetupEngine engine)
     {
-      engine.InitializeEngine (SmartSetupEngineState.CoveragesRated);
+      engine.InitializeEngine (SmartSetupEngineState.PathProposalsMade);
     }
     #endregion Protected Methods
   }

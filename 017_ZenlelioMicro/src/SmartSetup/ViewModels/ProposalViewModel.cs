@@ -157,109 +157,109 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels {
         /// </summary>
         public bool IsTlBrightfield {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlBrightfield);
+                return this.proposal.HasContrastTypes(ContrastTypes.BrightField);
             }
         }
         
         public bool IsTlDarkfield {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlDarkfield);
+                return this.proposal.HasContrastTypes(ContrastTypes.DarkField);
             }
         }
         
         public bool IsTlPol {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlPol);
+                return this.proposal.HasContrastTypes(ContrastTypes.TLPol);
             }
         }
         
         public bool IsTlDIC0 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlDIC0);
+                return this.proposal.HasContrastTypes(ContrastTypes.DIC0);
             }
         }
         
         public bool IsTlDIC1 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlDIC1);
+                return this.proposal.HasContrastTypes(ContrastTypes.DIC1);
             }
         }
         
         public bool IsTlDIC2 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlDIC2);
+                return this.proposal.HasContrastTypes(ContrastTypes.DIC2);
             }
         }
         
         public bool IsTlDIC3 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlDIC3);
+                return this.proposal.HasContrastTypes(ContrastTypes.DIC3);
             }
         }
         
         public bool IsTlPH0 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlPH0);
+                return this.proposal.HasContrastTypes(ContrastTypes.PH0);
             }
         }
         
         public bool IsTlPH1 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlPH1);
+                return this.proposal.HasContrastTypes(ContrastTypes.PH1);
             }
         }
         
         public bool IsTlPH2 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlPH2);
+                return this.proposal.HasContrastTypes(ContrastTypes.PH2);
             }
         }
         
         public bool IsTlPH3 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.TlPH3);
+                return this.proposal.HasContrastTypes(ContrastTypes.PH3);
             }
         }
         
         public bool IsRlBrightfield {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.RlBrightfield);
+                return this.proposal.HasContrastTypes(ContrastTypes.RLBrightField);
             }
         }
         
         public bool IsRlDarkfield {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.RlDarkfield);
+                return this.proposal.HasContrastTypes(ContrastTypes.RLDarkField);
             }
         }
         
         public bool IsRlPol {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.RlPol);
+                return this.proposal.HasContrastTypes(ContrastTypes.RLPol);
             }
         }
         
         public bool IsRlDIC {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.RlDIC);
+                return this.proposal.HasContrastTypes(ContrastTypes.RLDIC);
             }
         }
         
         public bool IsRlCDIC {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.RlCDIC);
+                return this.proposal.HasContrastTypes(ContrastTypes.RLCDIC);
             }
         }
         
         public bool IsRlCDIC1 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.RlCDIC1);
+                return this.proposal.HasContrastTypes(ContrastTypes.RLCDIC1);
             }
         }
         
         public bool IsRlCDIC2 {
             get {
-                return this.proposal.HasContrastTypes(ContrastTypes.RlCDIC2);
+                return this.proposal.HasContrastTypes(ContrastTypes.RLCDIC2);
             }
         }
         
@@ -345,58 +345,58 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels {
         /// contrastTypes and depends only on the stored proposal's tag, so SetData must have run.
         /// </summary>
         private void FindContrastTypes(ContrastTypes contrastTypes, ObservableCollection<string> contrastStrings) {
-            if ((contrastTypes & ContrastTypes.TlBrightfield) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.BrightField) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL BF");
             }
-            if ((contrastTypes & ContrastTypes.TlDarkfield) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.DarkField) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL DF");
             }
-            if ((contrastTypes & ContrastTypes.TlPol) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.TLPol) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL Pol");
             }
-            if ((contrastTypes & ContrastTypes.TlDIC0) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.DIC0) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL DIC0");
             }
-            if ((contrastTypes & ContrastTypes.TlDIC1) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.DIC1) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL DIC1");
             }
-            if ((contrastTypes & ContrastTypes.TlDIC2) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.DIC2) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL DIC2");
             }
-            if ((contrastTypes & ContrastTypes.TlDIC3) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.DIC3) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL DIC3");
             }
-            if ((contrastTypes & ContrastTypes.TlPH0) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.PH0) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL PH0");
             }
-            if ((contrastTypes & ContrastTypes.TlPH1) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.PH1) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL PH1");
             }
-            if ((contrastTypes & ContrastTypes.TlPH2) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.PH2) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL PH2");
             }
-            if ((contrastTypes & ContrastTypes.TlPH3) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.PH3) != ContrastTypes.Unknown) {
                 contrastStrings.Add("TL PH3");
             }
-            if ((contrastTypes & ContrastTypes.RlBrightfield) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.RLBrightField) != ContrastTypes.Unknown) {
                 contrastStrings.Add("RL BF");
             }
-            if ((contrastTypes & ContrastTypes.RlDarkfield) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.RLDarkField) != ContrastTypes.Unknown) {
                 contrastStrings.Add("RL DF");
             }
-            if ((contrastTypes & ContrastTypes.RlPol) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.RLPol) != ContrastTypes.Unknown) {
                 contrastStrings.Add("RL Pol");
             }
-            if ((contrastTypes & ContrastTypes.RlDIC) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.RLDIC) != ContrastTypes.Unknown) {
                 contrastStrings.Add("RL DIC");
             }
-            if ((contrastTypes & ContrastTypes.RlCDIC) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.RLCDIC) != ContrastTypes.Unknown) {
                 contrastStrings.Add("RL CDIC");
             }
-            if ((contrastTypes & ContrastTypes.RlCDIC1) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.RLCDIC1) != ContrastTypes.Unknown) {
                 contrastStrings.Add("RL CDIC1");
             }
-            if ((contrastTypes & ContrastTypes.RlCDIC2) != ContrastTypes.None) {
+            if ((contrastTypes & ContrastTypes.RLCDIC2) != ContrastTypes.Unknown) {
                 contrastStrings.Add("RL CDIC2");
             }
             if (this.proposal.HasTag("Reflector.Fluorescence")) {

@@ -209,7 +209,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
       // Starts in the application's settings folder. RestoreDirectory puts the process's current
       // folder back after the dialog closes.
-      dialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Settings);
+      dialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationSettings);
       dialog.Filter = "Rulebook files (*.xml)|*.xml";
       dialog.FilterIndex = 1;
       dialog.RestoreDirectory = true;
@@ -295,7 +295,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
       dialog = new SaveFileDialog();
 
-      dialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Settings);
+      dialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationSettings);
       dialog.Filter = "Rulebook files (*.xml)|*.xml";
       dialog.FilterIndex = 1;
       dialog.RestoreDirectory = true;

@@ -342,37 +342,37 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         /// </summary>
         public bool RulebookInitialized
         {
-            get { return engine.State >= SmartSetupEngineState.RulebookInitialized; }
+            get { return engine.State >= SmartSetupEngineState.RulebookLoaded; }
         }
 
         public bool GeneralProposalsInitialized
         {
-            get { return engine.State >= SmartSetupEngineState.GeneralProposalsInitialized; }
+            get { return engine.State >= SmartSetupEngineState.GeneralProposalsMade; }
         }
 
         public bool DeviceProposalsInitialized
         {
-            get { return engine.State >= SmartSetupEngineState.DeviceProposalsInitialized; }
+            get { return engine.State >= SmartSetupEngineState.DeviceProposalsMade; }
         }
 
         public bool NodeProposalsInitialized
         {
-            get { return engine.State >= SmartSetupEngineState.NodeProposalsInitialized; }
+            get { return engine.State >= SmartSetupEngineState.NodeProposalsMade; }
         }
 
         public bool PathProposalsInitialized
         {
-            get { return engine.State >= SmartSetupEngineState.PathProposalsInitialized; }
+            get { return engine.State >= SmartSetupEngineState.PathProposalsMade; }
         }
 
         public bool ChannelProposalsInitialized
         {
-            get { return engine.State >= SmartSetupEngineState.ChannelProposalsInitialized; }
+            get { return engine.State >= SmartSetupEngineState.ChannelProposalsMade; }
         }
 
         public bool TrackProposalsInitialized
         {
-            get { return engine.State >= SmartSetupEngineState.TrackProposalsInitialized; }
+            get { return engine.State >= SmartSetupEngineState.TrackProposalsMade; }
         }
 
         public bool ExperimentProposalsCreated
@@ -507,7 +507,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             // Enabled only while the engine has not reached this step, so the step runs at most
             // once until reset; the other Initialize…CanExecute methods follow the same pattern
             // with their own state.
-            return engine.State < SmartSetupEngineState.RulebookInitialized;
+            return engine.State < SmartSetupEngineState.RulebookLoaded;
         }
 
         private void InitializeRulebookExecuted()
@@ -515,19 +515,19 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             // Moves the engine to the rulebook state before reading engine.Rulebook, so the view
             // model receives the initialized rulebook; the notification then refreshes bindings to
             // RulebookInitialized.
-            engine.InitializeEngine(SmartSetupEngineState.RulebookInitialized);
+            engine.InitializeEngine(SmartSetupEngineState.RulebookLoaded);
             rulebook.SetData(engine.Rulebook);
             OnPropertyChanged("RulebookInitialized");
         }
 
         private bool InitializeGeneralProposalsCanExecute()
         {
-            return engine.State < SmartSetupEngineState.GeneralProposalsInitialized;
+            return engine.State < SmartSetupEngineState.GeneralProposalsMade;
         }
 
         private void InitializeGeneralProposalsExecuted()
         {
-            engine.InitializeEngine(SmartSetupEngineState.GeneralProposalsInitialized);
+            engine.InitializeEngine(SmartSetupEngineState.GeneralProposalsMade);
             // Only the first general proposal is shown, so this step relies on the engine having
             // produced at least one.
             generalProposal.SetData(engine.GeneralProposals.Items[0]);
@@ -539,7 +539,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
         private bool InitializeDeviceProposalsCanExecute()
         {
-            return engine.State < SmartSetupEngineState.DeviceProposalsInitialized;
+            return engine.State < SmartSetupEngineState.DeviceProposalsMade;
         }
 
         private void InitializeDeviceProposalsExecuted()
@@ -553,7 +553,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
         private bool InitializeNodeProposalsCanExecute()
         {
-            return engine.State < SmartSetupEngineState.NodeProposalsInitialized;
+            return engine.State < SmartSetupEngineState.NodeProposalsMade;
         }
 
         private void InitializeNodeProposalsExecuted()
@@ -565,7 +565,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
         private bool InitializePathProposalsCanExecute()
         {
-            return engine.State < SmartSetupEngineState.PathProposalsInitialized;
+            return engine.State < SmartSetupEngineState.PathProposalsMade;
         }
 
         private void InitializePathProposalsExecuted()
@@ -580,7 +580,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
         private bool InitializeChannelProposalsCanExecute()
         {
-            return engine.State < SmartSetupEngineState.ChannelProposalsInitialized;
+            return engine.State < SmartSetupEngineState.ChannelProposalsMade;
         }
 
         private void InitializeChannelProposalsExecuted()
@@ -592,7 +592,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
         private bool InitializeTrackProposalsCanExecute()
         {
-            return engine.State < SmartSetupEngineState.TrackProposalsInitialized;
+            return engine.State < SmartSetupEngineState.TrackProposalsMade;
         }
 
         private void InitializeTrackProposalsExecuted()
@@ -606,7 +606,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         {
             // Reset is enabled as soon as any initialization step has moved the engine out of
             // NotInitialized.
-            return engine.State > SmartSetupEngineState.NotInitialized;
+            return engine.State > SmartSetupEngineState.Uninitialized;
         }
 
         private void ResetEngineExecuted()
@@ -650,7 +650,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         {
             // Stays enabled until the engine reaches its final state, so a partly initialized
             // engine can be completed.
-            return engine.State < SmartSetupEngineState.AllProposalsInitialized;
+            return engine.State < SmartSetupEngineState.Initialized;
         }
 
         /// <summary>
@@ -702,7 +702,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                 InitializeTrackProposalsExecuted();
                 // The engine is moved to its final AllProposalsInitialized state right after the
                 // track step.
-                engine.InitializeEngine(SmartSetupEngineState.AllProposalsInitialized);
+                engine.InitializeEngine(SmartSetupEngineState.Initialized);
             }
         }
 

@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         /// </summary>
         protected override void InitializeCore(SmartSetupEngine engine)
         {
-            engine.InitializeEngine(SmartSetupEngineState.Execute);
+            engine.InitializeEngine(SmartSetupEngineState.TrackProposalsMade);
         }
     }
 }

@@ -2856,7 +2856,7 @@ namespace Zenlelio.Micro.Devices.Cameras
 
         public ParameterMode GetExtraParameterMode(string key)
         {
-            return PropertyConverter.GetEnumFromString<ParameterMode>(GetParameterValue(actualParameters, CameraParameterCollection.GetModeKey(key), string.Empty), ParameterMode.Standard);
+            return PropertyConverter.GetEnumFromString<ParameterMode>(GetParameterValue(actualParameters, CameraParameterCollection.GetModeKey(key), string.Empty), ParameterMode.Normal);
         }
 
         /// <summary>

@@ -570,10 +570,10 @@ namespace Zenlelio.Micro.Devices.Cameras
                 case ServiceRequestStateType.Progress:
                     SetProgress(state.Progress, 100.0, "CameraFunction Progress");
                     break;
-                case ServiceRequestStateType.Finished:
+                case ServiceRequestStateType.Complete:
                     acquisitionTerminated.Set();
                     break;
-                case ServiceRequestStateType.Aborted:
+                case ServiceRequestStateType.Error:
                     LastError = new Exception(string.Format("{0} : {1}", Name, state.Error));
                     acquisitionTerminated.Set();
                     break;

@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
             // Splits along time and Z; only the first result is analysed below, so later time
             // points or Z positions are never looked at.
-            ImageAccessorCollection images = imagedocument.CreateAccessor().Split3d(ImageDimension.Time | ImageDimension.ZPosition);
+            ImageAccessorCollection images = imagedocument.CreateAccessor().Split3d(ImageDimension.T | ImageDimension.ZPosition);
             if (images.Count < 1)
             {
                 return;

@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     string pixelWrongFile = string.Empty;
                     // Reads the colour flag, pixel type and valid bits of the current source image
                     // into the fields passed by ref.
-                    ImageAnalysisSettingHelper.GetImageProperties(accessor, ImageDimension.Channel, pixelWrongFile, ref isColor, ref pixelType, ref validBits);
+                    ImageAnalysisSettingHelper.GetImageProperties(accessor, ImageDimension.C, pixelWrongFile, ref isColor, ref pixelType, ref validBits);
 
                     // The parameters come from the additional channel at SelectedIndex. The
                     // SetSelectedIndexFrom methods keep this index in step with the chosen channel
@@ -610,7 +610,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             ArrangedDocument doc = SplitViewer2d.ArrangedDocuments.Items[imageindex];
 
             ImageDocument imageDoc = doc.Document;
-            ImageAccessorCollection channelAccessorCollection = imageDoc.CreateAccessor().Split3d(ImageDimension.Channel);
+            ImageAccessorCollection channelAccessorCollection = imageDoc.CreateAccessor().Split3d(ImageDimension.C);
             // Takes the first element of the channel split and splits it again into 2D planes,
             // which are matched to display channels by index.
             ImageAccessorCollection accessors = channelAccessorCollection[0].Split2d();
@@ -627,7 +627,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 {
                     if (accessors.Count > index)
                     {
-                        if (accessors[index].PixelType == PixelType.Float)
+                        if (accessors[index].PixelType == PixelType.Gray32Float)
                         {
                             {
                                 ch.InvalidateHistogram();

@@ -603,7 +603,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                 // Fixed layers become the source, and automatic layer choice is turned off so the
                 // SequenceMeasurement layer stays the active drawing target.
-                imageView.Overlay.LayersSource = GraphicLayersSource.FixedLayers;
+                imageView.Overlay.LayersSource = GraphicLayersSource.FixedLayer;
                 imageView.Overlay.IsActiveLayerAutomaticSet = false;
                 activeLayer.Active = true;
                 imageView.Overlay.ActiveLayer = activeLayer;

@@ -976,8 +976,8 @@ namespace Zenlelio.Micro.Processing.Controls
 			//// Determine the tick settings.
 			this.Chart.XAxis.AxisShowMajorTicks = true;
 			this.Chart.XAxis.AxisShowMinorTicks = true;
-			this.Chart.XAxis.MajorTickMarkType = ChartsData.TickDrawType.Outside;
-			this.Chart.XAxis.MinorTickMarkType = ChartsData.TickDrawType.Inside;
+			this.Chart.XAxis.MajorTickMarkType = ChartsData.TickDrawType.tdOutside;
+			this.Chart.XAxis.MinorTickMarkType = ChartsData.TickDrawType.tdInside;
 
 			//// Specify the grid type and color.
 			this.Chart.XAxis.AxisShowMajorGrid = true;
@@ -1003,7 +1003,7 @@ namespace Zenlelio.Micro.Processing.Controls
 
 			//// Determine the tick settings.
 			this.Chart.YAxisLeft.AxisShowMajorTicks = true;
-			this.Chart.YAxisLeft.MajorTickMarkType = ChartsData.TickDrawType.Outside;
+			this.Chart.YAxisLeft.MajorTickMarkType = ChartsData.TickDrawType.tdOutside;
 			this.Chart.YAxisLeft.AxisShowMinorTicks = false;
 
 			//// Specify the grid type and color.
@@ -1024,7 +1024,7 @@ namespace Zenlelio.Micro.Processing.Controls
 
 			//// Determine the tick settings.
 			this.Chart.YAxisRight.AxisShowMajorTicks = true;
-			this.Chart.YAxisRight.MajorTickMarkType = ChartsData.TickDrawType.Outside;
+			this.Chart.YAxisRight.MajorTickMarkType = ChartsData.TickDrawType.tdOutside;
 			this.Chart.YAxisRight.AxisShowMinorTicks = false;
 
 			//// Specify the grid type and color.

@@ -915,7 +915,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 string successMessage = Localizer.Instance.GetStringFormat("ImageProcessing_MsgProcessedItemSuccess", "processed {0} successfully.", item);
                 LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Information, successMessage));
             }
-            else if (currentFunction.CompletionStatus == CompletionStatus.Failed)
+            else if (currentFunction.CompletionStatus == CompletionStatus.ErrorOccurred)
             {
                 item.InfoSet.State = BatchProcessingResult.Failed;
                 HandleException(currentFunction.LastError);
@@ -1493,7 +1493,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         private static void SetAllOutputImagesToNewImageDocument(FunctionBase imageProcessingFunction)
         {
-            IEnumerable<FunctionBaseExtensions.PropertyInfoFuncAttrPair> propertyAndAttributesPair = imageProcessingFunction.GetPropertiesAndAttributesOrderedMulti(FunctionPropertyCategories.OutputImage, FunctionPropertyCategories.ModifiedImage);
+            IEnumerable<FunctionBaseExtensions.PropertyInfoFuncAttrPair> propertyAndAttributesPair = imageProcessingFunction.GetPropertiesAndAttributesOrderedMulti(FunctionPropertyCategories.OutputImage, FunctionPropertyCategories.PrimaryOutputImage);
             var candidatesToBeReplaced = propertyAndAttributesPair.Where(p => p.Prop.CanWrite);
             foreach (var imageProp in candidatesToBeReplaced)
             {

@@ -1127,10 +1127,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // The items hold TimeUnit values that XAxisUnit and XAxisUnitItem cast back from
             // Value; the first entry serves as the default in XAxisUnitItem.
             this.xAxisUnitItems = new MetadataListItemCollection();
-            this.xAxisUnitItems.Add(new MetadataListItem(TimeUnit.Milliseconds, "ms", "Physiology_TimeUnitMilliseconds"));
-            this.xAxisUnitItems.Add(new MetadataListItem(TimeUnit.Second, "s", "Physiology_TimeUnitSeconds"));
-            this.xAxisUnitItems.Add(new MetadataListItem(TimeUnit.Minute, "min", "Physiology_TimeUnitMinutes"));
-            this.xAxisUnitItems.Add(new MetadataListItem(TimeUnit.Hour, "hrs", "Physiology_TimeUnitHours"));
+            this.xAxisUnitItems.Add(new MetadataListItem(TimeUnit.ms, "ms", "Physiology_TimeUnitMilliseconds"));
+            this.xAxisUnitItems.Add(new MetadataListItem(TimeUnit.s, "s", "Physiology_TimeUnitSeconds"));
+            this.xAxisUnitItems.Add(new MetadataListItem(TimeUnit.min, "min", "Physiology_TimeUnitMinutes"));
+            this.xAxisUnitItems.Add(new MetadataListItem(TimeUnit.h, "hrs", "Physiology_TimeUnitHours"));
             // Both times come from the fields' default values and default unit, since nothing has
             // been assigned yet.
             XAxisMinTime = PhysiologyHelper.ConvertToTimeSpan(XAxisMinValue, this.xAxisUnit);

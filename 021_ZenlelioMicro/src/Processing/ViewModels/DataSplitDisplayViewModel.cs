@@ -700,7 +700,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         public void UpdateDisplayData(DataUpdateMode dataUpdateMode, ImageDimensionRange channelRange, ImageDimensionRange timeRange)
         {
-            if (channelRange == null || channelRange.Dimension != ImageDimension.Channel || timeRange == null || timeRange.Dimension != ImageDimension.TimePoint)
+            if (channelRange == null || channelRange.Dimension != ImageDimension.C || timeRange == null || timeRange.Dimension != ImageDimension.TimePoint)
             {
                 return;
             }
@@ -745,7 +745,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         public void UpdateDisplayData(int currentTimePoint, ImageDimensionRange channelRange)
         {
-            if (channelRange == null || channelRange.Dimension != ImageDimension.Channel)
+            if (channelRange == null || channelRange.Dimension != ImageDimension.C)
             {
                 return;
             }
@@ -888,7 +888,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             RatioChartViewModel = new MeasurementChartViewModel
             {
-                ImageChannelRange = new ImageDimensionRange(ImageDimension.Channel, 0, 1),
+                ImageChannelRange = new ImageDimensionRange(ImageDimension.C, 0, 1),
                 ChartSettingsViewModel = new ChartSettingsViewModel
                 {
                     YAxisLeftCaption = ChartValueType.Ratio.ToLocalizedString(),
@@ -1030,7 +1030,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             int pointTypeCount = Enum.GetNames(typeof(PointType)).GetLength(0);
             for (int i = 0; i < channelCount; i++)
             {
-                ImageDimensionRange range = new ImageDimensionRange(ImageDimension.Channel, i, 1);
+                ImageDimensionRange range = new ImageDimensionRange(ImageDimension.C, i, 1);
                 var chartViewModel = new MeasurementChartViewModel
                 {
                     ImageChannelRange = range,
@@ -1041,7 +1041,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 ChartViewModels.Add(chartViewModel);
             }
 
-            ImageDimensionRange rangeComposite = new ImageDimensionRange(ImageDimension.Channel, 0, channelCount);
+            ImageDimensionRange rangeComposite = new ImageDimensionRange(ImageDimension.C, 0, channelCount);
             CompositeChartViewModel = new MeasurementChartViewModel
             {
                 ImageChannelRange = rangeComposite,
@@ -1064,7 +1064,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             TableViewModels.Clear();
             for (int i = 0; i < ImageData.Metadata.DisplaySetting.Channels.Count; i++)
             {
-                var range = new ImageDimensionRange(ImageDimension.Channel, i, 1);
+                var range = new ImageDimensionRange(ImageDimension.C, i, 1);
                 string id = PhysiologyHelper.GetLocalizedChannelName(ImageData, i);
                 
                 var tableViewModel = new MeasurementTableViewModel
@@ -1081,7 +1081,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             var compositeTableViewModel = new MeasurementTableViewModel
             {
-                ImageChannelRange = new ImageDimensionRange(ImageDimension.Channel, 0, ImageData.Metadata.DisplaySetting.Channels.Count),
+                ImageChannelRange = new ImageDimensionRange(ImageDimension.C, 0, ImageData.Metadata.DisplaySetting.Channels.Count),
                 ID = Localizer.Instance.GetString("S_All", "locAll")
             };
             TableViewModels.Add(compositeTableViewModel);
@@ -1247,19 +1247,19 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             if (difference < 1)
             {
-                chartSettingsViewModel.XAxisUnit = TimeUnit.Second;
+                chartSettingsViewModel.XAxisUnit = TimeUnit.s;
             }
             else if (difference >= 1 && difference < 5)
             {
-                chartSettingsViewModel.XAxisUnit = TimeUnit.Minute;
+                chartSettingsViewModel.XAxisUnit = TimeUnit.min;
             }
             else if (difference >= 5 && difference < 120)
             {
-                chartSettingsViewModel.XAxisUnit = TimeUnit.Hour;
+                chartSettingsViewModel.XAxisUnit = TimeUnit.h;
             }
             else
             {
-                chartSettingsViewModel.XAxisUnit = TimeUnit.Day;
+                chartSettingsViewModel.XAxisUnit = TimeUnit.days;
             }
         }
 
@@ -1485,7 +1485,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     {
                         if (currentChartSettingsViewModel.XAxisUnitType == AxisUnitType.Auto)
                         {
-                            currentChartSettingsViewModel.XAxisUnit = TimeUnit.Second;
+                            currentChartSettingsViewModel.XAxisUnit = TimeUnit.s;
                             UpdateAutoXAxisUnit(currentChartSettingsViewModel);
                         }
                         else

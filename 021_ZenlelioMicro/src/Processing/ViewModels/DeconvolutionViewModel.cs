@@ -3196,7 +3196,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // Purge LightSheet NA in all other cases
             foreach (PSFChannelParameter parameter in PSFParameter.ChannelParameters)
             {
-              if (value != Instrument.SPIM)
+              if (value != Instrument.SPIMMicroscope)
               {
                 parameter.SetLightSheetNaN();
               }
@@ -3336,7 +3336,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             metadataPsf.InitializeFromAcquisitionData(InputImage, true);
             metadataPsf.Dimension = psf.Dimension;
             var res = XPersistableComparer.CompareElements(metadataPsf, psf, "tmp");
-            return res != CompareResults.SameContent;
+            return res != CompareResults.AllEqual;
           }
 
           return false;
@@ -3676,7 +3676,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
           Instrument.Confocal, "ConfocalMicroscope", "Instrument_ConfocalMicroscope"));
 
         instrumentListItems.Add(new MetadataListItem(
-          Instrument.SPIM, "SPIMMicroscope", "Instrument_SPIMMicroscope"));
+          Instrument.SPIMMicroscope, "SPIMMicroscope", "Instrument_SPIMMicroscope"));
 
         // Multiview data marks every listed instrument with a " (MV)" suffix.
         if (PSFParameter.HasMultiviewChannels)
@@ -4136,7 +4136,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         get
         {
           // The light-sheet NA is shown only for SPIM.
-          if (PsfContext.Instrument != Instrument.SPIM)
+          if (PsfContext.Instrument != Instrument.SPIMMicroscope)
           {
             return Visibility.Collapsed;
           }

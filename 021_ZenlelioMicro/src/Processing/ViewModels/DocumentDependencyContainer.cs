@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             switch (AcceptedDocumentCategory)
             {
-                case FunctionPropertyCategories.Image:
+                case FunctionPropertyCategories.InputImage:
                 case FunctionPropertyCategories.OptionalInputImage:
                 case FunctionPropertyCategories.MandatoryInputImage:
                 case FunctionPropertyCategories.MandatoryProcessedInputImage:
@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                         return document;
                     }
-                case FunctionPropertyCategories.DataTable:
+                case FunctionPropertyCategories.InputTable:
                 case FunctionPropertyCategories.OptionalInputDataTable:
                 case FunctionPropertyCategories.MandatoryInputDataTable:
                 case FunctionPropertyCategories.MandatoryProcessedInputDataTable:
@@ -141,12 +141,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             switch (AcceptedDocumentCategory)
             {
-                case FunctionPropertyCategories.Image:
+                case FunctionPropertyCategories.InputImage:
                 case FunctionPropertyCategories.OptionalInputImage:
                 case FunctionPropertyCategories.MandatoryInputImage:
                 case FunctionPropertyCategories.MandatoryProcessedInputImage:
                     return new[] {@"Image"};
-                case FunctionPropertyCategories.DataTable:
+                case FunctionPropertyCategories.InputTable:
                 case FunctionPropertyCategories.OptionalInputDataTable:
                 case FunctionPropertyCategories.MandatoryInputDataTable:
                 case FunctionPropertyCategories.MandatoryProcessedInputDataTable:

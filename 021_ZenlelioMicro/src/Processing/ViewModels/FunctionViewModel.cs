@@ -888,7 +888,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             // Override point for subclasses. The default drops only properties whose ShowAll mode
             // is Hide, and is applied before the factory check.
-            bool include = functionProperty.Metadata.ShowAll != ShowAllMode.Hide;
+            bool include = functionProperty.Metadata.ShowAll != ShowAllMode.ShowNever;
             return include;
         }
 

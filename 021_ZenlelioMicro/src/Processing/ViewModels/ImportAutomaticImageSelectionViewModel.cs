@@ -402,7 +402,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         private void UpdateChannelDefinition()
         {
             var dimensionsForChannel =
-                Dimensions.Where(dimension => dimension.Dimension == ImageDimension.Channel);
+                Dimensions.Where(dimension => dimension.Dimension == ImageDimension.C);
 
             // In multi-channel mode, channel dimensions are disabled, so CreatePreview writes the
             // channel names instead of their character and index, or skips them when no names are
@@ -434,7 +434,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 // The channel dimension is replaced by all channel names joined with "|", with no
                 // separator after the last name.
-                if (dimension.Dimension == ImageDimension.Channel && channelNames != null && channelNames.Count > 0 && UseMultiChannelDefinition)
+                if (dimension.Dimension == ImageDimension.C && channelNames != null && channelNames.Count > 0 && UseMultiChannelDefinition)
                 {
                     int channelNamePosition = 1;
                     foreach (string channel in channelNames)
@@ -471,7 +471,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // When multi-channel names are set but no channel dimension was detected, the names
             // are appended after the other dimensions; for example, dimensions Z1 and T0 with
             // names A and B give "Z1*T0*A|B" after the prefix.
-            if (!Dimensions.Any(dim => dim.Dimension == ImageDimension.Channel) && channelNames != null && channelNames.Count > 0 && UseMultiChannelDefinition)
+            if (!Dimensions.Any(dim => dim.Dimension == ImageDimension.C) && channelNames != null && channelNames.Count > 0 && UseMultiChannelDefinition)
             {
 
                 if (Dimensions.Count > 0)

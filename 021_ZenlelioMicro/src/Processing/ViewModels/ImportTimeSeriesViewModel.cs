@@ -61,8 +61,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
         public ImportTimeSeriesViewModel()
         {
             // Setting through the properties raises change notifications even during construction.
-            this.IntervalTimeUnit = TimeUnit.Second;
-            this.DurationTimeUnit = TimeUnit.Second;
+            this.IntervalTimeUnit = TimeUnit.s;
+            this.DurationTimeUnit = TimeUnit.s;
             this.Cycles = 1;
         }
         #endregion
@@ -186,7 +186,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // DurationTimeUnit keep their current values.
             this.Interval = 0;
             this.Cycles = 1;
-            this.IntervalTimeUnit = TimeUnit.Second;
+            this.IntervalTimeUnit = TimeUnit.s;
         }
         #endregion
 
@@ -200,7 +200,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             get
             {
                 // Formats with two decimals in the current UI culture, followed by the enum
-                // member's name. For example, an Interval of 1.5 with TimeUnit.Second gives "1.50
+                // member's name. For example, an Interval of 1.5 with TimeUnit.s gives "1.50
                 // Second" where the culture uses a point as its decimal separator.
                 return string.Format(CultureInfo.CurrentUICulture, "{0:0.00} {1}", this.Interval, this.IntervalTimeUnit);
             }

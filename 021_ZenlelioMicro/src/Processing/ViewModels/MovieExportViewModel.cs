@@ -353,9 +353,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
       {
         switch (imgDim)
         {
-          case ImageDimension.Channel: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimC", "Channels");
+          case ImageDimension.C: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimC", "Channels");
           case ImageDimension.Focal: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimZ", "Z-Stack");
-          case ImageDimension.Time: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimT", "Timelapse");
+          case ImageDimension.T: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimT", "Timelapse");
           case ImageDimension.Scene: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimS", "Positions");
           default: return imgDim.ToString();
         }

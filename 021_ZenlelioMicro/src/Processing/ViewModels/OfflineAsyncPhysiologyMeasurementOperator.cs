@@ -598,7 +598,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
               // dimension.
               if (this.MeasurementOperator.ImageData == null ||
                  timeRange == null || 
-                 timeRange.Dimension != ImageDimension.Time)
+                 timeRange.Dimension != ImageDimension.T)
               {
                  return;
               }
@@ -615,7 +615,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     PhysiologyHelper.GetImageSubBlocksBounds(this.MeasurementOperator.ImageData);
 
                  var channelRange = new ImageDimensionRange(
-                    ImageDimension.Channel, this.MeasurementOperator.ImageData.Bounds.StartC, 
+                    ImageDimension.C, this.MeasurementOperator.ImageData.Bounds.StartC, 
                     this.MeasurementOperator.ImageData.Bounds.SizeC);
                  
                  // Add progress job
@@ -654,7 +654,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                  // give interval 50; 5 points give min(5, 10) = 5, one update at the end.
                  int interval = Math.Min(timeRange.Size, Math.Max(MinUpdateInterval, timeRange.Size / step));
                  // Placeholder; it is only read after an update branch has replaced it.
-                 var displayRange = new ImageDimensionRange(ImageDimension.Time, 0, 0);
+                 var displayRange = new ImageDimensionRange(ImageDimension.T, 0, 0);
 
                  SubsetBounds baseBounds = this.MeasurementOperator.ImageData.Bounds;
 
@@ -677,8 +677,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     SubsetBounds bounds = baseBounds.Clone();
                     // Cloned bounds narrowed to the single time point i, all other dimensions
                     // kept.
-                    bounds.SetStart(ImageDimension.Time, i);
-                    bounds.SetSize(ImageDimension.Time, 1);
+                    bounds.SetStart(ImageDimension.T, i);
+                    bounds.SetSize(ImageDimension.T, 1);
 
                     // Template Change: Calling GetSubsetLayers with Subsetbounds
                     GraphicLayerCollection layers = PhysiologyHelper.GetSubsetLayers(
@@ -742,12 +742,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
                             // interval 10, i = 99 gives start 89 and size 11, so the range runs
                             // through 99.
                             displayRange = new ImageDimensionRange(
-                                ImageDimension.Time, Math.Max(0, i - interval), interval + 1);
+                                ImageDimension.T, Math.Max(0, i - interval), interval + 1);
                         }
                         else
                         {
                             displayRange = new ImageDimensionRange(
-                                ImageDimension.Time, Math.Max(0, i - interval), interval);
+                                ImageDimension.T, Math.Max(0, i - interval), interval);
                         }
                     }
                     else if (i == end - 1)
@@ -760,7 +760,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         int startIndex = Math.Max(0, i - reset);
 
                         displayRange = new ImageDimensionRange(
-                           ImageDimension.Time, startIndex, Math.Max(1, reset + 1));
+                           ImageDimension.T, startIndex, Math.Max(1, reset + 1));
                     }
 
                     // Update the measurement display When current measuring is completd to update the display.

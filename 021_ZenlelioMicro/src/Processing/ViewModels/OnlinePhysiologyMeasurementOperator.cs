@@ -1073,7 +1073,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     return;
                 }
 
-                if (data.ExperimentState == ExperimentStateData.State.EndRequested || data.ExperimentState == ExperimentStateData.State.Stopped)
+                if (data.ExperimentState == ExperimentStateData.State.Aborting || data.ExperimentState == ExperimentStateData.State.Finalized)
                 {
                     this.OnExperimentStopped();
                 }

@@ -38,9 +38,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
             /// Plain and processed-input image and data-table categories; the input-only categories
             /// are left to the input factory.
             /// </summary>
-            private const FunctionPropertyCategories OutputFlags = FunctionPropertyCategories.Image
+            private const FunctionPropertyCategories OutputFlags = FunctionPropertyCategories.InputImage
                                                                   | FunctionPropertyCategories.MandatoryProcessedInputImage
-                                                                  | FunctionPropertyCategories.DataTable
+                                                                  | FunctionPropertyCategories.InputTable
                                                                   | FunctionPropertyCategories.MandatoryProcessedInputDataTable;
 
             #region Implementation of IFunctionPropertyViewModelFactory

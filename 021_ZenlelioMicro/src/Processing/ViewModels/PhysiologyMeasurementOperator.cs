@@ -520,7 +520,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             // Covers the whole channel span of the reference image at timepoint 0. For example,
             // StartC 0 and SizeC 2 measure channels 0 and 1, and both are recorded under time 0.
-            ImageDimensionRange channelRange = new ImageDimensionRange(ImageDimension.Channel, this.RatioReferenceImage.Bounds.StartC, this.RatioReferenceImage.Bounds.SizeC);
+            ImageDimensionRange channelRange = new ImageDimensionRange(ImageDimension.C, this.RatioReferenceImage.Bounds.StartC, this.RatioReferenceImage.Bounds.SizeC);
             this.MeasureReferenceImage(0, channelRange, rois);
         }
 
@@ -1005,8 +1005,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 return;
             }
 
-            ImageDimensionRange timeRange = new ImageDimensionRange(ImageDimension.Time, this.ImageData.Bounds.StartT, this.ImageData.Bounds.SizeT);
-            ImageDimensionRange channelRange = new ImageDimensionRange(ImageDimension.Channel, this.ImageData.Bounds.StartC, this.ImageData.Bounds.SizeC);
+            ImageDimensionRange timeRange = new ImageDimensionRange(ImageDimension.T, this.ImageData.Bounds.StartT, this.ImageData.Bounds.SizeT);
+            ImageDimensionRange channelRange = new ImageDimensionRange(ImageDimension.C, this.ImageData.Bounds.StartC, this.ImageData.Bounds.SizeC);
 
             // ROIs are taken first from the image's subset metadata nodes. Each list falls back to
             // the image's own layers separately when that first source returns nothing. ROIs named

@@ -885,7 +885,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			}
 
 			log.DebugFormat("Measurement Storage Path : {0}", commonSDTFilePath);
-			LocalEventLog.Instance.Add(LocalEventType.Informational,
+			LocalEventLog.Instance.Add(LocalEventType.Info,
 			                           "Measurement Storage Path : " +
 			                           commonSDTFilePath);
 			if (string.IsNullOrEmpty(commonSDTFilePath))

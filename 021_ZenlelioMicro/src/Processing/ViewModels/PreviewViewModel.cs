@@ -414,7 +414,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             return
                 container != null &&
-                container.ContainedImageType == ImageDocumentType.LiveImage &&
+                container.ContainedImageType == ImageDocumentType.Live &&
                 container.IsContainedImageUpdating;
         }
 

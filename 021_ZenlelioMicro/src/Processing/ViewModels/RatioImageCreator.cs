@@ -466,7 +466,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     Input = imageAccessorRatio1,
                     Input2 = imageAccessorRatio2,
                     Output = imageAccessorResult,
-                    OutputPixelType = PixelType.Float,
+                    OutputPixelType = PixelType.Gray32Float,
                     Threshold1 = (float)(RatioSetup.IsOptionalThreshold ? RatioSetup.OptionalThresholdChannel1 : 0)
                 };
                 imageRatio.Execute();
@@ -516,7 +516,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     Input = imageAccessorRatio1,
                     Input2 = imageAccessorRatio2,
                     Output = imageAccessorResult,
-                    OutputPixelType = PixelType.Float,
+                    OutputPixelType = PixelType.Gray32Float,
                     Threshold1 = (float)(RatioSetup.IsOptionalThreshold ? RatioSetup.OptionalThresholdChannel1 : 0),
                     Threshold2 = (float)(RatioSetup.IsOptionalThreshold ? RatioSetup.OptionalThresholdChannel2 : 0)
                 };
@@ -582,7 +582,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // One channel, with the same X, Y and T extent as the source otherwise; pixel type and
             // spatial scaling are copied into the metadata.
             bounds.SizeC = 1;
-            RatioImage = new ImageDocument(PixelType.Float, bounds);
+            RatioImage = new ImageDocument(PixelType.Gray32Float, bounds);
             RatioImage.Metadata.Information.Image.PixelType = RatioImage.PixelType;
             RatioImage.Metadata.Scaling = ImageData.Metadata.Scaling;
         }

@@ -926,7 +926,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // Converts the one-based frame setting to a zero-based index, clamped at 0.
             int startIndex = Math.Max(0, this.AverageStartFrame - 1);  // Setting variable value is starting with 1
             // The frame count is inclusive: frames 3–7 give start index 2 and length 5.
-            helper.TimeRange = new ImageDimensionRange(ImageDimension.Time, startIndex, this.AverageEndFrame - this.AverageStartFrame + 1);
+            helper.TimeRange = new ImageDimensionRange(ImageDimension.T, startIndex, this.AverageEndFrame - this.AverageStartFrame + 1);
             try
             {
                 ImageDocument refImage = helper.CreateReferenceImage();

@@ -49,12 +49,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
     {
       // Advanced and ExpandedAdvanced both need advanced content; only Advanced marks it as
       // inverted.
-      get { return (ShowAllMode == ShowAllMode.ExpandedAdvanced) || (ShowAllMode == ShowAllMode.Advanced); }
+      get { return (ShowAllMode == ShowAllMode.ExpandedAdvanced) || (ShowAllMode == ShowAllMode.ShowInAdvMode); }
     }
 
     public bool IsAdvancedContentInverted
     {
-      get { return ShowAllMode == ShowAllMode.Advanced; }
+      get { return ShowAllMode == ShowAllMode.ShowInAdvMode; }
     }
 
     public string AdvancedContentUid

@@ -759,7 +759,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         {
                             switch (dimensionSubset.Dimension)
                             {
-                                case ImageDimension.Channel:
+                                case ImageDimension.C:
                                     for (var i = 0; i < displaySetting.Channels.Count; i++)
                                     {
                                         // Channel indexes are tested against positions in the
@@ -783,7 +783,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                                     RoiHeight = (yInterval.End - yInterval.Start) + 1;
                                     break;
                                 case ImageDimension.Block:
-                                case ImageDimension.Mosaic:
+                                case ImageDimension.M:
                                     // not used at the moment -> skip
                                     break;
                                 default:
@@ -1476,7 +1476,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // Dimensions of size 1 offer no choice and are skipped; channels are chosen
                 // through DisplaySetting, and Mosaic is left out. Only the dimensions added here
                 // ever appear in the subset text.
-                if (this.Image.Bounds.GetSize(dimension) > 1 && dimension != ImageDimension.Channel && dimension != ImageDimension.Mosaic)
+                if (this.Image.Bounds.GetSize(dimension) > 1 && dimension != ImageDimension.C && dimension != ImageDimension.M)
                 {
                     var dimensionViewExtended = new ExtendedImageDimensionView(
                             dimension, this.Image.Bounds.GetStart(dimension), this.Image.Bounds.GetSize(dimension));

@@ -326,7 +326,7 @@ var graphicElementsListMetadata = collection["CurveRoi"].ValueMetadata as Metada
 
 			var cVisibility = collection["SelectionC"];
 			var document = InputDocument;
-			var cRange = document == null ? new ImageDimensionRange(ImageDimension.Channel) : document.Bounds.GetRange(ImageDimension.Channel);
+			var cRange = document == null ? new ImageDimensionRange(ImageDimension.C) : document.Bounds.GetRange(ImageDimension.C);
 			// The channel choice is shown only when the document has more than one channel; with
 			// no document, a default channel range is used.
 			cVisibility.Visibility = cRange.Size > 1 ? Visibility.Visible : Visibility.Collapsed;

@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // Worked out again on every read, as the machine application-data folder followed
                 // by Resources\ProtocolTemplates; the mapping file and all description files are
                 // resolved relative to it.
-                folder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MachineApplicationData), "Resources", "ProtocolTemplates");
+                folder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationData), "Resources", "ProtocolTemplates");
                 return folder;
             }
         }

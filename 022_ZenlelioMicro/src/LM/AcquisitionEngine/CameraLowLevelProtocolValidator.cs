@@ -217,7 +217,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     // reason text later holds only the last failing description's error.
                     if (descr.Validate(this.AddedParameters, out errorString))
                     {
-                        validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.HardwareTrigger;
+                        validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.Hardware;
                         validationInformation.ReasonForTriggerMode = "Camera supports hardware trigger (Description: '" + descr.DescriptionName + "').";
                         this.successfullyValidatedTriggerDescriptionsList.Add(descr);
 
@@ -248,7 +248,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     // a match here means SoftwareTrigger.
                     if (descr.Validate(this.AddedParameters, out possibleTriggerReason))
                     {
-                        validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.SoftwareTrigger;
+                        validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.Software;
                         // The reason joins the matched compromise description's name with the
                         // hardware failure text gathered above.
                         validationInformation.ReasonForTriggerMode = "Camera supports software trigger (Description: '" + descr.DescriptionName + "'). \n" + reasonList;

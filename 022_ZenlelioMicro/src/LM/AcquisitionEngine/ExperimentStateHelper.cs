@@ -329,7 +329,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 CameraStatesHelper cameraState = timeSeriesState.CameraStates[ai.Component];
 
                 ExperimentStateData state        = ai.ExperimentState.Clone() as ExperimentStateData;
-                state.ExperimentState            = ExperimentStateData.State.Acquisition;
+                state.ExperimentState            = ExperimentStateData.State.Progression;
                 // May be Int32.MaxValue for open-ended series.
                 state.TimeSeriesCount            = timeSeriesState.Cycles;
 

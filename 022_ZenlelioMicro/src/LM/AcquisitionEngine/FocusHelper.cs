@@ -401,7 +401,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // Without acquisition focus data the getter reports Software and the setter does
                 // nothing. EnsureFocusSurfaceDetermined saves and restores the mode through this
                 // property, so in that case the save and restore have no effect.
-                get { return this.autofocusParameters != null ? this.autofocusParameters.StrategyMode : AutofocusStrategyMode.Software; }
+                get { return this.autofocusParameters != null ? this.autofocusParameters.StrategyMode : AutofocusStrategyMode.SoftwareAutofocus; }
                 set
                 {
                     // The device is reparameterized only when the mode really changes. This call
@@ -3209,7 +3209,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // The marker type and label are fixed; all callers in this class pass the duration in
             // seconds.
-            this.Context.Get<MetadataHelper>().AddEventMarker(Zenlelio.Micro.Devices.MarkerInformationData.MarkerType.Focus, storage, duration, time, "Focus Action");
+            this.Context.Get<MetadataHelper>().AddEventMarker(Zenlelio.Micro.Devices.MarkerInformationData.MarkerType.FocusActions, storage, duration, time, "Focus Action");
         }
 
         /// <summary>
@@ -4400,7 +4400,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // settings are applied and stage and focus are restored after the run, while hardware
             // modes skip this. The action type is derived from the same mode so the event is
             // labeled accordingly.
-            bool determineZPositionAbsolute = autofocusStrategyMode == AutofocusStrategyMode.Software;
+            bool determineZPositionAbsolute = autofocusStrategyMode == AutofocusStrategyMode.SoftwareAutofocus;
             var type = Zenlelio.Micro.Acquisition.FocusHelper.GetFocusActionType(autofocusStrategyMode);
             // Region values are requested and this region's info is passed, so the event names the
             // region being measured rather than the current tile.

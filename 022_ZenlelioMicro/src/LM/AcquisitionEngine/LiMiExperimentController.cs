@@ -728,7 +728,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 // milliseconds; for example, Interval 500 gives 'Set Interval to
                                 // 500 ms'.
                                 var description = string.IsNullOrEmpty(switchRequest.Description) ? string.Format("Set Interval to {0} ms", switchRequest.Interval) : switchRequest.Description;
-                                this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.IntervalChange, xml, description, switchRequest.Name, switchRequest.Color);
+                                this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.SetInterval, xml, description, switchRequest.Name, switchRequest.Color);
                             }
                         }
                         catch
@@ -763,7 +763,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // The default text uses the raw JumpIndex, e.g. 'Jumped to experiment
                         // block #2' for index 2.
                         var description = string.IsNullOrEmpty(switchRequest.Description) ? string.Format("Jumped to experiment block #{0}", switchRequest.JumpIndex) : switchRequest.Description;
-                        this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.Jump, xml, description, switchRequest.Name, switchRequest.Color);
+                        this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.JumpToBlock, xml, description, switchRequest.Name, switchRequest.Color);
                     }
                     break;
                 }
@@ -1028,7 +1028,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     {
                         // Item1 is the current channel position and Item2 its stitching hint; the
                         // hint is carried into the new combination unchanged.
-                        var currentReferencePlanePositionAndHint = stitcher.ReferencePlane.GetPositionAndStitchingHintForDimension(Imaging.ImageDimension.Channel);
+                        var currentReferencePlanePositionAndHint = stitcher.ReferencePlane.GetPositionAndStitchingHintForDimension(Imaging.ImageDimension.C);
                         if (!this.originalStitcherChannelReferencePlanes.ContainsKey(stitcher))
                         {
                             this.originalStitcherChannelReferencePlanes.Add(stitcher, currentReferencePlanePositionAndHint.Item1);
@@ -1036,12 +1036,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                         // When the plane has no channel dimension to remove, nothing is added back
                         // and the plane stays without one.
-                        if (stitcher.ReferencePlane.RemoveDimension(Imaging.ImageDimension.Channel))
+                        if (stitcher.ReferencePlane.RemoveDimension(Imaging.ImageDimension.C))
                         {
                             if (this.originalStitcherChannelReferencePlanes.ContainsKey(stitcher))
                             {
                                 var originalPosition = this.originalStitcherChannelReferencePlanes[stitcher];
-                                var newReferenceCombination = new P.DimensionPositionCombination(Imaging.ImageDimension.Channel, (originalPosition + context.ExperimentState.ChannelsCurrent), currentReferencePlanePositionAndHint.Item2);
+                                var newReferenceCombination = new P.DimensionPositionCombination(Imaging.ImageDimension.C, (originalPosition + context.ExperimentState.ChannelsCurrent), currentReferencePlanePositionAndHint.Item2);
                                 stitcher.ReferencePlane.Add(newReferenceCombination);
                             }
                         }

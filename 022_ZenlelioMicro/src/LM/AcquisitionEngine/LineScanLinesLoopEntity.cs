@@ -421,10 +421,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // Trigger indices are computed as (X - minTileColumnX) / deltaX, which holds only when
             // all tiles sit on one global grid; the setting is switched for later runs but this
             // run fails.
-            if (this.AcquisitionBlock.RegionsData().SampleHolder.TileRegionCoveringMode != TilesCoveringMode.AlignedToGlobalGrid)
+            if (this.AcquisitionBlock.RegionsData().SampleHolder.TileRegionCoveringMode != TilesCoveringMode.AlignToGlobalGrid)
             {
                 UserLog.WarnFormat("TilesCoveringMode 'AlignedToGlobalGrid' has to be used!");
-                this.AcquisitionBlock.RegionsData().SampleHolder.TileRegionCoveringMode = TilesCoveringMode.AlignedToGlobalGrid;
+                this.AcquisitionBlock.RegionsData().SampleHolder.TileRegionCoveringMode = TilesCoveringMode.AlignToGlobalGrid;
                 return false;
             }
 
@@ -831,7 +831,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         doSetPositions = false;
                         Log.ErrorFormat("MappingMode not supported.");
                     }
-                    else if (mapping.SetMappingOnOff(MTBOnOff.MTBOn) == false)
+                    else if (mapping.SetMappingOnOff(MTBOnOff.On) == false)
                     {
                         doSetPositions = false;
                         Log.ErrorFormat("MappingOnOff not supported.");
@@ -1511,7 +1511,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 scanAxis.SetTriggerModeOff();
                 scanAxis.SetContinualSpeed(scanAxis.Configuration.MaxContinualSpeed);
                 scanTLLamp.SetTriggerModeOff();
-                if (doSetPositions) { mapping.SetMappingOnOff(MTBOnOff.MTBOff); }
+                if (doSetPositions) { mapping.SetMappingOnOff(MTBOnOff.Off); }
 
                 if (Zenlelio.Micro.Diagnostics.Log4NetWrapperBase.IsFullLoggingLevelEnabled)
                 {

@@ -286,7 +286,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 			TemplateProvider result = null;
 
 			// build paths
-			string resourcesDirPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.GlobalResourcesDir);
+			string resourcesDirPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramResources);
 			// For example, "Generic.xml" resolves to
 			// <GlobalResourcesDir>\Resources\ProtocolTemplates\Generic.xml.
 			string filePath = Path.Combine(Path.Combine(Path.Combine(resourcesDirPath, "Resources"), "ProtocolTemplates"), fileName);

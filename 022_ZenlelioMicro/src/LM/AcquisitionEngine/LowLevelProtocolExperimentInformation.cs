@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 // Relies on the order of UserInformationType: any level at or above ErrorTemporary
                 // counts as an error, and lower levels leave this false.
-                return Level >= UserInformationType.ErrorTemporary;
+                return Level >= UserInformationType.Error;
             }
         }
 

@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // These are defaults that subclasses overwrite after calling this method, as the MDS
             // validator does.
-            validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.SoftwareTrigger;
+            validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.Software;
             validationInformation.ReasonForTriggerMode = "Component does not support hardware trigger.";
 
             // Merging is allowed unless the component's id is in the action manager's merge

@@ -492,7 +492,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // An unparsable mode defaults to Raw, so only an explicit Optical mode
                         // yields a section depth.
                         ApoTomeAcquisitionMode apoTomeAcquisitionMode = acquisitionModeParameter.Value.GetEnumFromString(ApoTomeAcquisitionMode.Raw);
-                        if (apoTomeAcquisitionMode == ApoTomeAcquisitionMode.Optical)
+                        if (apoTomeAcquisitionMode == ApoTomeAcquisitionMode.OpticalSectioning)
                         {
                             sectionThicknessParam = apoTomeParameters.Find(ParameterConstants.OpticalSectionDepth);
                         }
@@ -754,7 +754,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     case IlluminationType.IncidentLight:
                         channelMetadata.IlluminationType = (channelMetadata.AcquisitionMode == "TIRF") ? "Oblique" : "Epifluorescence";
                         break;
-                    case IlluminationType.TransmittedLight:
+                    case IlluminationType.Transmitted:
                         channelMetadata.IlluminationType = "Transmitted";
                         break;
                 }
@@ -1433,7 +1433,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             description = (objective.ContrastMethods & (ContrastTypes.DIC_20 | ContrastTypes.DIC_25 | ContrastTypes.DIC_60 | ContrastTypes.DIC_100)).ToLocalizedString();
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
-                                                                              IlluminationType.TransmittedLight,
+                                                                              IlluminationType.Transmitted,
                                                                               ContrastManagerContrastMethods.DIC,
                                                                               ContrastTypes.DIC_20 | ContrastTypes.DIC_25 | ContrastTypes.DIC_60 | ContrastTypes.DIC_100);
                         }
@@ -1443,7 +1443,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             description = (objective.ContrastMethods & (ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4)).ToLocalizedString();
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
-                                                                              IlluminationType.TransmittedLight,
+                                                                              IlluminationType.Transmitted,
                                                                               ContrastManagerContrastMethods.Phase,
                                                                               ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4);
                         }
@@ -1463,7 +1463,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             description = ContrastTypes.LmP.ToLocalizedString();
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
-                                                                              IlluminationType.TransmittedLight,
+                                                                              IlluminationType.Transmitted,
                                                                               ContrastManagerContrastMethods.Phase,
                                                                               ContrastTypes.LmP);
                         }
@@ -1502,7 +1502,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             {
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
-                                                                                  IlluminationType.TransmittedLight,
+                                                                                  IlluminationType.Transmitted,
                                                                                   ContrastManagerContrastMethods.Brightfield,
                                                                                   ContrastTypes.BF_60);
                             }
@@ -1512,7 +1512,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             {
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
-                                                                                  IlluminationType.TransmittedLight,
+                                                                                  IlluminationType.Transmitted,
                                                                                   ContrastManagerContrastMethods.Darkfield,
                                                                                   ContrastTypes.DF_60);
                             }
@@ -1522,7 +1522,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             {
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
-                                                                                  IlluminationType.TransmittedLight,
+                                                                                  IlluminationType.Transmitted,
                                                                                   ContrastManagerContrastMethods.Phase,
                                                                                   ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4);
                             }
@@ -1532,7 +1532,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             {
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
-                                                                                  IlluminationType.TransmittedLight,
+                                                                                  IlluminationType.Transmitted,
                                                                                   ContrastManagerContrastMethods.DIC,
                                                                                   ContrastTypes.DIC_20 | ContrastTypes.DIC_25 | ContrastTypes.DIC_60 | ContrastTypes.DIC_100);
                             }
@@ -1542,7 +1542,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             {
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
-                                                                                  IlluminationType.TransmittedLight,
+                                                                                  IlluminationType.Transmitted,
                                                                                   ContrastManagerContrastMethods.Polarization,
                                                                                   ContrastTypes.LmP);
                             }
@@ -1555,7 +1555,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             description = ContrastTypes.BF_60.ToLocalizedString();
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
-                                                                              IlluminationType.TransmittedLight,
+                                                                              IlluminationType.Transmitted,
                                                                               ContrastManagerContrastMethods.Brightfield,
                                                                               ContrastTypes.BF_60);
                         }
@@ -1568,7 +1568,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     description = ContrastTypes.BF_60.ToLocalizedString();
                     channelContrastObject = new ChannelContrastObject(description,
                                                                       description,
-                                                                      IlluminationType.TransmittedLight,
+                                                                      IlluminationType.Transmitted,
                                                                       ContrastManagerContrastMethods.Brightfield,
                                                                       ContrastTypes.BF_60);
                 }
@@ -1604,7 +1604,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 case IlluminationType.Fluorescence:
                     result = GetLampIntensityByLampChangerID(hardwareState, reflectedLightLamps, ComponentIds.RLLampChanger.Id);
                     break;
-                case IlluminationType.TransmittedLight:
+                case IlluminationType.Transmitted:
                     result = GetLampIntensityByLampChangerID(hardwareState, transmittedLightLamps, ComponentIds.TLLampChanger.Id);
                     break;
             }

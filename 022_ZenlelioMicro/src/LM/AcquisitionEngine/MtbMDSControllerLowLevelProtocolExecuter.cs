@@ -147,14 +147,14 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // If UseTrigger is false, the corresponding component should be set in the Idle-Mode, 
             // therefore the TriggerMode is set to "SoftwareTrigger".
-            ExperimentTriggerMode localTriggerMode = (applyParameters.UseTrigger) ? this.TriggerMode : ExperimentTriggerMode.SoftwareTrigger;
+            ExperimentTriggerMode localTriggerMode = (applyParameters.UseTrigger) ? this.TriggerMode : ExperimentTriggerMode.Software;
 
             // With UseTrigger false the command always takes the default branch. For example, an
             // executer set up for HardwareTrigger that receives UseTrigger false is handled as
             // SoftwareTrigger by the base executer.
             switch (localTriggerMode)
             {
-                case ExperimentTriggerMode.HardwareTrigger:
+                case ExperimentTriggerMode.Hardware:
                     {
                         // The parameters are recorded before the template is checked, so the entry
                         // stays in the list even when no task list can be built.
@@ -260,7 +260,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 return false;
             }
 
-            if (TriggerMode == ExperimentTriggerMode.HardwareTrigger)
+            if (TriggerMode == ExperimentTriggerMode.Hardware)
             {
                 // Needed after pause or resume mode.
                 this.MDSController.ForceBlanking();
@@ -296,7 +296,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // Blanking is forced before the base executer stops, while TriggerMode still holds the
             // value from setup.
-            if (TriggerMode == ExperimentTriggerMode.HardwareTrigger)
+            if (TriggerMode == ExperimentTriggerMode.Hardware)
             {
                 // Needed after pause or resume mode.
                 this.MDSController.ForceBlanking();

@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             this.Parameters.Debug(this.Component.ComponentId, true);
 
             // MDS supports hardware trigger.
-            ExperimentTriggerMode validatedTriggerMode = ExperimentTriggerMode.HardwareTrigger;
+            ExperimentTriggerMode validatedTriggerMode = ExperimentTriggerMode.Hardware;
             string validatedTriggerModeReason = string.Empty;
 
             // Get information about sub components. MDS might have some restricions for special 
@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     // A mode from the AOTF validator is taken over only if it is not
                     // SoftwareTrigger and compares lower than the current value in the enum's
                     // order, so SoftwareTrigger from an AOTF never overrides HardwareTrigger.
-                    if (val.CalculatedTriggerMode != ExperimentTriggerMode.SoftwareTrigger &&
+                    if (val.CalculatedTriggerMode != ExperimentTriggerMode.Software &&
                         val.CalculatedTriggerMode < validatedTriggerMode)
                     {
                         validatedTriggerMode = val.CalculatedTriggerMode;
@@ -78,7 +78,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 {
                     // The second AOTF is compared against the value left by the first, so the
                     // lower of the two wins, and on a tie the first one's reason stays.
-                    if (val.CalculatedTriggerMode != ExperimentTriggerMode.SoftwareTrigger &&
+                    if (val.CalculatedTriggerMode != ExperimentTriggerMode.Software &&
                         val.CalculatedTriggerMode < validatedTriggerMode)
                     {
                         validatedTriggerMode = val.CalculatedTriggerMode;

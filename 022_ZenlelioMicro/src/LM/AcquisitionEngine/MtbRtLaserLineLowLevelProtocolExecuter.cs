@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // Under hardware triggering every command yields null, pause and resume commands
             // included, so no task list comes from this executer.
-            if (this.TriggerMode == ExperimentTriggerMode.HardwareTrigger)
+            if (this.TriggerMode == ExperimentTriggerMode.Hardware)
             {
                 return null;
             }

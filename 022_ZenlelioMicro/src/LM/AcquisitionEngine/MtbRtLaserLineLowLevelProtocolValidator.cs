@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             log.DebugFormat(this.ToString() + "Validate()");
 
             // Laser line supports hardware trigger.
-            validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.HardwareTrigger;
+            validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.Hardware;
             validationInformation.ReasonForTriggerMode = String.Empty;
 
             // The result is true in every case, and the reason is empty.

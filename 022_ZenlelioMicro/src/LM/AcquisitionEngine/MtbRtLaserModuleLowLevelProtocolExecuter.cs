@@ -243,7 +243,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // A command that does not ask for triggering is handled as untriggered even in a
             // low-level protocol run, so it goes to the base class and consumes no realtime
             // setting.
-            ExperimentTriggerMode tm = cmd.UseTrigger ? this.TriggerMode : ExperimentTriggerMode.Untriggered;
+            ExperimentTriggerMode tm = cmd.UseTrigger ? this.TriggerMode : ExperimentTriggerMode.NoTrigger;
 
             switch (tm)
             {

@@ -180,7 +180,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     break;
                 case ZENLELIO.MTB.Api.MTBRTValidationResult.NonRealtimeExecutable:
                     validationInformation.ReasonForTriggerMode = "The laser module settings used in this experiment cannot be executed in triggered mode.";
-                    validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.Untriggered;
+                    validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.NoTrigger;
                     break;
                 default:
                     this.AcquisitionSettings = acquisitionArray;

@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 // An unknown template gives untriggered mode without a reason text, unlike the
                 // mounting check below.
-                validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.Untriggered;
+                validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.NoTrigger;
                 return true;
             }
 
@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 // Without a predecessor on either node the executer could not choose a port, so
                 // triggering is refused and the reason names the shutter by its configured name.
-                validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.Untriggered;
+                validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.NoTrigger;
                 validationInformation.ReasonForTriggerMode = string.Format("{0} is mounted on unknown position.", this.Shutter.Configuration.Name);
                 return true;
             }

@@ -171,7 +171,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             switch (this.TriggerMode)
             {
-                case ExperimentTriggerMode.HardwareTrigger:
+                case ExperimentTriggerMode.Hardware:
                 {
                     // While the setup is in ring-buffer pause mode, the command goes to the base
                     // executer and its parameters are not added to the trigger buffer entries.
@@ -203,7 +203,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             replaceKeyList.Add(new Tuple<string, string>("ComponentId", this.Component.ComponentId));
                             // The WaitSwitching value is "2" when the validator reports turbo
                             // blanking and "3" otherwise; the template name here is
-                            // "ExperimentTriggerMode.HardwareTrigger".
+                            // "ExperimentTriggerMode.Hardware".
                             replaceKeyList.Add(new Tuple<string, string>("WaitSwitching", this.validator.IsTurboBlankingEnabled ? "2" : "3"));
                             replaceKeyList.Add(new Tuple<string, string>("TriggerIn", TriggerPortName));
 
@@ -280,7 +280,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 return false;
             }
 
-            if (TriggerMode == ExperimentTriggerMode.HardwareTrigger)
+            if (TriggerMode == ExperimentTriggerMode.Hardware)
             {
                 // The buffer must be filled before ring-buffer mode starts, and either failure
                 // stops Start with a fatal error.
@@ -315,7 +315,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 return true;
             }
 
-            if (TriggerMode == ExperimentTriggerMode.HardwareTrigger)
+            if (TriggerMode == ExperimentTriggerMode.Hardware)
             {                               
                 // The ring buffer is stopped before the base executer stops.
                 this.StopRingBufferMode();
@@ -336,7 +336,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             bool ok = true;
 
-            if (this.TriggerMode == ExperimentTriggerMode.HardwareTrigger)
+            if (this.TriggerMode == ExperimentTriggerMode.Hardware)
             {
                 // Remember position in the ring buffer.
                 double value = 0.0;
@@ -371,7 +371,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 log.Debug(this.ToString() + "ResumeRingbufferMode()"); 
             }
 
-            if (this.TriggerMode == ExperimentTriggerMode.HardwareTrigger)
+            if (this.TriggerMode == ExperimentTriggerMode.Hardware)
             {                
                 // The saved index is cast to byte for the controller call. The pointer must be set
                 // before the buffer restarts, and a failure at either step adds a fatal error and

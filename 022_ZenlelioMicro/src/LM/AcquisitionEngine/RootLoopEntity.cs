@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 if (this.AcquisitionBlock.IsReallyExecuted)
                 {
-                    this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Executing;
+                    this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Progression;
 
                     // Send new experiment state to client b/c otherwise the client would see the experiment state 'Initializing'
                     // as long as 'focusHelper.EnsureFocusSurfaceDetermined' works.
@@ -444,7 +444,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // The block starts in Initializing with all progress counters at zero. Perform and the
             // perform paths later switch the state to Executing.
-            this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Initializing;
+            this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Preparing;
             this.Context.ExperimentState.ImagesAcquired = 0;
             this.Context.ExperimentState.TracksCount = 0;
             this.Context.ExperimentState.ChannelsCount = 0;
@@ -581,7 +581,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // Otherwise the client might skip the current acquisition block wrongly.
             if (this.AcquisitionBlock.IsReallyExecuted)
             {
-                this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Executing;
+                this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Progression;
 
                 // Send new experiment state to client b/c otherwise the client would see the experiment state 'Initializing'
                 // as long as PerformChild() works.
@@ -643,7 +643,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 throw new ArgumentNullException("RootLoopEntity.PerformFast() needs FocusHelper for correct operation!");
             }
 
-            this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Executing;
+            this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Progression;
 
             // The existing high level protocol is reused only when three conditions hold: the
             // experiment has a single block, a 'Main' protocol already exists, and the focus
@@ -854,7 +854,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                     // It is important that the ExperimentState stand now at "Executing".
                     // Otherwise the client might skip the current acquisition block wrongly.
-                    this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Executing;
+                    this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Progression;
 
                     // Send new experiment state to client b/c otherwise the client would see the experiment state "Initializing"
                     // as long as ExecuteSelectedProtocol works.
@@ -1149,7 +1149,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             switch (args.ProtocolState)
             {
                 case Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol.ProtocolRunStateChangedEventArgs.ProtocolRunState.Paused:
-                    this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Pausing;
+                    this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Paused;
                     this.SendExperimentState(true);
                     break;
 
@@ -1170,7 +1170,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 switch (this.Request.Command.CommandMode)
                 {
                     // Abort stops the low level protocol and reports Aborting to the client.
-                    case ExperimentCommand.CommandModeType.Abort:
+                    case ExperimentCommand.CommandModeType.Stop:
                         LowLevelProtocol.LowLevelProtocolManager.Instance.StopLowLevelProtocol();
                         this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Aborting;
                         this.SendExperimentState(true);
@@ -1184,10 +1184,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     // command to Idle so that a later change event does not resume again.
                     case ExperimentCommand.CommandModeType.Resume:
                         LowLevelProtocol.LowLevelProtocolManager.Instance.ResumeLowLevelProtocol();
-                        this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Resuming;
+                        this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Resumed;
                         this.SendExperimentState(true);
-                        this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Executing;
-                        this.Request.Command.CommandMode = ExperimentCommand.CommandModeType.Idle;
+                        this.Context.ExperimentState.ExperimentState = Zenlelio.Micro.Devices.ExperimentStateData.State.Progression;
+                        this.Request.Command.CommandMode = ExperimentCommand.CommandModeType.NoCommand;
                         this.SendExperimentState(true);
                         break;
 

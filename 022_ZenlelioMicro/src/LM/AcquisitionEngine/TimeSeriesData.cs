@@ -14,7 +14,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {
-  [DimensionSetup("TimeSeriesSetup", ExperimentBlockAttribute.ContextMode.ACQUISITION, DimensionSetupAttribute.DimensionIndex.T)]
+  [DimensionSetup("TimeSeriesSetup", ExperimentBlockAttribute.ContextMode.Acquisition, DimensionSetupAttribute.DimensionIndex.T)]
   public class TimeSeriesData : TimeSeriesSetup, IAdditionalSetupInformation
   {
     public TimeSeriesData()
@@ -136,11 +136,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         // A unit not listed here leaves IntervalInSeconds unchanged.
         switch (IntervalUnit)
         {
-          case TimeUnit.MILLISECOND: IntervalInSeconds = TimeSeriesSetup.TimeSpanFromMilliseconds(Interval).TotalSeconds; break;
-          case TimeUnit.SECOND: IntervalInSeconds = Interval; break;
-          case TimeUnit.MINUTE: IntervalInSeconds = TimeSpan.FromMinutes(Interval).TotalSeconds; break;
-          case TimeUnit.HOUR: IntervalInSeconds = TimeSpan.FromHours(Interval).TotalSeconds; break;
-          case TimeUnit.DAY: IntervalInSeconds = TimeSpan.FromDays(Interval).TotalSeconds; break;
+          case TimeUnit.ms: IntervalInSeconds = TimeSeriesSetup.TimeSpanFromMilliseconds(Interval).TotalSeconds; break;
+          case TimeUnit.s: IntervalInSeconds = Interval; break;
+          case TimeUnit.min: IntervalInSeconds = TimeSpan.FromMinutes(Interval).TotalSeconds; break;
+          case TimeUnit.h: IntervalInSeconds = TimeSpan.FromHours(Interval).TotalSeconds; break;
+          case TimeUnit.days: IntervalInSeconds = TimeSpan.FromDays(Interval).TotalSeconds; break;
         }
     }
 
@@ -152,12 +152,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
       switch (DurationUnit)
       {
-        case TimeUnitExtended.MILLISECOND: DurationInSeconds = TimeSpan.FromMilliseconds(Duration).TotalSeconds; break;
-        case TimeUnitExtended.SECOND: DurationInSeconds = Duration; break;
-        case TimeUnitExtended.MINUTE: DurationInSeconds = TimeSpan.FromMinutes(Duration).TotalSeconds; break;
-        case TimeUnitExtended.HOUR: DurationInSeconds = TimeSpan.FromHours(Duration).TotalSeconds; break;
-        case TimeUnitExtended.DAY: DurationInSeconds = TimeSpan.FromDays(Duration).TotalSeconds; break;
-        case TimeUnitExtended.CYCLE:
+        case TimeUnitExtended.ms: DurationInSeconds = TimeSpan.FromMilliseconds(Duration).TotalSeconds; break;
+        case TimeUnitExtended.s: DurationInSeconds = Duration; break;
+        case TimeUnitExtended.min: DurationInSeconds = TimeSpan.FromMinutes(Duration).TotalSeconds; break;
+        case TimeUnitExtended.h: DurationInSeconds = TimeSpan.FromHours(Duration).TotalSeconds; break;
+        case TimeUnitExtended.days: DurationInSeconds = TimeSpan.FromDays(Duration).TotalSeconds; break;
+        case TimeUnitExtended.Cycles:
           // In cycle mode the seconds value is -1 and the cast truncates, so a Duration of 25 or
           // 25.7 both give 25 cycles.
           DurationInSeconds = - 1;

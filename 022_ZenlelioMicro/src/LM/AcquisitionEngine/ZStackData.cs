@@ -7,7 +7,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {
-  [DimensionSetup("ZStackSetup", ExperimentBlockAttribute.ContextMode.ACQUISITION, DimensionSetupAttribute.DimensionIndex.Z)]
+  [DimensionSetup("ZStackSetup", ExperimentBlockAttribute.ContextMode.Acquisition, DimensionSetupAttribute.DimensionIndex.Z)]
   public class ZStackData : ZStackSetup
   {
     public ZStackData()

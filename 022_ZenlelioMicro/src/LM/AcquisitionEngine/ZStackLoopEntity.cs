@@ -236,7 +236,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 {
                     this.Context.ExperimentState.ZStackCurrent = n + 1;
 
-                    this.Context.ExperimentState.ExperimentState = ExperimentStateData.State.AcquisitionImages;
+                    this.Context.ExperimentState.ExperimentState = ExperimentStateData.State.Progression;
 
                     if (isProtocolMode)
                     {
@@ -336,7 +336,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     focusPos = startPosition + (isUpDirection ? 1 : -1) * ((newZStackIndex - 1) * sliceStepSize);
                 }
 
-                this.Context.ExperimentState.ExperimentState = ExperimentStateData.State.AcquisitionImages;
+                this.Context.ExperimentState.ExperimentState = ExperimentStateData.State.Progression;
 
                 if (log.IsDebugEnabled)
                 {

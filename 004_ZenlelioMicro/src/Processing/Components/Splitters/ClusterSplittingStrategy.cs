@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.Processing.Components.Splitters
 
         public IEnumerable<ImageAccessor> Split(ImageAccessor image)
         {
-            var containedDimensions = image.GetBounds().GetContainedDimensions(true);
+            var containedDimensions = image.GetBounds().GetContainedDimensions(onlyIndependentDimensionts: true);
             // Except also drops repeated dimensions. If every contained dimension is a cluster
             // dimension, an empty set is passed on.
             var spliitDimensions = containedDimensions.Except(this.clusterDimensions);

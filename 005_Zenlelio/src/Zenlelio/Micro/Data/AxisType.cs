@@ -18,8 +18,6 @@ namespace Zenlelio.Micro.Data
 		/// </summary>
 		XYAbscissa,
 		// Names that callers of another version use
-		XAxis = Abscissa,
-		YAxis = Ordinate,
 		Numeric = 3,
 		Category = 4,
 		Value = 5,

@@ -770,7 +770,7 @@ namespace Zenlelio.Micro.Data
                 {
                     if (!ps.Visible)
                     {
-                        if (this.selectedGrouping == ChartDataGrouping.Separated)
+                        if (this.selectedGrouping == ChartDataGrouping.Separate)
                         {
                             // In separated mode, each plot's block starts one block further right,
                             // including blocks of hidden plots. This keeps the handles lined up
@@ -786,7 +786,7 @@ namespace Zenlelio.Micro.Data
                     }
                     else if (!ps.Selected)
                     {
-                        if (this.selectedGrouping == ChartDataGrouping.Separated)
+                        if (this.selectedGrouping == ChartDataGrouping.Separate)
                         {
                             width += (this.xAxisBottom.BoundingRect.Width + 2.0 * inflateX) / this.ChartPlotSettingsCollection.Count;
                         }
@@ -825,7 +825,7 @@ namespace Zenlelio.Micro.Data
                                     }
                                 }
 
-                                if (this.selectedGrouping == ChartDataGrouping.Separated)
+                                if (this.selectedGrouping == ChartDataGrouping.Separate)
                                 {
                                     width += (this.xAxisBottom.BoundingRect.Width + 2.0 * inflateX) / this.ChartPlotSettingsCollection.Count;
                                 }
@@ -842,7 +842,7 @@ namespace Zenlelio.Micro.Data
                             // selection handles sit on the merged bars.
                             if (this.xAxisLabelsOffset > 1)
                             {
-                                if (this.selectedGrouping == ChartDataGrouping.Separated)
+                                if (this.selectedGrouping == ChartDataGrouping.Separate)
                                 {
                                     labelsCount = this.xAxisBottom.ScaleInfo.MaxValueCount;
 
@@ -889,7 +889,7 @@ namespace Zenlelio.Micro.Data
                                 {
                                     if (labelsCountItems == labelsCount - 1 && this.xAxisLabelsOffset > 1)
                                     {
-                                        if (this.selectedGrouping == ChartDataGrouping.Separated)
+                                        if (this.selectedGrouping == ChartDataGrouping.Separate)
                                         {
                                             labelsCountTicks = this.xAxisBottom.ScaleInfo.MaxValueCount - labelsCountItems * this.xAxisLabelsOffset;
                                         }
@@ -1261,7 +1261,7 @@ namespace Zenlelio.Micro.Data
                     PlotSettings ps = this.ChartPlotSettingsCollection[i];
                     if (!ps.Visible)
                     {
-                        if (this.selectedGrouping == ChartDataGrouping.Separated)
+                        if (this.selectedGrouping == ChartDataGrouping.Separate)
                         {
                             width += (this.xAxisBottom.BoundingRect.Width + 2.0 * inflate) / this.ChartPlotSettingsCollection.Count;
                         }
@@ -1339,7 +1339,7 @@ namespace Zenlelio.Micro.Data
                             }
                         }
 
-                        if (this.selectedGrouping == ChartDataGrouping.Separated)
+                        if (this.selectedGrouping == ChartDataGrouping.Separate)
                         {
                             width += (this.xAxisBottom.BoundingRect.Width + 2.0 * inflate) / this.ChartPlotSettingsCollection.Count;
                         }
@@ -2143,7 +2143,7 @@ namespace Zenlelio.Micro.Data
             this.xAxisTop.ProcessChartableData(this.ChartPlotSettingsCollection, true);
 
             List<object> vals = new List<object>();
-            if (this.ChartDataSeriesCollection != null && this.selectedGrouping == ChartDataGrouping.Separated)
+            if (this.ChartDataSeriesCollection != null && this.selectedGrouping == ChartDataGrouping.Separate)
             {
                 // In separated mode, the x axis has one category block per plot. Its labels are
                 // 1..N unless a valid x-source series is set.
@@ -2590,7 +2590,7 @@ namespace Zenlelio.Micro.Data
                 return;
             }
 
-            if (this.selectedGrouping != ChartDataGrouping.Separated)
+            if (this.selectedGrouping != ChartDataGrouping.Separate)
             {
                 return;
             }
@@ -2835,7 +2835,7 @@ namespace Zenlelio.Micro.Data
         {
             // ErrorBarsTabChanged picks which kind of bar is drawn: 0 draws deviation bars and 1
             // draws error bars. A fixed value of 0 draws nothing.
-            if (bps.SourceForValuesStDev == SourceForValuesType.FromFixedValue && bps.StDevValue != 0 && bps.StDev != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 0)
+            if (bps.SourceForValuesStDev == SourceForValuesType.Fixed && bps.StDevValue != 0 && bps.StDev != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 0)
             {
                 this.DrawStDevFixedBars(dc, item, bps);
             }
@@ -2844,7 +2844,7 @@ namespace Zenlelio.Micro.Data
                 this.DrawStDevFromColumnsBars(dc, item, index, bps);
             }
 
-            if (bps.SourceForValuesErrBars == SourceForValuesType.FromFixedValue && bps.ErrorBarsValue != 0 && bps.ErrorBars != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 1)
+            if (bps.SourceForValuesErrBars == SourceForValuesType.Fixed && bps.ErrorBarsValue != 0 && bps.ErrorBars != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 1)
             {
                 this.DrawStErrFixedBars(dc, item, bps);
             }
@@ -2863,7 +2863,7 @@ namespace Zenlelio.Micro.Data
         /// <param name="index">The index.</param>
         private void DrawDevErrBarsSeparate(DrawingContext dc, BarItem item, BarPlotSettings bps, int index)
         {
-            if (bps.SourceForValuesStDev == SourceForValuesType.FromFixedValue && bps.StDevValue != 0 && bps.StDev != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 0)
+            if (bps.SourceForValuesStDev == SourceForValuesType.Fixed && bps.StDevValue != 0 && bps.StDev != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 0)
             {
                 this.DrawStDevFixedBars(dc, item, bps);
             }
@@ -2872,7 +2872,7 @@ namespace Zenlelio.Micro.Data
                 this.DrawStDevFromColumnsBars(dc, item, index, bps);
             }
 
-            if (bps.SourceForValuesErrBars == SourceForValuesType.FromFixedValue && bps.ErrorBarsValue != 0 && bps.ErrorBars != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 1)
+            if (bps.SourceForValuesErrBars == SourceForValuesType.Fixed && bps.ErrorBarsValue != 0 && bps.ErrorBars != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 1)
             {
                 this.DrawStErrFixedBars(dc, item, bps);
             }
@@ -2939,7 +2939,7 @@ namespace Zenlelio.Micro.Data
         /// <returns>The standard deviation.</returns>
         private double CalculateStDev(int index)
         {
-            ObservableCollection<object> values = this.ChartDataSeriesCollection[index].Values;
+            List<object> values = this.ChartDataSeriesCollection[index].Values;
             double mean = 0.0;
             int count = values.Count;
 
@@ -2971,7 +2971,7 @@ namespace Zenlelio.Micro.Data
         /// <returns>The standard error.</returns>
         private double CalculateStErr(int index)
         {
-            ObservableCollection<object> values = this.ChartDataSeriesCollection[index].Values;
+            List<object> values = this.ChartDataSeriesCollection[index].Values;
             int count = values.Count;
             double tmp = 0.0;
             double tmp2 = this.CalculateStDev(index);
@@ -3169,7 +3169,7 @@ namespace Zenlelio.Micro.Data
                 PlotSettings currentPs = this.ChartPlotSettingsCollection[k];
                 if (currentPs.PlotType != CategoryPlotType.Line)
                 {
-                    if (this.selectedGrouping == ChartDataGrouping.Separated)
+                    if (this.selectedGrouping == ChartDataGrouping.Separate)
                     {
                         // Non-line plots still take a block in separated mode, so the line blocks
                         // stay lined up with the bar blocks.
@@ -3186,7 +3186,7 @@ namespace Zenlelio.Micro.Data
                 LinePlotSettings lps = (LinePlotSettings)(object)currentPs;
                 if (!lps.Visible)
                 {
-                    if (this.selectedGrouping == ChartDataGrouping.Separated)
+                    if (this.selectedGrouping == ChartDataGrouping.Separate)
                     {
                         width += (this.xAxisBottom.BoundingRect.Width + 2.0 * inflate) / this.ChartPlotSettingsCollection.Count;
                     }
@@ -3382,7 +3382,7 @@ namespace Zenlelio.Micro.Data
                             labelsCountTicks = this.xAxisLabelsOffset;
                             if (labelsCounter == labelsCount - 1 && this.xAxisLabelsOffset > 1)
                             {
-                                if (this.selectedGrouping == ChartDataGrouping.Separated)
+                                if (this.selectedGrouping == ChartDataGrouping.Separate)
                                 {
                                     labelsCountTicks = this.xAxisBottom.ScaleInfo.MaxValueCount - labelsCounter * this.xAxisLabelsOffset;
                                 }
@@ -3520,7 +3520,7 @@ namespace Zenlelio.Micro.Data
                     }
                 }
 
-                if (this.selectedGrouping == ChartDataGrouping.Separated)
+                if (this.selectedGrouping == ChartDataGrouping.Separate)
                 {
                     width += (this.xAxisBottom.BoundingRect.Width + 2.0 * inflate) / this.ChartPlotSettingsCollection.Count;
                 }
@@ -3540,7 +3540,7 @@ namespace Zenlelio.Micro.Data
         /// <param name="index">The index.</param>
         private void DrawDevAndErrLines(DrawingContext dc, LineItem item, LinePlotSettings lps, int index)
         {
-            if (lps.SourceForValuesStDev == SourceForValuesType.FromFixedValue && lps.StDevValue != 0 && lps.StDev != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 0)
+            if (lps.SourceForValuesStDev == SourceForValuesType.Fixed && lps.StDevValue != 0 && lps.StDev != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 0)
             {
                 this.DrawStDevFixedLines(dc, item, lps);
             }
@@ -3549,7 +3549,7 @@ namespace Zenlelio.Micro.Data
                 this.DrawStDevFromColumnsLines(dc, item, lps, index);
             }
 
-            if (lps.SourceForValuesErrBars == SourceForValuesType.FromFixedValue && lps.ErrorBarsValue != 0 && lps.ErrorBars != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 1)
+            if (lps.SourceForValuesErrBars == SourceForValuesType.Fixed && lps.ErrorBarsValue != 0 && lps.ErrorBars != StDevErrorBarsType.None && this.ErrorBarsTabChanged == 1)
             {
                 this.DrawStErrFixedLines(dc, item, lps);
             }
@@ -3721,7 +3721,7 @@ namespace Zenlelio.Micro.Data
 
                 this.DrawBarsInterleaved(labelsCount, dc);
             }
-            else if (this.selectedGrouping == ChartDataGrouping.Separated)
+            else if (this.selectedGrouping == ChartDataGrouping.Separate)
             {
                 labelsCount = this.xAxisBottom.ScaleInfo.MaxValueCount;
                 if (this.xAxisLabelsOffset > 1)

@@ -26,7 +26,6 @@ namespace Zenlelio.Micro.Data
 		/// </summary>
 		ConnectorCenterArea,
 		// Names that callers of another version use
-		ConnectorLine = ConnectorLineArea,
 		Left = 5,
 		Right = 6,
 		Connector = 7,

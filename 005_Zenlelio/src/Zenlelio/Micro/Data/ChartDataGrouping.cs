@@ -13,8 +13,6 @@ namespace Zenlelio.Micro.Data
 		/// Interleaved
 		/// </summary>
 		Interleaved,
-		// Names that callers of another version use: they act as the default
-		Separated = Separate,
 		// Names that callers of another version use
 		Value = 2,
 		Together = 3,

@@ -23,8 +23,6 @@ namespace Zenlelio.Micro.Data
 		/// </summary>
 		CaliperY,
 		// Names that callers of another version use
-		XCaliper = CaliperX,
-		YCaliper = CaliperY,
 		MeasurementMode = 4,
 		None = 5,
 		Intensity = 6,

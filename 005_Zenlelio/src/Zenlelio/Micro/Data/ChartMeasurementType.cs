@@ -21,5 +21,6 @@ namespace Zenlelio.Micro.Data
 		XCaliper = 3,
 		Point = 4,
 		Line = 5,
+		HorizontalInput = 6,
 	}
 }

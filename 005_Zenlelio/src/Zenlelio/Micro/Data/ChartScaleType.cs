@@ -15,6 +15,6 @@ namespace Zenlelio.Micro.Data
         /// <summary>
         /// Delta of successive values of coordinate is steadily decreasing along axis.
         /// </summary>
-        Logarithmic
+        Logarithmic,
     }
 }

@@ -93,9 +93,6 @@ namespace Zenlelio.Micro.Data
         ClassicSectionChart, //normal
         SquareSectionChart, //in future version issue
         // Names that callers of another version use
-        Horizontal = HorizontalSectionChart,
-        Vertical = VerticalSectionChart,
-        Square = SquareSectionChart,
         None = 4,
         NotSectioned = 5,
         Multi = 6,
@@ -161,8 +158,6 @@ namespace Zenlelio.Micro.Data
     {
         Fixed,
         FromColumns,
-        // Names that callers of another version use: they act as the default
-        FromFixedValue = Fixed,
     }
 
     /// <summary>
@@ -174,8 +169,6 @@ namespace Zenlelio.Micro.Data
         None,
         OneSided,
         TwoSided,
-        // Names that callers of another version use
-        BothSides = 3,
     }
 
     /// <summary>
@@ -202,10 +195,6 @@ namespace Zenlelio.Micro.Data
         tdOutside,
         tdCross,
         // Names that callers of another version use
-        None = tdNone,
-        Inside = tdInside,
-        Outside = tdOutside,
-        Across = tdCross,
         AfterScale = 4,
         InsideXScaleStroke = 5,
     }

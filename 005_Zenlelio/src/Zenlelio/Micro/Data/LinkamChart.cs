@@ -41,19 +41,19 @@ namespace Zenlelio.Micro.Data
 
             this.ChType = ChartType.LinkamLine;
 
-            this.xAxisTime.Orientation = Chart.AxisOrientation.Horizontal;
-            this.xAxisTime.LinePosition = Chart.AxisLinePosition.Bottom;
+            this.xAxisTime.Orientation = AxisOrientation.Horizontal;
+            this.xAxisTime.LinePosition = AxisLinePosition.Bottom;
             // Only the time axis adjusts its unit format automatically. The two vertical axes keep
             // the formats they are given.
             this.xAxisTime.AxisAutoFixUnitFormat = true;
 
 
-            this.yAxisTemperature.Orientation = Chart.AxisOrientation.Vertical;
-            this.yAxisTemperature.LinePosition = Chart.AxisLinePosition.Left;
+            this.yAxisTemperature.Orientation = AxisOrientation.Vertical;
+            this.yAxisTemperature.LinePosition = AxisLinePosition.Left;
             this.yAxisTemperature.AxisAutoFixUnitFormat = false;
 
-            this.yAxisPressure.Orientation = Chart.AxisOrientation.Vertical;
-            this.yAxisPressure.LinePosition = Chart.AxisLinePosition.Right;
+            this.yAxisPressure.Orientation = AxisOrientation.Vertical;
+            this.yAxisPressure.LinePosition = AxisLinePosition.Right;
             this.yAxisPressure.AxisAutoFixUnitFormat = false;
 
             // The time line starts at time 0 on the time axis.
@@ -671,7 +671,7 @@ namespace Zenlelio.Micro.Data
                     Point pt = new Point();
                     // On a linear scale the pixel value is measured from the axis minimum. Other
                     // scale types receive the raw value.
-                    if (this.xAxisTime.ScaleType == ChartAxis.AxisScaleTypeEnum.Linear)
+                    if (this.xAxisTime.ScaleType == ChartScaleType.Linear)
                         valX -= this.xAxisTime.MinValue;
 
                     double pixelValueX = xAxisTime.GetPixelValue(valX);
@@ -682,9 +682,9 @@ namespace Zenlelio.Micro.Data
 
 
                     // A line whose Axis is neither Left nor Right keeps Y at 0.
-                    if (lps.Axis == Chart.AxisLinePosition.Left)
+                    if (lps.Axis == AxisLinePosition.Left)
                     {
-                        if (this.yAxisTemperature.ScaleType == ChartAxis.AxisScaleTypeEnum.Linear)
+                        if (this.yAxisTemperature.ScaleType == ChartScaleType.Linear)
                             valY -= this.yAxisTemperature.MinValue;
 
                         double pixelValueY = yAxisTemperature.GetPixelValue(valY);
@@ -693,9 +693,9 @@ namespace Zenlelio.Micro.Data
                         pt.Y = PlottingArea.Bottom - pixelValueY;
                         pt.Y += PanTransform.Y;
                     }
-                    else if (lps.Axis == Chart.AxisLinePosition.Right)
+                    else if (lps.Axis == AxisLinePosition.Right)
                     {
-                        if (this.yAxisPressure.ScaleType == ChartAxis.AxisScaleTypeEnum.Linear)
+                        if (this.yAxisPressure.ScaleType == ChartScaleType.Linear)
                             valY -= this.yAxisPressure.MinValue;
 
                         double pixelValueY1 = yAxisPressure.GetPixelValue(valY);

@@ -21,6 +21,7 @@ using Zenlelio.Micro.Graphics;
 
 namespace Zenlelio.Micro.Data
 {
+    using IntervalScale = Zenlelio.Micro.Data.ChartScaleType;
     /// <summary>
     /// PhysiologyChart  
     /// Line chart that shows physiology measurement series over time, with a time axis
@@ -1520,7 +1521,7 @@ namespace Zenlelio.Micro.Data
             Key pressedKey = e.PressedKey;
 
             bool isKeyCtrl = false;
-            if (pressedKey == Key.LeftCtrl || pressedKey == Key.RightCtrl)
+            if (pressedKey == System.Windows.Input.Key.LeftCtrl || pressedKey == System.Windows.Input.Key.RightCtrl)
             {
                 isKeyCtrl = true;
             }

@@ -8,6 +8,7 @@ using Zenlelio.Micro.Graphics;
 
 namespace Zenlelio.Micro.Data
 {
+    using MarkType = Zenlelio.Micro.Data.StDevErrorBarsType;
 	public class UnmixingChart : Chart {
 		#region Events
 		public class InitPlotSettingsEventArgs : EventArgs {

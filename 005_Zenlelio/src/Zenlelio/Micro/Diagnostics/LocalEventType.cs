@@ -11,8 +11,6 @@ public enum LocalEventType
 	Trace,
 	Choice,
 	Close,
-	// Names that callers of another version use: they act as the default
-	Informational = Info,
 	// Names that callers of another version use
 	InternalError = 6,
 }

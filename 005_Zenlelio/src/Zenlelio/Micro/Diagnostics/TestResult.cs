@@ -26,8 +26,6 @@ namespace Zenlelio.Micro.Diagnostics
             /// <summary>A test that has been started and has not yet ended.</summary>
             Running,
             /// <summary>The names the test view model uses: Success for <see cref="Ok"/>, Error for <see cref="ExceptionOccurred"/>.</summary>
-            Success = Ok,
-            Error = ExceptionOccurred
         }
 
         #endregion

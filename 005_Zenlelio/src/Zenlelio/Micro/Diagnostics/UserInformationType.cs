@@ -37,6 +37,5 @@ public enum UserInformationType
 	// its components wins, an error is any level from ErrorTemporary on), so a success lies below
 	// every level and a temporary error counts as an error.
 	SuccessFull = -1,
-	ErrorTemporary = Error,
 	FatalError = 18
 }

@@ -8,6 +8,4 @@ public enum DocumentCollectionInsertPosition
 	First,
 	Last,
 	BeforeActive,
-	// Names that callers of another version use
-	End = Last
 }

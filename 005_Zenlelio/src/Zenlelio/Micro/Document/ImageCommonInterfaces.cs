@@ -41,10 +41,6 @@ namespace Zenlelio.Micro.Document
         ImageData = 1 << 12,
         OverlayChanged = 1 << 13,
         // Names that callers of another version use
-        MetadataChanged = Metadata,
-        Overlay = OverlayChanged,
-        Dimensions = DimensionChanged,
-        FullRefresh = All,
         MustRedraw = 1 << 14,
         Structure = 1 << 15,
         NewData = 1 << 16,

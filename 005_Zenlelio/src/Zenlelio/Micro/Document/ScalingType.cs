@@ -11,6 +11,10 @@ namespace Zenlelio.Micro.Document
         Theoretic,
         Measured,
         Derived,
-        Calibrated
+        Calibrated,
+        // Names that the scaling screens (017) use: the display kinds, and the long names of the above
+        Pixel,
+        Objective,
+        Instrument,
     }
 }

@@ -478,7 +478,7 @@ namespace Zenlelio.Micro.Jobs
                     // An OperationCanceledException, as thrown by CheckCancel, counts as
                     // cancellation rather than error.
                     status = (this.LastError as OperationCanceledException) == null
-                        ? CompletionStatus.Error : CompletionStatus.Cancelled;
+                        ? CompletionStatus.ErrorOccurred : CompletionStatus.Cancelled;
                 }
                 else if (this.CancellationToken.IsCancellationRequested)
                 {

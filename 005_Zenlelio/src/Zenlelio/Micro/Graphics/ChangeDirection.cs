@@ -7,10 +7,7 @@ namespace Zenlelio.Micro.Graphics
     {
         Ascending = 0,
         Descending = 1,
-        XInc = Ascending,
         // Names that callers of another version use
-        Forward = Ascending,
-        Reverse = Descending,
         LeftToRight = 2,
         RightToLeft = 3,
         TopToBottom = 4,

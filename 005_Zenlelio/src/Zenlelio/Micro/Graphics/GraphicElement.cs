@@ -57,7 +57,6 @@ namespace Zenlelio.Micro.Graphics
             RectRotater,
             ReferenceCenter,
             // Names that callers of another version use
-            Default = Rectangle,
             HandleDrawing = 14,
         }
 

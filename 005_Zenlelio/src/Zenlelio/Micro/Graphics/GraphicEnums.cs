@@ -41,13 +41,6 @@ namespace Zenlelio.Micro.Graphics
         UpwardsDiagonal,
         Cross,
         DiagonalCross,
-        // Names that callers of another version use
-        Empty = None,
-        HorizontalHatch = HorizontalLine,
-        VerticalHatch = VerticalLine,
-        CrossDiagonalHatch = DiagonalCross,
-        ForwardDiagonalHatch = DownwardsDiagonal,
-        BackwardDiagonalHatch = UpwardsDiagonal,
     }
 
     /// <summary>
@@ -80,7 +73,6 @@ namespace Zenlelio.Micro.Graphics
         /// </summary>
         All,
         // Names that callers of another version use
-        None = NoEdit,
         ProhibitMove = 1 << 3,
         ProhibitSize = 1 << 4,
         Position = 1 << 5,
@@ -220,13 +212,6 @@ namespace Zenlelio.Micro.Graphics
         InvisibleOnImage = 0x0400,
         Protected = 0x0800,
         // Names that callers of another version use
-        IsVisible = Visible,
-        MoveLock = ElementsNoMove,
-        NonMovable = ElementsNoMove,
-        SizeLock = ElementsNoResize,
-        SelectionLock = ElementsNoSelect,
-        NonSelectable = ElementsNoSelect,
-        NoInteraction = ElementsNoAction,
         ExcludeFromSpecialArrangements = 1 << 12,
         System = 1 << 13,
         Annotation = 1 << 14,
@@ -268,9 +253,7 @@ namespace Zenlelio.Micro.Graphics
         // Names that callers of another version use
         ImageSubsetMetadata = 1 << 3,
         DocumentMetadata = 1 << 4,
-        FixedLayers = FixedLayer,
         ImageMetadata = 1 << 5,
-        Subset = SubsetLayer,
         Current = 1 << 6,
         All = 1 << 7,
     };
@@ -291,8 +274,6 @@ namespace Zenlelio.Micro.Graphics
         /// </summary>
         EditGraphics,
         // Names that callers of another version use
-        Draw = DrawGraphics,
-        Edit = EditGraphics,
         Normal = 2,
         Transform = 3,
         Touch = 4,
@@ -343,8 +324,6 @@ namespace Zenlelio.Micro.Graphics
         Dotted = 6,
         Simple = 7,
         // Names that callers of another version use
-        Dashed = Dash,
-        Normal = Solid,
         Common = 8,
     }
 
@@ -389,8 +368,6 @@ namespace Zenlelio.Micro.Graphics
         // Names that callers of another version use
         Fit = 3,
         Centered = 4,
-        // Names that callers of another version use
-        Uniform = Fit,
     }
 
     /// <summary>

@@ -43,10 +43,7 @@ namespace Zenlelio.Micro.Graphics
         ROI,
         RegionsOfInterest,
         UserGraphic,
-        Annotations = Annotation,
         // Names that callers of another version use
-        Roi = ROI,
-        BleachRegions = BleachRois,
         Analysis = 33,
         Controller = 34,
         Manipulation = 35,
@@ -65,8 +62,6 @@ namespace Zenlelio.Micro.Graphics
         TestTile = 48,
         Bleach = 49,
         SubsetOverlay = 50,
-        // Names that callers of another version use
-        MEASUREMENT = Measurement,
     }
 
     /// <summary>

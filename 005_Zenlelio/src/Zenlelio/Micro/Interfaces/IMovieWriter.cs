@@ -53,15 +53,6 @@ namespace Zenlelio.Micro.Interfaces
         InteractiveMeasurementExecution,
         // Names that callers of another version use: they act as the default
         NullValue,
-        ProcessingFunctionAction = ProcessingFunctionExecution,
-        FileCommandAction = FileCommand,
-        GUIActionAction = GUIAction,
-        GraphicElementActionAction = GraphicElementAction,
-        ShowWizardAction = WizardExecution,
-        SettingExecutionCommandAction = SettingsExecution,
-        AnalysisExecutionCommandAction = AnalysisExecution,
-        ExperimentExecutionCommandAction = ExperimentExecution,
-        InteractiveMeasurementExecutionCommandAction = InteractiveMeasurementExecution,
         // Names that callers of another version use
         ScriptOnlyAction = 11,
         DisplaySetting = 12,

@@ -33,6 +33,5 @@ namespace Zenlelio.Micro.LM
         /// </summary>
         Glycerine = 0x08,
 
-        Glycerol = Glycerine
     }
 }

@@ -38,7 +38,5 @@ namespace Zenlelio.Micro.Processing
         Hann,
         Hanning,
         Unknown,
-        HAMMING = Hamming,
-        None = Rectangular,
     }
 }

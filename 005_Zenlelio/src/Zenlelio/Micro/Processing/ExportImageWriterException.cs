@@ -25,8 +25,6 @@ namespace Zenlelio.Micro.Processing {
             None,
             FormalFileExists,
             MissingComponent,
-            FileError = FileIO,
-            Cancelled = UserAborted,
         }
 
         private bool canContinue;

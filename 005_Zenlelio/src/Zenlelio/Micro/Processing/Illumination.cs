@@ -17,6 +17,5 @@ namespace Zenlelio.Micro.Processing
         LightSheet,
         Generalized,
         TPE,
-        WideField = Wide,
     }
 }

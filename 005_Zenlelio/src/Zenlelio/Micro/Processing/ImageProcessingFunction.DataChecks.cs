@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing
                 this.attribute = attribute;
                 this.functionName = functionName;
 
-                if (this.attribute != null && this.attribute.SupportedImageTypes != SupportedImageTypes.None)
+                if (this.attribute != null && this.attribute.SupportedImageTypes != SupportedImageTypes.Unspecified)
                 {
                     // The image type check always reports index 0, whatever the input's position.
                     this.AddInputCheck((int index, IImage image) => { return IsSupported(this.attribute.SupportedImageTypes, image.GetType()); }, (string function, int index, IImage image) => { return ProcessingExceptionHelper.UnsupportedInputType(function, image.GetType(), 0, null); });

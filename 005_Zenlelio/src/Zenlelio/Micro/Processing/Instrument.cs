@@ -19,11 +19,5 @@ namespace Zenlelio.Micro.Processing
         NoForwardModel,
         _2PM,
         ApotomeMor,
-        SPIM = SPIMMicroscope,
-        ConfocalMicroscope = Confocal,
-        ConventionalMicroscope = WideField,
-        Spim = SPIMMicroscope,
-        Widefield = WideField,
-        None = NotSet,
     }
 }

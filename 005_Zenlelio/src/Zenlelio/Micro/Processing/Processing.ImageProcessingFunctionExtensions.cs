@@ -105,19 +105,19 @@ namespace Zenlelio.Micro.Processing
 			// from more than one of these is judged by the earliest one.
 			if (typeof(ImageDocument).IsAssignableFrom(imageType))
 			{
-				return !((supportedImageTypes & SupportedImageTypes.ImageDocument) == SupportedImageTypes.None);
+				return !((supportedImageTypes & SupportedImageTypes.ImageDocument) == SupportedImageTypes.Unspecified);
 			}
 			else if (typeof(ImageAccessor).IsAssignableFrom(imageType))
 			{
-				return !((supportedImageTypes & SupportedImageTypes.ImageAccessor) == SupportedImageTypes.None);
+				return !((supportedImageTypes & SupportedImageTypes.ImageAccessor) == SupportedImageTypes.Unspecified);
 			}
 			else if (typeof(ImageSubBlock).IsAssignableFrom(imageType))
 			{
-				return !((supportedImageTypes & SupportedImageTypes.SubBlock) == SupportedImageTypes.None);
+				return !((supportedImageTypes & SupportedImageTypes.SubBlock) == SupportedImageTypes.Unspecified);
 			}
 			else if (typeof(ImageSubBlockCollection).IsAssignableFrom(imageType))
 			{
-				return !((supportedImageTypes & SupportedImageTypes.SubBlockCollection) == SupportedImageTypes.None);
+				return !((supportedImageTypes & SupportedImageTypes.SubBlockCollection) == SupportedImageTypes.Unspecified);
 			}
 
 			// A type outside these four families is reported as unsupported, not as undetermined.
@@ -148,19 +148,19 @@ namespace Zenlelio.Micro.Processing
 			// instance.
 			if (image is ImageDocument)
 			{
-				return !((supportedImageTypes & SupportedImageTypes.ImageDocument) == SupportedImageTypes.None);
+				return !((supportedImageTypes & SupportedImageTypes.ImageDocument) == SupportedImageTypes.Unspecified);
 			}
 			else if (image is ImageAccessor)
 			{
-				return !((supportedImageTypes & SupportedImageTypes.ImageAccessor) == SupportedImageTypes.None);
+				return !((supportedImageTypes & SupportedImageTypes.ImageAccessor) == SupportedImageTypes.Unspecified);
 			}
 			else if (image is ImageSubBlock)
 			{
-				return !((supportedImageTypes & SupportedImageTypes.SubBlock) == SupportedImageTypes.None);
+				return !((supportedImageTypes & SupportedImageTypes.SubBlock) == SupportedImageTypes.Unspecified);
 			}
 			else if (image is ImageSubBlockCollection)
 			{
-				return !((supportedImageTypes & SupportedImageTypes.SubBlockCollection) == SupportedImageTypes.None);
+				return !((supportedImageTypes & SupportedImageTypes.SubBlockCollection) == SupportedImageTypes.Unspecified);
 			}
 
 			return false;

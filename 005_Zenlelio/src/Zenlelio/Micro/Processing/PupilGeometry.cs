@@ -17,8 +17,5 @@ namespace Zenlelio.Micro.Processing
         LinearXY,
         RingPhase9,
         Conventional,
-        RingPhase1 = PhaseRing1,
-        RingPhase2 = PhaseRing2,
-        RingPhase3 = PhaseRing3,
     }
 }

@@ -61,10 +61,6 @@ namespace Zenlelio.Micro.Processing
         /// The names the functions use: Metadata for <see cref="ImageMetadata"/>, Data and PixelData for
         /// <see cref="Pixels"/>, Dimensions for <see cref="ImageBounds"/>.
         /// </summary>
-        Metadata = ImageMetadata,
-        Data = Pixels,
-        PixelData = Pixels,
-        Dimensions = ImageBounds
     }
 
     /// <summary>
@@ -127,8 +123,6 @@ namespace Zenlelio.Micro.Processing
         // Names that callers of another version use: they act as the default
         None = 0,
         All = X|Y|Z|T|C|A,
-        AllDimensions = X|Y|Z|T|C|A,
-        NotSet = 0,
         Combined = 1 << 6,
         Complex = 1 << 7,
         Cpp = 1 << 8,
@@ -152,21 +146,8 @@ namespace Zenlelio.Micro.Processing
         Triple3 = 1 << 26,
         Unknown = 1 << 27,
         outOfFrame = 1 << 28,
-        XDimension = X,
-        DimensionX = X,
-        YDimension = Y,
-        DimensionY = Y,
-        DimensionZ = Z,
-        Xyz = XYZ,
-        xyz = XYZ,
-        DimensionXyz = XYZ,
-        CartesianXYZ = XYZ,
-        TwoDimensional = XY,
-        ThreeDimensional = XYZ,
 
         // Names that callers of another version use
-        _2D = XY,
-        _3D = XYZ,
         OneDimensional = 1 << 29,
         OneDimensionalInverse = 1 << 30,
         OneDimensionalInverse2d = 1 << 31
@@ -223,7 +204,6 @@ namespace Zenlelio.Micro.Processing
         All = 256,
         AllZTHS = 257,
         ColocalizeByChannel = 258,
-        Copy = None,
         Ignore = 260,
         ImageIndex = 261,
         LastIndex = 262,
@@ -239,8 +219,6 @@ namespace Zenlelio.Micro.Processing
         Stack = 272,
         TProcessZDim = 273,
         _2D = 274,
-        Channel = C,
-        Time = T,
         // Names that callers of another version use
         CurrentPage = 275,
 
@@ -277,7 +255,6 @@ namespace Zenlelio.Micro.Processing
         Normalized,
         Channels,
         UseMetadata,
-        Unchanged = SkipChannel,
     }
 
     /// <summary>
@@ -350,9 +327,6 @@ namespace Zenlelio.Micro.Processing
         Clip,
         Clear,
         Clamp,
-        KeepOriginal = KeepValues,
-        Preserve = KeepValues,
-        Leave = KeepValues,
     }
 
     /// <summary>
@@ -488,7 +462,6 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// The name the data checks use for <see cref="Unspecified"/>.
         /// </summary>
-        None = Unspecified
     }
     #endregion Enumerations
 }

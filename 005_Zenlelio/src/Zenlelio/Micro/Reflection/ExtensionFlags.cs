@@ -57,6 +57,5 @@ namespace Zenlelio.Micro.Reflection
 		/// <summary>
 		/// No flag set: the name the attribute cache uses for <see cref="Free"/>.
 		/// </summary>
-		NoFlags = Free
 	}
 }

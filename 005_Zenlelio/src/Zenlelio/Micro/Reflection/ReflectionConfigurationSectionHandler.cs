@@ -304,7 +304,7 @@ namespace Zenlelio.Micro.Reflection
                 st.SetAttributeValue("Guid", this.Guid);
             }
 
-            if (this.Flags != ExtensionFlags.NoFlags)
+            if (this.Flags != ExtensionFlags.Free)
             {
                 st.SetAttributeValue("Flags", this.Flags.ToString());
             }

@@ -28,10 +28,4 @@ public enum FileOperation
     /// <summary>
     ///     The Win32 names of the same operations (SHFILEOPSTRUCT.wFunc).
     /// </summary>
-    FO_MOVE = Move,
-    FO_COPY = Copy,
-    FO_DELETE = Delete,
-    FO_RENAME = Rename,
-    // Names that callers of another version use: they act as the default
-    FileOperationDelete = Delete,
 }

@@ -70,12 +70,4 @@ public enum FileOperationFlags
 
     /// <summary>Do not ask whether to confirm folder or file replacement. NT-only flag!</summary>
     NoUi = NoConfirmation | Silent | NoConfirmMakingDirectory | NoErrorUI, // Don't display any UI at all
-    // Names that callers of another version use: they act as the default
-    FileOperationFlagAllowUndo = AllowUndo,
-    FileOperationFlagNoConfirmMkDir = NoConfirmMakingDirectory,
-    FileOperationFlagNoConfirmation = NoConfirmation,
-    FileOperationFlagNoErrorUi = NoErrorUI,
-    FileOperationFlagSilent = Silent,
-    // Names that callers of another version use
-    FOF_ALLOWUNDO = AllowUndo,
 }

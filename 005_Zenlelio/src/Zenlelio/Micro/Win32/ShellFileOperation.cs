@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Win32
             shellFileOperationStruct = new SHFILEOPSTRUCT
             {
                 Window = IntPtr.Zero,
-                Func = (uint)FileOperation.FO_COPY,
+                Func = (uint)FileOperation.Copy,
                 From = string.Empty,
                 To = string.Empty,
                 AnyOperationsAborted = false,

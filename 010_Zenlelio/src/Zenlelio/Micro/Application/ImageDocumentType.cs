@@ -39,6 +39,5 @@ namespace Zenlelio.Micro.Application
         /// <summary>
         /// The name that other callers give to the live image.
         /// </summary>
-        LiveImage = Live,
     }
 }

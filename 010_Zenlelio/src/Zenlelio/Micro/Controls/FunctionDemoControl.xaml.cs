@@ -557,7 +557,7 @@ namespace Zenlelio.Micro.Controls
                         if (attr != null)
                         {
                             if (attr.Category == FunctionPropertyCategories.InputImage ||
-                                attr.Category == FunctionPropertyCategories.InputImageLengthy)
+                                attr.Category == FunctionPropertyCategories.InputImage)
                             {
                                 // propCount counts input properties across the whole type.
                                 // Example: for a function with two input image properties, the
@@ -580,7 +580,7 @@ namespace Zenlelio.Micro.Controls
                             }
 
                             if (attr.Category == FunctionPropertyCategories.OutputImage ||
-                                attr.Category == FunctionPropertyCategories.OutputImageLengthy)
+                                attr.Category == FunctionPropertyCategories.OutputImage)
                             {
                                 Stopwatch watch1 = Stopwatch.StartNew();
                                 // The output is zeroed before every run, so pixels a function

@@ -1212,7 +1212,7 @@ namespace Zenlelio.Micro.Controls
       }
       else
       {
-        this.editAdornerSpecialFolder = SpecialFolder.UserDATA;
+        this.editAdornerSpecialFolder = SpecialFolder.UserData;
       }
 
       if (selDocInfo != null)
@@ -1433,7 +1433,7 @@ namespace Zenlelio.Micro.Controls
           var iDocumentCollection = ItemsSource as IDocumentCollection;
           if (!iDocumentCollection.DocumentType.Equals("ReportTemplates"))
           {
-            this.editAdornerSpecialFolder = SpecialFolder.UserDATA;
+            this.editAdornerSpecialFolder = SpecialFolder.UserData;
           }
           else
           {
@@ -1535,7 +1535,7 @@ namespace Zenlelio.Micro.Controls
           }
           else
           {
-            this.editAdornerSpecialFolder = SpecialFolder.UserDATA;
+            this.editAdornerSpecialFolder = SpecialFolder.UserData;
           }
 
           this.editAdorner.Text = Path.GetFileNameWithoutExtension(docInfo.Name);
@@ -1621,7 +1621,7 @@ namespace Zenlelio.Micro.Controls
       this.newFromFileName = menu.Tag as string;
 
       this.ShowEditAdorner();
-      this.editAdornerSpecialFolder = SpecialFolder.UserDATA;
+      this.editAdornerSpecialFolder = SpecialFolder.UserData;
       this.editAdorner.Text = string.Empty;
 
       this.isInNewFromMode = true;
@@ -1697,8 +1697,8 @@ namespace Zenlelio.Micro.Controls
                  {
                    From = source,
                    To = newFileName,
-                   FileOperation = FileOperation.FO_COPY,
-                   FileOperationFlags = FileOperationFlags.FOF_ALLOWUNDO
+                   FileOperation = FileOperation.Copy,
+                   FileOperationFlags = FileOperationFlags.AllowUndo
                  };
 
         if (!op.Execute())
@@ -1768,7 +1768,7 @@ namespace Zenlelio.Micro.Controls
 
         if (!iDocumentCollection.DocumentType.Equals("ReportTemplates"))
         {
-          documentPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDATA);
+          documentPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
         }
         else
         {
@@ -1782,8 +1782,8 @@ namespace Zenlelio.Micro.Controls
         {
           From = fileDialog.FileName,
           To = source,
-          FileOperation = FileOperation.FO_COPY,
-          FileOperationFlags = FileOperationFlags.FOF_ALLOWUNDO
+          FileOperation = FileOperation.Copy,
+          FileOperationFlags = FileOperationFlags.AllowUndo
         };
 
         if (!op.Execute())
@@ -1867,8 +1867,8 @@ namespace Zenlelio.Micro.Controls
       {
         From = selectedItem.FileInfo.FullName,
         To = fileName,
-        FileOperation = FileOperation.FO_RENAME,
-        FileOperationFlags = FileOperationFlags.FOF_ALLOWUNDO
+        FileOperation = FileOperation.Rename,
+        FileOperationFlags = FileOperationFlags.AllowUndo
       };
 
       // When the rename fails, nothing else changes.
@@ -1993,8 +1993,8 @@ namespace Zenlelio.Micro.Controls
       var op = new ShellFileOperation
       {
         From = selectedItem.FileInfo.FullName,
-        FileOperation = FileOperation.FO_DELETE,
-        FileOperationFlags = FileOperationFlags.FOF_ALLOWUNDO
+        FileOperation = FileOperation.Delete,
+        FileOperationFlags = FileOperationFlags.AllowUndo
       };
 
       // Success is judged by the file being gone afterwards, not by Execute's result; if the file

@@ -475,8 +475,8 @@ namespace Zenlelio.Micro.ViewModels
                     }
                 }
 
-                subsetBounds.SetStart(ImageDimension.Channel, currentChannel);
-                subsetBounds.SetSize(ImageDimension.Channel, 1);
+                subsetBounds.SetStart(ImageDimension.C, currentChannel);
+                subsetBounds.SetSize(ImageDimension.C, 1);
             }
 
             ImageAccessor imageSubrect = imageAccessor.CreateAccessor(subsetBounds);
@@ -559,10 +559,10 @@ namespace Zenlelio.Micro.ViewModels
                         break;
                     }
                 }
-                subRectBounds.SetStart(CyriTix.ImageDimension.Channel, currentChannel);
-                subRectBounds.SetSize(CyriTix.ImageDimension.Channel, 1);
-                downSampleSubrectBounds.SetStart(CyriTix.ImageDimension.Channel, currentChannel);
-                downSampleSubrectBounds.SetSize(CyriTix.ImageDimension.Channel, 1);
+                subRectBounds.SetStart(CyriTix.ImageDimension.C, currentChannel);
+                subRectBounds.SetSize(CyriTix.ImageDimension.C, 1);
+                downSampleSubrectBounds.SetStart(CyriTix.ImageDimension.C, currentChannel);
+                downSampleSubrectBounds.SetSize(CyriTix.ImageDimension.C, 1);
             }
             List<Point> lowCostPts = new List<Point>();
             // At full scale the path is measured directly in image coordinates. Otherwise the

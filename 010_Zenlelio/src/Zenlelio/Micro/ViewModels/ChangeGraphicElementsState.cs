@@ -91,7 +91,7 @@ namespace Zenlelio.Micro.ViewModels
                     {
                         // A layer carrying either flag is left out. For example, a layer flagged
                         // only Resizable adds nothing to cachedLayers.
-                        if ((layer.LayerFlags & (GraphicLayerFlags.NonMovable | GraphicLayerFlags.Resizable)) == GraphicLayerFlags.None)
+                        if ((layer.LayerFlags & (GraphicLayerFlags.ElementsNoMove | GraphicLayerFlags.Resizable)) == GraphicLayerFlags.None)
                         {
                             foreach (var element in elements)
                             {

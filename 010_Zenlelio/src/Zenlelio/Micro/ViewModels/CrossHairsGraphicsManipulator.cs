@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             switch ( OperationMode )
             {
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     // Cleared on every Edit-mode press, so only a later move or a release away
                     // from the press point sets it again.
                     GeometryChanged = false;

@@ -387,7 +387,7 @@ namespace Zenlelio.Micro.ViewModels
             // A dimension change rebuilds everything just as assigning a new document does, while
             // an appearance change only repaints. If both hints are set, the dimension branch
             // wins.
-            if ( e.Hints.HasFlag(DataChangeHints.Dimensions) )
+            if ( e.Hints.HasFlag(DataChangeHints.DimensionChanged) )
             {
                 this.AdjustSizes();
                 this.UpdateViewSubset();
@@ -475,9 +475,9 @@ namespace Zenlelio.Micro.ViewModels
             {
                 this.ViewAspect.Synchronize(this.imageDocument.Bounds, new ImageDimension[] { ImageDimension.X,
                                                                                               ImageDimension.Y,
-                                                                                              ImageDimension.MOSAIC,
-                                                                                              ImageDimension.CHANNEL},
-                                                                       new ImageDimension[] { ImageDimension.SCENE });
+                                                                                              ImageDimension.M,
+                                                                                              ImageDimension.C},
+                                                                       new ImageDimension[] { ImageDimension.S });
 
                 this.DisplaySetting = this.imageDocument.Metadata.DisplaySetting;
                 // Removing before adding leaves exactly one subscription when the same setting
@@ -522,7 +522,7 @@ namespace Zenlelio.Micro.ViewModels
             // The accessor built here serves only the layers control; tile pixels come from
             // accessors created in the rendering methods.
             this.imageAccessor = this.imageDocument.CreateAccessor(this.ViewAspect.GetSubsetBounds(imageDocument.Bounds,
-                                                                                                   d => d == ImageDimension.CHANNEL));
+                                                                                                   d => d == ImageDimension.C));
 
             if ( this.layersControl != null )
                 this.layersControl.ItemsSource = this.imageAccessor.GetLayers();
@@ -791,8 +791,8 @@ namespace Zenlelio.Micro.ViewModels
 
             var bounds = this.ViewAspect.GetSubsetBounds(this.imageDocument.Bounds,
                                                          d => d == ImageDimension.X || d == ImageDimension.Y ||
-                                                              d == ImageDimension.MOSAIC || d == ImageDimension.CHANNEL ||
-                                                              (isMultiScene && d == ImageDimension.SCENE));
+                                                              d == ImageDimension.M || d == ImageDimension.C ||
+                                                              (isMultiScene && d == ImageDimension.S));
 
             if ( !isMultiScene )
             {

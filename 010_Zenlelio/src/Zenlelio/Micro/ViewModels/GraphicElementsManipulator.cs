@@ -326,7 +326,7 @@ namespace Zenlelio.Micro.ViewModels
 
                     // Handles in the Default or HandleDrawing context can move the whole group;
                     // handles in any other context keep the drag on the current element.
-                    if ((HandleContext)this.CurrentDragHandle.OwnerContext == HandleContext.Default || (HandleContext)this.CurrentDragHandle.OwnerContext == HandleContext.HandleDrawing)
+                    if ((HandleContext)this.CurrentDragHandle.OwnerContext == HandleContext.Rectangle || (HandleContext)this.CurrentDragHandle.OwnerContext == HandleContext.HandleDrawing)
                     {
                         // check that the owner of handle is the manipulator whose index is currentElementId
                         if (this.CurrentDragHandle.Owner == this.graphicManipulators[this.currentElementId].Element)

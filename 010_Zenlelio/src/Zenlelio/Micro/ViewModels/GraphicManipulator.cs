@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.ViewModels
         /// </summary>
         private Point initialDragStartPoint = new Point();
         // Current operation mode.
-        private GraphicOperationMode operationMode = GraphicOperationMode.Edit;
+        private GraphicOperationMode operationMode = GraphicOperationMode.EditGraphics;
         // Current graphic state change.
         private GraphicsStateChange stateChange = null;
         // True, if the recorded state has changed.
@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.ViewModels
         // Forced transformation used to correct mouse Down point coordinates when graphic container are visually scaled
         private Transform transformation = null;
         // Stored modification context for move type
-        private GraphicEditFlags currentEditMode = GraphicEditFlags.None;
+        private GraphicEditFlags currentEditMode = GraphicEditFlags.NoEdit;
         /// <summary>
         /// Held weakly so the manipulator does not keep the view alive; once the target is
         /// collected, View reads as null.
@@ -605,7 +605,7 @@ namespace Zenlelio.Micro.ViewModels
                         }
                         break;
 
-                    case GraphicEditFlags.None:
+                    case GraphicEditFlags.NoEdit:
                         break;
 
                     default:
@@ -858,7 +858,7 @@ namespace Zenlelio.Micro.ViewModels
             if ( Element != null && Element.IsProtected ) return;
             // Double clicks on an element without edit rights, or with no current handle, go
             // straight to OnMouseDoubleClickCore.
-            if ( Element != null && Element.EditFlags != GraphicEditFlags.None && CurrentDragHandle != null )
+            if ( Element != null && Element.EditFlags != GraphicEditFlags.NoEdit && CurrentDragHandle != null )
             {
                 int context = (int)CurrentDragHandle.OwnerContext;
                 // A handle that has a parent edits the parent's text; otherwise it edits the
@@ -1021,7 +1021,7 @@ namespace Zenlelio.Micro.ViewModels
         protected void NotifyElementPropertyChanged( GraphicElement element, GraphicEditFlags editMode )
         {
             // Outside Edit mode, neither CurrentEditMode nor the element is notified.
-            if ( element != null && OperationMode == GraphicOperationMode.Edit )
+            if ( element != null && OperationMode == GraphicOperationMode.EditGraphics )
             {
                 CurrentEditMode = editMode;
                 // The element receives the flag's name as the property name, for example

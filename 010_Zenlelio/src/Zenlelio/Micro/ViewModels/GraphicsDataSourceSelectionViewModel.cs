@@ -71,7 +71,7 @@ namespace Zenlelio.Micro.ViewModels
                 // The item's value is the definition's ValuePath when it has one, otherwise its
                 // Id.
                 var newMetadataItem = new MetadataListItem(selectedDataSource.ValuePath != null ? selectedDataSource.ValuePath : selectedDataSource.Id,selectedDataSource.Text,selectedDataSource.LocalizeId);
-                newMetadataItem = newMetadataItem.Clone();
+                newMetadataItem = (MetadataListItem)newMetadataItem.Clone();
 
                 // Duplicates are found by value only, and the DataSourceList notification is
                 // raised only when an item was actually added.
@@ -101,7 +101,7 @@ namespace Zenlelio.Micro.ViewModels
             {
                 // The current item comes from the collection's default view, the same view that
                 // WPF bindings to this collection use.
-                var newMetadataItem = ((MetadataListItem)recentlyUsedDataSourceCollectionView.CurrentItem).Clone();
+                var newMetadataItem = (MetadataListItem)((MetadataListItem)recentlyUsedDataSourceCollectionView.CurrentItem).Clone();
 
                 var existingItem = activeLayer.FrequentDataSourceListItems.GetAtValue(newMetadataItem.Value);
                 if (existingItem == null)

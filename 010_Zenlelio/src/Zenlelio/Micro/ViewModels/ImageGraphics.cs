@@ -423,7 +423,7 @@ namespace Zenlelio.Micro.ViewModels
 
                 // The viewport path needs tracking on, Uniform alignment and a non-empty local
                 // viewport. Its extent is the size of the visible part, not the whole element.
-                if (this.IsRenderingOnViewportChangeEnabled && this.PictureAlignment == PictureAlignment.Uniform && !this.localViewport.IsEmpty)
+                if (this.IsRenderingOnViewportChangeEnabled && this.PictureAlignment == PictureAlignment.Fit && !this.localViewport.IsEmpty)
                 {
                     renderContext.ForceViewportRendering = true;
                     renderContext.ContainerExtent = new Size(this.localViewport.Width, this.localViewport.Height);

@@ -24,6 +24,7 @@ using Zenlelio.Micro.CoreControls;
 
 namespace Zenlelio.Micro.ViewModels
 {
+    using LineMode = Zenlelio.Micro.CoreControls.LineModes;
 	/// <summary>
 	/// The binding paths built below start with DataTargets or InputForm and set no Source, so they
 	/// resolve against the DataContext and expect this view model to be it.

@@ -377,7 +377,7 @@ namespace Zenlelio.Micro.ViewModels
                 // A finished job is taken out of ApplicationJobManager, but this row is still
                 // filled from it on this call. The row itself is removed when the list next
                 // rebuilds.
-                if (this.job.Status == JobStatus.Finished && ApplicationContext.Current != null)
+                if (this.job.Status == JobStatus.Completed && ApplicationContext.Current != null)
                 {
                     ApplicationJobManager.Instance.Remove(this.job);
                 }

@@ -309,11 +309,11 @@ namespace Zenlelio.Micro.ViewModels
                                                                                                     item.Job.Update();
                                                                                                     item.Update();
 
-                                                                                                    if (item.Job.Status == JobStatus.Finished)
+                                                                                                    if (item.Job.Status == JobStatus.Completed)
                                                                                                     {
                                                                                                         ApplicationJobManager.Instance.Remove(item.Job);
                                                                                                     }
-                                                                                                }, item => item != null && item.Job != null && item.Status == JobStatus.Finished);
+                                                                                                }, item => item != null && item.Job != null && item.Status == JobStatus.Completed);
 
         /// <summary>
         /// Each all-job action goes to every cached job, including hidden ones, and the command is

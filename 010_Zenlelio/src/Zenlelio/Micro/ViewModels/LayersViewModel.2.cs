@@ -520,14 +520,14 @@ namespace Zenlelio.Micro.ViewModels
                         // same collection; the eight entries always appear in this order, starting
                         // with None.
                         this.fillStyleListItems.Clear();
-                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.Empty, "None", "OverlayFormatChooser_None", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.Empty)));
+                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.None, "None", "OverlayFormatChooser_None", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.None)));
                         this.fillStyleListItems.Add(new MetadataListItem(FillStyle.Solid, "Solid", "OverlayFormatChooser_Solid", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.Solid)));
-                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.HorizontalHatch, "Horizontal Line", "OverlayFormatChooser_HorizontalLine", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.HorizontalHatch)));
-                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.VerticalHatch, "Vertical Line", "OverlayFormatChooser_VerticalLine", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.VerticalHatch)));
-                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.CrossDiagonalHatch, "Cross", "OverlayFormatChooser_Cross", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.CrossDiagonalHatch)));
+                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.HorizontalLine, "Horizontal Line", "OverlayFormatChooser_HorizontalLine", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.HorizontalLine)));
+                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.VerticalLine, "Vertical Line", "OverlayFormatChooser_VerticalLine", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.VerticalLine)));
+                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.DiagonalCross, "Cross", "OverlayFormatChooser_Cross", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.DiagonalCross)));
                         this.fillStyleListItems.Add(new MetadataListItem(FillStyle.DiagonalCross, "Diagonal Cross", "OverlayFormatChooser_DiagonalCross", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.DiagonalCross)));
-                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.ForwardDiagonalHatch, "Downwards Diagonal", "OverlayFormatChooser_DownwardsDiagonal", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.ForwardDiagonalHatch)));
-                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.BackwardDiagonalHatch, "Upwards Diagonal", "OverlayFormatChooser_UpwardsDiagonal", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.BackwardDiagonalHatch)));
+                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.DownwardsDiagonal, "Downwards Diagonal", "OverlayFormatChooser_DownwardsDiagonal", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.DownwardsDiagonal)));
+                        this.fillStyleListItems.Add(new MetadataListItem(FillStyle.UpwardsDiagonal, "Upwards Diagonal", "OverlayFormatChooser_UpwardsDiagonal", FillBrush.Create(brush, Brushes.DarkGray, FillStyle.UpwardsDiagonal)));
 
                         // The previously selected item was removed by the rebuild, so the entry is
                         // looked up again by the current fillStyle. Its value equals fillStyle, so

@@ -1002,7 +1002,7 @@ namespace Zenlelio.Micro.ViewModels
 		{
 			if ( imageDocument is object )
 			{
-				var bleachRoisLayer = imageDocument.Metadata.Layers.EnsureLayer(GraphicLayerUsage.BleachRegions);
+				var bleachRoisLayer = imageDocument.Metadata.Layers.EnsureLayer(GraphicLayerUsage.BleachRois);
 				bleachRoisLayer.IsPersistable = false;
 				bleachRoisLayer.LayerFlags |= GraphicLayerFlags.NonResolvable;
 			}
@@ -1196,7 +1196,7 @@ namespace Zenlelio.Micro.ViewModels
 					}
 				}
 			}
-			if ( layersSource.HasFlag(GraphicLayersSource.FixedLayers) )
+			if ( layersSource.HasFlag(GraphicLayersSource.FixedLayer) )
 			{
 				// FixedLayers is read once into a local so that the null check and the merge use
 				// the same value.

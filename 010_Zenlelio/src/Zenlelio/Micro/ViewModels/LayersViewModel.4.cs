@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.ViewModels
                 // The bleach-regions layer is requested from the document's own layer collection
                 // before that collection becomes Layers, so the layer is present in what this
                 // view-model exposes.
-                imageDocument.Metadata.Layers.EnsureLayer(GraphicLayerUsage.BleachRegions);
+                imageDocument.Metadata.Layers.EnsureLayer(GraphicLayerUsage.BleachRois);
 
                 this.Layers = imageDocument.Metadata.Layers;
 
@@ -233,7 +233,7 @@ namespace Zenlelio.Micro.ViewModels
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                 {
                     this.lineDrawStyleListItems.Add(new MetadataListItem(LineDrawStyle.Solid, "Solid", "OverlayFormatChooser_Solid", SharedResources.GetDashStyle(LineDrawStyle.Solid).Dashes));
-                    this.lineDrawStyleListItems.Add(new MetadataListItem(LineDrawStyle.Dashed, "Dashed", "OverlayFormatChooser_Dash", SharedResources.GetDashStyle(LineDrawStyle.Dashed).Dashes));
+                    this.lineDrawStyleListItems.Add(new MetadataListItem(LineDrawStyle.Dash, "Dashed", "OverlayFormatChooser_Dash", SharedResources.GetDashStyle(LineDrawStyle.Dash).Dashes));
                     this.lineDrawStyleListItems.Add(new MetadataListItem(LineDrawStyle.Dotted, "Dotted", "OverlayFormatChooser_Dotted", SharedResources.GetDashStyle(LineDrawStyle.Dotted).Dashes));
                 }));
             }

@@ -141,7 +141,7 @@ namespace Zenlelio.Micro.ViewModels
         //Opacity property for shapes
         private double opacity = 1;
         private double shaderOpacity = 1;
-        private LineDrawStyle lineDrawStyle = LineDrawStyle.Normal;
+        private LineDrawStyle lineDrawStyle = LineDrawStyle.Solid;
         private BorderEffect borderEffect;
         private LineEndingsStyle lineEndStyle;
         private LineEndingsStyle lineBeginStyle;

@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.ViewModels
                     // In draw mode determine which handle has been hit
                     this.CurrentDragHandle = this.GetNextDrawingHandle();
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     // Clearing GeometryChanged here lets OnMouseMoveCore set it again only if this
                     // drag actually moves something.
                     this.GeometryChanged = false;
@@ -319,7 +319,7 @@ namespace Zenlelio.Micro.ViewModels
                     }
 
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     if (null != this.CurrentDragHandle)
                     {
                         // Only whole-line moves go through GetHandleMoveStep; end-point drags use
@@ -390,7 +390,7 @@ namespace Zenlelio.Micro.ViewModels
                         if (this.secondPointSet)
                         {
                             // End drawing
-                            this.OperationMode = GraphicOperationMode.Edit;
+                            this.OperationMode = GraphicOperationMode.EditGraphics;
                             this.CurrentDragHandle = null;
                             this.NotifyElementPropertyChanged(this.lineGraphics, GraphicEditFlags.LimitMovementToContainerBounds | GraphicEditFlags.Resize);
                             this.SetDrawingFinished(true);
@@ -399,7 +399,7 @@ namespace Zenlelio.Micro.ViewModels
                         break;
                     }
 
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     break;
             }
         }

@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.ViewModels
                         // In draw mode determine which handle has been hit
                         this.CurrentDragHandle = this.GetNextDrawingHandle();
                         break;
-                    case GraphicOperationMode.Edit:
+                    case GraphicOperationMode.EditGraphics:
                         // Cleared on each press so that OnMouseMoveCore can record whether this
                         // drag moved the marker; OnMouseUpCore reads it.
                         this.GeometryChanged = false;
@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.ViewModels
                 case GraphicOperationMode.Drawing:
                     // Drawing ignores movement; the marker's position is set only on mouse-up.
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     if (null != this.CurrentDragHandle)
                     {
                         // Only context 0 goes through GetHandleMoveStep, which receives dx and dy
@@ -165,7 +165,7 @@ namespace Zenlelio.Micro.ViewModels
 
                     this.EndDrawing(e);
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     // The handle is kept after a click that moved nothing and cleared once the
                     // marker has been dragged.
                     if (this.GeometryChanged)
@@ -193,7 +193,7 @@ namespace Zenlelio.Micro.ViewModels
             // Leaving Drawing mode sends later mouse events through the edit branches. Capture is
             // released and the event is marked handled, so WPF handlers that skip handled events
             // ignore it.
-            this.OperationMode = GraphicOperationMode.Edit;
+            this.OperationMode = GraphicOperationMode.EditGraphics;
             this.CurrentDragHandle = null;
             Mouse.Capture(null);
             if (e != null)

@@ -95,7 +95,7 @@ namespace Zenlelio.Micro.ViewModels
                     {
                         // NonMovable layers are only left out of the reported layers. Their
                         // elements are still moved by Execute and Undo.
-                        if ((layer.LayerFlags & GraphicLayerFlags.NonMovable) == GraphicLayerFlags.None)
+                        if ((layer.LayerFlags & GraphicLayerFlags.ElementsNoMove) == GraphicLayerFlags.None)
                         {
                             foreach (var element in elements)
                             {

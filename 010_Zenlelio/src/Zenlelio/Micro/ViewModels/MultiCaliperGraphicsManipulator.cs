@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.ViewModels
             // Any switch into Edit mode, including the ones made at the end of creation, marks the
             // base line as finished. GetNextDrawingHandleCore and DrawGraphicElement then treat it
             // as done from then on.
-            if (propertyName.Equals("OperationMode") && OperationMode == GraphicOperationMode.Edit)
+            if (propertyName.Equals("OperationMode") && OperationMode == GraphicOperationMode.EditGraphics)
             {
                 baselineDrawn = true;
             }
@@ -305,7 +305,7 @@ namespace Zenlelio.Micro.ViewModels
                     // left press appends a new normal line pair.
                     CurrentDragHandle = GetNextDrawingHandle();
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     // Cleared at the start of an edit drag, so it records only whether this drag
                     // moved anything.
                     GeometryChanged = false;
@@ -331,7 +331,7 @@ namespace Zenlelio.Micro.ViewModels
                 case GraphicOperationMode.Create:
                     DrawGraphicElement(point);
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     if (CurrentDragHandle != null)
                     {
                         if ((int) CurrentDragHandle.OwnerContext == 0)
@@ -381,7 +381,7 @@ namespace Zenlelio.Micro.ViewModels
                         multiCaliperGraphics.BaseLines.RemoveAt(multiCaliperGraphics.BaseLines.Count - 1);
                     }
 
-                    OperationMode = GraphicOperationMode.Edit;
+                    OperationMode = GraphicOperationMode.EditGraphics;
 
                     CurrentDragHandle = null;
                     NotifyElementPropertyChanged(multiCaliperGraphics, GraphicEditFlags.GeometryChanged | GraphicEditFlags.TextChanged);
@@ -420,7 +420,7 @@ namespace Zenlelio.Micro.ViewModels
                         multiCaliperGraphics.Transform(transform);
 
                         //Reset mode to edit
-                        OperationMode = GraphicOperationMode.Edit;
+                        OperationMode = GraphicOperationMode.EditGraphics;
                         CurrentDragHandle = null;
                         NotifyElementPropertyChanged(multiCaliperGraphics, GraphicEditFlags.GeometryChanged | GraphicEditFlags.TextChanged);
                         SetDrawingFinished(true);

@@ -1011,7 +1011,7 @@ namespace Zenlelio.Micro.ViewModels
 
             System.Windows.Clipboard.Clear();
 
-            GraphicLayer roiLayer = this.Overlay.Layers.EnsureLayer(GraphicLayerUsage.Roi);
+            GraphicLayer roiLayer = this.Overlay.Layers.EnsureLayer(GraphicLayerUsage.ROI);
 
             foreach (GraphicElement ge in roiLayer.Elements)
             {
@@ -1235,7 +1235,7 @@ namespace Zenlelio.Micro.ViewModels
         /// </summary>
         public void DeleteROI()
         {
-            GraphicLayer roiLayer = this.Overlay.Layers.FindFirstLayer(GraphicLayerUsage.Roi.ToString());
+            GraphicLayer roiLayer = this.Overlay.Layers.FindFirstLayer(GraphicLayerUsage.ROI.ToString());
 
             if (roiLayer != null)
             {

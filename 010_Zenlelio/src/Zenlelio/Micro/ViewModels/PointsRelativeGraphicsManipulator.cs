@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.ViewModels
 
             // Clearing both flags makes the mouse handlers route drawing to the coordinate system
             // first and to the points afterwards; in edit mode the flags are left as they are.
-            if (this.pointsRelativeGraphics != null && this.OperationMode == GraphicOperationMode.Draw)
+            if (this.pointsRelativeGraphics != null && this.OperationMode == GraphicOperationMode.DrawGraphics)
             {
                 this.pointsRelativeGraphics.LocalCoordinateSystem.IsDrawingFinished = false;
                 this.pointsRelativeGraphics.Points.IsDrawingFinished = false;
@@ -211,7 +211,7 @@ namespace Zenlelio.Micro.ViewModels
 
             switch (this.OperationMode)
             {
-                case GraphicOperationMode.Draw:
+                case GraphicOperationMode.DrawGraphics:
                     if (!this.pointsRelativeGraphics.LocalCoordinateSystem.IsDrawingFinished)
                     {
                         this.LocalCoordinateSystemManipulator.OnMouseDown(point, e);
@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.ViewModels
                     }
 
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     // Only edit mode picks a drag handle, by hit-testing the pointer against all
                     // handles of the element; a miss leaves it null, so later moves change
                     // nothing.
@@ -266,7 +266,7 @@ namespace Zenlelio.Micro.ViewModels
 
             switch (this.OperationMode)
             {
-                case GraphicOperationMode.Draw:
+                case GraphicOperationMode.DrawGraphics:
                     if (!this.pointsRelativeGraphics.LocalCoordinateSystem.IsDrawingFinished)
                     {
                         this.LocalCoordinateSystemManipulator.OnMouseMove(point, e);
@@ -277,7 +277,7 @@ namespace Zenlelio.Micro.ViewModels
                     }
 
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     if (this.CurrentDragHandle != null)
                     {
                         this.MoveHandle(this.CurrentDragHandle, this.CurrentDragStartPoint, dx, dy);
@@ -306,7 +306,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             switch (this.OperationMode)
             {
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     // Ending an edit drag resets the cursor and, if a handle was held, marks the
                     // geometry as changed; the return below keeps the draw-mode completion check
                     // from running in edit mode.
@@ -321,7 +321,7 @@ namespace Zenlelio.Micro.ViewModels
                     }
 
                     return;
-                case GraphicOperationMode.Draw:
+                case GraphicOperationMode.DrawGraphics:
                     // The mouse up goes to whichever inner part is still unfinished; a mouse up
                     // that completes the coordinate system does not also reach the points
                     // manipulator, which starts with the next mouse down.
@@ -359,7 +359,7 @@ namespace Zenlelio.Micro.ViewModels
             // Switching to edit mode makes later mouse events hit-test handles instead of feeding
             // the inner manipulators; capture is released and the event marked handled so the
             // finishing click is not processed further.
-            this.OperationMode = GraphicOperationMode.Edit;
+            this.OperationMode = GraphicOperationMode.EditGraphics;
             this.CurrentDragHandle = null;
             Mouse.Capture(null);
             e.Handled = true;

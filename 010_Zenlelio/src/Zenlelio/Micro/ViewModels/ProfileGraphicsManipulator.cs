@@ -202,13 +202,13 @@ namespace Zenlelio.Micro.ViewModels
 
             switch (this.OperationMode)
             {
-                case GraphicOperationMode.Draw:
+                case GraphicOperationMode.DrawGraphics:
                     // In draw mode every press takes a fresh baseline handle from
                     // GetNextDrawingHandle; in edit mode no drag handle is chosen here and only
                     // GeometryChanged is reset.
                     this.CurrentDragHandle = this.GetNextDrawingHandle();
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     this.GeometryChanged = false;
                     break;
             }
@@ -242,7 +242,7 @@ namespace Zenlelio.Micro.ViewModels
 
             switch (this.OperationMode)
             {
-                case GraphicOperationMode.Draw:
+                case GraphicOperationMode.DrawGraphics:
                     // Drawing reshapes the baseline from the raw pointer; no move step is applied
                     // in draw mode.
                     this.DrawGraphicElement(point);
@@ -261,7 +261,7 @@ namespace Zenlelio.Micro.ViewModels
                     }
 
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     if (this.CurrentDragHandle != null)
                     {
                         // Only the translate handle (context 0) is stepped; the return value of
@@ -297,7 +297,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             switch (this.OperationMode)
             {
-                case GraphicOperationMode.Draw:
+                case GraphicOperationMode.DrawGraphics:
                     // The first mouse up only sets firstPointSet; the second one also sets
                     // secondPointSet, which allows click-and-click drawing besides drag drawing.
                     if (this.firstPointSet)
@@ -329,7 +329,7 @@ namespace Zenlelio.Micro.ViewModels
                     // skips the second RecalculateRotation at the end.
                     if (this.secondPointSet)
                     {
-                        this.OperationMode = GraphicOperationMode.Edit;
+                        this.OperationMode = GraphicOperationMode.EditGraphics;
                         this.CurrentDragHandle = null;
                         this.RecalculateRotation();
                         this.NotifyElementPropertyChanged(this.profileGraphics, GraphicEditFlags.Drawing | GraphicEditFlags.DrawingFinished);
@@ -338,7 +338,7 @@ namespace Zenlelio.Micro.ViewModels
                     }
 
                     break;
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     if (this.CurrentDragHandle != null)
                     {
                         // Releasing the marker handle returns without recalculating rotation,
@@ -360,7 +360,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             // Only draw mode reshapes the baseline here; the modifier keys are polled from the
             // keyboard rather than taken from the mouse event.
-            if (this.profileGraphics == null || this.OperationMode != GraphicOperationMode.Draw)
+            if (this.profileGraphics == null || this.OperationMode != GraphicOperationMode.DrawGraphics)
             {
                 return;
             }

@@ -255,13 +255,13 @@ namespace Zenlelio.Micro.ViewModels
         {
             switch (this.OperationMode)
             {
-                case GraphicOperationMode.Draw:
+                case GraphicOperationMode.DrawGraphics:
                     // In Draw mode every press starts from a fresh drawing handle, replacing any
                     // earlier drag handle.
                     this.CurrentDragHandle = this.GetNextDrawingHandle();
                     break;
 
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     // Each edit press starts with the change flag cleared, so only moves after
                     // this press can set it.
                     this.GeometryChanged = false;
@@ -305,11 +305,11 @@ namespace Zenlelio.Micro.ViewModels
 
             switch (this.OperationMode)
             {
-                case GraphicOperationMode.Draw:
+                case GraphicOperationMode.DrawGraphics:
                     this.DrawGraphicElement(point);
                     break;
 
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     if (this.CurrentDragHandle != null)
                     {
                         // Only handle 0 goes through GetHandleMoveStep, which receives dx and dy
@@ -349,7 +349,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             switch (this.OperationMode)
             {
-                case GraphicOperationMode.Draw:
+                case GraphicOperationMode.DrawGraphics:
                     if (this.alignedRectangle != null)
                     {
                         // Both sides under 3 means a click rather than a drag; a thin rectangle
@@ -381,13 +381,13 @@ namespace Zenlelio.Micro.ViewModels
 
                     // Switching to Edit and clearing the handle happens whether or not the click
                     // was expanded, so the next press edits instead of drawing.
-                    this.OperationMode = GraphicOperationMode.Edit;
+                    this.OperationMode = GraphicOperationMode.EditGraphics;
                     this.CurrentDragHandle = null;
                     this.NotifyElementPropertyChanged(this.alignedRectangle, GraphicEditFlags.Position | GraphicEditFlags.Size);
                     this.SetDrawingFinished(true); //绘制完毕
                     break;
 
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     // revert back to default cursor after mouse up
                     this.Container.Cursor = null;
                     break;
@@ -608,7 +608,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             // Only OnMouseMoveCore calls this in Draw mode, yet it still checks the mode and the
             // element itself.
-            if ((this.OperationMode != GraphicOperationMode.Draw) || (this.alignedRectangle == null))
+            if ((this.OperationMode != GraphicOperationMode.DrawGraphics) || (this.alignedRectangle == null))
             {
                 return;
             }

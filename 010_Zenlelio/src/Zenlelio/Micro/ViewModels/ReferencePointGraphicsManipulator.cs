@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             switch (OperationMode)
             {
-                case GraphicOperationMode.Edit:
+                case GraphicOperationMode.EditGraphics:
                     // Reset at each Edit-mode press; OnMouseUp sets it again when the release
                     // point differs from the press point.
                     GeometryChanged = false;

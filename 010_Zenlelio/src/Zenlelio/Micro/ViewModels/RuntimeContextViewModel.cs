@@ -6,6 +6,7 @@
  * clears it. Commands that need an image look it up on demand when none is held.
  */
 using System;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;

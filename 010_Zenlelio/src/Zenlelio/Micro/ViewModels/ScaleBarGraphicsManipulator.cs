@@ -219,13 +219,13 @@ namespace Zenlelio.Micro.ViewModels
 
       switch( this.OperationMode )
       {
-        case GraphicOperationMode.Draw:
+        case GraphicOperationMode.DrawGraphics:
           {
             this.CurrentDragHandle = this.GetNextDrawingHandle();
           }
           break;
 
-        case GraphicOperationMode.Edit:
+        case GraphicOperationMode.EditGraphics:
           {
             // Cleared on every edit press, so it reflects only changes made during this drag.
             this.GeometryChanged = false;
@@ -260,13 +260,13 @@ namespace Zenlelio.Micro.ViewModels
       // Now update current element.
       switch( OperationMode )
       {
-        case GraphicOperationMode.Draw:
+        case GraphicOperationMode.DrawGraphics:
           {
             DrawGraphicElement( point );
           }
           break;
 
-        case GraphicOperationMode.Edit:
+        case GraphicOperationMode.EditGraphics:
           {
             // Only handles can be moved with left button down. 
             if( null != this.CurrentDragHandle )
@@ -304,7 +304,7 @@ namespace Zenlelio.Micro.ViewModels
     protected override void OnMouseUpCore( Point point, MouseButtonEventArgs e )
     {
       // A release in Edit mode ends nothing here.
-      if( OperationMode != GraphicOperationMode.Draw )
+      if( OperationMode != GraphicOperationMode.DrawGraphics )
       {
         return;
       }
@@ -321,7 +321,7 @@ namespace Zenlelio.Micro.ViewModels
 
       if( secondPointSet )
       {
-        OperationMode = GraphicOperationMode.Edit;
+        OperationMode = GraphicOperationMode.EditGraphics;
         this.CurrentDragHandle = null;
         this.SetDrawingFinished( true );
       }
@@ -421,7 +421,7 @@ namespace Zenlelio.Micro.ViewModels
     /// </summary>
     private void DrawGraphicElement( Point currentPoint )
     {
-      if( scaleBarGraphics == null || OperationMode != GraphicOperationMode.Draw )
+      if( scaleBarGraphics == null || OperationMode != GraphicOperationMode.DrawGraphics )
       {
         return;
       }

@@ -492,7 +492,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             if (this.IsSubsetOverlayEnabled)
             {
-                this.Overlay.LayersSource = GraphicLayersSource.Subset;
+                this.Overlay.LayersSource = GraphicLayersSource.SubsetLayer;
             }
             else
             {

@@ -264,7 +264,7 @@ namespace Zenlelio.Micro.ViewModels
                                     catch (Exception ex)
                                     {
                                         methodResult = new TestResult();
-                                        methodResult.Result = TestResult.ResultCode.Error;
+                                        methodResult.Result = TestResult.ResultCode.ExceptionOccurred;
                                         // Invoke wraps an exception thrown by the test in a
                                         // TargetInvocationException, so the inner exception's
                                         // message is the test's own and is preferred.
@@ -289,7 +289,7 @@ namespace Zenlelio.Micro.ViewModels
                         if (result.Result == TestResult.ResultCode.Running)
                         {
                             // set running to Success if nothing has happended
-                            result.Result = TestResult.ResultCode.Success;
+                            result.Result = TestResult.ResultCode.Ok;
                         }
 
                         // if Failed or Error --> set parents
@@ -366,11 +366,11 @@ namespace Zenlelio.Micro.ViewModels
                             ev.Name = methodInfo.Name;
                             if (error == null)
                             {
-                                ev.Result = TestResult.ResultCode.Success;
+                                ev.Result = TestResult.ResultCode.Ok;
                             }
                             else
                             {
-                                ev.Result = TestResult.ResultCode.Error;
+                                ev.Result = TestResult.ResultCode.ExceptionOccurred;
                                 ev.Message = error.InnerException == null ? error.Message : error.InnerException.Message;
                             }
 

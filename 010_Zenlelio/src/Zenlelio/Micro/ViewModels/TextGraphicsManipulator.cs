@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.ViewModels
       base.OnMouseDownCore( point, e );
       // Starting a draw puts the text in Custom placement, which is where it stays for any box
       // dragged out to size.
-      if( this.OperationMode == GraphicOperationMode.Draw )
+      if( this.OperationMode == GraphicOperationMode.DrawGraphics )
       {
         GraphicElementText graphicElementText = this.textGraphics.TextCollection.GetTextElement( "Custom" );
         if( graphicElementText != null )
@@ -71,11 +71,11 @@ namespace Zenlelio.Micro.ViewModels
       // Only a release while drawing continues; Edit and every other mode return at once.
       switch( this.OperationMode )
       {
-        case GraphicOperationMode.Draw:
+        case GraphicOperationMode.DrawGraphics:
           {
           }
           break;
-        case GraphicOperationMode.Edit:
+        case GraphicOperationMode.EditGraphics:
           {
             return;
           }
@@ -101,7 +101,7 @@ namespace Zenlelio.Micro.ViewModels
 
         // Edit mode, the cleared drag handle and the finished flag end drawing, and the Bounds and
         // Text flags report both the new size and the new placement.
-        this.OperationMode = GraphicOperationMode.Edit;
+        this.OperationMode = GraphicOperationMode.EditGraphics;
         this.CurrentDragHandle = null;
         this.NotifyElementPropertyChanged( this.textGraphics, GraphicEditFlags.Bounds | GraphicEditFlags.Text );
         this.SetDrawingFinished( true );

@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
         /// The unit the editor currently measures in. A new instance always starts in Milliseconds,
         /// and Clone depends on that when it copies the source level through the property setter.
         /// </summary>
-        private TimeUnitExtended timeLineEditorViewLevel = TimeUnitExtended.Milliseconds;
+        private TimeUnitExtended timeLineEditorViewLevel = TimeUnitExtended.ms;
         # endregion private members
 
         #region resource
@@ -1039,22 +1039,22 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             // Example: from Milliseconds to Seconds, zoom 2 becomes 2000; from Milliseconds to
             // Cycles with a 250 ms cycle, it becomes 500.
             double tempCycleTimeInMs = TimeSeriesViewModel.GetCycleTimeMS();
-            if (oldFactor == TimeUnitExtended.Milliseconds)
+            if (oldFactor == TimeUnitExtended.ms)
             {
                 switch (newFactor)
                 {
-                    case TimeUnitExtended.Milliseconds:
+                    case TimeUnitExtended.ms:
                         break;
-                    case TimeUnitExtended.Seconds:
+                    case TimeUnitExtended.s:
                         this.ZoomFactor = this.ZoomFactor * 1000;
                         break;
-                    case TimeUnitExtended.Minutes:
+                    case TimeUnitExtended.min:
                         this.ZoomFactor = this.ZoomFactor * 1000 * 60;
                         break;
-                    case TimeUnitExtended.Hours:
+                    case TimeUnitExtended.h:
                         this.ZoomFactor = this.ZoomFactor * 1000 * 60 * 60;
                         break;
-                    case TimeUnitExtended.Days:
+                    case TimeUnitExtended.days:
                         this.ZoomFactor = this.ZoomFactor * 1000 * 60 * 60 * 24;
                         break;
                     case TimeUnitExtended.Cycles:
@@ -1064,22 +1064,22 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                         break;
                 }
             }
-            else if (oldFactor == TimeUnitExtended.Seconds)
+            else if (oldFactor == TimeUnitExtended.s)
             {
                 switch (newFactor)
                 {
-                    case TimeUnitExtended.Milliseconds:
+                    case TimeUnitExtended.ms:
                         this.ZoomFactor = this.ZoomFactor / 1000;
                         break;
-                    case TimeUnitExtended.Seconds:
+                    case TimeUnitExtended.s:
                         break;
-                    case TimeUnitExtended.Minutes:
+                    case TimeUnitExtended.min:
                         this.ZoomFactor = this.ZoomFactor * 60;
                         break;
-                    case TimeUnitExtended.Hours:
+                    case TimeUnitExtended.h:
                         this.ZoomFactor = this.ZoomFactor * 60 * 60;
                         break;
-                    case TimeUnitExtended.Days:
+                    case TimeUnitExtended.days:
                         this.ZoomFactor = this.ZoomFactor * 60 * 60 * 24;
                         break;
                     case TimeUnitExtended.Cycles:
@@ -1092,22 +1092,22 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                         break;
                 }
             }
-            else if (oldFactor == TimeUnitExtended.Minutes)
+            else if (oldFactor == TimeUnitExtended.min)
             {
                 switch (newFactor)
                 {
-                    case TimeUnitExtended.Milliseconds:
+                    case TimeUnitExtended.ms:
                         this.ZoomFactor = this.ZoomFactor / 1000 / 60;
                         break;
-                    case TimeUnitExtended.Seconds:
+                    case TimeUnitExtended.s:
                         this.ZoomFactor = this.ZoomFactor / 60;
                         break;
-                    case TimeUnitExtended.Minutes:
+                    case TimeUnitExtended.min:
                         break;
-                    case TimeUnitExtended.Hours:
+                    case TimeUnitExtended.h:
                         this.ZoomFactor = this.ZoomFactor * 60;
                         break;
-                    case TimeUnitExtended.Days:
+                    case TimeUnitExtended.days:
                         this.ZoomFactor = this.ZoomFactor * 60 * 24;
                         break;
                     case TimeUnitExtended.Cycles:
@@ -1118,22 +1118,22 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 }
             }
 
-            else if (oldFactor == TimeUnitExtended.Hours)
+            else if (oldFactor == TimeUnitExtended.h)
             {
                 switch (newFactor)
                 {
-                    case TimeUnitExtended.Milliseconds:
+                    case TimeUnitExtended.ms:
                         this.ZoomFactor = this.ZoomFactor / 1000 / 60 / 60;
                         break;
-                    case TimeUnitExtended.Seconds:
+                    case TimeUnitExtended.s:
                         this.ZoomFactor = this.ZoomFactor / 60 / 60;
                         break;
-                    case TimeUnitExtended.Minutes:
+                    case TimeUnitExtended.min:
                         this.ZoomFactor = this.ZoomFactor / 60;
                         break;
-                    case TimeUnitExtended.Hours:
+                    case TimeUnitExtended.h:
                         break;
-                    case TimeUnitExtended.Days:
+                    case TimeUnitExtended.days:
                         this.ZoomFactor = this.ZoomFactor * 24;
                         break;
                     case TimeUnitExtended.Cycles:
@@ -1143,23 +1143,23 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                         break;
                 }
             }
-            else if (oldFactor == TimeUnitExtended.Days)
+            else if (oldFactor == TimeUnitExtended.days)
             {
                 switch (newFactor)
                 {
-                    case TimeUnitExtended.Milliseconds:
+                    case TimeUnitExtended.ms:
                         this.ZoomFactor = this.ZoomFactor / 1000 / 60 / 60 / 24;
                         break;
-                    case TimeUnitExtended.Seconds:
+                    case TimeUnitExtended.s:
                         this.ZoomFactor = this.ZoomFactor / 60 / 60 / 24;
                         break;
-                    case TimeUnitExtended.Minutes:
+                    case TimeUnitExtended.min:
                         this.ZoomFactor = this.ZoomFactor / 60 / 24;
                         break;
-                    case TimeUnitExtended.Hours:
+                    case TimeUnitExtended.h:
                         this.ZoomFactor = this.ZoomFactor / 24;
                         break;
-                    case TimeUnitExtended.Days:
+                    case TimeUnitExtended.days:
                         break;
                     case TimeUnitExtended.Cycles:
                         this.ZoomFactor = this.ZoomFactor * 1 * tempCycleTimeInMs / 1000 / 60 / 60 / 24;
@@ -1175,19 +1175,19 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 // of 0 gives 0, which is clamped to 1E-12.
                 switch (newFactor)
                 {
-                    case TimeUnitExtended.Milliseconds:
+                    case TimeUnitExtended.ms:
                         this.ZoomFactor = this.ZoomFactor / tempCycleTimeInMs;
                         break;
-                    case TimeUnitExtended.Seconds:
+                    case TimeUnitExtended.s:
                         this.ZoomFactor = this.ZoomFactor * 1000 / tempCycleTimeInMs;
                         break;
-                    case TimeUnitExtended.Minutes:
+                    case TimeUnitExtended.min:
                         this.ZoomFactor = this.ZoomFactor * 1000 * 60 / tempCycleTimeInMs;
                         break;
-                    case TimeUnitExtended.Hours:
+                    case TimeUnitExtended.h:
                         this.ZoomFactor = this.ZoomFactor * 1000 * 60 * 60 / tempCycleTimeInMs;
                         break;
-                    case TimeUnitExtended.Days:
+                    case TimeUnitExtended.days:
                         this.ZoomFactor = this.ZoomFactor * 1000 * 60 * 60 * 24 / tempCycleTimeInMs;
                         break;
                     case TimeUnitExtended.Cycles:

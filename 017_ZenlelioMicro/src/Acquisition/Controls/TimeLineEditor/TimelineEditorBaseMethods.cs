@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 case TimeUnitExtended.H:
                     distance = span.TotalHours * unitSize;
                     break;
-                case TimeUnitExtended.Days:
+                case TimeUnitExtended.days:
                     distance = span.TotalDays * unitSize;
                     break;
                 case TimeUnitExtended.Cycles:
@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 case TimeUnitExtended.H:
                     timeSpanMs = timeNumber * 60 * 60000;
                     break;
-                case TimeUnitExtended.Days:
+                case TimeUnitExtended.days:
                     timeSpanMs = (timeNumber) * 24 * 60 * 60000;
                     break;
                 case TimeUnitExtended.Cycles:
@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                     var durationInHou = distance / unitSize;
                     timeSpanMilliseconds = durationInHou * 60 * 60000;
                     break;
-                case TimeUnitExtended.Days:
+                case TimeUnitExtended.days:
                     var durationInDays = distance / unitSize;
                     timeSpanMilliseconds = durationInDays * 24 * 60 * 60000;
                     break;
@@ -173,7 +173,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 case TimeUnitExtended.H:
                     computedDuration = durationInMS / 3600000;
                     break;
-                case TimeUnitExtended.Days:
+                case TimeUnitExtended.days:
                     computedDuration = durationInMS / 86400000;
                     break;
                 case TimeUnitExtended.Cycles:

@@ -1063,7 +1063,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
                 // it. With no cache nothing changes, but the reply is still sent.
                 if (this.cachedHardwareState != null)
                 {
-                    ActionManager.Instance.PerformExperimentAction(this.cachedHardwareState, false, ActionManager.Mode.Dispatch);
+                    ActionManager.Instance.PerformExperimentAction(this.cachedHardwareState, false, ActionManager.Mode.Now);
                     this.cachedHardwareState = null;
                 }
 
@@ -1246,7 +1246,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
                 ValidationInformation = new LowLevelProtocolExperimentValidationInformation();
 
                 // first of all reset all validators ...
-                ValidationInformation.BeginValidationResult = ExperimentValidationResult.Ok;
+                ValidationInformation.BeginValidationResult = ExperimentValidationResult.Valid;
                 // Every involved validator is reset before any command is added. A failing Reset
                 // marks the begin stage as Error, but validation still goes on.
                 foreach (var component in hardwareComponents.Values)
@@ -1264,7 +1264,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
                 }
 
                 // second validate the involved protocol entries ...
-                ValidationInformation.DoValidationResult = ExperimentValidationResult.Ok;
+                ValidationInformation.DoValidationResult = ExperimentValidationResult.Valid;
                 // Every named protocol is validated, not only 'Main', so commands in 'Tiles' reach
                 // the validators too. error is shared across protocols, and a text is appended to
                 // the description only if it is not already there.

@@ -404,8 +404,8 @@ namespace Zenlelio.Micro.Data.Controls
                 DataSeries dataSeries = sender as DataSeries;
 
                 // Update the plot settings of data series which are already exist in the chart
-                if (this.chart.SelectedChartType == ChartType.CategoryBarChart ||
-                    this.chart.SelectedChartType == ChartType.CategoryLineChart)
+                if (this.chart.SelectedChartType == ChartType.CategoryBar ||
+                    this.chart.SelectedChartType == ChartType.CategoryLine)
                 {
                     // The entry is updated only if the collection already holds the series key; a
                     // series the chart has no settings for is skipped, and the redraw still
@@ -416,7 +416,7 @@ namespace Zenlelio.Micro.Data.Controls
                         (this.chart as CategoryChart).IsDirty = true;
                     }
                 }
-                else if (this.chart.SelectedChartType == ChartType.StackedBarChart)
+                else if (this.chart.SelectedChartType == ChartType.StackedBar)
                 {
                     if ((this.chart as StackedBarChart).GetPlotSettingsCollection().Contains(dataSeries.Key))
                     {

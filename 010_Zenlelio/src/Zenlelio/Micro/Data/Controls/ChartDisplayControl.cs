@@ -821,7 +821,7 @@ namespace Zenlelio.Micro.Data.Controls
                     this.chartCanvases[0].Width = this.ActualWidth - scrollBarSize > 0 ? this.ActualWidth - scrollBarSize : 0;
                     this.chartCanvases[0].Height = this.ActualHeight - scrollBarSize > 0 ? this.ActualHeight - scrollBarSize : 0;
                 }
-                else if ((this.Viewer as ChartViewModel).SectionChartOrganization == SectionChartType.Horizontal)
+                else if ((this.Viewer as ChartViewModel).SectionChartOrganization == SectionChartType.HorizontalSectionChart)
                 {
                     //etwas Resizing
                     double spaceForAllCharts = defaultSize;
@@ -862,7 +862,7 @@ namespace Zenlelio.Micro.Data.Controls
                         this.grid.ColumnDefinitions[i].Width = new GridLength(spaceForAllCharts);
                     }
                 }
-                else if ((this.Viewer as ChartViewModel).SectionChartOrganization == SectionChartType.Vertical)
+                else if ((this.Viewer as ChartViewModel).SectionChartOrganization == SectionChartType.VerticalSectionChart)
                 {
                     // Same rule as horizontal, applied to height. For example, 3 charts in a
                     // 710-high panel get 700 / 3, about 233.3 each. For 4 charts, 700 / 4 = 175,
@@ -1110,7 +1110,7 @@ namespace Zenlelio.Micro.Data.Controls
                 viewModel.AttachChart(chart);
                 chartCanvas.Chart = chart;
             }
-            else if (viewModel.SectionChartOrganization == SectionChartType.Horizontal)
+            else if (viewModel.SectionChartOrganization == SectionChartType.HorizontalSectionChart)
             {
                 // maxchart is the number of loop passes, and anzahlCharts is the number of charts
                 // actually built. When the X-value series is among the columns it gets no chart of
@@ -1252,7 +1252,7 @@ namespace Zenlelio.Micro.Data.Controls
                     this.grid.UpdateLayout();
                 }
             }
-            else if (viewModel.SectionChartOrganization == SectionChartType.Vertical)
+            else if (viewModel.SectionChartOrganization == SectionChartType.VerticalSectionChart)
             {
                 // Vertical layout: the series and X-value rules are the same as in horizontal
                 // mode, but the charts are stacked in rows of a single Auto column.

@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Data.Controls
                 this.newChartControl = new PieChartSettingsControl();
                 this.newChartControl.Uid = "ChartSetting_Pie_ChartUid";
             }
-            else if (chartType == ChartType.Doughnut)
+            else if (chartType == ChartType.Donut)
             {
                 this.newChartControl = new DonutChartSettingsControl();
                 this.newChartControl.Uid = "ChartSetting_Donut_ChartUid";

@@ -1059,7 +1059,7 @@ public double ChannelTransparency
 		/// </summary>
 		private void InitChart()
 		{
-			this.Chart = (ImageHistogramChart)ChartFactory.CreateChart(ChartType.ImageHistogram);
+			this.Chart = (ImageHistogramChart)ChartFactory.CreateChart(ChartType.Histogram);
 
 			if (this.Chart == null)
 			{

@@ -366,7 +366,7 @@ namespace Zenlelio.Micro.Data.Controls
 		/// </summary>
 		private void InitChart()
 		{
-			Chart = (ImageProfileChart)ChartFactory.CreateChart(ChartType.ImageProfileChart);
+			Chart = (ImageProfileChart)ChartFactory.CreateChart(ChartType.ImageProfileLine);
 			if (Chart == null)
 				return;
 
@@ -452,7 +452,7 @@ namespace Zenlelio.Micro.Data.Controls
 					return;
 				}
 			}
-			else if (MeasurementMode == ChartMeasurementMode.XCaliper)
+			else if (MeasurementMode == ChartMeasurementMode.CaliperX)
 			{
 				// First caliper click: the caliper is created with only its start edge, NaN
 				// standing for the missing end, and creation mode stays on until a second click.
@@ -489,7 +489,7 @@ namespace Zenlelio.Micro.Data.Controls
 					}
 				}
 			}
-			else if (MeasurementMode == ChartMeasurementMode.YCaliper)
+			else if (MeasurementMode == ChartMeasurementMode.CaliperY)
 			{
 				if (Chart.MeasurementTool == null)
 				{
@@ -532,7 +532,7 @@ namespace Zenlelio.Micro.Data.Controls
 				refPoint = mousePoint;
 				doPickerMove = true;
 			}
-			else if (chartAreaType == ChartMeasurementMode.XCaliper)
+			else if (chartAreaType == ChartMeasurementMode.CaliperX)
 			{
 				// The hook, connector or whole line under the pointer decides which edges the
 				// later drag moves; the shifts applied here are zero because refPoint equals the
@@ -547,7 +547,7 @@ namespace Zenlelio.Micro.Data.Controls
 						bool rightMoved = false;
 						Chart.ProcessXCaliperMove(0.0, mousePoint.X - refPoint.X, ref rightMoved);
 						break;
-					case ChartCaliperSensitiveArea.ConnectorLine:
+					case ChartCaliperSensitiveArea.ConnectorLineArea:
 						Chart.ProcessXConnectorMove(mousePoint.Y - refPoint.Y);
 						break;
 					case ChartCaliperSensitiveArea.WholeLine:
@@ -563,7 +563,7 @@ namespace Zenlelio.Micro.Data.Controls
 				doYCaliperMove = false;
 				caliperSensArea = caliperSensitiveAreaName;
 			}
-			else if (chartAreaType == ChartMeasurementMode.YCaliper)
+			else if (chartAreaType == ChartMeasurementMode.CaliperY)
 			{
 				switch (caliperSensitiveAreaName)
 				{
@@ -575,7 +575,7 @@ namespace Zenlelio.Micro.Data.Controls
 						bool downMoved = false;
 						Chart.ProcessYCaliperMove(0.0, mousePoint.Y - refPoint.Y, ref downMoved);
 						break;
-					case ChartCaliperSensitiveArea.ConnectorLine:
+					case ChartCaliperSensitiveArea.ConnectorLineArea:
 						Chart.ProcessYConnectorMove(mousePoint.X - refPoint.X);
 						break;
 					case ChartCaliperSensitiveArea.WholeLine:
@@ -627,7 +627,7 @@ namespace Zenlelio.Micro.Data.Controls
 				Cursor = Cursors.Pen;
 				Chart.SetCurrentMeasureToolPos(mousePoint);
 			}
-			else if ((MeasurementMode == ChartMeasurementMode.XCaliper || MeasurementMode == ChartMeasurementMode.YCaliper) && 
+			else if ((MeasurementMode == ChartMeasurementMode.CaliperX || MeasurementMode == ChartMeasurementMode.CaliperY) && 
 				(Chart.MeasurementTool == null || inCaliperCreationState) && doZoomRectangle == false)
 			{
 				Cursor = Cursors.Pen;
@@ -638,9 +638,9 @@ namespace Zenlelio.Micro.Data.Controls
 				// SetCaliperConnectorPosition(60, 110).
 				if (inCaliperCreationState)
 				{
-					if (MeasurementMode == ChartMeasurementMode.XCaliper)
+					if (MeasurementMode == ChartMeasurementMode.CaliperX)
 						Chart.SetCaliperConnectorPosition(mousePoint.X - caliperStartPoint.X, mousePoint.Y - plottingRect.Top);
-					else if (MeasurementMode == ChartMeasurementMode.YCaliper)
+					else if (MeasurementMode == ChartMeasurementMode.CaliperY)
 						Chart.SetCaliperConnectorPosition(mousePoint.X - plottingRect.Left, mousePoint.Y - caliperStartPoint.Y);
 				}
 			}
@@ -661,7 +661,7 @@ namespace Zenlelio.Micro.Data.Controls
 						refPoint = mousePoint;
 					}
 				}
-				else if (doXCaliperMove || chartAreaType == ChartMeasurementMode.XCaliper)
+				else if (doXCaliperMove || chartAreaType == ChartMeasurementMode.CaliperX)
 				{
 					// First the cursor reflects the part under the pointer; the second switch then
 					// overrides it with the part grabbed at press time, which is None unless a
@@ -674,7 +674,7 @@ namespace Zenlelio.Micro.Data.Controls
 						case ChartCaliperSensitiveArea.RightHook:
 							Cursor = Cursors.SizeWE;
 							break;
-						case ChartCaliperSensitiveArea.ConnectorLine:
+						case ChartCaliperSensitiveArea.ConnectorLineArea:
 							Cursor = Cursors.SizeNS;
 							break;
 						case ChartCaliperSensitiveArea.WholeLine:
@@ -707,7 +707,7 @@ namespace Zenlelio.Micro.Data.Controls
 									caliperSensArea = ChartCaliperSensitiveArea.LeftHook;
 							}
 							break;
-						case ChartCaliperSensitiveArea.ConnectorLine:
+						case ChartCaliperSensitiveArea.ConnectorLineArea:
 							Cursor = Cursors.SizeNS;
 							if (e.LeftButton == MouseButtonState.Pressed && doXCaliperMove)
 							{
@@ -728,7 +728,7 @@ namespace Zenlelio.Micro.Data.Controls
 					// last event: from 100 to 103 passes 3, not the distance from the press.
 					refPoint = mousePoint;
 				}
-				else if (doYCaliperMove || chartAreaType == ChartMeasurementMode.YCaliper)
+				else if (doYCaliperMove || chartAreaType == ChartMeasurementMode.CaliperY)
 				{
 					// Same scheme as the X caliper with the axes swapped: hooks move vertically
 					// and the connector horizontally, so the cursors are swapped too.
@@ -740,7 +740,7 @@ namespace Zenlelio.Micro.Data.Controls
 						case ChartCaliperSensitiveArea.RightHook:
 							Cursor = Cursors.SizeNS;
 							break;
-						case ChartCaliperSensitiveArea.ConnectorLine:
+						case ChartCaliperSensitiveArea.ConnectorLineArea:
 							Cursor = Cursors.SizeWE;
 							break;
 						case ChartCaliperSensitiveArea.WholeLine:
@@ -772,7 +772,7 @@ namespace Zenlelio.Micro.Data.Controls
 									caliperSensArea = ChartCaliperSensitiveArea.LeftHook;
 							}
 							break;
-						case ChartCaliperSensitiveArea.ConnectorLine:
+						case ChartCaliperSensitiveArea.ConnectorLineArea:
 							Cursor = Cursors.SizeWE;
 							if (e.LeftButton == MouseButtonState.Pressed && doYCaliperMove)
 							{

@@ -93,12 +93,12 @@ namespace Zenlelio.Micro.Data.Views
 
       private bool axisShowMajorTicks = true;
       private bool axisShowMinorTicks = false;
-      private TickDrawType majorTickMarkType = TickDrawType.Outside;
+      private TickDrawType majorTickMarkType = TickDrawType.tdOutside;
       /// <summary>
       /// Minor ticks start hidden, so their mark type is None even though minorTickTypeItem starts
       /// at Inside. Turning AxisShowMinorTicks on copies Inside from that item.
       /// </summary>
-      private TickDrawType minorTickMarkType = TickDrawType.None;
+      private TickDrawType minorTickMarkType = TickDrawType.tdNone;
       private MetadataListItem majorTickTypeItem = new MetadataListItem();
       private MetadataListItemCollection majorTickTypeItems;
       private MetadataListItem minorTickTypeItem;
@@ -251,14 +251,14 @@ namespace Zenlelio.Micro.Data.Views
          // Neither contains None; None comes only from turning the ticks off. Index 1 (Outside)
          // matches the majorTickMarkType default.
          this.majorTickTypeItems = new MetadataListItemCollection();
-         this.majorTickTypeItems.Add(new MetadataListItem(TickDrawType.Inside, localizer.GetString("DataTableListViewControl_Inside", "Inside")));
-         this.majorTickTypeItems.Add(new MetadataListItem(TickDrawType.Outside, localizer.GetString("DataTableListViewControl_Outside", "Outside")));
-         this.majorTickTypeItems.Add(new MetadataListItem(TickDrawType.Across, localizer.GetString("DataTableListViewControl_Across", "Across")));
+         this.majorTickTypeItems.Add(new MetadataListItem(TickDrawType.tdInside, localizer.GetString("DataTableListViewControl_Inside", "Inside")));
+         this.majorTickTypeItems.Add(new MetadataListItem(TickDrawType.tdOutside, localizer.GetString("DataTableListViewControl_Outside", "Outside")));
+         this.majorTickTypeItems.Add(new MetadataListItem(TickDrawType.tdCross, localizer.GetString("DataTableListViewControl_Across", "Across")));
          this.majorTickTypeItem = this.majorTickTypeItems[1];
          this.minorTickTypeItems = new MetadataListItemCollection();
-         this.minorTickTypeItems.Add(new MetadataListItem(TickDrawType.Inside, localizer.GetString("DataTableListViewControl_Inside", "Inside")));
-         this.minorTickTypeItems.Add(new MetadataListItem(TickDrawType.Outside, localizer.GetString("DataTableListViewControl_Outside", "Outside")));
-         this.minorTickTypeItems.Add(new MetadataListItem(TickDrawType.Across, localizer.GetString("DataTableListViewControl_Across", "Across")));
+         this.minorTickTypeItems.Add(new MetadataListItem(TickDrawType.tdInside, localizer.GetString("DataTableListViewControl_Inside", "Inside")));
+         this.minorTickTypeItems.Add(new MetadataListItem(TickDrawType.tdOutside, localizer.GetString("DataTableListViewControl_Outside", "Outside")));
+         this.minorTickTypeItems.Add(new MetadataListItem(TickDrawType.tdCross, localizer.GetString("DataTableListViewControl_Across", "Across")));
          this.minorTickTypeItem = this.minorTickTypeItems[0];
 
          // These localized words are fetched once and reused for both the label orientation list
@@ -962,7 +962,7 @@ namespace Zenlelio.Micro.Data.Views
             // (Across).
             if (this.axisShowMajorTicks == false)
             {
-               this.MajorTickMarkType = TickDrawType.None;
+               this.MajorTickMarkType = TickDrawType.tdNone;
             }
             else
             {
@@ -981,7 +981,7 @@ namespace Zenlelio.Micro.Data.Views
             // Inside because minorTickTypeItem starts at index 0.
             if (this.axisShowMinorTicks == false)
             {
-               this.MinorTickMarkType = TickDrawType.None;
+               this.MinorTickMarkType = TickDrawType.tdNone;
             }
             else
             {
@@ -1623,7 +1623,7 @@ namespace Zenlelio.Micro.Data.Views
       {
          // Properties are assigned in an order that several setters depend on, and every missing
          // element falls back to the given default. The AxisType setter raises no notification.
-         this.AxisType = PropertyConverter.GetEnumFromString<AxisType>(st.GetElementValue("AxisType", null), Data.AxisType.YAxis);
+         this.AxisType = PropertyConverter.GetEnumFromString<AxisType>(st.GetElementValue("AxisType", null), Data.AxisType.Ordinate);
          // AxisLinePosition has no setter, so the field is written directly.
          this.axisLinePosition = PropertyConverter.GetEnumFromString<AxisLinePosition>(st.GetElementValue("AxisLinePosition", null), AxisLinePosition.Left);
          this.DrawAxis = st.GetElementValue("DrawAxis", true);
@@ -1711,9 +1711,9 @@ namespace Zenlelio.Micro.Data.Views
          // keeps the previous item.
          this.AxisShowMajorTicks = st.GetElementValue("AxisShowMajorTicks", true);
          this.AxisShowMinorTicks = st.GetElementValue("AxisShowMinorTicks", false);
-         this.MajorTickMarkType = PropertyConverter.GetEnumFromString<TickDrawType>(st.GetElementValue("MajorTickMarkType", null), TickDrawType.Outside);
+         this.MajorTickMarkType = PropertyConverter.GetEnumFromString<TickDrawType>(st.GetElementValue("MajorTickMarkType", null), TickDrawType.tdOutside);
          this.MajorTickTypeItem = this.majorTickTypeItems.GetAtValue(this.majorTickMarkType);
-         this.MinorTickMarkType = PropertyConverter.GetEnumFromString<TickDrawType>(st.GetElementValue("MinorTickMarkType", null), TickDrawType.None);
+         this.MinorTickMarkType = PropertyConverter.GetEnumFromString<TickDrawType>(st.GetElementValue("MinorTickMarkType", null), TickDrawType.tdNone);
          this.MinorTickTypeItem = this.minorTickTypeItems.GetAtValue(this.minorTickMarkType);
 
          this.AxisMajorGridStrokeThickness = st.GetElementValue("AxisMajorGridStrokeThickness", 0.5);

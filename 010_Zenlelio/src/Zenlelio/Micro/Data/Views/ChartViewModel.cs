@@ -233,24 +233,24 @@ namespace Zenlelio.Micro.Data.Views
             strokeThicknessListItem = strokeThicknessListItems[0];
 			///////////////////////////////////////////////////////////////////////////////
 			// BottomXAxis
-			xAxisBottomViewModel = new AxisViewModel(Localizer.Instance.GetString("ChartDefaultLabel_XAxis", "X Axis"), AxisType.XAxis, AxisLinePosition.BottomHorizontal);
+			xAxisBottomViewModel = new AxisViewModel(Localizer.Instance.GetString("ChartDefaultLabel_XAxis", "X Axis"), AxisType.Abscissa, AxisLinePosition.BottomHorizontal);
 			// Every axis view model is wired to Axis_PropertyChanged, which forwards its changes
 			// to all charts; DisposeViewModel removes these handlers again.
 			xAxisBottomViewModel.PropertyChanged += Axis_PropertyChanged;
 			///////////////////////////////////////////////////////////////////////////////
 			// TopXAxis
-			xAxisTopViewModel = new AxisViewModel(Localizer.Instance.GetString("ChartDefaultLabel_XAxis", "X Axis"), AxisType.XAxis, AxisLinePosition.TopHorizontal);
+			xAxisTopViewModel = new AxisViewModel(Localizer.Instance.GetString("ChartDefaultLabel_XAxis", "X Axis"), AxisType.Abscissa, AxisLinePosition.TopHorizontal);
             // The top X axis and the right Y axis start with DrawAxis off; only the bottom and
             // left axes start with it on.
             xAxisTopViewModel.DrawAxis = false;
 			xAxisTopViewModel.PropertyChanged += Axis_PropertyChanged;
 			///////////////////////////////////////////////////////////////////////////////
 			// LeftYAxis
-			yAxisLeftViewModel = new AxisViewModel(Localizer.Instance.GetString("ChartDefaultLabel_YAxis", "Y Axis"), AxisType.YAxis, AxisLinePosition.LeftVertical);
+			yAxisLeftViewModel = new AxisViewModel(Localizer.Instance.GetString("ChartDefaultLabel_YAxis", "Y Axis"), AxisType.Ordinate, AxisLinePosition.LeftVertical);
 			yAxisLeftViewModel.PropertyChanged += Axis_PropertyChanged;
 			///////////////////////////////////////////////////////////////////////////////
 			// RightYAxis
-			yAxisRightViewModel = new AxisViewModel(Localizer.Instance.GetString("ChartDefaultLabel_YAxis", "Y Axis"), AxisType.YAxis, AxisLinePosition.RigthVertical);
+			yAxisRightViewModel = new AxisViewModel(Localizer.Instance.GetString("ChartDefaultLabel_YAxis", "Y Axis"), AxisType.Ordinate, AxisLinePosition.RigthVertical);
             yAxisRightViewModel.DrawAxis = false;
 			yAxisRightViewModel.PropertyChanged += Axis_PropertyChanged;
 			///////////////////////////////////////////////////////////////////////////////
@@ -669,7 +669,7 @@ namespace Zenlelio.Micro.Data.Views
 				{
 					plottingArrangementItem = value;
 
-					if(SelectedChartType != ChartType.PieChart && SelectedChartType != ChartType.Donut)
+					if(SelectedChartType != ChartType.Pie && SelectedChartType != ChartType.Donut)
 					{
 						// Worked case: Split, Separated Vertical sets grouping Together and
 						// section Vertical; No Split, Interleaved sets Separate and NotSectioned.
@@ -687,32 +687,32 @@ namespace Zenlelio.Micro.Data.Views
 						else if(value.Value.Equals((int)ChartPlottingArrangement.SplitSeparatedHorizontal))
 						{
 							SelectedDataGrouping = ChartDataGrouping.Together;
-							SectionChartOrganization = SectionChartType.Horizontal;
+							SectionChartOrganization = SectionChartType.HorizontalSectionChart;
 						}
 						else if(value.Value.Equals((int)ChartPlottingArrangement.SplitSeparatedVertical))
 						{
 							SelectedDataGrouping = ChartDataGrouping.Together;
-							SectionChartOrganization = SectionChartType.Vertical;
+							SectionChartOrganization = SectionChartType.VerticalSectionChart;
 						}
 						else if(value.Value.Equals((int)ChartPlottingArrangement.SplitSeparatedSquare))
 						{
 							SelectedDataGrouping = ChartDataGrouping.Together;
-							SectionChartOrganization = SectionChartType.Square;
+							SectionChartOrganization = SectionChartType.SquareSectionChart;
 						}
 						else if(value.Value.Equals((int)ChartPlottingArrangement.SplitInterleavedVertical))
 						{
 							SelectedDataGrouping = ChartDataGrouping.Separate;
-							SectionChartOrganization = SectionChartType.Horizontal;
+							SectionChartOrganization = SectionChartType.HorizontalSectionChart;
 						}
 						else if(value.Value.Equals((int)ChartPlottingArrangement.SplitInterleavedHorizontal))
 						{
 							SelectedDataGrouping = ChartDataGrouping.Separate;
-							SectionChartOrganization = SectionChartType.Vertical;
+							SectionChartOrganization = SectionChartType.VerticalSectionChart;
 						}
 						else if(value.Value.Equals((int)ChartPlottingArrangement.SplitInterleavedSquare))
 						{
 							SelectedDataGrouping = ChartDataGrouping.Separate;
-							SectionChartOrganization = SectionChartType.Square;
+							SectionChartOrganization = SectionChartType.SquareSectionChart;
 						}
 					}
 					else
@@ -726,15 +726,15 @@ namespace Zenlelio.Micro.Data.Views
 						}
 						else if(value.Value.Equals((int)ChartPlottingArrangement.NoSplitSeparated))
 						{
-							SectionChartOrganization = SectionChartType.Horizontal;
+							SectionChartOrganization = SectionChartType.HorizontalSectionChart;
 						}
 						else if(value.Value.Equals((int)ChartPlottingArrangement.SplitSeparatedHorizontal))
 						{
-							SectionChartOrganization = SectionChartType.Vertical;
+							SectionChartOrganization = SectionChartType.VerticalSectionChart;
 						}
 						else if(value.Value.Equals((int)ChartPlottingArrangement.SplitSeparatedVertical))
 						{
-							SectionChartOrganization = SectionChartType.Square;
+							SectionChartOrganization = SectionChartType.SquareSectionChart;
 						}
 					}
 					OnPropertyChanged("PlottingArrangementItem");
@@ -1263,7 +1263,7 @@ namespace Zenlelio.Micro.Data.Views
 
 				if(sectionMode)
 				{
-					SectionChartOrganization = SectionChartType.Horizontal;
+					SectionChartOrganization = SectionChartType.HorizontalSectionChart;
 				}
 				else
 				{
@@ -2413,7 +2413,7 @@ namespace Zenlelio.Micro.Data.Views
                         this.SortingOrderColumnKey = sortingOrderColumn;
                     }
                 }
-                if (SelectedChartType == ChartType.PieChart || SelectedChartType == ChartType.Donut)
+                if (SelectedChartType == ChartType.Pie || SelectedChartType == ChartType.Donut)
                 {
                     this.PieExplosion = (double)this.activeChartSetting.PropertyCollection["PieExplosion"];
                     this.PieStartAngle = (double)this.activeChartSetting.PropertyCollection["PieStartAngle"];
@@ -2452,7 +2452,7 @@ namespace Zenlelio.Micro.Data.Views
                                         plotType = CategoryPlotType.Bar;
                                         break;
                                     case ChartType.SectionedLineChart:
-                                    case ChartType.XYChart:
+                                    case ChartType.XYPlot:
                                     case ChartType.XYTimeChart:
                                     case ChartType.XYLogChart:
                                         plotType = CategoryPlotType.Line;
@@ -2460,7 +2460,7 @@ namespace Zenlelio.Micro.Data.Views
                                     case ChartType.Donut:
                                         plotType = CategoryPlotType.Donut;
                                         break;
-                                    case ChartType.PieChart:
+                                    case ChartType.Pie:
                                         plotType = CategoryPlotType.Pie;
                                         break;
                                     case ChartType.StackedArea:
@@ -2605,7 +2605,7 @@ namespace Zenlelio.Micro.Data.Views
                 case ChartType.Donut:
                     UpdateDonutChart(c);
                     break;
-				case ChartType.PieChart:
+				case ChartType.Pie:
 					UpdatePieChart(c);
 					break;
 				case ChartType.ZStackChart:
@@ -3151,7 +3151,7 @@ namespace Zenlelio.Micro.Data.Views
 
 		public void TypeChartPie()
 		{
-			this.SelectedChartType = ChartType.PieChart;	
+			this.SelectedChartType = ChartType.Pie;	
 		}
 
         public void TypeChartDonut()
@@ -3166,7 +3166,7 @@ namespace Zenlelio.Micro.Data.Views
 
 		public void TypeChartScatter()
 		{
-			this.SelectedChartType = ChartType.XYChart;	
+			this.SelectedChartType = ChartType.XYPlot;	
 		}
 
 		/// <summary>
@@ -3252,8 +3252,8 @@ namespace Zenlelio.Micro.Data.Views
         /// </summary>
         public void AddToPlotViewModels(Data.Chart c)
         {
-			if(c.SelectedChartType != ChartType.SectionedBarChart && c.SelectedChartType != ChartType.SectionedLineChart && c.SelectedChartType != ChartType.XYChart
-				&& c.SelectedChartType != ChartType.ZStackChart && c.SelectedChartType != ChartType.StackedArea && c.SelectedChartType != ChartType.PieChart
+			if(c.SelectedChartType != ChartType.SectionedBarChart && c.SelectedChartType != ChartType.SectionedLineChart && c.SelectedChartType != ChartType.XYPlot
+				&& c.SelectedChartType != ChartType.ZStackChart && c.SelectedChartType != ChartType.StackedArea && c.SelectedChartType != ChartType.Pie
 				&& c.SelectedChartType != ChartType.Donut)
 			{
 				return;
@@ -3459,7 +3459,7 @@ namespace Zenlelio.Micro.Data.Views
 					this.PlottingArrangementItems.Add(new MetadataListItem((int)ChartPlottingArrangement.SplitSeparatedSquare, SSS));
 					this.plottingArrangementItem = this.PlottingArrangementItems[0];
 					break;
-                case ChartType.XYChart:
+                case ChartType.XYPlot:
 					this.PlottingArrangementItems.Clear();
                     this.PlottingArrangementItems.Add(new MetadataListItem((int)ChartPlottingArrangement.NoSplitInterleaved, NSI));
 					this.PlottingArrangementItems.Add(new MetadataListItem((int)ChartPlottingArrangement.SplitInterleavedVertical, SIV));
@@ -3494,7 +3494,7 @@ namespace Zenlelio.Micro.Data.Views
 					this.PlottingArrangementItems.Add(new MetadataListItem((int)ChartPlottingArrangement.SplitSeparatedHorizontal, PV));
 					this.PlottingArrangementItems.Add(new MetadataListItem((int)ChartPlottingArrangement.SplitSeparatedVertical, PS));
 					break;
-				case ChartType.PieChart:
+				case ChartType.Pie:
                     this.IsCustom = false;
 					this.RowBarLineHeight = new GridLength(0, GridUnitType.Pixel);
 					this.RowPieHeight = GridLength.Auto;
@@ -3679,7 +3679,7 @@ namespace Zenlelio.Micro.Data.Views
 				// Axis; every other axis gets Y Axis. Turning it on changes nothing here.
 				if(!axisViewModel.AxisCaptionAutoFix)
 				{
-					if(axisViewModel.AxisType == AxisType.XAxis || axisViewModel.AxisType == AxisType.TimeAxis)
+					if(axisViewModel.AxisType == AxisType.Abscissa || axisViewModel.AxisType == AxisType.TimeAxis)
 					{
                         if (axisViewModel.ShowSeriesName && this.xAxisValueFrom != string.Empty)
                         {
@@ -3779,7 +3779,7 @@ namespace Zenlelio.Micro.Data.Views
 			{
 				changedProperty[0] = axisViewModel.DateTimeMajorTick;
 			}				
-			else if(axisViewModel.AxisType == AxisType.XAxis)
+			else if(axisViewModel.AxisType == AxisType.Abscissa)
 			{
 				// For X and time axes only the caption's horizontal alignment is read. Because
 				// these branches end the chain, caption vertical alignment and orientation are

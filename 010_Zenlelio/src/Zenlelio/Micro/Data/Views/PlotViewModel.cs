@@ -476,7 +476,7 @@ namespace Zenlelio.Micro.Data.Views
             string twoSidedErrBar = Localizer.Instance.GetString("ChartErrorBarsControl_TwoSided", "Two Sided");
             this.errorBarsItems.Add(new MetadataListItem(StDevErrorBarsType.None, noneErrBar));
             this.errorBarsItems.Add(new MetadataListItem(StDevErrorBarsType.OneSided, oneSidedErrBar));
-            this.errorBarsItems.Add(new MetadataListItem(StDevErrorBarsType.BothSides, twoSidedErrBar));
+            this.errorBarsItems.Add(new MetadataListItem(StDevErrorBarsType.TwoSided, twoSidedErrBar));
             this.errorBarsItem = this.errorBarsItems[0];
 
             // STDEV
@@ -485,7 +485,7 @@ namespace Zenlelio.Micro.Data.Views
             // keeps its own selection.
             this.stDevItems.Add(new MetadataListItem(StDevErrorBarsType.None, noneErrBar));
             this.stDevItems.Add(new MetadataListItem(StDevErrorBarsType.OneSided, oneSidedErrBar));
-            this.stDevItems.Add(new MetadataListItem(StDevErrorBarsType.BothSides, twoSidedErrBar));
+            this.stDevItems.Add(new MetadataListItem(StDevErrorBarsType.TwoSided, twoSidedErrBar));
             this.stDevItem = this.stDevItems[0];
         }
 

@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.GUI.Controls
             DependencyProperty.Register("ThumbnailPreviewMode",
                 typeof(ThumbnailPreviewMode),
                 typeof(DocumentAreaControl),
-                new FrameworkPropertyMetadata(ThumbnailPreviewMode.PreviewNone, OnThumbnailPreviewModeChanged));
+                new FrameworkPropertyMetadata(ThumbnailPreviewMode.Non, OnThumbnailPreviewModeChanged));
 
         /// <summary>
         /// Each change is pushed to all three panes and moves the splitters' top margin through
@@ -791,7 +791,7 @@ namespace Zenlelio.Micro.GUI.Controls
         /// </summary>
         private void SetModeNonePreview()
         {
-            this.ThumbnailPreviewMode = ThumbnailPreviewMode.PreviewNone;
+            this.ThumbnailPreviewMode = ThumbnailPreviewMode.Non;
         }
 
         private void SetThumbnailPreviewModeNoneCanExecute(
@@ -801,12 +801,12 @@ namespace Zenlelio.Micro.GUI.Controls
 
         private void SetModeSmallPreview()
         {
-            this.ThumbnailPreviewMode = ThumbnailPreviewMode.PreviewSmall;
+            this.ThumbnailPreviewMode = ThumbnailPreviewMode.Small;
         }
 
         private void SetModeLargePreview()
         {
-            this.ThumbnailPreviewMode = ThumbnailPreviewMode.PreviewLarge;
+            this.ThumbnailPreviewMode = ThumbnailPreviewMode.Large;
         }
 
         /// <summary>
@@ -1001,15 +1001,15 @@ namespace Zenlelio.Micro.GUI.Controls
         private void UpdateGridSplitter()
         {
             Thickness margin = new Thickness(0);
-            if (this.ThumbnailPreviewMode == ThumbnailPreviewMode.PreviewNone)
+            if (this.ThumbnailPreviewMode == ThumbnailPreviewMode.Non)
             {
                 margin = new Thickness(0, 25, 0, 0);
             }
-            else if (this.ThumbnailPreviewMode == ThumbnailPreviewMode.PreviewSmall)
+            else if (this.ThumbnailPreviewMode == ThumbnailPreviewMode.Small)
             {
                 margin = new Thickness(0, 40, 0, 0);
             }
-            else if (this.ThumbnailPreviewMode == ThumbnailPreviewMode.PreviewLarge)
+            else if (this.ThumbnailPreviewMode == ThumbnailPreviewMode.Large)
             {
                 margin = new Thickness(0, 85, 0, 0);
             }

@@ -1,5 +1,5 @@
 // Stand-in for the device host's slide scanner working states: what the scanner is doing, shown on the stand and read back by the scan manager.
-namespace Zenlelio.Micro.Devices.Mtb
+namespace Zenlelio.Micro.Devices
 {
     public enum SlideScannerWorkingStates
     {

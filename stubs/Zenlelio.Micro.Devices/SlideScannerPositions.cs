@@ -1,5 +1,5 @@
 // Stand-in for the device host's slide scanner positions: where the slide scanner holds the slide it carries; the slides of a tray are counted from Slide1 (16) on, as the scan manager reckons them.
-namespace Zenlelio.Micro.Devices.Mtb
+namespace Zenlelio.Micro.Devices
 {
     public enum SlideScannerPositions
     {
