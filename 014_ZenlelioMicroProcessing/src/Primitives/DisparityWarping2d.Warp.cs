@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     double sy = tile.Y + y + Image2dDataPixels.Get(disparityData, x, y, 1) - InputRect.Y;
                     for (int c = 0; c < channels; c++)
                     {
-                        Image2dDataPixels.Set(outputData, x, y, c, Sample(inputData, sx, sy, c));
+                        Image2dDataPixels.Set(outputData, x, y, c, Image2dDataPixels.Sample(inputData, sx, sy, c, Interpolation == Interpolation.Linear));
                     }
                 }
             }
@@ -66,36 +66,6 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             int left = (int)Math.Floor(minX), top = (int)Math.Floor(minY);
             return new Int32Rect(left, top, (int)Math.Ceiling(maxX) - left + 1, (int)Math.Ceiling(maxY) - top + 1);
-        }
-
-        private double Sample(Image2dData data, double x, double y, int c)
-        {
-            if (Interpolation != Interpolation.Linear)
-            {
-                int ix = (int)Math.Round(x), iy = (int)Math.Round(y);
-                return Inside(data, ix, iy) ? Image2dDataPixels.Get(data, ix, iy, c) : 0;
-            }
-
-            int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
-            double fx = x - x0, fy = y - y0, sum = 0;
-            for (int j = 0; j < 2; j++)
-            {
-                for (int i = 0; i < 2; i++)
-                {
-                    double w = (i == 0 ? 1 - fx : fx) * (j == 0 ? 1 - fy : fy);
-                    if (w != 0 && Inside(data, x0 + i, y0 + j))
-                    {
-                        sum += w * Image2dDataPixels.Get(data, x0 + i, y0 + j, c);
-                    }
-                }
-            }
-
-            return sum;
-        }
-
-        private static bool Inside(Image2dData data, int x, int y)
-        {
-            return x >= -data.border.left && y >= -data.border.top && x < data.width + data.border.right && y < data.height + data.border.bottom;
         }
     }
 }

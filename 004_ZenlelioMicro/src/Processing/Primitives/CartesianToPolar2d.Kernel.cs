@@ -25,46 +25,10 @@ namespace Zenlelio.Micro.Processing.Primitives
                     double x = cx + r * this.cosTheta[i], y = cy + r * this.sineTheta[i];
                     for (int c = 0; c < channels; c++)
                     {
-                        Image2dDataPixels.Set(outputData, r, i, c, PolarSampling.Sample(inputData, x, y, c, this.Interpolation));
+                        Image2dDataPixels.Set(outputData, r, i, c, Image2dDataPixels.Sample(inputData, x, y, c, this.Interpolation != Interpolation.NearestNeighbour));
                     }
                 }
             }
-        }
-    }
-
-    /// <summary>
-    /// Reads an Image2dData at a non-integer position for the polar transforms.
-    /// </summary>
-    internal static class PolarSampling
-    {
-        internal static double Sample(Image2dData data, double x, double y, int c, Interpolation interpolation)
-        {
-            if (interpolation == Interpolation.NearestNeighbour)
-            {
-                int ix = (int)Math.Round(x), iy = (int)Math.Round(y);
-                return Inside(data, ix, iy) ? Image2dDataPixels.Get(data, ix, iy, c) : 0;
-            }
-
-            int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
-            double fx = x - x0, fy = y - y0, sum = 0;
-            for (int j = 0; j < 2; j++)
-            {
-                for (int i = 0; i < 2; i++)
-                {
-                    double w = (i == 0 ? 1 - fx : fx) * (j == 0 ? 1 - fy : fy);
-                    if (w != 0 && Inside(data, x0 + i, y0 + j))
-                    {
-                        sum += w * Image2dDataPixels.Get(data, x0 + i, y0 + j, c);
-                    }
-                }
-            }
-
-            return sum;
-        }
-
-        private static bool Inside(Image2dData data, int x, int y)
-        {
-            return x >= -data.border.left && y >= -data.border.top && x < data.width + data.border.right && y < data.height + data.border.bottom;
         }
     }
 }

@@ -43,6 +43,40 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
 
         /// <summary>
+        /// Gets channel c at the non-integer position (x, y): bilinear when linear, else the nearest
+        /// pixel; positions outside the data and its border read as 0.
+        /// </summary>
+        public static double Sample(Image2dData data, double x, double y, int c, bool linear)
+        {
+            if (!linear)
+            {
+                int ix = (int)Math.Round(x), iy = (int)Math.Round(y);
+                return Inside(data, ix, iy) ? Image2dDataPixels.Get(data, ix, iy, c) : 0;
+            }
+
+            int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
+            double fx = x - x0, fy = y - y0, sum = 0;
+            for (int j = 0; j < 2; j++)
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    double w = (i == 0 ? 1 - fx : fx) * (j == 0 ? 1 - fy : fy);
+                    if (w != 0 && Inside(data, x0 + i, y0 + j))
+                    {
+                        sum += w * Image2dDataPixels.Get(data, x0 + i, y0 + j, c);
+                    }
+                }
+            }
+
+            return sum;
+        }
+
+        private static bool Inside(Image2dData data, int x, int y)
+        {
+            return x >= -data.border.left && y >= -data.border.top && x < data.width + data.border.right && y < data.height + data.border.bottom;
+        }
+
+        /// <summary>
         /// Sets channel c of the pixel (x, y); integer types take the value rounded and clipped.
         /// </summary>
         public static unsafe void Set(Image2dData data, int x, int y, int c, double value)

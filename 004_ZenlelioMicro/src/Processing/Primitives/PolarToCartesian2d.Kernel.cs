@@ -7,6 +7,7 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
+using Zenlelio.Micro.Processing.Numerics;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
@@ -26,7 +27,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     double row = (Math.PI - Math.Atan2(dy, dx)) * rowsPerRadian;
                     for (int c = 0; c < channels; c++)
                     {
-                        Image2dDataPixels.Set(outputData, x, y, c, PolarSampling.Sample(inputData, radius, row, c, this.Interpolation));
+                        Image2dDataPixels.Set(outputData, x, y, c, Image2dDataPixels.Sample(inputData, radius, row, c, this.Interpolation != Interpolation.NearestNeighbour));
                     }
                 }
             }

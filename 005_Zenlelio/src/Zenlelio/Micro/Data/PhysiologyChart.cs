@@ -1353,7 +1353,7 @@ namespace Zenlelio.Micro.Data
                                 double dot = 0;
                                 try
                                 {
-                                    if (xAxis.ScaleType == IntervalScale.Logarithm)
+                                    if (xAxis.ScaleType == IntervalScale.Logarithmic)
                                     {
                                         dot = item.ItemValueXDbl - minX;
                                     }
@@ -1389,7 +1389,7 @@ namespace Zenlelio.Micro.Data
                                 double value = 0;
                                 try
                                 {
-                                    if (xAxis.ScaleType == IntervalScale.Logarithm)
+                                    if (xAxis.ScaleType == IntervalScale.Logarithmic)
                                     {
                                         value = item.ItemValueYDbl - minYLeft;
                                     }
@@ -1420,7 +1420,7 @@ namespace Zenlelio.Micro.Data
 
                                 try
                                 {
-                                    if (xAxis.ScaleType == IntervalScale.Logarithm)
+                                    if (xAxis.ScaleType == IntervalScale.Logarithmic)
                                     {
                                         value = item.ItemValueYDbl - minYRight;
                                     }

@@ -418,7 +418,7 @@ namespace Zenlelio.Micro.ViewModels
 					else if (item is InputFormSeparator)
 					{
 						SeparatorLine separator = new SeparatorLine();
-						separator.LineMode = LineMode.Horizontal;
+						separator.LineMode = LineMode.Solid;
 						separator.Margin = new Thickness( 0, 6, 0, 6);
 						separator.SetValue(Grid.RowProperty, rowIndex);
 						grid.Children.Add(separator);
