@@ -14,7 +14,7 @@ using CyriTix;
 
 namespace Zenlelio.Micro.Processing
 {
-    public abstract class DimensionSplitter : MultiDimensionalIPFunction
+    public abstract partial class DimensionSplitter : MultiDimensionalIPFunction
     {
         /// <summary>
         /// Set only by the fixed-dimension constructor; it blocks the RegisterDimension setter and
@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Processing
                     ImageAccessorCollection input, output;
                     // An Unknown processing dimension means work on 2D planes; otherwise each
                     // subset is split into 3D blocks along registerDimension.
-                    if (ProcessingDimension == Processing.ProcessingDimension.Unknown)
+                    if (ProcessingDimension == ImageDimension.None)
                     {
                         if (SubblockStitching)
                         {

@@ -380,7 +380,7 @@ namespace Zenlelio.Micro.Processing
       // Pyramid depth depends on the smallest extent of the first image; in 3D the processing
       // dimension is included.
       int min = Math.Min(inputSubset[0].Bounds.SizeX, inputSubset[0].Bounds.SizeY);
-      if (this.ProcessingDimension != ProcessingImageDimension.None) // 3d
+      if (this.ProcessingDimension != ImageDimension.None) // 3d
       {
         min = Math.Min(min, inputSubset[0].Bounds.GetSize(this.ProcessingDimension));
       }
@@ -429,7 +429,7 @@ namespace Zenlelio.Micro.Processing
         // smoothed with a 3×3×3 lowpass, before the scalar operation.
         ImageAccessor diff = inp1 - inp2;
         ImageAccessor diff2 = Lowpass.Execute(diff * diff, 3, 3, 3, 1, this.Dimension3rd) as ImageAccessor;
-        object[] result = (object[])ScalarArithmetic.Execute(Operation.MaximumMinimum, sigColorGrad, diff2);
+        object[] result = (object[])ScalarArithmetic.Execute(Operation.PeriaswamyProbability, sigColorGrad, diff2);
         // The operation returns a two-element array: the maximum as a double, then the result
         // image.
         maximum = (double)result[0];
@@ -437,7 +437,7 @@ namespace Zenlelio.Micro.Processing
       }
       else
       {
-        object[] result = (object[])ScalarArithmetic.Execute(Operation.MaximumMinimum, sigColorGrad, inp1, inp2);
+        object[] result = (object[])ScalarArithmetic.Execute(Operation.PeriaswamyProbability, sigColorGrad, inp1, inp2);
         maximum = (double)result[0];
         image = result[1] as ImageAccessor;
       }
@@ -587,7 +587,7 @@ namespace Zenlelio.Micro.Processing
       IImage output = image;
       // Output and input are the same image, so AddMultiply with factor and offset rewrites the
       // image in place.
-      ScalarArithmetic.Execute(Operation.AddMultiply, new double[] { factor, offset }, ref output, image);
+      ScalarArithmetic.Execute(Operation.FactorOffset, new double[] { factor, offset }, ref output, image);
     }
 
     private Vector RigidFlowEstimate(ImageAccessor input, ImageAccessor mask, ImageAccessor gradient, ImageAccessor dt)

@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Base class from which <see cref="RigidRegistration2d"/> and <see cref="RigidRegistration3d"/> derive.
     /// </summary>
-    public abstract class RigidRegistrationBase : DimensionSplitter
+    public abstract partial class RigidRegistrationBase : DimensionSplitter
     {
         /// <summary>
         /// Size of the gradient vector and of the square Hessian that GetGradient allocates and

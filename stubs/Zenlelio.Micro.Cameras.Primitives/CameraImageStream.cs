@@ -68,7 +68,12 @@ namespace Zenlelio.Micro.Cameras.Primitives
 
         public CameraImageState DataState { get; set; }
 
-        public CameraImageMetadata CameraImageMetadata { get; private set; }
+        public CameraImageMetadata CameraImageMetadata { get; set; }
+
+        /// <summary>
+        /// The kind of image the frame holds, as the camera tags it (empty: a plain camera image).
+        /// </summary>
+        public string ImageType { get; set; }
 
         /// <summary>
         /// How the frame's raw data are to be decoded (null: the data are the image).
@@ -219,6 +224,31 @@ namespace Zenlelio.Micro.Cameras.Primitives
             other.width = w;
             other.height = h;
             other.pixelType = p;
+        }
+
+        /// <summary>
+        /// Makes the frame the given size and pixel type and copies its pixels from the buffer, whose rows lie
+        /// stride bytes apart.
+        /// </summary>
+        public void CopyFromBufferWithStride(IntPtr buffer, int width, int height, int stride, PixelType pixelType)
+        {
+            this.Initialize(width, height, pixelType);
+            this.image2d.BeginAccess();
+            try
+            {
+                IntPtr target = this.image2d.GetDataBuffer();
+                int rowBytes = Math.Min(stride, this.image2d.Stride);
+                byte[] row = new byte[rowBytes];
+                for (int y = 0; y < height; y++)
+                {
+                    System.Runtime.InteropServices.Marshal.Copy(IntPtr.Add(buffer, y * stride), row, 0, rowBytes);
+                    System.Runtime.InteropServices.Marshal.Copy(row, 0, IntPtr.Add(target, y * this.image2d.Stride), rowBytes);
+                }
+            }
+            finally
+            {
+                this.image2d.EndAccess();
+            }
         }
 
         public void CopyToImage2d(Image2d target, Image2dBorder border)
@@ -520,6 +550,7 @@ namespace Zenlelio.Micro.Cameras.Primitives
             this.CameraPixelMaximum = source.CameraPixelMaximum;
             this.CameraPixelMinimum = source.CameraPixelMinimum;
             this.ValidPixelMaximum = source.ValidPixelMaximum;
+            this.ImageType = source.ImageType;
             this.CameraImageMetadata = new CameraImageMetadata
             {
                 Name = source.CameraImageMetadata.Name,

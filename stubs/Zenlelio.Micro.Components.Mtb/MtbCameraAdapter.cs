@@ -15,5 +15,13 @@ namespace Zenlelio.Micro.Components.Mtb
         /// What the adapter knows of the camera on it; null while nothing is configured.
         /// </summary>
         public MtbCameraInfo CameraInfo { get; set; }
+
+        /// <summary>
+        /// The adapter's names and magnification.
+        /// </summary>
+        public new Zenlelio.Micro.Devices.Mtb.CameraAdapterConfiguration Configuration
+        {
+            get { return Device.Configuration as Zenlelio.Micro.Devices.Mtb.CameraAdapterConfiguration; }
+        }
     }
 }

@@ -38,6 +38,25 @@ namespace Zenlelio.Micro.Components.Mtb
         }
 
         /// <summary>
+        /// The configuration of the element at the position the hardware state sets for this changer (the position
+        /// it stands at when the state sets none); null when no element is configured there.
+        /// </summary>
+        public ChangerElementConfiguration GetChangerElementConfiguration(ParameterCollectionGroup hardwareState)
+        {
+            bool success;
+            int position = GetPositionByParameter(hardwareState, out success);
+            foreach (ChangerElementConfiguration element in Configuration.ChangerElements)
+            {
+                if (element.Position == position)
+                {
+                    return element;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// Moves the changer to the 1-based position; the stand-in reaches it at once.
         /// </summary>
         public bool SetPosition(short position)

@@ -1,11 +1,11 @@
-// Stand-in for the MTB focus drive component of the service: the focus device of the microscope stand-in.
+// Stand-in for the MTB focus drive component of the service: the focus device of the microscope stand-in, an axis whose load position is the lower end of its travel.
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Hardware;
 
 namespace Zenlelio.Micro.Components.Mtb
 {
-    public class MtbFocus : MtbComponent
+    public class MtbFocus : MtbAxis
     {
         public MtbFocus(string componentId, Focus focus, SubHardwareManager manager)
             : base(componentId, focus, manager)
@@ -13,21 +13,20 @@ namespace Zenlelio.Micro.Components.Mtb
         }
 
         /// <summary>
-        /// The z position reached (micrometers).
+        /// The focus drive's configuration (travel range, direction).
         /// </summary>
-        public double GetPosition()
+        public new FocusConfiguration Configuration
         {
-            return ((Focus)Device).ActualPosition;
+            get { return ((Focus)Device).Configuration; }
         }
 
         /// <summary>
-        /// The z position that the experiment takes as its reference (micrometers).
+        /// Remembers the working position and lowers the focus to its load position.
         /// </summary>
-        public double ReferencePosition { get; set; }
-
-        /// <summary>
-        /// Whether positions sent to the focus are taken relative to ReferencePosition.
-        /// </summary>
-        public bool IsReferenceMode { get; set; }
+        public void GotoLoadPosition()
+        {
+            ((Focus)Device).Load().Execute();
+            UpdateParameters(ParameterStatus.Valid);
+        }
     }
 }

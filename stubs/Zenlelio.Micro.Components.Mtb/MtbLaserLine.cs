@@ -10,5 +10,13 @@ namespace Zenlelio.Micro.Components.Mtb
             : base(componentId, device, manager)
         {
         }
+
+        /// <summary>
+        /// The line's configuration (its wavelength).
+        /// </summary>
+        public new LaserLineConfiguration Configuration
+        {
+            get { return Device.Configuration as LaserLineConfiguration; }
+        }
     }
 }

@@ -20,6 +20,22 @@ namespace Zenlelio.Micro.Components.Mtb
         }
 
         /// <summary>
+        /// The changer position of the closed shutter (the open shutter stands at the next position).
+        /// </summary>
+        public int ClosedPosition
+        {
+            get { return 1; }
+        }
+
+        /// <summary>
+        /// The changer position the shutter stands at: ClosedPosition when closed, the next one when open.
+        /// </summary>
+        public int GetPosition()
+        {
+            return Component.ActualIsClosed ? ClosedPosition : ClosedPosition + 1;
+        }
+
+        /// <summary>
         /// Drives the shutter closed or open; the stand-in reaches the state at once.
         /// </summary>
         public bool SetClosed(bool closed)

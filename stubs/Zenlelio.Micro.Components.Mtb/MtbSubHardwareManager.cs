@@ -142,7 +142,15 @@ namespace Zenlelio.Micro.Components.Mtb
             }
             else if (device is Lamp)
             {
-                yield return new MtbContinual(id, device, this);
+                yield return new MtbLamp(id, (Lamp)device, this);
+            }
+            else if (device is FluorescenceLamp)
+            {
+                yield return new MtbFluorescenceLamp(id, (FluorescenceLamp)device, this);
+            }
+            else if (device is TIRFSlider)
+            {
+                yield return new MtbTirfAngularAdjust(id, (TIRFSlider)device, this);
             }
             else if (device is Changer)
             {

@@ -10,5 +10,13 @@ namespace Zenlelio.Micro.Components.MtbRt
             : base(componentId, line, manager)
         {
         }
+
+        /// <summary>
+        /// The line's configuration (its wavelength).
+        /// </summary>
+        public new Zenlelio.Micro.Devices.MtbRt.RTLaserLineConfiguration Configuration
+        {
+            get { return Device.Configuration as Zenlelio.Micro.Devices.MtbRt.RTLaserLineConfiguration; }
+        }
     }
 }

@@ -8,7 +8,7 @@ using Zenlelio.Micro.Graphics;
 
 namespace Zenlelio.Micro.CoreControls
 {
-    public class RulerControl : FrameworkElement
+    public class RulerControl : Control
     {
         public static readonly DependencyProperty MaxPixelScaleProperty = Register("MaxPixelScale", typeof(double), 0.0);
 
@@ -58,6 +58,11 @@ namespace Zenlelio.Micro.CoreControls
             set { SetValue(ViewportMarginProperty, value); }
         }
 
+        /// <summary>
+        /// The value, in the scaling unit, that the image's left (top) edge has; labels count from it.
+        /// </summary>
+        public double ScaleOrigin { get; set; }
+
         public ChangeDirection RulerDirection { get; set; }
 
         public Orientation RulerMode { get; set; }
@@ -88,8 +93,8 @@ namespace Zenlelio.Micro.CoreControls
             RulerHelper.SetScaleBarDistance(length, MaxPixelScale, unitValue, zoom, 12, ref divSize, ref divCount, ref smallDivCount, ref power);
             double tickUnits = divSize / smallDivCount;
             double pixelsPerUnit = zoom / unitValue;
-            double startUnits = ViewportOffset * unitValue;
-            double endUnits = Math.Min(startUnits + length / pixelsPerUnit, MaxPixelScale > 0 ? MaxPixelScale * unitValue : double.MaxValue);
+            double startUnits = ViewportOffset * unitValue + ScaleOrigin;
+            double endUnits = Math.Min(startUnits + length / pixelsPerUnit, MaxPixelScale > 0 ? MaxPixelScale * unitValue + ScaleOrigin : double.MaxValue);
             Pen pen = new Pen(Brushes.Black, 1);
             long first = (long)Math.Ceiling(startUnits / tickUnits);
             for (long i = first; i * tickUnits <= endUnits; i++)
@@ -109,7 +114,7 @@ namespace Zenlelio.Micro.CoreControls
                 if (major)
                 {
                     FormattedText text = new FormattedText((i * tickUnits).ToString("G4", CultureInfo.CurrentCulture), CultureInfo.CurrentCulture,
-                        FlowDirection.LeftToRight, new Typeface("Segoe UI"), 9, Brushes.Black);
+                        FlowDirection.LeftToRight, new Typeface("Segoe UI"), FontSize, Brushes.Black);
                     drawingContext.DrawText(text, horizontal ? new Point(at + 2, 0) : new Point(0, at + 2));
                 }
             }

@@ -56,6 +56,22 @@ namespace Zenlelio.Micro.CoreControls
         }
 
         /// <summary>
+        /// Activates the view as when it is shown.
+        /// </summary>
+        public void Activate()
+        {
+            InternalActivateView();
+        }
+
+        /// <summary>
+        /// Deactivates the view as when it is taken away.
+        /// </summary>
+        public void Deactivate()
+        {
+            InternalDeactivateView();
+        }
+
+        /// <summary>
         /// Called when the view is shown (loaded).
         /// </summary>
         protected virtual void InternalActivateView()

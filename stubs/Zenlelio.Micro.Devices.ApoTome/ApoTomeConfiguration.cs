@@ -19,5 +19,14 @@ namespace Zenlelio.Micro.Devices.ApoTome
         public ApoTomeClickStopInfo ClickStopInfo { get; set; }
 
         public ApoTomeGrid[] Grids { get; set; }
+
+        /// <summary> Lines per millimeter of each grid in Grids (same order). </summary>
+        public double[] GridLinesPerMillimeter { get; set; } = new double[0];
+
+        /// <summary> How the grid lines lie in the image. </summary>
+        public ApoTomeGridOrientation GridOrientation { get; set; }
+
+        /// <summary> Magnification from the grid plane to the camera. </summary>
+        public double StandMagnification { get; set; } = 1.0;
     }
 }

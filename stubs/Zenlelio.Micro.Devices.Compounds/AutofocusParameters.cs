@@ -11,6 +11,7 @@ namespace Zenlelio.Micro.Devices.Compounds
         private SearchRangeType searchRangeType = SearchRangeType.Relative;
         private double lowerLimit;
         private double upperLimit;
+        private AutofocusStrategyMode strategyMode = AutofocusStrategyMode.SoftwareAutofocus;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -56,6 +57,20 @@ namespace Zenlelio.Micro.Devices.Compounds
             }
         }
 
+        /// <summary> Which autofocus runs: software, hardware or both. </summary>
+        public AutofocusStrategyMode StrategyMode
+        {
+            get { return strategyMode; }
+            set
+            {
+                if (strategyMode != value)
+                {
+                    strategyMode = value;
+                    OnPropertyChanged("StrategyMode");
+                }
+            }
+        }
+
         /// <summary> Returns a copy with the same values and no listeners. </summary>
         public AutofocusParameters Clone()
         {
@@ -91,6 +106,11 @@ namespace Zenlelio.Micro.Devices.Compounds
             {
                 SearchRangeType = type;
             }
+            AutofocusStrategyMode mode;
+            if (System.Enum.TryParse(st.GetElementValue("StrategyMode", StrategyMode.ToString()), out mode))
+            {
+                StrategyMode = mode;
+            }
             LowerLimit = st.GetElementValue("LowerLimit", LowerLimit);
             UpperLimit = st.GetElementValue("UpperLimit", UpperLimit);
         }
@@ -98,6 +118,7 @@ namespace Zenlelio.Micro.Devices.Compounds
         protected virtual void SaveToXml(IXStorage st)
         {
             st.AddElementValue("SearchRangeType", SearchRangeType.ToString());
+            st.AddElementValue("StrategyMode", StrategyMode.ToString());
             st.AddElementValue("LowerLimit", LowerLimit);
             st.AddElementValue("UpperLimit", UpperLimit);
         }

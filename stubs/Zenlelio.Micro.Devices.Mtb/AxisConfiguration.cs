@@ -21,5 +21,14 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// Smallest step the axis makes, in micrometers.
         /// </summary>
         public double StepWidth { get; set; }
+
+        /// <summary>
+        /// Unit of the continual (joystick) speed.
+        /// </summary>
+        public string ContinualSpeedUnit { get; set; } = "µm/s";
+
+        public double MinContinualSpeed { get; set; }
+
+        public double MaxContinualSpeed { get; set; }
     }
 }

@@ -3,5 +3,9 @@ namespace Zenlelio.Micro.Devices.Mtb
 {
     public class ContrastConfiguration : ChangerElementConfiguration
     {
+        /// <summary>
+        /// The contrast methods the position offers.
+        /// </summary>
+        public ContrastTypes ContrastMethods { get; set; }
     }
 }

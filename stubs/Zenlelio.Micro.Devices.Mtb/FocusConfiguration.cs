@@ -12,8 +12,6 @@ namespace Zenlelio.Micro.Devices.Mtb
             IsPositiveDirectionAgainstGravity = true;
         }
 
-        public double MaxContinualSpeed { get; set; }
-
         public bool IsPositiveDirectionAgainstGravity { get; set; }
     }
 }

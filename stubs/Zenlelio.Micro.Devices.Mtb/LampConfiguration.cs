@@ -8,7 +8,13 @@ namespace Zenlelio.Micro.Devices.Mtb
             MinPosition = 0.0;
             MaxPosition = 100.0;
             PositionUnit = "%";
+            LampType = LampType.Bulb;
         }
+
+        /// <summary>
+        /// The kind of lamp (a halogen bulb unless configured otherwise).
+        /// </summary>
+        public LampType LampType { get; set; }
 
         public double MinPosition { get; set; }
 

@@ -12,6 +12,11 @@ namespace Zenlelio.Micro.Devices.Mtb
         public double EmissionHigh { get; set; }
 
         /// <summary>
+        /// Wavelength (nm) at which the beam splitter passes from reflecting to transmitting.
+        /// </summary>
+        public double BeamSplitter { get; set; }
+
+        /// <summary>
         /// The emission the reflector passes: the middle of its emission band.
         /// </summary>
         public double EstimatedEmission

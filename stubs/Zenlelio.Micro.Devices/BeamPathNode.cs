@@ -61,5 +61,29 @@ namespace Zenlelio.Micro.Devices
 
             return false;
         }
+
+        /// <summary>
+        /// The component ids of this node and of every node after it on the path.
+        /// </summary>
+        public List<string> CollectSuccessors()
+        {
+            List<string> names = new List<string> { Name };
+            foreach (BeamPathNode successor in Successors)
+            {
+                names.AddRange(successor.CollectSuccessors());
+            }
+
+            return names;
+        }
+
+        /// <summary>
+        /// The component ids of the component's node and of every node after it on the path; empty when the
+        /// component is not on it.
+        /// </summary>
+        public List<string> CollectSuccessors(string componentId)
+        {
+            BeamPathNode node = FindSuccessor(ComponentId.FromString(componentId));
+            return node == null ? new List<string>() : node.CollectSuccessors();
+        }
     }
 }

@@ -12,6 +12,14 @@ namespace Zenlelio.Micro.Devices
             this.action = action;
         }
 
+        /// <summary>
+        /// A function that sends the request to the service (and returns once it is taken).
+        /// </summary>
+        public HardwareFunction(ServiceRequest request)
+            : this(() => DeviceManager.Instance.SendServiceRequest(request))
+        {
+        }
+
         protected override void ExecuteCore()
         {
             if (this.action != null)

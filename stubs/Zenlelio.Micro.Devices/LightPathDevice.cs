@@ -42,6 +42,14 @@ namespace Zenlelio.Micro.Devices
         }
 
         /// <summary>
+        /// The device's component id as text (as the service components name it).
+        /// </summary>
+        public string ID
+        {
+            get { return ComponentId.Id; }
+        }
+
+        /// <summary>
         /// The service components' name for the device's link on the reflected light path.
         /// </summary>
         public LightPathInformation ReflectedLightPathNode

@@ -10,7 +10,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
 
         private object result;
 
-        public AcquisitionEntityResult(bool success, object result)
+        public AcquisitionEntityResult(bool success, object result = null)
         {
             this.Success = success;
             this.Result = result;

@@ -201,14 +201,99 @@ namespace Zenlelio.Micro.Devices
             return found;
         }
 
+        /// <summary>
+        /// The newest calibration of type <typeparamref name="T"/> that matches, as
+        /// <see cref="GetCalibrationsFor{T}"/> finds them (no property ignored); null when there is none.
+        /// </summary>
+        public T GetCalibrationFor<T>(ParameterCollectionGroup parameters, bool givenParametersOnly, bool includeSessionCalibrations, string componentIdPosition = null, string deviceName = null, System.Func<T, bool> filter = null)
+            where T : CalibrationBase, new()
+        {
+            foreach (T calibration in this.GetCalibrationsFor<T>(parameters, null, givenParametersOnly, includeSessionCalibrations, componentIdPosition, deviceName, filter))
+            {
+                return calibration;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// The calibrations of type <typeparamref name="T"/> made in the state that <paramref name="parameters"/>
+        /// holds, newest file first. The recorded properties named in <paramref name="ignoredKeys"/>
+        /// ("componentId:property") may have any value (a caller picks among them, e.g. by frame and binning);
+        /// with <paramref name="givenParametersOnly"/> a recorded property that the group lacks is not compared.
+        /// A non-null component position or device name must be the calibration's; calibrations kept for the
+        /// session only come after the stored ones when <paramref name="includeSessionCalibrations"/> is set.
+        /// </summary>
+        public IEnumerable<T> GetCalibrationsFor<T>(ParameterCollectionGroup parameters, IList<string> ignoredKeys, bool givenParametersOnly, bool includeSessionCalibrations, string componentIdPosition, string deviceName, System.Func<T, bool> filter)
+            where T : CalibrationBase, new()
+        {
+            var found = new List<T>();
+            CalibrationDocumentCollection category = this.GetCategory(new T().DocumentType);
+            if (Directory.Exists(category.Folder))
+            {
+                foreach (string file in Directory.GetFiles(category.Folder, "*.xml"))
+                {
+                    T calibration = new T();
+                    try
+                    {
+                        calibration.Open(file, true, false);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        Log.WarnFormat("GetCalibrationsFor(): can't read calibration '{0}': {1}", file, ex.Message);
+                        continue;
+                    }
+
+                    found.Add(calibration);
+                }
+            }
+
+            found.Sort((a, b) => string.CompareOrdinal(b.FileName, a.FileName));
+            if (includeSessionCalibrations)
+            {
+                lock (this.sessionCalibrations)
+                {
+                    for (int i = this.sessionCalibrations.Count - 1; i >= 0; i--)
+                    {
+                        T calibration = this.sessionCalibrations[i] as T;
+                        if (calibration != null)
+                        {
+                            found.Add(calibration);
+                        }
+                    }
+                }
+            }
+
+            return found.FindAll(calibration =>
+                (componentIdPosition == null || calibration.ComponentIdPosition == componentIdPosition)
+                && (deviceName == null || calibration.DeviceName == deviceName)
+                && IsMadeIn(calibration, parameters, ignoredKeys, givenParametersOnly)
+                && (filter == null || filter(calibration)));
+        }
+
         private static bool IsMadeIn(CalibrationBase calibration, ParameterCollectionGroup parameters)
+        {
+            return IsMadeIn(calibration, parameters, null, false);
+        }
+
+        private static bool IsMadeIn(CalibrationBase calibration, ParameterCollectionGroup parameters, IList<string> ignoredKeys, bool givenParametersOnly)
         {
             foreach (string componentIdAndProperty in calibration.ComponentIdAndPropertyList)
             {
+                if (ignoredKeys != null && ignoredKeys.Contains(componentIdAndProperty))
+                {
+                    continue;
+                }
+
                 int separator = componentIdAndProperty.IndexOf(':');
                 Parameter parameter = separator < 0 || parameters == null
                     ? null
                     : parameters.Find(ComponentId.FromString(componentIdAndProperty.Substring(0, separator)), componentIdAndProperty.Substring(separator + 1));
+                if (parameter == null && givenParametersOnly)
+                {
+                    continue;
+                }
+
                 if (!string.Equals(calibration.GetComponentIdAndPropertyValue(componentIdAndProperty), parameter != null ? parameter.Value : null, System.StringComparison.Ordinal))
                 {
                     return false;

@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Hardware
         /// Runs in Now mode: the group is appended to any pending delayed groups of the same action
         /// and everything is flushed at once.
         /// </summary>
-        public Pair<bool, ActionProtocolEntry> PerformExperimentAction(ParameterCollectionGroup parameterGroup, bool isProtocolMode)
+        public Pair<bool, ActionProtocolEntry> PerformExperimentAction(ParameterCollectionGroup parameterGroup, bool isProtocolMode = false)
         {
             return this.Perform(this.experimentAction, parameterGroup, null, isProtocolMode, Mode.Now);
         }

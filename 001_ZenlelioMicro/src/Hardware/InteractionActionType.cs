@@ -11,6 +11,8 @@ namespace Zenlelio.Micro.Hardware
 		None = 0,
 		NoDataAvailable = 1,
 		ApplySetting = 2,
-		Marker = 4
+		Marker = 4,
+		// The component reports an error before acquisition (the experiment controller collects it).
+		Error = 8
 	}
 }

@@ -932,6 +932,14 @@ namespace Zenlelio.Micro.Hardware
             requestQueueWorker.WaitUntilQueueIsEmpty(timeout);
         }
 
+        /// <summary>
+        /// Waits until every queued response (user information included) has been handed on.
+        /// </summary>
+        public void Wait()
+        {
+            responseQueueWorker.WaitUntilQueueIsEmpty();
+        }
+
         #region Internal Helper
 
         /// <summary>

@@ -275,13 +275,13 @@ namespace Zenlelio.Micro.Processing
                     subsetBounds2.SetStart(ImageDimension.B, n + imageDocumentBounds.GetStart(ImageDimension.B));
                     subsetBounds2.SetSize(ImageDimension.B, 1);
                 }
-                for (int i = 0; i < imageDocumentBounds.GetSize(ImageDimension.ZPosition); i++)
+                for (int i = 0; i < imageDocumentBounds.GetSize(ImageDimension.Z); i++)
                 {
                     SubsetBounds subsetBounds3 = subsetBounds2.Clone();
-                    if (imageDocumentBounds.GetValid(ImageDimension.ZPosition))
+                    if (imageDocumentBounds.GetValid(ImageDimension.Z))
                     {
-                        subsetBounds3.SetStart(ImageDimension.ZPosition, i + imageDocumentBounds.GetStart(ImageDimension.ZPosition));
-                        subsetBounds3.SetSize(ImageDimension.ZPosition, 1);
+                        subsetBounds3.SetStart(ImageDimension.Z, i + imageDocumentBounds.GetStart(ImageDimension.Z));
+                        subsetBounds3.SetSize(ImageDimension.Z, 1);
                     }
 
                     for (int j = 0; j < imageDocumentBounds.GetSize(ImageDimension.T); j++)

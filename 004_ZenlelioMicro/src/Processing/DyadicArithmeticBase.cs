@@ -269,7 +269,7 @@ namespace Zenlelio.Micro.Processing {
       }
       // For the W dimension only the first and last accessors are kept, so indices 0 and 1 below
       // are the two operands.
-      if (ProcessingDimension == DimensionIndex.W){
+      if (ProcessingDimension == ImageDimension.W){
         inputImageAccessorArray = new[]{inputImageAccessorArray[0],inputImageAccessorArray[inputImageAccessorArray.Length -1]};
       }
       vbpp1 = GetValidBitsPerPixel(inputImageAccessorArray[0]);

@@ -245,7 +245,7 @@ namespace Zenlelio.Micro.Processing
 			// or write the buffer through its pointer.
 			using (DataLock dataLock = new DataLock(writeBitmapBuffer))
 			{
-				image.CopyPixelsToBuffer(image.GetSubsetBounds(), Int32Rect.Empty, writeBitmapBuffer.GetPtr(), writeBitmapBuffer.Size, stride, internalPixelType, rect, Int32Rect.Empty, dataMapping, BoundsOrigin.Zero);
+				image.CopyPixelsToBuffer(image.GetSubsetBounds(), Int32Rect.Empty, writeBitmapBuffer.GetPtr(), (int)writeBitmapBuffer.Size, stride, internalPixelType, rect, Int32Rect.Empty, dataMapping, BoundsOrigin.Zero);
 				if (internalPixelType == PixelType.Bgr48)
 				{
 					// swap from BGR to RGB48 order (in-place)        

@@ -361,7 +361,7 @@ namespace Zenlelio.Micro.Processing
                 channelBounds.StartC = channelNo;
                 // An accessor limited to one channel is created only to read that channel's pixel
                 // type.
-                ImageAccessor accessor = Doc.CreateAccessor(channelBounds, BoundsOrigin.Document);
+                ImageAccessor accessor = Doc.CreateAccessor(channelBounds);
 
                 // Images rendered with display settings are always RGB, whatever the source pixel
                 // type.
@@ -668,7 +668,7 @@ namespace Zenlelio.Micro.Processing
                 bounds.StartY = (int)rect.Y;
                 bounds.SizeX = (int)rect.Width;
                 bounds.SizeY = (int)rect.Height;
-                ImageSubBlockCollection imgSubBlocks = expInfo.ImageAccessor.GetSubBlocksCoveringBounds(bounds, 1);
+                ImageSubBlockCollection imgSubBlocks = expInfo.ImageAccessor.GetSubBlocksCoveringBounds(bounds, 1, null);
 
                 if (imgSubBlocks != null)
                     {
@@ -1425,7 +1425,7 @@ namespace Zenlelio.Micro.Processing
                 bounds.SizeY = rectROI.Height;
 
                 // Get all image sub blocks that intersect with requested subset.
-                ImageSubBlockCollection imgSubBlocks = expItem.ImageAccessorFlat.GetSubBlocksCoveringBounds(bounds, 1);
+                ImageSubBlockCollection imgSubBlocks = expItem.ImageAccessorFlat.GetSubBlocksCoveringBounds(bounds, 1, null);
                 
                 // Assume the ROI has a m-index inside.
                 bool mIndexIsPresent = true;
@@ -1835,7 +1835,7 @@ namespace Zenlelio.Micro.Processing
                     if (options.MergeAllScenes && subImg.Bounds.IsMultiScene)
                         {
                         imgColl = new ImageAccessorCollection();
-                        subImg.AddImageAccessors(imgColl, subImg.Bounds, null, 0, ImageDimension.C, ImageDimension.S);
+                        subImg.AddImageAccessors(imgColl, subImg.Bounds, null, 0, new[] { ImageDimension.C, ImageDimension.S });
                         }
                     else
                         {
@@ -1897,7 +1897,7 @@ namespace Zenlelio.Micro.Processing
                 if (options.MergeAllScenes && subImg.Bounds.IsMultiScene)
                     {
                     imgColl = new ImageAccessorCollection();
-                    subImg.AddImageAccessors(imgColl, subImg.Bounds, null, 0, ImageDimension.C, ImageDimension.S);
+                    subImg.AddImageAccessors(imgColl, subImg.Bounds, null, 0, new[] { ImageDimension.C, ImageDimension.S });
                     }
                 else
                     {

@@ -499,7 +499,7 @@ namespace Zenlelio.Micro.Processing
             // Parsed with start-1 indexing.
             SubsetInfo subsetinfo = new SubsetInfo(subSetString, IndexingMode.OneBased);
 
-            int tmpSubsetX1, tmpSubsetX2, tmpSubsetY1, tmpSubsetY2;
+            int tmpSubsetX1, tmpSubsetX2, tmpSubsetY1 = 0, tmpSubsetY2 = 0;
 
             bool ok1 = subsetinfo.GetMinMax( ImageDimension.X , out tmpSubsetX1, out tmpSubsetX2);
             // Y is only queried when X succeeded.

@@ -584,7 +584,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Z-stack input is processed in 3D mode, which routes accessors through
             // ExecuteImageAccessor3dArray; all other input is processed per plane in 2D.
-            ProcessingDimension = (InputImages[0].Bounds.IsZStack() ? ImageDimension.Dimension3d : ImageDimension.Dimension2d);
+            ProcessingDimension = (InputImages[0].Bounds.IsZStack ? ImageDimension.Dimension3d : ImageDimension.Dimension2d);
             base.PreExecuteOverride();
         }
 

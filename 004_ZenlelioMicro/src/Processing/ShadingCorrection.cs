@@ -264,7 +264,7 @@ namespace Zenlelio.Micro.Processing
             // as an input error naming Input2.
             if (localInputImage2.GetSubBlocks().Count == 0)
             {
-                throw new ImageProcessingInputException(InputDescriptions.Input2, this.Name,
+                throw new ImageProcessingInputException(1, this.Name,
                     string.Format("Shading reference for imageAccessor {0} contains no data.", localInputImage2));
             }
             

@@ -113,7 +113,7 @@ namespace Zenlelio.Micro.Processing
         // averaged image.
         var shadingRef = Input2 as ImageDocument;
         var averageImage = AverageTilesImage(shadingRef);
-        shadingReferenceAccessor = averageImage as ImageAccessor ?? averageImage.CreateAccessor(averageImage.Bounds);
+        shadingReferenceAccessor = (IImage)averageImage as ImageAccessor ?? averageImage.CreateAccessor(averageImage.Bounds);
       }
       var shadingReferenceBounds = shadingReferenceAccessor.Bounds;
       var shadingReferenceBlocks = shadingReferenceAccessor.GetSubBlocks(shadingReferenceBounds);

@@ -4,7 +4,9 @@
  * and the angle by which the attached slide label is turned for display.
  */
 using System.Collections.ObjectModel;
+using System;
 using CyriTix.View;
+using Zenlelio.Micro.Document;
 
 namespace CyriTix
 {
@@ -13,6 +15,12 @@ namespace CyriTix
         private Collection<ImageSubsetDefinition> imageSubsetDefinitions;
 
         private double labelRotationAngle;
+
+        /// <summary>
+        /// Whether the document was opened on data that another process writes and shares with this one (a live
+        /// acquisition); views then show it through the live pane.
+        /// </summary>
+        public bool IsOpenedInSharedMode { get; set; }
 
         /// <summary>
         /// The image subsets of the document in the order they were acquired; null when the
@@ -41,6 +49,23 @@ namespace CyriTix
                     this.labelRotationAngle = value;
                     this.OnPropertyChanged("LabelRotationAngle");
                 }
+            }
+        }
+
+        /// <summary>
+        /// Occurs when the data changed inside given bounds (<see cref="DataChangedEventArgs.Bounds"/>), after DataChanged.
+        /// </summary>
+        public event EventHandler<DataChangedEventArgs> RegionDataChanged;
+
+        /// <summary>
+        /// Raises DataChanged and, for a change inside given bounds, RegionDataChanged.
+        /// </summary>
+        protected override void OnDataChanged(DataChangedEventArgs e)
+        {
+            base.OnDataChanged(e);
+            if (e.Bounds != null)
+            {
+                this.RegionDataChanged?.Invoke(this, e);
             }
         }
     }

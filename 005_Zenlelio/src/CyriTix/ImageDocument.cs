@@ -299,6 +299,15 @@ namespace CyriTix
         }
 
         /// <summary>
+        /// Creates an accessor to the pixels within the given bounds, read from the given origin; null bounds mean the
+        /// whole image.
+        /// </summary>
+        public ImageAccessor CreateAccessor(SubsetBounds bounds, BoundsOrigin origin)
+        {
+            return new ImageAccessor(this, bounds ?? this.bounds, origin);
+        }
+
+        /// <summary>
         /// Computes the bounds and the pixel type from the sub blocks, and the size of the document
         /// from the size of their data.
         /// </summary>

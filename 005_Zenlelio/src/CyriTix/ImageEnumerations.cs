@@ -36,7 +36,8 @@ namespace CyriTix
 
         // Names that callers of another version use
         Bounds,
-        Start
+        Start,
+        Region
     }
 
     public enum CachingMode
@@ -138,6 +139,8 @@ namespace CyriTix
         Plane = 292,
         // Names that callers of another version use
         Unit = 293,
+        // The dimension DyadicArithmeticBase names (W): no letter of the CZI dimensions
+        W = 294,
     }
 
     [Flags]

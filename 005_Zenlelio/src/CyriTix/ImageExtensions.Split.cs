@@ -52,7 +52,7 @@ namespace CyriTix
         /// Runs the executer on the nth subset of every input collection with the nth subset of every
         /// output collection. All collections are split alike; the first input sets the count.
         /// </summary>
-        public static void ExecuteImageAccessorCollections(ImageAccessorCollection[] inputs, ImageAccessorCollection[] outputs, Action<ImageAccessor[], ImageAccessor[]> executer)
+        public static void ExecuteImageAccessorCollections(this ImageAccessorCollection[] inputs, ImageAccessorCollection[] outputs, Action<ImageAccessor[], ImageAccessor[]> executer)
         {
             int count = inputs.Length > 0 ? inputs[0].Count : 0;
             for (int subset = 0; subset < count; subset++)

@@ -120,6 +120,14 @@ namespace CyriTix
         }
 
         /// <summary>
+        /// The same with the container document whose metadata the new document takes (FFT's tile documents).
+        /// </summary>
+        public static ImageDocument CreateDocument(this ImageAccessor accessor, ImageDocument container)
+        {
+            return ImageDocumentHelpers.CreateDocument(accessor, container);
+        }
+
+        /// <summary>
         /// A standalone accessor with a copy of the accessor's pixels.
         /// </summary>
         public static ImageAccessor CreateCopy(this ImageAccessor accessor)

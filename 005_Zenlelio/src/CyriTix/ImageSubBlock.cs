@@ -1615,6 +1615,30 @@ namespace CyriTix
         }
 
         /// <summary>
+        /// Copies the pixels to an array buffer; bounds are absolute, no data mapping.
+        /// </summary>
+        public bool CopyPixelsToArray(SubsetBounds bounds, Int32Rect sourceClipRect, Array pixels, int stride, int offset, PixelType pixelType, Int32Rect rect, Int32Rect clipRect)
+        {
+            return this.CopyPixelsToArray(bounds, sourceClipRect, pixels, stride, offset, pixelType, rect, clipRect, null, BoundsOrigin.Absolute);
+        }
+
+        /// <summary>
+        /// Copies the pixels to an array buffer; bounds are absolute.
+        /// </summary>
+        public bool CopyPixelsToArray(SubsetBounds bounds, Int32Rect sourceClipRect, Array pixels, int stride, int offset, PixelType pixelType, Int32Rect rect, Int32Rect clipRect, DataMapping dataMapping)
+        {
+            return this.CopyPixelsToArray(bounds, sourceClipRect, pixels, stride, offset, pixelType, rect, clipRect, dataMapping, BoundsOrigin.Absolute);
+        }
+
+        /// <summary>
+        /// Copies the pixels from an array buffer; bounds are absolute.
+        /// </summary>
+        public bool CopyPixelsFromArray(SubsetBounds bounds, Int32Rect sourceClipRect, Array pixels, int stride, int offset, PixelType pixelType, Int32Rect rect, Int32Rect clipRect)
+        {
+            return this.CopyPixelsFromArray(bounds, sourceClipRect, pixels, stride, offset, pixelType, rect, clipRect, BoundsOrigin.Absolute);
+        }
+
+        /// <summary>
         /// Copies data to an array.
         /// </summary>
         /// <remarks>The source rect and clip region will be intersected.</remarks>

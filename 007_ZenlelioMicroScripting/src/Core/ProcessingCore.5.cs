@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Scripting.Core
                     function.Output = Output;
 
                     // Load new settings
-                    var xstorage = Zenlelio.Micro.Framework.XML.XStorage.Parse(xml);
+                    var xstorage = Zenlelio.Micro.XStorage.Parse(xml);
                     // Parsing and loading happen inside the inner try, so if Parse or LoadFromXml
                     // throws on the string, the already created Output is still disposed before
                     // the exception reaches the caller.

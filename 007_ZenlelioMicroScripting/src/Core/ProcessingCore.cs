@@ -586,7 +586,7 @@ namespace Zenlelio.Micro.Scripting.Core
 
             // The parameters are saved after ExecuteAsync returns and before the wait, using the
             // values held by CoreFunction at that point.
-            SaveLastParameters(function.CoreFunction);
+            SaveLastParameters(function.CoreFunction as FunctionBase);
             // This wait is what lets every caller read LastError and outputs as soon as Execute
             // returns.
             ZenWrapperCore.Instance.Processing.WaitOnPostProcessing(function);

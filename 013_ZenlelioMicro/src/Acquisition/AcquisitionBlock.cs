@@ -13,7 +13,7 @@ using Zenlelio.Micro.Acquisition.Processing;
 
 namespace Zenlelio.Micro.Acquisition
 {
-    public class AcquisitionBlock : ExperimentBlockBase
+    public partial class AcquisitionBlock : ExperimentBlockBase
     {
         private readonly ObservableCollection<DimensionSetup> subDimensionSetups = new ObservableCollection<DimensionSetup>();
         private readonly ObservableCollection<HelperSetup> helperSetups = new ObservableCollection<HelperSetup>();

@@ -22,6 +22,11 @@ namespace Zenlelio.Micro.Acquisition
     /// <summary>
     /// A definite focus is executed.
     /// </summary>
-    DefiniteFocus
+    DefiniteFocus,
+
+    // The action slots of a focus strategy that the acquisition engine (022 FocusHelper) runs through.
+    MainAction,
+    SecondAction,
+    ThirdAction
   }
 } // Zenlelio.Micro.Acquisition

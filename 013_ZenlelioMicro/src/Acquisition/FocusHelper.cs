@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.Acquisition
         /// <param name="strategyMode">Focus strategy mode</param>
         /// <returns>Surface mode added to the focus strategy</returns>
         /// <remarks>Used to display surface controls only when they are needed</remarks>
-        public static FocusSurfaceMode GetFocusSurfaceMode(FocusStrategyMode strategyMode)
+        public static FocusSurfaceMode GetFocusSurfaceMode(this FocusStrategyMode strategyMode)
         {
             // Every branch of the switch below overwrites this value, so the enum's default never
             // reaches the caller.
@@ -71,7 +71,7 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         /// <param name="strategyMode">Focus strategy mode</param>
         /// <returns>True if strategy mode is software auto focus relative strategy</returns>
-        public static bool IsRelativeSoftwareAutofocusStrategy(FocusStrategyMode strategyMode)
+        public static bool IsRelativeSoftwareAutofocusStrategy(this FocusStrategyMode strategyMode)
         {
             // Only combined modes count here, where software autofocus works together with
             // definite focus or a focus surface. Plain SoftwareAutofocus and
@@ -117,7 +117,7 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         /// <param name="strategyMode">Focus strategy mode</param>
         /// <returns>True if strategy mode is software auto focus simple or relative strategy</returns>
-        public static bool IsSoftwareAutofocusStrategy(FocusStrategyMode strategyMode)
+        public static bool IsSoftwareAutofocusStrategy(this FocusStrategyMode strategyMode)
         {
             // Accepts the five combined modes from IsRelativeSoftwareAutofocusStrategy plus the
             // two modes that run software autofocus without a surface.
@@ -163,7 +163,7 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         /// <param name="strategyMode">Focus strategy mode</param>
         /// <returns>True if strategy mode is definite focus simple or relative strategy</returns>
-        public static bool IsDefiniteFocusStrategy(FocusStrategyMode strategyMode)
+        public static bool IsDefiniteFocusStrategy(this FocusStrategyMode strategyMode)
         {
             // SoftwareAutofocusAsReferenceForDefiniteFocus and
             // DefiniteFocusAsStartForSoftwareAutofocus also appear in IsSoftwareAutofocusStrategy,
@@ -316,7 +316,7 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         /// <param name="strategyMode">Focus strategy mode</param>
         /// <returns>Update focus surface action</returns>
-        public static FocusSurfaceUpdateAction GetFocusSurfaceUpdateAction(FocusStrategyMode strategyMode)
+        public static FocusSurfaceUpdateAction GetFocusSurfaceUpdateAction(this FocusStrategyMode strategyMode)
         {
             // Only the "UpdatedBy" surface modes return an action. The "AsStartFor" variants and
             // all non-surface modes get None, so the surface grid points are not updated for them.
@@ -419,7 +419,7 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         /// <param name="setup">Focus strategy</param>
         /// <returns>True if focus surface is determined with Hardware or Software autofocus</returns>
-        public static bool IsFocusSurfaceDeterminedWithAutofocus(FocusStrategySetup setup)
+        public static bool IsFocusSurfaceDeterminedWithAutofocus(this FocusStrategySetup setup)
         {
             // Both parts must hold: support points come from an autofocus, and the strategy
             // actually uses a surface. For example, SupportPointsMode HardwareAutofocus with
@@ -432,7 +432,7 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         /// <param name="setup">Focus strategy</param>
         /// <returns>True if focus surface is determined with Hardware autofocus</returns>
-        public static bool IsFocusSurfaceDeterminedWithHardwareAutofocus(FocusStrategySetup setup)
+        public static bool IsFocusSurfaceDeterminedWithHardwareAutofocus(this FocusStrategySetup setup)
         {
             // This is the hardware-only subset of IsFocusSurfaceDeterminedWithAutofocus, with the
             // same surface requirement.

@@ -113,5 +113,25 @@ namespace Zenlelio.Micro.Acquisition
     GlobalFocusSurfaceUpdatedByDefiniteFocus,
 
     // Z end
+
+    // Strategies that the acquisition engine (022 FocusHelper) names; the setup views offer none of them.
+    DefiniteFocusStabilizing,
+    DefiniteFocusStabilizingFocusSurfaceDetermination,
+    DefiniteFocusStabilizingSupportPointsMap,
+    FocusSurfaceDetermination,
+    InitialDefiniteFocus,
+    OffsetAdaption,
+    SoftwareAutofocusFocusSurfaceDetermination,
+    SoftwareAutofocusFocusSurfaceDeterminationWithUpdateDuringAcquisition,
+    SoftwareAutofocusHardwareAutofocus,
+    SoftwareAutofocusHardwareAutofocusFocusSurfaceDetermination,
+    SoftwareAutofocusHardwareAutofocusFocusSurfaceDeterminationWithUpdateDuringAcquisition,
+    SoftwareAutofocusHardwareAutofocusSupportPointsMap,
+    SoftwareAutofocusHardwareAutofocusSupportPointsMapWithUpdateDuringAcquisition,
+    SoftwareAutofocusSupportPoints,
+    SoftwareAutofocusSupportPointsMap,
+    SoftwareAutofocusSupportPointsMapWithUpdateDuringAcquisition,
+    SoftwareAutofocusWithDefiniteFocusStabilizing,
+    SupportPointsMapDetermination,
   }
 }

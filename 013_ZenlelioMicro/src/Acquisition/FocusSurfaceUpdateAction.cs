@@ -26,6 +26,11 @@ namespace Zenlelio.Micro.Acquisition
     /// <summary>
     /// There is a focus surface for interpolation from the current focus points including autofocus values from a definite focus scan.
     /// </summary>
-    DefiniteFocus
+    DefiniteFocus,
+
+    // Update actions that the acquisition engine (022 FocusHelper) names.
+    Autofocus,
+    InterpolateAutofocusRegionPositions,
+    AutofocusOffsetOnly
   }
 } // Zenlelio.Micro.Acquisition

@@ -15,7 +15,7 @@ using Zenlelio.Micro.Processing.Ipp;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
-    public class Gradient3d : FilterBase3d
+    public partial class Gradient3d : FilterBase3d
     {
         public ProcessingDimensions Dimension { get; set; }
 

@@ -15,7 +15,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// Does HeightContrastMerging from Input 1, 2 and 3 to Output.
     /// </summary>
 
-    public class HeightContrastMerging2d : ImageProcessingPrimitive2d
+    public partial class HeightContrastMerging2d : ImageProcessingPrimitive2d
     {
         public HeightContrastMerging2d()
         {

@@ -11,7 +11,7 @@ using Zenlelio.Micro.Reflection;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
-    public class HeightmapInterpolation2d : ImageProcessingPrimitive2d
+    public partial class HeightmapInterpolation2d : ImageProcessingPrimitive2d
     {
         public HeightmapInterpolation2d()
         {

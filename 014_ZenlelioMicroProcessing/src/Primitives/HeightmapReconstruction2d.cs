@@ -10,7 +10,7 @@ using Zenlelio.Micro.Processing.Ipp;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
-    public class HeightmapReconstruction2d : ImageProcessingPrimitive2d
+    public partial class HeightmapReconstruction2d : ImageProcessingPrimitive2d
     {
 
         #region Constructors

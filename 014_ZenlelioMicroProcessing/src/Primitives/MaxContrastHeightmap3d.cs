@@ -14,7 +14,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// <summary>
     /// Does the MaxContrastHeightmap calculation in an input 3d image. 
     /// </summary>
-    public class MaxContrastHeightmap3d : ImageProcessingPrimitive3d
+    public partial class MaxContrastHeightmap3d : ImageProcessingPrimitive3d
     {
         public MaxContrastHeightmap3d()
         {

@@ -208,14 +208,14 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 
                     hessian2d.ExecuteSite = ExecuteSite;
-                    hessian2d.Execute(new Image2d[] {source, gradient, mask});
+                    hessian2d.Execute(new Image2d[] {source, gradient, mask}, null);
                     hessian2d.ExecuteSite = null;
                     saveSite.SetProgress(++currentProgress, totalProgress, null);
                 }
 
                 merit2d.ExecuteSite = ExecuteSite;
                 // Input order is fixed: source, destination, gradient, mask.
-                merit2d.Execute(new Image2d[] {source, destination, gradient, mask});
+                merit2d.Execute(new Image2d[] {source, destination, gradient, mask}, null);
                 merit2d.ExecuteSite = null;
                 saveSite.SetProgress(++currentProgress, totalProgress, null);
 

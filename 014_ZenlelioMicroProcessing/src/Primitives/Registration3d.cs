@@ -167,13 +167,13 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 
                     hessian3d.ExecuteSite = ExecuteSite;
-                    hessian3d.Execute(new Image3d[] { source, gradient, mask });
+                    hessian3d.Execute(new Image3d[] { source, gradient, mask }, null);
                     hessian3d.ExecuteSite = null;
                 }
 
                 merit3d.ExecuteSite = ExecuteSite;
                 // Input order is source, destination, gradient, mask.
-                merit3d.Execute(new Image3d[] { source, destination, gradient, mask });
+                merit3d.Execute(new Image3d[] { source, destination, gradient, mask }, null);
                 merit3d.ExecuteSite = null;
 
                 // Both sums run over the same mask, so differing norms mean the two helpers

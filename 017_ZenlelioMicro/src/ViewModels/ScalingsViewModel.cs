@@ -27,6 +27,9 @@ using CyriTix.ViewModels;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.App;
+using Zenlelio.Micro.Interfaces;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.ViewModels {
 
@@ -297,10 +300,10 @@ namespace Zenlelio.Micro.ViewModels {
                 // The active entry always comes first and carries the manager's active type rather
                 // than a type of its own.
                 ScalingViewModel scalingdetail = new ScalingViewModel(ActiveScaling, LiMiScalingManager.Instance.ActiveScalingType);                
-                scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneX);
+                scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.X);
                 
-                if ((scalingdetail.Scaling[ImageDimension.PlaneY]).GetType() == typeof(DistanceUnitItem)) {
-                    scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneY);
+                if ((scalingdetail.Scaling[ImageDimension.Y]).GetType() == typeof(DistanceUnitItem)) {
+                    scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.Y);
                     existScalingValueY = true;
                 }      
                 result.Add(scalingdetail);
@@ -312,10 +315,10 @@ namespace Zenlelio.Micro.ViewModels {
                     // calculated or pixel types every stored scaling is added.
                     if ((this.ActiveScalingType != ScalingType.Measured.ToString() && this.ActiveScalingType != ScalingType.Calibrated.ToString()) || (ActiveScaling != null && scaling.Name != ActiveScaling.Name)) {
                         scalingdetail = new ScalingViewModel(scaling);
-                        scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneX);                            
+                        scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.X);                            
 
-                        if ((scalingdetail.Scaling[ImageDimension.PlaneY]).GetType() == typeof(DistanceUnitItem)) {
-                            scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneY);
+                        if ((scalingdetail.Scaling[ImageDimension.Y]).GetType() == typeof(DistanceUnitItem)) {
+                            scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.Y);
                             existScalingValueY = true;
                         }        
                         result.Add(scalingdetail);
@@ -325,10 +328,10 @@ namespace Zenlelio.Micro.ViewModels {
                 // it is added only for other types and tagged as Pixel.
                 if (LiMiScalingManager.Instance.ActiveScalingType != ScalingType.Pixel) {
                     scalingdetail = new ScalingViewModel(LiMiScalingManager.Instance.TheoreticScaling, ScalingType.Pixel);
-                    scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneX);
+                    scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.X);
                     
-                    if ((scalingdetail.Scaling[ImageDimension.PlaneY]).GetType() == typeof(DistanceUnitItem)) {
-                        scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneY);
+                    if ((scalingdetail.Scaling[ImageDimension.Y]).GetType() == typeof(DistanceUnitItem)) {
+                        scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.Y);
                         existScalingValueY = true;
                     }
                     result.Add(scalingdetail);
@@ -362,10 +365,10 @@ namespace Zenlelio.Micro.ViewModels {
                 ObservableCollection<ScalingViewModel> result = new ObservableCollection<ScalingViewModel>();
                 foreach (var scaling in Scalings) {
                     var scalingdetail = new ScalingViewModel(scaling);
-                    scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneX);
+                    scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.X);
                     
-                    if ((scalingdetail.Scaling[ImageDimension.PlaneY]).GetType() == typeof(DistanceUnitItem)) {
-                        scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneY);
+                    if ((scalingdetail.Scaling[ImageDimension.Y]).GetType() == typeof(DistanceUnitItem)) {
+                        scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.Y);
                         existScalingValueY = true;
                     } 
                     result.Add(scalingdetail);
@@ -377,8 +380,8 @@ namespace Zenlelio.Micro.ViewModels {
                     // name is replaced by a localized "- derive -" label.
                     scalingdetail.ScalingBase = scalingdetail.Scaling.Name;
                     scalingdetail.Scaling.Name = "- " + Localizer.Instance.GetString("ScalingStatusBar_Derive", "derive") + " -";
-                    scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneX);
-                    scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneY);
+                    scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.X);
+                    scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.Y);
                     result.Add(scalingdetail);
                 }
 
@@ -387,8 +390,8 @@ namespace Zenlelio.Micro.ViewModels {
                     // The theoretic entry is shown under a localized "- theoretic -" label instead
                     // of its name.
                     scalingdetail.Scaling.Name = "- " + Localizer.Instance.GetString("ScalingStatusBar_Theoretic", "theoretic") + " -";
-                    scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneX);
-                    scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.PlaneY);
+                    scalingdetail.ScalingValueX = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.X);
+                    scalingdetail.ScalingValueY = GetScalingValue(scalingdetail.Scaling, ActiveMeasuredUnit, ImageDimension.Y);
                     result.Add(scalingdetail);
                 }
                 return result;
@@ -467,13 +470,13 @@ namespace Zenlelio.Micro.ViewModels {
         /// </summary>
         public string ActiveScalingValueX {
             get {
-                return GetScalingValue(ActiveScaling, ActiveMeasuredUnit, ImageDimension.PlaneX);
+                return GetScalingValue(ActiveScaling, ActiveMeasuredUnit, ImageDimension.X);
             }
         }
 
         public string ActiveScalingValueY {
             get {
-                return GetScalingValue(ActiveScaling, ActiveMeasuredUnit, ImageDimension.PlaneY);
+                return GetScalingValue(ActiveScaling, ActiveMeasuredUnit, ImageDimension.Y);
             }
         }
 
@@ -959,7 +962,7 @@ namespace Zenlelio.Micro.ViewModels {
                     LiMiScalingManager.Instance.ActiveScaling = selectedScaling.Scaling;
                     // The X unit item's DefaultUnitFormat is converted to the enum. Without an X
                     // unit item, the unit is set from the scaling itself instead.
-                    UnitItem measuredUnit = selectedScaling.Scaling[ImageDimension.PlaneX];
+                    UnitItem measuredUnit = selectedScaling.Scaling[ImageDimension.X];
                     if (measuredUnit != null) {
                             LiMiScalingManager.Instance.DefaultMeasuredUnit =
                             DistanceUnitItem.GetScalingMeasuredUnit(measuredUnit.DefaultUnitFormat);
@@ -1040,10 +1043,10 @@ namespace Zenlelio.Micro.ViewModels {
         /// </summary>
         private void LoadInitializationSettings() {
             var s = InitializationSettings.Instance;
-            AutomaticScaling = s.GetValue<bool>(ScalingInitializationSectionName, "AutomaticScaling", true);
-            ActiveMeasuredUnit = PropertyConverter.GetEnumFromString<ScalingMeasuredUnit>(s.GetValue<string>(ScalingInitializationSectionName, "ActiveMeasuredUnit", string.Empty), ScalingMeasuredUnit.Micrometers);
+            AutomaticScaling = s.GetValue(ScalingInitializationSectionName, "AutomaticScaling", true);
+            ActiveMeasuredUnit = PropertyConverter.GetEnumFromString<ScalingMeasuredUnit>(s.GetValue(ScalingInitializationSectionName, "ActiveMeasuredUnit", string.Empty), ScalingMeasuredUnit.Micrometers);
             if (!AutomaticScaling) { 
-                var name = s.GetValue<string>(ScalingInitializationSectionName, "ActiveScalingName", string.Empty);
+                var name = s.GetValue(ScalingInitializationSectionName, "ActiveScalingName", string.Empty);
                 LiMiScalingManager.Instance.SetActiveScaling(name);
             }
         }
@@ -1154,9 +1157,9 @@ namespace Zenlelio.Micro.ViewModels {
             } else if (e.PropertyName == "DefaultMeasuredUnit") {
                 this.OnPropertyChanged("ScalingsWithDetails");                
                 if (selectedScaling != null) {
-                    selectedScaling.ScalingValueX = GetScalingValue(selectedScaling.Scaling, LiMiScalingManager.Instance.DefaultMeasuredUnit, ImageDimension.PlaneX);
-                    if ((selectedScaling.Scaling[ImageDimension.PlaneY]).GetType() == typeof(DistanceUnitItem)) {
-                        selectedScaling.ScalingValueY = GetScalingValue(selectedScaling.Scaling, LiMiScalingManager.Instance.DefaultMeasuredUnit, ImageDimension.PlaneY);                        
+                    selectedScaling.ScalingValueX = GetScalingValue(selectedScaling.Scaling, LiMiScalingManager.Instance.DefaultMeasuredUnit, ImageDimension.X);
+                    if ((selectedScaling.Scaling[ImageDimension.Y]).GetType() == typeof(DistanceUnitItem)) {
+                        selectedScaling.ScalingValueY = GetScalingValue(selectedScaling.Scaling, LiMiScalingManager.Instance.DefaultMeasuredUnit, ImageDimension.Y);                        
                     }                    
                 }
                 if (ActiveScaling != null) {

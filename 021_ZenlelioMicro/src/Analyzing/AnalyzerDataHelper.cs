@@ -11,6 +11,7 @@ using CyriTix.ViewModels;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Analyzing
 {

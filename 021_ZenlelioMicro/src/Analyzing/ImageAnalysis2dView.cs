@@ -27,6 +27,8 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ViewModels;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Analyzing
 {

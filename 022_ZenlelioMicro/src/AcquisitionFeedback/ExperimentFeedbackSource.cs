@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
             }
         }
 
-        private void ProcessingGraphHelper_SubBlockAppended(object sender, Zenlelio.Micro.Utilities.EventArgs<ExperimentStateData> e)
+        private void ProcessingGraphHelper_SubBlockAppended(object sender, Zenlelio.Micro.EventArgs<ExperimentStateData> e)
         {
             // Each appended sub-block carries the current block, time point, Z slice, tile and
             // scene positions in e.Data, and only the observed IDs are copied. If the manager

@@ -89,10 +89,10 @@ namespace Zenlelio.Micro.AcquisitionFeedback
 
         public void SetMarker(string markerText)
         {
-            // Sends the marker in a TimeSeriesSwitch request in SwitchMarker mode. Without a
+            // Sends the marker in a TimeSeriesSwitch request in Marker mode. Without a
             // context it stops after that request and publishes no state.
             TimeSeriesSwitchData switchData = new TimeSeriesSwitchData();
-            switchData.SwitchMode = TimeSeriesSwitchData.Mode.SwitchMarker;
+            switchData.SwitchMode = TimeSeriesSwitchData.Mode.Marker;
             switchData.Marker = markerText;
 
             Logger.InfoFormat("FeedbackAction executed: SetMarker {0}", markerText);
@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
         public void SetTimeSeriesInterval(double interval, TimeUnit unit)
         {
             TimeSeriesSwitchData switchData = new TimeSeriesSwitchData();
-            switchData.SwitchMode = TimeSeriesSwitchData.Mode.SwitchInterval;
+            switchData.SwitchMode = TimeSeriesSwitchData.Mode.IntervalSetting;
 
             // The request carries the TotalMilliseconds of the converted item, and the log shows
             // that item's ToString().

@@ -244,7 +244,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 downSampleImage.PixelType,
                 downsampleRect,
                 Int32Rect.Empty,
-                null);
+                null,
+                BoundsOrigin.Absolute);
             downSampleImage.EndAccess();
 
             section.Stop();
@@ -646,7 +647,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     // A colour image is copied in its own pixel type and split into components.
                     // The fourth split image gives profiles[0], and the first three give
                     // profiles[1] to [3].
-                    image2d.InitializeFrom(this.csubs[0], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyDataBeforeInitialize, imageAccessor.PixelType);
+                    image2d.InitializeFrom(this.csubs[0], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, imageAccessor.PixelType);
                     imageArray = Image2d.SplitComponents(image2d, -1);
                     for (int i = 0; i < 4; i++)
                     {
@@ -663,7 +664,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 {
                     // A gray image is copied in its component pixel type, and only the first split
                     // image is measured.
-                    image2d.InitializeFrom(this.csubs[0], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyDataBeforeInitialize, PixelHelper.GetComponentPixelType(imageAccessor.PixelType));
+                    image2d.InitializeFrom(this.csubs[0], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, PixelHelper.GetComponentPixelType(imageAccessor.PixelType));
                     imageArray = Image2d.SplitComponents(image2d, -1);
                     ic[0].Image = imageArray[0];
                     this.profiles = new double[1][];
@@ -679,7 +680,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 this.profiles = new double[profileCount][];
                 for (int profileIndex = 0; profileIndex < profileCount; profileIndex++)
                 {
-                    image2d.InitializeFrom(this.csubs[profileIndex], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyDataBeforeInitialize, PixelHelper.GetComponentPixelType(imageAccessor.PixelType));
+                    image2d.InitializeFrom(this.csubs[profileIndex], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, PixelHelper.GetComponentPixelType(imageAccessor.PixelType));
 
                     imageArray = Image2d.SplitComponents(image2d, -1);
                     ic[0].Image = imageArray[0];
@@ -1530,7 +1531,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                         int pixelStride = subArea.Width * pixelSize;
 
                         byte[] buffer = new byte[pixelStride * subArea.Height];
-                        bool copyOk = imageAccessor.CopyPixelsToArray(b, Int32Rect.Empty, buffer, pixelStride, 0, imageAccessor.PixelType, subArea, Int32Rect.Empty, null);
+                        bool copyOk = imageAccessor.CopyPixelsToArray(b, Int32Rect.Empty, buffer, pixelStride, 0, imageAccessor.PixelType, subArea, Int32Rect.Empty, null, BoundsOrigin.Absolute);
 
                         // A failed copy abandons this chunk, whose rows stay zero, and the outer
                         // loop continues with the next chunk.
@@ -1655,7 +1656,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                         int pixelSize = PixelHelper.GetBytesPerPixel(imageAccessor.PixelType);
                         int pixelStride = subArea.Width * pixelSize;
                         byte[] buffer = new byte[pixelStride * subArea.Height];
-                        imageAccessor.CopyPixelsToArray(b, Int32Rect.Empty, buffer, pixelStride, 0, imageAccessor.PixelType, subArea, Int32Rect.Empty, null);
+                        imageAccessor.CopyPixelsToArray(b, Int32Rect.Empty, buffer, pixelStride, 0, imageAccessor.PixelType, subArea, Int32Rect.Empty, null, BoundsOrigin.Absolute);
 
                         for (int i = currentRowIdex; i <= rowIndex; i++)
                         {
@@ -1866,7 +1867,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     downSampleImage.PixelType,
                     dstRect,
                     Int32Rect.Empty,
-                    null);
+                    null,
+                    BoundsOrigin.Absolute);
                 downSampleImage.EndAccess();
 
                 return downSampleImage;
@@ -1981,7 +1983,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 {
                     // A colour image is split into components, and the first three are bound to
                     // the blue, green and red measurements in that order.
-                    image2d.InitializeFrom(this.csubs[0], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyDataBeforeInitialize, imageAccessor.PixelType);
+                    image2d.InitializeFrom(this.csubs[0], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, imageAccessor.PixelType);
                     imageArray = Image2d.SplitComponents(image2d, -1);
                     for (int i = 0; i < 3; i++)
                     {
@@ -2023,7 +2025,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 }
                 else
                 {
-                    image2d.InitializeFrom(this.csubs[0], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyDataBeforeInitialize, PixelHelper.GetComponentPixelType(imageAccessor.PixelType));
+                    image2d.InitializeFrom(this.csubs[0], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, PixelHelper.GetComponentPixelType(imageAccessor.PixelType));
 
                     imageArray = Image2d.SplitComponents(image2d, -1);
                     ic[0].Image = imageArray[0];
@@ -2056,7 +2058,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 int profileCount = this.csubs.Count;
                 for (int imageIndex = 0; imageIndex < profileCount; imageIndex++)
                 {
-                    image2d.InitializeFrom(this.csubs[imageIndex], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyDataBeforeInitialize, PixelHelper.GetComponentPixelType(imageAccessor.PixelType));
+                    image2d.InitializeFrom(this.csubs[imageIndex], Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, PixelHelper.GetComponentPixelType(imageAccessor.PixelType));
 
                     imageArray = Image2d.SplitComponents(image2d, -1);
                     ic[0].Image = imageArray[0];

@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             // with TileSize. The value 4096 * 4096 = 16,777,216 is an area, like the width *
             // height / 24 that CombineParallel passes to the same tile collection.
             this.UseTiling = false;
-            this.TileMode = Image2dTileMode.TileXY;
+            this.TileMode = Image2dTileMode.Square;
             this.TileSize = 4096 * 4096;
             // Only one pipeline thread is used. Parallel work happens only through
             // TestExecuteParallel.
@@ -256,7 +256,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             var resultPixelType = referenceImageDocument.PixelType;
 
             // Initialize output image. Pixel data will be initialized separated.
-            var intermediateInitializeModes = ImageInitializeModes.MatchSourceSizesExactly | ImageInitializeModes.ClearPixelData | ImageInitializeModes.ForwardTags;
+            var intermediateInitializeModes = ImageInitializeModes.Bounds | ImageInitializeModes.SubBlocks | ImageInitializeModes.Metadata;
             // The output takes the reference's sizes and tags with cleared pixels.
             // ExecuteImageAccessor1 fills the pixels tile by tile afterwards.
             outputImageDocument.InitializeFrom(referenceImageDocument, intermediateInitializeModes, resultPixelType);
@@ -276,7 +276,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             {
                 // Every output channel gets the Purple colour mode, whatever the reference's
                 // display settings were.
-                currentChannelSetting.ColorMode = ChannelColorModes.Purple;
+                currentChannelSetting.ColorMode = ChannelColorModes.Color;
             }
         }
 
@@ -426,7 +426,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
             // Every input and output in this plane is read and written through these same tile
             // rectangles.
-            var imageExtractor = new AnalysisImageTileCollection(Image2dTileMode.TileXY, subsetBounds.GetRoi(), this.TileSize);
+            var imageExtractor = new AnalysisImageTileCollection(Image2dTileMode.Square, subsetBounds.GetRoi(), this.TileSize);
 
             List<Image2d> inputImage2dList = new List<Image2d>();
             List<Image2d> outputImage2dList = new List<Image2d>();
@@ -461,7 +461,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             {
                 var tile = imageExtractor[tileIndex];
 
-                var initializeMode2d1 = Image2dInitializeModes.InitFromReference | Image2dInitializeModes.InitMultiChannel;
+                var initializeMode2d1 = Image2dInitializeModes.CopyContent;
 
                 for (int index = 0; index < inputSubList.Count; index++)
                 {
@@ -585,7 +585,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             // / 24 = 699,050 after integer division.
             var optimalTileSize = templateImage.Width * templateImage.Height / 24;
 
-            AnalysisImageTileCollection imageTileCollection = new AnalysisImageTileCollection(Image2dTileMode.TileX, new Int32Rect(0, 0, templateImage.Width, templateImage.Height), optimalTileSize);
+            AnalysisImageTileCollection imageTileCollection = new AnalysisImageTileCollection(Image2dTileMode.Horizontal, new Int32Rect(0, 0, templateImage.Width, templateImage.Height), optimalTileSize);
             // The offset moves each strip's OffsetX and OffsetY into whole-image coordinates,
             // while its Rect stays buffer-local for Calculate.
             imageTileCollection.SetOffset(ofsx, ofsy);

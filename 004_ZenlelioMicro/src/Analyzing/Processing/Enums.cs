@@ -34,6 +34,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
 		/// Condition only
 		/// </summary>
 		ConditionOnly = 4,
+		/// <summary>
+		/// Segment and measure, the results read back by class and feature name (acquisition's analysis filter)
+		/// </summary>
+		AnalyzeByNameResults = SegmentAndMeasure | 8,
 	}
 
 	/// <summary>

@@ -534,9 +534,9 @@ namespace Zenlelio.Micro.Processing.Components
       // 2 and TotalDepth 3 become Z 3 and depth 13.
       if (!border.IsEmpty)
       {
-        border = border.StripBorder(sourceBox, validBox);
+        border = Zenlelio.Micro.Processing.Primitives.FillBorders.StripBorder(border, sourceBox, validBox);
 
-        borderFinal = border.GetModifiedBorder(sourceBox, validBox, doReverse: true);
+        borderFinal = Zenlelio.Micro.Processing.Primitives.FillBorders.GetModifiedBorder(border, sourceBox, validBox, true);
 
         sourceBox = new Int32Box(sourceBox.X, sourceBox.Y, sourceBox.Z - borderFinal.front, sourceBox.Width, sourceBox.Height, sourceBox.Depth + borderFinal.TotalDepth);
       }
@@ -616,7 +616,7 @@ namespace Zenlelio.Micro.Processing.Components
         if (indexAccessor < validZMin || indexAccessor >= validZMax)
         {
           var image = this.Factory2d.CreateImage(target.Width, target.Height, target.PixelType, target.Border.BorderSlice);
-          this.Factory2d.Image2dManager.AllocateMemory(image, memoryOverhead);
+          this.Factory2d.Image2dManager.AllocateMemory((IImageXd)image, memoryOverhead);
 
           images[indexTarget] = image;
         }

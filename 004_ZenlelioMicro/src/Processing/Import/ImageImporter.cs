@@ -530,7 +530,7 @@ namespace Zenlelio.Micro.Processing.Import
                 int maxSize = tiles * 128;
 
                 this.fileSet = new ZisRawFileSet();
-                this.fileSet.Create(this.fileSetPath, maxSize);
+                this.fileSet.Create(this.fileSetPath, maxSize, 0, 0, ZisRawFileCreationFlags.Truncate);
             }
 
             // Always returns true; a derived override can return false to make Import stop before
@@ -553,7 +553,7 @@ namespace Zenlelio.Micro.Processing.Import
                 // add z-related metadata
                 if (this.Settings.ZStackSettings.Slices > 1.0)
                 {
-                    zviTags.Add(new ZviTag(ZviTagIds.Focus, this.Settings.ZStackSettings.Interval * subBlock.Bounds.StartZ));
+                    zviTags.Add(new ZviTag(ZviTagIds.FocusPosition, this.Settings.ZStackSettings.Interval * subBlock.Bounds.StartZ));
                 }
 
                 // add channel-related metadata
@@ -911,10 +911,10 @@ namespace Zenlelio.Micro.Processing.Import
             {
                 var zviTags = new ZviTagCollection
                 {
-                    new ZviTag(ZviTagIds.ImmersionMedium, this.Settings.ZStackSettings.ImmersionMedium),
+                    new ZviTag(ZviTagIds.ObjectiveImmersionType, this.Settings.ZStackSettings.ImmersionMedium),
                     new ZviTag(ZviTagIds.ImmersionMediumFlt, (short)this.Settings.ZStackSettings.ImmersionMedium),
-                    new ZviTag(ZviTagIds.Obj_Magnification, this.Settings.ZStackSettings.Amplification),
-                    new ZviTag(ZviTagIds.NumericalAperture, this.Settings.ZStackSettings.NumericAperture)
+                    new ZviTag(ZviTagIds.ObjectiveMagnification, this.Settings.ZStackSettings.Amplification),
+                    new ZviTag(ZviTagIds.ObjectiveNA, this.Settings.ZStackSettings.NumericAperture)
                 };
 
                 TagsToMetadataConverter.SetImageMetadataFromZviTags(zviTags, document.Metadata);

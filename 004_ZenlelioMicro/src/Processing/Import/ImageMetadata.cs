@@ -27,7 +27,7 @@ namespace Zenlelio.Micro.Processing.Import
             }
         }
 
-        public void AddOrUpdate(ZviTagIds tagId, object value, bool append)
+        public void AddOrUpdate(ZviTagIds tagId, object value, bool append = true)
         {
             // Null values are dropped without touching an existing entry.
             if (value == null)

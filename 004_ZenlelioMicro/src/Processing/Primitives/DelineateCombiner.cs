@@ -16,6 +16,20 @@ namespace Zenlelio.Micro.Processing.Primitives
         public int Threshold { get; set; }
 
         /// <summary>
+        /// Gets or sets the site of the running function (progress and cancellation).
+        /// </summary>
+        public IFunctionExecuteSite ExecuteSite { get; set; }
+
+        /// <summary>
+        /// The gray and colour pixel types whose samples the combiner reads and writes.
+        /// </summary>
+        public bool SupportsInputPixelType(PixelType pixelType)
+        {
+            return pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16 || pixelType == PixelType.Gray32Float ||
+                   pixelType == PixelType.Bgr24 || pixelType == PixelType.Bgr48 || pixelType == PixelType.Bgr96Float;
+        }
+
+        /// <summary>
         /// Combines the image with its dilated and eroded versions into the output.
         /// </summary>
         public void Execute(Image2d input, Image2d dilated, Image2d eroded, Image2d output)

@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Processing.Primitives
   /// <summary>
   /// direct Fourier transformation of 3d volume data
   /// </summary>
-  public class FFT3d : FilterBase3d
+  public partial class FFT3d : FilterBase3d
   {
 
     #region Constructors

@@ -5,7 +5,7 @@ using Zenlelio.Micro.Utilities;
 
 namespace CyriTix.View
 {
-    public static class BitmapPixelCreator
+    public static partial class BitmapPixelCreator
     {
         /// <summary>
         /// Indicates whether the resulting bitmap should have a white background.

@@ -35,5 +35,7 @@ namespace Zenlelio.Micro
                         + ReflectedLightFluorescence + ReflectedLightPol,
         // A channel set of several fluorescence dyes (HardwareExperimentFactory: no colour-generating background).
         MultiColorFluorescence = 32768,
+        // Structured illumination through the ApoTome grid (the acquisition engine runs its channels in two passes).
+        Apotome = 65536,
     }
 }

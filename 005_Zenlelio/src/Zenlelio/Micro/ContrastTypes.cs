@@ -5,7 +5,7 @@ namespace Zenlelio.Micro
 	/// Combinable flags. Unknown is 0, so HasFlag(Unknown) is true for every value.
 	/// </summary>
 	[Flags]
-	public enum ContrastTypes
+	public enum ContrastTypes : long
 	{
 		Unknown = 0,
 		/// <summary>
@@ -41,6 +41,29 @@ namespace Zenlelio.Micro
 		Relief = 268435456,
 		// Names that the smart setup (013, 017) uses
 		BrightfieldRingAperture = 536870912,
+		// Contrast elements of objectives and condenser positions that the acquisition engine's image metadata
+		// (022 MetadataManager) names; they need bits beyond 32, so the enum is a long.
+		Ph4 = 1L << 30,
+		DIC_20 = 1L << 31,
+		DIC_25 = 1L << 32,
+		DIC_60 = 1L << 33,
+		DIC_63 = 1L << 34,
+		DIC_100 = 1L << 35,
+		DIC_Nikon_10 = 1L << 36,
+		DIC_Nikon_20 = 1L << 37,
+		DIC_Nikon_50 = 1L << 38,
+		DIC_Nikon_100 = 1L << 39,
+		SoftContrast = 1L << 40,
+		HMC = 1L << 41,
+		AC = 1L << 42,
+		BF_60 = 1L << 43,
+		BF_63 = 1L << 44,
+		DF_60 = 1L << 45,
+		DF_63 = 1L << 46,
+		IsolatedContrast = 1L << 47,
+		RCP = 1L << 48,
+		LmP = 1L << 49,
+		LumOnly = 1L << 50,
 		/// <summary>
 		/// Group masks; test membership with (value &amp; AllTLPhase) != 0.
 		/// </summary>

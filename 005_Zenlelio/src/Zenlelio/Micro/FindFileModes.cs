@@ -26,4 +26,5 @@ public enum FindFileModes
     TopDirectoryOnly = 1 << 2,
     NoTemplateFiles = 1 << 3,
     SortByFileNameAscending = 1 << 4,
+    ForceRefresh = 1 << 5,
 }

@@ -89,7 +89,7 @@ namespace CyriTix.Controls
         {
             // The handler is copied to a local first, so an unsubscribe between the null check and
             // the call cannot leave a null delegate to invoke.
-            EventHandler handler = ke;
+            EventHandler handler = ViewportChangeRequested;
             if (handler != null)
             {
                 handler(this, new EventArgs());

@@ -228,7 +228,7 @@ namespace CyriTix.Controls {
 
 					// Only elements whose Visibility is Enabled receive the new scale; the others
 					// keep their previous ContainerScale.
-					if (control != null && (control.Content as GraphicElement).Visibility == ElementVisibility.Enabled)
+					if (control != null && (control.Content as GraphicElement).Visibility == Visibility.Visible)
 						control.ContainerScale = newScale;
 				}
 			}
@@ -361,7 +361,7 @@ namespace CyriTix.Controls {
 			this.InternalViewer.OnMouseMove(pos, e);
 
 			// notify of mouse interaction
-			this.InternalViewer.UserInteractionInfo.Set(UserInteractionMode.Move, Key.None, pos, delta:0);
+			this.InternalViewer.UserInteractionInfo.Set(UserInteractionMode.Move, Key.None, pos, wheelDelta: 0);
 
 			this.UpdatePixelValueToolTip();
 		}
@@ -497,7 +497,7 @@ namespace CyriTix.Controls {
 			var key = (e.Key == Key.System) ? e.SystemKey : e.Key;
 
 			// notify of mouse interaction
-			viewer.UserInteractionInfo.Set(UserInteractionMode.KeyDown, key, pos, delta:0);
+			viewer.UserInteractionInfo.Set(UserInteractionMode.KeyDown, key, pos, wheelDelta: 0);
 
 			// Escape while the border holds mouse capture ends a rubber-band drag: it releases
 			// capture and removes both rectangles from the fixed layer.
@@ -589,7 +589,7 @@ namespace CyriTix.Controls {
 					// Ctrl arms copying only while the pointer is over an internal handle of a
 					// selected control; key up clears copyReady again.
 					if (this.hitGraphicControl != null && this.hitGraphicControl.IsSelected &&
-					    this.hitHandle != null && this.hitHandle.OwnerContext == HandleContext.Internal)
+					    this.hitHandle != null && (HandleContext)this.hitHandle.OwnerContext == HandleContext.Internal)
 						this.copyReady = true;
 
 					break;
@@ -641,7 +641,7 @@ namespace CyriTix.Controls {
 			}
 
 			// notify of mouse interaction
-			this.InternalViewer.UserInteractionInfo.Set(UserInteractionMode.KeyUp, e.Key, pos, delta:0);
+			this.InternalViewer.UserInteractionInfo.Set(UserInteractionMode.KeyUp, e.Key, pos, wheelDelta: 0);
 
 			if (this.GraphicManipulator != null)
 				this.GraphicManipulator.OnKeyUp(e);

@@ -136,7 +136,7 @@ namespace CyriTix.Controls
                                     {
                                         // The copy path runs only when the active layer's flags do
                                         // not include ElementsMovable.
-                                        if ((this.InternalViewer.Overlay.ActiveLayer.LayerFlags & LayerFlags.ElementsMovable) != LayerFlags.ElementsMovable)
+                                        if ((this.InternalViewer.Overlay.ActiveLayer.LayerFlags & GraphicLayerFlags.ElementsNoMove) == GraphicLayerFlags.ElementsNoMove)
                                         {
                                             // These flag changes stop this block from running
                                             // again on later moves.
@@ -221,7 +221,7 @@ namespace CyriTix.Controls
                                                     // below then begins dragging that copy.
                                                     foreach (Handle h in copyElements[0].GetHandles())
                                                     {
-                                                        if (h.OwnerContext == HandleClassType.ContourHandle && h.Owner == copyElements[0])
+                                                        if ((int)h.OwnerContext == (int)GraphicHandleID.Center && h.Owner == copyElements[0])
                                                         {
                                                             GraphicManipulator.CurrentDragHandle = h;
                                                             break;
@@ -348,7 +348,7 @@ namespace CyriTix.Controls
                                     // geometry is missing or does not contain the point. In ROI
                                     // mode, a contour hit therefore counts only inside the filled
                                     // area.
-                                    if (!(hitHandle.OwnerContext != Graphics.HandleClassType.ContourHandle || (hitHandle.Geometry != null && hitHandle.Geometry.FillContains(currentMousePosRel))))
+                                    if (!((int)hitHandle.OwnerContext != (int)GraphicHandleID.Center || (hitHandle.Geometry != null && hitHandle.Geometry.FillContains(currentMousePosRel))))
                                         hitHandle = null;
                                 }
                             }

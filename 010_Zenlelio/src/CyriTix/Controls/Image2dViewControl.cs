@@ -76,7 +76,7 @@ namespace CyriTix.Controls
             // The viewer sees the release before any mode-specific handling below, and its
             // interaction info goes back to Normal whatever the mode is.
             this.InternalViewer.OnMouseUp(imageMousePosition, e);
-            this.InternalViewer.UserInteractionInfo.Set(UserInteractionMode.Normal, Key.None, imageMousePosition);
+            this.InternalViewer.UserInteractionInfo.Set(UserInteractionMode.Normal, Key.None, imageMousePosition, 0);
 
             /*
              * This point is needed for drawing if PixelDrawing property is set to true.

@@ -28,6 +28,7 @@ namespace CyriTix.Controls
     using Zenlelio.Micro.ViewModels;
 
     using Cursors = Zenlelio.Micro.Resources.Cursors;
+    using Zenlelio.Micro;
 
     /// <summary>
     ///   Interaction logic for OverlayFormatChooserControl.xaml

@@ -502,7 +502,7 @@ namespace CyriTix.Controls
 
                 if (rulerLayer1Brush == null)
                 {
-                    rulerLayer1Brush = ZenColorsObsolete.B17;
+                    rulerLayer1Brush = ZenColorsObsolete.B17 as SolidColorBrush;
                 }
 
                 // The band sits beside the arrow and is drawn before the ticks, so the ticks paint

@@ -117,7 +117,7 @@ namespace CyriTix.Controls
 
             // Requests sub-blocks for the accessor's whole bounds at this zoom, not just the
             // viewport; the viewport filter is applied to each block inside the loop.
-            ImageSubBlockCollection subBlocks = ImageAccessor.GetSubBlocksCoveringBounds(ImageAccessor.Bounds, effectiveZoom);
+            ImageSubBlockCollection subBlocks = ImageAccessor.GetSubBlocksCoveringBounds(ImageAccessor.Bounds, effectiveZoom, null);
             if (subBlocks.Count == 0)
             {
                 return;

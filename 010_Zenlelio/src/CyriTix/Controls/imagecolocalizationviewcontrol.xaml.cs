@@ -48,7 +48,7 @@ namespace CyriTix.Controls
     {
       this.InitializeComponent();
 
-      if (Micro.Application.ApplicationContext.Current != null)
+      if (Zenlelio.Micro.Application.ApplicationContext.Current != null)
       {
         statusBarPixelPositionX = Zenlelio.Micro.ObjectNamespaceDictionary.Instance["StatusBar.PixelPositionX"] as Zenlelio.Micro.Interfaces.IDataSource;
         statusBarPixelPositionY = Zenlelio.Micro.ObjectNamespaceDictionary.Instance["StatusBar.PixelPositionY"] as Zenlelio.Micro.Interfaces.IDataSource;

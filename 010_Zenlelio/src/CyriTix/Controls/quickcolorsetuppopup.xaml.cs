@@ -15,6 +15,7 @@ namespace CyriTix.Controls
     using System.Windows.Controls.Primitives;
     using System.Windows.Data;
     using CyriTix.View;
+    using Zenlelio.Micro;
 
     /// <summary>
     /// Popup for adjusting the appearance of channels.

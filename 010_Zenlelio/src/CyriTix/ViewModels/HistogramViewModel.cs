@@ -1667,9 +1667,10 @@ namespace CyriTix.ViewModels
         /// the cached auto range and refreshes everything. A Data change only needs the range
         /// recomputed. Both can apply to one event.
         /// </summary>
-        private void Document_DataChanged(object sender, DataChangedEventArgs e)
+        private void Document_DataChanged(object sender, EventArgs eventArgs)
         {
-            if (((DataChangedHints.Units | DataChangedHints.Attachment) & e.Hints) != DataChangedHints.None)
+            DataChangedEventArgs e = eventArgs as DataChangedEventArgs ?? new DataChangedEventArgs(DataChangeHints.All);
+            if (((DataChangeHints.Units | DataChangeHints.Attachment) & e.Hints) != DataChangeHints.None)
             {
                 isAutoRangeHighValid = false;
 
@@ -1682,7 +1683,7 @@ namespace CyriTix.ViewModels
                 NotifyForDataChanges();
             }
 
-            if ((e.Hints & DataChangedHints.Data) != DataChangedHints.None)
+            if ((e.Hints & DataChangeHints.Data) != DataChangeHints.None)
             {
                 isHistogramRangeEqualized = false;
                 UpdateHistogramRange();

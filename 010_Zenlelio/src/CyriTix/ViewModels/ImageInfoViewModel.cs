@@ -37,6 +37,7 @@ namespace CyriTix.ViewModels
   using Zenlelio.Micro.Processing;
   using Zenlelio.Micro.Reflection;
   using Zenlelio.Micro.Resources;
+  using Zenlelio.Micro.Interfaces;
 
 
   /// <summary>

@@ -13,6 +13,8 @@ namespace CyriTix.ViewModels
   using Zenlelio.Micro;
   using Zenlelio.Micro.Diagnostics;
   using Zenlelio.Micro.Graphics;
+  using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+  using Vector = System.Windows.Vector;
   using Zenlelio.Micro.Processing.Numerics;
   using Zenlelio.Micro.Application;
   using Zenlelio.Micro.Graphics;
@@ -2300,8 +2302,8 @@ namespace CyriTix.ViewModels
       // Measured values are computed on the cloned layers and then tied to the new bounds, so
       // overlays carry values for this plane.
       FeatureMeasurer.Measure(accessor, layers, viewer.DisplaySetting);
-      layers.UpdateDataFrom(accessor);
-      layers.UpdateImageAccessorBounds(new[] { bounds2 });
+      GraphicsHelper.UpdateDataFrom(layers, accessor);
+      GraphicsHelper.UpdateImageAccessorBounds(layers, new[] { bounds2 });
 
       // check the sizes: If the wanted sizes are larger than necessary (e.g. a singular "column" should be 4 pixel wide, but the viewer "takes" 5 .. so we resample..
       // this will not crash our application.. because we use it only for an empty array .. but it also means that maybe the images are not in the correct positions..

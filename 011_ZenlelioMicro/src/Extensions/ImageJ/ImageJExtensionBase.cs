@@ -30,6 +30,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
     using Zenlelio.Micro.ViewModels;
+    using Zenlelio.Micro.Interfaces;
 
 
     /// <summary>

@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             return new OrthoView
             {
                 Method = ProjectionMethod.Maximum,
-                ViewDirection = ViewDirection.XY,
+                ViewDirection = ViewDirection.Frontal,
                 Input = input,
                 Output = output,
                 Size = input.Bounds.SizeZ,
@@ -134,7 +134,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         {
             return new ContentFusion
             {
-                FusionMethod = TopoMapAlgorithm.DefaultWithClassicMaxTest,
+                FusionMethod = TopoMapAlgorithm.Wavelets,
                 Dimension3rd = ThirdProcessingDimension.Z,
                 Input = input,
                 Output = output,

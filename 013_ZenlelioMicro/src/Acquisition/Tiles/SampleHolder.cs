@@ -327,6 +327,75 @@ namespace Zenlelio.Micro.Acquisition
                 Name, TileRegions.Count, SingleTileRegions.Count, tileDimension, overlap);
         }
 
+        /// <summary>
+        /// Whether the focus goes to its load position while the stage moves from one shape of the holder to the next.
+        /// </summary>
+        public bool MoveToLoadPositionBetweenShapes { get; set; }
+
+        /// <summary>
+        /// Whether moving between the regions needs the focus at its load position first.
+        /// </summary>
+        public bool IsMoveToLoadPositionRequired
+        {
+            get { return MoveToLoadPositionBetweenShapes; }
+        }
+
+        /// <summary>
+        /// The positioned regions whose focus Z the surface mode is built from, in scan order (rows from the top, each
+        /// from the left): the support points of the regions used for acquisition and the single tile regions for a
+        /// global surface, the regions' support points for local surfaces, the regions themselves for one Z per
+        /// region; none for the other modes.
+        /// </summary>
+        public IList<IPositionedRegion> CalculateSortedSupportPoints(FocusSurfaceMode surfaceMode)
+        {
+            IEnumerable<IPositionedRegion> regions;
+            switch (surfaceMode)
+            {
+                case FocusSurfaceMode.GlobalSurface:
+                    regions = TileRegions.Where(r => r.IsUsedForAcquisition).SelectMany(r => r.SupportPoints).Cast<IPositionedRegion>()
+                        .Concat(SingleTileRegions.Where(r => r.IsUsedForAcquisition));
+                    break;
+                case FocusSurfaceMode.LocalSurface:
+                    regions = TileRegions.Where(r => r.IsUsedForAcquisition).SelectMany(r => r.SupportPoints);
+                    break;
+                case FocusSurfaceMode.PerRegionZConstant:
+                    regions = TileRegions.Where(r => r.IsUsedForAcquisition).Cast<IPositionedRegion>()
+                        .Concat(SingleTileRegions.Where(r => r.IsUsedForAcquisition));
+                    break;
+                default:
+                    regions = Enumerable.Empty<IPositionedRegion>();
+                    break;
+            }
+
+            return regions.OrderBy(r => r.CenterPosition.Y).ThenBy(r => r.CenterPosition.X).ToList();
+        }
+
+        /// <summary>
+        /// Writes one scene for each region used for acquisition (the tile regions, then the single tile regions)
+        /// into the S dimension of the image metadata: its index, name, region id, centre and, for a tile region,
+        /// its contour size.
+        /// </summary>
+        public void FillScenesDimensionMetadata(Zenlelio.Micro.Metadata.DimensionsSMetadata scenesMetadata)
+        {
+            int index = 0;
+            foreach (TileRegion region in TileRegions.Where(r => r.IsUsedForAcquisition))
+            {
+                Zenlelio.Micro.Metadata.DimensionSceneMetadata scene = scenesMetadata.Scenes.Open(index++);
+                scene.Name = region.Name;
+                scene.RegionId = region.Id;
+                scene.CenterPosition = region.CenterPosition;
+                scene.ContourSize = region.ContourSize;
+            }
+
+            foreach (SingleTileRegion region in SingleTileRegions.Where(r => r.IsUsedForAcquisition))
+            {
+                Zenlelio.Micro.Metadata.DimensionSceneMetadata scene = scenesMetadata.Scenes.Open(index++);
+                scene.Name = region.Name;
+                scene.RegionId = region.Id;
+                scene.CenterPosition = region.CenterPosition;
+            }
+        }
+
         private IEnumerable<SupportPoint> GetGlobalSupportPoints()
         {
             return TileRegions.Where(r => r.IsUsedForAcquisition).SelectMany(r => r.SupportPoints)

@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                             // In LE mode the view model adjusts the metadata, and the document
                             // then takes its scaling from the active LiMi scaling.
                             immediateViewModel.ModifyMetadataForLE(this.currentSnapImageDocument);
-                            this.currentSnapImageDocument.Metadata.Scaling = Devices.Scaling.LiMiScalingManager.Instance.ActiveScaling.Clone();
+                            this.currentSnapImageDocument.Metadata.Scaling = LiMiScalingManager.Instance.ActiveScaling.Clone();
                         }
                         // Clearing the field makes the next FullImageName, even the same name,
                         // open a document again.
@@ -308,7 +308,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         if (immediateViewModel.IsLEMode)
                         {
                             immediateViewModel.ModifyMetadataForLE(this.currentContinuousImageDocument);
-                            this.currentContinuousImageDocument.Metadata.Scaling = Devices.Scaling.LiMiScalingManager.Instance.ActiveScaling.Clone();
+                            this.currentContinuousImageDocument.Metadata.Scaling = LiMiScalingManager.Instance.ActiveScaling.Clone();
 
                         }
                         this.currentContinuousImageDocument = null;
@@ -401,7 +401,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         if(immediateViewModel.IsLEMode)
                         {
                             immediateViewModel.ModifyMetadataForLE(this.currentLiveImageDocument);
-                            this.currentLiveImageDocument.Metadata.Scaling = Devices.Scaling.LiMiScalingManager.Instance.ActiveScaling.Clone();
+                            this.currentLiveImageDocument.Metadata.Scaling = LiMiScalingManager.Instance.ActiveScaling.Clone();
                         }
 
                         this.currentLiveImageDocument = null;

@@ -603,7 +603,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			liveCamera = camera;
 			liveCamera.LiveImageDocument.Closed += LiveImageDocument_Closed;
 			liveCamera.LiveImageDocument.PropertyChanged += LiveImageDocument_PropertyChanged;
-			liveCamera.LiveImageDocument.Metadata.Scaling = Zenlelio.Micro.Devices.Scaling.LiMiScalingManager.GetScalingForLiveFromCamera(liveCamera);
+			liveCamera.LiveImageDocument.Metadata.Scaling = LiMiScalingManager.GetScalingForLiveFromCamera(liveCamera);
 			// The live document is shown in a container only when IsLiveImageContainerAllowed
 			// agrees, but the camera starts live either way.
 			if (IsLiveImageContainerAllowed())

@@ -49,6 +49,8 @@ using System.Windows.Input;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Application;
 using System.Windows.Threading;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 #region Class ClassViewModel
 

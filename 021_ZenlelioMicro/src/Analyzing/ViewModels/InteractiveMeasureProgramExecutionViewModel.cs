@@ -25,6 +25,7 @@ using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ViewModels;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Analyzing.ViewModels
 {

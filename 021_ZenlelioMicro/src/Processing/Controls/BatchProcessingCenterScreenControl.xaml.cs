@@ -20,6 +20,7 @@ using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.GUI.Controls;
 using Zenlelio.Micro.Document;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Processing.Controls
 {

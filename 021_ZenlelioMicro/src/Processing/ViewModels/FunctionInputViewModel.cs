@@ -26,6 +26,8 @@ using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.UI.Configuration;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {
@@ -45,7 +47,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// <summary>
         /// Null unless the constructor was asked to load settings; SaveSetting then writes nothing.
         /// </summary>
-        private readonly InitializationSettings initializationSettings;
+        private readonly IInitializationSettingsService initializationSettings;
 
         private bool activateOutputImage;
 
@@ -468,7 +470,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             return result;
         }
 
-        private void LoadInitializationSettings(InitializationSettings settings)
+        private void LoadInitializationSettings(IInitializationSettingsService settings)
         {
             // The defaults are true for use current image, true for activate output image and
             // false for ROI only. The first two go through their setters; ROI only is set on the

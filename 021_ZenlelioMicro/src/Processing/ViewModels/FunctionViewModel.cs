@@ -603,7 +603,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     // Recorded as multichannel only when the multichannel view model shows both
                     // the per-channel checkbox and the channel table.
                     bool isMultiChannel = multiChannelViewModel != null && multiChannelViewModel.ShowAdjustPerChannelCheckBox && multiChannelViewModel.ShowChannelTable;
-                    RecordedAction action = new RecordedAction(standaloneFunction.Key, RecordedActionType.Function, standaloneFunction);
+                    RecordedAction action = new RecordedAction(standaloneFunction.Key, RecordedActionType.ProcessingFunctionExecution, standaloneFunction);
                     action.Parameters.Add(new Pair<string, object>("IsMultiChannel", isMultiChannel));
 
                     bool createNewDocument = false;
@@ -720,7 +720,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // A new SubsetBounds is built from the preview's values, so the running copy does
                 // not hold the preview's own bounds object.
                 standaloneFunction.RoiBounds = new SubsetBounds(previewBounds.StartX, previewBounds.StartY, previewBounds.SizeX, previewBounds.SizeY);
-                standaloneFunction.RoiExterior = RoiExterior.Original;
+                standaloneFunction.RoiExterior = RoiExterior.KeepValues;
                 return;
             }
 

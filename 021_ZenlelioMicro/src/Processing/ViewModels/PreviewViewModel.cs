@@ -23,6 +23,7 @@ using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {
@@ -503,7 +504,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         {
                             // When a plugin provides render bounds, they replace the image bounds
                             // as the starting point.
-                            bounds = img2DViewModel.ViewerPlugin.GetRenderBounds(image).Clone();
+                            bounds = ((ViewerPlugin)img2DViewModel.ViewerPlugin).GetRenderBounds(image).Clone();
                         }
 
                         // Each viewer dimension is pinned to its current index with size 1, so the

@@ -18,6 +18,7 @@ using System.Windows.Input;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
 using CyriTix;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

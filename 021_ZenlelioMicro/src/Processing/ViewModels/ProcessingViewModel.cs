@@ -11,6 +11,8 @@
  */
 namespace Zenlelio.Micro.Processing.ViewModels
 {
+    using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+    using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
@@ -31,12 +33,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
     using Zenlelio.Micro.Document;
     using Zenlelio.Micro.Reflection;
     using Zenlelio.Micro.Utilities;
+    using Zenlelio.Micro.Interfaces;
 
     /// <summary>This class represents a view model for processings.</summary>
     public class ProcessingViewModel : ProcessingViewModelBase
     {
         /// <summary>This is the initialization settings used to store the recently used functions.</summary>
-        private readonly InitializationSettings initializationSettings = InitializationSettings.Instance;
+        private readonly IInitializationSettingsService initializationSettings = InitializationSettings.Instance;
 
         /// <summary>This field holds the name of the recently used function memory.</summary>
         [NotNull]

@@ -117,7 +117,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // created.
             foreach (var documentDependencyContainer in Inputs.Select(vm => vm.DocumentDependencyContainer))
             {
-                if (documentDependencyContainer.Visibility == ContainerVisibility.Enabled &&
+                if (documentDependencyContainer.Visibility == System.Windows.Visibility.Visible &&
                     documentDependencyContainer.Document == null)
                 {
                     // if only one document dependency container was set to ContainerVisibility.Enabled but has no assigned document
@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // Each enabled output without a kept document receives a new ImageDocument, which
                 // is registered in DocumentContainerArea first. Outputs that are not enabled are
                 // left as they are.
-                if (outviewmodel.Visibility == ContainerVisibility.Enabled)
+                if (outviewmodel.Visibility == System.Windows.Visibility.Visible)
                 {
                     var imageDocument = new ImageDocument();
                     {
@@ -190,7 +190,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     srcRoiBounds.SizeY);
 
                 standaloneFunction.RoiBounds = roi;
-                standaloneFunction.RoiExterior = RoiExterior.BlackExterior;
+                standaloneFunction.RoiExterior = RoiExterior.Zero;
             }
             else
             {
@@ -306,7 +306,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 {
                     if (outputProperyVm.IsPrimary)
                     {
-                        if (outputProperyVm.Visibility == ContainerVisibility.Enabled &&
+                        if (outputProperyVm.Visibility == System.Windows.Visibility.Visible &&
                             outputProperyVm.Document != null)
                         {
                             DocumentContainerArea.Instance.CurrentDocumentContainer =

@@ -29,6 +29,7 @@ using CyriTix.View;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.ViewModels;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

@@ -83,17 +83,17 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 				runningAfTime.Stop();
 
 				// get focus results for metadata
-				var result = FocusActionEventMetadata.FocusActionResult.Failed;
+				var result = FocusActionEventMetadata.FocusActionResult.Failure;
 				// When no focus is found, the new position stays null and the result stays Failed.
 				double? newFocusPosition = null;
 				if (response.FocusFound)
 				{
-					result = FocusActionEventMetadata.FocusActionResult.Successful;
+					result = FocusActionEventMetadata.FocusActionResult.Success;
 					newFocusPosition = response.FocusPosition;
 				}
 
 				Context.Get<FocusHelper>().WriteFocusActionEvent(
-					FocusActionEventMetadata.FocusActionType.SoftwareAutofocus,
+					FocusActionEventMetadata.FocusActionType.SoftwareAutofocusRun,
 					result,
 					oldFocusPosition,
 					newFocusPosition,

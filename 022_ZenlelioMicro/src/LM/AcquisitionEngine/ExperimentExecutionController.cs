@@ -149,8 +149,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 		/// thread; when it ends on stop, resumeStopCallback runs instead.
 		/// </summary>
 		internal void ExecuteAsync(TimeSeriesMode executionMode, ExecutionModeActionDelegate callback,
-			DateTime referenceDate, ExecutionModeActionDelegate resumeStopCallback, bool requestedByUser,
-			bool afterResume)
+			DateTime referenceDate, ExecutionModeActionDelegate resumeStopCallback = null, bool requestedByUser = false,
+			bool afterResume = false)
 		{
 			// Ignore other than trigger mode
 			if (afterResume && (!(executionMode is TimeSeriesTriggerMode)))

@@ -805,7 +805,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // Strategies not listed here are refused by
             // CheckAndExecuteRequestForHighSpeedRecorderLoop with a warning, so no focusing action
             // happens for them in camera streaming mode.
-            return strategyMode == FocusStrategyMode.Off ||
+            return strategyMode == FocusStrategyMode.None ||
                 strategyMode == FocusStrategyMode.InitialDefiniteFocus ||
                 strategyMode == FocusStrategyMode.SupportPointsMapDetermination ||
                 strategyMode == FocusStrategyMode.SoftwareAutofocusSupportPointsMap ||
@@ -935,7 +935,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // focusing if the caller continues.
             if (this.focus == null)
             {
-                if (this.strategyMode != FocusStrategyMode.Off)
+                if (this.strategyMode != FocusStrategyMode.None)
                 {
                     UserLog.ErrorFormat("The focus component is not available but it would be needed for the focus strategy '{0}'.", this.strategyMode);
                     this.ResetFocusRequestFlags();
@@ -962,7 +962,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // During live-image experiment updates the previous reference positions are kept
             // unless the strategy is Off, so a reference found earlier is not overwritten by the
             // current drive position.
-            if (!isExperimentUpdate || this.strategyMode == FocusStrategyMode.Off)
+            if (!isExperimentUpdate || this.strategyMode == FocusStrategyMode.None)
             {
                 // With a z-stack both references start at the stack center, or at the current
                 // position for Off with 'starting from current position'. Without one, the current
@@ -1063,7 +1063,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // the found position becomes the base for later drift.
                         bool determineZPositionAbsolute = this.focusSurfaceUpdateAction == FocusSurfaceUpdateAction.Autofocus;
                         HighLevelProtocolList protocol;
-                        AutofocusResult autofocusResult = this.PerformAutofocus(out protocol, ActionManager.Mode.Immediate, this.referenceChannel, determineZPositionAbsolute, false, null, null);
+                        AutofocusResult autofocusResult = this.PerformAutofocus(out protocol, ActionManager.Mode.Now, this.referenceChannel, determineZPositionAbsolute, false, null, null);
                         if (!autofocusResult.IsSuccessful)
                         {
                             return;
@@ -1110,7 +1110,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                 switch (this.strategy.WaitPositionMode)
                 {
-                    case FocusWaitPositionMode.CenterTilePositionOfFirstRegion:
+                    case FocusWaitPositionMode.CenterOfFirstRegion:
                     {
                         // The first position group stands for the first region. With a single tile
                         // that tile is the wait position; with several the center tile is used
@@ -1143,7 +1143,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                         break;
                     }
-                    case FocusWaitPositionMode.SpecifiedPosition:
+                    case FocusWaitPositionMode.SpecifiedWaitPosition:
                     {
                         double x = this.strategy.WaitPositionX;
                         double y = this.strategy.WaitPositionY;
@@ -1245,7 +1245,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                     // Moves immediately regardless of the caller's execution mode, so the
                     // stabilizer is started after the focus has reached the chosen z.
-                    this.MoveToZPosition(ActionManager.Mode.Immediate, position);
+                    this.MoveToZPosition(ActionManager.Mode.Now, position);
                 }
 
                 Log.Debug("EnsurePeriodicStabilizationRestarted(): Restarting the periodic stabilization.");
@@ -3075,7 +3075,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// </summary>
         public void EnsureCurrentReferencePosition(HighLevelProtocolList protocol, ActionManager.Mode executionMode)
         {
-            if (this.strategyMode == FocusStrategyMode.Off)
+            if (this.strategyMode == FocusStrategyMode.None)
             {
                 return;
             }
@@ -3130,7 +3130,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// are added only when requested and the block's regions are activated, using the region
         /// argument or else the current tile's region.
         /// </summary>
-        public void WriteFocusActionEvent(FocusActionEventMetadata.FocusActionType actionType, FocusActionEventMetadata.FocusActionResult result, double? startPosition, double? resultPosition, double? deviation, double duration, DateTime time, string hint, bool includeRegionValues, TileRegionInfo tileRegionInfo, double? positionX, double? positionY)
+        public void WriteFocusActionEvent(FocusActionEventMetadata.FocusActionType actionType, FocusActionEventMetadata.FocusActionResult result, double? startPosition, double? resultPosition, double? deviation, double duration, DateTime time, string hint, bool includeRegionValues, TileRegionInfo tileRegionInfo = null, double? positionX = null, double? positionY = null)
         {
             if (Log.IsDebugEnabled)
             {
@@ -3286,13 +3286,13 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 UpdatedPositionedRegions cumulatedUpdatedPositionedRegions = null;
                 if (this.strategy.IsUpdatePositionedRegionsToClientEnabled)
                 {
-                    if (this.strategy.PositionedRegionsUpdateMode.HasFlag(PositionedRegionsUpdateMode.CumulateAtEnd))
+                    if (this.strategy.PositionedRegionsUpdateMode.HasFlag(PositionedRegionsUpdateMode.CumulatedPositions))
                     {
                         Log.DebugFormat("{0}: Filling the cumulated updated positioned regions.", "EnsureFocusSurfaceDetermined()");
                         cumulatedUpdatedPositionedRegions = new UpdatedPositionedRegions { UpdateHint = PositionedRegionsUpdateHint.NotSet };
                     }
 
-                    if (this.strategy.PositionedRegionsUpdateMode.HasFlag(PositionedRegionsUpdateMode.SendDuringExperiment))
+                    if (this.strategy.PositionedRegionsUpdateMode.HasFlag(PositionedRegionsUpdateMode.SinglePositions))
                     {
                         // Send the update hint "StartedDetermineZPositions" for the positioned regions run
                         var addHintUpdatedPositionedRegions = new UpdatedPositionedRegions { UpdateHint = PositionedRegionsUpdateHint.StartDetermineZPositions };
@@ -3366,7 +3366,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                         // Sent for failed regions too, with progress processedCount of the total,
                         // e.g. 3 of 10 for the third region.
-                        if (updatedPositionedRegionInfo != null && this.strategy.PositionedRegionsUpdateMode.HasFlag(PositionedRegionsUpdateMode.SendDuringExperiment))
+                        if (updatedPositionedRegionInfo != null && this.strategy.PositionedRegionsUpdateMode.HasFlag(PositionedRegionsUpdateMode.SinglePositions))
                         {
                             // Send the info for the positioned region
                             var singleUpdatedPositionedRegions = new UpdatedPositionedRegions { UpdateHint = PositionedRegionsUpdateHint.StartDetermineZPositions };
@@ -3422,7 +3422,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         {
             // Only strategy Off determines the reference positions again on resume; other
             // strategies keep the positions found before.
-            if (this.strategyMode == FocusStrategyMode.Off)
+            if (this.strategyMode == FocusStrategyMode.None)
             {
                 Log.Debug("ResumeExperiment(): Determine the reference position(s) again.");
 
@@ -3699,7 +3699,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // set, which turns every SetRequestStateFor* call and the high speed recorder check
             // into no-ops.
             this.ResetFocusRequestFlags();
-            if (this.strategyMode != FocusStrategyMode.Off)
+            if (this.strategyMode != FocusStrategyMode.None)
             {
                 if (!this.CheckDeviceAvailabilityForFocusStrategy())
                 {
@@ -4047,7 +4047,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 hardwareState = HardwareManager.Instance.GetFullParameterCollectionGroup(component => component.ComponentId == CoreComponentDefinitions.StageAxisXId.Id || component.ComponentId == CoreComponentDefinitions.StageAxisYId.Id || component.ComponentId == CoreComponentDefinitions.FocusId.Id);
 
                 // -- Before  --
-                ActionManager.Instance.PerformExperimentAction(autofocusChannel.Track.BeforeSetting, this.isProtocolMode, ActionManager.Mode.Immediate);
+                ActionManager.Instance.PerformExperimentAction(autofocusChannel.Track.BeforeSetting, this.isProtocolMode, ActionManager.Mode.Now);
             }
 
             // Prepare autofocus
@@ -4080,7 +4080,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // -----------
             // Evaluation and time measurement; would also be used for GeneralSession
             // -----------
-            FocusActionEventMetadata.FocusActionResult eventResult = FocusActionEventMetadata.FocusActionResult.Failed;
+            FocusActionEventMetadata.FocusActionResult eventResult = FocusActionEventMetadata.FocusActionResult.Failure;
             double? newPosition = null;
             // Only a found focus gives the event a result position; a failed run is recorded as
             // Failed without one.
@@ -4111,7 +4111,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 ActionManager.Instance.PerformExperimentAction(autofocusChannel.Track.AfterSetting, this.isProtocolMode, executionMode);
                 if (hardwareState != null)
                 {
-                    ActionManager.Instance.PerformExperimentAction(hardwareState, this.isProtocolMode, ActionManager.Mode.Immediate); // Operate in synchronized mode -> Wait until position is reached
+                    ActionManager.Instance.PerformExperimentAction(hardwareState, this.isProtocolMode, ActionManager.Mode.Now); // Operate in synchronized mode -> Wait until position is reached
                 }
             }
 
@@ -4121,7 +4121,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 var warnString = string.Format("The autofocus run failed: {0}", response.FocusResultMessage);
                 Log.WarnFormat("PerformAutofocus(): {0}", warnString);
-                if (!this.strategy.ErrorNotificationHints.HasFlag(FocusErrorNotificationHints.Hide))
+                if (!this.strategy.ErrorNotificationHints.HasFlag(FocusErrorNotificationHints.PreventAllNotifications))
                 {
                     UserLog.Warn(warnString);
                 }
@@ -4448,12 +4448,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             FocusActionEventMetadata.FocusActionResult eventResult = result
                                                                          ? FocusActionEventMetadata.FocusActionResult.Success
-                                                                         : FocusActionEventMetadata.FocusActionResult.Failed;
+                                                                         : FocusActionEventMetadata.FocusActionResult.Failure;
 
             double resultPosition = this.focus.GetPosition();
 
             // Write/Transfer the hardware events
-            this.WriteFocusActionEvent(FocusActionEventMetadata.FocusActionType.Initialize, eventResult, startPosition, resultPosition, null, stopwatch.Elapsed.TotalSeconds, startUtcTime, null, isExecutedDuringAcquisition, null, null, null);
+            this.WriteFocusActionEvent(FocusActionEventMetadata.FocusActionType.DefiniteFocusInitialize, eventResult, startPosition, resultPosition, null, stopwatch.Elapsed.TotalSeconds, startUtcTime, null, isExecutedDuringAcquisition, null, null, null);
 
             if (!result)
             {
@@ -4488,14 +4488,14 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             FocusActionEventMetadata.FocusActionResult eventResult = result
                                                                          ? FocusActionEventMetadata.FocusActionResult.Success
-                                                                         : FocusActionEventMetadata.FocusActionResult.Failed;
+                                                                         : FocusActionEventMetadata.FocusActionResult.Failure;
 
             double newPosition = this.focus.GetPosition();
 
             double deviation = this.definiteFocusDeviceInfo.FocusStabilizer.Component.GetDeviation("µm");
 
             // Write/Transfer the hardware events
-            this.WriteFocusActionEvent(FocusActionEventMetadata.FocusActionType.Stabilize, eventResult, positionBefore, newPosition, deviation, stopwatch.Elapsed.TotalSeconds, startUtcTime, null, true, null, null, null);
+            this.WriteFocusActionEvent(FocusActionEventMetadata.FocusActionType.DefiniteFocusStabilize, eventResult, positionBefore, newPosition, deviation, stopwatch.Elapsed.TotalSeconds, startUtcTime, null, true, null, null, null);
 
             if (!result)
             {
@@ -4568,7 +4568,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     double deviation = this.definiteFocusDeviceInfo.FocusStabilizer.Component.GetDeviation("µm");
                     double duration = endUtcTime.Subtract(this.stabilizeRecordingValues.StartTime).TotalSeconds;
 
-                    this.WriteFocusActionEvent(FocusActionEventMetadata.FocusActionType.PeriodicStabilization, FocusActionEventMetadata.FocusActionResult.None, this.stabilizeRecordingValues.StartPosition, endPosition, deviation, duration, this.stabilizeRecordingValues.StartTime, null, true, null, null, null);
+                    this.WriteFocusActionEvent(FocusActionEventMetadata.FocusActionType.DefiniteFocusStabilizePeriodically, FocusActionEventMetadata.FocusActionResult.Unknown, this.stabilizeRecordingValues.StartPosition, endPosition, deviation, duration, this.stabilizeRecordingValues.StartTime, null, true, null, null, null);
 
                     this.stabilizeRecordingValues = null;
                 }
@@ -4586,7 +4586,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // Only strategy Off with 'starting from current position' uses the current focus, or 0
             // without a focus drive. Every other case uses the configured z-stack center, e.g.
             // Center 1200.0 makes both reference positions 1200.0.
-            if (this.strategyMode == FocusStrategyMode.Off && this.strategy.FocusZStackMode == FocusZStackMode.StartingFromCurrentPosition)
+            if (this.strategyMode == FocusStrategyMode.None && this.strategy.FocusZStackMode == FocusZStackMode.CurrentZ)
             {
                 if (this.focus != null)
                 {
@@ -4704,10 +4704,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // The trigger flag set above is a shared ActionManager setting; it stays on while the
             // focus actions here are created and is switched off again before the method returns.
             HighLevelProtocolSerial backupReferenceFocus = new HighLevelProtocolSerial(this.Context);
-            backupReferenceFocus.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("Position", 0.0)), this.isProtocolMode, ActionManager.Mode.Immediate).Second);
+            backupReferenceFocus.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("Position", 0.0)), this.isProtocolMode, ActionManager.Mode.Now).Second);
 
             HighLevelProtocolSerial backupReferenceModeFocus = new HighLevelProtocolSerial(this.Context);
-            backupReferenceModeFocus.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("IsReferenceMode", false)), this.isProtocolMode, ActionManager.Mode.Immediate).Second);
+            backupReferenceModeFocus.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("IsReferenceMode", false)), this.isProtocolMode, ActionManager.Mode.Now).Second);
 
             involvedComponentIds.Add("MTBFocus");
             involvedComponentIds.UnionWith(GetInvolvedComponentIdsForSoftwareAutofocus(this.referenceChannel, useBeforeAfterSettings));
@@ -4786,9 +4786,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             }
 
             definiteFocusProtocol.Entries.Add(pauseProtocol);
-            definiteFocusProtocol.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("Position", 0)), this.isProtocolMode, ActionManager.Mode.Immediate).Second);
+            definiteFocusProtocol.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("Position", 0)), this.isProtocolMode, ActionManager.Mode.Now).Second);
             definiteFocusProtocol.Entries.Add(new HighLevelProtocolRunDefiniteFocus(this.Context, this.definiteFocusDeviceInfo.FocusStabilizer));
-            definiteFocusProtocol.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("IsReferenceMode", true)), this.isProtocolMode, ActionManager.Mode.Immediate).Second);
+            definiteFocusProtocol.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("IsReferenceMode", true)), this.isProtocolMode, ActionManager.Mode.Now).Second);
             definiteFocusProtocol.Entries.Add(resumeProtocol);
             // Switched off before the counter reset and the branch are added, so the shared flag
             // does not stay set after this method.
@@ -4865,14 +4865,14 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (moveToReferencePosition)
             {
                 ActionManager.Instance.IsApplyParameterWithoutTrigger = true;
-                protocol.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("Position", 0)), this.isProtocolMode, ActionManager.Mode.Immediate).Second);
+                protocol.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("Position", 0)), this.isProtocolMode, ActionManager.Mode.Now).Second);
             }
 
             protocol.Entries.Add(new HighLevelProtocolStartPeriodicStabilizationDefiniteFocus(this.Context, this.definiteFocusDeviceInfo.FocusStabilizer));
 
             if (moveToReferencePosition)
             {
-                protocol.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("IsReferenceMode", true)), this.isProtocolMode, ActionManager.Mode.Immediate).Second);
+                protocol.Add(ActionManager.Instance.PerformExperimentAction(new ParameterCollection(ComponentIds.Focus, new Parameter("IsReferenceMode", true)), this.isProtocolMode, ActionManager.Mode.Now).Second);
                 ActionManager.Instance.IsApplyParameterWithoutTrigger = false;
             }
 

@@ -22,7 +22,6 @@ using Zenlelio.Micro.AcquisitionEngine;
 using Zenlelio.Micro.Cameras.Primitives;
 using Zenlelio.Micro.Components.Cameras;
 using Zenlelio.Micro.Components.Compounds;
-using Zenlelio.Micro.Components.Compounds.AutofocusComponents;
 using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Compounds;
@@ -1495,7 +1494,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         {
             bool retVal = this.FindSharpnessMaximum(dataTable);
 
-            FocusActionEventMetadata.FocusActionResult fR = FocusActionEventMetadata.FocusActionResult.Failed;
+            FocusActionEventMetadata.FocusActionResult fR = FocusActionEventMetadata.FocusActionResult.Failure;
             double? fZ = null;
             if (retVal)
             {

@@ -247,7 +247,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         protected override bool UninitializeCore()
         {
             // set changer back
-            this.MoveHalfPupilChanger(HalfPupilChangerOutPosition, this.originalAngleChangerPosition, false, Mode.Normal);
+            this.MoveHalfPupilChanger(HalfPupilChangerOutPosition, this.originalAngleChangerPosition, false, Mode.Now);
             // Moves the changer out and restores the recorded angle in normal mode without
             // protocol entries, and discards the move's result. This runs even when Perform made
             // no move.

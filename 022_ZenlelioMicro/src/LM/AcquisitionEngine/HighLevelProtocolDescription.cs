@@ -11,7 +11,7 @@ using Zenlelio.Micro.AcquisitionEngine;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {
-    public class HighLevelProtocolDescription : AcquisitionBlockContextEntry, IXPersistable
+    public partial class HighLevelProtocolDescription : AcquisitionBlockContextEntry, IXPersistable
     {
         public const string TilesSubProtocolName = "Tiles";
         public const string MainProtocolName = "Main";

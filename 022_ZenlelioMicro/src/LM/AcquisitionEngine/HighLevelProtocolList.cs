@@ -11,7 +11,7 @@ using Zenlelio.Micro.AcquisitionEngine;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {
-    public abstract class HighLevelProtocolList : HighLevelProtocolBase
+    public abstract partial class HighLevelProtocolList : HighLevelProtocolBase
     {
         /// <summary>
         /// Entries exposes this list directly, so subclasses and callers add children to it without

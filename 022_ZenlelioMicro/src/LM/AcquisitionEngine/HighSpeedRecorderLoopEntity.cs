@@ -23,6 +23,7 @@ using CyriTix;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {

@@ -335,7 +335,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // refreshes isPaused by reference, and for full RAM; either ends the loop.
                 while (!acquisitionFinished.WaitOne(100))
                 {
-                    if (this.IsStateChangedAsync(Context.ExperimentState, ref isPaused))
+                    if (this.IsStateChangedAsync(Context.ExperimentState, out isPaused))
                         break;
 
                     if (storageHelper.CheckRAMFull(200, 1.0))

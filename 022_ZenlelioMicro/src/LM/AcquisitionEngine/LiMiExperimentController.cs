@@ -30,7 +30,6 @@ using P = Zenlelio.Micro.Acquisition.Processing;
 /// </summary>
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {
-    using LiMi.Acquisition;
     using LowLevelProtocol;
 
     /// <summary>
@@ -1391,7 +1390,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     // The restore group goes through the ActionManager in
                     // OverrideInteractionBlockLevel mode. With no axes and no focus found, the
                     // group passed is empty.
-                    Hardware.ActionManager.Instance.PerformExperimentAction(restoringSetting, false, Hardware.ActionManager.Mode.OverrideInteractionBlockLevel);
+                    Hardware.ActionManager.Instance.PerformExperimentAction(restoringSetting, false, Hardware.ActionManager.Mode.Now);
                 }
 
                 // Unfreeze light and contrast managers
@@ -2218,7 +2217,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     beforeTrackSetting.Merge(results);
                 }
 
-                if (resultAction.HasFlag(Hardware.InteractionActionType.ProtocolMarker))
+                if (resultAction.HasFlag(Hardware.InteractionActionType.Marker))
                 {
                     // The list is created for a track's first marker. When the same track is
                     // simulated again, for example because its block appears twice in
@@ -2280,7 +2279,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     afterTrackSetting.Merge(results);
                 }
 
-                if (resultAction.HasFlag(Hardware.InteractionActionType.ProtocolMarker))
+                if (resultAction.HasFlag(Hardware.InteractionActionType.Marker))
                 {
                     if (!this.trackMarkers.ContainsKey(track))
                     {
@@ -2335,7 +2334,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     throw new System.NotSupportedException("GetDataGrabAction() is not allowed to return CalibrationActionType.ApplySetting.");
                 }
 
-                if (resultAction.HasFlag(Hardware.InteractionActionType.ProtocolMarker))
+                if (resultAction.HasFlag(Hardware.InteractionActionType.Marker))
                 {
                     if (!this.channelMarkers.ContainsKey(channel))
                     {
@@ -2378,7 +2377,6 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // components remain.
                 switch (illuminationType)
                 {
-                    case IlluminationType.EpiFluorescence:
                     case IlluminationType.Fluorescence:
                         if (Hardware.HardwareManager.Instance.MicroscopeConfiguration != null && Hardware.HardwareManager.Instance.MicroscopeConfiguration.BeamPaths.ContainsKey(D.LightPathId.ReflectedLightPath))
                         {

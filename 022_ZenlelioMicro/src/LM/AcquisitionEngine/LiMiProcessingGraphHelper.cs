@@ -202,8 +202,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     // pixels.
                     var x = (double.IsNaN(image.Metadata.StageXPosition) ? 0 : image.Metadata.StageXPosition) - frame.Second.Width / 2 + frame.First.X;
                     var y = (double.IsNaN(image.Metadata.StageYPosition) ? 0 : image.Metadata.StageYPosition) - frame.Second.Height / 2 + frame.First.Y;
-                    image.Bounds.StartX = Convert.ToInt32(Algorithm.ScalingCalculator.ConvertDistanceToPixels(x, totalMagnification, scaling.ImagePixelDistance.Width));
-                    image.Bounds.StartY = Convert.ToInt32(Algorithm.ScalingCalculator.ConvertDistanceToPixels(y, totalMagnification, scaling.ImagePixelDistance.Height));
+                    image.Bounds.StartX = Convert.ToInt32(ScalingCalculator.ConvertDistanceToPixels(x, totalMagnification, scaling.ImagePixelDistance.Width));
+                    image.Bounds.StartY = Convert.ToInt32(ScalingCalculator.ConvertDistanceToPixels(y, totalMagnification, scaling.ImagePixelDistance.Height));
                 }
             }
 

@@ -815,7 +815,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 System.Threading.Thread.Sleep(10);
 
                 // construct trigger list of focus axis for this line
-                var focusSurfaceOptions = FocusHelper.GetFocusSurfaceOptions(AcquisitionBlock.FocusData().FocusStrategy.StrategyMode, AcquisitionBlock.FocusData().FocusStrategy.UseZPositionFromTilesSetup);
+                var focusSurfaceOptions = Zenlelio.Micro.Acquisition.FocusHelper.GetFocusSurfaceOptions(AcquisitionBlock.FocusData().FocusStrategy.StrategyMode, AcquisitionBlock.FocusData().FocusStrategy.UseZPositionFromTilesSetup);
                 // Mapping is used only with a mapping object, non-fixed Z from the focus surface
                 // options and a strategy other than a fixed position list; the mode ends as
                 // mapping plus continual focus, and if either call fails doSetPositions stays

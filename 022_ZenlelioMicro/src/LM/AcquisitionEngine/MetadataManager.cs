@@ -744,14 +744,14 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     // Fluorescence also fixes the contrast method, and the block after this switch
                     // leaves it alone. Incident light and fluorescence both become "Oblique" in
                     // TIRF mode and "Epifluorescence" otherwise.
-                    case IlluminationType.Unknown:
+                    case IlluminationType.None:
                         channelMetadata.IlluminationType = "Other";
                         break;
                     case IlluminationType.Fluorescence:
                         channelMetadata.IlluminationType = (channelMetadata.AcquisitionMode == "TIRF") ? "Oblique" : "Epifluorescence";
                         channelMetadata.ContrastMethod = "Fluorescence";
                         break;
-                    case IlluminationType.IncidentLight:
+                    case IlluminationType.Reflected:
                         channelMetadata.IlluminationType = (channelMetadata.AcquisitionMode == "TIRF") ? "Oblique" : "Epifluorescence";
                         break;
                     case IlluminationType.Transmitted:
@@ -769,9 +769,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         case ContrastTypes.Unknown:
                             channelMetadata.ContrastMethod = "Other";
                             break;
-                        case ContrastTypes.Ph1:
-                        case ContrastTypes.Ph2:
-                        case ContrastTypes.Ph3:
+                        case ContrastTypes.PH1:
+                        case ContrastTypes.PH2:
+                        case ContrastTypes.PH3:
                         case ContrastTypes.Ph4:
                             channelMetadata.ContrastMethod = "Phase";
                             break;
@@ -821,11 +821,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 if (isSimActivated)
                 {
                     // The current grid is read from the hardware state; an unparsable value falls
-                    // back to Grid2.
+                    // back to Undefined.
                     var gridParameter = hardwareState.Find(ComponentIds.ApoTome, ParameterConstants.ApoTomeGrid);
                     if (gridParameter != null)
                     {
-                        var gridValue = gridParameter.Value.GetEnumFromString(ApoTomeGrid.Grid2);
+                        var gridValue = gridParameter.Value.GetEnumFromString(ApoTomeGrid.Undefined);
                         var availableGids = apoTomeHardware.Configuration.Grids;
                         // all values are in lines per mm
                         var configuredGridFrequency = Double.NaN;
@@ -933,22 +933,22 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     switch (objectiveConfiguration.Immersions)
                     {
                         // Any immersion value not listed falls to "Multi".
-                        case ObjectiveImmersionTypes.Other:
+                        case ObjectiveImmersionTypes.Unknown:
                             objective.Immersion = "Other";
                             break;
-                        case ObjectiveImmersionTypes.D_Air:
+                        case ObjectiveImmersionTypes.Air:
                             objective.Immersion = "Air";
                             break;
-                        case ObjectiveImmersionTypes.W_Water:
+                        case ObjectiveImmersionTypes.Water:
                             objective.Immersion = "Water";
                             break;
-                        case ObjectiveImmersionTypes.H_Oil:
+                        case ObjectiveImmersionTypes.Oil:
                             objective.Immersion = "Oil";
                             break;
-                        case ObjectiveImmersionTypes.G_Glycerol:
+                        case ObjectiveImmersionTypes.Glycerine:
                             objective.Immersion = "Glycerol";
                             break;
-                        case ObjectiveImmersionTypes.M_Multi:
+                        case ObjectiveImmersionTypes.Multi:
                         default:
                             objective.Immersion = "Multi";
                             break;
@@ -1376,8 +1376,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         {
             ChannelContrastObject channelContrastObject = new ChannelContrastObject(String.Empty,
                                                                                     String.Empty,
-                                                                                    IlluminationType.Unknown,
-                                                                                    ContrastManagerContrastMethods.Manual,
+                                                                                    IlluminationType.None,
+                                                                                    ContrastManagerContrastMethods.Unknown,
                                                                                     ContrastTypes.Unknown);
             string description = String.Empty;
             // Without a reflector turret this is null and the whole decision tree is skipped; only
@@ -1392,7 +1392,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     channelContrastObject = new ChannelContrastObject(reflectorConfig.Name,
                                                                       reflectorConfig.Name,
                                                                       IlluminationType.Fluorescence,
-                                                                      ContrastManagerContrastMethods.FLuorescence,
+                                                                      ContrastManagerContrastMethods.ReflectedLightFluorescence,
                                                                       ContrastTypes.Unknown);
                 }
                 else if (contrastConfig != null)
@@ -1410,8 +1410,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             description = ContrastTypes.DF_63.ToLocalizedString();
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
-                                                                              IlluminationType.IncidentLight,
-                                                                              ContrastManagerContrastMethods.Reflect_Darkfield,
+                                                                              IlluminationType.Reflected,
+                                                                              ContrastManagerContrastMethods.ReflectedLightDarkfield,
                                                                               ContrastTypes.DF_63);
                         }
                         else if ((contrastConfig.ContrastMethods & (ContrastTypes.DIC_Nikon_10 | ContrastTypes.DIC_Nikon_20 | ContrastTypes.DIC_Nikon_50 | ContrastTypes.DIC_Nikon_100)) != 0 &&
@@ -1423,8 +1423,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             description = (objective.ContrastMethods & (ContrastTypes.DIC_Nikon_10 | ContrastTypes.DIC_Nikon_20 | ContrastTypes.DIC_Nikon_50 | ContrastTypes.DIC_Nikon_100)).ToLocalizedString();
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
-                                                                              IlluminationType.IncidentLight,
-                                                                              ContrastManagerContrastMethods.Reflect_DIC,
+                                                                              IlluminationType.Reflected,
+                                                                              ContrastManagerContrastMethods.ReflectedLightDIC,
                                                                               ContrastTypes.DIC_Nikon_10 | ContrastTypes.DIC_Nikon_20 | ContrastTypes.DIC_Nikon_50 | ContrastTypes.DIC_Nikon_100);
                         }
                         else if ((contrastConfig.ContrastMethods & (ContrastTypes.DIC_20 | ContrastTypes.DIC_25 | ContrastTypes.DIC_60 | ContrastTypes.DIC_100)) != 0 &&
@@ -1434,18 +1434,18 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
                                                                               IlluminationType.Transmitted,
-                                                                              ContrastManagerContrastMethods.DIC,
+                                                                              ContrastManagerContrastMethods.TransmittedLightDIC,
                                                                               ContrastTypes.DIC_20 | ContrastTypes.DIC_25 | ContrastTypes.DIC_60 | ContrastTypes.DIC_100);
                         }
-                        else if ((contrastConfig.ContrastMethods & (ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4)) != 0 &&
-                                 (objective.ContrastMethods & (ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4)) != 0)
+                        else if ((contrastConfig.ContrastMethods & (ContrastTypes.PH1 | ContrastTypes.PH2 | ContrastTypes.PH3 | ContrastTypes.Ph4)) != 0 &&
+                                 (objective.ContrastMethods & (ContrastTypes.PH1 | ContrastTypes.PH2 | ContrastTypes.PH3 | ContrastTypes.Ph4)) != 0)
                         {
-                            description = (objective.ContrastMethods & (ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4)).ToLocalizedString();
+                            description = (objective.ContrastMethods & (ContrastTypes.PH1 | ContrastTypes.PH2 | ContrastTypes.PH3 | ContrastTypes.Ph4)).ToLocalizedString();
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
                                                                               IlluminationType.Transmitted,
-                                                                              ContrastManagerContrastMethods.Phase,
-                                                                              ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4);
+                                                                              ContrastManagerContrastMethods.TransmittedLightPhase,
+                                                                              ContrastTypes.PH1 | ContrastTypes.PH2 | ContrastTypes.PH3 | ContrastTypes.Ph4);
                         }
                         else if ((contrastConfig.ContrastMethods & ContrastTypes.RCP) != 0 &&
                                  (objective.ContrastMethods & ContrastTypes.RCP) != 0)
@@ -1453,8 +1453,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             description = ContrastTypes.RCP.ToLocalizedString();
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
-                                                                              IlluminationType.IncidentLight,
-                                                                              ContrastManagerContrastMethods.Reflect_Polarized,
+                                                                              IlluminationType.Reflected,
+                                                                              ContrastManagerContrastMethods.ReflectedLightPol,
                                                                               ContrastTypes.RCP);
                         }
                         else if ((contrastConfig.ContrastMethods & ContrastTypes.LmP) != 0 &&
@@ -1464,7 +1464,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
                                                                               IlluminationType.Transmitted,
-                                                                              ContrastManagerContrastMethods.Phase,
+                                                                              ContrastManagerContrastMethods.TransmittedLightPhase,
                                                                               ContrastTypes.LmP);
                         }
                         else if ((contrastConfig.ContrastMethods & ContrastTypes.BF_63) != 0)
@@ -1472,8 +1472,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             description = ContrastTypes.BF_63.ToLocalizedString();
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
-                                                                              IlluminationType.IncidentLight,
-                                                                              ContrastManagerContrastMethods.Brightfield,
+                                                                              IlluminationType.Reflected,
+                                                                              ContrastManagerContrastMethods.ReflectedLightBrightfield,
                                                                               ContrastTypes.BF_63);
                         }
                     }
@@ -1503,7 +1503,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
                                                                                   IlluminationType.Transmitted,
-                                                                                  ContrastManagerContrastMethods.Brightfield,
+                                                                                  ContrastManagerContrastMethods.TransmittedLightBrightfield,
                                                                                   ContrastTypes.BF_60);
                             }
 
@@ -1513,18 +1513,18 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
                                                                                   IlluminationType.Transmitted,
-                                                                                  ContrastManagerContrastMethods.Darkfield,
+                                                                                  ContrastManagerContrastMethods.TransmittedLightDarkfield,
                                                                                   ContrastTypes.DF_60);
                             }
 
-                            if ((objective.ContrastMethods & (ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4)) != 0 &&
-                                (contrast.ContrastMethods & (ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4)) != 0)
+                            if ((objective.ContrastMethods & (ContrastTypes.PH1 | ContrastTypes.PH2 | ContrastTypes.PH3 | ContrastTypes.Ph4)) != 0 &&
+                                (contrast.ContrastMethods & (ContrastTypes.PH1 | ContrastTypes.PH2 | ContrastTypes.PH3 | ContrastTypes.Ph4)) != 0)
                             {
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
                                                                                   IlluminationType.Transmitted,
-                                                                                  ContrastManagerContrastMethods.Phase,
-                                                                                  ContrastTypes.Ph1 | ContrastTypes.Ph2 | ContrastTypes.Ph3 | ContrastTypes.Ph4);
+                                                                                  ContrastManagerContrastMethods.TransmittedLightPhase,
+                                                                                  ContrastTypes.PH1 | ContrastTypes.PH2 | ContrastTypes.PH3 | ContrastTypes.Ph4);
                             }
 
                             if ((objective.ContrastMethods & (ContrastTypes.DIC_20 | ContrastTypes.DIC_25 | ContrastTypes.DIC_60 | ContrastTypes.DIC_100)) != 0 &&
@@ -1533,7 +1533,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
                                                                                   IlluminationType.Transmitted,
-                                                                                  ContrastManagerContrastMethods.DIC,
+                                                                                  ContrastManagerContrastMethods.TransmittedLightDIC,
                                                                                   ContrastTypes.DIC_20 | ContrastTypes.DIC_25 | ContrastTypes.DIC_60 | ContrastTypes.DIC_100);
                             }
 
@@ -1543,7 +1543,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 channelContrastObject = new ChannelContrastObject(description,
                                                                                   description,
                                                                                   IlluminationType.Transmitted,
-                                                                                  ContrastManagerContrastMethods.Polarization,
+                                                                                  ContrastManagerContrastMethods.TransmittedLightPol,
                                                                                   ContrastTypes.LmP);
                             }
                         }
@@ -1556,7 +1556,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             channelContrastObject = new ChannelContrastObject(description,
                                                                               description,
                                                                               IlluminationType.Transmitted,
-                                                                              ContrastManagerContrastMethods.Brightfield,
+                                                                              ContrastManagerContrastMethods.TransmittedLightBrightfield,
                                                                               ContrastTypes.BF_60);
                         }
                     }
@@ -1569,7 +1569,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     channelContrastObject = new ChannelContrastObject(description,
                                                                       description,
                                                                       IlluminationType.Transmitted,
-                                                                      ContrastManagerContrastMethods.Brightfield,
+                                                                      ContrastManagerContrastMethods.TransmittedLightBrightfield,
                                                                       ContrastTypes.BF_60);
                 }
             }
@@ -1584,7 +1584,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 channelContrastObject = new ChannelContrastObject(description,
                                                                   description,
                                                                   IlluminationType.Fluorescence,
-                                                                  ContrastManagerContrastMethods.FLuorescence,
+                                                                  ContrastManagerContrastMethods.ReflectedLightFluorescence,
                                                                   ContrastTypes.Unknown);
             }
 
@@ -1600,7 +1600,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             Pair<IHardwareComponent, string> result = new Pair<IHardwareComponent, string>(null, string.Empty);
             switch (illuminationType)
             {
-                case IlluminationType.IncidentLight:
+                case IlluminationType.Reflected:
                 case IlluminationType.Fluorescence:
                     result = GetLampIntensityByLampChangerID(hardwareState, reflectedLightLamps, ComponentIds.RLLampChanger.Id);
                     break;
@@ -1754,17 +1754,17 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// </summary>
         private string GetPupilGeometry(ContrastTypes contrastTypes)
         {
-            if (contrastTypes.HasFlag(ContrastTypes.Ph1))
+            if (contrastTypes.HasFlag(ContrastTypes.PH1))
             {
                 return "PhaseRing0";
             }
 
-            if (contrastTypes.HasFlag(ContrastTypes.Ph2))
+            if (contrastTypes.HasFlag(ContrastTypes.PH2))
             {
                 return "PhaseRing1";
             }
 
-            if (contrastTypes.HasFlag(ContrastTypes.Ph3))
+            if (contrastTypes.HasFlag(ContrastTypes.PH3))
             {
                 return "PhaseRing2";
             }

@@ -67,10 +67,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 var success = this.focusStabilizer.InitializeOnCurrentFocusPosition();
                 watch.Stop();
 
-                FocusActionEventMetadata.FocusActionResult result = success ? FocusActionEventMetadata.FocusActionResult.success : FocusActionEventMetadata.FocusActionResult.failed;
+                FocusActionEventMetadata.FocusActionResult result = success ? FocusActionEventMetadata.FocusActionResult.Success : FocusActionEventMetadata.FocusActionResult.Failure;
 
                 double posPost = ( HardwareManager.Instance.HardwareComponentById( "MTBFocus" ) as MtbFocus ).GetPosition();
-                ( (Zenlelio.Micro.AcquisitionEngine.Context)this.Context ).Get<FocusHelper>().WriteFocusActionEvent( FocusActionEventMetadata.FocusActionType.initFocus, result, posPre, posPost, null /* no deviation */, watch.Elapsed.TotalSeconds, time, null, true );
+                ( (Zenlelio.Micro.AcquisitionEngine.Context)this.Context ).Get<FocusHelper>().WriteFocusActionEvent( FocusActionEventMetadata.FocusActionType.DefiniteFocusInitialize, result, posPre, posPost, null /* no deviation */, watch.Elapsed.TotalSeconds, time, null, true );
 
                 // A failed initialization is only logged. The reply below is still sent, so the
                 // sender learns that the call completed, not that it succeeded.
@@ -90,13 +90,13 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 var success = this.focusStabilizer.StabilizeNow();
                 watch.Stop();
 
-                FocusActionEventMetadata.FocusActionResult result = success ? FocusActionEventMetadata.FocusActionResult.success : FocusActionEventMetadata.FocusActionResult.failed;
+                FocusActionEventMetadata.FocusActionResult result = success ? FocusActionEventMetadata.FocusActionResult.Success : FocusActionEventMetadata.FocusActionResult.Failure;
 
                 double posPost = ( HardwareManager.Instance.HardwareComponentById( "MTBFocus" ) as MtbFocus ).GetPosition();
                 // A stabilization run reports the stabilizer's current deviation in micrometres,
                 // whereas the initialization event passes no deviation.
                 var deviation = this.focusStabilizer.Component.GetDeviation( "µm" );
-                ( (Zenlelio.Micro.AcquisitionEngine.Context)this.Context ).Get<FocusHelper>().WriteFocusActionEvent( FocusActionEventMetadata.FocusActionType.iterate, result, posPre, posPost, deviation, watch.Elapsed.TotalSeconds, time, null, true );
+                ( (Zenlelio.Micro.AcquisitionEngine.Context)this.Context ).Get<FocusHelper>().WriteFocusActionEvent( FocusActionEventMetadata.FocusActionType.DefiniteFocusStabilize, result, posPre, posPost, deviation, watch.Elapsed.TotalSeconds, time, null, true );
 
                 // On failure with the axis in reference mode, the axis is moved back to its stored
                 // reference position. Reference mode is switched off only for the move and

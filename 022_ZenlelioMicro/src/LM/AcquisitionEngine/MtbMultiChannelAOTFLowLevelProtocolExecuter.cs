@@ -261,7 +261,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         ParameterCollection parameters = new ParameterCollection();
                         parameters.LoadFromXmlString(data);
 
-                        ActionManager.Instance.PerformExperimentAction(new ParameterCollectionGroup(parameters), false, ActionManager.Mode.Sync);
+                        ActionManager.Instance.PerformExperimentAction(new ParameterCollectionGroup(parameters), false, ActionManager.Mode.Now);
 
                         // Acknowledge directly!
                         LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, data);

@@ -198,7 +198,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             string triggerName = this.TriggerMode.GetType().Name + "." + this.TriggerMode.ToString();
 
                             // Step 1: replace KEY-values
-                            IList<Tuple<string, string>> replaceKeyList = new List<Tuple<string, string>>();
+                            List<Tuple<string, string>> replaceKeyList = new List<Tuple<string, string>>();
                             string tmpTemplate = string.Empty;
                             replaceKeyList.Add(new Tuple<string, string>("ComponentId", this.Component.ComponentId));
                             // The WaitSwitching value is "2" when the validator reports turbo

@@ -449,7 +449,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // wait position.
             if (ensureReferencePositionNeeded)
             {
-                focusHelper.EnsureCurrentReferencePosition(protocol, ActionManager.Mode.Plan);
+                focusHelper.EnsureCurrentReferencePosition(protocol, ActionManager.Mode.Delayed);
             }
             #endregion
 
@@ -611,7 +611,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     pcg.Add(ComponentIds.StageAxisY, new Parameter("Position", waitPositionY));
                 }
 
-                protocol.Add(ActionManager.Instance.PerformExperimentAction(pcg, isProtocolMode, ActionManager.Mode.Plan).Second);
+                protocol.Add(ActionManager.Instance.PerformExperimentAction(pcg, isProtocolMode, ActionManager.Mode.Delayed).Second);
 
                 if (focus != null)
                 {
@@ -621,7 +621,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                     pcg.Add(ComponentIds.Focus, new Parameter("Position", waitPositionZ + zOffset));
 
-                    protocol.Add(ActionManager.Instance.PerformExperimentAction(pcg, isProtocolMode, ActionManager.Mode.Plan).Second);
+                    protocol.Add(ActionManager.Instance.PerformExperimentAction(pcg, isProtocolMode, ActionManager.Mode.Delayed).Second);
                 }
             }
             else
@@ -650,7 +650,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // In the direct branch, this is the only call that issues the gathered positions, and
             // its result is not added to protocol; in the load branch the group still holds the
             // focus entry, if there is one.
-            ActionManager.Instance.PerformExperimentAction(pcg, isProtocolMode, ActionManager.Mode.Plan);
+            ActionManager.Instance.PerformExperimentAction(pcg, isProtocolMode, ActionManager.Mode.Delayed);
 
             ensureReferencePositionNeeded = true;
         }

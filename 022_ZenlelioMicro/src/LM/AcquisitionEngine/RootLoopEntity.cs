@@ -20,6 +20,9 @@ using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.Utilities;
+using Zenlelio.Micro.Acquisition;
+using Zenlelio.Micro.AcquisitionEngine;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {
@@ -99,7 +102,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                 // A failed focus initialization ends the block with the initial false result. The
                 // finally still restores the speed and finalizes the focus helper.
-                if ((this.focusHelper != null) && !this.focusHelper.InitializeInRootLoop(this, null, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority, false))
+                if ((this.focusHelper != null) && !this.focusHelper.InitializeInRootLoop(this, null, Zenlelio.Micro.Hardware.ActionManager.Mode.Now, false))
                 {
                     this.Error = Zenlelio.Micro.Localizer.Instance.GetString("RootLoopEntity_FocusInitFailed", "Focus strategy initialization failed!");
                     return result;
@@ -130,8 +133,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                 // Both fast execution modes, with or without live images, share PerformFast; any
                 // other mode goes to PerformClassic.
-                if (Zenlelio.Micro.XPersistableHelper.AreEqual(this.AcquisitionBlock.ExecutionMode, Zenlelio.Micro.Acquisition.AcquisitionBlockExecutionMode.FastAsPossibleWithLiveImages)
-                    || Zenlelio.Micro.XPersistableHelper.AreEqual(this.AcquisitionBlock.ExecutionMode, Zenlelio.Micro.Acquisition.AcquisitionBlockExecutionMode.FastAsPossible))
+                if (this.AcquisitionBlock.IsProtocolMode())
                 {
                     result = PerformFast();
                     // Only a low level protocol generation problem triggers the classic retry.
@@ -150,7 +152,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                         // Ensure focus strategy is still initialized.
                         if (this.focusHelper != null)
-                            this.focusHelper.InitializeInRootLoop(this, null, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority, false);
+                            this.focusHelper.InitializeInRootLoop(this, null, Zenlelio.Micro.Hardware.ActionManager.Mode.Now, false);
 
                         // Execute acquisition block classically.
                         result = PerformClassic();
@@ -520,7 +522,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 // A strategy is needed for reinitialization for example because of changed WaitTimeBeforeAutofocus.
                 Log.Debug("UpdateCore(): Reinitializing the FocusHelper due to an experiment update.");
-                this.focusHelper.InitializeInRootLoop(this, null, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority, true);
+                this.focusHelper.InitializeInRootLoop(this, null, Zenlelio.Micro.Hardware.ActionManager.Mode.Now, true);
             }
         }
 
@@ -590,13 +592,13 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // The block's before setting is applied before the focus surface is determined. By now
             // it includes any intensity or lamp mode that the Colibri optimizer moved up.
-            ActionManager.Instance.PerformExperimentAction(acquisitionBlock.BeforeSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority);
+            ActionManager.Instance.PerformExperimentAction(acquisitionBlock.BeforeSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
             bool abortRequested;
 
             // The focus surface is only determined for really executed blocks. An abort gives a
             // result built with true and an empty Error. A failed determination gives false with a
             // localized message.
-            if ((this.AcquisitionBlock.IsReallyExecuted) && (this.focusHelper != null) && ((!this.focusHelper.EnsureFocusSurfaceDetermined(null, ActionManager.Mode.HighPriority, out abortRequested)) || (abortRequested)))
+            if ((this.AcquisitionBlock.IsReallyExecuted) && (this.focusHelper != null) && ((!this.focusHelper.EnsureFocusSurfaceDetermined(null, ActionManager.Mode.Now, out abortRequested)) || (abortRequested)))
             {
                 this.Error = abortRequested ? string.Empty : Zenlelio.Micro.Localizer.Instance.GetString("RootLoopEntity_FocusSurfaceFailed", "The determination of the focus surface with autofocus failed.");
                 return new Zenlelio.Micro.AcquisitionEngine.AcquisitionEntityResult(abortRequested, null);
@@ -606,7 +608,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // unchanged.
             Zenlelio.Micro.AcquisitionEngine.AcquisitionEntityResult performResult = base.PerformChild();
 
-            ActionManager.Instance.PerformExperimentAction(acquisitionBlock.AfterSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority);
+            ActionManager.Instance.PerformExperimentAction(acquisitionBlock.AfterSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
 
             // Stop experiment execution controllers.
             StopExecutionControllers();
@@ -690,13 +692,13 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             }
 
                             Zenlelio.Micro.Hardware.ServiceManager.Instance.LogTiming("RootLoopEntity.PerformFast() Before performing 'before acquisition block setting' before calling FocusHelper.EnsureFocusSurfaceInitialized()");
-                            ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.BeforeSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority);
+                            ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.BeforeSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
 
                             bool abortRequested;
                             // Returns inside this try still run the finally, so the block's after
                             // setting is applied even when the focus surface fails or the user
                             // aborts.
-                            if ((!this.focusHelper.EnsureFocusSurfaceDetermined(null, ActionManager.Mode.HighPriority, out abortRequested)) || abortRequested)
+                            if ((!this.focusHelper.EnsureFocusSurfaceDetermined(null, ActionManager.Mode.Now, out abortRequested)) || abortRequested)
                             {
                                 this.Error = abortRequested ? string.Empty : Zenlelio.Micro.Localizer.Instance.GetString("RootLoopEntity_FocusSurfaceFailed", "The determination of the focus surface with autofocus failed.");
                                 return new Zenlelio.Micro.AcquisitionEngine.AcquisitionEntityResult(abortRequested, null);
@@ -705,7 +707,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         finally
                         {
                             Zenlelio.Micro.Hardware.ServiceManager.Instance.LogTiming("RootLoopEntity.PerformFast() Before performing 'after acquisition block setting' after calling FocusHelper.EnsureFocusSurfaceInitialized()");
-                            ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.AfterSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority);
+                            ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.AfterSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
                         }
                     }
 
@@ -866,7 +868,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // The before setting is applied after transfer and before the triggered
                         // devices are prepared. The inner finally applies the after setting on
                         // every exit from this try.
-                        ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.BeforeSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority);
+                        ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.BeforeSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
 
                         // Prepare involved triggered devices.
                         if (Dispatcher.PrepareTriggeredDevices(llpExpInfo))
@@ -892,7 +894,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     finally
                     {
                         Zenlelio.Micro.Hardware.ServiceManager.Instance.LogTiming("RootLoopEntity.PerformFast() Before performing 'after acquisition block setting'");
-                        ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.AfterSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority);
+                        ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.AfterSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
                     }
                 }
             }
@@ -1085,7 +1087,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             ParameterCollectionGroup group = new ParameterCollectionGroup();
                             group.Add(ComponentIds.StageAxisX, new Parameter("ContinualSpeed", continualSpeed));
                             group.Add(ComponentIds.StageAxisY, new Parameter("ContinualSpeed", continualSpeed));
-                            ActionManager.Instance.PerformExperimentAction(group, false, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority);
+                            ActionManager.Instance.PerformExperimentAction(group, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
                         }
                     }
                 }
@@ -1128,7 +1130,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                 if (group.Count > 0)
                 {
-                    ActionManager.Instance.PerformExperimentAction(group, false, Zenlelio.Micro.Hardware.ActionManager.Mode.HighPriority);
+                    ActionManager.Instance.PerformExperimentAction(group, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
                 }
             }
         }

@@ -160,7 +160,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
       // acquisitionBlock is dereferenced from here on, so the current experiment block must be an
       // AcquisitionBlockData.
       var focusStrategySetup = acquisitionBlock.FocusData().FocusStrategy;
-      var focusSurfaceOption = FocusHelper.GetFocusSurfaceOptions(focusStrategySetup.StrategyMode, focusStrategySetup.UseZPositionFromTilesSetup);
+      var focusSurfaceOption = Zenlelio.Micro.Acquisition.FocusHelper.GetFocusSurfaceOptions(focusStrategySetup.StrategyMode, focusStrategySetup.UseZPositionFromTilesSetup);
 
       // assign maximum tile dimensions
       acquisitionBlock.RegionsData().SampleHolder.TileDimension = maxTileDimension;

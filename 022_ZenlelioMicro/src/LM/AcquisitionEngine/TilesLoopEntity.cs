@@ -571,7 +571,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // This call uses Normal mode rather than the experiment's execution mode.
                         // In light sheet mode the group holds the stage parameters but never a
                         // focus position.
-                        Zenlelio.Micro.Hardware.ActionManager.Instance.PerformExperimentAction(grp, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Normal);
+                        Zenlelio.Micro.Hardware.ActionManager.Instance.PerformExperimentAction(grp, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
 
                         if (focus != null)
                         {

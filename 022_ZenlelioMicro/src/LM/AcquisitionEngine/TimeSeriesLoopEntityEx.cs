@@ -12,6 +12,7 @@ using System.Diagnostics;
 using System.Threading;
 using System;
 using Zenlelio.Micro.AcquisitionEngine;
+using Zenlelio.Micro.Cameras;
 using Zenlelio.Micro.Cameras.Primitives;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
@@ -327,11 +328,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 // completed with EndPush before AddFrame announces it with a
                                 // cloned state snapshot, so later counter changes don't alter this
                                 // frame's metadata.
-                                copyImage = Zenlelio.Micro.Cameras.CameraImageStreamPool.Instance.BeginPush(queueID) as CameraImageStream;
+                                copyImage = CameraImageStreamPool.Instance.BeginPush(queueID) as CameraImageStream;
                                 if (copyImage != null)
                                 {
                                     copyImage.AssignFrom(currentImage);
-                                    Zenlelio.Micro.Cameras.CameraImageStreamPool.Instance.EndPush(LiMiStorageHelper.DelayedImageWriteQueueId);
+                                    CameraImageStreamPool.Instance.EndPush(LiMiStorageHelper.DelayedImageWriteQueueId);
                                     (Context.ProcessingGraphHelper as LiMiProcessingGraphHelper).AddFrame(queueID, Context.ExperimentState.Clone() as ExperimentStateData, Context.ExperimentState, null, null, null, null, (IDataGrabberComponent)camera, null);
                                 }
 

@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
     /// This loop is repeated multiple times in case of a time series experiment.
     /// </summary>
     /// 
-    public class TimeSeriesLoopEntityOld : LoopEntity
+    public class TimeSeriesLoopEntity : LoopEntity
     {
         #region Logging members
 
@@ -51,10 +51,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         #region Construction and Initializing
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="TimeSeriesLoopEntityOld" /> class.
+        /// Initializes a new instance of the <see cref="TimeSeriesLoopEntity" /> class.
         /// </summary>
         /// 
-        public TimeSeriesLoopEntityOld()
+        public TimeSeriesLoopEntity()
         {
             // Both timers are created disarmed, with infinite due time and period, and are armed
             // only inside Perform's wait loop. Their callbacks run on thread-pool threads, not on
@@ -446,7 +446,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 this.focusHelper.EnsurePeriodicStabilizationRestarted(innerProtocol, true);
 
                 // Add the post-setting for the time series.
-                innerProtocol.Add(ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.TimeSeriesData().AfterSetting, true, ActionManager.Mode.Normal).Second);
+                innerProtocol.Add(ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.TimeSeriesData().AfterSetting, true, ActionManager.Mode.Now).Second);
 
                 // Add the actual time series protocol to the outer protocol.
                 protocol.Entries.Add(new HighLevelProtocolTimeSeries(Context, innerProtocol, AcquisitionBlock.TimeSeriesData()));
@@ -527,7 +527,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // Expert user experience: We do not want to turn on the fluo lamp (here the parameters will set ndfilter to 100 percent),
                 // if we do not run the time series loop (fast forwarding). As the FFF sets the abs height, to suppress
                 // "abs height moves" during FFF we should not turn on the FL lamp in FFF.
-                ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.TimeSeriesData().AfterSetting, false, ActionManager.Mode.Normal);
+                ActionManager.Instance.PerformExperimentAction(AcquisitionBlock.TimeSeriesData().AfterSetting, false, ActionManager.Mode.Now);
 
                 // A failed child stops the series after the after-settings were applied, and no
                 // wait follows.

@@ -200,7 +200,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 trackData = (ActivePixelSourceEntity.Track as TrackData);
 
-                if (trackData.SelectedZStackMode != ZStackMode.AllSlices)
+                if (trackData.SelectedZStackMode != ZStackMode.Yes)
                 {
                     focusPositionsValid = false;
                     Context.ExperimentState.ImagesAcquired += AcquisitionBlock.ZStackData().SliceCount - 1;

@@ -23,6 +23,7 @@ namespace Zenlelio.Micro.Document
         public DataChangedEventArgs(int hint)
         {
             this.hint = hint;
+            this.hints = (DataChangeHints)hint;
         }
 
         /// <summary>

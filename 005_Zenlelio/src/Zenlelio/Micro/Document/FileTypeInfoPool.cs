@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Document
 		public static void AddGroupedCommonFileFilters(
 			CommonFileDialogFilterCollection filters,
 			FileTypeUsage usage,
-			object handler)
+			object handler = null)
 		{
 			// Group the filtered values.
 			Dictionary<string, List<FileTypeInfo>> groupedValues = new Dictionary<string, List<FileTypeInfo>>();

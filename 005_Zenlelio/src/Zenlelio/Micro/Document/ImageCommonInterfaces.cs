@@ -52,6 +52,8 @@ namespace Zenlelio.Micro.Document
         Parameters = 1 << 22,
         LabelAndOverlay = 1 << 23,
         Appearance = 1 << 24,
+        Units = 1 << 25,
+        Attachment = 1 << 26,
     }
 
     /// <summary>

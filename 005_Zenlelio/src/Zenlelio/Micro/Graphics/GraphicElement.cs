@@ -58,6 +58,9 @@ namespace Zenlelio.Micro.Graphics
             ReferenceCenter,
             // Names that callers of another version use
             HandleDrawing = 14,
+            Move,
+            Internal,
+            Polyline,
         }
 
         /// <summary>
@@ -948,6 +951,10 @@ namespace Zenlelio.Micro.Graphics
             }
 
             RenderCore(drawingContext, renderContext);
+            if (renderContext != null)
+            {
+                lastRenderScale = renderContext.Scale;
+            }
 
             if (opacity < 1.0)
             {
@@ -1086,6 +1093,7 @@ namespace Zenlelio.Micro.Graphics
             GraphicElement clone = CreateInstance();
             clone.CopyAllPropertiesFrom(this);
             clone.CloneCore(this);
+            clone.lastRenderScale = lastRenderScale;
             clone.UniqueName = Guid.NewGuid().ToString();
             return clone;
         }

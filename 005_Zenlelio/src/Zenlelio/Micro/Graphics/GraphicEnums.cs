@@ -116,6 +116,10 @@ namespace Zenlelio.Micro.Graphics
         HorizontalPositionMask = 1L << 42,
         LinearPositionMask = 1L << 43,
         VerticalPositionMask = 1L << 44,
+        // Names that callers of another version use
+        NoQuickList = 1L << 45,
+        NoBoundingRectsDisplay = 1L << 46,
+        UpdateMeasurement = 1L << 47,
     }
 
     /// <summary>

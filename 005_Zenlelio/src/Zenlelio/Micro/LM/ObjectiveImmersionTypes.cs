@@ -33,5 +33,8 @@ namespace Zenlelio.Micro.LM
         /// </summary>
         Glycerine = 0x08,
 
+        // An objective for several immersion media (the acquisition engine's image metadata names it).
+        Multi = 0x10,
+
     }
 }

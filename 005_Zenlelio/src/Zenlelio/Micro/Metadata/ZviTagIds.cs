@@ -1375,6 +1375,17 @@ namespace Zenlelio.Micro.Metadata
         TopoImageHeightUnit, 
         TopoImageMaximumHeight, 
         TopoImageNumberZSlices, 
-        TopoImageStereoTiltAngle
+        TopoImageStereoTiltAngle,
+        // Tags the image import writes (channel wavelengths, acquisition start, camera model,
+        // software, the immersion medium as a number, and the item's depth, path and name).
+        Channel_ExcWlen,
+        Channel_EmWlen,
+        Acq_StartTime,
+        Information,
+        Software,
+        ImmersionMediumFlt,
+        ImageDepth,
+        ItemFilepath,
+        ItemName
     }
 }

@@ -621,7 +621,7 @@ public static class PropertyConverter
     /// </summary>
     /// <param name="value">The value.</param>
     /// <param name="defaultValue">The default value.</param>
-    public static Size GetSizeFromString(string value,
+    public static Size GetSizeFromString(this string value,
         Size defaultValue)
     {
         var result = defaultValue;

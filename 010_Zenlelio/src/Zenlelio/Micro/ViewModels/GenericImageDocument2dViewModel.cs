@@ -382,8 +382,9 @@ namespace Zenlelio.Micro.ViewModels
 
 
 
-        void ImageDocumentDataChanged(object sender, DataChangedEventArgs e)
+        void ImageDocumentDataChanged(object sender, EventArgs eventArgs)
         {
+            DataChangedEventArgs e = eventArgs as DataChangedEventArgs ?? new DataChangedEventArgs(DataChangeHints.All);
             // A dimension change rebuilds everything just as assigning a new document does, while
             // an appearance change only repaints. If both hints are set, the dimension branch
             // wins.

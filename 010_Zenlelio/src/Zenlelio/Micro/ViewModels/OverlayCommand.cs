@@ -1211,7 +1211,7 @@ namespace Zenlelio.Micro.ViewModels
                                 }
 
                                 // Update scaling of the graphic layers.
-                                layer.UpdateScaling(document.Metadata.Scaling);
+                                GraphicsHelper.UpdateScaling(layer, document.Metadata.Scaling);
                             }
                         }
 
@@ -1340,7 +1340,7 @@ namespace Zenlelio.Micro.ViewModels
                     // Shapes are stored in the saving view's scaling and are converted to this
                     // view's scaling when the file carries one.
                     if (doc.Scaling != null)
-                        doc.Graphics.ChangeWithScaling(doc.Scaling, this.Overlay.View.Scaling);
+                        GraphicsHelper.ChangeWithScaling(doc.Graphics, doc.Scaling, this.Overlay.View.Scaling);
 
                     GraphicLayer bleachLayer = this.Overlay.Layers.EnsureLayer(GraphicLayerUsage.Bleach);
 
@@ -2124,7 +2124,7 @@ namespace Zenlelio.Micro.ViewModels
         {
             foreach (GraphicLayer layer in this.Overlay.Layers)
             {
-                layer.UpdateDataFrom (getData);
+                GraphicsHelper.UpdateDataFrom(layer, getData);
             }
         }
 
@@ -2159,7 +2159,7 @@ namespace Zenlelio.Micro.ViewModels
                 {
                     // Converted only when the file carries scaling and the view model adapts by
                     // pixel size; otherwise the stored coordinates are kept.
-                    graphicsDocument.Graphics.ChangeWithScaling (graphicsDocument.Scaling, this.Overlay.View.Scaling);
+                    GraphicsHelper.ChangeWithScaling(graphicsDocument.Graphics, graphicsDocument.Scaling, this.Overlay.View.Scaling);
                 }
 
                 // Copy the elements into the layer.
@@ -2215,7 +2215,7 @@ namespace Zenlelio.Micro.ViewModels
 
                             if (this.Overlay.ScalingChangeMode == ScalingChangeMode.PixelSize)
                             {
-                                copiedLayer.ChangeWithScaling (imageDocument.Metadata.Scaling, this.Overlay.View.Scaling);
+                                GraphicsHelper.ChangeWithScaling(copiedLayer, imageDocument.Metadata.Scaling, this.Overlay.View.Scaling);
                             }
 
                             // Just add the layer. No unred.
@@ -2263,7 +2263,7 @@ namespace Zenlelio.Micro.ViewModels
             string temp = "Graphics file|*" + extension;
             CommonFileDialogFilterCollection graphicsFilters = new CommonFileDialogFilterCollection(temp);
 
-            GraphicsDocument grids = this.LoadGraphicsViaDialog("Command_LoadGridFromFile", "Load grid from file",
+            GraphicsDocument grids = LoadGraphicsViaDialog("Command_LoadGridFromFile", "Load grid from file",
                     graphicsFilters) as GraphicsDocument;
 
             // Copy the elements into the grid layer.

@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
 
             var names =
                 (from item in imageAnalysisSetting.GetRegionClassList(true, true)
-                 where item.RegionClassType == RegionClassType.ROIS
+                 where item.RegionClassType == RegionClassType.Collection
                  from feature in item.Features.Features
                  select ConstructObservableName(item, feature)).Distinct();
             return names.ToArray();

@@ -375,7 +375,7 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
                 }
 
                 // These dimensions are handed to the grouper as the inner dimensions of one image.
-                var innerDimensions = new[] { ImageDimension.Xy, ImageDimension.TimeLapse, this.Setting.ImageAccessorDimension };
+                var innerDimensions = new[] { ImageDimension.X, ImageDimension.Y, ImageDimension.T, this.Setting.ImageAccessorDimension };
                 this.analysisTasks = new List<Task>();
                 this.reporter = this.CreateReporter();
                 this.groupByBounds = this.CreateGroupByBounds(innerDimensions);

@@ -44,13 +44,14 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
         private static readonly ILog2 defaultLogger = Log4NetWrapper.GetLogger(typeof(Analyzer));
 
         /// <summary>
-        /// A single static factory is used by all instances; it builds documents with Xy and
-        /// TimeLapse dimensions.
+        /// A single static factory is used by all instances; it aligns X, Y and T of
+        /// the documents it builds to zero.
         /// </summary>
         private static readonly ImageDocumentFactory ImageDocumentFactory = new ImageDocumentFactory(new[]
                                                                                                          {
-                                                                                                             ImageDimension.Xy,
-                                                                                                             ImageDimension.TimeLapse
+                                                                                                             ImageDimension.X,
+                                                                                                             ImageDimension.Y,
+                                                                                                             ImageDimension.T
                                                                                                          });
 
         [NotNull]
@@ -141,7 +142,7 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
 
             // Channel / Phase Check #25496
             var phaseCheck = ImageAnalysisSettingHelper.PhaseChannelCheck(
-                    ias, imageDocument.Metadata.DisplaySetting.Channels);
+                    ias, imageDocument.Metadata.DisplaySetting.Channels, null);
             // When the setting's channels do not match the image's display channels, the message
             // lists the channel names the setting expects.
             if (!phaseCheck)

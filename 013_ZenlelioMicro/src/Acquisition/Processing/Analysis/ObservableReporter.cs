@@ -61,13 +61,13 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
             {
                 return;
             }
-            // Only region classes of type Object count. Each feature's name from
+            // Only region classes of type Collection count. Each feature's name from
             // ConstructObservableName must equal an active observable, and NaN measurements are
             // dropped. For example, two object classes with three features each give six
             // candidates, and only the active, non-NaN ones reach the event.
             var relevantReportItems =
                 from item in
-                    setting.GetRegionClassList(true, true).Where(item => item.RegionClassType == RegionClassType.Object)
+                    setting.GetRegionClassList(true, true).Where(item => item.RegionClassType == RegionClassType.Collection)
                 from feature in item.Features.Features
                 join observableName in localActiveObservables on AnalysisObservableName.ConstructObservableName(
                     item, feature) equals observableName

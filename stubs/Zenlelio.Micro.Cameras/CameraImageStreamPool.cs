@@ -2,8 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Zenlelio.Micro.Cameras.Primitives;
 
-namespace Zenlelio.Micro.Cameras.Primitives
+namespace Zenlelio.Micro.Cameras
 {
     public class CameraImageStreamPool
     {
