@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Processing
             if (disparity.Metadata.Information.Processing.HasDFT
                 && disparity.Metadata.Information.Processing.DFT.HasThirdDimension)
             {
-                ProcessingDimension = disparity.Metadata.Information.Processing.DFT.ThirdDimension.Value;
+                ProcessingDimension = (ImageDimension)disparity.Metadata.Information.Processing.DFT.ThirdDimension.Value;
                 if (ProcessingDimension != ImageDimension.IndexA && !input.Bounds.Contains(ProcessingDimension))
                 {
                     // Dimension not match with each apart.

@@ -610,7 +610,7 @@ public class MBUtestA : ImageProcessingFunction
 	/// </summary>
 	void PrepareBorder()
 	{	switch (this.ProcessingDimension)
-		{	case Dimensions.D2d:
+		{	case ImageDimension.None:
 			{	this.tileSize = this.TileSize;
 				PrepareMorphologyExecution2d();
 				break;

@@ -337,7 +337,7 @@ namespace Zenlelio.Micro.Processing
                             // The ranges are one-based, so every zero-based start is shifted by 1.
                             // The used third dimension gets its own range, for example appending a
                             // range for Z.
-                            if (this.ProcessingDimension != ThirdProcessingDimension.None)
+                            if (this.Dimension3rd != ThirdProcessingDimension.None)
                             {
                                 CyriTix.ImageDimension[] dims = allBounds.GetContainedDimensions(false);
 
@@ -390,7 +390,7 @@ namespace Zenlelio.Micro.Processing
 
                                 // The third-dimension start is shifted by the layer start instead
                                 // of replaced, keeping any offset inside the tile.
-                                if (this.ProcessingDimension != ThirdProcessingDimension.None)
+                                if (this.Dimension3rd != ThirdProcessingDimension.None)
                                     isb.Bounds.SetStart(this.UsedImageDimension, isb.Bounds.GetStart(this.UsedImageDimension) + start);
 
                                 resultMosaicDocument.SubBlocks.Add(isb);
@@ -402,7 +402,7 @@ namespace Zenlelio.Micro.Processing
                             // all sub-blocks added so far.
                             resultMosaicDocument.RaiseDataChanged();
 
-                            if (this.ProcessingDimension == ThirdProcessingDimension.None)
+                            if (this.Dimension3rd == ThirdProcessingDimension.None)
                             {
                                 // Each tile adds an identity transform (zero translation and
                                 // rotation, unit scale), so fusion places the tiles only by their

@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Hardware;
+using ZENLELIO.MTB.Api;
 
 namespace Zenlelio.Micro.Components.Mtb
 {
     public class MtbComponent : HardwareComponent
     {
+        private double[] triggerPositions = new double[0];
+
         public MtbComponent(string componentId, Device device, SubHardwareManager manager)
             : base(componentId, manager)
         {
@@ -18,6 +21,14 @@ namespace Zenlelio.Micro.Components.Mtb
         /// The device of the microscope stand-in that this component drives.
         /// </summary>
         public Device Device { get; private set; }
+
+        /// <summary>
+        /// The MTB sub hardware manager that created this component.
+        /// </summary>
+        public new MtbSubHardwareManager Manager
+        {
+            get { return base.Manager as MtbSubHardwareManager; }
+        }
 
         public override void Initialize()
         {
@@ -135,6 +146,87 @@ namespace Zenlelio.Micro.Components.Mtb
         /// </summary>
         public void StopTriggerBufferMode()
         {
+        }
+
+        /// <summary>
+        /// The trigger mode the component is in; the stand-in has no trigger line, so only the modes without trigger can be set.
+        /// </summary>
+        public MTBTriggerMode TriggerMode { get; private set; }
+
+        /// <summary>
+        /// Whether the device has the trigger mode: without a trigger line only the modes without trigger.
+        /// </summary>
+        public bool HasTriggerMode(MTBTriggerMode mode)
+        {
+            return mode == MTBTriggerMode.Off || mode == MTBTriggerMode.MTBNoneTrigger || HasTrigger;
+        }
+
+        public bool SetTriggerMode(MTBTriggerMode mode)
+        {
+            if (!HasTriggerMode(mode))
+            {
+                return false;
+            }
+
+            TriggerMode = mode;
+            return true;
+        }
+
+        public bool SetTriggerModeOff()
+        {
+            return SetTriggerMode(MTBTriggerMode.Off);
+        }
+
+        /// <summary>
+        /// Moves one step of the step definition on each trigger.
+        /// </summary>
+        public bool SetTriggerModeOnStep()
+        {
+            return SetTriggerMode(MTBTriggerMode.StepDefinitionMode);
+        }
+
+        /// <summary>
+        /// Moves to the next position of the trigger position list on each trigger.
+        /// </summary>
+        public bool SetTriggerModeMoveToListPosition()
+        {
+            return SetTriggerMode(MTBTriggerMode.MoveToListPosition);
+        }
+
+        /// <summary>
+        /// The positions stepped through on triggers; refused without a trigger line.
+        /// </summary>
+        public bool SetTriggerPositionList(double[] positions)
+        {
+            if (!HasTrigger || positions == null || positions.Length > MaxTriggerPositionListLength)
+            {
+                return false;
+            }
+
+            triggerPositions = (double[])positions.Clone();
+            return true;
+        }
+
+        /// <summary>
+        /// The positions of the trigger position list set last (none before one is set).
+        /// </summary>
+        public double[] GetTriggerPositionList(string unit)
+        {
+            return (double[])triggerPositions.Clone();
+        }
+
+        public bool ClearTriggerPositionList()
+        {
+            triggerPositions = new double[0];
+            return true;
+        }
+
+        /// <summary>
+        /// Trigger points from start, step apart, count of them; refused without a trigger line.
+        /// </summary>
+        public bool SetTriggerStepDefinition(double start, double step, int count)
+        {
+            return HasTrigger && count > 0 && step != 0.0;
         }
 
         /// <summary>

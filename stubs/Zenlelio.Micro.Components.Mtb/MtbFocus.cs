@@ -2,6 +2,7 @@
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Hardware;
+using ZENLELIO.MTB.Api;
 
 namespace Zenlelio.Micro.Components.Mtb
 {
@@ -23,6 +24,14 @@ namespace Zenlelio.Micro.Components.Mtb
         /// <summary>
         /// Remembers the working position and lowers the focus to its load position.
         /// </summary>
+        /// <summary>
+        /// The focus mapping unit of the drive: the stand-in's focus drive has none.
+        /// </summary>
+        public IMTBFocusMapping Mapping
+        {
+            get { return null; }
+        }
+
         public void GotoLoadPosition()
         {
             ((Focus)Device).Load().Execute();

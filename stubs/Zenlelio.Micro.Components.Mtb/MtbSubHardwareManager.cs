@@ -16,7 +16,13 @@ namespace Zenlelio.Micro.Components.Mtb
         private MtbSubHardwareManager()
         {
             Version = "Microscope stand-in";
+            ClientId = System.Guid.NewGuid().ToString();
         }
+
+        /// <summary>
+        /// The id under which this service is known to the device host (real-time modes and focus maps are owned by a client).
+        /// </summary>
+        public string ClientId { get; private set; }
 
         public static MtbSubHardwareManager Instance
         {

@@ -13,6 +13,19 @@ namespace Zenlelio.Micro.CoreControls
         public static readonly RoutedEvent RequestRefreshEvent =
             EventManager.RegisterRoutedEvent("RequestRefresh", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PreviewWindow));
 
+        public static readonly RoutedEvent RequestHalfSizeEvent =
+            EventManager.RegisterRoutedEvent("RequestHalfSize", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PreviewWindow));
+
+        public static readonly RoutedEvent RequestCustomSizeEvent =
+            EventManager.RegisterRoutedEvent("RequestCustomSize", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PreviewWindow));
+
+        public static readonly RoutedEvent RequestMaximizeEvent =
+            EventManager.RegisterRoutedEvent("RequestMaximize", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PreviewWindow));
+
+        /// <summary>Raised when IsPreviewSplitMode changes.</summary>
+        public static readonly RoutedEvent PreviewSplitModeChangedEvent =
+            EventManager.RegisterRoutedEvent("PreviewSplitModeChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PreviewWindow));
+
         public static readonly DependencyProperty IsMaximizedProperty =
             DependencyProperty.Register("IsMaximized", typeof(bool), typeof(PreviewWindow), new PropertyMetadata(false));
 
@@ -20,7 +33,8 @@ namespace Zenlelio.Micro.CoreControls
             DependencyProperty.Register("IsHalfSize", typeof(bool), typeof(PreviewWindow), new PropertyMetadata(false));
 
         public static readonly DependencyProperty IsPreviewSplitModeProperty =
-            DependencyProperty.Register("IsPreviewSplitMode", typeof(bool), typeof(PreviewWindow), new PropertyMetadata(false));
+            DependencyProperty.Register("IsPreviewSplitMode", typeof(bool), typeof(PreviewWindow), new PropertyMetadata(false,
+                (d, e) => ((PreviewWindow)d).RaiseEvent(new RoutedEventArgs(PreviewSplitModeChangedEvent))));
 
         public event RoutedEventHandler RequestRefresh
         {

@@ -87,6 +87,14 @@ namespace Zenlelio.Micro.Devices.ApoTome
         }
 
         /// <summary>
+        /// The camera id the device keeps stored over restarts; empty while none is stored.
+        /// </summary>
+        public string ActualSavedGenericCamera
+        {
+            get { return GetParameterValue(ActualParameters, "SavedGenericCamera", string.Empty); }
+        }
+
+        /// <summary>
         /// The cameras the ApoTome can work with, as id and name one after the other, kept as one ';'-separated parameter.
         /// </summary>
         public List<string> ActualGenericCameraList

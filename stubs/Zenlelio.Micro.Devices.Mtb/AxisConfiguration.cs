@@ -30,5 +30,12 @@ namespace Zenlelio.Micro.Devices.Mtb
         public double MinContinualSpeed { get; set; }
 
         public double MaxContinualSpeed { get; set; }
+
+        /// <summary>
+        /// Unit and value of the acceleration of continual moves.
+        /// </summary>
+        public string ContinualAccelerationUnit { get; set; } = "µm/s²";
+
+        public double ContinualAcceleration { get; set; }
     }
 }

@@ -3,13 +3,13 @@ namespace Zenlelio.Micro.Devices.Mtb
 {
     public class ReflectorWavelengthArea
     {
-        public double ExcitationLow { get; set; }
+        public int ExcitationLow { get; set; }
 
-        public double ExcitationHigh { get; set; }
+        public int ExcitationHigh { get; set; }
 
-        public double EmissionLow { get; set; }
+        public int EmissionLow { get; set; }
 
-        public double EmissionHigh { get; set; }
+        public int EmissionHigh { get; set; }
 
         /// <summary>
         /// Wavelength (nm) at which the beam splitter passes from reflecting to transmitting.

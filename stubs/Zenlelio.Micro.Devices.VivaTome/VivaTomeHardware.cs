@@ -96,6 +96,12 @@ namespace Zenlelio.Micro.Devices.VivaTome
             set { SetParameterValue(TargetParameters, "IsCalibrationPatternOff", value); }
         }
 
+        public bool IsShutterClosed
+        {
+            get { return GetParameterValue(TargetParameters, "IsShutterClosed", GetParameterValue(ActualParameters, "IsShutterClosed", false)); }
+            set { SetParameterValue(TargetParameters, "IsShutterClosed", value); }
+        }
+
         public bool IsShadingCorrectionActive
         {
             get { return GetParameterValue(TargetParameters, "IsShadingCorrectionActive", GetParameterValue(ActualParameters, "IsShadingCorrectionActive", false)); }

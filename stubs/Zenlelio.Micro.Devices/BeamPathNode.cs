@@ -22,6 +22,14 @@ namespace Zenlelio.Micro.Devices
         /// The node of a component in this node's tree (this node included), null when the
         /// component is not on it.
         /// </summary>
+        /// <summary>
+        /// As below, for the component id written as text.
+        /// </summary>
+        public BeamPathNode FindSuccessor(string componentId)
+        {
+            return FindSuccessor(ComponentId.FromString(componentId));
+        }
+
         public BeamPathNode FindSuccessor(ComponentId componentId)
         {
             if (componentId == null)

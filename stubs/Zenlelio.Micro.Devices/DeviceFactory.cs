@@ -69,6 +69,20 @@ namespace Zenlelio.Micro.Devices
                 return type;
             }
 
+            // The host's short names of the reflected/transmitted light path (RLShutter, RLExtFilterChanger, TL...)
+            // name the classes in full (ReflectedLightShutter, ReflectedLightExternalFilterChanger, TransmittedLight...).
+            string full = name.StartsWith("RL", StringComparison.Ordinal) ? "ReflectedLight" + name.Substring(2)
+                : name.StartsWith("TL", StringComparison.Ordinal) ? "TransmittedLight" + name.Substring(2) : name;
+            if (full.StartsWith("ReflectedLightExt", StringComparison.Ordinal) && !full.StartsWith("ReflectedLightExternal", StringComparison.Ordinal))
+            {
+                full = "ReflectedLightExternal" + full.Substring("ReflectedLightExt".Length);
+            }
+
+            if (full != name && types.TryGetValue(full, out type))
+            {
+                return type;
+            }
+
             string kind = name.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
             if (types.TryGetValue(kind, out type))
             {

@@ -6,14 +6,14 @@ using Zenlelio.Micro.Cameras.Primitives;
 
 namespace Zenlelio.Micro.RawImageDecoders
 {
-    public class BasicRawImageDecoder
+    public class BasicRawImageDecoder : CameraRawImageDecoderBase
     {
         public virtual IDecoderParameters CreateDecoderParameters()
         {
             return new BasicRawImageDecoderParameters();
         }
 
-        public virtual unsafe void DecodeImage(CameraImageStream output, CameraImageStream input)
+        public override unsafe void DecodeImage(CameraImageStream output, CameraImageStream input)
         {
             BasicRawImageDecoderParameters dp = input.DecoderParameters as BasicRawImageDecoderParameters;
             int width = dp != null ? dp.Width : input.Width;

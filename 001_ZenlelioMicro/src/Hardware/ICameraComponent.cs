@@ -19,8 +19,8 @@ namespace Zenlelio.Micro.Hardware
 		object Camera { get; }
 
 		bool IsStreamingModeSupported(ParameterCollection parameters);
-		void StartContinuousAcquisition(ParameterCollection deviceParameters, ICameraComponentEventSink eventSink, object userData, string taskId);
-		void Stop(string taskId);
+		void StartContinuousAcquisition(ParameterCollection deviceParameters, ICameraComponentEventSink eventSink, object userData, string description);
+		void Stop(string description);
 		void AcquireImageAsync(string requestId, ParameterCollection deviceParameters, ICameraComponentEventSink eventSink);
 
 		/// <summary>

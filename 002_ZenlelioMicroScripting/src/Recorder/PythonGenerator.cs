@@ -34,6 +34,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 	using Zenlelio.Micro.Reflection;
 	using Zenlelio.Micro.Scripting.Enumerations;
 	using Zenlelio.Micro.Utilities;
+	using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 	/// <summary>
 	/// Acts as the main code generator and also hosts further ICodeGenerator plug-ins, each keyed

@@ -433,6 +433,9 @@ namespace Zenlelio.Micro.Analyzing
 		/// </summary>
 		All = 261,
 		None = 262,
+		OBJECT = 263,
+		IntensityMorphology = 264,
+		ImageRelativeTime = 265,
 	}
 
 	/// <summary>

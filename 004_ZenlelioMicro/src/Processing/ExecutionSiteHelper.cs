@@ -29,6 +29,12 @@ namespace Zenlelio.Micro.Processing
             Site = site;
         }
 
+        public ExecutionSiteHelper(IFunctionExecuteSite site, string message)
+        {
+            Site = site;
+            Message = message;
+        }
+
         public ExecutionSiteHelper(IFunctionExecuteSite site, string message, int maximum)
         {
             Site = site;

@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Processing
             }
 
             // The argument string is handed to the FFmpeg MOV writer as built here.
-            return new Zenlelio.Micro.Processing.Ffmpeg.FfmpegMovMovieWriter(options);
+            return new Zenlelio.Micro.Processing.FfmpegMovMovieWriter(options);
         }
 
         /// <summary>

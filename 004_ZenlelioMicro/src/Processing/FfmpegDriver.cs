@@ -133,7 +133,7 @@ namespace Zenlelio.Micro.Processing
             {
                 throw new ExportImageWriterException(
                     "The executable required for encoding the movie (\"ffmpeg.exe\") was not found.",
-                    ExportImageWriterException.Category.Other,
+                    ExportImageWriterException.Category.MissingComponent,
                     false)
                 {
                     Data =
@@ -197,7 +197,7 @@ namespace Zenlelio.Micro.Processing
             {
                 throw new ExportImageWriterException(
                     "There was an error adding frames to the movie.",
-                    ExportImageWriterException.Category.InputOutput,
+                    ExportImageWriterException.Category.FileIO,
                     false);
             }
 
@@ -335,7 +335,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     throw new ExportImageWriterException(
                         "Cannot create movie-file",
-                        ExportImageWriterException.Category.InputOutput,
+                        ExportImageWriterException.Category.FileIO,
                         true)
                     {
                         Data =

@@ -3,7 +3,7 @@
  * that each subclass sets. ExecuteImageAccessor2dArray runs up to four passes of the base tile
  * loop, and each pass calls Execute2d, which sets up a fresh TmFillScrapMarkBasics2d per tile
  * according to processingPass. An image that fits in one tile is finished in pass 0. Otherwise
- * pass 1 fills a Gray32s helper image and stores each tile's attributes in allCompAttr, and pass 2
+ * pass 1 fills a Gray32 helper image and stores each tile's attributes in allCompAttr, and pass 2
  * reads the helper with a border. The attributes are then condensed image-wide, and pass 3 writes
  * the output.
  */
@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.Processing
         private TmFillScrapMarkHelper2d.AllCompAttr allCompAttr;
         /// <summary>
         /// Recorded per run so that pass 3 can give the output the input's type instead of the
-        /// helper's Gray32s.
+        /// helper's Gray32.
         /// </summary>
         private PixelType inputPixelType;
         private int testMode;
@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Processing
             processingPass = 1;
             // Carries per-pixel results from pass 1 through passes 2 and 3 and is disposed at the
             // end of the method.
-            ImageAccessor helperImage = ImageAccessor.CreateStandaloneInstance(inputImage.Bounds, PixelType.Gray32s);
+            ImageAccessor helperImage = ImageAccessor.CreateStandaloneInstance(inputImage.Bounds, PixelType.Gray32);
             outputImages = new ImageAccessor[] { helperImage };
             composer.ExecuteDelegateFunction(base.ExecuteImageAccessor2dArray, inputImages, outputImages, 0.25);
             CheckAllCompAttr();
@@ -261,8 +261,8 @@ namespace Zenlelio.Micro.Processing
                         return;
                     }
                 case 1:
-                    // In pass 1 the output is the helper image, so it is set up as Gray32s.
-                    outputs[0].InitializeFrom(inputs[0], Image2dInitializeModes.Extent, PixelType.Gray32s);
+                    // In pass 1 the output is the helper image, so it is set up as Gray32.
+                    outputs[0].InitializeFrom(inputs[0], Image2dInitializeModes.Extent, PixelType.Gray32);
                     break;
                 case 2:
                     // Gives the tile the attributes entered for it during pass 1.
@@ -301,8 +301,9 @@ namespace Zenlelio.Micro.Processing
                     return Image2dBorder.Empty;
                 case 2:
                     // Only pass 2 reads one pixel beyond every tile edge, so the worker sees the
-                    // adjacent rows and columns of neighbouring tiles.
-                    return new Image2dBorder(1, BorderMode.TopBottomLeftRight);
+                    // adjacent rows and columns of neighbouring tiles; past the image edge it is 0 (no
+                    // label), so no pair points outside the tile grid.
+                    return new Image2dBorder(1, BorderMode.Zero);
                 case 3:
                     return Image2dBorder.Empty;
                 default:

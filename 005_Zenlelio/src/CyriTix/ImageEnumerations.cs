@@ -37,7 +37,8 @@ namespace CyriTix
         // Names that callers of another version use
         Bounds,
         Start,
-        Region
+        Region,
+        Unspecified
     }
 
     public enum CachingMode

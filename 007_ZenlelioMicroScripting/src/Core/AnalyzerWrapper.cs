@@ -27,6 +27,7 @@ using CyriTix;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Scripting.Enumerations;
 using Zenlelio.Micro.Utilities;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Scripting.Core
 {
@@ -434,7 +435,7 @@ namespace Zenlelio.Micro.Scripting.Core
             // keeps handling messages, including the wizard's, while this call waits.
             while (!this.wizardFinishedEvent.WaitOne(50))
             {
-                Utilities.DispatcherHelper.DoEvents();
+                Zenlelio.Micro.Utilities.DispatcherHelper.DoEvents();
             }
 
             // Returns the caller's own wrapper; after Finish its Core holds the edited values,
@@ -517,7 +518,7 @@ namespace Zenlelio.Micro.Scripting.Core
             // once the event is set.
             while (!this.wizardFinishedEvent.WaitOne(50))
             {
-                Utilities.DispatcherHelper.DoEvents();
+                Zenlelio.Micro.Utilities.DispatcherHelper.DoEvents();
             }
         }
 

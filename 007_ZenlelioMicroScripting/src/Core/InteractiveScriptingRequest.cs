@@ -19,7 +19,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <param name="name">Name of the request</param>
         /// <param name="function">Name of the function to execute</param>
         /// <param name="additionalData">Additional parameters passed with the request</param>
-        public InteractiveScriptingRequest(string name, string function, object[] additionalData)
+        public InteractiveScriptingRequest(string name, string function, params object[] additionalData)
         {
             // The argument array is stored by reference, so later changes the caller makes to its
             // elements show up through AdditionalData. ReturnValue starts as null.

@@ -12,6 +12,8 @@ using Zenlelio.Micro.Document;
 using CyriTix;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Scripting.Enumerations;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Scripting.Core
 {

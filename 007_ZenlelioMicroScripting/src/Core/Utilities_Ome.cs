@@ -13,6 +13,8 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Processing;
 using CyriTix;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Scripting.Core
 {

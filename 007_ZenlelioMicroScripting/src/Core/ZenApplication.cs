@@ -28,6 +28,7 @@ namespace Zenlelio.Micro.Scripting.Core
     using Zenlelio.Micro.Scripting;
     using Zenlelio.Micro.Scripting.Enumerations;
     using Zenlelio.Micro.Utilities;
+    using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
     /// <summary>
     /// The main object of the <see cref="ZenApplication"/> that supports other functionalities.

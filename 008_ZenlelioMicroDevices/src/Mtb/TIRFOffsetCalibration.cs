@@ -110,17 +110,6 @@ namespace Zenlelio.Micro.Devices.Mtb
             useLaserBenchModule = use;
         }
 
-        /// <summary>
-        /// Deletes the calibration's file (nothing when it has none).
-        /// </summary>
-        public void DeleteFile()
-        {
-            if (this.FileName != null && File.Exists(this.FileName))
-            {
-                File.Delete(this.FileName);
-            }
-        }
-
         protected override void LoadFromXml(IXStorage storage)
         {
             base.LoadFromXml(storage);

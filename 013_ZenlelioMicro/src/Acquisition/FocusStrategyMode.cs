@@ -133,5 +133,6 @@ namespace Zenlelio.Micro.Acquisition
     SoftwareAutofocusSupportPointsMapWithUpdateDuringAcquisition,
     SoftwareAutofocusWithDefiniteFocusStabilizing,
     SupportPointsMapDetermination,
+    FixedPositionsList,
   }
 }

@@ -140,7 +140,7 @@ namespace Zenlelio.Micro.Acquisition
                                       {
                                           {ScanCSVDelimiterType.Comma, ','},
                                           {ScanCSVDelimiterType.Semicolon, ';'},
-                                          {ScanCSVDelimiterType.Tabulator, '\t'},
+                                          {ScanCSVDelimiterType.Tab, '\t'},
                                           {ScanCSVDelimiterType.Space, ' '}
                                       };
                 }

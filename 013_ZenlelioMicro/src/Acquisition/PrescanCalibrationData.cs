@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Acquisition
 
                 if (!File.Exists(fileFullName))
                 {
-                    directory = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramFiles), ScanProfileCollection.TemplateSubFolder);
+                    directory = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Program), ScanProfileCollection.TemplateSubFolder);
                     fileFullName = Path.Combine(directory, FileName);
                 }
 

@@ -197,7 +197,7 @@ namespace Zenlelio.Micro.Acquisition
         if (slideItems == null)
         {
           slideItems = new SlideItemsCollection();
-          slideItems.CollectionItemPropertyChanged += new EventHandler<PropertyChangedEventArgs>(SlideItems_CollectionItemPropertyChanged);
+          slideItems.CollectionItemPropertyChanged += new PropertyChangedEventHandler(SlideItems_CollectionItemPropertyChanged);
         }
         return slideItems;
       }
@@ -470,7 +470,7 @@ namespace Zenlelio.Micro.Acquisition
                 // An error ends the scan at once, so later slides cannot change the result.
                 break;
               }
-              else if (item.SlideProcessingState < SlideState.Slide_Processed)
+              else if (item.SlideProcessingState < SlideState.Slide_Finished)
               {
                 // visualization should show arrow
                 tmp = SlideScannerTrayWorkingState.Busy;

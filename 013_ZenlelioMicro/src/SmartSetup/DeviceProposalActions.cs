@@ -361,7 +361,7 @@ namespace Zenlelio.Micro.SmartSetup
           // Same parameters as the LED action, but Device is cast to
           // Zenlelio.Micro.Devices.Mtb.LaserLine; the RT action below casts to the MtbRt class
           // instead.
-          Zenlelio.Micro.Devices.Mtb.LaserLine device = proposal.Device as Zenlelio.Micro.Devices.Mtb.LaserLine;
+          Zenlelio.Micro.Devices.LaserLine device = proposal.Device as Zenlelio.Micro.Devices.LaserLine;
           ParameterCollection parameters = new ParameterCollection(device.ComponentId);
           parameters.Add(new Parameter("IsEnabled", true));
           proposal.ParameterCollections.Add(parameters);

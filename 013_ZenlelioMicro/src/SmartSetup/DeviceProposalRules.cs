@@ -12,6 +12,7 @@ using System;
 
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.MtbRt;
+using ColibriMode = Zenlelio.Micro.Devices.Mtb.ColibriMode;
 using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.SmartSetup

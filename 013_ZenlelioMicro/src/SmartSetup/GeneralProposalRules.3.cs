@@ -11,6 +11,7 @@
 using System;
 using Zenlelio.Micro.Cameras.Primitives;
 using Zenlelio.Micro.Devices;
+using ColibriMode = Zenlelio.Micro.Devices.Mtb.ColibriMode;
 using CyriTix;
 using Zenlelio.Micro.Utilities;
 

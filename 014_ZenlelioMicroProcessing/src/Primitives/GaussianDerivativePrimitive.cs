@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing.Primitives
          }
       }
 
-      public virtual void ExecuteOnData(Image2dData inputData, Image2dData outputData)
+      public virtual unsafe void ExecuteOnData(Image2dData inputData, Image2dData outputData)
       {
          SiteHelper.Message = "Gaussian Derivative 2d ...";
 

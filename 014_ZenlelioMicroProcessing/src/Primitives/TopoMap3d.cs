@@ -133,10 +133,11 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override void Execute()
         {
-            // Only the two subband-based algorithms are accepted; any other value throws before
-            // any work starts.
+            // The wavelet algorithms and subband filtering are accepted (TopoMap and ContentFusion
+            // run Wavelets, the default); any other value throws before any work starts.
             switch (TopoMapMethod)
             {
+                case TopoMapAlgorithm.Wavelets:
                 case TopoMapAlgorithm.SubbandFiltering:
                 case TopoMapAlgorithm.ComplexWavelets:
                     break;

@@ -135,7 +135,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                   for (int i = 0; i < width; i++)
                   {
                      double value = inpImage[j][i] + offset;
-                     value -= zernikeFit.GetValueFor(InputBoundingRect.X + i, InputBoundingRect.Y + j);
+                     value -= zernikeFit.CalculateZernikeValue(new Point(InputBoundingRect.X + i, InputBoundingRect.Y + j));
                      value = Math.Max(value, 0);
                      outImage[j][i] = (float)value;
                   }
@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                   for (int i = 0; i < width; i++)
                   {
                      double value = inpImage[j][i];
-                     value -= zernikeFit.GetValueFor(InputBoundingRect.X + i, InputBoundingRect.Y + j);
+                     value -= zernikeFit.CalculateZernikeValue(new Point(InputBoundingRect.X + i, InputBoundingRect.Y + j));
                      value = Math.Max(value, 0);
                      outImage[j][i] = (float)(faktor * value);
                   }
@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                   for (int i = 0; i < width; i++)
                   {
                      double value = inpImage[j][i] - background;
-                     double x = zernikeFit.GetValueFor(InputBoundingRect.X + i, InputBoundingRect.Y + j);
+                     double x = zernikeFit.CalculateZernikeValue(new Point(InputBoundingRect.X + i, InputBoundingRect.Y + j));
                      x = Math.Max(x, 1);
                      value /= x;
                      value += background;

@@ -139,6 +139,17 @@ namespace Zenlelio.Micro.Devices
             }
         }
 
+        /// <summary>
+        /// Deletes the calibration's file (nothing when it has none).
+        /// </summary>
+        public void DeleteFile()
+        {
+            if (this.FileName != null && File.Exists(this.FileName))
+            {
+                File.Delete(this.FileName);
+            }
+        }
+
         public void Dispose()
         {
             this.Dispose(true);

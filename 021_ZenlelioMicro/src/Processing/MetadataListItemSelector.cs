@@ -33,6 +33,12 @@ namespace Zenlelio.Micro.Processing {
 
         #region properties
         /// <summary>
+        /// Gets or sets the identifier of the source the selector stands for (its Value is the index
+        /// of the channel or item within that source).
+        /// </summary>
+        public string Id { get; set; }
+
+        /// <summary>
         /// Raises IsSelected only on a real change, so setting the same value again sends no
         /// notification.
         /// </summary>

@@ -7,6 +7,7 @@ namespace Zenlelio.Micro.Processing.Import
   {
     Interactive,
     Automatic,
-    Sequential
+    Sequential,
+    None
   }
 }

@@ -8,5 +8,6 @@ namespace Zenlelio.Micro.Processing.Import
   {
     Comb = 1,
     Meander,
+    DoubleMeander,
   }
 }

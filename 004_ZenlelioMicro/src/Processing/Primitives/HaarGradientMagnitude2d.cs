@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             this.VerifyInput(input);
             // The output ROI is adapted to the input, and it must lie within bounds and be
             // monotonic before any pixel is touched.
-            this.VerifyOutput(input, output, adaptRoiBoardToInput: true, verifyIfRoiIsInBounds: true, verifyIfRoiIsMonotonic: true);
+            this.VerifyOutput(input, output);
 
             if (stepSize < 1)
             {

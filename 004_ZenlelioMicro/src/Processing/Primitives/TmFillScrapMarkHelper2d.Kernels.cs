@@ -31,8 +31,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Gray32Float:
                     for (int x = 0; x < width; x++) target[x] = (byte)(((float*)line)[x] != 0 ? 1 : 0);
                     break;
-                case PixelType.Gray32s:
-                    for (int x = 0; x < width; x++) target[x] = (byte)(((int*)line)[x] != 0 ? 1 : 0);
+                case PixelType.Gray32:
+                    for (int x = 0; x < width; x++) target[x] = (byte)(((uint*)line)[x] != 0 ? 1 : 0);
                     break;
                 default:
                     for (int x = 0; x < width; x++) target[x] = (byte)(((byte*)line)[x] != 0 ? 1 : 0);
@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
 
             /// <summary>
-            /// Writes the local labels into the Gray32s label tile, 0 outside every run.
+            /// Writes the local labels into the Gray32 label tile, 0 outside every run.
             /// </summary>
             unsafe void MakeLabelImage(TransLine[] lines, Image2dData labelsImage)
             {

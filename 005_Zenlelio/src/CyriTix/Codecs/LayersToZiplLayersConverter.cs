@@ -429,7 +429,7 @@ namespace CyriTix.Codecs
                                     // A connected angle becomes the three-point angle subtype and
                                     // any other angle type becomes the four-point one. Both still
                                     // write four points: the two endpoints of each line.
-                                    if (angle.AngleType == AngleType.Connected)
+                                    if (angle.AngleType == ConnectionType.Connected)
                                     {
                                         ziplShape.ShapeType = ZiplShape.ZiplShapeType.SimpleShape;
                                         if (element.IsMeasurementVisible)
@@ -961,7 +961,7 @@ namespace CyriTix.Codecs
                         
                         // Only the text element registered under "Custom" is carried over. Text
                         // stays unset when that entry is absent.
-                        Graphics.GraphicElementText textElement = element.TextCollection.GetTextElement("Custom");
+                        GraphicElementText textElement = element.TextCollection.GetTextElement("Custom");
                         if (textElement != null)
                         {
                             ziplShape.Text = textElement.TextFormat;
@@ -978,13 +978,13 @@ namespace CyriTix.Codecs
                             // that fails, it is translated through the metadata path pool and
                             // looked up again. SourceTagId stays -1 when neither lookup finds a
                             // tag, the same value used for an empty data source.
-                            int tagId = Metadata.ZviTagKeys.Instance.IdFromKey(element.DataSource);
+                            int tagId = Zenlelio.Micro.Metadata.ZviTagKeys.Instance.IdFromKey(element.DataSource);
                             if (tagId == -1)
                             {
                                 string id = Zenlelio.Micro.Metadata.MetadataPathPool.GetDisplayValueWithValue(element.DataSource);
                                 if (!string.IsNullOrEmpty(id))
                                 {
-                                    tagId = Metadata.ZviTagKeys.Instance.IdFromKey(id);
+                                    tagId = Zenlelio.Micro.Metadata.ZviTagKeys.Instance.IdFromKey(id);
                                 }
                             }
                             ziplShape.SourceTagId = tagId;

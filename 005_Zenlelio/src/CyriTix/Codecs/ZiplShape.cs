@@ -8,7 +8,7 @@ using Zenlelio.Micro.Win32.Storage;
 
 namespace CyriTix.Codecs
 {
-	class ZiplShape: IOleSerializable
+	partial class ZiplShape: IOleSerializable
 	{
 		internal enum ZvplShapeType
 		{

@@ -31,6 +31,13 @@ namespace CyriTix.Primitives
         /// <param name="top">Upper left y</param>
         /// <param name="width">Width</param>
         /// <param name="height">Height</param>
+        /// <summary>
+        /// An empty tile (no rectangle).
+        /// </summary>
+        public Image2dTile()
+        {
+        }
+
         public Image2dTile(int left, int top, int width, int height)
         {
             Rect.X = left;

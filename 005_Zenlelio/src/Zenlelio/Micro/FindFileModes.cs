@@ -27,4 +27,7 @@ public enum FindFileModes
     NoTemplateFiles = 1 << 3,
     SortByFileNameAscending = 1 << 4,
     ForceRefresh = 1 << 5,
+    FilterInternal = 1 << 6,
+    EmptyInfo = 1 << 7,
+    InSystemFolders = 1 << 8,
 }

@@ -248,4 +248,5 @@ public enum SpecialFolder
     PythonScripting = 59,
     // Names that the smart setup (013, 017) uses
     CommonApplicationDataUser = 60,
+    UserHardware = 61,
 }

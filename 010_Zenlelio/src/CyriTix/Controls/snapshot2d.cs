@@ -476,7 +476,7 @@ namespace CyriTix.Controls
             if (ApplicationContext.Current != null)
             {
                 // Try to find and apply the user default scale bar 
-                foreach (var ge in Application.ConfigurationManager.Instance.DefaultGraphics.Graphics)
+                foreach (var ge in Zenlelio.Micro.Application.ConfigurationManager.Instance.DefaultGraphics.Graphics)
                 {
                     // Control default graphics (and skip the specific ones).
                     if (ge.Category == scaleBar.Category)

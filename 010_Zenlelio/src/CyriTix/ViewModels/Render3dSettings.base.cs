@@ -602,7 +602,7 @@ namespace CyriTix.ViewModels
             // Accepts a Render3dFeatures value or anything whose ToString parses to features, such
             // as a command parameter string. Only Projection and RendererConfiguration are acted
             // on; other flags are ignored.
-            var flags = feature is Render3dFeatures ? (Render3dFeatures)feature : feature.ToString().ParseFeatures();
+            var flags = feature is Render3dFeatures ? (Render3dFeatures)feature : Render3dExtensions.ParseFeatures(feature.ToString());
 
             if (flags.HasFlag(Render3dFeatures.Projection))
             {

@@ -553,7 +553,7 @@ namespace CyriTix.ViewModels
             if (imageAccessor != null && imageAccessor.Metadata.Information.HasImage)
             {
                 //system Metadata
-                Zenlelio.Micro.IXStorage imageMetadata = imageAccessor.Metadata.Information.Image;
+                Zenlelio.Micro.IXStorage imageMetadata = imageAccessor.Metadata.Information.Image.Storage;
  
                 var systemMetadata = imageAccessor.Metadata.HardwareSettingStorage;
                 // A null hardware settings storage skips all four lookups below.

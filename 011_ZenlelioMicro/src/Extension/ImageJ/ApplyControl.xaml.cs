@@ -96,10 +96,10 @@ namespace Zenlelio.Micro.Extension.ImageJ {
             for (int i = 0; i < iChannelCount; i++) {
                ChannelSetting channel = displaySetting.Channels[i];
                // Channels with any other colour mode are skipped and keep their colour.
-               if (channel.ColorMode == ChannelColorModes.Auto
+               if (channel.ColorMode == ChannelColorModes.Default
                    || channel.ColorMode == ChannelColorModes.Grayscale
-                   || channel.ColorMode == ChannelColorModes.UserDefined) {
-                  channel.ColorMode = ChannelColorModes.UserDefined;
+                   || channel.ColorMode == ChannelColorModes.UserColor) {
+                  channel.ColorMode = ChannelColorModes.UserColor;
                   channel.Color = colorArray[i];
                }
             }

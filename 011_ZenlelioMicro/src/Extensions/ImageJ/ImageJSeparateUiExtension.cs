@@ -16,6 +16,7 @@ using System.Windows.Data;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Extensions.ImageJ
 {
@@ -87,7 +88,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
                     // name is resolved under the user settings folder, and that path is passed
                     // along with the embedded stream.
                     if (!File.Exists(fileName))
-                        fileName = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserSettings), fileName);
+                        fileName = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserPreferences), fileName);
                     uiConfig.MergeFromStream(fileName, src);
                 }
             }

@@ -12,6 +12,10 @@ namespace Zenlelio.Micro.Acquisition
     {
         Point CenterPosition { get; }
 
+        double X { get; }
+
+        double Y { get; }
+
         double Z { get; set; }
     }
 }

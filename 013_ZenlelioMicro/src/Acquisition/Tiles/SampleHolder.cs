@@ -131,6 +131,14 @@ namespace Zenlelio.Micro.Acquisition
 
         public int FocusSurfaceOutlierExpansionDegree { get; set; }
 
+        /// <summary>
+        /// The polynomial degree of the local focus surfaces: a plane through each region's support points.
+        /// </summary>
+        public int LocalInterpolationExpansionDegree
+        {
+            get { return 1; }
+        }
+
         public double FocusSurfaceOutlierThresholdSigma { get; set; }
 
         /// <summary>
@@ -348,26 +356,46 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         public IList<IPositionedRegion> CalculateSortedSupportPoints(FocusSurfaceMode surfaceMode)
         {
+            return CalculateSortedSupportPoints(surfaceMode, false, false);
+        }
+
+        /// <summary>
+        /// As above; with includeUnusedRegions the regions not used for acquisition count too, and with meander every
+        /// second row (points of equal Y) runs from the right, so that the stage goes the shortest way through them.
+        /// A focus map and the support points in use are the regions' support points.
+        /// </summary>
+        public IList<IPositionedRegion> CalculateSortedSupportPoints(FocusSurfaceMode surfaceMode, bool includeUnusedRegions, bool meander)
+        {
+            IEnumerable<TileRegion> tileRegions = TileRegions.Where(r => includeUnusedRegions || r.IsUsedForAcquisition);
+            IEnumerable<SingleTileRegion> singleTileRegions = SingleTileRegions.Where(r => includeUnusedRegions || r.IsUsedForAcquisition);
             IEnumerable<IPositionedRegion> regions;
             switch (surfaceMode)
             {
                 case FocusSurfaceMode.GlobalSurface:
-                    regions = TileRegions.Where(r => r.IsUsedForAcquisition).SelectMany(r => r.SupportPoints).Cast<IPositionedRegion>()
-                        .Concat(SingleTileRegions.Where(r => r.IsUsedForAcquisition));
+                    regions = tileRegions.SelectMany(r => r.SupportPoints).Cast<IPositionedRegion>().Concat(singleTileRegions);
                     break;
                 case FocusSurfaceMode.LocalSurface:
-                    regions = TileRegions.Where(r => r.IsUsedForAcquisition).SelectMany(r => r.SupportPoints);
+                case FocusSurfaceMode.FocusMap:
+                case FocusSurfaceMode.SupportPointsUsed:
+                    regions = tileRegions.SelectMany(r => r.SupportPoints);
                     break;
                 case FocusSurfaceMode.PerRegionZConstant:
-                    regions = TileRegions.Where(r => r.IsUsedForAcquisition).Cast<IPositionedRegion>()
-                        .Concat(SingleTileRegions.Where(r => r.IsUsedForAcquisition));
+                    regions = tileRegions.Cast<IPositionedRegion>().Concat(singleTileRegions);
                     break;
                 default:
                     regions = Enumerable.Empty<IPositionedRegion>();
                     break;
             }
 
-            return regions.OrderBy(r => r.CenterPosition.Y).ThenBy(r => r.CenterPosition.X).ToList();
+            List<IPositionedRegion> sorted = new List<IPositionedRegion>();
+            bool reverse = false;
+            foreach (var row in regions.GroupBy(r => r.CenterPosition.Y).OrderBy(g => g.Key))
+            {
+                sorted.AddRange(reverse ? row.OrderByDescending(r => r.CenterPosition.X) : row.OrderBy(r => r.CenterPosition.X));
+                reverse = meander && !reverse;
+            }
+
+            return sorted;
         }
 
         /// <summary>

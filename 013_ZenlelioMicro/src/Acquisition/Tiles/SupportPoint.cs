@@ -39,9 +39,28 @@ namespace Zenlelio.Micro.Acquisition
             get { return new Point(X, Y); }
         }
 
+        /// <summary>
+        /// The tile region whose support point this is; null for a point of the whole sample holder.
+        /// </summary>
+        public TileRegion ParentTileRegion { get; set; }
+
         public object Clone()
         {
             return MemberwiseClone();
+        }
+
+        /// <summary>
+        /// A copy; detached from its tile region when detachFromRegion is set.
+        /// </summary>
+        public SupportPoint Clone(bool detachFromRegion)
+        {
+            SupportPoint clone = (SupportPoint)MemberwiseClone();
+            if (detachFromRegion)
+            {
+                clone.ParentTileRegion = null;
+            }
+
+            return clone;
         }
 
         public override string ToString()

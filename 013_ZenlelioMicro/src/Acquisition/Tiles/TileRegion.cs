@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Acquisition
             Name = string.Empty;
             ContourType = TilesContourType.Rectangle;
             IsUsedForAcquisition = true;
-            SupportPoints = new SupportPointCollection();
+            SupportPoints = new SupportPointCollection(this);
         }
 
         public long Id { get; private set; }
@@ -43,6 +43,24 @@ namespace Zenlelio.Micro.Acquisition
         public TilesContourType ContourType { get; set; }
 
         public Point CenterPosition { get; set; }
+
+        public double X
+        {
+            get { return CenterPosition.X; }
+        }
+
+        public double Y
+        {
+            get { return CenterPosition.Y; }
+        }
+
+        /// <summary>
+        /// The top left corner of the region's bounds.
+        /// </summary>
+        public Point GetTopLeftPosition()
+        {
+            return new Point(CenterPosition.X - (ContourSize.Width / 2), CenterPosition.Y - (ContourSize.Height / 2));
+        }
 
         public Size ContourSize { get; set; }
 

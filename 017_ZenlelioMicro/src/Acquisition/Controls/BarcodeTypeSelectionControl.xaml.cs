@@ -21,8 +21,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		/// Built once per control from the enum's members; the property below returns this same
 		/// instance every time.
 		/// </summary>
-		private MetadataListItemCollection barcodeSettings_ThresholdModes = MetadataListItemCollection.ForEnum(typeof(Processing.BarcodeRecognitionThresholdMode));
-		private MetadataListItemCollection barcodeSettings_QuietZoneSize = MetadataListItemCollection.ForEnum(typeof(Processing.QuietZoneSizeEnum));
+		private MetadataListItemCollection barcodeSettings_ThresholdModes = MetadataListItemCollection.ForEnum(typeof(Zenlelio.Micro.Processing.BarcodeRecognitionThresholdMode));
+		private MetadataListItemCollection barcodeSettings_QuietZoneSize = MetadataListItemCollection.ForEnum(typeof(Zenlelio.Micro.Processing.QuietZoneSizeEnum));
 		#endregion
 
 		public MetadataListItemCollection BarcodeSettings_ThresholdModes

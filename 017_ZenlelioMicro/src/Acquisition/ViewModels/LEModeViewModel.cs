@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows.Data;
 using Zenlelio.Micro.Acquisition.Windows;
 using Zenlelio.Micro.Application;
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Utilities;
 
 

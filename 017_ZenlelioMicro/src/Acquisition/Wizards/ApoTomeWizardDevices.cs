@@ -652,7 +652,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     return new InitializeWizardResult(
                         WizardCallerHint.StopWizard, 
                         Localizer.Instance.GetString("ApoTomeWizard_ErrorUnsupportedCameraAdapter", "Use a camera mounted to a 1.0x adapter and then restart the wizard."));
-                case Zenlelio.Micro.ApoTomeStatus.UnsupportedObjective:
+                case Zenlelio.Micro.ApoTomeStatus.ObjectiveUnsupported:
                     return new InitializeWizardResult(
                         WizardCallerHint.StopWizard, 
                         Localizer.Instance.GetString("ApoTomeWizard_ErrorUnsupportedObjective", "Please select a supported objective and then restart the wizard."));

@@ -29,6 +29,7 @@ using Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Devices.Compounds.ViewModels;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Devices.Mtb.ViewModels;
+using Zenlelio.Micro.Devices.VivaTome;
 using Zenlelio.Micro.Devices.ViewModels;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;

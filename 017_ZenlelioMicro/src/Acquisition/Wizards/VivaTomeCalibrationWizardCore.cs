@@ -20,6 +20,7 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Devices.Mtb;
+using Zenlelio.Micro.Devices.VivaTome;
 using CyriTix;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;

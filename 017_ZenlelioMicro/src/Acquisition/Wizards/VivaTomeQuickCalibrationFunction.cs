@@ -25,6 +25,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 	using Zenlelio.Micro.Devices;
 	using Zenlelio.Micro.Devices.Cameras;
 	using Zenlelio.Micro.Devices.Mtb;
+	using Zenlelio.Micro.Devices.VivaTome;
 	using Zenlelio.Micro.Document;
 	using CyriTix;
 	using Zenlelio.Micro.Processing;
@@ -1206,7 +1207,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		{
 			// Currenlty used for synchronous execution only.
 			// Some timing issues could occur in asynchronous mode.
-			WaitHandle[] handles = new WaitHandle[] { this.GetCancelHandle(), this.functionCompletedEvent };
+			WaitHandle[] handles = new WaitHandle[] { ((IGetJobHandles)this).GetCancelHandle(), this.functionCompletedEvent };
 			// The shared event is reset before the start so that a signal left over from an
 			// earlier child cannot end this wait early; index 0 of handles is the cancel handle
 			// and index 1 the completion event, which is how waitResult is read below.

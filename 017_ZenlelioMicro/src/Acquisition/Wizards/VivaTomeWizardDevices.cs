@@ -18,6 +18,7 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Devices.Mtb;
+using Zenlelio.Micro.Devices.VivaTome;
 using Zenlelio.Micro.Reflection;
 
 #endregion

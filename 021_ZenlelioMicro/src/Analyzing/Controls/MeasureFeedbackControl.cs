@@ -39,6 +39,7 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
 using CyriTix;
 using CyriTix.Primitives;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Analyzing.Controls
 {

@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 // Collections get regionClassCollectionTemplate and all other types the single
                 // template; FindResource searches up from the container and throws if the key is
                 // absent.
-                if (regionClass.RegionClassType == RegionClassType.RegionClassCollection)
+                if (regionClass.RegionClassType == RegionClassType.Collection)
                 {
                     DataTemplate collection = (DataTemplate)lb.FindResource("regionClassCollectionTemplate");
                     return collection;

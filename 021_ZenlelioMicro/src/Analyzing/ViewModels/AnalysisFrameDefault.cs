@@ -474,7 +474,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                         ge.IsMeasurementVisible = false;
                         ge.StrokeZoomWithImage = false;
-                        ge.FillStyle = FillStyle.Hollow;
+                        ge.FillStyle = FillStyle.None;
                         ge.Opacity = 1.0;
                         regionClassLayer.Elements.Add(ge);
                     }

@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {
                 // Navigate
                 case Imaging.View.ViewOperationModes.Navigate:
-                case Imaging.View.ViewOperationModes.Selection:
+                case Imaging.View.ViewOperationModes.Select:
                 case Imaging.View.ViewOperationModes.None:
 
                     {

@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 		[CanBeNull]
 		private FileSystemWatcher[]? CreateAndStartFileSystemWatchers()
 		{
-			SpecialFolder[] specialFolders = [SpecialFolder.ApplicationPath, SpecialFolder.CommonApplicationData, SpecialFolder.CommonDocuments];
+			SpecialFolder[] specialFolders = [SpecialFolder.Application, SpecialFolder.CommonApplicationData, SpecialFolder.CommonDocuments];
 
 			// Without a dispatcher context there is no UI thread to marshal to, so no folders are
 			// watched at all.
@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 				// documents folder is skipped and its array slot stays null.
 				if (!Directory.Exists(analysisSettingFolder))
 				{
-					if (specialFolder == SpecialFolder.ApplicationPath)
+					if (specialFolder == SpecialFolder.Application)
 					{
 						Directory.CreateDirectory(analysisSettingFolder);
 					}
@@ -242,7 +242,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 			else
 			{
 				filePath = Path.Combine(
-					ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationPath),
+					ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Application),
 					ImageAnalysisSettingCollection.SubFolder,
 					analysisSetting.Name!);
 

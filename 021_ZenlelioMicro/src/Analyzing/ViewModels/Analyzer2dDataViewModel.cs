@@ -32,6 +32,7 @@ using Zenlelio.Micro.Analyzing.Controls;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Analyzing.Extra;
 using Zenlelio.Micro.Analyzing.Expression;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Analyzing.ViewModels
 {

@@ -1192,15 +1192,15 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 				{
 					SubsetBounds rect = bounds.Clone();
 					// Dimensions the bounds do not mark as valid are left as cloned.
-					if (rect.GetValid(ImageDimension.ChannelNumber))
+					if (rect.GetValid(ImageDimension.C))
 					{
-						rect.SetStart(ImageDimension.ChannelNumber, cIndex);
-						rect.SetSize(ImageDimension.ChannelNumber, 1);
+						rect.SetStart(ImageDimension.C, cIndex);
+						rect.SetSize(ImageDimension.C, 1);
 					}
-					if (rect.GetValid(ImageDimension.TimeNumber))
+					if (rect.GetValid(ImageDimension.T))
 					{
-						rect.SetStart(ImageDimension.TimeNumber, tIndex);
-						rect.SetSize(ImageDimension.TimeNumber, 1);
+						rect.SetStart(ImageDimension.T, tIndex);
+						rect.SetSize(ImageDimension.T, 1);
 					}
 
 					bool isIntersected = false;
@@ -1520,15 +1520,15 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 				for (int cIndex = startC; cIndex < maxC; cIndex++)
 				{
 					SubsetBounds rect = bounds.Clone();
-					if (rect.GetValid(ImageDimension.ChannelNumber))
+					if (rect.GetValid(ImageDimension.C))
 					{
-						rect.SetStart(ImageDimension.ChannelNumber, cIndex);
-						rect.SetSize(ImageDimension.ChannelNumber, 1);
+						rect.SetStart(ImageDimension.C, cIndex);
+						rect.SetSize(ImageDimension.C, 1);
 					}
-					if (rect.GetValid(ImageDimension.TimeNumber))
+					if (rect.GetValid(ImageDimension.T))
 					{
-						rect.SetStart(ImageDimension.TimeNumber, tIndex);
-						rect.SetSize(ImageDimension.TimeNumber, 1);
+						rect.SetStart(ImageDimension.T, tIndex);
+						rect.SetSize(ImageDimension.T, 1);
 					}
 
 					bool isIntersected = false;
@@ -1610,15 +1610,15 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 				for (int cIndex = startC; cIndex < maxC; cIndex++)
 				{
 					SubsetBounds rect = bounds.Clone();
-					if (rect.GetValid(ImageDimension.ChannelNumber))
+					if (rect.GetValid(ImageDimension.C))
 					{
-						rect.SetStart(ImageDimension.ChannelNumber, cIndex);
-						rect.SetSize(ImageDimension.ChannelNumber, 1);
+						rect.SetStart(ImageDimension.C, cIndex);
+						rect.SetSize(ImageDimension.C, 1);
 					}
-					if (rect.GetValid(ImageDimension.TimeNumber))
+					if (rect.GetValid(ImageDimension.T))
 					{
-						rect.SetStart(ImageDimension.TimeNumber, tIndex);
-						rect.SetSize(ImageDimension.TimeNumber, 1);
+						rect.SetStart(ImageDimension.T, tIndex);
+						rect.SetSize(ImageDimension.T, 1);
 					}
 
 					bool isIntersected = false;
@@ -1702,15 +1702,15 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 				for (int cIndex = startC; cIndex < maxC; cIndex++)
 				{
 					SubsetBounds rect = bounds.Clone();
-					if (rect.GetValid(ImageDimension.ChannelNumber))
+					if (rect.GetValid(ImageDimension.C))
 					{
-						rect.SetStart(ImageDimension.ChannelNumber, cIndex);
-						rect.SetSize(ImageDimension.ChannelNumber, 1);
+						rect.SetStart(ImageDimension.C, cIndex);
+						rect.SetSize(ImageDimension.C, 1);
 					}
-					if (rect.GetValid(ImageDimension.TimeNumber))
+					if (rect.GetValid(ImageDimension.T))
 					{
-						rect.SetStart(ImageDimension.TimeNumber, tIndex);
-						rect.SetSize(ImageDimension.TimeNumber, 1);
+						rect.SetStart(ImageDimension.T, tIndex);
+						rect.SetSize(ImageDimension.T, 1);
 					}
 
 					bool isIntersected = false;

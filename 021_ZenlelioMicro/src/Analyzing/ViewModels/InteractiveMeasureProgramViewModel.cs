@@ -654,7 +654,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 if (recorder.IsRecording)
                 {
                     recorder.IsLocked = false;
-                    RecordedAction recordAction = new RecordedAction("InteractiveMeasure", RecordedActionType.InteractiveMeasure, this.ActiveMeasureProgram);
+                    RecordedAction recordAction = new RecordedAction("InteractiveMeasure", RecordedActionType.InteractiveMeasurementExecution, this.ActiveMeasureProgram);
                     recorder.TryRecordAction(recordAction);
                 }
             }

@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 		/// <summary>
 		/// Color mode
 		/// </summary>
-		ColorMode colorMode = ColorMode.RGB;
+		ColorMode colorMode = ColorMode.RGBMode;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="SegmentationThresholdStorage"/> class.
@@ -296,7 +296,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 			}
 			set
 			{
-				// Defaults to ColorMode.RGB through the field initializer, and the constructor
+				// Defaults to ColorMode.RGBMode through the field initializer, and the constructor
 				// leaves it there.
 				this.colorMode = value;
 				this.OnPropertyChanged( "ColorMode" );

@@ -168,7 +168,7 @@ namespace Zenlelio.Micro.Processing.Windows
                 case Zenlelio.Micro.Processing.ViewModels.BatchProcessingParameterConsistencyState.Inconsistent:
                     return Zenlelio.Micro.Resources.Icons.TrafficLightColor.Red;
                 default:
-                    return Zenlelio.Micro.Resources.Icons.TrafficLightColor.Amber;
+                    return Zenlelio.Micro.Resources.Icons.TrafficLightColor.Yellow;
             }
         }
 

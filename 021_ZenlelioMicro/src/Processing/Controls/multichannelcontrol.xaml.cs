@@ -88,9 +88,9 @@ namespace Zenlelio.Micro.Processing.Controls
                 PlacementTarget = button,
                 Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom,
                 StaysOpen = false,
-                ChannelColorModes = ChannelColorModes.CustomColor |
-                                    ChannelColorModes.PaletteColor |
-                                    ChannelColorModes.SaturationLimits,
+                ChannelColorModes = ChannelColorModes.Custom |
+                                    ChannelColorModes.Palette |
+                                    ChannelColorModes.Limit,
                 DataContext = channelImportSettings.ChannelSetting
             };
             popup.Closed += popup_Closed;

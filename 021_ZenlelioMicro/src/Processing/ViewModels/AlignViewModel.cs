@@ -19,6 +19,7 @@ using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Reflection;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {

@@ -662,7 +662,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         SelectedBatchProcessingItem = Items.FirstOrDefault();
                     }
                     string message = string.Format(localizer.GetString("ImageProcessing_SuccessLoadingFile", "Loading of {0} ok."), openFileDialog.FileName);
-                    LocalEventLog.Instance.Add(LocalEventType.Information, message);
+                    LocalEventLog.Instance.Add(LocalEventType.Info, message);
                 }
                 catch (IOException exception)
                 {
@@ -720,7 +720,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     }
 
                     string message = string.Format(localizer.GetString("ImageProcessing_SuccessSavingFile", "Saving of {0} ok."), saveFileDialog.FileName);
-                    LocalEventLog.Instance.Add(LocalEventType.Information, message);
+                    LocalEventLog.Instance.Add(LocalEventType.Info, message);
                     // On success the message is also shown in a message box, which loading does
                     // not do.
                     ExtendedMessageBox.Show(message, System.Windows.Application.Current.MainWindow.Title);
@@ -1024,7 +1024,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         private void RunSelectedExecuted(object sender)
         {
             IBatchProcessingItem[] items = SelectedBatchProcessingItems.ToArray();
-            LocalEventLog.Instance.Add(LocalEventType.Information, string.Format("Going to run {0} list items", items.Length));
+            LocalEventLog.Instance.Add(LocalEventType.Info, string.Format("Going to run {0} list items", items.Length));
             ApplyBatchToGiven(items);
         }
 
@@ -1112,7 +1112,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 CheckItem(item);
             }
             string stat = Localizer.Instance.GetString("ImageProcessing_MsgFinishedCheckingItems", "finished Checking");
-            LocalEventLog.Instance.Add(LocalEventType.Information, stat);
+            LocalEventLog.Instance.Add(LocalEventType.Info, stat);
         }
 
         /// <summary>
@@ -1130,7 +1130,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             Localizer loc = Localizer.Instance;
             var stat = loc.GetStringFormat("ImageProcessing_MsgCheckingItem", "Checking {0}", item);
-            LocalEventLog.Instance.Add(LocalEventType.Information, stat);
+            LocalEventLog.Instance.Add(LocalEventType.Info, stat);
             item.InfoSet.ConsistencyInfo = new ConsistencyInfoGeneral();
             // An unknown context name throws from `GetFunctionObjFromContextNameStr`. A null
             // result therefore means only that the function is not an `IBatchableFunction`.

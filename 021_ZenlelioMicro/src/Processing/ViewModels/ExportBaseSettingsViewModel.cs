@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether <see cref="ExportBaseSettings.MultiChannelMode">multiChannelMode</see> is equal to <see cref="MultichannelMode.Composite">Composite</see> or equal to <see cref="MultichannelMode.CompositeAndIndividual">CompositeAndIndividual</see>.
+    /// Gets or sets a value indicating whether <see cref="ExportBaseSettings.MultiChannelMode">multiChannelMode</see> is equal to <see cref="MultichannelMode.ChannelComposite">Composite</see> or equal to <see cref="MultichannelMode.DistinctChannelsAndComposite">CompositeAndIndividual</see>.
     /// </summary>
     public bool MultichannelMode_MergedChannelsImage
     {
@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         // MultiChannelMode has three values and each check box covers two of them: Composite
         // checks only merged, IndividualChannelsImages checks only individual, and
         // CompositeAndIndividual checks both.
-        return (MultiChannelMode == MultichannelMode.Composite) || (MultiChannelMode == MultichannelMode.CompositeAndIndividual);
+        return (MultiChannelMode == MultichannelMode.ChannelComposite) || (MultiChannelMode == MultichannelMode.DistinctChannelsAndComposite);
       }
       // Unchecking from CompositeAndIndividual drops to IndividualChannelsImages, and checking
       // from IndividualChannelsImages moves to CompositeAndIndividual. In Composite, unchecking
@@ -104,17 +104,17 @@ namespace Zenlelio.Micro.Processing.ViewModels
         //if MultiChannelMode is Composite or CompositeAndIndividual, merged channels will be exported.
         switch (MultiChannelMode)
         {
-          case MultichannelMode.CompositeAndIndividual:
+          case MultichannelMode.DistinctChannelsAndComposite:
             if (!value)
             {
-              MultiChannelMode = MultichannelMode.IndividualChannelsImages;
+              MultiChannelMode = MultichannelMode.DistinctChannels;
             }
           break;
 
-          case MultichannelMode.IndividualChannelsImages:
+          case MultichannelMode.DistinctChannels:
             if (value)
             {
-              MultiChannelMode = MultichannelMode.CompositeAndIndividual;
+              MultiChannelMode = MultichannelMode.DistinctChannelsAndComposite;
             }
           break;
         }
@@ -122,13 +122,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether <see cref="ExportBaseSettings.MultiChannelMode">multiChannelMode</see> is equal to <see cref="MultichannelMode.IndividualChannelsImages">IndividualChannelsImages</see> or equal to <see cref="MultichannelMode.CompositeAndIndividual">CompositeAndIndividual</see>.
+    /// Gets or sets a value indicating whether <see cref="ExportBaseSettings.MultiChannelMode">multiChannelMode</see> is equal to <see cref="MultichannelMode.DistinctChannels">IndividualChannelsImages</see> or equal to <see cref="MultichannelMode.DistinctChannelsAndComposite">CompositeAndIndividual</see>.
     /// </summary>
     public bool MultichannelMode_IndividualChannelsImages
     {
       get
       {
-        return (MultiChannelMode == MultichannelMode.IndividualChannelsImages) || (MultiChannelMode == MultichannelMode.CompositeAndIndividual);
+        return (MultiChannelMode == MultichannelMode.DistinctChannels) || (MultiChannelMode == MultichannelMode.DistinctChannelsAndComposite);
       }
       // Mirror of the setter above: from CompositeAndIndividual, unchecking leaves Composite; from
       // Composite, checking gives CompositeAndIndividual; in IndividualChannelsImages, unchecking
@@ -138,16 +138,16 @@ namespace Zenlelio.Micro.Processing.ViewModels
         //if MultiChannelMode is IndividualChannelsImages or CompositeAndIndividual, single channels will be exported.
         switch (MultiChannelMode)
         {
-          case MultichannelMode.CompositeAndIndividual:
+          case MultichannelMode.DistinctChannelsAndComposite:
             if (!value)
             {
-              MultiChannelMode = MultichannelMode.Composite;
+              MultiChannelMode = MultichannelMode.ChannelComposite;
             }
           break;
-          case MultichannelMode.Composite:
+          case MultichannelMode.ChannelComposite:
             if (value)
             {
-              MultiChannelMode = MultichannelMode.CompositeAndIndividual;
+              MultiChannelMode = MultichannelMode.DistinctChannelsAndComposite;
             }
           break;
         }
@@ -160,7 +160,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
     /// <value><c>true</c> if this instance is multi channel distict channels enabled; otherwise, <c>false</c>.</value>
     public bool MultiChannelDistinctChannelsEnabled
     {
-      get { return (ExportBaseSettings.MultiChannelMode != MultichannelMode.Composite); }
+      get { return (ExportBaseSettings.MultiChannelMode != MultichannelMode.ChannelComposite); }
       // Acts only while the mode is Composite or CompositeAndIndividual, choosing
       // CompositeAndIndividual for true and Composite for false; in IndividualChannelsImages it
       // changes nothing.
@@ -168,9 +168,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
       {
         switch (ExportBaseSettings.MultiChannelMode)
         {
-            case MultichannelMode.Composite:
-            case MultichannelMode.CompositeAndIndividual:
-					  MultiChannelMode = value ? MultichannelMode.CompositeAndIndividual : MultichannelMode.Composite;
+            case MultichannelMode.ChannelComposite:
+            case MultichannelMode.DistinctChannelsAndComposite:
+					  MultiChannelMode = value ? MultichannelMode.DistinctChannelsAndComposite : MultichannelMode.ChannelComposite;
             break;
         }
         // Raised even when nothing changed, so a bound control rereads the current value.
@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
     /// <value><c>true</c> if this instance is multi channel distict channels enabled; otherwise, <c>false</c>.</value>
     public bool MultiChannelChannelCompositeEnabled
     {
-      get { return (ExportBaseSettings.MultiChannelMode != MultichannelMode.IndividualChannelsImages); }
+      get { return (ExportBaseSettings.MultiChannelMode != MultichannelMode.DistinctChannels); }
       // Counterpart for the merged image: acts only in IndividualChannelsImages or
       // CompositeAndIndividual, choosing CompositeAndIndividual for true and
       // IndividualChannelsImages for false.
@@ -192,9 +192,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
       {
           switch (ExportBaseSettings.MultiChannelMode)
           {
-              case MultichannelMode.IndividualChannelsImages:
-              case MultichannelMode.CompositeAndIndividual:
-					  MultiChannelMode = value ? MultichannelMode.CompositeAndIndividual : MultichannelMode.IndividualChannelsImages;
+              case MultichannelMode.DistinctChannels:
+              case MultichannelMode.DistinctChannelsAndComposite:
+					  MultiChannelMode = value ? MultichannelMode.DistinctChannelsAndComposite : MultichannelMode.DistinctChannels;
                   break;
           }
 					OnPropertyChanged("MultiChannelChannelCompositeEnabled");

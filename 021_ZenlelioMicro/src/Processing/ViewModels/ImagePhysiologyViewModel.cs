@@ -35,6 +35,7 @@ using CyriTix.ViewModels;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Windows;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 
 namespace Zenlelio.Micro.Processing.ViewModels

@@ -165,7 +165,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                     // The list is rebuilt before the notification, and the flag may already be
                     // back on if it was the last one selected.
-                    UpdateDimensions(ImageDimension.Channels);
+                    UpdateDimensions(ImageDimension.C);
                     OnPropertyChanged("IsMultiChannelSelected");
 
                     // Refreshes the automatic-import preview, because whether channels act as an
@@ -192,7 +192,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     isZStackSelected = value;
 
                     // Same pattern as the multi-channel flag, without the preview refresh.
-                    UpdateDimensions(ImageDimension.ZSlices);
+                    UpdateDimensions(ImageDimension.Z);
                     OnPropertyChanged("IsZStackSelected");
                 }
             }
@@ -215,7 +215,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                     // Rebuilding before notifying means a forced re-select is already in place
                     // when bindings read the value.
-                    UpdateDimensions(ImageDimension.TimeSeries);
+                    UpdateDimensions(ImageDimension.T);
                     OnPropertyChanged("IsTimeSeriesSelected");
                 }
             }
@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     isTilesSelected = value;
 
                     // Tiles also reach the settings as IsMosaicImage in automatic mode.
-                    UpdateDimensions(ImageDimension.Tiles);
+                    UpdateDimensions(ImageDimension.M);
                     OnPropertyChanged("IsTilesSelected");
                 }
             }
@@ -259,7 +259,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     isPositionsSelected = value;
 
                     // Same pattern as the other dimension flags.
-                    UpdateDimensions(ImageDimension.Positions);
+                    UpdateDimensions(ImageDimension.S);
                     OnPropertyChanged("IsPositionsSelected");
                 }
             }
@@ -532,23 +532,23 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 switch (dimension)
                 {
-                    case ImageDimension.Channels:
+                    case ImageDimension.C:
                         isMultiChannelSelected = true;
                         OnPropertyChanged("IsMultiChannelSelected");
                         break;
-                    case ImageDimension.ZSlices:
+                    case ImageDimension.Z:
                         isZStackSelected = true;
                         OnPropertyChanged("IsZStackSelected");
                         break;
-                    case ImageDimension.TimeSeries:
+                    case ImageDimension.T:
                         isTimeSeriesSelected = true;
                         OnPropertyChanged("IsTimeSeriesSelected");
                         break;
-                    case ImageDimension.Tiles:
+                    case ImageDimension.M:
                         isTilesSelected = true;
                         OnPropertyChanged("IsTilesSelected");
                         break;
-                    case ImageDimension.Positions:
+                    case ImageDimension.S:
                         IsPositionsSelected = true;
                         OnPropertyChanged("IsPositionsSelected");
                         break;
@@ -571,54 +571,54 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // Each dimension is added if selected and missing, and removed if cleared and present,
             // so the list holds no duplicates and keeps first-added order rather than a fixed
             // order.
-            if (!availableImageDimensions.Contains(ImageDimension.Channels) && IsMultiChannelSelected)
+            if (!availableImageDimensions.Contains(ImageDimension.C) && IsMultiChannelSelected)
             {
-                availableImageDimensions.Add(ImageDimension.Channels);
+                availableImageDimensions.Add(ImageDimension.C);
             }
 
-            if (availableImageDimensions.Contains(ImageDimension.Channels) && !IsMultiChannelSelected)
+            if (availableImageDimensions.Contains(ImageDimension.C) && !IsMultiChannelSelected)
             {
-                availableImageDimensions.Remove(ImageDimension.Channels);
+                availableImageDimensions.Remove(ImageDimension.C);
             }
 
-            if (!availableImageDimensions.Contains(ImageDimension.ZSlices) && IsZStackSelected)
+            if (!availableImageDimensions.Contains(ImageDimension.Z) && IsZStackSelected)
             {
-                availableImageDimensions.Add(ImageDimension.ZSlices);
+                availableImageDimensions.Add(ImageDimension.Z);
             }
 
-            if (availableImageDimensions.Contains(ImageDimension.ZSlices) && !IsZStackSelected)
+            if (availableImageDimensions.Contains(ImageDimension.Z) && !IsZStackSelected)
             {
-                availableImageDimensions.Remove(ImageDimension.ZSlices);
+                availableImageDimensions.Remove(ImageDimension.Z);
             }
 
-            if (!availableImageDimensions.Contains(ImageDimension.TimeSeries) && IsTimeSeriesSelected)
+            if (!availableImageDimensions.Contains(ImageDimension.T) && IsTimeSeriesSelected)
             {
-                availableImageDimensions.Add(ImageDimension.TimeSeries);
+                availableImageDimensions.Add(ImageDimension.T);
             }
 
-            if (availableImageDimensions.Contains(ImageDimension.TimeSeries) && !IsTimeSeriesSelected)
+            if (availableImageDimensions.Contains(ImageDimension.T) && !IsTimeSeriesSelected)
             {
-                availableImageDimensions.Remove(ImageDimension.TimeSeries);
+                availableImageDimensions.Remove(ImageDimension.T);
             }
 
-            if (!availableImageDimensions.Contains(ImageDimension.Tiles) && IsTilesSelected)
+            if (!availableImageDimensions.Contains(ImageDimension.M) && IsTilesSelected)
             {
-                availableImageDimensions.Add(ImageDimension.Tiles);
+                availableImageDimensions.Add(ImageDimension.M);
             }
 
-            if (availableImageDimensions.Contains(ImageDimension.Tiles) && !IsTilesSelected)
+            if (availableImageDimensions.Contains(ImageDimension.M) && !IsTilesSelected)
             {
-                availableImageDimensions.Remove(ImageDimension.Tiles);
+                availableImageDimensions.Remove(ImageDimension.M);
             }
 
-            if (!availableImageDimensions.Contains(ImageDimension.Positions) && IsPositionsSelected)
+            if (!availableImageDimensions.Contains(ImageDimension.S) && IsPositionsSelected)
             {
-                availableImageDimensions.Add(ImageDimension.Positions);
+                availableImageDimensions.Add(ImageDimension.S);
             }
 
-            if (availableImageDimensions.Contains(ImageDimension.Positions) && !IsPositionsSelected)
+            if (availableImageDimensions.Contains(ImageDimension.S) && !IsPositionsSelected)
             {
-                availableImageDimensions.Remove(ImageDimension.Positions);
+                availableImageDimensions.Remove(ImageDimension.S);
             }
             // A copy is published, so later edits to the private list reach the view only at the
             // next rebuild; this line throws if ImageSelectionViewModel or its CurrentViewModel is
@@ -860,7 +860,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 {
                     switch (automaticDimension.Dimension.GetValueOrDefault())
                     {
-                        case ImageDimension.ZSlices:
+                        case ImageDimension.Z:
                             if (!IsZStackSelected)
                             {
                                 // Count is (EndIndex - StartIndex + 1) / Step with integer
@@ -870,18 +870,18 @@ namespace Zenlelio.Micro.Processing.ViewModels
                                 ZStackViewModel.Slices = Math.Max((automaticDimension.EndIndex - automaticDimension.StartIndex + 1) / automaticDimension.Step, 1);
                             }
                             break;
-                        case ImageDimension.TimeSeries:
+                        case ImageDimension.T:
                             if (!IsTimeSeriesSelected)
                             {
                                 TimeSeriesViewModel.Cycles = Math.Max((automaticDimension.EndIndex - automaticDimension.StartIndex + 1) / automaticDimension.Step, 1);
                             }
                             break;
-                        case ImageDimension.Channels:
+                        case ImageDimension.C:
                             // A reported channel dimension is added to the list at once, even
                             // during a locked pass.
-                            if (!availableImageDimensions.Contains(ImageDimension.Channels))
+                            if (!availableImageDimensions.Contains(ImageDimension.C))
                             {
-                                availableImageDimensions.Add(ImageDimension.Channels);
+                                availableImageDimensions.Add(ImageDimension.C);
                             }
                             break;
                     }
@@ -898,20 +898,20 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // Locks, so the flag setters below skip their separate rebuilds.
             locked = true;
             // Channels leaves the list when the new list lacks it, before the flags are set.
-            if (!e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.Channels) &&
-                availableImageDimensions.Contains(ImageDimension.Channels))
+            if (!e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.C) &&
+                availableImageDimensions.Contains(ImageDimension.C))
             {
-                availableImageDimensions.Remove(ImageDimension.Channels);
+                availableImageDimensions.Remove(ImageDimension.C);
             }
 
             // Each flag becomes whether the list contains that dimension, in this fixed order; if
             // the list has none of them, the last-flag rule switches back on whichever flag would
             // have been cleared last.
-            IsMultiChannelSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.Channels);
-            IsZStackSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.ZSlices);
-            IsTimeSeriesSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.TimeSeries);
-            IsTilesSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.Tiles);
-            IsPositionsSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.Positions);
+            IsMultiChannelSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.C);
+            IsZStackSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.Z);
+            IsTimeSeriesSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.T);
+            IsTilesSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.M);
+            IsPositionsSelected = e.Data.Any(param => param.Dimension.HasValue && param.Dimension.GetValueOrDefault() == ImageDimension.S);
 
             // One rebuild with the final flag values, then the lock is released.
             UpdateDimensions();
@@ -933,10 +933,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 switch (e.Data.Dimension.GetValueOrDefault())
                 {
-                    case ImageDimension.ZSlices:
+                    case ImageDimension.Z:
                         ZStackViewModel.Slices = Math.Max((e.Data.EndIndex - e.Data.StartIndex + 1) / e.Data.Step, 1);
                         break;
-                    case ImageDimension.TimeSeries:
+                    case ImageDimension.T:
                         TimeSeriesViewModel.Cycles = Math.Max((e.Data.EndIndex - e.Data.StartIndex + 1) / e.Data.Step, 1);
                         break;
                 }
@@ -957,7 +957,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 foreach (var dim in ImageSelectionViewModel.CurrentViewModel.Dimensions)
                 {
-                    if (dim.Dimension.GetValueOrDefault() == ImageDimension.ZSlices)
+                    if (dim.Dimension.GetValueOrDefault() == ImageDimension.Z)
                     {
                         dim.EndIndex = dim.StartIndex + (int)ZStackViewModel.Slices - 1;
                     }
@@ -978,7 +978,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 foreach (var dim in ImageSelectionViewModel.CurrentViewModel.Dimensions)
                 {
-                    if (dim.Dimension.GetValueOrDefault() == ImageDimension.TimeSeries)
+                    if (dim.Dimension.GetValueOrDefault() == ImageDimension.T)
                     {
                         dim.EndIndex = dim.StartIndex + TimeSeriesViewModel.Cycles - 1;
                     }

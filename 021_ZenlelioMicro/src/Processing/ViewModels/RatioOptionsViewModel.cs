@@ -636,7 +636,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // Stores the flag in Setup. With ROI background correction the ratio is recalculated
             // at once, which runs full validation and may show warnings and disable the options.
             this.IsBackgroundROIDefined = isBackgroundROIDefined;
-            if (this.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.ROI)
+            if (this.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.Roi)
             {
                 this.RecalculateRatio();
             }
@@ -879,7 +879,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                 // ROI ids below 1 mean none was chosen; an ROI is required only with ROI
                 // background correction.
-                if (this.setup.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.ROI && this.setup.SelectedRoiId < 1)
+                if (this.setup.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.Roi && this.setup.SelectedRoiId < 1)
                 {
                     ExtendedMessageBox.Show(Localizer.Instance.GetString("PhysiologyRatioOptionsViewModel_RoiNotSelected", "The ROI is not selected for background correction!"), Localizer.Instance.GetString("PhysiologyRatioOptionsViewModel_WarningTitle", "Warning"));
                     return false;

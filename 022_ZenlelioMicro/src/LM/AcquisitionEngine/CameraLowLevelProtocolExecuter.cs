@@ -19,6 +19,7 @@ using System.Threading;
 using Zenlelio.Micro.Components.RTServer;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
@@ -492,7 +493,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // not supported, or when a wait for image capture is configured.
                 if (this.usedTriggerDescription.TriggerReadySignal == CameraLowLevelProtocolDescription.TriggerDescriptionWithHardware.SignalType.SoftwareTrigger
                     || this.usedTriggerDescription.TriggerReadySignal == CameraLowLevelProtocolDescription.TriggerDescriptionWithHardware.SignalType.NotSupported
-                    || this.usedTriggerDescription.WaitImageCaptureEvent != CameraLowLevelProtocolDescription.TriggerDescriptionWithHardware.WaitImageCaptureType.NotSupported)
+                    || this.usedTriggerDescription.WaitImageCaptureEvent != CameraLowLevelProtocolDescription.TriggerDescriptionWithHardware.ImageDeliveredEventType.NotSupported)
                 {
                     log.Debug(ToString() + "Start(): opening/creating software event '" + this.llpTriggerReadyEventWaitHandle.Name);
 

@@ -15,6 +15,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Acquisition.Tiles;
@@ -442,7 +443,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // entries in resultList.
             IList<IPositionedRegion> focusMapScanPoints = this.AcquisitionBlock.RegionsData().SampleHolder.CalculateSortedSupportPoints(FocusSurfaceMode.FocusMap, false, true);
 
-            if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+            if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
             { // stop
                 return new AcquisitionEntityResult(true, highLevelProtocolList);
             }
@@ -541,7 +542,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             #region Prepare camera
             ParameterCollectionGroup parameterCollectionGroup = HardwareManager.Instance.GetFullParameterCollectionGroup((component) => component.ComponentId == ComponentIds.StageAxisX.Id || component.ComponentId == ComponentIds.StageAxisY.Id || component.ComponentId == ComponentIds.Focus.Id);
             ParameterCollectionGroup parameterCollectionGroup2 = null;
-            this.cameraComponent.InteractionBehavior.GetImmediateAction(parameterCollectionGroup, ref parameterCollectionGroup2);
+            this.cameraComponent.InteractionBehavior.GetImmediateAction(parameterCollectionGroup, out parameterCollectionGroup2);
             // Copies the camera's current shading reference into the channel parameters, so
             // continuous acquisition starts with the same reference.
             if (channel.ValidatedCameraParameters.Contains("ShadingReferenceId"))
@@ -570,7 +571,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             for (int index = 0; index < focusMapScanPoints.Count; index++)
             {
                 stopwatchPerfPoint.Restart();
-                TilePosition item;
+                SupportPoint item;
                 Log.InfoFormat("####### Start focus scan at point {0} / {1}. ####### ", index + 1, focusMapScanPoints.Count);
                 // Clears the fit signal, so a later wait returns only for this point's fit and not
                 // for the previous one's.
@@ -589,7 +590,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     {
                         focusMapNextPosition = null;
                     }
-                    if (item == null || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                    if (item == null || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                     { // stop
                         break;
                     }
@@ -697,7 +698,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         while(Math.Abs(Math.Abs(focusAxis.GetPosition()) - Math.Abs(zStartMove)) > 1.0)
                         {
                             cntErr++;
-                            if(this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow) || (cntErr > 100))
+                            if(this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow) || (cntErr > 100))
                                 break;
                             Log.ErrorFormat("Focus: Position not reached! Try again. actual {0}, target {1}", focusAxis.GetPosition(), zStartMove);
                             if (focusAxis.IsContinualPositionMoving)
@@ -748,8 +749,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         int curContCallbackCountOld = 0;
                         for (int i = 0; i < 30; i++)
                         {
-                            SpinWait.SpinUntil(() => (curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(2));
-                            if ((curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow) || 
+                            SpinWait.SpinUntil(() => (curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(2));
+                            if ((curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow) || 
                                 (curContCallbackCountOld == curContCallbackCount))
                             {
                                 break;
@@ -792,19 +793,19 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             }
                             calculationAndStorageThread = null;
                         }
-                        if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                        if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                         { // stop
                             break;
                         }
                         Log.ErrorFormat("Too less Tiles received: {0} instead of {1}.", curContCallbackCount, numberofTrigger4Line);
                         this.cameraComponent.Stop("FocusMapLoopEntity.ContinuousAcquisition");
-                        if (!SpinWait.SpinUntil(() => acquisitionFinished.WaitOne() || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(120)))
+                        if (!SpinWait.SpinUntil(() => acquisitionFinished.WaitOne() || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(120)))
                         {
                             Log.Error("Camera could not be stopped within 120 seconds. Stop experiment due to system overload.");
                             break;
                         }
                         this.cameraComponent.StartContinuousAcquisition(channel.ValidatedCameraParameters, this, null, "FocusMapLoopEntity.ContinuousAcquisition");
-                        if (!SpinWait.SpinUntil(() => acquisitionStarted.WaitOne() || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(120)))
+                        if (!SpinWait.SpinUntil(() => acquisitionStarted.WaitOne() || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(120)))
                         {
                             Log.Error("Camera could not be started within 120 seconds. Stop experiment due to system overload.");
                             break;
@@ -818,7 +819,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     }
                     else
                     {
-                        if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                        if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                         { // stop
                             break;
                         }
@@ -828,8 +829,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         int curTriggerOld = 0;
                         for (int i = 0; i < 30; i++)
                         {
-                            SpinWait.SpinUntil(() => (curTrigger >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(10));
-                            if ((curTrigger >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow) || (curTriggerOld == curTrigger))
+                            SpinWait.SpinUntil(() => (curTrigger >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(10));
+                            if ((curTrigger >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow) || (curTriggerOld == curTrigger))
                             {
                                 break;
                             }
@@ -844,7 +845,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     {
                         Log.ErrorFormat("Wrong number of Tiles received: {0} instead of {1}.", curTrigger, numberofTrigger4Line);
                     }
-                    if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                    if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                     { // stop
                         break;
                     }
@@ -911,14 +912,14 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             numberofTrigger4Line = 1;
                             focusAxis.SetTriggerModeOnStep();
                             focusAxis.SetPosition(zStartS + firDir);
-                            SpinWait.SpinUntil(() => (curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(60));
-                            if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                            SpinWait.SpinUntil(() => (curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(60));
+                            if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                             { // stop
                                 break;
                             }
                             focusAxis.SetTriggerMode(MTBTriggerMode.Off);
-                            SpinWait.SpinUntil(() => (curTrigger >= (numberofTrigger4Line + curTriggerOld)) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(60));
-                            if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                            SpinWait.SpinUntil(() => (curTrigger >= (numberofTrigger4Line + curTriggerOld)) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(60));
+                            if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                             { // stop
                                 break;
                             }
@@ -987,7 +988,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         ServiceManager.Instance.TakeResponseAsync(new ResponseTask(this.Context.ExperimentRequest, "ExperimentState", Context.ExperimentState.Clone() as ExperimentStateData));
                     }
 
-                    if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                    if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                     { // stop
                         break;
                     }
@@ -1002,7 +1003,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             finishDeliverTask = true;
             deliverToFilterGraph.Set();
 
-            SpinWait.SpinUntil(() => (((calculationAndStorageThread != null) && (calculationAndStorageThread.ThreadState == ThreadState.Stopped)) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow)));
+            SpinWait.SpinUntil(() => (((calculationAndStorageThread != null) && (calculationAndStorageThread.ThreadState == ThreadState.Stopped)) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow)));
             abortDeliverTask = true;
             if (calculationAndStorageThread != null && calculationAndStorageThread.ThreadState != ThreadState.Stopped)
             {
@@ -1094,7 +1095,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             }
 
             // Prefixes the performance log with whether the run was stopped or finished normally.
-            if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+            if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
             {
                 strText = "### Perform stopped. ###\n" + strText;
             }
@@ -1324,9 +1325,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 ImageSubBlock image = new ImageSubBlock();
 
                 CameraImageStream decodedImage = new CameraImageStream();
-                // Every decoder id other than RawZisClassic is decoded by an adapter found through
-                // its reflection attribute key; a RawZisClassic frame is used as it is.
-                if (sharpnessImage.DecoderId != ZisRawCompression.RawZisClassic)
+                // Every decoder id other than Uncompressed is decoded by an adapter found through
+                // its reflection attribute key; an Uncompressed frame is used as it is.
+                if (sharpnessImage.DecoderId != ZisRawCompression.Uncompressed)
                 {
                     CameraRawImageDecoderBase camAdapter = AssemblyAttributeReflector.Instance.InstanceFromAttributeKey(typeof(RawImageDataDecoder), sharpnessImage.DecoderId.ToString()) as CameraRawImageDecoderBase;
                     if (camAdapter == null)
@@ -1498,7 +1499,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             double? fZ = null;
             if (retVal)
             {
-                fR = FocusActionEventMetadata.FocusActionResult.Succeeded;
+                fR = FocusActionEventMetadata.FocusActionResult.Success;
                 fZ = this.zFit;
                 this.resultList.Add(new TilePosition(position.X, position.Y, this.zFit, tileScanIndex + 1, TilePositionModes.Default, new TileRegionInfo(0, String.Empty, 0)));
             }
@@ -1833,7 +1834,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     deliverToFilterGraph.WaitOne(-1);
                     tracer.Restart();
                 }
-                if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasStopped))
+                if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasStopped))
                 {
                     abortDeliverTask = true;
                 }
@@ -1880,7 +1881,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         imageStream = CameraImageStreamPool.Instance.BeginPull(imageStreamToDeliverId, false) as CameraImageStream;
                         if (imageStream == null)
                         {
-                            if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasStopped))
+                            if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasStopped))
                                 abortDeliverTask = true;
                             Log.ErrorFormat("TaskSaveImage: imageStream is null. ImageId:{0}", imageStreamToDeliverId);
                             hasValidImages = false;
@@ -1913,7 +1914,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 // calculate ROI once
                                 if ((!this.AutofocusRoiSize.IsEmpty) && (!AutofocusRoiSize.Equals(new Size(0,0))))
                                 {
-                                    if (sharpnessImage.DecoderId != ZisRawCompression.RawZisClassic)
+                                    if (sharpnessImage.DecoderId != ZisRawCompression.Uncompressed)
                                     {
                                         CameraImageStream decodedImage = new CameraImageStream();
                                         DecoderFactory.DecodeImage(decodedImage, sharpnessImage);
@@ -2006,7 +2007,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         hasValidImages = ((this.saveTilesHelper.Count > 0)) && (this.saveTilesHelper[0].Validated);
                     }
 
-                    if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasStopped))
+                    if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasStopped))
                     {
                         abortDeliverTask = true;
                     }

@@ -21,7 +21,7 @@ using CyriTix;
 
 namespace Zenlelio.Micro.LM.AcquisitionEngine
 {
-    public class LiMiProcessingGraphHelper : ProcessingGraphHelper
+    public partial class LiMiProcessingGraphHelper : ProcessingGraphHelper
     {
         /// <summary>
         /// Set only at the end of UpdateOneTimeSettings, so an exception before that point leaves

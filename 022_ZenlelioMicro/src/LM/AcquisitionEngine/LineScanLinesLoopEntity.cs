@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 
 using Zenlelio.Micro.AcquisitionEngine;
 using Zenlelio.Micro.Cameras;
@@ -765,7 +766,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // When IsStateChangedAsync reports a change, the run ends as success before any
             // hardware is moved.
-            if (IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+            if (IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
             {
                 return new AcquisitionEntityResult(true, resultList);
             }
@@ -887,7 +888,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     component.ComponentId == ComponentIds.Focus.Id
                     );
                 ParameterCollectionGroup interactionGroup = null;
-                this.cameraComponent.InteractionBehavior.GetImmediateAction(hwg, ref interactionGroup);
+                this.cameraComponent.InteractionBehavior.GetImmediateAction(hwg, out interactionGroup);
 
                 // Copies the live camera's shading reference into the channel parameters so the
                 // continuous acquisition uses the same one.
@@ -988,7 +989,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         }
 
                         // A state change ends the row loop before any movement.
-                        if (IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow)) { break; }
+                        if (IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow)) { break; }
 
                         // The move extends one forerun past the outer tiles at both ends: tiles
                         // from 0 to 2700 with forerun 500 run from -500 to 3200 forward and from
@@ -1058,7 +1059,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                     }
                                     Thread.Sleep(100);
                                 }
-                                if (IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow) || j > 100)
+                                if (IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow) || j > 100)
                                 {
                                     break;
                                 }
@@ -1080,7 +1081,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                     }
                                     Thread.Sleep(100);
                                 }
-                                if (IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow) || j > 100)
+                                if (IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow) || j > 100)
                                 {
                                     break;
                                 }
@@ -1159,7 +1160,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 }
                                 Thread.Sleep(100);
                             }
-                            if (IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow) || j>100)
+                            if (IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow) || j>100)
                             {
                                 break;
                             }
@@ -1174,7 +1175,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         scanAxis.SetTriggerMode(MTBTriggerMode.MTBNoneTrigger);
 
                         // circumvent end of line because at end because trigger which are not handled are still pending 
-                        if (IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                        if (IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                         {
                             break;
                         }
@@ -1280,8 +1281,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // whole wait after about 60 s.
                         for (int l = 0; l < 30; l++)
                         {
-                            System.Threading.SpinWait.SpinUntil(() => (curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(2));
-                            if ((curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow) || lastValueCircularBuffer == curContCallbackCount)
+                            System.Threading.SpinWait.SpinUntil(() => (curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(2));
+                            if ((curContCallbackCount >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow) || lastValueCircularBuffer == curContCallbackCount)
                             {
                                 break;
                             }
@@ -1307,7 +1308,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             // before the restart below clears it.
                             abortDeliverTask = true;
 
-                            if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                            if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                             {
                                 break;      //camera not available -> next and last attempt
                             }
@@ -1318,12 +1319,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             bool stopped = true;
                             // Waits for the Finished callback or a state change before restarting;
                             // a false result ends the run.
-                            stopped = System.Threading.SpinWait.SpinUntil(() => acquisitionFinished.WaitOne() || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(120));
+                            stopped = System.Threading.SpinWait.SpinUntil(() => acquisitionFinished.WaitOne() || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(120));
                             if (!stopped) { Log.Error("Camera could not be stopped within 120 seconds. Stop experiment due to system overload."); break; }
 
                             cameraComponent.StartContinuousAcquisition(
                                 channel.ValidatedCameraParameters, this, null, "LineScanLinesLoopEntity.ContinuousAcquisition");
-                            stopped = System.Threading.SpinWait.SpinUntil(() => acquisitionStarted.WaitOne() || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(120));
+                            stopped = System.Threading.SpinWait.SpinUntil(() => acquisitionStarted.WaitOne() || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(120));
                             if (!stopped) { Log.Error("Camera could not be started within 120 seconds. Stop experiment due to system overload."); break; }
 
                             // The new storage task starts blocked and with both flags cleared.
@@ -1341,7 +1342,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             {
                                 throw new InvalidOperationException("Continous acquisition aborted.");
                             }
-                            if (this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                            if (this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                             {
                                 break;
                             }
@@ -1352,8 +1353,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             // the count, the state changes or a round brings no new image.
                             for (int l = 0; l < 30; l++)
                             {
-                                System.Threading.SpinWait.SpinUntil(() => (curTrigger >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow), TimeSpan.FromSeconds(10));
-                                if ((curTrigger >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow) || lastValueCircularBuffer == curTrigger)
+                                System.Threading.SpinWait.SpinUntil(() => (curTrigger >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow), TimeSpan.FromSeconds(10));
+                                if ((curTrigger >= numberofTrigger4Line) || this.IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow) || lastValueCircularBuffer == curTrigger)
                                 {
                                     break;
                                 }
@@ -1375,7 +1376,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                         resultPerfLine[7] = stopwatchPerfLine.GetElapsedMilliseconds();
 
-                        if (IsStateChangedAsync(this.Context.ExperimentState, ref wasPausedNow))
+                        if (IsStateChangedAsync(this.Context.ExperimentState, out wasPausedNow))
                         {
                             break;
                         }
@@ -1863,7 +1864,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     stopTracer.Restart();
                 }
                 // A state change aborts delivery as if Perform had asked.
-                if (IsStateChangedAsync(Context.ExperimentState, ref wasPaused)) { abortDeliverTask = true; }
+                if (IsStateChangedAsync(Context.ExperimentState, out wasPaused)) { abortDeliverTask = true; }
 
                 if (Zenlelio.Micro.Diagnostics.Log4NetWrapperBase.IsFullLoggingLevelEnabled) { Log.DebugFormat("TaskSaveImages - Loop. finishTask: {0}, abortTask: {1}", finishDeliverTask, abortDeliverTask); }
                 if (abortDeliverTask) { break; }
@@ -1932,7 +1933,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             }
                             // AddFrame gets a clone of the experiment state plus the live state; a
                             // false result is only logged.
-                            var graphHelper = Context.ProcessingGraphHelper as Zenlelio.Micro.LM.Processing.LiMiProcessingGraphHelper;
+                            var graphHelper = Context.ProcessingGraphHelper as LiMiProcessingGraphHelper;
                             if (graphHelper.AddFrame(imageId, Context.ExperimentState.Clone() as ExperimentStateData, Context.ExperimentState,
                                   supportpoint.X, supportpoint.Y, supportpoint.Z, null, (IDataGrabberComponent)cameraComponent, null))
                             {

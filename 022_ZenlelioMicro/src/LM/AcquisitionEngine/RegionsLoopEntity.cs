@@ -418,7 +418,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (log.IsDebugEnabled && !hasFocusSurfaceLogged)
             {
                 hasFocusSurfaceLogged = true;
-                TilesHelper.LogDetailedFocusSurfaceInfoAsTable(tilesHelper.CurrentPositionGroups, AcquisitionBlock.RegionsData().SampleHolder, log);
+                Zenlelio.Micro.Acquisition.TilesHelper.LogDetailedFocusSurfaceInfoAsTable(tilesHelper.CurrentPositionGroups, AcquisitionBlock.RegionsData().SampleHolder, log);
             }
 
             #endregion

@@ -67,8 +67,14 @@ namespace Zenlelio.Micro.Document
       this.subFolder = subFolder;
 
       // Hooked in the constructor, so CurrentChanged and the CurrentItem property change work from
-      // the first selection.
-      InitializeCollection();
+      // the first selection. Without PresentationFramework (under Mono) there is no view to follow.
+      try
+      {
+        InitializeCollection();
+      }
+      catch (TypeLoadException)
+      {
+      }
     }
 
     #endregion
@@ -310,6 +316,15 @@ namespace Zenlelio.Micro.Document
       }
 
       return item;
+    }
+
+    /// <summary>
+    /// Finds all data files.
+    /// </summary>
+    /// <returns>The list of found files.</returns>
+    public DocumentInfoCollection FindDataFiles()
+    {
+      return FindDataFiles(FindFileModes.None);
     }
 
     /// <summary>

@@ -8,4 +8,5 @@ public enum DocumentCollectionInsertPosition
 	First,
 	Last,
 	BeforeActive,
+	None,
 }

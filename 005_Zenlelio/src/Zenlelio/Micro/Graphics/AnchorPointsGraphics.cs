@@ -24,6 +24,7 @@ namespace Zenlelio.Micro.Graphics
         private double high = 1.0;
         private double rangeLow;
         private double rangeHigh = 1.0;
+        private Brush background;
 
         private System.Windows.Media.PointCollection currentPoints;
         private System.Collections.ObjectModel.Collection<StreamGeometry> anchorPoints = new System.Collections.ObjectModel.Collection<StreamGeometry>();
@@ -170,6 +171,26 @@ namespace Zenlelio.Micro.Graphics
                 {
                     this.height = value;
                     this.OnVisualPropertyChanged("Height");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the brush of the square under each anchor dot (null: the Fill brush).
+        /// </summary>
+        public Brush Background
+        {
+            get
+            {
+                return this.background;
+            }
+
+            set
+            {
+                if (this.background != value)
+                {
+                    this.background = value;
+                    this.SetModified();
                 }
             }
         }
@@ -381,7 +402,7 @@ namespace Zenlelio.Micro.Graphics
             for (int i = 0; i < points.Count; i++)
             {
                 var stroke = this.Stroke;
-                var fill = this.Fill;
+                var fill = this.background ?? this.Fill;
                 var dotFill = this.GetFillBrush();
 
                 // Each point's X runs through two mappings. It is first scaled into the Low..High

@@ -232,6 +232,8 @@ namespace Zenlelio.Micro.Graphics
         GenerateImage = 1 << 25,
         CreationMask = 1 << 26,
         Volatile = 1 << 27,
+        ColorUndefined = 1 << 28,
+        Transparent = 1 << 29,
     };
 
     /// <summary>
@@ -260,6 +262,7 @@ namespace Zenlelio.Micro.Graphics
         ImageMetadata = 1 << 5,
         Current = 1 << 6,
         All = 1 << 7,
+        Overlay = 1 << 8,
     };
 
     /// <summary>

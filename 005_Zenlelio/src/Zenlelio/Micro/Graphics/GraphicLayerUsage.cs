@@ -62,6 +62,9 @@ namespace Zenlelio.Micro.Graphics
         TestTile = 48,
         Bleach = 49,
         SubsetOverlay = 50,
+        CenterLinePeriod = 51,
+        CenterLineCorrection = 52,
+        InfoHigh = 53,
     }
 
     /// <summary>

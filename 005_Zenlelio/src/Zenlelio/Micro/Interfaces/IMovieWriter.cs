@@ -62,6 +62,7 @@ namespace Zenlelio.Micro.Interfaces
         FunctionCompleted = 16,
         RecordAsManual = 17,
         RecordAsModification = 18,
+        LayerAction = 19,
     }
 
     public enum MovieResizeMode

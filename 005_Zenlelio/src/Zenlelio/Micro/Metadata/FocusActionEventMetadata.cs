@@ -550,7 +550,8 @@ namespace Zenlelio.Micro.Metadata
             /// <summary>
             /// Periodically stabilization of the definite focus control run (Focus Stabilization tab is selected and Periodically executed together with a scan).
             /// </summary>
-            DefiniteFocusStabilizePeriodically
+            DefiniteFocusStabilizePeriodically,
+            AutofocusT2
         }
     }
 }

@@ -781,7 +781,7 @@ namespace Zenlelio.Micro.Reflection
                 // Resource names are recorded here so GetManifestResourceNames can answer from the
                 // cache without loading the assembly again.
                 assemblyAttributeInformation.ManifestResourceNames.AddRange(assembly.GetManifestResourceNames());
-                var types = assembly.GetTypes();
+                var types = GetLoadableTypes(assembly);
                 foreach (var classType in types)
                 {
                     // The same accessibility filter appears in RegisterPlugInType in negated form.
@@ -835,6 +835,21 @@ namespace Zenlelio.Micro.Reflection
             }
 
             sw.Stop();
+        }
+
+        /// <summary>
+        /// The assembly's types. Where only referenced assemblies are missing from the platform
+        /// (PresentationFramework under Mono), the types that need them are left out and the others
+        /// are taken; any other load failure is thrown as before.
+        /// </summary>
+        private Type[] GetLoadableTypes(Assembly assembly) {
+            try {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException exception) when (exception.LoaderExceptions.All(e => e != null && e.Message.Contains("Could not load file or assembly"))) {
+                Log.WarnFormat("LoadFromCacheOrParseAssembly(): {0} types of '{1}' need assemblies that are missing here; they are left out.", exception.LoaderExceptions.Length, assembly.FullName);
+                return exception.Types.Where(type => type != null).ToArray();
+            }
         }
 
         private IEnumerable<string> GetValidAssemblyPaths() {

@@ -182,6 +182,12 @@ namespace Zenlelio.Micro.Application
             this.viewInfos.Clear();
         }
 
+        /// <summary>
+        /// Gets the name of the contained document, by which views find their slots of a container
+        /// that has been closed and removed.
+        /// </summary>
+        public string FinalizeInfo => this.document?.Name;
+
         public override string ToString()
         {
             return this.document != null ? this.document.Name : base.ToString();
