@@ -67,17 +67,17 @@ namespace Zenlelio.Micro.Processing
             // to exist already.
             Metadata.Add(new FunctionPropertyMetadata(
                 name: "ForceSizes",
-                localizationHandle: "Registration_ForceSizes",
+                locId: "Registration_ForceSizes",
                 valueMetadata: null,
                 defaultValue: true,
-                shownBy: ShowAllMode.ShowAlways));
+                showAll: ShowAllMode.ShowAlways));
 
             Metadata.Add(
                 new ImageProcessingFunctionPropertyMetadata(
                     name: "Interpolation",
                     valueMetadata: MetadataListItemCollection.ForEnum(typeof(Numerics.Interpolation), "Interpolation"),
                     defaultValue: Numerics.Interpolation.Linear,
-                    shownBy: ShowAllMode.ShowAlways));
+                    showAll: ShowAllMode.ShowAlways));
 
             // These ranges are only starting values; once an input is set, UpdateRotateUI replaces
             // them with plus and minus the image size along each axis.

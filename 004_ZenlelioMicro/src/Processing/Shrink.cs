@@ -325,7 +325,7 @@ namespace Zenlelio.Micro.Processing
 					// Each input sub-block that touches the input area of this output sub-block is
 					// first clipped to that area, then mapped to output space and clipped to the
 					// output sub-block.
-					foreach (ImageSubBlock current3 in current.GetSubBlocksCoveringBounds(subsetBounds, this.Scale))
+					foreach (ImageSubBlock current3 in current.GetSubBlocksCoveringBounds(subsetBounds, this.Scale, null))
 					{
 						SubsetBounds subsetBounds2 = current3.Bounds.Clone();
 						subsetBounds2.Intersect(subsetBounds);
@@ -336,9 +336,9 @@ namespace Zenlelio.Micro.Processing
 						// and read in the layout of the output sub-block.
 						Int32Rect sourceRect = new Int32Rect(0, 0, subsetBounds3.SizeX, subsetBounds3.SizeY);
 						ImageProcessingFunctionExtensions.CheckCancel(this);
-						current3.CopyPixelsToArray(subsetBounds2, Int32Rect.Empty, array, current2.Stride, 0, current2.PixelType, sourceRect);
+						current3.CopyPixelsToArray(subsetBounds2, Int32Rect.Empty, array, current2.Stride, 0, current2.PixelType, sourceRect, Int32Rect.Empty);
 						ImageProcessingFunctionExtensions.CheckCancel(this);
-						current2.CopyPixelsFromArray(subsetBounds3, Int32Rect.Empty, array, current2.Stride, 0, current2.PixelType, sourceRect);
+						current2.CopyPixelsFromArray(subsetBounds3, Int32Rect.Empty, array, current2.Stride, 0, current2.PixelType, sourceRect, Int32Rect.Empty);
 						ImageProcessingFunctionExtensions.CheckCancel(this);
 						// Counts copied source pieces, not output sub-blocks.
 						this.progress.Current++;

@@ -58,6 +58,19 @@ namespace CyriTix
         public event EventHandler<DataChangedEventArgs> RegionDataChanged;
 
         /// <summary>
+        /// Occurs when the structure of the image (its bounds or pixel type) changed.
+        /// </summary>
+        public event EventHandler ImageStructureChanged;
+
+        /// <summary>
+        /// Raises ImageStructureChanged.
+        /// </summary>
+        protected void OnImageStructureChanged()
+        {
+            this.ImageStructureChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
         /// Raises DataChanged and, for a change inside given bounds, RegionDataChanged.
         /// </summary>
         protected override void OnDataChanged(DataChangedEventArgs e)

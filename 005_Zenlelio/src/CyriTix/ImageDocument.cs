@@ -326,6 +326,7 @@ namespace CyriTix
             this.SetSize(this.subBlocks.Sum(subBlock => subBlock.GetStoredSizeInBytes()));
             this.OnPropertyChanged("Bounds");
             this.OnPropertyChanged("PixelType");
+            this.OnImageStructureChanged();
         }
 
         /// <summary>
@@ -335,6 +336,7 @@ namespace CyriTix
         {
             this.bounds = bounds.Clone();
             this.OnPropertyChanged("Bounds");
+            this.OnImageStructureChanged();
         }
 
         /// <summary>

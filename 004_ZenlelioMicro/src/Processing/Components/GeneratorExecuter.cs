@@ -364,7 +364,7 @@ namespace Zenlelio.Micro.Processing.Components
             if (ImageFactory == null)
             {
                 // Note, this intentionally does not call a public constructor in order to avoid warnings
-                ImageFactory = new Image2dFactory { Image2dManager = new MemoryLimitedImageXdManager(memoryFlushingEnabled: true) };
+                ImageFactory = new Image2dFactory { Image2dManager = new MemoryLimitedImageXdManager() };
             }
             if (this.MemoryManager == null)
             {
@@ -393,8 +393,8 @@ namespace Zenlelio.Micro.Processing.Components
 
             if (OutputAssembler == null)
             {
-                // useBounds is true only when the image factory does not recycle images.
-                OutputAssembler = CopyPixelsOutputAssembler.GetOutputAssembler(output, useBounds: !ImageFactory.IsRecycling);
+                // The assembler disposes the tile images only when the image factory does not recycle them.
+                OutputAssembler = CopyPixelsOutputAssembler.GetOutputAssembler(output, !ImageFactory.IsRecycling);
             }
         }
 
@@ -625,7 +625,7 @@ namespace Zenlelio.Micro.Processing.Components
                 // manages output images one after another
                 foreach (var output2d in output2ds)
                 {
-                    imageFactory.Image2dManager.AllocateMemory(output2d, memoryOverhead);
+                    imageFactory.Image2dManager.AllocateMemory((IImageXd)output2d, memoryOverhead);
                 }
             }
 

@@ -3728,7 +3728,7 @@ namespace CyriTix.ViewModels
 
             FeatureMeasurer.Measure(imageAccessor, layers, imageAccessor.Metadata.DisplaySetting);
             GraphicsHelper.UpdateDataFrom(layers, imageAccessor);
-            GraphicsHelper.UpdateImageAccessorBounds(layers, imageAccessor.Bounds);
+            GraphicsHelper.UpdateImageAccessorBounds(layers, new[] { imageAccessor.Bounds });
             IVisualizeGraphicElement layersVisualizeGraphicElement = layers;
             if (layersVisualizeGraphicElement != null)
             {
@@ -6308,7 +6308,7 @@ namespace CyriTix.ViewModels
                                         var layers = subImageAccessor.GetLayers();
                                         FeatureMeasurer.Measure(subImageAccessor, layers, subImageAccessor.Metadata.DisplaySetting);
                                         GraphicsHelper.UpdateDataFrom(layers, subImageAccessor);
-                                        GraphicsHelper.UpdateImageAccessorBounds(layers, subImageAccessor.Bounds);
+                                        GraphicsHelper.UpdateImageAccessorBounds(layers, new[] { subImageAccessor.Bounds });
                                         // Burnt-in overlays are drawn onto a copy of the bitmap,
                                         // converted to Bgr24 so the pixels copied below have three
                                         // bytes each; otherwise overlays are copied as graphics,

@@ -603,7 +603,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 CompletionStatus wizardCoreResult = this.dualCameraWizardCore.PostStepActions(DualCameraCalibrationWizardStep.FunctionCalibrationStep);
                 switch (wizardCoreResult)
                 {
-                    case CompletionStatus.Completed:
+                    case CompletionStatus.Success:
                         this.CanMoveToPreviousStep = true;
                         this.CanMoveToNextStep = true;
                         return new EndWizardStepResult(true);
@@ -613,7 +613,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         break;
                 }
 
-                // Reached for Failed after logging and for any status other than Completed.
+                // Reached for Failed after logging and for any status other than Success.
                 // Navigation is unlocked, progress hidden, and false returned so the wizard stays
                 // on this step.
                 this.CanMoveToPreviousStep = true;
@@ -1147,7 +1147,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             CompletionStatus status = this.disparityMapFunction.CompletionStatus;
             switch (status)
             {
-                case CompletionStatus.Completed:
+                case CompletionStatus.Normal:
                     {
                         CanStartCalibration = true;
                         CanResetCalibration = true;
@@ -1217,7 +1217,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             CompletionStatus status = this.WarpingFunction.CompletionStatus;
             switch (status)
             {
-                case CompletionStatus.Completed:
+                case CompletionStatus.Normal:
                     {
                         CanStartCalibration = true;
                         CanResetCalibration = true;
@@ -1285,7 +1285,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             CompletionStatus status = this.rigidRegistration.CompletionStatus;
             switch (status)
             {
-                case CompletionStatus.Completed:
+                case CompletionStatus.Normal:
                     {
                         // On success the registration items are kept, shared with the wizard and
                         // passed to the affine transform, which continues the run. The status is
@@ -1347,7 +1347,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             CompletionStatus status = this.affineTransformFunction.CompletionStatus;
             switch (status)
             {
-                case CompletionStatus.Completed:
+                case CompletionStatus.Normal:
                     {
                         CanStartCalibration = true;
                         CanResetCalibration = true;

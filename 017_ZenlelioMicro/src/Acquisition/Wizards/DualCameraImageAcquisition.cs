@@ -127,10 +127,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 this.isSnapAcquisitionRunning = false;
             }
 
-            // Any status other than RanToCompletion, such as a cancel or an error, is passed back
+            // Any status other than Normal, such as a cancel or an error, is passed back
             // unchanged, with the function's last error given to the callback and acquiredImage
             // left null.
-            if (this.snapFunction.CompletionStatus != CompletionStatus.RanToCompletion)
+            if (this.snapFunction.CompletionStatus != CompletionStatus.Normal)
             {
                 // Report acquisition error or cancel.
                 callback.Error(this.snapFunction.LastError);
@@ -144,7 +144,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // Finished has already been sent to the callback.
             if (acquiredImage != null)
             {
-                return CompletionStatus.RanToCompletion;
+                return CompletionStatus.Normal;
             }
             else
             {

@@ -408,8 +408,8 @@ namespace Zenlelio.Micro.Controls
         void UpdateInterpolationMode()
         {
             // The same flag goes to both viewers so input and output are rendered alike.
-            this.inputDisplay.Viewer.IsInterpolationEnabled = this.isInterpolationEnabled;
-            this.outputDisplay.Viewer.IsInterpolationEnabled = this.isInterpolationEnabled;
+            ((ImageViewModel)this.inputDisplay.Viewer).IsInterpolationEnabled = this.isInterpolationEnabled;
+            ((ImageViewModel)this.outputDisplay.Viewer).IsInterpolationEnabled = this.isInterpolationEnabled;
         }
 
         private void CheckBox_Click_1(object sender, RoutedEventArgs e)
@@ -926,7 +926,7 @@ namespace Zenlelio.Micro.Controls
             DocumentBase document;
             if (value is DocumentInfo)
             {
-                document = ((DocumentInfo)value).DocumentReference;
+                document = ((DocumentInfo)value).DocumentReference as DocumentBase;
             }
             else if (value is DocumentBase)
             {
