@@ -41,7 +41,6 @@ namespace CyriTix.Controls
     /// <summary>
     /// Control for arbitrary 2D image view with zooming and panning, overlays, graphics drawing etc.
     /// </summary>
-    [ViewControl("Image2dViewModel", typeof(CyriTix.ViewModels.Image2dViewModel))]
     public partial class Image2dViewControl : ViewControl
     {
         #region Event Handler
