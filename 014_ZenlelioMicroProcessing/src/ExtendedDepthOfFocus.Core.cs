@@ -128,10 +128,9 @@ namespace Zenlelio.Micro.Processing {
           heightmapInterpolation.Output = nextHeight;
           heightmapInterpolation.Output2 = nextQuality;
           ExecuteSubroutine(heightmapInterpolation);
-          bool changed = pass == 0 || heightmapInterpolation.MorePixelsForInterpolation;
           interpolated = nextHeight;
           interpolatedQuality = nextQuality;
-          if (!heightmapInterpolation.MorePixelsForInterpolation || !changed || ExecuteSite.CancellationPending) {
+          if (!heightmapInterpolation.MorePixelsForInterpolation || ExecuteSite.CancellationPending) {
             break;
           }
         }

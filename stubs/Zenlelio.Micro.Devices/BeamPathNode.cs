@@ -19,10 +19,6 @@ namespace Zenlelio.Micro.Devices
         public List<BeamPathNode> Successors { get; private set; }
 
         /// <summary>
-        /// The node of a component in this node's tree (this node included), null when the
-        /// component is not on it.
-        /// </summary>
-        /// <summary>
         /// As below, for the component id written as text.
         /// </summary>
         public BeamPathNode FindSuccessor(string componentId)
@@ -30,6 +26,10 @@ namespace Zenlelio.Micro.Devices
             return FindSuccessor(ComponentId.FromString(componentId));
         }
 
+        /// <summary>
+        /// The node of a component in this node's tree (this node included), null when the
+        /// component is not on it.
+        /// </summary>
         public BeamPathNode FindSuccessor(ComponentId componentId)
         {
             if (componentId == null)
@@ -90,7 +90,7 @@ namespace Zenlelio.Micro.Devices
         /// </summary>
         public List<string> CollectSuccessors(string componentId)
         {
-            BeamPathNode node = FindSuccessor(ComponentId.FromString(componentId));
+            BeamPathNode node = FindSuccessor(componentId);
             return node == null ? new List<string>() : node.CollectSuccessors();
         }
     }

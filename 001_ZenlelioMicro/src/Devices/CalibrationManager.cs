@@ -159,46 +159,7 @@ namespace Zenlelio.Micro.Devices
         /// </summary>
         public T GetCalibrationFor<T>(ParameterCollectionGroup parameters) where T : CalibrationBase, new()
         {
-            CalibrationDocumentCollection category = this.GetCategory(new T().DocumentType);
-            T found = null;
-            if (Directory.Exists(category.Folder))
-            {
-                foreach (string file in Directory.GetFiles(category.Folder, "*.xml"))
-                {
-                    T calibration = new T();
-                    try
-                    {
-                        calibration.Open(file, true, false);
-                    }
-                    catch (System.Exception ex)
-                    {
-                        Log.WarnFormat("GetCalibrationFor(): can't read calibration '{0}': {1}", file, ex.Message);
-                        continue;
-                    }
-
-                    if (IsMadeIn(calibration, parameters) && (found == null || string.CompareOrdinal(calibration.FileName, found.FileName) > 0))
-                    {
-                        found = calibration;
-                    }
-                }
-            }
-
-            if (found == null)
-            {
-                lock (this.sessionCalibrations)
-                {
-                    for (int i = this.sessionCalibrations.Count - 1; i >= 0 && found == null; i--)
-                    {
-                        T calibration = this.sessionCalibrations[i] as T;
-                        if (calibration != null && IsMadeIn(calibration, parameters))
-                        {
-                            found = calibration;
-                        }
-                    }
-                }
-            }
-
-            return found;
+            return this.GetCalibrationFor<T>(parameters, false, true);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.Processing.Numerics
                 throw new ArgumentException("The determinant needs a square matrix.");
             }
 
-            var a = (double[,])matrix.Clone();
+            var a = (double[,])matrix;
             double determinant = 1;
             for (int column = 0; column < n; column++)
             {

@@ -15,14 +15,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             var sums = new double[NPar, NPar];
             double unused = 0;
             norm = RegistrationKernels.Accumulate2d(source, null, mask, TileContext == null ? 0 : TileContext.OutputRect.X, TileContext == null ? 0 : TileContext.OutputRect.Y, RegistrationKernels.GetOrigin(Origin), 1.0, HessianKind, sums, null, ref unused);
-            hessian = new Matrix(NPar, NPar);
-            for (int i = 0; i < NPar; i++)
-            {
-                for (int j = 0; j < NPar; j++)
-                {
-                    hessian[i, j] = sums[i, j];
-                }
-            }
+            hessian = new Matrix(sums);
         }
     }
 }

@@ -15,14 +15,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             var sums = new double[NPar, NPar];
             double unused = 0;
             norm = RegistrationKernels.Accumulate3d(source, null, mask, BlockContext == null ? 0 : BlockContext.OutputBox.X, BlockContext == null ? 0 : BlockContext.OutputBox.Y, BlockContext == null ? 0 : BlockContext.OutputBox.Z, RegistrationKernels.GetOrigin(Origin), 1.0, HessianKind, sums, null, ref unused);
-            hessian = new Matrix(NPar, NPar);
-            for (int i = 0; i < NPar; i++)
-            {
-                for (int j = 0; j < NPar; j++)
-                {
-                    hessian[i, j] = sums[i, j];
-                }
-            }
+            hessian = new Matrix(sums);
         }
     }
 }

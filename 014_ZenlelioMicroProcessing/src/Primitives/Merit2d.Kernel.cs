@@ -16,11 +16,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             double chiSquared = 0;
             norm = RegistrationKernels.Accumulate2d(source, destination, mask, TileContext == null ? 0 : TileContext.OutputRect.X, TileContext == null ? 0 : TileContext.OutputRect.Y, RegistrationKernels.GetOrigin(Origin), expGamma, MeritKind, null, sums, ref chiSquared);
             chisq = chiSquared;
-            gradient = new Vector(NPar);
-            for (int i = 0; i < NPar; i++)
-            {
-                gradient[i] = sums[i];
-            }
+            gradient = new Vector(sums);
         }
     }
 }

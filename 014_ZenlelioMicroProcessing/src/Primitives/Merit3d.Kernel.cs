@@ -16,11 +16,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             double chiSquared = 0;
             norm = RegistrationKernels.Accumulate3d(source, destination, mask, BlockContext == null ? 0 : BlockContext.OutputBox.X, BlockContext == null ? 0 : BlockContext.OutputBox.Y, BlockContext == null ? 0 : BlockContext.OutputBox.Z, RegistrationKernels.GetOrigin(Origin), expGamma, MeritKind, null, sums, ref chiSquared);
             chisq = chiSquared;
-            gradient = new Vector(NPar);
-            for (int i = 0; i < NPar; i++)
-            {
-                gradient[i] = sums[i];
-            }
+            gradient = new Vector(sums);
         }
     }
 }

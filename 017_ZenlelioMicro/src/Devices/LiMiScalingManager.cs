@@ -141,7 +141,6 @@ namespace Zenlelio.Micro
             {
                 this.ActiveScalingType = ScalingType.Pixel;
                 this.ActiveScaling = scaling;
-                this.RaisePropertyChanged("ActiveScaling");
             }
         }
 
