@@ -382,7 +382,7 @@ namespace Zenlelio.Micro.Scripting
         public string[] GetAllParameterNames(string componentId)
         {
             var id = new ComponentId(componentId);
-            var parameters = hardwareSetting.GetActualParameters(id);
+            var parameters = hardwareSetting.Find(id);
 
             // A component with no parameter collection gives an empty array, unlike
             // GetAllComponentIds, which returns null.
@@ -413,7 +413,7 @@ namespace Zenlelio.Micro.Scripting
         {
             ComponentId componentId = new ComponentId(componentIdString);
 
-            ParameterCollection collection = hardwareSetting.GetActualParameters(componentId);
+            ParameterCollection collection = hardwareSetting.Find(componentId);
             if (collection == null)
             {
                 collection = new ParameterCollection( componentId );
@@ -552,7 +552,7 @@ namespace Zenlelio.Micro.Scripting
             // ArgumentException.
             ComponentId componentId = new ComponentId(componentIdString);
 
-            ParameterCollection collection = hardwareSetting.GetActualParameters(componentId) as ParameterCollection;
+            ParameterCollection collection = hardwareSetting.Find(componentId) as ParameterCollection;
             if(null==collection)
             {
                 throw new ArgumentException("Component '" + componentIdString + "' not exist.");
@@ -586,7 +586,7 @@ namespace Zenlelio.Micro.Scripting
             ComponentId componentId = new ComponentId(componentIdString);
             // Sets the collection-level flag that IsActivated reports; unknown components raise
             // ArgumentException.
-            ParameterCollection collection = hardwareSetting.GetActualParameters(componentId) as ParameterCollection;
+            ParameterCollection collection = hardwareSetting.Find(componentId) as ParameterCollection;
             if (null == collection)
             {
                 throw new ArgumentException("Component '" + componentIdString + "' not exist.");
@@ -606,7 +606,7 @@ namespace Zenlelio.Micro.Scripting
                 {
                     // Each collection is fetched again by its id through GetActualParameters
                     // before its parameters are changed.
-                    ParameterCollection collection = hardwareSetting.GetActualParameters(item.Id) as ParameterCollection;
+                    ParameterCollection collection = hardwareSetting.Find(item.Id) as ParameterCollection;
                     if (collection != null)
                     {
                         foreach (Parameter parameterItem in collection)
@@ -623,7 +623,7 @@ namespace Zenlelio.Micro.Scripting
             try
             {
                 ComponentId componentId = new ComponentId(componentIdString);
-                ParameterCollection ocollection = hardwareSetting.GetActualParameters(componentId);
+                ParameterCollection ocollection = hardwareSetting.Find(componentId);
                 // Only existing parameters are set. Unlike FindParameter, nothing is created, and
                 // a missing name ends in the "not exist" exception below.
                 Parameter parameter = ocollection.Find(parameterName);

@@ -256,7 +256,7 @@ namespace Zenlelio.Micro.Scripting
             }
 
             // Save image document
-            this.Core.SaveAs(fileName, options);
+            this.Core.Save(fileName, options);
             // Refreshes the cached file name so the wrapper reports the path it was just saved to.
             if (this.document != null)
             {

@@ -132,8 +132,8 @@ namespace Zenlelio.Micro.Scripting
         /// </summary>
         public ZenImageAnalysisTilingMode TilingMode
         {
-            // The getter maps core Tiling to Tiling and both NoTiling and Script to NoTiling, so
-            // reading a Script setting and writing it back stores NoTiling.
+            // The getter maps core Tiling to Tiling and every other mode to NoTiling, so reading
+            // a TilingDefault or AutoTiling setting and writing it back stores NoTiling.
             get
             { return ImageAnalysisTilingMode2ZenImageAnalysisTilingMode(ias.TilingMode); }
             set
@@ -479,7 +479,7 @@ namespace Zenlelio.Micro.Scripting
             var list = ias.GetRegionClassList(true, true);
             foreach (var item1 in list)
             {
-                if (item1.RegionClassType == RegionClassType.Regions)
+                if (item1.RegionClassType == RegionClassType.Collection)
                 {
                     foreach (var item2 in item1.Parts)
                     {
@@ -556,7 +556,7 @@ namespace Zenlelio.Micro.Scripting
 
             // Any type other than Region is treated as a Regions class and written through
             // GetRegionsClass with the Regions feature enums.
-            if (rc.RegionClassType != RegionClassType.Region)
+            if (rc.RegionClassType != RegionClassType.Single)
             {
                 List<string> geoFeaturesNames = new List<string>();
                 foreach (string name in Enum.GetNames(typeof(ZenRegionsFeaturesGeometric)))
@@ -744,8 +744,8 @@ namespace Zenlelio.Micro.Scripting
             ZenRegionClassType ret;
             switch (type)
             {
-                case RegionClassType.Regions: ret = ZenRegionClassType.Regions; break;
-                case RegionClassType.Region:
+                case RegionClassType.Collection: ret = ZenRegionClassType.Regions; break;
+                case RegionClassType.Single:
                 default:
                     ret = ZenRegionClassType.Region; break;
             }
@@ -762,10 +762,10 @@ namespace Zenlelio.Micro.Scripting
             RegionClassType ret;
             switch (type)
             {
-                case ZenRegionClassType.Regions: ret = RegionClassType.Regions; break;
+                case ZenRegionClassType.Regions: ret = RegionClassType.Collection; break;
                 case ZenRegionClassType.Region:
                 default:
-                    ret = RegionClassType.Region; break;
+                    ret = RegionClassType.Single; break;
             }
             return (ret);
         }
@@ -783,7 +783,6 @@ namespace Zenlelio.Micro.Scripting
                 case ImageAnalysisTilingMode.Tiling: ret = ZenImageAnalysisTilingMode.Tiling; break;
 
                 case ImageAnalysisTilingMode.NoTiling:
-                case ImageAnalysisTilingMode.Script:
                 default:
                     ret = ZenImageAnalysisTilingMode.NoTiling; break;
             }
@@ -818,35 +817,35 @@ namespace Zenlelio.Micro.Scripting
             AnalyzerStepType ret;
             switch (type)
             {
-                case ZenAnalyzerStepType.Class: ret = AnalyzerStepType.SplitFraction; break;
+                case ZenAnalyzerStepType.Class: ret = AnalyzerStepType.Class; break;
                 case ZenAnalyzerStepType.Condition: ret = AnalyzerStepType.Condition; break;
-                case ZenAnalyzerStepType.Features: ret = AnalyzerStepType.Measurement; break;
-                case ZenAnalyzerStepType.Frame: ret = AnalyzerStepType.Segmentation; break;
-                case ZenAnalyzerStepType.Interactive: ret = AnalyzerStepType.MeasurementInternal; break;
-                case ZenAnalyzerStepType.TilingSetup: ret = AnalyzerStepType.Tiling; break;
+                case ZenAnalyzerStepType.Features: ret = AnalyzerStepType.Features; break;
+                case ZenAnalyzerStepType.Frame: ret = AnalyzerStepType.Frame; break;
+                case ZenAnalyzerStepType.Interactive: ret = AnalyzerStepType.Interactive; break;
+                case ZenAnalyzerStepType.TilingSetup: ret = AnalyzerStepType.TilingSetup; break;
                 default:
-                    ret = AnalyzerStepType.None; break;
+                    ret = (AnalyzerStepType)Enum.Parse(typeof(AnalyzerStepType), type.ToString()); break;
             }
             return (ret);
         }
 
         static private AnalyzerStepAddType ZenAnalyzerStepAddType2AnalyzerStepAddType(ZenAnalyzerStepAddType type)
         {
-            AnalyzerStepAddType ret = AnalyzerStepAddType.AppendExecute;
+            AnalyzerStepAddType ret = AnalyzerStepAddType.TilingSetup;
             return (ret);
         }
 
         private static AnalyzerStepRemoveType ZenAnalyzerStepRemoveType2AnalyzerStepRemoveType(ZenAnalyzerStepRemoveType type)
         {
-            // ret starts as Tiling, so TilingSetup and any value not matched by the cases below
-            // yield Tiling.
-            AnalyzerStepRemoveType ret = AnalyzerStepRemoveType.Tiling;
+            // ret starts as TilingSetup, so TilingSetup and any value not matched by the cases below
+            // yield TilingSetup.
+            AnalyzerStepRemoveType ret = AnalyzerStepRemoveType.TilingSetup;
             switch (type)
             {
-                case ZenAnalyzerStepRemoveType.Class: ret = AnalyzerStepRemoveType.SplitFraction; break;
-                case ZenAnalyzerStepRemoveType.Features: ret = AnalyzerStepRemoveType.Measurement; break;
-                case ZenAnalyzerStepRemoveType.Frame: ret = AnalyzerStepRemoveType.Segmentation; break;
-                case ZenAnalyzerStepRemoveType.TilingSetup: ret = AnalyzerStepRemoveType.Tiling; break;
+                case ZenAnalyzerStepRemoveType.Class: ret = AnalyzerStepRemoveType.Class; break;
+                case ZenAnalyzerStepRemoveType.Features: ret = AnalyzerStepRemoveType.Features; break;
+                case ZenAnalyzerStepRemoveType.Frame: ret = AnalyzerStepRemoveType.Frame; break;
+                case ZenAnalyzerStepRemoveType.TilingSetup: ret = AnalyzerStepRemoveType.TilingSetup; break;
             }
             return (ret);
         }

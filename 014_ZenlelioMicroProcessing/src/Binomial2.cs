@@ -266,20 +266,20 @@ namespace Zenlelio.Micro.Processing
                     this.primitiveFactory = () => new BinomialPrimitive2d();
                     this.ImageFactory = new Image2dFactory();
                     this.TilingStrategy = tilingStrategyFactory.GetStandardTilingStrategy2d(Image2dTileMode.TiledCrop,
-                        input.PixelType, memoryLimit: int.MaxValue, memoryOverhead: primitiveFactory().MemoryOverhead,
-                        processorCount: Environment.ProcessorCount);
+                        input.PixelType, maxMemory: int.MaxValue, memoryOverhead: primitiveFactory().MemoryOverhead,
+                        concurrencyLevel: Environment.ProcessorCount);
                 }
                 else
                 {
                     this.primitiveFactory = () => new BinomialPrimitive3d();
                     this.ImageFactory = new Image3dFactory(this.dimensionThird);
                     this.TilingStrategy = tilingStrategyFactory.GetStandardTilingStrategy3d(Image3dTileMode.TiledFull,
-                        input.PixelType, memoryLimit: int.MaxValue, memoryOverhead: primitiveFactory().MemoryOverhead,
-                        processorCount: Environment.ProcessorCount);
+                        input.PixelType, maxMemory: int.MaxValue, memoryOverhead: primitiveFactory().MemoryOverhead,
+                        concurrencyLevel: Environment.ProcessorCount);
                 }
                 // The manager does not recycle images, so RepeatedlyProcessAtomicImage asks the
                 // output assemblers to copy pixels.
-                this.ImageFactory.ImageXdManager = new MemoryLimitedImageXdManager(isRecycling: false);
+                this.ImageFactory.ImageXdManager = new MemoryLimitedImageXdManager(new SimpleImageXdManager());
             }
             #endregion
 

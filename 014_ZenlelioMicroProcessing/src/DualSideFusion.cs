@@ -15,7 +15,7 @@ namespace Zenlelio.Micro.Processing
             Fusion = true;
             RoiThreshold = -1f;
             BlendingOverlap = 10;
-            RegisterDimension = CyriTix.ImageDimension.FrontalView;
+            RegisterDimension = CyriTix.ImageDimension.I;
             Interpolation = Zenlelio.Micro.Processing.Numerics.Interpolation.Linear;
             FusionMethod = Zenlelio.Micro.Processing.Primitives.ProjectionMethod.Average;
         }
@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     Input = Input,
                     Output = Output,
-                    FrontalDimension = CyriTix.ImageDimension.FrontalView,
+                    FrontalDimension = CyriTix.ImageDimension.I,
                     ViewDirection = Zenlelio.Micro.Processing.Primitives.ViewDirection.Frontal,
                     Method = fusionMethod,
                     Size = Input.Bounds.SizeI,

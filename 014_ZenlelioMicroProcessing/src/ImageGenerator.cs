@@ -22,7 +22,7 @@ using Path = System.IO.Path;
 namespace Zenlelio.Micro.Processing
 {
 	[Function(Name="ImageGenerator", Description="Generates an image with a specified pattern.")]
-	public class ImageGenerator: MultiDimensionalIPFunction
+	public partial class ImageGenerator: MultiDimensionalIPFunction
 	{
 		/// <summary>
 		/// Not read anywhere in the code below.

@@ -123,7 +123,7 @@ namespace Zenlelio.Micro.Processing
             Image2d[] outputImages;
             // Twice the primitive's TempMemFactor is passed to the factory when creating the input
             // tile images.
-            var f = primitive.TempMemFactor * 2;
+            var f = primitive.MemoryOverhead * 2;
 
             lock (allocationLock)
             {

@@ -293,7 +293,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Picks the base class preparation that matches the processing dimension; in 2D only
             // the tile context of the block is passed on.
-            if (this.ProcessingDimension == ProcessingDimension.Two)
+            if (this.ProcessingDimension == ImageDimension.None)
                 this.PreExecute2d(blockContext.GetTileContext());
             else
                 this.PreExecute3d(blockContext);
@@ -308,7 +308,7 @@ namespace Zenlelio.Micro.Processing
         /// <returns>Tile collection.</returns>
         public Image3dTileCollection Get3dTileCollection(Int32Box inpBox, Int32Box outBox, int voxelSize)
         {
-            if (this.ProcessingDimension == ProcessingDimension.Two)
+            if (this.ProcessingDimension == ImageDimension.None)
             {
                 // In 2D only the x-y slice of the boxes is used and the collection is one voxel
                 // deep in Box2d mode; in 3D the block mode and the full depth of the tiling

@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Processing
     /// Abstract base class that implements two images matching capabilities. It is used within the
     /// stitching algorithm for finding the shifts between 2d images within overlaps.
     /// </summary>
-    internal abstract class PairwiseMatchFinder
+    internal abstract partial class PairwiseMatchFinder
     {
         /// <summary>
         /// Unset until ComputeTransformationMatrix has run; callers read it through

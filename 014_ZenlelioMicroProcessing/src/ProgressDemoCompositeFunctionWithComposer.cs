@@ -189,7 +189,7 @@ namespace Zenlelio.Micro.Processing
 
         protected override void PostExecuteOverride()
         {
-            ErrorRecord lastError = this.LastError;
+            System.Exception lastError = this.LastError;
 
             // Cleared before the base call, so GetProgressInfo falls back to the base info from
             // then on.

@@ -41,7 +41,7 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>The reading <paramref name="baseInfo"/> with the percentage of <paramref name="completed"/> out of <paramref name="total"/> items; unchanged while the total is unknown.</summary>
-        public static ProgressInfo GetProgressInfo(int completed, int total, ProgressInfo baseInfo)
+        public static ProgressInfo GetProgressInfo(double completed, double total, ProgressInfo baseInfo)
         {
             if (total <= 0)
             {

@@ -227,7 +227,7 @@ namespace Zenlelio.Micro.Processing
 			{
 				// Each search below calls Functional with the channel index and a Search value in
 				// its extra arguments, plus an optional scale and focus shift.
-				Optimizer optimizer = new Optimizer(this.Functional, Optimization.Pattern);
+				Optimizer optimizer = new Optimizer(this.Functional, Optimization.Hooke);
 
 				// Wide illumination averages the objective and condenser apertures, e.g. (1.4 +
 				// 0.5) * 0.5 = 0.95; otherwise the objective aperture is used alone.

@@ -25,6 +25,15 @@ namespace Zenlelio.Micro.Controls
         DependencyProperty.RegisterAttached("IsActivated", typeof(bool), typeof(ExtendedTabControl),
         new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.Inherits));
 
+    /// <summary>
+    /// Identifies the DisableContentCaching dependency property. This tab control keeps no content
+    /// of unselected tabs (one content presenter shows the selected tab), so the value states
+    /// what derived controls rely on.
+    /// </summary>
+    public static readonly DependencyProperty DisableContentCachingProperty =
+        DependencyProperty.Register("DisableContentCaching", typeof(bool), typeof(ExtendedTabControl),
+        new FrameworkPropertyMetadata(false));
+
     #endregion Dependecy properies
 
     /// <summary>

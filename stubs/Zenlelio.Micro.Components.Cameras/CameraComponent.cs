@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Zenlelio.Micro.Cameras;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Hardware;
@@ -189,6 +190,9 @@ namespace Zenlelio.Micro.Components.Cameras
         /// </summary>
         public void AcquireImageAsync(string requestId, ParameterCollection deviceParameters, ICameraComponentEventSink eventSink)
         {
+            // Waiters on the wait handle (the acquisition's pixel source) are released when the
+            // sink hears that the snap finished or failed.
+            ResetWaitHandle();
             Start(CameraCommands.GetSnapImageCommandKey, deviceParameters, eventSink, requestId, requestId, true);
         }
 
@@ -236,7 +240,7 @@ namespace Zenlelio.Micro.Components.Cameras
             }
         }
 
-        private bool StopAcquisition(string description)
+        private bool StopAcquisition(string description, bool stopTask = true)
         {
             Acquisition acquisition;
             if (description == null || !acquisitions.TryGetValue(description, out acquisition))
@@ -245,7 +249,11 @@ namespace Zenlelio.Micro.Components.Cameras
             }
 
             acquisitions.Remove(description);
-            camera.StopTask(acquisition.TaskId);
+            if (stopTask)
+            {
+                camera.StopTask(acquisition.TaskId);
+            }
+
             foreach (string key in EventKeys)
             {
                 camera.RemoveEventListener(key, acquisition);
@@ -304,10 +312,17 @@ namespace Zenlelio.Micro.Components.Cameras
                         EventSink.NotifyImageAvailable(StreamId, UserData);
                         if (once)
                         {
-                            lock (owner.sync)
+                            // A snap's task is the one raising this event and ends by itself. The
+                            // acquisition ends apart from the camera's event dispatch: stopping the
+                            // task from here would wait on itself, and the dispatch holds the
+                            // listener lists.
+                            ThreadPool.QueueUserWorkItem(state =>
                             {
-                                owner.StopAcquisition(Description);
-                            }
+                                lock (owner.sync)
+                                {
+                                    owner.StopAcquisition(Description, false);
+                                }
+                            });
                         }
 
                         break;

@@ -42,11 +42,11 @@ namespace Zenlelio.Micro.CoreControls
         }
 
         /// <summary>
-        /// The object shown in the popup.
+        /// The element shown in the popup (callers read its focus, mouse-over and enabled state).
         /// </summary>
-        public object Content
+        public UIElement Content
         {
-            get { return presenter.Content; }
+            get { return presenter.Content as UIElement; }
             set { presenter.Content = value; }
         }
 

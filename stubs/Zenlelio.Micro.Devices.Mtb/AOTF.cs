@@ -3,6 +3,11 @@ namespace Zenlelio.Micro.Devices.Mtb
 {
     public class AOTF : LightPathDevice
     {
+        /// <summary>
+        /// Name of the blanking parameter (IsBlanked).
+        /// </summary>
+        public const string ParameterIsBlanked = "IsBlanked";
+
         public AOTF()
         {
         }

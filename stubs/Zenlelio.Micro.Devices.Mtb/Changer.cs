@@ -113,6 +113,45 @@ namespace Zenlelio.Micro.Devices.Mtb
             return base.GetPropertyMapping(componentId, parameterName, actualParameter);
         }
 
+        /// <summary>
+        /// The changer's transmittance toward <paramref name="successorId"/>: none where its actual
+        /// element sends the light to another successor (the element at the n-th position, by
+        /// position, goes to the n-th successor), else the bands of its actual element.
+        /// </summary>
+        public override LM.BandSpectrum GetBandSpectrum(string successorId, LightPathType type)
+        {
+            if (!SendsLightToward(successorId, type))
+            {
+                return LM.BandSpectrum.Zero;
+            }
+
+            SpectralInfluencerConfiguration element = CurrentChangerItem as SpectralInfluencerConfiguration;
+            return element != null ? element.TransmissionBandSpectrum : LM.BandSpectrum.One;
+        }
+
+        /// <summary>
+        /// The sampled form: none toward a successor the light does not go to, else all of it.
+        /// </summary>
+        public override Purl.Net.Exeml.SpectrumDataCollection GetSampledSpectrum(string successorId, LightPathType type)
+        {
+            return SendsLightToward(successorId, type) ? LM.TransmittanceDataCollection.One : LM.TransmittanceDataCollection.Zero;
+        }
+
+        private bool SendsLightToward(string successorId, LightPathType type)
+        {
+            var successors = GetLightPath(type).Successors;
+            ChangerConfiguration configuration = Configuration;
+            if (string.IsNullOrEmpty(successorId) || successors.Count < 2 || configuration == null)
+            {
+                return true;
+            }
+
+            int index = successors.ToList().FindIndex(d => d.ComponentId != null && string.Equals(d.ComponentId.Id, successorId, StringComparison.Ordinal));
+            var elements = configuration.ChangerElements.OrderBy(e => e.Position).ToList();
+            int selected = elements.FindIndex(e => e.Position == ActualPosition);
+            return index < 0 || index == selected;
+        }
+
         protected override DeviceConfiguration CreateConfiguration()
         {
             return new ChangerConfiguration();

@@ -3,6 +3,11 @@ namespace Zenlelio.Micro.Devices.Mtb
 {
     public class Colibri : LightPathDevice
     {
+        /// <summary>
+        /// Name of the lamp mode parameter (LampMode).
+        /// </summary>
+        public const string ParameterLampMode = "LampMode";
+
         public Colibri()
         {
         }

@@ -4,6 +4,11 @@ namespace Zenlelio.Micro.Devices.Mtb
     public class LEDConfiguration : DeviceConfiguration
     {
         /// <summary>
+        /// Highest intensity the LED can be set to, in percent.
+        /// </summary>
+        public double MaxPosition { get; set; } = 100.0;
+
+        /// <summary>
         /// Peak wavelength of the LED in nm.
         /// </summary>
         public double Wavelength { get; set; }

@@ -5,6 +5,11 @@ namespace Zenlelio.Micro.Devices.Mtb
 {
     public class SutterLambdaDGConfiguration : DeviceConfiguration
     {
+        /// <summary>
+        /// Configuration of the source's shutter (its Id names the shutter component).
+        /// </summary>
+        public DeviceConfiguration Shutter { get; set; }
+
         public SutterLambdaDGConfiguration()
         {
             ExcitationFilters = new List<ChangerElementConfiguration>();

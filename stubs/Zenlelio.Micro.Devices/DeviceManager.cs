@@ -24,6 +24,7 @@ namespace Zenlelio.Micro.Devices
         private IServiceDuplex channel;
         private string mergedConfigurationXml = string.Empty;
         private bool isMicroscopeInitialized;
+        private ServiceCommunicationHandler communicationHandler;
 
         private DeviceManager()
         {
@@ -40,6 +41,14 @@ namespace Zenlelio.Micro.Devices
         }
 
         public string ServiceAddress { get; set; }
+
+        /// <summary>
+        /// The state of the connection to the service.
+        /// </summary>
+        public ServiceCommunicationHandler CommunicationHandler
+        {
+            get { return communicationHandler ?? (communicationHandler = new ServiceCommunicationHandler(this)); }
+        }
 
         /// <summary>
         /// True from the service's microscope configuration on, false again when the service

@@ -15,6 +15,38 @@ namespace Zenlelio.Micro.Devices
         {
         }
 
+        /// <summary>
+        /// A new instance of the same device type and component id, with its parameters at their
+        /// defaults (not the device's actual ones).
+        /// </summary>
+        public virtual ImagingDevice CreateNewInstance()
+        {
+            return (ImagingDevice)System.Activator.CreateInstance(GetType(), new object[] { ComponentId });
+        }
+
+        /// <summary>
+        /// The device gets light on the observation path: each changer before it with more than
+        /// one successor sends the light toward the device's branch.
+        /// </summary>
+        public bool IsInLightpath
+        {
+            get
+            {
+                LightPathDevice device = this;
+                for (LightPathDevice predecessor = ObservationPath.Predecessor; predecessor != null; predecessor = predecessor.ObservationPath.Predecessor)
+                {
+                    if (device.ComponentId != null && predecessor.GetBandSpectrum(device.ComponentId.Id, LightPathType.Observation).IsEqual(LM.BandSpectrum.Zero))
+                    {
+                        return false;
+                    }
+
+                    device = predecessor;
+                }
+
+                return true;
+            }
+        }
+
         public virtual double TotalMagnification
         {
             get { return 1.0; }

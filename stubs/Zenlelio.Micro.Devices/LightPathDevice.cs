@@ -76,7 +76,7 @@ namespace Zenlelio.Micro.Devices
                 LightPathInformation information;
                 if (!lightPaths.TryGetValue(type, out information))
                 {
-                    information = new LightPathInformation(type);
+                    information = new LightPathInformation(type) { Owner = this };
                     lightPaths.Add(type, information);
                 }
 
@@ -93,6 +93,23 @@ namespace Zenlelio.Micro.Devices
             successor.GetLightPath(type).Predecessor = this;
             UpdateLightPath();
             successor.UpdateLightPath();
+        }
+
+        /// <summary>
+        /// The device's own transmittance toward <paramref name="successorId"/> on the path
+        /// <paramref name="type"/>: a device that does not filter passes the whole spectrum.
+        /// </summary>
+        public virtual LM.BandSpectrum GetBandSpectrum(string successorId, LightPathType type)
+        {
+            return LM.BandSpectrum.One;
+        }
+
+        /// <summary>
+        /// The sampled form of <see cref="GetBandSpectrum"/>.
+        /// </summary>
+        public virtual Purl.Net.Exeml.SpectrumDataCollection GetSampledSpectrum(string successorId, LightPathType type)
+        {
+            return LM.TransmittanceDataCollection.One;
         }
 
         protected virtual void UpdateLightPath()

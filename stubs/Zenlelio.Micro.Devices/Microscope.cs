@@ -39,6 +39,14 @@ namespace Zenlelio.Micro.Devices
         public MicroscopeConfiguration Configuration { get; private set; }
 
         /// <summary>
+        /// The stand's own component id (its unique name); a stop of it stops all its devices.
+        /// </summary>
+        public ComponentId ComponentId
+        {
+            get { return new ComponentId(Configuration.UniqueName); }
+        }
+
+        /// <summary>
         /// The stand answers: at least one of its devices is alive.
         /// </summary>
         public bool IsAlive

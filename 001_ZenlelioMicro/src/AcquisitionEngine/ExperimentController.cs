@@ -1180,6 +1180,9 @@ namespace Zenlelio.Micro.AcquisitionEngine
             {
                 if (StartExperimentCore(experimentRequest))
                 {
+                    // The start is taken: from here on the command carries only the control
+                    // commands (stop, pause, resume, jump) that the state checks act on.
+                    experimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.NoCommand;
                     var lockTaken = false;
                     try
                     {

@@ -551,7 +551,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 					// TableLayoutType, so a sender of any other boxed type throws. The enum's
 					// ToString supplies the member name written into the script.
 					int tableLayoutType = (int)action.Sender;
-					TableLayoutType layoutType = (TableLayoutType)tableLayoutType;
+					ChartAndTableDisplayOptions layoutType = (ChartAndTableDisplayOptions)tableLayoutType;
 					document = DocumentContainerArea.Instance.CurrentDocument;
 					codelines = this.GetViewsCodeline(document, out selectedDocument);
 					// The Views variable used here is the one that GetViewsCodeline created or
@@ -1872,7 +1872,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 							string channelModeString = "|";
 							FunctionPropertyMetadata channelProcessProperty;
 							bool channelMode = functionBase.Metadata.TryGetValue("ChannelProcessingMode", out channelProcessProperty);
-							if (channelMode && channelProcessProperty.Visibility == FunctionPropertyBrowsableAttribute.Browsable)
+							if (channelMode && channelProcessProperty.Visibility == Visibility.Visible)
 							{
 								arrayDictionary.TryGetValue("channelprocessingmode", out string[] channelValues);
 								if (channelValues != null)
@@ -1903,7 +1903,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 										// letter: sigma is looked up as Sigma. Only browsable
 										// properties are written.
 										functionBase.Metadata.TryGetValue(char.ToUpper(parameterInfo.Name[0]) + parameterInfo.Name.Substring(1), out channelProcessProperty);
-										if (channelProcessProperty != null && channelProcessProperty.Visibility == FunctionPropertyBrowsableAttribute.Browsable)
+										if (channelProcessProperty != null && channelProcessProperty.Visibility == Visibility.Visible)
 										{
 											// A single value, when present, is written as one
 											// attribute on the setting; otherwise the per-channel

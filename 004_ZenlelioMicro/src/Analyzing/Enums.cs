@@ -436,6 +436,15 @@ namespace Zenlelio.Micro.Analyzing
 		OBJECT = 263,
 		IntensityMorphology = 264,
 		ImageRelativeTime = 265,
+		RegionSetsHierarchies = 266,
+		ImageAnalysisObjectsHierarchies = 267,
+		TrackingHierarchies = 268,
+		ImageMeasureHierarchies = 269,
+		// Names that callers of another version combine as flags: distinct bits above the values
+		Description = 512,
+		Size = 1024,
+		Parameter = 2048,
+		Morphology = 4096,
 	}
 
 	/// <summary>

@@ -626,7 +626,7 @@ namespace Zenlelio.Micro.Processing
                     // is Area[2] divided by (Area[1] + Area[2]). For example, Area[0] 30 and
                     // Area[2] 70 give 0.7. The weighted pair uses the gray-value sums the same
                     // way. A zero sum yields 0.
-                    case (byte)ScatterPlot.ScatterPlot.PlotRegion.Colocalization:
+                    case (byte)ScatterPlot.PlotRegion.Colocalization:
                         resultRow[1] = colocalizationString;
                         resultRow[5] = System.Math.Round(stats.PearsonCoefficient[0], 5);
                         resultRow[6] = System.Math.Round(stats.Overlap[0], 5);
@@ -642,7 +642,7 @@ namespace Zenlelio.Micro.Processing
 
                     // The global row takes entry 1 of the Pearson and overlap arrays, and its four
                     // coefficients are always 1.
-                    case (byte)ScatterPlot.ScatterPlot.PlotRegion.Global:
+                    case (byte)ScatterPlot.PlotRegion.Global:
                         resultRow[1] = globalString;
                         resultRow[5] = System.Math.Round(stats.PearsonCoefficient[1], 5);
                         resultRow[6] = System.Math.Round(stats.Overlap[1], 5);
@@ -656,15 +656,15 @@ namespace Zenlelio.Micro.Processing
                     default:
                         switch (i)
                         {
-                            case (byte)ScatterPlot.ScatterPlot.PlotRegion.Horizontal:
+                            case (byte)ScatterPlot.PlotRegion.Horizontal:
                                 resultRow[1] = nameH;
                                 break;
 
-                            case (byte)ScatterPlot.ScatterPlot.PlotRegion.Vertical:
+                            case (byte)ScatterPlot.PlotRegion.Vertical:
                                 resultRow[1] = nameV;
                                 break;
 
-                            case (byte)ScatterPlot.ScatterPlot.PlotRegion.Background:
+                            case (byte)ScatterPlot.PlotRegion.Background:
                                 resultRow[1] = backgroundString;
                                 break;
                         }

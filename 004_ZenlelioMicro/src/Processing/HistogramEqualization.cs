@@ -230,7 +230,7 @@ namespace Zenlelio.Micro.Processing
             this.progressHelper = new ProgressHelper( this.RunSubFunction );
 
             // Initialize the bounds transform.
-            var clone = new BoundsTransform( b => b.Clone() ); // By default the transform is set to identity.
+            var clone = new BoundsTransform( b => b.Clone(), ThirdProcessingDimension.None ); // By default the transform is set to identity.
             // The offset between clones of the input and output bounds is stored in the transform,
             // which the equalizer receives below.
             clone.SetGlobalOffset( this.Input.Bounds.Clone(), this.Output.Bounds.Clone() );

@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Processing
         }
         protected override void InitializeOutputImageDocumentOverride(Imaging.ImageDocument referenceImageDocument, Imaging.ImageDocument outputImageDocument)
         {
-            PixelType outputPixelType = PixelHelper.GetIsColor(referenceImageDocument.PixelType) ? PixelType.Color : PixelType.Gray16;
+            PixelType outputPixelType = PixelHelper.GetIsColor(referenceImageDocument.PixelType) ? PixelType.Bgr48 : PixelType.Gray16;
             outputImageDocument.Initialize(outputPixelType, referenceImageDocument.Bounds);
         }
 

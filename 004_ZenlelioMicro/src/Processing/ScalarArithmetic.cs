@@ -397,7 +397,7 @@ namespace Zenlelio.Micro.Processing
             }
             if ((colorPixel && complexPixel))
             {
-                return PixelType.Color192Float;
+                return PixelType.Bgr192ComplexFloat;
             }
             if (!colorPixel && complexPixel)
             {
@@ -444,7 +444,7 @@ namespace Zenlelio.Micro.Processing
             }
             if ((colorPixel && complexPixel))
             {
-                return PixelType.Color192Float;
+                return PixelType.Bgr192ComplexFloat;
             }
             if (!colorPixel && complexPixel)
             {

@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing
     /// This image processing function takes two arbitrary input images as its input and creates a histogram matrix.
     /// </summary>
     [FunctionAttribute("ScatterPlot", "Creates the scatterplot")]
-    public class ScatterPlot : MultiDimensionalIPFunction1In1Out
+    public partial class ScatterPlot : MultiDimensionalIPFunction1In1Out
     {
         #region private member
         /// <summary>

@@ -465,12 +465,12 @@ namespace Zenlelio.Micro.Processing
                 SubsetBounds newBounds = new SubsetBounds(referenceImageDocument.Bounds.SizeX, referenceImageDocument.Bounds.SizeY);
                 PixelType newPixelType = this.inputPixelType;
 
-                // Integer input with several planes is summed in a 12-bit type, color or gray to
+                // Integer input with several planes is summed in a float type, color or gray to
                 // match the input, and PostExecuteOverride converts the result back to
                 // inputPixelType; single-plane or non-integer input keeps its own type.
                 if (this.accumulationFactor < 1.0 && this.inputPixelType.GetIsInteger())
                 {
-                    newPixelType = this.inputPixelType.GetIsColor() ? PixelType.RGB12 : PixelType.Gray12;
+                    newPixelType = this.inputPixelType.GetIsColor() ? PixelType.Bgr96Float : PixelType.Gray32Float;
                 }
 
                 // In AllPlanes mode the reference's M range is kept and the document is

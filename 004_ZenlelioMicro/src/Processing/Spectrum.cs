@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Processing
         protected override void PreExecuteOverride()
         {
             // Rejects inputs that are not valid transforms before any output is built.
-            if (!FFTHelpers.IsValidFourierTransform(Input))
+            if (!FFTHelpers.IsValidFourierTransform(Input as ImageDocument))
                 throw new ImageProcessingException(Localizer.Instance.GetString("DFT_InvalidInput", "Please provide a valid DFT input image."));
             ProcessingDFTMetadata dftParameter = FFTHelpers.GetDFTParameter(Input);
             if (dftParameter != null)
@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Processing
             Zenlelio.Micro.Processing.Primitives.Spectrum2d primitive = Get2dPrimitive();
             // Untiled runs cover both planar axes at once. Tiled runs cover X in pass 1 and Y in
             // pass 2.
-            primitive.TilingDimension = !UseTiling ? ProcessingDimensions.Planar : (pass == 1 ? ProcessingDimensions.X : ProcessingDimensions.Y);
+            primitive.TilingDimension = !UseTiling ? ProcessingDimensions.XY : (pass == 1 ? ProcessingDimensions.X : ProcessingDimensions.Y);
             primitive.TileContext = tileContext;
             ((ImageProcessingPrimitive)primitive).ExecuteSite = ExecuteSite;
             primitive.Execute(input, output);
@@ -323,7 +323,7 @@ namespace Zenlelio.Micro.Processing
             Zenlelio.Micro.Processing.Primitives.Spectrum2d primitive = new Zenlelio.Micro.Processing.Primitives.Spectrum2d();
             // Defaults to both planar axes. The recorded processing dimension overrides this when
             // present.
-            primitive.ProcessingDimension = ProcessingDimensions.Planar;
+            primitive.ProcessingDimension = ProcessingDimensions.XY;
             ProcessingDFTMetadata dftParameter = FFTHelpers.GetDFTParameter(Input);
             if (dftParameter.HasProcessingDimension)
                 primitive.ProcessingDimension = dftParameter.ProcessingDimension.Value;

@@ -2,7 +2,7 @@
  * Finds grey-level valleys in three stages per 2D plane, run through a composer that exists only
  * during ExecuteCore. First the input is smoothed with a second-order IIR filter of width Sigma
  * into an 8-bit buffer. Next the valley pass runs Valleys2d over every tile, writing a 16-bit
- * signed result into the output and a contour image into a temporary buffer, and it keeps the
+ * result into the output and a contour image into a temporary buffer, and it keeps the
  * largest gradient per pixel plane in curvMax. Finally the threshold pass runs ContourThreshold2d
  * on the contour and valley images, with a cut-off of curvMax times the Threshold fraction,
  * writing back into the output. The pass field tells Execute2d which stage to run.
@@ -157,9 +157,9 @@ namespace Zenlelio.Micro.Processing
 
         protected override void InitializeOutputImageDocumentOverride(ImageDocument referenceImageDocument, ImageDocument outputImageDocument)
         {
-            // The output is 16-bit signed, with three components when the reference image is
+            // The output is 16-bit, with three components when the reference image is
             // colour.
-            var pixelType = referenceImageDocument.PixelType.GetIsColor() ? PixelType._16sThreeComponentColor : PixelType._16sSingleComponentGrayScale;
+            var pixelType = referenceImageDocument.PixelType.GetIsColor() ? PixelType.Bgr48 : PixelType.Gray16;
 
             if (ImageAccessorSplitMode == ImageSubsetSplitMode.None)
             {
@@ -254,7 +254,7 @@ namespace Zenlelio.Micro.Processing
 
                     var function = new Valleys2d();
 
-                    outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType._16sSingleComponentGrayScale);
+                    outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.Gray16);
                     outputs2d[1].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.Gray8);
 
                     function.MaxGradient = curvMax[pixelPlane];
@@ -268,7 +268,7 @@ namespace Zenlelio.Micro.Processing
                 case Pass.Threshold:
 
                     var thershold = new ContourThreshold2d();
-                    outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType._16sSingleComponentGrayScale);
+                    outputs2d[0].Initialize(inputs2d[0].Width, inputs2d[0].Height, PixelType.Gray16);
 
                     // For example, with curvMax 40 and Threshold 0.25 the cut-off is 10; with the
                     // default Threshold of 0 it is 0.

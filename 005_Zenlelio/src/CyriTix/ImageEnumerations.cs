@@ -142,6 +142,9 @@ namespace CyriTix
         Unit = 293,
         // The dimension DyadicArithmeticBase names (W): no letter of the CZI dimensions
         W = 294,
+        // Names that callers of another version use (014 FusionTransform): no letter of the CZI dimensions
+        ProjectionX = 295,
+        ProjectionY = 296,
     }
 
     [Flags]

@@ -2002,6 +2002,10 @@ namespace CyriTix
                     return new Bgra32Pixel(pixel[0], pixel[1], pixel[2], pixel[3]);
                 case PixelType.Bgr48:
                     return new Bgr48Pixel(BitConverter.ToUInt16(pixel, 0), BitConverter.ToUInt16(pixel, 2), BitConverter.ToUInt16(pixel, 4));
+                case PixelType.Gray64ComplexFloat:
+                    return new Gray64ComplexFloatPixel(BitConverter.ToSingle(pixel, 0), BitConverter.ToSingle(pixel, 4));
+                case PixelType.Bgr192ComplexFloat:
+                    return new Bgr192ComplexFloatPixel(BitConverter.ToSingle(pixel, 0), BitConverter.ToSingle(pixel, 4), BitConverter.ToSingle(pixel, 8), BitConverter.ToSingle(pixel, 12), BitConverter.ToSingle(pixel, 16), BitConverter.ToSingle(pixel, 20));
                 default:
                     return "-";
             }

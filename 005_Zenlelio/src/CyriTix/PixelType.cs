@@ -59,5 +59,10 @@ namespace CyriTix
         Gray32Complex,
         // Names that callers of another version use
         RGB24 = 48,
+        Color48,
+        BGR111110,
+        BGR565,
+        BGRA1111,
+        BGR101010,
     }
 }

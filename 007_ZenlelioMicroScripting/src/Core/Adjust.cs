@@ -179,9 +179,9 @@ namespace Zenlelio.Micro.Scripting.Core
             }
             else
             {                
-                // The direct path always passes ChannelWeightMode.Rgb to the core method; the
-                // interactive branch sets no weight mode on the function object.
-                return new ZenImage(ZenProcessing.ProcessingCore.ColorBalance(input.Core, shadowsBlueToYellow, shadowsGreenToMagenta, shadowsRedToCyan, midtonesBlueToYellow, midtonesGreenToMagenta, midtonesRedToCyan, highlightsBlueToYellow, highlightsGreenToMagenta, highlightsRedToCyan,ChannelWeightMode.Rgb));
+                // The direct path leaves the core method's range level at its default, as the
+                // interactive branch leaves the function's.
+                return new ZenImage(ZenProcessing.ProcessingCore.ColorBalance(input.Core, shadowsBlueToYellow, shadowsGreenToMagenta, shadowsRedToCyan, midtonesBlueToYellow, midtonesGreenToMagenta, midtonesRedToCyan, highlightsBlueToYellow, highlightsGreenToMagenta, highlightsRedToCyan));
             }
         }
 

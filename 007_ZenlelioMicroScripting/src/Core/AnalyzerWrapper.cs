@@ -471,7 +471,7 @@ namespace Zenlelio.Micro.Scripting.Core
             // This check runs after the event and fields are reset but before any subscription or
             // wizard, so a throw here leaves nothing pending.
             if (imageAnalysisSetting.AnalysisStepCollection.ExistInteractiveSegmentationStep &&
-                imageAnalysisSetting.TilingMode != ImageAnalysisTilingMode.Off)
+                imageAnalysisSetting.TilingMode != ImageAnalysisTilingMode.NoTiling)
             {
                 // Interactive image analysis doesn't work with tiling mode.
                 const string key = "ImageAnalysisWizard_InteractiveAnalysisNoTiling";
@@ -758,9 +758,9 @@ namespace Zenlelio.Micro.Scripting.Core
             // Remove registration to Closed event again:
             ApplicationContext.Current.WizardClosed -= StartWizard_Closed;
 
-            // Only a Finish result calls Copy on the original setting with the edited clone; any
+            // Only a SaveYes result calls Copy on the original setting with the edited clone; any
             // other result drops the clone.
-            if (this.wizardParameter != null && this.wizardParameter.WizardResult == WizardResult.Finish)
+            if (this.wizardParameter != null && this.wizardParameter.WizardResult == WizardResult.SaveYes)
             {
                 this.imageAnalysisSettingOld.Copy(this.imageAnalysisSettingChanged);
             }
@@ -788,17 +788,17 @@ namespace Zenlelio.Micro.Scripting.Core
                 // The using block restores the cursor when it exits, even if the analyzer throws.
                 using (new OverrideCursor(Cursors.Wait))
                 {
-                    // With an interactive step the analyzer runs in InteractiveDisplay mode;
-                    // without one it runs Segment, Measure and Analyze combined as flags.
+                    // With an interactive step the analyzer segments only; without one it
+                    // segments and measures.
                     if (this.wizardParameter.HasInteractiveStep)
                     {
                         RunAnalyzer.Run(
                             this.wizardParameter.ImageDocument,
                             this.wizardParameter.MaskImageDocument,
                             this.wizardParameter.ImageAnalysisSetting,
-                            AnalyzerModes.InteractiveDisplay,
-                            RunAnalyzer.RunAnalyzerProcessingMode.Process,
-                            AnalyzerResultSinkType.Default,
+                            AnalyzerModes.SegmentOnly,
+                            RunAnalyzer.RunAnalyzerProcessingMode.SynchronousWithViewerActivate,
+                            AnalyzerResultSinkType.Embed,
                             this.wizardParameter.RunAnalyzerCallback);
                     }
                     else
@@ -807,9 +807,9 @@ namespace Zenlelio.Micro.Scripting.Core
                             this.wizardParameter.ImageDocument,
                             this.wizardParameter.MaskImageDocument,
                             this.wizardParameter.ImageAnalysisSetting,
-                            AnalyzerModes.Segment | AnalyzerModes.Measure | AnalyzerModes.Analyze,
-                            RunAnalyzer.RunAnalyzerProcessingMode.Process,
-                            AnalyzerResultSinkType.Default,
+                            AnalyzerModes.SegmentAndMeasure,
+                            RunAnalyzer.RunAnalyzerProcessingMode.SynchronousWithViewerActivate,
+                            AnalyzerResultSinkType.Embed,
                             this.wizardParameter.RunAnalyzerCallback);
                     }
                 }

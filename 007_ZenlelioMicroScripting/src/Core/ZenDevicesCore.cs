@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Scripting.Core
         public void ApplyHardwareSetting(ZenHardwareSetting hardwareSetting)
         {
             HardwareSetting setting = hardwareSetting.Core.GetAsShortenedHardwareSetting();
-            ApplyParametersFunction function = new ApplyParametersFunction(setting.GetActualParameterGroup(), "Scripting_ApplyHardwareSetting");
+            ApplyParametersFunction function = new ApplyParametersFunction(setting.ParameterCollections, "Scripting_ApplyHardwareSetting");
             function.StopComponentId = Core.ComponentId;
             function.ExecuteAsync();
             // WaitOne(10) returns false while the function is still running, so the loop polls

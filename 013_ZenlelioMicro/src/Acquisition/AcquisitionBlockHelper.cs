@@ -211,7 +211,12 @@ namespace Zenlelio.Micro.Acquisition
                 .Where(p => p.Key.Name == name && baseType.IsAssignableFrom(p.Value))
                 .ToList();
 
-            Type type = candidates.Where(p => p.Key.IsValidFor(context)).Select(p => p.Value).FirstOrDefault();
+            // Where the engine's class derives from the model class of the same name and both are
+            // valid here (BleachingData from BleachingSetup, registered for all contexts), the
+            // engine's class is the one meant.
+            Type type = candidates.Where(p => p.Key.IsValidFor(context)).Select(p => p.Value)
+                .OrderByDescending(t => candidates.Count(c => c.Value != t && c.Value.IsAssignableFrom(t)))
+                .FirstOrDefault();
             if ((type == null) && (context != ExperimentBlockAttribute.ContextMode.General))
             {
                 type = candidates.Where(p => p.Key.IsValidFor(ExperimentBlockAttribute.ContextMode.General)).Select(p => p.Value).FirstOrDefault();
@@ -258,14 +263,29 @@ namespace Zenlelio.Micro.Acquisition
 
                     registeredTypes = types
                         .Where(t => t.IsClass && !t.IsAbstract)
-                        .SelectMany(t => t.GetCustomAttributes(typeof(ExperimentBlockAttribute), false)
-                            .Cast<ExperimentBlockAttribute>()
+                        .SelectMany(t => GetBlockAttributes(t)
                             .Where(a => !string.IsNullOrEmpty(a.Name))
                             .Select(a => new KeyValuePair<ExperimentBlockAttribute, Type>(a, t)))
                         .ToList();
                 }
 
                 return registeredTypes;
+            }
+        }
+
+        /// <summary>
+        /// The block attributes of a type. A type with another attribute from an assembly that is
+        /// absent here (WPF under Mono) can't list its attributes: it registers no block.
+        /// </summary>
+        private static IEnumerable<ExperimentBlockAttribute> GetBlockAttributes(Type type)
+        {
+            try
+            {
+                return type.GetCustomAttributes(typeof(ExperimentBlockAttribute), false).Cast<ExperimentBlockAttribute>().ToList();
+            }
+            catch (Exception ex) when (ex is System.IO.FileNotFoundException || ex is TypeLoadException)
+            {
+                return Enumerable.Empty<ExperimentBlockAttribute>();
             }
         }
     }

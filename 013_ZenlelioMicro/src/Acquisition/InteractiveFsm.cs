@@ -296,7 +296,7 @@ namespace Zenlelio.Micro.Acquisition
                     // Rücksprung auf das Parent Fsm
                     if (this.storedFsmData != null && this.storedFsmData.Parent != null)
                     {
-                        this.storedFsmData.Parent.Trigger(this.storedFsmData.ParentExpectedFinishedTrigger, this.storedFsmData);
+                        ((IFsm<T>)this.storedFsmData.Parent).Trigger(this.storedFsmData.ParentExpectedFinishedTrigger, this.storedFsmData);
                     }                        
                     else
                         log.Error("InteractiveFsm: ActionHandlerStateMoveToPosOnEntry - no parent fsm data");
@@ -310,7 +310,7 @@ namespace Zenlelio.Micro.Acquisition
                 // Rücksprung auf das Parent Fsm
                 if (this.storedFsmData != null && this.storedFsmData.Parent != null)
                 {
-                    this.storedFsmData.Parent.Trigger(this.eventError, this.storedFsmData);
+                    ((IFsm<T>)this.storedFsmData.Parent).Trigger(this.eventError, this.storedFsmData);
                 }
                 else
                     log.Error("InteractiveFsm: ActionHandlerStateMoveToPosOnEntry - no parent fsm data");
@@ -406,7 +406,7 @@ namespace Zenlelio.Micro.Acquisition
                     // Rücksprung auf das Parent Fsm
                     if (this.storedFsmData != null && this.storedFsmData.Parent != null)
                     {
-                        this.storedFsmData.Parent.Trigger(storedFsmData.ParentExpectedFinishedTrigger, this.storedFsmData);
+                        ((IFsm<T>)this.storedFsmData.Parent).Trigger(storedFsmData.ParentExpectedFinishedTrigger, this.storedFsmData);
                     }
                     else
                     {
@@ -427,7 +427,7 @@ namespace Zenlelio.Micro.Acquisition
                     // Rücksprung auf das Parent Fsm
                     if (this.storedFsmData != null && this.storedFsmData.Parent != null)
                     {
-                        this.storedFsmData.Parent.Trigger(storedFsmData.ParentExpectedFinishedTrigger, this.storedFsmData);
+                        ((IFsm<T>)this.storedFsmData.Parent).Trigger(storedFsmData.ParentExpectedFinishedTrigger, this.storedFsmData);
                     }
                     else
                     {
@@ -464,7 +464,7 @@ namespace Zenlelio.Micro.Acquisition
                 // Rücksprung auf das Parent Fsm
                 if (this.storedFsmData != null && this.storedFsmData.Parent != null)
                 {
-                    this.storedFsmData.Parent.Trigger(this.storedFsmData.ParentExpectedFinishedTrigger, this.storedFsmData);
+                    ((IFsm<T>)this.storedFsmData.Parent).Trigger(this.storedFsmData.ParentExpectedFinishedTrigger, this.storedFsmData);
                 }
                 else
                 {
@@ -534,7 +534,7 @@ namespace Zenlelio.Micro.Acquisition
             // Rücksprung auf das Parent Fsm
             if (this.storedFsmData != null && this.storedFsmData.Parent != null)
             {
-                this.storedFsmData.Parent.Trigger(evt, this.storedFsmData);
+                ((IFsm<T>)this.storedFsmData.Parent).Trigger(evt, this.storedFsmData);
             }
             else
             {

@@ -28,9 +28,9 @@ namespace Zenlelio.Micro.Acquisition
     /// </summary>
     public PhysiologyDefinitionDocument(ImageDocument document)
     {
-      // Image data and static info are copied from the given document first; the type, tracking
+      // Image data and metadata are copied from the given document first; the type, tracking
       // flag and name are set afterwards, so these are the values the new document ends with.
-      this.InitializeFrom(document, ImageInitializeModes.ImageData | ImageInitializeModes.StaticInfo);
+      this.InitializeFrom(document, ImageInitializeModes.All);
 
       SetDocumentType("PhysiologyDefinition");
 

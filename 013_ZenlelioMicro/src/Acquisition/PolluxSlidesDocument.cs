@@ -12,7 +12,7 @@ namespace Zenlelio.Micro.Acquisition
   /// <summary>
   /// Holds infos about mounted slides for the Polluxx FW
   /// </summary>
-  public class PolluxSlidesDocument : DocumentBase
+  public partial class PolluxSlidesDocument : DocumentBase
   {
     #region Data
 

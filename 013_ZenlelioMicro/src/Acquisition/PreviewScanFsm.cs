@@ -241,7 +241,7 @@ namespace Zenlelio.Micro.Acquisition
 			this.StateChanged += new EventHandler<StateChangedEventArgs>(this.Fsm_StateChanged);
 			this.Name = "PreviewScanFsm";
 			//transitions
-			this.AddTransition(base.StartState, FsmEvent.NoEvent,			 null, StateIdle);
+			this.AddTransition(StartState, FsmEvent.NoEvent,			 null, StateIdle);
 			// A stop from Idle, Stopped or Finished always ends in Finished, and a finished
 			// machine can be restarted with eventStartPreviewScan, which re-enters GetJobData.
 			this.AddTransition(StateIdle, eventStop,						 null, StateFinished);
@@ -390,7 +390,7 @@ namespace Zenlelio.Micro.Acquisition
 		/// </summary>
 		public bool IsIdle()
 		{
-			return (this.CurrentState == this.StateIdle || this.CurrentState == this.StartState);
+			return (this.CurrentState == this.StateIdle || this.CurrentState == StartState);
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "1")]
@@ -460,7 +460,7 @@ namespace Zenlelio.Micro.Acquisition
 				{
 					//Shading for preview and prescan differ because of different samplsing lateral in low energy
 					//Caused by different NA that results from oversampling in scan/focus
-					string folderName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationUserData);
+					string folderName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationDataUser);
 					// Reference files are kept in a shared subfolder of the common application
 					// data folder, which is created on first use.
 					string filePath = Path.Combine(folderName, "PrescanShadingDefinition");
@@ -707,7 +707,7 @@ namespace Zenlelio.Micro.Acquisition
 			// without a parent the machine simply stays in Finished.
 			if (fsmParent != null)
 			{
-				fsmParent.Trigger(this.eventFinished, finalData);
+				((IFsm<T>)fsmParent).Trigger(this.eventFinished, finalData);
 			}
 		}
 

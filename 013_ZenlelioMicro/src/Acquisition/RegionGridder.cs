@@ -117,10 +117,10 @@ namespace Zenlelio.Micro.Acquisition
                             GridItem graphicElement = Array.Find(gItems, x => x.ID.ToString(CultureInfo.InvariantCulture).Equals(id));
                             if (graphicElement != null)
                             {
-                                // CustomText gets the number alone, while "-number" is appended to
+                                // The custom text gets the number alone, while "-number" is appended to
                                 // the existing Name, so a region named "A" in third place becomes
                                 // "A-3".
-                                graphicElement.graphicElement.CustomText = counter.ToString();
+                                graphicElement.graphicElement.EnableAndReturnCustomText(true).TextFormat = counter.ToString();
                                 graphicElement.graphicElement.Name += "-" + counter.ToString();
                                 annotationLayer.Elements.Add(graphicElement.graphicElement);
                                 counter++;

@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Acquisition
             this.Name = "ScanFsm";
 
             // transitions
-            this.AddTransition(this.StartState, FsmEvent.NoEvent, null, this.StateIdle);
+            this.AddTransition(StartState, FsmEvent.NoEvent, null, this.StateIdle);
             // Idle and Finished both accept eventStartScan, so a finished machine can start the
             // next job without being restarted. Stopped only leads on to Finished.
             this.AddTransition(this.StateIdle, this.eventStartScan, null, this.StateGetJobData);

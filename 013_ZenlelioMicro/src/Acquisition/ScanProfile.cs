@@ -2015,7 +2015,7 @@ namespace Zenlelio.Micro.Acquisition
                     // always replaces the filter's plane below; the hint tells the filter whether
                     // to stitch as fluorescence or brightfield.
                     int referenceChannel = HardwareExperimentFactory.DetermineStitchingReferenceChannelIndex(acquisitionBlock);
-                    referencePlane.Add(new DimensionPositionCombination(ImageDimension.C, referenceChannel, IsFluorescense ? StitchingMethodHint.Fluorescence : StitchingMethodHint.Brightfield));
+                    referencePlane.Add(new DimensionPositionCombination(ImageDimension.C, referenceChannel, IsFluorescense ? StitchingMethodHint.MostlyBlack : StitchingMethodHint.BrightField));
                     if (referencePlane.Count > 0)
                     {
                         stitchingFilter.ReferencePlane = referencePlane;
@@ -2060,7 +2060,7 @@ namespace Zenlelio.Micro.Acquisition
                                 // One active channel whose contrast method is neither Brightfield
                                 // nor Dic is enough to fill empty pyramid areas with black;
                                 // otherwise they are filled with white.
-                                if (contrastMethods != ContrastManagerContrastMethods.Brightfield && contrastMethods != ContrastManagerContrastMethods.Dic)
+                                if (contrastMethods != ContrastManagerContrastMethods.TransmittedLightBrightfield && contrastMethods != ContrastManagerContrastMethods.TransmittedLightDIC)
                                 {
                                     hasDarkBackgroundChannel = true;
                                 }
@@ -2068,7 +2068,7 @@ namespace Zenlelio.Micro.Acquisition
                         }
                     }
 
-                    pyramidFilter.BackgroundFillMethod = hasDarkBackgroundChannel ? BackgroundFillType.Black : BackgroundFillType.White;
+                    pyramidFilter.BackgroundFillMethod = hasDarkBackgroundChannel ? BackgroundFillType.FillBlack : BackgroundFillType.FillWhite;
                     if (log.IsDebugEnabled)
                     {
                         log.Debug("EnsureScanProcessingGraph(): Pyramid enabled");

@@ -1959,7 +1959,7 @@ namespace Zenlelio.Micro.Acquisition {
                 {
                     // The PreScanSetting writes its data first. The hole-array values are then
                     // added to the same node, which is where LoadFromXml looks for them.
-                    tissueDetectionSettings.SaveToXml(settings);
+                    ((IXPersistable)tissueDetectionSettings).SaveToXml(settings);
                     //Hole Array Mode
                     settings.SetElementValue("TissueDetectionElementType", elementType.GetInvariantStringFromEnum());
                     settings.AddElementValue("Radius", radius);
@@ -2214,9 +2214,9 @@ namespace Zenlelio.Micro.Acquisition {
         /// </summary>
         private void SetEdfDefaultValues() {
             if (!isFluorescense) { // Default EDF settings for brightfield acquisition
-                // For brightfield the defaults are StandardVariance with smoothing 3 and length
+                // For brightfield the defaults are Variance with smoothing 3 and length
                 // scale 3.
-                Edf_Method = ExtendedFocusMethod.StandardVariance;  //best match between processing time a focal layers for z-stack fusion
+                Edf_Method = ExtendedFocusMethod.Variance;  //best match between processing time a focal layers for z-stack fusion
                 Edf_Smoothing = 3;
                 Edf_LengthScale = 3;
             } else { // Default EDF settings for fluorescence sample acquisition

@@ -18,6 +18,9 @@ namespace Zenlelio.Micro.Acquisition
         /// <summary>
         /// Prescan- on prescan images (low resolution)
         /// </summary>
-        Prescan
+        Prescan,
+
+        // The name the slide scanner's scan profile (of another version) uses for no threshold base
+        None
     }
 }

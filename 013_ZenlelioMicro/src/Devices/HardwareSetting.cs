@@ -89,9 +89,20 @@ namespace Zenlelio.Micro.Devices
             this.ParameterCollections.Add(id, parameter);
         }
 
+        /// <summary>
+        /// Adds the collection itself (the caller may go on filling it); one of the same id already
+        /// in the setting takes its values instead.
+        /// </summary>
         public void Add(ParameterCollection parameters)
         {
-            this.ParameterCollections.Merge(parameters);
+            if (this.ParameterCollections.Contains(parameters.Id))
+            {
+                this.ParameterCollections.Merge(parameters);
+            }
+            else
+            {
+                this.ParameterCollections.Add(parameters);
+            }
         }
 
         /// <summary>

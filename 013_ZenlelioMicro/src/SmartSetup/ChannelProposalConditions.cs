@@ -138,10 +138,10 @@ namespace Zenlelio.Micro.SmartSetup
             // The laser is taken from the head of the illumination path's leaf node; only the two
             // shown LaserLine types are handled, and any other device gives false.
             Zenlelio.Micro.Devices.LightPathDevice device = proposal.IlluminationPath.Leaf.Head;
-            if (device is Zenlelio.Micro.Devices.Mtb.LaserLine)
+            if (device is Zenlelio.Micro.Devices.LaserLine)
             {
-              Zenlelio.Micro.Devices.Mtb.LaserLine laserLine = proposal.IlluminationPath.Leaf.Head as Zenlelio.Micro.Devices.Mtb.LaserLine;
-              Zenlelio.Micro.Devices.Mtb.LaserLineConfiguration laserLineConfig = laserLine.Configuration;
+              Zenlelio.Micro.Devices.LaserLine laserLine = proposal.IlluminationPath.Leaf.Head as Zenlelio.Micro.Devices.LaserLine;
+              Zenlelio.Micro.Devices.LaserLineConfiguration laserLineConfig = laserLine.Configuration;
               // Both laser line types expose Wavelength on their configuration, so the rest of the
               // test does not depend on which one was found.
               wl = laserLineConfig.Wavelength;
@@ -218,7 +218,7 @@ namespace Zenlelio.Micro.SmartSetup
             }
             // The final answer comes from the stand's own HasFlag check with the characteristic
             // string.
-            return config.Stand.HasFlag(standCharacteristic);
+            return config.Stand.HasFlag((System.Enum)System.Enum.Parse(typeof(Zenlelio.Micro.Devices.StandCharacteristic), standCharacteristic));
           },
           new RuleVariable("StandCharacteristic", Zenlelio.Micro.Devices.StandCharacteristic.Standard)
           );

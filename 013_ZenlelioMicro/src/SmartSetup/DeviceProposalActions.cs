@@ -359,7 +359,7 @@ namespace Zenlelio.Micro.SmartSetup
         (action, proposal) =>
         {
           // Same parameters as the LED action, but Device is cast to
-          // Zenlelio.Micro.Devices.Mtb.LaserLine; the RT action below casts to the MtbRt class
+          // Zenlelio.Micro.Devices.LaserLine; the RT action below casts to the MtbRt class
           // instead.
           Zenlelio.Micro.Devices.LaserLine device = proposal.Device as Zenlelio.Micro.Devices.LaserLine;
           ParameterCollection parameters = new ParameterCollection(device.ComponentId);

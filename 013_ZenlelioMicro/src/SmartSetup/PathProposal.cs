@@ -700,7 +700,7 @@ namespace Zenlelio.Micro.SmartSetup
             LightPathDevice head = leaf.Head;
             // The two laser line types come from different namespaces, and the head device's type
             // decides which configuration supplies the native spectrum.
-            bool isSolitaryLaserLinePath = head as Zenlelio.Micro.Devices.Mtb.LaserLine != null;
+            bool isSolitaryLaserLinePath = head as Zenlelio.Micro.Devices.LaserLine != null && head as Zenlelio.Micro.Devices.MtbRt.LaserLine == null;
             bool isCascadedLaserLinePath = head as Zenlelio.Micro.Devices.MtbRt.LaserLine != null;
             bool isCameraPath = head as Camera != null;
 
@@ -708,7 +708,7 @@ namespace Zenlelio.Micro.SmartSetup
             {
                 if (isSolitaryLaserLinePath)    // laser line has always only a solitary light path
                 {
-                    Zenlelio.Micro.Devices.Mtb.LaserLine laserLine = head as Zenlelio.Micro.Devices.Mtb.LaserLine;
+                    Zenlelio.Micro.Devices.LaserLine laserLine = head as Zenlelio.Micro.Devices.LaserLine;
 
                     // The consecutive spectrum is the path's cumulated transmission multiplied by
                     // the dye's excitation spectrum. The native spectrum is the laser line

@@ -294,9 +294,9 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="proposal">The proposal.</param>
         private static void TurnOnLaserLineBeforePathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
-            // Requires the leaf's ReferenceDevice to be a Devices.Mtb.LaserLine; otherwise it
+            // Requires the leaf's ReferenceDevice to be a Devices.LaserLine; otherwise it
             // follows the LED handler step for step, including the inclusive threshold test.
-            var laserLine = proposal.Leaf.ReferenceDevice as Devices.Mtb.LaserLine;
+            var laserLine = proposal.Leaf.ReferenceDevice as Devices.LaserLine;
 
             var maxIntensity = laserLine.Configuration.MaxPosition;
 
@@ -382,9 +382,9 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="proposal">The proposal.</param>
         private static void TurnOffLaserLineAfterPathHandler(RuleAction<PathProposal> action, PathProposal proposal)
         {
-            // Requires a Devices.Mtb.LaserLine at Leaf.Head; the off parameters match the LED
+            // Requires a Devices.LaserLine at Leaf.Head; the off parameters match the LED
             // handler's.
-            var laserLine = proposal.Leaf.Head as Devices.Mtb.LaserLine;
+            var laserLine = proposal.Leaf.Head as Devices.LaserLine;
 
             proposal.AddAfterParameter(laserLine.ComponentId.Id, new Parameter("IsEnabled", false));
 

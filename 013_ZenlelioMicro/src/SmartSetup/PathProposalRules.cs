@@ -1542,7 +1542,7 @@ namespace Zenlelio.Micro.SmartSetup
           ),
           new RuleVariable(
             PathProposalActions.ParameterContrastTypes,
-            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.Phase)
+            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.AllTLPhase)
             ))
       });
       // DIC also requires CondenserContrastChanger and registers that node's
@@ -1562,7 +1562,7 @@ namespace Zenlelio.Micro.SmartSetup
           ),
           new RuleVariable(
             PathProposalActions.ParameterContrastTypes,
-            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.DifferentialInterferenceContrast)
+            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.AllTLDIC)
             ))
       });
       // No predicate: TransmittedLightPolarization is added as a plain contrast type for every
@@ -1808,7 +1808,7 @@ namespace Zenlelio.Micro.SmartSetup
           ),
           new RuleVariable(
             PathProposalActions.ParameterContrastTypes,
-            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.Phase)
+            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.AllTLPhase)
             ))
       });
       // Requires both changers, each already listing DifferentialInterferenceContrast. Only then
@@ -1834,7 +1834,7 @@ namespace Zenlelio.Micro.SmartSetup
             ),
             new RuleVariable(
               PathProposalConditions.ParameterContrastTypes,
-              PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.DifferentialInterferenceContrast)
+              PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.AllTLDIC)
             )),
           Conditions.Create(PathProposalConditions.HasNodeContrastMethods,
             new RuleVariable(
@@ -1843,7 +1843,7 @@ namespace Zenlelio.Micro.SmartSetup
             ),
             new RuleVariable(
               PathProposalConditions.ParameterContrastTypes,
-              PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.DifferentialInterferenceContrast)
+              PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.AllTLDIC)
             ))
         }),
         Consequent = Actions.CreateContext(PathProposalActions.AddNodeContrastMethods,
@@ -1853,7 +1853,7 @@ namespace Zenlelio.Micro.SmartSetup
           ),
           new RuleVariable(
             PathProposalActions.ParameterContrastTypes,
-            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.DifferentialInterferenceContrast)
+            PropertyConverter.GetInvariantStringFromEnum(ContrastTypes.AllTLDIC)
             ))
       });
       // When ReflectorChanger is present, registers its TransmittedLightPolarization node methods.

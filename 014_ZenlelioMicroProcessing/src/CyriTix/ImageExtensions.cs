@@ -33,7 +33,7 @@ namespace CyriTix
             // The job manager does not see this function, input data is kept, and the inputs are
             // not forced to uniformity; thisDocument is the first input and the others follow in
             // the order given.
-            var function = new Processing.Concatenate
+            var function = new Zenlelio.Micro.Processing.Concatenate
             {
                 IsJobmanagerVisible = false,
                 ConcatenateDimension = dimension,
@@ -62,7 +62,7 @@ namespace CyriTix
                 ProcessingExceptionHelper.ThrowIfFaulted("ConcatenateSubblocks", function);
             }
 
-            return function.Output;
+            return (ImageDocument)function.Output;
         }
 
         /// <summary>

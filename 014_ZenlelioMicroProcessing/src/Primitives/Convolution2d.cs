@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // Enum members are compared by underlying value, so every mode declared before
       // ParsevalsTheorem gets the clamp, and ParsevalsTheorem and later modes keep their bounds.
-      if (this.Normalization < FourierNormalization.ParsevalsTheorem)
+      if (this.Normalization < FTNormalization.OneOverSqrtN)
       {
         // The clamp writes back to the properties, so it persists after the call; for example
         // NormMin -0.5 and NormMax 2 become 0 and 2.

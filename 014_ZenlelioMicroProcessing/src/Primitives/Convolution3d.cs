@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     {
       // The enum is compared by its ordering, so modes from ParsevalsTheorem onward skip the clamp
       // and keep negative bounds.
-      if (this.Normalization < FourierNormalization.ParsevalsTheorem)
+      if (this.Normalization < FTNormalization.OneOverSqrtN)
       {
         // Math.Max keeps non-negative values and lifts negative ones to zero, for example -3
         // becomes 0 and 1.5 stays 1.5, and the result is stored back on the instance.

@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Analyzing
             }
             // The document is reinitialized on every call, so a reused one takes the new pixel
             // type and size, for example 512x512 replacing 256x256.
-            imageDoc.Initialize(image.PixelType, new SubsetBounds(image.Width, image.Height), null);
+            imageDoc.Initialize(image.PixelType, new SubsetBounds(image.Width, image.Height));
 
 
             collX = imageDoc.CreateAccessor().Split2d();

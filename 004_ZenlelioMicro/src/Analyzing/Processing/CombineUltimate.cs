@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
             foreach (var currentChannelSetting in outputImageDocument.Metadata.DisplaySetting.Channels)
             {
-                // Every output channel gets the Purple colour mode, whatever the reference's
+                // Every output channel gets the Color colour mode, whatever the reference's
                 // display settings were.
                 currentChannelSetting.ColorMode = ChannelColorModes.Color;
             }

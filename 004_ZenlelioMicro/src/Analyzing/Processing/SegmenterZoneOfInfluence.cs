@@ -245,7 +245,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 Regions2d rs = ap.RegionsCollection[0];
                 Image2d imLabelMarker = this.AnalyzerData.AddImage("imLabelMarker", PixelType.Gray8);
                 Image2d imDist = this.AnalyzerData.AddImage("imDist", PixelType.Gray8);
-                Image2d imDist16 = this.AnalyzerData.AddImage("imDist16", PixelType._16sSingleComponentGrayScale);
+                Image2d imDist16 = this.AnalyzerData.AddImage("imDist16", PixelType.Gray16);
                 Image2d imLabelRing = this.AnalyzerData.AddImage("imLabelRing", PixelType.Gray8);
 
                 // Inflating by one pixel lets the fills also cover the border pixels that the

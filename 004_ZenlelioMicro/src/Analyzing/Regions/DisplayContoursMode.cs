@@ -17,6 +17,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
     InnerUnique,
     OuterUnique,
     InnerUniqueColor,
-    OuterUniqueColor
+    OuterUniqueColor,
+    Embedded
   }
 }

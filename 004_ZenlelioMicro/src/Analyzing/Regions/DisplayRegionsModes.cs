@@ -24,6 +24,9 @@ namespace Zenlelio.Micro.Analyzing.Regions
     DensConstantMix = 15,
     FeatureUnique = 16,
     AddClass = 17,
-    UniqueColor = 18
+    UniqueColor = 18,
+    // Names that callers of another version combine as flags: distinct bits above the values
+    Contours = 32,
+    OverlayInputImage = 64
   }
 }

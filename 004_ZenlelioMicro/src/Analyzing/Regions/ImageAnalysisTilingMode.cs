@@ -11,6 +11,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
     NoTiling,
     TilingDefault,
     Tiling,
-    AutoTiling
+    AutoTiling,
+    // Names that callers of another version use
+    NotilingApproximate,
+    EquallySpatialTiling,
+    ManualSpatialTiling
   }
 }

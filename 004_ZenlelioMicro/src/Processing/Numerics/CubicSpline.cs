@@ -321,7 +321,7 @@ namespace Zenlelio.Micro.Processing.Numerics
         /// samples: row i holds the value, first, second and third derivative of the cubic on
         /// [fx[i], fx[i+1]] at fx[i]; the last row continues the last interval's cubic.
         /// </summary>
-        private static double[][] CalculateCubicSplines(double[] fx, double[] fy)
+        internal static double[][] CalculateCubicSplines(double[] fx, double[] fy)
         {
             int n = Math.Min(fx.Length, fy.Length);
             double[][] result = new double[n][];

@@ -15,7 +15,7 @@ namespace Zenlelio.Micro.Processing.Numerics
     /// <summary>
     /// Provides routines for finding a function's minimum or maximum.
     /// </summary>
-    public class Optimizer
+    public partial class Optimizer
     {
         /// <summary>
         /// Caps Brent's loop; when the cap is reached Brent returns its current best point and
@@ -283,6 +283,10 @@ namespace Zenlelio.Micro.Processing.Numerics
 
                 case Optimization.SimulatedAnnealing:
                     Anneal(ax, bx, cx, out result[0], out result[1], par);
+                    break;
+
+                case Optimization.Hooke:
+                    Hooke(ax, bx, cx, out result[0], out result[1], par);
                     break;
             }
 

@@ -105,10 +105,11 @@ namespace Zenlelio.Micro.Processing.Primitives
             switch (FusionMethod)
             {
                 case ProjectionMethod.Average:
-                  // The weight volume is integer and matches the output box, and it is disposed
-                  // when averaging ends.
+                  // The weight volume holds one float per voxel (the weight sum the average
+                  // kernel reads and writes) and matches the output box, and it is disposed when
+                  // averaging ends.
                   using (Image3d weights = new Image3d(BlockContext.OutputBox.Width, BlockContext.OutputBox.Height, BlockContext.OutputBox.Depth,
-                                                       PixelType.Integer, Image3dBorder.Empty))
+                                                       PixelType.Gray32Float, Image3dBorder.Empty))
                   using (new ImageDataLock(OutputArray))
                   using (new ImageDataLock(weights))
                   {

@@ -42,13 +42,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             // X swaps move whole pixels of this many bytes, while Y swaps move whole rows of width
             // times this size.
             var elementSize = inputData.PixelType.GetBytesPerPixel();
-            // Dim1D swaps only along x and Dim2D only along y; MultiDim matches no branch and does
-            // no copying.
-            if (TilingDimension == ProcessingDimensions.Dim1D)
+            // X swaps only along x and Y only along y (the passes of a tiled run); both together
+            // swap both ways; any other value (Z, None) matches no branch and does no copying.
+            if (TilingDimension == ProcessingDimensions.X)
                 SwapX((byte**)(void*)inputData.dataLines, (byte**)(void*)outputData.dataLines, elementSize, width, height);
-            else if (TilingDimension == ProcessingDimensions.XY)
+            else if (TilingDimension == ProcessingDimensions.Y)
                 SwapY((byte**)(void*)inputData.dataLines, (byte**)(void*)outputData.dataLines, width * elementSize, height);
-            else if (TilingDimension != ProcessingDimensions.MultiDim)
+            else if ((TilingDimension & ProcessingDimensions.XY) == ProcessingDimensions.XY)
             {
                 SwapX((byte**)(void*)inputData.dataLines, (byte**)(void*)outputData.dataLines, elementSize, width, height);
                 // The combined case first writes the x swap into the output, then swaps rows of

@@ -1147,7 +1147,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     }
                 // Each complex pixel is first reduced to one float by Abs(), and every pass then
                 // works on those floats exactly as in the float case.
-                case PixelType.GrayComplex128:
+                case PixelType.Gray64ComplexFloat:
                     {
                         // The pointers step by whole Gray64ComplexFloatPixel elements, while
                         // imageSize comes from GetBytesPerPixel of channel 0, so both must
@@ -1479,7 +1479,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             return pixelType == PixelType.Gray8 ||
                 pixelType == PixelType.Gray16 ||
                 pixelType == PixelType.Gray32Float ||
-                pixelType == PixelType.GrayComplex128;
+                pixelType == PixelType.Gray64ComplexFloat;
         }
 
         /// <summary>

@@ -363,7 +363,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // disposed when the timing ends.
             using (Image2d test = GenerateTestChirp(kind, width, height))
             {
-                ProcessingDimensions processingDimension = ProcessingDimensions.Dim1D;
+                ProcessingDimensions processingDimension = ProcessingDimensions.X;
                 // For complex-to-complex the axes are swapped, so the length under test becomes
                 // the column count, and the test instead runs as a 2D real-to-complex transform.
                 if (kind == FourierTransformMode.ComplexToComplex)

@@ -66,8 +66,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             // processing dimensions go to it, so it never acts along Z.
             Spectrum2d spectrum2d = new Spectrum2d();
             spectrum2d.IsComplexTransform = IsComplexTransform;
-            spectrum2d.TilingDimension = TilingDimension & ProcessingDimensions.Planar;
-            spectrum2d.ProcessingDimension = ProcessingDimension & ProcessingDimensions.Planar;
+            spectrum2d.TilingDimension = TilingDimension & ProcessingDimensions.XY;
+            spectrum2d.ProcessingDimension = ProcessingDimension & ProcessingDimensions.XY;
             spectrum2d.Mode = Mode;
             spectrum2d.TileContext = BlockContext.GetTileContext();
             spectrum2d.ZeroFrequency = ZeroFrequency;
@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             spectrum2d.ProcessingDimension = ProcessingDimension;
             if (ProcessingDimension == ProcessingDimensions.Z)
                 return spectrum2d.GetZeroFrequency(planes[0]);
-            spectrum2d.ProcessingDimension = (ProcessingDimension & ProcessingDimensions.Planar);
+            spectrum2d.ProcessingDimension = (ProcessingDimension & ProcessingDimensions.XY);
             // Starts at float.MinValue so that the first plane always replaces it. Green and red
             // are used only for colour data.
             float maxReal = float.MinValue;

@@ -41,5 +41,6 @@ namespace CyriTix.Primitives
         ZeroFluxNeumann,
         Reflect101,
         ImageSize,
+        Padding,
     }
 }

@@ -101,6 +101,7 @@ namespace CyriTix.Primitives
         Tiling,
         UsePreferredTileSize,
         DataBorder,
-        Size
+        Size,
+        Padding
     }
 }

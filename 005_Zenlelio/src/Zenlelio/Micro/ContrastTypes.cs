@@ -64,6 +64,13 @@ namespace Zenlelio.Micro
 		RCP = 1L << 48,
 		LmP = 1L << 49,
 		LumOnly = 1L << 50,
+		// Contrast methods that the smart setup's path rules (013) of another version name
+		Fluorescence = 1L << 51,
+		RecticularOrRaster = 1L << 52,
+		FlatPolarizedInterferenceContrast = 1L << 53,
+		RelativeShearEffect = 1L << 54,
+		// The contrast type of a channel without fluorescence that 013's camera experiments name
+		NonFluorescence = 1L << 55,
 		/// <summary>
 		/// Group masks; test membership with (value &amp; AllTLPhase) != 0.
 		/// </summary>

@@ -134,6 +134,20 @@ namespace Zenlelio.Micro
         }
 
         /// <summary>
+        /// Removes the items that hold the given enum value (choices a function leaves out).
+        /// </summary>
+        public void RemoveByEnum(Enum value)
+        {
+            for (int i = Count - 1; i >= 0; i--)
+            {
+                if (this[i] != null && Equals(this[i].Value, value))
+                {
+                    RemoveAt(i);
+                }
+            }
+        }
+
+        /// <summary>
         /// Adds one item (the collection initializer form { value, text }); a text of the form
         /// "@localizeId|default text" is localized.
         /// </summary>

@@ -23,6 +23,7 @@ using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Application;
 using CyriTix.ViewModels;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Devices.Cameras.Controls
 {

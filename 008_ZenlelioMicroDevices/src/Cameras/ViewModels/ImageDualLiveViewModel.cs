@@ -128,7 +128,7 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
             SetViewerSubType("DualLive");
 
             // Same normalization mode as the primitive subtraction in SubtractImagesPrimitive.
-            this.subtraction.Normalization = NormalizeMode.Minimum_TotalMinimum_Maximum_TotalMaximum;
+            this.subtraction.Normalization = NormalizeMode.Auto;
 
             // Attached here, then detached in OnDeactivated and re-attached in OnActivated.
             this.backgroundWorker.DoWork += this.BackgroundWorker_DoWork;
@@ -1518,13 +1518,13 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
             {
                 using (Image2d image2dOut = new Image2d())
                 {
-                    image2d1.InitializeFrom(input1ImageAccessor, default(Int32Rect), default(Image2dBorder), Image2dInitializeModes.SizeAndPixelType | Image2dInitializeModes.CalculateBorders, input1ImageAccessor.PixelType, -1);
-                    image2d2.InitializeFrom(input2ImageAccessor, default(Int32Rect), default(Image2dBorder), Image2dInitializeModes.SizeAndPixelType | Image2dInitializeModes.CalculateBorders, input2ImageAccessor.PixelType, -1);
+                    image2d1.InitializeFrom(input1ImageAccessor, default(Int32Rect), default(Image2dBorder), Image2dInitializeModes.CopyContent, input1ImageAccessor.PixelType, -1);
+                    image2d2.InitializeFrom(input2ImageAccessor, default(Int32Rect), default(Image2dBorder), Image2dInitializeModes.CopyContent, input2ImageAccessor.PixelType, -1);
                     image2dOut.InitializeFrom(image2d1, Image2dInitializeModes.Extent);
 
                     DyadicArithmetic2d dyadicArithmetic2d = new DyadicArithmetic2d();
                     dyadicArithmetic2d.Operation = DyadicArithmeticMode.Subtraction;
-                    dyadicArithmetic2d.Normalization = NormalizeMode.Minimum_TotalMinimum_Maximum_TotalMaximum;
+                    dyadicArithmetic2d.Normalization = NormalizeMode.Auto;
 
                     dyadicArithmetic2d.Input = image2d1;
                     dyadicArithmetic2d.Input2 = image2d2;
@@ -1637,7 +1637,7 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
                 // Set up subtraction primitive with converted or original first input image
                 DyadicArithmetic2d dyadicArithmetic2d = new DyadicArithmetic2d();
                 dyadicArithmetic2d.Operation = DyadicArithmeticMode.Subtraction;
-                dyadicArithmetic2d.Normalization = NormalizeMode.Minimum_TotalMinimum_Maximum_TotalMaximum;
+                dyadicArithmetic2d.Normalization = NormalizeMode.Auto;
 
                 // Set first input, converted or original
                 if (mustConvertToSameType)

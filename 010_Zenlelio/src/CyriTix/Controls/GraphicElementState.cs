@@ -17,6 +17,6 @@ namespace CyriTix.Controls
 
         public bool IsProtected { get; set; }
 
-        public object Use { get; set; }
+        public bool Use { get; set; }
     }
 }

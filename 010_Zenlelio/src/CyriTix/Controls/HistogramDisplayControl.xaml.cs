@@ -694,8 +694,8 @@ namespace CyriTix.Controls
         /// </summary>
         public ChannelSetting SelectedChannel
         {
-            // Bound in XAML to the SelectedChannel of the histogram graphics, and set by clicking
-            // a channel in OnPreviewMouseDown. A null value makes GetIsSplineMode consult every
+            // Set by clicking a channel in OnPreviewMouseDown and passed on to the display
+            // setting, whose selected channel the histogram graphics draws. A null value makes GetIsSplineMode consult every
             // channel and makes AddSplinePoint refuse new points.
             get
             {
@@ -1317,6 +1317,12 @@ namespace CyriTix.Controls
             var histogramDisplayControl = d as HistogramDisplayControl;
             if (histogramDisplayControl != null)
             {
+                // The histogram graphics draws the display setting's selected channel.
+                if (histogramDisplayControl.currentDisplaySetting != null && e.NewValue != null)
+                {
+                    histogramDisplayControl.currentDisplaySetting.SelectedChannel = (ChannelSetting)e.NewValue;
+                }
+
                 if (histogramDisplayControl.isActive)
                 {
                     histogramDisplayControl.FillHistogramControl();

@@ -440,7 +440,7 @@ namespace CyriTix.Controls
             {
                 // The default name points to a fixed subfolder of the user's personal documents
                 // folder and always uses PNG.
-                string defaultFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                string defaultFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                 string fold = defaultFolder + @"\Carl Zenlelio";
                 if (Directory.Exists(fold))
                 {
@@ -517,7 +517,7 @@ namespace CyriTix.Controls
 
                 //The possibility to create a transparent image is available, only when
                 //the user has concluded "Histogram only" as culprit for CreateImageFromHistogram.
-                if (!this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.HistogramOnly))
+                if (!this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.OnlyChart))
                 {
                     // BMP and JPEG are added only outside HistogramOnly mode. In HistogramOnly
                     // mode the dialog offers TIFF, PNG and XPS, which matches SaveTransparentImage
@@ -724,7 +724,7 @@ namespace CyriTix.Controls
         {
             // Nothing is appended while chart measurement is disabled, when there is no
             // measurement tool, or when the tool isn't a vertical-line caliper.
-            if (chartControl.MeasurementMode == ChartMeasurementMode.Disabled)
+            if (chartControl.MeasurementMode == ChartMeasurementMode.Normal)
             {
                 return;
             }
@@ -734,7 +734,7 @@ namespace CyriTix.Controls
             {
                 bool caliperIsNaN = false;
 
-                if (chartControl.MeasurementTool.MeasurementType == ChartMeasurementType.VerticalLine)
+                if (chartControl.MeasurementTool.MeasurementType == ChartMeasurementType.ChartCaliperX)
                 {
                     // Values are rounded by adding 0.5 and truncating.
                     ChartCaliper caliper = (ChartCaliper)chartControl.MeasurementTool;
@@ -981,12 +981,12 @@ namespace CyriTix.Controls
             switch (e.PropertyName)
             {
                 case ("CheckIsMeasurementValid"):
-                    // IsMeasurementValid is true only in Lines mode, with a ChartCaliper whose low
+                    // IsMeasurementValid is true only in CaliperX mode, with a ChartCaliper whose low
                     // and high values are both numbers; every other case, including a missing tool
-                    // or Disabled mode, sets it to false.
+                    // or Normal mode (no measurement), sets it to false.
                     if (chartControl.MeasurementTool != null &&
-                        chartControl.MeasurementMode != ChartMeasurementMode.Disabled &&
-                        chartControl.MeasurementMode == ChartMeasurementMode.Lines)
+                        chartControl.MeasurementMode != ChartMeasurementMode.Normal &&
+                        chartControl.MeasurementMode == ChartMeasurementMode.CaliperX)
                     {
                         ChartCaliper caliper = chartControl.MeasurementTool as ChartCaliper;
                         if (caliper != null && !double.IsNaN(caliper.LowValue) && !double.IsNaN(caliper.HighValue))
@@ -1088,7 +1088,7 @@ namespace CyriTix.Controls
             image.Render(panel);
 
             // The old mode should be restored.
-            if (!this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.HistogramOnly))
+            if (!this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.OnlyChart))
             {
                 // In HistogramOnly mode the transparent chart set up for the capture stays as it
                 // is; other modes have their theme brushes replaced by transparent ones again.
@@ -1101,7 +1101,7 @@ namespace CyriTix.Controls
             imgDoc.InitializeFromBitmapSource(image);
 
             // Saving the documents data on disk.
-            if (this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.HistogramOnly))
+            if (this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.OnlyChart))
             {
                 // HistogramOnly output goes straight to the PNG or TIFF encoder; any other
                 // extension in this mode writes nothing.
@@ -1151,7 +1151,7 @@ namespace CyriTix.Controls
         private FrameworkElement RepaintForImageCapture()
         {
             // A background color for the Chart will be prepared. It should also be white or transparent.
-            if (!this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.HistogramOnly))
+            if (!this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.OnlyChart))
             {
                 // Outside HistogramOnly mode the chart and the grid behind it take brushes from
                 // application resources by key; FindResource throws when a key can't be found.
@@ -1175,7 +1175,7 @@ namespace CyriTix.Controls
             FrameworkElement panel;
             // ImageWithHistogram captures the whole chart grid, with chart and image side by side;
             // every other mode captures the chart alone.
-            if (this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.ImageWithHistogram))
+            if (this.InternalViewer.CreateImageFromHistogram.Equals(ImageCreationMode.CurrentView))
             {
                 panel = chartGrid;
             }

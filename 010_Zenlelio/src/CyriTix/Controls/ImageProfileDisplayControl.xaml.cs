@@ -306,7 +306,7 @@ namespace CyriTix.Controls
 			// get documents path
 			if (filename == string.Empty)
 			{
-				string myDocumentsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+				string myDocumentsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
 				string filenamePath = myDocumentsFolder + "\\Carl Zenlelio";
 				if (Directory.Exists(filenamePath))
 				{
@@ -369,7 +369,7 @@ namespace CyriTix.Controls
 				SaveFileDialog saveDialog = new SaveFileDialog();
 				CommonFileDialogFilterCollection filterCollection = new CommonFileDialogFilterCollection();
 
-				if (!this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.Transparent))
+				if (!this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.OnlyChartTransparent))
 				{
 					filterCollection.Add(new CommonFileDialogFilter("Windows Bitmap", "*.bmp"));
 					filterCollection.Add(new CommonFileDialogFilter("JPEG files", "*.jpg"));
@@ -659,7 +659,7 @@ namespace CyriTix.Controls
 					pGraphics.ShowProfile = this.InternalViewer.IsProfileInOverlay;
 
 					// Line profiles always get an arrow at their end.
-					pGraphics.LineEndStyle = LineEndingsStyle.ArrowAtEnd;
+					pGraphics.LineEndStyle = LineEndingsStyle.Arrow;
 
 					// The view model takes the pixel distance of the chosen profile, for either
 					// kind of profile graphic.
@@ -908,7 +908,7 @@ namespace CyriTix.Controls
 				bool isMeasurementToolInvalid = false;
 				// For a picker, columns 5 onward take the left table's values at the row whose
 				// first column is nearest the picked position.
-				if (this.chartControl.MeasurementTool.MeasurementType == ChartMeasurementType.Picker)
+				if (this.chartControl.MeasurementTool.MeasurementType == ChartMeasurementType.ChartPicker)
 				{
 					ChartPicker picker = ((ChartPicker)this.chartControl.MeasurementTool);
 
@@ -1063,7 +1063,7 @@ namespace CyriTix.Controls
 			bitmap2.Render(visChartView);
 
 			// undo image capture
-			if (!this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.Transparent))
+			if (!this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.OnlyChartTransparent))
 			{
 				// In Transparent mode the capture colors are left in place; the other modes get
 				// their transparent backgrounds back before the file is written.
@@ -1075,7 +1075,7 @@ namespace CyriTix.Controls
 			ImageDocument document = new ImageDocument();
 			document.InitializeFromBitmapSource(bitmap2);
 
-			if (this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.Transparent))
+			if (this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.OnlyChartTransparent))
 			{
 				SaveTransparentImage(bitmap2, filename);
 			}
@@ -1122,7 +1122,7 @@ namespace CyriTix.Controls
 		private FrameworkElement RepaintForImageCapture()
 		{
 			// repaint the chartArea's background to white.
-			if (!this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.Transparent))
+			if (!this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.OnlyChartTransparent))
 			{
 				// Non-transparent modes paint the chart area and backgrounds with the
 				// application's theme brushes, so the capture has an opaque background. The grid
@@ -1147,7 +1147,7 @@ namespace CyriTix.Controls
 			// UpdateLayout above makes the new brushes and sizes take effect before the caller
 			// reads ActualWidth and ActualHeight. VisualChart mode captures chartGrid, which holds
 			// both the chart and the image pane; every other mode captures the chart alone.
-			FrameworkElement visChartView = this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.VisualChart) ? this.chartGrid : (FrameworkElement)this.chartControl;
+			FrameworkElement visChartView = this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.CurrentView) ? this.chartGrid : (FrameworkElement)this.chartControl;
 			return visChartView;
 		}
 

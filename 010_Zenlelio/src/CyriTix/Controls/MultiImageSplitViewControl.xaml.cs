@@ -26,6 +26,7 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Reflection;
 using CyriTix.View;
 using Zenlelio.Micro.Document;
+using RecentFile = Zenlelio.Micro.App.RecentFile;
 using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 

@@ -25,6 +25,7 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Reflection;
 using CyriTix.ViewModels;
+using RecentFile = Zenlelio.Micro.App.RecentFile;
 
 namespace CyriTix.Controls
 {

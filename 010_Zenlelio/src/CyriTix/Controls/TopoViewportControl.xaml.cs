@@ -336,7 +336,7 @@ namespace CyriTix.Controls
 					break;
 				// SetHome acts only as a notification name: raising it resets the camera, whatever
 				// value it holds.
-				case nameof(TopoViewModel.SetHome):
+				case "SetHome":
 					this.SetHome();
 					break;
 				case nameof(TopoViewModel.IsBoundingBoxVisible):
@@ -555,7 +555,7 @@ namespace CyriTix.Controls
 			// back keeps it visible from both sides.
 			var plane = new GeometryModel3D
 			{
-				Geometry = TopoGeometryHelper.CreatePlane(1, 0.5),
+				Geometry = TopoGeometryHelper.CreatePlane(1, 0.5, 0),
 				Material = MaterialHelper.CreateMaterial(this.ProfileMeasurementStyle.PlaneColor,
 				this.ProfileMeasurementStyle.PlaneOpacity),
 				Transform = new RotateTransform3D
@@ -626,14 +626,14 @@ namespace CyriTix.Controls
 			// Both ends are bound two-way to the tool's points, so the rod stays between the two
 			// thumbs as they are dragged.
 			var binding = BindingOperations.SetBinding(arrow, ArrowVisual3D.Point1Property,
-				new Binding(nameof(TopoMeasurementTool.Position1))
+				new Binding(nameof(DistanceMeasurementTool.Position1))
 				{
 					Source = distanceMeasurementTool,
 					Mode = BindingMode.TwoWay
 				});
 			binding.UpdateTarget();
 			binding = BindingOperations.SetBinding(arrow, ArrowVisual3D.Point2Property,
-				new Binding(nameof(TopoMeasurementTool.Position2))
+				new Binding(nameof(DistanceMeasurementTool.Position2))
 				{
 					Source = distanceMeasurementTool,
 					Mode = BindingMode.TwoWay
@@ -797,14 +797,14 @@ namespace CyriTix.Controls
 			};
 
 			var binding = BindingOperations.SetBinding(arrow, ArrowVisual3D.Point1Property,
-				new Binding(nameof(TopoMeasurementTool.Position1))
+				new Binding(nameof(AngleMeasurementTool.Position1))
 				{
 					Source = angleMeasurementTool,
 					Mode = BindingMode.TwoWay
 				});
 			binding.UpdateTarget();
 			binding = BindingOperations.SetBinding(arrow, ArrowVisual3D.Point2Property,
-				new Binding(nameof(TopoMeasurementTool.Position2))
+				new Binding(nameof(AngleMeasurementTool.Position2))
 				{
 					Source = angleMeasurementTool,
 					Mode = BindingMode.TwoWay

@@ -169,8 +169,8 @@ namespace CyriTix.ViewModels
         {
             createImageFromProfileListItems = new MetadataListItemCollection();
             createImageFromProfileListItems.Add(new MetadataListItem(ImageCreationMode.CurrentView, Localizer.Instance.GetString("Image2DProfileView_CurrentView", "Current view")));
-            createImageFromProfileListItems.Add(new MetadataListItem(ImageCreationMode.ChartOnly, Localizer.Instance.GetString("Image2DProfileView_OnlyChart", "Only chart")));
-            createImageFromProfileListItems.Add(new MetadataListItem(ImageCreationMode.ChartOnlyTransparent, Localizer.Instance.GetString("Image2DProfileView_OnlyChartTransparent", "Only chart (transparent)")));
+            createImageFromProfileListItems.Add(new MetadataListItem(ImageCreationMode.OnlyChart, Localizer.Instance.GetString("Image2DProfileView_OnlyChart", "Only chart")));
+            createImageFromProfileListItems.Add(new MetadataListItem(ImageCreationMode.OnlyChartTransparent, Localizer.Instance.GetString("Image2DProfileView_OnlyChartTransparent", "Only chart (transparent)")));
             createImageFromProfileListItem = createImageFromProfileListItems[0];
 
             this.EnabledTools = "|RectangleProfileGraphics|PolylineGraphics|OpenBezierGraphics|ProfileGraphics|";
@@ -833,9 +833,9 @@ namespace CyriTix.ViewModels
                 return false;
 
             if (imgDoc.PixelType == PixelType.Gray32Float ||
-                imgDoc.PixelType == PixelType.Rgb96Float ||
+                imgDoc.PixelType == PixelType.Bgr96Float ||
                 imgDoc.PixelType == PixelType.Gray64 ||
-                imgDoc.PixelType == PixelType.Rgb192ComplexFloat)
+                imgDoc.PixelType == PixelType.Bgr192ComplexFloat)
 
                 return false;
 
@@ -872,7 +872,7 @@ namespace CyriTix.ViewModels
         public void CreateProfileImage()
         {
             Cursor previousCursor = Mouse.OverrideCursor;
-            Mouse.OverrideCursor = Resources.Cursors.Working;
+            Mouse.OverrideCursor = Zenlelio.Micro.Resources.Cursors.Working;
 
             try
             {
@@ -900,7 +900,7 @@ namespace CyriTix.ViewModels
         /// </summary>
         public void SetXAuto()
         {
-            this.XAxisScalingType = AxisScalingType.Automatic;
+            this.XAxisScalingType = AxisScalingType.Auto;
         }
 
         public void SetXNormalized()
@@ -915,7 +915,7 @@ namespace CyriTix.ViewModels
 
         public void SetYAxisScalingAuto()
         {
-            this.YAxisScalingType = AxisScalingType.Automatic;
+            this.YAxisScalingType = AxisScalingType.Auto;
         }
 
         public void SetYAxisScalingNormalized()
@@ -1129,8 +1129,8 @@ namespace CyriTix.ViewModels
                         // If image is RGB, there are four rows in imageDoubleArray. Add all four Columns and fill chart with all of them.
                     case PixelType.Bgr24:
                     case PixelType.Bgr48:
-                    case PixelType.Rgb96Float:
-                    case PixelType.Rgb192ComplexFloat:
+                    case PixelType.Bgr96Float:
+                    case PixelType.Bgr192ComplexFloat:
                         {
                             // dont write any plot line if there is no active channel
                             if (this.profileChannelItems.Count != 0)
@@ -1591,7 +1591,7 @@ namespace CyriTix.ViewModels
         {
             // Show that Mouse is processing.
             Cursor previousCursor = Mouse.OverrideCursor;
-            Mouse.OverrideCursor = Resources.Cursors.Working;
+            Mouse.OverrideCursor = Zenlelio.Micro.Resources.Cursors.Working;
 
             // The base handling runs first, so bindings and other listeners see the change before
             // the profile is recomputed.
@@ -2049,8 +2049,8 @@ namespace CyriTix.ViewModels
                         }
                     case PixelType.Bgr24:
                     case PixelType.Bgr48:
-                    case PixelType.Rgb96Float:
-                    case PixelType.Rgb192ComplexFloat:
+                    case PixelType.Bgr96Float:
+                    case PixelType.Bgr192ComplexFloat:
                         {
                             activePixelType = 5;
                             break;
@@ -2292,8 +2292,8 @@ namespace CyriTix.ViewModels
                         }
                     case PixelType.Bgr24:
                     case PixelType.Bgr48:
-                    case PixelType.Rgb96Float:
-                    case PixelType.Rgb192ComplexFloat:
+                    case PixelType.Bgr96Float:
+                    case PixelType.Bgr192ComplexFloat:
                         {
                             activePixelType = 5;
                             break;

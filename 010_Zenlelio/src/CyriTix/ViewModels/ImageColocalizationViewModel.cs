@@ -758,7 +758,7 @@ namespace CyriTix.ViewModels
                 return false;
             }   
 
-			return !image.Bounds.IsMultiScene && image.Bounds.IsMultiChannel && !PixelHelper.GetIsColor(image.PixelType) && ZENLicensor.IsLicensed(ZENLicenseID.ImageColocalization) && ZENLicensor.Instance.IsEnabledColocalization;
+			return !image.Bounds.IsMultiScene && image.Bounds.IsMultiChannel && !PixelHelper.GetIsColor(image.PixelType) && ZENLicensor.IsLicensed(ZENLicenseID.Colocalization) && ZENLicensor.Instance.IsEnabledColocalization;
 		}
 
 		/// <summary>Segments the interesting regions and places them in a separated image.</summary>
@@ -799,7 +799,7 @@ namespace CyriTix.ViewModels
 			this.colocExtractFunction.RoiBounds = oldRoiBounds;
 			// Resets the started handle after the synchronous run, because UpdateRegionsMask skips
 			// extraction while that handle is signalled.
-			this.colocExtractFunction.Function.GetIsStartedHandle().Reset();
+			((Zenlelio.Micro.IGetJobHandles)this.colocExtractFunction.Function).GetIsStartedHandle().Reset();
 
 			this.colocExtractFunction.CreateOverlay = oldCreateOverlay;
 			// Output is cleared, so UpdateRegionsMask creates a fresh ImageDocument for the mask
@@ -1481,7 +1481,7 @@ namespace CyriTix.ViewModels
 			// Extraction is skipped while regions are locked, while an extract run's started
 			// handle is still signalled, or when no quadrant is ticked. The table is still
 			// recomputed unless regions are locked.
-			if (!this.lockUpdateRegions && !this.colocExtractFunction.Function.GetIsStartedHandle().WaitOne(0) && regionSelection != ColocExtractFunction.Quadrants.None)
+			if (!this.lockUpdateRegions && !((Zenlelio.Micro.IGetJobHandles)this.colocExtractFunction.Function).GetIsStartedHandle().WaitOne(0) && regionSelection != ColocExtractFunction.Quadrants.None)
 			{
 				// Colours are passed in quadrant order 1 to 4, matching the flag order of
 				// Quadrants.

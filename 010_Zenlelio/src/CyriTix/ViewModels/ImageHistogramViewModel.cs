@@ -236,7 +236,7 @@ namespace CyriTix.ViewModels
         /// </summary>
         private DisplaySetting originalDisplaySetting;
 
-        private AxisScalingType xAxisScalingType = AxisScalingType.Automatic;
+        private AxisScalingType xAxisScalingType = AxisScalingType.Auto;
 
         private int scalingMinimumX = 0;
 
@@ -2119,7 +2119,7 @@ namespace CyriTix.ViewModels
         /// </summary>
         public void SetXScalingAuto()
         {
-            XAxisScalingType = AxisScalingType.Automatic;
+            XAxisScalingType = AxisScalingType.Auto;
         }
 
         public void SetXScalingNormalized()
@@ -2134,7 +2134,7 @@ namespace CyriTix.ViewModels
 
         public void SetYAxisScalingAuto()
         {
-            YAxisScalingType = AxisScalingType.Automatic;
+            YAxisScalingType = AxisScalingType.Auto;
         }
 
         public void SetYAxisScalingNormalized()
@@ -3193,7 +3193,7 @@ namespace CyriTix.ViewModels
         public void CreateHistogramImage()
         {
             Cursor cursor = Mouse.OverrideCursor;
-            Mouse.OverrideCursor = Resources.Cursors.Working;
+            Mouse.OverrideCursor = Zenlelio.Micro.Resources.Cursors.Working;
             try
             {
                 this.OnPropertyChanged("CreateImageFromHistogram");

@@ -1106,7 +1106,7 @@ namespace CyriTix.ViewModels
       var intensityData = DataSourceAccessor.GetData(imageAccessor, "Event.Bleaching.Intensity");
       if (intensityData is object[])
       {
-        return DataSourceDefinitionViewModel.GetStringFromObjectArray((object[])intensityData);
+        return DataSourceDefinitionViewModel.GetStringFromObjectArray((object[])intensityData, "{0}");
       }
 
       if (intensityData is string)

@@ -1769,7 +1769,7 @@ namespace CyriTix.ViewModels
 
             if (this.Plugin != null && this.CurrentImageAccessor != null)
             {
-                BitmapSource render = this.Plugin.GetBitmapSource(this.CurrentImageAccessor, this.CurrentImageAccessor.Bounds);
+                BitmapSource render = this.Plugin.GetBitmapSource(this.CurrentImageAccessor, this.CurrentImageAccessor.Bounds, this.DisplaySetting, 1.0);
                 if (render == null)
                 {
                     return null;
@@ -1992,7 +1992,7 @@ namespace CyriTix.ViewModels
                     double oldWidth = this.cutBitmapZ != null ? this.cutBitmapZ.PixelWidth : 1.0;
                     double oldHeight = this.cutBitmapZ != null ? this.cutBitmapZ.PixelHeight : 1.0;
 
-                    BitmapSource cutBmpZ = this.cutZDocument.CreateAccessor().GetBitmapSource(null, this.DisplaySetting);
+                    BitmapSource cutBmpZ = this.cutZDocument.CreateAccessor().GetBitmapSource(this.DisplaySetting, 1.0);
                     this.CutBitmapZ = cutBmpZ;
 
                     // With auto-zoom on, a change of X-Y size, for example from 512×512 to 256×256
@@ -2013,7 +2013,7 @@ namespace CyriTix.ViewModels
             {
                 if (this.bitmapYReadyToRender || forceUpdate)
                 {
-                    this.CutBitmapY = this.cutYDocument.CreateAccessor().GetBitmapSource(null, this.DisplaySetting);
+                    this.CutBitmapY = this.cutYDocument.CreateAccessor().GetBitmapSource(this.DisplaySetting, 1.0);
                     this.bitmapYReadyToRender = false;
                 }
             }
@@ -2022,7 +2022,7 @@ namespace CyriTix.ViewModels
             {
                 if (this.bitmapXReadyToRender || forceUpdate)
                 {
-                    this.CutBitmapX = this.cutXDocument.CreateAccessor().GetBitmapSource(null, this.DisplaySetting);
+                    this.CutBitmapX = this.cutXDocument.CreateAccessor().GetBitmapSource(this.DisplaySetting, 1.0);
                     this.bitmapXReadyToRender = false;
                 }
             }
@@ -2252,6 +2252,7 @@ namespace CyriTix.ViewModels
                         zSectionArrayTmp = new byte[pixelsArraySize];
                     }
 
+                    singleZSectionBounds.StartZ++;
                     imageAccessor.CopyPixelsToArray(singleZSectionBounds, Int32Rect.Empty, zSectionArrayTmp, byStri, 0, pType, Int32Rect.Empty, Int32Rect.Empty);
 
                     this.GetMaximumPixelsForZCut(ref zSectionArray, zSectionArrayTmp, pType);
@@ -2269,8 +2270,6 @@ namespace CyriTix.ViewModels
                     {
                         return;
                     }
-
-                    singleZSectionBounds.StartZ++;
                 }
 
                 ImageSubBlock cutSubBlock = new ImageSubBlock();
@@ -3097,7 +3096,7 @@ namespace CyriTix.ViewModels
                 IsJobmanagerVisible = false,
                 Input = imageDocument,
                 Output = resampledDocument,
-                Interpolation = this.IsInterpolationEnabled ? Interpolation.Enabled : Interpolation.Disabled,
+                Interpolation = this.IsInterpolationEnabled ? Interpolation.Linear : Interpolation.NearestNeighbour,
                 Dimension3rd = ThirdProcessingDimension.CurrentPage,
                 ForceSizes = true,
                 ScaleX = 1.0,

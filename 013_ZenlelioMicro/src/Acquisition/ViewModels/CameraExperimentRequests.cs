@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             AcquisitionBlockDimensionTreeHelper.EnsureDefaultDimensionTree(experimentBlock, AcquisitionBlockDimensionTreeHelper.DimensionOrder.C);
             // The default processing graph is set up with the experiment's AutoSaveData before the
             // block is attached to the experiment.
-            HardwareExperimentFactory.EnsureDefaultProcessingGraph(experimentBlock, hardwareExperiment.AutoSaveData);
+            HardwareExperimentFactory.EnsureDefaultProcessingGraph(experimentBlock, hardwareExperiment.AutoSaveData, false, null, false);
             hardwareExperiment.CurrentExperimentBlock = experimentBlock;
 
             // disable ZStack
@@ -204,7 +204,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // contrast object's Name then becomes the channel name.
             channelSetup.SelectedChannelContrastObject = new ChannelContrastObject(Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"),
                 Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"),
-                IlluminationType.BrightField, ContrastManagerContrastMethods.Brightfield, ContrastTypes.NonFluorescence);
+                IlluminationType.Transmitted, ContrastManagerContrastMethods.TransmittedLightBrightfield, ContrastTypes.NonFluorescence);
             channelSetup.Name = channelSetup.SelectedChannelContrastObject.Name;
             // A transparent pseudo color goes with the NonFluorescence contrast type set on the
             // channel.
@@ -231,7 +231,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // snap gets. It is an active graph whose first filter, at index 0, is a CZI file sink
             // with updates enabled.
             experimentBlock.ProcessingGraph = new ProcessingGraph() { IsActive = true };
-            experimentBlock.ProcessingGraph.Add(new CziFileSinkFilter("fileSink") {IsActive = true, IsUpdateEnabled = true}, index: 0);
+            ((ProcessingGraph)experimentBlock.ProcessingGraph).Add(new CziFileSinkFilter("fileSink") {IsActive = true, IsUpdateEnabled = true}, index: 0);
             hardwareExperiment.CurrentExperimentBlock = experimentBlock;
             // Live adds its own AcquisitionModeSetup as a helper setup, and SetCameraParameters
             // later looks it up to store the detector parameters.
@@ -247,7 +247,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             channelSetup.IsSelected = true;
             channelSetup.SelectedChannelContrastObject = new ChannelContrastObject(Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"),
                 Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"),
-                IlluminationType.BrightField, ContrastManagerContrastMethods.Brightfield, ContrastTypes.NonFluorescence);
+                IlluminationType.Transmitted, ContrastManagerContrastMethods.TransmittedLightBrightfield, ContrastTypes.NonFluorescence);
             channelSetup.Name = channelSetup.SelectedChannelContrastObject.Name;
             channelSetup.PseudoColor = System.Windows.Media.Colors.Transparent;
             liveSetup.Channels.Add(channelSetup);
@@ -271,7 +271,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             AcquisitionBlockDimensionTreeHelper.EnsureDefaultDimensionTree(experimentBlock, AcquisitionBlockDimensionTreeHelper.DimensionOrder.TC);
             experimentBlock.ProcessingGraph = new ProcessingGraph() { IsActive = true };
             // As in live, the graph is built by hand with a CZI file sink as its first filter.
-            experimentBlock.ProcessingGraph.Add(new CziFileSinkFilter("fileSink") {IsActive = true, IsUpdateEnabled = true}, index: 0);
+            ((ProcessingGraph)experimentBlock.ProcessingGraph).Add(new CziFileSinkFilter("fileSink") {IsActive = true, IsUpdateEnabled = true}, index: 0);
             hardwareExperiment.CurrentExperimentBlock = experimentBlock;
 
             TimeSeriesSetup timeSeriesSetup = (TimeSeriesSetup)experimentBlock.GetDimensionSetup(typeof(TimeSeriesSetup));
@@ -296,7 +296,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             channelSetup.IsSelected = true;
             channelSetup.SelectedChannelContrastObject = new ChannelContrastObject(Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"),
                 Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"),
-                IlluminationType.BrightField, ContrastManagerContrastMethods.Brightfield, ContrastTypes.NonFluorescence);
+                IlluminationType.Transmitted, ContrastManagerContrastMethods.TransmittedLightBrightfield, ContrastTypes.NonFluorescence);
             channelSetup.Name = channelSetup.SelectedChannelContrastObject.Name;
             channelSetup.PseudoColor = System.Windows.Media.Colors.Transparent;
             trackSetup.Channels.Add(channelSetup);
@@ -328,11 +328,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 case "Snap":
                     // Snap and Continuous each ask their own IndexedNames entry for a new .czi
                     // file name in the base folder.
-                    path = ApplicationInfo.Instance.IndexedNames["Snap"].CreateNewFileName(null, null, saveFilePath, "czi", true);
+                    path = ApplicationInfo.Instance.IndexedNames["Snap"].CreateNewFileName(null, saveFilePath, "czi");
                     break;
 
                 case "Continuous":
-                    path = ApplicationInfo.Instance.IndexedNames["Continuous"].CreateNewFileName(null, null, saveFilePath, "czi", true);
+                    path = ApplicationInfo.Instance.IndexedNames["Continuous"].CreateNewFileName(null, saveFilePath, "czi");
                     break;
 
                 case "Live":
@@ -371,7 +371,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     setup.DetectorsParameterGroup.Clear();
 
                     ParameterCollection detectorsParameters = activeCamera.ActualParameterGroup[0].Clone();
-                    AcquisitionModeSetup.RemoveAllMetaParameter(detectorsParameters);
+                    AcquisitionModeSetup.RemoveAllMetaParameter(detectorsParameters, true);
                     setup.DetectorsParameterGroup.Add(detectorsParameters);
                 }
 

@@ -95,7 +95,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// <summary>
         /// Acquisition loop in progress
         /// </summary>
-        private void LiveImageDocument_DataChanged(object sender, DataChangedEventArgs e)
+        private void LiveImageDocument_DataChanged(object sender, EventArgs e)
         {
             // All change notifications count here, whatever their hints.
             ++imageNumber;

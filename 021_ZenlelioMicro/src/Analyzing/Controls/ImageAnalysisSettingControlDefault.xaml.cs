@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
             ImageAnalysisSetting imageSetting = imageViewModel.ImageAnalysisSetting;
 
-            RegionClassTreeViewModel rootTemplate = imageSetting.RootTemplate;
+            RegionClass rootTemplate = imageSetting.RootTemplate;
 
             ContextMenu ctxMenu = new ContextMenu();
             ctxMenu.DataContext = DataContext;

@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
     {
       DocumentContainer container = DocumentContainerArea.Instance.CurrentDocumentContainer;
       ViewInfo viewInfo = container.ViewInfos.CurrentItem;
-      Viewer viewer = viewInfo.Viewer;
+      ViewerBase viewer = viewInfo.Viewer;
       ImageDocument doc = container.Document as ImageDocument;
       if (doc == null)
       {

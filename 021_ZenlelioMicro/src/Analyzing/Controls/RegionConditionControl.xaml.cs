@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         /// </summary>
         public AvailableMeasurementFeatureInfoCollection ValidFeatures
         {
-            get { return Zenlelio.Micro.Analyzing.Regions.FeatureManager.Instance.ValidFeatures; }
+            get { return Zenlelio.Micro.Analyzing.FeatureManager.Instance.ValidFeatures; }
         }
 
         /// <summary>

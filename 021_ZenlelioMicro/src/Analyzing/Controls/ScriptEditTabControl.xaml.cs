@@ -248,7 +248,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             Type type = pythonObject.GetType();
             PythonType pytype = pythonObject as PythonType;
             pytype.__repr__(null);
-            List mro = pytype.mro(); 
+            PythonList mro = pytype.mro(); 
             Object o0 = mro[0];
             Object o1 = mro[1];
             scope.TryGetVariable("Docs", out pythonObject);

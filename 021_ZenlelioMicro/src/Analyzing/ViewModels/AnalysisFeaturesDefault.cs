@@ -158,7 +158,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             if (curClassInfo == null)
                 return;
 
-            if (curClassInfo.RegionClassType == RegionClassType.ClassL)
+            if (curClassInfo.RegionClassType == RegionClassType.Collection)
                 this.AddRegionsFeatures();
             else
                 this.AddRegionFeatures();
@@ -198,7 +198,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 return;
             switch (selectedRegionClass.RegionClassType)
             {
-                case RegionClassType.General:
+                case RegionClassType.Single:
                     this.IsFeaturesEditingEnabled = true;
                     this.IsFeatureEditingEnabled = true;
                     this.IsDrawFeatureEditingEnabled = true;
@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     this.IsDrawRegionsFeaturesEnabled = false;
                     break;
                 
-                case RegionClassType.ClassL:
+                case RegionClassType.Collection:
                     this.IsFeaturesEditingEnabled = true;
                     this.IsFeatureEditingEnabled = true;
                     this.IsDrawFeatureEditingEnabled = false;
@@ -401,7 +401,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 if (viewModel != null)
                 {
                     // IsRegionsDraw is true only for ClassL classes.
-                    if (curClassInfo.RegionClassType == RegionClassType.ClassL)
+                    if (curClassInfo.RegionClassType == RegionClassType.Collection)
                         viewModel.IsRegionsDraw = true;
                     else
                         viewModel.IsRegionsDraw = false;

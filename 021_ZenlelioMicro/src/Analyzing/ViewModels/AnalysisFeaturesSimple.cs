@@ -103,12 +103,12 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 return;
             switch (selectedRegionClass.RegionClassType)
             {
-                case RegionClassType.General:
+                case RegionClassType.Single:
                     this.IsFeaturesEditingEnabled = true;
                     this.IsFeatureEditingEnabled = true;
                     break;
 
-                case RegionClassType.ClassL:
+                case RegionClassType.Collection:
                     this.IsFeaturesEditingEnabled = false;
                     this.IsFeatureEditingEnabled = false;
                     break;
@@ -129,7 +129,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             if (curClassInfo == null)
                 return;
 
-            if (curClassInfo.RegionClassType == RegionClassType.General)
+            if (curClassInfo.RegionClassType == RegionClassType.Single)
                 this.AddRegionFeatures();
         }
 

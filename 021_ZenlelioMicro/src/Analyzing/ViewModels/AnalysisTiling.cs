@@ -220,7 +220,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                     // The non-tiling modes store the particle size but leave the tile limits as
                     // they are.
-                    case Analyzing.Regions.ImageAnalysisTilingMode.Notiling:
+                    case Analyzing.Regions.ImageAnalysisTilingMode.NoTiling:
                         break;
                     case Analyzing.Regions.ImageAnalysisTilingMode.NotilingApproximate:
                         break;
@@ -268,7 +268,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 // listed falls through to false.
                 switch (ImageAnalysisSetting.TilingMode)
                 {
-                    case Analyzing.Regions.ImageAnalysisTilingMode.Notiling:
+                    case Analyzing.Regions.ImageAnalysisTilingMode.NoTiling:
                     case Analyzing.Regions.ImageAnalysisTilingMode.NotilingApproximate:
                         return false;
 
@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 // derives it from the particle size in the MaxParticleSize setter.
                 switch (ImageAnalysisSetting.TilingMode)
                 {
-                    case Analyzing.Regions.ImageAnalysisTilingMode.Notiling:
+                    case Analyzing.Regions.ImageAnalysisTilingMode.NoTiling:
                     case Analyzing.Regions.ImageAnalysisTilingMode.NotilingApproximate:
                     case Analyzing.Regions.ImageAnalysisTilingMode.EquallySpatialTiling:
                         break;
@@ -448,7 +448,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // Display names come from the localizer, with the second argument as the fallback
             // text.
             this.tilingModes = new ObservableCollection<TileModeItem>();
-            this.tilingModes.Add(new TileModeItem(Analyzing.Regions.ImageAnalysisTilingMode.Notiling, Localizer.Instance.GetString("ImageAnalysisWizard_TileModeNoTiling", "NoTiling")));
+            this.tilingModes.Add(new TileModeItem(Analyzing.Regions.ImageAnalysisTilingMode.NoTiling, Localizer.Instance.GetString("ImageAnalysisWizard_TileModeNoTiling", "NoTiling")));
             this.tilingModes.Add(new TileModeItem(Analyzing.Regions.ImageAnalysisTilingMode.ManualSpatialTiling, Localizer.Instance.GetString("ImageAnalysisWizard_TileModeTiling", "Tiling")));
         }
 
@@ -475,7 +475,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {
                 foreach (var item in e.NewItems)
                 {
-                    var ge = item as GraphicElement;
+                    var ge = item as Zenlelio.Micro.Graphics.GraphicElement;
 
                     // Removing the handler before adding it keeps one subscription if the same
                     // element is added again.
@@ -488,7 +488,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {
                 foreach (var item in e.OldItems)
                 {
-                    var ge = item as GraphicElement;
+                    var ge = item as Zenlelio.Micro.Graphics.GraphicElement;
 
                     ge.PropertyChanged -= ge_PropertyChanged;
                 }
@@ -511,7 +511,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 e.PropertyName == "Y1" ||
                 e.PropertyName == "Y2")
             {
-                var ge = sender as GraphicElement;
+                var ge = sender as Zenlelio.Micro.Graphics.GraphicElement;
                 var bounds = ge.Bounds;
                 // Uses the longer side of the element's bounds, each truncated to a whole number:
                 // bounds of 120.7 by 80.2 give 120.

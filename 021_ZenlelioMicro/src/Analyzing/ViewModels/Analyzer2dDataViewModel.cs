@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             this.selectedFeatures.AddFeature("AcpX");
 
             // One empty entry so Regions1 returns a set from the start.
-            this.regionsCollectionShow1.AddOrReplace(new Regions2d(""));
+            this.regionsCollectionShow1.AddOrReplace(new Regions2d("", 0));
 
             // Builds the fixed script snippet list once, at construction.
             this.InitializeCodeSnippets();
@@ -799,16 +799,16 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 imageDoc.Name = DisplayImageName;
                 area.Add(imageDoc);
                 // A newly created image is sized like the input right away.
-                imageDoc.Initialize(PixelType.Rgb8, new SubsetBounds(imageInput.Bounds.SizeX, imageInput.Bounds.SizeY));
+                imageDoc.Initialize(PixelType.Bgr24, new SubsetBounds(imageInput.Bounds.SizeX, imageInput.Bounds.SizeY));
             }
 
             // A reused display image is reinitialized when its pixel type or size no longer
             // matches the input, for example after an image with a different size is loaded.
-            if (imageDoc.PixelType != PixelType.Rgb8
+            if (imageDoc.PixelType != PixelType.Bgr24
                   || imageDoc.Bounds.SizeX != imageInput.Bounds.SizeX
                   || imageDoc.Bounds.SizeY != imageInput.Bounds.SizeY)
             {
-                imageDoc.Initialize(PixelType.Rgb8, new SubsetBounds(imageInput.Bounds.SizeX, imageInput.Bounds.SizeY));
+                imageDoc.Initialize(PixelType.Bgr24, new SubsetBounds(imageInput.Bounds.SizeX, imageInput.Bounds.SizeY));
             }
 
             if (imageDisplay == null)
@@ -928,7 +928,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     dataContext.SelectedFeatures = this.selectedFeatures.Clone() as SelectedFeatures;
                     // Channel information comes from the document behind the analyzer's input
                     // accessor.
-                    dataContext.ImageChannelInformations = ImageChannelInformation.GetImageChannelInformations(this.AnalyzerData.InputImageAccessor.Container as ImageDocument);
+                    dataContext.ImageChannelInformations = ImageChannelInformation.GetImageChannelInformations(this.AnalyzerData.InputImageAccessor.Container as ImageDocument, null);
                     dataContext.SelectedFeatureHierarchy = FeatureHierarchy.Description | FeatureHierarchy.Size | FeatureHierarchy.Parameter | FeatureHierarchy.Morphology;
                     this.featureSelectorWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     // The Closed handler unhooks itself and clears the stored window.

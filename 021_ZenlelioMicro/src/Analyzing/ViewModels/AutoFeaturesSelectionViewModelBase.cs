@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
 		/// <summary>
 		/// Gets features for one hierarchy: the matching group if the collection holds it, every
-		/// group when AllFeatures is asked for and has no group of its own, and otherwise an empty
+		/// group when All is asked for and has no group of its own, and otherwise an empty
 		/// collection.
 		/// </summary>
 		protected AvailableMeasurementFeatureInfoCollection GetValidFeatures(FeatureHierarchy hierarchy, FeatureGroupItemCollection featureGroupCollection)
@@ -67,9 +67,9 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 			else
 			{
 				// not found => add all
-				if (hierarchy == FeatureHierarchy.AllFeatures)
+				if (hierarchy == FeatureHierarchy.All)
 				{
-					// Uses each group's own hierarchy, not the requested AllFeatures, to decide
+					// Uses each group's own hierarchy, not the requested All, to decide
 					// whether to expand its features.
 					foreach (var featureGroupItem in featureGroupCollection)
 					{

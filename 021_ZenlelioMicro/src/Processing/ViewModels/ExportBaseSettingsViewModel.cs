@@ -63,8 +63,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
     /// </summary>
     public bool SubsetDefinitionUIVisible
     {
-        // True only for CustomSubSet; any other mode hides the subset definition controls.
-        get { return SubSetSelectionMode == SubSetSelectionMode.CustomSubSet; }
+        // True only for UseSubsetString; any other mode hides the subset definition controls.
+        get { return SubSetSelectionMode == SubSetSelectionMode.UseSubsetString; }
     }
 
     /// <summary>

@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                 foreach (var property in properties)
                 {
-                    var name = GenerateName(this.FunctionInstance.ToString(), property);
+                    var name = GenerateName(this.CoreFunction.ToString(), property);
                     // The ternary casts to DocumentBase so both branches share one type. The
                     // dynamic variable binds SetDefaultNameForCategory at run time.
                     dynamic document = property.IsImage() ? new ImageDocument() : (DocumentBase)new TableDocument();

@@ -364,7 +364,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
         }
 
-        private void SetDataSeriesValue(ObservableCollection<object> dataSeriesValues, object value, int timePoint)
+        private void SetDataSeriesValue(IList<object> dataSeriesValues, object value, int timePoint)
         {
             // Null and NaN are skipped, so a missing measurement leaves the slot's old value or
             // leaves the series short. No TimingSection is started for them.

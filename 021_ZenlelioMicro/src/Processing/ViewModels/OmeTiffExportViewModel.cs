@@ -250,8 +250,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
             Zoom = 1.0;
             ProcessingModeBurnInAnnotationsEnabled = false;
             ProcessingModeRawEnabled = true;
-            SubSetSelectionMode = SubSetSelectionMode.None;
-            DestinationFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyImages);
+            SubSetSelectionMode = SubSetSelectionMode.All;
+            DestinationFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Images);
             Prefix = GetDefaultPrefixFromImageDoc(this.Image);
             ResetSubsetDefinition();
         }

@@ -460,11 +460,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
             MultichannelMode_MergedChannelsImage = true;
             MultichannelMode_IndividualChannelsImages = false;
             ProcessingModeBurnInAnnotationsEnabled = true;
-            SubSetSelectionMode = SubSetSelectionMode.None;
+            SubSetSelectionMode = SubSetSelectionMode.All;
             // The folder is reset only outside a batch context.
             if (DestinationFolderSelectionEnabled)
             {
-                DestinationFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyImages);
+                DestinationFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Images);
             }
             ResetSubsetDefinition();
         }

@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 // The folder is reset only outside a batch context; the prefix is always derived
                 // again.
-                DestinationFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.MyImages);
+                DestinationFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Images);
             }
             Prefix = GetDefaultPrefixFromImageDoc(this.Image);
         }

@@ -23,6 +23,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
     /// This loop is repeated multiple times in case of a time series experiment.
     /// </summary>
     /// 
+    [LoopEntity("TimeSeriesSetup")]
     public class TimeSeriesLoopEntity : LoopEntity
     {
         #region Logging members

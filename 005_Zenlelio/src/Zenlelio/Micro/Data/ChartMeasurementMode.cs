@@ -26,5 +26,7 @@ namespace Zenlelio.Micro.Data
 		MeasurementMode = 4,
 		None = 5,
 		Intensity = 6,
+		Profile,
+		Rectangular,
 	}
 }

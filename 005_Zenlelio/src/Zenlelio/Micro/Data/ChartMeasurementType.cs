@@ -22,5 +22,7 @@ namespace Zenlelio.Micro.Data
 		Point = 4,
 		Line = 5,
 		HorizontalInput = 6,
+		Profile,
+		Rectangular,
 	}
 }

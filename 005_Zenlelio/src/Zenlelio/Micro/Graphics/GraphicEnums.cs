@@ -185,7 +185,7 @@ namespace Zenlelio.Micro.Graphics
     /// GraphicLayerFlags used for new customisable GraphicLayers,
     /// </summary>
     [Flags]
-    public enum GraphicLayerFlags
+    public enum GraphicLayerFlags : long
     {
         /// <summary>
         /// No flag set.
@@ -234,6 +234,12 @@ namespace Zenlelio.Micro.Graphics
         Volatile = 1 << 27,
         ColorUndefined = 1 << 28,
         Transparent = 1 << 29,
+        // Names that callers of another version use (long, above the 32 bits that GraphicLayer stores)
+        Printing = 1L << 32,
+        AlwaysInverse = 1L << 33,
+        Editable = 1L << 34,
+        Clippable = 1L << 35,
+        Displayable = 1L << 36,
     };
 
     /// <summary>

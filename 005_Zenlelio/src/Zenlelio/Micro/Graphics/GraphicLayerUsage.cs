@@ -72,6 +72,7 @@ namespace Zenlelio.Micro.Graphics
     /// </summary>
     public enum HiLiteMode
     {
-        BoundingBox
+        BoundingBox,
+        Default
     }
 }

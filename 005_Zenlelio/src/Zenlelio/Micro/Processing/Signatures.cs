@@ -327,6 +327,7 @@ namespace Zenlelio.Micro.Processing
         Clip,
         Clear,
         Clamp,
+        Inverse,
     }
 
     /// <summary>

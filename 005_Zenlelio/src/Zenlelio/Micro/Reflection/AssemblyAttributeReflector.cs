@@ -838,15 +838,16 @@ namespace Zenlelio.Micro.Reflection
         }
 
         /// <summary>
-        /// The assembly's types. Where only referenced assemblies are missing from the platform
-        /// (PresentationFramework under Mono), the types that need them are left out and the others
-        /// are taken; any other load failure is thrown as before.
+        /// The assembly's types. Where only referenced assemblies or types are missing from the
+        /// platform (PresentationFramework under Mono, and the WPF types that the runtime
+        /// PresentationCore stand-in doesn't hold), the types that need them are left out and the
+        /// others are taken; any other load failure is thrown as before.
         /// </summary>
         private Type[] GetLoadableTypes(Assembly assembly) {
             try {
                 return assembly.GetTypes();
             }
-            catch (ReflectionTypeLoadException exception) when (exception.LoaderExceptions.All(e => e != null && e.Message.Contains("Could not load file or assembly"))) {
+            catch (ReflectionTypeLoadException exception) when (exception.LoaderExceptions.All(e => e is FileNotFoundException || e is TypeLoadException)) {
                 Log.WarnFormat("LoadFromCacheOrParseAssembly(): {0} types of '{1}' need assemblies that are missing here; they are left out.", exception.LoaderExceptions.Length, assembly.FullName);
                 return exception.Types.Where(type => type != null).ToArray();
             }

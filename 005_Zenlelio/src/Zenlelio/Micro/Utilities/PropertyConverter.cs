@@ -85,14 +85,22 @@ public static class PropertyConverter
     private static readonly Int32Converter CachedInt32Converter = new();
 
     /// <summary>
-    /// The WPF brush and color converters and the brush cache, in a class of their own so that they
-    /// are loaded only when a brush or color is converted (text, number and boolean conversions then
-    /// run without PresentationCore, as under Mono).
+    /// The WPF brush converter and the brush cache, in a class of their own so that they are loaded
+    /// only when a brush is converted (text, number and boolean conversions then run without
+    /// PresentationCore, as under Mono).
     /// </summary>
     private static class WpfCache
     {
         internal static readonly Dictionary<string, SolidColorBrush> BrushCache = new();
         internal static readonly BrushConverter CachedBrushConverter = new();
+    }
+
+    /// <summary>
+    /// The WPF color converter, apart from the brushes: colors convert where only the color types
+    /// load (under Mono, the runtime PresentationCore stand-in beside the programs).
+    /// </summary>
+    private static class ColorCache
+    {
         internal static readonly ColorConverter CachedColorConverter = new();
     }
 
@@ -842,7 +850,7 @@ public static class PropertyConverter
                 }
                 else // try both but be more permissive
                 {
-                    result = (Color)WpfCache.CachedColorConverter.ConvertFromInvariantString(value);
+                    result = (Color)ColorCache.CachedColorConverter.ConvertFromInvariantString(value);
                 }
             }
             catch (ArgumentException)
@@ -1426,7 +1434,7 @@ public static class PropertyConverter
     public static string GetInvariantStringFromColor(this Color value)
     {
         var target = Color.FromArgb(value.A, value.R, value.G, value.B);
-        return (string)WpfCache.CachedColorConverter.ConvertToInvariantString(
+        return (string)ColorCache.CachedColorConverter.ConvertToInvariantString(
             target);
     }
 

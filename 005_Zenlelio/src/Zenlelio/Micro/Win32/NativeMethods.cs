@@ -271,11 +271,48 @@ namespace Zenlelio.Micro.Win32
 
         /// <summary>
         /// The bytes free to the calling user, the size of the disk and the bytes free on it, for
-        /// the disk that holds the given folder.
+        /// the disk that holds the given folder; false where the folder can't be queried. Off Windows
+        /// (Mono), where kernel32 is absent, they come from the mounted drive that holds the folder.
         /// </summary>
+        public static bool GetDiskFreeSpaceEx(string lpDirectoryName, out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
+            {
+                return GetDiskFreeSpaceExW(lpDirectoryName, out lpFreeBytesAvailable, out lpTotalNumberOfBytes, out lpTotalNumberOfFreeBytes);
+            }
+
+            lpFreeBytesAvailable = lpTotalNumberOfBytes = lpTotalNumberOfFreeBytes = 0;
+            if (string.IsNullOrEmpty(lpDirectoryName) || !Directory.Exists(lpDirectoryName))
+            {
+                return false;
+            }
+
+            // The drive is the mount point that is the longest leading part of the folder's path.
+            string path = Path.GetFullPath(lpDirectoryName).TrimEnd('/') + "/";
+            DriveInfo drive = null;
+            foreach (DriveInfo candidate in DriveInfo.GetDrives())
+            {
+                string root = candidate.RootDirectory.FullName.TrimEnd('/') + "/";
+                if (path.StartsWith(root, StringComparison.Ordinal) && (drive == null || root.Length > drive.RootDirectory.FullName.TrimEnd('/').Length + 1))
+                {
+                    drive = candidate;
+                }
+            }
+
+            if (drive == null || !drive.IsReady)
+            {
+                return false;
+            }
+
+            lpFreeBytesAvailable = (ulong)drive.AvailableFreeSpace;
+            lpTotalNumberOfBytes = (ulong)drive.TotalSize;
+            lpTotalNumberOfFreeBytes = (ulong)drive.TotalFreeSpace;
+            return true;
+        }
+
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "GetDiskFreeSpaceExW")]
         [return: MarshalAs(UnmanagedType.Bool)]
-        public static extern bool GetDiskFreeSpaceEx(string lpDirectoryName, out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes);
+        private static extern bool GetDiskFreeSpaceExW(string lpDirectoryName, out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes);
 
         /// <summary>
         /// Sets count bytes at dest to value.

@@ -83,6 +83,12 @@ namespace Zenlelio.Micro.Application
             }
         }
 
+        /// <summary>
+        /// Gets or sets the document control that shows the container's views (set by that
+        /// control when it takes the container; typed object so that this class needs no WPF).
+        /// </summary>
+        public object DocumentControl { get; set; }
+
         public ImageDocumentType ContainedImageType
         {
             get { return this.containedImageType; }

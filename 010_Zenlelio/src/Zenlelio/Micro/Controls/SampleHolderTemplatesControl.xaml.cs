@@ -239,6 +239,14 @@ namespace Zenlelio.Micro.Controls
 			}
 		}
 
+		private void RoutedCommandExecuted(object sender, ExecutedRoutedEventArgs e)
+		{
+			if (e.Command == SampleHolderTemplateCommands.NewTemplate && this.templatesViewModel != null)
+			{
+				this.templatesViewModel.NewSampleHolderTemplate();
+			}
+		}
+
 		private void EditTemplateCommandExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
 			if (this.templatesListView.SelectedItems.Count > 0)

@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Analyzing.Extra
                     this.lastExecuteModCount = this.executeModCount;
 
                     // python path
-                    var folderPath = Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.Scripts);
+                    var folderPath = Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.PythonScripting);
                     var scriptPath = Path.Combine(folderPath, "PythonScript", this.ScriptName);
                     PythonScript pythonScript = new PythonScript();
                     pythonScript.Open(scriptPath);
@@ -164,7 +164,7 @@ namespace Zenlelio.Micro.Analyzing.Extra
                 this.lastExecuteModCount = this.executeModCount;
 
                 // python path
-                var folderPath = Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.Scripts);
+                var folderPath = Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.PythonScripting);
                 var scriptPath = Path.Combine(folderPath, "PythonScript", this.ScriptName);
                 PythonScript pythonScript = new PythonScript();
                 pythonScript.Open(scriptPath);

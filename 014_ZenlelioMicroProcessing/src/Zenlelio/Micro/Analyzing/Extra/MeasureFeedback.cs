@@ -372,7 +372,7 @@ namespace Zenlelio.Micro.Analyzing.Extra
                     this.lastExecuteModCount = this.ExecuteModCount;
 
                     // python path
-                    var folderPath = Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.Scripts);
+                    var folderPath = Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.PythonScripting);
                     var scriptPath = Path.Combine(folderPath, "PythonScript", this.ScriptName);
                     PythonScript pythonScript = new PythonScript();
                     pythonScript.Open(scriptPath);
@@ -416,7 +416,7 @@ namespace Zenlelio.Micro.Analyzing.Extra
                 this.lastExecuteModCount = this.ExecuteModCount;
 
                 // python path
-                var folderPath = Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.Scripts);
+                var folderPath = Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.PythonScripting);
                 var scriptPath = Path.Combine(folderPath, "PythonScript", this.ScriptName);
                 PythonScript pythonScript = new PythonScript();
                 pythonScript.Open(scriptPath);
@@ -481,7 +481,7 @@ namespace Zenlelio.Micro.Analyzing.Extra
             string extension = Path.GetExtension(this.ScriptName);
             if (extension == ".py")
             {
-                var folder = Zenlelio.Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.Scripts);
+                var folder = Zenlelio.Micro.ApplicationEnvironment.Instance.GetFolderPath(Micro.SpecialFolder.PythonScripting);
                 String filename = Path.Combine(folder, "PythonScript", ScriptName);
 
                 // erzeuge daraus eine Image-Processing-Function

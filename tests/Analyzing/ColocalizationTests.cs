@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Windows;
+using CyriTix;
+using CyriTix.Primitives;
+using Xunit;
+using Zenlelio.Micro.Processing;
+using Zenlelio.Micro.Processing.Primitives;
+
+namespace Tests.Analyzing
+{
+    /// <summary>
+    /// The colocalization primitives as ScatterPlot and ColocalizationTable run them: the scatter
+    /// plot counts each pixel pair at its plot position (vertical axis up); the table splits the
+    /// pixels into the threshold regions and computes the coefficients per region.
+    /// </summary>
+    public class ColocalizationTests
+    {
+        private static unsafe Image2d Gray16(int width, params int[] values)
+        {
+            var image = new Image2d(width, values.Length / width, PixelType.Gray16);
+            image.BeginAccess();
+            for (int i = 0; i < values.Length; i++)
+            {
+                ((ushort**)image.Data.dataLines)[i / width][i % width] = (ushort)values[i];
+            }
+
+            image.EndAccess();
+            return image;
+        }
+
+        [Fact]
+        public unsafe void ScatterPlotCountsPairsAtTheirPlotPosition()
+        {
+            // pairs (100, 50) twice, (300, 0) beyond the horizontal scale, (0, 100)
+            var horizontal = Gray16(2, 100, 100, 300, 0);
+            var vertical = Gray16(2, 50, 50, 0, 100);
+            var plot = new Image2d(128, 128, PixelType.Gray32Float);
+            plot.Clear(0);
+            var frame = new Int32Rect(10, 10, 101, 51);
+            new ScatterPlot2d { ScaleHorizontal = 200, ScaleVertical = 100, Frame = frame }
+                .Execute(new[] { horizontal, vertical }, new[] { plot });
+
+            plot.BeginAccess();
+            float At(int x, int y) => ((float**)plot.Data.dataLines)[y][x];
+            Assert.Equal(2f, At(60, 35));   // x 10 + 100 * 100 / 200, y 60 - 50 * 50 / 100
+            Assert.Equal(1f, At(110, 60));  // clipped to the right edge, on the bottom line
+            Assert.Equal(1f, At(10, 10));   // the top of the vertical scale
+            float total = 0;
+            for (int y = 0; y < 128; y++)
+            {
+                for (int x = 0; x < 128; x++)
+                {
+                    total += At(x, y);
+                }
+            }
+
+            plot.EndAccess();
+            Assert.Equal(4f, total);
+        }
+
+        [Fact]
+        public void TableSplitsThePixelsIntoRegionsAndComputesTheCoefficients()
+        {
+            int[] h = { 200, 150, 250, 200, 210, 50, 10, 20, 30 };
+            int[] v = { 210, 160, 240, 40, 60, 220, 10, 30, 20 };
+            var table = new ColocalizationTable2d { ThresholdHorizontal = 100, ThresholdVertical = 100 };
+            table.Execute(new[] { Gray16(3, h), Gray16(3, v) }, null);
+            ImageStats stats = table.Stats;
+
+            Assert.Equal(new double[] { 2, 1, 3, 3, 9 }, stats.Area);
+            Assert.Equal(600, stats.SumGrayHorizontal[2]);
+            Assert.Equal(610, stats.SumGrayVertical[2]);
+            Assert.Equal(60, stats.SumGrayVertical[3]);
+
+            int[] coloc = { 0, 1, 2 };
+            Assert.Equal(Pearson(coloc.Select(i => (double)h[i]).ToArray(), coloc.Select(i => (double)v[i]).ToArray()), stats.PearsonCoefficient[0], 6);
+            Assert.Equal(Pearson(h.Select(x => (double)x).ToArray(), v.Select(x => (double)x).ToArray()), stats.PearsonCoefficient[1], 6);
+            double overlap = coloc.Sum(i => (double)h[i] * v[i]) / Math.Sqrt(coloc.Sum(i => (double)h[i] * h[i]) * coloc.Sum(i => (double)v[i] * v[i]));
+            Assert.Equal(overlap, stats.Overlap[0], 6);
+        }
+
+        private static double Pearson(double[] a, double[] b)
+        {
+            double ma = a.Average(), mb = b.Average();
+            double cov = a.Zip(b, (x, y) => (x - ma) * (y - mb)).Sum();
+            return cov / Math.Sqrt(a.Sum(x => (x - ma) * (x - ma)) * b.Sum(y => (y - mb) * (y - mb)));
+        }
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using CyriTix;
+using CyriTix.Codecs;
+using Xunit;
+using Zenlelio.Micro;
+using Zenlelio.Micro.Acquisition;
+using Zenlelio.Micro.Devices;
+using Zenlelio.Micro.Hardware;
+using Zenlelio.Micro.LM;
+using Zenlelio.Micro.Service;
+
+namespace Tests.Service
+{
+    /// <summary>
+    /// The tray's "Start Experiment ...": the service, initialised as the program does, runs the
+    /// experiment through its experiment controller against the microscope stand-in and writes the
+    /// acquired image. It runs in an application domain of its own: the plug-in registry and the
+    /// service are set up once a process, and other tests set them up without the program's folders.
+    /// </summary>
+    public class ExperimentRunTests
+    {
+        [Fact]
+        public void AStartedExperimentRunsToItsEndAndWritesTheAcquiredImage()
+        {
+            string imageName = Path.Combine(Path.GetTempPath(), "ExperimentRunTests-" + Guid.NewGuid().ToString("N") + ".czi");
+            AppDomain domain = AppDomain.CreateDomain("ExperimentRunTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                var run = (ServiceRun)domain.CreateInstanceAndUnwrap(typeof(ServiceRun).Assembly.FullName, typeof(ServiceRun).FullName);
+                string[] states = run.RunExperiment(imageName);
+
+                Assert.Equal("Started", states[0]);
+                Assert.Equal("Finalized", states[states.Length - 1]);
+
+                var file = new ZisRawFileSet();
+                file.Open(imageName);
+                var block = new ImageSubBlock();
+                file.InitializeSubBlock(Assert.Single(file.GetSubBlockHandles()), block);
+                file.Close();
+                Assert.Equal(run.FrameSize[0], block.Bounds.SizeX);
+                Assert.Equal(run.FrameSize[1], block.Bounds.SizeY);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(imageName);
+            }
+        }
+
+        /// <summary>
+        /// The service side of a run, in its own application domain: Program.Main's initialisation,
+        /// the tray's "Initialize Service ..." and "Start Experiment ..." requests; the experiment
+        /// states it reports until the run is finalized.
+        /// </summary>
+        public sealed class ServiceRun : MarshalByRefObject
+        {
+            /// <summary>The width and height of the test camera's frame, as set when the run ended.</summary>
+            public int[] FrameSize { get; private set; }
+
+            public string[] RunExperiment(string imageName)
+            {
+                var states = new List<string>();
+                var responses = new BlockingCollection<ServiceResponse>();
+                ZenServiceApplication.Instance.Initialize(typeof(ServiceManager).Assembly, "ZEN", () => { });
+                ServiceManager.Instance.ServiceResponseAvailable += (s, e) => responses.Add(e.Response);
+                try
+                {
+                    var initData = new InitializeServiceData { LanguageId = "en-US", SubHardwareManagers = string.Empty };
+                    ServiceManager.Instance.TakeServiceRequest(new ServiceRequest("ZENService", "InitializeService", initData));
+                    ServiceResponse response;
+                    while (responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
+                    {
+                    }
+
+                    // One block, one track, one channel: a single image from the test camera.
+                    var contrast = new ChannelContrastObject("TL", "TL", IlluminationType.Transmitted, ContrastManagerContrastMethods.TransmittedLightBrightfield, ContrastTypes.Unknown);
+                    var channel = new ChannelSetup { IsActivated = true, IsSelected = true, Name = "TL", SelectedChannelContrastObject = contrast, DataGrabberSetup = new CameraFrameSetup { SelectedImagingDevice = new ComponentId("TestCam"), ExposureTime = 10 } };
+                    var track = new TrackSetup { IsActivated = true, IsSelected = true };
+                    track.Channels.Add(channel);
+                    var tracks = new MultiTrackSetup();
+                    tracks.Tracks.Add(track);
+                    var block = new AcquisitionBlock();
+                    block.SubDimensionSetups.Add(tracks);
+                    block.HelperSetups.Add(new FocusSetup());
+                    var experiment = new HardwareExperiment { ImageName = imageName };
+                    experiment.ExperimentBlocks.Add(block);
+                    experiment.BlockExecutionOrder.Add(1);
+                    var command = new ExperimentCommand(ExperimentManager.ControllerId, experiment);
+                    ServiceManager.Instance.TakeServiceRequest(new ServiceRequest(string.Empty, "ExecuteExperiment", command).CloneViaXml());
+
+                    while (!states.Contains("Finalized") && responses.TryTake(out response, 30000))
+                    {
+                        if (response.Id == "ExperimentState")
+                        {
+                            states.Add(response.GetPayload<ExperimentStateData>().ExperimentState.ToString());
+                        }
+                    }
+
+                    var camera = (Zenlelio.Micro.Cameras.Camera)((ICameraComponent)HardwareManager.Instance.HardwareComponentById("TestCam")).Camera;
+                    var frame = camera.GetParameters().Frame;
+                    FrameSize = new[] { (int)frame.Width, (int)frame.Height };
+                }
+                finally
+                {
+                    ServiceManager.Instance.Uninitialize();
+                }
+
+                return states.ToArray();
+            }
+        }
+    }
+}
