@@ -185,7 +185,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Clears only the stored flag; the ComplexExpansion property can still return true
             // from the input metadata.
-            if (this.dstType.IsPolar() || this.dstType.IsSpatial())
+            if (PSFTypeHelper.IsPolar(this.dstType) || PSFTypeHelper.IsSpatial(this.dstType))
                 this.complexExpansion = false;
             scaleFactor = 1.0;
             base.PreExecuteOverride();

@@ -102,7 +102,8 @@ namespace Zenlelio.Micro.Components.Cameras
             try
             {
                 ApplyParameterCollectionsAsyncRequest applyRequest = request as ApplyParameterCollectionsAsyncRequest;
-                ParameterCollectionGroup group = applyRequest != null ? applyRequest.ParameterGroup : request.GetData<ParameterCollectionGroup>();
+                // A command (such as StopByExperiment when a run is stopped) carries no parameters.
+                ParameterCollectionGroup group = applyRequest != null ? applyRequest.ParameterGroup : request is HardwareCommandRequest ? null : request.GetData<ParameterCollectionGroup>();
                 ParameterCollection parameters = group == null ? null : group.Find(Zenlelio.Micro.ComponentId.FromString(ComponentId));
                 if (parameters != null)
                 {

@@ -255,6 +255,12 @@ namespace Zenlelio.Micro.Components.Mtb
 
         private ParameterCollection GetRequestParameters(RequestBase request)
         {
+            // A command (such as StopByExperiment at the end of a run) carries no parameters.
+            if (request is HardwareCommandRequest)
+            {
+                return null;
+            }
+
             ApplyParameterCollectionsAsyncRequest applyRequest = request as ApplyParameterCollectionsAsyncRequest;
             ParameterCollectionGroup group = applyRequest != null ? applyRequest.ParameterGroup : request.GetData<ParameterCollectionGroup>();
             return group == null ? null : group.Find(Zenlelio.Micro.ComponentId.FromString(ComponentId));

@@ -30,7 +30,7 @@ namespace Tests.Service
             try
             {
                 var run = (ServiceRun)domain.CreateInstanceAndUnwrap(typeof(ServiceRun).Assembly.FullName, typeof(ServiceRun).FullName);
-                string[] states = run.RunExperiment(imageName);
+                string[] states = run.RunExperiment(imageName, 0, false);
 
                 Assert.Equal("Started", states[0]);
                 Assert.Equal("Finalized", states[states.Length - 1]);
@@ -51,6 +51,38 @@ namespace Tests.Service
         }
 
         /// <summary>
+        /// The tray's "Pause Experiment", "Resume Experiment" and "Stop Experiment" reach a running
+        /// time series: it reports Paused, Resumed, and ends before its last time point.
+        /// </summary>
+        [Fact]
+        public void ARunningTimeSeriesPausesResumesAndStopsEarly()
+        {
+            string imageName = Path.Combine(Path.GetTempPath(), "ExperimentRunTests-" + Guid.NewGuid().ToString("N") + ".czi");
+            AppDomain domain = AppDomain.CreateDomain("ExperimentRunTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                var run = (ServiceRun)domain.CreateInstanceAndUnwrap(typeof(ServiceRun).Assembly.FullName, typeof(ServiceRun).FullName);
+                string[] states = run.RunExperiment(imageName, 30, true);
+
+                Assert.Contains("Paused", states);
+                Assert.Contains("Resumed", states);
+                Assert.True(Array.IndexOf(states, "Paused") < Array.IndexOf(states, "Resumed"));
+                Assert.StartsWith("Finalized", states[states.Length - 1]);
+
+                var file = new ZisRawFileSet();
+                file.Open(imageName);
+                int images = new List<object>(file.GetSubBlockHandles()).Count;
+                file.Close();
+                Assert.InRange(images, 1, 29);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(imageName);
+            }
+        }
+
+        /// <summary>
         /// The service side of a run, in its own application domain: Program.Main's initialisation,
         /// the tray's "Initialize Service ..." and "Start Experiment ..." requests; the experiment
         /// states it reports until the run is finalized.
@@ -60,7 +92,12 @@ namespace Tests.Service
             /// <summary>The width and height of the test camera's frame, as set when the run ended.</summary>
             public int[] FrameSize { get; private set; }
 
-            public string[] RunExperiment(string imageName)
+            /// <summary>
+            /// Runs one block with one channel on the test camera; with timePoints above 0 inside a
+            /// time series of that many points 200 ms apart, which the tray's Pause, Resume and Stop
+            /// interrupt when interrupt is set (each sent as the tray sends it, on the state before).
+            /// </summary>
+            public string[] RunExperiment(string imageName, int timePoints, bool interrupt)
             {
                 var states = new List<string>();
                 var responses = new BlockingCollection<ServiceResponse>();
@@ -83,19 +120,35 @@ namespace Tests.Service
                     var tracks = new MultiTrackSetup();
                     tracks.Tracks.Add(track);
                     var block = new AcquisitionBlock();
-                    block.SubDimensionSetups.Add(tracks);
                     block.HelperSetups.Add(new FocusSetup());
+                    block.HelperSetups.Add(new BleachingSetup());
+                    if (timePoints > 0)
+                    {
+                        var timeSeries = new TimeSeriesSetup { IsActivated = true, Duration = timePoints, DurationUnit = TimeUnitExtended.Cycles, Interval = 200, IntervalUnit = TimeUnit.ms };
+                        timeSeries.SubDimensionSetups.Add(tracks);
+                        block.SubDimensionSetups.Add(timeSeries);
+                    }
+                    else
+                    {
+                        block.SubDimensionSetups.Add(tracks);
+                    }
+
                     var experiment = new HardwareExperiment { ImageName = imageName };
                     experiment.ExperimentBlocks.Add(block);
                     experiment.BlockExecutionOrder.Add(1);
                     var command = new ExperimentCommand(ExperimentManager.ControllerId, experiment);
                     ServiceManager.Instance.TakeServiceRequest(new ServiceRequest(string.Empty, "ExecuteExperiment", command).CloneViaXml());
 
-                    while (!states.Contains("Finalized") && responses.TryTake(out response, 30000))
+                    while (!states.Exists(state => state.StartsWith("Finalized")) && responses.TryTake(out response, 30000))
                     {
                         if (response.Id == "ExperimentState")
                         {
-                            states.Add(response.GetPayload<ExperimentStateData>().ExperimentState.ToString());
+                            string state = response.GetPayload<ExperimentStateData>().ExperimentState.ToString();
+                            states.Add(state);
+                            if (interrupt)
+                            {
+                                Interrupt(states, state);
+                            }
                         }
                     }
 
@@ -109,6 +162,33 @@ namespace Tests.Service
                 }
 
                 return states.ToArray();
+            }
+
+            private readonly List<ExperimentCommand.InterruptionModeType> sent = new List<ExperimentCommand.InterruptionModeType>();
+
+            private void Interrupt(List<string> states, string state)
+            {
+                ExperimentCommand.InterruptionModeType? mode = null;
+                if (state == "Progression" && sent.Count == 0)
+                {
+                    mode = ExperimentCommand.InterruptionModeType.Pause;
+                }
+                else if (state == "Paused" && sent.Count == 1)
+                {
+                    mode = ExperimentCommand.InterruptionModeType.Resume;
+                }
+                else if (state == "Resumed" && sent.Count == 2)
+                {
+                    System.Threading.Thread.Sleep(500);
+                    mode = ExperimentCommand.InterruptionModeType.Stop;
+                }
+
+                if (mode != null)
+                {
+                    sent.Add(mode.Value);
+                    var command = new ExperimentCommand(string.Empty, string.Empty, mode.Value);
+                    ServiceManager.Instance.TakeServiceRequest(new ServiceRequest("ExecuteExperiment", command));
+                }
             }
         }
     }

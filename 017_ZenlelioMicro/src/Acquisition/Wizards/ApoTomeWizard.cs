@@ -34,6 +34,7 @@ using CyriTix;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
 using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using Zenlelio.Micro.UI.Configuration;
 
 
 namespace Zenlelio.Micro.Acquisition.Wizards
@@ -92,7 +93,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// ResetDocument closes it.
         /// </summary>
         private DocumentContainer documentContainer = null;
-        private UIDocumentTemplate documentTemplate = null;
+        private UIDocumentWindowTemplate documentTemplate = null;
 
         /// <summary>
         /// View model of the shown image; its overlay holds the layer from which the focus ROI is
@@ -1432,7 +1433,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 // An unknown template name raises KeyNotFoundException, which becomes a
                 // NotAccepted result before the container is replaced.
-                this.documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates[templateName];
+                this.documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates[templateName];
             }
             catch (KeyNotFoundException)
             {

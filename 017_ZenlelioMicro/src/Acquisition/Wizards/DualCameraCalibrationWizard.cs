@@ -28,6 +28,7 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Document;
 using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using Zenlelio.Micro.UI.Configuration;
 
 
 namespace Zenlelio.Micro.Acquisition.Wizards
@@ -455,7 +456,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
       {
         // The template is looked up by the "DualCameraCalibration" key, so that entry must exist
         // in the UI configuration.
-        UIDocumentTemplate calibrationControl = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["DualCameraCalibration"];
+        UIDocumentWindowTemplate calibrationControl = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["DualCameraCalibration"];
         this.DocumentContainer = new DocumentContainer(liveImageDocument, calibrationControl);
       }
       else

@@ -28,6 +28,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
   using Zenlelio.Micro.LM;
   using ICSharpCode.AvalonEdit.Document;
   using Zenlelio.Micro.Devices.Mtb;
+  using Zenlelio.Micro.UI.Configuration;
 
   #region channel configuration step
   /// <summary>
@@ -305,7 +306,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
 
         }
 
-        UIDocumentTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileEasyWizard"];
+        UIDocumentWindowTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileEasyWizard"];
 
         this.Wizard.DocumentContainer = new DocumentContainer(imageDocument, documentTemplate);
 

@@ -19,6 +19,7 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {
@@ -324,7 +325,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 // The view layout comes from the UI configuration's document template keyed
                 // "ScanProfileEasyWizard".
-                UIDocumentTemplate imageTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileEasyWizard"];
+                UIDocumentWindowTemplate imageTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileEasyWizard"];
 
                 Wizard.DocumentContainer = new DocumentContainer(imgDoc, imageTemplate);
                 // The 2D image viewer is taken from the new container; GetImage2dView is expected

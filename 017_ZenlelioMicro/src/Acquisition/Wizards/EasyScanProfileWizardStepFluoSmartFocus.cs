@@ -22,6 +22,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using CyriTix.ViewModels;
     using Zenlelio.Micro.Graphics;
     using Zenlelio.Micro.Acquisition;
+    using Zenlelio.Micro.UI.Configuration;
     using Localizer = Zenlelio.Micro.Localizer;
 
     public class EasyScanProfileWizardStepFluoSmartFocus : WizardStepBase
@@ -445,7 +446,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
                 // Every container built here uses the document template named
                 // ScanProfileEasyWizard from the UI configuration.
-                UIDocumentTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileEasyWizard"];
+                UIDocumentWindowTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileEasyWizard"];
                 wizard.DocumentContainer = new DocumentContainer(doc, documentTemplate);
                 viewBase = wizard.DocumentContainer.ViewInfos[typeof(Image2dViewModel)].Viewer;
 

@@ -18,6 +18,7 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {
@@ -292,7 +293,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             base.BeginStepCore(stepOptions);
 
             Wizard.DocumentContainer = null;
-            UIDocumentTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileWizardTissueDetection"];
+            UIDocumentWindowTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileWizardTissueDetection"];
             Wizard.DocumentContainer = new DocumentContainer(Wizard.PreviewImage, documentTemplate);
             
             // Limits the preview view to drawing annotations: measuring and custom buttons are

@@ -21,14 +21,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
       // "unknown".
       switch (value)
       {
-        // Parse maps this label back to Every5th, so the round trip holds.
-        case FocusPointStrategyTypes.Every5th: return "Every Nth Tile";
-        case FocusPointStrategyTypes.EveryTile: return "Every Tile";
-        case FocusPointStrategyTypes.FixedTop: return "Fixed Number Of Points";
-        case FocusPointStrategyTypes.LocalDensity: return "Density";
-        case FocusPointStrategyTypes.RegularGrid: return "Grid";
-        case FocusPointStrategyTypes.OneReferencePoint: return "Center Of Gravity";
-        case FocusPointStrategyTypes.FilteredTop: return "Onion Skin";
+        // Parse maps this label back to EveryNthRowAndColumnFocusPointStrategy, so the round trip holds.
+        case FocusPointStrategyTypes.EveryNthRowAndColumnFocusPointStrategy: return "Every Nth Tile";
+        case FocusPointStrategyTypes.EveryTileFocusPointStrategy: return "Every Tile";
+        case FocusPointStrategyTypes.FixedNumberOfPointsFocusPointStrategy: return "Fixed Number Of Points";
+        case FocusPointStrategyTypes.FocusPointDensityStrategy: return "Density";
+        case FocusPointStrategyTypes.GridFocusPointStrategy: return "Grid";
+        case FocusPointStrategyTypes.CenterOfGravityFocusPointStrategy: return "Center Of Gravity";
+        case FocusPointStrategyTypes.OnionSkinFocusPointStrategy: return "Onion Skin";
         default: return "unknown";
       }
     }
@@ -46,20 +46,20 @@ namespace Zenlelio.Micro.Acquisition.Wizards
       switch (value)
       {
         case "Fixed Number Of Points":
-          return FocusPointStrategyTypes.FixedTop;
+          return FocusPointStrategyTypes.FixedNumberOfPointsFocusPointStrategy;
         case "Every Tile":
-          return FocusPointStrategyTypes.EveryTile;
+          return FocusPointStrategyTypes.EveryTileFocusPointStrategy;
         case "Every Nth Tile":
-          return FocusPointStrategyTypes.Every5th;
+          return FocusPointStrategyTypes.EveryNthRowAndColumnFocusPointStrategy;
         case "Center Of Gravity":
-          return FocusPointStrategyTypes.OneReferencePoint;
+          return FocusPointStrategyTypes.CenterOfGravityFocusPointStrategy;
         case "Density":
-          return FocusPointStrategyTypes.LocalDensity;
+          return FocusPointStrategyTypes.FocusPointDensityStrategy;
         case "Grid":
-          return FocusPointStrategyTypes.RegularGrid;
+          return FocusPointStrategyTypes.GridFocusPointStrategy;
         case "Onion Skin":
-          return FocusPointStrategyTypes.FilteredTop;
-        // For example, Parse("unknown", EveryTile) returns EveryTile.
+          return FocusPointStrategyTypes.OnionSkinFocusPointStrategy;
+        // For example, Parse("unknown", EveryTileFocusPointStrategy) returns EveryTileFocusPointStrategy.
         default:
           return defaultValue;
       }

@@ -37,6 +37,7 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Services;
 using Zenlelio.Micro.Utilities;
 using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {
@@ -1188,7 +1189,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			LiveImageDocument doc = camera.LiveImageDocument;
 			if (doc != null)
 			{
-				UIDocumentTemplate documentTemplate = Zenlelio.Micro.Application.ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["SampleHolderCalibration"];
+				UIDocumentWindowTemplate documentTemplate = Zenlelio.Micro.Application.ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["SampleHolderCalibration"];
 				DocumentContainer = new DocumentContainer(doc, documentTemplate);
 
 				ImageViewModel liveViewer = GetLiveViewer();

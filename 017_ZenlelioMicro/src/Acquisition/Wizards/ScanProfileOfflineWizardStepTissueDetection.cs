@@ -30,6 +30,7 @@ using CyriTix.ViewModels;
 
 using PointD = Zenlelio.Micro.Graphics.PointD;
 using Zenlelio.Micro.ViewModels;
+using Zenlelio.Micro.UI.Configuration;
 
 
 #endregion
@@ -253,7 +254,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // and the rectangle.
             this.PreviewImageSize = new Rect(new Size(this.Wizard.PreviewImage.Bounds.SizeX, this.Wizard.PreviewImage.Bounds.SizeY));
 
-            UIDocumentTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileWizardTissueDetection"];
+            UIDocumentWindowTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileWizardTissueDetection"];
             this.Wizard.DocumentContainer = new DocumentContainer(this.Wizard.PreviewImage, documentTemplate);
 
             Image2dViewModel viewModelVie = Wizard.GetImage2dView();

@@ -28,6 +28,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using System.Windows;
     using System.Windows.Media;
     using Imaging.Base;
+    using Zenlelio.Micro.UI.Configuration;
     using UnitItem = Micro.UnitItem;
     using DistanceUnitItem = Micro.DistanceUnitItem;
 
@@ -278,8 +279,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // border-to-rectangle conversion in this class measures against it.
             PreviewImageSize = new Rect(new Size(this.Wizard.PreviewImage.Bounds.SizeX, this.Wizard.PreviewImage.Bounds.SizeY));
 
-            UIDocumentTemplate uiDocumentTemplate = 
-				ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileWizardTissueDetection"];
+            UIDocumentWindowTemplate uiDocumentTemplate = 
+				ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileWizardTissueDetection"];
             this.Wizard.DocumentContainer = new DocumentContainer(this.Wizard.PreviewImage, uiDocumentTemplate);
 
             // Prepare Image

@@ -22,6 +22,7 @@ using CyriTix.ViewModels;
 using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Controls;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {
@@ -771,7 +772,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
       // The container is rebuilt on every call from the ScanProfileWizard template. Stage and
       // Navigation panes are registered on the new view and made visible, and EndStepCore removes
       // the Navigation entry again.
-      UIDocumentTemplate uiDocumentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileWizard"];
+      UIDocumentWindowTemplate uiDocumentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileWizard"];
       wizscanProfileWizard.DocumentContainer = new DocumentContainer(document, uiDocumentTemplate);
 
       container = wizscanProfileWizard.GetImage2dView();

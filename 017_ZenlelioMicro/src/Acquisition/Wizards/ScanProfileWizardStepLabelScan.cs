@@ -180,7 +180,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     }
                 }
 
-                var templateReference = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileWizard"];
+                var templateReference = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileWizard"];
                 this.Wizard.DocumentContainer = new DocumentContainer(imageDocument, templateReference);
                 // The channel's stored display settings are applied to the first live channel.
                 this.Wizard.SetLiveImageDisplaySettings(imageDocument.Metadata.DisplaySetting.Channels[0], this.channelSetup);

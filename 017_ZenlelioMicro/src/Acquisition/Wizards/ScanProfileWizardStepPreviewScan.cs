@@ -36,6 +36,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.ViewModels;
     using System.Windows.Media;
     using Zenlelio.Micro.LM;
+    using Zenlelio.Micro.UI.Configuration;
 
 
     /// <summary>
@@ -595,7 +596,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 if (cameraImageDoc != null)
                 {
                     Wizard.DocumentContainer = null;
-                    UIDocumentTemplate uiDocumentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileWizard"];
+                    UIDocumentWindowTemplate uiDocumentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileWizard"];
                     Wizard.DocumentContainer = new DocumentContainer(cameraImageDoc, uiDocumentTemplate);
 
                     // Applies the display settings stored in the preview channel to the live
@@ -1098,7 +1099,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
 
             // Uses the "ScanProfileWizard" document template, the same one used in preview mode.
-            UIDocumentTemplate uiDocumentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileWizard"];
+            UIDocumentWindowTemplate uiDocumentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileWizard"];
             Wizard.DocumentContainer = new DocumentContainer(tmpPrescanImageDoc, uiDocumentTemplate);
 
             // take the RAC color or Preview color

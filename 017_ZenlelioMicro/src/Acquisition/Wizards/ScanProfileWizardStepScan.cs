@@ -26,6 +26,7 @@ using CyriTix;
 using CyriTix.ViewModels;
 
 using Zenlelio.Micro.Metadata;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {
@@ -609,7 +610,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
 
                 // Show image in viewer
-                UIDocumentTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileWizard"];
+                UIDocumentWindowTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileWizard"];
                 // When live is requested but the camera has no live document yet, snapOrLiveImage
                 // is still null at this point.
                 var liveImageContainer = new DocumentContainer(snapOrLiveImage, documentTemplate);

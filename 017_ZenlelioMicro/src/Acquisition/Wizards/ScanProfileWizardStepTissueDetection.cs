@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				new System.Windows.Size(this.Wizard.PreviewImage.Bounds.SizeX,
 				this.Wizard.PreviewImage.Bounds.SizeY));
 
-			var buildInUITemplateData = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["ScanProfileWizardTissueDetection"];
+			var buildInUITemplateData = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["ScanProfileWizardTissueDetection"];
 			this.Wizard.DocumentContainer = new DocumentContainer(this.Wizard.PreviewImage, buildInUITemplateData);
 
 			var image2DViewModel = this.Wizard.GetImage2dView();

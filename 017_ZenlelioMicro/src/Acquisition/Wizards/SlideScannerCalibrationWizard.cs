@@ -51,6 +51,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using CyriTix.ViewModels;
 
     using Zenlelio.Micro.Acquisition.Controls;
+    using Zenlelio.Micro.UI.Configuration;
     using DocumentContainer = global::Zenlelio.Micro.Application.DocumentContainer;
 
     #endregion
@@ -1765,10 +1766,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 return false;
             }
 
-            UIDocumentTemplate template;
+            UIDocumentWindowTemplate template;
             try
             {
-                template = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates[HardwareContextId];
+                template = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates[HardwareContextId];
             }
             catch (KeyNotFoundException)
             {

@@ -395,7 +395,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 return ll.Configuration.Wavelength;
             }
             
-            Devices.Mtb.LaserLine l = laserLine as Devices.Mtb.LaserLine;
+            Devices.LaserLine l = laserLine as Devices.LaserLine;
             return l.Configuration.Wavelength;
         }
 

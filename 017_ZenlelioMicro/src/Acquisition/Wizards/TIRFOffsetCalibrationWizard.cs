@@ -30,6 +30,7 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {
@@ -881,7 +882,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				throw new InvalidOperationException( "The live image display could not be initialized." );
 			}
 
-			UIDocumentTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates[ "TIRFOffsetCalibration" ];
+			UIDocumentWindowTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates[ "TIRFOffsetCalibration" ];
 			DocumentContainer = new DocumentContainer( liveImageDocument, documentTemplate );
 
 			calibrationView = GetCalibrationView();

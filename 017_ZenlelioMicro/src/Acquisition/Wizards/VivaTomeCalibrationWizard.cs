@@ -41,6 +41,7 @@ using Zenlelio.Micro.Processing.ViewModels;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {
@@ -983,10 +984,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 return false;
             }
 
-            UIDocumentTemplate documentTemplate;
+            UIDocumentWindowTemplate documentTemplate;
             try
             {
-                documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["VivaTomeCalibration"];
+                documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["VivaTomeCalibration"];
             }
             catch (KeyNotFoundException)
             {

@@ -26,6 +26,7 @@ using CyriTix;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
 using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using Zenlelio.Micro.UI.Configuration;
 
 #endregion
 
@@ -65,7 +66,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         private LiveImageDocument liveImageDocument;
         private DocumentContainer documentContainer;
-        private UIDocumentTemplate documentTemplate;
+        private UIDocumentWindowTemplate documentTemplate;
 
         /// <summary>
         /// Taken from the document container in InitializeCore; ShowCalibrationOverlays
@@ -374,7 +375,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 // A missing key raises KeyNotFoundException, which is turned into an abortion
                 // result below.
-                this.documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates[VivaTomeWizard.DocumentTemplateName];
+                this.documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates[VivaTomeWizard.DocumentTemplateName];
             }
             catch (KeyNotFoundException)
             {

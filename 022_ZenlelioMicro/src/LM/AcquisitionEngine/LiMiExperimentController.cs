@@ -472,7 +472,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             var exeXml = new XStorage("ExecutionInformation");
             exeXml.AddElementValue("Type", "Stop");
 
-            this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.EventMarker, exeXml, "Stopped Execution");
+            this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.ExecutionInformation, exeXml, "Stopped Execution");
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // The pause marker is written before the pause and resume controllers are swapped
             // below.
-            this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.EventMarker, exeXml, "Paused Execution");
+            this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.ExecutionInformation, exeXml, "Paused Execution");
 
             // Setup the pause/resume booster loop only when paused during time series - normal acquisition has no resume ability...
             var acqBlock = context.ExperimentBlock as AF.AcquisitionBlockData;
@@ -531,7 +531,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             exeXml.AddElementValue("Type", "Resume");
 
             // The resume marker is written for every block type, time series or not.
-            this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.EventMarker, exeXml, "Resumed Execution");
+            this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.ExecutionInformation, exeXml, "Resumed Execution");
         }
 
         /// <summary>
@@ -554,7 +554,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 var exeXml = new XStorage("ExecutionInformation");
                 exeXml.AddElementValue("Type", "JumpBlock");
                 exeXml.AddElementValue("Comment", string.Format("Jump to block {0}", blockIndex));
-                this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.EventMarker, exeXml, string.Format("Jump to block {0}", blockIndex));
+                this.WriteEventMarker(context, D.MarkerInformationData.MarkerType.ExecutionInformation, exeXml, string.Format("Jump to block {0}", blockIndex));
             }
         }
 
@@ -1203,7 +1203,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             var metadata = context.Get<MetadataHelper>();
             if (metadata != null)
             {
-                metadata.AddEventMarker(D.MarkerInformationData.MarkerType.EventMarker, eventXml, delayBlock.DurationInSeconds, System.DateTime.UtcNow, "Start Delay Block");
+                metadata.AddEventMarker(D.MarkerInformationData.MarkerType.ExecutionInformation, eventXml, delayBlock.DurationInSeconds, System.DateTime.UtcNow, "Start Delay Block");
             }
 
             return true;
@@ -1220,7 +1220,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             var metadata = context.Get<MetadataHelper>();
             if (metadata != null)
             {
-                metadata.AddEventMarker(D.MarkerInformationData.MarkerType.EventMarker, eventXml, 0, System.DateTime.UtcNow, "End Delay Block");
+                metadata.AddEventMarker(D.MarkerInformationData.MarkerType.ExecutionInformation, eventXml, 0, System.DateTime.UtcNow, "End Delay Block");
             }
 
             return true;
@@ -1244,7 +1244,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 // Example: message text 'Add medium' gives the description 'Start Wait Block (Add
                 // medium)'.
-                metadata.AddEventMarker(D.MarkerInformationData.MarkerType.EventMarker, eventXml, 0, System.DateTime.UtcNow, string.Format("Start Wait Block ({0})", waitBlock.MessageText));
+                metadata.AddEventMarker(D.MarkerInformationData.MarkerType.ExecutionInformation, eventXml, 0, System.DateTime.UtcNow, string.Format("Start Wait Block ({0})", waitBlock.MessageText));
             }
 
             return true;
@@ -1264,7 +1264,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             var metadata = context.Get<MetadataHelper>();
             if (metadata != null)
             {
-                metadata.AddEventMarker(D.MarkerInformationData.MarkerType.EventMarker, eventXml, 0, System.DateTime.UtcNow, string.Format("End Wait Block({0})", waitBlock.MessageText));
+                metadata.AddEventMarker(D.MarkerInformationData.MarkerType.ExecutionInformation, eventXml, 0, System.DateTime.UtcNow, string.Format("End Wait Block({0})", waitBlock.MessageText));
             }
 
             return true;

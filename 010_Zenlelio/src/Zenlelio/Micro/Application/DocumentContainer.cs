@@ -8,6 +8,7 @@
 using System;
 using System.ComponentModel;
 using Zenlelio.Micro.Document;
+using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Application
 {
@@ -20,10 +21,21 @@ namespace Zenlelio.Micro.Application
         private DocumentActiveState activeState = DocumentActiveState.IsIdle;
         private object content;
         private bool isClosed;
+        private readonly UIDocumentWindowTemplate documentWindowTemplate;
 
         public DocumentContainer(DocumentBase document)
         {
             this.document = document;
+        }
+
+        /// <summary>
+        /// A container whose window is built from the given document window template (panes and
+        /// view options area) instead of the one of its document type (wizards show their own).
+        /// </summary>
+        public DocumentContainer(DocumentBase document, UIDocumentWindowTemplate documentWindowTemplate)
+            : this(document)
+        {
+            this.documentWindowTemplate = documentWindowTemplate;
         }
 
         /// <summary>
@@ -57,6 +69,14 @@ namespace Zenlelio.Micro.Application
         public DocumentBase Document
         {
             get { return this.document; }
+        }
+
+        /// <summary>
+        /// Gets the template the container's window is built from; null: the one of its document type.
+        /// </summary>
+        public UIDocumentWindowTemplate DocumentWindowTemplate
+        {
+            get { return this.documentWindowTemplate; }
         }
 
         /// <summary>
