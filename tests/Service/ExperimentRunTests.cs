@@ -34,6 +34,8 @@ namespace Tests.Service
 
                 Assert.Equal("Started", states[0]);
                 Assert.Equal("Finalized", states[states.Length - 1]);
+                // The tray adds its experiment rows (Stop, Pause, Resume, Jump to) on a Start change.
+                Assert.True(run.StartAnnounced);
 
                 var file = new ZisRawFileSet();
                 file.Open(imageName);
@@ -92,6 +94,8 @@ namespace Tests.Service
             /// <summary>The width and height of the test camera's frame, as set when the run ended.</summary>
             public int[] FrameSize { get; private set; }
 
+            public bool StartAnnounced { get; private set; }
+
             /// <summary>
             /// Runs one block with one channel on the test camera; with timePoints above 0 inside a
             /// time series of that many points 200 ms apart, which the tray's Pause, Resume and Stop
@@ -103,6 +107,7 @@ namespace Tests.Service
                 var responses = new BlockingCollection<ServiceResponse>();
                 ZenServiceApplication.Instance.Initialize(typeof(ServiceManager).Assembly, "ZEN", () => { });
                 ServiceManager.Instance.ServiceResponseAvailable += (s, e) => responses.Add(e.Response);
+                ServiceManager.Instance.ExperimentChanged += (s, e) => StartAnnounced |= e.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Start;
                 try
                 {
                     var initData = new InitializeServiceData { LanguageId = "en-US", SubHardwareManagers = string.Empty };

@@ -1180,9 +1180,6 @@ namespace Zenlelio.Micro.AcquisitionEngine
             {
                 if (StartExperimentCore(experimentRequest))
                 {
-                    // The start is taken: from here on the command carries only the control
-                    // commands (stop, pause, resume, jump) that the state checks act on.
-                    experimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.NoCommand;
                     var lockTaken = false;
                     try
                     {
@@ -1205,6 +1202,12 @@ namespace Zenlelio.Micro.AcquisitionEngine
                         TakeExperimentStateAsync(blocksController.Context, new ExperimentStateData(ExperimentStateData.State.Started));
                     }
                     RaiseActiveExperimentChangedEvent(blocksController.Context.ExperimentRequest);
+                    // The start is taken and announced (the tray adds its experiment rows on the
+                    // Start mode): from here on the command carries only the control commands
+                    // (stop, pause, resume, jump) that the state checks act on.
+                    // A stop that came in meanwhile keeps its mode.
+                    if (experimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Start)
+                        experimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.NoCommand;
                     // Blocks until every block has run, or the loop has broken on a failed block,
                     // a stop or an error state.
                     success = blocksController.Perform().Success;
