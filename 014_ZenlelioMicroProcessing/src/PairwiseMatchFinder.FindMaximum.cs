@@ -6,7 +6,9 @@
  * nearest to origin is taken.
  */
 using System;
+using CyriTix;
 using CyriTix.Primitives;
+using Zenlelio.Micro.Processing.Ipp;
 using Vector = Zenlelio.Micro.Processing.Numerics.Vector;
 
 namespace Zenlelio.Micro.Processing
@@ -31,30 +33,17 @@ namespace Zenlelio.Micro.Processing
                 y0 = y1 = Math.Min(height - 1, Math.Max(0, (int)Math.Round(origin[1])));
             }
 
-            int bestX = x0;
-            int bestY = y0;
-            value = float.NegativeInfinity;
+            Tuple<float, int, int, float, int, int> peak;
             using (new ImageDataLock(correlation))
             {
                 IntPtr* lines = (IntPtr*)correlation.GetDataLines();
-                for (int y = y0; y <= y1; y++)
-                {
-                    float* line = (float*)lines[y];
-                    for (int x = x0; x <= x1; x++)
-                    {
-                        if (line[x] > value)
-                        {
-                            value = line[x];
-                            bestX = x;
-                            bestY = y;
-                        }
-                    }
-                }
+                peak = IppPrimitives.MinMaxIndex(PixelType.Gray32Float, lines[y0] + x0 * sizeof(float), correlation.Stride, x1 - x0 + 1, y1 - y0 + 1);
             }
 
+            value = peak.Item1;
             location = new Vector(2);
-            location[0] = bestX;
-            location[1] = bestY;
+            location[0] = x0 + peak.Item2;
+            location[1] = y0 + peak.Item3;
         }
     }
 }

@@ -20,13 +20,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// </summary>
         public LiveCellScannerStagePosition StagePosition
         {
-            get { return Parse(GetParameterValue(TargetParameters, "StagePosition", (string)null), ActualStagePosition); }
+            get { return GetEnumParameterValue(TargetParameters, "StagePosition", ActualStagePosition); }
             set { SetParameterValue(TargetParameters, "StagePosition", value.ToString()); }
         }
 
         public LiveCellScannerStagePosition ActualStagePosition
         {
-            get { return Parse(GetParameterValue(ActualParameters, "StagePosition", (string)null), LiveCellScannerStagePosition.PosInitialPosition); }
+            get { return GetEnumParameterValue(ActualParameters, "StagePosition", LiveCellScannerStagePosition.PosInitialPosition); }
         }
 
         /// <summary>
@@ -34,13 +34,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// </summary>
         public LiveCellScannerFocusPosition FocusPosition
         {
-            get { return Parse(GetParameterValue(TargetParameters, "FocusPosition", (string)null), ActualFocusPosition); }
+            get { return GetEnumParameterValue(TargetParameters, "FocusPosition", ActualFocusPosition); }
             set { SetParameterValue(TargetParameters, "FocusPosition", value.ToString()); }
         }
 
         public LiveCellScannerFocusPosition ActualFocusPosition
         {
-            get { return Parse(GetParameterValue(ActualParameters, "FocusPosition", (string)null), LiveCellScannerFocusPosition.ScanPosition); }
+            get { return GetEnumParameterValue(ActualParameters, "FocusPosition", LiveCellScannerFocusPosition.ScanPosition); }
         }
 
         /// <summary>
@@ -49,12 +49,6 @@ namespace Zenlelio.Micro.Devices.Mtb
         public string ActualSystemWorkingState
         {
             get { return GetParameterValue(ActualParameters, "SystemWorkingState", string.Empty); }
-        }
-
-        private static T Parse<T>(string text, T defaultValue) where T : struct
-        {
-            T value;
-            return text != null && Enum.TryParse(text, out value) ? value : defaultValue;
         }
     }
 }

@@ -28,13 +28,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// </summary>
         public SlideScannerPositions SlideScannerPosition
         {
-            get { return GetEnum(TargetParameters, "SlideScannerPosition", ActualSlideScannerPosition); }
+            get { return GetEnumParameterValue(TargetParameters, "SlideScannerPosition", ActualSlideScannerPosition); }
             set { SetParameterValue(TargetParameters, "SlideScannerPosition", value.ToString()); }
         }
 
         public SlideScannerPositions ActualSlideScannerPosition
         {
-            get { return GetEnum(ActualParameters, "SlideScannerPosition", SlideScannerPositions.Idle); }
+            get { return GetEnumParameterValue(ActualParameters, "SlideScannerPosition", SlideScannerPositions.Idle); }
         }
 
         /// <summary>
@@ -42,13 +42,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// </summary>
         public SlideScannerWorkingStates SlideScannerWorkingState
         {
-            get { return GetEnum(TargetParameters, "SlideScannerWorkingState", ActualSlideScannerWorkingState); }
+            get { return GetEnumParameterValue(TargetParameters, "SlideScannerWorkingState", ActualSlideScannerWorkingState); }
             set { SetParameterValue(TargetParameters, "SlideScannerWorkingState", value.ToString()); }
         }
 
         public SlideScannerWorkingStates ActualSlideScannerWorkingState
         {
-            get { return GetEnum(ActualParameters, "SlideScannerWorkingState", SlideScannerWorkingStates.SlideWorkingState_Idle); }
+            get { return GetEnumParameterValue(ActualParameters, "SlideScannerWorkingState", SlideScannerWorkingStates.SlideWorkingState_Idle); }
         }
 
         /// <summary>
@@ -111,14 +111,6 @@ namespace Zenlelio.Micro.Devices.Mtb
                 ActualSlotNumberOfLoadedTraySettled?.Invoke(this, EventArgs.Empty);
                 ActualLEDStateSettled?.Invoke(this, EventArgs.Empty);
             }
-        }
-
-        private static T GetEnum<T>(ParameterCollection parameters, string name, T defaultValue)
-            where T : struct
-        {
-            string text = GetParameterValue(parameters, name, (string)null);
-            T value;
-            return text != null && Enum.TryParse(text, out value) ? value : defaultValue;
         }
     }
 }

@@ -462,6 +462,14 @@ namespace Zenlelio.Micro.Devices
             return text != null && long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
         }
 
+        protected static T GetEnumParameterValue<T>(ParameterCollection parameters, string name, T defaultValue)
+            where T : struct
+        {
+            string text = GetParameterValue(parameters, name, (string)null);
+            T value;
+            return text != null && Enum.TryParse(text, out value) ? value : defaultValue;
+        }
+
         protected static bool GetParameterValue(ParameterCollection parameters, string name, bool defaultValue)
         {
             Parameter parameter = parameters != null ? parameters.Find(name) : null;

@@ -30,7 +30,7 @@ namespace CyriTix
             foreach (ImageSubBlock block in this.SubBlocks)
             {
                 SubsetBounds b = block.Bounds;
-                bool fullResolution = block.PixelBounds.SizeX == b.SizeX && block.PixelBounds.SizeY == b.SizeY;
+                bool fullResolution = !block.IsScaled;
                 if (fullResolutionOnly && !fullResolution)
                 {
                     continue;
@@ -96,7 +96,7 @@ namespace CyriTix
             this.DisposeSubBlocks();
             foreach (ImageSubBlock sourceBlock in source.SubBlocks)
             {
-                if (sourceBlock.PixelBounds.SizeX != sourceBlock.Bounds.SizeX || sourceBlock.PixelBounds.SizeY != sourceBlock.Bounds.SizeY)
+                if (sourceBlock.IsScaled)
                 {
                     continue;
                 }

@@ -72,12 +72,6 @@ namespace CyriTix
                     value = line[i];
                 else if (valueType == typeof(ushort))
                     value = ((ushort*)line)[i];
-                else if (valueType == typeof(short))
-                    value = ((short*)line)[i];
-                else if (valueType == typeof(int))
-                    value = ((int*)line)[i];
-                else if (valueType == typeof(double))
-                    value = (float)((double*)line)[i];
                 else
                     value = ((float*)line)[i];
 

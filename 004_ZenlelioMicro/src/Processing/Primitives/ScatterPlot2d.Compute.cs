@@ -11,6 +11,7 @@ using System;
 using System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
+using Zenlelio.Micro.Processing.Numerics;
 
 namespace Zenlelio.Micro.Processing.Primitives
 {
@@ -86,12 +87,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         internal static int GetPlotX(double value, double scale, Int32Rect frame)
         {
-            return frame.X + Clip((int)((value * scale) + 0.5), frame.Width - 1);
+            return frame.X + IpMath.Clip((int)((value * scale) + 0.5), frame.Width - 1, 0);
         }
 
         internal static int GetPlotY(double value, double scale, Int32Rect frame)
         {
-            return frame.Y + frame.Height - 1 - Clip((int)((value * scale) + 0.5), frame.Height - 1);
+            return frame.Y + frame.Height - 1 - IpMath.Clip((int)((value * scale) + 0.5), frame.Height - 1, 0);
         }
 
         /// <summary>
@@ -170,11 +171,6 @@ namespace Zenlelio.Micro.Processing.Primitives
                 default:
                     throw new NotSupportedException("Pixel type " + data.PixelType + " is not supported.");
             }
-        }
-
-        private static int Clip(int value, int max)
-        {
-            return value < 0 ? 0 : (value > max ? max : value);
         }
     }
 }
