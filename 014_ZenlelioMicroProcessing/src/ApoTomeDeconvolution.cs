@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Processing
             {
                 if (newInput.Bounds.SizeH < 3 || newInput.DocumentSubType != "SIM")
                 {
-                    Diagnostics.LocalEventLog.Instance.Add(new Diagnostics.UserInformation(Zenlelio.Micro.Diagnostics.UserInformationType.Warning, WarningText));
+                    Zenlelio.Micro.Diagnostics.LocalEventLog.Instance.Add(new Zenlelio.Micro.Diagnostics.UserInformation(Zenlelio.Micro.Diagnostics.UserInformationType.Warning, WarningText));
                     // Returning here skips base.OnInputChanged, so the rejected image is never
                     // passed on to the deconvolution frame.
                     return;

@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Processing
 {
 	[Function("ApoTomeProcessing", "This function processes ApoTome raw data into sectioned and widefield images.")]
 	[ImageProcessing(AffectedImageParts.Pixels, CanProcessMultiBlockImages = true)]
-	public class ApoTomeProcessing : ImageProcessingFunction1In1Out, IDynamicMetadata
+	public partial class ApoTomeProcessing : ImageProcessingFunction1In1Out, IDynamicMetadata
 	{
 		/// <summary>
 		/// The composer, copy and chgPixelType exist only while ExecuteCore runs and are set back
@@ -359,7 +359,7 @@ namespace Zenlelio.Micro.Processing
 				}
 				for (int i = 0; i < imageAccessors[0].Count; i++)
 				{
-					imageAccessors[0][i] = new ImageAccessor((IImageContainer)this.Input, bounds);
+					imageAccessors[0][i] = new ImageAccessor((IImageContainer)this.Input, bounds, BoundsOrigin.Absolute);
 				}
 				// Rechecked here because the ROI bounds can hold a single slice even when the
 				// image has several.
@@ -382,7 +382,7 @@ namespace Zenlelio.Micro.Processing
 			{
 				SubsetBounds sb = imageAccessor.Bounds.Clone();
 				sb.ValidH = this.ProcessingMode == Primitives.ApoTomeProcessingMode.RawData;	// Only rawdata output has meaningful H dim.
-				outputImageAccessors[0].Add(new ImageAccessor(this.Output, sb));
+				outputImageAccessors[0].Add(new ImageAccessor((IImageContainer)this.Output, sb, BoundsOrigin.Absolute));
 			}
 
 			return outputImageAccessors;

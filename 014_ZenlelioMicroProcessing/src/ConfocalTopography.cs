@@ -22,6 +22,7 @@ using CyriTix.Primitives;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
+using static Zenlelio.Micro.Processing.VitroTopography;
 
 namespace Zenlelio.Micro.Processing
 {

@@ -404,11 +404,11 @@ namespace Zenlelio.Micro.Processing
             {
                 // Padding lives in margin's Mode, so the margin sizes recomputed in
                 // RunPSFAdaptation do not change the mode set here.
-                return margin.Mode;
+                return ToConvolutionBorder(margin.Mode);
             }
             set
             {
-                margin.Mode = value;
+                margin.Mode = ToBorderMode(value);
             }
         }
 
@@ -989,7 +989,7 @@ namespace Zenlelio.Micro.Processing
             
             // In mosaic mode the margins are measured against the first mosaic tile, otherwise
             // against the whole document.
-            SubsetBounds subsetBounds = ImageAccessorSplitMode == ImageSubsetSplitMode.BySubBlocks ? document.GetBoundsOfFirstMosaicTile() : document.Bounds;
+            SubsetBounds subsetBounds = ImageAccessorSplitMode == ImageSubsetSplitMode.BySubBlocks ? PSFAdaptationHelper.GetBoundsOfFirstMosaicTile(document) : document.Bounds;
 
             // An adapter is reused across runs unless its split mode no longer matches this
             // function's.
@@ -1026,7 +1026,7 @@ namespace Zenlelio.Micro.Processing
 
                 // Any status other than success aborts the run before margins are derived from the
                 // adapter's bounds.
-                if (psfAdapter.CompletionStatus != CompletionStatus.CompletedSuccessfully)
+                if (psfAdapter.CompletionStatus != CompletionStatus.Normal)
                 {
                     throw new Exception("PSF adapter did not finish");
                 }

@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Processing
 		/// The main input sits in slot 0 of InputImages and the reference in slot 1; Padding is
 		/// passed straight through to the internal convolution.
 		/// </summary>
-		private class BasicCorrelation : MultiDimensionalIPFunction
+		private partial class BasicCorrelation : MultiDimensionalIPFunction
 		{
 			private ImageProcessingFunction.FunctionComposer composer;
 

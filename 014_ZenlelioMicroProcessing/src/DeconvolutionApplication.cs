@@ -1676,7 +1676,7 @@ namespace Zenlelio.Micro.Processing
         {
             var co = ApplicationEnvironment.Instance;
 
-            var path = co.GetFolderPath(SpecialFolder.Install_Core);
+            var path = co.GetFolderPath(SpecialFolder.ApplicationData);
             string fullPath = Path.Combine(path, DataFile);
 
             var lstXmlResources = new XStorage();

@@ -126,7 +126,7 @@ namespace Zenlelio.Micro.Processing
 
             // The tile mode is assigned only after every input check has passed, and before the
             // base pre-execution runs.
-            TileMode = Image2dTileMode.CreateNew.AddMargin().OutputRaw();
+            TileMode = Image2dTileMode.CreateNew;
             base.PreExecuteOverride();
         }
 

@@ -574,9 +574,9 @@ namespace Zenlelio.Micro.Processing {
 							try {
 								// Within each entry, channel 0 carries the cut rectangle, channel
 								// 1 the transmitted mean and channel 2 the reflected mean.
-								info.CoverageRegions[i] = dimensionCollection[0].MetadataNodes[0].Metadata.Information.Processing.SIM.ElnerioCutRectangle;
-								info.MeanTransmitted[i] = dimensionCollection[1].MetadataNodes[0].Metadata.Information.Processing.SIM.ElnerioMeanValue.Value;
-								info.MeanReflected[i] = dimensionCollection[2].MetadataNodes[0].Metadata.Information.Processing.SIM.ElnerioMeanValue.Value;
+								info.CoverageRegions[i] = dimensionCollection[0].MetadataNodes[0].Information.Processing.SIM.ElnerioCutRectangle;
+								info.MeanTransmitted[i] = dimensionCollection[1].MetadataNodes[0].Information.Processing.SIM.ElnerioMeanValue.Value;
+								info.MeanReflected[i] = dimensionCollection[2].MetadataNodes[0].Information.Processing.SIM.ElnerioMeanValue.Value;
 							}
 							catch {
 								string message = Localizer.Instance.GetString("VivaTomeProcesingMessage_InconsistentCalibration", "Inconsistent calibration information present." );

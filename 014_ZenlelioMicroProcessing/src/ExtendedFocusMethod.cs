@@ -10,6 +10,8 @@ namespace Zenlelio.Micro.Processing
         Wavelets,
         Contrast,
         Maximum,
-        Variance
+        Variance,
+        // Named by the slide scanner's fluorescence defaults (another version); EdfFilter has no transform for it
+        StackAlignment
     }
 }

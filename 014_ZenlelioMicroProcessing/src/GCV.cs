@@ -442,7 +442,7 @@ namespace Zenlelio.Micro.Processing
     protected override void PreExecuteOverride()
     {
       // Transverse and axial-section PSFs are processed as 2D.
-      this.ProcessingDimension = ( this.Dimension == PsfDimension.ThreeDimensional ) ? ImageDimension.D3D : ImageDimension.D2D;
+      this.ProcessingDimension = ( this.Dimension == PsfDimension.ThreeDimensional ) ? ImageDimension.Z : ImageDimension.None;
     }
 
     protected override void ExecuteCore()
@@ -904,7 +904,7 @@ namespace Zenlelio.Micro.Processing
       this.sumA = this.sumB = this.sumC = 0;
 
       // run the analyze
-      if ( this.ProcessingDimension == ImageDimension.D2D )
+      if ( this.ProcessingDimension == ImageDimension.None )
       {
         // Null outputs make Execute2d run only the summing pass. Each evaluation adds just 1e-6 to
         // the progress.
@@ -1069,7 +1069,7 @@ namespace Zenlelio.Micro.Processing
       this.composer.ExecuteSubFunction( this.psfAdapter, weight );
 
       // terminate, if psf adapter is paused
-      if ( this.psfAdapter.CompletionStatus == CompletionStatus.Paused )
+      if ( this.psfAdapter.CompletionStatus == CompletionStatus.Skipped )
       {
         // A paused adapter ends this method before the margin and base preparation are updated.
         return;
@@ -1130,11 +1130,11 @@ namespace Zenlelio.Micro.Processing
       this.Dimension = PSFAdaptationHelper.DetectDimension( this.Input );
       if ( this.Dimension == PsfDimension.ThreeDimensional )
       {
-        this.ProcessingDimension = ImageDimension.D3D;
+        this.ProcessingDimension = ImageDimension.Z;
       }
       else
       {
-        this.ProcessingDimension = ImageDimension.D2D;
+        this.ProcessingDimension = ImageDimension.None;
       }
 
       UpdateGCVUI();

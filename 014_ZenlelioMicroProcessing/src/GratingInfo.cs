@@ -16,7 +16,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Container class for data concerning illumination grid of an SIM measurement.
     /// </summary>
-    public class GratingInfo
+    public partial class GratingInfo
     {
         #region Private fields
         private double gratingPeriod;

@@ -337,7 +337,7 @@ namespace Zenlelio.Micro.Processing
                     EventsGraphics EventsGraphicsItem = layer.Elements.FindName("HarrisCorner") as EventsGraphics;
                     if (EventsGraphicsItem != null)
                     {
-                        EventsGraphicsItem.Points.Add(corners);
+                        foreach (var corner in corners) EventsGraphicsItem.Points.Add(corner);
                         found = true;
                     }
                 }

@@ -16,7 +16,7 @@ using Zenlelio.Micro.Processing.Primitives;
 
 namespace Zenlelio.Micro.Processing
 {
-    public static class IterativeHelpers
+    public static partial class IterativeHelpers
     {
 
 

@@ -1472,7 +1472,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     // Indices without an angle are skipped, so Count can fall below the number of
                     // views; HasEstimates checks for that case.
-                    if (dimV.GetAbsoluteAngleForVIndex(v, ref angle))
+                    if (dimV.GetAbsoluteAngleForVIndex(v, out angle))
                     {
                         subset.StartV = v;
                         // X wins when the metadata reports both axes.

@@ -955,7 +955,7 @@ namespace Zenlelio.Micro.Processing
             // The PSF's scaling is read through the converter primitive's GetSpatialScaling rather
             // than straight from metadata; the reference scaling is cloned from the reference
             // metadata.
-            PSFConverterPrimitive pcp = PSFAdaptationHelper.GetConverterPrimitive(psfDocument, this.dstType);
+            PSFConverterPrimitive pcp = (PSFConverterPrimitive)PSFAdaptationHelper.GetConverterPrimitive(psfDocument, this.dstType);
             Scaling psfScaling = pcp.GetSpatialScaling(psfDocument);
             Scaling refScaling = refDocument.Metadata.Scaling.Clone();
 
@@ -1016,7 +1016,7 @@ namespace Zenlelio.Micro.Processing
                 throw ProcessingExceptionHelper.MissingParameter(this.Name, "ReferenceImage");
             }
 
-            PSFConverterPrimitive pcp = PSFAdaptationHelper.GetConverterPrimitive(psfDocument, this.dstType);
+            PSFConverterPrimitive pcp = (PSFConverterPrimitive)PSFAdaptationHelper.GetConverterPrimitive(psfDocument, this.dstType);
             Scaling psfScaling = pcp.GetSpatialScaling(psfDocument);
             Scaling refScaling = refDocument.Metadata.Scaling.Clone();
 

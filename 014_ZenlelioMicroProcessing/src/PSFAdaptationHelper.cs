@@ -714,7 +714,7 @@ namespace Zenlelio.Micro.Processing
         // uses 2PM or SPIM, demands a full 3D PSF.
         foreach( PSFChannelParameter channel in psf.ChannelParameters )
         {
-          if( channel.ObservationMode != Molecule.Multiview ||
+          if( channel.ObservationMode != ObservationModes.MultiView ||
               channel.Instrument == Instrument._2PM ||
               channel.Instrument == Instrument.SPIMMicroscope )
           {

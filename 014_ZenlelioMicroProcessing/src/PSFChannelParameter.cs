@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Processing
     /// <summary>
     /// Represents a generalized point spread function parameter set used in the PSF Calculator.
     /// </summary>    
-    public class PSFChannelParameter : BindableObject, IXPersistable
+    public partial class PSFChannelParameter : BindableObject, IXPersistable
     {
         /// <summary>
         /// Gets the default extpsf name as "None".

@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing
     /// entries registered in the constructor.
     /// </summary>
     [FunctionAttribute("PSFProvider", "Provides a PSF from different sources.")]
-    public class PSFProvider : PSFGenerator, IDynamicMetadata
+    public partial class PSFProvider : PSFGenerator, IDynamicMetadata
     {
         /// <summary>
         /// Upper bound on PSF slots, matching the Psf1 to Psf8 properties and metadata entries;
@@ -619,7 +619,7 @@ namespace Zenlelio.Micro.Processing
                         ImageSubBlock oldSubBlock = subBlock.ShallowClone();
                         oldSubBlock.Bounds.SizeC = 1;
                         oldSubBlock.Bounds.StartC = p.ChannelIndex;
-                        newSub.InitializeFrom(oldSubBlock);
+                        newSub.InitializeFrom(oldSubBlock, ImageSubBlockInitializeModes.All);
                         outputDoc.SubBlocks.Add(newSub);
                     }
 
@@ -636,7 +636,7 @@ namespace Zenlelio.Micro.Processing
                 foreach (ImageSubBlock subBlock in theoreticalSubblocks)
                 {
                     ImageSubBlock newSub = new ImageSubBlock();
-                    newSub.InitializeFrom(subBlock);
+                    newSub.InitializeFrom(subBlock, ImageSubBlockInitializeModes.All);
                     outputDoc.SubBlocks.Add(newSub);
                 }
                 theoreticalSubblocks.Clear();

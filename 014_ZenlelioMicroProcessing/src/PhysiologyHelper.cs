@@ -160,7 +160,7 @@ namespace Zenlelio.Micro.Processing
         /// Returns null when no visited node has any layers at all, but an empty collection when
         /// some node has layers and none has the usage; callers must handle both.
         /// </summary>
-        public static GraphicLayerCollection GetSubsetLayers(ImageMetadataNodeCollection metadataNodes, string layerUsage, SubsetBounds bounds)
+        public static GraphicLayerCollection GetSubsetLayers(ImageMetadataNodeCollection metadataNodes, string layerUsage, SubsetBounds bounds = null)
         {
             if (metadataNodes == null) return null;
 
@@ -197,7 +197,7 @@ namespace Zenlelio.Micro.Processing
         /// Merges the single-usage results in list order; unlike that overload, it returns a
         /// non-null collection once its arguments pass the guard, even when nothing matched.
         /// </summary>
-        public static GraphicLayerCollection GetSubsetLayers(ImageMetadataNodeCollection metadataNodes, IList<string> layerUsages, SubsetBounds bounds)
+        public static GraphicLayerCollection GetSubsetLayers(ImageMetadataNodeCollection metadataNodes, IList<string> layerUsages, SubsetBounds bounds = null)
         {
             if (metadataNodes == null || layerUsages == null || layerUsages.Count < 1) return null;
 
@@ -214,7 +214,7 @@ namespace Zenlelio.Micro.Processing
         /// Flattens the matching layers into one element list, or null when the lookup found no
         /// layered nodes.
         /// </summary>
-        public static List<GraphicElement> GetElementsFromSubsetLayers(ImageMetadataNodeCollection metadataNodes, string layerUsage, SubsetBounds bounds)
+        public static List<GraphicElement> GetElementsFromSubsetLayers(ImageMetadataNodeCollection metadataNodes, string layerUsage, SubsetBounds bounds = null)
         {
             var layers = GetSubsetLayers(metadataNodes, layerUsage, bounds);
 
@@ -225,7 +225,7 @@ namespace Zenlelio.Micro.Processing
             return null;
         }
 
-        public static List<GraphicElement> GetElementsFromSubsetLayers(ImageMetadataNodeCollection metadataNodes, IList<string> layerUsages, SubsetBounds bounds)
+        public static List<GraphicElement> GetElementsFromSubsetLayers(ImageMetadataNodeCollection metadataNodes, IList<string> layerUsages, SubsetBounds bounds = null)
         {
             var layers = GetSubsetLayers(metadataNodes, layerUsages, bounds);
             if (layers != null)

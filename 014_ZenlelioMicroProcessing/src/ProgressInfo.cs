@@ -18,6 +18,9 @@ namespace Zenlelio.Micro
             LastError = lastError;
         }
 
+        /// <summary>No progress yet: 0 percent, no message.</summary>
+        public static readonly ProgressInfo Zero = new ProgressInfo(0);
+
         public ProgressInfo(double percentComplete, ProgressInfo baseInfo)
             : this(percentComplete, baseInfo?.Message, baseInfo?.TimeStarted, baseInfo?.ExpectedRemainingTime, baseInfo?.LastError)
         {

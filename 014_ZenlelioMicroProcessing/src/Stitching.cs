@@ -1249,7 +1249,7 @@ namespace Zenlelio.Micro.Processing
                 var accessors = new ImageAccessorCollection();
                 // Splits the whole buffer along the Individually dimensions, producing one
                 // accessor per piece.
-                inputBuffer.CreateAccessor().AddImageAccessors(accessors, inputBuffer.Bounds.Clone(), individualDimensions.ToArray(), 0);
+                inputBuffer.CreateAccessor().AddImageAccessors(accessors, inputBuffer.Bounds.Clone(), individualDimensions.ToArray(), 0, null);
                 foreach (var accessor in accessors)
                 {
                     SubsetBounds theBounds = accessor.Bounds.Clone();

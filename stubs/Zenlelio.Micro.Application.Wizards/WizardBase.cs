@@ -298,6 +298,18 @@ namespace Zenlelio.Micro.Application.Wizards
             return true;
         }
 
+        /// <summary>Raises PropertyChanged for a property of the wizard (steps call it for the wizard's properties they change).</summary>
+        public void RaisePropertyChanged(string propertyName)
+        {
+            this.OnPropertyChanged(propertyName);
+        }
+
+        /// <summary>The enabled step after the current one; null when there is none.</summary>
+        public WizardStepBase GetNextWizardStep()
+        {
+            return this.GetNextEnabledStep(this.CurrentStep);
+        }
+
         protected void OnPropertyChanged(string propertyName)
         {
             this.OnPropertyChanged(new PropertyChangedEventArgs(propertyName));

@@ -164,6 +164,11 @@ namespace Zenlelio.Micro.Application.Wizards
             return true;
         }
 
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            this.OnPropertyChanged(propertyName);
+        }
+
         protected void OnPropertyChanged(string propertyName)
         {
             this.OnPropertyChanged(new PropertyChangedEventArgs(propertyName));

@@ -13,6 +13,18 @@ namespace Zenlelio.Micro.CoreControls
         public static readonly DependencyProperty IsHeadingEnabledProperty =
             DependencyProperty.Register("IsHeadingEnabled", typeof(bool), typeof(ExtendedListView), new PropertyMetadata(false));
 
+        public static readonly DependencyProperty AllowInternalDropProperty =
+            DependencyProperty.Register("AllowInternalDrop", typeof(bool), typeof(ExtendedListView), new PropertyMetadata(false));
+
+        /// <summary>
+        /// Whether items of the list itself may be dropped onto it (drag handlers keep their drop effect then).
+        /// </summary>
+        public bool AllowInternalDrop
+        {
+            get { return (bool)GetValue(AllowInternalDropProperty); }
+            set { SetValue(AllowInternalDropProperty, value); }
+        }
+
         /// <summary>
         /// Whether the bar of list controls under the list is shown.
         /// </summary>

@@ -6,6 +6,13 @@ namespace Zenlelio.Micro.Devices.Compounds
 {
     public class Condenser : LightPathDevice
     {
+        /// <summary>
+        /// Raised after Apply when the aperture stop, resp. the contrast changer, has reached a new value.
+        /// </summary>
+        public event System.EventHandler<System.EventArgs> ActualApertureStopValueSettled;
+
+        public event System.EventHandler<System.EventArgs> ContrastChangerActualPositionSettled;
+
         public Condenser()
         {
         }
@@ -24,6 +31,11 @@ namespace Zenlelio.Micro.Devices.Compounds
         {
             get { return GetParameterValue(TargetParameters, "ContrastChangerPosition", GetParameterValue(ActualParameters, "ContrastChangerPosition", 0)); }
             set { SetParameterValue(TargetParameters, "ContrastChangerPosition", value); }
+        }
+
+        public int ContrastChangerActualPosition
+        {
+            get { return GetParameterValue(ActualParameters, "ContrastChangerPosition", 0); }
         }
 
         public string ContrastChangerPositionName
@@ -102,6 +114,22 @@ namespace Zenlelio.Micro.Devices.Compounds
             }
 
             return base.GetPropertyMapping(componentId, parameterName, actualParameter);
+        }
+
+        public override void Apply()
+        {
+            double apertureStop = ActualApertureStopValue;
+            int contrastPosition = ContrastChangerActualPosition;
+            base.Apply();
+            if (apertureStop != ActualApertureStopValue)
+            {
+                ActualApertureStopValueSettled?.Invoke(this, System.EventArgs.Empty);
+            }
+
+            if (contrastPosition != ContrastChangerActualPosition)
+            {
+                ContrastChangerActualPositionSettled?.Invoke(this, System.EventArgs.Empty);
+            }
         }
 
         protected override DeviceConfiguration CreateConfiguration()

@@ -34,6 +34,11 @@ namespace Zenlelio.Micro.Devices.Compounds
 
         public double MaxPositionApertureStop { get; set; }
 
+        /// <summary>
+        /// Largest difference between the aperture stop sent and the one reached that still counts as reached.
+        /// </summary>
+        public double MaxDeviationApertureStop { get; set; } = 0.01;
+
         public ChangerConfiguration FrontLensChanger { get; set; }
 
         public bool IsFrontLensChangerAvailable

@@ -9,6 +9,16 @@ namespace Zenlelio.Micro.Devices.Mtb
         public double MaxPosition { get; set; } = 100.0;
 
         /// <summary>
+        /// Lowest intensity the LED can be set to, in percent.
+        /// </summary>
+        public double MinPosition { get; set; }
+
+        /// <summary>
+        /// Smallest intensity change the LED makes, in percent.
+        /// </summary>
+        public double StepWidth { get; set; } = 1.0;
+
+        /// <summary>
         /// Peak wavelength of the LED in nm.
         /// </summary>
         public double Wavelength { get; set; }

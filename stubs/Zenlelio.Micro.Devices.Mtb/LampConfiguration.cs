@@ -21,5 +21,10 @@ namespace Zenlelio.Micro.Devices.Mtb
         public double MaxPosition { get; set; }
 
         public string PositionUnit { get; set; }
+
+        /// <summary>
+        /// Smallest intensity change the lamp makes, in PositionUnit.
+        /// </summary>
+        public double StepWidth { get; set; } = 1.0;
     }
 }

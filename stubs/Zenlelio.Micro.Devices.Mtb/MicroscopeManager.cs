@@ -17,6 +17,15 @@ namespace Zenlelio.Micro.Devices.Mtb
             get { return base.Configuration as MicroscopeManagerConfiguration; }
         }
 
+        /// <summary>
+        /// The stand's key that the next Apply presses (0: the loader door key); -1 presses none.
+        /// </summary>
+        public int ExecuteVirtualKey
+        {
+            get { return GetParameterValue(TargetParameters, "ExecuteVirtualKey", -1); }
+            set { SetParameterValue(TargetParameters, "ExecuteVirtualKey", value); }
+        }
+
         public ContrastManagerContrastMethods ContrastManagerContrastMethod
         {
             get { return GetEnum(GetParameterValue(TargetParameters, "ContrastManagerContrastMethod", (string)null), ActualContrastManagerContrastMethod); }

@@ -11,5 +11,10 @@ namespace Zenlelio.Micro.Devices.Mtb
         }
 
         public ObservableCollection<ReflectorWavelengthArea> WavelengthAreas { get; private set; }
+
+        /// <summary>
+        /// The special features of the reflector module (e.g. TIRF).
+        /// </summary>
+        public ReflectorFeatureTypes Features { get; set; }
     }
 }

@@ -3,6 +3,11 @@ namespace Zenlelio.Micro.Devices.Mtb
 {
     public class Shutter : Changer
     {
+        /// <summary>
+        /// Raised after Apply when the shutter has reached a new state.
+        /// </summary>
+        public event System.EventHandler<System.EventArgs> ActualIsClosedSettled;
+
         public Shutter()
         {
         }
@@ -24,6 +29,16 @@ namespace Zenlelio.Micro.Devices.Mtb
         public bool ActualIsClosed
         {
             get { return GetParameterValue(ActualParameters, "IsClosed", true); }
+        }
+
+        public override void Apply()
+        {
+            bool isClosed = ActualIsClosed;
+            base.Apply();
+            if (isClosed != ActualIsClosed)
+            {
+                ActualIsClosedSettled?.Invoke(this, System.EventArgs.Empty);
+            }
         }
     }
 }

@@ -73,6 +73,15 @@ namespace Zenlelio.Micro.Devices.Mtb
             get { return GetSection(GetParameterValue(ActualParameters, "TIRFAngleSection", (string)null), SectionOf(ActualTIRFAngle)); }
         }
 
+        /// <summary>
+        /// Whether a TIRF angle calibration runs; the calibration wizard sets it while its steps are open.
+        /// </summary>
+        public bool TIRFCalibrationIsRunning
+        {
+            get { return GetParameterValue(TargetParameters, "TIRFCalibrationIsRunning", GetParameterValue(ActualParameters, "TIRFCalibrationIsRunning", false)); }
+            set { SetParameterValue(TargetParameters, "TIRFCalibrationIsRunning", value); }
+        }
+
         public bool IsDefaultRefractiveIndex
         {
             get { return GetParameterValue(TargetParameters, "IsDefaultRefractiveIndex", ActualIsDefaultRefractiveIndex); }

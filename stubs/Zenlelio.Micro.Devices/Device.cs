@@ -222,6 +222,15 @@ namespace Zenlelio.Micro.Devices
         }
 
         /// <summary>
+        /// Applies and waits until the values are reached, at most timeoutMilliseconds; the stand-in reaches every value
+        /// within Apply, so nothing is left to wait for.
+        /// </summary>
+        public void ApplySync(int timeoutMilliseconds = System.Threading.Timeout.Infinite)
+        {
+            Apply();
+        }
+
+        /// <summary>
         /// A function that applies the device's pending target values when it runs.
         /// </summary>
         public ApplyParametersFunction GetApplyParametersFunction(bool isJobManagerVisible = true)

@@ -20,6 +20,11 @@ namespace Zenlelio.Micro.Devices
         {
         }
 
+        /// <summary>
+        /// The longest time the caller waits for the hardware; the stand-in devices finish at once.
+        /// </summary>
+        public int Timeout { get; set; }
+
         protected override void ExecuteCore()
         {
             if (this.action != null)

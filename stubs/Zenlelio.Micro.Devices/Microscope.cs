@@ -39,6 +39,14 @@ namespace Zenlelio.Micro.Devices
         public MicroscopeConfiguration Configuration { get; private set; }
 
         /// <summary>
+        /// The stand's name as configured.
+        /// </summary>
+        public string Name
+        {
+            get { return Configuration.Name ?? string.Empty; }
+        }
+
+        /// <summary>
         /// The stand's own component id (its unique name); a stop of it stops all its devices.
         /// </summary>
         public ComponentId ComponentId

@@ -4,9 +4,13 @@ namespace Zenlelio.Micro.Devices
     public enum SlideScannerPositions
     {
         Idle = 0,
+        // The slide lies under the objective for the scan.
+        Scan = 1,
         Slide1 = 16,
         Slide2 = 17,
         Slide3 = 18,
         Slide4 = 19,
+        // The slides under the preview camera, counted from Preview1 on (Preview1 + slide - 1), above the slide positions.
+        Preview1 = 20,
     }
 }

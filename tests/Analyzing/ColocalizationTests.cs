@@ -16,9 +16,11 @@ namespace Tests.Analyzing
     /// </summary>
     public class ColocalizationTests
     {
-        private static unsafe Image2d Gray16(int width, params int[] values)
+        private static Image2d Gray16(int width, params int[] values) => Image16(PixelType.Gray16, width, values);
+
+        private static unsafe Image2d Image16(PixelType pixelType, int width, params int[] values)
         {
-            var image = new Image2d(width, values.Length / width, PixelType.Gray16);
+            var image = new Image2d(width, values.Length / width, pixelType);
             image.BeginAccess();
             for (int i = 0; i < values.Length; i++)
             {
@@ -78,6 +80,16 @@ namespace Tests.Analyzing
             Assert.Equal(Pearson(h.Select(x => (double)x).ToArray(), v.Select(x => (double)x).ToArray()), stats.PearsonCoefficient[1], 6);
             double overlap = coloc.Sum(i => (double)h[i] * v[i]) / Math.Sqrt(coloc.Sum(i => (double)h[i] * h[i]) * coloc.Sum(i => (double)v[i] * v[i]));
             Assert.Equal(overlap, stats.Overlap[0], 6);
+        }
+
+        [Fact]
+        public void TableReadsSignedSixteenBitPixelsWithTheirSign()
+        {
+            // -5 is below the horizontal threshold; read without its sign it would be 65531, above it
+            var table = new ColocalizationTable2d { ThresholdHorizontal = 100, ThresholdVertical = 100 };
+            table.Execute(new[] { Image16(PixelType.Int16, 2, 200, -5), Image16(PixelType.Int16, 2, 210, 300) }, null);
+
+            Assert.Equal(new double[] { 0, 1, 1, 0, 2 }, table.Stats.Area);
         }
 
         private static double Pearson(double[] a, double[] b)

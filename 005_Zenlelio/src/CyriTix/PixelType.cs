@@ -64,5 +64,6 @@ namespace CyriTix
         BGR565,
         BGRA1111,
         BGR101010,
+        Gray48,
     }
 }

@@ -27,6 +27,7 @@ namespace Zenlelio.Micro.Devices.Mtb
         private bool isManuallyCalibrated;
         private bool arePupilBordersVisible;
         private bool isGradientVisible;
+        private double currentAngle;
 
         public TIRFOffsetCalibration()
             : base("TIRFOffsetCalibration")
@@ -100,6 +101,15 @@ namespace Zenlelio.Micro.Devices.Mtb
         {
             get { return this.isGradientVisible; }
             set { this.SetValue(ref this.isGradientVisible, value, "IsGradientVisible"); }
+        }
+
+        /// <summary>
+        /// The slider's actual TIRF angle while the calibration is shown (not stored).
+        /// </summary>
+        public double CurrentAngle
+        {
+            get { return this.currentAngle; }
+            set { this.SetValue(ref this.currentAngle, value, "CurrentAngle"); }
         }
 
         /// <summary>

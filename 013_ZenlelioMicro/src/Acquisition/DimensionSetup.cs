@@ -30,6 +30,23 @@ namespace Zenlelio.Micro.Acquisition
         }
 
         /// <summary>
+        /// The first setup of the given type nested in this one (at any depth), or null.
+        /// </summary>
+        public DimensionSetup GetDimensionSetup(System.Type setupType)
+        {
+            foreach (DimensionSetup setup in this.subDimensionSetups)
+            {
+                DimensionSetup found = setupType.IsInstanceOfType(setup) ? setup : setup.GetDimensionSetup(setupType);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// The range of this dimension in the acquired image, or null when the setup does not
         /// know it before the acquisition.
         /// </summary>

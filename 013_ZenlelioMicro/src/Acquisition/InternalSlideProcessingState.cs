@@ -61,6 +61,10 @@ namespace Zenlelio.Micro.Acquisition
         /// <summary>
         /// Unknown- unknown
         /// </summary>
-        State_Unknown
+        State_Unknown,
+        /// <summary>
+        /// RAC- coarse acquisition of the prescan (named by the prescan state machine)
+        /// </summary>
+        State_RAC
     }
 }

@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Acquisition
     protected override void SaveCore(string fileName, bool saveCopy)
     {
       // The root element is named after the runtime type, "NamingRule".
-      SaveToXmlFile(GetType().Name, fileName);
+      this.SaveToXmlFile(GetType().Name, fileName);
     }
 
     #endregion

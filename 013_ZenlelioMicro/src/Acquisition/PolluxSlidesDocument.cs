@@ -12,7 +12,7 @@ namespace Zenlelio.Micro.Acquisition
   /// <summary>
   /// Holds infos about mounted slides for the Polluxx FW
   /// </summary>
-  public partial class PolluxSlidesDocument : DocumentBase
+  public class PolluxSlidesDocument : DocumentBase
   {
     #region Data
 
@@ -60,6 +60,22 @@ namespace Zenlelio.Micro.Acquisition
     protected override DocumentCollectionInsertPosition GetDefaultInsertPositionCore()
     {
       return DocumentCollectionInsertPosition.None;
+    }
+
+    // The magazine holds the live tray list: it is neither opened from nor saved to a file.
+    protected override bool CanSaveCore()
+    {
+      return false;
+    }
+
+    protected override void OpenCore(string fileName, bool readOnly, bool loadOnDemand)
+    {
+      throw new NotSupportedException("The magazine document is not stored in a file.");
+    }
+
+    protected override void SaveCore(string fileName, bool saveCopy)
+    {
+      throw new NotSupportedException("The magazine document is not stored in a file.");
     }
 
     #endregion

@@ -627,7 +627,7 @@ namespace Zenlelio.Micro.Acquisition
 				this.slItem.SlideProcessingState = SlideState.Slide_Stopped;
                 this.slItem.SlideProcessingStateValue = 0;
 
-				if (this.slItem.Naming == SlideNaming.Automatic)
+				if (this.slItem.Naming == NamingConvention.Automatic)
 				{
 					//=> forces generation of new automatic name for e.g., slide tray reload!
 					this.slItem.Name = String.Empty;
@@ -1039,8 +1039,8 @@ namespace Zenlelio.Micro.Acquisition
 			stitching.MinimalMovingOverlap = 5;
 			stitching.StitchingComparer = StitchingComparer.Hierarchical;
 			stitching.SingleThreaded = false;
-			stitching.BorderMode = BorderMode.PaddingAroundStitchedData;
-			stitching.ChannelProcessingMode = ChannelProcessingMode.AllAtOnce;
+			stitching.BorderMode = BorderMode.Padding;
+			stitching.ChannelProcessingMode = ChannelProcessingMode.ProcessChannel;
 
             // The principal stitching plane is z 0, t 0.
             int dimensionz = 0;
@@ -1611,11 +1611,11 @@ namespace Zenlelio.Micro.Acquisition
 				// Zlib is the default compression; with JPEG XR post-processing the quality is 100
 				// for lossless, and otherwise it is the profile's lossy compression rate.
 				ImageSavingOptions saveOptions = new ImageSavingOptions();
-				saveOptions.CompressionMode = SaveCompressionMode.Zlib;
+				saveOptions.CompressionMode = SaveCompressionMode.Compressed;
 
 				if (this.slItem.AdaptedProfile2Use.ScanProfileCommonData.PostProcessJpgXR)
 				{
-					saveOptions.CompressionMode = SaveCompressionMode.JpgXr;
+					saveOptions.CompressionMode = SaveCompressionMode.ForceCompressed;
 					saveOptions.Quality = this.slItem.AdaptedProfile2Use.ScanProfileCommonData.PostProcessJpgXRLossLessCompression ? 100 : this.slItem.AdaptedProfile2Use.ScanProfileCommonData.PostProcessJpgXRLossyCompressionRate;
 					saveOptions.CompressionMethod = "JpgXr";
 				}

@@ -18,6 +18,14 @@ namespace Zenlelio.Micro.Acquisition
         public SampleHolder SampleHolder { get; private set; }
 
         /// <summary>
+        /// The number of tiles the sample holder's regions give (see <see cref="Acquisition.SampleHolder.TilesCount"/>).
+        /// </summary>
+        public int TilesCount
+        {
+            get { return SampleHolder.TilesCount; }
+        }
+
+        /// <summary>
         /// Takes the given sample holder over as this setup's (a null one leaves an empty holder).
         /// </summary>
         public void LoadSampleHolder(SampleHolder sampleHolder)

@@ -1158,8 +1158,8 @@ namespace Zenlelio.Micro.Acquisition
             Device stageX = DeviceManager.Instance.FindDevice(ComponentIds.StageAxisX);
             Device stageY = DeviceManager.Instance.FindDevice(ComponentIds.StageAxisY);
 
-            Parameter stageXParameter = stageX.FindParameter(ComponentIds.StageAxisX, "Position");
-            Parameter stageYParameter = stageY.FindParameter(ComponentIds.StageAxisY, "Position");
+            Parameter stageXParameter = stageX.FindParameter(ComponentIds.StageAxisX, "Position", true);
+            Parameter stageYParameter = stageY.FindParameter(ComponentIds.StageAxisY, "Position", true);
 
             this.actualPositionX = stageXParameter.ToDoubleValue();
             this.actualPositionY = stageYParameter.ToDoubleValue();
@@ -1365,8 +1365,8 @@ namespace Zenlelio.Micro.Acquisition
             stitching.MinimalMovingOverlap = 5;
             stitching.StitchingComparer = StitchingComparer.RMS;
             stitching.SingleThreaded = false;
-            stitching.BorderMode = CyriTix.Primitives.BorderMode.ReplicateWithoutCorners;
-            stitching.ChannelProcessingMode = ChannelProcessingMode.Simultaneous; 
+            stitching.BorderMode = CyriTix.Primitives.BorderMode.Repeat;
+            stitching.ChannelProcessingMode = ChannelProcessingMode.ProcessChannel; 
                        
             // from acquisition profile
             int planeFromAcqProfile = 0;
@@ -1578,7 +1578,7 @@ namespace Zenlelio.Micro.Acquisition
                                 ScanManager.Instance.CompletedSlideItemsCount++;
                                 // A false result from BuildImageContainer is treated as a failure
                                 // and leads to the Error state.
-                                bool changed = this.slItem.BuildImageContainer();
+                                bool changed = this.slItem.BuildImageContainer(null, true);
                                 if (!changed)
                                 {
                                     this.Trigger(this.eventError, this.storedFsmData);
@@ -1616,7 +1616,7 @@ namespace Zenlelio.Micro.Acquisition
                             ScanManager.Instance.SetSlideProcessingState(this.trayPosCurrent, this.slidePosCurrent, SlideState.Slide_Error);
                             this.slItem.LastError = ExperimentManager.Instance.LastErrorMessage;
                             // persist error state (SRD-3229)
-                            this.slItem.BuildImageContainer();
+                            this.slItem.BuildImageContainer(null, true);
                             ScanManager.Instance.CompletedSlideItemsCount++;
                             this.Trigger(this.eventError, this.storedFsmData);
                             LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Error, "Scan: ExperimentManager signals error or stopp!", ExperimentManager.Instance.LastErrorMessage));
@@ -1776,7 +1776,7 @@ namespace Zenlelio.Micro.Acquisition
             // 100 for lossless, otherwise the lossy rate, e.g. 70, is used as it is.
             if (this.slItem.AdaptedProfile2Use.ScanProfileCommonData.PostProcessJpgXR)
             {
-                imgSaveOptions.CompressionMode = SaveCompressionMode.Method;
+                imgSaveOptions.CompressionMode = SaveCompressionMode.ForceCompressed;
                 imgSaveOptions.Quality = this.slItem.AdaptedProfile2Use.ScanProfileCommonData.PostProcessJpgXRLossLessCompression ? 100 : this.slItem.AdaptedProfile2Use.ScanProfileCommonData.PostProcessJpgXRLossyCompressionRate;
                 imgSaveOptions.CompressionMethod = "JpgXr";
             }
@@ -1785,7 +1785,7 @@ namespace Zenlelio.Micro.Acquisition
             this.outputOfflineStitching.Close();
 
             // Both a stitching error and a false container result lead to the Error state.
-            bool changed = this.slItem.BuildImageContainer();
+            bool changed = this.slItem.BuildImageContainer(null, true);
 
             // offline stitching stop & error handling
             if (e.Function.LastError != null || changed == false)

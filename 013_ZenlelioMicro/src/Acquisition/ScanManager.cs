@@ -210,7 +210,7 @@ namespace Zenlelio.Micro.Acquisition
             this.SelectedPolluxStorageLocation = InitializationSettings.Instance.GetValue(
                 "DocumentManager",
                 "StorageLocation",
-                ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonLocal));
+                ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.WorkgroupLocal));
 
             // Makes sure at least one tissue detection setting exists. LoadTissueDetectionSettings
             // saves and adds a default one when the category is empty.
@@ -1156,7 +1156,7 @@ namespace Zenlelio.Micro.Acquisition
             // becomes tray-slide, for example 2-5 for slide 5 on tray 2. Manual naming with an
             // empty name also yields tray-slide, while manual naming with an existing name returns
             // an empty string.
-            if (slide.Naming == NamingConvention.Convention)
+            if (slide.Naming == NamingConvention.Automatic)
             {
                 name = "RecognizedCode"; // used to identify where scan manager need to merge recognized code.
                 var naming = SelectedNamingFormat;
@@ -1858,7 +1858,7 @@ namespace Zenlelio.Micro.Acquisition
                         // the line scan forerun. Example: a forerun of 300 inflates by -300, so a
                         // rectangle spanning 0 to 60000 becomes 300 to 59700. A zero-size result
                         // becomes Rect.Empty.
-                        if (type != ScanExperiments.Preview)
+                        if (type != ScanExperiments.PreScan)
                         {
                             double forerun = 0.0;
                             if (lineScan != null && lineScan.IsActivated)
@@ -1979,7 +1979,7 @@ namespace Zenlelio.Micro.Acquisition
             impScData.ImportData();
 
             // Getting ScanProfiles
-            var scanProfilesPath = System.IO.Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationSpecificCommon), ScanProfileCollection.SubFolder);
+            var scanProfilesPath = System.IO.Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationData), ScanProfileCollection.SubFolder);
             var scanProfileCol = ApplicationDocumentManager.Instance.Categories["ScanProfile"];
 
             foreach (Tuple<int, int, string, string, Collection<string>> inputImage in impScData.Configuration)
@@ -2230,7 +2230,7 @@ namespace Zenlelio.Micro.Acquisition
             }
 
             var tissueDetectionSettings = new PreScanSetting("DefaultTissueDetectionSettings");
-            var filePath = System.IO.Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationSpecificCommon), PreScanSettingCollection.SubFolder, tissueDetectionSettings.FileName + PreScanSetting.Extension);
+            var filePath = System.IO.Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationData), PreScanSettingCollection.SubFolder, tissueDetectionSettings.FileName + PreScanSetting.Extension);
             tissueDetectionSettings.SaveAs(filePath);
             this.TissueDetectionSettings.Add(tissueDetectionSettings);
         }

@@ -101,7 +101,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             try
             {
-                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Templates), ScanProfileCollection.TemplateSubFolder);
+                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramTemplates), ScanProfileCollection.TemplateSubFolder);
                 string commonDataTemplateFile = Path.Combine(templateFolder, "ScanProfileCommonDataTemplate.czspt");
                 if (File.Exists(commonDataTemplateFile))
                 {
@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Acquisition
 
             try
             {
-                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Templates), ScanProfileCollection.TemplateSubFolder);
+                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramTemplates), ScanProfileCollection.TemplateSubFolder);
                 // GetPrescanFrame and AdaptPrescanExperimentOnSlideType later address the blocks
                 // of this experiment by their position, so the template's block order matters.
                 string prescanTemplateFile = Path.Combine(templateFolder, "PolluxPrescanTemplate.czspt");
@@ -133,7 +133,7 @@ namespace Zenlelio.Micro.Acquisition
 
             try
             {
-                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Templates), ScanProfileCollection.TemplateSubFolder);
+                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramTemplates), ScanProfileCollection.TemplateSubFolder);
                 // The focus-map template keeps the processing graph stored in its file until
                 // EnableScanProcessingGraph runs on it, which happens in the fluorescence setter,
                 // Clone and LoadFromXml.
@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Acquisition
 
             try
             {
-                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Templates), ScanProfileCollection.TemplateSubFolder);
+                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramTemplates), ScanProfileCollection.TemplateSubFolder);
                 // No method of this class rebuilds the processing graph of the fine focus-map
                 // experiment, so it always uses whatever graph the template or loaded file holds.
                 string focusMapFineTemplateFile = Path.Combine(templateFolder, "PolluxTLFocusMapFineTemplate.czspt");
@@ -1057,7 +1057,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             try
             {
-                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Templates), ScanProfileCollection.TemplateSubFolder);
+                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramTemplates), ScanProfileCollection.TemplateSubFolder);
                 string templateFile = string.Empty;
                 if (IsFluorescense)
                 {
@@ -1213,7 +1213,7 @@ namespace Zenlelio.Micro.Acquisition
             // reaches the caller.
             if (Debug)
             {
-                string debugFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Logs);
+                string debugFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserLog);
                 XPersistableExtensions.SaveToXmlFile(GetExperiment(experiment), "HardwareExperiment", Path.Combine(debugFolder, experiment.ToString() + ".czexp"));
                 XPersistableExtensions.SaveToXmlFile(GetExperiment(ScanExperiments.PreScan), "HardwareExperiment", Path.Combine(debugFolder, ScanExperiments.PreScan.ToString() + ".czexp"));
             }
@@ -1892,7 +1892,7 @@ namespace Zenlelio.Micro.Acquisition
 
             try
             {
-                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Templates), ScanProfileCollection.TemplateSubFolder);
+                string templateFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramTemplates), ScanProfileCollection.TemplateSubFolder);
                 string calibrationFile = Path.Combine(templateFolder, DeviceCalibrationDataFile);
                 if (!File.Exists(calibrationFile))
                 {

@@ -1128,7 +1128,7 @@ namespace Zenlelio.Micro.Acquisition
             string destFolder = ScanManager.Instance.SelectedPolluxStorageLocation;
             if (!Directory.Exists(destFolder))
             {
-                destFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationProfile);
+                destFolder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
             }
 
             // Define name if not done previously
@@ -1398,7 +1398,7 @@ namespace Zenlelio.Micro.Acquisition
             bool foundRotatedByBarcode = false;
             // Full bitmap of the whole label in display settings. It feeds the barcode reader and
             // gives the image size used as the rotation center.
-            BitmapSource labelDocBitmap = imageDoc.CreateAccessor().GetBitmapSource(subBlocks.Bounds, imageDoc.Metadata.DisplaySetting);
+            BitmapSource labelDocBitmap = imageDoc.CreateAccessor().GetBitmapSource(subBlocks.Bounds, imageDoc.Metadata.DisplaySetting, 1.0);
 
             // Barcodes are read on the unrotated label, and the detected angle then decides the
             // rotation.
@@ -1472,10 +1472,10 @@ namespace Zenlelio.Micro.Acquisition
                             log.InfoFormat("Barcode rotation angle aligned: {0}", rotAngle);
                             // Rotates about the image center, given as half width and negative
                             // half height, with nearest-neighbor sampling.
-                            Processing.Rotate.Execute(imageDoc, rotatedLabel, 0.0, 0.0, rotAngle,
+                            Zenlelio.Micro.Processing.Rotate.Execute(imageDoc, rotatedLabel, 0.0, 0.0, rotAngle,
                                                       (double)(labelDocBitmap.PixelWidth / 2),
                                                       (double)(-labelDocBitmap.PixelHeight / 2),
-                                                      0.0, Interpolation.NearestNeighbour, true);
+                                                      0.0, Interpolation.NearestNeighbour, true, ThirdProcessingDimension.Z);
                             foundRotatedByBarcode = true;
                         }
                         catch (Exception ex)
@@ -1538,10 +1538,10 @@ namespace Zenlelio.Micro.Acquisition
                     ImageDocument rotatedLabel = new ImageDocument();
                     try
                     {
-                        Processing.Rotate.Execute(imageDoc, rotatedLabel, 0.0, 0.0, 360d - rotAngle,
+                        Zenlelio.Micro.Processing.Rotate.Execute(imageDoc, rotatedLabel, 0.0, 0.0, 360d - rotAngle,
                                                     (double)(labelDocBitmap.PixelWidth / 2),
                                                     (double)(-labelDocBitmap.PixelHeight / 2),
-                                                    0.0, Interpolation.NearestNeighbour, true);
+                                                    0.0, Interpolation.NearestNeighbour, true, ThirdProcessingDimension.Z);
                         foundRotatedByBarcode = true;
                     }
                     catch (Exception ex)
@@ -1563,7 +1563,7 @@ namespace Zenlelio.Micro.Acquisition
                     this.OCRResult = string.Empty;
 
                     ImageSubBlockCollection subBlocksFinal = imageDoc.SubBlocks;
-                    BitmapSource labelDocBitmapFinal = imageDoc.CreateAccessor().GetBitmapSource(subBlocksFinal.Bounds, imageDoc.Metadata.DisplaySetting);
+                    BitmapSource labelDocBitmapFinal = imageDoc.CreateAccessor().GetBitmapSource(subBlocksFinal.Bounds, imageDoc.Metadata.DisplaySetting, 1.0);
                     var ocrImage2d = new Image2d(labelDocBitmapFinal.PixelWidth, labelDocBitmapFinal.PixelHeight, PixelType.Bgr24);
                     ocrImage2d.BeginAccess();
                     labelDocBitmapFinal.CopyPixels(ocrImage2d.SourceRect, ocrImage2d.GetDataBuffer(), ocrImage2d.BufferSize, ocrImage2d.Stride);
@@ -2112,7 +2112,7 @@ namespace Zenlelio.Micro.Acquisition
                                                                                                                                         roiRect.Width, roiRect.Height);
                             log.DebugFormat("ProcessSlidePreviewImage: subsetString: {0}", strSubset);
                         }
-                        var copy = new Processing.CreateSubset();
+                        var copy = new Zenlelio.Micro.Processing.CreateSubset();
                         copy.Input = shadingImageDoc;
                         preparedImageDoc = new ImageDocument();
                         copy.Output = preparedImageDoc;
@@ -2733,7 +2733,7 @@ namespace Zenlelio.Micro.Acquisition
                 }
                 // Preview scans, the ScanTL scan and regular-grid strategies use Regular tiling;
                 // everything else uses Garnet tiling.
-                calculator.TilingMode = isPreviewScan || experiment == ScanExperiments.ScanTL || isRegularTiling ? FocusPointCalculator.Tiling.Regular : FocusPointCalculator.Tiling.Garnet;
+                calculator.TilingMode = isPreviewScan || experiment == ScanExperiments.ScanTL || isRegularTiling ? FocusPointCalculator.Tiling.RegularGrid : FocusPointCalculator.Tiling.Adaptive;
                 
                 // Fine map and scan use a constant Z per tile. For a fine map after prescan
                 // preview, support points are taken from the coarse map, and if that fails, Z is
@@ -2801,7 +2801,7 @@ namespace Zenlelio.Micro.Acquisition
                 {
                     // In debug mode the computed sample holder is written to "<experiment>0.xml"
                     // in the application profile folder.
-                    this.sampleHolder.SaveToXmlFile("SampleHolder", Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationProfile), experiment.ToString() + "0.xml"));
+                    this.sampleHolder.SaveToXmlFile("SampleHolder", Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData), experiment.ToString() + "0.xml"));
                 }
 
                 // The computed sample holder is handed back to the profile for the experiment, and

@@ -22,5 +22,7 @@ namespace Zenlelio.Micro.Acquisition
         FocusMapFine,
         Scan,
         TempPreview,
+        // The scan image in another program's format; ImageFile gives it the scan image's path
+        ThirdPartyFormat,
     }
 }

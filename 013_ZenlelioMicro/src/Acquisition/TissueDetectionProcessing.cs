@@ -195,7 +195,7 @@ namespace Zenlelio.Micro.Acquisition
             // analyzer as workImage, and its white areas are split into regions.
             ImageAccessor accInpImage = GetImageAccessorFrom(inpImageDoc, 0);
             Image2d inpImg2D = Analyzer2DData.AddImage("workImage", accInpImage);
-            Regions2d resultRegions = new Regions2d("workRegions");
+            Regions2d resultRegions = new Regions2d("workRegions", 0);
             FunctionsI2R.SplitBinary(inpImg2D, resultRegions);
 
 
@@ -262,7 +262,7 @@ namespace Zenlelio.Micro.Acquisition
         private Image2d FillSmallHoles(Image2d inpImage, out Image2d outImage, int maxHoleSize)
         {
             outImage = functionsI2I.NotIpp(inpImage);
-            functionsI2I.Scrap(outImage, outImage, 0, maxHoleSize);
+            functionsI2I.Scrap(outImage, outImage, 0, maxHoleSize, false);
             outImage = functionsI2I.NotIpp(outImage);
 
             return outImage;
@@ -278,7 +278,7 @@ namespace Zenlelio.Micro.Acquisition
             // exists.
             preScanSettings = new PreScanSetting();
 
-            string templateDir = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.AppData),
+            string templateDir = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData),
                 ScanProfileCollection.TemplateSubFolder);
             SettingsFileName = Path.Combine(templateDir, preScanSettings.SettingsFileName);
         }
@@ -382,7 +382,7 @@ namespace Zenlelio.Micro.Acquisition
             {
                 // Uses flat mode with zero offset and no automatic adjustment. If correction
                 // fails, the document returned from ShadeCorrection's error path is used.
-                ShadeCorrectedImage = ShadeCorrection(acquiredImage, shadingDef, ShadingCorrectionMode.Flat, 0, false);
+                ShadeCorrectedImage = ShadeCorrection(acquiredImage, shadingDef, ShadingCorrectionMode.Multiplicative, 0, false);
                 logEntry.AppendFormat(
                     "TissueDetectionProcessing called with shading information: Marker {0}; RAC-Prescan {1} \n",
                     IsSlideMarked, IsRACPrescan);
@@ -476,7 +476,7 @@ namespace Zenlelio.Micro.Acquisition
             // Sizes the shared analyzer with a border of 17 for this measurement.
             InitApl(orgImage, 17);
             ImageAccessor accInpImage = GetImageAccessorFrom(orgImage, 0);
-            Image2d inpImg2D = Analyzer2DData.AddImage("idRoi2d", accInpImage, ImageComponent.Byte, PixelType.FloatComplex);
+            Image2d inpImg2D = Analyzer2DData.AddImage("idRoi2d", accInpImage, ImageComponent.Gray, PixelType.Gray8);
 
             Measure2dIntensity measureIntensity = new Measure2dIntensity(inpImg2D); //constructor 2D
             Region2d regionForMeasure = new Region2d();
@@ -575,10 +575,10 @@ namespace Zenlelio.Micro.Acquisition
             //---------------------------  Analyze the image -------------------------------
 
             ImageAccessor accImageDoc = GetImageAccessorFrom(slideImage, 0);
-            Image2d imageDocRoi2D = Analyzer2DData.AddImage("idRoi2d", accImageDoc, ImageComponent.Byte, PixelType.FloatComplex);
+            Image2d imageDocRoi2D = Analyzer2DData.AddImage("idRoi2d", accImageDoc, ImageComponent.Gray, PixelType.Gray8);
 
             // Threshold pixels inside range 0 to  higLimit
-            Image2d outAir = Analyzer2DData.AddImage("outAir", PixelType.ByteUnsigned);
+            Image2d outAir = Analyzer2DData.AddImage("outAir", PixelType.Gray8);
             const bool INCLUDE_EXCLUDE = true;
             const bool SET_TO_ZERO = true;
 
@@ -586,7 +586,7 @@ namespace Zenlelio.Micro.Acquisition
             // to 500 pixels.
             functionsI2I.Threshold(imageDocRoi2D, outAir, 0, Convert.ToDouble(higLimit), INCLUDE_EXCLUDE, SET_TO_ZERO);
             // remove small noise particles
-            functionsI2I.Scrap(outAir, outAir, 0, 500);
+            functionsI2I.Scrap(outAir, outAir, 0, 500, false);
 
             // dilate
             if (preScanSettings.AirBorderDilate == 0) // minimum dilate is 1, to ensure sample contact
@@ -597,17 +597,17 @@ namespace Zenlelio.Micro.Acquisition
             }
             else
             {
-                functionsI2I.DilateBinary(outAir, outAir, StructureElementTypes.Type5, preScanSettings.AirBorderDilate);
+                functionsI2I.DilateBinary(outAir, outAir, StructureElementTypes.Square, preScanSettings.AirBorderDilate);
             }
 
             // find local dark areas on the slide
 
-            var darkside = Analyzer2DData.AddImage("darkside", PixelType.ByteUnsigned);
+            var darkside = Analyzer2DData.AddImage("darkside", PixelType.Gray8);
             // Builds a mask of pixels from 0 to MaxGreyLevelBlack, removes objects of up to 500
             // pixels from it, and dilates it by 4 so it reaches a little beyond the dark pixels.
             functionsI2I.Threshold(imageDocRoi2D, darkside, 0, Convert.ToDouble(preScanSettings.MaxGreyLevelBlack), INCLUDE_EXCLUDE, false);
-            functionsI2I.Scrap(darkside, darkside, 0, 500);
-            functionsI2I.DilateBinary(darkside, darkside, StructureElementTypes.Type5, 4);
+            functionsI2I.Scrap(darkside, darkside, 0, 500, false);
+            functionsI2I.DilateBinary(darkside, darkside, StructureElementTypes.Square, 4);
 
             // Threshold pixels inside range LowLevel to HighLevel
             UInt32 lowLevel = preScanSettings.AutomaticHighLevelSample ? (UInt32)preScanSettings.HighLevelSample : (UInt32)preScanSettings.MinGreyLevelGlass;
@@ -616,7 +616,7 @@ namespace Zenlelio.Micro.Acquisition
             // matching the argument order of the 0-to-higLimit call above. The bright bound is the
             // measured HighLevelSample in automatic mode, otherwise MinGreyLevelGlass.
             UInt32 highLevel = (UInt32)preScanSettings.MaxGreyLevelBlack;
-            Image2d outImage2D = Analyzer2DData.AddImage("outImage2D", PixelType.ByteUnsigned);
+            Image2d outImage2D = Analyzer2DData.AddImage("outImage2D", PixelType.Gray8);
             functionsI2I.Threshold(imageDocRoi2D, outImage2D, highLevel, lowLevel, INCLUDE_EXCLUDE, false);
 
             // Merges the air and dark masks so both are handled by the masking step against the
@@ -630,7 +630,7 @@ namespace Zenlelio.Micro.Acquisition
             FillSmallHoles(outImage2D, out outImage2D, 500);
 
             // Get rid of holes and noise
-            functionsI2I.Scrap(outImage2D, outImage2D, 0, minRegionSize);
+            functionsI2I.Scrap(outImage2D, outImage2D, 0, minRegionSize, false);
 
             // --- select valid regions ---
             Func<Region2d, bool> f1 = (Region2d reg) =>
@@ -686,8 +686,8 @@ namespace Zenlelio.Micro.Acquisition
             // noRegions keeps only the regions SplitStep could not find among them by reference.
             SplitStep(yesRegions, out yes1Regions, out noRegions, f3);
 
-            Image2d idBin2D3 = Analyzer2DData.AddImage("idBin2D3", PixelType.ByteUnsigned);
-            Image2d idBin2D4 = Analyzer2DData.AddImage("idBin2D4", PixelType.ByteUnsigned);
+            Image2d idBin2D3 = Analyzer2DData.AddImage("idBin2D3", PixelType.Gray8);
+            Image2d idBin2D4 = Analyzer2DData.AddImage("idBin2D4", PixelType.Gray8);
 
             // Runs only when step 2 left regions in noRegions. The resulting regions are appended
             // to yes1Regions so they go through the border and shape checks that follow.
@@ -697,15 +697,15 @@ namespace Zenlelio.Micro.Acquisition
 
                 workImage = FillSmallHoles(outImage2D, out workImage, 2000);
 
-                Image2d bubbleMask = functionsI2I.ErodeBinary(workImage, StructureElementTypes.Type5, 10);
-                bubbleMask = functionsI2I.DilateBinary(bubbleMask, StructureElementTypes.Type5, 20);
+                Image2d bubbleMask = functionsI2I.ErodeBinary(workImage, StructureElementTypes.Square, 10);
+                bubbleMask = functionsI2I.DilateBinary(bubbleMask, StructureElementTypes.Square, 20);
                 bubbleMask.Clear();
                 // Draws the step 2 leftover regions into bubbleMask with the value 255.
                 functionsR2I.LabelRegions(noRegions, bubbleMask, 255.0);
 
                 idBin2D4 = functionsI2I.Multiply(idBin2D3, bubbleMask, idBin2D4);
 
-                Regions2d okRegions = new Regions2d("okRegions");
+                Regions2d okRegions = new Regions2d("okRegions", 0);
                 FunctionsI2R.SplitBinary(idBin2D4, okRegions, 1);
 
                 for (int i = 0; i < okRegions.Count; i++)
@@ -727,9 +727,9 @@ namespace Zenlelio.Micro.Acquisition
 
             analysisStep = 4;
             okRegions2.Name = "yes4Regions";
-            Image2d idBin2D5 = Analyzer2DData.AddImage("idBin2D5", PixelType.ByteUnsigned);
-            Image2d idBin2D6 = Analyzer2DData.AddImage("idBin2D6", PixelType.ByteUnsigned);
-            Image2d idBin2D7 = Analyzer2DData.AddImage("idBin2D7", PixelType.ByteUnsigned);
+            Image2d idBin2D5 = Analyzer2DData.AddImage("idBin2D5", PixelType.Gray8);
+            Image2d idBin2D6 = Analyzer2DData.AddImage("idBin2D6", PixelType.Gray8);
+            Image2d idBin2D7 = Analyzer2DData.AddImage("idBin2D7", PixelType.Gray8);
 
             // Step 4 regrows the accepted regions. They are labelled, dilated by 20 with a Type6
             // element, and intersected with a fresh threshold from MaxGreyLevelBlack up to
@@ -737,13 +737,13 @@ namespace Zenlelio.Micro.Acquisition
             // in automatic mode.
             functionsR2I.LabelRegions(okRegions2, idBin2D5, 255.0, (Region2d reg) => true);
 
-            functionsI2I.DilateBinary(idBin2D5, idBin2D5, StructureElementTypes.Type6, 20);
+            functionsI2I.DilateBinary(idBin2D5, idBin2D5, StructureElementTypes.Octagon, 20);
 
             lowLevel = (UInt32)preScanSettings.MinGreyLevelGlass;
             highLevel = (UInt32)preScanSettings.MaxGreyLevelBlack;
             functionsI2I.Threshold(imageDocRoi2D, idBin2D6, highLevel, lowLevel, INCLUDE_EXCLUDE, false);
             functionsI2I.And(idBin2D5, idBin2D6, idBin2D7);
-            functionsI2I.Scrap(idBin2D7, idBin2D7, 0, minRegionSize);
+            functionsI2I.Scrap(idBin2D7, idBin2D7, 0, minRegionSize, false);
             // The combined mask refills okRegions2, and the collection is then renamed again.
             FunctionsI2R.SplitBinary(idBin2D7, okRegions2, 1, 65535);
             okRegions2.Name = "yes4Regions";
@@ -762,7 +762,7 @@ namespace Zenlelio.Micro.Acquisition
             functionsR2I.LabelRegions(okRegions2, idlab1, 255.0, (Region2d reg) => true);
             if (dilLim > 0)
             {
-                functionsI2I.DilateBinary(idlab1, idlab1, StructureElementTypes.Type6, dilLim);
+                functionsI2I.DilateBinary(idlab1, idlab1, StructureElementTypes.Octagon, dilLim);
 
             }
             else
@@ -774,7 +774,7 @@ namespace Zenlelio.Micro.Acquisition
             // again. The final extent therefore grows by about twice dilLim.
             if (dilLim > 0)
             {
-                functionsI2I.DilateBinary(idlab1, idlab1, StructureElementTypes.Type6, dilLim);
+                functionsI2I.DilateBinary(idlab1, idlab1, StructureElementTypes.Octagon, dilLim);
             }
             else
                 Log.DebugFormat("TissueDetectionProcessing: SelectSampleRegions: TissueRegionDilation ignored!!");
@@ -849,19 +849,19 @@ namespace Zenlelio.Micro.Acquisition
         {
             // Computes the local variance over a 7 by 7 window without normalisation, so flat
             // areas give low values and structured areas give high ones.
-            ImageDocument resultImageDoc = LocalVariance(slideImage, 7, 7, NormalizeMode.No);
+            ImageDocument resultImageDoc = LocalVariance(slideImage, 7, 7, NormalizeMode.Clip);
             // Sizes the analyzer from the variance image with no border.
             InitApl(resultImageDoc);
 
             ImageAccessor accInpImage = GetImageAccessorFrom(slideImage, 0);
-            Analyzer2DData.AddImage("inpImg2D", accInpImage, ImageComponent.Byte, PixelType.FloatComplex);
+            Analyzer2DData.AddImage("inpImg2D", accInpImage, ImageComponent.Gray, PixelType.Gray8);
 
             ImageAccessor accOutImage = GetImageAccessorFrom(resultImageDoc, 0);
-            Image2d outImg2D = Analyzer2DData.AddImage("locVar2D", accOutImage, ImageComponent.Byte, PixelType.FloatComplex);
-            Image2d scpImg2D = Analyzer2DData.AddImage("scpImg2D", PixelType.ByteUnsigned);
-            Image2d filImg2D = Analyzer2DData.AddImage("filImg2D", PixelType.ByteUnsigned);
-            Image2d outImg2D2 = Analyzer2DData.AddImage("thrImg2D", PixelType.ByteUnsigned);
-            Image2d sftImg2D = Analyzer2DData.AddImage("sftImg2D", PixelType.ByteUnsigned);
+            Image2d outImg2D = Analyzer2DData.AddImage("locVar2D", accOutImage, ImageComponent.Gray, PixelType.Gray8);
+            Image2d scpImg2D = Analyzer2DData.AddImage("scpImg2D", PixelType.Gray8);
+            Image2d filImg2D = Analyzer2DData.AddImage("filImg2D", PixelType.Gray8);
+            Image2d outImg2D2 = Analyzer2DData.AddImage("thrImg2D", PixelType.Gray8);
+            Image2d sftImg2D = Analyzer2DData.AddImage("sftImg2D", PixelType.Gray8);
 
             // Marks the 0 to MinGreyLevelGlass range of the variance image, so the glass
             // grey-level setting serves here as a variance limit.
@@ -869,7 +869,7 @@ namespace Zenlelio.Micro.Acquisition
             long minRegionSize = GetMinRegionSize(slideImage);
             // Drops objects below the minimum region size; the returned regions are taken from
             // this scrapped mask.
-            functionsI2I.Scrap(outImg2D2, scpImg2D, 0, minRegionSize);
+            functionsI2I.Scrap(outImg2D2, scpImg2D, 0, minRegionSize, false);
             functionsI2I.FillHoles(scpImg2D, filImg2D);
             Regions2d orgRegCol = SelectAllRegions(scpImg2D);
             return orgRegCol;
@@ -881,7 +881,7 @@ namespace Zenlelio.Micro.Acquisition
             InitApl(slideImage, 10);
 
             ImageAccessor accInpImage = GetImageAccessorFrom(slideImage, 0);
-            Image2d inpImg2D = Analyzer2DData.AddImage("idRoi2d", accInpImage, ImageComponent.Byte, PixelType.FloatComplex);
+            Image2d inpImg2D = Analyzer2DData.AddImage("idRoi2d", accInpImage, ImageComponent.Gray, PixelType.Gray8);
 
             long minRegionSize = GetMinRegionSize(slideImage);
 
@@ -890,30 +890,30 @@ namespace Zenlelio.Micro.Acquisition
             int lowLevel = preScanSettings.AutomaticHighLevelSample ? preScanSettings.HighLevelSample : preScanSettings.MinGreyLevelGlass;
             int highLevel = preScanSettings.MaxGreyLevelBlack; // pixels darker than this level are not tissue
 
-            Image2d outImage2D = Analyzer2DData.AddImage("outImage2D", PixelType.ByteUnsigned);
+            Image2d outImage2D = Analyzer2DData.AddImage("outImage2D", PixelType.Gray8);
             functionsI2I.Threshold(inpImg2D, outImage2D, highLevel, lowLevel, true, false);
 
-            outImage2D = functionsI2I.Scrap(outImage2D, 0, minRegionSize);
+            outImage2D = functionsI2I.Scrap(outImage2D, 0, minRegionSize, false);
 
-            Image2d outImg2DDil = Analyzer2DData.AddImage("Dilated2d", PixelType.ByteUnsigned);
+            Image2d outImg2DDil = Analyzer2DData.AddImage("Dilated2d", PixelType.Gray8);
             // The mask is dilated by 12 with a Type6 element, the dilated mask is thinned, and the
             // thinned lines are ORed back with the undilated mask.
-            functionsI2I.DilateBinary(outImage2D, outImg2DDil, StructureElementTypes.Type6, 12);
+            functionsI2I.DilateBinary(outImage2D, outImg2DDil, StructureElementTypes.Octagon, 12);
 
-            Image2d outImg2DThi = Analyzer2DData.AddImage("thinned2d", PixelType.ByteUnsigned);
+            Image2d outImg2DThi = Analyzer2DData.AddImage("thinned2d", PixelType.Gray8);
             outImg2DThi = functionsI2I.Thinning(outImg2DDil, outImg2DThi, ThinningTypes.ThinningShort, false, 30);
 
             outImg2DDil = functionsI2I.Or(outImg2DThi, outImage2D, outImg2DDil);
 
-            Image2d outImg2DFil = Analyzer2DData.AddImage("Filled2d", PixelType.ByteUnsigned);
+            Image2d outImg2DFil = Analyzer2DData.AddImage("Filled2d", PixelType.Gray8);
             // Fills holes and takes the difference from the unfilled mask, which leaves only the
             // enclosed areas. Areas below the minimum region size are removed, and each remaining
             // area becomes a marker region.
             functionsI2I.FillHoles(outImg2DDil, outImg2DFil);
 
-            Image2d outImg2DHol = Analyzer2DData.AddImage("holes2d", PixelType.ByteUnsigned);
+            Image2d outImg2DHol = Analyzer2DData.AddImage("holes2d", PixelType.Gray8);
             functionsI2I.Subtract(outImg2DDil, outImg2DFil, outImg2DHol, NormalizeModes.Logarithmic);
-            outImg2DHol = functionsI2I.Scrap(outImg2DHol, 0, minRegionSize);
+            outImg2DHol = functionsI2I.Scrap(outImg2DHol, 0, minRegionSize, false);
 
             // create list of regions within the holes image
             Regions2d orgRegCol = SelectAllRegions(outImg2DHol);
@@ -937,7 +937,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // Registered in the shared analyzer under the fixed name allRegions, which every
             // caller shares.
-            Regions2d allRegions = Analyzer2DData.AddRegions("allRegions");
+            Regions2d allRegions = Analyzer2DData.AddRegions("allRegions", 0);
             FunctionsI2R.SplitBinary(binaryImage, allRegions);
             Log.DebugFormat("TissueDetectionProcessing: SelectAllRegions originalRegions contain {0} regions!", allRegions.Count);
             return allRegions;
@@ -984,10 +984,10 @@ namespace Zenlelio.Micro.Acquisition
             {
                 // Scaling is in metres per pixel. Values outside 1e-6 to 1e-3, that is 1 to 1000
                 // micrometres, fall back to 26e-6 on both axes.
-                var scalingX = desc[ImageDimension.StageSpaceX];
+                var scalingX = desc[ImageDimension.X];
                 scaleX = scalingX.Value;
 
-                var scalingY = desc[ImageDimension.StageSpaceY];
+                var scalingY = desc[ImageDimension.Y];
                 scaleY = scalingY.Value;
 
                 if (scaleX < 1e-6 || scaleY < 1e-6 || scaleX > 1e-3 || scaleY > 1e-3)

@@ -155,6 +155,17 @@ namespace Zenlelio.Micro.Devices
         }
 
         /// <summary>
+        /// Sends the setting's parameters to the service, which applies them before it reports the request done;
+        /// the caller waits at most <paramref name="timeout"/> ms.
+        /// </summary>
+        public void ApplyToServiceSync(int timeout)
+        {
+            var function = new HardwareFunction(new ServiceRequest("HardwareSetting", "ApplyParameterCollectionsSync", this.ParameterCollections));
+            function.Timeout = timeout;
+            function.Execute();
+        }
+
+        /// <summary>
         /// A copy of the setting that holds only its activated parameters; collections left empty are dropped.
         /// </summary>
         public HardwareSetting GetAsShortenedHardwareSetting()

@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
         }
 
-        private static unsafe float[][] CalculateCubicSplines(float* abscissae, float* intensities, int size)
+        internal static unsafe float[][] CalculateCubicSplines(float* abscissae, float* intensities, int size)
         {
             double[] x = new double[size];
             double[] y = new double[size];

@@ -177,7 +177,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // This is a bitwise flag test, so any TilingDimension that includes Two qualifies.
             // With ProcessingKind None, only Gray16Float and Gray64Float pass. Any other
             // ProcessingKind defers to the base rules.
-            if ((this.TilingDimension & FourierTransformMode.Two) == FourierTransformMode.Two && this.ProcessingKind == FourierTransformMode.None)
+            if ((this.TilingDimension & ProcessingDimensions.XY) == ProcessingDimensions.XY && this.ProcessingKind == FourierTransformMode.None)
             {
                 return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;
             }

@@ -177,7 +177,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // This matches any TilingDimension that contains the Two flag, and only while
             // ProcessingKind is None. In that case, for example, Gray16Float is accepted and other
             // types are refused. Any other combination uses the base check.
-            if ((this.TilingDimension & FourierTransformMode.Two) == FourierTransformMode.Two 
+            if ((this.TilingDimension & ProcessingDimensions.XY) == ProcessingDimensions.XY 
                 && this.ProcessingKind == FourierTransformMode.None)
             {
                 return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray64ComplexFloat;

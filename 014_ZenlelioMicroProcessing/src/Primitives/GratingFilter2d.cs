@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
           Copy2d copier = new Copy2d();
           // Only the interior is copied back, which drops the padding added above.
-          copier.Execute2d(workImage, outputImage2d, border.Left, border.Top, outputImage2d.Width, outputImage2d.Height);
+          copier.ExecuteOnData(workImage.Data, outputImage2d.Data, 0, 0, outputImage2d.Width, outputImage2d.Height);
         }
     }
 

@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// Either scans the float input in place, or writes a UInt8 result into outputData; any
         /// other pixel-type pairing throws NotImplementedException.
         /// </summary>
-        public void ExecuteOnData(Image3dData inputData, Image3dData outputData)
+        public unsafe void ExecuteOnData(Image3dData inputData, Image3dData outputData)
         {
             if (CreateLocationArray)
             {
@@ -123,7 +123,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // the flag routes the work to the in-place path.
             if(Output == null)
             {
-                Output = new Image3d(0, 0, 0, PixelType.Gray8);
+                Output = new Image3d(0, 0, 0, PixelType.Gray8, Image3dBorder.Empty);
                 hasNoOutput = true;
             }
             using(new ImageDataLock(Input, Output))
@@ -227,7 +227,7 @@ namespace Zenlelio.Micro.Processing.Primitives
            return this.CreateGaussPriorIIR(input, sigma);
         }
 
-        protected Image3d CreateGaussPriorFIR(Image3d input, double sigma)
+        protected unsafe Image3d CreateGaussPriorFIR(Image3d input, double sigma)
         {
             // Sigma at or below 0.45 skips smoothing and returns the very same input image.
             if (sigma > .45)

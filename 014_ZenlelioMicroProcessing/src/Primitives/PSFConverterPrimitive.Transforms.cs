@@ -133,7 +133,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             fy = (double)polarFull / System.Math.Max(1, height);
         }
 
-        private static unsafe void HankelRows(Image2dData data, bool inverse)
+        internal static unsafe void HankelRows(Image2dData data, bool inverse)
         {
             int n = data.width;
             double full = 2 * n - 1;
@@ -221,7 +221,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
         }
 
-        private static unsafe double GetReal(Image2dData data, int x, int y)
+        internal static unsafe double GetReal(Image2dData data, int x, int y)
         {
             byte* line = ((byte**)data.dataLines)[y];
             if (data.PixelType == PixelType.Gray64ComplexFloat)
@@ -229,7 +229,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             return ((float*)line)[x];
         }
 
-        private static unsafe double GetImaginary(Image2dData data, int x, int y)
+        internal static unsafe double GetImaginary(Image2dData data, int x, int y)
         {
             byte* line = ((byte**)data.dataLines)[y];
             if (data.PixelType == PixelType.Gray64ComplexFloat)
@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             return 0;
         }
 
-        private static unsafe void SetValue(Image2dData data, int x, int y, double re, double im)
+        internal static unsafe void SetValue(Image2dData data, int x, int y, double re, double im)
         {
             byte* line = ((byte**)data.dataLines)[y];
             if (data.PixelType == PixelType.Gray64ComplexFloat)

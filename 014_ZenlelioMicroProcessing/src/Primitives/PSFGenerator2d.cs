@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             double transScale = PSF.TransverseScale;
             // Intensity keeps the native transverse sampling; the cut and transfer types are
             // evaluated on a finer radial grid that is reduced again later.
-            if (PSFType != PsfTypes.Intensity)
+            if (PSFType != PsfTypes.PolarPsf)
             {
                 // Doubles until the product reaches 2.5, e.g. sampling 0.7 gives 1.4 and then 2.8,
                 // so the factor is 4.
@@ -128,7 +128,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             double axialScale = PSF.AxialScale;
             // Only the transfer type oversamples axially, and the bounding height is scaled too so
             // that the centre offset below counts oversampled rows.
-            if (PSFType == PsfTypes.Transfer)
+            if (PSFType == PsfTypes.PolarOtf)
             {
                 while (channelParameter.Info.AxialSampling * axialOversamplingFactor < 2.5)
                 {
@@ -170,11 +170,11 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 switch (PSFType)
                 {
-                    case PsfTypes.Intensity:
+                    case PsfTypes.PolarPsf:
                         // Intensity is written straight into Output with the unoversampled arrays.
                         PSF.GetIntensityImage2d(Output, r_array, z_array, psfIndex, true);
                         break;
-                    case PsfTypes.IntensityCut:
+                    case PsfTypes.PolarSliceOtf:
                         {
                             // The cut is evaluated on the oversampled radial grid and handed to
                             // ResampleR with the transverse factor to fill Output.
@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                             }
                             break;
                         }
-                    case PsfTypes.Transfer:
+                    case PsfTypes.PolarOtf:
                         {
                             using (Image2d temp = PSF.GetIntensityHankelImage2d(r_array, z_array, psfIndex, true))
                             {
@@ -256,18 +256,18 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             switch (PSFType)
             {
-                case Zenlelio.Micro.Processing.PsfTypes.Intensity:
+                case Zenlelio.Micro.Processing.PsfTypes.PolarPsf:
                     scaling["X"] = x;
                     scaling["Y"] = z; scaling["Y"].Origin = (double)(referenceImage.Bounds.SizeY / 2 + offset); scaling["Y"].Direction = direction;
                     break;
-                case Zenlelio.Micro.Processing.PsfTypes.Transfer:
+                case Zenlelio.Micro.Processing.PsfTypes.PolarOtf:
                     // The X step is the reciprocal of (2*sizeX - 1) spatial steps, e.g. sizeX 64
                     // gives 127, matching the RefWidth set in GetMetadata.
                     scaling["X"] = new DistanceUnitItem(1.0 / ((2.0 * sizeX - 1.0) * (double)x.TotalMeters), true);
                     scaling["Y"] = new DistanceUnitItem(1.0 / (sizeY * (double)z.TotalMeters), true); scaling["Y"].Origin = (double)(referenceImage.Bounds.SizeY / 2 + offset); scaling["Y"].Direction = direction;
                     break;
                 // The cut has a frequency X axis, while Y stays the spatial axial scale.
-                case Zenlelio.Micro.Processing.PsfTypes.IntensityCut:
+                case Zenlelio.Micro.Processing.PsfTypes.PolarSliceOtf:
                     scaling["X"] = new DistanceUnitItem(1.0 / ((2.0 * sizeX - 1.0) * (double)x.TotalMeters), true);
                     scaling["Y"] = z; scaling["Y"].Origin = (double)(referenceImage.Bounds.SizeY / 2 + offset); scaling["Y"].Direction = direction;
                     break;
@@ -366,7 +366,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // Intensity leaves the DFT metadata unchanged.
                 switch (PSFType)
                 {
-                    case PsfTypes.IntensityCut:
+                    case PsfTypes.PolarSliceOtf:
                         {
                             proc.ProcessingDimension = ProcessingDimensions.X;
                             proc.ThirdDimension = ThirdProcessingDimension.Z;
@@ -381,7 +381,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                             proc.RefWidth = bounds.SizeX * 2 - 1;
                         }
                         break;
-                    case PsfTypes.Transfer:
+                    case PsfTypes.PolarOtf:
                         {
                             proc.ProcessingDimension = ProcessingDimensions.XYZ;
                             proc.ThirdDimension = ThirdProcessingDimension.Z;

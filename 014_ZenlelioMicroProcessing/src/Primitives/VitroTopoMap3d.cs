@@ -188,95 +188,87 @@ namespace Zenlelio.Micro.Processing.Primitives
             // plane indices, so it needs at least this many planes.
             int depth = compositData.depth;
 
-            // Create a lock for input textures.
-            using (var srcWfLock = widefieldData.Lock(ElementAccessMode.ReadOnly))
+            // The images are locked by Execute; their pointer tables are read directly.
+            //Initialize abscissae depending on the z-depths.
+            var abscissae = new float[depth];
+
+            // The minimum is taken over every HeightInfo entry, including entries
+            // past depth, because CheckParameters only requires info to be at
+            // least as long as the stack.
+            var minDpt = float.MaxValue; //get wavefront min value
+            foreach (var ifo in info)
             {
-                // Create a lock for the composit input image.
-                using (var srcCoLock = compositData.Lock(ElementAccessMode.ReadOnly))
+                if (ifo.Height < minDpt)
                 {
-                    // Create a lock for the texture image.
-                    using (var dstRLock = textureData.Lock(ElementAccessMode.WriteOnly))
-                    {
-                        // Create a lock for the height map.
-                        using (var dstGLock = heightmapData.Lock(ElementAccessMode.WriteOnly))
-                        {
-                            //Initialize abscissae depending on the z-depths.
-                            var abscissae = new float[depth];
+                    minDpt = (float)ifo.Height;
+                }
+            }
 
-                            // The minimum is taken over every HeightInfo entry, including entries
-                            // past depth, because CheckParameters only requires info to be at
-                            // least as long as the stack.
-                            var minDpt = float.MaxValue; //get wavefront min value
-                            foreach (var ifo in info)
-                            {
-                                if (ifo.Depth < minDpt)
-                                {
-                                    minDpt = ifo.Depth;
-                                }
-                            }
+            // Shifting by the minimum makes the lowest plane zero, so heights
+            // written to the map are relative to it; for example, depths 10.5,
+            // 11.0 and 11.5 give abscissae 0, 0.5 and 1.0.
+            for (int z = 0; z < depth; z++)
+            {
+                //wavefront value - minimum = base zero
+                abscissae[z] = (float)info[z].Height - minDpt;
+            }
 
-                            // Shifting by the minimum makes the lowest plane zero, so heights
-                            // written to the map are relative to it; for example, depths 10.5,
-                            // 11.0 and 11.5 give abscissae 0, 0.5 and 1.0.
-                            for (int z = 0; z < depth; z++)
-                            {
-                                //wavefront value - minimum = base zero
-                                abscissae[z] = info[z].Depth - minDpt;
-                            }
+            //Initialize image pointers.
+            byte*** p3WfData = (byte***)widefieldData.dataSlices;
+            // Both stacks are pointer arrays indexed [plane][row][column], which the workers
+            // read as p3WfData[z][y][x].
+            byte*** p3CoData = (byte***)compositData.dataSlices;
 
-                            //Initialize image pointers.
-                            byte*** p3WfData = srcWfLock.GetPointer();
-                            // Both locks expose the stacks as pointer arrays indexed
-                            // [plane][row][column], which the workers read as p3WfData[z][y][x].
-                            byte*** p3CoData = srcCoLock.GetPointer();
+            // The workers handle one row per call and index the outputs by width * y + x, so each
+            // gets its row's start shifted back by width * y.
+            for (int y = 0; y < widefieldData.Height; y++)
+            {
+                float* heightRow = ((float**)heightmapData.dataLines)[y] - (widefieldData.Width * y);
 
-                            // Get the appropriate color.
-                            switch (widefieldData.PixelType)
-                            {
-                                // The branch follows the widefield pixel type, which
-                                // CheckParameters has already matched to the composite stack and
-                                // the texture output; any other type falls through and leaves the
-                                // outputs unwritten.
-                                case PixelType.Gray8:
-                                    // Create the topography image.
-                                    CreateTopographyGray8(
-                                        p3WfData,
-                                        p3CoData,
-                                        (float*)dstGLock.GetPointer(),
-                                        (byte*)dstRLock.GetPointer(),
-                                        widefieldData.Width,
-                                        widefieldData.Height,
-                                        abscissae,
-                                        cFactor,
-                                        info,
-                                        site,
-                                        threadCount,
-                                        useTextureMIP,
-                                        useHeightmapMaxDetection);
-                                    break;
-                                // For Gray16 the same row pointers are reinterpreted as ushort
-                                // pointers, and the texture pointer as ushort*, so each element
-                                // spans two bytes.
-                                case PixelType.Gray16:
-                                    // Create the topography image.
-                                    CreateTopographyGray16(
-                                        (ushort***)p3WfData,
-                                        (ushort***)p3CoData,
-                                        (float*)dstGLock.GetPointer(),
-                                        (ushort*)dstRLock.GetPointer(),
-                                        widefieldData.Width,
-                                        widefieldData.Height,
-                                        abscissae,
-                                        cFactor,
-                                        info,
-                                        site,
-                                        threadCount,
-                                        useTextureMIP,
-                                        useHeightmapMaxDetection);
-                                    break;
-                            }
-                        }
-                    }
+                // Get the appropriate color.
+                switch (widefieldData.PixelType)
+                {
+                    // The branch follows the widefield pixel type, which
+                    // CheckParameters has already matched to the composite stack and
+                    // the texture output; any other type falls through and leaves the
+                    // outputs unwritten.
+                    case PixelType.Gray8:
+                        // Create the topography image.
+                        CreateTopographyGray8(
+                            p3WfData,
+                            p3CoData,
+                            heightRow,
+                            ((byte**)textureData.dataLines)[y] - (widefieldData.Width * y),
+                            widefieldData.Width,
+                            y,
+                            abscissae,
+                            cFactor,
+                            info,
+                            site,
+                            threadCount,
+                            useTextureMIP,
+                            useHeightmapMaxDetection);
+                        break;
+                    // For Gray16 the same row pointers are reinterpreted as ushort
+                    // pointers, and the texture pointer as ushort*, so each element
+                    // spans two bytes.
+                    case PixelType.Gray16:
+                        // Create the topography image.
+                        CreateTopographyGray16(
+                            (ushort***)p3WfData,
+                            (ushort***)p3CoData,
+                            heightRow,
+                            ((ushort**)textureData.dataLines)[y] - (widefieldData.Width * y),
+                            widefieldData.Width,
+                            y,
+                            abscissae,
+                            cFactor,
+                            info,
+                            site,
+                            threadCount,
+                            useTextureMIP,
+                            useHeightmapMaxDetection);
+                        break;
                 }
             }
         }
@@ -590,7 +582,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             double denominatorYield = 0.0;
 
             // Get the unknown.
-            float[][] realFactors = CalculateCubicSplines(abscissae, intensities, size);
+            float[][] realFactors = ConfocalTopoMap3d.CalculateCubicSplines(abscissae, intensities, size);
 
             // CalculateCubicSplines returns four coefficient arrays indexed by segment; they are
             // pinned so they can be read through pointers.
@@ -647,7 +639,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             double result = 0.0;
 
             // Get the unknown.
-            float[][] realFactors = CalculateCubicSplines(abscissae, intensities, size);
+            float[][] realFactors = ConfocalTopoMap3d.CalculateCubicSplines(abscissae, intensities, size);
 
             // These are the same coefficient arrays as in GetCentroid; only b, c and d are needed
             // to locate the extrema.
@@ -667,9 +659,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // Executing the real method.
                     float factor = 3 * d;
                     // Only the real part of the square root is used to form both roots.
-                    Complex arrg = Numerics.IpMath.Sqrt((double)(c * c - 3 * b * d));
-                    double op1 = (-c - arrg.Re) / factor;
-                    double op2 = (arrg.Re - c) / factor;
+                    double arrgRe = Math.Sqrt(Math.Max(0.0, (double)(c * c - 3 * b * d)));
+                    double op1 = (-c - arrgRe) / factor;
+                    double op2 = (arrgRe - c) / factor;
 
                     // 2c + 6d·t is the segment's second derivative; a negative value at a root
                     // marks a local maximum.

@@ -30,6 +30,8 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Reflection;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Controls
 {
@@ -693,17 +695,17 @@ namespace Zenlelio.Micro.Controls
                     {
                         // Slides with no main image path at all are skipped, even if a third-party
                         // format file is on disk.
-                        if (slItem.ImageFile(ScanImages.Image) != null && !slItem.ImageFile(ScanImages.Image).Equals(String.Empty))
+                        if (slItem.ImageFile(ScanImages.Default) != null && !slItem.ImageFile(ScanImages.Default).Equals(String.Empty))
                         {
-                            if (slItem.IsFinished && File.Exists(slItem.ImageFile(ScanImages.Image)))
+                            if (slItem.IsFinished && File.Exists(slItem.ImageFile(ScanImages.Default)))
                             {
-                                polluxSlideView.OpenSelectedDocument(slItem.ImageFile(ScanImages.Image));
+                                polluxSlideView.OpenSelectedDocument(slItem.ImageFile(ScanImages.Default));
                             }
 
                             if ((!slItem.IsInWork) && (File.Exists(slItem.ImageFile(ScanImages.ThirdPartyFormat))))
                             {
                                 // Open the third party format image only for slides in the base image result or slide preview state.
-                                if ((slItem.SlideProcessingState == SlideState.inBaseImageResult) || (slItem.SlideProcessingState == SlideState.inSlidePreview))
+                                if ((slItem.SlideProcessingState == SlideState.Slide_Finished) || (slItem.SlideProcessingState == SlideState.Slide_Previewed))
                                 {
                                     polluxSlideView.OpenSelectedDocument(slItem.ImageFile(ScanImages.ThirdPartyFormat));
                                 }
@@ -901,7 +903,7 @@ namespace Zenlelio.Micro.Controls
                 // The profile category is read again from disk before the lookup, so the
                 // collection holds an item for the clicked file even if the file appeared after
                 // the last refresh.
-                DocumentInfoCollection docInfoColl = ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles].FindDataFiles();
+                DocumentInfoCollection docInfoColl = ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles].FindDataFiles(FindFileModes.None);
                 ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles].RefreshFromFileInfos(docInfoColl);
 
                 // The category is cast with as and is expected to be a ScanProfileCollection.
@@ -942,7 +944,7 @@ namespace Zenlelio.Micro.Controls
             if (menuItem != null)
             {
                 // Same refresh and lookup as the tray variant.
-                DocumentInfoCollection docInfoColl = ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles].FindDataFiles();
+                DocumentInfoCollection docInfoColl = ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles].FindDataFiles(FindFileModes.None);
                 ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles].RefreshFromFileInfos(docInfoColl);
 
                 ScanProfileCollection scanProfileCollection = ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles] as ScanProfileCollection;
@@ -992,7 +994,7 @@ namespace Zenlelio.Micro.Controls
                 // SlideState order are reset, and the others are skipped without notice. The menu
                 // entry is enabled by the same test, so it is enabled as soon as any one selected
                 // slide passes.
-                if (slideItem.LastSuccessfulProcessingState >= SlideState.inBaseImageResult)
+                if (slideItem.LastSuccessfulProcessingState >= SlideState.Slide_Finished)
                 {
                     slideItem.Reset2Previewed();
                 }
@@ -1142,7 +1144,7 @@ namespace Zenlelio.Micro.Controls
                                 menuItem.IsEnabled = false;
                                 foreach (SlideItem slItem in this.selectedSlideItemList)
                                 {
-                                    if (!string.IsNullOrEmpty(slItem.Name) && slItem.ImageFile(ScanImages.Image) != null && !slItem.ImageFile(ScanImages.Image).Equals(String.Empty))
+                                    if (!string.IsNullOrEmpty(slItem.Name) && slItem.ImageFile(ScanImages.Default) != null && !slItem.ImageFile(ScanImages.Default).Equals(String.Empty))
                                     {
                                         menuItem.IsEnabled = true;
                                         break;
@@ -1173,7 +1175,7 @@ namespace Zenlelio.Micro.Controls
                                 menuItem.IsEnabled = false;
                                 foreach (SlideItem slItem in this.selectedSlideItemList)
                                 {
-                                    if (slItem.LastSuccessfulProcessingState >= SlideState.inBaseImageResult)
+                                    if (slItem.LastSuccessfulProcessingState >= SlideState.Slide_Finished)
                                     {
                                         menuItem.IsEnabled = true;
                                         break;
@@ -1203,7 +1205,7 @@ namespace Zenlelio.Micro.Controls
                 parent.Items.Clear();
 
                 // refresh object collections
-                DocumentInfoCollection docInfoColl = ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles].FindDataFiles();
+                DocumentInfoCollection docInfoColl = ApplicationDocumentManager.Instance.Categories[DocumentCategories.ScanProfiles].FindDataFiles(FindFileModes.None);
                 // foreach document call menu create function
 
                 foreach (DocumentInfo docInfo in docInfoColl)
@@ -1284,14 +1286,14 @@ namespace Zenlelio.Micro.Controls
                     SlideItem slItem = this.selectedSlideItemList[0];
                     if (!string.IsNullOrEmpty(slItem.Name))
                     {
-                        if (slItem.IsFinished && File.Exists(slItem.ImageFile(ScanImages.Image)))
+                        if (slItem.IsFinished && File.Exists(slItem.ImageFile(ScanImages.Default)))
                         {
-                            polluxSlideView.OpenSelectedDocument(slItem.ImageFile(ScanImages.Image));
+                            polluxSlideView.OpenSelectedDocument(slItem.ImageFile(ScanImages.Default));
                         }
                         if ((!slItem.IsInWork) && (File.Exists(slItem.ImageFile(ScanImages.ThirdPartyFormat))))
                         {
                             // Open the third party format image only for slides in the base image result or slide preview state.
-                            if ((slItem.SlideProcessingState == SlideState.inBaseImageResult) || (slItem.SlideProcessingState == SlideState.inSlidePreview))
+                            if ((slItem.SlideProcessingState == SlideState.Slide_Finished) || (slItem.SlideProcessingState == SlideState.Slide_Previewed))
                             {
                                 polluxSlideView.OpenSelectedDocument(slItem.ImageFile(ScanImages.ThirdPartyFormat));
                             }
@@ -1426,7 +1428,7 @@ namespace Zenlelio.Micro.Controls
                 return;
             }
             SlideItem currentSlide = owner.DataContext as SlideItem;
-            if (currentSlide != null && currentSlide.SlideProcessingState >= SlideState.inSlidePreview)
+            if (currentSlide != null && currentSlide.SlideProcessingState >= SlideState.Slide_Previewed)
             {
                 e.CanExecute = true;
                 return;
@@ -1538,7 +1540,7 @@ namespace Zenlelio.Micro.Controls
                 saveAdaptedProfile2Use.RemoveAllTileRegions();          // Do not save the tile regions!
                 // In NonTissueFinder mode, and only when the slide has at least one work element,
                 // the slide's work element collection is also stored in the clone's common data.
-                if (saveAdaptedProfile2Use.TissueDetectionMode == TissueDetectionModes.NonTissueFinder
+                if (saveAdaptedProfile2Use.TissueDetectionMode == TissueDetectionModes.Manually
                     && currentSlide.WorkElementCollection.Count > 0)
                 {   // Save the work element collection additionally in scanprofile common data
                     saveAdaptedProfile2Use.ScanProfileCommonData.WorkElementCollection = currentSlide.WorkElementCollection;
@@ -1585,12 +1587,12 @@ namespace Zenlelio.Micro.Controls
             if (currentSlide != null && !currentSlide.IsInWork)
             {
                 // Switch the naming to barcode only on the slide states "Prescan" and "Base image result"
-                if (currentSlide.SlideProcessingState == SlideState.inSlidePreview
-                    || currentSlide.SlideProcessingState == SlideState.inBaseImageResult)
+                if (currentSlide.SlideProcessingState == SlideState.Slide_Previewed
+                    || currentSlide.SlideProcessingState == SlideState.Slide_Finished)
                 {
                     // Any left press on the row of a slide that is not in work and is in slide
                     // preview or base image result switches its naming to Barcode.
-                    currentSlide.Naming = NamingConvention.Barcode;
+                    currentSlide.Naming = NamingConvention.Automatic;
                 }
             }
         }
@@ -1640,7 +1642,7 @@ namespace Zenlelio.Micro.Controls
                 {
                     // A slide still in the Created state has no files to rename, so the new name
                     // is taken at once.
-                    if (currentSlideItem.SlideProcessingState == SlideState.Created)
+                    if (currentSlideItem.SlideProcessingState == SlideState.Slide_New)
                     {
                         be.UpdateSource();
                     }
@@ -1659,7 +1661,7 @@ namespace Zenlelio.Micro.Controls
                             if (RenameExistingFiles(currentSlideItem, tb.Text, ref strError, ref strInfo))
                             {
                                 be.UpdateSource();
-                                currentSlideItem.BuildImageContainer(null);
+                                currentSlideItem.BuildImageContainer(null, currentSlideItem.IsFinished);
                             }
                             else
                             {
@@ -1683,7 +1685,7 @@ namespace Zenlelio.Micro.Controls
             // The main image path is used if that file exists, and otherwise the third-party
             // format path. The new name is checked as newName plus .czi in the folder of that
             // file, for example folder\S1.czi renamed to S2 checks folder\S2.czi.
-            string oldPath = slide.ImageFile(ScanImages.Image);
+            string oldPath = slide.ImageFile(ScanImages.Default);
             if (!File.Exists(oldPath))
             {
                 oldPath = slide.ImageFile(ScanImages.ThirdPartyFormat);
@@ -1737,7 +1739,7 @@ namespace Zenlelio.Micro.Controls
                     }
 
                     // Rename fine label file
-                    fileName = slide.ImageFile(ScanImages.ReviewData);
+                    fileName = slide.ImageFile(ScanImages.FocusMap);
                     // The ReviewData file's new path is stored in CoarseFMImageFile.
                     if (File.Exists(fileName))
                     {

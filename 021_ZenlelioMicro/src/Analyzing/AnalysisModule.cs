@@ -80,7 +80,6 @@ namespace Zenlelio.Micro.Analyzing
                 else
                 {
                     uiToolGroup = new UIToolGroup("AnalysisToolGroup2");
-                    uiToolGroup.Name = "AnalysisTool";
                     uiToolGroup.Header = "AnalysisTool";
                     uiToolGroup.HeaderVisibility = System.Windows.Visibility.Collapsed;
                     uiToolAreaTabItem.Items.Add(uiToolGroup);

@@ -54,6 +54,8 @@ namespace Zenlelio.Micro.Analyzing.Apl
 		///
 		[LocalizedDescription("EnumAplNormalizeModesAbsolute", typeof(ProcessingResources))]
 		Absolute,
+		// Named by the slide scanner's tissue detection (another version); acts as Clip
+		Logarithmic,
 	}
 
 	/// <summary>
@@ -147,6 +149,8 @@ namespace Zenlelio.Micro.Analyzing.Apl
 		/// <summary>
 		/// Levialdi
 		/// </summary>
-		Levialdi = 1
+		Levialdi = 1,
+		// Named by the slide scanner's tissue detection (another version); thins as Arcelli
+		ThinningShort = 2
 	}
 }

@@ -3162,7 +3162,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
         /// <summary>
         /// Four named methods map straight across; Otsu and any value not listed give Otsu.
         /// </summary>
-        static ThresholdingMethod GetThresholdingMethod(Zenlelio.Micro.Analyzing.Parameters.AutomaticThresholdMethod thresholdingMethod)
+        internal static ThresholdingMethod GetThresholdingMethod(Zenlelio.Micro.Analyzing.Parameters.AutomaticThresholdMethod thresholdingMethod)
         {
             switch (thresholdingMethod)
             {

@@ -2029,7 +2029,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
         /// <param name="imageAccessor">The image.access.</param>
         /// <param name="graphicLayerUsage">The graphic layer usage.</param>
         /// <returns>The image accessor's layers with the specified graphic layer usage.</returns>
-        private static GraphicLayerCollection GetLayersFromImageAccessor(ImageAccessor imageAccessor, string graphicLayerUsage)
+        internal static GraphicLayerCollection GetLayersFromImageAccessor(ImageAccessor imageAccessor, string graphicLayerUsage)
         {
             // Check for the parameters validity.
             if (imageAccessor == null || imageAccessor.Container == null || string.IsNullOrEmpty(graphicLayerUsage))

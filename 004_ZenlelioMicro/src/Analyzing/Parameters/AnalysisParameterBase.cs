@@ -209,6 +209,12 @@ namespace Zenlelio.Micro.Analyzing.Parameters
                 return modificationCount;
             }
         }
+
+        /// <summary>
+        /// Set when the parameter holds data changed since it was stored (the analysis wizard's
+        /// teach mode sets it on the parameters it lists).
+        /// </summary>
+        public bool IsDataModified { get; set; }
         #endregion
 
         #region Methods (public)

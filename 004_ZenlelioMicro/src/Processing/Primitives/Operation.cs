@@ -103,9 +103,40 @@ namespace Zenlelio.Micro.Processing.Primitives
     FactorOffset,
 
     /// <summary>
-    /// Norm is value 31, the last of 32 members. Every member is numbered by its position, so
+    /// Norm is value 31. Every member is numbered by its position, so
     /// inserting one earlier shifts all later values wherever they are stored as integers.
     /// </summary>
-    Norm
+    Norm,
+
+    // Terms of the constrained iterative deconvolution (estimate f = s * s, kss = K(s * s)):
+    // likelihoods, their gradients and their first and second derivatives along the conjugate
+    // direction, the penalty terms of the three regularization orders, and two helpers.
+    PoissonProductionLikelihood,
+
+    GaussProductionLikelihood,
+
+    PoissonProductionLikelihoodGradient,
+
+    GaussProductionLikelihoodGradient,
+
+    PoissonProductionLikelihoodDGradientHessian,
+
+    GaussProductionLikelihoodDGradientHessian,
+
+    DeltaGammaSquareNorm,
+
+    DeltaGammaGNorm,
+
+    DeltaGammaHhNorm,
+
+    DeltaGammaSquareGradWithBase,
+
+    DeltaGammaGGradWithBase,
+
+    DeltaGammaHhGradWithBase,
+
+    FractionSubtract,
+
+    MultiplyByConstant
   }
 }

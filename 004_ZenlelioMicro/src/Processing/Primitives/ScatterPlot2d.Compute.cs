@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
 
         /// <summary>
-        /// The gray value at (x, y) of an 8, 16 bit or float gray image (complex: the magnitude).
+        /// The gray value at (x, y) of an 8, 16 bit (unsigned or signed), 32 bit or float gray image (complex: the magnitude).
         /// </summary>
         internal static unsafe double GetValue(Image2dData data, int x, int y)
         {
@@ -162,6 +162,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                     return line[x];
                 case PixelType.Gray16:
                     return ((ushort*)line)[x];
+                case PixelType.Int16:
+                    return ((short*)line)[x];
                 case PixelType.Gray32Float:
                     return ((float*)line)[x];
                 case PixelType.Gray32:

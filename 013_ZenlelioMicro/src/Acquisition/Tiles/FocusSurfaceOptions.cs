@@ -15,6 +15,12 @@ namespace Zenlelio.Micro.Acquisition
 
         public bool UseFixedZPosition { get; set; }
 
+        /// <summary>
+        /// When set with a global surface, a tile region with support points of its own takes the Z
+        /// of its local surface instead.
+        /// </summary>
+        public bool PreferLocalOptions { get; set; }
+
         public override string ToString()
         {
             return string.Format("SurfaceMode = {0}, UseFixedZPosition = {1}", SurfaceMode, UseFixedZPosition);

@@ -15,7 +15,7 @@ using System.Windows;
 
 namespace Zenlelio.Micro.Acquisition
 {
-    public class SampleHolder : IXPersistable
+    public partial class SampleHolder : IXPersistable
     {
         /// <summary>
         /// The overlap that a new sample holder starts with.
@@ -33,6 +33,8 @@ namespace Zenlelio.Micro.Acquisition
             SingleTileRegionArrays = new SingleTileRegionArrayCollection();
             OnlineStitchingParameter = new OnlineStitchingParameter();
             TileRegions.CollectionChanged += OnTileRegionsChanged;
+            TileRegions.CollectionChanged += OnTileRegionsMembershipChanged;
+            SingleTileRegionArrays.CollectionChanged += OnSingleTileRegionArraysChanged;
         }
 
         public string Name { get; set; }
@@ -134,10 +136,22 @@ namespace Zenlelio.Micro.Acquisition
         /// <summary>
         /// The polynomial degree of the local focus surfaces: a plane through each region's support points.
         /// </summary>
-        public int LocalInterpolationExpansionDegree
-        {
-            get { return 1; }
-        }
+        public int LocalInterpolationExpansionDegree { get; set; } = 1;
+
+        /// <summary>
+        /// The polynomial degree of the global focus surface through all support points.
+        /// </summary>
+        public int GlobalInterpolationExpansionDegree { get; set; } = 1;
+
+        /// <summary>
+        /// The stage area that tile regions may be scanned in; Rect.Empty allows all.
+        /// </summary>
+        public Rect TileRegionAllowedScanArea { get; set; } = Rect.Empty;
+
+        /// <summary>
+        /// Whether the tiles are visited in the order of the shortest travel.
+        /// </summary>
+        public bool IsOptimizedTravelMovement { get; set; }
 
         public double FocusSurfaceOutlierThresholdSigma { get; set; }
 
@@ -203,7 +217,7 @@ namespace Zenlelio.Micro.Acquisition
             var groups = new TilePositionGroups();
             foreach (TileRegion region in TileRegions)
             {
-                FocusSurface localSurface = options.SurfaceMode == FocusSurfaceMode.LocalSurface ? FocusSurface.Fit(region.SupportPoints) : null;
+                FocusSurface localSurface = options.SurfaceMode == FocusSurfaceMode.LocalSurface || (options.PreferLocalOptions && options.SurfaceMode == FocusSurfaceMode.GlobalSurface) ? FocusSurface.Fit(region.SupportPoints) : null;
                 double regionZ = GetConstantZ(region, options);
                 var regionInfo = new TileRegionInfo(region.Id, region.Name, region.ScanIndex);
                 var positions = new TilePositionCollection();
@@ -214,7 +228,7 @@ namespace Zenlelio.Micro.Acquisition
                     {
                         var center = new Point(tile.X, tile.Y);
                         double z = regionZ;
-                        if (globalSurface != null)
+                        if (globalSurface != null && !(options.PreferLocalOptions && localSurface != null))
                         {
                             z = globalSurface.GetZ(center);
                         }
@@ -245,6 +259,10 @@ namespace Zenlelio.Micro.Acquisition
             IsOnlinePyramidEnabled = st.GetElementValue("IsOnlinePyramidEnabled", false);
             UseStageContinualSpeed = st.GetElementValue("UseStageContinualSpeed", false);
             StageContinualSpeed = st.GetElementValue("StageContinualSpeed", 0.0);
+            LocalInterpolationExpansionDegree = st.GetElementValue("LocalInterpolationExpansionDegree", 1);
+            GlobalInterpolationExpansionDegree = st.GetElementValue("GlobalInterpolationExpansionDegree", 1);
+            IsOptimizedTravelMovement = st.GetElementValue("IsOptimizedTravelMovement", false);
+            TileRegionAllowedScanArea = st.HasElement("TileRegionAllowedScanArea") ? Rect.Parse(st.GetElementValue("TileRegionAllowedScanArea", string.Empty)) : Rect.Empty;
             OnlineStitchingParameter = new OnlineStitchingParameter();
             if (st.HasElement("OnlineStitchingParameter"))
             {
@@ -302,6 +320,10 @@ namespace Zenlelio.Micro.Acquisition
             st.SetElementValue("IsOnlinePyramidEnabled", IsOnlinePyramidEnabled);
             st.SetElementValue("UseStageContinualSpeed", UseStageContinualSpeed);
             st.SetElementValue("StageContinualSpeed", StageContinualSpeed);
+            st.SetElementValue("LocalInterpolationExpansionDegree", LocalInterpolationExpansionDegree);
+            st.SetElementValue("GlobalInterpolationExpansionDegree", GlobalInterpolationExpansionDegree);
+            st.SetElementValue("IsOptimizedTravelMovement", IsOptimizedTravelMovement);
+            st.SetElementValue("TileRegionAllowedScanArea", TileRegionAllowedScanArea.ToString(CultureInfo.InvariantCulture));
             st.SaveElementData("OnlineStitchingParameter", OnlineStitchingParameter);
 
             IXStorage regions = st.AddElement("TileRegions");

@@ -12,7 +12,7 @@ using Zenlelio.Micro.Document;
 
 namespace Zenlelio.Micro.Acquisition
 {
-    public class SampleHolderTemplate : DocumentBase, IXPersistable
+    public partial class SampleHolderTemplate : DocumentBase, IXPersistable
     {
         private Point referencePoint;
         private double rotation;

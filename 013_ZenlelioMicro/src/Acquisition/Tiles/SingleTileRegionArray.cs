@@ -6,13 +6,14 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 
 namespace Zenlelio.Micro.Acquisition
 {
-    public class SingleTileRegionArray : IXPersistable
+    public class SingleTileRegionArray : IXPersistable, IPositionedRegion
     {
         private static long lastId;
 
@@ -23,7 +24,7 @@ namespace Zenlelio.Micro.Acquisition
             TemplateShapeId = string.Empty;
             ContourType = TilesContourType.Rectangle;
             IsUsedForAcquisition = true;
-            SingleTileRegions = new SingleTileRegionCollection();
+            SingleTileRegions = new SingleTileRegionCollection(this);
         }
 
         public long Id { get; private set; }
@@ -50,6 +51,64 @@ namespace Zenlelio.Micro.Acquisition
         public string TemplateShapeId { get; set; }
 
         public SingleTileRegionCollection SingleTileRegions { get; private set; }
+
+        public Point CenterPosition
+        {
+            get { return new Point(CenterX, CenterY); }
+        }
+
+        public double X
+        {
+            get { return CenterX; }
+        }
+
+        public double Y
+        {
+            get { return CenterY; }
+        }
+
+        /// <summary>
+        /// The mean Z of the positions (0 without positions); setting it sets the Z of every position.
+        /// </summary>
+        public double Z
+        {
+            get
+            {
+                return SingleTileRegions.Count > 0 ? SingleTileRegions.Average(r => r.Z) : 0.0;
+            }
+
+            set
+            {
+                foreach (SingleTileRegion region in SingleTileRegions)
+                {
+                    region.Z = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// True when the stage position (<paramref name="x"/>, <paramref name="y"/>) lies inside the
+        /// array's outline.
+        /// </summary>
+        public bool IntersectsContour(double x, double y)
+        {
+            double halfWidth = Width * 0.5;
+            double halfHeight = Height * 0.5;
+            double dx = x - CenterX;
+            double dy = y - CenterY;
+            if (Math.Abs(dx) > halfWidth || Math.Abs(dy) > halfHeight)
+            {
+                return false;
+            }
+
+            return (ContourType != TilesContourType.Ellipse && ContourType != TilesContourType.Circle)
+                || (halfWidth > 0 && halfHeight > 0 && ((dx * dx) / (halfWidth * halfWidth)) + ((dy * dy) / (halfHeight * halfHeight)) <= 1.0);
+        }
+
+        object ICloneable.Clone()
+        {
+            return Clone(true);
+        }
 
         /// <summary>
         /// The outline as a geometry in stage coordinates.
@@ -166,7 +225,18 @@ namespace Zenlelio.Micro.Acquisition
                     IsUsedForAcquisition = IsUsedForAcquisition,
                 });
             }
+
+            EventHandler filled = Filled;
+            if (filled != null)
+            {
+                filled(this, EventArgs.Empty);
+            }
         }
+
+        /// <summary>
+        /// Raised when <see cref="DistributeSingleTileRegions"/> has laid out the positions anew.
+        /// </summary>
+        public event EventHandler Filled;
 
         /// <summary>
         /// A copy with the same outline and a copy of each position (new ids); with

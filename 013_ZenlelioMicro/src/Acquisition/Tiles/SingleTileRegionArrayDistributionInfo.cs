@@ -3,9 +3,11 @@
  * the share of the outline's extent they spread over (centred), a pull towards the centre
  * (Bias > 0) or the border (Bias < 0), and whether they are placed at random or on a grid.
  */
+using System.ComponentModel;
+
 namespace Zenlelio.Micro.Acquisition
 {
-    public class SingleTileRegionArrayDistributionInfo
+    public class SingleTileRegionArrayDistributionInfo : INotifyPropertyChanged
     {
         public SingleTileRegionArrayDistributionInfo()
         {
@@ -26,5 +28,19 @@ namespace Zenlelio.Micro.Acquisition
         public double Bias { get; set; }
 
         public bool IsRandom { get; set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Announces a change of <paramref name="propertyName"/> (views bound to it read it again).
+        /// </summary>
+        public void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
     }
 }

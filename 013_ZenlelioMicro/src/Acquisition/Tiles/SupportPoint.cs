@@ -3,13 +3,20 @@
  * through the support points of a region or of the whole sample holder.
  */
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 
 namespace Zenlelio.Micro.Acquisition
 {
-    public class SupportPoint : IPositionedRegion
+    public class SupportPoint : IPositionedRegion, INotifyPropertyChanged
     {
+        private double x;
+        private double y;
+        private double z;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public SupportPoint()
         {
             TemplateShapeId = string.Empty;
@@ -23,11 +30,23 @@ namespace Zenlelio.Micro.Acquisition
             Z = z;
         }
 
-        public double X { get; set; }
+        public double X
+        {
+            get { return x; }
+            set { SetField(ref x, value, "X"); }
+        }
 
-        public double Y { get; set; }
+        public double Y
+        {
+            get { return y; }
+            set { SetField(ref y, value, "Y"); }
+        }
 
-        public double Z { get; set; }
+        public double Z
+        {
+            get { return z; }
+            set { SetField(ref z, value, "Z"); }
+        }
 
         /// <summary>
         /// The id of the sample holder template shape the point belongs to (empty: none).
@@ -46,7 +65,7 @@ namespace Zenlelio.Micro.Acquisition
 
         public object Clone()
         {
-            return MemberwiseClone();
+            return Clone(false);
         }
 
         /// <summary>
@@ -55,12 +74,26 @@ namespace Zenlelio.Micro.Acquisition
         public SupportPoint Clone(bool detachFromRegion)
         {
             SupportPoint clone = (SupportPoint)MemberwiseClone();
+            clone.PropertyChanged = null;
             if (detachFromRegion)
             {
                 clone.ParentTileRegion = null;
             }
 
             return clone;
+        }
+
+        private void SetField(ref double field, double value, string propertyName)
+        {
+            if (field != value)
+            {
+                field = value;
+                PropertyChangedEventHandler handler = PropertyChanged;
+                if (handler != null)
+                {
+                    handler(this, new PropertyChangedEventArgs(propertyName));
+                }
+            }
         }
 
         public override string ToString()

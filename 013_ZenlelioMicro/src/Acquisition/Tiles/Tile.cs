@@ -50,5 +50,13 @@ namespace Zenlelio.Micro.Acquisition
         /// The stage area of the tile: its top left corner and size (micrometres).
         /// </summary>
         public Rect Rectangle { get; private set; }
+
+        /// <summary>
+        /// The centre of the tile on the stage.
+        /// </summary>
+        public Point GetCenter()
+        {
+            return new Point(X, Y);
+        }
     }
 }

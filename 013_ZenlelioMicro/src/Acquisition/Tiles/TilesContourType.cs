@@ -8,5 +8,6 @@ namespace Zenlelio.Micro.Acquisition
         Rectangle,
         Ellipse,
         Polygon,
+        Circle,
     }
 }

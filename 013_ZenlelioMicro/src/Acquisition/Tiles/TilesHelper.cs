@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -182,6 +183,141 @@ namespace Zenlelio.Micro.Acquisition
             }
 
             log.Debug(table.ToString());
+        }
+    
+
+        /// <summary>
+        /// The region of the sample holder that <paramref name="info"/> names (the inverse of
+        /// <see cref="GeneratePositionedRegionInfo"/>): the tile region, single tile region or array
+        /// position with its id (the one at the info's position where the id names two), else the
+        /// support point of a region at its X and Y with its
+        /// template shape id; null when none matches.
+        /// </summary>
+        public static IPositionedRegion FindPositionedRegionFromInfo(SampleHolder sampleHolder, PositionedRegionInfo info)
+        {
+            if (sampleHolder == null || info == null)
+            {
+                return null;
+            }
+
+            const double Tolerance = 1e-6;
+            long id;
+            if (long.TryParse(info.Id, NumberStyles.Integer, CultureInfo.InvariantCulture, out id))
+            {
+                // Tile regions and single tile regions count their ids apart, so an id can name one of
+                // each: the one at the info's position wins.
+                List<IPositionedRegion> candidates = sampleHolder.TileRegions.Where(r => r.Id == id).Cast<IPositionedRegion>()
+                    .Concat(sampleHolder.SingleTileRegions.Concat(sampleHolder.SingleTileRegionArrays.SelectMany(a => a.SingleTileRegions)).Where(r => r.Id == id))
+                    .ToList();
+                IPositionedRegion region = candidates.FirstOrDefault(r => Math.Abs(r.X - info.X) < Tolerance && Math.Abs(r.Y - info.Y) < Tolerance) ?? candidates.FirstOrDefault();
+                if (region != null)
+                {
+                    return region;
+                }
+            }
+
+            return sampleHolder.TileRegions.SelectMany(r => r.SupportPoints).FirstOrDefault(p =>
+                Math.Abs(p.X - info.X) < Tolerance && Math.Abs(p.Y - info.Y) < Tolerance && p.TemplateShapeId == (info.Id ?? string.Empty));
+        }
+
+        /// <summary>
+        /// A summary of calculated tile positions: the number of groups (regions) and of positions
+        /// in all and in each group.
+        /// </summary>
+        public static string GenerateInfoStringFromPositionsGroup(TilePositionGroups groups)
+        {
+            if (groups == null)
+            {
+                return string.Empty;
+            }
+
+            StringBuilder info = new StringBuilder();
+            info.AppendFormat(CultureInfo.InvariantCulture, "Tile positions: {0} groups, {1} positions", groups.PositionGroups.Count, groups.PositionGroups.Sum(g => g.Count));
+            for (int group = 0; group < groups.PositionGroups.Count; group++)
+            {
+                info.AppendFormat(CultureInfo.InvariantCulture, "; group {0}: {1}", group + 1, groups.PositionGroups[group].Count);
+            }
+
+            return info.ToString();
+        }
+
+        /// <summary>
+        /// Sorts <paramref name="collection"/> in place (stable), moving its items so that bound
+        /// views follow.
+        /// </summary>
+        internal static void SortInPlace<T>(ObservableCollection<T> collection, IComparer<T> comparer)
+        {
+            List<T> sorted = collection.OrderBy(item => item, comparer).ToList();
+            for (int i = 0; i < sorted.Count; i++)
+            {
+                int oldIndex = collection.IndexOf(sorted[i]);
+                if (oldIndex != i)
+                {
+                    collection.Move(oldIndex, i);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Orders regions by the X of their centre, then by Y (arrays by their centre too).
+        /// </summary>
+        public class RegionCenterPositionComparerFirstX : IComparer<IPositionedRegion>, IComparer<SingleTileRegionArray>
+        {
+            public int Compare(IPositionedRegion x, IPositionedRegion y)
+            {
+                return CompareCenters(x.CenterPosition.X, x.CenterPosition.Y, y.CenterPosition.X, y.CenterPosition.Y);
+            }
+
+            public int Compare(SingleTileRegionArray x, SingleTileRegionArray y)
+            {
+                return CompareCenters(x.CenterX, x.CenterY, y.CenterX, y.CenterY);
+            }
+        }
+
+        /// <summary>
+        /// Orders regions by the Y of their centre, then by X (arrays by their centre too).
+        /// </summary>
+        public class RegionCenterPositionComparerFirstY : IComparer<IPositionedRegion>, IComparer<SingleTileRegionArray>
+        {
+            public int Compare(IPositionedRegion x, IPositionedRegion y)
+            {
+                return CompareCenters(x.CenterPosition.Y, x.CenterPosition.X, y.CenterPosition.Y, y.CenterPosition.X);
+            }
+
+            public int Compare(SingleTileRegionArray x, SingleTileRegionArray y)
+            {
+                return CompareCenters(x.CenterY, x.CenterX, y.CenterY, y.CenterX);
+            }
+        }
+
+        /// <summary>
+        /// Orders tile regions and single tile regions by the name of their category (regions
+        /// without one first), then by their own name.
+        /// </summary>
+        public class RegionCategoryNameComparer : IComparer<IPositionedRegion>
+        {
+            public int Compare(IPositionedRegion x, IPositionedRegion y)
+            {
+                int result = string.Compare(GetCategoryName(x), GetCategoryName(y), StringComparison.CurrentCulture);
+                return result != 0 ? result : string.Compare(GetName(x), GetName(y), StringComparison.CurrentCulture);
+            }
+
+            private static string GetCategoryName(IPositionedRegion region)
+            {
+                TileRegionCategory category = region is TileRegion ? ((TileRegion)region).Category : (region is SingleTileRegion ? ((SingleTileRegion)region).Category : null);
+                return category != null ? category.Name : string.Empty;
+            }
+
+            private static string GetName(IPositionedRegion region)
+            {
+                return region is TileRegion ? ((TileRegion)region).Name : (region is SingleTileRegion ? ((SingleTileRegion)region).Name : string.Empty);
+            }
+        }
+
+        private static int CompareCenters(double first1, double second1, double first2, double second2)
+        {
+            int result = first1.CompareTo(first2);
+            return result != 0 ? result : second1.CompareTo(second2);
         }
     }
 }

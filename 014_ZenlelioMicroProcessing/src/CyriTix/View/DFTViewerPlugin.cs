@@ -404,7 +404,7 @@ namespace CyriTix.View
         /// Clears the field directly without raising IsViewValid, so the next render recomputes.
         /// Changes are ignored while the completion handler raises its event.
         /// </summary>
-        private void DocumentDataChanged(object sender, DataChangedEventArgs e)
+        private void DocumentDataChanged(object sender, System.EventArgs e)
         {
             if (!lockDocumentChanged)
             {
@@ -443,7 +443,7 @@ namespace CyriTix.View
         /// The list is cleared on every call, and items are added only for DFT metadata entries
         /// that are present. The InfoItems notification is raised only when DFT metadata exists.
         /// </summary>
-        private void GatherInfoItemValues(Imaging.ImageDocument document)
+        protected void GatherInfoItemValues(Imaging.ImageDocument document)
         {
             infoItems.Clear();
             if (document != null)
@@ -828,7 +828,7 @@ namespace CyriTix.View
                 }
                 else
                 {
-                    dftSpectrum.SpectrumMode = ViewMode;
+                    dftSpectrum.SpectrumMode = ViewMode == DFTViewModes.Magnitude ? SpectrumKind.LogMagnitude : SpectrumKind.LogPower;
                     dftSpectrum.Input = Input;
                     dftSpectrum.Output = Output;
                 }

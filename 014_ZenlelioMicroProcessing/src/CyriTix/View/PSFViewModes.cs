@@ -1,5 +1,6 @@
 /*
- * What the PSF viewer shows; Axial adds the axial view. Values combine as flags.
+ * What the PSF viewer shows; Axial adds the axial view. Values combine as flags. They are the
+ * PsfTypes bits of the same names (PSFViewerPlugin casts a mode to PsfTypes), Axial included.
  */
 using System;
 
@@ -12,6 +13,6 @@ namespace CyriTix.View
         PSF = 0x1,
         OTF = 0x2,
         SliceOTF = 0x4,
-        Axial = 0x8,
+        Axial = 0x40000,
     }
 }

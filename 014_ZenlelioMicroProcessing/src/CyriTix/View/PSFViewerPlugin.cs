@@ -456,7 +456,7 @@ namespace CyriTix.View
       }
     }
 
-    private void DocumentDataChanged( object sender, Zenlelio.Micro.Document.DataChangedEventArgs e )
+    private void DocumentDataChanged( object sender, EventArgs e )
     {
       if( !lockDocumentChanged )
       {
@@ -714,7 +714,7 @@ namespace CyriTix.View
         if( this.Output == null ) this.Output = new ImageDocument();
 
         // The view mode flags are passed on as the converter's destination type.
-        psfConverter.DestinationType = viewMode;
+        psfConverter.DestinationType = (PsfTypes)viewMode;
         psfConverter.Input = this.Input;
         psfConverter.Output = this.Output;
       }
@@ -813,7 +813,7 @@ namespace CyriTix.View
 
       var viewPSFType = GetContainerPSFType( imageAccessor );
 
-      var image = imageAccessor.Container.CreateAccessor();
+      var image = imageAccessor.Container.CreateAccessor(imageAccessor.Container.Bounds);
 
       #region calculate the positions and read from the image
 
@@ -886,7 +886,7 @@ namespace CyriTix.View
         PsfTypes inputType = parameter.Type.Value;
         if( ( inputType & ( PsfTypes.SliceOtf | PsfTypes.Otf ) ) != 0 )
         {
-          PsfTypes selectedMode = this.psfDisplayFunction.ViewMode;
+          PsfTypes selectedMode = (PsfTypes)this.psfDisplayFunction.ViewMode;
           if( selectedMode != inputType )
             return false;
 
@@ -1225,7 +1225,7 @@ namespace CyriTix.View
         this.psfConverter = new PSFConverter( containerFunction )
         {
           IsJobmanagerVisible = false,
-          DestinationType = Processing.PsfTypes.Float,
+          DestinationType = PsfTypes.Float,
         };
 
         // Frame block mode, with ProcessingDimension set to Z in PreExecuteOverride, decides the
@@ -1288,7 +1288,7 @@ namespace CyriTix.View
 
             for( int pixel = 0; pixel < pixels; pixel++ )
             {
-              gray16Pixels[ pixel ] = Processing.Numerics.IpMath.ClipWord( gray32Pixels[ pixel ] * gray32Scaling );
+              gray16Pixels[ pixel ] = Zenlelio.Micro.Processing.Numerics.IpMath.ClipWord( gray32Pixels[ pixel ] * gray32Scaling );
             }
           }
         }

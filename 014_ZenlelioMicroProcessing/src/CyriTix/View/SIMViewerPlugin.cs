@@ -1152,9 +1152,11 @@ namespace CyriTix.View
 		/// Invalidates the view when data changes in a region the cache holds no cached block for.
 		/// Changes overlapping cached blocks keep the current result.
 		/// </summary>
-		protected void DocumentDataChanged(object sender, DataChangedEventArgs e)
+		protected void DocumentDataChanged(object sender, EventArgs args)
 		{
-			if (!lockDocumentChanged && (e.Hints & DataChangedHints.DataChangedMask) != 0)
+			// Documents raise DataChanged with plain EventArgs; a change that names no hints counts as a change of all.
+			var e = args as DataChangedEventArgs ?? new DataChangedEventArgs(DataChangeHints.All);
+			if (!lockDocumentChanged && (e.Hints & (DataChangeHints.Bounds | DataChangeHints.Pixels)) != 0)
 			{
 				if (sender is CyriTix.ImageDocument)
 				{
@@ -2101,7 +2103,7 @@ namespace CyriTix.View
             internal void CreateImage()
             {
                 ApoTomeDcvDisplay createImageFunction = new ApoTomeDcvDisplay(DcvApplication, this);
-                Processing.Reflection.GeneralizedFunctionBuilder builder = new Processing.Reflection.GeneralizedFunctionBuilder(createImageFunction)
+                Zenlelio.Micro.Processing.Reflection.GeneralizedFunctionBuilder builder = new Zenlelio.Micro.Processing.Reflection.GeneralizedFunctionBuilder(createImageFunction)
                     .WithAuditTrail()
                     .WithLockedDocuments()
                     .WithPyramid()

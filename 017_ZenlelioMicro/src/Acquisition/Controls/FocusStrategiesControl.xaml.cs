@@ -15,6 +15,8 @@ using Zenlelio.Micro.CoreControls;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {
+    using FocusPointStrategyHelper = Zenlelio.Micro.Acquisition.ViewModels.FocusPointStrategyHelper;
+
     /// <summary>
     /// Interaction logic for FocusStrategiesControl.xaml
     /// </summary>

@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			chartControl.ChartView = new ChartViewModel(true)
 			{
 				AbscissaAxisType = AbscissaAxisType.Equidistant,
-				PlotType = CategoryPlotType.Points
+				PlotType = CategoryPlotType.Scatter
 			};
 
 			chartControl.Chart.XAxis.AxisCaptionText = Localizer.Instance.GetString("TIRFCalibrationWizard_CalibrationChartXAxisCaptionText", "Angle (degree)");
@@ -316,7 +316,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			{
 				chartControl.Chart.MeasurementTool.PropertyChanged -= Caliper_PropertyChanged;
 			}
-			chartControl.Chart.MeasurementMode = ChartMeasurementMode.Caliper;
+			chartControl.Chart.MeasurementMode = ChartMeasurementMode.CaliperX;
 			// The caliper is built on the X axis, so its bounds are angles; it starts from the
 			// current property values, and the handler is attached to the tool now on the chart.
 			chartControl.Chart.MeasurementTool = new ChartCaliper(chartControl.Chart.XAxis, false, CaliperLowValue, CaliperHighValue);
@@ -394,8 +394,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		{
 			DataSeries xSeries = chartable.GetDataSeriesCollection()["X"];
 			DataSeries ySeries = chartable.GetDataSeriesCollection()["Y(X)"];
-			ObservableCollection<object> xValues = xSeries.Values;
-			ObservableCollection<object> yValues = ySeries.Values;
+			List<object> xValues = xSeries.Values;
+			List<object> yValues = ySeries.Values;
 
 			if (xValues.Count > 1)
 			{
@@ -461,7 +461,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
 			int xIndex;
 			DataSeries xSeries = chartable.GetDataSeriesCollection()["X"];
-			ObservableCollection<object> xValues = xSeries.Values;
+			List<object> xValues = xSeries.Values;
 			// X values are boxed doubles, so Contains and IndexOf match by value, and an exactly
 			// repeated angle updates its Y instead of adding a point.
 			if (xValues.Contains(point.X))
@@ -471,12 +471,12 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			else
 			{
 				xValues.Add(point.X);
-				xSeries.Sort(new DataSeriesValueComparer());
+				xValues.Sort(new DataSeriesValueComparer());
 				xIndex = xValues.IndexOf(point.X);
 			}
 
 			DataSeries ySeries = chartable.GetDataSeriesCollection()["Y(X)"];
-			ObservableCollection<object> yValues = ySeries.Values;
+			List<object> yValues = ySeries.Values;
 			if (xIndex > -1)
 			{
 				if (xIndex < yValues.Count)

@@ -21,6 +21,8 @@ using Zenlelio.Micro.Diagnostics;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {
+    using Application = System.Windows.Application;
+
     /// <summary>
     /// Interaktionslogik für TIRFCalibrationChartControl.xaml
     /// </summary>
@@ -122,7 +124,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
         /// </summary>
         public static readonly DependencyProperty XAxisScalingTypeProperty =
             DependencyProperty.Register("XAxisScalingType", typeof(AxisScalingType), typeof(TIRFCalibrationChartControl),
-                new UIPropertyMetadata(AxisScalingType.FitToData, DependencyProperty_Changed));
+                new UIPropertyMetadata(AxisScalingType.Auto, DependencyProperty_Changed));
 
         public AxisScalingType XAxisScalingType
         {
@@ -155,7 +157,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
         }
         public static readonly DependencyProperty YAxisScalingTypeProperty =
             DependencyProperty.Register("YAxisScalingType", typeof(AxisScalingType), typeof(TIRFCalibrationChartControl),
-                new UIPropertyMetadata(AxisScalingType.FitToData, DependencyProperty_Changed));
+                new UIPropertyMetadata(AxisScalingType.Auto, DependencyProperty_Changed));
 
         public AxisScalingType YAxisScalingType
         {
@@ -502,32 +504,32 @@ namespace Zenlelio.Micro.Acquisition.Controls
             }
             else if (currentMode == ChartMeasurementMode.CaliperX)
             {
-                // The left or right line moves one edge, Inside moves both edges by the same
-                // amount, and Connector moves by the Y delta. On a press refPoint equals curPos,
+                // The low or high line moves one edge, the connector's centre moves both edges by
+                // the same amount, and the connector line moves by the Y delta. On a press refPoint equals curPos,
                 // so all these deltas are 0 here.
                 switch (caliperArea)
                 {
-                    case ChartCaliperSensitiveArea.LeftLine:
+                    case ChartCaliperSensitiveArea.LowArea:
                         {
                             bool dummy = false;
-                            Chart.ProcessXCaliperMove(curPos.X - refPoint.X, 0, out dummy);
+                            Chart.ProcessXCaliperMove(curPos.X - refPoint.X, 0, ref dummy);
                             break;
                         }
-                    case ChartCaliperSensitiveArea.RightLine:
+                    case ChartCaliperSensitiveArea.HighArea:
                         {
                             bool dummy = false;
-                            Chart.ProcessXCaliperMove(0, curPos.X - refPoint.X, out dummy);
+                            Chart.ProcessXCaliperMove(0, curPos.X - refPoint.X, ref dummy);
                             break;
                         }
-                    case ChartCaliperSensitiveArea.Connector:
+                    case ChartCaliperSensitiveArea.ConnectorLineArea:
                         {
                             Chart.ProcessXConnectorMove(curPos.Y - refPoint.Y);
                             break;
                         }
-                    case ChartCaliperSensitiveArea.Inside:
+                    case ChartCaliperSensitiveArea.ConnectorCenterArea:
                         {
                             bool isDummy = false;
-                            Chart.ProcessXCaliperMove(curPos.X - refPoint.X, curPos.X - refPoint.X, out isDummy);
+                            Chart.ProcessXCaliperMove(curPos.X - refPoint.X, curPos.X - refPoint.X, ref isDummy);
                             break;
                         }
                 }
@@ -577,7 +579,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 Chart.SetCurrentMeasureToolPos(curPos);
             }
             // creation of caliper
-            else if ((MeasurementMode == ChartMeasurementMode.CaliperX || MeasurementMode == ChartMeasurementMode.XYCaliper) &&
+            else if ((MeasurementMode == ChartMeasurementMode.CaliperX || MeasurementMode == ChartMeasurementMode.CaliperY) &&
                 (Chart.MeasurementTool == null || inCaliperCreationState) && !doZoomRectangle)
             {
                 Cursor = Cursors.Pen;
@@ -698,11 +700,11 @@ namespace Zenlelio.Micro.Acquisition.Controls
         {
             switch (XAxisScalingType)
             {
-                case AxisScalingType.FitToData:
+                case AxisScalingType.Auto:
                     Chart.XAxis.IsNormalized = false;
                     Chart.XAxis.AxisAutoFixPlottingRange = true;
                     break;
-                case AxisScalingType.FitToPageRange:
+                case AxisScalingType.Normalized:
                     Chart.XAxis.IsNormalized = true;
                     Chart.XAxis.AxisAutoFixPlottingRange = true;
                     break;
@@ -730,11 +732,11 @@ namespace Zenlelio.Micro.Acquisition.Controls
         {
             switch (YAxisScalingType)
             {
-                case AxisScalingType.FitToData:
+                case AxisScalingType.Auto:
                     Chart.YAxis.IsNormalized = false;
                     Chart.YAxis.AxisAutoFixPlottingRange = true;
                     break;
-                case AxisScalingType.FitToPageRange:
+                case AxisScalingType.Normalized:
                     Chart.YAxis.IsNormalized = true;
                     Chart.YAxis.AxisAutoFixPlottingRange = true;
                     break;

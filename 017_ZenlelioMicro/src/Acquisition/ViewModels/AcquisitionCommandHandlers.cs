@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             var currentEntry = ConfigurationManager.Instance.UIConfiguration.LeftToolArea.CurrentItem;
             // With no selected item or an empty DataContext name there is nothing to dispatch to;
             // a CanExecute query then stays disabled.
-            if (currentEntry == null || string.IsNullOrEmpty(currentEntry.DataContext))
+            if (currentEntry == null || string.IsNullOrEmpty(currentEntry.DataContext as string))
             {
                 return;
             }
@@ -106,7 +106,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // The lookup returns non-null only when the DataContext string is exactly the
             // immediate view model's key. So for any one call, at most one of this block and the
             // transacted block below runs.
-            var immediateExperimentViewModel = TryGetImmediateExperimentViewModel(currentEntry.DataContext);
+            var immediateExperimentViewModel = TryGetImmediateExperimentViewModel(currentEntry.DataContext as string);
             if (immediateExperimentViewModel != null)
             {
                 // The immediate view model handles only the live, snap, exposure, white balance
@@ -197,7 +197,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // Looked up independently of the immediate view model. Because the key comparison is
             // exact, this returns null whenever the immediate one was found.
-            var transactedExperimentViewModel = TryGetTransactedExperimentViewModel(currentEntry.DataContext);
+            var transactedExperimentViewModel = TryGetTransactedExperimentViewModel(currentEntry.DataContext as string);
             if (transactedExperimentViewModel != null)
             {
                 switch (dispatchMode)

@@ -1342,8 +1342,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         {
           foreach (FocusPointStrategyHelper helper in FocusStrategiesList)
           {
-            if (helper.FocusPointStrategyType.ToString().Equals(FocusPointStrategyTypes.Density.ToString())
-              || helper.FocusPointStrategyType.ToString().Equals(FocusPointStrategyTypes.Onionskins.ToString()))
+            if (helper.FocusPointStrategyType.ToString().Equals(FocusPointStrategyTypes.FocusPointDensityStrategy.ToString())
+              || helper.FocusPointStrategyType.ToString().Equals(FocusPointStrategyTypes.OnionSkinFocusPointStrategy.ToString()))
             {
               result = Visibility.Visible;
             }
@@ -1417,11 +1417,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       {
         switch (this.FocusPointStrategy)
         {
-          case FocusPointStrategyTypes.Onionskins:
-          case FocusPointStrategyTypes.EveryNthTile:
-          case FocusPointStrategyTypes.RandomTiles:
-          case FocusPointStrategyTypes.Density:
-          case FocusPointStrategyTypes.GridSearching:
+          case FocusPointStrategyTypes.OnionSkinFocusPointStrategy:
+          case FocusPointStrategyTypes.EveryNthRowAndColumnFocusPointStrategy:
+          case FocusPointStrategyTypes.FixedNumberOfPointsFocusPointStrategy:
+          case FocusPointStrategyTypes.FocusPointDensityStrategy:
+          case FocusPointStrategyTypes.GridFocusPointStrategy:
             return true;
           default:
             return false;
@@ -1836,7 +1836,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
           if (this.IsPrescanSetup)
           {
             fmSetup.FocusPointStrategy.FocusPointStrategyList
-              .Add(new KeyValuePair<string, string>(FocusPointStrategyTypes.EveryTile.ToString(), "1"));
+              .Add(new KeyValuePair<string, string>(FocusPointStrategyTypes.EveryTileFocusPointStrategy.ToString(), "1"));
           }
           else
           {
@@ -1894,7 +1894,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
               if (this.IsPrescanSetup)
               {
                 fmSetup.FocusPointStrategy.FocusPointStrategyList
-                  .Add(new KeyValuePair<string, string>(FocusPointStrategyTypes.EveryTile.ToString(), "1"));
+                  .Add(new KeyValuePair<string, string>(FocusPointStrategyTypes.EveryTileFocusPointStrategy.ToString(), "1"));
               }
               else
               {
@@ -2376,31 +2376,31 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       FocusPointStrategyHelper helper = null;
       if (strategy is CenterOfGravityFocusPointStrategy)
       {
-        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.CenterOfGravity);
+        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.CenterOfGravityFocusPointStrategy);
       }
       else if (strategy is EveryNthRowAndColumnFocusPointStrategy)
       {
-        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.EveryNthTile, (strategy as EveryNthRowAndColumnFocusPointStrategy).N);
+        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.EveryNthRowAndColumnFocusPointStrategy, (strategy as EveryNthRowAndColumnFocusPointStrategy).N);
       }
       else if (strategy is EveryTileFocusPointStrategy)
       {
-        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.EveryTile);
+        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.EveryTileFocusPointStrategy);
       }
       else if (strategy is FixedNumberOfPointsFocusPointStrategy)
       {
-        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.RandomTiles, (strategy as FixedNumberOfPointsFocusPointStrategy).NumberOfPoints);
+        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.FixedNumberOfPointsFocusPointStrategy, (strategy as FixedNumberOfPointsFocusPointStrategy).NumberOfPoints);
       }
       else if (strategy is FocusPointDensityStrategy)
       {
-        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.Density, (strategy as FocusPointDensityStrategy).Density);
+        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.FocusPointDensityStrategy, (strategy as FocusPointDensityStrategy).Density);
       }
       else if (strategy is GridFocusPointStrategy)
       {
-        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.GridSearching, (strategy as GridFocusPointStrategy).GridCellSize);
+        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.GridFocusPointStrategy, (strategy as GridFocusPointStrategy).GridCellSize);
       }
       else if (strategy is OnionSkinFocusPointStrategy)
       {
-        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.Onionskins, (strategy as OnionSkinFocusPointStrategy).Density);
+        helper = new FocusPointStrategyHelper(FocusPointStrategyTypes.OnionSkinFocusPointStrategy, (strategy as OnionSkinFocusPointStrategy).Density);
       }
 
       if (helper != null)
@@ -2426,17 +2426,17 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       }
       switch (this.FocusPointStrategy)
       {
-        case FocusPointStrategyTypes.EveryTile:
-        case FocusPointStrategyTypes.CenterOfGravity:
+        case FocusPointStrategyTypes.EveryTileFocusPointStrategy:
+        case FocusPointStrategyTypes.CenterOfGravityFocusPointStrategy:
           this.FocusStrategiesList.Add(new FocusPointStrategyHelper(this.FocusPointStrategy));
           break;
-        case FocusPointStrategyTypes.EveryNthTile:
-        case FocusPointStrategyTypes.RandomTiles:
-        case FocusPointStrategyTypes.GridSearching:
+        case FocusPointStrategyTypes.EveryNthRowAndColumnFocusPointStrategy:
+        case FocusPointStrategyTypes.FixedNumberOfPointsFocusPointStrategy:
+        case FocusPointStrategyTypes.GridFocusPointStrategy:
           this.FocusStrategiesList.Add(new FocusPointStrategyHelper(this.FocusPointStrategy, this.FocusPointStrategyParameter));
           break;
-        case FocusPointStrategyTypes.Density:
-        case FocusPointStrategyTypes.Onionskins:
+        case FocusPointStrategyTypes.FocusPointDensityStrategy:
+        case FocusPointStrategyTypes.OnionSkinFocusPointStrategy:
           this.FocusStrategiesList.Add(new FocusPointStrategyHelper(this.FocusPointStrategy, this.FocusPointStrategyParameter));
           if (this.MaxNumberOfFocusPoints == 0)
           {
@@ -2456,7 +2456,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     public void RemoveFocusPointStrategy(FocusPointStrategyHelper item)
     {
       this.FocusStrategiesList.Remove(item);
-      if (item.FocusPointStrategyType.Equals(FocusPointStrategyTypes.Density))
+      if (item.FocusPointStrategyType.Equals(FocusPointStrategyTypes.FocusPointDensityStrategy))
       {
         this.MaxNumberOfFocusPoints = 24;
       }
@@ -2473,21 +2473,21 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     {
       switch (this.focusPointStrategyType)
       {
-        case FocusPointStrategyTypes.CenterOfGravity:
-        case FocusPointStrategyTypes.RandomTiles:
-        case FocusPointStrategyTypes.EveryTile:
-        case FocusPointStrategyTypes.EveryNthTile:
+        case FocusPointStrategyTypes.CenterOfGravityFocusPointStrategy:
+        case FocusPointStrategyTypes.FixedNumberOfPointsFocusPointStrategy:
+        case FocusPointStrategyTypes.EveryTileFocusPointStrategy:
+        case FocusPointStrategyTypes.EveryNthRowAndColumnFocusPointStrategy:
           this.IsStrategyParamenterValid = true;
           break;
-        case FocusPointStrategyTypes.GridSearching:
+        case FocusPointStrategyTypes.GridFocusPointStrategy:
           string text = ObjectToConverters.ObjectToString(this.focusPointStrategyParameter, String.Empty);
           string stringValueSeparatedByNonDigits = text.Replace(";", " ");
           text = stringValueSeparatedByNonDigits;
           this.focusPointStrategyParameter = PropertyConverter.GetSizeFromString(text, new Size(1000, 1000));
           this.IsStrategyParamenterValid = true;
           break;
-        case FocusPointStrategyTypes.Onionskins:
-        case FocusPointStrategyTypes.Density:
+        case FocusPointStrategyTypes.OnionSkinFocusPointStrategy:
+        case FocusPointStrategyTypes.FocusPointDensityStrategy:
           this.focusPointStrategyParameter = ObjectToConverters.ObjectToDouble(this.focusPointStrategyParameter, 0.5, true);
           if (this.focusPointStrategyParameter.ToString() == "NaN" ||
             (double)this.focusPointStrategyParameter < 0.0f ||

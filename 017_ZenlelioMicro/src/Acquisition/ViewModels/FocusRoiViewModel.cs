@@ -860,12 +860,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // Which experiment view model to follow is chosen by the DataContext name of the left
             // tool area's current tab; no tab or an empty name leaves all subscriptions unchanged.
             var leftButtonAreaTab = ConfigurationManager.Instance.UIConfiguration.LeftToolArea.CurrentItem;
-            if (leftButtonAreaTab == null || string.IsNullOrEmpty(leftButtonAreaTab.DataContext))
+            if (leftButtonAreaTab == null || string.IsNullOrEmpty(leftButtonAreaTab.DataContext as string))
             {
                 return;
             }
 
-            if (leftButtonAreaTab.DataContext.Equals("ImmediateExperimentViewModel", StringComparison.Ordinal))
+            if (string.Equals(leftButtonAreaTab.DataContext as string, "ImmediateExperimentViewModel", StringComparison.Ordinal))
             {
                 // Unregister TransactedExperiment events
                 UnregisterTransactedExperimentViewModelEvents();
@@ -885,7 +885,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     }
                 }
             }
-            else if (leftButtonAreaTab.DataContext.Equals("TransactedExperimentViewModel", StringComparison.Ordinal))
+            else if (string.Equals(leftButtonAreaTab.DataContext as string, "TransactedExperimentViewModel", StringComparison.Ordinal))
             {
                 // Unregister ImmediateExperiment events
                 UnregisterImmediateExperimentViewModelEvents();
@@ -920,17 +920,17 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         private void UnregisterExperimentViewModelEvents()
         {
             var leftButtonAreaTab = ConfigurationManager.Instance.UIConfiguration.LeftToolArea.CurrentItem;
-            if (leftButtonAreaTab == null || string.IsNullOrEmpty(leftButtonAreaTab.DataContext))
+            if (leftButtonAreaTab == null || string.IsNullOrEmpty(leftButtonAreaTab.DataContext as string))
             {
                 return;
             }
 
-            if (leftButtonAreaTab.DataContext.Equals("ImmediateExperimentViewModel", StringComparison.Ordinal))
+            if (string.Equals(leftButtonAreaTab.DataContext as string, "ImmediateExperimentViewModel", StringComparison.Ordinal))
             {
                 // Unregister ImmediateExperiment events
                 UnregisterImmediateExperimentViewModelEvents();
             }
-            else if (leftButtonAreaTab.DataContext.Equals("TransactedExperimentViewModel", StringComparison.Ordinal))
+            else if (string.Equals(leftButtonAreaTab.DataContext as string, "TransactedExperimentViewModel", StringComparison.Ordinal))
             {
                 // Unregister TransactedExperiment events
                 UnregisterTransactedExperimentViewModelEvents();
@@ -957,9 +957,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     ActiveCamera = AcquisitionDeviceManager.Instance.CameraOnly;
                 }
             }
-            else if (!string.IsNullOrEmpty(leftButtonAreaTab.DataContext))
+            else if (!string.IsNullOrEmpty(leftButtonAreaTab.DataContext as string))
             {
-                if (leftButtonAreaTab.DataContext.Equals("ImmediateExperimentViewModel", StringComparison.Ordinal))
+                if (string.Equals(leftButtonAreaTab.DataContext as string, "ImmediateExperimentViewModel", StringComparison.Ordinal))
                 {
                     var dataProvider = ObjectNamespaceDictionary.Instance["ImmediateExperimentViewModel"] as ObjectDataProvider;
                     if (dataProvider != null)
@@ -982,7 +982,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         }
                     }
                 }
-                else if (leftButtonAreaTab.DataContext.Equals("TransactedExperimentViewModel", StringComparison.Ordinal))
+                else if (string.Equals(leftButtonAreaTab.DataContext as string, "TransactedExperimentViewModel", StringComparison.Ordinal))
                 {
                     var dataProvider = ObjectNamespaceDictionary.Instance["TransactedExperimentViewModel"] as ObjectDataProvider;
                     if (dataProvider != null)

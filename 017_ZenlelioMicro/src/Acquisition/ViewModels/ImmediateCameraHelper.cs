@@ -23,6 +23,7 @@ using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Document;
+using DocumentContainerCollection = Zenlelio.Micro.Application.DocumentContainerCollection;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;

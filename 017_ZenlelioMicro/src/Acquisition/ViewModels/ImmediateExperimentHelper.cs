@@ -16,6 +16,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using Zenlelio.Micro.Devices.Cameras;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Document;
+    using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
     using CyriTix;
     using Zenlelio.Micro.Metadata;
 

@@ -29,6 +29,7 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Core;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using CyriTix;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Reflection;

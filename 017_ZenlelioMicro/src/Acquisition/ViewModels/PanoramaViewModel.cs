@@ -28,6 +28,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using Zenlelio.Micro.Devices.Mtb;
     using Zenlelio.Micro.Diagnostics;
     using Zenlelio.Micro.Document;
+    using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
     using Zenlelio.Micro.Graphics;
     using CyriTix;
     using CyriTix.View;
@@ -2137,7 +2138,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// <summary>
         /// Updates the histogram when the live image data changed.
         /// </summary>
-        private void LiveImageDocument_DataChanged(object sender, Document.DataChangedEventArgs e)
+        private void LiveImageDocument_DataChanged(object sender, EventArgs e)
         {
             // Histogram updates are requested only while the live setting is the document's
             // setting, i.e. while no tile is selected.

@@ -24,6 +24,8 @@ using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
+using DocumentContainerCollection = Zenlelio.Micro.Application.DocumentContainerCollection;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;

@@ -11,6 +11,7 @@ using System.Windows.Media;
 
 using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
+using Zenlelio.Micro.App;
 using Zenlelio.Micro.Application;
 //---------------------------------------------------------------------------
 namespace Zenlelio.Micro.Acquisition.ViewModels

@@ -980,7 +980,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 realTime = timeUnitNum * 1000 * 60 * 60 * 24;
             }
-            else if (timeUnitExtended == TimeUnitExtended.CycleTimes)
+            else if (timeUnitExtended == TimeUnitExtended.Cycles)
             {
                 realTime = timeUnitNum * myTimeSeriesViewModel.GetCycleTimeMS(experimentBlock);
             }

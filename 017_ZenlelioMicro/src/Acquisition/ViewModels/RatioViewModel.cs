@@ -18,6 +18,7 @@ using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.Application;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
@@ -278,7 +279,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // The run becomes AverageFrame frames at the minimum interval. For example, an
                 // AverageFrame of 10 acquires 10 frames back to back for averaging.
                 var timeSetup = block.GetDimensionSetup(typeof(TimeSeriesSetup)) as TimeSeriesSetup;
-                timeSetup.DurationUnit = TimeUnitExtended.Frame;
+                timeSetup.DurationUnit = TimeUnitExtended.Cycles;
                 timeSetup.Duration = AverageFrame;
                 timeSetup.IsLongAsPossible = false;
                 timeSetup.Interval = timeSetup.MinInterval;

@@ -8,6 +8,8 @@
 using System.ComponentModel;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using CyriTix.Primitives;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.ViewModels;

@@ -1655,7 +1655,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			// Sorted with RegionCenterPositionComparerFirstY before insertion, so the template's
 			// point order follows that comparer rather than the order in which containers were
 			// selected.
-			supportPoints.Sort(new RegionCenterPositionComparerFirstY());
+			supportPoints.Sort(new TilesHelper.RegionCenterPositionComparerFirstY());
 
 			// Act
 			this.isVisualInvalidationEnabled = false;

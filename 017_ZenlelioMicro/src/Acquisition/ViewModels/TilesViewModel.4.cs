@@ -26,9 +26,6 @@ using Zenlelio.Micro.Graphics;
 using CyriTix;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Windows;
-using Brush = Zenlelio.Micro.Graphics.Primitives.Brush;
-using Color = Zenlelio.Micro.Graphics.Primitives.Color;
-using Image = Zenlelio.Micro.Graphics.Image;
 using Microsoft.Win32;
 
 

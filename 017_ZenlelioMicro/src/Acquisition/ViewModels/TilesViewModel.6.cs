@@ -22,6 +22,7 @@ using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Graphics;
 using CyriTix;

@@ -13,6 +13,8 @@ using System.Windows;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Document;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;
@@ -226,7 +228,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// Fires for every frame of the subscribed live document. The reference check skips the
         /// work once the canvas has switched to another display setting object.
         /// </summary>
-        private void LiveImageDocument_DataChanged(object sender, DataChangedEventArgs e)
+        private void LiveImageDocument_DataChanged(object sender, EventArgs e)
         {
             // Process only if the currently used display settings are redefined by the live image document we are processing
             if (tilesDefinitionDocument.Metadata.DisplaySetting == liveImageDisplaySetting)

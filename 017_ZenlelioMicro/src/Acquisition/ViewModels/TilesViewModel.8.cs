@@ -14,6 +14,7 @@ using System.Text;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Diagnostics;
+using Zenlelio.Micro.Interfaces;
 using CyriTix;
 using Zenlelio.Micro.Utilities;
 
@@ -314,7 +315,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         }
 
         /// <summary>
-        /// Same steps as UnprotectTileRegion for an array, clearing the SingleTileRegionArray flag
+        /// Same steps as UnprotectTileRegion for an array, clearing the SingleTileRegion flag
         /// on the matching shape.
         /// </summary>
         void UnprotectSingleTileRegionArray(SingleTileRegionArray array)
@@ -325,7 +326,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 var matchingTemplateShape = GetMatchingTemplateShape(array);
                 if (matchingTemplateShape != null)
                 {
-                    TilesViewModelHelper.ClearExperimentModeFlag(matchingTemplateShape, SampleHolderShapeExperimentModes.SingleTileRegionArray);
+                    TilesViewModelHelper.ClearExperimentModeFlag(matchingTemplateShape, SampleHolderShapeExperimentModes.SingleTileRegion);
                 }
 
                 array.IsProtected = false;

@@ -23,7 +23,6 @@ using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Scripting;
-using Size = CyriTix.Size;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 

@@ -28,6 +28,7 @@ using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.View;

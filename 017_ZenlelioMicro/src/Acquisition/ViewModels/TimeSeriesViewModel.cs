@@ -197,10 +197,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 	            {
 	                timeUnits = new MetadataListItemCollection();
 	                timeUnits.Add(new MetadataListItem(TimeUnit.ms, "ms", "TimeSeriesControl_UnitMilliseconds"));
-	                timeUnits.Add(new MetadataListItem(TimeUnit.Seconds, "s", "TimeSeriesControl_UnitSeconds"));
-	                timeUnits.Add(new MetadataListItem(TimeUnit.Minutes, "min", "TimeSeriesControl_UnitMinutes"));
-	                timeUnits.Add(new MetadataListItem(TimeUnit.Hours, "h", "TimeSeriesControl_UnitHours"));
-	                timeUnits.Add(new MetadataListItem(TimeUnit.Days, "days", "TimeSeriesControl_UnitDays"));
+	                timeUnits.Add(new MetadataListItem(TimeUnit.s, "s", "TimeSeriesControl_UnitSeconds"));
+	                timeUnits.Add(new MetadataListItem(TimeUnit.min, "min", "TimeSeriesControl_UnitMinutes"));
+	                timeUnits.Add(new MetadataListItem(TimeUnit.h, "h", "TimeSeriesControl_UnitHours"));
+	                timeUnits.Add(new MetadataListItem(TimeUnit.days, "days", "TimeSeriesControl_UnitDays"));
 	            }
 
 	            return timeUnits;
@@ -558,19 +558,19 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				{
 					return TimeSpan.FromSeconds(Setup.MinInterval).TotalMilliseconds;
 				}
-				else if (this.IntervalUnit == TimeUnit.Seconds)
+				else if (this.IntervalUnit == TimeUnit.s)
 				{
 					return TimeSpan.FromSeconds(Setup.MinInterval).TotalSeconds;
 				}
-				else if (this.IntervalUnit == TimeUnit.Minutes)
+				else if (this.IntervalUnit == TimeUnit.min)
 				{
                     return TimeSpan.FromSeconds(Setup.MinInterval).TotalMinutes;
 				}
-				else if (this.IntervalUnit == TimeUnit.Hours)
+				else if (this.IntervalUnit == TimeUnit.h)
 				{
                     return TimeSpan.FromSeconds(Setup.MinInterval).TotalHours;
 				}
-				else if (this.IntervalUnit == TimeUnit.Days)
+				else if (this.IntervalUnit == TimeUnit.days)
 				{
 					return TimeSpan.FromSeconds(Setup.MinInterval).TotalDays;
 				}
@@ -1055,30 +1055,30 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			// hours and above 48 h days. For example, 900000 ms becomes 900 s and then 15 min.
 			if (measuredMinimumInterval > 10000.0)
 			{
-                measuredMinimumIntervalUnit = TimeUnit.Seconds;
+                measuredMinimumIntervalUnit = TimeUnit.s;
 				measuredMinimumInterval = measuredMinimumInterval / 1000.0;
 			}
 
-            if (measuredMinimumIntervalUnit == TimeUnit.Seconds && measuredMinimumInterval > 600.0)
+            if (measuredMinimumIntervalUnit == TimeUnit.s && measuredMinimumInterval > 600.0)
             {
-                measuredMinimumIntervalUnit = TimeUnit.Minutes;
+                measuredMinimumIntervalUnit = TimeUnit.min;
                 measuredMinimumInterval = measuredMinimumInterval / 60.0;
             }
-            if (measuredMinimumIntervalUnit == TimeUnit.Minutes && measuredMinimumInterval > 120)
+            if (measuredMinimumIntervalUnit == TimeUnit.min && measuredMinimumInterval > 120)
             {
-                measuredMinimumIntervalUnit = TimeUnit.Hours;
+                measuredMinimumIntervalUnit = TimeUnit.h;
                 measuredMinimumInterval = measuredMinimumInterval / 60.0;
             }
 
-            if (measuredMinimumIntervalUnit == TimeUnit.Hours && measuredMinimumInterval > 48)
+            if (measuredMinimumIntervalUnit == TimeUnit.h && measuredMinimumInterval > 48)
             {
-                measuredMinimumIntervalUnit = TimeUnit.Days;
+                measuredMinimumIntervalUnit = TimeUnit.days;
                 measuredMinimumInterval = measuredMinimumInterval / 24.0;
             }
 
 			// In days, the value is capped at MaxInterval, so the stored result never exceeds the
 			// largest interval the setup allows.
-			if (measuredMinimumIntervalUnit == TimeUnit.Days && measuredMinimumInterval > MaxInterval)
+			if (measuredMinimumIntervalUnit == TimeUnit.days && measuredMinimumInterval > MaxInterval)
 			{
                 measuredMinimumInterval = MaxInterval;
 			}
@@ -1485,19 +1485,19 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 return TimeSeriesSetup.TimeSpanFromMilliseconds(Math.Min(interval, Math.Floor(TimeSpan.MaxValue.TotalMilliseconds - 1.0f)));
             }
-            if (intervalUnit == TimeUnit.Seconds)
+            if (intervalUnit == TimeUnit.s)
             {
                 return TimeSpan.FromSeconds(Math.Min(interval, Math.Floor(TimeSpan.MaxValue.TotalSeconds - 1.0f)));
             }
-            if (intervalUnit == TimeUnit.Minutes)
+            if (intervalUnit == TimeUnit.min)
             {
                 return TimeSpan.FromMinutes(Math.Min(interval, Math.Floor(TimeSpan.MaxValue.TotalMinutes - 1.0f)));
             }
-            if (intervalUnit == TimeUnit.Hours)
+            if (intervalUnit == TimeUnit.h)
             {
                 return TimeSpan.FromHours(Math.Min(interval, Math.Floor(TimeSpan.MaxValue.TotalHours - 1.0f)));
             }
-            if (intervalUnit == TimeUnit.Days)
+            if (intervalUnit == TimeUnit.days)
             {
                 return TimeSpan.FromDays(Math.Min(interval, Math.Floor(TimeSpan.MaxValue.TotalDays - 1.0f)));
             }

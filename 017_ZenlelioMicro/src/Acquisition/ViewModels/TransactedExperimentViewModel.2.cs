@@ -17,6 +17,8 @@ using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using CyriTix;
 using CyriTix.View;
 using Zenlelio.Micro.Interfaces;

@@ -363,12 +363,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (this.experimentType == ExperimentType.Standard)
                 {
                     UpdateExperimentInternal(HardwareExperimentFactory.GetShortenedExperiment(
-                                                 (HardwareExperiment)this.ActiveExperiment));
+                                                 (HardwareExperiment)ActiveExperiment));
                 }
                 else if (this.experimentType == ExperimentType.Continuous)
                 {
                     UpdateExperimentInternal(HardwareExperimentFactory.GetContinuousExperiment(
-                                                 (HardwareExperiment)this.ActiveExperiment));
+                                                 (HardwareExperiment)ActiveExperiment));
                     // The designer's block counter is one-based: the current block at index 2
                     // shows as 3, and a block missing from the list gives IndexOf -1 and so 0.
                     this.ExperimentDesignerViewModel.CurrentlyExecutedBlock =
@@ -378,7 +378,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 else if (experimentType == ExperimentType.Snap)
                 {
                     UpdateExperimentInternal(HardwareExperimentFactory.GetSnapExperiment(
-                                                 (HardwareExperiment)this.ActiveExperiment));
+                                                 (HardwareExperiment)ActiveExperiment));
                 }
                 else if (experimentType == ExperimentType.PreviewScan)
                 {
@@ -386,7 +386,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     // model.
                     UpdateExperimentInternal(
                         HardwareExperimentFactory.GetPreviewScanExperiment(
-                            (HardwareExperiment)this.ActiveExperiment,
+                            (HardwareExperiment)ActiveExperiment,
                             TilesViewModel.GetSampleHolderForPreviewScan()));
                 }
             }

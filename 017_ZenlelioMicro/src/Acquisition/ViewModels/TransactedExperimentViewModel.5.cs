@@ -20,6 +20,8 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Document;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Compounds;
 using Zenlelio.Micro.Devices.ApoTome;

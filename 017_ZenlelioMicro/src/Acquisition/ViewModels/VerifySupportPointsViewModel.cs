@@ -22,6 +22,7 @@ using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Diagnostics;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {

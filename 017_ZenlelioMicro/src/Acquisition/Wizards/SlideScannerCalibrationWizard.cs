@@ -1414,7 +1414,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             Analyzer2dData anl2d = new Analyzer2dData();
             anl2d.SetImageSize(acc, 10);
-            Primitives.Image2d imGrey = anl2d.AddImage("imGrey", acc, ImageComponent.GrayIntensity);
+            Primitives.Image2d imGrey = anl2d.AddImage("imGrey", acc, ImageComponent.Gray);
             var pixelType = imGrey.PixelType;
             double xStart = 0;
             double yCenter = imGrey.Height / 2;
@@ -1644,10 +1644,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 Analyzer2dData anl2d = new Analyzer2dData();
                 anl2d.SetImageSize(accGrey, 0);
-                Primitives.Image2d imGrey = anl2d.AddImage("imGrey", accGrey, ImageComponent.GrayIntensity);
-                Primitives.Image2d imRed = anl2d.AddImage("imRed", accGrey, ImageComponent.RedIntensity);
-                Primitives.Image2d imGren = anl2d.AddImage("imGren", accGrey, ImageComponent.GreenIntensity);
-                Primitives.Image2d imBlue = anl2d.AddImage("imBlue", accGrey, ImageComponent.BlueIntensity);
+                Primitives.Image2d imGrey = anl2d.AddImage("imGrey", accGrey, ImageComponent.Gray);
+                Primitives.Image2d imRed = anl2d.AddImage("imRed", accGrey, ImageComponent.Red);
+                Primitives.Image2d imGren = anl2d.AddImage("imGren", accGrey, ImageComponent.Green);
+                Primitives.Image2d imBlue = anl2d.AddImage("imBlue", accGrey, ImageComponent.Blue);
                 ImgHeight = imGrey.Height;
                 ImgWidth = imGrey.Width;
 
@@ -1723,7 +1723,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 Analyzer2dData anl2d = new Analyzer2dData();
                 anl2d.SetImageSize(accGrey, 0);
-                Primitives.Image2d imGrey = anl2d.AddImage("imGrey", accGrey, ImageComponent.GrayIntensity);
+                Primitives.Image2d imGrey = anl2d.AddImage("imGrey", accGrey, ImageComponent.Gray);
                 double imHeight = imGrey.Height;
                 double imWidth = imGrey.Width;
 
@@ -1782,7 +1782,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
 
             this.DocumentContainer = new DocumentContainer(image, template);
-            this.DocumentContainer.ActiveState = DocumentContainer.DocumentActiveState.Active;
+            this.DocumentContainer.ActiveState = DocumentContainer.DocumentActiveState.IsActive;
             return true;
         }
 

@@ -410,7 +410,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             Analyzer2dData analyzerData = new Analyzer2dData();
             analyzerData.SetImageSize(accessor0, 0);
 
-            Image2d imGrey = analyzerData.AddImage("imGrey", accessor0, ImageComponent.Intensity);
+            Image2d imGrey = analyzerData.AddImage("imGrey", accessor0, ImageComponent.Gray);
             Analyzer2dFunctions analyzerFunctions = new Analyzer2dFunctions(analyzerData);
 
             Functions2dImageToRegions analyzer2DimageToRegionsFunctions = analyzerFunctions.FunctionsImageToRegions;
@@ -630,7 +630,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 Analyzer2dData analyzerData = new Analyzer2dData();
                 analyzerData.SetImageSize(accessor0, 0);
 
-                Image2d imGrey = analyzerData.AddImage("imGrey", accessor0, ImageComponent.Intensity);
+                Image2d imGrey = analyzerData.AddImage("imGrey", accessor0, ImageComponent.Gray);
                 Analyzer2dFunctions analyzerFunctions = new Analyzer2dFunctions(analyzerData);
 
                 Functions2dImageToRegions analyzer2DimageToRegionsFunctions = analyzerFunctions.FunctionsImageToRegions;

@@ -633,7 +633,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 ImageAccessor imaAc = coll[0];
                 Analyzer2dData data = new Analyzer2dData();
                 data.SetImageSize(imaAc, 15);
-                Image2d imGrey = data.AddImage("imGrey", imaAc, ImageComponent.GreyScale8);
+                Image2d imGrey = data.AddImage("imGrey", imaAc, ImageComponent.Gray);
 
                 // Stored for MoveToCenter, which needs the image centre.
                 imgHeight = imGrey.Height;
@@ -736,7 +736,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 ImageAccessor imaAc = coll[0];
                 Analyzer2dData data = new Analyzer2dData();
                 data.SetImageSize(imaAc, 15);
-                Image2d imGrey = data.AddImage("imGrey", imaAc, ImageComponent.GreyScale8);
+                Image2d imGrey = data.AddImage("imGrey", imaAc, ImageComponent.Gray);
 
                 Analyzer2dFunctions f = new Analyzer2dFunctions(data);
                 Functions2dImageToRegions i2r = f.FunctionsImageToRegions;

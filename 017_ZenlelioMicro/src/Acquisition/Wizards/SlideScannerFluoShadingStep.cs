@@ -20,7 +20,6 @@ using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.GUI;
 using Zenlelio.Micro.Acquisition;
-using CCController = Zenlelio.Micro.Acquisition.Tiles.Imaging.CoreControllerForNav;
 using System.IO;
 
 namespace Zenlelio.Micro.Acquisition.Wizards

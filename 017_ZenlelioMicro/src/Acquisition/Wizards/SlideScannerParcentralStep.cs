@@ -581,7 +581,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 ImageAccessor accGrey = imageAccessorCollection[0];
                 Analyzer2dData analyzer2dData = new Analyzer2dData();
                 analyzer2dData.SetImageSize(accGrey, 15);
-                Imaging.Primitives.Image2d image2d = analyzer2dData.AddImage("imGrey", accGrey, ImageComponent.Grey);
+                Imaging.Primitives.Image2d image2d = analyzer2dData.AddImage("imGrey", accGrey, ImageComponent.Gray);
 
                 Analyzer2dFunctions analyzer2dCmds = new Analyzer2dFunctions(analyzer2dData);
                 Functions2dImageToRegions functions2dImageToRgn = analyzer2dCmds.FunctionsImageToRegions;

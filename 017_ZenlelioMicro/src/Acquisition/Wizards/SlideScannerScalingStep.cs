@@ -743,7 +743,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 ImageAccessor imGreyAcc = col[0];
                 Analyzer2dData data = new Analyzer2dData();
                 data.SetImageSize(imGreyAcc, 15);
-                Image2d imGrey = data.AddImage(@"imGrey", imGreyAcc, ImageComponent.Grey);
+                Image2d imGrey = data.AddImage(@"imGrey", imGreyAcc, ImageComponent.Gray);
                 data.AddRegions(@"regs", 2);
                 Region2d reg2d = new Region2d();
                 reg2d.SetLine(startX, startY, endX, endY);

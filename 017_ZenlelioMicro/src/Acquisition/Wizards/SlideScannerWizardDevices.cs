@@ -2121,7 +2121,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // Cameras
             var cams = AcquisitionDeviceManager.Instance.ImagingDevices;
 
-            foreach (var camera in cams)
+            foreach (var camera in cams.OfType<Camera>())
             {
                 var loc = camera.ComponentId;
 
@@ -2159,12 +2159,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 {
                     if (ScanCamera.Name == "AxiCamIC Scan")
                     {
-                        SetCameraFrameOrientation(ScanCamera, ImageOrientation.FlippedVertical);
+                        SetCameraFrameOrientation(ScanCamera, ImageOrientation.Flip);
                         // Scan camera is suspect to the 180 degree flipping trap too
                     }
                     else
                     {
-                        SetCameraFrameOrientation(ScanCamera, ImageOrientation.FlipNone);
+                        SetCameraFrameOrientation(ScanCamera, ImageOrientation.Original);
                     }
                 }
 
@@ -2189,7 +2189,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 if (IsPollux)
                 {
-                    SetCameraFrameOrientation(PreviewCamera, ImageOrientation.FlipNone);
+                    SetCameraFrameOrientation(PreviewCamera, ImageOrientation.Original);
                 }
             }
             else

@@ -1725,9 +1725,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 var riFunctions = funk.FunctionsRegionsToImage;
                 var iiFunctions2 = funk.FunctionsImageToImage;
 
-                // OpenIpp with Cross3x3 and 3 runs in place on imGrey before the grey range is
+                // OpenIpp with the cross and 3 runs in place on imGrey before the grey range is
                 // measured and the image is thresholded.
-                iiFunctions2.OpenIpp(imGrey, imGrey, StructureElementTypes.Cross3x3, 3);
+                iiFunctions2.OpenIpp(imGrey, imGrey, StructureElementTypes.Cross, 3);
 
                 var reg = new Region2d();
                 var regs = new Regions2d("regs");

@@ -733,7 +733,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		/// <summary>
 		/// View models that do not implement IDisposable, and null references, are skipped.
 		/// </summary>
-		private static void DisposeDeviceViewModel( ExtendedViewModelBase deviceViewModel )
+		private static void DisposeDeviceViewModel( object deviceViewModel )
 		{
 			if ( deviceViewModel != null )
 			{

@@ -8,6 +8,7 @@
  */
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Purl.Net.Exeml;
 
 namespace Zenlelio.Micro.SmartSetup.ViewModels
 {

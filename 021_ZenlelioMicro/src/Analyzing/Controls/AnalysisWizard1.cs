@@ -19,11 +19,13 @@ using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 using Zenlelio.Micro.Application.Wizards;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
+using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.UI.Configuration;
 using Zenlelio.Micro.ViewModels;
 using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
@@ -185,15 +187,15 @@ namespace Zenlelio.Micro.Analyzing.Controls
         /// </summary>
         internal bool CreateViewers()
         {
-            UIDocumentTemplate docTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["AnalysisWizard1"];
+            UIDocumentWindowTemplate docTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["AnalysisWizard1"];
 
-            UIDocumentTemplate docTemplateDefault = docTemplate.Clone() as UIDocumentTemplate;
-            UIDocumentTemplate docTemplateSplit = docTemplate.Clone() as UIDocumentTemplate;
+            UIDocumentWindowTemplate docTemplateDefault = docTemplate.Clone() as UIDocumentWindowTemplate;
+            UIDocumentWindowTemplate docTemplateSplit = docTemplate.Clone() as UIDocumentWindowTemplate;
             // The template needs at least two views: the default copy drops the second and the
             // split copy drops the first, so each container ends with one view at index 0.
             // Example: views [A, B] give default [A] and split [B].
-            docTemplateDefault.Views.RemoveAt(1);
-            docTemplateSplit.Views.RemoveAt(0);
+            docTemplateDefault.Panes.RemoveAt(1);
+            docTemplateSplit.Panes.RemoveAt(0);
             this.documentContainerDefault = new DocumentContainer(this.WizardParameter.ImageDocument, docTemplateDefault);
             this.documentContainerSplit = new DocumentContainer(this.WizardParameter.ImageDocument, docTemplateSplit);
 
@@ -297,7 +299,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
         /// <summary>
         /// MyExit runs first, so the viewer is disposed and Viewer is null before the setting is
-        /// read. In teach mode a setting without a file gets WizardResult.Save and returns before
+        /// read. In teach mode a setting without a file gets WizardResult.SaveYes and returns before
         /// MustExecute is set, and one with a file is written back when modified; outside teach
         /// mode nothing is saved.
         /// </summary>
@@ -325,7 +327,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 if (imageAnalysisSetting.FileInfo == null)
                 {
                     this.PopOverlay();
-                    this.WizardParameter.WizardResult = WizardResult.Save;
+                    this.WizardParameter.WizardResult = WizardResult.SaveYes;
                     return new FinishWizardResult();
                 }
 
@@ -414,7 +416,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 // Cancel only puts the image's modified flag back to its value on entry; MyExit is
                 // not called, so the viewer and overlay stay as they are.
                 case MessageBoxResult.Cancel:
-                    this.WizardParameter.WizardResult = WizardResult.Invalid;
+                    this.WizardParameter.WizardResult = WizardResult.Cancel;
 
                     if (isDocumentModifiedOld)
                     {
@@ -430,7 +432,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 // No finalizes the current step, releases the viewer and clears the setting's
                 // modified flag without writing anything.
                 case MessageBoxResult.No:
-                    this.WizardParameter.WizardResult = WizardResult.Discard;
+                    this.WizardParameter.WizardResult = WizardResult.SaveNo;
 
                     frame = this.CurrentStep as AnalysisWizardStepFrame;
                     if (frame != null)
@@ -445,7 +447,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 // Yes records Save as the result and finalizes the current step before the save
                 // check below.
                 case MessageBoxResult.Yes:
-                    this.WizardParameter.WizardResult = WizardResult.Save;
+                    this.WizardParameter.WizardResult = WizardResult.SaveYes;
 
                     frame = this.CurrentStep as AnalysisWizardStepFrame;
                     if (frame != null)
@@ -491,7 +493,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         private static void ShowMessage()
         {
             UserInformation message = new UserInformation();
-            message.MessageType = UserInformationType.Fatal;
+            message.MessageType = UserInformationType.FatalError;
             string msg = "Please load an image to start the wizard!";
             string title = "Analysis Wizard";
             message.Title = title;
@@ -527,7 +529,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             }
 
             // check UIConfiguration
-            if (!ConfigurationManager.Instance.UIConfiguration.DocumentTemplates.Contains("AnalysisWizard1"))
+            if (!ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates.Contains("AnalysisWizard1"))
             {
                 throw new InvalidOperationException("There is not AnalysisWizard1 entry in UIConfiguration.");
             }
@@ -619,10 +621,10 @@ namespace Zenlelio.Micro.Analyzing.Controls
             // Regions gets the zoomable, visible, user-visible and snappable flags; Edit becomes
             // the active layer.
             GraphicLayer resultLayer = this.Viewer.Overlay.Layers.EnsureLayer("Regions");
-            resultLayer.LayerFlags = GraphicLayerFlags.Zoomable | GraphicLayerFlags.Visible | GraphicLayerFlags.VisibleToUser | GraphicLayerFlags.Snappable;
+            resultLayer.LayerFlags = GraphicLayerFlags.Zoomable | GraphicLayerFlags.Visible | GraphicLayerFlags.Visible | GraphicLayerFlags.Snappable;
 
             GraphicLayer editLayer = this.Viewer.Overlay.Layers.EnsureLayer("Edit");
-            editLayer.LayerFlags = GraphicLayerFlags.Zoomable | GraphicLayerFlags.Visibility;
+            editLayer.LayerFlags = GraphicLayerFlags.Zoomable | GraphicLayerFlags.Visible;
             this.Viewer.Overlay.ActiveLayer = editLayer;
 
             // Offers rectangle, circle and polygon shapes for drawing under the Edit layer's

@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
             // Splits along time and Z; only the first result is analysed below, so later time
             // points or Z positions are never looked at.
-            ImageAccessorCollection images = imagedocument.CreateAccessor().Split3d(ImageDimension.T | ImageDimension.ZPosition);
+            ImageAccessorCollection images = imagedocument.CreateAccessor().Split3d(ImageDimension.T | ImageDimension.Z);
             if (images.Count < 1)
             {
                 return;
@@ -445,7 +445,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 data.SetImageSize(image, 8);
                 // im1 holds the intensity component of the input image; later intensity measures,
                 // including int8U in the Sobel loop, read from this image.
-                Image2d im1 = data.Images.Add("grayImage", image, ImageComponent.Intensity);
+                Image2d im1 = data.Images.Add("grayImage", image, ImageComponent.Gray);
 
                 // The intensity measure has its own Geometric object, so its Area comes from the
                 // region set on it, not from the geometric object above.
@@ -472,7 +472,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 // meas, data, analyzerdata2D and this.Analyzer are four separate holders; images
                 // added to one are not in the others' collections.
                 meas.SetImageSize(image, 8);
-                Image2d imGray = data.Images.Add("imGray11", image, ImageComponent.Intensity);
+                Image2d imGray = data.Images.Add("imGray11", image, ImageComponent.Gray);
                 Image2d imTemp = data.Images.Add("imTemp11");
                 Image2d imDisplay = data.Images.Add("imDisplay");
 
@@ -520,14 +520,14 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 analyzerdata2D.SetImageSize(image, 8);
                 // Images added with AddImage on analyzerdata2D are the ones intensity1 and
                 // intensity2 measure below.
-                Image2d imGray1 = analyzerdata2D.AddImage("imGray", image, ImageComponent.Intensity);
+                Image2d imGray1 = analyzerdata2D.AddImage("imGray", image, ImageComponent.Gray);
                 Image2d imTemp1 = analyzerdata2D.AddImage("imTemp1");
 
                 Measure2dIntensity intensity1 = new Measure2dIntensity(imGray1);
                 Measure2dIntensity intensity2 = new Measure2dIntensity(imTemp1);
 
-                analyzerdata2D.AddRegions("regionsWholeImage", RegionType.Polygon);
-                Regions2d regionsMy = analyzerdata2D.AddRegions("myRegions", RegionType.Rectangle);
+                analyzerdata2D.AddRegions("regionsWholeImage", 0);
+                Regions2d regionsMy = analyzerdata2D.AddRegions("myRegions", 0);
                 regionsMy.Regions.Add(region);
 
                 // Applies a size-17 lowpass from imGray1 into imTemp1, using the function group of
@@ -561,7 +561,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
                 // Reads the histogram once before and once after; HistogramUnifiedBitCount is then
                 // set to 16, and later reads of the unified histogram use that setting.
-                double[] histunif = intensity1.Histogram;
+                uint[] histunif = intensity1.Histogram;
                 double histcnt = intensity1.HistogramBitCount;
 
                 histunif = intensity1.Histogram;
@@ -600,15 +600,15 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 /*********************************************************************************/
                 /*********************************************************************************/
 
-                Image2d imOriginal = data.Images.Add("imOrg1", image, ImageComponent.Intensity);
-                // imSobel is registered as empty; Sobel fills it, and PositiveOnly is passed as
-                // the normalize mode.
+                Image2d imOriginal = data.Images.Add("imOrg1", image, ImageComponent.Gray);
+                // imSobel is registered as empty; Sobel fills it, and Clip (negative values to 0)
+                // is passed as the normalize mode.
                 Image2d imSobel = data.Images.Add("imSobel1");
-                ii.Sobel(imOriginal, imSobel, NormalizeModes.PositiveOnly);
+                ii.Sobel(imOriginal, imSobel, NormalizeModes.Clip);
 
                 // The empty name means this region set is not referred to by name; it exists only
                 // through this variable.
-                Regions2d regionsResult = new Regions2d(string.Empty, RegionType.Polygon);
+                Regions2d regionsResult = new Regions2d(string.Empty, 0);
                 // The accuracy must be set before SplitBinary fills the set, because it applies to
                 // the polygons made during the split.
                 regionsResult.SetPolygonAccuracy(4);
@@ -678,7 +678,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 // Later code refers to these by their registered names, such as "imTemp1" and
                 // "imBlue", which differ from some variable names.
                 analyzer.SetImageSize(image, 13);
-                Image2d imGray = analyzer.AddImage("imGray", image, ImageComponent.Intensity);
+                Image2d imGray = analyzer.AddImage("imGray", image, ImageComponent.Gray);
                 Image2d imRed = analyzer.AddImage("imRed", image, ImageComponent.Red);
                 Image2d imTemp = analyzer.AddImage("imTemp1");
                 Image2d imGreen = analyzer.AddImage("imGreen", image, ImageComponent.Green);
@@ -734,12 +734,12 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
                 /*********************************************************************************/
                 /*********************************************************************************/
-                Regions2d regions1 = analyzer.AddRegions("regionsBolt", RegionType.Polygon);
-                Regions2d regions2 = analyzer.AddRegions("regionsCell", RegionType.Polygon);
-                Regions2d regions3 = analyzer.AddRegions("regionsWholeImage", RegionType.Polygon);
-                Regions2d regions4 = analyzer.AddRegions("myRegions", RegionType.Polygon);
+                Regions2d regions1 = analyzer.AddRegions("regionsBolt", 0);
+                Regions2d regions2 = analyzer.AddRegions("regionsCell", 0);
+                Regions2d regions3 = analyzer.AddRegions("regionsWholeImage", 0);
+                Regions2d regions4 = analyzer.AddRegions("myRegions", 0);
 
-                Regions2d myRegions = new Regions2d(string.Empty, RegionType.Polygon);
+                Regions2d myRegions = new Regions2d(string.Empty, 0);
 
                 // Red pixels in the 100 to 200 band become regionsBolt, and green pixels in the
                 // 200 to 255 band become regionsCell.
@@ -857,12 +857,12 @@ return 3;
 
                 // Reads the plain histogram and its bit count and entry count, then the unified
                 // histogram at its current bit count.
-                double[] hist = int8U10.Histogram;
+                uint[] hist = int8U10.Histogram;
                 double hist1 = int8U10.HistogramBitCount;
                 this.ShowValue(hist1);
                 double hist2 = int8U10.HistogramCount;
                 this.ShowValue(hist2);
-                double[] hist3 = int8U10.HistogramUnified;
+                uint[] hist3 = int8U10.HistogramUnified;
                 double hist4 = int8U10.HistogramUnifiedBitCount;
                 this.ShowValue("HistogramBitCount", hist4);
                 double hist5 = int8U10.HistogramUnifiedCount;
@@ -870,13 +870,13 @@ return 3;
                 // After each bit-count change the unified histogram and its count are read again,
                 // so hist6 and hist9 reflect the settings 10 and 14.
                 int8U10.HistogramUnifiedBitCount = 10;
-                double[] hist6 = int8U10.HistogramUnified;
+                uint[] hist6 = int8U10.HistogramUnified;
                 double hist7 = int8U10.HistogramUnifiedBitCount;
                 this.ShowValue("HistogramUnifiedBitCount", hist7);
                 double hist8 = int8U10.HistogramUnifiedCount;
                 this.ShowValue("HistogramUnifiedCount", hist8);
                 int8U10.HistogramUnifiedBitCount = 14;
-                double[] hist9 = int8U10.HistogramUnified;
+                uint[] hist9 = int8U10.HistogramUnified;
                 double hist10 = int8U10.HistogramUnifiedBitCount;
                 this.ShowValue("HistogramUnifiedBitCount", hist10);
                 double hist11 = int8U10.HistogramUnifiedCount;
@@ -1280,10 +1280,10 @@ return 3;
                 this.Analyzer.SetImageSize(imageac[0], 0);
 
                 // Add an image to the analysis functions
-                this.Analyzer.AddImage("imChannel1", imageac[0], ImageComponent.Intensity);
+                this.Analyzer.AddImage("imChannel1", imageac[0], ImageComponent.Gray);
 
                 // Add an image to the analysis functions
-                this.Analyzer.AddImage("imChannel2", imageac[1], ImageComponent.Intensity);
+                this.Analyzer.AddImage("imChannel2", imageac[1], ImageComponent.Gray);
 
                 // Add an image to the analysis functions
                 this.Analyzer.AddImage("temp1");

@@ -392,7 +392,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         // the graphic manipulator before the table is reloaded.
         if (viewer.IsEmbeddedInWizard == false)
         {
-          viewer.OperationMode = CyriTix.View.ViewOperationModes.OrdinalView;
+          viewer.OperationMode = CyriTix.View.ViewOperationModes.None;
           this.imageViewControl.GraphicManipulator = null;
         }
         UpdateTableDocument();

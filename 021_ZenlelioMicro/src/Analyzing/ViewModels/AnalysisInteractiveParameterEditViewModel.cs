@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         private Point segmentationImageOffset;
 
         private bool enableGraphicSelection = false;
-        private ViewOperationModes operationModePrev = ViewOperationModes.Overlay;
+        private ViewOperationModes operationModePrev = ViewOperationModes.OverlayDraw;
         /// <summary>
         /// The view model's own copy of the keep-selection setting; Activate pushes it to the
         /// overlay and Deactivate resets it to true.
@@ -73,7 +73,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
         public AnalysisInteractiveParameterEditViewModel()
         {
-            this.operationModePrev = ViewOperationModes.Overlay;
+            this.operationModePrev = ViewOperationModes.OverlayDraw;
             this.isShapeSelectionKept = true;
         }
         
@@ -193,7 +193,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     }
                     else
                     {
-                        this.Viewer.OperationMode = ViewOperationModes.Overlay;
+                        this.Viewer.OperationMode = ViewOperationModes.OverlayDraw;
                         this.Viewer.Overlay.NextNewShapeCategory = 
                             this.GetNextNewShapeCategoryPrev(EditMethod.Draw);
                     }
@@ -252,7 +252,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                         this.GetNextNewShapeCategoryPrev(EditMethod.Erase);
                     // Unlike Draw, the remembered category is written whether or not one exists,
                     // and only then is overlay mode forced.
-                    this.Viewer.OperationMode = ViewOperationModes.Overlay;
+                    this.Viewer.OperationMode = ViewOperationModes.OverlayDraw;
 
                     this.EditMethodState = EditMethod.Erase;
                 }
@@ -299,7 +299,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     // hack
                     this.Viewer.Overlay.NextNewShapeCategory = 
                         this.GetNextNewShapeCategoryPrev(EditMethod.Cut);
-                    this.Viewer.OperationMode = ViewOperationModes.Overlay;
+                    this.Viewer.OperationMode = ViewOperationModes.OverlayDraw;
 
                     this.EditMethodState = EditMethod.Cut;
                 }
@@ -342,7 +342,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     }
                     // Here overlay mode is set before the remembered category is written, the
                     // reverse of Erase and Cut.
-                    this.Viewer.OperationMode = ViewOperationModes.Overlay;
+                    this.Viewer.OperationMode = ViewOperationModes.OverlayDraw;
                     this.Viewer.Overlay.NextNewShapeCategory = 
                         this.GetNextNewShapeCategoryPrev(EditMethod.Merge);
 
@@ -387,7 +387,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                         this.Viewer.SetModeDrawOverlayCurve();
                         this.allowNextNewShapeCategory = true;
                     }
-                    this.Viewer.OperationMode = ViewOperationModes.Overlay;
+                    this.Viewer.OperationMode = ViewOperationModes.OverlayDraw;
                     this.Viewer.Overlay.NextNewShapeCategory =
                         this.GetNextNewShapeCategoryPrev(EditMethod.MergeL);
 
@@ -647,7 +647,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             this.editMethodStatePrev = EditMethod.None;
             this.EditMethodState = EditMethod.Draw;
 
-            this.operationModePrev = ViewOperationModes.Overlay;
+            this.operationModePrev = ViewOperationModes.OverlayDraw;
             // Assigns the field directly, so unlike Deactivate no change notification is raised.
             this.isShapeSelectionKept = true;
         }
@@ -820,7 +820,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {   
                 // In overlay mode the newly chosen category is remembered for the current tool,
                 // and that tool's setter runs again to reapply the viewer setup.
-                if (this.Viewer.OperationMode == ViewOperationModes.Overlay)
+                if (this.Viewer.OperationMode == ViewOperationModes.OverlayDraw)
                 {
                     string nextCategory = this.Viewer.Overlay.NextNewShapeCategory;
                     switch (this.EditMethodState)

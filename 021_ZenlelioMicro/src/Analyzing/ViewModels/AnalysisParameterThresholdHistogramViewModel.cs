@@ -194,7 +194,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {
                 // Navigate
                 case Imaging.View.ViewOperationModes.Navigate:
-                case Imaging.View.ViewOperationModes.Selection:
+                case Imaging.View.ViewOperationModes.Select:
                 case Imaging.View.ViewOperationModes.None:
 
                     AnalysisParameterThresholdHistogram analysisParameterThresholdHistogram =
@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                             analysisParameterThresholdHistogram.AnalysisThresholdMode;
 
                         // update thresholds
-                        if (mode == AnalysisThresholdMode.Manual)
+                        if (mode == AnalysisThresholdMode.Click)
                         {
                             UpdateThresholds(
                                 p.X,
@@ -463,11 +463,11 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                         Overlay.Command.SetModeDrawOverlayEllipse();
                         break;
-                    case AnalysisThresholdShapeMode.Outline:
+                    case AnalysisThresholdShapeMode.Polygon:
 
                         Overlay.Command.SetModeDrawOverlayOutline();
                         break;
-                    case AnalysisThresholdShapeMode.Rectangle:
+                    case AnalysisThresholdShapeMode.Rect:
 
                         Overlay.Command.SetModeDrawOverlayAlignedRectangle();
                         break;
@@ -499,13 +499,13 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 {
                     // Manual mode picks thresholds by clicking and selects the first element of
                     // the "Regions" layer.
-                    case AnalysisThresholdMode.Manual:
+                    case AnalysisThresholdMode.Click:
 
                         Viewer.MouseDown +=
                             Viewer_MouseDown;
                         DeselectCursor();
                         break;
-                    case AnalysisThresholdMode.Interactive:
+                    case AnalysisThresholdMode.Outline:
 
                         // Interactive mode puts the overlay into drawing the configured shape. For
                         // any other shape mode the method returns before shape selection is kept
@@ -516,11 +516,11 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                                 Overlay.Command.SetModeDrawOverlayEllipse();
                                 break;
-                            case AnalysisThresholdShapeMode.Outline:
+                            case AnalysisThresholdShapeMode.Polygon:
 
                                 Overlay.Command.SetModeDrawOverlayOutline();
                                 break;
-                            case AnalysisThresholdShapeMode.Rectangle:
+                            case AnalysisThresholdShapeMode.Rect:
 
                                 Overlay.Command.SetModeDrawOverlayAlignedRectangle();
                                 break;
@@ -537,7 +537,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                         break;
 
-                    case AnalysisThresholdMode.Auto:
+                    case AnalysisThresholdMode.Automatic:
 
                         // Auto mode has no input of its own; it only asks for segmentation.
                         RaiseSegment(SegmentEventType.Segment);
@@ -572,7 +572,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 if (apth == null)
                     return;
 
-                if (apth.AnalysisThresholdMode != AnalysisThresholdMode.Interactive)
+                if (apth.AnalysisThresholdMode != AnalysisThresholdMode.Outline)
                     return;
 
                 // All elements of the active layer are turned into regions, but only the first one
@@ -596,13 +596,13 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // Despite the name, this replaces the overlay selection with the first element of the
             // layer named "Regions". A missing layer or an empty layer leaves the selection
             // untouched.
-            Graphics.GraphicLayer gl = Viewer.Overlay.Layers.FindFirstLayer("Regions");
+            Zenlelio.Micro.Graphics.GraphicLayer gl = Viewer.Overlay.Layers.FindFirstLayer("Regions");
             if (gl != null)
             {
                 if (gl.Elements.Count > 0)
                 {
                     // An element that is not ShapeGraphics is added to the selection as null.
-                    Graphics.ShapeGraphics sg0 = gl.Elements[0] as Graphics.ShapeGraphics;
+                    Zenlelio.Micro.Graphics.ShapeGraphics sg0 = gl.Elements[0] as Zenlelio.Micro.Graphics.ShapeGraphics;
                     Viewer.Overlay.SelectedElements.Clear();
                     Viewer.Overlay.SelectedElements.Add(sg0);
                 }

@@ -1010,7 +1010,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {
                 return;
             }
-            if (ImageAnalysisSetting.SelectedRegionClass.RegionClassType == RegionClassType.RegionClassCollection)
+            if (ImageAnalysisSetting.SelectedRegionClass.RegionClassType == RegionClassType.Collection)
             {
                 IsRegionClassCollectionSelected = true;
                 return;
@@ -1403,7 +1403,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             GetGraphicLayer();
             Viewer.SetModeSelect();
-            Viewer.OperationMode = ViewOperationModes.OperationMode_Select;
+            Viewer.OperationMode = ViewOperationModes.Select;
 
             SetCurrentAnalysisStep("Condition");
 
@@ -1562,7 +1562,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // Collection types are shown read-only.
             switch (rc.RegionClassType)
             {
-                case RegionClassType.RegionClass:
+                case RegionClassType.Single:
                     IsConditionEditingEnabled = true;
                     if (rc.Conditions != null)
                     {
@@ -1637,7 +1637,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 return;
             // Collection classes have no conditions of their own. The list stays empty and only
             // the wrapper view is refreshed.
-            if ((rc.RegionClassType == RegionClassType.RegionClassCollection) || (rc.RegionClassType == RegionClassType.RegionClassCollectionRoot))
+            if (rc.RegionClassType == RegionClassType.Collection)
             {
                 OnPropertyChanged("AnalysisConditionCollectionViewModel");
                 return;
@@ -1802,9 +1802,9 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 return;
             switch (Viewer.OperationMode)
             {
-                case ViewOperationModes.OperationMode_Select:
-                case ViewOperationModes.OperationMode_RoiSelect:
-                case ViewOperationModes.OperationMode_Pan:
+                case ViewOperationModes.Select:
+                case ViewOperationModes.RoiMode:
+                case ViewOperationModes.Pan:
                     break;
                 default:
                     return;
@@ -2457,7 +2457,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // selection disable editing.
             switch (rc.RegionClassType)
             {
-                case RegionClassType.RegionClass:
+                case RegionClassType.Single:
                     IsInteractiveEditingEnabled = true;
                     break;
                 default:
@@ -2537,7 +2537,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             if (rc == null)
                 return;
 
-            if ((rc.RegionClassType == RegionClassType.RegionClassCollection) || (rc.RegionClassType == RegionClassType.RegionClassCollectionRoot))
+            if (rc.RegionClassType == RegionClassType.Collection)
             {
                 return;
             }
@@ -2956,11 +2956,11 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     RegionClass rc = ias.SelectedRegionClass;
                     if (rc == null)
                         return acvmSegmentationList;
-                    if (rc.RegionClassType == RegionClassType.RegionClassCollection || rc.RegionClassType == RegionClassType.RegionClassCollectionRoot)
+                    if (rc.RegionClassType == RegionClassType.Collection)
                     {
                         return acvmSegmentationList;
                     }
-                    if (rc.SegmentSourceType != SegmentSourceType.Source)
+                    if (rc.SegmentSourceType != SegmentSourceType.ImageChannel)
                     {
                         return acvmSegmentationList;
                     }
@@ -3141,7 +3141,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             this.Viewer.ShapeHitEnable = false;
             this.Viewer.IsMeasurementEnabled = false;
             Viewer.SetModeSelect();
-            Viewer.OperationMode = ViewOperationModes.OperationMode_Select;
+            Viewer.OperationMode = ViewOperationModes.Select;
 
             SetCurrentAnalysisStep("Segmentation");
             this.GetGraphicLayer();
@@ -3248,7 +3248,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // Segmentation works on an anywhere-mode clone of the frame. The original is kept in
             // frameOld, and the setting is given it back on deactivation.
             MeasureFrame ameasureFrame = ImageAnalysisSetting.MeasureFrame.Clone() as MeasureFrame;
-            ameasureFrame.FrameMode = FrameMode.FrameModeAnywhere;
+            ameasureFrame.FrameMode = FrameMode.InsideOn;
             ImageAnalysisSetting.MeasureFrame = ameasureFrame;
             // A debounced segmentation of the current view is queued.
             TriggerSegment();
@@ -3416,7 +3416,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // their measurements hidden.
             measLayer.LayerFlags = GraphicLayerFlags.FillStrokeZoomWithImage | GraphicLayerFlags.EditEntireObject
                 | GraphicLayerFlags.Select | GraphicLayerFlags.Move | GraphicLayerFlags.Rotate |
-                GraphicLayerFlags.Resize | GraphicLayerFlags.Measure | GraphicLayerFlags.AutomaticAddMeasurements | GraphicLayerFlags.AutomaticDeleteMeasurements;
+                GraphicLayerFlags.Resizable | GraphicLayerFlags.Measure | GraphicLayerFlags.AutomaticAddMeasurements | GraphicLayerFlags.AutomaticDeleteMeasurements;
 
             if (this.MeasureFrame != null)
             {
@@ -3510,7 +3510,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 return;
             if (e.LeftButton != MouseButtonState.Pressed)
                 return;
-            if (Viewer.OperationMode != ViewOperationModes.OperationMode_RoiSelect)
+            if (Viewer.OperationMode != ViewOperationModes.RoiMode)
                 return;
             RegionClass rc = AnalyzerData.ImageAnalysisSetting.SelectedRegionClass;
             if (rc == null)
@@ -3693,9 +3693,9 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // ChangeExtension forces the settings extension, replacing any existing one, so
             // "Setting" and "Setting.xml" both end in ".czias". The subfolder is created as a side
             // effect.
-            string filePath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationUserHome), idc.SubFolder + Path.DirectorySeparatorChar + fileName);
+            string filePath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Application), idc.SubFolder + Path.DirectorySeparatorChar + fileName);
             filePath = Path.ChangeExtension(filePath, ".czias");
-            ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.ApplicationUserHome, ImageAnalysisSettingCollection.SubFolder);
+            ApplicationEnvironment.Instance.CreateDirectory(SpecialFolder.Application, ImageAnalysisSettingCollection.SubFolder);
             return filePath;
         }
 

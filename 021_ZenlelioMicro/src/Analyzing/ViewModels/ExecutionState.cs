@@ -11,6 +11,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
     Start,
     Pause,
     Continue,
+    Undefined,
   }
 
   #endregion Enumerations

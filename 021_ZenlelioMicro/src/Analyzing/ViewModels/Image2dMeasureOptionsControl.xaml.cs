@@ -439,7 +439,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
             // Makes sure the interactive-measurement layer exists before the creator maps rows to
             // its elements.
-            this.Overlay.Layers.EnsureLayer(Graphics.GraphicLayerUsage.InteractiveMeasurement);
+            this.Overlay.Layers.EnsureLayer(Zenlelio.Micro.Graphics.GraphicLayerUsage.Measurement);
             GraphicElementCollection graphicElements = new GraphicElementCollection();
 
             // Only whole-row selections count. The creator fills graphicElements with the elements
@@ -567,10 +567,10 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                                 Name = internalFeatureName,
                                 NameLocalized = featureHeaderName,
                                 Expression = featureValue,
-                                Hierarchy = FeatureHierarchy.Element,
+                                Hierarchy = FeatureHierarchy.User,
                                 IsUserDefined = true,
                                 IsDisplayEnabled = true,
-                                MeasureUnitType = MeasureUnitType.Parameter,
+                                MeasureUnitType = MeasureUnitType.User,
                                 HelpID = HelpIDConverter.GetHelpID<FeatureHelpID>("Custom")
                             };
 
@@ -776,7 +776,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                         this.DataGridViewModel.DeselectAll();
                     }
 
-                    this.DataGridViewModel.SelectRows(-1, rowIndexes);
+                    this.DataGridViewModel.SelectRows(-1, rowIndexes, null);
                 }
             }
 
@@ -836,7 +836,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 // Always targets the interactive-measurement layer by its enum name, with the
                 // current dataOrigin. A null creator, from an unknown display mode, starts
                 // nothing.
-                measurementsDocumentCreator.CreateMeasurementsDocumentAsync(this, Graphics.GraphicLayerUsage.InteractiveMeasurement.ToString(), this.dataOrigin, true);
+                measurementsDocumentCreator.CreateMeasurementsDocumentAsync(this, Zenlelio.Micro.Graphics.GraphicLayerUsage.Measurement.ToString(), this.dataOrigin, true);
             }
         }
 
@@ -873,7 +873,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                 List<int> rowIndexes = new List<int>();
                 measurementsDocumentCreator.GetTableRowIndexFromSelectedElements(elements, rowIndexes);
-                DataGridViewModel.SelectRows(-1, rowIndexes);
+                DataGridViewModel.SelectRows(-1, rowIndexes, null);
             }
         }
 
@@ -932,7 +932,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                         if (this.Overlay.SelectedElements != null)
                         {
                             // First step : get the interaction measurement GraphicLayer
-                            GraphicLayer measureLayer = this.Overlay.Layers.EnsureLayer(Graphics.GraphicLayerUsage.InteractiveMeasurement);
+                            GraphicLayer measureLayer = this.Overlay.Layers.EnsureLayer(Zenlelio.Micro.Graphics.GraphicLayerUsage.Measurement);
 
                             // Second step : create a new collection 
                             GraphicElementCollection newElements = new GraphicElementCollection();
@@ -971,7 +971,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             this.CreateDataDocument(this.MeasurementsDocumentCreator);
         }
 
-        private void OnDocumentDataChanged(object sender, Document.DataChangedEventArgs e)
+        private void OnDocumentDataChanged(object sender, EventArgs e)
         {
             // Any change to the table's data re-syncs the grid rows to the overlay selection.
             this.SelectDataTableRowsFromElementsSelection();

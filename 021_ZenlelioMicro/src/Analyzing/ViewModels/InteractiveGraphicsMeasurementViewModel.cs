@@ -220,7 +220,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 				if (disabledLayerUsages == null)
 				{
 					disabledLayerUsages = new Collection<string>();
-					disabledLayerUsages.Add(GraphicLayerUsage.TemporaryLayerForEmptyView.ToString());
+					disabledLayerUsages.Add(GraphicLayerUsage.Temp.ToString());
 					disabledLayerUsages.Add(GraphicLayerUsage.GeometrySketch.ToString());
 				}
 
@@ -573,7 +573,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 		{
 			if (graphicLayer != null && IsMeasureEnabledOnLayer(graphicLayer))
 			{
-				StartListening(graphicLayer.Elements);
+				StartListening((INotifyCollectionChanged)graphicLayer.Elements);
 				foreach (GraphicElement graphicElement in graphicLayer.Elements)
 				{
 					StartListening(graphicElement);
@@ -586,7 +586,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 		{
 			if (graphicLayer != null)
 			{
-				StopListening(graphicLayer.Elements);
+				StopListening((INotifyCollectionChanged)graphicLayer.Elements);
 				foreach (GraphicElement graphicElement in graphicLayer.Elements)
 				{
 					StopListening(graphicElement);
@@ -1175,7 +1175,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 			}
 
 			// create regions
-			Regions2d regions = new Regions2d("test2");
+			Regions2d regions = new Regions2d("test2", 0);
 			foreach (GraphicElement item in elements)
 			{
 				Region2d polyRegion = Regions2dOperations.CreateRegionFromPoints(item.GetPoints());

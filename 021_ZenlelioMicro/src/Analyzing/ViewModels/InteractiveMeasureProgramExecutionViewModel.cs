@@ -23,6 +23,7 @@ using Zenlelio.Micro.Data.Views;
 using Zenlelio.Micro.Graphics;
 using CyriTix.ViewModels;
 using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.UI.Configuration;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.ViewModels;
 using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
@@ -290,7 +291,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             if (DocumentContainerArea.Instance.CurrentDocument.DocumentType == "Image" ||
                 DocumentContainerArea.Instance.CurrentDocument.DocumentType == "LiveImage")
             {
-                UIDocumentTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentTemplates["InteractiveMeasureProgramExecution"];
+                UIDocumentWindowTemplate documentTemplate = ConfigurationManager.Instance.UIConfiguration.DocumentWindowTemplates["InteractiveMeasureProgramExecution"];
 
                 DocumentContainer = new DocumentContainer(DocumentContainerArea.Instance.CurrentDocument, documentTemplate);
 
@@ -433,7 +434,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // Copies the row selection to the overlay, then scrolls to the first wholly selected
             // row. For example, rows {4, 7} set VisibleTableRowIndex to 4. An empty selection
             // leaves the index unchanged.
-            if (e.PropertyName == nameof(DataGridViewModel.SelectedItems))
+            if (e.PropertyName == "SelectedItems")
             {
                 SelectElementsFromDataTableRowsSelection(sender as DataGridViewModel);
 

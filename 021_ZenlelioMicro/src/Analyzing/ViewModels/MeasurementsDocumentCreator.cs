@@ -735,7 +735,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             if (graphicLayer != null)
             {
-                StartListening(graphicLayer.Elements);
+                StartListening((INotifyCollectionChanged)graphicLayer.Elements);
 
                 foreach (GraphicElement graphicElement in graphicLayer.Elements)
                 {
@@ -753,7 +753,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             if (graphicLayer != null)
             {
-                StopListening(graphicLayer.Elements);
+                StopListening((INotifyCollectionChanged)graphicLayer.Elements);
                 
                 foreach (GraphicElement graphicElement in graphicLayer.Elements)
                 {

@@ -138,7 +138,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 // The layer usage is passed as the enum member's name string. The worker itself is
                 // handed to the creator along with the view, which is null if the argument was not
                 // an ImageViewModel.
-                TableDocument tableDocument = creator.CreateMeasurementsDocument(eventArgs.Argument as ImageViewModel, GraphicLayerUsage.Measurements.ToString(), dataOrigin, false, backgroundWorker);
+                TableDocument tableDocument = creator.CreateMeasurementsDocument(eventArgs.Argument as ImageViewModel, GraphicLayerUsage.Measurement.ToString(), dataOrigin, false, backgroundWorker);
                 eventArgs.Result = tableDocument;
             }
         }

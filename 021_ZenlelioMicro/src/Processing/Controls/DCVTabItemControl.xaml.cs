@@ -9,7 +9,6 @@
  */
 using Zenlelio.Micro.Processing;
 using System.Collections.ObjectModel;
-using DeconvolutionDiagnostics;
 using System;
 using System.Windows;
 using System.Windows.Controls;

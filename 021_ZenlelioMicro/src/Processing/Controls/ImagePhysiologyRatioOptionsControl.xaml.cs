@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.Processing.Controls
             if (popup == null)
             {
                 popup = new ChannelColorPopup();
-                popup.ChannelColorModes = (ChannelColorModes.Monochrome | ChannelColorModes.Named | ChannelColorModes.LUT);
+                popup.ChannelColorModes = (ChannelColorModes.Monochrome | ChannelColorModes.Dye | ChannelColorModes.Palette);
                 popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Right;
                 popup.IsWeightEnabled = false;
             }
@@ -76,7 +76,7 @@ namespace Zenlelio.Micro.Processing.Controls
         {
             //we need to process the fact that the _isRatioOptions`" + IsThresholdMode + "` binding may not have been properly executed yet
             //so we wait a bit here...
-            Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new System.Threading.ThreadStart(() => { }));
+            System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new System.Threading.ThreadStart(() => { }));
 
             this.recalculateRatioButton.Command.Execute(null);
         }

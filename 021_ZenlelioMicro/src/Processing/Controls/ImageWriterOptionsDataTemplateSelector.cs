@@ -28,31 +28,31 @@ namespace Zenlelio.Micro.Processing.Controls
             // The checks run in order and the first match wins. JPEG options use the shared
             // quality template. An unlisted type, null, or a resource that is not a DataTemplate
             // yields null.
-            if (item is TileImage.ExportImageWriterOptionsTiff)
+            if (item is ExportImageWriterOptionsTiff)
             {
                 retVal = FindResource(container, "imageWriterOptionsTIFFTemplate") as DataTemplate;
                 return retVal;
             }
 
-            if (item is TileImage.ExportImageWriterOptionsWMP)
+            if (item is ExportImageWriterOptionsWMP)
             {
                 retVal = FindResource(container, "imageWriterOptionsWMPTemplate") as DataTemplate;
                 return retVal;
             }
 
-            if (item is TileImage.ExportImageWriterOptionsJPEG)
+            if (item is ExportImageWriterOptionsJPEG)
             {
                 retVal = FindResource(container, "imageWriterOptionsQualityTemplate") as DataTemplate;
                 return retVal;
             }
 
-            if (item is TileImage.ExportImageWriterOptionsPng)
+            if (item is ExportImageWriterOptionsPng)
             {
                 retVal = FindResource(container, "imageWriterOptionsPngTemplate") as DataTemplate;
                 return retVal;
             }
 
-            if (item is TileImage.ExportImageWriterOptionsBigTiff)
+            if (item is ExportImageWriterOptionsBigTiff)
             {
                 retVal = FindResource(container, "imageWriterOptionsBigTiffTemplate") as DataTemplate;
                 return retVal;

@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing.Controls
 
             DataTemplate retVal = null;
 
-            if (item is Movie.ExportImageWriterMovieQualityOptions)
+            if (item is ExportImageWriterMovieQualityOptions)
             {
                 retVal = FindResource(container, "movieWriterOptionsQualityTemplate") as DataTemplate;
                 return retVal;

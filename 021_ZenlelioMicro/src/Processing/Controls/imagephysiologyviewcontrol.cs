@@ -30,6 +30,7 @@ namespace Zenlelio.Micro.Processing.Controls
     using System.Windows;
     using System.Windows.Data;
     using Zenlelio.Micro.Acquisition;
+    using CyriTix;
     using CyriTix.Controls;
     using System.Threading;
     using System.IO;
@@ -285,7 +286,7 @@ namespace Zenlelio.Micro.Processing.Controls
                 // measurementFinished stays false, and the ratio image is initialised directly
                 // below.
                 if (ExperimentHelper.IsUsedForPhysiologySetup(imageData)
-                    && this.InternalViewer.RatioOptions.SelectedBackgroundCorrection == Zenlelio.Micro.Acquisition.RatioSetup.RatioBackgroundCorrection.PerImageManual)
+                    && this.InternalViewer.RatioOptions.SelectedBackgroundCorrection == Zenlelio.Micro.Acquisition.RatioSetup.RatioBackgroundCorrection.Roi)
                 {
                     measurementFinished = this.InternalViewer.PhysiologyMeasurementViewModel.InitializeBackgroundMeasurement(imageData);
                 }
@@ -1496,14 +1497,14 @@ namespace Zenlelio.Micro.Processing.Controls
         }
 
         /// <summary>
-        /// Applies left Y-axis ranges only when the shared settings use initial-range scaling and
+        /// Applies left Y-axis ranges only when the shared settings use automatic scaling and
         /// range setting is enabled. Events are frozen while the data display works out the ranges.
         /// Each mapped chart then gets the new minimum and maximum, but only when they differ from
         /// its current values, which avoids needless axis updates.
         /// </summary>
         private void SetChartsAxisRange(DataSplitDisplayViewModel dataSplitDisplayViewModel)
         {
-            if (dataSplitDisplayViewModel == null || dataSplitDisplayViewModel.ChartSettingsViewModel.YAxisLeftScalingType != AxisScalingType.InitialRanges || !dataSplitDisplayViewModel.IsAxisRangeSettingEnabled)
+            if (dataSplitDisplayViewModel == null || dataSplitDisplayViewModel.ChartSettingsViewModel.YAxisLeftScalingType != AxisScalingType.Auto || !dataSplitDisplayViewModel.IsAxisRangeSettingEnabled)
             {
                 return;
             }
@@ -1808,10 +1809,9 @@ namespace Zenlelio.Micro.Processing.Controls
                     }
                 }
             }
-            else if (e.Type == ChartSensitiveArea.YAxisLeft
-                || e.Type == ChartSensitiveArea.YAxisRight
-                || e.Type == ChartSensitiveArea.XAxis
-                || e.Type == ChartSensitiveArea.XAxisLabel)
+            else if (e.Type == ChartSensitiveArea.YAxisLeftArea
+                || e.Type == ChartSensitiveArea.YAxisRightArea
+                || e.Type == ChartSensitiveArea.XAxisBottomArea)
             {
                 // set current axis for tick setting.
                 OrdinateAxis axis = e.Selection as OrdinateAxis;
@@ -2000,7 +2000,7 @@ namespace Zenlelio.Micro.Processing.Controls
             Microsoft.Win32.SaveFileDialog saveFileDialog1 = new Microsoft.Win32.SaveFileDialog();
 
             Zenlelio.Micro.Utilities.CommonFileDialogFilterCollection collection = new Zenlelio.Micro.Utilities.CommonFileDialogFilterCollection();
-            if (!this.InternalViewer.CreateImageFromPhysiology.Equals(ImageCreationMode.ImageWithTransparentBackground))
+            if (!this.InternalViewer.CreateImageFromPhysiology.Equals(ImageCreationMode.OnlyChartTransparent))
             {
                 collection.Add(new Zenlelio.Micro.Utilities.CommonFileDialogFilter("Windows Bitmap", "*.bmp"));
                 collection.Add(new Zenlelio.Micro.Utilities.CommonFileDialogFilter("JPEG files", "*.jpg"));
@@ -2085,7 +2085,7 @@ namespace Zenlelio.Micro.Processing.Controls
             CyriTix.ImageDocument imageDocument = new CyriTix.ImageDocument();
 
             imageDocument.InitializeFromBitmapSource(renderBitmap);
-            if (this.InternalViewer.CreateImageFromPhysiology == ImageCreationMode.ImageWithTransparentBackground)
+            if (this.InternalViewer.CreateImageFromPhysiology == ImageCreationMode.OnlyChartTransparent)
             {
                 SaveTransparentImage(renderBitmap, filename);
             }
@@ -2112,7 +2112,7 @@ namespace Zenlelio.Micro.Processing.Controls
             // Hides or shows the table for export. It acts only when an image is being created,
             // the table is meant to be shown, exists and the view mode includes a table. The same
             // checks on restore make sure only a table hidden for capture is shown again.
-            if (this.InternalViewer.CreateImageFromPhysiology != ImageCreationMode.DoNotCreateImage
+            if (this.InternalViewer.CreateImageFromPhysiology != ImageCreationMode.CurrentView
                 && this.InternalViewer.DataSplitDisplayViewModel.ShowTable
                 && this.tableControl != null)
             {
@@ -2165,7 +2165,7 @@ namespace Zenlelio.Micro.Processing.Controls
         private FrameworkElement RepaintForImageCapture(out Size size)
         {
             // change to transparent.
-            if (this.InternalViewer.CreateImageFromPhysiology != ImageCreationMode.ImageWithTransparentBackground)
+            if (this.InternalViewer.CreateImageFromPhysiology != ImageCreationMode.OnlyChartTransparent)
             {
                 // The chart area and background get the application's themed brushes from
                 // resources for non-transparent output.
@@ -2182,7 +2182,7 @@ namespace Zenlelio.Micro.Processing.Controls
             // current before the size is read.
             this.UpdateLayout();
 
-            FrameworkElement fe = (this.InternalViewer.CreateImageFromPhysiology == ImageCreationMode.DoNotCreateImage) ? this.thisPhysioMainGrid : this.rightGrid;
+            FrameworkElement fe = (this.InternalViewer.CreateImageFromPhysiology == ImageCreationMode.CurrentView) ? this.thisPhysioMainGrid : this.rightGrid;
             size = new Size(fe.ActualWidth, fe.ActualHeight);
 
             // The table is hidden after the size is taken, so the capture size still matches the
@@ -2200,7 +2200,7 @@ namespace Zenlelio.Micro.Processing.Controls
         private void UndoRepaintFromImageCapture(FrameworkElement fe, Rect rect)
         {
             // undo
-            if (this.InternalViewer.CreateImageFromPhysiology != ImageCreationMode.ImageWithTransparentBackground)
+            if (this.InternalViewer.CreateImageFromPhysiology != ImageCreationMode.OnlyChartTransparent)
             {
                 this.SetChartAreaBackgroundColor(Brushes.Transparent, Brushes.Transparent);
             }

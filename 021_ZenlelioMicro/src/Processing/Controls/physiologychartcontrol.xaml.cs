@@ -474,7 +474,7 @@ namespace Zenlelio.Micro.Processing.Controls
 						ChartsData.ChartSensitiveArea newArea = Chart.ProcessLeftButtonDown(clickedPoint, pressedKey);
 						// Picking any area other than a plotted item or nothing flags the timeline
 						// as changed.
-						if (newArea != ChartsData.ChartSensitiveArea.PlottingAreaSelectedItem && newArea != ChartsData.ChartSensitiveArea.None && Chart.TimelinePhysiology != null)
+						if (newArea != ChartsData.ChartSensitiveArea.SeriesArea && newArea != ChartsData.ChartSensitiveArea.None && Chart.TimelinePhysiology != null)
 						{
 							Chart.TimelinePhysiology.IsChanged = true;
 						}
@@ -843,15 +843,15 @@ namespace Zenlelio.Micro.Processing.Controls
 						// The axis is chosen by SelectedChartArea, where the X axis and its
 						// caption both mean the X axis. For any other selected area the value is
 						// dropped.
-						if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.Xaxis || chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.XaxisCaption)
+						if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.XAxisBottomArea)
 						{
 							this.Chart.XAxis.MajorTick = (double)chartSettingViewModel.TickSettingMajor;
 						}
-						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YaxisLeft)
+						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YAxisLeftArea)
 						{
 							this.Chart.YAxisLeft.MajorTick = (double)chartSettingViewModel.TickSettingMajor;
 						}
-						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YaxisRight)
+						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YAxisRightArea)
 						{
 							this.Chart.YAxisRight.MajorTick = (double)chartSettingViewModel.TickSettingMajor;
 						}
@@ -862,15 +862,15 @@ namespace Zenlelio.Micro.Processing.Controls
 					{
 						// Same axis choice as for the major tick. It sets the minor tick without
 						// the cast to double.
-						if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.Xaxis || chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.XaxisCaption)
+						if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.XAxisBottomArea)
 						{
 							this.Chart.XAxis.MinorTick = chartSettingViewModel.TickSettingMinimum;
 						}
-						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YaxisLeft)
+						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YAxisLeftArea)
 						{
 							this.Chart.YAxisLeft.MinorTick = chartSettingViewModel.TickSettingMinimum;
 						}
-						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YaxisRight)
+						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YAxisRightArea)
 						{
 							this.Chart.YAxisRight.MinorTick = chartSettingViewModel.TickSettingMinimum;
 						}
@@ -940,7 +940,7 @@ namespace Zenlelio.Micro.Processing.Controls
 		{
 			// The "as" cast leaves Chart null when the factory returns a different type. In that
 			// case the whole setup below is skipped.
-			this.Chart = ChartsData.ChartFactory.CreateChart(ChartsData.ChartType.PhysioChart) as ChartsData.PhysiologyChart;
+			this.Chart = ChartsData.ChartFactory.CreateChart(ChartsData.ChartType.PhysiologyLine) as ChartsData.PhysiologyChart;
 			if (this.Chart == null)
 			{
 				return;
@@ -991,7 +991,7 @@ namespace Zenlelio.Micro.Processing.Controls
 
 			this.Chart.XAxisValueFrom = "Id";
 			this.Chart.XAxis.CategoryType = ChartsData.ChartAxisCategoryType.DateTime;
-			this.Chart.XAxis.DateTimeType = ChartsData.ChartDateTimeType.MinuteSecond;
+			this.Chart.XAxis.DateTimeType = ChartsData.ChartDateTimeType.OnlyTime;
 			this.Chart.XAxis.PropertyChanged += this.XAxis_PropertyChanged;
 			
 			//// Y axis-left properties.
@@ -1397,7 +1397,7 @@ namespace Zenlelio.Micro.Processing.Controls
 			}
 			if (e.Command == Application.ExtendedCommands.PhysiologyChartDeleteSeriesAndROI)
             {
-                if (Chart.SelectedSensitiveArea == ChartsData.ChartSensitiveArea.PlottingAreaSelectedItem)
+                if (Chart.SelectedSensitiveArea == ChartsData.ChartSensitiveArea.SeriesArea)
                 {
                     e.CanExecute = true;
                 }

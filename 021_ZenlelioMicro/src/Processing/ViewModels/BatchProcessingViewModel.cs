@@ -586,9 +586,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // The filters are added in this order: grouped types, single types, the all-supported
             // entry (its index is returned), and a localized "All Files" entry last. The dialog
             // preselects the entry just after the returned index.
-            FileTypeInfoPool.AddGroupedCommonFileFilters(dialogFilterCollection, FileTypeUsage.Read);
-            FileTypeInfoPool.AddCommonFileFilters(dialogFilterCollection, FileTypeUsage.Read);
-            int index = FileTypeInfoPool.AddAllSupportedCommonFileFilters(dialogFilterCollection, FileTypeUsage.Read);
+            FileTypeInfoPool.AddGroupedCommonFileFilters(dialogFilterCollection, FileTypeUsage.Load);
+            FileTypeInfoPool.AddCommonFileFilters(dialogFilterCollection, FileTypeUsage.Load);
+            int index = FileTypeInfoPool.AddAllSupportedCommonFileFilters(dialogFilterCollection, FileTypeUsage.Load);
             dialogFilterCollection.Add(new CommonFileDialogFilter(Localizer.Instance.GetString("ImageProcessing_DlgAddFilesFilterExpr", "All Files"), "*"));
 
             openFileDialog.Filter = dialogFilterCollection.ToString();
@@ -811,13 +811,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         /// <summary>
         /// Loads the item's input and function parameters into `function`. The consistency check
-        /// runs only while the item's state is still `Unknown`. Any state other than `Ok` marks the
+        /// runs only while the item's state is still `Undefined`. Any state other than `Ok` marks the
         /// item `Failed` and returns false, so the caller skips it.
         /// </summary>
         private static bool PrepareForExecution(FunctionBase function, IBatchProcessingItem item)
         {
             SetFunctionFromItem(function, item);
-            if (item.InfoSet.ConsistencyState == BatchProcessingParameterConsistencyState.Unknown)
+            if (item.InfoSet.ConsistencyState == BatchProcessingParameterConsistencyState.Undefined)
             {
                 item.InfoSet.ConsistencyInfo = ((IBatchableFunction)function).CheckConsistency();
             }
@@ -844,7 +844,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 return;
 
             item.InfoSet.State = BatchProcessingResult.Undefined;
-            currentFunction.SetInputImages(new IImage[] { item.Input });
+            currentFunction.SetInputImages(new IImage[] { (IImage)item.Input });
             ((IXPersistable)batchableFunction).LoadFromXml(item.FnParamStorage);
             // The context is assigned again after the parameters are loaded, so execution uses
             // this item's context whatever `LoadFromXml` may have set.
@@ -869,7 +869,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // before `Execute`.
             GeneralizedFunction generalizedFunction = new GeneralizedFunctionBuilder(currentFunction).WithLockedDocuments().WithLicenseCheck().GetFunction();
             generalizedFunction.Execute();
-            if (currentFunction.CompletionStatus == CompletionStatus.Completed)
+            if (currentFunction.CompletionStatus == CompletionStatus.Normal)
             {
                 // Only the first modified image is saved, because the loop ends with `break` after
                 // one pass.
@@ -1181,7 +1181,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             if (item != null && ifun != null)
             {
-                 ifun.SetInputImages(new IImage[] { item.Input });
+                 ifun.SetInputImages(new IImage[] { (IImage)item.Input });
                  ((IXPersistable)ifun).LoadFromXml(item.FnParamStorage);
             }
         }

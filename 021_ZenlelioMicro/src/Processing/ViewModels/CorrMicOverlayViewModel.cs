@@ -45,9 +45,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                 // Captured before InputViewModel is replaced, since afterwards it lists the align
                 // inputs.
-                var overlayInputs = this.InputViewModel.Inputs.ToArray();
+                var overlayInputs = ((FunctionInputViewModel)this.InputViewModel).Inputs.ToArray();
 				this.InputViewModel = this.alignViewModel.InputViewModel;
-                var alignInputs = this.InputViewModel.Inputs.ToArray();
+                var alignInputs = ((FunctionInputViewModel)this.InputViewModel).Inputs.ToArray();
                 for (int i = 0; i < alignInputs.Length; ++i)
                 {
                     // A per-iteration copy, so each handler forwards its own index.
@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 		}
 
 		public CorrMicOverlayViewModel()
-			: this(new Proxy.Overlay())
+			: this(new Overlay())
 		{
 		}
 

@@ -544,7 +544,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         private void UpdateChartsFromXmlFile(MeasurementChartViewModel chartViewModel)
         {
-            TimingSection timingSection = new TimingSection(this, TimingDetail.Detail, "UpdateChart");
+            TimingSection timingSection = new TimingSection(this, TimingLevel.Details, "UpdateChart");
 
             // Clearing first means every rebuild starts empty, so values never pile up across
             // rebuilds.
@@ -752,7 +752,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         private void CreateMeasurements()
         {
-            TimingSection timingSection = new TimingSection(this, TimingDetail.Minimum, "CreateMeasurements");
+            TimingSection timingSection = new TimingSection(this, TimingLevel.Minimum, "CreateMeasurements");
 
             //first init, then update
             channelRoisMeasurementsStorage.ChannelRoisMeasurements.Clear();
@@ -813,7 +813,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         private void UpdateChart(MeasurementChartViewModel chartViewModel)
         {
-            TimingSection timingSection = new TimingSection(this, TimingDetail.Detail, "UpdateChart");
+            TimingSection timingSection = new TimingSection(this, TimingLevel.Details, "UpdateChart");
 
             if (chartViewModel.ChartData.DataSeriesCollection != null)
             {

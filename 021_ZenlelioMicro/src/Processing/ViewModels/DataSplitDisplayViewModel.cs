@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 if (displayTimeRange == null)
                 {
-                    displayTimeRange = new ImageDimensionRange(ImageDimension.TimePoint, 0, 20);
+                    displayTimeRange = new ImageDimensionRange(ImageDimension.T, 0, 20);
                 }
 
                 return displayTimeRange;
@@ -700,7 +700,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         public void UpdateDisplayData(DataUpdateMode dataUpdateMode, ImageDimensionRange channelRange, ImageDimensionRange timeRange)
         {
-            if (channelRange == null || channelRange.Dimension != ImageDimension.C || timeRange == null || timeRange.Dimension != ImageDimension.TimePoint)
+            if (channelRange == null || channelRange.Dimension != ImageDimension.C || timeRange == null || timeRange.Dimension != ImageDimension.T)
             {
                 return;
             }
@@ -1095,10 +1095,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 if (chartViewModel != this.RatioChartViewModel)
                 {
-                chartViewModel.ChartData.ClearAll();
+                chartViewModel.ChartData.DataSeriesCollection.Clear();
             }
             }
-            this.TimeLineViewModel.CompositeChartViewModel.ChartData.ClearAll();
+            this.TimeLineViewModel.CompositeChartViewModel.ChartData.DataSeriesCollection.Clear();
 
             //Xceed Datagrid will crash without this - we need to initialize the table so that later we don't call the distrbuted part of datagrid from UI thread (in the else case this is a BeginInvoke from distributed thread)
             foreach (var physiologyTableViewModel in TableViewModels)
@@ -1834,7 +1834,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             if (e.PropertyName == "RecalculateRatio")
             {
-                var timeRange = new ImageDimensionRange(ImageDimension.TimePoint, ImageData.Bounds.StartT, ImageData.Bounds.SizeT);
+                var timeRange = new ImageDimensionRange(ImageDimension.T, ImageData.Bounds.StartT, ImageData.Bounds.SizeT);
                 RecalculateRatio(timeRange);
 
                 if (RatioChartViewModel == null)

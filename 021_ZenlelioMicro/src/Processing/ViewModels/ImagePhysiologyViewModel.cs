@@ -639,7 +639,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 														}
 														catch (Exception exception)
 														{
-															Controls.ExtendedMessageBox.Show(exception.Message);
+															Zenlelio.Micro.Controls.ExtendedMessageBox.Show(exception.Message);
 														}
 													}
 												}
@@ -1036,9 +1036,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
 				GraphicLayer graphicLayer = includedImageDocument.Metadata.Layers.FindFirstLayer(PhysiologyHelper.MeasureLayerUsage);
 				if (graphicLayer != null)
 				{
-					// AllFlags is set for the duration of the creation; completion sets
-					// LeftMouseMoveable.
-					graphicLayer.LayerFlags = GraphicLayerFlags.AllFlags;
+					// The elements are locked for the duration of the creation; completion unlocks
+					// them.
+					graphicLayer.LayerFlags = GraphicLayerFlags.Visible | GraphicLayerFlags.ElementsNoAction;
 				}
 			}
 
@@ -1061,7 +1061,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 				GraphicLayer graphicLayer = includedImageDocument.Metadata.Layers.FindFirstLayer(PhysiologyHelper.MeasureLayerUsage);
 				if (graphicLayer != null)
 				{
-					graphicLayer.LayerFlags = GraphicLayerFlags.LeftMouseMoveable;
+					graphicLayer.LayerFlags = GraphicLayerFlags.Visible;
 				}
 			}
 
@@ -1209,27 +1209,27 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			// Set save application settings to to default when TimeLineView is not activated
 			if (!this.DataSplitDisplayViewModel.IsTimeLineViewVisible)
 			{
-				// With the timeline hidden, the last X axis scaling type is reset to Manual before
+				// With the timeline hidden, the last X axis scaling type is reset to Fixed before
 				// the stored scaling is applied.
-				this.DataSplitDisplayViewModel.ChartSettingsViewModel.LastXAxisScalingType = AxisScalingType.Manual;
+				this.DataSplitDisplayViewModel.ChartSettingsViewModel.LastXAxisScalingType = AxisScalingType.Fixed;
 			}
 			this.DataSplitDisplayViewModel.IsRatioViewVisible = clonedApplianceMetadata.ViewMode.ShowRatioView;
 			this.DataSplitDisplayViewModel.IsMarkerSwitchVisible = clonedApplianceMetadata.ViewMode.ShowMarkerSwitch;
 
 			// X axis scaling type
-			this.DataSplitDisplayViewModel.ChartSettingsViewModel.XAxisScalingType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisScalingType, AxisScalingType.Automatic);
+			this.DataSplitDisplayViewModel.ChartSettingsViewModel.XAxisScalingType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisScalingType, AxisScalingType.Auto);
 
 			// Y axis scaling type
-			this.DataSplitDisplayViewModel.ChartSettingsViewModel.YAxisLeftScalingType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.YAxisScalingType, AxisScalingType.Automatic);
+			this.DataSplitDisplayViewModel.ChartSettingsViewModel.YAxisLeftScalingType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.YAxisScalingType, AxisScalingType.Auto);
 
 			//  X axis scaling unit
-			this.DataSplitDisplayViewModel.ChartSettingsViewModel.XAxisUnit = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisUnit, TimeUnit.S);
+			this.DataSplitDisplayViewModel.ChartSettingsViewModel.XAxisUnit = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisUnit, TimeUnit.s);
 
 			// X axis scaling unit item
 			MetadataListItem item = new MetadataListItem();
 			// The unit item is built from the stored unit text; unknown text falls back to seconds
 			// as the item's value while the text keeps the stored string.
-			var xAxisUnitType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisUnit, TimeUnit.S);
+			var xAxisUnitType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisUnit, TimeUnit.s);
 			item.Text = clonedApplianceMetadata.ChartSettings.XAxisUnit;
 			item.Value = xAxisUnitType;
 			this.DataSplitDisplayViewModel.ChartSettingsViewModel.XAxisUnitItem = item;
@@ -1245,14 +1245,14 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			this.DataSplitDisplayViewModel.ChartSettingsViewModel.MaxYAxisMinValue = clonedApplianceMetadata.ChartSettings.MaxYAxisMinValue;
 
 			// Tick settings
-			this.DataSplitDisplayViewModel.ChartSettingsViewModel.TickSettingType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.TickSettingType, TickSettingType.Major);
+			this.DataSplitDisplayViewModel.ChartSettingsViewModel.TickSettingType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.TickSettingType, TickSettingType.Auto);
 			// Each enum setting is parsed with PropertyConverter.GetEnumFromString, so unknown or
 			// missing text falls back to the named default instead of throwing.
 			this.DataSplitDisplayViewModel.ChartSettingsViewModel.TickSettingMinimum = clonedApplianceMetadata.ChartSettings.TickSettingMinimum;
 			this.DataSplitDisplayViewModel.ChartSettingsViewModel.TickSettingMajor = clonedApplianceMetadata.ChartSettings.TickSettingMajor;
 			
-			this.DataSplitDisplayViewModel.ChartSettingsViewModel.XAxisUnitType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisUnitType, AxisUnitType.Index);
-			this.DataSplitDisplayViewModel.ChartSettingsViewModel.XAxisUnit = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisUnit, TimeUnit.S);
+			this.DataSplitDisplayViewModel.ChartSettingsViewModel.XAxisUnitType = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisUnitType, AxisUnitType.Auto);
+			this.DataSplitDisplayViewModel.ChartSettingsViewModel.XAxisUnit = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.ChartSettings.XAxisUnit, TimeUnit.s);
 			
 			// Measurement settings
 			this.PhysiologyMeasurementViewModel.BackgroundCorrectionMode = PropertyConverter.GetEnumFromString(clonedApplianceMetadata.MeasurementSettings.CorrectionMode, PhysiologyCorrectionMode.BackgroundImageDotConstantValue);

@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// Copy of the active viewer's operation mode, pushed to every other viewer by
         /// SetCurrentOperationMode.
         /// </summary>
-        private ViewOperationModes currentViewOperationMode = ViewOperationModes.ActiveLayer;
+        private ViewOperationModes currentViewOperationMode = ViewOperationModes.Select;
 
         private int channelCount;
         private bool isSynchronized = true;
@@ -760,7 +760,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 imageChannelViewer.DisplaySetting.MergeChannels = false;
                 imageChannelViewer.Overlay.StrokeZoomWithImage = false; // Wichtig!
                 imageChannelViewer.Overlay.IsAutoColor = true;
-                imageChannelViewer.Overlay.LayersSource = GraphicLayersSource.Metadata;
+                imageChannelViewer.Overlay.LayersSource = GraphicLayersSource.ImageSubsetMetadata | GraphicLayersSource.DocumentMetadata;
 
                 SetVisibleGraphicLayers(imageChannelViewer.Overlay);
 
@@ -772,7 +772,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             mergedImageViewer.DisplaySetting.MergeChannels = true;
             mergedImageViewer.Overlay.StrokeZoomWithImage = false; // Wichtig!
             mergedImageViewer.Overlay.IsAutoColor = true;
-            mergedImageViewer.Overlay.LayersSource = GraphicLayersSource.Metadata;
+            mergedImageViewer.Overlay.LayersSource = GraphicLayersSource.ImageSubsetMetadata | GraphicLayersSource.DocumentMetadata;
             SetVisibleGraphicLayers(mergedImageViewer.Overlay);
             Image2dViewModels.Add(mergedImageViewer);
 
@@ -812,8 +812,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
             (ratioImageViewer.Data as ImageDocument).Metadata.Layers = ImageData.Metadata.Layers;
             ratioImageViewer.Overlay.StrokeZoomWithImage = false; // Wichtig!
             ratioImageViewer.Overlay.IsAutoColor = true;
-            ratioImageViewer.Overlay.LayersSource = GraphicLayersSource.Metadata;
-            ratioImageViewer.DisplaySetting.ColorSetup.Mode = QuickColorSetupMode.MbMedium;
+            ratioImageViewer.Overlay.LayersSource = GraphicLayersSource.ImageSubsetMetadata | GraphicLayersSource.DocumentMetadata;
+            ratioImageViewer.DisplaySetting.ColorSetup.Mode = QuickColorSetupMode.Palette;
             SetVisibleGraphicLayers(ratioImageViewer.Overlay);
 
             ResetRatioImageDisplaySetting(RatioSetup);
@@ -844,9 +844,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // measurement, background and ruler layers are listed.
                 overlay.DisabledLayerUsages.Clear();
                 overlay.ExclusiveLayerUsages = new List<string>();
-                overlay.ExclusiveLayerUsages.Add(GraphicLayerUsage.Measurement.ToString());
+                overlay.ExclusiveLayerUsages.Add(GraphicLayerUsage.Measure.ToString());
                 overlay.ExclusiveLayerUsages.Add(GraphicLayerUsage.Background.ToString());
-                overlay.ExclusiveLayerUsages.Add(GraphicLayerUsage.Ruler.ToString());
+                overlay.ExclusiveLayerUsages.Add(GraphicLayerUsage.Annotation.ToString());
             }
         }
 
@@ -1123,7 +1123,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 // Enabled gives the background layer drawing mode, so users can add ROIs. Disabled
                 // leaves only moving of existing elements.
-                backgroundRoiLayer.LayerFlags = enabled ? GraphicLayerFlags.UserDrawingMode : GraphicLayerFlags.UserCanMoveElements;
+                backgroundRoiLayer.LayerFlags = enabled ? GraphicLayerFlags.Visible : GraphicLayerFlags.Visible | GraphicLayerFlags.ElementsNoCreate;
             }
         }
 
@@ -1416,7 +1416,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // layer keep their current active layer.
             foreach (Image2dViewModel imageViewer in Image2dViewModels)
             {
-                GraphicLayer measurementLayer = imageViewer.Overlay.Layers.FindFirstLayer(GraphicLayerUsage.Measurement.ToString());
+                GraphicLayer measurementLayer = imageViewer.Overlay.Layers.FindFirstLayer(GraphicLayerUsage.Measure.ToString());
                 if (measurementLayer != null)
                 {
                     imageViewer.Overlay.ActiveLayer = measurementLayer;
@@ -1569,7 +1569,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         if (backgroundRoiLayer.Elements.Contains(element))
                         {
                             element.DoesModificationAffectDocumentSaving = false;
-                            element.FillStyle = FillStyle.ForeDiagonalHatched;
+                            element.FillStyle = FillStyle.DownwardsDiagonal;
                             element.Fill = element.Stroke;
                             countAdd++;
                         }
@@ -1611,19 +1611,19 @@ namespace Zenlelio.Micro.Processing.ViewModels
             switch (e.PropertyName)
             {
                 case "PaletteName":
-                    ratioImageViewer.DisplaySetting.ColorSetup.Mode = QuickColorSetupMode.MbMedium;
+                    ratioImageViewer.DisplaySetting.ColorSetup.Mode = QuickColorSetupMode.Palette;
                     ResetRatioImageDisplaySetting(currentRatioSetup);
                     break;
                 case "SelectedColorMode":
-                    // Reference colors switch the color setup to Custom1 and range indicator
-                    // switches it to MbMedium. Any other mode leaves the color setup unchanged.
-                    if (currentRatioSetup.SelectedColorMode == ChannelColorModes.UseReferenceColors)
+                    // A user palette switches the color setup to Custom and range indicator
+                    // switches it to Palette. Any other mode leaves the color setup unchanged.
+                    if (currentRatioSetup.SelectedColorMode == ChannelColorModes.UserPalette)
                     {
-                        ratioImageViewer.DisplaySetting.ColorSetup.Mode = QuickColorSetupMode.Custom1;
+                        ratioImageViewer.DisplaySetting.ColorSetup.Mode = QuickColorSetupMode.Custom;
                     }
                     else if (currentRatioSetup.SelectedColorMode == ChannelColorModes.RangeIndicator)
                     {
-                        ratioImageViewer.DisplaySetting.ColorSetup.Mode = QuickColorSetupMode.MbMedium;
+                        ratioImageViewer.DisplaySetting.ColorSetup.Mode = QuickColorSetupMode.Palette;
                     }
 
                     break;

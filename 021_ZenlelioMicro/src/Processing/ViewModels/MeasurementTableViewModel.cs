@@ -398,7 +398,7 @@ namespace Zenlelio.Micro.Processing.ViewModels {
             }
 
             DataTableConfigView.LockEventHandling(true);
-            DataTableConfigView.Columns[TIME_COLUMN_NAME].ColumnUnit = LocalizerExtensions.ToLocalizedString(
+            DataTableConfigView.Columns[TIME_COLUMN_NAME].ColumnUnit = EnumExtensions.ToLocalizedString(
                 measurementDataProvider.XAxisUnit);
             int rowCount = DataTableConfigView.Rows.Count;
             int columnId = DataTableConfigView.Columns.IndexOf(

@@ -109,7 +109,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
           movieVideoInfo.Width = 360;
           movieVideoInfo.Height = 288;
         }
-        movieVideoInfo.AspectRatio = MovieAspectRatio.kSquarePixels;
+        movieVideoInfo.AspectRatio = MovieAspectRatio.SquarePixels;
         movieVideoInfo.FrameDuration = 18000;
 
         isOriginalSize = true;
@@ -228,9 +228,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
       {
         switch (aspectRatio)
         {
-          case MovieAspectRatio.kFourToThree: return "4 : 3";
-          case MovieAspectRatio.kSixteenToNine: return "16 : 9";
-          case MovieAspectRatio.kSquarePixels: return "square pixels";
+          case MovieAspectRatio.FourByThree: return "4 : 3";
+          case MovieAspectRatio.SixteenByNine: return "16 : 9";
+          case MovieAspectRatio.SquarePixels: return "square pixels";
           default: return aspectRatio.ToString();
         }
       }
@@ -255,13 +255,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
           switch (resizeMode)
           {
-            case MovieResizeMode.kUniformResizing:
+            case MovieResizeMode.FitAll:
               return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_ResizeModeFitAll", "FitAll (Uniform)");
-            case MovieResizeMode.kUniformToFillResizing:
+            case MovieResizeMode.FitAndCrop:
               return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_ResizeModeFitAndCrop", "Fit and Crop (UniformToFil)");
-            case MovieResizeMode.kFillResizing:
+            case MovieResizeMode.FitAndStretch:
               return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_ResizeModeFitAndStretch", "Fit and Stretch (Fill)");
-            case MovieResizeMode.kNoResizing:
+            case MovieResizeMode.Crop:
               return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_ResizeModeCrop", "Crop (None)");
           }
           return resizeMode.ToString();
@@ -275,13 +275,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
           switch (resizeMode)
           {
-            case MovieResizeMode.kUniformResizing:
+            case MovieResizeMode.FitAll:
               return new Zenlelio.Micro.Resources.Icons.ProcessingFitAll();
-            case MovieResizeMode.kUniformToFillResizing:
+            case MovieResizeMode.FitAndCrop:
               return new Zenlelio.Micro.Resources.Icons.ProcessingFitAndCrop();
-            case MovieResizeMode.kFillResizing:
+            case MovieResizeMode.FitAndStretch:
               return new Zenlelio.Micro.Resources.Icons.ProcessingFitAndStretch();
-            case MovieResizeMode.kNoResizing:
+            case MovieResizeMode.Crop:
               return new Zenlelio.Micro.Resources.Icons.ProcessingCrop();
           }
           return null;
@@ -296,13 +296,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
           // semicolon.
           switch (resizeMode)
           {
-            case MovieResizeMode.kUniformResizing:
+            case MovieResizeMode.FitAll:
               return "Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.ProcessingFitAll";
-            case MovieResizeMode.kUniformToFillResizing:
+            case MovieResizeMode.FitAndCrop:
               return "Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.ProcessingFitAndCrop";
-            case MovieResizeMode.kFillResizing:
+            case MovieResizeMode.FitAndStretch:
               return "Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.ProcessingFitAndStretch";
-            case MovieResizeMode.kNoResizing:
+            case MovieResizeMode.Crop:
               return "Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.ProcessingCrop";
           }
           return string.Empty;
@@ -326,9 +326,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
       {
         switch (frameDurationMode)
         {
-          case SourceFrameDurationMode.kUserDefined: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SrcFrameDurFixedDuration", "Fixed duration");
-          case SourceFrameDurationMode.kOneToOne: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SrcFrameDurOneToOne", "1 frame per image");
-          case SourceFrameDurationMode.kAcquisition: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SrcFrameDurAcqTime", "Acquisition time");
+          case SourceFrameDurationMode.FixedDuration: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SrcFrameDurFixedDuration", "Fixed duration");
+          case SourceFrameDurationMode.OneToOne: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SrcFrameDurOneToOne", "1 frame per image");
+          case SourceFrameDurationMode.UseAcquisitionTime: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SrcFrameDurAcqTime", "Acquisition time");
           default: return frameDurationMode.ToString();
         }
       }
@@ -354,9 +354,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
         switch (imgDim)
         {
           case ImageDimension.C: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimC", "Channels");
-          case ImageDimension.Focal: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimZ", "Z-Stack");
+          case ImageDimension.Z: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimZ", "Z-Stack");
           case ImageDimension.T: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimT", "Timelapse");
-          case ImageDimension.Scene: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimS", "Positions");
+          case ImageDimension.S: return Zenlelio.Micro.Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimS", "Positions");
           default: return imgDim.ToString();
         }
       }
@@ -417,7 +417,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
     private static int DimToSortOrder(DimensionOrderElement element)
     {
       ImageDimension dim = element.ImageDimension;
-      if (dim == ImageDimension.Scene)
+      if (dim == ImageDimension.S)
       {
         return 1;
       }
@@ -447,9 +447,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
       #region fill movie aspect ratio
       movieAspectRatio = new Dictionary<MovieAspectRatio, MovieAspectRatioInfoWrap>();
-      movieAspectRatio.Add(MovieAspectRatio.kFourToThree, new MovieAspectRatioInfoWrap(MovieAspectRatio.kFourToThree));
-      movieAspectRatio.Add(MovieAspectRatio.kSixteenToNine, new MovieAspectRatioInfoWrap(MovieAspectRatio.kSixteenToNine));
-      movieAspectRatio.Add(MovieAspectRatio.kSquarePixels, new MovieAspectRatioInfoWrap(MovieAspectRatio.kSquarePixels));
+      movieAspectRatio.Add(MovieAspectRatio.FourByThree, new MovieAspectRatioInfoWrap(MovieAspectRatio.FourByThree));
+      movieAspectRatio.Add(MovieAspectRatio.SixteenByNine, new MovieAspectRatioInfoWrap(MovieAspectRatio.SixteenByNine));
+      movieAspectRatio.Add(MovieAspectRatio.SquarePixels, new MovieAspectRatioInfoWrap(MovieAspectRatio.SquarePixels));
       #endregion
 
       dimensionOrder = new System.Collections.ObjectModel.ObservableCollection<DimensionOrderElement>();
@@ -473,14 +473,14 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
       // Only user-defined duration and one frame per image are offered as source timing modes.
       timePerFrameModes = new Dictionary<SourceFrameDurationMode, SourceFrameDurationModeWrap>(3);
-      timePerFrameModes.Add(SourceFrameDurationMode.kUserDefined, new SourceFrameDurationModeWrap(SourceFrameDurationMode.kUserDefined));
-      timePerFrameModes.Add(SourceFrameDurationMode.kOneToOne, new SourceFrameDurationModeWrap(SourceFrameDurationMode.kOneToOne));
+      timePerFrameModes.Add(SourceFrameDurationMode.FixedDuration, new SourceFrameDurationModeWrap(SourceFrameDurationMode.FixedDuration));
+      timePerFrameModes.Add(SourceFrameDurationMode.OneToOne, new SourceFrameDurationModeWrap(SourceFrameDurationMode.OneToOne));
 
       resizeModes = new Dictionary<MovieResizeMode, MovieResizeModeWrap>(4);
-      resizeModes.Add(MovieResizeMode.kUniformResizing, new MovieResizeModeWrap(MovieResizeMode.kUniformResizing));
-      resizeModes.Add(MovieResizeMode.kUniformToFillResizing, new MovieResizeModeWrap(MovieResizeMode.kUniformToFillResizing));
-      resizeModes.Add(MovieResizeMode.kFillResizing, new MovieResizeModeWrap(MovieResizeMode.kFillResizing));
-      resizeModes.Add(MovieResizeMode.kNoResizing, new MovieResizeModeWrap(MovieResizeMode.kNoResizing));
+      resizeModes.Add(MovieResizeMode.FitAll, new MovieResizeModeWrap(MovieResizeMode.FitAll));
+      resizeModes.Add(MovieResizeMode.FitAndCrop, new MovieResizeModeWrap(MovieResizeMode.FitAndCrop));
+      resizeModes.Add(MovieResizeMode.FitAndStretch, new MovieResizeModeWrap(MovieResizeMode.FitAndStretch));
+      resizeModes.Add(MovieResizeMode.Crop, new MovieResizeModeWrap(MovieResizeMode.Crop));
    
     }
 
@@ -808,7 +808,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
     {
       get
       {
-        if (TimePerFrameMode == SourceFrameDurationMode.kUserDefined)
+        if (TimePerFrameMode == SourceFrameDurationMode.FixedDuration)
         {
           return true;
         }
@@ -1389,11 +1389,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
       {
         if (cur.IsOriginalSizeVideoFormat)
         {
-          MovieExportSettings.VideoFormatDeterminationMode = VideoFormatDeterminationMode.kUseOriginalVideoSize;
+          MovieExportSettings.VideoFormatDeterminationMode = VideoFormatDeterminationMode.DetermineFromImageDocument;
         }
         else
         {
-          MovieExportSettings.VideoFormatDeterminationMode = VideoFormatDeterminationMode.kUseVideoFormatSettings;
+          MovieExportSettings.VideoFormatDeterminationMode = VideoFormatDeterminationMode.UseGivenParameters;
         }
       }
     }
@@ -1443,7 +1443,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
       MultichannelMode_MergedChannelsImage = true;
       MultichannelMode_IndividualChannelsImages = false;
       ProcessingModeBurnInAnnotationsEnabled = true;
-      SubSetSelectionMode = SubSetSelectionMode.SubSet_Regular;
+      SubSetSelectionMode = SubSetSelectionMode.All;
       Prefix = GetDefaultPrefixFromImageDoc(Image);
       MovieExportSettings msSettings = new MovieExportSettings();
       if (DestinationFolderSelectionEnabled)
@@ -1594,7 +1594,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
     /// <summary>
     /// Writes the order as semicolon-separated ImageDimension names, for example
-    /// "Scene;Time;Channel". An empty list gives an empty string.
+    /// "S;T;C". An empty list gives an empty string.
     /// </summary>
     private void UpdateExportSeqOrder()
     {

@@ -140,9 +140,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
             get
             {
                 // Enabled when no channel is selected, when the table is hidden, or when the
-                // selected channel processes all channels. So with the table shown, a selected
+                // selected channel is processed. So with the table shown, a selected
                 // channel in any other mode disables the property controls.
-                return (this.SelectedChannel == null || (this.SelectedChannel.ChannelProcessingMode == ChannelProcessingMode.AllChannels || !this.ShowChannelTable));
+                return (this.SelectedChannel == null || (this.SelectedChannel.ChannelProcessingMode == ChannelProcessingMode.ProcessChannel || !this.ShowChannelTable));
             }
         }
 
@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // When we go to "All Channels", reset all channel properties.
             imageFcn.MultiChannelParameterIndex = -1;
             imageFcn.OverruleMultiChannelParameterIndex = -1;
-            imageFcn.ChannelProcessingMode = ChannelProcessingMode.AllChannels;
+            imageFcn.ChannelProcessingMode = ChannelProcessingMode.ProcessChannel;
             this.Function.Reset();
 
             // Set all combined functions to -1 (all channels).

@@ -233,14 +233,15 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// Client-mode entry point: each time data is added to the document, the bounds of the
         /// whole document widened by the added subset are handed to a background measurement.
         /// </summary>
-        private void OnImageDocumentDataChanged(object sender, DataChangedEventArgs e)
+        private void OnImageDocumentDataChanged(object sender, EventArgs eventArgs)
         {
+            DataChangedEventArgs e = eventArgs as DataChangedEventArgs ?? new DataChangedEventArgs(DataChangeHints.All);
             if (this.isServiceUsed)
             {
                 return;
             }
 
-            if (e.Hints == DataChangeHints.DataAdded)
+            if (e.Hints.HasFlag(DataChangeHints.Bounds))
             {
                 // A sender that is not an ImageDocument gives no bounds to measure, so the event
                 // is ignored.

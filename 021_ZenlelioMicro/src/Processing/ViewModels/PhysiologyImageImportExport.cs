@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         public static string GetImportFilePath()
         {
             var dialog = new OpenFileDialog { Multiselect = false };
-            var result = dialog.ShowDialog(Application.Current.MainWindow, "DocumentPath");
+            var result = dialog.ShowDialog(System.Windows.Application.Current.MainWindow, "DocumentPath");
             if (result.HasValue && result.Value)
             {
                 return dialog.FileName;
@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // to the dialog.
             var ret = NativeMethods.GetDiskFreeSpaceEx(defaultExportPath, out free, out total, out avail);
             string documentPath = null;
-            if (ret && free > imageDocument.Size)
+            if (ret && free > (ulong)imageDocument.Size)
             {
                 documentPath =                 ApplicationInfo.Instance.IndexedNames["Image"].CreateNewFileName(suffix, string.Empty, defaultExportPath, ".czi", true);
             }
@@ -129,10 +129,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
 
             // Directory.Exists is false for an empty option value, so an unconfigured path also
-            // ends at the ImageData special folder.
+            // ends at the Images special folder.
             if (!Directory.Exists(defaultExportPath))
             {
-                defaultExportPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ImageData);
+                defaultExportPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Images);
             }
             return defaultExportPath;
         }
@@ -141,12 +141,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             var dialog = new SaveFileDialog();
             var filter = new CommonFileDialogFilterCollection();
-            FileTypeInfoPool.AddCommonFileFilters(filter, FileTypeUsage.ImageExport,
+            FileTypeInfoPool.AddCommonFileFilters(filter, FileTypeUsage.Save,
                                                   new ImageDocument());
             dialog.Filter = filter.ToString();
             dialog.FilterIndex = 0;
 
-            var result = dialog.ShowDialog(Application.Current.MainWindow, "DocumentPath");
+            var result = dialog.ShowDialog(System.Windows.Application.Current.MainWindow, "DocumentPath");
             if (result.HasValue && result.Value)
             {
                 return dialog.FileName;

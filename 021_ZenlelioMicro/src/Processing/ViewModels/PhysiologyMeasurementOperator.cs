@@ -680,7 +680,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // stores each marker twice.
             if (this.MeasurementData.EventMarkersStorage != null && this.MeasurementData.EventMarkersStorage.EventMarkers.Count > 0)
             {
-                this.OnMeasurementChanged(this, new MeasurementChangedEventArgs(MeasurementChangedAction.Update, this.MeasurementData));
+                this.OnMeasurementChanged(this, new MeasurementChangedEventArgs(MeasurementChangedAction.Update, this.MeasurementData, null, null));
             }
         }
 

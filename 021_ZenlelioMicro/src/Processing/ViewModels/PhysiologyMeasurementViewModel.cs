@@ -802,7 +802,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			// Builds seven storages, keyed by a prefix plus a measurement source. Each key is
 			// recorded in the image's custom attributes and filled from one shared storage file.
 			var section = new TimingSection(this,
-				TraceLevel.Verbose,
+				System.Diagnostics.TraceLevel.Verbose,
 				"CreateMeasurementsStorage");
 			
 			var attributeDictionary = new Dictionary<string, IXPersistable>();
@@ -1149,7 +1149,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			var openFileDialog = new Microsoft.Win32.OpenFileDialog();
 			var filterCollection = new CommonFileDialogFilterCollection();
 			FileTypeInfoPool.AddCommonFileFilters(filterCollection,
-			                                      FileTypeUsage.Open,
+			                                      FileTypeUsage.Load,
 			                                      new ImageDocument());
 			openFileDialog.Filter = filterCollection.ToString();
 			openFileDialog.FilterIndex = 0;
@@ -3011,8 +3011,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
 		{
 			if (currentRatioSetuo != null)
 			{
-				// Maps the ratio choice to a correction mode: None to NoCorrection, ROI to
-				// BackgroundImage, Value to Offset. The setter refreshes the display only when the
+				// Maps the ratio choice to a correction mode: None to NoCorrection, Roi to
+				// BackgroundImage, ConstantIntegerValue to Offset. The setter refreshes the display only when the
 				// mode actually changes.
 				switch (currentRatioSetuo.SelectedBackgroundCorrection)
 				{
@@ -3021,11 +3021,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
 							PhysiologyCorrectionMode.NoCorrection;
 						break;
 
-					case RatioSetup.RatioBackgroundCorrection.ROI:
+					case RatioSetup.RatioBackgroundCorrection.Roi:
 						BackgroundCorrectionMode = PhysiologyCorrectionMode.BackgroundImage;
 						break;
 
-					case RatioSetup.RatioBackgroundCorrection.Value:
+					case RatioSetup.RatioBackgroundCorrection.ConstantIntegerValue:
 						BackgroundCorrectionMode = PhysiologyCorrectionMode.Offset;
 						break;
 				}

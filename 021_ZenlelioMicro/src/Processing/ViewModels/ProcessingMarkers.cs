@@ -68,12 +68,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
 					{
 						IsTextScalable = false,
 						StrokeZoomWithImage = false,
-						IsNameVisible = false,
+						IsDisplayIdVisible = false,
 						Name = shapeName,
-						CustomText = shapeName,
 						DataSource = null,
 						DoesModificationAffectDocumentSaving = false
 					};
+					marker.TextCollection.Add(new GraphicElementText("CustomText", marker, shapeName));
 					markers.Add(marker);
 					marker.IsMeasurementVisible = false;
 					marker.CanMeasureEnable = false;
@@ -172,8 +172,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
 				// ReSharper disable once UseObjectOrCollectionInitializer
 				markerLayer = new GraphicLayer(MarkerLayerName)
 				{
-					Usage = GraphicLayerUsage.Scene.ToString(),
-					LayerFlags = GraphicLayerFlags.Enabled | GraphicLayerFlags.RefreshWithScene
+					Usage = GraphicLayerUsage.Annotation.ToString(),
+					LayerFlags = GraphicLayerFlags.Visible
 				};
 				graphicLayerCollection.Add(markerLayer);
 			}

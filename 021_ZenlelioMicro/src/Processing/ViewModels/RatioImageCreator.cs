@@ -233,15 +233,16 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
         }
 
-        private void OnImageDocumentDataChanged(object sender, DataChangedEventArgs e)
+        private void OnImageDocumentDataChanged(object sender, EventArgs eventArgs)
         {
+            DataChangedEventArgs e = eventArgs as DataChangedEventArgs ?? new DataChangedEventArgs(DataChangeHints.All);
             var imageDocument = sender as ImageDocument;
             if (imageDocument == null)
             {
                 return;
             }
             // getting notification about new images
-            if (e.Hints.HasFlag(DataChangeHints.Add))
+            if (e.Hints.HasFlag(DataChangeHints.Bounds))
             {
                 // The interval is clamped to 1 or 2, so at most every second new image triggers a
                 // ratio update.
@@ -287,7 +288,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             var timingSection = new TimingSection(this, 4, "CopyLastSubblocks");
             // copies the image data of the last subblocks into the new ones
-            imageAccessor.CopyFrom(imageAccessorLast);
+            imageAccessor.CopyPixelsFromOtherAccessor(imageAccessorLast);
             NotifyRatioImageDataChanged(timeIndex);
             timingSection.Stop();
         }
@@ -541,7 +542,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             bounds.StartT = timeIndex;
             try
             {
-                RatioImage.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Add | DataChangeHints.Update, bounds));
+                RatioImage.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Bounds | DataChangeHints.Pixels, bounds));
             }
             catch
             { }
@@ -699,7 +700,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             bounds.StartC = channelId;
             bounds.SizeC = 1;
 
-            var inputImageAccessorAverage = new ImageAccessor(imageDocument, bounds);
+            var inputImageAccessorAverage = imageDocument.CreateAccessor(bounds);
 
             var boundsOutput = (SubsetBounds)bounds.Clone();
             // The result is held in a new one-frame temporary document at T 0, kept apart from the

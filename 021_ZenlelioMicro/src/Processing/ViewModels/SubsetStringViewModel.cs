@@ -646,17 +646,17 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                 // channel subset
                 string dimensionPartString = null;
-                // Only Fixed and Range add a channel part; All and Current leave channels out of
+                // Only MultipleRanges and Range add a channel part; All and Single leave channels out of
                 // the text.
                 switch (this.ModeC)
                 {
-                    case DimensionSelectionMode.Fixed:
+                    case DimensionSelectionMode.MultipleRanges:
                     case DimensionSelectionMode.Range:
                         dimensionPartString = this.CreateChannelString();
                         break;
 
                     case DimensionSelectionMode.All:
-                    case DimensionSelectionMode.Current:
+                    case DimensionSelectionMode.Single:
                         break;
                 }
                 if (dimensionPartString != null)
@@ -665,7 +665,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     resultSubsetString.AppendFormat("C({0})", dimensionPartString);
                 }
 
-                // Example: a Range view from 2 to 5 with interval 2 enabled, followed by a Current
+                // Example: a Range view from 2 to 5 with interval 2 enabled, followed by a Single
                 // view at 4, adds name(2-5:2)|name(4), where name is the dimension's name as
                 // formatted by AppendFormat.
                 foreach (ExtendedImageDimensionView item in this.ImageDimensionCollection)
@@ -678,13 +678,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     {
                         switch (item.Mode)
                         {
-                            case DimensionSelectionMode.Current:
+                            case DimensionSelectionMode.Single:
                                 dimensionPartString = string.Format(CultureInfo.CurrentCulture, "{0}", item.Current);
                                 break;
                             case DimensionSelectionMode.Range:
                                 dimensionPartString = string.Format(CultureInfo.CurrentCulture, "{0}-{1}", item.SelectionStart, item.SelectionEnd);
                                 break;
-                            case DimensionSelectionMode.Fixed:
+                            case DimensionSelectionMode.MultipleRanges:
                                 dimensionPartString = item.MultipleRangeString;
                                 break;
                             case DimensionSelectionMode.All:
@@ -699,7 +699,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         }
 
                         // The step is written only for Range mode with the interval switched on
-                        // and greater than 1; Current and Fixed parts never carry one.
+                        // and greater than 1; Single and MultipleRanges parts never carry one.
                         if ((item.Mode == DimensionSelectionMode.Range) && item.IsIntervalEnabled && item.Interval > 1)
                         {
                             resultSubsetString.AppendFormat(CultureInfo.InvariantCulture, "{0}({1}:{2})", item.Dimension, dimensionPartString, item.Interval);
@@ -720,7 +720,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         break;
 
                     case DimensionSelectionMode.All:
-                    case DimensionSelectionMode.Current:
+                    case DimensionSelectionMode.Single:
                         break;
                 }
                 if (regionPartString != null)
@@ -747,7 +747,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                         // A null value is parsed as an empty text, which leaves every dimension in
                         // All mode and all channels selected.
-                        var newSubset = new SubsetInfo(value ?? string.Empty, IndexingMode.ExcludeNNumerical);
+                        var newSubset = new SubsetInfo(value ?? string.Empty, IndexingMode.OneBased);
 
                         // Selects every channel first, so a text without a channel part means all
                         // channels.
@@ -783,7 +783,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                                     RoiTop = yInterval.Start + 1;
                                     RoiHeight = (yInterval.End - yInterval.Start) + 1;
                                     break;
-                                case ImageDimension.Block:
+                                case ImageDimension.B:
                                 case ImageDimension.M:
                                     // not used at the moment -> skip
                                     break;
@@ -803,7 +803,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                                             // Parsed indexes get one added before storing, so an
                                             // index of 4 becomes Current 5.
                                             extDimObj.Current = dimensionSubset.IndexSubset.DistinctIndexes.Single() + 1;
-                                            extDimObj.Mode = DimensionSelectionMode.Current;
+                                            extDimObj.Mode = DimensionSelectionMode.Single;
                                         }
                                         else if (dimensionSubset.IndexSubset.IsSingleIntervalSelectionType())
                                         {
@@ -824,7 +824,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                                             // Any selection that is neither a single index nor a
                                             // single interval keeps its parsed text as the view's
                                             // multiple-range string.
-                                            extDimObj.Mode = DimensionSelectionMode.Fixed;
+                                            extDimObj.Mode = DimensionSelectionMode.MultipleRanges;
                                             extDimObj.MultipleRangeString = dimensionSubset.IndexSubset.IndexSubsetString;
                                         }
 
@@ -1003,7 +1003,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                             // selected while it exists.
                             SelectRectangleGraphics();
                         }
-                        else if (ImageView.OperationMode != ViewOperationModes.PolygonRoi)
+                        else if (ImageView.OperationMode != ViewOperationModes.DrawPolygon)
                         {
                             this.RectangleGraphics = null;
                         }
@@ -1092,14 +1092,14 @@ namespace Zenlelio.Micro.Processing.ViewModels
         private void UpdateModeC()
         {
             var newMode = DimensionSelectionMode.All;
-            // DisplaySetting must be non-null here. Any unselected channel makes the mode Fixed,
+            // DisplaySetting must be non-null here. Any unselected channel makes the mode MultipleRanges,
             // so the subset text lists channels; when every channel is selected the mode is All
             // and the channel part is left out.
             foreach (ChannelSetting item in this.DisplaySetting.Channels)
             {
                 if (!item.IsSelected)
                 {
-                    newMode = DimensionSelectionMode.Fixed;
+                    newMode = DimensionSelectionMode.MultipleRanges;
                     break;
                 }
             }
@@ -1281,9 +1281,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 return;
             }
 
-            // Ensures the processing-tool layer on the view's overlay; assigning it through the
+            // Ensures the selection layer on the view's overlay; assigning it through the
             // property hooks its Elements.
-            this.GraphicLayer = image2dView.Overlay.Layers.EnsureLayer(GraphicLayerUsage.ProcessingTool);
+            this.GraphicLayer = image2dView.Overlay.Layers.EnsureLayer(GraphicLayerUsage.Selection);
             this.Overlay = image2dView.Overlay;
 
             // Picks up a rectangle already drawn on the layer, so reopening an image keeps the

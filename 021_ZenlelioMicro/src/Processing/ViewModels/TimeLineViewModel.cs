@@ -526,7 +526,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // The chart is cleared and fully rebuilt on each call. Fields are used directly, so
             // the chart view model must already exist through CompositeChartViewModel and the
             // source selectors through ResetSourceItemSelectors.
-            this.compositeChartViewModel.ChartData.ClearAll();
+            this.compositeChartViewModel.ChartData.DataSeriesCollection.Clear();
 
             // A source is available when its collection holds at least one non-zero double outside
             // the index series, as decided by IsDataSourceValid.
@@ -1499,8 +1499,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="e">The event args object.</param>
-        private void OnImageDocumentDataChanged(object sender, DataChangedEventArgs e)
+        private void OnImageDocumentDataChanged(object sender, EventArgs eventArgs)
         {
+            DataChangedEventArgs e = eventArgs as DataChangedEventArgs ?? new DataChangedEventArgs(DataChangeHints.All);
             // Only dimension changes rebuild the selectors, and only when the document has at
             // least one channel; this is how selectors appear for a document that was still
             // acquiring when Initialize ran.
@@ -1511,7 +1512,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
 
             //// Open a document with single plane and single position
-            if (e.Hints.HasFlag(DataChangeHints.Dimension))
+            if (e.Hints.HasFlag(DataChangeHints.Bounds))
             {
                 if (imageDocument.Metadata.DisplaySetting.Channels.Count > 0)
                 {
@@ -1888,7 +1889,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // For open-ended runs the range is twice the last non-zero time value, scanning back
             // past trailing zeros, so times 0, 5, 10, 0 give 20. For a fixed duration, the
             // configured duration is converted to the axis unit.
-            if (timeSeriesSetup.DurationUnit == TimeUnitExtended.CONTINUOUS || timeSeriesSetup.IsLongAsPossible)
+            if (timeSeriesSetup.IsLongAsPossible)
             {
                 for (int i = xAxisDataSeries.Values.Count - 1; i >= 0; i--)
                 {

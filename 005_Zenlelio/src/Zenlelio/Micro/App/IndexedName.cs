@@ -11,7 +11,7 @@ namespace Zenlelio.Micro.App
     /// Produces sequential names from a format string and can persist its settings and counter
     /// under Key in the profile folder.
     /// </summary>
-    public class IndexedName
+    public partial class IndexedName
     {
         private int numberOfDigits;
         private int currentIndex;
@@ -76,6 +76,7 @@ namespace Zenlelio.Micro.App
         /// Gets or sets the format.
         /// Supported formatting tokens:
         ///   %P     Prefix
+        ///   %S     Suffix
         ///   %I     Index
         ///   %Y     yyyy (year 4 digits)
         ///   %M     MM (month 2 digits)
@@ -219,6 +220,16 @@ namespace Zenlelio.Micro.App
         /// </summary>
         public string CreateNewFileName(string additionalToken, string path, string extension)
         {
+            return CreateNewFileName(additionalToken, null, path, extension);
+        }
+
+        /// <summary>
+        /// As above; originalName takes the place of the %N token, and with checkTempFile a
+        /// candidate whose temporary file (the path with a trailing ~, as a save writes it) exists
+        /// counts as taken too.
+        /// </summary>
+        public string CreateNewFileName(string additionalToken, string originalName, string path, string extension, bool checkTempFile = false)
+        {
             string previousName = null;
             string paddedIndex;
             bool forceIndexUsage = false;
@@ -230,7 +241,7 @@ namespace Zenlelio.Micro.App
                 // gives "0007".
                 paddedIndex = string.Format("{0:0000}", currentIndex);
 
-                string currentName = MakeName(additionalToken);
+                string currentName = MakeName(additionalToken, originalName);
 
                 // is same as previously tested name?
                 if (!forceIndexUsage && i > 0 && String.Compare(previousName, currentName) == 0)
@@ -242,7 +253,7 @@ namespace Zenlelio.Micro.App
                 returnVal = Path.ChangeExtension(Path.Combine(path, currentName), extension);
                 ++currentIndex;
 
-                if (!File.Exists(returnVal))
+                if (!File.Exists(returnVal) && !(checkTempFile && File.Exists(returnVal + "~")))
                     break;
                 
                 // Set the current name as previousName as the name could not be used
@@ -253,6 +264,14 @@ namespace Zenlelio.Micro.App
         }
 
 
+
+        /// <summary>
+        /// A copy with the same settings and counter, counting on its own from here.
+        /// </summary>
+        public IndexedName Clone()
+        {
+            return (IndexedName)MemberwiseClone();
+        }
 
         #region Internal and Private members
 
@@ -377,6 +396,10 @@ namespace Zenlelio.Micro.App
 
                         case 'P':       // Prefix
                             replace = prefix;
+                            break;
+
+                        case 'S':       // Suffix
+                            replace = Suffix;
                             break;
 
                         case 'U':       // Username

@@ -755,7 +755,8 @@ namespace Zenlelio.Micro.App
             {
                 if (this.indexedNamesCollection == null)
                 {
-                    this.indexedNamesCollection = new IndexedNamesCollection();
+                    // The one collection the documents name themselves from (ApplicationInfo.IndexedNames).
+                    this.indexedNamesCollection = Zenlelio.Micro.ApplicationInfo.Instance.IndexedNames;
                 }
 
                 return this.indexedNamesCollection;
@@ -1001,6 +1002,14 @@ namespace Zenlelio.Micro.App
             // Load user profile
             //
             this.Profile.Load(Path.Combine(this.GetFolderPath(SpecialFolderId.ApplicationDataActiveProfile), "Profile.xml"));
+
+            //
+            // Open the naming categories (their counters are kept in the active profile)
+            //
+            foreach (System.Reflection.FieldInfo category in typeof(IndexedNameConstants).GetFields())
+            {
+                this.IndexedNames.Open((string)category.GetValue(null));
+            }
 
             //
             // Enable/Diabled modules

@@ -16,6 +16,8 @@ namespace Zenlelio.Micro.Data
 		/// <summary>
 		/// Date
 		/// </summary>
-		Date
+		Date,
+		// Missing in this version (the TIRF calibration chart asks for it); consumers act through their default branches
+		Equidistant = 3,
 	}
 }

@@ -21,5 +21,7 @@ namespace Zenlelio.Micro.Data
 		Normal = 3,
 		Custom = 4,
 		AutoScale = 5,
+		// Missing in this version (the TIRF calibration chart asks for it); consumers act through their default branches
+		StepAligned = 6,
 	}
 }

@@ -197,6 +197,8 @@ namespace Zenlelio.Micro.Data
         // Names that callers of another version use
         AfterScale = 4,
         InsideXScaleStroke = 5,
+        // Missing in this version (the TIRF calibration chart asks for it); consumers act through their default branches
+        Markup = 6,
     }
 
     public enum TickSettingType

@@ -5,6 +5,7 @@ namespace Zenlelio.Micro.Diagnostics
     /// </summary>
     public enum TimingLevel
     {
-        Details
+        Details,
+        Minimum
     }
 }

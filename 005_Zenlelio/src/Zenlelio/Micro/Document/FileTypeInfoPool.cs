@@ -107,7 +107,7 @@ namespace Zenlelio.Micro.Document
 		public static int AddAllSupportedCommonFileFilters(
 			CommonFileDialogFilterCollection filters,
 			FileTypeUsage usage,
-			object handler)
+			object handler = null)
 		{
 			string extensions = null;
 			foreach (var info in FileTypeInfoPool.Items)
@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Document
 		public static void AddCommonFileFilters(
 			CommonFileDialogFilterCollection filters,
 			FileTypeUsage usage,
-			object handler)
+			object handler = null)
 		{
 			foreach (FileTypeInfo info in FileTypeInfoPool.Items)
 			{

@@ -1225,6 +1225,16 @@ namespace Zenlelio.Micro.Graphics
         public GraphicElementText EnableAndReturnCustomText(bool enable) => EnableAndReturnCustomTextCore(enable);
 
         /// <summary>
+        /// Shows or hides the measurement text.
+        /// </summary>
+        public void EnableMeasurementText(bool enable) => IsMeasurementVisible = enable;
+
+        /// <summary>
+        /// Passes the measurement text on to the texts.
+        /// </summary>
+        public void SetMeasurementText() => SetMeasurementTextCore();
+
+        /// <summary>
         /// Sets the measurement text without raising a change.
         /// </summary>
         public void SetMeasurementTextWithoutNotification(string text)

@@ -240,6 +240,17 @@ namespace Zenlelio.Micro.Graphics
         Editable = 1L << 34,
         Clippable = 1L << 35,
         Displayable = 1L << 36,
+        Zoomable = 1L << 37,
+        Snappable = 1L << 38,
+        FillStrokeZoomWithImage = 1L << 39,
+        EditEntireObject = 1L << 40,
+        Select = 1L << 41,
+        Move = 1L << 42,
+        Rotate = 1L << 43,
+        Measure = 1L << 44,
+        AutomaticAddMeasurements = 1L << 45,
+        AutomaticDeleteMeasurements = 1L << 46,
+        NoMeasurementShowRegions = 1L << 47,
     };
 
     /// <summary>

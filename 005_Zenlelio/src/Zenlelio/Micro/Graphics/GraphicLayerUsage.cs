@@ -65,6 +65,9 @@ namespace Zenlelio.Micro.Graphics
         CenterLinePeriod = 51,
         CenterLineCorrection = 52,
         InfoHigh = 53,
+        GeometrySketch = 54,
+        // The slide scanner's tissue contours
+        Segmentation = 54,
     }
 
     /// <summary>

@@ -87,6 +87,23 @@ namespace Zenlelio.Micro.Metadata
         }
 
         /// <summary>
+        /// Gets whether the data holds physiology settings.
+        /// </summary>
+        public bool HasPhysiologyMetadata
+        {
+            get { return this.PhysiologyMetadata != null; }
+        }
+
+        /// <summary>
+        /// Gets or sets the physiology settings (element "PhysiologyData"), or null.
+        /// </summary>
+        public AppliancesPhysiologyMetadata PhysiologyMetadata
+        {
+            get { return this.GetApplianceData("PhysiologyData") as AppliancesPhysiologyMetadata; }
+            set { this.SetApplianceData("PhysiologyData", value); }
+        }
+
+        /// <summary>
         /// Gets the data of the given element, or null.
         /// </summary>
         public object GetApplianceData(string elementName)
@@ -224,14 +241,24 @@ namespace Zenlelio.Micro.Metadata
                 var found = new Dictionary<string, Type>(StringComparer.Ordinal);
                 foreach (Type type in types)
                 {
-                    var attribute = (ApplianceMetadataAttribute)Attribute.GetCustomAttribute(type, typeof(ApplianceMetadataAttribute), false);
+                    ApplianceMetadataAttribute attribute;
+                    try
+                    {
+                        attribute = (ApplianceMetadataAttribute)Attribute.GetCustomAttribute(type, typeof(ApplianceMetadataAttribute), false);
+                    }
+                    catch (System.IO.FileNotFoundException)
+                    {
+                        // The type's attributes come from an assembly this host lacks (WPF under Mono); it carries no mark.
+                        continue;
+                    }
+
                     if (attribute != null && typeof(IXPersistable).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
                     {
                         found[attribute.ElementName] = type;
                     }
                 }
 
-                // The SIM, SEM and shuttle and find data carry no mark of their own.
+                // The SIM, SEM, shuttle and find and physiology data carry no mark of their own.
                 if (!found.ContainsKey("SIMData"))
                 {
                     found["SIMData"] = typeof(AppliancesSIMMetadata);
@@ -245,6 +272,11 @@ namespace Zenlelio.Micro.Metadata
                 if (!found.ContainsKey("ShuttleAndFindData"))
                 {
                     found["ShuttleAndFindData"] = typeof(AppliancesShuttleAndFindMetadata);
+                }
+
+                if (!found.ContainsKey("PhysiologyData"))
+                {
+                    found["PhysiologyData"] = typeof(AppliancesPhysiologyMetadata);
                 }
 
                 applianceTypes = found;

@@ -156,6 +156,14 @@ public static class DiverseExtensions
     }
 
     /// <summary>
+    /// Limits value to the range minimum..maximum (the batch progress keeps its percentage in 0..100).
+    /// </summary>
+    public static double LimitTo(this double value, double minimum, double maximum)
+    {
+        return Math.Min(Math.Max(value, minimum), maximum);
+    }
+
+    /// <summary>
     /// Counts the number of bits that are set to 1 in the binary representation of the specified <paramref name="value"/>.
     /// </summary>
     /// <param name="value">The value to count bits in. The method processes the value as an unsigned 64-bit integer. The sign is ignored.</param>

@@ -32,7 +32,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
         /// Unit in which Duration is read until DurationUnitLevel is assigned; Width, UpdateWidth
         /// and SetNewWidthWhenUnitLevelChanged all interpret Duration in this unit.
         /// </summary>
-        private TimeUnitExtended durationUnitLevel = TimeUnitExtended.Second;
+        private TimeUnitExtended durationUnitLevel = TimeUnitExtended.s;
         /// <summary>
         /// Upper duration limit kept until SetMaxDuration or MaxDuration replaces it; since the
         /// MaxDuration setter ignores negative values, this field never holds a value below zero.
@@ -590,7 +590,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 // When the start mode is not the after-delay mode the getter reports Second and
                 // the setter does nothing, because the delay unit lives only on the after-delay
                 // mode object.
-                TimeUnitExtended timeUnitExtended = TimeUnitExtended.Second;
+                TimeUnitExtended timeUnitExtended = TimeUnitExtended.s;
                
                 if (this.StartMode is TimeLineEditorPhaseModeAfterDelay)
                 {
@@ -627,7 +627,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             {
                 // Same fallback as StartDelayUnitLevel: Second is reported whenever the stop mode
                 // is not after-delay.
-                TimeUnitExtended timeUnitExtended = TimeUnitExtended.Second;
+                TimeUnitExtended timeUnitExtended = TimeUnitExtended.s;
 
                 if (this.StopMode is TimeLineEditorPhaseModeAfterDelay)
                 {

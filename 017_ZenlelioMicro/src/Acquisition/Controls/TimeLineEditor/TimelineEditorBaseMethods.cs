@@ -31,16 +31,16 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             double distance = unitSize;
             switch (timeLineViewLevel)
             {
-                case TimeUnitExtended.Ms:
+                case TimeUnitExtended.ms:
                     distance = span.TotalMilliseconds * unitSize;
                     break;
-                case TimeUnitExtended.S:
+                case TimeUnitExtended.s:
                     distance = span.TotalSeconds * unitSize;
                     break;
-                case TimeUnitExtended.Min:
+                case TimeUnitExtended.min:
                     distance = span.TotalMinutes * unitSize;
                     break;
-                case TimeUnitExtended.H:
+                case TimeUnitExtended.h:
                     distance = span.TotalHours * unitSize;
                     break;
                 case TimeUnitExtended.days:
@@ -65,16 +65,16 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             double timeSpanMs = 0;
             switch (timeLineViewLevel)
             {
-                case TimeUnitExtended.Ms:
+                case TimeUnitExtended.ms:
                     timeSpanMs = timeNumber;
                     break;
-                case TimeUnitExtended.S:
+                case TimeUnitExtended.s:
                     timeSpanMs = timeNumber * 1000;
                     break;
-                case TimeUnitExtended.Min:
+                case TimeUnitExtended.min:
                     timeSpanMs = timeNumber * 60000;
                     break;
-                case TimeUnitExtended.H:
+                case TimeUnitExtended.h:
                     timeSpanMs = timeNumber * 60 * 60000;
                     break;
                 case TimeUnitExtended.days:
@@ -122,18 +122,18 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             }
             switch (timeLineViewLevel)
             {
-                case TimeUnitExtended.Ms:
+                case TimeUnitExtended.ms:
                     timeSpanMilliseconds = distance / unitSize;
                     break;
-                case TimeUnitExtended.S:
+                case TimeUnitExtended.s:
                     var durationInSec = distance / unitSize;
                     timeSpanMilliseconds = durationInSec * 1000;
                     break;
-                case TimeUnitExtended.Min:
+                case TimeUnitExtended.min:
                     var durationInMin = distance / unitSize;
                     timeSpanMilliseconds = durationInMin * 60000;
                     break;
-                case TimeUnitExtended.H:
+                case TimeUnitExtended.h:
                     var durationInHou = distance / unitSize;
                     timeSpanMilliseconds = durationInHou * 60 * 60000;
                     break;
@@ -161,16 +161,16 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             double computedDuration = 0;
             switch (outputLevel)
             {
-                case TimeUnitExtended.Ms:
+                case TimeUnitExtended.ms:
                     computedDuration = durationInMS;
                     break;
-                case TimeUnitExtended.S:
+                case TimeUnitExtended.s:
                     computedDuration = durationInMS / 1000;
                     break;
-                case TimeUnitExtended.Min:
+                case TimeUnitExtended.min:
                     computedDuration = durationInMS / 60000;
                     break;
-                case TimeUnitExtended.H:
+                case TimeUnitExtended.h:
                     computedDuration = durationInMS / 3600000;
                     break;
                 case TimeUnitExtended.days:

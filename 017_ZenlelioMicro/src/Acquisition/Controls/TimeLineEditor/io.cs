@@ -578,10 +578,10 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
         }
 
         /// <summary>
-        /// Returns left, width and right edge through the ref arguments. Canvas.GetLeft returns NaN
+        /// Returns left, width and right edge through the out arguments. Canvas.GetLeft returns NaN
         /// while Canvas.Left was never set, and NaN then carries into end.
         /// </summary>
-        internal void GetPlacementInfo(ref double left, ref double width, ref double end)
+        internal void GetPlacementInfo(out double left, out double width, out double end)
         {
             left = Canvas.GetLeft(this);
             width = MyWidth;

@@ -115,6 +115,18 @@ namespace Zenlelio.Micro.UI.Configuration
             }
         }
 
+        /// <summary>
+        /// The view a screen puts in place of the document area (batch processing puts its item list there).
+        /// </summary>
+        [XmlIgnore]
+        public object AlternativeCenterScreenArea { get; set; }
+
+        /// <summary>
+        /// Whether AlternativeCenterScreenArea is shown in place of the document area.
+        /// </summary>
+        [XmlIgnore]
+        public bool ShowAlternativeCenterScreenArea { get; set; }
+
         [XmlIgnore]
         public string TimingInfo
         {
@@ -566,6 +578,22 @@ namespace Zenlelio.Micro.UI.Configuration
             {
                 this.documentWindowTemplates.Add(template);
             }
+        }
+
+        /// <summary>
+        /// Merges an extension's configuration: the one in userFileName when that file exists (a
+        /// user's copy takes precedence), else the one in stream (the extension's embedded default).
+        /// The stream is left open.
+        /// </summary>
+        public void MergeFromStream(string userFileName, Stream stream)
+        {
+            UIConfiguration other = FromXmlFile(userFileName);
+            if (other == null && stream != null)
+            {
+                other = FromXml(new StreamReader(stream).ReadToEnd());
+            }
+
+            this.Merge(other);
         }
 
         /// <summary>

@@ -56,6 +56,20 @@ namespace Zenlelio.Micro.UI.Configuration
         }
 
         /// <summary>
+        /// A copy with its own pane list (the panes themselves are shared), so panes can be
+        /// removed from the copy without touching this template.
+        /// </summary>
+        public object Clone()
+        {
+            var copy = new UIDocumentWindowTemplate { key = this.key, thumbnail = this.thumbnail, viewOptionsArea = this.viewOptionsArea };
+            foreach (UIDocumentPane pane in this.Panes)
+            {
+                copy.Panes.Add(pane);
+            }
+            return copy;
+        }
+
+        /// <summary>
         /// Takes what other sets: its thumbnail and view options area replace these; a pane of a
         /// key held here is merged, a new pane is added.
         /// </summary>

@@ -1,0 +1,14 @@
+// Added (absent from the first commit, markup and code-behind): the view of the TIRF calibration wizard's edit offset step (EditOffsetStep);
+// the plainest view, nothing names its content.
+using Zenlelio.Micro.CoreControls;
+
+namespace Zenlelio.Micro.Acquisition.Controls
+{
+	public partial class EditOffsetControl : ExtendedUserControl
+	{
+		public EditOffsetControl()
+		{
+			this.InitializeComponent();
+		}
+	}
+}

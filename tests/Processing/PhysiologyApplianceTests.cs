@@ -1,0 +1,31 @@
+using Xunit;
+using Zenlelio.Micro;
+using Zenlelio.Micro.Metadata;
+
+namespace Tests.Processing
+{
+    /// <summary>
+    /// The acquisition stores the physiology view settings in the image's "Physiology:1" appliance;
+    /// the physiology view reads them back when the image is opened again, after it went through XML.
+    /// </summary>
+    public class PhysiologyApplianceTests
+    {
+        [Fact]
+        public void PhysiologySettingsComeBackFromTheSavedAppliance()
+        {
+            var settings = new AppliancesPhysiologyMetadata();
+            settings.ViewMode.Mode = "ChartViewMode";
+            settings.ChartSettings.XAxisScalingType = "Fixed";
+            var data = new ApplianceData { PhysiologyMetadata = settings };
+
+            var st = new XStorage("Data");
+            data.SaveToXml(st);
+            var loaded = new ApplianceData();
+            loaded.LoadFromXml(XStorage.Parse(st.Xml));
+
+            Assert.True(loaded.HasPhysiologyMetadata);
+            Assert.Equal("ChartViewMode", loaded.PhysiologyMetadata.ViewMode.Mode);
+            Assert.Equal("Fixed", loaded.PhysiologyMetadata.ChartSettings.XAxisScalingType);
+        }
+    }
+}
