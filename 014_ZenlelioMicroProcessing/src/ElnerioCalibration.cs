@@ -287,7 +287,7 @@ namespace Zenlelio.Micro.Processing
       this.ProcessingDimension = 0;
       // The composer runs ExecuteImageAccessor2dArray with this image as input and the two halves
       // as outputs, weighting progress by progWeight.
-      composer.ExecuteDelegateFunction(ExecuteImageAccessor2dArray, new[] { image }, new[] { leftImage, rightImage }, progWeight);
+      composer.ExecuteDelegateFunction(base.ExecuteImageAccessor2dArray, new[] { image }, new[] { leftImage, rightImage }, progWeight);
       this.ProcessingDimension = registerDimenion;
       this.UseTiling = useTiling;
       // Returns the combined image first, followed by its halves at index 0 and 1.

@@ -562,18 +562,18 @@ namespace Zenlelio.Micro.Processing {
 					var bounds = new SubsetBounds();
 					bounds.SetStart(registerDimension, 0);
 
-					using (var collection = calibration.CreateAccessor().Split3d(registerDimension)) {
-						// One set of coverage region and means per register entry; the channel
+					using (var collection = calibration.CreateAccessor().Split3d(ImageDimension.C)) {
+						// One set of coverage region and means per channel; the channel
 						// index is clamped against this count in ExecuteImageAccessorArray.
 						int lambdaCount = collection.Count;
 						info.MeanReflected = new double[lambdaCount];
 						info.MeanTransmitted = new double[lambdaCount];
 						info.CoverageRegions = new Int32Rect[lambdaCount];
 						for (int i = 0; i < lambdaCount; i++) {
-							var dimensionCollection = collection[i].Split3d(ImageDimension.C);
+							var dimensionCollection = collection[i].Split3d(registerDimension);
 							try {
-								// Within each entry, channel 0 carries the cut rectangle, channel
-								// 1 the transmitted mean and channel 2 the reflected mean.
+								// Along the register dimension, entry 0 carries the cut rectangle,
+								// entry 1 the transmitted mean and entry 2 the reflected mean.
 								info.CoverageRegions[i] = dimensionCollection[0].MetadataNodes[0].Information.Processing.SIM.ElnerioCutRectangle;
 								info.MeanTransmitted[i] = dimensionCollection[1].MetadataNodes[0].Information.Processing.SIM.ElnerioMeanValue.Value;
 								info.MeanReflected[i] = dimensionCollection[2].MetadataNodes[0].Information.Processing.SIM.ElnerioMeanValue.Value;

@@ -350,12 +350,10 @@ namespace Zenlelio.Micro.Processing
 			registration.Input = Input;
 		    
 			// With estimates the metadata default is used. Without them the value combines the
-			// HardwareRotation and TransHardwareRotation flags with the Register12 bit, cast
-			// through byte into the enum.
+			// HardwareRotation and TransHardwareRotation flags.
 			PreRegistrationMethod = (registration.HasEstimates)
                                ? Metadata["PreRegistrationMethod"].GetDefaultValue<PreRegisterMethods>()
-                                 : (PreRegisterMethods)((PreRegisterMethods.HardwareRotation | PreRegisterMethods.TransHardwareRotation)
-							   | (PreRegisterMethods) (byte)DimensionFlags.Register12);
+                                 : (PreRegisterMethods.HardwareRotation | PreRegisterMethods.TransHardwareRotation);
 			registration.Input = temp;
 		} // End protected override void OnInputChanged ().
 

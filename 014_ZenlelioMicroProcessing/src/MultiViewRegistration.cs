@@ -551,7 +551,7 @@ namespace Zenlelio.Micro.Processing
             /// <param name="preRegMethod">The pre-registration method.</param>
             /// <param name="estimates">The start estimates.</param>
             /// <returns>The registration info.</returns>
-            public static RegistrationInfo GetRegistrationInfo(ViewDirection direction, ImageDocument input, ImageDocument reference, ImageDimension registerDimension, RegistrationMethod method = Primitives.RegistrationMethod.TranslationRotation, PreRegisterMethods preRegMethod = PreRegisterMethods.None, StartEstimates estimates = null)
+            public static RegistrationInfo GetRegistrationInfo(ViewDirection direction, ImageAccessor input, ImageAccessor reference, ImageDimension registerDimension, RegistrationMethod method = Primitives.RegistrationMethod.TranslationRotation, PreRegisterMethods preRegMethod = PreRegisterMethods.None, StartEstimates estimates = null)
             {
                 // Registers a single projection direction between the two documents and returns
                 // the RegistrationInfo stored at index 1 of the first item. Its Translation holds

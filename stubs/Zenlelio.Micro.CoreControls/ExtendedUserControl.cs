@@ -16,5 +16,13 @@ namespace Zenlelio.Micro.CoreControls
         protected void RoutedCommandExecuted(object sender, ExecutedRoutedEventArgs e)
         {
         }
+
+        /// <summary>
+        /// Base query of a routed command that the view does not answer itself: left unanswered, so
+        /// the elements above decide.
+        /// </summary>
+        protected void RoutedCommandCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+        }
     }
 }

@@ -95,6 +95,15 @@ namespace Zenlelio.Micro.Devices.Compounds
         }
 
         /// <summary>
+        /// Name of the contrast changer element at <paramref name="position"/> (its configured name, else the number).
+        /// </summary>
+        public string GetContrastPositionName(int position)
+        {
+            ChangerElementConfiguration element = Configuration == null ? null : Configuration.ChangerElementsContrastChanger.FirstOrDefault(e => e.Position == position);
+            return GetContrastChangerName(element == null ? null : element.Name, position);
+        }
+
+        /// <summary>
         /// The contrast changer element at the actual position, null where there is none.
         /// </summary>
         public ChangerElementConfiguration GetCurrentContrastChangerItem()

@@ -25,6 +25,8 @@ namespace Zenlelio.Micro.Devices.Compounds
         private Rect autofocusRegion;
         private ComponentId activeCamera;
         private ConfigurationSetEntry internalMaximizerParameters;
+        private ParameterCollection cameraParameters;
+        private bool useCameraParameters;
 
         /// <summary> Size of the search range around the current focus when it is relative. </summary>
         public double RelativeSearchRange
@@ -134,6 +136,35 @@ namespace Zenlelio.Micro.Devices.Compounds
             set { Set(ref internalMaximizerParameters, value, "InternalMaximizerParameters"); }
         }
 
+        /// <summary> Camera settings (exposure, adjust, gain) the search takes its images with, when UseCameraParameters. </summary>
+        public ParameterCollection CameraParameters
+        {
+            get { return cameraParameters; }
+            set { Set(ref cameraParameters, value, "CameraParameters"); }
+        }
+
+        public bool UseCameraParameters
+        {
+            get { return useCameraParameters; }
+            set { Set(ref useCameraParameters, value, "UseCameraParameters"); }
+        }
+
+        /// <summary>
+        /// Makes the measure set follow the selected method: a set without measures of its own is named
+        /// after the method, so that the device rates with that method's measures.
+        /// </summary>
+        public void AdaptSharpnessMeasureSetFromMethod()
+        {
+            if (SharpnessMeasureSet == null)
+            {
+                SharpnessMeasureSet = new AutofocusSharpnessMeasureSet();
+            }
+            if (SharpnessMeasureSet.SharpnessMeasureList.Count == 0)
+            {
+                SharpnessMeasureSet.Name = SelectedSharpnessMeasureMethod.ToString();
+            }
+        }
+
         /// <summary> Returns a copy with the same values and no listeners. </summary>
         public new SoftwareAutofocusParameters Clone()
         {
@@ -146,6 +177,10 @@ namespace Zenlelio.Micro.Devices.Compounds
             if (sharpnessMeasureSet != null)
             {
                 result.sharpnessMeasureSet = (AutofocusSharpnessMeasureSet)sharpnessMeasureSet.Clone();
+            }
+            if (cameraParameters != null)
+            {
+                result.cameraParameters = cameraParameters.Clone();
             }
             return result;
         }

@@ -17,5 +17,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// Primary component id of the second successor on the light path.
         /// </summary>
         public string Successor2Id { get; set; }
+
+        /// <summary>
+        /// The bands that pass toward the first successor: the element's transmission bands.
+        /// </summary>
+        public LM.BandSpectrum TransmittanceBandSpectrumSuccessor1
+        {
+            get { return TransmissionBandSpectrum; }
+        }
     }
 }

@@ -14,5 +14,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// Emission bands the filter passes.
         /// </summary>
         public ObservableCollection<EmissionWavelengthArea> WavelengthAreas { get; private set; }
+
+        /// <summary>
+        /// The emission bands the filter passes; none listed: the whole spectrum.
+        /// </summary>
+        public LM.BandSpectrum EmissionBandSpectrum
+        {
+            get { return ReflectorConfiguration.ToBandSpectrum(System.Linq.Enumerable.Select(WavelengthAreas, a => new LM.BandSpectrum.Band(a.EmissionLow, a.EmissionHigh))); }
+        }
     }
 }

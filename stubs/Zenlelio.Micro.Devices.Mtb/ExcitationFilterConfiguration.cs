@@ -14,5 +14,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// Excitation bands the filter passes.
         /// </summary>
         public ObservableCollection<ExcitationWavelengthArea> WavelengthAreas { get; private set; }
+
+        /// <summary>
+        /// The excitation bands the filter passes; none listed: the whole spectrum.
+        /// </summary>
+        public LM.BandSpectrum ExcitationBandSpectrum
+        {
+            get { return ReflectorConfiguration.ToBandSpectrum(System.Linq.Enumerable.Select(WavelengthAreas, a => new LM.BandSpectrum.Band(a.ExcitationLow, a.ExcitationHigh))); }
+        }
     }
 }

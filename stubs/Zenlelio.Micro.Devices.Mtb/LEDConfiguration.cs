@@ -22,5 +22,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// Peak wavelength of the LED in nm.
         /// </summary>
         public double Wavelength { get; set; }
+
+        /// <summary>
+        /// The LED's emission: a band 20 nm wide (a fluorescence LED's typical half width) around its peak wavelength.
+        /// </summary>
+        public LM.BandSpectrum BandSpectrum
+        {
+            get { return new LM.BandSpectrum(new[] { new LM.BandSpectrum.Band(Wavelength - 10, Wavelength + 10) }); }
+        }
     }
 }

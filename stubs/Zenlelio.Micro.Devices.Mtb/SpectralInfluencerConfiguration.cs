@@ -33,5 +33,39 @@ namespace Zenlelio.Micro.Devices.Mtb
                 return new BandSpectrum(bands);
             }
         }
+
+        /// <summary>
+        /// What the element is (emission or excitation filter, beam splitter toward emission or excitation).
+        /// </summary>
+        public SpectralInfluencerFeatures Features { get; set; }
+
+        /// <summary>
+        /// The bands the element reflects: the spectrum (MinWavelength to MaxWavelength) outside its transmission bands,
+        /// so a splitter loses no light.
+        /// </summary>
+        public BandSpectrum ReflectionBandSpectrum
+        {
+            get
+            {
+                var reflected = new System.Collections.Generic.List<BandSpectrum.Band>();
+                double lower = BandSpectrum.Band.MinWavelength;
+                foreach (BandSpectrum.Band band in System.Linq.Enumerable.OrderBy(TransmissionBandSpectrum.Bands, b => b.Lower))
+                {
+                    if (band.Lower > lower)
+                    {
+                        reflected.Add(new BandSpectrum.Band(lower, band.Lower));
+                    }
+
+                    lower = System.Math.Max(lower, band.Upper);
+                }
+
+                if (lower < BandSpectrum.Band.MaxWavelength)
+                {
+                    reflected.Add(new BandSpectrum.Band(lower, BandSpectrum.Band.MaxWavelength));
+                }
+
+                return reflected.Count == 0 ? BandSpectrum.Zero : new BandSpectrum(reflected.ToArray());
+            }
+        }
     }
 }

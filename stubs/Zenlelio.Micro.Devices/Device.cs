@@ -272,6 +272,20 @@ namespace Zenlelio.Micro.Devices
             RaiseActualParametersChanged(changeNotifyList);
         }
 
+        /// <summary>
+        /// Takes the actual values of <paramref name="actualParameterGroup"/> as reported by the device.
+        /// </summary>
+        public void ResynchronizeActualParameters(ParameterCollectionGroup actualParameterGroup)
+        {
+            foreach (ParameterCollection parameters in actualParameterGroup)
+            {
+                foreach (Parameter parameter in parameters)
+                {
+                    ResynchronizeInternal(parameters.Id, parameter);
+                }
+            }
+        }
+
         public void ResynchronizeInternal()
         {
             ResynchronizeActualParameters();

@@ -19,5 +19,7 @@ namespace Zenlelio.Micro.Devices
         void FillForcedActivatedDevices(ComponentId selectedDirectDevice, IDeviceManager deviceManager, List<IDirectDevice> otherDirectDevices);
 
         void AdaptDeviceManager(ComponentId selectedDirectDevice, IDeviceManager deviceManager, List<IDirectDevice> otherDirectDevices);
+
+        void AddToDirectDevices(MetadataListItemCollection directDevices);
     }
 }

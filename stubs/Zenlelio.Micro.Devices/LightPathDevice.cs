@@ -115,5 +115,25 @@ namespace Zenlelio.Micro.Devices
         protected virtual void UpdateLightPath()
         {
         }
+
+        /// <summary>
+        /// The device's own transmittance (a light source: its emission), whatever comes after it.
+        /// </summary>
+        public LM.BandSpectrum GetBandSpectrum()
+        {
+            return GetBandSpectrum(string.Empty, LightPathType.Observation);
+        }
+
+        /// <summary>
+        /// Updates this device and every device after it on the path <paramref name="type"/>.
+        /// </summary>
+        public void UpdateLightPath(LightPathType type)
+        {
+            UpdateLightPath();
+            foreach (LightPathDevice successor in GetLightPath(type).Successors)
+            {
+                successor.UpdateLightPath(type);
+            }
+        }
     }
 }

@@ -9,5 +9,7 @@ namespace Zenlelio.Micro.Devices
         Reflected,
         Oblique,
         Normal,
+        // The slide scanner's preview light path (the wizard switches to it on that stand)
+        Si200,
     }
 }

@@ -12,5 +12,10 @@ namespace Zenlelio.Micro.Devices
         Slide4 = 19,
         // The slides under the preview camera, counted from Preview1 on (Preview1 + slide - 1), above the slide positions.
         Preview1 = 20,
+        // The slides of a tray on the loading rows and the palette, counted from LeftRow1 on (LeftRow1 + slide - 1), above the preview positions.
+        LeftRow1 = 32,
+        CenterRow1 = 33,
+        RightRow1 = 34,
+        Palette1 = 35,
     }
 }

@@ -12,6 +12,7 @@ namespace Zenlelio.Micro.Devices
             IntervalSetting,
             Marker,
             Jump,
+            SetHardware,
         }
 
         /// <summary>

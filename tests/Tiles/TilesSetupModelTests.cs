@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Xunit;
+using Zenlelio.Micro;
 using Zenlelio.Micro.Acquisition;
 
 namespace Tests.Tiles
@@ -137,6 +138,17 @@ namespace Tests.Tiles
             template.ShapeColumns = 2;
             Assert.Equal(16, template.Shapes.Count);
             Assert.Equal("AA", SampleHolderTemplate.ConvertNumberToAlphabetLetters(26));
+
+            // Saved and read back, the carrier keeps its category and grid, and the shapes stay as saved.
+            var st = new XStorage("SampleHolderTemplate");
+            template.SaveToXml(st);
+            var loaded = new SampleHolderTemplate();
+            loaded.LoadFromXml(XStorage.Parse(st.Xml));
+            Assert.Equal(SampleHolderTemplateCategory.Microplate, loaded.Category);
+            Assert.Equal(2, loaded.ShapeColumns);
+            Assert.True(loaded.HasRegularShapes);
+            Assert.Equal(16, loaded.Shapes.Count);
+            Assert.Equal(new Point(1000, 0), loaded.AnchorPoint);
         }
     }
 }

@@ -110,6 +110,8 @@ namespace Zenlelio.Micro.Processing
                     case Operation.ConstrainedDivisionMerit:
                     case Operation.PoissonLikelihood:
                     case Operation.GaussLikelihood:
+                    case Operation.PoissonProductionLikelihood:
+                    case Operation.GaussProductionLikelihood:
                     case Operation.PeriaswamyProbability:
                         return singleScalarResult;
                     case Operation.Norm:
@@ -123,6 +125,11 @@ namespace Zenlelio.Micro.Processing
                     case Operation.DGDifferenceR:
                     case Operation.DGoodsRoughnessR:
                     case Operation.DTikhonovMillerR:
+                    case Operation.PoissonProductionLikelihoodDGradientHessian:
+                    case Operation.GaussProductionLikelihoodDGradientHessian:
+                    case Operation.DeltaGammaSquareNorm:
+                    case Operation.DeltaGammaGNorm:
+                    case Operation.DeltaGammaHhNorm:
                         // The derivative operations return the two-element array summed across all
                         // tiles.
                         return multiScalarResult;
@@ -204,6 +211,13 @@ namespace Zenlelio.Micro.Processing
                     case Operation.DGDifferenceR:
                     case Operation.DGoodsRoughnessR:
                     case Operation.DTikhonovMillerR:
+                    case Operation.PoissonProductionLikelihood:
+                    case Operation.GaussProductionLikelihood:
+                    case Operation.PoissonProductionLikelihoodDGradientHessian:
+                    case Operation.GaussProductionLikelihoodDGradientHessian:
+                    case Operation.DeltaGammaSquareNorm:
+                    case Operation.DeltaGammaGNorm:
+                    case Operation.DeltaGammaHhNorm:
                     case Operation.Norm:
                         break;
                     default:
@@ -239,6 +253,13 @@ namespace Zenlelio.Micro.Processing
                     case Operation.DGDifferenceR:
                     case Operation.DGoodsRoughnessR:
                     case Operation.DTikhonovMillerR:
+                    case Operation.PoissonProductionLikelihood:
+                    case Operation.GaussProductionLikelihood:
+                    case Operation.PoissonProductionLikelihoodDGradientHessian:
+                    case Operation.GaussProductionLikelihoodDGradientHessian:
+                    case Operation.DeltaGammaSquareNorm:
+                    case Operation.DeltaGammaGNorm:
+                    case Operation.DeltaGammaHhNorm:
                     case Operation.Norm:
                         scalarArithmetic2d.Execute(inputs2d, (Image2d[])null);
                         output = scalarArithmetic2d.ScalarResult;
@@ -295,6 +316,13 @@ namespace Zenlelio.Micro.Processing
                 case Operation.DGDifferenceR:
                 case Operation.DGoodsRoughnessR:
                 case Operation.DTikhonovMillerR:
+                case Operation.PoissonProductionLikelihood:
+                case Operation.GaussProductionLikelihood:
+                case Operation.PoissonProductionLikelihoodDGradientHessian:
+                case Operation.GaussProductionLikelihoodDGradientHessian:
+                case Operation.DeltaGammaSquareNorm:
+                case Operation.DeltaGammaGNorm:
+                case Operation.DeltaGammaHhNorm:
                 case Operation.Norm:
                     output = (double)0;
                     break;
@@ -331,6 +359,13 @@ namespace Zenlelio.Micro.Processing
                 case Operation.DGDifferenceR:
                 case Operation.DGoodsRoughnessR:
                 case Operation.DTikhonovMillerR:
+                case Operation.PoissonProductionLikelihood:
+                case Operation.GaussProductionLikelihood:
+                case Operation.PoissonProductionLikelihoodDGradientHessian:
+                case Operation.GaussProductionLikelihoodDGradientHessian:
+                case Operation.DeltaGammaSquareNorm:
+                case Operation.DeltaGammaGNorm:
+                case Operation.DeltaGammaHhNorm:
                 case Operation.Norm:
                     // Scalar operations return only the computed value.
                     return execRes;
@@ -554,6 +589,11 @@ namespace Zenlelio.Micro.Processing
                 case Operation.DGDifferenceR:
                 case Operation.DGoodsRoughnessR:
                 case Operation.DTikhonovMillerR:
+                case Operation.PoissonProductionLikelihoodDGradientHessian:
+                case Operation.GaussProductionLikelihoodDGradientHessian:
+                case Operation.DeltaGammaSquareNorm:
+                case Operation.DeltaGammaGNorm:
+                case Operation.DeltaGammaHhNorm:
                     // The two-element accumulator exists only for derivative operations, which are
                     // the only ones that index it in Execute2d.
                     multiScalarResult = new double[2];
@@ -630,6 +670,8 @@ namespace Zenlelio.Micro.Processing
                     case Operation.ConstrainedDivisionMerit:
                     case Operation.PoissonLikelihood:
                     case Operation.GaussLikelihood:
+                    case Operation.PoissonProductionLikelihood:
+                    case Operation.GaussProductionLikelihood:
                     case Operation.GDifferencePenalty:
                     case Operation.Norm:
                         singleScalarResult += (double)scalarArithmetic2d.ScalarResult;
@@ -653,6 +695,11 @@ namespace Zenlelio.Micro.Processing
                     case Operation.DPoissonL:
                     case Operation.DGaussL:
                     case Operation.DTikhonovMillerR:
+                    case Operation.PoissonProductionLikelihoodDGradientHessian:
+                    case Operation.GaussProductionLikelihoodDGradientHessian:
+                    case Operation.DeltaGammaSquareNorm:
+                    case Operation.DeltaGammaGNorm:
+                    case Operation.DeltaGammaHhNorm:
                     case Operation.DGoodsRoughnessR:
                     case Operation.DGDifferenceR:
                         // Both derivative components are summed separately across tiles.

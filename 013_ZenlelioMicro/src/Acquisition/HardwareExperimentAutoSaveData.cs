@@ -60,6 +60,14 @@ namespace Zenlelio.Micro.Acquisition
             set { this.Set(ref this.enableSingleFileSave, value, "EnableSingleFileSave"); }
         }
 
+        /// <summary>
+        /// The folder single files are saved into while none is chosen: the application's image auto-save folder.
+        /// </summary>
+        public static string GetDefaultDirectoryForSingleFileSaveDestinationFolder()
+        {
+            return ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ImageAutoSave);
+        }
+
         public string SingleFileSaveDestinationFolder
         {
             get { return this.singleFileSaveDestinationFolder; }

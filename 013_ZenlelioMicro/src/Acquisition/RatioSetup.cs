@@ -69,7 +69,10 @@ namespace Zenlelio.Micro.Acquisition
             /// A background roi is used for the background correction.
             /// </summary>
             /// <remarks></remarks>
-            Roi
+            Roi,
+
+            // Names that callers of another version use
+            ImageMultiplication
         }
 
 		#region Properties

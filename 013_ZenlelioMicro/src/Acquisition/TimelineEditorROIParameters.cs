@@ -28,6 +28,8 @@ namespace Zenlelio.Micro.Acquisition
             MeanROI = 0,
             IntegralROI = 1,
             Maximum = 2,
+            // Names that callers of another version use
+            SingleValueMin = 3,
         }
 
         public enum ThresholdSelection

@@ -26,7 +26,11 @@ namespace Zenlelio.Micro.Acquisition
         /// <summary>
         /// NoFillWithBlack- No Zstack, no tissue, no alternate focus levels
         /// </summary>
-        NoFillWithBlack
+        NoFillWithBlack,
+
+        // Names that callers of another version use
+        Reassignment,
+        Wide
     }
 
 }

@@ -175,5 +175,7 @@ namespace Zenlelio.Micro.Devices.Cameras
         /// Camera lost connection to desktop PC
         /// </summary>
         CameraDisconnected = 1,
+        // Names that callers of another version use
+        Fatal = 2,
     }
 }

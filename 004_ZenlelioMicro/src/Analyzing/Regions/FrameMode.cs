@@ -11,6 +11,8 @@ namespace Zenlelio.Micro.Analyzing.Regions
     InsideOn,
     Inside,
     Cut,
-    TouchedOnly
+    TouchedOnly,
+    // Missing in this version (the slide scanner calibration wizard asks for it); consumers act through their default branches
+    Outside
   }
 }

@@ -19,7 +19,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
   /// The only instance state is the operand, the operation and the last result; all pixel work
   /// happens in static methods, which can also be called directly on locked Image2dData.
   /// </summary>
-  public class ScalarArithmetic2d : ImageProcessingPrimitive2d {
+  public partial class ScalarArithmetic2d : ImageProcessingPrimitive2d {
 
     #region constants
     /// <summary>
@@ -226,8 +226,8 @@ namespace Zenlelio.Micro.Processing.Primitives {
         result = DotProduct(pNInp, imageSize);
         break;
       default:
-        // Reached by Operation values not listed above for real data.
-        throw new NotImplementedException();
+        // The terms of the constrained iterative deconvolution; other values throw there.
+        return ExecuteDeconvolutionTerm(pNInp, pNOut, imageSize, oneOperand, operation);
       }
       return result;
     }

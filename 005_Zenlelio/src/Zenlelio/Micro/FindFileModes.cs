@@ -30,4 +30,7 @@ public enum FindFileModes
     FilterInternal = 1 << 6,
     EmptyInfo = 1 << 7,
     InSystemFolders = 1 << 8,
+    // Names that callers of another version use
+    AllFileSystems = 1 << 9,
+    DesignTime = 1 << 10,
 }

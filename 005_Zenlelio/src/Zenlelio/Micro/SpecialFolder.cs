@@ -249,4 +249,8 @@ public enum SpecialFolder
     // Names that the smart setup (013, 017) uses
     CommonApplicationDataUser = 60,
     UserHardware = 61,
+    // Missing in this version (the slide scanner calibration wizard asks for them); consumers act through their default branches
+    CordinateSystem = 62,
+    Plugins = 63,
+    PublicData = 64,
 }

@@ -45,4 +45,7 @@ public enum TimeUnitExtended
     /// A unit that the time line editor could not tell.
     /// </summary>
     Unknown,
+    // Names that callers of another version use: a count of frames (physiology background images), no end
+    Ticks,
+    Unlimited,
 }

@@ -5035,6 +5035,12 @@ namespace CyriTix.ViewModels
             /// The interpolation is changeable
             /// </summary>
             ChangeInterpolation = 8,
+            // Names that callers of another version use
+            CanShowCoordinates = 2048,
+            CanHighlightResultsOnMouseOver = 4096,
+            CanShowCursorPath = 8192,
+            HasResultsOptionsTab = 16384,
+            Region = 32768,
         }
 
         /// <summary>

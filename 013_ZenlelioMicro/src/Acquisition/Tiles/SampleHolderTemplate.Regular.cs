@@ -362,6 +362,56 @@ namespace Zenlelio.Micro.Acquisition
             }
         }
 
+        /// <summary>
+        /// Reads the carrier and grid values (without laying the grid out: the shapes are read as saved).
+        /// </summary>
+        private void LoadCarrierValues(IXStorage st)
+        {
+            SampleHolderTemplateCategory categoryValue;
+            category = Enum.TryParse(st.GetElementValue("Category", string.Empty), out categoryValue) ? categoryValue : SampleHolderTemplateCategory.Microplate;
+            ReferencePointLocationMode locationMode;
+            referencePointLocationMode = Enum.TryParse(st.GetElementValue("ReferencePointLocationMode", string.Empty), out locationMode) ? locationMode : ReferencePointLocationMode.TopLeftCorner;
+            isReferencePointProtected = st.GetElementValue("IsReferencePointProtected", false);
+            anchorPoint = new Point(st.GetElementValue("AnchorX", 0.0), st.GetElementValue("AnchorY", 0.0));
+            boundsSize = new Size(Math.Max(0, st.GetElementValue("BoundsWidth", 0.0)), Math.Max(0, st.GetElementValue("BoundsHeight", 0.0)));
+            hasRegularShapes = st.GetElementValue("HasRegularShapes", false);
+            TilesContourType contourType;
+            shapeType = Enum.TryParse(st.GetElementValue("ShapeType", string.Empty), out contourType) ? contourType : TilesContourType.Ellipse;
+            shapeColumns = Math.Max(MinShapeColumns, st.GetElementValue("ShapeColumns", 1));
+            shapeRows = Math.Max(MinShapeRows, st.GetElementValue("ShapeRows", 1));
+            shapeWidth = st.GetElementValue("ShapeWidth", 0.0);
+            shapeHeight = st.GetElementValue("ShapeHeight", 0.0);
+            shapeDistanceX = st.GetElementValue("ShapeDistanceX", 0.0);
+            shapeDistanceY = st.GetElementValue("ShapeDistanceY", 0.0);
+            shapesOffsetX = st.GetElementValue("ShapesOffsetX", 0.0);
+            shapesOffsetY = st.GetElementValue("ShapesOffsetY", 0.0);
+            areShapesCenteredX = st.GetElementValue("AreShapesCenteredX", true);
+            areShapesCenteredY = st.GetElementValue("AreShapesCenteredY", true);
+        }
+
+        private void SaveCarrierValues(IXStorage st)
+        {
+            st.SetElementValue("Category", category.ToString());
+            st.SetElementValue("ReferencePointLocationMode", referencePointLocationMode.ToString());
+            st.SetElementValue("IsReferencePointProtected", isReferencePointProtected);
+            st.SetElementValue("AnchorX", anchorPoint.X);
+            st.SetElementValue("AnchorY", anchorPoint.Y);
+            st.SetElementValue("BoundsWidth", boundsSize.Width);
+            st.SetElementValue("BoundsHeight", boundsSize.Height);
+            st.SetElementValue("HasRegularShapes", hasRegularShapes);
+            st.SetElementValue("ShapeType", shapeType.ToString());
+            st.SetElementValue("ShapeColumns", shapeColumns);
+            st.SetElementValue("ShapeRows", shapeRows);
+            st.SetElementValue("ShapeWidth", shapeWidth);
+            st.SetElementValue("ShapeHeight", shapeHeight);
+            st.SetElementValue("ShapeDistanceX", shapeDistanceX);
+            st.SetElementValue("ShapeDistanceY", shapeDistanceY);
+            st.SetElementValue("ShapesOffsetX", shapesOffsetX);
+            st.SetElementValue("ShapesOffsetY", shapesOffsetY);
+            st.SetElementValue("AreShapesCenteredX", areShapesCenteredX);
+            st.SetElementValue("AreShapesCenteredY", areShapesCenteredY);
+        }
+
         private bool SetRegularField<T>(ref T field, T value, string propertyName, bool changesLayout)
         {
             if (Equals(field, value))

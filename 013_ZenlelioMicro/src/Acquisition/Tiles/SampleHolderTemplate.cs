@@ -90,6 +90,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             ReferencePoint = new Point(st.GetElementValue("ReferencePointX", 0.0), st.GetElementValue("ReferencePointY", 0.0));
             Rotation = st.GetElementValue("Rotation", 0.0);
+            LoadCarrierValues(st);
 
             Shapes.Clear();
             IXStorage shapes = st.GetElement("Shapes");
@@ -140,6 +141,7 @@ namespace Zenlelio.Micro.Acquisition
             st.SetElementValue("ReferencePointX", this.referencePoint.X);
             st.SetElementValue("ReferencePointY", this.referencePoint.Y);
             st.SetElementValue("Rotation", this.rotation);
+            SaveCarrierValues(st);
 
             IXStorage shapes = st.AddElement("Shapes");
             foreach (SampleHolderShape shape in Shapes)

@@ -1,6 +1,6 @@
 /*
  * The sample holder template documents of the application's document folders: the
- * "SampleHolderTemplate" category of the application's documents.
+ * "SampleHolderTemplate" category of the application's documents, XML files in their own subfolder.
  */
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Document;
@@ -11,8 +11,14 @@ namespace Zenlelio.Micro.Acquisition
     [PlugIn(typeof(IDocumentCollection))]
     public class SampleHolderTemplateCollection : DocumentCollection<SampleHolderTemplate>
     {
+        /// <summary>The subfolder of the document folders that holds the templates.</summary>
+        public static readonly string SubFolder = "Sample Holder Templates";
+
+        /// <summary>Templates are saved as XML files (SampleHolderTemplate.SaveCore).</summary>
+        public static readonly string Extension = ".xml";
+
         public SampleHolderTemplateCollection()
-            : base(DocumentCategories.SampleHolderTemplates)
+            : base(DocumentCategories.SampleHolderTemplates, SubFolder)
         {
         }
 
@@ -30,6 +36,16 @@ namespace Zenlelio.Micro.Acquisition
         protected override SampleHolderTemplate CreateNewItemCore()
         {
             return new SampleHolderTemplate();
+        }
+
+        protected override string[] GetLoadFileExtensionsCore()
+        {
+            return new[] { Extension };
+        }
+
+        protected override string[] GetSaveFileExtensionsCore()
+        {
+            return new[] { Extension };
         }
     }
 }

@@ -19,6 +19,7 @@ using System;
 using System.IO;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Application;
+using Zenlelio.Micro.App;
 
 namespace Zenlelio.Micro.Acquisition.Controls
 {
@@ -69,7 +70,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
           // PolluxScanViewModel.
           polluxScanViewModel = DataContext as PolluxScanViewModel;
           //our own index name is already persisted - use copy of it
-          IndexedNameCollection indexNames = ApplicationInfo.Instance.IndexedNames;
+          IndexedNamesCollection indexNames = ApplicationInfo.Instance.IndexedNames;
           indexNames.Add(polluxScanViewModel.SelectedNamingFormat.PolluxImage);
 
           System.ComponentModel.ICollectionView view = System.Windows.Data.CollectionViewSource.GetDefaultView(indexNames);
@@ -98,7 +99,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
             //reload All scan rules so we get updated preview at the bottom of DataCategoryControl
             polluxScanViewModel.NamingFormats.Clear();
-            polluxScanViewModel.NamingFormats.RefreshFromFileInfos(polluxScanViewModel.NamingFormats.FindDataFiles(FindFileModes.All));
+            polluxScanViewModel.NamingFormats.RefreshFromFileInfos(polluxScanViewModel.NamingFormats.FindDataFiles(FindFileModes.None));
           }
           //situation where Item is added
           this.RemoveAxioScanEntries();
@@ -141,7 +142,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		{
       // remove the predefined entries:
       string[] entriesToRemove = { @"AxioScanImage", @"Axio Scan Image" };
-      IndexedNameCollection indexNames = ApplicationInfo.Instance.IndexedNames;
+      IndexedNamesCollection indexNames = ApplicationInfo.Instance.IndexedNames;
       foreach (string key in entriesToRemove)
       {
         // Contains is checked first, so a missing key is never looked up by index.

@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
       if (popup == null)
       {
         popup = new ChannelColorPopup();
-        popup.ChannelColorModes = ChannelColorModes.ColorTable | ChannelColorModes.ColorTableAdditional2 | ChannelColorModes.ColorizeRGB;
+        popup.ChannelColorModes = ChannelColorModes.Palette | ChannelColorModes.Color;
         popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Right;
         popup.IsWeightEnabled = false;
       }

@@ -33,19 +33,19 @@ namespace Zenlelio.Micro.Acquisition.Controls
             {
                 if (sender == this.buttonStitchingNone)
                 {
-                    wizard.WorkScanProfile.ScanProfileCommonData.StitchingMode = Zenlelio.Micro.StitchingModes.None;
+                    wizard.WorkScanProfile.ScanProfileCommonData.StitchingMode = Zenlelio.Micro.Acquisition.StitchingModes.None;
                     wizard.WorkScanProfile.ScanProfileCommonData.FuseDuringStitching = false; 
                 }
                 else if (sender == this.buttonStitchingOnline)
                 {
-                    wizard.WorkScanProfile.ScanProfileCommonData.StitchingMode = Zenlelio.Micro.StitchingModes.Online;
+                    wizard.WorkScanProfile.ScanProfileCommonData.StitchingMode = Zenlelio.Micro.Acquisition.StitchingModes.Online;
                     wizard.WorkScanProfile.ScanProfileCommonData.FuseDuringStitching = false; 
                 }
                 else if (sender == this.buttonStitchingOffline)
                 {
                     // FuseDuringStitching is left as it was, so of these three choices only
                     // Offline can keep it set.
-                    wizard.WorkScanProfile.ScanProfileCommonData.StitchingMode = Zenlelio.Micro.StitchingModes.Offline;
+                    wizard.WorkScanProfile.ScanProfileCommonData.StitchingMode = Zenlelio.Micro.Acquisition.StitchingModes.Offline;
                 }
             }
         }

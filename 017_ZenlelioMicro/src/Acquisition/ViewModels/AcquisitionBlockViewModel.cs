@@ -369,32 +369,32 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 		private AcquisitionBlockDimensionTreeHelper.DimensionOrder GetFittingDimensionOrder(
 			AcquisitionBlockDimensionTreeHelper.DimensionOrder originalDimensionOrder)
 		{
-			// Orders are paired TYXZ/XYZT, ZYXT/TXYZ and ZXYT/TZYX, and each is swapped for its
+			// Orders are paired TC/C, CZ/TCZ and ZC/TZC, and each is swapped for its
 			// partner when only the partner is possible. Example: with nothing active the order is
-			// XYZT; after time series is activated only TYXZ is possible, so TYXZ is returned.
-			// Orders that start with R pass through unchanged.
-			if (originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.TYXZ
-				|| originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.XYZT)
+			// C; after time series is activated only TC is possible, so TC is returned.
+			// Orders with regions pass through unchanged.
+			if (originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.TC
+				|| originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.C)
 			{
 				return GetBetterEquivalent(
-					AcquisitionBlockDimensionTreeHelper.DimensionOrder.TYXZ,
-					AcquisitionBlockDimensionTreeHelper.DimensionOrder.XYZT,
+					AcquisitionBlockDimensionTreeHelper.DimensionOrder.TC,
+					AcquisitionBlockDimensionTreeHelper.DimensionOrder.C,
 					originalDimensionOrder);
 			}
-			else if (originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZYXT
-				|| originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.TXYZ)
+			else if (originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.CZ
+				|| originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.TCZ)
 			{
 				return GetBetterEquivalent(
-					AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZYXT,
-					AcquisitionBlockDimensionTreeHelper.DimensionOrder.TXYZ,
+					AcquisitionBlockDimensionTreeHelper.DimensionOrder.CZ,
+					AcquisitionBlockDimensionTreeHelper.DimensionOrder.TCZ,
 					originalDimensionOrder);
 			}
-			else if (originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZXYT
-				|| originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.TZYX)
+			else if (originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZC
+				|| originalDimensionOrder == AcquisitionBlockDimensionTreeHelper.DimensionOrder.TZC)
 			{
 				return GetBetterEquivalent(
-					AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZXYT,
-					AcquisitionBlockDimensionTreeHelper.DimensionOrder.TZYX,
+					AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZC,
+					AcquisitionBlockDimensionTreeHelper.DimensionOrder.TZC,
 					originalDimensionOrder);
 			}
 			
@@ -446,52 +446,52 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 		{
 			// A null setup counts as not activated. Each of the seven combinations with at least
 			// one active setup returns the first entry of the matching list in
-			// GetPossibleDimensionOrders, and XYZT is returned when none is active.
+			// GetPossibleDimensionOrders, and C is returned when none is active.
 			if (TimeSeriesSetup != null && TimeSeriesSetup.IsActivated
 				&& (ZStackSetup == null || !ZStackSetup.IsActivated)
 				&& (RegionsSetup == null || !RegionsSetup.IsActivated))
 			{
-				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.TYXZ;
+				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.TC;
 			}
 			else if ((TimeSeriesSetup == null || !TimeSeriesSetup.IsActivated)
 				&& (ZStackSetup != null && ZStackSetup.IsActivated)
 				&& (RegionsSetup == null || !RegionsSetup.IsActivated))
 			{
-				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZYXT;
+				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.CZ;
 			}
 			else if ((TimeSeriesSetup == null || !TimeSeriesSetup.IsActivated)
 				&& (ZStackSetup == null || !ZStackSetup.IsActivated)
 				&& (RegionsSetup != null && RegionsSetup.IsActivated))
 			{
-				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.RXY;
+				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.RPC;
 			}
 			else if (TimeSeriesSetup != null && TimeSeriesSetup.IsActivated
 				&& ZStackSetup != null && ZStackSetup.IsActivated
 				&& (RegionsSetup == null || !RegionsSetup.IsActivated))
 			{
-				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.TXYZ;
+				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.TCZ;
 			}
 			else if (TimeSeriesSetup != null && TimeSeriesSetup.IsActivated
 				&& (ZStackSetup == null || !ZStackSetup.IsActivated)
 				&& RegionsSetup != null && RegionsSetup.IsActivated)
 			{
-				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.RTXY;
+				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.TRPC;
 			}
 			else if ((TimeSeriesSetup == null || !TimeSeriesSetup.IsActivated)
 				&& ZStackSetup != null && ZStackSetup.IsActivated
 				&& RegionsSetup != null && RegionsSetup.IsActivated)
 			{
-				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.RXYZ;
+				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.RPCZ;
 			}
 			else if (TimeSeriesSetup != null && TimeSeriesSetup.IsActivated
 				&& ZStackSetup != null && ZStackSetup.IsActivated
 				&& RegionsSetup != null && RegionsSetup.IsActivated)
 			{
-				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.RTXYZ;
+				return AcquisitionBlockDimensionTreeHelper.DimensionOrder.TRPCZ;
 			}
 
 			// fallback 
-			return AcquisitionBlockDimensionTreeHelper.DimensionOrder.XYZT;
+			return AcquisitionBlockDimensionTreeHelper.DimensionOrder.C;
         }
 
         /// <summary>
@@ -513,57 +513,57 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				&& (ZStackSetup == null || !ZStackSetup.IsActivated)
 				&& (RegionsSetup == null || !RegionsSetup.IsActivated))
 			{
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.TYXZ);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.TC);
 			}
 			else if ((TimeSeriesSetup == null || !TimeSeriesSetup.IsActivated)
 				&& (ZStackSetup != null && ZStackSetup.IsActivated)
 				&& (RegionsSetup == null || !RegionsSetup.IsActivated))
 			{
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZYXT);
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZXYT);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.CZ);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.ZC);
 			}
 			else if ((TimeSeriesSetup == null || !TimeSeriesSetup.IsActivated)
 				&& (ZStackSetup == null || !ZStackSetup.IsActivated)
 				&& (RegionsSetup != null && RegionsSetup.IsActivated))
 			{
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RXY);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RPC);
 			}
 			else if (TimeSeriesSetup != null && TimeSeriesSetup.IsActivated
 				&& ZStackSetup != null && ZStackSetup.IsActivated
 				&& (RegionsSetup == null || !RegionsSetup.IsActivated))
 			{
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.TXYZ);
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.TZYX);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.TCZ);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.TZC);
 			}
 			else if (TimeSeriesSetup != null && TimeSeriesSetup.IsActivated
 				&& (ZStackSetup == null || !ZStackSetup.IsActivated)
 				&& RegionsSetup != null && RegionsSetup.IsActivated)
 			{
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RTXY);
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RXYT);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.TRPC);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RTPC);
 			}
 			else if ((TimeSeriesSetup == null || !TimeSeriesSetup.IsActivated)
 				&& ZStackSetup != null && ZStackSetup.IsActivated
 				&& RegionsSetup != null && RegionsSetup.IsActivated)
 			{
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RXYZ);
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RZYX);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RPCZ);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RPZC);
 			}
 			else if (TimeSeriesSetup != null && TimeSeriesSetup.IsActivated
 				&& ZStackSetup != null && ZStackSetup.IsActivated
 				&& RegionsSetup != null && RegionsSetup.IsActivated)
 			{
 				// Only with all three setups active are there four possible nestings.
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RTXYZ);
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RXYTZ);
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RXYZT);
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RZXYT);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.TRPCZ);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.TRPZC);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RTPCZ);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.RTPZC);
 			}
 			else
 			{
-				// With no time series, z-stack or regions active, XYZT is the single order
+				// With no time series, z-stack or regions active, C is the single order
 				// offered.
-				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.XYZT);
+				possibleDimensionOrders.Add(AcquisitionBlockDimensionTreeHelper.DimensionOrder.C);
 			}
 
 			return possibleDimensionOrders;

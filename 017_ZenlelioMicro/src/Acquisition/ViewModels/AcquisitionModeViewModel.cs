@@ -24,6 +24,7 @@ using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Devices.Mtb.ViewModels;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Devices.ViewModels;
+using VivaTomeHardware = Zenlelio.Micro.Devices.VivaTome.VivaTomeHardware;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {
@@ -1439,7 +1440,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     {
                         // Every collected parameter is marked Set before it is merged into the
                         // device.
-                        parameter.Status = ParameterStatus.Set;
+                        parameter.Status = ParameterStatus.Valid;
                     }
 
                     // Handlers are removed while both groups are force-merged, so the merge does

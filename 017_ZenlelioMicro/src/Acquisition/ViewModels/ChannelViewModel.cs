@@ -619,7 +619,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       DisplayUpperBestFit = -1;
       DisplayComponentBitCount = -1;
       DisplayIsAutoApplyEnabled = false;
-      DisplayAutoApplyMode = AutoMappingMode.Full;
+      DisplayAutoApplyMode = AutoMappingMode.MinMax;
     }
 
     public void Dispose()
@@ -743,7 +743,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       // The default is the first file in sorted order. The loop then picks the last file whose
       // ItemName equals the stored template name. Example: files A, B, C with template B select B;
       // with an empty or unknown template, A is selected.
-      var displaySettingFiles = displaySettings.FindDataFiles(FindFileModes.Sort);
+      var displaySettingFiles = displaySettings.FindDataFiles(FindFileModes.SortByFileNameAscending);
       DocumentInfo displaySettingFile = null;
       if (displaySettingFiles.Count > 0)
       {

@@ -1399,8 +1399,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				var focusActualPositionParameter = this.focus.FindParameter(
 					ComponentIds.Focus, "Position", true);
 
-				if (focusPositionParameter != null && focusPositionParameter.Status == ParameterStatus.OutOfSync &&
-					focusActualPositionParameter != null && focusActualPositionParameter.Status != ParameterStatus.SoftLimit &&
+				if (focusPositionParameter != null && focusPositionParameter.Status == ParameterStatus.Pending &&
+					focusActualPositionParameter != null && focusActualPositionParameter.Status != ParameterStatus.InternallyChanged &&
 					this.focus.IsConnected)
 				{
 					this.focus.ResynchronizeInternal();
@@ -1433,7 +1433,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
 			// Only the status of the parameter found with true is checked here, and
 			// resynchronization still needs a connected drive.
-			if (focusActualPositionParameter != null && focusActualPositionParameter.Status == ParameterStatus.OutOfSync &&
+			if (focusActualPositionParameter != null && focusActualPositionParameter.Status == ParameterStatus.Pending &&
 				this.focus.IsConnected)
 			{
 				this.focus.ResynchronizeInternal();

@@ -295,7 +295,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             IDocumentCollection docCollection = experiments as IDocumentCollection;
 
             // find databases in the experiment pool
-            DocumentInfoCollection dbInfos = docCollection.FindDataFiles();
+            DocumentInfoCollection dbInfos = docCollection.FindDataFiles(FindFileModes.None);
 
             // fill importableExperiments with importable experiments from AcquisitionFolder
             if (this.importableExperiments == null)
@@ -403,7 +403,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         public void AddNewDelayBlock()
         {
-            this.HardwareExperiment.CurrentExperimentBlock = new DelayBlock(this.delayBlockDuration, this.delayBlockUnit);
+            this.HardwareExperiment.CurrentExperimentBlock = new DelayBlock { Duration = this.delayBlockDuration, Unit = this.delayBlockUnit };
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         public void AddNewExecuteBlock()
         {
-            this.HardwareExperiment.CurrentExperimentBlock = new ExecuteBlock(this.executeBlockHardwareSettingName, this.executeBlockIsAsynchronous);
+            this.HardwareExperiment.CurrentExperimentBlock = new ExecuteBlock { HardwareSettingName = this.executeBlockHardwareSettingName, IsAsynchronous = this.executeBlockIsAsynchronous };
         }
 
         /// <summary>
@@ -419,7 +419,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         public void AddNewWaitBlock()
         {
-            this.HardwareExperiment.CurrentExperimentBlock = new WaitBlock(this.waitBlockText);
+            this.HardwareExperiment.CurrentExperimentBlock = new WaitBlock { MessageText = this.waitBlockText };
         }
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 }
 
                 // FindDataFiles is called on every read; the result is not cached.
-                return ((IDocumentCollection)globalHardwareSettings).FindDataFiles();
+                return ((IDocumentCollection)globalHardwareSettings).FindDataFiles(FindFileModes.None);
             }
         }
 

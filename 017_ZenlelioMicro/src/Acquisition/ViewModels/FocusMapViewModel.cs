@@ -2878,7 +2878,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         this.OnPropertyChanged("FocusActualPosition");
         Parameter isInUsePosition = this.focus.FindParameter(ComponentIds.Focus, "Position", false);
         Parameter notInUsePosition = this.focus.FindParameter(ComponentIds.Focus, "Position", true);
-        if (isInUsePosition != null && (isInUsePosition.Status == ParameterStatus.DataAvailable) &&
+        if (isInUsePosition != null && (isInUsePosition.Status == ParameterStatus.Valid) &&
           notInUsePosition != null && (notInUsePosition.Status != default(ParameterStatus)) && this.focus.IsConnected)
         {
           this.focus.ResynchronizeInternal();
@@ -2907,7 +2907,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       this.OnPropertyChanged("MaxInterval");
       this.OnPropertyChanged("MaxSliceCount");
 
-      this.RaisePropertyChangedEvent();
+      this.RaiseAllPropertiesChanged();
 
       if (this.Setup != null)
       {
@@ -2922,7 +2922,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     private void Focus_ActualParameterStatusChanged(object sender, RoutedPropertyChangedEventArgs e)
     {
       Parameter notInUsePosition = this.focus.FindParameter(ComponentIds.Focus, "Position", true);
-      if (notInUsePosition != null && notInUsePosition.Status == ParameterStatus.DataAvailable && this.focus.IsConnected)
+      if (notInUsePosition != null && notInUsePosition.Status == ParameterStatus.Valid && this.focus.IsConnected)
       {
         this.focus.ResynchronizeInternal();
       }
@@ -2936,7 +2936,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     /// <summary>
     /// Disposes only view models that implement IDisposable; a null argument is ignored.
     /// </summary>
-    private static void DisposeDeviceViewModel(ExtendedViewModelBase deviceViewModel)
+    private static void DisposeDeviceViewModel(object deviceViewModel)
     {
       if (deviceViewModel != null)
       {

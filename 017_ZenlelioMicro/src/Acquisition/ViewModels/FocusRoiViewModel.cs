@@ -319,7 +319,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 throw new ArgumentOutOfRangeException();
             }
 
-            var imageRgbResized = new Image2d(destRect.Width, destRect.Height, PixelType.RGB88Colored);
+            var imageRgbResized = new Image2d(destRect.Width, destRect.Height, PixelType.Bgr24);
             // The source bounds are cloned from the image so other fields keep their values while
             // only the start and size are set to the ROI.
             var imageBounds = image.Bounds.Clone();
@@ -343,7 +343,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     destRect, // Destination area
                     Int32Rect.Empty, // Destination clipping rect
                     null, // Data mapping
-                    BoundsOrigin.None); // Coordinate system of source bounds
+                    BoundsOrigin.Unspecified); // Coordinate system of source bounds
             }
             finally
             {
@@ -512,7 +512,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 var layer = Overlay.Layers.EnsureLayer(GraphicLayerUsage.Manipulation);
                 layer.LayerFlags = GraphicLayerFlags.Visible
-                    | GraphicLayerFlags.DisableSelect | GraphicLayerFlags.DisableEdit;
+                    | GraphicLayerFlags.ElementsNoSelect | GraphicLayerFlags.ElementsNoAction;
                 if (isLiveRunning)
                 {
                     // During live all other elements on the manipulation layer are cleared before

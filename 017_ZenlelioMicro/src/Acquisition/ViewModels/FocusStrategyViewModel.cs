@@ -1279,14 +1279,14 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 case FocusStrategyMode.LocalFocusSurfaceUpdatedBySoftwareAutofocus:
                 case FocusStrategyMode.GlobalFocusSurfaceAsStartForSoftwareAutofocus:
                 case FocusStrategyMode.GlobalFocusSurfaceUpdatedBySoftwareAutofocus:
-                    mainFocusAction = FocusActionEntity.SoftwareFocus;
+                    mainFocusAction = FocusActionEntity.SoftwareAutofocus;
                     break;
                 case FocusStrategyMode.HardwareAutofocus:
                 case FocusStrategyMode.LocalFocusSurfaceAsStartForHardwareAutofocus:
                 case FocusStrategyMode.LocalFocusSurfaceUpdatedByHardwareAutofocus:
                 case FocusStrategyMode.GlobalFocusSurfaceAsStartForHardwareAutofocus:
                 case FocusStrategyMode.GlobalFocusSurfaceUpdatedByHardwareAutofocus:
-                    mainFocusAction = FocusActionEntity.HardwareFocus;
+                    mainFocusAction = FocusActionEntity.HardwareAutofocus;
                     break;
                 case FocusStrategyMode.DefiniteFocus:
                 case FocusStrategyMode.LocalFocusSurfaceUpdatedByDefiniteFocus:
@@ -1294,12 +1294,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     mainFocusAction = FocusActionEntity.DefiniteFocus;
                     break;
                 case FocusStrategyMode.SoftwareAutofocusAsReferenceForDefiniteFocus:
-                    mainFocusAction = FocusActionEntity.SoftwareFocus;
+                    mainFocusAction = FocusActionEntity.SoftwareAutofocus;
                     subFocusAction = FocusActionEntity.DefiniteFocus;
                     break;
                 case FocusStrategyMode.DefiniteFocusAsStartForSoftwareAutofocus:
                     mainFocusAction = FocusActionEntity.DefiniteFocus;
-                    subFocusAction = FocusActionEntity.SoftwareFocus;
+                    subFocusAction = FocusActionEntity.SoftwareAutofocus;
                     break;
             }
 

@@ -360,7 +360,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (this.isShowMEDFZStackImageDocumentInitialized && !isNewImageDocument && this.showMEDFZStackImageDocument != null && this.showMEDFZStackImageDocument.DataSize > 0 && this.activeMEDFZStackSnapDocument.Document.DataSize > 0)
                 {
                     ImageSubBlock snapImageSubBlock = new ImageSubBlock();
-                    snapImageSubBlock.InitializeFrom(this.activeMEDFZStackSnapDocument.Document.SubBlocks[0], ImageSubBlockInitializeModes.Default);
+                    snapImageSubBlock.InitializeFrom(this.activeMEDFZStackSnapDocument.Document.SubBlocks[0], ImageSubBlockInitializeModes.All);
                     snapImageSubBlock.Bounds.StartZ = this.zStackZindex;
                     ++this.zStackZindex;
 
@@ -644,7 +644,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     if (Recorder.Instance.IsRecording && this.isLiveRunning && !value)
                     {
-                        RecordedAction action = new RecordedAction(@"StopLive", RecordedActionType.Server, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
+                        RecordedAction action = new RecordedAction(@"StopLive", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                         Recorder.Instance.TryRecordAction(action);
                     }
 
@@ -727,7 +727,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // StartLive is recorded only when one of the three cases above ran.
                 if (Recorder.Instance.IsRecording)
                 {
-                    RecordedAction action = new RecordedAction(@"StartLive", RecordedActionType.Server, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
+                    RecordedAction action = new RecordedAction(@"StartLive", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                     Recorder.Instance.TryRecordAction(action);
                 }
             }
@@ -858,7 +858,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // The container's image type and updating flag are set before Add, so it enters the
             // area already marked as a live view.
             DocumentContainer container = new DocumentContainer(document);
-            container.ContainedImageType = ImageDocumentType.LiveImageDocument;
+            container.ContainedImageType = ImageDocumentType.Live;
             container.IsContainedImageUpdating = initiallyRunning;
 
             DocumentContainerArea.Instance.Add(container);
@@ -1305,7 +1305,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 DocumentContainer container = DocumentContainerArea.Instance.ContainerFromDocument(this.activeContinuousSnapDocument.Document);
                 if (container != null)
                 {
-                    container.ContainedImageType = ImageDocumentType.ContinuousImageDocument;
+                    container.ContainedImageType = ImageDocumentType.HelperContinuous;
                     container.IsContainedImageUpdating = true;
                     container.ActiveState = DocumentContainer.DocumentActiveState.IsActive;
                     if (container.ViewInfos != null && container.ViewInfos.Count > 0)
@@ -1322,7 +1322,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
                 if (Recorder.Instance.IsRecording)
                 {
-                    RecordedAction action = new RecordedAction(@"StartContinuous", RecordedActionType.Server, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
+                    RecordedAction action = new RecordedAction(@"StartContinuous", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                     Recorder.Instance.TryRecordAction(action);
                 }
             }
@@ -1384,7 +1384,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // StopContinuous is recorded only while recording and when a camera has been set.
             if (Recorder.Instance.IsRecording && this.activeCamera != null)
             {
-                RecordedAction action = new RecordedAction(@"StopContinuous", RecordedActionType.Server, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
+                RecordedAction action = new RecordedAction(@"StopContinuous", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                 Recorder.Instance.TryRecordAction(action);
             }
         }
@@ -1656,7 +1656,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // lock is restored before recording.
                 if (Recorder.Instance.IsRecording)
                 {
-                    RecordedAction action = new RecordedAction(@"StartSnap", RecordedActionType.Server, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
+                    RecordedAction action = new RecordedAction(@"StartSnap", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                     action.Parameters.Add(new Pair<string, object>("SnapDocument", this.activeSnapDocument.Document));
                     action.Parameters.Add(new Pair<string, object>("CloseLiveAfterSnap", wasActiveLiveDocumentClosed));
 
@@ -1764,9 +1764,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             }
 
             // The channel's low and high limits are adjusted to the camera's valid bits and pixel
-            // type, in LowHigh colour mode.
+            // type, in range indicator colour mode.
             var channel = snapImageDocument.Metadata.DisplaySetting.Channels[0];
-            channel.ColorMode = ChannelColorModes.LowHigh;
+            channel.ColorMode = ChannelColorModes.RangeIndicator;
             channel.AdjustLowAndHigh(validBits, pixType);
 
             // The dimension channel list is rebuilt with one entry keyed by the display channel's
@@ -1827,15 +1827,15 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // Re-Model snap graphic for use with Hex-Cameras
                 GraphicLayerCollection newGraphicLayer = new GraphicLayerCollection();
                 // The Sample layer is taken from the live document's own layers and marked
-                // NotForEditing there as well, so this changes the live document too.
+                // ElementsNoAction there as well, so this changes the live document too.
                 GraphicLayer layer = liveImageDocument.Metadata.Layers.EnsureLayer(GraphicLayerUsage.Sample);
                 GraphicLayer snapLayer = newGraphicLayer.EnsureLayer(GraphicLayerUsage.Acquisition);
                 snapLayer.Name = GraphicLayerUsage.Acquisition.ToString();
 
                 // The copy in the snap document is placed on an Acquisition layer that can neither
                 // be selected nor edited.
-                layer.LayerFlags |= GraphicLayerFlags.NotForEditing;
-                snapLayer.LayerFlags |= GraphicLayerFlags.NotSelectable | GraphicLayerFlags.NotForEditing;
+                layer.LayerFlags |= GraphicLayerFlags.ElementsNoAction;
+                snapLayer.LayerFlags |= GraphicLayerFlags.ElementsNoSelect | GraphicLayerFlags.ElementsNoAction;
 
                 // Each element is cloned and protected, so editing the snap's graphics does not
                 // change the live document's.
@@ -2299,7 +2299,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             snapImageDocument.Metadata.DisplaySetting.Channels.SetSize(1);
 
             ChannelSetting channel = snapImageDocument.Metadata.DisplaySetting.Channels[0];
-            channel.ColorMode = ChannelColorModes.LowHigh;
+            channel.ColorMode = ChannelColorModes.RangeIndicator;
             channel.AdjustLowAndHigh(validBits, pixType);
 
             meta.Dimensions.Channels.Clear();
@@ -2354,8 +2354,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 GraphicLayer snapLayer = newGraphicLayer.EnsureLayer(GraphicLayerUsage.Acquisition);
                 snapLayer.Name = GraphicLayerUsage.Acquisition.ToString();
 
-                layer.LayerFlags |= GraphicLayerFlags.NotForEditing;
-                snapLayer.LayerFlags |= GraphicLayerFlags.NotSelectable | GraphicLayerFlags.NotForEditing;
+                layer.LayerFlags |= GraphicLayerFlags.ElementsNoAction;
+                snapLayer.LayerFlags |= GraphicLayerFlags.ElementsNoSelect | GraphicLayerFlags.ElementsNoAction;
 
                 foreach (GraphicElement element in layer.Elements)
                 {
@@ -2403,13 +2403,13 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             ContentFusion ContentFusion = new ContentFusion();
             ContentFusion.Input = input;
 
-            // Fusion uses precise stack alignment and the standard topography-map method.
+            // Fusion uses precise stack alignment and the default (wavelets) topography-map method.
             ContentFusion.StackAlignment = Zenlelio.Micro.Processing.AlignmentQuality.Precise;
-            ContentFusion.FusionMethod = Zenlelio.Micro.Processing.Primitives.TopoMapAlgorithm.Standard;
+            ContentFusion.FusionMethod = Zenlelio.Micro.Processing.Primitives.TopoMapAlgorithm.Wavelets;
 
             ContentFusion.Output = output;
             // The Z-stack dimension is the one collapsed into a single image.
-            ContentFusion.Dimension3rd = ThirdProcessingDimension.ZStack;
+            ContentFusion.Dimension3rd = ThirdProcessingDimension.Z;
             GeneralizedFunction gf = new EdfFunction(ContentFusion, output, this);
 
             // The builder adds job-manager display, application metadata, a local event log and
@@ -2543,7 +2543,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             Concat concat = new Concat();
             // Example: the previous result and the new frame, one slice each, become a two-slice Z
             // stack in a separate document.
-            concat.ConcatenationDimension = ImageDimension.ZStack;
+            concat.ConcatenationDimension = ImageDimension.Z;
             concat.Input = oldImageDocument;
             concat.Input2 = newImageDocument;
             ImageDocument resultImageDocument = new ImageDocument();
@@ -2632,7 +2632,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 }
 
                 // The held document is initialized from the given image with the default mode.
-                this.Document.InitializeFrom(snap, ImageInitializeModes.Default);
+                this.Document.InitializeFrom(snap, ImageInitializeModes.All);
 
                 // With the same layout, metadata and data changes are signalled separately and
                 // bounds are left as they are.

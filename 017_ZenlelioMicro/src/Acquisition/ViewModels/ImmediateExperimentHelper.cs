@@ -19,6 +19,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
     using CyriTix;
     using Zenlelio.Micro.Metadata;
+    using RecentFile = Zenlelio.Micro.App.RecentFile;
 
     public class ImmediateExperimentHelper
     {
@@ -162,7 +163,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         // This option decides whether the document in the active container may be
                         // overwritten: AlwaysOverwrite always allows it, AutomaticMode only when
                         // that document is modified, and any other mode never does.
-                        var userDefinedOptionsAfterSnap = (UserDefinedOptionsAfterSnapModes)Options.Instance.GetValue("UserDefinedOptionsAfterSnap");
+                        var userDefinedOptionsAfterSnap = (UserDefinedOptionsAfterSnapModes)Options.Instance.GetValue("UserDefinedOptionsAfterSnap", 0);
                         var currentDocContainer = DocumentContainerArea.Instance.CurrentDocumentContainer;
                         // Only a plain image document qualifies; a live document, or no active
                         // container, forces a new document.

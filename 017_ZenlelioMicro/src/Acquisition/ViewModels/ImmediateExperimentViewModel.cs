@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             ((ObservableCollection<ImagingDevice>)AcquisitionDeviceManager.Instance.ImagingDevices).CollectionChanged += new NotifyCollectionChangedEventHandler(ImmediateImagingDevices_CollectionChanged);
             // The handler mirrors the manager's active device into SelectedImagingDevice, so
             // selection changes made elsewhere reach this tab.
-            AcquisitionDeviceManager.Instance.ActiveImagingDeviceChanged += new EventHandler<EventArgs>(Microscope_ActiveImagingDeviceChanged);
+            AcquisitionDeviceManager.Instance.ActiveImagingDeviceChanged += new EventHandler(Microscope_ActiveImagingDeviceChanged);
 
             if (AcquisitionDeviceManager.Instance.ActiveImagingDevice != null)
             {
@@ -1337,7 +1337,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // saved lock when the run finishes.
             if (Recorder.Instance.IsRecording)
             {
-                RecordedAction recordedAction = new RecordedAction("StartAutoFocus", RecordedActionType.ProcessingSingleObject, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
+                RecordedAction recordedAction = new RecordedAction("StartAutoFocus", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                 Recorder.Instance.TryRecordAction(recordedAction);
                 this.isRecorderLocked = Recorder.Instance.IsLocked;
                 Recorder.Instance.IsLocked = true;
@@ -1362,7 +1362,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // The saved lock is restored before the stop is recorded.
                 if (Recorder.Instance.IsRecording)
                 {
-                    RecordedAction recordedAction = new RecordedAction("StopAutoFocus", RecordedActionType.ProcessingSingleObject, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
+                    RecordedAction recordedAction = new RecordedAction("StopAutoFocus", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                     Recorder.Instance.IsLocked = this.isRecorderLocked;
                     Recorder.Instance.TryRecordAction(recordedAction);
                 }
@@ -1497,7 +1497,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             if (Recorder.Instance.IsRecording)
             {
-                RecordedAction recordedAction = new RecordedAction("StartAutoExposure", RecordedActionType.ProcessingSingleObject, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
+                RecordedAction recordedAction = new RecordedAction("StartAutoExposure", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                 // Unlocks the recorder just long enough to record this action, then locks it
                 // again.
                 Recorder.Instance.IsLocked = false;
@@ -1541,7 +1541,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // request above.
             if (Recorder.Instance.IsRecording && this.IsAutoExposureRunning)
             {
-                RecordedAction recordedAction = new RecordedAction("StopAutoExposure", RecordedActionType.ProcessingSingleObject, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
+                RecordedAction recordedAction = new RecordedAction("StopAutoExposure", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                 Recorder.Instance.TryRecordAction(recordedAction);
             }
         }
@@ -1604,7 +1604,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             if (Recorder.Instance.IsRecording)
             {
-                RecordedAction recordedAction = new RecordedAction("ApplyHardwareSetting", RecordedActionType.ActionWithParameter, hardwareSetting);
+                RecordedAction recordedAction = new RecordedAction("ApplyHardwareSetting", RecordedActionType.SettingsExecution, hardwareSetting);
                 Recorder.Instance.TryRecordAction(recordedAction);
             }
 
@@ -1628,7 +1628,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             if (Recorder.Instance.IsRecording)
             {
-                RecordedAction recordedAction = new RecordedAction("GetHardwareSetting", RecordedActionType.ActionWithParameter, hardwareSetting);
+                RecordedAction recordedAction = new RecordedAction("GetHardwareSetting", RecordedActionType.SettingsExecution, hardwareSetting);
                 Recorder.Instance.TryRecordAction(recordedAction);
             }
 

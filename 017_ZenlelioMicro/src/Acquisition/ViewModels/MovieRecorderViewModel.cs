@@ -27,6 +27,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     using CyriTix;
     using CyriTix.View;
     using Zenlelio.Micro.LM;
+    using RecentFile = Zenlelio.Micro.App.RecentFile;
 
     /// <summary>
     /// MovieRecorderViewModel.
@@ -220,7 +221,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 // If the camera is missing or not alive, a warning goes to the event log and
                 // nothing else changes: no subscription, no flag and no experiment.
-                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.WarningMessage, Localizer.Instance.GetGroupedString("LocateGeneralControl", "CameraNotAvailableTitle", "Camera not Available"), Localizer.Instance.GetGroupedString("LocateGeneralControl", "CameraNotAvailableMessage", "The selected camera is not available or not alive. Please choose a valid camera.")));
+                LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Warning, Localizer.Instance.GetGroupedString("LocateGeneralControl", "CameraNotAvailableTitle", "Camera not Available"), Localizer.Instance.GetGroupedString("LocateGeneralControl", "CameraNotAvailableMessage", "The selected camera is not available or not alive. Please choose a valid camera.")));
                 return;
             }
 
@@ -347,9 +348,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // Create acquisition block
             var acquisitionBlock = new AcquisitionBlock();
-            // The default CXYZT dimension tree and processing graph are set up first. The casts
+            // The default C dimension tree and processing graph are set up first. The casts
             // below expect the block to contain time-series and multi-track setups.
-            AcquisitionBlockDimensionTreeHelper.EnsureDefaultDimensionTree(acquisitionBlock, AcquisitionBlockDimensionTreeHelper.DimensionOrder.CXYZT);
+            AcquisitionBlockDimensionTreeHelper.EnsureDefaultDimensionTree(acquisitionBlock, AcquisitionBlockDimensionTreeHelper.DimensionOrder.C);
             HardwareExperimentFactory.EnsureDefaultProcessingGraph(acquisitionBlock, null, false, null, true);
 
             this.movieExperiment.CurrentExperimentBlock = acquisitionBlock;
@@ -386,7 +387,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             channel.IsSelected = true;
             // The channel uses the localized default channel name for both name arguments, with a
             // fluorescence contrast method and a transparent pseudo-color.
-            channel.SelectedChannelContrastObject = new ChannelContrastObject(Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"), Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"), IlluminationType.None, ContrastManagerContrastMethods.Fluorescence, ContrastTypes.Undefined);
+            channel.SelectedChannelContrastObject = new ChannelContrastObject(Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"), Localizer.Instance.GetGroupedString("AcquisitionOptionsControl", "AcquisitionTabWithoutChannelDefaultChannelName", "Unspecified"), IlluminationType.None, ContrastManagerContrastMethods.ReflectedLightFluorescence, ContrastTypes.Unknown);
             channel.Name = channel.SelectedChannelContrastObject.Name;
             channel.PseudoColor = Colors.Transparent;
             track.Channels.Add(channel);
@@ -663,7 +664,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             };
             // StartT marks the newest time point as changed. TotalTimeSeriesCurrent 5 gives StartT
             // 4, and 0 is clamped to 0 so the index never goes negative.
-            this.currentImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.ChannelAdded, subsetBounds));
+            this.currentImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.NewData, subsetBounds));
         }
 
         /// <summary>

@@ -75,21 +75,21 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         }
 
         /// <summary>
-        /// Creation follows movability. Clearing ForbidCreate allows elements to be created in both
+        /// Creation follows movability. Clearing ElementsNoCreate allows elements to be created in both
         /// layers, and setting it forbids them. The bit operations leave every other flag, such as
-        /// ForbidDelete, unchanged.
+        /// ElementsNoRemove, unchanged.
         /// </summary>
         internal void UpdateLayerFlags(bool isMovable)
         {
             if (isMovable == true)
             {
-                liveLayer.LayerFlags &= ~GraphicLayerFlags.ForbidCreate;
-                imagesLayer.LayerFlags &= ~GraphicLayerFlags.ForbidCreate;
+                liveLayer.LayerFlags &= ~GraphicLayerFlags.ElementsNoCreate;
+                imagesLayer.LayerFlags &= ~GraphicLayerFlags.ElementsNoCreate;
             }
             else
             {
-                liveLayer.LayerFlags |= GraphicLayerFlags.ForbidCreate;
-                imagesLayer.LayerFlags |= GraphicLayerFlags.ForbidCreate;
+                liveLayer.LayerFlags |= GraphicLayerFlags.ElementsNoCreate;
+                imagesLayer.LayerFlags |= GraphicLayerFlags.ElementsNoCreate;
             }
         }
 
@@ -137,14 +137,14 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // The live layer also forbids selecting pixel content and showing in the property
             // view. Both layers forbid deletion, and they forbid creation until UpdateLayerFlags
             // clears that flag.
-            liveLayer.LayerFlags = GraphicLayerFlags.ForbidDelete | GraphicLayerFlags.ForbidCreate | GraphicLayerFlags.ForbidSelectPixelContent | GraphicLayerFlags.ForbidAccessInPropertyView;
+            liveLayer.LayerFlags = GraphicLayerFlags.ElementsNoRemove | GraphicLayerFlags.ElementsNoCreate | GraphicLayerFlags.ForbidSelectPixelContent | GraphicLayerFlags.ForbidAccessInPropertyView;
             // Full inactive opacity keeps the layer drawn at full strength when it is not the
             // active one.
             liveLayer.InactiveOpacity = 1.0;
 
             imagesLayer = FixedLayers.EnsureLayer(ImagesLayerUsage, 0);
             imagesLayer.Name = ImagesLayerUsage;
-            imagesLayer.LayerFlags = GraphicLayerFlags.ForbidDelete | GraphicLayerFlags.ForbidCreate;
+            imagesLayer.LayerFlags = GraphicLayerFlags.ElementsNoRemove | GraphicLayerFlags.ElementsNoCreate;
             imagesLayer.InactiveOpacity = 1.0;
             // This runs last because it reads liveLayer, which is only assigned above.
             SetDefaultActiveLayer();

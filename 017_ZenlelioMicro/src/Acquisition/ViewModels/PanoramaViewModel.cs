@@ -802,7 +802,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // Records whether live or continuous was running so that RestoreLiveRunning can
                 // start live again once IsExperimentRunning turns false.
                 this.RememberLiveRunning();
-                if (this.transactedExperimentViewModel.StartExperiment() != ExperimentStartResult.Succeeded)
+                if (this.transactedExperimentViewModel.StartExperiment() != TransactedExperimentViewModel.StartExperimentResult.Started)
                 {
                     // A failed start clears the flag immediately, because no IsExperimentRunning
                     // change will arrive to clear it.
@@ -905,7 +905,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // The new document copies structure, sizes, display settings and metadata from the
                 // experiment document; the subblock count it ends up with becomes the baseline for
                 // later incremental copies.
-                imageDocument.InitializeFrom(experimentImageDocument, ImageInitializeModes.SubBlockDisplaySettings | ImageInitializeModes.SizeBounds | ImageInitializeModes.MetadataXmlDocument | ImageInitializeModes.AcquisitionValuesOnly | ImageInitializeModes.MetadataPath);
+                imageDocument.InitializeFrom(experimentImageDocument, ImageInitializeModes.Displaysettings | ImageInitializeModes.Bounds | ImageInitializeModes.Metadata | ImageInitializeModes.AcquisitionInformation | ImageInitializeModes.MetadataNodes);
                 isNewTileImageGraphics = true;
                 this.currentSubBlocksCount = imageDocument.SubBlocks.Count;
                 // Selection opacity is enabled only for hand-positioned tiles, and only when the
@@ -981,7 +981,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         // Each gathered subblock is added as a new ImageSubBlock initialized with
                         // subblock data, metadata and image data, not as the source instance
                         // itself.
-                        newSubBlock.InitializeFrom(newImageSubBlock, ImageSubBlockInitializeModes.SubBlockData | ImageSubBlockInitializeModes.Metadata | ImageSubBlockInitializeModes.ImageData);
+                        newSubBlock.InitializeFrom(newImageSubBlock, ImageSubBlockInitializeModes.Bounds | ImageSubBlockInitializeModes.Metadata | ImageSubBlockInitializeModes.Pixels);
                         imageDocument.SubBlocks.Add(newSubBlock);
                     }
 
@@ -2333,7 +2333,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             if (!this.isMetadataInitialized)
             {
                 TilesViewModelHelper.UpdateMetadata(this.panoramaDocument, ((this.liveNavigator.Data as Image2dViewModel).Data as ImageDocument));
-                this.panoramaDocument.RaiseDataChanged(new Document.DataChangedEventArgs(Document.DataChangeHints.IsModifiedChanged));
+                this.panoramaDocument.RaiseDataChanged(new Document.DataChangedEventArgs(Document.DataChangeHints.Metadata));
                 this.isMetadataInitialized = true;
             }
         }

@@ -562,7 +562,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 					isSetupROIUsed = false;
 					transactedExperimentViewModel.RatioViewModel.IsBackgroundROIDefined = false;
 					if (!transactedExperimentViewModel.RatioViewModel.IsBackgroundROIDefined
-						&& transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.ROI)
+						&& transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.Roi)
 					{
 						transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection = RatioSetup.RatioBackgroundCorrection.None;
 					}
@@ -668,11 +668,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 								break;
 
 							case PhysiologyCorrectionMode.Constant:
-								transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection = RatioSetup.RatioBackgroundCorrection.Constant;
+								transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection = RatioSetup.RatioBackgroundCorrection.ConstantIntegerValue;
 								break;
 
 							case PhysiologyCorrectionMode.RoiBased:
-								transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection = RatioSetup.RatioBackgroundCorrection.ROI;
+								transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection = RatioSetup.RatioBackgroundCorrection.Roi;
 								break;
 						}
 						SaveAppliancesPhysiologyMetadata();
@@ -682,7 +682,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 					// Constant. The cast drops any fraction, so 102.7 becomes 102 for both
 					// channels.
 					case "BackgroundValue":
-						if (transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.Constant)
+						if (transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.ConstantIntegerValue)
 						{
 							int backgroundValue = (int)physiologyMeasurementViewModel.BackgroundValue;
 
@@ -703,7 +703,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 					case "IsBackgroundRoiDefined":
 						transactedExperimentViewModel.RatioViewModel.IsBackgroundROIDefined = physiologyMeasurementViewModel.IsBackgroundRoiDefined;
 						if (!transactedExperimentViewModel.RatioViewModel.IsBackgroundROIDefined
-							&& transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.ROI)
+							&& transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection == RatioSetup.RatioBackgroundCorrection.Roi)
 						{
 							transactedExperimentViewModel.RatioViewModel.SelectedBackgroundCorrection = RatioSetup.RatioBackgroundCorrection.None;
 						}
@@ -1199,7 +1199,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				imageDocument.Metadata.Layers.Add(physiologyROISetup.PhysiologyBackgroundLayer);
 			}
 
-			AppliancesMetadata appliancesMetadata = imageDocument.Metadata.Appliances;
+			ApplianceCollection appliancesMetadata = imageDocument.Metadata.Appliances;
 			string instanceName = "Physiology:1";
 			Appliance appliancesPhysiologyMetadata = appliancesMetadata.Find(instanceName);
 			if (appliancesPhysiologyMetadata == null)

@@ -23,6 +23,8 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Localization;
 using Zenlelio.Micro.Resources;
 using Zenlelio.Micro.Application;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {
@@ -106,7 +108,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 this.polluxStorageLocationListItems = new ObservableCollection<string>();
 
             //DEFAULT LOCATION!
-            this.polluxStorageLocationListItems.Add( InitializationSettings.Instance.GetValue("DocumentManager", "StorageLocation", ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.SampleDocuments)));
+            this.polluxStorageLocationListItems.Add( InitializationSettings.Instance.GetValue("DocumentManager", "StorageLocation", ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.WorkgroupLocal)));
 
             // When the microscope is already initialized, setup runs at once; otherwise the
             // handler runs it later and unsubscribes itself, so Initialize runs once per instance
@@ -332,9 +334,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     // if this didn't work, try to locate one
                     ScanProfileCollection profiles = new ScanProfileCollection();
-                    // Searches the all-users data folders for scan profile files; an XmlException
+                    // Searches the document folders (user, workgroup, program) for scan profile files; an XmlException
                     // skips the file, and the first file that opens wins, which ends the loop.
-                    DocumentInfoCollection availableDocuments = profiles.FindDataFiles(FindFileModes.AllUsersData);
+                    DocumentInfoCollection availableDocuments = profiles.FindDataFiles(FindFileModes.None);
                     foreach (DocumentInfo match in availableDocuments)
                     {
                         ScanProfile temp = new ScanProfile();
@@ -1094,7 +1096,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             get
             {                
                 // Built once in the constructor with a single entry, the stored "StorageLocation"
-                // setting or else the sample documents folder; it stays null when construction
+                // setting or else the workgroup's local folder (as ScanManager); it stays null when construction
                 // stopped early.
                 return this.polluxStorageLocationListItems;
             }            

@@ -628,7 +628,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         command += spaceString(1) + timeLineEditorPhaseModeOnRatio.MoreThan + spaceString(1) + timeLineEditorPhaseModeOnRatio.Ratio + ":" + wrap;
 
                     }
-                    else if (timelineEditorROIParameters.ROiThresholdSelection == TimelineEditorROIParameters.ThresholdSelection.AND)
+                    else if (timelineEditorROIParameters.ROiThresholdSelection == TimelineEditorROIParameters.ThresholdSelection.FirstPastThePost)
                     {
                         // This selection joins the per-ROI comparisons with or, so the condition
                         // holds as soon as any one ROI meets the threshold.
@@ -680,7 +680,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         command = command + spaceString(1) + timeLineEditorPhaseModeOnIntensity.MoreThan + " (" + PythonVarNamePhaseStartIntensityValuePrefix + phaseIndex + " * " + timeLineEditorPhaseModeOnIntensity.Percentage + " / 100):" + wrap;
 
                     }
-                    else if (timelineEditorROIParameters.ROiThresholdSelection == TimelineEditorROIParameters.ThresholdSelection.AND)
+                    else if (timelineEditorROIParameters.ROiThresholdSelection == TimelineEditorROIParameters.ThresholdSelection.FirstPastThePost)
                     {
                         string roiMeasurementFeature = GetROIMeasurementFeatureString(timelineEditorROIParameters.ROiIntensitySelection);
                         if (roiMeasurementFeature == string.Empty) { return command; }
@@ -826,7 +826,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         private string GetROIMeasurementFeatureString(TimelineEditorROIParameters.IntensitySelection intensitySelection)
         {
             string roiMeasurementFeature = string.Empty;
-            if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.Mean)
+            if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.MeanROI)
             {
                 roiMeasurementFeature = MeasurementFeatureMode.MeanMeasurement.ToString();
             }
@@ -834,7 +834,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 roiMeasurementFeature = MeasurementFeatureMode.SingleValueMinMeasurement.ToString();
             }
-            else if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.SingleValueMax)
+            else if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.Maximum)
             {
                 roiMeasurementFeature = MeasurementFeatureMode.SingleValueMaxMeasurement.ToString();
             }

@@ -108,13 +108,13 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     case ImageDimension.C:
                         return Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimC", "Channels");
-                    case ImageDimension.ZPlane:
+                    case ImageDimension.Z:
                         return Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimZ", "Z-Stack");
                     case ImageDimension.T:
                         return Localizer.Instance.GetString("Processing.MovieExport_SeqOrderDimT", "Timelapse");
-                    case ImageDimension.Scene:
+                    case ImageDimension.S:
                         return "Scenes";
-                    case ImageDimension.Block:
+                    case ImageDimension.B:
                         return "Blocks";
                     default:
                         return imgDim.ToString();
@@ -151,11 +151,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             fileFormats = new Dictionary<SingleFileSinkParameters.FileType, string>
                               {
-                                 { SingleFileSinkParameters.FileType.Jpeg,   "JPEG" },
-                                 { SingleFileSinkParameters.FileType.Bitmap, "BMP" },
-                                 { SingleFileSinkParameters.FileType.Tiff,   "TIFF" },
-                                 { SingleFileSinkParameters.FileType.Png,    "PNG" },
-                                 { SingleFileSinkParameters.FileType.JpegXR, "JPEG-XR" }
+                                 { SingleFileSinkParameters.FileType.JPG,   "JPEG" },
+                                 { SingleFileSinkParameters.FileType.BMP, "BMP" },
+                                 { SingleFileSinkParameters.FileType.TIFF,   "TIFF" },
+                                 { SingleFileSinkParameters.FileType.PNG,    "PNG" },
+                                 { SingleFileSinkParameters.FileType.JPGXR, "JPEG-XR" }
                               };
 
             // Reads HardwareExperiment.AutoSaveData right away, so the experiment must already be
@@ -274,19 +274,19 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.T));
             }
 
-            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.ZPlane) == null)
+            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.Z) == null)
             {
-                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.ZPlane));
+                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.Z));
             }
 
-            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.Block) == null)
+            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.B) == null)
             {
-                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.Block));
+                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.B));
             }
 
-            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.Scene) == null)
+            if (dimensionSubDirSelect.FirstOrDefault(e => e.ImageDimension == ImageDimension.S) == null)
             {
-                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.Scene));
+                dimensionSubDirSelect.Add(CreateNewDimensionSubDirectorySelectItem(ImageDimension.S));
             }
         }
 

@@ -243,7 +243,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 		internal void AddNewSnapImage(ImageDocument snapImageDocument, string experimentImageFileName)
 		{
 			// Create the graphics, add it to the overlay and notify the viewer.
-			TileImageGraphics graphics = TilesViewModelHelper.CreateTileImageGraphics("SnapImage", addStageTransformationMatrix: true);
+			TileImageGraphics graphics = TilesViewModelHelper.CreateTileImageGraphics("SnapImage", true, false);
 
 			// The snapshot document is shown through an Image2dViewModel that inherits the current
 			// interpolation flag of the tiles view.
@@ -720,7 +720,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			ImageDocument imageDocument = new ImageDocument();
 
 			// Create Graphics and ViewModel for the new scene.
-			TileImageGraphics graphics = TilesViewModelHelper.CreateTileImageGraphics("PreviewImage", addStageTransformationMatrix: true);
+			TileImageGraphics graphics = TilesViewModelHelper.CreateTileImageGraphics("PreviewImage", true, false);
 			// The document is shown through an Image2dViewModel using the current interpolation
 			// flag.
 			Image2dViewModel viewModel = new Image2dViewModel();

@@ -174,7 +174,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // Templates from the plug-in special folder are read-only; those from other folders
             // can be edited.
-            viewModel.IsReadOnly = (documentInfo.SpecialFolder == SpecialFolder.PlugIn);
+            viewModel.IsReadOnly = (documentInfo.SpecialFolder == SpecialFolder.Plugins);
 
             string templateNameDescription = viewModel.Template.DisplayName;
 

@@ -1239,8 +1239,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     }
                     else
                     {
-                        // Close Tiles definition and assume that the space Tiles experiment has been deleted.
-                        CloseTilesDefinition(deleteDocumentsAndSetup: true, assumeSpaceTilesExperimentIsDeleted: true);
+                        // Close Tiles definition without asking to save its images (the setup is gone).
+                        CloseTilesDefinition(askToSaveSnapImages: false, closeDocumentContainer: true, isCancelEnabled: false);
                     }
                 }
 

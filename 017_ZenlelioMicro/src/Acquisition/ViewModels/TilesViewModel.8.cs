@@ -717,7 +717,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             if (!isMetadataInitialized)
             {
                 TilesViewModelHelper.UpdateMetadata(tilesDefinitionDocument, ((liveNavigator.Data as CyriTix.ViewModels.Image2dViewModel).Data as ImageDocument));
-                tilesDefinitionDocument.RaiseDataChanged(new Zenlelio.Micro.Document.DataChangedEventArgs(Zenlelio.Micro.Document.DataChangeHints.MetadataUpdated));
+                tilesDefinitionDocument.RaiseDataChanged(new Zenlelio.Micro.Document.DataChangedEventArgs(Zenlelio.Micro.Document.DataChangeHints.Metadata));
                 isMetadataInitialized = true;
             }
         }

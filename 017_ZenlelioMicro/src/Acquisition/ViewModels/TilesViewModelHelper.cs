@@ -46,6 +46,8 @@ using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices;
 using System.Windows.Controls;
 using CyriTix.ViewModels;
+using DimensionChannelMetadataCollection = Zenlelio.Micro.Metadata.DimensionChannelMetadataCollection;
+using DimensionChannelMetadata = Zenlelio.Micro.Metadata.DimensionChannelMetadata;
 /* ADDITIONAL USING DIRECTIVES - END */
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
@@ -678,7 +680,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 MemoryManager.UseMemoryMappedFilesOnly = true;
               }
 
-              clonedSubBlock.InitializeFrom(subBlock, ImageSubBlockInitializeModes.CloneMetadata | ImageSubBlockInitializeModes.CloneCustomMetadata | ImageSubBlockInitializeModes.ExtendBoundsIfNecessary);
+              clonedSubBlock.InitializeFrom(subBlock, ImageSubBlockInitializeModes.Metadata | ImageSubBlockInitializeModes.Bounds);
             }
             finally
             {
@@ -687,7 +689,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
           }
           else
           {
-            clonedSubBlock.InitializeFrom(subBlock, ImageSubBlockInitializeModes.CloneMetadata | ImageSubBlockInitializeModes.CloneCustomMetadata | ImageSubBlockInitializeModes.ExtendBoundsIfNecessary);
+            clonedSubBlock.InitializeFrom(subBlock, ImageSubBlockInitializeModes.Metadata | ImageSubBlockInitializeModes.Bounds);
           }
 
           clonedSubBlocks.Add(clonedSubBlock);
@@ -939,7 +941,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       ImageDocument resultingImageDocument = new ImageDocument();
       // The template provides metadata and document information; its scaling is then replaced by
       // the one taken from the first graphic.
-      resultingImageDocument.InitializeFrom(imageDocumentWithHighestChannelCount, ImageInitializeModes.CloneMetadata | ImageInitializeModes.CloneDocumentInformation | ImageInitializeModes.ExtendBoundsIfNecessary);
+      resultingImageDocument.InitializeFrom(imageDocumentWithHighestChannelCount, ImageInitializeModes.Metadata | ImageInitializeModes.MetadataNodes | ImageInitializeModes.Bounds);
       resultingImageDocument.Metadata.Scaling = resultingScaling;
 
       Tuple<double, double> xyScaling = GetXYScaling(resultingImageDocument.Metadata.Scaling, null, "SaveTileImageGraphics()");

@@ -256,7 +256,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 // Reads the labels of the card created most recently, which
                 // IOCard_ConfigurationChanged announces again when the configuration changes.
-                return ioCard.Configuration.DigitalInLabels;
+                return new ObservableCollection<string>(ioCard.Configuration.DigitalInLabels);
             }
         }
 
@@ -264,7 +264,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         {
             get
             {
-                return ioCard.Configuration.DigitalOutLabels;
+                return new ObservableCollection<string>(ioCard.Configuration.DigitalOutLabels);
             }
         }
 
@@ -1647,7 +1647,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     var noneAction = (TimeSeriesNoneAction)timeSeriesSwitch.SwitchAction;
                     // A none action only carries its marker text, sent in precheck mode.
-                    timeSeriesSwitchData.SwitchMode = TimeSeriesSwitchData.Mode.Precheck;
+                    timeSeriesSwitchData.SwitchMode = TimeSeriesSwitchData.Mode.Marker;
                     timeSeriesSwitchData.Marker = noneAction.Text;
 
                     DeviceManager.Instance.SendServiceRequest(new ServiceRequest(string.Empty, "TimeSeriesSwitch", timeSeriesSwitchData));
@@ -1661,7 +1661,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     this.IntervalUnit = setIntervalAction.Unit;
                     this.Interval = setIntervalAction.Interval;
 
-                    timeSeriesSwitchData.SwitchMode = TimeSeriesSwitchData.Mode.SetInterval;
+                    timeSeriesSwitchData.SwitchMode = TimeSeriesSwitchData.Mode.IntervalSetting;
                     timeSeriesSwitchData.Interval = TimeSeriesSetup.GetTimeSpanUnitItem(setIntervalAction.Interval, setIntervalAction.Unit).TotalMilliseconds;
 
                     DeviceManager.Instance.SendServiceRequest(new ServiceRequest(string.Empty, "TimeSeriesSwitch", timeSeriesSwitchData));
@@ -1673,7 +1673,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     this.IntervalUnit = TimeUnit.ms;
                     this.Interval = 0;
 
-                    timeSeriesSwitchData.SwitchMode = TimeSeriesSwitchData.Mode.SetInterval;
+                    timeSeriesSwitchData.SwitchMode = TimeSeriesSwitchData.Mode.IntervalSetting;
                     timeSeriesSwitchData.Interval = 0;
 
                     DeviceManager.Instance.SendServiceRequest(new ServiceRequest(string.Empty, "TimeSeriesSwitch", timeSeriesSwitchData));
@@ -1791,7 +1791,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 					}
 					if (string.IsNullOrEmpty(savingPath))
 					{
-						savingPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.AcquisitionBackupItemSubfolder);
+						savingPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ImageAutoSave);
 					}
 
 					DriveInfo[] allDrives = DriveInfo.GetDrives();

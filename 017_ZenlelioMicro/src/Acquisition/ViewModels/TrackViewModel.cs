@@ -178,8 +178,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				{
 					zstackModes = new MetadataListItemCollection();
 
-					zstackModes.Add(new MetadataListItem(ZStackMode.On,                   "Full Z-Stack",                  "MultiTrackControl_ZStackModeYes"               ));
-					zstackModes.Add(new MetadataListItem(ZStackMode.NoCurrentPosition,    "Single slice only",             "MultiTrackControl_ZStackModeNo"                ));
+					zstackModes.Add(new MetadataListItem(ZStackMode.Yes,                  "Full Z-Stack",                  "MultiTrackControl_ZStackModeYes"               ));
+					zstackModes.Add(new MetadataListItem(ZStackMode.No,                   "Single slice only",             "MultiTrackControl_ZStackModeNo"                ));
 					zstackModes.Add(new MetadataListItem(ZStackMode.NoFillWithCenter,     "Fill with single slice",        "MultiTrackControl_ZStackModeNoFillWithCenter"  ));
 					zstackModes.Add(new MetadataListItem(ZStackMode.NoFillWithBlack,      "Single slice, rest black",      "MultiTrackControl_ZStackModeNoFillWithBlack"   ));
 				}

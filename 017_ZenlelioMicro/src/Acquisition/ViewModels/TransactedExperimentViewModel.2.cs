@@ -435,7 +435,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			// through the panorama check again. The recorder is then locked.
 			if (Recorder.Instance.IsRecording && !IsPanoramaRunning)
 			{
-				RecordedAction value = new RecordedAction("StartInteractiveOrStandardExperiment", RecordedActionType.MethodCallAsynchronous, experiment);
+				RecordedAction value = new RecordedAction("StartInteractiveOrStandardExperiment", RecordedActionType.ExperimentExecution, experiment);
 				Recorder.Instance.TryRecordAction(value);
 				Recorder.Instance.IsLocked = true;
 			}
@@ -464,7 +464,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			}
 			// Passes showMessageBoxAsWarning as true, and stops here if autofocus is not possible
 			// on the reference channel's device.
-			if (!FocusHelper.CheckAutoFocusPossibility(referenceChannel.SelectedImagingDevice, showMessageBoxAsWarning: true))
+			if (!FocusHelper.CheckAutoFocusPossibility(referenceChannel.SelectedImagingDevice, showWarningMessage: true))
 			{
 				return;
 			}
@@ -499,7 +499,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			// to finish.
 			if (Recorder.Instance.IsRecording && !IsPanoramaRunning)
 			{
-				RecordedAction value = new RecordedAction("StartAutoFocus", RecordedActionType.MethodCallAsynchronous, ActiveExperiment);
+				RecordedAction value = new RecordedAction("StartAutoFocus", RecordedActionType.ExperimentExecution, ActiveExperiment);
 				Recorder.Instance.TryRecordAction(value);
 			}
 		}
@@ -513,7 +513,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				// the measurement begins.
 				if (Recorder.Instance.IsRecording && !IsPanoramaRunning)
 				{
-					RecordedAction value = new RecordedAction("StartAutoExposure", RecordedActionType.MethodCallAsynchronous, hardwareExperiment);
+					RecordedAction value = new RecordedAction("StartAutoExposure", RecordedActionType.ExperimentExecution, hardwareExperiment);
 					Recorder.Instance.TryRecordAction(value);
 					Recorder.Instance.IsLocked = true;
 				}
@@ -622,12 +622,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			// it is recorded as StartLive.
 			if (Recorder.Instance.IsRecording && IsPanoramaRunning)
 			{
-				RecordedAction value = new RecordedAction("PanoramaExperiment", RecordedActionType.MethodCallAsynchronous, ActiveExperiment);
+				RecordedAction value = new RecordedAction("PanoramaExperiment", RecordedActionType.ExperimentExecution, ActiveExperiment);
 				Recorder.Instance.TryRecordAction(value);
 			}
 			else if (Recorder.Instance.IsRecording)
 			{
-				RecordedAction value2 = new RecordedAction("StartLive", RecordedActionType.MethodCallAsynchronous, ActiveExperiment);
+				RecordedAction value2 = new RecordedAction("StartLive", RecordedActionType.ExperimentExecution, ActiveExperiment);
 				Recorder.Instance.TryRecordAction(value2);
 			}
 			// Configures display channels only where the track has a channel at the same index.
@@ -675,7 +675,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			continuousFPSCounter.Start();
 			if (Recorder.Instance.IsRecording && !IsPanoramaRunning)
 			{
-				RecordedAction value = new RecordedAction("StartContinuous", RecordedActionType.MethodCallAsynchronous, ActiveExperiment);
+				RecordedAction value = new RecordedAction("StartContinuous", RecordedActionType.ExperimentExecution, ActiveExperiment);
 				Recorder.Instance.TryRecordAction(value);
 			}
 			return StartExperimentResult.Started;
@@ -746,7 +746,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			// After a successful snap, live is stopped but the live image window is left open.
 			if (value)
 			{
-				StopLiveInternal(closeLiveImageWindow: false);
+				StopLiveInternal(false);
 			}
 			return StartExperimentResult.Started;
 		}
@@ -801,7 +801,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				ExperimentManager.Instance.PauseExperiment();
 				if (Recorder.Instance.IsRecording && !IsPanoramaRunning)
 				{
-					RecordedAction value = new RecordedAction("PauseExperiment", RecordedActionType.MethodCallAsynchronous, ActiveExperiment);
+					RecordedAction value = new RecordedAction("PauseExperiment", RecordedActionType.ExperimentExecution, ActiveExperiment);
 					Recorder.Instance.TryRecordAction(value);
 				}
 			}

@@ -196,7 +196,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
                 if (Recorder.Instance.IsRecording)
                 {
-                    var recordData = new RecordedAction("StopInteractiveOrStandardExperiment", RecordedActionType.MainDocument, ActiveExperiment);
+                    var recordData = new RecordedAction("StopInteractiveOrStandardExperiment", RecordedActionType.ExperimentExecution, ActiveExperiment);
                     Recorder.Instance.TryRecordAction(recordData);
                 }
             }
@@ -242,7 +242,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
                 if (Recorder.Instance.IsRecording && !IsPanoramaRunning)
                 {
-                    var recordData = new RecordedAction("StopAutoFocus", RecordedActionType.MainDocument, ActiveExperiment);
+                    var recordData = new RecordedAction("StopAutoFocus", RecordedActionType.ExperimentExecution, ActiveExperiment);
                     Recorder.Instance.TryRecordAction(recordData);
                 }
             }
@@ -272,7 +272,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     // Unlike the other Stop methods, the recorded payload here is
                     // hardwareExperiment rather than ActiveExperiment.
-                    var recordData = new RecordedAction("StopAutoExposure", RecordedActionType.MainDocument,
+                    var recordData = new RecordedAction("StopAutoExposure", RecordedActionType.ExperimentExecution,
                                                         hardwareExperiment);
                     Recorder.Instance.TryRecordAction(recordData);
                 }
@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             if (Recorder.Instance.IsRecording && !this.IsPanoramaRunning)
             {
-                var recordData = new RecordedAction("StopLive", RecordedActionType.MainDocument, ActiveExperiment);
+                var recordData = new RecordedAction("StopLive", RecordedActionType.ExperimentExecution, ActiveExperiment);
                 Recorder.Instance.TryRecordAction(recordData);
             }
         }
@@ -308,7 +308,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
                 if (Recorder.Instance.IsRecording && !IsPanoramaRunning)
                 {
-                    var recordData = new RecordedAction("StopContinuous", RecordedActionType.MainDocument, ActiveExperiment);
+                    var recordData = new RecordedAction("StopContinuous", RecordedActionType.ExperimentExecution, ActiveExperiment);
                     Recorder.Instance.TryRecordAction(recordData);
                 }
             }
@@ -864,12 +864,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         // consider Z Stack
                         if (zStackSetup != null && zStackSetup.IsActivated)
                         {
-                            // FastZ, StageZ and Reassignment multiply by the slice count from
+                            // Yes (full z-stack) and Reassignment multiply by the slice count from
                             // First, Last and Interval, never by less than 1. Any other Z mode
                             // leaves the track total unchanged.
-                            if (track.SelectedZStackMode == ZStackMode.FastZ || track.SelectedZStackMode == ZStackMode.StageZ)
+                            if (track.SelectedZStackMode == ZStackMode.Yes)
                             {
-                                // for FastZ or StageZ sum over the slides
+                                // for a full z-stack sum over the slides
                                 requiredDiskSpaceForTrack *= Math.Max(1, ZStackCalculations.GetSliceCount(zStackSetup.First, zStackSetup.Last, zStackSetup.Interval));
                             }
                             else if (track.SelectedZStackMode == ZStackMode.Reassignment)

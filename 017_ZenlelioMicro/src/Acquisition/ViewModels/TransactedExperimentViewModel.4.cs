@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                                 // only when an activated TimeSeriesSetup exists, e.g. 2.5 per
                                 // timepoint with 10 time points gives 25.
                                 double requiredDiskSpacePerTimepoint = GetRequiredDiskSpacePerTimepoint(block);
-                                ISetup tsSetup = block.GetDimensionSetup(typeof(TimeSeriesSetup));
+                                DimensionSetup tsSetup = block.GetDimensionSetup(typeof(TimeSeriesSetup));
 
                                 TimeSeriesSetup ts = tsSetup as TimeSeriesSetup;
 
@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // accepted silently.
             switch (exception.ErrorCategory)
             {
-                case CameraErrorCategories.Disconnected:
+                case CameraErrorCategories.CameraDisconnected:
                     // Stop live snap continuous
                     LocalEventLog.Instance.Add(
                         new UserInformation(
@@ -390,7 +390,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // The auto-save name is used only for Experiment and Snap runs with auto-save enabled;
             // every other case gets a generated image name and is marked as a temp file.
-            if (storageViewModel != null && storageViewModel.IsAutoSaveEnabled && (experimentType == ExperimentType.Experiment || experimentType == ExperimentType.Snap))
+            if (storageViewModel != null && storageViewModel.IsAutoSaveEnabled && (experimentType == ExperimentType.Standard || experimentType == ExperimentType.Snap))
             {
                 experiment.ImageName = storageViewModel.FullName;
                 isTempFile = false;
@@ -428,7 +428,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             }
 
             // Hook up listeners from camera settings.
-            if (experimentType == ExperimentType.Experiment)
+            if (experimentType == ExperimentType.Standard)
             {
                 // Camera events are hooked only for full experiments, and only after a successful
                 // start.
@@ -452,7 +452,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 // While the recorder is active, each update is stored as a "ContinueExperiment"
                 // action carrying the experiment.
-                RecordedAction action = new RecordedAction("ContinueExperiment", RecordedActionType.Action, experiment);
+                RecordedAction action = new RecordedAction("ContinueExperiment", RecordedActionType.ExperimentExecution, experiment);
                 Recorder.Instance.TryRecordAction(action);
             }
         }

@@ -29,6 +29,7 @@ using Zenlelio.Micro.Devices.Mtb;
 using Zenlelio.Micro.Devices.ApoTome.ViewModels;
 using CyriTix;
 using Zenlelio.Micro.Utilities;
+using RecentFile = Zenlelio.Micro.App.RecentFile;
 
 namespace Zenlelio.Micro.Acquisition.ViewModels
 {
@@ -102,7 +103,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
           }
 
           // Camera exposed can no longer be changed during paused acquisition. 
-          if (this.experimentType == ExperimentType.Acquisition)
+          if (this.experimentType == ExperimentType.Standard)
           {
             // Acquisitions re-hook camera events according to the new pause state; cleanup makes
             // the matching call with both arguments true.
@@ -157,7 +158,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             this.TimeSeriesViewModel.StartElapsedTimer();
 
             // Turn off Aquisition Setup during experiment.
-            if (this.experimentType is ExperimentType.Acquisition or ExperimentType.PreviewScan)
+            if (this.experimentType is ExperimentType.Standard or ExperimentType.PreviewScan)
             {
               // Continuous, Snap and IntervalValidation runs leave the settings area as it was.
               this.IsAcquisitionSettingsAreaEnabled = false;
@@ -185,9 +186,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // Document containing a live image was used for merged snap - validate restoring pre-snap settings for live images after AF live
             if (this.experimentType == ExperimentType.Snap
                 && this.IsLiveRunning 
-                && this.AreAutomaticAfterSettingsAllowed == false 
-                && this.postponedAfterSettings != null
-                && this.postponedAfterSettings.ParameterCollections.Count > 0)
+                && AreAutomaticAfterSettingsAllowed == false 
+                && postponedAfterSettings != null
+                && postponedAfterSettings.ParameterCollections.Count > 0)
             {
               // Reached only for a snap taken while live runs, with automatic after-settings
               // disallowed and postponed after-settings present. Any other case skips the restore.
@@ -212,7 +213,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                       {
                         // Merged snap with starting live AF changed track specific hardware settings.
                         // Restore live pre-snap settings. We need no SnapParameterHandling here because previously snapped document remains open.
-                        ServiceRequest request = this.GetMergedHardwareSettingRequest(this.hardwareExperiment, this.liveTrackSetup, this.liveChannelViewModel.Setup, "Before");
+                        ServiceRequest request = GetMergedHardwareSettingRequest(this.hardwareExperiment, this.liveTrackSetup, this.liveChannelViewModel.Setup, "Before");
 
                         // The request merges the live track and live channel setups of
                         // hardwareExperiment using their "Before" settings.
@@ -267,7 +268,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (this.ExperimentImageDocuments.Count > 0)
                 {
                   var imageDocumentSnap = this.ExperimentImageDocuments[0];
-                  imageDocumentTiles.InitializeFrom(imageDocumentSnap, ImageInitializeModes.Pixels | ImageInitializeModes.MetaData);
+                  imageDocumentTiles.InitializeFrom(imageDocumentSnap, ImageInitializeModes.Pixels | ImageInitializeModes.Metadata);
                   imageDocumentSnap.Close();
                   if (this.TilesViewModel.PreviewImagesHandler != null)
                   {
@@ -283,7 +284,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (this.ExperimentImageDocuments.Count > 0)
                 {
                   var imageDocumentSnap = this.ExperimentImageDocuments[0];
-                  imageDocumentPhysiology.InitializeFrom(imageDocumentSnap, ImageInitializeModes.Pixels | ImageInitializeModes.MetaData);
+                  imageDocumentPhysiology.InitializeFrom(imageDocumentSnap, ImageInitializeModes.Pixels | ImageInitializeModes.Metadata);
                   imageDocumentSnap.Close();
                   this.PhysiologyROIViewModel.AddNewSnapImage(imageDocumentPhysiology, imageDocumentSnap.FileName);
                   isPreviewImageHandlerAvailable = true;
@@ -308,7 +309,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // Acquisitions always take this pass, and snaps take it only when no image was handed
             // over.
-            if (((this.experimentType == ExperimentType.Acquisition) || (this.experimentType == ExperimentType.Snap && (!isPreviewImageHandlerAvailable))))
+            if (((this.experimentType == ExperimentType.Standard) || (this.experimentType == ExperimentType.Snap && (!isPreviewImageHandlerAvailable))))
             {
               // Close is required only for Snap without PreviewImageHandler and Acquisition
 
@@ -355,7 +356,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
               }
             }
 
-            if (this.experimentType == ExperimentType.Snap || this.experimentType == ExperimentType.Acquisition)
+            if (this.experimentType == ExperimentType.Snap || this.experimentType == ExperimentType.Standard)
             {
               // Panorama runs and tiles or physiology snaps add no recent files. Every experiment
               // document in the list is added, including the ones just closed.
@@ -374,7 +375,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             if (Recorder.Instance.IsRecording && this.experimentType == ExperimentType.Snap)
             {
               // Parameter StartSnap is required to insert Snap in C# and Python scripts before SaveAs   
-              RecordedAction action = new RecordedAction("StartSnap", RecordedActionType.Experiment, ExperimentManager.Instance.ActiveExperiment);
+              RecordedAction action = new RecordedAction("StartSnap", RecordedActionType.ExperimentExecution, ExperimentManager.Instance.ActiveExperiment);
               action.Parameters.Add(new Pair<String, Object>("SnapDocument", DocumentContainerArea.Instance.CurrentDocument));
               action.Parameters.Add(new Pair<String, Object>("SnapDocumentName", this.ExperimentImageDocuments[0].Name));
 
@@ -442,7 +443,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         ExperimentManager.Instance.PropertyChanged -= this.ExperimentManager_PropertyChanged;
 
         // Enable Camera exposure again, it was disabled during paused acquisition.
-        if (this.experimentType == ExperimentType.Acquisition)
+        if (this.experimentType == ExperimentType.Standard)
         {
           // Counterpart of the pause-time hook, here with both arguments true, so exposure is
           // usable again after the run.
@@ -523,7 +524,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
           e.PropertyName.Equals("SceneCurrent", StringComparison.Ordinal))
       {
         // Collect 'On-The-Fly' Information in case of 'Start' and 'Preview'.
-        if (this.experimentType is ExperimentType.Acquisition or ExperimentType.PreviewScan)
+        if (this.experimentType is ExperimentType.Standard or ExperimentType.PreviewScan)
         {
           this.BuildExperimentInfo(e.PropertyName, true);
 
@@ -533,7 +534,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       else if (e.PropertyName.Equals("TotalImagesAcquired", StringComparison.Ordinal))
       {
         // Collect and display FPS information during 'Acquisition', 'Preview' and 'Start'-Live.
-        if (this.experimentType is ExperimentType.Acquisition or ExperimentType.PreviewScan or ExperimentType.Continuous
+        if (this.experimentType is ExperimentType.Standard or ExperimentType.PreviewScan or ExperimentType.Continuous
             || this.experimentType is ExperimentType.Snap && !this.isTilesSnap)
         {
           // Each acquired frame advances the frames-per-second counter and updates the status bar.
@@ -551,7 +552,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         // Each block change recomputes live interaction for the new block.
         this.isExperimentLiveInteractionPossible = this.IsExperimentLiveInteractionPossible();
 
-        if (this.experimentType == ExperimentType.Acquisition && ExperimentManager.Instance.ActiveExperiment != null
+        if (this.experimentType == ExperimentType.Standard && ExperimentManager.Instance.ActiveExperiment != null
               && ExperimentManager.Instance.ActiveExperiment.IsSegmented == true)
         {
           // Segmented acquisitions take the manager's block index. Otherwise the position in
@@ -651,7 +652,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             imageDocument.SetModified();
 
             // Show experiment documents in open document containers if available (not during display - dedicated panorama automatically displays and overwrites dedicated containers)
-            if ((this.experimentType is ExperimentType.Acquisition && this.IsPanoramaRunning == false)
+            if ((this.experimentType is ExperimentType.Standard && this.IsPanoramaRunning == false)
                 || (this.experimentType == ExperimentType.Snap && !overwrite && !this.isTilesSnap && !this.IsPanoramaRunning && !this.isPhysiologySnap && !this.TimelineEditorSnapping)
                 || (this.experimentType == ExperimentType.Continuous && !this.TilesViewModel.IsTilesDefinitionOpen && !this.PanoramaViewModel.IsPanoramaViewOpen))
             {

@@ -545,7 +545,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // Every other name is timed from here until the Stop at the end, including names that
             // match no branch.
-            TimingSection ts = new TimingSection(this, 3, "Experiment Property Changed", this.DocumentLockOwnerId);
+            TimingSection ts = new TimingSection(this, 3, "Experiment Property Changed", DocumentLockOwnerId);
 
             if (e.PropertyName.Equals("CurrentExperimentBlock", StringComparison.Ordinal))
             {

@@ -381,7 +381,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             if (currentImageDocument != null && NativeMethods.GetDiskFreeSpaceEx(currentImageDocument.FileInfo.DirectoryName, out freeBytesAvailable, out totalBytes, out totalFreeBytes))
               currentProgress = (double)currentImageDocument.Size / ((double)freeBytesAvailable + (double)currentImageDocument.Size - GetDiskSpaceSafety(totalBytes));
           }
-          else if (timeDimension != null && timeDimension.DurationUnit == TimeUnitExtended.None)
+          else if (timeDimension != null && timeDimension.DurationUnit == TimeUnitExtended.Unknown)
           {
             // With no duration unit the fraction is images acquired over images expected; a zero
             // count keeps the default.

@@ -113,7 +113,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (foundExperiment == null)
                 {
                     // Create a new experiment from the default template
-                    string newFileName = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalUserApplicationData), HardwareExperimentCollection.SubFolder, GetUniqueExperimentName(1, isStandardMode ? "Experiment" : "Acquisition"));
+                    string newFileName = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData), HardwareExperimentCollection.SubFolder, GetUniqueExperimentName(1, isStandardMode ? "Experiment" : "Acquisition"));
                     string templateFileName = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationData), HardwareExperimentCollection.SubFolder, "Default");
 
                     // Both names take the category's first save extension; when the category has
@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         string[] saveFileExtensions = ApplicationDocumentManager.Instance.Categories[DocumentCategories.Experiments].GetSaveFileExtensions();
                         if (saveFileExtensions != null && saveFileExtensions.Length > 0)
                         {
-                            string newFileName = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalUserApplicationData), HardwareExperimentCollection.SubFolder, GetUniqueExperimentName(1, experiment.IsStandardMode ? "Experiment" : "Acquisition"));
+                            string newFileName = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.LocalAppData), HardwareExperimentCollection.SubFolder, GetUniqueExperimentName(1, experiment.IsStandardMode ? "Experiment" : "Acquisition"));
                             newFileName = Path.ChangeExtension(newFileName, saveFileExtensions[0]);
                             // If the new name cannot be saved, foundExperiment stays null and no
                             // experiment becomes current, though IsExperimentAvailable is still
@@ -368,7 +368,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         StartM = Math.Max(0, ExperimentManager.Instance.TilesCurrent - 1)
                     };
 
-                    currentImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Rendering, subsetBounds));
+                    currentImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.VisualDataChanged, subsetBounds));
                 }
                 else
                 {
@@ -381,7 +381,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         StartS = 0,
                         StartB = 0
                     };
-                    currentImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Rendering | DataChangeHints.SizeChanged | DataChangeHints.OriginalSizeChanged, subsetBounds));
+                    currentImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.VisualDataChanged | DataChangeHints.Bounds, subsetBounds));
                 }
             }
             else if (experimentType == ExperimentType.Movie)
@@ -392,7 +392,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     StartT = Math.Max(0, ExperimentManager.Instance.TotalTimeSeriesCurrent - 1),
                 };
-                currentImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Rendering, subsetBounds));
+                currentImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.VisualDataChanged, subsetBounds));
             }
 
             // Display settings are initialised when needed on every call, but the document is
@@ -519,12 +519,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
         private void OnExperimentImageDocumentReopened()
         {
-            jw?.Invoke(this, new System.EventArgs());
+            ExperimentImageDocumentReopened?.Invoke(this, new System.EventArgs());
         }
 
         private void OnAutofocusFinished(AutofocusFinishedEventArgs e)
         {
-            jx?.Invoke(this, e);
+            AutofocusFinished?.Invoke(this, e);
         }
     }
 }

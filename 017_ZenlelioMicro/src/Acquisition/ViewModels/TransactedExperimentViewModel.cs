@@ -1151,7 +1151,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 // All three must hold: the manager reports a run, the run type is Experiment, and
                 // this instance's own flag is set. A continuous run therefore reports false here.
-                return ExperimentManager.Instance.IsExperimentRunning && this.experimentType == TransactedExperimentViewModel.ExperimentType.Experiment && isExperimentRunning;
+                return ExperimentManager.Instance.IsExperimentRunning && this.experimentType == TransactedExperimentViewModel.ExperimentType.Standard && isExperimentRunning;
             }
             private set
             {
@@ -1281,12 +1281,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // Times the construction and is stopped at the end of the constructor.
             TimingSection section = new TimingSection(this, 1, "Constructor", DocumentLockOwnerId);
 
-            HardwareAllocator.Instance.Activate(null);
+            HardwareAllocator.Instance.Activate((HardwareContext)null);
 
             HardwareInitializationProgress.Instance.EnsureProgress();
 
             // Prepares the dimension orders before the experiment is loaded.
-            this.SetAllPossibleDimensionOrders();
+            SetAllPossibleDimensionOrders();
 
             // These singletons keep a reference to this instance for as long as the handlers stay
             // attached.

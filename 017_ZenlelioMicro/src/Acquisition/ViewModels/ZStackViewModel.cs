@@ -1269,7 +1269,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 var pos = this.focus.FindParameter(ComponentIds.Focus, "Position", false);
                 var actualPos = this.focus.FindParameter(ComponentIds.Focus, "Position", true);
 
-                if (pos != null && pos.Status == ParameterStatus.Setting && actualPos != null && actualPos.Status != ParameterStatus.Unknown && this.focus.IsConnected)
+                if (pos != null && pos.Status == ParameterStatus.Pending && actualPos != null && actualPos.Status != ParameterStatus.Unknown && this.focus.IsConnected)
                 {
                     this.focus.ResynchronizeInternal();
                 }
@@ -1291,7 +1291,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // Resynchronizes whenever the actual position parameter enters Setting state on a
             // connected focus.
-            if (actualPos != null && actualPos.Status == ParameterStatus.Setting && this.focus.IsConnected)
+            if (actualPos != null && actualPos.Status == ParameterStatus.Pending && this.focus.IsConnected)
             {
                 this.focus.ResynchronizeInternal();
             }
@@ -1323,7 +1323,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // to the step grid and then lifted to the step width if it ended up below it.
             this.ClipZStackToStepWidth(this.focus);
 
-            RaisePropertyChangedEvent();
+            RaiseAllPropertiesChanged();
 
             if (this.Setup != null)
             {

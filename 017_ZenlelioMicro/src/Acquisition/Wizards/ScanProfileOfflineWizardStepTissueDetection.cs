@@ -28,7 +28,6 @@ using Zenlelio.Micro.Graphics;
 using CyriTix.View;
 using CyriTix.ViewModels;
 
-using PointD = Zenlelio.Micro.Graphics.PointD;
 using Zenlelio.Micro.ViewModels;
 using Zenlelio.Micro.UI.Configuration;
 

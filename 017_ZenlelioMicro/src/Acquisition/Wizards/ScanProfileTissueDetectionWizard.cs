@@ -278,11 +278,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // falls back to the "Unknown" text.
                 switch (this.WorkScanProfile.TissueDetectionMethod)
                 {
-                    case TissueDetectionMethods.Threshold:
+                    case TissueDetectionMethods.ThresholdBased:
                         return Localizer.Instance.GetString("ScanProfileWizard_TDMethodThreshold", "Threshold based");
-                    case TissueDetectionMethods.QuickMarker:
+                    case TissueDetectionMethods.MarkerRecognition:
                         return Localizer.Instance.GetString("ScanProfileWizard_TDMethodMarker", "Marker recognition");
-                    case TissueDetectionMethods.Grid:
+                    case TissueDetectionMethods.GeneratedGrid:
                         return Localizer.Instance.GetString("ScanProfileWizard_TDMethodGrid", "Use Grid definition");
                     default:
                         return Localizer.Instance.GetString("ScanProfileWizard_TDMethodUnknown", "Unknown");
@@ -352,7 +352,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 // Marker recognition applies only when the method is QuickMarker and the mode is
                 // not Grid.
-                return (this.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.Grid) && (this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.QuickMarker);
+                return (this.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.Grid) && (this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.MarkerRecognition);
             }
             set
             {
@@ -376,13 +376,13 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             get
             {
-                return this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.Grid;
+                return this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.GeneratedGrid;
             }
             set
             {
                 // Switching the grid off always selects Threshold, even if the method was
                 // QuickMarker before.
-                this.WorkScanProfile.TissueDetectionMethod = value == true ? TissueDetectionMethods.Grid : TissueDetectionMethods.Threshold;
+                this.WorkScanProfile.TissueDetectionMethod = value == true ? TissueDetectionMethods.GeneratedGrid : TissueDetectionMethods.ThresholdBased;
                 OnPropertyChanged("IsManuallyGrid");
             }
         }
@@ -492,7 +492,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             this.TissueDetectionSettings.Clear();
             // Clearing first and then refreshing reloads the presets into the same collection
             // instance that bindings and SetupTissueDetectionSettings use.
-            this.TissueDetectionSettings.Refresh();
+            this.TissueDetectionSettings.Refresh(FindFileModes.None);
         }
 
         public Rect PrescanROIRect
@@ -610,8 +610,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         if (workSlide.IsSelectedforProcessing == false)
                             continue;
 
-                        if (workSlide.SlideProcessingState == SlideState.PreviewFinished ||
-                            workSlide.SlideProcessingState == SlideState.Preview)
+                        if (workSlide.SlideProcessingState == SlideState.Slide_Previewed ||
+                            workSlide.SlideProcessingState == SlideState.Slide_Preview_InWork)
                         {
                             iSlidesActive++;
 
@@ -734,8 +734,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     if (workSlide.IsSelectedforProcessing == false)
                         continue;
 
-                    if (workSlide.SlideProcessingState == SlideState.PreviewFinished ||
-                        workSlide.SlideProcessingState == SlideState.Preview)
+                    if (workSlide.SlideProcessingState == SlideState.Slide_Previewed ||
+                        workSlide.SlideProcessingState == SlideState.Slide_Preview_InWork)
                     {
                         return workSlide; 
                     }
@@ -775,8 +775,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     if (workSlide.IsSelectedforProcessing == false)
                         continue;
 
-                    if (workSlide.SlideProcessingState == SlideState.PreviewFinished ||
-                        workSlide.SlideProcessingState == SlideState.Preview)
+                    if (workSlide.SlideProcessingState == SlideState.Slide_Previewed ||
+                        workSlide.SlideProcessingState == SlideState.Slide_Preview_InWork)
                     {
                         return workSlide;
                     }
@@ -806,7 +806,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 { 
                     // A slide without a name leaves previewFilename null, which OpenPreviewImage
                     // skips, so the previous preview stays loaded.
-                    previewFilename = SlideData.ImageFile(ScanImages.Overview, false);
+                    previewFilename = SlideData.ImageFile(ScanImages.Preview, false);
                 }
                 OpenPreviewImage(previewFilename);
 
@@ -835,7 +835,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 string previewFilename = null;
                 if ((SlideData != null) && string.IsNullOrEmpty(SlideData.Name) == false)
                 {
-                    previewFilename = SlideData.ImageFile(ScanImages.Overview, false);
+                    previewFilename = SlideData.ImageFile(ScanImages.Preview, false);
                 }
                 OpenPreviewImage(previewFilename);
 
@@ -898,7 +898,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // Relies on SlideState order: PreviewFinished and every later state mean that a
             // preview image exists.
             if ((SlideData != null) &&
-                (SlideData.SlideProcessingState >= SlideState.PreviewFinished))
+                (SlideData.SlideProcessingState >= SlideState.Slide_Previewed))
             {
                 this.IsPreviewImageAvailable = true;
             }
@@ -957,11 +957,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 SlideData.PreviewGraphicLayerCollection = SlideData.PreviewGraphicLayerCollection;
 
                 // update slide state
-                if (SlideData.SlideProcessingState == SlideState.PreviewFinished)
+                if (SlideData.SlideProcessingState == SlideState.Slide_Previewed)
                 {
                     // A slide whose preview was finished drops back to Preview once its regions
                     // have been edited.
-                    SlideData.SlideProcessingState = SlideState.Preview;
+                    SlideData.SlideProcessingState = SlideState.Slide_Preview_InWork;
                 }
 
                 // check if regions avaible
@@ -969,8 +969,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 {
                     // Fill SlideItem for this.PreScanRegionRectangles
                     if (SlideData.AdaptedProfile2Use.MakePrescanPreview &&
-                        (SlideData.SlideProcessingState >= SlideState.Preview) &&
-                        (SlideData.SlideProcessingState < SlideState.Scanning))
+                        (SlideData.SlideProcessingState >= SlideState.Slide_Preview_InWork) &&
+                        (SlideData.SlideProcessingState < SlideState.Slide_Scan_InWork))
                     {
                         // With prescan preview enabled and the slide between Preview and Scanning,
                         // detection data is built without a ROI rectangle and the tile regions are
@@ -1099,7 +1099,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             string previewFilename = null;
             if ((SlideData != null) && string.IsNullOrEmpty(SlideData.Name) == false)
             { 
-                previewFilename = SlideData.ImageFile(ScanImages.Overview, false);
+                previewFilename = SlideData.ImageFile(ScanImages.Preview, false);
             }
             // Always returns null, so InitializeCore continues whether or not the image opened.
             OpenPreviewImage(previewFilename);

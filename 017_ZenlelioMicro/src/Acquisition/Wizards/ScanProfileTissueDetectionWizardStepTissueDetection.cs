@@ -27,10 +27,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using System.ComponentModel;
     using System.Windows;
     using System.Windows.Media;
-    using Imaging.Base;
     using Zenlelio.Micro.UI.Configuration;
     using UnitItem = Micro.UnitItem;
     using DistanceUnitItem = Micro.DistanceUnitItem;
+    using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
     /// <summary>
     /// ScanProfileWizard TissueDetection step
@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// <summary>
         /// the diagnostics log
         /// </summary>
-        private static readonly ILog2 log = Log4NetWrapper.GetLogger(typeof(ScanProfileOfflineWizard));
+        private static readonly ILog2 log = Log4NetWrapper.GetLogger(typeof(ScanProfileTissueDetectionWizardStepTissueDetection));
 
 
 		/// <summary>
@@ -128,7 +128,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 // The placeholder takes the prescan ROI size, truncated to whole pixels, and is
                 // filled with a uniform grey (100,100,100) until a real image replaces it.
-                this.Wizard.PreviewImage = new ImageDocument(PixelType.Bit8Rgb, new SubsetBounds(
+                this.Wizard.PreviewImage = new ImageDocument(PixelType.Bgr24, new SubsetBounds(
                 (int)Wizard.PrescanROIRect.Width,
                 (int)Wizard.PrescanROIRect.Height));
                 this.Wizard.PreviewImage.CreateAccessor().Fill(100, 100, 100);

@@ -1706,11 +1706,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     targetRect.Name = "MeasDensRectangle";
                     targetRect.LineDrawStyle = LineDrawStyle.Dash;
                     targetRect.Width = 5;
-                    targetRect.EnableCustomText(true);
+                    targetRect.EnableAndReturnCustomText(true);
                     targetRect.FontSize = 48;
                     targetRect.StrokeThickness = 5;
                     targetRect.IsMeasurementVisible = false;
-                    targetRect.IsNameVisible = false;
+                    targetRect.IsDisplayIdVisible = false;
                     targetRect.IsMovingEnabled = false;
                     targetRect.IsAnnotationVisible = false;
                     targetRect.MeasurementText = "";
@@ -1744,7 +1744,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 msrGrey.Image = imGrey;
 
                 greyStdd = msrGrey.IntensityStd();
-                targetRect.CustomText = "Stdd Max :" + greyStdd.ToString("####0.00");
+                targetRect.EnableAndReturnCustomText(true)?.TextFormat = "Stdd Max :" + greyStdd.ToString("####0.00");
 
                 imGrey.Dispose();
                 anl2d.Dispose();

@@ -584,7 +584,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // A 3-pixel median filter smooths the image before thresholding, so isolated pixel
             // noise has less effect on the region boundaries.
             imageToImage.Median(gray, gray, 3);
-            Regions2d edgesreg = analyzerData.AddRegions("regs", Regions2d.InitialCreateFlags.LAYERS);
+            Regions2d edgesreg = analyzerData.AddRegions("regs", 2);
 
             Region2d imageframe = new Region2d();
             imageframe.SetRectangle(0, 0, gray.Width, gray.Height);

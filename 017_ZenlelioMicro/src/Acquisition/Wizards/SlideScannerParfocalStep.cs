@@ -310,7 +310,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // The focus drive is resynchronized and given a short wait before ActualPosition
                 // is read as the optic's new focus height.
                 this.Devices.Focus.Resynchronize();
-                float magnification = OpticArray[i].Magnification;
+                float magnification = (float)OpticArray[i].Magnification;
                 SlideScannerWizardHelper.Wait(333);
                 OpticArray[i].FocusPosition = this.Devices.Focus.ActualPosition;
                 OpticArray[i].IsFocusAdjusted = true;

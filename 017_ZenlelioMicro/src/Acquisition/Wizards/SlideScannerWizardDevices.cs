@@ -1380,7 +1380,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 log.Info($"Move to preview position : {pos}");
                 SetLampIntensity(PreviewLampRl, 0);
                 SetLampIntensity(PreviewLampTl, 100);
-                SlideScannerWizardHelper.MoveSlideLoader(SlideScanner, pos, useDefaultPreviewStage: true, async: async);
+                SlideScannerWizardHelper.MoveSlideLoader(SlideScanner, pos, previewPosition: true, async: async);
             }
         }
 
@@ -1400,7 +1400,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     SetLampIntensity(PreviewLampRl, 0);
                     SetLampIntensity(PreviewLampTl, 0);
                 }
-                SlideScannerWizardHelper.MoveSlideLoader(SlideScanner, pos, useDefaultPreviewStage: false, async: async);
+                SlideScannerWizardHelper.MoveSlideLoader(SlideScanner, pos, previewPosition: false, async: async);
             }
         }
         #endregion

@@ -511,13 +511,13 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 {
                     Name = name,
                     Stroke = col,
-                    LineDrawStyle = LineDrawStyle.LineNarrow,
+                    LineDrawStyle = LineDrawStyle.Solid,
                     IsAnnotationVisible = true,
                     FontSize = 18,
                     IsMeasurementVisible = false,
                     EditFlags = 0,
                 };
-                le.EnableCustomText(true);
+                le.EnableAndReturnCustomText(true);
                 layerElements.Elements.Add(le);
             }
             // The horizontal line runs len/2 to each side of the centre. For example, xCenter 500
@@ -554,12 +554,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 {
                     Name = name,
                     Stroke = col,
-                    LineDrawStyle = LineDrawStyle.LineNarrow,
+                    LineDrawStyle = LineDrawStyle.Solid,
                     IsAnnotationVisible = true,
                     FontSize = 18,
                     EditFlags = 0,
                 };
-                le.EnableCustomText(true);
+                le.EnableAndReturnCustomText(true);
                 layerElements.Elements.Add(le);
             }
             le.CenterX = xCenter;
@@ -577,7 +577,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         }
 
         /// <summary>
-        /// Draws an ellipse sized width by height around a centre given in pixels. The name, style,
+        /// Draws a circle whose diameter is the larger of width and height around a centre given in pixels. The name, style,
         /// thickness and fill are fixed when it is first created.
         /// </summary>
         internal static CircleGraphics DrawCircle([NotNull] ImageDocument image, string name,
@@ -596,7 +596,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         FontSize = 24,
                         LineDrawStyle = line,
                         IsRadiusVisible = false,
-                        IsNameVisible = false,
+                        IsDisplayIdVisible = false,
                         IsMovingEnabled = false,
                         StrokeThickness = thick,
                         IsDiameterVisible = false,
@@ -605,7 +605,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     };
                 ell.IsRadiusVisible = false;
                 ell.CanMeasureEnable = false;
-                ell.EnableCustomText(false);
+                ell.EnableAndReturnCustomText(false);
 
                 // The fill is chosen only at creation and is always Lime; later calls with a
                 // different filled value or colour leave it as it is.
@@ -619,8 +619,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // Stroke colour, size and centre are updated on every call, so one named circle can be
             // moved and recoloured.
             ell.Stroke = col;
-            ell.Width = width;
-            ell.Height = height;
+            ell.Radius = Math.Max(width, height) / 2;
             ell.CenterX = xCenterPix;
             ell.CenterY = yCenterPix;
 
@@ -658,12 +657,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     Name = name,
                     IsAnnotationVisible = true,
                     FontSize = fontSize,
-                    LineDrawStyle = LineDrawStyle.LineNarrow,
+                    LineDrawStyle = LineDrawStyle.Solid,
                     EditFlags = 0,
                 };
                 // Whether custom text is shown is decided only when the line is first made. A line
                 // created with empty text keeps it off even if later calls pass text.
-                le.EnableCustomText(!string.IsNullOrWhiteSpace(text));
+                le.EnableAndReturnCustomText(!string.IsNullOrWhiteSpace(text));
                 le.CanMeasureEnable = false;
                 layerElements.Elements.Add(le);
             }
@@ -673,7 +672,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             le.X2 = xEnd;
             le.Y2 = yEnd;
             le.StrokeThickness = thick;
-            le.CustomText = text;
+            le.EnableAndReturnCustomText(true)?.TextFormat = text;
 
 
             le.SetModified();
@@ -706,8 +705,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
             // Custom text is shown only when the text has characters other than white space.
             pol.LineDrawStyle = line;
-            pol.CustomText = text;
-            pol.EnableCustomText(!string.IsNullOrWhiteSpace(text));
+            pol.EnableAndReturnCustomText(true)?.TextFormat = text;
+            pol.EnableAndReturnCustomText(!string.IsNullOrWhiteSpace(text));
 
             pol.SetModified();
             layerElements.SetModified();
@@ -758,8 +757,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             rec.Top = top;
             rec.Width = width;
             rec.Height = height;
-            rec.CustomText = text;
-            rec.EnableCustomText(!string.IsNullOrWhiteSpace(text));
+            rec.EnableAndReturnCustomText(true)?.TextFormat = text;
+            rec.EnableAndReturnCustomText(!string.IsNullOrWhiteSpace(text));
 
             rec.SetModified();
             layerElements.SetModified();
@@ -804,7 +803,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
             // A transparent background leaves only the glyphs visible, which MessageToImage uses
             // for the message itself.
-            txt.Background = backGColor;
+            txt.Fill = backGColor;
 
             txt.Foreground = forGColor;
             txt.Left = xLeft;

@@ -1658,7 +1658,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         double boundRight = geometric.BoundRight1();
                         double boundBottom = geometric.BoundBottom1();
 
-                        Brush circleBrush = Brushes.Red;
+                        SolidColorBrush circleBrush = Brushes.Red;
                         SlideScannerWizardHelper.DrawRect(outImage, "rec", frameLeft, frameTop, frameWidthPix, frameHeightPix, string.Empty, Brushes.Chartreuse, LineDrawStyle.Dash, 5);
 
                         // The circle's bounding box must lie fully inside the frame to get the
@@ -1730,7 +1730,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 iiFunctions2.OpenIpp(imGrey, imGrey, StructureElementTypes.Cross, 3);
 
                 var reg = new Region2d();
-                var regs = new Regions2d("regs");
+                var regs = new Regions2d("regs", 0);
                 regs = a.AddRegions("regs", 2);
 
                 var regionForGreyValueDistribution = new Region2d();
@@ -1965,7 +1965,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 var iiFunctions = functions.FunctionsImageToRegions;
 
                 var reg = new Region2d();
-                var regs1 = new Regions2d("regs");
+                var regs1 = new Regions2d("regs", 0);
                 regs1 = a.AddRegions("regs", 2);
                 var regionForGreyValueDistribution = new Region2d();
                 regionForGreyValueDistribution.SetRectangle(0, 0, imGrey.Width, imGrey.Height);
@@ -2013,7 +2013,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             // measure.
                             if (mode == 1)
                             {
-                                Brush brush = Brushes.Lime;
+                                SolidColorBrush brush = Brushes.Lime;
 
                                 SlideScannerWizardHelper.RemoveAllAnnotations(outImage);
                                 SlideScannerWizardHelper.DrawCircle(outImage, "circle", xCenter, yCenter, radiusFit * 2, radiusFit * 2, false, brush, LineDrawStyle.Solid, 4);
@@ -2073,7 +2073,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 var iiFunctions = funk.FunctionsImageToRegions;
 
                 var reg = new Region2d();
-                var regs = new Regions2d("regs");
+                var regs = new Regions2d("regs", 0);
                 regs = a.AddRegions("regs", 2);
 
                 var regionForGreyValueDistribution = new Region2d();
@@ -2288,7 +2288,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             var iiFunctions = functions.FunctionsImageToRegions;
             var riFunctions = functions.FunctionsRegionsToImage;
             var reg = new Region2d();
-            var regs = new Regions2d("regs");
+            var regs = new Regions2d("regs", 0);
             regs = a.AddRegions("regs", 2);
             var regionForGreyValueDistribution = new Region2d();
             regionForGreyValueDistribution.SetRectangle(0, 0, imGrey.Width, imGrey.Height);

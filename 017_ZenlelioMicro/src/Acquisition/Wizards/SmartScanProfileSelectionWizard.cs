@@ -25,6 +25,7 @@ using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Cameras;
 using Zenlelio.Micro.Diagnostics;
+using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.LM;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.SmartSetup;
@@ -54,18 +55,18 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
         /// and Pictograms subfolders, which InitializePredefinedScanProfilesFolder checks before
         /// anything is loaded.
         /// </summary>
-        private static readonly string PredefinedScanProfilesFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.AppVersionInvariantAppDataLocation), "Predefined Scan Profiles");
+        private static readonly string PredefinedScanProfilesFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationData), "Predefined Scan Profiles");
         /// <summary>
         /// Destination of saved profiles. ValidateCore refuses to continue when it does not exist,
         /// and ValidateProfileName checks for name clashes in it.
         /// </summary>
-        private static readonly string UserScanProfilesFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserAppData),
+        private static readonly string UserScanProfilesFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments),
             ScanProfileCollection.SubFolder);
         /// <summary>
         /// Folder of the .czspt experiment templates that LoadExperimentFromTemplateName resolves
         /// by file name.
         /// </summary>
-        private static readonly string ScanExperimentTemplatesFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.AppDataLocation),
+        private static readonly string ScanExperimentTemplatesFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramTemplates),
             ScanProfileCollection.TemplateSubFolder);
 
         private static readonly string ProfilesSubFolder = Path.Combine(PredefinedScanProfilesFolder, "Profiles");
@@ -474,7 +475,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                     originalObjectivePosition = "1";
                     break;
                 case ScanExperiments.FocusMapFine:
-                case ScanExperiments.Scan:
+                case ScanExperiments.ScanTL:
                     originalObjectivePosition = "3";
                     break;
             }
@@ -660,7 +661,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                 case ScanExperiments.FocusMapFine:
                     beforeExperiment = LoadExperimentFromTemplateName(TemplateNameTLFocusMapFine);
                     break;
-                case ScanExperiments.Scan:
+                case ScanExperiments.ScanTL:
                     beforeExperiment = LoadExperimentFromTemplateName(TemplateNameTLScan);
                     break;
             }
@@ -1417,7 +1418,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
 
             if (profile.ScanExperiment != null) {
                 Log.DebugFormat("AdaptFluorescenseProfileBySmartSetup(): Adapting the ScanExperiment for profile '{0}'.", profile.Name);
-                AdaptExperimentBySmartSetup(profile.ScanExperiment, ScanExperiments.Scan, cameraId, null);
+                AdaptExperimentBySmartSetup(profile.ScanExperiment, ScanExperiments.ScanTL, cameraId, null);
             }
         }
 
@@ -1440,7 +1441,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
 
             if (profile.ScanExperiment != null) {
                 Log.DebugFormat("AdaptBrightfieldProfile(): Adapting the ScanExperiment for profile '{0}'.", profile.Name);
-                AdaptBrightfieldExperiment(profile.ScanExperiment, ScanExperiments.Scan);
+                AdaptBrightfieldExperiment(profile.ScanExperiment, ScanExperiments.ScanTL);
             }
         }
 

@@ -166,7 +166,7 @@ namespace Zenlelio.Micro.Processing.Controls
                     var tabs = new ObservableCollection<TabItem>();
                     for (int n = 0; n < imageDocument.Bounds.SizeC; n++)
                     {
-                        var tab = new ExtendedTabItem();
+                        var tab = new Zenlelio.Micro.Controls.ExtendedTabItem();
 
                         var channel = imageDocument.Metadata.DisplaySetting.Channels[n];
                         string name = channel.Name;

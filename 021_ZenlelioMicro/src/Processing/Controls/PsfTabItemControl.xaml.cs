@@ -76,7 +76,7 @@ namespace Zenlelio.Micro.Processing.Controls
                     foreach (var channel in viewModel.PsfParameter.ChannelParameters)
                     {
                         // create tabitem for each channel
-                        ExtendedTabItem tab = new ExtendedTabItem();
+                        var tab = new Zenlelio.Micro.Controls.ExtendedTabItem();
 
                         // get channel names via display settings of the image
                         ChannelSetting channelSetting = null;

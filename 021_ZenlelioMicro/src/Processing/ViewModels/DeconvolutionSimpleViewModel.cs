@@ -308,7 +308,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			InstrumentMethodTupel laserRL;
 			
 			laserDefaultParameters = new DefaultDcvParameters(LSM_Gamma, true, LSM_IsFlickerEnabled, LSM_IsDecayEnabled, false, false);
-			laserRL = new InstrumentMethodTupel(Instrument.LSM, DcvAlgorithm.NearestNeighbour);
+			laserRL = new InstrumentMethodTupel(Instrument.Confocal, DcvAlgorithm.NearestNeighbour);
 			this.defaultParametersDictionary.Add(laserRL, laserDefaultParameters);
 
 			// R-B-C
@@ -316,7 +316,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			InstrumentMethodTupel laserRL_RBC;
 			// The strength argument here is LSM_Beta, 0.0, with manual strength off.
 			laserDefaultParametersRBC = new DefaultDcvParameters(LSM_Beta, false, false, false, false, false);
-			laserRL_RBC = new InstrumentMethodTupel(Instrument.LSM, DcvAlgorithm.RegularizedInverse);
+			laserRL_RBC = new InstrumentMethodTupel(Instrument.Confocal, DcvAlgorithm.RegularizedInverse);
 			this.defaultParametersDictionary.Add(laserRL_RBC, laserDefaultParametersRBC);
 
 
@@ -324,13 +324,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			// The two locals are reused; the table keeps the earlier instances, so reassigning the
 			// locals does not change the NearestNeighbour entry.
 			laserDefaultParameters = new DefaultDcvParameters(LSM_Gamma, true, LSM_IsFlickerEnabled, LSM_IsDecayEnabled, false, false);
-			laserRL = new InstrumentMethodTupel(Instrument.LSM, DcvAlgorithm.FastIterative);
+			laserRL = new InstrumentMethodTupel(Instrument.Confocal, DcvAlgorithm.FastIterative);
 			this.defaultParametersDictionary.Add(laserRL, laserDefaultParameters);
 
 			DefaultDcvParameters laserDefaultParametersNN;
 			InstrumentMethodTupel laserNN;
 			laserDefaultParametersNN = new DefaultDcvParameters(NNM_strength, true, false, true, true, true);
-			laserNN = new InstrumentMethodTupel(Instrument.LSM, DcvAlgorithm.ConstrainedIterative);
+			laserNN = new InstrumentMethodTupel(Instrument.Confocal, DcvAlgorithm.ConstrainedIterative);
 			this.defaultParametersDictionary.Add(laserNN, laserDefaultParametersNN);
 
 
@@ -339,26 +339,26 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			InstrumentMethodTupel wfRL;
 			// WFM with NearestNeighbour uses a literal 3.0 rather than WFM_Gamma.
 			wfDefaultParameters = new DefaultDcvParameters(3.0, true, WFM_IsFlickerEnabled, WFM_IsDecayEnabled, false, false);
-			wfRL = new InstrumentMethodTupel(Instrument.WFM, DcvAlgorithm.NearestNeighbour);
+			wfRL = new InstrumentMethodTupel(Instrument.WideField, DcvAlgorithm.NearestNeighbour);
 			this.defaultParametersDictionary.Add(wfRL, wfDefaultParameters);
 
 			// R-B-C
 			DefaultDcvParameters wfDefaultParametersRBC;
 			InstrumentMethodTupel wfRL_RBC;
 			wfDefaultParametersRBC = new DefaultDcvParameters(WFM_Beta, false, false, false, false, false);
-			wfRL_RBC = new InstrumentMethodTupel(Instrument.WFM, DcvAlgorithm.RegularizedInverse);
+			wfRL_RBC = new InstrumentMethodTupel(Instrument.WideField, DcvAlgorithm.RegularizedInverse);
 			this.defaultParametersDictionary.Add(wfRL_RBC, wfDefaultParametersRBC);
 
 
 			wfDefaultParameters = new DefaultDcvParameters(WFM_Gamma, true, WFM_IsFlickerEnabled, WFM_IsDecayEnabled, false, false);
-			wfRL = new InstrumentMethodTupel(Instrument.WFM, DcvAlgorithm.FastIterative);
+			wfRL = new InstrumentMethodTupel(Instrument.WideField, DcvAlgorithm.FastIterative);
 			this.defaultParametersDictionary.Add(wfRL, wfDefaultParameters);
 
 			DefaultDcvParameters wfDefaultParametersNN;
 			InstrumentMethodTupel wfNN;
 			// Unlike the LSM entry, every flag is off here.
 			wfDefaultParametersNN = new DefaultDcvParameters(NNM_strength, true, false, false, false, false);
-			wfNN = new InstrumentMethodTupel(Instrument.WFM, DcvAlgorithm.ConstrainedIterative);
+			wfNN = new InstrumentMethodTupel(Instrument.WideField, DcvAlgorithm.ConstrainedIterative);
 			this.defaultParametersDictionary.Add(wfNN, wfDefaultParametersNN);
 		}
 

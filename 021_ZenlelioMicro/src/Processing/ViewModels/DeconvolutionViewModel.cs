@@ -1146,7 +1146,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         // GetMetaDataFromEnumeration is handed one value of each enum type. The specific value
         // passed is not what the list is filtered on here.
         algorithmListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(DcvAlgorithm.NearestNeighbour);
-        executionOptionListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(DcvExecutionOption.Recalculate);
+        executionOptionListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(DcvExecutionOption.Execute);
         simCorrectionListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(SimCorrectionMode.Fast);
 
         // Normalization is restricted to Clip and Auto, built by hand instead of from the
@@ -1649,21 +1649,21 @@ namespace Zenlelio.Micro.Processing.ViewModels
       public bool? IsFlickerEnabled
       {
         // Each correction checkbox maps to one bit of the function's CorrectionMode flags.
-        get { return ((Function.CorrectionMode & ImageCorrectionModes.IntensityFlickerCorrection) != 0); }
+        get { return ((Function.CorrectionMode & ImageCorrectionModes.Flicker) != 0); }
         set
         {
           // A null value always passes the check and then clears the bit, because only true sets
           // it. Indeterminate therefore ends as unchecked, and the notification tells the view.
-          if (((Function.CorrectionMode & ImageCorrectionModes.IntensityFlickerCorrection) != 0) != value ||
+          if (((Function.CorrectionMode & ImageCorrectionModes.Flicker) != 0) != value ||
             value == null)
           {
             if (value == true)
             {
-              Function.CorrectionMode |= ImageCorrectionModes.IntensityFlickerCorrection;
+              Function.CorrectionMode |= ImageCorrectionModes.Flicker;
             }
             else
             {
-              Function.CorrectionMode &= ~ImageCorrectionModes.IntensityFlickerCorrection;
+              Function.CorrectionMode &= ~ImageCorrectionModes.Flicker;
             }
 
             OnPropertyChanged("IsFlickerEnabled");
@@ -1677,19 +1677,19 @@ namespace Zenlelio.Micro.Processing.ViewModels
       /// <value><c>true</c> if decay correction is enabled; otherwise, <c>false</c>.</value>
       public bool? IsDecayEnabled
       {
-        get { return ((Function.CorrectionMode & ImageCorrectionModes.DecayCorrection) != 0); }
+        get { return ((Function.CorrectionMode & ImageCorrectionModes.Decay) != 0); }
         set
         {
-          if (((Function.CorrectionMode & ImageCorrectionModes.DecayCorrection) != 0) != value ||
+          if (((Function.CorrectionMode & ImageCorrectionModes.Decay) != 0) != value ||
             value == null)
           {
             if (value == true)
             {
-              Function.CorrectionMode |= ImageCorrectionModes.DecayCorrection;
+              Function.CorrectionMode |= ImageCorrectionModes.Decay;
             }
             else
             {
-              Function.CorrectionMode &= ~ImageCorrectionModes.DecayCorrection;
+              Function.CorrectionMode &= ~ImageCorrectionModes.Decay;
             }
 
             OnPropertyChanged("IsDecayEnabled");
@@ -1703,19 +1703,19 @@ namespace Zenlelio.Micro.Processing.ViewModels
       /// <value><c>true</c> if background intensity correction is enabled; otherwise, <c>false</c>.</value>
       public bool? IsBkgrndEnabled
       {
-        get { return ((Function.CorrectionMode & ImageCorrectionModes.BackgroundIntensityCorrection) != 0); }
+        get { return ((Function.CorrectionMode & ImageCorrectionModes.Background) != 0); }
         set
         {
-          if (((Function.CorrectionMode & ImageCorrectionModes.BackgroundIntensityCorrection) != 0) != value ||
+          if (((Function.CorrectionMode & ImageCorrectionModes.Background) != 0) != value ||
             value == null)
           {
             if (value == true)
             {
-              Function.CorrectionMode |= ImageCorrectionModes.BackgroundIntensityCorrection;
+              Function.CorrectionMode |= ImageCorrectionModes.Background;
             }
             else
             {
-              Function.CorrectionMode &= ~ImageCorrectionModes.BackgroundIntensityCorrection;
+              Function.CorrectionMode &= ~ImageCorrectionModes.Background;
             }
 
             OnPropertyChanged("IsBkgrndEnabled");
@@ -1782,13 +1782,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
         Function.FirstEstimate = FirstEstimate;
         Function.Optimization = Optimization;
         // Execution option is reset to Recalculate for every channel.
-        Function.ExecutionOption = DcvExecutionOption.Recalculate;
+        Function.ExecutionOption = DcvExecutionOption.Execute;
         // CorrectionMode is rebuilt from the three checkbox bits alone. Any other flag in it is
         // not carried to the channels, and indeterminate checkboxes count as off.
         Function.CorrectionMode =
-          ((IsFlickerEnabled == true ? ImageCorrectionModes.IntensityFlickerCorrection : 0) |
-           (IsDecayEnabled == true ? ImageCorrectionModes.DecayCorrection : 0) |
-           (IsBkgrndEnabled == true ? ImageCorrectionModes.BackgroundIntensityCorrection : 0));
+          ((IsFlickerEnabled == true ? ImageCorrectionModes.Flicker : 0) |
+           (IsDecayEnabled == true ? ImageCorrectionModes.Decay : 0) |
+           (IsBkgrndEnabled == true ? ImageCorrectionModes.Background : 0));
 
         // RegularizationValue is copied only with manual strength, converted from the shown
         // Strength under the current algorithm.
@@ -2348,7 +2348,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
           int index = DcvContext.Function.MultiChannelParameterIndex;
           DcvContext.Function.MultiChannelParameterIndex = channelIndex;
-          bool res = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.IntensityFlickerCorrection) != 0);
+          bool res = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.Flicker) != 0);
           DcvContext.Function.MultiChannelParameterIndex = index;
           return res;
         }
@@ -2358,16 +2358,16 @@ namespace Zenlelio.Micro.Processing.ViewModels
           DcvContext.Function.MultiChannelParameterIndex = channelIndex;
           // As in the global context, a null value passes the check and clears the bit for this
           // channel.
-          bool item = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.IntensityFlickerCorrection) != 0);
+          bool item = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.Flicker) != 0);
           if (item != value || value == null)
           {
             if (value == true)
             {
-              DcvContext.Function.CorrectionMode |= ImageCorrectionModes.IntensityFlickerCorrection;
+              DcvContext.Function.CorrectionMode |= ImageCorrectionModes.Flicker;
             }
             else
             {
-              DcvContext.Function.CorrectionMode &= ~ImageCorrectionModes.IntensityFlickerCorrection;
+              DcvContext.Function.CorrectionMode &= ~ImageCorrectionModes.Flicker;
             }
 
             OnPropertyChanged("IsFlickerEnabled");
@@ -2387,7 +2387,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
           int index = DcvContext.Function.MultiChannelParameterIndex;
           DcvContext.Function.MultiChannelParameterIndex = channelIndex;
-          bool res = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.DecayCorrection) != 0);
+          bool res = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.Decay) != 0);
           DcvContext.Function.MultiChannelParameterIndex = index;
           return res;
         }
@@ -2395,16 +2395,16 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
           int index = DcvContext.Function.MultiChannelParameterIndex;
           DcvContext.Function.MultiChannelParameterIndex = channelIndex;
-          bool item = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.DecayCorrection) != 0);
+          bool item = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.Decay) != 0);
           if (item != value || value == null)
           {
             if (value == true)
             {
-              DcvContext.Function.CorrectionMode |= ImageCorrectionModes.DecayCorrection;
+              DcvContext.Function.CorrectionMode |= ImageCorrectionModes.Decay;
             }
             else
             {
-              DcvContext.Function.CorrectionMode &= ~ImageCorrectionModes.DecayCorrection;
+              DcvContext.Function.CorrectionMode &= ~ImageCorrectionModes.Decay;
             }
 
             OnPropertyChanged("IsDecayEnabled");
@@ -2424,7 +2424,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
           int index = DcvContext.Function.MultiChannelParameterIndex;
           DcvContext.Function.MultiChannelParameterIndex = channelIndex;
-          bool res = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.BackgroundIntensityCorrection) != 0);
+          bool res = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.Background) != 0);
           DcvContext.Function.MultiChannelParameterIndex = index;
           return res;
         }
@@ -2432,16 +2432,16 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
           int index = DcvContext.Function.MultiChannelParameterIndex;
           DcvContext.Function.MultiChannelParameterIndex = channelIndex;
-          bool item = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.BackgroundIntensityCorrection) != 0);
+          bool item = ((DcvContext.Function.CorrectionMode & ImageCorrectionModes.Background) != 0);
           if (item != value || value == null)
           {
             if (value == true)
             {
-              DcvContext.Function.CorrectionMode |= ImageCorrectionModes.BackgroundIntensityCorrection;
+              DcvContext.Function.CorrectionMode |= ImageCorrectionModes.Background;
             }
             else
             {
-              DcvContext.Function.CorrectionMode &= ~ImageCorrectionModes.BackgroundIntensityCorrection;
+              DcvContext.Function.CorrectionMode &= ~ImageCorrectionModes.Background;
             }
 
             OnPropertyChanged("IsBkgrndEnabled");
@@ -2560,7 +2560,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
           DcvContext.Function.IsExecutionRestricted.Length > channelIndex &&
           DcvContext.Function.IsExecutionRestricted[channelIndex])
         {
-          ExecutionOptionListItems.RemoveByEnum(DcvExecutionOption.Recalculate);
+          ExecutionOptionListItems.RemoveByEnum(DcvExecutionOption.Execute);
         }
       }
 
@@ -2627,7 +2627,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         IsFlickerEnabled = defaultContext.IsFlickerEnabled;
         IsDecayEnabled = defaultContext.IsDecayEnabled;
         IsBkgrndEnabled = defaultContext.IsBkgrndEnabled;
-        ExecutionOption = DcvExecutionOption.Recalculate;
+        ExecutionOption = DcvExecutionOption.Execute;
 
         if (Algorithm == DcvAlgorithm.FastIterative || Algorithm == DcvAlgorithm.ConstrainedIterative)
         {
@@ -3335,7 +3335,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             var metadataPsf = new ProcessingPSFMetadata();
             metadataPsf.InitializeFromAcquisitionData(InputImage, true);
             metadataPsf.Dimension = psf.Dimension;
-            var res = XPersistableComparer.CompareElements(metadataPsf, psf, "tmp");
+            var res = XPersistableComparer.CompareElements(metadataPsf, psf, "tmp", null);
             return res != CompareResults.AllEqual;
           }
 
@@ -3412,7 +3412,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         StopListening(InputImage);
         PSFParameter.FreezeEvents(true);
         PSFParameter.LoadFromXml(initialParameters);
-        PSFParameter.DisconnectBinding();
+        PSFParameter.DisconnectBinding(false);
         PSFParameter.FreezeEvents(false);
       }
 
@@ -3635,7 +3635,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
           PSFParameter.LockPsfSource(true);
           PSFParameter.LoadFromXml(initialParameters);
           PSFParameter.LockPsfSource(false);
-          PSFParameter.DisconnectBinding();
+          PSFParameter.DisconnectBinding(false);
           PSFParameter.FreezeEvents(false);
 
           // Force immediate update of viewer
@@ -3671,7 +3671,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         // below only for SIM input.
         instrumentListItems = new MetadataListItemCollection();
         instrumentListItems.Add(new MetadataListItem(
-          Instrument.LightMicroscopy, "ConventionalMicroscope", "Instrument_ConventionalMicroscope"));
+          Instrument.WideField, "ConventionalMicroscope", "Instrument_ConventionalMicroscope"));
         instrumentListItems.Add(new MetadataListItem(
           Instrument.Confocal, "ConfocalMicroscope", "Instrument_ConfocalMicroscope"));
 
@@ -3717,7 +3717,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         orientationItems = DeconvolutionApplication.GetMetaDataFromEnumeration(ZStackOrientation.Inverted);
 
         // Fill Pupil items
-        pupilListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(PupilGeometry.HelicalBoth);
+        pupilListItems = DeconvolutionApplication.GetMetaDataFromEnumeration(PupilGeometry.Circular);
 
         // Now initialize connector for immersion and embedding medias
         immersionConnector = new DualPropertyConnector(0.002);
@@ -3746,11 +3746,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
         // multiphoton and transmitted light, SIM adds transmitted light, and other instruments
         // offer epifluorescence alone.
         illuminationListItems.Clear();
-        illuminationListItems.Add(new MetadataListItem(Illumination.EpiFluorescence, "EpiFluorescent", "Illumination_EpiFluorescent"));
+        illuminationListItems.Add(new MetadataListItem(Illumination.Reflected, "EpiFluorescent", "Illumination_EpiFluorescent"));
         switch (forceInstrument)
         {
-          case Instrument.LightMicroscopy:
-            illuminationListItems.Add(new MetadataListItem(Illumination.MultiPhoton, "MultiPhoton", "Illumination_MultiPhoton"));
+          case Instrument.WideField:
+            illuminationListItems.Add(new MetadataListItem(Illumination.TPE, "MultiPhoton", "Illumination_MultiPhoton"));
             illuminationListItems.Add(new MetadataListItem(Illumination.Transmitted, "Transmitted", "Illumination_Transmitted"));
             break;
           case Instrument.Sim:
@@ -4157,7 +4157,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
           // for multiview channels.
           switch (PsfContext.Instrument)
           {
-            case Instrument.LightMicroscopy:
+            case Instrument.WideField:
             case Instrument.Confocal:
               if (PSFChannelParameter.MultiviewParameter != null)
               {
@@ -4356,7 +4356,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         PSFProvider provider = ChannelPSFProvider;
         if (provider != null && psfProviderStatus == CompletionStatus.Success)
         {
-          psfProviderStatus = CompletionStatus.Undefined;
+          psfProviderStatus = CompletionStatus.Unknown;
           SynchonizeChannelPSFProvider();
           // Parameters whose text contains "Indeterminate" are not rendered, and the status is
           // reset so the next call can try again.
@@ -4489,7 +4489,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
           // The illumination list was rebuilt, so the chosen illumination returns to
           // epifluorescence, which every list contains.
           case "ResetIllumination":
-            Illumination = Illumination.EpiFluorescence;
+            Illumination = Illumination.Reflected;
             break;
 
           // Illumination or wavelength affects the brushes and the visible NA fields, and the

@@ -464,8 +464,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 oviewFrontal.IsJobmanagerVisible = false;
                 oviewFrontal.Isotropic = true;
                 oviewFrontal.Start = 0;
-                oviewFrontal.ViewDirection = ViewDirection.X;
-                oviewFrontal.ImageAccessorSplitMode = ImageSubsetSplitMode.AllowTileBorderOverlap;
+                oviewFrontal.ViewDirection = ViewDirection.Frontal;
+                oviewFrontal.ImageAccessorSplitMode = ImageSubsetSplitMode.ByDimensionality;
                 oviewFrontal.Completed += this.OvFrontal_Completed;
 
                 oviewTransverse = new OrthoView();
@@ -474,8 +474,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 oviewTransverse.IsJobmanagerVisible = false;
                 oviewTransverse.Isotropic = true;
                 oviewTransverse.Start = 0;
-                oviewTransverse.ViewDirection = ViewDirection.Y;
-                oviewTransverse.ImageAccessorSplitMode = ImageSubsetSplitMode.AllowTileBorderOverlap;
+                oviewTransverse.ViewDirection = ViewDirection.Transverse;
+                oviewTransverse.ImageAccessorSplitMode = ImageSubsetSplitMode.ByDimensionality;
                 oviewTransverse.Completed += this.OvTransversal_Completed;
 
                 oviewSagittal = new OrthoView();
@@ -484,8 +484,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 oviewSagittal.IsJobmanagerVisible = false;
                 oviewSagittal.Isotropic = true;
                 oviewSagittal.Start = 0;
-                oviewSagittal.ViewDirection = ViewDirection.Z;
-                oviewSagittal.ImageAccessorSplitMode = ImageSubsetSplitMode.AllowTileBorderOverlap;
+                oviewSagittal.ViewDirection = ViewDirection.Sagittal;
+                oviewSagittal.ImageAccessorSplitMode = ImageSubsetSplitMode.ByDimensionality;
                 oviewSagittal.Completed += this.OvSagittal_Completed;
             }
 

@@ -25,6 +25,8 @@ using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Processing.Numerics;
 using Zenlelio.Micro.Processing.Reflection;
 using Zenlelio.Micro.Processing.ViewModels;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
+using DocumentContainerArea = Zenlelio.Micro.Application.DocumentContainerArea;
 
 namespace Zenlelio.Micro.Processing.ViewModels
 {
@@ -609,10 +611,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
                             // Notification for ImageDocument - bounds or metadata changes
 
                             // 1. Make sure that there is only one event handler
-                            inputImage.DataChanged -= WeakEventHandler.Wrap<DataChangedEventArgs>(InputImage_DataChanged, eh => inputImage.DataChanged -= eh);
+                            inputImage.DataChanged -= WeakEventHandler.Wrap<EventArgs>(InputImage_DataChanged, eh => inputImage.DataChanged -= eh);
                             // 1. register after update the StitchingFunction!
                             //    => Avoid notify via OnPropertyChanged('Input') while processing
-                            inputImage.DataChanged += WeakEventHandler.Wrap<DataChangedEventArgs>(InputImage_DataChanged, eh => inputImage.DataChanged -= eh);
+                            inputImage.DataChanged += WeakEventHandler.Wrap<EventArgs>(InputImage_DataChanged, eh => inputImage.DataChanged -= eh);
                             // Note: inputImage is the only input document, don't need to update on other metadata changes
                         }
 
@@ -898,8 +900,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
         // Update on changed Bounds or Metadata
         // Metadata: Update on DisplaySetting.SelectedChannel to update _stitchingFunction#PrincipalStitchingPlane
         // Bounds: Update DisplaySettings just for new Bounds
-        private void InputImage_DataChanged(object sender, DataChangedEventArgs e)
+        private void InputImage_DataChanged(object sender, EventArgs eventArgs)
         {
+            DataChangedEventArgs e = eventArgs as DataChangedEventArgs ?? new DataChangedEventArgs(DataChangeHints.All);
             // Is stitching Mode changed? Only valid/invalid?
             if (oldBounds != null)
             {

@@ -251,6 +251,14 @@ namespace Zenlelio.Micro.Graphics
         AutomaticAddMeasurements = 1L << 45,
         AutomaticDeleteMeasurements = 1L << 46,
         NoMeasurementShowRegions = 1L << 47,
+        // Names that callers of another version use: what a layer allows (AllFunctionalities is all of them)
+        SupportsUserShapeDrawing = 1L << 48,
+        SupportsInsertions = 1L << 49,
+        SupportsUndoRedo = 1L << 50,
+        AllFunctionalities = SupportsUserShapeDrawing | SupportsInsertions | SupportsUndoRedo,
+        ListEditable = 1L << 51,
+        ForbidSelectPixelContent = 1L << 52,
+        ForbidAccessInPropertyView = 1L << 53,
     };
 
     /// <summary>
@@ -280,6 +288,8 @@ namespace Zenlelio.Micro.Graphics
         Current = 1 << 6,
         All = 1 << 7,
         Overlay = 1 << 8,
+        GraphicsImages = 1 << 9,
+        Timelapse = 1 << 10,
     };
 
     /// <summary>
@@ -392,6 +402,7 @@ namespace Zenlelio.Micro.Graphics
         // Names that callers of another version use
         Fit = 3,
         Centered = 4,
+        UpperLeft = 5,
     }
 
     /// <summary>

@@ -68,6 +68,15 @@ namespace Zenlelio.Micro.Graphics
         GeometrySketch = 54,
         // The slide scanner's tissue contours
         Segmentation = 54,
+        // Names that callers of another version use
+        Sample = 55,
+        HiddenROI = 56,
+        DetectionOfRegions = 57,
+        Interaction = 58,
+        MarkedPixel = 59,
+        ROIOfInterestLayer = 60,
+        // Missing in this version (the slide scanner calibration wizard's measurement frame); consumers act through their default branches
+        OnceScale = 61,
     }
 
     /// <summary>

@@ -19,5 +19,7 @@ namespace Zenlelio.Micro.Processing
         NoForwardModel,
         _2PM,
         ApotomeMor,
+        // The structured-illumination microscope the deconvolution screen offers (021 DeconvolutionViewModel)
+        Sim,
     }
 }

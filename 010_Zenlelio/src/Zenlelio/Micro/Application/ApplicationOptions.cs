@@ -8,6 +8,16 @@ namespace Zenlelio.Micro.Application
     public static class ApplicationOptions
     {
         /// <summary>
+        /// Gets the folder that snaps are saved into automatically: the option "AutoSavePath", else the
+        /// application's image auto-save folder.
+        /// </summary>
+        public static string GetAutoSavePath()
+        {
+            string path = Options.Instance.GetValue("AutoSavePath", string.Empty);
+            return string.IsNullOrEmpty(path) ? ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ImageAutoSave) : path;
+        }
+
+        /// <summary>
         /// Gets the font family of texts in charts, tables and overlays.
         /// </summary>
         public static string FontFamily

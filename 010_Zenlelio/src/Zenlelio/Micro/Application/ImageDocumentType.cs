@@ -36,6 +36,9 @@ namespace Zenlelio.Micro.Application
         /// </summary>
         HelperContinuous,
 
+        // Missing in this version (the slide scanner's magazine document asks for it); consumers act through their default branches
+        Image16,
+
         /// <summary>
         /// The name that other callers give to the live image.
         /// </summary>
