@@ -33,7 +33,8 @@ namespace Zenlelio.Micro.Processing
                 ImageAccessor reference = inputSubset[i - 1];
                 ImageAccessor target = inputSubset[i];
                 this.CurrentImageAccessor = target;
-                ImageDocument targetImage = target.CreateDocument(this.Input as ImageDocument);
+                // A copy: the document owns (and disposes) its sub-blocks, which must not be the input's own.
+                ImageDocument targetImage = target.CreateCopy().CreateDocument(this.Input as ImageDocument);
                 if (targetImage == null)
                 {
                     continue;

@@ -122,6 +122,24 @@ namespace Zenlelio.Micro.Acquisition
             }
         }
 
+        /// <summary>
+        /// Stops following its setups: a view model disposes the block it lets go of.
+        /// </summary>
+        public void Dispose()
+        {
+            this.subDimensionSetups.CollectionChanged -= this.Setups_CollectionChanged;
+            this.helperSetups.CollectionChanged -= this.Setups_CollectionChanged;
+            foreach (SetupBase setup in this.subDimensionSetups)
+            {
+                this.StopListening(setup);
+            }
+
+            foreach (SetupBase setup in this.helperSetups)
+            {
+                this.StopListening(setup);
+            }
+        }
+
         private void Setups_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.OldItems != null)

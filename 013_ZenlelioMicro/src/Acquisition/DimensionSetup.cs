@@ -100,6 +100,18 @@ namespace Zenlelio.Micro.Acquisition
             }
         }
 
+        /// <summary>
+        /// Stops following its sub setups: a view model disposes the setup it lets go of.
+        /// </summary>
+        public void Dispose()
+        {
+            this.subDimensionSetups.CollectionChanged -= this.SubDimensionSetups_CollectionChanged;
+            foreach (DimensionSetup setup in this.subDimensionSetups)
+            {
+                this.StopListening(setup);
+            }
+        }
+
         private void SubDimensionSetups_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.OldItems != null)

@@ -446,7 +446,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // Either file name is still null when no entry carried its extension; both values are
             // passed on as found.
-            Micro.Devices.DeviceManagerCameraExtension.ApplySettings(Micro.Devices.DeviceManager.Instance, settingFile, objectSettingFile);
+            Micro.Devices.DeviceManager.Instance.ApplySettings(settingFile, objectSettingFile);
         }
 
         private static void RunAutofocusExecuted(object sender, ExecutedRoutedEventArgs e)

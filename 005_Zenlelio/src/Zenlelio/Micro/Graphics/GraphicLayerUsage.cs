@@ -66,8 +66,6 @@ namespace Zenlelio.Micro.Graphics
         CenterLineCorrection = 52,
         InfoHigh = 53,
         GeometrySketch = 54,
-        // The slide scanner's tissue contours
-        Segmentation = 54,
         // Names that callers of another version use
         Sample = 55,
         HiddenROI = 56,
@@ -77,6 +75,8 @@ namespace Zenlelio.Micro.Graphics
         ROIOfInterestLayer = 60,
         // Missing in this version (the slide scanner calibration wizard's measurement frame); consumers act through their default branches
         OnceScale = 61,
+        // The slide scanner's tissue contours
+        Segmentation = 62,
     }
 
     /// <summary>
