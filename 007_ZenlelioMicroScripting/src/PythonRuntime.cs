@@ -17,7 +17,7 @@ namespace Zenlelio.Micro
     /// <summary>
     /// Runs Python scripts against the program's classes.
     /// </summary>
-    public class PythonRuntime
+    public class PythonRuntime : IRuntime
     {
         private readonly ScriptEngine engine;
         private ScriptScope scope;

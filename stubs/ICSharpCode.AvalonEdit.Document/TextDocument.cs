@@ -10,5 +10,11 @@ namespace ICSharpCode.AvalonEdit.Document
             get { return text; }
             set { text = value ?? string.Empty; }
         }
+
+        /// <summary>Inserts <paramref name="insertedText"/> at <paramref name="offset"/> (0 to the text's length).</summary>
+        public void Insert(int offset, string insertedText)
+        {
+            text = text.Insert(offset, insertedText ?? string.Empty);
+        }
     }
 }

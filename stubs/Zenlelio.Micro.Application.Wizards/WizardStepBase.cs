@@ -29,7 +29,8 @@ namespace Zenlelio.Micro.Application.Wizards
         /// <summary>The type of the control that shows this step.</summary>
         public Type ControlType { get; private set; }
 
-        public string Title { get; private set; }
+        // Steps may extend their title once they know what they calibrate (MultiShapePositionsCalibrationWizardStep).
+        public string Title { get; protected set; }
 
         public virtual string Name
         {

@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
     /// </summary>
     public static readonly DependencyProperty XAxisScalingTypeProperty = 
       DependencyProperty.Register("XAxisScalingType",
-      typeof(object), typeof(ApoTomeChartControl), new UIPropertyMetadata(Data.AxisScalingType.Automatic, DependencyProperty_Changed));
+      typeof(object), typeof(ApoTomeChartControl), new UIPropertyMetadata(Data.AxisScalingType.Auto, DependencyProperty_Changed));
 
     public static readonly DependencyProperty XAxisMaxValueProperty = DependencyProperty.Register("XAxisMaxValue",
       typeof(double), typeof(ApoTomeChartControl), new UIPropertyMetadata(100.0, DependencyProperty_Changed));
@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
     public static readonly DependencyProperty YAxisScalingTypeProperty = 
       DependencyProperty.Register("YAxisScalingType",
-      typeof(object), typeof(ApoTomeChartControl), new UIPropertyMetadata(Data.AxisScalingType.Automatic, DependencyProperty_Changed));
+      typeof(object), typeof(ApoTomeChartControl), new UIPropertyMetadata(Data.AxisScalingType.Auto, DependencyProperty_Changed));
 
     public static readonly DependencyProperty YAxisMaxValueProperty = DependencyProperty.Register("YAxisMaxValue",
       typeof(double), typeof(ApoTomeChartControl), new UIPropertyMetadata(100.0, DependencyProperty_Changed));
@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
     public static readonly DependencyProperty YScaleTypeProperty = 
       DependencyProperty.Register("YScaleType",
-      typeof(ChartScaleType), typeof(ApoTomeChartControl), new UIPropertyMetadata(ChartScaleType.Normal, DependencyProperty_Changed));
+      typeof(ChartScaleType), typeof(ApoTomeChartControl), new UIPropertyMetadata(ChartScaleType.Linear, DependencyProperty_Changed));
 
     public static readonly DependencyProperty IsLogBinningProperty = 
       DependencyProperty.Register("IsLogBinning",
@@ -452,12 +452,12 @@ namespace Zenlelio.Micro.Acquisition.Controls
       // For example, a press at X = 240 moves the picker by 240 - 240 = 0.
       refPoint = pt;
       Rect rctPlottingArea = Chart.PlottingAreaBoundingRect;
-      ChartMeasurementMode oldMode;
-      ChartCaliperSensitiveArea sensitiveArea;
+      ChartMeasurementMode oldMode = ChartMeasurementMode.Normal;
+      ChartCaliperSensitiveArea sensitiveArea = ChartCaliperSensitiveArea.None;
 
-      Chart.ProcessHistogramMouseMove(pt, out oldMode, out sensitiveArea);
+      Chart.ProcessHistogramMouseMove(pt, ref oldMode, ref sensitiveArea);
 
-      if (this.MeasurementMode == ChartMeasurementMode.Pickers)
+      if (this.MeasurementMode == ChartMeasurementMode.Picker)
       {
         // The first press in Pickers mode only creates a picker at the cursor and redraws, then
         // returns before any click or drag handling.
@@ -469,7 +469,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
           InvalidateVisual();
           return;
         }
-        else if (Chart.MeasurementTool.MeasurementType == ChartMeasurementType.Pickers &&
+        else if (Chart.MeasurementTool.MeasurementType == ChartMeasurementType.ChartPicker &&
           refPoint.X > rctPlottingArea.Left && refPoint.Y < rctPlottingArea.Bottom)
         {
           Chart.ProcessPickerClick(pt);
@@ -479,7 +479,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
       // oldMode comes from the hit test above, so this applies to grabbing an existing picker even
       // when MeasurementMode is not Pickers.
-      if (oldMode == ChartMeasurementMode.Pickers)
+      if (oldMode == ChartMeasurementMode.Picker)
       {
         Chart.ProcessPickerMove(pt.X - refPoint.X);
         refPoint = pt;
@@ -527,7 +527,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
       Chart.YAxis.PropertyChanged -= new PropertyChangedEventHandler(YAxis_PropertyChanged);
       Chart.PropertyChanged -= new PropertyChangedEventHandler(Chart_PropertyChanged);
       Chart.ShowLegend = true;
-      Chart.LegendPosition = LegendPosition.BelowBottom;
+      Chart.LegendPosition = LegendPosition.Bottom;
 
       Chart.XAxis.DrawAxis = true;
       Chart.XAxis.AxisAutoFixTickSettings = true;
@@ -536,7 +536,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
       Chart.XAxis.AxisAutoFixDecimalPlaces = false;
 
       Chart.XAxis.AxisShowMajorTicks = true;
-      Chart.XAxis.MajorTickMarkType = TickDrawType.Cross;
+      Chart.XAxis.MajorTickMarkType = TickDrawType.tdCross;
       Chart.XAxis.AxisShowMinorTicks = false;
 
       Chart.XAxis.AxisShowMajorGrid = true;
@@ -555,7 +555,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
       Chart.YAxis.AxisAutoFixDecimalPlaces = true;
 
       Chart.YAxis.AxisShowMajorTicks = true;
-      Chart.YAxis.MajorTickMarkType = TickDrawType.Cross;
+      Chart.YAxis.MajorTickMarkType = TickDrawType.tdCross;
       Chart.YAxis.AxisShowMinorTicks = false;
 
       Chart.YAxis.AxisShowMajorGrid = true;
@@ -592,21 +592,21 @@ namespace Zenlelio.Micro.Acquisition.Controls
     {
       switch (XAxisScalingType)
       {
-        case AxisScalingType.Automatic:
+        case AxisScalingType.Auto:
 
           Chart.XAxis.IsNormalized = false;
           DataChanged();
           Chart.XAxis.AxisAutoFixPlottingRange = true;
           break;
 
-        case AxisScalingType.AutomaticNormalized:
+        case AxisScalingType.Normalized:
 
           Chart.XAxis.IsNormalized = true;
           DataChanged();
           Chart.XAxis.AxisAutoFixPlottingRange = true;
           break;
 
-        case AxisScalingType.Manual:
+        case AxisScalingType.Fixed:
 
           Chart.XAxis.IsNormalized = false;
           Chart.XAxis.AxisAutoFixPlottingRange = false;
@@ -648,13 +648,13 @@ namespace Zenlelio.Micro.Acquisition.Controls
     {
       switch (YAxisScalingType)
       {
-        case AxisScalingType.Automatic:
+        case AxisScalingType.Auto:
 
           Chart.YAxis.IsNormalized = false;
           Chart.YAxis.AxisAutoFixPlottingRange = true;
           break;
 
-        case AxisScalingType.AutomaticNormalized:
+        case AxisScalingType.Normalized:
 
           Chart.YAxis.IsNormalized = true;
           Chart.YAxis.AxisAutoFixPlottingRange = true;

@@ -23,6 +23,7 @@ using Zenlelio.Micro.Acquisition.Processing.Analysis;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Application;
+using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.CoreControls;
 using Zenlelio.Micro.Reflection;
 using ScriptRuntime = Microsoft.Scripting.Hosting.ScriptRuntime;

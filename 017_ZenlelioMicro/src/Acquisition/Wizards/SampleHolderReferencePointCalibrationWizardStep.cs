@@ -216,12 +216,12 @@ public partial class ApoTomeCalibrationChartControl : UserControl, System.Window
     this.chartControl.ChartView = new ChartViewModel(true)
     {
       AbscissaAxisType = AbscissaAxisType.ContinuousNumeric,
-      PlotType = CategoryPlotType.Point
+      PlotType = CategoryPlotType.Scatter
     };
     this.chartControl.Chart.XAxis.AxisCaptionText = string.Empty;
     this.chartControl.Chart.YAxis.AxisCaptionText = string.Empty;
     this.chartControl.Chart.ShowLegend = false;
-    this.chartControl.Chart.LegendPosition = LegendPosition.South;
+    this.chartControl.Chart.LegendPosition = LegendPosition.Bottom;
     this.chartControl.XAxisScalingType = AxisScalingType.Factor10;
     this.chartControl.Chart.YAxis.AxisCaption = false;
     this.chartControl.Chart.YAxis.AxisShowMajorTicks = false;
@@ -334,7 +334,7 @@ public partial class ApoTomeCalibrationChartControl : UserControl, System.Window
     else
     {
       xValues.Values.Add(point.X);
-      xValues.Sort(new DataSeriesValueComparer());
+      xValues.Values.Sort(new DataSeriesValueComparer());
       newXIndex = xValues.Values.IndexOf(point.X);
     }
 

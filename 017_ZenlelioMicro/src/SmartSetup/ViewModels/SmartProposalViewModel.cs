@@ -439,7 +439,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         /// </summary>
         private Color LookupColor(ChannelContrastObject contrastObject)
         {
-            foreach (ContrastObjectViewModel contrastObjectVM in smartSetup.ContrastObjects)
+            foreach (Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel contrastObjectVM in smartSetup.ContrastObjects)
             {
                 if (contrastObjectVM.ContrastObject.Equals(contrastObject))
                 {
@@ -458,7 +458,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         /// </summary>
         private Binding LookupColorBinding(ChannelContrastObject contrastObject)
         {
-            foreach (ContrastObjectViewModel contrastObjectVM in smartSetup.ContrastObjects)
+            foreach (Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel contrastObjectVM in smartSetup.ContrastObjects)
             {
                 if (contrastObjectVM.ContrastObject.Equals(contrastObject))
                 {
@@ -481,7 +481,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         /// </summary>
         private Binding LookupCrosstalkBinding(ChannelContrastObject contrastObject)
         {
-            foreach (ContrastObjectViewModel contrastObjectVM in smartSetup.ContrastObjects)
+            foreach (Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel contrastObjectVM in smartSetup.ContrastObjects)
             {
                 if (contrastObjectVM.ContrastObject.Equals(contrastObject))
                 {

@@ -492,7 +492,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         /// The dyes the user has chosen. AddCommandCanExecute caps the count at
         /// MaximumNumberOfDyes.
         /// </summary>
-        public ObservableCollection<ContrastObjectViewModel> ContrastObjects
+        public ObservableCollection<Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel> ContrastObjects
         {
             get
             {
@@ -653,7 +653,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                 return false;
             }
 
-            foreach (ContrastObjectViewModel contrastObject in this.ContrastObjects)
+            foreach (Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel contrastObject in this.ContrastObjects)
             {
                 if (contrastObject.IsSelected)
                 {
@@ -755,7 +755,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                 return;
             }
 
-            List<ContrastObjectViewModel> removeContrastObjectViewModels = new List<ContrastObjectViewModel>();
+            List<Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel> removeContrastObjectViewModels = new List<Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel>();
             // The minimum starts at Int32.MaxValue so the first selected index always replaces it;
             // the minimum decides which dye is selected after removal.
             Int32 removeMinIndex = Int32.MaxValue;
@@ -763,7 +763,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
             for (Int32 index = 0; index < this.ContrastObjects.Count; index++)
             {
-                ContrastObjectViewModel contrastObject = this.ContrastObjects[index];
+                Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel contrastObject = this.ContrastObjects[index];
                 if (contrastObject.IsSelected)
                 {
                     removeContrastObjectViewModels.Add(contrastObject);
@@ -784,7 +784,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                 return;
             }
 
-            foreach (ContrastObjectViewModel contrastObject in removeContrastObjectViewModels)
+            foreach (Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel contrastObject in removeContrastObjectViewModels)
             {
                 this.ContrastObjects.Remove(contrastObject);
             }
@@ -792,7 +792,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             // The engine works on the model objects, so the collection is rebuilt from the dyes
             // that remain.
             ContrastObjectCollection contrastObjects = new ContrastObjectCollection();
-            foreach (ContrastObjectViewModel contrastObjectViewModel in this.ContrastObjects)
+            foreach (Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel contrastObjectViewModel in this.ContrastObjects)
             {
                 contrastObjects.Add(contrastObjectViewModel.ContrastObject);
             }
@@ -848,11 +848,11 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             }
 
             List<SmartProposalViewModel> proposalViewModels = new List<SmartProposalViewModel>();
-            foreach (SmartProposalViewModel proposalViewModel in this.Proposals)
+            foreach (SmartProposalViewModel candidateViewModel in this.Proposals)
             {
-                if (proposalViewModel.IsSelected)
+                if (candidateViewModel.IsSelected)
                 {
-                    proposalViewModels.Add(proposalViewModel);
+                    proposalViewModels.Add(candidateViewModel);
                 }
             }
 
@@ -974,7 +974,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         private void ReInitialize()
         {
             ContrastObjectCollection contrastObjectCollection = new ContrastObjectCollection();
-            foreach (ContrastObjectViewModel contrastObjectViewModel in this.ContrastObjects)
+            foreach (Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel contrastObjectViewModel in this.ContrastObjects)
             {
                 contrastObjectCollection.Add(contrastObjectViewModel.ContrastObject);
             }
@@ -1261,7 +1261,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         private void Engine_EngineStateChanged(object sender, SmartSetupEngine.EngineStateChangedEventArgs e)
         {
             // Reset ViewModel calculation results, when the engine results have been cleared
-            if (e.State == SmartSetupEngineState.NoSetup)
+            if (e.State == SmartSetupEngineState.Uninitialized)
             {
                 this.Reset();
             }
@@ -1304,13 +1304,13 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         {
             this.contrastBaseViewModel.SaveRecentlyAddedCollection();
 
-            ContrastObjectViewModel contrastObjectViewModel = new ContrastObjectViewModel();
+            Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel contrastObjectViewModel = new Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel();
             contrastObjectViewModel.SetData(contrastObject);
 
             this.ContrastObjects.Add(contrastObjectViewModel);
 
             ContrastObjectCollection contrastObjectCollection = new ContrastObjectCollection();
-            foreach (ContrastObjectViewModel containedContrastObjectViewModel in this.ContrastObjects)
+            foreach (Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel containedContrastObjectViewModel in this.ContrastObjects)
             {
                 contrastObjectCollection.Add(containedContrastObjectViewModel.ContrastObject);
             }
@@ -1325,7 +1325,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                 success = this.DoSmartSetup(contrastObjectCollection);
 
                 // Select the just added dye
-                foreach (ContrastObjectViewModel containedContrastObjectViewModel in this.ContrastObjects)
+                foreach (Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel containedContrastObjectViewModel in this.ContrastObjects)
                 {
                     // Reference comparison selects only the new dye and deselects all others. This
                     // also runs after a failed calculation, before the finally block removes the
@@ -1380,7 +1380,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         private Boolean isDualCameraEnabled;
         private Boolean isDualCameraAllowed;
         private ContrastBaseViewModel contrastBaseViewModel;
-        private ObservableCollection<ContrastObjectViewModel> contrastObjects = new ObservableCollection<ContrastObjectViewModel>(); 
+        private ObservableCollection<Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel> contrastObjects = new ObservableCollection<Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel>(); 
         private ObservableCollection<SmartProposalViewModel> proposals = new ObservableCollection<SmartProposalViewModel>();
         private ObservableCollection<SmartAcquisitionModeViewModel> acquisitionModes = new ObservableCollection<SmartAcquisitionModeViewModel>();
         private SmartAcquisitionModeViewModel selectedAcquisitionMode;

@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.SmartSetup.Windows
 
             // A cell's button takes its row item as DataContext, and clicks on rows that are not
             // ContrastObjectViewModel are ignored.
-            ContrastObjectViewModel viewModel = button.DataContext as ContrastObjectViewModel;
+            Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel viewModel = button.DataContext as Zenlelio.Micro.Acquisition.ViewModels.ContrastObjectViewModel;
             if (viewModel == null)
             {
                 return;

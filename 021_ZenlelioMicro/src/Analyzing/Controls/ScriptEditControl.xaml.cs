@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
     /// <summary>
     /// Interaction logic for ScriptEditControl.xaml
     /// </summary>
-    public partial class ScriptEditControl
+    public partial class ScriptEditControl : IScriptEditView
     {
         /// <summary>
         /// Backing field for Numbers, created on first access, so the binding and SetTextModified

@@ -232,7 +232,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             }
             else
             {
-                string folder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationSpecific);
+                string folder = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Application);
                 string location = Path.Combine(folder, ImageAnalysisSettingCollection.SubFolder, analysisSetting.Name);
                 // For example, a Name of "Cells.v1" becomes "Cells.czias", because ChangeExtension
                 // replaces the last extension.
@@ -312,13 +312,13 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         [CanBeNull]
         private FileSystemWatcher[] CreateAndStartFileSystemWatchers()
         {
-            // Only ApplicationSpecific is created when it is missing; an absent Personalized or
-            // AllUsersApplicationData folder is skipped.
+            // Only Application is created when it is missing; an absent User or
+            // CommonApplicationData folder is skipped.
             SpecialFolder[] folders = new[]
             {
-                SpecialFolder.ApplicationSpecific,
-                SpecialFolder.Personalized,
-                SpecialFolder.AllUsersApplicationData
+                SpecialFolder.Application,
+                SpecialFolder.User,
+                SpecialFolder.CommonApplicationData
             };
 
             var syncContext = SynchronizationContext.Current;
@@ -347,7 +347,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 string path = Path.Combine(basePath, ImageAnalysisSettingCollection.SubFolder);
                 if (!Directory.Exists(path))
                 {
-                    if (folder == SpecialFolder.ApplicationSpecific)
+                    if (folder == SpecialFolder.Application)
                     {
                         Directory.CreateDirectory(path);
                     }
@@ -451,7 +451,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {
                 // A collection that is still null is left unbuilt, so the lazy getter remains the
                 // only place that creates it.
-                this.imageAnalysisSettingCollection.Refresh(FindFileModes.IncludeAll);
+                this.imageAnalysisSettingCollection.Refresh(FindFileModes.None);
             }
         }
 

@@ -208,7 +208,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         {
                             
 
-                            Vector voxelSize = Image.GetMetadata().Scaling.TotalMicronsToVector();
+                            Scaling scaling = Image.GetMetadata().Scaling;
+                            Vector voxelSize = scaling["X"] is DistanceUnitItem sx && scaling["Y"] is DistanceUnitItem sy && scaling["Z"] is DistanceUnitItem sz ? new Vector(sx.TotalMicrometers, sy.TotalMicrometers, sz.TotalMicrometers) : null;
                             if (voxelSize == null)
                                 voxelSize = new Vector(1, 1, 1);
 
@@ -337,7 +338,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     List<Vector[]> locations = this.viewGenerator.ProximityLocations;
                     if (locations != null)
                     {
-                        Vector sizes = image.GetScaling().TotalMicronsToVector();
+                        Scaling scaling = image.Metadata.Scaling;
+                        Vector sizes = scaling["X"] is DistanceUnitItem sx && scaling["Y"] is DistanceUnitItem sy && scaling["Z"] is DistanceUnitItem sz ? new Vector(sx.TotalMicrometers, sy.TotalMicrometers, sz.TotalMicrometers) : null;
                         // BeadProximity is treated as a diameter and turned into per-axis pixel
                         // radii by dividing by the voxel size in microns; 2 with voxel size (0.1,
                         // 0.1, 0.5) gives radii (10, 10, 2).
@@ -585,9 +587,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // and Y sizes.
                 inputBounds = ib.Clone();
                 // isotropic?
-                DistanceUnitItem xres = input.GetScaling()["X"] as DistanceUnitItem;
-                DistanceUnitItem yres = input.GetScaling()["Y"] as DistanceUnitItem;
-                DistanceUnitItem zres = input.GetScaling()["Z"] as DistanceUnitItem;
+                DistanceUnitItem xres = input.GetMetadata().Scaling["X"] as DistanceUnitItem;
+                DistanceUnitItem yres = input.GetMetadata().Scaling["Y"] as DistanceUnitItem;
+                DistanceUnitItem zres = input.GetMetadata().Scaling["Z"] as DistanceUnitItem;
 
                 double ratioXZ = 1;
                 double ratioYZ = 1;
@@ -677,7 +679,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 lock (result)
                 {
                     // Placed at the composite's top-left corner.
-                    output.CopyTo(result, new Int32Rect(0, 0, output.Bounds.SizeX, output.Bounds.SizeY));
+                    CopyInto(output, result, new Int32Rect(0, 0, output.Bounds.SizeX, output.Bounds.SizeY));
                     this.UpdateProjection();
                 }
             }
@@ -692,7 +694,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 lock (result)
                 {
                     // Placed below the input's X-Y area, starting at row inputBounds.SizeY.
-                    output.CopyTo(result, new Int32Rect(0, this.inputBounds.SizeY, output.Bounds.SizeX, output.Bounds.SizeY));
+                    CopyInto(output, result, new Int32Rect(0, this.inputBounds.SizeY, output.Bounds.SizeX, output.Bounds.SizeY));
                     this.UpdateProjection();
                 }
             }
@@ -707,8 +709,37 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 lock (result)
                 {
                     // Placed to the right, starting at column inputBounds.SizeX.
-                    output.CopyTo(result, new Int32Rect(this.inputBounds.SizeX, 0, output.Bounds.SizeX, output.Bounds.SizeY));
+                    CopyInto(output, result, new Int32Rect(this.inputBounds.SizeX, 0, output.Bounds.SizeX, output.Bounds.SizeY));
                     this.UpdateProjection();
+                }
+            }
+
+            /// <summary>
+            /// Copies the projection's pixels plane by plane into the composite, its X-Y origin at
+            /// rect's X and Y from the composite's X-Y start, in the composite's one Z plane.
+            /// </summary>
+            private static void CopyInto(IImage source, ImageDocument target, Int32Rect rect)
+            {
+                using (ImageAccessor sourceAccessor = source.CreateAccessor(source.Bounds))
+                using (ImageAccessorCollection planes = sourceAccessor.Split2d())
+                {
+                    foreach (ImageAccessor plane in planes)
+                    {
+                        SubsetBounds targetBounds = plane.Bounds.Clone();
+                        targetBounds.StartX = target.Bounds.StartX + rect.X;
+                        targetBounds.StartY = target.Bounds.StartY + rect.Y;
+                        if (targetBounds.Contains(ImageDimension.Z) && target.Bounds.Contains(ImageDimension.Z))
+                        {
+                            targetBounds.StartZ = target.Bounds.StartZ;
+                        }
+
+                        var pixels = new byte[PixelHelper.GetBytesPerPixel(target.PixelType) * rect.Width * rect.Height];
+                        plane.CopyPixelsToArray(pixels, target.PixelType);
+                        using (ImageAccessor targetAccessor = target.CreateAccessor(targetBounds))
+                        {
+                            targetAccessor.CopyPixelsFromArray(pixels, target.PixelType);
+                        }
+                    }
                 }
             }
 

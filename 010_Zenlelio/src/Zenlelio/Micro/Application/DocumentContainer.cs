@@ -12,7 +12,7 @@ using Zenlelio.Micro.UI.Configuration;
 
 namespace Zenlelio.Micro.Application
 {
-    public class DocumentContainer : INotifyPropertyChanged, IDisposable
+    public partial class DocumentContainer : INotifyPropertyChanged, IDisposable
     {
         private readonly DocumentBase document;
         private readonly ViewInfoCollection viewInfos = new ViewInfoCollection();

@@ -1223,7 +1223,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 stopROIParametersSelectedIntensityIndex = value;
                 // The index is stored and immediately converted into the enum on
                 // StopROIParameters, created lazily if needed; indexes outside 0 to 2 fall back to
-                // Average.
+                // MeanROI.
                 StopROIParameters.ROiIntensitySelection = IntConvertToRoiParametersSelectedIntensity(stopROIParametersSelectedIntensityIndex);
 
                 this.OnRoutedPropertyChanged("StopRoiParametersSelectedIntensityIndex", this);
@@ -1244,7 +1244,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             {
                 startROIParametersSelectedIntensityIndex = value;
                 // Stores the index and converts it into the intensity enum on StartROIParameters:
-                // 0 is Average, 1 Maximum and 2 Center.
+                // 0 is MeanROI, 1 IntegralROI and 2 Maximum.
                 StartROIParameters.ROiIntensitySelection = IntConvertToRoiParametersSelectedIntensity(startROIParametersSelectedIntensityIndex);
 
                 this.OnRoutedPropertyChanged("StartRoiParametersSelectedIntensityIndex", this);
@@ -1264,8 +1264,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             set
             {
                 stopROIParametersSelectedThresholdIndex = value;
-                // Converts the index into the stop threshold: 0 is None, and every other index is
-                // OverallThreshold.
+                // Converts the index into the stop threshold: 0 is Average, and every other index is
+                // FirstPastThePost.
                 StopROIParameters.ROiThresholdSelection = IntConvertToRoiParametersSelectedThreshold(stopROIParametersSelectedThresholdIndex);
 
                 this.OnRoutedPropertyChanged("StopRoiParametersSelectedThresholdIndex", this);
@@ -1285,8 +1285,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             set
             {
                 startROIParametersSelectedThresholdIndex = value;
-                // Same conversion for the start side: 0 is None, and every other index is
-                // OverallThreshold.
+                // Same conversion for the start side: 0 is Average, and every other index is
+                // FirstPastThePost.
                 StartROIParameters.ROiThresholdSelection = IntConvertToRoiParametersSelectedThreshold(startROIParametersSelectedThresholdIndex);
 
                 this.OnRoutedPropertyChanged("StartRoiParametersSelectedThresholdIndex", this);
@@ -1980,18 +1980,19 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
         private static int RoiParametersSelectedIntensityConvertToInt(
             TimelineEditorROIParameters.IntensitySelection intensitySelection)
         {
-            // Maps Average, Maximum and Center to 0, 1 and 2, the reverse of
+            // Maps MeanROI, IntegralROI and Maximum to 0, 1 and 2 (the order of the intensity combo
+            // boxes of TimelineEditorPhasePropertyControl), the reverse of
             // IntConvertToRoiParametersSelectedIntensity; any other value gives 0.
             int iIntensityType = 0;
-            if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.Average)
+            if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.MeanROI)
             {
                 iIntensityType = 0;
             }
-            else if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.Maximum)
+            else if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.IntegralROI)
             {
                 iIntensityType = 1;
             }
-            else if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.Center)
+            else if (intensitySelection == TimelineEditorROIParameters.IntensitySelection.Maximum)
             {
                 iIntensityType = 2;
             }
@@ -2002,14 +2003,14 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
         private static int RoiParametersSelectedThresholdConvertToInt(
             TimelineEditorROIParameters.ThresholdSelection thresholdSelection)
         {
-            // None gives 0 and OverallThreshold gives 1; any other value gives 0.
+            // Average gives 0 and FirstPastThePost gives 1 (the threshold combo order); any other value gives 0.
             int iThresholdType = 0;
 
-            if (thresholdSelection == TimelineEditorROIParameters.ThresholdSelection.None)
+            if (thresholdSelection == TimelineEditorROIParameters.ThresholdSelection.Average)
             {
                 iThresholdType = 0;
             }
-            else if (thresholdSelection == TimelineEditorROIParameters.ThresholdSelection.OverallThreshold)
+            else if (thresholdSelection == TimelineEditorROIParameters.ThresholdSelection.FirstPastThePost)
             {
                 iThresholdType = 1;
             }
@@ -2035,20 +2036,20 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 
         private static TimelineEditorROIParameters.IntensitySelection IntConvertToRoiParametersSelectedIntensity(int index)
         {
-            // Indexes other than 0, 1 and 2 fall back to Average.
-            TimelineEditorROIParameters.IntensitySelection intensityType = TimelineEditorROIParameters.IntensitySelection.Average;
+            // Indexes other than 0, 1 and 2 fall back to MeanROI.
+            TimelineEditorROIParameters.IntensitySelection intensityType = TimelineEditorROIParameters.IntensitySelection.MeanROI;
 
             if (index == 0)
             {
-                intensityType = TimelineEditorROIParameters.IntensitySelection.Average;
+                intensityType = TimelineEditorROIParameters.IntensitySelection.MeanROI;
             }
             else if (index == 1)
             {
-                intensityType = TimelineEditorROIParameters.IntensitySelection.Maximum;
+                intensityType = TimelineEditorROIParameters.IntensitySelection.IntegralROI;
             }
             else if (index == 2)
             {
-                intensityType = TimelineEditorROIParameters.IntensitySelection.Center;
+                intensityType = TimelineEditorROIParameters.IntensitySelection.Maximum;
             }
 
             return intensityType;
@@ -2056,16 +2057,16 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
        
         private static TimelineEditorROIParameters.ThresholdSelection IntConvertToRoiParametersSelectedThreshold(int index)
         {
-            // Indexes other than 0 and 1, including negative ones, give OverallThreshold.
-            TimelineEditorROIParameters.ThresholdSelection thresholdType = TimelineEditorROIParameters.ThresholdSelection.OverallThreshold;
+            // Indexes other than 0 and 1, including negative ones, give FirstPastThePost.
+            TimelineEditorROIParameters.ThresholdSelection thresholdType = TimelineEditorROIParameters.ThresholdSelection.FirstPastThePost;
 
             if (index == 0)
             {
-                thresholdType = TimelineEditorROIParameters.ThresholdSelection.None;
+                thresholdType = TimelineEditorROIParameters.ThresholdSelection.Average;
             }
             else if (index == 1)
             {
-                thresholdType =  TimelineEditorROIParameters.ThresholdSelection.OverallThreshold;
+                thresholdType =  TimelineEditorROIParameters.ThresholdSelection.FirstPastThePost;
             }
 
             return thresholdType;
