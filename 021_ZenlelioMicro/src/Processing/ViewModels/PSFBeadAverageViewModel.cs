@@ -208,8 +208,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         {
                             
 
-                            Scaling scaling = Image.GetMetadata().Scaling;
-                            Vector voxelSize = scaling["X"] is DistanceUnitItem sx && scaling["Y"] is DistanceUnitItem sy && scaling["Z"] is DistanceUnitItem sz ? new Vector(sx.TotalMicrometers, sy.TotalMicrometers, sz.TotalMicrometers) : null;
+                            Vector voxelSize = VoxelSizeInMicrons(Image.GetMetadata().Scaling);
                             if (voxelSize == null)
                                 voxelSize = new Vector(1, 1, 1);
 
@@ -338,8 +337,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     List<Vector[]> locations = this.viewGenerator.ProximityLocations;
                     if (locations != null)
                     {
-                        Scaling scaling = image.Metadata.Scaling;
-                        Vector sizes = scaling["X"] is DistanceUnitItem sx && scaling["Y"] is DistanceUnitItem sy && scaling["Z"] is DistanceUnitItem sz ? new Vector(sx.TotalMicrometers, sy.TotalMicrometers, sz.TotalMicrometers) : null;
+                        Vector sizes = VoxelSizeInMicrons(image.Metadata.Scaling);
                         // BeadProximity is treated as a diameter and turned into per-axis pixel
                         // radii by dividing by the voxel size in microns; 2 with voxel size (0.1,
                         // 0.1, 0.5) gives radii (10, 10, 2).
@@ -385,6 +383,14 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
 
         #region embedded
+
+        /// <summary>
+        /// The voxel size in microns along X, Y and Z, or null when an axis has no distance scaling.
+        /// </summary>
+        private static Vector VoxelSizeInMicrons(Scaling scaling)
+        {
+            return scaling["X"] is DistanceUnitItem sx && scaling["Y"] is DistanceUnitItem sy && scaling["Z"] is DistanceUnitItem sz ? new Vector(sx.TotalMicrometers, sy.TotalMicrometers, sz.TotalMicrometers) : null;
+        }
 
         /// <summary>
         /// Builds the composite projection and bead locations asynchronously, holding the view
