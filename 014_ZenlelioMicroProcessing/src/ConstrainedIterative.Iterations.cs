@@ -29,9 +29,10 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Runs at most MaximumNumberOfIterations conjugate-gradient steps from the first estimate and
         /// writes s * s to output. It stops early, as the fast iterative loop does, when the latest
-        /// merit change falls below AutoStopPercentage of the largest one, when the merit more than
-        /// doubles, when no step decreases the merit, or on cancellation. Every SaveAfterNIterations
-        /// steps the output is written on the way.
+        /// merit change falls below AutoStopPercentage of the largest one, when the merit grows by
+        /// more than its own size (the Poisson merit is mostly negative), when no step decreases the
+        /// merit, or on cancellation. Every SaveAfterNIterations steps the output is written on the
+        /// way.
         /// </summary>
         private void ExecuteConstrainedIterative(ImageAccessor g, ImageAccessor psf, ImageAccessor output, double weight)
         {
@@ -74,7 +75,7 @@ namespace Zenlelio.Micro.Processing
                         double diff = Math.Abs(oldMerit - merit);
                         maxDiff = Math.Max(maxDiff, diff);
                         double percentage = maxDiff > 0 ? (diff / maxDiff) * 100 : AutoStopPercentage;
-                        if (percentage < AutoStopPercentage || merit > 2 * oldMerit)
+                        if (percentage < AutoStopPercentage || merit - oldMerit > Math.Abs(oldMerit))
                         {
                             composer.IncrementProgress((iterations - i) * weight);
                             break;

@@ -1,7 +1,7 @@
 /*
  * The isotropy correction Correlation's ExecuteCore asks for (absent; written from its caller). The
  * pixel sizes along X, Y and the processing dimension come from the resolution info when it gives
- * them (transverse and axial sampling), else from the document's scaling; the iso scale is the
+ * them (resolution width over sampling), else from the document's scaling; the iso scale is the
  * finest of them, and the correction of each axis is its pixel size over the iso scale (how many
  * iso pixels one pixel spans), so ExecuteCore's size times correction is the size in iso pixels.
  * Scaling is needed when some axis differs from the iso scale; without any pixel size the
@@ -20,14 +20,17 @@ namespace Zenlelio.Micro.Processing
             double sizeX = ScalingOf(input, "X");
             double sizeY = ScalingOf(input, "Y");
             double sizeThird = ScalingOf(input, ProcessingDimension == ImageDimension.None ? null : ProcessingDimension.ToString());
+            // A sampling counts pixels per resolution width (TheoreticalPSF: Rayleigh width over the
+            // transverse scale, axial FWHM over the axial scale, in micrometres), so the pixel size
+            // is width / sampling, in metres as the scaling.
             if (resolutionInfo != null && resolutionInfo.TransverseSampling > 0)
             {
-                sizeX = sizeY = resolutionInfo.TransverseSampling;
+                sizeX = sizeY = resolutionInfo.TransverseRayleigh / resolutionInfo.TransverseSampling * 1e-6;
             }
 
             if (resolutionInfo != null && resolutionInfo.AxialSampling > 0)
             {
-                sizeThird = resolutionInfo.AxialSampling;
+                sizeThird = resolutionInfo.AxialFWHM / resolutionInfo.AxialSampling * 1e-6;
             }
 
             var sizes = new[] { sizeX, sizeY, sizeThird };
@@ -62,8 +65,9 @@ namespace Zenlelio.Micro.Processing
                 return 0;
             }
 
+            // An axis without a scaling reads as the shared pixel item (1 pixel), no distance.
             UnitItem item = input.Metadata.Scaling[axis];
-            return item != null ? item.Value : 0;
+            return item is DistanceUnitItem ? item.Value : 0;
         }
     }
 }

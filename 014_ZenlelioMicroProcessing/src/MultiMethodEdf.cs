@@ -30,10 +30,10 @@ namespace Zenlelio.Micro.Processing
         1,
         AffectedImageParts.Pixels,
         RequiredImageDimensions = Dimensions.X | Dimensions.Y | Dimensions.I | Dimensions.Z | Dimensions.M | Dimensions.T | Dimensions.C)]
-    public sealed class MultiMethodEdf : FunctionBase, IExposeFunctionProperties, IDynamicMetadata, IBatchableFunction, IXPersistable
+    public sealed partial class MultiMethodEdf : FunctionBase, IExposeFunctionProperties, IDynamicMetadata, IBatchableFunction, IXPersistable
     {
         /// <summary>
-        /// The array order (wavelets, maxContrast, maximumProjection, maxVariance) must match the
+        /// The array order (wavelets, maxContrast, maximumProjection, maxVariance, stackAlignment) must match the
         /// enum values. Reordering it changes which method each value selects and which XML section
         /// each method reads and writes.
         /// </summary>
@@ -46,12 +46,13 @@ namespace Zenlelio.Micro.Processing
         private readonly ExtendedDepthOfFocus maxVariance = CreateMaxVarianceMethod();
         private readonly OrthoView maximumProjection = CreateMaximumProjectionMethod();
         private readonly ContentFusion wavelets = CreateWaveletsMethod();
+        private readonly ExtendedDepthOfFocus stackAlignment = CreateStackAlignmentMethod();
 
         private FunctionBase selectedMethod;
 
         public MultiMethodEdf()
         {
-            this.methods = new FunctionBase[] { this.wavelets, this.maxContrast, this.maximumProjection, this.maxVariance };
+            this.methods = new FunctionBase[] { this.wavelets, this.maxContrast, this.maximumProjection, this.maxVariance, this.stackAlignment };
 
             // Assigning through the property raises FunctionPropertiesChanged. No handler can be
             // attached yet at this point.
@@ -102,6 +103,7 @@ namespace Zenlelio.Micro.Processing
                 this.maximumProjection.Input = value;
                 this.maxContrast.Input = value;
                 this.maxVariance.Input = value;
+                this.stackAlignment.Input = value;
             }
         }
 
@@ -118,6 +120,7 @@ namespace Zenlelio.Micro.Processing
                 this.maximumProjection.Output = value;
                 this.maxContrast.Output = value;
                 this.maxVariance.Output = value;
+                this.stackAlignment.Output = value;
             }
         }
 

@@ -161,15 +161,16 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// Writes the source reconstruction, mapped by the normalization (sectioned or widefield) and
 		/// clipped to [0, ClipValue], into the integer output. For a sectioned order, pixels where a
-		/// phase image lies within SaturationThreshold of the input's maximum get the sectioned
-		/// replacement grey value.
+		/// phase image lies within SaturationThreshold of the input's maximum (ClipValue, the
+		/// valid bits' maximum) get the sectioned replacement grey value.
 		/// </summary>
 		private void ClipScale(Image2dData[] inputDataArray, Image2dData sourceData, Image2dData outputData, int order, bool useTPL)
 		{
 			double factor = order == 0 ? this.normalizeInfo.WidefieldFactor : this.normalizeInfo.SectionedFactor;
 			double offset = order == 0 ? this.normalizeInfo.WidefieldOffset : this.normalizeInfo.SectionedOffset;
 			double clip = this.normalizeInfo.ClipValue > 0 ? this.normalizeInfo.ClipValue : outputData.PixelType.GetMaxValue();
-			double saturated = inputDataArray[0].PixelType.GetMaxValue() - this.normalizeInfo.SaturationThreshold;
+			// The input saturates at its valid bits' maximum (ClipValue), not at its pixel type's.
+			double saturated = (this.normalizeInfo.ClipValue > 0 ? this.normalizeInfo.ClipValue : inputDataArray[0].PixelType.GetMaxValue()) - this.normalizeInfo.SaturationThreshold;
 			double replacement = Math.Min(this.normalizeInfo.SectionedReplacementGreyValue, clip);
 			ForRows(outputData.Height, useTPL, y =>
 			{

@@ -1,4 +1,4 @@
-// Stand-in for the device host's ApoTome configuration: its click-stop table and the grids it carries.
+// Stand-in for the device host's ApoTome configuration: its click-stop table, the grids it carries and their factory full phases.
 namespace Zenlelio.Micro.Devices.ApoTome
 {
     public class ApoTomeConfiguration : DeviceConfiguration
@@ -28,5 +28,11 @@ namespace Zenlelio.Micro.Devices.ApoTome
 
         /// <summary> Magnification from the grid plane to the camera. </summary>
         public double StandMagnification { get; set; } = 1.0;
+
+        /// <summary> True when the camera is mounted turned by 90° against the grid (the grid lines then lie the other way in the image). </summary>
+        public bool Camera90DegreeRotated { get; set; }
+
+        /// <summary> Factory full phase (phase steps per grid period) of each grid in Grids (same order). </summary>
+        public double[] FullPhaseFactoryDefault { get; set; } = new double[0];
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the device host's ApoTome hardware (grid slider, phase and focus positions): keeps the values it is sent to.
+// Stand-in for the device host's ApoTome hardware (grid slider, phase and focus positions, calibration mode): keeps the values it is sent to.
 namespace Zenlelio.Micro.Devices.ApoTome
 {
     public class ApoTomeHardware : LightPathDevice
@@ -54,13 +54,13 @@ namespace Zenlelio.Micro.Devices.ApoTome
 
         public ApoTomeGrid Grid
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "Grid", (string)null), ActualGrid); }
-            set { SetParameterValue(TargetParameters, "Grid", value.ToString()); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "ApoTomeGrid", (string)null), ActualGrid); }
+            set { SetParameterValue(TargetParameters, "ApoTomeGrid", value.ToString()); }
         }
 
         public ApoTomeGrid ActualGrid
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "Grid", (string)null), ApoTomeGrid.Undefined); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "ApoTomeGrid", (string)null), ApoTomeGrid.Undefined); }
         }
 
         public bool AutomaticGridControl
@@ -72,6 +72,61 @@ namespace Zenlelio.Micro.Devices.ApoTome
         public bool ActualAutomaticGridControl
         {
             get { return GetParameterValue(ActualParameters, "AutomaticGridControl", false); }
+        }
+
+        /// <summary> What the unit does while a calibration wizard runs (the positions are driven directly in the calibration modes). </summary>
+        public ApoTomeCalibrationMode CalibrationMode
+        {
+            get { return ParseEnum(GetParameterValue(TargetParameters, "CalibrationMode", (string)null), ActualCalibrationMode); }
+            set { SetParameterValue(TargetParameters, "CalibrationMode", value.ToString()); }
+        }
+
+        public ApoTomeCalibrationMode ActualCalibrationMode
+        {
+            get { return ParseEnum(GetParameterValue(ActualParameters, "CalibrationMode", (string)null), ApoTomeCalibrationMode.Normal); }
+        }
+
+        /// <summary> Phase (grid shift) position in motor steps. </summary>
+        public int PhasePosition
+        {
+            get { return GetParameterValue(TargetParameters, "PhasePosition", ActualPhasePosition); }
+            set { SetParameterValue(TargetParameters, "PhasePosition", value); }
+        }
+
+        public int ActualPhasePosition
+        {
+            get { return GetParameterValue(ActualParameters, "PhasePosition", 0); }
+        }
+
+        /// <summary> Grid focus position (1 to 256). </summary>
+        public double FocusPosition
+        {
+            get { return GetParameterValue(TargetParameters, "FocusPosition", ActualFocusPosition); }
+            set { SetParameterValue(TargetParameters, "FocusPosition", value); }
+        }
+
+        public double ActualFocusPosition
+        {
+            get { return GetParameterValue(ActualParameters, "FocusPosition", 0.0); }
+        }
+
+        /// <summary> Phase steps that shift the grid by one period, as calibrated for the actual grid (0 when not calibrated). </summary>
+        public double ActualFullPhase
+        {
+            get { return GetParameterValue(ActualParameters, "FullPhase", 0.0); }
+        }
+
+        /// <summary> Speed of the grid's phase movement while imaging. </summary>
+        public int WobbleSpeed
+        {
+            get { return GetParameterValue(TargetParameters, "WobbleSpeed", GetParameterValue(ActualParameters, "WobbleSpeed", 0)); }
+            set { SetParameterValue(TargetParameters, "WobbleSpeed", value); }
+        }
+
+        /// <summary> True when the slider is pushed in to its grid position. </summary>
+        public bool ActualSliderReady
+        {
+            get { return GetParameterValue(ActualParameters, "SliderReady", true); }
         }
 
         protected override DeviceConfiguration CreateConfiguration()

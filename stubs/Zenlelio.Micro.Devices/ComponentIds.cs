@@ -385,17 +385,20 @@ namespace Zenlelio.Micro.Devices
 
         public static readonly ComponentId VivaTome = new ComponentId("MTBVivaTome");
 
-        public static readonly ComponentId VivaTomeCalibrationOnOffChanger = new ComponentId("MTBVivaTomeCalibrationOnOffChanger");
+        // The VivaTome's own devices are placed as the first commit names them (device view models, light path
+        // mappings, the VivaTome wizard): "MTBElnerioSD62" and the device.
 
-        public static readonly ComponentId VivaTomeFilterChanger = new ComponentId("MTBVivaTomeFilterChanger");
+        public static readonly ComponentId VivaTomeCalibrationOnOffChanger = new ComponentId("MTBElnerioSD62CalibrationOnOffChanger");
 
-        public static readonly ComponentId VivaTomeGridChanger = new ComponentId("MTBVivaTomeGridChanger");
+        public static readonly ComponentId VivaTomeFilterChanger = new ComponentId("MTBElnerioSD62FilterChanger");
 
-        public static readonly ComponentId VivaTomeLEDOnOffChanger = new ComponentId("MTBVivaTomeLEDOnOffChanger");
+        public static readonly ComponentId VivaTomeGridChanger = new ComponentId("MTBElnerioSD62GridChanger");
 
-        public static readonly ComponentId VivaTomeOnOffChanger = new ComponentId("MTBVivaTomeOnOffChanger");
+        public static readonly ComponentId VivaTomeLEDOnOffChanger = new ComponentId("MTBElnerioSD62LEDOnOffChanger");
 
-        public static readonly ComponentId VivaTomeShutter = new ComponentId("MTBVivaTomeShutter");
+        public static readonly ComponentId VivaTomeOnOffChanger = new ComponentId("MTBElnerioSD62OnOffChanger");
+
+        public static readonly ComponentId VivaTomeShutter = new ComponentId("MTBElnerioSD62Shutter");
 
         public static readonly ComponentId Zoom = new ComponentId("MTBZoom");
     }

@@ -71,8 +71,10 @@ namespace Zenlelio.Micro.Devices
 
             // The host's short names of the reflected/transmitted light path (RLShutter, RLExtFilterChanger, TL...)
             // name the classes in full (ReflectedLightShutter, ReflectedLightExternalFilterChanger, TransmittedLight...).
+            // The VivaTome's own devices (ElnerioSD62FilterChanger...) name the VivaTome classes (VivaTomeFilterChanger...).
             string full = name.StartsWith("RL", StringComparison.Ordinal) ? "ReflectedLight" + name.Substring(2)
-                : name.StartsWith("TL", StringComparison.Ordinal) ? "TransmittedLight" + name.Substring(2) : name;
+                : name.StartsWith("TL", StringComparison.Ordinal) ? "TransmittedLight" + name.Substring(2)
+                : name.StartsWith("ElnerioSD62", StringComparison.Ordinal) ? "VivaTome" + name.Substring("ElnerioSD62".Length) : name;
             if (full.StartsWith("ReflectedLightExt", StringComparison.Ordinal) && !full.StartsWith("ReflectedLightExternal", StringComparison.Ordinal))
             {
                 full = "ReflectedLightExternal" + full.Substring("ReflectedLightExt".Length);

@@ -99,10 +99,7 @@ namespace Zenlelio.Micro.Devices
 
         public bool HasDevice(string location)
         {
-            lock (devices)
-            {
-                return location != null && devices.ContainsKey(location);
-            }
+            return GetDeviceByLocation(location) != null;
         }
 
         public bool HasDevice(ComponentId componentId)
@@ -115,12 +112,17 @@ namespace Zenlelio.Micro.Devices
             return deviceType != null && GetDeviceByType(deviceType) != null;
         }
 
+        /// <summary>
+        /// The device at the location; callers also name a device by its kind without the host's "MTB"
+        /// prefix (VivaTome, ApoTome, IOCard, CSUControl...), as DeviceFactory reads component ids.
+        /// </summary>
         public Device GetDeviceByLocation(string location)
         {
             lock (devices)
             {
                 Device device;
-                return location != null && devices.TryGetValue(location, out device) ? device : null;
+                return location != null && (devices.TryGetValue(location, out device)
+                    || (!location.StartsWith("MTB", StringComparison.Ordinal) && devices.TryGetValue("MTB" + location, out device))) ? device : null;
             }
         }
 

@@ -138,5 +138,25 @@ namespace Tests.Processing
                 }
             }
         }
+
+        [Fact]
+        public unsafe void APhaseAtTheTwelveBitMaximumMarksTheSectionedPixelSaturated()
+        {
+            var angles = new[] { 0.0, 120.0, 240.0 };
+            Image2d[] phases = Array.ConvertAll(angles, PhaseImage);
+            using (new ImageDataLock(phases[1]))
+            {
+                // 12 valid bits in a 16-bit image: 4093 lies within the threshold 5 of 4095
+                ((ushort*)((byte**)phases[1].Data.dataLines)[5])[5] = 4093;
+            }
+
+            var sectioned = new Image2d(32, 16, PixelType.Gray16);
+            ApoTomeProcessing2d.ExecuteImage2d(phases, sectioned, 12, angles, ApoTomeProcessingMode.Sectioned, SimCorrectionMode.None, 1, 0.05, 8.0, NormalizeMode.Clip, 5);
+
+            // the saturated pixel gets the replacement grey value (the clip value without a range),
+            // the others keep the grating's amplitude
+            Assert.Equal(4095, Pixel(sectioned, 5, 5));
+            Assert.InRange(Pixel(sectioned, 16, 7), 200 + 70 - 2, 200 + 70 + 2);
+        }
     }
 }

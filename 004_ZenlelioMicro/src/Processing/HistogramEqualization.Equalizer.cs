@@ -26,17 +26,13 @@ namespace Zenlelio.Micro.Processing
             this.RunSubFunction(imageHistogram, progressWeight);
 
             HistogramCollection histograms = imageHistogram.Histogram;
-            ulong[] result = (ulong[])histograms[0].Values.Clone();
+            Histogram sum = histograms[0].Clone();
             for (int c = 1; c < histograms.Count; c++)
             {
-                ulong[] values = histograms[c].Values;
-                for (int i = 0; i < result.Length && i < values.Length; i++)
-                {
-                    result[i] += values[i];
-                }
+                sum.Merge(histograms[c]);
             }
 
-            return result;
+            return sum.GetArray();
         }
 
         private sealed partial class Equalizer

@@ -63,6 +63,11 @@ namespace Zenlelio.Micro.Acquisition
     public static class HardwareExperimentFactory
 
     {
+        /// <summary>
+        /// Name of the factory default before-setting: the scan experiment stores its before settings under it (017 scan-profile wizard).
+        /// </summary>
+        public const string BeforeHardwareSettingName = "HardwareBefore";
+
 
         /// <summary>
         /// Shared logger for this static class. In the code here only GetProcessingGraphFromFile

@@ -10,6 +10,8 @@ namespace Zenlelio.Micro.Acquisition
         FocusMap,
         FocusMapFine,
         ScanTL,
+        // The overview experiment the easy scan-profile wizard (017, another version) names: this profile holds none (GetExperiment gives null)
+        Overview,
     }
 
     public enum ScanImages

@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             return discreteMaximum != null ? discreteMaximum.Clone() : new Vector(new[] { double.NaN, double.NaN, double.MinValue });
         }
 
-        private static unsafe void FIRGaussKernel(float* pInp, float* pOut, int size, int kernelSize, params object[] list)
+        internal static unsafe void FIRGaussKernel(float* pInp, float* pOut, int size, int kernelSize, params object[] list)
         {
             var kernel = (float[])list[0];
             // Centres the kernel on the window when the two lengths differ.

@@ -6,8 +6,8 @@
  * neighbours (mean minus voxel for minima), reaches Curvature. The in-place kernel keeps the value
  * of every extremum and sets the rest to 0; the Gray8 kernel writes 255 at every extremum. Points
  * are (x, y, z, value) in the coordinates of the block's bounding box; with ExtremaInLocationArray
- * off, every voxel whose curvature reaches Curvature is listed. FIRGaussKernel is the standard
- * discrete convolution of a line with a (centred) kernel.
+ * off, every voxel whose curvature reaches Curvature is listed. FIRGaussKernel is LocalExtrema2d's
+ * (the standard discrete convolution of a line with a centred kernel).
  */
 using System;
 using System.Collections.Generic;
@@ -58,23 +58,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         private static unsafe void FIRGaussKernel(float* pInp, float* pOut, int size, int kernelSize, params object[] list)
         {
-            var kernel = (float[])list[0];
-            // Centres the kernel on the window when the two lengths differ.
-            int shift = (kernelSize - kernel.Length) / 2;
-            for (int i = 0; i < size; i++)
-            {
-                float sum = 0;
-                for (int k = 0; k < kernel.Length; k++)
-                {
-                    int index = i + shift + k;
-                    if (index >= 0 && index < size + kernelSize - 1)
-                    {
-                        sum += pInp[index] * kernel[k];
-                    }
-                }
-
-                pOut[i] = sum;
-            }
+            LocalExtrema2d.FIRGaussKernel(pInp, pOut, size, kernelSize, list);
         }
 
         private static long RowKey(int z, int y)

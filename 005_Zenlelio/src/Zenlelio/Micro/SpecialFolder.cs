@@ -253,4 +253,9 @@ public enum SpecialFolder
     CordinateSystem = 62,
     Plugins = 63,
     PublicData = 64,
+    // The camera colour profiles' folder (the scan-profile wizard's camera control, 017): missing in this version; consumers act through their default branches
+    ColorProfiles = 65,
+    // Missing in this version (the VivaTome calibration wizard's image dialog and its diagnostic output); consumers act through their default branches
+    CommonPictures = 65,
+    DiagnosticOutput = 66,
 }

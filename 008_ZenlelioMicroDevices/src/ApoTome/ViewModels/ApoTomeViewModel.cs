@@ -657,7 +657,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 			// produce the literal fallback.
 			get
 			{
-				ApoTomeStatus status = ApoTomeStatus.UnknownError;
+				ApoTomeStatus status = ApoTomeStatus.UnknownDeviceError;
 				if (this.Device != null)
 				{
 					status = this.Device.ActualStatus;
@@ -689,7 +689,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 			{
 				if (this.Device == null)
 				{
-					return GetMetaDataByMode(grids, ApoTomeGrid.UNDEFINED);
+					return GetMetaDataByMode(grids, ApoTomeGrid.Undefined);
 				}
 
 				return GetMetaDataByMode(grids, this.Device.ActualGrid);
@@ -764,7 +764,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 					return false;
 				}
 				// Automatic grid control is offered only for the ApoTome1 hardware version.
-				return this.Device.ActualHardwareVersion == ApoTomeHardwareVersion.ApoTome1;
+				return this.Device.ActualHardwareVersion == ApoTomeHardwareVersion.AT1;
 			}
 		}
 
@@ -937,7 +937,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 		/// </summary>
 		private void UpdateWarningStateAndTooltip()
 		{
-			ApoTomeStatus status = ApoTomeStatus.UnknownError;
+			ApoTomeStatus status = ApoTomeStatus.UnknownDeviceError;
 			bool isValidGridSelection = true;
 			if (this.Device != null)
 			{
@@ -959,11 +959,11 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 					}
 					break;
 				case ApoTomeStatus.NotCalibrated:
-				case ApoTomeStatus.ObjectiveNotSupported:
+				case ApoTomeStatus.ObjectiveUnsupported:
 					tooltipSuffix = TooltipMessage.NotCalibrated;
 					break;
 
-				case ApoTomeStatus.CheckCamera:
+				case ApoTomeStatus.CameraMissig:
 					tooltipSuffix = TooltipMessage.CheckCamera;
 					break;
 
@@ -1001,7 +1001,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 				{
 					switch (value)
 					{
-						case ApoTomeStatus.DeviceBusy:
+						case ApoTomeStatus.Busy:
 							text = "*~Device busy";
 							break;
 
@@ -1009,7 +1009,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 							text = "*~Calibrated";
 							break;
 
-						case ApoTomeStatus.CheckCamera:
+						case ApoTomeStatus.CameraMissig:
 							text = "*~No camera found";
 							break;
 
@@ -1017,19 +1017,19 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 							text = "*~No camera selected";
 							break;
 
-						case ApoTomeStatus.NoFocusSubdeviceFound:
+						case ApoTomeStatus.FocusDeviceMissing:
 							text = "*~No focus subdevice found";
 							break;
 
-						case ApoTomeStatus.NoGridChangerSubdeviceFound:
+						case ApoTomeStatus.GridChangerDeviceMissing:
 							text = "*~No grid changer subdevice found";
 							break;
 
-						case ApoTomeStatus.NoMicroscopeFound:
+						case ApoTomeStatus.MicroscopeDeviceMissing:
 							text = "*~No microscope found";
 							break;
 
-						case ApoTomeStatus.MicroscopeNotSupported:
+						case ApoTomeStatus.MicroscopeWrong:
 							text = "*~Microscope not supported";
 							break;
 
@@ -1037,43 +1037,43 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 							text = "*~Not calibrated";
 							break;
 
-						case ApoTomeStatus.NoObjectivesFound:
+						case ApoTomeStatus.ObjectiveDeviceMissing:
 							text = "*~No objectives found";
 							break;
 
-						case ApoTomeStatus.ObjectiveNotSupported:
+						case ApoTomeStatus.ObjectiveUnsupported:
 							text = "*~Objective not supported";
 							break;
 
-						case ApoTomeStatus.NoPhaseSubdeviceFound:
+						case ApoTomeStatus.PhaseDeviceMissing:
 							text = "*~No phase subdevice found";
 							break;
 
-						case ApoTomeStatus.NoReflectorsFound:
+						case ApoTomeStatus.ReflectorDeviceMissing:
 							text = "*~No reflectors found";
 							break;
 
-						case ApoTomeStatus.NoDeviceFound:
+						case ApoTomeStatus.SliderDeviceMissing:
 							text = "*~No ApoTome device found";
 							break;
 
-						case ApoTomeStatus.SliderNotInGridPosition:
+						case ApoTomeStatus.SliderNotLocked:
 							text = "*~Slider not in grid position";
 							break;
 
-						case ApoTomeStatus.UndefinedError:
+						case ApoTomeStatus.Undefined:
 							text = "*~Undefined error";
 							break;
 
-						case ApoTomeStatus.UnknownError:
+						case ApoTomeStatus.UnknownDeviceError:
 							text = "*~Unknown error";
 							break;
 
-                        case ApoTomeStatus.OptovarMagnificationNotSupported:
+                        case ApoTomeStatus.UnsupportedOptovar:
                             text = "*~Optovar magnification not supported (use 1.0x)";
                             break;
 
-                        case ApoTomeStatus.CameraAdapterMagnificationNotSupported:
+                        case ApoTomeStatus.UnsupportedCameraAdapter:
                             text = "*~Camera adapter magnification not supported (use 1.0x)";
                             break;
 
@@ -1113,70 +1113,70 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 							string text = "*~";
 							switch (availableGrids[index])
 							{
-								case ApoTomeGrid.UNDEFINED:
+								case ApoTomeGrid.Undefined:
 									text = "*~UNDEFINED";
 									break;
-								case ApoTomeGrid.AxioVert200M1Low:
+								case ApoTomeGrid.VL:
 									text = "*~Axio Vert 200 M (1) low";
 									break;
-								case ApoTomeGrid.AxioVert200M1High:
+								case ApoTomeGrid.VH:
 									text = "*~Axio Vert 200 M (1) high";
 									break;
-								case ApoTomeGrid.AxioVert200M1100x:
+								case ApoTomeGrid.VD:
 									text = "*~Axio Vert 200 M (1) 100x";
 									break;
-								case ApoTomeGrid.AxioVert200M2Low:
+								case ApoTomeGrid.EL:
 									text = "*~Axio Vert 200 M (2) low";
 									break;
-								case ApoTomeGrid.AxioVert200M2High:
+								case ApoTomeGrid.EH:
 									text = "*~Axio Vert 200 M (2) high";
 									break;
-								case ApoTomeGrid.AxioVert200M2100x:
+								case ApoTomeGrid.ED:
 									text = "*~Axio Vert 200 M (2) 100x";
 									break;
-								case ApoTomeGrid.AxioObserver1Low:
+								case ApoTomeGrid.AL:
 									text = "*~Axio Observer (1) low";
 									break;
-								case ApoTomeGrid.AxioObserver1High:
+								case ApoTomeGrid.AH:
 									text = "*~Axio Observer (1) high";
 									break;
-								case ApoTomeGrid.AxioObserver1100x:
+								case ApoTomeGrid.AD:
 									text = "*~Axio Observer (1) 100x";
 									break;
-								case ApoTomeGrid.AxioObserver2Low:
+								case ApoTomeGrid.OL:
 									text = "*~Axio Observer (2) low";
 									break;
-								case ApoTomeGrid.AxioObserver2High:
+								case ApoTomeGrid.OH:
 									text = "*~Axio Observer (2) high";
 									break;
-								case ApoTomeGrid.AxioObserver2100x:
+								case ApoTomeGrid.OD:
 									text = "*~Axio Observer (2) 100x";
 									break;
-								case ApoTomeGrid.AxioImager1Low:
+								case ApoTomeGrid.L1:
 									text = "*~Axio Imager (1) low";
 									break;
-								case ApoTomeGrid.AxioImager1Medium:
+								case ApoTomeGrid.M:
 									text = "*~Axio Imager (1) medium";
 									break;
-								case ApoTomeGrid.AxioImager1High:
+								case ApoTomeGrid.H1:
 									text = "*~Axio Imager (1) high";
 									break;
-								case ApoTomeGrid.AxioImager2Low:
+								case ApoTomeGrid.IL:
 									text = "*~Axio Imager (2) low";
 									break;
-								case ApoTomeGrid.AxioImager2Medium:
+								case ApoTomeGrid.IM:
 									text = "*~Axio Imager (2) medium";
 									break;
-								case ApoTomeGrid.AxioImager2High:
+								case ApoTomeGrid.IH:
 									text = "*~Axio Imager (2) high";
 									break;
-								case ApoTomeGrid.AxioZoom2Low:
+								case ApoTomeGrid.WL:
 									text = "*~Axio Zoom (2) low";
 									break;
-								case ApoTomeGrid.AxioZoom2Medium:
+								case ApoTomeGrid.WM:
 									text = "*~Axio Zoom (2) medium";
 									break;
-								case ApoTomeGrid.AxioZoom2High:
+								case ApoTomeGrid.WH:
 									text = "*~Axio Zoom (2) high";
 									break;
 								default:

@@ -79,11 +79,13 @@ namespace Zenlelio.Micro.Acquisition.Processing
     internal sealed class EdfContrast : EdfBase
     {
         private readonly MeritMethod meritMethod;
+        private readonly AlignmentQuality stackAlignment;
 
-        public EdfContrast([CanBeNull] ILog2 logger, IXStorage functionParameters, MeritMethod meritMethod) 
+        public EdfContrast([CanBeNull] ILog2 logger, IXStorage functionParameters, MeritMethod meritMethod, AlignmentQuality stackAlignment = AlignmentQuality.None) 
             : base(logger, functionParameters)
         {
             this.meritMethod = meritMethod;
+            this.stackAlignment = stackAlignment;
         }
 
         /// <summary>
@@ -97,6 +99,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 Input = input,
                 Output = output,
                 FusionMethod = meritMethod,
+                EDFZStackAlignment = stackAlignment,
             };
         }
     }
@@ -182,8 +185,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
         }
 
         /// <summary>
-        /// Variance and Contrast both use EdfContrast with different merit methods. Any value
-        /// outside the four cases throws ArgumentOutOfRangeException.
+        /// Variance and Contrast both use EdfContrast with different merit methods; StackAlignment is
+        /// the variance merit on the stack aligned first (as MultiMethodEdf's method of that value).
+        /// Any value outside the five cases throws ArgumentOutOfRangeException.
         /// </summary>
         internal override IProcessingFunctionTransform CreateProcessingFunction()
         {
@@ -197,6 +201,8 @@ namespace Zenlelio.Micro.Acquisition.Processing
                     return new EdfMaximumProjection(logger, FunctionParameters);
                 case ExtendedFocusMethod.Contrast:
                     return new EdfContrast(logger, FunctionParameters, MeritMethod.Contrast);
+                case ExtendedFocusMethod.StackAlignment:
+                    return new EdfContrast(logger, FunctionParameters, MeritMethod.Variance, AlignmentQuality.High);
                 default:
                     throw new ArgumentOutOfRangeException();
             }

@@ -5,6 +5,7 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
+using System.Threading;
 using System.Windows;
 
 namespace Zenlelio.Micro.Acquisition
@@ -14,17 +15,19 @@ namespace Zenlelio.Micro.Acquisition
         private double x;
         private double y;
         private double z;
+        private static long lastId;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         public SupportPoint()
         {
+            Id = Interlocked.Increment(ref lastId);
             TemplateShapeId = string.Empty;
         }
 
         public SupportPoint(double x, double y, double z)
+            : this()
         {
-            TemplateShapeId = string.Empty;
             X = x;
             Y = y;
             Z = z;
@@ -47,6 +50,11 @@ namespace Zenlelio.Micro.Acquisition
             get { return z; }
             set { SetField(ref z, value, "Z"); }
         }
+
+        /// <summary>
+        /// Identifies the point: unique among the points made in this session; a clone keeps the id of its original.
+        /// </summary>
+        public long Id { get; private set; }
 
         /// <summary>
         /// The id of the sample holder template shape the point belongs to (empty: none).

@@ -26,25 +26,25 @@ namespace Zenlelio.Micro.Acquisition.Controls
             string convertedValue = String.Empty;
             switch (strategyCode)
             {
-                case FocusPointStrategyTypes.PointDensity:
+                case FocusPointStrategyTypes.FocusPointDensityStrategy:
                     convertedValue = "Density";
                     break;
-                case FocusPointStrategyTypes.EveryNthTile:
+                case FocusPointStrategyTypes.EveryNthRowAndColumnFocusPointStrategy:
                     convertedValue = "Every Nth tile";
                     break;
-                case FocusPointStrategyTypes.NumberOfPoints:
+                case FocusPointStrategyTypes.FixedNumberOfPointsFocusPointStrategy:
                     convertedValue = "Number of points";
                     break;
-                case FocusPointStrategyTypes.GridCellSize:
+                case FocusPointStrategyTypes.GridFocusPointStrategy:
                     convertedValue = "Grid cell size";
                     break;
-                case FocusPointStrategyTypes.Onion:
+                case FocusPointStrategyTypes.OnionSkinFocusPointStrategy:
                     convertedValue = "Onion skin";
                     break;
-                case FocusPointStrategyTypes.CenterOfGravity:
+                case FocusPointStrategyTypes.CenterOfGravityFocusPointStrategy:
                     convertedValue = "Center of gravity";
                     break;
-                case FocusPointStrategyTypes.AllTiles:
+                case FocusPointStrategyTypes.EveryTileFocusPointStrategy:
                     convertedValue = "Every tile";
                     break;
             }
@@ -61,7 +61,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
             // Any other value must be a string or null, and other types throw on this cast.
             string displayString = (string)value;
-            return FocusPointStrategyConverter.Parse(displayString, FocusPointStrategyTypes.CenterOfGravity);
+            return FocusPointStrategyConverter.Parse(displayString, FocusPointStrategyTypes.CenterOfGravityFocusPointStrategy);
         }
         #endregion
     }

@@ -735,7 +735,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
         /// </summary>
         /// <param name="sender">The sender</param>
         /// <param name="e">The data changed params</param>
-        private void LiveDocument_DataChanged(object sender, Micro.Document.DataChangedEventArgs e)
+        private void LiveDocument_DataChanged(object sender, EventArgs e)
         {
             // Raised by the live document while AutoExposureThread is subscribed; the polling loop
             // in WaitForNextLiveImage reads the flag.

@@ -82,11 +82,11 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
             switch (pointingStrategy)
             {
-                case FocusPointStrategyTypes.OutlineAccuracy:
-                case FocusPointStrategyTypes.ImageDensity:
-                case FocusPointStrategyTypes.MaxArea:
-                case FocusPointStrategyTypes.MaxScatterDistance:
-                case FocusPointStrategyTypes.FovLattice:
+                case FocusPointStrategyTypes.OnionSkinFocusPointStrategy:
+                case FocusPointStrategyTypes.FocusPointDensityStrategy:
+                case FocusPointStrategyTypes.EveryNthRowAndColumnFocusPointStrategy:
+                case FocusPointStrategyTypes.FixedNumberOfPointsFocusPointStrategy:
+                case FocusPointStrategyTypes.GridFocusPointStrategy:
                     visible = Visibility.Visible;
                     break;
             }
@@ -113,19 +113,19 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
             switch (pointingStrategy)
             {
-                case FocusPointStrategyTypes.ImageDensity:
+                case FocusPointStrategyTypes.FocusPointDensityStrategy:
                     parameterName = "Density (0...1) :";
                     break;
-                case FocusPointStrategyTypes.MaxArea:
+                case FocusPointStrategyTypes.EveryNthRowAndColumnFocusPointStrategy:
                     parameterName = "N:";
                     break;
-                case FocusPointStrategyTypes.MaxScatterDistance:
+                case FocusPointStrategyTypes.FixedNumberOfPointsFocusPointStrategy:
                     parameterName = "Number of points:";
                     break;
-                case FocusPointStrategyTypes.FovLattice:
+                case FocusPointStrategyTypes.GridFocusPointStrategy:
                     parameterName = "Grid cell size:";
                     break;
-                case FocusPointStrategyTypes.OutlineAccuracy:
+                case FocusPointStrategyTypes.OnionSkinFocusPointStrategy:
                     // Uses the same label text as ImageDensity.
                     parameterName = "Density (0...1) :";
                     break;

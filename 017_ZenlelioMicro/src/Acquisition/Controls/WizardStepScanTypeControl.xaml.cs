@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 {
                     // These two buttons write to the working scan profile directly instead of to a
                     // wizard property.
-                    wizard.WorkScanProfile.TdFluoThresholdBasedBase = TDFluoThresholdBase.PreScan;
+                    wizard.WorkScanProfile.TdFluoThresholdBasedBase = TDFluoThresholdBase.Prescan;
                 }
                 else if (sender == this.buttonFluoTissueTresholdBasePreview)
                 {

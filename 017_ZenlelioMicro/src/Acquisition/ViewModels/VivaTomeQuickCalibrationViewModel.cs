@@ -218,10 +218,14 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 int ds = (int)step;
 
                 this.stepStatus[ds] = VivaTomeQuickCalibrationStepCompletionStatus.Indeterminate;
-                this.OnPropertyChanged(StatusPropertyChanged[ds]);
-
                 this.stepMessage[ds] = string.Empty;
-                this.OnPropertyChanged(MessagePropertyChanged[ds]);
+
+                // Only the steps with a row in the tables are shown (a step without a row shows none).
+                if (ds < StatusPropertyChanged.Length)
+                {
+                    this.OnPropertyChanged(StatusPropertyChanged[ds]);
+                    this.OnPropertyChanged(MessagePropertyChanged[ds]);
+                }
             }
 
             // Runs now if the microscope is already initialized; otherwise the state-change
@@ -305,7 +309,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     this.stepStatus[step] = VivaTomeQuickCalibrationStepCompletionStatus.Indeterminate;
                 }
 
-                if (status != this.stepStatus[step])
+                if (status != this.stepStatus[step] && step < StatusPropertyChanged.Length)
                 {
                     this.OnPropertyChanged(StatusPropertyChanged[step]);
                 }
@@ -313,7 +317,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             this.stepMessage[currentStepIndex] = message;
             // The message notification is raised every time, even when the text is unchanged.
-            this.OnPropertyChanged(MessagePropertyChanged[currentStepIndex]);
+            if (currentStepIndex < MessagePropertyChanged.Length)
+            {
+                this.OnPropertyChanged(MessagePropertyChanged[currentStepIndex]);
+            }
         }
 
         private void DeviceManagerMicroscopeInitializationStateChanged(object sender, System.EventArgs e)

@@ -26,6 +26,9 @@ namespace Zenlelio.Micro.Acquisition.Windows
         {
             InitializeComponent();
 
+            // The view model is the named data context of the quick calibration (its provider).
+            this.DataContext = ObjectNamespaceDictionary.Instance["VivaTomeQuickCalibrationViewModel"];
+
             // WPF can raise Loaded and Unloaded again each time the control is removed from a tree
             // and added back, so Run may be called more than once over the control's life.
             this.Loaded += OnLoaded;

@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
 			// get the pixel values from the area
 			bool success = imageAcc.CopyPixelsToArray(new SubsetBounds(xOrg, yOrg, XNum, YNum), Int32Rect.Empty, pixelArray, pitch,
-														0, PixelType.Gray16, new Int32Rect(0, 0, XNum, YNum), Int32Rect.Empty, null, BoundsOrigin.Screen);
+														0, PixelType.Gray16, new Int32Rect(0, 0, XNum, YNum), Int32Rect.Empty, null, BoundsOrigin.Absolute);
 			if (false == success)
 			{
 				return false;
@@ -271,7 +271,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		private Zenlelio.Micro.Devices.Cameras.Camera cameraDevice = null;
 		// Real grating period on the frame on the camera.
 		private double gratingPeriod = -1.0;
-		private Zenlelio.Micro.ApoTomeGridOrientation effectiveImageGratingOrientation = Zenlelio.Micro.ApoTomeGridOrientation.Normal;
+		private Zenlelio.Micro.ApoTomeGridOrientation effectiveImageGratingOrientation = Zenlelio.Micro.ApoTomeGridOrientation.Horizontal;
 
 		/// <summary>
 		/// Stores the inputs unchanged. Validation happens in GetSharpnessValue.
@@ -311,7 +311,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			// With Normal orientation the profile runs vertically through the middle of the
 			// rectangle, with the rectangle's width as thickness. Any other orientation gives a
 			// horizontal profile with the height as thickness.
-			if (this.effectiveImageGratingOrientation == Zenlelio.Micro.ApoTomeGridOrientation.Normal)
+			if (this.effectiveImageGratingOrientation == Zenlelio.Micro.ApoTomeGridOrientation.Horizontal)
 			{
 				profileGraphics1.Y1 = this.evalRect.Y;
 				profileGraphics1.Y2 = this.evalRect.Y + this.evalRect.Height;

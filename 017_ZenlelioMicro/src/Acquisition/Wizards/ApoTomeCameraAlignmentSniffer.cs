@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // report Internal anyway.
             if (this.liveImageDocument != null)
             {
-                this.liveImageDocument.DataChanged += new EventHandler<DataChangedEventArgs>(this.LiveImageDocument_DataChanged);
+                this.liveImageDocument.DataChanged += new EventHandler<EventArgs>(this.LiveImageDocument_DataChanged);
             }
 
             this.isLocked = false;
@@ -225,8 +225,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // Removing first keeps the handler from being attached twice, since the
                 // constructor already subscribed it, and a second copy would run the calculation
                 // twice per frame.
-                this.liveImageDocument.DataChanged -= new EventHandler<DataChangedEventArgs>(this.LiveImageDocument_DataChanged);
-                this.liveImageDocument.DataChanged += new EventHandler<DataChangedEventArgs>(this.LiveImageDocument_DataChanged);
+                this.liveImageDocument.DataChanged -= new EventHandler<EventArgs>(this.LiveImageDocument_DataChanged);
+                this.liveImageDocument.DataChanged += new EventHandler<EventArgs>(this.LiveImageDocument_DataChanged);
                 this.isLocked = false;
                 // A restart reseeds the trace from the focus ROI centre on the next frame.
                 this.isFocusRoiUpdated = true;
@@ -240,11 +240,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             if (this.liveImageDocument != null)
             {
-                this.liveImageDocument.DataChanged -= new EventHandler<DataChangedEventArgs>(this.LiveImageDocument_DataChanged);
+                this.liveImageDocument.DataChanged -= new EventHandler<EventArgs>(this.LiveImageDocument_DataChanged);
             }
         }
 
-        private void LiveImageDocument_DataChanged(object sender, DataChangedEventArgs e)
+        private void LiveImageDocument_DataChanged(object sender, EventArgs e)
         {
             // Drops frames that arrive while the previous calculation is still running.
             if (this.isLocked)

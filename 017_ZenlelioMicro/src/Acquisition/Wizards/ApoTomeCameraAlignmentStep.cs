@@ -188,7 +188,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 Graphics.GraphicLayer gridLayer = this.ParentWizard.Image2DView.Overlay.FixedLayers.EnsureLayer(Graphics.GraphicLayerUsage.Measurement);
                 gridLayer.Active = false;
-                gridLayer.LayerFlags |= Graphics.GraphicLayerFlags.IsEditable | Graphics.GraphicLayerFlags.Visible | Graphics.GraphicLayerFlags.IsTextVisible | Graphics.GraphicLayerFlags.IsTextVisible | Graphics.GraphicLayerFlags.IsMovable | Graphics.GraphicLayerFlags.IsResizable | Graphics.GraphicLayerFlags.IsFocusable;
+                gridLayer.LayerFlags |= Graphics.GraphicLayerFlags.Editable | Graphics.GraphicLayerFlags.Visible | Graphics.GraphicLayerFlags.IsTextVisible | Graphics.GraphicLayerFlags.IsTextVisible | Graphics.GraphicLayerFlags.Move | Graphics.GraphicLayerFlags.Resizable | Graphics.GraphicLayerFlags.Select;
                 gridLayer.Elements.Add(this.gridOrientationLine);
                 gridLayer.Elements.Add(this.firstSearchRectangle);
             }

@@ -140,13 +140,13 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             Image2d image2d0 = GetImage2d(this.ImageDocument1);
             Image2d image2d1 = GetImage2d(this.ImageDocument2);
             Image2d imageDifference = new Image2d();
-            imageDifference.InitializeFrom(image2d0, Image2dInitializeModes.Clear);
+            imageDifference.InitializeFrom(image2d0, Image2dInitializeModes.Extent);
             DyadicArithmetic2d primitiveSubtract = new DyadicArithmetic2d();
-            primitiveSubtract.Operation = DyadicArithmeticMode.SubtractAbs;
+            primitiveSubtract.Operation = DyadicArithmeticMode.Subtraction;
             primitiveSubtract.Input = image2d0;
             primitiveSubtract.Input2 = image2d1;
             primitiveSubtract.Output = imageDifference;
-            primitiveSubtract.Normalization = NormalizeMode.Off;
+            primitiveSubtract.Normalization = NormalizeMode.Absolute;
             primitiveSubtract.Execute();
 
             imageDifference.GetPixel(10, 10);
@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             Image2d image2d = new Image2d();
             image2d.InitializeFrom(accessor, new Int32Rect(0, 0, accessor.Bounds.SizeX, accessor.Bounds.SizeY),
-                                   new Image2dBorder(0), Image2dInitializeModes.InterpolateOrClear, accessor.PixelType);
+                                   new Image2dBorder(0), Image2dInitializeModes.CopyContent, accessor.PixelType);
 
             return image2d;
         }        

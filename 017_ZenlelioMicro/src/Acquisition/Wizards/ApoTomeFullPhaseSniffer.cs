@@ -172,8 +172,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// Runs for every change of the live image; only content changes while armed count toward
         /// the capture.
         /// </summary>
-        private void LiveImageDocument_DataChanged(object sender, DataChangedEventArgs e)
+        private void LiveImageDocument_DataChanged(object sender, EventArgs args)
         {
+            // Documents raise DataChanged with plain EventArgs; a change that names no hints counts as a change of all.
+            DataChangedEventArgs e = args as DataChangedEventArgs ?? new DataChangedEventArgs(DataChangeHints.All);
             // ignore request if not running
             if (this.isRunning == false)
             {
@@ -181,7 +183,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
 
             // ignore request if not snapping
-            if ((e.Hints & DataChangeHints.Content) != DataChangeHints.Content)
+            if ((e.Hints & DataChangeHints.Pixels) != DataChangeHints.Pixels)
             {
                 return;
             }
@@ -285,10 +287,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             Image2d outputImage = new Image2d();
             // The output takes its geometry and pixel type from the first image, with no pixel
             // data.
-            outputImage.InitializeFrom(img2d1, Image2dInitializeModes.InitializeNone);
+            outputImage.InitializeFrom(img2d1, Image2dInitializeModes.Extent);
 
             DyadicArithmetic2d subtraction = new DyadicArithmetic2d();
-            subtraction.Operation = DyadicArithmeticMode.Subtract;
+            subtraction.Operation = DyadicArithmeticMode.Subtraction;
             if (this.imagePosition1 < this.imagePosition2)
             {
                 subtraction.Input = img2d1;
@@ -300,8 +302,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 subtraction.Input2 = img2d1;
             }
             subtraction.Output = outputImage;
-            // No normalization is applied, so the result keeps the pixel type of the output image.
-            subtraction.Normalization = NormalizeMode.None;
+            // No scaling is applied: the difference keeps the pixel type of the output image, clipped to its range
+            // (NormalizeMode.None, another version's name, writes no pixel in DyadicArithmetic2d).
+            subtraction.Normalization = NormalizeMode.Clip;
             subtraction.Execute();
 
             // check some pixels
@@ -325,7 +328,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     outputImage.PixelType,
                     outputImage.SourceRect,
                     System.Windows.Int32Rect.Empty,
-                    BoundsOrigin.BoundsOriginCenter);
+                    BoundsOrigin.Absolute);
             }
             finally
             {
@@ -341,7 +344,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             this.DifferenceImageDocument.SubBlocks.Clear();
             this.DifferenceImageDocument.SubBlocks.Add(resultSubBlock);
             // Notifies views bound to the difference document that its content was replaced.
-            this.DifferenceImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Content));
+            this.DifferenceImageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.Pixels));
 
             return true;
         }
@@ -359,7 +362,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             ImageAccessor acc = imgageDocument.CreateAccessor();
             Image2d img2d = new Image2d();
-            img2d.InitializeFrom(acc, new System.Windows.Int32Rect(0, 0, acc.Bounds.SizeX, acc.Bounds.SizeY), new Image2dBorder(0), Image2dInitializeModes.InitializeData, acc.PixelType);
+            img2d.InitializeFrom(acc, new System.Windows.Int32Rect(0, 0, acc.Bounds.SizeX, acc.Bounds.SizeY), new Image2dBorder(0), Image2dInitializeModes.CopyContent, acc.PixelType);
             return img2d;
         }
 

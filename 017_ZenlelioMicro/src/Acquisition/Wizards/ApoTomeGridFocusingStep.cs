@@ -531,7 +531,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             this.histogramViewModel.Reset();
 
             // The full range is scanned with a step of 10, the same as the slider's large step.
-            this.scanFunction = new ApoTomeGridFocusScanFunction(positionStart: 1, positionEnd: 256, positionStep: 10, sniffer: this.sniffer);
+            this.scanFunction = new ApoTomeGridFocusScanFunction(minPosition: 1, maxPosition: 256, stepSize: 10, sniffer: this.sniffer);
             this.scanFunction.Completed += this.ScanFunction_Completed;
             this.scanFunction.SharpnessAvailable += this.ScanFunction_SharpnessAvailable;
 
@@ -588,7 +588,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 sliderStart = sliderEnd - 20;
             }
 
-            this.scanFunction = new ApoTomeGridFocusScanFunction(positionStart: sliderStart, positionEnd: sliderEnd, positionStep: sliderStep, sniffer: this.sniffer);
+            this.scanFunction = new ApoTomeGridFocusScanFunction(minPosition: sliderStart, maxPosition: sliderEnd, stepSize: sliderStep, sniffer: this.sniffer);
             this.scanFunction.Completed += this.ScanFunction_Completed;
             this.scanFunction.SharpnessAvailable += this.ScanFunction_SharpnessAvailable;
 

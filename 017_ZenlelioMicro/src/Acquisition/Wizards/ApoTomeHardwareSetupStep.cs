@@ -628,7 +628,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			{
 				try
 				{
-					foreach (ChangerElementConfiguration element in this.Devices.SutterLambdaDG.Configuration.ExcitationFilterChanger.ChangerElements)
+					foreach (ChangerElementConfiguration element in this.Devices.SutterLambdaDG.Configuration.ExcitationFilters)
 					{
 						var filter = element as ExcitationFilterConfiguration;
 						if (filter != null)

@@ -131,7 +131,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             HistogramPositionClicked(this, new HistogramPositionClickedEventArgs(wpt));
         }
 
-        public void Initialize(DiagramDataType type, int min, int max)
+        public void Initialize(ApoTomeUtilities.DiagramDataType type, int min, int max)
         {
             // Discards all earlier points and options and starts with a new data object of the
             // given type.
@@ -176,7 +176,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             if (HistogramDataChanged != null)
             {
-                if (Dispatcher.CurrentDispatcher == Application.Current.Dispatcher)
+                if (Dispatcher.CurrentDispatcher == System.Windows.Application.Current.Dispatcher)
                 {
                     HistogramDataChanged(this, EventArgs.Empty);
                 }

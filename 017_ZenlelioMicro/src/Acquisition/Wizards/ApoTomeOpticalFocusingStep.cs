@@ -133,7 +133,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             ParentWizard.LiveImageDocument.RaiseDataChanged();
             if (ParentWizard.Image2DView != null)
                 ParentWizard.Image2DView.SetDocumentModified();
-            ParentWizard.DocumentContainer.SetModified();
+            ParentWizard.DocumentContainer.Document.SetModified();
 
             // The apply runs asynchronously and the step does not wait for the calibrated mode or
             // wobble speed 9 to take effect.
@@ -269,7 +269,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             ParentWizard.LiveImageDocument.RaiseDataChanged();
             if (ParentWizard.Image2DView != null)
                 ParentWizard.Image2DView.SetDocumentModified();
-            ParentWizard.DocumentContainer.SetModified();
+            ParentWizard.DocumentContainer.Document.SetModified();
 
             if (repeatTimer)
             {

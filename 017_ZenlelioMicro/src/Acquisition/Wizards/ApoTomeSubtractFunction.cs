@@ -70,16 +70,17 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // result image
             Image2d outputImage = new Image2d();
             // The output takes its geometry and pixel type from the first input, with no data.
-            outputImage.InitializeFrom(input2d1, Image2dInitializeModes.InitializeNone);
+            outputImage.InitializeFrom(input2d1, Image2dInitializeModes.Extent);
 
             DyadicArithmetic2d subtraction = new DyadicArithmetic2d();
-            subtraction.Operation = DyadicArithmeticMode.Subtract;
+            subtraction.Operation = DyadicArithmeticMode.Subtraction;
             // The order follows the constructor arguments: input1 is Input and input2 is Input2,
             // whatever positions the images came from.
             subtraction.Input = input2d1;
             subtraction.Input2 = input2d2;
             subtraction.Output = outputImage;
-            subtraction.Normalization = NormalizeMode.None;
+            // Clipped to the output's pixel type (NormalizeMode.None, another version's name, writes no pixel in DyadicArithmetic2d).
+            subtraction.Normalization = NormalizeMode.Clip;
             subtraction.Execute();
 
             // check some pixels
@@ -103,7 +104,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     outputImage.PixelType,
                     outputImage.SourceRect,
                     System.Windows.Int32Rect.Empty,
-                    BoundsOrigin.BoundsOriginCenter);
+                    BoundsOrigin.Absolute);
             }
             finally
             {
@@ -134,7 +135,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             ImageAccessor acc = imgageDocument.CreateAccessor();
             Image2d img2d = new Image2d();
-            img2d.InitializeFrom(acc, new System.Windows.Int32Rect(0, 0, acc.Bounds.SizeX, acc.Bounds.SizeY), new Image2dBorder(0), Image2dInitializeModes.InitializeData, acc.PixelType);
+            img2d.InitializeFrom(acc, new System.Windows.Int32Rect(0, 0, acc.Bounds.SizeX, acc.Bounds.SizeY), new Image2dBorder(0), Image2dInitializeModes.CopyContent, acc.PixelType);
             return img2d;
         }
 

@@ -555,7 +555,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             // The checks run in this order and the first failing one returns. Errors and warnings
             // are interleaved, so the status returned depends on which problem comes first.
-            if (devicesState.Grid == ApoTomeGrid.NoGrid)
+            if (devicesState.Grid == ApoTomeGrid.Undefined)
             {
                 return new ApoTomeWizardResult(
                     ApoTomeWizardStatus.Error,
@@ -1334,7 +1334,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 // Release and disposal follow the restore requests issued above, and the field is
                 // cleared so the context is not used again.
-                bool releaseSuccess = HardwareAllocator.Instance.Release(hardwareContext);
+                HardwareAllocator.Instance.Release(hardwareContext);
                 hardwareContext.Dispose();
                 hardwareContext = null;
             }
@@ -1467,7 +1467,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             GraphicLayerCollection layers = this.image2dView.Overlay.Layers;
             if (layers != null)
             {
-                GraphicLayer measureLayer = layers.EnsureLayer(GraphicLayerUsage.ColorMeasurement);
+                GraphicLayer measureLayer = layers.EnsureLayer(GraphicLayerUsage.AutoMeasure);
                 measureLayer.Visibility = Visibility.Hidden;
             }
             this.Image2DView.IsFocusRoiEnabled = true;

@@ -869,7 +869,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			tracks.Clear();
 			// Each lookup in this chain returns early on null, which leaves tracks empty and
 			// SelectedTrack at its initial null.
-			activeExperiment = DocumentManager.Instance.Categories[DocumentCategories.Experiments].CurrentItem as HardwareExperiment;
+			activeExperiment = ApplicationDocumentManager.Instance.Categories[DocumentCategories.Experiments].CurrentItem as HardwareExperiment;
 			if( activeExperiment == null )
 			{
 				return;

@@ -233,7 +233,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 ImageSubBlock displacementField = new ImageSubBlock();
                 // Copies data and dimensions from subblock index 1, so the disparity map must hold
                 // at least two subblocks.
-                displacementField.InitializeFrom(this.disparityMap.SubBlocks[1], ImageSubBlockInitializeModes.Data | ImageSubBlockInitializeModes.Dimensions);
+                displacementField.InitializeFrom(this.disparityMap.SubBlocks[1], ImageSubBlockInitializeModes.Pixels | ImageSubBlockInitializeModes.Bounds);
 
                 // Collapses the channel range to one channel at index 0, whatever channel the
                 // source subblock covered, to give the position-only form.

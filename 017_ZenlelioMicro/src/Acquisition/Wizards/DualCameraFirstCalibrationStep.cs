@@ -173,17 +173,17 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 					EndWizardStepResult ret;
 					switch (dualCameraWizardCore.PostStepActions(DualCameraCalibrationWizardStep.ManualChannelAlignmentStep))
 					{
-						case CompletionStatus.Failure:
+						case CompletionStatus.ErrorOccurred:
 							// In this case "AcquisitionCompleted" will not fire, so we must unsubscribe here
 							dualCameraWizardCore.AcquisitionCompleted -= new EventHandler<FunctionCompletedEventArgs>(DualCameraCalibrationWizardCore_AcquisitionCompleted);
 							CanMoveToPreviousStep = true;
 							CanMoveToNextStep = true;
 							ret = new EndWizardStepResult(false);
 							break;
-						case CompletionStatus.Cancel:
+						case CompletionStatus.Cancelled:
 							// In this case "AcquisitionCompleted" will not fire, so we must unsubscribe here
 							dualCameraWizardCore.AcquisitionCompleted -= new EventHandler<FunctionCompletedEventArgs>(DualCameraCalibrationWizardCore_AcquisitionCompleted);
-							LocalEventLog.Instance.Add(new UserInformation(UserInformationType.ConcreteIssue, Localizer.Instance.GetString("DualCameraFirstCalibrationStep_CameraCommunication", "Failed to communicate with camera.")));
+							LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Error, Localizer.Instance.GetString("DualCameraFirstCalibrationStep_CameraCommunication", "Failed to communicate with camera.")));
 							CanMoveToPreviousStep = true;
 							CanMoveToNextStep = false;
 							ret = new EndWizardStepResult(true);
@@ -267,7 +267,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				CanMoveToNextStep = false;
 				isSnapAcquiredSuccessfully = false;
 
-				LocalEventLog.Instance.Add(new UserInformation(UserInformationType.ConcreteIssue, Localizer.Instance.GetString("DualCameraCalibrationFirstStep_SnapAcqusitionError", "The snap acqusition ended with error")));
+				LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Error, Localizer.Instance.GetString("DualCameraCalibrationFirstStep_SnapAcqusitionError", "The snap acqusition ended with error")));
 			}
 			else
 			{

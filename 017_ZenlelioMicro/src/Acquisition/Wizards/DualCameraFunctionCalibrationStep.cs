@@ -450,7 +450,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 if (this.functionViewModel == null)
                 {
-                    this.FunctionViewModel = new Zenlelio.Micro.Processing.ViewModels.FunctionViewModel(this.CurrentCalibrationFunction, isMulti:false);
+                    this.FunctionViewModel = new Zenlelio.Micro.Processing.ViewModels.FunctionViewModel(this.CurrentCalibrationFunction);
                 }
 
                 return this.functionViewModel;
@@ -575,7 +575,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // Rebuilds the view model for the selected function so its parameter view is current.
             // The handler added next reapplies the preset parameters when the registration method
             // changes.
-            this.FunctionViewModel = new Zenlelio.Micro.Processing.ViewModels.FunctionViewModel(this.currentCalibrationFunction, isMulti: false);
+            this.FunctionViewModel = new Zenlelio.Micro.Processing.ViewModels.FunctionViewModel(this.currentCalibrationFunction);
 
             this.FunctionViewModel.PropertyChanged += CurrentCalibrationFunction_PropertyChanged;
         }
@@ -952,7 +952,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 this.UpdateStatus(DualCameraCalibrationExecutionStatus.Running, new System.Drawing.Size());
 
                 warpingFunction.Input = this.snapImage;
-                warpingFunction.Interpolation = Interpolation.Bicubic;
+                warpingFunction.Interpolation = Interpolation.Cubic;
                 warpingFunction.Disparity = this.disparityMap;
                 warpingFunction.Output = new ImageDocument();
 

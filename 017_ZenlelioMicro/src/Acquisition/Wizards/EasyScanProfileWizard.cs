@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
         /// Initializes a new instance of the <see cref="T:Zenlelio.Micro.Acquisition.Wizards.EasyScanProfileWizard"/> class.
         /// </summary>
         public EasyScanProfileWizard()
-            : base(typeof(EasyScanProfileWizardMainControl), Localizer.Instance.GetString("EasyScanProfileWizard_WizardName", "Scan Profile Wizard")) {
+            : base(typeof(ScanProfileWizardMainControl), Localizer.Instance.GetString("EasyScanProfileWizard_WizardName", "Scan Profile Wizard")) {
             // Registers the wizard with the ObjectObserver singleton as soon as it is constructed.
             ObjectObserver.Instance.Register(this); // Initializes this instance in the ObjectObserver.
 
@@ -821,12 +821,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                                 }
                             }
 
-                            // Every parameter is marked Persistent before the collection is
+                            // Every parameter is marked Valid before the collection is
                             // grouped and handed to the camera, so the values survive the
                             // resynchronization instead of being treated as temporary.
                             ParameterCollectionGroup group = new ParameterCollectionGroup();
                             foreach (Parameter par in this.CameraParameterCollection) {
-                                par.Status = ParameterStatus.Persistent;
+                                par.Status = ParameterStatus.Valid;
                             }
                             group.Add(this.CameraParameterCollection);
 
@@ -1213,7 +1213,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                 SlideScannerPositions position = ScanManager.Instance.SlideScanner.ActualSlideScannerPosition;
                 
                 // if Flipper is not in the right position then trigger move
-                if (((int)position) != (((int)SlideScannerPositions.FStart)) + flipperPosition - 1) {
+                if (((int)position) != (((int)SlideScannerPositions.LeftRow1)) + flipperPosition - 1) {
                     // When the flipper is elsewhere, settled is cleared, a single subscription to
                     // the settled event is made, and the move is started.
                     // SlideScannerPositionSettled later centers the stage and marks the
@@ -1557,16 +1557,16 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
             // static Experiments collection so the shared view model can run them;
             // UnInitializeViewModels removes the four experiments obtained the same way.
             Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.Overview));
-            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.Preview));
+            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
             Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap));
-            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.Scan));
+            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.ScanTL));
         }
 
         private void UnInitializeViewModels() {
             Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.Overview));
-            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.Preview));
+            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
             Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap));
-            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.Scan));
+            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.ScanTL));
 
             // The focus map view model is cleaned up after the experiments are removed.
             this.FocusMapViewModel.CleanUp();
@@ -1592,14 +1592,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                         // we take the parameter that we want to adjust now.
                         if (string.Compare(wrapper.Name, "FusionMethod") == 0) {
                             // Both fusion method names take the profile's Edf_Method. FusionMethod
-                            // also gets a mode-dependent default: EDOF for non-fluorescence,
-                            // Wavelet_EDOF for fluorescence.
+                            // also gets a mode-dependent default: Variance for non-fluorescence,
+                            // StackAlignment for fluorescence.
                             wrapper.Value = commonData.Edf_Method;
                             if (!commonData.IsFluorescense) {
-                                wrapper.Metadata.DefaultValue = ExtendedFocusMethod.EDOF;
+                                wrapper.Metadata.DefaultValue = ExtendedFocusMethod.Variance;
                             }
                             else {
-                                wrapper.Metadata.DefaultValue = ExtendedFocusMethod.Wavelet_EDOF;
+                                wrapper.Metadata.DefaultValue = ExtendedFocusMethod.StackAlignment;
                             }
                         }
                         else if (string.Compare(wrapper.Name, "Method") == 0) {
@@ -1611,31 +1611,31 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                         }
                         else if (string.Compare(wrapper.Name, "EDFLengthScale") == 0) {
                             wrapper.Value = commonData.Edf_LengthScale;
-                            // For a non-fluorescence profile using EDOF, the system default is
+                            // For a non-fluorescence profile using Variance, the system default is
                             // captured once, while the field is still -1, and the metadata default
                             // becomes 3.
-                            if (!this.WorkScanProfile.IsFluorescense && commonData.Edf_Method == ExtendedFocusMethod.EDOF) {
-                                if (lengthscaleSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.EDOF) {
+                            if (!this.WorkScanProfile.IsFluorescense && commonData.Edf_Method == ExtendedFocusMethod.Variance) {
+                                if (lengthscaleSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.Variance) {
                                     lengthscaleSystemDefault = (int)wrapper.Metadata.DefaultValue;
                                 }
                                 wrapper.Metadata.DefaultValue = (int)3;
                             }
-                            else if (lengthscaleSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.EDOF) {
+                            else if (lengthscaleSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.Variance) {
                                 wrapper.Metadata.DefaultValue = lengthscaleSystemDefault;
                             }
                         }
                         else if (string.Compare(wrapper.Name, "EDFSmoothing") == 0) {
                             wrapper.Value = commonData.Edf_Smoothing;
                             // Smoothing gets default 3 for every non-fluorescence profile, while
-                            // the system default is captured only when the method is EDOF and
+                            // the system default is captured only when the method is Variance and
                             // nothing was captured before.
                             if (!this.WorkScanProfile.IsFluorescense) {
-                                if (smoothingSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.EDOF) {
+                                if (smoothingSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.Variance) {
                                     smoothingSystemDefault = (int)wrapper.Metadata.DefaultValue;
                                 }
                                 wrapper.Metadata.DefaultValue = (int)3;
                             }
-                            else if (smoothingSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.EDOF) {
+                            else if (smoothingSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.Variance) {
                                 wrapper.Metadata.DefaultValue = smoothingSystemDefault;
                             }
                         }
@@ -1745,7 +1745,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                 ScanManager.Instance.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ScanManager_PropertyChanged);
 
                 // If scancamera was stored in ScanProfile use it otherwise use topcamera
-                Zenlelio.Micro.ComponentId cameraId = this.WorkScanProfile.GetSelectedCamera(ScanExperiments.Scan);
+                Zenlelio.Micro.ComponentId cameraId = this.WorkScanProfile.GetSelectedCamera(ScanExperiments.ScanTL);
 
                 // Search the camera in the scan profile or set it null
                 Zenlelio.Micro.ComponentId componentId = null;
@@ -1821,8 +1821,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
 
             // The grid definition step is added only when tissue detection is automatic and uses
             // TMA detection.
-            if ((WorkScanProfile.TissueDetectionMode == TissueDetectionModes.AutomaticDetect) &&
-                (WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.TmaDetection)) {
+            if ((WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Automatic) &&
+                (WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.GeneratedGrid)) {
                 this.gridDefinitionWizardStep = new EasyScanProfileWizardStepGridDefinition(this, typeof(EasyScanProfileWizardStepGridDefinitionControl), Localizer.Instance.GetString("EasyScanProfileWizard_StepGridDefinitionTitle", "Grid Definition"));
                 base.AddStep(this.gridDefinitionWizardStep);
             }
@@ -2111,19 +2111,19 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
         #endregion
 
         void SlideScannerPositionSettled(object sender, EventArgs e) {
-            // Once the scanner reaches FStart or beyond, the handler unsubscribes and centers the
+            // Once the scanner reaches LeftRow1 (the scan positions) or beyond, the handler unsubscribes and centers the
             // stage. Passing the ROI size as the navigation size makes the scaling 1:1, so a 2000
             // x 1000 ROI gives the point (1000, 500) before the ROI origin is added. Earlier
             // positions keep the subscription.
-            if ((int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= ((int)SlideScannerPositions.FStart)) {
+            if ((int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= ((int)SlideScannerPositions.LeftRow1)) {
                 ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= SlideScannerPositionSettled;
                 this.MoveStageToPosition(new Point(this.prescanROIRect.Width / 2, this.prescanROIRect.Height / 2), this.prescanROIRect.Size);
             }
 
             // The configuration counts as settled only while the scanner position lies between
-            // FPrescanFine and FPtFM inclusive; outside that range the flag is left as it was.
-            if ((int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition <= ((int)SlideScannerPositions.FPtFM) &&
-                (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= ((int)SlideScannerPositions.FPrescanFine)) {
+            // LeftRow1 and Palette1 inclusive (the scan positions); outside that range the flag is left as it was.
+            if ((int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition <= ((int)SlideScannerPositions.Palette1) &&
+                (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= ((int)SlideScannerPositions.LeftRow1)) {
                 this.AllConfigurationsSettled = true;
             }
         }

@@ -29,6 +29,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
   using ICSharpCode.AvalonEdit.Document;
   using Zenlelio.Micro.Devices.Mtb;
   using Zenlelio.Micro.UI.Configuration;
+  using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
   #region channel configuration step
   /// <summary>
@@ -184,7 +185,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
 
       // ActiveExperiment is static, so live and snap actions run against the scan profile
       // experiment while this step is active; EndStepCore sets it back to null.
-      TransactedExperimentViewModel.ActiveExperiment = wizard.WorkScanProfile.GetExperiment(ScanExperiments.ScanProfileProperties);
+      TransactedExperimentViewModel.ActiveExperiment = wizard.WorkScanProfile.GetExperiment(ScanExperiments.ScanTL);
       Wizard.TransactedExperimentVM.ZStackViewModel.SetCenter();
 
       Wizard.TransactedExperimentVM.PreventLiveImageContainer = true;
@@ -260,7 +261,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
       }
 
       Wizard.DocumentContainer = null;
-      Micro.Imaging.ImageDocument imageDocument = null;
+      ImageDocument imageDocument = null;
       // Without a scan camera the container stays null after the reset above, and no view is
       // built.
       if (Wizard.CameraScan != null) {
@@ -336,24 +337,24 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
       // Activated focus map channels are collected only for maps whose UseRAC flag is false; all
       // scan profile channels, activated or not, are collected only if at least one map needs
       // them. Example: UseRACCoarse true and UseRACFine false collect the fine map and the scan
-      // channels, and only FineFocusMap is adapted.
+      // channels, and only FocusMapFine is adapted.
       if (!wizard.WorkScanProfile.UseRACCoarse) {
-        success &= GetChannelInformations(ScanExperiments.CoarseFocusMap, true);
+        success &= GetChannelInformations(ScanExperiments.FocusMap, true);
       }
 
       if (!wizard.WorkScanProfile.UseRACFine) {
-        success &= GetChannelInformations(ScanExperiments.FineFocusMap, true);
+        success &= GetChannelInformations(ScanExperiments.FocusMapFine, true);
       }
 
       if (!(wizard.WorkScanProfile.UseRACCoarse && wizard.WorkScanProfile.UseRACFine) ) {
-        success &= GetChannelInformations(ScanExperiments.ScanProfileProperties, false);
+        success &= GetChannelInformations(ScanExperiments.ScanTL, false);
 
         if (!wizard.WorkScanProfile.UseRACCoarse) {
-          CheckFocusMapAdjustment(ScanExperiments.CoarseFocusMap);
+          CheckFocusMapAdjustment(ScanExperiments.FocusMap);
         }
 
         if (!wizard.WorkScanProfile.UseRACFine) {
-          CheckFocusMapAdjustment(ScanExperiments.FineFocusMap);
+          CheckFocusMapAdjustment(ScanExperiments.FocusMapFine);
         }
       }
 
@@ -441,7 +442,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
 
         // want to find same filter in scan profile
         foreach (Tuple<ScanExperiments, ChannelSetup, ChannelContrastObject, ObjectiveConfiguration> channelInfoScan in channelInformation) {
-          if (channelInfoScan.Item1 == ScanExperiments.ScanProfileProperties) {
+          if (channelInfoScan.Item1 == ScanExperiments.ScanTL) {
             if (channelInfoScan.Item3.Equals(fmContrastObject)) {
               scanChannelSetup = channelInfoScan.Item2;
               scanContrastObject = channelInfoScan.Item3;

@@ -455,9 +455,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         private void SlideScannerPositionSettled(object sender, EventArgs e)
         {
-            // Positions are compared as integers. Any position numbered at or above camera
-            // position counts as ready.
-            if ((int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= (int)ScanPosition.ScanPositionCamera)
+            // Positions are compared as integers. Any position numbered at or above the scan
+            // positions (LeftRow1: the slide under the objective and its camera) counts as ready.
+            if ((int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= (int)SlideScannerPositions.LeftRow1)
             {
                 ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= SlideScannerPositionSettled;
 

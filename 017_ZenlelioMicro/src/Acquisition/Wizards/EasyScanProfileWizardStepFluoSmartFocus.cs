@@ -429,7 +429,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         try
                         {
                             imgDoc.Open(wizard.LastGeneratedSnapImage, options);
-                            doc = ImageExtensions.Clone(imgDoc);
+                            doc = imgDoc.Clone();
                         }
                         catch (Exception e)
                         {
@@ -440,7 +440,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     {
                         // With no snap path recorded, an empty document is cloned so the container
                         // still has one to show.
-                        doc = ImageExtensions.Clone(imgDoc);
+                        doc = imgDoc.Clone();
                     }
                     imgDoc.Close();
                 }
@@ -718,10 +718,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         private void SlideScannerPositionSettled(object sender, EventArgs e)
         {
-            // The comparison depends on enum declaration order: any position declared at or after
-            // SlideMiddle counts as settled. Earlier positions leave the handler subscribed to
+            // The comparison depends on enum declaration order: any position at or after LeftRow1
+            // (the scan positions) counts as settled. Earlier positions leave the handler subscribed to
             // wait for a later event.
-            if ((int)(ScanManager.Instance.SlideScanner.ActualSlideScannerPosition) >= (int)SlideScannerPosition.SlideMiddle)
+            if ((int)(ScanManager.Instance.SlideScanner.ActualSlideScannerPosition) >= (int)Zenlelio.Micro.Devices.SlideScannerPositions.LeftRow1)
             {
                 ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= SlideScannerPositionSettled;
 

@@ -390,7 +390,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // the layer and blocks the next step.
             switch (ElementType)
             {
-                case TissueDetectionElementType.ElipsoidTissue:
+                case TissueDetectionElementType.Circle:
                     // DistanceOrigin marks the top-left of the first circle's box, so the first
                     // centre lies one radius further in.
                     int originX = DistanceOriginX + Radius;
@@ -422,7 +422,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         }
                     }
                     break;
-                case TissueDetectionElementType.RecangularTissue:
+                case TissueDetectionElementType.Rectangle:
                     // The origin is the top-left corner, so the first centre lies half the width
                     // and height further in; Width 81 gives an offset of 40.
                     int originRecX = DistanceOriginX + Width / 2;

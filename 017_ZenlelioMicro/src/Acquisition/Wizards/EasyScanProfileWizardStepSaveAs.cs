@@ -19,7 +19,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		/// Computed once, when the type is first used. ExistsProfileWithName combines it with each
 		/// candidate name and the ScanProfile extension.
 		/// </summary>
-		private static readonly string UserScanProfilesFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserScanProfile), ScanProfileCollection.SubFolder);
+		private static readonly string UserScanProfilesFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments), ScanProfileCollection.SubFolder);
 		
 		private EasyScanProfileWizard wizard;
 		

@@ -48,20 +48,20 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			this.currentTrayPos = ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTray;
 			switch (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition)
 			{
-				case SlideScannerPositions.PreviewSlide1:
-				case SlideScannerPositions.PreviewSlide2:
-				case SlideScannerPositions.PreviewSlide3:
-				case SlideScannerPositions.PreviewSlide4:
+				case SlideScannerPositions.Slide1:
+				case SlideScannerPositions.Slide2:
+				case SlideScannerPositions.Slide3:
+				case SlideScannerPositions.Slide4:
 					// Maps the four preview or scan positions to slide numbers 1 to 4; for
-					// example, PreviewSlide3 gives 3. This relies on each group being consecutive
+					// example, Slide3 gives 3. This relies on each group being consecutive
 					// enum values.
-					currentSlidePos = (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition - (int)SlideScannerPositions.PreviewSlide1 + 1;
+					currentSlidePos = (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition - (int)SlideScannerPositions.Slide1 + 1;
 					break;
-				case SlideScannerPositions.ScanSlide1:
-				case SlideScannerPositions.ScanSlide2:
-				case SlideScannerPositions.ScanSlide3:
-				case SlideScannerPositions.ScanSlide4:
-					currentSlidePos = (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition - (int)SlideScannerPositions.ScanSlide1 + 1;
+				case SlideScannerPositions.LeftRow1:
+				case SlideScannerPositions.CenterRow1:
+				case SlideScannerPositions.RightRow1:
+				case SlideScannerPositions.Palette1:
+					currentSlidePos = (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition - (int)SlideScannerPositions.LeftRow1 + 1;
 					break;
 				default:
 					// Any other scanner position gives -1, which BeginStepCore treats as no slide
@@ -210,9 +210,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				this.currentSlidePos = slide.SlideOnFramePos;
 				
 				// Compares the loaded tray and scanner position with the preview position of the
-				// chosen slide; slide 2 needs PreviewSlide1 + 1. If either differs, the slide is
+				// chosen slide; slide 2 needs Slide1 + 1. If either differs, the slide is
 				// moved first; otherwise the preview starts at once.
-				if ((ScanManager.Instance.LoadedTray != this.currentTrayPos) || ((int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition != ((int)SlideScannerPositions.PreviewSlide1 + this.currentSlidePos - 1)))
+				if ((ScanManager.Instance.LoadedTray != this.currentTrayPos) || ((int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition != ((int)SlideScannerPositions.Slide1 + this.currentSlidePos - 1)))
 				{
 					// Removed before being added, so repeated loads register the handler only
 					// once.
@@ -223,7 +223,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 					
 					ScanManager.Instance.InteractiveMoveToPreview(this.currentTrayPos, this.currentSlidePos);
 
-					this.targetPosition = SlideScannerPositions.PreviewSlide1 + this.currentSlidePos - 1;
+					this.targetPosition = SlideScannerPositions.Slide1 + this.currentSlidePos - 1;
 				}
 				else
 				{

@@ -195,7 +195,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 {
                     // If no scan experiment is found, only an error is logged and null is
                     // returned; the next lookup then tries again because the field is still null.
-                    this.scanExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.Scan);
+                    this.scanExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.ScanTL);
                     if (this.scanExperiment == null)
                     {
                         log.Error("EasyScanProfileWizardStepZStackDefinition: scan experiment not found!");
@@ -298,7 +298,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 // The fine-focus experiment is looked up again on every access; EndStepCore reads
                 // this property up to five times.
-                HardwareExperiment fineFocusExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.TriggeredFine);
+                HardwareExperiment fineFocusExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMapFine);
                 if (fineFocusExperiment != null)
                 {
                     AcquisitionBlock fineFocusAcquisitionBlock = fineFocusExperiment.ExperimentBlocks[0] as AcquisitionBlock;
@@ -330,7 +330,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             get
             {
-                HardwareExperiment fineFocusExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.TriggeredFine);
+                HardwareExperiment fineFocusExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMapFine);
                 if (fineFocusExperiment != null)
                 {
                     AcquisitionBlock fineFocusAcquisitionBlock = fineFocusExperiment.ExperimentBlocks[0] as AcquisitionBlock;

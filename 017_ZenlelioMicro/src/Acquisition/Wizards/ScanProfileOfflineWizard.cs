@@ -158,7 +158,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         private bool newTDSettingCreation;
         /// <summary>
         /// Both fields hold -1 until InitializeEdfViewModel first captures the parameter's own
-        /// default value for the ColorOverlay method. Any other value is that captured default,
+        /// default value for the Variance method. Any other value is that captured default,
         /// which can later be restored.
         /// </summary>
         private int lengthscaleSystemDefault = -1;
@@ -614,21 +614,21 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 switch (WorkScanProfile.TissueDetectionMethod)
                 {
-                    case TissueDetectionMethods.Threshold: return Localizer.Instance.GetString("ScanProfileWizard_TDMethodThreshold", "Threshold based");
+                    case TissueDetectionMethods.ThresholdBased: return Localizer.Instance.GetString("ScanProfileWizard_TDMethodThreshold", "Threshold based");
                     case TissueDetectionMethods.MarkerRecognition: return Localizer.Instance.GetString("ScanProfileWizard_TDMethodMarker", "Marker recognition");
-                    case TissueDetectionMethods.DefinedGrid: return Localizer.Instance.GetString("ScanProfileWizard_TDMethodGrid", "Use Grid definition");
+                    case TissueDetectionMethods.GeneratedGrid: return Localizer.Instance.GetString("ScanProfileWizard_TDMethodGrid", "Use Grid definition");
                     default: return Localizer.Instance.GetString("ScanProfileWizard_TDMethodUnknown", "Unknown");
                 }
             }
         }
 
         /// <summary>
-        /// True for the Off and Automatic modes and false for any other mode. TestTissueDetection
+        /// True for the Interactive and Automatic modes and false for any other mode. TestTissueDetection
         /// uses the same two modes to decide whether to run.
         /// </summary>
         public bool UseAutomaticTissueDetection
         {
-            get { return (TissueDetectionMode==TissueDetectionModes.Off || TissueDetectionMode==TissueDetectionModes.Automatic); }
+            get { return (TissueDetectionMode==TissueDetectionModes.Interactive || TissueDetectionMode==TissueDetectionModes.Automatic); }
         }
 
         /// <summary>
@@ -729,7 +729,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     }
                     else
                     {
-                        HardwareExperiment experiment = WorkScanProfile.GetExperiment(ScanExperiments.Scan);
+                        HardwareExperiment experiment = WorkScanProfile.GetExperiment(ScanExperiments.ScanTL);
                         if (experiment != null)
                         {
                             // Only the first experiment block is examined, and only if it is an
@@ -824,7 +824,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     // The scan experiment is removed before the flag flips and added again
                     // afterwards, so the transacted list holds the experiment that GetExperiment
                     // returns for the new mode.
-                    TransactedExperimentViewModel.Experiments.Remove(WorkScanProfile.GetExperiment(ScanExperiments.Scan));
+                    TransactedExperimentViewModel.Experiments.Remove(WorkScanProfile.GetExperiment(ScanExperiments.ScanTL));
                     WorkScanProfile.IsFluorescense = value;
                     InitializeEdfViewModel();
                     // Prescan preview is derived: on only for fluorescence without marker
@@ -832,7 +832,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     // setting.
                     WorkScanProfile.MakePrescanPreview = WorkScanProfile.IsFluorescense && !IsMarkerRecognition;
                     FocusMapViewModel.UseRAC = WorkScanProfile.UseRACCoarse;
-                    TransactedExperimentViewModel.Experiments.Add(WorkScanProfile.GetExperiment(ScanExperiments.Scan));
+                    TransactedExperimentViewModel.Experiments.Add(WorkScanProfile.GetExperiment(ScanExperiments.ScanTL));
                     OnPropertyChanged("IsFluorescense");
                     OnPropertyChanged("MakePrescanPreview");
                     OnPropertyChanged("UseRACCoarse");
@@ -842,7 +842,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     // Looks for the profile's scan camera among the acquisition cameras. The loop
                     // does not break, so if several devices match, the last one wins.
                     bool found = false;
-                    ComponentId neededCamera = WorkScanProfile.GetSelectedCamera(ScanExperiments.Scan);
+                    ComponentId neededCamera = WorkScanProfile.GetSelectedCamera(ScanExperiments.ScanTL);
                     foreach (Camera device in AcquisitionCameras)
                     {
                         log.InfoFormat("ScanProfileOfflineWizard: camera found: {0}", device.Name);
@@ -940,7 +940,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
             set
             {
-                WorkScanProfile.TissueDetectionMethod = value ? TissueDetectionMethods.MarkerRecognition : TissueDetectionMethods.Threshold;
+                WorkScanProfile.TissueDetectionMethod = value ? TissueDetectionMethods.MarkerRecognition : TissueDetectionMethods.ThresholdBased;
                 if (value)
                 {
                     WorkScanProfile.AutomaticHighLevelSample = false;
@@ -958,10 +958,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         public bool IsManuallyGrid
         {
-            get { return (WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.DefinedGrid); }
+            get { return (WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.GeneratedGrid); }
             set
             {
-                WorkScanProfile.TissueDetectionMethod = value ? TissueDetectionMethods.DefinedGrid : TissueDetectionMethods.Threshold;
+                WorkScanProfile.TissueDetectionMethod = value ? TissueDetectionMethods.GeneratedGrid : TissueDetectionMethods.ThresholdBased;
                 OnPropertyChanged("IsManuallyGrid");
             }
         }
@@ -1386,7 +1386,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 WizardStepBase step = CurrentStep;
                 if ((step is ScanProfileOfflineWizardStepFocusMap) && (((ScanProfileOfflineWizardStepFocusMap)step).FocusMapType == ScanProfileWizard.PolluxExperimentType.FocusMapFine))
                 {
-                    HardwareExperiment experiment = WorkScanProfile.GetExperiment(ScanExperiments.Scan);
+                    HardwareExperiment experiment = WorkScanProfile.GetExperiment(ScanExperiments.ScanTL);
                     if (experiment != null)
                     {
                         AcquisitionBlock block = experiment.ExperimentBlocks[0] as AcquisitionBlock;
@@ -1408,7 +1408,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 WizardStepBase step = CurrentStep;
                 if ((step is ScanProfileOfflineWizardStepFocusMap) && (((ScanProfileOfflineWizardStepFocusMap)step).FocusMapType == ScanProfileWizard.PolluxExperimentType.FocusMapFine))
                 {
-                    HardwareExperiment experiment = WorkScanProfile.GetExperiment(ScanExperiments.Scan);
+                    HardwareExperiment experiment = WorkScanProfile.GetExperiment(ScanExperiments.ScanTL);
                     if (experiment != null)
                     {
                         AcquisitionBlock block = experiment.ExperimentBlocks[0] as AcquisitionBlock;
@@ -1437,9 +1437,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             get
             {
-                if (Application.Configuration.GUIAccessRights.Instance.DocumentCategories.Contains("AxioScanProfile"))
+                if (Application.GUIAccessRights.Instance.DocumentCategories.Contains("AxioScanProfile"))
                 {
-                    return Application.Configuration.GUIAccessRights.Instance.DocumentCategories["AxioScanProfile"].NoAccess;
+                    return Application.GUIAccessRights.Instance.DocumentCategories["AxioScanProfile"].NoAccess;
                 }
                 else
                 {
@@ -1593,17 +1593,17 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
             else if (step is ScanProfileOfflineWizardStepScan)
             {
-                ValidateExperimentData(ScanExperiments.Scan);
-                ValidateObjectiveConfiguration(ScanExperiments.Scan);
+                ValidateExperimentData(ScanExperiments.ScanTL);
+                ValidateObjectiveConfiguration(ScanExperiments.ScanTL);
             }
         }
 
         /// <summary>
-        /// Runs detection only in Off or Automatic mode. Any other mode does nothing.
+        /// Runs detection only in Interactive or Automatic mode. Any other mode does nothing.
         /// </summary>
         public void TestTissueDetection()
         {
-            if ((WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Off) || (WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Automatic))
+            if ((WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Interactive) || (WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Automatic))
             {
                 StartTissueDetection("Tissue detection running");
             }
@@ -1812,7 +1812,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal void AdjustTDSettings()
         {
             TissueDetectionSettings.Clear();
-            TissueDetectionSettings.Refresh();
+            TissueDetectionSettings.Refresh(FindFileModes.None);
         }
 
         /// <summary>
@@ -1823,7 +1823,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal void ValidateExperimentData(ScanExperiments type)
         {
             string emode = string.Empty;
-            if (ScanManager.Instance.ValidateExperimentData(this.WorkScanProfile, type, true, ref emode) == true)
+            if (ScanManager.Instance.ValidateExperimentData(this.WorkScanProfile, type, true, out emode) == true)
             {
                 HardwareExperiment experiment = this.WorkScanProfile.GetExperiment(type);
                 foreach (HardwareSetting hardwareSetting in experiment.HardwareSettingsPool)
@@ -1838,7 +1838,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         // profile, gets a trigger configuration built from the focus map view
                         // model's timings. Only a fluorescence scan gets the fluorescence
                         // configuration.
-                        if ((type != ScanExperiments.Scan) || (IsFluorescense == false))
+                        if ((type != ScanExperiments.ScanTL) || (IsFluorescense == false))
                         {
                             triggerCardParameters = ScanManager.Instance.TriggerHelper.CreateTriggerCardConfiguration(FocusMapViewModel.IsFocusMapSetup, emode, FocusMapViewModel.ExposureTriggerDuration, FocusMapViewModel.LampPulseDuration, FocusMapViewModel.LampDelay);
                         }
@@ -1875,8 +1875,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
                 else
                 {
-                    result = WorkScanProfile.GetExperiment(ScanExperiments.FocusVisitor);
-                    experimentType = ScanExperiments.FocusVisitor;
+                    result = WorkScanProfile.GetExperiment(ScanExperiments.PreScan);
+                    experimentType = ScanExperiments.PreScan;
                 }
             }
             else if (step is ScanProfileOfflineWizardStepFocusMap)
@@ -1894,8 +1894,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
             else if (step is ScanProfileOfflineWizardStepScan)
             {
-                result = WorkScanProfile.GetExperiment(ScanExperiments.Scan);
-                experimentType = ScanExperiments.Scan;
+                result = WorkScanProfile.GetExperiment(ScanExperiments.ScanTL);
+                experimentType = ScanExperiments.ScanTL;
             }
             return result;
         }
@@ -1925,7 +1925,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         }
                         configuredObjectivePosition = "3";
                         break;
-                    case ScanExperiments.Scan:
+                    case ScanExperiments.ScanTL:
                         configuredObjectivePosition = "3";
                         break;
 
@@ -2050,7 +2050,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // A slide that has already passed tissue detection opens on the tissue detection step,
             // with the preview marked available. Otherwise the wizard starts at the profile type
             // step.
-            if ((this.SlideData != null) && (this.SlideData.SlideProcessingState >= SlideState.TissueDetection_Done))
+            if ((this.SlideData != null) && (this.SlideData.SlideProcessingState >= SlideState.Slide_Previewed))
             {
                 result.InitialWizardStep = this.scanProfileOfflineStepTissueDetection;
                 IsPreviewImageAvailable = true;
@@ -2115,21 +2115,21 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // was edited in place.
                 SlideData.PreviewGraphicLayerCollection = SlideData.PreviewGraphicLayerCollection;
 
-                // A slide that has finished tissue detection is moved on to PreviewScan_Done.
-                // Later states are left as they are.
-                if (SlideData.SlideProcessingState == SlideState.TissueDetection_Done)
+                // A previewed slide whose regions were edited goes back to Slide_Preview_InWork.
+                // Other states are left as they are.
+                if (SlideData.SlideProcessingState == SlideState.Slide_Previewed)
                 {
-                    SlideData.SlideProcessingState = SlideState.PreviewScan_Done;
+                    SlideData.SlideProcessingState = SlideState.Slide_Preview_InWork;
                 }
 
                 // Tissue detection data is rebuilt only when at least one region exists. An empty
                 // region list leaves the slide's tile data as it was.
                 if (this.SlideData.WorkElementCollection.Count > 0)
                 {
-                    // With prescan preview and a state from PreviewScan_Done up to, but not
-                    // including, FocusMap_Done, the regions are processed without bounds and the
+                    // With prescan preview and a state from Slide_Preview_InWork up to, but not
+                    // including, Slide_Scan_InWork, the regions are processed without bounds and the
                     // tile regions are cleared. Every other case uses the prescan ROI rectangle.
-                    if (SlideData.AdaptedProfile2Use.MakePrescanPreview && SlideData.SlideProcessingState >= SlideState.PreviewScan_Done && SlideData.SlideProcessingState < SlideState.FocusMap_Done)
+                    if (SlideData.AdaptedProfile2Use.MakePrescanPreview && SlideData.SlideProcessingState >= SlideState.Slide_Preview_InWork && SlideData.SlideProcessingState < SlideState.Slide_Scan_InWork)
                     {
                         SlideData.ProcessSlideTissueDetectionData((SubsetBounds)null);
                         SlideData.TileRegions.Clear();
@@ -2208,10 +2208,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         private void InitializeExperimentViewModel()
         {
-            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.FocusVisitor));
+            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
             TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
             TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap));
-            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.Scan));
+            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.ScanTL));
         }
 
         /// <summary>
@@ -2220,10 +2220,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         private void UnInitializeViewModels()
         {
-            TransactedExperimentViewModel.Experiments.Remove(WorkScanProfile.GetExperiment(ScanExperiments.FocusVisitor));
+            TransactedExperimentViewModel.Experiments.Remove(WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
             TransactedExperimentViewModel.Experiments.Remove(WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
             TransactedExperimentViewModel.Experiments.Remove(WorkScanProfile.GetExperiment(ScanExperiments.FocusMap));
-            TransactedExperimentViewModel.Experiments.Remove(WorkScanProfile.GetExperiment(ScanExperiments.Scan));
+            TransactedExperimentViewModel.Experiments.Remove(WorkScanProfile.GetExperiment(ScanExperiments.ScanTL));
             foreach (HardwareExperiment experiment in this.GeneratedHardwareExperiments)
             {
                 TransactedExperimentViewModel.Experiments.Remove(experiment);
@@ -2303,8 +2303,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         private InitializeWizardResult InitializeDocumentContainer()
         {
-            ComponentId selectedPreviewCameraId = this.WorkScanProfile.GetSelectedCamera(ScanExperiments.FocusVisitor);
-            ComponentId selectedScnCameraId = this.WorkScanProfile.GetSelectedCamera(ScanExperiments.Scan);
+            ComponentId selectedPreviewCameraId = this.WorkScanProfile.GetSelectedCamera(ScanExperiments.PreScan);
+            ComponentId selectedScnCameraId = this.WorkScanProfile.GetSelectedCamera(ScanExperiments.ScanTL);
             bool foundPreviewCamera = false;
             bool foundScnCamera = false;
             ComponentId foundComponentId = null;
@@ -2377,7 +2377,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // null is passed and OpenPreviewImage does nothing.
             if ((SlideData != null) && (!string.IsNullOrEmpty(SlideData.Name)))
             {
-                previewImage = SlideData.ImageFile(ScanImages.TissueDetection, false);
+                previewImage = SlideData.ImageFile(ScanImages.Preview, false);
             }
             OpenPreviewImage(previewImage);
 
@@ -2405,17 +2405,17 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     if (singleFunctionParameterViewModel != null)
                     {
                         // The fusion method takes the stored value. Its default becomes
-                        // ColorOverlay for non-fluorescence and TopHatLaplace for fluorescence.
+                        // Variance for non-fluorescence and StackAlignment for fluorescence.
                         if (String.Compare(singleFunctionParameterViewModel.Name, "FusionMethod") == 0)
                         {
                             singleFunctionParameterViewModel.Value = commonData.Edf_Method;
                             if (!IsFluorescense)
                             {
-                                singleFunctionParameterViewModel.Metadata.DefaultValue = ExtendedFocusMethod.ColorOverlay;
+                                singleFunctionParameterViewModel.Metadata.DefaultValue = ExtendedFocusMethod.Variance;
                             }
                             else
                             {
-                                singleFunctionParameterViewModel.Metadata.DefaultValue = ExtendedFocusMethod.TopHatLaplace;
+                                singleFunctionParameterViewModel.Metadata.DefaultValue = ExtendedFocusMethod.StackAlignment;
                             }
                         }
                         else if (String.Compare(singleFunctionParameterViewModel.Name, "Method") == 0)
@@ -2428,21 +2428,21 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         }
                         else if (String.Compare(singleFunctionParameterViewModel.Name, "EDFLengthScale") == 0)
                         {
-                            // For non-fluorescence with ColorOverlay, the parameter's original
-                            // default is captured once and replaced by 3. Later, with ColorOverlay
+                            // For non-fluorescence with Variance, the parameter's original
+                            // default is captured once and replaced by 3. Later, with Variance
                             // in fluorescence mode, the captured default is restored. Example: a
                             // default of 5 is saved, shown as 3, and restored to 5 after
                             // switching.
                             singleFunctionParameterViewModel.Value = commonData.Edf_LengthScale;
-                            if (!IsFluorescense && commonData.Edf_Method == ExtendedFocusMethod.ColorOverlay)
+                            if (!IsFluorescense && commonData.Edf_Method == ExtendedFocusMethod.Variance)
                             {
-                                if ((lengthscaleSystemDefault == -1) && (commonData.Edf_Method == ExtendedFocusMethod.ColorOverlay))
+                                if ((lengthscaleSystemDefault == -1) && (commonData.Edf_Method == ExtendedFocusMethod.Variance))
                                 {
                                     lengthscaleSystemDefault = (int)singleFunctionParameterViewModel.Metadata.DefaultValue;
                                 }
                                 singleFunctionParameterViewModel.Metadata.DefaultValue = 3;
                             }
-                            else if ((lengthscaleSystemDefault != -1) && (commonData.Edf_Method == ExtendedFocusMethod.ColorOverlay))
+                            else if ((lengthscaleSystemDefault != -1) && (commonData.Edf_Method == ExtendedFocusMethod.Variance))
                             {
                                 singleFunctionParameterViewModel.Metadata.DefaultValue = lengthscaleSystemDefault;
                             }
@@ -2451,17 +2451,17 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         {
                             // Smoothing follows the length scale pattern, except that a
                             // non-fluorescence profile always gets default 3. The original default
-                            // is captured only while the method is ColorOverlay.
+                            // is captured only while the method is Variance.
                             singleFunctionParameterViewModel.Value = commonData.Edf_Smoothing;
                             if (!IsFluorescense)
                             {
-                                if ((smoothingSystemDefault == -1) && (commonData.Edf_Method == ExtendedFocusMethod.ColorOverlay))
+                                if ((smoothingSystemDefault == -1) && (commonData.Edf_Method == ExtendedFocusMethod.Variance))
                                 {
                                     smoothingSystemDefault = (int)singleFunctionParameterViewModel.Metadata.DefaultValue;
                                 }
                                 singleFunctionParameterViewModel.Metadata.DefaultValue = 3;
                             }
-                            else if ((smoothingSystemDefault != -1) && (commonData.Edf_Method == ExtendedFocusMethod.ColorOverlay))
+                            else if ((smoothingSystemDefault != -1) && (commonData.Edf_Method == ExtendedFocusMethod.Variance))
                             {
                                 singleFunctionParameterViewModel.Metadata.DefaultValue = smoothingSystemDefault;
                             }
@@ -2745,7 +2745,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             if (e.PropertyName.Equals("IsSmartSetupActive", StringComparison.Ordinal))
             {
-                ScanExperiments type = ScanExperiments.FocusVisitor;
+                ScanExperiments type = ScanExperiments.PreScan;
                 HardwareExperiment experiment = GetExperimentDataofCurrentStep(ref type);
                 // Setup has ended. The handler removes itself first, so it runs only once per
                 // StartSmartSetup.
@@ -2809,7 +2809,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                                 {
                                     case ScanExperiments.PreScan: configuredObjectivePosition = "1"; break;
                                     case ScanExperiments.FocusMap: configuredObjectivePosition = "3"; break;
-                                    case ScanExperiments.Scan: configuredObjectivePosition = "3"; break;
+                                    case ScanExperiments.ScanTL: configuredObjectivePosition = "3"; break;
                                     default: log.Error("ScanProfileWizard: TransactedExperimentVM_PropertyChanged wrong experiment type!"); break;
                                 }
                             }

@@ -264,7 +264,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                if (!this.UseTriggeredCamera)
                {
-                   TransactedExperimentViewModel.ActiveExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMapCoarse);
+                   TransactedExperimentViewModel.ActiveExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap);
 
                    this.Wizard.TransactedExperimentVM.AutofocusViewModel.SearchRangeType = Devices.SearchRangeType.Automatic;
                    this.Wizard.TransactedExperimentVM.AutofocusViewModel.ShowRangeTypeSelection = false;
@@ -328,7 +328,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 if (!this.UseTriggeredCamera)
                 {
-                    TransactedExperimentViewModel.ActiveExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMapCoarse);
+                    TransactedExperimentViewModel.ActiveExperiment = this.Wizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap);
 
                     this.Wizard.TransactedExperimentVM.AutofocusViewModel.SearchRangeType = Devices.SearchRangeType.Automatic;
                     this.wizscanProfileWizard.TransactedExperimentVM.AutofocusViewModel.ShowRangeTypeSelection = false;
@@ -483,7 +483,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // passed along but not read here.
                 int useCount = HardwareExperimentFactory.GetHardwareSettingUsageCount(this.CurrentExperiment,
                                                                                       this.CurrentExperiment.HardwareSettingsPool[hsIndex].Name,
-                                                                                      ref blocksUsingSetting);
+                                                                                      out blocksUsingSetting);
 
                 // Unused settings are removed unless named "HardwareBefore", which is kept even
                 // with no users; settings in use are trimmed in place by ShortenThisInstance.

@@ -264,7 +264,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
           // ActiveExperiment is static, so the switch applies to every user of
           // TransactedExperimentViewModel, not only this step.
-          TransactedExperimentViewModel.ActiveExperiment = this.wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMapCoarse);
+          TransactedExperimentViewModel.ActiveExperiment = this.wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap);
           this.wizscanProfileWizard.TransactedExperimentVM.AutofocusViewModel.SearchRangeType = SearchRangeType.OldSearchRange;
           this.wizscanProfileWizard.TransactedExperimentVM.AutofocusViewModel.ShowRangeTypeSelection = false;
         }

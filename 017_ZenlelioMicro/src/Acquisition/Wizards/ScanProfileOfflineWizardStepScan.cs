@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
       if (this.wizscanProfileWizard.IsFluorescense)
       {
         // enforce the front side of the ZStack to match the focus value obtained, e.g. by focusing in channel focus in the wizard step "Scan Type".
-        TransactedExperimentViewModel.ActiveExperiment = this.wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.ScanExperiment);
+        TransactedExperimentViewModel.ActiveExperiment = this.wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.ScanTL);
         // The scan experiment is made active first, so SetCenter acts while that experiment is
         // active.
         this.wizscanProfileWizard.TransactedExperimentVM.ZStackViewModel.SetCenter();
@@ -126,7 +126,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         this.wizscanProfileWizard.WorkScanProfile.MakeZStack = wizscanProfileWizard.TransactedExperimentVM.ZStackViewModel.IsActivated;
 
         // make sure that we are in high res scan mode
-        TransactedExperimentViewModel.ActiveExperiment = this.wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.ScanExperiment);
+        TransactedExperimentViewModel.ActiveExperiment = this.wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.ScanTL);
 
         // Remove unneeded Hardware settings from this Experiment and make shorten its HardwareSettingsPool
         HardwareSetting hwSettingBefore = this.wizscanProfileWizard.WorkScanProfile.ScanExperiment.HardwareSettingsPool.TryFindItemByName("HardwareBefore");

@@ -30,6 +30,7 @@ using CyriTix.ViewModels;
 
 using Zenlelio.Micro.ViewModels;
 using Zenlelio.Micro.UI.Configuration;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 
 #endregion
@@ -159,11 +160,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             SetNewDocument();
 
             // Because && binds tighter than ||, regions are restored in two cases: the profile
-            // uses a detection mode other than None or Manual and holds stored elements, or the
-            // slide has reached the after-prescan state.
-            if (Wizard.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.None && Wizard.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.Manual &&
+            // uses a detection mode other than Manually and holds stored elements, or the
+            // slide has been previewed (TissueDetectionModes holds no None mode: that test always held).
+            if (Wizard.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.Manually &&
                 Wizard.WorkElementCollection != null && Wizard.WorkElementCollection.Count > 0 ||
-                Wizard.SlideData != null && Wizard.SlideData.SlideProcessingState >= SlideProcessingState.AfterPrescan)
+                Wizard.SlideData != null && Wizard.SlideData.SlideProcessingState >= SlideState.Slide_Previewed)
             {
                 GraphicLayer annotationLayer = Wizard.PreviewImage.Metadata.Layers.EnsureLayer(AnnotationLayerUsage);
                 // Cleared first so that revisiting the step doesn't add the stored regions twice;
@@ -292,12 +293,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             viewModelVie.PropertyChanged -= image2dView_PropertyChanged;
             viewModelVie.PropertyChanged += image2dView_PropertyChanged;
 
-            // In histogram mode no border layer or rectangle is created, and the profile handler
-            // skips all border and marker syncing.
-            if (this.Wizard.TissueDetectionMode != TissueDetectionModes.Histogram)
+            // TissueDetectionModes holds no Histogram mode (another version's name): the border
+            // layer and rectangle are always created, and the profile handler always syncs them.
             {
                 borderLayer = this.Wizard.PreviewImage.Metadata.Layers.EnsureLayer(BorderLayerUsage, 0);
-                borderLayer.LayerFlags |= GraphicLayerFlags.IsMovable | GraphicLayerFlags.SupportsSubsetBounds |
+                borderLayer.LayerFlags |= GraphicLayerFlags.Move | GraphicLayerFlags.SupportsSubsetBounds |
                         GraphicLayerFlags.NoAutoAlpha;
 
                 // The previous rectangle is detached first so its later geometry changes can no
@@ -329,7 +329,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             // Once the view leaves pipette drawing, the profile's pipette mode is reset so no
             // pipette stays armed.
-            if (e.PropertyName == "OperationMode" && Wizard.GetImage2dView().OperationMode != ViewOperationModes.DrawPipette)
+            if (e.PropertyName == "OperationMode" && Wizard.GetImage2dView().OperationMode != ViewOperationModes.Pipette)
             {
                 Wizard.WorkScanProfile.CurrentPipetteMode = PipetteMode.None;
             }
@@ -384,8 +384,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
             }
 
-            // react directly (no timer)
-            if (Wizard.TissueDetectionMode != TissueDetectionModes.Histogram)
+            // react directly (no timer); no Histogram mode in TissueDetectionModes: always
             {
                 switch (e.PropertyName)
                 {
@@ -410,7 +409,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         break;
                 }
             }
-            if (Wizard.TissueDetectionMode != TissueDetectionModes.Histogram)
+            // (no Histogram mode in TissueDetectionModes: always)
             {
                 switch (e.PropertyName)
                 {

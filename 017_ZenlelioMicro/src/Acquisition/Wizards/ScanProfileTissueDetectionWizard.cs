@@ -294,9 +294,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             get
             {
-                // Relies on the enum order: every mode ordered before Grid counts as automatic
-                // detection, while Grid and anything after it do not.
-                return this.WorkScanProfile.TissueDetectionMode < TissueDetectionModes.Grid;
+                // Relies on the enum order: every mode ordered before Manually counts as automatic
+                // detection, while Manually and anything after it do not.
+                return this.WorkScanProfile.TissueDetectionMode < TissueDetectionModes.Manually;
             }
         }
 
@@ -351,8 +351,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             get
             {
                 // Marker recognition applies only when the method is QuickMarker and the mode is
-                // not Grid.
-                return (this.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.Grid) && (this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.MarkerRecognition);
+                // not Manually.
+                return (this.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.Manually) && (this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.MarkerRecognition);
             }
             set
             {
@@ -389,10 +389,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         public void TestTissueDetection()
         {
-            // Only the Quick and Extensive modes run a test; in any other mode the call does
+            // Only the Automatic and Interactive modes run a test; in any other mode the call does
             // nothing.
-            if (this.WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Quick ||
-                this.WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Extensive)
+            if (this.WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Automatic ||
+                this.WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Interactive)
             {
                 StartTissueDetection("Tissue detection running");
             }

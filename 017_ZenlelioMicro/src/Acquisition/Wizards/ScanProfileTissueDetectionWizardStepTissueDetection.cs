@@ -158,13 +158,13 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             this.SetNewDocument();
 
 			// Reset Graphics.
-			if(((this.Wizard.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.ByBorder) && (this.Wizard.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.ByRectangle)
-				&& (this.Wizard.WorkElementCollection != null) && (this.Wizard.WorkElementCollection.Count > 0)) || ((this.Wizard.SlideData != null) && ((int)this.Wizard.SlideData.SlideProcessingState >= (int)SlideProcessingState.Initialization)))
+			// TissueDetectionModes holds no ByBorder/ByRectangle mode (another version's names), so
+			// those two tests always held and are left out.
+			if(((this.Wizard.WorkElementCollection != null) && (this.Wizard.WorkElementCollection.Count > 0)) || ((this.Wizard.SlideData != null) && ((int)this.Wizard.SlideData.SlideProcessingState >= (int)SlideState.Slide_New)))
 			{
-				// The layer is refilled from the saved collection either when the mode is neither
-				// ByBorder nor ByRectangle and saved elements exist, or when the slide has reached
-				// at least the Initialization processing state; clearing first keeps re-entry from
-				// adding duplicates.
+				// The layer is refilled from the saved collection either when saved elements
+				// exist, or when the slide has reached at least the New state (initialised);
+				// clearing first keeps re-entry from adding duplicates.
 				var annotationLayer = this.Wizard.PreviewImage.Metadata.Layers.EnsureLayer(AnnotationLayerUsage);
 				annotationLayer.Elements.Clear();
 
@@ -318,12 +318,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             image2dView.PropertyChanged -= this.image2dView_PropertyChanged;
 			image2dView.PropertyChanged += this.image2dView_PropertyChanged;
 
-			if (Wizard.TissueDetectionMode != TissueDetectionModes.AfterZstack)
+			// TissueDetectionModes holds no AfterZstack mode (another version's name): the border
+			// rectangle is always built, and the handlers below always sync it.
 			{
-				// No border rectangle is built in AfterZstack mode, and the handlers below also
-				// skip border syncing in that mode.
 				this.borderLayer = this.Wizard.PreviewImage.Metadata.Layers.EnsureLayer(BorderLayerUsage, 0);
-				this.borderLayer.LayerFlags |= GraphicLayerFlags.Hidden | GraphicLayerFlags.Synchronized | GraphicLayerFlags.Deletable;
+				this.borderLayer.LayerFlags |= GraphicLayerFlags.Hidden | GraphicLayerFlags.Synchronized | GraphicLayerFlags.CanDelete;
 
 				// The previous rectangle is detached so its later geometry changes no longer write
 				// border settings.
@@ -370,7 +369,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			if (e.PropertyName == "OperationMode")
 			{
 				// Leaving region-measure mode ends any active pipette pick.
-				if (this.Wizard.GetImage2dView().OperationMode != ViewOperationModes.RegionMeasure)
+				if (this.Wizard.GetImage2dView().OperationMode != ViewOperationModes.Pipette)
 				{
 					this.Wizard.WorkScanProfile.CurrentPipetteMode = PipetteMode.None;
 				}
@@ -429,7 +428,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			}
 
 			// handle changes on border settings
-			if (this.Wizard.TissueDetectionMode != TissueDetectionModes.AfterZstack)
+			// (no AfterZstack mode in TissueDetectionModes: the border settings are always synced)
 			{
 				switch (e.PropertyName)
 				{

@@ -770,7 +770,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                                 foreach (Parameter p in this.CameraParameterCollection)
                                 {
-                                    p.Status = ParameterStatus.Synchron;
+                                    p.Status = ParameterStatus.Valid;
                                 }
 
                                 groupPrel.Add(this.CameraParameterCollection);
@@ -894,7 +894,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                                 foreach (Parameter p in this.CameraParameterCollection)
                                 {
-                                    p.Status = ParameterStatus.Synchron;
+                                    p.Status = ParameterStatus.Valid;
                                 }
 
                                 group.Add(this.CameraParameterCollection);
@@ -1430,12 +1430,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             return Localizer.Instance.GetString("ScanProfileWizard_TDMethodThreshold", "Threshold based");
                         }
 
-                    case TissueDetectionMethods.MarkerRecognized:
+                    case TissueDetectionMethods.MarkerRecognition:
                         {
                             return Localizer.Instance.GetString("ScanProfileWizard_TDMethodMarker", "Marker recognition");
                         }
 
-                    case TissueDetectionMethods.GridBased:
+                    case TissueDetectionMethods.GeneratedGrid:
                         {
                             return Localizer.Instance.GetString("ScanProfileWizard_TDMethodGrid", "Use Grid definition");
                         }
@@ -1455,9 +1455,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             get
             {
-                // Relies on enum order: every mode declared before ManuallyGridBased counts as
+                // Relies on enum order: every mode declared before Manually counts as
                 // automatic tissue detection.
-                return this.WorkScanProfile.TissueDetectionMode < TissueDetectionModes.ManuallyGridBased;
+                return this.WorkScanProfile.TissueDetectionMode < TissueDetectionModes.Manually;
             }
         }
 
@@ -1816,14 +1816,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             get
             {
                 // Manual grid mode reports false whatever method is stored.
-                return this.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.ManuallyGridBased && this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.MarkerRecognized;
+                return this.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.Manually && this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.MarkerRecognition;
             }
 
             set
             {
                 // Clearing the flag falls back to threshold-based detection. Setting it also turns
                 // off automatic high-level sample detection.
-                this.WorkScanProfile.TissueDetectionMethod = value ? TissueDetectionMethods.MarkerRecognized : TissueDetectionMethods.ThresholdBased;
+                this.WorkScanProfile.TissueDetectionMethod = value ? TissueDetectionMethods.MarkerRecognition : TissueDetectionMethods.ThresholdBased;
                 if (value)
                 {
                     this.WorkScanProfile.AutomaticHighLevelSample = false;
@@ -1843,14 +1843,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             get
             {
-                return this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.GridBased;
+                return this.WorkScanProfile.TissueDetectionMethod == TissueDetectionMethods.GeneratedGrid;
             }
 
             set
             {
                 // Clearing the flag sets threshold-based detection even if the method was marker
                 // recognition before.
-                this.WorkScanProfile.TissueDetectionMethod = value ? TissueDetectionMethods.GridBased : TissueDetectionMethods.ThresholdBased;
+                this.WorkScanProfile.TissueDetectionMethod = value ? TissueDetectionMethods.GeneratedGrid : TissueDetectionMethods.ThresholdBased;
 
                 this.OnPropertyChanged("IsManuallyGrid");
             }
@@ -2691,20 +2691,20 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             if (currentStep is ScanProfileWizardStepPreviewScan && this.IsFluorescense)
             {
-                this.ValidateExperimentData(ScanExperiments.Coarse);
-                this.ValidateObjectiveConfiguration(ScanExperiments.Coarse);
+                this.ValidateExperimentData(ScanExperiments.FocusMap);
+                this.ValidateObjectiveConfiguration(ScanExperiments.FocusMap);
             }
             else if (currentStep is ScanProfileWizardStepFocusMap)
             {
                 if (type == PolluxExperimentType.FocusMapCoarse)
                 {
-                    this.ValidateExperimentData(ScanExperiments.Coarse);
-                    this.ValidateObjectiveConfiguration(ScanExperiments.Coarse);
+                    this.ValidateExperimentData(ScanExperiments.FocusMap);
+                    this.ValidateObjectiveConfiguration(ScanExperiments.FocusMap);
                 }
                 else if (type == PolluxExperimentType.FocusMapFine)
                 {
-                    this.ValidateExperimentData(ScanExperiments.Fine);
-                    this.ValidateObjectiveConfiguration(ScanExperiments.Fine);
+                    this.ValidateExperimentData(ScanExperiments.FocusMapFine);
+                    this.ValidateObjectiveConfiguration(ScanExperiments.FocusMapFine);
                 }
             }
             else if (currentStep is ScanProfileWizardStepScan)
@@ -2802,9 +2802,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         public void TestTissueDetection()
         {
-            // Only the SingleClick and DragClick modes start a detection run here. Every other
+            // Only the Automatic and Interactive modes start a detection run here. Every other
             // mode does nothing.
-            if (this.WorkScanProfile.TissueDetectionMode == TissueDetectionModes.SingleClick || this.WorkScanProfile.TissueDetectionMode == TissueDetectionModes.DragClick)
+            if (this.WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Automatic || this.WorkScanProfile.TissueDetectionMode == TissueDetectionModes.Interactive)
             {
                 this.StartTissueDetection("Tissue detection running");
             }
@@ -2938,7 +2938,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // While a move is needed, AllConfigurationsSettled stays false until
                 // SlideScannerPositionSettled fires. The handler is removed before it is added, so
                 // repeated calls attach it only once.
-                if (pos != SlideScannerPositions.Label + (slide - 1))
+                if (pos != SlideScannerPositions.Slide1 + (slide - 1))
                 {
                     this.AllConfigurationsSettled = false;
                     ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= this.SlideScannerPositionSettled;
@@ -2960,7 +2960,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // Focus-map, scan and prescan preview steps need the slide under the objective,
                 // which InteractiveMoveToScan provides. Scan-type and tissue-detection steps match
                 // neither branch and change nothing.
-                if (pos != SlideScannerPositions.Preview + (slide - 1))
+                if (pos != SlideScannerPositions.LeftRow1 + (slide - 1))
                 {
                     this.AllConfigurationsSettled = false;
                     ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= this.SlideScannerPositionSettled;
@@ -3345,9 +3345,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         #region StoreCurrentStagePosition
         public void StoreCurrentStagePosition()
         {
-            // Only stored while the scanner position is at or past Preview in enum order.
+            // Only stored while the scanner position is at or past LeftRow1 (the scan positions) in enum order.
             // Otherwise the previous values stay.
-            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.Preview)
+            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.LeftRow1)
             {
                 this.storedStageX = this.StageViewModel.ActualPositionX;
                 this.storedStageY = this.StageViewModel.ActualPositionY;
@@ -3397,7 +3397,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // Drops ScanManager's tissue-detection list and refreshes it from its source.
             // OnWizardClosing calls this after resetting the modified flags.
             ScanManager.Instance.TissueDetectionSettings.Clear();
-            ScanManager.Instance.TissueDetectionSettings.Refresh();
+            ScanManager.Instance.TissueDetectionSettings.Refresh(FindFileModes.None);
         }
         #endregion
         #region ValidateExperimentData
@@ -3425,10 +3425,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         bool isFluo = false;
                         switch (type)
                         {
-                            case ScanExperiments.Coarse:
+                            case ScanExperiments.FocusMap:
                                 isFluo = this.IsFluorescense && !this.UseRACCoarse;
                                 break;
-                            case ScanExperiments.Fine:    
+                            case ScanExperiments.FocusMapFine:    
                                 isFluo = this.IsFluorescense && !this.UseRACFine;
                                 break;
                             case ScanExperiments.PreScan:
@@ -3537,26 +3537,26 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 if(this.IsFluorescense)
                 {
-                    experiment = this.WorkScanProfile.GetExperiment(ScanExperiments.Coarse);
-                    experimentType = ScanExperiments.Coarse;
+                    experiment = this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap);
+                    experimentType = ScanExperiments.FocusMap;
                 }
                 else
                 {
-                    experiment = this.WorkScanProfile.GetExperiment(ScanExperiments.PreviewScan);
-                    experimentType = ScanExperiments.PreviewScan;
+                    experiment = this.WorkScanProfile.GetExperiment(ScanExperiments.PreScan);
+                    experimentType = ScanExperiments.PreScan;
                 }
             }
             else if (currentStep is ScanProfileWizardStepFocusMap)
             {
                 if (this.FocusMapType == PolluxExperimentType.FocusMapCoarse)
                 {
-                    experiment = this.WorkScanProfile.GetExperiment(ScanExperiments.Coarse);
-                    experimentType = ScanExperiments.Coarse;
+                    experiment = this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap);
+                    experimentType = ScanExperiments.FocusMap;
                 }
                 else if (this.FocusMapType == PolluxExperimentType.FocusMapFine)
                 {
-                    experiment = this.WorkScanProfile.GetExperiment(ScanExperiments.Fine);
-                    experimentType = ScanExperiments.Fine;
+                    experiment = this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMapFine);
+                    experimentType = ScanExperiments.FocusMapFine;
                 }
             }
             else if (currentStep is ScanProfileWizardStepScan)
@@ -3579,7 +3579,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 switch (type)
                 {
-                    case ScanExperiments.Coarse:
+                    case ScanExperiments.FocusMap:
                         if (this.UseRACCoarse)
                         {
                             return;
@@ -3588,7 +3588,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         this.configuredObjectivePosition = "1";
                         break;
 
-                    case ScanExperiments.Fine:
+                    case ScanExperiments.FocusMapFine:
                         if (this.UseRACFine)
                         {
                             return;
@@ -3673,7 +3673,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 if (profile != null)
                 {
                     this.WorkScanProfile = profile.Clone() as ScanProfile;
-                    if (this.WorkScanProfile.ScanProfileCommonData.TissueDetectionMode == TissueDetectionModes.ManuallyGridBased && this.WorkScanProfile.ScanProfileCommonData.WorkElementCollection != null && this.WorkScanProfile.ScanProfileCommonData.WorkElementCollection.Count > 0)
+                    if (this.WorkScanProfile.ScanProfileCommonData.TissueDetectionMode == TissueDetectionModes.Manually && this.WorkScanProfile.ScanProfileCommonData.WorkElementCollection != null && this.WorkScanProfile.ScanProfileCommonData.WorkElementCollection.Count > 0)
                     {
                         this.WorkElementCollection = new GraphicElementCollection();
                         foreach (GraphicElement element in this.WorkScanProfile.ScanProfileCommonData.WorkElementCollection)
@@ -3690,11 +3690,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // position leaves currentSlide null and the type SlotEmpty.
                 switch (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition)
                 {
-                    case SlideScannerPositions.Label11:
-                    case SlideScannerPositions.Label12:
-                    case SlideScannerPositions.Label13:
-                    case SlideScannerPositions.Label14:
-                        this.currentSlide = ScanManager.Instance.GetSlideItem(ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTray, (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition - (int)SlideScannerPositions.Label + 1);
+                    case SlideScannerPositions.Slide1:
+                    case SlideScannerPositions.Slide2:
+                    case SlideScannerPositions.Slide3:
+                    case SlideScannerPositions.Slide4:
+                        this.currentSlide = ScanManager.Instance.GetSlideItem(ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTray, (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition - (int)SlideScannerPositions.Slide1 + 1);
                         if (this.currentSlide != null)
                         {
                             // A 75x50 frame is recorded as 25x45. An unknown frame type becomes
@@ -3719,11 +3719,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                         break;
 
-                    case SlideScannerPositions.Preview11:
-                    case SlideScannerPositions.Preview12:
-                    case SlideScannerPositions.Preview13:
-                    case SlideScannerPositions.Preview14:
-                        this.currentSlide = ScanManager.Instance.GetSlideItem(ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTray, (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition - (int)SlideScannerPositions.Preview + 1);
+                    case SlideScannerPositions.LeftRow1:
+                    case SlideScannerPositions.CenterRow1:
+                    case SlideScannerPositions.RightRow1:
+                    case SlideScannerPositions.Palette1:
+                        this.currentSlide = ScanManager.Instance.GetSlideItem(ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTray, (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition - (int)SlideScannerPositions.LeftRow1 + 1);
                         if (this.currentSlide != null)
                         {
                             if (this.currentSlide.SlideOnFrameType == SlideScannerTrayTypes.Slide25x45mm || this.currentSlide.SlideOnFrameType == SlideScannerTrayTypes.Slide75x50mm)
@@ -3753,8 +3753,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 if (this.currentSlide != null)
                 {
-                    // A slide that is at least Recognized is expected to have a preview image.
-                    this.IsPreviewImageAvailable = this.currentSlide.SlideProcessingState >= SlideState.Recognized;
+                    // A slide that is at least Slide_Previewed is expected to have a preview image.
+                    this.IsPreviewImageAvailable = this.currentSlide.SlideProcessingState >= SlideState.Slide_Previewed;
                 }
             }
             else
@@ -3822,7 +3822,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // A slide that is already recognized opens directly in the tissue-detection step with
             // its preview marked available. Otherwise the wizard starts at the scan-type step.
-            if (this.SlideData != null && this.SlideData.SlideProcessingState >= SlideState.Recognized)
+            if (this.SlideData != null && this.SlideData.SlideProcessingState >= SlideState.Slide_Previewed)
             {
                 result.InitialWizardStep = this.scanProfileStepTissueDetection;
                 this.IsPreviewImageAvailable = true;
@@ -3877,9 +3877,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                     this.SlideData.Reset();
                 }
-                else if (this.SlideData.SlideProcessingState == SlideState.Recognized)
+                else if (this.SlideData.SlideProcessingState == SlideState.Slide_Previewed)
                 {
-                    this.SlideData.SlideProcessingState = SlideState.TissueDetectionPending;
+                    this.SlideData.SlideProcessingState = SlideState.Slide_Preview_InWork;
                 }
 
                 // The slide's graphics are replaced by clones of the work elements drawn with
@@ -3905,13 +3905,13 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
 
                 this.SlideData.PreviewGraphicLayerCollection = this.SlideData.PreviewGraphicLayerCollection;
-                // When elements exist, a prescan-preview profile whose slide state lies strictly
-                // between Recognized and TissueDetectionProcessing has its old detection data and
+                // When elements exist, a prescan-preview profile whose slide state lies from
+                // Slide_Preview_InWork up to, not including, Slide_Scan_InWork has its old detection data and
                 // tile regions cleared. Otherwise detection data are recomputed from the preview
                 // ROI.
                 if (this.SlideData.WorkElementCollection.Count > 0)
                 {
-                    if (this.SlideData.AdaptedProfile2Use.MakePrescanPreview && this.SlideData.SlideProcessingState > SlideState.Recognized && this.SlideData.SlideProcessingState < SlideState.TissueDetectionProcessing)
+                    if (this.SlideData.AdaptedProfile2Use.MakePrescanPreview && this.SlideData.SlideProcessingState >= SlideState.Slide_Preview_InWork && this.SlideData.SlideProcessingState < SlideState.Slide_Scan_InWork)
                     {
                         // remove old tissue detection data
                         this.SlideData.ProcessSlideTissueDetectionData(null);
@@ -4231,9 +4231,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             // The profile's four experiments are added to the shared list. UnInitializeViewModels
             // removes the same four.
-            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.PreviewScan));
-            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.Coarse));
-            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.Fine));
+            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
+            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap));
+            TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMapFine));
             TransactedExperimentViewModel.Experiments.Add(this.WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
         }
         #endregion
@@ -4243,9 +4243,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // The four profile experiments and every template experiment from
             // GeneratedHardwareExperiments are removed. Then the transacted view model is closed
             // and the focus-map view model cleaned up.
-            TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.PreviewScan));
-            TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.Coarse));
-            TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.Fine));
+            TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
+            TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap));
+            TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.FocusMapFine));
             TransactedExperimentViewModel.Experiments.Remove(this.WorkScanProfile.GetExperiment(ScanExperiments.PreScan));
 
             foreach (HardwareExperiment experiment in this.GeneratedHardwareExperiments)
@@ -4317,17 +4317,17 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         private void SlideScannerPositionSettled(object sender, EventArgs e)
         {
-            // At any position at or past Preview, the handler detaches and the stage returns to
+            // At any scan position (LeftRow1 or past), the handler detaches and the stage returns to
             // its last known position. Settling then waits for the stage.
-            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.Preview)
+            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.LeftRow1)
             {
                 ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= this.SlideScannerPositionSettled;
                 this.RestoreLastKnownStagePosition();
             }
 
-            // At positions Label1 to Label4, the handler detaches and the state is marked settled.
+            // At the preview positions Slide1 to Slide4, the handler detaches and the state is marked settled.
             // Any other position keeps the handler attached for the next settle event.
-            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition <= SlideScannerPositions.Label4 && ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.Label1)
+            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition <= SlideScannerPositions.Slide4 && ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.Slide1)
             {
                 ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= this.SlideScannerPositionSettled;
                 if (log.IsDebugEnabled)
@@ -4463,11 +4463,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         private void RestoreLastKnownStagePosition()
         {
-            // At or past Preview, the wizard waits for the stage to settle and moves to the stored
+            // At a scan position (LeftRow1 or past), the wizard waits for the stage to settle and moves to the stored
             // position. With nothing stored it moves to the preview ROI centre; the ROI size is
             // passed as navigation size, so the scale is 1 and the point maps to (ROI.X + W/2,
             // ROI.Y + H/2). Elsewhere the state is settled at once.
-            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.Preview)
+            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.LeftRow1)
             {
                 this.StageViewModel.Device.ActualPositionSettled -= this.Stage_ActualPositionSettled;
                 this.StageViewModel.Device.ActualPositionSettled += this.Stage_ActualPositionSettled;
@@ -4534,7 +4534,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             #endregion
 
             #region try to initialize cameras
-            ComponentId selCamPreview = this.WorkScanProfile.GetSelectedCamera(ScanExperiments.PreviewScan);
+            ComponentId selCamPreview = this.WorkScanProfile.GetSelectedCamera(ScanExperiments.PreScan);
             ComponentId selCamScan = this.WorkScanProfile.GetSelectedCamera(ScanExperiments.PreScan);
             bool previewCamFound = false;
             bool scanCamFound = false;
@@ -4738,16 +4738,16 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     {
                         if (string.Compare(pvm.Name, "FusionMethod") == 0)
                         {
-                            // The fusion method's default becomes TDE for non-fluorescence
-                            // profiles and Forward for fluorescence ones.
+                            // The fusion method's default becomes Variance for non-fluorescence
+                            // profiles and StackAlignment for fluorescence ones.
                             pvm.Value = profileData.Edf_Method;
                             if (!profileData.IsFluorescense)
                             {
-                                pvm.Metadata.DefaultValue = ExtendedFocusMethod.TDE;
+                                pvm.Metadata.DefaultValue = ExtendedFocusMethod.Variance;
                             }
                             else
                             {
-                                pvm.Metadata.DefaultValue = ExtendedFocusMethod.Forward;
+                                pvm.Metadata.DefaultValue = ExtendedFocusMethod.StackAlignment;
                             }
                         }
                         else if (string.Compare(pvm.Name, "Method") == 0)
@@ -4761,11 +4761,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         else if (string.Compare(pvm.Name, "EDFLengthScale") == 0)
                         {
                             pvm.Value = profileData.Edf_LengthScale;
-                            // For non-fluorescence TDE the length-scale default becomes 3, and the
+                            // For non-fluorescence Variance the length-scale default becomes 3, and the
                             // original default is recorded the first time.
-                            if (!this.IsFluorescense && profileData.Edf_Method == ExtendedFocusMethod.TDE)
+                            if (!this.IsFluorescense && profileData.Edf_Method == ExtendedFocusMethod.Variance)
                             {
-                                if (this.lengthscaleSystemDefault == -1 && profileData.Edf_Method == ExtendedFocusMethod.TDE)
+                                if (this.lengthscaleSystemDefault == -1 && profileData.Edf_Method == ExtendedFocusMethod.Variance)
                                 {
                                     this.lengthscaleSystemDefault = (int)pvm.Metadata.DefaultValue;
                                 }
@@ -4775,7 +4775,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             else
                             {
                                 // restore default for fluorescence mode
-                                if (this.lengthscaleSystemDefault == -1 && profileData.Edf_Method == ExtendedFocusMethod.TDE)
+                                if (this.lengthscaleSystemDefault == -1 && profileData.Edf_Method == ExtendedFocusMethod.Variance)
                                 {
                                     pvm.Metadata.DefaultValue = this.lengthscaleSystemDefault;
                                 }
@@ -4786,10 +4786,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             pvm.Value = profileData.Edf_Smoothing;
                             // The smoothing default becomes 3 for any non-fluorescence method, and
                             // the original default is recorded the first time only when the method
-                            // is TDE.
+                            // is Variance.
                             if (!this.IsFluorescense)
                             {
-                                if (this.smoothingSystemDefault == -1 && profileData.Edf_Method == ExtendedFocusMethod.TDE)
+                                if (this.smoothingSystemDefault == -1 && profileData.Edf_Method == ExtendedFocusMethod.Variance)
                                 {
                                     this.smoothingSystemDefault = (int)pvm.Metadata.DefaultValue;
                                 }
@@ -4799,7 +4799,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             else
                             {
                                 // restore default for fluorescence mode
-                                if (this.smoothingSystemDefault == -1 && profileData.Edf_Method == ExtendedFocusMethod.TDE)
+                                if (this.smoothingSystemDefault == -1 && profileData.Edf_Method == ExtendedFocusMethod.Variance)
                                 {
                                     pvm.Metadata.DefaultValue = this.smoothingSystemDefault;
                                 }
@@ -4907,7 +4907,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // Templates come from the common-templates folder's profile subfolder. A missing file
             // or a load error leaves the profile's experiment unchanged; errors are only logged.
-            string expFileFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonTemplates), ScanProfileCollection.TemplateSubFolder);
+            string expFileFolder = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ProgramTemplates), ScanProfileCollection.TemplateSubFolder);
             if (coarseFocusMap)
             {
                 if (this.UseRACCoarse)
@@ -5066,7 +5066,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         }
         #endregion
         #region private DisposeDeviceViewModel
-        private static void DisposeDeviceViewModel(ExtendedViewModelBase deviceViewModel)
+        private static void DisposeDeviceViewModel(object deviceViewModel)
         {
             // Only view models that implement IDisposable are disposed. Null and non-disposable
             // ones are ignored.
@@ -5143,10 +5143,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         private void Stage_ActualPositionSettled(object sender, EventArgs e)
         {
-            // Acts only while the scanner is between Preview and Scan4. It then detaches, runs
+            // Acts only while the scanner is between LeftRow1 and Palette1 (the scan positions). It then detaches, runs
             // focusing if the focus map is ready, marks the state settled and refreshes
             // SampleOnStativ.
-            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.Preview && ScanManager.Instance.SlideScanner.ActualSlideScannerPosition <= SlideScannerPositions.Scan4)
+            if (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition >= SlideScannerPositions.LeftRow1 && ScanManager.Instance.SlideScanner.ActualSlideScannerPosition <= SlideScannerPositions.Palette1)
             {
                 this.StageViewModel.Device.ActualPositionSettled -= this.Stage_ActualPositionSettled;
                 if (this.FocusMapViewModel.AllConfigurationsSettled)
@@ -5172,7 +5172,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // keeps the previous position.
             if (e.PropertyName.Equals("IsSmartSetupActive", System.StringComparison.Ordinal))
             {
-                ScanExperiments expType = ScanExperiments.PreviewScan;
+                ScanExperiments expType = ScanExperiments.PreScan;
                 HardwareExperiment experiment = this.GetExperimentDataofCurrentStep(ref expType);
 
                 if (!this.TransactedExperimentVM.IsSmartSetupActive)
@@ -5255,11 +5255,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             {
                                 switch (expType)
                                 {
-                                    case ScanExperiments.Coarse:
+                                    case ScanExperiments.FocusMap:
                                         this.configuredObjectivePosition = "1";
                                         break;
 
-                                    case ScanExperiments.Fine:
+                                    case ScanExperiments.FocusMapFine:
                                         this.configuredObjectivePosition = "3";
                                         break;
 

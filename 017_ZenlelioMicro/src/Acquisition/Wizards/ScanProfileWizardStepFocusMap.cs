@@ -23,6 +23,7 @@ using Zenlelio.Micro.Graphics;
 using Zenlelio.Micro.Acquisition.ViewModels;
 using Zenlelio.Micro.Controls;
 using Zenlelio.Micro.UI.Configuration;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {
@@ -401,7 +402,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         // range selection and ROI controls.
         if (!UseTriggeredCamera)
         {
-          TransactedExperimentViewModel.ActiveExperiment = Wizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMapCoarse);
+          TransactedExperimentViewModel.ActiveExperiment = Wizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap);
 
           Wizard.TransactedExperimentVM.AutofocusViewModel.SearchRangeType = SearchRangeType.ShortRange;
           Wizard.TransactedExperimentVM.AutofocusViewModel.ShowRangeTypeSelection = false;

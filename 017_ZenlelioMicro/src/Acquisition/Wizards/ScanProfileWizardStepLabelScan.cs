@@ -28,6 +28,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using Zenlelio.Micro.Processing;
     using Zenlelio.Micro.Utilities;
     using Zenlelio.Micro.ViewModels;
+    using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
     public class ScanProfileWizardStepLabelScan : WizardStepBase
     {
@@ -162,7 +163,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // to the whole prescan live region.
             this.SetupHardware();
             var imageDocument = this.wizscanProfileWizard.CameraPreview.LiveImageDocument;
-            this.annotationLayer = imageDocument.Metadata.Layers.EnsureLayer(GraphicLayerCategory.Annotation.ToString());
+            this.annotationLayer = imageDocument.Metadata.Layers.EnsureLayer(GraphicLayerUsage.Annotation.ToString());
             // The annotation layer is detached and kept on top, so the label rectangle stays above
             // the image and other graphics.
             this.annotationLayer.LayerFlags = this.annotationLayer.LayerFlags | (GraphicLayerFlags.IsDetached | GraphicLayerFlags.KeepAtTop);
@@ -358,8 +359,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // result outdated, so the wizard is asked once to reset to a new scan.
                 if (!this.resetDone && (this.Wizard.SlideData != null))
                 {
-                    if (this.Wizard.SlideData.SlideProcessingState == SlideState.ImageAcquisitionSucceeded ||
-                        this.Wizard.SlideData.SlideProcessingState == SlideState.ImageAcquisitionPartially)
+                    if (this.Wizard.SlideData.SlideProcessingState == SlideState.Slide_Finished ||
+                        this.Wizard.SlideData.SlideProcessingState == SlideState.Slide_Scan_InWork)
                     {
                         this.Wizard.ResetToNewNeccessary = true;
                         this.resetDone = true;

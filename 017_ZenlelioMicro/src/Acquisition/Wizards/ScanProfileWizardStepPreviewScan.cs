@@ -37,6 +37,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     using System.Windows.Media;
     using Zenlelio.Micro.LM;
     using Zenlelio.Micro.UI.Configuration;
+    using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 
     /// <summary>
@@ -580,7 +581,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 ImageDocument cameraImageDoc = Wizard.CameraPreview.LiveImageDocument;
                 // The annotation layer is marked as printed and exported.
                 annotationLayer = cameraImageDoc.Metadata.Layers.EnsureLayer("Annotation");
-                annotationLayer.LayerFlags |= GraphicLayerFlags.IsPrinted | GraphicLayerFlags.IsExported;
+                annotationLayer.LayerFlags |= GraphicLayerFlags.Printing | GraphicLayerFlags.IsExported;
 
                 // Crosshairs on the "Preview" layer are hidden so that only the ROI rectangle is
                 // shown.
@@ -755,8 +756,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // if slide was (partially) processed, the processing results have to be reset
                 if (!resetDone && Wizard.SlideData != null)
                 {
-                    if (Wizard.SlideData.SlideProcessingState == SlideState.Processing ||
-                            Wizard.SlideData.SlideProcessingState == SlideState.Partial)
+                    if (Wizard.SlideData.SlideProcessingState == SlideState.Slide_Scan_InWork ||
+                            Wizard.SlideData.SlideProcessingState == SlideState.Slide_Finished)
                     {
                         Wizard.ResetToNewNeccessary = true;
                         resetDone = true;
@@ -830,7 +831,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 if (channelSetup != null && cameraImageDoc.Metadata.DisplaySetting.Channels.Count > 0)
                 {
                     ChannelSetting channelDisplay = cameraImageDoc.Metadata.DisplaySetting.Channels[0];
-                    channelDisplay.ColorMode = ChannelColorModes.Mono;
+                    channelDisplay.ColorMode = ChannelColorModes.Monochrome;
 
                     Wizard.StoreDisplaySettings(channelSetup, cameraImageDoc.Metadata.DisplaySetting.Channels[0]);
                 }
@@ -867,7 +868,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     if (channelSetupRAC != null && cameraImageDoc.Metadata.DisplaySetting.Channels.Count > 0)
                     {
                         ChannelSetting channelDisplay = cameraImageDoc.Metadata.DisplaySetting.Channels[0];
-                        channelDisplay.ColorMode = ChannelColorModes.Mono;
+                        channelDisplay.ColorMode = ChannelColorModes.Monochrome;
 
                         Wizard.StoreDisplaySettings(channelSetupRAC, cameraImageDoc.Metadata.DisplaySetting.Channels[0]);
                     }
@@ -938,7 +939,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     // visited.
                     for (int i=Wizard.WorkScanProfile.FocusMapExperiment.HardwareSettingsPool.Count-1; i>=0; i--)
                     {
-                        int usageCount = HardwareExperimentFactory.GetHardwareSettingUsageCount(Wizard.WorkScanProfile.FocusMapExperiment, Wizard.WorkScanProfile.FocusMapExperiment.HardwareSettingsPool[i].Name, ref namesCSV);
+                        int usageCount = HardwareExperimentFactory.GetHardwareSettingUsageCount(Wizard.WorkScanProfile.FocusMapExperiment, Wizard.WorkScanProfile.FocusMapExperiment.HardwareSettingsPool[i].Name, out namesCSV);
                         if (usageCount == 0)
                         {
                             // Unused settings are removed, except "HardwareBefore", which is

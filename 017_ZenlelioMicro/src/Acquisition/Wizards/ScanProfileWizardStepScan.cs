@@ -27,6 +27,7 @@ using CyriTix.ViewModels;
 
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.UI.Configuration;
+using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 namespace Zenlelio.Micro.Acquisition.Wizards
 {
@@ -218,7 +219,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             if (wizscanProfileWizard.IsFluorescense)
             {
                 // Set Experiment in transacted experiment view for FocusMap live image
-                ExperimentBase experiment = wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.FluorescenceFocus);
+                HardwareExperiment experiment = wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap);
                 // The fluorescence focus experiment becomes the shared active experiment.
                 // ConfigureImageViewControl later derives its snap experiment from this one.
                 TransactedExperimentViewModel.ActiveExperiment = experiment;
@@ -642,7 +643,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal void SetupAutoFocusParameter()
         {
             // Write current values to wizard
-            var experiment = wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.Focus);
+            var experiment = wizscanProfileWizard.WorkScanProfile.GetExperiment(ScanExperiments.FocusMap);
             var focusBlock = experiment.ExperimentBlocks[0] as AcquisitionBlock;
             if (focusBlock != null)
             {

@@ -28,6 +28,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 	using CyriTix.View;
 	using CyriTix.ViewModels;
 	using Zenlelio.Micro.ViewModels;
+	using DocumentContainer = Zenlelio.Micro.Application.DocumentContainer;
 
 	///	<summary>
 	///		Scan Profile Wizard Step: Tissue Detection step.
@@ -147,10 +148,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			// Earlier regions are restored when the mode is not one of the two automatic modes and
 			// saved elements exist, or when the slide has reached at least the Preview processing
 			// state.
-			if ((((this.Wizard.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.AutomaticQuad)
-				&& (this.Wizard.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.AutomaticAllSample))
+			if ((((this.Wizard.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.Automatic)
+				&& (this.Wizard.WorkScanProfile.TissueDetectionMode != TissueDetectionModes.Interactive))
 				&& (this.Wizard.WorkElementCollection != null) && (this.Wizard.WorkElementCollection.Count > 0))
-				|| ((this.Wizard.SlideData != null) && (this.Wizard.SlideData.SlideProcessingState >= ImageProcessingState.Preview)))
+				|| ((this.Wizard.SlideData != null) && (this.Wizard.SlideData.SlideProcessingState >= SlideState.Slide_Preview_InWork)))
 			{
 				GraphicLayer l = this.Wizard.PreviewImage.Metadata.Layers.EnsureLayer(AnnotationLayerUsage);
 				// The layer is cleared first so that entering the step again does not add the same
@@ -170,7 +171,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
 			// The pipette always starts off; image2dView_PropertyChanged also turns it off
 			// whenever the view leaves pipette mode.
-			this.Wizard.WorkScanProfile.CurrentPipetteMode = PipetteMode.Off;
+			this.Wizard.WorkScanProfile.CurrentPipetteMode = PipetteMode.None;
 
 			this.Wizard.WorkScanProfile.PropertyChanged -= TissueDetectionSettings_PropertyChanged;
 			this.Wizard.WorkScanProfile.PropertyChanged += TissueDetectionSettings_PropertyChanged;
@@ -273,10 +274,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			image2DViewModel.PropertyChanged -= this.image2dView_PropertyChanged;
 			image2DViewModel.PropertyChanged += this.image2dView_PropertyChanged;
 			// Signals a content-type change on the preview so the views pick up the new document.
-			this.Wizard.PreviewImage.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.ContentTypeChanged));
+			this.Wizard.PreviewImage.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.DataReplaced));
 
 			//// Next code snipped needed for scaling and inspection manipulation
-			if (this.Wizard.TissueDetectionMode != TissueDetectionModes.Manual)
+			if (this.Wizard.TissueDetectionMode != TissueDetectionModes.Manually)
 			{
 				// The border layer is placed at index 0, and its flags make it the default scaling
 				// layer and show it in the inspection thumbnail.
@@ -338,7 +339,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				var image2DViewModel = this.Wizard.GetImage2dView();
 				if (image2DViewModel.OperationMode != ViewOperationModes.Pipette)
 				{
-					this.Wizard.WorkScanProfile.CurrentPipetteMode = PipetteMode.Off;
+					this.Wizard.WorkScanProfile.CurrentPipetteMode = PipetteMode.None;
 				}
 			}
 		}
@@ -390,7 +391,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			// Outside manual mode the borders are mirrored into the rectangle and the grey limits
 			// into the histogram markers; graphicBorder exists here because SetNewDocument creates
 			// it in every mode except Manual.
-			if (this.Wizard.TissueDetectionMode != TissueDetectionModes.Manual)
+			if (this.Wizard.TissueDetectionMode != TissueDetectionModes.Manually)
 			{
 				switch (e.PropertyName)
 				{

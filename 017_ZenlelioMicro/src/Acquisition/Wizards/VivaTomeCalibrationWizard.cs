@@ -802,8 +802,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             openFileDialog.Title = "Open Image";
             openFileDialog.Multiselect = false;
             CommonFileDialogFilterCollection filterCollection = new CommonFileDialogFilterCollection();
-            FileTypeInfoPool.AddGroupedCommonFileFilters(filterCollection, FileTypeUsage.Importer);
-            FileTypeInfoPool.AddCommonFileFilters(filterCollection, FileTypeUsage.Importer);
+            FileTypeInfoPool.AddGroupedCommonFileFilters(filterCollection, FileTypeUsage.Load);
+            FileTypeInfoPool.AddCommonFileFilters(filterCollection, FileTypeUsage.Load);
             // FilterIndex is one-based, so 1 preselects the first entry added to the collection
             // rather than the trailing All files entry.
             const int filterIndex = 1;
@@ -1005,8 +1005,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // Both fixed layers are ensured on every new container, since each rebuild creates a
             // fresh view.
-            this.Image2dView.Overlay.FixedLayers.EnsureLayer(GraphicLayerUsage.RegionOfInterest);
-            this.Image2dView.Overlay.FixedLayers.EnsureLayer(GraphicLayerUsage.UserInteraction);
+            this.Image2dView.Overlay.FixedLayers.EnsureLayer(GraphicLayerUsage.RegionsOfInterest);
+            this.Image2dView.Overlay.FixedLayers.EnsureLayer(GraphicLayerUsage.Interaction);
 
             // Make sure the options control of the image view is bound to this wizard.
             // (The options control will be displayed by the main control).
@@ -1024,12 +1024,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // The custom rasters must be displayed the user interaction and over all other layers.
             GraphicLayer userLayer = this.Image2dView.Overlay.Layers.EnsureLayer(GraphicLayerUsage.User3);
-            userLayer.LayerFlags |= GraphicLayerFlags.ResetOnUpdate;   // clean old images upon update, i.e. new drawing session
+            userLayer.LayerFlags |= GraphicLayerFlags.Volatile;       // clean old images upon update, i.e. new drawing session
             userLayer.Active = false;                                  // not interactive
             userLayer.Visibility = Visibility.Hidden;                  // hidden
 
             // Create a layer above the range indicator to write the color bar (in pseudo-colored images) overlay over all.
-            GraphicLayer rangeIndecatorOverlay = this.Image2dView.Overlay.Layers.EnsureLayer(GraphicLayerUsage.Other);
+            GraphicLayer rangeIndecatorOverlay = this.Image2dView.Overlay.Layers.EnsureLayer(GraphicLayerUsage.Misc);
             rangeIndecatorOverlay.Visibility = Visibility.Hidden;     // hidden
 
             return true;

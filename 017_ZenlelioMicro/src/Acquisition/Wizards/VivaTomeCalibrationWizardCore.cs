@@ -666,7 +666,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 // WaitOne(0) only tests the started handle without blocking; a signalled handle
                 // means the function is running.
-                if (this.CalibrationFunction.GetIsStartedHandle().WaitOne(0))
+                if (((IGetJobHandles)this.CalibrationFunction).GetIsStartedHandle().WaitOne(0))
                 {
                     return;
                 }
@@ -674,7 +674,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             if (this.snapFunction != null)
             {
-                if (this.snapFunction.GetIsStartedHandle().WaitOne(0))
+                if (((IGetJobHandles)this.snapFunction).GetIsStartedHandle().WaitOne(0))
                 {
                     return;
                 }
@@ -838,7 +838,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // The completion handler waits on the same lock. If the run finishes between
                 // subscribing and this test, the flag is cleared here and the handler, once it
                 // gets the lock, only unsubscribes, so the calculation never starts twice.
-                if (!this.CalibrationFunction.GetIsStartedHandle().WaitOne(0))
+                if (!((IGetJobHandles)this.CalibrationFunction).GetIsStartedHandle().WaitOne(0))
                 {
                     // Since the event handler will only be called on state changes (started to completed),
                     // the handler should not be called when the function is already completed.

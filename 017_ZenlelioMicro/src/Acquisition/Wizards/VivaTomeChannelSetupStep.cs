@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             // Each link is read with an as-cast, so a wrong type is handled the same way as a
             // missing item: the method returns early and leaves the list empty.
-            HardwareExperiment hardwareExperiment = DocumentManager.Instance.Categories[DocumentCategories.Experiments].CurrentItem as HardwareExperiment;
+            HardwareExperiment hardwareExperiment = ApplicationDocumentManager.Instance.Categories[DocumentCategories.Experiments].CurrentItem as HardwareExperiment;
             if (hardwareExperiment == null)
             {
                 return;

@@ -12,6 +12,7 @@ namespace Zenlelio.Micro.Cameras.Primitives
     public class DualCameraCalibration : CameraCalibrationBase
     {
         private Matrix registration = Matrix.Identity;
+        private Zenlelio.Micro.Processing.TransformableItemsCollection transformableItemsCollection;
 
         /// <summary>
         /// A calibration of the given camera (component id), depending on its frame, binning and orientation.
@@ -33,6 +34,25 @@ namespace Zenlelio.Micro.Cameras.Primitives
         {
             get { return this.registration; }
             set { this.registration = value; }
+        }
+
+        /// <summary>
+        /// The registration as the dual camera wizard measured it (the slave camera's view of its first subset);
+        /// setting it sets <see cref="Registration"/> from that view's matrix (the 2D part of its affine matrix).
+        /// </summary>
+        public Zenlelio.Micro.Processing.TransformableItemsCollection TransformableItemsCollection
+        {
+            get { return this.transformableItemsCollection; }
+            set
+            {
+                this.transformableItemsCollection = value;
+                if (value != null && value.Count > 0 && value[0].Count > 0)
+                {
+                    Zenlelio.Micro.Processing.Numerics.Matrix m = value[0][0].Matrix;
+                    int offset = m.Width - 1;
+                    this.registration = new Matrix(m[0, 0], m[1, 0], m[0, 1], m[1, 1], m[0, offset], m[1, offset]);
+                }
+            }
         }
 
         /// <summary>

@@ -19,5 +19,7 @@ namespace Zenlelio.Micro.Data
 		Date,
 		// Missing in this version (the TIRF calibration chart asks for it); consumers act through their default branches
 		Equidistant = 3,
+		// Missing in this version (the ApoTome calibration chart asks for it); consumers act through their default branches
+		ContinuousNumeric = 4,
 	}
 }

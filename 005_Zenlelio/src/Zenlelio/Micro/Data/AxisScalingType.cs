@@ -23,5 +23,7 @@ namespace Zenlelio.Micro.Data
 		AutoScale = 5,
 		// Missing in this version (the TIRF calibration chart asks for it); consumers act through their default branches
 		StepAligned = 6,
+		// Missing in this version (the ApoTome calibration chart asks for it); consumers act through their default branches
+		Factor10 = 7,
 	}
 }

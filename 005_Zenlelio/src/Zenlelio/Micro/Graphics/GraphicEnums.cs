@@ -259,6 +259,21 @@ namespace Zenlelio.Micro.Graphics
         ListEditable = 1L << 51,
         ForbidSelectPixelContent = 1L << 52,
         ForbidAccessInPropertyView = 1L << 53,
+        // Names that the slide scanner's scan-profile wizards (017, another version) use
+        Hidden = 1L << 54,
+        Synchronized = 1L << 55,
+        IsDetached = 1L << 56,
+        KeepAtTop = 1L << 57,
+        IsExported = 1L << 58,
+        HideShapesWithSelectionRectangle = 1L << 59,
+        IsDefaultScalingLayer = 1L << 60,
+        IsVisibleAtInspectImageControllerThumbnail = 1L << 61,
+        SupportsSubsetBounds = 1L << 62,
+        NoAutoAlpha = 1L << 63,
+        // Names that the ApoTome wizard (017, another version) uses: its alignment layer shows its elements' texts; its
+        // custom layer is bound to the investigation (the last two free bits)
+        IsTextVisible = 1L << 30,
+        InvestigationBound = 1L << 31,
     };
 
     /// <summary>
@@ -290,6 +305,8 @@ namespace Zenlelio.Micro.Graphics
         Overlay = 1 << 8,
         GraphicsImages = 1 << 9,
         Timelapse = 1 << 10,
+        // Name that the ApoTome wizard (017, another version) uses: the layers being edited; consumers act through their defaults
+        InEditing = 1 << 11,
     };
 
     /// <summary>

@@ -77,6 +77,10 @@ namespace Zenlelio.Micro.Graphics
         OnceScale = 61,
         // The slide scanner's tissue contours
         Segmentation = 62,
+        // The ApoTome wizard's custom layer (its focus ROI); consumers act through their default branches
+        Custom = 63,
+        // The VivaTome calibration wizard's raster layer (hidden, drawn over the others); consumers act through their default branches
+        User3 = 64,
     }
 
     /// <summary>

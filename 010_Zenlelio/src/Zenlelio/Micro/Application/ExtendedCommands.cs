@@ -137,13 +137,31 @@ namespace Zenlelio.Micro.Application
 
         public static readonly RoutedCommand SortWindow = Open("SortWindow");
 
+        public static readonly RoutedCommand StartAutoExposure = Open("StartAutoExposure");
+
+        public static readonly RoutedCommand StartAutoFocus = Open("StartAutoFocus");
+
+        public static readonly RoutedCommand StartContinuous = Open("StartContinuous");
+
         public static readonly RoutedCommand StartEditPoints = Open("StartEditPoints");
 
         public static readonly RoutedCommand StartExperiment = Open("StartExperiment");
 
+        public static readonly RoutedCommand StartLive = Open("StartLive");
+
+        public static readonly RoutedCommand StartSnap = Open("StartSnap");
+
+        public static readonly RoutedCommand StopAutoExposure = Open("StopAutoExposure");
+
         public static readonly RoutedCommand StopAutoFocus = Open("StopAutoFocus");
 
+        public static readonly RoutedCommand StopContinuous = Open("StopContinuous");
+
         public static readonly RoutedCommand StopExperiment = Open("StopExperiment");
+
+        public static readonly RoutedCommand StopLive = Open("StopLive");
+
+        public static readonly RoutedCommand StopSnap = Open("StopSnap");
 
         public static readonly RoutedCommand TimeStitch = Open("TimeStitch");
 
