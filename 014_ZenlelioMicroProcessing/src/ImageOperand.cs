@@ -98,10 +98,10 @@ namespace Zenlelio.Micro.Processing
                             // read.
                             addFunc.Output = addFunc.Input;
                             // The environment's AbsoluteValues flag, true by default, selects
-                            // ClipToType. Otherwise LinearScaling is used.
+                            // Clip (to the pixel type). Otherwise Auto scales linearly.
                             addFunc.Normalization = ExpressionTree.Environment.AbsoluteValues
-                                ? NormalizeMode.ClipToType
-                                : NormalizeMode.LinearScaling;
+                                ? NormalizeMode.Clip
+                                : NormalizeMode.Auto;
 
                             Execute(addFunc, 1.0, 0);
                         }
@@ -171,8 +171,8 @@ namespace Zenlelio.Micro.Processing
                             subFunc.Input2 = (ImageDocument)((BaseOperand)obj).GetValue();
                             subFunc.Output = subFunc.Input;
                             subFunc.Normalization = ExpressionTree.Environment.AbsoluteValues
-                                ? NormalizeMode.ClipToType
-                                : NormalizeMode.LinearScaling;
+                                ? NormalizeMode.Clip
+                                : NormalizeMode.Auto;
 
                             Execute(subFunc, 1.0, 0);
                         }

@@ -405,7 +405,7 @@ namespace Zenlelio.Micro.Processing
 
                     // Sectioning sources are modelled with Richards diffraction theory and all
                     // other sources with scalar theory.
-                    var diffTheory = source == PsfSource.Sectioning ? DiffractionTheory.Richards : DiffractionTheory.Scalar;
+                    var diffTheory = source == PsfSource.Sectioning ? DiffractionTheory.Vectorial : DiffractionTheory.Scalar;
 
                     // The generator always produces the polar form of the destination type, sized
                     // to the anticipated bounds; the bounds are cloned so the generator gets its

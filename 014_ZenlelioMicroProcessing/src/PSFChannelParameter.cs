@@ -647,7 +647,7 @@ namespace Zenlelio.Micro.Processing
                 ct.DesignCoverSlipRefractiveIndex,
                 ct.DesignWorkingDistance,
                 ct.DesignCoverSlipThickness,
-                isDetection ? DiffractionParameters.Propagation.Detection : DiffractionParameters.Propagation.Illumination);
+                isDetection ? DiffractionParameters.Propagation.FromSample : DiffractionParameters.Propagation.ToSample);
 
             // Aplanatic correction is always off for the light sheet illumination path, whatever
             // the caller passes; otherwise the argument decides, and Update uses it to switch the
@@ -809,7 +809,7 @@ namespace Zenlelio.Micro.Processing
                     // The source follows the detection integral's theory, which Update sets just
                     // before calling here; an external source is left alone while UseExternalPsf
                     // is on. This write also bypasses LockPsfSource.
-                    source = detectionDistribution.Theory == DiffractionTheory.Debye ? PsfSource.Debye : PsfSource.Richards;
+                    source = detectionDistribution.Theory == DiffractionTheory.Scalar ? PsfSource.Debye : PsfSource.Richards;
                 }
 
                 // true means only that the three required values are positive; the classes chosen

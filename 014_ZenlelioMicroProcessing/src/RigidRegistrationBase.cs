@@ -1096,7 +1096,7 @@ namespace Zenlelio.Micro.Processing
         {
             MaxMemoryLoadPercentage = 50; // because it consumes 2x more than image size(5/10/2)
             PyramidSigma = 3;
-            PyramidFilter = DecimationFilter.Gaussian;
+            PyramidFilter = DecimationFilter.GaussianIir;
             affineRegistration = new AffineRegistration();
             // The affine sub-registration shares this function's execute site, so it uses the same
             // execution context when it runs as a sub-function.

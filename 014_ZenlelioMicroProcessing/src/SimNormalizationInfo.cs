@@ -11,7 +11,7 @@ namespace Zenlelio.Micro.Processing
     public bool IsValid;                // true if at least MinSectioned, MaxSectioned, MinWidefield, MaxWidefield were calculated as valid
     public int SaturationThreshold;     // e.g. 255
     public int ClipValue;               // e.g. 255
-    public NormalizeMode NormalizationMode; // Windowing or Calibration
+    public NormalizeMode NormalizationMode; // Auto or Clip
 
     //Normalized = (value + NormOffset)* NormFactor, embedded and optimized
     public double NormFactorSectioned;
@@ -107,7 +107,7 @@ namespace Zenlelio.Micro.Processing
       NormOffsetWidefield = 0.0;
     }
     /// <summary>
-    /// Starts from the identity mapping. In Windowing mode, each range that has left its sentinels
+    /// Starts from the identity mapping. In Auto mode, each range that has left its sentinels
     /// maps min to 0 and max to ClipValue; for example 100..1100 with a ClipValue of 255 gives
     /// factor 0.255 and offset -100. A zero-width range gives factor 0.5 and offset 1. IsValid is
     /// only ever set here, never cleared.
@@ -117,7 +117,7 @@ namespace Zenlelio.Micro.Processing
       NormFactorSectioned = NormFactorWidefield = 1.0;
       NormOffsetSectioned = NormOffsetWidefield = 0.0;
 
-      if (NormalizationMode == NormalizeMode.Windowing)//calibration mode uses unchanged input
+      if (NormalizationMode == NormalizeMode.Auto)//calibration mode uses unchanged input
       {
         float max, min, diff;
 

@@ -3,7 +3,7 @@
  * primitive per component, with per-channel Strength and normalisation settings. When any channel
  * asks for automatic normalisation on integer data, ExecuteCore runs the whole processing twice.
  * The first pass records, per channel, the smallest NormMin and largest NormMax reported by the
- * primitives. The second pass reruns only the Auto channels with mode NoAuto and that range. The
+ * primitives. The second pass reruns only the Auto channels with the scaling mode (-1) and that range. The
  * pass counter, the range arrays and the composer are shared by these methods and are valid only
  * during ExecuteCore.
  */
@@ -305,8 +305,8 @@ namespace Zenlelio.Micro.Processing
         protected override ImageProcessingPrimitive GetPrimitive()
         {
             // The first pass and every non-Auto channel use the channel's own mode. The second
-            // pass of an Auto channel uses NoAuto together with the gathered range.
-            var normMode = (this.pass == 0 || this.Normalization != NormalizeMode.Auto) ? this.Normalization : NormalizeMode.NoAuto;
+            // pass of an Auto channel uses the scaling mode (-1) together with the gathered range.
+            var normMode = (this.pass == 0 || this.Normalization != NormalizeMode.Auto) ? this.Normalization : (NormalizeMode)(-1);
 
             var normMinFloat = float.MinValue;
             var normMaxFloat = float.MaxValue;

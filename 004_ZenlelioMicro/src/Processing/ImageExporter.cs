@@ -1359,7 +1359,7 @@ namespace Zenlelio.Micro.Processing
                 // Position-based naming is needed whenever one item can produce several tiles: new
                 // tiles with retiling, or existing tiles.
                 if ((options.TileOption == ImageExporterOptions.TileExportOption.ExportNewTilesRelative &&  options.IsRetilingRequired) 
-                    || options.TileOption == ImageExporterOptions.TileExportOption.ExportExisting)
+                    || options.TileOption == ImageExporterOptions.TileExportOption.ExportTileAsIs)
                     {
                     UseXYInNaming = true;
                     }
@@ -1928,7 +1928,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     chEnabledInfo.SetChannelEnabled(channelNo, true);
                 }
-                else if (options.MCSelectionMode == MultichannelChannelSelectionMode.AllChannelsOfGroup)
+                else if (options.MCSelectionMode == MultichannelChannelSelectionMode.AllChannels)
                 {
                     chEnabledInfo.SetChannelsInRange(startC, sizeC, true);
                 }
@@ -1979,7 +1979,7 @@ namespace Zenlelio.Micro.Processing
                             exportItem.AddROI(rectROI);
                             }
                         }
-                    else if(options.TileOption == ImageExporterOptions.TileExportOption.ExportExisting)
+                    else if(options.TileOption == ImageExporterOptions.TileExportOption.ExportTileAsIs)
                         {
                         AddExistingTiles(rectROI, exportItem);
                         }

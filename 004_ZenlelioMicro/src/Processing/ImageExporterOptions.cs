@@ -26,8 +26,6 @@ namespace Zenlelio.Micro.Processing
         {
             ExportTileAsIs,
             ExportNewTilesRelative,
-            // Names that callers of another version use: they act as the default
-            ExportExisting,
         }
 
         /// <summary>
@@ -293,7 +291,7 @@ namespace Zenlelio.Micro.Processing
 
         /// <summary>
         /// Base settings come first, then tiling. With a subset string the chosen tiling mode is
-        /// used, and a TilingMode other than AsShown or Retile leaves the previous option in place.
+        /// used, and a TilingMode other than UseExistingTiles or Retile leaves the previous option in place.
         /// Without a subset string the image is exported as a single 1x1 relative tile.
         /// </summary>
         public void SetFromSingleFileExportSettings(SingleFileExportSettings sfeSettings)
@@ -302,7 +300,7 @@ namespace Zenlelio.Micro.Processing
 
             if(sfeSettings.SubSetSelection == SubSetSelectionMode.UseSubsetString)
             {
-                if(sfeSettings.TilingMode == TileMode.AsShown)
+                if(sfeSettings.TilingMode == TileMode.UseExistingTiles)
                 {
                     SetTileMode_AsIs();
                 }

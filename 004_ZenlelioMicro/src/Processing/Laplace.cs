@@ -3,7 +3,7 @@
  * piece, with the normalization mode kept per channel. When any channel uses Auto and the input
  * has integer pixels, ExecuteCore runs the whole pipeline twice. In the first pass each primitive
  * normalizes by itself, and the range it reports is folded into normMin and normMax. The second
- * pass builds primitives in Manual mode from those ranges. Progress goes through a
+ * pass builds primitives in the scaling mode (-1) from those ranges. Progress goes through a
  * FunctionComposer that exists only while ExecuteCore runs.
  */
 using System;
@@ -236,9 +236,9 @@ namespace Zenlelio.Micro.Processing
 
         protected override ImageProcessingPrimitive GetPrimitive()
         {
-            // Pass 1 switches to Manual so the primitive applies the range gathered before instead
+            // Pass 1 switches to the scaling mode (-1) so the primitive applies the range gathered before instead
             // of computing its own.
-            var norm = this.pass == 0 ? Normalization : NormalizeMode.Manual;
+            var norm = this.pass == 0 ? Normalization : (NormalizeMode)(-1);
             var normOffset = float.MinValue;
             var normScale = float.MaxValue;
             var index = MultiChannelParameterIndex;

@@ -4,7 +4,7 @@
  * caps the editable range at the image's extent, and Get2dPrimitive and Get3dPrimitive clamp each
  * kernel again to the bounds of the subset being processed. For integer input with Auto on any
  * channel, ExecuteCore runs two passes. The first gathers each channel's output range from the
- * primitives into normMin and normMax. The second rebuilds primitives in Manual mode with those
+ * primitives into normMin and normMax. The second rebuilds primitives in the scaling mode (-1) with those
  * ranges. Progress is scaled by a FunctionComposer that lives only for the duration of
  * ExecuteCore.
  */
@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Processing
             get { return (NormalizeMode)GetCurrentChannelParameterValue(NormalizationLiteral); }
             set
             {
-                // Any other mode is rejected here; the primitives still receive Manual in pass 1
+                // Any other mode is rejected here; the primitives still receive the scaling mode (-1) in pass 1
                 // because that value is passed to their constructors directly, not through this
                 // setter.
                 if (value != NormalizeMode.Clip && value != NormalizeMode.Auto)
@@ -369,9 +369,9 @@ namespace Zenlelio.Micro.Processing
                 normScale = normMin[index];
             }
 
-            // Pass 1 forces Manual with the gathered range. Kernel sizes are clamped to the
+            // Pass 1 forces the scaling mode (-1) with the gathered range. Kernel sizes are clamped to the
             // subset: a KernelSizeX of 15 on a tile 10 pixels wide becomes 10.
-            var p = new LocalVariance2d(pass == 0 ? Normalization : NormalizeMode.Manual)
+            var p = new LocalVariance2d(pass == 0 ? Normalization : (NormalizeMode)(-1))
                 {
                     NormMax = normOffset, 
                     NormMin = normScale,
@@ -396,9 +396,9 @@ namespace Zenlelio.Micro.Processing
                 normScale = normMin[index];
             }
 
-            // Pass 1 forces Manual so the primitive applies the gathered range rather than finding
+            // Pass 1 forces the scaling mode (-1) so the primitive applies the gathered range rather than finding
             // its own.
-            var p = new LocalVariance3d(pass == 0 ? Normalization : NormalizeMode.Manual)
+            var p = new LocalVariance3d(pass == 0 ? Normalization : (NormalizeMode)(-1))
             {
                 NormMax = normOffset, 
                 NormMin = normScale,

@@ -10,7 +10,5 @@ namespace Zenlelio.Micro.Processing
   {
     AllChannels,
     SubsetDefinition,
-    // Names that callers of another version use: they act as the default
-    AllChannelsOfGroup,
   }
 }

@@ -22,13 +22,9 @@ namespace Zenlelio.Micro.Processing
     DualTreeComplex14,
     DualTreeComplex16,
     DualTreeComplex18,
-    // Names that callers of another version use: they act as the default
+    // Names that callers of another version use (ContentFusion, TopoMap): no filter bank holds
+    // a kernel for them, so a transform with them fails
     Daubechies,
-    CdfIntAdapt2_2,
-    Stationary_CDF_3_5,
-    B_15Bspline,
-    DualTreeQShift,
-    FwtBiorthogonalFilter2,
     Sym4,
   }
 }

@@ -6,7 +6,7 @@
  * Before each composer call they set the shared fields currentLevel, tilingDimension, filter,
  * paddingBorder and pass. The tiling callbacks (GetTilingReference, PreExecute, Execute) read
  * those fields back through Get2dPrimitive and Get3dPrimitive, so the fields must be set before
- * every call. Wavelets at or after Stationary_CDF_3_5 in enum order add a pre-pass and per-level
+ * every call. Wavelets at or after DualTreeComplex10 in enum order add a pre-pass and per-level
  * sub-band reduction passes, and the UpdateUI helpers keep the settings in step with the input.
  */
 using System;
@@ -130,11 +130,11 @@ namespace Zenlelio.Micro.Processing
 			{
 				return wavelet;
 			}
-			// Rejects wavelets at or after Stationary_CDF_3_5 while Stationary is true, so when
+			// Rejects wavelets at or after DualTreeComplex10 while Stationary is true, so when
 			// setting both, Stationary must be switched off before such a wavelet is chosen.
 			set
 			{
-				if (value >= Wavelet.Stationary_CDF_3_5 && Stationary)
+				if (value >= Wavelet.DualTreeComplex10 && Stationary)
 				{
 					throw new ImageProcessingException("Stationary must be set to false for using this wavelet");
 				}
@@ -159,7 +159,7 @@ namespace Zenlelio.Micro.Processing
             // wavelet is selected, and turning it off always succeeds.
             set
             {
-                if ((wavelet >= Wavelet.Stationary_CDF_3_5) && (value == true))
+                if ((wavelet >= Wavelet.DualTreeComplex10) && (value == true))
                 {
                     throw new ImageProcessingException("The current wavelet property requires stationary to be false");
                 }
@@ -405,9 +405,9 @@ namespace Zenlelio.Micro.Processing
             double weight = GetProgressWeight2d();
 
             ImageAccessor inputAccessorLevel = inputImageAccessor;
-            // With Dimension Y alone and a wavelet at or after Stationary_CDF_3_5, a Complex
+            // With Dimension Y alone and a wavelet at or after DualTreeComplex10, a Complex
             // pre-pass tiled along X runs first; PreExecute2d gives it double-width input.
-            if ((Dimension == ProcessingDimensions.Y) && (Wavelet >= Wavelet.Stationary_CDF_3_5))
+            if ((Dimension == ProcessingDimensions.Y) && (Wavelet >= Wavelet.DualTreeComplex10))
             {
                 TileMode = Image2dTileMode.X;
                 tilingDimension = ProcessingDimensions.Complex;
@@ -525,7 +525,7 @@ namespace Zenlelio.Micro.Processing
         {
             double weight = GetProgressWeight3d();
 
-            if (inputImageAccessor.PixelType.GetIsColor() && (Wavelet >= Wavelet.Stationary_CDF_3_5) && ((Dimension & ProcessingDimensions.Z) != 0))
+            if (inputImageAccessor.PixelType.GetIsColor() && (Wavelet >= Wavelet.DualTreeComplex10) && ((Dimension & ProcessingDimensions.Z) != 0))
             {
                 throw new NotImplementedException();
             }
@@ -540,13 +540,13 @@ namespace Zenlelio.Micro.Processing
 
             ImageAccessor inputAccessorLevel = inputImageAccessor;
             // These dimension choices get the Complex pre-pass for wavelets at or after
-            // Stationary_CDF_3_5, mirrored in GetProgressWeight3d.
+            // DualTreeComplex10, mirrored in GetProgressWeight3d.
             if ((Dimension == ProcessingDimensions.Y)
                 || (Dimension == ProcessingDimensions.Z)
                 || (Dimension == ProcessingDimensions.XZ)
                 || (Dimension == ProcessingDimensions.YZ))
             {
-                if (Wavelet >= Wavelet.Stationary_CDF_3_5)
+                if (Wavelet >= Wavelet.DualTreeComplex10)
                 {
                     BlockMode = Image3dTileMode.X;
                     tilingDimension = ProcessingDimensions.Complex;
@@ -607,7 +607,7 @@ namespace Zenlelio.Micro.Processing
                 // sub-bands. Extents along selected axes are shifted right by currentLevel and
                 // then halved. For example, SizeX 256 at currentLevel 1 gives boundsSizeX 128 and
                 // sizeX 64, while SizeY 256 gives sizeY 64 and sizeHalfY 32.
-                if (Wavelet >= Wavelet.Stationary_CDF_3_5)
+                if (Wavelet >= Wavelet.DualTreeComplex10)
                 {
                     SubsetBounds dimensionReduceBounds = outputImageAccessor.Bounds.Clone();
 
@@ -912,7 +912,7 @@ namespace Zenlelio.Micro.Processing
         {
             double numberOfSteps = 0;
 
-            if ((Dimension == ProcessingDimensions.Y) && (Wavelet >= Wavelet.Stationary_CDF_3_5))
+            if ((Dimension == ProcessingDimensions.Y) && (Wavelet >= Wavelet.DualTreeComplex10))
             {
                 numberOfSteps++;
             }
@@ -942,7 +942,7 @@ namespace Zenlelio.Micro.Processing
 
         /// <summary>
         /// Counts the composer calls of ExecuteImageAccessor3d. For wavelets at or after
-        /// Stationary_CDF_3_5 each level adds 14 for XYZ (seven octants, each a downsample plus a
+        /// DualTreeComplex10 each level adds 14 for XYZ (seven octants, each a downsample plus a
         /// combine) or 6 for the two-axis cases. For example, XYZ with tiling and Levels 2 gives
         /// 2*(3+14) = 34 steps.
         /// </summary>
@@ -955,7 +955,7 @@ namespace Zenlelio.Micro.Processing
                 || (Dimension == ProcessingDimensions.XZ)
                 || (Dimension == ProcessingDimensions.YZ))
             {
-                if (Wavelet >= Wavelet.Stationary_CDF_3_5)
+                if (Wavelet >= Wavelet.DualTreeComplex10)
                 {
                     numberOfSteps++;
                 }
@@ -983,7 +983,7 @@ namespace Zenlelio.Micro.Processing
                     numberOfSteps++;
                 }
 
-                if (Wavelet >= Wavelet.Stationary_CDF_3_5)
+                if (Wavelet >= Wavelet.DualTreeComplex10)
                 {
                     switch (Dimension)
                     {
@@ -1091,9 +1091,9 @@ namespace Zenlelio.Micro.Processing
 
 		private void UpdateStationaryMetadata()
 		{
-			// For wavelets at or after Stationary_CDF_3_5 the option is forced off and hidden;
+			// For wavelets at or after DualTreeComplex10 the option is forced off and hidden;
 			// setting false never throws in the setter.
-			if (wavelet >= Wavelet.Stationary_CDF_3_5)
+			if (wavelet >= Wavelet.DualTreeComplex10)
 			{
 				Stationary = false;
 				Metadata["Stationary"].Visibility = System.Windows.Visibility.Collapsed;

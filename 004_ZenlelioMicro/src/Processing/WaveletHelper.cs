@@ -112,7 +112,7 @@ namespace Zenlelio.Micro.Processing
 			bool reconstruction)
 		{
 			// Dual tree and level = 0 means dt8_7
-			if ((wavelet >= Wavelet.Daubechies4) && (currentLevel == 0))
+			if ((wavelet >= Wavelet.DualTreeComplex10) && (currentLevel == 0))
 				return new AntoniniFilter(wavelet, reconstruction);
 
 			// rest means dt15_17
@@ -137,8 +137,8 @@ namespace Zenlelio.Micro.Processing
 			// Convenience variables
 			int sizeX = bounds.SizeX;
 			int sizeY = bounds.SizeY;
-			bool isDualTree = ((wavelet >= Wavelet.Daubechies4) && !reconstruction);
-			bool firstLevelAdjust = ((wavelet >= Wavelet.Daubechies4) && reconstruction);
+			bool isDualTree = ((wavelet >= Wavelet.DualTreeComplex10) && !reconstruction);
+			bool firstLevelAdjust = ((wavelet >= Wavelet.DualTreeComplex10) && reconstruction);
 			bool parallelDimX = (((int)dimension & 1) == 0) ? false : true;
 			bool parallelDimY = (((int)dimension & 2) == 0) ? false : true;
 
@@ -216,8 +216,8 @@ namespace Zenlelio.Micro.Processing
 			int sizeX = bounds.SizeX;
 			int sizeY = bounds.SizeY;
 			int sizeZ = bounds.GetSize(dim3rd);
-			bool isDualTree = ((wavelet >= Wavelet.Daubechies4) && !reconstruction);
-			bool firstLevelAdjust = ((wavelet >= Wavelet.Daubechies4) && reconstruction);
+			bool isDualTree = ((wavelet >= Wavelet.DualTreeComplex10) && !reconstruction);
+			bool firstLevelAdjust = ((wavelet >= Wavelet.DualTreeComplex10) && reconstruction);
 			bool parallelDimX = (((int)dimension & 1) == 0) ? false : true;
 			bool parallelDimY = (((int)dimension & 2) == 0) ? false : true;
 			bool parallelDimZ = (((int)dimension & 4) == 0) ? false : true;
@@ -300,8 +300,8 @@ namespace Zenlelio.Micro.Processing
 		/// </summary>
 		public static PixelType GetOutputPixelType(PixelType inputPixelType, Wavelet wavelet, bool reconstruction)
 		{
-			bool isDualTree = ((wavelet >= Wavelet.Daubechies4) && !reconstruction);
-			bool firstLevelAdjust = ((wavelet >= Wavelet.Daubechies4) && reconstruction);
+			bool isDualTree = ((wavelet >= Wavelet.DualTreeComplex10) && !reconstruction);
+			bool firstLevelAdjust = ((wavelet >= Wavelet.DualTreeComplex10) && reconstruction);
 			bool isColor = inputPixelType.GetIsColor();
 
 			// Output pixel type is defined by Wavelet mode and input pixel type

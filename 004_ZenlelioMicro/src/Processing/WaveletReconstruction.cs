@@ -76,10 +76,10 @@ namespace Zenlelio.Micro.Processing
 			}
 			set
 			{
-				// Wavelets from CdfIntAdapt2_2 onward in enum order cannot be combined with
+				// Wavelets from DualTreeComplex10 onward in enum order cannot be combined with
 				// Stationary. Both setters enforce this, so switching to such a wavelet requires
 				// setting Stationary to false first, whatever the assignment order.
-				if (value >= Wavelet.CdfIntAdapt2_2 && Stationary == true)
+				if (value >= Wavelet.DualTreeComplex10 && Stationary == true)
 				{
 					throw new ImageProcessingException("Stationary must be set to false for using this wavelet");
 				}
@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Processing
 			set
 			{
 				// Mirror of the check in the Wavelet setter; setting false is always accepted.
-				if (wavelet >= Wavelet.CdfIntAdapt2_2)
+				if (wavelet >= Wavelet.DualTreeComplex10)
 				{
 					if (value == true)
 					{
@@ -394,7 +394,7 @@ namespace Zenlelio.Micro.Processing
 
 			// Accounts for the extra final run that ExecuteImageAccessor2d makes in the untouchedY
 			// case.
-			if (Dimension == ProcessingDimensions.Y && wavelet >= Wavelet.CdfIntAdapt2_2)
+			if (Dimension == ProcessingDimensions.Y && wavelet >= Wavelet.DualTreeComplex10)
 			{
 				i++;
 			}
@@ -433,7 +433,7 @@ namespace Zenlelio.Micro.Processing
 		#region private 3d
 
 		/// <summary>
-		/// Mirrors ExecuteImageAccessor3d. For wavelets from CdfIntAdapt2_2 onward, each level adds
+		/// Mirrors ExecuteImageAccessor3d. For wavelets from DualTreeComplex10 onward, each level adds
 		/// 14 runs for XYZ (7 octants, each with a slice run and a downsample share) or 6 for
 		/// two-axis dimensions (3 quadrants × 2). It then adds the axis runs, plus one per level in
 		/// the Y, Z, YZ or XZ cases. Example: Levels 2, XYZ, tiling gives 2 × (14 + 3) = 34.
@@ -443,7 +443,7 @@ namespace Zenlelio.Micro.Processing
 			var i = 0d;
 			for (var level = Levels - 1; level >= 0; level--)
 			{
-				if (Wavelet >= Wavelet.CdfIntAdapt2_2)
+				if (Wavelet >= Wavelet.DualTreeComplex10)
 				{
 					//the reserve for adjusting dimensions after decoding
 					switch (Dimension)
@@ -480,7 +480,7 @@ namespace Zenlelio.Micro.Processing
 				}
 
 				//the reserve for adjusting dimensions after decoding
-				var untouched = Wavelet >= Wavelet.CdfIntAdapt2_2;
+				var untouched = Wavelet >= Wavelet.DualTreeComplex10;
 				var dualY = Dimension == ProcessingDimensions.Y && untouched;
 				var dualZ = Dimension == ProcessingDimensions.Z && untouched;
 				var dualYZ = Dimension == ProcessingDimensions.YZ && untouched;
@@ -611,14 +611,14 @@ namespace Zenlelio.Micro.Processing
 		protected override void ExecuteImageAccessor2d(ImageAccessor inputImageAccessor, ImageAccessor outputImageAccessor)
 		{
 			var weight = GetProgressWeight2d();
-			var untouchedY = Dimension == ProcessingDimensions.Y && Wavelet >= Wavelet.CdfIntAdapt2_2;
+			var untouchedY = Dimension == ProcessingDimensions.Y && Wavelet >= Wavelet.DualTreeComplex10;
 
 			var inputAccessor = inputImageAccessor;
 			var outputAccessor = outputImageAccessor;
-			// For stationary processing or wavelets from CdfIntAdapt2_2 onward, intermediate
+			// For stationary processing or wavelets from DualTreeComplex10 onward, intermediate
 			// levels go into a fresh copy of the input. Otherwise the input is copied into the
 			// real output, and intermediate levels write there directly.
-			if (Stationary || Wavelet >= Wavelet.CdfIntAdapt2_2)
+			if (Stationary || Wavelet >= Wavelet.DualTreeComplex10)
 			{
 				outputAccessor = inputImageAccessor.CreateCopy();
 			}
@@ -779,7 +779,7 @@ namespace Zenlelio.Micro.Processing
 		#region 3d processing
 
 		/// <summary>
-		/// Same level loop as the 2d path. Adapt wavelets (CdfIntAdapt2_2 onward) add a shear stage
+		/// Same level loop as the 2d path. Adapt wavelets (DualTreeComplex10 onward) add a shear stage
 		/// before each level, and the tile size is tuned for the run, then restored at the end.
 		/// </summary>
 		protected override void ExecuteImageAccessor3d(ImageAccessor inputImageAccessor, ImageAccessor outputImageAccessor)
@@ -793,7 +793,7 @@ namespace Zenlelio.Micro.Processing
 			var bytesPerPixel = (double)inputImageAccessor.Bounds.GetTotalSize() * inputImageAccessor.PixelType.GetBytesPerPixel();
 			bytesPerPixel += (double)outputImageAccessor.Bounds.GetTotalSize() * outputImageAccessor.PixelType.GetBytesPerPixel();
 			TileSize = Math.Max(10000, Get3dPrimitive().GetOptimalTileSize(bytesPerPixel, MaxThreadCount));
-			var applyAutoPadding = Wavelet >= Wavelet.CdfIntAdapt2_2;
+			var applyAutoPadding = Wavelet >= Wavelet.DualTreeComplex10;
 			// Untouched cases are these wavelets along Y, Z, YZ or XZ. Their level 0 result stays
 			// in the working copy for the final run after the loop.
 			var untouchedY = Dimension == ProcessingDimensions.Y ? applyAutoPadding : false;
@@ -804,7 +804,7 @@ namespace Zenlelio.Micro.Processing
 
 			var inputAccessor = inputImageAccessor;
 			var outputAccessor = outputImageAccessor;
-			if (Stationary || Wavelet >= Wavelet.CdfIntAdapt2_2)
+			if (Stationary || Wavelet >= Wavelet.DualTreeComplex10)
 			{
 				outputAccessor = inputImageAccessor.CreateCopy();
 			}
@@ -815,7 +815,7 @@ namespace Zenlelio.Micro.Processing
 
 			for (currentLevel = Levels - 1; currentLevel >= 0; currentLevel--)
 			{
-				if (Wavelet >= Wavelet.CdfIntAdapt2_2) //shears
+				if (Wavelet >= Wavelet.DualTreeComplex10) //shears
 				{
 					currentOutputPixelType = outputAccessor.PixelType;
 					// Sizes are first reduced to the current level, then halved per sub-band.
@@ -1132,7 +1132,7 @@ namespace Zenlelio.Micro.Processing
 		{
 			// For these wavelets Stationary is forced to false and hidden; the setter always
 			// accepts false, so this cannot throw.
-			if (Wavelet >= Wavelet.CdfIntAdapt2_2)
+			if (Wavelet >= Wavelet.DualTreeComplex10)
 			{
 				Stationary = false;
 				Metadata[ReflectionHelper.GetMemberName(() => Stationary)].Visibility = Visibility.Collapsed;

@@ -215,7 +215,7 @@ namespace Zenlelio.Micro.Scripting.Core
         }
 
         /// <summary>
-        /// normalization defaults to NormalizeMode.None, so Addition(a, b) passes None to the
+        /// normalization defaults to NormalizeMode.Clip, so Addition(a, b) passes Clip to the
         /// operation unless the caller names another mode.
         /// </summary>
         public ImageDocument Addition(ImageDocument input, ImageDocument input2, NormalizeMode normalization = NormalizeMode.Clip)

@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Scripting.Core {
 				ImageDocument output = new ImageDocument();
 				try {
 					ip.Output = output;
-					// Defaults pass through unchanged: Roberts(img) runs with NormalizeMode.None
+					// Defaults pass through unchanged: Roberts(img) runs with NormalizeMode.Clip
 					// and Z as the third dimension.
 					ip.Normalization = normalization;
 					ip.Dimension3rd = dimension3rd;

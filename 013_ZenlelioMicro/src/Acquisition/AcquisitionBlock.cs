@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Linq;
 using Zenlelio.Micro.Acquisition.Processing;
 
@@ -160,6 +161,24 @@ namespace Zenlelio.Micro.Acquisition
 
             this.SetModified();
             this.OnRoutedPropertyChanged(sender == this.helperSetups ? "HelperSetups" : "SubDimensionSetups", this);
+        }
+
+        /// <summary>
+        /// Passes on the changes of the setups it follows under their own names, keeping the object
+        /// where each started and its state: the block's view model tells by that
+        /// source which setup was activated, and the experiment passes them on again.
+        /// </summary>
+        protected override void OnObservedObjectPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // A setup taken out by Clear (a reset names no old items) is still hooked: its changes
+            // are no longer the block's.
+            if (!this.subDimensionSetups.Contains(sender as DimensionSetup) && !this.helperSetups.Contains(sender as HelperSetup))
+            {
+                return;
+            }
+
+            RoutedPropertyChangedEventArgs routed = e as RoutedPropertyChangedEventArgs;
+            this.OnRoutedPropertyChanged(e.PropertyName, routed != null ? routed.OriginalSource : sender, routed != null ? routed.UserState : null);
         }
     }
 }

@@ -6,6 +6,7 @@
  */
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Linq;
 using CyriTix;
 using Zenlelio.Micro.Utilities;
@@ -132,6 +133,24 @@ namespace Zenlelio.Micro.Acquisition
 
             this.SetModified();
             this.OnRoutedPropertyChanged("SubDimensionSetups", this);
+        }
+
+        /// <summary>
+        /// Passes on the changes of the sub setups it follows under their own names, keeping the object
+        /// where each started and its state: a setup nested under another (z-stack
+        /// under time series) reaches its block this way.
+        /// </summary>
+        protected override void OnObservedObjectPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // A setup taken out by Clear (a reset names no old items) is still hooked: its changes
+            // are no longer this setup's.
+            if (!this.subDimensionSetups.Contains(sender as DimensionSetup))
+            {
+                return;
+            }
+
+            RoutedPropertyChangedEventArgs routed = e as RoutedPropertyChangedEventArgs;
+            this.OnRoutedPropertyChanged(e.PropertyName, routed != null ? routed.OriginalSource : sender, routed != null ? routed.UserState : null);
         }
     }
 }

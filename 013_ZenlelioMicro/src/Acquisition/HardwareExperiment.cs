@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -525,6 +526,24 @@ namespace Zenlelio.Micro.Acquisition
         private void HardwareSettingsPool_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             this.OnRoutedPropertyChanged("HardwareSettingsPool", this);
+        }
+
+        /// <summary>
+        /// Passes on the changes of the blocks and the auto-save data it follows under their own names, keeping the object
+        /// where each started and its state: the experiment's view
+        /// models tell by that source what changed (the storage view model its auto-save data).
+        /// </summary>
+        protected override void OnObservedObjectPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // A block taken out by Clear (a reset names no old items) is still hooked: its changes
+            // are no longer the experiment's.
+            if (sender != this.autoSaveData && !this.experimentBlocks.Contains(sender as ExperimentBlockBase))
+            {
+                return;
+            }
+
+            RoutedPropertyChangedEventArgs routed = e as RoutedPropertyChangedEventArgs;
+            this.OnRoutedPropertyChanged(e.PropertyName, routed != null ? routed.OriginalSource : sender, routed != null ? routed.UserState : null);
         }
     }
 }

@@ -721,9 +721,9 @@ namespace Zenlelio.Micro.Processing.Primitives
             // along that dimension is included.
             long size_Z = dim3rd == ImageDimension.Z ? 1 : bounds.GetSize(dim3rd);
             // The shortest counted axis decides how many halvings are possible; Z is left out when
-            // it is the third dimension.
+            // it is the third dimension, and a 2D registration (None) counts X and Y only.
             long last = Math.Min(size_X, size_Y);
-            if (dim3rd != ImageDimension.Z)
+            if (dim3rd != ImageDimension.Z && dim3rd != ImageDimension.None)
             {
                 last = Math.Min(last, size_Z);
             }

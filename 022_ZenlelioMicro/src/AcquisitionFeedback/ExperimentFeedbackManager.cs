@@ -412,8 +412,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
 @"
 import clr
 clr.AddReferenceByPartialName(""Zenlelio.Micro"")
-clr.AddReferenceByPartialName(""Zenlelio.Micro.LM.AcquisitionEngine"")
-clr.AddReferenceByPartialName(""Zenlelio.Micro.LM.Devices"")
+# Zenlelio.Micro holds the acquisition engine and the devices as well
 
 import Zenlelio.Micro
 import Zenlelio.Micro.LM.AcquisitionEngine
@@ -421,8 +420,8 @@ import Zenlelio.Micro.LM.AcquisitionEngine
 from Zenlelio.Micro import TimeUnit, TimeUnitExtended
 from Zenlelio.Micro.AcquisitionFeedback import *
 
-DeviceNames = Zenlelio.Micro.Devices.ComponentLocations
-ParameterNames = Zenlelio.Micro.Devices.DeviceProperty
+DeviceNames = Zenlelio.Micro.Devices.ComponentIds
+ParameterNames = Zenlelio.Micro.Devices.ParameterConstants
 ";
             return pythonHeader;
         }

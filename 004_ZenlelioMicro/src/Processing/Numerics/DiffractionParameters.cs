@@ -12,9 +12,6 @@ namespace Zenlelio.Micro.Processing.Numerics
         public enum Propagation { 
             ToSample, 
             FromSample,
-            // Names that callers of another version use: they act as the default
-            Detection,
-            Illumination,
         }
 
         public readonly double NAp;

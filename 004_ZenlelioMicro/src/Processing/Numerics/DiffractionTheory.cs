@@ -6,8 +6,5 @@ namespace Zenlelio.Micro.Processing.Numerics
   public enum DiffractionTheory
   {
     Scalar, Vectorial,
-    // Names that callers of another version use: they act as the default
-    Debye,
-    Richards,
   };
 }

@@ -35,7 +35,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             var line = new Filter3dLine(Normalization, NormMin, NormMax, NormOffset, NormFactor);
             line.Run(sizeX, read, (r, x) => Enhance(r, x, strength), write, typeMax);
-            if (line.RecordsOnly)
+            if (line.Records)
             {
                 NormMin = line.Min;
                 NormMax = line.Max;

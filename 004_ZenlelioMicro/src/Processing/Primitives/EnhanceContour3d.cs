@@ -4,7 +4,7 @@
  * negative normalization mode, prepares the scaling terms first. It then calls ExecuteOnData,
  * which picks the kernel function by pixel type and hands it to RunKernel with Strength as the
  * extra argument. The kernel functions share NormMin, NormMax, NormFactor and NormOffset with
- * Execute. A MinMax run records the extremes there without writing output, and a later run in a
+ * Execute. An Auto run records the extremes there without writing output, and a later run in a
  * negative mode scales by them.
  */
 using System;
@@ -140,7 +140,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         #region Filterfunctions
         private unsafe void ECFuncBGR(byte*[,] p3Inp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
         {
-            // Mode and scaling terms are copied once per call. In MinMax mode the local extremes
+            // Mode and scaling terms are copied once per call. In Auto mode the local extremes
             // start from the stored NormMin and NormMax, so they keep growing across rows and
             // calls rather than restarting.
             NormalizeMode normalization = Normalization;
@@ -174,9 +174,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                     pInp11[i] + pInp11[i + 6]) +
                     vXMid * pInp11[i + 3];
 
-                // MinMax only records extremes and leaves pOut unwritten; a mode matching none of
+                // Auto only records extremes and leaves pOut unwritten; a mode matching none of
                 // the branches below also leaves pOut untouched.
-                if (normalization == NormalizeMode.MinMax)
+                if (normalization == NormalizeMode.Auto)
                 {
                     if (v < normMin)
                         normMin = v;
@@ -209,7 +209,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
             }
             // Written back after the loop, so the next call continues from these extremes.
-            if (normalization == NormalizeMode.MinMax)
+            if (normalization == NormalizeMode.Auto)
             {
                 NormMin = normMin;
                 NormMax = normMax;
@@ -245,7 +245,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     pInp11[i] + pInp11[i + 6]) +
                     vXMid * pInp11[i + 3];
 
-                if (normalization == NormalizeMode.MinMax)
+                if (normalization == NormalizeMode.Auto)
                 {
                     if (v < normMin)
                         normMin = v;
@@ -273,7 +273,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     pOut[i] = IpMath.ClipWord(System.Math.Abs(v));
                 }
             }
-            if (normalization == NormalizeMode.MinMax)
+            if (normalization == NormalizeMode.Auto)
             {
                 NormMin = normMin;
                 NormMax = normMax;

@@ -399,10 +399,17 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// Turns a kernel response into an output value of the given range: Wrap keeps the low bits
     /// of the integer value, ShiftClip moves zero to the middle of the range, Absolute drops the
     /// sign, and Clip and Auto scale by NormOffset and NormFactor (0 and 1 unless Execute set them
-    /// from NormMin and NormMax) and clip.
+    /// from NormMin and NormMax) and clip. Auto (a function's first pass) also widens NormMin and
+    /// NormMax to the response, the range its second pass scales by.
     /// </summary>
     protected float NormalizeValue(float value, float minValue, float maxValue)
     {
+      if (normalization == NormalizeMode.Auto)
+      {
+        min = Math.Min(min, value);
+        max = Math.Max(max, value);
+      }
+
       switch (normalization)
       {
         case NormalizeMode.Wrap:

@@ -440,13 +440,27 @@ namespace Zenlelio.Micro.Processing.Primitives
             return (float)Math.Sqrt(d1 * d1 + d2 * d2 + d3 * d3 + d4 * d4);
         }
 
+        /// <summary>
+        /// Auto (a function's first pass) widens NormMin and NormMax to the magnitude: the range
+        /// that its second pass scales by.
+        /// </summary>
+        private float Record(float magnitude)
+        {
+            if (Normalization == NormalizeMode.Auto)
+            {
+                NormMin = Math.Min(NormMin, magnitude);
+                NormMax = Math.Max(NormMax, magnitude);
+            }
+            return magnitude;
+        }
+
         private unsafe void RobertsFunc(byte*[,] p3Inp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
         {
             byte* r11 = p3Inp[1, 1], r21 = p3Inp[1, 2], r12 = p3Inp[2, 1], r22 = p3Inp[2, 2];
             for (int i = 0; i < sizeX; i++)
             {
                 int x = i + 1;
-                float v = (RobertsMagnitude(r11[x], r11[x + 1], r21[x], r12[x], r21[x + 1], r12[x + 1], r22[x], r22[x + 1]) + NormOffset) * NormFactor;
+                float v = (Record(RobertsMagnitude(r11[x], r11[x + 1], r21[x], r12[x], r21[x + 1], r12[x + 1], r22[x], r22[x + 1])) + NormOffset) * NormFactor;
                 pOut[i] = (byte)Math.Max(0f, Math.Min(255f, v + 0.5f));
             }
         }
@@ -457,7 +471,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             for (int i = 0; i < sizeX; i++)
             {
                 int x = i + 1;
-                float v = (RobertsMagnitude(r11[x], r11[x + 1], r21[x], r12[x], r21[x + 1], r12[x + 1], r22[x], r22[x + 1]) + NormOffset) * NormFactor;
+                float v = (Record(RobertsMagnitude(r11[x], r11[x + 1], r21[x], r12[x], r21[x + 1], r12[x + 1], r22[x], r22[x + 1])) + NormOffset) * NormFactor;
                 pOut[i] = (ushort)Math.Max(0f, Math.Min(65535f, v + 0.5f));
             }
         }
@@ -468,7 +482,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             for (int i = 0; i < sizeX; i++)
             {
                 int x = i + 1;
-                float v = (RobertsMagnitude(r11[x], r11[x + 1], r21[x], r12[x], r21[x + 1], r12[x + 1], r22[x], r22[x + 1]) + NormOffset) * NormFactor;
+                float v = (Record(RobertsMagnitude(r11[x], r11[x + 1], r21[x], r12[x], r21[x + 1], r12[x + 1], r22[x], r22[x + 1])) + NormOffset) * NormFactor;
                 pOut[i] = v;
             }
         }

@@ -4,7 +4,7 @@
  * from NormMin and NormMax when a negative normalization mode is chosen. It then calls
  * ExecuteOnData, which picks the kernel function by pixel type and LaplaceOfLaplace and runs it
  * through RunKernel. GetBorder3d widens the replicated border to two voxels for the doubled
- * operator. MinMax runs of the BGR functions write their extremes back to NormMin and NormMax for
+ * operator. Auto runs of the BGR functions write their extremes back to NormMin and NormMax for
  * a later scaled run.
  */
 using System;
@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         #region Filterfunctions
         private unsafe void LapFuncBGR(byte*[,] p3Inp, byte* pOut, int sizeX, int kernelSizeX, int kernelSizeY, int kernelSizeZ, params object[] list)
         {
-            // Copied once per call; in MinMax mode the extremes start from the stored values, so
+            // Copied once per call; in Auto mode the extremes start from the stored values, so
             // they accumulate across rows and calls.
             NormalizeMode normalization = Normalization;
             float normMin = NormMin;
@@ -170,9 +170,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                 int v = pInp00[i] + pInp10[i] + pInp11[i] + pInp11[i + 6] +
                     pInp12[i] + pInp21[i] - 6 * pInp11[i + 3];
 
-                // MinMax records extremes only and writes nothing to pOut; an unmatched mode also
+                // Auto records extremes only and writes nothing to pOut; an unmatched mode also
                 // leaves pOut unwritten.
-                if (normalization == NormalizeMode.MinMax)
+                if (normalization == NormalizeMode.Auto)
                 {
                     if (v < normMin)
                         normMin = v;
@@ -205,7 +205,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
             }
             // Stored after the loop so the next call continues from these extremes.
-            if (normalization == NormalizeMode.MinMax)
+            if (normalization == NormalizeMode.Auto)
             {
                 NormMin = normMin;
                 NormMax = normMax;
@@ -235,7 +235,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 int v = pInp00[i] + pInp10[i] + pInp11[i] + pInp11[i + 6] +
                     pInp12[i] + pInp21[i] - 6 * pInp11[i + 3];
 
-                if (normalization == NormalizeMode.MinMax)
+                if (normalization == NormalizeMode.Auto)
                 {
                     if (v < normMin)
                         normMin = v;
@@ -263,7 +263,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     pOut[i] = IpMath.ClipWord(Math.Abs(v));
                 }
             }
-            if (normalization == NormalizeMode.MinMax)
+            if (normalization == NormalizeMode.Auto)
             {
                 NormMin = normMin;
                 NormMax = normMax;

@@ -26,7 +26,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             double n = Convert.ToDouble(list[1]);
             double f = Convert.ToDouble(list[2]);
             double value = Math.Max(0, (sumOfSquares - n * sum * sum) * f);
-            if ((int)this.Normalization < 0)
+            if (this.Normalization == NormalizeMode.Auto)
+            {
+                // A function's first pass gathers the range its second pass scales by.
+                this.NormMin = Math.Min(this.NormMin, (float)value);
+                this.NormMax = Math.Max(this.NormMax, (float)value);
+            }
+            else if ((int)this.Normalization < 0)
             {
                 value = (value + this.NormOffset) * this.NormFactor;
             }

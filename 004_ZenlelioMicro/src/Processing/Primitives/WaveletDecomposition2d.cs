@@ -1,6 +1,6 @@
 /*
  * Performs one level of a 2D wavelet decomposition on a tile, using Mallat filter banks or, for
- * wavelets from B_15Bspline upward, dual-tree filters, either decimated or stationary.
+ * wavelets from DualTreeComplex10 upward, dual-tree filters, either decimated or stationary.
  * GetTilingReference computes the output tile size, adjusts it for the wavelet kind through
  * AdjustSizes and builds CoordLookupX and CoordLookupY. ExecuteOnData later passes these, with
  * Filter, to the kernel chosen by GetKernelFunction, so the tiling call must come first.
@@ -67,7 +67,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 RunKernelX(inputData, outputData, kernel, new Object[] { CoordLookupX, Filter });
                 RunKernelY(outputData, outputData, kernel, new Object[] { CoordLookupY, Filter });
-                if (Wavelet >= Wavelet.B_15Bspline)
+                if (Wavelet >= Wavelet.DualTreeComplex10)
                     MakeComplex(outputData);
             }
             else if ((((int)ProcessingDimension & (int)ProcessingDimensions.X) != 0) && (((int)TilingDimension & (int)ProcessingDimensions.X) != 0))
@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // In the Y-only case dual-tree results also go through MakeComplex, which the
                 // X-only branch above does not call.
                 RunKernelY(inputData, outputData, kernel, new Object[] { CoordLookupY, Filter });
-                if (Wavelet >= Wavelet.B_15Bspline)
+                if (Wavelet >= Wavelet.DualTreeComplex10)
                     MakeComplex(outputData);
             }
             else
@@ -129,7 +129,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Padding size cannot be computed directly by, e.g., 
             //      outputBounds.SizeX - inputBounds.SizeX
             // since right border depends on SubsetBounds.Start parameter
-            bool biorthogonal = ((ProcessingDimension & ProcessingDimensions.X) == 0) && (Wavelet >= Wavelet.B_15Bspline);
+            bool biorthogonal = ((ProcessingDimension & ProcessingDimensions.X) == 0) && (Wavelet >= Wavelet.DualTreeComplex10);
             SubsetBounds outputBounds = GetBounds(inputBounds);
             // Width is doubled in the biorthogonal case and height is split among AllLevels for
             // stationary output, then AdjustSizes applies the same halving or doubling used for
@@ -212,7 +212,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Mallat wavelets choose between the stationary and the decimating kernel; dual-tree
             // wavelets use the Mallat dual-tree kernel only for an AntoniniFilter at level 0, and
             // the Q-shift kernel otherwise.
-            if (Wavelet < Wavelet.B_15Bspline)
+            if (Wavelet < Wavelet.DualTreeComplex10)
             {
                 if (Stationary)
                     kernelFunction = new KernelFloatSeparable(WaveletHelper.MallatDecompositionStationary);
@@ -234,7 +234,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Stationary Mallat halves width and height; dual-tree at level 0 halves only the
             // height; dual-tree above level 0 doubles the width and, when stationary, also halves
             // the height. A decimated 256×256 dual-tree tile at level 1 becomes 512×256.
-            bool dualTree = Wavelet >= Wavelet.B_15Bspline;
+            bool dualTree = Wavelet >= Wavelet.DualTreeComplex10;
 
             if (Stationary || (dualTree && Level == 0))
             {
@@ -250,7 +250,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         private CoordinateLookup GetCoordinateLookup(Int32 size, Int32 maxSize)
         {
-            bool biorthogonal = Wavelet >= Wavelet.B_15Bspline;
+            bool biorthogonal = Wavelet >= Wavelet.DualTreeComplex10;
             // The filter is fetched from WaveletHelper for the current level rather than read from
             // Filter, so the table follows Wavelet and Level even if Filter was set differently.
             object filter = WaveletHelper.GetWaveletFilter(Wavelet, Level, false);

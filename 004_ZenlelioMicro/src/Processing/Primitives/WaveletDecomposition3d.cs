@@ -5,7 +5,7 @@
  * CoordLookupY and CoordLookupZ. ExecuteOnData then passes these, with Filter, to the kernel from
  * GetKernelFunction, chaining the X, Y and Z passes in place on the output. GetPaddingBorder
  * computes level-0 padding on all three axes, which Execute applies once and then clears. Wavelets
- * from B_15Bspline upward are treated as dual tree, and a null Filter then selects a split-sample
+ * from DualTreeComplex10 upward are treated as dual tree, and a null Filter then selects a split-sample
  * kernel.
  */
 using System;
@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Padding size cannot be computed directly by, e.g., 
             //      outputBounds.SizeX - inputBounds.SizeX
             // since right border depends on SubsetBounds.Start parameter
-            bool biorthogonal = ((ProcessingDimension & ProcessingDimensions.X) == 0) && (Wavelet >= Wavelet.B_15Bspline);
+            bool biorthogonal = ((ProcessingDimension & ProcessingDimensions.X) == 0) && (Wavelet >= Wavelet.DualTreeComplex10);
             SubsetBounds outputBounds = GetBounds(inputBounds);
             Int32 width = outputBounds.SizeX * (biorthogonal ? 2 : 1);
             Int32 height = outputBounds.SizeY;
@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Mallat wavelets choose the stationary or decimating kernel; dual-tree wavelets use
             // the split-sample kernel when Filter is null, the Mallat dual-tree kernel for an
             // AntoniniFilter at level 0, and the Q-shift kernel otherwise.
-            if (Wavelet < Wavelet.B_15Bspline)
+            if (Wavelet < Wavelet.DualTreeComplex10)
             {
                 if (Stationary)
                     kernelFunction = new KernelFloatSeparable(WaveletHelper.MallatDecompositionStationary);
@@ -261,7 +261,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Depth follows the height rule: stationary or level-0 dual-tree halves it, and only
             // dual-tree above level 0 doubles the width. A 128×128×64 dual-tree block at level 0
             // becomes 128×64×32.
-            bool dualTree = Wavelet >= Wavelet.B_15Bspline;
+            bool dualTree = Wavelet >= Wavelet.DualTreeComplex10;
 
             if (Stationary || (dualTree && Level == 0))
             {
@@ -278,7 +278,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         private CoordinateLookup GetCoordinateLookup(Int32 size, Int32 maxSize)
         {
-            bool biorthogonal = Wavelet >= Wavelet.B_15Bspline;
+            bool biorthogonal = Wavelet >= Wavelet.DualTreeComplex10;
             // The filter is fetched from WaveletHelper for the current level rather than read from
             // Filter, and stationary Mallat kernels are upsampled as in GetFilter.
             object filter = WaveletHelper.GetWaveletFilter(Wavelet, Level, false);

@@ -4,7 +4,7 @@
  * ProcessingDimension and TilingDimension. GetTilingReference must run before Execute, because it
  * fills CoordLookupX and CoordLookupY, which ExecuteOnData passes to the kernels together with
  * Filter. GetPaddingBorder and GetBounds tell the tiling how much input is needed for a result.
- * Dual-tree wavelets (values from DualTreeQShift upward) are handled differently throughout. Their
+ * Dual-tree wavelets (values from DualTreeComplex10 upward) are handled differently throughout. Their
  * lookups are half as long and use constant borders, and their input is converted from complex to
  * real before the Y pass.
  */
@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 						}
 
 						// The conversion works on inputData before the Y kernel reads it.
-						if (this.Wavelet >= Wavelet.DualTreeQShift)
+						if (this.Wavelet >= Wavelet.DualTreeComplex10)
 						{
 							// convert array from complex to real
 							this.MakeReal(inputData);
@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 				if ((this.ProcessingDimension & ProcessingDimensions.Y) != ProcessingDimensions.None
 					&& (this.TilingDimension & ProcessingDimensions.Y) != ProcessingDimensions.None)
 				{
-					if (this.Wavelet >= Wavelet.DualTreeQShift)
+					if (this.Wavelet >= Wavelet.DualTreeComplex10)
 					{
 						// convert array from complex to real
 						this.MakeReal(inputData);
@@ -226,7 +226,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 						mFilter.UpsampleFilter(true);
 					}
 				}
-				else if (this.Wavelet < Wavelet.DualTreeQShift)
+				else if (this.Wavelet < Wavelet.DualTreeComplex10)
 				{
 					MallatFilter.OddEvenSort(mFilter.Kernel, mFilter.Kernel.Length);
 				}
@@ -386,7 +386,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			// Non-dual-tree wavelets use the stationary or the decimated Mallat kernel. Dual-tree
 			// uses the Mallat dual-tree kernel only for an Antonini filter at Level 0, and the
 			// QShift kernel otherwise.
-			if (this.Wavelet < Wavelet.DualTreeQShift)
+			if (this.Wavelet < Wavelet.DualTreeComplex10)
 			{
 				return this.Stationary ? new FilterBase2d.KernelFloatSeparable(WaveletHelper.MallatReconstructionStationary) : new FilterBase2d.KernelFloatSeparable(WaveletHelper.MallatReconstruction);
 			}
@@ -424,7 +424,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			// halve both. Dual-tree then halves the height at Level 0 and doubles the width above
 			// it. For example, a non-stationary dual-tree 64x64 at Level 1 gives 128x64, and
 			// non-dual-tree gives 32x32.
-			bool isDT = this.Wavelet >= Wavelet.DualTreeQShift;
+			bool isDT = this.Wavelet >= Wavelet.DualTreeComplex10;
 
 			if (this.Stationary)
 			{
@@ -462,7 +462,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		private CoordinateLookup GetCoordinateLookup(int size, int maxSize)
 		{
 			//  Deal with Dual Tree (complex) filters here
-			bool isDT = this.Wavelet >= Wavelet.DualTreeQShift;
+			bool isDT = this.Wavelet >= Wavelet.DualTreeComplex10;
 
 			// prepare wavelet filter
 			object regWavelet = WaveletHelper.GetWaveletFilter(this.Wavelet, this.Level, true);

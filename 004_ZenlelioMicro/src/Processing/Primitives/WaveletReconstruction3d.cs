@@ -260,10 +260,10 @@ namespace Zenlelio.Micro.Processing.Primitives
           // the data, so Level 3 means three upsampling steps.
           for (int i = 0; i < Level; i++) mallat.UpsampleFilter(true);
         }
-        else if (Wavelet < Wavelet.FwtBiorthogonalFilter2)
+        else if (Wavelet < Wavelet.DualTreeComplex10)
         {
           // The non-stationary Mallat family, whose wavelet values lie below
-          // FwtBiorthogonalFilter2, gets its kernel reordered by odd and even positions, in place.
+          // DualTreeComplex10, gets its kernel reordered by odd and even positions, in place.
           MallatFilter.OddEvenSort(mallat.Kernel, mallat.Kernel.Length);
         }
       }
@@ -413,10 +413,10 @@ namespace Zenlelio.Micro.Processing.Primitives
     private unsafe KernelFloatSeparable GetKernelFunction()
     {
       KernelFloatSeparable kernel;
-      // Wavelets below FwtBiorthogonalFilter2 use the plain Mallat kernels. For the others, a null
+      // Wavelets below DualTreeComplex10 use the plain Mallat kernels. For the others, a null
       // Filter selects split-sample reconstruction, an AntoniniFilter at level 0 selects the
       // dual-tree Mallat kernel, and everything else selects q-shift.
-      if (Wavelet < Wavelet.FwtBiorthogonalFilter2)
+      if (Wavelet < Wavelet.DualTreeComplex10)
       {
         kernel = Stationary ? new KernelFloatSeparable(WaveletHelper.MallatReconstructionStationary) : new KernelFloatSeparable(WaveletHelper.MallatReconstruction);
       }
@@ -472,9 +472,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private void AdjustSizes(ref int width, ref int height, ref int depth)
     {
-      // isCt is true for FwtBiorthogonalFilter2 and above. Its adjustments add to the stationary
+      // isCt is true for DualTreeComplex10 and above. Its adjustments add to the stationary
       // halving, because both conditions can apply at once.
-      bool isCt = Wavelet >= Wavelet.FwtBiorthogonalFilter2;
+      bool isCt = Wavelet >= Wavelet.DualTreeComplex10;
       if (Stationary)
       {
         if ((ProcessingDimension & ProcessingDimensions.X) > 0) width = width / 2;
@@ -504,7 +504,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     private CoordinateLookup GetCoordinateLookup(int size, int maxSize)
     {
-      bool isCt = Wavelet >= Wavelet.FwtBiorthogonalFilter2;
+      bool isCt = Wavelet >= Wavelet.DualTreeComplex10;
       // A fresh filter is fetched here rather than using Filter, because the kernel length here
       // must match the upsampling that GetFilter applies.
       var waveletFilter = WaveletHelper.GetWaveletFilter(Wavelet, Level, true);

@@ -644,10 +644,10 @@ namespace CyriTix.View
 			[FunctionProperty]
 			public bool UseNormalization
 			{
-				// Normalization is either the whole image or none; any other base normalization
-				// mode reads as false.
-				get { return Normalization == NormalizeMode.Image; }
-				set { Normalization = value ? NormalizeMode.Image : NormalizeMode.None; }
+				// Normalization is either Auto (scaled to the range of the whole image) or none; any
+				// other base normalization mode reads as false.
+				get { return Normalization == NormalizeMode.Auto; }
+				set { Normalization = value ? NormalizeMode.Auto : NormalizeMode.None; }
 			}
 
 			[FunctionProperty]

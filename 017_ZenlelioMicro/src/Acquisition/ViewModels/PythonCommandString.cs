@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             perPythonScript = "import System" + wrap +
                 "from System import DateTime" + wrap +
                 "import clr" + wrap +
-                "clr.AddReferenceByPartialName(\"Zenlelio.Micro.LM.Acquisition\")" + wrap +
+                "clr.AddReferenceByPartialName(\"Zenlelio.Micro\")" + wrap +
                 "import Zenlelio.Micro.Acquisition" + wrap +
                 "from Zenlelio.Micro.Acquisition import TimeLinePhaseFeedback" + wrap;
             perPythonScript += "#init variables" + wrap;

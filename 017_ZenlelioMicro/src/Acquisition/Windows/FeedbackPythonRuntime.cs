@@ -1,6 +1,6 @@
 /*
- * Python runtime for feedback scripts. Its start-up text loads the program's core,
- * acquisition-engine and device assemblies, imports the time units and feedback types, and defines
+ * Python runtime for feedback scripts. Its start-up text loads the program's library (core,
+ * acquisition engine and devices in one), imports the time units and feedback types, and defines
  * the names ZenService, DeviceNames and ParameterNames, which scripts can use without setting them
  * up themselves.
  */
@@ -15,8 +15,7 @@ namespace Zenlelio.Micro.Acquisition.Windows {
             return @"
 import clr
 clr.AddReferenceByPartialName(""Zenlelio.Micro"")
-clr.AddReferenceByPartialName(""Zenlelio.Micro.LM.AcquisitionEngine"")
-clr.AddReferenceByPartialName(""Zenlelio.Micro.LM.Devices"")
+# Zenlelio.Micro holds the acquisition engine and the devices as well
 
 import Zenlelio.Micro
 import Zenlelio.Micro.LM.AcquisitionEngine
@@ -25,8 +24,8 @@ from Zenlelio.Micro import TimeUnit, TimeUnitExtended
 from Zenlelio.Micro.AcquisitionFeedback import *
 
 ZenService = FeedbackLibrary()
-DeviceNames = Zenlelio.Micro.Devices.ComponentLocations
-ParameterNames = Zenlelio.Micro.Devices.DeviceProperty
+DeviceNames = Zenlelio.Micro.Devices.ComponentIds
+ParameterNames = Zenlelio.Micro.Devices.ParameterConstants
 ";
         }
     }

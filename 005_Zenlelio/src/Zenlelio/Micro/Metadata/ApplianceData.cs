@@ -251,6 +251,11 @@ namespace Zenlelio.Micro.Metadata
                         // The type's attributes come from an assembly this host lacks (WPF under Mono); it carries no mark.
                         continue;
                     }
+                    catch (TypeLoadException)
+                    {
+                        // Likewise for an attribute type that the runtime stand-in assembly lacks (WPF under Mono).
+                        continue;
+                    }
 
                     if (attribute != null && typeof(IXPersistable).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
                     {

@@ -33,7 +33,10 @@ namespace Zenlelio.Micro.Processing
         /// The absolute value is taken.
         /// </summary>
         Absolute = 4,
-        // Names that callers of another version use: they act as the default
+        // Names that callers of another version use. A consumer with a default branch (FilterBase2d,
+        // Filter3dLine, Image2dDataPixels: clip) or its own comparison reads them; DyadicArithmetic2d.Norm
+        // and the BGR kernels of Laplace3d/EnhanceContour3d have none and write no pixel for them.
+        // Negative values (cast, e.g. (NormalizeMode)(-1)) are the scaling modes of a second pass.
         ClipToType,
         Divide,
         Dynamically,
