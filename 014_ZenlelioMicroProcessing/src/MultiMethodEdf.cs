@@ -330,7 +330,7 @@ namespace Zenlelio.Micro.Processing
             var method = new OrthoView
             {
                 Method = ProjectionMethod.Maximum,
-                ViewDirection = ViewDirection.Z,
+                ViewDirection = ViewDirection.Frontal,
                 IsJobmanagerVisible = false
             };
 

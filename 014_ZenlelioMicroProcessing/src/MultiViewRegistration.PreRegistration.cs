@@ -199,7 +199,7 @@ namespace Zenlelio.Micro.Processing
 
                             if (rotX || rotY || rotZ)
                             {
-                                ViewDirection direction = rotX ? ViewDirection.Transverse : rotY ? ViewDirection.Sagittal : ViewDirection.OrthoXY;
+                                ViewDirection direction = rotX ? ViewDirection.Transverse : rotY ? ViewDirection.Sagittal : ViewDirection.Frontal;
                                 return new[] { GetRegistrationInfo(direction, input, reference, dimension, method, this.PreRegMethod, this.Estimates) };
                             }
 

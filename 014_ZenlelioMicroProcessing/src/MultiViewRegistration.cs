@@ -623,7 +623,7 @@ namespace Zenlelio.Micro.Processing
                             // With only a Z rotation, the XY projection gives X and Y. With no
                             // rotation at all, no projection is registered and the translation
                             // stays.
-                            var info = GetRegistrationInfo(ViewDirection.OrthoXY, input, reference, registerDimension, regMethod, method, estimates);
+                            var info = GetRegistrationInfo(ViewDirection.Frontal, input, reference, registerDimension, regMethod, method, estimates);
                             fit.Translation[0] = info.Translation[0];
                             fit.Translation[1] = info.Translation[1];
                         }
@@ -835,7 +835,7 @@ namespace Zenlelio.Micro.Processing
                             case ViewDirection.Sagittal:
                                 fit.RotZ = -rotY;
                                 break;
-                            case ViewDirection.OrthoXY:
+                            case ViewDirection.Frontal:
                                 fit.RotZ = -rotZ;
                                 break;
                         }

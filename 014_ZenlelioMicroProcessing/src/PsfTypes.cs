@@ -37,7 +37,8 @@ namespace Zenlelio.Micro.Processing
         Float = 0x100000,
         BoundaryConditionsSet = 0x200000,
         Other = 0x400000,
-        // Names that callers of another version use: they act as the default
+        // Names that callers of another version use: PSFProvider's marks for the orientation it
+        // converts the PSFs to (polar unless _2DCartesian)
         _2DCartesian = 1 << 23,
         _3DPolar = 1 << 24,
     }

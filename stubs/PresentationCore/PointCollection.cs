@@ -45,6 +45,11 @@ namespace System.Windows.Media
             points.Clear();
         }
 
+        public new PointCollection Clone()
+        {
+            return new PointCollection(points);
+        }
+
         IEnumerator<Point> IEnumerable<Point>.GetEnumerator()
         {
             return points.GetEnumerator();

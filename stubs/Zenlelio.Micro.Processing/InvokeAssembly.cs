@@ -1,4 +1,4 @@
-// Stand-in for the loader of the native C++ filter primitives (CppLowpass2d, CppFFT2d, ... assemblies, absent): loads the named assembly if it is present and creates its first public primitive class; without it, GetInstance throws FileNotFoundException.
+// Stand-in for the loader of the native C++ filter primitives (CppLowpass2d, CppFFT2d, ... assemblies, absent): loads the named assembly if it is present and creates its first public primitive class; without it, it creates the managed stand-in of that name (stubs/Zenlelio.Micro.Processing.Primitives) if there is one, else GetInstance throws FileNotFoundException.
 using System;
 using System.IO;
 using System.Linq;
@@ -37,6 +37,17 @@ namespace Zenlelio.Micro.Processing
 
                 string directory = Path.GetDirectoryName(typeof(InvokeAssembly).Assembly.Location) ?? string.Empty;
                 string path = Path.Combine(directory, assemblyName + ".dll");
+                Type standIn = typeof(InvokeAssembly).Assembly.GetType("Zenlelio.Micro.Processing.Primitives." + assemblyName);
+                if (!File.Exists(path) && standIn != null)
+                {
+                    object made = Activator.CreateInstance(standIn);
+                    if (cached)
+                    {
+                        instance = made;
+                    }
+                    return made;
+                }
+
                 if (!File.Exists(path))
                 {
                     throw new FileNotFoundException("The native primitive assembly " + assemblyName + " is not installed.", path);

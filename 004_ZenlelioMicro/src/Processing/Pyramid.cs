@@ -153,9 +153,9 @@ namespace Zenlelio.Micro.Processing
                 ImageProcessingPrimitive primitive = GetPrimitive();
                 SubsetBounds bounds = primitive.GetBounds(refImage);
 
-                // Colour inputs get Complex64f and all others Complex32f; the layout helper's
-                // returned ids are kept for removal after execution.
-                PixelType pixType = refImage.PixelType.GetIsColor() ? PixelType.Gray64ComplexFloat : PixelType.Gray64ComplexFloat;
+                // The levels hold the float data the pyramid primitives write (Gray32Float for
+                // every input); the layout helper's returned ids are kept for removal after execution.
+                PixelType pixType = refImage.PixelType.GetIsColor() ? PixelType.Gray32Float : PixelType.Gray32Float;
                 if(Dimension3rd == ThirdProcessingDimension.None)
                     unusedIds = MultiResolutionHelper.InitializePyramidImage2d(outImage, bounds, Levels, pixType);
                 else
@@ -270,7 +270,7 @@ namespace Zenlelio.Micro.Processing
         protected override void Execute2d(Image2d input2d, Image2d output2d, TileContext tileContext)
         {
             // The tile is always sized first, so an empty input still yields a full tile of zeros.
-            output2d.Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, PixelType.Gray64ComplexFloat);
+            output2d.Initialize(tileContext.OutputRect.Width, tileContext.OutputRect.Height, PixelType.Gray32Float);
 
             if (tileContext.InputRect.IsEmpty)
             {
@@ -351,7 +351,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The block is sized with no border before the empty check, so an empty input box
             // gives a block of zeros.
-            output3d.Initialize(blockContext.OutputBox.Width, blockContext.OutputBox.Height, blockContext.OutputBox.Depth, PixelType.Gray64ComplexFloat, Image3dBorder.Empty);
+            output3d.Initialize(blockContext.OutputBox.Width, blockContext.OutputBox.Height, blockContext.OutputBox.Depth, PixelType.Gray32Float, Image3dBorder.Empty);
 
             if (blockContext.InputBox.IsEmpty)
             {

@@ -568,8 +568,9 @@ namespace CyriTix
         /// Both rectangles are pixel positions from the start of their buffer. Only source pixels
         /// inside sourceClipRect are read and only destination pixels inside destinationClipRect
         /// are written (Int32Rect.Empty: no clipping); the other destination pixels keep their
-        /// values. An empty rectangle takes the other one. With a data mapping, each component
-        /// is mapped through its window and gamma onto the full range of the destination type.
+        /// values. An empty rectangle takes the other one. A data mapping's PixelComponent (0..2)
+        /// takes that component of a colour source; a mapping with other than the default window maps
+        /// each component through its window and gamma onto the full range of the destination type.
         /// </summary>
         public unsafe static void CopyPixels(IntPtr sourceBuffer, int sourceStride, System.Windows.Int32Rect sourceRect, PixelType sourcePixelType, System.Windows.Int32Rect sourceClipRect, IntPtr destinationBuffer, int destinationStride, System.Windows.Int32Rect destinationRect, PixelType destinationPixelType, System.Windows.Int32Rect destinationClipRect, CyriTix.DataMapping dataMapping, CancellationToken cancel)
         {
@@ -624,7 +625,14 @@ namespace CyriTix
                 columns[i] = (sx >= sx0 && sx < sx1) ? sx : -1;
             }
 
-            bool plainCopy = sourcePixelType == destinationPixelType && dataMapping == null;
+            // A mapping may only select a colour component (PixelComponent, as the processing
+            // functions' component extractors hand it): its window applies unless it is the default one.
+            int component = dataMapping != null && dataMapping.PixelComponent >= 0 && dataMapping.PixelComponent < 3 ? dataMapping.PixelComponent : -1;
+            if (dataMapping != null && IsDefaultWindow(dataMapping))
+            {
+                dataMapping = null;
+            }
+            bool plainCopy = sourcePixelType == destinationPixelType && dataMapping == null && component < 0;
             bool unscaledX = sourceRect.Width == destinationRect.Width;
             double[] lookup = dataMapping != null ? GetMappingLookup(dataMapping, sourcePixelType) : null;
             double destinationMaximum = PixelHelper.GetIsInteger(destinationPixelType) ? PixelHelper.GetMaxValue(destinationPixelType) : 1.0;
@@ -676,6 +684,11 @@ namespace CyriTix
                         continue;
                     }
                     bool complex = ReadPixel(source, sourcePixelType, value);
+                    if (component >= 0)
+                    {
+                        value[0] = value[1] = value[2] = value[component];
+                        value[3] = value[4] = value[5] = value[component + 3];
+                    }
                     if (dataMapping != null)
                     {
                         for (int c = 0; c < 3; c++)
@@ -829,6 +842,14 @@ namespace CyriTix
         private static ushort ToUInt16(double value)
         {
             return value < 65534.5 ? (value > -0.5 ? (ushort)(value + 0.5) : (ushort)0) : (ushort)65535;
+        }
+
+        private static bool IsDefaultWindow(DataMapping dataMapping)
+        {
+            var defaultMapping = new DataMapping();
+            return dataMapping.Low == defaultMapping.Low && dataMapping.High == defaultMapping.High && dataMapping.Gamma == defaultMapping.Gamma
+                && dataMapping.ComponentLowValue == defaultMapping.ComponentLowValue && dataMapping.ComponentHighValue == defaultMapping.ComponentHighValue
+                && dataMapping.IsSplineMode == defaultMapping.IsSplineMode;
         }
 
         /// <summary>

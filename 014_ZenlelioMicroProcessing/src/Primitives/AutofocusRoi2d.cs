@@ -153,7 +153,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                 // A single opening with a rectangular element removes set pixels too small to
                 // contain the element, leaving the cleaned mask in sobel3.
-                var opening = GetOpen2d(StructureElement.Rectangular, 1);
+                var opening = GetOpen2d(StructureElement.Square, 1);
                 opening.Execute(inp, sobel3);
 
                 var roi = this.Roi;

@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// One configured transform is reused by every call on this instance, and each
 		/// FourierTransform call replaces its tile context.
 		/// </summary>
-		private readonly FFT2d fft = new FFT2d {BlockShift = false, ProcessingDimension = ProcessingDimensions.XY, TilingDimension = ProcessingDimensions.XY, ProcessingKind = FourierTransformMode.ForwardDft, Normalization = FTNormalization.OneOverSqrtN, Window = DftWindowMode.Hanning};
+		private readonly FFT2d fft = new FFT2d {BlockShift = false, ProcessingDimension = ProcessingDimensions.XY, TilingDimension = ProcessingDimensions.XY, ProcessingKind = FourierTransformMode.RealToComplex, Normalization = FTNormalization.OneOverSqrtN, Window = DftWindowMode.Hanning};
 		private readonly RadialPowerSpectrumParallel rsp = new RadialPowerSpectrumParallel();
 
 

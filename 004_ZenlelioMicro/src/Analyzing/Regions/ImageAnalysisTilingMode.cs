@@ -12,9 +12,9 @@ namespace Zenlelio.Micro.Analyzing.Regions
     TilingDefault,
     Tiling,
     AutoTiling,
-    // Names that callers of another version use
+    // Names that callers of another version use: the analysis wizard's tiling page lists them
+    // in its own switches; the analyzer treats them as tiling with no tile size
     NotilingApproximate,
-    EquallySpatialTiling,
-    ManualSpatialTiling
+    EquallySpatialTiling
   }
 }

@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // Allocates Output from Input with the target pixel type before the data of both
             // images is locked.
-            Output.InitializeFrom(Input, Image2dInitializeModes.AllocateBuffer, PixelType);
+            Output.InitializeFrom(Input, Image2dInitializeModes.Extent, PixelType);
 
             // Both images stay locked until the copy ends, including when it throws.
             using (new ImageDataLock(Input, Output))

@@ -90,6 +90,11 @@ namespace Zenlelio.Micro.Processing.Primitives
     private int validBitsInput2;
     private int validBitsPerBytePixel1;
     private int validBitsPerBytePixel2;
+    /// <summary>
+    /// Largest value the first input's valid bits hold (4095 for 12 of them): the bound of
+    /// KeepBitDepth and the span Divide halves; set with the pair above.
+    /// </summary>
+    private int validMax;
 
     /// <summary>
     /// Output pixel format normalization.
@@ -169,6 +174,18 @@ namespace Zenlelio.Micro.Processing.Primitives
       // so 16 gives 5.
       validBitsPerBytePixel1 = PixelHelper.GetIsColor(inpData1.PixelType) ? validBitsInput1 / 3 : validBitsInput1;
       validBitsPerBytePixel2 = PixelHelper.GetIsColor(inpData2.PixelType) ? validBitsInput2 / 3 : validBitsInput2;
+      validMax = GetValidMaximum(validBitsPerBytePixel1, inpData1.PixelType);
+      if (normalization == NormalizeMode.ToBitDepth)
+      {
+        // ToBitDepth maps the operation's possible results (both inputs within their valid bits)
+        // linearly onto the output type's range: a sum of two 12-bit values, 0 to 8190, onto 0 to
+        // 65535; a difference, -4095 to 4095, likewise.
+        int validMax2 = GetValidMaximum(validBitsPerBytePixel2, inpData2.PixelType);
+        float low = Operation == DyadicArithmeticMode.Subtraction ? -validMax2 : 0;
+        float high = Operation == DyadicArithmeticMode.Addition ? validMax + validMax2 : validMax;
+        offset = -low;
+        factor = (float)(PixelHelper.GetMaxValue(outData.PixelType) - PixelHelper.GetMinValue(outData.PixelType)) / (high - low);
+      }
 
       // Every branch picks its routine from the first input's pixel type only; an unsupported type
       // throws with GetType().Name in the message.
@@ -431,6 +448,21 @@ namespace Zenlelio.Micro.Processing.Primitives
       {
         *pOut = IpMath.ClipByte(IpMath.Abs(val));
       }
+      else if (normalization == NormalizeMode.KeepBitDepth)
+      {
+        // Keeps the first input's bit depth: the result clipped to its valid bits.
+        *pOut = IpMath.ClipByte(Math.Min(val, validMax));
+      }
+      else if (normalization == NormalizeMode.ToBitDepth)
+      {
+        // The operation's possible range (ExecuteOnData) scaled onto the output type's range.
+        *pOut = IpMath.ClipByte((val + offset) * factor);
+      }
+      else if (normalization == NormalizeMode.Divide)
+      {
+        // The signed difference halved, shifted to the middle of the valid bits (0 gives 128 of 255).
+        *pOut = IpMath.ClipByte((val + validMax + 1) / 2);
+      }
     }
 
     /// <summary>
@@ -469,6 +501,21 @@ namespace Zenlelio.Micro.Processing.Primitives
       else if (normalization == NormalizeMode.Absolute)
       {
         *pOut = IpMath.ClipWord(IpMath.Abs(val));
+      }
+      else if (normalization == NormalizeMode.KeepBitDepth)
+      {
+        // Keeps the first input's bit depth: the result clipped to its valid bits.
+        *pOut = IpMath.ClipWord(Math.Min(val, validMax));
+      }
+      else if (normalization == NormalizeMode.ToBitDepth)
+      {
+        // The operation's possible range (ExecuteOnData) scaled onto the output type's range.
+        *pOut = IpMath.ClipWord((val + offset) * factor);
+      }
+      else if (normalization == NormalizeMode.Divide)
+      {
+        // The signed difference halved, shifted to the middle of the valid bits (0 gives 128 of 255).
+        *pOut = IpMath.ClipWord((val + validMax + 1) / 2);
       }
     }
 
@@ -509,6 +556,21 @@ namespace Zenlelio.Micro.Processing.Primitives
       {
         *pOut = IpMath.ClipByte(IpMath.Abs(val));
       }
+      else if (normalization == NormalizeMode.KeepBitDepth)
+      {
+        // Keeps the first input's bit depth: the result clipped to its valid bits.
+        *pOut = IpMath.ClipByte(Math.Min(val, validMax));
+      }
+      else if (normalization == NormalizeMode.ToBitDepth)
+      {
+        // The operation's possible range (ExecuteOnData) scaled onto the output type's range.
+        *pOut = IpMath.ClipByte((val + offset) * factor);
+      }
+      else if (normalization == NormalizeMode.Divide)
+      {
+        // The signed difference halved, shifted to the middle of the valid bits (0 gives 128 of 255).
+        *pOut = IpMath.ClipByte(val * 0.5f + (validMax + 1) / 2);
+      }
     }
 
     /// <summary>
@@ -548,6 +610,31 @@ namespace Zenlelio.Micro.Processing.Primitives
       {
         *pOut = IpMath.ClipWord(IpMath.Abs(val));
       }
+      else if (normalization == NormalizeMode.KeepBitDepth)
+      {
+        // Keeps the first input's bit depth: the result clipped to its valid bits.
+        *pOut = IpMath.ClipWord(Math.Min(val, validMax));
+      }
+      else if (normalization == NormalizeMode.ToBitDepth)
+      {
+        // The operation's possible range (ExecuteOnData) scaled onto the output type's range.
+        *pOut = IpMath.ClipWord((val + offset) * factor);
+      }
+      else if (normalization == NormalizeMode.Divide)
+      {
+        // The signed difference halved, shifted to the middle of the valid bits (0 gives 128 of 255).
+        *pOut = IpMath.ClipWord(val * 0.5f + (validMax + 1) / 2);
+      }
+    }
+
+    /// <summary>
+    /// Largest value of the given valid bits of one component; a count of 0, or one past the
+    /// type's own, means the type's whole range. Only the integer types (8 or 16 bits) reach Norm.
+    /// </summary>
+    private static int GetValidMaximum(int validBits, PixelType pixelType)
+    {
+      int typeBits = Math.Min(PixelHelper.GetComponentBitCount(pixelType), 16);
+      return (1 << (validBits > 0 && validBits < typeBits ? validBits : typeBits)) - 1;
     }
 
     /// <summary>

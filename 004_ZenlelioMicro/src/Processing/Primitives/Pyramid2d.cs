@@ -1,6 +1,6 @@
 /*
  * Builds one level of a 2D image pyramid on a float tile. It either runs separable pyramid kernels
- * along the tiled axes or, for plain downsampling, applies a Gaussian blur followed by a
+ * along the tiled axes or, for GaussianIir (plain downsampling), applies a Gaussian blur followed by a
  * factor-two nearest-neighbour scaling. GetTilingReference must run before Execute, because it
  * computes the output tile size and fills CoordLookupX and CoordLookupY, which ExecuteOnData hands
  * to the kernels together with Filter. GetPaddingBorder and GetBounds size the level-0 padding,
@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		public ProcessingDimensions TilingDimension { get; set; }
 		/// <summary>
 		/// Filled by GetTilingReference and passed to the X kernel pass; it is not built when
-		/// DecimationFilter is Downsampling.
+		/// DecimationFilter is GaussianIir (Gaussian blur and downsampling).
 		/// </summary>
 		public CoordinateLookup CoordLookupX { get; set; }
 		public CoordinateLookup CoordLookupY { get; set; }
@@ -58,7 +58,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Input.InflateSize(PaddingBorder);
             PaddingBorder = Image2dBorder.Empty;
 
-            if (DecimationFilter != DecimationFilter.Downsampling)
+            if (DecimationFilter != DecimationFilter.GaussianIir)
             {
                 using (var lck = new ImageDataLock(Input, Output))
                     ExecuteOnData(Input.Data, Output.Data);
@@ -97,7 +97,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public virtual unsafe void ExecuteOnData(Image2dData inputData, Image2dData outputData)
 		{
-            if (DecimationFilter == DecimationFilter.Downsampling)
+            if (DecimationFilter == DecimationFilter.GaussianIir)
                 throw new NotSupportedException();
 
             PixelType pixeltype = inputData.PixelType;
@@ -177,7 +177,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             System.Windows.Int32Rect outputReference = new System.Windows.Int32Rect(0, 0, outputWidth, outputHeight);
 
-            if (DecimationFilter != DecimationFilter.Downsampling)
+            if (DecimationFilter != DecimationFilter.GaussianIir)
             {                
                 // Both tables share the larger of the two sizes as their maximum; plain
                 // downsampling goes through Affine2d instead of kernels, so no tables are needed

@@ -33,8 +33,7 @@ namespace Zenlelio.Micro.Processing.Primitives
     
     [LocalizedBeautifierString("StructureElementOctogon")]
     Octagon,
-    // Names that callers of another version use: they act as the default
-    Rectangular,
+    // Names that callers of another version use: the morphology makes a cross of them
     Hexagon,
     Ball,
   }

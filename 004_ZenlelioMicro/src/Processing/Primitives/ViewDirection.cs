@@ -25,13 +25,10 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// </summary>
     [Description("Corresponds to the camera being rotated 90° about its y-axis followed by an additional -90° rotation about its z-axis, pointing the z-axis horizontally to the front and the z-axis.")]
     Sagittal,
-    // Names that callers of another version use: they act as the default
+    // Names that callers of another version use: PeakToValleyContrast picks its block shape
+    // from them; OrthoView has no projection for them
     XView,
     YView,
     ZView,
-
-    // Names that callers of another version use
-    OrthoXY,
-    Z
   }
 }

@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 // tiling modes the needed tile size is TileSizeFactor times the particle size.
                 switch (ImageAnalysisSetting.TilingMode)
                 {
-                    case Analyzing.Regions.ImageAnalysisTilingMode.ManualSpatialTiling:
+                    case Analyzing.Regions.ImageAnalysisTilingMode.Tiling:
                         // Raises the upper tile bound only when it is too small, so the bound
                         // never shrinks here; with a particle size of 6000 it rises from 25000 to
                         // 30000.
@@ -273,7 +273,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                         return false;
 
                     case Analyzing.Regions.ImageAnalysisTilingMode.EquallySpatialTiling:
-                    case Analyzing.Regions.ImageAnalysisTilingMode.ManualSpatialTiling:
+                    case Analyzing.Regions.ImageAnalysisTilingMode.Tiling:
                         return true;
                 }
 
@@ -288,7 +288,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             get
             {
-                // The tile size is editable only in ManualSpatialTiling; EquallySpatialTiling
+                // The tile size is editable only in Tiling; EquallySpatialTiling
                 // derives it from the particle size in the MaxParticleSize setter.
                 switch (ImageAnalysisSetting.TilingMode)
                 {
@@ -297,7 +297,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     case Analyzing.Regions.ImageAnalysisTilingMode.EquallySpatialTiling:
                         break;
 
-                    case Analyzing.Regions.ImageAnalysisTilingMode.ManualSpatialTiling:
+                    case Analyzing.Regions.ImageAnalysisTilingMode.Tiling:
                         return true;
                 }
 
@@ -449,7 +449,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // text.
             this.tilingModes = new ObservableCollection<TileModeItem>();
             this.tilingModes.Add(new TileModeItem(Analyzing.Regions.ImageAnalysisTilingMode.NoTiling, Localizer.Instance.GetString("ImageAnalysisWizard_TileModeNoTiling", "NoTiling")));
-            this.tilingModes.Add(new TileModeItem(Analyzing.Regions.ImageAnalysisTilingMode.ManualSpatialTiling, Localizer.Instance.GetString("ImageAnalysisWizard_TileModeTiling", "Tiling")));
+            this.tilingModes.Add(new TileModeItem(Analyzing.Regions.ImageAnalysisTilingMode.Tiling, Localizer.Instance.GetString("ImageAnalysisWizard_TileModeTiling", "Tiling")));
         }
 
         private void Overlay_PropertyChanged(object sender, PropertyChangedEventArgs e)

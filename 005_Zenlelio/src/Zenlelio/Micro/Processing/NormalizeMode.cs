@@ -35,7 +35,7 @@ namespace Zenlelio.Micro.Processing
         Absolute = 4,
         // Names that callers of another version use. A consumer with a default branch (FilterBase2d,
         // Filter3dLine, Image2dDataPixels: clip) or its own comparison reads them; DyadicArithmetic2d.Norm
-        // and the BGR kernels of Laplace3d/EnhanceContour3d have none and write no pixel for them.
+        // handles ToBitDepth, KeepBitDepth and Divide of these names and writes no pixel for the rest.
         // Negative values (cast, e.g. (NormalizeMode)(-1)) are the scaling modes of a second pass.
         ClipToType,
         Divide,

@@ -417,10 +417,10 @@ from Zenlelio.Micro.Data import *
 #from CyriTix.Controls import *
 #from Zenlelio.Micro.Controls import *
 
-clr.AddReferenceByPartialName(""Zenlelio.Micro.Processing.GUI"")
+# Zenlelio.Micro holds the processing views as well
 from Zenlelio.Micro.Analyzing.Controls import *
 
-clr.AddReferenceByPartialName(""Zenlelio.Micro.Processing"")
+# and the processing and analysis
 from Zenlelio.Micro.Processing import *
 from Zenlelio.Micro.Analyzing import *
 from Zenlelio.Micro.Analyzing.Regions import *
@@ -429,9 +429,7 @@ from Zenlelio.Micro.Analyzing.Apl import *
 from Zenlelio.Micro.Analyzing.Processing import *
 from Zenlelio.Micro.Analyzing.Parameters import *
 
-clr.AddReferenceByPartialName(""Zenlelio.Micro.Scripting"")
-clr.AddReferenceByPartialName(""Zenlelio.Micro.LM.Scripting"")
-clr.AddReferenceByPartialName(""Zenlelio.Micro.Scripting.Gui"")
+# and the scripting API
 from Zenlelio.Micro.Scripting import *
 from Zenlelio.Micro.Scripting.Enumerations import *
 
