@@ -1,5 +1,6 @@
 // Stand-in for the device host's calibration diagram data (ApoTome wizards): measured values over integer positions,
-// the current position and the optimum (the position of the greatest value).
+// the current position and the optimum (the position of the greatest value; of the least for a phase diagram, where the
+// difference of two phase images is least when the phase step is one full grid period).
 using System;
 using System.Collections.Generic;
 
@@ -45,7 +46,10 @@ namespace Zenlelio.Micro.Devices.ApoTome
             get { return this.items.Count > 0; }
         }
 
-        /// <summary>Position of the greatest value (the first one of equal values); the current position when empty.</summary>
+        /// <summary>
+        /// Position of the greatest value (grid sharpness), or of the least one in a phase diagram (the phase wizard's
+        /// "minimum full phase"); the first one of equal values; the current position when empty.
+        /// </summary>
         public int OptimumPosition
         {
             get
@@ -58,7 +62,7 @@ namespace Zenlelio.Micro.Devices.ApoTome
                 KeyValuePair<int, double> best = this.items[0];
                 foreach (KeyValuePair<int, double> item in this.items)
                 {
-                    if (item.Value > best.Value)
+                    if (this.Type == ApoTomeUtilities.DiagramDataType.Phase ? item.Value < best.Value : item.Value > best.Value)
                     {
                         best = item;
                     }

@@ -10,9 +10,7 @@ namespace Zenlelio.Micro.Devices
         Slide2 = 17,
         Slide3 = 18,
         Slide4 = 19,
-        // The slides under the preview camera, counted from Preview1 on (Preview1 + slide - 1), above the slide positions.
-        Preview1 = 20,
-        // The slides of a tray on the loading rows and the palette, counted from LeftRow1 on (LeftRow1 + slide - 1), above the preview positions.
+        // The slides of a tray in scan position, counted from LeftRow1 on (LeftRow1 + slide - 1, as 013's InteractiveFsm moves them), above the preview positions Slide1.. (16 + slide - 1).
         LeftRow1 = 32,
         CenterRow1 = 33,
         RightRow1 = 34,

@@ -26,7 +26,10 @@ namespace Zenlelio.Micro.Tests.ProcessingPrimitives
             fixed (float* pRow = Row, pCoefficients = coefficients, pRebuilt = rebuilt)
             {
                 WaveletHelper.MallatDecomposition(pRow, pCoefficients, Row.Length, 0, lookup, analysis);
-                WaveletHelper.MallatReconstruction(pCoefficients, pRebuilt, Row.Length, 0, lookup, synthesis);
+                // as WaveletReconstruction2d/3d hand it on: the bank odd/even sorted, the table of one band's half
+                MallatFilter.OddEvenSort(synthesis.Kernel, synthesis.Kernel.Length);
+                var halfLookup = WaveletHelper.GenerateIndizes(synthesis.Kernel.Length >> 1, Row.Length / 2, Row.Length / 2, BorderMode.Reflect, WaveletHelper.IndexMode.FullArray);
+                WaveletHelper.MallatReconstruction(pCoefficients, pRebuilt, Row.Length, 0, halfLookup, synthesis);
             }
 
             for (int i = 0; i < Row.Length; i++)

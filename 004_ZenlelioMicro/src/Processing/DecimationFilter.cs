@@ -17,7 +17,6 @@ namespace Zenlelio.Micro.Processing
     LevelAdaptiveGaussian,
     // Names that callers of another version use: they act as the default
     Gaussian,
-    Tricubic,
     AntoniniIir,
     Downsampling,
   }

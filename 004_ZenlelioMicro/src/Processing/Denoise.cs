@@ -418,7 +418,7 @@ namespace Zenlelio.Micro.Processing
 			foreach (var output in outputs2d)
 			{
 				// Initialize output from input
-				output.InitializeFrom(inputs2d[0], Image2dInitializeModes.OverwriteOnlyMetaData);
+				output.InitializeFrom(inputs2d[0], Image2dInitializeModes.Extent);
 			}
 
 			// Real data is shrunk by DenoiseReal and complex data by DenoiseComplex, with Threader
@@ -460,8 +460,8 @@ namespace Zenlelio.Micro.Processing
 				var cont = new Image2d();
 				try
 				{
-					cont.InitializeFrom(images[0], Image2dInitializeModes.OverwriteOnlyMetaData);
-					inputImag.InitializeFrom(images[0], Image2dInitializeModes.OverwriteOnlyMetaData);
+					cont.InitializeFrom(images[0], Image2dInitializeModes.Extent);
+					inputImag.InitializeFrom(images[0], Image2dInitializeModes.Extent);
 					// The first half of images holds this level's subbands, which are also the
 					// outputs, and the second half holds the next level's subbands; id pairs
 					// images[id] with images[id + count].
@@ -555,8 +555,8 @@ namespace Zenlelio.Micro.Processing
 				{
 					// The energy image is real Gray32Float even though the coefficients are
 					// complex.
-					energyImage.InitializeFrom(images[0], Image2dInitializeModes.OverwriteOnlyMetaData, PixelType.Gray32Float);
-					inputImag.InitializeFrom(images[0], Image2dInitializeModes.OverwriteOnlyMetaData);
+					energyImage.InitializeFrom(images[0], Image2dInitializeModes.Extent, PixelType.Gray32Float);
+					inputImag.InitializeFrom(images[0], Image2dInitializeModes.Extent);
 					int count = images.Length >> 1;
 					var a = images[id];
 					robustCoefOfInterest.Execute(images[id + count], inputImag);

@@ -3,7 +3,7 @@
  * Dimension, BlockShift and TransformTiles as editable metadata, and TransformTiles stays hidden
  * unless the input document is tiled. When the input or the metadata changes, tile visibility is
  * refreshed first and the dimension list is rebuilt after it, because that list depends on
- * Dimension3rd. Before a run, the current Dimension3rd is saved and forced to SinglePlane for X, Y
+ * Dimension3rd. Before a run, the current Dimension3rd is saved and forced to None (single planes) for X, Y
  * and XY, and the split mode is taken from TransformTiles. After the run, the saved value is
  * restored, so the user's setting survives execution.
  */
@@ -58,7 +58,7 @@ namespace Zenlelio.Micro.Processing
 
             // Dimension3rd must be set before UpdateDimensionMetadata runs at the end of the
             // constructor, because the dimension list items are built from it.
-            Dimension3rd = ThirdProcessingDimension.SinglePlane;
+            Dimension3rd = ThirdProcessingDimension.None;
             IsInvers = false;
             // The defaults are read back from the metadata entries registered above, so the
             // properties and the metadata start with the same values.
@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Processing
             Metadata["TransformTiles"].Visibility = Visibility.Collapsed;
 
             // Property overriden in PostExecuteOverride().
-            overridden3rdDimension = ThirdProcessingDimension.SinglePlane;
+            overridden3rdDimension = ThirdProcessingDimension.None;
 
             // This may replace Dimension with the value returned by ManageDimensionListItems, if
             // that value is not among the items it keeps.
@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.Processing
                 case ProcessingDimensions.X:
                 case ProcessingDimensions.Y:
                 case ProcessingDimensions.XY:
-                    Dimension3rd = ThirdProcessingDimension.SinglePlane;
+                    Dimension3rd = ThirdProcessingDimension.None;
                     break;
             }
 

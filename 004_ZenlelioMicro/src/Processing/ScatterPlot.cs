@@ -147,10 +147,10 @@ namespace Zenlelio.Micro.Processing
             {
                 PixelType.Gray8, "@PixelType_Gray8|Gray8"
                 , PixelType.Gray32Float, "@PixelType_Gray32Float|Gray32Float"
-                , PixelType.Gray8
             });
             
-            this.Metadata.Add(new FunctionPropertyMetadata("OutputResolution", outputResolutionChoice));
+            // Gray8 is the default (it stood as an unpaired last item of the list)
+            this.Metadata.Add(new FunctionPropertyMetadata("OutputResolution", outputResolutionChoice, PixelType.Gray8));
             // true means "LSM Compatible", which also fixes the right-hand frequency label to 255
             // in PostExecuteOverride.
             this.Metadata.Add(new FunctionPropertyMetadata("Normalization", new MetadataListItemCollection(new object[] { true, "LSM Compatible", false, "Auto" }), true));
@@ -165,7 +165,7 @@ namespace Zenlelio.Micro.Processing
             ScaleVertical = Metadata["ScaleVertical"].GetDefaultValue<int>();
 
             Metadata["Dimension3rd"].Text = "Colocalization Dimension";
-            Metadata["Dimension3rd"].DefaultValue = ThirdProcessingDimension.ColocalizeByChannel;
+            Metadata["Dimension3rd"].DefaultValue = ThirdProcessingDimension.C;
 
             // With 512 the frame is (51, 5, 409, 409): 51.2, 5.12 and 409.6 are truncated by the
             // int casts, so the plot ends at x 460 and y 414.
@@ -332,7 +332,7 @@ namespace Zenlelio.Micro.Processing
             // overriding the previous Dimension3rd.
             if (inputChanged && Input != null && Input.Bounds.IsMultiChannel)
             {
-                Dimension3rd = ThirdProcessingDimension.ColocalizeByChannel;
+                Dimension3rd = ThirdProcessingDimension.C;
             }
 
             // Index metadata and the default pair (0 horizontal, 1 vertical) are rebuilt only on a

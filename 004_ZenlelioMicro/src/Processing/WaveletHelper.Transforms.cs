@@ -78,13 +78,20 @@ namespace Zenlelio.Micro.Processing
 		}
 
 		// Follows the standard definition (Mallat's fast wavelet transform): synthesis of one row from its low half and high half, upsampled by two and filtered with the reconstruction bank.
+		// As the reconstruction primitives hand it on: the table holds the half (coefficients of one band) and the bank is odd/even sorted (MallatFilter.OddEvenSort).
 		public unsafe static void MallatReconstruction(float* pInp, float* pOut, int nx, int mx, params object[] list)
 		{
 			var h = (CoordinateLookup)list[0];
-			float[] kernel = (list[1] as MallatFilter).Kernel;
-			int lenKern = kernel.Length >> 1;
-			int size = h.InnerSize;
-			int half = Math.Max(1, size >> 1);
+			float[] sorted = (list[1] as MallatFilter).Kernel;
+			int lenKern = sorted.Length >> 1;
+			var kernel = new float[sorted.Length];
+			for (int t = 0; t < lenKern; t++)
+			{
+				kernel[2 * t] = sorted[t];
+				kernel[2 * t + 1] = sorted[lenKern + t];
+			}
+			int half = Math.Max(1, h.InnerSize);
+			int size = 2 * half;
 			int kernelStart = 1 - (lenKern >> 1) - (lenKern & 1);
 			var result = new float[size];
 			for (int n = 0; n < size; n++)

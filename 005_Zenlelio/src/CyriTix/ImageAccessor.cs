@@ -3934,10 +3934,9 @@ namespace CyriTix
         /// <returns>Input image.</returns>
         private static object Arithmetic(Operation operation, double operand, params object[] inputs)
         {
-            // The arithmetic lives in the processing assembly and is called by reflection, so this
-            // class does not depend on it at compile time. A missing assembly or method only fails
-            // when an operator is used.
-            return Assembly.Load("Zenlelio.Micro.Processing").GetType("Zenlelio.Micro.Processing.ScalarArithmetic")
+            // The arithmetic is called by reflection; ScalarArithmetic is in the one library that
+            // holds this class. A missing method only fails when an operator is used.
+            return typeof(ImageAccessor).Assembly.GetType("Zenlelio.Micro.Processing.ScalarArithmetic")
                 .InvokeMember("Execute", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public, null, null, new object[] { operation, operand, inputs }, CultureInfo.InvariantCulture);
         }
 

@@ -574,7 +574,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     CenterTiles = false,
                     PadPower2 = false,
                     Sigma = 3.0,
-                    DecimationFilter = DecimationFilter.Tricubic
+                    DecimationFilter = DecimationFilter.BSplineOrder3
                 };
 
             // A faulted run is rethrown through ProcessingExceptionHelper.ThrowIfFaulted when

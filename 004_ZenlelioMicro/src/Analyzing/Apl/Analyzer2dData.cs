@@ -217,8 +217,8 @@ namespace Zenlelio.Micro.Analyzing.Apl
 
     public object? GetAnalyzerFunctions()
     {
-      // Loads the assembly by name at run time; if it cannot be found, Assembly.Load throws.
-      System.Reflection.Assembly? assembly = System.Reflection.Assembly.Load("Zenlelio.Micro.Processing");
+      // Analyzer2dFunctions is in the one library that holds this class.
+      System.Reflection.Assembly? assembly = typeof(Analyzer2dData).Assembly;
       if (assembly == null)
         return null;
       // ignoreCase is true and non-public constructors are allowed. This instance is the only

@@ -332,7 +332,7 @@ namespace Zenlelio.Micro.Processing.Components
             {
                 // The offset is fixed once from the full input and output bounds, not per
                 // sub-image or per tile.
-                this.BoundsTransform = new BoundsTransform(ThirdProcessingDimension.LastIndex);
+                this.BoundsTransform = new BoundsTransform(ThirdProcessingDimension.None);
                 this.BoundsTransform.SetGlobalOffset(input.GetBounds(), output.GetBounds());
             }
 

@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Processing.Components
         /// rectangles are mapped through it to output bounds.
         /// </summary>
         [NotNull]
-        private readonly BoundsTransform boundsTransform = new BoundsTransform(ThirdProcessingDimension.LastIndex);
+        private readonly BoundsTransform boundsTransform = new BoundsTransform(ThirdProcessingDimension.None);
 
         /// <summary>
         /// ProcessAtomicImage is the producer and adds a segment once its tile loop returns;

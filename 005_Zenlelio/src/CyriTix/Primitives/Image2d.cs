@@ -567,14 +567,13 @@ namespace CyriTix.Primitives
         }
 
         /// <summary>
-        /// Image-with-scalar operators pass the number as operand and the image in inputs. The
-        /// assembly is loaded by name on every call. A missing assembly throws
-        /// FileNotFoundException, and exceptions thrown inside Execute arrive wrapped in
-        /// TargetInvocationException.
+        /// Image-with-scalar operators pass the number as operand and the image in inputs.
+        /// ScalarArithmetic is in the one library that holds this class, and exceptions thrown
+        /// inside Execute arrive wrapped in TargetInvocationException.
         /// </summary>
         private static object Arithmetic(Operation operation, double operand, params object[] inputs)
         {
-            System.Reflection.Assembly assembly = System.Reflection.Assembly.Load(@"Zenlelio.Micro.Processing");
+            System.Reflection.Assembly assembly = typeof(Image2d).Assembly;
 
             System.Type scalarArithClass = assembly.GetType("Zenlelio.Micro.Processing.ScalarArithmetic");
 

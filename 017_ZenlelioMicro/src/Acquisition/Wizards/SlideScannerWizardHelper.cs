@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         /// <summary>
         /// Read by Scanner_SlideLoaderSettled to tell whether the settled position counts from
-        /// Preview1 or from Slide1.
+        /// Slide1 (preview) or from LeftRow1 (scan), as 013's InteractiveFsm moves them.
         /// </summary>
         private static bool SlideLoaderMoveToPreview = false;
         /// <summary>
@@ -350,11 +350,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
 
             // The current position is rebuilt the same way the settled handler and the wait
-            // predicate do it: 1 plus the offset from Preview1 or Slide1. For example, a position
-            // two steps past Slide1 gives 3.
+            // predicate do it: 1 plus the offset from Slide1 (preview) or LeftRow1 (scan). For example,
+            // a position two steps past LeftRow1 gives 3.
             int actualTray = ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTray;
             int actSlot = 1 + (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition
-                            - (previewPosition ? (int)SlideScannerPositions.Preview1 : (int)SlideScannerPositions.Slide1);
+                            - (previewPosition ? (int)SlideScannerPositions.Slide1 : (int)SlideScannerPositions.LeftRow1);
 
 
             // Already at the target: no move is issued, which also means no settled event would
@@ -834,7 +834,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         }
 
         /// <summary>
-        /// Returns the zero-based slide index from Slide1 or Preview1, or -1 below both. Idle
+        /// Returns the zero-based slide index from LeftRow1 or Slide1, or -1 below both. Idle
         /// stands for reading the scanner's current position.
         /// </summary>
         private static int GetSlideNumber(SlideScannerPositions pos = SlideScannerPositions.Idle)
@@ -842,12 +842,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             if (pos == SlideScannerPositions.Idle)
                 pos = ScanManager.Instance.SlideScanner.ActualSlideScannerPosition;
 
-            // Assumes Slide1 is numbered above Preview1, so it is checked first. For example, a
-            // position three steps past Slide1 returns 3.
+            // The scan positions (LeftRow1 on) are numbered above the preview positions (Slide1 on),
+            // so they are checked first. For example, a position three steps past LeftRow1 returns 3.
+            if (pos >= SlideScannerPositions.LeftRow1)
+                return pos - SlideScannerPositions.LeftRow1;
             if (pos >= SlideScannerPositions.Slide1)
                 return pos - SlideScannerPositions.Slide1;
-            if (pos >= SlideScannerPositions.Preview1)
-                return pos - SlideScannerPositions.Preview1;
             return -1;
         }
 
@@ -871,7 +871,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             int actualTray = ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTray;
             int actSlot = 1 + (int)ScanManager.Instance.SlideScanner.ActualSlideScannerPosition
-                            - (SlideLoaderMoveToPreview ? (int)SlideScannerPositions.Preview1 : (int)SlideScannerPositions.Slide1);
+                            - (SlideLoaderMoveToPreview ? (int)SlideScannerPositions.Slide1 : (int)SlideScannerPositions.LeftRow1);
 
             // Item1 is compared with the loaded tray's slot number and Item2 with the computed
             // position, in the same order MoveSlideLoader uses.
@@ -978,7 +978,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 {
                     int actualTray = scanner.ActualSlotNumberOfLoadedTray;
                     int actSlot = 1 + (int)scanner.ActualSlideScannerPosition
-                                    - (previewPosition ? (int)SlideScannerPositions.Preview1 : (int)SlideScannerPositions.Slide1);
+                                    - (previewPosition ? (int)SlideScannerPositions.Slide1 : (int)SlideScannerPositions.LeftRow1);
 
                     bool ok = pos.Item1 == actualTray && pos.Item2 == actSlot;
 

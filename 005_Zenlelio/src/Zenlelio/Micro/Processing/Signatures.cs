@@ -203,10 +203,8 @@ namespace Zenlelio.Micro.Processing
         // Names that callers of another version use: they act as the default
         All = 256,
         AllZTHS = 257,
-        ColocalizeByChannel = 258,
         Ignore = 260,
         ImageIndex = 261,
-        LastIndex = 262,
         MDimension = 263,
         NotApplicable = 264,
         Process = 265,
@@ -214,7 +212,6 @@ namespace Zenlelio.Micro.Processing
         Separate = 267,
         Show = 268,
         Single = 269,
-        SinglePlane = 270,
         Size = 271,
         Stack = 272,
         TProcessZDim = 273,

@@ -254,6 +254,32 @@ namespace Zenlelio.Micro.Processing.Primitives
 						}
 					}
 					break;
+				case BorderMode.Repeat:
+					{
+						// Follows the standard definition (edge replication): the first and last valid column / line repeated outward.
+						for (int y = validTop; y < validBottom; y++)
+						{
+							byte* line = lines[y + lineOffset] + pixelOffset;
+							for (int x = 0; x < validLeft; x++)
+							{
+								CopyPrimitives.Copy(line + validLeft * bytesPerPixel, line + x * bytesPerPixel, bytesPerPixel);
+							}
+							for (int x = validRight; x < totalWidth; x++)
+							{
+								CopyPrimitives.Copy(line + (validRight - 1) * bytesPerPixel, line + x * bytesPerPixel, bytesPerPixel);
+							}
+						}
+						int lineBytes = totalWidth * bytesPerPixel;
+						for (int y = 0; y < validTop; y++)
+						{
+							CopyPrimitives.Copy(lines[validTop + lineOffset] + pixelOffset, lines[y + lineOffset] + pixelOffset, lineBytes);
+						}
+						for (int y = validBottom; y < totalHeight; y++)
+						{
+							CopyPrimitives.Copy(lines[validBottom - 1 + lineOffset] + pixelOffset, lines[y + lineOffset] + pixelOffset, lineBytes);
+						}
+					}
+					break;
 				case BorderMode.CosineMean:
 				case BorderMode.CosineZero:
 					{
@@ -289,7 +315,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					}
 					break;
 				default:
-					// Repeat, Continue, ValidData and Periodic also end up here.
+					// Continue, ValidData and Periodic also end up here.
 					throw new System.ArgumentException("This border mode is not yet implemented");
 			}
 		}
