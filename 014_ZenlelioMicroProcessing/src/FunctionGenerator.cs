@@ -45,6 +45,11 @@ namespace Zenlelio.Micro.Processing
 
       private GeneratorExecuter executer;
 
+      protected override void PreExecuteOverride()
+      {
+         executer = new GeneratorExecuter(GeneratingFunction, () => { if (CancellationPending) throw new OperationCanceledException(); });
+      }
+
       protected override void ExecuteCore()
       {
          executer.Execute(Output.CreateAccessor());

@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       public override Image2dBorder GetBorder2d()
       {
          int kernelWidth = (int)Math.Round(FilterWidthFactor * SigmaValue);
-         return new Image2dBorder(kernelWidth, kernelWidth, kernelWidth, kernelWidth, BorderMode.ZeroFluxNeumann);
+         return new Image2dBorder(kernelWidth, kernelWidth, kernelWidth, kernelWidth, BorderMode.Repeat);
       }
 
 

@@ -38,7 +38,6 @@ namespace CyriTix.Primitives
         Value,
         ValueMirror,
         VerticalSymmetric,
-        ZeroFluxNeumann,
         Reflect101,
         ImageSize,
         Padding,

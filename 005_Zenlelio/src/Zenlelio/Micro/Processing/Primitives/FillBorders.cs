@@ -364,7 +364,6 @@ namespace Zenlelio.Micro.Processing.Primitives
 					// The mean modes need statistics in RelatedData to get their fill values.
 					RequireStatisticsData(border.RelatedData);
 					break;
-				case BorderMode.Repeat:
 				case BorderMode.Continue:
 				case BorderMode.ValidData:
 				case BorderMode.Periodic:
@@ -383,6 +382,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 				case BorderMode.Zero:
 				case BorderMode.GrayMax:
 				case BorderMode.CosineZero:
+				case BorderMode.Repeat:
 					// Nothing to check
 					break;
 			}
