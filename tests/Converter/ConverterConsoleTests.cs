@@ -121,6 +121,31 @@ namespace Tests.Converter
         }
 
         [Fact]
+        public void SceneNamesFromTheMetadataNameTheSceneFiles()
+        {
+            string czi = this.WriteCzi("named.czi",
+                "<ImageDocument><Metadata><Information><Image><Dimensions><S><Scenes>" +
+                "<Scene Index=\"0\" Name=\"Well A1\"><Category><Name>Wells</Name><Color>#FF00FF00</Color></Category></Scene><Scene Index=\"1\" Name=\"B/2\" />" +
+                "</Scenes></S></Dimensions></Image></Information></Metadata></ImageDocument>");
+            string output = this.CreateFolder("named-out");
+
+            var run = RunConsole(string.Format("CL -i \"{0}\" -t \"{1}\" -o -n -s -S", czi, output));
+
+            Assert.True(run.ExitCode == 0, run.Output + run.Error);
+            Assert.Equal(4, Directory.GetFiles(output).Length);
+            string[] names = { "Well A1", "B_2" };
+            for (int scene = 0; scene < 2; scene++)
+            {
+                for (int channel = 0; channel < 2; channel++)
+                {
+                    ushort[,] image = ReadTiff(Path.Combine(output, string.Format("named_{0}_c{1}.tif", names[scene], channel)), out _);
+                    Assert.Equal(Pixel(scene, channel, Width - 1, Height - 1), image[Height - 1, Width - 1]);
+                    Assert.Equal(Pixel(scene, channel, 0, 0), image[0, 0]);
+                }
+            }
+        }
+
+        [Fact]
         public void EmptyInputFileGivesTheUsageTextAndExitCodeOne()
         {
             string output = this.CreateFolder("out");
@@ -171,7 +196,7 @@ namespace Tests.Converter
         /// <summary>
         /// Writes a CZI file through the codec: one uncompressed sub block per scene and channel.
         /// </summary>
-        private string WriteCzi(string name)
+        private string WriteCzi(string name, string metadataXml = null)
         {
             string path = Path.Combine(this.folder, name);
             using (var file = new ZisRawFile())
@@ -196,6 +221,11 @@ namespace Tests.Converter
                         subBlock.ReadPixelsFromStream(new MemoryStream(pixels));
                         file.AppendSubBlock(subBlock, 0, ZisRawCompression.Uncompressed);
                     }
+                }
+
+                if (metadataXml != null)
+                {
+                    file.WriteMetadata(metadataXml);
                 }
 
                 file.Flush();
