@@ -571,7 +571,7 @@ namespace ZENService
                 ExperimentCommand command = new ExperimentCommand(ExperimentManager.ControllerId, experiment);
 
                 // Create the service request.
-                ServiceRequest request = new ServiceRequest(String.Empty, "ExecuteExperiment", command);
+                ServiceRequest request = new ServiceRequest(command.ExperimentId, "ExecuteExperiment", command);
 
                 // Send a command message to the service manager.
                 ServiceManager.Instance.TakeServiceRequest(request.CloneViaXml());

@@ -1571,6 +1571,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                             // Per-block counters restart at zero for every block, while totals
                             // such as TotalImagesAcquired are reset only once, in Initialize.
                             Context.ExperimentState.ImagesAcquired = 0;
+                            Context.ExperimentState.ChannelsCurrent = 0;
                             Context.ExperimentState.TimeSeriesCurrent = 0;
                             Context.ExperimentState.TilesCurrent = 0;
                             Context.ExperimentState.ScenesCurrent = 0;
