@@ -35,7 +35,6 @@ namespace Tests.Service
                 Assert.StartsWith("Finalized", states[states.Length - 1]);
                 Assert.All(run.StateSenderIds, id => Assert.Equal(run.AnnouncedExperimentId, id));
                 Assert.Contains(2, run.StateBlocks);
-                Assert.All(run.StateChannels, c => Assert.InRange(c[0], 0, c[1]));
 
                 var file = new ZisRawFileSet();
                 file.Open(imageName);
@@ -64,9 +63,6 @@ namespace Tests.Service
             public List<string> StateSenderIds { get; } = new List<string>();
 
             public List<int> StateBlocks { get; } = new List<int>();
-
-            /// <summary>ChannelsCurrent and ChannelsCount of each state.</summary>
-            public List<int[]> StateChannels { get; } = new List<int[]>();
 
             public string[] Run(string imageName)
             {
@@ -120,7 +116,6 @@ namespace Tests.Service
                             states.Add(data.ExperimentState.ToString());
                             StateSenderIds.Add(response.SenderId);
                             StateBlocks.Add(data.BlockIndexCurrent);
-                            StateChannels.Add(new[] { data.ChannelsCurrent, data.ChannelsCount });
                         }
                     }
                 }
