@@ -7,11 +7,13 @@ using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Metadata;
+using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
 
 namespace CyriTix.Codecs
 {
+  [PlugIn(typeof(FileTypeInfo))]
   public class LsmImageCodec : ImageCodec
   {
     #region Internal Classes

@@ -146,7 +146,11 @@ namespace Zenlelio.Micro
                 {
                     return null;
                 }
-                service = (IService)Activator.CreateInstance(instanceType, true);
+                // A service whose constructor takes the plug-in provider gets the one this container hands out.
+                var withPlugInProvider = instanceType.GetConstructor(new[] { typeof(IPlugInProvider) });
+                service = (IService)(withPlugInProvider != null
+                    ? withPlugInProvider.Invoke(new object[] { GetService<IPlugInProvider>() })
+                    : Activator.CreateInstance(instanceType, true));
                 instances[contractType] = service;
                 return service;
             }

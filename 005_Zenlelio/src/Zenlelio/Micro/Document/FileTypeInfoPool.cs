@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Document
 						{
 							typeList.Add(type);
 
-							MethodInfo method = type.GetMethod("AddFileTypeInfos");
+							MethodInfo method = type.GetMethod("AddFileTypeInfos", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 							if (method != null)
 							{
 								try
