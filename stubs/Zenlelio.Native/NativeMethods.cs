@@ -100,12 +100,31 @@ namespace Zenlelio.Native
 
         internal static int TIFFTileRowSize(tiff* tif) { return Get(tif).TileRowSize(); }
 
+        /// <summary>
+        /// Reads one row. Rows of contiguous RGB pixels come back with their first and third samples exchanged
+        /// (B, G, R), the order in which the planar copy helpers below hand separate planes back and that the
+        /// colour pixel types of the callers hold; an alpha sample stays where it is.
+        /// </summary>
         internal static int TIFFReadScanline(tiff* tif, void* buffer, uint row, ushort sample)
         {
             Tiff file = Get(tif);
             byte[] line = new byte[file.ScanlineSize()];
             if (!file.ReadScanline(line, (int)row, (short)sample))
                 return -1;
+            FieldValue[] photometric = file.GetField(TiffTag.PHOTOMETRIC);
+            if (photometric != null && photometric[0].ToInt() == (int)Photometric.RGB
+                && file.GetFieldDefaulted(TiffTag.PLANARCONFIG)[0].ToInt() == (int)PlanarConfig.CONTIG)
+            {
+                int sampleSize = file.GetFieldDefaulted(TiffTag.BITSPERSAMPLE)[0].ToInt() / 8;
+                int pixelSize = file.GetFieldDefaulted(TiffTag.SAMPLESPERPIXEL)[0].ToInt() * sampleSize;
+                for (int at = 0; at + pixelSize <= line.Length; at += pixelSize)
+                    for (int i = 0; i < sampleSize; i++)
+                    {
+                        byte red = line[at + i];
+                        line[at + i] = line[at + 2 * sampleSize + i];
+                        line[at + 2 * sampleSize + i] = red;
+                    }
+            }
             Marshal.Copy(line, 0, (IntPtr)buffer, line.Length);
             return 1;
         }

@@ -8,10 +8,12 @@ using System.Windows.Media;
 using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Metadata;
+using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Win32;
 
 namespace CyriTix.Codecs {
+    [PlugIn(typeof(FileTypeInfo))]
     internal class OmeTiffImageCodec : ImageCodec {
         #region constructor/destructor
         ~OmeTiffImageCodec() {
@@ -134,12 +136,6 @@ namespace CyriTix.Codecs {
                 }
 
                 if (readSuccess) {
-                    // The samples are swapped in place so they match the Bgr24 and Bgr48 channel
-                    // order that colour blocks are declared with.
-                    if (PixelHelper.GetIsColor(imageReadInfo.PixelType)) {
-                        ConvertRgbToBgr(imageReadInfo.PtrBuffer, imageReadInfo.PixelType, imageReadInfo.LineStride, imageReadInfo.Width, imageReadInfo.Height);
-                    }
-
                     using (Stream stream = new UnmanagedMemoryStream((byte*)buffer.GetPtr(), imageReadInfo.SizeBuffer)) {
                         subBlock.ReadPixelsFromStream(stream);
                     }
@@ -325,26 +321,6 @@ namespace CyriTix.Codecs {
                     return OmePixelType.uint16;
                 case 32:
                     return OmePixelType.uint32;
-            }
-        }
-        /*------------------------------------------------------------------------*/
-        /// <summary>
-        /// Swaps the first and third sample of each pixel in place (TIFF stores RGB, the colour
-        /// pixel types are BGR); the alpha sample of Bgra32 stays where it is.
-        /// </summary>
-        private static unsafe void ConvertRgbToBgr(IntPtr buffer, PixelType pixelType, int lineStride, int width, int height) {
-            int bytesPerSample = pixelType.GetComponentBitCount() / 8;
-            int bytesPerPixel = pixelType.GetBytesPerPixel();
-            for(int y = 0; y < height; y++) {
-                byte* pixel = (byte*)buffer + (long)y * lineStride;
-                for(int x = 0; x < width; x++, pixel += bytesPerPixel) {
-                    byte* blue = pixel + 2 * bytesPerSample;
-                    for(int i = 0; i < bytesPerSample; i++) {
-                        byte red = pixel[i];
-                        pixel[i] = blue[i];
-                        blue[i] = red;
-                    }
-                }
             }
         }
         /*------------------------------------------------------------------------*/
