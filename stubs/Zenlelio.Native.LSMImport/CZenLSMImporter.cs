@@ -1,4 +1,4 @@
-// Stand-in for the native half of the LSM importer (015 LSMImportFactory.cs holds the managed half): without the native AIM import library no LSM file can be read, so opening one fails with NotSupportedException.
+// Stand-in for the native half of the LSM importer (015 LSMImportFactory.cs holds the managed half): without the native AIM import library no LSM file can be read, so opening one fails (Initialize reports that it read nothing).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,13 +14,11 @@ namespace Zenlelio.Native.LSMImport
         private const string NoReader = "Reading LSM files needs the native AIM import library, which is not installed.";
 
         /// <summary>
-        /// Opens the file; fails for a missing file, and for any other because there is no native reader.
+        /// Opens the file: false (nothing read) for every file, present or missing, as there is no native reader.
         /// </summary>
-        internal void Initialize(string fileName, bool delayFullLoad)
+        internal bool Initialize(string fileName, bool delayFullLoad)
         {
-            if (!File.Exists(fileName))
-                throw new FileNotFoundException(fileName + " not found.", fileName);
-            throw new NotSupportedException(NoReader);
+            return false;
         }
 
         /// <summary>

@@ -123,5 +123,18 @@ namespace Tests.Codecs
                 Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, new[] { pixels[0], pixels[1], pixels[2], pixels[stride], pixels[stride + 1], pixels[stride + 2] });
             }
         }
+
+        [Fact]
+        public void AnLsmFileThatCantBeReadFailsInItsCodec()
+        {
+            string path = Path.Combine(folder, "unreadable.lsm");
+            File.WriteAllText(path, "no image");
+
+            using (var document = new ImageDocument())
+            {
+                var failure = Assert.Throws<ApplicationException>(() => document.Open(path));
+                Assert.Equal("LSMImporter cannot be created.", failure.Message);
+            }
+        }
     }
 }

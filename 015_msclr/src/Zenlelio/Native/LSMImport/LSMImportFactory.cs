@@ -19,16 +19,15 @@ namespace Zenlelio.Native.LSMImport
         }
 
         /// <summary>
-        /// Always returns true. If Initialize throws, the exception leaves this method before
-        /// importer is assigned.
+        /// Returns false, with no importer, when Initialize can't read the file.
         /// </summary>
         public virtual bool CreateLSMImporter(String fileName, bool delayFullLoad, out ILSMImporter importer)
         {
             CZenLSMImporter newImp = new CZenLSMImporter();
-            newImp.Initialize(fileName, delayFullLoad);
+            bool initialized = newImp.Initialize(fileName, delayFullLoad);
 
-            importer = newImp;
-            return true;
+            importer = initialized ? newImp : null;
+            return initialized;
         }
     }
 
