@@ -1,11 +1,14 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using CyriTix;
 using Xunit;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Interfaces;
+using Zenlelio.Micro.Reflection;
 
 namespace Tests.Codecs
 {
@@ -33,6 +36,24 @@ namespace Tests.Codecs
                 // named already
             }
             ApplicationServiceProvider.InjectApplicationServiceProvider(new ApplicationServiceContainer());
+            ScanTheLibraryFolder();
+        }
+
+        /// <summary>
+        /// The library's attribute scan runs once a process, over the program folder of the environment service of the
+        /// time. Where an earlier test ran it under the fallback environment (its folders are all the user's data folder,
+        /// which holds no library), it is run again over the library's folder, as in the programs.
+        /// </summary>
+        private static void ScanTheLibraryFolder()
+        {
+            var reflector = AssemblyAttributeReflector.Instance;
+            if (reflector.GetTypesForAttribute(typeof(RegisterServiceAttribute)).Count > 0)
+                return;
+            Action<string, object> set = (name, value) => typeof(AssemblyAttributeReflector).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(reflector, value);
+            set("searchPath", Path.GetDirectoryName(typeof(ImageDocument).Assembly.Location));
+            set("initializeDone", false);
+            set("plugInsCache", null);
+            ((IDictionary)typeof(AssemblyAttributeReflector).GetField("existingTypesCollections", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reflector)).Clear();
         }
 
         public void Dispose()
