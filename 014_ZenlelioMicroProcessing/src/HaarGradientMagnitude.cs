@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets the step_size.
         /// </summary>
-        [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
+        [FunctionProperty(FunctionPropertyCategories.Parameter)]
         public int StepSize { get; set; }
 
         /// <summary>

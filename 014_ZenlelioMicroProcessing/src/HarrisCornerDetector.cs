@@ -96,11 +96,11 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>
-        /// Each tile is given a border of 3 pixels in ImageBorder mode before the primitive runs.
+        /// Each tile is given a border of 3 pixels in Repeat mode before the primitive runs.
         /// </summary>
         protected override CyriTix.Primitives.Image2dBorder GetBorder2d()
         {
-            return new CyriTix.Primitives.Image2dBorder(3, CyriTix.Primitives.BorderMode.ImageBorder);
+            return new CyriTix.Primitives.Image2dBorder(3, CyriTix.Primitives.BorderMode.Repeat);
         }
 
         protected override void InitializeOutputImageDocumentOverride(ImageDocument referenceImageDocument, ImageDocument outputImageDocument)

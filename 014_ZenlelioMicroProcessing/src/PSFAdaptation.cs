@@ -1084,7 +1084,7 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>
-        /// Cuts a cartesian plane out of a polar PSF. BorderUtility in Bound mode is asked for a
+        /// Cuts a cartesian plane out of a polar PSF. BorderUtility in Reflect mode is asked for a
         /// left border of SizeX − 1 columns (63 for 64 columns) and no other border. The result is
         /// used directly for XZ, rotated for ZY, or reduced to one row for Transverse, and one
         /// share is kept for the final crop.
@@ -1095,7 +1095,7 @@ namespace Zenlelio.Micro.Processing
 
             using (BorderUtility borderUtil = new BorderUtility())
             {
-                borderUtil.BorderMode = BorderMode.Bound;
+                borderUtil.BorderMode = BorderMode.Reflect;
                 borderUtil.Left = bounds.SizeX - 1;
                 borderUtil.Top = borderUtil.Right = borderUtil.Bottom = 0;
                 borderUtil.ShowTiles = false;

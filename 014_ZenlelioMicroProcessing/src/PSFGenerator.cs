@@ -1102,7 +1102,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // Borders are sized relative to the image size; the left value depends on the
                 // actual input and is therefore set in PreExecuteOverride, not here.
-                BorderMode = BorderMode.ImageSize;
+                BorderMode = BorderMode.Reflect;
                 Top = 0;
                 Right = 0;
                 Bottom = 0;

@@ -124,7 +124,7 @@ namespace Zenlelio.Micro.Processing
             // MaximalShift and MaximalShiftVector are given their defaults separately here, while
             // loading an empty storage rebuilds the vector from MaximalShift.
             UseDirtyHandling = false;
-            BorderMode = BorderMode.Reflect101;
+            BorderMode = BorderMode.Reflect;
             MinimalMovingOverlap = 5;
             MaximalShift = 10;
             MaximalShiftVector = new Vector(10, 10);

@@ -83,7 +83,7 @@ namespace Tests.Processing
 
         private static unsafe Image2d Plane(int width, int height, Func<int, int, float> value, int border = 0)
         {
-            var image = new Image2d(width, height, PixelType.Gray32Float, border == 0 ? Image2dBorder.Empty : new Image2dBorder(border, BorderMode.Value));
+            var image = new Image2d(width, height, PixelType.Gray32Float, border == 0 ? Image2dBorder.Empty : new Image2dBorder(border, BorderMode.Repeat));
             image.BeginAccess();
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)

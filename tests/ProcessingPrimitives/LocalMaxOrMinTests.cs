@@ -12,7 +12,7 @@ namespace Tests.ProcessingPrimitives
     {
         private static unsafe float[] Run(LocalMaxOrMin3d.LocalMinOrMaxMode mode, params float[] values)
         {
-            var input = new Image3d(3, 3, 1, PixelType.Gray32Float, new Image3dBorder(1, 1, 0, 1, 1, 0, BorderMode.Value));
+            var input = new Image3d(3, 3, 1, PixelType.Gray32Float, new Image3dBorder(1, 1, 0, 1, 1, 0, BorderMode.Repeat));
             var output = new Image3d(3, 3, 1, PixelType.Gray32Float, Image3dBorder.Empty);
             input.BeginAccess();
             for (int i = 0; i < 9; i++)

@@ -350,7 +350,7 @@ namespace Zenlelio.Micro.Processing
 
         /// <summary>
         /// Asks HandleStatesAndBorders for the border of the coming run, using a limit from
-        /// MaximalBorderSize with an area ratio of 2, and uses ValueMirror border mode. Each call
+        /// MaximalBorderSize with an area ratio of 2, and uses Reflect border mode. Each call
         /// advances iterationState.
         /// </summary>
         protected override Image2dBorder GetBorder2d()
@@ -358,7 +358,7 @@ namespace Zenlelio.Micro.Processing
             double ratio = 2.0;
             int maximalBorderSize = MaximalBorderSize( TileSize, ratio );
             int requiredBorderSize = HandleStatesAndBorders( maximalBorderSize );
-            return new Image2dBorder( requiredBorderSize, BorderMode.ValueMirror );
+            return new Image2dBorder( requiredBorderSize, BorderMode.Reflect );
         }
 
 

@@ -54,10 +54,10 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("Interpolation", MetadataListItemCollection.ForEnum(typeof(Interpolation), "Interpolation"), Interpolation.Linear, ShowAllMode.Individual));
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ShiftX", new RangeMetadata(-127, 127, 0.01), 0d, ShowAllMode.Individual));
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ShiftY", new RangeMetadata(-127, 127, 0.01), 0d, ShowAllMode.Individual));
-            MetadataAdd3rd("Shift3rd", new RangeMetadata(-1, +1, 0.01), 0d);
+            MetadataAdd3rd("Shift3rd", new RangeMetadata(-1, +1, 0.01), 0d, true);
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ScaleX", new RangeMetadata(0.01, 20, 0.001), 1d, ShowAllMode.Individual));
             Metadata.Add(new ImageProcessingFunctionPropertyMetadata("ScaleY", new RangeMetadata(0.01, 20, 0.001), 1d, ShowAllMode.Individual));
-            MetadataAdd3rd("Scale3rd", new RangeMetadata(0.01, 20, 0.001), 1d);
+            MetadataAdd3rd("Scale3rd", new RangeMetadata(0.01, 20, 0.001), 1d, true);
             // Only S is set here and its UI entry hidden; GetOutputBounds and UpdateResampleUI
             // treat S as the plain 2D case.
             Dimension3rd = ThirdProcessingDimension.S;

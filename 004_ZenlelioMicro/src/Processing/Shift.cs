@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets shift in x direction.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.ImageProcessing)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         public double ShiftX
         {
             get
@@ -78,7 +78,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Gets or sets shift in y direction.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.ImageProcessing)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         public double ShiftY
         {
             get
@@ -95,7 +95,7 @@ namespace Zenlelio.Micro.Processing
         /// Offset along the third processing dimension; only Make3DTranslationMat reads it, so it
         /// has no effect on 2D runs.
         /// </summary>
-        [FunctionPropertyAttribute(FunctionPropertyCategories.ImageProcessing)]
+        [FunctionPropertyAttribute(FunctionPropertyCategories.Parameter)]
         public double Shift3rd
         {
             get

@@ -1039,7 +1039,7 @@ namespace Zenlelio.Micro.Acquisition
 			stitching.MinimalMovingOverlap = 5;
 			stitching.StitchingComparer = StitchingComparer.Hierarchical;
 			stitching.SingleThreaded = false;
-			stitching.BorderMode = BorderMode.Padding;
+			stitching.BorderMode = BorderMode.Zero;
 			stitching.ChannelProcessingMode = ChannelProcessingMode.ProcessChannel;
 
             // The principal stitching plane is z 0, t 0.

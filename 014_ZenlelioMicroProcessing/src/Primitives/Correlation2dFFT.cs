@@ -231,7 +231,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					Math.Min(Input.Height, Input2.Height),
 					Math.Min(Input.Width, Input2.Width),
 					Math.Min(Input.Height, Input2.Height),
-					BorderMode.ConstantFill
+					BorderMode.Zero
 					);
 		}
 	}

@@ -132,8 +132,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     public override Image3dBorder GetBorder3d()
     {
-        // Asks for a one-voxel border filled in Copy mode around the input.
-        return new Image3dBorder(1, BorderMode.Copy);
+        // Asks for a one-voxel border filled in Repeat mode around the input.
+        return new Image3dBorder(1, BorderMode.Repeat);
     }
 
 

@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Image3dBorder GetBorder3d()
         {
-            return new Image3dBorder(1, BorderMode.DuplicateAxisDependent);
+            return new Image3dBorder(1, BorderMode.Repeat);
         }
 
         unsafe private static void GradientFunction(float* pInp, float* pOut, int size, int maxKs, params object[] list)

@@ -69,9 +69,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override CyriTix.Primitives.Image2dBorder GetBorder2d()
         {
-            // Adds one pixel on every side, filled by BorderMode.Value, so each pixel can read its
+            // Adds one pixel on every side, filled by BorderMode.Repeat, so each pixel can read its
             // direct neighbours.
-            Image2dBorder border = new Image2dBorder(1, BorderMode.Value);
+            Image2dBorder border = new Image2dBorder(1, BorderMode.Repeat);
             return border;
         }
     }

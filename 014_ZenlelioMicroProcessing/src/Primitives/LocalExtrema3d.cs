@@ -203,7 +203,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 int gaussBorder = (int)Math.Max(1, 3 * sigma + 1) + extremaBorder;
                 if (this.UseFIRFilter)
                 {
-                    return new Image3dBorder(gaussBorder, BorderMode.Default);
+                    return new Image3dBorder(gaussBorder, BorderMode.Zero);
                 }
                 // The IIR path asks for only extremaBorder + 1 (2) on two of the six sides and the
                 // full Gaussian margin on the other four.

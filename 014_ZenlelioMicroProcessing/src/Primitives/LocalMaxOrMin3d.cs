@@ -92,12 +92,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         /// <summary>
         /// Pads KernelSize pixels on each side in x and y and none in z, filled by
-        /// BorderMode.Value, so the window can reach past the image edge within a slice while no
+        /// BorderMode.Repeat, so the window can reach past the image edge within a slice while no
         /// padding is added between slices.
         /// </summary>
         public override CyriTix.Primitives.Image3dBorder GetBorder3d()
         {
-            return new Image3dBorder(KernelSize, KernelSize, 0, KernelSize, KernelSize, 0, BorderMode.Value);
+            return new Image3dBorder(KernelSize, KernelSize, 0, KernelSize, KernelSize, 0, BorderMode.Repeat);
         }
 
         public override bool SupportsInputPixelType(PixelType pixelType)

@@ -103,12 +103,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         /// <summary>
         /// Pads KernelSize pixels on each side in x and y and none in z, filled by
-        /// BorderMode.Value, so windows at the image edge still have KernelSize neighbours per
+        /// BorderMode.Repeat, so windows at the image edge still have KernelSize neighbours per
         /// side.
         /// </summary>
         public override CyriTix.Primitives.Image3dBorder GetBorder3d()
         {
-            return new Image3dBorder(KernelSize, KernelSize, 0, KernelSize, KernelSize, 0, BorderMode.Value);
+            return new Image3dBorder(KernelSize, KernelSize, 0, KernelSize, KernelSize, 0, BorderMode.Repeat);
         }
 
         public override bool SupportsInputPixelType(PixelType pixelType)

@@ -129,7 +129,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // the reference image is 5 pixels or fewer along either axis.
                 if (this.referenceBounds != null && (this.referenceBounds.SizeX <= 5 || this.referenceBounds.SizeY <= 5))
                 {
-                    return new Image2dBorder(5, BorderMode.Copy);
+                    return new Image2dBorder(5, BorderMode.Repeat);
                 }
                 return new Image2dBorder(5, BorderMode.Reflect);
             }

@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Image2dBorder GetBorder2d()
         {
-            return new Image2dBorder(1, BorderMode.Default);
+            return new Image2dBorder(1, BorderMode.Reflect);
         }
 
         public override bool SupportsInputPixelType(PixelType pixelType)

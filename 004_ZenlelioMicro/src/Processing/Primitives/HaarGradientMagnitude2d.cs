@@ -41,9 +41,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Image2dBorder GetBorder2d()
         {
-            // The border equals the step on every side, in Copy mode; for example, StepSize 3 asks
+            // The border equals the step on every side, in Repeat mode; for example, StepSize 3 asks
             // for 3 extra pixels left, right, top and bottom.
-            return new Image2dBorder(stepSize, stepSize, stepSize, stepSize, BorderMode.Copy);
+            return new Image2dBorder(stepSize, stepSize, stepSize, stepSize, BorderMode.Repeat);
         }
 
         public override void Execute()

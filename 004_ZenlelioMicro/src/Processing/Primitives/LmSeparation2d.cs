@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         // Erosion level is half of Count (Count 5 gives 2 erosion iterations, while the skeleton
         // later runs Count * 2 = 10). The overlap copy becomes temp1, the erosion's source, so
         // Input itself stays unchanged for the later And.
-        inputOverlap.InitializeFrom(Input, Image2dInitializeModes.OverlapCopy);
+        inputOverlap.InitializeFrom(Input, Image2dInitializeModes.CopyContent);
         inputOverlap.BeginAccess();
 
         // Create temporary output image
@@ -369,7 +369,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       int size = 7;
 
       // Prepare larger input image for calculation because of huge border of mask!
-      Image2dBorder border = new Image2dBorder(size, BorderMode.UpperEqualLower);
+      Image2dBorder border = new Image2dBorder(size, BorderMode.Reflect);
       Image2d inputBorder = new Image2d(input.Width, input.Height, PixelType.Gray8, border);
       inputBorder.InitializeFrom(input, Image2dInitializeModes.BorderCopy);
 

@@ -5,7 +5,7 @@
  * kernel delegate by input and output pixel type and runs it through the base class RunKernel with
  * an initial kernel sum and the normalization factor. The overload taking useTPL splits the rows
  * into strips and runs a separate managed Lowpass2d on each strip in parallel. GetBorder2d reports
- * half the kernel on each side as an inside border.
+ * half the kernel on each side as an edge-repeating border.
  */
 namespace Zenlelio.Micro.Processing.Primitives
 {
@@ -235,7 +235,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // A 5x3 kernel gives 2 columns on the left and right and 1 row on the top and bottom.
             int borderLeft = this.KernelSizeX / 2;
             int borderTop = this.KernelSizeY / 2;
-            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.ValidData);
+            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.Repeat);
         }
 
         /// <summary>

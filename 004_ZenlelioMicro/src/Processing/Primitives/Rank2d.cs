@@ -138,10 +138,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Image2dBorder GetBorder2d()
         {
-            // The inside border is half the odd kernel per side, so 7x7 gives 3.
+            // The edge-repeating border is half the odd kernel per side, so 7x7 gives 3.
             int borderLeft = this.KernelSizeX / 2;
             int borderTop = this.KernelSizeY / 2;
-            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.ValidData);
+            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.Repeat);
         }
 
         /// <summary>

@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Half the odd kernel per side, so 3x9 gives 1 column and 4 rows.
             int borderLeft = this.KernelSizeX / 2;
             int borderTop = this.KernelSizeY / 2;
-            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.ValidData);
+            return new Image2dBorder(borderLeft, borderTop, borderLeft, borderTop, BorderMode.Repeat);
         }
         /// <summary>
         /// Sigma filter: the mean of the window pixels that lie within SigmaValue of the centre

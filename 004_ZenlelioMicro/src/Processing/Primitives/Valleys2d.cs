@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 		public override Image2dBorder GetBorder2d()
 		{
-			return new Image2dBorder(1, BorderMode.Ignore);
+			return new Image2dBorder(1, BorderMode.None);
 		}
 
 		public void Execute(Image2d smoothOrder2, Image2d output, Image2d curvature)

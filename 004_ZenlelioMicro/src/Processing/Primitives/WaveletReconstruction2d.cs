@@ -293,7 +293,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			if (paddingX > 0 || paddingY > 0)
 			{
 				// x, y, z, width, height, depth, border
-				result = new Image3dBorder(0, 0, 0, paddingX, paddingY, 0, BorderMode.Extend);
+				result = new Image3dBorder(0, 0, 0, paddingX, paddingY, 0, BorderMode.Repeat);
 			}
 
 			return result;
@@ -494,7 +494,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					// borders, and halved sizes. Its offset is a quarter of the kernel length: a
 					// length of 20 gives an offset of 5, where non-dual-tree would give 10.
 					indexMode = (this.Level > 0) ? WaveletHelper.IndexMode.GappedAndDeinterlaced : WaveletHelper.IndexMode.FullArray;
-					borderStyle = BorderMode.Constant;
+					borderStyle = BorderMode.Repeat;
 					size >>= 1;
 					maxSize >>= 1;
 					kernelOffset = mFilter.Kernel.Length >> 2;
@@ -511,7 +511,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 				// For Antonini filters the offset is the larger of the two kernel sizes, with
 				// constant borders.
 				kernelOffset = Math.Max(af.KSizeH, af.KSizeL);
-				borderStyle = BorderMode.Constant;
+				borderStyle = BorderMode.Repeat;
 			}
 
 			// calculate lookup array - since we have the max dimension as maxsize we are only interested in every second index 

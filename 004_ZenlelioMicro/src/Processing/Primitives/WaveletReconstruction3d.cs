@@ -324,7 +324,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
       if (widthDiff > 0 || heightDiff > 0 || depthDiff > 0)
       {
-        paddingBorder = new Image3dBorder(0, 0, 0, widthDiff, heightDiff, depthDiff, BorderMode.MirrorUpper);
+        paddingBorder = new Image3dBorder(0, 0, 0, widthDiff, heightDiff, depthDiff, BorderMode.Reflect);
       }
 
       return paddingBorder;
@@ -521,7 +521,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         if (isCt)
         {
           indexMode = (Level > 0) ? WaveletHelper.IndexMode.Interlaced : WaveletHelper.IndexMode.FullArray;
-          border = BorderMode.MirrorLower;
+          border = BorderMode.Reflect;
           // For isCt, the size and the maximum are halved and the half-center is a quarter of the
           // kernel length. For example, an 8-tap kernel at size 64 gives a center of 2 and size
           // 32; without isCt the center would be 4.
@@ -540,7 +540,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         // Antonini filters take the larger of their two kernel sizes as the half-center, and use
         // mirror-lower borders.
         kernelHalfCenter = Math.Max(antonini.KSizeH, antonini.KSizeL);
-        border = BorderMode.MirrorLower;
+        border = BorderMode.Reflect;
       }
       // Filters that are neither Mallat nor Antonini keep the defaults: half-center 0, replicate
       // border and full-array indexing.

@@ -19,27 +19,10 @@ namespace CyriTix.Primitives
         GrayMax,
         CosineZero,
         CosineMean,
-        // Names that callers of another version use: they act as the default
-        Bound,
-        Constant,
-        ConstantFill,
-        Copy,
-        Default,
-        DuplicateAxisDependent,
-        Extend,
+        // Names that callers of another version use: fft2d tests for Undefined (a mode left
+        // unset), and only the left-out LabelImage2d names the two symmetric ones
         HorizontalSymmetric,
-        Ignore,
-        ImageBorder,
-        MirrorLower,
-        MirrorUpper,
-        TopBottomLeftRight,
         Undefined,
-        UpperEqualLower,
-        Value,
-        ValueMirror,
         VerticalSymmetric,
-        Reflect101,
-        ImageSize,
-        Padding,
     }
 }

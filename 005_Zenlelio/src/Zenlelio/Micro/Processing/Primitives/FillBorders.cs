@@ -108,6 +108,23 @@ namespace Zenlelio.Micro.Processing.Primitives
 						}
 					}
 					break;
+				case BorderMode.Repeat:
+					{
+						// The first and last valid slice repeated outward, as the 2D fill does with lines.
+						Image2dData firstData = image.GetImage2dDataSlice(0 - relativOffsetFront);
+						for (int reflectSlice = 1; reflectSlice <= deltaFront; reflectSlice++)
+						{
+							Image2dData dstData = image.GetImage2dDataSlice(-reflectSlice - relativOffsetFront);
+							CopyPrimitives.Copy(firstData.GetDataBuffer(), dstData.GetDataBuffer(), dstData.BufferSize);
+						}
+						Image2dData lastData = image.GetImage2dDataSlice((image.Depth - 1) + relativOffsetBack);
+						for (int sizeStep = 0, reverseOffset = image.Depth; sizeStep < deltaBack; sizeStep++, reverseOffset++)
+						{
+							Image2dData dstData = image.GetImage2dDataSlice(reverseOffset + relativOffsetBack);
+							CopyPrimitives.Copy(lastData.GetDataBuffer(), dstData.GetDataBuffer(), dstData.BufferSize);
+						}
+					}
+					break;
 				case BorderMode.CosineMean:
 				case BorderMode.CosineZero:
 					{
@@ -155,7 +172,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					// nothing to do
 					break;
 				default:
-					// Repeat, Continue, ValidData and Periodic also end up here.
+					// Continue, ValidData and Periodic also end up here.
 					throw new System.ArgumentException("This border mode is not yet implemented");
 			}
 		}

@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         {
             // Pads only the right and bottom edges, by ParticleSize pixels each; left and top get
             // no border.
-            return new Image2dBorder(0, 0, ParticleSize, ParticleSize, BorderMode.Padding);
+            return new Image2dBorder(0, 0, ParticleSize, ParticleSize, BorderMode.Zero);
         }
         /// <summary>
         /// 粒子サイズ
