@@ -119,9 +119,12 @@ namespace Tests.ProcessingFunctions
             Assert.Equal(new[] { 13, 12, 20, 10 }, Box(Run(o => new Shift { Output = o, Input = Rectangle(10, 10, 20, 10), ShiftX = 3, ShiftY = 2 })));
 
             // Resample's third-dimension scale and shift are per-channel parameters
-            var resampled = Run(o => new Resample { Output = o, Input = Rectangle(10, 10, 20, 10), ForceSizes = false, ScaleX = 2, ScaleY = 2 });
+            var resampled = Run(o => new Resample { Output = o, Input = Rectangle(10, 10, 20, 10), ScaleX = 2, ScaleY = 2 });
             Assert.Equal(2 * Width, resampled.Bounds.SizeX);
             Assert.Equal(2 * Height, resampled.Bounds.SizeY);
+            int[] box = Box(resampled);
+            Assert.Equal(40, box[2]);
+            Assert.Equal(20, box[3]);
         }
 
         [Fact]

@@ -19,12 +19,22 @@ namespace CyriTix
         /// <summary>
         /// Replaces the sub blocks with empty ones of the given pixel type, one for each full
         /// resolution sub block of the source (each pyramid level too when includePyramid is true),
-        /// cut to the given bounds; sub blocks outside the bounds are left out. Takes a clone of
-        /// the source's metadata.
+        /// cut to the given bounds; sub blocks outside the bounds are left out. A source of one full
+        /// resolution sub block gets one of the given bounds whole (a resampled or resliced result
+        /// may be larger than its source). Takes a clone of the source's metadata.
         /// </summary>
         public void InitializeFrom(ImageDocument source, PixelType pixelType, SubsetBounds bounds, bool includePyramid)
         {
             this.DisposeSubBlocks();
+            int fullResolutionBlocks = 0;
+            foreach (ImageSubBlock sourceBlock in source.SubBlocks)
+            {
+                if (sourceBlock.PixelBounds.SizeX == sourceBlock.Bounds.SizeX && sourceBlock.PixelBounds.SizeY == sourceBlock.Bounds.SizeY)
+                {
+                    fullResolutionBlocks++;
+                }
+            }
+
             foreach (ImageSubBlock sourceBlock in source.SubBlocks)
             {
                 bool fullResolution = sourceBlock.PixelBounds.SizeX == sourceBlock.Bounds.SizeX && sourceBlock.PixelBounds.SizeY == sourceBlock.Bounds.SizeY;
@@ -35,7 +45,12 @@ namespace CyriTix
 
                 var blockBounds = sourceBlock.Bounds.Clone();
                 var pixelBounds = sourceBlock.PixelBounds.Clone();
-                if (bounds != null && fullResolution)
+                if (bounds != null && fullResolution && fullResolutionBlocks == 1)
+                {
+                    blockBounds = bounds.Clone();
+                    pixelBounds = bounds.Clone();
+                }
+                else if (bounds != null && fullResolution)
                 {
                     if (!blockBounds.IntersectsWith(bounds))
                     {
