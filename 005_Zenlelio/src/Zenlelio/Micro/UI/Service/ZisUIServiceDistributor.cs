@@ -135,7 +135,7 @@ namespace Zenlelio.Micro.UI.Service
             }
 
             // Get instance object
-            theInstance = instanceList[instanceIndex].Data as ZisUIServiceInstance;
+            theInstance = instanceList[instanceIndex].ObjectInstance as ZisUIServiceInstance;
             if (theInstance == null)
             {
                 throw new InsufficientMemoryException(Resources.errorOutOfMemory);
@@ -260,7 +260,7 @@ namespace Zenlelio.Micro.UI.Service
             int instanceIndex = access.instanceIndex;
 
             // Get instance object
-            instance = instanceList[instanceIndex].Data as ZisUIServiceInstance;
+            instance = instanceList[instanceIndex].ObjectInstance as ZisUIServiceInstance;
             if (instance == null)
             {
                 throw new ApplicationException(Resources.errorUnexpected);
@@ -365,7 +365,7 @@ namespace Zenlelio.Micro.UI.Service
                     // We have to loop through all subscribers in both instances, the provider instance and the default instance
                     if (i == 0)
                     {
-                        theInstance = instanceList[instance].Data as ZisUIServiceInstance;
+                        theInstance = instanceList[instance].ObjectInstance as ZisUIServiceInstance;
                         if (theInstance != null)
                         {
                             provider = theInstance.providerList[service];
@@ -388,7 +388,7 @@ namespace Zenlelio.Micro.UI.Service
                     }
                     else
                     {
-                        theInstance = instanceList[0].Data as ZisUIServiceInstance;
+                        theInstance = instanceList[0].ObjectInstance as ZisUIServiceInstance;
                         if (theInstance != null && serviceName != null && theInstance.proxiesByName.ContainsKey(serviceName))
                         {
                             provider = theInstance.proxiesByName[serviceName];
@@ -406,7 +406,7 @@ namespace Zenlelio.Micro.UI.Service
                     // We have to loop through all subscribers in all instances
                     if (i == 0)
                     {
-                        theInstance = instanceList[i].Data as ZisUIServiceInstance;
+                        theInstance = instanceList[i].ObjectInstance as ZisUIServiceInstance;
                         if (theInstance != null)
                         {
                             provider = theInstance.providerList[service];
@@ -427,7 +427,7 @@ namespace Zenlelio.Micro.UI.Service
                     }
                     else
                     {
-                        theInstance = instanceList[i].Data as ZisUIServiceInstance;
+                        theInstance = instanceList[i].ObjectInstance as ZisUIServiceInstance;
                         if (theInstance != null && serviceName != null && theInstance.proxiesByName.ContainsKey(serviceName))
                         {
                             provider = theInstance.proxiesByName[serviceName];
@@ -509,7 +509,7 @@ namespace Zenlelio.Micro.UI.Service
                 // and no provider slots that can be reused. Entry 0 is never reused.
                 for (instanceListEntry = 1; instanceListEntry < instanceList.Count; instanceListEntry++)
                 {
-                    instanceObject = instanceList[instanceListEntry].Data as ZisUIServiceInstance;
+                    instanceObject = instanceList[instanceListEntry].ObjectInstance as ZisUIServiceInstance;
                     if (instanceObject == null)
                     {
                         throw new ApplicationException(Resources.errorUnexpected);
@@ -552,7 +552,7 @@ namespace Zenlelio.Micro.UI.Service
             }
 
             // Get instance object
-            instanceObject = instanceList[instanceListEntry].Data as ZisUIServiceInstance;
+            instanceObject = instanceList[instanceListEntry].ObjectInstance as ZisUIServiceInstance;
             if (instanceObject == null)
             {
                 throw new InsufficientMemoryException(Resources.errorOutOfMemory);
@@ -662,7 +662,7 @@ namespace Zenlelio.Micro.UI.Service
             int instanceIndex = access.instanceIndex;
 
             // Get instance object
-            instance = instanceList[instanceIndex].Data as ZisUIServiceInstance;
+            instance = instanceList[instanceIndex].ObjectInstance as ZisUIServiceInstance;
             if (instance == null)
             {
                 throw new ApplicationException(Resources.errorUnexpected);
@@ -703,7 +703,7 @@ namespace Zenlelio.Micro.UI.Service
             }
 
             // We have to walk through the instances list to get to the window instance
-            instance = instanceList[instanceIndex].Data as ZisUIServiceInstance;
+            instance = instanceList[instanceIndex].ObjectInstance as ZisUIServiceInstance;
             if (instance == null)
             {
                 throw new ApplicationException(Resources.errorUnexpected);

@@ -192,7 +192,7 @@ namespace Zenlelio.Micro.UI.Service
             {
                 return null;
             }
-            instance = distributor.GetServiceInstance(0).Data as ZisUIServiceInstance;
+            instance = distributor.GetServiceInstance(0).ObjectInstance as ZisUIServiceInstance;
             if (instance == null)
             {
                 return null;
