@@ -152,19 +152,19 @@ namespace Zenlelio.Micro.Components.Cameras
         }
 
         /// <summary>
-        /// Keeps the parameters the camera has, with the camera's value where the collection has none.
+        /// Every parameter the camera has (its pixel type, frame and pixel distances among them),
+        /// with the collection's value where the collection has one and the camera's otherwise.
         /// </summary>
         public void ValidateParameters(ParameterCollection parameters, out ParameterCollection parametersAfterValidation)
         {
             parametersAfterValidation = new ParameterCollection();
-            foreach (Parameter parameter in parameters.ToList())
+            foreach (object name in camera.ParameterNames)
             {
-                if (camera.HasParameter(parameter.Name))
-                {
-                    Parameter validated = new Parameter(parameter.Name, parameter.Value ?? camera.GetParameterValue(parameter.Name));
-                    validated.Status = ParameterStatus.Valid;
-                    parametersAfterValidation.Add(validated);
-                }
+                string key = name.ToString();
+                Parameter given = parameters.Find(key);
+                Parameter validated = new Parameter(key, given != null && given.Value != null ? given.Value : camera.GetParameterValue(key));
+                validated.Status = ParameterStatus.Valid;
+                parametersAfterValidation.Add(validated);
             }
         }
 

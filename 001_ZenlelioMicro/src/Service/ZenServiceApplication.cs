@@ -188,11 +188,38 @@ namespace Zenlelio.Micro.Service
                 Log.WarnFormat("Caught exception while trying to increase process PriorityClass: {0}", exx);
             }
 
+            InstallConfigurationFiles();
+
             // now initialize all subsystems
             ServiceManager.Instance.Initialize();
             // The shutdown delegate is attached only after ServiceManager.Initialize returns.
             // ZenService.TakeLogOff(true) reaches it through PerformShutdownAction.
             ServiceManager.Instance.ShutdownAction = shutdown;  // pass application shutdown action to our ServiceManager singleton
+        }
+
+        /// <summary>
+        /// Installs the configuration files shipped in the program's Configuration folder (the
+        /// hardware actions) into the application configuration folder, where the service reads
+        /// them, unless the installed file is as new.
+        /// </summary>
+        private static void InstallConfigurationFiles()
+        {
+            string shipped = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Program), "Configuration");
+            if (!Directory.Exists(shipped))
+            {
+                return;
+            }
+
+            string configuration = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.ApplicationConfiguration);
+            Directory.CreateDirectory(configuration);
+            foreach (string file in Directory.GetFiles(shipped))
+            {
+                string installed = Path.Combine(configuration, Path.GetFileName(file));
+                if (!File.Exists(installed) || File.GetLastWriteTimeUtc(installed) < File.GetLastWriteTimeUtc(file))
+                {
+                    File.Copy(file, installed, true);
+                }
+            }
         }
 
         /// <summary>Uninit everything.</summary>

@@ -647,9 +647,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // If either is missing, nothing happens.
             if(this.File != null  && this.Document != null)
             {
-                // The channel count is taken from the display settings rather than the dimension
-                // channels.
-                this.Document.Metadata.Information.Image.SizeC = this.Document.Metadata.DisplaySetting.Channels.Count;
+                // The channels that InitializeChannelMetadata added to the dimensions.
+                this.Document.Metadata.Information.Image.SizeC = this.Document.Metadata.Information.Image.Dimensions.Channels.Count;
                 if (acquisitionBlock.ZStackData().IsActivated)
                 {
                     this.Document.Metadata.Information.Image.SizeZ = acquisitionBlock.ZStackData().SliceCount;
