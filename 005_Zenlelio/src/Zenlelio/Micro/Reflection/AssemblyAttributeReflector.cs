@@ -641,6 +641,11 @@ namespace Zenlelio.Micro.Reflection
             if (string.IsNullOrEmpty(savePath))
                 savePath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData);
 
+            // The first folder lookup creates the environment service, which reads the registry
+            // on this thread: the parse done there stands, so each assembly is read once.
+            if (initializeDone)
+                return initializeDone;
+
             if (!Directory.Exists(searchPath))
                 return initializeDone;
 
