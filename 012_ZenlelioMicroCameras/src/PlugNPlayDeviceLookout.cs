@@ -84,6 +84,13 @@ namespace Zenlelio.Micro.Cameras
                 {"__InstanceDeletionEvent", PlugNPlayEventTypes.DevicePluggedOut}
             };
 
+            // WMI events exist on Windows only (elsewhere the watcher throws NotImplementedException,
+            // from its finalizer too, which ends the process): there no plug-and-play event comes.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return;
+            }
+
             watcher = new ManagementEventWatcher();
             // __InstanceOperationEvent also covers modification events; WITHIN makes WMI poll for
             // changes at pollingInterval, so a plug or unplug can be reported up to that long
@@ -104,12 +111,12 @@ namespace Zenlelio.Micro.Cameras
 
         public void StartWatch()
         {
-            watcher.Start();
+            watcher?.Start();
         }
 
         public void StopWatch()
         {
-            watcher.Stop();
+            watcher?.Stop();
         }
 
         private void OnInstanceOperationEvent(object sender, EventArrivedEventArgs e)

@@ -1,8 +1,9 @@
-// Stand-in for the service's camera sub hardware manager (of the absent component assembly): on initialization it opens the cameras of the camera library's test camera manager and makes one camera component for each, under the camera's name.
+// Stand-in for the service's camera sub hardware manager (of the absent component assembly): on initialization it opens the cameras of the camera plug-ins' managers (the camera library's CameraManagerCollection, as the program picks them) and makes one camera component for each, under the camera's name.
+using System;
 using System.Collections.Generic;
 using Zenlelio.Micro.Cameras;
-using Zenlelio.Micro.Cameras.TestCam;
 using Zenlelio.Micro.Devices;
+using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Hardware;
 
 namespace Zenlelio.Micro.Components.Cameras
@@ -12,7 +13,12 @@ namespace Zenlelio.Micro.Components.Cameras
     {
         private static readonly CameraSubHardwareManager SharedInstance = new CameraSubHardwareManager();
 
-        private readonly CameraManager cameraManager = new TestCamManager();
+        private static readonly ILog2 Log = Log4NetWrapper.GetLogger(typeof(CameraSubHardwareManager));
+
+        /// <summary>
+        /// The camera managers that initialized.
+        /// </summary>
+        private readonly List<CameraManager> cameraManagers = new List<CameraManager>();
 
         private bool isInitialized;
 
@@ -38,13 +44,32 @@ namespace Zenlelio.Micro.Components.Cameras
                 return true;
             }
 
-            cameraManager.Initialize();
-            foreach (int cameraId in cameraManager.CameraIds)
+            foreach (CameraManager cameraManager in CameraManagerCollection.Instance.GetCameraManagers())
             {
-                Camera camera = cameraManager.GetCamera(cameraId);
-                var component = new CameraComponent(camera.Name, camera, this);
-                component.Initialize();
-                ComponentsDictionary[component.ComponentId] = component;
+                // A manager whose camera SDK or camera is absent finds no camera; the others go on.
+                try
+                {
+                    if (!cameraManager.Initialize())
+                    {
+                        Log.WarnFormat("Initialize(): camera manager {0} did not initialize", cameraManager.Name);
+                        continue;
+                    }
+
+                    cameraManagers.Add(cameraManager);
+                    foreach (int cameraId in cameraManager.CameraIds)
+                    {
+                        Camera camera = cameraManager.GetCamera(cameraId);
+                        var component = new CameraComponent(camera.Name, camera, this);
+                        component.Initialize();
+                        ComponentsDictionary[component.ComponentId] = component;
+                    }
+
+                    Log.InfoFormat("Initialize(): camera manager {0} found {1} camera(s)", cameraManager.Name, cameraManager.CameraIds.Count);
+                }
+                catch (Exception exception)
+                {
+                    Log.WarnFormat("Initialize(): camera manager {0} failed: {1}", cameraManager.Name, exception.Message);
+                }
             }
 
             isInitialized = true;
@@ -59,7 +84,8 @@ namespace Zenlelio.Micro.Components.Cameras
             }
 
             ComponentsDictionary.Clear();
-            cameraManager.Uninitialize();
+            cameraManagers.ForEach(cameraManager => cameraManager.Uninitialize());
+            cameraManagers.Clear();
             isInitialized = false;
             IsInitializedFinal = false;
             return true;
