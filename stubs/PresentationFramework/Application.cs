@@ -1,7 +1,9 @@
-// Stand-in for WPF's System.Windows.Application under Mono (runtime only): the process's application object (Current), its resources, main window and Exit event, which the application context reads at its start.
+// Stand-in for WPF's System.Windows.Application under Mono (runtime only): the process's application object (Current), its resources, main window and Exit event, which the application context reads at its start; a program without one, such as the service, has none (Current null).
+using System.Windows.Threading;
+
 namespace System.Windows
 {
-    public class Application
+    public class Application : DispatcherObject
     {
         private ResourceDictionary resources;
 
