@@ -9,12 +9,29 @@ namespace Tests.Application
 {
     /// <summary>
     /// The ZEN program's start without its window (ApplicationStartup, as App runs it): the edition
-    /// that the licence leaves, the application object with the device manager, the extensions.
+    /// that the licence leaves, the application object with the device manager, the extensions. In an
+    /// application domain of its own, as ExperimentRunTests: the start sets the process's singletons.
     /// </summary>
     public class ZenApplicationStartTests
     {
         [Fact]
         public void WithEveryLicenceRefusedTheStartEnablesZenLiteWithDevicesAndInitializesTheExtensions()
+        {
+            AppDomain domain = AppDomain.CreateDomain("ZenApplicationStartTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                ((StartRun)domain.CreateInstanceAndUnwrap(typeof(StartRun).Assembly.FullName, typeof(StartRun).FullName)).Run();
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+    }
+
+    public sealed class StartRun : MarshalByRefObject
+    {
+        public void Run()
         {
             // Mono throws the first load error of the library's WPF-derived types on the first read
             // of its types only (later reads give all types), where .NET gives a ReflectionTypeLoadException.
