@@ -34,6 +34,8 @@ namespace ZenBrowser
             if (isrunning.AppRunning())
                 return 0;
 
+            ZenBrowserServices.Initialize();
+
             ZenBrowserApplicationContext zisApplication = ZenBrowserApplicationContext.Current;
 
             // after the settings were loaded, splash can be executed

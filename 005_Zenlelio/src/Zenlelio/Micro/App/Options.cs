@@ -43,6 +43,15 @@ namespace Zenlelio.Micro.App
             set { userOptions["WorkspaceZoom"] = value.ToString("R", CultureInfo.InvariantCulture); }
         }
 
+        /// <summary>
+        /// How many document containers the main window shows side by side (1 to 3); kept in the user file.
+        /// </summary>
+        public int DocumentContainersCount
+        {
+            get { return GetOption("DocumentContainersCount", 1); }
+            set { userOptions["DocumentContainersCount"] = value.ToString(CultureInfo.InvariantCulture); }
+        }
+
         public bool EnableVSTA
         {
             get { return GetOption("EnableVSTA", false); }

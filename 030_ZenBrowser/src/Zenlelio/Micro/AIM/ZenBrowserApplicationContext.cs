@@ -140,9 +140,15 @@ namespace Zenlelio.Micro.AIM
             }
         }
 
+        /// <summary>
+        /// The base context registers ApplicationExit; WindowClose and WindowCloseAll are served by its
+        /// DoExecuteCommand too, so they are bound here with HelpAbout.
+        /// </summary>
         internal void RegisterCommands()
         {
             RegisterClassCommandBinding("HelpAbout");
+            RegisterClassCommandBinding("WindowClose");
+            RegisterClassCommandBinding("WindowCloseAll");
         }
         private void OnExecuteCommand(object source, ExecutedRoutedEventArgs args)
         {
