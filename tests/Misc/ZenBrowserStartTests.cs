@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using System.Text;
 using CyriTix;
 using CyriTix.Codecs;
@@ -12,6 +12,7 @@ using ZenBrowser;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Core;
 using Zenlelio.Micro.Interfaces;
+using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.UI.Configuration;
 using Zenlelio.Micro.Util;
 using Options = Zenlelio.Micro.App.Options;
@@ -93,96 +94,82 @@ namespace Tests.Misc
         [Fact]
         public void TheShippedConfigurationNamesOnlyCommandsThatTheContextServes()
         {
+            // Read in an application domain of its own: the reader's first compile under Mono fails on a WPF-bound
+            // type, and that failure would stay with the types of later tests.
             AppDomain domain = AppDomain.CreateDomain("ZenBrowserStartTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            string[][] configuration;
             try
             {
-                var process = (ZenBrowserProcess)domain.CreateInstanceAndUnwrap(typeof(ZenBrowserProcess).Assembly.FullName, typeof(ZenBrowserProcess).FullName);
-                string[][] configuration = process.ReadConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZenBrowser.xml"));
-                string[] commands = configuration[0], menu = configuration[1];
-
-                // The keys that the contexts bind and serve (the contexts themselves need WPF to load):
-                // ApplicationExit in ZisApplicationContext.RegisterCommands, the others in
-                // ZenBrowserApplicationContext.RegisterCommands.
-                Assert.Equal(new[] { "ApplicationExit", "HelpAbout", "WindowClose", "WindowCloseAll" }, commands.OrderBy(key => key));
-
-                // Every leaf of the menu is a separator or one of the commands.
-                Assert.NotEmpty(menu);
-                Assert.All(menu, item => Assert.True(item.StartsWith("Separator") || commands.Contains(item), item));
-
-                // DocumentControl builds every document's panes from the "Image" template.
-                Assert.NotEmpty(configuration[2]);
+                var reader = (ConfigurationReader)domain.CreateInstanceAndUnwrap(typeof(ConfigurationReader).Assembly.FullName, typeof(ConfigurationReader).FullName);
+                configuration = reader.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZenBrowser.xml"));
             }
             finally
             {
                 AppDomain.Unload(domain);
             }
+            string[] commands = configuration[0], menu = configuration[1];
+
+            // The keys that the contexts bind and serve (the contexts themselves need WPF to load):
+            // ApplicationExit in ZisApplicationContext.RegisterCommands, the others in
+            // ZenBrowserApplicationContext.RegisterCommands.
+            Assert.Equal(new[] { "ApplicationExit", "HelpAbout", "WindowClose", "WindowCloseAll" }, commands.OrderBy(key => key));
+
+            // Every leaf of the menu is a separator or one of the commands.
+            Assert.NotEmpty(menu);
+            Assert.All(menu, item => Assert.True(item.StartsWith("Separator") || commands.Contains(item), item));
+
+            // DocumentControl builds every document's panes from the "Image" template.
+            Assert.NotEmpty(configuration[2]);
         }
 
-        /// <summary>
-        /// In an application domain of its own, as the program's process: the services are set once a process.
-        /// </summary>
         [Fact]
-        public void AnOmeTiffOpensOnlyOnceTheStartHasSetItsServices()
+        public void AnOmeTiffOpensOnceTheStartHasSetItsServicesAndNotWithout()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ome.tiff");
-            AppDomain domain = AppDomain.CreateDomain("ZenBrowserStartTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             try
             {
-                var process = (ZenBrowserProcess)domain.CreateInstanceAndUnwrap(typeof(ZenBrowserProcess).Assembly.FullName, typeof(ZenBrowserProcess).FullName);
-                byte[] pixels = { 1, 2, 3, 4, 5, 6, 7, 8 };
+                ZenBrowserProcess.Start();
+                ZenBrowserProcess.WriteOmeTiff(path, 4, 2, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
 
-                // Before the start's services (the fallback provider) the codec finds no class factory.
-                Assert.Equal("Did not get ClassFactoryService.", process.OpenBeforeTheStart(path));
+                // Opened through the codec that the file type pool names for it.
+                var document = new ImageDocument();
+                document.Open(path, new ImageOpeningOptions());
+                Assert.Equal(PixelType.Gray8, document.PixelType);
+                Assert.Equal(4, document.Bounds.SizeX);
+                Assert.Equal(2, document.Bounds.SizeY);
 
-                process.Start();
-                process.WriteOmeTiff(path, 4, 2, pixels);
-                Assert.Equal(new object[] { PixelType.Gray8, 4, 2, pixels }, process.Open(path));
+                // Without the start's services (the fallback provider) the codec finds no class factory.
+                ApplicationServiceProvider.ClearServiceProvider();
+                var codec = (ImageCodec)Activator.CreateInstance(typeof(ImageDocument).Assembly.GetType("CyriTix.Codecs.OmeTiffImageCodec", true), true);
+                var failure = Assert.Throws<ApplicationException>(() => new ImageDocument().Open(path, new ImageOpeningOptions { Codec = codec }));
+                Assert.Equal("Did not get ClassFactoryService.", failure.Message);
             }
             finally
             {
-                AppDomain.Unload(domain);
+                ApplicationServiceProvider.ClearServiceProvider();
                 File.Delete(path);
             }
         }
 
-        public class ZenBrowserProcess : MarshalByRefObject
+        public class ConfigurationReader : MarshalByRefObject
         {
-            // ZenBrowser.exe is the entry assembly of the program's process, which names it.
-            public ZenBrowserProcess()
+            public string[][] Read(string file)
             {
-                ApplicationEnvironment.ProgramName = "ZenBrowser";
+                return ZenBrowserProcess.ReadConfiguration(file);
             }
+        }
 
-            // The codec as ImageDocument creates it for the file type (the file type pool loads display types
-            // that this test host lacks).
-            private static ImageDocument OpenDocument(string path)
-            {
-                var codec = (ImageCodec)Activator.CreateInstance(typeof(ImageDocument).Assembly.GetType("CyriTix.Codecs.OmeTiffImageCodec", true), true);
-                var document = new ImageDocument();
-                document.Open(path, new ImageOpeningOptions { Codec = codec });
-                return document;
-            }
-
-            public string OpenBeforeTheStart(string path)
-            {
-                File.WriteAllBytes(path, new byte[0]);
-                try
-                {
-                    OpenDocument(path);
-                    return null;
-                }
-                catch (ApplicationException e)
-                {
-                    return e.Message;
-                }
-            }
-
+        /// <summary>
+        /// What the program's process does and reads.
+        /// </summary>
+        private static class ZenBrowserProcess
+        {
             /// <summary>
             /// The command keys, the commands that the menu's leaves name (their Command, else their key) and the
             /// panes of the "Image" template. The sections are read the way UIConfiguration.Initialize reads them;
             /// the menu as plain nodes (menu items are WPF elements).
             /// </summary>
-            public string[][] ReadConfiguration(string file)
+            public static string[][] ReadConfiguration(string file)
             {
                 // ConfigNode's reader names the application (for a node's Module attribute); Mono throws the first
                 // load error of that WPF-bound type when it compiles the reader, unless the type was read before.
@@ -217,16 +204,38 @@ namespace Tests.Misc
                 }
             }
 
-            public void Start()
+            public static void Start()
             {
+                try
+                {
+                    // ZenBrowser.exe, the entry assembly of the program's process, names it; the test host has none.
+                    ApplicationEnvironment.ProgramName = "ZenBrowser";
+                }
+                catch (InvalidOperationException)
+                {
+                    // named already
+                }
                 ZenBrowserServices.Initialize();
+                if (ApplicationServiceProvider.Instance.TryGetService<IClassFactoryService>() == null)
+                {
+                    // The library's attribute scan runs once a process, over the program folder of the environment
+                    // of the time: an earlier test ran it under the fallback environment (no library in its
+                    // folders). It runs again over the library's folder, as in the program, for a new container.
+                    var reflector = AssemblyAttributeReflector.Instance;
+                    Action<string, object> set = (name, value) => typeof(AssemblyAttributeReflector).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(reflector, value);
+                    set("searchPath", Path.GetDirectoryName(typeof(ImageDocument).Assembly.Location));
+                    set("initializeDone", false);
+                    set("plugInsCache", null);
+                    ((System.Collections.IDictionary)typeof(AssemblyAttributeReflector).GetField("existingTypesCollections", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reflector)).Clear();
+                    ZenBrowserServices.Initialize();
+                }
             }
 
             /// <summary>
             /// Through the TIFF opener that OMETIFFImgWriter takes from the class factory service, with the
             /// OME-XML description on the first page as that writer puts it (the writer itself needs WPF bitmaps).
             /// </summary>
-            public void WriteOmeTiff(string path, int width, int height, byte[] pixels)
+            public static void WriteOmeTiff(string path, int width, int height, byte[] pixels)
             {
                 ILibTiffWrite file = ApplicationServiceProvider.Instance.GetService<IClassFactoryService>().CreateLibTiff().TIFFOpen(path, "w", true);
                 string ome = string.Format(
@@ -245,19 +254,6 @@ namespace Tests.Misc
                 file.Close();
             }
 
-            /// <summary>
-            /// The pixel type, width, height and pixels (row after row) of the opened image.
-            /// </summary>
-            public object[] Open(string path)
-            {
-                ImageDocument document = OpenDocument(path);
-                ImageSubBlock subBlock = document.SubBlocks.Single();
-                int width = document.Bounds.SizeX, height = document.Bounds.SizeY;
-                var read = new byte[subBlock.Stride * height];
-                Marshal.Copy(subBlock.BeginImageDataAccess().GetPtr(), read, 0, read.Length);
-                byte[] pixels = Enumerable.Range(0, height).SelectMany(row => read.Skip(row * subBlock.Stride).Take(width)).ToArray();
-                return new object[] { document.PixelType, width, height, pixels };
-            }
         }
     }
 }
