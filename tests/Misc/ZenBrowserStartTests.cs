@@ -1,13 +1,28 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using CyriTix;
+using CyriTix.Codecs;
 using Xunit;
+using ZenBrowser;
+using Zenlelio.Micro;
+using Zenlelio.Micro.Core;
+using Zenlelio.Micro.Interfaces;
+using Zenlelio.Micro.Reflection;
+using Zenlelio.Micro.UI.Configuration;
 using Zenlelio.Micro.Util;
 using Options = Zenlelio.Micro.App.Options;
 
 namespace Tests.Misc
 {
     /// <summary>
-    /// ZenBrowser's start: a second copy stops at once, and the options decide whether the splash is shown.
+    /// ZenBrowser's start: a second copy stops at once, the options decide whether the splash is shown, the
+    /// shipped UI configuration names only commands that the program serves, and the services that the start
+    /// sets let the OME-TIFF codec open its files.
     /// </summary>
     public class ZenBrowserStartTests
     {
@@ -71,6 +86,174 @@ namespace Tests.Misc
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
             }
+        }
+
+        /// <summary>
+        /// The file ships beside the program, where ZisApplicationContext.InitializeCore loads it.
+        /// </summary>
+        [Fact]
+        public void TheShippedConfigurationNamesOnlyCommandsThatTheContextServes()
+        {
+            // Read in an application domain of its own: the reader's first compile under Mono fails on a WPF-bound
+            // type, and that failure would stay with the types of later tests.
+            AppDomain domain = AppDomain.CreateDomain("ZenBrowserStartTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            string[][] configuration;
+            try
+            {
+                var reader = (ConfigurationReader)domain.CreateInstanceAndUnwrap(typeof(ConfigurationReader).Assembly.FullName, typeof(ConfigurationReader).FullName);
+                configuration = reader.Read(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZenBrowser.xml"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+            string[] commands = configuration[0], menu = configuration[1];
+
+            // The keys that the contexts bind and serve (the contexts themselves need WPF to load):
+            // ApplicationExit in ZisApplicationContext.RegisterCommands, the others in
+            // ZenBrowserApplicationContext.RegisterCommands.
+            Assert.Equal(new[] { "ApplicationExit", "HelpAbout", "WindowClose", "WindowCloseAll" }, commands.OrderBy(key => key));
+
+            // Every leaf of the menu is a separator or one of the commands.
+            Assert.NotEmpty(menu);
+            Assert.All(menu, item => Assert.True(item.StartsWith("Separator") || commands.Contains(item), item));
+
+            // DocumentControl builds every document's panes from the "Image" template.
+            Assert.NotEmpty(configuration[2]);
+        }
+
+        [Fact]
+        public void AnOmeTiffOpensOnceTheStartHasSetItsServicesAndNotWithout()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ome.tiff");
+            try
+            {
+                ZenBrowserProcess.Start();
+                ZenBrowserProcess.WriteOmeTiff(path, 4, 2, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+
+                // Opened through the codec that the file type pool names for it.
+                var document = new ImageDocument();
+                document.Open(path, new ImageOpeningOptions());
+                Assert.Equal(PixelType.Gray8, document.PixelType);
+                Assert.Equal(4, document.Bounds.SizeX);
+                Assert.Equal(2, document.Bounds.SizeY);
+
+                // Without the start's services (the fallback provider) the codec finds no class factory.
+                ApplicationServiceProvider.ClearServiceProvider();
+                var codec = (ImageCodec)Activator.CreateInstance(typeof(ImageDocument).Assembly.GetType("CyriTix.Codecs.OmeTiffImageCodec", true), true);
+                var failure = Assert.Throws<ApplicationException>(() => new ImageDocument().Open(path, new ImageOpeningOptions { Codec = codec }));
+                Assert.Equal("Did not get ClassFactoryService.", failure.Message);
+            }
+            finally
+            {
+                ApplicationServiceProvider.ClearServiceProvider();
+                File.Delete(path);
+            }
+        }
+
+        public class ConfigurationReader : MarshalByRefObject
+        {
+            public string[][] Read(string file)
+            {
+                return ZenBrowserProcess.ReadConfiguration(file);
+            }
+        }
+
+        /// <summary>
+        /// What the program's process does and reads.
+        /// </summary>
+        private static class ZenBrowserProcess
+        {
+            /// <summary>
+            /// The command keys, the commands that the menu's leaves name (their Command, else their key) and the
+            /// panes of the "Image" template. The sections are read the way UIConfiguration.Initialize reads them;
+            /// the menu as plain nodes (menu items are WPF elements).
+            /// </summary>
+            public static string[][] ReadConfiguration(string file)
+            {
+                // ConfigNode's reader names the application (for a node's Module attribute); Mono throws the first
+                // load error of that WPF-bound type when it compiles the reader, unless the type was read before.
+                try
+                {
+                    RuntimeHelpers.RunClassConstructor(typeof(ConfigNode).Assembly.GetType("Zenlelio.Micro.App.ZisApplication", true).TypeHandle);
+                }
+                catch (TypeLoadException)
+                {
+                }
+
+                var node = new ConfigNode();
+                node.MergeFile(file);
+                var configuration = new UIConfiguration();
+                configuration.Commands.Initialize(node.OpenChildNode("Commands", true));
+                configuration.DocumentWindowTemplates.Initialize(node.OpenChildNode("DocumentWindowTemplates", true));
+                return new[]
+                {
+                    configuration.Commands.Select(command => command.Key).ToArray(),
+                    MenuLeaves(node.OpenChildNode("Menu/Items", true)).Select(leaf => leaf.GetStringValue("Command") ?? leaf.Key).ToArray(),
+                    configuration.DocumentWindowTemplates["Image"].Panes.Select(pane => pane.Key).ToArray(),
+                };
+            }
+
+            private static IEnumerable<ConfigNode> MenuLeaves(ConfigNode items)
+            {
+                foreach (ConfigNode item in items.ChildNodes)
+                {
+                    ConfigNode children = item.OpenChildNode("Items", true);
+                    foreach (ConfigNode leaf in children == null ? new[] { item } : MenuLeaves(children))
+                        yield return leaf;
+                }
+            }
+
+            public static void Start()
+            {
+                try
+                {
+                    // ZenBrowser.exe, the entry assembly of the program's process, names it; the test host has none.
+                    ApplicationEnvironment.ProgramName = "ZenBrowser";
+                }
+                catch (InvalidOperationException)
+                {
+                    // named already
+                }
+                ZenBrowserServices.Initialize();
+                if (ApplicationServiceProvider.Instance.TryGetService<IClassFactoryService>() == null)
+                {
+                    // The library's attribute scan runs once a process, over the program folder of the environment
+                    // of the time: an earlier test ran it under the fallback environment (no library in its
+                    // folders). It runs again over the library's folder, as in the program, for a new container.
+                    var reflector = AssemblyAttributeReflector.Instance;
+                    Action<string, object> set = (name, value) => typeof(AssemblyAttributeReflector).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(reflector, value);
+                    set("searchPath", Path.GetDirectoryName(typeof(ImageDocument).Assembly.Location));
+                    set("initializeDone", false);
+                    set("plugInsCache", null);
+                    ((System.Collections.IDictionary)typeof(AssemblyAttributeReflector).GetField("existingTypesCollections", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reflector)).Clear();
+                    ZenBrowserServices.Initialize();
+                }
+            }
+
+            /// <summary>
+            /// Through the TIFF opener that OMETIFFImgWriter takes from the class factory service, with the
+            /// OME-XML description on the first page as that writer puts it (the writer itself needs WPF bitmaps).
+            /// </summary>
+            public static void WriteOmeTiff(string path, int width, int height, byte[] pixels)
+            {
+                ILibTiffWrite file = ApplicationServiceProvider.Instance.GetService<IClassFactoryService>().CreateLibTiff().TIFFOpen(path, "w", true);
+                string ome = string.Format(
+                    "<OME xmlns=\"http://www.openmicroscopy.org/Schemas/OME/2016-06\"><Image ID=\"Image:0\">"
+                    + "<Pixels ID=\"Pixels:0\" DimensionOrder=\"XYCZT\" Type=\"uint8\" SizeX=\"{0}\" SizeY=\"{1}\" SizeZ=\"1\" SizeC=\"1\" SizeT=\"1\">"
+                    + "<Channel ID=\"Channel:0:0\" SamplesPerPixel=\"1\" /><TiffData /></Pixels></Image></OME>", width, height);
+                file.SetField(270, new object[] { Encoding.UTF8.GetBytes(ome) });
+                file.SetField(256, width);
+                file.SetField(257, height);
+                file.SetField(258, 8);
+                file.SetField(277, 1);
+                file.SetField(262, 1);
+                file.SetField(278, height);
+                file.WriteEncodedStrip(0, pixels, pixels.Length);
+                file.WriteDirectory();
+                file.Close();
+            }
+
         }
     }
 }
