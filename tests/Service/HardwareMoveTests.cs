@@ -79,6 +79,29 @@ namespace Tests.Service
         }
 
         /// <summary>
+        /// Two channels (TestCam, TestCam_2) at three time points: the states sent after images
+        /// (per image, for a block whose run mode asks for them) and the Finalized one count them.
+        /// </summary>
+        [Fact]
+        public void ARunsStatesCountTheImagesAcquired()
+        {
+            string imageName = Path.Combine(Path.GetTempPath(), "HardwareMoveTests-" + Guid.NewGuid().ToString("N") + ".czi");
+            AppDomain domain = AppDomain.CreateDomain("HardwareMoveTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                var service = (ServiceSide)domain.CreateInstanceAndUnwrap(typeof(ServiceSide).Assembly.FullName, typeof(ServiceSide).FullName);
+                string[] states = service.RunTwoChannelsThreeTimePoints(imageName);
+                Assert.Contains(states, state => state.StartsWith("Progression:") && state != "Progression:0");
+                Assert.Equal("Finalized:6", states[states.Length - 1]);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(imageName);
+            }
+        }
+
+        /// <summary>
         /// The service, initialised as the program does, and the requests a client sends it.
         /// </summary>
         public sealed class ServiceSide : MarshalByRefObject
@@ -147,6 +170,29 @@ namespace Tests.Service
             }
 
             /// <summary>
+            /// Runs two channels (two tracks) over a time series of three points, in a block whose
+            /// run mode turns the per-image state updates on (LaserOn); answers each experiment
+            /// state the service reports with its count of images acquired.
+            /// </summary>
+            public string[] RunTwoChannelsThreeTimePoints(string imageName)
+            {
+                var states = new List<string>();
+                Initialize();
+                try
+                {
+                    var timeSeries = new TimeSeriesSetup { IsActivated = true, Duration = 3, DurationUnit = TimeUnitExtended.Cycles, Interval = 200, IntervalUnit = TimeUnit.ms };
+                    timeSeries.SubDimensionSetups.Add(Tracks(2));
+                    Run(imageName, timeSeries, state => states.Add(state.ExperimentState + ":" + state.TotalImagesAcquired), AcquisitionBlockRunMode.LaserOn);
+                }
+                finally
+                {
+                    ServiceManager.Instance.Uninitialize();
+                }
+
+                return states.ToArray();
+            }
+
+            /// <summary>
             /// Initialises the service; answers the names of the camera managers the program picks,
             /// and the service's camera components.
             /// </summary>
@@ -177,17 +223,22 @@ namespace Tests.Service
                 }
             }
 
+            /// <summary>
+            /// One channel a track, each track on a camera of its own (TestCam, TestCam_2…): a
+            /// track with two channels on one camera is refused.
+            /// </summary>
             private static MultiTrackSetup Tracks(int channels)
             {
-                var track = new TrackSetup { IsActivated = true, IsSelected = true };
+                var tracks = new MultiTrackSetup();
                 for (int c = 0; c < channels; c++)
                 {
+                    var track = new TrackSetup { IsActivated = true, IsSelected = true };
                     var contrast = new ChannelContrastObject("TL", "TL", IlluminationType.Transmitted, ContrastManagerContrastMethods.TransmittedLightBrightfield, ContrastTypes.Unknown);
-                    track.Channels.Add(new ChannelSetup { IsActivated = true, IsSelected = true, Name = "TL" + c, SelectedChannelContrastObject = contrast, DataGrabberSetup = new CameraFrameSetup { SelectedImagingDevice = new ComponentId("TestCam"), ExposureTime = 10 } });
+                    string camera = c == 0 ? "TestCam" : "TestCam_" + (c + 1);
+                    track.Channels.Add(new ChannelSetup { IsActivated = true, IsSelected = true, Name = "TL" + c, SelectedChannelContrastObject = contrast, DataGrabberSetup = new CameraFrameSetup { SelectedImagingDevice = new ComponentId(camera), ExposureTime = 10 } });
+                    tracks.Tracks.Add(track);
                 }
 
-                var tracks = new MultiTrackSetup();
-                tracks.Tracks.Add(track);
                 return tracks;
             }
 
@@ -195,9 +246,9 @@ namespace Tests.Service
             /// Runs one block of the dimension through ExecuteExperiment, handing each experiment
             /// state the service reports on, until the run is finalized.
             /// </summary>
-            private void Run(string imageName, DimensionSetup dimension, Action<ExperimentStateData> experimentState)
+            private void Run(string imageName, DimensionSetup dimension, Action<ExperimentStateData> experimentState, AcquisitionBlockRunMode runMode = AcquisitionBlockRunMode.None)
             {
-                var block = new AcquisitionBlock();
+                var block = new AcquisitionBlock { RunMode = runMode };
                 block.HelperSetups.Add(new FocusSetup());
                 block.HelperSetups.Add(new BleachingSetup());
                 block.SubDimensionSetups.Add(dimension);

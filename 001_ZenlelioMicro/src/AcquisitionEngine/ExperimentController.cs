@@ -1234,6 +1234,8 @@ namespace Zenlelio.Micro.AcquisitionEngine
                                 Error = success ? string.Empty : blocksController.Error
                             };
                         }
+                        // The images acquired are counted on the context's live state.
+                        state.TotalImagesAcquired = blocksController.Context.ExperimentState.TotalImagesAcquired;
                         TakeExperimentStateAsync(blocksController.Context, state);
                     }
                 }
