@@ -206,6 +206,7 @@ namespace Zenlelio.Micro.Devices
             reflectors.AddSuccessor(LightPathType.Observation, optovars);
             foreach (Device device in new Device[] { stage, focus, objectives, reflectors, optovars })
             {
+                device.Configuration.UniqueName = device.ComponentId.Primary;
                 microscope.Register(device);
             }
 

@@ -12,8 +12,11 @@ using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro.Components.Mtb;
 using Zenlelio.Micro.Devices;
 using Zenlelio.Micro.Devices.Mtb;
+using Zenlelio.Micro.AcquisitionEngine;
 using Zenlelio.Micro.Hardware;
 using Zenlelio.Micro.LM;
+using Zenlelio.Micro.LM.AcquisitionEngine;
+using Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol;
 using Zenlelio.Micro.Service;
 
 namespace Tests.Service
@@ -98,6 +101,25 @@ namespace Tests.Service
             {
                 AppDomain.Unload(domain);
                 File.Delete(imageName);
+            }
+        }
+
+        /// <summary>
+        /// The protocol templates ship with the service: the changer's executer loads Changer.xml,
+        /// builds a step's task list from it and refuses a position the changer doesn't have.
+        /// </summary>
+        [Fact]
+        public void AChangersExecuterBuildsItsTasksFromItsTemplateAndChecksThePosition()
+        {
+            AppDomain domain = AppDomain.CreateDomain("HardwareMoveTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                var service = (ServiceSide)domain.CreateInstanceAndUnwrap(typeof(ServiceSide).Assembly.FullName, typeof(ServiceSide).FullName);
+                Assert.Equal(new[] { "MTBObjectiveChanger:StartAction", "refused" }, service.ChangerTaskLists());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
             }
         }
 
@@ -190,6 +212,37 @@ namespace Tests.Service
                 }
 
                 return states.ToArray();
+            }
+
+            /// <summary>
+            /// The objective changer's low-level protocol executer, as the service makes it, set up
+            /// untriggered: the task list its template (Changer.xml) gives for a step to position 3,
+            /// and whether it refuses position 7 (the turret has 6).
+            /// </summary>
+            public string[] ChangerTaskLists()
+            {
+                Initialize();
+                try
+                {
+                    IHardwareComponent changer = HardwareManager.Instance.HardwareComponentById(ComponentIds.ObjectiveChanger.Id);
+                    var executer = (MtbChangerLowLevelProtocolExecuter)LowLevelProtocolDispatcher.GetExecuter(changer);
+                    var block = new AcquisitionBlockData();
+                    block.Context.Add(new HighLevelProtocolDescription(block.Context));
+                    var context = new ExperimentContext();
+                    typeof(ExperimentContext).GetProperty("ExperimentBlock").SetValue(context, block);
+                    executer.BeginSetup(ExperimentTriggerMode.NoTrigger);
+                    return new[] { 3, 7 }.Select(position =>
+                    {
+                        var parameters = new ParameterCollection(ComponentIds.ObjectiveChanger);
+                        parameters.Add(new Parameter("Position", position));
+                        LowLevelProtocolTaskList tasks = executer.CreateTasks(new HighLevelProtocolApplyParameters(context, changer, parameters));
+                        return tasks == null ? "refused" : tasks.Owner + ":" + tasks.Tasks.Single().TaskType;
+                    }).ToArray();
+                }
+                finally
+                {
+                    ServiceManager.Instance.Uninitialize();
+                }
             }
 
             /// <summary>
