@@ -1,3 +1,4 @@
+using System;
 using CyriTix;
 using Xunit;
 using Zenlelio.Micro.Analyzing.Parameters;
@@ -48,26 +49,46 @@ namespace Tests.Analyzing
             Assert.Equal(255, parameter.ValueUpper1);
         }
 
+        /// <summary>
+        /// In an application domain of its own: Mono now and then failed the analyzer's type loads in the
+        /// test host's domain, where other tests leave threads that load the library's types.
+        /// </summary>
         [Fact]
         public void AutomaticThresholdSplitsTwoPeaks()
         {
-            ThresholdInteractiveViewModel editor;
-            var parameter = NewParameter(out editor);
-            parameter.AutomaticThresholdMethod = AutomaticThresholdMethod.Otsu;
+            AppDomain domain = AppDomain.CreateDomain("ThresholdInteractiveViewModelTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                ((AutomaticThresholdRun)domain.CreateInstanceAndUnwrap(typeof(AutomaticThresholdRun).Assembly.FullName, typeof(AutomaticThresholdRun).FullName)).Run();
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
 
-            // Dark background around 40, bright objects around 200 (256 bins over 0..255).
-            var bins = new uint[256];
-            for (int i = 30; i <= 50; i++) bins[i] = 1000;
-            for (int i = 190; i <= 210; i++) bins[i] = 300;
-            var histogram = new ChannelHistogram();
-            histogram.UpdateFromArray(bins, bins, bins, 0, 255, 0, 255, PixelType.Gray8);
-            editor.UpdateHistogram(histogram);
+        public sealed class AutomaticThresholdRun : MarshalByRefObject
+        {
+            public void Run()
+            {
+                ThresholdInteractiveViewModel editor;
+                var parameter = NewParameter(out editor);
+                parameter.AutomaticThresholdMethod = AutomaticThresholdMethod.Otsu;
 
-            parameter.ApplyAutoThreshold();
+                // Dark background around 40, bright objects around 200 (256 bins over 0..255).
+                var bins = new uint[256];
+                for (int i = 30; i <= 50; i++) bins[i] = 1000;
+                for (int i = 190; i <= 210; i++) bins[i] = 300;
+                var histogram = new ChannelHistogram();
+                histogram.UpdateFromArray(bins, bins, bins, 0, 255, 0, 255, PixelType.Gray8);
+                editor.UpdateHistogram(histogram);
 
-            Assert.InRange(parameter.ValueLower1, 51, 190);
-            Assert.Equal(210, parameter.ValueUpper1);
-            Assert.True(parameter.GetIsValid(false));
+                parameter.ApplyAutoThreshold();
+
+                Assert.InRange(parameter.ValueLower1, 51, 190);
+                Assert.Equal(210, parameter.ValueUpper1);
+                Assert.True(parameter.GetIsValid(false));
+            }
         }
     }
 }
