@@ -10,11 +10,13 @@ using CyriTix.Codecs;
 using Xunit;
 using ZenBrowser;
 using Zenlelio.Micro;
+using Zenlelio.Micro.AIM;
 using Zenlelio.Micro.Core;
 using Zenlelio.Micro.Interfaces;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.UI.Configuration;
 using Zenlelio.Micro.Util;
+using IZisWindowCreator = Zenlelio.Micro.Interface.IZisWindowCreator;
 using Options = Zenlelio.Micro.App.Options;
 
 namespace Tests.Misc
@@ -89,6 +91,91 @@ namespace Tests.Misc
         }
 
         /// <summary>
+        /// ZenBrowser's context, initialized with the shipped ZenBrowser.xml as App.Run initializes it: each command of
+        /// the file is bound and reaches the context's handler (in an application domain of its own: the context is
+        /// the process's one application object).
+        /// </summary>
+        [Fact]
+        public void EachShippedCommandReachesTheContextsHandler()
+        {
+            AppDomain domain = AppDomain.CreateDomain("ZenBrowserContext", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                var run = (ContextRun)domain.CreateInstanceAndUnwrap(typeof(ContextRun).Assembly.FullName, typeof(ContextRun).FullName);
+                string[] handled = run.ExecuteEachCommand();
+                Assert.Equal(new[] { "ApplicationExit", "HelpAbout", "WindowClose", "WindowCloseAll" }, handled.Take(4).OrderBy(key => key));
+                // HelpAbout asks for the About window's creator.
+                Assert.Equal("AboutWindow", handled[4]);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        public sealed class ContextRun : MarshalByRefObject
+        {
+            private sealed class RecordingCreator : IZisWindowCreator
+            {
+                private readonly List<string> requested;
+
+                public RecordingCreator(string instanceType, List<string> requested)
+                {
+                    InstanceType = instanceType;
+                    this.requested = requested;
+                }
+
+                public string InstanceType { get; }
+
+                public object CreateInstance(System.Windows.Data.DataSourceProvider dataSourceProvider)
+                {
+                    requested.Add(InstanceType);
+                    return null;
+                }
+            }
+
+            public string[] ExecuteEachCommand()
+            {
+                string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(folder);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZenBrowser.xml"), Path.Combine(folder, "ZenBrowser.xml"));
+                // The WPF application object (PresentationFramework's stand-in here), whose types the tests don't compile against.
+                Type applicationType = Type.GetType("System.Windows.Application, PresentationFramework", true);
+                object parent = applicationType.GetProperty("Current").GetValue(null) ?? Activator.CreateInstance(applicationType);
+                ZenBrowserApplicationContext context = ZenBrowserApplicationContext.Current;
+                try
+                {
+                    typeof(ZenBrowserApplicationContext).GetMethod("Initialize", new[] { typeof(string), typeof(string), applicationType })
+                        .Invoke(context, new[] { folder, "ZenBrowser", parent });
+                    var requested = new List<string>();
+                    foreach (IZisWindowCreator creator in context.ServiceDistributor.windowCreatorByName.Values.ToList())
+                    {
+                        context.ServiceDistributor.UnregisterWindowCreator(creator);
+                        context.ServiceDistributor.RegisterWindowCreator(new RecordingCreator(creator.InstanceType, requested));
+                    }
+
+                    var routedCommands = (System.Collections.IDictionary)typeof(Zenlelio.Micro.App.ZisApplicationContext).GetProperty("RoutedCommands").GetValue(context);
+                    var keys = new List<string>();
+                    foreach (UICommand command in context.UIConfiguration.Commands)
+                    {
+                        Assert.NotNull(routedCommands[command.Key]);
+                        bool handled = false;
+                        context.DoExecuteCommand(command.Key, ref handled);
+                        Assert.True(handled, command.Key);
+                        keys.Add(command.Key);
+                    }
+
+                    return keys.Concat(requested).ToArray();
+                }
+                finally
+                {
+                    context.Uninitialize();
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        /// <summary>
         /// The file ships beside the program, where ZisApplicationContext.InitializeCore loads it.
         /// </summary>
         [Fact]
@@ -109,7 +196,7 @@ namespace Tests.Misc
             }
             string[] commands = configuration[0], menu = configuration[1];
 
-            // The keys that the contexts bind and serve (the contexts themselves need WPF to load):
+            // The keys that the contexts bind and serve (EachShippedCommandReachesTheContextsHandler runs them):
             // ApplicationExit in ZisApplicationContext.RegisterCommands, the others in
             // ZenBrowserApplicationContext.RegisterCommands.
             Assert.Equal(new[] { "ApplicationExit", "HelpAbout", "WindowClose", "WindowCloseAll" }, commands.OrderBy(key => key));
