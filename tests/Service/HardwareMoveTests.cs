@@ -271,7 +271,9 @@ namespace Tests.Service
                 var initData = new InitializeServiceData { LanguageId = "en-US", SubHardwareManagers = string.Empty };
                 ServiceManager.Instance.TakeServiceRequest(new ServiceRequest("ZENService", "InitializeService", initData));
                 ServiceResponse response;
-                while (responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
+                // Responses that keep coming without the stand's state end the wait after a minute.
+                DateTime deadline = DateTime.UtcNow.AddMinutes(1);
+                while (DateTime.UtcNow < deadline && responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
                 {
                 }
             }
