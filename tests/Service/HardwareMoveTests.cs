@@ -149,7 +149,8 @@ namespace Tests.Service
                     var request = new ServiceRequest("ZENService", "ApplyParameterCollectionsSync", group);
                     ServiceManager.Instance.TakeServiceRequest(request);
                     ServiceResponse response;
-                    while (responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.RequestId == request.RequestId))
+                    DateTime waitEnd = DateTime.UtcNow.AddMinutes(1);
+                    while (DateTime.UtcNow < waitEnd && responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.RequestId == request.RequestId))
                     {
                     }
 

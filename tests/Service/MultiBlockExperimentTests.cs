@@ -83,7 +83,8 @@ namespace Tests.Service
                     var initData = new InitializeServiceData { LanguageId = "en-US", SubHardwareManagers = string.Empty };
                     ServiceManager.Instance.TakeServiceRequest(new ServiceRequest("ZENService", "InitializeService", initData));
                     ServiceResponse response;
-                    while (responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
+                    DateTime waitEnd = DateTime.UtcNow.AddMinutes(1);
+                    while (DateTime.UtcNow < waitEnd && responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
                     {
                     }
 
@@ -108,7 +109,8 @@ namespace Tests.Service
                     var command = new ExperimentCommand(ExperimentManager.ControllerId, experiment);
                     ServiceManager.Instance.TakeServiceRequest(new ServiceRequest(command.ExperimentId, "ExecuteExperiment", command).CloneViaXml());
 
-                    while (!states.Exists(state => state.StartsWith("Finalized")) && responses.TryTake(out response, 30000))
+                    DateTime runEnd = DateTime.UtcNow.AddMinutes(3);
+                    while (!states.Exists(state => state.StartsWith("Finalized")) && DateTime.UtcNow < runEnd && responses.TryTake(out response, 30000))
                     {
                         if (response.Id == "ExperimentState")
                         {
