@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 
 namespace CyriTix
@@ -26,18 +27,11 @@ namespace CyriTix
         public void InitializeFrom(ImageDocument source, PixelType pixelType, SubsetBounds bounds, bool includePyramid)
         {
             this.DisposeSubBlocks();
-            int fullResolutionBlocks = 0;
-            foreach (ImageSubBlock sourceBlock in source.SubBlocks)
-            {
-                if (sourceBlock.PixelBounds.SizeX == sourceBlock.Bounds.SizeX && sourceBlock.PixelBounds.SizeY == sourceBlock.Bounds.SizeY)
-                {
-                    fullResolutionBlocks++;
-                }
-            }
+            int fullResolutionBlocks = source.SubBlocks.Count(block => !block.IsScaled);
 
             foreach (ImageSubBlock sourceBlock in source.SubBlocks)
             {
-                bool fullResolution = sourceBlock.PixelBounds.SizeX == sourceBlock.Bounds.SizeX && sourceBlock.PixelBounds.SizeY == sourceBlock.Bounds.SizeY;
+                bool fullResolution = !sourceBlock.IsScaled;
                 if (!fullResolution && !includePyramid)
                 {
                     continue;
