@@ -21,7 +21,7 @@ namespace Tests.Aim
         /// <summary>
         /// Takes the place of a registered creator, whose window can't open here, and records what it is asked for.
         /// </summary>
-        private class RecordingCreator : IZisWindowCreator
+        internal class RecordingCreator : IZisWindowCreator
         {
             private readonly List<string> requested;
 

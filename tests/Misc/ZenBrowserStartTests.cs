@@ -115,25 +115,6 @@ namespace Tests.Misc
 
         public sealed class ContextRun : MarshalByRefObject
         {
-            private sealed class RecordingCreator : IZisWindowCreator
-            {
-                private readonly List<string> requested;
-
-                public RecordingCreator(string instanceType, List<string> requested)
-                {
-                    InstanceType = instanceType;
-                    this.requested = requested;
-                }
-
-                public string InstanceType { get; }
-
-                public object CreateInstance(System.Windows.Data.DataSourceProvider dataSourceProvider)
-                {
-                    requested.Add(InstanceType);
-                    return null;
-                }
-            }
-
             public string[] ExecuteEachCommand()
             {
                 string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -151,7 +132,7 @@ namespace Tests.Misc
                     foreach (IZisWindowCreator creator in context.ServiceDistributor.windowCreatorByName.Values.ToList())
                     {
                         context.ServiceDistributor.UnregisterWindowCreator(creator);
-                        context.ServiceDistributor.RegisterWindowCreator(new RecordingCreator(creator.InstanceType, requested));
+                        context.ServiceDistributor.RegisterWindowCreator(new Tests.Aim.AimApplicationStartTests.RecordingCreator(creator.InstanceType, requested));
                     }
 
                     var routedCommands = (System.Collections.IDictionary)typeof(Zenlelio.Micro.App.ZisApplicationContext).GetProperty("RoutedCommands").GetValue(context);

@@ -89,6 +89,21 @@ namespace Tests.Service
         /// the tray's "Initialize Service ..." and "Start Experiment ..." requests; the experiment
         /// states it reports until the run is finalized.
         /// </summary>
+        /// <summary>
+        /// Sends Initialize Service as the tray does and waits for the stand (the microscope stand-in) to report;
+        /// responses that keep coming without it end the wait after a minute.
+        /// </summary>
+        internal static void InitializeServiceAndWaitForTheStand(BlockingCollection<ServiceResponse> responses)
+        {
+            var initData = new InitializeServiceData { LanguageId = "en-US", SubHardwareManagers = string.Empty };
+            ServiceManager.Instance.TakeServiceRequest(new ServiceRequest("ZENService", "InitializeService", initData));
+            ServiceResponse response;
+            DateTime waitEnd = DateTime.UtcNow.AddMinutes(1);
+            while (DateTime.UtcNow < waitEnd && responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
+            {
+            }
+        }
+
         public sealed class ServiceRun : MarshalByRefObject
         {
             /// <summary>The width and height of the test camera's frame, as set when the run ended.</summary>
@@ -110,13 +125,7 @@ namespace Tests.Service
                 ServiceManager.Instance.ExperimentChanged += (s, e) => StartAnnounced |= e.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Start;
                 try
                 {
-                    var initData = new InitializeServiceData { LanguageId = "en-US", SubHardwareManagers = string.Empty };
-                    ServiceManager.Instance.TakeServiceRequest(new ServiceRequest("ZENService", "InitializeService", initData));
-                    ServiceResponse response;
-                    DateTime waitEnd = DateTime.UtcNow.AddMinutes(1);
-                    while (DateTime.UtcNow < waitEnd && responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
-                    {
-                    }
+                    InitializeServiceAndWaitForTheStand(responses);
 
                     // One block, one track, one channel: a single image from the test camera.
                     var contrast = new ChannelContrastObject("TL", "TL", IlluminationType.Transmitted, ContrastManagerContrastMethods.TransmittedLightBrightfield, ContrastTypes.Unknown);
@@ -146,7 +155,7 @@ namespace Tests.Service
                     ServiceManager.Instance.TakeServiceRequest(new ServiceRequest(string.Empty, "ExecuteExperiment", command).CloneViaXml());
 
                     DateTime runEnd = DateTime.UtcNow.AddMinutes(3);
-                    while (!states.Exists(state => state.StartsWith("Finalized")) && DateTime.UtcNow < runEnd && responses.TryTake(out response, 30000))
+                    while (!states.Exists(state => state.StartsWith("Finalized")) && DateTime.UtcNow < runEnd && responses.TryTake(out ServiceResponse response, 30000))
                     {
                         if (response.Id == "ExperimentState")
                         {

@@ -269,14 +269,7 @@ namespace Tests.Service
             {
                 ZenServiceApplication.Instance.Initialize(typeof(ServiceManager).Assembly, "ZEN", () => { });
                 ServiceManager.Instance.ServiceResponseAvailable += (s, e) => responses.Add(e.Response);
-                var initData = new InitializeServiceData { LanguageId = "en-US", SubHardwareManagers = string.Empty };
-                ServiceManager.Instance.TakeServiceRequest(new ServiceRequest("ZENService", "InitializeService", initData));
-                ServiceResponse response;
-                // Responses that keep coming without the stand's state end the wait after a minute.
-                DateTime deadline = DateTime.UtcNow.AddMinutes(1);
-                while (DateTime.UtcNow < deadline && responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
-                {
-                }
+                ExperimentRunTests.InitializeServiceAndWaitForTheStand(responses);
             }
 
             /// <summary>

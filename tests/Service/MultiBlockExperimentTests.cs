@@ -80,13 +80,7 @@ namespace Tests.Service
                 };
                 try
                 {
-                    var initData = new InitializeServiceData { LanguageId = "en-US", SubHardwareManagers = string.Empty };
-                    ServiceManager.Instance.TakeServiceRequest(new ServiceRequest("ZENService", "InitializeService", initData));
-                    ServiceResponse response;
-                    DateTime waitEnd = DateTime.UtcNow.AddMinutes(1);
-                    while (DateTime.UtcNow < waitEnd && responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
-                    {
-                    }
+                    ExperimentRunTests.InitializeServiceAndWaitForTheStand(responses);
 
                     var experiment = new HardwareExperiment { ImageName = imageName };
                     for (int i = 1; i <= 2; i++)
@@ -110,7 +104,7 @@ namespace Tests.Service
                     ServiceManager.Instance.TakeServiceRequest(new ServiceRequest(command.ExperimentId, "ExecuteExperiment", command).CloneViaXml());
 
                     DateTime runEnd = DateTime.UtcNow.AddMinutes(3);
-                    while (!states.Exists(state => state.StartsWith("Finalized")) && DateTime.UtcNow < runEnd && responses.TryTake(out response, 30000))
+                    while (!states.Exists(state => state.StartsWith("Finalized")) && DateTime.UtcNow < runEnd && responses.TryTake(out ServiceResponse response, 30000))
                     {
                         if (response.Id == "ExperimentState")
                         {
