@@ -8,7 +8,7 @@ using Zenlelio.Micro.Utilities;
 public partial class AimFileExportFrame : UserControl
 {
     /// <summary>
-    /// Export panel; no behaviour beyond loading its empty XAML.
+    /// Export panel; no behaviour beyond loading its XAML, which holds the AimFileExportControl.
     /// </summary>
     public AimFileExportFrame() {
         InitializeComponent();
