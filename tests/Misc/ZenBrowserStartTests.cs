@@ -230,7 +230,7 @@ namespace Tests.Misc
         /// <summary>
         /// What the program's process does and reads.
         /// </summary>
-        private static class ZenBrowserProcess
+        internal static class ZenBrowserProcess
         {
             /// <summary>
             /// The command keys, the commands that the menu's leaves name (their Command, else their key) and the

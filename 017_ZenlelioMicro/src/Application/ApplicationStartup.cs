@@ -1,12 +1,16 @@
 /*
  * The part of the application's start and end that needs no window (App runs it around its main
- * window): it creates the ApplicationContext, enables the first edition (ApplicationType plug-in,
- * in the order of their keys) whose licence offers it and initializes it (the edition switches the
- * device manager on or off), initializes each application extension at the start (one whose
- * classes can't be loaded is logged and left out), sets up the
+ * window): it sets the process's service container (the plug-in registry reads the program folder
+ * through it), creates the ApplicationContext, enables the first edition (ApplicationType plug-in of
+ * the registry, in the order of their keys) whose licence offers it and initializes it (the edition
+ * switches the device manager on or off), creates the application modules (IApplicationModule
+ * plug-ins; one whose classes can't be loaded is logged and left out) and runs their step before the
+ * user interface, initializes each application extension at the start (likewise), sets up the
  * left tool area with the tabs the edition brings, initializes the extensions again for the user
- * interface and then the ApplicationContext. On exit the context closes, the extensions and the
- * edition are uninitialized.
+ * interface and then the ApplicationContext. Once the main window shows, the edition finishes its
+ * set-up and the modules run their step with the user interface. On exit the context closes, the
+ * modules close their user interface part, the extensions and the edition are uninitialized, then
+ * the modules run their last step.
  */
 using System;
 using System.Collections.Generic;
@@ -21,9 +25,18 @@ namespace Zenlelio.Micro.Application
 {
     public class ApplicationStartup
     {
-        private static readonly ILog2 Log = Log4NetWrapper.GetLogger(typeof(ApplicationStartup));
+        /// <summary>
+        /// Made when used: a logger reads the options, whose services must come from the container that
+        /// Start sets (a proxy made before keeps the fallback's folders).
+        /// </summary>
+        private static ILog2 Log
+        {
+            get { return Log4NetWrapper.GetLogger(typeof(ApplicationStartup)); }
+        }
 
         private readonly List<ApplicationExtension> extensions = new List<ApplicationExtension>();
+
+        private readonly List<IApplicationModule> modules = new List<IApplicationModule>();
 
         /// <summary>
         /// Gets the application object that Start created.
@@ -44,24 +57,23 @@ namespace Zenlelio.Micro.Application
         }
 
         /// <summary>
+        /// Gets the application modules that Start created, in the order their hooks run.
+        /// </summary>
+        public IList<IApplicationModule> Modules
+        {
+            get { return this.modules.AsReadOnly(); }
+        }
+
+        /// <summary>
         /// The editions (ApplicationType plug-ins of the library) that the licence offers, in the
         /// order of their plug-in keys.
         /// </summary>
         public static IList<ApplicationType> GetAvailableEditions()
         {
             SortedList<string, Type> plugIns = new SortedList<string, Type>(StringComparer.Ordinal);
-            foreach (Type type in GetLibraryTypes(typeof(ApplicationType)))
+            foreach (TypeInformation plugIn in PlugInTypes(typeof(ApplicationType)))
             {
-                if (!type.IsAbstract)
-                {
-                    foreach (PlugInAttribute plugIn in type.GetCustomAttributes(typeof(PlugInAttribute), false))
-                    {
-                        if (plugIn.ContractName == typeof(ApplicationType).FullName)
-                        {
-                            plugIns.Add(plugIn.Key, type);
-                        }
-                    }
-                }
+                plugIns.Add(plugIn.Attribute.Key, plugIn.Type);
             }
 
             List<ApplicationType> editions = new List<ApplicationType>();
@@ -78,11 +90,15 @@ namespace Zenlelio.Micro.Application
         }
 
         /// <summary>
-        /// Creates the application object, enables and initializes the edition, initializes the
+        /// Sets the service container, creates the application object, enables and initializes the
+        /// edition, creates the modules and runs their step before the user interface, initializes the
         /// extensions for the start and for the user interface, then the application object.
         /// </summary>
         public void Start(object application)
         {
+            // As the ZEN service and ZenBrowser do: the library's services and its plug-in registry
+            // (program folder, editions, modules, codecs) come from the process's container.
+            ApplicationServiceProvider.InjectApplicationServiceProvider(new ApplicationServiceContainer());
             this.Context = new ApplicationContext();
 
             this.Edition = GetAvailableEditions().FirstOrDefault();
@@ -93,6 +109,24 @@ namespace Zenlelio.Micro.Application
 
             ApplicationTypeManager.Instance.EnabledApplication = this.Edition;
             this.Edition.Initialize();
+
+            foreach (TypeInformation plugIn in PlugInTypes(typeof(IApplicationModule)))
+            {
+                IApplicationModule module;
+                try
+                {
+                    module = (IApplicationModule)plugIn.CreateInstance();
+                }
+                catch (Exception e) when (e is TypeLoadException || e.InnerException is TypeLoadException)
+                {
+                    // A module whose classes name an absent assembly's types is left out.
+                    Log.ErrorFormat("Start(): the application module {0} can't be created: {1}", plugIn.TypeName, (e.InnerException ?? e).Message);
+                    continue;
+                }
+
+                module.InitializeBeforeUI();
+                this.modules.Add(module);
+            }
 
             foreach (Type type in GetExtensionTypes())
             {
@@ -130,22 +164,33 @@ namespace Zenlelio.Micro.Application
         }
 
         /// <summary>
-        /// Lets the edition finish its set-up once the main window shows the user interface.
+        /// Lets the edition finish its set-up and the modules initialize with the user interface, once
+        /// the main window shows it.
         /// </summary>
         public void FinishInitialization()
         {
             this.Edition.FinishInitialization();
+            foreach (IApplicationModule module in this.modules)
+            {
+                module.InitializeWithUI();
+            }
         }
 
         /// <summary>
-        /// Closes the application object unless a listener keeps it open; then uninitializes the
-        /// extensions (last first) and the edition. Returns whether the application closes.
+        /// Closes the application object unless a listener keeps it open; then the modules close
+        /// their user interface part, the extensions (last first) and the edition are uninitialized,
+        /// and the modules run their step after the user interface. Returns whether the application closes.
         /// </summary>
         public bool Exit()
         {
             if (this.Context == null || !this.Context.Exit())
             {
                 return false;
+            }
+
+            for (int i = this.modules.Count - 1; i >= 0; i--)
+            {
+                this.modules[i].UnitializeWithUI();
             }
 
             for (int i = this.extensions.Count - 1; i >= 0; i--)
@@ -156,7 +201,22 @@ namespace Zenlelio.Micro.Application
             this.extensions.Clear();
             this.Edition.Uninitialize();
             ApplicationTypeManager.Instance.EnabledApplication = null;
+            for (int i = this.modules.Count - 1; i >= 0; i--)
+            {
+                this.modules[i].UnitializeAfterUI();
+            }
+
+            this.modules.Clear();
             return true;
+        }
+
+        /// <summary>
+        /// The plug-ins of the contract that the library's registry lists (none where it lists none).
+        /// </summary>
+        private static IEnumerable<TypeInformation> PlugInTypes(Type contractType)
+        {
+            TypesCollection types = AssemblyAttributeReflector.Instance.GetTypesForPlugIn(contractType);
+            return types == null ? Enumerable.Empty<TypeInformation>() : types.Values;
         }
 
         /// <summary>

@@ -8,6 +8,18 @@ namespace System.Windows.Input
             Command = command;
         }
 
+        public CommandBinding(ICommand command, ExecutedRoutedEventHandler executed)
+            : this(command)
+        {
+            Executed += executed;
+        }
+
+        public CommandBinding(ICommand command, ExecutedRoutedEventHandler executed, CanExecuteRoutedEventHandler canExecute)
+            : this(command, executed)
+        {
+            CanExecute += canExecute;
+        }
+
         public ICommand Command { get; set; }
 
         public event ExecutedRoutedEventHandler Executed;

@@ -26,5 +26,18 @@ namespace System.Windows.Input
         {
             CommandManager.Execute(this, parameter);
         }
+
+        /// <summary>
+        /// With no element tree, the target is not routed through: the class bindings answer, as for <see cref="CanExecute(object)"/>.
+        /// </summary>
+        public bool CanExecute(object parameter, IInputElement target)
+        {
+            return CommandManager.CanExecute(this, parameter);
+        }
+
+        public void Execute(object parameter, IInputElement target)
+        {
+            CommandManager.Execute(this, parameter);
+        }
     }
 }

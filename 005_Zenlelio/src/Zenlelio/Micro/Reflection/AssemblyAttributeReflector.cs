@@ -193,6 +193,11 @@ namespace Zenlelio.Micro.Reflection
                 if (!ParseAssemblies())
                     return result;
 
+                // The parse's first log call resolves the services, which ask for their attribute on this
+                // thread: the collection that inner call built stands.
+                if (existingTypesCollections.ContainsKey(attributeType))
+                    return existingTypesCollections[attributeType];
+
                 foreach (var assemblyAttributeInformation in assemblyAttributeInformationCollection.Values)
                     if (assemblyAttributeInformation.TypesCollections.ContainsKey(attributeType))
                         foreach (var info in assemblyAttributeInformation.TypesCollections[attributeType].Values)
