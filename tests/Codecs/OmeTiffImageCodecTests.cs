@@ -46,9 +46,16 @@ namespace Tests.Codecs
         /// </summary>
         private static void ScanTheLibraryFolder()
         {
+            if (AssemblyAttributeReflector.Instance.GetTypesForAttribute(typeof(RegisterServiceAttribute)).Count == 0)
+                ScanTheLibraryFolderAgain();
+        }
+
+        /// <summary>
+        /// Makes the library's attribute scan run again, over the library's folder, at its next lookup.
+        /// </summary>
+        internal static void ScanTheLibraryFolderAgain()
+        {
             var reflector = AssemblyAttributeReflector.Instance;
-            if (reflector.GetTypesForAttribute(typeof(RegisterServiceAttribute)).Count > 0)
-                return;
             Action<string, object> set = (name, value) => typeof(AssemblyAttributeReflector).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(reflector, value);
             set("searchPath", Path.GetDirectoryName(typeof(ImageDocument).Assembly.Location));
             set("initializeDone", false);

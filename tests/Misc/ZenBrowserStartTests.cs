@@ -289,12 +289,7 @@ namespace Tests.Misc
                     // The library's attribute scan runs once a process, over the program folder of the environment
                     // of the time: an earlier test ran it under the fallback environment (no library in its
                     // folders). It runs again over the library's folder, as in the program, for a new container.
-                    var reflector = AssemblyAttributeReflector.Instance;
-                    Action<string, object> set = (name, value) => typeof(AssemblyAttributeReflector).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(reflector, value);
-                    set("searchPath", Path.GetDirectoryName(typeof(ImageDocument).Assembly.Location));
-                    set("initializeDone", false);
-                    set("plugInsCache", null);
-                    ((System.Collections.IDictionary)typeof(AssemblyAttributeReflector).GetField("existingTypesCollections", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(reflector)).Clear();
+                    Tests.Codecs.OmeTiffImageCodecTests.ScanTheLibraryFolderAgain();
                     ZenBrowserServices.Initialize();
                 }
             }
