@@ -9,6 +9,7 @@ using Xunit;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Application;
 using Zenlelio.Micro.Devices.Mtb;
+using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Scripting;
@@ -72,6 +73,17 @@ namespace Tests.Application
                 var document = new ImageDocument();
                 document.Open(path, new ImageOpeningOptions());
                 Assert.Equal(4, document.Bounds.SizeX);
+
+                // The document area is the open documents service: what goes through the manager lands in ZEN's area.
+                DocumentContainerArea.Instance.Add(document);
+                Assert.Same(document, OpenDocumentsManager.Instance.TryFindItemByFileName(path));
+                var table = new TableDocument();
+                OpenDocumentsManager.Instance.AddDocument(table);
+                Assert.Same(table, DocumentContainerArea.Instance.CurrentDocument);
+                OpenDocumentsManager.Instance.CurrentDocument = document;
+                var scaling = new Zenlelio.Micro.Document.Scaling();
+                Zenlelio.Micro.Document.ScalingManager.AssignScalingToCurrentDocument(scaling);
+                Assert.Same(scaling, document.Metadata.Scaling);
                 File.Delete(path);
                 Assert.NotEmpty(AssemblyAttributeReflector.Instance.GetTypesForAttribute(typeof(Zenlelio.Micro.Reflection.AnalysisWizardStepAttribute)));
 

@@ -219,6 +219,25 @@ namespace Tests.Misc
             }
         }
 
+        [Fact]
+        public void WithoutADocumentAreaTheOpenDocumentsStayInTheManagersOwnList()
+        {
+            try
+            {
+                // ZenBrowser registers no open documents service: the manager keeps its own list.
+                ZenBrowserProcess.Start();
+                var document = new ImageDocument();
+                OpenDocumentsManager.Instance.AddDocument(document);
+                Assert.Contains(document, OpenDocumentsManager.Instance.OpenDocuments);
+                OpenDocumentsManager.Instance.RemoveDocument(document);
+                Assert.Empty(OpenDocumentsManager.Instance.OpenDocuments);
+            }
+            finally
+            {
+                ApplicationServiceProvider.ClearServiceProvider();
+            }
+        }
+
         public class ConfigurationReader : MarshalByRefObject
         {
             public string[][] Read(string file)

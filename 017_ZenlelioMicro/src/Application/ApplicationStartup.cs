@@ -1,16 +1,16 @@
 /*
  * The part of the application's start and end that needs no window (App runs it around its main
  * window): it sets the process's service container (the plug-in registry reads the program folder
- * through it), creates the ApplicationContext, enables the first edition (ApplicationType plug-in of
- * the registry, in the order of their keys) whose licence offers it and initializes it (the edition
- * switches the device manager on or off), creates the application modules (IApplicationModule
- * plug-ins; one whose classes can't be loaded is logged and left out) and runs their step before the
- * user interface, initializes each application extension at the start (likewise), sets up the
- * left tool area with the tabs the edition brings, initializes the extensions again for the user
- * interface and then the ApplicationContext. Once the main window shows, the edition finishes its
- * set-up and the modules run their step with the user interface. On exit the context closes, the
- * modules close their user interface part, the extensions and the edition are uninitialized, then
- * the modules run their last step.
+ * through it) with the document area as the open documents service, creates the ApplicationContext,
+ * enables the first edition (ApplicationType plug-in of the registry, in the order of their keys)
+ * whose licence offers it and initializes it (the edition switches the device manager on or off),
+ * creates the application modules (IApplicationModule plug-ins; one whose classes can't be loaded is
+ * logged and left out) and runs their step before the user interface, initializes each application
+ * extension at the start (likewise), sets up the left tool area with the tabs the edition brings,
+ * initializes the extensions again for the user interface and then the ApplicationContext. Once the
+ * main window shows, the edition finishes its set-up and the modules run their step with the user
+ * interface. On exit the context closes, the modules close their user interface part, the extensions
+ * and the edition are uninitialized, then the modules run their last step.
  */
 using System;
 using System.Collections.Generic;
@@ -90,15 +90,17 @@ namespace Zenlelio.Micro.Application
         }
 
         /// <summary>
-        /// Sets the service container, creates the application object, enables and initializes the
-        /// edition, creates the modules and runs their step before the user interface, initializes the
-        /// extensions for the start and for the user interface, then the application object.
+        /// Sets the service container and the open documents service, creates the application object,
+        /// enables and initializes the edition, creates the modules and runs their step before the user
+        /// interface, initializes the extensions for the start and for the user interface, then the
+        /// application object.
         /// </summary>
         public void Start(object application)
         {
             // As the ZEN service and ZenBrowser do: the library's services and its plug-in registry
             // (program folder, editions, modules, codecs) come from the process's container.
             ApplicationServiceProvider.InjectApplicationServiceProvider(new ApplicationServiceContainer());
+            ApplicationServiceProvider.Instance.RegisterService(typeof(Zenlelio.Micro.Interfaces.IOpenDocumentsService), DocumentContainerArea.Instance);
             this.Context = new ApplicationContext();
 
             this.Edition = GetAvailableEditions().FirstOrDefault();

@@ -853,7 +853,7 @@ namespace Zenlelio.Micro
         {
             // The service is resolved on every call, so once it is registered all members delegate
             // to it and the local list is no longer used.
-            IOpenDocumentsService openDocumentsService = ApplicationServiceProvider.Instance.GetService<IOpenDocumentsService>();
+            IOpenDocumentsService openDocumentsService = ApplicationServiceProvider.Instance.TryGetService<IOpenDocumentsService>();
             if (openDocumentsService != null)
             {
                 // make sure not to wire up multiple times

@@ -541,7 +541,7 @@ namespace Zenlelio.Micro.Data
 			// branch.
 			if (resolveIndirect && value == null)
 			{
-				IResolvePathService resolver = ApplicationServiceProvider.Instance.GetService<IResolvePathService>();
+				IResolvePathService resolver = ApplicationServiceProvider.Instance.TryGetService<IResolvePathService>();
 				if (resolver != null)
 					value = resolver.ResolvePath(root, path);
 			}

@@ -4,7 +4,8 @@
  * DocumentContainerCollectionCount are shown), the current pane and the current container.
  * Adding a document that is open already gives its container; a document that closes by itself
  * leaves the area. CollectionChanged reports containers added and removed, PropertyChanged and
- * CurrentDocumentContainerChanged the change of the current container.
+ * CurrentDocumentContainerChanged the change of the current container. It is the application's
+ * open documents service (IOpenDocumentsService), which the start registers.
  */
 using System;
 using System.Collections.Generic;
@@ -12,11 +13,13 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using Zenlelio.Micro.Document;
+using Zenlelio.Micro.Interfaces;
 
 namespace Zenlelio.Micro.Application
 {
-    public partial class DocumentContainerArea : INotifyPropertyChanged, INotifyCollectionChanged
+    public partial class DocumentContainerArea : INotifyPropertyChanged, INotifyCollectionChanged, IOpenDocumentsService
     {
         private static readonly object InstanceLock = new object();
         private static DocumentContainerArea instance;
@@ -44,6 +47,11 @@ namespace Zenlelio.Micro.Application
         /// Raised after the current container has changed.
         /// </summary>
         public event EventHandler CurrentDocumentContainerChanged;
+
+        /// <summary>
+        /// Raised after the current container, and with it the current document, has changed.
+        /// </summary>
+        public event EventHandler CurrentDocumentChanged;
 
         /// <summary>
         /// Gets the document area of the application.
@@ -239,6 +247,14 @@ namespace Zenlelio.Micro.Application
         }
 
         /// <summary>
+        /// Gets the documents of all open containers.
+        /// </summary>
+        public ReadOnlyCollection<DocumentBase> OpenDocuments
+        {
+            get { return this.AllDocumentContainer.Select(container => container.Document).ToList().AsReadOnly(); }
+        }
+
+        /// <summary>
         /// Gets the viewer of the current view of the current container, or null.
         /// </summary>
         public ViewerBase CurrentDocumentViewer
@@ -334,6 +350,16 @@ namespace Zenlelio.Micro.Application
         public void AddImageDocument(DocumentBase document)
         {
             this.Add(document);
+        }
+
+        public void AddDocument(DocumentBase document)
+        {
+            this.Add(document);
+        }
+
+        public void RemoveDocument(DocumentBase document)
+        {
+            this.CloseItem(document);
         }
 
         /// <summary>
@@ -609,6 +635,7 @@ namespace Zenlelio.Micro.Application
             this.OnPropertyChanged("CurrentDocument");
             this.OnCurrentDocumentContainerChangedInternal();
             this.CurrentDocumentContainerChanged?.Invoke(this, EventArgs.Empty);
+            this.CurrentDocumentChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private void Remove(DocumentContainer container)
