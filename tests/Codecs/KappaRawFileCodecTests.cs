@@ -2,14 +2,14 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using CyriTix;
-using CyriTix.Codecs;
 using Xunit;
+using Zenlelio.Micro;
 
 namespace Tests.Codecs
 {
     /// <summary>
     /// A KAPPA RAW file (".raw": a header row, then a 16-bit Bayer mosaic) opens as a 48-bit colour
-    /// image through its codec.
+    /// image through the codec that the file type pool registers for it.
     /// </summary>
     public class KappaRawFileCodecTests
     {
@@ -32,13 +32,12 @@ namespace Tests.Codecs
 
             string path = Path.Combine(Path.GetTempPath(), "kappa-" + Guid.NewGuid().ToString("N") + ".raw");
             File.WriteAllBytes(path, bytes);
+            OmeTiffImageCodecTests.SetTheServiceContainer();
             try
             {
-                // The codec as ImageDocument creates it for the file type (the file type pool itself
-                // loads display types this test host lacks).
-                var codec = (ImageCodec)Activator.CreateInstance(typeof(ImageDocument).Assembly.GetType("CyriTix.Codecs.KappaRawFileCodec"), true);
+                // The codec that the file type pool registers for ".raw".
                 var document = new ImageDocument();
-                document.Open(path, new ImageOpeningOptions { Codec = codec });
+                document.Open(path);
 
                 Assert.Equal(PixelType.Bgr48, document.PixelType);
                 Assert.Single(document.SubBlocks);
@@ -55,6 +54,7 @@ namespace Tests.Codecs
             }
             finally
             {
+                ApplicationServiceProvider.ClearServiceProvider();
                 File.Delete(path);
             }
         }

@@ -26,6 +26,15 @@ namespace Tests.Codecs
         public OmeTiffImageCodecTests()
         {
             Directory.CreateDirectory(folder);
+            SetTheServiceContainer();
+        }
+
+        /// <summary>
+        /// Sets the service container as the programs inject it, over the library's plug-ins; ClearServiceProvider
+        /// undoes it.
+        /// </summary>
+        internal static void SetTheServiceContainer()
+        {
             try
             {
                 // As the ZEN service does before its container is used: the test host has no entry assembly to name it.

@@ -38,7 +38,7 @@ namespace Tests.Converter
         [Fact]
         public void CommandLineJobWritesOneTiffPerChannelWithTheSourcePixels()
         {
-            string czi = this.WriteCzi("sample.czi");
+            string czi = WriteCzi(this.folder, "sample.czi");
             string output = this.CreateFolder("out");
 
             var run = RunConsole(string.Format("CL -i \"{0}\" -t \"{1}\" -o -l", czi, output));
@@ -63,7 +63,7 @@ namespace Tests.Converter
         [Fact]
         public void XmlJobFileRunsTheValidJobAndSkipsTheInvalidOneWithItsMessage()
         {
-            string czi = this.WriteCzi("sample.czi");
+            string czi = WriteCzi(this.folder, "sample.czi");
             string output = this.CreateFolder("xml-out");
             string jobs = Path.Combine(this.folder, "jobs.xml");
             File.WriteAllText(jobs, string.Format(
@@ -101,7 +101,7 @@ namespace Tests.Converter
         [Fact]
         public void ZoomDivisorWritesTheMeanOfEachBlockOfPixels()
         {
-            string czi = this.WriteCzi("sample.czi");
+            string czi = WriteCzi(this.folder, "sample.czi");
             string output = this.CreateFolder("zoom-out");
 
             var run = RunConsole(string.Format("CL -i \"{0}\" -t \"{1}\" -o -n -s -z d2", czi, output));
@@ -123,7 +123,7 @@ namespace Tests.Converter
         [Fact]
         public void SceneNamesFromTheMetadataNameTheSceneFiles()
         {
-            string czi = this.WriteCzi("named.czi",
+            string czi = WriteCzi(this.folder, "named.czi",
                 "<ImageDocument><Metadata><Information><Image><Dimensions><S><Scenes>" +
                 "<Scene Index=\"0\" Name=\"Well A1\"><Category><Name>Wells</Name><Color>#FF00FF00</Color></Category></Scene><Scene Index=\"1\" Name=\"B/2\" />" +
                 "</Scenes></S></Dimensions></Image></Information></Metadata></ImageDocument>");
@@ -166,7 +166,7 @@ namespace Tests.Converter
             public string Error;
         }
 
-        private static ushort Pixel(int scene, int channel, int x, int y)
+        internal static ushort Pixel(int scene, int channel, int x, int y)
         {
             return (ushort)((scene * 2 + channel) * 1000 + y * Width + x + 1);
         }
@@ -196,9 +196,9 @@ namespace Tests.Converter
         /// <summary>
         /// Writes a CZI file through the codec: one uncompressed sub block per scene and channel.
         /// </summary>
-        private string WriteCzi(string name, string metadataXml = null)
+        internal static string WriteCzi(string folder, string name, string metadataXml = null)
         {
-            string path = Path.Combine(this.folder, name);
+            string path = Path.Combine(folder, name);
             using (var file = new ZisRawFile())
             {
                 file.Create(path, 0, 0, 0, ZisRawFileCreationFlags.Truncate);

@@ -5,12 +5,14 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Zenlelio.Micro.Document;
+using Zenlelio.Micro.Reflection;
 
 namespace CyriTix.Codecs
 {
 	/// <summary>
 	/// Image codec for KAPPA RAW files.
 	/// </summary>
+	[PlugIn(typeof(FileTypeInfo))]
 	internal partial class KappaRawFileCodec : ImageCodec
 	{
 		/// <summary>

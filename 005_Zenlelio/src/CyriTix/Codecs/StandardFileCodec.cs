@@ -6,6 +6,7 @@ using Zenlelio.Micro;
 using Zenlelio.Micro.Metadata;
 using Zenlelio.Micro.Diagnostics;
 using Zenlelio.Micro.Document;
+using Zenlelio.Micro.Reflection;
     using CyriTix.View;
 
 namespace CyriTix.Codecs
@@ -13,6 +14,7 @@ namespace CyriTix.Codecs
     /// <summary>
     /// Converter for a standard image files.
     /// </summary>
+    [PlugIn(typeof(FileTypeInfo))]
     public class StandardFileCodec : ImageCodec
     {
         /// <summary>

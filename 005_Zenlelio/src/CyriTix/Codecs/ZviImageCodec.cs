@@ -10,6 +10,7 @@ using Zenlelio.Micro.Document;
 using Zenlelio.Micro.Graphics;
 using CyriTix;
 using Zenlelio.Micro.Metadata;
+using Zenlelio.Micro.Reflection;
 using Zenlelio.Micro.Win32.Storage;
 using System.Linq;
 using Zenlelio.Micro.Utilities;
@@ -22,6 +23,7 @@ namespace CyriTix.Codecs
 	/// <summary>
 	/// This class represents the ZVI OLE compound file image codec.
 	/// </summary>
+	[PlugIn(typeof(FileTypeInfo))]
 	public sealed class ZviImageCodec : ImageCodec, IVerifySaveExtension
 	{
 		#region Class ZviLzwDecompressStream
