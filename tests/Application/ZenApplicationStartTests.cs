@@ -70,12 +70,11 @@ namespace Tests.Application
                 // the TIFF-based codecs and the Analysis Wizard's steps are found.
                 string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ome.tiff");
                 Tests.Misc.ZenBrowserStartTests.ZenBrowserProcess.WriteOmeTiff(path, 4, 2, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-                var document = new ImageDocument();
-                document.Open(path, new ImageOpeningOptions());
+                // ZEN's document area opens it by its file type (the pool's service) and makes it current.
+                var document = Assert.IsType<ImageDocument>(DocumentContainerArea.Instance.Open(path).Document);
                 Assert.Equal(4, document.Bounds.SizeX);
 
                 // The document area is the open documents service: what goes through the manager lands in ZEN's area.
-                DocumentContainerArea.Instance.Add(document);
                 Assert.Same(document, OpenDocumentsManager.Instance.TryFindItemByFileName(path));
                 var table = new TableDocument();
                 OpenDocumentsManager.Instance.AddDocument(table);
