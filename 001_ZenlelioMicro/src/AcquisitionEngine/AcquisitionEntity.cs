@@ -386,7 +386,9 @@ namespace Zenlelio.Micro.AcquisitionEngine
 
                         // Any update posted during the pause is applied before the new command is
                         // handled, and that command is kept across the swap.
-                        this.CheckUpdateExperiment(out wasUpdated);
+                        bool updatedAfterPause;
+                        this.CheckUpdateExperiment(out updatedAfterPause);
+                        wasUpdated = wasUpdated || updatedAfterPause;
 
                         experimentState.ExperimentState = ExperimentStateData.State.Paused;
                         this.SendExperimentState(true);
