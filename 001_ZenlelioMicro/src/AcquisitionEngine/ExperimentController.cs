@@ -338,7 +338,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 var lockTaken = false;
                 try
                 {
-                    Monitor.Enter(blocksControllers, ref lockTaken);
+                    Monitor.Enter(blocksControllerLock, ref lockTaken);
                     // All is true only if IsStartPossibleCore agrees for the context of every
                     // running experiment. The default override returns !IsExperimentRunning, which
                     // is false while anything runs, so without an override the request falls
@@ -360,7 +360,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 finally
                 {
                     if (lockTaken)
-                        Monitor.Exit(blocksControllers);
+                        Monitor.Exit(blocksControllerLock);
                 }
 
                 //Case 3
@@ -520,7 +520,11 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 experimentQueueWorker.ClearQueue();
             }
 
-            List<ExperimentBlocksController> controllers = GetBlockControllers(request.Command.ExperimentId);
+            List<ExperimentBlocksController> controllers;
+            lock (blocksControllerLock)
+            {
+                controllers = GetBlockControllers(request.Command.ExperimentId);
+            }
             foreach (ExperimentBlocksController controller in controllers)
             {
                 // Release context event oject.
@@ -543,14 +547,15 @@ namespace Zenlelio.Micro.AcquisitionEngine
             {
                 // A timed-out wait is only written to the user log. The loop then moves on to the
                 // next controller, and the method returns normally.
-                if (!controller.Context.ExperimentStopped.WaitOne(10000))
+                var context = controller.Context;
+                if (context != null && !context.ExperimentStopped.WaitOne(10000))
                 {
                     UserLog.Warn("Problem while stopping current experiment: Gave up after 10 seconds.");
                 }
-                if (controller.Context != null)
+                if (context != null)
                 {
                     // Release event handler permanently.
-                    ActiveExperimentChanged -= controller.Context.ExperimentController_ActiveExperimentChanged;
+                    ActiveExperimentChanged -= context.ExperimentController_ActiveExperimentChanged;
                 }
             }
         }
@@ -1072,8 +1077,10 @@ namespace Zenlelio.Micro.AcquisitionEngine
         {
             // The block controller created here is not added to blocksControllers, so stop, pause,
             // resume, jump and update requests cannot find it by id.
-            ExperimentBlocksController blocksController = new ExperimentBlocksController(this, experimentReqest);
-            return blocksController.Perform();
+            using (ExperimentBlocksController blocksController = new ExperimentBlocksController(this, experimentReqest))
+            {
+                return blocksController.Perform();
+            }
         }
 
         /// <summary>
@@ -1087,7 +1094,11 @@ namespace Zenlelio.Micro.AcquisitionEngine
             // Looks up the controller by the context's experiment id and asks it for its current
             // entity. Returns null when the id is not registered, for example for a run started
             // through PerformExperiment.
-            var controller = blocksControllers.FirstOrDefault(e => e.Key == context.ExperimentRequest.Command.ExperimentId).Value;
+            ExperimentBlocksController controller;
+            lock (blocksControllerLock)
+            {
+                controller = blocksControllers.FirstOrDefault(e => e.Key == context.ExperimentRequest.Command.ExperimentId).Value;
+            }
             if (controller != null)
             {
                 return controller.GetAcquisitionEntityOfType<T>();
@@ -1146,7 +1157,8 @@ namespace Zenlelio.Micro.AcquisitionEngine
         
         private static  void CloseStorage(ExperimentContext context)
         {
-            context.StorageHelper.Close();
+            if (context.StorageHelper != null)
+                context.StorageHelper.Close();
         }
 
         /// <summary>
@@ -1399,6 +1411,11 @@ namespace Zenlelio.Micro.AcquisitionEngine
             /// sets it when it sees a stop, jump or error during a wait block.
             /// </summary>
             private ManualResetEvent waitBlockCancelEvent = new ManualResetEvent(false);
+
+            /// <summary>
+            /// Set to 1 while a wait-block timer callback is running, so ticks do not overlap.
+            /// </summary>
+            private int waitBlockTimerBusy;
 
             /// <summary>
             /// UniqueId of the open wait-block prompt, used to send a follow-up notice for that
@@ -1764,12 +1781,21 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 // UserInformation with the prompt's UniqueId is sent. A pause during a wait block
                 // holds this callback inside the pause loop of IsStateChanged until the mode
                 // changes.
-                bool wasPaused;
-                if (IsStateChanged(Context.ExperimentState, out wasPaused))
+                if (Interlocked.CompareExchange(ref waitBlockTimerBusy, 1, 0) != 0)
+                    return;
+                try
                 {
-                    waitBlockCancelEvent.Set();
-                    ServiceManager.Instance.TakeUserInformationAsync(null, new UserInformation(waitBlockChoiseId));
-                    waitBlockChoiseId = string.Empty;
+                    bool wasPaused;
+                    if (IsStateChanged(Context.ExperimentState, out wasPaused))
+                    {
+                        waitBlockCancelEvent.Set();
+                        ServiceManager.Instance.TakeUserInformationAsync(null, new UserInformation(waitBlockChoiseId));
+                        waitBlockChoiseId = string.Empty;
+                    }
+                }
+                finally
+                {
+                    Interlocked.Exchange(ref waitBlockTimerBusy, 0);
                 }
             }
 
@@ -1811,9 +1837,14 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     }
 
                     // A false return leaves the block early: before the entity runs, before the
-                    // post hook, before storage is closed and before entity is cleared.
+                    // post hook and before entity is cleared. Storage opened for this block is
+                    // closed first.
                     if (!experimentController.PreAcquisitionBlockExecutionCore(Context))
                     {
+                        if (Context.Experiment.IsReallyImageAcquired && Context.Experiment.RunMode.HasFlag(ExperimentRunMode.ConfocalSegmentOnly))
+                        {
+                            CloseStorage(Context);
+                        }
                         return false;
                     };
 
@@ -1874,7 +1905,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     }
 
                     // Close only storage object on the fly, if all blocks are switched on for acquisition.
-                    if (acquisitionBlock.IsReallyExecuted && Context.Experiment.RunMode.HasFlag(ExperimentRunMode.ConfocalSegmentOnly))
+                    if (Context.Experiment.IsReallyImageAcquired && Context.Experiment.RunMode.HasFlag(ExperimentRunMode.ConfocalSegmentOnly))
                     {
                         CloseStorage(Context);
                     }
@@ -1919,8 +1950,8 @@ namespace Zenlelio.Micro.AcquisitionEngine
                         if (waitTime > 0)
                         {
                             // Start or restart timer with remaining waitTime
-                            delayBlockTimer.Change((int)waitTime, -1);
                             Context.ExperimentChanged.Reset();
+                            delayBlockTimer.Change((int)waitTime, -1);
                             // Woken either by the timer reaching the remaining time, or early by a
                             // control request that sets ExperimentChanged.
                             Context.ExperimentChanged.WaitOne();
