@@ -412,7 +412,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                             if (this.parent.Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Stop)
                             {
                                 Log.DebugFormat("[{0}] Experiment was stopped during overload condition - skip image", this.Queue.QueueName);
-                                break;
+                                return false;
                             }
 
                             if (this.parent.Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Pause)
