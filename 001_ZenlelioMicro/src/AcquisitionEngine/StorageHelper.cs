@@ -311,21 +311,26 @@ namespace Zenlelio.Micro.AcquisitionEngine
 
 			if (this.File != null && this.Document != null)
 			{
-				this.File.WriteMetadata(this.Document.Metadata);
-				foreach (BinaryData binaryData in this.Document.Attachments)
+				try
 				{
-					this.File.WriteAttachment(binaryData);
+					this.File.WriteMetadata(this.Document.Metadata);
+					foreach (BinaryData binaryData in this.Document.Attachments)
+					{
+						this.File.WriteAttachment(binaryData);
+					}
 				}
-
-				if (this.File != null)
+				finally
 				{
-					this.File.Close();
-					this.File = null;
-				}
+					if (this.File != null)
+					{
+						this.File.Close();
+						this.File = null;
+					}
 
-				if (this.sharedImageInformation != null)
-				{
-					this.sharedImageInformation.Close();
+					if (this.sharedImageInformation != null)
+					{
+						this.sharedImageInformation.Close();
+					}
 				}
 			}
 		}
