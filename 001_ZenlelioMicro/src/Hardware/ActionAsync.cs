@@ -132,6 +132,7 @@ namespace Zenlelio.Micro.Hardware
                         action = new ComponentAction();
                         break;
 					case "#comment":
+						action = null;
 						break;
                     default :
                         throw new System.InvalidOperationException(string.Format("ActionAsync holds an unsupported node: {0}", node.Name));
