@@ -183,6 +183,6 @@ namespace Zenlelio.Micro.Hardware
 
         private System.Threading.ManualResetEvent waitHandle = new System.Threading.ManualResetEvent(false);
 
-        private static readonly ILog2 Log = Log4NetWrapper.GetLogger(typeof(System.Action));
+        private static readonly ILog2 Log = Log4NetWrapper.GetLogger(typeof(ActionBase));
     }
 }
