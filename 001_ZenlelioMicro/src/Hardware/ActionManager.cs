@@ -435,8 +435,12 @@ namespace Zenlelio.Micro.Hardware
             // stopActionThread after the next queue change.
             this.actionQueueChanged.Set();
             this.actionThreadStopped.WaitOne(5000);
+            this.cleanupQueueTimer.Stop();
             this.actions.Clear();
-            this.actionQueue.Clear();
+            lock (this.actionQueueLock)
+            {
+                this.actionQueue.Clear();
+            }
             this.delayedExecutions.Clear();
             this.mergeExclusionComponents.Clear();
             this.allowInterruptComponents.Clear();
@@ -802,7 +806,7 @@ namespace Zenlelio.Micro.Hardware
         private readonly List<ActionQueueEntry> actionQueue = new List<ActionQueueEntry>();
 
         /// <summary>
-        /// Set by queueing, completion and timeouts; the queue thread resets it before each wait.
+        /// Set by queueing, completion and timeouts; the queue thread resets it after each wake.
         /// </summary>
         private readonly ManualResetEvent actionQueueChanged = new ManualResetEvent(false);
 
@@ -862,8 +866,8 @@ namespace Zenlelio.Micro.Hardware
 
             while (!this.stopActionThread)
             {
-                this.actionQueueChanged.Reset();
                 this.actionQueueChanged.WaitOne();
+                this.actionQueueChanged.Reset();
                 lock (this.actionQueueLock)
                 {
                     foreach (var nextEntry in this.actionQueue)
