@@ -28,17 +28,21 @@ namespace Zenlelio.Micro.Hardware
             ParameterCollectionGroup parameterGroup = this.OriginalRequest.GetPayload<ParameterCollectionGroup>();
             if (parameterGroup != null)
             {
-                // Interaction is re-enabled only after the Ready state has been queued; an
-                // exception in between leaves it disabled.
+                // Interaction is re-enabled after the Ready state has been queued, or when an
+                // exception interrupts the span.
                 InteractionManager.Instance.IsImmediateInteractionEnabled = false;
-
-                ActionManager.Instance.PerformExperimentAction(parameterGroup, false);
+                try
+                {
+                    ActionManager.Instance.PerformExperimentAction(parameterGroup, false);
                 
-                InteractionManager.Instance.PerformImmediateInteractionActionBlocking(false);
+                    InteractionManager.Instance.PerformImmediateInteractionActionBlocking(false);
 
-                ServiceManager.Instance.TakeServiceRequestStateAsync(this, new ServiceRequestState(string.Empty, ServiceRequestStateType.Ready));
-
-                InteractionManager.Instance.IsImmediateInteractionEnabled = true;
+                    ServiceManager.Instance.TakeServiceRequestStateAsync(this, new ServiceRequestState(string.Empty, ServiceRequestStateType.Ready));
+                }
+                finally
+                {
+                    InteractionManager.Instance.IsImmediateInteractionEnabled = true;
+                }
             }
 
             if (Log.IsDebugEnabled)
