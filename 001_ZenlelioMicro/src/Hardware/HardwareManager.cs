@@ -491,12 +491,12 @@ namespace Zenlelio.Micro.Hardware
 
         // Sorts ascending by InstantiationOrder, so lower values are loaded, initialized and
         // configured first; attributes with orders 2, 0 and 1 load in the order 0, 1, 2.
-        list.Sort((a, b) => a.First.InstantiationOrder < b.First.InstantiationOrder ? -1 : 1);
+        list.Sort((a, b) => a.First.InstantiationOrder < b.First.InstantiationOrder ? -1 : (a.First.InstantiationOrder > b.First.InstantiationOrder ? 1 : 0));
       }
 
       // The semicolon-separated setting is split and each name trimmed: ' A.Mgr ; B.Mgr' gives
       // 'A.Mgr' and 'B.Mgr', which are matched against full type names.
-      var moduleManagersToLoad = new List<string>(initializeServiceData.SubHardwareManagers.Trim().Split(';')).ConvertAll(e => e.Trim());
+      var moduleManagersToLoad = new List<string>((initializeServiceData.SubHardwareManagers ?? string.Empty).Trim().Split(';')).ConvertAll(e => e.Trim());
       foreach (var pair in list)
       {
         // An empty setting loads every discovered manager; otherwise only listed names load,
@@ -869,6 +869,12 @@ namespace Zenlelio.Micro.Hardware
 
         // Get the subscribers receiving the event
         EventHandler<NoHardwareComponentIsMovingEventArgs> ev = this.NoHardwareComponentIsMoving;
+        HashSet<Tuple<IHardwareComponent, string>> snapshot;
+        lock (this.movingComponentsLock)
+        {
+          snapshot = new HashSet<Tuple<IHardwareComponent, string>>(this.movingComponentsAndParameters);
+        }
+
         // While the timestamp stays at MaxValue, the difference tested above is negative, so ticks
         // do nothing until SignalMovingHardwareComponent writes a new time. The local copy of the
         // delegate keeps an unsubscribe between the null check and the call from causing a null
@@ -881,7 +887,7 @@ namespace Zenlelio.Micro.Hardware
             // The arguments are built from the set while movingComponentsLock is held, and
             // handlers run after it is released, so a handler can call
             // SignalMovingHardwareComponent without blocking.
-            eventArgs = new NoHardwareComponentIsMovingEventArgs(this.movingComponentsAndParameters);
+            eventArgs = new NoHardwareComponentIsMovingEventArgs(snapshot);
           }
 
           // Handlers run synchronously on the timer's pool thread; System.Timers.Timer does not
@@ -893,9 +899,9 @@ namespace Zenlelio.Micro.Hardware
         // components in the collection to live until the next time "no component is moving" is called.
         lock (this.movingComponentsLock)
         {
-          // The set is cleared even when there are no subscribers, so each quiet period starts
-          // from an empty set.
-          this.movingComponentsAndParameters.Clear();
+          // The reported entries are removed even when there are no subscribers; entries added
+          // while handlers ran stay for the next event.
+          this.movingComponentsAndParameters.ExceptWith(snapshot);
         }
       }
     }
