@@ -50,7 +50,8 @@ namespace Zenlelio.Micro.Hardware
                 tx.Indentation = 4;
                 tx.IndentChar = '\t';
 
-                doc.Save(sw);
+                doc.Save(tx);
+                tx.Flush();
                 return sw.ToString();
             }
         }
