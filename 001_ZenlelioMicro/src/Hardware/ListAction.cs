@@ -488,7 +488,7 @@ namespace Zenlelio.Micro.Hardware
                 {
                   // Example: with timeout 3000, the check after about 2000 ms warns and retries;
                   // the check after about 4000 ms calls Cleanup and marks failure.
-                  if (msecElapsed > componentAction.Component.Timeout)
+                  if (componentAction.Component.Timeout != -1 && msecElapsed > componentAction.Component.Timeout)
                   {
                     Log.ErrorFormat("WaitChildHandles(): absoulte timeout after {0} msec of '{1}'. Calling cleanup ...",
                       msecElapsed, componentAction.Component.ComponentId);
@@ -512,7 +512,7 @@ namespace Zenlelio.Micro.Hardware
                   // Age of the last alive report. Example: with timeout 3000, a report 1000 ms old
                   // keeps waiting, while one 3500 ms old triggers cleanup.
                   uint msecTimeout = (uint)DateTime.UtcNow.Subtract(componentAction.Component.LastAliveTimestamp).TotalMilliseconds;
-                  if (msecTimeout > componentAction.Component.Timeout)
+                  if (componentAction.Component.Timeout != -1 && msecTimeout > componentAction.Component.Timeout)
                   {
                     Log.ErrorFormat("WaitChildHandles2(): Periodic timeout check after {0} msec detected timout of '{1}'. Time elapsed since last alive timestamp = {2} msec; allowed {3} msec. Calling cleanup ...",
                       msecElapsed, componentAction.Component.ComponentId, msecTimeout, componentAction.Component.Timeout);
