@@ -27,9 +27,12 @@ namespace Zenlelio.Micro.Hardware
         // return the stored value without consulting the target again.
         if (!IsTimeoutAvailable)
         {
-          IsTimeoutAvailable = true;
-          if (reference != null)
-            timeout = reference.Timeout;
+          ActionBase target = Reference;
+          if (target != null)
+          {
+            IsTimeoutAvailable = true;
+            timeout = target.Timeout;
+          }
         }
 
         return timeout;
