@@ -637,7 +637,7 @@ namespace Zenlelio.Micro.Hardware
 
             // For " A.X ; B.Y" this gives "A.X" and "B.Y", which are matched against each
             // plug-in's full type name.
-            var controllerNames = new List<string>(initializeServiceData.ExperimentControllers.Trim().Split(';')).ConvertAll(e => e.Trim());
+            var controllerNames = new List<string>((initializeServiceData.ExperimentControllers ?? string.Empty).Trim().Split(';')).ConvertAll(e => e.Trim());
 
             try
             {
