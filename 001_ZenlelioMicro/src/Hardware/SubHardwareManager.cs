@@ -185,19 +185,20 @@ namespace Zenlelio.Micro.Hardware
         }
 
         /// <summary>
-        /// Compares only the Primary part of the parsed text with the given id; throws
-        /// NullReferenceException when componentId is null.
+        /// Compares the Primary part of the parsed text with the given id, and the Secondary part
+        /// too when the given id has one; throws NullReferenceException when componentId is null.
         /// </summary>
         public virtual bool CompareComponentId(string id, ComponentId componentId)
         {
             if (componentId == null) 
                 throw new System.NullReferenceException();
-            return ComponentId.FromString(id).Primary == componentId.Primary;
+            ComponentId parsed = ComponentId.FromString(id);
+            return parsed.Primary == componentId.Primary && (string.IsNullOrEmpty(componentId.Secondary) || parsed.Secondary == componentId.Secondary);
         }
 
         /// <summary>
         /// Chosen by CustomContains when the requested id has no Secondary part; the comparison
-        /// here also looks only at Primary.
+        /// here looks only at Primary.
         /// </summary>
         public virtual bool CompareComponentLocation(string id, ComponentId componentId)
         {
