@@ -93,11 +93,13 @@ namespace Zenlelio.Micro.Hardware
         private char defaultBeginExpressionDelimiter = '[';
         private char defaultEndExpressionDelimiter = ']';
         /// <summary>
-        /// Set from each Content element while it is tokenized, and read again by
-        /// ReplaceExpressions when a template is rendered.
+        /// Set from each Content element while it is tokenized, and kept for each template in
+        /// delimiters; GetTemplate sets them back to the rendered template's pair before
+        /// ReplaceExpressions reads them.
         /// </summary>
         private char beginExpressionDelimiter;
         private char endExpressionDelimiter;
+        private Dictionary<string, Tuple<char, char>> delimiters = new Dictionary<string, Tuple<char, char>>();
         /// <summary>
         /// Nothing in this class resets this flag, so after one bad template every GetTemplate
         /// returns false.
@@ -234,6 +236,8 @@ namespace Zenlelio.Micro.Hardware
                     {
                         if (this.EvaluateExpressions(this.expressions[templateName], this.arguments[templateName], providedValues))
                         {
+                            this.beginExpressionDelimiter = this.delimiters[templateName].Item1;
+                            this.endExpressionDelimiter = this.delimiters[templateName].Item2;
                             if (this.ReplaceExpressions(this.expressions[templateName], template, out result))
                             {
                                 return true;
@@ -269,8 +273,8 @@ namespace Zenlelio.Micro.Hardware
         }
 
         /// <summary>
-        /// Throws on null storage. Arguments and templates are cleared first; a template reusing an
-        /// earlier name replaces it.
+        /// Throws on null storage. Arguments, templates and expressions are cleared first; a
+        /// template reusing an earlier name replaces it.
         /// </summary>
         public void LoadFromXml(IXStorage st)
         {
@@ -281,6 +285,7 @@ namespace Zenlelio.Micro.Hardware
 
             this.arguments.Clear();
             this.templates.Clear();
+            this.expressions.Clear();
 
             //iterate through all templates
             foreach (var templateNode in st.GetElements(TemplateProvider.TemplateNode))
@@ -324,6 +329,7 @@ namespace Zenlelio.Micro.Hardware
                 if (contentContainer == null)
                 {
                     this.templates[templateName] = string.Empty;
+                    this.expressions.Remove(templateName);
                 }
                 else
                 {
@@ -378,6 +384,7 @@ namespace Zenlelio.Micro.Hardware
 
                     this.templates[templateName] = templateContent;
                     this.expressions[templateName] = new List<TemplateExpression>();
+                    this.delimiters[templateName] = new Tuple<char, char>(this.beginExpressionDelimiter, this.endExpressionDelimiter);
 
                     #region tokenize the template for expressions
                     // Single pass over the characters. The begin delimiter opens an expression and
@@ -638,7 +645,7 @@ namespace Zenlelio.Micro.Hardware
 
             foreach (var expression in expressions)
             {
-                result = result.Replace(this.beginExpressionDelimiter + expression.Expression + this.endExpressionDelimiter, expression.Result);
+                result = result.Replace(this.beginExpressionDelimiter + expression.OriginalExpression + this.endExpressionDelimiter, expression.Result);
             }
             return true;
         }
@@ -659,10 +666,13 @@ namespace Zenlelio.Micro.Hardware
             internal TemplateExpression(string expression)
             {
                 this.Expression = expression;
+                this.OriginalExpression = expression;
                 this.Arguments = new List<string>();
             }
 
             internal string Expression { get; private set; }
+
+            internal string OriginalExpression { get; private set; }
 
             internal List<string> Arguments { get; private set; }
 
