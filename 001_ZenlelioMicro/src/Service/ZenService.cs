@@ -53,7 +53,10 @@ namespace Zenlelio.Micro.Service
             // tries to get it again from the current OperationContext.
             this.callback = null;
             ServiceManager.Instance.ServiceResponseAvailable -= this.Instance_ServiceResponseAvailable;
-            ZenService.Instance = null;
+            if (ZenService.Instance == this)
+            {
+                ZenService.Instance = null;
+            }
         }
 
         #endregion
