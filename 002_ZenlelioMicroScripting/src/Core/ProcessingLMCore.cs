@@ -1037,6 +1037,7 @@ namespace Zenlelio.Micro.Scripting.Core
                     function.Output = output;
                     // SigmaValue and Resolution take floats, so a double variable must be cast
                     // before it is passed, for example (float)sigma.
+                    function.Dimension = dimension;
                     function.SigmaValue = sigmaValue;
                     function.Resolution = resolution;
                     function.Dimension3rd = dimension3rd;
