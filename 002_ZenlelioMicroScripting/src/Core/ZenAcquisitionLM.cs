@@ -608,6 +608,8 @@ namespace Zenlelio.Micro.Scripting.Core
 					InteractiveScriptingProvider.Instance.ProcessRequest(request);
 					if (!(bool)request.ReturnValue)
 					{
+						ExperimentManager.Instance.PropertyChanged -= new PropertyChangedEventHandler(ExperimentManager_PropertyChanged);
+						this.finishedEvent = null;
 						return null;
 					}
 				}
@@ -718,7 +720,7 @@ namespace Zenlelio.Micro.Scripting.Core
             int newCount = 0;
             ZenImage[] temp = new ZenImage[image.Bounds.SizeS];
             // For example, "Run.czi" with SizeS 2 is checked against "Run(1).czi" and
-            // "Run(2).czi". A found file is stored at temp[i - 1] and counted in newCount.
+            // "Run(2).czi". A found file is stored at temp[newCount] and counted in newCount.
             for (int i = 1; i <= image.Bounds.SizeS; i++)
             {
                 string currentFilePath = Path.Combine(Path.GetDirectoryName(image.FileName), string.Concat(Path.GetFileNameWithoutExtension(image.FileName), "(", i, ")", Path.GetExtension(image.FileName)));
@@ -727,7 +729,7 @@ namespace Zenlelio.Micro.Scripting.Core
                     ImageDocument imageDocument = new ImageDocument();
                     imageDocument.Open(currentFilePath);
                     ZenImage currentFileImage = new ZenImage(imageDocument);
-                    temp[i - 1] = currentFileImage;
+                    temp[newCount] = currentFileImage;
                     newCount += 1;
                 }
             }
@@ -1041,6 +1043,8 @@ namespace Zenlelio.Micro.Scripting.Core
 					InteractiveScriptingProvider.Instance.ProcessRequest(snapRequest);
 					if (!(bool)snapRequest.ReturnValue)
 					{
+						activeCamera.AcquireSnapImageCompleted -= new EventHandler<SingleImageEventArgs>(this.OnActiveCameraAcquireSnapImageCompleted);
+						this.finishedEvent = null;
 						if (!addToDocumentsCollection)
 						{
 							Zenlelio.Micro.Options.Instance.SetValue("IsAutomaticSavingAfterSnap", oldIsAutomaticSavingAfterSnap);
@@ -1115,6 +1119,10 @@ namespace Zenlelio.Micro.Scripting.Core
 				}
 				else
 				{
+					if (function.LastError == null)
+					{
+						throw new ApplicationException("No image acquired");
+					}
 					// The same error mapping as AutoExposureInternal: cancellation stays an
 					// OperationCanceledException, and any other error becomes a
 					// CameraTaskException.
@@ -1162,6 +1170,8 @@ namespace Zenlelio.Micro.Scripting.Core
 					InteractiveScriptingProvider.Instance.ProcessRequest(snapRequest);
 					if (!(bool)snapRequest.ReturnValue)
 					{
+						activeCamera.AcquireSnapImageCompleted -= new EventHandler<SingleImageEventArgs>(this.OnActiveCameraAcquireSnapImageCompleted);
+						this.finishedEvent = null;
 						return null;
 					}
 
@@ -1216,6 +1226,8 @@ namespace Zenlelio.Micro.Scripting.Core
                     InteractiveScriptingProvider.Instance.ProcessRequest(request);
                     if (!(bool)request.ReturnValue)
                     {
+                        ExperimentManager.Instance.PropertyChanged -= new PropertyChangedEventHandler(ExperimentManager_ContinuousMode_PropertyChanged);
+                        this.finishedEvent = null;
                         return null;
                     }
                 }
