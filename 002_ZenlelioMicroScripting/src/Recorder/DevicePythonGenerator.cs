@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 			    "MTBRLFilterChanger1.Position",
 			    "MTBRLFilterChanger2.Position",
 			    "MTBInfinitySpacePortChanger.Position",
-			    "MTBFocus'.Position"
+			    "MTBFocus.Position"
 		    };
         string oldDeviceValue = string.Empty;
 
