@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 			if (type.BaseType == typeof(object))
 				return string.Empty;
 
-			if (type.BaseType.GetGenericTypeDefinition() == typeof(PythonGeneratorPlugInBase<>))
+			if (type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(PythonGeneratorPlugInBase<>))
 			{
 				Type[] genericArgs = type.BaseType.GetGenericArguments();
 				if (genericArgs != null && genericArgs.Length > 0)
@@ -758,12 +758,11 @@ namespace Zenlelio.Micro.Scripting.Recorder
 				else if (element is LineGraphics)
 				{
 					var lineElement = element as LineGraphics;
-					// Each coordinate is written with the current culture and parsed back in
-					// ValueConverter, then formatted invariantly for the script.
-					codelines = codelines + importingVariable + ".X1 = " + this.ValueConverter(lineElement.X1.ToString()) + Environment.NewLine;
-					codelines = codelines + importingVariable + ".X2 = " + this.ValueConverter(lineElement.X2.ToString()) + Environment.NewLine;
-					codelines = codelines + importingVariable + ".Y1 = " + this.ValueConverter(lineElement.Y1.ToString()) + Environment.NewLine;
-					codelines = codelines + importingVariable + ".Y2 = " + this.ValueConverter(lineElement.Y2.ToString()) + Environment.NewLine;
+					// Each coordinate is formatted invariantly for the script.
+					codelines = codelines + importingVariable + ".X1 = " + PropertyConverter.GetInvariantStringFromDouble(lineElement.X1, 2) + Environment.NewLine;
+					codelines = codelines + importingVariable + ".X2 = " + PropertyConverter.GetInvariantStringFromDouble(lineElement.X2, 2) + Environment.NewLine;
+					codelines = codelines + importingVariable + ".Y1 = " + PropertyConverter.GetInvariantStringFromDouble(lineElement.Y1, 2) + Environment.NewLine;
+					codelines = codelines + importingVariable + ".Y2 = " + PropertyConverter.GetInvariantStringFromDouble(lineElement.Y2, 2) + Environment.NewLine;
 				}
 				else if (element is PolygonGraphics)
 				{
@@ -1172,7 +1171,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 							{
 								// A copied setting is pasted through the variable name stored as
 								// that entry's item name, for example image1DisplaySetting.
-								codelines = settingVariable + ".SetDisplaySetting(" + tempKey.Value.ItemName + ", " + isMergeColorSettings.ToString() + ")";
+								codelines = codelines + settingVariable + ".SetDisplaySetting(" + tempKey.Value.ItemName + ", " + isMergeColorSettings.ToString() + ")";
 							}
 							else
 							{
