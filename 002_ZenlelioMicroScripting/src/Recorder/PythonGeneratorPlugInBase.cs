@@ -138,6 +138,10 @@ namespace Zenlelio.Micro.Scripting.Recorder
 
         void IPlugInInitialize.UninitializeAsPlugIn()
         {
+            if (recorder != null)
+            {
+                recorder.RecordingStatusChanged -= Recoder_RecordingStatusChanged;
+            }
         }
 
         #endregion
