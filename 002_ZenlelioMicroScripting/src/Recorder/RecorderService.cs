@@ -246,9 +246,9 @@ namespace Zenlelio.Micro.Scripting.Recorder
                 this.RecordingStatusChanged(this, null);
                 if (this.Editor != null)
                 {
-                    // Unlike the start marker, no newline is appended, so any text written after
-                    // it continues on the same line.
-                    this.Editor.AppendText("# *************** End of Code Block *****************");
+                    // Like the start marker, a newline is appended, so any text written after
+                    // it starts on its own line.
+                    this.Editor.AppendText("# *************** End of Code Block *****************" + Environment.NewLine);
                 }
             }
         }
