@@ -189,6 +189,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
             // parameters.WhiteBalance.
             if (meanValues.RGB.All(value => value <= 0.0))
             {
+              cameraParameters.IsColorCorrectionEnabled = isColorCorrectionEnabled;
               StringBuilder sb = new StringBuilder();
               foreach (var param in workingParameters)
               {
@@ -391,6 +392,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
           // in oriented image coordinates.
           if (!roi.IsEmpty)
           {
+            image.RealizeOrientation(parameters.ImageOrientation);
             roi = Rect.Intersect(roi, new Rect(0.0, 0.0, image.Width, image.Height));
 
             // A region lying wholly outside the image returns all-zero means. The caller treats
@@ -400,7 +402,6 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
               return AutoWhiteBalanceController.RGBValues.Empty();
             }
 
-            image.RealizeOrientation(parameters.ImageOrientation);
             image.ClipRect((int)roi.Left, (int)roi.Top, (int)roi.Width, (int)roi.Height);
           }
 
@@ -786,7 +787,10 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
       const int ImageTransformationTimeout = 10000;
       // Waits up to 10000 ms for OnFrameEvent. The event is cleared again right after, so the next
       // acquisition starts unsignalled.
-      this.frameEvent.WaitOne(ImageTransformationTimeout);
+      if (!this.frameEvent.WaitOne(ImageTransformationTimeout))
+      {
+        throw new TimeoutException("No frame received from the camera within the timeout.");
+      }
       this.frameEvent.Reset();
       // The memory id recorded by OnFrameEvent locates the frame. Its pitch and address let the
       // copy walk the rows in the device's layout.
@@ -850,14 +854,19 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
         // it mid-copy. It is unlocked afterwards.
         this.camera.Memory.Lock(memId);
 
-        IntPtr cameraImage;
-        int pitch;
-        this.CheckResult("GetImageMemPitch", this.camera.Memory.GetPitch(memId, out pitch));
-        this.CheckResult("GetAdress", this.camera.Memory.ToIntPtr(memId, out cameraImage));
+        try
+        {
+          IntPtr cameraImage;
+          int pitch;
+          this.CheckResult("GetImageMemPitch", this.camera.Memory.GetPitch(memId, out pitch));
+          this.CheckResult("GetAdress", this.camera.Memory.ToIntPtr(memId, out cameraImage));
 
-        this.ConversionAndColorProcessing(parameters, image, cameraImage, pitch);
-
-        this.camera.Memory.Unlock(memId);
+          this.ConversionAndColorProcessing(parameters, image, cameraImage, pitch);
+        }
+        finally
+        {
+          this.camera.Memory.Unlock(memId);
+        }
       }
 
       if (!image.AcquisitionTime.HasValue)
