@@ -107,8 +107,7 @@ namespace Zenlelio.Micro.Analyzing
             get
             {
                 int nSum = this.Parameters.ModificationCount;
-                this.modificationCount += nSum;
-                return this.modificationCount;
+                return this.modificationCount + nSum;
             }
         }
         #endregion
@@ -268,13 +267,12 @@ namespace Zenlelio.Micro.Analyzing
 
         public void Copy(AdditionalChannel src)
         {
-            // Setters are used, so each differing value is counted and announced, and MustExecute
-            // is set before IsInteractive. Example: copying (true, false) onto (false, false)
-            // turns execution on and then leaves interactivity off.
+            // The flags are copied field by field without the pairing, so the copy matches the
+            // source; each differing value is counted and announced like any other change.
             this.Name = src.Name;
             this.ChannelName = src.ChannelName;
-            this.MustExecute = src.MustExecute;
-            this.IsInteractive = src.IsInteractive;
+            if (this.mustExecute != src.mustExecute) { this.mustExecute = src.mustExecute; this.Touch(); this.OnPropertyChanged("MustExecute"); }
+            if (this.isInteractive != src.isInteractive) { this.isInteractive = src.isInteractive; this.Touch(); this.OnPropertyChanged("IsInteractive"); }
             // The source parameters are copied into this channel's own set, which is created on
             // demand.
             this.Parameters.Copy(src.Parameters);
@@ -285,6 +283,8 @@ namespace Zenlelio.Micro.Analyzing
             // Starts from an empty channel and fills it through Copy.
             AdditionalChannel item = new AdditionalChannel();
             item.Copy(this);
+            foreach (IXStorage xel in this.storage.GetElements())
+                item.storage.SetElement(xel);
             return item;
         }
 
@@ -304,7 +304,7 @@ namespace Zenlelio.Micro.Analyzing
             this.isInteractive = true;
             st.LoadElementData("Parameters", this.Parameters);
             
-            // Every child except the two flags, including ChannelName and Parameters, is passed to
+            // Every child except the two flags, ChannelName and Parameters is passed to
             // the private store.
             foreach (IXStorage xel in st.GetElements())
             {
@@ -315,6 +315,9 @@ namespace Zenlelio.Micro.Analyzing
                         break;
                     case "IsInteractive":
                         this.isInteractive = xel.GetValue<bool>(true);
+                        break;
+                    case "ChannelName":
+                    case "Parameters":
                         break;
                     default:
                         this.storage.SetElement(xel); 
