@@ -180,11 +180,11 @@ namespace Zenlelio.Micro.Analyzing
 
         public void Copy(AnalysisStep src)
         {
-            // The flags go through the setters in this order, so they are counted and announced
-            // like any other change.
+            // The flags are copied field by field without the pairing, so the copy matches the
+            // source; each change is counted and announced like any other change.
             this.Name = src.Name;
-            this.MustExecute = src.MustExecute;
-            this.IsInteractive = src.IsInteractive;
+            if (this.mustExecute != src.mustExecute) { this.mustExecute = src.mustExecute; this.Touch(); this.OnPropertyChanged("MustExecute"); }
+            if (this.isInteractive != src.isInteractive) { this.isInteractive = src.isInteractive; this.Touch(); this.OnPropertyChanged("IsInteractive"); }
         }
 
         public virtual object Clone()
@@ -192,6 +192,8 @@ namespace Zenlelio.Micro.Analyzing
             // A new empty step is filled through Copy.
             AnalysisStep item = new AnalysisStep();
             item.Copy(this);
+            foreach (IXStorage xel in this.storage.GetElements())
+                item.storage.SetElement(xel);
             return item;
         }
 
