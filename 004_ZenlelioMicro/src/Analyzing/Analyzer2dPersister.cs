@@ -227,6 +227,8 @@ namespace Zenlelio.Micro.Analyzing
             string newLastSubsetBoundKey = bounds.GetKey(false);
 
             ImageAnalysisSetting ias = imageDocument.ImageAnalysisSetting as ImageAnalysisSetting;
+            if (ias == null)
+                return null;
             bool majorSameImageAnalysisSetting = ias.ModificationCount == imageDocument.ModificationCountImageAnalysisSettingLast;
             bool majorSameMearurementData = imageDocument.ModificationCountMeasurementDataLast == imageDocument.ModificationCountMeasurementData;
             bool majorSameBounds = imageDocument.LastSubsetBoundKey == newLastSubsetBoundKey;
@@ -335,24 +337,25 @@ namespace Zenlelio.Micro.Analyzing
                 ManualResetEvent finishedEvent = new ManualResetEvent(false);
                 finishedEvent.Reset();
                 PyramidCallback cb = new PyramidCallback((sender, e) => finishedEvent.Set());
-                using (PyramidHandler phandler = new PyramidHandler(new MultipleResolutionRecursivePyramid()))
-                {
-                    phandler.PyramidImageCompleted += cb.Invoke;
-                    phandler.AttachTo(imageDocument);
-                    imageDocument.Open(file);
-                    // The wait runs in 10 ms slices with the WPF dispatcher pumped by DoEvents
-                    // between them, so work queued to this thread can run while it waits.
-                    while (!finishedEvent.WaitOne(10))
-                    {
-                        Zenlelio.Micro.Utilities.DispatcherHelper.DoEvents();
-                    }
-                    finishedEvent = null;
-                    // The handler is detached before the pyramid handler is disposed at the end of
-                    // the using block.
-                    phandler.PyramidImageCompleted -= cb.Invoke;
-                }
                 try
                 {
+                    using (PyramidHandler phandler = new PyramidHandler(new MultipleResolutionRecursivePyramid()))
+                    {
+                        phandler.PyramidImageCompleted += cb.Invoke;
+                        phandler.AttachTo(imageDocument);
+                        imageDocument.Open(file);
+                        // The wait runs in 10 ms slices with the WPF dispatcher pumped by DoEvents
+                        // between them, so work queued to this thread can run while it waits.
+                        while (!finishedEvent.WaitOne(10))
+                        {
+                            Zenlelio.Micro.Utilities.DispatcherHelper.DoEvents();
+                        }
+                        finishedEvent.Dispose();
+                        finishedEvent = null;
+                        // The handler is detached before the pyramid handler is disposed at the end of
+                        // the using block.
+                        phandler.PyramidImageCompleted -= cb.Invoke;
+                    }
                     if (HasAnalyzer2dResult(imageDocument))
                     {
                         ResetAnalyzer2dResult(imageDocument);
@@ -367,7 +370,9 @@ namespace Zenlelio.Micro.Analyzing
                 }
                 finally
                 {
-                    // The document is closed whether or not reset or save threw. An exception
+                    if (finishedEvent != null)
+                        finishedEvent.Dispose();
+                    // The document is closed whether or not open, reset or save threw. An exception
                     // still propagates and ends the loop over the remaining files.
                     imageDocument.Close();
                 }
