@@ -542,7 +542,7 @@ namespace Zenlelio.Micro.Analyzing
 
          byte[] bytes = new byte[Analyzer2dResult.FixedSize];
          reader.Read(bytes, 0, Analyzer2dResult.FixedSize);
-         int versionMajor = BitConverter.ToChar(bytes, 0);
+         int versionMajor = bytes[Analyzer2dResult.IndexVersionMajor];
          Analyzer2dResultFlags flags = (Analyzer2dResultFlags)BitConverter.ToInt32(bytes, Analyzer2dResult.IndexAnalyzer2dResultFlags);
          // A file with this flag bit set is refused before any offset is read.
          if ((flags & Analyzer2dResultFlags.RegionCountGreater2_31) != 0)
@@ -1208,6 +1208,7 @@ namespace Zenlelio.Micro.Analyzing
          // With no ShapesData the block keeps its zero count.
          if (this.ShapesData == null)
          {
+            PersistanceHelper.WriteByteCountOfPrefix(writer, shapeCollectionCountPosition);
             return;
          }
 
@@ -1429,9 +1430,9 @@ namespace Zenlelio.Micro.Analyzing
                      writer.Write(px);
                      writer.Write(py);
                   }
-               }
 
-               polygonStatisticsCount++;
+                  polygonStatisticsCount++;
+               }
 
                ptsColl.Advance(ptsBuffer, out ptsBuffer);
             }
@@ -1763,7 +1764,7 @@ namespace Zenlelio.Micro.Analyzing
                if (count == 0)
                {
                   prefixPosition = PersistanceHelper.WriteChunkPrefix(writer, Analyzer2dChunkType.AnalysisRelationCollection);
-                  shapeCountPosition = WriteShapeCollectionHeader(writer, shapes.Type, id2, shapes.DrawColor, Analyzer2dResult.CircleSizeBytes);
+                  shapeCountPosition = WriteShapeCollectionHeader(writer, shapes.Type, shapes.ShapesID, shapes.DrawColor, Analyzer2dResult.CircleSizeBytes);
                }
 
                int index = indizes[count];
