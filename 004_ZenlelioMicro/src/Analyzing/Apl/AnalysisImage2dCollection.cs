@@ -321,7 +321,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
     /// </summary>
     public bool Remove(string imageName)
     {
-      bool isRemoved = base.Remove(this[imageName]);
+      bool isRemoved = base.Contains(imageName) && base.Remove(this[imageName]);
       UpdateCollectionKey();
       return isRemoved;
     }
