@@ -189,7 +189,8 @@ namespace Zenlelio.Micro.Analyzing.Apl
       if (ImageAnalysisSetting != null)
         ImageAnalysisSetting = null;
       MeasureFrame = null;
-      // The old TempImages is dropped without Dispose. Only Dispose(true) releases it.
+      // The old TempImages is released here, and the next read creates a fresh instance.
+      tempImages?.Dispose();
       tempImages = null;
       Measure.Reset();
       FeatureVectorsCollection.Clear();
