@@ -177,8 +177,8 @@ namespace Zenlelio.Micro.Analyzing.Apl
         }
 
         /// <summary>
-        /// Ignores null and images whose pixel type has no pool; otherwise it ends access and
-        /// disposes the image.
+        /// Ignores null; otherwise it ends access and disposes the image, whether or not its
+        /// pixel type still has a pool.
         /// </summary>
         public void PutImage(Image2d item)
         {            
@@ -191,6 +191,8 @@ namespace Zenlelio.Micro.Analyzing.Apl
 
             if(!this.images.ContainsKey(pt))
             {
+                item.EndAccess();
+                item.Dispose();
                 return;
             }
 
