@@ -211,17 +211,17 @@ namespace Zenlelio.Micro.Analyzing.Classify
         #region Classifying methods
 
         /// <summary>
-        /// Classifies each row and fills a new array of one class ID per row. pCount is set to the
-        /// row count before the column check, so a column mismatch returns 0 with pCount set but no
-        /// row classified.
+        /// Classifies each row and fills the given array, or a new one if it is null or too short,
+        /// with one class ID per row. pCount is set to the row count before the column check, so a
+        /// column mismatch returns a negative code with pCount set but no row classified.
         /// </summary>
         public virtual int ClassifyMatrix(MyMatrix pFeatures, int[] pClasses, out int pCount)
 		{
 			int nRows = pFeatures.RowCount;
 			int nCols = pFeatures.ColumnCount;
 			pCount = nRows;
-			if (nCols != FeatureCount) return 0;
-			pClasses = new int[nRows];
+			if (nCols != FeatureCount) return Fail(EMeas_VectorWrongFeatureNumber);
+			if (pClasses == null || pClasses.Length < nRows) pClasses = new int[nRows];
 			
 			VectorCol pRow = new VectorCol(FeatureCount);
 
@@ -231,7 +231,8 @@ namespace Zenlelio.Micro.Analyzing.Classify
                 // it is handed to Classify.
                 pRow.Copy((MyVector)pFeatures[nRow]);
 				int nClassIndex;
-				Classify( pRow, out nClassIndex );
+				int nErr = Classify( pRow, out nClassIndex );
+				if (nErr < 0) return nErr;
 				// Converts the winning part position into its stored class ID.
 				pClasses[nRow] = GetClassID( nClassIndex );
 			}
