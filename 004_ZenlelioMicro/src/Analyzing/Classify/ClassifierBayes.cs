@@ -195,11 +195,11 @@ namespace Zenlelio.Micro.Analyzing.Classify
             {
                 ClassifierBayesPart pCP = ClassPartBayes(nClass);
 
-                Mean = pCP.Mean;
+                Mean = new VectorRow(pCP.Mean.T());
                 pCP.Mean.Initialize(TransFeatures);
                 pCP.Mean.MultiplyTransposed(Mean, Trans);
 
-                Cov = pCP.InvCov;
+                Cov = new MyMatrix(pCP.InvCov);
                 pCP.InvCov.Initialize(TransFeatures, TransFeatures);
                 TransTmp.Multiply(Trans, Cov);
                 pCP.InvCov.MultiplyTranspose(TransTmp, Trans);
@@ -215,8 +215,8 @@ namespace Zenlelio.Micro.Analyzing.Classify
                 {
                     return Fail(EMeas_ClassCovMatrixTrans);
                 }
-                EVM = pCP.InvCov;
-                T = EVM;
+                EVM = new MyMatrix(pCP.InvCov);
+                T = new MyMatrix(EVM);
                 T.Div(EV.T());
                 pCP.InvCov.MultiplyTranspose(T, EVM);
 
@@ -355,14 +355,14 @@ namespace Zenlelio.Micro.Analyzing.Classify
 
         /// <summary>
         /// Uses the same score as Classify, with the scratch vectors allocated once and each row
-        /// transformed as needed; the result is the class ID, not the position. pCount stays 0, and
-        /// a column mismatch returns 0 without classifying.
+        /// transformed as needed; the result is the class ID, not the position. pCount is the row
+        /// count, and a column mismatch returns a negative code without classifying.
         /// </summary>
         public override int ClassifyMatrix(MyMatrix pFeatures, int[] pClasses, out int pCount)      
         {   
 			pCount = 0;      
 			int nCols = pFeatures.ColumnCount;
-			if (nCols != FeatureCount) return 0;
+			if (nCols != FeatureCount) return Fail(EMeas_VectorWrongFeatureNumber);
 			
 			int nFeatures;
 
@@ -377,7 +377,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 			int nClasses = ClassCount;
 
             int nRows = pFeatures.RowCount;
-		    pClasses = new int[nRows];
+            pCount = nRows;
             VectorCol pRow = new VectorCol(FeatureCount);
 
             for (int nRow = 0; nRow < nRows; nRow++)
@@ -437,7 +437,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 
         /// <summary>
         /// Rebuilds the part list from every ClassifierParts element, creating a
-        /// ClassifierPartMinDist for each one, which reads the ID, name and Mean.
+        /// ClassifierBayesPart for each one, which reads its saved data.
         /// </summary>
         void IXPersistable.LoadFromXml(IXStorage st)
         {
@@ -446,7 +446,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 
 			foreach ( IXStorage element in elements)
 			{
-				ClassifierBasePart pPart = new ClassifierPartMinDist();
+				ClassifierBasePart pPart = new ClassifierBayesPart(0, null);
 				XPersistableExtensions.LoadFromXml(pPart, element);
 
 				ClassifierParts.Add(pPart);				
