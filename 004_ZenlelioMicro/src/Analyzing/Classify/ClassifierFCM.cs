@@ -164,7 +164,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
             VectorCol sums = new VectorCol(classCount);
             // Exponent applied to each distance ratio in the membership update; with two classes
             // it is 2.
-            double useq = 2 / (classCount - 1);
+            double useq = 2.0 / (classCount - 1);
             while (true)
             {
                 // means_1 becomes the change since the previous pass, and means_0 takes a copy of
