@@ -155,13 +155,13 @@ namespace Zenlelio.Micro.Analyzing.Classify
 			// Mittelwert transformieren
 			for (int i = 0; i < ClassCount; i++)
 			{
-				meanI = ClassPartMaha(i).Mean;
+				meanI = new VectorRow(ClassPartMaha(i).Mean);
 				ClassPartMaha(i).Mean.Initialize(TransFeatureCount);
                 ClassPartMaha(i).Mean.MultiplyTransposed(meanI, Trans);
 			}
 			// Kovarianzmatrix transformieren
 			// SWTrans = (Pxy*SW)*Pxy'
-			MyMatrix matCov = InvCov;
+			MyMatrix matCov = new MyMatrix(InvCov);
 			InvCov.Initialize(TransFeatureCount,TransFeatureCount);
             Pxy.Multiply(Trans, matCov);
 			InvCov.MultiplyTranspose(Pxy,Trans);
@@ -361,13 +361,13 @@ namespace Zenlelio.Micro.Analyzing.Classify
         public override int ClassifyMatrix(MyMatrix pFeatures, int[] pClasses, out int pCount)
 		{
 			// Each row of pFeatures is one object. The column count must equal the untransformed
-			// FeatureCount, otherwise it returns 0 without classifying.
+			// FeatureCount, otherwise it returns a negative code without classifying.
 			pCount = 0;													// Anzahl Konturen
 
 			int columnCount = pFeatures.ColumnCount;					// ColumnCount Matrix     
 			int fc  = this.FeatureCount;
 			if (columnCount != fc) 
-				return 0;
+				return Fail(EMeas_VectorWrongFeatureNumber);
 			int  TrFeatureCount;	
 			if (HasTransformation())
 				TrFeatureCount = this.TransFeatureCount;
@@ -381,7 +381,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 			int numClass = ClassCount;
 			int numFeat  = pFeatures.RowCount;
 
-			pClasses = new int[numFeat];
+			pCount = numFeat;
 
 			VectorCol featVec = new VectorCol(fc);
 
