@@ -174,15 +174,15 @@ namespace Zenlelio.Micro.Analyzing.Classify
 		/// <param name="pCount">#Konturen</returns>
         public override int ClassifyMatrix(MyMatrix pFeatures, int[] pClasses, out int pCount)
 		{
-			// The column count must equal the untransformed FeatureCount, otherwise it returns 0
-			// without classifying.
+			// The column count must equal the untransformed FeatureCount, otherwise it returns a
+			// negative code without classifying.
 			pCount = 0;
 
 			// Anzahl Merkmale ==
 			int columnCount = pFeatures.ColumnCount;
 			int fc  = this.FeatureCount;
 			if (columnCount != fc) 
-				return 0;
+				return Fail(EMeas_VectorWrongFeatureNumber);
 
 			int  TrFeatureCount;
 			if (HasTransformation())
@@ -192,7 +192,8 @@ namespace Zenlelio.Micro.Analyzing.Classify
 
 			int numberClass = ClassCount;
 			int numbFeatures = pFeatures.RowCount;
-			pClasses = new int[numbFeatures];
+			if (pClasses == null)
+				pClasses = new int[numbFeatures];
 
 			// One reused vector of FeatureCount length receives a copy of each row.
 			VectorCol featVec = new VectorCol(fc);
@@ -228,6 +229,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 				// Stores the class ID via GetClassID, whereas Classify reports the part position.
 				pClasses[featNo] = this.GetClassID(minClassNo);
 			}
+			pCount = numbFeatures;
 			return 0;
 		}
 
@@ -378,7 +380,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 			// calculate mean with transformation
 			for (int i = 0; i < ClassCount; i++)
 			{
-				meanI           = ClassPartMinDist(i).Mean;
+				meanI.Copy(ClassPartMinDist(i).Mean);
 
 				ClassPartMinDist(i).Mean.Initialize(TransFeatureCount);
 				ClassPartMinDist(i).Mean.Multiply(meanI, Trans.T());
