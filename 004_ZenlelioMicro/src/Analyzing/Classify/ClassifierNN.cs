@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using Zenlelio.Micro.Analyzing.Mathematics;
 using Zenlelio.Micro.Analyzing.Regions;
 
@@ -89,7 +90,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 				{
 					cs += String.Format("cs=css.Add()\r\n");
 					for (int i=0; i<css.FeatCount; i++)
-						cs += String.Format("cs[{0}]={1}\r\n", i, cs2[i].ToString());
+						cs += String.Format("cs[{0}]={1}\r\n", i, Convert.ToString(cs2[i], CultureInfo.InvariantCulture));
 				}
 			}
 			cs += "\r\n";
