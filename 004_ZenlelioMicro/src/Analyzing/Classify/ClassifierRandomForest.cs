@@ -161,12 +161,17 @@ namespace Zenlelio.Micro.Analyzing.Classify
             writer.Write(treeString);
             writer.Close();
 
-            dynamic _mycl = LoadClassifier();
-            // The file is deleted only after LoadTree has been given it.
-            _mycl.LoadTree(tempFilename);
-
-            // delete temporary file
-            File.Delete(tempFilename);
+            try
+            {
+                dynamic _mycl = LoadClassifier();
+                // The file is deleted only after LoadTree has been given it.
+                _mycl.LoadTree(tempFilename);
+            }
+            finally
+            {
+                // delete temporary file
+                File.Delete(tempFilename);
+            }
         }
 
         /// <summary>
