@@ -36,12 +36,12 @@ namespace Zenlelio.Micro.Analyzing.Classify
             if (HasTransformation())
             {
                 transfeats.Initialize(TransFeatureCount);
-                transfeats = Trans*feats;
+                transfeats.Multiply(Trans, feats);
             }
             else
             {
                 transfeats.Initialize(FeatureCount);
-                transfeats = feats;
+                transfeats.Copy((MyVector)feats);
             }
         }
 
@@ -95,7 +95,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
                 for (int i = 0; i < FeatureCount; i++)
                 {
                     index++;
-                    Esum += pEVal[i];
+                    Esum += pEVal[indices[i]];
                     if (Esum >= thresh)
                         break;
                 }
@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
             else
             {
                 Trans = new MyMatrix(FeatureCount, FeatureCount);
-                Trans.Copy(SW);
+                Trans.CopyInplace(SW);
             }
             return 0;
         }
@@ -182,7 +182,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
                 for (i = 0; i < FeatureCount; i++)
                 {
                     index2++;
-                    Esum += D[i];
+                    Esum += D[indices[i]];
                     if (Esum >= thresh)
                         break;
                 }
@@ -190,7 +190,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
                 //Esum/D.Sum())* 100.0 gives the overall energy resulting after this operation
 
                 //Limit number of already fixed transformations
-                index2 = System.Math.Max(index2, TransformationEnergy);
+                index2 = System.Math.Min(index2, TransformationEnergy);
                 
                 //Limit by max features vector size
                 index2 = System.Math.Min(index2, FeatureCount);
@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
             {
                 //Max size
                 Trans.Initialize(FeatureCount, FeatureCount);
-                Trans.Copy(T);
+                Trans.CopyInplace(T);
             }
             return 0;
         }
