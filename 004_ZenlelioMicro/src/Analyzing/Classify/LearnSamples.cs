@@ -108,7 +108,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
         {
             m_pMatrices.Clear();
             m_FeatNames.Clear();
-            FeatureCount = 0;
+            featureCount = 0;
         }
 
         /// <summary>
