@@ -113,8 +113,8 @@ namespace Zenlelio.Micro.Analyzing
 
       x = Math.Max(x, clipRect.X);
       y = Math.Max(y, clipRect.Y);
-      x2 = Math.Min(x2, clipRect.Width);
-      y2 = Math.Min(y2, clipRect.Height);
+      x2 = Math.Min(x2, clipRect.X + clipRect.Width);
+      y2 = Math.Min(y2, clipRect.Y + clipRect.Height);
 
       width = x2 - x;
       height = y2 - y;
@@ -422,8 +422,8 @@ namespace Zenlelio.Micro.Analyzing
     }
 
     /// <summary>
-    /// Non-negative values are truncated toward zero. Negative values get one added to their
-    /// magnitude before truncation, so -2.3 gives -(int)3.3 = -3.
+    /// Non-negative values are truncated toward zero. Negative values are rounded down, so -2.3
+    /// gives -3 and -2 stays -2.
     /// </summary>
     public static int D2Ifloor(double val)
     {
@@ -432,7 +432,7 @@ namespace Zenlelio.Micro.Analyzing
         return (int)val;
       }
 
-      return -(int)(-val + 1.0);
+      return (int)Math.Floor(val);
     }
 
     #endregion
