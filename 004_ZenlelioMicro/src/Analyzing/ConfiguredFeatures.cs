@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.Analyzing
             }
 
             // Restituisce l'assembly.
-            Assembly assembly = results.CompiledAssembly;
+            Assembly assembly = results.Errors.HasErrors ? null : results.CompiledAssembly;
             if (assembly == null)
             {
                 return code;
