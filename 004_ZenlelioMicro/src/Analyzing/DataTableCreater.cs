@@ -118,6 +118,7 @@ namespace Zenlelio.Micro.Analyzing
 
       int[][] regionLut = null;
       int[][] regionsLut = null;
+      bool columnsCreated = false;
 
       for (var i=0; i < iaList.Count; i++ )
       {
@@ -133,14 +134,14 @@ namespace Zenlelio.Micro.Analyzing
         if (tables == null)
           continue;
         
-        // Columns and look-up tables are set up only at index 0 and reused for every later slice,
+        // Columns and look-up tables are set up only at the first slice with tables and reused for every later slice,
         // so all slices are expected to share the first slice's column layout per class.
-        if (i==0)
+        if (!columnsCreated)
         {
           // if forst dataset, setup columns, including dynamic names
           regionLut = CreateDataTableMerged(regionTable, tables, regionClassesRegion);
           regionsLut = CreateDataTableMerged(regionsTable, tables, regionClassesRegions);
-
+          columnsCreated = true;
         }
 
         // Rows of every slice are appended one after another, so the final table holds all slices'
@@ -300,6 +301,8 @@ namespace Zenlelio.Micro.Analyzing
         // The look-up array built from the first slice is applied to this slice's table, so source
         // column srcCol must mean the same column here as it did there.
         var lut = columnLut[idxCategory];
+        if (lut == null)
+          continue;
         var numSrcCols = tableSrc.Columns.Count;
 
         var numSrcRows = tableSrc.Rows.Count;
