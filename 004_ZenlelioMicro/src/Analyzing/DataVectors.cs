@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.Analyzing
     /// </summary>
     public int GetByteCountDataVector(out int[] positions)
     {
-      int numCols = dataVectorsDescription.Count;
+      int numCols = this.DataVectorsDescription.Count;
       positions = new int[numCols];
 
       int startPos = 0;
