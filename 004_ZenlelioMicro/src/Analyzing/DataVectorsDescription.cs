@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.Analyzing
     public void Write(BinaryWriter writer)
     {
       int indvidualSize = GetByteCount();
-      int size = base.Count * indvidualSize + sizeof(int);
+      int size = indvidualSize + FixedSize;
 
       PersistanceHelper.WriteChunkPrefix(writer, Analyzer2dChunkType.DataVectorsDescription, size);
 
