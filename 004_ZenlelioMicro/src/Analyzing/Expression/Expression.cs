@@ -154,6 +154,11 @@ namespace Zenlelio.Micro.Analyzing.Expression
                                     }
                                 }
 
+                                if (j == collCount)
+                                {
+                                    throw new Exception("Unknown intensity name: " + intensityName);
+                                }
+
                                 sb.AppendFormat("Meas.IntensityCollection[{0}].{1}(", j, methodName);
                                 for (int h = 1; h < paramPieces.Length; h++)
                                 {
@@ -174,7 +179,7 @@ namespace Zenlelio.Micro.Analyzing.Expression
                         }
                     }
                 }
-                else if (exprPiece.StartsWith("Geometric."))
+                else
                 {
                     sb.Append("Meas.");
                     sb.Append(exprPiece);
@@ -760,7 +765,7 @@ namespace Zenlelio.Micro.Analyzing
 
             Meas = meas;
 
-            string expressionKey = ExpressionGe.GetExpressionKey(meas, ges); 
+            string expressionKey = @""" + srcString.Replace("\"", "\"\"") + @"""; 
             if (!meas.MeasureProcessorGeDictionary.TryGetValue(expressionKey, out mp))
             {
                 return false;
