@@ -1,7 +1,7 @@
 /*
  * Turns a user formula into C# source for a region-masked pixel processor, compiles it with the
  * shared ExpressionCompiler and caches the assembly in AnalyzerGlobals.AssembliesIpReg under a key
- * built from the formula and the two image sets. GenerateProgram must succeed first; it returns
+ * built from the formula, the two image sets, the mode and perRegionValue. GenerateProgram must succeed first; it returns
  * that key, and GetInstance uses the key to create a fresh instance of the generated
  * ExpressionProcessorIpReg class carrying the variable flags found in the formula. GenerateCode
  * builds the source as text from templates. It declares one field per image, an Initialize that
@@ -28,8 +28,8 @@ namespace Zenlelio.Micro.Analyzing.Expression
         public static string GenerateProgram(string expression, Imaging.Primitives.Image2d[] inputImages2d, Imaging.Primitives.Image2d[] outputImages2d, bool perRegionValue = false, GenerateProgramIpMode mode = GenerateProgramIpMode.ClassicalSwitch)
         {
             // The cache lookup comes before any generation, so a formula already compiled for the
-            // same inputs and outputs costs no compilation; the existing key is returned as is.
-            string expressionKey = ExpressionIp.GetExpressionKey(expression, inputImages2d, outputImages2d);
+            // same inputs, outputs, mode and perRegionValue costs no compilation; the existing key is returned as is.
+            string expressionKey = ExpressionIp.GetExpressionKey(expression, inputImages2d, outputImages2d) + "|" + mode + "|" + perRegionValue;
             if (AnalyzerGlobals.AssembliesIpReg.ContainsKey(expressionKey))
                 return expressionKey;
 
@@ -272,8 +272,10 @@ namespace Zenlelio.Micro.Analyzing
             if (mode == GenerateProgramIpMode.ClassicalSwitch)
             {
 
-                string codeTempo3Pt1 = @"
+                stringBuilder.Append(@"
             PixelType pixelType = PixelHelper.GetComponentPixelType(imInp1.PixelType);
+");
+                string codeTempo3Pt1 = @"
 
             if (imInp{0} != null && (imInp{0}.Width != width || imInp{0}.Height != height || imInp{0}.PixelType != pixelType))
                 return 0;
@@ -377,7 +379,7 @@ namespace Zenlelio.Micro.Analyzing
 
                         foreach (Region2d Region in Regions.Regions)
                         {
-                            if ( Processor != null && (int)Processor.Calculate(reg) == 0)
+                            if ( Processor != null && (int)Processor.Calculate(Region) == 0)
                                 continue;
                             Chord[] ch = Region.GetChords();
                             if (ch == null)
@@ -386,8 +388,8 @@ namespace Zenlelio.Micro.Analyzing
                             }
 
                             int cnt = ch.Length;
-                            int startX = reg.StartX;
-                            int startY = reg.StartY;
+                            int startX = Region.StartX;
+                            int startY = Region.StartY;
 
                             for (int i = 0; i < cnt; i++)
                             {
@@ -413,13 +415,13 @@ namespace Zenlelio.Micro.Analyzing
                     stringBuilder.Append(codeTempo2xxx6);
 
                     string codeTempo2xxx7 = @"
-                                {0}* inpLine{1} = ({0}*)inpLines{1}[y];";
+                                {0}* inpLine{1} = ({0}*)&inpLines{1}[y][x];";
                     for (int j = 0; j < inputImageCount; j++)
                     {
                         stringBuilder.AppendFormat(codeTempo2xxx7, pTypesName[i], j + 1);
                     }
                     string codeTempo2xxx8 = @"
-                                {0}* outLine{1} = ({0}*)outLines{1}[y];";
+                                {0}* outLine{1} = ({0}*)&outLines{1}[y][x];";
 
                     for (int j = 0; j < outputImageCount; j++)
                     {
