@@ -1028,11 +1028,11 @@ namespace Zenlelio.Micro.Analyzing
 				{
 					try
 					{
-						// GetMethod called with a name alone throws when the type has overloads of
-						// that name; the catch drops that mapping and moves on. Objects are
+						// When the type has overloads of that name, the one marked with a
+						// FeatureAttribute is taken, else the first found. Objects are
 						// visited in list order, so for a name found on several objects the last
 						// object's method and instance are stored.
-						MethodInfo methodInfo = measure2dBase.GetType().GetMethod(availableMeasurementFeatureInfo.Name);
+						MethodInfo methodInfo = FindFeatureMethod(measure2dBase.GetType(), availableMeasurementFeatureInfo.Name);
 						if (methodInfo != null)
 						{
 							this.availableMeasureMethodsDir[availableMeasurementFeatureInfo.Name] = methodInfo;
@@ -1044,6 +1044,30 @@ namespace Zenlelio.Micro.Analyzing
 					}
 				}
 			}
+		}
+		/// <summary>
+		/// Finds the public method with the given name, preferring one marked with a FeatureAttribute.
+		/// </summary>
+		private static MethodInfo FindFeatureMethod(System.Type type, string name)
+		{
+			MethodInfo found = null;
+			foreach (MethodInfo candidate in type.GetMethods())
+			{
+				if (candidate.Name == name)
+				{
+					if (candidate.IsDefined(typeof(FeatureAttribute), false))
+					{
+						return candidate;
+					}
+
+					if (found == null)
+					{
+						found = candidate;
+					}
+				}
+			}
+
+			return found;
 		}
 		#endregion Private methodss
 
