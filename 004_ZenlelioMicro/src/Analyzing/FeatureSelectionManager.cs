@@ -495,12 +495,11 @@ namespace Zenlelio.Micro.Analyzing
                                 }
                             }
 
-                            // When the two lists differ in length, the whole method returns, so
-                            // neither this element nor any element after it in the collection gets
-                            // defaults.
+                            // When the two lists differ in length, this element gets no defaults
+                            // and the loop moves on to the next element.
                             if (visibleNames.Count != visibleBools.Count)
                             {
-                                return;
+                                continue;
                             }
 
                             // The order of the default names sets the selection order. Example:
