@@ -103,12 +103,15 @@ namespace Zenlelio.Micro.Analyzing.Graphics
             double sizeInPixel = pointSize * pointToPixel * dpi;
             float sizeInPixelF = (float)sizeInPixel;
 
-            Font f = new Font("Arial", sizeInPixelF, GraphicsUnit.Pixel);
+            SizeF textSize;
+            using (Font f = new Font("Arial", sizeInPixelF, GraphicsUnit.Pixel))
             // The 1x1 bitmap only supplies a GDI+ drawing context for MeasureString; nothing is
             // drawn into it.
-            Bitmap bmp = new Bitmap(1, 1);
-            System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp);
-            SizeF textSize = g.MeasureString(text, f);
+            using (Bitmap bmp = new Bitmap(1, 1))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp))
+            {
+                textSize = g.MeasureString(text, f);
+            }
 
             Rect boundingBox;
 
