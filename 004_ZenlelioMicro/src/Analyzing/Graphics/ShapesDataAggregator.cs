@@ -103,8 +103,9 @@ namespace Zenlelio.Micro.Analyzing.Graphics
             {
 
                 // curAccessElements is null when a source's ShapesCollection returns null, as a
-                // region decorator without a collection does.
-                if (shapesData == null || curAccessElements == null)
+                // region decorator without a collection does; such a source is skipped like an
+                // empty one.
+                if (shapesData == null)
                 {
                     next = null;
                     return false;
@@ -112,7 +113,12 @@ namespace Zenlelio.Micro.Analyzing.Graphics
 
                 bool ret;
 
-                if (firstAccess)
+                if (curAccessElements == null)
+                {
+                    ret = false;
+                    next = null;
+                }
+                else if (firstAccess)
                 {
                     ret = curAccessElements.Advance(current, out next);
                     firstAccess = false;
@@ -127,22 +133,25 @@ namespace Zenlelio.Micro.Analyzing.Graphics
                 }
                 else
                 {
-                    // move to next shapes element
-                    curIndex++;
-                    if (curIndex >= shapesData.Count)
+                    while (true)
                     {
-                        // end of work
-                        next = null;
-                        return false;
+                        // move to next shapes element
+                        curIndex++;
+                        if (curIndex >= shapesData.Count)
+                        {
+                            // end of work
+                            next = null;
+                            return false;
+                        }
+
+                        // The fresh enumerator for the next source is started with a null current, as
+                        // its first call requires. The previous current belonged to the source that
+                        // just finished.
+                        curAccessElements = shapesData[curIndex].ShapesData.ShapesCollection;
+
+                        if (curAccessElements != null && curAccessElements.Advance(null, out next))
+                            return true;
                     }
-
-                    // The fresh enumerator for the next source is started with a null current, as
-                    // its first call requires. The previous current belonged to the source that
-                    // just finished.
-                    curAccessElements = shapesData[curIndex].ShapesData.ShapesCollection;
-
-                    ret = curAccessElements.Advance(null, out next);
-                    return ret;
 
                 }
 
