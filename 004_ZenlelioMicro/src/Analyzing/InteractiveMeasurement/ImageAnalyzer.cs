@@ -316,6 +316,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     for (int i = 0; i < this.histogramGraphicElementCollection.Count; i++)
                     {
                         orgProtectionList.Add(this.histogramGraphicElementCollection[i].IsProtected);
+                        this.histogramGraphicElementCollection[i].IsProtected = true;
                     }
                 }
 
@@ -685,6 +686,15 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     imageArray = Image2d.SplitComponents(image2d, -1);
                     ic[0].Image = imageArray[0];
                     this.profiles[profileIndex] = ic[0].IntensityProfile1();
+
+                    for (int i = 0; i < imageArray.Length; i++)
+                    {
+                        if (imageArray[i] != null)
+                        {
+                            imageArray[i].Dispose();
+                            imageArray[i] = null;
+                        }
+                    }
                 }
             }
 
@@ -697,6 +707,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     imageArray[i] = null;
                 }
             }
+
+            image2d.Dispose();
         }
 
         /// <summary>
@@ -713,7 +725,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 this.downSampleImage = new DownSampleImage();
             }
 
-            // The cache is rebuilt only when the channel bounds differ or the scale moved by more
+            // The cache is rebuilt only when the channel accessors differ or the scale moved by more
             // than Double.Epsilon; otherwise the images from the previous call are reused.
             if (this.downSampleImage.IsChannelsImageAccessorsChanged(this.csubs) || Math.Abs(scale - this.downSampleImage.DownSampleFactor) > Double.Epsilon)
             {
@@ -2084,6 +2096,15 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                             this.histograms[imageIndex][index] += histogram[index];
                         }
                     }
+
+                    for (int i = 0; i < imageArray.Length; i++)
+                    {
+                        if (imageArray[i] != null)
+                        {
+                            imageArray[i].Dispose();
+                            imageArray[i] = null;
+                        }
+                    }
                 }
             }
 
@@ -2096,6 +2117,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     imageArray[i] = null;
                 }
             }
+
+            image2d.Dispose();
         }
 
         /// <summary>
@@ -2252,6 +2275,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 
                 TimingSection section = new TimingSection(this, 6, "CreateDownSamples");
 
+                this.Dispose();
+
                 if (this.ChannelsImageAccessors.Count == 1)
                 {
                     bool isColor = PixelHelper.GetIsColor(this.ChannelsImageAccessors[0].PixelType);
@@ -2267,6 +2292,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                         this.ComponentsImages[0] = GetImageComponent(downSampleImage, ImageComponent.Blue);
                         this.ComponentsImages[1] = GetImageComponent(downSampleImage, ImageComponent.Green);
                         this.ComponentsImages[2] = GetImageComponent(downSampleImage, ImageComponent.Red);
+
+                        downSampleImage.Dispose();
                     }
                     else
                     {
@@ -2306,8 +2333,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             /// <summary>
             /// Reports a change when either collection is null or empty, when the counts differ, or
             /// when an accessor on either side has no accessor with matching bounds on the other.
-            /// Matching is by bounds only, so different accessor objects with equal bounds count as
-            /// unchanged.
+            /// An accessor in csubs matches only the same accessor object with equal bounds, so
+            /// different accessor objects with equal bounds count as changed.
             /// </summary>
             public bool IsChannelsImageAccessorsChanged(ImageAccessorCollection csubs)
             {
@@ -2331,7 +2358,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     bool isMatched = false;
                     foreach (ImageAccessor image2 in this.ChannelsImageAccessors)
                     {
-                        if (image1.Bounds.Matches(image2.Bounds))
+                        if (object.ReferenceEquals(image1, image2) && image1.Bounds.Matches(image2.Bounds))
                         {
                             isMatched = true;
                             break;
