@@ -733,7 +733,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement {
 				measure2dDensitometric.Image = null;
 			}
 
-			measure2dDensitometric.Image = new Image2d();
+			Image2d placeholderImage = new Image2d();
+			measure2dDensitometric.Image = placeholderImage;
 			measure2dDensitometric.Region = region;
 
 			// Features are grouped per channel so the measurer's image is switched and reset once
@@ -821,6 +822,12 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement {
 				measure2dDensitometric.Image = null;
 			} catch {
 			}
+
+			if (measure2dDensitometric.Image == placeholderImage) {
+				measure2dDensitometric.Image = null;
+			}
+
+			placeholderImage.Dispose();
 		}
 
 		/// <summary>
@@ -885,6 +892,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement {
 				this.featureNames.Add(selectedFeatureInfo.Name);
 				this.localizedFeatureNames.Add(selectedFeatureInfo.NameLocalized);
 				this.featureUnitTypes.Add(selectedFeatureInfo.MeasureUnitType);
+				string unit = selectedFeatureInfo.MeasureUnitType == MeasureUnitType.User ? selectedFeatureInfo.DisplayUnit : string.Empty;
+				this.featureUnits.Add(unit);
 			}
 		}
 
@@ -1106,6 +1115,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement {
 		/// </summary>
 		private void Init() {
 			Dictionary<Measure2dBase, Measure2dBase> measureObjectDic = new Dictionary<Measure2dBase, Measure2dBase>();
+			this.measureObjects.Clear();
 
 			foreach (Measure2dBase availableMeasureObject in FeatureManager.Instance.AvailableMeasureObjects) {
 				Measure2dBase measureObject = Activator.CreateInstance(availableMeasureObject.GetType()) as Measure2dBase;
