@@ -29,10 +29,13 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 
         public void SaveToXml(IXStorage st)
         {
-            int count = this.Count;
-            for (int i = 0; i < count; i++)
+            lock (this.SyncRoot)
             {
-                st.SaveAddElementData("InteractiveMeasurementRecord", this[i]);
+                int count = this.Count;
+                for (int i = 0; i < count; i++)
+                {
+                    st.SaveAddElementData("InteractiveMeasurementRecord", this[i]);
+                }
             }
         }
 
