@@ -202,6 +202,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 
 					//获取测量记录中保存的测量结果
 					IList<MeasureResult> measurements = FeatureMeasurer.GetMeasurements(element);
+					if (measurements == null)
+						measurements = record.Measurements;
 					// A null list becomes an empty one so the partial measure below has a list to
 					// add the new results to.
 					if (measurements == null)
