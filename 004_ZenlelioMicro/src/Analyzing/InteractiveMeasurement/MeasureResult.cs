@@ -161,12 +161,13 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             // A missing ValueType falls back to the name of System.Double. A name that
             // Type.GetType cannot resolve gives null, which leaves Value unchanged.
             Type type = Type.GetType(st.GetAttributeValue("ValueType", typeof(double).ToString()));
-            if (type != null)
+            string valueText = st.GetAttributeValue("Value", string.Empty);
+            if (type != null && (!string.IsNullOrEmpty(valueText) || type == typeof(string)))
             {
                 TypeConverter converter = TypeDescriptor.GetConverter(type);
                 if (converter != null)
                 {
-                    Value = converter.ConvertFromInvariantString(st.GetAttributeValue("Value", string.Empty));
+                    Value = converter.ConvertFromInvariantString(valueText);
                 }
             }
 
