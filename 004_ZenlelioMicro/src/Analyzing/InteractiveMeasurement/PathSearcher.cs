@@ -192,9 +192,8 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 // Skip pixels that have already been used in calculation
                 if (!currentPixel.UsedAsMin)
                 {
-                    // Only the first dequeue of a pixel expands it; later copies are skipped, so
-                    // its neighbours are relaxed once, using the cost the pixel holds at that
-                    // moment.
+                    // A pixel is expanded once per cost it settles on; later copies are skipped
+                    // unless its cost has dropped since, which clears UsedAsMin again.
                     currentPixel.UsedAsMin = true;
                     double currentCost = currentPixel.TotalCost;
 
@@ -213,6 +212,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                             {
                                 LinkedPixel destPixel = currentPixel.Links[k].DestPixel;
                                 destPixel.TotalCost = newCost;
+                                destPixel.UsedAsMin = false;
                                 // Links[(k + 4) % 8] on the neighbour points in the opposite
                                 // direction, back to currentPixel: k = 1 (left) gives 5 (right).
                                 // These back links are what GetLowCostPath follows.
@@ -385,7 +385,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             // acos(cosBeta) lies in [0, π/2] and acos(cosGamma) lies in [0, π], so the scale
             // 2/(3π) maps their sum into [0, 1]. Both normals parallel to the step give 0; a
             // source normal perpendicular to the step adds 1/3.
-            double gradientDirection = (2 / (3 * Math.PI)) * (Math.Acos(cosBeta) + Math.Acos(cosGamma));
+            double gradientDirection = (2 / (3 * Math.PI)) * (Math.Acos(Math.Min(1.0, cosBeta)) + Math.Acos(Math.Max(-1.0, Math.Min(1.0, cosGamma))));
             // direction was normalised to length 1, so the cost equals the weighted sum, with the
             // two weights adding up to 1.
             link.Cost = direction.Length * (WeightGradient * this.ipHelper.GetNormalizedGradient(link.DestPixel.X, link.DestPixel.Y) + WeightGradientDirection * gradientDirection);
@@ -422,7 +422,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
         {
             // Adding 0.5 before the int cast rounds non-negative coordinates: the point (12.6,
             // 7.2) with origin (10, 5) maps to array pixel (3, 2).
-            return this.GetLinkedPixelAt((int)(point.X + 0.5) - this.inputImageRect.X, (int)(point.Y + 0.5) - this.inputImageRect.Y);
+            return this.GetLinkedPixelAt(Math.Min((int)(point.X + 0.5) - this.inputImageRect.X, this.pixelArrayDimX - 1), Math.Min((int)(point.Y + 0.5) - this.inputImageRect.Y, this.pixelArrayDimY - 1));
         }
 
         /// <summary>
