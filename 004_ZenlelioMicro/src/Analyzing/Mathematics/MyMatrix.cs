@@ -145,9 +145,10 @@ namespace Zenlelio.Micro.Analyzing.Mathematics
             // Number of elements below the diagonal, e.g. 3 for n = 3 and 6 for n = 4, used to
             // average their absolute values.
             double offDiagCount = (rowCount * (rowCount - 1)) / 2.0;
-            // Each iteration does a single rotation, so the loop stops after at most 50 rotations
-            // whether or not the average has fallen below the threshold.
-            for (iter = 0; iter < 50; iter++)
+            // Each iteration does a single rotation, so the loop allows 50 rotations per
+            // sub-diagonal element before stopping whether or not the average has fallen below the
+            // threshold.
+            for (iter = 0; iter < 50 * offDiagCount; iter++)
             {
                 double absVal;
                 double maxVal = 0.0;
