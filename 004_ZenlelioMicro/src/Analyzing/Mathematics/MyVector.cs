@@ -338,10 +338,10 @@ namespace Zenlelio.Micro.Analyzing.Mathematics {
         public void Inverse() {
             int MIN = this.Length;
             for (int i = 0; i < MIN; i++) {
-                if (this[i] > 0.0 && this[i] < double.MinValue)
-                    this[i] = double.MinValue;
-                if (this[i] < 0.0 && -this[i] < double.MinValue)
-                    this[i] = double.MaxValue;
+                if (this[i] > 0.0 && this[i] < POSMIN2)
+                    this[i] = POSMIN2;
+                if (this[i] < 0.0 && -this[i] < POSMIN2)
+                    this[i] = -POSMIN2;
 
                 this[i] = 1.0 / this[i];
             }
