@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                         else if (value is DateTime)
                             valueString = Utilities.PropertyConverter.GetRoundTripFormatStringFromDateTime((DateTime)value);
                         else if (value is string)
-                            valueString = "\"" + value + "\"";
+                            valueString = "\"" + ((string)value).Replace("\"", "\"\"") + "\"";
                         else
                             valueString = value.ToString();
                         line += valueString;
