@@ -900,11 +900,10 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             measure.ImageAnalysisSetting = this.ImageAnalysisSetting;
 
             /// V2.5_Release            
-            if (measure.MeasureFrame != null)
+            if (measure.MeasureFrame != null && measure.ImageAnalysisSetting != null)
             {
-                // The MeasureFrame getter always yields a frame, so this block always runs. It
-                // copies two values from the setting's frame and would throw if
-                // ImageAnalysisSetting were null.
+                // The MeasureFrame getter always yields a frame, so this block runs whenever an
+                // analysis setting is set. It copies two values from the setting's frame.
                 measure.MeasureFrame.AnalyzeRegion = measure.ImageAnalysisSetting.MeasureFrame.AnalyzeRegion;
                 measure.MeasureFrame.AreaOfAllFrames = measure.ImageAnalysisSetting.MeasureFrame.AreaOfAllFrames;
             }
