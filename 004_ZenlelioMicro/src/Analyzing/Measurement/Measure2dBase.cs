@@ -608,6 +608,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             // Rebuilt from the raw pixel offset, so the scaled image offset is the same whether
             // ImageOffset1 was set before or after the scale.
             imageOffset = new Point(ScaleX * imageOffset1.X, ScaleY * imageOffset1.Y);
+            imageOffsetW = new Point(ScaleX * imageOffsetW1.X, ScaleY * imageOffsetW1.Y);
             ScalingChanged();
         }
 
