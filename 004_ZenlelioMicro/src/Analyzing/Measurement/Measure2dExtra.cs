@@ -140,7 +140,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                 // the same x direction, so the result lies between 0 and 90; a (1,1) step gives
                 // 45. Both branches use pixel coordinates without ScaleX or ScaleY.
                 Vector v = new Vector(points[1].X - points[0].X, points[1].Y - points[0].Y);
-                Vector vp = new Vector(points[1].X - points[0].X, 0.0);
+                Vector vp = new Vector(points[1].X != points[0].X ? points[1].X - points[0].X : 1.0, 0.0);
                 return Math.Abs(Vector.AngleBetween(v, vp));
             }
             return 0.0;
