@@ -1255,7 +1255,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
         points[i].Y = ppt[i].Y;
       }
 
-      if ( convexHull.Length < npoints )
+      if ( convexHull.Length < npoints + 1 )
       {
         convexHull = new Point32[2 * npoints];
       }
@@ -1279,6 +1279,15 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 
 
         Point32[] polyCoords = Region.GetInnerCoordinates();
+        if ( convexHull == null || convexHull.Length < polyCoords.Length + 1 )
+        {
+          convexHull = new Point32[polyCoords.Length + 1];
+        }
+        UpdateFeretTable();
+        if ( rectangles1 == null )
+        {
+          rectangles1 = new double[2 * 2 * FeretCountMax];
+        }
         convexHullCount = ConvexHull( convexHull, polyCoords );
         Rectangles( rectangles1, convexHull, convexHullCount, FeretCount, FeretTable1 );
         SetValueValid( SaveBits.ConvexHull );
@@ -1533,9 +1542,9 @@ namespace Zenlelio.Micro.Analyzing.Measurement
         }
       }
 
-      fd[0].A = A / ncracks;
+      fd[0].A = (double)A / ncracks;
       fd[0].B = 0.0;
-      fd[0].C = C / ncracks;
+      fd[0].C = (double)C / ncracks;
       fd[0].D = 0.0;
     }
 
