@@ -598,8 +598,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                     sampleWidth = PolygonSampleWidthMax;
                 }
 
-                sampleWidth2 = sampleWidth / 2;
-                sampleWidth = sampleWidth2 + 1 + sampleWidth2;
+                int half = sampleWidth / 2;
+                sampleWidth = half + 1 + half;
 
                 // The table only grows. A width that is not larger than the current SampleWidth
                 // leaves the offsets unchanged.
@@ -607,6 +607,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                     return;
                 }
 
+                sampleWidth2 = half;
                 SampleWidth = sampleWidth;
 
                 for (int rung = 0; rung < RungsOrientationMaxCount; rung++) {
