@@ -679,14 +679,16 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             {
                 case "ImageDocumentName": imageDocumentName = GetStringData(getData, "DocumentName"); break;
                 case "ImageLastWriteTime": imageLastWriteTime = GetDateTimeData(getData, "LastWriteTime").ToString(); break;
-                case "ImageChannelName": imageChannelName = string.Empty; break;
+                // ImageChannelName and ImageIndexChannel are computed from the region class, so
+                // they fetch nothing and leave the multi-channel fields as they are.
+                case "ImageChannelName": break;
 
                 case "ImageMultiChannelName":
                     if (imageAccessor.Container != null) imageChannelName = GetStringData(imageAccessor.Container.CreateAccessor(imageAccessor.Container.Bounds), "MultiChannelName");
                     else imageChannelName = string.Empty;
                     break;
 
-                case "ImageIndexChannel": imageChannelName = string.Empty; break;
+                case "ImageIndexChannel": break;
 
                 case "ImageMultiChannelIndex":
                     if (imageAccessor.Container != null) imageIndexChannel = GetStringData(imageAccessor.Container.CreateAccessor(imageAccessor.Container.Bounds), "MultiChannelIndex");
