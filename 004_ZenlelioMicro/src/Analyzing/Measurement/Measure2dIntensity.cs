@@ -2159,11 +2159,11 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
  
      // Test if region area is inside image.
      int left, top, width, height;
-     // The test uses the region's own bounds; the offsets enter only the per-chord clipping in the
-     // else branch.
+     // The test uses the region's bounds moved by the offsets, which also enter the per-chord
+     // clipping in the else branch.
      region.GetBoundingRectangle(out left, out top, out width, out height);
-     if (0 <= left && left + width <= imageWidth &&
-         0 <= top && top + height <= imageHeight)
+     if (0 <= left + ofsX && left + ofsX + width <= imageWidth &&
+         0 <= top + ofsY && top + ofsY + height <= imageHeight)
      {
        // The area is inside the image.
        for (int c = 0; c < chord_Count; c++)
@@ -2453,8 +2453,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
    {
      get
      {
-       // Created on first use. The chord offsets are copied only at this moment, so later changes
-       // to ChordOffsetX and ChordOffsetY do not reach an existing calculator.
+       // Created on first use with the current chord offsets. UpdateCoocurrence copies them again
+       // before every rebuild.
        if (texturer == null)
        {
          texturer = new TextureCalculator();
@@ -2842,6 +2842,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        // The calculator gets the current image on every rebuild, so it always reads the same image
        // as this instance.
        Texturer.IntensityImage = this.Image;
+       Texturer.ChordOffsetX = this.ChordOffsetX;
+       Texturer.ChordOffsetY = this.ChordOffsetY;
        Texturer.Coocurrence(Region);
      }
    }
@@ -4219,8 +4221,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        Smr2 = interpolator.GetX(YSmr2);
        int minimum = (int)measure.IntensityMinimum();
        int maximum = (int)measure.IntensityMaximum();
-       Spk = maximum - YSmr1;
-       Svk = minimum - YSmr2;
+       Spk = maximum - (minimum + YSmr1);
+       Svk = minimum - (minimum + YSmr2);
      }
    }
  
@@ -4342,7 +4344,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
              break;
          }
          Lsq(points, xStart, xEnd, out offset, out slope);
-         if (!(lastSlope <= slope))
+         if (!(lastSlope <= slope) || endIndex >= count)
            break;
          lastSlope = slope;
          startIndex++;
@@ -4493,8 +4495,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
      int textureLevelCount2;
      int textureDisplacement;
      /// <summary>
-     /// Displacement used along diagonals, computed only in InitTexture as the displacement divided
-     /// by √2 and rounded. Example: 4 gives 3.
+     /// Displacement used along diagonals, computed in InitTexture and the TextureDisplacement
+     /// setter as the displacement divided by √2 and rounded. Example: 4 gives 3.
      /// </summary>
      int textureDisplacement45;
      /// <summary>
@@ -4599,12 +4601,13 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
        {
          if (textureDisplacement != value)
          {
-           // Clamped to the range 1 to 64. The diagonal displacement is not recomputed here.
+           // Clamped to the range 1 to 64. The diagonal displacement is recomputed here.
            textureDisplacement = value;
            if (textureDisplacement < 1)
              textureDisplacement = 1;
            if (textureDisplacement > TextureDisplacementMax)
              textureDisplacement = TextureDisplacementMax;
+           textureDisplacement45 = (int)(textureDisplacement / Math.Sqrt(2) + 0.5);
          }
        }
      }
@@ -4697,8 +4700,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
  
      void InitTexture()
      {
-       // Does nothing once the arrays exist, so the level count and displacements are frozen until
-       // ClearTexture runs.
+       // Does nothing once the arrays exist, so the level count is frozen until ClearTexture runs.
        if (coocCount != null)
          return;
        textureLevelCount2 = TextureLevelCount * TextureLevelCount;
@@ -4941,6 +4943,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
      {
        // Reads the variance Haralick4 stored for this direction.
        double variance = GetHaralick(dir, 3);
+       CalcDepMatP(dir);
        double correlation = 0;
        double[,] matrix = depMat[dir];
        // The sum of i × j × p(i, j); row and column 0 are skipped because they add nothing.
@@ -4962,6 +4965,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
      void Haralick4(int dir)
      {
        double variance = 0;
+       CalcDepMatP(dir);
        double[] p = depMatP[dir];
        // The second marginal moment minus the squared mean, using the shared depmatmean2.
        for (int i = 1; i < TextureLevelCount; i++)
@@ -5101,7 +5105,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
      void Haralick13(int dir)
      {
        CalcHXY2(dir);
-       double correlation = 1 - Math.Exp(-2 * (hxy2 - hxy));
+       double correlation = 1 - Math.Exp(-2 * (hxy - hxy2));
        // The absolute value keeps the square root defined when the exponential term exceeds 1.
        correlation = Math.Sqrt(Math.Abs(correlation));
        SetHaralick(dir, 12, correlation);
