@@ -484,7 +484,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             var regionsOut = new Regions2d(string.Empty, 0);
             var sp = Expression.Expression.GenerateProgram(meas, exprCondition);
             IExpressionProcessor procConditionI = Expression.Expression.GetInstance(sp);
-            if (!procConditionI.Initialize(meas))
+            if (procConditionI == null || !procConditionI.Initialize(meas))
             {
                 return regionsOut;
             }
@@ -541,12 +541,18 @@ namespace Zenlelio.Micro.Analyzing.Measurement
         }
 
         /// <summary>
-        /// In-place variant. The result is gathered in a clone of regionsIn; regionsIn is then
-        /// cleared and refilled, in order, with every region that the clone holds afterwards.
+        /// In-place variant. The result is gathered in a clone of regionsIn, emptied unless the
+        /// condition is empty; regionsIn is then cleared and refilled, in order, with every region
+        /// that the clone holds afterwards.
         /// </summary>
         public static void Filter(Measure2d meas, Regions2d regionsIn, string exprCondition)
         {
             Regions2d regionsOut = regionsIn.Clone();
+            // An empty condition gives no processor and adds nothing, so every region is kept.
+            if (exprCondition.Length > 0)
+            {
+                regionsOut.Clear();
+            }
 
             Filter(meas, regionsIn, regionsOut, exprCondition);
 
@@ -1110,12 +1116,12 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                 {
                     regions.Regions.ForEach(reg =>
                     {
-                        LabelRegions2d.LabelRegion(image, reg, label1);
+                        LabelRegions2d.LabelInnerContour(image, reg, label1);
                         if (reg.InnerRegions != null)
                         {
                             foreach (Region2d innerReg in reg.InnerRegions)
                             {
-                                LabelRegions2d.LabelRegion(image, innerReg, label1);
+                                LabelRegions2d.LabelInnerContour(image, innerReg, label1);
                             }
                         }
                     });
