@@ -396,7 +396,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
       [Feature(FeatureGroup.Features2d, FeatureHierarchy.Intensity, MeasureUnitType.IntensityUnit, "Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.OverlayPalette", MeasureStatisticType.Mean2, "Feature.IntensitySum0(ReplaceChannelNameReplace), Feature.IntensitySum1(ReplaceChannelNameReplace)", true, true)]
       public double RegionsIntensityMean(string densImageName)
       {
-        double result = 111;
+        double result = 0;
         Image2d maskImage;
         // With a non-empty name, GetModule returns the module registered under that density image,
         // and maskImage receives the image of the module stored under RegionsMaskImage. Mean2 in
@@ -415,7 +415,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
           Measure2dIntensity measureModule2 = this.GetModule(densImageName, out originalDensImage);
           if (measureModule2 != null)
           {
-            measureModule2.IntensityMeanMask(originalDensImage);
+            result = measureModule2.IntensityMeanMask(originalDensImage);
           }
         }
 
