@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
       /// <returns>A copy of this object.</returns>
       public override object Clone()
       {
-        MeasureStatisticRange2 clone = new MeasureStatisticRange2();
+        MeasureStatisticRange2 clone = (MeasureStatisticRange2)this.MemberwiseClone();
         clone.Copy(this);
         return clone;
       }
