@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
       /// <returns>A copy of this object.</returns>
       public override object Clone()
       {
-        MeasureStatisticStd3 clone = new MeasureStatisticStd3();
+        MeasureStatisticStd3 clone = (MeasureStatisticStd3)this.MemberwiseClone();
         clone.Copy(this);
         return clone;
       }
