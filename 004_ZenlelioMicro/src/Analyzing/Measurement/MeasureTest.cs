@@ -3032,13 +3032,14 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             this.Assert(this.IsEqual(this.ValuePerimeter1, pp), "Perimeter1 has returned a wrong value!");
 
             // Convex perimeter, expected as the full edge outline: 10 × (2000 + 2992) = 49920.
+            // π times the mean feret only approaches it, so 0.1 % is allowed, as for AreaConvex.
             double perc =
                 (2.0 * this.scalex * this.regwidth) + (2.0 * this.scaley * this.regheight);
-            this.Assert(this.IsEqual(this.ValuePerimeterConvex, perc, perc), "PerimeterConvex has returned a wrong value!");
+            this.Assert(this.IsEqual(this.ValuePerimeterConvex, perc, 0.001), "PerimeterConvex has returned a wrong value!");
             // Pixel variant: 2 × 1000 + 2 × 1496 = 4992.
             double perc1 =
                 (2.0 * this.regwidth) + (2.0 * this.regheight);
-            this.Assert(this.IsEqual(this.ValuePerimeterConvex1, perc1, perc1), "PerimeterConvex1 has returned a wrong value!");
+            this.Assert(this.IsEqual(this.ValuePerimeterConvex1, perc1, 0.001), "PerimeterConvex1 has returned a wrong value!");
             // The F variant is expected to match the plain perimeter exactly under the default
             // tolerance.
             double perf =
