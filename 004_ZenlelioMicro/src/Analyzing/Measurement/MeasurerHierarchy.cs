@@ -106,7 +106,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 
             // The root's slot gets a FeatureWriterDummy, so values the program produces for the
             // root are dropped instead of reaching a table.
-            this.procExpressionBase.FeatureWriters[riRoot.ID] = new FeatureWriterDummy();
+            this.procExpressionBase.FeatureWriters[riRoot.RegionClass.ID] = new FeatureWriterDummy();
 
             // DCSCP: neue Instanzen ohne vorhandene Measure-Ergebnisse anlegen.
             // (z. B. aus Results.z3proj.
