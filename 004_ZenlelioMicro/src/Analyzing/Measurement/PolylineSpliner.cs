@@ -259,6 +259,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             }
 
             if (listLength == 0) {
+                pointsPolyline = new System.Windows.Point[0];
                 return;
             }
 
