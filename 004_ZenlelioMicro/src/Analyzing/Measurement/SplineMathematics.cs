@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
         /// </summary>
         /// <param name="slNumberPoints">The count of points.</param>
         /// <param name="pPoints">The points of the spline.</param>
-        /// <returns>3 n - 1 control points for the Bezier spline. These are repetitions of the original points and control points.
+        /// <returns>3 n - 2 control points for the Bezier spline. These are repetitions of the original points and control points.
         /// The control points are arranged like the arguments for System.Windows.Media.PathGeometry.CreateFromDefinition(StreamGeometry, ...)
         /// Therefore point indices 1, 4, 7,... are original points and 3k-1 and 3k controling points for the segement k and k+1.
         /// The points are in the buffer prdblKnots = [(x_0,y_0),...(x_n-1,y_n-1)].
@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             // and row 2 the super-diagonal entry of that equation. The solver overwrites rows 0
             // and 1 with its factors, so the matrix is only valid for this one pair of solves.
             double[,] ppdblMatrix = new double[3, slNumberPoints];
-            System.Windows.Point[] pBezierKnots = new System.Windows.Point[3 * slNumberPoints - 1];
+            System.Windows.Point[] pBezierKnots = new System.Windows.Point[3 * slNumberPoints - 2];
 
             for (int index = 0; index < slNumberPoints; index++)
             {
