@@ -1053,7 +1053,7 @@ namespace Zenlelio.Micro.Analyzing
                 this.Expression = "0";
                 this.MeasureStatisticType = MeasureStatisticType.None;
                 this.FeaturesResult = string.Empty;
-                this.ReturnValueType = typeof(string);
+                this.ReturnValueType = typeof(double);
                 this.MeasureUnitType = MeasureUnitType.None;
                 this.MeasureUnitText = string.Empty;
 
@@ -1080,7 +1080,10 @@ namespace Zenlelio.Micro.Analyzing
                             this.FeaturesResult = item.GetElementValue("FeaturesResult", string.Empty);
                             break;
                         case "ReturnValueType":
-                            this.ReturnValueType = item.GetElementValueType("ReturnValueType", typeof(string));
+                            this.ReturnValueType = item.GetElementValueType("ReturnValueType", typeof(double));
+                            break;
+                        case "IconSource":
+                            this.IconSource = item.GetElementValue("IconSource", string.Empty);
                             break;
 
                         case "MeasureUnitType":
@@ -1285,7 +1288,7 @@ namespace Zenlelio.Micro.Analyzing
             if (this.IsUserDefined)
             {
                 this.expression = st.GetElementValue("Expression", string.Empty);
-                this.MeasureStatisticType = st.GetConvertedAttributeValue("MeasureStatisticType", this.MeasureStatisticType);
+                this.MeasureStatisticType = st.GetConvertedElementValue("MeasureStatisticType", this.MeasureStatisticType);
                 this.features = st.GetElementValue("Features", string.Empty);
                 this.featuresResult = st.GetElementValue("FeaturesResult", string.Empty);
                 this.returnValueType = st.GetElementValueType("ReturnValueType", typeof(string));
@@ -1293,7 +1296,7 @@ namespace Zenlelio.Micro.Analyzing
                 this.iconSource = st.GetElementValue("IconSource", string.Empty);
 
                 this.MeasureUnitType = st.GetConvertedAttributeValue("MeasureUnitType", this.MeasureUnitType);
-                this.MeasureUnitText = st.GetElementValue("MeasureUnitText", string.Empty);
+                this.MeasureUnitText = st.GetAttributeValue("MeasureUnitText", string.Empty);
             }
         }
         
