@@ -137,6 +137,7 @@ namespace Zenlelio.Micro.Analyzing
             // The clear runs before the flag is raised, so Touch does not count it; only the adds
             // below are counted.
             this.Clear();
+            storage.RemoveNodes();
 
             ModificationCountChange = true;
 
