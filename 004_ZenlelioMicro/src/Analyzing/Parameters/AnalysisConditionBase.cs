@@ -92,7 +92,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
                     if (i >= 0)
                     {
                         // localize String.IDs are separated by catgeory and localize String.ID (since unique IDs are sometimes hard to obtain by developer)
-                        category = localizeName.Substring(i);
+                        category = localizeName.Substring(i + 1);
                     }
 
                     return Localizer.Instance.GetString(localizeName, category);
@@ -168,7 +168,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         public virtual void Copy(AnalysisConditionBase src)
         {
             Key = src.Key;
-            name = src.Name;
+            name = src.name;
             Source = src.Source;
         }
 
