@@ -1,3 +1,4 @@
+using System.Globalization;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Regions;
 using Zenlelio.Micro.Reflection;
@@ -104,7 +105,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
 
             string FeatureName = "AcpX";
 
-            result = string.Format("if ({0}<=Feature.{1}() && Feature.{2}()<={3})", Minimum, FeatureName, FeatureName, Maximum);
+            result = string.Format(CultureInfo.InvariantCulture, "if ({0}<=Feature.{1}() && Feature.{2}()<={3})", Minimum, FeatureName, FeatureName, Maximum);
 
             switch (mode)
             {
