@@ -328,6 +328,11 @@ isRegionValid = Feature.IntensityMean(""$Channel$Fluo1"")>100;
             base.Copy(src);
 
             this.text = src.Text;
+
+            foreach (var item in src.storage.GetElements(null))
+            {
+                storage.SetElement(item);
+            }
         }
 
         /// <summary>
