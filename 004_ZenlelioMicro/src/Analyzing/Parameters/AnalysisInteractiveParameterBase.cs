@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
 						var pos = nameText.LastIndexOf('_');
 						string defaultText = nameText;
 						if( pos >= 0 )
-							defaultText = nameText.Substring(pos);
+							defaultText = nameText.Substring(pos + 1);
 
 						var s = Localizer.Instance.GetString(nameText, defaultText);
 						return s;

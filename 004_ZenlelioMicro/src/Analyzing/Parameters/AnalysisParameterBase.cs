@@ -91,7 +91,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
                     var pos = s.LastIndexOf('_');
                     if (pos>=0)
                     {
-                        path = s.Substring(pos);
+                        path = s.Substring(pos + 1);
                     }
                     var str = Localizer.Instance.GetString(s, path);
                     return str;
