@@ -97,6 +97,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
 			else
 			{
 				storagePositions.Clear();
+				storage = new XStorage("tmp");
 			}
 
 			var params1 = st.GetElements("Parameter");
