@@ -263,6 +263,11 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             base.Copy(src);
 
 			this.semiSegmentationSlopeValue = src.SemiSegmentationSlopeValue;
+			this.segmentationBrightOnDark = src.segmentationBrightOnDark;
+			this.segmentationDarkOnBright = src.segmentationDarkOnBright;
+
+			foreach(var item in src.storage.GetElements())
+				storage.SetElement(item);
 		}
 
 		public override object Clone()
