@@ -329,6 +329,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             colorTolerance = src.ColorTolerance;
             fill = src.Fill;
             mode = src.Mode;
+            foreach (var el in src.storage.GetElements())
+                storage.SetElement(el);
         }
 
         /// <summary>
@@ -349,7 +351,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         /// </summary>
         IXStorage storage = new XStorage("tmp");
         /// <summary>
-        /// Resets both tolerances and Fill before reading, so a missing element gives 0 or false.
+        /// Resets both tolerances, Fill and the mode before reading, so a missing element gives 0,
+        /// false or Include.
         /// Name, Source, MustExecute and IsInteractive are read by the base class and skipped here,
         /// so they do not land in storage.
         /// </summary>
@@ -359,6 +362,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             intensityTolerance = 0;
             colorTolerance = 0;
             fill = false;
+            Mode = RegionGrowClickMode.Include;
             foreach (var el in st.GetElements())
             {
                 switch (el.Name)
