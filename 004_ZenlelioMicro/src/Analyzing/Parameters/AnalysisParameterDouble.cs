@@ -5,6 +5,7 @@
  * and written back, and can be exported as C# or Python code that rebuilds it.
  */
 using System;
+using System.Globalization;
 using Zenlelio.Micro.Analyzing.Apl;
 using Zenlelio.Micro.Analyzing.Regions;
 using CyriTix;
@@ -143,17 +144,19 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         #region Methods
 
         /// <summary>
-        /// Emits Minimum, Value and Maximum in that order, SmallChange only when it is not 1, and
+        /// Emits Minimum, Value and Maximum in that order, then Minimum again so the range is rebuilt
+        /// whatever the default bounds, SmallChange only when it is not 1, and
         /// IsInteractive only when true. The line adding p1 to rc.Parameters comes last.
         /// </summary>
         public override string GenerateCSharpCode()
 	    {
             var code = string.Format("AnalysisParameterDouble p1=new AnalysisParameterDouble(\"{0}\");\r\n", Key);
-            code += string.Format("p1.Minimum = {0};\r\n", Minimum);
-            code += string.Format("p1.Value = {0};\r\n", Value);
-            code += string.Format("p1.Maximum = {0};\r\n", Maximum);
+            code += string.Format(CultureInfo.InvariantCulture, "p1.Minimum = {0};\r\n", Minimum);
+            code += string.Format(CultureInfo.InvariantCulture, "p1.Value = {0};\r\n", Value);
+            code += string.Format(CultureInfo.InvariantCulture, "p1.Maximum = {0};\r\n", Maximum);
+            code += string.Format(CultureInfo.InvariantCulture, "p1.Minimum = {0};\r\n", Minimum);
             if (SmallChange != 1d)
-		        code += string.Format("p1.SmallChange = {0};\r\n", SmallChange);
+		        code += string.Format(CultureInfo.InvariantCulture, "p1.SmallChange = {0};\r\n", SmallChange);
             if (IsInteractive)
                 code += string.Format("p1.IsInteractive = true;\r\n");
 
@@ -167,11 +170,12 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         public override string GeneratePythonCode()
         {
             var code = string.Format("p1=AnalysisParameterDouble(\"{0}\")\r\n", Key);
-            code += string.Format("p1.Minimum = {0}\r\n", Minimum);
-            code += string.Format("p1.Value = {0}\r\n", Value);
-            code += string.Format("p1.Maximum = {0}\r\n", Maximum);
+            code += string.Format(CultureInfo.InvariantCulture, "p1.Minimum = {0}\r\n", Minimum);
+            code += string.Format(CultureInfo.InvariantCulture, "p1.Value = {0}\r\n", Value);
+            code += string.Format(CultureInfo.InvariantCulture, "p1.Maximum = {0}\r\n", Maximum);
+            code += string.Format(CultureInfo.InvariantCulture, "p1.Minimum = {0}\r\n", Minimum);
             if (SmallChange != 1d)
-                code += string.Format("p1.SmallChange = {0}\r\n", SmallChange);
+                code += string.Format(CultureInfo.InvariantCulture, "p1.SmallChange = {0}\r\n", SmallChange);
             if (IsInteractive)
                 code += string.Format("p1.IsInteractive = True\r\n");
 
@@ -204,6 +208,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             maximum = src.Maximum;
             value = src.Value;
             SmallChange = src.SmallChange;
+            foreach (var el in src.storage.GetElements())
+                storage.SetElement(el);
         }
 
         public override object Clone()
@@ -221,8 +227,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         IXStorage storage = new XStorage("tmp");
         /// <summary>
         /// Missing bounds and value read as 0 and a missing step as 1. smallChange is set on the
-        /// field, so LargeChange keeps its earlier value. Base element names are skipped so they
-        /// are not stashed.
+        /// field and LargeChange is recomputed from it after the loop. Base element names are
+        /// skipped so they are not stashed.
         /// </summary>
         protected override void LoadFromXmlCore(IXStorage st)
         {
@@ -260,6 +266,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
                         break;
                 }
             }
+            largeChange = 10d * smallChange;
         }
 
         /// <summary>
