@@ -144,6 +144,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             code += string.Format("p1.Minimum = {0};\r\n", Minimum);
             code += string.Format("p1.Value = {0};\r\n", Value);
             code += string.Format("p1.Maximum = {0};\r\n", Maximum);
+            code += string.Format("p1.Minimum = {0};\r\n", Minimum);
             
             if (SmallChange != 1)
 		        code += string.Format("p1.SmallChange = {0};\r\n", SmallChange);
@@ -165,6 +166,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             code += string.Format("p1.Minimum = {0}\r\n", Minimum);
             code += string.Format("p1.Value = {0}\r\n", Value);
             code += string.Format("p1.Maximum = {0}\r\n", Maximum);
+            code += string.Format("p1.Minimum = {0}\r\n", Minimum);
 
             if (SmallChange != 1)
                 code += string.Format("p1.SmallChange = {0}\r\n", SmallChange);
@@ -200,6 +202,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             maximum = src.Maximum;
             value = src.Value;
             SmallChange = src.SmallChange;
+            foreach (var el in src.storage.GetElements())
+                storage.SetElement(el);
         }
 
         /// <summary>
@@ -217,7 +221,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         IXStorage storage = new XStorage("tmp");
         /// <summary>
         /// Missing bounds and value read as 0 and a missing step as 1. The step is set on the
-        /// field, so LargeChange is not recomputed here. Base element names are skipped so they are
+        /// field and LargeChange is recomputed from it after the loop. Base element names are skipped so they are
         /// not kept in storage.
         /// </summary>
         protected override void LoadFromXmlCore(IXStorage st)
@@ -256,6 +260,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
                         break;
                 }
             }
+            largeChange = 10*smallChange;
         }
 
         /// <summary>
