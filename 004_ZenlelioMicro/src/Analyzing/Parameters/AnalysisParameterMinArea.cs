@@ -8,6 +8,7 @@
  * it can emit C# or Python code that recreates it.
  */
 using System;
+using System.Globalization;
 
 using Zenlelio.Micro.Reflection;
 
@@ -251,14 +252,15 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         /// </summary>
         public override string GenerateCSharpCode()
         {
-            string code = string.Format("AnalysisParameterMinArea p1=new AnalysisParameterMinArea(\"{0}\");\r\n" +
+            string code = string.Format(CultureInfo.InvariantCulture, "AnalysisParameterMinArea p1=new AnalysisParameterMinArea(\"{0}\");\r\n" +
+                             "p1.Maximum = {3};\r\n" +
                              "p1.Minimum = {1};\r\n" +
-                             "p1.Value = {2};\r\n" +
-                             "p1.Maximum = {3};\r\n",
+                             "p1.Maximum = {3};\r\n" +
+                             "p1.Value = {2};\r\n",
                              Key,Minimum, Value, Maximum);
             if (SmallChange != 1)
             {
-                code += string.Format("p1.SmallChange = {0};\r\n", SmallChange);
+                code += string.Format(CultureInfo.InvariantCulture, "p1.SmallChange = {0};\r\n", SmallChange);
             }
             if (IsInteractive)
             {
@@ -273,14 +275,15 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         /// </summary>
         public override string GeneratePythonCode()
         {
-            string code = string.Format("p1=AnalysisParameterMinArea(\"{0}\")\r\n" +
+            string code = string.Format(CultureInfo.InvariantCulture, "p1=AnalysisParameterMinArea(\"{0}\")\r\n" +
+                             "p1.Maximum = {3}\r\n" +
                              "p1.Minimum = {1}\r\n" +
-                             "p1.Value = {2}\r\n" +
-                             "p1.Maximum = {3}\r\n",
+                             "p1.Maximum = {3}\r\n" +
+                             "p1.Value = {2}\r\n",
                              Key,Minimum, Value, Maximum);
             if (SmallChange != 1)
             {
-                code += string.Format("p1.SmallChange = {0}\r\n", SmallChange);
+                code += string.Format(CultureInfo.InvariantCulture, "p1.SmallChange = {0}\r\n", SmallChange);
             }
             if (IsInteractive)
             {
@@ -317,6 +320,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             Maximum = src.Maximum;
             value = src.Value;
             SmallChange = src.SmallChange;
+            foreach (IXStorage sto in src.storage.GetElements(null))
+                storage.SetElement(sto);
         }
 
         /// <summary>
@@ -374,6 +379,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
                         break;
                 }
             }
+            largeChange = 10 * smallChange;
+            InitializeTable();
         }
         /// <summary>
         /// Base data comes first, then the four values, then every element kept from loading, in
