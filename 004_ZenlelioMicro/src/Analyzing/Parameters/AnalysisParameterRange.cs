@@ -6,6 +6,7 @@
  * writes back any unknown child elements. It can also emit C# or Python code that recreates it.
  */
 using System;
+using System.Globalization;
 
 using Zenlelio.Micro.Reflection;
 
@@ -193,15 +194,16 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         /// </summary>
         public override string GenerateCSharpCode()
         {
-            string code = string.Format("AnalysisParameterRange p1=new AnalysisParameterRange(\"{0}\");\r\n" +
+            string code = string.Format(CultureInfo.InvariantCulture, "AnalysisParameterRange p1=new AnalysisParameterRange(\"{0}\");\r\n" +
                              "p1.Minimum = {1};\r\n" +
                              "p1.ValueLower = {2};\r\n" +
                              "p1.ValueUpper = {3};\r\n" +
-                             "p1.Maximum = {4};\r\n",
+                             "p1.Maximum = {4};\r\n" +
+                             "p1.Minimum = {1};\r\n",
                              Key, Minimum, ValueLower, ValueUpper, Maximum);
             if (SmallChange != 1)
             {
-                code += string.Format("p1.SmallChange = {0};\r\n", SmallChange);
+                code += string.Format(CultureInfo.InvariantCulture, "p1.SmallChange = {0};\r\n", SmallChange);
             }
             if (IsInteractive)
             {
@@ -216,15 +218,16 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         /// </summary>
         public override string GeneratePythonCode()
         {
-            string code = string.Format("p1=AnalysisParameterRange(\"{0}\")\r\n" +
+            string code = string.Format(CultureInfo.InvariantCulture, "p1=AnalysisParameterRange(\"{0}\")\r\n" +
                              "p1.Minimum = {1}\r\n" +
                              "p1.ValueLower = {2}\r\n" +
                              "p1.ValueUpper = {3}\r\n" +
-                             "p1.Maximum = {4}\r\n",
+                             "p1.Maximum = {4}\r\n" +
+                             "p1.Minimum = {1}\r\n",
                              Key, Minimum, ValueLower, ValueUpper, Maximum);
             if (SmallChange != 1)
             {
-                code += string.Format("p1.SmallChange = {0}\r\n", SmallChange);
+                code += string.Format(CultureInfo.InvariantCulture, "p1.SmallChange = {0}\r\n", SmallChange);
             }
             if (IsInteractive)
             {
@@ -290,6 +293,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             valueUpper = src.ValueUpper;
             SmallChange = src.SmallChange;
             IsComplement = src.IsComplement;
+            foreach (IXStorage sto in src.storage.GetElements(null))
+                storage.SetElement(sto);
         }
 
         /// <summary>
@@ -349,6 +354,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
                         break;
                 }
             }
+            largeChange = 10 * smallChange;
         }
         /// <summary>
         /// Base data comes first, then bounds, selected values and step read through the getters,
