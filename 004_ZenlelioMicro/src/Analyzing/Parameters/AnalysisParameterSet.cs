@@ -219,6 +219,9 @@ namespace Zenlelio.Micro.Analyzing.Parameters
     {
       base.Copy ( src );
 
+      this.selectedID = src.SelectedID;
+      this.complement = src.Complement;
+
 
 
       // Items are appended as new objects with the same Name and ID, without clearing this.Set
@@ -227,6 +230,11 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       {
         var i = new AnalysisParameterSetItem ( item.Name, item.ID );
         this.Set.Add ( i );
+      }
+
+      foreach ( var customNode in src.storage.GetElements() )
+      {
+        this.storage.SetElement ( customNode );
       }
 
     }
@@ -251,6 +259,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
     /// <summary/>
     protected override void LoadFromXmlCore ( IXStorage st )
     {
+      base.LoadFromXmlCore ( st );
+
       // set set
       this.Set.Clear();
 
@@ -302,8 +312,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
     /// <summary/>
     protected override void SaveToXmlCore ( IXStorage st )
     {
-      // cleanup destination node
-      st.RemoveNodes();
+      base.SaveToXmlCore ( st );
 
       // set selected ID
       st.SetElementValue ( "SelectedID", this.SelectedID );
