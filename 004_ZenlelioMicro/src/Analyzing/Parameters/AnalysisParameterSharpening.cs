@@ -282,6 +282,12 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       this.delineateSize = src.DelineateSize;
       this.unsharpRadius = src.UnsharpRadius;
       this.unsharpStrength = src.UnsharpStrength;
+
+      this.storage = new XStorage("tmp");
+      foreach (var customNode in src.storage.GetElements())
+      {
+        this.storage.SetElement(customNode);
+      }
     }
 
 
