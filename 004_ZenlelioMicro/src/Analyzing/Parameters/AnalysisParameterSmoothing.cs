@@ -95,12 +95,12 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       set
       {
         // Rounds to an odd size in the direction of the change: from 9, a request of 8 gives
-        // 2*(8/2)-1 = 7, and from 3, a request of 4 gives 2*(4/2)+1 = 5. An odd request when
-        // growing keeps its value (from 3, a request of 5 gives 5), and an equal request changes
+        // 8-1 = 7, and from 3, a request of 4 gives 2*(4/2)+1 = 5. An odd request keeps its
+        // value (from 3, a request of 5 gives 5), and an equal request changes
         // nothing and raises nothing.
         if (this.lowpassKernelSize > value)
         {
-          this.lowpassKernelSize = 2 * (value / 2) - 1;
+          this.lowpassKernelSize = (value % 2 == 0) ? value - 1 : value;
           Touch();
           OnPropertyChanged("LowpassKernelSize");
         }
@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         // request of 6 gives 5.
         if (this.medianKernelSize > value)
         {
-          this.medianKernelSize = 2 * (value / 2) - 1;
+          this.medianKernelSize = (value % 2 == 0) ? value - 1 : value;
           Touch();
           OnPropertyChanged("MedianKernelSize");
         }
@@ -246,6 +246,9 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       this.LowpassKernelSize = src.LowpassKernelSize;
       this.MedianKernelSize = src.MedianKernelSize;
       this.GaussSigma = src.GaussSigma;
+
+      foreach (var customNode in src.storage.GetElements())
+        this.storage.SetElement(customNode);
     }
 
 
