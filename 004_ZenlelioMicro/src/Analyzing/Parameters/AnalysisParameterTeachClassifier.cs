@@ -215,7 +215,10 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       // ClassifierData is assigned as it is, not rebuilt.
       base.Copy(src);
       this.classifierType = src.ClassifierType;
+      this.mustRegionsTeach = src.MustRegionsTeach;
       this.classifierData = src.ClassifierData;
+      foreach (IXStorage t in src.storage.GetElements(null))
+        this.storage.SetElement(t);
     }
 
     /// <summary>
@@ -243,6 +246,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       // This is the default when no ClassifierType element is stored; it is set on the field, so
       // no Touch or notification runs.
       this.classifierType = ClassifierTypeKMeans;
+      this.mustRegionsTeach = false;
       string className;
       ClassifierDataBase classifierData;
       // Elements are handled in stored order. SaveToXmlCore writes ClassifierType before
