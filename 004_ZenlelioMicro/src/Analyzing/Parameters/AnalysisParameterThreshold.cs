@@ -125,7 +125,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       set
       {
         this.isValid1 = value;
-        this.OnPropertyChanged("IsValid");
+        this.OnPropertyChanged("IsValid1");
       }
     }
 
@@ -308,7 +308,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         if (this.valueLower2 != value)
         {
           this.valueLower2 = value;
-          this.IsValid1 = true;
+          this.IsValid2 = true;
           this.Touch();
           this.OnPropertyChanged("ValueLower2");
         }
@@ -332,7 +332,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         if (this.valueUpper2 != value)
         {
           this.valueUpper2 = value;
-          this.IsValid1 = true;
+          this.IsValid2 = true;
           this.Touch();
           this.OnPropertyChanged("ValueUpper2");
         }
@@ -392,7 +392,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         if (this.valueLower3 != value)
         {
           this.valueLower3 = value;
-          this.IsValid1 = true;
+          this.IsValid3 = true;
           this.Touch();
           this.OnPropertyChanged("ValueLower3");
         }
@@ -416,7 +416,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         if (this.valueUpper3 != value)
         {
           this.valueUpper3 = value;
-          this.IsValid1 = true;
+          this.IsValid3 = true;
           this.Touch();
           this.OnPropertyChanged("ValueUpper3");
         }
