@@ -354,6 +354,11 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       this.PixelType = src.PixelType;
       this.PickSize = src.PickSize;
       this.PickTolerance = src.PickTolerance;
+      this.storage = new XStorage("tmp");
+      foreach (IXStorage t in src.storage.GetElements(null))
+      {
+        this.storage.SetElement(t);
+      }
     }
 
     /// <summary>
@@ -385,6 +390,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       this.analysisThresholdShapeMode = AnalysisThresholdShapeMode.Polygon;
       this.pickSize = 1;
       this.pickTolerance = 3;
+      this.storage = new XStorage("tmp");
       foreach (IXStorage t in st.GetElements(null))
       {
         switch (t.Name)
