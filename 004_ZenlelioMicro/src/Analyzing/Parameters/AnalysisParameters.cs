@@ -214,6 +214,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         {
             // Clear also detaches the change handler from every old item.
             Clear();
+            storage.RemoveNodes();
 
             if (storagePositions == null)
             {
