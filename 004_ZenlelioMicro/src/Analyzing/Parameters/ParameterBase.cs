@@ -73,7 +73,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
 
         /// <summary>
         /// Reads through to the attached setting and gives null when there is none; assigning asks
-        /// the attached setting to raise its selected-class-changed notification.
+        /// the attached setting, if any, to raise its selected-class-changed notification (the
+        /// setting's selected class is the class whose IsSelected is set).
         /// </summary>
         public RegionClass SelectedRegionClass
         {
@@ -85,6 +86,8 @@ namespace Zenlelio.Micro.Analyzing.Parameters
             }
             set
             {
+                if (this.ImageAnalysisSetting == null)
+                    return;
                 this.ImageAnalysisSetting.RaiseSelectedRegionClassChanged();
             }
         }
