@@ -35,6 +35,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
         private  ImageAnalysisSetting imageAnalysisSetting;
         private AnalyzerModes analyzerMode;
+        private static readonly object InstanceLockSync = new object();
 
         #endregion
 
@@ -212,9 +213,12 @@ namespace Zenlelio.Micro.Analyzing.Processing
         {
              // Any run already in progress in any instance makes this call return without doing
              // anything.
-             if (InstanceLock)
-                    return;
-                InstanceLock = true;
+             lock (InstanceLockSync)
+             {
+                 if (InstanceLock)
+                     return;
+                 InstanceLock = true;
+             }
 
                 try
                 {
