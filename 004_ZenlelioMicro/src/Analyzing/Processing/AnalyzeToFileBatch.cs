@@ -417,6 +417,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
 						{
 							throw;
 						}
+						finally
+						{
+							imgDoc.Close();
+						}
 					}
 				}
 
