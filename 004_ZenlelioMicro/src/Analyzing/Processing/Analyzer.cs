@@ -529,6 +529,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             int sicount = sia.Count;
             // One progress unit per sub-image; ExecuteTilesEmbed spreads each unit over its tiles.
             this.progress100 = sicount;
+            this.progressTick = 0;
             if (sicount > 0)
             {
                 // Tile budget and particle margin are computed once, from the first sub-image's
@@ -1506,7 +1507,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             var rghh = ti.Rect.Height + 2 * particleSize;
 
             // When this holds, both upper bounds grow by one pixel.
-            var isLower = (ti.IndexX == ti.CountX - 1) || (ti.IndexY == ti.CountY);
+            var isLower = (ti.IndexX == ti.CountX - 1) || (ti.IndexY == ti.CountY - 1);
             if (isLower)
             {
                 rghw++;
