@@ -710,30 +710,30 @@ namespace Zenlelio.Micro.Scripting.Core
         }
 
         /// <summary>
-        /// MaxValue is the default and maps to RegionID; only ZenLabelUniqueMode.MinValue maps to
-        /// Color.
+        /// MaxValue is the default and maps to Color; only ZenLabelUniqueMode.MinValue maps to
+        /// RegionID.
         /// </summary>
         private static AnalyzerFunctionsWrapper.LabelUniqueMode GetLabelRegionsValue(Enumerations.ZenLabelUniqueMode mode)
         {
-            AnalyzerFunctionsWrapper.LabelUniqueMode value = AnalyzerFunctionsWrapper.LabelUniqueMode.RegionID;
+            AnalyzerFunctionsWrapper.LabelUniqueMode value = AnalyzerFunctionsWrapper.LabelUniqueMode.Color;
             if (mode == ZenLabelUniqueMode.MinValue)
             {
-                value = AnalyzerFunctionsWrapper.LabelUniqueMode.Color;
+                value = AnalyzerFunctionsWrapper.LabelUniqueMode.RegionID;
             }
 
             return value;
         }
 
         /// <summary>
-        /// ByClassName is the default and maps to RegionClass; only ZenLabelClassMode.ByClassId maps to
-        /// RegionClassColor.
+        /// ByClassName is the default and maps to RegionClassColor; only ZenLabelClassMode.ByClassId maps to
+        /// RegionClass.
         /// </summary>
         private static AnalyzerFunctionsWrapper.LabelClassMode GetLabelRegionsValue(Enumerations.ZenLabelClassMode mode)
         {
-            AnalyzerFunctionsWrapper.LabelClassMode value = AnalyzerFunctionsWrapper.LabelClassMode.RegionClass;
+            AnalyzerFunctionsWrapper.LabelClassMode value = AnalyzerFunctionsWrapper.LabelClassMode.RegionClassColor;
             if (mode == ZenLabelClassMode.ByClassId)
             {
-                value = AnalyzerFunctionsWrapper.LabelClassMode.RegionClassColor;
+                value = AnalyzerFunctionsWrapper.LabelClassMode.RegionClass;
             }
 
             return value;

@@ -786,7 +786,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         private static LabelRegionsValue GetLabelRegionsValue(LabelUniqueMode mode)
         {
             LabelRegionsValue value = LabelRegionsValue.Unique;
-            if (mode == LabelUniqueMode.RegionID)
+            if (mode == LabelUniqueMode.Color)
                 value = LabelRegionsValue.UniqueColor;
 
             return value;
@@ -798,7 +798,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         private static LabelRegionsValue GetLabelRegionsValue(LabelClassMode mode)
         {
             LabelRegionsValue value = LabelRegionsValue.Class;
-            if (mode == LabelClassMode.RegionClass)
+            if (mode == LabelClassMode.RegionClassColor)
                 value = LabelRegionsValue.ClassColor;
 
             return value;
