@@ -220,6 +220,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
                                 tss = ts;
                             }
+                            else
+                            {
+                                lsb.Add(null);
+                            }
                         }
                         // pt holds the last Point value seen and is where the next text label is
                         // placed; it starts at the origin and carries over from one instance to
@@ -232,6 +236,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                             {
                                 object[] shapesInstance = foi.Features;
                                 StringBuilder sb = new StringBuilder();
+                                indexFT = 0;
                                 for (int j = 0; j < shapesInstance.Length; j++)
                                 {
                                     object o = shapesInstance[j];
