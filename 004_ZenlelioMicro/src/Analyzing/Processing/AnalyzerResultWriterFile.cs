@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     foreach (Region2dInstance ri in ric)
                     {
                         if (ri == null || ri.FeatureVector == null)
-                            return;
+                            continue;
                         int rcid = ri.RegionClass.ID;
                         FeatureVector fv = ri.FeatureVector;
                         StreamWriter sw = StreamWriters[rcid];
@@ -142,6 +142,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// </summary>
         private void WriteHierarchyFile(Region2dInstance ri)
         {
+            if (ri == null)
+                return;
             for (int i = 0, c = ri.Parts.Count; i < c; i++)
             {
                 WriteHierarchyFile(ri.Parts[i]);
@@ -308,6 +310,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     }
                     catch (Exception ex)
                     {
+                        Close();
                         throw;
                     }
                 }
