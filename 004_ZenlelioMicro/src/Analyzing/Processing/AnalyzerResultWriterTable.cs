@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                         foreach (Region2dInstance ri in ric)
                         {
                             if (ri == null || ri.FeatureVector == null)
-                                return;
+                                continue;
                             int rcid = ri.RegionClass.ID;
                             FeatureVector fv = ri.FeatureVector;
 
@@ -120,6 +120,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// </summary>
         private void WriteHierarchyFile(Region2dInstance ri)
         {
+            if (ri == null)
+                return;
             for (int i = 0, c = ri.Parts.Count; i < c; i++)
             {
                 WriteHierarchyFile(ri.Parts[i]);
