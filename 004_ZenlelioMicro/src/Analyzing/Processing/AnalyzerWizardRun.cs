@@ -203,9 +203,9 @@ namespace Zenlelio.Micro.Analyzing.Processing
 			if (this.lastImageAccessor != null && (this.RegionsCollectionInteractive != null))
 			{
 				// Uses the main function's own parameter object rather than AnalyzerParameter,
-				// pointing it at the current input image.
+				// pointing it at the image whose regions were last loaded or activated.
 				Apl.Analyzer2dParameter ap = this.AnalyzingFunction.AnalyzingParameter;
-				ap.InputImageAccessor = this.AnalyzerParameter.InputImageAccessor;
+				ap.InputImageAccessor = this.lastImageAccessor;
 				// Regions are sized to the full accessor bounds, not to the ROI, before
 				// connecting.
 				this.RegionsCollectionInteractive.SetImageSize(ap.InputImageAccessor.Bounds.SizeX, ap.InputImageAccessor.Bounds.SizeY);					
