@@ -797,17 +797,17 @@ namespace Zenlelio.Micro.Analyzing.Processing
             }
 
             // Compacts the sorted list in place: write marks the chord being grown and read scans
-            // ahead. A following chord joins it when its Start is at most End + 1, so a chord
-            // whose exclusive End is 5 absorbs chords that start at 5 or 6.
+            // ahead. A following chord joins it when its Start is at most End, so a chord
+            // whose exclusive End is 5 absorbs chords that start at 5 or earlier.
             int read = 0;
             int write = 0;
             while (read < count)
             {
                 chords[write] = chords[read];
                 read++;
-                if (read < count && chords[write].End + 1 >= chords[read].Start)
+                if (read < count && chords[write].End >= chords[read].Start)
                 {
-                    for (; read < count && chords[write].End + 1 >= chords[read].Start; read++)
+                    for (; read < count && chords[write].End >= chords[read].Start; read++)
                     {
                         // The kept chord is widened to the farther End so that later chords are
                         // tested against the whole joined span.
@@ -854,8 +854,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
             bool contains1 = this.mergeTable.ContainsKey(code1);
             bool contains2 = this.mergeTable.ContainsKey(code2);
             // When exactly one code is known, the other joins that code's node. When neither is
-            // known, both start a new node in a new merge list entry. When both are already known,
-            // nothing changes.
+            // known, both start a new node in a new merge list entry. When both are already known
+            // in different nodes, those nodes are joined into one.
             if (contains1)
             {
                 if (!contains2)
@@ -863,6 +863,18 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     MergeNode node = this.mergeTable[code1];
                     node.Add(code2);
                     this.mergeTable.Add(code2, node);
+                }
+                else if (!ReferenceEquals(this.mergeTable[code1], this.mergeTable[code2]))
+                {
+                    MergeNode node = this.mergeTable[code1];
+                    MergeNode other = this.mergeTable[code2];
+                    for (int i = 0; i < other.Count; i++)
+                    {
+                        int code = other[i];
+                        node.Add(code);
+                        this.mergeTable[code] = node;
+                    }
+                    this.mergeList.RemoveAll(nodes => nodes.Count > 0 && ReferenceEquals(nodes[0], other));
                 }
             }
             else if (contains2)
