@@ -60,10 +60,11 @@ namespace Zenlelio.Micro.Analyzing.Processing
             this.MeasureFrame = frame; // Frame including image clip rect and measure clip rect
             this.overlap = overlap;    // for faster access during "contour" chord evaluation, copied from MeasureFrame
 
-            // A frame with no regions ends construction here, leaving the grid, the list, the
-            // counts and the ROI values unset.
+            // A frame with no regions ends construction here, leaving the list empty and the
+            // grid, the counts and the ROI values unset.
             if (this.measureFrame.Regions.Count <= 0)
             {
+                this.frameTilesList = new List<FrameTile>();
                 return;
             }
             this.frameRegion = this.measureFrame.Regions[0];
