@@ -510,19 +510,19 @@ namespace Zenlelio.Micro.Analyzing.Processing
                                     tile.Add(tv, xx0, tileWidth - xx0, addInside);
 
                                     tile = this[index, tile1];
-                                    tile.Add(tv, xx1, tileWidth - xx1, addInside);
+                                    tile.Add(tv, xx1, (tile1 == tile20 ? xx20 : tileWidth) - xx1, addInside);
 
                                     // Tiles strictly between the start and end tiles are crossed
                                     // completely.
-                                    for (int j = tile1 + 1; j < tile21; j++)
+                                    for (int j = tile1 + 1; j < tile20; j++)
                                     {
                                         tile = this[index, j];
                                         tile.Add(tv, 0, tileWidth, addInside);
                                     }
 
-                                    if (tile1 <= tile21)
+                                    if (tile1 < tile20)
                                     {
-                                        tile = this[index, tile21];
+                                        tile = this[index, tile20];
                                         tile.Add(tv, 0, xx20, addInside);
                                     }
 
