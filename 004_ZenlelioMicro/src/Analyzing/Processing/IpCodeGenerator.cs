@@ -61,14 +61,14 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     if (cis.Length <= 0 || pis.Length > 0)
                     {
                         // Image parameters from every constructor go into one list for the type. A
-                        // type with two constructors that each take two images therefore yields
-                        // four entries.
+                        // name already in the list is not added again.
                         for (int ii=0; ii<pis.Length; ii++ )
                         {
                             ParameterInfo pi = pis[ii];
                             if (pi.ParameterType == typeof(Image2d) || 
                                 pi.ParameterType == typeof(Image3d))
-                                imageArgs.Add(new IpParaName(pi.Name, pi.ParameterType));
+                                if (!imageArgs.Exists(a => a.Name == pi.Name))
+                                    imageArgs.Add(new IpParaName(pi.Name, pi.ParameterType));
                         }
                     }
                 }
@@ -231,10 +231,13 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 {
                     buf.AppendFormat("            func.Execute( {0}, {1} );\r\n", ImageArgs[0].Name, ImageArgs[1].Name);
                 }
-                // Emitted for every wrapper, so each generated method refers to an output1
-                // parameter and to a measureFeedback member of the partial class.
-                buf.Append("            Measure.Intensity.TouchImage(output1);\r\n");
-                buf.Append("            measureFeedback.RaiseImageDataUpdated(output1);\r\n");
+                // Emitted when an image parameter is named output, so the generated method refers
+                // to its output1 parameter and to a measureFeedback member of the partial class.
+                if (ImageArgs.Exists(a => a.Name == "output"))
+                {
+                    buf.Append("            Measure.Intensity.TouchImage(output1);\r\n");
+                    buf.Append("            measureFeedback.RaiseImageDataUpdated(output1);\r\n");
+                }
 
                 buf.Append("        }\r\n\r\n");
 
