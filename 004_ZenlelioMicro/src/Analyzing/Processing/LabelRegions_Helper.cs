@@ -42,14 +42,14 @@ namespace Zenlelio.Micro.Analyzing.Processing
         reg.GetBoundingRectangle(out left, out top, out width, out height);
 
         // right and bottom are one past the last pixel. With tileWidth 512, left 500 and width 12,
-        // right is 512, so xit1 is 1 and tile column 1 is included.
+        // right is 512, so xit1 is taken from the last pixel 511 and stays 0.
         int right = left + width;
         int bottom = top + height;
 
         int xit0 = left / tileWidth;
-        int xit1 = right / tileWidth;
+        int xit1 = (right - 1) / tileWidth;
         int yit0 = top / tileHeight;
-        int yit1 = bottom / tileHeight;
+        int yit1 = (bottom - 1) / tileHeight;
 
         // A region inside one tile is appended once, without the nested loops.
         if (xit0 == xit1 && yit0 == yit1)
@@ -127,9 +127,9 @@ namespace Zenlelio.Micro.Analyzing.Processing
             int bottom = top + height;
 
             int xit0 = left / tileWidth;
-            int xit1 = right / tileWidth;
+            int xit1 = (right - 1) / tileWidth;
             int yit0 = top / tileHeight;
-            int yit1 = bottom / tileHeight;
+            int yit1 = (bottom - 1) / tileHeight;
 
             if (xit0 == xit1 && yit0 == yit1)
             {
