@@ -231,7 +231,15 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
             Input.BeginAccess();
             Output.BeginAccess();
 
-            Execute(Input, Input2, Output, Shift, Mode);
+            try
+            {
+                Execute(Input, Input2, Output, Shift, Mode);
+            }
+            finally
+            {
+                Output.EndAccess();
+                Input.EndAccess();
+            }
         }
 
         public override bool SupportsInputPixelType(PixelType pixelType)
