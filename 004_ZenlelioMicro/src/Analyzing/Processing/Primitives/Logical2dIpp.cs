@@ -176,9 +176,16 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
         /// <inheritdoc/>
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            // Every pixel type is reported as supported. The pixel-type rules live only inside
-            // Execute, which returns or skips without an error.
-            return true;
+            // Only the pixel types that Execute dispatches are reported as supported. Execute
+            // itself returns or skips other types without an error.
+            switch (pixelType)
+            {
+                case PixelType.Gray8:
+                case PixelType.Gray16:
+                    return true;
+                default:
+                    return false;
+            }
         }
         #endregion
     }

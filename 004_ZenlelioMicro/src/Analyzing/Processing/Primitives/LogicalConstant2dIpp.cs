@@ -159,9 +159,16 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
         /// <inheritdoc/>
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            // All pixel types are reported as supported, although Execute acts only on the four
-            // integer types.
-            return true;
+            // Only the pixel types that Execute accepts are reported as supported. Execute
+            // itself returns other types without an error.
+            switch (pixelType)
+            {
+                case PixelType.Gray8:
+                case PixelType.Gray16:
+                    return true;
+                default:
+                    return false;
+            }
         }
         #endregion
     }
