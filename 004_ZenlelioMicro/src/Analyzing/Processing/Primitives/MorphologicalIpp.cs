@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
             else
                 sei.Initialize(Zenlelio.Micro.Analyzing.Apl.StructureElementTypes.Square, kernelSizeX, kernelSizeY);
             var kernel = sei.Kernel;
-            if (se == Zenlelio.Micro.Analyzing.Apl.StructureElementTypes.Octagon)
+            if (se == Zenlelio.Micro.Analyzing.Apl.StructureElementTypes.Octagon && sei.Kernel2 != null)
             {
                 // Odd curIndex uses the cross and even uses the full square: passes 0, 1, 2 give
                 // square, cross, square.
