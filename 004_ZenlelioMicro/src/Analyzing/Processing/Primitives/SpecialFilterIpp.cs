@@ -96,7 +96,15 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
         {
             Input.BeginAccess();
             Output.BeginAccess();
-            Execute(Input, Output, FilterType, Size);
+            try
+            {
+                Execute(Input, Output, FilterType, Size);
+            }
+            finally
+            {
+                Input.EndAccess();
+                Output.EndAccess();
+            }
         }
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
