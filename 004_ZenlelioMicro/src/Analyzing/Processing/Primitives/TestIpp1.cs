@@ -65,7 +65,15 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
         {
             Input.BeginAccess();
             Output.BeginAccess();
-            Execute(Input, Output);
+            try
+            {
+                Execute(Input, Output);
+            }
+            finally
+            {
+                Input.EndAccess();
+                Output.EndAccess();
+            }
         }
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
