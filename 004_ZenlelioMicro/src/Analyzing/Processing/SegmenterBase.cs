@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 return;
             }
             RegionClass region = collection.Parts[0];
-            if (root == null)
+            if (region == null)
             {
                 return;
             }
