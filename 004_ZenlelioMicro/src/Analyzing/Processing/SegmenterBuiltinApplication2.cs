@@ -229,6 +229,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
             ImageAnalysisSetting ias = AnalyzerData.ImageAnalysisSetting;
             if (ias == null)
                 return 0;
+            if (ias.AdditionalChannelSetting.AdditionalChannelCollection.Count < 1)
+                return 0;
 
             int selectedIndex = ias.AdditionalChannelSetting.SelectedIndex;
             AdditionalChannel additionalChannel = ias.AdditionalChannelSetting.AdditionalChannelCollection[selectedIndex];
@@ -246,6 +248,9 @@ namespace Zenlelio.Micro.Analyzing.Processing
         {
             ImageAnalysisSetting ias = AnalyzerData.ImageAnalysisSetting;
             if (ias == null)
+                return;
+
+            if (ias.AdditionalChannelSetting.AdditionalChannelCollection.Count < 1)
                 return;
 
             int borderSize = GetBorderSize2();
