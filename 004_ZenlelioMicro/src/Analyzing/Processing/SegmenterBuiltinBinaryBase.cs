@@ -151,7 +151,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 // One missing accessor aborts the whole call, because the image list must line up
                 // with paras.
                 if (accessor == null)
+                {
+                    AnalyzerData.Images.InflateImages(ap.ParticleSize);
                     return null;
+                }
 
                 PixelHelper.GetComponentPixelType(accessor.PixelType);
 
