@@ -187,7 +187,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
             // With allowSegmentation false, this call fills imagesFeat and imagesClass and runs
             // smoothing and HLS conversion, but classifies nothing; the learners below read
             // imagesFeat.
-            Segment(ap, true);
+            if (Segment(ap, true) == null)
+            {
+                return;
+            }
 
             SegmenterHelper initResult = new SegmenterHelper();
             if (!initResult.Initialize(this.AnalyzerData, ap))
@@ -878,18 +881,20 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
             // Fills the images allocated above. Smoothing must run before the HLS conversion,
             // which reads the smoothed planes.
+            int index = 0;
             for (int i = 0; i < parameters.Count; i++)
             {
                 RegionClassParaSegmentation para = parameters[i];
 
                 if (para.IsColor)
                 {
-                    // Index i*3 addresses this parameter's red, green and blue entries. For
+                    // The running index addresses this parameter's red, green and blue entries. For
                     // example, with two colour channels the second one uses entries 3, 4 and 5 of
                     // each list.
-                    int index1 = i * 3;
-                    int index2 = i * 3 + 1;
-                    int index3 = i * 3 + 2;
+                    int index1 = index;
+                    int index2 = index + 1;
+                    int index3 = index + 2;
+                    index += 3;
 
                     if (settingPara.MustSmooth)
                     {
@@ -910,8 +915,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 {
                     if (settingPara.MustSmooth)
                     {
-                        ii.Lowpass(imagesRaw[i], imagesSelect[i], settingPara.SmoothSize);
+                        ii.Lowpass(imagesRaw[index], imagesSelect[index], settingPara.SmoothSize);
                     }
+
+                    index++;
                 }
             }
 
