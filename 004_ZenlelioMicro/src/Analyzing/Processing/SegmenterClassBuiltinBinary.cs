@@ -189,6 +189,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 			SegmentSourceType thresholdImage = regionClass.SegmentSourceType;
 			if (thresholdImage != SegmentSourceType.Automatic)
 			{
+				analyzerData.Images.DeflateImages(particleSize);
 				return;
 			}
 
