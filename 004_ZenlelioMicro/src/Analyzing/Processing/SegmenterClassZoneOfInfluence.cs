@@ -110,14 +110,19 @@ namespace Zenlelio.Micro.Analyzing.Processing
             // Zones and rings go into the region classes named "zoi" and "ring", looked up by name
             // in the setting.
             RegionClass zoiClass = iset.GetRegionClass("zoi");
+            if (zoiClass == null) return;
             Regions2d zoiRegions = analyzerData.AddRegions(zoiClass.Name, zoiClass.ID);
             zoiRegions.ImageAnalysisSetting = iset;
             zoiRegions.ID = zoiClass.ID;
 
             RegionClass ringClass = iset.GetRegionClass("ring");
-            Regions2d ringRegions = analyzerData.AddRegions(ringClass.Name, ringClass.ID);
-            ringRegions.ImageAnalysisSetting = iset;
-            ringRegions.ID = ringClass.ID;
+            Regions2d ringRegions = null;
+            if (ringClass != null)
+            {
+                ringRegions = analyzerData.AddRegions(ringClass.Name, ringClass.ID);
+                ringRegions.ImageAnalysisSetting = iset;
+                ringRegions.ID = ringClass.ID;
+            }
 
             // Everything below works from the first regions set in the collection. If there is
             // none, or it holds no regions, no zones or rings are made.
@@ -211,7 +216,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     Regions2dCollection zoi = new Regions2dCollection();
                     zoi.Add(regionsCollection);
                     zoi.Add(zoiRegions);
-                    zoi.Add(ringRegions);
+                    if (ringRegions != null)
+                    {
+                        zoi.Add(ringRegions);
+                    }
 
                     System.Collections.Generic.IList<RegionClass> all = iset.GetRegionClassList(true, true);
 
@@ -266,7 +274,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 if (!RegionClass.HasImageChannel) return borderSize;
 
                 #region Initialize thickness parameter
-                if (RegionClass.Parameters.Contains(ParameterThickness))
+                if (RegionClass.Parameters != null && RegionClass.Parameters.Contains(ParameterThickness))
                 {
                     AnalysisParameterInteger thickness = RegionClass.Parameters[ParameterThickness] as AnalysisParameterInteger;
                     if (thickness != null)
