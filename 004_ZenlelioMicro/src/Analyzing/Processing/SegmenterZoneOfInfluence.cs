@@ -215,6 +215,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     , seg.RegionClass.ImageChannelName);
                 if (imageAccessorSP == null)
                 {
+                    this.AnalyzerData.Images.InflateImages(ap.ParticleSize);
                     return null;
                 }
                 seg.Segmenter.Segment(seg, imageAccessorSP
@@ -341,7 +342,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                         {
                             rsr = rsc[rc.Name];
                         }
-                        if (rsr != null)
+                        if (rsr != null && !ap.RegionsCollection.Contains(rc.Name))
                         {
                             ap.RegionsCollection.Add(rsr);
                         }
