@@ -34,25 +34,32 @@ namespace Zenlelio.Micro.Analyzing.Processing
             // put back after the run.
             var cloneSetting = analyzerInstance.AnalyzerData.ImageAnalysisSetting.Clone() as ImageAnalysisSetting;
             analyzerInstance.AnalyzerData.ImageAnalysisSetting = cloneSetting;
-            var measureFrame = cloneSetting.MeasureFrame;
-            measureFrame.Roi = roi;
+            AnalyzerResultWriterEmbed analyzerResultWriterEmbed;
+            Analyzer2dResult result;
+            try
+            {
+                var measureFrame = cloneSetting.MeasureFrame;
+                measureFrame.Roi = roi;
 
-            analyzer.AnalyzerMode = AnalyzerModes.SegmentOnly;
-            analyzer.ExecuteParallel = false;
-            analyzer.AnalyzerResultSinkType = AnalyzerResultSinkType.Embed;
+                analyzer.AnalyzerMode = AnalyzerModes.SegmentOnly;
+                analyzer.ExecuteParallel = false;
+                analyzer.AnalyzerResultSinkType = AnalyzerResultSinkType.Embed;
 
-            analyzer.UpdateParticleAndTileSize(inputSubImage);
+                analyzer.UpdateParticleAndTileSize(inputSubImage);
 
-            analyzer.FeaturePrepareType = ImageAnalysisSettingHelper.GetFeaturePrepareType(cloneSetting);
-            var analyzerResultWriterEmbed = new AnalyzerResultWriterEmbed();
-            analyzer.Analyze(inputSubImage, maskSubImage, analyzerResultWriterEmbed, analyzerInstance, true, true);
-            var result = new Analyzer2dResult();
-            result.RegionsCollection = analyzerResultWriterEmbed.RegionsCollection;
-            result.RegionInstanceCollection = analyzerResultWriterEmbed.RegionInstanceCollection;
-            result.TableDocumentCollection = analyzerResultWriterEmbed.TableDocumentCollection;
-            result.ShapesData = analyzerResultWriterEmbed.GetShapesData(cloneSetting);
-
-            analyzerInstance.AnalyzerData.ImageAnalysisSetting = imageAnalysisSetting;
+                analyzer.FeaturePrepareType = ImageAnalysisSettingHelper.GetFeaturePrepareType(cloneSetting);
+                analyzerResultWriterEmbed = new AnalyzerResultWriterEmbed();
+                analyzer.Analyze(inputSubImage, maskSubImage, analyzerResultWriterEmbed, analyzerInstance, true, true);
+                result = new Analyzer2dResult();
+                result.RegionsCollection = analyzerResultWriterEmbed.RegionsCollection;
+                result.RegionInstanceCollection = analyzerResultWriterEmbed.RegionInstanceCollection;
+                result.TableDocumentCollection = analyzerResultWriterEmbed.TableDocumentCollection;
+                result.ShapesData = analyzerResultWriterEmbed.GetShapesData(cloneSetting);
+            }
+            finally
+            {
+                analyzerInstance.AnalyzerData.ImageAnalysisSetting = imageAnalysisSetting;
+            }
 
             // A null region collection means nothing was produced, so the instance's previous
             // regions and region instances are cleared instead of kept.
