@@ -30,11 +30,12 @@ namespace Zenlelio.Micro.Analyzing.Regions
 		double fthresholdHigh;
 
 		/// <summary>
-		/// One entry more than Width; every scan writes an int.MaxValue marker after its last
-		/// boundary, and callers read up to that marker.
+		/// Two entries more than Width: a scan writes at most one boundary per column, a closing
+		/// end for a run reaching the row's end, then an int.MaxValue marker, and callers read up
+		/// to that marker.
 		/// </summary>
 		public int ChordBufferLength {
-			get { return Width + 1; }
+			get { return Width + 2; }
 		}
 
 		/// <summary>
@@ -178,7 +179,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 					Chord1d chord = fChordHarpRow [fChordHarpIndex];
 					x = chord.Start;
 					x2 = fChordHarpRow [fChordHarpIndex].End;
-					if (fthresholdLow <= fthresholdHigh) {
+					if (integerThresholdLower <= integerThresholdUpper) {
 						if (cury1 < height) {
 							bool inside = false;
 							bool _ith = false;
