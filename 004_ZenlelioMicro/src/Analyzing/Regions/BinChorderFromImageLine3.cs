@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private Image2d image1, image2, image3;
         /// <summary>
-        /// Lower bounds, kept as doubles and truncated to int by every scan. After Initialize each
+        /// Lower bounds, kept as doubles and truncated to int by the integer scans. After Initialize each
         /// one is no greater than its matching upper bound, unless a NaN was passed in.
         /// </summary>
         private double fthresholdLow1, fthresholdLow2, fthresholdLow3;
@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         private InsideRangeCode insideRangeCode;
 
         /// <summary>
-        /// Reports the row width held by the base class. Line2Chords writes at most one boundary
+        /// Reports the row width held by the base class plus two. Line2Chords writes at most one boundary
         /// per scanned column, then a closing end for a stretch reaching the run's end, then the
         /// sentinel.
         /// </summary>
@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         {
             get
             {
-                return this.Width;
+                return this.Width + 2;
             }
         }
 
@@ -1022,14 +1022,14 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private unsafe int Line2Chords(float* line1, float* line2, float* line3, int cury1, int width, int height, ChordBin[] chords)
         {
-            // The thresholds are still truncated to int for float pixels. For example, 12.7
-            // becomes 12, and each comparison then converts that whole number back to float.
-            int threshold = (int)this.fthresholdLow1;
-            int threshold2 = (int)this.fthresholdLow2;
-            int threshold3 = (int)this.fthresholdLow3;
-            int thresholdhigh = (int)this.fthresholdHigh1;
-            int thresholdhigh2 = (int)this.fthresholdHigh2;
-            int thresholdhigh3 = (int)this.fthresholdHigh3;
+            // The thresholds are kept as doubles for float pixels. For example, 12.7
+            // stays 12.7, so fractional bounds are compared as given.
+            double threshold = this.fthresholdLow1;
+            double threshold2 = this.fthresholdLow2;
+            double threshold3 = this.fthresholdLow3;
+            double thresholdhigh = this.fthresholdHigh1;
+            double thresholdhigh2 = this.fthresholdHigh2;
+            double thresholdhigh3 = this.fthresholdHigh3;
 
             // Same bookkeeping as the integer overloads: chordnum is the count and next slot, and
             // [first, last) is the scanned range.
@@ -1253,7 +1253,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                         // ranges.
                         for (; first < last; first++)
                         {
-                            // Example with 0 to 1 for all pairs after truncation: values 0.0, 0.5
+                            // Example with 0 to 1 for all pairs: values 0.0, 0.5
                             // and 1.0 pass, while 1.5 fails.
                             inside = threshold <= line1[first] && line1[first] <= thresholdhigh
                                 && threshold2 <= line2[first] && line2[first] <= thresholdhigh2
