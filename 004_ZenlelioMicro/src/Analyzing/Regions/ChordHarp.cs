@@ -156,7 +156,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         {
             for (int ix = 0; ix < height; ix++)
             {
-                int count = RegionUtilities.SqueezeChords(Chords[ix], Counts[ix]);
+                Counts[ix] = RegionUtilities.SqueezeChords(Chords[ix], Counts[ix]);
             }
         }
         /// <summary>
