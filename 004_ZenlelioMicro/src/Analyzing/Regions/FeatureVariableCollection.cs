@@ -13,7 +13,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 			return item.Name;
 		}
 
-		private bool modificationCountChange = false;
+		private bool modificationCountChange = true;
 		private int modificationCount = 0;
 
 		public int ModificationCount
