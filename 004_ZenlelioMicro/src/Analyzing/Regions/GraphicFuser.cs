@@ -61,11 +61,11 @@ namespace Zenlelio.Micro.Analyzing.Regions
     public GraphicElementCollection GetGraphicElementCollection()
     {
       graphicElementCollection.Clear();
-      // The as-cast relies on the running geometry being a PathGeometry, which Geometry.Combine
-      // returns after Add or Subtract and GetGeometry returns for an element with points.
+      // The as-cast yields a PathGeometry when Geometry.Combine has run (Add or Subtract) or
+      // GetGeometry was given an element with points; otherwise the collection comes back empty.
       PathGeometry pathGeometry1 = pathGeometry as PathGeometry;
-      var pathFigureCollection1 = pathGeometry1.Figures;
-      if (pathFigureCollection1.Count < 1)
+      var pathFigureCollection1 = pathGeometry1?.Figures;
+      if (pathFigureCollection1 == null || pathFigureCollection1.Count < 1)
         return graphicElementCollection;
       foreach (PathFigure pathFigure in pathFigureCollection1)
       {
@@ -109,8 +109,8 @@ namespace Zenlelio.Micro.Analyzing.Regions
       pg.FillRule = FillRule.EvenOdd;
       pathGeometry = pg;
       PathGeometry pathGeometry1 = geometry as PathGeometry;
-      var pathFigureCollection1 = pathGeometry1.Figures;
-      var pathFigure = pathFigureCollection1[0];
+      var pathFigureCollection1 = pathGeometry1?.Figures;
+      var pathFigure = pathFigureCollection1?[0];
       lastGraphicElement = ge;
       count ++;
     }
