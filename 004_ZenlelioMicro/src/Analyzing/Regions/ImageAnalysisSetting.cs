@@ -737,7 +737,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 this.description = value;
                 this.Touch();
-                this.OnPropertyChanged("ScriptDescription");
+                this.OnPropertyChanged("Description");
             }
         }
     }
