@@ -1668,7 +1668,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 {
                     foreach (FeatureVariable fv in fvs)
                     {
-                        s1 += string.Format(CultureInfo.InvariantCulture, "rc.FeatureVariables.Add( FeatureVariable(\"{0}\",FeatureVariableType.{1});\r\n", fv.Name, fv.TypeName);
+                        s1 += string.Format(CultureInfo.InvariantCulture, "rc.FeatureVariables.Add( new FeatureVariable(\"{0}\",FeatureVariableType.{1}));\r\n", fv.Name, fv.TypeName);
                     }
                 }
                 return s1;
@@ -1712,7 +1712,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 {
                     foreach (FeatureVariable fv in fvs)
                     {
-                        s1 += string.Format("rc.FeatureVariables.Add( FeatureVariable(\"{0}\",FeatureVariableType.{1})\r\n", fv.Name, fv.TypeName);
+                        s1 += string.Format("rc.FeatureVariables.Add( FeatureVariable(\"{0}\",FeatureVariableType.{1}))\r\n", fv.Name, fv.TypeName);
                     }
                 }
                 return s1;
