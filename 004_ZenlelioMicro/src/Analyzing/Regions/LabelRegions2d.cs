@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             // finished, so EndAccess below never overlaps a running writer.
             regsParallel.ForAll(regs =>
             {
-                regions.Regions.ForEach(reg => { LabelRegionRandom1(image, reg, mean, var); });
+                regs.Regions.ForEach(reg => { LabelRegionRandom1(image, reg, mean, var); });
             });
             image.EndAccess();
         }
@@ -801,7 +801,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 if (PixelHelper.GetIsInteger(image.PixelType))
                 {
                     int labeli = (int)label;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelInnerContour(image, reg, labeli);
                         if (reg.InnerRegions != null)
@@ -816,7 +816,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 else
                 {
                     float labelf = (float)label;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelInnerContour(image, reg, labelf);
                         if (reg.InnerRegions != null)
@@ -904,7 +904,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 if (PixelHelper.GetIsInteger(image.PixelType))
                 {
                     int labeli = (int)label;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelOuterContour(image, reg, labeli);
                         if (reg.InnerRegions != null)
@@ -919,7 +919,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 else
                 {
                     float labelf = (float)label;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelOuterContour(image, reg, labelf);
                         if (reg.InnerRegions != null)
@@ -1001,7 +1001,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     int labelRi = (int)labelR;
                     int labelGi = (int)labelG;
                     int labelBi = (int)labelB;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelRegion(image, reg, labelRi, labelGi, labelBi);
                     }
@@ -1011,7 +1011,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     float labelRf = (float)labelR;
                     float labelGf = (float)labelG;
                     float labelBf = (float)labelB;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelRegion(image, reg, labelRf, labelGf, labelBf);
                     }
@@ -1097,7 +1097,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     int labelRi = (int)labelR;
                     int labelGi = (int)labelG;
                     int labelBi = (int)labelB;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelInnerContour(image, reg, labelRi, labelGi, labelBi);
                         if (reg.InnerRegions != null)
@@ -1114,7 +1114,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     float labelRf = (float)labelR;
                     float labelGf = (float)labelG;
                     float labelBf = (float)labelB;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelInnerContour(image, reg, labelRf, labelGf, labelBf);
                         if (reg.InnerRegions != null)
@@ -1204,7 +1204,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     int labelRi = (int)labelR;
                     int labelGi = (int)labelG;
                     int labelBi = (int)labelB;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelOuterContour(image, reg, labelRi, labelGi, labelBi);
                         if (reg.InnerRegions != null)
@@ -1221,7 +1221,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     float labelRf = (float)labelR;
                     float labelGf = (float)labelG;
                     float labelBf = (float)labelB;
-                    foreach (Region2d reg in regions.Regions)
+                    foreach (Region2d reg in regs.Regions)
                     {
                         LabelOuterContour(image, reg, labelRf, labelGf, labelBf);
                         if (reg.InnerRegions != null)
@@ -1277,7 +1277,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             // ForAll blocks until every worker finishes, so EndAccess follows all writes.
             regsParallel.ForAll(regs =>
             {
-                foreach (Region2d reg in regions.Regions)
+                foreach (Region2d reg in regs.Regions)
                 {
                     LabelRegion(image, reg, color);
                 }
@@ -1331,7 +1331,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             var regsParallel = regions.SubDivide().AsParallel().Select(x => x);
             regsParallel.ForAll(regs =>
             {
-                foreach (Region2d reg in regions.Regions)
+                foreach (Region2d reg in regs.Regions)
                 {
                     LabelInnerContour(image, reg, color);
                     if (reg.InnerRegions != null)
@@ -1389,7 +1389,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             var regsParallel = regions.SubDivide().AsParallel().Select(x => x);
             regsParallel.ForAll(regs =>
             {
-                foreach (Region2d reg in regions.Regions)
+                foreach (Region2d reg in regs.Regions)
                 {
                     LabelOuterContour(image, reg, color);
                     if (reg.InnerRegions != null)
@@ -1472,7 +1472,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 // color is declared inside the lambda, so each worker has its own variable and
                 // none shares a write.
                 Color color;
-                foreach (Region2d reg in regions.Regions)
+                foreach (Region2d reg in regs.Regions)
                 {
                     if (reg.Class > 0)
                     {
@@ -1554,7 +1554,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             regsParallel.ForAll(regs =>
             {
                 Color color;
-                foreach (Region2d reg in regions.Regions)
+                foreach (Region2d reg in regs.Regions)
                 {
                     if (reg.Class > 0)
                     {
@@ -1645,7 +1645,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             regsParallel.ForAll(regs =>
             {
                 Color color;
-                foreach (Region2d reg in regions.Regions)
+                foreach (Region2d reg in regs.Regions)
                 {
                     if (reg.Class > 0)
                     {
@@ -1732,19 +1732,19 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 switch (mode)
                 {
                     case LabelRegionsMode.Class:
-                        foreach (Region2d reg in regions.Regions)
+                        foreach (Region2d reg in regs.Regions)
                         {
                             LabelRegion(image, reg, reg.Class);
                         }
                         break;
                     case LabelRegionsMode.UniqueColor:
-                        foreach (Region2d reg in regions.Regions)
+                        foreach (Region2d reg in regs.Regions)
                         {
                             LabelRegion(image, reg, GetUniqueColor(reg.ID));
                         }
                         break;
                     default:
-                        foreach (Region2d reg in regions.Regions)
+                        foreach (Region2d reg in regs.Regions)
                         {
                             LabelRegion(image, reg, reg.ID);
                         }
@@ -1814,19 +1814,19 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 switch (mode)
                 {
                     case LabelContoursMode.Class:
-                        foreach (Region2d reg in regions.Regions)
+                        foreach (Region2d reg in regs.Regions)
                         {
                             LabelInnerContour(image, reg, reg.Class);
                         }
                         break;
                     case LabelContoursMode.UniqueColor:
-                        foreach (Region2d reg in regions.Regions)
+                        foreach (Region2d reg in regs.Regions)
                         {
                             LabelInnerContour(image, reg, GetUniqueColor(reg.ID));
                         }
                         break;
                     default:
-                        foreach (Region2d reg in regions.Regions)
+                        foreach (Region2d reg in regs.Regions)
                         {
                             LabelInnerContour(image, reg, reg.ID);
                         }
@@ -1894,19 +1894,19 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 switch (mode)
                 {
                     case LabelContoursMode.Class:
-                        foreach (Region2d reg in regions.Regions)
+                        foreach (Region2d reg in regs.Regions)
                         {
                             LabelOuterContour(image, reg, reg.Class);
                         }
                         break;
                     case LabelContoursMode.UniqueColor:
-                        foreach (Region2d reg in regions.Regions)
+                        foreach (Region2d reg in regs.Regions)
                         {
                             LabelOuterContour(image, reg, GetUniqueColor(reg.ID));
                         }
                         break;
                     default:
-                        foreach (Region2d reg in regions.Regions)
+                        foreach (Region2d reg in regs.Regions)
                         {
                             LabelOuterContour(image, reg, reg.ID);
                         }
