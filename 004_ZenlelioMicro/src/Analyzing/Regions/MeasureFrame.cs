@@ -585,10 +585,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
             get
             {
                 // Without an AnalyzeRegion the area is the image size, e.g. 1000 by 800 gives
-                // 800000; the product is formed in int before it is widened to double.
+                // 800000; the product is formed in double.
                 if (AnalyzeRegion == null)
                 {
-                    return ImageWidth * ImageHeight;
+                    return (double)ImageWidth * ImageHeight;
                 }
                 return AnalyzeRegion.Area;
             }
@@ -1043,7 +1043,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             // Absent elements fall back to InsideOn and false; the values go through their
             // setters, so counters and events fire as they do for user changes.
             this.FrameMode = st.GetConvertedElementValue<FrameMode>("FrameMode", FrameMode.InsideOn);
-            this.IsFrameMaximize = st.GetElementValue("IsFrameTouchedOnly", false);
+            this.IsFrameMaximize = st.GetElementValue("IsFrameMaximize", false);
             this.Complement = st.GetElementValue<bool>("Complement", false);
             // The elements are cleared before LoadElementData fills the same layer instance, so
             // loaded shapes replace the old ones instead of adding to them.
@@ -1265,7 +1265,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                         if (ellipse != null)
                         {
                             // Maximized single circle: e.g. Roi 640 by 480 gives radius 240,
-                            // corner (80, 0) and size arguments 640 and 480. Maximized with any
+                            // corner (80, 0) and size arguments 480 and 480. Maximized with any
                             // other layer adds no region, which leaves the whole Roi.
                             Int32Rect roi = this.Roi;
                             int diameter = roi.Width;
@@ -1275,7 +1275,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                             double xc = diameter / 2.0;
                             double yc = height / 2.0;
                             Region2d region = new Region2d();
-                            region.SetEllipse((int)(xc - radiusDouble), (int)(yc - radiusDouble), diameter, height);
+                            region.SetEllipse((int)(xc - radiusDouble), (int)(yc - radiusDouble), 2 * radiusDouble, 2 * radiusDouble);
                             directRegions.Add(region);
                         }
                     }
