@@ -481,7 +481,13 @@ namespace Zenlelio.Micro.Analyzing.Regions
         {
             // The result of Collection.Remove is ignored, so chords and area are invalidated
             // whether or not the region was found.
+            if (this.innerRegions == null) {
+                return;
+            }
             this.innerRegions.Remove(region);
+            if (this.innerRegions.Count == 0) {
+                this.innerRegions = null;
+            }
 
             // 計算結果(レイヤー)を無効に設定する。
             this.InvalidateChordsAndArea();
@@ -911,7 +917,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 		public int StartYOuterChains {
 			get {
 				ushort[] cracksPackedBuf = GetCracksPacked ();
-				if (cracksPackedBuf == null) {
+				if (cracksPackedBuf == null || cracksPackedBuf.Length == 0) {
 					return 0;
 				}
 				switch ((CrackCode)(cracksPackedBuf[0] & 3)) {
@@ -2255,6 +2261,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
 			
 			ushort[] cracksBuf = CracksPacked;
 			int crackCount = CrackCount;
+			if (crackCount < 1 || cracksBuf == null) {
+				outerChains = emptyChains;
+				return;
+			}
 			
 			outerChains = new ChainCode[2 * crackCount + 1];
 			
@@ -4262,7 +4272,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				return;
 			}
 			
-			int nchains = chains.Length - 1;
+			int nchains = Math.Max (chains.Length - 1, 0);
 			
 			if (polydist > 0) {
 				PolygonApproxer apx = new PolygonApproxer ();
@@ -4657,6 +4667,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				}
 				p2 = p3;
 			}
+			if (nclippoly2 == 0) {
+				nclippoly = 0;
+				return;
+			}
 			
 			Common.Swap (ref poly, ref clippoly);
 			npoly = nclippoly2;
@@ -4675,6 +4689,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
 					AddPoint (clippoly, ref nclippoly2, i);
 				}
 				p2 = p3;
+			}
+			if (nclippoly2 == 0) {
+				nclippoly = 0;
+				return;
 			}
 			
 			Common.Swap (ref poly, ref clippoly);
@@ -4695,9 +4713,13 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				}
 				p2 = p3;
 			}
+			if (nclippoly2 == 0) {
+				nclippoly = 0;
+				return;
+			}
 			
 			if (clippoly [0].X != clippoly [nclippoly2 - 1].X || clippoly [0].Y != clippoly [nclippoly2 - 1].Y) {
-				if (0 <= clippoly [0].X && clippoly [0].X <= xmax2 && 0 <= clippoly [1].Y && clippoly [1].Y <= ymax2) {
+				if (0 <= clippoly [0].X && clippoly [0].X <= xmax2 && 0 <= clippoly [0].Y && clippoly [0].Y <= ymax2) {
 					clippoly [nclippoly2++] = clippoly [0];
 				}
 			}
