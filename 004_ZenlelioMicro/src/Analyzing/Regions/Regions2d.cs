@@ -389,6 +389,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 }
             }   // i
             currentID = count + 1;
+            Reset();
         }   // ReassignIDs()
 
         /// <summary>
@@ -1181,7 +1182,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     double area = Measure2dIntensity.IntensitySum0(reg2, ImageWidth, ImageHeight, 0, 0);
                     if (area <= 0)
                     {
-                        return 0;
+                        continue;
                     }   // area <= 0
 
                     // The fraction is the shared pixel count divided by the found region's
