@@ -315,6 +315,8 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
         protected override void InsertItem(int index, Regions2d item)
         {
+            if (item != null)
+                item.PropertyChanged += new PropertyChangedEventHandler(pc_PropertyChanged);
             base.InsertItem(index, item);
         }
 
