@@ -47,9 +47,8 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// <param name="minDistance">defines max distance in pixels to consider</param>
         internal static void InheritClass(Regions2d regions, double minDistance)
         {
-            // For each region, scans the whole collection, including the region itself, for a
-            // candidate whose class it may take over; the class is copied only when the candidate
-            // lies closer than minDistance.
+            // For each region, scans the rest of the collection for a candidate whose class it may
+            // take over; the class is copied only when the candidate lies closer than minDistance.
             regions.Regions.ForEach(delegate(Region2d reg)
             {
                 int index = 0;
@@ -58,6 +57,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 {
                     double distanceSqr;
                     Region2d pReg = regions[i];
+                    if (pReg == reg)
+                    {
+                        continue;
+                    }
 
                     // Distance is measured between the StartX/StartY points of the two regions,
                     // kept squared inside the loop and rooted once afterwards; start points (3,4)
@@ -65,7 +68,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     distanceSqr = (reg.StartX - pReg.StartX) * (reg.StartX - pReg.StartX) +
                                     (reg.StartY - pReg.StartY) * (reg.StartY - pReg.StartY);
 
-                    if (minDistanceSqr < distanceSqr)
+                    if (distanceSqr < minDistanceSqr)
                     {
                         minDistanceSqr = distanceSqr;
                         index = i;
@@ -260,8 +263,8 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
             if (   size2 == 0)
             {
-                outp = new ChordAbs[0];
-                return 0;
+                outp = inp1;
+                return size1;
             }
 
             // One subtrahend chord can split a target chord into at most two pieces, which bounds
@@ -424,9 +427,9 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex.InnerException;
+                throw;
             }
 
         // ifill counts the valid entries; outp may be longer, so callers must use this count and
@@ -434,11 +437,12 @@ namespace Zenlelio.Micro.Analyzing.Regions
         finished: return ifill;
         }
         /// <summary>
-        /// Dilates without clipping by passing Int32Rect.Empty as the clip rectangle.
+        /// Dilates without a practical clip limit by passing a rectangle that covers all
+        /// non-negative coordinates.
         /// </summary>
         public static Region2d Dilate(Region2d reg, int size)
         {
-            return Dilate(reg, size, Int32Rect.Empty);
+            return Dilate(reg, size, new Int32Rect(0, 0, int.MaxValue, int.MaxValue));
         }
 		/// <summary>
 		/// Sizes up to 3 use the fixed patterns of DilateSmall; larger sizes stamp an elliptical
@@ -527,7 +531,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 int x = regChord.X;
                 int right = x + regChord.Length;
 
-                if (regChord.Length > 1)
+                if (regChord.Length > 0)
                 {
                     for (int j = 0; j < jChordsCount; j++)
                     {
