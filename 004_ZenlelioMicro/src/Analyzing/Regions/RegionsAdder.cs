@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Analyzing.Regions {
             // instance's class. The ID is read before AssignIds shifts it.
             pid = ias.GetParentID(item.ClassID);
             if (this.currentRegionIDs1[pid] < 0)
-                this.currentRegionIDs1[pid] = item.ID;
+                this.currentRegionIDs1[pid] = item.ID + this.currentID;
 
             pRegionClass = ias.GetRegionClass(item.ClassID);
             if (pRegionClass.Parts != null)
@@ -124,7 +124,7 @@ namespace Zenlelio.Micro.Analyzing.Regions {
                 {
                     RegionClass part = pRegionClass.Parts[k];
                     if (this.currentRegionIDs1[part.ID] < 0)
-                        this.currentRegionIDs1[part.ID] = item.ID;
+                        this.currentRegionIDs1[part.ID] = item.ID + this.currentID;
                 }
             }
         }
