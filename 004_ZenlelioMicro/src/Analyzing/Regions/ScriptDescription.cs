@@ -3,7 +3,7 @@
  * whether it needs an external mask. Property setters raise PropertyChanged and bump a
  * modification counter only when the value actually changes, so comparing ModificationCount
  * reveals edits. The object persists itself through IXPersistable, writing Name as an attribute
- * and the other values as elements. Each element read on load is also kept in a private storage
+ * and the other values as elements. Each unknown element read on load is kept in a private storage
  * and written back on save.
  */
 using System;
@@ -116,8 +116,8 @@ namespace Zenlelio.Micro.Analyzing.Regions {
         #endregion
 
         /// <summary>
-        /// Collects the elements yielded by GetElements(null) in LoadFromXml, and SaveToXml appends
-        /// them after the known values. It is not cleared between loads.
+        /// Collects the unknown elements yielded by GetElements(null) in LoadFromXml, and SaveToXml appends
+        /// them after the known values. It is replaced on each load.
         /// </summary>
         IXStorage storage = new XStorage("tmp");
 
@@ -129,8 +129,12 @@ namespace Zenlelio.Micro.Analyzing.Regions {
             this.name = st.GetAttributeValue("Name", string.Empty);
             this.segmenterSource = st.GetElementValue("SegmenterSource", string.Empty);
             this.needExternalMask = st.GetElementValue("NeedExternalMask", false);
+            storage = new XStorage("tmp");
             foreach (var xst in st.GetElements(null))
                 switch (xst.Name) {
+                    case "SegmenterSource":
+                    case "NeedExternalMask":
+                        break;
                     default:
                         storage.SetElement(xst);
                         break;
