@@ -535,8 +535,10 @@ namespace Zenlelio.Micro.Analyzing.Regions {
 
 				// Copies the selected levels of the tree under regions[0] into regs, then trims
 				// child links according to FillLastLevel and maxLevel.
-				TraverseRegionHierarchy(tracer, regs, regions[0], mode);
-				DeleteReferencesOfChildren(regs, fillLastLevel, maxLevel);
+				if(regions.Count > 0) {
+					TraverseRegionHierarchy(tracer, regs, regions[0], mode);
+					DeleteReferencesOfChildren(regs, fillLastLevel, maxLevel);
+				}
 				// CurrentID is set one past the ID of the last appended region; for example, a
 				// last ID of 41 gives 42.
 				if(regs.Count > 0 && regs[regs.Count - 1] != null) {
@@ -1104,8 +1106,10 @@ namespace Zenlelio.Micro.Analyzing.Regions {
 				DeleteReferencesOfChildrenGrayTracer(regs);
 			}
 			else {
-				TraverseRegionHierarchyGrayTracer(tracer, regs, regions[0]);
-				DeleteReferencesOfChildren(regs, false, 0);
+				if(regions.Count > 0) {
+					TraverseRegionHierarchyGrayTracer(tracer, regs, regions[0]);
+					DeleteReferencesOfChildren(regs, false, 0);
+				}
 			}
 			regs.RaiseCountChanged();
 		}
