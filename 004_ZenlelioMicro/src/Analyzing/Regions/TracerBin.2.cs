@@ -38,6 +38,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             // returned at once and no tracing takes place.
             if (!binChorderBase.Initialize(image, ThresholdLow, ThresholdHigh, MeasureFrame))
             {
+                image.EndAccess();
                 return (1);
             }
 
@@ -59,6 +60,9 @@ namespace Zenlelio.Micro.Analyzing.Regions
             BinChorderFromImageLine3 binChorderBase = new BinChorderFromImageLine3();
             if (!binChorderBase.Initialize(image1, image2, image3, ThresholdLow, ThresholdLow2, ThresholdLow3, ThresholdHigh, ThresholdHigh2, ThresholdHigh3, MeasureFrame))
             {
+                image1.EndAccess();
+                image2.EndAccess();
+                image3.EndAccess();
                 return (1);
             }
 
