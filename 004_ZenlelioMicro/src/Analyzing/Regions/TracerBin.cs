@@ -1,9 +1,8 @@
 /*
  * Gives callers the tracer settings and Trace calls through ITracerBase and passes each one on to
  * a private TracerBinInternal instance. Only part of TracerBase's settings is exposed: the region
- * output state is reached only through the callback. Trace(Image2d) catches any exception and
- * returns 0, so a failed trace looks the same as a result of 0, while the other overloads let
- * exceptions through.
+ * output state is reached only through the callback. Trace(Image2d), like the other overloads,
+ * lets exceptions through to the caller.
  */
 using System;
 using System.Diagnostics;
@@ -97,15 +96,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
 		public Int32 Trace(Image2d image)
 		{
-			// Any exception thrown during this trace is dropped and the method returns 0.
-			try
-			{
-				return tracer.Trace(image);
-			}
-			catch (Exception)
-			{ 
-			}
-			return 0;
+			return tracer.Trace(image);
 		}
 
 		public int Trace(Image2d image, Image2d image2, Image2d image3)
