@@ -6,7 +6,7 @@
  * then splits the input into 2D blocks, cuts the matching region out of the mask and runs
  * ApplyMask2d on each block. Each result goes to an output assembler at bounds shifted by the
  * input-to-output offset. The mask accessor is shared across all blocks and may be replaced once
- * by a Bgr24 copy for Gray16 input.
+ * by a Bgr24 copy for Bgr24 input.
  */
 using System;
 using System.Collections.Generic;
@@ -188,7 +188,7 @@ protected override void ExecuteCore()
             image2Ds[0] = imageFactory.CreateInputImage(inputAccessor);
             // Because the accessor is passed by ref, the Bgr24 copy replaces it for all later
             // blocks, so the conversion runs at most once per execution.
-            if (inputAccessor.PixelType == PixelType.Gray16 && maskThumbAccessor.PixelType != PixelType.Bgr24)
+            if (inputAccessor.PixelType == PixelType.Bgr24 && maskThumbAccessor.PixelType != PixelType.Bgr24)
             {
                 // Convert the mask to a Bgr24 image for this input
                 ConvertMaskToBgr24(ref maskThumbAccessor);
