@@ -788,9 +788,9 @@ namespace Zenlelio.Micro.Processing
 
       // A ramp is at most half the section long, so the left and right ramps do not cross; a width
       // of 6 with overlap 10 gives 3.
-      int nXOverlap = Math.Min(width / 2, overlapSize);
-      int nYOverlap = Math.Min(height / 2, overlapSize);
-      int nZOverlap = Math.Min(depth / 2, overlapSize);
+      int nXOverlap = Math.Min((width - minXOverlap) / 2, overlapSize);
+      int nYOverlap = Math.Min((height - minYOverlap) / 2, overlapSize);
+      int nZOverlap = Math.Min((depth - minZOverlap) / 2, overlapSize);
 
       if (clipMinOverlap)
       {
