@@ -28,5 +28,22 @@ namespace Tests.Analyzing
             mean.Accumulate(3.0, 15.0);
             Assert.Equal(5.0, mean.GetValue(), 12);
         }
+
+        [Fact]
+        public void ClonedStatisticsGoOnAccumulatingSingleValues()
+        {
+            var std = new MeasureStatisticStd();
+            std.Accumulate(2.0);
+            var stdClone = (MeasureStatisticBase)std.Clone();
+            stdClone.Accumulate(4.0);
+            stdClone.Accumulate(9.0);
+            Assert.Equal(Math.Sqrt(26.0 / 3.0), stdClone.GetValue(), 12);
+
+            var range = new MeasureStatisticRange();
+            range.Accumulate(3.0);
+            var rangeClone = (MeasureStatisticBase)range.Clone();
+            rangeClone.Accumulate(8.0);
+            Assert.Equal(5.0, rangeClone.GetValue(), 12);
+        }
     }
 }
