@@ -687,18 +687,21 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     ic[0].Image = imageArray[0];
                     this.profiles[profileIndex] = ic[0].IntensityProfile1();
 
-                    for (int i = 0; i < imageArray.Length; i++)
-                    {
-                        if (imageArray[i] != null)
-                        {
-                            imageArray[i].Dispose();
-                            imageArray[i] = null;
-                        }
-                    }
+                    DisposeImages(imageArray);
                 }
             }
 
             // The split images are disposed once the profiles have been read from them.
+            DisposeImages(imageArray);
+
+            image2d.Dispose();
+        }
+
+        /// <summary>
+        /// Disposes the split component images and clears their slots.
+        /// </summary>
+        private static void DisposeImages(Image2d[] imageArray)
+        {
             for (int i = 0; i < imageArray.Length; i++)
             {
                 if (imageArray[i] != null)
@@ -707,8 +710,6 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                     imageArray[i] = null;
                 }
             }
-
-            image2d.Dispose();
         }
 
         /// <summary>
@@ -2097,26 +2098,12 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                         }
                     }
 
-                    for (int i = 0; i < imageArray.Length; i++)
-                    {
-                        if (imageArray[i] != null)
-                        {
-                            imageArray[i].Dispose();
-                            imageArray[i] = null;
-                        }
-                    }
+                    DisposeImages(imageArray);
                 }
             }
 
             // The split images are disposed once their histograms have been read.
-            for (int i = 0; i < imageArray.Length; i++)
-            {
-                if (imageArray[i] != null)
-                {
-                    imageArray[i].Dispose();
-                    imageArray[i] = null;
-                }
-            }
+            DisposeImages(imageArray);
 
             image2d.Dispose();
         }

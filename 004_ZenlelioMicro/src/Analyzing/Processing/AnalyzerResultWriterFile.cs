@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             {
                 WriteHierarchyFile(ri.Parts[i]);
             }
-            if (ri == null || ri.FeatureVector == null)
+            if (ri.FeatureVector == null)
                 return;
 
             int rcid = ri.RegionClass.ID;
