@@ -10,19 +10,6 @@ namespace Tests.Analyzing
     /// </summary>
     public class BinaryTracingTests
     {
-        private static unsafe Image2d Gray8Row(params byte[] values)
-        {
-            var image = new Image2d(values.Length, 1, PixelType.Gray8);
-            image.BeginAccess();
-            byte* line = ((byte**)image.Data.dataLines)[0];
-            for (int x = 0; x < values.Length; x++)
-            {
-                line[x] = values[x];
-            }
-            image.EndAccess();
-            return image;
-        }
-
         private static unsafe Image2d Gray32FloatRow(params float[] values)
         {
             var image = new Image2d(values.Length, 1, PixelType.Gray32Float);
@@ -41,7 +28,7 @@ namespace Tests.Analyzing
         {
             var regs = new Regions2d(string.Empty, 0);
 
-            TraceRegions2d.SplitBinary(Gray8Row(255, 0, 255), regs, 128, 255);
+            TraceRegions2d.SplitBinary(ImageArithmeticPrimitiveTests.Gray(PixelType.Gray8, 255, 0, 255), regs, 128, 255);
 
             Assert.Equal(2, regs.Count);
         }
@@ -51,7 +38,8 @@ namespace Tests.Analyzing
         {
             var regs = new Regions2d(string.Empty, 0);
 
-            TraceRegions2d.SplitBinary1(Gray8Row(255, 255), Gray8Row(255, 255), Gray8Row(255, 255), regs,
+            TraceRegions2d.SplitBinary1(ImageArithmeticPrimitiveTests.Gray(PixelType.Gray8, 255, 255), ImageArithmeticPrimitiveTests.Gray(PixelType.Gray8, 255, 255),
+                ImageArithmeticPrimitiveTests.Gray(PixelType.Gray8, 255, 255), regs,
                 128, 128, 128, 255, 255, 255, TraceImageThresholdMode.Default, 0, true, TraceImageModes.Default);
 
             Assert.Equal(1, regs.Count);

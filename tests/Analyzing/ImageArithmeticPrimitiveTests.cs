@@ -12,7 +12,7 @@ namespace Tests.Analyzing
     /// </summary>
     public class ImageArithmeticPrimitiveTests
     {
-        private static unsafe Image2d Gray(PixelType pixelType, params int[] values)
+        internal static unsafe Image2d Gray(PixelType pixelType, params int[] values)
         {
             var image = new Image2d(values.Length, 1, pixelType);
             image.BeginAccess();

@@ -5,7 +5,7 @@ using Zenlelio.Micro.Processing;
 namespace Tests.Processing
 {
     /// <summary>
-    /// Issue 49, group b: the blending weights of a valid area that does not start at the origin.
+    /// The blending weights of a valid area that does not start at the origin.
     /// </summary>
     public class BlenderTests
     {
