@@ -87,13 +87,15 @@ namespace Zenlelio.Micro.AcquisitionFeedback
         {
             try
             {
-                Process processToExecute = new Process();
-                processToExecute.StartInfo.FileName = exeFilePath;
-                processToExecute.StartInfo.Arguments = arguments;
-                Logger.InfoFormat("FeedbackXtraSystemAction executed: ExecuteExternalProgram {0} {1}", exeFilePath, arguments);
-                // Start returns once the program is launched; the script does not wait for it to
-                // exit.
-                processToExecute.Start();
+                using (Process processToExecute = new Process())
+                {
+                    processToExecute.StartInfo.FileName = exeFilePath;
+                    processToExecute.StartInfo.Arguments = arguments;
+                    Logger.InfoFormat("FeedbackXtraSystemAction executed: ExecuteExternalProgram {0} {1}", exeFilePath, arguments);
+                    // Start returns once the program is launched; the script does not wait for it to
+                    // exit.
+                    processToExecute.Start();
+                }
             }
             catch (Exception)
             {
