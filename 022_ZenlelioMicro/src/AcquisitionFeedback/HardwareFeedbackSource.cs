@@ -80,8 +80,13 @@ namespace Zenlelio.Micro.AcquisitionFeedback
             {
                 return;
             }
-            observable.Value = hardwareComponent.Parameters.Find(
-                hardwareObservable.ParameterNameForValueGet).Value;
+            Parameter parameter = hardwareComponent.Parameters.Find(
+                hardwareObservable.ParameterNameForValueGet);
+            if (parameter == null)
+            {
+                return;
+            }
+            observable.Value = parameter.Value;
             // Clearing PreviousValue and HasChanged keeps the initial reading from counting as a
             // change.
             observable.PreviousValue = null;
