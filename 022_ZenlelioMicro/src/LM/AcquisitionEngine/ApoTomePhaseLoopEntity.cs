@@ -149,8 +149,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 // When the loop is off, the child's list is added once and no phase moves are
                 // recorded.
-                list.Entries.Add(PerformChild().Result as HighLevelProtocolList);
-                return new AcquisitionEntityResult(true, list);
+                var childResult = PerformChild();
+                list.Entries.Add(childResult.Result as HighLevelProtocolList);
+                return new AcquisitionEntityResult(childResult.Success, list);
             }
 
             // disable phase during hardware learning session (channels only)

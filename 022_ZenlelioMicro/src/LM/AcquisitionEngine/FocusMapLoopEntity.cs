@@ -416,11 +416,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 channel.ValidatedCameraParameters["Trigger"].SetValue(true);
             }
 
-            // With focus mapping inactive, only the child entities run and the result is success.
+            // With focus mapping inactive, only the child entities run and their result is kept.
             if (!IsActivated)
             {
-                highLevelProtocolList.Entries.Add(this.PerformChild().Result as HighLevelProtocolList);
-                return new AcquisitionEntityResult(true, highLevelProtocolList);
+                AcquisitionEntityResult childResult = this.PerformChild();
+                highLevelProtocolList.Entries.Add(childResult.Result as HighLevelProtocolList);
+                return new AcquisitionEntityResult(childResult.Success, highLevelProtocolList);
             }
 
             if (!RegionsLoopEntity.CheckStage())

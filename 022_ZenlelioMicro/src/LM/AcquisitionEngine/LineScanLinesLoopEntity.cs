@@ -671,11 +671,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (scany_speed < scanAxis.Configuration.MinContinualSpeed) { scany_speed = scanAxis.Configuration.MinContinualSpeed; } 
             if (scany_speed > scanAxis.Configuration.MaxContinualSpeed) { scany_speed = scanAxis.Configuration.MaxContinualSpeed; }
 
-            // Without line scan data the child entity runs and the result is success.
+            // Without line scan data the child entity runs and its result is kept.
             if (IsActivated == false)
             {
-                resultList.Entries.Add(this.PerformChild().Result as HighLevelProtocolList);
-                return new AcquisitionEntityResult(true, resultList);
+                AcquisitionEntityResult childResult = this.PerformChild();
+                resultList.Entries.Add(childResult.Result as HighLevelProtocolList);
+                return new AcquisitionEntityResult(childResult.Success, resultList);
             }
 
             // A missing or non-motorized stage ends the run with an error.

@@ -230,8 +230,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             if (AcquisitionBlock.MultiTrackData() == null)
             {
-                highLevelProtocolList.Entries.Add(PerformChild().Result as HighLevelProtocolList);
-                return new AcquisitionEntityResult(true, highLevelProtocolList);
+                AcquisitionEntityResult childResult = PerformChild();
+                highLevelProtocolList.Entries.Add(childResult.Result as HighLevelProtocolList);
+                return new AcquisitionEntityResult(childResult.Success, highLevelProtocolList);
             }
 
             focusHelper.ExecuteRequestForMultiTrackLoopBeforeIteration(highLevelProtocolList, Context.Experiment.ExecutionMode);

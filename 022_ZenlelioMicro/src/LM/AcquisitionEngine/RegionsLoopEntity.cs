@@ -394,9 +394,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (!IsActivated)
             {
                 // Skip everything, but perform the children
-                protocol.Entries.Add(PerformChild().Result as HighLevelProtocolList);
+                AcquisitionEntityResult childResult = PerformChild();
+                protocol.Entries.Add(childResult.Result as HighLevelProtocolList);
 
-                return new AcquisitionEntityResult(true, protocol);
+                return new AcquisitionEntityResult(childResult.Success, protocol);
             }
 
             // Fails with an empty protocol before any tile calculation or stabilization change.

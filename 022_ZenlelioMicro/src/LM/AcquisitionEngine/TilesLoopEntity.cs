@@ -304,10 +304,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (!IsActivated)
             {
                 // Just descend the loop instead of the actual activity to preserve the embedded activities.
-                protocol.Entries.Add((PerformChild().Result as HighLevelProtocolList));
+                AcquisitionEntityResult childResult = PerformChild();
+                protocol.Entries.Add((childResult.Result as HighLevelProtocolList));
 
                 // End loop early.
-                return new AcquisitionEntityResult(true, protocol);
+                return new AcquisitionEntityResult(childResult.Success, protocol);
             }
 
             // Perhaps not the best place, but for performance reasons I think it is good

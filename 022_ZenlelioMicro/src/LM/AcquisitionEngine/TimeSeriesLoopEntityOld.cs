@@ -381,10 +381,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (!IsActivated)
             {
                 // Just descend the loop instead of the actual activity to preserve the embedded activities.
-                protocol.Entries.Add((PerformChild().Result as HighLevelProtocolList));
+                AcquisitionEntityResult childResult = PerformChild();
+                protocol.Entries.Add((childResult.Result as HighLevelProtocolList));
 
                 // End loop early.
-                return new AcquisitionEntityResult(true, protocol);
+                return new AcquisitionEntityResult(childResult.Success, protocol);
             }
 
             // If we are running in protocol mode, we have to implement special code to

@@ -166,8 +166,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (!this.IsActivated)
             {
                 // An inactive stack runs the child once with no markers around its protocol.
-                experimentProtocol.Entries.Add(PerformChild().Result as HighLevelProtocolList);
-                return new AcquisitionEntityResult(true, experimentProtocol);
+                AcquisitionEntityResult inactiveChildResult = PerformChild();
+                experimentProtocol.Entries.Add(inactiveChildResult.Result as HighLevelProtocolList);
+                return new AcquisitionEntityResult(inactiveChildResult.Success, experimentProtocol);
             }
 
             // Both failures return an empty protocol with success false, before any focus move or
