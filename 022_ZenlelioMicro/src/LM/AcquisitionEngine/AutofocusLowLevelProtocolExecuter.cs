@@ -110,13 +110,21 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     userLog.Warn(message);
                 }
 
-                // The reply is sent only when every step succeeds. After an exception the error is
-                // only logged, and the method still returns true.
+                // The reply is sent when every step succeeds. After an exception the error is
+                // logged, the reply is still sent, and the method still returns true.
                 LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, string.Empty);
 			}
 			catch (Exception ex)
 			{
 				log.ErrorFormat("ExecuteFastMessage(): loading parameters from data xml string failed with exception: {0}.", ex.ToString());
+				try
+				{
+					LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, string.Empty);
+				}
+				catch (Exception sendEx)
+				{
+					log.ErrorFormat("ExecuteFastMessage(): sending reply failed with exception: {0}.", sendEx.ToString());
+				}
 			}
 
 			return true;
