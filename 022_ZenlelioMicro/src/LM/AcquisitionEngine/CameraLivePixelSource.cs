@@ -230,6 +230,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             }
             // end of workaround
 
+            var cameraNames = new HashSet<string>();
             foreach (ChannelData channelData in this.cameraLiveData.Channels)
             {
                 // Only activated channels are validated; a deactivated channel may name any device
@@ -237,10 +238,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 if (channelData.IsActivated)
                 {
                     // only one camera should be selected
-                    if (channelData != cameraDeviceChannelData && channelData.ImagingDeviceName == cameraDeviceName)
+                    if ((channelData != cameraDeviceChannelData && channelData.ImagingDeviceName == cameraDeviceName) || !cameraNames.Add(channelData.ImagingDeviceName ?? string.Empty))
                     {
                         // Fails the whole setup when any other activated channel uses the chosen
-                        // channel's device name, for example two activated channels naming the
+                        // channel's device name, or when any two activated channels name the
                         // same camera.
                         UserLog.ErrorFormat("Two equal cameras in one track configured. Can't run this experiment.");
                         return false;
