@@ -1662,7 +1662,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 if (hasIgnoreParameterNames)
                 {
                     this.FoundPeriodicParameterNames.RemoveAll(item => ignoreParameterNames.Contains(item));
-                    this.FoundPeriodicParameterNames.RemoveAll(item => ignoreParameterNames.Contains(item));
+                    this.FoundStaticParameterNames.RemoveAll(item => ignoreParameterNames.Contains(item));
                 }
 
                 // split into periodic and static by name
