@@ -196,9 +196,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             }
                             else
                             {
-                                // The slot is filled before the camera check, so a non-camera
-                                // device still puts its handle into the wait below.
-                                waitHandle[channelIndex] = channel.ImagingDevice.WaitHandle;
+                                // The slot is filled only after the camera check, so a non-camera
+                                // device puts no handle into the wait below.
 
                                 var exposureTimeParameter = channel.ValidatedCameraParameters.Find("ExposureTime");
                                 if (exposureTimeParameter != null && exposureTimeParameter.ToDoubleValue(0) > exposureTimeMax)
@@ -212,6 +211,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                     log.DebugFormat("Channel has a non-camera imaging device, skip it");
                                     continue;
                                 }
+
+                                waitHandle[channelIndex] = channel.ImagingDevice.WaitHandle;
 
                                 // The sink gets a clone of the experiment state taken now, along
                                 // with the live state. Frames that arrive later are therefore
@@ -244,6 +245,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 }
                 else
                 {
+                    Array.Resize(ref waitHandle, channelIndex);
                     if (waitHandle.Length > 0)
                     {
                         // WaitAll without a timeout blocks until every handle in the array is set.
@@ -281,8 +283,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // Camera uniqueness check:
 
             string tempCameraName = string.Empty;
-            // The reference is the last activated channel that names a device, and the duplicate
-            // test below compares every other activated channel only with that channel's name.
+            // The reference is the last activated channel that names a device, and the first duplicate
+            // test below compares every other activated channel with that channel's name, while a
+            // second compares every pair of activated channels that name a device.
             // When no channel is named, the reference name stays empty, so the first activated
             // channel with an empty name fails as a duplicate rather than as a channel without a
             // camera.
@@ -310,6 +313,14 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     {
                         userLog.ErrorFormat("Two equal cameras in one track configured. Can't run this experiment.");
                         return false;
+                    }
+                    foreach (ChannelData otherChannel in Track.Channels)
+                    {
+                        if (otherChannel != channel && otherChannel.IsActivated && !string.IsNullOrEmpty(channel.ImagingDeviceName) && otherChannel.ImagingDeviceName == channel.ImagingDeviceName)
+                        {
+                            userLog.ErrorFormat("Two equal cameras in one track configured. Can't run this experiment.");
+                            return false;
+                        }
                     }
                     if (string.IsNullOrEmpty(channel.ImagingDeviceName))
                     {
