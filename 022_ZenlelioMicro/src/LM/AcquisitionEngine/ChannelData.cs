@@ -117,12 +117,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 if (setup != null)
                 {
                     // When the detector group has no collection for this device, one is obtained
-                    // through OpenById; otherwise the found collection is cloned, and the writes
-                    // below go to the object Clone() returns rather than to the collection held by
-                    // the acquisition mode setup.
+                    // through OpenById; otherwise the found collection is used. Either collection is
+                    // cloned, and the writes below go to the object Clone() returns rather than to
+                    // the collection held by the acquisition mode setup.
                     if (setup.DetectorsParameterGroup.Find(new ComponentId(ImagingDeviceName)) == null)
                     {
-                        ValidatedCameraParameters = setup.DetectorsParameterGroup.OpenById(new ComponentId(ImagingDeviceName));
+                        ValidatedCameraParameters = setup.DetectorsParameterGroup.OpenById(new ComponentId(ImagingDeviceName)).Clone();
                     }
                     else
                     {
@@ -323,8 +323,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 ShortName = additionalDyeInformation.GetElementValue("ShortName", string.Empty);
                 IlluminationType = additionalDyeInformation.GetConvertedElementValue<IlluminationType>("IlluminationType", default(IlluminationType));
-                DyeMaxEmission = additionalDyeInformation.GetElementValue("DyeMaxEmission", 0);
-                DyeMaxExcitation = additionalDyeInformation.GetElementValue("DyeMaxExcitation", 0);
+                DyeMaxEmission = additionalDyeInformation.GetElementValue("DyeMaxEmission", 0.0);
+                DyeMaxExcitation = additionalDyeInformation.GetElementValue("DyeMaxExcitation", 0.0);
                 DyeId = additionalDyeInformation.GetElementValue("DyeId", string.Empty);
 
                 // An unparseable DyeDatabaseId stores Guid.Empty, since TryParse leaves the out
