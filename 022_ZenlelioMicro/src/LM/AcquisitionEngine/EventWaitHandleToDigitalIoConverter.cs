@@ -41,8 +41,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
       // If a thread is already running, it keeps going and uses the new handle, because DoWork
       // reads the field on every pass.
-      if (this.watchingThread == null)
+      if (this.watchingThread == null || !this.watchingThread.IsAlive)
       {
+        this.stopThread.Reset();
         this.watchingThread = new Thread(new ThreadStart(this.DoWork));
         this.watchingThread.IsBackground = true;
         this.watchingThread.Name = "EventWaitHanlde watcher thread";
