@@ -61,7 +61,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 		private readonly object userChoiseLock = new object();
 
 		/// <summary>
-		/// Stays set after a lookup. Stop and the change handler only detach from it.
+		/// Set by each lookup, and null when the last lookup found no port. Stop and the change
+		/// handler only detach from it.
 		/// </summary>
 		private IIOPort digitalInPort;
 
@@ -216,14 +217,15 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
 		/// <summary>
 		/// Ends any wait in progress. Go and stop are cleared and cancel is set, so a pending
-		/// WaitForHandles returns 0 and its waiter exits without a callback. With no timer or port
-		/// armed, only the events change.
+		/// WaitForHandles returns 0 and its waiter exits without a callback. An open prompt is
+		/// closed. With no timer, port or prompt armed, only the events change.
 		/// </summary>
 		internal void Stop()
 		{
 			waitHandle.Reset();
 			stopWaitHandle.Reset();
 			cancelWaitHandle.Set();
+			CloseUserChoice();
 
 			if (timer != null)
 			{
@@ -273,6 +275,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 			}
 
 			// Port keys are compared exactly with ==, and the first match wins.
+			digitalInPort = null;
 			foreach (var port in ioPortManager.AvailablePorts)
 			{
 				if (port.PortKey == digitalIn)
@@ -307,6 +310,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
 			Action waitAsync = () =>
 			{
+				UserInformation shown;
 				lock (userChoiseLock)
 				{
 					userChoice = new UserInformation(
@@ -318,12 +322,21 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 						localizer.GetString("ExperimentExecutionController_Stop", "Stop Experiment"));
 					userChoice.Title = localizer.GetString("ExperimentExecutionController_ExperimentDelayedTitle",
 						"Experiment start is delayed");
+					shown = userChoice;
 				}
 
 				// Blocks this pool thread until the prompt is answered or dismissed. Choice 0
 				// leaves the wait running, 1 sets go and 2 sets stop; any other value throws on
 				// the pool thread.
-				var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(userChoice, null);
+				var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(shown, null);
+				lock (userChoiseLock)
+				{
+					// A prompt that has since been closed or replaced no longer releases a wait.
+					if (userChoice != shown)
+					{
+						choice = 0;
+					}
+				}
 				switch (choice)
 				{
 					case 0:
@@ -340,7 +353,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
 				lock (userChoiseLock)
 				{
-					userChoice = null;
+					if (userChoice == shown)
+					{
+						userChoice = null;
+					}
 				}
 			};
 			// Runs the prompt on a pool thread through delegate BeginInvoke, so this thread can
@@ -389,6 +405,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 				return;
 			}
 
+			digitalInPort = null;
 			foreach (var port in ioPortManager.AvailablePorts)
 				if (port.PortKey == digitalIn)
 				{
@@ -445,6 +462,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 			{
 				Action waitAsync = () =>
 				{
+					UserInformation shown;
 					lock (userChoiseLock)
 					{
 						userChoice = new UserInformation(
@@ -455,9 +473,17 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 							localizer.GetString("ExperimentExecutionController_Stop", "Stop Experiment"));
 						userChoice.Title = localizer.GetString("ExperimentExecutionController_ExperimentDelayedTitle",
 							"Experiment start is delayed");
+						shown = userChoice;
 					}
 
-					var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(userChoice, null);
+					var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(shown, null);
+					lock (userChoiseLock)
+					{
+						if (userChoice != shown)
+						{
+							choice = 0;
+						}
+					}
 					switch (choice)
 					{
 						case 0:
@@ -474,7 +500,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
 					lock (userChoiseLock)
 					{
-						userChoice = null;
+						if (userChoice == shown)
+						{
+							userChoice = null;
+						}
 					}
 				};
 				waitAsync.BeginInvoke(null, null);
@@ -551,6 +580,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 			{
 				Action waitAsync = () =>
 				{
+					UserInformation shown;
 					lock (userChoiseLock)
 					{
 						userChoice = new UserInformation(message,
@@ -559,9 +589,17 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 							localizer.GetString("ExperimentExecutionController_Stop", "Stop Experiment"));
 						userChoice.Title = localizer.GetString("ExperimentExecutionController_ExperimentPausedTitle",
 							"Experiment was paused");
+						shown = userChoice;
 					}
 
-					var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(userChoice, null);
+					var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(shown, null);
+					lock (userChoiseLock)
+					{
+						if (userChoice != shown)
+						{
+							choice = 0;
+						}
+					}
 					switch (choice)
 					{
 						case 0:
@@ -580,7 +618,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
 					lock (userChoiseLock)
 					{
-						userChoice = null;
+						if (userChoice == shown)
+						{
+							userChoice = null;
+						}
 					}
 				};
 				waitAsync.BeginInvoke(null, null);
@@ -621,6 +662,19 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 			waitHandle.Reset();
 			stopWaitHandle.Reset();
 			cancelWaitHandle.Reset();
+		}
+
+		private void CloseUserChoice()
+		{
+			lock (userChoiseLock)
+			{
+				if (userChoice != null)
+				{
+					ServiceManager.Instance.TakeUserInformationAsync(null,
+						new UserInformation(userChoice.UniqueId));
+					userChoice = null;
+				}
+			}
 		}
 
 		private int WaitForHandles()
