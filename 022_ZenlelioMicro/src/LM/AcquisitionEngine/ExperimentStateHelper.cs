@@ -112,6 +112,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // in the new helpers built by the walk.
             timeSeriesList.Clear();
             timeSeriesIndex = 0;
+            currentState = null;
 
             MtbAxis msax = HardwareManager.Instance.HardwareComponentById("MTBStageAxisX") as MtbAxis;
             MtbAxis msay = HardwareManager.Instance.HardwareComponentById("MTBStageAxisY") as MtbAxis;
@@ -120,6 +121,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             currentX = (msax != null) ? msax.GetPosition() : 0;
             currentY = (msay != null) ? msay.GetPosition() : 0;
             currentReferenceZ = (mfoc != null) ? mfoc.ReferencePosition : 0;
+            currentZ = (mfoc != null) ? mfoc.GetPosition() : 0;
 
             timeIndexOffset       = Context.ExperimentState.TotalTimeSeriesCurrent;
             imagesAcquired        = 0;
@@ -230,9 +232,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     experimentState.AcquisitionBlockCurrent= acquisitionCurrent;
 
                     // Counts every image handed out since Setup, across all cameras and series.
-                    imagesAcquired++;
-                    experimentState.ImagesAcquired = imagesAcquired;
-                    experimentState.TotalImagesAcquired = imagesAcquiredOffset + imagesAcquired;
+                    int imagesCount = System.Threading.Interlocked.Increment(ref imagesAcquired);
+                    experimentState.ImagesAcquired = imagesCount;
+                    experimentState.TotalImagesAcquired = imagesAcquiredOffset + imagesCount;
                 }
             }
             else
