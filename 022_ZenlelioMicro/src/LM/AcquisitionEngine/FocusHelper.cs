@@ -351,7 +351,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                         // First set the autofocus data so that the devices validate all needed parameters
                         this.AdaptAutofocusData(strategyMode);
-                        Log.DebugFormat("AutofocusDeviceInfo(): Software autofocus SearchRangeType = {0}", softwareAutofocusParameters.SearchRangeType);
+                        Log.DebugFormat("AutofocusDeviceInfo(): Software autofocus SearchRangeType = {0}", softwareAutofocusParameters != null ? (object)softwareAutofocusParameters.SearchRangeType : null);
 
                         HardwareAutofocusParameters adaptedHardwareAutofocusParameters = null;
                         // When the hardware autofocus is neither used by the strategy nor by the
@@ -451,7 +451,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // Example: a relative software strategy combined with an absolute SearchRangeType
                 // switches the type to Relative. A strategy that is not relative leaves whatever
                 // type the setup had.
-                if (strategyMode.IsRelativeSoftwareAutofocusStrategy() && this.softwareAutofocusParameters.SearchRangeType != SearchRangeType.Relative)
+                if (this.softwareAutofocusParameters != null && strategyMode.IsRelativeSoftwareAutofocusStrategy() && this.softwareAutofocusParameters.SearchRangeType != SearchRangeType.Relative)
                 {
                     this.softwareAutofocusParameters.SearchRangeType = SearchRangeType.Relative;
 
@@ -463,7 +463,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                 // Cached for DetermineZPositionByAutofocus, which only passes a region's stored z
                 // as the search center when this is true.
-                this.isRelativeSearchRange = this.softwareAutofocusParameters.SearchRangeType == SearchRangeType.Relative;
+                this.isRelativeSearchRange = this.softwareAutofocusParameters != null && this.softwareAutofocusParameters.SearchRangeType == SearchRangeType.Relative;
             }
 
             #endregion Private Methods
@@ -2674,7 +2674,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 this.hasSetReferencePosition = true;
                             }
 
-                            double trackOffset = autofocusResult1.Position - this.referencePosition;
+                            double trackOffset = autofocusResult1.IsSuccessful ? autofocusResult1.Position - this.referencePosition : 0.0;
                             this.trackOffsets[track] = trackOffset;
 
                             Log.DebugFormat("{0}: Track offset set to {1}", "ExecuteRequestForMultiTrackLoop()", trackOffset);
