@@ -243,9 +243,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // work-around required because there are two loops in
                 // the experiment hierarchy and both write to the experiment state
                 Context.ExperimentState.PhaseCurrent = 1;
-                // The child's success is kept, but its protocol is not added, so in this case the
-                // list that is returned is empty.
-                success = PerformChild().Success;
+                // The child's protocol and success are kept.
+                var childResult = PerformChild();
+                list.Entries.Add(childResult.Result as HighLevelProtocolList);
+                success = childResult.Success;
             }
             
             return new AcquisitionEntityResult(success, list);

@@ -117,9 +117,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (!this.IsActivated)
             {
                 // The children run once and their protocol list is wrapped in the new serial list;
-                // the result is reported as success whatever the child returned.
-                protocolList.Entries.Add(this.PerformChild().Result as HighLevelProtocolList);
-                return new AcquisitionEntityResult(true, protocolList);
+                // the result reports the child's success.
+                AcquisitionEntityResult singleChildResult = this.PerformChild();
+                protocolList.Entries.Add(singleChildResult.Result as HighLevelProtocolList);
+                return new AcquisitionEntityResult(singleChildResult.Success, protocolList);
             }
 
             // check if apotome or hardwareaf is used for half pupil
@@ -200,7 +201,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // Without Apotome channels no half pupil move is made here, and the children run
                 // once at phase 0.
                 this.Context.ExperimentState.PhaseCurrent = 0;
-                success = this.PerformChild().Success;
+                AcquisitionEntityResult phaseZeroChildResult = this.PerformChild();
+                protocolList.Entries.Add(phaseZeroChildResult.Result as HighLevelProtocolList);
+                success = phaseZeroChildResult.Success;
             }
 
             return new AcquisitionEntityResult(success, protocolList);
