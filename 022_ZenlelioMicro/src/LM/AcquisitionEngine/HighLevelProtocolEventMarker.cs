@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         protected override void LoadFromXmlCore(IXStorage st)
         {
             // A missing type defaults to Unknown and a missing duration to 0.
-            this.EventMarkerType = st.GetConvertedElementValue("EventMarkerType", MarkerInformationData.MarkerType.Unknown);
+            this.EventMarkerType = st.GetConvertedAttributeValue("EventMarkerType", MarkerInformationData.MarkerType.Unknown);
             this.Duration = st.GetAttributeValue("Duration", 0d);
             var eventStorageSt = st.GetElement("EventStorage");
             // Only the first child is taken; if there is none, EventStorage keeps its previous
