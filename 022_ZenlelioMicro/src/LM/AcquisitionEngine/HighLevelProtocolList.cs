@@ -112,11 +112,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                     parametersCurrent.Merge(parametersNext);
 
                                     // The merged collection is registered with the protocol
-                                    // description, the first command is pointed at the returned
-                                    // id, and the second command is dropped.
-                                    currentCommand.ParametersId = protocol.RegisterParameters(parametersCurrent);
+                                    // description, the second command is pointed at the returned
+                                    // id, and the first command is dropped.
+                                    nextCommand.ParametersId = protocol.RegisterParameters(parametersCurrent);
 
-                                    removal.Add(Entries[i + 1]);
+                                    removal.Add(Entries[i]);
                                 }
                             }
                         }
