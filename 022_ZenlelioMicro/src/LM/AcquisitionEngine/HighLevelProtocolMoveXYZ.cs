@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             set
             {
-                // Assigning Data resets X, Y, Z and both precise flags before parsing, so any key
+                // Assigning Data resets X, Y, Z and all three flags before parsing, so any key
                 // missing from the text leaves its value null.
                 data = value;
                 DeserializeFromData();
@@ -230,6 +230,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         {
             this.IsXPrecise = null;
             this.IsYPrecise = null;
+            this.IsZRelative = null;
             this.X = null;
             this.Y = null;
             this.Z = null;
