@@ -112,7 +112,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             }
 
             int trackIndex = track.Tracks.FindIndex(entry => entry.IsActivated);
+            if (trackIndex < 0)
+                return false;
             int channelIndex = track.Tracks[trackIndex].Channels.FindIndex(entry => entry.IsActivated);
+            if (channelIndex < 0)
+                return false;
 
             channel = track.Tracks[trackIndex].Channels[channelIndex];
 
@@ -612,7 +616,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 protocol.Entries.Add(new HighLevelProtocolError(this.Context, info));
 
                 if (burstModeConfirmed)
+                {
                     parameterAsyncMode.Value = originalAcquisitionMode; // restore original settings
+                    if (parameterSequenceCount != null)
+                        parameterSequenceCount.Value = originalSequenceCount;
+                }
 
                 return new AcquisitionEntityResult(true, protocol);
             }

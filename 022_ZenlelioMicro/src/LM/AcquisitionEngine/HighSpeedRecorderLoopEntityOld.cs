@@ -94,7 +94,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // Only the first activated track and its first activated channel are recorded.
             var trackIndex = AcquisitionBlock.MultiTrackData().Tracks.FindIndex(entry => entry.IsActivated);
+            if (trackIndex < 0)
+                return false;
             var channelIndex = AcquisitionBlock.MultiTrackData().Tracks[trackIndex].Channels.FindIndex(entry => entry.IsActivated);
+            if (channelIndex < 0)
+                return false;
 
             // A dry run numbers from zero; otherwise numbering follows on, e.g. after 120 earlier
             // time points the first frame here gets total index 121 and local index 1.
