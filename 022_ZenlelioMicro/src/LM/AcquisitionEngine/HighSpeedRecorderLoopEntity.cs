@@ -205,8 +205,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             }
 
             // set placeholders to enable custom naming patterns using placeholders for current tracks and channels numbers
-            this.Context.ExperimentState.ChannelsCount = 0;
-            this.Context.ExperimentState.TracksCount = 0;
+            this.Context.ExperimentState.ChannelsCount = 1;
+            this.Context.ExperimentState.TracksCount = 1;
             // Track and channel indexes are fixed at one, since this entity records a single
             // channel.
             this.Context.ExperimentState.TracksCurrent = 1;
@@ -670,7 +670,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                 // The RAM check is skipped in burst mode, where the sequence was sized against the
                 // memory budget before starting.
-                if (!burstModeConfirmed && storageHelper.CheckRAMFull(200, 1d))
+                if (!burstModeConfirmed && storageHelper != null && storageHelper.CheckRAMFull(200, 1d))
                 {
                     break;
                 }

@@ -124,8 +124,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             }
 
             // A single channel is recorded, so the track and channel positions are fixed at 1.
-            Context.ExperimentState.ChannelsCount = 0;
-            Context.ExperimentState.TracksCount = 0;
+            Context.ExperimentState.ChannelsCount = 1;
+            Context.ExperimentState.TracksCount = 1;
             Context.ExperimentState.TracksCurrent = 1;
             Context.ExperimentState.ChannelsCurrent = 1;
 
@@ -342,7 +342,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     if (this.IsStateChangedAsync(Context.ExperimentState, out isPaused))
                         break;
 
-                    if (storageHelper.CheckRAMFull(200, 1.0))
+                    if ((storageHelper != null) && storageHelper.CheckRAMFull(200, 1.0))
                         break;
                 }
             }
