@@ -192,11 +192,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             LowLevelProtocolTaskList taskList = new LowLevelProtocolTaskList("Set generic IO channels", Component.ComponentId);
 
             // find out whether the command should be realized with or without triggers
-            ExperimentTriggerMode triggerMode = command.UseTrigger ? this.TriggerMode : ExperimentTriggerMode.DataConfirmedOnline;
+            ExperimentTriggerMode triggerMode = command.UseTrigger ? this.TriggerMode : ExperimentTriggerMode.NoTrigger;
 
-            // A command with UseTrigger false resolves to DataConfirmedOnline, which falls to the
-            // default branch. Only triggered commands while the executer's TriggerMode is
-            // NoTrigger are built here.
+            // A command with UseTrigger false resolves to NoTrigger and is built here. Triggered
+            // commands are built here only while the executer's TriggerMode is NoTrigger.
             switch (triggerMode)
             {
                 case ExperimentTriggerMode.NoTrigger:
