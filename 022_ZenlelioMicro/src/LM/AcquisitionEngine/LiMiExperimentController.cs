@@ -628,7 +628,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             // lamp is applied.
                             var requestedComponents = switchRequest.Setting;
                             List<string> idToWarn = new System.Collections.Generic.List<string>();
-                            foreach (var component in useComponentsWithParams)
+                            foreach (var component in useComponentsWithParams ?? new Dictionary<string, HashSet<string>>())
                             {
                                 // Keys are component id strings. They are parsed into ComponentId
                                 // so that Contains and Remove can match the entries of the
@@ -1290,6 +1290,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             {
                 Hardware.ServiceManager.Instance.TakeServiceRequest(new D.ServiceRequest("ApplyParameterCollectionsAsync", this.originalCameraParameters));
             }
+
+            this.originalCameraParameters = null;
 
             // Storage is uninitialized before the writer delegates below are cleared.
             if (context.Experiment.IsReallyExecuted)
