@@ -98,9 +98,14 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         public bool AddFrame(int poolId, ExperimentStateData clonedExperimentState, ExperimentStateData experimentState, double? x, double? y, double? z, DateTime? t, IDataGrabberComponent camera, SubsetBounds bounds = null)
         {
             var camImage = CameraImageStreamPool.Instance.BeginPull(poolId, false) as CameraImageStream;
-            bool result = this.AddFrame(camImage, clonedExperimentState, experimentState, x, y, z, t, camera, bounds);
-            CameraImageStreamPool.Instance.EndPull(poolId);
-            return result;
+            try
+            {
+                return this.AddFrame(camImage, clonedExperimentState, experimentState, x, y, z, t, camera, bounds);
+            }
+            finally
+            {
+                CameraImageStreamPool.Instance.EndPull(poolId);
+            }
         }
 
         public bool AddFrame(CameraImageStream imageStream, ExperimentStateData clonedExperimentState, ExperimentStateData experimentState, double? x, double? y, double? z, DateTime? t, IDataGrabberComponent camera, SubsetBounds bounds = null)
