@@ -432,19 +432,26 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
     /// </summary>
     private void DiskFullTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
+      bool stopRequested = false;
+
       if (this.CheckDiskFull(false))
       {
         this.diskFullTimer.Stop();
         this.Context.Controller.StopExperimentAsync(this.Context.ExperimentRequest, false);
+        stopRequested = true;
       }
 
       if (this.CheckRAMFull(MinimalRAMSafety, MeanRAMAlpha))
       {
         this.diskFullTimer.Stop();
         this.Context.Controller.StopExperimentAsync(this.Context.ExperimentRequest, false);
+        stopRequested = true;
       }
 
-      this.diskFullTimer.Start();
+      if (!stopRequested)
+      {
+        this.diskFullTimer.Start();
+      }
     }
   }
 }
