@@ -113,6 +113,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
 
       this.LoopCount = st.GetAttributeValue("LoopCount", this.LoopCount);
 
+      this.subRoutines.Clear();
       foreach (IXStorage subRoutineStorage in st.GetElements("SubRoutine"))
       {
         LowLevelProtocolSequence subRoutine = null;
@@ -127,13 +128,18 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
           if (subRoutine != null)
           {
             subRoutineStorage.LoadElementData(subRoutine);
-            // The sequence is registered under the Key it holds after loading; duplicate and empty
-            // keys are logged and dropped.
+            // The sequence is registered under the Key saved beside it; duplicate and empty keys
+            // are logged and dropped.
+            subRoutine.Key = subRoutineStorage.GetAttributeValue("Key", subRoutine.Key);
             this.AddSequence(subRoutine);
           }
         }
       }
 
+      if (!this.subRoutines.ContainsKey("Main"))
+      {
+        this.AddMainSequence();
+      }
     }
 
     private bool AddSequence(LowLevelProtocolSequence sequence)
