@@ -322,6 +322,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
                             if (!llpClientAccess.Initialize())
                             {
                                 log.ErrorFormat(ToString() + "Initialize(): Failed to initialize LowLevelProtocolClient!");
+                                llpClientAccess = null;
                                 return false;
                             }
                         }
@@ -336,6 +337,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
                         // Run responses arrive as unrequested slow messages, so this subscription
                         // must exist before a run for the server's answer to set
                         // protocolRunResultReached.
+                        llpClientAccess.ReceivedUnrequestedSlowMessageEvent -= this.ReceivedSlowMessageEventHandler;
                         llpClientAccess.ReceivedUnrequestedSlowMessageEvent += this.ReceivedSlowMessageEventHandler;
                         return true;
                     }
@@ -390,6 +392,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
 
             if (llpClientAccess != null)
             {
+                llpClientAccess.ReceivedUnrequestedSlowMessageEvent -= this.ReceivedSlowMessageEventHandler;
                 llpClientAccess.Uninitialize();
                 llpClientAccess = null;
             }
@@ -567,11 +570,18 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
         public bool RunLowLevelProtocol(bool async, ref LowLevelProtocolFeedbackContainer error)
         {
             int responseValue = -1;
+            bool workerLaunched = false;
             var watch = new Zenlelio.Micro.Hardware.TickStopWatch();
 
             // The caller's container is cleared first, so feedback from an earlier run never mixes
             // into this result.
             error.Clear();
+
+            if (!IsInitialized)
+            {
+                error.AddFeedback(new LowLevelProtocolFeedback(Diagnostics.UserInformationType.Error, "Low level protocol manager not initialized!"));
+                return false;
+            }
 
             // Run state is prepared before anything is sent. The result signal is cleared, the
             // running flag is raised with a PropertyChanged, an earlier stop request is forgotten,
@@ -610,6 +620,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
                         // delegate. For a synchronous run this thread then blocks in EndInvoke,
                         // which copies the worker's error back into the caller's variable.
                         IAsyncResult iar = newThread.BeginInvoke(ref error, out threadId, null, null);
+                        workerLaunched = true;
 
                         // wait only for async != true
                         if (async)
@@ -665,8 +676,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
                 }
             }
 
-            // Removes the fast data subscription on every path, asynchronous runs included.
-            llpClientAccess.ReceivedFastDataEvent -= this.ReceivedFastDataEventHandler;
+            // Removes the fast data subscription unless a worker was launched; the worker then
+            // removes it itself when it finishes.
+            if (!workerLaunched)
+            {
+                llpClientAccess.ReceivedFastDataEvent -= this.ReceivedFastDataEventHandler;
+            }
 
             // Logs once, at the highest level present in the feedback: error first, then warning,
             // then information.
@@ -722,13 +737,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
                     Thread.Sleep(1000);
                     i++;
                 }
-                // The caller's container is replaced only when the loop ends with i below 5. The
+                // The caller's container is replaced once the loop ends. The
                 // caller then holds the same object as asyncResultOfLastProtocolRun, not a copy,
                 // holding either the server's feedbacks or the preloaded error.
-                if (i < 5)
-                {
-                    error = asyncResultOfLastProtocolRun;
-                }
+                error = asyncResultOfLastProtocolRun;
             }
             catch (Exception exc)
             {
