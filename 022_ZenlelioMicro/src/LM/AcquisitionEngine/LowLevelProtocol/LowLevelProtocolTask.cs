@@ -397,9 +397,21 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol
 
       foreach (IXStorage taskStorage in taskStorages)
       {
-        // Every Task element is read into a plain LowLevelProtocolTask, whatever type was saved
-        // for it.
-        LowLevelProtocolTask task = new LowLevelProtocolTask();
+        // The type is taken from the saved structure: a TimeSeriesData element marks a time-series
+        // list, nested Task elements mark a task list, anything else is a plain task.
+        LowLevelProtocolTask task;
+        if (taskStorage.GetElements("TimeSeriesData").Length > 0)
+        {
+          task = new LowLevelProtocolTimeSeriesTaskList();
+        }
+        else if (taskStorage.GetElements("Task").Length > 0)
+        {
+          task = new LowLevelProtocolTaskList();
+        }
+        else
+        {
+          task = new LowLevelProtocolTask();
+        }
         taskStorage.LoadElementData(task);
         this.Tasks.Add(task);
       }
