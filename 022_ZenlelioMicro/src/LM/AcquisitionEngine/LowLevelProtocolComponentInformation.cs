@@ -202,12 +202,13 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 this.ComponentId = st.GetAttributeValue("ComponentId", this.ComponentId);
                 this.ComponentName = st.GetAttributeValue("ComponentName", this.ComponentName);
 
+                this.informations.Clear();
                 foreach (IXStorage eleSt in st.GetElements("Information"))
                 {
                     var info = new LowLevelProtocolInformation();
                     eleSt.LoadElementData(info);
-                    // Loaded entries are appended directly, bypassing AddInformation, so they join
-                    // whatever the list already holds and no Info entries are dropped.
+                    // Loaded entries replace the previous list and are appended directly, bypassing
+                    // AddInformation, so no Info entries are dropped.
                     this.informations.Add(info);
                 }
 
