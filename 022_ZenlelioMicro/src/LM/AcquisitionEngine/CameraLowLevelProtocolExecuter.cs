@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             if (log.IsDebugEnabled)
             {
-                log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", CurrentState.ToString());
+                log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", triggerMode);
             }
 
             //try to get camera trigger description

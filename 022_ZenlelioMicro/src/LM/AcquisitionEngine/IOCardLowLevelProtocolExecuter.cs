@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// </summary>
         public override void BeginSetup(ExperimentTriggerMode triggerMode)
         {
-            log.DebugFormat("{0}BeginSetup( triggerMode:{1} )", ToString(), CurrentState.ToString());
+            log.DebugFormat("{0}BeginSetup( triggerMode:{1} )", ToString(), triggerMode);
             // A repeated BeginSetup is ignored, so the base setup is not rerun while already in
             // this state.
             if (CurrentState == ExecuterState.BeginSetup)

@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// </summary>
         public override void BeginSetup(ExperimentTriggerMode triggerMode)
         {
-            log.DebugFormat("{0}BeginSetup( triggerMode:{1} )", this, CurrentState.ToString());
+            log.DebugFormat("{0}BeginSetup( triggerMode:{1} )", this, triggerMode);
             base.BeginSetup(triggerMode);
 
             // The base setup on this object has already run even when no wrapped executer is set.

@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// </summary>
         public override void BeginSetup(ExperimentTriggerMode triggerMode)
         {
-            log.DebugFormat("{0}BeginSetup( triggerMode:{1} )", ToString(), this.CurrentState.ToString());
+            log.DebugFormat("{0}BeginSetup( triggerMode:{1} )", ToString(), triggerMode);
             if (CurrentState == ExecuterState.BeginSetup)
                 return;
 

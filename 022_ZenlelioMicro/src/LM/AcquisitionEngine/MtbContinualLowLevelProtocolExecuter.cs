@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
         public override void BeginSetup(ExperimentTriggerMode triggerMode)
         {
-            log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", CurrentState.ToString());
+            log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", triggerMode);
 
             // A repeated call while already in BeginSetup returns without running base setup
             // again; EndSetup, Start and Stop use the same guard for their own states.

@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         {
             if (log.IsDebugEnabled)
             {
-                log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", CurrentState.ToString());
+                log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", triggerMode);
             }
 
             // Without a validator nothing is set up and an error is added to Information.

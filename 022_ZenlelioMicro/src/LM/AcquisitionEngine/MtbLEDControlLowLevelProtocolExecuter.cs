@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         
         public override void BeginSetup( ExperimentTriggerMode triggerMode )
         {
-            log.DebugFormat( this.ToString() + "BeginSetup( triggerMode:{0} )", this.CurrentState.ToString() );
+            log.DebugFormat( this.ToString() + "BeginSetup( triggerMode:{0} )", triggerMode );
             
             // A repeated BeginSetup returns early, so it does not clear the last experiment state
             // of a setup already under way.

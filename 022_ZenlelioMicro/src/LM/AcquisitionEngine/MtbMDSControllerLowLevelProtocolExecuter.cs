@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "Zenlelio.Micro.LM.AcquisitionEngine.LowLevelProtocol.LowLevelProtocolTaskList.Deserialize(System.String)")]
         public override void BeginSetup(ExperimentTriggerMode triggerMode)
         {
-            log.DebugFormat(this.ToString() + "BeginSetup( triggerMode:{0} )", CurrentState.ToString());
+            log.DebugFormat(this.ToString() + "BeginSetup( triggerMode:{0} )", triggerMode);
 
             // A second BeginSetup while already in setup is ignored, so the base setup never runs
             // twice.

@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
         public override void BeginSetup(ExperimentTriggerMode triggerMode)
         {
-            Log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", CurrentState);
+            Log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", triggerMode);
 
             if (CurrentState == ExecuterState.BeginSetup)
             {

@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// </summary>
         public override void BeginSetup(ExperimentTriggerMode triggerMode)
         {
-            log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", CurrentState.ToString());
+            log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", triggerMode);
 
             if (CurrentState == ExecuterState.BeginSetup)
             {

@@ -76,7 +76,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
         public override void BeginSetup(ExperimentTriggerMode triggerMode)
         {
-            Log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", CurrentState.ToString());
+            Log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", triggerMode);
 
             if (CurrentState == ExecuterState.BeginSetup)
             {
