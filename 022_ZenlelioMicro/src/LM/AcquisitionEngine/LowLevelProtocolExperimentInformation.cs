@@ -446,11 +446,19 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     foreach (IXStorage xmlComponent in components)
                     {
                         // Each element is read into a new entry with empty id and SuccessFull
-                        // level, so values missing from the XML keep these defaults. Entries are
-                        // appended to the current list, which is not cleared here.
+                        // level, so values missing from the XML keep these defaults. An entry whose
+                        // id is already held replaces it in place; others are appended.
                         LowLevelProtocolComponentInformation information = new LowLevelProtocolComponentInformation("", "", UserInformationType.SuccessFull, "Full success");
                         xmlComponent.LoadElementData(information);
-                        this.componentsInformation.Add(information);
+                        int index = this.componentsInformation.IndexOf(GetComponentInformationEx(information.ComponentId));
+                        if (index >= 0)
+                        {
+                            this.componentsInformation[index] = information;
+                        }
+                        else
+                        {
+                            this.componentsInformation.Add(information);
+                        }
                     }
                 }
                 // call derived core routine
