@@ -273,7 +273,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                 foreach (LowLevelProtocolParameterEntry entry in this)
                 {
-                    log.DebugFormat("----- State:{0}", entry.State.ToString());
+                    log.DebugFormat("----- State:{0}", entry.State != null ? entry.State.ToString() : "null");
                     foreach (ParameterCollection parameterCollection in entry.ParameterGroup)
                     {
                         // Without full, only each entry's State line is written; with full, each
