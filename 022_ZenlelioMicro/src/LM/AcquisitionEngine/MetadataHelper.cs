@@ -389,6 +389,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         {
             // MarkerEvents stays null until InitializeExperiment runs. Markers before that are
             // dropped completely, including the response and the timeline entry.
+            lock (this.timelineTracks)
             if (this.MarkerEvents != null) // Experiment recording started ?
             {
                 if (Log.IsDebugEnabled)
