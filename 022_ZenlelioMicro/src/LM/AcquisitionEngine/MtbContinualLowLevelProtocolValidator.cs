@@ -42,16 +42,17 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 }
             }
 
-            // Once base validation passes, the method always returns true with FreeRunning. The
-            // reason text is set only when a matching template exists.
+            // Once base validation passes, the method always returns true. Without a matching
+            // template the component runs free, with the reason text set by base validation; a
+            // matching template gives the Hardware mode that the executer builds its tasks from.
             if (ProtocolTemplate == null || !hasTemplateForComponentId)
             {
                 validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.FreeRunning;
                 return true;
             }
 
-            validationInformation.ReasonForTriggerMode = "Component does not support hardware trigger.";
-            validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.FreeRunning;
+            validationInformation.ReasonForTriggerMode = string.Empty;
+            validationInformation.CalculatedTriggerMode = ExperimentTriggerMode.Hardware;
             
             return true;
         }
