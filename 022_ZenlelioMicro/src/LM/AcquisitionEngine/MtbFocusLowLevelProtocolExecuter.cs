@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         private MtbContinualLowLevelProtocolExecuter continualExecuter;
         /// <summary>
         /// May be null when the dispatcher's validator for this component is not a focus validator;
-        /// only BeginSetup checks for this.
+        /// every method that reads it checks for this.
         /// </summary>
         private MtbFocusLowLevelProtocolValidator validator;
 
@@ -167,7 +167,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
         public override LowLevelProtocolTaskList CreateTasks(HighLevelProtocolCommandBase command, params object[] data)
         {
-            switch (validator.Result)
+            switch (validator != null ? validator.Result : MtbFocusLowLevelProtocolValidator.ValidationResult.None)
             {
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredPiezoFoucs:
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.NoTrigger:
@@ -214,7 +214,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 log.Debug(ToString() + "EndSetup()");
             }
 
-            switch (validator.Result)
+            switch (validator != null ? validator.Result : MtbFocusLowLevelProtocolValidator.ValidationResult.None)
             {
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredPiezoFoucs:
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.NoTrigger:
@@ -244,7 +244,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 log.Debug(ToString() + "Start()");
             }
 
-            switch (validator.Result)
+            switch (validator != null ? validator.Result : MtbFocusLowLevelProtocolValidator.ValidationResult.None)
             {
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredPiezoFoucs:
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.NoTrigger:
@@ -259,11 +259,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     if (!result)
                         return false;
 
-                    // The piezo starts only after base start succeeds. Its return value is not
-                    // used, but its description replaces the one from base start.
+                    // The piezo starts only after base start succeeds. Its return value becomes
+                    // the result, and its description replaces the one from base start.
                     if (PiezoFocus.IsUsed && PiezoFocus.LowLevelProtocolExecuter != null)
                     {
-                        PiezoFocus.LowLevelProtocolExecuter.Start(out description);
+                        result = PiezoFocus.LowLevelProtocolExecuter.Start(out description);
                         Information.AddInformation(PiezoFocus.LowLevelProtocolExecuter.Information);
                     }
 
@@ -292,11 +292,15 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 log.Debug(ToString() + "PauseRingbufferMode()");
             }
 
-            // The base result is discarded and true is always returned; the piezo is paused after
-            // the base.
+            // On the triggered-axis route the continual executer is paused.
+            if (validator != null && validator.Result == MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredAxis)
+                return continualExecuter.PauseRingbufferMode(experimentState);
+
+            // Otherwise the base result is discarded and true is always returned; the piezo is
+            // paused after the base.
             base.PauseRingbufferMode(experimentState);
 
-            if (PiezoFocus.IsUsed && PiezoFocus.LowLevelProtocolExecuter != null)
+            if (PiezoFocus != null && PiezoFocus.IsUsed && PiezoFocus.LowLevelProtocolExecuter != null)
             {
                 PiezoFocus.LowLevelProtocolExecuter.PauseRingbufferMode(experimentState);
             }
@@ -317,7 +321,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 MtbFocus.IsReferenceMode = false;
             }
 
-            switch (validator.Result)
+            switch (validator != null ? validator.Result : MtbFocusLowLevelProtocolValidator.ValidationResult.None)
             {
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredPiezoFoucs:
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.NoTrigger:
