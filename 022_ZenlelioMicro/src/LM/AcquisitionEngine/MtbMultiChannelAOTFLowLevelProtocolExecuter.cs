@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
         public override void BeginSetup(ExperimentTriggerMode triggerMode)
         {
-            log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", CurrentState);
+            log.DebugFormat(ToString() + "BeginSetup( triggerMode:{0} )", triggerMode);
 
             // A repeated BeginSetup in the same phase skips the base call, so the base setup runs
             // once per phase; EndSetup, Start and Stop follow the same pattern.
