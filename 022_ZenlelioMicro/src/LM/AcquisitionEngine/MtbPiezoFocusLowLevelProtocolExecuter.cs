@@ -199,7 +199,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // Failing to restore the position is only a warning; the base stop still runs and its
             // result is returned.
-            if (!MtbPiezoFocus.SetPosition(this.PositionBeforeExperiment))
+            if (TriggerMode == ExperimentTriggerMode.Hardware && !MtbPiezoFocus.SetPosition(this.PositionBeforeExperiment))
             {
                 var msg = string.Format("Failed to move piezo focus back to position '{0:F2}'.", this.PositionBeforeExperiment);
                 Log.Warn("Stop(): " + msg);
