@@ -680,16 +680,25 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 					case "PauseRingbufferMode":
 						// The delegate runs on a thread-pool thread through BeginInvoke, so the
 						// caller returns true at once. The empty reply is sent even when the
-						// switch fails. Exceptions raised inside the delegate are not caught by
-						// the surrounding try, because it has already returned.
+						// switch fails or throws. Exceptions raised inside the delegate are logged
+						// there, because the surrounding try has already returned.
 						Action pauseRingbuffer = delegate
 						{
-							if (!PauseRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
+							try
 							{
-								log.Error(this + methodName + ": Problem while switching to ring buffer mode pause!");
+								if (!PauseRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
+								{
+									log.Error(this + methodName + ": Problem while switching to ring buffer mode pause!");
+								}
 							}
-
-							LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, string.Empty);
+							catch (Exception ex)
+							{
+								log.ErrorFormat(this + methodName + ": Exception while processing command type '{0}': {1}.", dataKey, ex);
+							}
+							finally
+							{
+								LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, string.Empty);
+							}
 						};
 
 						pauseRingbuffer.BeginInvoke(null, null);
@@ -698,12 +707,21 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 					case "ResumeRingbufferMode":
 						Action resumeRingbuffer = delegate
 						{
-							if (!ResumeRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
+							try
 							{
-								log.Error(this + methodName + ": Problem while resuming from ring buffer pause!");
+								if (!ResumeRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
+								{
+									log.Error(this + methodName + ": Problem while resuming from ring buffer pause!");
+								}
 							}
-
-							LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, string.Empty);
+							catch (Exception ex)
+							{
+								log.ErrorFormat(this + methodName + ": Exception while processing command type '{0}': {1}.", dataKey, ex);
+							}
+							finally
+							{
+								LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, string.Empty);
+							}
 						};
 
 						resumeRingbuffer.BeginInvoke(null, null);
@@ -714,18 +732,27 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 					case "InteractionMarker":
 						Action runInteraction = delegate
 						{
-							// let the interaction in the interaction service run
-							if (this.Component.InteractionBehavior != null)
+							try
 							{
-								this.Component.InteractionBehavior.PerformInteractionMarker(data);
+								// let the interaction in the interaction service run
+								if (this.Component.InteractionBehavior != null)
+								{
+									this.Component.InteractionBehavior.PerformInteractionMarker(data);
+								}
+								else
+								{
+									log.Error(this + methodName + ": No InteractionBehavior implemented for this component!");
+								}
 							}
-							else
+							catch (Exception ex)
 							{
-								log.Error(this + methodName + ": No InteractionBehavior implemented for this component!");
+								log.ErrorFormat(this + methodName + ": Exception while processing command type '{0}': {1}.", dataKey, ex);
 							}
-
-							LowLevelProtocolClient.Instance.SendDataToFastConnection(
-								this.Component.ComponentId, dataKey, string.Empty);
+							finally
+							{
+								LowLevelProtocolClient.Instance.SendDataToFastConnection(
+									this.Component.ComponentId, dataKey, string.Empty);
+							}
 						};
 
 						runInteraction.BeginInvoke(null, null);

@@ -274,30 +274,39 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 case "ResumeRingbufferMode":
                     Action resumeRingbufferModeAction = () =>
                     {
-                        ExperimentStateData experimentStateData = new ExperimentStateData();
-                        experimentStateData.LoadFromXmlString(data);
-
-                        // A failed resume is only logged: the lines are still reselected and the
-                        // acknowledgement is still sent.
-                        if (!ResumeRingbufferMode(experimentStateData))
+                        try
                         {
-                            log.Error(ToString() + "ExecuteFastMessage(): Problem while resuming from ring buffer pause!");
-                        }
+                            ExperimentStateData experimentStateData = new ExperimentStateData();
+                            experimentStateData.LoadFromXmlString(data);
 
-                        MtbMultiChannelAOTFLowLevelProtocolValidator validator =
-                            LowLevelProtocolDispatcher.GetValidator(Component) as MtbMultiChannelAOTFLowLevelProtocolValidator;
-                        if (validator != null)
+                            // A failed resume is only logged: the lines are still reselected and
+                            // the acknowledgement is still sent.
+                            if (!ResumeRingbufferMode(experimentStateData))
+                            {
+                                log.Error(ToString() + "ExecuteFastMessage(): Problem while resuming from ring buffer pause!");
+                            }
+
+                            MtbMultiChannelAOTFLowLevelProtocolValidator validator =
+                                LowLevelProtocolDispatcher.GetValidator(Component) as MtbMultiChannelAOTFLowLevelProtocolValidator;
+                            if (validator != null)
+                            {
+                                // The control mode is set back to Normal before the validator's
+                                // line states and intensities are applied again.
+                                AOTF.Component.SetControlMode(ZENLELIO.MTB.Api.MTBAOTFControlMode.Normal);
+
+                                int[] outputChannels;
+                                AOTF.Component.SelectLines(validator.LineStates, validator.LineIntensities, "%", out outputChannels);
+                            }
+                        }
+                        catch (Exception e)
                         {
-                            // The control mode is set back to Normal before the validator's line
-                            // states and intensities are applied again.
-                            AOTF.Component.SetControlMode(ZENLELIO.MTB.Api.MTBAOTFControlMode.Normal);
-
-                            int[] outputChannels;
-                            AOTF.Component.SelectLines(validator.LineStates, validator.LineIntensities, "%", out outputChannels);
+                            log.ErrorFormat(ToString() + "ExecuteFastMessage(): Exception while processing command type '{0}': {1}.", dataKey, e);
                         }
-
-                        // Acknowledge directly!
-                        LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, String.Empty);
+                        finally
+                        {
+                            // Acknowledge directly!
+                            LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, String.Empty);
+                        }
                     };
                     resumeRingbufferModeAction.BeginInvoke(null, null);
                     break;

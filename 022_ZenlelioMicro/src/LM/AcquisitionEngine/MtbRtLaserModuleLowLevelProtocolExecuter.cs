@@ -381,12 +381,22 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // pause is only logged, and the device is stopped regardless.
                         new Action(() =>
                         {
-                            if (!PauseRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
+                            try
                             {
-                                log.Error(this.ToString() + "ExecuteFastMessage(): Problem while switching to ring buffer mode pause!");
+                                if (!PauseRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
+                                {
+                                    log.Error(this.ToString() + "ExecuteFastMessage(): Problem while switching to ring buffer mode pause!");
+                                }
+                                this.LaserModule.Component.StopRealtimeMode(this.LaserModule.Manager.ClientId);
                             }
-                            this.LaserModule.Component.StopRealtimeMode(this.LaserModule.Manager.ClientId);
-                            LowLevelProtocolClient.Instance.SendDataToFastConnection(this.Component.ComponentId, dataKey, string.Empty);
+                            catch (Exception ex)
+                            {
+                                log.ErrorFormat(this.ToString() + "ExecuteFastMessage(): Exception while processing command type '{0}': {1}.", dataKey, ex);
+                            }
+                            finally
+                            {
+                                LowLevelProtocolClient.Instance.SendDataToFastConnection(this.Component.ComponentId, dataKey, string.Empty);
+                            }
                         }
                         ).BeginInvoke(null, null);
                         return true;
@@ -398,12 +408,22 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // after that device call.
                         new Action(() =>
                         {
-                            if (!ResumeRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
+                            try
                             {
-                                log.Error(this.ToString() + "ExecuteFastMessage(): Problem while resuming from ring buffer pause!");
+                                if (!ResumeRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
+                                {
+                                    log.Error(this.ToString() + "ExecuteFastMessage(): Problem while resuming from ring buffer pause!");
+                                }
+                                this.LaserModule.Component.StartRealtimeMode(this.LaserModule.Manager.ClientId, this.initializationSetting);
                             }
-                            this.LaserModule.Component.StartRealtimeMode(this.LaserModule.Manager.ClientId, this.initializationSetting);
-                            LowLevelProtocolClient.Instance.SendDataToFastConnection(this.Component.ComponentId, dataKey, string.Empty);
+                            catch (Exception ex)
+                            {
+                                log.ErrorFormat(this.ToString() + "ExecuteFastMessage(): Exception while processing command type '{0}': {1}.", dataKey, ex);
+                            }
+                            finally
+                            {
+                                LowLevelProtocolClient.Instance.SendDataToFastConnection(this.Component.ComponentId, dataKey, string.Empty);
+                            }
                         }
                         ).BeginInvoke(null, null);
                         return true;
