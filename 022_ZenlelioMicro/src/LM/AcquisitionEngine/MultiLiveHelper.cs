@@ -123,14 +123,17 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 if (oldAcquistionBlock == null || channelsOrderChanged)
                 {
                     Log.Debug("UpdateSubBlocks() -> something changed");
-                    // All channels are collected here, activated or not, so an index i below is a
-                    // position across every track, not among activated channels only.
+                    // Only activated channels of activated tracks are collected here, so an index i
+                    // below is a position among those channels, matching the sub-block list.
                     List<ChannelData> channels = new List<ChannelData>();
                     foreach (var track in newAcquistionBlock.MultiTrackData().Tracks)
                     {
                         foreach (var channel in track.Channels)
                         {
-                            channels.Add(channel);
+                            if (track.IsActivated && channel.IsActivated)
+                            {
+                                channels.Add(channel);
+                            }
                         }
                     }
 
