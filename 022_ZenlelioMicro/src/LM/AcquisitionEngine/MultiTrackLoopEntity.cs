@@ -162,6 +162,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             bool structureChange = HasChannelIdChanged(multiTrackData);
             if (structureChange)
             {
+                foreach (var acquisitionEntityBase in pixelSourceEntity)
+                {
+                    acquisitionEntityBase.Uninitialize();
+                }
                 InitializePixelSourceEntities(multiTrackData);
 
 
