@@ -154,11 +154,18 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     Handle.SetAccessControl(securitySettings);
                     Log.Debug("NamedEventHandle.OpenOrCreate(): Updated event security.");
                     //...and try to open the object again...
+                    Handle.Close();
+                    Handle = null;
                     Handle = EventWaitHandle.OpenExisting(Name);
                 }
                 catch (Exception exc)
                 {
                     Log.Warn("NamedEventHandle.OpenOrCreate(): failed to change security of existing event! Exception: " + exc.ToString());
+                    if (Handle != null)
+                    {
+                        Handle.Close();
+                        Handle = null;
+                    }
                     return false;
                 }
             }
