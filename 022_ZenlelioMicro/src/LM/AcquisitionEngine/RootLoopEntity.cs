@@ -601,6 +601,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if ((this.AcquisitionBlock.IsReallyExecuted) && (this.focusHelper != null) && ((!this.focusHelper.EnsureFocusSurfaceDetermined(null, ActionManager.Mode.Now, out abortRequested)) || (abortRequested)))
             {
                 this.Error = abortRequested ? string.Empty : Zenlelio.Micro.Localizer.Instance.GetString("RootLoopEntity_FocusSurfaceFailed", "The determination of the focus surface with autofocus failed.");
+                ActionManager.Instance.PerformExperimentAction(acquisitionBlock.AfterSetting, false, Zenlelio.Micro.Hardware.ActionManager.Mode.Now);
+                StopExecutionControllers();
                 return new Zenlelio.Micro.AcquisitionEngine.AcquisitionEntityResult(abortRequested, null);
             }
 
@@ -1398,7 +1400,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                     intensityList.Add(tmpIntensity);
 
-                    lastTrackData = null; // Search in first track only for the last intensity.
+                    lastTrackData = trackData; // Remember this track for the next track's intensity lookup.
                 }
 
                 // Log analysis before optimization:
