@@ -193,13 +193,15 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             var grabber = userData as IDataGrabberComponent;
             if (grabber != null)
             {
-                // ChannelsCurrent is 1-based, so values of 0 or beyond the scaling list skip
-                // positioning and leave the bounds as the base set them.
-                if (state.ChannelsCurrent > 0 && state.ChannelsCurrent <= this.scalingHelper.AllDataGrabberScalingInformations.Count)
+                // ChannelsCurrent is 1-based, so values of 0 or beyond the scaling list, and
+                // channels without scaling, skip positioning and leave the bounds as the base set
+                // them.
+                if (state.ChannelsCurrent > 0 && state.ChannelsCurrent <= this.scalingHelper.ChannelScalingInformations.Count
+                    && this.scalingHelper.ChannelScalingInformations[state.ChannelsCurrent - 1] != null)
                 {
                     // calculate ComputeFrame in relation to ComputeFrameMax and adjust image position accordingly
                     var totalMagnification = grabber.TotalMagnification;
-                    var scaling = this.scalingHelper.AllDataGrabberScalingInformations[state.ChannelsCurrent - 1];
+                    var scaling = this.scalingHelper.ChannelScalingInformations[state.ChannelsCurrent - 1];
                     var frame = TilesHelper.GetScaledAcquisitionFrame(scaling, totalMagnification);
                     // A NaN stage position counts as 0. The frame is centred on the stage position
                     // and moved by the frame origin. For example, stage X 1000, frame width 200

@@ -26,6 +26,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         {
             this.DataGrabberScalingInformations = new List<DataGrabberScalingInformation>();
             this.AllDataGrabberScalingInformations = new List<DataGrabberScalingInformation>();
+            this.ChannelScalingInformations = new List<DataGrabberScalingInformation>();
         }
 
         /// <summary>
@@ -49,6 +50,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         private readonly object wasScalingAlreadyAddedLock = new object();
 
         /// <summary>
+        /// One slot per activated channel, in channel order; null when the channel has no scaling.
+        /// </summary>
+        public List<DataGrabberScalingInformation> ChannelScalingInformations { get; private set; }
+
+        /// <summary>
         /// A null or non-acquisition block leaves the per-block list empty. A channel is skipped
         /// when its device is not a data grabber or its parameters are incomplete.
         /// </summary>
@@ -56,6 +62,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         {
             var acquistionBlock = this.Context.ExperimentBlock as AcquisitionBlockData;
             this.DataGrabberScalingInformations.Clear();
+            this.ChannelScalingInformations.Clear();
             if (acquistionBlock == null)
             {
                 return;
@@ -69,16 +76,19 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     {
                         if (channel.IsActivated)
                         {
+                            DataGrabberScalingInformation scalingInformation = null;
                             var grabberComponent = HardwareManager.Instance.HardwareComponentById(channel.ImagingDeviceName) as IDataGrabberComponent;
                             if (grabberComponent != null)
                             {
-                                var scalingInformation = this.GetScalingInformation(grabberComponent, channel.ValidatedCameraParameters);
+                                scalingInformation = this.GetScalingInformation(grabberComponent, channel.ValidatedCameraParameters);
                                 if (scalingInformation != null)
                                 {
                                     this.DataGrabberScalingInformations.Add(scalingInformation);
                                     this.AllDataGrabberScalingInformations.Add(scalingInformation);
                                 }
                             }
+
+                            this.ChannelScalingInformations.Add(scalingInformation);
                         }
                     }
                 }
@@ -115,9 +125,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 var cameraPixelDistance = new Size(0, 0);
                 // When the current channel has no entry, the pixel distance stays 0 x 0 and the
                 // X/Y scaling is computed from zero.
-                if (experimentState.ChannelsCurrent > 0 && experimentState.ChannelsCurrent <= this.DataGrabberScalingInformations.Count)
+                if (experimentState.ChannelsCurrent > 0 && experimentState.ChannelsCurrent <= this.ChannelScalingInformations.Count
+                    && this.ChannelScalingInformations[experimentState.ChannelsCurrent - 1] != null)
                 {
-                    cameraPixelDistance = this.DataGrabberScalingInformations[experimentState.ChannelsCurrent - 1].ImagePixelDistance;
+                    cameraPixelDistance = this.ChannelScalingInformations[experimentState.ChannelsCurrent - 1].ImagePixelDistance;
                 }
 
                 // X and Y are each the distance covered by one pixel at the given magnification,
