@@ -323,9 +323,6 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             tilePositionActions.ParameterGroup = new Zenlelio.Micro.ParameterCollectionGroup();
 
             int currentRegion = tilesHelper.CurrentRegionIndex;
-            // The region index held by the helper selects the tile list; for example, index 2
-            // picks the third position group.
-            currentPositionGroup = tilesHelper.CurrentPositionGroups.PositionGroups[currentRegion];
 
             // Get the change information from the experiment.
             // This is done at least once per loop entity.
@@ -340,6 +337,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // Simply return.
                 return new AcquisitionEntityResult(true, protocol);
             }
+
+            // The region index held by the helper selects the tile list; for example, index 2
+            // picks the third position group.
+            currentPositionGroup = tilesHelper.CurrentPositionGroups.PositionGroups[currentRegion];
 
             // With 4 tiles, TilesCount is 4 and TilesCurrent runs 1, 2, 3, 4 because it is
             // advanced before each tile is handled.
@@ -593,9 +594,9 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         Zenlelio.Micro.Hardware.ActionManager.Instance.PerformExperimentAction(grp, false, base.Experiment.ExecutionMode);
                     }
 
-                    // successResult keeps the child result of the most recent tile; the loop goes
+                    // successResult turns false once any tile's child fails; the loop goes
                     // on to the next tile after a failed child.
-                    successResult = PerformChild().Success;
+                    successResult = PerformChild().Success && successResult;
                 }
             }
 
