@@ -215,8 +215,8 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // The letter sits on a circle around its rest position with radius
                         // amplitude * currentPct, and its angle advances one full turn as
                         // currentPct goes from 0 to 1; at currentPct 0 both offsets vanish.
-                        oneChar.X = (int)(sourcePositionX[stringIndex] + Math.Sin(frequenz[channelIndex, stringIndex] + dirrection[channelIndex] * 2.0 * Math.PI * currentPct) * amplitude[channelIndex, stringIndex] * currentPct);
-                        oneChar.Y = (int)(sourcePositionY[stringIndex] + Math.Cos(frequenz[channelIndex, stringIndex] + dirrection[channelIndex] * 2.0 * Math.PI * currentPct) * amplitude[channelIndex, stringIndex] * currentPct);
+                        oneChar.X = (int)(sourcePositionX[stringIndex] + Math.Sin(frequenz[channelIndex, stringIndex] + dirrection[stringIndex] * 2.0 * Math.PI * currentPct) * amplitude[channelIndex, stringIndex] * currentPct);
+                        oneChar.Y = (int)(sourcePositionY[stringIndex] + Math.Cos(frequenz[channelIndex, stringIndex] + dirrection[stringIndex] * 2.0 * Math.PI * currentPct) * amplitude[channelIndex, stringIndex] * currentPct);
 
                         // Blur depends on time only, from 20 at tIndex 99 down to 0 at tIndex 0,
                         // e.g. tIndex 50 gives (int)10.1 = 10; all letters of a frame therefore
@@ -235,7 +235,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         }
 
         /// <summary>
-        /// Relies on InitializeCore: cameraParameters is read directly, and animation must hold an
+        /// Relies on InitializeCore: cameraParameters is read when set, and animation must hold an
         /// entry for every time point and activated channel.
         /// </summary>
         public override AcquisitionEntityResult Perform()
@@ -263,7 +263,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // The pixel type comes from the ImagePixelType camera parameter, else stays at the
             // enum default; it sets both the rendered format and bytesPerPixel for the stride.
-            Zenlelio.Micro.Parameter parameterImagePixelType = cameraParameters.Find("ImagePixelType");
+            Zenlelio.Micro.Parameter parameterImagePixelType = cameraParameters != null ? cameraParameters.Find("ImagePixelType") : null;
             if (parameterImagePixelType != null)
             {
                 pixelType = PropertyConverter.GetEnumFromString(parameterImagePixelType.Value, pixelType);
@@ -271,7 +271,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             int bytesPerPixel = PixelHelper.GetBytesPerPixel(pixelType);
 
-            Zenlelio.Micro.Parameter parameterValidBits = cameraParameters.Find("ValidBits");
+            Zenlelio.Micro.Parameter parameterValidBits = cameraParameters != null ? cameraParameters.Find("ValidBits") : null;
             
             // Bit depth defaults to the pixel type's component size and is replaced by ValidBits
             // when that parameter exists.
