@@ -117,6 +117,12 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// 
         private object intervalLock = new object();
 
+        /// <summary>
+        /// Lock object used to synchronize access to the time to the next snap.
+        /// </summary>
+        /// 
+        private object timeToSnapLock = new object();
+
         #endregion Member variables
 
         #region Properties
@@ -287,7 +293,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // Cycles are not counting down the time series loop entity with long as possible setting!!!!!
             // BUT Long As Possible is only possible with endless cycles...
-            if ((AcquisitionBlock.TimeSeriesData().Cycles > 0) && (!AcquisitionBlock.TimeSeriesData().IsLongAsPossible))
+            if ((AcquisitionBlock.TimeSeriesData() != null) && (AcquisitionBlock.TimeSeriesData().Cycles > 0) && (!AcquisitionBlock.TimeSeriesData().IsLongAsPossible))
             {
                 // A positive cycle count is reported as the total unless long-as-possible is set.
                 // Zero or negative cycles, or long-as-possible, report -1 as an open-ended count.
@@ -618,6 +624,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // If there is still time to go - sleep beneath...
                         if (intervalElapsedTime > 0)
                         {
+                            Context.ExperimentChanged.Reset();
                             // The wait is the relative value (Interval minus this slice's
                             // duration) only after the Interval setter saw a change; otherwise it
                             // is the grid-based absolute value. A wait of zero or less skips
@@ -638,7 +645,6 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                             // Wait until timer fires or the sleep is aborted by an experiment
                             // state change notification (which sets the interval to zero).
-                            Context.ExperimentChanged.Reset();
                             // The event is reset before WaitOne so an earlier signal cannot end
                             // this wait. The wait ends when HandleSleepTimer sets the event or a
                             // state change notification sets it.
@@ -646,7 +652,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                             // The countdown is cleared and the updates are stopped whichever
                             // signal ended the wait.
-                            Context.ExperimentState.TimeToNextSnap = 0;
+                            lock (this.timeToSnapLock)
+                            {
+                                Context.ExperimentState.TimeToNextSnap = 0;
+                            }
                             updateTimer.Change(Timeout.Infinite, Timeout.Infinite);
                         }
 
@@ -848,7 +857,13 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             this.SendExperimentState(true);
             // The current value is sent before it is lowered, so the first update reports the full
             // wait computed in Perform.
-            Context.ExperimentState.TimeToNextSnap -= TimeToSnapUpdatePeriod;
+            lock (this.timeToSnapLock)
+            {
+                if (Context.ExperimentState.TimeToNextSnap > 0)
+                {
+                    Context.ExperimentState.TimeToNextSnap -= TimeToSnapUpdatePeriod;
+                }
+            }
         }
 
         #endregion private and protected methods
