@@ -246,13 +246,13 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         {
                             // Protocol positions are relative to the stack center, e.g. 3 slices
                             // of interval 1 give -1, 0, 1 upward and 1, 0, -1 downward; the
-                            // center-mode offset is applied with the direction's sign because
+                            // center-mode offset is added in both directions because
                             // defaultOffset isn't part of this value.
                             focusPosition = (n - (AcquisitionBlock.ZStackData().SliceCount - 1) / 2.0) * sliceStepSize + (AcquisitionBlock.ZStackData().IsCenterMode ? AcquisitionBlock.ZStackData().Offset : 0.0);
                         }
                         else
                         {
-                            focusPosition = ((this.AcquisitionBlock.ZStackData().SliceCount - 1) / 2.0 - n) * sliceStepSize - (AcquisitionBlock.ZStackData().IsCenterMode ? AcquisitionBlock.ZStackData().Offset : 0.0);
+                            focusPosition = ((this.AcquisitionBlock.ZStackData().SliceCount - 1) / 2.0 - n) * sliceStepSize + (AcquisitionBlock.ZStackData().IsCenterMode ? AcquisitionBlock.ZStackData().Offset : 0.0);
                         }
 
                         // Without a track, a position is only recorded when offset adaption is
@@ -358,8 +358,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     focusHelper.SetCurrentAbsoluteZSlicePosition(focusPos);
                 }
 
-                // Only the child's success is kept from this run.
-                resultSuccess = PerformChild().Success;
+                // The child's protocol and success are kept from this run.
+                AcquisitionEntityResult childResult = PerformChild();
+                experimentProtocol.Entries.Add(childResult.Result as HighLevelProtocolList);
+                resultSuccess = childResult.Success;
             }
 
             experimentProtocol.Entries.Add(new HighLevelProtocolMarker(this.Context, HighLevelProtocolMarker.MarkerType.EndZStack));
