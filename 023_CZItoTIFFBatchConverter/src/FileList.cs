@@ -28,7 +28,7 @@ namespace CZItoTIFFBatchConverter
             this.Clear();
 
             if (File.Exists(path))
-                ProcessFile(path, baseDir);
+                ProcessFile(path, Path.GetDirectoryName(path));
             else if (Directory.Exists(path))
                 ProcessDirectory(path, baseDir);
 

@@ -34,7 +34,7 @@ namespace CZItoTIFFBatchConverter
             theList.Clear();
 
             if (File.Exists(path))
-                ProcessFile(path, baseDir);
+                ProcessFile(path, Path.GetDirectoryName(path));
             else if (Directory.Exists(path))
                 ProcessDirectory(path, baseDir);
 
