@@ -61,9 +61,10 @@ namespace CZItoTIFFBatchConverter
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             // Ends a running conversion so the console process does not outlive the window.
-            if (exeProcess != null)
+            Process p = exeProcess;
+            if (p != null)
             {
-                exeProcess.Kill();
+                try { p.Kill(); } catch (InvalidOperationException) { } catch (Win32Exception) { }
             }
 
             // Writes the settings only if at least one folder was chosen, so an existing file is
@@ -76,9 +77,10 @@ namespace CZItoTIFFBatchConverter
 
         private void Window_Unloaded(object sender, RoutedEventArgs e)
         {
-            if (exeProcess != null)
+            Process p = exeProcess;
+            if (p != null)
             {
-                exeProcess.Kill();
+                try { p.Kill(); } catch (InvalidOperationException) { } catch (Win32Exception) { }
             }
         }
         #endregion
@@ -184,8 +186,8 @@ namespace CZItoTIFFBatchConverter
 
             int nextidx = fileList.NextIndex;
 
-            // With no selected pending file the controls stay disabled and no Done event follows
-            // to re-enable them.
+            // With no selected pending file no Done event follows, so the controls are re-enabled
+            // here.
             if (nextidx != -1)
             {
                 FileListItem fi = fileList[nextidx];
@@ -197,6 +199,15 @@ namespace CZItoTIFFBatchConverter
                 {
                     BackgroundConvert(fi.fullFilename);
                 });
+            }
+            else
+            {
+                Label1.Content = "All requested files converted.";
+                StartButton.IsEnabled = true;
+                FileChooser.IsEnabled = true;
+                PathChooser.IsEnabled = true;
+
+                EnableUI();
             }
         }
 
