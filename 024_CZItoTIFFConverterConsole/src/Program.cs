@@ -210,7 +210,13 @@ namespace CZItoTIFFConverterConsole
 
                     t.Dispose();   
 
-                    Console.CursorLeft = 0;
+                    try
+                    {
+                        Console.CursorLeft = 0;
+                    }
+                    catch (IOException)
+                    {
+                    }
                     // The trailing spaces cover any leftover spinner text on the line, which is a
                     // few characters longer than this message.
                     Console.WriteLine("File " + fName + " converted.                ");
