@@ -25,6 +25,11 @@ namespace Zenlelio.Micro.AIM
       // The size is not final until layout has run, so the position is computed again once the
       // window is loaded.
       this.Loaded += new RoutedEventHandler(this.AimTimedMessageBoxFrame_Loaded);
+      this.Closed += new EventHandler((sender, e) =>
+      {
+        this.Owner.SizeChanged -= new SizeChangedEventHandler(this.Owner_SizeChanged);
+        this.Owner.LocationChanged -= new EventHandler(this.Owner_LocationChanged);
+      });
       // The owner's SizeChanged and LocationChanged handlers keep the box at the owner's bottom
       // right while the owner is resized or moved.
       this.Owner.SizeChanged += new SizeChangedEventHandler(this.Owner_SizeChanged);
@@ -115,8 +120,8 @@ namespace Zenlelio.Micro.AIM
       storyBoard2.Completed += new EventHandler((sender, e) =>
       {
         storyBoard2.Children.Clear();    
-        // Closing ends the sequence. The owner event handlers added in Show are never removed
-        // here.
+        // Closing ends the sequence. The owner event handlers added in Show are removed when the
+        // window closes.
         this.Close();    
       });
 
