@@ -49,6 +49,7 @@ namespace Zenlelio.Micro.GUI.Controls
 
 			//CPU Usage
 			TimeSpan currentTotalCPU = process.TotalProcessorTime;
+			process.Dispose();
 			// The first tick only records a baseline because there is no earlier sample; CPU usage
 			// stays 0 until the second tick.
 			if (oldTotalCPU.TotalSeconds > 0)
