@@ -66,6 +66,9 @@ namespace Zenlelio.Micro.Controls
             timer.Elapsed += new System.Timers.ElapsedEventHandler(t_Elapsed);
             timer.Start();
             displayOn = true;
+            // The timer is paused while the control is out of the visual tree and resumes when it returns.
+            Unloaded += (s, e) => timer.Stop();
+            Loaded += (s, e) => { if (displayOn) timer.Start(); };
         }
 
         // Stops the timer when the control is finalized
