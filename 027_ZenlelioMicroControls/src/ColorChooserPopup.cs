@@ -146,7 +146,8 @@ namespace Zenlelio.Micro.Controls
             // popup.
             if (lockSelectionChangedUpdate) return;
 
-            // A selection that only clears, with no added items, makes AddedItems[0] throw.
+            // A selection that only clears, with no added items, is not a user pick.
+            if (e.AddedItems.Count == 0) return;
             ColorInformation colorInfo = e.AddedItems[0] as ColorInformation;
             if (colorInfo == null) return;
 
