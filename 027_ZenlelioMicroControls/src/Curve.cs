@@ -624,7 +624,7 @@ namespace Zenlelio.Micro.Controls
       private void OnGripDragStarted(object sender, DragStartedEventArgs e)
       {
          gripLeftStart = Canvas.GetLeft(e.OriginalSource as Thumb);
-         gripTopStart = Canvas.GetLeft(e.OriginalSource as Thumb);
+         gripTopStart = Canvas.GetTop(e.OriginalSource as Thumb);
       }
       private void OnGripDragCompleted(object sender, DragCompletedEventArgs e)
       {
