@@ -126,7 +126,7 @@ namespace Zenlelio.Micro.Controls {
                     MenuItem m = new MenuItem();
                     ZisUIServiceInstance thumbnail = (ZisUIServiceInstance)tabCtrl.Document.Thumbnail;
                     // Tabs whose thumbnail lacks this proxy are left out of the menu.
-                    if (thumbnail.proxiesByName.ContainsKey("Document.FileName")) {
+                    if (thumbnail.proxiesByName.ContainsKey("Document.FileNameToolTip")) {
                         m.ToolTip = thumbnail.proxiesByName["Document.FileNameToolTip"].StringValue;
                         if (!thumbnail.proxiesByName.ContainsKey("Document.ShortFileName"))
                             m.Header = m.ToolTip;
