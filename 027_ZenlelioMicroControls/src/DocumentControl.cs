@@ -132,7 +132,22 @@ namespace Zenlelio.Micro.Controls
 			}
 			
 
-			// Old tabs are dropped without the per-tab release that Dispose performs.
+			// Old tabs get the same per-tab release that Dispose performs before they are dropped.
+			foreach (object oldItem in DocumentPanesTabControl.Items)
+			{
+				TabItem oldTab = oldItem as TabItem;
+				if (oldTab != null)
+				{
+					DocumentViewConnector oldDvc = oldTab.DataContext as DocumentViewConnector;
+					DisposeChildren(oldTab.Content as DependencyObject);
+					oldTab.DataContext = null;
+					if (oldDvc != null)
+					{
+						oldDvc.Document = null;
+						oldDvc.Viewer = null;
+					}
+				}
+			}
 			DocumentPanesTabControl.Items.Clear();
 			int tabCount = 0;
 
