@@ -293,10 +293,10 @@ namespace Zenlelio.Micro.Controls
                         testItem = visualHit as UIElement;
                         if (testItem != null)
                         {
-                            if (hitItems[i] != null)
+                            if (hitItems[i] != null && hitItems.IndexOf(hitItems[i]) == i)
                             {
-                                // An item is toggled once for each of its visuals that was hit, so
-                                // two hits in the same item cancel each other out.
+                                // An item is toggled only at the first of its visuals that was hit,
+                                // so several hits in the same item toggle it once.
                                 hitItems[i].IsSelected = !hitItems[i].IsSelected;
                             }
                         }
