@@ -86,7 +86,16 @@ namespace Zenlelio.Micro.Controls
       base.OnApplyTemplate();
 
       // Parts missing from the template are stored as null and skipped in SetProgressText. Running
-      // this again appends another eight entries.
+      // this again replaces the entries of the previous template.
+      for (int i = 0; i < this.storyboardList.Count; i++)
+      {
+        if (this.storyboardList[i] != null)
+        {
+          this.storyboardList[i].Remove(this.ellipseList[i]);
+        }
+      }
+      this.ellipseList.Clear();
+      this.storyboardList.Clear();
       this.ellipseList.Add(this.GetTemplateChild("PART_Ellipse1") as Ellipse);
       this.ellipseList.Add(this.GetTemplateChild("PART_Ellipse2") as Ellipse);
       this.ellipseList.Add(this.GetTemplateChild("PART_Ellipse3") as Ellipse);
@@ -181,9 +190,8 @@ namespace Zenlelio.Micro.Controls
 
     internal void SetProgressText()
     {
-      // The text gets only the " ..." suffix and never the Text value itself; when not
-      // indeterminate the result is null.
-      string strProgressText = null;
+      // The text is the Text value, with a " ..." suffix while indeterminate.
+      string strProgressText = this.Text;
       if (this.IsIndeterminate)
       {
         if (this.Text != "")
@@ -193,7 +201,7 @@ namespace Zenlelio.Micro.Controls
       }
       this.SetValue(ProgressTextProperty, strProgressText);
 
-      strProgressText = null;
+      strProgressText = this.SubText;
       if (this.SubProgressBar.IsIndeterminate)
       {
         strProgressText += " ...";
@@ -210,11 +218,15 @@ namespace Zenlelio.Micro.Controls
         for (int i = 0; i < this.ellipseList.Count; i++)
         {
           Ellipse ellipse = this.ellipseList[i];
+          if (ellipse == null && this.storyboardList.Count <= i)
+          {
+            this.storyboardList.Add(null);
+          }
           if (ellipse != null)
           {
             // A storyboard that already exists is resumed instead of rebuilt. This relies on the
-            // storyboard index matching the ellipse index, which holds only while no earlier
-            // ellipse was null.
+            // storyboard index matching the ellipse index, which null entries for missing
+            // ellipses keep aligned.
             if (this.storyboardList.Count > i)
             {
               this.storyboardList[i].Resume(ellipse);
