@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -360,14 +361,14 @@ namespace Zenlelio.Micro.Controls
                     MenuItem item = new MenuItem();
                     ToolTip toolTip = tabItem.ToolTip as ToolTip;
                     // A string tooltip is preferred as the menu text; otherwise the header's
-                    // ToString is used, which throws if Header is null.
+                    // string form is used, which is empty if Header is null.
                     if (toolTip != null && toolTip.Content is string)
                     {
                         item.Header = toolTip.Content as string;
                     }
                     else
                     {
-                        item.Header = tabItem.Header.ToString();
+                        item.Header = Convert.ToString(tabItem.Header);
                     }
                     item.Command = selectTabCommand;
                     item.CommandParameter = tabItem;
@@ -427,6 +428,7 @@ namespace Zenlelio.Micro.Controls
         private bool canScroll = false;
         private bool rightScrollEnabled = false;
         private double offsetMax = 0;
+        private readonly HashSet<UIElement> scrollHiddenTabs = new HashSet<UIElement>();
 
         #region Overrides
 
@@ -549,7 +551,7 @@ namespace Zenlelio.Micro.Controls
                             offsetMax = x + size.Width - ActualWidth;
 
                             /* If the selected item is no fully visible, adjust the offset */
-                            if (item.IsSelected && item.IsFocused)
+                            if (item != null && item.IsSelected && item.IsFocused)
                             {
                                 if (!IsFullTabScrollEnabled)
                                 {
@@ -619,11 +621,17 @@ namespace Zenlelio.Micro.Controls
                                 if (x > arrangeBounds.Width)
                                 {
                                     element.Visibility = Visibility.Hidden;
+                                    scrollHiddenTabs.Add(element);
                                 }
                                 else
                                 {
                                     element.Visibility = Visibility.Visible;
+                                    scrollHiddenTabs.Remove(element);
                                 }
+                            }
+                            else if (scrollHiddenTabs.Remove(element))
+                            {
+                                element.Visibility = Visibility.Visible;
                             }
                         }
 
