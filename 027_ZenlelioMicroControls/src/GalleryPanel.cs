@@ -58,8 +58,8 @@ namespace Zenlelio.Micro.Controls {
             }
 
             double width = childrenPerRow * this.itemWidth;
-            // Seven children at three per row give floor(7/3) + 1 = 3 rows, so 960 high.
-            double height = this.itemHeight * (System.Math.Floor((double)this.Children.Count / childrenPerRow) + 1);
+            // Seven children at three per row give ceiling(7/3) = 3 rows, so 960 high.
+            double height = this.itemHeight * System.Math.Ceiling((double)this.Children.Count / childrenPerRow);
 
             return new System.Windows.Size(width, height);
         }
