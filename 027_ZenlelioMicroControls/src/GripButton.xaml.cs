@@ -48,9 +48,10 @@ namespace Zenlelio.Micro.Controls {
         }
 
         void ControlMouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
+            bool wasStarted = ResizeStarted;
             ResizeStarted = false;
             this.ReleaseMouseCapture();
-            if (GetParent() != null) GetParent().EndResize();
+            if (wasStarted && GetParent() != null) GetParent().EndResize();
         }
 
         void ControlMouseMove(object sender, MouseEventArgs e) {
