@@ -61,7 +61,7 @@ namespace Zenlelio.Micro.Controls
             {
                 // Example: pixels 0 to 400, band 500 ± 50 (450 to 550), line 488 gives 400/100 ×
                 // 38 = 152.
-                Canvas.SetLeft(this, (MaxPixel - MinPixel) / (MaxWaveLength - MinWaveLength) * (LaserLine - MinWaveLength));
+                Canvas.SetLeft(this, MinPixel + (MaxPixel - MinPixel) / (MaxWaveLength - MinWaveLength) * (LaserLine - MinWaveLength));
                 // Negative vertical margins let the marker overhang its row by 2 pixels top and
                 // bottom.
                 Margin = new Thickness(0, -2, 0, -2);
@@ -76,6 +76,7 @@ namespace Zenlelio.Micro.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             CalcPosition();
         }
         #endregion

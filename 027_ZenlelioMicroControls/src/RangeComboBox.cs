@@ -157,7 +157,7 @@ namespace Zenlelio.Micro.Controls
             try
             {
                 if (MaxWaveLength - MinWaveLength > 0)
-                    Canvas.SetLeft(this, (MaxPixel - MinPixel) / (MaxWaveLength - MinWaveLength) * (MinHitWave - MinWaveLength));
+                    Canvas.SetLeft(this, MinPixel + (MaxPixel - MinPixel) / (MaxWaveLength - MinWaveLength) * (MinHitWave - MinWaveLength));
 
                 if (Canvas.GetLeft(this) < 0)
                 {
