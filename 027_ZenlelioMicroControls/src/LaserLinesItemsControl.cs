@@ -111,8 +111,8 @@ namespace Zenlelio.Micro.Controls
         }
 
         /// <summary>
-        /// Recursive depth-first search; every dummy found assigns ItemsSource, so the last match
-        /// in visit order wins.
+        /// Recursive depth-first search that does not enter nested TreeViewItems; every dummy found
+        /// assigns ItemsSource, so the last match in visit order wins.
         /// </summary>
         public void EnumVisual(Visual myVisual)
         {
@@ -126,7 +126,8 @@ namespace Zenlelio.Micro.Controls
                         this.ItemsSource = (childVisual as LaserLinesItemsControl).ItemsSource;
                     }
                 }
-                EnumVisual(childVisual);
+                if (!(childVisual is TreeViewItem))
+                    EnumVisual(childVisual);
             }
         }
 
