@@ -268,7 +268,7 @@ namespace Zenlelio.Micro.Controls
 
             mainWindow.toolAreaTabControl.SelectedIndex = zisApplication.CurrentUserProfile.GetInt(profileSection, "SelectedMainTab", 0);
             // Falls back to 285, the width given to the column in XAML.
-            double dataAreaWidth = zisApplication.CurrentUserProfile.GetLong(profileSection, "DataAreaWidth", 285);
+            double dataAreaWidth = zisApplication.CurrentUserProfile.GetDouble(profileSection, "DataAreaWidth", 285);
             
             this.dataAreaColumn.Width = new GridLength(dataAreaWidth);
                                     
@@ -302,8 +302,8 @@ namespace Zenlelio.Micro.Controls
 
             this.documentContainerAreaControl.ContainerCount = zisApplication.CurrentUserProfile.GetInt(profileSection, "ContainerCount", 1);
 
-            // This key is read from Profile, while StoreToProfile writes it to CurrentUserProfile.
-            this.documentContainerAreaControl.ThumbnailPreviewMode = (ThumbnailPreviewMode) zisApplication.Profile.GetInt(profileSection, "ThumbnailPreviewMode", (int) ThumbnailPreviewMode.ItemSelected);
+            // This key is read from CurrentUserProfile, where StoreToProfile writes it.
+            this.documentContainerAreaControl.ThumbnailPreviewMode = (ThumbnailPreviewMode) zisApplication.CurrentUserProfile.GetInt(profileSection, "ThumbnailPreviewMode", (int) ThumbnailPreviewMode.ItemSelected);
             this.documentContainerAreaControl.ViewOptionsVisibility = (Visibility)zisApplication.CurrentUserProfile.GetInt(profileSection, "ViewOptionsVisibility", (int)Visibility.Visible);
             this.documentContainerAreaControl.ViewOptionsAreaMode = (ViewOptionsAreaMode)zisApplication.CurrentUserProfile.GetInt(profileSection, "ViewOptionsAreaMode", (int)ViewOptionsAreaMode.Contents);
             this.documentContainerAreaControl.ViewOptionsAreaStatus = zisApplication.CurrentUserProfile.GetString(profileSection, "ViewOptionsAreaStatus");
