@@ -63,8 +63,11 @@ namespace Zenlelio.Micro.Controls
 			ShowInTaskbar = false;
 			ResizeMode = ResizeMode.NoResize;
 			// The XAML centres the dialog on its owner, so the owner must be set before
-			// ShowDialog; it is always the application's main window.
-			Owner = Application.Current.MainWindow;
+			// ShowDialog; it is the application's main window unless this dialog is that window.
+			if (Application.Current.MainWindow != this)
+			{
+				Owner = Application.Current.MainWindow;
+			}
 			// Button focus is set once the window has loaded, so the focused button takes keyboard
 			// focus when the dialog opens.
 			Loaded += MessageBoxWindow_Loaded;
