@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Controls
 
             try
             {
-                myObject = (System.Convert.ToDouble(value)).ToString(parameter as string);
+                myObject = (System.Convert.ToDouble(value)).ToString(parameter as string, new CultureInfo("en-US"));
             }
             catch (Exception)
             {
