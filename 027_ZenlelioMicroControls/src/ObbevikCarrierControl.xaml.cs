@@ -648,6 +648,8 @@ namespace Zenlelio.Micro.Controls
                 // its size.
                 if (offsetX >= 0 && offsetY >= 0)
                 {
+                    Canvas.SetLeft(selectionRectangle, startPoint.X);
+                    Canvas.SetTop(selectionRectangle, startPoint.Y);
                     selectionRectangle.Width = offsetX;
                     selectionRectangle.Height = offsetY;
                 }
@@ -671,6 +673,7 @@ namespace Zenlelio.Micro.Controls
                         {
                             offsetX = Math.Abs(offsetX);
                             Canvas.SetLeft(selectionRectangle, startPoint.X - offsetX);
+                            Canvas.SetTop(selectionRectangle, startPoint.Y);
                             selectionRectangle.Width = offsetX;
                             selectionRectangle.Height = offsetY;
                         }
@@ -680,6 +683,7 @@ namespace Zenlelio.Micro.Controls
                             if (offsetY < 0)
                             {
                                 offsetY = Math.Abs(offsetY);
+                                Canvas.SetLeft(selectionRectangle, startPoint.X);
                                 Canvas.SetTop(selectionRectangle, startPoint.Y - offsetY);
                                 selectionRectangle.Width = offsetX;
                                 selectionRectangle.Height = offsetY;
