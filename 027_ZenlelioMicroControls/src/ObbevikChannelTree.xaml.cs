@@ -183,10 +183,11 @@ namespace Zenlelio.Micro.Controls
       {
         // Every property change runs through UpdateStyle, so each branch checks the property name.
         this.tree.ItemsSource = this.ItemsSource;
+        this.tree.UpdateLayout();
         foreach (Object o in this.tree.Items)
         {
-          // ContainerFromItem returns null for items whose containers do not exist yet; those
-          // nodes get no Expanded or Collapsed handlers and so never update ExpandedList.
+          // The layout pass above creates the containers; ContainerFromItem still returns null
+          // while the tree is not shown, and those nodes get no Expanded or Collapsed handlers.
           Object o2 = this.tree.ItemContainerGenerator.ContainerFromItem(o);
           if (o2 is TreeViewItem)
           {
@@ -202,12 +203,14 @@ namespace Zenlelio.Micro.Controls
           int index = (int)o;
           if (index < this.tree.Items.Count)
           {
-            // Assumes the container already exists; a null container at this point throws on the
-            // IsExpanded assignment below.
+            // A container that does not exist yet is skipped.
             Object o2 = this.tree.ItemContainerGenerator.ContainerFromItem(this.tree.Items[index]);
-            this.inExpanded = true;
-            (o2 as TreeViewItem).IsExpanded = true;
-            this.inExpanded = false;
+            if (o2 is TreeViewItem)
+            {
+              this.inExpanded = true;
+              (o2 as TreeViewItem).IsExpanded = true;
+              this.inExpanded = false;
+            }
           }
         }
       }
@@ -246,7 +249,7 @@ namespace Zenlelio.Micro.Controls
     /// </summary>
     private void ObbevikChannelTree_Expanded(object sender, RoutedEventArgs e)
     {
-      if (this.inExpanded)
+      if (this.inExpanded || e.OriginalSource != sender)
       {
         return;
       }
@@ -261,6 +264,10 @@ namespace Zenlelio.Micro.Controls
     /// </summary>
     private void ObbevikChannelTree_Collapsed(object sender, RoutedEventArgs e)
     {
+      if (e.OriginalSource != sender)
+      {
+        return;
+      }
       Object item = this.tree.ItemContainerGenerator.ItemFromContainer(sender as DependencyObject);
       // Removes one matching index only; if the same node was added twice, one copy remains.
       this.ExpandedList.Remove(this.tree.Items.IndexOf(item));
