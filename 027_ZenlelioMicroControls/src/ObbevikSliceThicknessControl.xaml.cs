@@ -279,15 +279,22 @@ namespace Zenlelio.Micro.Controls
 
         /// <summary>
         /// Scaling, distance, thickness and width all route here. Each change re-runs the fit check
-        /// and repositioning, but a width change does not recompute the perspective values until
-        /// the control loads again.
+        /// and repositioning, and a width change after load also recomputes the perspective values
+        /// and cube sizes.
         /// </summary>
         private static void OnLayoutChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
             ObbevikSliceThicknessControl obbevikSliceThicknessControl = dependencyObject as ObbevikSliceThicknessControl;
             if (obbevikSliceThicknessControl != null)
             {
-                obbevikSliceThicknessControl.OnLayoutUpdate();
+                if (dependencyPropertyChangedEventArgs.Property == CubesWidthProperty && obbevikSliceThicknessControl.IsLoaded)
+                {
+                    obbevikSliceThicknessControl.InitializeCubes();
+                }
+                else
+                {
+                    obbevikSliceThicknessControl.OnLayoutUpdate();
+                }
             }
         }
 
