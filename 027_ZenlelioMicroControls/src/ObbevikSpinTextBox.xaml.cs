@@ -378,7 +378,7 @@ namespace Zenlelio.Micro.Controls
             object ValueSource = ReadLocalValue(ValueProperty);
 
             double d;
-            if (Double.TryParse((sender as TextBox).Text, NumberStyles.Float, new CultureInfo("en-US"), out d))
+            if (Double.TryParse((sender as TextBox).Text, NumberStyles.Float | NumberStyles.AllowThousands, new CultureInfo("en-US"), out d))
             {
                 double v = d;
                 // The 1e-10 tolerance keeps values that differ from a limit only by rounding.
@@ -390,6 +390,8 @@ namespace Zenlelio.Micro.Controls
                         v = Maximum;
                 }
                 Value = v;
+                if (ValueSource is double)
+                    ValueSource = v;
             }
             else
             {
@@ -401,8 +403,8 @@ namespace Zenlelio.Micro.Controls
             {
                 (ValueSource as BindingExpression).UpdateTarget();
             }
-            // When Value was a plain local double, it is put back to the value read before
-            // parsing.
+            // When Value was a plain local double, it is set to the parsed value, or put back
+            // to the value read before parsing when the text could not be parsed.
             if (ValueSource is double)
             {
                 Value = (double)ValueSource;
@@ -458,7 +460,7 @@ namespace Zenlelio.Micro.Controls
         private void ParseText()
         {
             double d;
-            if (Double.TryParse(textBox.Text, NumberStyles.Float, new CultureInfo("en-US"), out d))
+            if (Double.TryParse(textBox.Text, NumberStyles.Float | NumberStyles.AllowThousands, new CultureInfo("en-US"), out d))
             {
                 double v = d;
                 if (v < Minimum - 1e-10)
