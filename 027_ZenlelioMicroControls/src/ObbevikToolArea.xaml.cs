@@ -227,7 +227,7 @@ namespace Zenlelio.Micro.Controls
         /// <summary>
         /// The sum covers only visible items. Inside a group, tool windows report their own current
         /// height, other children report ActualHeight, and each adds its top and bottom margins.
-        /// FixedContent must be a FrameworkElement, or the cast throws.
+        /// FixedContent counts only when it is a FrameworkElement.
         /// </summary>
         private double MeasureCurrentHeight()
         {
@@ -265,7 +265,11 @@ namespace Zenlelio.Micro.Controls
 
             if (FixedContent != null)
             {
-                Height += ((FrameworkElement)FixedContent).ActualHeight;
+                FrameworkElement fixedElement = FixedContent as FrameworkElement;
+                if (fixedElement != null)
+                {
+                    Height += fixedElement.ActualHeight;
+                }
             }
 
             return Height;
