@@ -199,16 +199,29 @@ namespace Zenlelio.Micro.Controls
             // from the current size.
             if (this.PolygonForm == polygonform.triangleform)
             {
+                this.triangle.Visibility = Visibility.Visible;
+                this.polygon.Points.Clear();
+                foreach (var item in this.BackgroundGrid.Children)
+                {
+                    if (item is Line)
+                    {
+                        this.BackgroundGrid.Children.Remove(item as Line);
+                        break;
+                    }
+                }
+
                 if (!this._collapsed)
                 {
-                    // An existing RotateTransform is reused and only its angle changes, so its
-                    // rotation center stays where it was first set.
+                    // An existing RotateTransform is reused; its angle changes and its rotation
+                    // center follows the current size.
                     if (this.triangle_path.RenderTransform != null &&
                         this.triangle_path.RenderTransform is RotateTransform)
                     {
                         (this.triangle_path.RenderTransform as RotateTransform).Angle = 90f;
-                        // Returning here skips the visibility check below, so that check only runs
-                        // on the first transform.
+                        (this.triangle_path.RenderTransform as RotateTransform).CenterX = this.ActualWidth / 2;
+                        (this.triangle_path.RenderTransform as RotateTransform).CenterY = this.ActualHeight / 2;
+                        // Returning here skips the visibility check below; visibility was already
+                        // restored above.
                         return;
                     }
                     else
