@@ -39,8 +39,7 @@ namespace Zenlelio.Micro.Controls
 
             set
             {
-                // The callback runs only on a change; Left is the default, so an unset control has
-                // no arrow until Direction changes.
+                // The callback runs only on a change; the constructor draws the default Left arrow.
                 this.SetValue(DirectionProperty, value);
             }
         }
@@ -117,6 +116,7 @@ namespace Zenlelio.Micro.Controls
             // arrowPath takes its Fill from ArrowColor through the ElementName binding in the
             // XAML.
             this.InitializeComponent();
+            DirectionChanged(this, default(DependencyPropertyChangedEventArgs));
         }
     }
 }
