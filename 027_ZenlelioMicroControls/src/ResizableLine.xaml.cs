@@ -280,8 +280,8 @@ namespace Zenlelio.Micro.Controls
 			// line formula
 			double m = (y2 - y1) / (x2 - x1);
 
-			double length = System.Math.Sqrt(ResizeGripSize * ResizeGripSize / (m * m + 1));
-			double height = m * length;
+			double length = (x1 == x2) ? 0 : System.Math.Sqrt(ResizeGripSize * ResizeGripSize / (m * m + 1));
+			double height = (x1 == x2) ? System.Math.Sign(y2 - y1) * ResizeGripSize : m * length;
 
 			Point New1, New2;
 
@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Controls
 
 				if ((New1.X > New2.X) && (New1.Y > New2.Y))
 				{
-					this.Position1 = new Point((x1 - x2) / 2, System.Math.Abs((y1 - y2) / 2));
+					this.Position1 = new Point((x1 + x2) / 2, (y1 + y2) / 2);
 					this.Position2 = this.Position1;
 				}
 				else
