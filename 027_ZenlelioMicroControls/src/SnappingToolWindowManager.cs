@@ -195,7 +195,7 @@ namespace Zenlelio.Micro.Controls
                     {
                         dock = Dock.Right;
 
-                    } else if (register2 <= t1 + 7 && register2 >= t - 7 &&
+                    } else if (register2 <= t1 + 7 && register2 >= t1 - 7 &&
                         ((register1 >= l + 7 && register <= l1 + 7) || (register <= l1 - 7 && register1 >= l - 7)))
                     {
                         dock = Dock.Bottom;
