@@ -124,6 +124,7 @@ namespace Zenlelio.Micro.Controls
 			: base()
 		{
 			InitializeComponent();
+			Check1.Click += (s, e) => SetValue(CheckBoxCheckedProperty, Check1.IsChecked == true);
 			// Forces the first UpdateStyle after construction to draw, even before any
 			// area-related property is set.
 			ChannelAreasDirty = true;
@@ -131,11 +132,12 @@ namespace Zenlelio.Micro.Controls
 
 		private static void StyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			// The property name decides the redraw. Only these three properties (plus size
-			// changes) mark the drawing dirty, and LaserLines is not among them.
+			// The property name decides the redraw. Only these four properties (plus size
+			// changes) mark the drawing dirty.
 			if (e.Property.Name == "ChannelAreas"
 				|| e.Property.Name == "Min"
-				|| e.Property.Name == "Max")
+				|| e.Property.Name == "Max"
+				|| e.Property.Name == "LaserLines")
 				((SpectraChannel)d).ChannelAreasDirty = true;
 			((SpectraChannel)d).UpdateStyle();
 		}
@@ -147,8 +149,10 @@ namespace Zenlelio.Micro.Controls
 			if (!CheckBox)
 			{
 				// remember old state so we can return to it
-				OldCheckBoxWidth = Check1.Width;
-				OldCheckBoxHeight = Check1.Height;
+				if (Check1.Width != 0)
+					OldCheckBoxWidth = Check1.Width;
+				if (Check1.Height != 0)
+					OldCheckBoxHeight = Check1.Height;
 				Check1.Width = 0;
 				Check1.Height = 0;
 			}
@@ -164,11 +168,11 @@ namespace Zenlelio.Micro.Controls
 					Check1.Height = OldCheckBoxHeight;
 
 				// The checked state is pushed to Check1 only while the checkbox is shown. The
-				// dependency property is not bound to Check1, so clicks on the box do not flow
-				// back into CheckBoxChecked.
+				// dependency property is not bound to Check1; clicks on the box are copied
+				// back into CheckBoxChecked by the Click handler set up in the constructor.
 				Check1.IsChecked = CheckBoxChecked;
 			}
-			// Bands and laser lines are rebuilt only after ChannelAreas, Min, Max or the size
+			// Bands and laser lines are rebuilt only after ChannelAreas, Min, Max, LaserLines or the size
 			// changed. Font or colour changes only reach the checkbox branch above. The flag is
 			// cleared before drawing, so a redraw that bails out on zero width waits for the next
 			// size change.
