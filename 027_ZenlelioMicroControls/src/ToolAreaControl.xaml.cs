@@ -142,6 +142,16 @@ namespace Zenlelio.Micro.Controls
             var uiToolArea = this.uiToolArea as Zenlelio.Micro.UI.Configuration.UIToolArea;
             if (uiTabItem == null)
             {
+                // After single-tab mode the tab control and both column panels go back into the
+                // grid.
+                if (!mainGrid.Children.Contains(tabControl))
+                    {
+                    mainGrid.Children.Clear();
+                    mainGrid.Children.Add(tabControl);
+                    mainGrid.Children.Add(column1StackPanel);
+                    mainGrid.Children.Add(column2StackPanel);
+                    tabControl.Visibility = Visibility.Visible;
+                    }
                 if (uiToolArea == null)
                     return;
                 
@@ -170,11 +180,10 @@ namespace Zenlelio.Micro.Controls
                         }
                     tabControl.Items.Add(tabItem);
 
-                    // This returns rather than continues. A tab without groups stops the loop, so
-                    // later tabs in the configuration are never added, although the empty tab
-                    // itself stays.
+                    // A tab without groups is skipped, so later tabs in the configuration are
+                    // still added, and the empty tab itself stays.
                     if (uiToolAreaTabItem.Groups == null || uiToolAreaTabItem.Groups.Count < 1)
-                        return;
+                        continue;
 
                     AddTabItemToControl(uiToolAreaTabItem, tabItem);
                     }
@@ -724,47 +733,24 @@ namespace Zenlelio.Micro.Controls
 
                 int thisColumnIndex = (int) toolGroupHeaderControl.GetValue(ToolAreaControl.ColumnIndexProperty);
                 int rowIndex = (int)toolGroupHeaderControl.GetValue(ToolAreaControl.RowIndexProperty); 
-                // A header moved into a panel goes to the front only if its RowIndex is smaller
-                // than the current first header's. Otherwise it is appended, and its position
-                // among the middle headers is not compared.
+                // A header moved into a panel is placed by its RowIndex, so each panel keeps the
+                // configured group order.
                 if (thisColumnIndex == 0 && toolGroupHeaderControl.Parent != mainStackPanel)
                     {
                     stackPanel.Children.Remove(toolGroupHeaderControl);
-                    if (mainStackPanel.Children.Count > 0 && (int)mainStackPanel.Children[0].GetValue(ToolAreaControl.RowIndexProperty) > rowIndex)
-                        {
-                        mainStackPanel.Children.Insert(0, toolGroupHeaderControl);
-                        }
-                    else
-                        {
-                        mainStackPanel.Children.Add(toolGroupHeaderControl);
-                        }
+                    InsertByRowIndex(mainStackPanel, toolGroupHeaderControl, rowIndex);
                     }
                 else
                 if (thisColumnIndex == 1 && toolGroupHeaderControl.Parent != column1StackPanel)
                     {
                         stackPanel.Children.Remove(toolGroupHeaderControl);
-                    if (column1StackPanel.Children.Count > 0 && (int)column1StackPanel.Children[0].GetValue(ToolAreaControl.RowIndexProperty) > rowIndex)
-                        {
-                        column1StackPanel.Children.Insert(0, toolGroupHeaderControl);
-                        }
-                    else
-                        {
-
-                        column1StackPanel.Children.Add(toolGroupHeaderControl);
-                        }
+                    InsertByRowIndex(column1StackPanel, toolGroupHeaderControl, rowIndex);
                     }
                 else
                 if (thisColumnIndex == 2 && toolGroupHeaderControl.Parent != column2StackPanel)
                     {
                     stackPanel.Children.Remove(toolGroupHeaderControl);
-                    if (column2StackPanel.Children.Count > 0 && (int)column2StackPanel.Children[0].GetValue(ToolAreaControl.RowIndexProperty) > rowIndex)
-                        {
-                        column2StackPanel.Children.Insert(0, toolGroupHeaderControl);
-                        }
-                    else
-                        {
-                        column2StackPanel.Children.Add(toolGroupHeaderControl);
-                        }
+                    InsertByRowIndex(column2StackPanel, toolGroupHeaderControl, rowIndex);
                     }
                 }
             }
@@ -776,6 +762,14 @@ namespace Zenlelio.Micro.Controls
         private bool column1Visible = false;
         private bool column2Visible = false;
         #endregion
+
+        private static void InsertByRowIndex(Panel panel, UIElement element, int rowIndex)
+            {
+            int index = 0;
+            while (index < panel.Children.Count && (int)panel.Children[index].GetValue(ToolAreaControl.RowIndexProperty) <= rowIndex)
+                index++;
+            panel.Children.Insert(index, element);
+            }
 
 
         }
