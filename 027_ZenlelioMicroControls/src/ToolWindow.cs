@@ -309,12 +309,14 @@ namespace Zenlelio.Micro.Controls
             storyBoard.Completed += delegate(object senderB, EventArgs eB)
             {
                 storyBoard.Children.Clear();
+                if (floatingWindow == null)
+                    return;
 
                 ToolWindow tw = floatingWindow.Content as ToolWindow;
                 object oldContent = tw.Content;
                 tw.Content = null;
                 Content = oldContent;
-                floatingWindow.Hide();
+                floatingWindow.Close();
                 snappingToolWindowManager.RemoveWindow(floatingWindow);
                 // Cleared last among the window calls so the next undock builds a new window.
                 floatingWindow = null;
