@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Controls.Util
                     BuildAdornerCorner(ref resizingThumb, Cursors.SizeNWSE);
 
                 else
-                    BuildAdornerCorner(ref resizingThumb, Cursors.SizeNWSE);
+                    BuildAdornerCorner(ref resizingThumb, Cursors.SizeNESW);
 
                 resizingThumb.DragDelta += new DragDeltaEventHandler(HandleDragDelta);
             }
@@ -105,23 +105,41 @@ namespace Zenlelio.Micro.Controls.Util
                 }
                 else if (currentResizingAdornerCorner == ResizingAdornerCorner.resizingAdornerCornerRightTop)
                 {
-                    adornedElement.Width = Math.Max(adornedElement.Width + args.HorizontalChange,
+                    adornedElement.Width = Math.Min(adornedElement.MaxWidth,
+                        Math.Max(adornedElement.Width + args.HorizontalChange,
                         hitThumb.DesiredSize.Width
-                        );
+                        ));
 
-                    adornedElement.Height = Math.Max(adornedElement.Height - args.VerticalChange,
+                    double heightRT = Math.Max(adornedElement.Height - args.VerticalChange,
                         hitThumb.DesiredSize.Height
                         );
+                    double moveTopRT = Canvas.GetTop(adornedElement) + adornedElement.Height - heightRT;
+                    if (moveTopRT < 0)
+                    {
+                        heightRT += moveTopRT;
+                        moveTopRT = 0;
+                    }
+                    adornedElement.Height = heightRT;
+                    Canvas.SetTop(adornedElement, moveTopRT);
                 }
                 else if(currentResizingAdornerCorner == ResizingAdornerCorner.resizingAdornerCornerLeftBottom)
                 {
-                    adornedElement.Width = Math.Max(adornedElement.Width - args.HorizontalChange,
+                    double widthLB = Math.Max(adornedElement.Width - args.HorizontalChange,
                         hitThumb.DesiredSize.Width
                         );
+                    double moveLeftLB = Canvas.GetLeft(adornedElement) + adornedElement.Width - widthLB;
+                    if (moveLeftLB < 0)
+                    {
+                        widthLB += moveLeftLB;
+                        moveLeftLB = 0;
+                    }
+                    adornedElement.Width = widthLB;
+                    Canvas.SetLeft(adornedElement, moveLeftLB);
 
-                    adornedElement.Height = Math.Max(adornedElement.Height + args.VerticalChange,
+                    adornedElement.Height = Math.Min(adornedElement.MaxHeight - Canvas.GetTop(adornedElement),
+                        Math.Max(adornedElement.Height + args.VerticalChange,
                         hitThumb.DesiredSize.Height
-                        );
+                        ));
                 }
                 else // Resizing Adorner Corner = LeftTop
                 {
@@ -136,10 +154,10 @@ namespace Zenlelio.Micro.Controls.Util
                     double left = Canvas.GetLeft(adornedElement);
                     double top  = Canvas.GetTop(adornedElement);
 
-                    // Dragging the top-left corner moves Left and Top by the change, while the
-                    // size grows by the opposite amount.
-                    double moveWhitdh = left + args.HorizontalChange;
-                    double moveHeight = top + args.VerticalChange;
+                    // Dragging the top-left corner moves Left and Top by the amount the size
+                    // shrinks, so the far edges stay put.
+                    double moveWhitdh = left + (adornedElement.Width - width1);
+                    double moveHeight = top + (adornedElement.Height - height1);
 
                     if (adornedElement.MaxWidth - hitThumb.DesiredSize.Width < moveWhitdh)
                         moveWhitdh = adornedElement.MaxWidth - hitThumb.DesiredSize.Width;
