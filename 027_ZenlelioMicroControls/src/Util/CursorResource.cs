@@ -61,9 +61,10 @@ namespace Zenlelio.Micro.Controls.Util
             try
             {
                 Uri uri = new Uri("Zenlelio.Micro.Controls;component/" + key + ".cur", UriKind.RelativeOrAbsolute);
-                Stream stream = System.Windows.Application.GetResourceStream(uri).Stream;
-
-                return new Cursor(stream);
+                using (Stream stream = System.Windows.Application.GetResourceStream(uri).Stream)
+                {
+                    return new Cursor(stream);
+                }
             }
             catch
             {
