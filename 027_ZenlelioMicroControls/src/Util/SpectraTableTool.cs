@@ -250,25 +250,18 @@ namespace Zenlelio.Micro.Controls.Util
         /// </summary>
         static SpectraTableTool()
         {
-            // The count is written out by hand rather than taken from rgb_table.Length, so the two
-            // must be kept equal whenever entries are added to or removed from the table. If the
-            // table is shorter than this count, the loop reads past its end. The resulting
-            // IndexOutOfRangeException is thrown from a static constructor, so it surfaces as a
-            // TypeInitializationException on the first use of the class. After that the type stays
-            // unusable for the rest of the application domain, and every later access fails the
-            // same way. If the table is longer, the extra trailing entries are silently left out
-            // of color_table. The table runs from black through violet, blue, green, yellow and
-            // red and back to black, so any code that picks an entry by position relies on exactly
-            // this length and order.
+            // The spectra controls look up wavelengths 101 to 1199 nm at index wavelength - 100,
+            // so color_table has 1100 entries. rgb_table holds fewer; the loop reads only the
+            // entries it holds, and the slots past its end are black, as the table ends in black.
+            // The table runs from black through violet, blue, green, yellow and red and back to
+            // black, so any code that picks an entry by position relies on exactly this order.
             long sum = 1100;
             // The array is sized from the same count the loop uses, so every slot from 0 to 1099
             // is written exactly once. No slot keeps the default Color value, which has all four
             // channels, including alpha, set to zero. A long length is accepted by array creation.
             // Any value above int.MaxValue would throw, but 1100 is far below that limit.
             color_table = new Color[sum];
-            // The int index is widened to long for the comparison with sum. For this count the
-            // loop stops after index 1099, one less than the number of entries the table is
-            // expected to hold.
+            // The int index is widened to long for the comparison with sum.
             for (int i = 0; i < sum; i++)
             {
                 // Each Color keeps the index of its source entry, so color_table[i] always shows
@@ -282,7 +275,7 @@ namespace Zenlelio.Micro.Controls.Util
                 // rgb_table after this constructor has run does not change color_table. Such a
                 // change would also have to be copied across by hand, because this loop never runs
                 // again.
-                color_table[i] = Color.FromRgb(rgb_table[i].r, rgb_table[i].g, rgb_table[i].b);
+                color_table[i] = i < rgb_table.Length ? Color.FromRgb(rgb_table[i].r, rgb_table[i].g, rgb_table[i].b) : Color.FromRgb(0, 0, 0);
             }
         }
     }
