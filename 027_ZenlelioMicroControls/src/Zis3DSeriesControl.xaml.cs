@@ -116,6 +116,8 @@ namespace Zenlelio.Micro.Controls
             deltaX = Mouse.GetPosition(canvas).X - canvas.Width / 2;
             deltaY = canvas.Height / 2 - Mouse.GetPosition(canvas).Y;
             distance = Math.Sqrt(deltaX * deltaX + deltaY * deltaY);
+            if (distance == 0)
+                return;
             // Scales the vector to the radius, so a mouse at (75, 0) relative to the 150-pixel
             // canvas stays at distance 75 and one farther out is pulled in.
             ratio = canvas.Width / 2 / distance;
@@ -142,8 +144,8 @@ namespace Zenlelio.Micro.Controls
             MoveLine(line, FirstDragPoint);
 
             ClearLines();
-            DrawLinesReduceAngle(FirstAngle, DifferenceAngle, NumberOfViews);
             ReportFirstAngle();
+            DrawLinesReduceAngle(FirstAngle, DifferenceAngle, NumberOfViews);
             DrawLastLine();
 
             dragging = false;
@@ -152,16 +154,15 @@ namespace Zenlelio.Micro.Controls
         {
             dragging = true;
 
-            // Read before the second handle moves, while FirstAngle and the handle positions still
-            // match.
-            double anglebeetwenlines = GetAngleBetweenLines();
-
             ClearLines();
 
             Canvas.SetLeft(thumb2, m_XPoint);
             Canvas.SetTop(thumb2, m_YPoint);
 
             MoveLine(lastline, LastDragPoint);
+
+            // Read after the second handle moves, so the sweep includes the current drag.
+            double anglebeetwenlines = GetAngleBetweenLines();
 
             DrawLinesInAngleBetweenLines(anglebeetwenlines, DifferenceAngle, NumberOfViews);
 
@@ -242,13 +243,13 @@ namespace Zenlelio.Micro.Controls
             // An angle of 0 puts both handles and both lines back at the bottom point.
             if (firstangle == 0)
             {
-                Canvas.SetLeft(thumb, FirstPoint.X);
-                Canvas.SetTop(thumb, FirstPoint.Y);
+                Canvas.SetLeft(thumb, FirstPoint.X - OFFSET);
+                Canvas.SetTop(thumb, FirstPoint.Y - OFFSET);
 
                 MoveLine(line, FirstPoint);
 
-                Canvas.SetLeft(thumb2, FirstPoint.X);
-                Canvas.SetTop(thumb2, FirstPoint.Y);
+                Canvas.SetLeft(thumb2, FirstPoint.X - OFFSET);
+                Canvas.SetTop(thumb2, FirstPoint.Y - OFFSET);
 
                 MoveLine(lastline, FirstPoint);
             }
@@ -359,9 +360,9 @@ namespace Zenlelio.Micro.Controls
                 angle = FirstAngle - 90,
                 r = Radius;
 
-            // The sweep plus the previous step is shared by all views. A sweep of 90, a step of 30
-            // and 4 views give (90 + 30) / 4 = 30.
-            differenceAngle = (anglebetweenlines + differenceAngle) / numberOfViews;
+            // The sweep is shared by the steps between the views. A sweep of 90 and 4 views give
+            // 90 / 3 = 30.
+            differenceAngle = anglebetweenlines / (numberOfViews - 1);
 
             // The first and last views have their own lines, so only NumberOfViews - 2
             // intermediate lines are drawn.
