@@ -203,7 +203,11 @@ namespace Zenlelio.Micro.Controls
 			{
 				((ZisExtendedSlider)d).UpdateStyle(e.Property.Name);
 			}
-			catch { }
+			catch
+			{
+				((ZisExtendedSlider)d).lockChange = false;
+				((ZisExtendedSlider)d).lockValueChange = false;
+			}
 		}
 
 		/// <summary>
@@ -279,8 +283,8 @@ namespace Zenlelio.Micro.Controls
 					break;
 
 				case "Text":
-					// Shows the numeric Value, not Text.
-					label.Content = Value.ToString(new System.Globalization.CultureInfo("en-US"));
+					// Shows the caption Text.
+					label.Content = Text;
 					break;
 
 				// User edits of FormattedValue flow back into Value; differences of 1e-10 or less
@@ -289,7 +293,7 @@ namespace Zenlelio.Micro.Controls
 					if (!lockValueChange)
 					{
 						val = 0;
-						if (Double.TryParse(FormattedValue, System.Globalization.NumberStyles.Float, new System.Globalization.CultureInfo("en-US"), out val))
+						if (Double.TryParse(FormattedValue, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, new System.Globalization.CultureInfo("en-US"), out val))
 						{
 							if (Math.Abs(Value - val) > 1e-10)
 							{
