@@ -97,8 +97,7 @@ namespace Zenlelio.Micro.Controls
             {
                 switch (this.Text[i])
                 {
-                    // Text after the last '\n' stays in the unadded canvas, so only lines ending
-                    // in '\n' are shown.
+                    // Text after the last '\n' is added as a final line once the loop ends.
                     case '\n':
                         double width = 0;
                         double height = 0;
@@ -140,8 +139,9 @@ namespace Zenlelio.Micro.Controls
                             if (t != null)
                             {
                                 // Uses the Width set by an earlier '$' segment; an unset Width is
-                                // NaN, which makes the left edge NaN.
-                                left = Canvas.GetLeft(t) + t.Width;
+                                // NaN, so the measured width is used instead.
+                                t.Measure(new Size(10000, 10000));
+                                left = Canvas.GetLeft(t) + (double.IsNaN(t.Width) ? t.DesiredSize.Width : t.Width);
                             }
                         }
 
@@ -160,6 +160,11 @@ namespace Zenlelio.Micro.Controls
 
                     case '$':
                         spacenum = this.Text.IndexOf('$', i + 1);
+                        if (spacenum < 0 || canvas.Children.Count == 0)
+                        {
+                            goto default;
+                        }
+
                         var spaceText = this.Text.Substring(i + 1, spacenum - i - 1);
                         space = (long)double.Parse(spaceText, new CultureInfo("en-US"));
                         {
@@ -171,7 +176,7 @@ namespace Zenlelio.Micro.Controls
 
                             // If the text is wider than the target column, the width grows to fit
                             // and 5 is added as padding instead of aligning.
-                            if (space * (this.FontSize / 2) < last.DesiredSize.Width)
+                            if ((space - indent) * (this.FontSize / 2) < last.DesiredSize.Width)
                             {
                                 space = (long)(last.DesiredSize.Width + 0.5);
                                 last.Width = space + 5;
@@ -194,6 +199,11 @@ namespace Zenlelio.Micro.Controls
 
                     case '@':
                         spacenum = this.Text.IndexOf('@', i + 1);
+                        if (spacenum < 0)
+                        {
+                            goto default;
+                        }
+
                         // Only the one character after the closing '@' is used; the text between
                         // the two '@' is ignored.
                         var text2 = this.Text.Substring(spacenum + 1, 1);
@@ -256,6 +266,15 @@ namespace Zenlelio.Micro.Controls
                         canvas.Height = 20;
                         break;
                 }
+            }
+
+            if (canvas.Children.Count > 0)
+            {
+                var lastText = canvas.Children[canvas.Children.Count - 1] as TextBlock;
+                lastText.Measure(new Size(10000000, 10000000));
+                canvas.Width = lastText.DesiredSize.Width + Canvas.GetLeft(lastText);
+                canvas.Height = lastText.DesiredSize.Height;
+                this.LinePanel.Children.Add(canvas);
             }
         }
     }
