@@ -25,6 +25,8 @@ namespace Zenlelio.Micro.Controls
 
         private BitmapSource bitmapSource;
         private AdornerLayer adornerLayer;
+        private MovingAdorner movingAdorner;
+        private ResizingAdorner resizingAdorner;
         
         /// <summary>
         /// Konstruktor
@@ -45,8 +47,8 @@ namespace Zenlelio.Micro.Controls
             if (adornerLayer != null)
             {
                 // The adorners draw in a separate layer and do not follow this control's
-                // visibility on their own, so it is copied across.
-                adornerLayer.Visibility = this.Visibility;
+                // visibility on their own, so it is applied to the layer as well.
+                adornerLayer.Visibility = (IsVisible && FrameSize.Width > 0 && FrameSize.Height > 0) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
             }
         }
 
@@ -120,11 +122,18 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            if (adornerLayer != null && movingAdorner != null)
+            {
+                adornerLayer.Remove(movingAdorner);
+                adornerLayer.Remove(resizingAdorner);
+                movingAdorner.PositionChanged -= movingAdorner_PositionChanged;
+                resizingAdorner.SizeChanged -= resizingAdorner_SizeChanged;
+            }
             adornerLayer = AdornerLayer.GetAdornerLayer(image);
             if (adornerLayer != null)
             {
-                var movingAdorner = new MovingAdorner(rectangleMain);
-                var resizingAdorner = new ResizingAdorner(rectangleMain);
+                movingAdorner = new MovingAdorner(rectangleMain);
+                resizingAdorner = new ResizingAdorner(rectangleMain);
                 adornerLayer.Add(movingAdorner);
                 adornerLayer.Add(resizingAdorner);
 
@@ -224,16 +233,16 @@ namespace Zenlelio.Micro.Controls
             image.Height = ActualHeight;
             double w = 0.0;
             double h = 0.0;
-            // Fits the frame area into the control along its longer side. For example FrameSize
+            // Fits the frame area into the control along the side that limits it. For example FrameSize
             // 1000 by 500 in a 200 by 200 control gives a 200 by 100 canvas.
-            if (FrameSize.Width > FrameSize.Height)
+            if (FrameSize.Width * ActualHeight > FrameSize.Height * ActualWidth)
             {
                 w = ActualWidth;
-                h = FrameSize.Height * (ActualHeight / FrameSize.Width);                
+                h = FrameSize.Height * (ActualWidth / FrameSize.Width);                
             }
             else
             {
-                w = FrameSize.Width * (ActualWidth / FrameSize.Height);                
+                w = FrameSize.Width * (ActualHeight / FrameSize.Height);                
                 h = ActualHeight;
             }
             imageCanvas.Width = w;
