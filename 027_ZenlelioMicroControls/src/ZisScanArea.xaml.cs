@@ -402,8 +402,8 @@ namespace Zenlelio.Micro.Controls
         }
 
         /// <summary>
-        /// Drops local values so OffsetX and OffsetY return to their bindings or defaults, then
-        /// redraws.
+        /// Re-evaluates OffsetX and OffsetY, so bound offsets are read back from their sources and
+        /// the offsets set by a drag are kept, then redraws.
         /// </summary>
         public void ReadBackAll()
         {
@@ -440,9 +440,9 @@ namespace Zenlelio.Micro.Controls
 
         public void SetScanFieldAngle(double value)
         {
-            // Compares the raw value with the stored angle even though the stored angle has the
-            // opposite sign. The two match only at zero.
-            if (Math.Abs(value - this.ScanFieldAngle) > 1e-10)
+            // Compares the raw value with the stored angle, which has the opposite sign, so the
+            // stored angle is reversed before the comparison.
+            if (Math.Abs(value + this.ScanFieldAngle) > 1e-10)
             {
                 this.lockUpdateStyle = true;
                 // The angle is stored with the opposite sign. The setter also adds 360 to values
