@@ -113,7 +113,7 @@ namespace Zenlelio.Micro.Controls
                 if (TickValues == null || TickValues.Count == 0)
                 {
                     var value = e.NewValue;
-                    if (double.TryParse(value.ToString(), NumberStyles.Float, new CultureInfo("en-US"), out testDouble) == true)
+                    if (double.TryParse(value.ToString(new CultureInfo("en-US")), NumberStyles.Float, new CultureInfo("en-US"), out testDouble) == true)
                     {
                         FormattedValue = testDouble.ToString(ValueFormat, new CultureInfo("en-US"));
                     }
@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Controls
                         tickIndex = 0;
 
                     var value = TickValues[tickIndex];
-                    if (double.TryParse(value.ToString(), NumberStyles.Float, new CultureInfo("en-US"), out testDouble) == true)
+                    if (double.TryParse(value.ToString(new CultureInfo("en-US")), NumberStyles.Float, new CultureInfo("en-US"), out testDouble) == true)
                     {
                         FormattedValue = TickValues[tickIndex].ToString(ValueFormat);
                     }
@@ -145,9 +145,12 @@ namespace Zenlelio.Micro.Controls
                 lockChange = false;
             }
 
-            // CheckTicks runs even when the lock is held. Writing Value here fires ValueChanged
+            // CheckTicks runs with the lock released. Writing Value here fires ValueChanged
             // again, which then reformats using the snapped value.
+            bool wasLocked = lockChange;
+            lockChange = false;
             this.CheckTicks();
+            lockChange = wasLocked;
         }
 
         // Min/Max
@@ -242,8 +245,19 @@ namespace Zenlelio.Micro.Controls
 
             double testDouble = 0;
 
-            if (double.TryParse(slider.FormattedValue, NumberStyles.Float, new CultureInfo("en-US"), out testDouble) == true)
+            if (double.TryParse(slider.FormattedValue, NumberStyles.Float | NumberStyles.AllowThousands, new CultureInfo("en-US"), out testDouble) == true)
             {
+                if (slider.TickValues != null && slider.TickValues.Count > 0)
+                {
+                    int nearest = 0;
+                    for (int i = 1; i < slider.TickValues.Count; ++i)
+                    {
+                        if (Math.Abs(slider.TickValues[i] - testDouble) < Math.Abs(slider.TickValues[nearest] - testDouble))
+                            nearest = i;
+                    }
+                    testDouble = nearest;
+                }
+
                 slider.lockChange = true;
                 slider.Value = testDouble;
                 slider.lockChange = false;
