@@ -164,7 +164,11 @@ namespace Zenlelio.Micro.Controls
 
         private static void StyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((ZisSpiSlider)d).UpdateStyle();
+            ZisSpiSlider s = (ZisSpiSlider)d;
+            if (e.Property == MinProperty || e.Property == MaxProperty || e.Property == ScaleSmallProperty
+                || e.Property == ScaleMiddleProperty || e.Property == ScaleLargeProperty || e.Property == ScaleColorProperty)
+                s.scaleDirty = true;
+            s.UpdateStyle();
         }
 
         private void OnControlLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -311,7 +315,7 @@ namespace Zenlelio.Micro.Controls
             // The width of the range is captured first so the opposite value can be rebuilt from
             // it, keeping the width fixed while the whole band moves. If the moving end was
             // clamped at Min or Max the other end follows from the same width.
-            double d = Round(Value2 - Value1);
+            double d = Value2 - Value1;
             if (e.HorizontalChange > 0)
             {
                 MoveRightThumb(e.HorizontalChange, true);
@@ -424,9 +428,11 @@ namespace Zenlelio.Micro.Controls
 
             double dVert = Scale.ActualHeight * dSize * 0.9;
 
-            int nCount = -1;
+            // Ticks lie on the multiples of nStep, from the first one at or below Min; nCount
+            // counts them from value 0, so every pass leaves out the same coarse ticks.
+            long nCount = (long)Math.Floor(minV / nStep) - 1;
             double _dMax = Max;
-            double countMax = 0;
+            double countMax = Math.Floor(minV / nStep) * nStep;
             Rect bigWmfRECT = new Rect { X = rc.Left, Y = rc.Top, Width = rc.Width, Height = rc.Height };
 
             // Scales that would need more than 2000 ticks are skipped entirely, which limits the
@@ -553,7 +559,7 @@ namespace Zenlelio.Micro.Controls
             {
                 Value1Sav = Value1;
                 Value2Sav = Value2;
-                double d = Round(Value2 - Value1);
+                double d = Value2 - Value1;
                 if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
                     Value1 = Min;
@@ -584,7 +590,7 @@ namespace Zenlelio.Micro.Controls
             {
                 Value1Sav = Value1;
                 Value2Sav = Value2;
-                double d = Round(Value2 - Value1);
+                double d = Value2 - Value1;
                 if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
                     Value1 = Max;
@@ -613,7 +619,7 @@ namespace Zenlelio.Micro.Controls
             {
                 Value1Sav = Value1;
                 Value2Sav = Value2;
-                double d = Round(Value2 - Value1);
+                double d = Value2 - Value1;
                 if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
                     MoveLeftThumb(-StepSize, false);
@@ -641,7 +647,7 @@ namespace Zenlelio.Micro.Controls
                 Value1Sav = Value1;
                 Value2Sav = Value2;
 
-                double d = Round(Value2 - Value1);
+                double d = Value2 - Value1;
                 if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
                     MoveLeftThumb(StepSize, false);
