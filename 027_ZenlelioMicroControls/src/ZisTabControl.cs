@@ -144,6 +144,8 @@ namespace Zenlelio.Micro.Controls
 
       private ContentPresenter ContentPanel;
 
+      private RectangleGeometry roundCornerClip;
+
       /// <summary>
       /// Set while an arrow animation runs, so repeated clicks from the RepeatButtons are ignored
       /// until it ends.
@@ -330,14 +332,17 @@ namespace Zenlelio.Micro.Controls
       #region static members
 
       /// <summary>
-      /// Shared change callback for all the style properties above. It reapplies the style, then
-      /// marks every header child visible, then copies the caption text.
+      /// Shared change callback for all the style properties above. It reapplies the style, marks
+      /// every header child visible when ShowTabItems turns on, then copies the caption text.
       /// </summary>
       private static void StyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
       {
           ZisTabControl tabControl = d as ZisTabControl;
           tabControl.UpdateStyle();
-          tabControl.AllTabItemsVisible();
+          if (e.Property == ShowTabItemsProperty && tabControl.ShowTabItems)
+          {
+              tabControl.AllTabItemsVisible();
+          }
           if(tabControl.caption != null && tabControl.CaptionText != null)
           {
             tabControl.caption.Text = (string) tabControl.CaptionText.Clone();
@@ -362,11 +367,11 @@ namespace Zenlelio.Micro.Controls
       #region eventhandler
 
       /// <summary>
-      /// base.OnItemsChanged is not called here; the overflow state and caption size are recomputed
-      /// instead.
+      /// base.OnItemsChanged runs first; then the overflow state and caption size are recomputed.
       /// </summary>
       protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
       {
+          base.OnItemsChanged(e);
           UpdateNeedPlusMinus();
           UpdateVisibility(true);
           if (caption != null)
@@ -434,6 +439,12 @@ namespace Zenlelio.Micro.Controls
               }
 
               Clip = rect;
+              roundCornerClip = rect;
+          }
+          else if (roundCornerClip != null && Clip == roundCornerClip)
+          {
+              Clip = null;
+              roundCornerClip = null;
           }
 
           UpdateStyle();
