@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Controls
       // A selected tab, or one whose left neighbour is fully transparent, draws its whole outline
       // with no clip; the cast assumes every item in the parent is a ZisTabItem, otherwise this
       // throws.
-      if (this.IsSelected || (index > 0 && (TabControlParent.Items[index - 1] as ZisTabItem).Opacity == 0))
+      if (this.IsSelected || (index > 0 && ((TabControlParent.Items[index - 1] as ZisTabItem).Opacity == 0 || (TabControlParent.Items[index - 1] as ZisTabItem).Visibility == Visibility.Hidden)))
       {
         this.Clip = null;
         return;
@@ -195,14 +195,14 @@ namespace Zenlelio.Micro.Controls
       {
         if (NotSelectedClipGeometry != null)
         {
-          // The clip keeps this tab's rectangle minus the neighbour-shaped cut; Width is used
-          // rather than ActualWidth, so an unset Width gives NaN bounds.
+          // The clip keeps this tab's rectangle minus the neighbour-shaped cut; ActualWidth is used
+          // so an unset Width still gives valid bounds.
           CombinedGeometry ClipGeometry = new CombinedGeometry
           {
             GeometryCombineMode = GeometryCombineMode.Exclude,
             Geometry1 = new RectangleGeometry
             {
-              Rect = new Rect(0, 0, this.Width, this.ActualHeight)
+              Rect = new Rect(0, 0, this.ActualWidth, this.ActualHeight)
             }
           };
 
