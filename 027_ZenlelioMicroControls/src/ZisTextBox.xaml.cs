@@ -69,12 +69,12 @@ namespace Zenlelio.Micro.Controls
             // MaxSelection holds an end offset, not a length, so the length is end minus start.
             // Example: MinSelection 3 and MaxSelection 8 select 5 characters.
             if (Name == "MaxSelection")
-                SelectionLength = (int)MaxSelection - (int)MinSelection;
+                SelectionLength = Math.Max(0, (int)MaxSelection - (int)MinSelection);
         }
 
         /// <summary>
-        /// Copies the text box selection into the bound properties. The base handler is not called
-        /// here.
+        /// Copies the text box selection into the bound properties. The base handler is called
+        /// afterwards so the SelectionChanged event is raised.
         /// </summary>
         protected override void OnSelectionChanged(RoutedEventArgs e)
         {
@@ -83,11 +83,12 @@ namespace Zenlelio.Micro.Controls
             // new start.
             if (SelectionStart != MinSelection)
                 MinSelection = SelectionStart;
-            // This compares the length with the stored end offset, so for any nonzero start the
-            // end is rewritten on every selection change.
-            if (SelectionLength != MaxSelection)
+            // This compares the new end offset with the stored one, so the end is rewritten only
+            // when it changes.
+            if (MinSelection + SelectionLength != MaxSelection)
                 MaxSelection = MinSelection + SelectionLength;
             lockUpdateStyle = false;
+            base.OnSelectionChanged(e);
         }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
