@@ -388,7 +388,8 @@ namespace Zenlelio.Micro.Controls
         /// <summary>
         /// Handles a drag of one of this container's own groups leaving it inside the area below
         /// any fixed content of a single column. It arms window-wide handlers so a column can be
-        /// appended at the right edge. Handlers are added again on each such leave.
+        /// appended at the right edge. Handlers from an earlier leave are removed first, so each
+        /// is attached once.
         /// </summary>
         public void OnDragLeave(object sender, DragEventArgs e)
         {
@@ -421,6 +422,9 @@ namespace Zenlelio.Micro.Controls
 
             if ((point.X > 0) && (point.Y > top) && (point.Y <= ActualHeight))
             {
+                DragDrop.RemovePreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
+                DragDrop.RemoveDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
+                DragDrop.RemoveDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
                 DragDrop.AddPreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
                 DragDrop.AddDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
                 DragDrop.AddDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
@@ -442,6 +446,9 @@ namespace Zenlelio.Micro.Controls
                 tempToolArea.Width = CalcColumnWidth();
                 tempToolArea.PanelIndex = Children.Count;
                 Children.Add(tempToolArea);
+                DragDrop.RemovePreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
+                DragDrop.RemoveDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
+                DragDrop.RemoveDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
                 DragDrop.AddPreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
                 DragDrop.AddDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
                 DragDrop.AddDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
@@ -946,7 +953,7 @@ namespace Zenlelio.Micro.Controls
                     for (int j = 0; j < oldToolAreas[i].Items.Count; j++)
                     {
                         ObbevikToolGroup toolGroup = oldToolAreas[i].Items[j] as ObbevikToolGroup;
-                        ZisToolGroupHeader header = toolGroup.Children[0] as ZisToolGroupHeader;
+                        ZisToolGroupHeader header = toolGroup.Children.Count > 0 ? toolGroup.Children[0] as ZisToolGroupHeader : null;
                         int destinationIndex = 0;
                         if (header != null)
                         {
