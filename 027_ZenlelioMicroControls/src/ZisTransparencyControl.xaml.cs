@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Controls
             // y grows downward in the canvas, so a higher Maximum lies closer to the top.
             y1 = (1.0 - (Maximum * 0.01)) * height + BorderInWidth;
             // Ramp is measured from the threshold point, not from the left edge.
-            x2 = (Ramp * width * 0.01) + BorderInWidth + x1;
+            x2 = (Ramp * width * 0.01) + x1;
             canvas.Children.Remove(p);
             canvas.Children.Remove(thresholdRectangle);
             canvas.Children.Remove(rampMaximumRectangle);
@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Controls
             CaptureMouse();
             x1 = Threshold * width * 0.01 + BorderInWidth;
             y1 = (1.0 - (Maximum * 0.01)) * height + BorderInWidth;
-            x2 = (Ramp * width * 0.01) + BorderInWidth + x1;
+            x2 = (Ramp * width * 0.01) + x1;
 
             double xKathete, yKathete, xHypo, yHypo;
             xKathete = e.GetPosition(canvas).X - x1;
