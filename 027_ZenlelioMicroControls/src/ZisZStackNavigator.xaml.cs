@@ -296,9 +296,8 @@ namespace Zenlelio.Micro.Controls
             double interval;
             Style sliceStyle = (Style)this.FindResource("SliceStyle");
             // Caps the drawing at about 50 marks: for Lower 0, Upper 1000 and Interval 5 the step
-            // becomes 1000 / 50 = 20. A zero or negative Interval yields a step that never
-            // advances, so the loop would not end.
-            if ((Upper - Lower) / Interval < 50)
+            // becomes 1000 / 50 = 20. A zero or negative Interval falls back to the capped step.
+            if (Interval > 0 && (Upper - Lower) / Interval < 50)
                 interval = Interval;
             else
                 interval = (Upper - Lower) / 50;
@@ -366,6 +365,12 @@ namespace Zenlelio.Micro.Controls
                 // Moving the start point makes each move apply only its own increment.
                 pStart = pCur;
             }
+            else if (mouseDown == true)
+            {
+                // Until the pointer reaches the marker, the start point follows it, so the drag
+                // starts from there and not from the press point.
+                pStart = pCur;
+            }
             if (resetCursor == false)
             {
                 this.Cursor = Cursors.Arrow;
@@ -390,20 +395,23 @@ namespace Zenlelio.Micro.Controls
             this.Cursor = Cursors.Arrow;
         }
         /// <summary>
-        /// The command is executed without a CanExecute check, and an unbound command property is
-        /// null here.
+        /// The command is executed without a CanExecute check; an unbound command property is
+        /// null, and the click then does nothing.
         /// </summary>
         protected void UpperClick(object sender, RoutedEventArgs args)
         {
-             GoUpperCommand.Execute(null);
+            if (GoUpperCommand != null)
+                GoUpperCommand.Execute(null);
         }
         protected void CenterClick(object sender, RoutedEventArgs args)
         {
-            GoCenterCommand.Execute(null);
+            if (GoCenterCommand != null)
+                GoCenterCommand.Execute(null);
         }
         protected void LowerClick(object sender, RoutedEventArgs args)
         {
-            GoLowerCommand.Execute(null);
+            if (GoLowerCommand != null)
+                GoLowerCommand.Execute(null);
         }
     }
 }
