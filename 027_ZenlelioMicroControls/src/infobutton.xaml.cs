@@ -152,7 +152,7 @@ namespace Zenlelio.Micro.Controls
         public Brush TextColor
         {
             get { return (Brush) GetValue (textColorProperty); }
-            set { SetValue (textColorProperty, value); ForegroundText.Foreground = value; }
+            set { SetValue (textColorProperty, value); if (Enabled) ForegroundText.Foreground = value; }
         }
 
 
@@ -163,8 +163,8 @@ namespace Zenlelio.Micro.Controls
         public Brush BackBrush
         {
             get { return (Brush) GetValue (backBrushProperty); }
-            // UpdateStyle later replaces this background with dark gray whenever Enabled is false.
-            set { SetValue (backBrushProperty, value); BackgroundGrid.Background = value; }
+            // The background is written directly only while Enabled; UpdateStyle shows dark gray whenever Enabled is false.
+            set { SetValue (backBrushProperty, value); if (Enabled) BackgroundGrid.Background = value; }
         }
 
         /// <summary>
