@@ -135,6 +135,22 @@ namespace Zenlelio.Micro.CoreControls
 			{
 				int sIndex = s.IndexOf('{');
 				int eIndex = s.IndexOf('}');
+				// A group without items is written as "Key=advanced" with no braces; it is skipped
+				// like a group with no item text.
+				int aIndex = s.IndexOf('=');
+				if (aIndex >= 0)
+				{
+					string rest = s.Substring(aIndex + 1);
+					int flagLength = rest.StartsWith(bool.TrueString, StringComparison.Ordinal) ? bool.TrueString.Length
+						: rest.StartsWith(bool.FalseString, StringComparison.Ordinal) ? bool.FalseString.Length : -1;
+					if (flagLength >= 0 && (sIndex < 0 || aIndex + 1 + flagLength < sIndex))
+					{
+						s = rest.Substring(flagLength);
+						continue;
+					}
+				}
+				if (sIndex < 0)
+					break;
 				// The text before the first brace is the "Key=advanced" pair of the group.
 				string groupKey = s.Substring(0, sIndex);
 
