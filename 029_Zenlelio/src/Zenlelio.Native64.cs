@@ -1292,7 +1292,7 @@ internal partial class Module1 {
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool IsAvailableFalse(CAvailableHelper* helper) {
-        return *(byte*)helper == 255;
+        return *(byte*)helper == 0;
     }
     internal static unsafe void SetAvailable(CAvailableHelper* helper, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool b_available) {
         *(byte*)helper = b_available ? (byte)1 : (byte)0;
