@@ -678,53 +678,30 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 						break;
 
 					case "PauseRingbufferMode":
-						// The delegate runs on a thread-pool thread through BeginInvoke, so the
-						// caller returns true at once. The empty reply is sent even when the
-						// switch fails or throws. Exceptions raised inside the delegate are logged
-						// there, because the surrounding try has already returned.
+						// The delegate runs on a thread-pool thread through BeginRunAndReply, so
+						// the caller returns true at once. The empty reply is sent even when the
+						// switch fails or throws.
 						Action pauseRingbuffer = delegate
 						{
-							try
+							if (!PauseRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
 							{
-								if (!PauseRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
-								{
-									log.Error(this + methodName + ": Problem while switching to ring buffer mode pause!");
-								}
-							}
-							catch (Exception ex)
-							{
-								log.ErrorFormat(this + methodName + ": Exception while processing command type '{0}': {1}.", dataKey, ex);
-							}
-							finally
-							{
-								LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, string.Empty);
+								log.Error(this + methodName + ": Problem while switching to ring buffer mode pause!");
 							}
 						};
 
-						pauseRingbuffer.BeginInvoke(null, null);
+						BeginRunAndReply(dataKey, pauseRingbuffer);
 						break;
 
 					case "ResumeRingbufferMode":
 						Action resumeRingbuffer = delegate
 						{
-							try
+							if (!ResumeRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
 							{
-								if (!ResumeRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
-								{
-									log.Error(this + methodName + ": Problem while resuming from ring buffer pause!");
-								}
-							}
-							catch (Exception ex)
-							{
-								log.ErrorFormat(this + methodName + ": Exception while processing command type '{0}': {1}.", dataKey, ex);
-							}
-							finally
-							{
-								LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, string.Empty);
+								log.Error(this + methodName + ": Problem while resuming from ring buffer pause!");
 							}
 						};
 
-						resumeRingbuffer.BeginInvoke(null, null);
+						BeginRunAndReply(dataKey, resumeRingbuffer);
 						break;
 
 					// The interaction is run by the component's InteractionBehavior, when it has
@@ -732,30 +709,18 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 					case "InteractionMarker":
 						Action runInteraction = delegate
 						{
-							try
+							// let the interaction in the interaction service run
+							if (this.Component.InteractionBehavior != null)
 							{
-								// let the interaction in the interaction service run
-								if (this.Component.InteractionBehavior != null)
-								{
-									this.Component.InteractionBehavior.PerformInteractionMarker(data);
-								}
-								else
-								{
-									log.Error(this + methodName + ": No InteractionBehavior implemented for this component!");
-								}
+								this.Component.InteractionBehavior.PerformInteractionMarker(data);
 							}
-							catch (Exception ex)
+							else
 							{
-								log.ErrorFormat(this + methodName + ": Exception while processing command type '{0}': {1}.", dataKey, ex);
-							}
-							finally
-							{
-								LowLevelProtocolClient.Instance.SendDataToFastConnection(
-									this.Component.ComponentId, dataKey, string.Empty);
+								log.Error(this + methodName + ": No InteractionBehavior implemented for this component!");
 							}
 						};
 
-						runInteraction.BeginInvoke(null, null);
+						BeginRunAndReply(dataKey, runInteraction);
 						break;
 
 					default:
@@ -772,6 +737,32 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 				log.ErrorFormat(this + methodName + ": Exception while processing command type '{0}': {1}.", dataKey, ex);
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// Runs the work on a thread-pool thread and then sends the empty reply for dataKey, also
+		/// when the work throws. The exception is logged there, because the caller has already
+		/// returned.
+		/// </summary>
+		protected void BeginRunAndReply(string dataKey, Action work)
+		{
+			Action run = delegate
+			{
+				try
+				{
+					work();
+				}
+				catch (Exception ex)
+				{
+					log.ErrorFormat(this + "ExecuteFastMessage(): Exception while processing command type '{0}': {1}.", dataKey, ex);
+				}
+				finally
+				{
+					LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, string.Empty);
+				}
+			};
+
+			run.BeginInvoke(null, null);
 		}
 
 		/// <summary>Performs a synchronous WaitHandle operation and answers with a FastMessage to LL-Protocol client.</summary>

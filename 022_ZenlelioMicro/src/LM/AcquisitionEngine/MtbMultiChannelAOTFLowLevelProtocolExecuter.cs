@@ -274,41 +274,30 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 case "ResumeRingbufferMode":
                     Action resumeRingbufferModeAction = () =>
                     {
-                        try
+                        ExperimentStateData experimentStateData = new ExperimentStateData();
+                        experimentStateData.LoadFromXmlString(data);
+
+                        // A failed resume is only logged: the lines are still reselected and the
+                        // acknowledgement is still sent.
+                        if (!ResumeRingbufferMode(experimentStateData))
                         {
-                            ExperimentStateData experimentStateData = new ExperimentStateData();
-                            experimentStateData.LoadFromXmlString(data);
-
-                            // A failed resume is only logged: the lines are still reselected and
-                            // the acknowledgement is still sent.
-                            if (!ResumeRingbufferMode(experimentStateData))
-                            {
-                                log.Error(ToString() + "ExecuteFastMessage(): Problem while resuming from ring buffer pause!");
-                            }
-
-                            MtbMultiChannelAOTFLowLevelProtocolValidator validator =
-                                LowLevelProtocolDispatcher.GetValidator(Component) as MtbMultiChannelAOTFLowLevelProtocolValidator;
-                            if (validator != null)
-                            {
-                                // The control mode is set back to Normal before the validator's
-                                // line states and intensities are applied again.
-                                AOTF.Component.SetControlMode(ZENLELIO.MTB.Api.MTBAOTFControlMode.Normal);
-
-                                int[] outputChannels;
-                                AOTF.Component.SelectLines(validator.LineStates, validator.LineIntensities, "%", out outputChannels);
-                            }
+                            log.Error(ToString() + "ExecuteFastMessage(): Problem while resuming from ring buffer pause!");
                         }
-                        catch (Exception e)
+
+                        MtbMultiChannelAOTFLowLevelProtocolValidator validator =
+                            LowLevelProtocolDispatcher.GetValidator(Component) as MtbMultiChannelAOTFLowLevelProtocolValidator;
+                        if (validator != null)
                         {
-                            log.ErrorFormat(ToString() + "ExecuteFastMessage(): Exception while processing command type '{0}': {1}.", dataKey, e);
-                        }
-                        finally
-                        {
-                            // Acknowledge directly!
-                            LowLevelProtocolClient.Instance.SendDataToFastConnection(Component.ComponentId, dataKey, String.Empty);
+                            // The control mode is set back to Normal before the validator's line
+                            // states and intensities are applied again.
+                            AOTF.Component.SetControlMode(ZENLELIO.MTB.Api.MTBAOTFControlMode.Normal);
+
+                            int[] outputChannels;
+                            AOTF.Component.SelectLines(validator.LineStates, validator.LineIntensities, "%", out outputChannels);
                         }
                     };
-                    resumeRingbufferModeAction.BeginInvoke(null, null);
+                    // The acknowledgement is sent after the action, also when it throws.
+                    BeginRunAndReply(dataKey, resumeRingbufferModeAction);
                     break;
 
                 // Not a specific fast command

@@ -379,26 +379,14 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // The executer is paused first, using the experiment state parsed from the
                         // XML payload, and only then does the device leave realtime mode. A failed
                         // pause is only logged, and the device is stopped regardless.
-                        new Action(() =>
+                        BeginRunAndReply(dataKey, () =>
                         {
-                            try
+                            if (!PauseRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
                             {
-                                if (!PauseRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
-                                {
-                                    log.Error(this.ToString() + "ExecuteFastMessage(): Problem while switching to ring buffer mode pause!");
-                                }
-                                this.LaserModule.Component.StopRealtimeMode(this.LaserModule.Manager.ClientId);
+                                log.Error(this.ToString() + "ExecuteFastMessage(): Problem while switching to ring buffer mode pause!");
                             }
-                            catch (Exception ex)
-                            {
-                                log.ErrorFormat(this.ToString() + "ExecuteFastMessage(): Exception while processing command type '{0}': {1}.", dataKey, ex);
-                            }
-                            finally
-                            {
-                                LowLevelProtocolClient.Instance.SendDataToFastConnection(this.Component.ComponentId, dataKey, string.Empty);
-                            }
-                        }
-                        ).BeginInvoke(null, null);
+                            this.LaserModule.Component.StopRealtimeMode(this.LaserModule.Manager.ClientId);
+                        });
                         return true;
 
                     // Resume the ringbuffer mode.
@@ -406,26 +394,14 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                         // Resume restores the executer state first, then re-enters realtime mode
                         // with the same initialization setting used by Start, and replies only
                         // after that device call.
-                        new Action(() =>
+                        BeginRunAndReply(dataKey, () =>
                         {
-                            try
+                            if (!ResumeRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
                             {
-                                if (!ResumeRingbufferMode(new ExperimentStateData().LoadFromXmlString(data)))
-                                {
-                                    log.Error(this.ToString() + "ExecuteFastMessage(): Problem while resuming from ring buffer pause!");
-                                }
-                                this.LaserModule.Component.StartRealtimeMode(this.LaserModule.Manager.ClientId, this.initializationSetting);
+                                log.Error(this.ToString() + "ExecuteFastMessage(): Problem while resuming from ring buffer pause!");
                             }
-                            catch (Exception ex)
-                            {
-                                log.ErrorFormat(this.ToString() + "ExecuteFastMessage(): Exception while processing command type '{0}': {1}.", dataKey, ex);
-                            }
-                            finally
-                            {
-                                LowLevelProtocolClient.Instance.SendDataToFastConnection(this.Component.ComponentId, dataKey, string.Empty);
-                            }
-                        }
-                        ).BeginInvoke(null, null);
+                            this.LaserModule.Component.StartRealtimeMode(this.LaserModule.Manager.ClientId, this.initializationSetting);
+                        });
                         return true;
 
                     default:
