@@ -328,15 +328,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 				// Blocks this pool thread until the prompt is answered or dismissed. Choice 0
 				// leaves the wait running, 1 sets go and 2 sets stop; any other value throws on
 				// the pool thread.
-				var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(shown, null);
-				lock (userChoiseLock)
-				{
-					// A prompt that has since been closed or replaced no longer releases a wait.
-					if (userChoice != shown)
-					{
-						choice = 0;
-					}
-				}
+				var choice = TakeUserChoice(shown);
 				switch (choice)
 				{
 					case 0:
@@ -351,13 +343,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 						throw new NotImplementedException();
 				}
 
-				lock (userChoiseLock)
-				{
-					if (userChoice == shown)
-					{
-						userChoice = null;
-					}
-				}
+				ForgetUserChoice(shown);
 			};
 			// Runs the prompt on a pool thread through delegate BeginInvoke, so this thread can
 			// block in WaitForHandles.
@@ -476,14 +462,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 						shown = userChoice;
 					}
 
-					var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(shown, null);
-					lock (userChoiseLock)
-					{
-						if (userChoice != shown)
-						{
-							choice = 0;
-						}
-					}
+					var choice = TakeUserChoice(shown);
 					switch (choice)
 					{
 						case 0:
@@ -498,13 +477,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 							throw new NotImplementedException();
 					}
 
-					lock (userChoiseLock)
-					{
-						if (userChoice == shown)
-						{
-							userChoice = null;
-						}
-					}
+					ForgetUserChoice(shown);
 				};
 				waitAsync.BeginInvoke(null, null);
 			}
@@ -592,14 +565,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 						shown = userChoice;
 					}
 
-					var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(shown, null);
-					lock (userChoiseLock)
-					{
-						if (userChoice != shown)
-						{
-							choice = 0;
-						}
-					}
+					var choice = TakeUserChoice(shown);
 					switch (choice)
 					{
 						case 0:
@@ -616,13 +582,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 							throw new NotImplementedException();
 					}
 
-					lock (userChoiseLock)
-					{
-						if (userChoice == shown)
-						{
-							userChoice = null;
-						}
-					}
+					ForgetUserChoice(shown);
 				};
 				waitAsync.BeginInvoke(null, null);
 			}
@@ -662,6 +622,33 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 			waitHandle.Reset();
 			stopWaitHandle.Reset();
 			cancelWaitHandle.Reset();
+		}
+
+		/// <summary>
+		/// Blocks until the prompt is answered or dismissed. A prompt that has since been closed or
+		/// replaced gives 0, so it no longer releases a wait.
+		/// </summary>
+		private int TakeUserChoice(UserInformation shown)
+		{
+			var choice = ServiceManager.Instance.TakeUserInformationChoiceBlocking(shown, null);
+			lock (userChoiseLock)
+			{
+				return userChoice == shown ? choice : 0;
+			}
+		}
+
+		/// <summary>
+		/// Forgets the prompt once its answer is handled, unless a newer prompt replaced it.
+		/// </summary>
+		private void ForgetUserChoice(UserInformation shown)
+		{
+			lock (userChoiseLock)
+			{
+				if (userChoice == shown)
+				{
+					userChoice = null;
+				}
+			}
 		}
 
 		private void CloseUserChoice()

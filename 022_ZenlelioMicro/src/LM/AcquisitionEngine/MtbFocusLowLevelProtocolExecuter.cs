@@ -102,9 +102,17 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         private MtbContinualLowLevelProtocolExecuter continualExecuter;
         /// <summary>
         /// May be null when the dispatcher's validator for this component is not a focus validator;
-        /// every method that reads it checks for this.
+        /// every method after BeginSetup reads it through ValidatorResult.
         /// </summary>
         private MtbFocusLowLevelProtocolValidator validator;
+
+        /// <summary>
+        /// The validator's result, or None when there is no validator.
+        /// </summary>
+        private MtbFocusLowLevelProtocolValidator.ValidationResult ValidatorResult
+        {
+            get { return validator != null ? validator.Result : MtbFocusLowLevelProtocolValidator.ValidationResult.None; }
+        }
 
 
         public MtbFocusLowLevelProtocolExecuter(IHardwareComponent component)
@@ -167,7 +175,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
         public override LowLevelProtocolTaskList CreateTasks(HighLevelProtocolCommandBase command, params object[] data)
         {
-            switch (validator != null ? validator.Result : MtbFocusLowLevelProtocolValidator.ValidationResult.None)
+            switch (ValidatorResult)
             {
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredPiezoFoucs:
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.NoTrigger:
@@ -214,7 +222,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 log.Debug(ToString() + "EndSetup()");
             }
 
-            switch (validator != null ? validator.Result : MtbFocusLowLevelProtocolValidator.ValidationResult.None)
+            switch (ValidatorResult)
             {
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredPiezoFoucs:
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.NoTrigger:
@@ -244,7 +252,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 log.Debug(ToString() + "Start()");
             }
 
-            switch (validator != null ? validator.Result : MtbFocusLowLevelProtocolValidator.ValidationResult.None)
+            switch (ValidatorResult)
             {
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredPiezoFoucs:
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.NoTrigger:
@@ -293,7 +301,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             }
 
             // On the triggered-axis route the continual executer is paused.
-            if (validator != null && validator.Result == MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredAxis)
+            if (ValidatorResult == MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredAxis)
                 return continualExecuter.PauseRingbufferMode(experimentState);
 
             // Otherwise the base result is discarded and true is always returned; the piezo is
@@ -321,7 +329,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 MtbFocus.IsReferenceMode = false;
             }
 
-            switch (validator != null ? validator.Result : MtbFocusLowLevelProtocolValidator.ValidationResult.None)
+            switch (ValidatorResult)
             {
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.UseTriggeredPiezoFoucs:
                 case MtbFocusLowLevelProtocolValidator.ValidationResult.NoTrigger:
