@@ -202,13 +202,18 @@ namespace CZItoTIFFBatchConverter
             }
             else
             {
-                Label1.Content = "All requested files converted.";
-                StartButton.IsEnabled = true;
-                FileChooser.IsEnabled = true;
-                PathChooser.IsEnabled = true;
-
-                EnableUI();
+                ShowAllConverted();
             }
+        }
+
+        private void ShowAllConverted()
+        {
+            Label1.Content = "All requested files converted.";
+            StartButton.IsEnabled = true;
+            FileChooser.IsEnabled = true;
+            PathChooser.IsEnabled = true;
+
+            EnableUI();
         }
 
         protected virtual void OnDone(EventArgs e)
@@ -327,15 +332,7 @@ namespace CZItoTIFFBatchConverter
 
             if (nextidx == -1)
             {
-                Dispatcher.Invoke(new Action(() =>
-                {
-                    Label1.Content = "All requested files converted.";
-                    StartButton.IsEnabled = true;
-                    FileChooser.IsEnabled = true;
-                    PathChooser.IsEnabled = true;
-
-                    EnableUI();
-                }));
+                Dispatcher.Invoke(new Action(ShowAllConverted));
             }else
             {
                 // BeginInvoke queues the next file without waiting, so this worker thread ends

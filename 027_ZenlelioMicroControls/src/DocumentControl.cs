@@ -133,22 +133,7 @@ namespace Zenlelio.Micro.Controls
 			
 
 			// Old tabs get the same per-tab release that Dispose performs before they are dropped.
-			foreach (object oldItem in DocumentPanesTabControl.Items)
-			{
-				TabItem oldTab = oldItem as TabItem;
-				if (oldTab != null)
-				{
-					DocumentViewConnector oldDvc = oldTab.DataContext as DocumentViewConnector;
-					DisposeChildren(oldTab.Content as DependencyObject);
-					oldTab.DataContext = null;
-					if (oldDvc != null)
-					{
-						oldDvc.Document = null;
-						oldDvc.Viewer = null;
-					}
-				}
-			}
-			DocumentPanesTabControl.Items.Clear();
+			ReleaseTabs();
 			int tabCount = 0;
 
 			masterDvc.Document = Document;
@@ -316,29 +301,7 @@ namespace Zenlelio.Micro.Controls
 				// release events
 				DocumentPanesTabControl.SelectionChanged -= new SelectionChangedEventHandler(PaneSelectionChanged);
 
-				// Count is taken before the loop; items are only read here and cleared afterwards.
-				int count = DocumentPanesTabControl.Items.Count;
-				for (int i = 0; i < count; i++)
-				{
-					// for each tab item
-					TabItem item = DocumentPanesTabControl.Items[i] as TabItem;
-					if (item != null)
-					{
-						DocumentViewConnector dvc = item.DataContext as DocumentViewConnector;
-						// Content is disposed before the connector is detached so children can
-						// still reach it while disposing.
-						DisposeChildren(item.Content as DependencyObject);
-						item.DataContext = null;
-
-						if (dvc != null)
-						{
-							dvc.Document = null;
-							dvc.Viewer = null;
-						}
-					}
-				}
-
-				DocumentPanesTabControl.Items.Clear();
+				ReleaseTabs();
 
 				//
 				// now release children attributes
@@ -347,6 +310,36 @@ namespace Zenlelio.Micro.Controls
 			}
 		}
 
+
+		/// <summary>
+		/// Releases each tab's content and connector, then removes the tabs.
+		/// </summary>
+		private void ReleaseTabs()
+		{
+			// Count is taken before the loop; items are only read here and cleared afterwards.
+			int count = DocumentPanesTabControl.Items.Count;
+			for (int i = 0; i < count; i++)
+			{
+				// for each tab item
+				TabItem item = DocumentPanesTabControl.Items[i] as TabItem;
+				if (item != null)
+				{
+					DocumentViewConnector dvc = item.DataContext as DocumentViewConnector;
+					// Content is disposed before the connector is detached so children can
+					// still reach it while disposing.
+					DisposeChildren(item.Content as DependencyObject);
+					item.DataContext = null;
+
+					if (dvc != null)
+					{
+						dvc.Document = null;
+						dvc.Viewer = null;
+					}
+				}
+			}
+
+			DocumentPanesTabControl.Items.Clear();
+		}
 
 		/// <summary>
 		/// Walks the logical tree depth first, disposing every IDisposable child and then its

@@ -422,12 +422,7 @@ namespace Zenlelio.Micro.Controls
 
             if ((point.X > 0) && (point.Y > top) && (point.Y <= ActualHeight))
             {
-                DragDrop.RemovePreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
-                DragDrop.RemoveDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
-                DragDrop.RemoveDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
-                DragDrop.AddPreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
-                DragDrop.AddDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
-                DragDrop.AddDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
+                AttachWindowDragHandlers();
                 toolAreaToAdd = true;
             }
         }
@@ -446,13 +441,22 @@ namespace Zenlelio.Micro.Controls
                 tempToolArea.Width = CalcColumnWidth();
                 tempToolArea.PanelIndex = Children.Count;
                 Children.Add(tempToolArea);
-                DragDrop.RemovePreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
-                DragDrop.RemoveDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
-                DragDrop.RemoveDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
-                DragDrop.AddPreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
-                DragDrop.AddDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
-                DragDrop.AddDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
+                AttachWindowDragHandlers();
             }
+        }
+
+        /// <summary>
+        /// Attaches the main window's drop, drag-enter and drag-over handlers, removing those of an
+        /// earlier call first, so each is attached once.
+        /// </summary>
+        private void AttachWindowDragHandlers()
+        {
+            DragDrop.RemovePreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
+            DragDrop.RemoveDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
+            DragDrop.RemoveDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
+            DragDrop.AddPreviewDropHandler(System.Windows.Application.Current.MainWindow, OnDropAll);
+            DragDrop.AddDragEnterHandler(System.Windows.Application.Current.MainWindow, OnDragEnterAll);
+            DragDrop.AddDragOverHandler(System.Windows.Application.Current.MainWindow, OnDragOverAll);
         }
 
         /// <summary>
