@@ -174,6 +174,7 @@ namespace Zenlelio.Micro.Processing
                     RunSubFunction(merge);
                     return;
                 }
+                OutputWithoutAnnotation(inputImageDocument, outputImageDocument);
             }
             else
             {
@@ -197,8 +198,7 @@ namespace Zenlelio.Micro.Processing
 
                 // Merge cannot take the target type here, so the output holds the converted input
                 // without burnt-in annotation.
-                changePixelType.Output = outputImageDocument;
-                RunSubFunction(changePixelType);
+                OutputWithoutAnnotation(inputImageDocument, outputImageDocument);
             }
         }
 
