@@ -194,7 +194,8 @@ namespace Zenlelio.Micro.Processing
 
             // Execute2d hands this shallow copy to the primitive, so the run uses the regions as
             // they stood at this point.
-            this.scatterRegionSnapShot = scatterRegion != null ? ScatterRegion.ShallowClone() : null;
+            var regions = ScatterRegion;
+            this.scatterRegionSnapShot = regions != null ? regions.ShallowClone() : null;
         }
 
         protected override void InitializeOutputImageDocumentOverride(ImageDocument referenceImageDocument, ImageDocument outputImageDocument)
