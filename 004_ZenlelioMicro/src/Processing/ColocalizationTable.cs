@@ -687,8 +687,8 @@ namespace Zenlelio.Micro.Processing
                 {
                     meanIntensityNomin = stats.SumGrayHorizontal[i] / stats.Area[i];
                     meanIntensityDenom = stats.SumGrayVertical[i] / stats.Area[i];
-                    stdDevNomin = System.Math.Sqrt((stats.SumGraySquareHorizontal[i] - meanIntensityNomin * stats.SumGrayHorizontal[i]) / (stats.Area[i] - 1));
-                    stdDevDenom = System.Math.Sqrt((stats.SumGraySquareVertical[i] - meanIntensityDenom * stats.SumGrayVertical[i]) / (stats.Area[i] - 1));
+                    stdDevNomin = stats.Area[i] > 1 ? System.Math.Sqrt((stats.SumGraySquareHorizontal[i] - meanIntensityNomin * stats.SumGrayHorizontal[i]) / (stats.Area[i] - 1)) : 0;
+                    stdDevDenom = stats.Area[i] > 1 ? System.Math.Sqrt((stats.SumGraySquareVertical[i] - meanIntensityDenom * stats.SumGrayVertical[i]) / (stats.Area[i] - 1)) : 0;
                 }
 
                 resultRow[11] = System.Math.Round(meanIntensityNomin, 5);
