@@ -251,15 +251,16 @@ namespace Zenlelio.Micro.Processing
 
         /// <summary>
         /// Splits the input and output into 2D planes along the third dimension and clips both
-        /// indices into 0..SizeC-1; with SizeC 2, an index of 5 becomes 1 and -1 becomes 0.
+        /// indices into 0..Count-1 of the planes; with 2 planes, an index of 5 becomes 1 and -1
+        /// becomes 0.
         /// </summary>
         protected override void ExecuteImageAccessor3d(ImageAccessor inputImageAccessor, ImageAccessor outputImageAccessor)
         {
             ImageAccessorCollection imageAccessorCollection = inputImageAccessor.Split2d();
             ImageAccessorCollection imageAccessorCollection2 = outputImageAccessor.Split2d();
             var bounds = inputImageAccessor.Bounds;
-            var indexH = IpMath.Clip(IndexHorizontal, bounds.SizeC - 1, 0);
-            var indexV = IpMath.Clip(IndexVertical, bounds.SizeC - 1, 0);
+            var indexH = IpMath.Clip(IndexHorizontal, imageAccessorCollection.Count - 1, 0);
+            var indexV = IpMath.Clip(IndexVertical, imageAccessorCollection.Count - 1, 0);
 
             var old = this.ProcessingDimension;
             // The 2D array path runs with ProcessingDimension set to XY, which is restored at the

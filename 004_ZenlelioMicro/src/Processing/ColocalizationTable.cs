@@ -292,17 +292,17 @@ namespace Zenlelio.Micro.Processing
 
             // Get 2D accessors for all channels
             ImageAccessorCollection channels = inputImageAccessorArray[0].Split2d();
-            // SizeC bounds the index clipping, SizeX and SizeY size the mask image, and the start
-            // and size values limit each region rectangle.
+            // SizeX and SizeY size the mask image, and the start and size values limit each region
+            // rectangle.
             SubsetBounds bounds = inputImageAccessorArray[0].Bounds;
             // Null when the image has no scaling. AppendRows then uses 1 µm per pixel.
             Zenlelio.Micro.Document.Scaling scaling = inputImageAccessorArray[0].Metadata.HasScaling ? inputImageAccessorArray[0].Metadata.Scaling : null;
 
             // Clip indices and ensure reduction is deactivated
-            int indexHorizontal = Zenlelio.Micro.Processing.Numerics.IpMath.Clip(this.IndexHorizontal, bounds.SizeC - 1, 0);
-            // Clamps both indices into 0..SizeC-1. For example, with three channels an index of 5
-            // becomes 2.
-            int indexVertical = Zenlelio.Micro.Processing.Numerics.IpMath.Clip(this.IndexVertical, bounds.SizeC - 1, 0);
+            int indexHorizontal = Zenlelio.Micro.Processing.Numerics.IpMath.Clip(this.IndexHorizontal, channels.Count - 1, 0);
+            // Clamps both indices into 0..Count-1 of the planes. For example, with three planes an
+            // index of 5 becomes 2.
+            int indexVertical = Zenlelio.Micro.Processing.Numerics.IpMath.Clip(this.IndexVertical, channels.Count - 1, 0);
             ImageDimension dim = this.ProcessingDimension;
             // Forced to Image2d while the planes are processed, and restored to the saved value at
             // the end of the method.

@@ -118,7 +118,8 @@ namespace Zenlelio.Micro.Processing
             ColocHelper.CheckIndices( IndexHorizontal, IndexVertical, Input, ProcessingDimension, this );
 
             // Execute2d uses the copy taken at this point rather than the weakly held object.
-            scatterRegionSnapShot = scatterRegion != null ? ScatterRegion.ShallowClone() : null;
+            var region = ScatterRegion;
+            scatterRegionSnapShot = region != null ? region.ShallowClone() : null;
         }
 
         protected override void ExecuteImageAccessor3dArray( ImageAccessor[] inputImageAccessorArray, ImageAccessor[] outputImageAccessorArray )
@@ -126,10 +127,10 @@ namespace Zenlelio.Micro.Processing
             UseTiling = false;
             ImageAccessorCollection splitAccessors = inputImageAccessorArray[0].Split2d();
             var binfo = inputImageAccessorArray[0].Bounds;
-            // Indices are clipped against 0 and the last channel, SizeC - 1; for example, with
-            // SizeC 3 an IndexVertical of 5 becomes 2.
-            var idx = IpMath.Clip( IndexHorizontal, binfo.SizeC - 1, 0 );
-            var idy = IpMath.Clip( IndexVertical, binfo.SizeC - 1, 0 );
+            // Indices are clipped against 0 and the last split plane, Count - 1; for example, with
+            // 3 planes an IndexVertical of 5 becomes 2.
+            var idx = IpMath.Clip( IndexHorizontal, splitAccessors.Count - 1, 0 );
+            var idy = IpMath.Clip( IndexVertical, splitAccessors.Count - 1, 0 );
             var oldDim = ProcessingDimension;
             // ProcessingDimension is cleared while the 2d work runs and is set back from oldDim
             // afterwards.

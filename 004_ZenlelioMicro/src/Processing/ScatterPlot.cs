@@ -431,10 +431,10 @@ namespace Zenlelio.Micro.Processing
 
             var bounds = inputImageAccessor.Bounds;
 
-            // Clip is called as (value, upper, lower): an index of 3 with SizeC 2 becomes 1, and a
+            // Clip is called as (value, upper, lower): an index of 3 with 2 planes becomes 1, and a
             // negative index becomes 0.
-            var nChn = IpMath.Clip(indexHorizontal, bounds.SizeC - 1, 0);
-            var cChn = IpMath.Clip(indexVertical, bounds.SizeC - 1, 0);
+            var nChn = IpMath.Clip(indexHorizontal, channels.Count - 1, 0);
+            var cChn = IpMath.Clip(indexVertical, channels.Count - 1, 0);
             var nMax = scaleHorizontal;
             var cMax = scaleVertical;
 
