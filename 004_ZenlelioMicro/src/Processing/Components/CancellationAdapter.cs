@@ -58,6 +58,12 @@ namespace Zenlelio.Micro.Processing.Components
 
 		void IDisposable.Dispose()
 		{
+			if (!this.monitorCancel.IsCompleted)
+			{
+				this.cts.Cancel();
+				this.monitorCancel.Wait();
+			}
+
 			this.DisposeCore();
 		}
 
