@@ -143,13 +143,19 @@ namespace Zenlelio.Micro.Processing.Components {
          /// Outputs are disposed only after the base copy has finished with them.
          /// </summary>
          public override void Add(IEnumerable<Image2d> outputs, SubsetBounds outputBounds) {
-            base.Add(outputs, outputBounds);
-            outputs.DisposeAll();
+            try {
+               base.Add(outputs, outputBounds);
+            } finally {
+               outputs.DisposeAll();
+            }
          }
 
          public override void Add(IEnumerable<IImageXd> outputs, SubsetBounds outputBounds) {
-            base.Add(outputs, outputBounds);
-            outputs.DisposeAll();
+            try {
+               base.Add(outputs, outputBounds);
+            } finally {
+               outputs.DisposeAll();
+            }
          }
 
          private sealed class FastDisposePixelComponentCombiner : DefaultPixelComponentCombiner {
