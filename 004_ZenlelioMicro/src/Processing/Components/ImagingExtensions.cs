@@ -540,10 +540,10 @@ namespace Zenlelio.Micro.Processing.Components
                 throw new ArgumentNullException("otherBounds");
 
             // X and Y are excluded, so only the other dimensions are compared, and they are not
-            // checked for containment here. The same excludeM value, the negation of ignoreM, is
+            // checked for containment here. The same excludeM value, taken from ignoreM, is
             // used for both lists so they are built alike.
-            var containedDimensions = bounds.GetContainedDimensions(excludeXY: true, excludeM: !ignoreM);
-            var otherDimensions = otherBounds.GetContainedDimensions(excludeXY: true, excludeM: !ignoreM);
+            var containedDimensions = bounds.GetContainedDimensions(excludeXY: true, excludeM: ignoreM);
+            var otherDimensions = otherBounds.GetContainedDimensions(excludeXY: true, excludeM: ignoreM);
 
             // Check if the other bounds contain a dimension that we don't have.
             if (otherDimensions.Except(containedDimensions).Any())
