@@ -165,6 +165,8 @@ namespace Zenlelio.Micro.Processing
 					this.progress.ExecuteSubFunction(copy, 0.95 * blocks2 / overallProgress);
 				}
 
+				EnsureStartCIsZero(tempBlocks2);
+
 				this.ProgressMessage = Localizer.Instance.GetString("Concat_ProgressCombining", "Combining images...");
 				this.progress.BaseProgress = double.NaN;
 				Thread.Sleep(200);
