@@ -247,7 +247,7 @@ namespace Zenlelio.Micro.Processing.DataStructures
                 {
                     i++;
                 }
-                if (i == K)
+                if (i == K && !t.Deleted)
                 {
                     v.Add(t);
                 }
