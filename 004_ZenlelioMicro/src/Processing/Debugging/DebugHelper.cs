@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -95,6 +96,7 @@ namespace Zenlelio.Micro.Processing.Debugging
 				using (var wait = new ManualResetEvent(false))
 				{
 					DispatcherFrame frame = null;
+					Exception error = null;
 					var t = new Thread(() =>
 					{
 						SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
@@ -102,8 +104,18 @@ namespace Zenlelio.Micro.Processing.Debugging
 						// We need to set it in the run event handler. Otherwise BeginInvoke would run the event before the application starts running.
 						Action showAction = () =>
 						{
-							action();
-							wait.Set();
+							try
+							{
+								action();
+							}
+							catch (Exception ex)
+							{
+								error = ex;
+							}
+							finally
+							{
+								wait.Set();
+							}
 						};
 						// The queued action only runs once PushFrame starts pumping, and frame is
 						// assigned before that, so frame is already set when wait is signalled.
@@ -129,6 +141,10 @@ namespace Zenlelio.Micro.Processing.Debugging
 					}
 
 					t.Join();
+					if (error != null)
+					{
+						ExceptionDispatchInfo.Capture(error).Throw();
+					}
 				}
 			}
 		}
