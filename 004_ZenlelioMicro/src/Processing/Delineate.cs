@@ -386,12 +386,12 @@ namespace Zenlelio.Micro.Processing
                     this.composer.ExecuteSubFunction(this.splitRgb, progWeight);
                 }
                 
-                // The input split also produces images in the output component type.
+                // The input split produces images in the input component type.
                 this.splitRgb.Input = inputImageAccessor;
                 this.splitRgb.OutputBlue = inputs[ B ];
                 this.splitRgb.OutputGreen = inputs[ G ];
                 this.splitRgb.OutputRed = inputs[ R ];
-                this.splitRgb.OutputPixelType = compOutPixType;
+                this.splitRgb.OutputPixelType = compInPixType;
                 this.splitRgb.RoiBounds = this.RoiBounds;
                 this.composer.ExecuteSubFunction(this.splitRgb, progWeight);
             }
