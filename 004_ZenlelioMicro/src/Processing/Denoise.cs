@@ -273,7 +273,9 @@ namespace Zenlelio.Micro.Processing
 				decomposition = null;
 				reconstruction = null;
 				changePixelType = null;
+				waveletDecompositionDocument.Dispose();
 				waveletDecompositionDocument = null;
+				waveletReconstructionDocument.Dispose();
 				waveletReconstructionDocument = null;
 				composer = null;
 				if (tmpTiledInput != null)
