@@ -182,6 +182,8 @@ namespace Zenlelio.Micro.Processing
 		/// </summary>
 		private void ComputeIndependentDistances(ImageAccessor imageAccessor)
 		{
+			this.allSeamsIndependent.Clear();
+			this.allSeamsRecursive.Clear();
 			foreach (var tile in this.tiles)
 			{
 				this.ComputeIndependentDistance(imageAccessor, tile);
