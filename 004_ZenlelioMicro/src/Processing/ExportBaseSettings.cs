@@ -71,8 +71,7 @@ namespace Zenlelio.Micro.Processing
 			SetDefaultCore();
 		}
 		/// <summary>
-		/// Defaults are not applied first, so any field that DeepCopyFrom does not assign keeps its
-		/// type default (false for the booleans).
+		/// Defaults are not applied first, as DeepCopyFrom assigns every field.
 		/// </summary>
 		protected ExportBaseSettings(ExportBaseSettings other)
 		{
@@ -130,6 +129,8 @@ namespace Zenlelio.Micro.Processing
             multichChannelSelectionMode = other.multichChannelSelectionMode;
             multiChannelMode		= other.multiChannelMode;
 			processingMode			= other.processingMode;
+			UseChannelNames			= other.UseChannelNames;
+			tryToOverwrite			= other.tryToOverwrite;
 		}
 		#endregion
 
