@@ -455,6 +455,7 @@ namespace Zenlelio.Micro.Processing
             if (!this.madeUserChoice)
             {
                 // must run with other thread as it must work concurrent with pipeline
+                userQuestionWaitHandle.Reset();
                 UserInformation userInformation = new UserInformation(title, question, OnAnswered, yesButton, cancelButton);
                 LocalEventLog.Instance.Add(userInformation);
 
