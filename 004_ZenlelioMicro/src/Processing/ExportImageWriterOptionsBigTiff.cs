@@ -116,9 +116,9 @@ namespace Zenlelio.Micro.Processing
                 if (this.compression != value)
                 {
                     this.compression = value;
-                    // Listeners receive the name "Compression", which is also the persisted
-                    // element name, rather than the property name.
-                    this.NotifyPropertyChanged("Compression");
+                    // Listeners receive the property name; the persisted element name
+                    // stays "Compression".
+                    this.NotifyPropertyChanged("TiffCompressionOption");
                 }
             }
         }
