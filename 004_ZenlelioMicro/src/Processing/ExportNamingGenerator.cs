@@ -78,9 +78,9 @@ namespace Zenlelio.Micro.Processing
             string dimInfo;
             // There are three cases: the format and the dimension text joined by an underscore,
             // the dimension text alone when no format is set, or the format alone when the picture
-            // has neither naming info nor bounds; for example format Sample and dimension text X
+            // lacks naming info or bounds; for example format Sample and dimension text X
             // give Sample_X.
-            if (picInfo.NamingDimensionInfo != null || picInfo.Bounds != null)
+            if (picInfo.NamingDimensionInfo != null && picInfo.Bounds != null)
             {
                 if (!string.IsNullOrEmpty(this.initopts.NamingOptions.NamingFormat))
                 {
@@ -469,7 +469,7 @@ namespace Zenlelio.Micro.Processing
             lambda += naming;
 
             // and replace all possible channel dimension infos with our valid channels (like c2-3 -> c2+3)
-            if (bounds.ValidC && bounds.SizeC > 1 && !picInfo.UseChannelNames)
+            if (bounds.ValidC && bounds.SizeC > 1 && (!picInfo.UseChannelNames || enabChannels.Count > 1))
             {
                 var chDimInfo = picInfo.NamingDimensionInfo.DimensionInfos[ImageDimension.C];
 
