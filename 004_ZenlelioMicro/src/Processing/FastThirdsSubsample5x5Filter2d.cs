@@ -39,8 +39,8 @@ namespace Zenlelio.Micro.Processing
         {
             SubsetBounds result = referenceBounds.Clone();
 
-            // Uses truncating integer division; for example, a width of 10 gives 3 and a width of
-            // 2 gives 0.
+            // Rounds up; for example, a width of 10 gives 4 and a width of
+            // 2 gives 1.
             result.SizeX = CalcNewSize(referenceBounds.SizeX);
             result.SizeY = CalcNewSize(referenceBounds.SizeY);
 
@@ -92,8 +92,8 @@ namespace Zenlelio.Micro.Processing
 
         internal void TransformTileContext(TileContext tileContext)
         {
-            // The tile rectangles are scaled with ScaleCeiling, while GetBounds uses the
-            // truncating CalcNewSize, so the two sizes can differ for lengths that are not
+            // The tile rectangles are scaled with ScaleCeiling, and GetBounds uses the
+            // rounding-up CalcNewSize, so the two sizes agree for lengths that are not
             // multiples of 3.
             Int32Rect result = tileContext.InputRect.ScaleCeiling(1.0 / 3.0, 1.0 / 3.0);
             Int32Rect boundingResult = tileContext.InputBoundingRect.ScaleCeiling(1.0 / 3.0, 1.0 / 3.0);
@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Processing
 
         public static int CalcNewSize(int size)
         {
-            return size / 3;
+            return (size + 2) / 3;
         }
 
         /// <summary>
