@@ -168,8 +168,17 @@ namespace Zenlelio.Micro.Processing
                     movieWriterInitOptions.OverwriteExistingFile));
             // The encoder is started before the connection wait, because it opens the pipe named
             // in its -i argument.
-            newProcess.Start();
-            newDataPipe.WaitForConnection(10000);
+            try
+            {
+                newProcess.Start();
+                newDataPipe.WaitForConnection(10000);
+            }
+            catch
+            {
+                newDataPipe.Dispose();
+                newProcess.Dispose();
+                throw;
+            }
 
             // Fields are assigned only after the process start and the connection wait have
             // returned, so an earlier throw leaves them as they were.
