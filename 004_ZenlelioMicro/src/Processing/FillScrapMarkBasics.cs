@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.Processing
             FunctionComposer c = this.composer;
             // Outside an execution the composer is null and the base progress info is returned
             // unchanged.
-            return c != null ? composer.GetProgressInfo(progressInfo) : progressInfo;
+            return c != null ? c.GetProgressInfo(progressInfo) : progressInfo;
         }
 
         protected override void PreExecuteOverride()
@@ -337,7 +337,8 @@ namespace Zenlelio.Micro.Processing
             // of two. Example: 0x46 gives tmp 0x23, low bits 3, TileSize 10000 << 2 = 40000; (0x23
             // >> 4) & 3 = 2 gives MaxThreadCount 4.
             int tmp = testMode >> 1;
-            this.TileSize = 10000 << (((tmp >> 0) & 15) - 1);
+            if (((tmp >> 0) & 15) != 0)
+                this.TileSize = 10000 << (((tmp >> 0) & 15) - 1);
             this.MaxThreadCount = 1 << (((tmp >> 4) & 3));
         }
 
