@@ -335,9 +335,9 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private void Executer(ImageAccessor[] inputImageAccessorArray, ImageAccessor[] outputImageAccessorArray)
         {
-            // In Auto mode each call reports half the share, for example 1/12 instead of 1/6, so
-            // the two runs of an Auto channel on integer input add up to one share.
-            double wf = ((NormalizeMode)Normalization == NormalizeMode.Auto) ? globalWeights / 2.0 : globalWeights;
+            // In Auto mode on integer input each call reports half the share, for example 1/12
+            // instead of 1/6, so the two runs of an Auto channel on integer input add up to one share.
+            double wf = ((NormalizeMode)Normalization == NormalizeMode.Auto && PixelHelper.GetIsInteger(Input.PixelType)) ? globalWeights / 2.0 : globalWeights;
             // The composer runs the base per-part processing, which ends in Execute2d or
             // Execute3d, and weights its progress by wf.
             this.composer.ExecuteDelegateFunction(base.ExecuteImageAccessorArray, inputImageAccessorArray, outputImageAccessorArray, wf);
