@@ -539,16 +539,16 @@ namespace Zenlelio.Micro.Processing
             {
                 // Bins up to the lower index map to 0, bins from the upper index on map to the
                 // pixel type's maximum M, and bins in between map to (c[i] - c[lower]) * M /
-                // c[upper]. Continuing the example with M = 255, bins 1 and 2 become (5 - 2) * 255
-                // / 10 = 76.5, truncated to 76, and bin 3 becomes 255.
+                // (c[upper] - c[lower]). Continuing the example with M = 255, bins 1 and 2 become
+                // (5 - 2) * 255 / (10 - 2) = 95.625, truncated to 95, and bin 3 becomes 255.
                 var valueLowerT = (double)cumulativeHistogram[lowerThreshold];
                 var valueMax = (double)PixelHelper.GetMaxValue(pixelType);
                 double factor = valueMax;
                 var valueUpperT = cumulativeHistogram[upperThreshold];
-                // A zero count at the upper index, possible only when every bin up to it is empty,
-                // leaves the factor at M instead of dividing by zero.
-                if (valueUpperT != 0)
-                    factor /= valueUpperT;
+                // Equal counts at the lower and upper index, possible only when no pixel lies
+                // between them, leave the factor at M instead of dividing by zero.
+                if (valueUpperT != valueLowerT)
+                    factor /= (valueUpperT - valueLowerT);
                 for (int i = 0; i < cumulativeHistogram.Length; ++i )
                 {
                     if ( i <= lowerThreshold )
@@ -662,6 +662,7 @@ namespace Zenlelio.Micro.Processing
                 
                 // Get all subblock by 2d splitter.
                 var subblocks = splitter.Split(this.Input).ToArray();
+                this.completedTiles = 0;
                 numberOfTiles = subblocks.Length;
 
                 // Parallelize processing of subblocks
