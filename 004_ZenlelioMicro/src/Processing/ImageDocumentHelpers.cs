@@ -20,9 +20,9 @@ namespace Zenlelio.Micro.Processing
         // Return a new ImageDocument with the given parameters copying all image data.
         public static ImageDocument CreateDocument(ImageAccessor imageAccessor, ImageDocument container)
         {
-            // Returns null for a missing accessor, and also when the bounds' total size is exactly
-            // 1, so no document is built for such bounds.
-            if (imageAccessor == null || imageAccessor.Bounds.GetTotalSize() == 1)
+            // Returns null for a missing accessor, and also when the bounds' total size is zero,
+            // so no document is built for empty bounds.
+            if (imageAccessor == null || imageAccessor.Bounds.GetTotalSize() == 0)
             {
                 return null;
             }
