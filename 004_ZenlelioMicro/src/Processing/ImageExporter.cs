@@ -240,7 +240,6 @@ namespace Zenlelio.Micro.Processing
                 if (Options.ImageRangeSelectionMode == ImageExporterOptions.RangeSelectionMode.SubsetInfoString)
                     omeWriterOpts.SubSetDefinitionString = Options.SubsetInfoString;
 
-                omeWriterOpts.SubSetDefinitionString = Options.SubsetInfoString;
                 // These formats describe what each channel will be written as, mirroring the raw
                 // or display-settings choice made later per image.
                 omeWriterOpts.OMEChannelInfos = GetOMEChannelInfos();
@@ -1509,7 +1508,7 @@ namespace Zenlelio.Micro.Processing
 
                 if(maxMIndex >= 0 && UseXYInNaming == true)
                     {
-                    info.AddDimension(ImageDimension.M, 1, 0, maxMIndex);
+                    info.AddDimension(ImageDimension.M, 1, 0, maxMIndex + 1);
                     }
 
                 namingDimensionInfo = info;
