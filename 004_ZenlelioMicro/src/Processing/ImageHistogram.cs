@@ -35,6 +35,7 @@ namespace Zenlelio.Micro.Processing
         private int maximum2dDataSize;
         private StatisticsEvaluationMode evaluationMode;
         private bool oldUseTiling;
+        private int savedHistogramLength;
 
         #endregion
 
@@ -168,6 +169,8 @@ namespace Zenlelio.Micro.Processing
         protected override void PreExecuteOverride()
         {
             base.PreExecuteOverride();
+            this.savedHistogramLength = histogramLength;
+            this.oldUseTiling = this.UseTiling;
             if (this.Input != null)
             {
                 ImageAccessor imageAccessor = ImageProcessingFunction.GetObjectAsImageAccessor(this.Input);
@@ -178,7 +181,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     // Integer types never need more bins than distinct values. For a type whose
                     // maximum is 255, a length of 65536 is cut to 256. The field itself is
-                    // overwritten, so the reduced length stays for later runs.
+                    // overwritten for this run and restored in PostExecuteOverride.
                     histogramLength = Math.Min(histogramLength, (int)PixelHelper.GetMaxValue(pixelType) + 1);
                 }
                 else if (scaleHistogram)
@@ -236,8 +239,9 @@ namespace Zenlelio.Micro.Processing
         /// <summary>Called after execution overrides <see cref="M:Ormp.Function.PostExecute" />.</summary>
         protected override void PostExecuteOverride()
         {
-            // This restores the flag saved in PreExecuteOverride.
+            // This restores the flag and length saved in PreExecuteOverride.
             this.UseTiling = oldUseTiling;
+            this.histogramLength = savedHistogramLength;
         }
 
         /// <summary>Executes the specified input image on a 2d basis.</summary>
