@@ -134,11 +134,11 @@ namespace Zenlelio.Micro.Processing
       var useGamma = Math.Abs(gamma - 1) > 0.000001;
 
       // Example with 1000 entries, start 0.1, end 0.9, gamma 1 and output 0..1: scaleFactor is
-      // 1.25 and xOffset is -0.125, so entry 500 maps to 0.5. Then 0.5 × 999 = 499.5, which rounds
-      // to 500.
+      // 1.25 and xOffset is -0.125, so entry 500 maps to about 0.5006. Then 0.5006 × 999 ≈ 500.1,
+      // which rounds to 500.
       for (Int32 i = 0; i < lutLength; i++)
       {
-        var x = i * scaleFactor / lutLength + xOffset;
+        var x = end != start ? i * scaleFactor / lutLengthM1 + xOffset : (i >= start * lutLengthM1 ? 1.0 : 0.0);
         // Clipping to 0..1 sends inputs below the black point to the output minimum and inputs
         // above the white point to the output maximum. It also keeps Math.Pow away from negative
         // bases.
