@@ -109,8 +109,10 @@ namespace Zenlelio.Micro.Processing.Import
         {
             try
             {
-                System.Drawing.Image img = System.Drawing.Image.FromStream(imagefile);
-                return img.RawFormat.Equals(ImageFormat.Tiff);              
+                using (System.Drawing.Image img = System.Drawing.Image.FromStream(imagefile))
+                {
+                    return img.RawFormat.Equals(ImageFormat.Tiff);
+                }
             }
             catch (ArgumentException)
             {
