@@ -132,12 +132,30 @@ namespace Zenlelio.Micro.Processing.Import
             this.createDate = DateTime.Now;
 
             // do the import
-            bool result = this.ImportCore(reference, progressSteps);
+            bool result;
+            try
+            {
+                result = this.ImportCore(reference, progressSteps);
+            }
+            catch
+            {
+                if (this.useFileSet)
+                {
+                    this.fileSet.Close();
+                }
+
+                throw;
+            }
 
             // A cancelled import returns false right after ImportCore, so the file-set hand-over
             // and PostProcessing do not run.
             if (this.CancellationPending)
             {
+                if (this.useFileSet)
+                {
+                    this.fileSet.Close();
+                }
+
                 return false;
             }
 
@@ -314,22 +332,22 @@ namespace Zenlelio.Micro.Processing.Import
                     info.ImageSize = new Size(bitmapSource.PixelWidth, bitmapSource.PixelHeight);
 
                     // determine consistency for every file
-                    if (!dictionaryWidth.ContainsKey((int)bitmapSource.Width))
+                    if (!dictionaryWidth.ContainsKey(bitmapSource.PixelWidth))
                     {
-                        dictionaryWidth.Add((int) bitmapSource.Width, new List<IImageFileInfo> {info});
+                        dictionaryWidth.Add(bitmapSource.PixelWidth, new List<IImageFileInfo> {info});
                     }
                     else
                     {
-                        dictionaryWidth[((int) bitmapSource.Width)].Add(info);
+                        dictionaryWidth[bitmapSource.PixelWidth].Add(info);
                     }
 
-                    if (!dictionaryHeight.ContainsKey((int)bitmapSource.Height))
+                    if (!dictionaryHeight.ContainsKey(bitmapSource.PixelHeight))
                     {
-                        dictionaryHeight.Add((int)bitmapSource.Height, new List<IImageFileInfo> { info });
+                        dictionaryHeight.Add(bitmapSource.PixelHeight, new List<IImageFileInfo> { info });
                     }
                     else
                     {
-                        dictionaryHeight[((int)bitmapSource.Height)].Add(info);
+                        dictionaryHeight[bitmapSource.PixelHeight].Add(info);
                     }
 
                     // Pixel formats are grouped the same way as widths and heights.
@@ -604,7 +622,11 @@ namespace Zenlelio.Micro.Processing.Import
                 if (this.metaData.ContainsKey(ZviTagIds.Acq_StartTime))
                 {
                     var rawTimeStamp = (string)this.metaData[ZviTagIds.Acq_StartTime];
-                    DateTime.TryParse(rawTimeStamp, out this.createDate);
+                    DateTime parsedStartTime;
+                    if (DateTime.TryParse(rawTimeStamp, out parsedStartTime))
+                    {
+                        this.createDate = parsedStartTime;
+                    }
                 }
 
                 // Each time point is offset from the base by index times interval. For example,
