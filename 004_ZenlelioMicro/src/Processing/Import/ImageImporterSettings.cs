@@ -206,15 +206,25 @@ namespace Zenlelio.Micro.Processing.Import
         }
       }
 
-      this.ZStackSettings.SaveToXml(st);
-      this.TimeSeriesSettings.SaveToXml(st);
+      if (this.ZStackSettings != null)
+      {
+        this.ZStackSettings.SaveToXml(st);
+      }
+
+      if (this.TimeSeriesSettings != null)
+      {
+        this.TimeSeriesSettings.SaveToXml(st);
+      }
 
       if (this.TilesSettings != null)
       {
         this.TilesSettings.SaveToXml(st);
       }
 
-      this.Scaling.SaveToXml(st);
+      if (this.Scaling != null)
+      {
+        this.Scaling.SaveToXml(st);
+      }
 
       if (this.PositionSettings != null)
       {
