@@ -10,6 +10,7 @@ namespace Zenlelio.Micro.Processing.Import
     using System.Threading;
 
     using Zenlelio.Micro;
+    using Zenlelio.Micro.Diagnostics;
 
     public class ImportConsistencyCheckJob : IJobControl, IGetProgressInfo, IGetJobHandles
     {
@@ -52,12 +53,15 @@ namespace Zenlelio.Micro.Processing.Import
                 // 100, because its start value is 100 / 2.
                 this.importer.CheckConsistency(2);
             }
-            catch 
+            catch (System.Exception ex)
             {
+                // Start runs on a background thread with no handler, so the failure goes to the
+                // event log instead of ending the process.
+                LocalEventLog.Instance.Add(LocalEventType.Error, ex);
             }
 
-            // Reached even when the check throws, because the empty catch absorbs every exception,
-            // so the handles flip and the job is always unregistered.
+            // Reached even when the check throws, so the handles flip and the job is always
+            // unregistered.
             this.GetIsStartedHandle().Reset();
             this.GetIsCompleteHandle().Set();
             ApplicationJobManager.Instance.Remove(job);
@@ -79,6 +83,7 @@ namespace Zenlelio.Micro.Processing.Import
             // Only sets the importer's flag; how soon the work stops depends on where the importer
             // reads CancellationPending.
             this.importer.CancellationPending = true;
+            this.GetCancelHandle().Set();
         }
 
         /// <summary>
