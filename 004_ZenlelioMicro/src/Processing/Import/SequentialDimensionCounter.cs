@@ -57,6 +57,8 @@ namespace Zenlelio.Micro.Processing.Import
                     number += c;
                 }
 
+                name = name.Remove(0, number.Length);
+
                 int value;
                 if (int.TryParse(number, out value))
                 {
