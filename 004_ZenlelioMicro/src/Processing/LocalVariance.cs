@@ -321,7 +321,7 @@ namespace Zenlelio.Micro.Processing
         private void Executer(ImageAccessor[] inputImageAccessorArray, ImageAccessor[] outputImageAccessorArray)
         {
             // Auto channels may run in both passes, so each pass counts half the weight.
-            var globalWeight = Normalization == NormalizeMode.Auto ? globalWeights / 2 : globalWeights;
+            var globalWeight = Normalization == NormalizeMode.Auto && PixelHelper.GetIsInteger(Input.PixelType) ? globalWeights / 2 : globalWeights;
             this.composer.ExecuteDelegateFunction(base.ExecuteImageAccessorArray, inputImageAccessorArray, outputImageAccessorArray, globalWeight);
         }
 
