@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Processing
       // A full copy is needed because writes to kernel[target + half] land in the second half
       // before its original entries have been read.
       float[] copy = new float[size];
-      kernel.CopyTo(copy, 0);
+      Array.Copy(kernel, copy, size);
       int source = 0;
       int target = 0;
       // Each pass takes one even/odd pair, so target runs from 0 to half - 1. In the 40-entry
