@@ -380,8 +380,8 @@ namespace Zenlelio.Micro.Processing
 
         /// <summary>
         /// Keeps MovieWriterClsid if it names a movie-category writer; otherwise it is replaced
-        /// with the first movie writer in factory order. A null or empty factory list leaves the id
-        /// unchanged.
+        /// with the first movie writer in factory order. A null or empty factory list, or one
+        /// without a movie writer, leaves the id unchanged.
         /// </summary>
         void InitializeMovieWriters()
         {
@@ -391,7 +391,8 @@ namespace Zenlelio.Micro.Processing
             {
                 // I did not find a way to make this nice.. did not find FindIndex that takes a predicte
                 // and is consistent with FirstOrDefault
-                if (!cis.Exists(clsinfo => clsinfo.Clsid == MovieExportSettings.MovieWriterClsid && clsinfo.Category == ExportImageWriterFactory.ImageWriterCategory.Movie))
+                if (!cis.Exists(clsinfo => clsinfo.Clsid == MovieExportSettings.MovieWriterClsid && clsinfo.Category == ExportImageWriterFactory.ImageWriterCategory.Movie)
+                    && cis.Exists(clsinfo => clsinfo.Category == ExportImageWriterFactory.ImageWriterCategory.Movie))
                 {
                     MovieExportSettings.MovieWriterClsid = cis.Where(clsinfo => clsinfo.Category == ExportImageWriterFactory.ImageWriterCategory.Movie)
                         .FirstOrDefault().Clsid;

@@ -166,7 +166,8 @@ namespace Zenlelio.Micro.Processing
             var classes = ExportImageWriterFactory.Instance.GetImageWriters();
             if (classes != null && classes.Count > 0)
             {
-                if (!classes.Exists(clsinfo => clsinfo.Clsid == this.fileExportSettings.ImageEncoderClsid && clsinfo.Category == ExportImageWriterFactory.ImageWriterCategory.SingleStillImage))
+                if (!classes.Exists(clsinfo => clsinfo.Clsid == this.fileExportSettings.ImageEncoderClsid && clsinfo.Category == ExportImageWriterFactory.ImageWriterCategory.SingleStillImage)
+                    && classes.Exists(clsinfo => clsinfo.Category == ExportImageWriterFactory.ImageWriterCategory.SingleStillImage))
                 {
                     this.fileExportSettings.ImageEncoderClsid = classes.FirstOrDefault(clsinfo => clsinfo.Category == ExportImageWriterFactory.ImageWriterCategory.SingleStillImage).Clsid;
                 }
