@@ -723,38 +723,54 @@ namespace Zenlelio.Micro.Processing
                 // int.MaxValue ensures the first node never triggers the level switch below.
                 var lastLevel = int.MaxValue;
 
-                foreach (var node in TraverseTree(pyramid.Root))
+                try
                 {
-                    // check cancel flag
-                    this.callbacks.ThrowIfCancellationRequested();
-
-                    var level = node.Level;
-
-                    // Nodes arrive sorted by scale, so a higher level means all nodes of lastLevel
-                    // are done, and their blocks become the input. The accessor keeps dataBounds,
-                    // so every level uses the base coordinate range.
-                    if (level > lastLevel)
+                    foreach (var node in TraverseTree(pyramid.Root))
                     {
-                        var blocks = this.builders[lastLevel].GetResult();
-                        inputAccessor = new ImageAccessor(blocks, dataBounds);
-                    }
+                        // check cancel flag
+                        this.callbacks.ThrowIfCancellationRequested();
 
-                    // Adds builders for levels not seen yet. The list was cleared and grows one at
-                    // a time, so each builder's index equals its level.
-                    while (this.builders.Count <= level)
-                    {
-                        this.builders.Add(new LevelBuilder(this.builders.Count, this.callbacks)
+                        var level = node.Level;
+
+                        // Nodes arrive sorted by scale, so a higher level means all nodes of lastLevel
+                        // are done, and their blocks become the input. The accessor keeps dataBounds,
+                        // so every level uses the base coordinate range.
+                        if (level > lastLevel)
                         {
-                            HasWhiteBackground = this.HasWhiteBackground,
-                        });
+                            var blocks = this.builders[lastLevel].GetResult();
+                            inputAccessor = new ImageAccessor(blocks, dataBounds);
+                        }
+
+                        // Adds builders for levels not seen yet. The list was cleared and grows one at
+                        // a time, so each builder's index equals its level.
+                        while (this.builders.Count <= level)
+                        {
+                            this.builders.Add(new LevelBuilder(this.builders.Count, this.callbacks)
+                            {
+                                HasWhiteBackground = this.HasWhiteBackground,
+                            });
+                        }
+
+                        this.builders[level].StartBlock(node, inputAccessor);
+
+                        // Progress advances after StartBlock, which has already computed the block.
+                        this.callbacks.OnBlockStarted(node);
+
+                        lastLevel = level;
+                    }
+                }
+                catch
+                {
+                    // Blocks of the pyramid in progress are released before the exception leaves.
+                    foreach (var levelBuilder in this.builders)
+                    {
+                        foreach (var createdBlock in levelBuilder.GetResult())
+                        {
+                            createdBlock.Dispose();
+                        }
                     }
 
-                    this.builders[level].StartBlock(node, inputAccessor);
-
-                    // Progress advances after StartBlock, which has already computed the block.
-                    this.callbacks.OnBlockStarted(node);
-
-                    lastLevel = level;
+                    throw;
                 }
 
                 // SelectMany is lazy: each builder's GetResult, including levels already fetched
@@ -1100,6 +1116,8 @@ namespace Zenlelio.Micro.Processing
                                 // the BeginAccess calls.
                                 img1.EndAccess();
                                 img2.EndAccess();
+                                img1.Dispose();
+                                img2.Dispose();
                             }
                         }
                     }
