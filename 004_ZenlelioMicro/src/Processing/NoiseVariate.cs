@@ -164,7 +164,7 @@ namespace Zenlelio.Micro.Processing
       if (inputImageAccessorArray[0].PixelType.GetIsColor())
       {
         // Color Epsilon = ((r+g+b)/3)
-        this.epsilon /= 3.0;
+        this.epsilon = oldEpsilon + (this.epsilon - oldEpsilon) / 3.0;
       }
 
       if (this.CreateInfo)
@@ -240,8 +240,8 @@ namespace Zenlelio.Micro.Processing
       }
 
       var scale = (this.SignalToNoiseRatio != 0) ? 1.0 / this.SignalToNoiseRatio : 1e30;
-      // The ratio lines appear only when the instance's running epsilon total is positive.
-      if (this.epsilon > 0 && scale != 0)
+      // The ratio lines appear only when the given epsilon is positive.
+      if (epsilon > 0 && scale != 0)
       {
         // Example: a set ratio of 4 is printed as 4 (6 dB), since 10 × log10(4) ≈ 6.02.
         text += String.Format("SNR set via Parameter: {0:g4} ({1:g2} dB)\nSNR achieved on this image: {2:g4} ({3:g2} dB)\nEpsilon = {4:g4}\n",
