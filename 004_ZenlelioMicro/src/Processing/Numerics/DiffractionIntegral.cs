@@ -794,9 +794,9 @@ namespace Zenlelio.Micro.Processing.Numerics
     }
     if( applyAplanaticProjection )
     {
-     // Scalar mode uses √cos(x·aNa2). Vector mode uses the fourth root of 1 − x/n1², which is √cos
-     // θ for x = (n1 sin θ)², when propagating FromSample, and its reciprocal otherwise.
-     double aa = isScalar ? System.Math.Sqrt(System.Math.Cos(x*aNa2)) : (direction == DiffractionParameters.Propagation.FromSample ? System.Math.Sqrt(Math.Sqrt(1 - x/(n1*n1))) : 1/System.Math.Sqrt(Math.Sqrt(1 - x/(n1*n1))));
+     // Scalar mode uses √cos(x·aNa2). Vector mode uses the reciprocal fourth root of 1 − x/n1²,
+     // which is 1/√cos θ for x = (n1 sin θ)², when propagating FromSample, and √cos θ otherwise.
+     double aa = isScalar ? System.Math.Sqrt(System.Math.Cos(x*aNa2)) : (direction == DiffractionParameters.Propagation.FromSample ? 1/System.Math.Sqrt(Math.Sqrt(1 - x/(n1*n1))) : System.Math.Sqrt(Math.Sqrt(1 - x/(n1*n1))));
      result.Re *= aa;
      result.Im *= aa;
     }
