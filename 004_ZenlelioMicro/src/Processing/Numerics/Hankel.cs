@@ -31,9 +31,8 @@ namespace Zenlelio.Micro.Processing.Numerics
 
     /// <summary>
     /// Holds the Bessel roots and the matrices built from them, and rebuilds each one only when
-    /// size, order or radius differ from what it was built with. A single order and radius key all
-    /// matrices, so requesting another radius for one matrix forces the others to be rebuilt when
-    /// they are next requested.
+    /// size, order or radius differ from what it was built with. Each matrix keeps its own order
+    /// and radius key, and the scaled matrices also keep the abscissae they were built for.
     /// </summary>
     private sealed class Cache
     {
@@ -64,9 +63,32 @@ namespace Zenlelio.Micro.Processing.Numerics
       private int order;
 
       /// <summary>
-      /// Radius of the most recently built matrix, written after each build.
+      /// Order and radius T was built with, written after each build of T.
       /// </summary>
+      private int tOrder;
       private double radius;
+
+      /// <summary>
+      /// Order, radius and a copy of the abscissae that Tfw and Tinv were each built with.
+      /// </summary>
+      private int fwOrder;
+      private double fwRadius;
+      private double[] fwAbsc;
+      private int invOrder;
+      private double invRadius;
+      private double[] invAbsc;
+
+      /// <summary>
+      /// True when both abscissae are null or hold the same values.
+      /// </summary>
+      private static bool SameAbscissae(double[] a, double[] b)
+      {
+        if (a == null || b == null) return a == b;
+        if (a.Length != b.Length) return false;
+        for (int k = 0; k < a.Length; k++)
+          if (a[k] != b[k]) return false;
+        return true;
+      }
 
       /// <summary>
       /// Returns alphaN / (2 pi radius), the frequency of the last root; with radius 1 it is
@@ -85,9 +107,9 @@ namespace Zenlelio.Micro.Processing.Numerics
       /// </summary>
       public unsafe double[][] TransformMatrix(int size, int order, double R)
       {
-        // Reuse needs matching size, order and radius. The order compared is the one FindRoots
-        // stored, so T and the roots always share an order.
-        if (T != null && T.Length == size && (this.order == order && radius == R)) return T;
+        // Reuse needs matching size, order and radius. Both the order T was built for and the one
+        // FindRoots stored are compared, so T and the roots always share an order.
+        if (T != null && T.Length == size && (tOrder == order && this.order == order && radius == R)) return T;
 
         T = new double[size][];
         M1 = new double[size];
@@ -124,7 +146,8 @@ namespace Zenlelio.Micro.Processing.Numerics
           }
         }
 
-        // Stored so the next call with the same radius can reuse T.
+        // Stored so the next call with the same order and radius can reuse T.
+        tOrder = order;
         radius = R;
 
         return T;
@@ -139,8 +162,8 @@ namespace Zenlelio.Micro.Processing.Numerics
       /// <param name="R">The max. spatial frequency.</param>
       public double[][] TransformMatrixForward(double[] absc, int order, int size, double R)
       {
-        // Same reuse rule as T, but against the Tfw matrix.
-        if (Tfw != null && Tfw.Length == size && (this.order == order && radius == R)) return Tfw;
+        // Reuse needs matching size, order, radius and abscissae of the Tfw matrix.
+        if (Tfw != null && Tfw.Length == size && (fwOrder == order && fwRadius == R) && SameAbscissae(fwAbsc, absc)) return Tfw;
 
         double[] alpha = FindRoots(size, order);
 
@@ -151,7 +174,9 @@ namespace Zenlelio.Micro.Processing.Numerics
 
         Tfw = GetScaledMatrix(absc, order, size, scale);
 
-        radius = R;
+        fwOrder = order;
+        fwRadius = R;
+        fwAbsc = absc == null ? null : (double[])absc.Clone();
 
         return Tfw;
       }
@@ -165,12 +190,14 @@ namespace Zenlelio.Micro.Processing.Numerics
       /// <param name="R">The max. spatial frequency.</param>
       public double[][] TransformMatrixInverse(double[] absc, int order, int size, double R)
       {
-        if (Tinv != null && Tinv.Length == size && (this.order == order && radius == R)) return Tinv;
+        if (Tinv != null && Tinv.Length == size && (invOrder == order && invRadius == R) && SameAbscissae(invAbsc, absc)) return Tinv;
 
         // The inverse uses R itself as the scale, so rows evaluate J at alpha_i x / R.
         Tinv = GetScaledMatrix(absc, order, size, R);
 
-        radius = R;
+        invOrder = order;
+        invRadius = R;
+        invAbsc = absc == null ? null : (double[])absc.Clone();
 
         return Tinv;
       }
