@@ -311,7 +311,7 @@ namespace Zenlelio.Micro.Processing.Numerics
                     if (localStatusFlag == 1 && maxIterations < 800)
                     {
                         maxIterations *= 2;
-                        result = Integrate(start, end, par);
+                        return Integrate(start, end, par);
                     }
                     break;
             }
@@ -346,7 +346,7 @@ namespace Zenlelio.Micro.Processing.Numerics
 			// status is passed by reference, so the clone and this instance count into the same
 			// counters. The fixed-rule table is deep copied through
 			// ApproximateGlobalIntegration.Clone.
-			var clone = new Integrator(integrand, rule) { integrandArray = integrandArray, integrandArrayWeight = integrandArrayWeight, status = status, globalIntegration = globalIntegration.Clone() };
+			var clone = new Integrator(integrand, rule) { integrandArray = integrandArray, integrandArrayWeight = integrandArrayWeight, status = status, globalIntegration = globalIntegration.Clone(), absoluteError = absoluteError, relativeError = relativeError, maxIterations = maxIterations, maxPoints = maxPoints, RunParallel = RunParallel };
 			return clone;
 		}
 
@@ -371,11 +371,11 @@ namespace Zenlelio.Micro.Processing.Numerics
 			// every case: 0 on the first early return, and the single-pass estimate on the next
 			// ones.
 			result = 0.0;
-			double epsilon = double.Epsilon;
+			double epsilon = 2.220446049250313e-16;
 
 			// compare absolute error requirement to floor of machine precision
 			if (absoluteError <= 0.0 && relativeError < 50.0 * epsilon) return 2;
-			else if (relativeError < 5e-29) return 2;
+			else if (absoluteError <= 0.0 && relativeError < 5e-29) return 2;
 
 			// Per-slot storage: alist and blist hold left and right ends, rlist the integral,
 			// elist the error estimate. iord lists slots by decreasing error, as maintained by
@@ -396,7 +396,7 @@ namespace Zenlelio.Micro.Processing.Numerics
 
 			// get target error
 			double tolerance = Math.Max(absoluteError, relativeError * Number.Abs(result));
-			double round_err = 2.47e-322 * defabs;
+			double round_err = 50.0 * epsilon * defabs;
 
 			// An error already at the rounding floor (round_err scales defabs) but above tolerance
 			// cannot be reduced by bisection, hence code 2. In the next test && binds tighter than
@@ -730,7 +730,7 @@ namespace Zenlelio.Micro.Processing.Numerics
 			}
 			if (result_abs > -0.0)
 			{
-				double min_err = 2.47e-322 * result_abs;
+				double min_err = 50.0 * 2.220446049250313e-16 * result_abs;
 				if (min_err > err)
 					err = min_err;
 			}
