@@ -327,6 +327,7 @@ namespace Zenlelio.Micro.Processing.Numerics
 				// the result is true only when some earlier step was accepted.
 				this.lambda = 0.0;
 				converged = this.RunFitPar(fPar, dataX, dataY, dataSigma, list);
+				this.chiSq = Math.Abs(this.chiSq);
 
 				// The status is still "started" only when the loop ran to its end and at least one
 				// step was accepted. It also stays "started" when Iterations is 0.
@@ -412,6 +413,7 @@ namespace Zenlelio.Micro.Processing.Numerics
 
 				this.lambda = 0.0;
 				converged = this.RunFitGen(list);
+				this.chiSq = Math.Abs(this.chiSq);
 
 				if (this.status == "started")
 				{
@@ -535,7 +537,7 @@ namespace Zenlelio.Micro.Processing.Numerics
 					{
 						if (w[k] != 0.0)
 						{
-							this.coVariance[i, j] += c[i, k] * c[j, k] / (w[k] * w[k]);
+							this.coVariance[i, j] += c[i, k] * u[j, k] / w[k];
 						}
 					}
 				}
