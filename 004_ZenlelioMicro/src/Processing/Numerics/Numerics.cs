@@ -255,7 +255,7 @@ namespace Zenlelio.Micro.Processing.Numerics
         /// <param name="precision">Value needs to be within this value, to be interpreted as Integer </param>
         public static bool IsInteger(double value, double precision)
         {
-            return value.Round(precision) == (int)value;
+            return value.Round(precision) == value.Nint();
         }
 
         /// <summary>
