@@ -652,7 +652,7 @@ namespace Zenlelio.Micro.Processing.Numerics
                     // Still downhill at u: advance by one more magnified step and evaluate there.
                     if (fu < fc)
                     {
-                        IpMath.Shift(ref bx, ref cx, ref u, cx + Gold * (cx - bx));
+                        IpMath.Shift(ref bx, ref cx, ref u, u + Gold * (u - cx));
                         if (!Functional(u, out reqAccuracy, list))
                         {
                             return false;
@@ -812,7 +812,7 @@ namespace Zenlelio.Micro.Processing.Numerics
                 // otherwise the right end b is replaced.
                 if (result2 < result1)
                 {
-                    IpMath.Shift(ref a, ref x1, ref x2, R * x1 + C * b);
+                    IpMath.Shift(ref a, ref x1, ref x2, R * x2 + C * b);
 
                     // Only one new interior point is evaluated per iteration; the other keeps its
                     // known value.
@@ -825,7 +825,7 @@ namespace Zenlelio.Micro.Processing.Numerics
                 }
                 else
                 {
-                    IpMath.Shift(ref b, ref x2, ref x1, R * x2 + C * a);
+                    IpMath.Shift(ref b, ref x2, ref x1, R * x1 + C * a);
 
                     if (!Functional(x1, out tmp, par))
                     {
