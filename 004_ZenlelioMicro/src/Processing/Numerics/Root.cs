@@ -203,7 +203,7 @@ namespace Zenlelio.Micro.Processing.Numerics
                 }
 
                 // Is interpolation acceptable.
-                if ((2.0 * p).Re < (3.0 * m * q).Re - (tol * q).Abs() && p.Re < (0.5 * minDel * q).Abs())
+                if (s != 0.0 && (2.0 * p).Re < (3.0 * m * q).Re - (tol * q).Abs() && p.Re < (0.5 * minDel * q).Abs())
                 {    
                     // Interpolation was successful, adopt it.
                     minDel = del;
