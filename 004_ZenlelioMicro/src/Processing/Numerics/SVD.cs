@@ -312,6 +312,7 @@ namespace Zenlelio.Micro.Processing.Numerics
 						for (int i = l; i <= k; i++)
 						{
 							f = s * rv1[i];
+							rv1[i] = c * rv1[i];
 							if (Math.Abs(f) + anorm == anorm)
 							{
 								break;
