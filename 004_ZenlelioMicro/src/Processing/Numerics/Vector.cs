@@ -615,10 +615,10 @@ namespace Zenlelio.Micro.Processing.Numerics
 		/// <param name="size">The size.</param>
 		public void Set(double value, int start, int size)
 		{
-			// The start is clamped to Length - 1 and the exclusive end is capped at Length - 1.
+			// The start is clamped to Length - 1 and the exclusive end is capped at Length.
 			// With Length 5, start 1 and size 2, the end is 3, so indices 1 and 2 are set.
 			start = Math.Min(start, Length - 1);
-			size = Math.Min(start + size, Length - 1);
+			size = Math.Min(start + size, Length);
 
 			for (int i = start; i < size; i++)
 			{
@@ -811,6 +811,8 @@ namespace Zenlelio.Micro.Processing.Numerics
 		{
 			// One component is labelled z. More than three components show the first three and
 			// then the last after "...".
+			if (vector.Length == 0)
+				return string.Empty;
 			if (vector.Length == 1)
 				return string.Format("z={0:g4}", vector[0]);
 			if (vector.Length == 2)
