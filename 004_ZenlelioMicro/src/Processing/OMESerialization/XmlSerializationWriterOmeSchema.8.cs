@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization
             {
                 // The caller asked for type information, so an xsi:type attribute qualified by the
                 // structured-annotation namespace goes on the element just opened.
-                WriteXsiType(null, StructuredAnnotationsNamespace);
+                WriteXsiType("DoubleAnnotation", StructuredAnnotationsNamespace);
             }
             // Attributes must be written before any child element, because the writer cannot add
             // attributes once element content has started; the empty namespace keeps them
@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization
             WriteStartElement(n, ns, o, false, null);
             if (needType)
             {
-                WriteXsiType(null, StructuredAnnotationsNamespace);
+                WriteXsiType("ListAnnotation", StructuredAnnotationsNamespace);
             }
             WriteAttribute("ID", "", o.ID);
             WriteAttribute("Namespace", "", o.Namespace);
@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization
             WriteStartElement(n, ns, o, false, null);
             if (needType)
             {
-                WriteXsiType(null, StructuredAnnotationsNamespace);
+                WriteXsiType("BooleanAnnotation", StructuredAnnotationsNamespace);
             }
             WriteAttribute("ID", "", o.ID);
             WriteAttribute("Namespace", "", o.Namespace);
@@ -166,7 +166,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization
             WriteStartElement(n, ns, o, false, null);
             if (needType)
             {
-                WriteXsiType(null, StructuredAnnotationsNamespace);
+                WriteXsiType("TagAnnotation", StructuredAnnotationsNamespace);
             }
             WriteAttribute("ID", "", o.ID);
             WriteAttribute("Namespace", "", o.Namespace);
@@ -205,7 +205,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization
             WriteStartElement(n, ns, o, false, null);
             if (needType)
             {
-                WriteXsiType(null, StructuredAnnotationsNamespace);
+                WriteXsiType("TermAnnotation", StructuredAnnotationsNamespace);
             }
             WriteAttribute("ID", "", o.ID);
             WriteAttribute("Namespace", "", o.Namespace);
@@ -243,7 +243,7 @@ namespace Zenlelio.Micro.Processing.OMESerialization
             WriteStartElement(n, ns, o, false, null);
             if (needType)
             {
-                WriteXsiType(null, StructuredAnnotationsNamespace);
+                WriteXsiType("TimestampAnnotation", StructuredAnnotationsNamespace);
             }
             WriteAttribute("ID", "", o.ID);
             WriteAttribute("Namespace", "", o.Namespace);
