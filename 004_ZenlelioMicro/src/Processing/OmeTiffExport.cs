@@ -233,7 +233,7 @@ namespace Zenlelio.Micro.Processing
                 zSubset = dimSubsets[z];
             }
 
-            for (int v = exporter.Doc.Bounds.StartS, m = v + exporter.Doc.Bounds.SizeV; v < m; v++)
+            for (int v = exporter.Doc.Bounds.StartV, m = v + exporter.Doc.Bounds.SizeV; v < m; v++)
             {
                 if (info.IsIndexValid(ImageDimension.V, v))
                 {
