@@ -69,9 +69,8 @@ namespace Zenlelio.Micro.Processing
                 // height is the table length.
                 outputDocument.Initialize((referenceImage as ImageDocument).PixelType, newBounds);
 
-                // Scaling is worked out from the output document that was just initialized, not
-                // from the reference image.
-                outputDocument.Metadata.Scaling = primitive.GetScaling(outputDocument);
+                // Scaling is worked out from the input document.
+                outputDocument.Metadata.Scaling = primitive.GetScaling(referenceImage as ImageDocument);
                 outputDocument.Metadata.DisplaySetting = primitive.GetDisplaySetting(referenceImage as ImageDocument);
             }
         }

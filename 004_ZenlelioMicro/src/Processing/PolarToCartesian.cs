@@ -49,9 +49,9 @@ namespace Zenlelio.Micro.Processing
                 // round(sqrt(2) times the input width).
                 outputDocument.Initialize((referenceImage as ImageDocument).PixelType, newBounds);
 
-                // Scaling is read back from the newly initialized output document, and its Y axis
+                // Scaling is read from the input document, and its Y axis
                 // is copied onto X.
-                outputDocument.Metadata.Scaling = primitive.GetScaling(outputDocument);
+                outputDocument.Metadata.Scaling = primitive.GetScaling(referenceImage as ImageDocument);
                 outputDocument.Metadata.DisplaySetting = primitive.GetDisplaySetting(referenceImage as ImageDocument);
             }
         }
