@@ -172,7 +172,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // A weight of zero leaves OutputRect unchanged; otherwise the border is the rect size
             // times the weight, rounded. Example: X 200, Width 100 and weight 0.1 give a border of
-            // 10, so X becomes 190 and Width becomes 110 before clipping to OutputBoundingRect.
+            // 10, so X becomes 190 and Width becomes 120 before clipping to OutputBoundingRect.
             if (overlapWeight != 0.0)
             {
                 int borderX = (int)((double)tileContext.OutputRect.Width * overlapWeight + 0.5);
@@ -180,8 +180,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                 Int32Rect enlargedOutputRect = tileContext.OutputRect;
                 enlargedOutputRect.X -= borderX;
                 enlargedOutputRect.Y -= borderY;
-                enlargedOutputRect.Width += borderX;
-                enlargedOutputRect.Height += borderY;
+                enlargedOutputRect.Width += 2 * borderX;
+                enlargedOutputRect.Height += 2 * borderY;
 
                 // The passed context's OutputRect is overwritten, so the caller sees the enlarged,
                 // clipped rect afterwards, and the input rect is derived from it.

@@ -204,9 +204,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
 
         /// <summary>
-        /// Grows the output box only on its low side, since the far edge stays where it was. For
-        /// example, width 100 with weight 0.25 moves X back by 25 and makes the width 125. The
-        /// result is clipped to OutputBoundingBox before the input box is worked out.
+        /// Grows the output box by the overlap on both sides. For example, width 100 with weight
+        /// 0.25 moves X back by 25 and makes the width 150. The result is clipped to
+        /// OutputBoundingBox before the input box is worked out.
         /// </summary>
         public void TransformTileContext(BlockContext blockContext, double overlapWeight)
         {
@@ -218,11 +218,11 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                 Int32Box outputBox = blockContext.OutputBox;
                 outputBox.X -= overlapX;
-                outputBox.Width += overlapX;
+                outputBox.Width += 2 * overlapX;
                 outputBox.Y -= overlapY;
-                outputBox.Height += overlapY;
+                outputBox.Height += 2 * overlapY;
                 outputBox.Z -= overlapZ;
-                outputBox.Depth += overlapZ;
+                outputBox.Depth += 2 * overlapZ;
                 blockContext.OutputBox = outputBox.Intersect(blockContext.OutputBoundingBox);
             }
             TransformTileContext(blockContext);
