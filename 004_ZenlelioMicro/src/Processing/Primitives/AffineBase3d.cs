@@ -664,9 +664,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 				    || ( IpMath.IsInteger(matrix[0, 3], 1.0E-4) 
 				       && IpMath.IsInteger(matrix[1, 3], 1.0E-4) 
 				       && IpMath.IsInteger(matrix[2, 3], 1.0E-4) 
-					   && IpMath.Abs(matrix[axisVector[0], 0]) == 1 
-					   && IpMath.Abs(matrix[axisVector[1], 1]) == 1 
-					   && IpMath.Abs(matrix[axisVector[2], 2]) == 1)) 
+					   && IpMath.Abs(matrix[0, axisVector[0]]) == 1 
+					   && IpMath.Abs(matrix[1, axisVector[1]]) == 1 
+					   && IpMath.Abs(matrix[2, axisVector[2]]) == 1)) 
                 return true;
             return false;
         }
