@@ -1,6 +1,7 @@
 /*
- * Computes each output byte as an input byte times a mask byte divided by 255, over whole images
- * addressed through per-row pointers. Execute first validates the images: all three must exist,
+ * Computes each output byte as an input byte times a mask byte divided by 255 (a 16-bit value
+ * with a 16-bit mask: times the mask value divided by 65535), over whole images addressed through
+ * per-row pointers. Execute first validates the images: all three must exist,
  * mask and output must match the input's width and height, input and mask must share a component
  * count, and the output must share the input's pixel type. It then locks the data of all three
  * images and runs the row loop. Rows are processed in parallel. How mask bytes map to input bytes
@@ -90,7 +91,7 @@ public class ApplyMask2d : ImageProcessingPrimitive
 
         Action<int> bodyProcessRow = (rowIndex) =>
         {
-            var lineOffsetInputMask = inputWidthInBytes*rowIndex;
+            var lineOffsetInputMask = 0;
             var pIn = inputImg[rowIndex];
             var pMask = maskImg[rowIndex];
             var pOut = outputImg[rowIndex];
@@ -121,11 +122,17 @@ public class ApplyMask2d : ImageProcessingPrimitive
                 {
                   unsafe
                   {
-                    // Wider components: each byte of a component is scaled by the mask byte at the
-                    // same offset, so the two bytes of a 16-bit value are scaled independently
-                    // rather than as one number.
+                    // Wider components: a 16-bit value is scaled as one number by the mask value at
+                    // the same offset; other widths scale each byte by the mask byte at the same
+                    // offset.
                     for (int i = 0; i < inputWidthInBytes; i+=componentByteCountMask)
                     {
+                      if (componentByteCountMask == 2)
+                      {
+                        var wordval = *(ushort*)(pMask + i);
+                        *(ushort*)(pOut + i + lineOffsetInputMask) = (ushort)((*(ushort*)(pIn + i + lineOffsetInputMask) * (uint)wordval) / 65535);
+                        continue;
+                      }
                       for (int j = 0; j < componentByteCountInput; j++)
                       {
                         var byteval = *(pMask + i+j);
@@ -140,30 +147,32 @@ public class ApplyMask2d : ImageProcessingPrimitive
             {
                 // ok,  we do not have properly differing bbp
                 var inputMask = false;
-                // After the swap, componentByteCountInput holds the wider and
-                // componentByteCountMask the narrower component width, and inputMask records that
+                var byteCountInput = componentByteCountInput;
+                var byteCountMask = componentByteCountMask;
+                // After the swap, byteCountInput holds the wider and
+                // byteCountMask the narrower component width, and inputMask records that
                 // the mask was the wider one.
-                if (componentByteCountInput < componentByteCountMask)
+                if (byteCountInput < byteCountMask)
                 {
-                    var tmp = componentByteCountInput;
-                    componentByteCountInput = componentByteCountMask;
-                    componentByteCountMask = tmp;
+                    var tmp = byteCountInput;
+                    byteCountInput = byteCountMask;
+                    byteCountMask = tmp;
                     inputMask = true;
                 }
 
                 // The narrower side has 1-byte components: both branches below step by the wider
-                // width and scale every byte of a step by the single mask byte at its start.
-                if (componentByteCountMask == 1)
+                // width and scale every byte of a step by a single mask byte.
+                if (byteCountMask == 1)
                 {
                     if (inputMask)
                     {
                       unsafe
                       {
-                        for (int i = 0; i < inputWidthInBytes; i += componentByteCountInput)
+                        for (int i = 0; i < inputWidthInBytes; i += byteCountInput)
                         {
                           var byteval = *(pMask + i);
 
-                          for (int j = 0; j < componentByteCountInput; j++)
+                          for (int j = 0; j < byteCountInput; j++)
                           {
                             pOut[i + j + lineOffsetInputMask] = (byte)((pIn[i + j + lineOffsetInputMask]* byteval) / 255);
                           }
@@ -175,11 +184,11 @@ public class ApplyMask2d : ImageProcessingPrimitive
                         // greyscale input, rgb mask
                         unsafe
                         {
-                          for (int i = 0; i < inputWidthInBytes; i += componentByteCountInput)
+                          for (int i = 0; i < inputWidthInBytes; i += byteCountInput)
                           {
-                            var byteval = *(pMask + i);
+                            var byteval = *(pMask + i / byteCountInput);
 
-                            for (int j = 0; j < componentByteCountInput; j++)
+                            for (int j = 0; j < byteCountInput; j++)
                             {
                               pOut[i + j + lineOffsetInputMask] = (byte)((pIn[i + j + lineOffsetInputMask]* byteval) / 255);
                             }
@@ -193,9 +202,9 @@ public class ApplyMask2d : ImageProcessingPrimitive
                   // each byte by the mask byte at the same offset.
                   unsafe
                   {
-                    for (int i = 0; i < inputWidthInBytes; i += componentByteCountMask)
+                    for (int i = 0; i < inputWidthInBytes; i += byteCountMask)
                     {
-                      for (int j = 0; j < componentByteCountMask; j++)
+                      for (int j = 0; j < byteCountMask; j++)
                       {
                         var byteval = *(pMask + i + j);
                         pOut[i + j + lineOffsetInputMask] = (byte)((pIn[i + j + lineOffsetInputMask]* byteval) / 255);
