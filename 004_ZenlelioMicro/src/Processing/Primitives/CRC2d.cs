@@ -122,9 +122,9 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
 
                 ushort tmpcrc = crc;
-                // For X25 a start value of 0 is replaced by 0x00ff; a non-zero start value from
-                // the caller is used as given.
-                if (crcMode == CrcMode.X25 && crc == 0) tmpcrc = 0x00ff;
+                // For X25 the start value is inverted on entry and the result inverted on return,
+                // so a start value of 0 begins from 0xffff and a returned value can be passed back in.
+                if (crcMode == CrcMode.X25) tmpcrc = (ushort)(crc ^ 0xffff);
                 if (reference)
                 {
                     // On the chrLut path the running value enters with both bytes mapped through
@@ -146,7 +146,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                         tmpcrc = (ushort)(crcTable[ptrBuffer[num] ^ HiByte(tmpcrc)] ^ (LoByte(tmpcrc) << 8));
                     }
                 }
-                return (ushort)(!reference ? tmpcrc : (chrLut[HiByte(tmpcrc)]) | (chrLut[LoByte(tmpcrc)] << 8));
+                ushort result = (ushort)(!reference ? tmpcrc : (chrLut[HiByte(tmpcrc)]) | (chrLut[LoByte(tmpcrc)] << 8));
+                return crcMode == CrcMode.X25 ? (ushort)(result ^ 0xffff) : result;
 
             }
 
