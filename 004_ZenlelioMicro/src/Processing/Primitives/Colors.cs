@@ -281,7 +281,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                 case PixelType.Rgb192Unsigned:
                     {
-                        // Lines are fetched as byte pointers and reinterpreted per row as ushort
+                        // Lines are fetched as byte pointers and reinterpreted per row as ulong
                         // components, three per pixel in blue, green, red order.
                         byte** inLines = (byte**)inputData.GetDataLines();
                         ushort[] red = redLUT.Table;
@@ -293,7 +293,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         // multi-threading ready
                         Action<int> bpq = (int line) =>
                         {
-                            ushort* lineIn = (ushort*)inLines[line];
+                            ulong* lineIn = (ulong*)inLines[line];
 
                             for (int i = 0; i < imageColumns; i++)
                             {
@@ -937,18 +937,18 @@ namespace Zenlelio.Micro.Processing.Primitives
                     System.IO.File.Delete(fileName);
                 }
 
-                System.IO.FileStream fs = System.IO.File.Create(fileName);
-
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(fs);
-
-                // Only the first tableLength entries are written, one decimal value per line; an
-                // 8-bit table gives 256 lines.
-                for (int i = 0; i < tableLength; i++)
+                using (System.IO.FileStream fs = System.IO.File.Create(fileName))
+                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fs))
                 {
-                    sw.WriteLine(table[i]);
-                }
+                    // Only the first tableLength entries are written, one decimal value per line; an
+                    // 8-bit table gives 256 lines.
+                    for (int i = 0; i < tableLength; i++)
+                    {
+                        sw.WriteLine(table[i]);
+                    }
 
-                sw.Close();
+                    sw.Close();
+                }
             }
             catch (Exception e)
             {
