@@ -61,9 +61,12 @@ namespace Zenlelio.Micro.Processing.Primitives
             siteHelper.Maximum = y;
             siteHelper.Message = "Colour conversion...";
 
-            // For colour pixel types the value is divided by three and written back into the
-            // field, e.g. 48 becomes 16.
+            // For colour pixel types the value is divided by three while the conversion runs,
+            // e.g. 48 becomes 16, and the field is restored afterwards.
+            int savedVbpp = vbpp;
             vbpp = input.PixelType.GetIsColor() ? vbpp / 3 : vbpp;
+            try
+            {
             switch (model)
             {
                 case ColorConversionModel.RgbToHls:
@@ -102,6 +105,11 @@ namespace Zenlelio.Micro.Processing.Primitives
                     break;
                 default:
                     throw new ArgumentException("Model not supported");
+            }
+            }
+            finally
+            {
+                vbpp = savedVbpp;
             }
         }
 
