@@ -656,12 +656,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 
           // Shifting by -min moves the smallest recorded result to 0.
           offset = -min;
-          // A zero range would make the factor a division by zero, so a range of 2 with offset 1
-          // is used instead.
+          // A zero range would make the factor a division by zero, so a range of 2 is used instead,
+          // with the offset moving min to 1, the middle of that range.
           if (imageRange == 0)
           {
             imageRange = 2;
-            offset = 1;
+            offset = 1 - min;
           }
 
           // With min -100, max 155 and an output span of 255, offset is 100 and factor is 1, so
@@ -672,6 +672,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
         else
         {
+          siteHelper.Message = string.Empty;
           ExecuteOnData(Input.Data, Input2.Data, Output.Data);
         }
       }
