@@ -596,7 +596,10 @@ namespace Zenlelio.Micro.Processing.Primitives
                 {
                     ClearLine(top);
                     FetchLine(mid, 0);
-                    FetchLine(bot, 1);
+                    if (height > 1)
+                        FetchLine(bot, 1);
+                    else
+                        ClearLine(bot);
                 }
                 else
                 {
