@@ -753,7 +753,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 				/// Counter behind local labels: after Reset, Fresh returns 1, 2, 3 and so on, and
 				/// Last gives the number issued, which AssignLabels returns.
 				/// </summary>
-				static uint currentLabel = 0;
+				[ThreadStatic]
+				static uint currentLabel;
 				public static void Reset() { currentLabel = 0; }
 				public static uint Fresh() { return ++currentLabel; }
 				public static uint Last() { return currentLabel; }
