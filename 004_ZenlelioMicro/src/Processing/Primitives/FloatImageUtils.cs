@@ -80,7 +80,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                             }
                         }
                         return max;
-                    }).Max();
+                    }).DefaultIfEmpty(Double.NegativeInfinity).Max();
             }, image);
 			
 			return result;
