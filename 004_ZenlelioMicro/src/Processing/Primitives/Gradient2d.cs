@@ -92,15 +92,15 @@ namespace Zenlelio.Micro.Processing.Primitives
             float* ptr = &pInp[kernelSize / 2];
             for (int i = 0; i < size; i++)
             {
-                // The result is the previous sample minus the next one and is not halved; for
-                // samples 10, 20 and 35 the middle output is 10 - 35 = -25.
-                pOut[i] = ptr[i - 1] - ptr[i + 1];
+                // The result is the next sample minus the previous one and is not halved; for
+                // samples 10, 20 and 35 the middle output is 35 - 10 = 25.
+                pOut[i] = ptr[i + 1] - ptr[i - 1];
             }
         }
 
         /// <summary>
-        /// Kernel of the XY case: the length of the gradient whose components are the same
-        /// differences as above (previous minus next sample) along x and along y.
+        /// Kernel of the XY case: the length of the gradient whose components are the
+        /// differences of the two neighbours along x and along y; their sign does not change it.
         /// </summary>
         unsafe private static void GradientFunction(float*[] ppInp, float* pOut, int sizeX, int kernelSizeX, int kernelSizeY, params object[] list)
         {
