@@ -236,6 +236,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             private void DisposeExtraLines()
             {
                 Image2d tmp = extraImage;
+                extraImage = null;
                 if(tmp != null)
                 {
                     tmp.EndAccess();
@@ -1912,6 +1913,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
 
             // Both 2D and 3D continue through the same dimension-free dispatcher.
+            try
+            {
             MorphBasicOperationAllDimsSingleImage(morphop,
                                                   inmo1,
                                                   inmo2,
@@ -1928,14 +1931,19 @@ namespace Zenlelio.Micro.Processing.Primitives
                 ReturnState.SetState(0, 1);
             }
 
+            }
+            finally
+            {
             // The temp image lives for this call only. The field is cleared so that a later call
             // without a temp does not find a disposed image.
             if(tempImage2d != null)
             {
+                tempImage2d.EndAccess();
                 tempImage2d.Dispose();
                 tempImage2d = null;
             }
             
+            }
         } // MorphBasicOperationSingleImage(Image2d)
 
 
@@ -2005,6 +2013,12 @@ namespace Zenlelio.Micro.Processing.Primitives
             if(ReturnState != null)
             {
                 ReturnState.SetState(0, 1);
+            }
+
+            if(tempImage3d != null)
+            {
+                tempImage3d.Dispose();
+                tempImage3d = null;
             }
 
         }
@@ -2303,6 +2317,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             int count)
         {
             MorBrick ptrMultipleBrick = null;
+
+            converged = false;
 
             MorBrick brick = MakeTypedBrick(input1,
                                             input2,
@@ -4574,7 +4590,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             /// <summary>
             /// The inner repeat count is the word count of the full start width minus the first and
-            /// last words. Fewer than two words makes MorError throw. Example: width 100 is 4
+            /// last words. A single word leaves no inner repeats. Example: width 100 is 4
             /// words, so 2 inner repeats.
             /// </summary>
             public override void SetLineLength(int[] startVolume,
@@ -4590,7 +4606,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 else
                 {
-                    MorError(546);
+                    loopCounts[1] = 0;
                 }
             }
 
