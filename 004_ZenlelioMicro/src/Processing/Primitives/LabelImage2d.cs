@@ -55,9 +55,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
     /// <summary>Process single image (pass 0)</summary>
     public void Execute(Image2d input, Image2d output) {
       // This overload always runs pass 0, whatever ProcessingPass holds.
-      input.BeginAccess();
-      output.BeginAccess();
-      ExecuteOnData0(input.Data, output.Data);
+      using (var locker = new ImageDataLock(input, output)) ExecuteOnData0(input.Data, output.Data);
     }
 
     /// <summary>Execute this primitive</summary>
