@@ -155,7 +155,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             // [1,1] is the centre row, where i + 3 is the current sample and i and i + 6 are the
             // same channel one pixel either side. The other four neighbour rows are read at index
-            // i.
+            // i + 3.
             byte* pInp00, pInp10, pInp11, pInp12, pInp21;
             pInp00 = p3Inp[0, 1];
             pInp10 = p3Inp[1, 0];
@@ -167,8 +167,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             for (int i = 0; i < sizeX * 3; i++)
             {
                 // Neighbours all 90 with centre 100 give 540 - 600 = -60; a flat region gives 0.
-                int v = pInp00[i] + pInp10[i] + pInp11[i] + pInp11[i + 6] +
-                    pInp12[i] + pInp21[i] - 6 * pInp11[i + 3];
+                int v = pInp00[i + 3] + pInp10[i + 3] + pInp11[i] + pInp11[i + 6] +
+                    pInp12[i + 3] + pInp21[i + 3] - 6 * pInp11[i + 3];
 
                 // Auto records extremes only and writes nothing to pOut; an unmatched mode also
                 // leaves pOut unwritten.
@@ -232,8 +232,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             pInp21 = p3Inp[2, 1];
             for (int i = 0; i < sizeX * 3; i++)
             {
-                int v = pInp00[i] + pInp10[i] + pInp11[i] + pInp11[i + 6] +
-                    pInp12[i] + pInp21[i] - 6 * pInp11[i + 3];
+                int v = pInp00[i + 3] + pInp10[i + 3] + pInp11[i] + pInp11[i + 6] +
+                    pInp12[i + 3] + pInp21[i + 3] - 6 * pInp11[i + 3];
 
                 if (normalization == NormalizeMode.Auto)
                 {
