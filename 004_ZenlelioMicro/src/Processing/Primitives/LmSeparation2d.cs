@@ -162,6 +162,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         input.EndAccess();
       }
       // otherwise invalid or unsupported seperation mode
+
+      Output.EndAccess();
+      Input.EndAccess();
     }
 
     #region morphology mode
@@ -377,12 +380,12 @@ namespace Zenlelio.Micro.Processing.Primitives
       output.InitializeFrom(input, Image2dInitializeModes.Extent);
 
       // Execute lowpass
-      int halfCountLocal = Count;
-      // The lowpass strength comes from Count, already clamped to at least 1 in Execute; a higher
+      int halfCountLocal = halfCount;
+      // The lowpass strength comes from halfCount, derived from Count in Execute; a higher
       // level smooths the inverted distance map more before watersheds run.
       Lowpass2d lowpass = new Lowpass2d(halfCountLocal);
       lowpass.ExecuteSite = base.ExecuteSite;
-      lowpass.Execute(input, output);
+      lowpass.Execute(inputBorder, output);
       lowpass.ExecuteSite = null;
     }
 
