@@ -76,10 +76,10 @@ namespace Zenlelio.Micro.Processing.Primitives
       // mask, distance, queue, allGreyPoints...
       int memmask = sizeof(int);
       int memdist = sizeof(int);
-      int memqueue = sizeof(byte);
-      int memallgreypoints = sizeof(byte);
+      int memqueue = sizeof(uint);
+      int memallgreypoints = sizeof(uint);
 
-      // With 4-byte ints this adds up to 4 + 4 + 1 + 1 = 10 bytes per pixel.
+      // With 4-byte ints this adds up to 4 + 4 + 4 + 4 = 16 bytes per pixel.
       return memmask + memdist + memqueue + memallgreypoints;
     }
     #endregion
@@ -243,7 +243,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       /// Breadth-first distance, used only while a level is flooded. FloodGreyLevel resets it to 0
       /// for every pixel of the level before returning, so no distance carries over between levels.
       /// </summary>
-      private byte[][] distancearray;
+      private int[][] distancearray;
       /// <summary>
       /// FIFO queue shared by the distance propagation and the new-label fill; both stages leave it
       /// empty when they finish.
@@ -273,11 +273,11 @@ namespace Zenlelio.Micro.Processing.Primitives
         // to prevent creation of grey value spaces we need double array rank 2
         labelarray = new int[actheight][];
         // All accessors below index these jagged arrays as [y][x].
-        distancearray = new byte[actheight][];
+        distancearray = new int[actheight][];
         for (int row = 0; row < actheight; row++)
         {
           labelarray[row] = new int[actwidth];
-          distancearray[row] = new byte[actwidth];
+          distancearray[row] = new int[actwidth];
         }
         pointqueue = new Queue<uint>();
 
@@ -303,9 +303,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         // level is the distance being processed, and idleCounter is the distance given to pixels
         // found from it. Both step together each time the marker comes round, so a pixel found
-        // while level is d gets distance d + 1. Both are bytes and hold 0..255.
-        byte level = 1; // Point already on queue, we search 0 distanced neigbours
-        byte idleCounter = 2; // points with no label found - search for maximum 2 distance
+        // while level is d gets distance d + 1. Both are ints.
+        int level = 1; // Point already on queue, we search 0 distanced neigbours
+        int idleCounter = 2; // points with no label found - search for maximum 2 distance
 
         int pointMaskLabel;
 
@@ -528,7 +528,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       /// </summary>
       /// <param name="point">point</param>
       /// <param name="distance">distance</param>
-      private void SetDistance(uint point, byte distance)
+      private void SetDistance(uint point, int distance)
       {
         distancearray[DecodePointY(point)][DecodePointX(point)] = distance;
       }
@@ -538,7 +538,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       /// </summary>
       /// <param name="point">point</param>
       /// <returns>distance at given point</returns>
-      private byte GetDistance(uint point)
+      private int GetDistance(uint point)
       {
         return distancearray[DecodePointY(point)][DecodePointX(point)];
       }
