@@ -4,8 +4,8 @@
  * ExecuteOnData either hands the work to a natively loaded Lowpass2d instance, or picks a managed
  * kernel delegate by input and output pixel type and runs it through the base class RunKernel with
  * an initial kernel sum and the normalization factor. The overload taking useTPL splits the rows
- * into strips and runs a separate managed Lowpass2d on each strip in parallel. GetBorder2d reports
- * half the kernel on each side as an edge-repeating border.
+ * into strips and runs a separate Lowpass2d with the same settings on each strip in parallel.
+ * GetBorder2d reports half the kernel on each side as an edge-repeating border.
  */
 namespace Zenlelio.Micro.Processing.Primitives
 {
@@ -130,10 +130,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                 int bottom = (j == (threadCount - 1)) ? inputData.height : top + stratumSize;
                 Image2dData stratumInput = inputData.GetLineStratumData(top, bottom - top);
                 Image2dData stratumOutput = outputData.GetLineStratumData(top, bottom - top);
-                // Each strip gets its own instance with only the raw kernel sizes copied. Strips
-                // therefore run the managed kernels with the default 1/(KernelSizeX*KernelSizeY)
-                // normalization, whatever UseCpp or a set NormalizationValue is.
-                Lowpass2d primitive = new Lowpass2d() { kernelSizeX = (int)this.kernelSizeX, kernelSizeY = (int)this.kernelSizeY };
+                // Each strip gets its own instance with the raw kernel sizes, the normalization and
+                // UseCpp copied, so strips filter as the non-parallel run does.
+                Lowpass2d primitive = new Lowpass2d() { kernelSizeX = (int)this.kernelSizeX, kernelSizeY = (int)this.kernelSizeY, normZ = this.normZ, UseCpp = this.UseCpp };
 
 
                 primitive.ExecuteOnData(stratumInput, stratumOutput);
@@ -429,6 +428,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             Lowpass2d lowpass2d = (Lowpass2d)new InvokeAssembly("CppLowpass2d", false).GetInstance();
             lowpass2d.KernelSizeX = (int)this.kernelSizeX;
             lowpass2d.KernelSizeY = (int)this.kernelSizeY;
+            lowpass2d.normZ = this.normZ;
             lowpass2d.ExecuteSite = base.ExecuteSite;
             return lowpass2d;
         }
