@@ -443,7 +443,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
                     if (line == y0 && fixedEdges[1]) {
                         aboveLine = empty;
                         middleLine = inplines[y0];
-                        belowLine = inplines[y0 + 1];
+                        belowLine = (y0 == y1 && fixedEdges[3]) ? empty : inplines[y0 + 1];
                     } else if (line == y1 && fixedEdges[3]) {
                         aboveLine = inplines[y1 - 1];
                         middleLine = inplines[y1];
@@ -508,7 +508,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
                     if (line == y0 && fixedEdges[1]) {
                         aboveLine = empty;
                         middleLine = inplines[y0];
-                        belowLine = inplines[y0 + 1];
+                        belowLine = (y0 == y1 && fixedEdges[3]) ? empty : inplines[y0 + 1];
                     } else if (line == y1 && fixedEdges[3]) {
                         aboveLine = inplines[y1 - 1];
                         middleLine = inplines[y1];
@@ -559,7 +559,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
                     if (line == y0 && fixedEdges[1]) {
                         aboveLine = empty;
                         middleLine = inplines[y0];
-                        belowLine = inplines[y0 + 1];
+                        belowLine = (y0 == y1 && fixedEdges[3]) ? empty : inplines[y0 + 1];
                     } else if (line == y1 && fixedEdges[3]) {
                         aboveLine = inplines[y1 - 1];
                         middleLine = inplines[y1];
