@@ -437,7 +437,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                 // Records the tile as converged only when convergence was requested and the
                 // callback confirms it after the last pass.
-                if (Converge && lineCallBack.IsConverged())
+                if (Converge && lineCallBack != null && lineCallBack.IsConverged())
                 {
                     State.SetTileAsConverged(TileContext);
                 }
