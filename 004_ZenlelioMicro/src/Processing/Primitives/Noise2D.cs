@@ -39,7 +39,14 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override void Execute()
         {
             Output.BeginAccess();
-            ExecuteOnData(Output.Data);
+            try
+            {
+                ExecuteOnData(Output.Data);
+            }
+            finally
+            {
+                Output.EndAccess();
+            }
         }
 
         /// <summary>
