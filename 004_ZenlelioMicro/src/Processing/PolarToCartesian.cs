@@ -1,6 +1,6 @@
 /*
  * Wraps PolarToCartesian2d as an image function. InitializeOutputImageOverride sizes the output
- * document as a square from the input width, taken as the radius, and copies the Y scaling to X.
+ * document as a square from the input width, taken as the radius, and copies the X scaling to Y.
  * Execute2d runs a new primitive on each whole plane with the chosen interpolation. Unlike the
  * polar direction, no tables are shared, so the only state carried from configuration to execution
  * is Interpolation.
@@ -49,8 +49,8 @@ namespace Zenlelio.Micro.Processing
                 // round(sqrt(2) times the input width).
                 outputDocument.Initialize((referenceImage as ImageDocument).PixelType, newBounds);
 
-                // Scaling is read from the input document, and its Y axis
-                // is copied onto X.
+                // Scaling is read from the input document, and its X axis
+                // is copied onto Y.
                 outputDocument.Metadata.Scaling = primitive.GetScaling(referenceImage as ImageDocument);
                 outputDocument.Metadata.DisplaySetting = primitive.GetDisplaySetting(referenceImage as ImageDocument);
             }

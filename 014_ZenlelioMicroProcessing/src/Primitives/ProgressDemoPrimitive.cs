@@ -53,7 +53,15 @@ namespace Zenlelio.Micro.Processing.Primitives
             Input.BeginAccess();
             Output.BeginAccess();
 
-            ExecuteOnData(Input.Data, Output.Data);
+            try
+            {
+                ExecuteOnData(Input.Data, Output.Data);
+            }
+            finally
+            {
+                Output.EndAccess();
+                Input.EndAccess();
+            }
         }
 
         public void ExecuteOnData(Image2dData inputData, Image2dData outputData)

@@ -1,6 +1,6 @@
 /*
  * Resamples a polar image, with angle on Y and radius on X, back onto a square cartesian grid.
- * GetBounds sizes the square from the input radius, and GetScaling gives X the same units as Y.
+ * GetBounds sizes the square from the input radius, and GetScaling gives Y the same units as X.
  * Execute opens data access on both images and runs ExecuteOnData.
  */
 using System;
@@ -20,16 +20,30 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override void Execute()
         {
             this.Input.BeginAccess();
-            this.Output.BeginAccess();
-            this.ExecuteOnData(this.Input.Data, this.Output.Data);
+            try
+            {
+                this.Output.BeginAccess();
+                try
+                {
+                    this.ExecuteOnData(this.Input.Data, this.Output.Data);
+                }
+                finally
+                {
+                    this.Output.EndAccess();
+                }
+            }
+            finally
+            {
+                this.Input.EndAccess();
+            }
         }
 
         public override Scaling GetScaling(ImageDocument referenceImage)
         {
             Scaling scaling = (Scaling)referenceImage.Metadata.Scaling.Clone();
 
-            // Copying Y onto X gives the square output the same scale on both axes.
-            scaling["X"] = scaling["Y"].Clone();
+            // Copying X onto Y gives the square output the same scale on both axes.
+            scaling["Y"] = scaling["X"].Clone();
 
             return scaling;
         }

@@ -49,7 +49,12 @@ namespace Zenlelio.Micro.Processing.Primitives {
     public override void Execute() { 
       Input.BeginAccess(); 
       Output.BeginAccess();
-      ExecuteOnData(Input.Data, Output.Data);
+      try {
+        ExecuteOnData(Input.Data, Output.Data);
+      } finally {
+        Output.EndAccess();
+        Input.EndAccess();
+      }
     }
 
 
