@@ -85,12 +85,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                     float maxOut = (float)(PixelHelper.GetMaxValue(this.Output.PixelTypeOrg) - PixelHelper.GetMinValue(this.Output.PixelTypeOrg));
                     float delta = this.NormMax - this.NormMin;
                     this.NormOffset = -this.NormMin;
-                    // An empty range would divide by zero, so it is replaced by width 2 with
-                    // offset 1. For a span of 255 the factor then becomes 127.5.
+                    // An empty range would divide by zero, so it is replaced by width 2 centred
+                    // on NormMin. For a span of 255 the factor then becomes 127.5.
                     if (delta == 0.0f)
                     {
                         delta = 2.0f;
-                        this.NormOffset = 1.0f;
+                        this.NormOffset = 1.0f - this.NormMin;
                     }
 
                     this.NormFactor = maxOut / delta;
