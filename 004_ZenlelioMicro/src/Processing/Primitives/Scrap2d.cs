@@ -92,8 +92,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
             return pixelType == PixelType.Gray8
-                    || pixelType == PixelType.Gray16
-                    || pixelType == PixelType.Int32;
+                    || pixelType == PixelType.Gray16;
         }
 
         /// <summary>
