@@ -74,12 +74,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                     float range = NormMax - NormMin;
                     NormOffset = -NormMin;
 
-                    // An empty range would divide by zero; range 2 with offset 1 sends v = 0 to
-                    // half the width instead, 127.5 for width 255.
+                    // An empty range would divide by zero; range 2 centred on NormMin sends v =
+                    // NormMin to half the width instead, 127.5 for width 255.
                     if (range == 0)
                     {
                         range = 2;
-                        NormOffset = 1;
+                        NormOffset = 1 - NormMin;
                     }
 
                     NormFactor = imageTypeWidth / range;

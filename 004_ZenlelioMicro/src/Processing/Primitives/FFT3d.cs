@@ -177,12 +177,12 @@ namespace Zenlelio.Micro.Processing.Primitives
           float outputDepth = (float)(PixelHelper.GetMaxValue(base.Output.PixelTypeOrg) - PixelHelper.GetMinValue(base.Output.PixelTypeOrg));
           float sourceDepth = NormMax - NormMin;
           NormOffset = -NormMin;
-          // A flat range, with NormMin equal to NormMax, would divide by zero, so a span of 2 with
-          // offset 1 is used instead.
+          // A flat range, with NormMin equal to NormMax, would divide by zero, so a span of 2
+          // centred on NormMin is used instead.
           if (sourceDepth == 0)
           {
             sourceDepth = 2;
-            NormOffset = 1;
+            NormOffset = 1 - NormMin;
           }
           NormFactor = outputDepth / sourceDepth;
           Normalize(base.Input.Data, base.Output.Data, NormFactor, NormOffset);

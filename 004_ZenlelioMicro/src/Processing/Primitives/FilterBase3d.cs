@@ -401,12 +401,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // the target. For example, NormMin 10 and NormMax 110 with a target range of
                     // 255 give an offset of -10 and a factor of 2.55.
                     NormOffset = -NormMin;
-                    // An empty range would divide by zero, so a fixed range of 2 and an offset of
-                    // 1 are used, which makes the factor half the target range.
+                    // An empty range would divide by zero, so a fixed range of 2 centred on NormMin
+                    // is used, which makes the factor half the target range.
                     if (rangeData == 0)
                     {
                         rangeData = 2; // some value
-                        NormOffset = 1;
+                        NormOffset = 1 - NormMin;
                     }
                     NormFactor = rangeTarget / rangeData;
 

@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     if (range == 0)
                     {
                         range = 2;
-                        NormOffset = 1;
+                        NormOffset = 1 - NormMin;
                     }
 
                     NormFactor = typeWidth / range;

@@ -37,12 +37,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                     float range = NormMax - NormMin;
                     NormOffset = -NormMin;
 
-                    // A zero range would divide by zero, so range 2 and offset 1 are used instead,
-                    // putting v = 0 at half the type width.
+                    // A zero range would divide by zero, so range 2 centred on NormMin is used
+                    // instead, putting v = NormMin at half the type width.
                     if (range == 0)
                     {
                         range = 2;
-                        NormOffset = 1;
+                        NormOffset = 1 - NormMin;
                     }
 
                     NormFactor = imageTypeWidth / range;

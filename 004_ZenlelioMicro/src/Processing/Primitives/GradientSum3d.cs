@@ -37,12 +37,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                     float range = NormMax - NormMin;
                     NormOffset = -NormMin;
 
-                    // NormMin equal to NormMax would divide by zero; range 2 and offset 1 take its
-                    // place.
+                    // NormMin equal to NormMax would divide by zero; range 2 centred on NormMin
+                    // takes its place.
                     if (range == 0)
                     {
                         range = 2;
-                        NormOffset = 1;
+                        NormOffset = 1 - NormMin;
                     }
 
                     NormFactor = imageTypeWidth / range;

@@ -117,13 +117,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                     
                     // calculate factor and offset
                     this.NormOffset = -this.NormMin;
-                    // When min equals max the input range would be zero, so it is set to 2 with
-                    // offset 1, which keeps the division finite. Example: Gray8 then gets a factor
-                    // of 127.5.
+                    // When min equals max the input range would be zero, so it is set to 2 centred
+                    // on NormMin, which keeps the division finite. Example: Gray8 then gets a
+                    // factor of 127.5.
                     if (inRange == 0)
                     {
                         inRange = 2;
-                        this.NormOffset = 1;
+                        this.NormOffset = 1 - this.NormMin;
                     }
                     
                     // Example: NormMin 0 and NormMax 10 on Gray8 give offset 0 and factor 25.5.

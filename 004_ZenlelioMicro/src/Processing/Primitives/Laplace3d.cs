@@ -107,12 +107,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                     float range = NormMax - NormMin;
                     NormOffset = -NormMin;
 
-                    // NormMin equal to NormMax would divide by zero; with both at 0, offset 1 and
-                    // factor width / 2 put v = 0 at 127.5 for width 255.
+                    // NormMin equal to NormMax would divide by zero; offset 1 - NormMin and factor
+                    // width / 2 put v = NormMin at 127.5 for width 255.
                     if (range == 0)
                     {
                         range = 2;
-                        NormOffset = 1;
+                        NormOffset = 1 - NormMin;
                     }
 
                     NormFactor = imageTypeWidth / range;

@@ -188,11 +188,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                     // calculate factor and offset
                     this.NormOffset = -this.NormMin;
-                    // A zero input range is set to 2 with offset 1, which avoids dividing by zero.
+                    // A zero input range is set to 2 centred on NormMin, which avoids dividing by
+                    // zero.
                     if (inRange == 0)
                     {
                         inRange = 2;
-                        this.NormOffset = 1;
+                        this.NormOffset = 1 - this.NormMin;
                     }
 
                     // Example: NormMin -5 and NormMax 15 on Gray8 give offset 5 and factor 255/20

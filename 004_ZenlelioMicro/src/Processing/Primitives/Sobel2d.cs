@@ -88,12 +88,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                     float outputRange = (float)(PixelHelper.GetMaxValue(this.Output.PixelTypeOrg) - PixelHelper.GetMinValue(this.Output.PixelTypeOrg));
                     float valueRange = this.NormMax - this.NormMin;
                     this.NormOffset = -this.NormMin;
-                    // Equal NormMin and NormMax would divide by zero, so a range of 2 with offset
-                    // 1 is used instead. For a 0 to 255 output this gives a factor of 127.5.
+                    // Equal NormMin and NormMax would divide by zero, so a range of 2 centred on
+                    // NormMin is used instead. For a 0 to 255 output this gives a factor of 127.5.
                     if (valueRange == 0)
                     {
                         valueRange = 2;
-                        this.NormOffset = 1;
+                        this.NormOffset = 1 - this.NormMin;
                     }
                     this.NormFactor = outputRange / valueRange;
                     this.ExecuteOnData(this.Input.Data, this.Output.Data);

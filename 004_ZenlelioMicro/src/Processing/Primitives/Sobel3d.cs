@@ -69,10 +69,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                 if (range == 0)
                 {
-                    // Equal bounds would divide by zero, so a range of 2 with an offset of 1 is
+                    // Equal bounds would divide by zero, so a range of 2 centred on NormMin is
                     // used instead.
                     range = 2;
-                    this.NormOffset = 1;
+                    this.NormOffset = 1 - this.NormMin;
                 }
 
                 this.NormFactor = rangeDest / range;

@@ -201,10 +201,10 @@ namespace Zenlelio.Micro.Processing.Primitives {
           NormOffset = -NormMin;
 
           // Equal min and max would give a zero tile range and an infinite factor, so a range of 2
-          // with offset 1 is used instead.
+          // centred on NormMin is used instead.
           if (tilerange == 0) {
             tilerange = 2f;
-            NormOffset = 1f;
+            NormOffset = 1f - NormMin;
           }
 
           NormFactor = absrange / tilerange;
