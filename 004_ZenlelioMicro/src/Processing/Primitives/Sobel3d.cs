@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public Sobel3d()
             : base()
         {
-            this.UseCPP = true;
+            this.UseCPP = false;
         }
 
         public Sobel3d(Boolean useCPP)
@@ -39,7 +39,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public Sobel3d(Image3d input, Image3d output)
             : base(input, output)
         {
-            this.UseCPP = true;
+            this.UseCPP = false;
         }
 
         public Boolean UseCPP
