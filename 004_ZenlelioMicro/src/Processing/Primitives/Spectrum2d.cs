@@ -452,6 +452,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 				return 0;
 			}
 
+			// Values at or above the last entry map to the last cell.
+			if (n >= lTab[lTab.Length - 1])
+			{
+				return lTab.Length - 1;
+			}
+
 			/* Successive approximation */
 			while (true)
 			{
