@@ -40,9 +40,9 @@ namespace Zenlelio.Micro.Processing.Primitives
             bool isFloat = !PixelHelper.GetIsInteger(Input.PixelType);
 
             var hist = new ImageHistogram2d();
-            // Float data is binned into 65536 bins, while integer types use their type maximum as
-            // the bin count.
-            hist.HistogramLength = isFloat ? 65536 : (int)PixelHelper.GetMaxValue(Input.PixelType);
+            // Float data is binned into 65536 bins, while integer types use their type maximum plus
+            // one as the bin count.
+            hist.HistogramLength = isFloat ? 65536 : (int)PixelHelper.GetMaxValue(Input.PixelType) + 1;
             hist.Execute(Input, Input); // second image not relevant for histogram, just pass something to pass local test
             var allHist = hist.Histogram;
             // Only a single histogram is used, and any other count ends the run with Output
