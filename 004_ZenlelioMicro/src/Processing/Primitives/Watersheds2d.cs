@@ -185,7 +185,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         //get Point #0.
                         Int32 xPoint = GetFromQueue();
                         // Reaching the marker ends a layer: if nothing else is queued the spread
-                        // is done; otherwise both distances rise by one and the marker goes to the
+                        // is done; otherwise both distances rise by one (255 wraps to 1) and the marker goes to the
                         // back to close the next layer, so after the distance-1 points newDistance
                         // becomes 2 and maxDistance 3.
                         if (xPoint == xMaxlabel)
@@ -197,8 +197,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                             }
                             else
                             {
-                                newDistance++;
-                                maxDistance++;
+                                newDistance = newDistance == 255 ? (byte)1 : (byte)(newDistance + 1);
+                                maxDistance = maxDistance == 255 ? (byte)1 : (byte)(maxDistance + 1);
                                 PutIntoQueue(xPoint);
                             }                            
                         }
@@ -226,7 +226,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                                             // reset at the end of their list, so they always
                                             // qualify; labels gained in the same layer have
                                             // distance equal to newDistance and do not.
-                                            if (GetDistance(mNeighbour)<newDistance)
+                                            if (GetDistance(mNeighbour) != newDistance)
                                             {
                                                 SetMaskLabel(xPoint, xMasklabel);
                                             }
