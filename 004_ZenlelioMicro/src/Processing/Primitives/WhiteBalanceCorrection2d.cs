@@ -97,9 +97,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bullseyeRed /= targetWhiteBalance.Red;
 
                 refInt = (bullseyeBlue + bullseyeGreen + bullseyeRed) / 3.0;
-                bullseyeBlue = refInt * bullseyeBlue;
-                bullseyeRed = refInt * bullseyeRed;
-                bullseyeGreen = refInt * bullseyeGreen;
+                bullseyeBlue = bullseyeBlue / refInt;
+                bullseyeRed = bullseyeRed / refInt;
+                bullseyeGreen = bullseyeGreen / refInt;
 
                 var apply = new ApplyLookUpTable2d
                 {
