@@ -601,6 +601,12 @@ namespace Zenlelio.Micro.Processing.Primitives {
       fft2d.NormMax = NormMax;
       fft2d.Normalization = Normalization;
 
+      // Without a tile context there are no bounding rectangles to size the window or to inflate.
+      if (TileContext == null) {
+        fft2d.ExecuteSite = ExecuteSite;
+        return fft2d;
+      }
+
       // The window is sized to the larger padded extent of input and output. For example, an input
       // of 512+32 and an output of 273 gives 544.
       int maxWidth = Math.Max( TileContext.InputBoundingRect.Width + InputMargin.TotalWidth, TileContext.OutputBoundingRect.Width + OutputMargin.TotalWidth );
