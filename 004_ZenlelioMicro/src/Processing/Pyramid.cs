@@ -438,9 +438,9 @@ namespace Zenlelio.Micro.Processing
 
         void UpdateSigmaMetadata()
         {
-           // Sigma is shown only for AntoniniIir and GaussianFir and hidden for every other
+           // Sigma is shown only for GaussianIir and GaussianFir and hidden for every other
            // filter.
-           if((this.DecimationFilter == DecimationFilter.AntoniniIir) || (this.DecimationFilter == DecimationFilter.GaussianFir))
+           if((this.DecimationFilter == DecimationFilter.GaussianIir) || (this.DecimationFilter == DecimationFilter.GaussianFir))
            {
               Metadata["Sigma"].Visibility = System.Windows.Visibility.Visible;
            }
