@@ -182,6 +182,7 @@ namespace Zenlelio.Micro.Processing.Reflection
 				// A synchronous throw is caught and reported as a completion carrying the
 				// exception, so callers get a Completed event instead of the exception.
 				var args = new FunctionCompletedEventArgs(this.coreFunction, ex, false, null);
+				this.UnregisterCompletedListener();
 				this.OnWrappedFunctionCompleted(args);
 			}
 		}
@@ -226,6 +227,7 @@ namespace Zenlelio.Micro.Processing.Reflection
 				// #16753 we can't test "return codes" of our wrapper because we don't know if/when it's core will raise the completed event.
 				// If the wrapper's ExecuteAsync fails subscribing eventually then we want him to raise an own completed event.
 				var args = new FunctionCompletedEventArgs(this.coreFunction, exception, false, null);
+				this.UnregisterCompletedListener();
 
 				(SynchronizationContext.Current ?? new SynchronizationContext()).Post(
 					param => this.OnWrappedFunctionCompleted(args),
@@ -325,6 +327,18 @@ namespace Zenlelio.Micro.Processing.Reflection
 			this.OnWrappedFunctionCompleted(e);
 		}
 
+		private void UnregisterCompletedListener()
+		{
+			if (this.wrappedGeneralizedFunction != null)
+			{
+				this.wrappedGeneralizedFunction.Completed -= this.OnWrappedFunctionCompleted;
+			}
+			else
+			{
+				this.coreFunction.Completed -= this.OnWrappedFunctionCompleted;
+			}
+		}
+
 		private void RegisterCompletedListener()
 		{
 			if (this.wrappedGeneralizedFunction != null)
@@ -360,11 +374,14 @@ namespace Zenlelio.Micro.Processing.Reflection
 			{
 				// Clear followed by Add replaces the whole contents with the set the core
 				// currently reports.
-				base.Clear();
-
-				foreach (IFunctionProperty fp in exposeFp.GetFunctionProperties())
+				lock (this.SyncRoot)
 				{
-					base.Add(fp);
+					base.Clear();
+
+					foreach (IFunctionProperty fp in exposeFp.GetFunctionProperties())
+					{
+						base.Add(fp);
+					}
 				}
 			}
 		}
