@@ -1579,12 +1579,6 @@ namespace Zenlelio.Micro.Processing.Reflection
                 this.targetFunction = targetFunction;
                 this.refresh = refresh;
             }
-            
-            private ImageProcessingFunction ActiveFunction
-            {
-                // Null when the core function is not an ImageProcessingFunction.
-                get { return CoreFunction as ImageProcessingFunction; }
-            }
 
             protected override void OnWrappedFunctionCompleted(FunctionCompletedEventArgs e)
             {
@@ -1672,7 +1666,7 @@ namespace Zenlelio.Micro.Processing.Reflection
 
                 // When the target and the completed function have the same name, the completed
                 // function's last successful parameter set is saved under the encoded key and
-                // loaded through ActiveFunction. This happens whether or not the write-back flag
+                // loaded into the target function. This happens whether or not the write-back flag
                 // is set.
                 if (targetFunction.Name == function.Name)
                 {
@@ -1681,7 +1675,7 @@ namespace Zenlelio.Micro.Processing.Reflection
 
                     function.SaveLastSuccessfulParameterSetToXml(lastLoadedParameterSet);
 
-                    var imageProcessingFunction = ActiveFunction;
+                    var imageProcessingFunction = targetFunction;
                     if (imageProcessingFunction != null)
                     {
                         imageProcessingFunction.LoadLastSuccessfulParameterSetFromXml(lastLoadedParameterSet);
