@@ -333,8 +333,9 @@ namespace Zenlelio.Micro.Processing {
 
     private void Executer(ImageAccessor[] inputImageAccessorArray, ImageAccessor[] outputImageAccessorArray) {
       ProgressPercentage = 0;
-      // Auto runs the image twice, so each pass gets half the share: 0.025 becomes 0.0125.
-      double weight = Normalization == NormalizeMode.Auto ? globalWeights / 2.0 : globalWeights;
+      // Auto on integer input runs the image twice, so each pass gets half the share: 0.025
+      // becomes 0.0125.
+      double weight = Normalization == NormalizeMode.Auto && PixelHelper.GetIsInteger(Input.PixelType) ? globalWeights / 2.0 : globalWeights;
       // Calls the base implementation rather than the override, so this does not re-enter
       // ExecuteImageAccessorArray.
       composer.ExecuteDelegateFunction(new FunctionComposer.DelegateExecuteImageAccessorArray(base.ExecuteImageAccessorArray), inputImageAccessorArray, outputImageAccessorArray, weight);

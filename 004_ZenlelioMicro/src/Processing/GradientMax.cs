@@ -336,7 +336,7 @@ namespace Zenlelio.Micro.Processing
     {
       // Auto channels count at half weight per subset, matching the two runs ExecuteCore makes for
       // them on integer pixel types. Example: globalWeights 1 / 12 becomes 1 / 24.
-      var globalWeights = this.Normalization == NormalizeMode.Auto ? this.globalWeights / 2d : this.globalWeights;
+      var globalWeights = this.Normalization == NormalizeMode.Auto && Input.PixelType.GetIsInteger() ? this.globalWeights / 2d : this.globalWeights;
       this.composer.ExecuteDelegateFunction( base.ExecuteImageAccessorArray, inputImageAccessorArray, outputImageAccessorArray, globalWeights );
     }
   }

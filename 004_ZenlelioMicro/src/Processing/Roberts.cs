@@ -330,9 +330,9 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private void Executer(ImageAccessor[] inputImageAccessorArray, ImageAccessor[] outputImageAccessorArray)
         {
-            // Auto channels report half the share per call, e.g. 1/16 instead of 1/8, since on
-            // integer input they are processed in both runs.
-            double wf = ((NormalizeMode)Normalization == NormalizeMode.Auto) ? globalWeights / 2.0 : globalWeights;
+            // On integer input, Auto channels report half the share per call, e.g. 1/16 instead
+            // of 1/8, since they are processed in both runs.
+            double wf = ((NormalizeMode)Normalization == NormalizeMode.Auto && PixelHelper.GetIsInteger(Input.PixelType)) ? globalWeights / 2.0 : globalWeights;
             // The composer runs the base per-part processing, which reaches Execute2d or
             // Execute3d, weighting progress by wf.
             this.composer.ExecuteDelegateFunction(base.ExecuteImageAccessorArray, inputImageAccessorArray, outputImageAccessorArray, wf);

@@ -425,9 +425,9 @@ namespace Zenlelio.Micro.Processing
 
         private void Executer(ImageAccessor[] inputImageAccessorArray, ImageAccessor[] outputImageAccessorArray)
         {
-            // A subset of an Auto channel gets half of globalWeights; any other mode gets the full
-            // weight.
-            double xWeights = Normalization == NormalizeMode.Auto ? globalWeights / 2 : globalWeights;
+            // A subset of an Auto channel on integer input gets half of globalWeights; any other
+            // gets the full weight.
+            double xWeights = Normalization == NormalizeMode.Auto && this.Input.PixelType.GetIsInteger() ? globalWeights / 2 : globalWeights;
             // The composer runs the base accessor code on this subset, which leads to Execute2d or
             // Execute3d for each tile.
             composer.ExecuteDelegateFunction(base.ExecuteImageAccessorArray, inputImageAccessorArray, outputImageAccessorArray, xWeights);
