@@ -73,8 +73,8 @@ namespace Zenlelio.Micro.Processing
                 }
             }
             // The switch reads the current operation, so Operation must be set before this
-            // property. For the five arithmetic operations only a boxed double is kept; any other
-            // value, such as a boxed int 2, is stored as 0.0.
+            // property. For the five arithmetic operations a boxed numeric value, such as a boxed
+            // int 2, is kept as a double; any other value is stored as 0.0.
             set
             {
                 switch (operation)
@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Processing
                     case Operation.Multiplication:
                     case Operation.Division:
                     case Operation.ConstrainedDivision:
-                        singleScalarOperand = value is double ? (double)value : 0.0;
+                        singleScalarOperand = value is double || value is float || value is int || value is long || value is short || value is byte || value is uint || value is ulong || value is ushort || value is sbyte || value is decimal ? Convert.ToDouble(value) : 0.0;
                         break;
                     default:
                         scalarOperand = value;
@@ -532,6 +532,12 @@ namespace Zenlelio.Micro.Processing
                 // If proxy creation throws, the whole volume is processed through the base path
                 // instead, and the proxy variables are nulled so the proxy branch below is
                 // skipped.
+                if (srcProxies != null)
+                {
+                    srcProxies.DisposeAll();
+                }
+                inputAccessorArray.EnableSwap(true);
+                outputAccessorArray.EnableSwap(true);
                 base.ExecuteImageAccessor3dArray(inputAccessorArray, outputAccessorArray);
                 dstProxies = null;
                 srcProxies = null;
@@ -579,6 +585,7 @@ namespace Zenlelio.Micro.Processing
             base.PreExecuteCoreOverride();
 
             singleScalarResult = 0.0;
+            singleScalarComplexResult = default(Gray64ComplexFloatPixel);
 
             statisticsResult = new Statistics();
 

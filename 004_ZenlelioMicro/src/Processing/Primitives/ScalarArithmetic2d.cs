@@ -90,7 +90,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
       // Example: ScalarOperand 2.0 gives oneOperand 2 and the array {2}. ScalarOperand new
       // double[] {0.5, 3} gives oneOperand 1 and the array {0.5, 3}, so Addition would then add 1,
       // not 0.5.
-      double oneOperand = scalarOperand is double ? (double)scalarOperand : 1;
+      double oneOperand = scalarOperand is double || scalarOperand is float || scalarOperand is int || scalarOperand is long || scalarOperand is short || scalarOperand is byte || scalarOperand is uint || scalarOperand is ulong || scalarOperand is ushort || scalarOperand is sbyte || scalarOperand is decimal ? Convert.ToDouble(scalarOperand) : 1;
       // Kernels that take several values (WeightedSum, Minimum, Maximum, FactorOffset,
       // PeriaswamyProbability, Normalization) read this array, so a single double still reaches
       // them as a one-element array.
