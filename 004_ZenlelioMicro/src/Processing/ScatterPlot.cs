@@ -567,10 +567,9 @@ namespace Zenlelio.Micro.Processing
                 }
                 else
                 {
-                    maskedNChn = channels[indexHorizontal];
-                    maskedCChn = channels[IndexVertical];
+                    maskedNChn = channels[nChn];
+                    maskedCChn = channels[cChn];
                 }
-                selectionMask = null;
                 ExecuteImageAccessor2dArray(new[] { maskedNChn, maskedCChn }, null);
             }
             finally
@@ -704,6 +703,7 @@ namespace Zenlelio.Micro.Processing
 
             var inputImage = Input as ImageDocument;
             var outputImage = Output as ImageDocument;
+            selectionMask = null;
             // Both documents must be ImageDocument instances; otherwise no graphics are drawn and
             // no channels are pruned.
             if (inputImage == null || outputImage == null)
@@ -883,7 +883,7 @@ namespace Zenlelio.Micro.Processing
 
             #region Remove deprecated channels
 
-            inputImage.FreezeEvents(false);
+            outputImage.FreezeEvents(true);
             var channels = outputImage.Metadata.DisplaySetting.Channels;
             var outputBounds = outputImage.Bounds;
             // Display channels past the output's channel range are removed from the end, so
@@ -1007,7 +1007,8 @@ namespace Zenlelio.Micro.Processing
 
             // Splits the full input document, not an ROI accessor, so maxima cover every plane of
             // the selected channel.
-            var channels = image.CreateAccessor().Split2d();
+            var accessor = image.CreateAccessor();
+            var channels = accessor.Split2d();
             foreach (var channel in channels)
             {
                 // Each plane of the chosen channel raises its (Z, T) entry to its maximum;
@@ -1023,7 +1024,9 @@ namespace Zenlelio.Micro.Processing
                     scaleVerticalArray[channel.Bounds.StartZ, channel.Bounds.StartT] =
                         (int)System.Math.Max(scaleVerticalArray[channel.Bounds.StartZ, channel.Bounds.StartT], channel.Statistics().Maximum);
                 }
+                channel.Dispose();
             }
+            accessor.Dispose();
 
             // The cache is marked as filled only for axes in automatic mode, so a later switch to
             // auto still triggers a scan.
