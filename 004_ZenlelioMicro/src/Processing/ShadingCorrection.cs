@@ -378,7 +378,7 @@ namespace Zenlelio.Micro.Processing
 
             public override ProgressInfo GetProgressInfo()
             {
-                return ProgressInfo.GetProgressInfo((int)this.accumulatedSubfunctionProgress, base.GetProgressInfo());
+                return ProgressInfo.GetProgressInfo((int)(this.accumulatedSubfunctionProgress * 100), base.GetProgressInfo());
             }
             #endregion Public
 
