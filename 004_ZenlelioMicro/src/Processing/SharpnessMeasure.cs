@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Xml.Linq;
 
@@ -109,7 +110,7 @@ namespace Zenlelio.Micro.Processing
                     {
                         // A value that fails to parse becomes 0 instead of being skipped, so the
                         // number of parameters is kept.
-                        values.Add(double.TryParse(storageElement.Value, out value) ? value : 0d);
+                        values.Add(double.TryParse(storageElement.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) ? value : 0d);
                     }
                 }
             }
