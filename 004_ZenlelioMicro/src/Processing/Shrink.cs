@@ -244,6 +244,12 @@ namespace Zenlelio.Micro.Processing
 		protected override void PreExecuteOverride()
 		{
 			this.PerformDataChecks();
+			if (this.splitter == null)
+			{
+				SplittingStrategyFactory @default = SplittingStrategyFactory.Default;
+				this.splitter = @default.GetClusterSplittingStrategy2d();
+				this.splitter = @default.WithAutoCropping(this.splitter);
+			}
 			SubsetBounds subsetBounds = this.Input.Bounds.Clone();
 			subsetBounds.StartX = 0;
 			subsetBounds.StartY = 0;
@@ -340,9 +346,9 @@ namespace Zenlelio.Micro.Processing
 						ImageProcessingFunctionExtensions.CheckCancel(this);
 						current2.CopyPixelsFromArray(subsetBounds3, Int32Rect.Empty, array, current2.Stride, 0, current2.PixelType, sourceRect, Int32Rect.Empty);
 						ImageProcessingFunctionExtensions.CheckCancel(this);
-						// Counts copied source pieces, not output sub-blocks.
-						this.progress.Current++;
 					}
+					// Counts output sub-blocks once all their source pieces are copied.
+					this.progress.Current++;
 				}
 			}
 		}
