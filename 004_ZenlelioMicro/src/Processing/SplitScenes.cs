@@ -180,7 +180,7 @@ namespace Zenlelio.Micro.Processing
         private static string GetFormat(int endS)
         {
             int numberOfDigitsS = 0;
-            int endTemp = endS + 1;
+            int endTemp = endS;
             do
             {
                 ++numberOfDigitsS;
