@@ -144,6 +144,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         protected override void ExecuteCore()
         {
+            ImageDocument current = null;
             try 
             {
                 var count = this.OutputImages.Count;
@@ -162,7 +163,8 @@ namespace Zenlelio.Micro.Processing
                     var subsetStr = new SubsetInfo(new[]{
                         new SubsetInfo.DimensionSubset(ImageDimension.S, i + startS, 1)
                     }).SubsetString;
-                    var sf = new CreateSubset { SubsetString = subsetStr, Input = Input, Output = new ImageDocument() };
+                    current = new ImageDocument();
+                    var sf = new CreateSubset { SubsetString = subsetStr, Input = Input, Output = current };
 
                     // A fresh composer per scene is stored in the field so GetProgressInfo can
                     // scale that sub-function's progress.
@@ -172,7 +174,26 @@ namespace Zenlelio.Micro.Processing
                     // Kept aside rather than written to the output now; PostExecuteOverride
                     // transfers it only if no error occurred.
                     this.tmpDocs[i] = sf.Output;
+                    current = null;
                 }
+            }
+            catch
+            {
+                // Temporary documents made before the failure are released here, since
+                // PostExecuteOverride will not take them.
+                if (current != null)
+                    current.Dispose();
+                if (this.tmpDocs != null)
+                {
+                    foreach (var doc in this.tmpDocs)
+                    {
+                        var disposable = doc as IDisposable;
+                        if (disposable != null)
+                            disposable.Dispose();
+                    }
+                    this.tmpDocs = null;
+                }
+                throw;
             }
             finally 
             {
