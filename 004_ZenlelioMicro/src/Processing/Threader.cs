@@ -152,8 +152,8 @@ namespace Zenlelio.Micro.Processing
         {
             get { return maxConcurrentThreadCount; }
             // Read once when ThreadProc starts, so changing it during Run does not affect that
-            // run; a value of zero or below lets no worker run, and each batch waits with
-            // WaitHandle.WaitAll, which accepts at most 64 handles.
+            // run; a value of zero or below lets no worker run, and each batch waits on its
+            // handles one at a time.
             set { maxConcurrentThreadCount = value; }
         }
 
@@ -249,7 +249,8 @@ namespace Zenlelio.Micro.Processing
                     // The whole batch must finish before the next one starts; errors and
                     // cancellation are only noticed after this wait, so jobs already queued always
                     // run to their end.
-                    WaitHandle.WaitAll(waitHandleList);
+                    foreach (WaitHandle jobHandle in waitHandleList)
+                        jobHandle.WaitOne();
                 }
                 while (!cancelationPossible || !context.ExecuteSite.CancellationPending);
             }
@@ -293,7 +294,7 @@ namespace Zenlelio.Micro.Processing
                 // test if thread was added to wait list by parent
                 if (context.WaitHandle != null)
                 {
-                    // Setting the child handle frees this job's slot in ThreadProc's WaitAll, even
+                    // Setting the child handle frees this job's slot in ThreadProc's wait, even
                     // when the worker threw.
                     context.WaitHandle.Set();
                 }

@@ -143,7 +143,7 @@ namespace Zenlelio.Micro.Processing.Internal
                   {
                      if( executeInterface.CancellationPending )
                      {
-                        // Events for tiles skipped due to cancellation are set at once so WaitAll
+                        // Events for tiles skipped due to cancellation are set at once so the wait
                         // below does not block on them.
                         waitEvents[ i ].Set();
                         continue;
@@ -160,7 +160,8 @@ namespace Zenlelio.Micro.Processing.Internal
                      index++;
                   }
                   // for safety let the collecting thread do the waiting itself
-                  WaitHandle.WaitAll( waitEvents );
+                  foreach( ManualResetEvent waitEvent in waitEvents )
+                     waitEvent.WaitOne();
                }
             }
          }

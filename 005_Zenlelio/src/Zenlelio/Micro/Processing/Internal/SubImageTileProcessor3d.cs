@@ -139,7 +139,7 @@ namespace Zenlelio.Micro.Processing.Internal
                   {
                      if( executeInterface.CancellationPending )
                      {
-                        // Skipped blocks signal at once so WaitAll cannot hang after cancellation.
+                        // Skipped blocks signal at once so the wait cannot hang after cancellation.
                         waitEvents[ i ].Set();
                         continue;
                      }
@@ -155,7 +155,8 @@ namespace Zenlelio.Micro.Processing.Internal
                      index++;
                   }
                   // for safety let the collecting thread do the waiting itself
-                  WaitHandle.WaitAll( waitEvents );
+                  foreach( ManualResetEvent waitEvent in waitEvents )
+                     waitEvent.WaitOne();
                }
             }
          }
