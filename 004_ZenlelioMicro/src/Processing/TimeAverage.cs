@@ -129,7 +129,7 @@ namespace Zenlelio.Micro.Processing
             // 7 this throws with "5" and "7" in the message.
             if (numInputImages < AveragingLength)
             {
-                string s = Localizer.Instance.GetString("TimeLapseProcessing_NotEnoughTimeFrames", "Input has too few time frames: {0D} (required {1D}).");
+                string s = Localizer.Instance.GetString("TimeLapseProcessing_NotEnoughTimeFrames", "Input has too few time frames: {0:D} (required {1:D}).");
                 throw new ImageProcessingInputException(Name, string.Format(s, numInputImages, AveragingLength));
             }
 
