@@ -537,6 +537,8 @@ namespace Zenlelio.Micro.Processing
             double imageSize = (inputImageAccessor.Bounds.GetTotalSize() * inputImageAccessor.PixelType.GetBytesPerPixel());
             imageSize += (outputImageAccessor.Bounds.GetTotalSize() * outputImageAccessor.PixelType.GetBytesPerPixel());
             TileSize = Math.Max(10000, Get3dPrimitive().GetOptimalTileSize(imageSize, MaxThreadCount));
+            try
+            {
 
             ImageAccessor inputAccessorLevel = inputImageAccessor;
             // These dimension choices get the Complex pre-pass for wavelets at or after
@@ -748,7 +750,12 @@ namespace Zenlelio.Micro.Processing
                 }
             }
 
-            TileSize = tempTileSize;
+            }
+            finally
+            {
+                pass = 1;
+                TileSize = tempTileSize;
+            }
         }
 
         /// <summary>

@@ -793,6 +793,8 @@ namespace Zenlelio.Micro.Processing
 			var bytesPerPixel = (double)inputImageAccessor.Bounds.GetTotalSize() * inputImageAccessor.PixelType.GetBytesPerPixel();
 			bytesPerPixel += (double)outputImageAccessor.Bounds.GetTotalSize() * outputImageAccessor.PixelType.GetBytesPerPixel();
 			TileSize = Math.Max(10000, Get3dPrimitive().GetOptimalTileSize(bytesPerPixel, MaxThreadCount));
+			try
+			{
 			var applyAutoPadding = Wavelet >= Wavelet.DualTreeComplex10;
 			// Untouched cases are these wavelets along Y, Z, YZ or XZ. Their level 0 result stays
 			// in the working copy for the final run after the loop.
@@ -1017,9 +1019,14 @@ namespace Zenlelio.Micro.Processing
 				currentOutputPixelType = outputImageAccessor.PixelType;
 				composer.ExecuteImageAccessor3dArray(new[] { outputAccessor }, new[] { outputImageAccessor }, weight);
 			}
-			// Restores the tile size saved at the start so that later runs of this function start
-			// from the same setting.
-			TileSize = memBlockOrig;
+			}
+			finally
+			{
+				// Restores the tile size saved at the start so that later runs of this function start
+				// from the same setting.
+				pass = 1;
+				TileSize = memBlockOrig;
+			}
 		}
 
 		/// <summary>
