@@ -468,6 +468,7 @@ namespace Zenlelio.Micro.Processing
 						recBounds = new SubsetBounds(sizeX, sizeY);
 						recBounds.StartX = decomposedImage.Bounds.StartX;
 						recBounds.StartY = decomposedImage.Bounds.StartY;
+						accLL = decomposedImage.CreateAccessor(recBounds);
 					}
 				}
 				if (dimressD)
