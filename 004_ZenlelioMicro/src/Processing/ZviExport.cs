@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Processing
 
             string filename = Path.Combine(this.ZviExportSettings.DestinationFolder, prefix);
             string ext = Path.GetExtension(filename);
-            if (string.IsNullOrEmpty(ext) || string.Compare(ext, "zvi", System.StringComparison.OrdinalIgnoreCase) != 0)
+            if (string.IsNullOrEmpty(ext) || string.Compare(ext, ".zvi", System.StringComparison.OrdinalIgnoreCase) != 0)
             {
                 filename += ".zvi";
             }
