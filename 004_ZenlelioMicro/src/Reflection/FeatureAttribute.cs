@@ -21,7 +21,6 @@ namespace Zenlelio.Micro.Reflection
   /// Attribute for a Feature
   /// </summary>
   [AttributeUsage(AttributeTargets.Property | AttributeTargets.Method | AttributeTargets.Class | AttributeTargets.Interface)]
-  [DataContract]
   public sealed class FeatureAttribute : Attribute, IXPersistable, IXmlSerializable
   {
     /// <summary>
