@@ -333,7 +333,7 @@ namespace CyriTix.AccessModel
             else if (ensureMetadata)
             {
                 var data = new ApplianceData();
-                data.SetApplianceData("TopographyData", this.metadata);
+                data.SetApplianceData("TopographyData", this.Metadata);
                 image.Metadata.Appliances.Add(
                     new Appliance
                         {
@@ -560,6 +560,11 @@ namespace CyriTix.AccessModel
             // Clamps to the last display channel when StartC exceeds the configured channels; with
             // no display channels this gives -1.
             channel = Math.Min(image.Metadata.DisplaySetting.Channels.Count - 1, channel);
+            if (channel < 0)
+            {
+                byte g = (byte)value;
+                return new ImagePalette.PaletteEntry(g, g, g);
+            }
 
             double normalizedValue = image.Metadata.DisplaySetting.Channels[channel].GetNormalizedMappedValue(value);
             int index = (int)Math.Max(0.0, Math.Min(255.0, normalizedValue * 255));
