@@ -303,13 +303,17 @@ namespace CyriTix
 		/// <param name="c"></param>
 		public bool Remove(ArrangedDocument arrangedDocument)
 		{
+			int index = documentCollection.IndexOf(arrangedDocument);
 			bool removed = documentCollection.Remove(arrangedDocument);
 
 			// Removing the active item activates the item before it, wrapping to the last, or
 			// nothing when the list is empty.
 			if (removed && activeItem == arrangedDocument)
 			{
-				MoveCurrentToPrevious();
+				if (documentCollection.Count < 1)
+					ActiveArrangedDocument = null;
+				else
+					ActiveArrangedDocument = documentCollection[index > 0 ? index - 1 : documentCollection.Count - 1];
 			}
 			SetModified();
 			return removed;
@@ -336,6 +340,7 @@ namespace CyriTix
 		public void Clear()
 		{
 			documentCollection.Clear();
+			ActiveArrangedDocument = null;
 			SetModified();
 		}
 
@@ -364,6 +369,7 @@ namespace CyriTix
 					columnCountCollection = arrangedDocument.Column + 1;
 			}
 			ObservableCollection<ArrangedDocument> temp = new ObservableCollection<ArrangedDocument>();
+			ArrangedDocument newActiveItem = null;
 
 			//sequence rows and columns
 			int currentRow = 0;
@@ -383,6 +389,8 @@ namespace CyriTix
 							arrangementItem.Row = currentRow;
 							arrangementItem.Column = currentColumn;
 							temp.Add(arrangementItem);
+							if (cell == activeItem)
+								newActiveItem = arrangementItem;
 							if (currentColumn == columnCount - 1)
 							{
 								currentColumn = 0;
@@ -405,6 +413,7 @@ namespace CyriTix
 			//set rearrangement
 			this.documentCollection = temp;
 			OnPropertyChanged("Items");
+			ActiveArrangedDocument = newActiveItem;
 			this.RowCount = rowCount;
 			this.ColumnCount = columnCount;
 
