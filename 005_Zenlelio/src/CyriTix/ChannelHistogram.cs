@@ -576,7 +576,7 @@ namespace CyriTix
                 else
                 {
                     // Or reset back to one channel, one intensity.
-                    if (componentData.Length == 1)
+                    if (componentData != null)
                     {
                         componentData = new Single[1][];
                         componentData[0] = intensityData;
@@ -592,8 +592,8 @@ namespace CyriTix
                 UInt32 minHisto;
                 UInt32 maxHisto;
 
-                // The minimum and maximum come from the smallest and largest nonzero entries of
-                // histogram0, not from bin positions.
+                // The minimum and maximum come from the lowest and highest bin positions of
+                // histogram0 that have nonzero entries.
                 GetMinMaxNonZeroFrequency(histogram0, out minHisto, out maxHisto);
                 maxComponentValueWithNonZeroFrequency = maxHisto;
                 minComponentValueWithNonZeroFrequency = minHisto;
@@ -739,8 +739,12 @@ namespace CyriTix
                 isFloat = isFloatType;
 
                 // The copy converts to Bgr24.
+                PixelType sourcePixelType = pixelType;
                 if (pixelType == PixelType.Bgra32)
+                {
                     pixelType = PixelType.Bgr24;
+                    bytesPerPixel = 3;
+                }
 
                 // Channel layout is only changed when refilling, so accumulating passes keep the
                 // existing arrays.
@@ -798,7 +802,7 @@ namespace CyriTix
                 {
                     // Accessors whose pixel type differs from the one used for the copy are
                     // skipped, not converted.
-                    if (imageAccessor.PixelType != pixelType)
+                    if (imageAccessor.PixelType != sourcePixelType)
                     {
                         Debug.Fail("We cannot yet handle heterogeneous collections for histogram calculation.");
                         continue;
@@ -806,10 +810,11 @@ namespace CyriTix
 
                     Int32 width = Math.Min(imageAccessor.Bounds.SizeX, SampleSize);
                     Int32 height = Math.Min(imageAccessor.Bounds.SizeY, SampleSize);
-                    // The pixel count is reassigned for each accessor, not added up.
-                    totalPixels = width * height;
-                    if (totalPixels <= 0)
+                    // The pixel count is added up over all accessors.
+                    Int32 pixelCount = width * height;
+                    if (pixelCount <= 0)
                         continue;
+                    totalPixels += pixelCount;
 
                     // Sample the pixel buffer directly - speed the histogram 8-10x
                     var stride = width * bytesPerPixel;
@@ -826,7 +831,7 @@ namespace CyriTix
                         pixelType, new Int32Rect(0, 0, width, height),
                         Int32Rect.Empty, null, BoundsOrigin.Absolute);
                     // The lockPixelValueRange argument is always true here.
-                    FillIntensityBins(bufferPixelArray, totalPixels, pixelType, true, refillBins);
+                    FillIntensityBins(bufferPixelArray, pixelCount, pixelType, true, refillBins);
                 }
 
                 // Normalization is skipped when accumulating, so the bins keep raw counts until a
@@ -980,10 +985,10 @@ namespace CyriTix
                 UInt32 freqValue = histo[i];
                 if (freqValue == 0)
                     continue;
-                if (freqValue < histoMin)
-                    histoMin = freqValue;
-                if (histoMax < freqValue)
-                    histoMax = freqValue;
+                if (i < histoMin)
+                    histoMin = (UInt32)i;
+                if (histoMax < i)
+                    histoMax = (UInt32)i;
             }
             minHisto = histoMin;
             maxHisto = histoMax;
