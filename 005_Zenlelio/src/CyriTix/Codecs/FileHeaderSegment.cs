@@ -138,10 +138,20 @@ namespace CyriTix.Codecs
                 throw new InvalidDataException("Invalid Format");
             }
 
-            // The result of Read is not checked, so a short stream leaves the rest of the buffer
-            // as zeros.
+            // Read may return fewer bytes than requested, so keep reading until the header is full;
+            // a stream that ends early is not a valid header.
             byte[] headerData = new byte[FileHeaderSegment.FixedSize];
-            stream.Read(headerData, 0, FileHeaderSegment.FixedSize);
+            int bytesRead = 0;
+            while (bytesRead < FileHeaderSegment.FixedSize)
+            {
+                int count = stream.Read(headerData, bytesRead, FileHeaderSegment.FixedSize - bytesRead);
+                if (count <= 0)
+                {
+                    throw new InvalidDataException("Invalid Format");
+                }
+
+                bytesRead += count;
+            }
             this.majorVersion = BitConverter.ToInt32(headerData, FileHeaderSegment.IndexMajorVersion);
             this.minorVersion = BitConverter.ToInt32(headerData, FileHeaderSegment.IndexMinorVersion);
             Byte[] guid = new Byte[16];
