@@ -143,6 +143,8 @@ namespace CyriTix.Codecs
         throw new ApplicationException("LSMImporter cannot be created.");
       }
 
+      this.lsmReaderInitSubBlockInfo = new InitializeSubBlockInfo(importer);
+
       var bounds = importer.GetBounds();
 
       var doc = this.GetImageDocument();
@@ -370,7 +372,7 @@ namespace CyriTix.Codecs
       {
         if (startX != 0 || startY != 0)
         {
-          var shiftedBounds = bounds.Clone();
+          var shiftedBounds = boundsToShift.Clone();
           shiftedBounds.StartX += startX;
           shiftedBounds.StartY += startY;
           return shiftedBounds;
