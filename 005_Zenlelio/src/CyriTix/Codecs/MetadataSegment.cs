@@ -93,7 +93,7 @@ namespace CyriTix.Codecs
 		{
 			ReadHeader(stream);
 			var buffer = new byte[FixedSize];
-			stream.Read(buffer, 0, buffer.Length);
+			ReadFully(stream, buffer);
 
 			// A zero or negative length is read back as absent content, so an empty XML string and
 			// a null XML both come back as null.
@@ -106,7 +106,7 @@ namespace CyriTix.Codecs
 				// before allocating; a non-seekable stream skips this check.
 				EnsureAvailable(stream, XmlSize);
 				var utf8 = new byte[XmlSize];
-				stream.Read(utf8, 0, utf8.Length);
+				ReadFully(stream, utf8);
 				xml = XmlDomHelper.XmlFromUtf8ByteArray(utf8);
 			}
 			else xml = null;
@@ -115,7 +115,7 @@ namespace CyriTix.Codecs
 			{
 				EnsureAvailable(stream, AttachmentSize);
 				var data = new byte[AttachmentSize];
-				stream.Read(data, 0, data.Length);
+				ReadFully(stream, data);
 				attachments = data;
 			}
 			else attachments = null;

@@ -76,7 +76,7 @@ namespace CyriTix.Codecs
 		{
 			ReadHeader(stream);
 			byte[] indexBuffer = new byte[512];
-			stream.Read(indexBuffer, 0, indexBuffer.Length);
+			ReadFully(stream, indexBuffer);
 			this.metadataSize = BitConverter.ToInt32(indexBuffer, IndexMetadataSize);
 			this.attachmentSize = BitConverter.ToInt32(indexBuffer, IndexAttachmentSize);
 			this.dataSize = BitConverter.ToInt64(indexBuffer, IndexDataSize);
@@ -370,7 +370,7 @@ namespace CyriTix.Codecs
 				EnsureWithinStream(stream, stream.Position, MetadataSize);
 				byte[] rawMetadata = new byte[MetadataSize];
 				long metadataFileOffset = stream.Position;
-				stream.Read(rawMetadata, 0, rawMetadata.Length);
+				ReadFully(stream, rawMetadata);
 				if (ZisRawHelpers.BytesReadCounter != null)
 				{
 					ZisRawHelpers.BytesReadCounter.IncrementBy(stream.Position - metadataFileOffset);

@@ -83,7 +83,7 @@ namespace CyriTix.Codecs
 
       var data = new byte[FixedSize1];
 
-      stream.Read(data, 0, data.Length);
+      ReadFully(stream, data);
       this.dataSize = BitConverter.ToInt64(data, 0);
 
       this.directoryEntry.ReadFromStream(stream);
@@ -261,7 +261,7 @@ namespace CyriTix.Codecs
       }
 
       var mdata = new byte[AttachmentDirectorySegment.FixedPartSize];
-      stream.Read(mdata, 0, mdata.Length);
+      ReadFully(stream, mdata);
 
       var numberOfInfoEntries = BitConverter.ToInt32(mdata, 0);
       // Every entry needs 128 bytes, so the count may not exceed the bytes left divided by 128.
@@ -435,7 +435,7 @@ namespace CyriTix.Codecs
       // checked.
       var data = new byte[AttachmentEntryA1.FixedSize];
 
-      stream.Read(data, 0, AttachmentEntryA1.FixedSize);
+      ZisRawSegment.ReadFully(stream, data);
 
       this.FilePosition = BitConverter.ToInt64(data, AttachmentEntryA1.IndexFilePosition);
 

@@ -125,9 +125,7 @@ namespace CyriTix.Codecs
             // Records where the header starts so a later WriteHeader can return to the same spot.
             filePosition = stream.Position;
             var headerData = new byte[HeaderSize];
-            // The number of bytes read is not checked; a short read leaves the tail of the header
-            // zero.
-            stream.Read(headerData, 0, HeaderSize);
+            ReadFully(stream, headerData);
 
             segmentId = new byte[IndexAllocatedSize];
             Array.Copy(headerData, 0, segmentId, 0, IndexAllocatedSize);
@@ -271,6 +269,22 @@ namespace CyriTix.Codecs
                 {
                     stream.SetLength(stream.Position + filler);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Reads until the buffer is full, since a stream may return fewer bytes per call than
+        /// asked for; at the end of the stream the rest of the buffer stays zero.
+        /// </summary>
+        internal static void ReadFully(System.IO.Stream stream, byte[] buffer)
+        {
+            int offset = 0;
+            while (offset < buffer.Length)
+            {
+                int read = stream.Read(buffer, offset, buffer.Length - offset);
+                if (read <= 0)
+                    break;
+                offset += read;
             }
         }
 
