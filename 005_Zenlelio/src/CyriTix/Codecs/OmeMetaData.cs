@@ -841,10 +841,10 @@ namespace CyriTix.Codecs
 					{
 						break;
 					}
-					// The Typ attribute is used as stored, while the Get*List methods look it up
-					// lowercased, so only lowercase Typ values can ever match.
-					systemParameter.Add(node.Attributes.GetNamedItem("Typ").Value, tmp);
-					systemNamedParameter.Add(node.Attributes.GetNamedItem("Typ").Value, tmpNamed);
+					// The Typ attribute is stored lowercased, matching how the Get*List methods
+					// look it up.
+					systemParameter.Add(node.Attributes.GetNamedItem("Typ").Value.ToLower(), tmp);
+					systemNamedParameter.Add(node.Attributes.GetNamedItem("Typ").Value.ToLower(), tmpNamed);
 				}
 			}
 			if (isInt == false)
