@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -515,9 +516,9 @@ namespace CyriTix.Codecs
         {
             var valueAsString = (string)element.Attribute(attributeName);
             float f;
-            // float.TryParse uses the current culture, so a decimal point may parse differently on
+            // float.TryParse uses the invariant culture, so a decimal point parses the same on
             // machines that use a comma separator.
-            if (!string.IsNullOrEmpty(valueAsString) && float.TryParse(valueAsString, out f))
+            if (!string.IsNullOrEmpty(valueAsString) && float.TryParse(valueAsString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out f))
             {
                 return f;
             }
@@ -662,7 +663,7 @@ namespace CyriTix.Codecs
             }
 
             float result;
-            if (float.TryParse(value, out result))
+            if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
             {
                 return result;
             }
