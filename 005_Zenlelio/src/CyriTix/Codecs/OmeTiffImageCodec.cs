@@ -50,6 +50,7 @@ namespace CyriTix.Codecs {
         #region protected methodes
         protected override void OpenCore(string fileName, ImageOpeningOptions options) {
             ILibTiffRead reader = CreateLibTiffReader(fileName);
+            try {
             OmeMetadataParser metadataParser = CreateMetadataHelper(reader);
 
             OmePixelsEx pixels = GetPixels(reader, metadataParser);
@@ -96,6 +97,10 @@ namespace CyriTix.Codecs {
             }
 
             SetScaling(imageDocument, pixels);
+            } catch {
+                reader.Dispose();
+                throw;
+            }
 
             // The reader is stored only after every step above has passed.
             // InitializeSubBlockDataCore reads through this field.
@@ -278,11 +283,11 @@ namespace CyriTix.Codecs {
 
             // TIFF tag 256: ImageWidth
             pixels.SizeX = reader.GetFieldAsInt(256);
-            pixels.PhysicalSizeX = pixels.SizeX;
+            pixels.PhysicalSizeX = null;
 
             // TIFF tag 257: ImageLength
             pixels.SizeY = reader.GetFieldAsInt(257);
-            pixels.PhysicalSizeY = pixels.SizeY;
+            pixels.PhysicalSizeY = null;
 
             // TIFF tags 277: SamplesPerPixel, 258: BitsPerSample, 284: PlanarConfiguration
             samplesPerPixel = reader.GetFieldAsInt(277);
@@ -316,7 +321,7 @@ namespace CyriTix.Codecs {
                 // the 8-bit case.
                 default:
                 case 8:
-                    return OmePixelType.int8;
+                    return OmePixelType.uint8;
                 case 16:
                     return OmePixelType.uint16;
                 case 32:
@@ -332,14 +337,16 @@ namespace CyriTix.Codecs {
             int t = b.ValidT ? b.StartT : 0;
 
             int numZ = pixels.SizeZ ?? 1;
-            int numC = pixels.SizeC ?? 1;
+            OmePixelsEx pixelsEx = pixels as OmePixelsEx;
+            int numC = (pixelsEx != null ? pixelsEx.RealSizeC : null) ?? pixels.SizeC ?? 1;
             int numT = pixels.SizeT ?? 1;
 
             switch(pixels.DimensionOrder.Value) {
                 case OmePixelsDimensionOrder.XYZCT:
                     // Plane index for the dimension order: the letter right after XY varies
                     // fastest. For XYZCT with numZ = 3 and numC = 2, the plane z = 1, c = 1, t = 2
-                    // maps to 2*3*2 + 1*3 + 1 = 16. The sizes come from SizeZ, SizeC and SizeT,
+                    // maps to 2*3*2 + 1*3 + 1 = 16. The sizes come from SizeZ, RealSizeC (else
+                    // SizeC) and SizeT,
                     // not from the document bounds.
                     return t * numZ * numC + c * numZ + z;
 
@@ -678,7 +685,7 @@ namespace CyriTix.Codecs {
 
                     double d6;
                     if(!String.IsNullOrEmpty(calibratedMagnification) && Double.TryParse(calibratedMagnification, NumberStyles.Float, CultureInfo.InvariantCulture, out d6) && !Double.IsNaN(d6) && !Double.IsInfinity(d6))
-                        objectiveMd.LensNA = d6;
+                        objectiveMd.CalibratedMagnification = d6;
 
                     imageDocument.Metadata.Information.Image.ObjectiveSettings.ObjectiveRef.Id = "Objective:0";
                 }
