@@ -55,6 +55,7 @@ namespace CyriTix.Codecs
 			catch (FileFormatException e)
 			{
 				Log.ErrorFormat("DecodeStream: {0}", e);
+				throw;
 			}
 			catch (NotSupportedException e)
 			{
