@@ -30,10 +30,10 @@ namespace CyriTix.Codecs
 
 				case ZisRawCompression.JpgFile:
 					var jpg = new JpegBitmapEncoder();
-					// At 100 the encoder's own default quality is kept. Other values are truncated
-					// to a byte, so values above 255 wrap around.
+					// At 100 the encoder's own default quality is kept. Other values are clamped
+					// to 1..100.
 					if (quality != 100)
-						jpg.QualityLevel = (int)(byte)quality;
+						jpg.QualityLevel = System.Math.Max(1, System.Math.Min(100, quality));
 
 					double scaleJpg = subBlock.Scale;
 					// Unlike the JPEG XR path, the last two flags are false here.
