@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -108,10 +109,10 @@ namespace CyriTix.Codecs
             double yPosition = 0.0;
             // Stage values look like a number followed by a unit, so only the first token before a
             // space is read. A missing or unparsable token becomes 0.0.
-            string[] tempvalues = parseStagexy[0].Split(' ');
+            string[] tempvalues = (parseStagexy[0] ?? string.Empty).Split(' ');
             xPosition = PropertyConverter.GetDoubleFromInvariantString(tempvalues[0], 0.0);
 
-            tempvalues = parseStagexy[1].Split(' ');
+            tempvalues = (parseStagexy[1] ?? string.Empty).Split(' ');
             yPosition = PropertyConverter.GetDoubleFromInvariantString(tempvalues[0], 0.0);
 
             // The match uses Contains rather than equality, so the first key whose name includes
@@ -191,9 +192,9 @@ namespace CyriTix.Codecs
                         string[] split = temp.Split(' ');
 
                         // The pixel size value is expected as "number unit", for example "2.5 nm",
-                        // which becomes 0.0025 µm. TryParse follows the current culture, but the
-                        // actual conversion parses with the invariant culture.
-                        if (!double.TryParse(split[0], out pixelsizeµm))
+                        // which becomes 0.0025 µm. Both TryParse and the actual conversion parse
+                        // with the invariant culture.
+                        if (!double.TryParse(split[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out pixelsizeµm))
                         {
                             pixelsizeµm = double.NaN;
                         }
