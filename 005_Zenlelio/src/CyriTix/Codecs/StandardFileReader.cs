@@ -186,7 +186,14 @@ namespace CyriTix.Codecs
 
             if (captureThumbnailAndMetadataTags)
             {
-              imageDocument.Thumbnail = decoder.Thumbnail;
+              BitmapSource thumbnail = decoder.Thumbnail;
+              if (thumbnail != null)
+              {
+                WriteableBitmap thumbnailCopy = new WriteableBitmap(thumbnail);
+                thumbnailCopy.Freeze();
+                thumbnail = thumbnailCopy;
+              }
+              imageDocument.Thumbnail = thumbnail;
               metadataTags = GetRawCodecTags(decoder);
             }
 
