@@ -86,7 +86,17 @@ namespace CyriTix.Codecs
             }
 
             byte[] data = new byte[this.UsedSize];
-            stream.Read(data, 0, (int)this.UsedSize);
+            int totalRead = 0;
+            while (totalRead < data.Length)
+            {
+                int read = stream.Read(data, totalRead, data.Length - totalRead);
+                if (read <= 0)
+                {
+                    break;
+                }
+
+                totalRead += read;
+            }
 
             if (data.Length < sizeof(int))
             {
@@ -262,7 +272,7 @@ namespace CyriTix.Codecs
             EnsureStreamAlignment(stream);
 
             lastUsedSizeForEntries += usedSizeToAdd;
-            this.nextSubBlockIndexToWrite = this.entries.Count;
+            this.nextSubBlockIndexToWrite = numberOfTotalEntries;
 
             if (ZisRawHelpers.BytesWrittenCounter != null)
             {
