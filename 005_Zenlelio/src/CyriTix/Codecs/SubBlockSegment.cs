@@ -50,8 +50,8 @@ namespace CyriTix.Codecs
 
 		public ZisRawCompression Compression
 		{
-			get { return this.directoryEntry.Compression; }
-			set { this.directoryEntry.Compression = value; }
+			get { return this.DirectoryEntry.Compression; }
+			set { this.DirectoryEntry.Compression = value; }
 		}
 
 		public int MetadataSize => this.metadataSize;
@@ -69,7 +69,7 @@ namespace CyriTix.Codecs
 
 		public void Initialize(ImageSubBlock subBlock)
 		{
-			this.directoryEntry.Initialize(subBlock);
+			this.DirectoryEntry.Initialize(subBlock);
 		}
 
 		public void ReadInfoFromStream(Stream stream)
@@ -214,7 +214,7 @@ namespace CyriTix.Codecs
 				stream.Write(metadataBytes, 0, mds);
 			}
 
-			long segmentDataStart = stream.Position;
+			long segmentDataStart = stream.Position - (mds > 0 && metadataBytes != null ? mds : 0);
 			if (dataFileOffset + dataLength > this.DataSize)
 			{
 				throw new ArgumentException("Exceeding pre-allocated data size");
@@ -353,6 +353,7 @@ namespace CyriTix.Codecs
 			}
 			finally
 			{
+				encodedStream?.Dispose();
 				// Consider here the final stream position (including potentially incremented alignment space)
 				if (ZisRawHelpers.BytesWrittenCounter != null)
 				{
