@@ -101,7 +101,7 @@ namespace CyriTix.Codecs
 
 		public Int64 ImageDataSize
 		{
-			get { return PixelHelper.GetBytesPerPixel( pixelType ) * width * height; }
+			get { return (Int64)PixelHelper.GetBytesPerPixel( pixelType ) * width * height; }
 		}
 
 		public ZviTagCollection ZviTags
