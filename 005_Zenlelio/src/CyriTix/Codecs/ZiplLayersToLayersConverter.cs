@@ -460,7 +460,7 @@ namespace CyriTix.Codecs
                   element.Fill = new SolidColorBrush(GetColorFromUInt32(ziplShape.FillColor));
                   element.FontFamily = new FontFamily(ziplShape.FontName);
                   element.FontSize = ziplShape.FontSize;
-                  element.FontWeight = FontWeight.FromOpenTypeWeight(ziplShape.FontWeight);
+                  element.FontWeight = (ziplShape.FontWeight > 0) ? FontWeight.FromOpenTypeWeight(ziplShape.FontWeight) : FontWeights.Normal;
                   element.FontStyle = FontStyles.Normal;
                   if (ziplShape.FontItalic > 0)
                   {
