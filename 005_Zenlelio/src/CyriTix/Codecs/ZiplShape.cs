@@ -403,7 +403,7 @@ namespace CyriTix.Codecs
 			// enlarge points array for ZvplShapeTypes with "start=end" but saved without the "double" point 
 			if (itag < 8200)
 			{
-				switch (ShapeSubType)
+				switch (Zv2ZiShapeType((ZvplShapeType)ShapeSubType))
 				{
 					case ZiplShapeType.Rectangle:
 					case ZiplShapeType.Ellipse:
@@ -438,7 +438,7 @@ namespace CyriTix.Codecs
 			}
 			else if (itag < 8201)
 			{
-				switch (ShapeSubType)
+				switch (Zv2ZiShapeType((ZvplShapeType)ShapeSubType))
 				{
 					case ZiplShapeType.Rectangle:
 					case ZiplShapeType.Ellipse:
@@ -464,8 +464,8 @@ namespace CyriTix.Codecs
 
 			Features = stream.ReadStringToken();
 			// The attribute blob holds the type in the other numbering scheme, so the converted
-			// value must be set here after the point fix-up above, which compares against the raw
-			// stored value.
+			// value must be set here after the point fix-up above, which converts the raw stored
+			// value itself before comparing.
 			ShapeSubType = Zv2ZiShapeType((ZvplShapeType)ShapeSubType);
 			// ShapeType is always rebuilt from the sub type here, replacing whatever was read from
 			// offset 12 of the blob.
@@ -646,8 +646,8 @@ namespace CyriTix.Codecs
 			// The stated count is written even if Points is shorter; the reader caps the count by
 			// the bytes actually present.
 			bytesWritten += stream.WriteIntegerToken(PointCount);
-			// With no points no blob token is written at all, while the reader always reads an
-			// object token here, so an empty shape relies on how the stream treats that mismatch.
+			// With no points an empty blob token is written, since the reader always reads an
+			// object token here.
 			if (PointCount > 0)
 			{
 				ms = new MemoryStream();
@@ -665,6 +665,8 @@ namespace CyriTix.Codecs
 
 				bw.Close();
 			}
+			else
+				bytesWritten += stream.WriteBinaryToken(new byte[0], 0);
 
 			// Features
 			bytesWritten += stream.WriteStringToken(Features);
@@ -682,8 +684,8 @@ namespace CyriTix.Codecs
 		public static ZvplShapeType Zi2ZvShapeType(ZiplShapeType ShapeType)
 		{
 			// Mappings are not one to one: several types here fold into one type of the other
-			// scheme, for example Circle, Circle2 and Circle3 all become Circle, and Caliper4,
-			// Calipers4 and Calipers2 all become Caliper4. A write then read therefore does not
+			// scheme, for example Circle, Circle2 and Circle3 all become Circle, while Caliper4
+			// and Calipers4 are passed through by number. A write then read therefore does not
 			// always give back the original type.
 			switch (ShapeType)
 			{
@@ -704,9 +706,9 @@ namespace CyriTix.Codecs
 				case ZiplShapeType.Calipers2:
 					return ZvplShapeType.Caliper4;
 				case ZiplShapeType.Caliper4:
-					return ZvplShapeType.Caliper4;
+					return (ZvplShapeType)ShapeType;
 				case ZiplShapeType.Calipers4:
-					return ZvplShapeType.Caliper4;
+					return (ZvplShapeType)ShapeType;
 				case ZiplShapeType.Scalebar:
 					return ZvplShapeType.Scalebar;
 				case ZiplShapeType.Angle3:
