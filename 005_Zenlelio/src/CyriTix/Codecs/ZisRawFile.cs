@@ -167,6 +167,15 @@ namespace CyriTix.Codecs
         }
         else if (creationFlags.HasFlag(ZisRawFileCreationFlags.UseFileMapping))
         {
+          lock (this.streamLock)
+          {
+            if (this.stream != null)
+            {
+              this.stream.Close();
+              this.stream = null;
+            }
+          }
+
           if (this.mappedFile != null)
           {
             this.mappedFile.Dispose();
@@ -196,6 +205,15 @@ namespace CyriTix.Codecs
         }
         else
         {
+          lock (this.streamLock)
+          {
+            if (this.stream != null)
+            {
+              this.stream.Close();
+              this.stream = null;
+            }
+          }
+
           // Writable opens create the file when absent; read-only opens require it to exist.
           var fileMode = FileMode.OpenOrCreate;
           var access = FileAccess.ReadWrite;
@@ -351,11 +369,23 @@ namespace CyriTix.Codecs
       {
         if (this.stream != null)
         {
-          // Flush runs while streamLock is held; it takes streamLock again, which is allowed
-          // because Monitor locks are reentrant.
-          this.Flush();
-          this.stream.Close();
-          this.stream = null;
+          try
+          {
+            // Flush runs while streamLock is held; it takes streamLock again, which is allowed
+            // because Monitor locks are reentrant.
+            this.Flush();
+          }
+          finally
+          {
+            this.stream.Close();
+            this.stream = null;
+
+            if (this.mappedFile != null)
+            {
+              this.mappedFile.Dispose();
+              this.mappedFile = null;
+            }
+          }
         }
 
         this.subBlockDirectorySegment = null;
@@ -874,20 +904,20 @@ namespace CyriTix.Codecs
       }
 
       var segment = this.FindAttachmentSegment(attachmentName);
-      lock (this.streamLock)
+      // An existing segment is rewritten in place; a new one goes through WriteAttachment so it
+      // is added to the directory.
+      if (segment != null)
       {
-        // An existing segment is rewritten in place; a new one goes through WriteAttachment so it
-        // is added to the directory.
-        if (segment != null)
+        lock (this.streamLock)
         {
           segment.WriteDataToStream(this.stream, attachment);
           this.isAttachmentDirectoryModified = true;
         }
-        else
-        {
-          segment = new AttachmentSegment();
-          this.WriteAttachment((object)segment, attachment);
-        }
+      }
+      else
+      {
+        segment = new AttachmentSegment();
+        this.WriteAttachment((object)segment, attachment);
       }
     }
 
