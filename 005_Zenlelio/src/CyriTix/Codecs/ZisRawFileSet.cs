@@ -282,13 +282,28 @@ namespace CyriTix.Codecs
 
 		public object AppendSubBlock(ImageSubBlock subBlock, int filePart, ZisRawCompression compression, bool alreadyEncoded, int quality)
 		{
-			// As with attachments, the inner file sees itself as part 0.
-			return EnsureFile(filePart).AppendSubBlock(subBlock, filePart: 0, compression, alreadyEncoded, quality);
+			// As with attachments, the inner file sees itself as part 0; the handle then records
+			// the real part number so per-handle calls route to the right file.
+			object handle = EnsureFile(filePart).AppendSubBlock(subBlock, filePart: 0, compression, alreadyEncoded, quality);
+			SubBlockSegment segment = handle as SubBlockSegment;
+			if (segment != null)
+			{
+				segment.FilePart = filePart;
+			}
+
+			return handle;
 		}
 
 		public object AppendSubBlockData(IntPtr data, long dataSize, PixelType pixelType, SubsetBounds bounds, SubsetBounds pixelBounds, string metadata, BinaryData attachment, ZisRawCompression compression, int filePart)
 		{
-			return EnsureFile(filePart).AppendSubBlockData(data, dataSize, pixelType, bounds, pixelBounds, metadata, attachment, compression, filePart);
+			object handle = EnsureFile(filePart).AppendSubBlockData(data, dataSize, pixelType, bounds, pixelBounds, metadata, attachment, compression, filePart);
+			SubBlockSegment segment = handle as SubBlockSegment;
+			if (segment != null)
+			{
+				segment.FilePart = filePart;
+			}
+
+			return handle;
 		}
 
 		public void InitializeSubBlock(object subBlockHandle, ImageSubBlock subBlock)
@@ -467,8 +482,8 @@ namespace CyriTix.Codecs
 					ZisRawFile tmpFile = new ZisRawFile();
 					tmpFile.Create(currFileName, this.subBlockDirectoryAllocationSize, this.attachmentDirectoryAllocationSize, this.metadataAllocationSize, this.creationFlags);
 					// The part number is the text between the last '(' and the last ")."; for
-					// "scan(3).zis" that is "3". Names whose text there does not parse as an int
-					// are opened but not registered, and their file stays open.
+					// "scan(3).zis" that is "3". Names whose text there does not parse as a
+					// non-zero int are opened, not registered, and closed again.
 					int firstParen = currFileName.LastIndexOf('(') + 1;
 					int lastParen = currFileName.LastIndexOf(").", StringComparison.Ordinal) - 1;
 
@@ -476,12 +491,20 @@ namespace CyriTix.Codecs
 					{
 						int tmpFp = 1;
 						string tmpSp = currFileName.Substring(firstParen, lastParen - firstParen + 1);
-						if (int.TryParse(tmpSp, out tmpFp))
+						if (int.TryParse(tmpSp, out tmpFp) && tmpFp != 0)
 						{
 							// A discovered part overwrites any entry already held under that
 							// number.
 							this.fileParts[tmpFp] = tmpFile;
 						}
+						else
+						{
+							tmpFile.Close();
+						}
+					}
+					else
+					{
+						tmpFile.Close();
 					}
 				}
 			}
