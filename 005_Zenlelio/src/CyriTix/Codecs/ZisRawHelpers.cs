@@ -114,14 +114,19 @@ namespace CyriTix.Codecs
             for (int i = 0; i < byteArray.Length; ++i)
             {
                 // Copying stops one byte short of the buffer end, so long text is cut there,
-                // possibly in the middle of a multi-byte UTF-8 character. Bytes past the copied
-                // text and before the last byte are left as they were.
+                // possibly in the middle of a multi-byte UTF-8 character. A zero byte follows the
+                // copied text.
                 if (i == bufferSize - 1)
                 {
                     break;
                 }
 
                 bytePointer[i] = byteArray[i];
+            }
+
+            if (byteArray.Length < bufferSize - 1)
+            {
+                bytePointer[byteArray.Length] = (byte)0;
             }
         }
 
@@ -130,9 +135,19 @@ namespace CyriTix.Codecs
         public static MemoryStream CreateMemoryStream(Stream stream, int length)
         {
             byte[] bytes = new byte[length];
-            // A single Read call may return fewer bytes than asked for; any bytes not filled stay
-            // zero in the returned stream.
-            stream.Read(bytes, 0, length);
+            // Read is repeated until length bytes arrive or the stream ends; any bytes not filled
+            // stay zero in the returned stream.
+            int offset = 0;
+            while (offset < length)
+            {
+                int read = stream.Read(bytes, offset, length - offset);
+                if (read == 0)
+                {
+                    break;
+                }
+
+                offset += read;
+            }
             MemoryStream result = new MemoryStream(bytes);
             return result;
         }
