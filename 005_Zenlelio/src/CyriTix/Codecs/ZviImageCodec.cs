@@ -414,6 +414,9 @@ namespace CyriTix.Codecs
             this.openReadOnly = false;
             this.CreateImageFile();
 
+            try
+            {
+
             SetProgressInfo(0, string.Empty);
 
             // Only full-resolution subblocks that hold pixels are written; pyramid levels with a
@@ -602,6 +605,13 @@ namespace CyriTix.Codecs
                         }
                     }
                 }
+            }
+
+            }
+            catch (Exception)
+            {
+                this.CloseImageFile();
+                throw;
             }
 
             SetProgressInfo(100, string.Empty);
@@ -884,7 +894,7 @@ namespace CyriTix.Codecs
                 // example, 640 pixels wide gives a 1920-byte stride.
                 int stride = jpgDecoder.Frames[0].PixelWidth * 3;
                 var jpgPixelData = new Byte[jpgDecoder.Frames[0].PixelHeight * stride];
-                jpgDecoder.Frames[0].CopyPixels(jpgPixelData, stride, 0);
+                new FormatConvertedBitmap(jpgDecoder.Frames[0], System.Windows.Media.PixelFormats.Bgr24, null, 0).CopyPixels(jpgPixelData, stride, 0);
 
                 subBlock.CopyPixelsFromArray(null, Int32Rect.Empty, //sourceBounds
                                             jpgPixelData, stride, 0,
