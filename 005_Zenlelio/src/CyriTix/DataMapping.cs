@@ -1197,15 +1197,18 @@ namespace CyriTix
       public double GetNormalizedMappedValue(double value)
       {
          double valueDelta = this.componentHighValue - this.componentLowValue;
-         // A span of exactly 1 means the values are already normalized, so they are returned
-         // unchanged; the tolerance is the smallest positive float.
+         // A span of exactly 1 means the values are already normalized, so no division is applied;
+         // the tolerance is the smallest positive float.
+         double normalizedValue;
          if (Math.Abs(valueDelta - 1.0) < 1.401298464324817E-45)
          {
             // abstain from double rounding errors
-            return value;
+            normalizedValue = value - this.componentLowValue;
          }
-
-         double normalizedValue = (value - this.componentLowValue) / valueDelta;
+         else
+         {
+            normalizedValue = (value - this.componentLowValue) / valueDelta;
+         }
          if (normalizedValue < this.Low)
          {
             return 0;
@@ -2148,8 +2151,8 @@ namespace CyriTix
 
          double newContrast;
          // The factor is the inverse window width. Widths above 1 map linearly to contrast
-         // 0..-100, and narrower windows give factor*10, e.g. width 0.5 gives factor 2 and
-         // contrast 20.
+         // 0..-100, and narrower windows give (factor - 1)*10, e.g. width 0.5 gives factor 2 and
+         // contrast 10.
          if (factor == 1)
          {
             newContrast = 0;
@@ -2160,7 +2163,7 @@ namespace CyriTix
          }
          else
          {
-            newContrast = factor * 10;
+            newContrast = (factor - 1) * 10;
          }
 
          this.brightness = newBrightness;
@@ -2191,9 +2194,8 @@ namespace CyriTix
          }
          else
          {
-            // Inverse of the factor*10 branch. Its offset of +1 differs from the opposite
-            // direction, so Low/High and Brightness/Contrast do not round-trip exactly for
-            // positive contrast.
+            // Inverse of the (factor - 1)*10 branch, so Low/High and Brightness/Contrast
+            // round-trip for positive contrast.
             factor = (contrast / 10) + 1;
          }
 
