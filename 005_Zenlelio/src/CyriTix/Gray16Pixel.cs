@@ -98,10 +98,9 @@ namespace CyriTix
         /// you may extend and/or change this
         public Gray32FloatPixel ToGray32FloatPixel()
         {
-            // Maps 65535 to float.MaxValue, not to 1.0, so 0 gives 0 and the result grows linearly
-            // up to float.MaxValue.
-            float f = (float)(Value / 65535.0f * float.MaxValue);
-            return new Gray32FloatPixel(f);
+            // Keeps the value on the range 0..65535 that Gray32FloatPixel.ToGray16Pixel expects,
+            // as Gray8Pixel keeps 0..255.
+            return new Gray32FloatPixel(Value);
         }
 
         public override string ToString()
