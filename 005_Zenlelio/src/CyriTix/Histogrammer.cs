@@ -276,12 +276,12 @@ namespace CyriTix {
                             float range = max[0] - min[0];
                             float offset = -min[0];
                             // A flat image gives a zero range, and maxValue / 0 would be infinite.
-                            // The substitute range of 2 with offset 1 maps the interval -1..1 onto
-                            // the bins, so a constant 0 lands in bin (0 + 1) * 127.5 + 0.5, which
-                            // is bin 128.
+                            // The substitute range of 2 with offset 1 - min maps the interval
+                            // min-1..min+1 onto the bins, so a constant 0 lands in bin
+                            // (0 + 1) * 127.5 + 0.5, which is bin 128.
                             if (range == 0) {
                                 range = 2;
-                                offset = 1;
+                                offset = 1 - min[0];
                             }
                             float factor = maxValue / range;
                             HistogramGray32Float((IntPtr)pp, hist, pixels.Length, factor, offset, false);
@@ -308,7 +308,7 @@ namespace CyriTix {
                             float offset = -min;
                             if (range == 0) {
                                 range = 2;
-                                offset = 1;
+                                offset = 1 - min;
                             }
                             float factor = maxValue / range;
                             // The single histogram is wrapped in a one-element array. Absolute
@@ -395,11 +395,11 @@ namespace CyriTix {
                             float rangemin = Math.Min(Math.Min(min[0], min[1]), min[2]);
                             float range = rangemax - rangemin;
                             float offset = -rangemin;
-                            // With a zero range, range 2 and offset 1 avoid a division by zero. A
-                            // constant 0 then lands in bin 128 of 256.
+                            // With a zero range, range 2 and offset 1 - min avoid a division by
+                            // zero. A constant 0 then lands in bin 128 of 256.
                             if (range == 0) {
                                 range = 2;
-                                offset = 1;
+                                offset = 1 - rangemin;
                             }
                             float factor = maxValue / range;
                             HistogramBgr96Float((IntPtr)pp, hist, pixels.Length, factor, offset, false);
@@ -439,7 +439,7 @@ namespace CyriTix {
                             float offset = -min;
                             if (range == 0) {
                                 range = 2;
-                                offset = 1;
+                                offset = 1 - min;
                             }
                             float factor = maxValue / range;
                             // Absolute mode is used because the scale was derived from magnitudes.
@@ -516,11 +516,11 @@ namespace CyriTix {
                             float rangemin = Math.Min(Math.Min(min[0], min[1]), min[2]);
                             float range = rangemax - rangemin;
                             float offset = -rangemin;
-                            // A zero range is replaced by 2 with offset 1 to avoid dividing by
-                            // zero.
+                            // A zero range is replaced by 2 with offset 1 - min to avoid dividing
+                            // by zero.
                             if (range == 0) {
                                 range = 2;
-                                offset = 1;
+                                offset = 1 - rangemin;
                             }
                             float factor = maxValue / range;
                             HistogramBgr96Float((IntPtr)pp, hist, pixels.Length, factor, offset, false);
@@ -560,7 +560,7 @@ namespace CyriTix {
                             float offset = -min;
                             if (range == 0) {
                                 range = 2;
-                                offset = 1;
+                                offset = 1 - min;
                             }
                             float factor = maxValue / range;
                             // Absolute mode fills histogram[0..2] only. The fourth array stays all
