@@ -1682,7 +1682,7 @@ namespace CyriTix
                                         if (double.IsNaN(imageBaseFocus))
                                         {
                                             var toSerialize = this.Metadata.Information.Storage.OpenPath(@"Measurement/BaseValues");
-                                            toSerialize.SetElementValue("ImageBaseFocus" + assignedFocusIndex, currentFocusPosition);
+                                            toSerialize.SetElementValue("ImageBaseFocusPosition" + assignedFocusIndex, currentFocusPosition);
                                             imageBaseFocus = currentFocusPosition;
                                         }
 
@@ -2298,13 +2298,13 @@ namespace CyriTix
             IImageContainer imageContainer = Container;
             if (imageContainer == null)
             {
-                return 0;
+                return double.NaN;
             }
 
             IXStorage storage = imageContainer.Metadata.Information.Storage.FindPath("Measurement/BaseValues");
             if (storage == null)
             {
-                return 0;
+                return double.NaN;
             }
 
             object value = storage.GetElementValue("ImageBaseFocusPosition" + id, (string)null);
@@ -2313,11 +2313,10 @@ namespace CyriTix
                 return (double)value;
             }
 
-            // A missing value gives 0, while an unparsable string gives NaN. These two are
-            // different results.
+            // A missing value and an unparsable string both give NaN.
             if (!(value is string))
             {
-                return 0;
+                return double.NaN;
             }
 
             try
@@ -3109,9 +3108,9 @@ namespace CyriTix
 
             if (skipDim)
             {
-                // This overload drops the validate delegate for the remaining dimensions and
-                // always forwards the private subblocks.
-                this.AddImageAccessors(imageAccessors, bounds, dimensions, startDimensionIndex + 1, clusterDimensions);
+                // The validate delegate and the subblock forwarding choice carry on to the
+                // remaining dimensions.
+                this.AddImageAccessors(imageAccessors, bounds, dimensions, startDimensionIndex + 1, clusterDimensions, validate, assignPrivateSubblocks);
                 return;
             }
 
@@ -3122,7 +3121,7 @@ namespace CyriTix
                     var bounds2 = bounds.Clone();
                     bounds2.SetStart(range.Dimension, i);
                     bounds2.SetSize(range.Dimension, 1);
-                    this.AddImageAccessors(imageAccessors, bounds2, dimensions, startDimensionIndex + 1, clusterDimensions, validate, true);
+                    this.AddImageAccessors(imageAccessors, bounds2, dimensions, startDimensionIndex + 1, clusterDimensions, validate, assignPrivateSubblocks);
                 }
             }
         }
@@ -3227,7 +3226,7 @@ namespace CyriTix
             for (int i = collection.Count - 1; i >= 0; i--)
             {
                 var subAccessor = collection[i];
-                var setCollection = new ImageSubBlockCollection { subAccessor.GetSubBlocks().Where(s => s.PyramidType == PyramidType.None) };
+                var setCollection = new ImageSubBlockCollection { subAccessor.GetSubBlocks(null, scale, eps).Where(s => s.PyramidType == PyramidType.None) };
                 bool anyResult = setCollection.Any();
 
                 if (!anyResult)
