@@ -68,7 +68,9 @@ namespace CyriTix
             {
                 items = value;
                 isInitialized = true;
+                colorStrip = null;
                 OnPropertyChanged("Items");
+                OnPropertyChanged("ColorStrip");
             }
         }
         /// <summary>
@@ -81,8 +83,7 @@ namespace CyriTix
             {
                 if (colorStrip == null)
                 {
-                    // Built once and cached; later changes to the entries (Rotate, Load, presets)
-                    // do not refresh this strip.
+                    // Built once and cached until the entries change.
                     colorStrip = GetBitmapSource(10, false);
                 }
                 return colorStrip;
@@ -101,6 +102,8 @@ namespace CyriTix
                 items[i].Blue = (byte)i;
             }
             isInitialized = true;
+            colorStrip = null;
+            OnPropertyChanged("ColorStrip");
         }
         /// <summary>
         /// Presets the palette with a linear layout, scaling the given <paramref name="color"/>
@@ -121,13 +124,15 @@ namespace CyriTix
         {
             for (int i = 0; i < 256; i++)
             {
-                // Dividing by 256 means the last entry never reaches the full component; with red
-                // 255, entry 255 gives 255*255/256 = 254.
-                items[i].Red = (byte)(i * red / 256);
-                items[i].Green = (byte)(i * green / 256);
-                items[i].Blue = (byte)(i * blue / 256);
+                // Dividing by 255 lets the last entry reach the full component; with red
+                // 255, entry 255 gives 255*255/255 = 255.
+                items[i].Red = (byte)(i * red / 255);
+                items[i].Green = (byte)(i * green / 255);
+                items[i].Blue = (byte)(i * blue / 255);
             }
             isInitialized = true;
+            colorStrip = null;
+            OnPropertyChanged("ColorStrip");
         }
         /// <summary>
         /// Converts the palette into a bitmap that can be used for 
@@ -375,7 +380,7 @@ namespace CyriTix
                 // Goes through the Items getter, which first fills the clone's array with a linear
                 // ramp, then copies this palette's entries over it without raising change
                 // notifications.
-                palette.Items[i] = items[i];
+                palette.Items[i] = Items[i];
             }
             return palette;
         }
