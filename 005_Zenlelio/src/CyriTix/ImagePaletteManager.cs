@@ -138,9 +138,12 @@ namespace CyriTix
 
             // The lookup is case-insensitive. A palette opened once is returned as the same
             // instance on every later call, with no reload.
-            if (openItems.Contains(name))
+            lock (openItems)
             {
-                return openItems[name];
+                if (openItems.Contains(name))
+                {
+                    return openItems[name];
+                }
             }
 
             ImagePalette result = new ImagePalette();
@@ -193,8 +196,8 @@ namespace CyriTix
                 result.Name = Path.GetFileNameWithoutExtension(name);
                 lock (openItems)
                 {
-                    // Another thread may have added the same name after the unlocked Contains
-                    // check. The first stored instance is kept in the cache, even though this call
+                    // Another thread may have added the same name after the Contains check
+                    // above. The first stored instance is kept in the cache, even though this call
                     // returns its own instance.
                     if (!openItems.Contains(result.Name))
                     {
@@ -230,19 +233,18 @@ namespace CyriTix
         {
             lock (lockRecentlyUsed)
             {
+                // if already existing, remove it -> it'll be re-inserted later at the right position
+                if (recentlyUsedItems.Contains(palette.Name))
+                {
+                    recentlyUsedItems.Remove(recentlyUsedItems[palette.Name]);
+                }
+
                 // The list is trimmed to 4 entries, dropping the oldest from the end, before the
-                // new one goes in, so the count never exceeds 5. Because the trim runs before the
-                // duplicate is removed, re-adding an existing palette to a full list leaves 4
-                // entries.
+                // new one goes in, so the count never exceeds 5. The duplicate is removed first,
+                // so re-adding an existing palette drops no other entry.
                 while (recentlyUsedItems.Count >= MaxRecentlyUsed)
                 {
                     recentlyUsedItems.RemoveAt(recentlyUsedItems.Count - 1);
-                }
-
-                // if already existing, remove it -> it'll be re-inserted later at the right position
-                if (recentlyUsedItems.Contains(palette))
-                {
-                    recentlyUsedItems.Remove(palette);
                 }
 
                 if (recentlyUsedItems.Count == 0)
@@ -251,8 +253,8 @@ namespace CyriTix
                 }
                 else
                 {
-                    // The check is by name, and it is case-insensitive. A different instance with
-                    // the same name as an existing entry is not added. The newest entry always
+                    // The check is by name, and it is case-insensitive. An existing entry with
+                    // the same name has already been removed above. The newest entry always
                     // sits at index 0.
                     if (!recentlyUsedItems.Contains(palette.Name))
                     {
