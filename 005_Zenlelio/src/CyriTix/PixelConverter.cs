@@ -527,7 +527,7 @@ namespace CyriTix
                 if (index < 0)
                     index = 0;
                 if (index >= widthIn)
-                    index = widthIn;
+                    index = widthIn - 1;
                 pixelindex[i] = index;
             }
             return pixelindex;
