@@ -104,7 +104,7 @@ namespace CyriTix
         {
             // Zero or a negative value means no bit depth was recorded, so the full range of the
             // pixel type is used.
-            if (bitsPerPixel > 0)
+            if (bitsPerPixel > 0 && GetIsInteger(pixelType))
             {
                 // The width comes from bitsPerPixel split across the components, so Bgr48 with
                 // bitsPerPixel 36 gives 12 bits per channel and a maximum of (1 << 12) - 1 = 4095.
