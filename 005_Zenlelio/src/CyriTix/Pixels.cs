@@ -134,10 +134,8 @@ using CyriTix.Primitives;
             /// </returns>
             public Gray32FloatPixel ToGray32FloatPixel()
             {
-                // Scales 0..255 onto 0..float.MaxValue, which does not match the rounding range
-                // 0..255 that Gray32FloatPixel.ToByte expects. The arithmetic is done in double to
-                // avoid float overflow in the product.
-                return new Gray32FloatPixel((float)((double)((float)this.Value) * (double)float.MaxValue / 255.0));
+                // Keeps the value on the range 0..255 that Gray32FloatPixel.ToByte expects.
+                return new Gray32FloatPixel((float)this.Value);
             }
 
             /// <summary>
