@@ -1096,6 +1096,7 @@ namespace CyriTix.Primitives
             }
 
             // Initialize and fill region
+            int begunCount = 0;
             try
             {
                 CyriTix.SubsetBounds sourceBounds = new CyriTix.SubsetBounds(sourceRect);
@@ -1108,6 +1109,7 @@ namespace CyriTix.Primitives
                     Image2d img = images[i];
 
                     img.BeginAccess();
+                    begunCount++;
 
                     data[i] = img.GetDataBuffer();
                     // The first image sets the reference size and stride. A later image that
@@ -1165,7 +1167,7 @@ namespace CyriTix.Primitives
             }
             finally
             {
-                for (int i = 0; i < images.Length; i++)
+                for (int i = 0; i < begunCount; i++)
                 {
                     Image2d img = images[i];
 
@@ -2438,7 +2440,8 @@ namespace CyriTix.Primitives
         public void InitializeFrom(CyriTix.ImageSubBlock subBlock, System.Windows.Int32Rect sourceRect, Image2dBorder border, bool copyData, PixelType pixelType, bool onlyArtificialBorder)
         {
             if (this.TotalWidth != sourceRect.Width + border.TotalWidth ||
-                this.TotalHeight != sourceRect.Height + border.TotalHeight)
+                this.TotalHeight != sourceRect.Height + border.TotalHeight ||
+                this.PixelType != pixelType)
             {
                 this.InvalidateDataBuffer();
             }
@@ -2578,7 +2581,7 @@ namespace CyriTix.Primitives
             }
             else
             {
-                rangeSourceRect = new System.Windows.Int32Rect(0, 0, this.Width, this.Height);
+                rangeSourceRect = new System.Windows.Int32Rect(0, 0, this.TotalWidth, this.TotalHeight);
             }
 
             CyriTix.SubsetBounds subsetBounds = subBlock.Bounds.Clone();
@@ -2666,7 +2669,7 @@ namespace CyriTix.Primitives
                     throw new System.InvalidOperationException("BeginAccess/EndAccess not in sync");
                 }
 
-                while (System.Threading.Interlocked.Decrement(ref this.accessCounter) > 0)
+                while (this.accessCounter > 0)
                 {
                     this.EndAccess();
                 }
