@@ -27,7 +27,20 @@ namespace CyriTix.Primitives
 
             // The size is read after inflating, so with includeBorder the bitmap covers the border
             // too.
-            Bitmap newBitmap = new Bitmap(image2d.Width, image2d.Height);
+            Bitmap newBitmap;
+            try
+            {
+                newBitmap = new Bitmap(image2d.Width, image2d.Height);
+            }
+            catch
+            {
+                if (includeBorder)
+                {
+                    image2d.DeflateSize(originalBorder);
+                }
+
+                throw;
+            }
 
             try
             {
@@ -73,18 +86,18 @@ namespace CyriTix.Primitives
 						break;
 				}
 
-                // Deflating restores the image's own size before the bitmap is returned.
-                if (includeBorder)
-                {
-                    image2d.DeflateSize(originalBorder);
-                }
-
                 return newBitmap;
             }
             finally
             {
                 // EndAccess always pairs with BeginAccess, even when a conversion throws.
                 image2d.EndAccess();
+
+                // Deflating restores the image's own size before the bitmap is returned.
+                if (includeBorder)
+                {
+                    image2d.DeflateSize(originalBorder);
+                }
             }
         }
 
