@@ -264,11 +264,12 @@ namespace CyriTix.Primitives
             Image3d newImage = new Image3d(Width, Height, depth, PixelType, Border);
 
             // The range is taken straight from this image's slice list, which begins with its own
-            // front border slices. Front moves back by the new border's front and stops at 0.
+            // front border slices. Front is turned into a list index, moves back by the new
+            // border's front and stops at 0.
             // Depth grows by the new border's total depth and is capped at slices.Count. For
             // example, front 5, depth 3 and a border of 2 front and 2 back give slices 5 through
             // 11.
-            front = Math.Max(0, front - newImage.Border.Front);
+            front = Math.Max(0, front + data.border.Front - newImage.Border.Front);
             depth = Math.Min(slices.Count, depth + newImage.Border.TotalDepth);
 
             List<Image2d> newSlices = new List<Image2d>();
@@ -500,6 +501,8 @@ namespace CyriTix.Primitives
                 // The old block must be unpinned first, because LockDataLinesBlock pins only while
                 // dataLinesBlock is zero and would otherwise keep the old pointer.
                 UnlockDataLinesBlock();
+                if (dataLinesBlockMemory != null)
+                    dataLinesBlockMemory.Dispose();
                 // Example: TotalDepth 12 with 8-byte pointers gives a 96-byte table. ByteLength
                 // reports this table size, not the pixel data size.
                 dataLinesBlockMemory = new GlobalUnmanagedMemory((long)TotalDepth * lenghOfPointer);
@@ -613,7 +616,7 @@ namespace CyriTix.Primitives
             {
                 InvalidateDataBuffer();
             }
-            else if (data.border != border)
+            else if (data.border != border && isSliceAllocationValid)
             {
                 for (int i = 0; i < data.TotalDepth; i++)
                 {
@@ -872,6 +875,7 @@ namespace CyriTix.Primitives
                         }
                         slices.RemoveRange(0, deltaBack);
                         data.border = borderOrg;
+                        InvalidateDataSlices();
                     }
                 }
             }
@@ -892,6 +896,8 @@ namespace CyriTix.Primitives
                 // Without slices, nothing is copied and no exception is thrown.
                 if (slices == null)
                     return;
+                if (destinationBox.IsEmpty)
+                    destinationBox = new Int32Box(0, 0, 0, Width, Height, Depth);
                 var accessor = imageAccessor.Split2d();
                 // Copying starts at interior slice 0, so front border slices are never copied.
                 // Destination slices start at destinationBox.Z.
@@ -939,9 +945,9 @@ namespace CyriTix.Primitives
                     if (accessCounter > 0)
                     {
                         log.DebugFormat("Dispose: RefCount = {0}", accessCounter);
-                        if (ThrowOnAccessInconsistency)
+                        if (disposing && ThrowOnAccessInconsistency)
                             throw new InvalidOperationException("Begin/EndAccess not in sync");
-                        while (Interlocked.Decrement(ref accessCounter) > 0)
+                        while (accessCounter > 0)
                         {
                             EndAccess();
                         }
@@ -1268,6 +1274,8 @@ namespace CyriTix.Primitives
 
             int lenghOfPointer = IntPtr.Size;
             UnlockDataLinesBlock();
+            if (dataLinesBlockMemory != null)
+                dataLinesBlockMemory.Dispose();
             dataLinesBlockMemory = new GlobalUnmanagedMemory((long)TotalDepth * lenghOfPointer);
             LockDataLinesBlock();
             BeginSliceAccess(this.slices);  // ensure the slices are not deallocated/swapped out  
