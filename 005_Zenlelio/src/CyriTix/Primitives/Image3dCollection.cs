@@ -86,7 +86,7 @@ namespace CyriTix.Primitives
             ImageWidth = width;
             ImageHeight = height;
             ImageDepth = depth;
-            BorderSize = depth;
+            BorderSize = 0;
         }
 
         #endregion // SetImageSize
