@@ -19,7 +19,7 @@ namespace CyriTix.Primitives
 
         #region ** tile index info **
         /// <summary>
-        /// Index and count values stay zero unless the twelve-argument constructor sets them.
+        /// Index and count values stay zero unless the twelve-argument or copy constructor sets them.
         /// </summary>
         private int indexX;
         private int indexY;
@@ -85,9 +85,15 @@ namespace CyriTix.Primitives
         /// <param name="src"></param>
         public Image3dTile(Image3dTile src)
         {
-            // Only Box is copied, so the copy reports zero for IndexX through CountZ. This
-            // includes the tiles in the collections returned by SubDivide.
+            // Box and all index and count values are copied. This includes the tiles in the
+            // collections returned by SubDivide.
             Box = src.Box;
+            indexX = src.indexX;
+            indexY = src.indexY;
+            indexZ = src.indexZ;
+            countX = src.countX;
+            countY = src.countY;
+            countZ = src.countZ;
         }
         /// <summary>
         /// constructor with Int32Box3d
