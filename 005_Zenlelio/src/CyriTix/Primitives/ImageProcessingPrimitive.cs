@@ -61,7 +61,7 @@ namespace CyriTix.Primitives
 
 			// At least 4 bytes per pixel and one thread. 1000 MB free after load, 4 bytes, 2
 			// threads gives 100M pixels.
-			var result = (int) (memory/(Math.Max(4, pixelSize)*Math.Max(1, nThreads)));
+			var result = (int) Math.Min(int.MaxValue, memory/(Math.Max(4, pixelSize)*Math.Max(1, nThreads)));
 
 			// reduce for 2d border
 			var border2d = GetBorder2d();
