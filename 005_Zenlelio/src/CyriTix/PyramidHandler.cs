@@ -692,8 +692,13 @@ namespace CyriTix
 
             private void OnAnswered(UserInformationAnswer answer)
             {
-                // The answered question is assumed to be the head of the queue, because only the
-                // head is ever shown.
+                // Only the head of the queue is ever shown; a question that was dropped when the
+                // queue was settled is ignored.
+                if (!this.owner.HasPendingQuestions || this.owner.QuestionQueue.Peek() != this)
+                {
+                    return;
+                }
+
                 this.owner.QuestionQueue.Dequeue();
 
                 switch (answer.Choice)
