@@ -66,7 +66,7 @@ public class RectangleCoverageMap
    {
       // convert item rect to logical pixels
       itemRect = new Int32Rect(
-         (int)(itemRect.X * this.scale),
+         (int)((itemRect.X * this.scale) + 0.5),
          (int)((itemRect.Y * this.scale) + 0.5),
          (int)((itemRect.Width * this.scale) + 0.5),
          (int)((itemRect.Height * this.scale) + 0.5));
@@ -76,7 +76,7 @@ public class RectangleCoverageMap
 
       // calc and convert to image space relative to the logical rect
       var startX = itemRect.X - this.rect.X;
-      // Add rounds Y, width and height to the nearest cell but truncates X, while IsCovered
+      // Add rounds X, Y, width and height to the nearest cell, while IsCovered
       // truncates all four, so an added area can mark slightly more than a check of the same area
       // looks at.
       var startY = itemRect.Y - this.rect.Y;
