@@ -321,6 +321,20 @@ namespace CyriTix
                         // reference CPP frontend. Always write xml information with invariant name etc formatting!
 
                         string xml = persistableObject.GetUnformattedXmlString("temp");
+                        // The length prefix plus UTF-16 text must fit between XmlOffset and the end
+                        // of the mapping, otherwise nothing is written and the old XML stays intact.
+                        int byteCount = Encoding.Unicode.GetByteCount(xml);
+                        int prefixSize = 1;
+                        for (int n = byteCount; n >= 0x80; n >>= 7)
+                        {
+                            prefixSize++;
+                        }
+
+                        if ((long)byteCount + prefixSize > this.mappedStream.Length - XmlOffset)
+                        {
+                            throw new InvalidOperationException("The XML string does not fit into the shared memory channel.");
+                        }
+
                         this.mappedStream.Seek(XmlOffset, SeekOrigin.Begin);
                         var writer = new BinaryWriter(this.mappedStream, Encoding.Unicode);
                         // A new XML string overwrites the old one from XmlOffset; bytes past its
