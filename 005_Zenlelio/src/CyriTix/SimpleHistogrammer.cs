@@ -39,9 +39,9 @@ namespace CyriTix
                                 break;
                             }
 
-                            // Gray8 uses the value modulo the bin count, not division by bw, so
-                            // with 64 bins the values 0 and 64 share bin 0.
-                            binsPtr[((pix[i]) % bins)]++;
+                            // Gray8 divides the value by the bin width bw, so
+                            // with 64 bins the values 0 to 3 share bin 0.
+                            binsPtr[((pix[i]) / bw)]++;
                         }
                     }
 
@@ -111,9 +111,9 @@ namespace CyriTix
                     fixed (float* binsPtr3 = binsArray[3])
                     {
                         // Assume three channels
-                        var pixelCount = bufferSize / 3;
-                        var pix = (Bgr24Pixel*)buffer;
-                        var bw = 256 / binsArray[0].Length;
+                        var pixelCount = bufferSize / 6;
+                        var pix = (Bgr48Pixel*)buffer;
+                        var bw = (1 << 16) / binsArray[0].Length;
                         var bins = binsArray[0].Length;
                         // Iterate over the whole buffer to get the number of pixels for each bin
                         for (int i = 0; i < pixelCount; ++i)
