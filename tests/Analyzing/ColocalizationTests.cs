@@ -92,6 +92,50 @@ namespace Tests.Analyzing
             Assert.Equal(new double[] { 0, 1, 1, 0, 2 }, table.Stats.Area);
         }
 
+        private static byte StackPixel(int x, int y, int z) => (byte)(z == 0 ? x * 15 + y : (x * 7 + y * 11) % 200);
+
+        private static unsafe Image2d StackPlane(int z)
+        {
+            var image = new Image2d(16, 16, PixelType.Gray8);
+            image.BeginAccess();
+            for (int y = 0; y < 16; y++)
+                for (int x = 0; x < 16; x++)
+                    ((byte**)image.Data.dataLines)[y][x] = z < 0 ? (byte)255 : StackPixel(x, y, z);
+            image.EndAccess();
+            return image;
+        }
+
+        [Fact]
+        public void ThresholdFunctionAlongZTakesTheSlicesItsIndicesName()
+        {
+            // a one-channel stack of two slices, as the primitive would see its slices 0 and 1
+            var input = new ImageDocument();
+            for (int z = 0; z < 2; z++)
+            {
+                var block = new ImageSubBlock();
+                block.Initialize(PixelType.Gray8, new SubsetBounds(0, 0, 16, 16) { StartZ = z, SizeZ = 1 });
+                var pixels = new byte[16 * 16];
+                for (int y = 0; y < 16; y++)
+                    for (int x = 0; x < 16; x++)
+                        pixels[y * 16 + x] = StackPixel(x, y, z);
+                System.Runtime.InteropServices.Marshal.Copy(pixels, 0, block.BeginImageDataAccess().GetPtr(), pixels.Length);
+                input.SubBlocks.Add(block);
+            }
+            input.RecalculateBounds();
+
+            var function = new ColocalizationThreshold { Input = input };
+            function.Dimension3rd = ThirdProcessingDimension.Z;
+            function.IndexHorizontal = 0;
+            function.IndexVertical = 1;
+            function.Execute();
+            Assert.Null(function.LastError);
+
+            var primitive = new ColocalizationThreshold2d { IndexVertical = 1 };
+            primitive.Execute(new[] { StackPlane(0), StackPlane(1), StackPlane(-1) }, null);
+            Assert.Equal(primitive.ThresholdHorizontal, function.ThresholdHorizontal);
+            Assert.Equal(primitive.ThresholdVertical, function.ThresholdVertical);
+        }
+
         private static double Pearson(double[] a, double[] b)
         {
             double ma = a.Average(), mb = b.Average();
