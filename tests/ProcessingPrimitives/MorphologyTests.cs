@@ -109,5 +109,21 @@ namespace Tests.ProcessingPrimitives
             }
             Assert.NotEqual(0, s[19, 4] | s[20, 4]);
         }
+
+        [Fact]
+        public void WatershedsKeepAFlatZoneFarFromItsMinimumInOneBasin()
+        {
+            // One minimum column at x 0 and a flat zone of 299 columns at grey level 1: flooding
+            // the zone takes more than 255 distance layers.
+            var input = Gray8(300, 3, (x, y) => (byte)(x == 0 ? 0 : 1));
+            var basins = new Image2d(300, 3, PixelType.Gray8);
+
+            new Watersheds2d { Input = input, Output = basins, Basins = true }.Execute();
+
+            byte[,] b = Pixels(basins);
+            for (int y = 0; y < 3; y++)
+                for (int x = 0; x < 300; x++)
+                    Assert.Equal(b[0, 1], b[x, y]);
+        }
     }
 }
