@@ -146,6 +146,49 @@ namespace Tests.Codecs
         }
 
         [Fact]
+        public void EachPlaneOfAnRgbZStackIsReadFromItsOwnDirectory()
+        {
+            // two Z planes of one RGB channel, one directory each: SizeC counts the 3 samples
+            string path = Path.Combine(folder, "stack.ome.tif");
+            string xml = "<OME xmlns=\"http://www.openmicroscopy.org/Schemas/OME/2011-06\"><Image ID=\"Image:0\">" +
+                "<Pixels ID=\"Pixels:0\" DimensionOrder=\"XYCZT\" Type=\"uint8\" SizeX=\"3\" SizeY=\"2\" SizeZ=\"2\" SizeC=\"3\" SizeT=\"1\">" +
+                "<Channel ID=\"Channel:0:0\" SamplesPerPixel=\"3\"/></Pixels></Image></OME>";
+            var factory = ApplicationServiceProvider.Instance.GetService<IClassFactoryService>();
+            ILibTiffWrite file = factory.CreateLibTiff().TIFFOpen(path, "w", true);
+            for (byte z = 0; z < 2; z++)
+            {
+                if (z == 0)
+                    file.SetField(ImageDescription, new object[] { Encoding.UTF8.GetBytes(xml) });
+                file.SetField(ImageWidth, 3);
+                file.SetField(ImageLength, 2);
+                file.SetField(SamplesPerPixel, 3);
+                file.SetField(BitsPerSample, 8);
+                file.SetField(Photometric, 2);
+                file.SetField(PlanarConfig, 1);
+                file.SetField(RowsPerStrip, 2);
+                var strip = new byte[18];
+                for (int i = 0; i < strip.Length; i++)
+                    strip[i] = (byte)(100 * z + i);
+                file.WriteEncodedStrip(0, strip, strip.Length);
+                file.WriteDirectory();
+            }
+            file.Close();
+
+            using (var document = new ImageDocument())
+            {
+                document.Open(path, new ImageOpeningOptions());
+
+                Assert.Equal(2, document.SubBlocks.Count);
+                foreach (ImageSubBlock subBlock in document.SubBlocks)
+                {
+                    // the first pixel's blue is the strip's third byte: 2 in plane 0, 102 in plane 1
+                    byte blue = Marshal.ReadByte(subBlock.BeginImageDataAccess().GetPtr());
+                    Assert.Equal(100 * subBlock.Bounds.StartZ + 2, blue);
+                }
+            }
+        }
+
+        [Fact]
         public void DocumentOpenResolvesThePathThroughTheContainersUriResolver()
         {
             string path = Write("gray.ome.tif", 1, 1, new byte[] { 1, 2, 3, 4, 5, 6 });
