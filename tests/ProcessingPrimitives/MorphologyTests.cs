@@ -83,6 +83,21 @@ namespace Tests.ProcessingPrimitives
         }
 
         [Fact]
+        public void ThinningRunsOnAnImageOneWordWide()
+        {
+            // A bar 16 pixels long and 5 thick in a 20 x 11 image (one packed word a line).
+            var input = Gray8(20, 11, (x, y) => (byte)(x >= 2 && x <= 17 && y >= 3 && y <= 7 ? 255 : 0));
+            var output = new Image2d(20, 11, PixelType.Gray8);
+
+            new Thinning2d(input, output) { ThinningElement = ThinningElement.Arcelli, Converge = true }.Execute();
+
+            byte[,] result = Pixels(output);
+            Assert.NotEqual(0, result[10, 5]);
+            Assert.Equal(0, result[10, 3]);
+            Assert.Equal(0, result[1, 5]);
+        }
+
+        [Fact]
         public void WatershedsSplitTwoValleysAlongTheirRidge()
         {
             // Two valleys with their lowest columns at x 10 and x 30 meet on the ridge at x 20.
