@@ -42,6 +42,18 @@ namespace Tests.Analyzing
         }
 
         [Fact]
+        public void GrayErosionWithConvergeWritesItsResult()
+        {
+            Image2d input = Square(7, 2, 4, 200);
+            Image2d output = Square(7, 0, -1, 0);
+
+            new TmMorphologyBasics2d { Operation = "Erode", StructureElement = StructureElement.Square, Count = 1, Converge = true }.Execute(input, output);
+
+            Assert.Equal(200, output.GetPixel(3, 3));
+            Assert.Equal(0, output.GetPixel(2, 3));
+        }
+
+        [Fact]
         public void BinaryDilationWithTheSquareGrowsAPointByOnePixel()
         {
             Image2d input = Square(40, 20, 20, 255);
