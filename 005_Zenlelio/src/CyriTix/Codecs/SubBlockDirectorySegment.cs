@@ -86,17 +86,7 @@ namespace CyriTix.Codecs
             }
 
             byte[] data = new byte[this.UsedSize];
-            int totalRead = 0;
-            while (totalRead < data.Length)
-            {
-                int read = stream.Read(data, totalRead, data.Length - totalRead);
-                if (read <= 0)
-                {
-                    break;
-                }
-
-                totalRead += read;
-            }
+            ReadFully(stream, data);
 
             if (data.Length < sizeof(int))
             {

@@ -137,17 +137,7 @@ namespace CyriTix.Codecs
             byte[] bytes = new byte[length];
             // Read is repeated until length bytes arrive or the stream ends; any bytes not filled
             // stay zero in the returned stream.
-            int offset = 0;
-            while (offset < length)
-            {
-                int read = stream.Read(bytes, offset, length - offset);
-                if (read == 0)
-                {
-                    break;
-                }
-
-                offset += read;
-            }
+            ZisRawSegment.ReadFully(stream, bytes);
             MemoryStream result = new MemoryStream(bytes);
             return result;
         }
