@@ -315,14 +315,7 @@ namespace Zenlelio.Micro.Processing.Reflection
 		/// </summary>
 		private void OnWrappedFunctionCompleted(object sender, FunctionCompletedEventArgs e)
 		{
-			if (this.wrappedGeneralizedFunction != null)
-			{
-				this.wrappedGeneralizedFunction.Completed -= this.OnWrappedFunctionCompleted;
-			}
-			else
-			{
-				this.coreFunction.Completed -= this.OnWrappedFunctionCompleted;
-			}
+			this.UnregisterCompletedListener();
 
 			this.OnWrappedFunctionCompleted(e);
 		}

@@ -167,14 +167,8 @@ namespace CyriTix.Codecs
         }
         else if (creationFlags.HasFlag(ZisRawFileCreationFlags.UseFileMapping))
         {
-          lock (this.streamLock)
-          {
-            if (this.stream != null)
-            {
-              this.stream.Close();
-              this.stream = null;
-            }
-          }
+          // Delete closes the stream of an earlier Create before a new one is opened.
+          this.Delete();
 
           if (this.mappedFile != null)
           {
@@ -205,14 +199,8 @@ namespace CyriTix.Codecs
         }
         else
         {
-          lock (this.streamLock)
-          {
-            if (this.stream != null)
-            {
-              this.stream.Close();
-              this.stream = null;
-            }
-          }
+          // Delete closes the stream of an earlier Create before a new one is opened.
+          this.Delete();
 
           // Writable opens create the file when absent; read-only opens require it to exist.
           var fileMode = FileMode.OpenOrCreate;

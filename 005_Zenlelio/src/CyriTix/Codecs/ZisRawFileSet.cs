@@ -284,19 +284,19 @@ namespace CyriTix.Codecs
 		{
 			// As with attachments, the inner file sees itself as part 0; the handle then records
 			// the real part number so per-handle calls route to the right file.
-			object handle = EnsureFile(filePart).AppendSubBlock(subBlock, filePart: 0, compression, alreadyEncoded, quality);
-			SubBlockSegment segment = handle as SubBlockSegment;
-			if (segment != null)
-			{
-				segment.FilePart = filePart;
-			}
-
-			return handle;
+			return WithFilePart(EnsureFile(filePart).AppendSubBlock(subBlock, filePart: 0, compression, alreadyEncoded, quality), filePart);
 		}
 
 		public object AppendSubBlockData(IntPtr data, long dataSize, PixelType pixelType, SubsetBounds bounds, SubsetBounds pixelBounds, string metadata, BinaryData attachment, ZisRawCompression compression, int filePart)
 		{
-			object handle = EnsureFile(filePart).AppendSubBlockData(data, dataSize, pixelType, bounds, pixelBounds, metadata, attachment, compression, filePart);
+			return WithFilePart(EnsureFile(filePart).AppendSubBlockData(data, dataSize, pixelType, bounds, pixelBounds, metadata, attachment, compression, filePart), filePart);
+		}
+
+		/// <summary>
+		/// Records the real part number on a sub block handle of a part's file.
+		/// </summary>
+		private static object WithFilePart(object handle, int filePart)
+		{
 			SubBlockSegment segment = handle as SubBlockSegment;
 			if (segment != null)
 			{
