@@ -91,7 +91,6 @@ public class ApplyMask2d : ImageProcessingPrimitive
 
         Action<int> bodyProcessRow = (rowIndex) =>
         {
-            var lineOffsetInputMask = 0;
             var pIn = inputImg[rowIndex];
             var pMask = maskImg[rowIndex];
             var pOut = outputImg[rowIndex];
@@ -113,7 +112,7 @@ public class ApplyMask2d : ImageProcessingPrimitive
                       var byteval = *(pMask + i);
                       for (int j = 0; j < componentByteCountInput; j++)
                       {
-                        pOut[i + j + lineOffsetInputMask] = (byte)((pIn[i + j + lineOffsetInputMask]* byteval) / 255);
+                        pOut[i + j] = (byte)((pIn[i + j]* byteval) / 255);
                       }
                     }
                   }
@@ -130,13 +129,13 @@ public class ApplyMask2d : ImageProcessingPrimitive
                       if (componentByteCountMask == 2)
                       {
                         var wordval = *(ushort*)(pMask + i);
-                        *(ushort*)(pOut + i + lineOffsetInputMask) = (ushort)((*(ushort*)(pIn + i + lineOffsetInputMask) * (uint)wordval) / 65535);
+                        *(ushort*)(pOut + i) = (ushort)((*(ushort*)(pIn + i) * (uint)wordval) / 65535);
                         continue;
                       }
                       for (int j = 0; j < componentByteCountInput; j++)
                       {
                         var byteval = *(pMask + i+j);
-                        pOut[i + j + lineOffsetInputMask] = (byte)((pIn[i + j + lineOffsetInputMask]* byteval) / 255);
+                        pOut[i + j] = (byte)((pIn[i + j]* byteval) / 255);
                       }
                     }
                   }                    
@@ -174,7 +173,7 @@ public class ApplyMask2d : ImageProcessingPrimitive
 
                           for (int j = 0; j < byteCountInput; j++)
                           {
-                            pOut[i + j + lineOffsetInputMask] = (byte)((pIn[i + j + lineOffsetInputMask]* byteval) / 255);
+                            pOut[i + j] = (byte)((pIn[i + j]* byteval) / 255);
                           }
                         }
                       }
@@ -190,7 +189,7 @@ public class ApplyMask2d : ImageProcessingPrimitive
 
                             for (int j = 0; j < byteCountInput; j++)
                             {
-                              pOut[i + j + lineOffsetInputMask] = (byte)((pIn[i + j + lineOffsetInputMask]* byteval) / 255);
+                              pOut[i + j] = (byte)((pIn[i + j]* byteval) / 255);
                             }
                           }
                         }
@@ -207,7 +206,7 @@ public class ApplyMask2d : ImageProcessingPrimitive
                       for (int j = 0; j < byteCountMask; j++)
                       {
                         var byteval = *(pMask + i + j);
-                        pOut[i + j + lineOffsetInputMask] = (byte)((pIn[i + j + lineOffsetInputMask]* byteval) / 255);
+                        pOut[i + j] = (byte)((pIn[i + j]* byteval) / 255);
                       }
                     }
                   }
