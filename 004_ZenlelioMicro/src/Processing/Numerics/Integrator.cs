@@ -44,6 +44,11 @@ namespace Zenlelio.Micro.Processing.Numerics
         /// </summary>
         private const int MaxQGIterations = 25;
 
+        /// <summary>
+        /// Machine epsilon of double, the base of the roundoff floors.
+        /// </summary>
+        private const double MachineEpsilon = 2.220446049250313e-16;
+
         #region Public Members
 
         /// <summary>
@@ -371,7 +376,7 @@ namespace Zenlelio.Micro.Processing.Numerics
 			// every case: 0 on the first early return, and the single-pass estimate on the next
 			// ones.
 			result = 0.0;
-			double epsilon = 2.220446049250313e-16;
+			double epsilon = MachineEpsilon;
 
 			// compare absolute error requirement to floor of machine precision
 			if (absoluteError <= 0.0 && relativeError < 50.0 * epsilon) return 2;
@@ -730,7 +735,7 @@ namespace Zenlelio.Micro.Processing.Numerics
 			}
 			if (result_abs > -0.0)
 			{
-				double min_err = 50.0 * 2.220446049250313e-16 * result_abs;
+				double min_err = 50.0 * MachineEpsilon * result_abs;
 				if (min_err > err)
 					err = min_err;
 			}
