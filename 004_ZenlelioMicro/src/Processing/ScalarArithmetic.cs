@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Processing
                     case Operation.Multiplication:
                     case Operation.Division:
                     case Operation.ConstrainedDivision:
-                        singleScalarOperand = value is double || value is float || value is int || value is long || value is short || value is byte || value is uint || value is ulong || value is ushort || value is sbyte || value is decimal ? Convert.ToDouble(value) : 0.0;
+                        singleScalarOperand = ScalarArithmetic2d.NumberOr(value, 0.0);
                         break;
                     default:
                         scalarOperand = value;

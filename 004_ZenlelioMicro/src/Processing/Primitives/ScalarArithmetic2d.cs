@@ -90,7 +90,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
       // Example: ScalarOperand 2.0 gives oneOperand 2 and the array {2}. ScalarOperand new
       // double[] {0.5, 3} gives oneOperand 1 and the array {0.5, 3}, so Addition would then add 1,
       // not 0.5.
-      double oneOperand = scalarOperand is double || scalarOperand is float || scalarOperand is int || scalarOperand is long || scalarOperand is short || scalarOperand is byte || scalarOperand is uint || scalarOperand is ulong || scalarOperand is ushort || scalarOperand is sbyte || scalarOperand is decimal ? Convert.ToDouble(scalarOperand) : 1;
+      double oneOperand = NumberOr(scalarOperand, 1);
       // Kernels that take several values (WeightedSum, Minimum, Maximum, FactorOffset,
       // PeriaswamyProbability, Normalization) read this array, so a single double still reaches
       // them as a one-element array.
@@ -392,6 +392,13 @@ namespace Zenlelio.Micro.Processing.Primitives {
       }
     }
     #endregion
+
+    /// <summary>
+    /// A boxed number of any numeric type as a double; any other value gives otherwise.
+    /// </summary>
+    internal static double NumberOr(object value, double otherwise) {
+      return value is double || value is float || value is int || value is long || value is short || value is byte || value is uint || value is ulong || value is ushort || value is sbyte || value is decimal ? Convert.ToDouble(value) : otherwise;
+    }
 
     #region static unsafe methods
 
