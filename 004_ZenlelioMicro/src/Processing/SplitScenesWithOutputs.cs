@@ -185,12 +185,7 @@ namespace Zenlelio.Micro.Processing
                     current.Dispose();
                 if (this.tmpDocs != null)
                 {
-                    foreach (var doc in this.tmpDocs)
-                    {
-                        var disposable = doc as IDisposable;
-                        if (disposable != null)
-                            disposable.Dispose();
-                    }
+                    this.tmpDocs.OfType<IDisposable>().DisposeAll();
                     this.tmpDocs = null;
                 }
                 throw;
