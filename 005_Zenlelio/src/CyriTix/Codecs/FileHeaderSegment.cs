@@ -141,16 +141,9 @@ namespace CyriTix.Codecs
             // Read may return fewer bytes than requested, so keep reading until the header is full;
             // a stream that ends early is not a valid header.
             byte[] headerData = new byte[FileHeaderSegment.FixedSize];
-            int bytesRead = 0;
-            while (bytesRead < FileHeaderSegment.FixedSize)
+            if (ReadFully(stream, headerData) < FileHeaderSegment.FixedSize)
             {
-                int count = stream.Read(headerData, bytesRead, FileHeaderSegment.FixedSize - bytesRead);
-                if (count <= 0)
-                {
-                    throw new InvalidDataException("Invalid Format");
-                }
-
-                bytesRead += count;
+                throw new InvalidDataException("Invalid Format");
             }
             this.majorVersion = BitConverter.ToInt32(headerData, FileHeaderSegment.IndexMajorVersion);
             this.minorVersion = BitConverter.ToInt32(headerData, FileHeaderSegment.IndexMinorVersion);

@@ -274,9 +274,10 @@ namespace CyriTix.Codecs
 
         /// <summary>
         /// Reads until the buffer is full, since a stream may return fewer bytes per call than
-        /// asked for; at the end of the stream the rest of the buffer stays zero.
+        /// asked for; at the end of the stream the rest of the buffer stays zero. Returns the
+        /// number of bytes read.
         /// </summary>
-        internal static void ReadFully(System.IO.Stream stream, byte[] buffer)
+        internal static int ReadFully(System.IO.Stream stream, byte[] buffer)
         {
             int offset = 0;
             while (offset < buffer.Length)
@@ -286,6 +287,8 @@ namespace CyriTix.Codecs
                     break;
                 offset += read;
             }
+
+            return offset;
         }
 
         private static bool ArrayEquals(byte[] array1, byte[] array2)
