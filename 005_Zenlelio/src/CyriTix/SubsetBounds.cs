@@ -2593,9 +2593,9 @@ namespace CyriTix
 
 			if (withoutM)
 			{
-				newObj.StartM = 0;
-				newObj.SizeM = 1;
-				newObj.ValidM = false;
+				newObj.startM = 0;
+				newObj.sizeM = 1;
+				newObj.validM = false;
 			}
 
 			// A clone is always writable, even when cloned from a frozen instance. This is the
@@ -2996,7 +2996,7 @@ namespace CyriTix
 				c2 = other.Clone();
 				c1.UpdateValidities();
 				c2.UpdateValidities();
-				return c1.Matches(c2, SubsetComparisonMode.Default);
+				return c1.Matches(c2, mode & ~SubsetComparisonMode.ExcludeInvalidDimensions);
 			}
             
 			if (other == null)
