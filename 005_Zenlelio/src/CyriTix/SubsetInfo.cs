@@ -43,7 +43,10 @@ namespace CyriTix
             {
                 Dimension = dim;
                 IndexSubset = new DimensionIndexSubset();
-                IndexSubset.AddInterval(start: start, end: start + size - 1);
+                if (size > 0)
+                {
+                    IndexSubset.AddInterval(start: start, end: start + size - 1);
+                }
             }
 
             /// <summary>
@@ -474,13 +477,14 @@ namespace CyriTix
             public IEnumerable<Tuple<int, int>> SubsetInfoIterator()
             {
                 var c = 0;
-                // The maximum is recomputed on every pass. An open-ended interval makes this run
-                // up toward int.MaxValue, and i++ then overflows.
-                for (var i = GetMinValidIndex(); i <= GetMaxValidIndex(); i++)
+                // The maximum is computed once. An open-ended interval makes this run up toward
+                // int.MaxValue, so the counter is a long to avoid wrapping.
+                var max = GetMaxValidIndex();
+                for (long i = GetMinValidIndex(); i <= max; i++)
                 {
-                    if (IsValidIndex(i))
+                    if (IsValidIndex((int)i))
                     {
-                        yield return Tuple.Create(c++, i);
+                        yield return Tuple.Create(c++, (int)i);
                     }
                 }
             }
@@ -710,7 +714,7 @@ namespace CyriTix
                         hull.SetStart(subset.Dimension, minValidIndex);
                         // An open "*" end is reported with the InfiniteSize marker rather than a
                         // real plane count.
-                        if (maxValidIndex == int.MaxValue)
+                        if (maxValidIndex == int.MaxValue || subset.IndexSubset.Intervals.Any(i => i.End == int.MaxValue))
                         {
                             // If the subset definition tells us that all planes from the minimum are
                             // contained in the subset, we mark this by setting INFINITE.
@@ -766,7 +770,7 @@ namespace CyriTix
         public static SubsetInfo FromSubsetBounds(SubsetBounds reference)
         {
             // Each range becomes one step-1 interval from Start to Start+Size-1; a Size of 0 gives
-            // a reversed interval that AddInterval swaps.
+            // an empty index subset.
             IEnumerable<DimensionSubset> dimSubsets = reference.Select(range => new DimensionSubset(range.Dimension, range.Start, range.Size));
 
             return new SubsetInfo(dimSubsets);
