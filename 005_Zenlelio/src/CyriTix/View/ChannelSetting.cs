@@ -605,7 +605,7 @@ namespace CyriTix.View
 				{
 					ImagePalette palette = null;
 
-					// Dye mode draws from OriginalColor, not Color; when nothing else applies, a
+					// Dye mode draws from Color, like the brush; when nothing else applies, a
 					// plain linear palette is used so this never returns null.
 					if (this.ColorMode == ChannelColorModes.Palette && this.PaletteName != null)
 					{
@@ -619,7 +619,7 @@ namespace CyriTix.View
 					else if (this.ColorMode == ChannelColorModes.Dye)
 					{
 						palette = new ImagePalette();
-						palette.PresetLinear(this.OriginalColor);
+						palette.PresetLinear(this.Color);
 					}
 
 					if (palette == null)
