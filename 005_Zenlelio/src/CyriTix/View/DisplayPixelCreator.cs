@@ -39,6 +39,10 @@ namespace CyriTix.View
                 // Do not use try/catch here - any exception thrown is an error that should definitively be fixed
                 task.Start();
             }
+            else if (done != null)
+            {
+                done(true);
+            }
 
             return bitmapPixels;
         }
@@ -57,14 +61,15 @@ namespace CyriTix.View
         public static byte[] UpdatePixels(byte[] bitmapPixels, Int32Rect bitmapRect, ImageAccessor imageAccessor,
             DisplaySetting displaySetting, Action<Int32Rect, Array, int, int> action, CancellationToken cancellationToken, Action<bool> done)
         {
-            // An empty image or early cancellation calls done here but does not return, so
-            // rendering continues and done is called a second time at the end.
+            // An empty image or early cancellation calls done here and returns without rendering.
             if (imageAccessor.Bounds.GetTotalSize() == 0 || cancellationToken.IsCancellationRequested)
             {
                 if (done != null)
                 {
                     done(cancellationToken.IsCancellationRequested);
                 }
+
+                return DisplayPixelCreator.EnsureBuffer(bitmapRect, bitmapPixels);
             }
 
             // If proposed buffer is null or wrong size, allocate new one
