@@ -433,9 +433,12 @@ namespace CyriTix.View
 					{
 						// MergeChannels is disabled while ShowRangeIndicator is true.
 						this.mergeChannelsStore = this.mergeChannels;
-						// The stored value is never restored by the code shown here when the
-						// indicator turns off.
+						// The stored value is restored when the indicator turns off.
 						this.MergeChannels = false;
+					}
+					else
+					{
+						this.MergeChannels = this.mergeChannelsStore;
 					}
 
 					this.OnPropertyChanged("IsMergeChannelsEnabled");
@@ -658,10 +661,12 @@ namespace CyriTix.View
             // back to an image stack document having an opened plugin window.
             if (!this.IsUpdateOnLoadLocked)
             {
-                // Each missing attribute keeps its current value. MergeChannels is loaded before
-                // ShowRangeIndicator so that turning on the indicator can still force merging off.
-                this.MergeChannels = st.GetAttributeValue("MergeChannels", this.mergeChannels);
-                this.ShowRangeIndicator = st.GetAttributeValue("ShowRangeIndicator", this.showRangeIndicator);
+                // A missing MergeChannels or ShowRangeIndicator attribute falls back to its default;
+                // a missing HistogramRange keeps its current value. ShowRangeIndicator is loaded
+                // before MergeChannels so that restoring the merge state when the indicator turns
+                // off does not replace the loaded value.
+                this.ShowRangeIndicator = st.GetAttributeValue("ShowRangeIndicator", false);
+                this.MergeChannels = st.GetAttributeValue("MergeChannels", true);
                 this.HistogramRange = st.GetAttributeValue("HistogramRange", this.histogramRange);
 
                 st.LoadElementData("Channels", this.Channels);
@@ -1098,7 +1103,7 @@ namespace CyriTix.View
                 {
                     resultMode = QuickColorSetupMode.None;
                 }
-                else if (resultMode != QuickColorSetupMode.Custom)
+                else if (resultMode != QuickColorSetupMode.Custom && resultMode != QuickColorSetupMode.None)
                 {
                     resultMode = QuickColorSetupMode.Custom;
                 }
