@@ -472,14 +472,24 @@ namespace CyriTix.View
       // changes.
       int oldDiff = this.maximum - this.minimum;
 
-      // Dimension is written to the field without notification, so bound Text is not refreshed.
-      this.dimension = range.Dimension;
+      // Dimension is written to the field and its notifications are batched with the rest.
+      if (this.dimension != range.Dimension)
+      {
+        this.dimension = range.Dimension;
+        notifyProps.Add("Dimension");
+        notifyProps.Add("Text");
+      }
       this.CanSwitchIsVisualDimension = false;
 
       this.start = range.Start;
       // The rest is batched and raised at the end, so listeners only see a state where Current
       // already lies within the new range.
-      this.Minimum = 1 + this.start;
+      int min = 1 + this.start;
+      if (this.minimum != min)
+      {
+        this.minimum = min;
+        notifyProps.Add("Minimum");
+      }
       int max = range.Size + this.start - 1 + 1;
       if (this.maximum != max)
       {
