@@ -64,9 +64,8 @@ namespace CyriTix.View
          #endregion
 
         /// <summary>
-        /// The order of the resulting views follows the order of the valid dimensions in the
-        /// bounds. Stale views are removed before insertion so that this[i] lines up with
-        /// dimensions[i].
+        /// New views are inserted at the position of their dimension in the bounds. Stale views
+        /// are removed first, and each view is then found by its dimension key.
         /// </summary>
         internal void Synchronize(SubsetBounds bounds, ImageDimension[] dimensionsToSkip, ImageDimension[] dimensionsWithSwitchableIsVisualDimension)
 		{
@@ -121,13 +120,12 @@ namespace CyriTix.View
                 // Set switchable isVisual properties.
                 if (GetCanSwitchIsVisualDimension(d, dimensionsWithSwitchableIsVisualDimension))
                 {
-                    // Indexes by position, which relies on the removal above having left matching
-                    // views at positions below i.
-                    this[i].CanSwitchIsVisualDimension = true;
+                    // Looks up the view by its dimension key so the flag lands on the matching view.
+                    this[d.ToString()].CanSwitchIsVisualDimension = true;
                 }
                 else
                 {
-                    this[i].CanSwitchIsVisualDimension = false;
+                    this[d.ToString()].CanSwitchIsVisualDimension = false;
                 }
             }
         }
