@@ -41,7 +41,7 @@ namespace CyriTix.View
             green = new short[count];
             blue = new short[count];
 
-            int totalEntries = count;
+            int totalEntries = Math.Max(count - 1, 1);
             for (int index = 0; index < count; index++)
             {
                 short channelValue = (short)((index * short.MaxValue) / totalEntries);
