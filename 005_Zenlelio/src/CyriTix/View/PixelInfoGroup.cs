@@ -54,8 +54,10 @@ namespace CyriTix.View
 						}
 					}
 				}
-				// Throws NullReferenceException if none of the pixels has a listed type, because
-				// pixMax then stays null.
+				// If none of the pixels has a listed type, pixMax stays null and all pixels are
+				// listed instead.
+				if (pixMax == null)
+					return string.Join(";", this);
 				return valMax.ToString("F0") + " (" + pixMax.ChannelSetting.ShortName + " nm)";
 			}
 			else
