@@ -49,8 +49,8 @@ namespace CyriTix.View
 			set
 			{
 				referencePaletteName = value;
-				// The change notification uses the name "PaletteName", not the property name.
-				OnPropertyChanged("PaletteName");
+				// The change notification uses the property name.
+				OnPropertyChanged("ReferencePaletteName");
 				if (mode == QuickColorSetupMode.Palette)
 					ApplySelection(mode);
 			}
