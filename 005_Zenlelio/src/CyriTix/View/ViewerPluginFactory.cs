@@ -210,7 +210,7 @@ namespace CyriTix.View
         {
             if (null == plugInTypes)
             {
-                plugInTypes = new List<Type>();
+                var list = new List<Type>();
 
                 TypesCollection types = AssemblyAttributeReflector.Instance.GetTypesForPlugIn(typeof(ViewerPlugin));
                 if (types != null)
@@ -219,9 +219,11 @@ namespace CyriTix.View
                     {
                         var t = typeInfo.GetTypeInstance();
 
-                        plugInTypes.Add(t);
+                        list.Add(t);
                     }
                 }
+
+                plugInTypes = list;
             }
         }
     }
