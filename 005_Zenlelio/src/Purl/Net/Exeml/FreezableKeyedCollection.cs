@@ -139,8 +139,10 @@ namespace Purl.Net.Exeml {
 
         protected override void ClearItems() {
             this.WritePreamble();
+            var removedFreezables = this.OfType<IFreezable>().ToList();
             base.ClearItems();
             this.OnCollectionReset();
+            foreach (var removedFreezable in removedFreezables.Where(f => !f.IsFrozen)) removedFreezable.Changed -= this.OnChildChanged;
             this.WritePostscript();
         }
 
