@@ -166,12 +166,15 @@ namespace Purl.Net.Exeml
         throw new ArgumentNullException("reader");
 
       reader.CheckExemlStartElement("name");
-      // A missing type attribute yields null, which the NameType setter rejects with
-      // ArgumentNullException before the warning below is reached.
-      this.NameType = reader.GetAttribute("type");
-      if (this.NameType == null)
+      // A missing type attribute yields null; the warning is traced and the current type is kept.
+      string type = reader.GetAttribute("type");
+      if (type == null)
       {
         Trace.TraceWarning("Missing required attribute name/@type.");
+      }
+      else
+      {
+        this.NameType = type;
       }
       // Steps past the start tag and any whitespace so that ReadString sees the text content.
       reader.Read();
