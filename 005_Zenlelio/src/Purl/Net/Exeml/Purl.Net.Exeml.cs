@@ -341,6 +341,10 @@ namespace Purl.Net.Exeml
 					MakeFileName(ds.Id) + ".exeml"));
 				oneDatasetPerFileCollection.Save(file);
 			}
+			// Clearing the slot detaches the last dataset from the temporary collection too.
+			oneDatasetPerFileCollection.Clear();
+			if (!Metadata.IsFrozen)
+				Metadata.Changed -= oneDatasetPerFileCollection.OnChildChanged;
 
 			CreateViewer(dir);
 		}
@@ -372,6 +376,8 @@ namespace Purl.Net.Exeml
 					oneDatasetPerFileCollection.Metadata = Metadata;
 					oneDatasetPerFileCollection.Add(new ExemlDataSet());
 
+					try
+					{
 					for (var i1 = start; i1 < end; i1++)
 					{
 						oneDatasetPerFileCollection[0] = this[i1];
@@ -400,10 +406,20 @@ namespace Purl.Net.Exeml
 
 						oneDatasetPerFileCollection.Save(file);
 					}
-
-					// Set is not reached if a save throws, so a caller waiting on all events would
-					// block.
-					reset[j].Set();
+					}
+					catch (Exception x)
+					{
+						// Errors are traced, since nothing on the pool thread can report them.
+						Trace.TraceError(x.ToString());
+					}
+					finally
+					{
+						oneDatasetPerFileCollection.Clear();
+						if (!Metadata.IsFrozen)
+							Metadata.Changed -= oneDatasetPerFileCollection.OnChildChanged;
+						// Set is always reached, so a caller waiting on all events does not block.
+						reset[j].Set();
+					}
 				};
 				// numberOfThreads must be at least 1, or n / numberOfThreads divides by zero
 				// inside the workers.
@@ -503,9 +519,10 @@ namespace Purl.Net.Exeml
 				ss.XmlResolver = null;
 				foreach (var resource in new string[] { "xlink.xsd", "dc.xsd", "exeml.xsd" })
 				{
-					var stream = GetResourceStream(resource);
-					var reader = new StreamReader(stream);
-					ss.Add(null, XmlReader.Create(reader));
+					using (var stream = GetResourceStream(resource))
+					using (var reader = new StreamReader(stream))
+					using (var xmlReader = XmlReader.Create(reader))
+						ss.Add(null, xmlReader);
 				}
 				ss.Compile();
 				schemaSet = ss;
