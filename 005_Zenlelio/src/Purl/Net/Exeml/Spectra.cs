@@ -242,6 +242,10 @@ namespace Purl.Net.Exeml
         // The clone is subscribed whether or not it is frozen, unlike the property setters.
         copy.emissionField.Changed += copy.OnChildChanged;
       }
+      else
+      {
+        copy.Emission = null;
+      }
       if (this.excitationField != null)
       {
         copy.excitationField = (Excitation)this.excitationField.Clone();
