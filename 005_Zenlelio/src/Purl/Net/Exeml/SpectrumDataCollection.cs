@@ -235,7 +235,7 @@ namespace Purl.Net.Exeml {
 
         public bool IsReadOnly {
             get {
-                return !IsFrozen;
+                return IsFrozen;
             }
         }
 
@@ -258,7 +258,7 @@ namespace Purl.Net.Exeml {
 
         public bool IsFixedSize {
             get {
-                return !IsFrozen;
+                return IsFrozen;
             }
         }
 
@@ -291,6 +291,8 @@ namespace Purl.Net.Exeml {
                 var posForNewValue = newValue.X == oldValue.X ? index : BinarySearch(newValue);
                 if (posForNewValue < 0) {
                     posForNewValue = ~posForNewValue;
+                } else if (posForNewValue != index) {
+                    posForNewValue = -1; // another point already holds this wavelength
                 }
                 if (posForNewValue == index || posForNewValue == index + 1) {
                     this.data[index] = newValue; // no change in position
