@@ -292,7 +292,8 @@ namespace Purl.Net.Exeml {
         public override ExemlFreezable Clone() {
             var clone = new Emitter(this.Class, this.namesField, this.propertiesField);
             clone.classField = this.classField;
-            clone.firstName = this.firstName;
+            clone.firstName = clone.namesField.Count == 0 ? null : clone.namesField[0];
+            if (clone.firstName != null) clone.firstName.PropertyChanged += clone.OnFirstNameChanged;
             // Copied only when present, so the clone's lazy collections otherwise stay uncreated.
             // Provider strings are shared; formulae and references are cloned.
             if (this.ProvidersSpecified) foreach (var provider in this.Providers) clone.Providers.Add(provider);
@@ -302,15 +303,16 @@ namespace Purl.Net.Exeml {
         }
 
         /// <summary>
-        /// Collections that were never created are not forced into existence just to freeze them.
+        /// Collections that were never created are not forced into existence just to freeze them;
+        /// they are created frozen later. Created ones are frozen even when empty.
         /// </summary>
         protected override void FreezeCore() {
             base.FreezeCore();
             if (!this.Properties.IsFrozen) this.Properties.Freeze();
             if (!this.Names.IsFrozen) this.Names.Freeze();
-            if (this.ProvidersSpecified && !this.Providers.IsFrozen) this.Providers.Freeze();
-            if (this.FormulaeSpecified && !this.Formulae.IsFrozen) this.Formulae.Freeze();
-            if (this.ReferencesSpecified && !this.References.IsFrozen) this.References.Freeze();
+            if (this.providersField.IsValueCreated && !this.Providers.IsFrozen) this.Providers.Freeze();
+            if (this.formulaeField.IsValueCreated && !this.Formulae.IsFrozen) this.Formulae.Freeze();
+            if (this.referencesField.IsValueCreated && !this.References.IsFrozen) this.References.Freeze();
         }
 
         /// <summary>
@@ -376,7 +378,7 @@ namespace Purl.Net.Exeml {
             , "anthraquinone dye"
             , "azin dye"
             , "diarylmethane dye"
-            , "diazo dye "
+            , "diazo dye"
             , "indamine dye"
             , "indigoid dye"
             , "indophenol dye"
