@@ -177,7 +177,7 @@ namespace Zenlelio.Micro.Algorithm
         public static long MagnitudeOfCrossProduct<T>(T[][] sets)
         {
             // An empty sets array gives 1. Example: set lengths 2 and 3 give 6.
-            int magnitude = 1;
+            long magnitude = 1;
             for (int i = 0; i < sets.Length; i++)
             {
                 magnitude *= sets[i].Length;
