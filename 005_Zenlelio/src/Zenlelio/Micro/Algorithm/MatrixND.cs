@@ -1722,6 +1722,11 @@ namespace Zenlelio.Micro.Algorithm
         public override bool Equals(object obj)
         {
             // This compares this instance with obj and goes through the two-argument overload.
+            if (!(obj is MatrixND))
+            {
+                return false;
+            }
+
             return this.Equals(this, (MatrixND)obj);
         }
 
@@ -1742,6 +1747,11 @@ namespace Zenlelio.Micro.Algorithm
             if (ReferenceEquals(this, matrix2))
             {
                 return true;
+            }
+
+            if (matrix2 is null)
+            {
+                return false;
             }
 
             int nDimRow = this.DimensionRow;
