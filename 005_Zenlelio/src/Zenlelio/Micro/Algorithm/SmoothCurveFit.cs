@@ -18,6 +18,12 @@ namespace Zenlelio.Micro.Algorithm
             // n is the number of curve segments; fewer than two knots give an empty result.
             int n = knots.Length - 1;
             if (n < 1) return new Point[] { };
+            if (n == 1)
+            {
+                // A single segment is a straight line: control points at one and two thirds.
+                Point c1 = new Point((2 * knots[0].X + knots[1].X) / 3, (2 * knots[0].Y + knots[1].Y) / 3);
+                return new Point[] { c1, new Point(2 * c1.X - knots[0].X, 2 * c1.Y - knots[0].Y), knots[1] };
+            }
 
             // Calculate first Bezier control points
             // Right hand side vector
