@@ -354,8 +354,7 @@ public static class Spline
         // Data check
         if (points == null)
         {
-            // A null collection becomes empty. The lookup below then indexes it whenever there is
-            // at least one polynomial.
+            // A null collection becomes empty, and polynomial 0 is then used unshifted.
             points = new PointCollection();
         }
 
@@ -371,7 +370,7 @@ public static class Spline
         // Determine spline index
         var polynomIndex = 0;
         // Only the first polynomNumber points are scanned, as the starts of the intervals.
-        var m_points = polynomCoefficients.Length;
+        var m_points = Math.Min(polynomCoefficients.Length, points.Count);
 
         for (var c1 = 0; c1 < m_points; c1++)
         {
@@ -385,7 +384,10 @@ public static class Spline
         }
 
         // Scale spline parameter to end point of specific polynom
-        xPosition -= points[polynomIndex].X;
+        if (points.Count > 0)
+        {
+            xPosition -= points[polynomIndex].X;
+        }
 
         return CalculatePolynomialValue(xPosition, polynomCoefficients[polynomIndex]);
     }
