@@ -1001,8 +1001,8 @@ public class VectorND : ICloneable
     /// <returns>Equality result.</returns>
     public override bool Equals(object? obj)
     {
-        // This cast throws InvalidCastException for objects that are not VectorND.
-        return Equals(this, (VectorND)obj);
+        // Objects that are not VectorND, including null, are never equal.
+        return obj is VectorND other && Equals(this, other);
     }
 
     /// <summary>
@@ -1017,6 +1017,11 @@ public class VectorND : ICloneable
         if (ReferenceEquals(this, vector2))
         {
             return true;
+        }
+
+        if (vector2 is null)
+        {
+            return false;
         }
 
         var dim = this.Dimension;
