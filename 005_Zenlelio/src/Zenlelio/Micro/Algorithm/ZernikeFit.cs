@@ -47,8 +47,8 @@ namespace Zenlelio.Micro.Algorithm
         private bool isCalculated;
         private Point3D zernikeCenter;
         /// <summary>
-        /// While set, CalculateZernikeFit neither computes the x/y bounding box nor overwrites the
-        /// center. The center comes from the ZernikeCenter setter.
+        /// While set, CalculateZernikeFit does not overwrite the center, and computes the x/y
+        /// bounding box only for an automatic radius. The center comes from the ZernikeCenter setter.
         /// </summary>
         private bool zernikeCenterIsGiven;
         private bool zernikeRadiusIsGiven;
@@ -420,12 +420,14 @@ namespace Zenlelio.Micro.Algorithm
                 rescaleFactorZ = 1.0d;
             }
 
-            if (!zernikeCenterIsGiven)
+            if (!zernikeCenterIsGiven || !zernikeRadiusIsGiven)
             {
                 // Resetting to the first point starts the x/y min/max from a real sample and not
                 // from the previous fit or the origin.
-                minBoundingBox = dataPoints[0];
-                maxBoundingBox = dataPoints[0];
+                minBoundingBox.X = dataPoints[0].X;
+                minBoundingBox.Y = dataPoints[0].Y;
+                maxBoundingBox.X = dataPoints[0].X;
+                maxBoundingBox.Y = dataPoints[0].Y;
                 for (int i = 1; i < numberOfDataPoints; i++)
                 {
                     if (minBoundingBox.X > dataPoints[i].X)
@@ -445,9 +447,12 @@ namespace Zenlelio.Micro.Algorithm
                         maxBoundingBox.Y = dataPoints[i].Y;
                     }
                 }
-                zernikeCenter.X = (maxBoundingBox.X + minBoundingBox.X)/2.0d;
-                zernikeCenter.Y = (maxBoundingBox.Y + minBoundingBox.Y)/2.0d;
-                zernikeCenter.Z = (maxBoundingBox.Z + minBoundingBox.Z)/2.0d;
+                if (!zernikeCenterIsGiven)
+                {
+                    zernikeCenter.X = (maxBoundingBox.X + minBoundingBox.X)/2.0d;
+                    zernikeCenter.Y = (maxBoundingBox.Y + minBoundingBox.Y)/2.0d;
+                    zernikeCenter.Z = (maxBoundingBox.Z + minBoundingBox.Z)/2.0d;
+                }
             }
 
             // The radius is measured from the center to the max corner of the box. For a box
@@ -585,6 +590,10 @@ namespace Zenlelio.Micro.Algorithm
                     }
                     // wait for end of all threads
                     DiverseExtensions.WaitAll(waitHandles);
+                    for (int i = 0; i < Environment.ProcessorCount; i++)
+                    {
+                        waitHandles[i].Close();
+                    }
                     // Last part: adding parts together
                     for (int i = 0; i < Environment.ProcessorCount; i++)
                     {
