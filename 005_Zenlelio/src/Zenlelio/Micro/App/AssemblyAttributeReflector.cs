@@ -123,8 +123,8 @@ namespace Zenlelio.Micro.App
 						}
 					}
 
-					// The entry is added before its types are read, so a library whose types fail
-					// to load stays in the cache with whatever was collected before the failure.
+					// The entry is added before its types are read; a library whose types fail
+					// to load is removed again, so it is scanned on the next run.
 					AssemblyAttributeInformation assemblyAttributeInformation = new AssemblyAttributeInformation(key, moduleVersionId);
 					
 					this.assemblyAttributeInformationCollection.Add(assemblyAttributeInformation);
@@ -194,6 +194,7 @@ namespace Zenlelio.Micro.App
 					}
 					catch (ReflectionTypeLoadException)
 					{
+						this.assemblyAttributeInformationCollection.Remove(assemblyAttributeInformation);
 					}
 				}
 
@@ -207,9 +208,8 @@ namespace Zenlelio.Micro.App
 						string assemblyFilenName = assemblyAttributeInformation.AssemblyfileName + ".dll";
 
 
-						// The name is checked relative to the current directory, not the search
-						// path.
-						if (!File.Exists(assemblyFilenName))
+						// The name is checked relative to the search path.
+						if (!File.Exists(Path.Combine(searchPath, assemblyFilenName)))
 						{
 							this.assemblyAttributeInformationCollection.Remove(assemblyAttributeInformation);
 						}						
