@@ -320,7 +320,7 @@ namespace Zenlelio.Micro.App
                 name = "%P%I";
 
 
-            string result = null;
+            string result = String.Empty;
             DateTime now = DateTime.Now;
             int pos;
             char tokenChar;
@@ -329,7 +329,7 @@ namespace Zenlelio.Micro.App
             {
                 tokenChar = name[pos];
 
-                if (tokenChar == '%')
+                if (tokenChar == '%' && pos + 1 < name.Length)
                 {
                     // Get the formatting token
                     tokenChar = name[++pos];
