@@ -100,7 +100,10 @@ namespace Zenlelio.Micro.App
             ObbevikApplication.Current.Profile.Save();
             currentProfileName = Path.Combine(userDataPath, currentProfileName + ".xml");
             if (currentProfileName == "" || currentProfileName == null || (File.Exists(currentProfileName) == false))
+            {
+                Mouse.SetCursor(Cursors.Arrow);
                 return false;
+            }
 
             // The profile must be loaded before the main window pulls its settings from it.
             ObbevikApplication.Current.CurrentUserProfile.Load(currentProfileName);
@@ -122,7 +125,7 @@ namespace Zenlelio.Micro.App
             {
                 Directory.CreateDirectory(userDataPath);
             }
-            if (currentProfileName == "" || currentProfileName == null)
+            if (profileName == "" || profileName == null)
                 return false;
 
 
