@@ -664,10 +664,9 @@ namespace Zenlelio.Micro.App
             IZisUIObject contentObject = newWindow.Content as IZisUIObject;
             if (contentObject != null)
             {
-                // contentControl is dereferenced here without a null check of its own. The content
-                // key is the window key plus the content type name, for example
+                // The content key is the window key plus the content type name, for example
                 // "Live__2__LiveView".
-                contentObject.Key = key + "__" + contentControl.GetType().Name;
+                contentObject.Key = key + "__" + contentObject.GetType().Name;
             }
 
             newWindow.Title = uiWindow.Header;
