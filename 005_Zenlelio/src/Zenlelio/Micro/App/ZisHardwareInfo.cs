@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.App {
 			// queried.
 			foreach (String drive in Environment.GetLogicalDrives()) {
 				DriveInfo di = new DriveInfo(drive);
-				if (di.DriveType == DriveType.Fixed) {
+				if (di.DriveType == DriveType.Fixed && di.IsReady) {
 					Int64 diTotal = di.TotalSize / 1048576;
 					// The separator is added only from the second drive on, giving e.g. "100 MB
 					// (C:\) + 50 MB (D:\) = 150 MB Total".

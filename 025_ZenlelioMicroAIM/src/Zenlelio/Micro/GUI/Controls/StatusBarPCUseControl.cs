@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.GUI.Controls
 			// toward free space.
 			foreach(DriveInfo d in driveInfo)
 			{
-				if(d.DriveType == DriveType.Fixed)
+				if(d.DriveType == DriveType.Fixed && d.IsReady)
 				{
 					sum += d.AvailableFreeSpace;
 				}
