@@ -68,8 +68,9 @@ namespace Zenlelio.Micro.App
         public void Update()
         {
             ManagementClass managementClass = new ManagementClass(new ManagementPath("Win32_OperatingSystem"));
+            ManagementObjectCollection instances = managementClass.GetInstances();
             // Only the first Win32_OperatingSystem instance is read. The loop ends after one pass.
-            foreach (ManagementObject mo in managementClass.GetInstances())
+            foreach (ManagementObject mo in instances)
             {
                 object os = mo["Caption"];
                 // A property WMI reports as null, such as CSDVersion with no service pack, leaves
@@ -109,8 +110,12 @@ namespace Zenlelio.Micro.App
                     this.systemDirectory.Data = os.ToString();
                 }
 
+                mo.Dispose();
                 break;
             }
+
+            instances.Dispose();
+            managementClass.Dispose();
 
             // The capacity is passed in and the length comes back through value. The buffer holds
             // up to 1024 characters.
@@ -122,9 +127,10 @@ namespace Zenlelio.Micro.App
             object customLabel;
             string osPageFile = null;
             managementClass = new ManagementClass(new ManagementPath("Win32_PageFileSetting"));
+            instances = managementClass.GetInstances();
             // Every page file is joined into one string. For example, two files give "2048 MB;
             // C:\pagefile.sys; 1024 MB; D:\pagefile.sys".
-            foreach (ManagementObject mo in managementClass.GetInstances())
+            foreach (ManagementObject mo in instances)
             {
                 if (osPageFile != null && osPageFile.Length > 0)
                 {
@@ -143,6 +149,9 @@ namespace Zenlelio.Micro.App
                     osPageFile += customLabel.ToString();
                 }
             }
+
+            instances.Dispose();
+            managementClass.Dispose();
 
             // With no page file entries, null is stored, and the PageFile getter then returns
             // null.
