@@ -122,6 +122,10 @@ namespace Zenlelio.Micro
                 // Distinct is needed because WaitAll rejects an array that holds the same handle
                 // twice.
                 WaitHandle[] uniqueHandles = waitHandles.Distinct().ToArray();
+                if (uniqueHandles.Length == 0)
+                {
+                    return;
+                }
                 try
                 {
                     WaitHandle.WaitAll(uniqueHandles, timeoutMilliseconds);
@@ -220,11 +224,11 @@ namespace Zenlelio.Micro
                 job.Update(); // if the job's thread completed, the job's status should be changed at this point!
                 if (job.Status == JobStatus.Completed)
                 {
-                    this.jobs.Remove(job);
+                    this.Remove(job);
                 }
             }
 
-            // don't have to invalidate snapshot, because Update will do that if necessary
+            // don't have to invalidate snapshot here, because Remove does that if necessary
         }
 
         private void InvalidateJobsSnapshot()
