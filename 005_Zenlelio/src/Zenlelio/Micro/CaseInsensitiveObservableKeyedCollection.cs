@@ -14,7 +14,7 @@ namespace Zenlelio.Micro
     {
         public override bool Equals(string a, string b)
         {
-            return String.Compare(a, b, true, CultureInfo.InvariantCulture) == 0;
+            return String.Equals(a, b, StringComparison.OrdinalIgnoreCase);
         }
 
         public override int GetHashCode(string item)

@@ -9,7 +9,7 @@ namespace Zenlelio.Micro
     using Zenlelio.Micro.Utilities;
 
     /// <summary>
-    /// Strings compare case-insensitively in the invariant culture.
+    /// Strings compare ordinally, ignoring case, so equal strings hash alike.
     /// </summary>
     [ComVisible(true)]
     [Serializable]
@@ -21,7 +21,7 @@ namespace Zenlelio.Micro
             var bAsString = b as string;
             if (asString != null && bAsString != null)
             {
-                return String.Compare(asString, bAsString, /* ignoreCase */ true, CultureInfo.InvariantCulture) == 0;
+                return String.Equals(asString, bAsString, StringComparison.OrdinalIgnoreCase);
             }
             else
             {
