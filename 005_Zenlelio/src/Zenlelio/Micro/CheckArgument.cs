@@ -80,8 +80,19 @@ namespace Zenlelio.Micro
             ThrowIfNull(value, paramName);
 
             // Reads only the first element, but a one-shot sequence is consumed by it; the
-            // enumerator is not disposed.
-            if (!value.GetEnumerator().MoveNext())
+            // enumerator is disposed afterwards.
+            var enumerator = value.GetEnumerator();
+            bool hasAny;
+            try
+            {
+                hasAny = enumerator.MoveNext();
+            }
+            finally
+            {
+                (enumerator as IDisposable)?.Dispose();
+            }
+
+            if (!hasAny)
             {
                 throw new ArgumentException($"{paramName} must not be empty", paramName);
             }
