@@ -102,7 +102,7 @@ namespace Zenlelio.Micro
             }
 
             // Here null and empty parts count as equal, so a null secondary matches an empty one.
-            // Equals compares the parts exactly and does not do this.
+            // Equals uses this same comparison.
             return ( left.primary == right.primary || ( String.IsNullOrEmpty(left.primary) && String.IsNullOrEmpty(right.primary) ) ) 
                    && ( left.secondary == right.secondary || (String.IsNullOrEmpty(left.secondary) && String.IsNullOrEmpty(right.secondary)) );
         }
@@ -125,7 +125,7 @@ namespace Zenlelio.Micro
                 return false;
             }
 
-            return this.primary == aComponentId.primary && this.secondary == aComponentId.secondary;
+            return this == aComponentId;
         }
 
         public override int GetHashCode()
