@@ -26,9 +26,9 @@ namespace Zenlelio.Micro
 
 		public static String GetString(string localizationId, string defaultText, bool alreadyLocalized = false, ResourceManager rm = null)
 		{
-			// SingleOrDefault throws when two rules claim the same id. Every rule's MayOverride is
-			// evaluated for each lookup.
-			if(Overrides.SingleOrDefault(rule => rule.MayOverride(localizationId)) is { } rls) {
+			// When several rules claim the same id, the first one in the list is used. MayOverride is
+			// evaluated in order until a rule claims the id.
+			if(Overrides.FirstOrDefault(rule => rule.MayOverride(localizationId)) is { } rls) {
 				return rls.OverrideLocalization(localizationId);
 			}
 			// Only when no rule applies: text that is already localized is returned as given, and
