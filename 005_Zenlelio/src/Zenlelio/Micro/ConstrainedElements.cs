@@ -25,7 +25,7 @@ namespace Zenlelio.Micro
             }
             else
             {
-                return String.Compare(asString, bAsString) == 0;
+                return EqualityComparer<T>.Default.Equals(a, b);
             }
         }
 
