@@ -98,9 +98,9 @@ namespace Zenlelio.Micro.Core
         /// <param name="obj"></param>
         public void Add(Object obj)
         {
-            // Throws if no child has been added yet, since the collection is created lazily by
-            // AddChildNode; a non-ConfigNode argument is added as null.
-            childNodes.Add(obj as ConfigNode);
+            // The collection is created lazily by AddChildNode; a non-ConfigNode argument is
+            // added as null.
+            AddChildNode(obj as ConfigNode);
         }
         #endregion
 
@@ -450,13 +450,19 @@ namespace Zenlelio.Micro.Core
             {
                 // Missing path segments are created here, so setting a value always leaves the
                 // node in the tree.
-                node = OpenChildNode(nodeKeyOrPath, false);
+                if (nodeKeyOrPath == "Category" || nodeKeyOrPath == "Type" || nodeKeyOrPath == "Conditions")
+                {
+                    node = this;
+                }
+                else
+                {
+                    node = OpenChildNode(nodeKeyOrPath, false);
+                }
             }
             if (node != null)
             {
                 // The attribute names are matched against the whole path and set on this node, so
-                // "Category" sets this node's category while also having created a child named
-                // "Category".
+                // "Category" sets this node's category without creating a child.
                 switch (nodeKeyOrPath)
                 {
                     case "Category":
@@ -583,6 +589,7 @@ namespace Zenlelio.Micro.Core
                 if (none.Id == id)
                 {
                     res = none;
+                    parent = this;
                 }
 
             }
@@ -800,12 +807,14 @@ namespace Zenlelio.Micro.Core
                 // parents is indexed by reader depth; index 0 is this node, so elements at depth 1
                 // become its children.
                 parents.Add(node);
+                bool skipped = false;
                 while (true)
                 {
                     bool keepReading = true;
                     try
                     {
-                        keepReading = reader.Read();
+                        keepReading = skipped ? !reader.EOF : reader.Read();
+                        skipped = false;
 
                     }
                     catch (XmlException e)
@@ -840,7 +849,7 @@ namespace Zenlelio.Micro.Core
                             {
                                 parents.Add(null);
                             }
-                            ConfigNode parent = parents[reader.Depth - 1] as ConfigNode;
+                            ConfigNode parent = reader.Depth > 0 ? parents[reader.Depth - 1] as ConfigNode : this;
                             // Elements with a key already present are merged into the existing
                             // child rather than added again, so repeated sibling names collapse to
                             // one node.
@@ -878,6 +887,7 @@ namespace Zenlelio.Micro.Core
                                         if (!App.ZisApplication.Current.Modules.IsEnabled(reader.Value))
                                         {
                                             reader.Skip();
+                                            skipped = true;
                                             countNodes--;
                                             parent.ChildNodes.Remove(node);
                                             break;
@@ -899,7 +909,7 @@ namespace Zenlelio.Micro.Core
                         case XmlNodeType.EndElement:
                             // Resets to the parent of the closing element, so later text lands on
                             // the right node.
-                            node = parents[reader.Depth] as ConfigNode;
+                            node = reader.Depth > 0 ? parents[reader.Depth - 1] as ConfigNode : this;
                             break;
                         default:
                             break;
@@ -924,7 +934,7 @@ namespace Zenlelio.Micro.Core
                 return;          // we don't write empty identifiers
             }
 
-            // A failed start element is swallowed, but WriteEndElement still runs at the end.
+            // A failed start element is passed on to the caller.
             try
             {
                 writer.WriteStartElement(node.key);
@@ -940,6 +950,7 @@ namespace Zenlelio.Micro.Core
             }
             catch
             {
+                throw;
             }
 
             if (node.value != null)
@@ -1035,14 +1046,18 @@ namespace Zenlelio.Micro.Core
             object result = null;
 
             String valueText = value as String;
+            if (valueText == null)
+            {
+                return result;
+            }
             string[] ot = valueText.Split(new char[] { '/' });
             if (ot.Length >= 2)
             {
                 try
                 {
-                    // Activator.CreateInstance(string, string) returns an ObjectHandle, not the
-                    // object itself.
-                    result = Activator.CreateInstance(ot[0], ot[1]);
+                    // Activator.CreateInstance(string, string) returns an ObjectHandle, which is
+                    // unwrapped to get the object itself.
+                    result = Activator.CreateInstance(ot[0], ot[1]).Unwrap();
                 }
                 catch
                 {
