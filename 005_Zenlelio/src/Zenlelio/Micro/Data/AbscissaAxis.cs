@@ -115,12 +115,13 @@ namespace Zenlelio.Micro.Data
 
       SolidColorBrush sbr = new SolidColorBrush();
       sbr = AxisMajorGridColor as SolidColorBrush;
-      // The minor grid copies the colour of the major grid brush. This needs AxisMajorGridColor to
-      // be a SolidColorBrush, because any other brush type leaves sbr null here.
-      Color clr = sbr.Color;
+      // The minor grid copies the colour of the major grid brush. Any other brush type is copied
+      // whole instead.
+      System.Windows.Media.Brush minorBrush = sbr != null ? new SolidColorBrush(sbr.Color) : AxisMajorGridColor.Clone();
+      minorBrush.Opacity = 0.3;
       
       // The minor grid is the major colour at 30% opacity and half the major thickness.
-      Pen minorGridPen = new Pen(new SolidColorBrush(clr) { Opacity = 0.3}, AxisMajorGridStrokeThickness / 2);
+      Pen minorGridPen = new Pen(minorBrush, AxisMajorGridStrokeThickness / 2);
       minorGridPen.DashStyle = SharedResources.GetDashStyle(AxisMajorGridStyle);
 
       double x = StartPoint.X;
@@ -1267,13 +1268,12 @@ namespace Zenlelio.Micro.Data
       this.MaxLabelWidth = 0;
 
       int count = this.MajorValues.Count;
-      // Sizing counts groups as Count / offset, rounded down. This can differ from the group count
-      // Draw uses. Example: 10 values with offset 3 gives 3 here too, but 7 values gives 2 here
-      // and 2 in Draw.
+      // Sizing counts groups the same way Draw does. Example: 10 values with offset 3 gives 3,
+      // and 7 values gives 2.
       if (axisValuesOffset > 1)
       {
-        double val = (double)this.MajorValues.Count / (double)axisValuesOffset;
-        count = (int)val;
+        double val = (double)(this.MajorValues.Count - 1) / (double)axisValuesOffset;
+        count = Math.Min(Math.Max((int)Math.Ceiling(val), 1), this.MajorValues.Count);
 
       }
 
