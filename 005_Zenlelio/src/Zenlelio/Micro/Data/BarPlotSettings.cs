@@ -466,15 +466,19 @@ namespace Zenlelio.Micro.Data
             int decPlaces = 0;
             if (AutoFixDecimalPlaces)
             {
-                // If all values are equal or only one is valid, diff is 0, Log10 gives negative
-                // infinity, and the int cast of that is undefined.
+                // If all values are equal or only one is valid, diff is 0, so the magnitude of the
+                // value itself is used instead; if that is also 0, no places are shown.
                 double diff = Math.Abs(minVal - maxVal);
+                if (diff == 0.0)
+                {
+                    diff = Math.Abs(maxVal);
+                }
 
                 // Aims for about two significant digits of a fifth of the range. For example,
                 // range 10 gives Log10(2), about 0.3, which truncates to 0, so 1 place. Range 0.5
                 // gives Log10(0.1) = -1, so 2 places. A large range gives a negative count, and
                 // the loop then appends nothing.
-                decPlaces = 1 - (int)Math.Log10(diff / 5.0);
+                decPlaces = diff > 0.0 ? 1 - (int)Math.Log10(diff / 5.0) : 0;
 
             }
             else
@@ -714,10 +718,14 @@ namespace Zenlelio.Micro.Data
                     double itemValueX = PropertyConverter.GetDoubleFromInvariantString(
                         itemStorage.GetElementValue("ValueX", "0.0"), 0.0);
 
-                    // Y is always loaded as a double, with 0.0 as the default, so a bar saved with
-                    // no value comes back as 0 and is drawn by GetBarsGeometry.
-                    double itemValueY = PropertyConverter.GetDoubleFromInvariantString(
-                        itemStorage.GetElementValue("ValueY", "0.0"), 0.0);
+                    // Y is loaded as a double when a value is stored; a bar saved with no value
+                    // comes back with a null Y and is left out by GetBarsGeometry.
+                    string valueYText = itemStorage.GetElementValue("ValueY", string.Empty);
+                    object itemValueY = null;
+                    if (!string.IsNullOrEmpty(valueYText))
+                    {
+                        itemValueY = PropertyConverter.GetDoubleFromInvariantString(valueYText, 0.0);
+                    }
 
                     int itemSettingsID = PropertyConverter.GetInt32FromString(
                         itemStorage.GetElementValue("SettingsID", "0"), 0);

@@ -2551,7 +2551,9 @@ namespace Zenlelio.Micro.Data
                     Point pt = new Point(x, y);
 
                     double vx = Utilities.PropertyConverter.GetDoubleFromInvariantString(xData.GetElementValue("ValueX", "0.0"), 0);
-                    double vy = Utilities.PropertyConverter.GetDoubleFromInvariantString(xData.GetElementValue("ValueY", "0.0"), 0);
+                    // A point saved with no value comes back with a null Y, as it was saved.
+                    string vyText = xData.GetElementValue("ValueY", string.Empty);
+                    object vy = string.IsNullOrEmpty(vyText) ? null : (object)Utilities.PropertyConverter.GetDoubleFromInvariantString(vyText, 0);
 
                     LineItem lItem = new LineItem(pt, vx, vy);
                     this.items.Add(lItem);
