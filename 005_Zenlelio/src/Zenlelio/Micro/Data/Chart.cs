@@ -1013,16 +1013,24 @@ namespace Zenlelio.Micro.Data
         /// <param name="ignoreColorOnColorSchemeChange">Ignore color change when color scheme changes</param>
         public void InitFromPlotSettingsCollection(PlotSettingsCollection p, bool ignoreColorOnColorSchemeChange = false)
         {
-            // The derived hook runs first. The loop then walks this chart's own collection and
-            // touches only the entries whose key is also in p.
+            // The derived hook runs first. The loop then walks p and copies into this chart's
+            // entries whose key is also in p.
             this.InitFromPlotSettingsCollectionCore(p);
 
-            PlotSettingsCollection colSource = this.ChartPlotSettingsCollection;
+            PlotSettingsCollection colSource = p;
             foreach (PlotSettings psSource in colSource)
             {
                 string key = psSource.Key;
-                PlotSettings psdest = psSource;
-                if (p.Contains(key))
+                PlotSettings psdest = null;
+                foreach (PlotSettings psCandidate in this.ChartPlotSettingsCollection)
+                {
+                    if (psCandidate.Key.Equals(key))
+                    {
+                        psdest = psCandidate;
+                    }
+                }
+
+                if (psdest != null)
                 {
                     psdest.ChartType = psSource.ChartType;
                     psdest.Key = psSource.Key;
@@ -1989,6 +1997,7 @@ namespace Zenlelio.Micro.Data
             c.PanTransform = new TranslateTransform(this.PanTransform.X, this.PanTransform.Y);
             c.ZoomRect = new Rect(new Point(this.ZoomRect.X, this.ZoomRect.Y), this.ZoomRect.Size);
             c.zoomXValue = this.zoomXValue;
+            c.zoomYValue = this.zoomYValue;
             c.movingLegend = this.movingLegend;
             c.movedLegend = this.movedLegend;
             c.initialCustomLegendMode = this.initialCustomLegendMode;
