@@ -1634,6 +1634,7 @@ namespace Zenlelio.Micro.Data
             axis.majorTickMarkType = this.majorTickMarkType;
             axis.maxValue = this.maxValue;
             axis.minorTick = this.minorTick;
+            axis.majorTicksSize = this.majorTicksSize;
             axis.minorTickMarkType = this.minorTickMarkType;
             axis.minorTicksSize = this.minorTicksSize;
             axis.minValue = this.minValue;
@@ -1723,7 +1724,7 @@ namespace Zenlelio.Micro.Data
             drawAxis = st.GetElementValue("DrawAxis", false);
             
 
-            IXStorage el1 = st.GetElement("AxisStartPoint");
+            IXStorage el1 = st.GetElements("AxisStartPoint").FirstOrDefault(e => e.GetElement("X") != null);
             if (el1 != null)
             {
                 double x = PropertyConverter.GetDoubleFromInvariantString(el1.GetElementValue("X", "0.0"), 0.0);
@@ -3030,7 +3031,7 @@ namespace Zenlelio.Micro.Data
                 if (ScaleType == ChartScaleType.Logarithmic)
                 {
                     if (MaxValue <= 0)
-                        MaxValue = maxlist.Min();
+                        MaxValue = maxlist.Max();
                     if (MinValue <= 0)
                         MinValue = minlist.Min();
                 }
