@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.Data
           int roundedValue = (int)(lowValue + 0.5);
           FormattedText formattedText = new FormattedText(roundedValue.ToString(), System.Globalization.CultureInfo.CurrentCulture,
             System.Windows.FlowDirection.LeftToRight, typeface, 10, Brushes.Red);
-          double yPosForConnectLine = connectorYPosition;
+          double yPosForConnectLine = endPt.Y + connectorYPosition;
           // With no connector offset set, the label sits 30 px below the top of the line.
           if (double.IsNaN(yPosForConnectLine))
           {
@@ -247,7 +247,7 @@ namespace Zenlelio.Micro.Data
             FormattedText formattedText = new FormattedText(roundedValue.ToString(), System.Globalization.CultureInfo.CurrentCulture,
               System.Windows.FlowDirection.LeftToRight, typeface, 10, Brushes.Red);
 
-            Point textPt = new Point(startPt.X, connectorYPosition);
+            Point textPt = new Point(startPt.X, double.IsNaN(connectorYPosition) ? endPt.Y + 30 : endPt.Y + connectorYPosition);
             if (textPt.X + formattedText.Width >= ReferentAxis.EndPoint.X)
             {
               textPt.Offset(-(formattedText.Width + 5), 0);
@@ -299,7 +299,7 @@ namespace Zenlelio.Micro.Data
             int roundedValue = (int)(connectorHighVal + 0.5);
             FormattedText formattedText = new FormattedText(roundedValue.ToString(), System.Globalization.CultureInfo.CurrentCulture,
               System.Windows.FlowDirection.LeftToRight, typeface, 10, Brushes.Red);
-            Point textPt = new Point(startPt.X, connectorYPosition);
+            Point textPt = new Point(startPt.X, endPt.Y + connectorYPosition);
             if (textPt.X + formattedText.Width >= ReferentAxis.EndPoint.X)
             {
               textPt.Offset(-(formattedText.Width + 5), 0);
