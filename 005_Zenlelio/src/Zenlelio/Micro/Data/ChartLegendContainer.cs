@@ -267,7 +267,7 @@ namespace Zenlelio.Micro.Data
                 longest = height + margins.Top + margins.Bottom;
 
                 // exclude empty lines
-                for (int l = 0; l < legendLines.Count; l++)
+                for (int l = legendLines.Count - 1; l >= 0; l--)
                 {
                     if (legendLines[l].Legends.Count == 0)
                     {
@@ -284,9 +284,9 @@ namespace Zenlelio.Micro.Data
                 {
                     ChartLegendItem l = new ChartLegendItem(names[i], brush[i], legendTypefaceFont, legendContainerArea);
 
-                    // Outside CustomMove, items stop once i rows of this item's height no longer
+                    // Outside CustomMove, items stop once i + 1 rows of this item's height no longer
                     // fit in the area height.
-                    if (rect.Height < l.Rect.Height * i && legendPosition != LegendPosition.CustomMove)
+                    if (rect.Height < l.Rect.Height * (i + 1) && legendPosition != LegendPosition.CustomMove)
                     {
                         break;
                     }
@@ -419,9 +419,9 @@ namespace Zenlelio.Micro.Data
             {
                 ChartLegendItem item = (ChartLegendItem)legendLines[maxLine].Legends[maxItem];
                 double fontsize = item.TypefaceFont.FontSize;
-                // The font shrinks by one point per step until the widest text fits. The stored
-                // size is one point below the size that was last measured.
-                while (maxWidth > size)
+                // The font shrinks by one point per step until the widest text fits or no smaller
+                // positive size remains. The stored size is the size that was last measured.
+                while (maxWidth > size && fontsize > 0)
                 {
                     FormattedText formatText = new FormattedText(item.Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, legendTypefaceFont.Typeface, fontsize, Brushes.Black);
                     maxWidth = formatText.WidthIncludingTrailingWhitespace;
@@ -429,7 +429,7 @@ namespace Zenlelio.Micro.Data
                 }
                 // This changes the shared font object in place. Refresh then re-runs Init with the
                 // current item texts so that the line layout matches the new size.
-                legendTypefaceFont.FontSize = fontsize;
+                legendTypefaceFont.FontSize = fontsize + 1;
                 // if this change is saved it must call init to refresh the legendtextheight also!
                 Refresh();
             }
@@ -519,7 +519,7 @@ namespace Zenlelio.Micro.Data
             // of 13.3 give 39.9 + 15 = 54.9.
             this.legendManipulator.LegendAreaHeight = formatText.Height * legendLines.Count + legendLines.Count * 5;
 
-            if (legendPosition == LegendPosition.CustomMove)
+            if (legendPosition == LegendPosition.CustomMove && legendLines.Count > 0)
             {
                 // CustomMove requires at least one line. The container origin becomes the smallest
                 // left and top of the first item in any line.
@@ -560,7 +560,7 @@ namespace Zenlelio.Micro.Data
                     }
                 }
             }
-            else
+            else if (legendPosition != LegendPosition.CustomMove)
             {
                 // Outside CustomMove the available area is cleared so that the next assignment to
                 // CompleteAvailableLegendArea is accepted.
@@ -721,11 +721,12 @@ namespace Zenlelio.Micro.Data
                 double legendMaxItemWidth = 0;
                 for (int line = 0; line < legendLines.Count; line++)
                 {
+                    legendWidth = 0;
                     for (int item = 0; item < legendLines[line].Legends.Count; item++)
                     {
                         FormattedText formatText = new FormattedText(legendLines[line].Legends[item].Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, legendTypefaceFont.Typeface, legendTypefaceFont.FontSize, legendTypefaceFont.Color);
-                        // Each item counts text width + 15 + font size. The running width is not
-                        // reset between lines, so the widths accumulate over all lines.
+                        // Each item counts text width + 15 + font size. The running width is
+                        // reset for each line, so the widest line gives the bound.
                         legendWidth += formatText.WidthIncludingTrailingWhitespace + 15 + legendTypefaceFont.FontSize;
                     }
                     legendMaxItemWidth = (legendMaxItemWidth < legendWidth) ? legendWidth : legendMaxItemWidth;
