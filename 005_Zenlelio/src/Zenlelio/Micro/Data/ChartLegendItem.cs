@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Data
             // The brush is frozen here when it can be, so a shared brush passed in becomes
             // read-only for every other holder too.
             this.color = color;
-            if (this.color.CanFreeze)
+            if (this.color != null && this.color.CanFreeze)
                 this.color.Freeze();
 
             this.text = text;
@@ -102,8 +102,7 @@ namespace Zenlelio.Micro.Data
             set
             {
                 this.maxTextHeight = value;
-                // Setting the height also sets the font size, so a loaded MaxTextHeight changes
-                // how the text is drawn.
+                // Setting the height also sets the font size.
                 this.typefaceFont.FontSize = value;
             }
         }
@@ -151,8 +150,8 @@ namespace Zenlelio.Micro.Data
             {
                 color = value;
 
-                // Assigning null here throws on CanFreeze, even though Draw checks Color for null.
-                if (color.CanFreeze)
+                // Null is allowed here, because Draw checks Color for null.
+                if (color != null && color.CanFreeze)
                     color.Freeze();
             }
         }
@@ -182,8 +181,8 @@ namespace Zenlelio.Micro.Data
             // Font size is held at a minimum of 1, because FormattedText needs a positive size.
             FormattedText formatedText = new FormattedText(this.Text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, this.typefaceFont.Typeface, Math.Max(this.typefaceFont.FontSize, 1), this.typefaceFont.Color);
             // One character plus "..." is the narrowest form worth drawing, and its height also
-            // sets the colour box size. Text.Substring(0, 1) throws on empty text.
-            FormattedText maxEllipsisText = new FormattedText(this.Text.Substring(0, 1) + "...", System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, this.typefaceFont.Typeface, Math.Max(this.typefaceFont.FontSize, 1), this.typefaceFont.Color);
+            // sets the colour box size. Empty text uses "..." alone.
+            FormattedText maxEllipsisText = new FormattedText((this.Text.Length > 0 ? this.Text.Substring(0, 1) : string.Empty) + "...", System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, this.typefaceFont.Typeface, Math.Max(this.typefaceFont.FontSize, 1), this.typefaceFont.Color);
             FormattedText ellipsisText = new FormattedText("...", System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, this.typefaceFont.Typeface, Math.Max(this.typefaceFont.FontSize, 1), this.typefaceFont.Color);
             formatedText.Trimming = TextTrimming.CharacterEllipsis;
             formatedText.MaxLineCount = 1;
@@ -256,9 +255,8 @@ namespace Zenlelio.Micro.Data
             }
 
             this.MaxLegendItemWidth = st.GetElementValue("MaxLegendItemWidth", 0.0);
-            // Restoring this also sets the font size, because of what the MaxTextHeight setter
-            // does.
-            this.MaxTextHeight = st.GetElementValue("MaxTextHeight", 0.0);
+            // Restored into the field directly, so the font size loaded above is kept.
+            this.maxTextHeight = st.GetElementValue("MaxTextHeight", 0.0);
             this.MaxLegendItemWidth = st.GetElementValue("MaxLegendItemWidth", 0.0);
 
             {
