@@ -256,9 +256,9 @@ namespace Zenlelio.Micro.Data
                 dc.DrawText(formattedText, formattedTextPnt);
             }
 
-            // Whether a range is drawn depends on the local range, but its width comes from
-            // temporaryRange, which may be the feedback item's.
-            if (!Double.IsNaN(range) && range > 0)
+            // Whether a range is drawn and its width both come from temporaryRange, which may be
+            // the feedback item's.
+            if (!Double.IsNaN(temporaryRange) && temporaryRange > 0)
             {
                 Brush newBrush = timelineColor.Clone();
                 newBrush.Opacity = 0.5;
@@ -487,9 +487,9 @@ namespace Zenlelio.Micro.Data
                 return false;
             }
 
-            // Unlike the drawing code, this does not subtract the axis MinValue before the pixel
+            // Like the drawing code, this subtracts the axis MinValue before the pixel
             // conversion.
-            double temporaryValue = ReferentAxis.GetPixelValue(Value - range / 2);
+            double temporaryValue = ReferentAxis.GetPixelValue(Value - range / 2 - ReferentAxis.MinValue);
             double offsetX = ReferentAxis.StartPoint.X + temporaryValue;
             return HitTest(pt, offsetX);
         }
@@ -501,7 +501,7 @@ namespace Zenlelio.Micro.Data
                 return false;
             }
 
-            double temporaryValue = ReferentAxis.GetPixelValue(Value + range / 2);
+            double temporaryValue = ReferentAxis.GetPixelValue(Value + range / 2 - ReferentAxis.MinValue);
             double offsetX = ReferentAxis.StartPoint.X + temporaryValue;
             return HitTest(pt, offsetX);
         }
