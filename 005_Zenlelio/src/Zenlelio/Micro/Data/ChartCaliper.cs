@@ -194,11 +194,11 @@ namespace Zenlelio.Micro.Data
 
         Typeface typeface = new Typeface(Chart.FontFamily);
 
-        // Labels round half up for non-negative values: 12.5 shows 13 and 12.4 shows 12.
+        // Labels round half up: 12.5 shows 13, 12.4 shows 12 and -2.7 shows -3.
         if (showValue)
         {
           // draw rule text
-          int roundedValue = (int)(lowValue + 0.5);
+          int roundedValue = (int)System.Math.Floor(lowValue + 0.5);
           FormattedText formattedText = new FormattedText(roundedValue.ToString(), System.Globalization.CultureInfo.CurrentCulture,
             System.Windows.FlowDirection.LeftToRight, typeface, 10, Brushes.Red);
           double yPosForConnectLine = endPt.Y + connectorYPosition;
@@ -243,7 +243,7 @@ namespace Zenlelio.Micro.Data
           if (showValue)
           {
             // draw rule text
-            int roundedValue = (int)(highValue + 0.5);
+            int roundedValue = (int)System.Math.Floor(highValue + 0.5);
             FormattedText formattedText = new FormattedText(roundedValue.ToString(), System.Globalization.CultureInfo.CurrentCulture,
               System.Windows.FlowDirection.LeftToRight, typeface, 10, Brushes.Red);
 
@@ -296,7 +296,7 @@ namespace Zenlelio.Micro.Data
             double connectorHighVal = ReferentAxis.GetValueFromPixelCoordinate(startPt.X - originPt.X - panoffset);
             // The dashed line has no stored value. Its label converts the line's pixel offset from
             // the axis start, with pan removed, back into an axis value.
-            int roundedValue = (int)(connectorHighVal + 0.5);
+            int roundedValue = (int)System.Math.Floor(connectorHighVal + 0.5);
             FormattedText formattedText = new FormattedText(roundedValue.ToString(), System.Globalization.CultureInfo.CurrentCulture,
               System.Windows.FlowDirection.LeftToRight, typeface, 10, Brushes.Red);
             Point textPt = new Point(startPt.X, endPt.Y + connectorYPosition);
@@ -338,7 +338,7 @@ namespace Zenlelio.Micro.Data
         if (showValue)
         {
           // draw rule text
-          int roundedValue = (int)(lowValue + 0.5);
+          int roundedValue = (int)System.Math.Floor(lowValue + 0.5);
           FormattedText formattedText = new FormattedText(roundedValue.ToString(),
             System.Globalization.CultureInfo.CurrentCulture,
             System.Windows.FlowDirection.LeftToRight, typeface, 10, Brushes.Red);
@@ -379,7 +379,7 @@ namespace Zenlelio.Micro.Data
           if (showValue)
           {
             // draw rule text
-            int roundedValue = (int)(highValue + 0.5);
+            int roundedValue = (int)System.Math.Floor(highValue + 0.5);
             FormattedText formattedText = new FormattedText(roundedValue.ToString(),
               System.Globalization.CultureInfo.CurrentCulture,
               System.Windows.FlowDirection.LeftToRight, typeface, 10, Brushes.Red);
@@ -434,7 +434,7 @@ namespace Zenlelio.Micro.Data
             double connectorHighVal = ReferentAxis.GetValueFromPixelCoordinate(endPt2.Y - startPt.Y + panoffset);
             // endPt2.Y - startPt.Y + panoffset works out to lowPosition - connectorYPosition,
             // which is the dashed line's height above EndPoint with pan removed.
-            int roundedValue = (int)(connectorHighVal + 0.5);
+            int roundedValue = (int)System.Math.Floor(connectorHighVal + 0.5);
             FormattedText formattedText = new FormattedText(roundedValue.ToString(),
               System.Globalization.CultureInfo.CurrentCulture,
               System.Windows.FlowDirection.LeftToRight, typeface, 10, Brushes.Red);

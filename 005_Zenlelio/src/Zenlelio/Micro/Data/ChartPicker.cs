@@ -74,9 +74,9 @@ namespace Zenlelio.Micro.Data
             {
                 int roundTemporaryValue;
 
-                // Rounds half up for positive values. Example: 2.5 becomes 3, but -2.5 becomes -2
-                // because the cast truncates toward zero.
-                roundTemporaryValue = (int)(value + 0.5);
+                // Rounds half up. Example: 2.5 becomes 3 and -2.5 becomes -2,
+                // and -2.7 becomes -3.
+                roundTemporaryValue = (int)System.Math.Floor(value + 0.5);
                 FormattedText formattedText = new FormattedText(roundTemporaryValue.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(Chart.FontFamily), 10, Brushes.Red);
                 // The label follows the mouse height, not the middle of the line.
                 Point formattedTextPnt = new Point(startPoint.X, mousePos.Y);
@@ -113,8 +113,7 @@ namespace Zenlelio.Micro.Data
 
         public bool HitTest(Point pt)
         {
-            // The pan is not taken into account here, so after panning, hits are measured against
-            // the unpanned position.
+            // The point comes without the pan: the charts' hit tests remove it before calling.
             Point refOrigin = this.ReferentAxis.StartPoint;
             double offsetXInPix = refOrigin.X + horizontalPosition;
 

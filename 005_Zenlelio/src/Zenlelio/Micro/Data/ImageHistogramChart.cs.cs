@@ -1822,9 +1822,9 @@ namespace Zenlelio.Micro.Data
         {
             double value = XAxis.GetValueFromPixelCoordinate(currentMeasureToolPos.X - PlottingAreaBoundingRect.Left - PanTransform.X);
 
-            // Rounds half up to an integer for display. For example, 127.5 shows as 128. For
-            // negative values the cast truncates toward zero, so -0.7 shows as 0.
-            int intValue = (int)(value + 0.5);
+            // Rounds half up to an integer for display. For example, 127.5 shows as 128 and
+            // -0.7 shows as -1.
+            int intValue = (int)Math.Floor(value + 0.5);
 
             FormattedText text = new FormattedText(
                 intValue.ToString(),

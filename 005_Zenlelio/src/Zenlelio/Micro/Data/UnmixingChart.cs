@@ -875,8 +875,8 @@ namespace Zenlelio.Micro.Data
 				return;
 
 			double currentMeasureValue = xAxis.GetValueFromPixelCoordinate(currentMeasureToolPos.X - PlottingAreaBoundingRect.Left - PanTransform.X);
-			// Adding 0.5 and truncating rounds non-negative values to the nearest integer.
-			int value = (int)(currentMeasureValue + 0.5);
+			// Adding 0.5 and rounding down gives the nearest integer, halves rounded up.
+			int value = (int)Math.Floor(currentMeasureValue + 0.5);
 
 			FormattedText mousePositionText = new FormattedText(value.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, 
 													new Typeface(Chart.FontFamily), 10, Brushes.Red);
