@@ -214,8 +214,8 @@ namespace Zenlelio.Micro.Data
             this.SaveDataSource = chartSettingStorage.GetElementValue("SaveDataSource", false);
             this.SaveTableFilter = chartSettingStorage.GetElementValue("SaveTableFilter", false);
 
-            // Any exception stops the load part-way. Keys added before the failure stay, later
-            // ones are missing, and IsModified is still set to false below.
+            // Any exception stops the load part-way and is passed on to the caller, so IsModified
+            // is not set to false below.
             try
             {
                 if (this.saveColorScheme)
@@ -339,9 +339,10 @@ namespace Zenlelio.Micro.Data
             }
             catch (Exception)
             {
+                throw;
             }
 
-            // Marks the freshly loaded state as unmodified, even after a swallowed exception.
+            // Marks the freshly loaded state as unmodified.
             IsModified = false;
         }
 
@@ -415,9 +416,10 @@ namespace Zenlelio.Micro.Data
                     }
                 }
 
-                // An unboxing cast: it throws InvalidCastException unless the entry holds a
-                // ChartType. This holds for both the constructor default and a loaded value.
-                ChartType chartType = (ChartType)this.PropertyCollection["ChartType"];
+                // Uses the entry when it holds a ChartType (the constructor default or a loaded
+                // value); otherwise falls back to CategoryBar, as LoadFromXml does.
+                object chartTypeValue = this.PropertyCollection["ChartType"];
+                ChartType chartType = chartTypeValue is ChartType ? (ChartType)chartTypeValue : ChartType.CategoryBar;
                 if (chartType == ChartType.CategoryBar)
                 {
                     IXStorage categoryBarSettingStorage = generalChartSettingStorage.AddElement("CategoryBar");
