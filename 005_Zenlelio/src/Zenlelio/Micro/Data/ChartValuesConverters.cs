@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Data
                 }
                 bool hour24 = true;
                 // A 't' in the culture's long time pattern means an AM/PM clock, so 12-hour "hh"
-                // is used. No AM/PM designator is added, though, so the text is ambiguous.
+                // is used, followed by the AM/PM designator.
                 int index = regTimePattern.IndexOf('t', 0);
                 if (index != -1)
                 {
@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Data
                 }
 
                 string timeFormat = hour24 ? "HH" : "hh";
-                timeFormat += timeSeparator + "mm" + timeSeparator + "ss";
+                timeFormat += timeSeparator + "mm" + timeSeparator + "ss" + (hour24 ? "" : " tt");
                 temporaryTxt += value.ToString(timeFormat);
             }
             return temporaryTxt;
