@@ -36,8 +36,7 @@ namespace Zenlelio.Micro.Data
         /// </summary>
         public ColorScheme() : base("ColorScheme")
         {
-            // 70 six-digit RRGGBB values. The indexer wraps at exactly 70, so the table length and
-            // that constant must change together.
+            // 70 six-digit RRGGBB values. The indexer wraps at the list length.
             string[] colors = new string[] {
                 "0011EE", "BB0044", "11AA00", "7700FF", "FF7711", "00BBCC", "FFDD22",
                 "0A1BFF", "BD0045", "11A800", "7D14FF", "FF770F", "00D2E6", "FFE23D",
@@ -103,10 +102,10 @@ namespace Zenlelio.Micro.Data
         /// <value></value>
         public Color this[int i]
         {
-            // The index wraps modulo 70 so that any number of series reuses the palette. For
-            // example, i = 75 gives colour 5. A negative i gives a negative remainder and throws,
-            // and so does a list shorter than 70 when the wrapped index goes past its end.
-            get { return this.ColorList[i % 70]; }
+            // The index wraps modulo the list length so that any number of series reuses the
+            // palette. For example, with 70 colours i = 75 gives colour 5. A negative i gives a
+            // negative remainder and throws, and so does an empty list.
+            get { return this.ColorList[i % this.ColorList.Count]; }
             set
             {
                 // Out-of-range writes are ignored silently; the setter does not wrap the way the
