@@ -42,8 +42,11 @@ namespace Zenlelio.Micro.Data
 			if (path.Contains(':') && (path.IndexOf(':') < path.IndexOf('/')))
 			{
 				// note: quick and inefficient but works, this allows a data source XML to use an external image by URL (http, ftp, etc.)
-				WebClient client = new WebClient();
-				byte[] buffer = client.DownloadData(path);
+				byte[] buffer;
+				using (WebClient client = new WebClient())
+				{
+					buffer = client.DownloadData(path);
+				}
 				Stream stream = new MemoryStream(buffer);
 				// Only these three extensions are decoded to a bitmap; any other download is
 				// returned as the raw MemoryStream, which the caller then owns and must close.
@@ -730,14 +733,17 @@ namespace Zenlelio.Micro.Data
 				}
 			}
 
-			// The custom resolver counts as success without the value ever being written.
+			// The custom resolver's target receives the value through the remaining path.
 			if (result == false)
 			{
 				IResolvePath customElementRoot = root as IResolvePath;
 				if (customElementRoot != null)
 				{
-					customElementRoot.ResolvePath(path, out remainingPath);
-					result = true;
+					object resolvedTarget = customElementRoot.ResolvePath(path, out remainingPath);
+					if (resolvedTarget != null && !string.IsNullOrEmpty(remainingPath))
+					{
+						result = SetData(resolvedTarget, remainingPath, value);
+					}
 				}
 			}
 
