@@ -44,9 +44,17 @@ namespace Zenlelio.Micro.Data
         if (this.Contains(id))
         {
           definition = this[id];
-          // Updating in place can change ValuePath without touching the path map, so
-          // GetItemFromPath may still return the old mapping.
+          // Updating in place can change ValuePath, so the path map is refreshed afterwards.
+          var oldPath = definition.ValuePath;
           definition.LoadFromXml(e);
+          if (oldPath != definition.ValuePath)
+          {
+            this.UnmapPath(definition, oldPath);
+            if (!string.IsNullOrEmpty(definition.ValuePath))
+            {
+              this.pathToItemMap[definition.ValuePath!] = definition;
+            }
+          }
         }
         else
         {
@@ -111,8 +119,8 @@ namespace Zenlelio.Micro.Data
       var item = this[index];
       if (item != null && !string.IsNullOrEmpty(item.ValuePath))
       {
-        // Removes the path key even if a later definition with the same path now owns it.
-        this.pathToItemMap.Remove(item.ValuePath!);
+        // The path key is only released when this definition owns it.
+        this.UnmapPath(item, item.ValuePath);
       }
 
       base.RemoveItem(index);
@@ -124,7 +132,7 @@ namespace Zenlelio.Micro.Data
       var existingItem = this[index];
       if (existingItem != null && !string.IsNullOrEmpty(existingItem.ValuePath))
       {
-        this.pathToItemMap.Remove(existingItem.ValuePath!);
+        this.UnmapPath(existingItem, existingItem.ValuePath);
       }
 
       if (item != null && !string.IsNullOrEmpty(item.ValuePath))
@@ -133,6 +141,28 @@ namespace Zenlelio.Micro.Data
       }
 
       base.SetItem(index, item);
+    }
+
+    /// <inheritdoc/>
+    protected override void ClearItems()
+    {
+      this.pathToItemMap.Clear();
+      base.ClearItems();
+    }
+
+    private void UnmapPath(DataSourceDefinition item, string? path)
+    {
+      if (string.IsNullOrEmpty(path) || !this.pathToItemMap.TryGetValue(path!, out var mapped) || !ReferenceEquals(mapped, item))
+      {
+        return;
+      }
+
+      this.pathToItemMap.Remove(path!);
+      var other = this.LastOrDefault(d => d != null && !ReferenceEquals(d, item) && d.ValuePath == path);
+      if (other != null)
+      {
+        this.pathToItemMap[path!] = other;
+      }
     }
   }
 }
