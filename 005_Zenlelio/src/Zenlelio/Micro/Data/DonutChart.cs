@@ -315,12 +315,12 @@ namespace Zenlelio.Micro.Data
             var p = c as DonutChart;
             p.donutHoleSize = this.donutHoleSize;
             p.maximumNumberSlicesForDrawing = this.maximumNumberSlicesForDrawing;
-            // The clone gets a new ring list that holds the same PieRing objects, so the rings are
-            // shared between both charts until InitPlotSettings runs again.
+            // The clone gets its own rings and slices, so geometry computed while rendering one
+            // chart does not change the shapes the other chart uses for hit testing.
             p.pieRings = new List<PieRing>();
             foreach (PieRing ring in this.pieRings)
             {
-                p.pieRings.Add(ring);
+                p.pieRings.Add(ring.Clone() as PieRing);
             }
 
             // copy the data series collection
@@ -363,6 +363,10 @@ namespace Zenlelio.Micro.Data
             }
 
             var retArea = ChartSensitiveArea.None;
+
+            // Slices are drawn with the pan transform, so the point is moved back into unpanned
+            // coordinates before it is tested.
+            pt.Offset(-this.PanTransform.X, -this.PanTransform.Y);
 
             Point center = this.GetCenter();
             double radius = this.GetRadius();
@@ -485,7 +489,7 @@ namespace Zenlelio.Micro.Data
 
         protected override void ProcessZoomRectangleCore(Point pt, Rect zoomRect)
         {
-            if (this.ChartDataSeriesCollection.Count == 0 || zoomRect.IsEmpty)
+            if (this.ChartDataSeriesCollection.Count == 0 || zoomRect.IsEmpty || zoomRect.Width == 0 || zoomRect.Height == 0)
             {
                 return;
             }
@@ -504,8 +508,7 @@ namespace Zenlelio.Micro.Data
             }
 
             // The zoom factor is the plotting area size divided by the zoom rectangle size,
-            // applied on top of the current zoom; a zero-width or zero-height rectangle gives an
-            // infinite factor.
+            // applied on top of the current zoom.
             double zx = this.PlottingArea.Width / zoomRect.Width;
             double zy = this.PlottingArea.Height / zoomRect.Height;
 
@@ -878,7 +881,7 @@ namespace Zenlelio.Micro.Data
 
                 Point endPoint = PieChart.ComputeCartesianCoordinate(slice.EndAngle, slice.OuterRadius);
                 endPoint.Offset(slice.CenterPoint.X, slice.CenterPoint.Y);
-                ft.MaxTextWidth = Math.Max(Math.Abs(startPoint.X), Math.Abs(endPoint.X - center1.X));
+                ft.MaxTextWidth = Math.Max(Math.Abs(startPoint.X - center1.X), Math.Abs(endPoint.X - center1.X));
 
                 textPoint = center1;
             }
@@ -1232,10 +1235,9 @@ namespace Zenlelio.Micro.Data
         {
             base.LoadFromXmlCore(st);
 
-            // Missing elements load as 0. A maximum of 0 means a later InitPlotSettings builds
-            // rings with no slices.
+            // A missing hole size loads as 0; a missing maximum keeps the current value.
             this.donutHoleSize = st.GetElementValue("DonutHoleSize", 0);
-            this.maximumNumberSlicesForDrawing = st.GetElementValue("MaximumNumberSlicesForDrawing", 0);
+            this.maximumNumberSlicesForDrawing = st.GetElementValue("MaximumNumberSlicesForDrawing", this.maximumNumberSlicesForDrawing);
 
             this.pieRings.Clear();
             IXStorage ringsElement = st.GetElement("PieRings");
