@@ -252,7 +252,7 @@ namespace Zenlelio.Micro.Data
                     {
                         if (MinorTickMarkType == TickDrawType.tdCross || MinorTickMarkType == TickDrawType.tdOutside)
                         {
-                            ptLabel.Y = minors[i].EndPoint.Y + 2;
+                            ptLabel.Y = (minors.Count > 0 ? minors[i].EndPoint.Y : EndPoint.Y) + 2;
                         }
                         else
                         {
@@ -449,7 +449,7 @@ namespace Zenlelio.Micro.Data
                     {
                         if (MinorTickMarkType == TickDrawType.tdCross || MinorTickMarkType == TickDrawType.tdOutside)
                         {
-                            ptLabel.Y = minors[i].StartPoint.Y - 2;
+                            ptLabel.Y = (minors.Count > 0 ? minors[i].StartPoint.Y : StartPoint.Y) - 2;
                         }
                         else
                         {
