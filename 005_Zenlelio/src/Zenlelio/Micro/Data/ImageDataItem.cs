@@ -37,9 +37,9 @@ namespace Zenlelio.Micro.Data
             if (imageDocument != null)
             {
                 Data = imageDocument;
-                // Here Key is the document name while GetDocumentCore compares FileName with Key,
-                // so the document is reopened from Key whenever the two differ.
-                Key = imageDocument.Name;
+                // Key is the document file name, which GetDocumentCore compares with FileName,
+                // so the cached document is kept.
+                Key = imageDocument.FileName;
                 Name = imageDocument.FileName;
                 ItemPath = imageDocument.FileName;
             }
