@@ -304,7 +304,7 @@ namespace Zenlelio.Micro.Data
                 // area.
                 ZoomRect = Rect.Empty;
                 EndHistogramZoomRectangle(pt);
-                isZoomed = false;
+                isZoomed = !PlottingArea.Contains(pt);
             }
 
             isMoving = false;
@@ -679,6 +679,12 @@ namespace Zenlelio.Micro.Data
                 }
             }
 
+            if (ChartPlotSettingsCollection.Count == 0)
+            {
+                InitAxesValues();
+                return;
+            }
+
             // Trailing bins that are zero or NaN in every visible series are trimmed from the end.
             // Trimming stops at the first index that has a positive value in some visible series.
             // Hidden series are not trimmed.
@@ -711,9 +717,9 @@ namespace Zenlelio.Micro.Data
                 }
             }
 
-            // Leading bins are trimmed in the same way, always from index 0. Because i increases
-            // while the list shrinks, the loop stops once i reaches the remaining count.
-            for (i = 0; i < (ChartPlotSettingsCollection[0] as HistogramPlotSettings).Items.Count; i++)
+            // Leading bins are trimmed in the same way, always from index 0, until a bin with a
+            // positive value is found or the list is empty.
+            for (i = 0; i < (ChartPlotSettingsCollection[0] as HistogramPlotSettings).Items.Count; )
             {
                 bool allZero = true;
                 int j;
