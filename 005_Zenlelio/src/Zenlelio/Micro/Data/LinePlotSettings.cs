@@ -81,6 +81,7 @@ namespace Zenlelio.Micro.Data
         public LinePlotSettings()
         {
             CatPlotType = CategoryPlotType.Line;
+            items.CollectionChanged += Items_CollectionChanged;
             ClearGeometries();
             pls.IsStroked = true;
             pf.IsFilled = false;
@@ -99,7 +100,17 @@ namespace Zenlelio.Micro.Data
                 // below, and the -= before each += stops them from doubling.
                 if (this.items != value)
                 {
+                    if (this.items != null)
+                    {
+                        this.items.CollectionChanged -= Items_CollectionChanged;
+                        foreach (LineItem item in this.items)
+                        {
+                            item.PropertyChanged -= Item_PropertyChanged;
+                        }
+                    }
                     this.items = value;
+                    this.ClearGeometries();
+                    this.OnPropertyChanged("Items");
                 }
                 if (items != null)
                 {
@@ -1297,11 +1308,12 @@ namespace Zenlelio.Micro.Data
                             // so we can use the "faster" modifier code
 
                             // Modify the two last points in the (point) array
-                            // First point X-value remains the same, bur the Y-value gets the minimum
-                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(ptCollection[lastIndex1].Y, Items[lastIndex].ItemPoint.Y));
-
                             // Second point X-value remains the same, bur the Y-value gets the maximum
-                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(ptCollection[lastIndex1].Y, Items[lastIndex].ItemPoint.Y));
+                            double lastY = ptCollection[lastIndex].Y;
+                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(ptCollection[lastIndex1].Y, lastY));
+
+                            // First point X-value remains the same, bur the Y-value gets the minimum
+                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(ptCollection[lastIndex1].Y, lastY));
 
 
                             // First point X-value remains the same, bur the Y-value gets the minimum
@@ -1318,6 +1330,10 @@ namespace Zenlelio.Micro.Data
                         pt1 = ptCollection[arraySize];
 
                         arraySize++;
+                    }
+                    else
+                    {
+                        ptCollection.Add(pt1);
                     }
 
                     if (abc == null)
@@ -1448,11 +1464,16 @@ namespace Zenlelio.Micro.Data
 
                             // We are sure, that array size is greater or equal than two, when we reach this condition, 
                             // so we can use the "faster" modifier code
-                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(ptCollection[lastIndex1].Y, Items[lastIndex].ItemPoint.Y));
-                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(ptCollection[lastIndex1].Y, Items[lastIndex].ItemPoint.Y));
+                            double lastY = ptCollection[lastIndex].Y;
+                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(ptCollection[lastIndex1].Y, lastY));
+                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(ptCollection[lastIndex1].Y, lastY));
 
                             ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(ptCollection[lastIndex1].Y, itemYValue));
                             ptCollection[lastIndex] = new Point(itemXValue, Math.Max(ptCollection[lastIndex].Y, itemYValue));
+
+                            // ptCollectionNotOpt starts with the baseline point, so its indices are one higher.
+                            ptCollectionNotOpt[lastIndex1 + 1] = ptCollection[lastIndex1];
+                            ptCollectionNotOpt[lastIndex + 1] = ptCollection[lastIndex];
 
                             continue;
                         }
@@ -2336,9 +2357,9 @@ namespace Zenlelio.Micro.Data
 
                 // Gives one more decimal place than the order of magnitude of one fifth of the
                 // range. Example: for a range of 50, log10(10) is 1, so 0 places; for a range of
-                // 0.5, log10(0.1) is −1, so 2 places. A range of 0, as with a single value, makes
-                // Log10 return negative infinity, and the cast to int is then undefined.
-                decimalPlaces = 1 - (int)Math.Log10(range / 5);
+                // 0.5, log10(0.1) is −1, so 2 places. A range of 0, as with a single value, falls
+                // back to DecimalPlaces.
+                decimalPlaces = range > 0 ? 1 - (int)Math.Log10(range / 5) : DecimalPlaces;
             }
             else
             {
@@ -2423,11 +2444,10 @@ namespace Zenlelio.Micro.Data
             bps.stdDevStrokeThickness = stdDevStrokeThickness;
             bps.strokeThickness = strokeThickness;
 
-            bps.items = new ObservableCollection<LineItem>();
+            bps.Items = new ObservableCollection<LineItem>();
 
-            // Each item is copied into a new LineItem. The copies are not hooked to
-            // Item_PropertyChanged, because bps.items is set on the field and not through the
-            // Items setter.
+            // Each item is copied into a new LineItem. The copies are hooked to
+            // Item_PropertyChanged through the collection handler attached by the Items setter.
             foreach (LineItem item in items)
             {
                 Point pt = item.ItemPoint;
@@ -2539,8 +2559,12 @@ namespace Zenlelio.Micro.Data
             {
                 IXStorage[] items = itemsEl.GetElements("Item");
 
-                // Loaded items replace the current list. Like the copy path, they are added
-                // without the per-item change handler.
+                // Loaded items replace the current list. They are hooked to the per-item change
+                // handler through the collection handler.
+                foreach (LineItem item in this.items)
+                {
+                    item.PropertyChanged -= Item_PropertyChanged;
+                }
                 this.items.Clear();
                 for (int i = 0; i < items.Length; i++)
                 {
@@ -2846,8 +2870,19 @@ namespace Zenlelio.Micro.Data
 
         private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Removals and resets carry no NewItems, so nothing is unsubscribed here. Only new
-            // items get hooked.
+            // Removed items are unhooked and new items get hooked. A reset carries no OldItems,
+            // so its items have to be unhooked before the collection is cleared.
+            if (e.OldItems != null)
+            {
+                foreach (object o in e.OldItems)
+                {
+                    LineItem oldItem = o as LineItem;
+                    if (oldItem != null)
+                    {
+                        oldItem.PropertyChanged -= Item_PropertyChanged;
+                    }
+                }
+            }
             if (e.NewItems == null)
             {
                 return;
