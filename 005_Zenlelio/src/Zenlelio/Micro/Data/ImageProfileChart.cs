@@ -362,15 +362,15 @@ namespace Zenlelio.Micro.Data
         public void ProcessProfileRightButtonUp(Point pt)
         {
             // The right button undoes a zoom only after a rectangle zoom was applied. The reset
-            // itself happens only if the click lies in the plotting area, yet the flag is cleared
-            // either way.
+            // and the clearing of the flag happen only if the click lies in the plotting area.
             if (isZoomed)
             {
                 // remove the zoom rectangle
                 ZoomRect = Rect.Empty;
                 EndProfileZoomRectangle(pt);
 
-                isZoomed = false;
+                if (PlottingArea.Contains(pt))
+                    isZoomed = false;
             }
 
             isMoving = false;

@@ -163,7 +163,8 @@ namespace Zenlelio.Micro.Data
             {
                 this.ZoomRect = Rect.Empty;
                 this.EndLinkamZoomRectangle(pt);
-                this.isZoomed = false;
+                if (PlottingArea.Contains(pt))
+                    this.isZoomed = false;
             }
         }
 
@@ -859,7 +860,7 @@ namespace Zenlelio.Micro.Data
                                                         System.Windows.FlowDirection.LeftToRight,
                                                         new Typeface(Chart.FontFamily), 11, pen.Brush);
 
-                Point textPt = new Point(startPt.X, (startPt.Y - endPt.Y) / 2);
+                Point textPt = new Point(startPt.X, (startPt.Y + endPt.Y) / 2);
 
                 // The label flips to the left of the line when it would run past the axis end.
                 // Otherwise it moves up when it would fall below the axis line, or sits 2 pixels

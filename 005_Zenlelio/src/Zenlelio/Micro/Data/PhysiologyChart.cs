@@ -434,7 +434,8 @@ namespace Zenlelio.Micro.Data
             {
                 ZoomRect = Rect.Empty;
                 EndPhysiologyZoomRectangle(pt);
-                isZoomed = false;
+                if (PlottingArea.Contains(pt))
+                    isZoomed = false;
             }
 
             isMoving = false;

@@ -151,7 +151,8 @@ namespace Zenlelio.Micro.Data
 			if (isZoomed) {
 				this.ZoomRect = Rect.Empty; ;
 				EndProfileZoomRectangle(pt);
-				isZoomed = false;
+				if (PlottingArea.Contains(pt))
+					isZoomed = false;
 			}
 		}
 
@@ -326,8 +327,8 @@ namespace Zenlelio.Micro.Data
 		}
 
 		public void EndProfileZoomRectangle(Point pt) {
-			// Right-clicking outside the plotting area leaves the zoom unchanged, but the caller
-			// still clears the zoomed flag.
+			// Right-clicking outside the plotting area leaves the zoom unchanged, and the caller
+			// keeps the zoomed flag.
 			if (!PlottingArea.Contains(pt))
 				return;
 
