@@ -190,12 +190,13 @@ namespace Zenlelio.Micro.Data
         Pen penMajorUnitGrid = new Pen(this.AxisMajorGridColor, this.AxisMajorGridStrokeThickness);
         penMajorUnitGrid.DashStyle = SharedResources.GetDashStyle(this.AxisMajorGridStyle);
 
-				// The minor grid colour is read from the major grid brush as a SolidColorBrush. It
+				// The minor grid brush is derived from the major grid brush. It
 				// is drawn at 30% opacity and half the major stroke thickness.
 				SolidColorBrush ss = new SolidColorBrush();
 				ss = this.AxisMajorGridColor as SolidColorBrush;
-				Color cset = ss.Color;
-				Pen penMinorUnitGrid = new Pen(new SolidColorBrush(cset) { Opacity = 0.3 }, AxisMajorGridStrokeThickness/2);
+				Brush minorGridBrush = ss != null ? new SolidColorBrush(ss.Color) : this.AxisMajorGridColor.Clone();
+				minorGridBrush.Opacity = 0.3;
+				Pen penMinorUnitGrid = new Pen(minorGridBrush, AxisMajorGridStrokeThickness/2);
         penMinorUnitGrid.DashStyle = SharedResources.GetDashStyle(this.AxisMajorGridStyle);
         double labelwidth = 0.0;
         double labelleft = 0.0;
@@ -399,7 +400,7 @@ namespace Zenlelio.Micro.Data
             {
               if ((this.MinorTickMarkType == TickDrawType.tdCross) || (this.MinorTickMarkType == TickDrawType.tdOutside))
               {
-                textLocation.X = axisMinorTicks[i].StartPoint.X - 2;
+                textLocation.X = axisMinorTicks.Count > i ? axisMinorTicks[i].StartPoint.X - 2 : StartPoint.X - 2;
               }
               else
               {
@@ -599,7 +600,7 @@ namespace Zenlelio.Micro.Data
                 if (this.MinorTickMarkType == TickDrawType.tdCross
                     || this.MinorTickMarkType == TickDrawType.tdOutside)
                 {
-                  textLocation.X = axisMinorTicks[i].EndPoint.X + 2;
+                  textLocation.X = axisMinorTicks.Count > i ? axisMinorTicks[i].EndPoint.X + 2 : EndPoint.X + 2;
                 }
                 else
                 {
@@ -964,7 +965,7 @@ namespace Zenlelio.Micro.Data
                                 }
                                 else
                                 {
-                                    neededSizeInPixel = neededSizeInPixel + Math.Sin(0.017453292519943295 * (labelsOrientation - 180.0)) * labelWidth + Math.Sin(0.017453292519943295 * (labelsOrientation - 180.0)) * labelHeight;
+                                    neededSizeInPixel = neededSizeInPixel + Math.Cos(0.017453292519943295 * (labelsOrientation - 180.0)) * labelWidth + Math.Sin(0.017453292519943295 * (labelsOrientation - 180.0)) * labelHeight;
                                 }
                             }
                             else
@@ -1038,7 +1039,12 @@ namespace Zenlelio.Micro.Data
             // vertical, and the width plus 2 when horizontal.
             if (this.AxisCaption)
             {
-                FormattedText axisCaptionText = new FormattedText(AxisCaptionText,
+                string captionText = AxisCaptionText;
+                if (!String.IsNullOrEmpty(AxisUnitFormat))
+                {
+                    captionText += " [" + AxisUnitFormat + "]";
+                }
+                FormattedText axisCaptionText = new FormattedText(captionText,
                                                                     CultureInfo.CurrentCulture,
                                                                     FlowDirection.LeftToRight,
                                                                     this.AxisCaptionTypefaceFont.Typeface,
@@ -1540,10 +1546,10 @@ namespace Zenlelio.Micro.Data
 				  // Painting useful values
 				  for (int i = 0; i < axisMark; i++)
 				  {
-					  // Each logarithmic major value is localMin times a whole power of ten,
-					  // truncated to int before multiplying. With localMin 2 the values are 2, 20,
+					  // Each logarithmic major value is localMin times a whole power of ten.
+					  // With localMin 2 the values are 2, 20,
 					  // 200 and so on.
-					  double dValue = localMin * (int)Math.Pow(10.0, i);
+					  double dValue = localMin * Math.Pow(10.0, i);
 
 					  MajorValues.Add(dValue);
 
