@@ -612,7 +612,7 @@ namespace Zenlelio.Micro.Data
         {
             double timeValue = xAxis.GetValueFromPixelCoordinate(position.X - PlottingAreaBoundingRect.Left - PanTransform.X);
 
-            timelinePhysiology = new ChartPhysiologyTimeline(xAxis, timeValue);
+            TimelinePhysiology = new ChartPhysiologyTimeline(xAxis, timeValue);
 
             OnPropertyChanged("NeedsRefresh");
         }
@@ -987,7 +987,10 @@ namespace Zenlelio.Micro.Data
                     plotSettings.Name = ds.Name;
                     plotSettings.UnitFormat = ds.UnitFormat;
                     plotSettings.Visible = true;
-                    plotSettings.Axis = (ds as SingleColorDataSeries).AxisPosition;
+                    if (ds is SingleColorDataSeries)
+                    {
+                        plotSettings.Axis = (ds as SingleColorDataSeries).AxisPosition;
+                    }
                     linePlotSettings.LineStyle = LineDrawStyle.Solid;
                     linePlotSettings.ShowMarker = false;
                     linePlotSettings.LineFillStyle = FillStyle.None;
@@ -1180,7 +1183,10 @@ namespace Zenlelio.Micro.Data
                                     {
                                         value = ChartValuesConverters.ObjectToDouble(item.ItemValueY);
                                     }
-                                    catch{}
+                                    catch
+                                    {
+                                        continue;
+                                    }
 
                                     FormattedText markFormattedText = new FormattedText(
                                         value.ToString(lineSettings.FormatValuesDisplay),
@@ -1751,7 +1757,7 @@ namespace Zenlelio.Micro.Data
                 int row = Math.Min(index + 1, items.Count - 1);
                 if (row != index)
                 {
-                    yValue = ((double)lineItem.ItemValueY * (x - (double)(lineItem.ItemValueX)) + (double)(items[row].ItemValueY) * ((double)(items[row].ItemValueX) - x)) / ((double)(items[row].ItemValueX) - (double)(lineItem.ItemValueX));
+                    yValue = ((double)lineItem.ItemValueY * ((double)(items[row].ItemValueX) - x) + (double)(items[row].ItemValueY) * (x - (double)(lineItem.ItemValueX))) / ((double)(items[row].ItemValueX) - (double)(lineItem.ItemValueX));
                 }
             }
             else
@@ -1761,7 +1767,7 @@ namespace Zenlelio.Micro.Data
                     int row = Math.Max(index - 1, 0);
                     if (row != index)
                     {
-                        yValue = ((double)lineItem.ItemValueY * ((double)lineItem.ItemValueX - x) + (double)(items[row].ItemValueY) * (x - (double)(items[row].ItemValueX))) / ((double)lineItem.ItemValueX - (double)(items[row].ItemValueX));
+                        yValue = ((double)lineItem.ItemValueY * (x - (double)(items[row].ItemValueX)) + (double)(items[row].ItemValueY) * ((double)lineItem.ItemValueX - x)) / ((double)lineItem.ItemValueX - (double)(items[row].ItemValueX));
                     }
                 }
             }
@@ -2035,6 +2041,7 @@ namespace Zenlelio.Micro.Data
                 (int)(heightPlusTop), 96, 96,
                 PixelFormats.Bgra32, null);
 
+                System.Drawing.Bitmap previousBitmap = drawingBitmap;
                 drawingBitmap = new System.Drawing.Bitmap(
                     writeableBitmap.PixelWidth,
                     writeableBitmap.PixelHeight,
@@ -2045,6 +2052,10 @@ namespace Zenlelio.Micro.Data
                 if (drawingGraphics != null)
                 {
                     drawingGraphics.Dispose();
+                }
+                if (previousBitmap != null)
+                {
+                    previousBitmap.Dispose();
                 }
                 drawingGraphics = System.Drawing.Graphics.FromImage(drawingBitmap);
 
@@ -2154,6 +2165,8 @@ namespace Zenlelio.Micro.Data
 
                         DrawPolyLine(lineSettings.PolyLineSegment, pen);
                     }
+
+                    pen.Dispose();
                 }
             }
         }
