@@ -501,6 +501,7 @@ namespace Zenlelio.Micro.Data
             Point topLeft = center;
             topLeft.Offset(-radius, -radius);
             var contentRadiusRect = new Rect(topLeft.X, topLeft.Y, 2 * radius, 2 * radius);
+            pt.Offset(-this.PanTransform.X, -this.PanTransform.Y);
 
             if (!contentRadiusRect.Contains(pt))
             {

@@ -137,9 +137,9 @@ namespace Zenlelio.Micro.Data
         protected Point GetCenter()
         {
             Rect rc = ChartArea;
-            // The pan offset is included so hit testing and zooming use the same centre the user
-            // sees after panning.
-            return new Point(rc.Width / 2 + this.ChartArea.Left + this.PanTransform.X, this.ChartArea.Height / 2 + this.ChartArea.Top + this.PanTransform.Y);
+            // The pan offset is not included because RenderCore pushes the pan transform; hit
+            // testing and zooming take the pan off the mouse point instead.
+            return new Point(rc.Width / 2 + this.ChartArea.Left, this.ChartArea.Height / 2 + this.ChartArea.Top);
         }
 
         /// <summary>
@@ -353,6 +353,7 @@ namespace Zenlelio.Micro.Data
         {
             if (this.OpMode != ChartOperationModes.Select) return ChartSensitiveArea.None;
             ChartSensitiveArea sa = ChartSensitiveArea.None;
+            pt.Offset(-this.PanTransform.X, -this.PanTransform.Y);
 
             Point center = this.GetCenter();
             double radius = this.GetRadius();
@@ -456,7 +457,7 @@ namespace Zenlelio.Micro.Data
         {
             if (this.ChartDataSeriesCollection.Count == 0) return;
 
-            if (zoomRect.IsEmpty) return;
+            if (zoomRect.IsEmpty || zoomRect.Width == 0 || zoomRect.Height == 0) return;
 
             Point center = this.GetCenter();
             double radius = this.GetRadius();
@@ -464,6 +465,7 @@ namespace Zenlelio.Micro.Data
             Point rectTopLeft = center;
             rectTopLeft.Offset(-radius, -radius);
             Rect pieCircle = new Rect(rectTopLeft.X, rectTopLeft.Y, 2 * radius, 2 * radius);
+            pt.Offset(-this.PanTransform.X, -this.PanTransform.Y);
             if (pieCircle.Contains(pt) == false) return;
 
             // Zoom factor is how many times the zoom rectangle fits into the plotting area;
@@ -676,10 +678,11 @@ namespace Zenlelio.Micro.Data
                 case "PieRadius":
                     this.PieRadius = (double)value;
                     break;
-                // This name differs from the one GetPropertyCore reads, and the field is set
-                // directly, so no change notification or layout update follows.
+                // Both names are accepted and the property setter is used, so the layout is
+                // updated and the change is notified.
+                case "SelectedTextDirection":
                 case "SelectedPieValuesTextDirection":
-                    this.selectedTextDirection = (PieValuesTextPosition)value;
+                    this.SelectedTextDirection = (PieValuesTextPosition)value;
                     break;                
                 case "SeriesColor":
                     if (this.ChartPlotSettingsCollection != null)
@@ -1103,12 +1106,11 @@ namespace Zenlelio.Micro.Data
 
             pieStartAngle = st.GetElementValue("PieStartAngle", 0.0);
             pieExplosion = st.GetElementValue("PieExplosion", 0.0);
-            pieRadius=st.GetElementValue("PieRadius", 0.0);
+            pieRadius=st.GetElementValue("PieRadius", 100.0);
             selectedTextDirection = PropertyConverter.GetEnumFromString<PieValuesTextPosition>(st.GetElementValue("SelectedTextDirection", "Outside"),
                 PieValuesTextPosition.Outside);
-            // Missing elements load as 0, so an older file without a slice limit gives a limit of
-            // 0 and no slices are built until it is set again.
-            maximumNumberSlicesForDrawing = st.GetElementValue("MaximumNumberSlicesForDrawing", 0);
+            // An older file without a slice limit gets the default limit of 512.
+            maximumNumberSlicesForDrawing = st.GetElementValue("MaximumNumberSlicesForDrawing", 512);
 
             IXStorage xPieRing = st.GetElement("PieRing");
             if (null != xPieRing)
