@@ -729,9 +729,9 @@ namespace Zenlelio.Micro.Data {
             // setter rewrites SeriesColor with the loaded opacity, so reversing these lines would
             // let the brush's saved opacity win.
             this.SeriesColor = PropertyConverter.GetBrushFromInvariantString(st.GetElementValue("SeriesColor", string.Empty), null);
-            // When the element is absent, the opacity becomes 0.0. Because the setter applies it
-            // to the brush, a loaded SeriesColor then becomes fully transparent.
-            this.AreaAppearanceOpacity = st.GetElementValue("AreaAppearanceOpacity", 0.0);
+            // When the element is absent, the opacity becomes 0.5, the field's initial value.
+            // Because the setter applies it to the brush, a loaded SeriesColor gets that opacity.
+            this.AreaAppearanceOpacity = st.GetElementValue("AreaAppearanceOpacity", 0.5);
             this.unitFormat = st.GetElementValue("UnitFormat", string.Empty);
             // From here on, values go through property setters, so subscribers already attached
             // receive notifications during loading.
