@@ -275,7 +275,8 @@ namespace Zenlelio.Micro.Data
                 // 5 gives 1, so 1 place. A range of 50 gives 10, so 0 places. A range of 500 gives
                 // 100, or -1, which adds no places.
                 double temp = Math.Abs(maxValue - minValue);
-                decimalPlaces = 1 - (int)Math.Log10(temp / 5);
+                // A zero range has no magnitude, so the set DecimalPlaces is used instead.
+                decimalPlaces = temp > 0 ? 1 - (int)Math.Log10(temp / 5) : DecimalPlaces;
                 
             }
             else
