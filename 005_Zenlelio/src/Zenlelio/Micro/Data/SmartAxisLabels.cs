@@ -229,6 +229,10 @@ namespace Zenlelio.Micro.Data
                     maxLength = Math.Max(obj.ToString().Length, maxLength);
                 }
             }                    
+            if (maxLength == 0)
+            {
+                return (50);
+            }
             retVal = (int)(axisLengthInPixels / (maxLength * charSizeInPixels.Width * 1.05));
             if (retVal > 50)
             {
@@ -389,7 +393,7 @@ namespace Zenlelio.Micro.Data
                 // In integer mode the raw range is used without first being rounded to an allowed
                 // number.
                 majorTickStep = CalculateClosestAllowedNumber(allowedRange / (mMaxNumberOfLabels - 1), true);
-                majorTickStep = Math.Round(majorTickStep, decimalPlaces);//and rounding
+                majorTickStep = Math.Max(Math.Round(majorTickStep, decimalPlaces), 1);//and rounding
             }
 
             //it takes into account the number of decimal places
