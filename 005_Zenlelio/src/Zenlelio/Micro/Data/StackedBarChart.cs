@@ -691,7 +691,7 @@ namespace Zenlelio.Micro.Data
 				string psKey = ps.Key;
 				BarPlotSettings bps = null;
 
-				if (p.Contains(psKey))
+				if (p != null && p.Contains(psKey))
 				{
 					PlotSettings plotSettingsValue = p[psKey];
 					bps = (BarPlotSettings)ps;
@@ -709,7 +709,7 @@ namespace Zenlelio.Micro.Data
 
 			// The series used for the x values supplies the axis unit format and, when the caption
 			// is on, the caption text.
-			if (p.Contains(XAxisValueFrom))
+			if (p != null && p.Contains(XAxisValueFrom))
 			{
 				PlotSettings psX = p[XAxisValueFrom];
 				if (psX != null)
@@ -1222,7 +1222,7 @@ namespace Zenlelio.Micro.Data
                 case SeriesValuesTextPosition.OutsideLeftCenter:
                     {
                         text1.SetForegroundBrush(System.Windows.Media.Brushes.White);
-                        pt = new Point(item.ItemRect.Left - (text1.Width / 2.0 + 10), item.ItemRect.Top + item.ItemRect.Height / 2.0 - text1.Height / 2.0);
+                        pt = new Point(item.ItemRect.Left - (text1.Width + 10), item.ItemRect.Top + item.ItemRect.Height / 2.0 - text1.Height / 2.0);
 
                         rect = new Rect(new Point(pt.X, pt.Y), new Size(text1.Width, text1.Height));
                         rect.Offset(PanTransform.X, PanTransform.Y);
@@ -1526,7 +1526,7 @@ namespace Zenlelio.Micro.Data
 
                 for (int i = 0; i < bps.Items.Count; i++)
                 {
-                    if (bps.Items[i].ItemValueY.GetType() == typeof(System.DBNull)) continue;
+                    if (bps.Items[i].ItemValueY == null || bps.Items[i].ItemValueY.GetType() == typeof(System.DBNull)) continue;
 
                     double value = 0;
                     value = ChartValuesConverters.ObjectToDouble(bps.Items[i].ItemValueY);
@@ -1634,7 +1634,7 @@ namespace Zenlelio.Micro.Data
                             Collection<object> collection = new Collection<Object>();
                             for (int ij = 0; ij < this.ChartDataSeriesCollection.Count; ij++)
                             {
-                                collection.Add(this.ChartDataSeriesCollection[ij].Values[i]);
+                                if (i < this.ChartDataSeriesCollection[ij].Values.Count) collection.Add(this.ChartDataSeriesCollection[ij].Values[i]);
                             }
                             percent = GetPercent(value, collection);
                         }
