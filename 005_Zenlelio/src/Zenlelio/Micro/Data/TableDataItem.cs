@@ -216,17 +216,22 @@ namespace Zenlelio.Micro.Data
             string oldFilter = tableDoc.AccessDataView.Filter;
             tableDoc.AccessDataView.Filter = filter;
             TableDocument copy = null;
-            if (columnNames == null)
+            try
             {
-                copy = tableDoc.AccessDataView.GetTableCopy(true);
+                if (columnNames == null)
+                {
+                    copy = tableDoc.AccessDataView.GetTableCopy(true);
+                }
+                else
+                {
+                    copy = tableDoc.AccessDataView.GetTableCopy(true, columnNames);
+                }
             }
-            else
+            finally
             {
-                copy = tableDoc.AccessDataView.GetTableCopy(true, columnNames);
+                // The previous filter is put back on the view even when GetTableCopy throws.
+                tableDoc.AccessDataView.Filter = oldFilter;
             }
-            // If GetTableCopy throws, this line is not reached and the temporary filter stays set
-            // on the view.
-            tableDoc.AccessDataView.Filter = oldFilter;
             return copy;
         }
 
