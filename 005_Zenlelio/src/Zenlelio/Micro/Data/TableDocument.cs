@@ -78,9 +78,9 @@ namespace Zenlelio.Micro.Data
             table.RowDeleted += new DataRowChangeEventHandler(Table_RowChangedDeleted);
             table.TableCleared += new DataTableClearEventHandler(Table_TableCleared);
             Options opts = Options.Instance;
-            // The wrapped handler is created here but never added to Options.PropertyChanged in
-            // this constructor, unlike in the other constructors.
-            WeakEventHandler.Wrap<PropertyChangedEventHandler>(Options_PropertyChanged, eh => opts.PropertyChanged -= eh);
+            // The wrapped handler is added to Options.PropertyChanged, as in the other constructors.
+            PropertyChangedEventHandler pceh = WeakEventHandler.Wrap<PropertyChangedEventHandler>(Options_PropertyChanged, eh => opts.PropertyChanged -= eh);
+            Options.Instance.PropertyChanged += pceh;
             this.PropertyChanged += new PropertyChangedEventHandler(TableDocument_PropertyChanged);
         }
 
@@ -151,10 +151,11 @@ namespace Zenlelio.Micro.Data
             }
 
             // Handlers are attached after the initial rows are added, so building the table raises
-            // no row events. Unlike the other constructors, TableCleared is not subscribed here.
+            // no row events. TableCleared is subscribed as in the other constructors.
             table.Columns.CollectionChanged += new CollectionChangeEventHandler(Columns_CollectionChanged);
             table.RowChanged += new DataRowChangeEventHandler(Table_RowChangedDeleted);
             table.RowDeleted += new DataRowChangeEventHandler(Table_RowChangedDeleted);
+            table.TableCleared += new DataTableClearEventHandler(Table_TableCleared);
             if (tableConfigView == null)
             {
                 tableConfigView = new DataTableConfigView(this);
@@ -191,6 +192,7 @@ namespace Zenlelio.Micro.Data
             this.table.Columns.CollectionChanged += new CollectionChangeEventHandler(Columns_CollectionChanged);
             this.table.RowChanged += new DataRowChangeEventHandler(Table_RowChangedDeleted);
             this.table.RowDeleted += new DataRowChangeEventHandler(Table_RowChangedDeleted);
+            this.table.TableCleared += new DataTableClearEventHandler(Table_TableCleared);
 
             if (tableConfigView == null)
             {
@@ -678,6 +680,7 @@ namespace Zenlelio.Micro.Data
             // The count is taken before any columns are appended, so the inner loop compares only
             // against the columns that existed originally.
             int col_this_count = ColumnCount;
+            var targetNames = new string[dataTableSource.ColumnCount];
             
             //add missing Columns
             for (int i = 0; i < dataTableSource.ColumnCount; i++)
@@ -691,11 +694,12 @@ namespace Zenlelio.Micro.Data
                     {
                         // A column counts as present only when both the name and the unit match,
                         // and null and empty units count as equal. A same-named column with a
-                        // different unit goes to Columns.Add, which rejects duplicate names.
+                        // different unit is added under a new name.
                         if ((((col1.ColumnUnit == null) || (col1.ColumnUnit == string.Empty)) && ((col2.ColumnUnit == null) || (col2.ColumnUnit == string.Empty))) ||
                             col1.ColumnUnit == col2.ColumnUnit)
                         {
                             colalreadyexists = true;
+                            targetNames[i] = col1.ColumnName;
                             break;
                         }
                     }
@@ -703,12 +707,17 @@ namespace Zenlelio.Micro.Data
                 if (!colalreadyexists)
                 {
                     var column = dataTableSource.Columns[i];
+                    var newColumn = CloneColumn(column);
+                    // A name that is already taken gets the current column count appended.
+                    while (Columns.Contains(newColumn.ColumnName))
+                        newColumn.ColumnName = newColumn.ColumnName + ColumnCount;
                     // The clone has to be added before its column view exists, because the view is
                     // created by Columns_CollectionChanged.
-                    Columns.Add(CloneColumn(column));                  
+                    Columns.Add(newColumn);
                     var col_for_addcols = col_src[column.ColumnName];
-                    var clone = col_this[column.ColumnName];
+                    var clone = col_this[newColumn.ColumnName];
                     clone.ColumnUnit = col_for_addcols.ColumnUnit;
+                    targetNames[i] = newColumn.ColumnName;
                 }
             }
 
@@ -725,9 +734,9 @@ namespace Zenlelio.Micro.Data
                 {
                     string columnName = dataTableSource.Columns[colCounter].ColumnName;
                     object val = dataRow[columnName];
-                    // Values are matched by column name, so source columns that were merged into
-                    // an existing column fill that column.
-                    newDataRow[columnName] = val;
+                    // Values go to the target column found or added above, so source columns that
+                    // were merged into an existing column fill that column.
+                    newDataRow[targetNames[colCounter]] = val;
                 }
             }
             return true;
@@ -866,15 +875,18 @@ namespace Zenlelio.Micro.Data
                 ext = ".csv";
                 fileName = fileName + ext;
             }
-            // Extensions are compared with case, so ".CSV" or ".XML" writes no data. The file info
-            // is still updated, though.
-            if (string.Equals(ext, ".csv"))
-                _saveCSV(fileName);
+            // Extensions are compared without case. An unknown extension writes no data, but the
+            // file info is still updated.
+            bool saved = true;
+            if (string.Equals(ext, ".csv", StringComparison.OrdinalIgnoreCase))
+                saved = _saveCSV(fileName);
             // The .czt and .xml formats are written the same way, as spreadsheet XML.
-            if (string.Equals(ext, ".czt") || string.Equals(ext, ".xml"))
+            if (string.Equals(ext, ".czt", StringComparison.OrdinalIgnoreCase) || string.Equals(ext, ".xml", StringComparison.OrdinalIgnoreCase))
             {
-                _saveXML(fileName);
+                saved = _saveXML(fileName);
             }
+            if (!saved)
+                throw new IOException("The table could not be saved.");
             SetFileInfo(new FileInfo(fileName));
 
             // Listeners watch the "TableSaved" property name; it is not a real property.
@@ -1159,13 +1171,25 @@ namespace Zenlelio.Micro.Data
                                     for (int i = 0; i < dimensionSize; i++)
                                     {
                                         object value = ole.ReadObjectToken();
-                                        currentRow[i] = value;
+                                        // Values without a column are read and skipped; a value that
+                                        // does not convert is stored as DBNull.
+                                        if (i < table.Columns.Count)
+                                        {
+                                            try
+                                            {
+                                                currentRow[i] = value;
+                                            }
+                                            catch
+                                            {
+                                                currentRow[i] = System.DBNull.Value;
+                                            }
+                                        }
                                     }
                                     table.Rows.Add(currentRow);
                                 }
                                 catch
                                 {
-                                    // The first value that fails to read or convert ends the load.
+                                    // The first value that fails to read ends the load.
                                     // The rows that were already added are kept, and no error is
                                     // reported.
                                     break;
@@ -1293,10 +1317,10 @@ namespace Zenlelio.Micro.Data
             }
             catch (Exception e)
             {
-                // Errors are shown to the user and reported as false, and the Opened event is not
-                // raised.
+                // Errors are shown to the user and passed on to the caller, and the Opened event is
+                // not raised.
                 System.Windows.MessageBox.Show(e.Message);
-                return false;
+                throw;
             }
 
             OnOpened(new DocumentOpenEventArgs(StorageItem, false));
@@ -1318,7 +1342,7 @@ namespace Zenlelio.Micro.Data
                 }
                 else
                 {
-                    fStream = System.IO.File.Open(fileName, System.IO.FileMode.Open, FileAccess.ReadWrite);
+                    fStream = System.IO.File.Open(fileName, System.IO.FileMode.Open, FileAccess.Read);
                 }
                 using (System.IO.StreamReader reader = new System.IO.StreamReader(fStream, System.Text.Encoding.Default))
                 {
@@ -1803,15 +1827,18 @@ namespace Zenlelio.Micro.Data
 
         private bool _loadXML(string fileName)
         {
+            bool loaded = false;
             try
             {
-                LoadXML(fileName);
+                loaded = LoadXML(fileName);
             }
             catch (Exception e)
             {
                 System.Windows.MessageBox.Show(e.Message);
-                return false;
+                throw;
             }
+            if (!loaded)
+                throw new FileFormatException("Unknown XML format");
             return true;
         }
         
@@ -1857,6 +1884,7 @@ namespace Zenlelio.Micro.Data
                 }
 
                 string EntireLineString = string.Empty;
+                bool hasCell = false;
                 //Write the column titles
                 for (int i = 0; i < dtConfigView.Columns.Count; i++)
                 {
@@ -1885,10 +1913,11 @@ namespace Zenlelio.Micro.Data
                         string TextTitleString = currentColumn.ColumnName + "::" + currentColumn.ColumnCaption + dataTypeString;
 
                         //Datatype of the column
-                        if (i > 0)
+                        if (hasCell)
                         {
                             EntireLineString = EntireLineString + colSep;
                         }
+                        hasCell = true;
                         EntireLineString = EntireLineString + TextTitleString;
                     }
                 }
@@ -1896,14 +1925,16 @@ namespace Zenlelio.Micro.Data
 
                 //Write the column unit
                 EntireLineString = string.Empty;
+                hasCell = false;
                 for (int i = 0; i < dtConfigView.Columns.Count; i++)
                 {
                     if (dtConfigView.Columns[i].Visible != System.Windows.Visibility.Hidden)
                     {
-                        if (i > 0)
+                        if (hasCell)
                         {
                             EntireLineString = EntireLineString + colSep;
                         }
+                        hasCell = true;
                         if (!string.IsNullOrEmpty(dtConfigView.Columns[i].ColumnUnit))
                             EntireLineString = EntireLineString + "\"" + dtConfigView.Columns[i].ColumnUnit + "\"";
                         else
@@ -1916,15 +1947,17 @@ namespace Zenlelio.Micro.Data
                 for (int j = 0; j < AccessDataView.RowCount; j++)
                 {
                     EntireLineString = string.Empty;
+                    hasCell = false;
                     for (int i = 0; i < dtConfigView.Columns.Count; i++)
                     {
                         if (dtConfigView.Columns[i].Visible != System.Windows.Visibility.Hidden)
                         {
                             int colIndex = accessDataView.GetColumnKeys().IndexOf(dtConfigView.Columns[i].ColumnName);
-                            if (i > 0)
+                            if (hasCell)
                             {
                                 EntireLineString = EntireLineString + colSep;
                             }
+                            hasCell = true;
                             object val = AccessDataView.GetValue(j, colIndex);
                             string TextRowString;
                             // DBNull is written as a single space. A null value would throw and
@@ -2150,9 +2183,11 @@ namespace Zenlelio.Micro.Data
                         }
                         else
                         {
-                            // Commas are replaced with dots so numbers use '.', and commas in text
-                            // become dots too.
-                            dataXmlElem.InnerText = value.ToString().Replace(",", ".");
+                            // Commas are replaced with dots so numbers use '.'; text keeps its commas.
+                            if (type == typeof(string))
+                                dataXmlElem.InnerText = value.ToString();
+                            else
+                                dataXmlElem.InnerText = value.ToString().Replace(",", ".");
                         }
                         cellXmlElem.AppendChild(dataXmlElem);
                     }
@@ -2217,7 +2252,7 @@ namespace Zenlelio.Micro.Data
             List<string> units2 = new List<string>();
             // Units are collected from the third Row, although the unit row read below is the
             // second Row.
-            for (int i = 0; i < folderArray[2].ChildNodes.Count; i++)
+            for (int i = 0; folderArray.Count > 2 && i < folderArray[2].ChildNodes.Count; i++)
             {
                 if (folderArray[2].ChildNodes[i].Attributes.Count > 0)
                 {
