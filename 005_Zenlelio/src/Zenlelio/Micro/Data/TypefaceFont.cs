@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Data
             set
             {
                 // The stored size stays in device pixels; 10 pt at 96 dpi is stored as 13.333.
-                if (this.fontSize * DpiHelper.DeviceDpiX / 72 != value)
+                if (this.fontSize / DpiHelper.DeviceDpiX * 72d != value)
                 {
                     this.fontSize = value * DpiHelper.DeviceDpiX / 72;
                 }
