@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.Data.Views
             set
             {
                 this.grid = value;
-                this.OnPropertyChanged("grid");
+                this.OnPropertyChanged("Grid");
             }
         }
 
@@ -1451,9 +1451,9 @@ namespace Zenlelio.Micro.Data.Views
         {
             // Appends at the end, so existing plot indices do not shift.
             PlotsInfo.Insert(PlotsInfo.Count, new PlotInfo());
-            // Passes the count after the insert, for example 3 when the collection grows from 2 to
+            // Passes the index of the new plot, for example 2 when the collection grows from 2 to
             // 3 plots. The ValuesSource setter then clamps that number to the last column index.
-            ValuesSource = PlotsInfo.Count;
+            ValuesSource = PlotsInfo.Count - 1;
         }
 
         /// <summary>
