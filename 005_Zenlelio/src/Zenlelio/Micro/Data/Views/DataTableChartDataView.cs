@@ -27,8 +27,8 @@ namespace Zenlelio.Micro.Data.Views
         {        
             _accessView = dataTable.AccessDataView;
             _accessView.PropertyChanged += new PropertyChangedEventHandler(_accessView_PropertyChanged);
-            this.SetRowBounds(0, dataTable.ColumnCount);
-            this.SetColumnBounds(0, dataTable.RowCount);
+            this.SetRowBounds(0, dataTable.RowCount);
+            this.SetColumnBounds(0, dataTable.ColumnCount);
 
             this.RowPosition = 0;
             this.ColumnPosition = 0;
@@ -549,6 +549,10 @@ namespace Zenlelio.Micro.Data.Views
             if (_columnBounds[1] > _accessView.ColumnCount - 1)
             {
                 _columnBounds[1] = _accessView.ColumnCount - 1;
+            }
+            if (_columnBounds[1] < _columnBounds[0])
+            {
+                _columnBounds[1] = _columnBounds[0] + 1;
             }
         }
 
