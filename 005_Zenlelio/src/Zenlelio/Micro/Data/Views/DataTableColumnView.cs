@@ -334,23 +334,23 @@ namespace Zenlelio.Micro.Data.Views
 
             get
             {
-                if (this.operatorCellNew.Equals("Smaller"))
+                if (this.operatorCellNew.Equals("<"))
                 {
                     return 0;
                 }
-                else if (this.operatorCellNew.Equals("Equal"))
+                else if (this.operatorCellNew.Equals("="))
                 {
                     return 1;
                 }
-                else if (this.operatorCellNew.Equals("Bigger"))
+                else if (this.operatorCellNew.Equals(">"))
                 {
                     return 2;
                 }
-                else if (this.operatorCellNew.Equals("Between"))
+                else if (this.operatorCellNew.Equals("><"))
                 {
                     return 3;
                 }
-                else if (this.operatorCellNew.Equals("All"))
+                else if (this.operatorCellNew.Equals("/"))
                 {
                     return 4;
                 }
@@ -360,23 +360,23 @@ namespace Zenlelio.Micro.Data.Views
             {
                 if (value == 0)
                 {
-                    this.operatorCellNew = "Smaller";
+                    this.operatorCellNew = "<";
                 }
                 else if (value == 1)
                 {
-                    this.operatorCellNew = "Equal";
+                    this.operatorCellNew = "=";
                 }
                 else if (value == 2)
                 {
-                    this.operatorCellNew = "Bigger";
+                    this.operatorCellNew = ">";
                 }
                 else if (value == 3)
                 {
-                    this.operatorCellNew = "Between";
+                    this.operatorCellNew = "><";
                 }
                 else if (value == 4)
                 {
-                    this.operatorCellNew = "All";
+                    this.operatorCellNew = "/";
                 }
                 OnPropertyChanged("OperatorCellNew");
                 OnPropertyChanged("IndexOperatorCellNew");
