@@ -37,8 +37,14 @@ namespace Zenlelio.Micro.Data.Views
                 // A timeout of -1 waits indefinitely. The cookie lets the downgrade restore the
                 // lock state held before the upgrade.
                 LockCookie cookie = lock2.UpgradeToWriterLock(-1);
-                base.InsertItem(index, item);
-                lock2.DowngradeFromWriterLock(ref cookie);
+                try
+                {
+                    base.InsertItem(index, item);
+                }
+                finally
+                {
+                    lock2.DowngradeFromWriterLock(ref cookie);
+                }
             }
             else
             {
@@ -95,8 +101,14 @@ namespace Zenlelio.Micro.Data.Views
             if (dispatcher.CheckAccess())
             {
                 LockCookie cookie = lock2.UpgradeToWriterLock(-1);
-                base.SetItem(index, item);
-                lock2.DowngradeFromWriterLock(ref cookie);
+                try
+                {
+                    base.SetItem(index, item);
+                }
+                finally
+                {
+                    lock2.DowngradeFromWriterLock(ref cookie);
+                }
             }
             else
             {
