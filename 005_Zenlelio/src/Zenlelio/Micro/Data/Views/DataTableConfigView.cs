@@ -52,6 +52,7 @@ namespace Zenlelio.Micro.Data.Views
                     tableColumn.ColumnColor = brush;
                     tableColumn.ColumnLetter = ConvertToLetter(this.columns.Count + 1);
                     columns.Add(tableColumn);
+                    this.index++;
                 }
             }
 
@@ -416,7 +417,7 @@ namespace Zenlelio.Micro.Data.Views
             }
 
             this.rows.Clear();
-            this.rows = newRows;
+            this.Rows = newRows;
         }
 
         /// <summary>
@@ -506,17 +507,15 @@ namespace Zenlelio.Micro.Data.Views
                     {
                         // Перестановка колонок.
                         DataTableColumnView tableColumn = this.columns[column.ColumnName];
-                        // Example: with A,B,C and C moved to ordinal 0, C gets "A", index 0 gets
-                        // "B" and index 1 gets "C". After the remove and insert, the order C,A,B
-                        // reads A,B,C.
-                        tableColumn.ColumnLetter = ConvertToLetter(column.Ordinal + 1);
-                        for (int i = column.Ordinal; i < this.columns.Count - 1; i++)
-                        {
-                            this.columns[i].ColumnLetter = ConvertToLetter(i + 1 + 1);
-                        }
-
+                        // Example: with A,B,C and C moved to ordinal 0, the order becomes C,A,B.
+                        // After the remove and insert, every view is relabeled by its position,
+                        // so the order C,A,B reads A,B,C.
                         this.columns.Remove(tableColumn);
                         this.columns.Insert(column.Ordinal, tableColumn);
+                        for (int i = 0; i < this.columns.Count; i++)
+                        {
+                            this.columns[i].ColumnLetter = ConvertToLetter(i + 1);
+                        }
                     }
                 }
             }
@@ -570,7 +569,14 @@ namespace Zenlelio.Micro.Data.Views
                 }
 
                 // Inserts at the row's position in the table so the view order mirrors the table.
-                int index = this.zisTable.Rows.IndexOf(row);
+                int index = 0;
+                for (int i = 0, count = this.zisTable.Rows.IndexOf(row); i < count; i++)
+                {
+                    if (this.zisTable.Rows[i].RowState != DataRowState.Deleted)
+                    {
+                        index++;
+                    }
+                }
                 DataTableRowView tableRow = new DataTableRowView(row);
                 this.rows.Insert(index, tableRow);
             }
