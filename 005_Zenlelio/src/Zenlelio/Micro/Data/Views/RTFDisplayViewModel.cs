@@ -139,14 +139,14 @@ namespace Zenlelio.Micro.Data.Views
       // selects it when no single font family is given.
       this.fontFamilyListItems.Add(this.indentationListItem);
 
-      // if selectedFontIndex is -1 then Segoe UI font is not on the system, fall back to the font at index 202
+      // if selectedFontIndex is -1 then Segoe UI font is not on the system, fall back to the first entry in the list
       if (this.selectedFontIndex != -1)
       {
         this.fontFamilyListItem = this.fontFamilyListItems[this.selectedFontIndex];
       }
       else
       {
-        this.fontFamilyListItem = this.fontFamilyListItems[202];
+        this.fontFamilyListItem = this.fontFamilyListItems[0];
       }
 
       string lMLeftTextAlignment = Localizer.Instance.GetString("RichTextBoxPreviewModeFormatText_Left", "Left");
@@ -817,7 +817,7 @@ namespace Zenlelio.Micro.Data.Views
     {
       // Passes realFontSize, which ApplyTextFormattingValues converts back to points, so the point
       // size is kept while the other values are reset.
-      this.ApplyTextFormattingValues(this.realFontSize, this.fontFamilyListItems[this.selectedFontIndex].Value as FontFamily, Brushes.Black, this.isBold, this.isItalic, this.isUnderline, TextAlignment.Left, this.indentationValue, TextMarkerStyle.None);
+      this.ApplyTextFormattingValues(this.realFontSize, this.fontFamilyListItems[this.selectedFontIndex != -1 ? this.selectedFontIndex : 0].Value as FontFamily, Brushes.Black, this.isBold, this.isItalic, this.isUnderline, TextAlignment.Left, this.indentationValue, TextMarkerStyle.None);
 
       // Raised even where the setters already notified, so bindings refresh when a value did not
       // change.
@@ -845,6 +845,13 @@ namespace Zenlelio.Micro.Data.Views
       // Data is left as it was.
       if (newData != null && newData.GetType() == typeof(RichTextFormatDocument))
       {
+        if (oldData is RichTextFormatDocument)
+        {
+          ((RichTextFormatDocument)oldData).PropertyChanged -= new PropertyChangedEventHandler(this.RichTextFormatDocument_PropertyChanged);
+        }
+
+        ((RichTextFormatDocument)newData).PropertyChanged -= new PropertyChangedEventHandler(this.RichTextFormatDocument_PropertyChanged);
+        ((RichTextFormatDocument)newData).PropertyChanged += new PropertyChangedEventHandler(this.RichTextFormatDocument_PropertyChanged);
         this.Data = newData;
         this.Text = ((RichTextFormatDocument)this.Data).Text;
         this.IsOpened = ((RichTextFormatDocument)this.Data).IsOpened;
@@ -852,19 +859,18 @@ namespace Zenlelio.Micro.Data.Views
     }
 
     /// <summary>
-    /// Writes the fields without raising PropertyChanged. Bindings on Text and IsOpened do not see
-    /// these updates until another notification is raised.
+    /// Copies Text and IsOpened through their setters, so bindings are notified of each change.
     /// </summary>
     private void RichTextFormatDocument_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
       RichTextFormatDocument richTextDoc = sender as RichTextFormatDocument;
       if (e.PropertyName.Equals("Text"))
       {
-        this.text = richTextDoc.Text;
+        this.Text = richTextDoc.Text;
       }
       else if (e.PropertyName.Equals("IsOpened"))
       {
-        this.isOpened = richTextDoc.IsOpened;
+        this.IsOpened = richTextDoc.IsOpened;
       }
     }
 
