@@ -45,11 +45,11 @@ namespace Zenlelio.Micro.Data
             Pen gridPen = new Pen(AxisMajorGridColor, AxisMajorGridStrokeThickness);
             gridPen.DashStyle = SharedResources.GetDashStyle(AxisMajorGridStyle);
 
-            // The grid colour is read through a SolidColorBrush cast, so AxisMajorGridColor must
-            // be a SolidColorBrush here. Minor grid lines use the same colour at 30% opacity and
-            // half the stroke.
+            // The grid colour is read through a SolidColorBrush cast; any other brush gives null,
+            // and the brush created here is then kept. Minor grid lines use the same colour at 30%
+            // opacity and half the stroke.
             SolidColorBrush acScb = new SolidColorBrush();
-            acScb = AxisMajorGridColor as SolidColorBrush;
+            acScb = AxisMajorGridColor as SolidColorBrush ?? acScb;
             Color acColor = acScb.Color;
             SolidColorBrush gridMinorScb = new SolidColorBrush(acColor);
             gridMinorScb.Opacity = 0.3;
@@ -1108,9 +1108,9 @@ namespace Zenlelio.Micro.Data
             {
                 for (int i = 0; i < numberDecDigits; i++)
                 {
-                    // The power of ten is cast to int before multiplying, so each major value is
-                    // ttmin times 1, 10, 100 and so on.
-                    double logVal = ttmin * (int)Math.Pow(10, i);
+                    // The power of ten is rounded to a whole number before multiplying, so each
+                    // major value is ttmin times 1, 10, 100 and so on.
+                    double logVal = ttmin * Math.Round(Math.Pow(10, i));
                     MajorValues.Add(logVal);
 
                     double x = 0;

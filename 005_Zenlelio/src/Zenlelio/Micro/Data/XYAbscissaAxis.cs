@@ -94,9 +94,9 @@ namespace Zenlelio.Micro.Data
             AMGPen.DashStyle = SharedResources.GetDashStyle(this.AxisMajorGridStyle);
 
             SolidColorBrush brushAxisMajorGridColorDarker = new SolidColorBrush();
-            // The grid color must be a SolidColorBrush. Any other brush gives null here, and
-            // reading Color then throws. The brush created on the line above is replaced at once.
-            brushAxisMajorGridColorDarker = this.AxisMajorGridColor as SolidColorBrush;
+            // The grid color is taken from a SolidColorBrush. Any other brush gives null here, and
+            // the brush created on the line above is then kept.
+            brushAxisMajorGridColorDarker = this.AxisMajorGridColor as SolidColorBrush ?? brushAxisMajorGridColorDarker;
             Color colorAxisMajorGridColorDarker = brushAxisMajorGridColorDarker.Color;
 
             // Minor grid lines use the major grid color at 30% opacity and half the stroke
@@ -317,7 +317,7 @@ namespace Zenlelio.Micro.Data
                     }
                     else if (!this.AxisShowMajorTicks && this.AxisShowMinorTicks)
                     {
-                        if (this.MinorTickMarkType == TickDrawType.tdCross || this.MinorTickMarkType == TickDrawType.tdOutside)
+                        if ((this.MinorTickMarkType == TickDrawType.tdCross || this.MinorTickMarkType == TickDrawType.tdOutside) && minorTick.Count > i)
                         {
                             tick1.Y = minorTick[i].EndPoint.Y + 2;
                         }
@@ -526,7 +526,7 @@ namespace Zenlelio.Micro.Data
                     }
                     else if (!this.AxisShowMajorTicks && this.AxisShowMinorTicks)
                     {
-                        if (this.MinorTickMarkType == TickDrawType.tdCross || this.MinorTickMarkType == TickDrawType.tdOutside)
+                        if ((this.MinorTickMarkType == TickDrawType.tdCross || this.MinorTickMarkType == TickDrawType.tdOutside) && minorTick.Count > i)
                         {
                             tick1.Y = minorTick[i].StartPoint.Y - 2;
                         }
@@ -1236,10 +1236,9 @@ namespace Zenlelio.Micro.Data
                         }
                         else if (this.DateTimeType == ChartDateTimeType.OnlyTime)
                         {
-                            // OnlyTime values are formatted here as plain numbers, while Draw
-                            // turns them into a time of day. The measured width can therefore
-                            // differ from the drawn label.
-                            outxt = k.ToString(this.AxisFormatValuesDisplay);
+                            // OnlyTime values are formatted here as a time of day, as in Draw,
+                            // so the measured width matches the drawn label.
+                            outxt = ChartValuesConverters.DateTimeToString(default(DateTime).Add(TimeSpan.FromMilliseconds(k)), false, true);
                         }
                         else
                         {
@@ -1263,10 +1262,10 @@ namespace Zenlelio.Micro.Data
                 // log10 scale
                 for (int i = 0; i < ticks; i++)
                 {
-                    // The power of ten is truncated to an int before it is multiplied by min, so
-                    // each major value is an exact multiple of min. With min 2 the values are 2,
-                    // 20, 200 and so on. For i of 10 or more the power no longer fits in an int.
-                    double k = min * (int)(Math.Pow(10, i)); // not use floating number precision
+                    // The power of ten is rounded to a whole number before it is multiplied by min,
+                    // so each major value is an exact multiple of min. With min 2 the values are 2,
+                    // 20, 200 and so on.
+                    double k = min * Math.Round(Math.Pow(10, i)); // not use floating number precision
 
                     // current position in px for zooming
                     this.MajorValues.Add(k);
