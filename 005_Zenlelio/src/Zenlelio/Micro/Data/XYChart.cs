@@ -965,6 +965,7 @@ namespace Zenlelio.Micro.Data
             c2.ErrorBarsTabChanged = ErrorBarsTabChanged;
             c2.XAxisValueFrom = XAxisValueFrom;
             c2.ChartDataSeriesCollection = new DataSeriesCollection();
+            if (ChartDataSeriesCollection != null)
             foreach (var ds in ChartDataSeriesCollection)
             {
                 var clonedDs = ds.Clone() as DataSeries;
@@ -1240,14 +1241,31 @@ namespace Zenlelio.Micro.Data
 
         private void DrawStDevFromColumnsLines(DrawingContext dc, LineItem item, LinePlotSettings lps, int index)
         {
-            double standardDeviation = CalculateStDev(index);
+            double standardDeviation = CalculateStDev(GetDataSeriesIndex(lps, index));
             DoDrawingStDevLines(dc, item, lps, standardDeviation);
         }
 
         private void DrawStErrFromColumnsLines(DrawingContext dc, LineItem item, LinePlotSettings lps, int index)
         {
-            double standardError = CalculateStErr(index);
+            double standardError = CalculateStErr(GetDataSeriesIndex(lps, index));
             DoDrawingStErrLines(dc, item, lps, standardError);
+        }
+
+        private int GetDataSeriesIndex(LinePlotSettings lps, int index)
+        {
+            for (int i = 0; i < ChartDataSeriesCollection.Count; i++)
+            {
+                if (ChartDataSeriesCollection[i].Key.Equals(lps.Key))
+                    return i;
+            }
+            return index;
+        }
+
+        private static double StDevItemValue(object item)
+        {
+            if (item == null || item is DBNull)
+                return double.NaN;
+            return ObjectToConverters.ObjectToDouble(item, double.NaN, true);
         }
 
 
@@ -1309,13 +1327,13 @@ namespace Zenlelio.Micro.Data
         }
 
         /// <summary>
-        /// Standard error bars are always scaled on the left Y axis, whatever axis the series uses.
+        /// Standard error bars are scaled on the Y axis that the series uses.
         /// </summary>
         private void DoDrawingStErrLines(DrawingContext dc, LineItem item, LinePlotSettings lps, double standardError = 0)
         {
             if (standardError == 0)
                 standardError = lps.ErrorBarsValue;
-            const AxisLinePosition linePos = AxisLinePosition.Left;
+            AxisLinePosition linePos = lps.Axis;
             standardError = ScalingYValue(standardError, linePos);
 
             if (lps.ErrorBars == StDevErrorBarsType.OneSided)
@@ -1348,24 +1366,31 @@ namespace Zenlelio.Micro.Data
         /// <summary>
         /// Population standard deviation over the whole data series at index. It divides by the
         /// count, not by count minus 1. For example, the values 2, 4, 4, 4, 5, 5, 7, 9 have a mean
-        /// of 5 and give 2. Every value must convert to double.
+        /// of 5 and give 2. Values that do not convert to double are left out.
         /// </summary>
         private double CalculateStDev(int index)
         {
             List<object> collectionToClearStDev = ChartDataSeriesCollection[index].Values;
 
             double avg = 0;
-            int total = collectionToClearStDev.Count();
+            int total = 0;
 
             foreach (var item in collectionToClearStDev)
             {
-                avg += Convert.ToDouble(item);
+                double v = StDevItemValue(item);
+                if (double.IsNaN(v))
+                    continue;
+                avg += v;
+                total++;
             }
             double avgtotal = (avg / total);
             double dev = 0;
             foreach (var item in collectionToClearStDev)
             {
-                dev += Math.Pow((Convert.ToDouble(item) - avgtotal), 2);
+                double v = StDevItemValue(item);
+                if (double.IsNaN(v))
+                    continue;
+                dev += Math.Pow((v - avgtotal), 2);
             }
 
             double deva = 0;
@@ -1381,7 +1406,7 @@ namespace Zenlelio.Micro.Data
         private double CalculateStErr(int index)
         {
             List<object> collectionToClearStErr = ChartDataSeriesCollection[index].Values;
-            int numElementsOfTheCollection = collectionToClearStErr.Count();
+            int numElementsOfTheCollection = collectionToClearStErr.Count(item => !double.IsNaN(StDevItemValue(item)));
 
             var standardError = 0.0;
             double standardDeviation = CalculateStDev(index);
