@@ -57,7 +57,7 @@ namespace Zenlelio.Micro
 
         protected override UnitItem CloneCore()
         {
-            return new DateTimeUnitItem(ToDateTime());
+            return new DateTimeUnitItem(this.dateTime);
         }
 
         protected override void MergeCore(UnitItem other)
