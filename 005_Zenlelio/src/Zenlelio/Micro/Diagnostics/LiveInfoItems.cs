@@ -129,17 +129,20 @@ namespace Zenlelio.Micro.Diagnostics
 
             // Continues from the first empty slot found; claiming it is not locked across
             // processes.
-            for (; i < infoItems.Length; ++i)
+            lock (syncObject)
             {
-                LiveInfoItem item = infoItems[i];
-
-                if (item.IsEmpty)
+                for (; i < infoItems.Length; ++i)
                 {
-                    item.Category = categoryName;
-                    item.Name = itemName;
-                    item.ApplicationName = applicationName;
+                    LiveInfoItem item = infoItems[i];
 
-                    return item;
+                    if (item.IsEmpty)
+                    {
+                        item.Category = categoryName;
+                        item.Name = itemName;
+                        item.ApplicationName = applicationName;
+
+                        return item;
+                    }
                 }
             }
 
