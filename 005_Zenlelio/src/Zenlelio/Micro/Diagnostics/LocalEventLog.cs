@@ -120,8 +120,8 @@ namespace Zenlelio.Micro.Diagnostics
 
 			set
 			{
-				// No range check is done and no trimming happens here; a smaller capacity only
-				// drops one oldest entry per later Add, so the list shrinks slowly.
+				// No range check is done and no trimming happens here; a smaller capacity takes
+				// effect on the next Add, which drops the oldest entries down to the new limit.
 				this.capacity = value;
 			}
 		}
@@ -345,10 +345,10 @@ namespace Zenlelio.Micro.Diagnostics
 						}
 					}
 
-					if (this.items.Count >= this.Capacity)
+					while (this.items.Count > 0 && this.items.Count >= this.Capacity)
 					{
-						// Drops the oldest single entry. If Capacity is 0 or less and the list is
-						// empty, RemoveAt(0) throws.
+						// Drops the oldest entries until there is room for one more under
+						// Capacity.
 						this.items.RemoveAt(0);
 					}
 
