@@ -26,9 +26,9 @@ namespace Zenlelio.Micro.Diagnostics
             base.OnLogDebug(message);
             if(LocalEventLog.Instance.RedirectTracer)
             {
-                // The base logger has already run before this line, so a null message throws only
-                // after it was written there.
-                LocalEventLog.Instance.Add(LocalEventType.Trace, message.ToString(), null, null, false);
+                // The base logger has already run before this line, so the entry is written
+                // there first.
+                LocalEventLog.Instance.Add(LocalEventType.Trace, Convert.ToString(message), null, null, false);
             }
         }
 
@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Diagnostics
         protected override void OnLogError(object message)
         {
             base.OnLogError(message);
-            LocalEventLog.Instance.Add(LocalEventType.Error, message.ToString(), null, null, false);
+            LocalEventLog.Instance.Add(LocalEventType.Error, Convert.ToString(message), null, null, false);
         }
 
         protected override void OnLogErrorFormat(string format, params object[] args)
