@@ -176,10 +176,10 @@ namespace Zenlelio.Micro.Diagnostics
                         //If initializeDone is false, then the flag is not set for the exception of the first time.
                         if (!initializeDone)
                         {
-                            // The path is relative to the current directory; if the file is not
+                            // The file is looked for in the application base directory; if it is not
                             // there, log4net is never loaded and every later call finds null
                             // adapters.
-                            if (File.Exists("log4net.dll"))
+                            if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log4net.dll")))
                             {
                                 // Loaded by simple name, so whichever log4net the runtime resolves
                                 // is used.
