@@ -128,9 +128,8 @@ namespace Zenlelio.Micro.Diagnostics
         // Prefixes the caller name, e.g. "Load(): file missing" when called from a method named
         // Load.
         message = method + "(): " + message;
-        // Called through the null-forgiving operator, so a null log reaches Error unchecked when
-        // the condition fails.
-        Error(log!, message);
+        // Called only when a log is given, so a null log is skipped when the condition fails.
+        log?.Error(message);
       }
     }
 
