@@ -242,7 +242,7 @@ namespace Zenlelio.Micro.Diagnostics
 						if (obj == null)
 						{
 							items[j] = result;
-							result.Message = "Cannot load " + result.TesterTypeInformation.TypeName;
+							result.Message = result.Message ?? ("Cannot load " + result.TesterTypeInformation.TypeName);
 						}
 					}
 
