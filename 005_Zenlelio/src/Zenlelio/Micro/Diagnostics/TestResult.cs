@@ -335,7 +335,7 @@ namespace Zenlelio.Micro.Diagnostics
             ExpectedElapsedTime = TimeSpan.FromTicks(st.GetElementValue("ExpectedElapsedTime", ExpectedElapsedTime.Ticks));
             MemoryUsage = st.GetElementValue("MemoryUsage", MemoryUsage);
             ExpectedMemoryUsage = st.GetElementValue("ExpectedMemoryUsage", ExpectedMemoryUsage);
-            // A missing Result is read as Ok. Any unrecognised text, including "Skipped", becomes
+            // A missing Result is read as Ok. Any unrecognised text becomes
             // NotStarted.
             string resultText = st.GetElementValue("Result", "Ok");
             Result = ResultCodeFromString(resultText);
@@ -401,6 +401,7 @@ namespace Zenlelio.Micro.Diagnostics
                 case "Fail": return ResultCode.Fail;
                 case "ExceptionOccurred": return ResultCode.ExceptionOccurred;
                 case "PartialFail": return ResultCode.PartialFail;
+                case "Skipped": return ResultCode.Skipped;
                 default: return ResultCode.NotStarted;
             }
         }
@@ -416,7 +417,8 @@ namespace Zenlelio.Micro.Diagnostics
                 case ResultCode.Fail: return "Fail";
                 case ResultCode.PartialFail: return "PartialFail";
                 case ResultCode.ExceptionOccurred: return "ExceptionOccurred";
-                // Skipped and NotStarted are both written as "NotStarted". After loading, Verify
+                case ResultCode.Skipped: return "Skipped";
+                // NotStarted is written as "NotStarted". After loading, Verify
                 // turns that into Ok.
                 default: return "NotStarted";
             }
