@@ -241,6 +241,7 @@ namespace Zenlelio.Micro.Diagnostics
             documentSettings.SetValue(Section, nameof(GraphicElementRendering), GraphicElementRendering);
             documentSettings.SetValue(Section, nameof(UIElementFromSource), UIElementFromSource);
             documentSettings.SetValue(Section, nameof(CopyBitmap), CopyBitmap);
+            documentSettings.SetValue(Section, nameof(CopyPixels), CopyPixels);
             documentSettings.SetValue(Section, nameof(LoadPixelData), LoadPixelData);
             documentSettings.SetValue(Section, nameof(SavePixelData), SavePixelData);
             documentSettings.SetValue(Section, nameof(MemoryAllocation), MemoryAllocation);
@@ -264,6 +265,7 @@ namespace Zenlelio.Micro.Diagnostics
             GraphicElementRendering = documentSettings.GetValue(Section, nameof(GraphicElementRendering), false);
             UIElementFromSource = documentSettings.GetValue(Section, nameof(UIElementFromSource), false);
             CopyBitmap = documentSettings.GetValue(Section, nameof(CopyBitmap), false);
+            CopyPixels = documentSettings.GetValue(Section, nameof(CopyPixels), false);
             LoadPixelData = documentSettings.GetValue(Section, nameof(LoadPixelData), false);
             SavePixelData = documentSettings.GetValue(Section, nameof(SavePixelData), false);
             MemoryAllocation = documentSettings.GetValue(Section, nameof(MemoryAllocation), false);
