@@ -229,10 +229,12 @@ namespace Zenlelio.Micro.Diagnostics
         {
             // Every other constructor chains to this one, so all defaults are set here before the
             // caller's own values.
-            var process = Process.GetCurrentProcess();
-            // The id joins process name, process id and a per-process counter, e.g. "app1234_7",
-            // so items from different processes running at once do not collide.
-            UniqueId = process.ProcessName + process.Id.ToString() + "_" + Interlocked.Increment(ref globalID).ToString(CultureInfo.InvariantCulture);
+            using (var process = Process.GetCurrentProcess())
+            {
+                // The id joins process name, process id and a per-process counter, e.g. "app1234_7",
+                // so items from different processes running at once do not collide.
+                UniqueId = process.ProcessName + process.Id.ToString() + "_" + Interlocked.Increment(ref globalID).ToString(CultureInfo.InvariantCulture);
+            }
             MessageType = messageType;
             this.title = title;
             Created = DateTime.Now;
