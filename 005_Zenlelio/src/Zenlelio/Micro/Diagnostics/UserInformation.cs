@@ -460,10 +460,10 @@ namespace Zenlelio.Micro.Diagnostics
         }
 
         /// <summary>
-        /// This hides object.ToString instead of overriding it, so a call through an object
-        /// reference or string formatting does not use it.
+        /// Overrides object.ToString, so a call through an object reference or string formatting
+        /// uses it too.
         /// </summary>
-        public new string ToString()
+        public override string ToString()
         {
             var stringBuilder = new StringBuilder();
             if(!string.IsNullOrWhiteSpace(Title))

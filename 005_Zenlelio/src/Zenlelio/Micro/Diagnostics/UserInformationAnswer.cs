@@ -130,9 +130,9 @@ namespace Zenlelio.Micro.Diagnostics
         }
 
         /// <summary>
-        /// Hides object.ToString; prints the id and index, e.g. "app1234_7: 1", and never ChoiceId.
+        /// Overrides object.ToString; prints the id and index, e.g. "app1234_7: 1", and never ChoiceId.
         /// </summary>
-        public new string ToString()
+        public override string ToString()
         {
             return $"{UniqueId}: {Choice}";
         }
