@@ -285,9 +285,9 @@ namespace Zenlelio.Micro
                 // Das folgende Task erzeugt einen STA-Thread
                 using (var task = new Task(a))
                 {
-                    // Blocks until done; exceptions from the action are kept in the task rather
-                    // than thrown here.
+                    // Blocks until done; exceptions from the action are rethrown here.
                     task.RunSynchronously(BackgroundDispatcherTaskScheduler.Default);
+                    task.GetAwaiter().GetResult();
                 }
             }
         }
