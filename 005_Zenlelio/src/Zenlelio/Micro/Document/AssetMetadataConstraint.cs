@@ -168,7 +168,14 @@ public class AssetMetadataConstraint : IEquatable<AssetMetadataConstraint>
         // Try regex (also if it contains the "=" or "|" character)
         if (constraintString[indexOfMatch] == RegexMatches)
         {
-            return new(id, values);
+            try
+            {
+                return new(id, values);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
         }
 
         var valueList = values.Split('|');
