@@ -412,6 +412,8 @@ namespace CyriTix
             {
                 this.SetIsLoading(false);
                 this.SetIsNotLoaded(false);
+                this.FreezeEvents(false);
+                this.IsModifiedHandlingEnabled = true;
                 throw;
             }
         }

@@ -2089,6 +2089,8 @@ namespace Zenlelio.Micro.Document
 				// IsLoading. The exception is then rethrown to the caller.
 				SetIsLoading(false);
 				SetIsNotLoaded(false);
+				FreezeEvents(false);
+				IsModifiedHandlingEnabled = true;
 				Log.ErrorFormat(nameof(Open) + "(): Could not open '{0}'. Exception: {1}", storage.UriString, ex);
 				throw;
 			}
@@ -2361,7 +2363,7 @@ namespace Zenlelio.Micro.Document
 			if (!SuppressAllEvents)
 			{
 				RaiseDataChanged(eventArgs);
-				OnOpened(new DocumentOpenEventArgs(StorageItem, true, false));
+				OnOpened(new DocumentOpenEventArgs(StorageItem, WasOpenedInReadOnlyMode, false));
 			}
 		}
 
@@ -2655,24 +2657,29 @@ namespace Zenlelio.Micro.Document
 			ApplicationJobManager.Instance.Remove(progressJob);
 			progressJob = null;
 
-			if (e.Error is not null)
+			try
 			{
-				// On a worker error the save is finished against the current StorageItem as a
-				// copy. The document keeps its storage and modified state, and the error is
-				// rethrown.
-				InternalEndSave(StorageItem, true, e.Error);
-			}
-			else
-			{
-				if (e.Result is Tuple<IStorageItem, bool, DocumentSavingOptions> param)
+				if (e.Error is not null)
 				{
-					var storage = param.Item1;
-					var copy = param.Item2;
-					InternalEndSave(storage, copy, null);
+					// On a worker error the save is finished against the current StorageItem as a
+					// copy. The document keeps its storage and modified state, and the error is
+					// rethrown.
+					InternalEndSave(StorageItem, true, e.Error);
+				}
+				else
+				{
+					if (e.Result is Tuple<IStorageItem, bool, DocumentSavingOptions> param)
+					{
+						var storage = param.Item1;
+						var copy = param.Item2;
+						InternalEndSave(storage, copy, null);
+					}
 				}
 			}
-
-			IsImageSaveTaskRunning = false;
+			finally
+			{
+				IsImageSaveTaskRunning = false;
+			}
 		}
 
 		#endregion
