@@ -16,9 +16,9 @@ namespace Zenlelio.Micro.Document {
         /// </summary>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e) {
             base.OnCollectionChanged(e);
-            if (e.Action == NotifyCollectionChangedAction.Remove) {
+            if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace) {
                 foreach (object item in e.OldItems) {
-                    if (item is ObbevikDocument)
+                    if (item is ObbevikDocument && (e.NewItems == null || !e.NewItems.Contains(item)))
                         (item as ObbevikDocument).Close();
                 }
             }
