@@ -271,6 +271,10 @@ namespace Zenlelio.Micro.Document
       if (item == null)
       {
         item = CreateNewItem();
+        if (item == null)
+        {
+          return default(T);
+        }
 
         if (item != null)
         {
