@@ -118,8 +118,8 @@ namespace Zenlelio.Micro.Document {
 
                     ICollectionView view = CollectionViewSource.GetDefaultView(this);
                     documentContainerCollection = documentContainerCollection1;
-                    if (view != null)
-                        documentContainerCollection = view.CurrentItem as DocumentContainerCollection;
+                    if (view != null && view.CurrentItem is DocumentContainerCollection)
+                        documentContainerCollection = (DocumentContainerCollection)view.CurrentItem;
                     documentContainerCollection.Add(documentContainer);
 
                     view = CollectionViewSource.GetDefaultView(documentContainerCollection);
