@@ -237,9 +237,16 @@ public class FileBasedAssetProvider : AssetProvider
     {
         // Writes to the target and closes the source stream before deleting the source. If the
         // save throws, the source is kept.
+        bool isSameFile;
         using (Stream stream = sourceAsset.GetContent())
         {
+            isSameFile = IsLocalStream(stream, GetLocalPath(targetAsset));
             SaveAsset(targetAsset, stream, cancellationToken);
+        }
+        // When source and target are the same file, there is nothing left to delete.
+        if (isSameFile)
+        {
+            return;
         }
         // Deletes through the source's own provider, which may differ from this one. The source
         // provider may throw if it is read-only, after the target has already been written.

@@ -113,7 +113,11 @@ public class MemoryBasedAssetProvider : AssetProvider
             this.SaveAsset(targetAsset, memStream, cancellationToken);
         }
 
-        sourceAsset.Delete();
+        // When source and target are the same entry, there is nothing left to delete.
+        if (sourceAsset.Provider != this || sourceAsset.Uri != targetAsset.Uri)
+        {
+            sourceAsset.Delete();
+        }
     }
 
     /// <inheritdoc/>
