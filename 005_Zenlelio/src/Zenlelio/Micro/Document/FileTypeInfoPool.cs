@@ -64,7 +64,10 @@ namespace Zenlelio.Micro.Document
 			FileTypeInfo info = GetKnownInfo(fileName);
 			if (info == null)
 			{
-				EnsureInitialization();
+				lock (lockItems)
+				{
+					EnsureInitialization();
+				}
 				info = GetKnownInfo(fileName);
 			}
 			return info;
@@ -214,7 +217,15 @@ namespace Zenlelio.Micro.Document
 			{
 				foreach (TypeInformation info in plugins.Values)
 				{
-					Assembly assembly = Assembly.Load(info.Assembly);
+					Assembly assembly = null;
+					try
+					{
+						assembly = Assembly.Load(info.Assembly);
+					}
+					catch (Exception ex)
+					{
+						LocalEventLog.Instance.Add(LocalEventType.Warning, ex);
+					}
 					if (assembly != null)
 					{
 						Type type = assembly.GetType(info.TypeName, false);
