@@ -92,9 +92,9 @@ namespace Zenlelio.Micro.Document {
         public string FileName {
             get {
                 if (fileInfo != null) {
-                    // With file details present this returns the full path, not just the file
-                    // name; only the fileName fallback is trimmed to its last segment.
-                    return fileInfo.FullName;
+                    // With file details present this returns just the file name, like the
+                    // fileName fallback, which is trimmed to its last segment.
+                    return fileInfo.Name;
                 }
                 else if (fileName != null) {
                     return Path.GetFileName(fileName);
