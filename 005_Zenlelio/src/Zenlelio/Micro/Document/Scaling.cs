@@ -189,11 +189,14 @@ namespace Zenlelio.Micro.Document
 
             set
             {
-                // Unlike the other setters, this one raises no PropertyChanged; ObjectiveName
-                // raises the "Objective" notification instead.
+                // Raises the same notifications as ObjectiveName, since ObjectiveText may fall
+                // back to this value.
                 if (this.objective != value)
                 {
                     this.objective = value;
+
+                    this.OnPropertyChanged("Objective");
+                    this.OnPropertyChanged("ObjectiveText");
                 }
             }
         }
@@ -1128,10 +1131,9 @@ namespace Zenlelio.Micro.Document
                 autoScaling.SetElementValue("Rotation", this.rotation);
             }
 
-            // The date is written with invariant culture and not in round-trip format, though
-            // LoadFromXml parses it as round-trip; the read may then fall back to the current
-            // value.
-            autoScaling.SetElementValue("CreationDateTime", this.creationDateTime.ToString(CultureInfo.InvariantCulture));
+            // The date is written with invariant culture in round-trip format, as LoadFromXml
+            // parses it; an unparsable value falls back to the current value on read.
+            autoScaling.SetElementValue("CreationDateTime", this.creationDateTime.ToString("o", CultureInfo.InvariantCulture));
             st.SaveElementData("Items", this.items);
         }
 
