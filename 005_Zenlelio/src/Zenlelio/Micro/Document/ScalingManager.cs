@@ -415,10 +415,10 @@ namespace Zenlelio.Micro.Document
 			// default unit is marked Theoretic.
 			if (ScalingManager.Scalings != null && ScalingManager.Scalings.Count > 0)
 			{
-				// Because the field is set directly, no ActiveScaling change is raised in this
-				// branch.
-				this.activeScaling = ScalingManager.Scalings[0];
+				// The property is set, so an ActiveScaling change is raised when the scaling
+				// differs.
 				this.ActiveScalingType = ScalingType.Measured;
+				this.ActiveScaling = ScalingManager.Scalings[0];
 			}
 			else
 			{
