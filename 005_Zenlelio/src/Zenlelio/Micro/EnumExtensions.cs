@@ -43,9 +43,9 @@ namespace Zenlelio.Micro
                 {
                     var val = Convert.ToInt32(enumValue, CultureInfo.InvariantCulture);
                     var enumConstant = Convert.ToInt32(bitfieldValue, CultureInfo.InvariantCulture);
-                    // Any shared bit matches, so combined members and the parts they contain are
-                    // all listed; a zero-valued member never matches.
-                    var matches = (enumConstant & val) != 0;
+                    // A member matches only when all of its bits are set, so fully set combined
+                    // members and the parts they contain are listed; a zero-valued member never matches.
+                    var matches = val != 0 && (enumConstant & val) == val;
                     if (matches)
                     {
                         if (enumValue is Enum enumenumValue)
@@ -63,10 +63,10 @@ namespace Zenlelio.Micro
 
                 if (!string.IsNullOrWhiteSpace(result) && result.Length > 0 && result.Length >= seperator.Length)
                 {
-                    // Keeps one character of the trailing separator, since Remove cuts at Length
-                    // minus separator length plus 1; for "A, B, " with ", " the trimmed "A, B,"
-                    // stays "A, B,".
-                    return result.Remove(1 + result.Length - seperator.Length);
+                    // Cuts the trailing separator less its trailing whitespace, which Trim already
+                    // removed; for "A, B, " with ", " the trimmed "A, B,"
+                    // becomes "A, B".
+                    return result.Remove(result.Length - seperator.TrimEnd().Length);
                 }
             }
             catch
