@@ -88,18 +88,15 @@ namespace Zenlelio.Micro
             lock (sync)
             {
                 frozen = freezeCount > 0;
-            }
-
-            // The state may change between the two locks, so an event can be queued just after the
-            // final release and stay queued until the next release.
-            if (frozen)
-            {
-                lock (sync)
+                if (frozen)
                 {
                     queuedEvents.Add(eventAction);
                 }
             }
-            else
+
+            // The check and the enqueue share one lock, so the final release always drains the
+            // queued event.
+            if (!frozen)
             {
                 eventAction();
             }
