@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.FiniteStateMachine
         {
             Type type = activity.GetType();
             var str = type.GetField("Id", BindingFlags.Public | BindingFlags.Static)
-                .GetValue(activity) as string;
+                ?.GetValue(activity) as string;
             if (String.IsNullOrEmpty(str))
                 throw new ApplicationException("Reflection error: Type " + type + " must contain a static property Id!");
             if (str==Id)
