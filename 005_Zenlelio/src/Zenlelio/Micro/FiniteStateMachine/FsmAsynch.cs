@@ -89,6 +89,7 @@ namespace Zenlelio.Micro.FiniteStateMachine
       }
 
       // Before Start or after shutdown, events are dropped without notice.
+      lock (asynchEventQueue)
       if (asynchThread != null)
       {
         // Checked on the caller's thread, so a bad event throws to the caller and not on the
@@ -157,7 +158,8 @@ namespace Zenlelio.Micro.FiniteStateMachine
         asynchSema.WaitOne();
         if (asynchRunning)
         {
-          TriggerData td = asynchEventQueue.Dequeue();
+          TriggerData td;
+          lock (asynchEventQueue) td = asynchEventQueue.Dequeue();
           // The transition runs on the worker thread, so StateChanged handlers and state actions
           // run there too.
           base.Trigger(td.Evt, td.Data);
@@ -165,6 +167,7 @@ namespace Zenlelio.Micro.FiniteStateMachine
           // If the FSM has come to the final state then
           // the thread function should be closed.
           // The method Start is used to start it again.
+          lock (asynchEventQueue)
           if (CurrentState == FinalState)
           {
             // Reaching FinalState ends the worker. Start can then build a new thread, because
