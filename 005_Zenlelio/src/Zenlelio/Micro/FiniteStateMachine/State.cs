@@ -36,9 +36,10 @@ namespace Zenlelio.Micro.FiniteStateMachine
                 activeChilds.Add(child);
                 child.Start(data);
                 var fsmData = data as FsmData;
-                // Each child is immediately fed the event that caused entry into this state, which
-                // assumes the data is an FsmData.
-                child.Trigger(fsmData.CurrentEvent, data);
+                // Each child is immediately fed the event that caused entry into this state, when
+                // the data is an FsmData that carries it.
+                if (fsmData != null)
+                    child.Trigger(fsmData.CurrentEvent, data);
             }
         }
 
