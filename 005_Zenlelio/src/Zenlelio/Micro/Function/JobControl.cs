@@ -334,8 +334,9 @@ namespace Zenlelio.Micro.Jobs
                 }
 
                 var status = job.Status;
-                // After Pause or Resume the locally set status overrides the worker job status.
-                if (this.UseLocalStatus == true)
+                // After Pause or Resume the locally set status overrides the worker job status
+                // until the worker job completes.
+                if (this.UseLocalStatus == true && status != JobStatus.Completed)
                 {
                     status = this.LocalJobStatus;
                 }
@@ -603,6 +604,7 @@ namespace Zenlelio.Micro.Jobs
                 // Status is set locally because the worker job may not reflect the pause until it
                 // reaches a pause point.
                 this.LocalJobStatus = JobStatus.Paused;
+                this.UseLocalStatus = true;
             }
         }
 
@@ -615,6 +617,7 @@ namespace Zenlelio.Micro.Jobs
             {
                 this.PauseTokenSource.Continue();
                 this.LocalJobStatus = JobStatus.Running;
+                this.UseLocalStatus = true;
             }
         }
 
@@ -679,12 +682,9 @@ namespace Zenlelio.Micro.Jobs
 
         protected void SetCompleteHandle()
         {
-            // If nobody has read CompletedHandle yet there is no handle to signal; one created
-            // later starts unsignalled even though the job completed.
-            if (this.completedHandle != null)
-            {
-                this.completedHandle.Set();
-            }
+            // Reading CompletedHandle creates the handle if nobody has read it yet, so a later
+            // waiter finds it signalled.
+            this.CompletedHandle.Set();
         }
 
         protected void SetStartedHandle()
