@@ -217,7 +217,7 @@ namespace Zenlelio.Micro.Jobs
         /// <param name="percentage">The percentage.</param>
         public void SetProgress(double percentage)
         {
-            ProgressPercentage = percentage;
+            SetProgress(percentage, ProgressStep, ProgressMessage);
         }
 
         /// <summary>
@@ -323,6 +323,8 @@ namespace Zenlelio.Micro.Jobs
                     LastError = ex;
 
                     SetProgress(100, 0, "Cancelled");
+
+                    SetCompleteHandle();
                 }
             }
 
