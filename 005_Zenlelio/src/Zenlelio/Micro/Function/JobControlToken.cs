@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Jobs
         /// </value>
         public CancellationToken CancellationToken
         {
-            get { return source.CancellationToken; }
+            get { return source != null ? source.CancellationToken : CancellationToken.None; }
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.Jobs
         /// </value>
         public PauseToken PauseToken
         {
-            get { return source.PauseToken; }
+            get { return source != null ? source.PauseToken : default(PauseToken); }
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Jobs
         /// </value>
         public bool IsCancellationRequested
         {
-            get { return source.IsCancellationRequested; }
+            get { return source != null && source.IsCancellationRequested; }
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Jobs
         /// </value>
         public bool IsPauseRequested
         {
-            get { return source.IsPauseRequested; }
+            get { return source != null && source.IsPauseRequested; }
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace Zenlelio.Micro.Jobs
         /// </value>
         public WaitHandle ResumeHandle
         {
-            get { return source.ResumeHandle; }
+            get { return source != null ? source.ResumeHandle : PauseToken.None.WaitHandle; }
         }
 
         #endregion
@@ -118,7 +118,10 @@ namespace Zenlelio.Micro.Jobs
         /// <param name="parameter">The parameter.</param>
         public void Notify(object sender, int code, object parameter)
         {
-            source.Notify(sender, code, parameter);
+            if (source != null)
+            {
+                source.Notify(sender, code, parameter);
+            }
         }
 
         #endregion
