@@ -494,7 +494,9 @@ namespace Zenlelio.Micro {
                 if (runPrologueAsync) {
                     InternalExecutePrologue();
                 }
-                InternalExecute();
+                if (LastError == null) {
+                    InternalExecute();
+                }
             }
             FunctionCompletedEventArgs e = new FunctionCompletedEventArgs(this, LastError, ExecuteSite.CancellationPending, asyncOp.UserSuppliedState);
             // The epilogue runs via the captured context, usually the UI thread, not on the
@@ -553,7 +555,7 @@ namespace Zenlelio.Micro {
 
                     // A cancel during the core that does not throw is still turned into
                     // OperationCanceledException.
-                    if (cancelHandle.WaitOne(0)) {
+                    if (CancellationPending) {
                         exception = new OperationCanceledException();
                     }
                 } catch (Exception ex) {
