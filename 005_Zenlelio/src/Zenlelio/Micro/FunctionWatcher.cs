@@ -159,6 +159,7 @@ namespace Zenlelio.Micro
             this.OnPropertyChanged("StatusMessage");
             this.OnPropertyChanged("ProgressMessage");
             this.OnPropertyChanged("EstimatedTimeLeft");
+            this.OnPropertyChanged("TimeElapsed");
             this.OnPropertyChanged("ProgressPercentage");
             return;
          }
@@ -167,6 +168,7 @@ namespace Zenlelio.Micro
          var status = this.Status;
          var statusMessage = this.ProgressMessage;
          var estimatetedTimeLeft = this.EstimatedTimeLeft;
+         var timeElapsed = this.TimeElapsed;
          var progressPercentage = this.ProgressPercentage;
 
          this.job.Update();
@@ -185,6 +187,11 @@ namespace Zenlelio.Micro
          if (this.EstimatedTimeLeft != estimatetedTimeLeft)
          {
             this.OnPropertyChanged("EstimatedTimeLeft");
+         }
+
+         if (this.TimeElapsed != timeElapsed)
+         {
+            this.OnPropertyChanged("TimeElapsed");
          }
 
          if (this.ProgressPercentage != progressPercentage)
