@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Graphics
 
                     // Detaches from the previous collection before replacing it, so an old
                     // collection can no longer trigger redraws of this element.
-                    if (this.currentPoints != null)
+                    if (this.currentPoints != null && !this.currentPoints.IsFrozen)
                     {
                         try
                         {
@@ -408,13 +408,13 @@ namespace Zenlelio.Micro.Graphics
                 // Each point's X runs through two mappings. It is first scaled into the Low..High
                 // output span, then placed within the RangeLow..RangeHigh window across the frame
                 // width. For example, with Low 0, High 1, RangeLow 0, RangeHigh 1, width 256 and X
-                // 0.5, the result is x = 128. If RangeLow equals RangeHigh, the division gives a
+                // 0.5, the result is x = Left + 128. If RangeLow equals RangeHigh, the division gives a
                 // non-finite x.
                 var x = this.low + (points[i].X * (this.high - this.low));
-                x = width * (x - this.rangeLow) / (this.rangeHigh - this.rangeLow);
+                x = this.Left + (width * (x - this.rangeLow) / (this.rangeHigh - this.rangeLow));
                 // Y is inverted so that 1 is at the top and 0 at the bottom. For example, Y 0.25
-                // with height 128 gives y = 96.
-                var y = (1 - points[i].Y) * height;
+                // with height 128 gives y = Top + 96.
+                var y = this.Top + ((1 - points[i].Y) * height);
 
                 // outer shape
                 const double outerShapeScale = 0.5;
