@@ -322,9 +322,9 @@ namespace Zenlelio.Micro.Graphics
                 {
                     IList<Point> bezierPoints = new List<Point>();
                     // An open curve through n points needs n-1 cubic segments, which is 3(n-1) =
-                    // 3n-3 points after the start, for example 3*4-1 = 11, so the loop from 1 to
-                    // 10 takes 10 points... the bound is exclusive.
-                    int totalPointNumber = (3 * points.Count) - 1;
+                    // 3n-3 points after the start, for example 3*4-2 = 10, so the loop from 1 to
+                    // 9 takes 9 points... the bound is exclusive.
+                    int totalPointNumber = (3 * points.Count) - 2;
                     if (closed)
                     {
                         // A closed curve adds a segment back to the start: for n = 4 the bound is
@@ -414,8 +414,8 @@ namespace Zenlelio.Micro.Graphics
                         segmentPoints.Add(points[i]);
                     }
 
-                    // The point at closedEndIndex itself is not included in the wrapped range.
-                    for (int i = 0; i < closedEndIndex; i++)
+                    // The point at closedEndIndex itself is included in the wrapped range.
+                    for (int i = 0; i <= closedEndIndex; i++)
                     {
                         segmentPoints.Add(points[i]);
                     }
