@@ -616,7 +616,11 @@ namespace Zenlelio.Micro.Graphics {
 				this.radius = source.Radius;
 				this.ReferenceLine.CopyGeometryFrom(source.ReferenceLine);
 				this.AnnotationLine.CopyGeometryFrom(source.AnnotationLine);
-				this.creationPoints = source.CreationPoints;
+				ObservablePointCollection sourcePoints = source.CreationPoints;
+				this.creationPoints = new ObservablePointCollection();
+				foreach (Point pt in sourcePoints) {
+					this.creationPoints.Add(pt);
+				}
 			}
 		}
 
@@ -645,7 +649,7 @@ namespace Zenlelio.Micro.Graphics {
 		/// <param name="w">The width</param>
 		/// <param name="h">The height</param>
 		protected override void AdjustElementSizeAndCenterCore(double cX, double cY, double w, double h) {
-			if (w == this.Radius / 2.0) {
+			if (w == this.Radius * 2.0) {
 				this.SetCircle(cX, cY, h / 2.0);
 				ReferenceLine.X1 = cX;
 				ReferenceLine.Y1 = cY;
