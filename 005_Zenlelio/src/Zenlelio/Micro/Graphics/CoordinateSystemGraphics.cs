@@ -125,10 +125,9 @@ namespace Zenlelio.Micro.Graphics
           GraphicElementText gText;
           if (this.BaseLine1.TextCollection.Count == 0)
           {
-            // The X label is positioned in view coordinates; the Y label below uses image
-            // coordinates.
+            // The X label is positioned in image coordinates, like the Y label below.
             gText = new GraphicElementText("Axis", this.BaseLine1, "X");
-            gText.PositionType = GraphicElementText.TextPositionType.AbsoluteViewPosition;
+            gText.PositionType = GraphicElementText.TextPositionType.AbsoluteImagePosition;
             this.BaseLine1.TextCollection.Add(gText);
           }
 
