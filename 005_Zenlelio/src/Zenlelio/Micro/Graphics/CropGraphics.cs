@@ -675,9 +675,10 @@ double endX, double endY)
         /// <param name="sourceElement">the source element. this element must be a rect type shape.</param>
         protected override void CopyGeometryFromCore(GraphicElement sourceElement)
         {
-            // Only a RectangleGraphics source is copied; a CropGraphics or any other type is
+            // Only a RectangleGraphics or CropGraphics source is copied; any other type is
             // ignored without error.
             RectangleGraphics rc = sourceElement as RectangleGraphics;
+            CropGraphics cc = sourceElement as CropGraphics;
             if (rc != null)
             {
                 // Fields are written directly, so a negative source width or height is not
@@ -686,6 +687,18 @@ double endX, double endY)
                 top = rc.Top;
                 width = rc.Width;
                 height = rc.Height;
+
+                OnPropertyChanged("Top");
+                OnPropertyChanged("Left");
+                OnPropertyChanged("Width");
+                OnPropertyChanged("Height");
+            }
+            else if (cc != null)
+            {
+                left = cc.Left;
+                top = cc.Top;
+                width = cc.Width;
+                height = cc.Height;
 
                 OnPropertyChanged("Top");
                 OnPropertyChanged("Left");
