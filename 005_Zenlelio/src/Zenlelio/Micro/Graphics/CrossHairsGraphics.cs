@@ -158,11 +158,12 @@ namespace Zenlelio.Micro.Graphics
             CrossHairsGraphics other = sourceElement as CrossHairsGraphics;
             if (other != null)
             {
-                // Only the center and radius are copied. crossSize and ratio keep this instance's
-                // values, so the line length is not recomputed from the copied radius.
+                // Only the center and radius are copied. ratio keeps this instance's value, and
+                // crossSize is recomputed from the copied radius.
                 centerX = other.CenterX;
                 centerY = other.CenterY;
                 radius = other.Radius;
+                crossSize = radius * ratio;
             }
         }
 
