@@ -399,14 +399,14 @@ namespace Zenlelio.Micro.Graphics
             {
                 case Orientation.Horizontal:
                     X1 = BoundingBox.Left;
-                    Y1 = (BoundingBox.Bottom - BoundingBox.Top) / 2;
+                    Y1 = BoundingBox.Top + (BoundingBox.Bottom - BoundingBox.Top) / 2;
                     // Capping through the setter re-enters UpdateLinePosition, which returns once
                     // both ends fit.
                     if (LineLength > boundingBox.Width)
                         LineLength = boundingBox.Width;
                     break;
                 case Orientation.Vertical:
-                    X1 = (boundingBox.Right - boundingBox.Left) / 2;
+                    X1 = boundingBox.Left + (boundingBox.Right - boundingBox.Left) / 2;
                     Y1 = boundingBox.Top;
                     if (LineLength > boundingBox.Height)
                         LineLength = boundingBox.Height;
