@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Graphics
 
         /// <summary>
         /// Converts absolute coordinates to fractions of the subset: StartX 100, SizeX 200 and left
-        /// 150 give 0.25. A left exactly at StartX is left unconverted, which equals 0.
+        /// 150 give 0.25. A left exactly at StartX gives 0.
         /// </summary>
         public override void SetRectangle(double left, double top, double width, double height)
         {
@@ -74,11 +74,19 @@ namespace Zenlelio.Micro.Graphics
                 {
                     left = tempLeftVal / actualSubsetBounds.SizeX;
                 }
+                else
+                {
+                    left = 0;
+                }
 
                 double tempTopVal = top - actualSubsetBounds.StartY ;
                 if(tempTopVal != 0)
                 {
                     top = tempTopVal / actualSubsetBounds.SizeY;
+                }
+                else
+                {
+                    top = 0;
                 }
             }
 
