@@ -238,9 +238,9 @@ namespace Zenlelio.Micro.Graphics
             xValues[num - 1] *= 3.0;
             yValues[num - 1] *= 3.0;
             // Layout: end point q goes at index 3q, and its two inner control points go at 3q + 1
-            // and 3q + 2. For 3 end points this is 8 entries: E0 C C E1 C C E2 plus the slot left
-            // by 3 * num - 1.
-            Point[] points = new Point[3 * num - 1];
+            // and 3q + 2. For 3 end points this is 7 entries: E0 C C E1 C C E2, that is
+            // 3 * num - 2.
+            Point[] points = new Point[3 * num - 2];
             // The matrix is decomposed in place by the x call (true) and reused by the y call
             // (false), so the order of these two calls must not change.
             if (TriagonalElimination(num, matrix, xValues, true) && TriagonalElimination(num, matrix, yValues, false))
@@ -262,9 +262,9 @@ namespace Zenlelio.Micro.Graphics
                 }
             }
             int r;
-            // The number of entries added is always 3 * num - 1, whether or not elimination
+            // The number of entries added is always 3 * num - 2, whether or not elimination
             // succeeded.
-            for (r = 0; r < 3 * num - 1; r++)
+            for (r = 0; r < 3 * num - 2; r++)
             {
                 controlPoints.Add(points[r]);
             }
