@@ -182,9 +182,8 @@ namespace Zenlelio.Micro.Graphics
                 }
                 else
                 {
-                    // XOR toggles the bit, so clearing it when it is already clear would set
-                    // HasMeasure again.
-                    features ^= GraphicElementFeatures.HasMeasure;
+                    // Clears only the measurement bit; it stays clear when it is already clear.
+                    features &= ~GraphicElementFeatures.HasMeasure;
                 }
             }
         }
