@@ -291,6 +291,7 @@ namespace Zenlelio.Micro.Graphics
         {
             if (st != null)
             {
+                this.storage = new XStorage("tmp");
                 foreach (IXStorage element in st.GetElements(null))
                 {
                     switch (element.Name)
