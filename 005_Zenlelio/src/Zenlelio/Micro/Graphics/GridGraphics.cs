@@ -505,7 +505,7 @@ namespace Zenlelio.Micro.Graphics
 
         protected override bool IntersectsRectCore(Rect rect)
         {
-            RectangleGeometry hitTestRectangle = new RectangleGeometry(rect);
+            RectangleGeometry hitTestRectangle = new RectangleGeometry(rect, 0D, 0D, new TranslateTransform(-this.OffsetX, -this.OffsetY));
             IntersectionDetail intersectionDetail = IntersectionDetail.Empty;
 
             GeometryGroup geometryGroup = new GeometryGroup();
@@ -741,8 +741,8 @@ namespace Zenlelio.Micro.Graphics
                 // Rows and columns are the number of cells rounded to the nearest whole cell. For
                 // example, frame 100 with cell 30 gives 3.33 + 0.5, truncated to 3, and cell 40
                 // gives 2.5 + 0.5, which becomes 3.
-                rows = (int)((frameSize.Height / gridSize.Height) + 0.5D);
-                columns = (int)((frameSize.Width / gridSize.Width) + 0.5D);
+                rows = (gridSize.Height == 0D) ? 0 : (int)((frameSize.Height / gridSize.Height) + 0.5D);
+                columns = (gridSize.Width == 0D) ? 0 : (int)((frameSize.Width / gridSize.Width) + 0.5D);
             }
         }
 
