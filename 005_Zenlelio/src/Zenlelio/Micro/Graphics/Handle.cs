@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Graphics
         /// <summary>
         /// Transforms the Geometry with the defined transform.
         /// </summary>
-		public Transform Transform
+		public virtual Transform Transform
         {
             set
             {
@@ -158,8 +158,8 @@ namespace Zenlelio.Micro.Graphics
     public class TouchHandle : Handle
     {
         /// <summary>
-        /// Hides Handle.Transform with new; code that uses a Handle reference reaches the base
-        /// member, which has no geometry here.
+        /// Overrides Handle.Transform; code that uses a Handle reference reaches this member,
+        /// which transforms the paths, since the base has no geometry here.
         /// </summary>
         private System.Windows.Media.Transform transform;
         private List<Path> pathList = new List<Path>();
@@ -185,7 +185,7 @@ namespace Zenlelio.Micro.Graphics
         /// <summary>
         /// Transforms the Path with the defined transform.
         /// </summary>
-        public Transform Transform
+        public override Transform Transform
         {
             set
             {
