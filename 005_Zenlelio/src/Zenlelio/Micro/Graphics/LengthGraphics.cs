@@ -183,12 +183,14 @@ namespace Zenlelio.Micro.Graphics
         private Geometry GetExtensionLineGeometry(DrawingContext drawingContext, RenderContext renderContext, double additionalLength)
         {
             Vector vector = new Vector(BaseLine1.X2 - BaseLine1.X1, BaseLine1.Y2 - BaseLine1.Y1);
-            // A zero-length base line divides by zero here, producing a non-finite vector.
-            vector = Vector.Multiply(vector, 1.0 + (additionalLength / vector.Length));
+            // A zero-length base line is left unextended.
+            if (vector.Length > 0)
+                vector = Vector.Multiply(vector, 1.0 + (additionalLength / vector.Length));
             Geometry g1 = new LineGeometry(new Point(BaseLine1.X1, BaseLine1.Y1), new Point(BaseLine1.X1 + vector.X, BaseLine1.Y1 + vector.Y));
 
             vector = new Vector(BaseLine2.X2 - BaseLine2.X1, BaseLine2.Y2 - BaseLine2.Y1);
-            vector = Vector.Multiply(vector, 1.0 + (additionalLength / vector.Length));
+            if (vector.Length > 0)
+                vector = Vector.Multiply(vector, 1.0 + (additionalLength / vector.Length));
             Geometry g2 = new LineGeometry(new Point(BaseLine2.X1, BaseLine2.Y1), new Point(BaseLine2.X1 + vector.X, BaseLine2.Y1 + vector.Y));
 
             GeometryGroup geometryGroup = new GeometryGroup();
