@@ -564,7 +564,7 @@ namespace Zenlelio.Micro.Graphics
                       {
                           // Flips the text by 180 degrees so it is never upside down: e.g. 120
                           // gives -60 and -150 gives 30.
-                          textElem.TextRotation = angle + (Math.Sign(angle) * 180);
+                          textElem.TextRotation = angle - (Math.Sign(angle) * 180);
                       }
                   }
                   else
