@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Graphics
                 // bitmap so that its pixels can be copied. Width and Height are cast to int, so
                 // fractional sizes are truncated.
                 Image image = new Image { Source = imageSource };
-                image.Arrange(new Rect(Left, Top, imageSource.Width, imageSource.Height));
+                image.Arrange(new Rect(0, 0, imageSource.Width, imageSource.Height));
                 image.UpdateLayout();
                 RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap((int)imageSource.Width,
                     (int)imageSource.Height, 96, 96, PixelFormats.Pbgra32);
