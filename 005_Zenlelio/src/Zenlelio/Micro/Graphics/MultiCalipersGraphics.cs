@@ -89,6 +89,8 @@ namespace Zenlelio.Micro.Graphics
                     if (points != null)
                     {
                         int count = points.Count;
+                        NormalLines.Clear();
+                        BaseLines.Clear();
                         if (count >= 2)
                         {
                             BaseLine.X1 = points[count - 2].X;
@@ -111,7 +113,7 @@ namespace Zenlelio.Micro.Graphics
                                 normalLine.Y2 = points[i + 1].Y;
                                 normalLine.VisibleHandles.Remove((int)MetadataHandleTypes.LineEnd);
                                 normalLine.VisibleHandles.Add((int)MetadataHandleTypes.LineStart); //Center line
-                                // Calipers are appended to any existing ones, not replacing them,
+                                // Calipers replace any existing ones, which are cleared above,
                                 // and each gets a parallel base line through its end point. This
                                 // keeps NormalLines and BaseLines index-aligned.
                                 NormalLines.Add(normalLine);
@@ -642,7 +644,7 @@ namespace Zenlelio.Micro.Graphics
             if (multiCalipers != null)
             {
                 // Copying rebuilds BaseLines and NormalLines as new line objects instead of
-                // sharing the source's lines; this applies to all three copy methods.
+                // sharing the source's lines, as CopyAllPropertiesFromCore does.
                 this.BaseLine.CopyGeometryFrom(multiCalipers.BaseLine);
                 this.BaseLines.Clear();
                 if (multiCalipers.BaseLines != null)
@@ -711,23 +713,17 @@ namespace Zenlelio.Micro.Graphics
             if (multiCalipers != null)
             {
                 this.BaseLine.CopyRenderPropertiesFrom(multiCalipers.BaseLine);
-                // Copying render properties also replaces the line lists with new lines. Those
-                // lines carry only render properties, not the positions of the source.
-                this.BaseLines.Clear();
+                // Copying render properties updates the existing lines by index. Their positions
+                // are kept.
                 if (multiCalipers.BaseLines != null)
-                    foreach (LineGraphics line in multiCalipers.BaseLines)
+                    for (int i = 0; i < this.BaseLines.Count && i < multiCalipers.BaseLines.Count; i++)
                     {
-                        LineGraphics baseLine = new LineGraphics();
-                        baseLine.CopyRenderPropertiesFrom(line);
-                        this.BaseLines.Add(baseLine);
+                        this.BaseLines[i].CopyRenderPropertiesFrom(multiCalipers.BaseLines[i]);
                     }
-                this.NormalLines.Clear();
                 if (multiCalipers.NormalLines != null)
-                    foreach (LineGraphics line in multiCalipers.NormalLines)
+                    for (int i = 0; i < this.NormalLines.Count && i < multiCalipers.NormalLines.Count; i++)
                     {
-                        LineGraphics normalLine = new LineGraphics();
-                        normalLine.CopyRenderPropertiesFrom(line);
-                        this.NormalLines.Add(normalLine);
+                        this.NormalLines[i].CopyRenderPropertiesFrom(multiCalipers.NormalLines[i]);
                     }
             }
         }
