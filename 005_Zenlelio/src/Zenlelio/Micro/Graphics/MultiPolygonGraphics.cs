@@ -98,6 +98,11 @@ namespace Zenlelio.Micro.Graphics
       base.LoadFromXmlCore(st);
       IXStorage[] childrenStorages = st.GetElements("ChildPolygon");
       // Cleared first so that loading twice does not pile up the children from both loads.
+      foreach (PolygonGraphics oldChild in this.Children)
+      {
+        oldChild.PropertyChanged -= this.OnChildrenPropertyChanged;
+      }
+
       this.Children.Clear();
       for (int i = 0; i < childrenStorages.Length; i++)
       {
@@ -289,12 +294,18 @@ namespace Zenlelio.Micro.Graphics
         // Children are rebuilt as new PolygonGraphics copies, so the two elements never share
         // child objects.
         base.CopyGeometryFromCore(sourcePolygon);
+        foreach (PolygonGraphics oldChild in this.Children)
+        {
+          oldChild.PropertyChanged -= this.OnChildrenPropertyChanged;
+        }
+
         this.Children.Clear();
         foreach (PolygonGraphics childPolygon in sourcePolygon.Children)
         {
           PolygonGraphics p = new PolygonGraphics();
           p.CopyGeometryFrom(childPolygon);
           SynchronizeRotation(sourcePolygon, p);
+          p.ResizeHandleSize = this.ResizeHandleSize;
           this.Children.Add(p);
         }
       }
