@@ -59,8 +59,8 @@ namespace Zenlelio.Micro.Graphics
         if (this.startX != value)
         {
           this.startX = value;
-          // Position and length changes raise Geometry. CutLineWidth, Orientation and
-          // CutLineOpacity raise only their own names.
+          // Position, length, width and orientation changes raise Geometry. CutLineOpacity
+          // raises only its own name.
           this.OnPropertyChanged("Geometry");
           this.OnVisualPropertyChanged("StartX");
         }
@@ -124,7 +124,8 @@ namespace Zenlelio.Micro.Graphics
         if (this.cutLineWidth != value)
         {
           this.cutLineWidth = value;
-          this.OnPropertyChanged("CutLineWidth");
+          this.OnPropertyChanged("Geometry");
+          this.OnVisualPropertyChanged("CutLineWidth");
         }
       }
     }
@@ -144,7 +145,8 @@ namespace Zenlelio.Micro.Graphics
         if (this.orientation != value)
         {
           this.orientation = value;
-          this.OnPropertyChanged("Orientation");
+          this.OnPropertyChanged("Geometry");
+          this.OnVisualPropertyChanged("Orientation");
         }
       }
     }
