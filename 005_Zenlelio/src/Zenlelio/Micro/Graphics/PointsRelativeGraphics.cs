@@ -166,10 +166,14 @@ namespace Zenlelio.Micro.Graphics
 
 				if (pointCollection != null)
 				{
-					// This is a fresh instance with no PropertyChanged subscription, like the
-					// coordinate system above.
+					// This is a fresh instance, so the PropertyChanged handler is moved to it
+					// from the old one.
+					if (this.points != null)
+						this.points.PropertyChanged -= this.OnPointsPropertyChanged;
+
 					this.points = new EventsGraphics();
 					this.points.Points = pointCollection;
+					this.points.PropertyChanged += this.OnPointsPropertyChanged;
 				}
 			}
 		}
