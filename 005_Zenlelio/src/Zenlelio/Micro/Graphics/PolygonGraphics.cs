@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Graphics
         private double resizeHandleSize = 5d;
 
         /// <summary>
-        /// Set only by SetFlattenedGeometry; IntersectsRectCore uses it for closed, unrotated
+        /// Set by SetFlattenedGeometry and cleared when the points change; IntersectsRectCore uses it for closed, unrotated
         /// shapes in place of the exact geometry.
         /// </summary>
         private Geometry flattenedGeometry;
@@ -118,6 +118,7 @@ namespace Zenlelio.Micro.Graphics
                     }
 
                     this.points = value;
+                    this.flattenedGeometry = null;
                     if (this.points != null)
                     {
                         this.points.CollectionChanged += this.OnPointsCollectionChanged;
@@ -838,6 +839,7 @@ namespace Zenlelio.Micro.Graphics
         {
             // Any add, remove, replace or move inside the collection invalidates the rendered
             // geometry.
+            this.flattenedGeometry = null;
             this.OnVisualPropertyChanged("Geometry");
         }
         #endregion
