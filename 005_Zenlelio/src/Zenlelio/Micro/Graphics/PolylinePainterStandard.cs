@@ -34,15 +34,15 @@ namespace Zenlelio.Micro.Graphics
 			// the caller's array never changes. A larger count pads with (0,0) points and a
 			// negative one throws.
 			System.Array.Resize(ref points, pointsCount);
-			System.Drawing.Pen pen = new System.Drawing.Pen(color, 1f);
-			this.g.DrawLines(pen, points);
+			using (System.Drawing.Pen pen = new System.Drawing.Pen(color, 1f))
+				this.g.DrawLines(pen, points);
 		}
 
 		public void FillPolygon(System.Drawing.Color color, System.Drawing.Point[] points, int pointsCount)
 		{
 			System.Array.Resize(ref points, pointsCount);
-			System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(color);
-			this.g.FillPolygon(brush, points);
+			using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(color))
+				this.g.FillPolygon(brush, points);
 		}
 
 		public void CreatePath(out object path)
@@ -70,8 +70,8 @@ namespace Zenlelio.Micro.Graphics
 			{
 				throw new ArgumentException("invalid path");
 			}
-			System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(color);
-			this.g.FillPath(brush, graphicsPath);
+			using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(color))
+				this.g.FillPath(brush, graphicsPath);
 		}
 
 		public void FillPath(object path, object brush)
@@ -94,8 +94,8 @@ namespace Zenlelio.Micro.Graphics
 			{
 				throw new ArgumentException("invalid path");
 			}
-			System.Drawing.Pen pen = new System.Drawing.Pen(color, 1f);
-			this.g.DrawPath(pen, graphicsPath);
+			using (System.Drawing.Pen pen = new System.Drawing.Pen(color, 1f))
+				this.g.DrawPath(pen, graphicsPath);
 		}
 
 		public void DrawPath(object path, object pen)
