@@ -691,11 +691,11 @@ namespace Zenlelio.Micro.Graphics
                 {
                     startPoint,
                     endPoint,
-                    line1StartPoint,
-                    line1EndPoint
+                    line1EndPoint,
+                    line1StartPoint
                 };
-                // The figure runs start, end, parallel start, parallel end, so its outline follows
-                // the order the helper returns the points in.
+                // The figure runs start, end, parallel end, parallel start, so its outline goes
+                // round the band without crossing itself.
                 context.PolyLineTo(pointList, true, true);
             }
             // The geometry is frozen so it cannot be changed and can be shared.
