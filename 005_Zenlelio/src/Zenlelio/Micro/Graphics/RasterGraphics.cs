@@ -190,9 +190,9 @@ namespace Zenlelio.Micro.Graphics
 				// 3+ceil(2.2)·10=33.
 				start = this.LockingPosition.X + Math.Floor(this.LockingPosition.X / this.RasterWidth) * this.RasterWidth;
 				start += Math.Ceiling((this.Left - start) / this.RasterWidth) * this.RasterWidth;
-				// Continuing the example with Width=50, (int)(50−33+25+9)=51, and 51/10 gives 5
-				// lines at 33 to 73. The spacing is truncated to an integer here.
-				numberOfLines = ((int)(this.Width - start + this.Left + this.RasterWidth - 1)) / (int)this.RasterWidth;
+				// Continuing the example with Width=50, (50−33+25+9)/10=5.1, floored to 5, gives 5
+				// lines at 33 to 73.
+				numberOfLines = (int)Math.Floor((this.Width - start + this.Left + this.RasterWidth - 1) / this.RasterWidth);
 
 				p1 = new Point(start, this.Top);
 				p2 = new Point(start, this.Top + this.Height);
@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Graphics
 
 				start = this.LockingPosition.Y + Math.Floor(this.LockingPosition.Y / this.RasterHeight) * this.RasterHeight;
 				start += Math.Ceiling((this.Top - start) / this.RasterHeight) * this.RasterHeight;
-				numberOfLines = ((int)(this.Height - start + this.Top + this.RasterHeight - 1)) / (int)this.RasterHeight;
+				numberOfLines = (int)Math.Floor((this.Height - start + this.Top + this.RasterHeight - 1) / this.RasterHeight);
 
 				p1 = new Point(this.Left, start);
 				p2 = new Point(this.Left + this.Width, start);
