@@ -1,0 +1,27 @@
+using Xunit;
+using Zenlelio.Micro;
+
+namespace Tests.Core005
+{
+    /// <summary>
+    /// The completed handle of a function's job control, as the scripting waits read it.
+    /// </summary>
+    public class JobControlTests
+    {
+        private class Work : FunctionBase2
+        {
+            protected override void ExecuteCore()
+            {
+            }
+        }
+
+        [Fact]
+        public void CompletedHandleReadAfterTheRunIsSet()
+        {
+            var function = new Work();
+            function.Execute();
+
+            Assert.True(((IGetJobHandles)function).GetIsCompleteHandle().WaitOne(0));
+        }
+    }
+}
