@@ -46,12 +46,11 @@ namespace Zenlelio.Micro.Data
             gridPen.DashStyle = SharedResources.GetDashStyle(AxisMajorGridStyle);
 
             // The grid colour is read through a SolidColorBrush cast; any other brush gives null,
-            // and the brush created here is then kept. Minor grid lines use the same colour at 30%
-            // opacity and half the stroke.
+            // and is then copied whole, as the other axes do. Minor grid lines use the same colour
+            // at 30% opacity and half the stroke.
             SolidColorBrush acScb = new SolidColorBrush();
-            acScb = AxisMajorGridColor as SolidColorBrush ?? acScb;
-            Color acColor = acScb.Color;
-            SolidColorBrush gridMinorScb = new SolidColorBrush(acColor);
+            acScb = AxisMajorGridColor as SolidColorBrush;
+            System.Windows.Media.Brush gridMinorScb = acScb != null ? new SolidColorBrush(acScb.Color) : AxisMajorGridColor.Clone();
             gridMinorScb.Opacity = 0.3;
             Pen gridMinorPen = new Pen(gridMinorScb, AxisMajorGridStrokeThickness / 2);
             gridMinorPen.DashStyle = SharedResources.GetDashStyle(AxisMajorGridStyle);
