@@ -186,9 +186,7 @@ namespace Zenlelio.Micro.Processing
                 }
                 else if (scaleHistogram)
                 {
-                    // For scaled non-integer input each plane reaches Execute2d whole. The
-                    // previous tiling flag is saved so PostExecuteOverride can restore it.
-                    this.oldUseTiling = this.UseTiling;
+                    // For scaled non-integer input each plane reaches Execute2d whole.
                     this.UseTiling = false;
                 }
                 // The array comes from ImageHistogram2d, so the collection lines up by index with

@@ -764,10 +764,7 @@ namespace Zenlelio.Micro.Processing
                     // Blocks of the pyramid in progress are released before the exception leaves.
                     foreach (var levelBuilder in this.builders)
                     {
-                        foreach (var createdBlock in levelBuilder.GetResult())
-                        {
-                            createdBlock.Dispose();
-                        }
+                        levelBuilder.GetResult().DisposeAll();
                     }
 
                     throw;

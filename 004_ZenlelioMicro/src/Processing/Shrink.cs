@@ -244,12 +244,6 @@ namespace Zenlelio.Micro.Processing
 		protected override void PreExecuteOverride()
 		{
 			this.PerformDataChecks();
-			if (this.splitter == null)
-			{
-				SplittingStrategyFactory @default = SplittingStrategyFactory.Default;
-				this.splitter = @default.GetClusterSplittingStrategy2d();
-				this.splitter = @default.WithAutoCropping(this.splitter);
-			}
 			SubsetBounds subsetBounds = this.Input.Bounds.Clone();
 			subsetBounds.StartX = 0;
 			subsetBounds.StartY = 0;
@@ -356,7 +350,6 @@ namespace Zenlelio.Micro.Processing
 		{
 			// Clearing progress makes GetProgressInfo report only the base values again.
 			this.progress = null;
-			this.splitter = null;
 			// The output bounds are recalculated only after all sub-blocks exist and are filled.
 			this.Output.RecalculateBounds();
 			base.PostExecuteOverride();

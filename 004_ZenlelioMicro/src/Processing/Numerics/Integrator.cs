@@ -380,7 +380,6 @@ namespace Zenlelio.Micro.Processing.Numerics
 
 			// compare absolute error requirement to floor of machine precision
 			if (absoluteError <= 0.0 && relativeError < 50.0 * epsilon) return 2;
-			else if (absoluteError <= 0.0 && relativeError < 5e-29) return 2;
 
 			// Per-slot storage: alist and blist hold left and right ends, rlist the integral,
 			// elist the error estimate. iord lists slots by decreasing error, as maintained by

@@ -946,8 +946,6 @@ namespace Zenlelio.Micro.Processing.Primitives
                     {
                         sw.WriteLine(table[i]);
                     }
-
-                    sw.Close();
                 }
             }
             catch (Exception e)

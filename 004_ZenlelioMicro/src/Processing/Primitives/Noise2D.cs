@@ -38,14 +38,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         public override void Execute()
         {
-            Output.BeginAccess();
-            try
+            using (new ImageDataLock(Output))
             {
                 ExecuteOnData(Output.Data);
-            }
-            finally
-            {
-                Output.EndAccess();
             }
         }
 

@@ -47,13 +47,8 @@ namespace Zenlelio.Micro.Processing.Primitives {
     }
 
     public override void Execute() { 
-      Input.BeginAccess(); 
-      Output.BeginAccess();
-      try {
+      using (new ImageDataLock(Input, Output)) {
         ExecuteOnData(Input.Data, Output.Data);
-      } finally {
-        Output.EndAccess();
-        Input.EndAccess();
       }
     }
 

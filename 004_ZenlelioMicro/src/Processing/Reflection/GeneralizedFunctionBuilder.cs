@@ -1675,11 +1675,7 @@ namespace Zenlelio.Micro.Processing.Reflection
 
                     function.SaveLastSuccessfulParameterSetToXml(lastLoadedParameterSet);
 
-                    var imageProcessingFunction = targetFunction;
-                    if (imageProcessingFunction != null)
-                    {
-                        imageProcessingFunction.LoadLastSuccessfulParameterSetFromXml(lastLoadedParameterSet);
-                    }
+                    targetFunction.LoadLastSuccessfulParameterSetFromXml(lastLoadedParameterSet);
                 }
             }
         }
