@@ -234,10 +234,7 @@ namespace CyriTix
             lock (lockRecentlyUsed)
             {
                 // if already existing, remove it -> it'll be re-inserted later at the right position
-                if (recentlyUsedItems.Contains(palette.Name))
-                {
-                    recentlyUsedItems.Remove(recentlyUsedItems[palette.Name]);
-                }
+                recentlyUsedItems.Remove(palette.Name);
 
                 // The list is trimmed to 4 entries, dropping the oldest from the end, before the
                 // new one goes in, so the count never exceeds 5. The duplicate is removed first,
@@ -247,20 +244,9 @@ namespace CyriTix
                     recentlyUsedItems.RemoveAt(recentlyUsedItems.Count - 1);
                 }
 
-                if (recentlyUsedItems.Count == 0)
-                {
-                    recentlyUsedItems.Add(palette);
-                }
-                else
-                {
-                    // The check is by name, and it is case-insensitive. An existing entry with
-                    // the same name has already been removed above. The newest entry always
-                    // sits at index 0.
-                    if (!recentlyUsedItems.Contains(palette.Name))
-                    {
-                        recentlyUsedItems.Insert(0, palette);
-                    }
-                }
+                // An existing entry with the same name (case-insensitive) has already been removed
+                // above. The newest entry always sits at index 0.
+                recentlyUsedItems.Insert(0, palette);
             }
         }
         #endregion

@@ -209,12 +209,12 @@ namespace CyriTix.Codecs
 			//
 			// Write Metadata section
 			//
+			long segmentDataStart = stream.Position;
 			if (mds > 0 && metadataBytes != null)
 			{
 				stream.Write(metadataBytes, 0, mds);
 			}
 
-			long segmentDataStart = stream.Position - (mds > 0 && metadataBytes != null ? mds : 0);
 			if (dataFileOffset + dataLength > this.DataSize)
 			{
 				throw new ArgumentException("Exceeding pre-allocated data size");

@@ -292,8 +292,7 @@ namespace Purl.Net.Exeml {
         public override ExemlFreezable Clone() {
             var clone = new Emitter(this.Class, this.namesField, this.propertiesField);
             clone.classField = this.classField;
-            clone.firstName = clone.namesField.Count == 0 ? null : clone.namesField[0];
-            if (clone.firstName != null) clone.firstName.PropertyChanged += clone.OnFirstNameChanged;
+            clone.OnNamesChanged(clone.namesField, null);
             // Copied only when present, so the clone's lazy collections otherwise stay uncreated.
             // Provider strings are shared; formulae and references are cloned.
             if (this.ProvidersSpecified) foreach (var provider in this.Providers) clone.Providers.Add(provider);

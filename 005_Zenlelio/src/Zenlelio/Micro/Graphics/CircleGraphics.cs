@@ -616,11 +616,7 @@ namespace Zenlelio.Micro.Graphics {
 				this.radius = source.Radius;
 				this.ReferenceLine.CopyGeometryFrom(source.ReferenceLine);
 				this.AnnotationLine.CopyGeometryFrom(source.AnnotationLine);
-				ObservablePointCollection sourcePoints = source.CreationPoints;
-				this.creationPoints = new ObservablePointCollection();
-				foreach (Point pt in sourcePoints) {
-					this.creationPoints.Add(pt);
-				}
+				this.creationPoints = new ObservablePointCollection(source.CreationPoints);
 			}
 		}
 

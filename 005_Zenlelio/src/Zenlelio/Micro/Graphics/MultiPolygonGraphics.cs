@@ -98,12 +98,7 @@ namespace Zenlelio.Micro.Graphics
       base.LoadFromXmlCore(st);
       IXStorage[] childrenStorages = st.GetElements("ChildPolygon");
       // Cleared first so that loading twice does not pile up the children from both loads.
-      foreach (PolygonGraphics oldChild in this.Children)
-      {
-        oldChild.PropertyChanged -= this.OnChildrenPropertyChanged;
-      }
-
-      this.Children.Clear();
+      this.ClearChildren();
       for (int i = 0; i < childrenStorages.Length; i++)
       {
         PolygonGraphics childPolygon = new PolygonGraphics();
@@ -294,12 +289,7 @@ namespace Zenlelio.Micro.Graphics
         // Children are rebuilt as new PolygonGraphics copies, so the two elements never share
         // child objects.
         base.CopyGeometryFromCore(sourcePolygon);
-        foreach (PolygonGraphics oldChild in this.Children)
-        {
-          oldChild.PropertyChanged -= this.OnChildrenPropertyChanged;
-        }
-
-        this.Children.Clear();
+        this.ClearChildren();
         foreach (PolygonGraphics childPolygon in sourcePolygon.Children)
         {
           PolygonGraphics p = new PolygonGraphics();
@@ -398,6 +388,19 @@ namespace Zenlelio.Micro.Graphics
     #endregion
 
     #region Private Methods
+
+    /// <summary>
+    /// Detaches and removes every child; Clear raises a reset that carries no old items.
+    /// </summary>
+    private void ClearChildren()
+    {
+      foreach (PolygonGraphics oldChild in this.Children)
+      {
+        oldChild.PropertyChanged -= this.OnChildrenPropertyChanged;
+      }
+
+      this.Children.Clear();
+    }
 
     private static void SynchronizeRotation(GraphicElement sourceElement, GraphicElement destinationElement)
     {

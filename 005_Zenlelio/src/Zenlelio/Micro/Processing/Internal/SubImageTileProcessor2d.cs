@@ -4,6 +4,7 @@ using System.Windows;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
+using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Processing.Internal
 {
@@ -160,8 +161,7 @@ namespace Zenlelio.Micro.Processing.Internal
                      index++;
                   }
                   // for safety let the collecting thread do the waiting itself
-                  foreach( ManualResetEvent waitEvent in waitEvents )
-                     waitEvent.WaitOne();
+                  waitEvents.WaitAll();
                }
             }
          }

@@ -3,6 +3,7 @@ using System.Threading;
 using CyriTix;
 using CyriTix.Primitives;
 using Zenlelio.Micro.Processing.Primitives;
+using Zenlelio.Micro.Utilities;
 
 namespace Zenlelio.Micro.Processing.Internal
 {
@@ -155,8 +156,7 @@ namespace Zenlelio.Micro.Processing.Internal
                      index++;
                   }
                   // for safety let the collecting thread do the waiting itself
-                  foreach( ManualResetEvent waitEvent in waitEvents )
-                     waitEvent.WaitOne();
+                  waitEvents.WaitAll();
                }
             }
          }
