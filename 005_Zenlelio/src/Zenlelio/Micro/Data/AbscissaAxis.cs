@@ -113,15 +113,8 @@ namespace Zenlelio.Micro.Data
       Pen majorGridPen = new Pen(AxisMajorGridColor, AxisMajorGridStrokeThickness);
       majorGridPen.DashStyle = SharedResources.GetDashStyle(AxisMajorGridStyle);
 
-      SolidColorBrush sbr = new SolidColorBrush();
-      sbr = AxisMajorGridColor as SolidColorBrush;
-      // The minor grid copies the colour of the major grid brush. Any other brush type is copied
-      // whole instead.
-      System.Windows.Media.Brush minorBrush = sbr != null ? new SolidColorBrush(sbr.Color) : AxisMajorGridColor.Clone();
-      minorBrush.Opacity = 0.3;
-      
       // The minor grid is the major colour at 30% opacity and half the major thickness.
-      Pen minorGridPen = new Pen(minorBrush, AxisMajorGridStrokeThickness / 2);
+      Pen minorGridPen = new Pen(CreateMinorGridBrush(), AxisMajorGridStrokeThickness / 2);
       minorGridPen.DashStyle = SharedResources.GetDashStyle(AxisMajorGridStyle);
 
       double x = StartPoint.X;

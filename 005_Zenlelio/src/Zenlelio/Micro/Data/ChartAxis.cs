@@ -296,6 +296,18 @@ namespace Zenlelio.Micro.Data
         public Brush AxisMajorGridColor { get { return axisMajorGridColor; } set { axisMajorGridColor = value; } }
 
         /// <summary>
+        /// The brush of the minor grid: the colour of a SolidColorBrush major grid brush, or any
+        /// other brush copied whole, at 30% opacity.
+        /// </summary>
+        protected Brush CreateMinorGridBrush()
+        {
+            SolidColorBrush solidBrush = AxisMajorGridColor as SolidColorBrush;
+            Brush minorBrush = solidBrush != null ? new SolidColorBrush(solidBrush.Color) : AxisMajorGridColor.Clone();
+            minorBrush.Opacity = 0.3;
+            return minorBrush;
+        }
+
+        /// <summary>
         /// A AxisLabelsTypefaceFont property.
         /// This property allows you to Get or Set AxisLabelsTypefaceFont.
         /// </summary>

@@ -45,14 +45,8 @@ namespace Zenlelio.Micro.Data
             Pen gridPen = new Pen(AxisMajorGridColor, AxisMajorGridStrokeThickness);
             gridPen.DashStyle = SharedResources.GetDashStyle(AxisMajorGridStyle);
 
-            // The grid colour is read through a SolidColorBrush cast; any other brush gives null,
-            // and is then copied whole, as the other axes do. Minor grid lines use the same colour
-            // at 30% opacity and half the stroke.
-            SolidColorBrush acScb = new SolidColorBrush();
-            acScb = AxisMajorGridColor as SolidColorBrush;
-            System.Windows.Media.Brush gridMinorScb = acScb != null ? new SolidColorBrush(acScb.Color) : AxisMajorGridColor.Clone();
-            gridMinorScb.Opacity = 0.3;
-            Pen gridMinorPen = new Pen(gridMinorScb, AxisMajorGridStrokeThickness / 2);
+            // Minor grid lines use the same colour at 30% opacity and half the stroke.
+            Pen gridMinorPen = new Pen(CreateMinorGridBrush(), AxisMajorGridStrokeThickness / 2);
             gridMinorPen.DashStyle = SharedResources.GetDashStyle(AxisMajorGridStyle);
 
             double bottomTicksLevel = 0;

@@ -1308,19 +1308,14 @@ namespace Zenlelio.Micro.Data
                             // so we can use the "faster" modifier code
 
                             // Modify the two last points in the (point) array
-                            // Second point X-value remains the same, bur the Y-value gets the maximum
+                            double firstY = ptCollection[lastIndex1].Y;
                             double lastY = ptCollection[lastIndex].Y;
-                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(ptCollection[lastIndex1].Y, lastY));
 
                             // First point X-value remains the same, bur the Y-value gets the minimum
-                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(ptCollection[lastIndex1].Y, lastY));
-
-
-                            // First point X-value remains the same, bur the Y-value gets the minimum
-                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(ptCollection[lastIndex1].Y, itemYValue));
+                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(Math.Min(firstY, lastY), itemYValue));
 
                             // Second point X-value remains the same, bur the Y-value gets the maximum
-                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(ptCollection[lastIndex].Y, itemYValue));
+                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(Math.Max(firstY, lastY), itemYValue));
 
                             continue;
                         }
@@ -1464,12 +1459,10 @@ namespace Zenlelio.Micro.Data
 
                             // We are sure, that array size is greater or equal than two, when we reach this condition, 
                             // so we can use the "faster" modifier code
+                            double firstY = ptCollection[lastIndex1].Y;
                             double lastY = ptCollection[lastIndex].Y;
-                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(ptCollection[lastIndex1].Y, lastY));
-                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(ptCollection[lastIndex1].Y, lastY));
-
-                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(ptCollection[lastIndex1].Y, itemYValue));
-                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(ptCollection[lastIndex].Y, itemYValue));
+                            ptCollection[lastIndex1] = new Point(itemXValue, Math.Min(Math.Min(firstY, lastY), itemYValue));
+                            ptCollection[lastIndex] = new Point(itemXValue, Math.Max(Math.Max(firstY, lastY), itemYValue));
 
                             // ptCollectionNotOpt starts with the baseline point, so its indices are one higher.
                             ptCollectionNotOpt[lastIndex1 + 1] = ptCollection[lastIndex1];

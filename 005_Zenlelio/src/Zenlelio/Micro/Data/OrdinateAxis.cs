@@ -158,6 +158,15 @@ namespace Zenlelio.Micro.Data
 		  }
 
 		  /// <summary>
+      /// The caption as drawn and measured: the unit format is appended in square brackets only
+      /// when it is not empty.
+      /// </summary>
+      private string GetAxisCaptionTextWithUnit()
+      {
+        return String.IsNullOrEmpty(AxisUnitFormat) ? AxisCaptionText : AxisCaptionText + " [" + AxisUnitFormat + "]";
+      }
+
+		  /// <summary>
       /// In this method the actual drawing is done (after the ticks were updated)
       /// The drawing is done for all objects of class ChartAxisTick added to the 
       /// collection MajorTicks.
@@ -192,11 +201,7 @@ namespace Zenlelio.Micro.Data
 
 				// The minor grid brush is derived from the major grid brush. It
 				// is drawn at 30% opacity and half the major stroke thickness.
-				SolidColorBrush ss = new SolidColorBrush();
-				ss = this.AxisMajorGridColor as SolidColorBrush;
-				Brush minorGridBrush = ss != null ? new SolidColorBrush(ss.Color) : this.AxisMajorGridColor.Clone();
-				minorGridBrush.Opacity = 0.3;
-				Pen penMinorUnitGrid = new Pen(minorGridBrush, AxisMajorGridStrokeThickness/2);
+				Pen penMinorUnitGrid = new Pen(CreateMinorGridBrush(), AxisMajorGridStrokeThickness/2);
         penMinorUnitGrid.DashStyle = SharedResources.GetDashStyle(this.AxisMajorGridStyle);
         double labelwidth = 0.0;
         double labelleft = 0.0;
@@ -757,12 +762,7 @@ namespace Zenlelio.Micro.Data
         // define the axis caption
         if (this.AxisCaption)
         {
-          string text = AxisCaptionText;
-          if (!String.IsNullOrEmpty(AxisUnitFormat))
-          {
-            // The unit format is appended in square brackets only when it is not empty.
-            text += " [" + AxisUnitFormat + "]";
-          }
+          string text = GetAxisCaptionTextWithUnit();
           FormattedText actualLabel = new FormattedText(text,
                       CultureInfo.CurrentCulture,
                       FlowDirection.LeftToRight,
@@ -1039,11 +1039,7 @@ namespace Zenlelio.Micro.Data
             // vertical, and the width plus 2 when horizontal.
             if (this.AxisCaption)
             {
-                string captionText = AxisCaptionText;
-                if (!String.IsNullOrEmpty(AxisUnitFormat))
-                {
-                    captionText += " [" + AxisUnitFormat + "]";
-                }
+                string captionText = GetAxisCaptionTextWithUnit();
                 FormattedText axisCaptionText = new FormattedText(captionText,
                                                                     CultureInfo.CurrentCulture,
                                                                     FlowDirection.LeftToRight,

@@ -1334,16 +1334,7 @@ namespace Zenlelio.Micro.Data
             bool res = false;
             try
             {
-                FileStream fStream;
-                FileInfo fInfo = new FileInfo(fileName);
-                if (fInfo.IsReadOnly)
-                {
-                    fStream = System.IO.File.Open(fileName, System.IO.FileMode.Open, FileAccess.Read);
-                }
-                else
-                {
-                    fStream = System.IO.File.Open(fileName, System.IO.FileMode.Open, FileAccess.Read);
-                }
+                FileStream fStream = System.IO.File.Open(fileName, System.IO.FileMode.Open, FileAccess.Read);
                 using (System.IO.StreamReader reader = new System.IO.StreamReader(fStream, System.Text.Encoding.Default))
                 {
                     res = _loadCSV1(reader);

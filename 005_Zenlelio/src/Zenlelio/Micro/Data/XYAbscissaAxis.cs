@@ -93,16 +93,9 @@ namespace Zenlelio.Micro.Data
             Pen AMGPen = new Pen(this.AxisMajorGridColor, this.AxisMajorGridStrokeThickness);
             AMGPen.DashStyle = SharedResources.GetDashStyle(this.AxisMajorGridStyle);
 
-            SolidColorBrush brushAxisMajorGridColorDarker = new SolidColorBrush();
-            // The grid color is taken from a SolidColorBrush. Any other brush gives null here, and
-            // is then copied whole, as the other axes do.
-            brushAxisMajorGridColorDarker = this.AxisMajorGridColor as SolidColorBrush;
-            System.Windows.Media.Brush minorGridBrush = brushAxisMajorGridColorDarker != null ? new SolidColorBrush(brushAxisMajorGridColorDarker.Color) : this.AxisMajorGridColor.Clone();
-            minorGridBrush.Opacity = 0.30;
-
             // Minor grid lines use the major grid color at 30% opacity and half the stroke
             // thickness.
-            Pen AMGPenDarker = new Pen(minorGridBrush, this.AxisMajorGridStrokeThickness / 2);
+            Pen AMGPenDarker = new Pen(CreateMinorGridBrush(), this.AxisMajorGridStrokeThickness / 2);
             AMGPenDarker.DashStyle = SharedResources.GetDashStyle(this.AxisMajorGridStyle);
 
             double lastPositionEdgeLabel = 0.0;

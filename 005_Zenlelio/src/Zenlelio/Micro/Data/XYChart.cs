@@ -1241,7 +1241,7 @@ namespace Zenlelio.Micro.Data
 
         private void DrawStDevFromColumnsLines(DrawingContext dc, LineItem item, LinePlotSettings lps, int index)
         {
-            double standardDeviation = CalculateStDev(GetDataSeriesIndex(lps, index));
+            double standardDeviation = CalculateStDev(GetDataSeriesIndex(lps, index), out _);
             DoDrawingStDevLines(dc, item, lps, standardDeviation);
         }
 
@@ -1259,13 +1259,6 @@ namespace Zenlelio.Micro.Data
                     return i;
             }
             return index;
-        }
-
-        private static double StDevItemValue(object item)
-        {
-            if (item == null || item is DBNull)
-                return double.NaN;
-            return ObjectToConverters.ObjectToDouble(item, double.NaN, true);
         }
 
 
@@ -1368,16 +1361,16 @@ namespace Zenlelio.Micro.Data
         /// count, not by count minus 1. For example, the values 2, 4, 4, 4, 5, 5, 7, 9 have a mean
         /// of 5 and give 2. Values that do not convert to double are left out.
         /// </summary>
-        private double CalculateStDev(int index)
+        private double CalculateStDev(int index, out int total)
         {
             List<object> collectionToClearStDev = ChartDataSeriesCollection[index].Values;
 
             double avg = 0;
-            int total = 0;
+            total = 0;
 
             foreach (var item in collectionToClearStDev)
             {
-                double v = StDevItemValue(item);
+                double v = ChartValuesConverters.ObjectToDouble(item);
                 if (double.IsNaN(v))
                     continue;
                 avg += v;
@@ -1387,7 +1380,7 @@ namespace Zenlelio.Micro.Data
             double dev = 0;
             foreach (var item in collectionToClearStDev)
             {
-                double v = StDevItemValue(item);
+                double v = ChartValuesConverters.ObjectToDouble(item);
                 if (double.IsNaN(v))
                     continue;
                 dev += Math.Pow((v - avgtotal), 2);
@@ -1405,11 +1398,8 @@ namespace Zenlelio.Micro.Data
         /// </summary>
         private double CalculateStErr(int index)
         {
-            List<object> collectionToClearStErr = ChartDataSeriesCollection[index].Values;
-            int numElementsOfTheCollection = collectionToClearStErr.Count(item => !double.IsNaN(StDevItemValue(item)));
-
             var standardError = 0.0;
-            double standardDeviation = CalculateStDev(index);
+            double standardDeviation = CalculateStDev(index, out int numElementsOfTheCollection);
             standardError = standardDeviation / Math.Sqrt(numElementsOfTheCollection);
             return standardError;
         }
