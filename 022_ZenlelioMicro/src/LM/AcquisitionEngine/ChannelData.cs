@@ -116,18 +116,10 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 AcquisitionModeData setup = block.AcquisitionModeData();
                 if (setup != null)
                 {
-                    // When the detector group has no collection for this device, one is obtained
-                    // through OpenById; otherwise the found collection is used. Either collection is
-                    // cloned, and the writes below go to the object Clone() returns rather than to
-                    // the collection held by the acquisition mode setup.
-                    if (setup.DetectorsParameterGroup.Find(new ComponentId(ImagingDeviceName)) == null)
-                    {
-                        ValidatedCameraParameters = setup.DetectorsParameterGroup.OpenById(new ComponentId(ImagingDeviceName)).Clone();
-                    }
-                    else
-                    {
-                        ValidatedCameraParameters = setup.DetectorsParameterGroup.Find(new ComponentId(ImagingDeviceName)).Clone();
-                    }
+                    // OpenById gives the detector group's collection for this device, adding one when
+                    // there is none. It is cloned, and the writes below go to the object Clone()
+                    // returns rather than to the collection held by the acquisition mode setup.
+                    ValidatedCameraParameters = setup.DetectorsParameterGroup.OpenById(new ComponentId(ImagingDeviceName)).Clone();
 
                     // Update camera parameters with imaging info. (see the code trunk 
                     // getDfwChannelAcqParameter() function for details)

@@ -162,10 +162,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             bool structureChange = HasChannelIdChanged(multiTrackData);
             if (structureChange)
             {
-                foreach (var acquisitionEntityBase in pixelSourceEntity)
-                {
-                    acquisitionEntityBase.Uninitialize();
-                }
+                UninitializeCore();
                 InitializePixelSourceEntities(multiTrackData);
 
 

@@ -293,7 +293,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // Cycles are not counting down the time series loop entity with long as possible setting!!!!!
             // BUT Long As Possible is only possible with endless cycles...
-            if ((AcquisitionBlock.TimeSeriesData() != null) && (AcquisitionBlock.TimeSeriesData().Cycles > 0) && (!AcquisitionBlock.TimeSeriesData().IsLongAsPossible))
+            if ((AcquisitionBlock.TimeSeriesData().Cycles > 0) && (!AcquisitionBlock.TimeSeriesData().IsLongAsPossible))
             {
                 // A positive cycle count is reported as the total unless long-as-possible is set.
                 // Zero or negative cycles, or long-as-possible, report -1 as an open-ended count.
