@@ -195,21 +195,25 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         private void UpdateCollapsed()
         {
+            this.polygon.Points.Clear();
+
+            // Removes at most one Line, the one added on an earlier collapsed pass, so lines
+            // do not pile up. The break also ends the loop before the modified collection is
+            // enumerated again.
+            foreach (var item in this.BackgroundGrid.Children)
+            {
+                if (item is Line)
+                {
+                    this.BackgroundGrid.Children.Remove(item as Line);
+                    break;
+                }
+            }
+
             // The triangle form rotates a fixed path; the other forms rebuild the polygon points
             // from the current size.
             if (this.PolygonForm == polygonform.triangleform)
             {
                 this.triangle.Visibility = Visibility.Visible;
-                this.polygon.Points.Clear();
-                foreach (var item in this.BackgroundGrid.Children)
-                {
-                    if (item is Line)
-                    {
-                        this.BackgroundGrid.Children.Remove(item as Line);
-                        break;
-                    }
-                }
-
                 if (!this._collapsed)
                 {
                     // An existing RotateTransform is reused; its angle changes and its rotation
@@ -220,8 +224,6 @@ namespace Zenlelio.Micro.Controls
                         (this.triangle_path.RenderTransform as RotateTransform).Angle = 90f;
                         (this.triangle_path.RenderTransform as RotateTransform).CenterX = this.ActualWidth / 2;
                         (this.triangle_path.RenderTransform as RotateTransform).CenterY = this.ActualHeight / 2;
-                        // Returning here skips the visibility check below; visibility was already
-                        // restored above.
                         return;
                     }
                     else
@@ -246,36 +248,18 @@ namespace Zenlelio.Micro.Controls
                             new RotateTransform(0, this.ActualWidth / 2, this.ActualHeight / 2);
                     }
                 }
-
-                if (this.triangle.Visibility != Visibility.Visible)
-                {
-                    this.triangle.Visibility = Visibility.Visible;
-                }
             }
             else
             {
                 // Hides the triangle so only the polygon and the optional line are drawn.
                 this.triangle.Visibility = Visibility.Collapsed;
 
-                this.polygon.Points.Clear();
                 // The side of a square inscribed in the circle, minus 2. For example, height 40
                 // gives sqrt(800) - 2 ≈ 26.28.
                 double a = (Math.Sqrt((this.ActualHeight * this.ActualHeight) / 2)) - 2;
                 // The center of the control; OnSizeChanged keeps width equal to height, so one
                 // value serves both axes.
                 double pm = this.ActualHeight / 2;
-
-                // Removes at most one Line, the one added on an earlier collapsed pass, so lines
-                // do not pile up. The break also ends the loop before the modified collection is
-                // enumerated again.
-                foreach (var item in this.BackgroundGrid.Children)
-                {
-                    if (item is Line)
-                    {
-                        this.BackgroundGrid.Children.Remove(item as Line);
-                        break;
-                    }
-                }
 
                 if (!this._collapsed)
                 {

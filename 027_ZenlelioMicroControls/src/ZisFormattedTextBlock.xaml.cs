@@ -99,18 +99,9 @@ namespace Zenlelio.Micro.Controls
                 {
                     // Text after the last '\n' is added as a final line once the loop ends.
                     case '\n':
-                        double width = 0;
-                        double height = 0;
                         if (canvas.Children.Count > 0)
                         {
-                            var text = canvas.Children[canvas.Children.Count - 1] as TextBlock;
-                            // Sizes the canvas to the last block's right edge, since a Canvas does
-                            // not size to its children.
-                            text.Measure(new Size(10000000, 10000000));
-                            width = text.DesiredSize.Width + Canvas.GetLeft(text);
-                            height = text.DesiredSize.Height;
-                            canvas.Width = width;
-                            canvas.Height = height;
+                            FitCanvasToLastText(canvas);
                         }
 
                         this.LinePanel.Children.Add(canvas);
@@ -270,12 +261,21 @@ namespace Zenlelio.Micro.Controls
 
             if (canvas.Children.Count > 0)
             {
-                var lastText = canvas.Children[canvas.Children.Count - 1] as TextBlock;
-                lastText.Measure(new Size(10000000, 10000000));
-                canvas.Width = lastText.DesiredSize.Width + Canvas.GetLeft(lastText);
-                canvas.Height = lastText.DesiredSize.Height;
+                FitCanvasToLastText(canvas);
                 this.LinePanel.Children.Add(canvas);
             }
+        }
+
+        /// <summary>
+        /// Sizes the canvas to the last block's right edge, since a Canvas does not size to its
+        /// children.
+        /// </summary>
+        private static void FitCanvasToLastText(Canvas canvas)
+        {
+            var text = canvas.Children[canvas.Children.Count - 1] as TextBlock;
+            text.Measure(new Size(10000000, 10000000));
+            canvas.Width = text.DesiredSize.Width + Canvas.GetLeft(text);
+            canvas.Height = text.DesiredSize.Height;
         }
     }
 }

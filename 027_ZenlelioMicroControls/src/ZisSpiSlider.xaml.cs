@@ -94,7 +94,6 @@ namespace Zenlelio.Micro.Controls
             set
             {
                 SetValue(ScaleSmallProperty, value);
-                scaleDirty = true;
                 UpdateStyle();
             }
         }
@@ -105,7 +104,6 @@ namespace Zenlelio.Micro.Controls
             set
             {
                 SetValue(ScaleMiddleProperty, value);
-                scaleDirty = true;
                 UpdateStyle();
             }
         }
@@ -116,7 +114,6 @@ namespace Zenlelio.Micro.Controls
             set
             {
                 SetValue(ScaleLargeProperty, value);
-                scaleDirty = true;
                 UpdateStyle();
             }
         }
