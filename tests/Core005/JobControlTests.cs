@@ -8,17 +8,10 @@ namespace Tests.Core005
     /// </summary>
     public class JobControlTests
     {
-        private class Work : FunctionBase2
-        {
-            protected override void ExecuteCore()
-            {
-            }
-        }
-
         [Fact]
         public void CompletedHandleReadAfterTheRunIsSet()
         {
-            var function = new Work();
+            var function = new JobControlTokenTests.Work();
             function.Execute();
 
             Assert.True(((IGetJobHandles)function).GetIsCompleteHandle().WaitOne(0));

@@ -9,7 +9,7 @@ namespace Tests.Core005
     /// </summary>
     public class JobControlTokenTests
     {
-        private class Work : FunctionBase2
+        internal class Work : FunctionBase2
         {
             public bool Ran;
 

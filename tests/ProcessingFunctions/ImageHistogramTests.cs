@@ -16,11 +16,8 @@ namespace Tests.ProcessingFunctions
         private static ImageDocument Filled(PixelType pixelType, int bytesPerPixel)
         {
             var document = new ImageDocument();
-            var block = new ImageSubBlock();
-            block.Initialize(pixelType, new SubsetBounds(0, 0, Size, Size));
-            Marshal.Copy(new byte[Size * Size * bytesPerPixel], 0, block.BeginImageDataAccess().GetPtr(), Size * Size * bytesPerPixel);
-            document.SubBlocks.Add(block);
-            document.RecalculateBounds();
+            document.Initialize(pixelType, Size, Size);
+            Marshal.Copy(new byte[Size * Size * bytesPerPixel], 0, document.SubBlocks[0].BeginImageDataAccess().GetPtr(), Size * Size * bytesPerPixel);
             return document;
         }
 

@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using CyriTix;
 using Xunit;
 using Zenlelio.Micro.Processing;
@@ -11,20 +10,10 @@ namespace Tests.ProcessingFunctions
     /// </summary>
     public class ImageLevelingTests
     {
-        private const int Size = 8;
-
         [Fact]
         public void DefaultLevelingKeepsTheTopValue()
         {
-            var input = new ImageDocument();
-            var block = new ImageSubBlock();
-            block.Initialize(PixelType.Gray8, new SubsetBounds(0, 0, Size, Size));
-            var pixels = new byte[Size * Size];
-            for (int i = 0; i < pixels.Length; i++)
-                pixels[i] = (byte)(i % 2 == 0 ? 255 : 100);
-            Marshal.Copy(pixels, 0, block.BeginImageDataAccess().GetPtr(), pixels.Length);
-            input.SubBlocks.Add(block);
-            input.RecalculateBounds();
+            var input = NormalizeModeFunctionTests.Gray8((x, y) => (byte)(x % 2 == 0 ? 255 : 100));
 
             var output = new ImageDocument();
             using (var leveling = new ImageLeveling { Input = input, Output = output })
@@ -33,7 +22,7 @@ namespace Tests.ProcessingFunctions
                 Assert.Null(leveling.LastError);
             }
 
-            Marshal.Copy(output.SubBlocks[0].BeginImageDataAccess().GetPtr(), pixels, 0, pixels.Length);
+            byte[] pixels = NormalizeModeFunctionTests.Pixels(output);
             Assert.Equal(255, pixels[0]);
             Assert.Equal(100, pixels[1]);
         }

@@ -14,7 +14,7 @@ namespace Tests.ProcessingFunctions
     {
         private const int Size = 8;
 
-        private static ImageDocument Gray8(System.Func<int, int, byte> value)
+        internal static ImageDocument Gray8(System.Func<int, int, byte> value)
         {
             var document = new ImageDocument();
             var block = new ImageSubBlock();
@@ -29,7 +29,7 @@ namespace Tests.ProcessingFunctions
             return document;
         }
 
-        private static byte[] Pixels(ImageDocument document)
+        internal static byte[] Pixels(ImageDocument document)
         {
             var pixels = new byte[Size * Size];
             Marshal.Copy(document.SubBlocks[0].BeginImageDataAccess().GetPtr(), pixels, 0, pixels.Length);

@@ -13,10 +13,7 @@ namespace Tests.ProcessingFunctions
         private static ImageDocument Gray(int width, int height)
         {
             var document = new ImageDocument();
-            var block = new ImageSubBlock();
-            block.Initialize(PixelType.Gray8, new SubsetBounds(0, 0, width, height));
-            document.SubBlocks.Add(block);
-            document.RecalculateBounds();
+            document.Initialize(PixelType.Gray8, width, height);
             return document;
         }
 

@@ -11,24 +11,12 @@ namespace Tests.ProcessingPrimitives
     public class ApplyMaskTests
     {
         [Fact]
-        public unsafe void EveryRowIsMaskedInItsOwnPlace()
+        public void EveryRowIsMaskedInItsOwnPlace()
         {
             // Four rows of 100; the mask keeps rows 0 and 2 and clears rows 1 and 3.
-            var input = new Image2d(8, 4, PixelType.Gray8);
-            var mask = new Image2d(8, 4, PixelType.Gray8);
+            var input = MorphologyTests.Gray8(8, 4, (x, y) => 100);
+            var mask = MorphologyTests.Gray8(8, 4, (x, y) => (byte)(y % 2 == 0 ? 255 : 0));
             var output = new Image2d(8, 4, PixelType.Gray8);
-            input.BeginAccess();
-            mask.BeginAccess();
-            for (int y = 0; y < 4; y++)
-            {
-                for (int x = 0; x < 8; x++)
-                {
-                    ((byte**)input.Data.dataLines)[y][x] = 100;
-                    ((byte**)mask.Data.dataLines)[y][x] = (byte)(y % 2 == 0 ? 255 : 0);
-                }
-            }
-            input.EndAccess();
-            mask.EndAccess();
 
             new ApplyMask2d { Input = input, Mask = mask, Output = output }.Execute();
 

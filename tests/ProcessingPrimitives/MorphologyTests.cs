@@ -13,7 +13,7 @@ namespace Tests.ProcessingPrimitives
     /// </summary>
     public class MorphologyTests
     {
-        private static unsafe Image2d Gray8(int width, int height, System.Func<int, int, byte> value)
+        internal static unsafe Image2d Gray8(int width, int height, System.Func<int, int, byte> value)
         {
             var image = new Image2d(width, height, PixelType.Gray8);
             image.BeginAccess();
