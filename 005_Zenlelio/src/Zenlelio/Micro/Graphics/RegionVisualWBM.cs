@@ -880,9 +880,9 @@ namespace Zenlelio.Micro.Graphics
 
         private void GDIRenderPolygonFilled(IPolylinePainter polylinePainter, object pen, object brush, RenderScaleInfo renderScaleInfo, ref PointsBufferHelper pointsBufferHelper, IPolygonShape polyShape, System.Windows.Point offset)
         {
-            // The bounding-box shortcut is given no brush, so small filled polygons are drawn only
-            // as an outline box, and not at all when there is no pen.
-            if (this.GDIRenderPolygonBoundingBox(polylinePainter, pen, null, renderScaleInfo, polyShape, offset))
+            // The bounding-box shortcut is given the pen and the brush, so small filled polygons
+            // are drawn as a filled box.
+            if (this.GDIRenderPolygonBoundingBox(polylinePainter, pen, brush, renderScaleInfo, polyShape, offset))
             {
                 return;
             }
@@ -959,7 +959,7 @@ namespace Zenlelio.Micro.Graphics
 
         private void GDIRenderCircle(IPolylinePainter polylinePainter, object pen, object brush, RenderScaleInfo renderScaleInfo, ICircleShape shape, System.Windows.Point offset)
         {
-            if (this.GDIRenderCircleBoundingBox(polylinePainter, pen, null, renderScaleInfo, shape))
+            if (this.GDIRenderCircleBoundingBox(polylinePainter, pen, brush, renderScaleInfo, shape, offset))
             {
                 return;
             }
@@ -989,13 +989,14 @@ namespace Zenlelio.Micro.Graphics
             }
         }
 
-        private bool GDIRenderCircleBoundingBox(IPolylinePainter polylinePainter, object pen, object brush, RenderScaleInfo renderScaleInfo, ICircleShape polyShape)
+        private bool GDIRenderCircleBoundingBox(IPolylinePainter polylinePainter, object pen, object brush, RenderScaleInfo renderScaleInfo, ICircleShape polyShape, System.Windows.Point offset)
         {
             var boundingBox = new System.Windows.Rect();
             var bbValid = polyShape.GetBoundingBox(ref boundingBox);
-            // Unlike the other shapes, the circle box is tested without the group offset.
+            // Like the other shapes, the circle box is moved by the group offset before the test.
             if (bbValid)
             {
+                boundingBox.Offset(offset.X, offset.Y);
                 if (!boundingBox.IntersectsWith(renderScaleInfo.ViewPort))
                 {
                     return true;
@@ -1064,8 +1065,9 @@ namespace Zenlelio.Micro.Graphics
                                 break;
                             case ShapeType.CrackRegion:
                                 // Restart discards any earlier elapsed time, so each crack group
-                                // adds only its own time to RenderTimeCracks, and that includes
-                                // the time already added by the inner per-region stopwatches.
+                                // adds only its own time to RenderTimeCracks, and that replaces
+                                // the time added by the inner per-region stopwatches.
+                                var cracksTimeBefore = (perfInfo == null) ? TimeSpan.Zero : perfInfo.RenderTimeCracks;
                                 if (perfShapesSW != null)
                                 {
                                     perfShapesSW.Restart();
@@ -1076,7 +1078,7 @@ namespace Zenlelio.Micro.Graphics
                                 if (perfShapesSW != null)
                                 {
                                     perfShapesSW.Stop();
-                                    perfInfo.RenderTimeCracks += perfShapesSW.Elapsed;
+                                    perfInfo.RenderTimeCracks = cracksTimeBefore + perfShapesSW.Elapsed;
                                 }
 
                                 break;
@@ -1158,9 +1160,9 @@ namespace Zenlelio.Micro.Graphics
 
         private static void GDIRenderRectangle(IPolylinePainter polylinePainter, object p, object brush, RenderScaleInfo renderScaleInfo, IRectangleShape rectShape, System.Windows.Point offset)
         {
-            // This overload ignores the group offset, so culling uses the untranslated box while
-            // drawing uses the translated position.
-            if (!CheckBoundingBox(rectShape, renderScaleInfo))
+            // The group offset is applied to the box before culling, so culling and drawing use
+            // the same translated position.
+            if (!CheckBoundingBox(rectShape, renderScaleInfo, offset))
             {
                 return;
             }
@@ -1183,7 +1185,7 @@ namespace Zenlelio.Micro.Graphics
 
         private static void GDIRenderLine(IPolylinePainter polylinePainter, object p, RenderScaleInfo renderScaleInfo, ILineShape lineShape, System.Windows.Point offset)
         {
-            if (!CheckBoundingBox(lineShape, renderScaleInfo))
+            if (!CheckBoundingBox(lineShape, renderScaleInfo, offset))
             {
                 return;
             }
