@@ -299,7 +299,7 @@ namespace Zenlelio.Micro.Graphics
 
         /// <summary>
         /// For a ScaleTransform the centre is forced to the start point so that X1 and Y1 stay put.
-        /// The length is then re-snapped from the pre-transform extent, and the orientation follows
+        /// The length is then re-snapped from the transformed extent, and the orientation follows
         /// the dominant axis.
         /// </summary>
         protected override void TransformCore(Transform transform)
@@ -325,6 +325,7 @@ namespace Zenlelio.Micro.Graphics
             this.Y1 = pt.Y;
             this.X2 = endPt.X;
             this.Y2 = endPt.Y;
+            direction = new Vector(this.X2 - this.X1, this.Y2 - this.Y1);
 
             if (scaleTransform != null)
             {
