@@ -92,9 +92,8 @@ namespace Zenlelio.Micro.Graphics
                     drawingContext.DrawLine(renderpen, p, new Point(p.X, p.Y + majorTickHeight / renderContext.Scale));
                     for (double i = val + minorTickStep; i <= val + majorTickStep - minorTickStep; i = i + minorTickStep)
                     {
-                        // Minor ticks stop at profileLength. When profileLength is 0, only ticks
-                        // at or below 0 are kept.
-                        if (i > profileLength)
+                        // Minor ticks stop at the effective length of the scale.
+                        if (i > lengthInUnits)
                         {
                             break;
                         }
@@ -224,9 +223,9 @@ namespace Zenlelio.Micro.Graphics
         /// <returns>The x point on the scale for the given value.</returns>
         private double GetPixelValue(double value)
         {
-            // This is pixels per unit across the whole displayed range. For example, a 200-pixel
-            // line over the range 0 to 50 gives 4 per unit. An empty range divides by zero.
-            double pointValue = Math.Abs(Baseline.X2 - Baseline.X1) / Math.Abs(maxScaleValue - minScaleValue);
+            // This is pixels per unit across the whole displayed range, signed by the line direction.
+            // For example, a 200-pixel line over the range 0 to 50 gives 4 per unit. An empty range divides by zero.
+            double pointValue = (Baseline.X2 - Baseline.X1) / Math.Abs(maxScaleValue - minScaleValue);
             return value * pointValue;
         }
     }
