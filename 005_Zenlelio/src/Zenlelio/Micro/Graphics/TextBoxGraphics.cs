@@ -72,7 +72,12 @@ namespace Zenlelio.Micro.Graphics
                 GraphicElementText textElement = TextCollection.GetTextElement("Custom");
                 if (textElement != null)
                 {
-                    Text = textElement.TextFormat;
+                    string format = textElement.TextFormat;
+                    if (IsAnnotationVisible && format != null && format.EndsWith("[a]", StringComparison.Ordinal))
+                    {
+                        format = format.Substring(0, format.Length - 3);
+                    }
+                    Text = format;
                     return;
                 }
             }
