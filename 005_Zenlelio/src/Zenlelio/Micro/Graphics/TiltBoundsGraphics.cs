@@ -101,7 +101,8 @@ namespace Zenlelio.Micro.Graphics
       {
         if (value != null)
         {
-          if (points != value)
+          if (points != value ||
+            !value.SequenceEqual(referenceLines.Select(line => new Point(line.X1, line.Y1))))
           {
             points = value;
             // With fewer than four points the edge lines keep their old coordinates. The new
