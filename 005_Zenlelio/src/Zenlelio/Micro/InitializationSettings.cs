@@ -231,7 +231,7 @@ public class InitializationSettings : IInitializationSettings
             {
                 var directory = Path.GetDirectoryName(filePath);
                 // Missing parent directories of the target are created before writing.
-                if (!Directory.Exists(directory))
+                if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 {
                     Directory.CreateDirectory(directory!);
                 }
