@@ -146,7 +146,7 @@ namespace Zenlelio.Micro.Interfaces
                                     fileList.Add(path);
                                     try
                                     {
-                                        var specialFolderFileList = Directory.GetFiles(path, pattern, (modes & FindFileModes.Recursive) == 0 ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories);
+                                        var specialFolderFileList = GetAccessibleFiles(path, pattern, (modes & FindFileModes.Recursive) != 0);
                                         foreach (string filePath in specialFolderFileList)
                                         {
                                             var infoOfFile = new DocumentInfo(new FileInfo(filePath), folder);
@@ -245,6 +245,31 @@ namespace Zenlelio.Micro.Interfaces
                 {
                 }
             }
+        }
+
+        /// <summary>
+        /// Finds the files of a folder, and of its subfolders when recursive, skipping the
+        /// subfolders that can't be read instead of losing the whole search.
+        /// </summary>
+        private static string[] GetAccessibleFiles(string path, string pattern, bool recursive)
+        {
+            var files = new List<string>();
+            try
+            {
+                files.AddRange(Directory.GetFiles(path, pattern, SearchOption.TopDirectoryOnly));
+                if (recursive)
+                {
+                    foreach (string directory in Directory.GetDirectories(path))
+                    {
+                        files.AddRange(GetAccessibleFiles(directory, pattern, true));
+                    }
+                }
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+
+            return files.ToArray();
         }
     }
 }
