@@ -300,7 +300,7 @@ namespace Zenlelio.Micro.LM
         private Purl.Net.Exeml.ExemlDataSet dye;
         /// <summary>
         /// These flags are set on the first read of the band or sampled properties, so each kind of
-        /// loading runs at most once.
+        /// loading runs at most once per dye; the Dye setter clears them.
         /// </summary>
         private bool bandSpectraLoaded;
         private bool sampledSpectraLoaded;
@@ -361,6 +361,8 @@ namespace Zenlelio.Micro.LM
                 if (this.Dye != value)
                 {
                     dye = value;
+                    this.bandSpectraLoaded = false;
+                    this.sampledSpectraLoaded = false;
                     this.OnPropertyChanged("Dye");
                 }
             }
