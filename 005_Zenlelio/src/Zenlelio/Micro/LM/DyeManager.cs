@@ -39,6 +39,8 @@ namespace Zenlelio.Micro.LM
 
         private readonly BackgroundWorker dyeLoader;
 
+        private bool reloadPending;
+
         /// <summary>
         /// The first load runs synchronously while the singleton is being built. Later loads
         /// replace the whole list at once, so a caller sees either the old list or the new one,
@@ -208,10 +210,12 @@ namespace Zenlelio.Micro.LM
         public void InvalidateUserDyes()
         {
             // A run still in progress is asked to cancel. OnRunWorkerCompleted discards any result
-            // reported as cancelled.
+            // reported as cancelled and then starts the pending reload.
             if (dyeLoader.IsBusy)
             {
                 dyeLoader.CancelAsync();
+                reloadPending = true;
+                return;
             }
 
             dyeLoader.RunWorkerAsync();
@@ -364,11 +368,13 @@ namespace Zenlelio.Micro.LM
             public DyeLoader(DyeManager owner)
             {
                 this.owner = owner;
+                WorkerSupportsCancellation = true;
             }
 
             protected override void OnDoWork(DoWorkEventArgs e)
             {
                 e.Result = LoadUserDyes();
+                e.Cancel = CancellationPending;
                 // The base call still raises the DoWork event for any handlers attached from
                 // outside.
                 base.OnDoWork(e);
@@ -376,6 +382,12 @@ namespace Zenlelio.Micro.LM
 
             protected override void OnRunWorkerCompleted(RunWorkerCompletedEventArgs e)
             {
+                if (owner.reloadPending)
+                {
+                    owner.reloadPending = false;
+                    RunWorkerAsync();
+                }
+
                 // Cancelled and Error are checked first because reading Result throws when the run
                 // failed or was cancelled.
                 if (!e.Cancelled && e.Error == null && e.Result != null)
