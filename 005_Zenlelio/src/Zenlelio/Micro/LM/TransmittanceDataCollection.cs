@@ -33,6 +33,7 @@ namespace Zenlelio.Micro.LM
             zero.Clear();
             zero.Add(200.0, 0.0);
             zero.Add(1000.0, 0.0);
+            zero.Freeze();
 
             Zero = zero;
 
@@ -40,6 +41,7 @@ namespace Zenlelio.Micro.LM
             one.Clear();
             one.Add(200.0, 1.0);
             one.Add(1000.0, 1.0);
+            one.Freeze();
 
             One = one;
         }
