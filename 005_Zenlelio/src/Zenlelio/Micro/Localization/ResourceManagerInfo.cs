@@ -8,7 +8,7 @@ namespace Zenlelio.Micro.Localization
     /// Keeps information for resource management. Stores resource manager, calling assembly
     /// and an order number.
     /// </summary>
-    [DebuggerDisplay("{OrderNr},{ResourceManager.BaseName},{Mode}")]
+    [DebuggerDisplay("{OrderNr},{ResourceManager.BaseName},{RegistrationMode}")]
     public class ResourceManagerInfo
     {
         /// <summary>
