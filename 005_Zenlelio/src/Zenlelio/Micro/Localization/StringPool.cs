@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using Zenlelio.Micro;
@@ -47,11 +48,12 @@ namespace Zenlelio.Micro.Localization
             /// Adds <see cref="ResourceManager"/> to pool.
             /// </summary>
             /// <param name="resourceManager">Resource manager instance</param>
+            [MethodImpl(MethodImplOptions.NoInlining)]
             public void AddResourceManager(ResourceManager resourceManager)
             {
                 // Plug-in registrations are tagged so GetString can mark their strings with "P."
                 // when decoration is enabled.
-                StringPool.AddResourceManager(resourceManager, RegistrationMode.Plugin);
+                StringPool.AddResourceManager(resourceManager, RegistrationMode.Plugin, Assembly.GetCallingAssembly());
             }
         }
 
@@ -59,9 +61,10 @@ namespace Zenlelio.Micro.Localization
         /// Adds a resource manager to the string pool.
         /// </summary>
         /// <param name="resourceManager">The resource manager to add.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void AddResourceManager(ResourceManager resourceManager)
         {
-            AddResourceManager(resourceManager, RegistrationMode.Default);
+            AddResourceManager(resourceManager, RegistrationMode.Default, Assembly.GetCallingAssembly());
         }
 
         /// <summary>
@@ -69,7 +72,13 @@ namespace Zenlelio.Micro.Localization
         /// </summary>
         /// <param name="resourceManager">The resource manager to add.</param>
         /// <param name="registrationMode">The mode of registration.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void AddResourceManager(ResourceManager resourceManager, RegistrationMode registrationMode)
+        {
+            AddResourceManager(resourceManager, registrationMode, Assembly.GetCallingAssembly());
+        }
+
+        private static void AddResourceManager(ResourceManager resourceManager, RegistrationMode registrationMode, Assembly registeringAssembly)
         {
             lock (LockObject)
             {
@@ -80,10 +89,9 @@ namespace Zenlelio.Micro.Localization
                     // The order is 1-based and is the number shown in decorated strings, e.g. the
                     // third manager registered gets "[3-Id]".
                     int order = ResourceManagerInfos.Count + 1;
-                    // GetCallingAssembly records the assembly that called this overload, so when
-                    // registration goes through the overloads above it reports this assembly
-                    // rather than the original caller.
-                    ResourceManagerInfos.Add(new ResourceManagerInfo(resourceManager, Assembly.GetCallingAssembly(), order, registrationMode));
+                    // The registering assembly is captured by the public entry points, so it
+                    // reports the original caller.
+                    ResourceManagerInfos.Add(new ResourceManagerInfo(resourceManager, registeringAssembly, order, registrationMode));
                 }
             }
         }
@@ -156,12 +164,13 @@ namespace Zenlelio.Micro.Localization
                 // We ask once only.
                 if (!pluginsChecked)
                 {
-                    pluginsChecked = true;
                     lock (LockObject)
                     {
+                        bool alreadyChecked = pluginsChecked;
+                        pluginsChecked = true;
                         // Plug-Ins
                         PoolAdapter adapter = new PoolAdapter();
-                        IPlugInProvider? pluginProvider = ApplicationServiceProvider.Instance?.TryGetService<IPlugInProvider>();
+                        IPlugInProvider? pluginProvider = alreadyChecked ? null : ApplicationServiceProvider.Instance?.TryGetService<IPlugInProvider>();
                         if (pluginProvider != null)
                         {
                             IEnumerable<TypeInformation> plugins = pluginProvider.GetPlugInTypes(typeof(IResourcesProvider));
@@ -219,14 +228,19 @@ namespace Zenlelio.Micro.Localization
                                 break;
                             }
                         }
+
+                        if (string.IsNullOrEmpty(result))
+                        {
+                            result = null;
+                        }
                     }
                 }
             }
 
             if (result == null)
             {
-                // An empty string left by the loop is not null, so this step and the default are
-                // skipped and the empty string is returned.
+                // An empty string left by the loop is treated as not found, so this step and the
+                // default still apply.
                 result = Resources.LegacyOnlyGlobalStrings.ResourceManager.GetString(localizeId, CultureInfo.CurrentUICulture);
                 if (result != null)
                 {
