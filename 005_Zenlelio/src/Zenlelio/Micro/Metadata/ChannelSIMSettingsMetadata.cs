@@ -138,6 +138,12 @@ namespace Zenlelio.Micro.Metadata
 			st.SaveElementDataOrRemoveElement("SIMDeviceRef", simDeviceRef, HasSIMDeviceRef);
 		}
 
+		protected override void ClearCore()
+		{
+			base.ClearCore();
+			simDeviceRef = null;
+		}
+
 		protected override string[] GetSchemaPath()
 		{
 			return new string[] { "ChannelSIMSettings" };
