@@ -123,11 +123,11 @@ namespace Zenlelio.Micro.Metadata
         {
             base.MergeCore(other);
 
-            // Reading rt.Information creates an empty node on the other store when it has none.
+            // A store without an Information node adds nothing, so neither store gets an empty one.
             CommonMetadataStore rt = other as CommonMetadataStore;
-            if (rt != null)
+            if (rt != null && rt.HasInformation)
             {
-                Information.Merge(rt.Information);
+                Information.Merge(rt.information);
             }
         }
     }
