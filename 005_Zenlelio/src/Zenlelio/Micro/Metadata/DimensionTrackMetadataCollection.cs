@@ -82,6 +82,7 @@ public class DimensionTrackMetadataCollection : Collection<DimensionTrackMetadat
    public void LoadFromXml(IXStorage st)
    {
       this.Clear();
+      this.Storage.RemoveNodes();
       // Non-track elements are stored first, then tracks are read, so the order of unknown
       // elements is kept apart from the tracks.
       foreach (IXStorage childSt in st.GetElements())
