@@ -310,8 +310,9 @@ namespace Zenlelio.Micro.Metadata {
             else {
                 var subsetBounds = new SubsetBounds();
                 subsetBounds.StartC = channelIndex;
-                // Only StartC is set, so the lookup is for the node whose C-start matches; other
-                // dimensions are left at their defaults.
+                subsetBounds.SizeC = 1;
+                // Only StartC and SizeC are set, so the lookup is for the single-channel node whose
+                // C-start matches; other dimensions are left at their defaults.
                 var nodeColl = imageDocument.Metadata.MetadataNodes.GetExactSubset(subsetBounds);
                 if (nodeColl != null && nodeColl.Count > 0) {
                     this.imageNode = nodeColl[0];
@@ -900,7 +901,7 @@ namespace Zenlelio.Micro.Metadata {
             var changerStorage = hardwareSetting.OpenElement(rootName);
             // An entry is added only when the collection is empty; an existing collection whose
             // Position is out of range still makes the final lookup return null.
-            var storageElements = changerStorage.GetElements(collectionName);
+            var storageElements = changerStorage.OpenElement(collectionName).GetElements(null);
             if (storageElements.Length <= 0)
             {
                 changerStorage.OpenElement(collectionName).AddElement(itemName);
