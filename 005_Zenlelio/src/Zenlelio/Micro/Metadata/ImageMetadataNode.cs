@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Metadata
 			var o = store as ImageMetadataNode;
 			if (o != null)
 			{
-				o.bounds = bounds.Clone();
+				o.bounds = Bounds.Clone();
 			}
 		}
 
