@@ -438,13 +438,18 @@ namespace Zenlelio.Micro.Metadata
 			{
 				foreach (InstrumentFilterMetadata filter in filters)
 				{
+					if (!filter.HasTransmittanceRange)
+					{
+						continue;
+					}
+
 					if (wavelengths.Length > 0)
 					{
 						wavelengths += ", ";
 					}
 
-					// Each filter adds "CutIn - CutOut" using the default ToString formatting. For
-					// example, two filters give "450 - 490, 515 - 565".
+					// Each filter with a range adds "CutIn - CutOut" using the default ToString
+					// formatting. For example, two filters give "450 - 490, 515 - 565".
 					wavelengths +=
 						filter.TransmittanceRange.CutIn.ToString() +
 						" - " +
