@@ -598,6 +598,7 @@ namespace Zenlelio.Micro.Metadata
 					}
 
 				case "CylindricalLenses":
+				case "CylindricalLeneses":
 					{
 						st1.LoadElementData(CylindricalLenses);
 						break;
