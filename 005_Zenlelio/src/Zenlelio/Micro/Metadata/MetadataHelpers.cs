@@ -147,8 +147,8 @@ namespace Zenlelio.Micro.Metadata
             {
                 var thisDimS = thisDimensions.S;
                 var otherDimS = otherDimensions.S;
-                // Unlike the other filters, scenes are looked up through Find(i), and the found
-                // objects are added directly without cloning.
+                // Unlike the other filters, scenes are looked up through Find(i); indices with no
+                // scene are skipped and the found objects are cloned.
                 thisDimS.Clear();
 
                 DimensionSceneMetadata thisSceneGetScene(int i)
@@ -156,10 +156,11 @@ namespace Zenlelio.Micro.Metadata
                     return otherDimS.Scenes.Find(i);
                 }
 
-                foreach (var scene in indices.Select(thisSceneGetScene))
+                foreach (var scene in indices.Select(thisSceneGetScene).Where(s => s != null))
                 {
-                    scene.Index = thisDimS.Scenes.Count;
-                    thisDimS.Scenes.Add(scene);
+                    var sceneClone = scene.Clone();
+                    sceneClone.Index = thisDimS.Scenes.Count;
+                    thisDimS.Scenes.Add(sceneClone);
                 }
             }
         }
