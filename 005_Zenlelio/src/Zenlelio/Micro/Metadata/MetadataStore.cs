@@ -322,6 +322,13 @@ namespace Zenlelio.Micro.Metadata
         /// </summary>
         public object GetData(string path)
         {
+            if (this.customAttributes != null && path != null && path.StartsWith("CustomAttributes/", StringComparison.Ordinal))
+            {
+                var tmp = new XStorage("tmp");
+                tmp.SaveElementData("CustomAttributes", this.customAttributes);
+                return tmp.FindPath(path);
+            }
+
             return this.Storage.FindPath(path);
         }
 
