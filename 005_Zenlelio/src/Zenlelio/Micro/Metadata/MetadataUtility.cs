@@ -170,8 +170,8 @@ namespace Zenlelio.Micro.Metadata
                 if (DateTime.TryParse(timeString, out time))
                 {
                     // Takes the date part from dateString and adds the time of day from
-                    // timeString; a time of day inside dateString is kept and then added to.
-                    return dateTime + time.TimeOfDay;
+                    // timeString; a time of day inside dateString is replaced.
+                    return dateTime.Date + time.TimeOfDay;
                 }
 
                 return dateTime;
