@@ -148,20 +148,23 @@ namespace Zenlelio.Micro.Metadata
             // A single value gives no trend to fit, so it is stored as a list.
             if (listPositions.Count == 1)
             {
+                this.interval = null;
                 this.List.SetValues(listPositions);
                 return;
             }
 
-            // Lists that are not monotonic within the 1e-15 tolerance are kept as given.
+            // Lists that are not linear within the 1e-15 tolerance are kept as given.
             var positions = DoubleUtility.Analyze(listPositions, 1e-15, false);
-            if ((positions & ListCategory.Monotonic) == 0)
+            if ((positions & ListCategory.Linear) == 0)
             {
+                this.interval = null;
                 this.List.SetValues(listPositions);
                 return;
             }
 
             // Compute increment and start from the linear trend.
             var fit = DoubleUtility.LinearTrendCoefficients(listPositions);
+            this.list = null;
             this.Interval.Increment = fit[0];
             this.Interval.Start = fit[1];
         }
