@@ -135,10 +135,9 @@ namespace Zenlelio.Micro.Metadata
                 {
                     var name3 = name2 + view.Index.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     var attachment = attachments.Find(name3);
-                    // Each match overwrites the same single binary list of this object, so only
-                    // the last found attachment remains.
+                    // Each match is loaded into the binary list of its own view.
                     if (attachment != null)
-                        this.BinaryList.Data = attachment;
+                        view.BinaryList.Data = attachment;
                 }
             }
         }
