@@ -936,7 +936,7 @@ namespace Zenlelio.Micro.Metadata
                 }
 
                 // When the element exists, 0 is the fallback.
-                return GetValue("ReferenceSphereSize", 0);
+                return GetValue("ReferenceSphereSize", 0.0);
             }
             set
             {
@@ -1079,7 +1079,7 @@ namespace Zenlelio.Micro.Metadata
                 // With skipMVPInit true, the channels are still filled, but the multiview part is
                 // skipped inside the channel.
                 psfChannel.InitializeFromAcquisitionData(imageDocument, skipMVPInit);
-                Channels.Add(psfChannel);
+                psfChannels.Add(psfChannel);
             }
         }
 
