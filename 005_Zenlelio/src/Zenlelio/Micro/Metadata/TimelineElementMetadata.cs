@@ -92,7 +92,8 @@ namespace Zenlelio.Micro.Metadata
 		protected override void ClearCore()
 		{
 			base.ClearCore();
-			// Bounds is not reset here, so it survives a Clear.
+			// Bounds is reset here as well, so it does not survive a Clear.
+			bounds = null;
 			eventInformation = null;
 		}
 
