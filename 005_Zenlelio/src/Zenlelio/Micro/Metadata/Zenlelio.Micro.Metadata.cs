@@ -113,6 +113,7 @@ namespace Zenlelio.Micro.Metadata
             SubsetBounds subSetBounds = new SubsetBounds();
             subSetBounds.StartC = channelIndex;
             HardwareDataHelper hardwareDataHelper = null;
+            ImageMetadataNode channelTags = null;
 
             foreach (ZviTag zviTag in zviTags)
             {
@@ -171,7 +172,6 @@ namespace Zenlelio.Micro.Metadata
                     continue;
                 }
 
-                ImageMetadataNode channelTags = null;
                 // Once a metadata node for this channel index already exists, for example from an
                 // earlier subblock of the same channel, no channel tag of this subblock is
                 // written.
@@ -197,9 +197,8 @@ namespace Zenlelio.Micro.Metadata
                 {
                     if (!MapTagToMetadata(zviTag, zviTags, hardwareDataHelper, imageMetadata))
                     {
-                        // channelTags is set only in the pass that opened the node, so custom
-                        // attributes are stored only for the tag that opened it. Later unmapped
-                        // channel tags are dropped.
+                        // Unmapped channel tags are stored as custom attributes of the node
+                        // opened for this subblock.
                         if (channelTags != null)
                         {
                             string key = zviTag.Key;
@@ -1922,14 +1921,14 @@ namespace Zenlelio.Micro.Metadata
             }
 
             phaseString = phaseString.Trim();
-            // The values must be separated by single spaces. Each one is parsed with the current
+            // The values must be separated by single spaces. Each one is parsed with the invariant
             // culture, and an empty or non-numeric segment throws FormatException.
             string[] phaseStringSegments = phaseString.Split(new char[] { ' ' });
             int phasesCount = phaseStringSegments.Length;
             double[] phases = new double[phasesCount];
             for (int phaseCounter = 0; phaseCounter < phasesCount; phaseCounter++)
             {
-                phases[phaseCounter] = double.Parse(phaseStringSegments[phaseCounter]);
+                phases[phaseCounter] = double.Parse(phaseStringSegments[phaseCounter], CultureInfo.InvariantCulture);
             }
 
             imageMetadata.Information.Image.Dimensions.H.Positions.List.SetValues(phases);
