@@ -347,9 +347,9 @@ namespace Zenlelio.Micro.Metadata
       {
         if (this.Contains(tag.Id) == false)
         {
-          // The same tag instance is added to both collections; changing its Value afterwards is
-          // seen through either one.
-          this.Add(tag);
+          // A shallow copy of the tag is added; its value reference is shared, but setting Value
+          // on one collection's tag does not affect the other.
+          this.Add(tag.ShallowClone());
         }
         else
         {
