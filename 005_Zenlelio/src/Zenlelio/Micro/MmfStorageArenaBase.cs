@@ -153,7 +153,16 @@ namespace Zenlelio.Micro
                 if (Interlocked.Increment(ref handle.LockCount) == 1)
                 {
                     // Create window
-                    var windowTmp = CreateObjectFunc(handle.Offset, handle.Size);
+                    object windowTmp;
+                    try
+                    {
+                        windowTmp = CreateObjectFunc(handle.Offset, handle.Size);
+                    }
+                    catch
+                    {
+                        Interlocked.Decrement(ref handle.LockCount);
+                        throw;
+                    }
 
                     // Published with a volatile write so waiting threads see a complete object.
                     Volatile.Write(ref handle.PrivateData, windowTmp);
