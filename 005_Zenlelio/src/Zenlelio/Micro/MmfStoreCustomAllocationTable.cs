@@ -37,6 +37,10 @@ namespace Zenlelio.Micro
         /// </summary>
         private ulong lastFailedAllocationSize = ulong.MaxValue;
         /// <summary>
+        /// Counts completed frees, so a failure seen before a free does not set the limit.
+        /// </summary>
+        private long freeGeneration;
+        /// <summary>
         /// Readers search the bins in parallel; changes to the table take the write lock.
         /// </summary>
         private readonly ReaderWriterLockSlim tableLock = new ReaderWriterLockSlim();
@@ -90,6 +94,7 @@ namespace Zenlelio.Micro
             // Another caller may take the chosen chunk between the search and the reservation, so
             // the loop searches again.
             var retry = true;
+            long generation = 0;
             while (retry)
             {
                 // speculative check without locking
@@ -100,6 +105,7 @@ namespace Zenlelio.Micro
                 }
 
                 retry = false;
+                generation = Interlocked.Read(ref this.freeGeneration);
 
                 // locking is done in FindBestFreeChunk because the match sometimes doesn't have to obtain a lock if the size fits perfectly
                 if (this.FindBestFreeChunk(desiredSize, out var bestOffset, out var bestBinIndex))
@@ -124,7 +130,7 @@ namespace Zenlelio.Micro
             {
                 // Only a smaller failure lowers the limit, so concurrent failures keep the
                 // smallest size.
-                if (desiredSize < this.lastFailedAllocationSize)
+                if (generation == Interlocked.Read(ref this.freeGeneration) && desiredSize < this.lastFailedAllocationSize)
                 {
                     this.lastFailedAllocationSize = desiredSize;
                 }
@@ -150,6 +156,7 @@ namespace Zenlelio.Micro
             {
                 // reset last failed size because after a free operation there is definitely enough space available again
                 this.lastFailedAllocationSize = ulong.MaxValue;
+                Interlocked.Increment(ref this.freeGeneration);
 
                 // An unknown offset or a chunk that is already free is ignored, so freeing twice
                 // has no effect.
