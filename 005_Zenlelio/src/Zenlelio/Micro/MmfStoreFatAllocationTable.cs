@@ -16,6 +16,7 @@ namespace Zenlelio.Micro
         /// at once without scanning. ulong.MaxValue means no failure is remembered.
         /// </summary>
         private ulong lastFailedAllocationSize = ulong.MaxValue;
+        private int freeGeneration;
         private BitArray table;
         private int totalChunksCount;
 
@@ -43,6 +44,7 @@ namespace Zenlelio.Micro
                 // Freed chunks may now hold a request that failed before, so the remembered
                 // failure size is cleared.
                 lastFailedAllocationSize = ulong.MaxValue;
+                ++freeGeneration;
                 for (var i = startChunk; i < endChunk; ++i)
                 {
                     table.Set(i, false);
@@ -88,6 +90,7 @@ namespace Zenlelio.Micro
             var neededChunksCount = (int)((desiredSize + AllocationChunkSizeBytes - 1) / AllocationChunkSizeBytes);
 
             var tryAgain = true;
+            var scanGeneration = 0;
             // The scan under a read lock and the claim under a write lock are separate, so another
             // thread can take the run in between; the loop then scans again.
             while (tryAgain)
@@ -99,6 +102,7 @@ namespace Zenlelio.Micro
                 }
 
                 tryAgain = false;
+                scanGeneration = Volatile.Read(ref freeGeneration);
                 var startChunk = GetAvailableSpaceStartChunk(neededChunksCount);
                 if (startChunk >= 0)
                 {
@@ -120,7 +124,7 @@ namespace Zenlelio.Micro
             tableLock.EnterWriteLock();
             try
             {
-                if (desiredSize < lastFailedAllocationSize)
+                if (scanGeneration == freeGeneration && desiredSize < lastFailedAllocationSize)
                 {
                     lastFailedAllocationSize = desiredSize;
                 }
@@ -143,7 +147,7 @@ namespace Zenlelio.Micro
             tableLock.EnterReadLock();
             try
             {
-                var lastPossibleStartChunk = totalChunksCount - neededChunksCount;
+                var lastPossibleStartChunk = totalChunksCount - (neededChunksCount > 0 ? neededChunksCount : 1);
                 for (var chunk = 0; chunk <= lastPossibleStartChunk; ++chunk)
                 {
                     if (!table.Get(chunk))
