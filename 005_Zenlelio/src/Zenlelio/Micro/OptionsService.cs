@@ -284,6 +284,7 @@ namespace Zenlelio.Micro {
                 applicationOptions = new Hashtable(this.applicationOptions, StringComparer.OrdinalIgnoreCase),
                 workgroupOptions = new Hashtable(this.workgroupOptions, StringComparer.OrdinalIgnoreCase),
                 userOptions = new Hashtable(this.userOptions, StringComparer.OrdinalIgnoreCase),
+                isInitialized = this.isInitialized,
             };
         }
         #endregion
@@ -445,7 +446,7 @@ namespace Zenlelio.Micro {
             // The target folder may not exist yet, for example on the first save into a new
             // workspace.
             var directoryName = Path.GetDirectoryName(fileName);
-            if (!Directory.Exists(directoryName)) {
+            if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName)) {
                 Directory.CreateDirectory(directoryName);
             }
             // The whole file is replaced from memory. Entries written to it by others since the
