@@ -188,7 +188,7 @@ namespace Zenlelio.Micro
 			{
 				string s = GetMetadataValue("Maximum");
 				// Null when the entry is missing or holds null.
-				return s == null ? (double?) null : Convert.ToDouble(s);
+				return s == null ? (double?) null : XmlConvert.ToDouble(s);
 			}
 			set
 			{
@@ -213,7 +213,7 @@ namespace Zenlelio.Micro
 			get
 			{
 				string s = GetMetadataValue("Minimum");
-				return s == null ? (double?) null : Convert.ToDouble(s);
+				return s == null ? (double?) null : XmlConvert.ToDouble(s);
 			}
 			set
 			{
@@ -235,7 +235,7 @@ namespace Zenlelio.Micro
 			get
 			{
 				string s = GetMetadataValue("SmallChange");
-				return s == null ? (double?) null : Convert.ToDouble(s);
+				return s == null ? (double?) null : XmlConvert.ToDouble(s);
 			}
 			set
 			{
@@ -257,7 +257,7 @@ namespace Zenlelio.Micro
 			get
 			{
 				string s = GetMetadataValue("LargeChange");
-				return s == null ? (double?) null : Convert.ToDouble(s);
+				return s == null ? (double?) null : XmlConvert.ToDouble(s);
 			}
 			set
 			{
@@ -290,6 +290,7 @@ namespace Zenlelio.Micro
 			{
 				// Replaces the whole collection and raises "Metadata". Single-entry changes
 				// through SetMetadataValue raise the entry's own name instead.
+				WritePreamble();
 				metadata = value;
 				OnPropertyChanged("Metadata");
 			}
@@ -1198,7 +1199,7 @@ namespace Zenlelio.Micro
 				WritePreamble();
 				this.value = value;
 				isDirty = true;
-				if (PropertyChanged != null)
+				if (PropertyChanged != null && !areEventsFrozen)
 				{
 					PropertyChanged(this, ValueEventArgs); 
 				}
@@ -1225,7 +1226,7 @@ namespace Zenlelio.Micro
 		    if (this.value != value)
 		    {
 		        this.value = value;
-		        if (PropertyChanged != null)
+		        if (PropertyChanged != null && !areEventsFrozen)
 		        {
 		            PropertyChanged(this, ValueEventArgs);
 		        }
@@ -1234,7 +1235,7 @@ namespace Zenlelio.Micro
 		    if (this.status != status)
 		    {
 		        this.status = status;
-		        if (PropertyChanged != null)
+		        if (PropertyChanged != null && !areEventsFrozen)
 		        {
 		            PropertyChanged(this, StatusEventArgs);
 		        }
