@@ -316,6 +316,8 @@ namespace Zenlelio.Micro
     {
       this.WritePreamble();
       this.CheckReentrancy();
+      foreach (T obj in this)
+        this.StopListening((INotifyPropertyChanged) obj);
       base.ClearItems();
       this.UpdateActivationState();
       if (this.areEventsFrozen)
