@@ -682,7 +682,10 @@ namespace Zenlelio.Micro
         {
             WritePreamble();
             CheckReentrancy();
-            SetListeningState();
+            foreach (var list in this)
+            {
+                StopListening(list);
+            }
 
             base.ClearItems();
 
@@ -700,6 +703,7 @@ namespace Zenlelio.Micro
 
         protected override void RemoveItem(int index)
         {
+            WritePreamble();
             CheckReentrancy();
             var item = this[index];
             // Unsubscribed before removal so the removed collection no longer reaches this group.
@@ -877,6 +881,7 @@ namespace Zenlelio.Micro
                 list.IsEventRoutingEnabled = IsEventRoutingEnabled;
                 if (isEventRoutingEnabled)
                 {
+                    StopListening(list);
                     StartListening(list);
                 }
                 else
