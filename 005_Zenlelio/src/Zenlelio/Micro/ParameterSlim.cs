@@ -163,7 +163,7 @@ namespace Zenlelio.Micro
       this.value = value;
       // The field is set directly, so no IsDirty notification goes with the Value one.
       this.isDirty = true;
-      if (this.propertyChanged != null)
+      if (!this.areEventsFrozen && this.propertyChanged != null)
         this.propertyChanged((object) this, ParameterSlim.ValueEventArgs);
     }
     private void WritePreamble()
