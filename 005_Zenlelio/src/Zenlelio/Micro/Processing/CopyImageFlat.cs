@@ -90,8 +90,8 @@ namespace Zenlelio.Micro.Processing
             // A region larger than the input leaves part of the output with no source data, so
             // tiles are zero-filled. The flag lives on the instance and is shared by every tile of
             // the run.
-            if (ob.SizeX > inputImageDocument.Bounds.SizeX
-                || ob.SizeY > inputImageDocument.Bounds.SizeY)
+            if (StartX + ob.SizeX > inputImageDocument.Bounds.SizeX
+                || StartY + ob.SizeY > inputImageDocument.Bounds.SizeY)
             {
                 needsClearing = true;
                 return;
