@@ -27,6 +27,8 @@ namespace Zenlelio.Micro.Processing
             using (var subblocksToProcess = new BlockingCollection<ImageSubBlock>(MaxThreadCount))
             using (var enumerationTask = Task.Factory.StartNew(() =>
                 {
+                    try
+                    {
                     foreach (ImageSubBlock block in blocks)
                     {
                         if (CancellationPending) break;
@@ -35,10 +37,13 @@ namespace Zenlelio.Micro.Processing
                         block.BeginImageDataAccess();
                         subblocksToProcess.Add(block);
                     }
-
+                    }
+                    finally
+                    {
                     // Must run even after a cancel break, or the consuming loop below would wait
                     // forever.
                     subblocksToProcess.CompleteAdding();
+                    }
                 }))
             using (var subblocksToFree = new BlockingCollection<ImageSubBlock>(MaxThreadCount))
             using (var memoryManagementTask = Task.Factory.StartNew(() =>
@@ -47,7 +52,8 @@ namespace Zenlelio.Micro.Processing
                     {
                         // Set only after processing, so blocks still queued at that point are left
                         // unfreed.
-                        if (CancellationPending || finishedProcessing) break;
+                        if (finishedProcessing) break;
+                        if (CancellationPending) continue;
                         block.MakeSpace(2);
                     }
                 }))
