@@ -135,6 +135,7 @@ namespace Zenlelio.Micro.Processing
         protected override void PreExecuteOverride()
         {
             base.PreExecuteOverride();
+            sctx = null;
             if (RunsAsync)
             {
                 // Captured only for async runs. When set, output blocks are added through Post on
