@@ -250,10 +250,15 @@ namespace Zenlelio.Micro.Processing
                     Weight = weight
                 };
                 this.isRunningCore = true;
-                this.owner.ExecuteCore();
-                // If ExecuteCore throws, this flag stays set and later calls return early until a
-                // new composer is made.
-                this.isRunningCore = false;
+                try
+                {
+                    this.owner.ExecuteCore();
+                }
+                finally
+                {
+                    // The flag is cleared even if ExecuteCore throws, so later calls run again.
+                    this.isRunningCore = false;
+                }
                 this.currentSubFunctionProgressInfo = new SubFunctionProgressInfo();
                 this.accumulatedSubfunctionProgress += 100d * weight;
                 ThrowIfCancellationRequested();
