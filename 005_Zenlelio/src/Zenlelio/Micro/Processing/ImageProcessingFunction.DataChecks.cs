@@ -42,8 +42,8 @@ namespace Zenlelio.Micro.Processing
 
                 if (this.attribute != null && this.attribute.SupportedImageTypes != SupportedImageTypes.Unspecified)
                 {
-                    // The image type check always reports index 0, whatever the input's position.
-                    this.AddInputCheck((int index, IImage image) => { return IsSupported(this.attribute.SupportedImageTypes, image.GetType()); }, (string function, int index, IImage image) => { return ProcessingExceptionHelper.UnsupportedInputType(function, image.GetType(), 0, null); });
+                    // The image type check reports the index of the input's position.
+                    this.AddInputCheck((int index, IImage image) => { return IsSupported(this.attribute.SupportedImageTypes, image.GetType()); }, (string function, int index, IImage image) => { return ProcessingExceptionHelper.UnsupportedInputType(function, image.GetType(), index, null); });
                 }
 
                 if (this.attribute != null && !this.attribute.CanProcessMultiBlockImages)
@@ -199,9 +199,9 @@ namespace Zenlelio.Micro.Processing
 
                 CheckInPlace(function, inputs, outputs);
 
-                // The check runs only when at least one property check has been added, or when the
-                // lazy list has been created.
-                if (this.propertyChecks.IsValueCreated)
+                // The check runs when at least one property check has been added, or when the
+                // function property metadata is used.
+                if (this.propertyChecks.IsValueCreated || this.UseFunctionPropertyMetadata)
                 {
                     this.CheckProperties(function);
                 }
@@ -651,7 +651,7 @@ namespace Zenlelio.Micro.Processing
                     {
                         // Compares with the list's equality, which is reference equality unless
                         // the image type overrides it.
-                        if (inputs.Contains(outputs[index]))
+                        if (outputs[index] != null && inputs.Contains(outputs[index]))
                         {
                             throw ProcessingExceptionHelper.InputAndOutputMayNotBeTheSameImage(function.Name, index, null);
                         }
