@@ -319,8 +319,8 @@ namespace Zenlelio.Micro.Processing
                     context.MaxThreadCount = 1;
                 }
 
-                // The memory limit uses depth 1, so the per-plane size sets the voxel budget.
-                this.GetMaxTileSize(tilingReference.Width, tilingReference.Height, 1, ref tileSize, context.BlockMode != Image3dTileMode.None);
+                // The memory limit uses the full depth, so the whole volume sets the voxel budget.
+                this.GetMaxTileSize(tilingReference.Width, tilingReference.Height, tilingReference.Depth, ref tileSize, context.BlockMode != Image3dTileMode.None);
                 context.MaxVoxelsPerBlock = tileSize;
                 context.Border3d = this.Owner.GetBorder3d();
                 return true;
@@ -372,9 +372,11 @@ namespace Zenlelio.Micro.Processing
                         int start = roiBounds.GetStart(context.ThirdDimension);
                         int size = roiBounds.GetSize(context.ThirdDimension);
                         front = Math.Max(start, front);
-                        // Unlike X and Y, the end of the third dimension is always clamped, even
-                        // when its size is 0.
-                        back = Math.Min(start + size, back);
+                        // As for X and Y, a size of 0 runs to the end of the third dimension.
+                        if (size > 0)
+                        {
+                            back = Math.Min(start + size, back);
+                        }
                     }
                 }
 
