@@ -488,6 +488,11 @@ namespace Zenlelio.Micro.Processing.Internal
                     tmpOutputs3[i].Dispose();
                 }
             }
+            catch
+            {
+                outputs.DisposeAll();
+                throw;
+            }
             finally
             {
                 // The finally disposes everything again, so each Image2d's Dispose must tolerate a
@@ -552,6 +557,11 @@ namespace Zenlelio.Micro.Processing.Internal
                 }
 
                 IterateOverComplexChannels(inputs, outputs, tileData, executer);
+            }
+            catch
+            {
+                outputs.DisposeAll();
+                throw;
             }
             finally
             {
