@@ -686,6 +686,11 @@ namespace Zenlelio.Micro.Processing.Internal
                     redOutputs[c].Dispose();
                 }
             }
+            catch
+            {
+                outputs.DisposeAll();
+                throw;
+            }
             finally
             {
                 bgrs.DisposeAll();
@@ -760,6 +765,11 @@ namespace Zenlelio.Micro.Processing.Internal
                 // PreExecute3d has already been called above, so the array overload does not call
                 // it again.
                 IterateOverComplexChannels(inputs, outputs, blockData, executer);
+            }
+            catch
+            {
+                outputs.DisposeAll();
+                throw;
             }
             finally
             {
