@@ -248,11 +248,11 @@ namespace Zenlelio.Micro.Processing.Internal
                         else if (executer.SupportsInputPixelType(PixelType.Bgr48))
                             optimalPt = PixelType.Bgr48;
                         else if (executer.SupportsInputPixelType(PixelType.Gray16))
-                            return numInputs * 6 + numInputs * 3 * 2 + numOutputs * 6 + numOutputs * 3 * 2;
+                            return numInputs * 12 + numInputs * 3 * 2 + numOutputs * 12 + numOutputs * 3 * 2;
                         else if (executer.SupportsInputPixelType(PixelType.Bgr24))
                             optimalPt = PixelType.Bgr24;
                         else if (executer.SupportsInputPixelType(PixelType.Gray8))
-                            return numInputs * 3 + numInputs * 3 + numOutputs * 3 + numOutputs * 3;
+                            return numInputs * 12 + numInputs * 3 + numOutputs * 12 + numOutputs * 3;
                         total += optimalPt.GetBytesPerPixel();
                         break;
                     case PixelType.Bgr192ComplexFloat:
@@ -265,20 +265,20 @@ namespace Zenlelio.Micro.Processing.Internal
                         else if (executer.SupportsInputPixelType(PixelType.Bgr48))
                             optimalPt = PixelType.Bgr48;
                         else if (executer.SupportsInputPixelType(PixelType.Gray16))
-                            return numInputs * 6 + numInputs * 3 * 2 + numOutputs * 6 + numOutputs * 3 * 2;
+                            return numInputs * 24 + numInputs * 3 * 2 + numOutputs * 24 + numOutputs * 3 * 2;
                         else if (executer.SupportsInputPixelType(PixelType.Bgr24))
                             optimalPt = PixelType.Bgr24;
                         else if (executer.SupportsInputPixelType(PixelType.Gray8))
-                            return numInputs * 3 + numInputs * 3 + numOutputs * 3 + numOutputs * 3;
+                            return numInputs * 24 + numInputs * 3 + numOutputs * 24 + numOutputs * 3;
                         total += optimalPt.GetBytesPerPixel();
                         break;
                 }
             }
             else
-                total += numInputs * firstPt.GetBytesPerPixel();
+                total += firstPt.GetBytesPerPixel();
 
             // Adds further input pixels at the source type. Example without conversion: two Gray8
-            // inputs and one output give 2 + 1 + 1 = 4.
+            // inputs and one output give 1 + 1 + 1 = 3.
             total += (numInputs - 1) * firstPt.GetBytesPerPixel();
             // Outputs are counted at the converted type, not the source type.
             total += numOutputs * optimalPt.GetBytesPerPixel();
