@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Processing.Internal
         public override string ToString()
         {
             // Doubled braces print literal braces; {4:n} shows TileSize with group separators.
-            return string.Format("{{T {0}/{1} @ [{2}]->[{3}] ({4:n} Pixel, {5}}})", tileIndex, TileCount,
+            return string.Format("{{T {0}/{1} @ [{2}]->[{3}] ({4:n} Pixel, {5})}}", tileIndex, TileCount,
                 InputBoundingRect, OutputBoundingRect, TileSize, TileMode);
         }
 
