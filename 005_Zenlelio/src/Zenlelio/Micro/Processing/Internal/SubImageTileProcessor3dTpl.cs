@@ -42,10 +42,11 @@ namespace Zenlelio.Micro.Processing.Internal
         }
       }
 
-      // This uses plain int arithmetic, unlike the 2D path, so the product of the box dimensions
-      // must fit in int. There is also no MaxPixelsPerTile cap. Example: 256x256x64 on 8
+      // The product of the box dimensions is computed in long arithmetic and the result is clamped
+      // to int. There is also no MaxPixelsPerTile cap. Example: 256x256x64 on 8
       // processors gives 4194304 / 8 / 4 = 131072.
-      int maxPixelsPerBlock = (context.TilingReferenceBox.Width * context.TilingReferenceBox.Height * context.TilingReferenceBox.Depth) / ProcessorCount / /*Experience*/ 4;
+      long maxPixelsPerBlockLong = ((long)context.TilingReferenceBox.Width * context.TilingReferenceBox.Height * context.TilingReferenceBox.Depth) / ProcessorCount / /*Experience*/ 4;
+      int maxPixelsPerBlock = (int)Math.Min(int.MaxValue, maxPixelsPerBlockLong);
       // A floor of 4096 pixels keeps blocks from becoming too small to be worth scheduling.
       maxPixelsPerBlock = Math.Max(4096, maxPixelsPerBlock);
       var blocks = new Image3dTileCollection(context.BlockMode,
