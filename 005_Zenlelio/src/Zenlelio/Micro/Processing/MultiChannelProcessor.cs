@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Processing
                     RunSubFunction(function);
 
                     // merge back the result
-                    MergeOutputsToOverallOutputs(OutputImages, cloneArray, newChannel++, multiChannelInfos[index].ChannelNumber);
+                    MergeOutputsToOverallOutputs(OutputImages, cloneArray[0], newChannel++, multiChannelInfos[index].ChannelNumber);
                     this.ProgressPercentage += (int)(100f / subCount);
                 }
                 else if (multiChannelInfos[index].ProcessingMode == ChannelProcessingMode.CopyChannel)
