@@ -176,7 +176,18 @@ namespace Zenlelio.Micro.Processing
             {
                 allowDim3rdSetting = false;
 
+                // The first selection after loading builds the list but keeps the loaded choice.
+                ThirdProcessingDimension loadedDim3rd = Dimension3rd;
                 SetDimension3rd();
+                if (keepLoadedDim3rd)
+                {
+                    Dimension3rd = loadedDim3rd;
+                }
+            }
+
+            if (bnds != null && bnds.ValidX && bnds.ValidY)
+            {
+                keepLoadedDim3rd = false;
             }
 
             // Runs on every update so the captions and visibility of the registered parameters
@@ -362,6 +373,7 @@ namespace Zenlelio.Micro.Processing
             // After loading, the stored Dimension3rd must win over the automatic choice the next
             // UpdateMetadata would otherwise make.
             this.allowDim3rdSetting = false;
+            this.keepLoadedDim3rd = true;
         }
 
         protected virtual void SetDimension3rd()
@@ -458,6 +470,7 @@ namespace Zenlelio.Micro.Processing
         private ThirdProcessingDimension previousDim;
         private SubsetBounds currentBounds;
         private bool allowDim3rdSetting;
+        private bool keepLoadedDim3rd;
 
         private static string LocalizePropertyText(string basekeyname, char dimChar)
         {
