@@ -498,9 +498,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 				// Construct a new Image2dBorder structure an let it be cropped by
 				// its specialized sibling
 				Image2dBorder modifiedBorderSlice = FillBorders.GetModifiedBorder(border.BorderSlice, copiedBox.BoxSlice, validBox.BoxSlice);
-				// The z borders are set to 0 here and then rebuilt from the original border values
+				// The z borders keep the original border values here; the z deltas are added
 				// below.
-				modifiedBorder = new Image3dBorder(modifiedBorderSlice.left, modifiedBorderSlice.top, 0, modifiedBorderSlice.right, modifiedBorderSlice.bottom, 0);
+				modifiedBorder = new Image3dBorder(modifiedBorderSlice.left, modifiedBorderSlice.top, border.front, modifiedBorderSlice.right, modifiedBorderSlice.bottom, border.back);
 			}
 
 			// z-values
