@@ -232,6 +232,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 			catch
 			{
+				throw;
 			}
 
 			log.Info(tracer.StopMessage("GaussianSmooth - total time "));
