@@ -138,7 +138,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		private static void MN3(ref int a, ref int b, ref int c)
 		{
 			S2(ref a, ref b);
-			S2(ref b, ref c);
+			S2(ref a, ref c);
 		} 
 
 		/// <summary>
