@@ -230,10 +230,10 @@ namespace Zenlelio.Micro.Processing.Primitives
                         sbyte* ptr = (sbyte*)buffer;
                         for (int i = 0; i < size; )
                         {
-                            // Each sample is converted to float before the powers are formed, and
-                            // only the products are added to the double sums.
-                            float value = ptr[i++];
-                            float value2 = value * value;
+                            // Each sample is converted to double before the powers are formed, so
+                            // the products are added to the double sums unrounded.
+                            double value = ptr[i++];
+                            double value2 = value * value;
                             if (value < minVal[0]) minVal[0] = value;
                             if (value > maxVal[0]) maxVal[0] = value;
                             sum1[0] += value;
@@ -255,8 +255,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                             // three.
                             for (int j = 0; j < 3; ++j)
                             {
-                                float value = ptr[i++];
-                                float value2 = value * value;
+                                double value = ptr[i++];
+                                double value2 = value * value;
                                 if (value < minVal[j]) minVal[j] = value;
                                 if (value > maxVal[j]) maxVal[j] = value;
                                 sum1[j] += value;
@@ -279,8 +279,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                         short* ptr = (short*)buffer;
                         for (int i = 0; i < size; )
                         {
-                            float value = ptr[i++];
-                            float value2 = value * value;
+                            double value = ptr[i++];
+                            double value2 = value * value;
                             if (value < minVal[0]) minVal[0] = value;
                             if (value > maxVal[0]) maxVal[0] = value;
                             sum1[0] += value;
@@ -298,8 +298,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                         {
                             for (int j = 0; j < 3; ++j)
                             {
-                                float value = ptr[i++];
-                                float value2 = value * value;
+                                double value = ptr[i++];
+                                double value2 = value * value;
                                 if (value < minVal[j]) minVal[j] = value;
                                 if (value > maxVal[j]) maxVal[j] = value;
                                 sum1[j] += value;
