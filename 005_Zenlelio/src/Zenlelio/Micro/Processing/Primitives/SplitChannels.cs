@@ -214,7 +214,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 			// Only float targets are kept as given. Any other target becomes Gray8 or Gray16 when
 			// the source is an 8-bit or 16-bit BGR type. For Bgr96Float and Bgr192ComplexFloat the
-			// requested type is kept.
+			// requested type is kept, except that a BGR target becomes Gray32Float or Gray64ComplexFloat.
 			switch (dstPixelType)
 			{
 				case PixelType.Gray32Float:
@@ -230,6 +230,18 @@ namespace Zenlelio.Micro.Processing.Primitives
 							break;
 						case PixelType.Bgr48:
 							dstPixelType = PixelType.Gray16;
+							break;
+						case PixelType.Bgr96Float:
+							if (SupportsInputPixelType(dstPixelType))
+							{
+								dstPixelType = PixelType.Gray32Float;
+							}
+							break;
+						case PixelType.Bgr192ComplexFloat:
+							if (SupportsInputPixelType(dstPixelType))
+							{
+								dstPixelType = PixelType.Gray64ComplexFloat;
+							}
 							break;
 					}
 					break;
