@@ -168,8 +168,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 						int idx = 0;
 						while (idx < size)
 						{
-							float pixel = buffer16[idx++];
-							float pixelSquared = pixel * pixel;
+							double pixel = buffer16[idx++];
+							double pixelSquared = pixel * pixel;
 
 							if (pixel < min[0])
 							{
@@ -201,8 +201,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 						{
 							for (int j = 0; j < 3; j++)
 							{
-								float pixel = buffer16[idx++];
-								float pixelSquared = pixel * pixel;
+								double pixel = buffer16[idx++];
+								double pixelSquared = pixel * pixel;
 
 								if (pixel < min[j])
 								{
