@@ -55,7 +55,6 @@ namespace Zenlelio.Micro.Processing.Primitives
 				result[c] = statistics;
 			}
 
-			Tolerance = limit;
 			return result;
 		}
 

@@ -19,7 +19,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// that cannot be easily discriminated from high frequency pixels as they share a mixed information
 		/// level.
 		/// </summary>
-		private static double tolerance;
+		private static double tolerance = DefaulTolerance;
 		#endregion
 
 		#region properties
@@ -48,9 +48,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			this.count = 0;
 			// Until isValid is set, every getter returns NaN instead of these start values.
 			this.isValid = false;
-			// Tolerance is static, so creating any instance resets it to 2.0 for all instances.
-			// Set Tolerance after construction.
-			tolerance = DefaulTolerance;
+			// Tolerance is static and shared by all instances; it starts at 2.0 and is not reset here.
 		}
 
 		/// <summary>
