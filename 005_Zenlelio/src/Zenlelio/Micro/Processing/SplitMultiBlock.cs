@@ -230,6 +230,8 @@ namespace Zenlelio.Micro.Processing
         protected override void ExecuteCore()
         {
             this.numBlocks = 0;
+            this.numProcessedBlocks = 0;
+            this.numSavedFiles = 0;
             this.finishedPre = false;
             ImageDocument document = this.Input as ImageDocument;
             if (document == null)// in a real situation, this should never happen as thefacility must be called with an ImageDocument
