@@ -234,34 +234,37 @@ namespace Zenlelio.Micro.Reflection
 
         /// <summary>
         /// The first call builds a map from ContractName to plug-in types. The map is cleared only
-        /// by RegisterPlugInType. An unknown key returns null, not an empty collection. Unlike
-        /// GetTypesForAttribute, this runs without lockObject.
+        /// by RegisterPlugInType. An unknown key returns null, not an empty collection. Like
+        /// GetTypesForAttribute, this runs under lockObject.
         /// </summary>
         public TypesCollection GetTypesForPlugIn(string plugInHostKey)
         {
-            if (plugInsCache == null)
+            lock (lockObject)
             {
-                plugInsCache = new Dictionary<string, TypesCollection>();
-
-                // Only the exact PlugInAttribute type is queried here, so types tagged with a
-                // derived attribute type are not in this map.
-                var plugInTypes = GetTypesForAttribute(typeof(PlugInAttribute));
-                foreach (TypeInformation info in plugInTypes.Values)
+                if (plugInsCache == null)
                 {
-                    var attribute = info.Attribute as PlugInAttribute;
-                    if (attribute != null)
+                    plugInsCache = new Dictionary<string, TypesCollection>();
+
+                    // Only the exact PlugInAttribute type is queried here, so types tagged with a
+                    // derived attribute type are not in this map.
+                    var plugInTypes = GetTypesForAttribute(typeof(PlugInAttribute));
+                    foreach (TypeInformation info in plugInTypes.Values)
                     {
-                        string key_ = attribute.ContractName;
-                        if (!plugInsCache.ContainsKey(key_))
-                            plugInsCache.Add(key_, new TypesCollection());
-                        plugInsCache[key_].Add(info);
+                        var attribute = info.Attribute as PlugInAttribute;
+                        if (attribute != null)
+                        {
+                            string key_ = attribute.ContractName;
+                            if (!plugInsCache.ContainsKey(key_))
+                                plugInsCache.Add(key_, new TypesCollection());
+                            plugInsCache[key_].Add(info);
+                        }
                     }
                 }
-            }
 
-            if (plugInsCache.ContainsKey(plugInHostKey))
-                return plugInsCache[plugInHostKey];
-            return null;
+                if (plugInsCache.ContainsKey(plugInHostKey))
+                    return plugInsCache[plugInHostKey];
+                return null;
+            }
         }
 
         /// <summary>
@@ -446,50 +449,53 @@ namespace Zenlelio.Micro.Reflection
             var guid = type.Assembly.ManifestModule.ModuleVersionId;
             var assemblyName = type.Assembly.GetName().Name;
 
-            AssemblyAttributeInformation assemblyAttributeInformation;
-            if (!assemblyAttributeInformationCollection.ContainsKey(assemblyName))
+            lock (lockObject)
             {
-                assemblyAttributeInformation = new AssemblyAttributeInformation(assemblyName, guid);
-                assemblyAttributeInformationCollection.Add(assemblyAttributeInformation);
-            }
-            else
-                assemblyAttributeInformation = assemblyAttributeInformationCollection[assemblyName];
-
-            if ((!type.IsInterface && !(type.IsSealed && type.IsAbstract)) &&
-                !(type.IsClass && (type.IsPublic || !type.IsNested))) // Has a class this access level
-                return;
-
-            object[] customAttributes;
-            try
-            {
-                customAttributes = type.GetCustomAttributes(false);
-                if (customAttributes.Length < 1)
-                    return;
-            }
-            catch (Exception exception)
-            {
-                Log.WarnFormat("RegisterPlugInType(): Could not create custom attributes for type '{0}'. Exception: {1}",
-                    type, exception);
-                return;
-            }
-
-            // The caches are reset before registering, so the next query rebuilds them. This
-            // happens even if no attribute on the type matches.
-            existingTypesCollections.Clear();
-            plugInsCache = null;
-
-            foreach (var attributeobj in customAttributes)
-            {
-                Type attributeObjType = attributeobj.GetType();
-
-                if (attributeObjType == attributeType)
+                AssemblyAttributeInformation assemblyAttributeInformation;
+                if (!assemblyAttributeInformationCollection.ContainsKey(assemblyName))
                 {
-                    var plugInAttribute = attributeobj as PlugInAttribute;
-                    // Registering a type whose PlugInAttribute has RegisterManually false would
-                    // add it twice, once here and once by the automatic scan.
-                    if (plugInAttribute != null && !plugInAttribute.RegisterManually)
-                        throw new ApplicationException("Trying to manually register a type that should be automatically registered!");
-                    assemblyAttributeInformation.RegisterPlugInType(attributeObjType, attributeobj, type);
+                    assemblyAttributeInformation = new AssemblyAttributeInformation(assemblyName, guid);
+                    assemblyAttributeInformationCollection.Add(assemblyAttributeInformation);
+                }
+                else
+                    assemblyAttributeInformation = assemblyAttributeInformationCollection[assemblyName];
+
+                if ((!type.IsInterface && !(type.IsSealed && type.IsAbstract)) &&
+                    !(type.IsClass && (type.IsPublic || !type.IsNested))) // Has a class this access level
+                    return;
+
+                object[] customAttributes;
+                try
+                {
+                    customAttributes = type.GetCustomAttributes(false);
+                    if (customAttributes.Length < 1)
+                        return;
+                }
+                catch (Exception exception)
+                {
+                    Log.WarnFormat("RegisterPlugInType(): Could not create custom attributes for type '{0}'. Exception: {1}",
+                        type, exception);
+                    return;
+                }
+
+                // The caches are reset before registering, so the next query rebuilds them. This
+                // happens even if no attribute on the type matches.
+                existingTypesCollections.Clear();
+                plugInsCache = null;
+
+                foreach (var attributeobj in customAttributes)
+                {
+                    Type attributeObjType = attributeobj.GetType();
+
+                    if (attributeObjType == attributeType)
+                    {
+                        var plugInAttribute = attributeobj as PlugInAttribute;
+                        // Registering a type whose PlugInAttribute has RegisterManually false would
+                        // add it twice, once here and once by the automatic scan.
+                        if (plugInAttribute != null && !plugInAttribute.RegisterManually)
+                            throw new ApplicationException("Trying to manually register a type that should be automatically registered!");
+                        assemblyAttributeInformation.RegisterPlugInType(attributeObjType, attributeobj, type);
+                    }
                 }
             }
         }
@@ -663,7 +669,7 @@ namespace Zenlelio.Micro.Reflection
             // Each assembly path is handled on its own worker thread, so anything
             // LoadFromCacheOrParseAssembly touches is shared between threads. The collection is a
             // ConcurrentDictionary for this reason, and two paths with the same short assembly
-            // name race on Add, where the second Add throws.
+            // name race on adding, where only the first one added is kept.
             Parallel.ForEach(GetValidAssemblyPaths(),
                 fullPath => LoadFromCacheOrParseAssembly(fullPath, certificateHashCode));
 
@@ -749,7 +755,8 @@ namespace Zenlelio.Micro.Reflection
             // The entry is added before the types are scanned. Every failure path after this point
             // must remove it again, so that a half-filled entry never reaches the saved cache.
             var assemblyAttributeInformation = new AssemblyAttributeInformation(shortAssemblyName, guid);
-            assemblyAttributeInformationCollection.Add(assemblyAttributeInformation);
+            if (!assemblyAttributeInformationCollection.TryAdd(shortAssemblyName, assemblyAttributeInformation))
+                return;
             try
             {
                 // This runs only when the assembly was opened reflection-only. The executable load
