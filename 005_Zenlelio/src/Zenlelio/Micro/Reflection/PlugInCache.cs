@@ -39,9 +39,8 @@ namespace Zenlelio.Micro.Reflection
 
     IEnumerator IEnumerable.GetEnumerator()
     {
-      // The non-generic enumerator yields every plug-in, including unsupported ones, unlike the
-      // generic one.
-      return this.allPlugIns.GetEnumerator();
+      // The non-generic enumerator yields the same filtered list as the generic one.
+      return this.allSupportedPlugIns.GetEnumerator();
     }
 
     #endregion IEnumerable Members
