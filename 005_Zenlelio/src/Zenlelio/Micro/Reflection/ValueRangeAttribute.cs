@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Reflection
       // there is none. The result is null when neither exists.
       var attribute = property.GetCustomAttributes(typeof(ValueRangeAttribute), false).FirstOrDefault();
       if (attribute == null)
-        attribute = property.GetCustomAttributes(typeof(ValueRangeAttribute), true).FirstOrDefault();
+        attribute = Attribute.GetCustomAttributes(property, typeof(ValueRangeAttribute), true).FirstOrDefault();
 
       return (ValueRangeAttribute)attribute;
     }
