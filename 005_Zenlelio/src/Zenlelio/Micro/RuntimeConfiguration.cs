@@ -64,9 +64,8 @@ public static class RuntimeConfiguration
     public static long GetValue(string name, int defaultValue)
     {
         var isElement = GetElement(name);
-        // The value is parsed as int despite the long return type, so values outside the 32-bit
-        // range throw.
-        return isElement == null ? defaultValue : (int)isElement.Attribute(XmlAttributeValue)!;
+        // The value is parsed as long, matching the return type.
+        return isElement == null ? defaultValue : (long)isElement.Attribute(XmlAttributeValue)!;
     }
 
     /// <summary>
@@ -178,9 +177,9 @@ public static class RuntimeConfiguration
         // the last settings in memory.
         if (fileName != null && File.Exists(fileName) && File.GetLastWriteTimeUtc(fileName) > lastWriteTimeUtc)
         {
-            // The time is recorded before parsing, so a file that fails to parse is not retried
-            // until it is written again.
-            lastWriteTimeUtc = File.GetLastWriteTimeUtc(fileName);
+            // The time is recorded only after a successful load, so a file that fails to parse is
+            // retried on the next check.
+            var writeTimeUtc = File.GetLastWriteTimeUtc(fileName);
             try
             {
                 var root = XDocument.Load(fileName);
@@ -189,6 +188,7 @@ public static class RuntimeConfiguration
                 lock (SyncObject)
                 {
                     rootElement = root.Root;
+                    lastWriteTimeUtc = writeTimeUtc;
                 }
             }
             catch (Exception)
