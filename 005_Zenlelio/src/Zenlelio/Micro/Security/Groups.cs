@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Security
 			IGroupsService service = this.GetService();
 			IGroup group = service.GetGroup(groupId);
 
-			return (group.IsDeletable && service.DeleteGroup(groupId));
+			return (group != null && group.IsDeletable && service.DeleteGroup(groupId));
 		}
 
 		///<summary>

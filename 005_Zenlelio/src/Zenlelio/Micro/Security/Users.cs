@@ -560,8 +560,8 @@ namespace Zenlelio.Micro.Security
       var userSrv = GetService();
       var user = userSrv.GetUser(userId);
       // The service call is skipped for users that cannot be deleted. A user id that the service
-      // does not find may yield null and throw here.
-      return user.IsDeletable && userSrv.DeleteUser(userId);
+      // does not find yields null, and false is returned.
+      return user != null && user.IsDeletable && userSrv.DeleteUser(userId);
     }
 
     /*  GetAllUsers()
