@@ -255,6 +255,10 @@ namespace Zenlelio.Micro.Security
         public IGroup CopyGroup(Guid groupId)
         {
             IGroup groupToCopy = this.GetGroup(groupId);
+            if (groupToCopy == null)
+            {
+                return null;
+            }
             var usersInGroup = this.GetUsersInGroup(groupId);
 
             IGroup newGroup = this.CreateGroup();
