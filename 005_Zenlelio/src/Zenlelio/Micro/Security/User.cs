@@ -52,6 +52,7 @@ namespace Zenlelio.Micro.Security
 		internal User( Guid id )
 		{
 			this.id = id;
+			this.CanChangePwd = true;
 		}
 
 		#endregion Construction
@@ -354,7 +355,7 @@ namespace Zenlelio.Micro.Security
 			}
 			st.SetAttributeValue( "ID", PropertyConverter.GetInvariantStringFromGuid( this.id ) );
 			st.SetAttributeValue( "IsApproved", this.isApproved );
-			if( this.isDeletable ) // Save only when true. It is the default
+			if( !this.isDeletable ) // Save only when false. True is the default
 			{
 				st.SetAttributeValue( "IsDeletable", this.isDeletable );
 			}
@@ -421,13 +422,15 @@ namespace Zenlelio.Micro.Security
 			csEncrypt.Write( passwordBytes, 0, passwordBytes.Length );
 			csEncrypt.FlushFinalBlock();
 			ret = this.CreateHexStringFromByteArray( msEncrypt.ToArray() );
+			csEncrypt.Dispose();
+			cryptoTransform.Dispose();
 			c.Clear();
 			return ret;
 		}
 
 		private string DecryptPassword( string encryptedPassword )
 		{
-			ICryptoTransform cryptoTransform;
+			ICryptoTransform cryptoTransform = null;
 			var c = new AesCryptoServiceProvider();
 			MemoryStream msEncrypt;
 			CryptoStream csDecrypt;
@@ -445,6 +448,7 @@ namespace Zenlelio.Micro.Security
 				csDecrypt = new CryptoStream( msEncrypt, cryptoTransform, CryptoStreamMode.Read );
 				srDecrypt = new StreamReader( csDecrypt );
 				decryptedPassword = srDecrypt.ReadToEnd();
+				srDecrypt.Dispose();
 			}
 			catch( Exception )
 			{
@@ -452,6 +456,10 @@ namespace Zenlelio.Micro.Security
 			}
 			finally
 			{
+				if( cryptoTransform != null )
+				{
+					cryptoTransform.Dispose();
+				}
 				c.Clear();
 			}
 			return decryptedPassword;
