@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Security
             }
 
             loggedInUserId = Guid.Empty;
-            User user = users[userId] as User;
+            User user = (users.ContainsKey(userId) ? users[userId] : null) as User;
             if (user != null) user.IsOnline = false;
 			return true;
 		}
