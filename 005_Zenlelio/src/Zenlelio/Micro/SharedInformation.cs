@@ -51,16 +51,22 @@ namespace Zenlelio.Micro
             // unchanged.
             if (mutex.WaitOne(100))
             {
-                mappedStream.Seek(0, SeekOrigin.Begin);
-                var reader = new BinaryReader(mappedStream, Encoding.Unicode);
-                // The layout is 8 bytes of ticks followed by a length-prefixed UTF-16 string,
-                // matching Write.
-                long fileTicks = (long) reader.ReadUInt64();
-                // The ticks are stored from UtcNow, but the DateTime is built with an unspecified
-                // kind.
-                accessTime = new DateTime(fileTicks);
-                xmlString = reader.ReadString();
-                mutex.ReleaseMutex();
+                try
+                {
+                    mappedStream.Seek(0, SeekOrigin.Begin);
+                    var reader = new BinaryReader(mappedStream, Encoding.Unicode);
+                    // The layout is 8 bytes of ticks followed by a length-prefixed UTF-16 string,
+                    // matching Write.
+                    long fileTicks = (long) reader.ReadUInt64();
+                    // The ticks are stored from UtcNow, but the DateTime is built with an unspecified
+                    // kind.
+                    accessTime = new DateTime(fileTicks);
+                    xmlString = reader.ReadString();
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
             }
 
             // Short strings are ignored, so zeroed memory that reads as an empty string loads
@@ -79,14 +85,20 @@ namespace Zenlelio.Micro
         {
             if (mutex.WaitOne(100))
             {
-                // The inner Read takes the same mutex again; a Mutex is reentrant for its owning
-                // thread, so this nests instead of blocking.
-                Read(persistableObject);
-                if (readDelegate != null)
+                try
                 {
-                    readDelegate(persistableObject);
+                    // The inner Read takes the same mutex again; a Mutex is reentrant for its owning
+                    // thread, so this nests instead of blocking.
+                    Read(persistableObject);
+                    if (readDelegate != null)
+                    {
+                        readDelegate(persistableObject);
+                    }
                 }
-                mutex.ReleaseMutex();
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
             }
         }
 
@@ -100,14 +112,20 @@ namespace Zenlelio.Micro
             string xmlString = persistableObject.GetUnformattedXmlString("temp");
             if (mutex.WaitOne(100))
             {
-                mappedStream.Seek(0, SeekOrigin.Begin);
-                var writer = new BinaryWriter(mappedStream, Encoding.Unicode);
-                accessTime = DateTime.UtcNow;
-                writer.Write(AccessTime.Ticks);
-                // The string must fit in the size given to Open along with the 8-byte header, or
-                // the view stream throws.
-                writer.Write(xmlString);
-                mutex.ReleaseMutex();
+                try
+                {
+                    mappedStream.Seek(0, SeekOrigin.Begin);
+                    var writer = new BinaryWriter(mappedStream, Encoding.Unicode);
+                    accessTime = DateTime.UtcNow;
+                    writer.Write(AccessTime.Ticks);
+                    // The string must fit in the size given to Open along with the 8-byte header, or
+                    // the view stream throws.
+                    writer.Write(xmlString);
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
             }
         }
 
