@@ -67,7 +67,7 @@ namespace Zenlelio.Micro.Storage
             if (destination is not FileStorageContainer destinationContainer)
             {
                 throw new StorageException(string.Format(StorageException.Messages.MovingOperationNotSupportedFoundFormat,
-                    this.GetType(), this.GetType()));
+                    this.GetType(), destination.GetType()));
             }
 
             if (this.Equals(destination))
