@@ -106,7 +106,7 @@ namespace Zenlelio.Micro.Storage
             if (destination is not FileStorageItem destinationItem)
             {
                 throw new StorageException(string.Format(StorageException.Messages.MovingOperationNotSupportedFoundFormat,
-                    this.GetType(), this.GetType()));
+                    this.GetType(), destination.GetType()));
             }
 
             if (this.Equals(destination))
