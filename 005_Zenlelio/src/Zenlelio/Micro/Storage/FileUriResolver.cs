@@ -11,14 +11,14 @@ namespace Zenlelio.Micro.Storage
         string IUriResolver.UriScheme => UriScheme;
 
         /// <summary>
-        /// Any file URI resolves, whether or not the file exists. Its AbsolutePath becomes the file
+        /// Any file URI resolves, whether or not the file exists. Its LocalPath becomes the file
         /// name.
         /// </summary>
         public bool TryResolve(Uri uri, out IStorageItem? storageItem)
         {
             if (uri != null && uri.IsFile)
             {
-                storageItem = new FileStorageItem(uri.AbsolutePath);
+                storageItem = new FileStorageItem(uri.LocalPath);
                 return true;
             }
 
