@@ -39,7 +39,7 @@ namespace Zenlelio.Micro
 
             // context may be a Type itself or any instance: a Type uses its own name, anything
             // else uses its runtime type name.
-            String name = (context.GetType() == typeof(Type) ? context as Type : context.GetType()).Name;
+            String name = (context is Type contextType ? contextType : context.GetType()).Name;
             throw new NotSupportedException(String.Format(GenericStorageNotSupportedLocalizedMessage, name, storageItem.GetType()));
         }
 
