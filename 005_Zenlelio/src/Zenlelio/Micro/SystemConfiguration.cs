@@ -261,6 +261,7 @@ namespace Zenlelio.Micro
             // skipped.
             if (stream.Length < 4L)
             {
+                stream.Dispose();
                 return null;
             }
             XDocument xDocument = null;
@@ -340,7 +341,7 @@ namespace Zenlelio.Micro
                 else
                 {
                     var systemConfiguration = new SystemConfiguration();
-                    systemConfiguration.LoadFromXml(xStorage);
+                    ((IXPersistable)systemConfiguration).LoadFromXml(xStorage);
                     Merge(systemConfiguration);
                 }
             }
@@ -369,7 +370,7 @@ namespace Zenlelio.Micro
                     continue;
                 }
                 var systemConfiguration = new SystemConfiguration();
-                systemConfiguration.LoadFromXml(xStorage);
+                ((IXPersistable)systemConfiguration).LoadFromXml(xStorage);
                 Merge(systemConfiguration);
             }
         }
