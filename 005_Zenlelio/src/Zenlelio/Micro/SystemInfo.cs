@@ -182,7 +182,9 @@ namespace Zenlelio.Micro
 		{
 			try {
 				// http://msdn.microsoft.com/en-us/library/windows/desktop/aa394239(v=vs.85).aspx
-				ManagementObject productName = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>().FirstOrDefault();
+				using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+				using ManagementObjectCollection results = searcher.Get();
+				using ManagementObject productName = results.Cast<ManagementObject>().FirstOrDefault();
 				if (productName != null)
 				{
 					if (productName["Caption"].ToString() is { } caption)
@@ -204,7 +206,7 @@ namespace Zenlelio.Micro
 		private static string HklmGetString(string path, string key)
 		{
 			try {
-				RegistryKey rk = Registry.LocalMachine.OpenSubKey(path);
+				using RegistryKey rk = Registry.LocalMachine.OpenSubKey(path);
 				if (rk == null) {
 					return string.Empty;
 				}
