@@ -18,6 +18,8 @@ public class PauseTokenSource
 
     private ManualResetEvent kernelEvent;
 
+    private readonly object syncRoot = new object();
+
     static PauseTokenSource()
     {
         StaticSourceSet = new PauseTokenSource( true );
@@ -48,18 +50,21 @@ public class PauseTokenSource
         {
             if (kernelEvent == null)
             {
-                // Created signaled and reset below if a pause is already requested, so lazy
-                // creation matches the state. When threads race, only the first event is kept and
-                // the loser is disposed.
-                var newEvent = new ManualResetEvent( true );
-                if (Interlocked.CompareExchange( ref kernelEvent, newEvent, null ) != null)
+                lock (syncRoot)
                 {
-                    newEvent.Dispose();
-                }
+                    // Created under the lock with the signal matching the state, so lazy
+                    // creation matches the state. When threads race, only the first event is kept
+                    // and the loser is disposed.
+                    var newEvent = new ManualResetEvent( !IsPauseRequested );
+                    if (Interlocked.CompareExchange( ref kernelEvent, newEvent, null ) != null)
+                    {
+                        newEvent.Dispose();
+                    }
 
-                if (IsPauseRequested)
-                {
-                    kernelEvent.Reset();
+                    if (IsPauseRequested)
+                    {
+                        kernelEvent.Reset();
+                    }
                 }
             }
 
@@ -70,19 +75,28 @@ public class PauseTokenSource
     public void Pause()
     {
         // Pauses only from state 1. The event is reset only if a waiter already created it.
-        if (!IsPauseRequested && Interlocked.CompareExchange( ref state, 2, 1 ) == 1 && kernelEvent != null)
+        if (!IsPauseRequested)
         {
-            kernelEvent.Reset();
+            lock (syncRoot)
+            {
+                if (Interlocked.CompareExchange( ref state, 2, 1 ) == 1 && kernelEvent != null)
+                {
+                    kernelEvent.Reset();
+                }
+            }
         }
     }
 
     public void Continue()
     {
         // Sets 1 unconditionally, which also makes a 0 or 3 source pausable.
-        state = 1;
-        if (kernelEvent != null && !kernelEvent.WaitOne( 0 ))
+        lock (syncRoot)
         {
-            kernelEvent.Set();
+            state = 1;
+            if (kernelEvent != null && !kernelEvent.WaitOne( 0 ))
+            {
+                kernelEvent.Set();
+            }
         }
     }
 
