@@ -137,8 +137,8 @@ namespace Zenlelio.Micro.TaskManagement
                 throw new AggregateException(errors);
             }
 
-            // The returned buffer is the live back buffer, reused and cleared on the next pass.
-            return dataBackBuffer;
+            // The returned dictionary is a copy, so later passes reusing the back buffer leave it intact.
+            return new Dictionary<TKey, TData>(dataBackBuffer);
         }
 
         protected override PushNotificationTaskIdleEventArgs CreateIdleEventArgs(object lastData)
