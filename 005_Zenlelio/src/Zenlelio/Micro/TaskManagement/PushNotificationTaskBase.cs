@@ -180,7 +180,7 @@ public abstract class PushNotificationTaskBase : INotifyPropertyChanged
 
             IsRunning = true;
             isPending = false;
-            ThreadingTask.Run( () => UpdaterTask(), CancellationToken );
+            ThreadingTask.Run( () => UpdaterTask() );
         }
     }
 
