@@ -310,8 +310,7 @@ namespace Zenlelio.Micro
         static string GetUnitText(string unitFormat, bool isReciprocal)
         {
             string unitText = String.Empty;
-            // "µs" and "μs" map to no text here even though the scale switch accepts them, so the
-            // formatted value carries an empty unit (or just "-¹").
+            // "µs" and "μs" map to the same text as "us", matching the scale switch.
             switch (unitFormat)
             {
                 case "ms":
@@ -321,6 +320,8 @@ namespace Zenlelio.Micro
                     unitText = unitFormat;
                     break;
                 case "us":
+                case "µs":
+                case "μs":
                 case "u":
                 case "µ":
                 case "μ":
