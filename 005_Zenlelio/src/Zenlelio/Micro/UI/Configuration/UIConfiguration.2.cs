@@ -293,7 +293,7 @@ namespace Zenlelio.Micro.UI.Configuration
             {
                 uiStatusBarItem = new UIStatusBarItem();
                 uiStatusBarItem.Initialize(node);
-                this.Items.Add(uiStatusBarItem);
+                this.Add(uiStatusBarItem);
             }
         }
         #endregion IZisConfigure
