@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.UI.Configuration
         }
 
         /// <summary>
-        /// Drops the loaded sections and the watcher reference. userConfiguration and statusBar are
+        /// Drops the loaded sections and disposes the watcher. userConfiguration and statusBar are
         /// left untouched.
         /// </summary>
         public void Clear()
@@ -156,6 +156,11 @@ namespace Zenlelio.Micro.UI.Configuration
             this.documentWindowTemplates = null;
             this.dataArea = null;
             this.processingMethodes = null;
+            if (this.fileSystemWatcher != null)
+            {
+                this.fileSystemWatcher.Dispose();
+            }
+
             this.fileSystemWatcher = null;
         }
 
