@@ -106,9 +106,9 @@ namespace Zenlelio.Micro.UI.Configuration
             {
                 this.IconSource = other.IconSource;
             }
-            // Always true because the getter creates an area on demand. The result is that other's
-            // options area is always taken, by reference.
-            if (other.ViewOptionsArea != null)
+            // The field is read so that an area the getter would create on demand is not taken.
+            // A set options area from other is taken by reference.
+            if (other.viewOptionsArea != null)
             {
                 this.viewOptionsArea = other.ViewOptionsArea;
             }
