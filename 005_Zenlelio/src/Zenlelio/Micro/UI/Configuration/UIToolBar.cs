@@ -163,7 +163,7 @@ namespace Zenlelio.Micro.UI.Configuration
                 UIToolBar toolBar = new UIToolBar();
                 toolBar.Initialize(childConfigNode);
                 // Toolbars are keyed by Key, so duplicate keys in configuration make Add throw.
-                this.Items.Add(toolBar);
+                this.Add(toolBar);
             }
         }
 
