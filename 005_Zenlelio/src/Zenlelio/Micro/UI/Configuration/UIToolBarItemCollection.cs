@@ -42,9 +42,8 @@ namespace Zenlelio.Micro.UI.Configuration
             {
                 UIToolBarItem toolBarItem = new UIToolBarItem();
                 toolBarItem.Initialize(childConfigNode);
-                // Items.Add goes to the inner list and skips the keyed dictionary, so lookups by
-                // key can miss these entries.
-                this.Items.Add(toolBarItem);
+                // Add goes through the keyed collection, so each entry is registered by its key.
+                this.Add(toolBarItem);
             }
         }
         #endregion
