@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.UI.Configuration
             {
                 uIToolItem = new UIToolItem();
                 uIToolItem.Initialize(childNode);
-                this.Items.Add(uIToolItem);
+                this.Add(uIToolItem);
             }
         }
         #endregion
