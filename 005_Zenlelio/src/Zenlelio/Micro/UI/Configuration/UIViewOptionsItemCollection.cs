@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.UI.Configuration
                 // Each child node becomes one item, in child order.
                 UIViewOptionsItem item = new UIViewOptionsItem();
                 item.Initialize(cn);
-                this.Items.Add(item);
+                this.Add(item);
             }
         }
     }
