@@ -275,13 +275,11 @@ namespace Zenlelio.Micro.UI.Service
 
             // Cleanup proxy for safe reuse
             serviceProxy.provider = null;
-            if (serviceProxy.serviceIndex > 0)
+            if (serviceProxy.serviceIndex >= 0)
             {
                 instance.serviceIndexListFree.Push(serviceProxy.serviceIndex);
             }
             serviceProxy.serviceIndex = -1;
-            // The emptied slot holds null until it is reused.
-            instance.providerList[serviceIndex] = null;
             
             // Release cookie
             providerAccessListFree.Push(cookie);
@@ -289,6 +287,9 @@ namespace Zenlelio.Micro.UI.Service
             // Notify client, if any
             InternalFireChanged(serviceIndex, instanceIndex, false);
             InternalFireChanged(serviceIndex, instanceIndex, true);
+
+            // The emptied slot holds null until it is reused.
+            instance.providerList[serviceIndex] = null;
         }
 
         /// <summary>
@@ -573,6 +574,7 @@ namespace Zenlelio.Micro.UI.Service
                     if (instanceObject.windowList[j].instanceType == instanceType && instanceObject.windowList[j].instanceId == instanceId)
                     {
                         oldInstanceList = j;
+                        windowListEntry = instanceObject.windowList[j].cookie;
                         break;
                     }
                 }
