@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.UI.Service
             // The default proxy for this service name is used only when this proxy has neither a
             // provider nor a cookie of its own. A proxy that has a cookie but no provider does not
             // fall back, and then reports ZbmsWrongProviderData.
-            if (provider == null && providerCookie == -1)
+            if (provider == null && providerCookie == -1 && instanceObject != null)
             {
                 proxy = instanceObject.DefaultProxy(serviceName);
                 if (proxy != null)
@@ -892,9 +892,7 @@ namespace Zenlelio.Micro.UI.Service
             // value whether or not the write succeeds.
             provider.SetListDoubleValue(providerCookie, instanceObject.instance, dataItem.Index, dataItem.doubleValue, out status);
 
-            // The status returned comes from the item's cached double state, not from the provider
-            // call above. When that cache is not valid, it reads ZbmsWrongProviderData.
-            status = (dataItem.doubleValueValid ? dataItem.doubleValueStatus | ServiceStatus.ZbmsCachedData : ServiceStatus.ZbmsWrongProviderData);
+            // The status returned comes from the provider call above.
         }
 
         public void SetListLongValue(DataItem dataItem, out ServiceStatus status, long value)
@@ -920,9 +918,7 @@ namespace Zenlelio.Micro.UI.Service
             dataItem.intValue = (int) value;
             provider.SetListLongValue(providerCookie, instanceObject.instance, dataItem.Index, dataItem.intValue, out status);
 
-            // As with doubles, the status reported is the item's cached int state, not the
-            // provider's result.
-            status = (dataItem.intValueValid ? dataItem.intValueStatus | ServiceStatus.ZbmsCachedData : ServiceStatus.ZbmsWrongProviderData);
+            // As with doubles, the status reported is the provider's result.
         }
 
         public double GetListDoubleValue(DataItem dataItem, out ServiceStatus status)
@@ -1812,14 +1808,15 @@ namespace Zenlelio.Micro.UI.Service
 
                 // A proxy without a provider of its own is treated as a parameter of another
                 // service. Its serviceName then has the form "proxyId parameter", and the command
-                // is enabled when that service is.
+                // is enabled when that service is. When no such service is found, the proxy's own
+                // state decides.
                 if (this.parent.provider == null)
                 {
                     string serviceParameter;
                     ZisUiServiceProviderProxy proxy;
 
                     this.parent.GetParameterServiceProxy(this.parent.serviceName, out serviceParameter, out proxy);
-                    return ((proxy != null) && (proxy.Enabled(out serviceStatus)));
+                    if (proxy != null) return proxy.Enabled(out serviceStatus);
                 }
 
                 return ((this.parent != null) && (this.parent.Enabled(out serviceStatus)));
