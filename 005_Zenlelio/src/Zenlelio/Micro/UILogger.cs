@@ -114,8 +114,20 @@ namespace Zenlelio.Micro
 						logger.lastServiceTime = DateTime.Now;
 						logger.lastServiceName = "Unknown";
 						logger.InitializedSuccessfully = true;
-						logger.ValueDelayTime = GetValueDelayTime();
-						logger.MaxFileSize = GetMaxFileSize();
+						try
+						{
+							logger.ValueDelayTime = GetValueDelayTime();
+						}
+						catch (FormatException) { }
+						catch (InvalidCastException) { }
+						catch (OverflowException) { }
+						try
+						{
+							logger.MaxFileSize = GetMaxFileSize();
+						}
+						catch (FormatException) { }
+						catch (InvalidCastException) { }
+						catch (OverflowException) { }
 					}
 					catch (IOException)
 					{
@@ -164,7 +176,14 @@ namespace Zenlelio.Micro
 			{
 				// The registry value is converted with the invariant culture, so a string value
 				// must use '.' as the decimal separator. A value that cannot be converted throws.
-				valueDelayTime = Convert.ToDouble(microKey.GetValue("ValueDelayTime", valueDelayTime), CultureInfo.InvariantCulture);
+				try
+				{
+					valueDelayTime = Convert.ToDouble(microKey.GetValue("ValueDelayTime", valueDelayTime), CultureInfo.InvariantCulture);
+				}
+				finally
+				{
+					microKey.Close();
+				}
 			}
 			return valueDelayTime;
 		}
@@ -177,7 +196,14 @@ namespace Zenlelio.Micro
 			microKey =Registry.LocalMachine.OpenSubKey(@"Software\Carl Zenlelio Jena GmbH\UI", false);
 			if (microKey != null)
 			{
-				valueLength = Convert.ToDouble(microKey.GetValue("SingleLogFileSize", valueLength), CultureInfo.InvariantCulture);
+				try
+				{
+					valueLength = Convert.ToDouble(microKey.GetValue("SingleLogFileSize", valueLength), CultureInfo.InvariantCulture);
+				}
+				finally
+				{
+					microKey.Close();
+				}
 			}
 			// The fraction is truncated, so 1500.9 becomes 1500.
 			return (long)valueLength;
@@ -243,7 +269,13 @@ namespace Zenlelio.Micro
 								logger.LogFileFileNumber++;
 								logger.LogFileFullNameAndPath = BuildFileNameString(logger.LogFilePath, logger.LogFileStartTime + "_" + logger.Purpose, logger.LogFileFileNumber.ToString(), UILogger.LogFileSuffix);
 								// atomatic read out of the registry settings
-								logger.ValueDelayTime = GetValueDelayTime();
+								try
+								{
+									logger.ValueDelayTime = GetValueDelayTime();
+								}
+								catch (FormatException) { }
+								catch (InvalidCastException) { }
+								catch (OverflowException) { }
 								// Determine if the path already exists, and create it only if it haven't.
 								//
 								if (!Directory.Exists(logger.LogFilePath))
@@ -293,9 +325,10 @@ namespace Zenlelio.Micro
 					{
 						// The file is opened in append mode and closed after every line. No handle
 						// is held between calls.
-						StreamWriter sw = new StreamWriter(logger.LogFileFullNameAndPath, true);
-						sw.WriteLine(LogStringWithTimestamp);
-						sw.Close();
+						using (StreamWriter sw = new StreamWriter(logger.LogFileFullNameAndPath, true))
+						{
+							sw.WriteLine(LogStringWithTimestamp);
+						}
 
 						// debugging only
 						if (logger.OutputInConsole)
@@ -327,6 +360,10 @@ namespace Zenlelio.Micro
 				catch (NotSupportedException ex)
 				{
 					Console.WriteLine("NotSupportedException... " + ex);
+				}
+				catch (IOException ex)
+				{
+					Console.WriteLine("IOException... " + ex);
 				}
 				// True only means the logger was initialized on entry. Write failures caught above
 				// still return true.
