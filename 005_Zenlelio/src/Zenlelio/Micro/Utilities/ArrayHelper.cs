@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.Utilities
                 // have the same marshalled size as it.
                 object first = buffer.GetValue(0);
 
-                elementSize = System.Runtime.InteropServices.Marshal.SizeOf(first);
+                elementSize = first is bool ? sizeof(bool) : first is char ? sizeof(char) : System.Runtime.InteropServices.Marshal.SizeOf(first);
                 // For example ten int elements give 10 * 4 = 40 bytes.
                 bufferSize = buffer.GetLength(0) * elementSize;
                 elementType = first.GetType();
@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Utilities
             // A 3 by 4 array of doubles gives 3 * 4 * 8 = 96 bytes.
             object everythingElse = buffer.GetValue(0, 0);
 
-            elementSize = System.Runtime.InteropServices.Marshal.SizeOf(everythingElse);
+            elementSize = everythingElse is bool ? sizeof(bool) : everythingElse is char ? sizeof(char) : System.Runtime.InteropServices.Marshal.SizeOf(everythingElse);
             bufferSize = buffer.GetLength(0) * buffer.GetLength(1) * elementSize;
             elementType = everythingElse.GetType();
         }
