@@ -82,7 +82,8 @@ namespace Zenlelio.Micro.Utilities
 			{
 			get
 				{
-				return buckets[key];
+				Bucket bucket;
+				return buckets.TryGetValue(key, out bucket) ? (IEnumerable <TItem>)bucket : Enumerable.Empty <TItem>();
 				}
 			}
 		#endregion // Properties
