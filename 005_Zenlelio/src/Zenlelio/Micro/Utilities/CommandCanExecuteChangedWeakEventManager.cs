@@ -66,12 +66,13 @@ namespace Zenlelio.Micro.Utilities
         protected override void StopListening(object source)
         {
             ICommand command = (ICommand)source;
-            // The indexer throws if the command was never registered. The proxy is not disposed
-            // here, so its handler stays attached to the command.
+            // The indexer throws if the command was never registered. The proxy is disposed
+            // here, so its handler is detached from the command.
             CommandProxy proxy = GetProxy(command);
             RemoveProxy(proxy);
             proxy.CanExecuteChanged -=
                 new EventHandler(OnCanExecuteChanged);
+            proxy.Dispose();
         }
 
         /// <summary>
