@@ -27,9 +27,9 @@ namespace Zenlelio.Micro.Utilities
         public T ReadObject(string path, int maxQuotaLength)
         {
             T obj = default(T);            
-            // OpenOrCreate creates an empty file when the path is missing. Reading that empty
-            // stream fails rather than returning default(T).
-            using (FileStream stream = new FileStream(path, FileMode.OpenOrCreate))
+            // Open requires the file to exist. A missing path throws rather than returning
+            // default(T).
+            using (FileStream stream = new FileStream(path, FileMode.Open))
             {
                 XmlDictionaryReaderQuotas quotas = new XmlDictionaryReaderQuotas();
                 // Only the array-length quota is set. All other quotas keep their
