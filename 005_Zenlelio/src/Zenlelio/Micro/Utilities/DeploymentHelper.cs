@@ -44,12 +44,12 @@ namespace Zenlelio.Micro.Utilities
             {
                 if (!String.IsNullOrEmpty(xmlDocumentPath))
                 {
-                    includeFileName = Path.Combine(xmlDocumentPath, includeFileName);
-                    if (File.Exists(includeFileName))
+                    string includeFilePath = Path.Combine(xmlDocumentPath, includeFileName);
+                    if (File.Exists(includeFilePath))
                     {
                         // The nested call resets xmlDocumentPath to null when it returns, so a
                         // second include level is ignored.
-                        result.AddRange(CopyFiles(includeFileName, rootDirectory, destination, returnFilesOnly, filter));
+                        result.AddRange(CopyFiles(includeFilePath, rootDirectory, destination, returnFilesOnly, filter));
                     }
                     else
                     {
@@ -178,13 +178,18 @@ namespace Zenlelio.Micro.Utilities
             if (!File.Exists(configFileName))
                 return new List<string>();
 
-            // The directory is kept in a static field for the include lookup, so concurrent calls
-            // on different threads interfere.
+            // The directory is kept in a per-thread static field for the include lookup.
             xmlDocumentPath = Path.GetDirectoryName(configFileName);
-            List<string> result = CopyFiles(XDocument.Load(configFileName), rootDirectory, destination, returnFilesOnly, filter);
-            // Not reset if loading or copying throws, so the next call with a document would still
-            // see it.
-            xmlDocumentPath = null;
+            List<string> result;
+            try
+            {
+                result = CopyFiles(XDocument.Load(configFileName), rootDirectory, destination, returnFilesOnly, filter);
+            }
+            finally
+            {
+                // Reset even if loading or copying throws.
+                xmlDocumentPath = null;
+            }
 
             return result;
         }
@@ -193,6 +198,7 @@ namespace Zenlelio.Micro.Utilities
 
         #region Implementation
 
+        [ThreadStatic]
         private static string xmlDocumentPath;
 
         /// <summary>
