@@ -425,6 +425,7 @@ public static class DiverseExtensions
         // field, and memInfo is then null.
         var type = s.GetType();
         var memInfo = type.GetField(s.ToString());
+        if (memInfo is null) return s.ToString();
 
         var enumValueAttrs = memInfo.GetCustomAttributes<EnumMemberAttribute>().ToList();
 
