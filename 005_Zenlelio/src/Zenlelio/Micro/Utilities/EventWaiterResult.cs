@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Utilities
                 // decimal, e.g. 15000 ms gives "15.0 seconds".
                 var durationAsString = durationInMilliseconds <= 10000
                     ? $"{durationInMilliseconds} milliseconds"
-                    : $"{durationInMilliseconds / 1000d:0.0} seconds";
+                    : FormattableString.Invariant($"{durationInMilliseconds / 1000d:0.0} seconds");
 
                 // Invariant formatting keeps the decimal point a dot whatever the current culture
                 // is.
