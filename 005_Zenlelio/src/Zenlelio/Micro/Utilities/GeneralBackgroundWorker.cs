@@ -46,6 +46,7 @@ namespace Zenlelio.Micro.Utilities
       {
         if (doWork != null)
           doWork.Invoke(initWorkArg, sender);
+        e.Cancel = backgroundWorker.CancellationPending;
       }
       catch ( Exception)
       {
