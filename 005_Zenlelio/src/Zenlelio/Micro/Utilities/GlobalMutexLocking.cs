@@ -45,7 +45,7 @@ public class GlobalMutexLocking : IExclusiveLocking, IDisposable
         try
         {
             Stopwatch sw = Stopwatch.StartNew();
-            // Exceptions from the wait are logged at debug level, and TryLock then reports false.
+            // Exceptions from the wait are logged at debug level, and TryLock then reports false unless the mutex was abandoned and so acquired.
             returnvalue = this.mutex.WaitOne( timeout );
             sw.Stop();
 
@@ -66,6 +66,12 @@ public class GlobalMutexLocking : IExclusiveLocking, IDisposable
                 // ticks, not TimeSpan ticks.
                 MutexWaitTicksCounter.IncrementBy( sw.ElapsedTicks );
             }
+        }
+        catch (AbandonedMutexException e)
+        {
+            Log.DebugFormat( "MutexLock(): Exception: {0}", e );
+            returnvalue = true;
+            this.LocksTaken += 1;
         }
         catch (Exception e)
         {
