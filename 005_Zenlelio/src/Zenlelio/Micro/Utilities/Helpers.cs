@@ -854,9 +854,8 @@ namespace Zenlelio.Micro.Utilities
         /// <returns><c>true</c> if successful, otherwise <c>false</c>.</returns>
         public static bool TryResetFileInfo(FileInfo fileInfo)
         {
-            // Returns false until the Lazy field lookup has been forced elsewhere, so this call
-            // alone never creates it.
-            if (FileInfoDataInitialised.IsValueCreated)
+            // Returns false when the private field cannot be found on this runtime.
+            if (FileInfoDataInitialised.Value != null)
             {
                 // Setting the private flag to -1 makes FileInfo refresh its data on the next
                 // access.
