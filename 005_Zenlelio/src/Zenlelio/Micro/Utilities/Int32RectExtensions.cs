@@ -264,12 +264,12 @@ public static class Int32RectExtensions
     /// <param name="bbottom">Vertical border width.</param>
     public static Int32Rect ExtendBy(this Int32Rect r, int bx, int by, int bright, int bbottom)
     {
-        // The size is the inner span once both borders are removed, taken as an absolute value so
-        // that oversized borders give a positive size.
-        var w = Math.Abs(r.Width - bx - bright);
-        var h = Math.Abs(r.Height - by - bbottom);
-        // When the borders exceed the size, the origin is moved back by the span. For example,
-        // Width=4 with bx=1 and bright=5 gives w=2 and X=r.X-1.
-        return new Int32Rect(Math.Min(r.X + bx, r.X + bx - w), Math.Min(r.Y + by, r.Y + by - h), w, h);
+        // The size is the outer span once both borders are added, taken as an absolute value so
+        // that large negative borders give a positive size.
+        var w = Math.Abs(r.Width + bx + bright);
+        var h = Math.Abs(r.Height + by + bbottom);
+        // The origin is the lesser of the two extended edges. For example,
+        // Width=4 with bx=-1 and bright=-5 gives w=2 and X=r.X-1.
+        return new Int32Rect(Math.Min(r.X - bx, r.X + r.Width + bright), Math.Min(r.Y - by, r.Y + r.Height + bbottom), w, h);
     }
 }
