@@ -71,8 +71,8 @@ namespace Zenlelio.Micro.Util
             IntPtr handle = IntPtr.Zero;
 
             // If no instance has saved a handle yet, the newly created block reads as IntPtr.Zero.
-            memoryMappedFile = MemoryMappedFile.CreateOrOpen(appName, IntPtr.Size);
-            using (MemoryMappedViewAccessor accessor = memoryMappedFile.CreateViewAccessor(0, IntPtr.Size))
+            using (MemoryMappedFile map = MemoryMappedFile.CreateOrOpen(appName, IntPtr.Size))
+            using (MemoryMappedViewAccessor accessor = map.CreateViewAccessor(0, IntPtr.Size))
             {
                 accessor.Read<IntPtr>(0, out handle);
             }
