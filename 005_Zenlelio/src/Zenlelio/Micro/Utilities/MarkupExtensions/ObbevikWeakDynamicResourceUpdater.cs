@@ -66,9 +66,16 @@ namespace Zenlelio.Micro.Utilities.MarkupExtensions
             if (obj == null)
                 return;
 
-            // This assumes the target is a FrameworkElement, because the as-cast result is
-            // dereferenced directly.
-            currentResource = ((obj) as FrameworkElement).TryFindResource(_resourceKey);
+            // FrameworkElement and FrameworkContentElement targets search their own resources;
+            // other targets fall back to the application resources.
+            FrameworkElement element = obj as FrameworkElement;
+            FrameworkContentElement contentElement = obj as FrameworkContentElement;
+            if (element != null)
+                currentResource = element.TryFindResource(_resourceKey);
+            else if (contentElement != null)
+                currentResource = contentElement.TryFindResource(_resourceKey);
+            else if (System.Windows.Application.Current != null)
+                currentResource = System.Windows.Application.Current.TryFindResource(_resourceKey);
         }
 
         internal static ObbevikWeakDynamicResourceUpdater Create(object resourceKey, DependencyObject targetDependencyObject, DependencyProperty targetDependencyProperty)
