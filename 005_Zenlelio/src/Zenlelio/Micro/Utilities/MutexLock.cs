@@ -70,6 +70,12 @@ public sealed class MutexLock : IDisposable
                     MutexWaitTicksCounter.IncrementBy(sw.ElapsedTicks);
                 }
             }
+            catch (AbandonedMutexException x)
+            {
+                // The wait still acquired ownership, so the lock must be released on Dispose.
+                LockTaken = true;
+                Log.Error("MutexLock(): abandoned mutex acquired: " + x);
+            }
             catch (Exception x)
             {
                 Log.DebugFormat("MutexLock(): Exception: {0}", x);
