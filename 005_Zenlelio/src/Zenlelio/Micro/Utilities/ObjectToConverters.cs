@@ -34,9 +34,8 @@ public static class ObjectToConverters
 
             if (item is long int64Item)
             {
-                // The cast is unchecked, so a long outside the int range wraps around instead of
-                // falling back to defaultInt.
-                return (int)int64Item;
+                // A long outside the int range falls back to defaultInt.
+                return int64Item >= int.MinValue && int64Item <= int.MaxValue ? (int)int64Item : defaultInt;
             }
 
             var toParse = item.ToString();
@@ -489,7 +488,7 @@ public static class ObjectToConverters
             valueToCalculate = valueToCalculate / binaryToUnityDivisionKBytes;
             unit = "kB";
         }
-        else if (valueToCalculate > 1)
+        else if (valueToCalculate >= 1)
         {
             // BYTES
             unit = "Bytes";
