@@ -165,7 +165,7 @@ public static class PathHelper
                 securityIdentifier,
                 FileSystemRights.Modify,
                 InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
-                PropagationFlags.InheritOnly, AccessControlType.Allow);
+                PropagationFlags.None, AccessControlType.Allow);
             directorySecurity.ModifyAccessRule(AccessControlModification.Add, rule, out bool modified);
             System.IO.Abstractions.DirectoryInfoAclExtensions.SetAccessControl(dirInfo, directorySecurity);
         }
