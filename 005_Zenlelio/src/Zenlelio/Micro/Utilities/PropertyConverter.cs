@@ -280,6 +280,16 @@ public static class PropertyConverter
         {
             return null;
         }
+        catch (ArgumentException)
+        {
+            return null;
+        }
+        catch (Exception ex) when (ex.GetType() == typeof(Exception))
+        {
+            // Int32Converter wraps a token it cannot parse in a plain Exception on .NET
+            // Framework (in an ArgumentException on Mono).
+            return null;
+        }
 
         return numbers;
     }
@@ -456,6 +466,14 @@ public static class PropertyConverter
         {
             return defaultValue;
         }
+        catch (FormatException)
+        {
+            return defaultValue;
+        }
+        catch (InvalidOperationException)
+        {
+            return defaultValue;
+        }
     }
 
     public static DateTime GetDateTimeFromRoundTripFormatString(string value,
@@ -509,7 +527,7 @@ public static class PropertyConverter
                     ? // must be UTC                    
                     DateTime.SpecifyKind(tryValueDto.DateTime, DateTimeKind.Utc)
                     : tryValueDto.DateTime.Kind == DateTimeKind.Unspecified
-                        ? DateTime.SpecifyKind(tryValueDto.DateTime, DateTimeKind.Local)
+                        ? DateTime.SpecifyKind(tryValueDto.LocalDateTime, DateTimeKind.Local)
                         : tryValueDto.DateTime;
             }
         }
@@ -821,6 +839,10 @@ public static class PropertyConverter
             {
                 result = defaultValue;
             }
+            catch (FormatException)
+            {
+                result = defaultValue;
+            }
         }
 
         return result;
@@ -890,6 +912,14 @@ public static class PropertyConverter
             {
                 result = defaultValue;
             }
+            catch (FormatException)
+            {
+                result = defaultValue;
+            }
+            catch (InvalidOperationException)
+            {
+                result = defaultValue;
+            }
         }
 
         return result;
@@ -918,6 +948,14 @@ public static class PropertyConverter
                 }
             }
             catch (NotSupportedException)
+            {
+                result = defaultValue;
+            }
+            catch (FormatException)
+            {
+                result = defaultValue;
+            }
+            catch (InvalidOperationException)
             {
                 result = defaultValue;
             }
@@ -1619,12 +1657,14 @@ public static class PropertyConverter
             stringBuilder.Append(kvp.Value.Count);
             stringBuilder.Append(StringDelimiter);
             var last = kvp.Value.LastOrDefault();
+            var index = 0;
             foreach (var s in kvp.Value)
             {
+                index++;
                 stringBuilder.Append(s);
                 if (last != null)
                 {
-                    if (!value.LastOrDefault().Equals(kvp) || !last.Equals(s))
+                    if (!value.LastOrDefault().Equals(kvp) || index < kvp.Value.Count)
                     {
                         stringBuilder.Append(StringDelimiter);
                     }
@@ -1719,7 +1759,7 @@ public static class PropertyConverter
         using var textWriter = new StreamWriter(stringWriteStream);
         var xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(string[]));
         xmlSerializer.Serialize(textWriter, stringArray.ToArray());
-        return System.Text.Encoding.ASCII.GetString(stringWriteStream.ToArray());
+        return System.Text.Encoding.UTF8.GetString(stringWriteStream.ToArray());
     }
     
     private static SolidColorBrush GetCachedBrush(string value)
