@@ -152,6 +152,13 @@ namespace Zenlelio.Micro.Utilities
     {
       Log.DebugFormat("Initialize( QueueName:{0} )", QueueName);
 
+      // A worker loop that is still running is resumed rather than started a second time.
+      if (!stopThread && !threadStopped.WaitOne(0))
+      {
+        threadRunning.Set();
+        return;
+      }
+
       // Setup the thread that will perform the tasks
       Thread thread = new Thread(PerformQueue);
       thread.IsBackground = IsBackground;
@@ -280,7 +287,7 @@ namespace Zenlelio.Micro.Utilities
 
       lock (Lock)
       {
-        todo = Queue.Where(workerTask => predicate(workerTask));
+        todo = Queue.Where(workerTask => predicate(workerTask)).ToList();
         rest = Queue.Where(workerTask => !predicate(workerTask));
 
         // Rebuilding from rest keeps the remaining tasks in their original order.
