@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Utilities
 		/// <returns>The Uri of the resource.</returns>
 		public static Uri GetResourceUri(Assembly assembly, string key)
 		{
-			string assemblyName = assembly.FullName;
+			string assemblyName = assembly.GetName().Name;
 			string s = string.Format("{0};component/Resources/{1}", assemblyName, key);
 			var uri = new Uri(s, UriKind.RelativeOrAbsolute);
 			return uri;
