@@ -75,8 +75,8 @@ public class StreamWrapper : Stream
 
     public override string ToString()
     {
-        // base.ToString() gives this wrapper's type name, not the wrapped stream's.
-        return "StreamWrapper<" + base.ToString() + ">";
+        // Names the wrapped stream inside the brackets.
+        return "StreamWrapper<" + Stream.ToString() + ">";
     }
 
     protected override void Dispose( bool disposing )
