@@ -18,9 +18,9 @@ public static class TimeStringFormatter
     {
         var span = TimeSpan.FromMilliseconds(durationMs);
 
-        if (span.Hours > 0)
+        if (span.TotalHours >= 1)
             return
-                $"{span.Hours} h {span.Minutes} min";
+                $"{(long)span.TotalHours} h {span.Minutes} min";
         if (span.Minutes > 0)
             return
                 $"{span.Minutes} min {span.Seconds} s";
