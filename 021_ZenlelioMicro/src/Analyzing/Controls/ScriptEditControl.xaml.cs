@@ -1209,7 +1209,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         /// </summary>
         public static void FindVisualChild(DependencyObject reference, Type type, List<DependencyObject> list)
         {
-            int iCnt = VisualTreeHelper.GetChildrenCount(reference);
+            int iCnt = (reference is Visual || reference is System.Windows.Media.Media3D.Visual3D) ? VisualTreeHelper.GetChildrenCount(reference) : 0;
             if (iCnt < 1)
             {
                 System.Collections.IEnumerable rr = LogicalTreeHelper.GetChildren(reference);

@@ -143,17 +143,22 @@ namespace Zenlelio.Micro.Utilities {
     public static DependencyObject FindVisualChild(DependencyObject reference, string name) {
       // Depth-first, and the first match in child order wins. The reference itself is never
       // tested.
-      int children = GetChildrenCount(reference);
+      int children = (reference is Visual || reference is Media3D.Visual3D) ? GetChildrenCount(reference) : 0;
 
-      // Falls back to logical children only when there are no visual children. Only the first
-      // DependencyObject child is followed, and its result is returned even if null, so later
-      // logical children are not searched.
+      // Falls back to logical children only when there are no visual children. Each
+      // DependencyObject child is tested and searched in order.
       if (children < 1) {
         System.Collections.IEnumerable children2 = LogicalTreeHelper.GetChildren(reference);
 
         foreach (object child in children2) {
-          if (child is DependencyObject)
-            return FindVisualChild((DependencyObject)child, name);
+          if (child is DependencyObject) {
+            FrameworkElement childElement = child as FrameworkElement;
+            if (childElement != null && childElement.Name.Length > 0 && childElement.Name == name)
+              return childElement;
+            DependencyObject result = FindVisualChild((DependencyObject)child, name);
+            if (result != null)
+              return result;
+          }
         }
       }
 
@@ -181,7 +186,7 @@ namespace Zenlelio.Micro.Utilities {
     /// <returns></returns>
     public static DependencyObject FindVisualChild(DependencyObject reference, Type type) {
       // Matches the exact type only, unlike FindVisualParent, which also accepts subclasses.
-      int children = GetChildrenCount(reference);
+      int children = (reference is Visual || reference is Media3D.Visual3D) ? GetChildrenCount(reference) : 0;
 
       if (children < 1) {
         System.Collections.IEnumerable children2 =LogicalTreeHelper.GetChildren(reference);
@@ -191,9 +196,10 @@ namespace Zenlelio.Micro.Utilities {
             FrameworkElement childElement = child as FrameworkElement;
             if (childElement != null && childElement.GetType() == type)
               return childElement;
-            // As in the name search, only the first logical DependencyObject child is tested and
-            // searched.
-            return FindVisualChild((DependencyObject)child, type);
+            // As in the name search, each logical DependencyObject child is tested and searched.
+            DependencyObject result = FindVisualChild((DependencyObject)child, type);
+            if (result != null)
+              return result;
           }
         }
       }
