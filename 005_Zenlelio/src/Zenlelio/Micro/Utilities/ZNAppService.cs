@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Permissions;
 
 using Zenlelio.Micro.Interfaces;
@@ -122,11 +123,12 @@ namespace Zenlelio.Micro.Utilities
             /// partial trust fail this demand.
             /// </summary>
             [PermissionSet(SecurityAction.Demand, Name = "FullTrust")]
+            [MethodImpl(MethodImplOptions.Synchronized)]
             public static bool Load()
             {
                 // The flag is set before any work is done. A failed load therefore stays failed,
-                // and the load is never tried twice. None of the flags is locked, so concurrent
-                // first calls may each run the lookup.
+                // and the load is never tried twice. Load is synchronized, but the factory flags are
+                // not locked, so concurrent first calls may each run the lookup.
                 if (zenlelioNativeLoadAttempted)
                 {
                     return zeisNativeSuccessfullyLoaded;
