@@ -14,7 +14,10 @@ namespace Zenlelio.Micro.Utilities
 
         public override void Write(object o)
         {
-            ZisTracer.Write(o);
+            if (o != null)
+            {
+                ZisTracer.Write(o);
+            }
         }
 
         public override void WriteLine(string message)
