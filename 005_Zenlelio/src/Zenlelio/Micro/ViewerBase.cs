@@ -495,16 +495,20 @@ namespace Zenlelio.Micro
             else
             {
                 // Remember data changes until the viewer gets activated
+                bool isFirstChange = !this.hasDocumentDataChangedDuringDeactivation;
                 this.hasDocumentDataChangedDuringDeactivation = true;
                 // Hints from all changes are combined with OR, so no kind of change is lost.
                 this.changedHintsDuringDeactivation |= e.Hints;
-                if (e.Bounds != null)
+                if (isFirstChange)
                 {
-                    // Only the last non-null bounds are kept, so earlier changed areas are not
-                    // included. Changes that came without bounds do not reset the stored value,
-                    // and if every change lacked bounds null is passed, which means the whole
-                    // subset.
+                    // The first change's bounds are kept as they are; null means the whole subset.
                     this.changedBoundsDuringDeactivation = e.Bounds;
+                }
+                else if (!object.Equals(this.changedBoundsDuringDeactivation, e.Bounds))
+                {
+                    // Changes with different bounds, or any change without bounds, widen the
+                    // pending update to the whole subset so no changed area is missed.
+                    this.changedBoundsDuringDeactivation = null;
                 }
             }
         }
@@ -539,11 +543,14 @@ namespace Zenlelio.Micro
                 return;
             }
 
-            this.DetachFromDocument(this.Data as DocumentBase);
+            var closedData = this.data;
+            this.DetachFromDocument(closedData as DocumentBase);
             this.OnDocumentClosed();
-            // Data is set to null after the detach, so the setter finds no document to detach
-            // again and just raises the change events.
-            this.Data = null;
+            // Data is set to null after the detach without going through the setter, so the
+            // document is not detached again and just the change events are raised.
+            this.data = null;
+            this.OnPropertyChanged("Data");
+            this.OnDataChanged(closedData, null);
         }
 
         private void DocumentSaving(object sender, DocumentSaveEventArgs e)
