@@ -156,7 +156,7 @@ namespace Zenlelio.Micro.Win32
 		[ComVisible(false)]
 		public class MediaSubType
 		{
-			public static readonly Guid YUYV = new Guid(0x56555948, 0x0000, 0x0010, 0x80, 0x00, 0x00, 0xAA,
+			public static readonly Guid YUYV = new Guid(0x56595559, 0x0000, 0x0010, 0x80, 0x00, 0x00, 0xAA,
 				0x00, 0x38, 0x9B, 0x71);
 
 			public static readonly Guid IYUV = new Guid(0x56555949, 0x0000, 0x0010, 0x80, 0x00, 0x00, 0xAA,
@@ -498,18 +498,20 @@ namespace Zenlelio.Micro.Win32
 		{
 			[MethodImpl(MethodImplOptions.PreserveSig)]
 			uint Next([In]uint cFilters,
-			[MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] out IBaseFilter[] ppFilter,
+			[Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] IBaseFilter[] ppFilter,
 			out uint pcFetched);
 
 			[MethodImpl(MethodImplOptions.PreserveSig)]
 			uint Skip([In]uint cFilters);
 
 			/// <summary>
-			/// Reset and Clone lack PreserveSig, so a failing HRESULT throws a COMException here
-			/// instead of being returned.
+			/// Reset and Clone use PreserveSig, so a failing HRESULT is returned here instead of
+			/// throwing a COMException.
 			/// </summary>
+			[MethodImpl(MethodImplOptions.PreserveSig)]
 			uint Reset();
 
+			[MethodImpl(MethodImplOptions.PreserveSig)]
 			uint Clone(out IEnumFilters ppEnum);
 		}
 
@@ -560,8 +562,10 @@ namespace Zenlelio.Micro.Win32
 			uint Skip([In]
 			uint cPins);
 
+			[MethodImpl(MethodImplOptions.PreserveSig)]
 			uint Reset();
 
+			[MethodImpl(MethodImplOptions.PreserveSig)]
 			uint Clone(out IEnumPins ppEnum);
 		}
 
@@ -1122,7 +1126,7 @@ namespace Zenlelio.Micro.Win32
 		public const uint S_OK = 0x00000000;
 		public const uint E_POINTER = 0x80004003;
 		public const uint E_FAIL = 0x80004005;
-		public const uint E_NOTIMPL = 0x80000001;
+		public const uint E_NOTIMPL = 0x80004001;
 
 		#endregion Retval
 	}
