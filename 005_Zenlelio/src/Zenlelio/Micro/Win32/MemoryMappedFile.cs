@@ -221,7 +221,7 @@ namespace Zenlelio.Micro.Win32
 					if (sectionHandle != null && !sectionHandle.IsInvalid)
 					{
 						var fileViewOffset = (IntPtr)(sectionHandle.DangerousGetHandle().ToInt64() + (int)sectionSize);
-						NativeMethods.FlushViewOfFile(fileViewOffset, (UIntPtr)(requestedCount + sectionSize));
+						NativeMethods.FlushViewOfFile(fileViewOffset, (UIntPtr)requestedCount);
 					}
 				}
 
@@ -523,11 +523,11 @@ namespace Zenlelio.Micro.Win32
 		{
 			lock (this.syncObject)
 			{
-				// The first acquirer maps the whole file read/write, and later acquirers share the
-				// same pointer until the count returns to zero.
+				// The first acquirer maps the whole file, read/write when writing is allowed, and
+				// later acquirers share the same pointer until the count returns to zero.
 				if (unsafePointer == IntPtr.Zero)
 				{
-					SafeViewOfFileHandle unsafeMapping = InternalMap(0, (int)CurrentSize, out uint offsetInFirstView, MemoryAccessFlags.Read | MemoryAccessFlags.Write);
+					SafeViewOfFileHandle unsafeMapping = InternalMap(0, 0, out uint offsetInFirstView, CanWrite ? MemoryAccessFlags.Read | MemoryAccessFlags.Write : MemoryAccessFlags.Read);
 					unsafeMappingHandle = unsafeMapping;
 					if (unsafeMapping != null)
 					{
@@ -763,7 +763,6 @@ namespace Zenlelio.Micro.Win32
 							this.fileMappingHandle = null;
 						}
 
-						growthSize = 0;
 						if (CanWrite)
 						{
 							if (optionalGrowthSize > 0)
@@ -1056,7 +1055,10 @@ namespace Zenlelio.Micro.Win32
 						bytesWritten += byteCount;
 						localInputBuffer += byteCount;
 					});
-					this.owner.DoMemoryOperation(op, 0, this.position + this.sectionOffset, count, chunkSize, MemoryAccessFlags.Write);
+					if (!this.owner.DoMemoryOperation(op, 0, this.position + this.sectionOffset, count, chunkSize, MemoryAccessFlags.Write))
+					{
+						throw new IOException("Cannot write to the memory mapped file");
+					}
 				}
 
 				this.position += bytesWritten;
@@ -1071,7 +1073,7 @@ namespace Zenlelio.Micro.Win32
 						this.position = offset;
 						break;
 					case SeekOrigin.End:
-						this.position = this.Length;
+						this.position = this.Length + offset;
 						break;
 					case SeekOrigin.Current:
 						this.position += offset;
@@ -1086,7 +1088,7 @@ namespace Zenlelio.Micro.Win32
 				{
 					throw new NotSupportedException("Set Length is only available for writeable sections.");
 				}
-				if (this.sectionLength != -1 && value > this.sectionOffset + this.sectionLength)
+				if (this.sectionLength != -1 && value > this.sectionLength)
 				{
 					throw new ArgumentException("Cannot set length beyond limit as this section has a fixed length");
 				}
