@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Win32
 		{
 			get
 			{
-				return sectionLength;
+				return sectionLength >= 0 ? sectionLength : mappedFile.CurrentSize - sectionOffset;
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace Zenlelio.Micro.Win32
 					// Only this section is mapped, read/write when the parent allows writing. The
 					// view is shared until the reference count drops to zero.
 					SafeViewOfFileHandle _unsafeMapping = mappedFile.MapFileSection(sectionOffset,
-						(int)sectionLength, out uint offsetInFirstView, flags);
+						(int)CurrentSize, out uint offsetInFirstView, flags);
 
 					unsafeMappingHandle = _unsafeMapping;
 					if (_unsafeMapping != null)
