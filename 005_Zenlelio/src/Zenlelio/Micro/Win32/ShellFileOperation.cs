@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.Win32
         /// <param name="fileOperationStruct"></param>
         /// <returns></returns>
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
-        private static extern int SHFileOperation([In] ref SHFILEOPSTRUCT fileOperationStruct);
+        private static extern int SHFileOperation([In, Out] ref SHFILEOPSTRUCT fileOperationStruct);
 
         /// <summary>
         /// The private operation structure that will be used by the SHFileOperation call
