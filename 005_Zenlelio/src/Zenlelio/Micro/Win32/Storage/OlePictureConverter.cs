@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Win32.Storage
       int biWidth = stream.ReadI4();
       int biHeight = stream.ReadI4();
       stream.ReadI2();
-      int biBitCount = stream.ReadI4();
+      int biBitCount = stream.ReadI2();
 
       //a negative height means a top-down bitmap, which needs no flip.
       bool fFlip = true;
