@@ -1201,8 +1201,8 @@ namespace Zenlelio.Micro
     {
         // The attribute text is resolved through Type.GetType. The result is null when the name
         // does not resolve to a loadable type.
-        var elem = st.GetAttributeValue(name, string.Empty);
-        var type = ConvertString2Type(elem);
+        var elem = st.GetAttributeValue(name, null);
+        var type = elem != null ? ConvertString2Type(elem) : null;
         return elem != null ? type : defaultValue;        
     }
 
@@ -1219,8 +1219,8 @@ namespace Zenlelio.Micro
     {
       // The element text is resolved through Type.GetType. The result is null when the name does
       // not resolve to a loadable type.
-      var elem = st.GetElementValue(name, string.Empty);
-      var type = ConvertString2Type(elem);
+      var elem = st.GetElementValue(name, (string)null);
+      var type = elem != null ? ConvertString2Type(elem) : null;
       return elem != null ? type : defaultValue;
     }
 
