@@ -67,9 +67,10 @@ namespace ZENService.Resources
                     comboBoxSlowConnections.Items.Add(MyLowLevelProtocolClient.AvailableSlowConnections[i]);
                 }
                 // When connected, the connection in use is selected by its name. Otherwise the
-                // first available connection is selected.
+                // first available connection, if any, is selected.
                 comboBoxSlowConnections.SelectedItem = isClientConnected ?
-                    MyLowLevelProtocolClient.UsedSlowConnection.Name : MyLowLevelProtocolClient.AvailableSlowConnections[0];
+                    (object)MyLowLevelProtocolClient.UsedSlowConnection.Name :
+                    (MyLowLevelProtocolClient.AvailableSlowConnections.Count > 0 ? (object)MyLowLevelProtocolClient.AvailableSlowConnections[0] : null);
                 comboBoxSlowConnections.EndUpdate();
                 // With no connection in use, the labels keep their previous text, which starts as
                 // "unknown".
