@@ -257,6 +257,16 @@ namespace ZENService
         /// </summary>
         public void Uninitialize()
         {
+            ServiceManager.Instance.ServiceResponseAvailable -= this.Instance_ServiceResponseAvailable;
+            ServiceManager.Instance.ExperimentControllerAvailable -= Instance_ExperimentControllerAvailable;
+            ServiceManager.Instance.ExperimentChanged -= ServiceManager_ExperimentChanged;
+            this.iconAnimationTimer.Elapsed -= IconAnimationTimer_Elapsed;
+            lock (this.iconAnimationTimer)
+            {
+                this.iconAnimationTimer.Stop();
+            }
+            this.iconAnimationTimer.Dispose();
+
             // Did we install the notify icon?
             if (this.notifyIcon != null)
             {
@@ -887,11 +897,14 @@ namespace ZENService
                             // JumpBlock_Click and removed.
                             if (experiments.Count == 0)
                             {
-                                this.iconAnimationTimer.Stop();
-                                // The timer may have stopped on the mirrored frame, so the idle
-                                // icon and its flag are set explicitly.
-                                this.idleIconShown = true;
-                                this.notifyIcon.Icon = this.idleIcon;
+                                lock (this.iconAnimationTimer)
+                                {
+                                    this.iconAnimationTimer.Stop();
+                                    // The timer may have stopped on the mirrored frame, so the idle
+                                    // icon and its flag are set explicitly.
+                                    this.idleIconShown = true;
+                                    this.notifyIcon.Icon = this.idleIcon;
+                                }
                                 this.serviceIsIdleMenu.Visible = true;
                                 this.serviceIsActiveMenu.Visible = false;
                                 this.stopExperimentMenu.Visible = false;
@@ -914,18 +927,26 @@ namespace ZENService
         // timer event for icon animation
         private void IconAnimationTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // change the system tray application icon
-            if (this.idleIconShown)
+            lock (this.iconAnimationTimer)
             {
-                // A true flag means the idle frame is showing, so the mirrored frame goes up.
-                // Flipping the flag afterwards makes the next tick switch back.
-                this.notifyIcon.Icon = this.acquisitionIcon;
+                if (!this.iconAnimationTimer.Enabled)
+                {
+                    return;
+                }
+
+                // change the system tray application icon
+                if (this.idleIconShown)
+                {
+                    // A true flag means the idle frame is showing, so the mirrored frame goes up.
+                    // Flipping the flag afterwards makes the next tick switch back.
+                    this.notifyIcon.Icon = this.acquisitionIcon;
+                }
+                else
+                {
+                    this.notifyIcon.Icon = this.idleIcon;
+                }
+                this.idleIconShown = !this.idleIconShown;
             }
-            else
-            {
-                this.notifyIcon.Icon = this.idleIcon;
-            }
-            this.idleIconShown = !this.idleIconShown;
         }
 
         // service response send from client
