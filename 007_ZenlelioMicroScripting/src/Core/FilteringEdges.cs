@@ -158,6 +158,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // so the dialog opens with them.
                 Zenlelio.Micro.Processing.GradientSum func = new Zenlelio.Micro.Processing.GradientSum();
                 func.Input = input.Core;
+                func.UpdateMetadata();
                 // ZenFilteringMode is converted with ScriptingEnumConverter, the same converter
                 // the direct path below uses, so both paths receive identical processing values.
                 func.Normalization = Scripting.Enumerations.ScriptingEnumConverter.ToBaseEnum(normalization);
@@ -924,7 +925,7 @@ namespace Zenlelio.Micro.Scripting.Core
             return new ZenImage(ZenProcessing.ProcessingCore.Roberts(input.Core, parameter));
         }
         /// <summary>
-        /// The Sobel settings-object dialog path sets Input but does not call UpdateMetadata before
+        /// The Sobel settings-object dialog path sets Input and calls UpdateMetadata before
         /// building the map.
         /// </summary>
         public ZenImage Sobel(ZenImage input, Scripting.ProcessingSettings.SobelSetting parameter, bool interactive)
@@ -938,6 +939,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // object.
                 Zenlelio.Micro.Processing.Sobel func = new Zenlelio.Micro.Processing.Sobel();
                 func.Input = input.Core;
+                func.UpdateMetadata();
                 // The same two-entry type map is built even though Sobel's direct overloads use
                 // ZenSobelMode.
                 System.Collections.Generic.Dictionary<string, object> dimensionAvailable = new System.Collections.Generic.Dictionary<string, object>();
