@@ -122,6 +122,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
 
                 //Set parameter
+                iPFunction.Strength = strength;
                 iPFunction.Normalization = GeneratedScriptingEnumConverter.ToBaseEnum(normalization);
                 // After the last used settings are loaded, Normalization and Dimension3rd are
                 // overwritten with the scripting enum arguments, converted to base enums by
