@@ -308,31 +308,21 @@ namespace Zenlelio.Micro.Scripting.Core
             {
                 function.Input = input;
 
-                ImageDocument output = new ImageDocument();
+                // The Analyzer works in place: its results are stored in the input document, which
+                // is returned. The outcome is read from LastError exactly as in the other methods.
+                Execute(function);
 
-                try
+                if (function.LastError == null)
                 {
-                    // The outcome is read from LastError exactly as in the other methods, and the
-                    // catch disposes output on any failure.
-                    Execute(function);
-
-                    if (function.LastError == null)
-                    {
-                        return output;
-                    }
-                    else if (typeof(OperationCanceledException).IsInstanceOfType(function.LastError))
-                    {
-                        throw new OperationCanceledException(function.LastError.Message, function.LastError);
-                    }
-                    else
-                    {
-                        throw new ImageProcessingException(function.Name, function.LastError.Message, function.LastError);
-                    }
+                    return input;
                 }
-                catch (Exception)
+                else if (typeof(OperationCanceledException).IsInstanceOfType(function.LastError))
                 {
-                    output.Dispose();
-                    throw;
+                    throw new OperationCanceledException(function.LastError.Message, function.LastError);
+                }
+                else
+                {
+                    throw new ImageProcessingException(function.Name, function.LastError.Message, function.LastError);
                 }
             }
         }
