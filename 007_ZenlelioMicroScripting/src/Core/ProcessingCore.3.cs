@@ -558,9 +558,8 @@ namespace Zenlelio.Micro.Scripting.Core
                 // Input is assigned outside the try, so a failure while setting it does not
                 // dispose the caller's output.
                 function.Input = input;
-                // The output document comes from the caller, yet the catch below still disposes it
-                // on any failure. After an exception, the caller must treat that document as
-                // disposed.
+                // The output document comes from the caller, so on any failure the exception is
+                // rethrown and the document stays with the caller.
                 try
                 {
                     function.Output = output;
@@ -578,9 +577,6 @@ namespace Zenlelio.Micro.Scripting.Core
                 }
                 catch (Exception)
                 {
-                    // Disposes the caller-supplied document, including when the failure is a
-                    // cancellation.
-                    output.Dispose();
                     throw;
                 }
             }

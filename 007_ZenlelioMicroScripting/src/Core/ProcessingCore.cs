@@ -149,9 +149,13 @@ namespace Zenlelio.Micro.Scripting.Core
 				InteractiveScriptingRequest requestInteractiveScriptingWindow =
 				    new InteractiveScriptingRequest(function.Key, "ShowWindow", new object[] { (List<InteractiveScriptingControl>)lscontrols, (Dictionary<string, object>)properties });
 
-				// The run follows this request directly, and no result of the window is consulted
-				// before Execute.
+				// The run follows this request directly; an empty control list afterwards is
+				// treated as cancellation.
 				InteractiveScriptingProvider.Instance.ProcessRequest(requestInteractiveScriptingWindow);
+				if (lscontrols.Count == 0)
+				{
+					throw new OperationCanceledException();
+				}
 				Execute(function);
 				if (function.LastError != null)
 				{
@@ -179,9 +183,8 @@ namespace Zenlelio.Micro.Scripting.Core
             using (CopyAnnotations function = new CopyAnnotations())
             {                
                     function.Input = input;
-                // The try block covers only the output side, so on any failure the caller's own
-                // output document is disposed before the rethrow. Callers must not use it after an
-                // exception.
+                // The try block covers only the output side; on any failure the exception is
+                // rethrown and the caller's own output document stays with the caller.
                 try
                 {
                     function.Output = output;
@@ -200,7 +203,6 @@ namespace Zenlelio.Micro.Scripting.Core
                 }
                 catch (Exception)
                 {
-                    output.Dispose();
                     throw;
                 }
             }
@@ -430,6 +432,7 @@ namespace Zenlelio.Micro.Scripting.Core
                     {
                         // The bare throw rethrows the exception and keeps its original stack
                         // trace.
+                        output.Dispose();
                         throw;
                     }
                 }
