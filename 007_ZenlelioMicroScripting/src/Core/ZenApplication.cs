@@ -701,7 +701,9 @@ namespace Zenlelio.Micro.Scripting.Core
             // Detaching with a new delegate instance works because delegate removal compares
             // target and method, not the delegate object.
             timer.Elapsed -= new ElapsedEventHandler(this.OnTimeElapsed);
+            ManualResetEvent finished = this.finishedEvent;
             this.finishedEvent = null;
+            finished.Dispose();
 
             // dispose timer
             timer.Dispose();
