@@ -72,15 +72,16 @@ namespace Zenlelio.Micro.Scripting.Core
             // Cancellation is rethrown as OperationCanceledException and any other error as a
             // plain Exception; both carry the original message and keep the original as the inner
             // exception.
-            if (function.LastError != null)
-            {
-                if (function.LastError is OperationCanceledException)
-                    throw new OperationCanceledException(function.LastError.Message, function.LastError);
-                else
-                    throw new Exception(function.LastError.Message, function.LastError);
-            }
-
+            Exception lastError = function.LastError;
             function.Dispose();
+
+            if (lastError != null)
+            {
+                if (lastError is OperationCanceledException)
+                    throw new OperationCanceledException(lastError.Message, lastError);
+                else
+                    throw new Exception(lastError.Message, lastError);
+            }
         }
 
         public ZenHardwareSettings HardwareSettings
