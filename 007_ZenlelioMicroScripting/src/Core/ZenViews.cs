@@ -111,12 +111,16 @@ namespace Zenlelio.Micro.Scripting.Core
         /// </summary>
         public ZenDocumentView ActiveViewType
         {
-            get { return this.ActiveView.ViewType; }
+            get
+            {
+                ZenViewBase active = this.ActiveView;
+                return (null != active) ? active.ViewType : default(ZenDocumentView);
+            }
             set
             {
-                // Acts on the application's current document container. Every listed view whose
+                // Acts on this document's container. Every listed view whose
                 // type equals value sets CurrentItem in turn, so the last match wins.
-                DocumentContainer container = DocumentContainerArea.Instance.CurrentDocumentContainer;
+                DocumentContainer container = this.container;
                 if (null != container)
                 {
                     foreach (ZenViewBase view in this.collection)
