@@ -182,15 +182,20 @@ namespace Zenlelio.Micro.Scripting
             // The document only serves to read the file: its DisplaySetting reference is kept, the
             // document is disposed, and the stored name is the resolved one.
             DisplaySettingDocument document = new DisplaySettingDocument();
-            document.Open(fileName);
+            try
+            {
+                document.Open(fileName);
 
-            // store filename
-            this.fileName = fileName;
+                // store filename
+                this.fileName = fileName;
 
-            // copy data
-            this.displaySetting = document.DisplaySetting;
-
-            document.Dispose();
+                // copy data
+                this.displaySetting = document.DisplaySetting;
+            }
+            finally
+            {
+                document.Dispose();
+            }
         }
 
         /// <summary>
@@ -239,8 +244,14 @@ namespace Zenlelio.Micro.Scripting
             // The setting is wrapped in a temporary document just for SaveAs and disposed right
             // after.
             DisplaySettingDocument document = new DisplaySettingDocument(this.displaySetting);
-            document.SaveAs(this.FileName);
-            document.Dispose();
+            try
+            {
+                document.SaveAs(this.FileName);
+            }
+            finally
+            {
+                document.Dispose();
+            }
         }
 
         /// <summary>
@@ -261,20 +272,23 @@ namespace Zenlelio.Micro.Scripting
         /// <para>E.g. in case the directory doesn't exist.</para></param>
         public void Save(string fileName, bool interactive)
         {
-            // Extension and directory are normalised with the same rules as Load before the
-            // interactive and direct branches split.
-            string extension = Path.GetExtension(fileName);
-            if (string.IsNullOrEmpty(extension))
+            // A given name's extension and directory are normalised with the same rules as Load
+            // before the interactive and direct branches split.
+            if (!string.IsNullOrEmpty(fileName))
             {
-                fileName = Path.ChangeExtension(fileName, ".czdsp");
-            }
+                string extension = Path.GetExtension(fileName);
+                if (string.IsNullOrEmpty(extension))
+                {
+                    fileName = Path.ChangeExtension(fileName, ".czdsp");
+                }
 
-            string directoryName = null;
-            directoryName = Path.GetDirectoryName(fileName);
-            if (!Directory.Exists(directoryName))
-            {
-                directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.DisplaySetting);
-                fileName = Path.Combine(directoryName, DisplaySettingDocumentCollection.SubFolder, fileName);
+                string directoryName = null;
+                directoryName = Path.GetDirectoryName(fileName);
+                if (!Directory.Exists(directoryName))
+                {
+                    directoryName = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.DisplaySetting);
+                    fileName = Path.Combine(directoryName, DisplaySettingDocumentCollection.SubFolder, fileName);
+                }
             }
 
             if (interactive)
@@ -301,7 +315,7 @@ namespace Zenlelio.Micro.Scripting
                 string filter = "Display setting file|*" + customExt;
 
                 dialog.Filter = new CommonFileDialogFilterCollection(filter).ToString();
-                dialog.FileName = fileName + customExt;
+                dialog.FileName = fileName;
 
                 // Only a confirmed dialog saves and updates the stored file name; cancelling
                 // writes nothing, leaves the file name as it was and reports nothing to the
@@ -310,11 +324,18 @@ namespace Zenlelio.Micro.Scripting
                 {
                     // save
                     DisplaySettingDocument document = new DisplaySettingDocument(this.displaySetting);
-                    document.SaveAs(dialog.FileName);
+                    try
+                    {
+                        document.SaveAs(dialog.FileName);
 
-                    // store filename
-                    this.fileName = dialog.FileName;
-                    document.Dispose();
+                        // store filename
+                        this.fileName = dialog.FileName;
+                    }
+                    finally
+                    {
+                        document.Dispose();
+                    }
+
                     return;
                 }
             }
@@ -324,11 +345,17 @@ namespace Zenlelio.Micro.Scripting
                 DisplaySettingDocument document = new DisplaySettingDocument(this.displaySetting);
                 // The direct branch writes to the resolved name and stores it as the new file
                 // name.
-                document.SaveAs(fileName);
+                try
+                {
+                    document.SaveAs(fileName);
 
-                // store filename
-                this.fileName = fileName;
-                document.Dispose();
+                    // store filename
+                    this.fileName = fileName;
+                }
+                finally
+                {
+                    document.Dispose();
+                }
             }
         }
 
