@@ -293,7 +293,7 @@ namespace Zenlelio.Micro.Scripting
         internal static ZenDocument CreateInstance(DocumentBase documentBase)
         {
             // Image and table cores get their typed wrappers; any other core type becomes a plain
-            // ZenDocument with no core at all, whose Name and FileName are empty.
+            // ZenDocument that wraps the given core.
             if (documentBase is ImageDocument)
             {
                 ZenImage image = new ZenImage(documentBase as ImageDocument);
@@ -305,7 +305,7 @@ namespace Zenlelio.Micro.Scripting
                 return table;
             }
 
-            return new ZenDocument();
+            return new ZenDocument(documentBase);
         }
 
         /// <summary>
