@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Scripting
     {
       // A null FileInfo marks a never-saved document, which is saved to the default folder as
       // FeatureSelection plus the extension.
-      if ( featureSelectionDocument.FileInfo != null )
+      if ( this.Core.FileInfo != null )
         featureSelectionDocument.Save();
       else
         SaveAs( "FeatureSelection" + Zenlelio.Micro.Analyzing.FeatureSelectionDocument.Extension );
@@ -195,7 +195,7 @@ namespace Zenlelio.Micro.Scripting
 
       // A never-saved document has no file to rename, so it is saved under the new name instead,
       // which also applies the extension and folder rules.
-      if ( featureSelectionDocument.FileInfo == null )
+      if ( this.Core.FileInfo == null )
       {
         SaveAs(newFileName);
         return;
@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Scripting
         throw new ArgumentException(  "Last Document cannot be deleted."); 
       }
 
-      this.featureSelectionDocument.DeleteFile(true);
+      this.Core.DeleteFile(true);
       // Compared after the file is gone; if the deleted document was current, the Default document
       // takes its place.
       if (featureSelectionDocument.Name == (ApplicationDocumentManager.Instance.Categories[ DocumentCategories.FeatureSelections ]).CurrentItem.Name )
