@@ -3,7 +3,7 @@
  * test, lookup by name or file name, adding and deleting. It holds no state of its own; every
  * member reads ApplicationDocumentManager directly. Each found document is wrapped in a new
  * ZenFeatureSet, so two reads of the same item give two wrappers over one document. A lookup that
- * finds nothing creates a ZenFeatureSet and calls its Load with the given string.
+ * finds nothing creates a ZenFeatureSet and calls its Load with the file name.
  */
 namespace Zenlelio.Micro.Scripting
 {
@@ -131,9 +131,9 @@ namespace Zenlelio.Micro.Scripting
                 }
             }
 
-            // On no match, the bare name without the extension is handed to Load on a new wrapper.
+            // On no match, the name with the extension is handed to Load on a new wrapper.
             ZenFeatureSet set = new ZenFeatureSet();
-            set.Load(name);
+            set.Load(fileName);
             return set;
         }
 
