@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Scripting
             // A document that has never been written has no FileInfo. It is then saved under the
             // fixed name FeatureSubset plus the extension. That name has no folder, so SaveAs
             // places it in the subset subfolder of My Documents.
-            if (this.featureSubsetDocument.FileInfo != null)
+            if (this.Core.FileInfo != null)
             {
                 this.featureSubsetDocument.Save();
             }
@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Scripting
         {
             // A document without a file has nothing on disk to rename, so the rename becomes a
             // first save under the new name.
-            if (this.featureSubsetDocument.FileInfo == null)
+            if (this.Core.FileInfo == null)
             {
                 this.SaveAs(newFileName);
             }
@@ -255,7 +255,7 @@ namespace Zenlelio.Micro.Scripting
                 throw new System.ArgumentException("Last Document cannot be deleted.");
             }
 
-            this.featureSubsetDocument.DeleteFile(true);
+            this.Core.DeleteFile(true);
 
             // After the file is deleted, a document sharing the current item's name hands the
             // current choice to Default.
