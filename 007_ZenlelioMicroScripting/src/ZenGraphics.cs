@@ -44,12 +44,13 @@ namespace Zenlelio.Micro.Scripting
 
         internal ZenGraphics(List<ZenGraphic> list)
         {
-            // This constructor does not attach the forwarding handler, so CollectionChanged is
-            // never raised for collections built from a list.
+            // The forwarding handler is attached after the initial members are added, so
+            // CollectionChanged is raised for later changes.
             foreach (ZenGraphic graphic in list)
             {
                 this.collection.Add(graphic);
             }
+            this.collection.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(this.OnCollectionChanged);
         }
 
         #endregion
