@@ -597,8 +597,8 @@ namespace Zenlelio.Micro.Scripting
 
         private void SetAllComponentActiveInternal(bool active)
         {
-            // Works at parameter level: each parameter of every component gets the flag, while the
-            // collection flag read by IsActivated is left as it was. With no core or no
+            // Works at parameter level: each parameter of every component gets the flag, and
+            // IsActivated reads the collection flag from its parameters. With no core or no
             // collections, nothing happens.
             if ((hardwareSetting != null) && (hardwareSetting.ParameterCollections != null))
             {
@@ -626,7 +626,7 @@ namespace Zenlelio.Micro.Scripting
                 ParameterCollection ocollection = hardwareSetting.Find(componentId);
                 // Only existing parameters are set. Unlike FindParameter, nothing is created, and
                 // a missing name ends in the "not exist" exception below.
-                Parameter parameter = ocollection.Find(parameterName);
+                Parameter parameter = ocollection != null ? ocollection.Find(parameterName) : null;
                 if (parameter != null)
                 {
                     parameter.Value = value;
