@@ -657,28 +657,40 @@ namespace Zenlelio.Micro.Scripting
                 // handler sets finishedEvent.
                 ScriptingPyramidHandler pyramidHandler = new ScriptingPyramidHandler();
                 pyramidHandler.PyramidImageCompleted += OnScriptingPyramidHandlerCompleted;
-                pyramidHandler.AttachTo(newImageDocument);
-
-                // The event is created before Open so the completion handler always has an event
-                // to set.
-                finishedEvent = new ManualResetEvent(false);
-                finishedEvent.Reset();
-                newImageDocument.Open(fileName);
-
-                // Polls every 10 ms and pumps the dispatcher so queued work on this thread,
-                // including the completion, can run. The loop ends only once the event is set.
-                while (finishedEvent.WaitOne(10) != true)
+                ManualResetEvent loadFinishedEvent = null;
+                try
                 {
-                    DispatcherHelper.DoEvents();
+                    pyramidHandler.AttachTo(newImageDocument);
+
+                    // The event is created before Open so the completion handler always has an event
+                    // to set.
+                    finishedEvent = new ManualResetEvent(false);
+                    loadFinishedEvent = finishedEvent;
+                    finishedEvent.Reset();
+                    newImageDocument.Open(fileName);
+
+                    // Polls every 10 ms and pumps the dispatcher so queued work on this thread,
+                    // including the completion, can run. The loop ends only once the event is set.
+                    while (finishedEvent.WaitOne(10) != true)
+                    {
+                        DispatcherHelper.DoEvents();
+                    }
+                    finishedEvent = null;
+
+                    // The handler is unsubscribed before the pyramid handler is disposed, and the new
+                    // document is adopted only after loading completes.
+                    this.document = newImageDocument;
                 }
-                finishedEvent = null;
-
-                // The handler is unsubscribed before the pyramid handler is disposed, and the new
-                // document is adopted only after loading completes.
-                pyramidHandler.PyramidImageCompleted -= OnScriptingPyramidHandlerCompleted;
-
-                this.document = newImageDocument;
-                pyramidHandler.Dispose();
+                finally
+                {
+                    pyramidHandler.PyramidImageCompleted -= OnScriptingPyramidHandlerCompleted;
+                    finishedEvent = null;
+                    if (loadFinishedEvent != null)
+                    {
+                        loadFinishedEvent.Dispose();
+                    }
+                    pyramidHandler.Dispose();
+                }
             }
         }
         /// <summary>
@@ -707,6 +719,11 @@ namespace Zenlelio.Micro.Scripting
                 this.graphics.CollectionChanged -= OnScriptingGraphicsCollectionChanged;
             }
             this.graphics = null;
+            if (this.displaySetting != null)
+            {
+                this.displaySetting.PropertyChanged -= OnDisplaySettingPropertyChanged;
+            }
+            this.displaySetting = null;
             this.metadata = null;            
         }
 
@@ -786,6 +803,7 @@ namespace Zenlelio.Micro.Scripting
                     this.graphics.CollectionChanged += OnScriptingGraphicsCollectionChanged;
                     foreach (GraphicLayer gLayer in this.Core.Metadata.Layers)
                     {
+                        gLayer.Elements.CollectionChanged -= OnGUIGraphicsCollectionChanged;
                         gLayer.Elements.CollectionChanged += OnGUIGraphicsCollectionChanged;
                     }
                 }
@@ -866,6 +884,7 @@ namespace Zenlelio.Micro.Scripting
             }
             // Burn-in shares finishedEvent with LoadCore and waits on it the same way.
             finishedEvent = new ManualResetEvent(false);
+            ManualResetEvent burnInFinishedEvent = finishedEvent;
             finishedEvent.Reset();
             ImageDocument burnedInOutputImageDocument = new ImageDocument();
 
@@ -918,6 +937,8 @@ namespace Zenlelio.Micro.Scripting
             {
                 // Disposing in finally releases the processing even when an error is rethrown.
                 burnInProcessing.Dispose();
+                finishedEvent = null;
+                burnInFinishedEvent.Dispose();
             }
         }
         public ZenImage[] CopyRois()
@@ -943,7 +964,7 @@ namespace Zenlelio.Micro.Scripting
                 // become X 10 and Width 100.
                 System.Windows.Int32Rect rectCorrIntersected = new Int32Rect((int)roi.Bounds.Left, (int)roi.Bounds.Top, (int)roi.Bounds.Width, (int)roi.Bounds.Height);
                 System.Windows.Int32Rect originalRect = new System.Windows.Int32Rect(Core.Bounds.StartX, Core.Bounds.StartY, Core.Bounds.SizeX, Core.Bounds.SizeY);
-                Int32RectExtensions.Intersect(rectCorrIntersected, originalRect);
+                rectCorrIntersected = Int32RectExtensions.Intersect(rectCorrIntersected, originalRect);
 
                 // Subset ranges are inclusive, so X 10 with Width 100 becomes X(10-109). The
                 // returned array follows the order of the ROIs in Graphics.
@@ -1005,7 +1026,7 @@ namespace Zenlelio.Micro.Scripting
         private void OnGUIGraphicsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Reacts only to changes that did not come from the scripting collection.
-            if (this.isGUIGraphicsCollectionChanged)
+            if (this.isGUIGraphicsCollectionChanged && this.graphics != null)
             {
                 // Detaches from the current collection, lets the refresh replace it, then attaches
                 // the handler to the new collection.
@@ -1141,7 +1162,7 @@ namespace Zenlelio.Micro.Scripting
         {
             get
             {
-                // Created once per wrapper and reused on later calls.
+                // Created on first access and reused until ResetCore clears it.
                 if (this.displaySetting == null)
                 {
                     if (this.Core == null)
