@@ -660,7 +660,7 @@ namespace Zenlelio.Micro.Scripting
                 foreach (MeasurementFeatureInfo mfi in rc.DrawFeatures.Features)
                 {
                     string defineRest = (mfi.IsDisplayEnabled ? (pythonCode ? ", True)" : ", true)") : ")");
-                    sb.AppendFormat("ias.{0}(\"{1}\").AddDrawFeature({2}.{3}, {4}{5}\r\n",
+                    sb.AppendFormat("ias.{0}(\"{1}\").AddDrawFeature({2}.{3}{4}{5}\r\n",
                         "GetRegionClass", rc.Name, "ZenDrawFeatures", mfi.Name, defineRest, GetLineEnd(pythonCode));
                 }
             }
