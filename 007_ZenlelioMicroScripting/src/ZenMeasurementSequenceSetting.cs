@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Scripting
             // Without FileInfo, the program has never been written. It is saved as
             // InteractiveMeasureProgram plus the extension, and because that name has no folder,
             // SaveAs moves it into the program subfolder of My Documents.
-            if (this.interactiveMeasureProgram.FileInfo != null)
+            if (this.Core.FileInfo != null)
             {
                 this.interactiveMeasureProgram.Save();
             }
@@ -207,7 +207,7 @@ namespace Zenlelio.Micro.Scripting
         {
             // A program that has no file yet is simply saved under the new name rather than
             // renamed.
-            if (this.interactiveMeasureProgram.FileInfo == null)
+            if (this.Core.FileInfo == null)
             {
                 this.SaveAs(newFileName);
             }
@@ -254,7 +254,7 @@ namespace Zenlelio.Micro.Scripting
                 throw new System.ArgumentException("Last Document cannot be deleted.");
             }
 
-            this.interactiveMeasureProgram.DeleteFile(true);
+            this.Core.DeleteFile(true);
 
             // If the deleted program has the current item's name, the current choice falls back to
             // Default.
