@@ -79,7 +79,7 @@ namespace Zenlelio.Micro.Scripting
 
                         using (Stream source = part.GetStream(FileMode.Open, FileAccess.Read))
                         {
-                            using (Stream destination = File.OpenWrite(target))
+                            using (Stream destination = File.Create(target))
                             {
                                 byte[] buffer = new Byte[bufferSize];
                                 int read;
