@@ -74,7 +74,7 @@ namespace Zenlelio.Micro.Helper
           if (Cancel)
           {
             log.Info("Device movement canceled");
-            break;
+            return false;
           }
 
           if (predicate != null && predicate())
