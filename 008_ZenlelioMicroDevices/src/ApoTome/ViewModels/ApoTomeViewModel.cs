@@ -823,6 +823,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 			}
 			else if (e.PropertyName.Equals("ActualGrid", StringComparison.Ordinal))
 			{
+				UpdateWarningStateAndTooltip();
 				base.OnPropertyChanged("SelectedGrid");
                 base.OnPropertyChanged("ActualStatus");
                 base.OnPropertyChanged("Header");
@@ -839,6 +840,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
             }
             else if (e.PropertyName.Equals("ActualRecommendedGrid", StringComparison.Ordinal))
             {
+                UpdateWarningStateAndTooltip();
                 OnPropertyChanged("RecommendedGridText");
                 OnPropertyChanged("Header");
             }
@@ -917,7 +919,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
 		/// </summary>
 		private void UpdateDepthInfo()
 		{
-			ApoTomeDepthInfo info = this.Device.ActualDepthInfo;
+			ApoTomeDepthInfo info = this.Device != null ? this.Device.ActualDepthInfo : null;
 			actualDepthInfo.Clear();
 			if (info != null && info.Count > 0)
 			{
