@@ -430,7 +430,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
 			new FrameworkPropertyMetadata((double)130));
 
 		public static readonly DependencyProperty IsValueEnabledProperty =
-			DependencyProperty.Register("ValueEnabled", typeof(bool), typeof(CameraExposureSlider),
+			DependencyProperty.Register("IsValueEnabled", typeof(bool), typeof(CameraExposureSlider),
 			new FrameworkPropertyMetadata((bool)true));
 
 		private static readonly DependencyProperty ValueFactorProperty =
