@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
             parentGrid.Children.Add(label);
 
             RowDefinition grpRowDef = new RowDefinition();
-            rd.Height = GridLength.Auto;
+            grpRowDef.Height = GridLength.Auto;
             parentGrid.RowDefinitions.Add(grpRowDef);
             Grid.SetRow(grp, parentGrid.RowDefinitions.Count - 1);
             Grid.SetColumn(grp, 0);
@@ -259,6 +259,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
         {
             // Removes all previously built rows before the new rows are added.
             this.PropertiesGrid.Children.Clear();
+            this.PropertiesGrid.RowDefinitions.Clear();
             bool existsNonMandatory = false;
             // Section 0 holds keys that are neither mandatory nor advanced and goes straight into
             // PropertiesGrid. Section 1 holds mandatory keys under an "Expert" sub group. Section
@@ -279,6 +280,10 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
                     ParameterMode mode = this.device.GetExtraParameterMode(key);
                     Boolean isMandatory = ((mode & ParameterMode.Mand) != 0);
                     Boolean isAdv = ((mode & ParameterMode.Advanced) != 0);
+                    if (isAdv)
+                    {
+                        existsNonMandatory = true;
+                    }
                     switch (section)
                     {
                         case 0:
