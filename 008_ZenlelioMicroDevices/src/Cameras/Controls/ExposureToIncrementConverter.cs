@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
                 // time of 5000 with increment 20 gives 20.
                 if (exposureTime <= 10)
                 {
-                    return Math.Max(0.001, exposureIncrement);
+                    return Math.Max(0.01, exposureIncrement);
                 }
                 if (exposureTime <= 100)
                 {
