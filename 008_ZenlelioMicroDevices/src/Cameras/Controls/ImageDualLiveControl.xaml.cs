@@ -216,6 +216,11 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
     /// </summary>
     private void OnImageViewControlVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
+      if (this.InternalViewer == null)
+      {
+        return;
+      }
+
       // prevent autozoom / autofit on activation changed.
       this.InternalViewer.LiveView1.LockAutoZoom = true;
       this.InternalViewer.LiveView2.LockAutoZoom = true;
@@ -463,13 +468,13 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
         // Only the left column holds visible panes, so it takes the full width and the right
         // column drops to zero.
         ImageDualLiveControl.GridAnimation animation1 = new ImageDualLiveControl.GridAnimation();
-        animation1.From = this.column2.Width;
+        animation1.From = this.column1.Width;
         animation1.To = new GridLength(this.dualLiveGrid.ActualWidth);
         animation1.Duration = new Duration(new TimeSpan(10));
         this.dualLiveGrid.ColumnDefinitions[0].BeginAnimation(ColumnDefinition.WidthProperty, animation1);
 
         ImageDualLiveControl.GridAnimation animation2 = new ImageDualLiveControl.GridAnimation();
-        animation2.From = this.column1.Width;
+        animation2.From = this.column2.Width;
         animation2.To = new GridLength(0d);
         animation2.Duration = new Duration(new TimeSpan(10));
         this.dualLiveGrid.ColumnDefinitions[1].BeginAnimation(ColumnDefinition.WidthProperty, animation2);
