@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
     /// SetNavigationBorderMargin.
     /// </summary>
     private static readonly DependencyProperty NavigationBorderVisibilityProperty = DependencyProperty.Register("NavigationBorderVisibility", typeof(Visibility), typeof(ImageLiveControl), new UIPropertyMetadata(Visibility.Collapsed));
-    private static readonly DependencyProperty NavigationBorderMarginProperty = DependencyProperty.Register("NavigationBorderMargin", typeof(Thickness), typeof(ImageLiveControl), new UIPropertyMetadata(null));
+    private static readonly DependencyProperty NavigationBorderMarginProperty = DependencyProperty.Register("NavigationBorderMargin", typeof(Thickness), typeof(ImageLiveControl), new UIPropertyMetadata(default(Thickness)));
 
     /// <summary>
     /// This menu item allows the user to turn the crosshair on or off.

@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 
         /// <summary>The snap to grid property.</summary>
         public static readonly DependencyProperty SnapToGridProperty =
-            DependencyProperty.Register("SnapToGrid", typeof(bool), typeof(TimeLineControl), new UIPropertyMetadata(null));
+            DependencyProperty.Register("SnapToGrid", typeof(bool), typeof(TimeLineControl), new UIPropertyMetadata(false));
 
         /// <summary>The minor unit thickness property.</summary>
         public static readonly DependencyProperty MinorUnitThicknessProperty =
