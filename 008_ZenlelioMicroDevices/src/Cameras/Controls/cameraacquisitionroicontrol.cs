@@ -81,6 +81,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       this.InitializeComponent();
       this.DataContextChanged += new DependencyPropertyChangedEventHandler(this.CameraAcquisitionROIControl_DataContextChanged);
       this.navigatorControl.FrameRectChanged += new RoutedEventHandler(this.NavigatorControl_FrameRectChanged);
+      this.Loaded += new RoutedEventHandler(this.OnLoaded);
       if (this.panel.TryFindResource((object) "ViewM") != null)
       {
         this.viewModel = this.panel.Resources[(object) "ViewM"] as CameraAcquisitionROIViewModel;
@@ -119,8 +120,8 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       double num2 = int.Parse(strArray1[1].Trim());
       if (this.navigatorControl.FrameRect == System.Windows.Rect.Empty)
         return;
-      double x = (this.navigatorControl.FrameLimitationRect.Width - num1) / 2.0;
-      double y = (this.navigatorControl.FrameLimitationRect.Height - num2) / 2.0;
+      double x = this.navigatorControl.FrameLimitationRect.Left + (this.navigatorControl.FrameLimitationRect.Width - num1) / 2.0;
+      double y = this.navigatorControl.FrameLimitationRect.Top + (this.navigatorControl.FrameLimitationRect.Height - num2) / 2.0;
       this.navigatorControl.FrameRect = new System.Windows.Rect(x, y, num1, num2);
     }
 
@@ -185,6 +186,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       if (this.cameraViewModel != null)
         this.cameraViewModel.PropertyChanged -= new PropertyChangedEventHandler(this.CameraViewModel_PropertyChanged);
       this.cameraViewModel = this.DataContext as CameraViewModel;
+      this.BindPredefinedFrames();
       if (this.cameraViewModel == null)
         return;
       this.cameraViewModel.PropertyChanged += new PropertyChangedEventHandler(this.CameraViewModel_PropertyChanged);
@@ -195,6 +197,15 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       if (!(e.PropertyName == "Device"))
         return;
       this.BindPredefinedFrames();
+    }
+
+    private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+      this.DataContextChanged -= new DependencyPropertyChangedEventHandler(this.CameraAcquisitionROIControl_DataContextChanged);
+      this.DataContextChanged += new DependencyPropertyChangedEventHandler(this.CameraAcquisitionROIControl_DataContextChanged);
+      this.navigatorControl.FrameRectChanged -= new RoutedEventHandler(this.NavigatorControl_FrameRectChanged);
+      this.navigatorControl.FrameRectChanged += new RoutedEventHandler(this.NavigatorControl_FrameRectChanged);
+      this.CameraAcquisitionROIControl_DataContextChanged((object) this, new DependencyPropertyChangedEventArgs());
     }
 
     private void OnUnloaded(object sender, RoutedEventArgs e)
