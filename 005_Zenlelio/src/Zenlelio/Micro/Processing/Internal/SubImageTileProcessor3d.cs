@@ -77,6 +77,7 @@ namespace Zenlelio.Micro.Processing.Internal
                context.WaitHandle = new ManualResetEvent( false );
                ThreadPool.QueueUserWorkItem( new WaitCallback( WorkerProc ), context );
                context.WaitHandle.WaitOne();
+               context.WaitHandle.Dispose();
             }
          }
       }
@@ -157,6 +158,7 @@ namespace Zenlelio.Micro.Processing.Internal
                   }
                   // for safety let the collecting thread do the waiting itself
                   waitEvents.WaitAll();
+                  waitEvents.DisposeAll();
                }
             }
          }
