@@ -506,8 +506,8 @@ namespace Zenlelio.Micro
                 }
                 else if (!object.Equals(this.changedBoundsDuringDeactivation, e.Bounds))
                 {
-                    // Changes with different bounds, or any change without bounds, widen the
-                    // pending update to the whole subset so no changed area is missed.
+                    // A change with other bounds (another bounds object), or any change without
+                    // bounds, widens the pending update to the whole subset so no changed area is missed.
                     this.changedBoundsDuringDeactivation = null;
                 }
             }

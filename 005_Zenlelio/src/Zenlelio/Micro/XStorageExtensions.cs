@@ -1202,8 +1202,7 @@ namespace Zenlelio.Micro
         // The attribute text is resolved through Type.GetType. The result is null when the name
         // does not resolve to a loadable type.
         var elem = st.GetAttributeValue(name, null);
-        var type = elem != null ? ConvertString2Type(elem) : null;
-        return elem != null ? type : defaultValue;        
+        return elem != null ? ConvertString2Type(elem) : defaultValue;
     }
 
     /// <summary>
@@ -1220,8 +1219,7 @@ namespace Zenlelio.Micro
       // The element text is resolved through Type.GetType. The result is null when the name does
       // not resolve to a loadable type.
       var elem = st.GetElementValue(name, (string)null);
-      var type = elem != null ? ConvertString2Type(elem) : null;
-      return elem != null ? type : defaultValue;
+      return elem != null ? ConvertString2Type(elem) : defaultValue;
     }
 
     /// <summary>

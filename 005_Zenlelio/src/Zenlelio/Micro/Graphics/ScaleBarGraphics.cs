@@ -309,8 +309,6 @@ namespace Zenlelio.Micro.Graphics
                 return;
             }
 
-            Vector direction = new Vector(this.X2 - this.X1, this.Y2 - this.Y1);
-
             ScaleTransform scaleTransform = transform as ScaleTransform;
             if (scaleTransform != null)
             {
@@ -325,7 +323,7 @@ namespace Zenlelio.Micro.Graphics
             this.Y1 = pt.Y;
             this.X2 = endPt.X;
             this.Y2 = endPt.Y;
-            direction = new Vector(this.X2 - this.X1, this.Y2 - this.Y1);
+            Vector direction = new Vector(this.X2 - this.X1, this.Y2 - this.Y1);
 
             if (scaleTransform != null)
             {

@@ -310,9 +310,8 @@ namespace Zenlelio.Micro.Metadata {
             else {
                 var subsetBounds = new SubsetBounds();
                 subsetBounds.StartC = channelIndex;
-                subsetBounds.SizeC = 1;
-                // Only StartC and SizeC are set, so the lookup is for the single-channel node whose
-                // C-start matches; other dimensions are left at their defaults.
+                // Only StartC is set, so the lookup is for the node whose C-start matches; other
+                // dimensions are left at their defaults.
                 var nodeColl = imageDocument.Metadata.MetadataNodes.GetExactSubset(subsetBounds);
                 if (nodeColl != null && nodeColl.Count > 0) {
                     this.imageNode = nodeColl[0];

@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Processing
             outputImageDocument.Initialize(inputImageDocument.PixelType, ob);
             outputImageDocument.SetMetadata(inputImageDocument.Metadata.Clone());
 
-            // A region larger than the input leaves part of the output with no source data, so
+            // A region reaching past the input's edge leaves part of the output with no source data, so
             // tiles are zero-filled. The flag lives on the instance and is shared by every tile of
             // the run.
             if (StartX + ob.SizeX > inputImageDocument.Bounds.SizeX

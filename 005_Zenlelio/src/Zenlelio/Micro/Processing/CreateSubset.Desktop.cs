@@ -91,8 +91,7 @@ namespace Zenlelio.Micro.Processing
                 // Adding is completed before the flag is set. The freeing task ends either by
                 // draining or by seeing the flag.
                 finishedProcessing = true;
-                enumerationTask.Wait();
-                memoryManagementTask.Wait();
+                Task.WaitAll(enumerationTask, memoryManagementTask);
             }
         }
     }

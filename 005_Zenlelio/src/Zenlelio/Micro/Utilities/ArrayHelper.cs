@@ -54,7 +54,8 @@ namespace Zenlelio.Micro.Utilities
                 }
 
                 // The size is taken from the first element alone, so every element is assumed to
-                // have the same marshalled size as it.
+                // have the same size as it (bool and char their size in memory, others their
+                // marshalled size).
                 object first = buffer.GetValue(0);
 
                 elementSize = first is bool ? sizeof(bool) : first is char ? sizeof(char) : System.Runtime.InteropServices.Marshal.SizeOf(first);

@@ -1656,18 +1656,14 @@ public static class PropertyConverter
 
             stringBuilder.Append(kvp.Value.Count);
             stringBuilder.Append(StringDelimiter);
-            var last = kvp.Value.LastOrDefault();
             var index = 0;
             foreach (var s in kvp.Value)
             {
                 index++;
                 stringBuilder.Append(s);
-                if (last != null)
+                if (!value.LastOrDefault().Equals(kvp) || index < kvp.Value.Count)
                 {
-                    if (!value.LastOrDefault().Equals(kvp) || index < kvp.Value.Count)
-                    {
-                        stringBuilder.Append(StringDelimiter);
-                    }
+                    stringBuilder.Append(StringDelimiter);
                 }
             }
         }
