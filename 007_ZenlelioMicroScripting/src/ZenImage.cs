@@ -675,7 +675,6 @@ namespace Zenlelio.Micro.Scripting
                     {
                         DispatcherHelper.DoEvents();
                     }
-                    finishedEvent = null;
 
                     // The handler is unsubscribed before the pyramid handler is disposed, and the new
                     // document is adopted only after loading completes.
@@ -909,7 +908,6 @@ namespace Zenlelio.Micro.Scripting
                 {
                     DispatcherHelper.DoEvents();
                 }
-                finishedEvent = null;
 
                 // Cancellation is rethrown as OperationCanceledException and any other error as
                 // Exception, both wrapping LastError.

@@ -53,6 +53,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // Dimension3rd assigned below, plus whatever it holds after construction.
                 var function = new Zenlelio.Micro.Processing.Binomial();
                 function.Input = input.Core;
+                function.UpdateMetadata();
                 function.KernelSize = kernelSize;
                 // The Binomial family converts dimensions with
                 // GeneratedScriptingEnumConverter.ToBaseEnum, while the other filters in this
@@ -738,8 +739,9 @@ namespace Zenlelio.Micro.Scripting.Core
             {
                 var function = new Zenlelio.Micro.Processing.Gauss();
                 function.Input = input.Core;
-                // Unlike the Median, Rank, Sigma and Lowpass explicit paths, UpdateMetadata is not
-                // called before stored values are loaded here.
+                // As in the Median, Rank, Sigma and Lowpass explicit paths, UpdateMetadata runs
+                // before stored values are loaded here.
+                function.UpdateMetadata();
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(function);
 
                 // The three sigmas and the dimension are assigned after loading, so the caller's
@@ -951,11 +953,11 @@ namespace Zenlelio.Micro.Scripting.Core
 
             if (interactive == true) // if not interactive calc in core
             {
-                // Only Input is set on the Gauss object. Neither UpdateMetadata nor
-                // InitializeWithLastParameters runs before the object, the settings and the
-                // adjustment map go to the executor.
+                // Input is set and UpdateMetadata runs on the Gauss object; InitializeWithLastParameters
+                // does not run before the object, the settings and the adjustment map go to the executor.
                 var function = new Zenlelio.Micro.Processing.Gauss();
                 function.Input = input.Core;
+                function.UpdateMetadata();
                 // The map holds a single entry: the property name Dimension3rd paired with the
                 // processing-side ThirdProcessingDimension type. It is passed along with the
                 // settings object, and every settings-based interactive path in this class builds
@@ -1036,11 +1038,11 @@ namespace Zenlelio.Micro.Scripting.Core
 
             if (interactive == true) // if not interactive calc in core 
             {
-                // As with Gauss, only Input is set. There is no UpdateMetadata call and no
-                // stored-value loading before the executor receives the object, the settings and
-                // the map.
+                // As with Gauss, Input is set and UpdateMetadata runs. There is no stored-value
+                // loading before the executor receives the object, the settings and the map.
                 var function = new Zenlelio.Micro.Processing.Binomial();
                 function.Input = input.Core;
+                function.UpdateMetadata();
                 System.Collections.Generic.Dictionary<string, object> targetAdjustments = new System.Collections.Generic.Dictionary<string, object>();
                 targetAdjustments.Add("Dimension3rd", typeof(Zenlelio.Micro.Processing.ThirdProcessingDimension));
 

@@ -555,8 +555,6 @@ namespace Zenlelio.Micro.Scripting.Core
             // the one the caller supplies.
             using (var function = new CopyAnnotations())
             {
-                // Input is assigned outside the try, so a failure while setting it does not
-                // dispose the caller's output.
                 function.Input = input;
                 // The output document comes from the caller, so on any failure the exception is
                 // rethrown and the document stays with the caller.

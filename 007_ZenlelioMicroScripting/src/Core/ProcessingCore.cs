@@ -183,8 +183,8 @@ namespace Zenlelio.Micro.Scripting.Core
             using (CopyAnnotations function = new CopyAnnotations())
             {                
                     function.Input = input;
-                // The try block covers only the output side; on any failure the exception is
-                // rethrown and the caller's own output document stays with the caller.
+                // On any failure the exception is rethrown and the caller's own output document
+                // stays with the caller.
                 try
                 {
                     function.Output = output;
