@@ -372,6 +372,7 @@ namespace Zenlelio.Micro.Devices.VivaTome2.ViewModels
                 // ActualStatus and Header are raised too, because a grid change can switch the
                 // status between Calibrated and the check-grid message, and it changes the grid
                 // shown in the header.
+                UpdateWarningStateAndTooltip();
                 OnPropertyChanged("SelectedGrid");
                 OnPropertyChanged("ActualStatus");
                 OnPropertyChanged("Header");
@@ -384,6 +385,7 @@ namespace Zenlelio.Micro.Devices.VivaTome2.ViewModels
             }
             else if (e.PropertyName.Equals("ActualRecommendedGrid", StringComparison.Ordinal))
             {
+                UpdateWarningStateAndTooltip();
                 OnPropertyChanged("RecommendedGridText");
                 OnPropertyChanged("Header");
             }
