@@ -142,6 +142,10 @@ namespace Zenlelio.Micro
             public Func<object, ulong, IntPtr> GetPointerFromObject { get; set; }
             public Action<object, ulong, ulong> DestroyObjectFunc { get; set; }
 
+            // Left in PrivateData by a failed window creation, so that Locks already waiting for
+            // that window fail too instead of polling forever.
+            private static readonly object CreateFailed = new object();
+
             public IntPtr Lock(ref MmfStoreHandle handle)
             {
                 if (handle.LockCount < 0)
@@ -152,7 +156,8 @@ namespace Zenlelio.Micro
                 // Check if first in parallel Lock()
                 if (Interlocked.Increment(ref handle.LockCount) == 1)
                 {
-                    // Create window
+                    // Create window (a failure mark of an earlier creation is cleared first)
+                    Volatile.Write(ref handle.PrivateData, null);
                     object windowTmp;
                     try
                     {
@@ -160,6 +165,7 @@ namespace Zenlelio.Micro
                     }
                     catch
                     {
+                        Volatile.Write(ref handle.PrivateData, CreateFailed);
                         Interlocked.Decrement(ref handle.LockCount);
                         throw;
                     }
@@ -183,6 +189,12 @@ namespace Zenlelio.Micro
                     // We can exit the SpinWaitExit section
 
                     SpinWaitExit(ref handle.InUnlockCounter);
+
+                    if (windowTmp == CreateFailed)
+                    {
+                        Interlocked.Decrement(ref handle.LockCount);
+                        throw new InvalidOperationException("The window of the storage could not be created.");
+                    }
 
                     if (windowTmp != null)
                     {
