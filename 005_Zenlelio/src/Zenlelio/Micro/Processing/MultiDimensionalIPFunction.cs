@@ -176,10 +176,11 @@ namespace Zenlelio.Micro.Processing
             {
                 allowDim3rdSetting = false;
 
-                // The first selection after loading builds the list but keeps the loaded choice.
+                // The first selection after loading builds the list but keeps the loaded choice,
+                // where the new list offers it.
                 ThirdProcessingDimension loadedDim3rd = Dimension3rd;
                 SetDimension3rd();
-                if (keepLoadedDim3rd)
+                if (keepLoadedDim3rd && ((MetadataListItemCollection)dim3rdPropertyMetadata.ValueMetadata).Any(i => loadedDim3rd.Equals(i.Value)))
                 {
                     Dimension3rd = loadedDim3rd;
                 }

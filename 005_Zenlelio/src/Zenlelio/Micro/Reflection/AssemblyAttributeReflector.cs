@@ -742,8 +742,8 @@ namespace Zenlelio.Micro.Reflection
 
             var guid = assembly.ManifestModule.ModuleVersionId;
             // A cached entry under the same short name but with a different Guid means the file
-            // was rebuilt. The stale entry is dropped so that the Add below does not throw on the
-            // duplicate key.
+            // was rebuilt. The stale entry is dropped so that the TryAdd below stores the new entry
+            // instead of keeping the stale one and skipping the scan.
             if (useCacheFile && assemblyAttributeInformationCollection.ContainsKey(shortAssemblyName))
             {
                 if (Equals(guid, assemblyAttributeInformationCollection[shortAssemblyName].Guid))
@@ -756,7 +756,10 @@ namespace Zenlelio.Micro.Reflection
             // must remove it again, so that a half-filled entry never reaches the saved cache.
             var assemblyAttributeInformation = new AssemblyAttributeInformation(shortAssemblyName, guid);
             if (!assemblyAttributeInformationCollection.TryAdd(shortAssemblyName, assemblyAttributeInformation))
+            {
+                Log.WarnFormat("LoadFromCacheOrParseAssembly(): '{0}' is not scanned; an entry named {1} already exists.", fullPath, shortAssemblyName);
                 return;
+            }
             try
             {
                 // This runs only when the assembly was opened reflection-only. The executable load

@@ -240,7 +240,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 							// Absolute mode takes the magnitude of each real value, so min, max
 							// and the moments cover |x|.
 							float pixel = Math.Abs(bufferFloat[idx++]);
-							float pixelSquared = pixel * pixel;
+							double pixelSquared = (double)pixel * pixel;
 
 							if (pixel < min[0])
 							{
@@ -266,7 +266,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 						while (idx < size)
 						{
 							float pixel = bufferFloat[idx++];
-							float pixelSquared = pixel * pixel;
+							double pixelSquared = (double)pixel * pixel;
 
 							if (pixel < min[0])
 							{
@@ -298,7 +298,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 							for (int j = 0; j < 3; j++)
 							{
 								float pixel = Math.Abs(bufferFloat[idx++]);
-								float pixelSquared = pixel * pixel;
+								double pixelSquared = (double)pixel * pixel;
 
 								if (pixel < min[j])
 								{
@@ -328,7 +328,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 							for (int j = 0; j < 3; j++)
 							{
 								float pixel = bufferFloat[idx++];
-								float pixelSquared = pixel * pixel;
+								double pixelSquared = (double)pixel * pixel;
 
 								if (pixel < min[j])
 								{
@@ -367,7 +367,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 							float value1 = bufferFloat[idx++];
 							float value2 = bufferFloat[idx++];
 							float pixel = (float)Math.Sqrt((double)(value1 * value1 + value2 * value2));
-							float pixelSquared = pixel * pixel;
+							double pixelSquared = (double)pixel * pixel;
 
 							if (pixel < min[0])
 							{
@@ -397,7 +397,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 							for (int j = 0; j < 2; j++)
 							{
 								float pixel = bufferFloat[idx++];
-								float pixelSquared = pixel * pixel;
+								double pixelSquared = (double)pixel * pixel;
 
 								if (pixel < min[j])
 								{
@@ -435,7 +435,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 								float value1 = bufferFloat[idx++];
 								float value2 = bufferFloat[idx++];
 								float pixel = (float)Math.Sqrt((double)(value1 * value1 + value2 * value2));
-								float pixelSquared = pixel * pixel;
+								double pixelSquared = (double)pixel * pixel;
 
 								if (pixel < min[j])
 								{
@@ -465,7 +465,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 							for (int j = 0; j < 6; j++)
 							{
 								float pixel = bufferFloat[idx++];
-								float pixelSquared = pixel * pixel;
+								double pixelSquared = (double)pixel * pixel;
 
 								if (pixel < min[j])
 								{
