@@ -29,20 +29,20 @@ namespace Zenlelio.Micro.Processing
                 {
                     try
                     {
-                    foreach (ImageSubBlock block in blocks)
-                    {
-                        if (CancellationPending) break;
-                        // Data access is opened before the block is handed over, so the parallel
-                        // copy finds it ready.
-                        block.BeginImageDataAccess();
-                        subblocksToProcess.Add(block);
-                    }
+                        foreach (ImageSubBlock block in blocks)
+                        {
+                            if (CancellationPending) break;
+                            // Data access is opened before the block is handed over, so the parallel
+                            // copy finds it ready.
+                            block.BeginImageDataAccess();
+                            subblocksToProcess.Add(block);
+                        }
                     }
                     finally
                     {
-                    // Must run even after a cancel break, or the consuming loop below would wait
-                    // forever.
-                    subblocksToProcess.CompleteAdding();
+                        // Must run even after a cancel break, or the consuming loop below would wait
+                        // forever.
+                        subblocksToProcess.CompleteAdding();
                     }
                 }))
             using (var subblocksToFree = new BlockingCollection<ImageSubBlock>(MaxThreadCount))

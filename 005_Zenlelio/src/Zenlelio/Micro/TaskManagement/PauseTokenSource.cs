@@ -52,18 +52,11 @@ public class PauseTokenSource
             {
                 lock (syncRoot)
                 {
-                    // Created under the lock with the signal matching the state, so lazy
-                    // creation matches the state. When threads race, only the first event is kept
-                    // and the loser is disposed.
-                    var newEvent = new ManualResetEvent( !IsPauseRequested );
-                    if (Interlocked.CompareExchange( ref kernelEvent, newEvent, null ) != null)
+                    // Created under the lock that Pause and Continue take to change the state, so
+                    // its signal matches the state; a caller that waited for the lock finds it made.
+                    if (kernelEvent == null)
                     {
-                        newEvent.Dispose();
-                    }
-
-                    if (IsPauseRequested)
-                    {
-                        kernelEvent.Reset();
+                        kernelEvent = new ManualResetEvent( !IsPauseRequested );
                     }
                 }
             }

@@ -54,11 +54,10 @@ namespace Zenlelio.Micro.Utilities
                 }
 
                 // The size is taken from the first element alone, so every element is assumed to
-                // have the same size as it (bool and char their size in memory, others their
-                // marshalled size).
+                // have the same size as it.
                 object first = buffer.GetValue(0);
 
-                elementSize = first is bool ? sizeof(bool) : first is char ? sizeof(char) : System.Runtime.InteropServices.Marshal.SizeOf(first);
+                elementSize = GetElementSize(first);
                 // For example ten int elements give 10 * 4 = 40 bytes.
                 bufferSize = buffer.GetLength(0) * elementSize;
                 elementType = first.GetType();
@@ -83,9 +82,18 @@ namespace Zenlelio.Micro.Utilities
             // A 3 by 4 array of doubles gives 3 * 4 * 8 = 96 bytes.
             object everythingElse = buffer.GetValue(0, 0);
 
-            elementSize = everythingElse is bool ? sizeof(bool) : everythingElse is char ? sizeof(char) : System.Runtime.InteropServices.Marshal.SizeOf(everythingElse);
+            elementSize = GetElementSize(everythingElse);
             bufferSize = buffer.GetLength(0) * buffer.GetLength(1) * elementSize;
             elementType = everythingElse.GetType();
+        }
+
+        /// <summary>
+        /// The size of an element in the pinned array: bool and char their size in memory, other
+        /// types their marshalled size.
+        /// </summary>
+        private static int GetElementSize(object element)
+        {
+            return element is bool ? sizeof(bool) : element is char ? sizeof(char) : System.Runtime.InteropServices.Marshal.SizeOf(element);
         }
 
         /// <summary>
