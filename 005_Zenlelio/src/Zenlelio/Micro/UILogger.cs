@@ -114,20 +114,8 @@ namespace Zenlelio.Micro
 						logger.lastServiceTime = DateTime.Now;
 						logger.lastServiceName = "Unknown";
 						logger.InitializedSuccessfully = true;
-						try
-						{
-							logger.ValueDelayTime = GetValueDelayTime();
-						}
-						catch (FormatException) { }
-						catch (InvalidCastException) { }
-						catch (OverflowException) { }
-						try
-						{
-							logger.MaxFileSize = GetMaxFileSize();
-						}
-						catch (FormatException) { }
-						catch (InvalidCastException) { }
-						catch (OverflowException) { }
+						logger.ValueDelayTime = ReadOrKeep(GetValueDelayTime, logger.ValueDelayTime);
+						logger.MaxFileSize = ReadOrKeep(GetMaxFileSize, logger.MaxFileSize);
 					}
 					catch (IOException)
 					{
@@ -166,6 +154,21 @@ namespace Zenlelio.Micro
 			return(LogFileNameString);
 		}
        
+		/// <summary>
+		/// Reads a registry setting through read; a value that can't be converted keeps current.
+		/// </summary>
+		private static T ReadOrKeep<T>(Func<T> read, T current)
+		{
+			try
+			{
+				return read();
+			}
+			catch (FormatException) { }
+			catch (InvalidCastException) { }
+			catch (OverflowException) { }
+			return current;
+		}
+
 		private static double GetValueDelayTime()
 		{
 			double	valueDelayTime = 5;	// default, [sec]
@@ -269,13 +272,7 @@ namespace Zenlelio.Micro
 								logger.LogFileFileNumber++;
 								logger.LogFileFullNameAndPath = BuildFileNameString(logger.LogFilePath, logger.LogFileStartTime + "_" + logger.Purpose, logger.LogFileFileNumber.ToString(), UILogger.LogFileSuffix);
 								// atomatic read out of the registry settings
-								try
-								{
-									logger.ValueDelayTime = GetValueDelayTime();
-								}
-								catch (FormatException) { }
-								catch (InvalidCastException) { }
-								catch (OverflowException) { }
+								logger.ValueDelayTime = ReadOrKeep(GetValueDelayTime, logger.ValueDelayTime);
 								// Determine if the path already exists, and create it only if it haven't.
 								//
 								if (!Directory.Exists(logger.LogFilePath))
