@@ -590,10 +590,7 @@ namespace Zenlelio.Micro.Algorithm
                     }
                     // wait for end of all threads
                     DiverseExtensions.WaitAll(waitHandles);
-                    for (int i = 0; i < Environment.ProcessorCount; i++)
-                    {
-                        waitHandles[i].Close();
-                    }
+                    waitHandles.DisposeAll();
                     // Last part: adding parts together
                     for (int i = 0; i < Environment.ProcessorCount; i++)
                     {
