@@ -174,6 +174,12 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
           this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
         }
 
+        if (this.slaveCameraViewModel != null)
+        {
+          this.slaveCameraViewModel.Dispose(true);
+          this.slaveCameraViewModel = null;
+        }
+
         base.Device = value;
         if (this.Device != null && this.Device.SlaveCamera != null)
         {
@@ -4061,7 +4067,14 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
           // The next properties are reset on camera changes and need an update of the component ID, too
           if (this.slaveCameraViewModel == null || this.slaveCameraViewModel.Device.ComponentId != this.Device.SlaveCamera.ComponentId)
           {
+            if (this.slaveCameraViewModel != null)
+            {
+              this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
+              this.slaveCameraViewModel.Dispose(true);
+            }
+
             this.slaveCameraViewModel = new CameraViewModel();
+            this.slaveCameraViewModel.masterCameraViewModel = this; // for reference,
             this.slaveCameraViewModel.Device = this.Device.SlaveCamera;
             this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
             this.slaveCameraViewModel.Device.PropertyChanged += this.SlaveCamera_PropertyChanged;
@@ -4070,6 +4083,12 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
         else
         {
           // The next properties are reset on camera changes and need an update of the component ID, too
+          if (this.slaveCameraViewModel != null)
+          {
+            this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
+            this.slaveCameraViewModel.Dispose(true);
+          }
+
           this.slaveCameraViewModel = null;
         }
 
@@ -4251,6 +4270,11 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
         if (this.slaveCameraViewModel != null && this.slaveCameraViewModel.Device != null)
         {
           this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
+        }
+
+        if (this.slaveCameraViewModel != null)
+        {
+          this.slaveCameraViewModel.Dispose(true);
         }
 
         if (this.Device != null)
