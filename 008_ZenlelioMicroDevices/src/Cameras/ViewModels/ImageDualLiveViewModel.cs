@@ -713,6 +713,11 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
 
             // Goes through the property setter, which starts the first background subtraction if
             // the document changed.
+            if (this.liveDocument != null)
+            {
+                this.liveDocument.PropertyChanged -= this.LiveDocument_PropertyChanged;
+            }
+
             this.LiveDocument = image;
             // Subscribed on each live initialization; OnDeactivated removes it.
             this.LiveDocument.PropertyChanged += this.LiveDocument_PropertyChanged;
@@ -745,6 +750,11 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
 
             // With LiveDocument null, later data changes skip the live subtraction in
             // OnDocumentDataChanged, while setting SnapDocument starts the snapped one.
+            if (this.liveDocument != null)
+            {
+                this.liveDocument.PropertyChanged -= this.LiveDocument_PropertyChanged;
+            }
+
             this.LiveDocument = null;
             this.SnapDocument = image;
 
