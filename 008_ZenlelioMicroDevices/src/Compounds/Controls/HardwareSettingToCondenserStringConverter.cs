@@ -45,7 +45,7 @@ namespace Zenlelio.Micro.Devices.Compounds.Controls
             {
                 // The contrast changer name is derived from the stored PositionName value and the
                 // position, which is parsed from its string with 0 passed as the second argument.
-                text.Append(Condenser.GetContrastChangerName(ccpositionNameParam.Value, PropertyConverter.GetInt32FromString(ccpositionParam.Value, 0)));
+                text.Append(Condenser.GetContrastChangerName(ccpositionNameParam != null ? ccpositionNameParam.Value : null, PropertyConverter.GetInt32FromString(ccpositionParam.Value, 0)));
                 text.Append(", ");
             }
 
