@@ -333,7 +333,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         {
             get
             {
-                // The second set of LEDs uses the same emitting rule. IsOn does not read these
+                // The second set of LEDs uses the same emitting rule. IsOn also reads these
                 // flags.
                 if (ActualIsLED1_2Enabled
                     && ActualLED1_2Intensity > 0.0)
@@ -824,9 +824,9 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         {
             get
             {
-                // Ors the emitting flags of LED1 to LED4; the second set of LEDs does not enter
-                // the result.
-                return IsLED1LightEmitting || IsLED2LightEmitting || IsLED3LightEmitting || IsLED4LightEmitting;
+                // Ors the emitting flags of LED1 to LED4 and of the second set of LEDs.
+                return IsLED1LightEmitting || IsLED2LightEmitting || IsLED3LightEmitting || IsLED4LightEmitting
+                    || IsLED1_2LightEmitting || IsLED2_2LightEmitting || IsLED3_2LightEmitting;
             }
         }
 
@@ -1159,8 +1159,9 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         /// <param name="e"></param>
         private void LampHelper_AllLampInitializationsCompleted(object sender, System.EventArgs e)
         {
-            // Only raises the notification; the value is read again from the lamp helper when the
-            // view asks for it.
+            // Detaches from the lamp helper and raises the notification; the value is read again
+            // from the lamp helper when the view asks for it.
+            LampHelper.Instance.AllLampInitializationsCompleted -= LampHelper_AllLampInitializationsCompleted;
             OnPropertyChanged("IsExternalSwitchAvailable");
         }
         #endregion

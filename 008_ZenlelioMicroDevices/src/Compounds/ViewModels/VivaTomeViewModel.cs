@@ -1598,6 +1598,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
     {
       // Raised from the lamp helper's event, since IsHXP120ShutterAvailable reads lamp state that
       // exists only after initialization.
+      LampHelper.Instance.AllLampInitializationsCompleted -= LampHelper_AllLampInitializationsCompleted;
       OnPropertyChanged( "IsHXP120ShutterAvailable" );
     }
 

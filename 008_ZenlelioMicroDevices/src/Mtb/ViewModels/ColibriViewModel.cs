@@ -1322,6 +1322,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
     private void LampHelper_AllLampInitializationsCompleted(object sender, EventArgs e)
     {
       // Runs the same work the constructor does when the lamps are already initialized.
+      LampHelper.Instance.AllLampInitializationsCompleted -= LampHelper_AllLampInitializationsCompleted;
       OnPropertyChanged("IsExternalSwitchAvailable");
       EstablishHXP120ShutterConnection();
     }

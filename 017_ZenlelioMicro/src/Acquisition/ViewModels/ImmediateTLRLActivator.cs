@@ -95,6 +95,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
         private void LampHelper_AllLampInitializationsCompleted(object sender, EventArgs e)
         {
+            Devices.LampHelper.Instance.AllLampInitializationsCompleted -= LampHelper_AllLampInitializationsCompleted;
             InitializeDevicesForLightSetter();
         }
 

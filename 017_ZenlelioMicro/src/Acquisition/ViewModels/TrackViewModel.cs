@@ -1182,6 +1182,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 		/// </summary>
 		private void LampHelper_AllLampInitializationsCompleted(object sender, EventArgs e)
 		{
+			LampHelper.Instance.AllLampInitializationsCompleted -= LampHelper_AllLampInitializationsCompleted;
 			InitializeDevices();
 		}
 
