@@ -621,26 +621,30 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
                 {
                     // Fields are written in the same order and with the same separator that
                     // LoadPersistedCondenserSets splits on.
-                    stringBuilder.Append(CondenserSets[index].Find(ComponentIds.CondenserContrastChanger, "PositionName").Value + "|");
-                    stringBuilder.Append(CondenserSets[index].Find(ComponentIds.CondenserContrastChanger, "Position").Value + "|");
+                    var contrastPositionName = CondenserSets[index].Find(ComponentIds.CondenserContrastChanger, "PositionName");
+                    stringBuilder.Append((contrastPositionName != null ? contrastPositionName.Value : NotAvailable) + "|");
+                    var contrastPosition = CondenserSets[index].Find(ComponentIds.CondenserContrastChanger, "Position");
+                    stringBuilder.Append((contrastPosition != null ? contrastPosition.Value : NotAvailable) + "|");
                 }
                 else
                 {
-                    stringBuilder.Append("NotAvailable||");
+                    stringBuilder.Append("NotAvailable|NotAvailable|");
                 }
 
                 if (Device.Configuration.ApertureStop.IsAvailable)
                 {
-                    stringBuilder.Append(CondenserSets[index].Find(ComponentIds.TLApertureStop, "Position").Value + "|");
+                    var aperturePosition = CondenserSets[index].Find(ComponentIds.TLApertureStop, "Position");
+                    stringBuilder.Append((aperturePosition != null ? aperturePosition.Value : NotAvailable) + "|");
                 }
                 else
                 {
                     stringBuilder.Append("NotAvailable|");
                 }
 
-                if (Device.Configuration.FrontLensChanger.IsAvailable && IsFrontLensSwungIn.HasValue)
+                if (Device.Configuration.FrontLensChanger.IsAvailable)
                 {
-                    stringBuilder.Append(CondenserSets[index].Find(ComponentIds.CondenserFrontLensChanger, "Position").Value);
+                    var frontLensPosition = CondenserSets[index].Find(ComponentIds.CondenserFrontLensChanger, "Position");
+                    stringBuilder.Append(frontLensPosition != null ? frontLensPosition.Value : NotAvailable);
                 }
                 else
                 {
