@@ -162,12 +162,16 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         /// </summary>
         protected override void OnDeviceChanged()
         {
-            // The base call comes first. With no device the method stops there, so the four
-            // collections keep whatever they held before.
+            // The base call comes first. With no device the four collections are cleared and the
+            // method stops there.
             base.OnDeviceChanged();
 
             if (this.Device == null)
             {
+                this.FillAnalogOuts();
+                this.FillAnalogIns();
+                this.FillDigitalOuts();
+                this.FillDigitalIns();
                 return;
             }
 
