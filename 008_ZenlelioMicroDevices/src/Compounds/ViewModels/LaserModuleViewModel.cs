@@ -447,13 +447,13 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         }
         else if (deviceViewModel is AOTF1ViewModel)
         {
-          // The AOTF view models are written to their fields directly, so the AOTF1, AOTF2 and Has
-          // flags are not raised by this loop.
-          this.aotf1 = deviceViewModel as AOTF1ViewModel;
+          // The AOTF view models are assigned through their properties, so the AOTF1, AOTF2 and Has
+          // flags are raised by this loop.
+          this.AOTF1 = deviceViewModel as AOTF1ViewModel;
         }
         else if (deviceViewModel is AOTF2ViewModel)
         {
-          this.aotf2 = deviceViewModel as AOTF2ViewModel;
+          this.AOTF2 = deviceViewModel as AOTF2ViewModel;
         }
       }
     }
@@ -957,6 +957,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
 
       // The configuration is saved first under its Id, followed by one Device element per
       // collected device in the order of the devices list, MultiLaser first.
+      this.microscopeConfigurationStorage = new XStorage("HardwareSetting");
       this.microscopeConfigurationStorage.SaveAddElementData(this.microscopeConfiguration.Id, this.microscopeConfiguration);
       foreach (LightPathDevice lightPathDevice in devices)
       {
