@@ -69,7 +69,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
             if (e.PropertyName.Equals("Configuration", StringComparison.Ordinal))
             {
                 OnPropertyChanged("Header");
-                OnPropertyChanged("Tooltip");
+                OnPropertyChanged("ToolTip");
             }
         }
 
