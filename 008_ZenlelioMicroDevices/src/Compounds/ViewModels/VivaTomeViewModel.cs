@@ -1082,7 +1082,7 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
       {
         int actualValue = averagingParameter.ToInt32Value( 0 );
         int maximumValue = Device.Configuration.MaximumImageAveraging;
-        if (actualValue < 0 || maximumValue > 0 && actualValue > maximumValue)
+        if (actualValue < 1 || maximumValue > 0 && actualValue > maximumValue)
           Device.ImageAveraging = 1;
       }
 
