@@ -54,8 +54,8 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         private Devices.ViewModels.LightPathMapping m_lightPathMapping = null;
         
         /// <summary>
-        /// Becomes true either in the constructor or in the initialization-state callback; nothing
-        /// in this class sets it back to false.
+        /// Becomes true either in the constructor or in the initialization-state callback; the
+        /// callback sets it back to false when the microscope is reported as not initialized.
         /// </summary>
         private bool m_initialized;
 
@@ -73,8 +73,8 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
             
             // Subscribing before reading IsMicroscopeInitialized means an initialization that
             // happens between the two steps still reaches the callback. If the microscope is
-            // already initialized, the flag is set here, and a later event only repeats the same
-            // work.
+            // already initialized, the flag is set here; a later event sets it to the device
+            // manager's state again, false once the microscope is uninitialized.
             Devices.DeviceManager.Instance.MicroscopeInitializationStateChanged += DeviceManager_MicroscopeInitializationStateChanged;
             if (Devices.DeviceManager.Instance.IsMicroscopeInitialized)
             {
@@ -876,9 +876,9 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         #region callbacks
         private void DeviceManager_MicroscopeInitializationStateChanged(object sender, Zenlelio.Micro.EventArgs<bool> e)
         {
-            // The flag is set to true regardless of the bool carried in the event arguments, and
-            // every property is then re-raised, just as in the constructor.
-            m_initialized = true;
+            // The flag follows the device manager's current initialization state, and every
+            // property is then re-raised, just as in the constructor.
+            m_initialized = Devices.DeviceManager.Instance.IsMicroscopeInitialized;
             RaiseAllPropertiesChanged();
         }
         #endregion callbacks
