@@ -176,6 +176,10 @@ namespace Zenlelio.Micro.Devices.Compounds.Windows
         /// </summary>
         private void DeviceManager_MicroscopeInitializationStateChanged ( object sender, EventArgs<bool> e )
         {
+            if ( DeviceManager.Instance.IsMicroscopeInitialized )
+            {
+                DeviceManager.Instance.MicroscopeInitializationStateChanged -= DeviceManager_MicroscopeInitializationStateChanged;
+            }
             InitializeSubViewModels ( ViewModel as LaserModuleViewModel );
             SetDeviceDependentVisuals ();
         }
