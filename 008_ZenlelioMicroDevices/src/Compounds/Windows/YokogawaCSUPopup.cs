@@ -93,7 +93,8 @@ namespace Zenlelio.Micro.Devices.Compounds.Windows
         /// <summary>
         /// Creates each of the six sub-devices anew, connects it, and wraps it in its view model
         /// only if its configuration reports it as available. An unavailable sub-device leaves the
-        /// matching view model property as it was, so on a rebuild an earlier value stays in place.
+        /// matching view model property as it was; Device_ConfigurationChanged clears all six
+        /// first, so on a rebuild it stays null.
         /// A null view model makes the method return without creating any device.
         /// </summary>
         private static void InitializeSubViewModels(Zenlelio.Micro.Devices.Compounds.ViewModels.YokogawaCSUViewModel yokogawaCSUViewModel)
@@ -165,7 +166,18 @@ namespace Zenlelio.Micro.Devices.Compounds.Windows
             // Sub-view-models are rebuilt before the base handler runs, so any base refresh sees
             // the new set. If ViewModel is not a YokogawaCSUViewModel, the cast yields null and
             // the rebuild is skipped.
-            InitializeSubViewModels(ViewModel as Zenlelio.Micro.Devices.Compounds.ViewModels.YokogawaCSUViewModel);
+            var csuViewModel = ViewModel as Zenlelio.Micro.Devices.Compounds.ViewModels.YokogawaCSUViewModel;
+            if (csuViewModel != null)
+            {
+                csuViewModel.Shutter = null;
+                csuViewModel.SpinningDisk = null;
+                csuViewModel.DichroicChanger = null;
+                csuViewModel.FilterChangerLeft = null;
+                csuViewModel.FilterChangerTop = null;
+                csuViewModel.PortChanger = null;
+            }
+
+            InitializeSubViewModels(csuViewModel);
 
             base.Device_ConfigurationChanged(sender, e);
         }
