@@ -65,8 +65,8 @@ namespace Zenlelio.Micro.Devices.Compounds.Wizards2
             catch ( Exception ex )
             {
                 // Catches exceptions from OnAutomation, MoveToNextStep and FinishWizard. The
-                // message names whichever step was current at that moment.
-                message = string.Format ( "ERROR: step {0} threw an exteption: {1}", currentStep.Title, ex.Message );
+                // message names the quick step that was current at that moment, if any.
+                message = string.Format ( "ERROR: step {0} threw an exteption: {1}", null != currentStep ? currentStep.Title : string.Empty, ex.Message );
                 return false;
             }
 
