@@ -622,7 +622,10 @@ namespace Zenlelio.Micro.Devices.Controls
             {
                 foreach (DeviceViewModelBase viewModel in this.viewModels)
                 {
-                    viewModel.Device.Disconnect();
+                    if (viewModel.Device != null)
+                    {
+                        viewModel.Device.Disconnect();
+                    }
                     viewModel.Dispose();
                 }
 
@@ -732,6 +735,11 @@ namespace Zenlelio.Micro.Devices.Controls
                 {
                     foreach (DeviceViewModelBase viewModel in lightPathControl.viewModels)
                     {
+                        if (viewModel.Device == null)
+                        {
+                            continue;
+                        }
+
                         // For a HardwareSetting manager each device is first deactivated,
                         // connected once to DeviceManager.Instance without a configuration update,
                         // and disconnected again. It is then connected to the new manager below,
@@ -1322,7 +1330,7 @@ namespace Zenlelio.Micro.Devices.Controls
                 // Only the first view model whose device's primary id matches RootDeviceId's
                 // primary id starts the walk. If none matches, no nodes are collected and only
                 // leftover buttons end up shown.
-                if (deviceViewModel.Device.ComponentId.Primary == this.RootDeviceId.Primary)
+                if (deviceViewModel.Device != null && deviceViewModel.Device.ComponentId.Primary == this.RootDeviceId.Primary)
                 {
                     // Step 1: Collect the nodes
                     this.Step1CollectNodes(LightPathType.Observation, deviceViewModel.Device as LightPathDevice, null, LightPathHeading.None, LightPathHeading.None, inverted, null);
@@ -2537,6 +2545,7 @@ namespace Zenlelio.Micro.Devices.Controls
                     this.viewModels[i].Device.Disconnect();
                 }
 
+                this.viewModels[i].Dispose();
                 this.viewModels.RemoveAt(i);
             }
 
