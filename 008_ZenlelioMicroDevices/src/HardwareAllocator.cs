@@ -336,6 +336,7 @@ namespace Zenlelio.Micro.Devices
                 this.deactivatedContexts.Add(this.activeContext);
                 this.ActiveContext = context;
                 this.pendingActivationRequests.Remove(context);
+                this.deactivatedContexts.Remove(context);
                 if (context != null)
                 {
                     context.Active = true;
