@@ -1,8 +1,9 @@
 /*
- * Builds, once, a fixed-size canvas picture of a four-LED illuminator's light path. It draws
+ * Builds a fixed-size canvas picture of a four-LED illuminator's light path. It draws
  * coloured arrow segments for each LED, white arrows for the external lamp route, and buttons for
- * the LEDs, beam combiners, mirrors, external shutter and lamp. Everything is created in code the
- * first time the data context changes. The view model found at that moment becomes the Source of
+ * the LEDs, beam combiners, mirrors, external shutter and lamp. Everything is created in code when
+ * the data context first changes or brings a different view model. The view model found at that
+ * moment becomes the Source of
  * nearly every binding, and LampHelper.Instance supplies the attached-lamp value. Arrows are added
  * before buttons, so the buttons draw on top of them. Two click handlers flip an LED button's off
  * state or the view model's shutter flag.
@@ -28,8 +29,8 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
 
         /// <summary>
         /// Set on every data context change; null when the data context is not a ColibriViewModel.
-        /// The bindings capture the value it had when the canvas was first built, but
-        /// ExternalShutterButton_Click reads the current value.
+        /// The bindings capture the value it had when the canvas was last built, and the canvas
+        /// is rebuilt whenever this value changes.
         /// </summary>
         private ColibriViewModel colibriViewModel;
 
@@ -53,18 +54,21 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
         #region Event Handler
 
         /// <summary>
-        /// Casts the new data context and builds the drawing on the first call only. Arrows and
-        /// buttons are never rebuilt, so their bindings stay on the view model that was present at
-        /// that first call.
+        /// Casts the new data context and builds the drawing on the first call, and rebuilds it
+        /// whenever the view model changes, so the bindings follow the current view model.
         /// </summary>
         private void ColibriControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var previousViewModel = this.colibriViewModel;
             this.colibriViewModel = this.DataContext as ColibriViewModel;
 
-            // An empty canvas is the marker for "not built yet". Later data context changes skip
-            // this block, so no duplicate children or duplicate Click subscriptions are added.
-            if (this.colibriLightPath.Children.Count == 0)
+            // An empty canvas is the marker for "not built yet". Later data context changes with
+            // the same view model skip this block; a changed view model clears the canvas first,
+            // so no duplicate children or duplicate Click subscriptions are added.
+            if (this.colibriLightPath.Children.Count == 0 || !ReferenceEquals(previousViewModel, this.colibriViewModel))
             {
+                this.colibriLightPath.Children.Clear();
+
                 // The fixed 255 by 360 size covers every hard-coded coordinate used below: the
                 // largest x is 234 and the largest y is 355.
                 this.colibriLightPath.Width = 255;
@@ -659,7 +663,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
             Canvas.SetLeft(buttonCombiner34, 120);
             Canvas.SetTop(buttonCombiner34, 33);
 
-            var buttonCombiner12_2 = new ExtendedLightPathButton { Uid = "Colibri_Combiner12_LightPathButtonUid" };
+            var buttonCombiner12_2 = new ExtendedLightPathButton { Uid = "Colibri_Combiner1234_LightPathButtonUid" };
 
             ContentControl combiner12b = new PathofLightFilterWE();
 
