@@ -1,7 +1,6 @@
 /*
  * Formats a bound double as its number, a space and the unit passed as the converter parameter. A
- * null value gives null. Any non-double value gives an empty builder. The result is the
- * StringBuilder itself, not a string.
+ * null value gives null. Any non-double value gives empty text.
  */
 using System;
 using System.Globalization;
@@ -50,7 +49,7 @@ namespace Zenlelio.Micro.Devices.Compounds.Controls
                 valueWithUnit.Append(" ");
                 valueWithUnit.Append(unitString);
             }
-            return valueWithUnit;
+            return valueWithUnit.ToString();
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 /*
  * Formats a bound double as its number with the unit parameter appended directly, with no space
- * between them. A null value gives null. A non-double value gives an empty builder. The
- * StringBuilder itself is returned, not a string.
+ * between them. A null value gives null. A non-double value gives empty text.
  */
 using System;
 using System.Globalization;
@@ -48,7 +47,7 @@ namespace Zenlelio.Micro.Devices.Compounds.Controls
                 valueWithUnit.Append(value);
                 valueWithUnit.Append(unitString);
             }
-            return valueWithUnit;
+            return valueWithUnit.ToString();
         }
 
         /// <summary>

@@ -45,8 +45,8 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
         builder.Append(Localizer.Instance.GetString("TIRFControl_MessageIsCalibrated", "Calibrated"));
       }
 
-      // The StringBuilder itself is returned rather than a string.
-      return builder;
+      // The built text is returned.
+      return builder.ToString();
     }
 
     /// <summary>

@@ -47,8 +47,8 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
         }
       }
 
-      // The StringBuilder itself is returned; for a non-double value it is empty.
-      return builder;
+      // The built text is returned; for a non-double value it is empty.
+      return builder.ToString();
     }
 
     /// <summary>
