@@ -37,12 +37,11 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
     /// </summary>
     public static readonly DependencyProperty WavelengthAreasProperty = DependencyProperty.Register("WavelengthAreas", typeof(ObservableCollection<ReflectorWavelengthArea>), typeof(WavelengthIndicator), new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnWavelengthAreasChanged)));
     /// <summary>
-    /// Wavelength range mapped across the full bar width, 300 to 780 by default, registered without
-    /// a change callback; areas are scaled against the values in effect when WavelengthAreas is
-    /// set.
+    /// Wavelength range mapped across the full bar width, 300 to 780 by default; a change to either
+    /// value rescales the areas and redraws the bar.
     /// </summary>
-    public static readonly DependencyProperty MinWavelengthProperty = DependencyProperty.Register("MinWavelength", typeof(double), typeof(WavelengthIndicator), new FrameworkPropertyMetadata(300.0));
-    public static readonly DependencyProperty MaxWavelengthProperty = DependencyProperty.Register("MaxWavelength", typeof(double), typeof(WavelengthIndicator), new FrameworkPropertyMetadata(780.0));
+    public static readonly DependencyProperty MinWavelengthProperty = DependencyProperty.Register("MinWavelength", typeof(double), typeof(WavelengthIndicator), new FrameworkPropertyMetadata(300.0, new PropertyChangedCallback(OnWavelengthBoundariesChanged)));
+    public static readonly DependencyProperty MaxWavelengthProperty = DependencyProperty.Register("MaxWavelength", typeof(double), typeof(WavelengthIndicator), new FrameworkPropertyMetadata(780.0, new PropertyChangedCallback(OnWavelengthBoundariesChanged)));
 
 
     /// <summary>
@@ -88,7 +87,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
 
     /// <summary>
     /// Collects the template parts and draws everything from the current lists; only the
-    /// WavelengthAreas callback fills those lists.
+    /// property change callbacks fill those lists.
     /// </summary>
     public override void OnApplyTemplate()
     {
@@ -129,6 +128,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
       WavelengthIndicator wavelengthIndicator = d as WavelengthIndicator;
       if (wavelengthIndicator != null)
       {
+        wavelengthIndicator.SetSortedAreasLists();
         wavelengthIndicator.CreateSpectralBrush();
         wavelengthIndicator.CreateOpacityMaskForEmission();
         wavelengthIndicator.DrawLinesForExcitation();
@@ -217,11 +217,11 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
         // state.
         linearGradientBrush.GradientStops.Add(new GradientStop(Color.FromArgb(gradientStop.Color.A, 0, 0, 0), sortedEmissionAreas[i].Key));
 
-        // A change of alpha is written only where the edge kind differs from the next entry, or at
-        // the last entry. Within a run of equal kinds, the switch therefore falls on the run's
-        // last offset.
-        if (sortedEmissionAreas[i].Value != sortedEmissionAreas[Math.Min(i + 1, sortedEmissionAreas.Count - 1)].Value ||
-            i == sortedEmissionAreas.Count - 1)
+        // A change to transparent is written at the first low edge of a run of low edges; a change
+        // back to alpha 170 is written at the last high edge of a run of high edges.
+        if (sortedEmissionAreas[i].Value ? (i == 0 || !sortedEmissionAreas[i - 1].Value) :
+            (sortedEmissionAreas[i].Value != sortedEmissionAreas[Math.Min(i + 1, sortedEmissionAreas.Count - 1)].Value ||
+            i == sortedEmissionAreas.Count - 1))
         {
           if (sortedEmissionAreas[i].Value)
             linearGradientBrush.GradientStops.Add(new GradientStop(Color.FromArgb(0, 0, 0, 0), sortedEmissionAreas[i].Key));
@@ -309,14 +309,18 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
 
         // On a duplicate offset the first stored edge is kept, so when one area's low edge equals
         // another's high edge, the earlier one decides the kind.
-        if (!sortDictionary.ContainsKey(emissionLowNormalized))
+        // An area ending at or below MinWavelength adds no emission edges.
+        if (emissionHighNormalized > 0.0)
         {
-          sortDictionary.Add(emissionLowNormalized, true);
-        }
+          if (!sortDictionary.ContainsKey(emissionLowNormalized))
+          {
+            sortDictionary.Add(emissionLowNormalized, true);
+          }
 
-        if (!sortDictionary.ContainsKey(emissionHighNormalized))
-        {
-          sortDictionary.Add(emissionHighNormalized, false);
+          if (!sortDictionary.ContainsKey(emissionHighNormalized))
+          {
+            sortDictionary.Add(emissionHighNormalized, false);
+          }
         }
 
         double excitationLowNormalized = Math.Max(0.0, (wavelengthArea.ExcitationLow - MinWavelength) / (MaxWavelength - MinWavelength));
