@@ -84,9 +84,8 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
             get
             {
-                // Built on first access and then reused. The TIRF angle control receives whatever
-                // slider view model exists at that moment as a fixed value, so a slider view model
-                // created or replaced later does not reach an already built template.
+                // Built on first access and then reused. The TIRF angle control binds to the
+                // slider view model, so one created or replaced later still reaches it.
                 if (controlTemplate == null)
                 {
                     controlTemplate = this.CreateControlTemplate();
@@ -792,9 +791,9 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
 
             FrameworkElementFactory tirfAngleControl = new FrameworkElementFactory(typeof(TIRFAngleControl));
-            // Set once from the current slider view model, not bound, so later changes to
-            // TIRFSliderViewModel do not reach this control.
-            tirfAngleControl.SetValue(StackPanel.DataContextProperty, this.TIRFSliderViewModel);
+            // Bound to this instance's slider view model, so later changes to
+            // TIRFSliderViewModel reach this control.
+            tirfAngleControl.SetBinding(StackPanel.DataContextProperty, new Binding("TIRFSliderViewModel") { Source = this });
             advancedStackPanel.AppendChild(tirfAngleControl);
 
             // DataType ties the template to this view model type.

@@ -788,9 +788,9 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             advancedContainer.AppendChild(isTIRFAngleSynchronizedCheckBox);
 
             FrameworkElementFactory tirfAngleSectionControl = new FrameworkElementFactory(typeof(Mtb.Controls.TIRFAngleControl));
-            // Set as a value, not a binding, so the angle control keeps the slider view model that
-            // was present when the template was first built.
-            tirfAngleSectionControl.SetValue(TIRFAngleControl.DataContextProperty, this.TIRFSliderViewModel);
+            // Set as a binding, not a value, so the angle control follows the slider view model
+            // that is current on this instance.
+            tirfAngleSectionControl.SetBinding(TIRFAngleControl.DataContextProperty, new Binding("TIRFSliderViewModel") { Source = this });
             advancedContainer.AppendChild(tirfAngleSectionControl);
 
             // Create Template

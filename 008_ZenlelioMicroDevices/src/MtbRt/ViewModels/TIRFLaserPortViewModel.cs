@@ -327,10 +327,9 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
             stackPanel.AppendChild(checkBoxFactory);
 
             FrameworkElementFactory tirfAngleControlFactory = new FrameworkElementFactory(typeof(TIRFAngleControl));
-            // Sets the slider view model as a fixed value, not a binding. The control keeps the
-            // instance that existed when the template was built, which is null before the first
-            // connect.
-            tirfAngleControlFactory.SetValue(FrameworkElement.DataContextProperty, this.TIRFSliderViewModel);
+            // Bound to the slider view model, so the control follows the instance that is
+            // current on this view model, also one created after the template was built.
+            tirfAngleControlFactory.SetBinding(FrameworkElement.DataContextProperty, new Binding("TIRFSliderViewModel") { Source = this });
             stackPanel.AppendChild(tirfAngleControlFactory);
         }
 
