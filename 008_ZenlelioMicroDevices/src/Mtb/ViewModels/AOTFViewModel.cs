@@ -154,6 +154,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
           this.laserLine1 = value;
           this.OnPropertyChanged("LaserLine1");
+          this.OnPropertyChanged("HasLaserLine1");
         }
       }
     }
@@ -170,6 +171,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
           this.laserLine2 = value;
           this.OnPropertyChanged("LaserLine2");
+          this.OnPropertyChanged("HasLaserLine2");
         }
       }
     }
@@ -186,6 +188,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
           this.laserLine3 = value;
           this.OnPropertyChanged("LaserLine3");
+          this.OnPropertyChanged("HasLaserLine3");
         }
       }
     }
@@ -201,6 +204,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
           this.laserLine4 = value;
           this.OnPropertyChanged("LaserLine4");
+          this.OnPropertyChanged("HasLaserLine4");
         }
       }
     }
@@ -217,6 +221,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
           this.laserLine5 = value;
           this.OnPropertyChanged("LaserLine5");
+          this.OnPropertyChanged("HasLaserLine5");
         }
       }
     }
@@ -233,6 +238,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
           this.laserLine6 = value;
           this.OnPropertyChanged("LaserLine6");
+          this.OnPropertyChanged("HasLaserLine6");
         }
       }
     }
