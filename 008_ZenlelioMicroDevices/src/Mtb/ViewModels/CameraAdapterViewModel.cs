@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             // The tooltip is empty when no device is attached. The ": " separator and the
             // hardware-setting text appear only when IsConnectedToHardwareSetting is true;
             // otherwise the name stands alone.
-            get { return Device == null ? string.Empty : Device.Configuration.Name + (IsConnectedToHardwareSetting ? ": " + ConnectedToHardwareSettingToolTip : string.Empty); }
+            get { return Device == null || Device.Configuration == null ? string.Empty : Device.Configuration.Name + (IsConnectedToHardwareSetting ? ": " + ConnectedToHardwareSettingToolTip : string.Empty); }
         }
 
         public double TotalMagnification
