@@ -1079,6 +1079,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         OnPropertyChanged("IsLED2LightEmitting");
         OnPropertyChanged("IsLED3LightEmitting");
         OnPropertyChanged("IsLED4LightEmitting");
+        OnPropertyChanged("IsOn");
 
         // Returns here, so the later checks are skipped for a mode or empty-name notification. The
         // emitting flags are already raised above.
