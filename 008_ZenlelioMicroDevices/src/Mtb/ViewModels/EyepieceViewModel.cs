@@ -77,12 +77,12 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
             get
             {
-                if (this.Device == null)
+                if (this.Device == null || this.Device.Configuration == null)
                 {
                     return string.Empty;
                 }
 
-                // For a non-null device the configuration name is always shown; only the
+                // For a device with a configuration the configuration name is always shown; only the
                 // hardware-setting part is optional.
                 return this.Device.Configuration.Name + 
                     (this.IsConnectedToHardwareSetting ? ": " + this.ConnectedToHardwareSettingToolTip : string.Empty);
