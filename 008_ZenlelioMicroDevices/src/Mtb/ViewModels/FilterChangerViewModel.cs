@@ -92,7 +92,10 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             if (e.PropertyName.Equals("Configuration"))
             {
                 OnPropertyChanged("ToolTip");
-                LightPathButtonInformation.PopupHeadline = Device.Configuration.Name;
+                if (Device.Configuration != null)
+                {
+                    LightPathButtonInformation.PopupHeadline = Device.Configuration.Name;
+                }
             }
         }
 
