@@ -309,6 +309,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             else if (e.PropertyName.Equals("IsAlive", StringComparison.Ordinal))
             {
                 this.OnPropertyChanged("IsActive");
+                this.OnPropertyChanged("Header");
             }
         }
 
