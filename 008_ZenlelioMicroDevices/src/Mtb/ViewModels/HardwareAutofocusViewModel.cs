@@ -185,7 +185,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
         /// <summary>
         /// This property and the Off property form a radio pair over ActualIsPeriodicallyRunning.
-        /// The assigned value is not read: a set while periodic autofocus is off starts it, and a
+        /// A false value is ignored: a true set while periodic autofocus is off starts it, and a
         /// set while it runs does nothing. The checked state then follows when the device reports
         /// ActualIsPeriodicallyRunning.
         /// </summary>
@@ -197,7 +197,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             }
             set
             {
-                if (!IsAutofocusingPeriodicallyOnChecked)
+                if (value && !IsAutofocusingPeriodicallyOnChecked)
                 {
                     Device.StartAutofocusPeriodically();
                 }
@@ -205,8 +205,8 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         }
 
         /// <summary>
-        /// Mirror of the On property: a set while periodic autofocus runs stops it, and a set while
-        /// it is off does nothing.
+        /// Mirror of the On property: a true set while periodic autofocus runs stops it, and a set
+        /// while it is off does nothing.
         /// </summary>
         public bool IsAutofocusingPeriodicallyOffChecked
         {
@@ -216,7 +216,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             }
             set
             {
-                if (!IsAutofocusingPeriodicallyOffChecked)
+                if (value && !IsAutofocusingPeriodicallyOffChecked)
                 {
                     Device.StopAutofocusPeriodically();
                 }
@@ -240,10 +240,15 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
                 return true;
             }
 
-            // The assigned value is ignored. Any set selects Exact, applies it, and notifies all
+            // A false value is ignored. A true set selects Exact, applies it, and notifies all
             // three mode properties so the other radio buttons update.
             set
             {
+                if (!value)
+                {
+                    return;
+                }
+
                 _opMode = AutofocusOperationMode.Exact;
                 Device.AutofocusParameters.OperationMode = _opMode;
                 ApplyDevice();
@@ -269,6 +274,11 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             set
             {
+                if (!value)
+                {
+                    return;
+                }
+
                 _opMode = AutofocusOperationMode.Balanced;
                 Device.AutofocusParameters.OperationMode = _opMode;
                 ApplyDevice();
@@ -294,6 +304,11 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             set
             {
+                if (!value)
+                {
+                    return;
+                }
+
                 _opMode = AutofocusOperationMode.Fast;
                 Device.AutofocusParameters.OperationMode = _opMode;
                 ApplyDevice();
@@ -306,7 +321,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
         /// <summary>
         /// The specimen-type properties follow the operation-mode pattern: the getter compares the
-        /// device's SpecimenType with one value, and any set writes that value, applies it and
+        /// device's SpecimenType with one value, and a true set writes that value, applies it and
         /// notifies all three.
         /// </summary>
         public bool IsSpecimenTypeReflectiveChecked
@@ -324,6 +339,11 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             set
             {
+                if (!value)
+                {
+                    return;
+                }
+
                 _specimenType = AutofocusSpecimenType.Reflective;
                 Device.AutofocusParameters.SpecimenType = _specimenType;
                 ApplyDevice();
@@ -349,6 +369,11 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             set
             {
+                if (!value)
+                {
+                    return;
+                }
+
                 _specimenType = AutofocusSpecimenType.SemiReflective;
                 Device.AutofocusParameters.SpecimenType = _specimenType;
                 ApplyDevice();
@@ -374,6 +399,11 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
 
             set
             {
+                if (!value)
+                {
+                    return;
+                }
+
                 _specimenType = AutofocusSpecimenType.Diffuse;
                 Device.AutofocusParameters.SpecimenType = _specimenType;
                 ApplyDevice();
