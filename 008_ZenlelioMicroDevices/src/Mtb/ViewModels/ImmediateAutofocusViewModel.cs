@@ -991,9 +991,12 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             // The limits are written to the setup directly, not through the Fixed…Limit setters,
             // so only the notifications raised here fire.
             SoftwareAutofocusSetup.LowerLimit = initializationSettings.GetValue("Autofocus", "LowerLimit", SoftwareAutofocusSetup.LowerLimit);
-            OnPropertyChanged(nameof(UpperLimit));
+            OnPropertyChanged(nameof(LowerLimit));
+            OnPropertyChanged(nameof(FixedLowerLimit));
             SoftwareAutofocusSetup.UpperLimit = initializationSettings.GetValue("Autofocus", "UpperLimit", SoftwareAutofocusSetup.UpperLimit);
             OnPropertyChanged(nameof(UpperLimit));
+            OnPropertyChanged(nameof(FixedUpperLimit));
+            OnPropertyChanged(nameof(AbsoluteSearchRange));
         }
 
         void MicroscopeActiveCameraChanged(object sender, EventArgs e)
@@ -1167,6 +1170,11 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             /// </summary>
             void UpdateDepthOfFocus()
             {
+                // Without an active camera nothing is computed; the stored value stays and the
+                // next read tries again.
+                if (Setup.ActiveCamera == (ComponentId)null)
+                    return;
+
                 OptimalDistanceException exception = null;
                 double newDof = 0.0;
                 
