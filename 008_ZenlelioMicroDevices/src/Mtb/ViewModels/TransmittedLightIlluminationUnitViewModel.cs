@@ -349,6 +349,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
                 SetSelectedContrastChangerItem();
                 OnPropertyChanged("IntensitySmallChange");
                 OnPropertyChanged("IntensityStringFormat");
+                OnPropertyChanged("IntensityUnit");
                 OnPropertyChanged("SelectedContrastChangerItem");
                 OnPropertyChanged("Header");
                 OnPropertyChanged("IsContrastChangerAvailable");
