@@ -326,7 +326,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             // The header and the relative exposures are derived values, so changes to their
             // sources are raised again under the derived names. Other properties get only the base
             // handling.
-            if (e.PropertyName.Equals("ActualRotationSpeed", StringComparison.Ordinal))
+            if (e.PropertyName.Equals("ActualRotationSpeed", StringComparison.Ordinal) || e.PropertyName.Equals("ActualIsRotationOff", StringComparison.Ordinal))
             {
                 this.OnPropertyChanged("Header");
             }
