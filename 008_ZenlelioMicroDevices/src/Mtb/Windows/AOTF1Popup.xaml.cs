@@ -2,7 +2,8 @@
  * Popup window for the first AOTF. It creates the AOTF control and view model, builds and connects
  * the view model's sub view models, and attaches the AOTF1 device. The sub view models are rebuilt
  * and reconnected whenever the device configuration changes. If the microscope was not yet
- * initialized when the window opened, they are also rebuilt when its initialization state changes.
+ * initialized when the window opened, they are also rebuilt when its initialization state changes,
+ * until it is initialized.
  */
 namespace Zenlelio.Micro.Devices.Mtb.Windows
 {
@@ -63,6 +64,11 @@ namespace Zenlelio.Micro.Devices.Mtb.Windows
 
         private void DeviceManager_MicroscopeInitializationStateChanged(object sender, EventArgs e)
         {
+            if (DeviceManager.Instance.IsMicroscopeInitialized)
+            {
+                DeviceManager.Instance.MicroscopeInitializationStateChanged -= this.DeviceManager_MicroscopeInitializationStateChanged;
+            }
+
             var viewModel = this.ViewModel as AOTF1ViewModel;
 
             if (viewModel != null)
