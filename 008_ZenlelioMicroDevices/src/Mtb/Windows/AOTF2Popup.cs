@@ -2,8 +2,8 @@
  * Sets up the AOTF2 pop-up by pairing an AOTFControl with an AOTF2ViewModel and AOTF2 data. The
  * view model's sub-devices come from the DeviceManager singleton. They are rebuilt, sub view
  * models first and connections second, at window setup and on every configuration change. They are
- * also rebuilt on microscope initialization state changes, if the microscope was not yet
- * initialized at setup.
+ * also rebuilt on microscope initialization state changes until the microscope is initialized, if
+ * it was not yet initialized at setup.
  */
 using System;
 using Zenlelio.Micro.Devices;
@@ -58,6 +58,10 @@ namespace Zenlelio.Micro.Devices.Mtb.Windows
 
         private void DeviceManager_MicroscopeInitializationStateChanged(object sender, EventArgs e)
         {
+            if (DeviceManager.Instance.IsMicroscopeInitialized)
+            {
+                DeviceManager.Instance.MicroscopeInitializationStateChanged -= new EventHandler<Zenlelio.Micro.EventArgs<bool>>(DeviceManager_MicroscopeInitializationStateChanged);
+            }
             AOTF2ViewModel viewModel = ViewModel as AOTF2ViewModel;
             if (viewModel != null)
             {
