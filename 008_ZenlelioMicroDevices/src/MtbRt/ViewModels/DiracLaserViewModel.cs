@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
 
     /// <summary>
     /// Configuration changes the name behind Header and ToolTip, and either reported-state change
-    /// can change Status. Wavelengths is not re-raised here.
+    /// can change Status. Wavelengths is re-raised when the requested wavelength changes.
     /// </summary>
     protected override void Device_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
@@ -179,6 +179,10 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
       else if (e.PropertyName.Equals("ActualIsWarmingUp", StringComparison.Ordinal))
       {
         OnPropertyChanged("Status");
+      }
+      else if (e.PropertyName.Equals("Wavelength", StringComparison.Ordinal))
+      {
+        OnPropertyChanged("Wavelengths");
       }
     }
 
