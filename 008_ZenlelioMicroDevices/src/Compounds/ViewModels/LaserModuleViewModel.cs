@@ -907,8 +907,12 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
     /// <param name="e">The event args</param>
     private void DeviceManagerMicroscopeInitializationStateChanged(object sender, System.EventArgs e)
     {
-      // Runs on every initialization state change and rebuilds the configuration each time.
-      this.InitializeMicroscopeConfiguration();
+      // Runs on every initialization state change and rebuilds the configuration each time a
+      // microscope is present.
+      if (Microscope.Instance != null)
+      {
+        this.InitializeMicroscopeConfiguration();
+      }
       this.OnPropertyChanged("DataXml");
     }
 

@@ -160,8 +160,8 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
 
       /// <summary>
       /// Storage that collects the generated microscope configuration and every device
-      /// configuration; DataXml returns its Xml. One storage lives for the whole instance and each
-      /// InitializeMicroscopeConfiguration run saves into it again.
+      /// configuration; DataXml returns its Xml. Each InitializeMicroscopeConfiguration run
+      /// replaces it with a fresh storage before saving.
       /// </summary>
       private IXStorage microscopeConfigurationStorage = new XStorage("HardwareSetting");
 
@@ -499,8 +499,8 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
       }
 
       /// <summary>
-      /// Null while either singleton is missing; otherwise the XML holds whatever
-      /// InitializeMicroscopeConfiguration has saved so far.
+      /// Null while either singleton is missing; otherwise the XML holds what the last
+      /// InitializeMicroscopeConfiguration run saved.
       /// </summary>
       public string DataXml
       {
@@ -652,6 +652,9 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
          this.Lasers.Clear();
          this.LaserShutters.Clear();
          this.LaserPorts.Clear();
+         this.CSULaserPort = null;
+         this.FRAPLaserPort = null;
+         this.TIRFLaserPort = null;
          // Resetting to null goes through the setter, so if a port was selected, all lines are
          // switched off on the device. For example, rebuilding while FRAP is selected turns its
          // lines off, unless this runs in the settings editor.
@@ -743,6 +746,10 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
          this.Lasers.Clear();
          this.LaserShutters.Clear();
          this.LaserPorts.Clear();
+         this.LaserMirror = null;
+         this.CSULaserPort = null;
+         this.FRAPLaserPort = null;
+         this.TIRFLaserPort = null;
          // As in InitializeSubViewModels, resetting through the setter switches all lines off when
          // a port was selected before.
          this.SelectedLaserPort = null;
@@ -1406,12 +1413,15 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
       }
 
       /// <summary>
-      /// Rebuilds the configuration on every state change, whatever the new state is, then
-      /// refreshes all bindings, DataXml included.
+      /// Rebuilds the configuration on every state change while a microscope is present, whatever
+      /// the new state is, then refreshes all bindings, DataXml included.
       /// </summary>
       private void DeviceManagerMicroscopeInitializationStateChanged(object sender, EventArgs e)
       {
-         this.InitializeMicroscopeConfiguration();
+         if (Microscope.Instance != null)
+         {
+            this.InitializeMicroscopeConfiguration();
+         }
          this.RaiseAllPropertiesChanged();
       }
 
@@ -1456,6 +1466,8 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
          this.microscopeConfiguration.BeamPaths.Add(LightPathId.TransmittedLightPath, transmittedLightPath);
          this.microscopeConfiguration.BeamPaths.Add(LightPathId.ReflectedLightPath, reflectedLightPath);
          this.microscopeConfiguration.BeamPaths.Add(LightPathId.ObservationPath, observationPath);
+
+         this.microscopeConfigurationStorage = new XStorage("HardwareSetting");
 
          // The microscope configuration is saved under its own id, and each device configuration
          // under the element name "Device".
