@@ -183,11 +183,17 @@ namespace Zenlelio.Micro.Devices.MtbRt.ViewModels
       {
         isConnected = true;
 
+        UnregisterLaserLineEnabledHandlers();
+
+        LaserLines.Clear();
+
         BeforeConnectLogic(deviceManager);
     
         Device.ConnectComplete(deviceManager);
 
         AfterConnectLogic(deviceManager);
+
+        RegisterLaserLineEnabledHandlers();
 
         // Raised last so Configuration and the derived texts are re-read from the connected
         // device.
