@@ -60,6 +60,7 @@ namespace Zenlelio.Micro.Devices.MtbRt.Windows
             // Keeps the module's sub view models in step with the microscope whenever its
             // initialization state changes.
             DeviceManager.Instance.MicroscopeInitializationStateChanged += this.DeviceManager_MicroscopeInitializationStateChanged;
+            this.Closed += (sender, e) => DeviceManager.Instance.MicroscopeInitializationStateChanged -= this.DeviceManager_MicroscopeInitializationStateChanged;
         }
 
         /// <summary>

@@ -43,6 +43,7 @@ namespace Zenlelio.Micro.Devices.MtbRt.Windows
             // The handler ignores the bool payload and always rebuilds sub view models and
             // visuals.
             DeviceManager.Instance.MicroscopeInitializationStateChanged += new EventHandler<Zenlelio.Micro.EventArgs<bool>>(this.DeviceManager_MicroscopeInitializationStateChanged);
+            this.Closed += (sender, e) => DeviceManager.Instance.MicroscopeInitializationStateChanged -= new EventHandler<Zenlelio.Micro.EventArgs<bool>>(this.DeviceManager_MicroscopeInitializationStateChanged);
         }
 
         /// <summary>
