@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.Devices.ViewModels {
         microscope.IsAlive == false ||
         microscope.Configuration.Stand.HasFlag(StandCharacteristic.Pollux)) {
         // Enabling needs an initialized, non-null, alive, non-Pollux microscope. Visibility below
-        // checks only initialization and Pollux, so an initialized microscope that is not alive
+        // checks only initialization, null and Pollux, so an initialized microscope that is not alive
         // shows the tab with the keys disabled.
         this.AreSoftKeysEnabled = false;
       } else {
@@ -282,7 +282,7 @@ namespace Zenlelio.Micro.Devices.ViewModels {
       }
 
       // set soft key tab visibility
-      if (isMicroscopeInitialized == false || microscope.Configuration.Stand.HasFlag(StandCharacteristic.Pollux)) {
+      if (isMicroscopeInitialized == false || microscope == null || microscope.Configuration.Stand.HasFlag(StandCharacteristic.Pollux)) {
         this.IsSoftKeyTabVisible = Visibility.Collapsed;
       } else {
         this.IsSoftKeyTabVisible = Visibility.Visible;
