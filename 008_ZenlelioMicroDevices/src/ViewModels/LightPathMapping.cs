@@ -1260,9 +1260,9 @@ namespace Zenlelio.Micro.Devices.ViewModels
                 throw new NotSupportedException();
             }
 
-            // Only two headings are on offer: the device's own heading and the transmitted-style
+            // Two headings are offered first: the device's own heading and the transmitted-style
             // default, south when upright and north when inverted. Each successor removes the
-            // heading it takes, so no two successors share one.
+            // heading it takes, and later ones get a free heading, so no two successors share one.
             List<LightPathHeading> headings = new List<LightPathHeading>();
             headings.Add(deviceHeading);
             headings.Add(LightPathMapping.InvertedNorthSouthMapping(isInverted));
@@ -1293,7 +1293,11 @@ namespace Zenlelio.Micro.Devices.ViewModels
             foreach (LightPathDevice successor in lightPath.Successors)
             {
                 // If not set device map it either to in predicate defined north or just to the next availabe heading
-                if (headings.Count == 1)
+                if (headings.Count == 0)
+                {
+                    successorHeadings.Add(LightPathMapping.GetPossibleHeading(successorHeadings, deviceHeading, deviceHeading));
+                }
+                else if (headings.Count == 1)
                 {
                     // Once a single heading remains, the next successor takes it unconditionally.
                     // Example, upright stand, device at west, successors [LED, lamp]: the LED
