@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Devices.ViewModels
             base.Device_PropertyChanged(sender, e);
             // Subsets are rebuilt whenever the device reports a new Configuration; the name
             // comparison is exact and case-sensitive.
-            if (!disableSubsettableParameters && e.PropertyName.Equals("Configuration", StringComparison.Ordinal))
+            if (!disableSubsettableParameters && string.Equals(e.PropertyName, "Configuration", StringComparison.Ordinal))
             {
                 FillSubsettableParameters();
             }
