@@ -387,6 +387,7 @@ namespace Zenlelio.Micro.Devices.VivaTome2.ViewModels
             {
                 UpdateWarningStateAndTooltip();
                 OnPropertyChanged("RecommendedGridText");
+                OnPropertyChanged("ActualStatus");
                 OnPropertyChanged("Header");
             }
             else if (e.PropertyName.Equals("ActualRecommendedGridActive", StringComparison.Ordinal))
