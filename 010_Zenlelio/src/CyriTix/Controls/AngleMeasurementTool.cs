@@ -63,6 +63,7 @@ public class AngleMeasurementTool : TopoMeasurementTool
 
         setCenterPosition = true;
         initialize = false;
+        UpdateDistance();
         // Subscribed last, so changes made during construction never reach the handler.
         PropertyChanged += OnThisPropertyChanged;
     }
