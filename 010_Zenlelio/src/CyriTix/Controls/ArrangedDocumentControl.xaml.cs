@@ -279,7 +279,7 @@ namespace CyriTix.Controls
 
             GraphicLayerCollection graphicLayerCollection = image2dView.Overlay.Layers;
 
-            // The layer is created and set up only once per control; later calls reuse the cached
+            // The layer is created and set up only once per view model; later calls reuse the cached
             // layer and only add or remove the lines.
             if (this.pixelPositionLayer == null)
             {
@@ -468,6 +468,7 @@ namespace CyriTix.Controls
             this.StopListening(this.image2dView);
 
             this.image2dView = view;
+            this.pixelPositionLayer = null;
 
             this.StartListening(this.image2dView);
 
@@ -514,10 +515,10 @@ namespace CyriTix.Controls
                 return;
             }
 
-            // Attached only while IsPositionDataDisplayed is true. The view model's pixel info is
-            // stored in the document, and its Scaling is then set from the view model.
+            // Attached only while IsPositionDataDisplayed is true. The view model's pixel info gets
+            // its Scaling from the view model and is then stored in the document.
+            viewModel.PixelPositionInfo.Scaling = viewModel.Scaling;
             this.arrangedDocument.PixelPositionInfo = viewModel.PixelPositionInfo;
-            this.arrangedDocument.PixelPositionInfo.Scaling = viewModel.Scaling;
         }
 
         /// <summary>
