@@ -163,7 +163,7 @@ namespace CyriTix.Controls
             // Fill = clamp(0.5 × current / mean, 0, 1) × width. With mean 40 and current 60 on a
             // 200-pixel grid, 0.5 × 1.5 = 0.75 gives 150 pixels. Any sample at or above twice the
             // mean fills the whole bar.
-            actualSharpnessTextBox.Width = System.Math.Max(System.Math.Min(0.5 * currentValue / meanValue, 1) * actualWidth, 0.00);
+            actualSharpnessTextBox.Width = meanValue == 0.00 ? 0.00 : System.Math.Max(System.Math.Min(0.5 * currentValue / meanValue, 1) * actualWidth, 0.00);
             maxSharpnessTextBoxWidth = System.Math.Max(maxSharpnessTextBoxWidth, actualSharpnessTextBox.Width);
             maximumSharpnessIndicatorTextBox.Width = maxSharpnessTextBoxWidth;
             // The inner indicator is two pixels narrower than the marker and never below zero.
