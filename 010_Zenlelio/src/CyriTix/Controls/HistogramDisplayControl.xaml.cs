@@ -1857,16 +1857,16 @@ namespace CyriTix.Controls
             // The scale for CalculateDisplayLine. When Low equals High, it is infinite.
             double ddataScale = 1.0 / (selectionDataHigh - selectionDataLow);
             double xLow = selectionDataLowOffset * dataScale * actualGripWidth;
-            // The low and high handles pass the offset itself, so with HistogramRangeLow at 0 they
-            // evaluate the curve at Low and High, giving 0 and 1. That puts the low handle at the
+            // The low and high handles add the window start back to the offset, so they evaluate
+            // the curve at Low and High, giving 0 and 1. That puts the low handle at the
             // bottom and the high handle at the top.
-            double yLow = CalculateDisplayLine(selectionDataLowOffset, selectionDataLow, selectionDataHigh, ddataScale, selectionGamma);
+            double yLow = CalculateDisplayLine(selectionDataLowOffset + this.HistogramRangeLow, selectionDataLow, selectionDataHigh, ddataScale, selectionGamma);
             // Screen y grows downward, so a curve value of 1 maps to y 0 and a value of 0 maps to
             // the full height.
             double yLowCoordinate = (1.0 - yLow) * actualGripHeight;
 
             double xHigh = selectionDataHighOffset * dataScale * actualGripWidth;
-            double yHigh = CalculateDisplayLine(selectionDataHighOffset, selectionDataLow, selectionDataHigh, ddataScale, selectionGamma);
+            double yHigh = CalculateDisplayLine(selectionDataHighOffset + this.HistogramRangeLow, selectionDataLow, selectionDataHigh, ddataScale, selectionGamma);
             double yHighCoordinate = (1.0 - yHigh) * actualGripHeight;
             
             // The three inner handles sit at 25, 50 and 75 percent of the clamped span. For
@@ -2078,7 +2078,7 @@ namespace CyriTix.Controls
                     double y = CalculateDisplayLine(xLow, selectionDataLow, selectionDataHigh, dataScale, dataMapping.Gamma);
                     // This starting point is evaluated at xLow, which CalculateDisplayLine maps to
                     // 0 when xLow is the mapping's Low.
-                    points.Add(new Point(xLow * xScale, (1.0 - y) * this.gripCanvas.ActualHeight));
+                    points.Add(new Point((xLow - histogramRangeLow) * xScale, (1.0 - y) * this.gripCanvas.ActualHeight));
 
                     // Below gamma 0.5 the curve rises steeply just after Low. Here the increment
                     // grows by a factor of 1.5 from step/1000, which packs about 15 points into
@@ -2091,7 +2091,7 @@ namespace CyriTix.Controls
                         while (xOffset < (xLow + rangeStepSize) && xOffset < xHigh)
                         {
                             y = CalculateDisplayLine(xOffset, selectionDataLow, selectionDataHigh, dataScale, dataMapping.Gamma);
-                            points.Add(new Point(xOffset * xScale, (1.0 - y) * this.gripCanvas.ActualHeight));
+                            points.Add(new Point((xOffset - histogramRangeLow) * xScale, (1.0 - y) * this.gripCanvas.ActualHeight));
 
                             xOffsetScale *= 1.5;
                             xOffset += xOffsetScale;
@@ -2105,7 +2105,7 @@ namespace CyriTix.Controls
                     while (xCurrent < xHigh)
                     {
                         y = CalculateDisplayLine(xCurrent, selectionDataLow, selectionDataHigh, dataScale, dataMapping.Gamma);
-                        points.Add(new Point(xCurrent * xScale, (1.0 - y) * this.gripCanvas.ActualHeight));
+                        points.Add(new Point((xCurrent - histogramRangeLow) * xScale, (1.0 - y) * this.gripCanvas.ActualHeight));
 
                         // increment value
                         xCurrent += rangeStepSize;
@@ -2113,7 +2113,7 @@ namespace CyriTix.Controls
 
                     // draw final right point
                     y = CalculateDisplayLine(xHigh, selectionDataLow, selectionDataHigh, dataScale, dataMapping.Gamma);
-                    points.Add(new Point(xHigh * xScale, (1.0 - y) * this.gripCanvas.ActualHeight));
+                    points.Add(new Point((xHigh - histogramRangeLow) * xScale, (1.0 - y) * this.gripCanvas.ActualHeight));
                 }
             }
 
@@ -2784,13 +2784,18 @@ namespace CyriTix.Controls
                         if (this.activeAnchorIndex >= 0 && this.activeAnchorIndex < points.Count)
                         {
                             // remove old active anchor and add new active anchor
+                            Point oldPoint = points[this.activeAnchorIndex];
                             points.RemoveAt(this.activeAnchorIndex);
-                            this.AddSplinePoint(loc);
+                            int newIndex = this.AddSplinePoint(loc);
 
                             // update the active anchor only if add/remove operation was successful
-                            if (pointCount != points.Count)
+                            if (newIndex >= 0 && pointCount == points.Count)
                             {
-                                this.activeAnchorIndex = this.anchorPointsGraphics.HitTest(loc);
+                                this.activeAnchorIndex = newIndex;
+                            }
+                            else if (pointCount != points.Count)
+                            {
+                                points.Insert(this.activeAnchorIndex, oldPoint);
                             }
                         }
                     }
