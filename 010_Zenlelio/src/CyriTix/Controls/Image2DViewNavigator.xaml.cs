@@ -82,7 +82,7 @@ namespace CyriTix.Controls
         // The previous model is detached first, because its events would otherwise keep resizing
         // and repositioning this navigator after the switch.
         thisControl.view2d.PropertyChanged -= new PropertyChangedEventHandler(thisControl.Viewer_PropertyChanged);
-        thisControl.view2d.DisplaySetting.PropertyChanged -= new PropertyChangedEventHandler(thisControl.DisplaySetting_PropertyChanged);
+        thisControl.subscribedDisplaySetting.PropertyChanged -= new PropertyChangedEventHandler(thisControl.DisplaySetting_PropertyChanged);
       }
 
       // assign current view and register property events
@@ -92,6 +92,7 @@ namespace CyriTix.Controls
       {
         thisControl.view2d.PropertyChanged += new PropertyChangedEventHandler(thisControl.Viewer_PropertyChanged);
         thisControl.view2d.DisplaySetting.PropertyChanged += new PropertyChangedEventHandler(thisControl.DisplaySetting_PropertyChanged);
+        thisControl.subscribedDisplaySetting = thisControl.view2d.DisplaySetting;
       }
 
       // While hidden, setup waits: OnIsVisibleChanged calls Activate once the control becomes
@@ -305,6 +306,11 @@ namespace CyriTix.Controls
     /// Typed copy of Viewer: the model whose events this control subscribes to.
     /// </summary>
     private Image2dViewModel view2d;
+
+    /// <summary>
+    /// Display setting that DisplaySetting_PropertyChanged was last subscribed to.
+    /// </summary>
+    private DisplaySetting subscribedDisplaySetting;
 
     /// <summary>
     /// Set when display settings or the current image change; OnRender then rebuilds the three
@@ -776,7 +782,7 @@ namespace CyriTix.Controls
       ImageAccessor renderImageAccessor = this.view2d.CurrentImageAccessor;                    
       ViewerPlugin viewerPlugin = this.view2d.ViewerPlugin as ViewerPlugin;
 
-      if (viewerPlugin != null)
+      if (viewerPlugin != null && renderImageAccessor != null)
       {
         ImageAccessor viewRenderImageAccessor = viewerPlugin.GetRenderImageAccessor(renderImageAccessor.Bounds);
 
@@ -819,7 +825,11 @@ namespace CyriTix.Controls
         {
           // A new DisplaySetting object needs its own subscription, so that its later changes
           // still reach this control.
+          if (this.subscribedDisplaySetting != null)
+            this.subscribedDisplaySetting.PropertyChanged -= new PropertyChangedEventHandler(DisplaySetting_PropertyChanged);
+          viewer.DisplaySetting.PropertyChanged -= new PropertyChangedEventHandler(DisplaySetting_PropertyChanged);
           viewer.DisplaySetting.PropertyChanged += new PropertyChangedEventHandler(DisplaySetting_PropertyChanged);
+          this.subscribedDisplaySetting = viewer.DisplaySetting;
           this.currentImageChanged = true;
         }
         else if (e.PropertyName == "CurrentImageAccessor")
@@ -1457,8 +1467,9 @@ namespace CyriTix.Controls
         this.view2d.PropertyChanged -= new PropertyChangedEventHandler(Viewer_PropertyChanged);
         this.view2d.PropertyChanged += new PropertyChangedEventHandler(Viewer_PropertyChanged);
 
-        this.view2d.DisplaySetting.PropertyChanged -= new PropertyChangedEventHandler(this.DisplaySetting_PropertyChanged);
+        this.subscribedDisplaySetting.PropertyChanged -= new PropertyChangedEventHandler(this.DisplaySetting_PropertyChanged);
         this.view2d.DisplaySetting.PropertyChanged += new PropertyChangedEventHandler(this.DisplaySetting_PropertyChanged);
+        this.subscribedDisplaySetting = this.view2d.DisplaySetting;
 
         this.ArrangeArrowIcons();
         this.OnImageSizeChanged(this.view2d);
