@@ -1,6 +1,7 @@
 /*
  * Hosts the 2.5D surface view and connects its toolbar to the view model. On construction it
- * checks the crossing toggle and subscribes to the view model and its series setting. A
+ * checks the crossing toggle; each assigned view model and its series setting are subscribed to,
+ * and the replaced one is left. A
  * "CreateImage2_5dViewImage" notification then opens a save dialog and exports View3dRuler as a
  * bitmap or an XPS page. A "Zoom" notification rescrolls the scroll viewer around an anchor point,
  * and an applied series setting passes View3dRuler to GetSeriesBitmapSources. Each of these
@@ -74,10 +75,7 @@ namespace CyriTix.Controls
             // The control starts in crossing mode with only the Cross toggle checked.
             this.SetSelectMode(SelectModeCrossing);
             
-            // Series-setting changes drive the capture in Image2_5dSeriesSetting_PropertyChanged.
-            // View-model changes carry both the export request and zoom updates.
-            this.InternalViewer.Image2_5dSeriesSetting.PropertyChanged += this.Image2_5dSeriesSetting_PropertyChanged;
-            this.InternalViewer.PropertyChanged += this.Image2_5dView_PropertyChanged;
+            // The base constructor's viewer reaches OnViewerChanged, which subscribes to it.
         }
 
         /// <summary>
@@ -105,6 +103,24 @@ namespace CyriTix.Controls
         protected override void OnViewerChanged(ViewerBase oldViewer, ViewerBase newViewer)
         {
             base.OnViewerChanged(oldViewer, newViewer);
+
+            // Series-setting changes drive the capture in Image2_5dSeriesSetting_PropertyChanged.
+            // View-model changes carry both the export request and zoom updates.
+            Image2_5dViewModel oldModel = oldViewer as Image2_5dViewModel;
+            if (oldModel != null)
+            {
+                oldModel.Image2_5dSeriesSetting.PropertyChanged -= this.Image2_5dSeriesSetting_PropertyChanged;
+                oldModel.PropertyChanged -= this.Image2_5dView_PropertyChanged;
+            }
+
+            Image2_5dViewModel newModel = newViewer as Image2_5dViewModel;
+            if (newModel != null)
+            {
+                newModel.Image2_5dSeriesSetting.PropertyChanged -= this.Image2_5dSeriesSetting_PropertyChanged;
+                newModel.PropertyChanged -= this.Image2_5dView_PropertyChanged;
+                newModel.Image2_5dSeriesSetting.PropertyChanged += this.Image2_5dSeriesSetting_PropertyChanged;
+                newModel.PropertyChanged += this.Image2_5dView_PropertyChanged;
+            }
 
             // The newly assigned viewer takes over the control's current visibility, so a viewer
             // swapped in while the control is hidden stays deactivated.
