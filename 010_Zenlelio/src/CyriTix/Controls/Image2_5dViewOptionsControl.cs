@@ -22,6 +22,14 @@ namespace CyriTix.Controls
 		public Image2_5dViewOptionsControl()
 		{
 			InitializeComponent();
+			this.Unloaded += Image2_5dViewOptionsControl_Unloaded;
+		}
+
+		private void Image2_5dViewOptionsControl_Unloaded(object sender, RoutedEventArgs e)
+		{
+			Image2_5dViewModel theModel = this.DataContext as Image2_5dViewModel;
+			if (theModel != null)
+				theModel.PropertyChanged -= new PropertyChangedEventHandler(Image2_5dViewOptionsControl_PropertyChanged);
 		}
 
         
@@ -35,7 +43,10 @@ namespace CyriTix.Controls
 			{
 				Image2_5dViewModel theModel = this.DataContext as Image2_5dViewModel;
 				if (theModel != null)
+				{
+					theModel.PropertyChanged -= new PropertyChangedEventHandler(Image2_5dViewOptionsControl_PropertyChanged);
 					theModel.PropertyChanged += new PropertyChangedEventHandler(Image2_5dViewOptionsControl_PropertyChanged);
+				}
 			}
 		}
 
