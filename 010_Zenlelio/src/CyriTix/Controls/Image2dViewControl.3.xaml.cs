@@ -292,9 +292,11 @@ namespace CyriTix.Controls
                 {
                     Scaling scaling = this.InternalViewer.Scaling.Clone();
                     scaling[ImageDimension.X].Value = scaling[ImageDimension.X].Value / newZoom;
-                    // Uses 100, the same length the bar was drawn with at creation.
-                    scaleBarGraphics.ComputeScaleBarLength(100);
                     scaleBarGraphics.Scaling = scaling;
+                    // Uses 100, the same length the bar was drawn with at creation. It sets only
+                    // Length, so the end point is moved to match it.
+                    scaleBarGraphics.ComputeScaleBarLength(100);
+                    scaleBarGraphics.X2 = scaleBarGraphics.X1 + scaleBarGraphics.Length;
                 }
 
             }
@@ -508,7 +510,7 @@ namespace CyriTix.Controls
             if (this.InternalViewer.IsFocusBarVisible && InternalViewer != null)
             {
                 //// Tests if an image if an image exist..
-                if (InternalViewer.CurrentImageAccessor != null)
+                if (InternalViewer.CurrentImageAccessor != null && this.FocusRoiViewModel != null)
                 {
                     //// This using statement logs the time it takes to execute the code inside of the statement.
                     using (new TimingSection(typeof(Image2dViewControl), 1, "CalculateCurrentSharpness", "CalculateCurrentSharpness"))
