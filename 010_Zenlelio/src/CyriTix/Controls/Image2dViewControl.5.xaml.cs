@@ -34,7 +34,7 @@ namespace CyriTix.Controls {
 		private void SynchronizeSelectedElementsFromGUI() {
 			var selected = new GraphicElementCollection();
 
-			SynchronizeSelectedElementsFromElementsControl(this.layersControl, selected);
+			SynchronizeSelectedElementsFromLayersControl(this.layersControl, selected);
 
 			this.InternalViewer.Overlay.SelectedElements = selected;
 		}
@@ -624,7 +624,7 @@ namespace CyriTix.Controls {
 		}
 
 		/// <summary>
-		/// The view model's OnKeyUp runs only when sender is an ImageViewModel. The interaction is
+		/// The view model's OnKeyUp runs only when the internal viewer is an ImageViewModel. The interaction is
 		/// recorded with the raw e.Key, while the switch uses the key resolved from SystemKey.
 		/// </summary>
 		private void OnPreviewKeyUp(Object sender, KeyEventArgs e)
@@ -632,7 +632,7 @@ namespace CyriTix.Controls {
 			var key = (e.Key == Key.System) ? e.SystemKey : e.Key;
 			var element = this.imagePane;
 			var pos = Mouse.GetPosition(element);
-			var imageViewModel = sender as ImageViewModel;
+			var imageViewModel = this.InternalViewer as ImageViewModel;
 
 			if (imageViewModel != null)
 			{
@@ -650,22 +650,22 @@ namespace CyriTix.Controls {
 				// copy
 				case Key.LeftCtrl:
 				case Key.RightCtrl:
-					// The XOR clears the bit that key down set with OR, and releasing Ctrl also
+					// Clearing the bit undoes the OR from key down, and releasing Ctrl also
 					// cancels a pending copy.
-					this.keyPressed ^= KeyFlag.Ctrl;
+					this.keyPressed &= ~KeyFlag.Ctrl;
 					this.copyReady = false;
 					break;
 
 				// no interaction
 				case Key.LeftAlt:
 				case Key.RightAlt:
-					this.keyPressed ^= KeyFlag.Alt;
+					this.keyPressed &= ~KeyFlag.Alt;
 					break;
 
 				// constrained move
 				case Key.LeftShift:
 				case Key.RightShift:
-					this.keyPressed ^= KeyFlag.Shift;
+					this.keyPressed &= ~KeyFlag.Shift;
 					break;
 			}
 
