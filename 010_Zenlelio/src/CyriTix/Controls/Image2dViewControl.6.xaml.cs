@@ -616,7 +616,7 @@ namespace CyriTix.Controls
 								if (hitHandle != null && ((int)hitHandle.OwnerContext != 0 || ((int)hitHandle.OwnerContext == 0 && ge2.IsMovingEnabled)))
 								{
 									// for touch screen, we increase the hit area around the pointer if no edit point handle is found
-									if (touchAreaSensitivity != 0)
+									if (touchAreaSensitivity != 0 && (int)hitHandle.OwnerContext <= 0)
 									{
 										/// surrounding this location (with our pre-set offsets)
 										for (double xVariance = -touchAreaSensitivity; xVariance <= touchAreaSensitivity; xVariance += 0.5)
@@ -631,9 +631,10 @@ namespace CyriTix.Controls
 												if (xVariance != 0 || yVariance != 0) // 0,0 is before
 												{
 													Point newPoint = new Point(pt.X + xVariance, pt.Y + yVariance);
-													hitHandle = hitGraphicControl.HitTest(newPoint);
-													if (hitHandle != null && (int)hitHandle.OwnerContext > 0)
+													var probeHandle = hitGraphicControl.HitTest(newPoint);
+													if (probeHandle != null && (int)probeHandle.OwnerContext > 0)
 													{
+														hitHandle = probeHandle;
 														break;
 													}
 												}
