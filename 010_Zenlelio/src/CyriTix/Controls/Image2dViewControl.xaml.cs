@@ -566,7 +566,10 @@ namespace CyriTix.Controls
             this.DeactiveViewer(oldViewer);
             this.InitializeInternalViewer(this.InternalViewer);
             // Called with the new viewer's data once the viewer is initialized.
-            this.DoImagePaneSelection(this.InternalViewer.Data);
+            if (this.InternalViewer != null)
+            {
+                this.DoImagePaneSelection(this.InternalViewer.Data);
+            }
         }
 
         /// <summary>
@@ -645,7 +648,10 @@ namespace CyriTix.Controls
 
             // Runs on every activation, so the overlay shows only elements of the currently
             // selected channels.
-            SubsetOverlayOperation.ShowElementsInSelectedChannels(this.InternalViewer.Overlay);
+            if (this.InternalViewer != null)
+            {
+                SubsetOverlayOperation.ShowElementsInSelectedChannels(this.InternalViewer.Overlay);
+            }
 
             // If live imaging is visible activate
             if (this.liveImagePane.Visibility == Visibility.Visible)
@@ -683,7 +689,11 @@ namespace CyriTix.Controls
 
             // Goes through the property setter, which uninitializes the current manipulator before
             // clearing it.
-            this.GraphicManipulator = null;
+            if (this.InternalViewer != null)
+            {
+                this.GraphicManipulator = null;
+            }
+
             this.currentGraphicElement = null;
 
             if (this.InternalViewer != null)
