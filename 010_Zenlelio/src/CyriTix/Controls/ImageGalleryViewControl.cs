@@ -301,7 +301,7 @@ namespace CyriTix.Controls
                         Image2dViewModel image2dViewModel = viewInfo.Viewer as Image2dViewModel;
                         if (image2dViewModel != null)
                         {
-                            if (e.PropertyName == "NextNewShapeCategory")
+                            if (e.PropertyName == "NextNewShapeCategory" && InternalViewer.Overlay.NextNewShapeCategory != null)
                             {
                                 // Should sync OverlayViewModel.NextNewShapeCategory between overlays used in Gallery and Single View:
                                 image2dViewModel.Overlay.NextNewShapeCategory = InternalViewer.Overlay.NextNewShapeCategory;
@@ -667,7 +667,7 @@ namespace CyriTix.Controls
                         {
                             if (currentGalleryItem != null) 
                             {
-                                this.UpdateSelection(selectionFirstBoundary, currentGalleryItem);
+                                this.UpdateSelection(selectionFirstBoundary, SetSelectionSecondBoundary(currentGalleryItem));
                             }
                             // The hovered position is clamped before it becomes the second
                             // boundary, so dragging past the grid edge still ends on the last row
