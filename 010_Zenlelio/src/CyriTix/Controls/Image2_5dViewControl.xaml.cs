@@ -255,9 +255,9 @@ namespace CyriTix.Controls
 
                     bool isXPS = false;
 
-                    // Extensions are compared exactly, so only these lowercase forms are exported.
-                    // ".PNG" or any other extension returns without writing a file.
-                    switch (extension)
+                    // Extensions are compared ignoring case, so ".PNG" is exported as well; any
+                    // other extension returns without writing a file.
+                    switch (extension.ToLowerInvariant())
                     {
                         case ".bmp":
                         case ".jpg":

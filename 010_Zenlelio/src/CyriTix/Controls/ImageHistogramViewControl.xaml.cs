@@ -367,13 +367,14 @@ namespace CyriTix.Controls
             imagePane.Overlay = (imagePane.Viewer as Image2dViewModel).Overlay;
             this.InternalViewer.Overlay = (imagePane.Viewer as Image2dViewModel).Overlay;
 
-            // Only the first activation after load, or after the last unload, takes the snapshot.
+            // Only the first activation after load, or after a deactivation or unload, takes the snapshot.
             // RecordLastState stores the shapes' original flags, and RestoreCurrentState reapplies
             // the flags from the last visit or turns off measurement on shapes that have none
             // saved. Because RecordLastState sets lastStateRecorded, ChangeShapesVisibility and
             // CreateShapeOverlayCoordinates stop returning early from then on.
             if (!lastStateRecorded)
             {
+                currentStateRecorded = false;
                 RecordLastState();
                 RestoreCurrentState();
             }
@@ -402,12 +403,13 @@ namespace CyriTix.Controls
         protected override void InternalDeactivateView()
         {
             // Mirror of activation: store the flags left while this view was active, then put the
-            // originals back. The flag is cleared only on unload, so after the first deactivation
-            // later ones neither record nor restore.
+            // originals back. The flag is cleared on the next activation or on unload, so a
+            // repeated deactivation neither records nor restores.
             if (!currentStateRecorded)
             {
                 RecordCurrentState();
                 RestoreLastState();
+                lastStateRecorded = false;
             }
             
             // Detaches from the base Viewer, the typed view model and its overlay, so a
@@ -546,10 +548,10 @@ namespace CyriTix.Controls
 
                     // Input of the filename and the extension is checked.
                     // Otherwise it wont create an image.
-                    switch (extension)
+                    switch (extension.ToLowerInvariant())
                     {
-                        // This comparison is case-sensitive, so a name typed as chart.PNG falls to
-                        // default and the handler returns without saving.
+                        // This comparison ignores case, so a name typed as chart.PNG is saved as
+                        // well.
                         case ".bmp":
                         case ".jpg":
                         case ".tif":
@@ -674,12 +676,13 @@ namespace CyriTix.Controls
                     {
                         // Shapes added after the snapshot get an original-state entry now, so
                         // RestoreLastState can put them back too; this entry records visibility,
-                        // measurement visibility, protection and use, but not CanMeasureEnable.
+                        // measurement visibility, CanMeasureEnable, protection and use.
                         if ( !lastElementsState.ContainsKey( overlayElement ) )
                         {
                             lastElementsState[overlayElement] = new GraphicElementState();
                             lastElementsState[overlayElement].Visibility = overlayElement.Visibility;
                             lastElementsState[overlayElement].IsMesurementVisible = overlayElement.IsMeasurementVisible;
+                            lastElementsState[overlayElement].CanMeasureEnable = overlayElement.CanMeasureEnable;
                             lastElementsState[overlayElement].IsProtected = overlayElement.IsProtected;
                             lastElementsState[overlayElement].Use = overlayElement.Use;
                         }
@@ -1312,7 +1315,7 @@ namespace CyriTix.Controls
             }
 
             // This flag lets ChangeShapesVisibility and CreateShapeOverlayCoordinates act, and
-            // stops InternalActivateView from taking another snapshot until unload.
+            // stops InternalActivateView from taking another snapshot until deactivation or unload.
             lastStateRecorded = true;
         }
         /// <summary>
@@ -1334,7 +1337,7 @@ namespace CyriTix.Controls
                 currentElementsState[g].Use = g.Use;
             }
 
-            // Stops later deactivations from recording again until unload resets the flag.
+            // Stops later deactivations from recording again until the next activation or unload resets the flag.
             currentStateRecorded = true;
         }
 
