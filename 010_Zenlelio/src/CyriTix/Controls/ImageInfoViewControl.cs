@@ -781,7 +781,7 @@ namespace CyriTix.Controls
                     labelTextBlock = new Label();
                     AddUIElementToGrid(labelTextBlock, tracksGrid, columnIndex, 0);
                     Grid.SetColumnSpan(labelTextBlock, channelRefCount);
-                    labelTextBlock.Content = "Track " + names[i];
+                    labelTextBlock.Content = "Track " + (i < names.Length ? names[i] : string.Empty);
                     labelTextBlock.Margin = new Thickness(0, 2, 10, 2);
                     labelTextBlock.Padding = new Thickness(8, 1, 6, 1);
                     labelTextBlock.Uid = labelTextBlock.Content + "_Label";
@@ -916,7 +916,7 @@ namespace CyriTix.Controls
                 return;
             }
 
-            if (position.X > 0 || position.X < imagePane.Width)
+            if (position.X > 0 && position.X < imagePane.Width)
             {
                 // Dividing by the zoom converts a screen offset into an image pixel coordinate.
                 // For example, 300 units at a zoom of 2 give pixel 150.
@@ -928,7 +928,7 @@ namespace CyriTix.Controls
                 this.statusBarPixelPositionX.Int32Value = (int)this.pixelPositionInfo.X;
             }
 
-            if (position.Y > 0 || position.X < imagePane.Height)
+            if (position.Y > 0 && position.Y < imagePane.Height)
             {
                 this.pixelPositionInfo.SetY((position.Y) / InternalViewer.Zoom);
             }
@@ -975,7 +975,7 @@ namespace CyriTix.Controls
             // under the pointer.
             HitTestResult htr = VisualTreeHelper.HitTest(this, Mouse.GetPosition(relativeTo));
             Visual hit = htr.VisualHit as Visual;
-            if (hit is TextBox)
+            if (IsWithinTextBox(hit))
             {
                 // A wheel turn over a TextBox is left unhandled, so it continues routing to the
                 // text box instead of scrolling the panel.
@@ -989,6 +989,19 @@ namespace CyriTix.Controls
             // wheel toward the user scrolls down.
             scrollViewer.ScrollToVerticalOffset(currentOffset - e.Delta);
             e.Handled = true;
+        }
+
+        private static bool IsWithinTextBox(DependencyObject element)
+        {
+            while (element != null)
+            {
+                if (element is TextBox)
+                {
+                    return true;
+                }
+                element = VisualTreeHelper.GetParent(element);
+            }
+            return false;
         }
 
         private void OnKeyDown(object sender, KeyEventArgs e)
