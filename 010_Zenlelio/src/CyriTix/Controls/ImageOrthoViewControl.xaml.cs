@@ -324,6 +324,9 @@ namespace CyriTix.Controls
 
 			ctrl.OnScalingChanged();
 
+			if (ctrl.InternalViewer == null)
+				return;
+
 			ctrl.InternalViewer.UpdateSizeZScaled();
 			ctrl.UpdateMaxScaledParameters();
 
@@ -627,6 +630,9 @@ namespace CyriTix.Controls
 		/// </summary>
 		private void InitializeInternalViewer()
 		{
+			if (InternalViewer == null)
+				return;
+
 			pixelPositionInfo = InternalViewer.PixelPositionInfo;
 
 			if (InternalViewer.IsNavigatorVisible)
