@@ -738,9 +738,9 @@ namespace CyriTix.Controls
                     frontCenterThumb.Width = thumbDimension;
 
                     topCenterThumb.Width = thumbDimension;
-                    // The skew pivots on the thumb's full Height, so its bottom edge stays in
-                    // place and only its top slides right.
-                    topCenterThumb.RenderTransform = new SkewTransform(-45, 0, 0, topCenterThumb.Height);
+                    // The skew pivots on half the thumb's Height, so it slants around its centre
+                    // and stays on the cut crossing.
+                    topCenterThumb.RenderTransform = new SkewTransform(-45, 0, 0, topCenterThumb.Height / 2);
                 }
             }
 
@@ -762,7 +762,7 @@ namespace CyriTix.Controls
                     frontCenterThumb.Height = thumbDimension;
 
                     sideCenterThumb.Height = thumbDimension;
-                    sideCenterThumb.RenderTransform = new SkewTransform(0, -45, 0, sideCenterThumb.Height);
+                    sideCenterThumb.RenderTransform = new SkewTransform(0, -45, sideCenterThumb.Width / 2, 0);
 
                 }
             }
@@ -785,8 +785,7 @@ namespace CyriTix.Controls
 
                     topCenterThumb.Height = thumbDimension;
                     // Here topCenterThumb pivots on half its new Height and sideCenterThumb on
-                    // half its new Width. The last axis whose cut width changed therefore decides
-                    // which pivot applies to these two thumbs.
+                    // half its new Width, the same centre pivot the other branches use.
                     topCenterThumb.RenderTransform = new SkewTransform(-45, 0, 0, topCenterThumb.Height / 2);
 
                     sideCenterThumb.Width = thumbDimension;
@@ -893,8 +892,8 @@ namespace CyriTix.Controls
             topCenterThumb.Width = newThumbWidth;
             topCenterThumb.Height = newThumbWidth;
             topCenterThumb.MouseEnter += SetCursorToMoveObject;
-            // Pivots on the bottom edge, matching the X branch of ResetThumbWidth.
-            topCenterThumb.RenderTransform = new SkewTransform(-45, 0, 0, topCenterThumb.Height);
+            // Pivots on its centre, matching the X branch of ResetThumbWidth.
+            topCenterThumb.RenderTransform = new SkewTransform(-45, 0, 0, topCenterThumb.Height / 2);
             topCenterThumb.MouseLeave += SetArrowCursor;
             topCenterThumb.DragDelta += TopCenterThumb_DragDelta;
             AddVisualChild(topCenterThumb);
@@ -903,7 +902,7 @@ namespace CyriTix.Controls
             sideCenterThumb.Width = newThumbWidth;
             sideCenterThumb.Height = newThumbWidth;
             sideCenterThumb.MouseEnter += SetCursorToMoveObject;
-            sideCenterThumb.RenderTransform = new SkewTransform(0, -45, 0, sideCenterThumb.Height);
+            sideCenterThumb.RenderTransform = new SkewTransform(0, -45, sideCenterThumb.Width / 2, 0);
             sideCenterThumb.MouseLeave += SetArrowCursor;
             sideCenterThumb.DragDelta += SideCenterThumb_DragDelta;
             AddVisualChild(sideCenterThumb);
