@@ -70,6 +70,7 @@ namespace CyriTix.Controls
             // list.
             if (e.OldValue is ImageViewModel)
             {
+                (e.OldValue as ImageViewModel).PropertyChanged -= this.OnViewPropertyChanged;
                 (e.OldValue as ImageViewModel).Overlay.PropertyChanged -= this.Overlay_PropertyChanged;
             }
         }
@@ -126,6 +127,12 @@ namespace CyriTix.Controls
             // The context-change handler is attached only while the control is loaded and detached
             // in OnUnloaded, so context changes while unloaded are not seen.
             this.mainContent.DataContextChanged += this.MainContent_DataContextChanged;
+            ImageViewModel imageViewModel = this.mainContent.DataContext as ImageViewModel;
+            if (imageViewModel != null)
+            {
+                imageViewModel.PropertyChanged += this.OnViewPropertyChanged;
+            }
+
             if (!this.GetOverlay())
             {
                 return;
@@ -147,6 +154,16 @@ namespace CyriTix.Controls
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             this.mainContent.DataContextChanged -= this.MainContent_DataContextChanged;
+            if (this.overlay != null)
+            {
+                this.overlay.PropertyChanged -= this.Overlay_PropertyChanged;
+            }
+
+            ImageViewModel imageViewModel = this.mainContent.DataContext as ImageViewModel;
+            if (imageViewModel != null)
+            {
+                imageViewModel.PropertyChanged -= this.OnViewPropertyChanged;
+            }
         }
 
         /// <summary>
