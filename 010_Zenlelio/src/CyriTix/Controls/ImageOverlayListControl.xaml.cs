@@ -107,6 +107,7 @@ namespace CyriTix.Controls
             if (e.OldValue is ImageViewModel)
             {
                 (e.OldValue as ImageViewModel).Overlay.PropertyChanged -= this.Overlay_PropertyChanged;
+                (e.OldValue as ImageViewModel).PropertyChanged -= this.OnViewPropertyChanged;
             }
 
             // Runs only once, so the indexes and widths reflect the full column set as declared,
@@ -123,6 +124,8 @@ namespace CyriTix.Controls
                     this.gridViewColumnWidthDir[i] = column.ActualWidth;
                     i++;
                 }
+
+                this.ShowAdvancedListViewColumns();
             }
         }
 
@@ -257,9 +260,16 @@ namespace CyriTix.Controls
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             this.mainContent.DataContextChanged += this.MainContent_DataContextChanged;
+            this.advancedContentHelper.IsVisibleChanged += this.AdvancedContentHelper_IsVisibleChanged;
+            ImageViewModel imageViewModel = this.mainContent.DataContext as ImageViewModel;
+            if (imageViewModel != null)
+            {
+                imageViewModel.PropertyChanged -= this.OnViewPropertyChanged;
+                imageViewModel.PropertyChanged += this.OnViewPropertyChanged;
+            }
 
             // With no ImageViewModel or overlay yet, loading stops here, so the column
-            // dictionaries are not filled and the advanced helper is not hooked until a later
+            // dictionaries are filled and the advanced mode is applied on a later
             // DataContextChanged.
             if (!this.GetOverlay())
             {
@@ -268,6 +278,7 @@ namespace CyriTix.Controls
 
             if (this.mainContent.DataContext != null && this.mainContent.DataContext is ImageViewModel)
             {
+                (this.mainContent.DataContext as ImageViewModel).Overlay.PropertyChanged -= this.Overlay_PropertyChanged;
                 (this.mainContent.DataContext as ImageViewModel).Overlay.PropertyChanged += this.Overlay_PropertyChanged;
             }
 
@@ -290,13 +301,14 @@ namespace CyriTix.Controls
             // Applies the current advanced mode to columns 3 to 5 once, and then again on each
             // visibility change of the helper element.
             this.ShowAdvancedListViewColumns();
-
-            this.advancedContentHelper.IsVisibleChanged += this.AdvancedContentHelper_IsVisibleChanged;
         }
 
         private void AdvancedContentHelper_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            this.ShowAdvancedListViewColumns();
+            if (this.gridViewColumnDir != null)
+            {
+                this.ShowAdvancedListViewColumns();
+            }
         }
 
         /// <summary>
@@ -317,7 +329,18 @@ namespace CyriTix.Controls
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            // Undoes only the two subscriptions made in OnLoaded.
+            // Undoes the subscriptions made in OnLoaded.
+            if (this.overlay != null)
+            {
+                this.overlay.PropertyChanged -= this.Overlay_PropertyChanged;
+            }
+
+            ImageViewModel imageViewModel = this.mainContent.DataContext as ImageViewModel;
+            if (imageViewModel != null)
+            {
+                imageViewModel.PropertyChanged -= this.OnViewPropertyChanged;
+            }
+
             this.advancedContentHelper.IsVisibleChanged -= this.AdvancedContentHelper_IsVisibleChanged;
             this.mainContent.DataContextChanged -= this.MainContent_DataContextChanged;
         }
@@ -721,6 +744,11 @@ namespace CyriTix.Controls
         /// </summary>
         private void ImageOverlayToolsOptions_KeyDown(object sender, KeyEventArgs e)
         {
+            if (this.overlay == null)
+            {
+                return;
+            }
+
             if (e.Key == Key.Escape && this.overlay.View.IsOverlayFormatChooserVisible)
             {
                 this.overlay.View.IsOverlayFormatChooserVisible = false;
