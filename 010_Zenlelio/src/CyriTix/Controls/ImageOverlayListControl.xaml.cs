@@ -583,11 +583,11 @@ namespace CyriTix.Controls
                     if (!gridView.Columns.Contains(this.gridViewColumnDir[columnId]))
                     {
                         gridView.Columns.Insert(this.GetColumnInsertionPosition(columnId, gridView.Columns), this.gridViewColumnDir[columnId]);
-                        // This resets the width of the last column in the view to automatic (NaN);
+                        // This resets the width of the inserted column to automatic (NaN);
                         // setting 0 first makes sure the value really changes, even when it was
                         // already NaN.
-                        gridView.Columns[gridView.Columns.Count - 1].Width = 0;
-                        gridView.Columns[gridView.Columns.Count - 1].Width = Double.NaN;
+                        this.gridViewColumnDir[columnId].Width = 0;
+                        this.gridViewColumnDir[columnId].Width = Double.NaN;
                     }
                 }
                 else

@@ -102,6 +102,7 @@ namespace CyriTix.Controls
             // list.
             if (e.OldValue is ImageViewModel)
             {
+                (e.OldValue as ImageViewModel).PropertyChanged -= OnViewPropertyChanged;
                 (e.OldValue as ImageViewModel).Overlay.PropertyChanged -= Overlay_PropertyChanged;
             }
 
@@ -249,6 +250,11 @@ namespace CyriTix.Controls
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             mainContent.DataContextChanged += MainContent_DataContextChanged;
+            if (mainContent.DataContext is ImageViewModel loadedViewModel)
+            {
+                loadedViewModel.PropertyChanged -= OnViewPropertyChanged;
+                loadedViewModel.PropertyChanged += OnViewPropertyChanged;
+            }
 
             if (!GetOverlay())
             {
@@ -300,12 +306,18 @@ namespace CyriTix.Controls
         }
 
         /// <summary>
-        /// Only the data context hook is removed; the overlay and view model handlers stay
-        /// attached.
+        /// The data context hook and the view model and overlay handlers added in OnLoaded are
+        /// removed.
         /// </summary>
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             mainContent.DataContextChanged -= MainContent_DataContextChanged;
+
+            if (mainContent.DataContext is ImageViewModel unloadedViewModel && unloadedViewModel.Overlay != null)
+            {
+                unloadedViewModel.PropertyChanged -= OnViewPropertyChanged;
+                unloadedViewModel.Overlay.PropertyChanged -= Overlay_PropertyChanged;
+            }
         }
 
         /// <summary>
@@ -548,8 +560,8 @@ namespace CyriTix.Controls
                         gridView.Columns.Insert(GetColumnInsertionPosition(columnId, gridView.Columns), gridViewColumnDir[columnId]);
 
                         // We need to set the Width of the column twice, even when changing it to the same value.
-                        gridView.Columns[gridView.Columns.Count - 1].Width = 0;
-                        gridView.Columns[gridView.Columns.Count - 1].Width = double.NaN;
+                        gridViewColumnDir[columnId].Width = 0;
+                        gridViewColumnDir[columnId].Width = double.NaN;
                     }
                 }
                 else
