@@ -703,7 +703,7 @@ namespace CyriTix.Controls
                             // whole names match. With EnabledTools "|Line|Circle|", a shape of
                             // category Circle stays usable, while one of category Circ or
                             // Rectangle is protected and marked as not in use.
-                            if (!InternalViewer.EnabledTools.Contains("|" + overlayElement.Category + "|"))//#9658
+                            if (InternalViewer.EnabledTools != null && !InternalViewer.EnabledTools.Contains("|" + overlayElement.Category + "|"))//#9658
                             {
                                 overlayElement.IsProtected = true;
                                 overlayElement.Use = false;
@@ -855,7 +855,7 @@ namespace CyriTix.Controls
             {
                 foreach (GraphicElement element in overlay.SelectedElements)
                 {
-                    if (InternalViewer.EnabledTools.Contains("|" + element.Category + "|"))//#9658
+                    if (InternalViewer.EnabledTools == null || InternalViewer.EnabledTools.Contains("|" + element.Category + "|"))//#9658
                     {
                         copyOfSelectedElements.Add(element);
                     }

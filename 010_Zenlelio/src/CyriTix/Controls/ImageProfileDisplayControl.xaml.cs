@@ -389,11 +389,11 @@ namespace CyriTix.Controls
 					DirectoryInfo fInfo = new DirectoryInfo(filename);
 
 					// DirectoryInfo is used only to read the extension of the chosen path. The
-					// switch matches exact lower-case strings, so a name ending in ".PNG" falls to
-					// default and the method returns without saving.
+					// switch compares the extension in lower case, so a name ending in ".PNG" is
+					// handled like ".png"; any other extension returns without saving.
 					string ext = fInfo.Extension;
 					bool exportAsXps = false;
-					switch (ext)
+					switch (ext.ToLowerInvariant())
 					{
 						case ".bmp":
 						case ".jpg":
@@ -549,7 +549,7 @@ namespace CyriTix.Controls
 							// EnabledTools is searched for the category wrapped in pipes, so a
 							// category matches only as a whole entry. Graphics of tools not
 							// enabled here are made protected and not in use.
-							if (!this.InternalViewer.EnabledTools.Contains("|" + graphic.Category + "|"))
+							if (this.InternalViewer.EnabledTools != null && !this.InternalViewer.EnabledTools.Contains("|" + graphic.Category + "|"))
 							{
 								graphic.IsProtected = true;
 								graphic.Use = false;
@@ -920,8 +920,9 @@ namespace CyriTix.Controls
 					int closestRow = this.FindClosestValue(picker.Value);
 
 					// ColumnCount - 5 value columns are copied. Left columns are read from 1,
-					// because left column 0 holds the position searched by FindClosestValue.
-					for (int i = 0; i < (this.dataGridRight.Document as TableDocument).ColumnCount - 5; i++)
+					// because left column 0 holds the position searched by FindClosestValue. When
+					// the picked position has no matching row, the value columns stay empty.
+					for (int i = 0; closestRow >= 0 && i < (this.dataGridRight.Document as TableDocument).ColumnCount - 5; i++)
 					{
 						row[i + 5] = (this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(closestRow, i + 1);
 					}
@@ -944,11 +945,15 @@ namespace CyriTix.Controls
 						// Each value column gets the left table's value at the row nearest the
 						// high bound minus the value at the row nearest the low bound. The cells
 						// are cast to double, so the left value columns must hold doubles.
+						// When either bound has no matching row, the value columns stay empty.
 						int closestRowLow = this.FindClosestValue(lowValue);
 						int closestRowHigh = this.FindClosestValue(highValue);
-						for (int i = 0; i < (this.dataGridRight.Document as TableDocument).ColumnCount - 5; i++)
+						if (closestRowLow >= 0 && closestRowHigh >= 0)
 						{
-							row[i + 5] = (double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(closestRowHigh, i + 1) - (double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(closestRowLow, i + 1);
+							for (int i = 0; i < (this.dataGridRight.Document as TableDocument).ColumnCount - 5; i++)
+							{
+								row[i + 5] = (double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(closestRowHigh, i + 1) - (double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(closestRowLow, i + 1);
+							}
 						}
 					}
 
@@ -989,23 +994,24 @@ namespace CyriTix.Controls
 		private int FindClosestValue(double valueToFind)
 		{
 			// Returns the row whose first column is closest to the value, and expects that column
-			// in ascending order. A value beyond the last entry gives -1.
+			// in ascending order. A value beyond the last entry, or an empty table, gives -1.
 			DataTableAccessView tableView = (this.dataGridLeft.Document as TableDocument).AccessDataView;
 			int rowCount = tableView.RowCount;
 
 			// Check outliers
-			if (valueToFind > (double)tableView.GetValue(rowCount - 1, 0))
+			if (rowCount < 1 || valueToFind > (double)tableView.GetValue(rowCount - 1, 0))
 			{
 				return -1;
 			}
 
 			int indexHigh;
-			// Finds the first row, starting at 1, whose position exceeds the value; the nearer of
-			// that row and the one before wins, with a tie going to the higher row. Example:
+			// Finds the first row, starting at 1, whose position exceeds the value, or else the
+			// last row; the nearer of that row and the one before wins, with a tie going to the
+			// higher row. Example:
 			// positions 0, 1, 2, 3 and value 1.4 stop at row 2, and distances 0.4 and 0.6 give row
 			// 1. A value below position 0 gives row 0, because its low distance comes out
 			// negative.
-			for (indexHigh = 1; indexHigh < rowCount; indexHigh++)
+			for (indexHigh = 1; indexHigh < rowCount - 1; indexHigh++)
 			{
 				if (valueToFind < (double)tableView.GetValue(indexHigh, 0))
 				{
@@ -1024,19 +1030,40 @@ namespace CyriTix.Controls
 		/// </summary>
 		private void RefreshAdditionalTableOnPlay()
 		{
-			// Copies left-table values into the right table's value columns, using the left row
-			// with the same index as each right row. A cell is overwritten only where it already
-			// holds a non-null, non-DBNull value, so empty cells, such as those of rectangular
-			// rows, stay empty.
+			// Recomputes the right table's value columns from the left table at each row's
+			// measured position: the picker value, or the high bound minus the low bound. A cell
+			// is overwritten only where it already holds a non-null, non-DBNull value, so empty
+			// cells, such as those of rectangular rows, stay empty.
 			for (int rowIndex = 0; rowIndex < (this.dataGridRight.Document as TableDocument).RowCount; rowIndex++)
 			{
+				object low = (this.dataGridRight.Document as TableDocument).AccessDataView.GetValue(rowIndex, 2);
+				object high = (this.dataGridRight.Document as TableDocument).AccessDataView.GetValue(rowIndex, 3);
+				if (low == null || low is DBNull)
+				{
+					continue;
+				}
+
+				bool isPicker = high == null || high is DBNull;
+				int rowLow = this.FindClosestValue(Convert.ToDouble(low));
+				int rowHigh = isPicker ? rowLow : this.FindClosestValue(Convert.ToDouble(high));
+				if (rowLow < 0 || rowHigh < 0)
+				{
+					continue;
+				}
+
 				for (int colIndex = 0; colIndex < (this.dataGridRight.Document as TableDocument).ColumnCount - 5; colIndex++)
 				{
-					object x = (this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(rowIndex, colIndex + 1);
 					object value = (this.dataGridRight.Document as TableDocument).AccessDataView.GetValue(rowIndex, colIndex + 5);
 
-					if (x != null && value != null && !value.GetType().Equals(typeof(DBNull)))
+					if (value != null && !value.GetType().Equals(typeof(DBNull)))
 					{
+						object x = isPicker
+							? (this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(rowLow, colIndex + 1)
+							: (object)((double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(rowHigh, colIndex + 1) - (double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(rowLow, colIndex + 1));
+						if (x == null)
+						{
+							continue;
+						}
 						(this.dataGridRight.Document as TableDocument).AccessDataView.SetValue(rowIndex, colIndex + 5, x);
 					}
 				}

@@ -2025,7 +2025,7 @@ namespace Zenlelio.Micro.Processing.Controls
                 bool isVectorFormat = false;
                 // Every raster extension goes to the same bitmap path, and only XPS goes to the
                 // vector writer.
-                switch (fileExtension)
+                switch (fileExtension.ToLowerInvariant())
                 {
                     case ".bmp":
                         break;

@@ -303,9 +303,9 @@ namespace Zenlelio.Micro.Data.Controls
 
                     var exportToXps = false;
 
-                    // Extensions are matched exactly as written, so for example ".PNG" falls to
-                    // default and the method returns without exporting.
-                    switch (ext)
+                    // Extensions are matched in lower case, so for example ".PNG" is exported like
+                    // ".png"; any other extension returns without exporting.
+                    switch (ext.ToLowerInvariant())
                     {
                         case ".bmp":
                         case ".jpg":
