@@ -38,6 +38,12 @@ namespace CyriTix.Controls
             // The handler is attached before InitializeComponent, so it is already subscribed
             // while the XAML loads.
             this.viewModel.PropertyChanged += this.ViewModelPropertyChanged;
+            this.Loaded += (s, e) =>
+            {
+                this.viewModel.PropertyChanged -= this.ViewModelPropertyChanged;
+                this.viewModel.PropertyChanged += this.ViewModelPropertyChanged;
+            };
+            this.Unloaded += (s, e) => this.viewModel.PropertyChanged -= this.ViewModelPropertyChanged;
             this.InitializeComponent();
         }
 
