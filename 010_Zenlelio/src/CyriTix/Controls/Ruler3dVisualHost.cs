@@ -212,6 +212,11 @@ namespace CyriTix.Controls
         {
             // Relies on the collection created by UpdateVisual. Opacity 0 hides the drawing but
             // keeps it in the tree, so it can be shown again without redrawing.
+            if (this.visualCollection == null)
+            {
+                return;
+            }
+
             if (isRulerEnabled)
             {
                 foreach (DrawingVisual visual in this.visualCollection)
@@ -235,7 +240,10 @@ namespace CyriTix.Controls
         {
             // Removes the drawing without touching the stored parameters, so UpdateVisual can
             // rebuild it from them.
-            this.visualCollection.Clear();
+            if (this.visualCollection != null)
+            {
+                this.visualCollection.Clear();
+            }
         }
 
         protected override Visual GetVisualChild(int index)
