@@ -141,7 +141,7 @@ namespace CyriTix.Controls
                         else if (comma != null)
                             {
                             comma++;
-                            if (comma == 3 && smallestChange == 0.1)
+                            if (comma == 2 && smallestChange == 0.1)
                                 {
                                 e.Handled = true;
                                 return;
