@@ -66,9 +66,9 @@ namespace CyriTix.Controls
     private Canvas mainCanvas;
     /// <summary>
     /// SaveInternalSettings fills these when the control is hidden, and SetInternalSettings writes
-    /// them back when it is shown. If the control is shown before any save, the initial values
-    /// apply: zoom 1.0, size 0 and position (0,0).
+    /// them back when it is shown. If the control is shown before any save, nothing is restored.
     /// </summary>
+    private bool settingsSaved;
     private double oldZoom = 1.0;
     private double oldWidth;
     private double oldHeight;
@@ -377,6 +377,7 @@ namespace CyriTix.Controls
         oldViewport = image2dView.Viewport;
         oldViewportOrigin = image2dView.ViewportOrigin;
         oldPosition = new Point(Canvas.GetLeft(this), Canvas.GetTop(this));
+        settingsSaved = true;
       }
     }
 
@@ -386,7 +387,7 @@ namespace CyriTix.Controls
     /// </summary>
     private void SetInternalSettings()
     {
-      if (image2dView != null)
+      if (image2dView != null && settingsSaved)
       {
         image2dView.ViewportOrigin = oldViewportOrigin;
         image2dView.Viewport = oldViewport;
@@ -492,6 +493,7 @@ namespace CyriTix.Controls
       if (this.InteractionMode == InteractionMode.Translating)
       {
         this.PreviewMouseMove += new MouseEventHandler(OnControlMouseMove);
+        this.CaptureMouse();
         PreviousPosition = e.GetPosition(mainCanvas);
         e.Handled = true;
       }
