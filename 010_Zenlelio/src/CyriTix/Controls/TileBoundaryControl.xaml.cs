@@ -132,14 +132,15 @@ namespace CyriTix.Controls
             byte[] mini = new byte[100];
             sb.CopyPixelsToArray(bounds, Int32Rect.Empty, mini, bounds.SizeX, 0, PixelType.Gray8,
                 new Int32Rect(0, 0, bounds.SizeX, bounds.SizeY), Int32Rect.Empty, null, BoundsOrigin.LowerLeft);
-            // Averages all 100 buffer bytes; a mean above 150 counts as bright and gets blue
+            // Averages the sampled buffer bytes; a mean above 150 counts as bright and gets blue
             // outlines and text, otherwise lawn green, e.g. a mean of 200 gives blue.
             float meanValue = 0;
-            foreach (byte o in mini)
+            int sampleCount = bounds.SizeX * bounds.SizeY;
+            for (int i = 0; i < sampleCount; i++)
             {
-                meanValue += o;
+                meanValue += mini[i];
             }
-            meanValue /= mini.Length;
+            meanValue /= sampleCount;
             Brush textColor = (meanValue > 150) ? Brushes.Blue : Brushes.LawnGreen;
 
 
