@@ -22,7 +22,7 @@ namespace CyriTix.Controls
     public static class TopoUnitsConverter
     {
         /// <summary>
-        /// With toolUnit 0 the value is divided by 10 and then by 2.456, and is then scaled for
+        /// With toolUnit 0 the value is divided by 10 and then by 2.54, and is then scaled for
         /// code 7, 8 or 9. Any other toolUnit handles codes 4, 5 and 6 by dividing by 1000 twice,
         /// once or not at all. A code that its branch does not handle leaves result at 0 and does
         /// not fail.
@@ -31,11 +31,11 @@ namespace CyriTix.Controls
         {
             double result = 0;
            
-            // Example: value 24.56 with code 9 gives 1, within floating-point rounding.
+            // Example: value 25.4 with code 9 gives 1, within floating-point rounding.
             if (toolUnit == 0)
             {
                 double mmValue = value / 10;
-                double inchValue = mmValue / 2.456;
+                double inchValue = mmValue / 2.54;
                 switch (unit)
                 {
                     case 7: result = inchValue * 25400000.0;
