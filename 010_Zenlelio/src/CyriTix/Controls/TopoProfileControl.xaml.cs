@@ -5,8 +5,8 @@
  * path from the tool's profile collection, subscribes to the tool's property changes and
  * recomputes both result labels. Mouse down hit-tests the measurement canvas and stores the
  * element it hit, mouse move sends the pointer position to the matching Update method by element
- * name, and mouse up ends the drag. The measurement elements are built once on Loaded, and only
- * when no tool is set yet, so the Update and Calculate methods need those fields to exist first.
+ * name, and mouse up ends the drag. The measurement elements are built on Loaded when no tool is
+ * set yet or none were built, so the Update and Calculate methods need those fields to exist first.
  * Widths are scaled from canvas pixels to the tool's length and converted to the chosen unit, and
  * the add button stores the current positions and results in the tool's result list.
  */
@@ -354,8 +354,11 @@ namespace CyriTix.Controls
 
             // The width depends on the new tool's Position1 and Position2, and both labels depend
             // on the overlay built in OnLoaded, so these calls need those elements to exist.
-            control.UpdateWidth();
-            control.UpdateHeight();
+            if (control.widthResultTextBlock != null)
+            {
+                control.UpdateWidth();
+                control.UpdateHeight();
+            }
         }
 
         /// <summary>
@@ -443,8 +446,8 @@ namespace CyriTix.Controls
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // only load background at first start if no tool is selected
-            if (this.SelectedMeasurementTool == null)
+            // load background at first start if no tool is selected or the elements were not built yet
+            if (this.SelectedMeasurementTool == null || this.xLeftLine == null)
             {
                 // Clearing first keeps a repeated Loaded from adding a second set of measurement
                 // elements on top of the first.
@@ -458,6 +461,10 @@ namespace CyriTix.Controls
                 // Hidden until a ProfileMeasurementTool is selected and the change callback makes
                 // it visible.
                 this.MeasurementCanvas.Visibility = Visibility.Hidden;
+                if (this.SelectedMeasurementTool != null)
+                {
+                    OnSelectedMeasurementToolChanged(this, new DependencyPropertyChangedEventArgs(SelectedMeasurementToolProperty, this.SelectedMeasurementTool, this.SelectedMeasurementTool));
+                }
             }
         }
         #endregion
@@ -481,6 +488,8 @@ namespace CyriTix.Controls
             {
                 return;
             }
+
+            this.CaptureMouse();
 
             // If a line __AND__ its corresponding 'handler-box' are clicked, just the line will be saved
             // in case only the the 'handler-box' is clicked, the box will be saved
@@ -514,6 +523,7 @@ namespace CyriTix.Controls
             // Clearing both ends the drag; OnMouseMove does nothing until the next press stores a
             // new element.
             this.selectedRectangle = null;
+            this.ReleaseMouseCapture();
         }
 
         /// <summary>
@@ -856,14 +866,16 @@ namespace CyriTix.Controls
 
             // set positions of lines and handlers
             this.UpdateXLeft(selectedProfile.LeftHandler.X);
-            // Each Update checks against the other line's current position, so order matters: with
-            // lines at 70 and 330, a stored pair 350 and 380 moves only the right line, because
-            // 350 is rejected while the right line is still at 330.
+            // Each Update checks against the other line's current position, so the left line is
+            // set again after the right one: with lines at 70 and 330, a stored pair 350 and 380
+            // rejects 350 first and accepts it once the right line is at 380.
             this.UpdateXRight(selectedProfile.RightHandler.X);
-            // The same ordering rule applies vertically: a stored top below the current bottom
-            // line is rejected before the bottom moves.
+            this.UpdateXLeft(selectedProfile.LeftHandler.X);
+            // The same applies vertically: a stored top below the current bottom line is
+            // rejected first and accepted once the bottom line has moved.
             this.UpdateYTop(selectedProfile.TopHandler);
             this.UpdateYBottom(selectedProfile.BottomHandler);
+            this.UpdateYTop(selectedProfile.TopHandler);
 
             // update results
             this.UpdateWidth();
@@ -1029,10 +1041,10 @@ namespace CyriTix.Controls
             this.UpdateXRight(this.InitXRight);
             this.UpdateYTop(this.InitYTop);
             this.UpdateYBottom(this.InitYBottom);
-            // Fills the width label for the starting lines; with no tool selected
+            // Fills the width and height labels for the starting lines; with no tool selected
             // CalculateDistance returns 0.
             this.UpdateWidth();
-            this.UpdateWidth();
+            this.UpdateHeight();
         }
 
         /// <summary>
