@@ -136,10 +136,10 @@ namespace CyriTix.Controls
                     // Texture coordinates are pixel indices, not 0–1 fractions, and are added in
                     // step with the positions so index i in both lists belongs to the same vertex.
                     pointCollection.Add(new Point(x, y));
-                    // A cell is closed only at samples off the first and last row and column; each
+                    // A cell is closed at every sample off the first row and column; each
                     // joins itself, its left neighbour and the two samples one row up. Rows hold
                     // xstep vertices, so the vertex above sits xstep indices back.
-                    if (y > 0 && y < yarraLength - 1 && x > 0 && x < xarraLength - 1)
+                    if (y > 0 && x > 0)
                     {
 
                         // counter already includes the vertex just added. With xstep 4, the second
@@ -737,7 +737,7 @@ namespace CyriTix.Controls
                     counter++;
                     pointCollection.Add(new Point(x, y));
 
-                    if (y > 0 && y < yarraLength - 1 && x > 0 && x < xarraLength - 1)
+                    if (y > 0 && x > 0)
                     {
                         // (int)xsteps is the number of vertices per row, so the sample directly
                         // above lies that many indices back.
@@ -900,7 +900,7 @@ namespace CyriTix.Controls
                     counter++;
                     pointCollection.Add(new Point(x, y));
 
-                    if (y > 0 && y < yarraLength - 1 && x > 0 && x < xarraLength - 1)
+                    if (y > 0 && x > 0)
                     {
                         int v2 = counter - 1; int v1 = counter - 1 - (int)(xsteps); int v4 = counter - 2; int v3 = counter - (int)(xsteps) - 2;
 
