@@ -208,7 +208,12 @@ namespace CyriTix.Controls
         /// </summary>
         private void OnMouseMove(object sender, MouseEventArgs eventArgs)
         {
-            if (_selectedShape == null || SelectedMeasurementTool.GetType() != typeof(ProfileMeasurementTool))
+            if (eventArgs.LeftButton != MouseButtonState.Pressed)
+            {
+                _selectedShape = null;
+            }
+
+            if (_selectedShape == null || SelectedMeasurementTool == null || SelectedMeasurementTool.GetType() != typeof(ProfileMeasurementTool))
             {
                 return;
             }
@@ -354,11 +359,10 @@ namespace CyriTix.Controls
         private void AddHandler(Shape shape, Point position, string positionName)
         {
             shape.Name = positionName;
-            // Offsets by a fixed 4 units rather than half the shape's size, so the shape is
-            // centred on the point only when it is 8 by 8; UpdatePosition later offsets by half
-            // Width and Height.
-            Canvas.SetLeft(shape, position.X - 4);
-            Canvas.SetTop(shape, position.Y - 4);
+            // Offsets by half the shape's Width and Height, as UpdatePosition does, so the shape
+            // is centred on the point.
+            Canvas.SetLeft(shape, position.X - shape.Width / 2);
+            Canvas.SetTop(shape, position.Y - shape.Height / 2);
             TopViewCanvas.Children.Add(shape);
         }
 
