@@ -953,7 +953,7 @@ namespace CyriTix.Controls
 				});
 			binding.UpdateTarget();
 
-			binding = BindingOperations.SetBinding(manipulator, Visual3D.TransformProperty,
+			binding = BindingOperations.SetBinding(manipulator, OneWayThumbManipulator.DirectionProperty,
 				new Binding(directionProperty)
 				{
 					Source = measurementTool,
