@@ -28,6 +28,8 @@ namespace CyriTix.Controls
         private Point3D previousPosition3D;
         // The 2D position where the mouse button was clicked down on the 2d view port
         private Point previousPosition2D;
+        // Whether previousPosition3D has been taken for the current drag
+        private bool panStarted;
         // initial camera position
         Vector3D? initialCamPos = null;
 
@@ -109,6 +111,7 @@ namespace CyriTix.Controls
             {
                 if (scale != value)
                 {
+                    transform.Children[transform.Children.IndexOf(scale)] = value;
                     scale = value;
                     ApplyCameraTransform();
                 }
@@ -123,6 +126,7 @@ namespace CyriTix.Controls
                 if (rotation != value)
                 {
                     rotation = value;
+                    ((RotateTransform3D)transform.Children[2]).Rotation = value;
 
                     ApplyCameraTransform();
                 }
@@ -134,8 +138,7 @@ namespace CyriTix.Controls
         #region Methods
         /// <summary>
         /// Returns zoom and rotation to identity and clears the angle memory so the next drag
-        /// starts from zero. horizontalRot and verticalRot keep their old angles until the next
-        /// Track or Rotate call overwrites them.
+        /// starts from zero. horizontalRot and verticalRot are returned to zero as well.
         /// </summary>
         public void ResetCamera()
         {
@@ -150,6 +153,9 @@ namespace CyriTix.Controls
 
             rotation.Axis = new Vector3D(0, 1, 0);
             rotation.Angle = 0;
+
+            horizontalRot.Angle = 0;
+            verticalRot.Angle = 0;
 
             ApplyCameraTransform();
         }
@@ -241,6 +247,7 @@ namespace CyriTix.Controls
             // Storing the press point means the first move's delta is measured from here, not from
             // where the previous drag ended.
             previousPosition2D = e.GetPosition(this);
+            panStarted = false;
 
             // Capture is taken only when nothing else holds it, so a capture owned by another
             // element is left alone.
@@ -397,7 +404,7 @@ namespace CyriTix.Controls
             {
                 return;
             }
-            var cam = Viewport3D.Camera as PerspectiveCamera;
+            var cam = Viewport3D.Camera as ProjectionCamera;
 
             Vector3D look = cam.LookDirection;
             Point3D p2 = cam.Position + cam.LookDirection;
@@ -416,8 +423,14 @@ namespace CyriTix.Controls
             double det = Vector3D.DotProduct(look, u);
             double t = Vector3D.DotProduct(look, p2 - p) / det;
             var p3 = p + t * u;
+            if (!panStarted)
+            {
+                this.previousPosition3D = p3;
+                panStarted = true;
+                return;
+            }
             // The offsets are set to the difference between the previous and current intersection
-            // points. previousPosition3D starts at the origin and is updated after each step.
+            // points. previousPosition3D is taken at the first step of each drag and updated after each step.
             var diff = this.previousPosition3D - p3;
             this.translate.OffsetX = diff.X;
             this.translate.OffsetY = diff.Y;
