@@ -6,6 +6,7 @@
  * unload the offsets are turned back into margins and written to the same entry. The property
  * setters only change fields, so new values take effect at the next resize.
  */
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using Zenlelio.Micro;
@@ -159,13 +160,13 @@ namespace CyriTix.Controls
 
             // Written as one pipe-separated string, such as
             // HorizontalAlign=Left|VerticalAlign=Bottom|MarginX=20|MarginY=20. The margins are
-            // written as doubles here but read back as Int32 in Initialize.
+            // rounded to whole numbers here because Initialize reads them back as Int32.
             InitializationSettings.Instance.SetValue("GraphicElementManager",
                 @"ViewportScalebar",
                 @"HorizontalAlign=" + this.viewportHorizontalAlign.ToString() + "|" +
                 @"VerticalAlign=" + this.viewportVerticalAlign.ToString() + "|" +
-                @"MarginX=" + right + "|" +
-                @"MarginY=" + bottom);
+                @"MarginX=" + Math.Round(right) + "|" +
+                @"MarginY=" + Math.Round(bottom));
         }
 
         /// <summary>
