@@ -309,16 +309,17 @@ namespace CyriTix.Controls
             var upperRight = this.CoordinateToUV(this.PositionX.X, this.PositionY.Y);
             var lowerLeft = this.CoordinateToUV(this.PositionX.X - this.Length, this.PositionY.Y - this.Width);
             var lowerRight = this.CoordinateToUV(this.PositionX.X - this.Length, this.PositionY.Y);
-            // The Z handle is converted to the same scale as the pixel values, for example Z = 0
-            // gives 127.5, which center truncates to 127.
+            // The Z handle, on the box's top face, is converted to the same scale as the pixel
+            // values, for example Z = 0 gives 127.5; the box's base lies Height below it, and
+            // center truncates the base.
             var top = (this.PositionZ.Z + 0.5) * 255;
-            var base1 = top - this.Length * 255;
+            var base1 = top - this.Height * 255;
             var startX = (int)lowerRight.X;
             var startY = (int)lowerRight.Y;
-            var center = (int)top;
+            var center = (int)base1;
             var width1 = (int)(upperRight.X - lowerRight.X);
             var height1 = (int)(lowerLeft.Y - lowerRight.Y);
-            var thickness = (int)(base1 - top);
+            var thickness = (int)(top - base1);
             var potentialMax = center + thickness - 1;
 
             byte[] imageData = new byte[BPP * width * height];
