@@ -238,7 +238,7 @@ namespace CyriTix.Controls
             {
                 Length = AxisStyle.BorderAxisDiameter,
                 Width = ScaleY,
-                Height = .005,
+                Height = AxisStyle.BorderAxisDiameter,
                 Center = new Point3D(ScaleX / 2, 0, 0),
                 Material = MaterialHelper.CreateMaterial(AxisStyle.MaterialBrush, 100),
             };        
