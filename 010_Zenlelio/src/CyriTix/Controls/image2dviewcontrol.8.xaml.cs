@@ -36,7 +36,7 @@ namespace CyriTix.Controls
       "ViewportMargin",
       typeof(Thickness),
       typeof(Image2dViewControl),
-      new UIPropertyMetadata(null));
+      new UIPropertyMetadata(new Thickness()));
 
     /// <summary>
     /// Starts at (0, 0); WPF calls ViewportOrigin_Changed only when the effective value actually
