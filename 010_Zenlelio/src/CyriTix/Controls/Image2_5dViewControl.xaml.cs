@@ -138,7 +138,10 @@ namespace CyriTix.Controls
         private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Hiding the control deactivates the viewer, and showing it activates the viewer
-            // again.
+            // again. Without a viewer there is nothing to do.
+            if (this.InternalViewer == null)
+                return;
+
             if (this.IsVisible)
                 this.InternalViewer.Activate();
             else

@@ -56,7 +56,9 @@ namespace CyriTix.Controls
        private void OnLoaded(object sender, RoutedEventArgs eventArgs)
        {
             // Activates on Loaded without checking IsVisible; OnIsVisibleChanged brings it back in
-            // line once visibility changes.
+            // line once visibility changes. Without a viewer there is nothing to do.
+            if (InternalViewer == null) return;
+
             InternalViewer.Activate();
        }
        // OnLoaded()
@@ -64,6 +66,8 @@ namespace CyriTix.Controls
      
        private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs eventArgs)
        { 
+            if (InternalViewer == null) return;
+
             if(IsVisible)
             {
                 InternalViewer.Activate();

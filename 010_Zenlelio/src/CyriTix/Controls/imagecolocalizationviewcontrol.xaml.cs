@@ -104,13 +104,19 @@ namespace CyriTix.Controls
     /// </summary>
     private void OnIsVisibleChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
     {
+      ImageColocalizationViewModel viewer = this.InternalViewer;
+      if (viewer == null)
+      {
+        return;
+      }
+
       if (this.IsVisible)
       {
-        this.InternalViewer.Activate();
+        viewer.Activate();
       }
       else
       {
-        InternalViewer.Deactivate();
+        viewer.Deactivate();
       }
     }
 
