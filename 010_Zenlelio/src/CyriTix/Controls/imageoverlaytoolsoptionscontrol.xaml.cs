@@ -58,6 +58,7 @@ namespace CyriTix.Controls
             // attached; a null old value skips this.
             if (oldViewModel != null)
             {                
+                oldViewModel.PropertyChanged -= this.OnViewPropertyChanged;
                 oldViewModel.Overlay.PropertyChanged -= this.Overlay_PropertyChanged;
             }
         }
