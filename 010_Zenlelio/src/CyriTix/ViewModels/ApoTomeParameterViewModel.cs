@@ -67,8 +67,8 @@ namespace CyriTix.ViewModels
                 string metadata = this.decoderParameterHelper.GetValue("CameraMode");
                 if (string.IsNullOrEmpty(metadata))
                 {
-                    // When the helper holds no value, "None" is shown.
-                    return "None";
+                    // When the helper holds no value, "Sectioned" is shown.
+                    return "Sectioned";
                 }
                 return metadata;
             }
