@@ -131,9 +131,8 @@ namespace CyriTix.ViewModels
 
             IXStorage storage = this._GetElementStorage(parameterName);
             if (storage == null) {
-                // A missing storage gives false even when the NoProcessing write above changed a
-                // value.
-                return false;
+                // A missing storage gives whether the NoProcessing write above changed a value.
+                return result;
             }
 
             string originalValue = storage.Value;
