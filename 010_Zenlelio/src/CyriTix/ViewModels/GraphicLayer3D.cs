@@ -25,6 +25,10 @@ namespace CyriTix.ViewModels
         public GraphicLayer3D( Render3dMeasurableCollection measurements )
         {
             this.measurements = measurements;
+            if ( this.measurements != null )
+            {
+                this.measurements.Modified += this.OnModified;
+            }
             Name = DefaultName;
         }
 
