@@ -163,7 +163,7 @@ namespace CyriTix.ViewModels
                         {
                             // step is how many output frames each time point gets, rounded: for
                             // frames 1 to 3 and 7 output frames, 7 / 3 rounds to 2.
-                            int step = (int)Math.Round((double)NumberOfFrames / (EndFrame - StartFrame + 1));
+                            int step = Math.Max(1, (int)Math.Round((double)NumberOfFrames / (EndFrame - StartFrame + 1)));
                             // Integer division, so it is 1 only when frames and output frames line
                             // up closely; for frames 3 to 6 with 4 output frames, 3 / 3 gives 1.
                             int StepSize = (EndFrame - StartFrame) / (NumberOfFrames - 1);
@@ -191,7 +191,7 @@ namespace CyriTix.ViewModels
                                 // Repeats each time point step times while a whole block still
                                 // fits below NumberOfFrames. For frames 1 to 3, step 2 and 7
                                 // output frames this gives 1,1,2,2,3,3 and stops at 6 entries.
-                                while (times.Count + step < NumberOfFrames)
+                                while (times.Count + step < NumberOfFrames && StartFrame + index <= EndFrame)
                                 {
                                     times.InsertRange(times.Count, Enumerable.Repeat(StartFrame + index, step));
                                     index++;
@@ -281,7 +281,7 @@ namespace CyriTix.ViewModels
                 {
                     case "StartFrame":
                         // Assigns the fields directly, bypassing the setters, so EndFrame is not
-                        // pushed past StartFrame and totalFramesMin is not recomputed here.
+                        // pushed past StartFrame; TotalFramesMin is recomputed after the loop.
                         startFrame = XmlConvert.ToInt32(reader.Value);
                         break;
                     case "EndFrame":
@@ -291,6 +291,8 @@ namespace CyriTix.ViewModels
                         break;
                 }
             }
+
+            TotalFramesMin = endFrame - startFrame + 1;
 
             reader.LeaveElement();
             // An empty property name tells WPF bindings that all properties of the object may have
