@@ -493,14 +493,18 @@ namespace CyriTix.ViewModels
             // Existing positions are discarded only when the element has content.
             this.Positions.Clear();
 
-            // Each pass consumes one start tag with ReadStartElement and then reads the attributes
-            // of the node the reader lands on. So the attributes read in a pass belong to the node
-            // after the consumed tag, not to that tag. MoveToContent moves the reader from those
-            // attributes back to their element, or past non-content nodes, before the next pass.
+            // The Positions wrapper start tag is consumed; every other element has its own
+            // attributes read before the reader moves past it. MoveToContent skips non-content
+            // nodes before the next pass.
             while (reader.MoveToContent() == XmlNodeType.Element)
             {
+                if (reader.LocalName == "Positions")
+                {
+                    reader.ReadStartElement();
+                    continue;
+                }
+
                 Position p = new Position();
-                reader.ReadStartElement();
 
                 while (reader.MoveToNextAttribute())
                 {
@@ -529,6 +533,9 @@ namespace CyriTix.ViewModels
                             break;
                     }
                 }
+
+                reader.MoveToElement();
+                reader.Skip();
 
                 // Only positions accepted by HasValidValues are kept; rejected ones are dropped
                 // without error.
@@ -699,6 +706,11 @@ namespace CyriTix.ViewModels
                 for (int index = 0; index < settingList.Count; index++)
                 {
                     interpolatedPositions.Insert(index, positions[index]);
+                }
+
+                if (settingList.Count < 2)
+                {
+                    return;
                 }
 
                 List<int> maxFramesPerSlot = new List<int>();
@@ -976,7 +988,7 @@ namespace CyriTix.ViewModels
                         // don't calculate jumpFrame if i = 0
                         if (i != 0)
                         {
-                            tempVal = tempVal + (int)interpolatePositions[i - 1];
+                            tempVal = (int)interpolatePositions.Take(i).Sum();
                         }
 
                         jumpFrame = i != 0 ? i + tempVal : i;
@@ -1027,7 +1039,7 @@ namespace CyriTix.ViewModels
 
                             if (disPosTime != 0)
                             {
-                                posInterpolate.PositionTime = (fromPosition.PositionTime) + (j) * System.Math.Abs(fromPosition.PositionTime - toPosition.PositionTime) / ((disPosTime + j) - 1);
+                                posInterpolate.PositionTime = (fromPosition.PositionTime) + (j) * (toPosition.PositionTime - fromPosition.PositionTime) / ((disPosTime + j) - 1);
                                 disPosTime--;
                             }
                             else
@@ -1045,17 +1057,17 @@ namespace CyriTix.ViewModels
                                 posInterpolate.PositionZScaling = toPosition.PositionZScaling;
                             }
 
-                            posInterpolate.PositionAmbient = System.Math.Abs(fromPosition.PositionAmbient - toPosition.PositionAmbient) / interpolatePositions[i];
-                            posInterpolate.PositionAmbient = posInterpolate.PositionAmbient != 0 ? (posInterpolate.PositionAmbient + toPosition.PositionAmbient) : toPosition.PositionAmbient;
+                            posInterpolate.PositionAmbient = j * (toPosition.PositionAmbient - fromPosition.PositionAmbient) / (interpolatePositions[i] + 1);
+                            posInterpolate.PositionAmbient = posInterpolate.PositionAmbient != 0 ? (posInterpolate.PositionAmbient + fromPosition.PositionAmbient) : toPosition.PositionAmbient;
 
-                            posInterpolate.PositionShininess = System.Math.Abs(fromPosition.PositionShininess - toPosition.PositionShininess) / interpolatePositions[i];
-                            posInterpolate.PositionShininess = posInterpolate.PositionShininess != 0 ? (posInterpolate.PositionShininess + toPosition.PositionShininess) : toPosition.PositionShininess;
+                            posInterpolate.PositionShininess = j * (toPosition.PositionShininess - fromPosition.PositionShininess) / (interpolatePositions[i] + 1);
+                            posInterpolate.PositionShininess = posInterpolate.PositionShininess != 0 ? (posInterpolate.PositionShininess + fromPosition.PositionShininess) : toPosition.PositionShininess;
 
-                            posInterpolate.PositionSpecular = System.Math.Abs(fromPosition.PositionSpecular - toPosition.PositionSpecular) / interpolatePositions[i];
-                            posInterpolate.PositionSpecular = posInterpolate.PositionSpecular != 0 ? (posInterpolate.PositionSpecular + toPosition.PositionSpecular) : toPosition.PositionSpecular;
+                            posInterpolate.PositionSpecular = j * (toPosition.PositionSpecular - fromPosition.PositionSpecular) / (interpolatePositions[i] + 1);
+                            posInterpolate.PositionSpecular = posInterpolate.PositionSpecular != 0 ? (posInterpolate.PositionSpecular + fromPosition.PositionSpecular) : toPosition.PositionSpecular;
 
-                            posInterpolate.PositionLightHeight = System.Math.Abs(fromPosition.PositionLightHeight - toPosition.PositionLightHeight) / interpolatePositions[i];
-                            posInterpolate.PositionLightHeight = posInterpolate.PositionLightHeight != 0 ? (posInterpolate.PositionLightHeight + toPosition.PositionLightHeight) : toPosition.PositionLightHeight;
+                            posInterpolate.PositionLightHeight = j * (toPosition.PositionLightHeight - fromPosition.PositionLightHeight) / (interpolatePositions[i] + 1);
+                            posInterpolate.PositionLightHeight = posInterpolate.PositionLightHeight != 0 ? (posInterpolate.PositionLightHeight + fromPosition.PositionLightHeight) : toPosition.PositionLightHeight;
 
                             // Inserting at jumpFrame + j keeps the new positions in order between
                             // the two neighbouring key positions.
