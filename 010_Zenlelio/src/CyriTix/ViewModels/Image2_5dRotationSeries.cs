@@ -738,8 +738,8 @@ namespace CyriTix.ViewModels
 						// stored angles or direction; 5 frames give 0, 20, 40, 60, 80.
 						if (this.IsInPanoramaMode)
 						{
-							double step = (80.0) / (this.NumberOfFrames - 1);
-							doubleRange = Enumerable.Range(0, this.NumberOfFrames).Select((x, i) => i * step);
+							double step = this.NumberOfFrames > 1 ? (80.0) / (this.NumberOfFrames - 1) : 0.0;
+							doubleRange = Enumerable.Range(0, Math.Max(this.NumberOfFrames, 0)).Select((x, i) => i * step);
 
 						
 							// we got the double range
@@ -811,7 +811,7 @@ namespace CyriTix.ViewModels
 							}
 
 							// calculate the series
-							double step = actualRange / (this.NumberOfFrames - 1);
+							double step = this.NumberOfFrames > 1 ? actualRange / (this.NumberOfFrames - 1) : 0.0;
 
 							// number of frames
 							for (int i = 0; i < this.NumberOfFrames; i++)
@@ -847,8 +847,8 @@ namespace CyriTix.ViewModels
 						// 0..360 in equal steps, so 5 frames give 0, 90, 180, 270, 360.
 						if (this.IsInPanoramaMode)
 						{
-							double step = (360.0) / (this.NumberOfFrames - 1);
-							doubleRange = Enumerable.Range(0, this.NumberOfFrames).Select((x, i) => i * step);
+							double step = this.NumberOfFrames > 1 ? (360.0) / (this.NumberOfFrames - 1) : 0.0;
+							doubleRange = Enumerable.Range(0, Math.Max(this.NumberOfFrames, 0)).Select((x, i) => i * step);
 
 							// we got the double range
 							slidertemp = new DoubleCollection(doubleRange);
@@ -1083,7 +1083,7 @@ namespace CyriTix.ViewModels
 							}
 
 							// calculate the series
-							double step = actualRange / (this.NumberOfFrames - 1);
+							double step = this.NumberOfFrames > 1 ? actualRange / (this.NumberOfFrames - 1) : 0.0;
 
 							// number of frames
 							for (int i = 0; i < this.NumberOfFrames; i++)
@@ -1124,9 +1124,9 @@ namespace CyriTix.ViewModels
 		{
 			set
 			{
-				// The slider value goes unchanged to AngleStart, which clamps it by Name, so for
-				// "TurnAroundZ" any value above 180 is stored as 180.
-				this.AngleStart = value;
+				// For "TurnAroundZ" a slider value above 180 is taken back from the 0..360 scale
+				// to -180..180; AngleStart then clamps it by Name.
+				this.AngleStart = (this.Name == "TurnAroundZ" && value > 180) ? value - 360 : value;
 			}
 
 			get
@@ -1148,7 +1148,7 @@ namespace CyriTix.ViewModels
 		{
 			set
 			{
-				this.AngleEnd = value;
+				this.AngleEnd = (this.Name == "TurnAroundZ" && value > 180) ? value - 360 : value;
 			}
 
 			get
