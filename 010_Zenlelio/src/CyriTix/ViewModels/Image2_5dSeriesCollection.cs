@@ -416,15 +416,11 @@ namespace CyriTix.ViewModels
                 throw new ArgumentNullException( "writer" );
             }
 
-            writer.WriteStartElement( XmlElementName, SeriesXmlNamespace );
-
             // Each of the five series writes its own element, in list order.
             foreach ( var series in this )
             {
                 series.WriteElement( writer );
             }
-
-            writer.WriteEndElement();
         }
 
         public void LoadFromXml( Zenlelio.Micro.IXStorage st )
@@ -585,6 +581,7 @@ namespace CyriTix.ViewModels
             // A selected document is saved first, which writes only when CanSave holds; otherwise
             // a new document holding a clone is written to a temporary file before it is exported.
             var document = this.SelectedDocument;
+            string tmpExportFileName = null;
             if ( document != null )
             {
                 this.Save();
@@ -592,10 +589,20 @@ namespace CyriTix.ViewModels
             else
             {
                 document = new Image2_5dSeriesDocument {Series = this.SelectedSeries.Clone()};
-                var tmpExportFileName = Path.GetTempFileName();
+                tmpExportFileName = Path.GetTempFileName();
                 document.SaveAs( tmpExportFileName );
             }
-            document.Export();
+            try
+            {
+                document.Export();
+            }
+            finally
+            {
+                if ( tmpExportFileName != null )
+                {
+                    File.Delete( tmpExportFileName );
+                }
+            }
         }
 
         protected virtual void OnSelectedDocumentChanged( Image2_5dSeriesDocument oldValue, Image2_5dSeriesDocument newValue )
