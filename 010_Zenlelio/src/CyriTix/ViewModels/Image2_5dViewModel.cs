@@ -1326,7 +1326,7 @@ namespace CyriTix.ViewModels {
 			} else if (series is Image2_5dStartStopSeries) {
 				startStopSer = (Image2_5dStartStopSeries)series;
 				seriesType = 3;
-			} else if (series.GetType() == typeof(Image2_5dOverTimeSeries)) {
+			} else if (series != null && series.GetType() == typeof(Image2_5dOverTimeSeries)) {
 				overTSer = (Image2_5dOverTimeSeries)series;
 				seriesType = 4;
 			}
@@ -1343,7 +1343,7 @@ namespace CyriTix.ViewModels {
 			// Bounds of series in the y direction depends on the number of frames (Padding).
 			bounds = new SubsetBounds(((ImageDocument)Data).Bounds.SizeX, ((ImageDocument)Data).Bounds.SizeY) {
 				SizeC = 1,
-				SizeR = series.NumberOfFrames
+				SizeR = series != null ? series.NumberOfFrames : 1
 			};
 
 			// reset=true zeroes the counter before the increment, so the wait cursor shows even if
@@ -1351,7 +1351,7 @@ namespace CyriTix.ViewModels {
 			// call.
 			BusyMode(true, true);
 
-			double total = series.NumberOfFrames;
+			double total = series != null ? series.NumberOfFrames : 1;
 			// The job reads progress through its lambda: it is 1/total before the first frame and
 			// a percentage after that.
 			double progress = 1/total;
@@ -1371,6 +1371,13 @@ namespace CyriTix.ViewModels {
 
 			try {
 				switch (seriesType) {
+					// Snapshot
+					case 0:
+						if (series == null) {
+							image25dSeriesSetting.Apply = true;
+						}
+						break;
+
 					// CameraViewOrientationSeries
 					case 1:
 						// Each frame reports progress (frame 9 of 36 angles gives 25.5), calls
@@ -1469,7 +1476,9 @@ namespace CyriTix.ViewModels {
 					case 4:
 						// Each time point is set on the T dimension and rendered before the
 						// capture request.
-						for (int i = 0; i < overTSer.ActualTimePoints.Count; ++i) {
+						for (int i = 0; (notCancelled) && i < overTSer.ActualTimePoints.Count; ++i) {
+							progress = (i * 100.0) / overTSer.ActualTimePoints.Count + 0.5;
+							DispatcherHelper.DoEvents();
 							Dimensions["T"].Current = overTSer.ActualTimePoints[i];
 							Render(); // Update display to get the right t-position for the series.
 							// Make screenshot.
@@ -1485,7 +1494,7 @@ namespace CyriTix.ViewModels {
 					currentAngleX = -1;
 				}
 
-				if (currentAngleZ != angleZ && angleZ != -1) {
+				if (currentAngleZ != angleZ && currentAngleZ != -1) {
 					AngleZ = currentAngleZ;
 					currentAngleZ = -1;
 				}
@@ -1497,11 +1506,11 @@ namespace CyriTix.ViewModels {
 
 				if (currentZScale != TotalZScale && currentZScale != -1) {
 					TotalZScale = currentZScale;
-					currentZoom = -1;
+					currentZScale = -1;
 				}
 
 				if (Dimensions.Contains("T") && currentTPosition != Dimensions["T"].Current && currentTPosition != -1) {
-					TotalZScale = currentTPosition;
+					Dimensions["T"].Current = (int)currentTPosition;
 					currentTPosition = -1;
 				}
 
@@ -1762,7 +1771,7 @@ namespace CyriTix.ViewModels {
 				currentAngleX = -1;
 			}
 
-			if (currentAngleZ != angleZ && angleZ != -1) {
+			if (currentAngleZ != angleZ && currentAngleZ != -1) {
 				AngleZ = currentAngleZ;
 				currentAngleZ = -1;
 			}
@@ -1777,11 +1786,11 @@ namespace CyriTix.ViewModels {
 			if (positionSeries != null) {
 				if (currentZScale != TotalZScale && currentZScale != -1 && positionSeries.IsZScalingAnimated) {
 					TotalZScale = currentZScale;
-					currentZoom = -1;
+					currentZScale = -1;
 				}
 
 				if (Dimensions.Contains("T") && currentTPosition != Dimensions["T"].Current && currentTPosition != -1 && positionSeries.IsTimeAnimated) {
-					TotalZScale = currentTPosition;
+					Dimensions["T"].Current = (int)currentTPosition;
 					currentTPosition = -1;
 				}
 				positionSeries.NeedsInterpolation = false;
@@ -2662,7 +2671,7 @@ namespace CyriTix.ViewModels {
 
 			// The distance between profile lines is a percentage of the image height: factor 7 and
 			// 400 rows give 28.
-			double floatSteps = (profileWidthFactor * (double)lengthY) / 100.0;
+			double floatSteps = Math.Max(1.0, (profileWidthFactor * (double)lengthY) / 100.0);
 			double mq = 0; // number of columns in the grid
 			double nq = 0; // number of rows in the grid
 
@@ -2800,7 +2809,7 @@ namespace CyriTix.ViewModels {
 			
 			// Works like the horizontal builder with the axes swapped. Lines run along Y at an X
 			// spacing of profileWidthFactor percent of the width, and every line samples each row.
-			double floatSteps = (profileWidthFactor * (double)lengthX) / 100.0;
+			double floatSteps = Math.Max(1.0, (profileWidthFactor * (double)lengthX) / 100.0);
 			double mq = 0; // number of columns in the grid
 			double nq = 0; // number of rows in the grid
 			
