@@ -1355,8 +1355,8 @@ namespace CyriTix.ViewModels
             SubsetBounds subsetBounds = document.Bounds.Clone();
             // The accessor is moved plane by plane, so its start position is saved here and put
             // back after the loop.
-            int storedTPosition = document.Bounds.StartT;
-            int storedZPosition = document.Bounds.StartZ; 
+            int storedTPosition = this.CurrentImageAccessor.Bounds.StartT;
+            int storedZPosition = this.CurrentImageAccessor.Bounds.StartZ;
             int counter = 1;
             // Stored as a double so the divisions below give fractions. With 5 time points and 4
             // planes this is 20, and after the k-th plane the job reports k/20 of 100 percent.
@@ -1762,6 +1762,10 @@ namespace CyriTix.ViewModels
                     break;
             }
 
+            // No later row exists, so the last row is the nearest one.
+            if (i >= length)
+                return length - 1;
+
             // Compare distance to value i-1, i and returns nearest value.
             double distToSmaller = valueToFind - (double)tableAccessView.GetValue(i - 1, 0);
             // Example: distances 0, 0.5 and 1.0 with a cursor at 0.7 stop at i = 2. The distances
@@ -1821,6 +1825,8 @@ namespace CyriTix.ViewModels
                         }
 
                         //finds the index of the ChannelSetting which was changed and triggered the current method
+                        if (cSetting == null)
+                            return;
                         channelIndex = -1;
                         // Finds the index of the sending display channel, which decides which
                         // table columns to toggle.
@@ -2405,7 +2411,7 @@ namespace CyriTix.ViewModels
                                 // 4. Example: additional column 5 (the first channel) reads main
                                 // column 1.
                                 int closestRow = FindClosestValue(mainTable, (double)posCursor);
-                                object posClosestZero = mainTable.AccessDataView.GetValue(closestRow, j - 4);
+                                object posClosestZero = closestRow < 0 ? null : mainTable.AccessDataView.GetValue(closestRow, j - 4);
                                 if (posClosestZero != null)
                                 {
                                     addTable.AccessDataView.SetValue2(i, j, posClosestZero);
@@ -2420,8 +2426,8 @@ namespace CyriTix.ViewModels
                             {
                                 int closestRowSmaller = FindClosestValue(mainTable, (double)posCursorSmaller);
                                 int closestRowBigger = FindClosestValue(mainTable, (double)posCursorBigger);
-                                object posCursorClosestSmaller = mainTable.AccessDataView.GetValue(closestRowSmaller, j - 4);
-                                object posCursorClosestBigger = mainTable.AccessDataView.GetValue(closestRowBigger, j - 4);
+                                object posCursorClosestSmaller = closestRowSmaller < 0 ? null : mainTable.AccessDataView.GetValue(closestRowSmaller, j - 4);
+                                object posCursorClosestBigger = closestRowBigger < 0 ? null : mainTable.AccessDataView.GetValue(closestRowBigger, j - 4);
                                 if (posCursorClosestSmaller != null && posCursorClosestBigger != null)
                                 {
                                     // Example: a channel value of 40 at the row nearest Position1
