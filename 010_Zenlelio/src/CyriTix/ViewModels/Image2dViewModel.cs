@@ -73,7 +73,7 @@ namespace CyriTix.ViewModels
 		private ScalingWizard scalingWizard;
 		/// <summary>
 		/// Backing delegate for PreviewRefreshRequested; the custom accessors replace it by
-		/// compare-and-exchange, and CalculatePreview invokes it directly.
+		/// compare-and-exchange, and CalculatePreview invokes a local copy of it.
 		/// </summary>
 		private EventHandler<PreviewUpdateEventArgs> previewRefreshRequested;
 		private bool isSwitchToSplitViewOnDoubleClickEnabled;
@@ -1903,11 +1903,12 @@ namespace CyriTix.ViewModels
 			// Does nothing without subscribers. The parameter must be a boxed Rect: another type
 			// throws InvalidCastException, and null throws NullReferenceException on unboxing.
 			// Left, top, width and height are passed on unchanged.
-			if (previewRefreshRequested != null)
+			EventHandler<PreviewUpdateEventArgs> handler = previewRefreshRequested;
+			if (handler != null)
 			{
 				Rect rect = (Rect)parameter;
 				PreviewUpdateEventArgs args = new PreviewUpdateEventArgs(rect.Left, rect.Top, rect.Width, rect.Height);
-				previewRefreshRequested(this, args);
+				handler(this, args);
 			}
 		}
 
