@@ -1776,7 +1776,7 @@ namespace CyriTix.ViewModels
 					// layer, then refreshes HasSPGraphicElements and the RegionSelect binding.
 					GraphicElementCollection elements = (sender as LayersViewModel).Layers[0].Elements;
 
-					for (int i = 0; i < elements.Count; i++)
+					for (int i = elements.Count - 1; i >= 0; i--)
 					{
 						if (elements[i].Category == "EventsGraphics" || elements[i].Category == "ScaleBarGraphics" || elements[i].Category == "FrequentAnnotationsGraphics")
 						{
