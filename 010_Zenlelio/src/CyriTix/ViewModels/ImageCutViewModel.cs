@@ -787,6 +787,10 @@ namespace CyriTix.ViewModels
 
                 var parentDocument = this.GetDocument();
                 var imageAccessor = this.GetCurrentImageAccessor();
+                if (imageAccessor == null)
+                {
+                    return;
+                }
 
                 // Sizes are read again from the current accessor. If they changed since the
                 // snapshot, the table length no longer matches and the result is discarded below.
@@ -1021,9 +1025,6 @@ namespace CyriTix.ViewModels
         /// </summary>
         private void FillPixelDataArray(ImageAccessor imageAccessor, SubsetBounds currentSubBounds)
         {
-            // The wait cursor covers the synchronous slice reads on the calling thread.
-            Mouse.OverrideCursor = Cursors.Wait;
-
             // The stopwatch limits eager loading; slices not read within about one second are
             // loaded lazily later.
             var tracer = new StopwatchTracer();
@@ -1031,6 +1032,9 @@ namespace CyriTix.ViewModels
             {
                 return;
             }
+
+            // The wait cursor covers the synchronous slice reads on the calling thread.
+            Mouse.OverrideCursor = Cursors.Wait;
 
             try
             {
