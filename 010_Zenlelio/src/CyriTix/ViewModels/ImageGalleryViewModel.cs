@@ -1120,7 +1120,7 @@ namespace CyriTix.ViewModels
         {
             get
             {
-                return CanSetModeDrawOverlay("ScaleBarGraphicsGraphics");
+                return CanSetModeDrawOverlay("ScaleBarGraphics");
             }
         }
 
@@ -2455,9 +2455,9 @@ namespace CyriTix.ViewModels
             {
                 for (int column = 0; column < colCount; ++column)
                 {
-                    // Once every item is drawn the rest of the row is skipped, and each later row
-                    // breaks out at once.
-                    if (itemCount == counter)
+                    // Once the cell index reaches the item count the rest of the row is skipped,
+                    // and each later row breaks out at once.
+                    if (itemCount <= row * colCount + column)
                     {
                         break;
                     }
@@ -2552,8 +2552,7 @@ namespace CyriTix.ViewModels
                             double scale = rect.Height / innerZoomRect.Height;
                             RenderDimensionLabel(drawingContext, subBounds, acquisitionTimeStart, totalRect, subImageAccessor, scale);
                         }
-                        // counter feeds both the item limit check above and the timing log entry
-                        // below.
+                        // counter feeds the timing log entry below.
                         counter++;
                     }
                 }
@@ -2617,7 +2616,7 @@ namespace CyriTix.ViewModels
             // the image.
             newDataLabelFontSize *= scale;
 
-            double labelOffset = (newDataLabelFontSize * scale) / 3;
+            double labelOffset = newDataLabelFontSize / 3;
             switch (DataLabelPosition)
             {
                 case "UnderImage":
@@ -3589,12 +3588,12 @@ namespace CyriTix.ViewModels
                 if (rowLabels == null)
                 {
                     // Built only when no label array was assigned, from the dimension name and the
-                    // 1-based dimension index, such as 'Z 4' for the fourth Z index.
-                    rowLabels = new string[rowCount];
-                    for (int i = 0; i < rowCount; ++i)
+                    // 1-based dimension index, such as 'Z 4' for the fourth Z index; labels are
+                    // looked up by dimension index.
+                    rowLabels = new string[Math.Max(rowCount, rowDimensionSize + 1)];
+                    for (int i = 0; i < rowLabels.Length; ++i)
                     {
-                        int rowIndex = ConvertRelativeSubsetIndexToDimensionIndex(i, subsetDefinition.RowDimension);
-                        rowLabels[i] = subsetDefinition.RowDimension.ToString() + " " + (rowIndex + 1).ToString(CultureInfo.CurrentCulture);
+                        rowLabels[i] = subsetDefinition.RowDimension.ToString() + " " + (i + 1).ToString(CultureInfo.CurrentCulture);
                     }
                 }
 
@@ -3653,11 +3652,11 @@ namespace CyriTix.ViewModels
                 // Create label array
                 if (columnLabels == null)
                 {
-                    // Built only when no label array was assigned, numbering columns by position
-                    // from 1.
-                    columnLabels = new string[columnCount];
+                    // Built only when no label array was assigned, numbering every dimension
+                    // index from 1, since labels are looked up by dimension index.
+                    columnLabels = new string[Math.Max(columnCount, columnDimensionSize + 1)];
 
-                    for (int i = 0; i < columnCount; ++i)
+                    for (int i = 0; i < columnLabels.Length; ++i)
                     {
                         ConvertRelativeSubsetIndexToDimensionIndex(i, subsetDefinition.ColumnDimension);
                         columnLabels[i] = subsetDefinition.ColumnDimension.ToString() + " " + (i + 1).ToString(CultureInfo.CurrentCulture);
@@ -6250,7 +6249,7 @@ namespace CyriTix.ViewModels
             progressJob.Message = "Create...";
             ApplicationJobManager.Instance.Add(progressJob);
 
-            for (int t = 0; t < numberOfTimeSlices; ++t)
+            for (int t = 0; notCancelled && t < numberOfTimeSlices; ++t)
             {
                 // T and Z move only when several planes are produced; otherwise the accessor's own
                 // T and Z stay.
@@ -6259,7 +6258,7 @@ namespace CyriTix.ViewModels
                     singleBounds.StartT = docInput.Bounds.StartT + t;
                 }
 
-                for (int z = 0; z < numberOfZSlices; ++z)
+                for (int z = 0; notCancelled && z < numberOfZSlices; ++z)
                 {
                     if (numberOfZSlices > 1)
                     {
@@ -6268,7 +6267,7 @@ namespace CyriTix.ViewModels
 
                     int counter = 0;
 
-                    for (int row = 0; row < rowCount; ++row)
+                    for (int row = 0; notCancelled && row < rowCount; ++row)
                     {
                         for (int column = 0; column < columnCount; ++column)
                         {
@@ -6288,6 +6287,8 @@ namespace CyriTix.ViewModels
                             // Get ImageAccessor and the channel's bitmap
                             ImageAccessor subImageAccessor = docInput.CreateAccessor(singleBounds);
 
+                            try
+                            {
                             if (subImageAccessor != null)
                             {
                                 // Create the image via bitmap (reversed)
@@ -6336,6 +6337,13 @@ namespace CyriTix.ViewModels
                                     imageSubBlock.Initialize(pixelType, singleBounds);
                                     imageSubBlock.CopyPixelsFromArray(singleBounds, Int32Rect.Empty, imagePixels, singleWidthRowSize, 0, pixelType, Int32Rect.Empty, Int32Rect.Empty, BoundsOrigin.Global);
                                     imageSubBlock.CopyPixelsToArray(singleBounds, Int32Rect.Empty, resultedGalleryImagePixels, fullBoundsRowSize, 0, pixelType, roi, Int32Rect.Empty, null, BoundsOrigin.Global);
+                                }
+                            }
+                            }
+                            finally
+                            {
+                                if (subImageAccessor != null)
+                                {
                                     subImageAccessor.Dispose();
                                 }
                             }
@@ -6363,6 +6371,12 @@ namespace CyriTix.ViewModels
                     fullImageAccessor.StartZ = z;
                     outputImageDocument.CreateAccessor().CopyPixelsFromArray(fullImageAccessor, Int32Rect.Empty, resultedGalleryImagePixels, fullBoundsRowSize, 0, pixelType, Int32Rect.Empty, Int32Rect.Empty, BoundsOrigin.Global);
                 }
+            }
+
+            if (!notCancelled)
+            {
+                ApplicationJobManager.Instance.Remove(progressJob);
+                return null;
             }
 
             // Input channel metadata no longer describes the composed pixels, so every input
