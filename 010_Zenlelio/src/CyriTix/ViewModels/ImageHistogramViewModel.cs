@@ -180,8 +180,8 @@ namespace CyriTix.ViewModels
 
         /// <summary>
         /// Upper limit for the upper-threshold slider. It also ends the overflow sum in
-        /// RecalculateFrequencyValues, which counts intensities from the upper threshold up to, but
-        /// not including, this value.
+        /// RecalculateFrequencyValues, which counts intensities above the upper threshold up to and
+        /// including this value.
         /// </summary>
         private int maxUpperThreshold = 255;
 
@@ -356,7 +356,7 @@ namespace CyriTix.ViewModels
         private int classCount = 0;
 
         /// <summary>
-        /// Per-channel counts below the lower threshold, inside the range, and from the upper
+        /// Per-channel counts below the lower threshold, inside the range, and above the upper
         /// threshold up to maxUpperThreshold.
         /// </summary>
         private ulong[] underflow;
@@ -2221,7 +2221,7 @@ namespace CyriTix.ViewModels
                         break;
                     case PixelType.Gray16:
                         {
-                            int nativeWidth = 8;
+                            int nativeWidth = 16;
                             this.MaxIntensity = (int)Math.Pow(2, nativeWidth) - 1;
                         }
                         break;
@@ -2831,8 +2831,8 @@ namespace CyriTix.ViewModels
             }
 
             // Multi-channel documents get a blank row, then four rows per channel named after its
-            // item, with blank rows between channels but not after the last. Counts come from the
-            // instance inRange array, whichever table is filled.
+            // item, with blank rows between channels but not after the last. Counts are derived
+            // from freqValues, so they match the table being filled.
             if (imageDocument.Bounds.IsMultiChannel)
             {
                 table.AccessDataView.AddDataRow();
@@ -2843,7 +2843,7 @@ namespace CyriTix.ViewModels
                     rowValue[1] = documentName;
                     table.AccessDataView.AddDataRow(rowValue);
                     rowValue[0] = Localizer.Instance.GetString("ImageHistogramView_Count", "Count");
-                    rowValue[1] = this.inRange[i];
+                    rowValue[1] = this.GetInRangeCount(freqValues, i);
                     table.AccessDataView.AddDataRow(rowValue);
                     rowValue[0] = Localizer.Instance.GetString("ImageHistogramView_MinBinCount", "Min bin count");
                     rowValue[1] = min[i];
@@ -2871,7 +2871,7 @@ namespace CyriTix.ViewModels
                     rowValue[1] = documentName;
                     table.AccessDataView.AddDataRow(rowValue);
                     rowValue[0] = Localizer.Instance.GetString("ImageHistogramView_Count", "Count");
-                    rowValue[1] = this.inRange[i];
+                    rowValue[1] = this.GetInRangeCount(freqValues, i);
                     table.AccessDataView.AddDataRow(rowValue);
                     rowValue[0] = Localizer.Instance.GetString("ImageHistogramView_MinBinCount", "Min bin count");
                     rowValue[1] = min[i];
@@ -2889,7 +2889,7 @@ namespace CyriTix.ViewModels
             {
                 // Gray images get one block without a separator row.
                 rowValue[0] = Localizer.Instance.GetString("ImageHistogramView_Count", "Count");
-                rowValue[1] = this.inRange[0];
+                rowValue[1] = this.GetInRangeCount(freqValues, 0);
                 table.AccessDataView.AddDataRow(rowValue);
                 rowValue[0] = Localizer.Instance.GetString("ImageHistogramView_MinBinCount", "Min bin count");
                 rowValue[1] = min[0];
@@ -2904,6 +2904,26 @@ namespace CyriTix.ViewModels
             {
                 this.OnPropertyChanged("FilledGeneralStatisticTable");
             }
+        }
+
+        private ulong GetInRangeCount(long[,] freqValues, int channel)
+        {
+            HistoTableMode mode = (HistoTableMode)this.selectedHistoTableMode.Value;
+            int last = freqValues.GetUpperBound(1);
+            if (mode == HistoTableMode.SumUp)
+            {
+                return (ulong)freqValues[channel, last];
+            }
+            if (mode == HistoTableMode.SumDown)
+            {
+                return (ulong)freqValues[channel, 0];
+            }
+            ulong sum = 0;
+            for (int v = 0; v <= last; v++)
+            {
+                sum += (ulong)freqValues[channel, v];
+            }
+            return sum;
         }
 
         public void UpdateColumnCaption()
@@ -2987,6 +3007,7 @@ namespace CyriTix.ViewModels
                 }
             }
             this.channelItems = channelItems;
+            this.thresholdChannels.Clear();
             int counter = 0;
             foreach (HistogramChannelItem channel in this.channelItems)
             {
@@ -3099,7 +3120,7 @@ namespace CyriTix.ViewModels
 
                                 TableDocument statTable;
                                 this.InitStatisticTable(out statTable, channels);
-                                this.FillStatisticsTable(statTable, freqValues2, undflow, rgRange, overf, channels.Count);
+                                this.FillStatisticsTable(statTable, this.isLogBinning ? freqValues2 : origValues, undflow, rgRange, overf, channels.Count);
 
                                 TableDocument genStatTable;
                                 InitGeneralStatisticTable(out genStatTable);
@@ -3368,6 +3389,10 @@ namespace CyriTix.ViewModels
                     this.Reset();
                     this.channelItems = null;
                     return;
+                }
+                if (this.imageAnalyzer != null)
+                {
+                    this.imageAnalyzer.Dispose();
                 }
                 this.imageAnalyzer = new ImageAnalyzer(null);
 
@@ -3701,7 +3726,7 @@ namespace CyriTix.ViewModels
                         if (this.ChannelItems[i].Key.Equals(item.Key))
                         {
                             this.frequencyTableDoc.TableConfigView.Columns[this.ChannelItems.Count - i].ColumnColor = item.Brush as SolidColorBrush;
-                            this.statisticTableDoc.TableConfigView.Columns[this.ChannelItems.Count - i].ColumnColor = item.Brush as SolidColorBrush;
+                            this.statisticTableDoc.TableConfigView.Columns[this.ChannelItems.Count - i + 1].ColumnColor = item.Brush as SolidColorBrush;
                         }
                     }
                 }
@@ -4025,7 +4050,7 @@ namespace CyriTix.ViewModels
                 }
                 else
                 {
-                    currentValue = i;
+                    currentValue = i + this.lowerThreshold;
                 }
                 double curr_m_1 = currentValue - mean;
                 if (orgArrValues[channelIndex, i] != 0)
@@ -4612,7 +4637,7 @@ namespace CyriTix.ViewModels
                         underflowCountLoc[i] += channels[i].HistogramItems[0].Values[val1];
                     }
                     // hoch
-                    for (int val2 = upperThr; val2 < this.maxUpperThreshold; val2++)
+                    for (int val2 = upperThr + 1; val2 <= this.maxUpperThreshold; val2++)
                     {
                         overflowCountLoc[i] += channels[i].HistogramItems[0].Values[val2];
                     }
