@@ -794,8 +794,8 @@ namespace CyriTix.ViewModels
 
     /// <summary>
     /// The stage position comes from CurrentImageAccessor rather than the document, so it is read
-    /// again whenever the accessor's bounds change. An empty value hides the row; this handler
-    /// never sets it visible.
+    /// again whenever the accessor's bounds change. An empty value hides the row; a non-empty one
+    /// shows it again.
     /// </summary>
     protected override void OnImageAccessorBoundsChanged()
     {
@@ -805,10 +805,7 @@ namespace CyriTix.ViewModels
       var item = EnsureInfoItem(this.dimensionInfoItems, PositionString, PositionString);
       item.Value = DataSourceAccessor.GetData(this.CurrentImageAccessor, "Image.StagePositionInfo") as string;
 
-      if (string.IsNullOrEmpty(item.Value))
-      {
-        item.IsVisible = false;
-      }
+      item.IsVisible = !string.IsNullOrEmpty(item.Value);
     }
 
     /// <summary>
@@ -990,14 +987,11 @@ namespace CyriTix.ViewModels
     }
 
     /// <summary>
-    /// Only ever turns a row on; rows stay hidden unless some value is non-empty.
+    /// Shows the row when its value is non-empty and hides it otherwise.
     /// </summary>
     static void SetVisibleIfValueIsNotNull(InfoViewItem item)
     {
-      if (!string.IsNullOrEmpty(item.Value))
-      {
-        item.IsVisible = true;
-      }
+      item.IsVisible = !string.IsNullOrEmpty(item.Value);
     }
 
     /// <summary>
@@ -1219,10 +1213,7 @@ namespace CyriTix.ViewModels
       positionItem.Value = DataSourceAccessor.GetData(this.CurrentImageAccessor, "Image.StagePositionInfo") as string;
       // A document without a stage position string hides the row rather than showing an empty
       // value.
-      if (string.IsNullOrEmpty(positionItem.Value))
-      {
-        positionItem.IsVisible = false;
-      }
+      positionItem.IsVisible = !string.IsNullOrEmpty(positionItem.Value);
 
       var scanningModeItem = EnsureInfoItem(this.dimensionInfoItems, ScanningModeString, "Scanning Mode", false);
       scanningModeItem.Value = DataSourceAccessor.GetData(document, "Laser.ScanningMode") as string;
@@ -1405,6 +1396,7 @@ namespace CyriTix.ViewModels
 
       if (tracksCount > 1)
       {
+        EnsureInfoItem(this.acquisitionInfoItems, TrackIdString, "Tracks");
         InfoViewItem trackInfoItem = EnsureAcquisitionInfoItem(this.tracksAcquisitionInfoItems, TrackIdString);
         trackInfoItem.Values.Clear();
         for (int i = 1; i <= tracksCount; i++)
@@ -2050,6 +2042,8 @@ namespace CyriTix.ViewModels
       // The field is set directly, bypassing the setter, so no bitmap is loaded for a stale name
       // and the later assignment of the first name always counts as a change.
       this.selectedAttachmentImage = string.Empty;
+      this.OnPropertyChanged("SelectedAttachmentImage");
+      this.SelectedAttachmentImageBitmap = null;
 
       if (parentDocument != null)
       {
@@ -2075,6 +2069,9 @@ namespace CyriTix.ViewModels
           this.SelectedAttachmentImage = this.attachmentImages[0].Name;
         }
       }
+
+      this.OnPropertyChanged("AttachmentImages");
+      this.OnPropertyChanged("HasAttachmentImages");
     }
 
     /// <summary>
