@@ -463,6 +463,7 @@ namespace CyriTix.ViewModels
                 else
                 {
                     StopPlay();
+                    return;
                 }
             }
 
