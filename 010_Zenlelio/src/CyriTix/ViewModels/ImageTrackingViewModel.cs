@@ -145,6 +145,7 @@ namespace CyriTix.ViewModels
                 {
                     maxTime = value;
                     OnPropertyChanged("MaxTime");
+                    OnPropertyChanged("GridlinesStepSizeTime");
                 }
             }
         }
@@ -158,6 +159,7 @@ namespace CyriTix.ViewModels
                 {
                     maxIntensity = value;
                     OnPropertyChanged("MaxIntensity");
+                    OnPropertyChanged("GridlinesStepSizeIntensity");
                 }
             }
         }
@@ -183,6 +185,7 @@ namespace CyriTix.ViewModels
                 {
                     maxRatio = value;
                     OnPropertyChanged("MaxRatio");
+                    OnPropertyChanged("GridlinesStepSizeRatio");
                 }
             }
         }
@@ -332,6 +335,8 @@ namespace CyriTix.ViewModels
                 RatioGraphDefinitions = null;
                 // Grouping must come first: the channel step sizes its lists from
                 // elementClassDir's keys, and the ratio step reads the channel lists.
+                elementClassDir.Clear();
+                classDir.Clear();
                 GetGraphicElements();
                 CreateChannelGraphDefinitions();
                 CreateRatioGraphDefintions();
@@ -425,6 +430,7 @@ namespace CyriTix.ViewModels
             Channel1MaxIntensity = ComputeMaximum(channel1GraphDefinitions);
             Channel2MaxIntensity = 0;
             Channel2MaxIntensity = ComputeMaximum(channel2GraphDefinitions);
+            MaxIntensity = Math.Max(Channel1MaxIntensity, Channel2MaxIntensity);
             MaxRatio = ComputeMaximum(ratioGraphDefinitions);
             
             // MaxTime ends as the last point's X of the last non-empty channel-1 graph in list
@@ -550,12 +556,12 @@ namespace CyriTix.ViewModels
                 if (remove)
                 {
                     classIdsToRemove.Add(key);
-                    // Relies on classDir having an entry for every elementClassDir key and on all
-                    // three lists reaching that index.
+                    // Relies on classDir having an entry for every elementClassDir key and on the
+                    // channel-1 list reaching that index; the other two lists may be shorter.
                     int index = classDir[key];
                     channel1GraphDefinitions[index].Points.Clear();
-                    channel2GraphDefinitions[index].Points.Clear();
-                    ratioGraphDefinitions[index].Points.Clear();
+                    if (index < Channel2GraphDefinitions.Count) Channel2GraphDefinitions[index].Points.Clear();
+                    if (index < RatioGraphDefinitions.Count) RatioGraphDefinitions[index].Points.Clear();
                 }
             }
 
@@ -667,7 +673,7 @@ namespace CyriTix.ViewModels
                     }
 
                     // Ratios are refreshed only for classes whose slot exists and whose channel-2
-                    // curve holds exactly endT - startT points. With startT 0 and endT 50, for
+                    // curve holds at least endT points. With startT 0 and endT 50, for
                     // example, a 50-point curve qualifies. A zero channel-2 value yields a ratio
                     // of 0.
                     foreach (GraphicElement element in elements)
@@ -676,7 +682,7 @@ namespace CyriTix.ViewModels
                         if (!classDir.ContainsKey(elementId)) continue;
                         int index = classDir[elementId];
                         if (index >= Channel2GraphDefinitions.Count) continue;
-                        if (Channel2GraphDefinitions[index].Points.Count != endT - startT) continue;
+                        if (Channel2GraphDefinitions[index].Points.Count < endT) continue;
 
                         for (int i = startT; i < endT; i++)
                         {
@@ -839,7 +845,7 @@ namespace CyriTix.ViewModels
                 if (!elementClassDir.ContainsKey(classId))
                 {
                     elementClassDir[classId] = new GraphicElementCollection();
-                    classDir[classId] = classDir.Keys.Count;
+                    classDir[classId] = Channel1GraphDefinitions.Count;
                 }
 
                 var bounds = doc.Bounds.Clone();
