@@ -4029,7 +4029,7 @@ namespace CyriTix.ViewModels
                 if (renderImageAccessor != null)
                 {
                     ImageAccessor histogramImageAccessor = this.GetHistogramImageAccessor(renderImageAccessor);
-                    this.displaySetting.SetCurrentImageAccessor(histogramImageAccessor);
+                    this.DisplaySetting.SetCurrentImageAccessor(histogramImageAccessor);
                     return;
                 }
             }
@@ -4687,7 +4687,7 @@ namespace CyriTix.ViewModels
                     // The block index comes from the accessor bounds. When a subset definition
                     // exists for it, that block's channel start and count are used; otherwise they
                     // come from the sub-blocks stored for the block.
-                    int index = this.ImageAccessorBounds.StartB;
+                    int index = this.ImageAccessorBounds.StartB - imageDocument.Bounds.StartB;
                     int start = 0;
                     int size = 1;
                     if (definitions != null && index < definitions.Count)
