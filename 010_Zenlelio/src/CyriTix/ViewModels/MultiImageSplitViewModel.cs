@@ -973,7 +973,7 @@ namespace CyriTix.ViewModels
         // has already been refreshed by the callers, so its Viewer is the new viewer.
         if (this.areDimensionsSynchronized && this.activeImageViewer.Player.IsPlaying)
         {
-          this.StopOldPlayerStartNewPlayer(this.activeImageViewer, this.activeArrangedDocument.Viewer as Image2dViewModel);
+          this.StopOldPlayerStartNewPlayer(this.activeImageViewer, this.activeArrangedDocument != null ? this.activeArrangedDocument.Viewer as Image2dViewModel : null);
         }
       }
 
@@ -1798,7 +1798,7 @@ namespace CyriTix.ViewModels
         roiBitmapSource = RenderGraphicsLayer(roiBitmapSource, new Rect(roiBounds.StartX, roiBounds.StartY, roiBounds.SizeX, roiBounds.SizeY), layers);
         // The annotated bitmap from RenderGraphicsLayer is Pbgra32 and is converted here before
         // the copy.
-        roiBitmapSource = new FormatConvertedBitmap(roiBitmapSource, PixelFormats.Bgr24, null, 0);
+        roiBitmapSource = new FormatConvertedBitmap(roiBitmapSource, PixelFormats.Gray8, null, 0);
       }
 
       var roiBitmapSourcePixelType = PixelType.Gray8; 
