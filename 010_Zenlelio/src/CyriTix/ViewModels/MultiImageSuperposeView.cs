@@ -236,6 +236,7 @@ namespace CyriTix.ViewModels
             this.StopListening(this.activeImageViewer);
             this.StopListening(this.activeArrangedDocument);
             this.StopListening(this.multiImage);
+            this.StopListening(this.activeDisplaySetting);
             if (this.arrangedDocuments != null)
             {
                 this.arrangedDocuments.ActiveArrangedDocumentChanged -= this.OnActiveDocumentChanged;
@@ -368,12 +369,17 @@ namespace CyriTix.ViewModels
 
         /// <summary>
         /// Stops listening to the previous display setting and records the new one as the source
-        /// that SynchronizeDisplaySetting merges.
+        /// that SynchronizeDisplaySetting merges; the new one is listened to while the view is
+        /// synchronized and active.
         /// </summary>
         private void InternalSetDisplaySetting(DisplaySetting displaySetting)
         {
             this.StopListening(this.activeDisplaySetting);
             this.activeDisplaySetting = displaySetting;
+            if (this.activeDisplaySetting != null && this.isSynchronized && this.IsActive)
+            {
+                this.StartListening(this.activeDisplaySetting);
+            }
         }
 
         /// <summary>
