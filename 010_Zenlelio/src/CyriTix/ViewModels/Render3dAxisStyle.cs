@@ -88,19 +88,17 @@ namespace CyriTix.ViewModels {
 				throw new ArgumentNullException("reader");
 			}
 			while(reader.MoveToNextAttribute()) {
-				// Every attribute, known or not, is converted before its name is checked, so any
-				// attribute that is not an XML boolean makes XmlConvert.ToBoolean throw.
-				bool booleanValue = XmlConvert.ToBoolean(reader.Value);
-
+				// Only known attributes are converted, so other attributes such as namespace
+				// declarations are passed over.
 				switch(reader.LocalName) {
 					case "IsBoxVisible":
-						IsBoxVisible = booleanValue;
+						IsBoxVisible = XmlConvert.ToBoolean(reader.Value);
 						break;
 					case "AreColoredAxesVisible":
-						AreColoredAxesVisible = booleanValue;
+						AreColoredAxesVisible = XmlConvert.ToBoolean(reader.Value);
 						break;
 					case "AreAnnotatedAxesVisible":
-						AreAnnotatedAxesVisible = booleanValue;
+						AreAnnotatedAxesVisible = XmlConvert.ToBoolean(reader.Value);
 						break;
 				}
 			}
