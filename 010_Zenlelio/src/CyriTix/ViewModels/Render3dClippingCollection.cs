@@ -27,7 +27,7 @@ namespace CyriTix.ViewModels
         internal const string XmlElementName = "Clipping";
         /// <summary>
         /// Set while the IsEnabled setter pushes a value to the planes, so the collection's own
-        /// PropertyChanged stays silent until the final single IsEnabled notification.
+        /// PropertyChanged stays silent until the setter's final notifications.
         /// </summary>
         private bool mute = false;
         /// <summary>
@@ -135,13 +135,14 @@ namespace CyriTix.ViewModels
             // A null value only stores the mixed state and leaves the planes untouched; true or
             // false is copied to every plane. Each plane change re-enters OnItemPropertyChanged
             // with its notifications muted. The field is then set to the requested value before a
-            // single IsEnabled notification is raised.
+            // single IsEnabled notification is raised, followed by IsWedgeEnabled if the wedge dropped.
             set
             {
                 var oldValue = this.IsEnabled;
                 var newValue = value;
                 if (newValue != oldValue)
                 {
+                    var wasWedgeEnabled = this.IsWedgeEnabled;
                     mute = true;
                     if (newValue != null)
                     {
@@ -153,6 +154,10 @@ namespace CyriTix.ViewModels
                     isEnabled = newValue;
                     mute = false;
                     OnPropertyChanged("IsEnabled");
+                    if (wasWedgeEnabled != this.IsWedgeEnabled)
+                    {
+                        OnPropertyChanged("IsWedgeEnabled");
+                    }
                 }
             }
         }
