@@ -472,8 +472,8 @@ namespace CyriTix.ViewModels
 			// callback.
 			while (reader.MoveToNextAttribute())
 			{
-				// Skips the namespace declaration whose local name is xmlns.
-				if (reader.LocalName == "xmlns" || reader.LocalName.StartsWith("xmlns:"))
+				// Skips namespace declarations, both the default one and prefixed ones.
+				if (reader.LocalName == "xmlns" || reader.Prefix == "xmlns")
 					continue;
 				readAttribute(reader.LocalName, reader.Value);
 			}
