@@ -182,10 +182,10 @@ namespace CyriTix.ViewModels
 			get { return this.isInnerSurfaceColored && this.isInnerSurfaceLighted; }
 			set
 			{
-				// Compares against the effective value. While unlit, setting false changes nothing
-				// even if the stored flag is true, and setting true stores true and raises a
-				// notification even though the getter still returns false.
-				Boolean oldValue = this.IsInnerSurfaceColored;
+				// Compares against the stored flag. While unlit, setting false clears the stored
+				// flag, and setting true stores true and raises a notification even though the
+				// getter still returns false.
+				Boolean oldValue = this.isInnerSurfaceColored;
 				Boolean newValue = value;
 				if (oldValue != newValue)
 				{
@@ -254,10 +254,17 @@ namespace CyriTix.ViewModels
 						IsInnerSurfaceLighted = XmlConvert.ToBoolean(reader.Value);
 						break;
 					case "IsInnerSurfaceColored":
-						IsInnerSurfaceColored = XmlConvert.ToBoolean(reader.Value);
+						// The element holds the effective value, which is false whenever unlit, so it is
+						// compared with the effective value: an unlit false keeps the stored choice.
+						Boolean isColored = XmlConvert.ToBoolean(reader.Value);
+						if (isColored != IsInnerSurfaceColored)
+							IsInnerSurfaceColored = isColored;
 						break;
 
-					default:
+					case "Azimuth":
+					case "Elongation":
+					case "Brightness":
+					case "Distance":
 						// Numbers are parsed independently of culture, so a decimal point is
 						// expected whatever the locale.
 						Double dblVal = XmlConvert.ToDouble(reader.Value);
