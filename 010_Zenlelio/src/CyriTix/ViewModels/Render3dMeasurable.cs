@@ -91,7 +91,6 @@ namespace CyriTix.ViewModels
             // copied because the event belongs to each instance.
             this.color = other.color;
             this.isVisible = other.isVisible;
-            this.currentIndex = other.currentIndex;
             this.name = other.name;
 
             // Copy the collection.
@@ -101,6 +100,8 @@ namespace CyriTix.ViewModels
                 // and Modified notifications as any other insert.
                 this.Add(item);
             }
+
+            this.currentIndex = other.currentIndex;
         }
 
         /// <summary>Triggers when the measurable is changed.</summary>
@@ -620,7 +621,7 @@ namespace CyriTix.ViewModels
         {
             // Angles hold at most three points and lines two, so adding a third point to a line
             // throws here before the list changes.
-            if (index >= this.GetMaxPoints())
+            if (index >= this.GetMaxPoints() || this.Count >= this.GetMaxPoints())
             {
                 throw new ArgumentOutOfRangeException("index");
             }
@@ -690,8 +691,13 @@ namespace CyriTix.ViewModels
         /// <param name="index">The zero-based index of the item to remove.</param>
         protected override void RemoveItem(int index)
         {
-            // The base removal raises CollectionChanged, which announces Length; OnItemsRemoved
-            // then keeps CurrentIndex within the smaller list.
+            // The selection is cleared first when it would fall past the new end, so handlers of
+            // the CollectionChanged and Modified events raised by the base removal see a valid index.
+            if (this.CurrentIndex >= this.Count - 1)
+            {
+                this.CurrentIndex = -1;
+            }
+
             base.RemoveItem(index);
             this.OnItemsRemoved();
         }
@@ -703,6 +709,7 @@ namespace CyriTix.ViewModels
             // event is raised for it.
             if (this.Count > 0)
             {
+                this.CurrentIndex = -1;
                 base.ClearItems();
                 this.OnItemsRemoved();
             }
