@@ -85,7 +85,6 @@ namespace CyriTix.ViewModels
             // This constructor doesn't chain to the public one, so every field, including the
             // random generator, is copied by hand.
             this.mode = other.mode;
-            this.currentIndex = other.currentIndex;
             this.isVisible = other.isVisible;
             this.isKeepToolEnabled = other.isKeepToolEnabled;
             this.isTextVisible = other.isTextVisible;
@@ -105,6 +104,8 @@ namespace CyriTix.ViewModels
                 // source and is subscribed to by this collection through InsertItem.
                 this.Add(item.Clone());
             }
+
+            this.currentIndex = other.currentIndex;
         }
 
         /// <summary>Triggers when the collection changes.</summary>
