@@ -860,13 +860,13 @@ namespace CyriTix.ViewModels
             {
                 if (value)
                 {
-                    // The compound assignment goes through the private setter, which stores the
+                    // The assignment goes through the private setter, which stores the
                     // flags and re-raises all properties.
-                    AnimatedFeatures |= feature;
+                    AnimatedFeatures = animatedFeatures | feature;
                 }
                 else
                 {
-                    AnimatedFeatures &= ~feature;
+                    AnimatedFeatures = animatedFeatures & ~feature;
                 }
 
                 // The specific name is raised as well, for listeners that filter by property name.
