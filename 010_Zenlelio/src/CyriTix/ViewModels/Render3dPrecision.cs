@@ -360,27 +360,26 @@ namespace CyriTix.ViewModels
                 throw new ArgumentNullException("reader");
             }
 
-            // Each value is parsed as an int before its name is checked, so every attribute of the
-            // element, named below or not, must hold an integer or XmlConvert.ToInt32 throws.
+            // Each value is parsed as an int only once its name matches, so the attributes named
+            // below must hold an integer or XmlConvert.ToInt32 throws; other attributes are skipped.
             // Attributes left out keep the values this instance already had.
             while (reader.MoveToNextAttribute())
             {
-                int val = XmlConvert.ToInt32(reader.Value);
                 switch (reader.LocalName)
                 {
                     case "MaxNumberOfTriangles":
                         // Loaded through the setters, so a saved cap of 0 becomes 1, while
                         // reductions are taken as written.
-                        this.MaxNumberOfTriangles = val;
+                        this.MaxNumberOfTriangles = XmlConvert.ToInt32(reader.Value);
                         break;
                     case "ReductionX":
-                        this.ReductionX = val;
+                        this.ReductionX = XmlConvert.ToInt32(reader.Value);
                         break;
                     case "ReductionY":
-                        this.ReductionY = val;
+                        this.ReductionY = XmlConvert.ToInt32(reader.Value);
                         break;
                     case "ReductionZ":
-                        this.ReductionZ = val;
+                        this.ReductionZ = XmlConvert.ToInt32(reader.Value);
                         break;
                     default:
                         break;
