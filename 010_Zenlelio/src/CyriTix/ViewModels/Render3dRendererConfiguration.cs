@@ -4,7 +4,7 @@
  * reject out-of-range input with ArgumentOutOfRangeException instead of clamping. VideoMemory and
  * IsAutoMemoryEnabled are coupled: switching auto on forces the memory to 100, and any memory
  * value other than 100 switches auto off. WriteXml omits the memory while auto is on, and ReadXml
- * switches auto off before it reads, so after ReadXml returns, auto memory is always off.
+ * switches auto on before it reads, so an element without the memory loads with auto on.
  */
 using Zenlelio.Micro;
 using System;
@@ -414,11 +414,11 @@ namespace CyriTix.ViewModels
                 throw new ArgumentNullException("reader");
             }
 
-            // Auto is switched off before any attribute is read, and nothing below switches it on
-            // again. Example: from auto on with 100, an element carrying VideoMemory="60" loads as
+            // Auto is switched on before any attribute is read, and only a VideoMemory attribute
+            // switches it off again. Example: from auto on with 100, an element carrying VideoMemory="60" loads as
             // auto off with 60. An element written while auto was on has no VideoMemory, so it
-            // loads as auto off with the memory left at its current value.
-            this.IsAutoMemoryEnabled = false;
+            // loads as auto on with the memory at 100.
+            this.IsAutoMemoryEnabled = true;
 
             // Attributes are applied through the setters in document order; missing ones keep
             // their current values and unknown names are skipped.
