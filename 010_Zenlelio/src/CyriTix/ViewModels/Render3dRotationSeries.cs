@@ -113,10 +113,12 @@ namespace CyriTix.ViewModels
                 if (oldValue != newValue)
                 {
                     isDirectionReversed = newValue;
-                    // Here the direction feeds only the per-frame list, so ActualAngles is raised
-                    // along with the property itself.
+                    // The direction feeds the per-frame list and, in panorama mode, the effective
+                    // end, so those are raised along with the property itself.
                     OnPropertyChanged("IsDirectionReversed");
                     OnPropertyChanged("ActualAngles");
+                    OnPropertyChanged("ActualAngleEnd");
+                    OnPropertyChanged("RotationStop");
                 }
             }
         }
@@ -153,7 +155,7 @@ namespace CyriTix.ViewModels
         public double ActualAngleStart
         {
             // Example: AngleStart 450 gives 90; in panorama mode the result is always 0.
-            get { return IsInPanoramaMode ? 0.0 : AngleStart % 360.0; }
+            get { return IsInPanoramaMode ? 0.0 : ((AngleStart % 360.0) + 360.0) % 360.0; }
         }
 
         /// <summary>Gets or sets the initial rotation angle in degrees.</summary>
@@ -188,7 +190,7 @@ namespace CyriTix.ViewModels
             get
             {
                 // Example: outside panorama mode, AngleEnd 450 gives 90.
-                double result = this.AngleEnd % 360.0;
+                double result = ((this.AngleEnd % 360.0) + 360.0) % 360.0;
 
                 if (this.IsInPanoramaMode)
                 {
@@ -382,7 +384,7 @@ namespace CyriTix.ViewModels
         {
             // Builds the axis name, optional "/Reverse" and "/Panorama" markers, the raw angles
             // rounded to whole degrees and the frame count.
-            var result = new StringBuilder(Axis + "/");
+            var result = new StringBuilder(Axis.ToString());
 
             if (IsDirectionReversed)
             {
