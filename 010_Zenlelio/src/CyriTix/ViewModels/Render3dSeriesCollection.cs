@@ -607,6 +607,10 @@ namespace CyriTix.ViewModels
 				{
 					PositionList.ReadXml(reader);
 				}
+				else if (reader.IsStartElement(Render3dStartStopSeries.XmlElementName, "http://www.zenlelio.de/micro/imaging/view/3D/2011"))
+				{
+					StartStop.ReadXml(reader);
+				}
 				else
 				{
 					// Any other element is skipped with all its children.
@@ -629,7 +633,6 @@ namespace CyriTix.ViewModels
 		{
 			if (writer == null)
 				throw new ArgumentNullException("writer");
-			writer.WriteStartElement(XmlElementName, "http://www.zenlelio.de/micro/imaging/view/3D/2011");
 			// The attribute is written only while the flag is on, which matches ReadXml turning
 			// the flag on only when it finds the attribute.
 			if (HasFixedResolution)
@@ -642,7 +645,6 @@ namespace CyriTix.ViewModels
 			{
 				s.WriteElement(writer);
 			}
-			writer.WriteEndElement();
 		}
 
 
@@ -840,13 +842,20 @@ namespace CyriTix.ViewModels
 				else
 				{
 					// Without a selected document, a throwaway document is written to a new
-					// temporary file, exported and then disposed.
+					// temporary file, exported and then disposed, and the temporary file is deleted.
 					using (tempDocument = new Render3dSeriesDocument())
 					{
 						tempDocument.Series = SelectedSeries.Clone();
 						string fileName = Path.GetTempFileName();
-						tempDocument.SaveAs(fileName);
-						tempDocument.Export();
+						try
+						{
+							tempDocument.SaveAs(fileName);
+							tempDocument.Export();
+						}
+						finally
+						{
+							File.Delete(fileName);
+						}
 					}
 				}
 			}
