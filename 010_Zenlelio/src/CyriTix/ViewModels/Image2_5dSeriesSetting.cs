@@ -479,9 +479,9 @@ namespace CyriTix.ViewModels
         {
             var sb = new StringBuilder();
 
-            // Zoom defaults to 100, so a default instance yields "/Zoom 100 %" with a non-breaking
-            // space before the sign; only a zoom of exactly 1 gives an empty string.
-            if (Zoom != 1)
+            // Zoom defaults to 100, so a default instance yields an empty string; any other zoom
+            // gives "/Zoom 150 %" with a non-breaking space before the sign.
+            if (Zoom != 100)
             {
                 sb.AppendFormat("/Zoom {0:F0}\u00A0%", Zoom);
             }

@@ -782,7 +782,7 @@ namespace CyriTix.ViewModels
         public override string ToString()
         {
             var builder = new StringBuilder(((SelectedRenderMode & ~Render3dMode.Submode)).ToString());
-            if (Zoom != 1)
+            if (Zoom != 100)
             {
                 builder.AppendFormat("/Zoom {0:F0}\u00A0%", Zoom);
             }
@@ -1264,6 +1264,7 @@ namespace CyriTix.ViewModels
             // Read after the new mode is stored, so the features reflect the new mode; when no
             // visibility dictionary is set, only the propagation above takes place.
             var superfeatures = SupportedFeatures;
+            AxisStyle.SupportedFeatures = superfeatures;
             if (OptionsVisibilities != null)
             {
                 OptionsVisibilities.RegisterDataContext("3DClipping", (superfeatures & Render3dFeatures.Clipping) == 0 ? Visibility.Collapsed : Visibility.Visible);
