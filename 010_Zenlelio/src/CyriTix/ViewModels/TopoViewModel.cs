@@ -1451,6 +1451,10 @@ namespace CyriTix.ViewModels
                     {
                         colours[x, y] = Colors.Chartreuse;
                     }
+                    else if (pixelZValue >= 128 && pixelZValue < 160)
+                    {
+                        colours[x, y] = Colors.GreenYellow;
+                    }
                     else if (pixelZValue >= 160 && pixelZValue < 192)
                     {
                         colours[x, y] = Colors.Yellow;
