@@ -539,7 +539,7 @@ namespace CyriTix.ViewModels
         }
 
         /// <summary>
-        /// 	Checks that the specified file has the ".xml" extension and is not empty.
+        /// 	Checks that the specified file has the document's file extension and is not empty.
         /// </summary>
         /// <param name = "fileName">
         /// 	Name of the file.
@@ -548,11 +548,11 @@ namespace CyriTix.ViewModels
         /// 	<c>true</c> if this instance can open the specified file as a document; otherwise,
         /// 	<c>false</c>.
         /// </returns>
-        private static bool CanOpenCoreImpl(string fileName)
+        private bool CanOpenCoreImpl(string fileName)
         {
-            // The extension test is case-sensitive, so "a.xml" passes and "a.XML" does not. A
+            // The extension test against FileExtension is case-sensitive. A
             // zero-byte file is refused before any parsing is tried.
-            bool result = fileName.EndsWith(".xml") && new FileInfo(fileName).Length != 0;
+            bool result = fileName.EndsWith(FileExtension) && new FileInfo(fileName).Length != 0;
             return result;
         }
 
