@@ -168,11 +168,10 @@ namespace CyriTix.ViewModels
                 DataSourceGroupViewModel dataSourceGroup = 
                     new DataSourceGroupViewModel(group);
 
-                // Stays null until the first item with a valid value, so an available group with
-                // no values creates no node. Items are removed only after the group node was
-                // opened in this pass, that is, after an earlier item in the same group had a
-                // valid value.
-                DataSourceTreeViewNode dataSourceGroupNode = null;
+                // Opened before the items are read, so items without a value are removed from an
+                // existing group node. A group node left with no children is removed after the
+                // loop, so an available group with no values shows no node.
+                DataSourceTreeViewNode dataSourceGroupNode = OpenChild(group.Id, dataSourceGroup.Text);
                 foreach (string dataSourceName in group.Items)
                 {
                     DataSourceDefinition dataSource = 
@@ -202,6 +201,9 @@ namespace CyriTix.ViewModels
                         dataSourceGroupNode.RemoveChild(dataSourceName);
                     }
                 }
+
+                if (dataSourceGroupNode.Children.Count == 0)
+                    this.children.Remove(dataSourceGroupNode);
             }
         }
 
