@@ -78,7 +78,7 @@ namespace Zenlelio.Micro.Controls
 
         private void AnimationToolBoxControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (newGrid == null)
+            if (newGrid == null || initActualRowHeightList != null)
             {
                 return;
             }
