@@ -113,6 +113,7 @@ namespace Zenlelio.Micro.Controls
 
                     popup.colorChooserControl.color.Focus();
 
+                    popup.KeyDown -= OnPopupKeyDown;
                     popup.KeyDown += OnPopupKeyDown;
                 }
             }
