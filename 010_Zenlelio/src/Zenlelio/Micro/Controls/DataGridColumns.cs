@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Controls
     {
       // The edited row is taken to be the selected row. The index is -1 when there is no owning
       // grid or no selection, and then no item is replaced.
-      int index = (this.DataGridOwner == null) ? -1 : this.DataGridOwner.SelectedIndex;
+      int index = (this.DataGridOwner == null) ? -1 : GetSourceIndex(this.DataGridOwner.SelectedIndex);
       if (IsBindingPathEmpty)
       {
         if (index != -1)
@@ -80,7 +80,8 @@ namespace Zenlelio.Micro.Controls
           {
             // With an item-level binding, the text becomes the new row item, converted back first
             // when the binding has a converter.
-            newValue = converter.ConvertBack(newValue, binding.Source.GetType(), binding.ConverterParameter, binding.ConverterCulture);
+            object sourceItem = binding.Source ?? element.DataContext;
+            newValue = converter.ConvertBack(newValue, (sourceItem != null) ? sourceItem.GetType() : typeof(object), binding.ConverterParameter, binding.ConverterCulture);
           }
           UpdateItem(index, newValue);
         }
@@ -105,6 +106,17 @@ namespace Zenlelio.Micro.Controls
           }
         }
       }
+    }
+    private int GetSourceIndex(int viewIndex)
+    {
+      var itemsSource = this.DataGridOwner.ItemsSource as IList;
+      if ((viewIndex == -1) || (itemsSource == null))
+        return viewIndex;
+      object item = this.DataGridOwner.Items[viewIndex];
+      // An unsorted view keeps the source order, where IndexOf would find the first of equal items.
+      if ((viewIndex < itemsSource.Count) && Equals(itemsSource[viewIndex], item))
+        return viewIndex;
+      return itemsSource.IndexOf(item);
     }
     private void UpdateItem(int index, object value)
     {
@@ -198,8 +210,9 @@ namespace Zenlelio.Micro.Controls
       var result = value;
       if (value is string == false)
       {
-        // Non-string values are unboxed as double, so the bound property must be a double.
-        result = ((double)value).ToString(FormatProvider);
+        // Formattable values such as double, int and decimal are formatted with FormatProvider.
+        var formattable = value as IFormattable;
+        result = (formattable != null) ? formattable.ToString(null, FormatProvider) : value;
       }
       return result;
     }
