@@ -481,13 +481,13 @@ namespace Zenlelio.Micro.Controls
 
             try
             {
-                // The previous input document is closed before the new one is opened.
+                // The previous input document is closed once the new one has been opened.
+                ImageDocument tmp = new ImageDocument();
+                tmp.Open(path, true);
                 if (this.InputImage != null)
                 {
                     this.InputImage.Close();
                 }
-                ImageDocument tmp = new ImageDocument();
-                tmp.Open(path, true);
                 this.InputImage = tmp;
             }
             catch
@@ -620,7 +620,7 @@ namespace Zenlelio.Micro.Controls
         {
             // Writes the output image as text. The header line holds the token 42, then sizeX,
             // sizeY, sizeZ and the numeric pixel type, and is followed by a blank line. Each plane
-            // then follows as sizeY lines of sizeX space-separated numbers and a closing blank
+            // then follows as sizeY lines of stride space-separated byte values and a closing blank
             // line. Example: a 2 by 2 single-plane image gives the header, a blank line, two lines
             // of two numbers and a final blank line.
             string path = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Application);
@@ -671,11 +671,11 @@ namespace Zenlelio.Micro.Controls
                     for (int y=0; y<sizeY; y++)
                     {
                         string zeile = string.Empty;
-                        for (int x=0; x<sizeX; x++)
+                        for (int x=0; x<stride; x++)
                         {
-                            // Row y is read from element y*sizeX onward, and each element is
+                            // Row y is read from element y*stride onward, and each element is
                             // written as a decimal number followed by a space.
-                            zeile = zeile + buffer[x + y*sizeX] + " ";
+                            zeile = zeile + buffer[x + y*stride] + " ";
                         }
                         writer.WriteLine(zeile);
                     }
@@ -756,12 +756,23 @@ namespace Zenlelio.Micro.Controls
                     dwords[i] = ObjectToConverters.ObjectToDouble(words[i]);
                 }
 
+                if (dwords.Length < 5)
+                {
+                    ExtendedMessageBox.Show("Wrong fileformat.");
+                    return;
+                }
+
                 // Tokens 1 to 4 are the sizes and the pixel type, in the order SaveIMFile writes
                 // them; token 0 is the 42.
                 int sizeX = (int)dwords[1];
                 int sizeY = (int)dwords[2];
                 int sizeZ = (int)dwords[3];
                 PixelType pixelType = (PixelType)dwords[4] ;
+                if (dwords.Length < 5 + (long)sizeZ * sizeY * sizeX * PixelHelper.GetBytesPerPixel(pixelType))
+                {
+                    ExtendedMessageBox.Show("Wrong fileformat.");
+                    return;
+                }
 
                 ImageDocument doc = new ImageDocument();
 		
@@ -798,6 +809,10 @@ namespace Zenlelio.Micro.Controls
                     doc.RecalculateBounds();
                 }
 
+                if (this.InputImage != null)
+                {
+                    this.InputImage.Close();
+                }
                 this.InputImage = doc;
 
                 
