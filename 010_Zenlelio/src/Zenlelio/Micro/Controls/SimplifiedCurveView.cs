@@ -106,6 +106,8 @@ namespace Zenlelio.Micro.Controls
             // it.
             defaultView = GetDefaultView(newSource);
             Reduce();
+            if (View != null)
+                View.Refresh();
         }
 
         private static void OnMaxItemCountPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
@@ -113,6 +115,8 @@ namespace Zenlelio.Micro.Controls
             SimplifiedCurveView view = (SimplifiedCurveView)sender;
             // A new limit needs a fresh selection of points.
             view.Reduce();
+            if (view.View != null)
+                view.View.Refresh();
         }
 
         /// <summary>
@@ -153,12 +157,13 @@ namespace Zenlelio.Micro.Controls
                     Point a = points[ai];
                     Point b = points[bi];
 
-                    // Starting at 0 means that when no point lies strictly off the line a-b, or
-                    // none lies between a and b, the slot keeps 0 and is dropped below.
+                    // Starting at a means that when no point lies strictly off the line a-b, or
+                    // none lies between a and b, the slot keeps the index of a.
+                    interval[e] = ai;
                     double maxDistance = 0;
                     for (int mi = ai + 1; mi < bi; ++mi)
                     {
-                        double distance = PointLineDistance(points[mi], a, b);
+                        double distance = a == b ? (points[mi] - a).Length : PointLineDistance(points[mi], a, b);
                         if (distance > maxDistance)
                         {
                             interval[e] = mi;
