@@ -45,19 +45,19 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         public static readonly DependencyProperty MinimumWavelengthProperty = DependencyProperty.Register("MinimumWavelength",
             typeof(double), typeof(SpectrumSeries), new FrameworkPropertyMetadata(double.NaN,
-                FrameworkPropertyMetadataOptions.None));
+                FrameworkPropertyMetadataOptions.AffectsRender));
         /// <summary>
         /// Identifies the <see cref="MaximumIntensity"/> dependency property.
         /// </summary>
         public static readonly DependencyProperty MaximumIntensityProperty = DependencyProperty.Register("MaximumIntensity",
             typeof(double), typeof(SpectrumSeries), new FrameworkPropertyMetadata(double.NaN,
-                FrameworkPropertyMetadataOptions.None));
+                FrameworkPropertyMetadataOptions.AffectsRender));
         /// <summary>
         /// Identifies the <see cref="MinimumIntensity"/> dependency property.
         /// </summary>
         public static readonly DependencyProperty MinimumIntensityProperty = DependencyProperty.Register("MinimumIntensity",
             typeof(double), typeof(SpectrumSeries), new FrameworkPropertyMetadata(0.0,
-                FrameworkPropertyMetadataOptions.None));
+                FrameworkPropertyMetadataOptions.AffectsRender));
 
         /// <summary>
         /// Gives Foreground a change callback for this type, so a new brush also clears the cached
