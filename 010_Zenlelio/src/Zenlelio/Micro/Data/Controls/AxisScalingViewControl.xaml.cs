@@ -27,6 +27,11 @@ namespace Zenlelio.Micro.Data.Controls
     /// </summary>
     private ExtendedUserControl newAxisControl = null;
 
+    /// <summary>
+    /// Removes this control's handler from the axis it last subscribed to, or null when none.
+    /// </summary>
+    private System.Action detachActiveAxis = null;
+
     #endregion private section
 
     /// <summary>
@@ -117,6 +122,11 @@ namespace Zenlelio.Micro.Data.Controls
           }
 
           var chartViewModel = dataDisplayViewModel.ChartViewModel;
+          if (this.detachActiveAxis != null)
+          {
+            this.detachActiveAxis();
+            this.detachActiveAxis = null;
+          }
           if (chartViewModel != null && chartViewModel.ActiveAxisViewModel != null)
           {
             SetSelectedAxisStyleViewControl(chartViewModel);
@@ -150,6 +160,8 @@ namespace Zenlelio.Micro.Data.Controls
         // rebuilds the editor once.
         cvm.ActiveAxisViewModel.PropertyChanged -= ActiveAxisViewModel_PropertyChanged;
         cvm.ActiveAxisViewModel.PropertyChanged += ActiveAxisViewModel_PropertyChanged;
+        var subscribedAxis = cvm.ActiveAxisViewModel;
+        this.detachActiveAxis = () => subscribedAxis.PropertyChanged -= ActiveAxisViewModel_PropertyChanged;
       }
 
       // DateTime takes precedence over axis type: for example DateTime on XAxis gives a disabled
