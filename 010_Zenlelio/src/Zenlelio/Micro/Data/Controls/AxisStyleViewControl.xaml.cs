@@ -33,6 +33,12 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private void ThisControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var oldDataDisplayViewModel = e.OldValue as DataDisplayViewModel;
+            if (oldDataDisplayViewModel != null && oldDataDisplayViewModel.ChartViewModel != null)
+            {
+                oldDataDisplayViewModel.ChartViewModel.PropertyChanged -= ChartViewModel_PropertyChanged;
+            }
+
             if (this.DataContext != null)
             {
                 if (this.DataContext.GetType() == typeof(DataDisplayViewModel))
@@ -40,6 +46,7 @@ namespace Zenlelio.Micro.Data.Controls
                     var chartViewModel = ((DataDisplayViewModel)this.DataContext).ChartViewModel;
                     if (chartViewModel != null)
                     {
+                        chartViewModel.PropertyChanged -= ChartViewModel_PropertyChanged;
                         chartViewModel.PropertyChanged += ChartViewModel_PropertyChanged;
 
                         if (chartViewModel.ActiveAxisViewModel != null)
