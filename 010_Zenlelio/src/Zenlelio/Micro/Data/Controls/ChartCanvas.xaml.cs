@@ -229,7 +229,7 @@ namespace Zenlelio.Micro.Data.Controls
                     {
                         // Detaching first stops a replaced chart from still causing redraws of
                         // this canvas.
-                        this.chart.PropertyChanged -= Chart_PropertyChanged;
+                        this.RemoveDataSourceHandler();
                     }
 
                     // Set new chart
@@ -265,8 +265,8 @@ namespace Zenlelio.Micro.Data.Controls
                         DataSeriesCollection dataSeriesCollection = (this.chart.DataSource as ChartableObject).DataSeriesCollection;
                         for (int i = 0; i < dataSeriesCollection.Count; i++)
                         {
-                            // Remove subscription for old data model
-                            dataSeriesCollection[i].PropertyChanged -= this.DataSeries_PropertyChanged;
+                            // Add subscription to PropertyChanged event of each series
+                            dataSeriesCollection[i].PropertyChanged += this.DataSeries_PropertyChanged;
                         }                        
                     }
                 }
@@ -357,7 +357,7 @@ namespace Zenlelio.Micro.Data.Controls
             // ChartableObject for the count check.
             if (this.chart != null)
             {
-                if ((this.chart.DataSource as ChartableObject).DataSeriesCollection.Count != 0)
+                if (this.chart.DataSource != null && (this.chart.DataSource as ChartableObject).DataSeriesCollection.Count != 0)
                 {
                     if (this.Visibility == Visibility.Visible)
                     {
@@ -589,12 +589,12 @@ namespace Zenlelio.Micro.Data.Controls
 
                             case ChartLegendHandleType.Left:
                             case ChartLegendHandleType.Right:
-                                this.Cursor = Cursors.SizeNWSE;
+                                this.Cursor = Cursors.SizeWE;
                                 break;
 
                             case ChartLegendHandleType.Top:
                             case ChartLegendHandleType.Bottom:
-                                this.Cursor = Cursors.SizeNESW;
+                                this.Cursor = Cursors.SizeNS;
                                 break;
 
                             case ChartLegendHandleType.RowUp:
