@@ -1,6 +1,6 @@
 /*
  * Lists data series and lets the user edit each series' cell range in the row's "dataSeriesRange"
- * TextEditBoxControl. Each handler finds that box by walking the selected row's visual tree:
+ * TextEditBoxControl. Each handler finds that box by walking the row's visual tree:
  * ListViewItem, its Border, the GridViewRowPresenter, then the second ContentPresenter, whose
  * template is searched by name. Selection copies the selected rows into the DataContext's
  * SelectedDataItems and hooks the box's LostFocus, the button starts editing, losing focus
@@ -80,6 +80,8 @@ namespace Zenlelio.Micro.Data.Controls
             if (index != -1 && e.OriginalSource.GetType() == typeof(Border))
             {
                 ListViewItem listViewItem = (ListViewItem)this.dataSourceItems.ItemContainerGenerator.ContainerFromIndex(this.dataSourceItems.SelectedIndex);
+                if (listViewItem == null)
+                    return;
                 Border lvBorder = (Border)VisualTreeHelper.GetChild(listViewItem, 0);
                 GridViewRowPresenter rowPresenter = (GridViewRowPresenter)VisualTreeHelper.GetChild(lvBorder, 0);
                 ContentPresenter contentPresenter = (ContentPresenter)VisualTreeHelper.GetChild(rowPresenter, 1);
@@ -91,8 +93,12 @@ namespace Zenlelio.Micro.Data.Controls
 
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            int index = this.dataSourceItems.SelectedIndex;
-            ListViewItem listViewItem = (ListViewItem)this.dataSourceItems.ItemContainerGenerator.ContainerFromIndex(this.dataSourceItems.SelectedIndex);
+            ListViewItem listViewItem = ItemsControl.ContainerFromElement(this.dataSourceItems, sender as DependencyObject) as ListViewItem;
+            if (listViewItem == null)
+                return;
+            int index = this.dataSourceItems.ItemContainerGenerator.IndexFromContainer(listViewItem);
+            if (index < 0)
+                return;
             Border lvBorder = (Border)VisualTreeHelper.GetChild(listViewItem, 0);
             GridViewRowPresenter rowPresenter = (GridViewRowPresenter)VisualTreeHelper.GetChild(lvBorder, 0);
             ContentPresenter contentPresenter = (ContentPresenter)VisualTreeHelper.GetChild(rowPresenter, 1);
@@ -104,7 +110,7 @@ namespace Zenlelio.Micro.Data.Controls
             var result = Regex.Match(textEditBox.Value.ToString(), @"^[a-zA-Z]+[1-9][0-9]*(\s)*[-](\s)*[a-zA-Z]+[1-9][0-9]*$");
             if (result.Success)
             {
-                // A valid range is passed to EditDataSourceItem for the selected index, and the
+                // A valid range is passed to EditDataSourceItem for the row's index, and the
                 // box shows the text it returns.
                 textEditBox.Value = ((DataDisplayViewModel)this.DataContext).EditDataSourceItem(textEditBox.Value.ToString(), index);
             }
@@ -124,7 +130,9 @@ namespace Zenlelio.Micro.Data.Controls
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             var item = this.dataSourceItems;
-            ListViewItem listViewItem = (ListViewItem)item.ItemContainerGenerator.ContainerFromIndex(this.dataSourceItems.SelectedIndex);
+            ListViewItem listViewItem = ItemsControl.ContainerFromElement(item, sender as DependencyObject) as ListViewItem;
+            if (listViewItem == null)
+                return;
             Border lvBorder = (Border)VisualTreeHelper.GetChild(listViewItem, 0);
             GridViewRowPresenter rowPresenter = (GridViewRowPresenter)VisualTreeHelper.GetChild(lvBorder, 0);
             ContentPresenter contentPresenter = (ContentPresenter)VisualTreeHelper.GetChild(rowPresenter, 1);
