@@ -162,18 +162,8 @@ namespace Zenlelio.Micro.Devices.Compounds.ViewModels
         /// </summary>
         protected override void OnDeviceChanged()
         {
-            // The base call comes first. With no device the four collections are cleared and the
-            // method stops there.
+            // The base call comes first. With no device each fill below sets its collection to null.
             base.OnDeviceChanged();
-
-            if (this.Device == null)
-            {
-                this.FillAnalogOuts();
-                this.FillAnalogIns();
-                this.FillDigitalOuts();
-                this.FillDigitalIns();
-                return;
-            }
 
             // All four lists are rebuilt, inputs included. Each fill touches only its own field
             // and raises only its own property name, so the order of these calls does not matter.
