@@ -169,13 +169,13 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
       {
         // The previous slave device is unhooked first; otherwise it would keep forwarding its
         // property changes to this view model after the device is replaced.
-        if (this.slaveCameraViewModel != null && this.slaveCameraViewModel.Device != null)
-        {
-          this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
-        }
-
         if (this.slaveCameraViewModel != null)
         {
+          if (this.slaveCameraViewModel.Device != null)
+          {
+            this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
+          }
+
           this.slaveCameraViewModel.Dispose(true);
           this.slaveCameraViewModel = null;
         }
@@ -4267,13 +4267,13 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
           this.activeCameraRefreshOverviewFunction.Completed -= this.RefreshFunction_Completed;
         }
 
-        if (this.slaveCameraViewModel != null && this.slaveCameraViewModel.Device != null)
-        {
-          this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
-        }
-
         if (this.slaveCameraViewModel != null)
         {
+          if (this.slaveCameraViewModel.Device != null)
+          {
+            this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
+          }
+
           this.slaveCameraViewModel.Dispose(true);
         }
 
