@@ -975,7 +975,7 @@ namespace CyriTix.Controls
             // under the pointer.
             HitTestResult htr = VisualTreeHelper.HitTest(this, Mouse.GetPosition(relativeTo));
             Visual hit = htr.VisualHit as Visual;
-            if (IsWithinTextBox(hit))
+            if (ExtendedVisualTreeHelper.FindVisualParent(hit, typeof(TextBox)) != null)
             {
                 // A wheel turn over a TextBox is left unhandled, so it continues routing to the
                 // text box instead of scrolling the panel.
@@ -989,19 +989,6 @@ namespace CyriTix.Controls
             // wheel toward the user scrolls down.
             scrollViewer.ScrollToVerticalOffset(currentOffset - e.Delta);
             e.Handled = true;
-        }
-
-        private static bool IsWithinTextBox(DependencyObject element)
-        {
-            while (element != null)
-            {
-                if (element is TextBox)
-                {
-                    return true;
-                }
-                element = VisualTreeHelper.GetParent(element);
-            }
-            return false;
         }
 
         private void OnKeyDown(object sender, KeyEventArgs e)
