@@ -685,12 +685,9 @@ namespace CyriTix.Controls
                 }
 
                 this.UnregisterFromExperimentEvents();
-            }
 
-            // Goes through the property setter, which uninitializes the current manipulator before
-            // clearing it.
-            if (this.InternalViewer != null)
-            {
+                // Goes through the property setter, which uninitializes the current manipulator
+                // before clearing it.
                 this.GraphicManipulator = null;
             }
 
