@@ -924,7 +924,7 @@ namespace CyriTix.Controls
 					// the picked position has no matching row, the value columns stay empty.
 					for (int i = 0; closestRow >= 0 && i < (this.dataGridRight.Document as TableDocument).ColumnCount - 5; i++)
 					{
-						row[i + 5] = (this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(closestRow, i + 1);
+						row[i + 5] = this.GetMeasuredValue(closestRow, closestRow, true, i + 1);
 					}
 				}
 				else if (this.chartControl.MeasurementTool.MeasurementType == ChartMeasurementType.Profile)
@@ -952,7 +952,7 @@ namespace CyriTix.Controls
 						{
 							for (int i = 0; i < (this.dataGridRight.Document as TableDocument).ColumnCount - 5; i++)
 							{
-								row[i + 5] = (double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(closestRowHigh, i + 1) - (double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(closestRowLow, i + 1);
+								row[i + 5] = this.GetMeasuredValue(closestRowLow, closestRowHigh, false, i + 1);
 							}
 						}
 					}
@@ -1026,6 +1026,18 @@ namespace CyriTix.Controls
 		}
 
 		/// <summary>
+		/// The left table's value in the given column at the picked row, or, for a range, the
+		/// value at the high row minus the value at the low row; those cells must hold doubles.
+		/// </summary>
+		private object GetMeasuredValue(int rowLow, int rowHigh, bool isPicker, int column)
+		{
+			DataTableAccessView tableView = (this.dataGridLeft.Document as TableDocument).AccessDataView;
+			return isPicker
+				? tableView.GetValue(rowLow, column)
+				: (object)((double)tableView.GetValue(rowHigh, column) - (double)tableView.GetValue(rowLow, column));
+		}
+
+		/// <summary>
 		/// Refreshes the additional table on play.
 		/// </summary>
 		private void RefreshAdditionalTableOnPlay()
@@ -1057,9 +1069,7 @@ namespace CyriTix.Controls
 
 					if (value != null && !value.GetType().Equals(typeof(DBNull)))
 					{
-						object x = isPicker
-							? (this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(rowLow, colIndex + 1)
-							: (object)((double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(rowHigh, colIndex + 1) - (double)(this.dataGridLeft.Document as TableDocument).AccessDataView.GetValue(rowLow, colIndex + 1));
+						object x = this.GetMeasuredValue(rowLow, rowHigh, isPicker, colIndex + 1);
 						if (x == null)
 						{
 							continue;
