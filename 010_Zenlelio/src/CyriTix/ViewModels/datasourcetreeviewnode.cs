@@ -185,9 +185,6 @@ namespace CyriTix.ViewModels
 
                     if (IsValidValue(value))
                     {
-                        if (dataSourceGroupNode == null)
-                            dataSourceGroupNode = OpenChild(group.Id, dataSourceGroup.Text);
-
                         // OpenChild reuses an existing leaf with the same display text, so only
                         // its Value is replaced and the node object survives.
                         DataSourceTreeViewNode dataSourceChild = 
@@ -195,7 +192,7 @@ namespace CyriTix.ViewModels
 
                         dataSourceChild.Value = value;
                     }
-                    else if (dataSourceGroupNode != null)
+                    else
                     {
                         // Removal matches by id, while OpenChild above matches by display text.
                         dataSourceGroupNode.RemoveChild(dataSourceName);
