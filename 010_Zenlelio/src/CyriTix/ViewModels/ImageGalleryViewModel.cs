@@ -3658,7 +3658,6 @@ namespace CyriTix.ViewModels
 
                     for (int i = 0; i < columnLabels.Length; ++i)
                     {
-                        ConvertRelativeSubsetIndexToDimensionIndex(i, subsetDefinition.ColumnDimension);
                         columnLabels[i] = subsetDefinition.ColumnDimension.ToString() + " " + (i + 1).ToString(CultureInfo.CurrentCulture);
                     }
                 }
