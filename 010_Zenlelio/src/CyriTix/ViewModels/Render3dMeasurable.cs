@@ -149,8 +149,8 @@ namespace CyriTix.ViewModels
         {
             get
             {
-                // CurrentIndex is kept within the list by the setter and by OnItemsRemoved, so the
-                // indexer here gets a valid position whenever the index isn't -1.
+                // CurrentIndex is kept within the list by the setter, RemoveItem and ClearItems, so
+                // the indexer here gets a valid position whenever the index isn't -1.
                 if (this.CurrentIndex != -1)
                 {
                     return this[this.CurrentIndex];
@@ -776,12 +776,6 @@ namespace CyriTix.ViewModels
         private void OnItemsRemoved()
         {
             this.OnModified();
-            // If the selected point was at or beyond the new end of the list, the selection is
-            // cleared; with three points and index 2 selected, removing any point resets it to -1.
-            if (this.CurrentIndex >= this.Count)
-            {
-                this.CurrentIndex = -1;
-            }
         }
     }
 }
