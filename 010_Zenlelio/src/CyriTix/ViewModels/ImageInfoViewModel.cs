@@ -805,7 +805,7 @@ namespace CyriTix.ViewModels
       var item = EnsureInfoItem(this.dimensionInfoItems, PositionString, PositionString);
       item.Value = DataSourceAccessor.GetData(this.CurrentImageAccessor, "Image.StagePositionInfo") as string;
 
-      item.IsVisible = !string.IsNullOrEmpty(item.Value);
+      SetVisibleIfValueIsNotNull(item);
     }
 
     /// <summary>
@@ -1213,7 +1213,7 @@ namespace CyriTix.ViewModels
       positionItem.Value = DataSourceAccessor.GetData(this.CurrentImageAccessor, "Image.StagePositionInfo") as string;
       // A document without a stage position string hides the row rather than showing an empty
       // value.
-      positionItem.IsVisible = !string.IsNullOrEmpty(positionItem.Value);
+      SetVisibleIfValueIsNotNull(positionItem);
 
       var scanningModeItem = EnsureInfoItem(this.dimensionInfoItems, ScanningModeString, "Scanning Mode", false);
       scanningModeItem.Value = DataSourceAccessor.GetData(document, "Laser.ScanningMode") as string;
