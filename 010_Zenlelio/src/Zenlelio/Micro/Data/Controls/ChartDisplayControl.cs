@@ -82,8 +82,8 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private ChartsCollection charts = new ChartsCollection();
         /// <summary>
-        /// Snapshot of Data, cloned when the active axis changes and again when SortValues is asked
-        /// for no sorting.
+        /// Snapshot of Data in its unsorted order, cloned once per Data value: when the active axis
+        /// changes or before SortValues first reorders Data. A new Data value clears it.
         /// </summary>
         private ChartableObject originalData;
         /// <summary>
@@ -470,6 +470,11 @@ namespace Zenlelio.Micro.Data.Controls
             // owner type, so d is always this control type.
             var control = d as ChartDisplayControl;
 
+            if (e.OldValue is ChartViewModel)
+            {
+                (e.OldValue as ChartViewModel).PropertyChanged -= new PropertyChangedEventHandler(control.ChartViewModel_PropertyChanged);
+            }
+
             control.ViewerChanged();
         }
 
@@ -481,6 +486,7 @@ namespace Zenlelio.Micro.Data.Controls
         private static void Data_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = d as ChartDisplayControl;
+            control.originalData = null;
 
             // The new value is already stored, but the charts are rebuilt only when IsNewSource
             // was set before the assignment.
@@ -606,11 +612,11 @@ namespace Zenlelio.Micro.Data.Controls
             }
             else if (e.PropertyName.Equals("ActiveAxisViewModel"))
             {
-                // When the active axis changes, Data is snapshotted, the sorting column choices
-                // are refilled from the current series, and every chart is told which axis type
-                // and line position are now active.
+                // When the active axis changes, Data is snapshotted unless a snapshot exists, the
+                // sorting column choices are refilled from the current series, and every chart is
+                // told which axis type and line position are now active.
                 ChartViewModel viewModel = this.Viewer as ChartViewModel;
-                if (this.Data != null)
+                if (this.Data != null && this.originalData == null)
                 {
                     this.originalData = this.Data.Clone() as ChartableObject;
                 }
@@ -1230,9 +1236,15 @@ namespace Zenlelio.Micro.Data.Controls
 
                     this.grid.Children.Add(chartCanvas);
 
+                    double canvasHeight = this.ActualHeight - scrollBarSize > 0 ? this.ActualHeight - scrollBarSize : 0;
+                    if (spaceForActualChart < 0)
+                    {
+                        spaceForActualChart = 0;
+                    }
+
                     chartCanvas.Width = spaceForActualChart;
-                    chartCanvas.Height = this.ActualHeight - scrollBarSize;
-                    chartCanvas.Viewport = new Rect(0, 0, spaceForActualChart, this.ActualHeight - scrollBarSize);
+                    chartCanvas.Height = canvasHeight;
+                    chartCanvas.Viewport = new Rect(0, 0, spaceForActualChart, canvasHeight);
 
                     chart.BoundingRect = chartCanvas.Viewport;
 
@@ -1313,7 +1325,7 @@ namespace Zenlelio.Micro.Data.Controls
                 GridLength spaceForActualChart = new GridLength(defaultSize);
                 if (countOfItems == 1)
                 {
-                    spaceForActualChart = new GridLength(this.ActualHeight - scrollBarSize);
+                    spaceForActualChart = new GridLength(this.ActualHeight - scrollBarSize > 0 ? this.ActualHeight - scrollBarSize : 0);
                 }
                 else
                 {
@@ -1388,9 +1400,10 @@ namespace Zenlelio.Micro.Data.Controls
 
                     this.grid.Children.Add(chartCanvas);
 
-                    chartCanvas.Width = this.ActualWidth - scrollBarSize;
+                    double width = this.ActualWidth - scrollBarSize > 0 ? this.ActualWidth - scrollBarSize : 0;
+                    chartCanvas.Width = width;
                     chartCanvas.Height = spaceForActualChart.Value;
-                    chartCanvas.Viewport = new Rect(0, 0, this.ActualWidth - scrollBarSize, spaceForActualChart.Value);
+                    chartCanvas.Viewport = new Rect(0, 0, width, spaceForActualChart.Value);
 
                     chart.BoundingRect = chartCanvas.Viewport;
 
@@ -1480,7 +1493,7 @@ namespace Zenlelio.Micro.Data.Controls
                 GridLength spaceForActualChart = new GridLength(defaultSize);
                 if (countOfItems == 1)
                 {
-                    spaceForActualChart = new GridLength(this.ActualHeight - scrollBarSize);
+                    spaceForActualChart = new GridLength(this.ActualHeight - scrollBarSize > 0 ? this.ActualHeight - scrollBarSize : 0);
                 }
                 else
                 {
@@ -1557,9 +1570,10 @@ namespace Zenlelio.Micro.Data.Controls
                         chartNumber = 2;
                     }
 
-                    chartCanvas.Width = (this.ActualWidth - scrollBarSize) / chartNumber;
+                    double width = this.ActualWidth - scrollBarSize > 0 ? this.ActualWidth - scrollBarSize : 0;
+                    chartCanvas.Width = width / chartNumber;
                     chartCanvas.Height = spaceForActualChart.Value;
-                    chartCanvas.Viewport = new Rect(0, 0, (this.ActualWidth - scrollBarSize) / chartNumber, spaceForActualChart.Value);
+                    chartCanvas.Viewport = new Rect(0, 0, width / chartNumber, spaceForActualChart.Value);
 
                     chart.BoundingRect = chartCanvas.Viewport;
 
@@ -1676,7 +1690,7 @@ namespace Zenlelio.Micro.Data.Controls
                         ChartableObject newData = new ChartableObject();
                         if (viewModel.SelectedChartType == ChartType.Pie)
                         {
-                            if (this.Data.DataSeriesCollection != null)
+                            if (this.Data.DataSeriesCollection != null && this.Data.DataSeriesCollection.Count > 0)
                             {
                                 newData.AddDataSeries(this.Data.DataSeriesCollection[0]);
                             }
@@ -1977,6 +1991,17 @@ namespace Zenlelio.Micro.Data.Controls
             {
                 this.Viewer = new ChartViewModel(true);
             }
+            else
+            {
+                (this.Viewer as ChartViewModel).PropertyChanged -= new PropertyChangedEventHandler(this.ChartViewModel_PropertyChanged);
+                (this.Viewer as ChartViewModel).PropertyChanged += new PropertyChangedEventHandler(this.ChartViewModel_PropertyChanged);
+            }
+
+            for (int i = 0; i < this.charts.Count; i++)
+            {
+                this.charts[i].SelectionChanged -= new ChartSelectionChangedEventHandler(this.Chart_SelectionChanged);
+                this.charts[i].SelectionChanged += new ChartSelectionChangedEventHandler(this.Chart_SelectionChanged);
+            }
         }
 
         private void ChartControl_Unloaded(object sender, RoutedEventArgs e)
@@ -2021,12 +2046,15 @@ namespace Zenlelio.Micro.Data.Controls
             }
 
             DataSeriesCollection originalCollection = this.Data.GetDataSeriesCollection();
-
-            // With no sorting order, the charts are rebuilt from Data without any reordering, and
-            // the collected plot settings are reapplied.
-            if (sortingOrder == SortingOrder.None)
+            if (this.originalData == null)
             {
                 this.originalData = this.Data.Clone() as ChartableObject;
+            }
+
+            // With no sorting order, the values of Data are restored from the snapshot, the charts
+            // are rebuilt, and the collected plot settings are reapplied.
+            if (sortingOrder == SortingOrder.None)
+            {
                 DataSeriesCollection setCollection = this.originalData.GetDataSeriesCollection();
 
                 for (int i = 0; i < originalCollection.Count; i++)
@@ -2124,18 +2152,28 @@ namespace Zenlelio.Micro.Data.Controls
                 }
                 // Every other series is copied into a buffer before it is cleared, then refilled
                 // in the permuted order. Continuing the example, [a, b, c] becomes [b, c, a]. The
-                // buffer has the length of the key series.
+                // buffer has the length of the series being copied.
                 object[] range = new object[n];
                 for (int i = 0; i < originalCollection.Count; i++)
                 {
                     if (!originalCollection[i].Key.Equals(dataSerieKey))
                     {
+                        int count = originalCollection[i].Values.Count;
+                        range = new object[count];
                         originalCollection[i].Values.CopyTo(range, 0);
                         originalCollection[i].Values.Clear();
 
                         for (int j = 0; j < indices.Length; j++)
                         {
-                            originalCollection[i].Values.Add(range[indices[j]]);
+                            if (indices[j] < count)
+                            {
+                                originalCollection[i].Values.Add(range[indices[j]]);
+                            }
+                        }
+
+                        for (int j = indices.Length; j < count; j++)
+                        {
+                            originalCollection[i].Values.Add(range[j]);
                         }
                     }
                 }
