@@ -206,6 +206,11 @@ namespace Zenlelio.Micro.Data.Controls
                 // The first page is built at once instead of waiting for a property change.
                 this.SetPropertyPageForSelectedChartType();
             }
+            else
+            {
+                this.mainGrid.ClearValue(FrameworkElement.DataContextProperty);
+                this.SetPropertyPageForSelectedChartType();
+            }
         }
     }
 }
