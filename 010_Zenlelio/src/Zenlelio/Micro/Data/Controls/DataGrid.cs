@@ -522,7 +522,7 @@ namespace Zenlelio.Micro.Data.Controls
                 // A right click inside the existing selection keeps it unchanged, so a multi-cell
                 // selection survives. A right click elsewhere makes the clicked cell the
                 // selection.
-                if (this.dataGridViewModel.DataTableConfigView.Rows[rowIndex].IsAnyColumnSelected && this.dataGridViewModel.DataTableConfigView.Rows[rowIndex].GetSelectedColumns().Contains(column.ColumnName))
+                if (rowIndex < this.dataGridViewModel.DataTableConfigView.Rows.Count && this.dataGridViewModel.DataTableConfigView.Rows[rowIndex].IsAnyColumnSelected && this.dataGridViewModel.DataTableConfigView.Rows[rowIndex].GetSelectedColumns().Contains(column.ColumnName))
                 {
                     return;
                 }
@@ -878,7 +878,7 @@ namespace Zenlelio.Micro.Data.Controls
                 this.Width = this.oldGridWith * this.dataGridViewModel.Zoom;
                 this.Height = this.oldGridHeight * this.dataGridViewModel.Zoom;
 
-                this.rectangle = new Rect(0, 0, this.rectangle.Width * this.dataGridViewModel.Zoom, this.rectangle.Height * this.dataGridViewModel.Zoom);
+                this.rectangle = new Rect(0, 0, this.width * (this.columnCount + 1) * this.dataGridViewModel.Zoom, this.Height);
             }
             else if (e.PropertyName.Equals("TabAlign"))
             {
@@ -993,11 +993,15 @@ namespace Zenlelio.Micro.Data.Controls
             this.verticalLineCollection = new DataGridVerticalLineCollection(this.dataGridViewModel);
             this.horizontalLineCollection = new DataGridHorizontalLineCollection(this.dataGridViewModel);
 
-            // Bounding boxes are built only when enabled; when disabled, boundingBoxes keeps
-            // whatever it already held.
+            // Bounding boxes are built only when enabled; when disabled, boundingBoxes is
+            // cleared.
             if (this.EnableBoundingBoxes)
             {
                 this.boundingBoxes = new DataGridBoundingBoxes(this.dataGridViewModel);
+            }
+            else
+            {
+                this.boundingBoxes = null;
             }
 
             this.dataGridViewModel.HorizontalLineCollection = this.horizontalLineCollection;
