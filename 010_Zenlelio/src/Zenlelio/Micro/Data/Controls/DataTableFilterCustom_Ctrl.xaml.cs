@@ -62,6 +62,12 @@ namespace Zenlelio.Micro.Data.Controls
 
         private void ThisControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            DataGridViewModel oldViewModel = e.OldValue as DataGridViewModel;
+            if (oldViewModel != null)
+            {
+                oldViewModel.PropertyChanged -= this.DataTableFilterCustomControl_PropertyChanged;
+            }
+
             if (this.DataContext != null)
             {
                 // Removing the handler before adding it keeps exactly one subscription when the
@@ -91,9 +97,9 @@ namespace Zenlelio.Micro.Data.Controls
                 this.editButton.Visibility = Visibility.Hidden;
             }
             else if ((e.PropertyName.Equals("RemoveFilterControl"))
-                && this.DataContext!=null)
+                && sender is DataGridViewModel)
             {
-                (this.DataContext as DataGridViewModel).PropertyChanged -= this.DataTableFilterCustomControl_PropertyChanged;
+                (sender as DataGridViewModel).PropertyChanged -= this.DataTableFilterCustomControl_PropertyChanged;
             }
         }
     }
