@@ -247,7 +247,8 @@ namespace Zenlelio.Micro.Data.Controls
                     {
                         (this.DataContext as DataGridViewModel).InsertNewCalculatedColumn(this.nameOfNewColumn.Text, (this.calculatedValue as List<object>), selectedIndex, this.expression.Text);
                     }
-                    else if (this.rbEditExistingColumn.IsChecked ?? false)
+                    else if ((this.rbEditExistingColumn.IsChecked ?? false)
+                        && (this.DataContext as DataGridViewModel).DataTableFormulaViewModel.EditCalculatedColumnListItem != null)
                     {
                         // UpdateCalculatedColumn takes the position before the values, unlike
                         // InsertNewCalculatedColumn above.
