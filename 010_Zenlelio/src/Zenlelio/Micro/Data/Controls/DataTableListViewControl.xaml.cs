@@ -364,12 +364,15 @@ namespace Zenlelio.Micro.Data.Controls
 							firstSelectedRow--;
 							((DataGridViewModel)Viewer).PreviousColumnIndexForEdit = columnIndex;
 							((DataGridViewModel)Viewer).PreviousRowIndexForEdit = firstSelectedRow;
-							((DataGridViewModel)Viewer).CalculateSelectedItems(columnIndex, firstSelectedRow, ((DataGridViewModel)Viewer).DataTableConfigView.GetColumnKeys()[columnIndex], ref noEditQuickAccess);
-							double columnPositionUp = scrollViewer.ViewportHeight / ((DataGridViewModel)Viewer).GetRowHeight(firstSelectedRow);
-							int visibleRows = (int)columnPositionUp;
-							if ((double)scrollViewer.VerticalOffset != scrollViewer.ScrollableHeight || ((DataGridViewModel)Viewer).DataTableConfigView.Rows.Count - 1 - firstSelectedRow >= visibleRows)
+							if (columnIndex >= 0)
 							{
-								scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - ((DataGridViewModel)Viewer).GetRowHeight(firstSelectedRow));
+								((DataGridViewModel)Viewer).CalculateSelectedItems(columnIndex, firstSelectedRow, ((DataGridViewModel)Viewer).DataTableConfigView.GetColumnKeys()[columnIndex], ref noEditQuickAccess);
+								double columnPositionUp = scrollViewer.ViewportHeight / ((DataGridViewModel)Viewer).GetRowHeight(firstSelectedRow);
+								int visibleRows = (int)columnPositionUp;
+								if ((double)scrollViewer.VerticalOffset != scrollViewer.ScrollableHeight || ((DataGridViewModel)Viewer).DataTableConfigView.Rows.Count - 1 - firstSelectedRow >= visibleRows)
+								{
+									scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - ((DataGridViewModel)Viewer).GetRowHeight(firstSelectedRow));
+								}
 							}
 						}
 						e.Handled = true;
@@ -597,9 +600,9 @@ namespace Zenlelio.Micro.Data.Controls
 			{
 				verticalRulerTable.ShowRuler(ShowColumnRowHeader);
 			}
-			if (verticalRulerTable != null)
+			if (horizontalRulerTable != null)
 			{
-				verticalRulerTable.ShowRuler(ShowColumnRowHeader);
+				horizontalRulerTable.ShowRuler(ShowColumnRowHeader);
 			}
 		}
 
@@ -1044,7 +1047,7 @@ namespace Zenlelio.Micro.Data.Controls
 			}
 			else if (verticalRulerTable != null && verticalRulerTable.SelectedRow >= 0)
 			{
-				verticalResizeLine.ChangedSizeOfRow();
+				horizontalResizeLine.ChangedSizeOfRow();
 				horizontalResizeLine.SetStartPoints(new Point(0.0, 0.0), new Point(0.0, 0.0));
 				verticalRulerTable.Cursor = Cursors.Arrow;
 				verticalRulerTable.SelectedRow = -1;
