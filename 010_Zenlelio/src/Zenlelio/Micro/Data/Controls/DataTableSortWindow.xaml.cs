@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Data.Controls
 							sortQuery = sortQuery + " DESC";
 						}
 
-						if (i < thisDataTableSort.listbox.Items.Count - 1)
+						if (i < thisDataTableSort.listbox.Items.Count - 1 && tableSortItems[i + 1].SelectedColumn != null)
 						{
 							sortQuery = sortQuery + ",";
 						}
