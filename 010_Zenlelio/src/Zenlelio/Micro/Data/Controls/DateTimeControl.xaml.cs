@@ -112,6 +112,11 @@ namespace Zenlelio.Micro.Data.Controls
                 else if (value is double || value is long || value is int)
                 {
                     double oaValue = Convert.ToDouble(value);
+                    if (double.IsNaN(oaValue))
+                    {
+                        oaValue = 0;
+                    }
+
                     oaValue = Math.Max(oaValue, DateTime.MinValue.ToOADate());
                     oaValue = Math.Min(oaValue, DateTime.MaxValue.ToOADate());
 
@@ -195,6 +200,11 @@ namespace Zenlelio.Micro.Data.Controls
                 else if (value is double || value is long || value is int)
                 {
                     double oaValue = Convert.ToDouble(value);
+                    if (double.IsNaN(oaValue))
+                    {
+                        oaValue = 0;
+                    }
+
                     oaValue = Math.Max(oaValue, DateTime.MinValue.ToOADate());
                     oaValue = Math.Min(oaValue, DateTime.MaxValue.ToOADate());
 
