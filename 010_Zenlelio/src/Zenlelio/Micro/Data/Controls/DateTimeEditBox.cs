@@ -445,10 +445,15 @@ namespace Zenlelio.Micro.Data.Controls
                     int digit = Convert.ToInt32(e.Text);
                     this.PushDigit(digit);
                 }
-                catch (Exception ex)
+                catch (FormatException ex)
                 {
                     // On a parse failure the method returns early, skipping the redraw and leaving
                     // e.Handled false so the text continues routing.
+                    if (ex != null)
+                        return;
+                }
+                catch (OverflowException ex)
+                {
                     if (ex != null)
                         return;
                 }
@@ -456,7 +461,7 @@ namespace Zenlelio.Micro.Data.Controls
             else if (char.IsLetter(e.Text, 0))
             {
                 // AM/PM designator
-                if (selectedPartIndex != -1 && parts[selectedPartIndex].PartType == DateTimePartType.AMPM)
+                if (selectedPartIndex >= 0 && selectedPartIndex < parts.Count && parts[selectedPartIndex].PartType == DateTimePartType.AMPM)
                     this.ChangeAmPm((char)e.Text[0]);
             }
 
@@ -995,6 +1000,7 @@ namespace Zenlelio.Micro.Data.Controls
             // Adds value to the selected field and wraps within that field's range instead of
             // carrying into the next field, then commits through InternalSetValue. It works on a
             // copy, so a single clamped assignment is made at the end.
+            isPartInEditMode = false;
             DateTime dt = this.value;
 
             // Get current part type
@@ -1037,12 +1043,11 @@ namespace Zenlelio.Micro.Data.Controls
                         int daysInNewMonth = GetDaysInMonth(newMonth, dt.Year);
                         // When the current day does not exist in the target month, it is first
                         // reduced to that month's last day. For 31 January moving to February of a
-                        // common year, the value steps back to 31 December, forward 28 days to 28
-                        // January, and AddMonths(1) makes it 28 February.
+                        // common year, the value moves back 3 days to 28 January, and AddMonths(1)
+                        // makes it 28 February.
                         if (dt.Day > daysInNewMonth)
                         {
-                            dt = dt.AddDays(-dt.Day);
-                            dt = dt.AddDays(daysInNewMonth);
+                            dt = dt.AddDays(daysInNewMonth - dt.Day);
                         }
 
                         dt = dt.AddMonths(newMonth - dt.Month);
@@ -1154,6 +1159,7 @@ namespace Zenlelio.Micro.Data.Controls
         {
             // Sets the selected field to its lowest value when isUp is true (Home) or its highest
             // when false (End), keeping the other fields.
+            isPartInEditMode = false;
             DateTime dtValue = value;
 
             // Get current part type
@@ -1186,31 +1192,29 @@ namespace Zenlelio.Micro.Data.Controls
                 case DateTimePartType.DAY:
                     {
                         int daysInMonth = GetDaysInMonth(dtValue.Month, dtValue.Year);
-                        // Stepping back by the current day lands on the last day of the previous
-                        // month; adding 1 then gives the first of the month, and adding
-                        // daysInMonth gives its last day.
-                        dtValue = dtValue.AddDays(-dtValue.Day);
+                        // Stepping back to the first of the month; adding 0 then keeps it, and
+                        // adding daysInMonth - 1 gives its last day.
+                        dtValue = dtValue.AddDays(1 - dtValue.Day);
                         if (isUp)
                         {
-                            dtValue = dtValue.AddDays(1);
+                            dtValue = dtValue.AddDays(0);
                         }
                         else
-                            dtValue = dtValue.AddDays(daysInMonth);
+                            dtValue = dtValue.AddDays(daysInMonth - 1);
                     }
                     break;
 
                 case DateTimePartType.MONTH:
                     {
-                        // Stepping back by the current month lands on December of the previous
-                        // year; adding 1 then gives January, and adding 12 gives December of the
-                        // original year.
-                        dtValue = dtValue.AddMonths(-dtValue.Month);
+                        // Stepping back to January of the same year; adding 0 then keeps it, and
+                        // adding 11 gives December of the original year.
+                        dtValue = dtValue.AddMonths(1 - dtValue.Month);
                         if (isUp)
                         {
-                            dtValue = dtValue.AddMonths(1);
+                            dtValue = dtValue.AddMonths(0);
                         }
                         else
-                            dtValue = dtValue.AddMonths(12);
+                            dtValue = dtValue.AddMonths(11);
                     }
                     break;
 
@@ -1342,11 +1346,9 @@ namespace Zenlelio.Micro.Data.Controls
                         // Check the modify day is right
                         if (editModeNumber >= 1 && editModeNumber <= daysInMonth)
                         {
-                            // Sets the day by stepping back to the last day of the previous month
-                            // and forward by the typed number, so on 20 March, typing 0 then 5
-                            // gives 5 March.
-                            dt = dt.AddDays(-dt.Day);
-                            dt = dt.AddDays(editModeNumber);
+                            // Sets the day by moving by the difference from the current day, so
+                            // on 20 March, typing 0 then 5 gives 5 March.
+                            dt = dt.AddDays(editModeNumber - dt.Day);
                             InternalSetValue(dt);
                             // Clearing edit mode before SelectNext stops SelectNext's
                             // ParseEditModeValue from committing the same number a second time.
@@ -1381,10 +1383,9 @@ namespace Zenlelio.Micro.Data.Controls
                         // Check the modify month is right
                         if (editModeNumber >= 1 && editModeNumber <= 12)
                         {
-                            // Steps back to December of the previous year and forward by the typed
-                            // number, so typing 0 then 7 in any month gives July of the same year.
-                            dt = dt.AddMonths(-dt.Month);
-                            dt = dt.AddMonths(editModeNumber);
+                            // Moves by the difference from the current month, so typing 0 then 7
+                            // in any month gives July of the same year.
+                            dt = dt.AddMonths(editModeNumber - dt.Month);
                             InternalSetValue(dt);
                             isPartInEditMode = false;
                             SelectNext();
@@ -1675,8 +1676,7 @@ namespace Zenlelio.Micro.Data.Controls
                     if (editModeNumber > 12 || editModeNumber < 1)
                         break;
 
-                    dt = dt.AddMonths(-dt.Month);
-                    dt = dt.AddMonths(editModeNumber);
+                    dt = dt.AddMonths(editModeNumber - dt.Month);
                     InternalSetValue(dt);
                     isPartInEditMode = false;
                     previousNumber = -1;
@@ -1688,8 +1688,7 @@ namespace Zenlelio.Micro.Data.Controls
                         if (editModeNumber > daysInMonth || editModeNumber < 1)
                             break;
 
-                        dt = dt.AddDays(-dt.Day);
-                        dt = dt.AddDays(editModeNumber);
+                        dt = dt.AddDays(editModeNumber - dt.Day);
                         InternalSetValue(dt);
                         isPartInEditMode = false;
                         previousNumber = -1;
