@@ -387,6 +387,10 @@ namespace Zenlelio.Micro.Processing
                     // The whole text is one bracket group, such as "(a+b)". The inner text is
                     // parsed without the argument list, so the brackets isolate their contents.
                     LeftChild = new ExpressionNode(Expression.Substring(1, Expression.Length - 2));
+                    if (parentParameters != null)
+                    {
+                        parentParameters.Add(this);
+                    }
                 }
                 else if (Expression.StartsWith("-"))
                 {
@@ -395,12 +399,20 @@ namespace Zenlelio.Micro.Processing
                     // "-3" gives an operation of "-" with the single child "3". Evaluate tells
                     // this apart from subtraction because RightChild is null.
                     LeftChild = new ExpressionNode(Expression.Substring(1, Expression.Length - 1));
+                    if (parentParameters != null)
+                    {
+                        parentParameters.Add(this);
+                    }
                 }
                 else if (Expression.StartsWith("+"))
                 {
                     // Unary plus
                     operation = "+";
                     LeftChild = new ExpressionNode(Expression.Substring(1, Expression.Length - 1));
+                    if (parentParameters != null)
+                    {
+                        parentParameters.Add(this);
+                    }
                 }
                 else
                 {
@@ -446,9 +458,8 @@ namespace Zenlelio.Micro.Processing
                             parentParameters.Add(this);
                         }
 
-                        // An argument built from an operator, for example in "SQRT(a+b)", adds
-                        // nothing itself, because operator children are parsed without a list. The
-                        // whole inner node then becomes the single parameter.
+                        // Should no argument have added itself, the whole inner node becomes the
+                        // single parameter.
                         if (this.parameters.Count == 0 && innerString.Length > 0)
                         {
                             this.parameters.Add(LeftChild);
@@ -493,9 +504,14 @@ namespace Zenlelio.Micro.Processing
                 }
                 else
                 {
-                    // Operands of an operator are parsed without an argument list.
+                    // Operands of an operator are parsed without an argument list; the operator
+                    // node itself is the argument of an enclosing call.
                     LeftChild = new ExpressionNode(leftChild);
                     RightChild = new ExpressionNode(rightChild);
+                    if (parentParameters != null)
+                    {
+                        parentParameters.Add(this);
+                    }
                 }
             }
 

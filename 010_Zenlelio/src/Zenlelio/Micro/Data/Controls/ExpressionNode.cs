@@ -217,6 +217,8 @@ namespace Zenlelio.Micro.Data.Controls
 
 				LeftChild = new ExpressionNode(left);
 				RightChild = new ExpressionNode(right);
+				if (ParentParams != null)
+					ParentParams.Add(this);
 
 				return;
 			}
@@ -226,6 +228,8 @@ namespace Zenlelio.Micro.Data.Controls
 			{
 				Op = "( )";
 				LeftChild = new ExpressionNode(Expression.Substring(1, Expression.Length - 2));
+				if (ParentParams != null)
+					ParentParams.Add(this);
 				return;
 			}
 			// A leading sign leaves RightChild null, which Evaluate uses to tell a sign from a
@@ -234,12 +238,16 @@ namespace Zenlelio.Micro.Data.Controls
 			{
 				Op = "-";
 				LeftChild = new ExpressionNode(Expression.Substring(1, Expression.Length - 1));
+				if (ParentParams != null)
+					ParentParams.Add(this);
 				return;
 			}
 			else if (Expression.StartsWith("+"))
 			{
 				Op = "+";
 				LeftChild = new ExpressionNode(Expression.Substring(1, Expression.Length - 1));
+				if (ParentParams != null)
+					ParentParams.Add(this);
 				return;
 			}
 			BaseFunction extractedFunction = ExpressionTree.Environment.ExtractNextFunction(Expression);
@@ -266,8 +274,8 @@ namespace Zenlelio.Micro.Data.Controls
 					ParentParams.Add(this);
 				}
 
-				// A single argument that did not add itself, such as "x+1", is added here as the
-				// whole argument subtree.
+				// An argument that did not add itself, such as the "0" that an empty list gives,
+				// is added here as the whole argument subtree.
 				if (Params.Count == 0)
 					Params.Add(LeftChild);
 
