@@ -109,6 +109,8 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private NumberFormatInfo newNumberFormatInfo = (NumberFormatInfo)System.Globalization.CultureInfo.InvariantCulture.NumberFormat.Clone();
 
+        private static bool pasteBindingRegistered;
+
 
 
 
@@ -133,10 +135,14 @@ namespace Zenlelio.Micro.Data.Controls
             // Paste is registered at class level. The static handlers therefore receive the grid
             // as target and forward to the virtual instance methods OnCanExecutePaste and
             // OnExecutedPaste.
-            CommandManager.RegisterClassCommandBinding(typeof(ExtendedDataGridControl),
-                new CommandBinding(ApplicationCommands.Paste,
-                new ExecutedRoutedEventHandler(OnExecutedPaste),
-                new CanExecuteRoutedEventHandler(OnCanExecutePaste)));
+            if (!pasteBindingRegistered)
+            {
+                CommandManager.RegisterClassCommandBinding(typeof(ExtendedDataGridControl),
+                    new CommandBinding(ApplicationCommands.Paste,
+                    new ExecutedRoutedEventHandler(OnExecutedPaste),
+                    new CanExecuteRoutedEventHandler(OnCanExecutePaste)));
+                pasteBindingRegistered = true;
+            }
 
             // DataGridColumns refers to the same collection object as Columns, not to a copy.
             this.DataGridColumns = this.Columns;
@@ -899,10 +905,10 @@ namespace Zenlelio.Micro.Data.Controls
         private void InsertNewColumnWnd(object columnHeader)
         {
             changeDataTablePropertyWnd = (DataTableChangePropertyWindow)WindowManager.GetWindow("TableChangePropertyWindow");
-            changeDataTablePropertyWnd.Title = Localizer.Instance.GetString("DataTableInsertNewColumnControl_Title", "Insert new column");
-            changeDataTablePropertyWnd.ResizeMode = ResizeMode.NoResize;
             if (changeDataTablePropertyWnd != null)
             {
+                changeDataTablePropertyWnd.Title = Localizer.Instance.GetString("DataTableInsertNewColumnControl_Title", "Insert new column");
+                changeDataTablePropertyWnd.ResizeMode = ResizeMode.NoResize;
                 ExtendedDataGridInsertNewColumnControl newColumnControl = new ExtendedDataGridInsertNewColumnControl();
                 newColumnControl.DataContext = this;
                 changeDataTablePropertyWnd.Content = newColumnControl;
@@ -1200,9 +1206,9 @@ namespace Zenlelio.Micro.Data.Controls
                 string value1 = string.Empty;
                 string value2 = string.Empty;               
 
-                // When DataType equals the text "String", any non-null value is quoted. In the
+                // When DataType is the string type, any non-null value is quoted. In the
                 // other branch only non-empty values are quoted.
-                if (filterItems[i].DataType.Equals("String"))
+                if (filterItems[i].DataType == typeof(string))
                 {
                     if (filterItems[i].ValueDown != null)
                         value1 = "'" + filterItems[i].ValueDown.ToString().Replace("'", "''") + "'";
@@ -1712,7 +1718,7 @@ namespace Zenlelio.Micro.Data.Controls
 
                 // j runs over display positions, so the columns are filled in the order the user
                 // sees them. Clipboard cells that fall beyond the grid's columns are dropped.
-                for (int col = 0, j = minColumnIndex; j < maxColumnIndex && col < clipboardData[rowIndex].Length; j++, col++)
+                for (int col = 0, j = minColumnIndex; j <= maxColumnIndex && col < clipboardData[rowIndex].Length; j++, col++)
                 {
                     DataGridColumn dgColumn = this.ColumnFromDisplayIndex(j);
 
