@@ -852,9 +852,10 @@ public double ChannelTransparency
 			ChartCaliperSensitiveArea sensitiveArea = ChartCaliperSensitiveArea.None;
 			this.Chart.ProcessHistogramMouseMove(pt, ref measurementMode, ref sensitiveArea);
 
-		// Entered while a caliper drag is active or while hovering over a caliper; every event
-		// here ends in a redraw and returns before the zoom code.
-		if (this.doXCaliperMove || measurementMode == ChartMeasurementMode.MeasurementMode)
+		// Entered, unless a zoom rectangle is being dragged, while a caliper drag is active or
+		// while hovering over a caliper; every event here ends in a redraw and returns before the
+		// zoom code.
+		if (!this.doZoomRectangle && (this.doXCaliperMove || measurementMode == ChartMeasurementMode.MeasurementMode))
 		{
 			// This first switch sets the cursor from what is under the pointer now; the second
 			// one, keyed on the part latched at the press, applies the drag and may set the cursor
@@ -1045,9 +1046,15 @@ public double ChannelTransparency
 			Point pt = e.GetPosition(this);
 			this.Chart.ProcessHistogramLeftButtonUp(pt, this.doZoomRectangle);
 
+			if (this.zoomRectangle != null)
+			{
+				this.Children.Remove(this.zoomRectangle);
+			}
+
 			this.doZoomRectangle = false;
 			this.doXCaliperMove = false;
 			this.caliperSensArea = ChartCaliperSensitiveArea.None;
+			this.Chart.OnPropertyChanged("NeedsRefresh");
 		}
 		#endregion
 
@@ -1316,7 +1323,7 @@ public double ChannelTransparency
 			{
 				if (this.XAxisMaxValue != axis.MaxValue)
 				{
-					this.XAxisMaxValue = axis.MaxValue;
+					this.SetCurrentValue(XAxisMaxValueProperty, axis.MaxValue);
 				}
 			}
 
@@ -1324,7 +1331,7 @@ public double ChannelTransparency
 			{
 				if (this.XAxisMinValue != axis.MinValue)
 				{
-					this.XAxisMinValue = axis.MinValue;
+					this.SetCurrentValue(XAxisMinValueProperty, axis.MinValue);
 				}
 			}
 		}
@@ -1337,7 +1344,7 @@ public double ChannelTransparency
 			{
 				if (this.YAxisMaxValue != axis.MaxValue)
 				{
-					this.YAxisMaxValue = axis.MaxValue;
+					this.SetCurrentValue(YAxisMaxValueProperty, axis.MaxValue);
 				}
 			}
 
@@ -1345,7 +1352,7 @@ public double ChannelTransparency
 			{
 				if (this.YAxisMinValue != axis.MinValue)
 				{
-					this.YAxisMinValue = axis.MinValue;
+					this.SetCurrentValue(YAxisMinValueProperty, axis.MinValue);
 				}
 			}
 		}
