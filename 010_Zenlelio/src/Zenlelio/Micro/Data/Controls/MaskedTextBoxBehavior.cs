@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Data.Controls
     {
         /// <summary>
         /// The bound number. Changing it rewrites the text from its ToString and revalidates, and
-        /// committing the text writes it back as a double.
+        /// committing the text writes it back as a double (as the text itself under Any).
         /// </summary>
         private static readonly DependencyProperty ValueProperty = DependencyProperty.RegisterAttached("Value", typeof(object),
                                                                       typeof(MaskedTextBoxBehavior),
@@ -95,12 +95,12 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private static void ValueChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (e.OldValue is TextBox)
+            if (d is TextBox)
             {
-                (e.OldValue as TextBox).PreviewTextInput -= new TextCompositionEventHandler(TextBox_PreviewTextInput);
-                (e.OldValue as TextBox).LostKeyboardFocus -= new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
-                (e.OldValue as TextBox).KeyDown -= new KeyEventHandler(TextBox_KeyDown);
-                DataObject.RemovePastingHandler(e.OldValue as TextBox, TextBoxPastingEventHandler);
+                (d as TextBox).PreviewTextInput -= new TextCompositionEventHandler(TextBox_PreviewTextInput);
+                (d as TextBox).LostKeyboardFocus -= new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
+                (d as TextBox).KeyDown -= new KeyEventHandler(TextBox_KeyDown);
+                DataObject.RemovePastingHandler(d as TextBox, TextBoxPastingEventHandler);
             }
 
             TextBox tb = d as TextBox;
@@ -127,12 +127,12 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private static void MaskChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (e.OldValue is TextBox)
+            if (d is TextBox)
             {
-                (e.OldValue as TextBox).PreviewTextInput -= new TextCompositionEventHandler(TextBox_PreviewTextInput);
-                (e.OldValue as TextBox).LostKeyboardFocus -= new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
-                (e.OldValue as TextBox).KeyDown -= new KeyEventHandler(TextBox_KeyDown);
-                DataObject.RemovePastingHandler(e.OldValue as TextBox, TextBoxPastingEventHandler);
+                (d as TextBox).PreviewTextInput -= new TextCompositionEventHandler(TextBox_PreviewTextInput);
+                (d as TextBox).LostKeyboardFocus -= new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
+                (d as TextBox).KeyDown -= new KeyEventHandler(TextBox_KeyDown);
+                DataObject.RemovePastingHandler(d as TextBox, TextBoxPastingEventHandler);
             }
 
             TextBox tb = d as TextBox;
@@ -212,8 +212,8 @@ namespace Zenlelio.Micro.Data.Controls
 
         /// <summary>
         /// Commits on focus loss, but only when a Value is present and its string differs from the
-        /// text. Valid text is normalized and stored as a double. For invalid or empty text, Value
-        /// is written back unchanged.
+        /// text. Valid text is normalized and stored as a double (as text under Any). For invalid
+        /// or empty text, Value is written back unchanged.
         /// </summary>
         private static void TextBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
@@ -232,7 +232,7 @@ namespace Zenlelio.Micro.Data.Controls
                     }
                     // Writing Value fires ValueChangedCallback, which copies the number back into
                     // the text.
-                    MaskedTextBoxBehavior.SetValue(tb, Convert.ToDouble(tb.Text));
+                    MaskedTextBoxBehavior.SetValue(tb, GetMask(tb) == TextBoxMaskType.Any ? (object)tb.Text : Convert.ToDouble(tb.Text));
                 }
                 else
                 {
@@ -262,7 +262,7 @@ namespace Zenlelio.Micro.Data.Controls
                         {
                             tb.Text = valValue;
                         }
-                        MaskedTextBoxBehavior.SetValue(tb, Convert.ToDouble(tb.Text));
+                        MaskedTextBoxBehavior.SetValue(tb, GetMask(tb) == TextBoxMaskType.Any ? (object)tb.Text : Convert.ToDouble(tb.Text));
                     }
                     else
                     {
@@ -375,7 +375,7 @@ namespace Zenlelio.Micro.Data.Controls
                 if (!breakLoop)
                 {
                     // Generic insertion at the caret: typing "7" between "1" and "2" gives "172".
-                    text = text.Substring(0, caretIndex) + e.Text + ((caretIndex < tb.Text.Length) ? text.Substring(caretIndex) : string.Empty);
+                    text = text.Substring(0, caretIndex) + e.Text + ((caretIndex < text.Length) ? text.Substring(caretIndex) : string.Empty);
                     caretIndex++;
                 }
 
@@ -426,7 +426,7 @@ namespace Zenlelio.Micro.Data.Controls
         /// Returns false, with valValue empty, for null, empty or unparseable text. Integer text
         /// goes through Convert.ToInt64, so "3.5" or a number beyond the long range fails. Double
         /// text is parsed with the current culture. Both clamp the number and format it back with
-        /// ToString. Any other mask passes with an empty valValue.
+        /// ToString. Any other mask passes with the trimmed text as valValue.
         /// </summary>
         private static bool ValidateValue(TextBoxMaskType mask, string value, double min, double max, out string valValue)
         {
@@ -472,6 +472,7 @@ namespace Zenlelio.Micro.Data.Controls
                     return false;
 
                 default:
+                    valValue = value;
                     return true;
             }
         }
