@@ -151,10 +151,10 @@ namespace Zenlelio.Micro.Data.Controls
                 // branches, not only when a list was pasted.
                 List pastedList = null;
                 TextRange pastedListTextRange = null;
-                // Null means the pasted content does not start with a Paragraph. This branch
-                // treats that block as a List and takes the first paragraph of its first item as
-                // the formatting source.
-                if (pastedParagraph == null)
+                // Null means the pasted content does not start with a Paragraph. When that block
+                // is a List, this branch takes the first paragraph of its first item as the
+                // formatting source.
+                if (pastedParagraph == null && this.richTextBoxHelper.Document.Blocks.FirstBlock is List)
                 {
                     pastedList = this.richTextBoxHelper.Document.Blocks.FirstBlock as List;
                     pastedParagraph = pastedList.ListItems.FirstListItem.Blocks.FirstBlock as Paragraph;
@@ -251,7 +251,7 @@ namespace Zenlelio.Micro.Data.Controls
                             break;
                     }
                 }
-                else
+                else if (pastedParagraph != null)
                 {
                     // The pasted content starts with a paragraph, so only top-level paragraphs of
                     // the visible document are searched, using the Span-contains-pasted-text test
@@ -873,10 +873,10 @@ namespace Zenlelio.Micro.Data.Controls
                                     underLineCheck = false;
                                 }
                             }
-                            // The scan stops once size, family and colour are all mixed. Bold,
-                            // italic and underline then reflect only the paragraphs checked so
-                            // far. Paragraphs inside lists are not compared in this branch.
-                            if (fontSize == 0 && fontFamily == null && foreground == null)
+                            // The scan stops once size, family and colour are all mixed and bold,
+                            // italic and underline are all off. Paragraphs inside lists are not
+                            // compared in this branch.
+                            if (fontSize == 0 && fontFamily == null && foreground == null && !bold && !italic && !underLineCheck)
                             {
                                 break;
                             }
@@ -961,7 +961,7 @@ namespace Zenlelio.Micro.Data.Controls
                                                     underLineCheck = false;
                                                 }
                                             }
-                                            if (fontSize == 0 && fontFamily == null && foreground == null)
+                                            if (fontSize == 0 && fontFamily == null && foreground == null && !bold && !italic && !underLineCheck)
                                             {
                                                 // This break leaves only the loop over one
                                                 // ListItem's blocks. The loops over list items and
@@ -1168,8 +1168,8 @@ namespace Zenlelio.Micro.Data.Controls
         {
             TextRange s = new TextRange(source.ContentStart, source.ContentEnd);
             MemoryStream m = new MemoryStream();
-            XamlWriter.Save(s, m);
             s.Save(m, DataFormats.XamlPackage);
+            m.Seek(0, SeekOrigin.Begin);
             dest.Load(m, DataFormats.XamlPackage);
         }
 
