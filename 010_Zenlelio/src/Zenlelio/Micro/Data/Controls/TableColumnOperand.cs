@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Data.Controls
             {
                // A single number or text is combined with each row, e.g. [1, 2] + 10 gives [11,
                // 12]; a text row plus 10 joins as text.
-               resultOperand = leftOperand + obj;
+               resultOperand = leftOperand != null ? leftOperand + obj : null;
             }
             // left TableColumnOperand && right TableColumnOperand
             else if ((obj is TableColumnOperand))
@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Data.Controls
                // The other column is read at the same index, so it needs at least as many rows as
                // this one.
                BaseOperand rightOperand = (obj as TableColumnOperand).GetOperandValue(rowIndex);
-               resultOperand = leftOperand + rightOperand;
+               resultOperand = leftOperand != null && rightOperand != null ? leftOperand + rightOperand : null;
             }
 
             // The stored operand is later read back through CreateInstance, which reparses its
@@ -136,13 +136,13 @@ namespace Zenlelio.Micro.Data.Controls
             {
                // The other operand stays on the left of each row, which matters for text: "ID" +
                // row 1 gives "ID1".
-               resultOperand = obj + rightOperand;
+               resultOperand = rightOperand != null ? obj + rightOperand : null;
             }
             // left TableColumnOperand && right TableColumnOperand
             else if ((obj is TableColumnOperand))
             {
                BaseOperand leftOperand = (obj as TableColumnOperand).GetOperandValue(rowIndex);
-               resultOperand = leftOperand + rightOperand;
+               resultOperand = leftOperand != null && rightOperand != null ? leftOperand + rightOperand : null;
             }
 
             this.resultList[rowIndex] = resultOperand;
@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Data.Controls
 
             // Applies each row operand's own unary plus; a text row yields null, after which
             // reading that row falls back to the source cell.
-            this.resultList[rowIndex] = leftOperand.UnaryPlusOperation();
+            this.resultList[rowIndex] = leftOperand != null ? leftOperand.UnaryPlusOperation() : null;
          }
 
          return this;
@@ -180,13 +180,13 @@ namespace Zenlelio.Micro.Data.Controls
             if (!(obj is TableColumnOperand))
             {
                // Each row minus the right operand, e.g. [5, 7] - 2 gives [3, 5].
-               resultOperand = leftOperand - obj;
+               resultOperand = leftOperand != null ? leftOperand - obj : null;
             }
             // left TableColumnOperand && right TableColumnOperand
             else if ((obj is TableColumnOperand))
             {
                BaseOperand rightOperand = (obj as TableColumnOperand).GetOperandValue(rowIndex);
-               resultOperand = leftOperand - rightOperand;
+               resultOperand = leftOperand != null && rightOperand != null ? leftOperand - rightOperand : null;
             }
 
             this.resultList[rowIndex] = resultOperand;
@@ -209,13 +209,13 @@ namespace Zenlelio.Micro.Data.Controls
             {
                // Here the other operand is the minuend: 10 - [3, 4] computed this way gives [7,
                // 6].
-               resultOperand = obj - rightOperand;
+               resultOperand = rightOperand != null ? obj - rightOperand : null;
             }
             // left TableColumnOperand && right TableColumnOperand
             else if ((obj is TableColumnOperand))
             {
                BaseOperand leftOperand = (obj as TableColumnOperand).GetOperandValue(rowIndex);
-               resultOperand = leftOperand - rightOperand;
+               resultOperand = leftOperand != null && rightOperand != null ? leftOperand - rightOperand : null;
             }
 
             this.resultList[rowIndex] = resultOperand;
@@ -234,7 +234,7 @@ namespace Zenlelio.Micro.Data.Controls
 
             // Each row is negated in place; DoubleOperand.SubOperation relies on this to turn x -
             // column into -column + x.
-            this.resultList[rowIndex] = leftOperand.UnaryMinusOperation();
+            this.resultList[rowIndex] = leftOperand != null ? leftOperand.UnaryMinusOperation() : null;
          }
 
          return this;
@@ -253,13 +253,13 @@ namespace Zenlelio.Micro.Data.Controls
             if (!(obj is TableColumnOperand))
             {
                // A number scales every row, e.g. [1.5, 2] * 4 gives [6, 8].
-               resultOperand = leftOperand * obj;
+               resultOperand = leftOperand != null ? leftOperand * obj : null;
             }
             // left TableColumnOperand && right TableColumnOperand
             else if ((obj is TableColumnOperand))
             {
                BaseOperand rightOperand = (obj as TableColumnOperand).GetOperandValue(rowIndex);
-               resultOperand = leftOperand * rightOperand;
+               resultOperand = leftOperand != null && rightOperand != null ? leftOperand * rightOperand : null;
             }
 
             this.resultList[rowIndex] = resultOperand;
@@ -282,13 +282,13 @@ namespace Zenlelio.Micro.Data.Controls
             {
                // Rows divided by zero get an empty text operand from DoubleOperand, e.g. [6, 3] /
                // 3 gives [2, 1] and [6] / 0 gives an empty entry.
-               resultOperand = leftOperand / obj;
+               resultOperand = leftOperand != null ? leftOperand / obj : null;
             }
             // left TableColumnOperand && right TableColumnOperand
             else if ((obj is TableColumnOperand))
             {
                BaseOperand rightOperand = (obj as TableColumnOperand).GetOperandValue(rowIndex);
-               resultOperand = leftOperand / rightOperand;
+               resultOperand = leftOperand != null && rightOperand != null ? leftOperand / rightOperand : null;
             }
 
             this.resultList[rowIndex] = resultOperand;
@@ -310,13 +310,13 @@ namespace Zenlelio.Micro.Data.Controls
             if (!(obj is TableColumnOperand))
             {
                // The other operand is the dividend for every row: 12 / [3, 4] gives [4, 3].
-               resultOperand = obj / rightOperand;
+               resultOperand = rightOperand != null ? obj / rightOperand : null;
             }
             // left TableColumnOperand && right TableColumnOperand
             else if ((obj is TableColumnOperand))
             {
                BaseOperand leftOperand = (obj as TableColumnOperand).GetOperandValue(rowIndex);
-               resultOperand = leftOperand / rightOperand;
+               resultOperand = leftOperand != null && rightOperand != null ? leftOperand / rightOperand : null;
             }
 
             this.resultList[rowIndex] = resultOperand;
@@ -387,7 +387,11 @@ namespace Zenlelio.Micro.Data.Controls
       public override BaseOperand CreateCopy()
       {
          // The copy reads the same source column but gets a new, empty result array, so computed
-         // rows are not carried over.
+         // rows are not carried over. A column without a source gets a copy of its result array.
+         if (sourceTableAcc == null)
+         {
+            return new TableColumnOperand(resultList != null ? (object[])resultList.Clone() : null);
+         }
          TableColumnOperand returnOperand = new TableColumnOperand(sourceTableAcc, GetIndexValue());
          return returnOperand;
       }
