@@ -85,6 +85,7 @@ namespace Zenlelio.Micro.Data.Controls._dataTable.ExtendedDataGrid
             {
                 columnUnit = value;
                 OnPropertyChanged("ColumnUnit");
+                OnPropertyChanged("HeaderTextWithColumnUnit");
             }
         }
 
