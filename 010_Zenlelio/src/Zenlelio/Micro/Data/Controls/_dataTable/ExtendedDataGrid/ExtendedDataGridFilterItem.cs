@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Data.Controls._dataTable.ExtendedDataGrid
                 // when no header matches; this assignment also chooses the operator list for the
                 // column's type, which the lookups below search.
                 this.SelectedColumn = this.extendedDataGrid.Columns.FirstOrDefault(column => (column.Header is ExtendedColumnHeader) && ((ExtendedColumnHeader)column.Header).ColumnKey == selectedColumnName)
-                    ?? this.extendedDataGrid.Columns[0];
+                    ?? this.extendedDataGrid.Columns.FirstOrDefault();
             }
 
             // Symbols map to entries of that list: "<" to smaller, "=" to equal, "LIKE" to
