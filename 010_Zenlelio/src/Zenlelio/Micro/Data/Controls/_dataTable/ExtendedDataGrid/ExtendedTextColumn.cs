@@ -307,7 +307,7 @@ namespace Zenlelio.Micro.Data.Controls._dataTable.ExtendedDataGrid
             string returnText = string.Empty;
 
             // DBNull, as in an empty DataTable cell, shows as empty text.
-            if (DBNull.Value.Equals(value))
+            if (value == null || DBNull.Value.Equals(value))
             {
                 return returnText;
             }
@@ -376,6 +376,10 @@ namespace Zenlelio.Micro.Data.Controls._dataTable.ExtendedDataGrid
                 nachkommaString = changedText.Substring(dezimalPos);
                 vorkommaString = changedText.Substring(0, dezimalPos);
             }
+            else
+            {
+                vorkommaString = changedText;
+            }
 
             for (int i = 0; i < vorkommaString.Length; i++)
             {
@@ -388,10 +392,10 @@ namespace Zenlelio.Micro.Data.Controls._dataTable.ExtendedDataGrid
                 vorkommaString = vorkommaString.Remove(idx, 1);
             }
 
-            // The text is rejoined only when both parts are non-empty, e.g. "1234" + ".5" =
-            // "1234.5". Text without a decimal separator, such as "1.234", comes back as typed
-            // with its group separators.
-            if (nachkommaString != string.Empty && vorkommaString != string.Empty)
+            // The text is rejoined when the part before the separator is non-empty, e.g.
+            // "1234" + ".5" = "1234.5". Text without a decimal separator, such as "1.234", comes
+            // back as "1234" with its group separators removed.
+            if (vorkommaString != string.Empty)
                 changedText = vorkommaString + nachkommaString;
 
             return changedText;
