@@ -315,8 +315,8 @@ namespace Zenlelio.Micro.Data.Views
          this.scaleTypeItems.Add(new MetadataListItem(ChartScaleType.Logarithmic, localizer.GetString("DataTableListViewControl_Logarithmic", "Logarithmic")));
          this.scaleTypeItem = this.scaleTypeItems[0];
 
-         // The ByNumber text falls back to "Number". The ScaleCategoryItem setter compares Text
-         // with that literal to decide VisibilityScaleType.
+         // The ByNumber text falls back to "Number". The ScaleCategoryItem setter compares the
+         // item's Value with ByNumber to decide VisibilityScaleType.
          this.scaleCategoryItems = new MetadataListItemCollection();
          this.scaleCategoryItems.Add(new MetadataListItem(ChartAxisCategoryType.ByNumber, localizer.GetString("DataTableListViewControl_ByNumber", "Number")));
          this.scaleCategoryItems.Add(new MetadataListItem(ChartAxisCategoryType.ByDateTime, localizer.GetString("DataTableListViewControl_ByDateTime", "Date and Time")));
@@ -1423,12 +1423,11 @@ namespace Zenlelio.Micro.Data.Views
             if (value != null)
             {
                this.scaleCategoryItem = value;
-               // CategoryType is set from the item's Value, but VisibilityScaleType depends on the
-               // item's Text. Any text other than the literal "Number", including a translated
-               // label for ByNumber, sets VisibilityScaleType to false.
+               // CategoryType is set from the item's Value, and VisibilityScaleType is true only
+               // when that Value is ByNumber.
                this.CategoryType = (ChartAxisCategoryType)value.Value;
 
-               if (value.Text.Equals("Number"))
+               if ((ChartAxisCategoryType)value.Value == ChartAxisCategoryType.ByNumber)
                {
                   this.VisibilityScaleType = true;
                }
@@ -1700,8 +1699,8 @@ namespace Zenlelio.Micro.Data.Views
          // reassigns the same style from the found entry.
          this.SelectedAxisLineStyle = PropertyConverter.GetLineDrawStyleFromInvariantString(st.GetElementValue("SelectedAxisLineStyle", string.Empty), LineDrawStyle.Solid);
          this.LineDrawStyleListItem = this.lineDrawStyleListItems.GetAtValue(this.selectedAxisLineStyle);
-         // A missing color loads as White, not as the theme brush the getter would use for null.
-         this.SelectedAxisColor = PropertyConverter.GetBrushFromInvariantString(st.GetElementValue("SelectedAxisColor", null), System.Windows.Media.Brushes.White);
+         // A missing color loads as null, so the getter falls back to the theme brush.
+         this.SelectedAxisColor = PropertyConverter.GetBrushFromInvariantString(st.GetElementValue("SelectedAxisColor", null), null);
          // AxisShowStyle first sets VisibleAxisStyleTick to its opposite, and the next line then
          // overwrites it with the stored value.
          this.AxisShowStyle = st.GetElementValue("AxisShowStyle", true);
@@ -1722,7 +1721,7 @@ namespace Zenlelio.Micro.Data.Views
          this.axisGridStrokeThicknessListItem = this.axisGridStrokeThicknessListItems.GetAtValue(this.axisMajorGridStrokeThickness);
          this.AxisMajorGridStyle = PropertyConverter.GetLineDrawStyleFromInvariantString(st.GetElementValue("AxisMajorGridStyle", string.Empty), LineDrawStyle.Dash);
          this.AxisGridDrawStyleListItem = this.axisGridDrawStyleListItems.GetAtValue(this.axisMajorGridStyle);
-         this.AxisMajorGridColor = PropertyConverter.GetBrushFromInvariantString(st.GetElementValue("AxisMajorGridColor", null), System.Windows.Media.Brushes.White);
+         this.AxisMajorGridColor = PropertyConverter.GetBrushFromInvariantString(st.GetElementValue("AxisMajorGridColor", null), null);
          this.AxisShowMajorGrid = st.GetElementValue("AxisShowMajorGrid", true);
          this.AxisShowMinorGrid = st.GetElementValue("AxisShowMinorGrid", false);
 
