@@ -2048,7 +2048,7 @@ namespace Zenlelio.Micro.Data.Views
 			set
 			{
 				// Negative indices are ignored, and the notification is raised either way.
-				if(value >= 0 && value <= this.colorSchemes.Count)
+				if(value >= 0 && value < this.colorSchemes.Count)
 				{
 					this.ActiveColorScheme = this.colorSchemes[value];
 				}
@@ -2254,29 +2254,29 @@ namespace Zenlelio.Micro.Data.Views
 			{
 				this.xAxisBottomViewModel.AxisCaptionTypefaceFontViewModel.RaisePropertyChanged("FontColor");
 				this.xAxisBottomViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("FontColor");
-				this.xAxisBottomViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("AxisMajorGridColor");
-				this.xAxisBottomViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("SelectedAxisColor");
+				this.xAxisBottomViewModel.RaisePropertyChanged("AxisMajorGridColor");
+				this.xAxisBottomViewModel.RaisePropertyChanged("SelectedAxisColor");
 			}
 			if(this.xAxisTopViewModel != null)
 			{
 				this.xAxisTopViewModel.AxisCaptionTypefaceFontViewModel.RaisePropertyChanged("FontColor");
 				this.xAxisTopViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("FontColor");
-				this.xAxisTopViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("AxisMajorGridColor");
-				this.xAxisTopViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("SelectedAxisColor");
+				this.xAxisTopViewModel.RaisePropertyChanged("AxisMajorGridColor");
+				this.xAxisTopViewModel.RaisePropertyChanged("SelectedAxisColor");
 			}
 			if(this.yAxisLeftViewModel != null)
 			{
 				this.yAxisLeftViewModel.AxisCaptionTypefaceFontViewModel.RaisePropertyChanged("FontColor");
 				this.yAxisLeftViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("FontColor");
-				this.yAxisLeftViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("AxisMajorGridColor");
-				this.yAxisLeftViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("SelectedAxisColor");
+				this.yAxisLeftViewModel.RaisePropertyChanged("AxisMajorGridColor");
+				this.yAxisLeftViewModel.RaisePropertyChanged("SelectedAxisColor");
 			}
 			if(this.yAxisRightViewModel != null)
 			{
 				this.yAxisRightViewModel.AxisCaptionTypefaceFontViewModel.RaisePropertyChanged("FontColor");
 				this.yAxisRightViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("FontColor");
-				this.yAxisRightViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("AxisMajorGridColor");
-				this.yAxisRightViewModel.AxisLabelsTypefaceFontViewModel.RaisePropertyChanged("SelectedAxisColor");
+				this.yAxisRightViewModel.RaisePropertyChanged("AxisMajorGridColor");
+				this.yAxisRightViewModel.RaisePropertyChanged("SelectedAxisColor");
 			}
         }
 
@@ -2486,13 +2486,13 @@ namespace Zenlelio.Micro.Data.Views
 				}
 				catch
 				{}				
-				// Any exception while reading series settings is swallowed above; the recorder
-				// lock is released here in both cases.
-				if(Zenlelio.Micro.Utilities.Recorder.Instance.IsRecording)
-                {
-                    Zenlelio.Micro.Utilities.Recorder.Instance.IsLocked = false;
-                }
 			}
+			// Any exception while reading series settings is swallowed above; the recorder
+			// lock is released here in both cases.
+			if(Zenlelio.Micro.Utilities.Recorder.Instance.IsRecording)
+            {
+                Zenlelio.Micro.Utilities.Recorder.Instance.IsLocked = false;
+            }
 		}
 
 		/// <summary>
@@ -2659,7 +2659,7 @@ namespace Zenlelio.Micro.Data.Views
             c.BarItemBorderBrush = this.BarItemBorderBrush;
             c.ChartAreaFillStyle = this.ChartAreaFillStyle;
             c.ImageSource = this.ImageSource;
-            this.VisibleImage = this.VisibleImage; 
+            c.VisibleImage = this.VisibleImage; 
             // CanCustom is first read from the chart and then written back to it, so the chart's
             // value decides; IsCustom goes from the view model to the chart.
             this.CanCustom = c.CanCustom;
@@ -2966,7 +2966,7 @@ namespace Zenlelio.Micro.Data.Views
 
         public void DecreaseZoom()
         {
-            this.ZoomMode = ChartZoomMode.IncreaseZoom;
+            this.ZoomMode = ChartZoomMode.CustomZoom;
             foreach (Chart c in this.charts)
             {
                 c.DecreaseZoom(0.1);
@@ -3440,6 +3440,10 @@ namespace Zenlelio.Micro.Data.Views
             string PV = Localizer.Instance.GetString("ChartArrangement_PieVertical", "Vertical");
             string PS = Localizer.Instance.GetString("ChartArrangement_PieSquare", "Square");
 
+            this.RowBarLineHeight = GridLength.Auto;
+            this.RowPieHeight = new GridLength(0, GridUnitType.Pixel);
+            this.RowDonutHeight = new GridLength(0, GridUnitType.Pixel);
+
 			switch(this.SelectedChartType)
 			{
 				case ChartType.SectionedBarChart:
@@ -3574,7 +3578,7 @@ namespace Zenlelio.Micro.Data.Views
 			{
 				changedProperty[0] = axisViewModel.SelectedAxisLineStyle;
 			}
-            else if(e.PropertyName.Equals("ShowSeriesName"))
+            else if(e.PropertyName.Equals("ShowSeriesName") && (axisViewModel.AxisType == AxisType.Abscissa || axisViewModel.AxisType == AxisType.TimeAxis))
             {
                 // Showing series names sets the caption to XAxisValueFrom when that is not empty;
                 // otherwise the caption becomes the default X axis text. No payload value is set
