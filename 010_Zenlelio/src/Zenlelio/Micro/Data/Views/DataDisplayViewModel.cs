@@ -782,7 +782,7 @@ namespace Zenlelio.Micro.Data.Views
                 {
                     // With no file name given, as happens when OnDocumentClosed passes an empty
                     // ChartConfigFileName, the name is derived from the data file. For example,
-                    // data\cells.csv has extension ".csv", the text before its first occurrence is
+                    // data\cells.csv has extension ".csv", the text before its last occurrence is
                     // data\cells, and the result is data\cells.czchs.
                     if (string.IsNullOrEmpty(chartSettingsFilename))
                     {
@@ -800,7 +800,7 @@ namespace Zenlelio.Micro.Data.Views
                             {
                                 var ext = documentBase.FileInfo.Extension;
                                 var dataFilename = documentBase.FileInfo.FullName;
-                                int extIndex = dataFilename.IndexOf(ext);
+                                int extIndex = dataFilename.LastIndexOf(ext);
                                 var noExtName = dataFilename.Remove(extIndex);
                                 chartSettingsFilename = noExtName + ".czchs";
                             }
@@ -1072,6 +1072,11 @@ namespace Zenlelio.Micro.Data.Views
                 foreach (DataTableItem item in this.tableSelection.SelectedRows)
                 {
                     string[] itemsColumns = item.ColumnsNames.Split(splitter, StringSplitOptions.RemoveEmptyEntries);
+                    if (itemsColumns.Length == 0)
+                    {
+                        continue;
+                    }
+
                     int iColumns = this.dataGridViewModel.DataTableAccessView.GetColumnKeys().IndexOf(itemsColumns[0]);
                     value = this.dataGridViewModel.DataTableAccessView.GetValue(item.Row, iColumns);
                     // The value's type name is taken before the null test that follows it.
@@ -1139,6 +1144,11 @@ namespace Zenlelio.Micro.Data.Views
                     string[] columnNamesValues = item1.ColumnsNames.Split(splitter, StringSplitOptions.RemoveEmptyEntries);                    
                     string firstCalumnsValue = string.Empty;
                     int firstColumnIndex = 0;
+                    if (columnNamesValues.Length == 0)
+                    {
+                        continue;
+                    }
+
                     // The counter is raised before use, so names and header lookups are 1-based by
                     // position. The third selected row is called "Row 3".
                     counterRows++;
@@ -2038,8 +2048,8 @@ namespace Zenlelio.Micro.Data.Views
                 secondNumberValue = -1;
             }
 
-            // The range is rejected only when both row numbers are missing or not positive.
-            if (firstNumberValue <= 0 && secondNumberValue <= 0)
+            // The range is rejected when either row number is missing or not positive.
+            if (firstNumberValue <= 0 || secondNumberValue <= 0)
             {
                 return 0; // error
             }
