@@ -243,11 +243,17 @@ namespace Zenlelio.Micro.Data.Views
         public int OrdinalNumberOfCell(Point p)
         {
             int posn;
-            // Every row is taken to be the same height, the rectangle height divided by the cell
-            // count; a 200-high column with 10 cells gives 20, and a point 45 below the top gives
-            // cell 2.
-            double height = rectangle.Height / contentOfColumn.Count; // line height
-            posn = (int)((p.Y - rectangle.TopLeft.Y) / height);
+            // Each row has its own height from the view model, as in DrawColumn; the rows are
+            // walked from the top of the rectangle until one reaches below the point.
+            double bottom = rectangle.TopLeft.Y;
+            for (posn = 0; posn < contentOfColumn.Count; posn++)
+            {
+                bottom += dataGridViewModel.GetRowHeight(dataGridViewModel.RowPositon + posn); // line height
+                if (p.Y < bottom)
+                {
+                    break;
+                }
+            }
             return posn;
         }
 
