@@ -262,11 +262,11 @@ namespace Zenlelio.Micro.Data.Views
             }
             else if (e.Key == Key.Tab)
             {
-                // Tab commits valid text but keeps the handlers attached and leaves the key
-                // unhandled.
-                if (IsTextAllowed())
+                // Tab commits valid text in editable cells but keeps the handlers attached and
+                // leaves the key unhandled.
+                if (editable && IsTextAllowed())
                 {
-                    dataGridViewModel.SetNewValue(rowIndex, columnIndex, Text);
+                    dataGridViewModel.SetNewValue(rowIndex, columnIndex, GetTextToCommit());
                 }
             }
             // handle up / down / left / right keys
@@ -277,14 +277,15 @@ namespace Zenlelio.Micro.Data.Views
             }
             else if (e.Key == Key.Decimal)
             {
-                // The keypad decimal key appends the current culture's separator at the end, not
-                // at the caret, then puts the caret one past its old index; e.g. '12' with caret 2
-                // becomes '12.' with caret 3 in en-US.
+                // The keypad decimal key inserts the current culture's separator at the caret,
+                // replacing any selection as a typed character does, then puts the caret after
+                // it; e.g. '12' with caret 1 becomes '1.2' with caret 2 in en-US.
                 TextBox textBox = e.Source as TextBox;
                 int caretIndex = textBox.CaretIndex;
-                Text += CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+                string separator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+                Text = Text.Remove(caretIndex, textBox.SelectionLength).Insert(caretIndex, separator);
                 e.Handled = true;
-                textBox.CaretIndex = caretIndex + 1;
+                textBox.CaretIndex = caretIndex + separator.Length;
             }
         }
 
@@ -314,13 +315,16 @@ namespace Zenlelio.Micro.Data.Views
                 {
                     textBoxToolTip.IsOpen = false;
                 }
+
+                UpdateBrushes();
             }
         }
 
         /// <summary>
         /// Each branch returns on the first pass, so empty text is always allowed and other text is
         /// parsed whole: double columns use double.TryParse in the current culture, int columns use
-        /// int.TryParse, so '12' passes and '1.5' fails, and other types accept anything.
+        /// int.TryParse allowing the column's thousands separator, so '12' passes, and other types
+        /// accept anything.
         /// </summary>
         private bool IsTextAllowed()
         {
@@ -341,7 +345,13 @@ namespace Zenlelio.Micro.Data.Views
                 if (dataType == typeof(int))
                 {
                     int result;
-                    bool test = int.TryParse(Text, out result);
+                    NumberFormatInfo intFormat = (NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();
+                    string groupSeparator = dataGridViewModel.DataTableConfigView.Columns[columnName].ThousandsSeparator;
+                    if (!string.IsNullOrEmpty(groupSeparator))
+                    {
+                        intFormat.NumberGroupSeparator = groupSeparator;
+                    }
+                    bool test = int.TryParse(Text, NumberStyles.Integer | NumberStyles.AllowThousands, intFormat, out result);
                     if (test == true)
                     {
                         return true;
@@ -364,10 +374,24 @@ namespace Zenlelio.Micro.Data.Views
             {
                 if (IsTextAllowed())
                 {
-                    dataGridViewModel.SetNewValue(rowIndex, columnIndex, Text);
+                    dataGridViewModel.SetNewValue(rowIndex, columnIndex, GetTextToCommit());
                 }
             }
             Focusable = false;
+        }
+
+        /// <summary>
+        /// Int columns show the column's thousands separator, which IsTextAllowed accepts but the
+        /// data table cannot parse, so it is removed before the text is written back.
+        /// </summary>
+        private string GetTextToCommit()
+        {
+            string groupSeparator = dataGridViewModel.DataTableConfigView.Columns[columnName].ThousandsSeparator;
+            if (dataType == typeof(int) && !string.IsNullOrEmpty(groupSeparator))
+            {
+                return Text.Replace(groupSeparator, string.Empty);
+            }
+            return Text;
         }
 
         /// <summary>
