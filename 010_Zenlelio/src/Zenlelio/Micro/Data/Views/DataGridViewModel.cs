@@ -1009,7 +1009,7 @@ namespace Zenlelio.Micro.Data.Views
         public bool Selectable
         {
             get { return this.selectable; }
-            set { this.selectable = value; OnPropertyChanged("Selectble"); }
+            set { this.selectable = value; OnPropertyChanged("Selectable"); }
         }
 
 		/// <summary>
@@ -2307,12 +2307,12 @@ namespace Zenlelio.Micro.Data.Views
 			// resets the insert index if the dialog is closed without inserting and then detaches
 			// itself.
 			this.changeDataTablePropertyWnd = (DataTableChangePropertyWindow)WindowManager.GetWindow("TableChangePropertyWindow");
-			this.changeDataTablePropertyWnd.Closed += ChangeDataTablePropertyWnd_Closed;
-			this.changeDataTablePropertyWnd.Title = Localizer.Instance.GetString("DataTableInsertNewColumnControl_Title", "Insert new column");
-			this.changeDataTablePropertyWnd.ResizeMode = ResizeMode.NoResize;
 
 			if (this.changeDataTablePropertyWnd != null)
 			{
+				this.changeDataTablePropertyWnd.Closed += ChangeDataTablePropertyWnd_Closed;
+				this.changeDataTablePropertyWnd.Title = Localizer.Instance.GetString("DataTableInsertNewColumnControl_Title", "Insert new column");
+				this.changeDataTablePropertyWnd.ResizeMode = ResizeMode.NoResize;
 				// Default position: right after the first column that has any selected cell,
 				// otherwise at the end. For example, a selection in column 2 gives index 3, and no
 				// selection gives Columns.Count.
@@ -2961,8 +2961,10 @@ namespace Zenlelio.Micro.Data.Views
 					{
 						this.dataTableAccessView.SetValue(rowIndex, columnIndex, string.Empty);
 					}
-
-					dataTableAccessView.SetValue(rowIndex, columnIndex, value);
+					else
+					{
+						dataTableAccessView.SetValue(rowIndex, columnIndex, value);
+					}
 				}
 				else
 				{
@@ -3259,16 +3261,16 @@ namespace Zenlelio.Micro.Data.Views
 					string rightBound = string.Empty;
 					// Bounds of text columns are quoted even when empty, so an "equal" condition
 					// on an empty value still filters for empty text.
-					if (filterItems[i].DataType.Equals("String"))
+					if (filterItems[i].DataType == typeof(string))
 					{
 						if (filterItems[i].ValueDown != null)
 						{
-							leftBound = "'" + filterItems[i].ValueDown + "'";
+							leftBound = "'" + filterItems[i].ValueDown.ToString().Replace("'", "''") + "'";
 						}
 
 						if (filterItems[i].ValueUp != null)
 						{
-							rightBound = "'" + filterItems[i].ValueUp + "'";
+							rightBound = "'" + filterItems[i].ValueUp.ToString().Replace("'", "''") + "'";
 						}
 					}
 					else
@@ -3277,15 +3279,15 @@ namespace Zenlelio.Micro.Data.Views
 						// and a condition missing its needed bound adds nothing.
 						if (filterItems[i].ValueDown != null && filterItems[i].ValueDown.ToString().Length > 0)
 						{
-							leftBound = "'" + filterItems[i].ValueDown + "'";
+							leftBound = "'" + filterItems[i].ValueDown.ToString().Replace("'", "''") + "'";
 						}
 
 						if (filterItems[i].ValueUp != null && filterItems[i].ValueUp.ToString().Length > 0)
 						{
-							rightBound = "'" + filterItems[i].ValueUp + "'";
+							rightBound = "'" + filterItems[i].ValueUp.ToString().Replace("'", "''") + "'";
 						}
 
-						if (filterItems[i].DataType.Equals("Double") || filterItems[i].DataType.Equals("Integer"))
+						if (filterItems[i].DataType == typeof(double) || filterItems[i].DataType == typeof(int))
 						{
 							// check if the bounds are numbers
 							System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^'[-+]?[0-9]*\\.?[0-9]+'$");
@@ -3466,7 +3468,7 @@ namespace Zenlelio.Micro.Data.Views
 			{
 				DataTableFilterItem newItem;
 
-				if (filterString.Contains("AND"))
+				if (filterString.Contains("AND") && !(filterString.Contains("OR") && filterString.IndexOf("OR") < filterString.IndexOf("AND")))
 				{
 					checkFilterString = filterString.Substring(0, filterString.IndexOf("AND") - 1).Trim();
 					// A leading bracket marks a "between" pair. The lower condition is taken
@@ -3484,7 +3486,7 @@ namespace Zenlelio.Micro.Data.Views
 
 						// The joiner after the bracket is read here. It is applied to the next
 						// item, not to the current one.
-						if (filterString.Contains("AND"))
+						if (filterString.Contains("AND") && !(filterString.Contains("OR") && filterString.IndexOf("OR") < filterString.IndexOf("AND")))
 						{
 							filterString = filterString.Substring(filterString.IndexOf("AND") + 3).Trim();
 
@@ -4470,7 +4472,8 @@ namespace Zenlelio.Micro.Data.Views
 			string columnNameFilter = filterString.Substring(0, filterString.IndexOf(operatorFilter));
 			columnNameFilter = columnNameFilter.Trim();
 
-			string valueFilter = filterString.Substring(start, length);
+			// Quotes inside a value were doubled by ApplyFilter and are undoubled here.
+			string valueFilter = filterString.Substring(start, length).Replace("''", "'");
 
 			var chartFilterItem = new DataTableFilterItem(this, columnNameFilter, operatorFilter, secBoundaryFilter, valueFilter);
 
