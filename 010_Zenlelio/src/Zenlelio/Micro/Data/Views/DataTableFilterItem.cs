@@ -124,10 +124,10 @@ namespace Zenlelio.Micro.Data.Views
             get { return selectedColumn.ColumnName; }
             set
             {
-                if (columnName != value)
+                if (selectedColumn == null || selectedColumn.ColumnName != value)
                 {
                     columnName = value;
-                    OnSelectionPropertyChanged("ColumnName");
+                    SelectedColumn = Columns[value];
                 }
             }
         }
