@@ -21,6 +21,8 @@ namespace Zenlelio.Micro.Data.Views
     {
         readonly DataTableConfigView dataTableConfigView;
 
+        private readonly Dictionary<DataTableColumnView, PropertyChangedEventHandler> columnHandlers = new Dictionary<DataTableColumnView, PropertyChangedEventHandler>();
+
         private bool editMode;
         /// <summary>
         /// Indicates if the right column of a formula should be edited
@@ -110,9 +112,9 @@ namespace Zenlelio.Micro.Data.Views
                 if (value != null)
                 {
                     operatorListItem = value;
-                    // Appends the item's Value to the backing field, so this append raises no
-                    // Expression change; null is ignored.
-                    expression += operatorListItem.Value;
+                    // Appends the item's Value through the Expression property, so this append
+                    // raises an Expression change; null is ignored.
+                    Expression += operatorListItem.Value;
                 }
             }
         }
@@ -129,10 +131,13 @@ namespace Zenlelio.Micro.Data.Views
             get { return functionListItem; }
             set
             {
-                functionListItem = value;
-                // Appends the item's display Text rather than its Value, again without raising
-                // Expression.
-                expression += functionListItem.Text;
+                if (value != null)
+                {
+                    functionListItem = value;
+                    // Appends the item's display Text rather than its Value, again raising
+                    // Expression.
+                    Expression += functionListItem.Text;
+                }
             }
         }
 
@@ -280,7 +285,11 @@ namespace Zenlelio.Micro.Data.Views
                 if (e.NewItems != null)
                 {
                     DataTableColumnView dataTableColumnView = e.NewItems[0] as DataTableColumnView;
-                    dataTableColumnView.PropertyChanged += DataTableColumnView_PropertyChanged;
+                    PropertyChangedEventHandler handler = WeakEventHandler.Wrap<PropertyChangedEventHandler>(
+                        new PropertyChangedEventHandler(DataTableColumnView_PropertyChanged),
+                        (PropertyChangedEventHandler eh) => dataTableColumnView.PropertyChanged -= eh);
+                    dataTableColumnView.PropertyChanged += handler;
+                    columnHandlers[dataTableColumnView] = handler;
                     UpdateEditCalculatedColumnList();
                 }
 
@@ -291,7 +300,12 @@ namespace Zenlelio.Micro.Data.Views
                 if (e.OldItems != null)
                 {
                     DataTableColumnView dataTableColumnView = e.OldItems[0] as DataTableColumnView;
-                    dataTableColumnView.PropertyChanged -= DataTableColumnView_PropertyChanged;
+                    PropertyChangedEventHandler handler;
+                    if (columnHandlers.TryGetValue(dataTableColumnView, out handler))
+                    {
+                        dataTableColumnView.PropertyChanged -= handler;
+                        columnHandlers.Remove(dataTableColumnView);
+                    }
                     UpdateEditCalculatedColumnList();
                 }
             }
