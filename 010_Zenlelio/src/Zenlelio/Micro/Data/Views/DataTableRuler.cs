@@ -543,7 +543,7 @@ namespace Zenlelio.Micro.Data.Views
                         return;
                     }
                     if (num >= 1 && num <= rowsCount) {
-                        this.dataGridViewModel.IndexOfInsertRow = num - 2;
+                        this.dataGridViewModel.IndexOfInsertRow = num - 2 + this.dataGridViewModel.RowPositon;
                         return;
                     }
                     // The remaining indexes, the header cells and index 0, subtract R + 2 and add
