@@ -986,9 +986,9 @@ namespace Zenlelio.Micro.Data.Views
                 this.seriesColor = value;
                 this.OnPropertyChanged("SeriesColor");
 
-                // Every plot type except Line rebuilds the bar fill list. That includes bar,
-                // scatter, slice and donut.
-                if (this.PlotType != CategoryPlotType.Line)
+                // Every plot type except Line and Scatter rebuilds the bar fill list. That
+                // includes bar, slice and donut.
+                if (this.PlotType != CategoryPlotType.Line && this.PlotType != CategoryPlotType.Scatter)
                 {
                     // remember the current index
                     int index = this.barFillStyleListItems.IndexOf(this.BarFillStyleListItem);
@@ -1017,8 +1017,8 @@ namespace Zenlelio.Micro.Data.Views
                 }
                 else
                 {
-                    // Same rebuild for the line fill list when the series is a line. The selected
-                    // position is kept the same way.
+                    // Same rebuild for the line fill list when the series is a line or scatter. The
+                    // selected position is kept the same way.
                     int index = this.lineFillStyleListItems.IndexOf(this.LineFillStyleListItem);
 
                     // recreate the fill item list
@@ -1578,7 +1578,7 @@ namespace Zenlelio.Micro.Data.Views
                     }
 
                     this.pieValuesTextDirectionListItem = value;
-                    this.OnPropertyChanged("PieValuesTextDirectionListItems");
+                    this.OnPropertyChanged("PieValuesTextDirectionListItem");
                 }
             }
         }
@@ -2970,6 +2970,7 @@ namespace Zenlelio.Micro.Data.Views
                 // From here on, most values go through property setters so bound controls are told
                 // about the change.
                 this.Name = plotSettings.Name;
+                this.OnPropertyChanged("Name");
                 this.ShowValues = plotSettings.ShowValues;
                 this.ShowStDevAndErr = plotSettings.ShowStDevAndErr;
                 this.StDev = plotSettings.StDev;
@@ -3186,6 +3187,7 @@ namespace Zenlelio.Micro.Data.Views
                 }
                 else if (selectedPlots[0].ChartType == ChartType.XY)
                 {
+                    this.plotTypeItems = new MetadataListItemCollection();
                     string scatterSetting = Localizer.Instance.GetString("SeriesSettingsControl_Scatterplot", "Scatterplot");
                     string lineSetting = Localizer.Instance.GetString("SeriesSettingsControl_Line", "Line");
                     this.plotTypeItems.Add(new MetadataListItem(CategoryPlotType.Line, lineSetting));
