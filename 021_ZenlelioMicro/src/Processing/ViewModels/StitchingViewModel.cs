@@ -153,6 +153,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         ImageDimension[] oldBounds;
 
+        /// <summary>
+        /// The wrapped DataChanged handler last registered on the input image, kept so that it can
+        /// be removed.
+        /// </summary>
+        EventHandler<EventArgs> inputImageDataChangedHandler;
+
         readonly MetadataListItemCollection shadingOptionsListItemCollection;
 
         /// <summary>
@@ -611,10 +617,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
                             // Notification for ImageDocument - bounds or metadata changes
 
                             // 1. Make sure that there is only one event handler
-                            inputImage.DataChanged -= WeakEventHandler.Wrap<EventArgs>(InputImage_DataChanged, eh => inputImage.DataChanged -= eh);
+                            inputImage.DataChanged -= this.inputImageDataChangedHandler;
                             // 1. register after update the StitchingFunction!
                             //    => Avoid notify via OnPropertyChanged('Input') while processing
-                            inputImage.DataChanged += WeakEventHandler.Wrap<EventArgs>(InputImage_DataChanged, eh => inputImage.DataChanged -= eh);
+                            this.inputImageDataChangedHandler = WeakEventHandler.Wrap<EventArgs>(InputImage_DataChanged, eh => inputImage.DataChanged -= eh);
+                            inputImage.DataChanged += this.inputImageDataChangedHandler;
                             // Note: inputImage is the only input document, don't need to update on other metadata changes
                         }
 

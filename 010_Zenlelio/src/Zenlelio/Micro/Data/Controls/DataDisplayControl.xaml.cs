@@ -54,6 +54,10 @@ namespace Zenlelio.Micro.Data.Controls
         /// first fills it.
         /// </summary>
         ChartViewModelPropertyChangedHandler chartViewModelEventHandler;
+        /// <summary>
+        /// The wrapped table handler of the last LoadChartSettings, kept so that it can be removed.
+        /// </summary>
+        PropertyChangedEventHandler tableDocumentHandler;
         #endregion
 
         #region Construction
@@ -499,8 +503,7 @@ namespace Zenlelio.Micro.Data.Controls
 
                     if (tableDocument != null)
                     {
-                        (tableDocument as BindableBase).PropertyChanged -=
-                            new System.ComponentModel.PropertyChangedEventHandler(TableDocument_PropertyChanged);
+                        (tableDocument as BindableBase).PropertyChanged -= this.tableDocumentHandler;
                     }
                 }
 
@@ -524,9 +527,9 @@ namespace Zenlelio.Micro.Data.Controls
                 return;
 
             // Register event on table
-            var handler = WeakEventHandler.Wrap<PropertyChangedEventHandler>(TableDocument_PropertyChanged, (eh) => { (tableDoc as BindableBase).PropertyChanged -= eh; });
-            (tableDoc as BindableBase).PropertyChanged -= handler;
-            (tableDoc as BindableBase).PropertyChanged += handler;
+            (tableDoc as BindableBase).PropertyChanged -= this.tableDocumentHandler;
+            this.tableDocumentHandler = WeakEventHandler.Wrap<PropertyChangedEventHandler>(TableDocument_PropertyChanged, (eh) => { (tableDoc as BindableBase).PropertyChanged -= eh; });
+            (tableDoc as BindableBase).PropertyChanged += this.tableDocumentHandler;
 
             //Make tablename for *.czchs file based on selected original datafile
             var dataFileDoc = tableDoc as DocumentBase;

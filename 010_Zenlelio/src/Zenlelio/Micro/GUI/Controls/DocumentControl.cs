@@ -44,6 +44,11 @@ namespace Zenlelio.Micro.GUI.Controls
         /// through DataFormat.
         /// </summary>
         private static DataFormat dataFormat;
+
+        /// <summary>
+        /// True once the tick handler of this instance has been subscribed to the scheduler.
+        /// </summary>
+        private bool isTickSubscribed;
         #endregion
 
         #region Static Methods
@@ -157,12 +162,15 @@ namespace Zenlelio.Micro.GUI.Controls
             // at the next tick.
             RefreshCollection();
 
-            // The tick event is deliberately unsubscribed first, so that the tick handler is not registered twice.
+            // The tick handler is subscribed only once per control, so that it is not registered twice.
             // This is done since we do not have a chance of receiving the unloaded event on the control, which means
             // there is no place for us to unregister the tick event. 
-            var handler = WeakEventHandler.Wrap(Scheduler_Tick, tickHandler => ApplicationContext.Current.Scheduler.Tick -= tickHandler);
-            ApplicationContext.Current.Scheduler.Tick -= handler;
-            ApplicationContext.Current.Scheduler.Tick += handler;
+            if (!isTickSubscribed)
+            {
+                isTickSubscribed = true;
+                var handler = WeakEventHandler.Wrap(Scheduler_Tick, tickHandler => ApplicationContext.Current.Scheduler.Tick -= tickHandler);
+                ApplicationContext.Current.Scheduler.Tick += handler;
+            }
         }
         #endregion
 
