@@ -538,7 +538,7 @@ namespace Zenlelio.Micro.GUI.ViewModels
         {
             get
             {
-                if (this.activeCustomElement != null)
+                if (this.activeLayer != null && this.activeCustomElement != null)
                 {
 
                     this.activeLayer.FillStyleListItems.Clear();
