@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.ViewModels
                     double angle = Vector.AngleBetween(startPointVector, currentPointVector);
                     // The modulo keeps the sum between minus 360 and 360 before the sign check.
                     double newAngle = (Polygon.Rotation + angle) % 360.0;
-                    if (newAngle < 0) { newAngle = 360.0 - newAngle; }
+                    if (newAngle < 0) { newAngle = 360.0 + newAngle; }
                     Polygon.Rotation = newAngle;
                     NotifyElementPropertyChanged(Polygon, GraphicEditFlags.PropertyUpdated);
                     break;
