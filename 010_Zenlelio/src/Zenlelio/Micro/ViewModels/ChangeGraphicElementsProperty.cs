@@ -20,9 +20,8 @@ namespace Zenlelio.Micro.ViewModels
         private object newValue;
 
         /// <summary>
-        /// Holds one value for each element that has the property, in element order. Undo pairs
-        /// oldValues[i] with cachedElements[i], so it relies on every element exposing
-        /// propertyName.
+        /// Holds one value for each element, in element order, with null where the element lacks
+        /// the property. Undo pairs oldValues[i] with cachedElements[i].
         /// </summary>
         private Collection<object> oldValues;
         /// <summary>
@@ -97,10 +96,7 @@ namespace Zenlelio.Micro.ViewModels
                     // Looks the property up on the element's runtime type, so subclasses can
                     // expose properties the base type lacks.
                     PropertyInfo propertyInfo = element.GetType().GetProperty(propertyName);
-                    if (propertyInfo != null)
-                    {
-                        oldValues.Add(propertyInfo.GetValue(element, null));
-                    }
+                    oldValues.Add(propertyInfo != null ? propertyInfo.GetValue(element, null) : null);
                 }
 
                 LayersViewModel viewModel = target as LayersViewModel;
