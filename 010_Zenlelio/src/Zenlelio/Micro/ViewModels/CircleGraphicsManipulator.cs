@@ -629,7 +629,6 @@ namespace Zenlelio.Micro.ViewModels
             if (startHandle != null && endHandle != null)
             {
                 Point opposite = new Point(circleGraphics.CenterX, circleGraphics.CenterY);
-                Point t1 = new Point(dragStartPoint.X + dx, dragStartPoint.X + dx);
                 Point t3 = new Point(dragStartPoint.X + dx, dragStartPoint.Y + dy);
                 Vector v1 = Point.Subtract(dragStartPoint, opposite);
                 Vector v2 = Point.Subtract(t3, opposite);
@@ -637,7 +636,7 @@ namespace Zenlelio.Micro.ViewModels
                 // the circle stays a circle.
                 double scaleX = 1.0;
                 double scaleY = 1.0;
-                if ((t1.X > dragStartPoint.X && t1.X < dragStartPoint.X + dx) || (t1.X < dragStartPoint.X && t1.X > dragStartPoint.X + dx))
+                if (Math.Abs(dx) > Math.Abs(dy))
                 {
                     if (v1.X != 0)
                     {
