@@ -383,7 +383,8 @@ namespace Zenlelio.Micro.ViewModels
         {
             // Writes all sixteen slots, each ending in a semicolon, in the format LoadSettings
             // reads.
-            builder.AppendFormat("{0}:{1};", item.Color.GetInvariantStringFromColor(), item.Text);
+            string name = item.Text == Localizer.Instance.GetString("CustomChannelColorListBox_NameThisColor", "Name this color") ? "Name this color" : item.Text;
+            builder.AppendFormat("{0}:{1};", item.Color.GetInvariantStringFromColor(), name);
         }
 
         Options.Instance.SetValue("CustomColors", builder.ToString());
