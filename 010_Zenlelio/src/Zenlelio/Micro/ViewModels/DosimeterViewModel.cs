@@ -184,11 +184,13 @@ namespace Zenlelio.Micro.ViewModels {
 
             set {
                 // Only the Minutes and Seconds parts are taken, so hours and days are dropped:
-                // 1:05:30 sets 5 minutes 30 seconds. Each part's setter adjusts the other times
-                // and clears ElapsedTime, and the adjustment runs once more afterwards with both
-                // parts in place.
-                this.FirstWarningMinute = value.Minutes;
-                this.FirstWarningSecond = value.Seconds;
+                // 1:05:30 sets 5 minutes 30 seconds. Both parts are stored first and ElapsedTime
+                // is cleared, then the other times are adjusted with both parts in place.
+                this.firstWarningMinute = value.Minutes;
+                this.firstWarningSecond = value.Seconds;
+                OnPropertyChanged("FirstWarningMinute");
+                OnPropertyChanged("FirstWarningSecond");
+                this.ElapsedTime = TimeSpan.Zero;
                 this.AdjustByFirstWarning();
                 OnPropertyChanged("FirstWarningTime");
             }
@@ -248,8 +250,11 @@ namespace Zenlelio.Micro.ViewModels {
             }
 
             set {
-                this.SecondWarningMinute = value.Minutes;
-                this.SecondWarningSecond = value.Seconds;
+                this.secondWarningMinute = value.Minutes;
+                this.secondWarningSecond = value.Seconds;
+                OnPropertyChanged("SecondWarningMinute");
+                OnPropertyChanged("SecondWarningSecond");
+                this.ElapsedTime = TimeSpan.Zero;
                 this.AdjustBySecondWarning();
                 OnPropertyChanged("SecondWarningTime");
             }
@@ -304,8 +309,11 @@ namespace Zenlelio.Micro.ViewModels {
             }
 
             set {
-                this.AlertMinute = value.Minutes;
-                this.AlertSecond = value.Seconds;
+                this.alertMinute = value.Minutes;
+                this.alertSecond = value.Seconds;
+                OnPropertyChanged("AlertMinute");
+                OnPropertyChanged("AlertSecond");
+                ElapsedTime = TimeSpan.Zero;
                 this.AdjustByAlertTime();
                 OnPropertyChanged("AlertTime");
             }
@@ -401,8 +409,9 @@ namespace Zenlelio.Micro.ViewModels {
         public void Reset() {
             // Reset neither stops nor starts the timer. It restores the fast tick period, clears
             // the elapsed time and takes now as the new start, so a running timer counts again
-            // from zero; the sound counter is left as it is.
+            // from zero; the sound counter is cleared as well.
             this.timer.Interval = this.TimerInterval;
+            this.countDispatcherTimerIntervals = 0;
             this.ElapsedTime = TimeSpan.Zero;
             this.startTime = DateTime.UtcNow;
         }
@@ -473,8 +482,8 @@ namespace Zenlelio.Micro.ViewModels {
                 this.timer.Interval = this.SoundInterval;
                 // Trace with the counter at 0: the first alert tick plays the sound, sets 8 and
                 // decrements to 7; the next seven 500 ms ticks count down to 0, and the ninth
-                // plays again, so the sound repeats every 4 s. Neither Reset nor StopTimer clears
-                // the counter, so a new run may start with a count left from the last one.
+                // plays again, so the sound repeats every 4 s. Reset clears the counter, so a new
+                // run starts with a fresh count.
                 if (this.countDispatcherTimerIntervals == 0) {
                     this.PlaySound();
                     this.countDispatcherTimerIntervals = 8;
