@@ -424,7 +424,10 @@ namespace Zenlelio.Micro.ViewModels
                 return;
             }
 
-            e.Cancel = true;
+            if (e != null)
+            {
+                e.Cancel = true;
+            }
         }
 
         /// <summary>
@@ -505,7 +508,7 @@ namespace Zenlelio.Micro.ViewModels
                             ++index;
                             newName = "name" + index;
                         }
-                        while (this.CurrentDataSet.Emitter.Providers.Contains(newName));
+                        while (HasName(this.CurrentDataSet, newName));
 
                         this.CurrentDataSet.Emitter.AddName(newName);
                     }
@@ -858,9 +861,10 @@ namespace Zenlelio.Micro.ViewModels
         {
             // IoHelpers.SaveAsFile returns true only when the dialog was confirmed and writing
             // succeeded. BackingStore is then taken from the collection's SourceUri, which SaveTo
-            // updates for .exeml targets.
-            var result = IoHelpers.SaveAsFile(this.GetCurrentWindow(), this.DataSets);
-            if (result)
+            // updates for .exeml targets. An HTML export leaves both, and the modified flag, as
+            // they are.
+            var result = IoHelpers.SaveAsFile(this.GetCurrentWindow(), this.DataSets, out bool exported);
+            if (result && !exported)
             {
                 this.BackingStore = this.DataSets.SourceUri;
                 this.IsModified = false;
@@ -1218,6 +1222,19 @@ namespace Zenlelio.Micro.ViewModels
             data.Spectra.Excitation = new Excitation();
             data.Spectra.Extinction = new Extinction();
             return data;
+        }
+
+        private static bool HasName(ExemlDataSet dataSet, string value)
+        {
+            foreach (var name in dataSet.Emitter.Names)
+            {
+                if (name.Value == value)
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         [PublicAPI]
@@ -1747,8 +1764,9 @@ namespace Zenlelio.Micro.ViewModels
             /// Returns true only when the dialog was confirmed and writing succeeded. Errors are
             /// shown here and give false.
             /// </summary>
-            internal static bool SaveAsFile(Window dialogOwner, ExemlCollection data)
+            internal static bool SaveAsFile(Window dialogOwner, ExemlCollection data, out bool exported)
             {
+                exported = false;
                 var dialog = new SaveFileDialog();
                 // Every dialog here starts in the application data folder given by
                 // ApplicationEnvironment.
@@ -1787,6 +1805,7 @@ namespace Zenlelio.Micro.ViewModels
                                     // HTML output is an export through ConvertToHtml and bypasses
                                     // SaveTo, so it does not change the collection's SourceUri.
                                     data.ConvertToHtml(sourceFile);
+                                    exported = true;
                                     break;
                             }
                         }
@@ -2096,8 +2115,14 @@ namespace Zenlelio.Micro.ViewModels
                             toNote.Length.ToString(CultureInfo.CurrentUICulture) + " duplicates have been found and stored in " + path);
                         Mouse.OverrideCursor = oldCursor;
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        DyeEditorViewModel.ShowMessageBox(
+                            System.Windows.Application.Current.MainWindow,
+                            e.Message,
+                            "Error storing duplicates in " + path + ".",
+                            MessageBoxButton.OK,
+                            MessageBoxImage.Error);
                     }
                 }
             }
