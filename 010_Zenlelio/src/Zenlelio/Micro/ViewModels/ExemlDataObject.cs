@@ -117,9 +117,9 @@ namespace Zenlelio.Micro.ViewModels {
 
          // Everything up to and including the start marker is exactly 96 characters, which is why
          // StartFragment is 96. The ten-digit padding keeps that length fixed whatever the end
-         // offset is: a 150-character fragment gives EndFragment:0000000246.
+         // offset is: a fragment of 150 UTF-8 bytes gives EndFragment:0000000246.
          sb = new StringBuilder("Version:1.0\nStartHTML:-1\nEndHTML:-1\nStartFragment:96\nEndFragment:");
-         sb.AppendFormat("{0:D10}", 96 + html.Length);
+         sb.AppendFormat("{0:D10}", 96 + Encoding.UTF8.GetByteCount(html));
          sb.Append("\n<!--StartFragment-->");
          sb.Append(html);
          sb.AppendLine("<!--EndFragment-->");
