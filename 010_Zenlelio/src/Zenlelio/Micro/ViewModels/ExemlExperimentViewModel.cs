@@ -2,9 +2,9 @@
  * Presents one experiment to the editor. It exposes the experiment's spectrometer, sample and
  * reference lists as child list view models, plus one wavelength field whose meaning depends on
  * the experiment's runtime type. The children are created lazily on first access and refilled from
- * the current experiment whenever Data changes. The Update methods copy only when both the child
- * and the experiment exist, so a child created before any experiment is assigned gets its list on
- * the next assignment.
+ * the current experiment whenever Data changes. The Update methods copy only when the child
+ * exists, so a child created before any experiment is assigned gets its list on the next
+ * assignment.
  */
 using System.Globalization;
 using System.Windows;
@@ -138,22 +138,22 @@ namespace Zenlelio.Micro.ViewModels {
       }
 
       private void UpdateSpectrometer() {
-         // Nothing happens when either side is null, so assigning a null experiment leaves the
-         // child's current list in place.
-         if (this.spectrometer != null && this.experiment != null) {
-            this.spectrometer.Items = this.experiment.Spectrometer;
+         // Nothing happens when the child is null; assigning a null experiment clears the
+         // child's current list.
+         if (this.spectrometer != null) {
+            this.spectrometer.Items = this.experiment != null ? this.experiment.Spectrometer : null;
          }
       }
 
       private void UpdateSample() {
-         if (this.sample != null && this.experiment != null) {
-            this.sample.Items = this.experiment.Sample;
+         if (this.sample != null) {
+            this.sample.Items = this.experiment != null ? this.experiment.Sample : null;
          }
       }
 
       private void UpdateReferences() {
-         if (this.references != null && this.experiment != null) {
-            this.references.Items = this.experiment.References;
+         if (this.references != null) {
+            this.references.Items = this.experiment != null ? this.experiment.References : null;
          }
       }
    }
