@@ -125,6 +125,8 @@ namespace Zenlelio.Micro.ViewModels {
                CurrentFormula = Formulae[i + 1];
             } else if (i > 0) {
                CurrentFormula = Formulae[i - 1];
+            } else {
+               CurrentFormula = null;
             }
             this.formulae.RemoveAt(i);
             // CanDelete is re-announced only when the list has just become empty.
@@ -288,10 +290,12 @@ namespace Zenlelio.Micro.ViewModels {
             // Any registry error is swallowed and treated as no content type found.
             try {
                key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(extension.ToLowerInvariant());
-               // Windows stores a file type's MIME type in the "Content Type" value under the
-               // extension key in HKEY_CLASSES_ROOT.
-               if (key != null && key.GetValue("Content Type") != null) {
-                  contentType = key.GetValue("Content Type").ToString();
+               using (key) {
+                  // Windows stores a file type's MIME type in the "Content Type" value under the
+                  // extension key in HKEY_CLASSES_ROOT.
+                  if (key != null && key.GetValue("Content Type") != null) {
+                     contentType = key.GetValue("Content Type").ToString();
+                  }
                }
             } catch (Exception) {
             }
