@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.ViewModels {
                Process.Start(new ProcessStartInfo(uri.AbsoluteUri));
                return;
             case "file":
-               var path = href.LocalPath;
+               var path = uri.LocalPath;
                // A missing file is skipped without a message.
                if (System.IO.File.Exists(path)) {
                   string message = "Would you like to open the file\n" + path + "?";
