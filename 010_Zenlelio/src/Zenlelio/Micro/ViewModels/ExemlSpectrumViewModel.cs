@@ -730,8 +730,8 @@ namespace Zenlelio.Micro.ViewModels
 				// backup it does nothing.
 				if (this.backup.HasValue)
 				{
-					this.x = this.backup.Value.X;
-					this.y = this.backup.Value.Y;
+					this.X = this.backup.Value.X;
+					this.Y = this.backup.Value.Y;
 					this.backup = null;
 				}
 			}
