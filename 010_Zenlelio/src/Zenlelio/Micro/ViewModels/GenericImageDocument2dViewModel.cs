@@ -208,6 +208,8 @@ namespace Zenlelio.Micro.ViewModels
                     imageDocument.Closed -= ImageDocumentClosed;
                     imageDocument.DataChanged -= ImageDocumentDataChanged;
                     imageDocument.RegionDataChanged -= ImageDocumentRegionDataChanged;
+                    if ( this.displaySetting != null )
+                        this.displaySetting.PropertyChanged -= DisplaySetting_PropertyChanged;
                 }
 
                 this.imageDocument = value;
@@ -376,6 +378,8 @@ namespace Zenlelio.Micro.ViewModels
             if ( this.imageDocument != null )
             {
                 this.imageDocument.Closed -= ImageDocumentClosed;
+                if ( this.displaySetting != null )
+                    this.displaySetting.PropertyChanged -= DisplaySetting_PropertyChanged;
                 this.imageDocument = null;
             }
         }
@@ -480,10 +484,11 @@ namespace Zenlelio.Micro.ViewModels
                                                                                               ImageDimension.C},
                                                                        new ImageDimension[] { ImageDimension.S });
 
+                // Removing from the previous setting before adding leaves exactly one
+                // subscription, also when the same setting object is assigned again.
+                if ( this.displaySetting != null )
+                    this.displaySetting.PropertyChanged -= DisplaySetting_PropertyChanged;
                 this.DisplaySetting = this.imageDocument.Metadata.DisplaySetting;
-                // Removing before adding leaves exactly one subscription when the same setting
-                // object is assigned again.
-                this.DisplaySetting.PropertyChanged -= DisplaySetting_PropertyChanged;
                 this.DisplaySetting.PropertyChanged += DisplaySetting_PropertyChanged;
             }
             finally
@@ -537,7 +542,7 @@ namespace Zenlelio.Micro.ViewModels
         void EnsureCurrentBitmapTile()
         {
             // While a job or AdjustSizes holds the lock, the request is recorded, and EndUpdate
-            // runs it again once the job ends without being canceled.
+            // runs it again once the job ends without being canceled, or no job is left.
             if ( updateLock > 0 )
             {
                 updatePending = true;
@@ -692,13 +697,16 @@ namespace Zenlelio.Micro.ViewModels
         void UpdateBitmapAsync(SubsetBounds updateBounds)
         {
             // Updates with invalid bounds, or with no document or aspect, are ignored; while
-            // locked they are marked pending, and without a tile bitmap there is nothing to patch.
+            // locked they are marked pending and an empty tile replaces the current one, so it is
+            // rebuilt while a running job still shows its own tile; without a tile bitmap there
+            // is nothing to patch.
             if (this.imageDocument == null || viewAspect == null || !updateBounds.ValidX || !updateBounds.ValidY)
                 return;
 
             if (updateLock > 0)
             {
                 updatePending = true;
+                this.currentBitmapTile = new BitmapTile();
                 return;
             }
 
@@ -826,16 +834,20 @@ namespace Zenlelio.Micro.ViewModels
 
         void EndUpdate(bool wasCanceled)
         {
-            // Each finished job releases one lock count and counts as one update.
-            Interlocked.Decrement(ref updateLock);
-            ++updateCount;
-
-            if (this.updatePending)
+            // The lock and the pending flag are handled on the GUI thread, where tile requests
+            // set the flag.
+            Canvas.Dispatcher.Invoke(() =>
             {
-                this.updatePending = false;
+                // Each finished job releases one lock count and counts as one update.
+                Interlocked.Decrement(ref updateLock);
+                ++updateCount;
 
-                if ( !wasCanceled )
+                // A canceled job leaves the request to the job that replaced it; when no job is
+                // left, the request runs again.
+                if (this.updatePending && (!wasCanceled || updateLock == 0))
                 {
+                    this.updatePending = false;
+
                     // The deferred tile request is queued on the canvas dispatcher so it runs on
                     // the GUI thread.
                     Canvas.Dispatcher.BeginInvoke((ThreadStart)(() =>
@@ -843,7 +855,7 @@ namespace Zenlelio.Micro.ViewModels
                         EnsureCurrentBitmapTile();
                     }));
                 }
-            }
+            });
 
             this.stopwatch.Stop();
 
