@@ -32,8 +32,8 @@ namespace Zenlelio.Micro.ViewModels
 
         /// <summary>
         /// One child manipulator per element for which the factory returned one, so its indexes
-        /// line up with elements only when the factory never returns null. It stays null when a
-        /// constructor receives a null collection, which OnPropertyChanged and OnKeyDownCore check
+        /// line up with elements only when the factory never returns null. It stays null until a
+        /// constructor sets it, which OnPropertyChanged and OnKeyDownCore check
         /// for.
         /// </summary>
         private Collection<GraphicManipulator> graphicManipulators;
@@ -67,6 +67,7 @@ namespace Zenlelio.Micro.ViewModels
             if (graphicElements == null)
             {
                 this.elements = new GraphicElementCollection();
+                this.graphicManipulators = new Collection<GraphicManipulator>();
                 return;
             }
 
@@ -89,6 +90,7 @@ namespace Zenlelio.Micro.ViewModels
             if (graphicElements == null)
             {
                 this.elements = new GraphicElementCollection();
+                this.graphicManipulators = new Collection<GraphicManipulator>();
                 return;
             }
 
@@ -291,6 +293,7 @@ namespace Zenlelio.Micro.ViewModels
                     this.InitCore();
                 }
 
+                this.currentElementId = -1;
                 int i = 0;
                 GraphicElement currentGraphicElement;
                 // Finds the first child whose element owns the drag handle, either directly or as
