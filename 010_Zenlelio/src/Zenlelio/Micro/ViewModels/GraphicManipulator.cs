@@ -692,7 +692,7 @@ namespace Zenlelio.Micro.ViewModels
                 RotateTransform tempTransform = null;
 
                 // rotation, getting of facility at rotation  
-                if ( ( Element != null ) && ( Element.Rotation != 0 ) && ( (int)handle.OwnerContext >= 0 ) )
+                if ( ( handle != null ) && ( Element != null ) && ( Element.Rotation != 0 ) && ( (int)handle.OwnerContext >= 0 ) )
                 {
                     tempTransform = ( Element.GetRotateTransform() );
                 }
