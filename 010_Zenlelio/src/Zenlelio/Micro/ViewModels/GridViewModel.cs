@@ -1495,7 +1495,7 @@ namespace Zenlelio.Micro.ViewModels
 			{
 				this.InitializeUnit();
 				this.InitializeGrid();
-				if (this.GridElement != null)
+				if (this.GridElement != null && this.Overlay.View.CurrentImageAccessor != null)
 				{
 					this.gridElement.FrameSize = new Size(this.Overlay.View.CurrentImageAccessor.Bounds.SizeX, this.Overlay.View.CurrentImageAccessor.Bounds.SizeY);
 				}
@@ -1532,7 +1532,7 @@ namespace Zenlelio.Micro.ViewModels
 				if (this.GridHeight != 0)
 				{
 					this.rows = (int)(this.MaxGridHeight / this.GridHeight + 0.5);
-					this.OnPropertyChanged("Rows");
+					this.OnSelectionPropertyChanged("Rows");
 				}
 
 				this.OnPropertyChanged("GridHeight");
@@ -1558,7 +1558,7 @@ namespace Zenlelio.Micro.ViewModels
 				if (this.GridWidth != 0)
 				{
 					this.columns = (int)(this.MaxGridWidth / this.GridWidth + 0.5);
-					this.OnPropertyChanged("Columns");
+					this.OnSelectionPropertyChanged("Columns");
 				}
 
 				this.OnPropertyChanged("GridWidth");
