@@ -20,6 +20,8 @@ namespace Zenlelio.Micro.ViewModels
         private Dictionary<GraphicElement, bool> cachedGroupProtection;
 
         private Dictionary<GraphicElement, GraphicLayer> layersReference;
+        private GraphicElementGroup addedGroup;
+        private List<GraphicElement> removedGroups;
         /// <summary>
         /// With a negative id, Execute still writes that id to every element. It adds no group
         /// object and leaves the selection unchanged.
@@ -43,11 +45,13 @@ namespace Zenlelio.Micro.ViewModels
 
                 GraphicElementGroup group = new GraphicElementGroup();
                 GraphicElementCollection selGroupElements = new GraphicElementCollection();
+                removedGroups = new List<GraphicElement>();
 
                 if (newGroupId >= 0)
                 {
                     group.GroupId = newGroupId;
                     viewModel.ActiveLayer.Elements.Add(group);
+                    addedGroup = group;
                     selGroupElements.Add(group);
                 }
 
@@ -59,6 +63,7 @@ namespace Zenlelio.Micro.ViewModels
                     if (element is GraphicElementGroup)
                     {
                         viewModel.ActiveLayer.Elements.Remove(element);
+                        removedGroups.Add(element);
                         continue;
                     }
 
@@ -141,6 +146,21 @@ namespace Zenlelio.Micro.ViewModels
                         element.IsProtected = cachedGroupProtection[element];
                     }
                 }
+            }
+
+            if (viewModel != null && addedGroup != null)
+            {
+                viewModel.ActiveLayer.Elements.Remove(addedGroup);
+                addedGroup = null;
+            }
+
+            if (viewModel != null && removedGroups != null)
+            {
+                foreach (var removed in removedGroups)
+                {
+                    viewModel.ActiveLayer.Elements.Add(removed);
+                }
+                removedGroups.Clear();
             }
 
             if (viewModel != null)
