@@ -53,6 +53,8 @@ namespace Zenlelio.Micro.ViewModels
                     error = value;
                     OnPropertyChanged("HasError");
                     OnPropertyChanged("Error");
+                    OnPropertyChanged("ErrorVisibility");
+                    OnPropertyChanged("ErrorMessage");
                 }
             }
         }
@@ -136,17 +138,18 @@ namespace Zenlelio.Micro.ViewModels
                 // it after the data is restored.
                 var selectedItemCaption = (SelectedItem as InfoItem)?.Caption;
 
-                var objectCollection = mos.Get();
-
-                results.Clear();
-
-                foreach (var item in objectCollection)
+                using (var objectCollection = mos.Get())
                 {
-                    var info = new InfoItem
+                    results.Clear();
+
+                    foreach (var item in objectCollection)
                     {
-                        Properties = item.Properties.Cast<PropertyData>().Where(p => p.Value != null).ToList()
-                    };
-                    results.Add(info);
+                        var info = new InfoItem
+                        {
+                            Properties = item.Properties.Cast<PropertyData>().Where(p => p.Value != null).ToList()
+                        };
+                        results.Add(info);
+                    }
                 }
 
                 // If we found the same item type, we can select the same item 
@@ -154,6 +157,10 @@ namespace Zenlelio.Micro.ViewModels
                 if (selectedItemCaption != null)
                 {
                     SelectedItem = results.FirstOrDefault(i => i.Caption == selectedItemCaption);
+                }
+                else
+                {
+                    SelectedItem = null;
                 }
 
                 // Falls back to the first result when no caption matched or nothing was selected;
@@ -171,6 +178,10 @@ namespace Zenlelio.Micro.ViewModels
                 // Failures are kept for display through Error, HasError and ErrorMessage and are
                 // not rethrown to the caller.
                 Error = exp;
+            }
+            finally
+            {
+                mos.Dispose();
             }
         }
 
