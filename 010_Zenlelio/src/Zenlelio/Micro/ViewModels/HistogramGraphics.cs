@@ -70,6 +70,11 @@ namespace Zenlelio.Micro.ViewModels
         private Collection<StreamGeometry> histogramGeometries = new Collection<StreamGeometry>();
 
         /// <summary>
+        /// The display setting that DisplaySetting_PropertyChanged is currently subscribed to.
+        /// </summary>
+        private DisplaySetting subscribedDisplaySetting;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="HistogramGraphics"/> class.
         /// </summary>
         public HistogramGraphics()
@@ -352,7 +357,7 @@ namespace Zenlelio.Micro.ViewModels
         protected override void LoadFromXmlCore(IXStorage st)
         {
             base.LoadFromXmlCore(st);
-            this.Stroke = PropertyConverter.GetBrushFromInvariantString(st.GetAttributeValue("GridStroke", string.Empty), this.GridStroke);
+            this.GridStroke = PropertyConverter.GetBrushFromInvariantString(st.GetAttributeValue("GridStroke", string.Empty), this.GridStroke);
         }
 
         /// <summary>
@@ -439,12 +444,14 @@ namespace Zenlelio.Micro.ViewModels
                 // Nothing is drawn until the view has a current image.
                 if (imageView.CurrentImageAccessor == null)
                 {
+                    drawingContext.Pop();
                     return;
                 }
 
                 DisplaySetting setting = imageView.DisplaySetting;
                 if (setting == null)
                 {
+                    drawingContext.Pop();
                     return;
                 }
 
@@ -648,10 +655,19 @@ namespace Zenlelio.Micro.ViewModels
                 ImageViewModel imageView = sender as ImageViewModel;
                 if (imageView != null)
                 {
-                    // Removing the handler before adding it keeps a single subscription when the
-                    // same display setting is reported again.
-                    imageView.DisplaySetting.PropertyChanged -= this.DisplaySetting_PropertyChanged;
-                    imageView.DisplaySetting.PropertyChanged += this.DisplaySetting_PropertyChanged;
+                    // Removing the handler from the previously subscribed setting before adding it
+                    // keeps a single subscription when the same display setting is reported again.
+                    if (this.subscribedDisplaySetting != null)
+                    {
+                        this.subscribedDisplaySetting.PropertyChanged -= this.DisplaySetting_PropertyChanged;
+                    }
+
+                    this.subscribedDisplaySetting = imageView.DisplaySetting;
+                    if (this.subscribedDisplaySetting != null)
+                    {
+                        this.subscribedDisplaySetting.PropertyChanged += this.DisplaySetting_PropertyChanged;
+                    }
+
                     timerStart = true;
                 }
             }
@@ -726,6 +742,11 @@ namespace Zenlelio.Micro.ViewModels
                 // curves the list holds nothing for HitTest to find.
                 if (graphData.Length <= 1)
                 {
+                    while (this.histogramGeometries.Count < channelIndex)
+                    {
+                        this.histogramGeometries.Add(null);
+                    }
+
                     this.histogramGeometries.Insert(channelIndex, geometry);
                 }
 
@@ -745,8 +766,8 @@ namespace Zenlelio.Micro.ViewModels
                 collection.Add(new Point(rect.Left, rect.Top + rect.Height));
             }
 
-            // -1 marks the maximum as not yet computed; later steps only overwrite it with larger
-            // values.
+            // -1 marks the maximum as not yet computed; later steps overwrite it with larger
+            // values, and the log step starts it over.
             float max = -1;
 
             // Skipped bins are left at zero in a copy, so they draw at the baseline, and the
@@ -794,6 +815,7 @@ namespace Zenlelio.Micro.ViewModels
 
                 float[] tempBins = new float[bins.Length];
                 double coef = 1.0f / minVal;
+                max = -1;
 
                 for (int i = 0; i < tempBins.Length; ++i)
                 {
@@ -1100,6 +1122,7 @@ namespace Zenlelio.Micro.ViewModels
                 // view is attached twice.
                 imageView.PropertyChanged -= this.ImageView_PropertyChanged;
                 imageView.PropertyChanged += this.ImageView_PropertyChanged;
+                this.subscribedDisplaySetting = imageView.DisplaySetting;
                 // The display setting may not exist yet; ImageView_PropertyChanged subscribes to
                 // it once it is set.
                 if (imageView.DisplaySetting != null)

@@ -309,6 +309,10 @@ namespace Zenlelio.Micro.ViewModels
                 weakEventHandler.RegisterToViewPropertyChangedEvents(view);
 
                 weakEventHandler.RegisterToDisplaySettingPropertyChangedEvents(view.DisplaySetting);
+                if (view == View)
+                {
+                    lastDisplaySetting = view.DisplaySetting;
+                }
             }
         }
 

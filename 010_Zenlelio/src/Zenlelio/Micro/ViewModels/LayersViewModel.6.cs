@@ -547,10 +547,13 @@ namespace Zenlelio.Micro.ViewModels
                 case "DocumentDataPixels": // ..because the "CurrentImageAccessor" is not changed during reorganising the enviroment!
                     break;
                 case "DisplaySetting":
-                    // Unregistering before registering keeps a single subscription on the
-                    // DisplaySetting now held by the view.
+                    // The setting the view held before is released, and unregistering before
+                    // registering keeps a single subscription on the DisplaySetting now held by
+                    // the view.
+                    weakEventHandler.UnregisterFromDisplaySettingPropertyChangedEvents(lastDisplaySetting);
                     weakEventHandler.UnregisterFromDisplaySettingPropertyChangedEvents(View.DisplaySetting);
                     weakEventHandler.RegisterToDisplaySettingPropertyChangedEvents(View.DisplaySetting);
+                    lastDisplaySetting = View.DisplaySetting;
                     break;
             }
         }

@@ -341,6 +341,7 @@ namespace Zenlelio.Micro.ViewModels
         private bool isUnRedoEnabled = true;
         private ScalingChangeMode scalingChangeMode;
         private Scaling lastScaling;
+        private CyriTix.View.DisplaySetting lastDisplaySetting;
 
         /// <summary>
         /// Is the grid element selected.
