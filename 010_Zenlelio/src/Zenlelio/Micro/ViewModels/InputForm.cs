@@ -240,6 +240,7 @@ namespace Zenlelio.Micro.ViewModels
 		{
             this.name = st.GetAttributeValue("Name", string.Empty);
             this.label = st.GetAttributeValue("Label", string.Empty);
+            this.labelLocalizeID = st.GetAttributeValue("LabelLocalizeID", string.Empty);
             this.hasExpander = PropertyConverter.GetBooleanFromString(st.GetAttributeValue("HasExpander", string.Empty), this.hasExpander);
 
 			// LabelWidthPercent stays null unless the attribute exists, which the view model reads
@@ -257,6 +258,7 @@ namespace Zenlelio.Micro.ViewModels
 		{
             st.SetAttributeValue("Name", this.name);
             st.SetAttributeValue("Label", this.label);
+            st.SetAttributeValue("LabelLocalizeID", this.labelLocalizeID);
             st.SetAttributeValue("HasExpander", PropertyConverter.GetInvariantStringFromBoolean(this.hasExpander));
 
 			if (this.labelWidthPercent != null)
