@@ -124,6 +124,8 @@ namespace Zenlelio.Micro.ViewModels
 			{
 				this.inputForm.UnregisterUserLocalizedStrings();
 			}
+			this.document = null;
+			this.saveNewListValues.Clear();
 			this.inputForm = new InputForm();
 			this.inputForm.LoadFromXml(inputFormStorage);
 		}
@@ -192,7 +194,7 @@ namespace Zenlelio.Micro.ViewModels
 					InputFormField field = this.inputForm.Fields[comboBox.Tag.ToString()];
 					if (field != null && ((field.Access & FieldAccess.Add) != 0))
 					{
-                        if (!field.ListValues.Contains(comboBox.Text))
+                        if (!String.IsNullOrEmpty(comboBox.Text) && !field.ListValues.Contains(comboBox.Text))
 						{
 							field.ListValues.Add(comboBox.Text);
 						}
@@ -215,10 +217,11 @@ namespace Zenlelio.Micro.ViewModels
                 document.Open(filePath);
                 this.document = document;
                 this.inputForm = document.InputForm;
+                this.saveNewListValues.Clear();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				throw new System.IO.FileNotFoundException("Cound not found resource file.", filePath);
+				throw new System.IO.FileNotFoundException("Cound not found resource file.", filePath, ex);
 			}
 		}
 
@@ -236,6 +239,7 @@ namespace Zenlelio.Micro.ViewModels
 			// Resets the label width to the form-wide value before the recursive build, which
 			// groups may override.
 			this.labelWidthPercent = this.inputForm.LabelWidthPercent;
+			this.saveNewListValues.Clear();
 
 			Binding isEnabledBinding = new Binding("IsEnabled");
 			isEnabledBinding.Source = this.inputForm;
@@ -378,6 +382,9 @@ namespace Zenlelio.Micro.ViewModels
 			int rowIndex = -1;
 			int colIndex = -1;
 			bool hasColumns = false;
+			// Each run of columns gets a grid of its own, so its column definitions don't add to
+			// those of an earlier run.
+			Grid columnsGrid = null;
 			foreach (IInputFormItem item in children)
 			{
 				if (item is InputFormColumn)
@@ -389,14 +396,16 @@ namespace Zenlelio.Micro.ViewModels
 						grid.RowDefinitions.Add(new RowDefinition());
 						rowIndex++;
 						hasColumns = true;
+						columnsGrid = new Grid();
+						columnsGrid.SetValue(Grid.RowProperty, rowIndex);
+						grid.Children.Add(columnsGrid);
 					}
-					grid2.SetValue(Grid.RowProperty, rowIndex);
 					ColumnDefinition columnDefinition = new ColumnDefinition();
 					columnDefinition.Width = new GridLength(column.WidthPercent, GridUnitType.Star);
-					grid.ColumnDefinitions.Add(columnDefinition);
+					columnsGrid.ColumnDefinitions.Add(columnDefinition);
 					colIndex++;
 					grid2.SetValue(Grid.ColumnProperty, colIndex);
-					grid.Children.Add(grid2);
+					columnsGrid.Children.Add(grid2);
 				}
 				else
 				{
@@ -404,7 +413,7 @@ namespace Zenlelio.Micro.ViewModels
 					rowIndex++;
 					if (hasColumns)
 					{
-						colIndex = 0;
+						colIndex = -1;
 						hasColumns = false;
 					}
 
@@ -426,6 +435,7 @@ namespace Zenlelio.Micro.ViewModels
 					else if (item is InputFormGroup)
 					{
 						InputFormGroup group = item as InputFormGroup;
+						double? outerLabelWidthPercent = this.labelWidthPercent;
 
                         // A group's own label width applies to the fields built inside it and is
                         // restored after its children are built.
@@ -476,11 +486,11 @@ namespace Zenlelio.Micro.ViewModels
 							grid.Children.Add(grid2);
 						}
 
-						// Restores the form-wide width after the group's children are built, so
+						// Restores the enclosing width after the group's children are built, so
 						// the group's setting does not carry over to following siblings.
 						if (group.LabelWidthPercent != null)
 						{
-							this.labelWidthPercent = this.inputForm.LabelWidthPercent;
+							this.labelWidthPercent = outerLabelWidthPercent;
 						}
 					}					
 				}
@@ -564,7 +574,7 @@ namespace Zenlelio.Micro.ViewModels
 				DatePicker datePicker = new DatePicker();
 				datePicker.Margin = new Thickness(0, 2, 6, 2);
 				datePicker.Padding = new Thickness(4, 1, 6, 1);
-				datePicker.SetBinding(DatePicker.DisplayDateProperty, FieldBinding);
+				datePicker.SetBinding(DatePicker.SelectedDateProperty, FieldBinding);
 				datePicker.IsEnabled = ((field.Access & FieldAccess.Write) != 0);
 				datePicker.IsTodayHighlighted = true;
 				if (field.DefaultValue == null)
