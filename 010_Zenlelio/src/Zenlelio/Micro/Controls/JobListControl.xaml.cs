@@ -49,9 +49,15 @@ namespace Zenlelio.Micro.Controls
                 this.JobListViewModel.TimerInterval = TimeSpan.FromSeconds(1.0);
                 this.JobListViewModel.AreIdleJobsVisible = true;
                 this.JobListViewModel.AreServicesVisible = true;
+                this.JobListViewModel.IsVisible = true;
             }
             else
             {
+                if (this.JobListViewModel != null)
+                {
+                    this.JobListViewModel.IsVisible = false;
+                }
+
                 this.JobListViewModel = null;
             }
         }

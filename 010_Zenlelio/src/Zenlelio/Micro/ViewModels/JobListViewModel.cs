@@ -191,6 +191,7 @@ namespace Zenlelio.Micro.ViewModels
             // The timer runs on the dispatcher of the thread that builds this viewmodel, so ticks,
             // and the changes they make to the rows, happen on that UI thread.
             this.timer = new DispatcherTimer(TimeSpan.FromMilliseconds(300), DispatcherPriority.Normal, this.OnTimerTick, Dispatcher.CurrentDispatcher);
+            this.timer.Stop();
 
             var itemsView = CollectionViewSource.GetDefaultView(this.items);
             // Sorting is applied to the default collection view, so any view bound to Items shows
