@@ -177,6 +177,10 @@ namespace Zenlelio.Micro.ViewModels
                         // The as-cast gives null if that view is not a CollectionView.
                         this.activeLayerElements = CollectionViewSource.GetDefaultView(this.ActiveLayer.Elements) as CollectionView;
                     }
+                    else
+                    {
+                        this.activeLayerElements = null;
+                    }
 
                     // Both names are raised because ActiveLayerElements is a cached view that is
                     // swapped whenever the layer changes.
@@ -1315,14 +1319,16 @@ namespace Zenlelio.Micro.ViewModels
             }
             set
             {
-                // The null test is part of the same condition here, so a null item still reaches
-                // the field and raises the notification.
-                if (value != null && value.Value != null && value != this.indeterminateStringItem)
+                // A null item is ignored, as in the other list-item setters.
+                if (value != null)
                 {
-                    LineEndStyle = (LineEndingsStyle)value.Value;
+                    if (value.Value != null && value != this.indeterminateStringItem)
+                    {
+                        LineEndStyle = (LineEndingsStyle)value.Value;
+                    }
+                    this.lineEndStyleListItem = value;
+                    this.OnPropertyChanged("LineEndStyleListItem");
                 }
-                this.lineEndStyleListItem = value;
-                this.OnPropertyChanged("LineEndStyleListItem");
             }
         }
         public MetadataListItemCollection BorderEffectListItems
