@@ -1267,9 +1267,9 @@ namespace Zenlelio.Micro.ViewModels
 						subsetLayerCollection = new GraphicLayerCollection();
 					}
 					subsetLayerCollection.Merge(currentMetadataNode.Layers);
-					// Reassigned for each node with layers, so the match from the last such node
-					// wins, and a null from it replaces an earlier match.
-					subsetLayer = currentMetadataNode.Layers.FindFirstLayer(newActiveLayerUsage);
+					// Reassigned for each node with a matching layer, so the match from the last
+					// such node wins, and a node without a match keeps an earlier match.
+					subsetLayer = currentMetadataNode.Layers.FindFirstLayer(newActiveLayerUsage) ?? subsetLayer;
 				}
 			}
 			if ( subsetLayer is not null )
