@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.ViewModels
                     // element's ClassId.
                     if (layer.Elements.Contains(element) ||
                         (this.SubsetOverlayViewModel.IsSubsetOverlayEnabled &&
-                        (layer.Elements.FindElements(element.ClassId) != null)))
+                        (layer.Elements.FindElements(element.ClassId).Count > 0)))
                     {
                         // A matching element is still refused when its Metadata reports HasNone.
                         // The first layer that passes all three tests ends the search with true.
@@ -152,6 +152,7 @@ namespace Zenlelio.Micro.ViewModels
                 double newScrollPositionX = 0.0;
                 double newScrollPositionY = 0.0;
                 bool calculationPossible = false;
+                int contributingCount = 0;
 
                 // Sums the centre of each element's bounds. Elements with empty bounds or a NaN
                 // position are left out of the sums.
@@ -163,17 +164,18 @@ namespace Zenlelio.Micro.ViewModels
                         newScrollPositionX += bounds.X + (bounds.Width / 2.0);
                         newScrollPositionY += bounds.Y + (bounds.Height / 2.0);
                         calculationPossible = true;
+                        contributingCount++;
                     }
                 }
 
                 // If no element contributed, the viewport is left where it is.
                 if(calculationPossible)
                 {
-                    // The sums are divided by the number of elements passed in. For example,
-                    // centres at (10, 20) and (30, 40) give (20, 30), and with a 100 by 60 screen
-                    // the origin becomes (-30, 0).
-                    newScrollPositionX /= elements.Count;
-                    newScrollPositionY /= elements.Count;
+                    // The sums are divided by the number of elements that contributed. For
+                    // example, centres at (10, 20) and (30, 40) give (20, 30), and with a 100 by
+                    // 60 screen the origin becomes (-30, 0).
+                    newScrollPositionX /= contributingCount;
+                    newScrollPositionY /= contributingCount;
 
                     // Set new scroll position
                     View.ViewportOrigin = new Point(newScrollPositionX - (screenRect.Width / 2.0),
@@ -669,10 +671,9 @@ namespace Zenlelio.Micro.ViewModels
                 GraphicLayer hostLayer = ActiveLayer.Usage.Contains(graphicLayerUsage) ? ActiveLayer : Layers.EnsureLayer(graphicLayerUsage);
                 
                 SubsetOverlayOperation.SetSubsetBounds(this, hostLayer, element);
-                GraphicsHelper.UpdateScaling(element, View.Scaling);
-
                 if (View != null)
                 {
+                    GraphicsHelper.UpdateScaling(element, View.Scaling);
                     element.QueryNewRenderOnViewportChange(View.Viewport, View.Viewport);
                 }
 
@@ -880,8 +881,9 @@ namespace Zenlelio.Micro.ViewModels
                     for (int i = 0; i < elements.Count; i++)
                     {
                         var element = elements[i];
-                        // Every element with a non-negative group id takes its mapped id.
-                        if (element.GroupId >= 0)
+                        // Every element whose group id was recorded takes its mapped id.
+                        if (element.GroupId >= 0 &&
+                            groupIdReplaceContainer.ContainsKey(element.GroupId))
                         {
                             element.GroupId = groupIdReplaceContainer[element.GroupId];
                         }
