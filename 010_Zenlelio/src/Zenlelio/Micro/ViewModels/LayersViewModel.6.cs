@@ -266,7 +266,7 @@ namespace Zenlelio.Micro.ViewModels
 
 #region GraphicsLayer items
             metadataListItems = new MetadataListItemCollection();
-            metadataListItems.Add(new MetadataListItem("AngleGraphics", "Rectangle"));
+            metadataListItems.Add(new MetadataListItem("AngleGraphics", "Angle"));
             metadataListItems.Add(new MetadataListItem("RectangleGraphics", "Rectangle"));
             metadataListItems.Add(new MetadataListItem("TextBoxGraphics", "Text"));
             metadataListItems.Add(new MetadataListItem("FrequentAnnotationsGraphics", "FrequentAnnotations"));
