@@ -942,12 +942,15 @@ namespace Zenlelio.Micro.ViewModels
             // HasNone is true only when no element reports lines, line begins, line ends, text or
             // fill.
             HasNone = !(HasLines || HasLineBegin || HasLineEnd || HasText || HasFill);
-            // The test reads SelectedElements rather than the collection passed in, and sets
-            // MultipleSelected only to true. MultipleSelected is cleared only in the empty branch
-            // above.
+            // The test reads SelectedElements rather than the collection passed in, and clears
+            // MultipleSelected when a single element is selected.
             if (SelectedElements.Count > 1)
             {
                 MultipleSelected = true;
+            }
+            else
+            {
+                MultipleSelected = false;
             }
         }
 
