@@ -191,6 +191,8 @@ namespace Zenlelio.Micro.ViewModels
         /// </summary>
         private class WeakEventHandler : WeakReference
         {
+            private GraphicElementCollection subscribedUserGraphics;
+
             internal WeakEventHandler(LayersViewModel target) : base(target)
             {
             }
@@ -258,6 +260,7 @@ namespace Zenlelio.Micro.ViewModels
                             // remove in both case to be sure that we do not reg twice!
                             graphics.Graphics.CollectionChanged -= OnConfigurationUserGraphicsCollectionChanged;
                             graphics.Graphics.CollectionChanged += OnConfigurationUserGraphicsCollectionChanged;
+                            subscribedUserGraphics = graphics.Graphics;
 
                             // The document's own property changes are watched so that a replaced
                             // Graphics collection can be picked up in
@@ -357,7 +360,13 @@ namespace Zenlelio.Micro.ViewModels
                     // On a "Graphics" change the handler attaches to the collection that
                     // UserGraphics now holds, then either refreshes the custom graphics toolbar or
                     // detaches from the document.
-                    ConfigurationManager.Instance.UserGraphics.Graphics.CollectionChanged += OnConfigurationUserGraphicsCollectionChanged;
+                    if (subscribedUserGraphics != null)
+                    {
+                        subscribedUserGraphics.CollectionChanged -= OnConfigurationUserGraphicsCollectionChanged;
+                    }
+                    subscribedUserGraphics = ConfigurationManager.Instance.UserGraphics.Graphics;
+                    subscribedUserGraphics.CollectionChanged -= OnConfigurationUserGraphicsCollectionChanged;
+                    subscribedUserGraphics.CollectionChanged += OnConfigurationUserGraphicsCollectionChanged;
 
                     LayersViewModel target = (LayersViewModel)this.Target;
                     if (target != null)
