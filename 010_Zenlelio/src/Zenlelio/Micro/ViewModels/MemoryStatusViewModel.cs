@@ -19,8 +19,8 @@ namespace Zenlelio.Micro.ViewModels
         private long totalMemoryGC;
         private int globalHandleCount;
         private string glocalTimingInfo;
-        private int largeObjectHeapSize;
-        private int gen2HeapSize;
+        private long largeObjectHeapSize;
+        private long gen2HeapSize;
         private int gen2Collections;
         private MemoryInfo systemMemoryInfo;
         private bool isPerformanceCountersEnabled;
@@ -195,12 +195,12 @@ namespace Zenlelio.Micro.ViewModels
 
                 if (this.gen2HeapSizeCounter != null)
                 {
-                    this.gen2HeapSize = (int)this.gen2HeapSizeCounter.NextValue();
+                    this.gen2HeapSize = (long)this.gen2HeapSizeCounter.NextValue();
                 }
 
                 if (this.largeObjectHeapSizeCounter != null)
                 {
-                    this.largeObjectHeapSize = (int)this.largeObjectHeapSizeCounter.NextValue();
+                    this.largeObjectHeapSize = (long)this.largeObjectHeapSizeCounter.NextValue();
                 }
 
                 this.OnPropertyChanged("GCHandleCount");
