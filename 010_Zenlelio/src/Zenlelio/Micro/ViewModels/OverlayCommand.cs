@@ -312,7 +312,7 @@ namespace Zenlelio.Micro.ViewModels
                 if (elements.Count >= 2)
                 {
                     GraphicElement referenceElement = selectedElements[0];
-                    elements.Remove(referenceElement);
+                    elements.Remove(elements[0]);
 
                     GraphicElementCollection replacedElements = new GraphicElementCollection();
                     Dictionary<GraphicElement, GraphicElementCollection> dictMergedElements = new Dictionary<GraphicElement, GraphicElementCollection>();
@@ -348,7 +348,6 @@ namespace Zenlelio.Micro.ViewModels
                     // undoable step. Otherwise the overlay is left as it was.
                     if (replacedElements.Count > 0)
                     {
-                        selectedElements.Add(referenceElement);
                         this.Overlay.Command.ReplaceElements(selectedElements, replacedElements);
                     }
                 }
@@ -1327,8 +1326,8 @@ namespace Zenlelio.Micro.ViewModels
             if (!File.Exists(fullName))
                 return;
 
-            // Any exception while opening or inserting is caught and discarded, so a failure shows
-            // no message.
+            // Any exception while opening or inserting is caught, logged and shown in a message
+            // box.
             try
             {
                 GraphicsDocument doc = new GraphicsDocument();
@@ -1357,8 +1356,10 @@ namespace Zenlelio.Micro.ViewModels
                     }
                 }
             }
-            catch
+            catch (Exception exception)
             {
+                LocalEventLog.Instance.Add(LocalEventType.Error, exception);
+                System.Windows.MessageBox.Show(exception.Message);
             }
         }
 
@@ -1368,8 +1369,9 @@ namespace Zenlelio.Micro.ViewModels
             // Indices of the selected elements in the active layer are sorted ascending, and each
             // is swapped with its lower neighbour, so a block of selected elements steps back one
             // place together. Example: in five elements, selected ones at 2 and 3 end at 1 and 2,
-            // and the element from 1 moves to 3. An element at index 0 stays. Selected elements
-            // outside the active layer remain selected but are not moved.
+            // and the element from 1 moves to 3. An element at index 0 stays, and so does a
+            // selected block that starts there. Selected elements outside the active layer remain
+            // selected but are not moved.
             if (this.Overlay.SelectedElements != null &&
                 this.Overlay.ActiveLayer != null)
             {
@@ -1386,11 +1388,15 @@ namespace Zenlelio.Micro.ViewModels
 
                 selectionIndex.Sort();
 
+                int blockedIndex = 0;
+
                 for (int i = 0; i < selectionIndex.Count; i++)
                 {
                     int idx = selectionIndex[i];
 
-                    if (idx > 0)
+                    if (idx <= blockedIndex)
+                        blockedIndex = idx + 1;
+                    else
                     {
                         GraphicElement previousElement = this.Overlay.ActiveLayer.Elements[idx - 1];
                         this.Overlay.ActiveLayer.Elements[idx - 1] = this.Overlay.ActiveLayer.Elements[idx];
@@ -1435,7 +1441,8 @@ namespace Zenlelio.Micro.ViewModels
             // Mirror of SendBackward. The loop walks the sorted indices from the highest down, so
             // a block of selected elements moves up one place without swapping with itself.
             // Example: in five elements, selected ones at 1 and 2 end at 2 and 3, and the element
-            // from 3 moves to 1. The last element stays.
+            // from 3 moves to 1. The last element stays, and so does a selected block that ends
+            // there.
             if (this.Overlay.SelectedElements != null && this.Overlay.ActiveLayer != null)
             {
                 GraphicElementCollection selectedElements = new GraphicElementCollection();
@@ -1451,11 +1458,15 @@ namespace Zenlelio.Micro.ViewModels
 
                 selectionIndex.Sort();
 
+                int blockedIndex = this.Overlay.ActiveLayer.Elements.Count - 1;
+
                 for (int i = selectionIndex.Count - 1; i >= 0; i--)
                 {
                     int idx = selectionIndex[i];
 
-                    if (idx < this.Overlay.ActiveLayer.Elements.Count - 1)
+                    if (idx >= blockedIndex)
+                        blockedIndex = idx - 1;
+                    else
                     {
                         GraphicElement previousElement = this.Overlay.ActiveLayer.Elements[idx + 1];
 
