@@ -246,11 +246,12 @@ namespace Zenlelio.Micro.ViewModels
             // whatever the memory; at 70% with ample memory it is Busy; at 50% with memory under
             // the low limit but above the critical one it is also Busy. The comparisons are
             // strict, so exactly 80% gives Busy and exactly 60% gives Normal.
-            if (this.CpuUsage > 80 || this.FreeMemory < MemoryManager.CriticalLowMemorySituationThreshold)
+            // These figures use the default thresholds, 80 and 60.
+            if (this.CpuUsage > CriticalCPUUsageSituationThreshold || this.FreeMemory < MemoryManager.CriticalLowMemorySituationThreshold)
             {
                 this.State = PCState.Critical;
             }
-            else if (this.CpuUsage > 60 || this.FreeMemory < MemoryManager.LowMemorySituationThreshold)
+            else if (this.CpuUsage > HighCPUUsageSituationThreshold || this.FreeMemory < MemoryManager.LowMemorySituationThreshold)
             {
                 this.State = PCState.Busy;
             }
