@@ -240,7 +240,7 @@ namespace Zenlelio.Micro.ViewModels
                     if (element.Category == "FrequentAnnotationsGraphics")
                     {
                         // allGraphicElements already holds this element when it was placed within
-                        // the tries, so its own index takes part in the maximum.
+                        // the tries; its own index is left out of the maximum.
                         CheckDataSourceIndex(element, allGraphicElements);
                     }
 
@@ -267,7 +267,7 @@ namespace Zenlelio.Micro.ViewModels
         public void Undo()
         {
             LayersViewModel layersViewModel = target as LayersViewModel;
-            if (layersViewModel != null)
+            if (layersViewModel != null && hostLayers != null)
             {
                 // Removes the pasted objects from every layer in hostLayers, so Undo needs no
                 // record of which layer each element went to.
@@ -354,7 +354,7 @@ namespace Zenlelio.Micro.ViewModels
                 {
                     foreach (GraphicElement currentElement in destinationAndSourceCollection)
                     {
-                        if (currentElement.DataSource != null && currentElement.DataSource.StartsWith(dataSourceDescription, StringComparison.Ordinal))
+                        if (currentElement != newElement && currentElement.DataSource != null && currentElement.DataSource.StartsWith(dataSourceDescription, StringComparison.Ordinal))
                         {
                             // The text after the prefix must be an integer, since int.Parse throws
                             // on anything else; a bare prefix with no suffix is skipped.
