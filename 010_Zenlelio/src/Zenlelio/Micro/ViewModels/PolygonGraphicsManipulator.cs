@@ -197,7 +197,7 @@ namespace Zenlelio.Micro.ViewModels
                         {
                             viewOperationMode = (View as ImageViewModel).OperationMode;
                         }
-                        if ((viewOperationMode == ViewOperationModes.GraphicDrawing) && !polygonGraphics.IsDrawingFinished)
+                        if ((viewOperationMode == ViewOperationModes.GraphicDrawing) && polygonGraphics != null && !polygonGraphics.IsDrawingFinished)
                         {
                             if (polygonGraphics != null)
                             {
