@@ -36,8 +36,8 @@ namespace Zenlelio.Micro.ViewModels
 
         public RuntimeContextViewModel()
         {
-            // Only container changes update the image; until the first one fires, UpdateXml and
-            // CopyFocusPositionsToClipboard look it up themselves.
+            // Only container changes update the image; until the first one fires, UpdateXml,
+            // SaveAsXmlFile and CopyFocusPositionsToClipboard look it up themselves.
             DocumentContainerArea.Instance.CurrentDocumentContainerChanged += DocumentContainerArea_CurrentDocumentContainerChanged;
             UpdateXmlCommand = new RelayCommand(t => UpdateXml());
             CopyXMLToClipboardCommand = new RelayCommand(t => CopyXMLToClipboard());
@@ -107,6 +107,8 @@ namespace Zenlelio.Micro.ViewModels
 
         private void SaveAsXmlFile()
         {
+            if (ActiveImage == null)
+                UpdateActiveImage();
             var image = ActiveImage;
             if (image == null)
                 return;
