@@ -441,6 +441,7 @@ namespace Zenlelio.Micro.ViewModels
         // Moving the press point with the bar keeps the Alt center attached to it.
         initDragStartPoint.X += offsetX;
         initDragStartPoint.Y += offsetY;
+        InitStartEndPoints();
       }
       else
       {
