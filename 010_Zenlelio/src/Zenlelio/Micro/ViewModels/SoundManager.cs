@@ -38,9 +38,16 @@ namespace Zenlelio.Micro.ViewModels
         {
             if (sound != currentSound)
             {
-                // Recorded before the lookup, so a name whose resource could not be found is not
-                // retried on later loads with the same name.
+                // Recorded before the lookup and cleared again when the sound could not be found,
+                // so such a name is retried on later loads with the same name.
                 currentSound = sound;
+                // Releases the stream of the previously loaded resource sound, if any.
+                Stream oldStream = player.Stream;
+                player.Stream = null;
+                if (oldStream != null)
+                {
+                    oldStream.Dispose();
+                }
                 // A relative name such as the default is resolved against the current working
                 // directory.
                 string fullPath = Path.GetFullPath(Sound);
@@ -61,6 +68,15 @@ namespace Zenlelio.Micro.ViewModels
                     catch (ArgumentException)
                     {
                        // e.g. embedded resources not found
+                       currentSound = null;
+                       player.SoundLocation = string.Empty;
+                       return;
+                    }
+                    catch (IOException)
+                    {
+                       currentSound = null;
+                       player.SoundLocation = string.Empty;
+                       return;
                     }
                 }
 
@@ -83,6 +99,10 @@ namespace Zenlelio.Micro.ViewModels
             {
                 if (player != null)
                 {
+                    if (player.Stream != null)
+                    {
+                        player.Stream.Dispose();
+                    }
                     player.Dispose();
                     player = null;
                 }
