@@ -196,6 +196,8 @@ namespace Zenlelio.Micro.ViewModels
             if (overlay != null && overlay.View != null && element != null)
             {
                 ImageDocument document = overlay.View.Data as ImageDocument;
+                if (document == null)
+                    return;
                 // Every candidate range is cloned, so later changes to StartC and SizeC never
                 // touch the document's, the accessor's or a node's own bounds.
                 SubsetBounds bounds = document.Bounds.Clone();
@@ -250,7 +252,7 @@ namespace Zenlelio.Micro.ViewModels
 
         /// <summary>
         /// Same tagging as the overload above, but the node is found by holding the given layer
-        /// instead of the element, and nothing happens when the view's data is not an
+        /// instead of the element. Like it, nothing happens when the view's data is not an
         /// ImageDocument.
         /// </summary>
         public static void SetSubsetBounds(LayersViewModel overlay, GraphicLayer layer, GraphicElement element)
@@ -528,7 +530,9 @@ namespace Zenlelio.Micro.ViewModels
             // removed.
             if (!bounds.GetValid(dimension) || bounds.GetSize(dimension) < 2)
                 return;
-            foreach (GraphicElement element in elements)
+            GraphicElement[] elementArray = new GraphicElement[elements.Count];
+            elements.CopyTo(elementArray, 0);
+            foreach (GraphicElement element in elementArray)
             {
                 SubsetBounds elementBounds = GetSubsetBounds(element);
                 if (elementBounds != null)
@@ -700,10 +704,9 @@ namespace Zenlelio.Micro.ViewModels
 
             if (layer == null)
             {
-                // A new node takes the current accessor bounds, not subsetBounds. EnsureLayer
-                // gives it the layer, and the node is added to the document so that later searches
-                // find it.
-                ImageMetadataNode node = new ImageMetadataNode(overlay.View.ImageAccessorBounds);
+                // A new node takes subsetBounds, the range searched above. EnsureLayer gives it
+                // the layer, and the node is added to the document so that later searches find it.
+                ImageMetadataNode node = new ImageMetadataNode(subsetBounds);
                 layer = node.Layers.EnsureLayer(graphicLayerUsage);
                 document.Metadata.MetadataNodes.Add(node);
             }
