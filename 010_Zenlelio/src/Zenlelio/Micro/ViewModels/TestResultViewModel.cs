@@ -120,7 +120,15 @@ namespace Zenlelio.Micro.ViewModels
                     }
 
                     var name = Path.GetFileNameWithoutExtension(filename);
-                    var types = assembly.GetTypes();
+                    Type[] types;
+                    try
+                    {
+                        types = assembly.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException ex)
+                    {
+                        types = ex.Types.Where(t => t != null).ToArray();
+                    }
                     foreach (var type in types)
                     {
                         // IsPublic is false for nested types, so only public top-level classes are
@@ -225,11 +233,15 @@ namespace Zenlelio.Micro.ViewModels
                     finally
                     {
                         // Runs whether creation threw or returned null; in both cases the entry is
-                        // replaced, and the message set here is the one the entry keeps.
+                        // replaced as an error, and the generic message is used only when creation gave none.
                         if (instance == null)
                         {
                             this.items[i] = result;
-                            result.Message = "Cannot load " + result.TesterTypeInformation.TypeName;
+                            result.Result = TestResult.ResultCode.ExceptionOccurred;
+                            if (string.IsNullOrEmpty(result.Message))
+                            {
+                                result.Message = "Cannot load " + result.TesterTypeInformation.TypeName;
+                            }
                         }
                     }
 
