@@ -164,16 +164,16 @@ namespace Zenlelio.Micro.ViewModels
 
                 bool keepHeightWidthRatio = (Keyboard.IsKeyDown(Key.LeftAlt) | Keyboard.IsKeyDown(Key.RightAlt));
 
-                // Without Alt, the grabbed line's own manipulator moves the handle first, and the
-                // drag start point advances by the delta so that the resize helpers below receive
-                // the new pointer position.
+                // Without Alt, the grabbed line's own manipulator moves the handle first. The
+                // drag start point then advances by the delta so that the resize helpers below
+                // receive the new pointer position.
                 if (!keepHeightWidthRatio)
                 {
                     LineGraphicsManipulator lineManipulator0 = new LineGraphicsManipulator(line0);
                     lineManipulator0.MoveHandle(handle, dragStartPoint, dx, dy);
-                    dragStartPoint.X += dx;
-                    dragStartPoint.Y += dy;
                 }
+                dragStartPoint.X += dx;
+                dragStartPoint.Y += dy;
 
                 switch (hID)
                 {
@@ -396,9 +396,6 @@ namespace Zenlelio.Micro.ViewModels
 
             if (!baselineDrawn)
             {
-                line0.X2 = currentPoint.X;
-                line0.Y2 = currentPoint.Y;
-
                 // Space translates the line being drawn instead of stretching it, and shifts the
                 // press anchor as well so that drawing continues from the moved position.
                 if (keepAngularPerpendicularLine)
@@ -416,6 +413,9 @@ namespace Zenlelio.Micro.ViewModels
                 }
                 else
                 {
+                    line0.X2 = currentPoint.X;
+                    line0.Y2 = currentPoint.Y;
+
                     if (lockAspectRatio)
                     {
                         Vector v0 = new Vector(1, 0);
@@ -687,9 +687,9 @@ namespace Zenlelio.Micro.ViewModels
             pointTrans = new Point();
             pointTran2 = new Point();
 
-            // Shift divides the pointer's distance from line2 by heightWidthRatio to get the
+            // Shift multiplies the pointer's distance from line2 by heightWidthRatio to get the
             // width, then places the pointer that far from the line3 point along the same
-            // direction; a distance of 60 with a ratio of 2 gives a width of 30.
+            // direction; a distance of 30 with a ratio of 2 gives a width of 60.
             if (lockAspectRatio)
             {
                 Point normalPoint = new Point();
@@ -702,7 +702,7 @@ namespace Zenlelio.Micro.ViewModels
 
                 if (heightWidthRatio != 0 && distance > 0.5)
                 {
-                    var width = distance / heightWidthRatio;
+                    var width = distance * heightWidthRatio;
 
                     Vector v1 = new Vector(dragStartPoint.X - newPoint.X, dragStartPoint.Y - newPoint.Y);
                     v1.Normalize();
