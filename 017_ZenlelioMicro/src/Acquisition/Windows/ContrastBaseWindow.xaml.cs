@@ -216,7 +216,7 @@ namespace Zenlelio.Micro.Acquisition.Windows
         private void SearchTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // With nothing selected, Up selects the first item and index stays 0. Otherwise the
-            // selected container's index is reduced by one and clamped at 0, so index 3 moves to 2
+            // selected item's index is reduced by one and clamped at 0, so index 3 moves to 2
             // and index 0 stays at 0.
             if (e.Key == Key.Up)
             {
@@ -235,7 +235,7 @@ namespace Zenlelio.Micro.Acquisition.Windows
                 }
                 else
                 {
-                    index = this.dyeDataBaseList.ItemContainerGenerator.IndexFromContainer(this.dyeDataBaseList.ItemContainerGenerator.ContainerFromItem(this.dyeDataBaseList.SelectedItem));
+                    index = this.dyeDataBaseList.Items.IndexOf(this.dyeDataBaseList.SelectedItem);
                     index--;
                 }
                 // force index to be positive
@@ -270,7 +270,7 @@ namespace Zenlelio.Micro.Acquisition.Windows
                 }
                 else
                 {
-                    index = this.dyeDataBaseList.ItemContainerGenerator.IndexFromContainer(this.dyeDataBaseList.ItemContainerGenerator.ContainerFromItem(this.dyeDataBaseList.SelectedItem));
+                    index = this.dyeDataBaseList.Items.IndexOf(this.dyeDataBaseList.SelectedItem);
                     index++;
                 }
                 // force index to be less than list size

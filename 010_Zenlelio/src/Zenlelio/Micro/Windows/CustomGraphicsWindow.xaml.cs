@@ -266,9 +266,9 @@ namespace Zenlelio.Micro.Windows
                 }
                 else
                 {
-                    // The index is read through the selected item's container; if there is none,
-                    // IndexFromContainer gives -1 and the clamp below turns the result into 0.
-                    selectedIndex = graphicsList.ItemContainerGenerator.IndexFromContainer(graphicsList.ItemContainerGenerator.ContainerFromItem(graphicsList.SelectedItem));
+                    // The index is read from the list's items; if the item is not found,
+                    // IndexOf gives -1 and the clamp below turns the result into 0.
+                    selectedIndex = graphicsList.Items.IndexOf(graphicsList.SelectedItem);
                     selectedIndex -= 1;
                 }
                 selectedIndex = selectedIndex > 0 ? selectedIndex : 0;
@@ -302,7 +302,7 @@ namespace Zenlelio.Micro.Windows
                 }
                 else
                 {
-                    selectedIndex = graphicsList.ItemContainerGenerator.IndexFromContainer(graphicsList.ItemContainerGenerator.ContainerFromItem(graphicsList.SelectedItem));
+                    selectedIndex = graphicsList.Items.IndexOf(graphicsList.SelectedItem);
                     selectedIndex += 1;
                 }
                 selectedIndex = selectedIndex < graphicsList.Items.Count ? selectedIndex : graphicsList.Items.Count - 1;
