@@ -5,8 +5,8 @@
  * initialization settings, adds the options page and calls LoadFunctionTree. LoadFunctionTree
  * clears the ImageJ root, rebuilds it from disk through BuildImageJTree (which opens jar archives
  * with ProcessJarFile), and then overlays saved parameters from FunctionParameterStore. On
- * uninitialize the defaults are written back, and the tree's parameters are saved before the tree
- * is removed. A private singleton event lets InvalidateFunctionTree make every subscribed instance
+ * uninitialize the defaults are written back, and, when the last load built the whole tree, the
+ * tree's parameters are saved before the tree is removed. A private singleton event lets InvalidateFunctionTree make every subscribed instance
  * save, unload and rebuild its tree, while derived classes decide where the tree lives by
  * supplying ProcessingViewModel and ImageJRoot.
  */
@@ -55,6 +55,11 @@ namespace Zenlelio.Micro.Extensions.ImageJ
         /// Contains a local options item
         /// </summary>
         private readonly UIOptionsItem optionsItem;
+
+        /// <summary>
+        /// Indicates whether the function tree was fully built by the last load.
+        /// </summary>
+        private bool isTreeLoaded;
 
         /// <summary>
         /// Keeps the parameters of ImageJ functions in the tree saved in an XML file.
@@ -246,6 +251,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             // extension initialization or into the invalidation event.
             try
             {
+                this.isTreeLoaded = false;
                 var viewModel = this.ProcessingViewModel;
 
                 var root = this.ImageJRoot;
@@ -292,6 +298,8 @@ namespace Zenlelio.Micro.Extensions.ImageJ
                         viewModel.AddMethodAtRoot(child);
                     }
                 }
+
+                this.isTreeLoaded = true;
             }
             catch (Exception exc)
             {
@@ -339,7 +347,10 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             // SaveFunctionParameters rewrites the whole XML file from this tree's current
             // contents.
             FunctionTreeItem root = this.ImageJRoot;
-            this.parameterStore.SaveFunctionParameters(root);
+            if (this.isTreeLoaded)
+            {
+                this.parameterStore.SaveFunctionParameters(root);
+            }
             this.ProcessingViewModel.RemoveMethod(root);
         }
 
@@ -581,6 +592,11 @@ namespace Zenlelio.Micro.Extensions.ImageJ
                                     if (line.StartsWith("Plugin"))
                                     {
                                         string[] contents = line.Split(new[] { ',' });
+                                        if (contents.Length < 2)
+                                        {
+                                            continue;
+                                        }
+
                                         contents[1] = contents[1].Replace("\"", "");
                                         contents[1] = contents[1].Trim(new[] { ' ' });
 
