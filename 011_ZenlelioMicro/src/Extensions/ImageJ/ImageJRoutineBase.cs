@@ -788,7 +788,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             // ZENmacro, and {0} receives the path where the active image is saved as TIFF.
             string macroContent = string.Format(
                 "\r\nmacro 'ZENmacro' {{\r\n    saveAs('Tiff','{0}');\r\n    }}\r\n",
-                tempOutputName); //store always on tiff format
+                tempOutputName.Replace("\\", "\\\\")); //store always on tiff format
 
             var macroFileName = ImageJProcessCaller.CreateMacroFile(macroContent);
 
