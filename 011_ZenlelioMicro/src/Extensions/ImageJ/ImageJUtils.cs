@@ -109,15 +109,22 @@ namespace Zenlelio.Micro.Extensions.ImageJ
                 if (Directory.Exists(file))
                 {
                     // ToList takes the listing before anything is deleted. Locked files are
-                    // skipped, and Directory.Delete is not recursive, so it needs the folder to be
-                    // empty. A deleted folder is never added to forDeletion; on the next call it
-                    // no longer exists, falls into the final else branch and is dropped then.
+                    // skipped, and Directory.Delete is recursive; if a locked file keeps the
+                    // folder, it stays registered for a later call. A deleted folder is never
+                    // added to forDeletion; on the next call it no longer exists, falls into the
+                    // final else branch and is dropped then.
                     foreach (var f in Directory.EnumerateFiles(file).ToList())
                     {
                         if (FileNotLocked(f))
                             File.Delete(f);
                     }
-                    Directory.Delete(file);
+                    try
+                    {
+                        Directory.Delete(file, true);
+                    }
+                    catch (IOException)
+                    {
+                    }
                 }
                 else if (File.Exists(file))
                 {
@@ -155,9 +162,9 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             }
 
             // Folders are listed recursively but deleted one at a time without recursion, so each
-            // Delete needs its folder to be already empty.
+            // Delete needs its folder to be already empty; the deepest paths are deleted first.
             var directories = Directory.EnumerateDirectories(GetTempDir().ToUpperInvariant(), "*",
-                SearchOption.AllDirectories);
+                SearchOption.AllDirectories).OrderByDescending(d => d.Length).ToList();
             foreach (var dir in directories)
             {
                 Directory.Delete(dir);
@@ -461,6 +468,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             var titile = Localizer.Instance.GetString("DocumentContainerCollection_SaveChangesTitle", "Save changes");
             // Posts a Yes/No/Cancel prompt to the event log, then blocks this thread on
             // waitHandle; the AutoResetEvent resets itself when WaitOne returns.
+            waitHandle.Reset();
             var info = new UserInformation(titile, question, OnAnswered, Yes, No, Cancel);
             LocalEventLog.Instance.Add(info);
             // Waits at most 3 * 60 * 1000 = 180000 ms, which is three minutes; without an answer
