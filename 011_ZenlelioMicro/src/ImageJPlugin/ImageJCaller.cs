@@ -48,8 +48,7 @@ namespace Zenlelio.Micro.ImageJPlugin
         /// </summary>
         private static bool isImageJPreparedForZenIntegration;
         /// <summary>
-        /// Only the Executable setter updates this, so it stays false while the path has merely
-        /// been loaded by the getter.
+        /// Updated by the Executable setter and when the getter loads the path from settings.
         /// </summary>
         private static bool isFiji;
         /// <summary>
@@ -118,7 +117,10 @@ namespace Zenlelio.Micro.ImageJPlugin
             get
             {
                 if (string.IsNullOrWhiteSpace(imagejExeName))
+                {
                     imagejExeName = InitializationSettings.Instance.GetValue("ImageJ", "ImageJExe", string.Empty);
+                    isFiji = !string.IsNullOrEmpty(imagejExeName) && imagejExeName.IndexOf("Fiji", StringComparison.InvariantCultureIgnoreCase) >= 0;
+                }
                 return imagejExeName;
             }
             set
@@ -164,7 +166,7 @@ namespace Zenlelio.Micro.ImageJPlugin
             }
         }
 
-        public static bool IsFiji { get { return isFiji; } }
+        public static bool IsFiji { get { return !string.IsNullOrEmpty(Executable) && isFiji; } }
 
         /// <summary>
         /// The handler unsubscribes itself first, so cleanup runs once even if exit is raised
@@ -380,12 +382,14 @@ namespace Zenlelio.Micro.ImageJPlugin
             var pluginsPath = Path.Combine(rootPath, "plugins");
 
             // need to check in LOCI tools plus migration tools paths (the bioformats project name of the older bio-formats jar files).
-            if (!isFiji && !Directory.EnumerateFiles(pluginsPath, "loci_*.jar", SearchOption.AllDirectories).Any()
+            if (exeName.IndexOf("Fiji", StringComparison.InvariantCultureIgnoreCase) < 0
+                && (!Directory.Exists(pluginsPath)
+                        || (!Directory.EnumerateFiles(pluginsPath, "loci_*.jar", SearchOption.AllDirectories).Any()
                         && !Directory.EnumerateFiles(pluginsPath, "bioformats_*.jar", SearchOption.AllDirectories).Any()
-                        && !Directory.EnumerateFiles(pluginsPath, "bio-formats_*.jar", SearchOption.AllDirectories).Any())
+                        && !Directory.EnumerateFiles(pluginsPath, "bio-formats_*.jar", SearchOption.AllDirectories).Any())))
             {
-                // This check uses the isFiji field of the stored executable and is skipped for
-                // Fiji; otherwise any loci_*, bioformats_* or bio-formats_* jar anywhere under
+                // This check is skipped when exeName names a Fiji install; otherwise any
+                // loci_*, bioformats_* or bio-formats_* jar anywhere under
                 // rootPath\plugins passes.
                 if (msg != null)
                 {
@@ -422,11 +426,11 @@ namespace Zenlelio.Micro.ImageJPlugin
                 string imageJFullPath = Executable;
                 if (!File.Exists(imageJFullPath))
                 {
-                    // A non-null message picks the text: if it is blank it gets the "undefined"
+                    // A non-null message picks the text: if the path is blank it gets the "undefined"
                     // text, otherwise it is replaced by the "not an exe" text that names the path.
                     if (message != null)
                     {
-                        if (string.IsNullOrWhiteSpace(message))
+                        if (string.IsNullOrWhiteSpace(imageJFullPath))
                         {
                             message = Localizer.Instance.GetString(@"ImageJorFijiExeUndefined", @"Tools>Options...>ImageJ 'ImageJ or Fiji Exe File' is undefined");
                         }
