@@ -559,12 +559,12 @@ namespace Zenlelio.Micro.ImageJPlugin
 
         public static void Open(string itemName, string args)
         {
-            ImageJProcessCaller.Execute(itemName);
+            ImageJProcessCaller.Execute("\"" + itemName + "\"");
         }
 
         public static void Open(string itemName)
         {
-            ImageJProcessCaller.Execute(itemName);
+            ImageJProcessCaller.Execute("\"" + itemName + "\"");
         }
 
         public static void Macro(string macroName, string args)

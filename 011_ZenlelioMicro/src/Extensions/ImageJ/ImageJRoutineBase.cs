@@ -787,12 +787,12 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             // In the format string "{{" and "}}" produce literal braces for the macro block named
             // ZENmacro, and {0} receives the path where the active image is saved as TIFF.
             string macroContent = string.Format(
-                "\r\nmacro 'ZENmacro' {{\r\n    saveAs('Tiff','{0}');\r\n    }}\r\n",
+                "\r\nmacro 'ZENmacro' {{\r\n    saveAs('Tiff',\"{0}\");\r\n    }}\r\n",
                 tempOutputName.Replace("\\", "\\\\")); //store always on tiff format
 
             var macroFileName = ImageJProcessCaller.CreateMacroFile(macroContent);
 
-            ImageJProcessCaller.Execute("-macro " + macroFileName);
+            ImageJProcessCaller.Execute("-macro \"" + macroFileName + "\"");
 
             // The macro file is registered as temporary only after Execute returns.
             ImageJUtils.AddTmpFile(macroFileName);

@@ -16,9 +16,9 @@ namespace Zenlelio.Micro.ImageJPlugin._Core
     {
         internal static void ExecuteMacro(string tempMacroFile, string mode)
         {
-            // The mode comes before the path with a single space between them; the path is not
+            // The mode comes before the path with a single space between them; the path is
             // quoted.
-            Execute(mode + " " + tempMacroFile);
+            Execute(mode + " \"" + tempMacroFile + "\"");
         }
 
         internal static void Execute(string args)
@@ -33,11 +33,11 @@ namespace Zenlelio.Micro.ImageJPlugin._Core
                 (
                 "   \r\n" +
                 "    macro 'ZENmacro' {{\r\n" +
-                "    run ('{0}','{1}');\r\n" +
+                "    run (\"{0}\",\"{1}\");\r\n" +
                 "    }}\r\n", command, args.Replace("\\", "\\\\")
                 );
             string macroFile = CreateMacroFile(macroContent);
-            Execute("-macro " + macroFile);
+            Execute("-macro \"" + macroFile + "\"");
         }
 
         internal static string CreateMacroFile(string contents)
@@ -51,9 +51,11 @@ namespace Zenlelio.Micro.ImageJPlugin._Core
                 // The text is encoded with the system default code page, without a byte order
                 // mark.
                 Byte[] info = Encoding.Default.GetBytes(contents);
-                FileStream fs = new FileStream(tmpPath, FileMode.Create);
-                fs.Write(info, 0, info.Length);
-                fs.Close();
+                using (FileStream fs = new FileStream(tmpPath, FileMode.Create))
+                {
+                    fs.Write(info, 0, info.Length);
+                    fs.Close();
+                }
                 return tmpPath;
             }
             catch (IOException io)
