@@ -625,9 +625,10 @@ namespace Zenlelio.Micro.Cameras
                 {
                     // The flag and the identifier are cleared before the exception is thrown, so
                     // the collection no longer points at this file.
+                    string calibrationId = parameters.DualCameraCalibrationId;
                     parameters.DualCameraCalibration = false;
                     parameters.DualCameraCalibrationId = string.Empty;
-                    throw new Exception(string.Format("The selected calibration file {0} specifies a binning of {1}x{2} which is not available with this camera.", parameters.DualCameraCalibrationId, binning.Width, binning.Height), e);
+                    throw new Exception(string.Format("The selected calibration file {0} specifies a binning of {1}x{2} which is not available with this camera.", calibrationId, binning.Width, binning.Height), e);
                 }
             }
 
@@ -3154,7 +3155,7 @@ namespace Zenlelio.Micro.Cameras
             if (parameters.ContinuousAcquisitionMode != (int)ContinuousMode.Normal)
             {
                 throw new NotImplementedException(
-                    string.Format("{0} does not support continuous mode {1}", this.UniqueName, (int)ContinuousMode.Normal));
+                    string.Format("{0} does not support continuous mode {1}", this.UniqueName, parameters.ContinuousAcquisitionMode));
             }
 
             // The run counts as triggered with either an event trigger name or the software
@@ -3250,6 +3251,7 @@ namespace Zenlelio.Micro.Cameras
                     // A false result from the trigger wait ends the run normally.
                     if (!this.WaitForSoftwareTrigger())
                     {
+                        this.DisposeImage(image);
                         break;
                     }
 
@@ -3703,6 +3705,7 @@ namespace Zenlelio.Micro.Cameras
                     {
                         this.GetAutoExposureImage(buffer, parametersHdr, false);
                         exposureTime = parametersHdr.ExposureTime;
+                        expFactor = exposureTime * Math.Pow(2, (repetitions - 1) * exposureDelta);
                     }
 
                     if (Log4NetWrapperBase.IsFullLoggingLevelEnabled)
@@ -4020,7 +4023,7 @@ namespace Zenlelio.Micro.Cameras
             parameters.IsShadingReferenceEnabled = false;
             // All loaded references are removed from the dictionary before the new one is
             // acquired.
-            this.shadingReferenceDictionary.Clear();
+            this.ClearShadingReferences();
             CameraParameterCollection parametersAcquire = parameters.Clone();
             try
             {
@@ -4181,6 +4184,8 @@ namespace Zenlelio.Micro.Cameras
 
             // A raw snap with no post-processing, at the clone's frame.
             CameraImageStream image = new CameraImageStream();
+            try
+            {
             this.ValidateParameters(par);
             this.InitializeCameraStream(image, par, false);
             this.PrepareForAcquisition(par, false);
@@ -4293,6 +4298,11 @@ namespace Zenlelio.Micro.Cameras
                 par.WhiteBalance.Red * red * scale, // apply previous white balance
                 par.WhiteBalance.Green * green * scale,
                 par.WhiteBalance.Blue * blue * scale);
+            }
+            finally
+            {
+                image.Dispose();
+            }
         }
 
         /// <summary>Sets frames to be dropped (unprocessed) before the next auto exposure
