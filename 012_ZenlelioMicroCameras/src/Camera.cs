@@ -722,6 +722,8 @@ namespace Zenlelio.Micro.Cameras
 
                     lock (this.imageList)
                     {
+                        if (this.imageList.Count == 0)
+                            break;
                         image = this.imageList[0];
                         this.imageList.RemoveAt(0);
                         count = this.imageList.Count;
@@ -749,6 +751,7 @@ namespace Zenlelio.Micro.Cameras
             // A background thread does not keep the process alive when the application exits.
             thread.IsBackground = true;
             thread.Priority = ThreadPriority.Normal;
+            this.deliverThread = thread;
             thread.Start();
 
             log.DebugFormat("{0}.InitializeAsynchronousImageDelivery - image delivery thread started", this.UniqueName);
@@ -781,7 +784,7 @@ namespace Zenlelio.Micro.Cameras
             lock (this)
             {
                 if (isLocked == true) return false;
-                lockerId = staticId++;
+                lockerId = Interlocked.Increment(ref staticId) - 1;
                 this.isLocked = true;
             }
             return true;
@@ -2454,8 +2457,7 @@ namespace Zenlelio.Micro.Cameras
                         this.RaiseTaskFinishedEvent(task);
 
                         // Remove the task from the continous list
-                        if (task.LifeTime == CameraTask.TaskLifetime.LeaveInQueue)
-                            this.continuousTasks.Remove(task);
+                        this.continuousTasks.Remove(task);
 
                         this.StopContinuousTask(task, data.MergedParameters, false);
                         break;
@@ -2468,7 +2470,7 @@ namespace Zenlelio.Micro.Cameras
                     this.taskQueue.Stop(task.Id);
 
                     // Remove the task from the queue
-                    if (task.LifeTime == Task.TaskLifetime.LeaveInQueue)
+                    if (task.LifeTime != Task.TaskLifetime.LeaveInQueue)
                         this.taskQueue.Remove(task.Id);
 
                     //Added to report taskCompleted to sub modules
@@ -3321,8 +3323,8 @@ namespace Zenlelio.Micro.Cameras
         /// <param name="parameters">The camera parameter needed for calling camera class functions.</param>
         protected virtual void GetSnapImage(CameraParameterCollection parameters)
         {
-            // Reserves a pool slot, lets the subclass fill it and delivers it on success. Any
-            // exception closes the push through DisposeImage before it is rethrown.
+            // Reserves a pool slot, lets the subclass fill it and delivers it on success. A false
+            // result closes the push through DisposeImage, as any exception does before it is rethrown.
             CameraImageStream image = this.PrepareImage();
             if (image != null)
             {
@@ -3330,6 +3332,8 @@ namespace Zenlelio.Micro.Cameras
                 {
                     if (this.GetSnapImage(image, parameters))
                         this.DeliverImage(image);
+                    else
+                        this.DisposeImage(image);
                 }
                 catch
                 {
@@ -3378,6 +3382,8 @@ namespace Zenlelio.Micro.Cameras
                 {
                     if (this.GetLiveSnapImage(image, parameters))
                         this.DeliverImage(image);
+                    else
+                        this.DisposeImage(image);
                 }
                 catch
                 {
@@ -3860,6 +3866,8 @@ namespace Zenlelio.Micro.Cameras
             this.continuousAcquisitionStarted = false;
             this.continuousAcquisitionTaskId = -1;
 
+            if (this.softwareTriggerEventWaitHandle != null)
+                this.softwareTriggerEventWaitHandle.Close();
             this.softwareTriggerEventWaitHandle = null;
         }
         #endregion
