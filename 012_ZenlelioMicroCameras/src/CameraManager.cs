@@ -218,6 +218,7 @@ namespace Zenlelio.Micro.Cameras
                 {
                     ci = activeCameras[cameraId];
                     ci.RefCount++;
+                    activeCameras[cameraId] = ci;
                     Contract.Assert(ci.Camera != null);
                     if (Log4NetWrapperBase.IsFullLoggingLevelEnabled)
                     {
@@ -262,6 +263,7 @@ namespace Zenlelio.Micro.Cameras
                 {
                     ci = activeCameras[cameraId];
                     ci.RefCount--;
+                    activeCameras[cameraId] = ci;
                     if (Log4NetWrapperBase.IsFullLoggingLevelEnabled)
                     {
                         log.DebugFormat(@"{0}.ReleaseCamera - releasing camera[{1}], {2} references", Name, cameraId, ci.RefCount);
@@ -284,6 +286,7 @@ namespace Zenlelio.Micro.Cameras
         /// </summary>
         public virtual void Uninitialize()
         {
+            PlugNPlayDeviceLookout.Instance.DeviceConnectionChanged -= OnPlugAndPlayDeviceConnectionChanged;
         }
 
         /// <summary>
@@ -423,6 +426,8 @@ namespace Zenlelio.Micro.Cameras
             else if (eventType == PlugNPlayEventTypes.DevicePluggedOut)
             {
                 List<int> removedCameraIds = new List<int>();
+                lock (activeCameras)
+                {
                 foreach (int cameraId in activeCameras.Keys)
                 {
                     // Asks every active camera whether it is still connected, since the event does
@@ -430,9 +435,14 @@ namespace Zenlelio.Micro.Cameras
                     // reported as disconnected.
                     if (!activeCameras[cameraId].Camera.CheckConnection())
                     {
-                        ReleaseCamera(cameraId);
-                        RaiseDisconnectEvent(cameraId);
+                        removedCameraIds.Add(cameraId);
                     }
+                }
+                }
+                foreach (int cameraId in removedCameraIds)
+                {
+                    ReleaseCamera(cameraId);
+                    RaiseDisconnectEvent(cameraId);
                 }
             }
         }
