@@ -36,29 +36,31 @@ namespace Zenlelio.Micro.Cameras
     [DllImport("kernel32.dll")]
     static extern IntPtr LocalFree(IntPtr memptr);
 
-    [DllImport("kernel32.dll")]
+    [DllImport("kernel32.dll", SetLastError = true)]
     static extern IntPtr VirtualAlloc(IntPtr address, IntPtr bytes, uint allocationType, uint protect);
 
-    [DllImport("kernel32.dll")]
+    [DllImport("kernel32.dll", SetLastError = true)]
     static extern bool VirtualFree(IntPtr address, IntPtr bytes, uint freeType);
 
-    [DllImport("kernel32.dll")]
+    [DllImport("kernel32.dll", SetLastError = true)]
     static extern bool VirtualLock(IntPtr address, IntPtr bytes);
 
-    [DllImport("kernel32.dll")]
+    [DllImport("kernel32.dll", SetLastError = true)]
     static extern bool VirtualUnlock(IntPtr address, IntPtr bytes);
 
     [DllImport("kernel32.dll")]
     static extern IntPtr GetCurrentProcess();
 
-    [DllImport("kernel32.dll")]
+    [DllImport("kernel32.dll", SetLastError = true)]
     static extern bool GetProcessWorkingSetSize(IntPtr process, out IntPtr minimumWSS, out IntPtr maximumWSS);
 
-    [DllImport("kernel32.dll")]
+    [DllImport("kernel32.dll", SetLastError = true)]
     static extern bool SetProcessWorkingSetSize(IntPtr process, IntPtr minimumWSS, IntPtr maximumWSS);
 
-    [DllImport("kernel32.dll")]
-    static extern uint GetLastError();
+    static uint GetLastError()
+    {
+      return (uint) Marshal.GetLastWin32Error();
+    }
 
     /// <summary>
     /// Alloc sets the block's address and requested size, and Free uses them to unlock and release
