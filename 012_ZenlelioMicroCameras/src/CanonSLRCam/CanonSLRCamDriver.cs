@@ -684,7 +684,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
             {
                 // The current Tv code is read through a 4-byte unmanaged buffer, which is freed
                 // before the status is checked. The code is then mapped to its list position;
-                // IndexOf gives -1 when the code is not in the list.
+                // a code that is not in the list selects item 0.
                 IntPtr buffer = IntPtr.Zero;
                 buffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(uint)));
                 err = EDSDKcomWrapper.EdsGetPropertyData(cameraRef, EDSDK.PropID_Tv, 0, Marshal.SizeOf(typeof(uint)), buffer);
@@ -692,7 +692,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                 Marshal.FreeHGlobal(buffer);
                 if (err == EDSDK.EDS_ERR_OK)
                 {
-                    parameters.ShutterTime = shutterTimeIds.IndexOf(iShutter);
+                    parameters.ShutterTime = Math.Max(0, shutterTimeIds.IndexOf(iShutter));
                 }
             }
             CameraItemCollection newCameraItemCollection = new CameraItemCollection();
@@ -857,10 +857,8 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                     }
                     catch (Exception e)
                     {
-                        // Exceptions from UpdateMeteringModes are logged and swallowed, for
-                        // example KeyNotFoundException when the camera reports a code missing from
-                        // MeteringModeDic. err keeps the value from the read above, so
-                        // initialisation goes on.
+                        // Exceptions from UpdateMeteringModes are logged and swallowed. err keeps
+                        // the value from the read above, so initialisation goes on.
                         log.ErrorFormat("{0}\t{1}", e.Message, e.InnerException != null ? e.InnerException.Message : string.Empty);
                     }
                 }
@@ -1103,8 +1101,8 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                     CanonSLRStatics.MeteringModeDic.FindKeyByValue(parameters.MeteringModesItems[parameters.MeteringMode].Identifier, out meteringMode);
                     err = UpdateMeteringModes(parameters, meteringMode);
 
-                    if(err == EDSDK.EDS_ERR_OK)
-                        err = EDSDKcomWrapper.EdsSetPropertyData(cameraRef, EDSDK.PropID_MeteringMode, 0, Marshal.SizeOf(typeof(int)), parameters.TriggerMode);
+                    if(err == EDSDK.EDS_ERR_OK && CanonSLRStatics.MeteringModeDic.FindKeyByValue(parameters.MeteringModesItems[parameters.MeteringMode].Identifier, out meteringMode))
+                        err = EDSDKcomWrapper.EdsSetPropertyData(cameraRef, EDSDK.PropID_MeteringMode, 0, Marshal.SizeOf(typeof(int)), meteringMode);
                 }
                 else
                 {
@@ -1369,28 +1367,26 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                 // System.Drawing decodes the bytes directly from SDK memory through the unmanaged
                 // stream, so imgStreamPtr must stay valid until the BMP is saved. Both callers
                 // release the SDK stream only after this method returns.
-                System.Drawing.Image img = System.Drawing.Image.FromStream(eq);
+                using (System.Drawing.Image img = System.Drawing.Image.FromStream(eq))
+                {
+                    // Rotate180FlipX amounts to a vertical flip. Because BMP stores rows bottom-up,
+                    // the saved pixel rows then start with the picture's top row once the 54-byte
+                    // header is skipped.
+                    img.RotateFlip(RotateFlipType.Rotate180FlipX);
 
-                // Rotate180FlipX amounts to a vertical flip. Because BMP stores rows bottom-up,
-                // the saved pixel rows then start with the picture's top row once the 54-byte
-                // header is skipped.
-                img.RotateFlip(RotateFlipType.Rotate180FlipX);
-
-                img.Save(retval, System.Drawing.Imaging.ImageFormat.Bmp);
+                    img.Save(retval, System.Drawing.Imaging.ImageFormat.Bmp);
+                }
                 retval.Flush();
 
                 return retval.ToArray();
             }
             catch (Exception)
             {
-                // When decoding fails, the raw input bytes are returned as they are and the error
-                // is only logged, so no exception reaches the caller.
-                byte[] outBuffer = new byte[(int)imgLen];
-                Marshal.Copy(imgStreamPtr, outBuffer, 0, (int)imgLen);
-
+                // When decoding fails, the error is logged and the exception is passed on to the
+                // caller.
                 log.Error("8Bit image not convertable to BGR");
 
-                return outBuffer;
+                throw;
             }
         }
 
@@ -1511,6 +1507,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                 }
                 else
                 {
+                    snapErrorMsg = string.Format("Image download failed with status {0}", err);
                     return err;
                 }
 
@@ -1575,7 +1572,6 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                 // outStream is released on every path, while snapImageRef is kept for the
                 // finalizer or the next download.
                 EDSDK.EdsRelease(outStream);
-                EDSDK.EdsRelease(imageDataPtr);
 
                 this.snapReady = true;              
             }
@@ -1970,7 +1966,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
         /// selects the item named after currentModeIndex and falls back to item 0 when the code is
         /// unknown or no item has that name. It then writes the selected code to the camera, so
         /// every call also applies the selection. A reported code missing from MeteringModeDic
-        /// throws KeyNotFoundException.
+        /// is left out of the list.
         /// </summary>
         private uint UpdateMeteringModes(CameraParameterCollection parameters, uint currentModeIndex)
         {
@@ -1985,7 +1981,9 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
 
                 for (uint i = 0; i < pd_Mode.NumElements; i++)
                 {
-                    newCIC_modes.Add(new CameraItem((int)i, CanonSLRStatics.MeteringModeDic[(uint)pd_Mode.PropDesc[i]]));
+                    string modeLabel;
+                    if (CanonSLRStatics.MeteringModeDic.TryGetValue((uint)pd_Mode.PropDesc[i], out modeLabel))
+                        newCIC_modes.Add(new CameraItem(newCIC_modes.Count, modeLabel));
                 }
 
                 parameters.MeteringModesItems = newCIC_modes;
