@@ -105,6 +105,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                     return IdList;
 
                 err = EDSDK.EdsGetCameraList(out cameraList);
+                bool gotList = err == EDSDK.EDS_ERR_OK;
 
                 if (err == EDSDK.EDS_ERR_OK)
                     err = EDSDK.EdsGetChildCount(cameraList, out count);
@@ -118,6 +119,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                         UInt32 dataSize = (UInt32)Marshal.SizeOf(cameraid);
 
                         err = EDSDK.EdsGetChildAtIndex(cameraList, i , out deviceInfo);
+                        bool gotDevice = err == EDSDK.EDS_ERR_OK;
 
                         if (err == EDSDK.EDS_ERR_OK)
                         {
@@ -137,17 +139,20 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                             cameraid = cameraid & ~removeRemoteBit;
                             IdList.Add((int)cameraid);
                         }
-                        if (err == EDSDK.EDS_ERR_OK)
+                        if (gotDevice)
                         {
                             EDSDK.EdsCloseSession(deviceInfo);
+                            EDSDK.EdsRelease(deviceInfo);
                         }
                     }
                 }
+                if (gotList)
+                    EDSDK.EdsRelease(cameraList);
                 if (err == EDSDK.EDS_ERR_OK)
                 {
                     camerasAvailable.Clear();
-                    // The cache now refers to the returned list itself, not to a copy.
-                    camerasAvailable = IdList;
+                    // The cache now holds a copy of the returned list.
+                    camerasAvailable = new List<int>(IdList);
                     return IdList;
                 }
                 else
@@ -233,6 +238,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
             uint err = 0;
 
             err = EDSDK.EdsGetCameraList(out cameraList);
+            bool gotList = err == EDSDK.EDS_ERR_OK;
 
             if (err == EDSDK.EDS_ERR_OK)
                 err = EDSDK.EdsGetChildCount(cameraList, out count);
@@ -246,6 +252,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                     UInt32 dataSize = (UInt32)Marshal.SizeOf(cameraid);
 
                     err = EDSDK.EdsGetChildAtIndex(cameraList, i, out deviceInfo);
+                    bool gotDevice = err == EDSDK.EDS_ERR_OK;
 
                     if (err == EDSDK.EDS_ERR_OK)
                     {
@@ -262,16 +269,19 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                             if (IdList.IndexOf((int)cameraid) == -1)
                             {
                                 EDSDK.EdsCloseSession(deviceInfo);
+                                EDSDK.EdsRelease(deviceInfo);
+                                EDSDK.EdsRelease(cameraList);
                                 return err;
                             }
                         }
-                        if (err == EDSDK.EDS_ERR_OK)
-                        {
-                            EDSDK.EdsCloseSession(deviceInfo);
-                        }
+                        EDSDK.EdsCloseSession(deviceInfo);
                     }
+                    if (gotDevice)
+                        EDSDK.EdsRelease(deviceInfo);
                 }
             }
+            if (gotList)
+                EDSDK.EdsRelease(cameraList);
             return err;
             
         }
