@@ -94,6 +94,7 @@ namespace Zenlelio.Micro.Cameras.DSCam
             log.InfoFormat("{0} - device name is {1}", UniqueName, dev.Name);
             if (!StartupVideo(dev.Mon))
             {
+                CloseInterfaces();
                 throw new Exception($"Initialization of camera {UniqueName} failed");
             }
 
