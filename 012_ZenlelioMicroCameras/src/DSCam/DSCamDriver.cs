@@ -572,10 +572,11 @@ namespace Zenlelio.Micro.Cameras.DSCam
                     this.videoWin = null;
                 }
 
-                // Both refer to objects whose COM references are released separately, so they are
-                // only set to null here.
+                // The grabber filter is the sample grabber object, released below, so it is only
+                // set to null here. The camera control came from FindInterface and holds its own
+                // reference.
                 this.baseGrabFlt = null;
-                this.cameraControl = null;
+                if (this.cameraControl != null) { Marshal.ReleaseComObject(this.cameraControl); this.cameraControl = null; }
 
                 // Each field is set to null after release, so a second call skips objects that
                 // were already released.

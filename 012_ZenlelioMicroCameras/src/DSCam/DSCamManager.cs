@@ -181,6 +181,10 @@ namespace Zenlelio.Micro.Cameras.DSCam
                 // HRESULT of 0 counts as available, and any other result or thrown exception means
                 // unavailable.
                 int hr = capGraphBuilder.FindInterface(ref captureCat, ref mediaTypeVideo, baseFilter, ref iidAmCameraControl, out pp);
+                if (pp != null)
+                {
+                    Marshal.ReleaseComObject(pp);
+                }
                 return hr == 0;
             }
             catch
