@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Cameras
                 targetInstance["Description"] as string,
                 targetInstance["DeviceID"] as string,
                 targetInstance["Manufacturer"] as string,
-                targetInstance["HardwareID"] as string[]
+                targetInstance["HardwareID"] as string[] ?? new string[0]
                 );
 
             // Invoking the event handlers about the new message
