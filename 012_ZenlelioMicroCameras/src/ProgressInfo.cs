@@ -94,7 +94,8 @@ namespace Zenlelio.Micro.Cameras {
                 // DateTime.UtcNow, so times passed to the other constructor should be in UTC.
                 // Halfway through a 1500 ms window the ratio is 0.5, which gives 50.
                 TimeSpan d = DateTime.UtcNow - startTime;
-                percent = (double)(d.Ticks) / (endTime - startTime).Ticks;
+                long windowTicks = (endTime - startTime).Ticks;
+                percent = windowTicks != 0 ? (double)(d.Ticks) / windowTicks : (d.Ticks >= 0 ? 1.0 : 0.0);
                 int progress = (int)(100.0 * percent + 0.5);
                 if (progress < 0) {
                     progress = 0;
