@@ -27,9 +27,9 @@ namespace Zenlelio.Micro.Cameras
       XmlDocument document = new XmlDocument();
 
       document.Load(reader);
-      // ToXml writes only the root element, with no XML declaration, so for its output FirstChild
-      // is that root.
-      XmlElement documentElement = document.FirstChild as XmlElement;
+      // DocumentElement is the root element, even when a declaration, comment or processing
+      // instruction comes before it.
+      XmlElement documentElement = document.DocumentElement;
       ITaskProgress progress = null;
       if (documentElement.Name == "TaskProgressPercent")
       {
