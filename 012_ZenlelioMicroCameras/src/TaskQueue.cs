@@ -212,11 +212,11 @@ namespace Zenlelio.Micro.Cameras
             // add to queue
             lock (queueLock)
             {
-                // Adding a task that is already queued moves it: it is taken out and put back at
-                // the head or tail of its priority list.
-                if (queue[priority].Contains(task))
+                // Adding a task that is already queued moves it: it is taken out of whichever list
+                // holds it and put back at the head or tail of its priority list.
+                for (int i = 0; i < PriorityCount; i++)
                 {
-                    queue[priority].Remove(task);
+                    queue[i].Remove(task);
                 }
 
                 // A preempt task goes to the head of its priority list; other tasks join the tail
@@ -543,7 +543,15 @@ namespace Zenlelio.Micro.Cameras
             // serialized with the other queue calls.
             Task t = (Task) stateInfo;
             int taskId = t.Id;
-            Start(taskId);
+            try
+            {
+                Start(taskId);
+            }
+            catch (ArgumentException)
+            {
+                // The task was removed while this tick was pending.
+                log.DebugFormat(this.ToString() + ".HandleTaskTimer - task #{0} not found", taskId);
+            }
         }
 
         /// <summary>
