@@ -321,6 +321,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
         private Camera stressCamera;
         private CameraParameterCollection stressParameters = new CameraParameterCollection();
         private StreamWriter stressWriter = null;
+        private readonly object stressLock = new object();
         /// <summary>
         /// Pool stream ids allocated for one stress run. OnCameraEvent compares the ImageId of each
         /// ImageAvailable event with them to count stress images.
@@ -443,16 +444,20 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 if (imageId == stressStreamId) {
                     CameraImageStream cis = CameraImageStreamPool.Instance.BeginPull(imageId, true) as CameraImageStream;
                     CameraImageStreamPool.Instance.EndPull(imageId);
-                    if (stressWriter != null) {
-                        stressWriter.WriteLine("Got snap image {0}x{1} {2}", cis.Width, cis.Height, cis.PixelType.ToString());
-                        ++stressFrames;
+                    lock (stressLock) {
+                        if (stressWriter != null) {
+                            stressWriter.WriteLine("Got snap image {0}x{1} {2}", cis.Width, cis.Height, cis.PixelType.ToString());
+                            ++stressFrames;
+                        }
                     }
                 } else if (imageId == stressLiveId) {
                     CameraImageStream cis = CameraImageStreamPool.Instance.BeginPull(imageId, true) as CameraImageStream;
                     CameraImageStreamPool.Instance.EndPull(imageId);
-                    if (stressWriter != null) {
-                        stressWriter.WriteLine("Got live image {0}x{1} {2}", cis.Width, cis.Height, cis.PixelType.ToString());
-                        ++stressFrames;
+                    lock (stressLock) {
+                        if (stressWriter != null) {
+                            stressWriter.WriteLine("Got live image {0}x{1} {2}", cis.Width, cis.Height, cis.PixelType.ToString());
+                            ++stressFrames;
+                        }
                     }
                 }
                 #endregion
@@ -581,6 +586,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                     DisposeImage(image);
                     throw;
                 }
+                DisposeImage(image);
             }
         }
 
@@ -681,12 +687,14 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                         // acquisition reports ready once per frame.
                         IndicateCameraReadyCondition();
                         if (!WaitForSoftwareTrigger()) {
+                            DisposeImage(destImage);
                             break;
                         }
                         // Fills the frame through the normal snap route, so mode, frame cut,
                         // exposure simulation and exposure delay all apply.
                         GetSnapImageCore(destImage, acqParameters);
                         if (!IsTaskActive()) {
+                            DisposeImage(destImage);
                             break;
                         }
                         destImage.DataState = CameraImageState.Data;
@@ -1445,7 +1453,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
 
 			// Reference availability is recomputed from the loaded images on every validation.
 			// This overrides the values OnLoadImages set.
-			parameters.HasBlackReference = (biasImage != null) || (darkImage != null);
+			parameters.HasBlackReference = (biasImage != null) && (darkImage != null);
 			parameters.HasShadingReference = (shadingImage != null);
             // Derived values are set before PerformFunction, so diagnostic functions see the final
             // frame, bit depth and byte sizes.
@@ -1569,7 +1577,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
 			int sequenceOffset = parameters.ImageByteSize;
 			double previousProgess = 0.0;
             byte* writePtr = (byte*)sequenceMemory;
-            for (; index < count; ++index) {
+            for (; index <= count; ++index) {
                 // An inactive task stops the fill and returns false. The caller turns that into an
                 // abort.
                 if (!IsTaskActive()) {
@@ -2071,6 +2079,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                                         if (camera.UniqueName.StartsWith(cameraName)) {
                                             return camera;
                                         }
+                                        manager.ReleaseCamera(cameraId);
                                     }
                                 }
                             }
@@ -2101,7 +2110,9 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             stressParameters.AddParameter("CameraImageStreamId", PropertyConverter.GetInvariantStringFromInt32(stressLiveId));
             liveTask = stressCamera.QueueCommand(CameraCommands.StartLiveCommandKey, stressParameters);
             stressCamera.StartTask(liveTask);
-            stressWriter.WriteLine("Queueing Live command");
+            lock (stressLock) {
+                stressWriter.WriteLine("Queueing Live command");
+            }
             stressLive = true;
         }
 
@@ -2116,7 +2127,9 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             }
             stressCamera.StopTask(liveTask);
             liveTask = -1;
-            stressWriter.WriteLine("Stopping Live");
+            lock (stressLock) {
+                stressWriter.WriteLine("Stopping Live");
+            }
             stressLive = false;
         }
 
@@ -2127,7 +2140,9 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             stressParameters.AddParameter(CameraParameterCollection.ExposureTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(stressExposure));
             int taskId = stressCamera.QueueCommand(CameraCommands.SetParametersCommandKey, stressParameters);
             stressCamera.StartTask(taskId);
-            stressWriter.WriteLine("Setting exposure time to {0:F2}ms", stressExposure);
+            lock (stressLock) {
+                stressWriter.WriteLine("Setting exposure time to {0:F2}ms", stressExposure);
+            }
         }
 
         private void StressSetFrame() {
@@ -2159,7 +2174,9 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             stressParameters.AddParameter(CameraParameterCollection.FrameParameterKey, PropertyConverter.GetInvariantStringFromRect(stressFrame));
             taskId = stressCamera.QueueCommand(CameraCommands.SetParametersCommandKey, stressParameters);
             stressCamera.StartTask(taskId);
-            stressWriter.WriteLine("Setting acquisition frame to {{{0},{1},{2},{3}}}", stressFrame.X, stressFrame.Y, stressFrame.Width, stressFrame.Height);
+            lock (stressLock) {
+                stressWriter.WriteLine("Setting acquisition frame to {{{0},{1},{2},{3}}}", stressFrame.X, stressFrame.Y, stressFrame.Width, stressFrame.Height);
+            }
         }
 
         private void StressSnap() {
@@ -2172,7 +2189,9 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             stressParameters.AddParameter("CameraImageStreamId", PropertyConverter.GetInvariantStringFromInt32(stressStreamId));
             taskId = stressCamera.QueueCommand(CameraCommands.GetSnapImageCommandKey, stressParameters);
             stressCamera.StartTask(taskId);
-            stressWriter.WriteLine("Queueing Snap command");
+            lock (stressLock) {
+                stressWriter.WriteLine("Queueing Snap command");
+            }
         }
 
         private void PerformStressFunction() {
@@ -2253,16 +2272,20 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                     delay -= waitTime;
                 }
             }
+            liveCount = 0;
             StressStopLive();
             stressCamera.RemoveEventListener(null, this);
             int runtime = (int)timer.Elapsed.Seconds; //to make sure I use seconds
             // The summary gives whole seconds, the operation count and the number of images
             // counted by OnCameraEvent.
-            stressWriter.WriteLine("Stress test ran for {0} seconds, performed {1} operations, and acquired {2} images", (int)timer.Elapsed.TotalSeconds,
-                numberOperations, stressFrames);
-            // The writer is closed before the camera and both pool streams are released.
-            // stressCamera is cleared so a later start can run again.
-            stressWriter.Close();
+            lock (stressLock) {
+                stressWriter.WriteLine("Stress test ran for {0} seconds, performed {1} operations, and acquired {2} images", (int)timer.Elapsed.TotalSeconds,
+                    numberOperations, stressFrames);
+                // The writer is closed before the camera and both pool streams are released.
+                // stressCamera is cleared so a later start can run again.
+                stressWriter.Close();
+                stressWriter = null;
+            }
             ReleaseCamera(stressCamera);
             stressCamera = null;
             CameraImageStreamPool.Instance.ReleaseStream(stressStreamId);
@@ -2325,6 +2348,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                             if ((cameraType == CameraType.SingleCamera) || (cameraType == CameraType.Combined)) {
                                 Camera camera = manager.GetCamera(cameraId);
                                 if (camera.Name != cameraName) {
+                                    manager.ReleaseCamera(cameraId);
                                     break;
                                 }
                                 foundCamera = true;
@@ -2513,7 +2537,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                                     sourceImage = reference.DarkReference;
                                     subBlock = new ImageSubBlock(pixelType, width, height);
                                     subBlock.Bounds.SetStart(ImageDimension.Z, 1);
-                                    subBlock.Bounds.SetSize(ImageDimension.Z, 2);
+                                    subBlock.Bounds.SetSize(ImageDimension.Z, 1);
                                     sourceImage.CopyPixelsToSubBlock(subBlock, Int32Rect.Empty);
                                     subBlock.DoMemoryOperation(new MemoryOperation(AccessReferenceMemory), pixelType, 0L, (long)sourceImage.BufferSize, sourceImage.BufferSize, MemoryAccessFlags.Read);
                                     image.SubBlocks.Add(subBlock);
@@ -2522,7 +2546,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                                         sourceImage = reference.GainReference;
                                         subBlock = new ImageSubBlock(pixelType, width, height);
                                         subBlock.Bounds.SetStart(ImageDimension.Z, 2);
-                                        subBlock.Bounds.SetSize(ImageDimension.Z, 3);
+                                        subBlock.Bounds.SetSize(ImageDimension.Z, 1);
                                         sourceImage.CopyPixelsToSubBlock(subBlock, Int32Rect.Empty);
                                         image.SubBlocks.Add(subBlock);
                                     }
@@ -3643,23 +3667,23 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                                     }
                                     liveImages.Add(nextImage);
                                     liveFiles.Add(Path.GetFileName(file));
-                                } else if (firstLive) {
-                                    if ((LoadCameraImageStream(nextImage, file))) {
-                                        if (Log4NetWrapperBase.IsFullLoggingLevelEnabled) {
-                                            log.InfoFormat("OnLoadImages - first live image ({0}x{1}) read from file {2}",
-                                                nextImage.Width, nextImage.Height, file);
-                                        }
-                                        liveImages.Add(file);
-                                        firstLive = false;
-                                    }
-                                } else if (document.CanOpen(file)) {
+                                }
+                            } else if (firstLive) {
+                                if ((LoadCameraImageStream(nextImage, file))) {
                                     if (Log4NetWrapperBase.IsFullLoggingLevelEnabled) {
-                                        log.InfoFormat("OnLoadImages - live image[{0}] expected in file {1}", liveImages.Count, file);
+                                        log.InfoFormat("OnLoadImages - first live image ({0}x{1}) read from file {2}",
+                                            nextImage.Width, nextImage.Height, file);
                                     }
                                     liveImages.Add(file);
-                                } else if (Log4NetWrapperBase.IsFullLoggingLevelEnabled) {
-                                    log.InfoFormat("OnLoadImages - ignoring non-image live file {0}", file);
+                                    firstLive = false;
                                 }
+                            } else if (document.CanOpen(file)) {
+                                if (Log4NetWrapperBase.IsFullLoggingLevelEnabled) {
+                                    log.InfoFormat("OnLoadImages - live image[{0}] expected in file {1}", liveImages.Count, file);
+                                }
+                                liveImages.Add(file);
+                            } else if (Log4NetWrapperBase.IsFullLoggingLevelEnabled) {
+                                log.InfoFormat("OnLoadImages - ignoring non-image live file {0}", file);
                             }
                         }
                         // Without usable live images, live frames fall back to the snap list.
@@ -4015,12 +4039,14 @@ namespace Zenlelio.Micro.Cameras.TestCam {
         /// </summary>
         private bool LoadCameraImageStream(CameraImageStream image, string file) {
             bool imageAccessed = false;
+            ImageDocument openedDocument = null;
             try {
                 ImageDocument document = new ImageDocument();
                 if (!document.CanOpen(file)) {
                     return false;
                 }
                 document.Open(file);
+                openedDocument = document;
                 // Split2d()[0] selects the first 2D plane of the document.
                 ImageAccessor accessor = document.CreateAccessor().Split2d()[0];
                 if (accessor == null) {
@@ -4040,6 +4066,9 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 // leave the image's access state untouched.
                 if (imageAccessed) {
                     image.Image2d.EndAccess();
+                }
+                if (openedDocument != null) {
+                    openedDocument.Close();
                 }
             }
             return true;
@@ -4082,11 +4111,14 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             case ImageMode.LoadFiles:
                 // A file that fails to load is logged and removed from the list. Removing the last
                 // one throws.
-                if (!GetCameraImage(image, liveImages[nextLiveImage], parameters)) {
+                while (!GetCameraImage(image, liveImages[nextLiveImage], parameters)) {
                     log.WarnFormat("GetNextLiveImage - couldn't load file {0}, removed from list", (string)liveImages[nextLiveImage]);
                     liveImages.RemoveAt(nextLiveImage);
                     if (liveImages.Count == 0) {
                         throw new Exception("no live images");
+                    }
+                    if (nextLiveImage >= liveImages.Count) {
+                        nextLiveImage = 0;
                     }
                 }
                 DisplayCurrentFile(true, parameters);
@@ -4127,11 +4159,14 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                     if (snapImages.Count > 0) {
                         // A file that fails to load is logged and removed. Removing the last one
                         // throws.
-                        if (!GetCameraImage(image, snapImages[nextSnapImage], parameters)) {
+                        while (!GetCameraImage(image, snapImages[nextSnapImage], parameters)) {
                             log.WarnFormat("GetNextSnapImage - couldn't load file {0}, removed from list", (string)snapImages[nextSnapImage]);
                             snapImages.RemoveAt(nextSnapImage);
                             if (snapImages.Count == 0) {
                                 throw new Exception("no snap images");
+                            }
+                            if (nextSnapImage >= snapImages.Count) {
+                                nextSnapImage = 0;
                             }
                         }
                         DisplayCurrentFile(false, parameters);
