@@ -162,7 +162,7 @@ namespace Zenlelio.Micro.Acquisition {
 			IXStorage data = st.GetElement(this.BarcodeTypeName);
 			if (data != null) {
                 if (data.HasElement("DisplayName"))
-                    typeDisplayName = data.GetElementValue("DisplayName", this.BarcodeTypeName);
+                    this.BarcodeTypeDisplayName = data.GetElementValue("DisplayName", this.BarcodeTypeName);
 				if (data.HasElement("Activation"))
 					this.Activation = data.GetElementValue("Activation", true);
 				if (data.HasElement("Value"))
