@@ -247,6 +247,7 @@ namespace Zenlelio.Micro.Acquisition
       if( this.bleachingSetting != null )
       {
         bleachingSetup.bleachingSetting = this.bleachingSetting.Clone() as HardwareSetting;
+        bleachingSetup.bleachingSetting.PropertyChanged += new PropertyChangedEventHandler( bleachingSetup.AOTFSetting_PropertyChanged );
       }
 
       return bleachingSetup;
