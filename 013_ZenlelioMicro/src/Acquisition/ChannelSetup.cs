@@ -71,10 +71,10 @@ namespace Zenlelio.Micro.Acquisition
         /// </summary>
         public ChannelSetup()
         {
-            Interlocked.Increment(ref instanceCounter);
+            Int32 counter = Interlocked.Increment(ref instanceCounter);
             // Adds the counter to the UTC tick count so ids stay unique within one tick. For
             // example, if the counter was 4 at tick T, the next two setups get T+5 and T+6.
-            this.channelSetupId = DateTime.UtcNow.Ticks + instanceCounter;
+            this.channelSetupId = DateTime.UtcNow.Ticks + counter;
             // Starts equal to the channel setup id. Loading and cloning may later set the two to
             // different values.
             this.InstanceId = channelSetupId;
