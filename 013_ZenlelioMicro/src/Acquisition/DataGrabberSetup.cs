@@ -537,19 +537,19 @@ namespace Zenlelio.Micro.Acquisition
         StringBuilder sb = new StringBuilder();
         if (missingCameras.Length > 0)
         {
-          sb.AppendFormat( Localizer.Instance.GetStringFormat(   "ExperimentValidationWarnings_MultiTrackCamerasNotAvailable"
+          sb.Append( Localizer.Instance.GetStringFormat(   "ExperimentValidationWarnings_MultiTrackCamerasNotAvailable"
                                                                , "The camera of the following channel(s) is missing: {0}"
                                                                , missingCameras.ToString() ) );
         }
         if (deadCameras.Length > 0)
         {
-          sb.AppendFormat( Localizer.Instance.GetStringFormat(   "ExperimentValidationWarnings_MultiTrackCamerasNotAlive"
+          sb.Append( Localizer.Instance.GetStringFormat(   "ExperimentValidationWarnings_MultiTrackCamerasNotAlive"
                                                                , "The camera of the following channel(s) is not alive: {0}"
                                                                , deadCameras.ToString() ) );
         }
         if (autoExpo.Length > 0)
         {
-          sb.AppendFormat( Localizer.Instance.GetStringFormat(   "ExperimentValidationWarnings_ChannelAutoExposureWhileCameraStreaming"
+          sb.Append( Localizer.Instance.GetStringFormat(   "ExperimentValidationWarnings_ChannelAutoExposureWhileCameraStreaming"
                                                                , "The following channel(s) use auto exposure which is not allowed"
                                                                + " when time series uses camera streaming: {0}"
                                                                , autoExpo.ToString() ) );
