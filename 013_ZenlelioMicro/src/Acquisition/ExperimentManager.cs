@@ -107,7 +107,8 @@ namespace Zenlelio.Micro.Acquisition
         private Dictionary<string, HardwareExperiment> senderIdUpdatedExperimentMap = new Dictionary<string, HardwareExperiment>();
         /// <summary>
         /// Counts start at -1 and current indices start at 0. ResetExperimentCountValues restores
-        /// exactly these values, and SetImagesCount treats any count below 1 as a factor of 1.
+        /// these values except CumulatedTilesCount, and SetImagesCount treats any count below 1
+        /// as a factor of 1.
         /// </summary>
         private int totalAcquisitionBlockCount = -1;
         private int channelCount = -1;
@@ -991,6 +992,11 @@ namespace Zenlelio.Micro.Acquisition
             // This is the sender id under which the active experiment was started. It is placed in
             // both the command and the request, so the service applies the update to that run.
             string senderId = this.GetSenderIdFromActiveExperiment();
+            if (string.IsNullOrEmpty(senderId))
+            {
+                return;
+            }
+
             ExperimentCommand ec = new ExperimentCommand(ControllerId, senderId, updatedExperiment);
             var request = new ServiceRequest("ExecuteExperiment", ec);
             request.SenderId = senderId;
@@ -1311,7 +1317,10 @@ namespace Zenlelio.Micro.Acquisition
                 }
 
                 // Unregister from global device manager event with response
-                DeviceManager.Instance.ServiceResponseAvailable -= this.DeviceManager_ServiceResponseAvailable;
+                if (this.senderIdExperimentMap.Count == 1)
+                {
+                    DeviceManager.Instance.ServiceResponseAvailable -= this.DeviceManager_ServiceResponseAvailable;
+                }
 
                 // Update GUI
                 this.TotalElapsedTime = payload.ElapsedTime;
@@ -1564,7 +1573,8 @@ namespace Zenlelio.Micro.Acquisition
 
         /// <summary>
         /// Current indices go to 0 and counts to -1. Elapsed times, FullImageName, LastErrorMessage
-        /// and the state flags are not touched here.
+        /// and the state flags are not touched here. CumulatedTilesCount keeps the finished run's
+        /// value, which SlideItem.GetScanArea reads after an offline-stitched scan.
         /// </summary>
         private void ResetExperimentCountValues()
         {
