@@ -327,6 +327,12 @@ namespace Zenlelio.Micro.Acquisition
                 return point3Ds;
             }
 
+            // A region that received no points contributes nothing.
+            if (numberOfPoints == 0)
+            {
+                return Enumerable.Empty<Point3D>();
+            }
+
             // A single point is the tile nearest the region's center of gravity.
             if (numberOfPoints == 1)
             {
