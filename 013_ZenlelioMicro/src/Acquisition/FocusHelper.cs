@@ -402,14 +402,25 @@ namespace Zenlelio.Micro.Acquisition
                 return true;
             }
 
-            // Without a microscope instance the result is false. Once an instance exists, the
-            // method returns true.
+            // Without a microscope instance the result is false. With a mounted ApoTome device and
+            // the ApoTome processing's camera as cameraId the result is false as well; otherwise
+            // the method returns true.
             if (Microscope.Instance == null)
             {
                 return false;
             }
 
             ApoTomeHardware apoTomeHardware = Microscope.Instance.GetDeviceByLocation("ApoTome") as ApoTomeHardware;
+            ApoTomeProcessing apoTomeProcessing = Microscope.Instance.GetDeviceByLocation("ApoTomeProcessing") as ApoTomeProcessing;
+            if (apoTomeHardware != null && apoTomeProcessing != null && !ComponentId.IsNullOrEmpty(cameraId) &&
+                cameraId == ComponentId.FromString(apoTomeProcessing.ActualGenericCamera))
+            {
+                if (showWarningMessage)
+                {
+                    MessageBox.Show(Localizer.Instance.GetString("FocusSetup_ReferenceChannelUsesApoTomeCamera", "The selected reference channel uses the ApoTome camera. Autofocus is not possible with ApoTome camera."), "Autofocus", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+                return false;
+            }
 
             return true;
         }
