@@ -222,7 +222,8 @@ namespace Zenlelio.Micro.Acquisition
                     isMainIntervalEnabled = isMainIntervalEnabled, 
                     isSubIntervalEnabled = isSubIntervalEnabled,
                     mainInterval = mainInterval,
-                    subInterval = subInterval
+                    subInterval = subInterval,
+                    maxSubInterval = maxSubInterval
                 };           
         }
 
@@ -275,7 +276,7 @@ namespace Zenlelio.Micro.Acquisition
             }
             else if (newSubInterval >= this.MainInterval)
             {
-                return this.MainInterval - 1;
+                return Math.Max(this.MinInterval, this.MainInterval - 1);
             }
             else
             {
