@@ -663,26 +663,31 @@ namespace Zenlelio.Micro.Acquisition
       {
         // Clone returns object, hence the cast back to FocusIntervalInfo.
         setup.timeSeriesIntervalInfo = (FocusIntervalInfo)this.timeSeriesIntervalInfo.Clone();
+        setup.StartListening(setup.timeSeriesIntervalInfo);
       }
 
       if (this.regionsIntervalInfo != null)
       {
         setup.regionsIntervalInfo = (FocusIntervalInfo)this.regionsIntervalInfo.Clone();
+        setup.StartListening(setup.regionsIntervalInfo);
       }
 
       if (this.tilesIntervalInfo != null)
       {
         setup.tilesIntervalInfo = (FocusIntervalInfo)this.tilesIntervalInfo.Clone();
+        setup.StartListening(setup.tilesIntervalInfo);
       }
 
       if (this.hardwareAutofocusOptions != null)
       {
         setup.hardwareAutofocusOptions = (HardwareAutofocusStrategyOptions)this.hardwareAutofocusOptions.Clone();
+        setup.StartListening(setup.hardwareAutofocusOptions);
       }
 
       if (this.hardwareAutofocusSupportPointsModeOptions != null)
       {
         setup.hardwareAutofocusSupportPointsModeOptions = (HardwareAutofocusStrategyOptions)this.hardwareAutofocusSupportPointsModeOptions.Clone();
+        setup.StartListening(setup.hardwareAutofocusSupportPointsModeOptions);
       }
 
       // Every nested object that existed is now a separate instance, so editing the clone's
