@@ -60,7 +60,10 @@ namespace Zenlelio.Micro.Acquisition
             {
                 log.DebugFormat("FsmAsynch: {0} started", Name);
             }
-            asynchEventQueue.Clear();
+            lock (asynchEventQueue)
+            {
+                asynchEventQueue.Clear();
+            }
 
             // A thread and semaphore are created only when none exists, which is also the case
             // after Shutdown or after the worker reached FinalState.
@@ -74,7 +77,10 @@ namespace Zenlelio.Micro.Acquisition
             asynchRunning = true;
             // The worker must exist before base.Start runs, because base.Start calls the
             // overridden Trigger, which drops events while there is no worker thread.
-            asynchThread.Start();
+            if ((asynchThread.ThreadState & ThreadState.Unstarted) != 0)
+            {
+                asynchThread.Start();
+            }
 
             base.Start(data);
         }
@@ -87,11 +93,14 @@ namespace Zenlelio.Micro.Acquisition
             }
             // Without a worker the event is ignored; the result is always null because the outcome
             // is known only once the worker has handled the event.
-            if (asynchThread != null)
+            lock (asynchEventQueue)
             {
-                CheckParameter(evnt);
-                asynchEventQueue.Enqueue(new TriggerData(evnt, data));
-                asynchSema.Release();
+                if (asynchThread != null)
+                {
+                    CheckParameter(evnt);
+                    asynchEventQueue.Enqueue(new TriggerData(evnt, data));
+                    asynchSema.Release();
+                }
             }
             return null;
         }
@@ -105,19 +114,30 @@ namespace Zenlelio.Micro.Acquisition
 
         public void Shutdown(int timeout)
         {
-            if (asynchThread != null)
+            Thread thread;
+            lock (asynchEventQueue)
             {
-                asynchRunning = false;
-                // Wakes the worker from WaitOne so it sees the cleared flag and leaves its loop.
-                asynchSema.Release();
+                thread = asynchThread;
+                if (thread != null)
+                {
+                    asynchRunning = false;
+                    // Wakes the worker from WaitOne so it sees the cleared flag and leaves its loop.
+                    asynchSema.Release();
+                }
+            }
+            if (thread != null)
+            {
                 // A worker that does not finish within the timeout, 5000 ms by default, is
                 // aborted.
-                if (!asynchThread.Join(timeout))
+                if (!thread.Join(timeout))
                 {
-                    asynchThread.Abort();
+                    thread.Abort();
                 }
-                asynchSema.Close();
-                asynchThread = null;
+                lock (asynchEventQueue)
+                {
+                    asynchSema.Close();
+                    asynchThread = null;
+                }
             }
         }
 
@@ -143,15 +163,27 @@ namespace Zenlelio.Micro.Acquisition
                 // queued event.
                 if (asynchRunning)
                 {
-                    TriggerData td = asynchEventQueue.Dequeue();
+                    TriggerData td;
+                    lock (asynchEventQueue)
+                    {
+                        // A Start on the running machine cleared the queue but not the count.
+                        if (asynchEventQueue.Count == 0)
+                        {
+                            continue;
+                        }
+                        td = asynchEventQueue.Dequeue();
+                    }
                     base.Trigger(td.Evt, td.Data);
                     // Reaching FinalState makes the worker stop itself and clear the thread field,
                     // so later triggers are ignored until Start creates a new worker.
-                    if (CurrentState == FinalState)
+                    lock (asynchEventQueue)
                     {
-                        asynchRunning = false;
-                        asynchSema.Close();
-                        asynchThread = null;
+                        if (CurrentState == FinalState)
+                        {
+                            asynchRunning = false;
+                            asynchSema.Close();
+                            asynchThread = null;
+                        }
                     }
                 }
             }

@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.FiniteStateMachine
       }
 
       // Events left over from an earlier run are dropped.
-      asynchEventQueue.Clear();
+      lock (asynchEventQueue) asynchEventQueue.Clear();
       if (asynchThread == null)
       {
         // The semaphore counts queued events. The worker waits on it and wakes once for each
@@ -67,9 +67,12 @@ namespace Zenlelio.Micro.FiniteStateMachine
         asynchThread.IsBackground = true;
       }
       asynchRunning = true;
-      // The thread is only rebuilt once asynchThread is null, after Shutdown or FinalState.
-      // Calling Start twice without that throws ThreadStateException.
-      asynchThread.Start();
+      // The thread is only rebuilt once asynchThread is null, after Shutdown or FinalState. A
+      // second Start while it runs keeps the running thread.
+      if ((asynchThread.ThreadState & ThreadState.Unstarted) != 0)
+      {
+        asynchThread.Start();
+      }
 
       // base.Start calls the overridden Trigger, so StartEvent is queued and the first transition
       // runs on the worker thread.
@@ -118,19 +121,30 @@ namespace Zenlelio.Micro.FiniteStateMachine
     /// <param name="timeout">Timeout for shutdown. Will wait maximal this time!</param>
     public void Shutdown(int timeout)
     {
-      if (asynchThread != null)
+      Thread thread;
+      lock (asynchEventQueue)
       {
-        // Cleared before the release, so the woken worker leaves its loop without taking from the
-        // queue.
-        asynchRunning = false;
-        asynchSema.Release();
-        if (!asynchThread.Join(timeout))
+        thread = asynchThread;
+        if (thread != null)
+        {
+          // Cleared before the release, so the woken worker leaves its loop without taking from
+          // the queue.
+          asynchRunning = false;
+          asynchSema.Release();
+        }
+      }
+      if (thread != null)
+      {
+        if (!thread.Join(timeout))
         {
           // A thread still busy after the timeout is aborted.
-          asynchThread.Abort();
+          thread.Abort();
         }
-        asynchSema.Close();
-        asynchThread = null;
+        lock (asynchEventQueue)
+        {
+          asynchSema.Close();
+          asynchThread = null;
+        }
       }
     }
 
@@ -159,7 +173,15 @@ namespace Zenlelio.Micro.FiniteStateMachine
         if (asynchRunning)
         {
           TriggerData td;
-          lock (asynchEventQueue) td = asynchEventQueue.Dequeue();
+          lock (asynchEventQueue)
+          {
+            // A Start on the running machine cleared the queue but not the count.
+            if (asynchEventQueue.Count == 0)
+            {
+              continue;
+            }
+            td = asynchEventQueue.Dequeue();
+          }
           // The transition runs on the worker thread, so StateChanged handlers and state actions
           // run there too.
           base.Trigger(td.Evt, td.Data);
