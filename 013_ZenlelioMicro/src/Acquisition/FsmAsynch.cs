@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Acquisition
 
         public override bool? Trigger(FsmEvent evnt, T data)
         {
-            if (log.IsDebugEnabled)
+            if (log.IsDebugEnabled && evnt != null)
             {
                 log.DebugFormat("FsmAsynch: {0} get trigger: {1} : {2}", Name, evnt.GetHashCode(), evnt.Name);
             }

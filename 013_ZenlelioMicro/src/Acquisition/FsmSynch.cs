@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Acquisition
 
         public virtual bool? Trigger(FsmEvent evnt, T data)
         {
-            if (log.IsDebugEnabled)
+            if (log.IsDebugEnabled && evnt != null)
             {
                 log.DebugFormat("FsmSynch: {0} get trigger: {1} : {2}", Name, evnt.GetHashCode(), evnt.Name);
             }

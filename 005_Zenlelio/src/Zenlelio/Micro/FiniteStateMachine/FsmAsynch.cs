@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.FiniteStateMachine
     /// <returns>Always null!</returns>
     public override bool? Trigger(FsmEvent evnt, T data)
     {
-      if (Log.IsDebugEnabled)
+      if (Log.IsDebugEnabled && evnt != null)
       {
         Log.DebugFormat("FsmAsynch: {0} get trigger: {1} : {2}", Name, evnt.GetHashCode(), evnt.Name);
       }

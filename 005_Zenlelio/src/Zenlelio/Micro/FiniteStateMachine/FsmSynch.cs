@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.FiniteStateMachine
     /// <param name="data">FSM instance data.</param>
     public virtual bool? Trigger(FsmEvent evnt, T data)
     {
-      if (Log.IsDebugEnabled)
+      if (Log.IsDebugEnabled && evnt != null)
       {
         Log.DebugFormat("FsmSynch: {0} get trigger: {1} : {2}", Name, evnt.GetHashCode(), evnt.Name);
       }
