@@ -606,21 +606,21 @@ namespace Zenlelio.Micro.Acquisition
 
             }
 
-            if (experiment.RunMode.HasFlag(ExperimentRunMode.ContinuousMode))
-
-            {
-
-                experiment.RunMode -= ExperimentRunMode.ContinuousMode;
-
-            }
-
-            // OriginalRunMode is recorded, but this path does not force any run flags afterwards.
+            // OriginalRunMode is recorded before ContinuousMode is taken out, and no other run flags are forced.
             // It also does not reorder the dimension tree or replace the block run mode.
             HardwareExperiment timeSeriesMinimumIntervalValidationExperiment = experiment.Clone() as HardwareExperiment;
 
             // Remember the original run mode before overwriting it with forced values
 
             timeSeriesMinimumIntervalValidationExperiment.OriginalRunMode = timeSeriesMinimumIntervalValidationExperiment.RunMode;
+
+            if (timeSeriesMinimumIntervalValidationExperiment.RunMode.HasFlag(ExperimentRunMode.ContinuousMode))
+
+            {
+
+                timeSeriesMinimumIntervalValidationExperiment.RunMode -= ExperimentRunMode.ContinuousMode;
+
+            }
 
             // Feedback is disabled and the script dropped, so no automation runs during the
             // validation experiment.
@@ -3213,7 +3213,7 @@ namespace Zenlelio.Micro.Acquisition
 
                              multiTrackSetup.Tracks[0].AfterHardwareSettingName != string.Empty ||
 
-                             multiTrackSetup.Tracks[0].SelectedZStackMode != ZStackMode.No ||
+                             multiTrackSetup.Tracks[0].SelectedZStackMode != ZStackMode.Yes ||
 
                              multiTrackSetup.Tracks[0].Channels.Count != 1 ||
 
@@ -4734,6 +4734,7 @@ namespace Zenlelio.Micro.Acquisition
 
                     // The exception is logged together with the file path, and the method still
                     // returns normally.
+                    processingGraph = null;
                     Log.ErrorFormat(
 
                         "GetProcessingGraphFromFile(): The default processing graph could not be loaded from file '{0}'. Exception:\n{1}",
