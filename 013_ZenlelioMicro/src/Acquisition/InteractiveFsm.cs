@@ -191,6 +191,7 @@ namespace Zenlelio.Micro.Acquisition
             // stop or error cannot act on the next task.
             ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTraySettled -= SlideScannerLoadedTray_Changed;
             ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= SlideScannerPositionSettled;
+            this.waitForSettledTimer.Stop();
         }
 
         private void ActionHandlerStateIdleOnExit(T data)
@@ -210,7 +211,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             if (log.IsDebugEnabled)
             {
-                FsmEvent evt = data.Data as FsmEvent;
+                FsmEvent evt = data != null ? data.Data as FsmEvent : null;
                 if(evt != null)
                     log.DebugFormat("InteractiveFsm:ActionHandlerStateInterpreteTaskOnEntry {0}",evt.Name);
                 else  
