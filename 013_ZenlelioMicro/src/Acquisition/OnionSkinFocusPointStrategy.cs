@@ -871,8 +871,8 @@ namespace Zenlelio.Micro.Acquisition
          }
 
          resultList.Add(point);
-         // The key must already exist: a missing key yields null, which cannot be unboxed to int.
-         int oldValue = (int)this.setPointsForBorder[borderDistance];
+         // A ring without an entry yet starts counting from 0.
+         int oldValue = this.setPointsForBorder.ContainsKey(borderDistance) ? (int)this.setPointsForBorder[borderDistance] : 0;
          this.setPointsForBorder[borderDistance] = oldValue + 1;
          return 1;
       }
@@ -906,8 +906,8 @@ namespace Zenlelio.Micro.Acquisition
                continue;
             }
 
-            // Keeps only tiles whose isFocusPoint value equals notSelectedPoints.
-            if (onionPoint.isFocusPoint != notSelectedPoints)
+            // When notSelectedPoints is set, tiles already chosen are skipped.
+            if (notSelectedPoints && onionPoint.isFocusPoint)
             {
                continue;
             }
