@@ -380,6 +380,7 @@ namespace Zenlelio.Micro.Acquisition
                 && this.MaxGreyLevelBlack == other.MaxGreyLevelBlack
                 && this.MaxGreyLevelGlass == other.MaxGreyLevelGlass
                 && this.AutomaticHighLevelSample == other.AutomaticHighLevelSample
+                && this.HighLevelSample == other.HighLevelSample
                 && this.BorderRight == other.BorderRight
                 && this.BorderTop == other.BorderTop
                 && this.BorderLeft == other.BorderLeft
@@ -559,6 +560,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // Element names here must match the case labels in LoadFromXml; renaming one side
             // means that setting keeps its current value on reload.
+            st.SetElementValue("Version", Version);
             st.SetElementValue("MaxGreyLevelBlack", MaxGreyLevelBlack);
             st.SetElementValue("MaxGreyLevelGlass", MaxGreyLevelGlass);
             st.SetElementValue("MinGreyLevelGlass", MinGreyLevelGlass);
