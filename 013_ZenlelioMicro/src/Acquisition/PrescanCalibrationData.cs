@@ -236,6 +236,10 @@ namespace Zenlelio.Micro.Acquisition
         {
             // The comparison walks this instance's keys: each tray type and point array must also
             // exist in other, with equal length and equal vectors at each index.
+            if (this.dictCaliPoints.Count != other.dictCaliPoints.Count)
+            {
+                return false;
+            }
             foreach (string key in this.dictCaliPoints.Keys)
             {
                 if (!other.dictCaliPoints.ContainsKey(key))
@@ -245,6 +249,10 @@ namespace Zenlelio.Micro.Acquisition
 
                 Dictionary<string, Vector[]> subDict = this.dictCaliPoints[key];
                 Dictionary<string, Vector[]> otherSubDict = other.dictCaliPoints[key];
+                if (subDict.Count != otherSubDict.Count)
+                {
+                    return false;
+                }
 
                 foreach (string subkey in subDict.Keys)
                 {
