@@ -95,19 +95,16 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private static void ValueChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is TextBox)
-            {
-                (d as TextBox).PreviewTextInput -= new TextCompositionEventHandler(TextBox_PreviewTextInput);
-                (d as TextBox).LostKeyboardFocus -= new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
-                (d as TextBox).KeyDown -= new KeyEventHandler(TextBox_KeyDown);
-                DataObject.RemovePastingHandler(d as TextBox, TextBoxPastingEventHandler);
-            }
-
             TextBox tb = d as TextBox;
             if (tb == null)
             {
                 return;
             }
+
+            tb.PreviewTextInput -= new TextCompositionEventHandler(TextBox_PreviewTextInput);
+            tb.LostKeyboardFocus -= new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
+            tb.KeyDown -= new KeyEventHandler(TextBox_KeyDown);
+            DataObject.RemovePastingHandler(tb, TextBoxPastingEventHandler);
 
             tb.PreviewTextInput += new TextCompositionEventHandler(TextBox_PreviewTextInput);
             tb.LostKeyboardFocus += new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
@@ -127,19 +124,16 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private static void MaskChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is TextBox)
-            {
-                (d as TextBox).PreviewTextInput -= new TextCompositionEventHandler(TextBox_PreviewTextInput);
-                (d as TextBox).LostKeyboardFocus -= new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
-                (d as TextBox).KeyDown -= new KeyEventHandler(TextBox_KeyDown);
-                DataObject.RemovePastingHandler(d as TextBox, TextBoxPastingEventHandler);
-            }
-
             TextBox tb = d as TextBox;
             if (tb == null)
             {
                 return;
             }
+
+            tb.PreviewTextInput -= new TextCompositionEventHandler(TextBox_PreviewTextInput);
+            tb.LostKeyboardFocus -= new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
+            tb.KeyDown -= new KeyEventHandler(TextBox_KeyDown);
+            DataObject.RemovePastingHandler(tb, TextBoxPastingEventHandler);
 
             tb.PreviewTextInput += new TextCompositionEventHandler(TextBox_PreviewTextInput);
             tb.LostKeyboardFocus += new KeyboardFocusChangedEventHandler(TextBox_LostKeyboardFocus);
