@@ -445,15 +445,10 @@ namespace Zenlelio.Micro.Data.Controls
                     int digit = Convert.ToInt32(e.Text);
                     this.PushDigit(digit);
                 }
-                catch (FormatException ex)
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
                     // On a parse failure the method returns early, skipping the redraw and leaving
                     // e.Handled false so the text continues routing.
-                    if (ex != null)
-                        return;
-                }
-                catch (OverflowException ex)
-                {
                     if (ex != null)
                         return;
                 }
