@@ -1187,28 +1187,20 @@ namespace Zenlelio.Micro.Data.Controls
                 case DateTimePartType.DAY:
                     {
                         int daysInMonth = GetDaysInMonth(dtValue.Month, dtValue.Year);
-                        // Stepping back to the first of the month; adding 0 then keeps it, and
+                        // Stepping back to the first of the month gives the lowest day, and
                         // adding daysInMonth - 1 gives its last day.
                         dtValue = dtValue.AddDays(1 - dtValue.Day);
-                        if (isUp)
-                        {
-                            dtValue = dtValue.AddDays(0);
-                        }
-                        else
+                        if (!isUp)
                             dtValue = dtValue.AddDays(daysInMonth - 1);
                     }
                     break;
 
                 case DateTimePartType.MONTH:
                     {
-                        // Stepping back to January of the same year; adding 0 then keeps it, and
+                        // Stepping back to January of the same year gives the lowest month, and
                         // adding 11 gives December of the original year.
                         dtValue = dtValue.AddMonths(1 - dtValue.Month);
-                        if (isUp)
-                        {
-                            dtValue = dtValue.AddMonths(0);
-                        }
-                        else
+                        if (!isUp)
                             dtValue = dtValue.AddMonths(11);
                     }
                     break;
