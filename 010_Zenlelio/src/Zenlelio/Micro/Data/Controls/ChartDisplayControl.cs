@@ -2153,13 +2153,12 @@ namespace Zenlelio.Micro.Data.Controls
                 // Every other series is copied into a buffer before it is cleared, then refilled
                 // in the permuted order. Continuing the example, [a, b, c] becomes [b, c, a]. The
                 // buffer has the length of the series being copied.
-                object[] range = new object[n];
                 for (int i = 0; i < originalCollection.Count; i++)
                 {
                     if (!originalCollection[i].Key.Equals(dataSerieKey))
                     {
                         int count = originalCollection[i].Values.Count;
-                        range = new object[count];
+                        object[] range = new object[count];
                         originalCollection[i].Values.CopyTo(range, 0);
                         originalCollection[i].Values.Clear();
 
