@@ -202,15 +202,15 @@ namespace Zenlelio.Micro.Data.Controls
                 chartViewModel.PropertyChanged += this.ChartViewModel_PropertyChanged;
 
                 this.mainGrid.DataContext = chartViewModel;
-
-                // The first page is built at once instead of waiting for a property change.
-                this.SetPropertyPageForSelectedChartType();
             }
             else
             {
                 this.mainGrid.ClearValue(FrameworkElement.DataContextProperty);
-                this.SetPropertyPageForSelectedChartType();
             }
+
+            // The first page is built at once instead of waiting for a property change; without
+            // a chart view model the grid is only emptied.
+            this.SetPropertyPageForSelectedChartType();
         }
     }
 }
