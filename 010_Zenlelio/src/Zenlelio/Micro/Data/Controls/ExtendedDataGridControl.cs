@@ -109,12 +109,21 @@ namespace Zenlelio.Micro.Data.Controls
         /// </summary>
         private NumberFormatInfo newNumberFormatInfo = (NumberFormatInfo)System.Globalization.CultureInfo.InvariantCulture.NumberFormat.Clone();
 
-        private static bool pasteBindingRegistered;
-
 
 
 
         #region ctor()
+
+        static ExtendedDataGridControl()
+        {
+            // Paste is registered at class level, once for the type. The static handlers therefore
+            // receive the grid as target and forward to the virtual instance methods
+            // OnCanExecutePaste and OnExecutedPaste.
+            CommandManager.RegisterClassCommandBinding(typeof(ExtendedDataGridControl),
+                new CommandBinding(ApplicationCommands.Paste,
+                new ExecutedRoutedEventHandler(OnExecutedPaste),
+                new CanExecuteRoutedEventHandler(OnCanExecutePaste)));
+        }
 
         public ExtendedDataGridControl()
             : base()
@@ -132,18 +141,6 @@ namespace Zenlelio.Micro.Data.Controls
                 newNumberFormatInfo.NumberDecimalDigits = 99;
             newNumberFormatInfo.NumberDecimalSeparator = DecimalSeparator;
             newNumberFormatInfo.NumberGroupSeparator = GroupSeparator;
-            // Paste is registered at class level. The static handlers therefore receive the grid
-            // as target and forward to the virtual instance methods OnCanExecutePaste and
-            // OnExecutedPaste.
-            if (!pasteBindingRegistered)
-            {
-                CommandManager.RegisterClassCommandBinding(typeof(ExtendedDataGridControl),
-                    new CommandBinding(ApplicationCommands.Paste,
-                    new ExecutedRoutedEventHandler(OnExecutedPaste),
-                    new CanExecuteRoutedEventHandler(OnCanExecutePaste)));
-                pasteBindingRegistered = true;
-            }
-
             // DataGridColumns refers to the same collection object as Columns, not to a copy.
             this.DataGridColumns = this.Columns;
 
