@@ -306,8 +306,6 @@ namespace Zenlelio.Micro.Data.Views
 
                 textBoxToolTip.IsOpen = true;
                 textBoxToolTip.Content = errorMessage;
-
-                UpdateBrushes();
             }
             else
             {
@@ -315,9 +313,9 @@ namespace Zenlelio.Micro.Data.Views
                 {
                     textBoxToolTip.IsOpen = false;
                 }
-
-                UpdateBrushes();
             }
+
+            UpdateBrushes();
         }
 
         /// <summary>
