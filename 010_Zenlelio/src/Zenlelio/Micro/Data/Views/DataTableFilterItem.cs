@@ -116,7 +116,6 @@ namespace Zenlelio.Micro.Data.Views
             }
         }
 
-        private string columnName; // Contains the ColumnName of the DataTableColumnView selected by the user. This property serves as readable representation of the SelectedColumn property.
         public string ColumnName
         {
             // Reads the name from the selected column, so SelectedColumn must be set before this
@@ -126,7 +125,6 @@ namespace Zenlelio.Micro.Data.Views
             {
                 if (selectedColumn == null || selectedColumn.ColumnName != value)
                 {
-                    columnName = value;
                     SelectedColumn = Columns[value];
                 }
             }
