@@ -3468,7 +3468,7 @@ namespace Zenlelio.Micro.Data.Views
 			{
 				DataTableFilterItem newItem;
 
-				if (filterString.Contains("AND") && !(filterString.Contains("OR") && filterString.IndexOf("OR") < filterString.IndexOf("AND")))
+				if (NextJoinerIsAnd(filterString))
 				{
 					checkFilterString = filterString.Substring(0, filterString.IndexOf("AND") - 1).Trim();
 					// A leading bracket marks a "between" pair. The lower condition is taken
@@ -3486,7 +3486,7 @@ namespace Zenlelio.Micro.Data.Views
 
 						// The joiner after the bracket is read here. It is applied to the next
 						// item, not to the current one.
-						if (filterString.Contains("AND") && !(filterString.Contains("OR") && filterString.IndexOf("OR") < filterString.IndexOf("AND")))
+						if (NextJoinerIsAnd(filterString))
 						{
 							filterString = filterString.Substring(filterString.IndexOf("AND") + 3).Trim();
 
@@ -3544,6 +3544,15 @@ namespace Zenlelio.Micro.Data.Views
             this.FilterItems[this.FilterItems.Count - 1].AddButtonVisibility = Visibility.Visible;
 
             this.EditFilterControl();
+		}
+
+		/// <summary>
+		/// True when the text contains "AND" and no "OR" comes before it, so the next joiner to cut
+		/// at is AND.
+		/// </summary>
+		private static bool NextJoinerIsAnd(string filterString)
+		{
+			return filterString.Contains("AND") && !(filterString.Contains("OR") && filterString.IndexOf("OR") < filterString.IndexOf("AND"));
 		}
 
 		/// <summary>
