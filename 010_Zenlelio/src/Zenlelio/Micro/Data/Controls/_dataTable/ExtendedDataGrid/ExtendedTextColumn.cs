@@ -392,11 +392,9 @@ namespace Zenlelio.Micro.Data.Controls._dataTable.ExtendedDataGrid
                 vorkommaString = vorkommaString.Remove(idx, 1);
             }
 
-            // The text is rejoined when the part before the separator is non-empty, e.g.
-            // "1234" + ".5" = "1234.5". Text without a decimal separator, such as "1.234", comes
-            // back as "1234" with its group separators removed.
-            if (vorkommaString != string.Empty)
-                changedText = vorkommaString + nachkommaString;
+            // The text is rejoined, e.g. "1234" + ".5" = "1234.5". Text without a decimal
+            // separator, such as "1.234", comes back as "1234" with its group separators removed.
+            changedText = vorkommaString + nachkommaString;
 
             return changedText;
         }
