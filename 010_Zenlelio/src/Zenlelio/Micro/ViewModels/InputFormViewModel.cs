@@ -380,10 +380,8 @@ namespace Zenlelio.Micro.ViewModels
 		{
 			Grid grid = new Grid();
 			int rowIndex = -1;
-			int colIndex = -1;
-			bool hasColumns = false;
 			// Each run of columns gets a grid of its own, so its column definitions don't add to
-			// those of an earlier run.
+			// those of an earlier run. It is null outside a run.
 			Grid columnsGrid = null;
 			foreach (IInputFormItem item in children)
 			{
@@ -391,11 +389,10 @@ namespace Zenlelio.Micro.ViewModels
 				{
 					InputFormColumn column = item as InputFormColumn;
 					Grid grid2 = this.getChildrenFormItemControl(column.Children);
-					if (!hasColumns)
+					if (columnsGrid == null)
 					{
 						grid.RowDefinitions.Add(new RowDefinition());
 						rowIndex++;
-						hasColumns = true;
 						columnsGrid = new Grid();
 						columnsGrid.SetValue(Grid.RowProperty, rowIndex);
 						grid.Children.Add(columnsGrid);
@@ -403,19 +400,14 @@ namespace Zenlelio.Micro.ViewModels
 					ColumnDefinition columnDefinition = new ColumnDefinition();
 					columnDefinition.Width = new GridLength(column.WidthPercent, GridUnitType.Star);
 					columnsGrid.ColumnDefinitions.Add(columnDefinition);
-					colIndex++;
-					grid2.SetValue(Grid.ColumnProperty, colIndex);
+					grid2.SetValue(Grid.ColumnProperty, columnsGrid.ColumnDefinitions.Count - 1);
 					columnsGrid.Children.Add(grid2);
 				}
 				else
 				{
 					grid.RowDefinitions.Add(new RowDefinition());
 					rowIndex++;
-					if (hasColumns)
-					{
-						colIndex = -1;
-						hasColumns = false;
-					}
+					columnsGrid = null;
 
 					if (item is InputFormFieldReference)
 					{
