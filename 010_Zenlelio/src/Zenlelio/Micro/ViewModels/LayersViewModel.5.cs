@@ -151,7 +151,6 @@ namespace Zenlelio.Micro.ViewModels
                 Rect screenRect = View.Viewport;
                 double newScrollPositionX = 0.0;
                 double newScrollPositionY = 0.0;
-                bool calculationPossible = false;
                 int contributingCount = 0;
 
                 // Sums the centre of each element's bounds. Elements with empty bounds or a NaN
@@ -163,13 +162,12 @@ namespace Zenlelio.Micro.ViewModels
                     {
                         newScrollPositionX += bounds.X + (bounds.Width / 2.0);
                         newScrollPositionY += bounds.Y + (bounds.Height / 2.0);
-                        calculationPossible = true;
                         contributingCount++;
                     }
                 }
 
                 // If no element contributed, the viewport is left where it is.
-                if(calculationPossible)
+                if(contributingCount > 0)
                 {
                     // The sums are divided by the number of elements that contributed. For
                     // example, centres at (10, 20) and (30, 40) give (20, 30), and with a 100 by
