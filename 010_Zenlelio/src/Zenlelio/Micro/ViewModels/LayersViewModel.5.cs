@@ -880,8 +880,7 @@ namespace Zenlelio.Micro.ViewModels
                     {
                         var element = elements[i];
                         // Every element whose group id was recorded takes its mapped id.
-                        if (element.GroupId >= 0 &&
-                            groupIdReplaceContainer.ContainsKey(element.GroupId))
+                        if (groupIdReplaceContainer.ContainsKey(element.GroupId))
                         {
                             element.GroupId = groupIdReplaceContainer[element.GroupId];
                         }
