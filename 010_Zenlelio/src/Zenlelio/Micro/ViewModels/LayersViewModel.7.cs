@@ -944,14 +944,7 @@ namespace Zenlelio.Micro.ViewModels
             HasNone = !(HasLines || HasLineBegin || HasLineEnd || HasText || HasFill);
             // The test reads SelectedElements rather than the collection passed in, and clears
             // MultipleSelected when a single element is selected.
-            if (SelectedElements.Count > 1)
-            {
-                MultipleSelected = true;
-            }
-            else
-            {
-                MultipleSelected = false;
-            }
+            MultipleSelected = SelectedElements.Count > 1;
         }
 
         /// <summary>
