@@ -199,11 +199,8 @@ namespace Zenlelio.Micro.ViewModels
                         }
                         if ((viewOperationMode == ViewOperationModes.GraphicDrawing) && polygonGraphics != null && !polygonGraphics.IsDrawingFinished)
                         {
-                            if (polygonGraphics != null)
-                            {
-                                //end the drawing process
-                                EndDrawing(null, polygonGraphics.Closable);
-                            }
+                            //end the drawing process
+                            EndDrawing(null, polygonGraphics.Closable);
                         }
                     }
                     break;
