@@ -65,15 +65,9 @@ namespace Zenlelio.Micro.ViewModels
                         Stream stream = System.Windows.Application.GetResourceStream(uri).Stream;
                         player.Stream = stream;
                     }
-                    catch (ArgumentException)
+                    catch (Exception exception) when (exception is ArgumentException || exception is IOException)
                     {
                        // e.g. embedded resources not found
-                       currentSound = null;
-                       player.SoundLocation = string.Empty;
-                       return;
-                    }
-                    catch (IOException)
-                    {
                        currentSound = null;
                        player.SoundLocation = string.Empty;
                        return;
