@@ -792,7 +792,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
 
             var macroFileName = ImageJProcessCaller.CreateMacroFile(macroContent);
 
-            ImageJProcessCaller.Execute("-macro \"" + macroFileName + "\"");
+            ImageJProcessCaller.ExecuteMacro(macroFileName, "-macro");
 
             // The macro file is registered as temporary only after Execute returns.
             ImageJUtils.AddTmpFile(macroFileName);
