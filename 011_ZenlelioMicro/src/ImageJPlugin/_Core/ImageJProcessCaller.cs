@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.ImageJPlugin._Core
                 "    }}\r\n", command, args.Replace("\\", "\\\\")
                 );
             string macroFile = CreateMacroFile(macroContent);
-            Execute("-macro \"" + macroFile + "\"");
+            ExecuteMacro(macroFile, "-macro");
         }
 
         internal static string CreateMacroFile(string contents)
