@@ -54,7 +54,6 @@ namespace Zenlelio.Micro.ImageJPlugin._Core
                 using (FileStream fs = new FileStream(tmpPath, FileMode.Create))
                 {
                     fs.Write(info, 0, info.Length);
-                    fs.Close();
                 }
                 return tmpPath;
             }
