@@ -150,7 +150,6 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
                     EDSDK.EdsRelease(cameraList);
                 if (err == EDSDK.EDS_ERR_OK)
                 {
-                    camerasAvailable.Clear();
                     // The cache now holds a copy of the returned list.
                     camerasAvailable = new List<int>(IdList);
                     return IdList;
