@@ -118,26 +118,24 @@ namespace Zenlelio.Micro.Acquisition
             lock (asynchEventQueue)
             {
                 thread = asynchThread;
-                if (thread != null)
+                if (thread == null)
                 {
-                    asynchRunning = false;
-                    // Wakes the worker from WaitOne so it sees the cleared flag and leaves its loop.
-                    asynchSema.Release();
+                    return;
                 }
+                asynchRunning = false;
+                // Wakes the worker from WaitOne so it sees the cleared flag and leaves its loop.
+                asynchSema.Release();
             }
-            if (thread != null)
+            // A worker that does not finish within the timeout, 5000 ms by default, is
+            // aborted.
+            if (!thread.Join(timeout))
             {
-                // A worker that does not finish within the timeout, 5000 ms by default, is
-                // aborted.
-                if (!thread.Join(timeout))
-                {
-                    thread.Abort();
-                }
-                lock (asynchEventQueue)
-                {
-                    asynchSema.Close();
-                    asynchThread = null;
-                }
+                thread.Abort();
+            }
+            lock (asynchEventQueue)
+            {
+                asynchSema.Close();
+                asynchThread = null;
             }
         }
 
