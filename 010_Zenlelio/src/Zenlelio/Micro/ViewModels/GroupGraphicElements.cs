@@ -3,7 +3,8 @@
  * stores every element's GroupId, Use and IsProtected, and links each element to its first layer
  * without the Duplicate flag. Execute writes the new id to the elements and wraps them in a new
  * group object added to the active layer. It then gives all of them the same Use and IsProtected
- * values. Undo writes the stored values back. Both Execute and Undo flip the view model's
+ * values. Undo writes the stored values back, takes the added group object out of the active layer
+ * and puts back the group objects that Execute removed. Both Execute and Undo flip the view model's
  * IsGrouped flag.
  */
 using System.Collections.Generic;
