@@ -839,6 +839,8 @@ namespace Zenlelio.Micro.Acquisition
 					this.Trigger(this.eventSkipSlide, this.storedFsmData);
 					return;
 				}
+
+				this.storedPreviewExperiment = this.scanProfile.PreScanExperiment.Clone() as HardwareExperiment;
 			}
 
 			this.slItem.SlideInternalProcesingState = InternalSlideProcessingState.State_LabelAcquisition;
@@ -1635,6 +1637,15 @@ namespace Zenlelio.Micro.Acquisition
                     this.slItem.LastError = e.Function.LastError.Message;
                 }
 				log.ErrorFormat("PreviewScanFsm: OnStitchingFunctionCompleted(): error occured: {0}", e.Function.LastError.Message);
+				foreach (var input in e.Function.GetInputImages())
+				{
+					var input2Close = input as ImageDocument;
+					if (input2Close != null)
+					{
+						input2Close.Close();
+					}
+				}
+				this.outputOfflineStitching.Close();
 				this.Trigger(this.eventError, this.storedFsmData);
 			}
         }
