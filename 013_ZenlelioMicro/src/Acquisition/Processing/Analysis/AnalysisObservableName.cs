@@ -458,16 +458,15 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
             {
                 var randomName = DateTime.Now.ToLongTimeString();
                 var number = 0;
-                foreach (var subscript in subScriptStrings)
-                {
-                    var key = randomName + "_" + number++;
-                    subScriptDictionary[key] = subscript;
-
-                    if (!string.IsNullOrEmpty(subscript))
+                normalizedScript = Regex.Replace(
+                    normalizedScript,
+                    "\"(.*?)\"",
+                    match =>
                     {
-                        normalizedScript = normalizedScript.Replace(subscript, key);
-                    }
-                }
+                        var key = randomName + "_" + number++;
+                        subScriptDictionary[key] = match.Groups[1].Value;
+                        return "\"" + key + "\"";
+                    });
             }
 
             for (var observableNameIndex = roisObservableNames.Length - 1;
@@ -486,7 +485,7 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
 
             foreach (var subscript in subScriptDictionary.Keys)
             {
-                normalizedScript = normalizedScript.Replace(subscript, subScriptDictionary[subscript]);
+                normalizedScript = normalizedScript.Replace("\"" + subscript + "\"", "\"" + subScriptDictionary[subscript] + "\"");
             }
 
             return normalizedScript;
