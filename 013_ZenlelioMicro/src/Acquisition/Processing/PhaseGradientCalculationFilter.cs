@@ -207,7 +207,15 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 }
 
                 // Wait for and then dispose the consumer.
-                this.consumer.Wait();
+                try
+                {
+                    this.consumer.Wait();
+                }
+                catch (AggregateException e)
+                {
+                    e.Handle(x => x is OperationCanceledException);
+                }
+
                 // Disposal comes only after Wait, because a Task must be completed before it can
                 // be disposed.
                 this.consumer.Dispose();

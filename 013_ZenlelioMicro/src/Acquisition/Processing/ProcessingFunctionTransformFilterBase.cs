@@ -424,7 +424,15 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
                 // Waiting for the consumer first means no new processing task can be added to
                 // runningTasks after the snapshot below.
-                this.consumer.Wait();
+                try
+                {
+                    this.consumer.Wait();
+                }
+                catch (AggregateException e)
+                {
+                    e.Handle(x => x is OperationCanceledException);
+                }
+
                 this.consumer.Dispose();
                 this.consumer = null;
 

@@ -445,7 +445,15 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
                     this.cancellationTokenSource.Cancel();
                 }
 
-                this.consumer.Wait();
+                try
+                {
+                    this.consumer.Wait();
+                }
+                catch (AggregateException e)
+                {
+                    e.Handle(x => x is OperationCanceledException);
+                }
+
                 this.consumer.Dispose();
                 this.consumer = null;
 
@@ -696,9 +704,9 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
                     
                     bounds.LoadFromXml(expectedBoundsElement);
 
-                    // Assigns the field, so unlike the ExpectedBounds property no Stopped check is
-                    // made; without the element the existing bounds are kept.
-                    filter.expectedBounds = bounds;
+                    // Goes through the property, so this throws outside Stopped; without the
+                    // element the existing bounds are kept.
+                    filter.ExpectedBounds = bounds;
                 }
 
                 var channels = st.GetElement(ChannelNamesXmlElementName);
