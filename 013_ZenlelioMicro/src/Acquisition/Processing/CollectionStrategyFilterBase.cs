@@ -35,6 +35,10 @@ namespace Zenlelio.Micro.Acquisition.Processing
         /// One collect manager per collection key string; null before start and after stop.
         /// </summary>
         private ConcurrentDictionary<string, ProcessingItemCollectManager<TMinorTileId, string>> dispatchbuckets;
+        /// <summary>
+        /// Guards the creation of a bucket's manager so other tiles of that key wait until it is stored.
+        /// </summary>
+        private readonly object bucketsLock = new object();
 
 
         /// <summary>
@@ -69,14 +73,17 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
             // TryAdd with a null placeholder claims the key, so only the first tile of a
             // collection builds its manager.
-            if (dispatchbuckets.TryAdd(keyAsString, null))
+            lock (bucketsLock)
             {
-                var processingItemCollectManager = new ProcessingItemCollectManager<TMinorTileId, string>();
-                // The dependency list comes from the first tile that arrives for this key; later
-                // tiles of the same collection do not change it.
-                processingItemCollectManager.Initialize(
-                    new[] { Tuple.Create(keyAsString, CreateDependencyMapping(dataItem)) });
-                dispatchbuckets[keyAsString] = processingItemCollectManager;
+                if (dispatchbuckets.TryAdd(keyAsString, null))
+                {
+                    var processingItemCollectManager = new ProcessingItemCollectManager<TMinorTileId, string>();
+                    // The dependency list comes from the first tile that arrives for this key; later
+                    // tiles of the same collection do not change it.
+                    processingItemCollectManager.Initialize(
+                        new[] { Tuple.Create(keyAsString, CreateDependencyMapping(dataItem)) });
+                    dispatchbuckets[keyAsString] = processingItemCollectManager;
+                }
             }
 
             // The item gets its own copy of the collection bounds as a tag rather than sharing the
