@@ -159,16 +159,22 @@ namespace Zenlelio.Micro.Acquisition.Processing
             }
             else
             {
-                filter = CreateNewFilter(projectedBounds);
-                // The child is connected, configured and started before it is added to the
-                // dictionary, so other threads never find a child that has not started.
-                InternalPrepareNewFilterObject(projectedBounds, filter);
+                try
+                {
+                    filter = CreateNewFilter(projectedBounds);
+                    // The child is connected, configured and started before it is added to the
+                    // dictionary, so other threads never find a child that has not started.
+                    InternalPrepareNewFilterObject(projectedBounds, filter);
 
-                dispatchbuckets.TryAdd(projectedBounds.ToString(), filter);
-                // Finished children are pruned only here, when a new child is created, and while
-                // the creation lock is held.
-                TryToRemoveBuckets();
-                Monitor.Exit(lockBucketCreation);
+                    dispatchbuckets.TryAdd(projectedBounds.ToString(), filter);
+                    // Finished children are pruned only here, when a new child is created, and while
+                    // the creation lock is held.
+                    TryToRemoveBuckets();
+                }
+                finally
+                {
+                    Monitor.Exit(lockBucketCreation);
+                }
             }
 
             // The item is tagged with the bounds it was routed by before the child sees it, the
