@@ -403,7 +403,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // A missing element turns stitching hints off.
             UseStitchingHint = st.GetElementValue(XmlSerializationNames.UseStitchingHint, false);
 
-            double maxMemory = st.GetAttributeValue(XmlSerializationNames.MaxMemory, double.NaN);
+            double maxMemory = st.GetElementValue(XmlSerializationNames.MaxMemory, double.NaN);
             // Negative values become 0, and InitializeMaxMemoryInBytes treats 0 as no cap. NaN is
             // kept as it is and also means no cap.
             if (!double.IsNaN(maxMemory) && maxMemory < 0)
@@ -758,7 +758,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         /// </summary>
         StitchingMethodHint DetermineStitchingMethodHint(SubsetBounds bounds)
         {
-            if (UseStitchingHint == false)
+            if (UseStitchingHint == false || this.ReferencePlane == null)
             {
                 return StitchingMethodHint.NoInformation;
             }
