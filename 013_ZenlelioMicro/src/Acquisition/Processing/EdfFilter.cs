@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
         public override IProcessingItem[] Process(IProcessingItem[] items, CancellationToken token)
         {
-            bool multipleZ = items != null && items.Select(x => x.Bounds.StartZ).Distinct().Any();
+            bool multipleZ = items != null && items.Select(x => x.Bounds.StartZ).Distinct().Skip(1).Any();
             // Null input is returned as is, without calling the base transform.
             var ret = multipleZ ? base.Process(items, token) : items;
             return ret;
