@@ -305,8 +305,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
                         this.FeedbackResultsToObservables();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    log.ErrorFormat("SinkDataItem: measuring the frame failed: {0}", ex);
                 }
                 finally
                 {
@@ -1343,7 +1344,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                                 // Current scan time index.
                                 observables.Add(new KeyValuePair<object, double>(
                                     analysisObservableName,
-                                    this.currentBounds != null ? this.currentBounds.StartC : 0));
+                                    this.currentBounds != null ? this.currentBounds.StartT : 0));
                             }
                             else if (!string.IsNullOrEmpty(featureGroup) &&
                                 string.IsNullOrEmpty(featureName) &&
@@ -1510,7 +1511,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                                 // Current scan time index.
                                 observables.Add(new KeyValuePair<object, double>(
                                     analysisObservableName,
-                                    this.currentBounds != null ? this.currentBounds.StartC : 0));
+                                    this.currentBounds != null ? this.currentBounds.StartT : 0));
                             }
                             else if (!string.IsNullOrEmpty(featureGroup) &&
                                 string.IsNullOrEmpty(featureName) &&
