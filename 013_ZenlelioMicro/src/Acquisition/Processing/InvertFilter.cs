@@ -1,7 +1,7 @@
 /*
  * Inverts camera image intensities in place and always forwards the item downstream. Process
  * rejects items that are not camera items. Inactive items pass through untouched. Otherwise the
- * image memory is locked and every 8-bit or 16-bit sample is flipped against its type's maximum,
+ * image memory is locked and every 8-bit or 16-bit sample is flipped against its valid maximum,
  * one line per parallel iteration. The ValidBitDepth value is kept in the filter's XML settings.
  */
 using System;
@@ -117,14 +117,15 @@ namespace Zenlelio.Micro.Acquisition.Processing
                             }
                             break;
                         }
-                    // 16-bit samples are always inverted against 65535, whatever the valid bit
-                    // depth. For example, a 12-bit value 4095 becomes 61440.
+                    // 16-bit samples are inverted against the maximum of the valid bit depth.
+                    // For example, a 12-bit value 4095 becomes 0.
                     case PixelType.Gray16:
                     case PixelType.Bgr48:
                         {
                             int pixels = targetImg.Width;
                             if (targetImg.PixelType == PixelType.Bgr48)
                                 pixels *= 3;
+                            int maxValue = vBitDepth > 0 && vBitDepth < 16 ? (1 << vBitDepth) - 1 : 65535;
 
                             unsafe
                             {
@@ -136,7 +137,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
                                     for (int i = pixels; i-- > 0; pOut++)
                                     {
-                                        *pOut = (ushort)(65535 - *pOut);
+                                        *pOut = (ushort)(maxValue - *pOut);
                                     }
                                 };
                                 Parallel.For(0, targetImg.Height, action);
