@@ -39,9 +39,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
 		/// </summary>
 		private double maxMemoryConsumptionFactor = 1.0;
 		/// <summary>
-		/// All type-2 subfilters share this swap pager. PrepareStartCore creates it only when the
-		/// resolved type is 2, and StopCore disposes and clears it, so it is null outside such a
-		/// run.
+		/// All type-2 subfilters share this swap pager. PrepareStartCore, or CreateNewFilter when
+		/// auto detection turns to type 2 later, creates it only when the resolved type is 2, and
+		/// StopCore disposes and clears it, so it is null outside such a run.
 		/// </summary>
 		private ProcessingItemPagerCameraImageStreamBase pager;
 		/// <summary>
@@ -347,7 +347,14 @@ namespace Zenlelio.Micro.Acquisition.Processing
 		{
 			// Auto detection is resolved again for each new subfilter. Every subfilter is named
 			// after this filter plus its projected bounds and shares this filter's task scheduler.
-			switch (this.GetConsolidatedPyramidizerType())
+			int type = this.GetConsolidatedPyramidizerType();
+			if (type == 2 && this.pager == null)
+			{
+				// Auto detection may pick type 2 only after the start, so the pager is created here.
+				this.pager = new ProcessingItemPagerImage2d(this.SwapFolder);
+				Log.InfoFormat(string.Format("Pager created - folder: \"{0}\"", this.pager.Path));
+			}
+			switch (type)
 			{
 				case 1:
 					Log.Info("Created pyramidizer of type 1 (shrink-first).");
