@@ -69,9 +69,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 }
                 set
                 {
-                    // Plain overwrite of all bits, not a merge. The only caller in this class
-                    // reads, ORs and writes back while holding lockTilesManipulation, so two
-                    // pairings done through that method cannot lose each other's bit.
+                    // Plain overwrite of all bits, not a merge. Callers in this class write it
+                    // only while holding lockTilesManipulation, and the pairing one reads, ORs and
+                    // writes back, so two pairings cannot lose each other's bit.
                     this.correlationsDone = (Int32)value;
                 }
             }
@@ -312,10 +312,17 @@ namespace Zenlelio.Micro.Acquisition.Processing
                     // is then skipped.
                     if (this.dataItems.TryRemove(key, out tileData))
                     {
-                        // Rechecked after removal because a pairing may have set a bit between the
-                        // scan and TryRemove. Such a tile is put back so its remaining pairings
-                        // can still happen.
-                        if (!tileData.HasBeenCorrelatedWithAnyNeighbour)
+                        // Rechecked under the lock after removal because a pairing may have set a
+                        // bit between the scan and TryRemove. Such a tile is put back so its
+                        // remaining pairings can still happen; an unpaired one gets every side
+                        // marked, so a worker that already holds it cannot pair it as well.
+                        bool unpaired;
+                        lock (this.lockTilesManipulation)
+                        {
+                            unpaired = !tileData.HasBeenCorrelatedWithAnyNeighbour;
+                            if (unpaired) tileData.CorrelatedWithNeighbours = Neighbour.Top | Neighbour.Bottom | Neighbour.Left | Neighbour.Right;
+                        }
+                        if (unpaired)
                         {
                             result.Add(new Tuple<IProcessingItem, int, int>(tileData.GetDataItemNoAddRef(), key.Column, key.Row));
                         }
