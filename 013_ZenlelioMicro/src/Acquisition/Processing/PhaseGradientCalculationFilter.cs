@@ -231,8 +231,8 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 }
                 catch (AggregateException ex)
                 {
-                    // Cancelled continuations are expected when cancelPending is set; Handle
-                    // rethrows any other exception in the aggregate.
+                    // Handle ignores cancellations and rethrows any other exception in the
+                    // aggregate.
                     ex.Handle(x => x is OperationCanceledException);
                 }
 
@@ -362,10 +362,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
             }
 
             Task<IProcessingItem> task = Task.Factory.StartNew(() => this.ProcessItems(items, token), token);
-            // The continuation runs on the default scheduler and is itself cancelled if the token
-            // fires first. Only the continuation is tracked, not the processing task, and StopCore
-            // tolerates its cancellation.
-            Task afterTask = task.ContinueWith(this.OnProcessingDone, token, TaskContinuationOptions.None, TaskScheduler.Default);
+            // The continuation runs on the default scheduler and always waits for the processing
+            // task to end, so tracking only the continuation also covers the processing task.
+            Task afterTask = task.ContinueWith(this.OnProcessingDone, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
             this.AddTask(afterTask);
         }
 
@@ -498,9 +497,12 @@ namespace Zenlelio.Micro.Acquisition.Processing
         /// <param name="exception">Exception to be handled</param>
         private void HandleException(string methodName, Exception exception)
         {
-            OperationCanceledException oce = exception as OperationCanceledException;
+            AggregateException aggregate = exception as AggregateException;
+            bool canceled = exception == null
+                || exception is OperationCanceledException
+                || (aggregate != null && aggregate.Flatten().InnerExceptions.All(x => x is OperationCanceledException));
             // Cancellation is logged at debug level and every other exception as an error.
-            if (oce == null)
+            if (!canceled)
             {
                 Log.ErrorFormat("{0}: Exception: {1}", methodName, exception);
             }

@@ -417,8 +417,8 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
                 if (cancelPending)
                 {
-                    // Cancelling ends the consumer at once and cancels continuations that have not
-                    // yet run. Without cancelling, StopCore waits for all queued work to finish.
+                    // Cancelling ends the consumer at once, and running processing functions see
+                    // the token. Without cancelling, StopCore waits for all queued work to finish.
                     this.cancellationTokenSource.Cancel();
                 }
 
@@ -445,9 +445,8 @@ namespace Zenlelio.Micro.Acquisition.Processing
 				}
 				catch (AggregateException ex)
 				{
-				    // Cancelled continuations surface as TaskCanceledException, which derives from
-				    // OperationCanceledException and is ignored. Any other exception is rethrown
-				    // in a new AggregateException.
+				    // Cancellations are ignored. Any other exception is rethrown in a new
+				    // AggregateException.
 				    ex.Handle(x => x is OperationCanceledException);
 				}
 
@@ -475,9 +474,13 @@ namespace Zenlelio.Micro.Acquisition.Processing
         /// <param name="obj">The exception to handle or <c>null</c>.</param>
         private void HandleException(Exception obj)
         {
-            // Logs OperationCanceledException at info level and any other value as an error.
-            var operationCanceledException = obj as OperationCanceledException;
-            if (operationCanceledException == null)
+            // Logs null, an OperationCanceledException or an aggregate of only such exceptions at
+            // info level, and any other value as an error.
+            var aggregateException = obj as AggregateException;
+            bool canceled = obj == null
+                || obj is OperationCanceledException
+                || (aggregateException != null && aggregateException.Flatten().InnerExceptions.All(x => x is OperationCanceledException));
+            if (!canceled)
             {
                 this.Logger.Error(obj);
             }
@@ -518,8 +521,6 @@ namespace Zenlelio.Micro.Acquisition.Processing
         {
             lock (this.stateLock)
             {
-                // If the token fires before processing finishes, the continuation itself is
-                // cancelled, and OnProcessingDone never runs for that run.
                 if (task.IsCanceled || task.IsFaulted)
                 {
                     this.HandleException(task.Exception);
@@ -541,9 +542,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 // A new processing function is created per run, in line with the rule that each
                 // instance is used once by one task.
                 var task1 = Task.Factory.StartNew(() => this.CreateProcessingFunction().Process(image, token), token);
-                // The continuation is tied to the token, so on cancellation it is cancelled
-                // instead of delivering results.
-                var task2 = task1.ContinueWith(this.OnProcessingDone, token, TaskContinuationOptions.None, TaskScheduler.Default);
+                // The continuation always waits for the processing task to end, so tracking it
+                // also covers the processing task; a cancelled run delivers nothing.
+                var task2 = task1.ContinueWith(this.OnProcessingDone, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
                 // Only the continuation is tracked, so a run counts as running until its results
                 // have been delivered.
                 this.AddTask(task2);
