@@ -50,8 +50,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // costs no image work.
             token.ThrowIfCancellationRequested();
 
-            var input = ImageDocumentFactory.CreateImageDocument(items, GetChannelNames());
-            var output = Run(input, token);
+            IProcessingItem[] output;
+            using (var input = ImageDocumentFactory.CreateImageDocument(items, GetChannelNames()))
+                output = Run(input, token);
 
             if (logger.IsDebugEnabled)
                 logger.Debug(string.Format("{0}: Finished processing of {1} input items:\n{2}, ...\nand created {3} output item(s):\n{4}", this, items.Length, items.FirstOrDefault(), output.Length, string.Join(",\n", (IEnumerable<IProcessingItem>)output)));
