@@ -144,7 +144,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // example, a group waiting for 4 tiles that got 3 comes back with 3 items.
             foreach (KeyValuePair<int, TileCoverageInfo> keyValuePair in this.pyramidTileCoverageInfos)
             {
-                retList.Add(new CompletedTileResult(keyValuePair.Value.UpperTileId, keyValuePair.Value.GetProcessingItemsList()));
+                CompletedTileResult pendingResult = new CompletedTileResult(keyValuePair.Value.UpperTileId, keyValuePair.Value.GetProcessingItemsList());
+                Interlocked.Add(ref this.heldTilesCount, -pendingResult.ProcessingItems.Count);
+                retList.Add(pendingResult);
             }
 
             // With both fields null, later calls to AddProcessingItem throw the not-initialized
