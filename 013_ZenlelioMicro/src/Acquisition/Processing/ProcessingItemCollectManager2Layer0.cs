@@ -136,7 +136,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 			if (pyramidRectangle.Left > rectangleFromProcessingItem.Left && pyramidRectangle.Left < rectangleFromProcessingItem.Right ||				// Start LeftX of Pyramid < CurrentRectangle > EndX && LeftX > StartX
 				pyramidRectangle.Right > rectangleFromProcessingItem.Left && pyramidRectangle.Right < rectangleFromProcessingItem.Right ||			// START RightX of Pyramid < CurrentRectangle > EndX && RightX > StartX
 				pyramidRectangle.Left < rectangleFromProcessingItem.Left && pyramidRectangle.Right > rectangleFromProcessingItem.Right ||				// START LeftX of Pyramid < CurrentRectangle > EndX && RightX > StartX
-				(pyramidRectangle.Left > rectangleFromProcessingItem.Left && pyramidRectangle.Right < rectangleFromProcessingItem.Right))				// START LeftX of Pyramid  >  CurrentRectangle  >  EndX && RightX > StartX
+				(pyramidRectangle.Left >= rectangleFromProcessingItem.Left && pyramidRectangle.Right <= rectangleFromProcessingItem.Right))				// START LeftX of Pyramid  >  CurrentRectangle  >  EndX && RightX > StartX
 			{
 				// Positive when the item starts below the tile's bottom edge.
 				var deltaY = rectangleFromProcessingItem.Top - (pyramidRectangle.Top + pyramidRectangle.Height);
