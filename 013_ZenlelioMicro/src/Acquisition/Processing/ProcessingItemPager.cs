@@ -50,6 +50,11 @@ namespace Zenlelio.Micro.Acquisition.Processing
         private int counter;
 
         /// <summary>
+        /// Number of asynchronous writes started and not yet finished by WrittenCallback.
+        /// </summary>
+        private int pendingWrites;
+
+        /// <summary>
         /// Write tasks in arrival order; CompleteAdding in Dispose ends the consumer's loop.
         /// </summary>
         private BlockingCollection<Task> taskQueue = new BlockingCollection<Task>();
@@ -124,7 +129,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // The task is only created here and not started; the consumer thread runs it. The id
             // reaches the caller through savingDoneAction once the file is written, not as a
             // return value.
-            var t = new Task(() => TaskFunc(image, savingDoneAction, cancellationToken));
+            var t = new Task(() => TaskFunc(image, savingDoneAction, cancellationToken), cancellationToken);
             // Once Dispose has completed or cleared the queue, adding throws.
             taskQueue.Add(t);
         }
@@ -196,6 +201,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             if (task != null)
             {
                 task.Wait();
+                SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref pendingWrites, 0, 0) == 0);
                 task = null;
             }
             // Cleared so that a second Dispose, for example the finalizer after an explicit call,
@@ -363,37 +369,68 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
         private void TaskFunc(tImageType image, Action<int> savingDoneAction, CancellationToken cancellationToken)
         {
-            // write into the file
-            var sizeOfHeader = GetSizeOfHeader();
-            // Layout is the header at byte 0 followed directly by the data; for the camera pager
-            // with 100 rows of 2048 bytes this gives 32 + 204800 = 204832 bytes.
-            var completeSize = sizeOfHeader + GetSizeOfData(image);
-            byte[] dataToSave = new byte[completeSize];
-            GetHeaderData(image, dataToSave, 0);
-            CopyData(image, dataToSave, sizeOfHeader);
+            FileStream fs = null;
+            try
+            {
+                // write into the file
+                var sizeOfHeader = GetSizeOfHeader();
+                // Layout is the header at byte 0 followed directly by the data; for the camera pager
+                // with 100 rows of 2048 bytes this gives 32 + 204800 = 204832 bytes.
+                var completeSize = sizeOfHeader + GetSizeOfData(image);
+                byte[] dataToSave = new byte[completeSize];
+                GetHeaderData(image, dataToSave, 0);
+                CopyData(image, dataToSave, sizeOfHeader);
 
-            // The id is drawn only after the buffer is built, just before the file is created.
-            var uniqueId = GetUniqueNumber();
-            // FileMode.Create overwrites any file left under this id; the final true opens the
-            // stream for asynchronous I/O, so BeginWrite returns without waiting for the disk and
-            // the consumer can move on.
-            var fs = new FileStream(NumberToFileName(uniqueId), FileMode.Create, FileAccess.Write, FileShare.Read, 65535, true);
-            // The write is only started here; the stream, id and callback travel in the state
-            // object to WrittenCallback, which ends it.
-            fs.BeginWrite(dataToSave, 0, completeSize, WrittenCallback, new WrittenCallbackData(fs, uniqueId, savingDoneAction));
+                // The id is drawn only after the buffer is built, just before the file is created.
+                var uniqueId = GetUniqueNumber();
+                // FileMode.Create overwrites any file left under this id; the final true opens the
+                // stream for asynchronous I/O, so BeginWrite returns without waiting for the disk and
+                // the consumer can move on.
+                fs = new FileStream(NumberToFileName(uniqueId), FileMode.Create, FileAccess.Write, FileShare.Read, 65535, true);
+                // The write is only started here; the stream, id and callback travel in the state
+                // object to WrittenCallback, which ends it.
+                fs.BeginWrite(dataToSave, 0, completeSize, WrittenCallback, new WrittenCallbackData(fs, uniqueId, savingDoneAction));
+                Interlocked.Increment(ref pendingWrites);
+            }
+            catch (Exception)
+            {
+                if (fs != null)
+                {
+                    fs.Dispose();
+                }
+                savingDoneAction(InvalidId);
+            }
         }
 
         private void WrittenCallback(IAsyncResult asyncResult)
         {
             var callbackData = (WrittenCallbackData)asyncResult.AsyncState;
-            // EndWrite completes the write; the stream is disposed and the id reported only after
-            // it returns.
-            callbackData.FileStream.EndWrite(asyncResult);
-            callbackData.FileStream.Dispose();
+            var uniqueId = callbackData.UniqueId;
+            // EndWrite completes the write; the stream is disposed and the id, or InvalidId if the
+            // write failed, reported only after it returns.
+            try
+            {
+                callbackData.FileStream.EndWrite(asyncResult);
+            }
+            catch (IOException)
+            {
+                uniqueId = InvalidId;
+            }
+            finally
+            {
+                callbackData.FileStream.Dispose();
+            }
 
-            // This may run on an I/O completion thread rather than the consumer thread, so the
-            // caller's callback must be thread-safe.
-            callbackData.SavingDoneAction(callbackData.UniqueId);
+            try
+            {
+                // This may run on an I/O completion thread rather than the consumer thread, so the
+                // caller's callback must be thread-safe.
+                callbackData.SavingDoneAction(uniqueId);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref pendingWrites);
+            }
         }
 
         private void Consume()

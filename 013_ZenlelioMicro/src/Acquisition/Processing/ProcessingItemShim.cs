@@ -197,15 +197,15 @@ namespace Zenlelio.Micro.Acquisition.Processing
         }
 
         /// <summary>
-        /// The pager calls this with the file id once the image is written. The image is released
-        /// here only if no caller holds it resident; otherwise the last UnlockResident releases it,
-        /// now that uniqueId is set.
+        /// The pager calls this with the file id once the image is written, or with 0 if the
+        /// write failed. The image is released here only if it was written and no caller holds it
+        /// resident; otherwise the last UnlockResident releases it, now that uniqueId is set.
         /// </summary>
         private void SavingDone( int id )
         {
             Monitor.Enter( locker );
             {
-                if( lockResidentCount == 0 )
+                if( lockResidentCount == 0 && id != 0 )
                 {
                     pixelType = processingItem.Image.PixelType;
                     processingItem.Image.Dispose();
