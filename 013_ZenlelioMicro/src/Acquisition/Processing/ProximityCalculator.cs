@@ -221,6 +221,8 @@ namespace Zenlelio.Micro.Acquisition.Processing
             if (width <= 0 || height <= 0 || errorY >= height)
                 throw new ArgumentException("Invalid or inconsistent arguments.");
 
+            if (overlapX - 2 * errorX <= 0) throw new ArgumentException("2*errorX must be less than overlapX.");
+
 
             // LoadRegions that are to be correlated, IntegrationRegion and SearchRegion
             int offsetSourceX = errorX;
