@@ -147,9 +147,9 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
                 // The next level's envelope is the union of the rectangles kept here, so the tile
                 // grid origin follows those rectangles rather than the original envelope.
-                // Aggregate runs before the count test, so it needs at least one rectangle in
-                // list2.
-                layerRoi = list2.Aggregate(Rectangle.Union);
+                // Aggregate runs before the count test; an empty list2 yields the default
+                // rectangle.
+                layerRoi = list2.DefaultIfEmpty().Aggregate(Rectangle.Union);
                 if (list2.Count <= 1)
                 {	// top tile in pyramid reached
                     break;
@@ -183,7 +183,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 if (!rectTrim.IsEmpty)
                 {   // tile has region content: trim required for accurate pyramid building
                     Rectangle trimmedRect = TrimRectangle(tileRect, rectTrim, alignmentWidthHeight, buildMode);
-                    if (!trimmedRect.IsEmpty)
+                    if (trimmedRect.Width > 0 && trimmedRect.Height > 0)
                     {
                         pyramidRectList.Add(trimmedRect);
                     }
