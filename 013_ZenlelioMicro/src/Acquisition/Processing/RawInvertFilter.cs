@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 camera.Lock();
 
                 image = camera.Image.Image2d;
-                int maxValue = validBitDepth == 0 ? PixelHelper.GetBitsPerPixel(image.PixelType) : validBitDepth;
+                int maxValue = validBitDepth == 0 ? ushort.MaxValue : (1 << validBitDepth) - 1;
                 image.BeginAccess();
                 switch (image.PixelType)
                 {
@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                             int remaining = pixels;
                             while (remaining-- > 0)
                             {
-                                *plane = (ushort)(ushort.MaxValue - *plane);
+                                *plane = (ushort)(maxValue - *plane);
                                 plane++;
                             }
                         };
