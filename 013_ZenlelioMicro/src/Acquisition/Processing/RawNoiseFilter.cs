@@ -43,6 +43,8 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
             Update();
 
+            camera.Lock();
+
             try
             {
                 removeNoise.Input = camera.Image.Image2d;
