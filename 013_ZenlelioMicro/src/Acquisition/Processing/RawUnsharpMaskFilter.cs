@@ -41,6 +41,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 return;
             }
 
+            camera.Lock();
             try
             {
                 Update();
