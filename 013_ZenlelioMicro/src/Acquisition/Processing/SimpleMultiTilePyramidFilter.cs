@@ -115,6 +115,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             foreach (var tileResult1 in tilesMgr.GetAllRemainingItems())
             {
                 TaskQueueHelper.AddTask(new DataItemsWrapperInternal(tileResult1.CollectionIdentifier, tileResult1.ProcessingItems), PyramidizeTask);
+                StatisticsObj.IncrementItemsInFlightLayer0();
                 tilesCreated += 1;
             }
             Log.DebugFormat("StopCore: added {0} tiles to level 1.", tilesCreated);
@@ -210,8 +211,10 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 // next level.
                 AddProcessingItem(result);
             }
-            catch (Exception)
-            {}
+            catch (Exception ex)
+            {
+                Log.ErrorFormat("PyramidizeTask failed to build pyramid tile: {0}", ex);
+            }
         }
     }
 }
