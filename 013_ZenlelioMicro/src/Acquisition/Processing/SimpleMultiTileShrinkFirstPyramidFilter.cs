@@ -90,6 +90,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 IList<IProcessingItem> items = ti.ProcessingItems;
                 Rectangle rect = ti.CollectionIdentifier;
                 TaskQueueHelper.AddTask(new DataItemsWrapperInternal(rect, items), PyramidizeTask);
+                StatisticsObj.IncrementItemsInFlightLayer0();
                 nTiles++;
             }
             Log.DebugFormat("StopCore: added {0} tiles to level 1.", nTiles);
