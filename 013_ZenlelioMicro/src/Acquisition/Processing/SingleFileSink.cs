@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // The threshold stays between 5 and 30: a limit of 4 gives 5, 12 gives 9, and 40 gives
             // 30.
             int maxTaskCount = TaskQueueHelper.GetMaxNumberOfConcurrentTasksAllowedByTaskScheduler();
-            if (maxTaskCount < 5)
+            if (maxTaskCount < 8)
                 maxNumberOfPendingTaskBeforeReportingOverload = 5;
             else if (maxTaskCount > 30)
                 maxNumberOfPendingTaskBeforeReportingOverload = 30;
