@@ -259,8 +259,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         /// </summary>
         public void SetDefault()
         {
-            // Rotation returns to 0 rad. jitterErrorYTopBottomFirstRow is not assigned here, so it
-            // keeps its current value.
+            // Rotation returns to 0 rad.
             cameraRotation = 0;
             
             // 0.75° is about 0.01309 rad. Both margins are set to the same value, so the default
@@ -272,6 +271,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
             jitterErrorXTopBottom = 0.01; // 1%
             jitterErrorYTopBottom = 0.01; // 1%
+            jitterErrorYTopBottomFirstRow = 0; // follows jitterErrorYTopBottom
 
             jitterErrorXLeftRight = 0.01; // 1%
             jitterErrorYLeftRight = 0.01; // 1%
