@@ -2059,8 +2059,8 @@ namespace Zenlelio.Micro.Acquisition.Processing
 					graphics.Clear(backgroundColor);
 				}
 
-				var font = new Font("Arial", 20, GraphicsUnit.Pixel);
-				var brush = new SolidBrush(textColor);
+				using (var font = new Font("Arial", 20, GraphicsUnit.Pixel))
+				using (var brush = new SolidBrush(textColor))
 				for (int i = 0; i < numberOfStrings; i++)
 				{
 					graphics.DrawString(strings[i], font, brush, 0, i * 22);
@@ -2359,6 +2359,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
 					i++;
 				}
+				brush.Dispose();
 			}
 			return image;
 		}
