@@ -4,6 +4,7 @@
  */
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace Zenlelio.Micro.Acquisition.Processing
@@ -44,7 +45,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // puts the smaller index first.
             foreach (var item in Results)
             {
-                writer.WriteLine("{0}, {1}, {2}, {3}", item.Key.IndexFirst, item.Key.IndexSecond, item.Value.PixelCount, item.Value.NormDiffRelativeL2);
+                writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", item.Key.IndexFirst, item.Key.IndexSecond, item.Value.PixelCount, item.Value.NormDiffRelativeL2));
             }
         }
     }
