@@ -346,20 +346,11 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
                     shrinkedTileBlitter.Execute(ProcessingItemUtils.Image2dFromProcessingItem(tile), buf);
                 }
-                // An ArgumentException from the pyramid step is caught and dropped, so dest keeps
-                // whatever it held before; any other exception propagates.
-                // RenderCalcStitchingQuality has no such catch.
-                try
+                using (var pyrDown = new PyramidDown2())
                 {
-                    using (var pyrDown = new PyramidDown2())
-                    {
-                        pyrDown.Input = buf;
-                        pyrDown.Output = ProcessingItemUtils.Image2dFromProcessingItem(dest);
-                        pyrDown.Execute();
-                    }
-                }
-                catch (ArgumentException)
-                {
+                    pyrDown.Input = buf;
+                    pyrDown.Output = ProcessingItemUtils.Image2dFromProcessingItem(dest);
+                    pyrDown.Execute();
                 }
                 GC.KeepAlive(buf);
             }
