@@ -4,6 +4,7 @@
  * heights, and the rows are ordered by index. Each row's points are sorted by X to pick its two
  * ends. AsOrdered keeps region and row order through the parallel queries.
  */
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -44,10 +45,10 @@ namespace Zenlelio.Micro.Acquisition {
 			double start = region.FirstOrDefault().Y;
 
 			// The row index rounds the offset to the nearest tile height. With start 100 and
-			// height 50, Y = 152 gives (int)(52 / 50 + 0.5) = 1, so points slightly off the grid
+			// height 50, Y = 152 gives Floor(52 / 50 + 0.5) = 1, so points slightly off the grid
 			// still land in their row.
 			var rows = from pt in region
-								 group pt by (int)( ( pt.Y - start ) / height + 0.5 )
+								 group pt by (int)Math.Floor( ( pt.Y - start ) / height + 0.5 )
 								 into g
 								 orderby g.Key
 								 select g;
