@@ -553,6 +553,11 @@ namespace Zenlelio.Micro.Acquisition
 				log.DebugFormat("PreviewScanFsm: ActionHandlerStateGetJobDataOnEntry");
 			}
 
+			// A slide skipped after subscribing leaves both handlers attached while no experiment
+			// of this machine runs, so they are detached before the next slide.
+			ExperimentManager.Instance.PropertyChanged -= new PropertyChangedEventHandler(ExperimentManager_PropertyChanged);
+			Zenlelio.Micro.Devices.DeviceManager.Instance.ServiceResponseAvailable -= DeviceManager_ExperimentStateChanged;
+
 			// Each slide starts by expecting the label as the first image the experiment stores.
 			this.nextIsLabelImage = true;
 			// storedFsmData is non-null only when a slide has just been handled; a wizard job

@@ -522,6 +522,11 @@ namespace Zenlelio.Micro.Acquisition
                 log.DebugFormat("ScanFsm: ActionHandlerStateGetJobDataOnEntry");
             }
 
+            // A slide skipped after subscribing leaves both handlers attached while no experiment
+            // of this machine runs, so they are detached before the next slide.
+            ExperimentManager.Instance.PropertyChanged -= this.ExperimentManager_PropertyChanged;
+            DeviceManager.Instance.ServiceResponseAvailable -= this.DeviceManager_ExperimentStateChanged;
+
             if (data != null)
             {
                 if (this.storedFsmData == null)
@@ -1164,8 +1169,6 @@ namespace Zenlelio.Micro.Acquisition
             this.actualPositionX = stageXParameter.ToDoubleValue();
             this.actualPositionY = stageYParameter.ToDoubleValue();
 
-            this.actualPositionX = this.actualPositionY = 0;
-
             // Stage X and Y targets, plus focus when available, go into one hardware setting
             // applied in a single call.
             HardwareSetting hardwareSetting = new HardwareSetting();
@@ -1749,8 +1752,8 @@ namespace Zenlelio.Micro.Acquisition
         private void OnStitchingFunctionCompleted(object sender, FunctionCompletedEventArgs e)
         {
             // Finishes an offline-stitched slide: stamps and counts it, closes the input images,
-            // saves the stitched output over the slide's default image file, rebuilds the image
-            // container and marks the slide finished or failed.
+            // saves the stitched output over the slide's default image file unless stitching
+            // failed, rebuilds the image container and marks the slide finished or failed.
             ScanManager.Instance.AddTimeStampLog("Finished");
             ScanManager.Instance.TimeStampLog(this.slItem);
             this.slItem.TimeScanFinished = DateTime.UtcNow;
@@ -1781,7 +1784,11 @@ namespace Zenlelio.Micro.Acquisition
                 imgSaveOptions.CompressionMethod = "JpgXr";
             }
 
-            this.outputOfflineStitching.Save(this.slItem.ImageFile(ScanImages.Default), imgSaveOptions);
+            if (e.Function.LastError == null)
+            {
+                this.outputOfflineStitching.Save(this.slItem.ImageFile(ScanImages.Default), imgSaveOptions);
+            }
+
             this.outputOfflineStitching.Close();
 
             // Both a stitching error and a false container result lead to the Error state.
