@@ -915,9 +915,9 @@ namespace Zenlelio.Micro.Acquisition
         /// <param name="tempProfile">The scan profile.</param>
         public void StartWizardRequest(string request, ScanProfile tempProfile, string fileLocation)
         {
-            // Reads the cached fields, which hold whatever the IsPreviewScanRunning and
-            // IsScanRunning getters last read from the FSM, rather than querying the FSM again.
-            if (!this.previewScanRunning && !this.scanRunning)
+            // Reads the IsPreviewScanRunning and IsScanRunning getters, which query the FSM and
+            // refresh the cached fields.
+            if (!this.IsPreviewScanRunning && !this.IsScanRunning)
             {
                 this.RequestType = request;
                 this.WizardProfile = tempProfile;
@@ -1084,8 +1084,8 @@ namespace Zenlelio.Micro.Acquisition
             }
 
             // A non-positive tray position searches all trays in collection order and returns the
-            // first matching slide. A positive position searches only the tray at index trayPos -
-            // 1 and returns null when that tray has nothing left, without moving on to the next
+            // first matching slide. A positive position searches only the tray at that position
+            // and returns null when that tray has nothing left, without moving on to the next
             // tray.
             if (trayPos <= 0)
             {
@@ -1119,9 +1119,13 @@ namespace Zenlelio.Micro.Acquisition
             }
             else
             {
-                // Indexes the collection by trayPos - 1, so tray 1 must be first in TrayItems.
-                // GetTrayItem, by contrast, looks trays up by position.
-                var nextTrayItem = this.TrayItems[trayPos - 1];
+                // Looks the tray up by position, so the order of TrayItems does not matter.
+                var nextTrayItem = this.GetTrayItem(trayPos);
+                if (nextTrayItem == null)
+                {
+                    return null;
+                }
+
                 foreach (SlideItem sI in nextTrayItem.SlideItems)
                 {
                     if (sI.IsSelectedforProcessing && sI.SlideProcessingState <= targetState)
@@ -1941,9 +1945,11 @@ namespace Zenlelio.Micro.Acquisition
                             }
 
                             // Autofocus notifications are suppressed for both focus map passes
-                            // regardless of fluorescence. This line needs focusSetup to be
-                            // present.
-                            focusSetup.FocusStrategy.ErrorNotificationHints = FocusErrorNotificationHints.PreventAutofocusNotifications;
+                            // regardless of fluorescence, when focusSetup is present.
+                            if (focusSetup != null)
+                            {
+                                focusSetup.FocusStrategy.ErrorNotificationHints = FocusErrorNotificationHints.PreventAutofocusNotifications;
+                            }
                         }
                     }
                 }

@@ -1071,11 +1071,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         public void SetCurrentFrameInfo(string TrayPos)
         {
             this.TrayPosition = TrayPos;
-            // TrayPos is a 1-based number given as text: "3" reads TrayItems[2]. Text that is not
+            // TrayPos is a tray position given as text: "3" finds the tray at 3. Text that is not
             // a number makes Convert.ToInt32 throw FormatException after TrayPosition has already
             // been set.
             int TrayPosIndex = System.Convert.ToInt32(TrayPos);
-            TrayItem TempTrayItem = (TrayItem)TrayItems[TrayPosIndex - 1];
+            TrayItem TempTrayItem = TrayItems.Find(TrayPosIndex);
             if (TempTrayItem != null)
             {
                 // Type and status are updated only when the tray item is found; TypeFrame is
