@@ -984,7 +984,7 @@ namespace Zenlelio.Micro.Acquisition {
             set
             {
                 ocrCaseRecognitionMode = value;
-                OnPropertyChanged("OCRCaseRecognitionMode");
+                OnPropertyChanged("OcrCaseRecognitionMode");
             }
         }
 
