@@ -1482,11 +1482,14 @@ namespace Zenlelio.Micro.Acquisition
                         {
                             log.ErrorFormat("ProcessSlideLabelImage: exception during Rotate based on recognized angle : {0} !", ex);
                         }
-                        // The original document is closed and replaced by a clone of the rotated
-                        // one, so OCR, the thumbnail and the final SaveAs all work on the rotated
-                        // label.
-                        imageDoc.Close();
-                        imageDoc = rotatedLabel.Clone();
+                        // When the rotation succeeded, the original document is closed and replaced
+                        // by a clone of the rotated one, so OCR, the thumbnail and the final SaveAs
+                        // all work on the rotated label.
+                        if (foundRotatedByBarcode)
+                        {
+                            imageDoc.Close();
+                            imageDoc = rotatedLabel.Clone();
+                        }
                     }
                 }
                 else
@@ -1548,8 +1551,11 @@ namespace Zenlelio.Micro.Acquisition
                     {
                         log.ErrorFormat("ProcessSlideLabelImage: exception during Rotate based on preconfiguration: {0} !", ex);
                     }
-                    imageDoc.Close();
-                    imageDoc = rotatedLabel.Clone();
+                    if (foundRotatedByBarcode)
+                    {
+                        imageDoc.Close();
+                        imageDoc = rotatedLabel.Clone();
+                    }
                 }
             }
 
@@ -2224,6 +2230,10 @@ namespace Zenlelio.Micro.Acquisition
                 {
                     log.ErrorFormat("ProcessSlidePreviewImage: preview image has no valid data! {0}", fileName);
                 }
+                if (preparedImageDoc != null)
+                {
+                    preparedImageDoc.Close();
+                }
             }
             else if (this.AdaptedProfile2Use.TissueDetectionMode == TissueDetectionModes.Manually)
             {
@@ -2443,6 +2453,7 @@ namespace Zenlelio.Micro.Acquisition
             string labelImageFile = string.Empty;
             ImageDocument newImageDoc = new ImageDocument();
             bool returnVal = true;
+            bool isOpened = false;
 
             ImageOpeningOptions imageOpeningOptions = new ImageOpeningOptions();
             imageOpeningOptions.IsLoadOnDemand = true;
@@ -2451,6 +2462,7 @@ namespace Zenlelio.Micro.Acquisition
                 if (final)
                 {
                     newImageDoc.Open(this.ImageFile(ScanImages.Default), imageOpeningOptions);
+                    isOpened = true;
                     //Prepare correct display settings
                     ExperimentImageDisplaySettingsHelper helper = new ExperimentImageDisplaySettingsHelper();
                     // Display settings are filled in from the ScanTL experiment when the scan
@@ -2463,6 +2475,7 @@ namespace Zenlelio.Micro.Acquisition
                     {
                         previewImageDoc.Open(this.ImageFile(ScanImages.Preview), imageOpeningOptions);
                         newImageDoc.InitializeFrom(previewImageDoc);
+                        isOpened = true;
                     }
                 }
 
@@ -2539,7 +2552,11 @@ namespace Zenlelio.Micro.Acquisition
 
                     // The scan path is resolved after any rename, so the final container is saved
                     // under the new name unless ScanImageFile is set.
-                    if (final)
+                    if (!isOpened)
+                    {
+                        log.ErrorFormat("BuildImageContainer(): source image could not be opened, nothing saved");
+                    }
+                    else if (final)
                     {
                         imagePath = this.ImageFile(ScanImages.Default);
 
@@ -2553,7 +2570,10 @@ namespace Zenlelio.Micro.Acquisition
                         imagePath = this.ImageFile(ScanImages.TempPreview);
                     }
 
-                    newImageDoc.SaveAs(imagePath);
+                    if (isOpened)
+                    {
+                        newImageDoc.SaveAs(imagePath);
+                    }
 
                 }
                 catch (Exception ex)
