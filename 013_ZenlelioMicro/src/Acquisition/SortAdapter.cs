@@ -176,10 +176,11 @@ namespace Zenlelio.Micro.Acquisition
             double fullHeight = bottom - top;
             double halfHeight = fullHeight / 2;
 
-            // Distance of the centre from halfWidth (or halfHeight) relative to it, clamped to
-            // 0.4..1: with halfWidth 1000, X 1500 gives 0.5 and X 1100 gives 0.1, raised to 0.4.
-            double middleVertic = Math.Min(1.0, Math.Max(0.4, (Math.Abs(region.Centerpoint.X - halfWidth) / halfWidth)));
-            double middleHorz = Math.Min(1.0, Math.Max(0.4, (Math.Abs(region.Centerpoint.Y - halfHeight) / halfHeight)));
+            // Distance of the centre from the middle of the usable area relative to halfWidth (or
+            // halfHeight), clamped to 0.4..1: with left 0 and halfWidth 1000, X 1500 gives 0.5 and
+            // X 1100 gives 0.1, raised to 0.4.
+            double middleVertic = Math.Min(1.0, Math.Max(0.4, (Math.Abs(region.Centerpoint.X - (left + halfWidth)) / halfWidth)));
+            double middleHorz = Math.Min(1.0, Math.Max(0.4, (Math.Abs(region.Centerpoint.Y - (top + halfHeight)) / halfHeight)));
 
             List<Tuple<double, double>> weighedScores = new List<Tuple<double, double>>();
             // A flat shape (score above 0.5) adds the value 1 - score, weighted more the farther
