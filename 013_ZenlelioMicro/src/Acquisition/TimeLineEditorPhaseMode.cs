@@ -61,9 +61,11 @@ namespace Zenlelio.Micro.Acquisition
 
         public virtual object Clone()
         {
-            // The base copy is a blank instance. Subclasses override Clone to copy their own
-            // fields, and only the delay mode also copies DisplayName.
+            // The base copy carries DisplayName and EngineVariable. Subclasses override Clone to
+            // copy their own fields, and only the delay mode also copies DisplayName.
             var retVal = new TimeLineEditorPhaseMode();
+            retVal.displayName = displayName;
+            retVal.engineVariable = engineVariable;
             return retVal;
         }
         #endregion Cloneable
