@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.Acquisition
                 if (value != delayUnitLevel)
                 {
                     delayUnitLevel = value;
-                    OnRoutedPropertyChanged("Unit", this);
+                    OnRoutedPropertyChanged("DelayUnitLevel", this);
                 }
             }
         }
