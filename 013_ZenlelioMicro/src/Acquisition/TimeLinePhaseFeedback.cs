@@ -3,8 +3,8 @@
  * an XML string so it can be passed between clients. ConvertTimeLinePhaseFeedbackToXml builds a
  * storage rooted at TimeLinePhaseFeedback, saves the object into it and returns the text.
  * GetTimeLinePhaseFeedbackFrom parses such text and loads a new object from it. All fields are
- * written as attributes, and ActionTime is written as text and read back through
- * PropertyConverter.
+ * written as attributes, and ActionTime is written as invariant round-trip text and read back
+ * through PropertyConverter.
  */
 using System;
 using Zenlelio.Micro.Utilities;
@@ -189,10 +189,9 @@ namespace Zenlelio.Micro.Acquisition
             st.SetAttributeValue("Name", Name);
             st.SetAttributeValue("Description", Description);
             st.SetAttributeValue("ActionState", ActionState);
-            // DateTime ToString formats with the current culture, so the written text follows the
-            // sending machine's settings; the load side parses it with PropertyConverter's
-            // heuristic rather than a fixed format.
-            st.SetAttributeValue("ActionTime", ActionTime.ToString());
+            // ActionTime is written in the invariant round-trip format, so the text does not
+            // depend on the sending machine's settings.
+            st.SetAttributeValue("ActionTime", PropertyConverter.GetRoundTripFormatStringFromDateTime(ActionTime));
         }
 
         #endregion methods
