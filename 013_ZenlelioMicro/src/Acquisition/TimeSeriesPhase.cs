@@ -95,7 +95,7 @@ namespace Zenlelio.Micro.Acquisition
             set
             {
                 durationUnitLevel = value;
-                OnRoutedPropertyChanged("DurationUnit", this);
+                OnRoutedPropertyChanged("DurationUnitLevel", this);
             }
         }
 
@@ -434,7 +434,9 @@ namespace Zenlelio.Micro.Acquisition
                     // Removing and then inserting keeps the position, so index 0 stays the default
                     // and a UI bound to the list keeps its order.
                     allActions.RemoveAt(i);
-                    allActions.Insert(i, (TimelineEditorAction)checkAction.Clone());
+                    TimelineEditorAction clonedAction = (TimelineEditorAction)checkAction.Clone();
+                    clonedAction.PropertyChanged += ActionPropertyChanged;
+                    allActions.Insert(i, clonedAction);
                     newObj = allActions[i];
                     break;
                 }
@@ -457,7 +459,9 @@ namespace Zenlelio.Micro.Acquisition
                 if (checkPhaseMode.GetType() == allPhaseModes[i].GetType())
                 {
                     allPhaseModes.RemoveAt(i);
-                    allPhaseModes.Insert(i, (TimeLineEditorPhaseMode)checkPhaseMode.Clone());
+                    TimeLineEditorPhaseMode clonedMode = (TimeLineEditorPhaseMode)checkPhaseMode.Clone();
+                    clonedMode.PropertyChanged += ModePropertyChanged;
+                    allPhaseModes.Insert(i, clonedMode);
                     newMode = allPhaseModes[i];
                     break;
                 }
@@ -507,10 +511,10 @@ namespace Zenlelio.Micro.Acquisition
             // Resolved against the new phase's own lists, so the clone holds a copy of each
             // selected mode and action inside its own collections. It never points back into this
             // phase's lists.
-            newPhase.StartMode = GetPhaseModeInstance(StartMode, newPhase.AllStartModes);
-            newPhase.StopMode = GetPhaseModeInstance(StopMode, newPhase.AllStopModes);
-            newPhase.StartAction = GetActionInstance(StartAction, newPhase.AllStartActions);
-            newPhase.StopAction = GetActionInstance(StopAction, newPhase.AllStopActions);
+            newPhase.StartMode = newPhase.GetPhaseModeInstance(StartMode, newPhase.AllStartModes);
+            newPhase.StopMode = newPhase.GetPhaseModeInstance(StopMode, newPhase.AllStopModes);
+            newPhase.StartAction = newPhase.GetActionInstance(StartAction, newPhase.AllStartActions);
+            newPhase.StopAction = newPhase.GetActionInstance(StopAction, newPhase.AllStopActions);
             return newPhase;
         }
 
@@ -588,8 +592,8 @@ namespace Zenlelio.Micro.Acquisition
             // Read as attributes to match SaveToXml. Each missing attribute gives 0.
             TimelineBlockIndex = st.GetAttributeValue("TimelineBlockIndex", 0);
             TimelineControlIndex = st.GetAttributeValue("TimelineControlIndex", 0);
-            StartOffsetToBlockStartInMS = st.GetAttributeValue("StartOffsetToBlockStartInMS", 0);
-            StopOffsetToBlockStartInMS = st.GetAttributeValue("StopOffsetToBlockStartInMS", 0);
+            StartOffsetToBlockStartInMS = st.GetAttributeValue("StartOffsetToBlockStartInMS", 0d);
+            StopOffsetToBlockStartInMS = st.GetAttributeValue("StopOffsetToBlockStartInMS", 0d);
         }
 
         /// <summary>
@@ -1004,7 +1008,7 @@ namespace Zenlelio.Micro.Acquisition
 
             // The returned collection is a copy holding the same item instances, so the handlers
             // attached above stay in effect on the returned entries. Entries swapped in later by
-            // GetActionInstance are new objects that this method did not wire.
+            // GetActionInstance are new objects that GetActionInstance wires itself.
             return new ObservableCollection<TimelineEditorAction>(patternList);
         }
 
