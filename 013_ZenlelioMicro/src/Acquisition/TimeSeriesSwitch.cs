@@ -180,8 +180,8 @@ namespace Zenlelio.Micro.Acquisition
 
       set
       {
-        // Accepts any instance, including one that is not an entry of AllActions, such as the copy
-        // Clone assigns; such an instance is not subscribed to Action_PropertyChanged.
+        // Accepts any instance, including one that is not an entry of AllActions; such an instance
+        // is not subscribed to Action_PropertyChanged.
         this.switchAction = value;
         this.OnRoutedPropertyChanged("SwitchAction", this);
       }
@@ -213,20 +213,34 @@ namespace Zenlelio.Micro.Acquisition
     /// <returns></returns>
     public object Clone()
     {
-      // The copy starts from the default constructor, which builds its own eight actions, and then
-      // the initializer overwrites each setting, raising a notification on the new object each
-      // time. The color is rebuilt from its A, R, G and B channels, giving the same value.
-      // SwitchAction gets a clone of the current action, a separate object from the copy's own
-      // list entries.
-      return new TimeSeriesSwitch
+      // The copy starts from the default constructor, and then the initializer overwrites each
+      // setting, raising a notification on the new object each time. The color is rebuilt from its
+      // A, R, G and B channels, giving the same value. The copy's list is replaced by clones of
+      // this switch's entries, subscribed to the copy, and the clone at the index of the current
+      // action is selected.
+      TimeSeriesSwitch copy = new TimeSeriesSwitch
       {
         Name = this.name,
         Description = this.description,
         Shortcut = this.shortcut,
         UseColor = this.useColor,
-        Color = Color.FromArgb(this.color.A, this.color.R, this.color.G, this.color.B),
-        SwitchAction = this.SwitchAction.Clone() as TimeSeriesSwitchAction
+        Color = Color.FromArgb(this.color.A, this.color.R, this.color.G, this.color.B)
       };
+
+      ObservableCollection<TimeSeriesSwitchAction> actionsTemp = new ObservableCollection<TimeSeriesSwitchAction>();
+      foreach (TimeSeriesSwitchAction entry in this.AllActions)
+      {
+        TimeSeriesSwitchAction entryCopy = entry.Clone() as TimeSeriesSwitchAction;
+        entryCopy.PropertyChanged += copy.Action_PropertyChanged;
+        actionsTemp.Add(entryCopy);
+      }
+
+      copy.allActions = new ReadOnlyObservableCollection<TimeSeriesSwitchAction>(actionsTemp);
+
+      int index = this.AllActions.IndexOf(this.SwitchAction);
+      copy.SwitchAction = index >= 0 ? copy.allActions[index] : this.SwitchAction.Clone() as TimeSeriesSwitchAction;
+
+      return copy;
     }
 
     #endregion
