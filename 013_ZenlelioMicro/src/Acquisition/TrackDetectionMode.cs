@@ -167,10 +167,10 @@ namespace Zenlelio.Micro.Acquisition
         /// </returns>
         public override int GetHashCode()
         {
-            // A null or empty Name falls back to the base class hash; otherwise the hash follows
-            // Name, as Equals does for named modes.
+            // A null or empty Name hashes to zero, so unnamed modes that Equals treats as equal
+            // share a hash; otherwise the hash follows Name, as Equals does for named modes.
             if (string.IsNullOrEmpty(Name))
-                return base.GetHashCode();
+                return 0;
 
             return Name.GetHashCode();
         }
@@ -181,10 +181,10 @@ namespace Zenlelio.Micro.Acquisition
         /// <param name="st">IXStorage</param>
         protected virtual void LoadFromXmlCore(IXStorage st)
         {
-            // Name has a private setter, so only this base method restores it, with String.Empty
-            // passed as the default. An override that does not call the base leaves Name as the
+            // Name has a private setter, so only this base method restores it, with the current
+            // Name passed as the default. An override that does not call the base leaves Name as the
             // constructor set it.
-            Name = st.GetAttributeValue("Name", String.Empty);
+            Name = st.GetAttributeValue("Name", Name);
         }
         /// <summary>
         /// Saves the current state to an IXStorage
