@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Acquisition
             tmpTypeName = SlideScannerTrayTypes.SlideScannerTray4SB.ToLocalizedString();
             break;
           case SlideScannerTrayTypes.SlideScannerTray1Adapt4xx:
-            tmpTypeName = SlideScannerTrayTypes.SlideScannerTray1Adapt1xxx.ToLocalizedString();
+            tmpTypeName = SlideScannerTrayTypes.SlideScannerTray1Adapt4xx.ToLocalizedString();
             break;
           case SlideScannerTrayTypes.SlideScannerTray1SB_OC:
             tmpTypeName = SlideScannerTrayTypes.SlideScannerTray1SB_OC.ToLocalizedString();
@@ -501,10 +501,10 @@ namespace Zenlelio.Micro.Acquisition
     /// <param name="bSelect">Flag which indicates if all slides will be selected or unselected for the processing.</param>
     public void SelectAllSlides4Processing(Boolean bSelect = true)
     {
-      // Iterates the field rather than SlideItems, so SlideItems must already have been read once;
+      // Iterates SlideItems, which creates the collection on first use;
       // each assignment is forwarded as a routed event if the slide raises
       // IsSelectedforProcessing.
-      foreach (SlideItem slide in this.slideItems)
+      foreach (SlideItem slide in this.SlideItems)
       {
         slide.IsSelectedforProcessing = bSelect;
       }
@@ -519,7 +519,7 @@ namespace Zenlelio.Micro.Acquisition
       // A null profile is ignored, and every slide keeps its current Profile2Use.
       if (profile != null)
       {
-        foreach (SlideItem slide in this.slideItems)
+        foreach (SlideItem slide in this.SlideItems)
         {
           slide.Profile2Use = profile;
         }//for
