@@ -111,8 +111,9 @@ namespace Zenlelio.Micro.Acquisition
 			// The slice count is raised to at least minSliceCount, so with the default of 2 a
 			// count of 0 or 1 divides by 1 and yields the whole range. The result is truncated,
 			// not rounded, to two decimals: range 10 and 4 slices give 3.333..., times 100 is
-			// 333.33, truncated to 333, divided by 100 gives 3.33.
-			return Math.Truncate(range / (Math.Max(sliceCount, minSliceCount) - 1) * 100) / 100;
+			// 333.33, truncated to 333, divided by 100 gives 3.33. As in GetSliceCount, the value is
+			// first rounded to five decimals, so range 0.7 and 6 slices give 14 (not 13.999...), 0.14.
+			return Math.Truncate(Math.Round(range / (Math.Max(sliceCount, minSliceCount) - 1) * 100, 5, MidpointRounding.AwayFromZero)) / 100;
 		}
 	}
 }
