@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.SmartSetup
                     {
                     // The cached set ratings are dropped before the recheck, so a set that now
                     // fails leaves no old ratings.
-                    ratedContrastObjectSets.Remove(contrastObjects);
+                    ratedContrastObjectSets.RemoveAll((s) => ContrastObjectListComparer.Instance.Equals(s, contrastObjects));
                     bandCrosstalkRatings.Remove(contrastObjects);
                     sampledCrosstalkRatings.Remove(contrastObjects);
                     }
