@@ -332,13 +332,12 @@ namespace Zenlelio.Micro.SmartSetup
         /// <param name="progress">Returns the progress as value between 0.0 and 1.0</param>
         public void CalculateRatings(ContrastObjectCollection contrastObjects, ref double progress)
         {
-            // The denominator adds, for each mode, the number of contrast objects times the number
-            // of channels. For example, 2 objects × 3 channels, 0 reflected, and 4 × 5
-            // fluorescence give 26.
+            // The denominator adds, for each mode in use, the number of channels. For example,
+            // 3 transmitted, 0 reflected, and 5 fluorescence channels give 8.
             double calculations = 0;
-            double maxCalculations = contrastObjects.TransmittedLightItems.Count * transmittedLightItems.Count +
-                                     contrastObjects.ReflectedLightItems.Count * reflectedLightItems.Count +
-                                     contrastObjects.FluorescenceItems.Count * fluorescenceItems.Count;
+            double maxCalculations = (contrastObjects.TransmittedLightUsed ? transmittedLightItems.Count : 0) +
+                                     (contrastObjects.ReflectedLightUsed ? reflectedLightItems.Count : 0) +
+                                     (contrastObjects.FluorescenceUsed ? fluorescenceItems.Count : 0);
             /* Let each item calculate te ratings. */
             if (contrastObjects.TransmittedLightUsed)
                 foreach (var channelProposal in transmittedLightItems)
