@@ -1,8 +1,9 @@
 /*
  * Provides one shared equality comparer that treats two lists of contrast objects as the same set,
- * ignoring their order. Equals checks the counts and then membership, and GetHashCode multiplies
- * the item hashes, so the hash is order-independent and fits the order-insensitive Equals. This
- * lets lists built in different orders act as the same dictionary or set key.
+ * ignoring their order. Equals checks the counts and then how often each item occurs, and
+ * GetHashCode multiplies the item hashes, so the hash is order-independent and fits the
+ * order-insensitive Equals. This lets lists built in different orders act as the same dictionary
+ * or set key.
  */
 namespace Zenlelio.Micro.SmartSetup
 {
@@ -45,14 +46,15 @@ namespace Zenlelio.Micro.SmartSetup
 		public bool Equals(List<ChannelContrastObject> x, List<ChannelContrastObject> y)
 		{
 			// Lists of different length are never equal; with equal length, every item of x must
-			// occur in y, so [A, B] equals [B, A], and [A, A, B] also equals [A, B, B].
+			// occur in y equally often, so [A, B] equals [B, A], but [A, A, B] does not equal [A, B, B].
 			if (x.Count != y.Count)
 			{
 				return false;
 			}
 			foreach (var item in x)
 			{
-				if (!y.Contains(item))
+				var comparer = EqualityComparer<ChannelContrastObject>.Default;
+				if (x.Count(i => comparer.Equals(i, item)) != y.Count(i => comparer.Equals(i, item)))
 				{
 					return false;
 				}
