@@ -76,9 +76,9 @@ namespace Zenlelio.Micro.SmartSetup
 		/// <param name="root">The root.</param>
 		public void CreateProposals(Rulebook rulebook, LightPathDevice root)
 		{
-			// Only Items is emptied here; DeviceIndex carries over into all three passes, so a
+			// Items and DeviceIndex are emptied here; DeviceIndex then carries over into all three passes, so a
 			// device accepted in an earlier pass is not proposed again in a later one.
-			this.Items.Clear();
+			this.Clear();
 
 			log.DebugFormat("*** Creating device proposals in [{0}]", LightPathType.Transmitted);
 			// The pass order fixes which path first reaches a shared device; that pass is where
