@@ -329,8 +329,8 @@ namespace Zenlelio.Micro.SmartSetup
                     {
                         // In the first sibling, the Colibri's own shutter, FLLEDShutter, is closed
                         // before and after if present. Otherwise the Alternative adds a "LampMode"
-                        // parameter with value ColibriMode.Off, still addressed to FLLEDShutter's
-                        // id, and the enum is turned into a string by
+                        // parameter with value ColibriMode.Off, addressed to the Colibri's id,
+                        // and the enum is turned into a string by
                         // PropertyConverter.GetInvariantStringFromEnum before it goes into
                         // "Value". The other two siblings open RLExternalShutter and RLShutter
                         // when present. Trace: Colibri with FLLEDShutter and RLShutter gives close
@@ -356,11 +356,11 @@ namespace Zenlelio.Micro.SmartSetup
                             Consequent=new RuleActionGroup<GeneralProposal>(new IRuleAction<GeneralProposal>[]
                             {
                                 Actions.Create("GA-AddBeforeParameter",
-                                new RuleVariable("ComponentId", ComponentIds.FLLEDShutter.Id),
+                                new RuleVariable("ComponentId", ComponentIds.Colibri.Id),
                                 new RuleVariable("Name", "LampMode"),
                                 new RuleVariable("Value", PropertyConverter.GetInvariantStringFromEnum(ColibriMode.Off))),
                                 Actions.Create("GA-AddAfterParameter",
-                                new RuleVariable("ComponentId", ComponentIds.FLLEDShutter.Id),
+                                new RuleVariable("ComponentId", ComponentIds.Colibri.Id),
                                 new RuleVariable("Name", "LampMode"),
                                 new RuleVariable("Value", PropertyConverter.GetInvariantStringFromEnum(ColibriMode.Off)))
                             }),

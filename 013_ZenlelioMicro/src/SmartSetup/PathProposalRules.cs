@@ -1007,7 +1007,7 @@ namespace Zenlelio.Micro.SmartSetup
     private void CreateRules_ReflectedLightPath_SpecialLightSources(RuleActionGroup<PathProposal> group)
     {
       // Protection order is FLLEDShutter, then RLShutter. When neither is present, an after-path
-      // parameter sets the Colibri lamp mode on the FLLEDShutter component to ColibriMode.Shutter
+      // parameter sets the lamp mode of the Colibri component to ColibriMode.Shutter
       // instead of closing a shutter. The Selected Light Source rule beside it adds the Direct.
       // tag regardless of which protection branch ran.
       group.Actions.Add(new Rule<PathProposal>()
@@ -1051,7 +1051,7 @@ namespace Zenlelio.Micro.SmartSetup
                 Consequent = Actions.Create(PathProposalActions.AddAfterParameter,
                   new RuleVariable(
                     PathProposalActions.ParameterComponentId,
-                    ComponentIds.FLLEDShutter.Id
+                    ComponentIds.Colibri.Id
                   ),
                   new RuleVariable(
                     PathProposalActions.ParameterName,
