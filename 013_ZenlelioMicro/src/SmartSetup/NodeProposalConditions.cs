@@ -199,6 +199,8 @@ namespace Zenlelio.Micro.SmartSetup
                                                                                         // whose type is None.
                                                                                         ChangerElementType type = Micro.Utilities.PropertyConverter.GetEnumFromString<ChangerElementType>(condition.GetValue("ChangerElementType"), ChangerElementType.None);
                                                                                         Changer changer = proposal.Head as Changer;
+                                                                                        if(changer == null)
+                                                                                            return false;
                                                                                         return changer.CurrentChangerItem.Type == type;
                                                                                     },                                                                                    
                                                                                     new RuleVariable("ChangerElementType", string.Empty));
@@ -207,6 +209,8 @@ namespace Zenlelio.Micro.SmartSetup
                                                                                           (condition, proposal) =>
                                                                                           {
                                                                                               ReflectorChanger changer = proposal.Head as ReflectorChanger;
+                                                                                              if(changer == null)
+                                                                                                  return false;
                                                                                               // Every configured changer element is scanned, not
                                                                                               // only the current one, so the test holds as soon as
                                                                                               // any position carries one of the listed UniqueName
@@ -230,6 +234,8 @@ namespace Zenlelio.Micro.SmartSetup
                                                                                         // proposal's ReferenceDevice instead of its head.
                                                                                         ChangerElementType type = Micro.Utilities.PropertyConverter.GetEnumFromString<ChangerElementType>(condition.GetValue("ChangerElementType"), ChangerElementType.None);
                                                                                         Changer changer = proposal.ReferenceDevice as Changer;
+                                                                                        if(changer == null)
+                                                                                            return false;
                                                                                         return changer.CurrentChangerItem.Type == type;
                                                                                     },
                                                                                     new RuleVariable("ChangerElementType", string.Empty));            
@@ -242,6 +248,8 @@ namespace Zenlelio.Micro.SmartSetup
                                                                                         // handled below pass.
                                                                                         int minimum = Micro.Utilities.PropertyConverter.GetInt32FromString(condition.GetValue("Minimum"), 0);
                                                                                         Changer changer = proposal.Head as Changer;
+                                                                                        if(changer == null)
+                                                                                            return false;
                                                                                         ChangerElementConfiguration currentChangerItem = changer.CurrentChangerItem;
                                                                                         // Each element type keeps its wavelength areas on
                                                                                         // its own configuration class, so the item is cast
@@ -278,6 +286,8 @@ namespace Zenlelio.Micro.SmartSetup
                                                                                     {
                                                                                         string uniqueName = condition.GetValue("UniqueName");
                                                                                         Changer changer = proposal.Head as Changer;
+                                                                                        if(changer == null)
+                                                                                            return false;
                                                                                         ChangerElementConfiguration currentChangerItem = changer.CurrentChangerItem;
                                                                                         // String == is exact and case-sensitive, so the
                                                                                         // empty default matches only an item whose
