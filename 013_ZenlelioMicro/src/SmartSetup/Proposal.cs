@@ -3,8 +3,8 @@
  * parameters to apply before and after, grouped by component. Every item has a main store and a
  * context store. Before Seal, the Add and Remove methods write to main; after Seal, they write to
  * context. The Has and Clone queries include the context store only while sealed. ClearContext
- * resets context tags, parameters and contrast types while main data stays. Gather and
- * GatherContext are empty hooks for derived classes.
+ * resets context tags, name tokens, parameters and contrast types while main data stays. Gather
+ * and GatherContext are empty hooks for derived classes.
  */
 using System.Collections.Generic;
 using Zenlelio.Micro.Devices;
@@ -149,11 +149,12 @@ namespace Zenlelio.Micro.SmartSetup
 		}
 
 		/// <summary>
-		/// Context name tokens are not among the things reset here.
+		/// Resets the context tags, name tokens, parameters and contrast types.
 		/// </summary>
 		public void ClearContext()
 		{
 			ContextTags.Clear();
+			ContextNameTokens.Clear();
 			ContextBeforeParameters.Clear();
 			ContextAfterParameters.Clear();
 			ContextContrastTypes = ContrastTypes.Unknown;
