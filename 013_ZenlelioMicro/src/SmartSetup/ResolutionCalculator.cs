@@ -423,7 +423,7 @@ namespace Zenlelio.Micro.SmartSetup
                 // example, 2×2 (59 × 59) beats 1×1 (1059 × 1059), and 3×3 is excluded. Ties keep
                 // the first binning enumerated because the comparison is strict, and null is
                 // returned when nothing qualifies.
-                if (!(val.X < 0.0) && !(val.Y < 0.0))
+                if (!key.Size.IsEmpty && !(val.X < 0.0) && !(val.Y < 0.0))
                 {
                     var rating_px2 = Math.Abs(val.X * val.Y);
                     if (rating_px2 < minRating_px2)
