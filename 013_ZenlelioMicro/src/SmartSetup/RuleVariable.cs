@@ -87,13 +87,14 @@ namespace Zenlelio.Micro.SmartSetup
 
       /// <summary>
       /// Only the name and value are stored; a missing attribute gives an empty string.
-      /// defaultValue is neither saved nor loaded, so after loading it stays null and Reset sets
-      /// value to null.
+      /// defaultValue is not saved; after loading it takes the loaded value, so Reset returns to
+      /// that value.
       /// </summary>
       public void LoadFromXml(IXStorage st)
       {
          name = st.GetAttributeValue("name", string.Empty);
          value = st.GetAttributeValue("value", string.Empty);
+         defaultValue = value;
       }
 
       public void SaveToXml(IXStorage st)
