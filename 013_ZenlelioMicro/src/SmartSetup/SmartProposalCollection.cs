@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.SmartSetup
 
 			// If the best signal and best speed proposal consists of the same subset of proposals
 			// do not take the smart speed proposal.
-			if (EqualProposals(bestSpeedProposal, bestSignalProposal))
+			if (bestSpeedProposal != null && bestSignalProposal != null && EqualProposals(bestSpeedProposal, bestSignalProposal))
 				bestSpeedProposal = null;
 		}
 
