@@ -730,6 +730,7 @@ namespace Zenlelio.Micro.SmartSetup
             // load and whether to save.
             bool persistenceFileExists = fileInfo.Exists;
             bool loaded = false;
+            bool created = false;
 
             // A load failure is logged, and loaded stays false so that the rules are rebuilt
             // below.
@@ -759,6 +760,7 @@ namespace Zenlelio.Micro.SmartSetup
                 try
                 {
                     rulebook.CreateRules();
+                    created = true;
                 }
                 catch (Exception ex)
                 {
@@ -771,10 +773,10 @@ namespace Zenlelio.Micro.SmartSetup
                 }
             }
 
-            // Saving happens only when no file existed at the start. If an existing file failed to
-            // load, the rebuilt rules are not written back, and the same file is tried again on
-            // the next initialization.
-            if (!persistenceFileExists)
+            // Saving happens only when no file existed at the start and the rules were created. If
+            // an existing file failed to load, the rebuilt rules are not written back, and the same
+            // file is tried again on the next initialization.
+            if (!persistenceFileExists && created)
             {
                 // If the rulebook persistence file doesn't yet exist, it will be created as soon as the rulebook is ready:
                 try
@@ -809,6 +811,7 @@ namespace Zenlelio.Micro.SmartSetup
             FileInfo fileInfo = new FileInfo(persistenceFile);
             bool persistenceFileExists = fileInfo.Exists;
             bool loaded = false;
+            bool created = false;
 
             if (persistenceFileExists)
             {
@@ -836,6 +839,7 @@ namespace Zenlelio.Micro.SmartSetup
                 try
                 {
                     modes.CreateModes();
+                    created = true;
                 }
                 catch (Exception ex)
                 {
@@ -850,7 +854,7 @@ namespace Zenlelio.Micro.SmartSetup
                 }
             }
 
-            if (!persistenceFileExists)
+            if (!persistenceFileExists && created)
             {
                 // If the acquisition modes persistence file doesn't yet exist, it will be created as soon as the modes are ready:
                 try
