@@ -148,6 +148,9 @@ namespace Zenlelio.Micro.SmartSetup
         /// </summary>
         private static bool EqualProposals(StupidProposal proposal1, StupidProposal proposal2)
         {
+            if (proposal1 == null || proposal2 == null)
+                return proposal1 == proposal2;
+
             ExperimentProposal lightPath1 = proposal1.ExperimentProposal;
             ExperimentProposal lightPath2 = proposal2.ExperimentProposal;
 
