@@ -176,7 +176,7 @@ namespace Zenlelio.Micro.SmartSetup
             {
                 if (this.ratedContrastObjectSets.Contains(contrastObjects, ContrastObjectListComparer.Instance))
                 {
-                    this.ratedContrastObjectSets.Remove(contrastObjects);
+                    this.ratedContrastObjectSets.RemoveAll(set => ContrastObjectListComparer.Instance.Equals(set, contrastObjects));
                     this.bandMultichannelRatings.Remove(contrastObjects);
                     this.sampledMultichannelRatings.Remove(contrastObjects);
                 }
