@@ -260,9 +260,8 @@ namespace Zenlelio.Micro.SmartSetup
 
       /// <summary>
       /// Rates each proposal against the contrast objects of its own kind and skips kinds that the
-      /// contrast objects mark as unused. denom sums, over the three kinds, the contrast-object
-      /// count times the proposal count. For example, 2 transmitted objects with 5 transmitted
-      /// proposals plus 3 fluorescence objects with 4 fluorescence proposals give 10 + 12 = 22.
+      /// contrast objects mark as unused. denom sums, over the kinds that are used, the proposal
+      /// count. For example, 5 transmitted proposals plus 4 fluorescence proposals give 5 + 4 = 9.
       /// </summary>
       public void CalculateRatings
       (
@@ -273,12 +272,12 @@ namespace Zenlelio.Micro.SmartSetup
          double num = 0;
 
          double denom
-            = contrastObjects.TransmittedLightItems.Count
-            * transmittedLightItems.Count
-            + contrastObjects.ReflectedLightItems.Count
-            * reflectedLightItems.Count
-            + contrastObjects.FluorescenceItems.Count
-            * fluorescenceItems.Count;
+            = (contrastObjects.TransmittedLightUsed
+               ? transmittedLightItems.Count : 0)
+            + (contrastObjects.ReflectedLightUsed
+               ? reflectedLightItems.Count : 0)
+            + (contrastObjects.FluorescenceUsed
+               ? fluorescenceItems.Count : 0);
 
          if (contrastObjects.TransmittedLightUsed)
          {
@@ -286,7 +285,7 @@ namespace Zenlelio.Micro.SmartSetup
             {
                item.CalculateRating(contrastObjects.TransmittedLightItems);
                // Each rated proposal adds one to num, so progress grows by 1/denom per proposal;
-               // in the example above the first step gives 1/22. DispatcherHelper.DoEvents is then
+               // in the example above the first step gives 1/9. DispatcherHelper.DoEvents is then
                // called between ratings.
                progress = ++num / denom;
                DispatcherHelper.DoEvents();
