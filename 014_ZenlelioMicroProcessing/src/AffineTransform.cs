@@ -179,7 +179,7 @@ namespace Zenlelio.Micro.Processing
 
                 dialog.InitialDirectory = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.Documents);
                 dialog.Title = "Open Document";
-                dialog.Multiselect = true;
+                dialog.Multiselect = false;
 
                 dialog.Filter = "Affine files (*.xml, *.ziaff)|*.xml;*.ziaff|All files (*)|*";
                 dialog.ShowDialog();
@@ -541,8 +541,8 @@ namespace Zenlelio.Micro.Processing
                 }
 
                 // For landmark, registration and point views both centers are negated. When they
-                // differ, the origin transform is built with the negated input center as both
-                // arguments; otherwise the scaled registration matrix is returned directly.
+                // differ, the origin transform is built from the negated input and output centers;
+                // otherwise the scaled registration matrix is returned directly.
                 if (currentView.Modality == Modality.Landmarks
                     || currentView.Modality == Modality.Registrations
                     || currentView.Modality == Modality.Points)
@@ -555,7 +555,7 @@ namespace Zenlelio.Micro.Processing
                         outputCenter *= -1;
                         if (inputCenter != outputCenter)
                         {
-                            modifiedMatrix = new Matrix(registrationMatrix.GetOriginTransform(inputCenter, inputCenter));
+                            modifiedMatrix = new Matrix(registrationMatrix.GetOriginTransform(inputCenter, outputCenter));
                         }
                     }
 
