@@ -242,7 +242,6 @@ namespace Zenlelio.Micro.Processing
 			Metadata["CorrectionMode"].Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
 			Metadata["SaturationThreshold"].Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
 			Metadata["UseGratingFilter"].Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
-			Metadata["SABCEpsilon"].Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
 
 		}
 
@@ -448,6 +447,7 @@ namespace Zenlelio.Micro.Processing
 							this.minMaxMode = true;
 							this.InternalExecute3dAccessor(phaseAccessors, null, progWeight);
 							this.normalizationInfo.UpdateFactorOffset();
+							this.minMaxMode = false;
 							this.InternalExecute3dAccessor(phaseAccessors, outputImageAccessor, progWeight);
 							this.minMaxMode = false;
 						}
