@@ -130,6 +130,8 @@ namespace Zenlelio.Micro.Processing
             bool test1 = false;
             // With events off, the output does not notify on every SetValue during the copy.
             outTableDoc.EnableEvents(false, ref test1);
+            try
+            {
             // Taken before any copying: input row r goes to output row startRow + r, so with 5
             // existing rows, input row 0 lands in output row 5.
             int startRow = outTableDoc.RowCount;
@@ -158,13 +160,17 @@ namespace Zenlelio.Micro.Processing
             }
 
             this.ExecuteInvariant(startRow);
+            }
+            finally
+            {
             bool test2 = false;
             outTableDoc.EnableEvents(true, ref test2);  // enable output document
+            }
 
         }
 
         /// <summary>
-        /// Copies each input cell to the same column index of the output, shifted down by startRow.
+        /// Copies each input cell to the output column of the same name, shifted down by startRow.
         /// Rows are visited from last to first and columns from left to right. Progress counts one
         /// step per cell out of rows × columns. Cancellation is checked once per row, so a
         /// cancelled run keeps the higher rows already written.
@@ -196,7 +202,7 @@ namespace Zenlelio.Micro.Processing
                     {
                         // A cell whose SetValue throws is left unwritten, and the copy goes on
                         // with the next column.
-                        outTableDoc.AccessDataView.SetValue(newRowIndex, iCol, temp);
+                        outTableDoc.AccessDataView.SetValue(newRowIndex, outTableDoc.Columns.IndexOf(inputTableDoc.Columns[iCol].ColumnName), temp);
                     }
                     catch (Exception e)
                     {
