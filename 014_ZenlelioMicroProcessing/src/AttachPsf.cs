@@ -144,7 +144,7 @@ namespace Zenlelio.Micro.Processing
                             }
                         }
                     }
-                    else if (!tempDocument.Attachments.Any (a => a.Name.StartsWith ("PSF", StringComparison.Ordinal)))
+                    else if (!tempDocument.Attachments.Any (a => a != null && a.Name.StartsWith ("PSF", StringComparison.Ordinal)))
                     {
                         ci.Issues.Add (new Issue (Errors.NoPsfDataFoundInFile (psfFile)));
                     }
@@ -412,8 +412,8 @@ namespace Zenlelio.Micro.Processing
             {
                 ChannelSetting channelSetting = channelSettings[i];
 
-                // Null settings are skipped; a setting whose Name is null would throw here.
-                if (channelSetting != null && channelSetting.Name.Equals (channelName, StringComparison.OrdinalIgnoreCase))
+                // Null settings and settings whose Name is null are skipped.
+                if (channelSetting != null && channelSetting.Name != null && channelSetting.Name.Equals (channelName, StringComparison.OrdinalIgnoreCase))
                 {
                     yield return i + minChannelIndex;
                 }
