@@ -49,6 +49,11 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private static dynamic barReader;
 
+        /// <summary>
+        /// Serialises configuring and reading on the shared reader.
+        /// </summary>
+        private static readonly object readerLock = new object();
+
         #region [properties]
         /// <summary>
         /// Exposes the shared reader typed as object, so callers outside this class do not bind to
@@ -75,8 +80,8 @@ namespace Zenlelio.Micro.Processing
 
         /// <summary>
         /// Copied onto the reader's BarcodeTypes at the start of every Execute2d call. It overrides
-        /// the 0xFF set by SetDefaultConfiguration for all later reads, including those made by
-        /// ReadBarcodes.
+        /// the 0xFF set by SetDefaultConfiguration for that call; ReadBarcodes applies its own
+        /// mask.
         /// </summary>
         [FunctionProperty]
         public int BarcodeTypesToRead { get; set; }
@@ -127,6 +132,7 @@ namespace Zenlelio.Micro.Processing
         {
             var result = new List<string>();
 
+            lock (readerLock)
             using (Bitmap bmp = image.GetBitmap())
             {
                 // The three static lists are cleared together and filled in the same loop, so
@@ -135,8 +141,8 @@ namespace Zenlelio.Micro.Processing
                 barcodeOrientations.Clear();
                 barcodeInformation.Clear();
                 barcodeAngles.Clear();
-                // Uses whatever BarcodeTypes the shared reader holds at this moment. The
-                // barcodeTypes argument is not applied here.
+                // Applies the barcodeTypes argument to the shared reader before reading.
+                ConfigureReader(barReader, barcodeTypes);
                 var barcodeIEnum = barReader.ReadFromBitmap(bmp);
                 foreach (var barcode in barcodeIEnum)
                 {
@@ -265,6 +271,8 @@ namespace Zenlelio.Micro.Processing
         {
             // Applied before any image is read, so every image in this call uses this instance's
             // type mask.
+            lock (readerLock)
+            {
             ConfigureReader(barReader, this.BarcodeTypesToRead);
             // Strings from all input images go into one list in input order. Output images and the
             // tile context are not used.
@@ -280,6 +288,7 @@ namespace Zenlelio.Micro.Processing
                         this.barcodes.Add(barcodeString);
                     }
                 }
+            }
             }
         }
     }
