@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Processing
             }
             finally
             {
-                this.calculationProgress.State = new DelegatingProgressState(100, null, 0);
+                SetProgress(accumulatedProgress, null, 0);
             }
 
             // Cancellation is checked before the job's error, so a cancelled job ends in
@@ -177,7 +177,7 @@ namespace Zenlelio.Micro.Processing
 
             // Every other declared count must match exactly. For example, a function declaring 2
             // that is called with one argument throws here.
-            if (Parameters.Count != ParameterCount)
+            if ((Parameters?.Count ?? 0) != ParameterCount)
             {
                 var strError = Localizer.Instance.GetStringFormat("ImageCalculatorOperatorsMessages_WrongNumOfParams", "Wrong number of parameters for function '{0}'. Expected {1} parameter(s). (loc)", Name, ParameterCount);
                 throw new ParserException(strError);
