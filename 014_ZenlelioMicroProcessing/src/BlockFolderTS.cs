@@ -532,7 +532,6 @@ namespace Zenlelio.Micro.Processing
             else
             {
                 int i = 0;
-                int sb = 0;
                 foreach (ImageDocument document in this.inputImageDocuments)
                 {
                     if (this.CancellationPending)
@@ -562,25 +561,22 @@ namespace Zenlelio.Micro.Processing
 
                         if (grouping.GetBounds().SizeM > 1)
                         {
-                            // Advances sb once per sub-block in the group, so the running index
-                            // stays aligned with the pooled list only while that list follows the
-                            // same group order.
-                            for (int j = 0; j < grouping.Count(); j++)
+                            // Writes to each sub-block of the group itself, so the order of the
+                            // pooled list does not matter here.
+                            foreach (var subBlock in grouping)
                             {
-                                subblocks[sb].Bounds.StartB = wasBlock;
-                                subblocks[sb].Bounds.StartX += startX; // these two are needed because single tiles of a mosaic are written independently and StartX/Y is the position within this tile. Thus we add the starting postions, which is the offset used to get to the next coordinate.
-                                subblocks[sb].Bounds.StartY += startY;
-                                sb++;
+                                subBlock.Bounds.StartB = wasBlock;
+                                subBlock.Bounds.StartX += startX; // these two are needed because single tiles of a mosaic are written independently and StartX/Y is the position within this tile. Thus we add the starting postions, which is the offset used to get to the next coordinate.
+                                subBlock.Bounds.StartY += startY;
                             }
                         }
                         else
                         {
-                            for (int j = 0; j < grouping.Count(); j++)
+                            foreach (var subBlock in grouping)
                             {
-                                subblocks[sb].Bounds.StartB = wasBlock;
-                                subblocks[sb].Bounds.StartX = startX;
-                                subblocks[sb].Bounds.StartY = startY;
-                                sb++;
+                                subBlock.Bounds.StartB = wasBlock;
+                                subBlock.Bounds.StartX = startX;
+                                subBlock.Bounds.StartY = startY;
                             }
                         }
                     }
