@@ -403,9 +403,8 @@ namespace Zenlelio.Micro.Processing
                     }
                 }
 
-                // currentColumn grows only for classified columns, so results fill output columns
-                // 1, 2, … in the order of the columns that passed the scan; column 0 keeps the
-                // class names.
+                // currentColumn grows for every selected column, so each result lands under its
+                // own caption and a skipped column stays empty; column 0 keeps the class names.
                 if (!isEmpty)
                 { 
                 // The same class list is reused for every column, so its values are zeroed before
@@ -420,8 +419,8 @@ namespace Zenlelio.Micro.Processing
                     myOutputDocument.AccessDataView.SetValue(j, currentColumn, classDef[j].ClassValue);
                 }
 
-                currentColumn += 1;
                 }
+                currentColumn += 1;
             }
 
 
@@ -769,7 +768,7 @@ namespace Zenlelio.Micro.Processing
 
             if (this.logarithmic)   // logarithmic histogram - calculate exponential classes
             {
-                // Logarithmic bounds are powers of the classCount-th root of the range. For min 0,
+                // Logarithmic bounds are the minimum plus powers of the classCount-th root of the range. For min 0,
                 // max 100 and classCount 2, nThRoot is 10, giving classes from 0 to 10 and from 10
                 // to 100.
                 double nThRoot = Math.Pow(diff, (double)1 / classCount);
@@ -780,27 +779,27 @@ namespace Zenlelio.Micro.Processing
                 // the first class includes its low bound and a single class includes both ends.
                 if (this.boundaryType == 0 && classCount > 1)
                 {   // >=,<
-                    Class.ClassName = MakeClassName(boundTypeString, minValue, nThRoot);    //  min2 >= value1 < min2  
+                    Class.ClassName = MakeClassName(boundTypeString, minValue, minValue + nThRoot);    //  min2 >= value1 < min2  
                 }
                 else
                 {
-                    Class.ClassName = MakeFirstLastClassName(minValue, nThRoot);                       //  e.g : min1 <= value1 <= min2 
+                    Class.ClassName = MakeFirstLastClassName(minValue, minValue + nThRoot);                       //  e.g : min1 <= value1 <= min2 
                 }
                 // LowBound and HighBound drive the classification tests; ClassName is only written
                 // to the Description column.
                 Class.LowBound = minValue;
-                Class.HighBound = nThRoot;
+                Class.HighBound = minValue + nThRoot;
                 Class.ClassValue = 0.0;
 
                 autoClassDef.Add(Class);
 
                 for (int i = 1; i < this.classCount; i++)
                 {
-                    // Class i spans nThRoot^i to nThRoot^(i+1). Each bound is formatted with the
+                    // Class i spans minValue + nThRoot^i to minValue + nThRoot^(i+1). Each bound is formatted with the
                     // default ToString and parsed back, which keeps only the digits that string
                     // form shows.
-                    double previousHighValue = Convert.ToDouble(Convert.ToString(Math.Pow(nThRoot, i)));
-                    double NextHighValue = Convert.ToDouble(Convert.ToString(Math.Pow(nThRoot, (i + 1))));      // use Convert.ToDouble because of rounding
+                    double previousHighValue = Convert.ToDouble(Convert.ToString(minValue + Math.Pow(nThRoot, i)));
+                    double NextHighValue = Convert.ToDouble(Convert.ToString(minValue + Math.Pow(nThRoot, (i + 1))));      // use Convert.ToDouble because of rounding
 
                     ClassDefinition classINext = new ClassDefinition();
                     // Under boundary type 0 the last class gets the closed label, matching the
