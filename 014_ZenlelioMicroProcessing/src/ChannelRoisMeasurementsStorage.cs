@@ -119,12 +119,12 @@ namespace Zenlelio.Micro.Processing
 			}
 			// Past the end, the last stored value is repeated up to index timePoint - 1 and then
 			// the new value is appended. Example: series a, b with timePoint 5 becomes a, b, b, b,
-			// b, value. With only one stored value there is no padding, so the new value goes to
-			// index 1.
+			// b, value. A single stored value is repeated in the same way, so the new value goes
+			// to index timePoint.
 			if (valuesCollection.Count <= timePoint)
 			{
 				int num = valuesCollection.Count - 1;
-				if (num > 0)
+				if (num >= 0)
 				{
 					int i = num + 1;
 					object value = valuesCollection[num];
@@ -191,7 +191,7 @@ namespace Zenlelio.Micro.Processing
 			if (valuesCollection.Count <= timePoint)
 			{
 				int num = valuesCollection.Count - 1;
-				if (num > 0)
+				if (num >= 0)
 				{
 					int i = num + 1;
 					object value = valuesCollection[num];
