@@ -71,7 +71,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private static bool IsInverseVerticalTile(double ang, double diagonalAngle)
         {
-            return Math.Abs(ang) < diagonalAngle;
+            return Math.Abs(ang) < diagonalAngle || Math.Abs(ang - 360) < diagonalAngle;
         }
 
         private static bool IsVerticalTile(double ang, double diagonalAngle)
