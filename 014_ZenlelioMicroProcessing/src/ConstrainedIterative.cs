@@ -480,6 +480,8 @@ namespace Zenlelio.Micro.Processing
         {
             base.ChangeDisplaySetting(displaySetting);
 
+            int p = MultiChannelParameterIndex;
+
             // to setup ExtremeValueRange
             for (int index = 0; index < displaySetting.Channels.Count; index++)
             {
@@ -495,8 +497,9 @@ namespace Zenlelio.Micro.Processing
                 }
             }
 
-            // Resets the index to -1, so later getters are not left bound to the last channel.
-            MultiChannelParameterIndex = -1;
+            // Puts the index back to the channel selected before the loop, so later getters are
+            // not left bound to the last channel.
+            MultiChannelParameterIndex = p;
         }
 
         protected override void ExecuteCore()

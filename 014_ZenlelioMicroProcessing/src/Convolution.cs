@@ -624,12 +624,12 @@ namespace Zenlelio.Micro.Processing
 
             if (!forcedOutputPixelType)
             {
-                // Unless a type was forced, complex operands turn a non-complex output type into
+                // Unless a type was forced, complex operands turn a non-complex input type into
                 // Bgr192ComplexFloat for color or Gray64ComplexFloat otherwise; the early return
                 // keeps the input type from overwriting that choice.
-                if (HasComplexOperands && !outputPixelType.IsComplex())
+                if (HasComplexOperands && !Input.PixelType.IsComplex())
                 {
-                    outputPixelType = outputPixelType.GetIsColor() ? PixelType.Bgr192ComplexFloat : PixelType.Gray64ComplexFloat;
+                    outputPixelType = Input.PixelType.GetIsColor() ? PixelType.Bgr192ComplexFloat : PixelType.Gray64ComplexFloat;
                     return;
                 }
 
@@ -681,6 +681,8 @@ namespace Zenlelio.Micro.Processing
             // Only channels present in both this function and the display setting are visited.
             int channels = Min(MultiChannelCount, displaySetting.Channels.Count);
 
+            int p = MultiChannelParameterIndex;
+
             for (int i = 0; i < channels; i++)
             {
                 MultiChannelParameterIndex = i;
@@ -693,8 +695,8 @@ namespace Zenlelio.Micro.Processing
                 }
             }
 
-            // The index is left at -1 rather than at the last channel visited.
-            MultiChannelParameterIndex = -1;
+            // The index is put back to the channel selected before the loop.
+            MultiChannelParameterIndex = p;
         }
 
         #region Tiling...

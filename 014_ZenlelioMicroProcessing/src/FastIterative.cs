@@ -512,11 +512,12 @@ namespace Zenlelio.Micro.Processing
         protected override void ChangeDisplaySetting(DisplaySetting displaySetting)
         {
             base.ChangeDisplaySetting(displaySetting);
+            int p = this.MultiChannelParameterIndex;
             for (int i = 0; i < displaySetting.Channels.Count; i++)
             {
                 // Selecting each channel in turn makes the per-channel Normalization and
                 // ExecutionOption getters return that channel's values; the index is set back to
-                // -1 afterwards.
+                // the channel selected before the loop afterwards.
                 this.MultiChannelParameterIndex = i;
                 if (this.Normalization == NormalizeMode.Auto && this.ExecutionOption == DcvExecutionOption.Execute)
                 {
@@ -526,7 +527,7 @@ namespace Zenlelio.Micro.Processing
                 }
             }
 
-            this.MultiChannelParameterIndex = -1;
+            this.MultiChannelParameterIndex = p;
         }
 
         protected override void InitializeMultiChannelParameters(ObservableCollection<IImage> newInputImages)

@@ -358,7 +358,9 @@ namespace Zenlelio.Micro.Processing
 
 			// MultiChannelParameterIndex selects each channel in turn so that Normalization and
 			// ExecutionOption read that channel's values; for Auto with Execute the display range
-			// is reset to 0..1, and the index is restored to -1 afterwards.
+			// is reset to 0..1, and the index is restored to the channel selected before the loop
+			// afterwards.
+			int p = MultiChannelParameterIndex;
 			for (int c = 0; c < displaySetting.Channels.Count; ++c)
 			{
 				MultiChannelParameterIndex = c;
@@ -368,7 +370,7 @@ namespace Zenlelio.Micro.Processing
 					displaySetting.Channels[c].Reset(0.0, 1.0);
 				}
 			}
-			MultiChannelParameterIndex = -1;
+			MultiChannelParameterIndex = p;
 		}
 
 		// Subset and accessor related
