@@ -130,6 +130,10 @@ namespace CyriTix.View
             get { return isViewValid; }
             set
             {
+                if (!value && isRunning)
+                {
+                    invalidatedWhileRunning = true;
+                }
                 if (isViewValid != value)
                 {
                     isViewValid = value;
@@ -385,10 +389,11 @@ namespace CyriTix.View
             {
                 viewImage = dftDisplayFunction.Output as ImageDocument;
             }
-            // The view is marked valid before the event is raised, so consumers that call
-            // GetRenderImageAccessor during the event receive the new view. Clearing Output and
-            // isRunning lets the next invalidation start a new run.
-            SetValid(true);
+            // Unless it was invalidated during the run, the view is marked valid before the event
+            // is raised, so consumers that call GetRenderImageAccessor during the event receive
+            // the new view. Clearing Output and isRunning lets the next invalidation start a new run.
+            SetValid(!invalidatedWhileRunning);
+            invalidatedWhileRunning = false;
             dftDisplayFunction.Output = null;
             isRunning = false;
             lockDocumentChanged = true;   // WORKAROUND. Otherwise ImageDocument Data will be Changed 'Validated'
@@ -408,6 +413,10 @@ namespace CyriTix.View
         {
             if (!lockDocumentChanged)
             {
+                if (isRunning)
+                {
+                    invalidatedWhileRunning = true;
+                }
                 isViewValid = false;
             }
         }
@@ -722,6 +731,10 @@ namespace CyriTix.View
         /// </summary>
         private void SetValid(bool isValid)
         {
+            if (!isValid && isRunning)
+            {
+                invalidatedWhileRunning = true;
+            }
             if (isViewValid != isValid)
             {
                 isViewValid = isValid;
@@ -919,6 +932,11 @@ namespace CyriTix.View
         /// Set when a run starts and cleared only by the completion handler.
         /// </summary>
         private bool isRunning;
+
+        /// <summary>
+        /// Set when the view is invalidated while a run is in progress, so its result is not marked valid.
+        /// </summary>
+        private bool invalidatedWhileRunning;
 
         /// <summary>
         /// Written by GetRenderImageAccessor and read by GatherInfoItemValues and GetComplexPixel.
