@@ -41,6 +41,11 @@ namespace CyriTix.View
     /// </summary>
     private bool isRunning = false;
     /// <summary>
+    /// Set when the view is invalidated while a run of this plugin or of its DFT base is in
+    /// progress, so its result is not marked valid.
+    /// </summary>
+    private bool invalidatedWhileRunning = false;
+    /// <summary>
     /// Flat copy of an OTF result, built in OnPSFDisplayCompleted; ReadPixel reads from it while
     /// the base DFT view is valid.
     /// </summary>
@@ -105,6 +110,8 @@ namespace CyriTix.View
       get { return isViewValid; }
       set
       {
+        if( !value && ( isRunning || IsRunning ) )
+          invalidatedWhileRunning = true;
         if( isViewValid != value )
         {
           isViewValid = value;
@@ -297,6 +304,7 @@ namespace CyriTix.View
         if( !isRunning )
         {
           isRunning = true;
+          invalidatedWhileRunning = false;
           if( asynchronous )
             psfDisplayFunction.ExecuteAsync( true );
           else
@@ -391,7 +399,8 @@ namespace CyriTix.View
       // PSFDisplay applies the same mapping in PostExecuteOverride.
       SetDataMapping( ViewImage, 0d, 1d, 0.4 );
       base.OnDFTDisplayCompleted( sender, e );
-      IsViewValid = true;
+      IsViewValid = !invalidatedWhileRunning;
+      invalidatedWhileRunning = false;
     }
 
     private static void SetDataMapping( ImageDocument image, double low, double high, double gamma )
@@ -440,13 +449,14 @@ namespace CyriTix.View
         intermediateImage = copyFlat.Output as ImageDocument;
 
         base.GetRenderImageAccessor( ViewImage.CreateAccessor(), ViewImage.Bounds, true );
-        IsViewValid = true;
+        IsViewValid = !invalidatedWhileRunning;
         isRunning = false;
       }
       else
       {
-        IsViewValid = true;
+        IsViewValid = !invalidatedWhileRunning;
         isRunning = false;
+        invalidatedWhileRunning = false;
 
         // lockDocumentChanged brackets the notification, so data events raised by the refresh do
         // not clear isViewValid.
@@ -462,13 +472,15 @@ namespace CyriTix.View
       {
         // Sets the field directly, so no IsViewValid notification is raised; the next render
         // request recomputes.
+        if( isRunning || IsRunning )
+          invalidatedWhileRunning = true;
         isViewValid = false;
 
-        // The axial flag is recomputed from the new height: 10 or more rows allow axial view,
+        // The axial flag is checked against the new height: 10 or more rows allow axial view,
         // fewer force lateral.
         var document = sender as ImageDocument;
-        if( document != null )
-          AxialView = document.Bounds.SizeY < 10 ? false : true;
+        if( document != null && document.Bounds.SizeY < 10 )
+          AxialView = false;
       }
     }
 
@@ -1208,14 +1220,12 @@ namespace CyriTix.View
 
     /// <summary>
     /// Converts a Gray32Float PSF stack to Gray16 slice by slice, scaling by ushort.MaxValue /
-    /// maximum and clipping to the 16-bit range.
+    /// the stack's largest value and clipping to the 16-bit range.
     /// </summary>
     internal class PSF16BitExport : ImageProcessingFunction
     {
       private FunctionComposer composer;
       private PSFConverter psfConverter;
-
-      private double maximum;
 
       #region ctor
 
@@ -1274,13 +1284,22 @@ namespace CyriTix.View
         // The pixel count per slice is taken from slice 0 and used for every slice.
         var pixels = input[ 0 ].BufferSize / input[ 0 ].GetBytesPerPixel();
 
-        // A float equal to maximum maps to 65535, and half of it to 32767.5 before ClipWord.
-        var gray32Scaling = (float)( ushort.MaxValue / this.maximum );
+        // A float equal to the largest input value maps to 65535, and half of it to 32767.5 before ClipWord.
+        float gray32Scaling;
         int slice;
 
         // Holds both images' buffers locked while the raw pointers are in use.
         using( var locks = new Imaging.Primitives.ImageDataLock( input, output ) )
         {
+          var blockMaximum = 0f;
+          for( slice = 0; slice < slices; slice++ )
+          {
+            var maxPixels = (float*)input[ slice ].GetDataBuffer();
+            for( int pixel = 0; pixel < pixels; pixel++ )
+              if( maxPixels[ pixel ] > blockMaximum )
+                blockMaximum = maxPixels[ pixel ];
+          }
+          gray32Scaling = blockMaximum > 0f ? ushort.MaxValue / blockMaximum : 0f;
           for( slice = 0; slice < slices; slice++ )
           {
             var gray32Pixels = (float*)input[ slice ].GetDataBuffer();
