@@ -347,7 +347,7 @@ namespace CyriTix.View
 				viewDocument = viewImage;
 			}
 			
-			if (viewDocument != null && this.isViewValid)
+			if (viewDocument != null && (viewDocument == viewImage ? this.isViewValid : thumbnailPlugin.isViewValid))
 			{
 				SubsetBounds viewBounds = viewDocument.Bounds.Clone();
 				// Each side is limited to 10000 pixels before scaling.
@@ -1184,6 +1184,11 @@ namespace CyriTix.View
 			// thumbnail is calculated before all properties are set correctly, so the acquisition mode in channel collection fails with exception.
 			if (e.PropertyName == "Thumbnail" || e.PropertyName == "ImageSubsetDefinitions")
 			{
+				// A Thumbnail notification always starts a new sequence.
+				if (e.PropertyName == "Thumbnail")
+				{
+					eventDetectionSequence = String.Empty;
+				}
 				// The string grows only up to the 31 characters of the target sequence, so it
 				// cannot grow without bound.
 				if (eventDetectionSequence.Length < "ThumbnailImageSubsetDefinitions".Length)
