@@ -58,11 +58,11 @@ namespace Zenlelio.Micro.Processing
 
       // AND is checked before OR, and with neither word present the name fragments are combined as
       // AND.
-      if (columnSelection.IndexOf("AND") >= 0)
+      if (IndexOfOutsideQuotes(columnSelection, "AND") >= 0)
       {
         isAnd = true;
       }
-      else if (columnSelection.IndexOf("OR") >= 0)
+      else if (IndexOfOutsideQuotes(columnSelection, "OR") >= 0)
       {
         isAnd = false;
       }
@@ -217,7 +217,7 @@ namespace Zenlelio.Micro.Processing
     {
       List<string> columnNames = new List<string>();
 
-      int lastTokenPos = selectionString.IndexOf("NOT");
+      int lastTokenPos = IndexOfOutsideQuotes(selectionString, "NOT");
       int firstTokenPos = selectionString.IndexOf('"');
 
       if (lastTokenPos < 0)
@@ -262,7 +262,7 @@ namespace Zenlelio.Micro.Processing
     public static string ParseSelectionStr4NotValue(string selectionString)
     {
       string notString;
-      int lastTokenPos = selectionString.IndexOf("NOT");
+      int lastTokenPos = IndexOfOutsideQuotes(selectionString, "NOT");
       if (lastTokenPos < 0)
       {
         return null;
@@ -276,6 +276,24 @@ namespace Zenlelio.Micro.Processing
       notString = notString.Substring(0, lastLastTokenPos);
 
       return notString;
+    }
+
+    internal static int IndexOfOutsideQuotes(string text, string word)
+    {
+      bool inQuotes = false;
+      for (int i = 0; i < text.Length; i++)
+      {
+        if (text[i] == '"')
+        {
+          inQuotes = !inQuotes;
+        }
+        else if (!inQuotes && text.Length - i >= word.Length && string.CompareOrdinal(text, i, word, 0, word.Length) == 0)
+        {
+          return i;
+        }
+      }
+
+      return -1;
     }
 
     /// <summary>

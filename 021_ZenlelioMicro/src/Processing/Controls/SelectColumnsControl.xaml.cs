@@ -140,13 +140,13 @@ namespace Zenlelio.Micro.Processing.Controls
 
                 // "AND" is searched before "OR"; if neither appears, AND mode stays selected.
                 bool isAndMode = true;
-                if (columnSelection.IndexOf("AND") >= 0)
+                if (DataTableHelper.IndexOfOutsideQuotes(columnSelection, "AND") >= 0)
                 {
                     isAndMode = true;
                     RBtnAndMode.IsChecked = true;
                     RBtnOrMode.IsChecked = false;
                 }
-                else if (columnSelection.IndexOf("OR") >= 0)
+                else if (DataTableHelper.IndexOfOutsideQuotes(columnSelection, "OR") >= 0)
                 {
                     isAndMode = false;
                     RBtnAndMode.IsChecked = false;
