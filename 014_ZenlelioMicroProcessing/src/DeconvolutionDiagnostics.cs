@@ -471,12 +471,12 @@ namespace Zenlelio.Micro.Processing
             var range = max - min;
             var off = -min;
 
-            // A flat series would divide by zero, so the range is set to 2 and the offset to 1; an
-            // all-zero series then sits at mid-height.
+            // A flat series would divide by zero, so the range is set to 2 and the offset to 1
+            // minus the minimum; a flat series then sits at mid-height.
             if (range == 0)
             {
                 range = 2;
-                off = 1;
+                off = 1 - min;
             }
 
             var scale = height / range;
