@@ -258,8 +258,8 @@ namespace Zenlelio.Micro.Processing
                 var input = new[] { inputSubset[i] };
                 // Clamped so that with fewer output pieces the extra inputs reuse the last one: i
                 // = 3 with one output piece gives index 0.
-                var outputIdx = Math.Min(i, outputSubset.Count - 1);
-                var output = new[] { outputSubset[outputIdx] };
+                var outputIdx = outputSubset == null ? -1 : Math.Min(i, outputSubset.Count - 1);
+                var output = outputSubset == null ? null : new[] { outputSubset[outputIdx] };
                 composer.ExecuteImageAccessorArray(input, output, weight);
             }
         }
@@ -322,7 +322,7 @@ namespace Zenlelio.Micro.Processing
                     if (metadata.All(item => registerDimension != (ImageDimension)item.Value))
                         registerDimension = (ImageDimension)metadata[0].Value;
                 }
-                else if (md3rd.Count > 0 && UsedImageDimension == registerDimension && Dimension3rd != ThirdProcessingDimension.None)
+                else if (md3rd != null && md3rd.Count > 0 && UsedImageDimension == registerDimension && Dimension3rd != ThirdProcessingDimension.None)
                 {
                     // With no choice left or a fixed dimension that equals the processed one,
                     // Dimension3rd falls back to its first option and SetDimension3rd reapplies
