@@ -532,8 +532,8 @@ namespace Zenlelio.Micro.Processing
           }
         }
 
-        // An error ends the whole subset, and nothing is appended for this image.
-        if (this.LastError != null)
+        // An error or a cancellation ends the whole subset, and nothing is appended for this image.
+        if (this.LastError != null || this.ExecuteSite.CancellationPending)
         {
           return;
         }
@@ -665,6 +665,7 @@ namespace Zenlelio.Micro.Processing
         // Example: a 100 × 80 input with Left 5, Right 5, Top 2 and Bottom 2 becomes 110 × 84. The
         // 3D overload also grows the used third dimension by Front plus Back.
         BorderExpander instance = new BorderExpander(border);
+        instance.Dimension3rd = dimension3rd;
         SubsetBounds newBounds = input.Bounds.Clone();
         newBounds.SizeX += instance.Right + instance.Left;
         newBounds.SizeY += instance.Top + instance.Bottom;
