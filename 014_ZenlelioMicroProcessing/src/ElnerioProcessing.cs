@@ -365,7 +365,7 @@ namespace Zenlelio.Micro.Processing {
                     }
                     // Set before GetPrimitive below copies elnerioInfo; the region is chosen for the
                     // calibration plane's channel and scaled to the tile's height.
-                    elnerioInfo.CurrentCoverageRegion = elnerioInfo.GetScaledCoverageRegions(tileContext.InputBoundingRect.Height)[currentCalibrationComponents[0].Bounds.StartC];
+                    elnerioInfo.CurrentCoverageRegion = elnerioInfo.GetScaledCoverageRegions(tileContext.InputBoundingRect.Height)[Math.Min(elnerioInfo.CoverageRegions.Length - 1, currentCalibrationComponents[0].Bounds.StartC)];
                     inputs2d = specimen;
                 }
 
@@ -583,6 +583,9 @@ namespace Zenlelio.Micro.Processing {
 								LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Warning, message));
 								info.MeanTransmitted[i] = 1;
 								info.MeanReflected[i] = 1;
+							}
+							finally {
+								dimensionCollection.Dispose();
 							}
 						}
 					}
