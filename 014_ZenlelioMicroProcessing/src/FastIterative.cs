@@ -1085,10 +1085,12 @@ namespace Zenlelio.Micro.Processing
             this.minimumValue = float.MaxValue;
             this.maximumValue = float.MinValue;
             this.operation = FastIterativeOperation.MeinelUpdate;
-            var image3 = new ImageAccessor(result.SubBlocks, result.Bounds);
-            // The pixel pass gets the observed image, the current estimate and the blurred
-            // estimate, in that order.
-            this.InternalExecuteImageAccessorArray(new[] { g, fk, image3 }, new[] { fkp1 }, weight);
+            using (var image3 = new ImageAccessor(result.SubBlocks, result.Bounds))
+            {
+                // The pixel pass gets the observed image, the current estimate and the blurred
+                // estimate, in that order.
+                this.InternalExecuteImageAccessorArray(new[] { g, fk, image3 }, new[] { fkp1 }, weight);
+            }
 
             // Only update diagnostics for simple Meinel case
             if (this.Diagnostics != null && this.Regularization != Regularization.TotalVariation)
@@ -1111,7 +1113,10 @@ namespace Zenlelio.Micro.Processing
                 this.FixPointIterationMeinel(g, fk, tmp, weight);
                 this.operation = FastIterativeOperation.MeinelTvUpdate;
                 var document = (ImageDocument)this.convolution.Output;
-                this.InternalExecuteImageAccessorArray(new[] { tmp, fk, document.CreateAccessor() }, new[] { fkp1 }, weight);
+                using (var blurred = document.CreateAccessor())
+                {
+                    this.InternalExecuteImageAccessorArray(new[] { tmp, fk, blurred }, new[] { fkp1 }, weight);
+                }
             }
 
             if (this.Diagnostics != null)
