@@ -11,6 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Text.RegularExpressions;
 using Zenlelio.Micro.Data;
 using Zenlelio.Micro.Reflection;
 
@@ -184,7 +185,7 @@ namespace Zenlelio.Micro.Processing
             bool outFlag = false;
 
             // Events on both tables stay off while columns, rows and the helper RowIndex column
-            // are changed, and are turned back on at the end of ExecuteCore or in the catch below.
+            // are changed, and are turned back on at the end of ExecuteCore or before each of its throws.
             this.outTableDoc.EnableEvents(false, ref outFlag);
 
             bool inFlag = false;
@@ -306,8 +307,8 @@ namespace Zenlelio.Micro.Processing
             // The leading space keeps the column name apart from "like" once the keyword is
             // replaced.
             filter = filter.Replace("CONTAINS", " like");
-            filter = filter.Replace("BW", " like");
-            filter = filter.Replace("EW", " like");
+            filter = Regex.Replace(filter, @"\bBW\b", " like");
+            filter = Regex.Replace(filter, @"\bEW\b", " like");
 
             // For each value holding a single character wildcard ('%') and no '*', append
             // a length condition behind the closing quote of the value.
@@ -338,9 +339,10 @@ namespace Zenlelio.Micro.Processing
                     int bracketindex = columnNameIndex > -1
                         ? filter.IndexOf(@"'", columnNameIndex + 1)
                         : -1;
-                    if (bracketindex > -1)
+                    if (bracketindex > -1 && conditionIndex > 0)
                     {
                         string insertString = " AND LEN(";
+                        insertString += conditions[conditionIndex - 1];
                         insertString += ")=";
                         int numberOfCharsInPart = conditions[conditionIndex].Length - 2;
                         insertString += numberOfCharsInPart.ToString();
@@ -359,6 +361,12 @@ namespace Zenlelio.Micro.Processing
             // If a cancellation was requested, throw a exception here
             if (this.ExecuteSite.CancellationPending)
             {
+                if (filter.Contains("RowIndex"))
+                {
+                    this.inputTableDoc.Columns.Remove("RowIndex");
+                }
+
+                this.RestoreTableEvents();
                 throw new System.OperationCanceledException();
             }
 
@@ -400,6 +408,7 @@ namespace Zenlelio.Micro.Processing
             // unchanged.
             if (dataView.Count == 0)
             {
+                this.RestoreTableEvents();
                 throw new TableProcessingException(
                     Localizer.Instance.GetGroupedString(
                         "TableProcessingFunctions", "EmptyOutputTable"));
@@ -408,6 +417,7 @@ namespace Zenlelio.Micro.Processing
             // If a cancellation was requested, throw a exception here
             if (this.ExecuteSite.CancellationPending)
             {
+                this.RestoreTableEvents();
                 throw new System.OperationCanceledException();
             }
 
@@ -474,7 +484,8 @@ namespace Zenlelio.Micro.Processing
                 // On cancel, the rows already copied stay in the target table.
                 if (this.ExecuteSite.CancellationPending)
                 {
-                    return;
+                    this.RestoreTableEvents();
+                    throw new System.OperationCanceledException();
                 }
 
                 for (int outColumn = 0; outColumn < arrColumnIndices.Count; outColumn++)
@@ -489,6 +500,18 @@ namespace Zenlelio.Micro.Processing
                         nRows++, totalRows, this.Name + "...");
                 }
             }
+        }
+
+        /// <summary>
+        /// Turns events back on for the output and input tables.
+        /// </summary>
+        private void RestoreTableEvents()
+        {
+            bool outFlagRestore = false;
+            this.outTableDoc.EnableEvents(true, ref outFlagRestore);
+
+            bool inFlagRestore = false;
+            this.inputTableDoc.EnableEvents(true, ref inFlagRestore);
         }
 
         /// <summary>
@@ -757,7 +780,7 @@ namespace Zenlelio.Micro.Processing
                                 // The closing quote is searched for from the place where the
                                 // opening quote was removed, because that spot now holds the first
                                 // character of the value.
-                                closingQuote = formattedFilter.IndexOf("\"", openingQuote + 1);
+                                closingQuote = formattedFilter.IndexOf("\"", openingQuote);
                             }
 
                             if (closingQuote > -1)
