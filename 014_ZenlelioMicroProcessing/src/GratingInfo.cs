@@ -46,8 +46,9 @@ namespace Zenlelio.Micro.Processing
             this.gratingPeriod = gratingPeriod;
             this.gratingRotation = gratingRotation;
             this.gratingLinesPerMillimeter = gratingLinesPerMillimeter;
-            // The metadata period and the pixel size are not set here and keep their default
-            // values.
+            // The metadata period and the pixel size are unknown here and are set to NaN.
+            this.gratingPeriodMetadata = double.NaN;
+            this.millimetersPerPixel = double.NaN;
             this.reportedPhases = null;
         }
 
