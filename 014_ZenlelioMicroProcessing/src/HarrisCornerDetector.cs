@@ -228,7 +228,7 @@ namespace Zenlelio.Micro.Processing
         /// <summary>
         /// Handles each subset that has corners in turn. Its list is sorted ascending by
         /// EigenValue, then read back from the end so the strongest come first, and the read stops
-        /// once the counter exceeds Maximum. The kept list is stored back into the set and drawn.
+        /// once the counter reaches Maximum. The kept list is stored back into the set and drawn.
         /// The data-changed event is raised once, and only if some subset had corners.
         /// </summary>
         private void AddCornersAsGraphicsInImage(ImageDocument imageDocument)
@@ -256,7 +256,7 @@ namespace Zenlelio.Micro.Processing
                         points.Add(cornerSet.HarrisCorners[n]);
                         pointss.Add(cornerSet.HarrisCorners[n].Position);
                         i++;
-                        if (i > this.Maximum)
+                        if (i >= this.Maximum)
                         {
                             break;
                         }
@@ -268,7 +268,7 @@ namespace Zenlelio.Micro.Processing
                 }
             }//end of foreach
 
-            if (changed)
+            if (changed && imageDocument != null)
             {
                 imageDocument.RaiseDataChanged(new DataChangedEventArgs(DataChangeHints.ImageData));
             }
