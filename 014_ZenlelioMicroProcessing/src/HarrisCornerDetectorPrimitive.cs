@@ -148,6 +148,8 @@ namespace Zenlelio.Micro.Processing
                 catch (Exception ex)
                 {
                     var x = ex.Message;
+                    primitiveTimingSection.Stop();
+                    throw;
                 }
 
                 primitiveTimingSection.Stop();
@@ -245,7 +247,7 @@ namespace Zenlelio.Micro.Processing
                     // line adds no corner.
                     if (leftV < centerV && rightV < centerV)
                     {
-                        bin = ((j + 0.5f + 0.5f * (leftV - rightV) / (leftV - 2 * centerV + rightV)) * histBinSize);
+                        bin = ((j + 0.5f * (leftV - rightV) / (leftV - 2 * centerV + rightV)) * histBinSize);
                         // The extra corner shares position and eigenvalue with the original, and
                         // TransformedPosition starts equal to Position.
                         var additionalHarrisCorner = new HarrisCorner
