@@ -299,7 +299,7 @@ namespace Zenlelio.Micro.Processing
 				else if ((obj as ImageOperand) != null)
 				{
 					this.SetProgress(0, obj.OperationProgress, 1.0);
-					return obj.AddLeftOperation(this);
+					return obj.SubLeftOperation(this);
 				}
 				else
 				{
