@@ -184,12 +184,12 @@ namespace Zenlelio.Micro.Processing
             if (cm == null)
                 return;
 
-            // If there were fewer stored modes than channels, channel 0's mode is copied over
-            // every channel from 1 on. For example, with one stored value and three channels,
+            // If there were fewer stored modes than channels, channel 0's mode is copied into
+            // every newly added channel. For example, with one stored value and three channels,
             // channels 1 and 2 both receive channel 0's mode.
             if (multiChannelValueCount < this.MultiChannelCount)
             {
-                for (int i = 1; i < this.MultiChannelCount; i++)
+                for (int i = Math.Max(1, multiChannelValueCount); i < this.MultiChannelCount; i++)
                 {
                     cm.MultiChannelValues[i] = cm.MultiChannelValues[0];
                 }
