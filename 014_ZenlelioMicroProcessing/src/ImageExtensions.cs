@@ -36,8 +36,8 @@ namespace Zenlelio.Micro.Processing
                         int.TryParse(a.Name[4].ToString(), out channelNumber);
                         channelNumber--;
 
-                        // Only the upper bound is checked before indexing into the channel list.
-                        if (channelNumber < processing.PSF.Channels.Count)
+                        // Both bounds are checked before indexing into the channel list.
+                        if (channelNumber >= 0 && channelNumber < processing.PSF.Channels.Count)
                         {
                             processing.PSF.Channels[channelNumber].AttachedPsfName = null;
                         }
@@ -127,11 +127,10 @@ namespace Zenlelio.Micro.Processing
 
                     if(channelNumber == channelIndex + 1)
                     {
-                        // The first six characters of the name are dropped. TrimEnd treats ".czi"
-                        // as a set of characters and strips any trailing run of them, which
-                        // removes the extension.
+                        // The first six characters of the name are dropped, and a trailing
+                        // ".czi" extension, if present, is removed.
                         string psfName = a.Name.Remove(0, 6);
-                        var image = a.GetImageDocument(psfName.TrimEnd(".czi".ToCharArray()));
+                        var image = a.GetImageDocument(psfName.EndsWith(".czi", StringComparison.Ordinal) ? psfName.Substring(0, psfName.Length - 4) : psfName);
 
 						// The returned image keeps the name with its extension intact. Null is
 						// returned when no attachment matches.

@@ -355,7 +355,7 @@ namespace Zenlelio.Micro.Processing
                         string psfName = attatchment.Name.Remove(0, 6);
 
                         BinaryData aPrefixedPsfBinaryData = attatchment;
-                        ImageDocument psfImageDocument = aPrefixedPsfBinaryData.GetImageDocument(psfName.TrimEnd(".czi".ToCharArray()));
+                        ImageDocument psfImageDocument = aPrefixedPsfBinaryData.GetImageDocument(psfName.EndsWith(".czi", StringComparison.Ordinal) ? psfName.Substring(0, psfName.Length - 4) : psfName);
                         psfImageDocument.Name = psfName;
                         ImageDocument currentPsf = InputImages.GetItemSafe(destinationIndex) as ImageDocument;
                         
