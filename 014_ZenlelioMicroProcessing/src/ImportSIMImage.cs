@@ -56,6 +56,10 @@ namespace Zenlelio.Micro.Processing
                     this.phaseAngles[i] = Utilities.ObjectToConverters.ObjectToDouble(raw[i], true);
                 }
             }
+            else
+            {
+                throw new ArgumentException("The ApoTome raw image has no phase angle metadata!");
+            }
             base.PreExecuteOverride();
         }
 
