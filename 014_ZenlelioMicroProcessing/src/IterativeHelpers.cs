@@ -94,9 +94,9 @@ namespace Zenlelio.Micro.Processing
                 }
                 vtop = Math.Min(extra, i);
             }
-            // A positive extra is split between bottom and top, with the odd plane going on top: 7
-            // gives 3 below and 4 above.
-            if (extra > 0)
+            // Without variance detection, a positive extra is split between bottom and top, with the
+            // odd plane going on top: 7 gives 3 below and 4 above.
+            if (!useVarianceDetection && extra > 0)
             {
                 vbottom = extra >> 1;
                 vtop = extra - vbottom;
