@@ -102,76 +102,80 @@ namespace Zenlelio.Micro.Processing
             }
 
             // Event raising on the output is switched off for the bulk copy and switched on again
-            // at the end of this method, including after a cancelled copy.
+            // at the end of this method, including after a cancelled copy or an error.
             bool wasEnabled = true;
             this.outTableDoc.EnableEvents(false, ref wasEnabled);
-
-            // An empty first input takes the column definitions and view settings of the second
-            // input, which changes input 1 itself; this lets an empty table be joined with a
-            // populated one.
-            if (this.inputTableDoc1.ColumnCount == 0)
+            try
             {
-                this.inputTableDoc1.TableConfigView.InitColumns(this.inputTableDoc2.Columns);
-                this.inputTableDoc1.TableConfigView.InitColumnsView(this.inputTableDoc2.TableConfigView.Columns);
-            }
-
-            bool isStructureIdentical = CheckTableStructure(this.inputTableDoc1.Columns, this.inputTableDoc2.Columns);
-            if (!isStructureIdentical)
-            {
-                throw new TableProcessingException(Localizer.Instance.GetGroupedString("TableProcessingFunctions", "JoinTableRowsInputAndOutputTableShouldHaveSameStructure"));
-            }
-
-            // An output with no columns gets input 1's layout, which by now matches input 2; an
-            // output that already has columns is written into as it is.
-            if (this.outTableDoc.ColumnCount == 0)
-            {
-                this.outTableDoc.TableConfigView.InitColumns(this.inputTableDoc1.Columns);
-                this.outTableDoc.TableConfigView.InitColumnsView(this.inputTableDoc1.TableConfigView.Columns);
-            }
-
-            // Progress counts cells, e.g. 3 rows plus 2 rows with 4 output columns gives 20 steps.
-            int totalWork = (this.inputTableDoc1.RowCount + this.inputTableDoc2.RowCount) * this.outTableDoc.ColumnCount;
-            int progress = 0;
-
-            // Each row of input 1 goes to the same row index in the output, from the last row down
-            // to the first.
-            for (int row = this.inputTableDoc1.RowCount - 1; row >= 0; --row)
-            {
-                if (ExecuteSite.CancellationPending)
+                // An empty first input takes the column definitions and view settings of the second
+                // input, which changes input 1 itself; this lets an empty table be joined with a
+                // populated one.
+                if (this.inputTableDoc1.ColumnCount == 0)
                 {
-                    break;
+                    this.inputTableDoc1.TableConfigView.InitColumns(this.inputTableDoc2.Columns);
+                    this.inputTableDoc1.TableConfigView.InitColumnsView(this.inputTableDoc2.TableConfigView.Columns);
                 }
 
-                for (int col = 0; col < this.outTableDoc.ColumnCount; ++col)
+                bool isStructureIdentical = CheckTableStructure(this.inputTableDoc1.Columns, this.inputTableDoc2.Columns);
+                if (!isStructureIdentical)
                 {
-                    ExecuteSite.SetProgress(progress++, totalWork, Name + "...");
+                    throw new TableProcessingException(Localizer.Instance.GetGroupedString("TableProcessingFunctions", "JoinTableRowsInputAndOutputTableShouldHaveSameStructure"));
+                }
 
-                    var value = this.inputTableDoc1.AccessDataView.GetValue(row, col);
-                    this.outTableDoc.AccessDataView.SetValue(row, col, value);
+                // An output with no columns gets input 1's layout, which by now matches input 2; an
+                // output that already has columns is written into as it is.
+                if (this.outTableDoc.ColumnCount == 0)
+                {
+                    this.outTableDoc.TableConfigView.InitColumns(this.inputTableDoc1.Columns);
+                    this.outTableDoc.TableConfigView.InitColumnsView(this.inputTableDoc1.TableConfigView.Columns);
+                }
+
+                // Progress counts cells, e.g. 3 rows plus 2 rows with 4 output columns gives 20 steps.
+                int totalWork = (this.inputTableDoc1.RowCount + this.inputTableDoc2.RowCount) * this.outTableDoc.ColumnCount;
+                int progress = 0;
+
+                // Each row of input 1 goes to the same row index in the output, from the last row down
+                // to the first.
+                for (int row = this.inputTableDoc1.RowCount - 1; row >= 0; --row)
+                {
+                    if (ExecuteSite.CancellationPending)
+                    {
+                        break;
+                    }
+
+                    for (int col = 0; col < this.outTableDoc.ColumnCount; ++col)
+                    {
+                        ExecuteSite.SetProgress(progress++, totalWork, Name + "...");
+
+                        var value = this.inputTableDoc1.AccessDataView.GetValue(row, col);
+                        this.outTableDoc.AccessDataView.SetValue(row, col, value);
+                    }
+                }
+
+                // Rows of input 2 are placed below those of input 1: with 3 rows in input 1, row 0 of
+                // input 2 becomes output row 3.
+                int offsetRow = this.inputTableDoc1.RowCount;
+                for (int row = this.inputTableDoc2.RowCount - 1; row >= 0; --row)
+                {
+                    if (ExecuteSite.CancellationPending)
+                    {
+                        break;
+                    }
+
+                    for (int col = 0; col < this.outTableDoc.ColumnCount; ++col)
+                    {
+                        ExecuteSite.SetProgress(progress++, totalWork, Name + "...");
+
+                        var value = this.inputTableDoc2.AccessDataView.GetValue(row, col < this.inputTableDoc1.ColumnCount ? this.inputTableDoc2.Columns.IndexOf(this.inputTableDoc1.Columns[col].ColumnName) : col);
+                        this.outTableDoc.AccessDataView.SetValue(row + offsetRow, col, value);
+                    }
                 }
             }
-
-            // Rows of input 2 are placed below those of input 1: with 3 rows in input 1, row 0 of
-            // input 2 becomes output row 3.
-            int offsetRow = this.inputTableDoc1.RowCount;
-            for (int row = this.inputTableDoc2.RowCount - 1; row >= 0; --row)
+            finally
             {
-                if (ExecuteSite.CancellationPending)
-                {
-                    break;
-                }
-
-                for (int col = 0; col < this.outTableDoc.ColumnCount; ++col)
-                {
-                    ExecuteSite.SetProgress(progress++, totalWork, Name + "...");
-
-                    var value = this.inputTableDoc2.AccessDataView.GetValue(row, col);
-                    this.outTableDoc.AccessDataView.SetValue(row + offsetRow, col, value);
-                }
+                bool wasEnabled2 = false;
+                this.outTableDoc.EnableEvents(true, ref wasEnabled2);
             }
-
-            bool wasEnabled2 = false;
-            this.outTableDoc.EnableEvents(true, ref wasEnabled2);
         }
 
         /// <summary>
