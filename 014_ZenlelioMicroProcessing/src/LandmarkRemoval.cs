@@ -255,12 +255,18 @@ namespace Zenlelio.Micro.Processing
 					this.extremaLocations = this.localExtrema.ExtremaLocations;
 				}
 				this.subsetIndex = 0;
-				this.composer.ExecuteCoreFunction(remainingPortion);
-				// A value of 0.3 marks that the locations came from this run's detection. They are
-				// dropped so the next run detects again, while supplied locations are kept.
-				if (remainingPortion == 0.3)
+				try
 				{
-					this.extremaLocations = null;
+					this.composer.ExecuteCoreFunction(remainingPortion);
+				}
+				finally
+				{
+					// A value of 0.3 marks that the locations came from this run's detection. They are
+					// dropped so the next run detects again, while supplied locations are kept.
+					if (remainingPortion == 0.3)
+					{
+						this.extremaLocations = null;
+					}
 				}
 			}
 			finally
