@@ -156,7 +156,10 @@ namespace Zenlelio.Micro.Processing
       {
         // kss is built once into a new standalone accessor. Later calls reuse it even if s
         // changes, until ClearCache drops it.
-        kssImage = this.Convolve(s * s, ConvolutionOperand.Psf, false); 
+        using (ImageAccessor squared = s * s)
+        {
+          kssImage = this.Convolve(squared, ConvolutionOperand.Psf, false);
+        }
       }
 
       IImage gradientImage = this.GradientImage;
@@ -269,7 +272,7 @@ namespace Zenlelio.Micro.Processing
 
         if (inputAccessor.Equals(outputAccessor))
         {
-          myConvolution.Output = this.ConvolutionObject.Input;
+          myConvolution.Output = myConvolution.Input;
         }
         else
         {
