@@ -593,8 +593,8 @@ namespace Zenlelio.Micro.Processing
             var bounds = this.Input.Bounds;
             var maxSX = bounds.SizeX - 1;
             var maxSY = bounds.SizeY - 1;
-            // Front and back are clamped to the size along the processing dimension.
-            var maxSZ = bounds.GetSize(ProcessingDimension);
+            // Front and back are clamped to one less than the size along the processing dimension.
+            var maxSZ = bounds.GetSize(ProcessingDimension) - 1;
 
             var border = this.Get3dPrimitive().GetBorder3d();
             border.left = Math.Min(border.left, maxSX);
