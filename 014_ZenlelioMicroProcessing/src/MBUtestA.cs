@@ -79,7 +79,10 @@ public class MBUtestA : ImageProcessingFunction
 	/// </summary>
 	protected override void ExecuteImageAccessor2dArray(ImageAccessor[] argInputImageAccessorArray, ImageAccessor[] argOutputImageAccessorArray)
 	{	if (this.operationSelect != 0)
-		{	base.ExecuteImageAccessor2dArray(argInputImageAccessorArray, argOutputImageAccessorArray);
+		{	this.effectiveOperation = this.Operation;
+			this.effectiveBinary	= this.Binary;
+			this.effectiveCount		= this.Count;
+			base.ExecuteImageAccessor2dArray(argInputImageAccessorArray, argOutputImageAccessorArray);
 			return;
 		}
 		
@@ -101,12 +104,19 @@ public class MBUtestA : ImageProcessingFunction
 		// In a single-image tile context, Execute2d already ran the full Operation, Binary and
 		// Count, so nothing remains.
 		if (ReturnState.WasSuccesfulSingleImage)
-		 return;
+		{	if (this.Operation == "UltimateErode")
+			{	inputImageAccessorArray[1].Dispose();
+			}
+			return;
+		}
 		
 		// The whole operation fit in one pass; only the gradient and the top hats still need a
 		// subtraction.
 		if (ReturnState.WasSuccesfulCompleted)
 		{	PostProcessCompletedImageAccessors(inputImageAccessorArray, outputImageAccessorArray);
+			if (this.Operation == "UltimateErode")
+			{	inputImageAccessorArray[1].Dispose();
+			}
 			return;
 		}
 		
@@ -118,6 +128,9 @@ public class MBUtestA : ImageProcessingFunction
 		IterateLeaps(inputImageAccessorArray, outputImageAccessorArray);
 		
 		PostProcessIteratedLeaps(inputImageAccessorArray, outputImageAccessorArray);
+		if (this.Operation == "UltimateErode")
+		{	inputImageAccessorArray[1].Dispose();
+		}
 	}
 	
 	/// <summary>
@@ -320,6 +333,7 @@ public class MBUtestA : ImageProcessingFunction
 			else if (resultInTempDilate && resultInTempErode)
 			{	SubtractImageAccessors(imageAccessor, outputImageAccessorArray[0], outputImageAccessorArray[0]);
 			}
+			imageAccessor2.Dispose();
 		}
 		else if (this.Operation == "GrayReconstruction")
 		{	bool resultInTemp = this.IterateLeapsGrayReconstruction (
@@ -331,12 +345,16 @@ public class MBUtestA : ImageProcessingFunction
 			}
 		}
 		else if (this.Operation == "UltimateErode")
-		{	this.IterateLeapsUltimateErode (
+		{	bool resultInTemp = this.IterateLeapsUltimateErode (
 					outputImageAccessorArray[0], imageAccessor, inputImageAccessorArray[1]); // in1 in2 survival
+			if (resultInTemp)
+			{	CopyImageAccessor(imageAccessor, outputImageAccessorArray[0]);
+			}
 		}
 		else
 		{	MBUtestAError(567);
 		}		
+		imageAccessor.Dispose();
 	}
 	
 	/// <summary>
