@@ -18,6 +18,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Zenlelio.Micro.Utilities;
 using Zenlelio.Micro.Processing.Ipp;
@@ -57,6 +58,9 @@ namespace Zenlelio.Micro.Processing
 
         /// <summary> Holds whether sobel should be used before computing the shifts.</summary>
         private bool doSobel;
+
+        /// <summary> Holds the first exception of the running chunk, rethrown on the scheduling thread.</summary>
+        private Exception workItemException;
 
         /// <summary>
         /// Constructor
@@ -119,7 +123,7 @@ namespace Zenlelio.Micro.Processing
 
             // One unsignalled handle per overlap: the handle at position i is set by the work item
             // for overlapChunk[i] in its finally block, whether the computation succeeded or
-            // threw.
+            // threw, or by the scheduling loop when it gives up before starting that item.
             ManualResetEvent[] waitHandles = new ManualResetEvent[overlapChunk.Count];
 
             for (int i = 0; i < waitHandles.Length; i++)
@@ -127,8 +131,10 @@ namespace Zenlelio.Micro.Processing
                 waitHandles[i] = new ManualResetEvent(false);
             }
 
-            // The loop ends only when every overlap of the chunk has been started; a failed
-            // reservation retries the same overlap instead of skipping it.
+            // The loop ends when every overlap of the chunk has been started, or when a
+            // reservation fails again while no other item of the chunk is running; otherwise a
+            // failed reservation retries the same overlap instead of skipping it.
+            bool failedWithNothingRunning = false;
             int index = 0;
             while (index <= overlapChunk.Count - 1)
             {
@@ -151,6 +157,7 @@ namespace Zenlelio.Micro.Processing
                     // granted.
                     displacementComputationData.MemoryFailPoint = new
                         MemoryFailPoint(Math.Max(1, estimatedMemory / 1024 / 1024));
+                    failedWithNothingRunning = false;
                     // In debug mode the item runs on this thread and sets its own handle before
                     // returning, so the final wait returns at once for it.
                     if (doDebugging)
@@ -169,6 +176,26 @@ namespace Zenlelio.Micro.Processing
                     // Step back so the overlap whose reservation failed is tried again after
                     // memory has been freed.
                     index--;
+
+                    bool othersRunning = false;
+                    for (int j = 0; j < index; j++)
+                    {
+                        if (!waitHandles[j].WaitOne(0))
+                        {
+                            othersRunning = true;
+                        }
+                    }
+                    if (!othersRunning && failedWithNothingRunning)
+                    {
+                        Interlocked.CompareExchange(ref workItemException,
+                            new ImageProcessingException("MatchFinder", "Too little Memory available"), null);
+                        for (int j = index; j < waitHandles.Length; j++)
+                        {
+                            waitHandles[j].Set();
+                        }
+                        break;
+                    }
+                    failedWithNothingRunning = !othersRunning;
 
                     // Collecting twice around WaitForPendingFinalizers lets objects released by
                     // finalizers be reclaimed in the second pass.
@@ -210,7 +237,18 @@ namespace Zenlelio.Micro.Processing
             // results are written before the caller continues.
             waitHandles.WaitAll();
 
+            foreach (ManualResetEvent waitHandle in waitHandles)
+            {
+                waitHandle.Close();
+            }
+
             threadStates.Dispose();
+
+            Exception pending = Interlocked.Exchange(ref workItemException, null);
+            if (pending != null)
+            {
+                ExceptionDispatchInfo.Capture(pending).Throw();
+            }
         }
 
         /// <summary>
@@ -222,10 +260,11 @@ namespace Zenlelio.Micro.Processing
         {
             // Bytes for the fixed overlap area only; the moving bounds do not enter the estimate.
             // For example, a 1000 x 800 overlap gives 1000*800*13*4 = 41,600,000 bytes.
-            return overlap.FixedBounds.SizeX *
+            long estimate = (long)overlap.FixedBounds.SizeX *
                    overlap.FixedBounds.SizeY *
                    13 * // 8 (positions)  + 2 (1 Byte each) + 1 * 3 (third varination in borders)
                    4; // sizeOf(int)
+            return (int)Math.Min(int.MaxValue, estimate);
         }
 
         /// <summary>
@@ -318,10 +357,15 @@ namespace Zenlelio.Micro.Processing
                     }
                     catch (OutOfMemoryException)
                     {
-                        // Only OutOfMemoryException is translated; other exceptions propagate
-                        // unchanged, and the finally block runs in every case.
+                        // Only OutOfMemoryException is translated; other exceptions reach the
+                        // catch below unchanged, and the finally block runs in every case.
                         throw new ImageProcessingException("MatchFinder", "Too little Memory available");
                     }
+                }
+                catch (Exception ex)
+                {
+                    // Kept for the scheduling thread, which rethrows it after the chunk's wait.
+                    Interlocked.CompareExchange(ref workItemException, ex, null);
                 }
                 finally
                 {
@@ -368,7 +412,7 @@ namespace Zenlelio.Micro.Processing
             IList<Overlap> overlapChunk = new List<Overlap>();
             // Sum in bytes of the estimates of the collected overlaps, reset to 0 when a chunk
             // runs from the first branch.
-            int estimatedMemory = 0;
+            long estimatedMemory = 0;
             // Number of overlaps whose chunk has finished; the progress text shows this value, so
             // the text does not change while a chunk is being collected.
             float alreadyComputed = 0;
