@@ -329,11 +329,18 @@ namespace Zenlelio.Micro.Processing
                         break;
                 }
 
-                // The standalone accessor keeps the reference image's pixel type and is assigned
-                // to Output.
-                var acc = ImageAccessor.CreateStandaloneInstance(newBounds, imageAccessor.PixelType);
+                // The standalone accessor is Gray16, like the blocks Execute3d writes, and is
+                // assigned to the output slot being initialized.
+                var acc = ImageAccessor.CreateStandaloneInstance(newBounds, PixelType.Gray16);
                 acc.Metadata.Merge(imageAccessor.Metadata.Clone(true));
-                this.Output = acc;
+                if (object.ReferenceEquals(outputImage, this.Output2))
+                {
+                    this.Output2 = acc;
+                }
+                else
+                {
+                    this.Output = acc;
+                }
             }
             else
             {
