@@ -385,12 +385,12 @@ namespace Zenlelio.Micro.Processing
             var handles = new System.Threading.WaitHandle[] { subH, parentH };
             System.Threading.WaitHandle.WaitAny(handles);
             // A zero-timeout check tells whether cancellation caused the wake-up. If so, the
-            // selected method is cancelled. The completion handle is then tested with a zero
-            // timeout, so this method returns without waiting for the cancelled method to finish.
+            // selected method is cancelled. This method then waits on the completion handle until
+            // the cancelled method has finished.
             if (parentH.WaitOne(0))
             {
                 this.selectedMethod.Cancel();
-                subH.WaitOne(0);
+                subH.WaitOne();
             }
         }
     }
