@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Processing
             /// <summary>
             /// Stores the last estimated iso scale.
             /// </summary>
-            private double isoScale;
+            private double isoScale = Double.NaN;
             #endregion
 
             #region Construction
@@ -278,7 +278,8 @@ namespace Zenlelio.Micro.Processing
                         // whose largest extent across X, Y and the processing dimension is under
                         // 150. rescaleValue doubles for each level skipped. For example, extents
                         // 600, 300, 150 and 75 give three skips, so the 75 level is used with
-                        // rescaleValue 8.
+                        // rescaleValue 8. When no level is under 150, the last level stays with
+                        // rescaleValue 1.
                         for (int i = topIndex; i >= 0; i--)
                         {
                             var inputBounds = inputPyramid[i].Bounds;
@@ -289,6 +290,12 @@ namespace Zenlelio.Micro.Processing
                             {
                                 input = inputPyramid[i];
                                 reference = referencePyramid[i];
+                                break;
+                            }
+
+                            if (i == 0)
+                            {
+                                rescaleValue = 1.0;
                                 break;
                             }
 
@@ -1943,7 +1950,7 @@ namespace Zenlelio.Micro.Processing
                 // subsets are extended over the input's full bounds.
                 if (subset.DimensionSubsets.Count > 0)
                 {
-                    SubsetBounds bounds = (this.Input as ImageDocument).Bounds;
+                    SubsetBounds bounds = this.Input.Bounds;
                     this.RegisterItems.ExtendRegistrationItems(bounds, this.RegisterDimension, this.ProcessingDimension);
                 }
             }
