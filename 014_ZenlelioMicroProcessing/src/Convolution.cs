@@ -660,6 +660,7 @@ namespace Zenlelio.Micro.Processing
                 // start; PSF adaptation gets 0.3 of the progress, split in half per sub-function
                 // when GCV also runs.
                 currentPass = 0;
+                normMax = normMin = default(float);
                 RunPSFAdaptation(0.3);
                 base.ExecuteCore();
             }

@@ -335,6 +335,7 @@ namespace Zenlelio.Micro.Processing
 			try
 			{
 				currentPass = 0;
+				normMax = normMin = default(float);
 
 				// PSF adaptation gets 0.30 of the progress weight before the base class runs its
 				// block loop.
