@@ -496,6 +496,7 @@ namespace Zenlelio.Micro.Processing
                         // Nothing was cut for a Cube destination, so the chain restarts from the
                         // original input.
                         psfInput1 = this.Input;
+                        this.composer.IncrementProgress(weight);
                     }
                 }
 
@@ -869,7 +870,7 @@ namespace Zenlelio.Micro.Processing
                     // and Y are applied, because the cut is a single plane.
                     if (this.Input != null && this.ScalingRatio(out ratioX, out ratioY, out ratioZ))
                     {
-                        ImageDocument resampleOut = new ImageDocument();
+                        IImage resampleOut = isOtf ? new ImageDocument() : psfOutput;
                         this.composer.ExecuteSubFunction(this.PsfResample(psfIntermediate2nd, resampleOut, ratioX, ratioY), weight);
                         psfIntermediate2nd = resampleOut;
                         ratioProcessing = true;
@@ -898,7 +899,7 @@ namespace Zenlelio.Micro.Processing
                     Double ratioZ;
                     if (this.Input != null && this.ScalingRatio(out ratioX, out ratioY, out ratioZ))
                     {
-                        ImageDocument resampleOut = new ImageDocument();
+                        IImage resampleOut = isOtf ? new ImageDocument() : psfOutput;
                         this.composer.ExecuteSubFunction(this.PsfResample(psfIntermediate2nd, resampleOut, ratioX, ratioY), weight);
                         psfIntermediate2nd = resampleOut;
                         ratioProcessing = true;
@@ -1605,10 +1606,10 @@ namespace Zenlelio.Micro.Processing
         private Boolean RequiresComplexPsf(IImage image)
         {
             // Needs the source type to carry the Psf flag, the reference to have complex pixels
-            // and the given image not to; both images are read as ImageDocument.
+            // and the given image not to; the pixel types are read through IImage.
             return ((this.srcType & PsfTypes.Psf) != 0) &&
-                  PixelHelper.IsComplex((this.ReferenceImage as ImageDocument).PixelType) &&
-                 !PixelHelper.IsComplex((image as ImageDocument).PixelType);
+                  PixelHelper.IsComplex(this.ReferenceImage.PixelType) &&
+                 !PixelHelper.IsComplex(image.PixelType);
         }
 
         private void OnInputChanged()
