@@ -906,16 +906,25 @@ namespace Zenlelio.Micro.Processing
         }
 
         /// <summary>
-        /// Clones object by performing a Memberwise clone.
+        /// Clones object by copying every field of this class into a newly constructed instance.
         /// </summary>
         /// <param name="container">Container PSFParameter ran the PSF Calculator.</param>
-        /// <returns>Memberwise cloned instance of PSFChannelParameter.</returns>
+        /// <returns>Cloned instance of PSFChannelParameter.</returns>
         public PSFChannelParameter Clone(Object container)
         {
-            // MemberwiseClone copies every field, so references such as channelInfo,
+            // A memberwise clone would share BindableObject's notification strategy, which raises
+            // this instance's events, so the clone's changes would run Update here. The
+            // constructor gives the clone its own, with the handler bound to the clone. Every
+            // field of this class is then copied, so references such as channelInfo,
             // externalChannelInfo, the external PSF document and MultiviewParameter are shared
             // with the original.
-            PSFChannelParameter chan = (PSFChannelParameter)this.MemberwiseClone();
+            PSFChannelParameter chan = new PSFChannelParameter((PSFParameter)container, this.channelIndex, this.channelName);
+            foreach (System.Reflection.FieldInfo field in typeof(PSFChannelParameter).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+            {
+                field.SetValue(chan, field.GetValue(this));
+            }
+            // The clone's ModificationId starts anew, so the ids of the last Update are dropped.
+            chan.lastModificationId = chan.lastModificationIdContainer = -1;
             // The clone points weakly at the container passed in, which may differ from this
             // channel's; Update on the clone does work only if that container is a TheoreticalPSF.
             chan.container = new WeakReference(container);
