@@ -454,8 +454,10 @@ namespace Zenlelio.Micro.Processing
             protected override void PostExecuteOverride()
             {
                 base.PostExecuteOverride();
-                (this.Input as ImageDocument).DocumentSubType = "PSF";
-                (this.Output as ImageDocument).Metadata.Scaling = this.outputScaling.Clone();
+                var inputDoc = this.Input as ImageDocument;
+                if (inputDoc != null) inputDoc.DocumentSubType = "PSF";
+                var outputDoc = this.Output as ImageDocument;
+                if (outputDoc != null && this.outputScaling != null) outputDoc.Metadata.Scaling = this.outputScaling.Clone();
             }
         }
 
