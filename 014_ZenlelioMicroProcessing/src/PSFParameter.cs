@@ -1325,8 +1325,10 @@ namespace Zenlelio.Micro.Processing
             DesignCoverSlipThickness = st.GetElementValue("DesignCoverSlipThickness", double.NaN);
             DesignWorkingDistance = st.GetElementValue("DesignWorkingDistance", 0.0);
 
-            // Enums are read with 0 passed as the fallback for a missing element.
+            // Enums are read with 0 passed as the fallback for a missing element, except the
+            // pinhole geometry, which a document's connector store lacks and so keeps its value.
             PupilGeometry = st.GetConvertedElementValue<PupilGeometry>("PupilGeometry", 0);
+            PinholeGeometry = st.GetConvertedElementValue<PinholeGeometry>("PinholeGeometry", pinholeGeometry);
 
             // Written to the field, bypassing the private setter, so loading never marks the
             // orientation forced, and the flag is cleared explicitly.
@@ -1430,6 +1432,7 @@ namespace Zenlelio.Micro.Processing
             st.AddElementValue("Instrument", PropertyConverter.GetInvariantStringFromEnum(Instrument));
             
             st.AddElementValue("PsfDimension", PropertyConverter.GetInvariantStringFromEnum(dimension));
+            st.AddElementValue("ObjectiveString", objectiveString);
 
             {
                 IXStorage sub = st.AddElement("Channels");
