@@ -299,7 +299,7 @@ namespace Zenlelio.Micro.Processing{
         sourdceMetadata.UsedCoverglassIndex = st.GetElementValue("CoverSlipRefractiveIndex", (double)sourdceMetadata.DesignCoverglassIndex);
         sourdceMetadata.DesignCoverglassThickness = st.GetElementValue("DesignCoverSlipThickness", 170d);
         sourdceMetadata.UsedCoverglassThickness = st.GetElementValue("CoverSlipThickness", (double)sourdceMetadata.DesignCoverglassThickness);
-        sourdceMetadata.EmbeddingIndex = st.GetElementValue("EmbeddingRefractiveIndex", (double)sourdceMetadata.UsedImmersionIndex);
+        sourdceMetadata.EmbeddingIndex = st.GetElementValue("EmbeddingRefractiveIndex", workVar);
         sourdceMetadata.EmbeddingThickness = st.GetElementValue("EmbeddingThickness", 0d);
         sourdceMetadata.PupilGeometry = st.GetConvertedElementValue( "PupilGeometry", PupilGeometry.LinearXY );
         sourdceMetadata.WorkingDistance = workingDistance;
