@@ -704,6 +704,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     SetExternalPsfChannel(psf, channelIndex, -1);
                     this.InputImages.SetItemSafe(index, null);
+                    return;
                 }
 
                 //Find PSF with best matching number of channels and z stacks
@@ -760,7 +761,7 @@ namespace Zenlelio.Micro.Processing
         {
             if (useExternal)
             {
-                for (int i = 1; i < MaxPsfInputChannels; ++i)
+                for (int i = 1; i <= MaxPsfInputChannels; ++i)
                 {
                     OnPsfChanged(i, multiChannelPsf);
                 }
