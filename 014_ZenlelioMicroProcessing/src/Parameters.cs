@@ -2,9 +2,9 @@
  * Holds a view's translation, rotation and scaling vectors and turns them into one homogeneous
  * affine matrix, in normal or inverted form, for 2-D or 3-D data. GetMatrix builds separate
  * rotation, translation and scaling matrices and multiplies them, so points are scaled first, then
- * translated, then rotated. The translation vector's length decides the dimension count and
- * whether one angle or three are used. SaveToXml and LoadFromXml write the three vectors and the
- * inverse flag to XML storage and read them back.
+ * translated, then rotated; the inverted form undoes these steps in reverse order. The translation
+ * vector's length decides the dimension count and whether one angle or three are used. SaveToXml
+ * and LoadFromXml write the three vectors and the inverse flag to XML storage and read them back.
  */
 using System;
 
@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Processing
                 rotationMatrix[1, 0] = Math.Sin(theta) * inversFactor;
                 rotationMatrix[1, 1] = Math.Cos(theta);
 
-                aff = rotationMatrix * translationMatrix * scalingMatrix;
+                aff = this.IsInverse ? scalingMatrix * translationMatrix * rotationMatrix : rotationMatrix * translationMatrix * scalingMatrix;
             }
             else
             {
@@ -111,8 +111,10 @@ namespace Zenlelio.Micro.Processing
                 rotationZMatrix[1, 1] = Math.Cos(thetaZ);
 
                 // Matrices apply right to left: points are scaled, translated, then rotated about
-                // z, y and finally x.
-                aff = rotationXMatrix * rotationYMatrix * rotationZMatrix * translationMatrix * scalingMatrix;
+                // z, y and finally x; the inverse form applies the inverted parts in reverse order.
+                aff = this.IsInverse
+                    ? scalingMatrix * translationMatrix * rotationZMatrix * rotationYMatrix * rotationXMatrix
+                    : rotationXMatrix * rotationYMatrix * rotationZMatrix * translationMatrix * scalingMatrix;
             }
 
             return aff.GetZisAffineMatrix(numDim);
