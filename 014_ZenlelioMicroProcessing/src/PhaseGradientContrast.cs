@@ -158,6 +158,7 @@ namespace Zenlelio.Micro.Processing
 
         protected override void ExecuteCore()
         {
+            this.CheckData();
             ISplittingStrategy splity = SplittingStrategyFactory.Default.GetSubblockSplittingStrategy2d().WithAutoCropping();
             // One recycling factory serves all tiles; released images go back to it for reuse, and
             // Clear at the end discards what is left.
@@ -169,7 +170,7 @@ namespace Zenlelio.Micro.Processing
             boundsTransformInputRight.SetGlobalOffset(this.InputLeft.Bounds, this.InputRight.Bounds);
 
             BoundsTransform boundsTransformOutput = new BoundsTransform(ThirdProcessingDimension.ImageIndex);
-            boundsTransformOutput.SetGlobalOffset(this.InputLeft.Bounds, this.InputRight.Bounds);
+            boundsTransformOutput.SetGlobalOffset(this.InputLeft.Bounds, this.Output.Bounds);
 
             var outputAssembler = CopyPixelsOutputAssembler.GetOutputAssembler(this.Output.CreateAccessor(), !factory.IsRecycling);
             // ToArray fixes the tile count for progress weighting and lets Parallel.For index
