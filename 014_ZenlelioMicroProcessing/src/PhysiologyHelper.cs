@@ -1480,8 +1480,8 @@ namespace Zenlelio.Micro.Processing
 
         /// <summary>
         /// Returns 0 for a null document or fewer than two time points. Otherwise the span from
-        /// time point 0 to the last time point, in the requested unit, is divided by the time point
-        /// count.
+        /// time point 0 to the last time point, in the requested unit, is divided by the number of
+        /// intervals, one less than the time point count.
         /// </summary>
         public static double GetAverageTimeInterval(ImageDocument imageDocument, TimeUnit timeUnit)
         {
@@ -1490,7 +1490,7 @@ namespace Zenlelio.Micro.Processing
             var lastTimeSpan = GetRelativeTimeSpan(imageDocument, imageDocument.Bounds.StartT + imageDocument.Bounds.SizeT - 1, GetBaseTime(imageDocument));
             var everageTimeValue = ConverTimeSpan(lastTimeSpan, timeUnit);
 
-            return everageTimeValue/imageDocument.Bounds.SizeT;
+            return everageTimeValue/(imageDocument.Bounds.SizeT - 1);
         }
 
         /// <summary>
