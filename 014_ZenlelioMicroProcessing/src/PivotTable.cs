@@ -101,10 +101,12 @@ namespace Zenlelio.Micro.Processing
 
         protected override void ExecuteCore()
         {
-            // Output events stay off while cells are written and are switched back on at the end
-            // of this method.
+            // Output events stay off while cells are written and are restored to their prior
+            // state at the end of this method.
             bool wasEnabled = false;
             outTableDoc.EnableEvents(false, ref wasEnabled);
+            try
+            {
 
             // Get distinct column names
             List<object> lsColumnNames = this.inputTableDoc.AccessDataView.GetColumnValues(this.ColumnRegion);
@@ -123,7 +125,7 @@ namespace Zenlelio.Micro.Processing
             var distinctRows = lsRowNames.Distinct();
 
             // Progress
-            int totalWorks = distinctRows.Count() * distinctColumns.Count() + 1;
+            int totalWorks = distinctRows.Count() * (distinctColumns.Count() + 1) + 1;
             int progress = 1;
             ExecuteSite.SetProgress(progress++, totalWorks, Name + "...");
 
@@ -198,8 +200,12 @@ namespace Zenlelio.Micro.Processing
                 ExecuteSite.SetProgress(progress++, totalWorks, Name + "...");
             }
 
-            bool wasEnabled2 = false;
-            outTableDoc.EnableEvents(true, ref wasEnabled2);
+            }
+            finally
+            {
+                bool wasEnabled2 = false;
+                outTableDoc.EnableEvents(wasEnabled, ref wasEnabled2);
+            }
         }
 
         /// <summary>
