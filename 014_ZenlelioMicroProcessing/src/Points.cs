@@ -444,10 +444,11 @@ namespace Zenlelio.Micro.Processing
                     }
                 }
 
-                // A larger consensus set is merged into maxDataset rather than replacing it, so
-                // maxDataset grows as the union of successively larger sets.
+                // A larger consensus set replaces maxDataset, so maxDataset holds the largest
+                // single set found.
                 if (dataset.Count > maxDataset.Count)
                 {
+                    maxDataset.Clear();
                     foreach (Pairs dt in dataset)
                     {
                         if (!maxDataset.Contains(dt))
@@ -574,6 +575,9 @@ namespace Zenlelio.Micro.Processing
                     scaledPoints[p] = (pointDescriptors[p].Point * scaleVector);
                 }
             });
+
+            if (scaledPoints.Any(v => (object)v == null))
+                return new PointDescriptor[0];
                         
             return GetPointDescriptorArray(scaledPoints, site);
         }
@@ -694,6 +698,7 @@ namespace Zenlelio.Micro.Processing
         {
             Zenlelio.Micro.IXStorage[] elems = st.GetElements(null);
             this.pointDescriptors = new PointDescriptor[elems.Length];
+            this.pointsCache = null;
             Zenlelio.Micro.Processing.Numerics.Vector[] viewPoints = new Zenlelio.Micro.Processing.Numerics.Vector[elems.Length];
 
             for (int z = 0; z < elems.Length; z++)
@@ -718,6 +723,8 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         public void SaveToXml(Zenlelio.Micro.IXStorage st)
         {
+            if (pointDescriptors == null)
+                return;
             for (int i = 0; i < pointDescriptors.Length; i++)
             {
                 Values[i].SaveToXml(st.OpenElement("p" + (i + 1).ToString()));
