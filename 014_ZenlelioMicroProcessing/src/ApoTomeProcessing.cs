@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.Processing
 				int componentBitCount = metadata.Information.Image.ComponentBitCount;
 				// Sets the clip value to the largest value the component bit depth can hold; for
 				// 12 bits this is (1 << 12) - 1 = 4095.
-				this.normalizationInfo.ClipValue = (1 << componentBitCount) - 1;
+				this.normalizationInfo.ClipValue = componentBitCount >= 31 ? int.MaxValue : (1 << componentBitCount) - 1;
 			}
 
 			this.roiExteriorOrg = this.RoiExterior;

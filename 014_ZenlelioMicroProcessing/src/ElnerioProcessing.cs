@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Processing {
             var bits = document.Metadata.Information.Image.ComponentBitCount;
             // Largest value the pixel's bit depth can hold; for a 12-bit image, (1 << 12) - 1 =
             // 4095. Used as the clip value and as the target range for Auto normalization.
-            normalizationInfo.ClipValue = (1 << bits) - 1;
+            normalizationInfo.ClipValue = bits >= 31 ? int.MaxValue : (1 << bits) - 1;
 
             base.PreExecuteOverride();
         }

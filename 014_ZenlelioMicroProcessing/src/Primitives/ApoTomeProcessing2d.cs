@@ -232,7 +232,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			SimNormalizationInfo normalizationInfo = new SimNormalizationInfo();
 			normalizationInfo.NormalizationMode = normalizationMode;
 			// Largest value that fits in validBits bits, for example 12 bits gives 4095.
-			normalizationInfo.ClipValue = (1 << validBits) - 1;
+			normalizationInfo.ClipValue = validBits >= 31 ? int.MaxValue : (1 << validBits) - 1;
 
 			normalizationInfo.SaturationThreshold = normalizeSaturationThreshold;
 
@@ -314,6 +314,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 			// Hands the current site to the reconstruction for the duration of the run and clears
 			// it again at the end.
 			this.Reconstruction.SiteHelper.Site = this.ExecuteSite;
+			try
+			{
 
 			int phaseCount = this.InputArray.Length;
 
@@ -515,7 +517,11 @@ namespace Zenlelio.Micro.Processing.Primitives
 				}
 			}
 
-			this.Reconstruction.SiteHelper.Site = null;
+			}
+			finally
+			{
+				this.Reconstruction.SiteHelper.Site = null;
+			}
 		}
 
 		/// <summary>
