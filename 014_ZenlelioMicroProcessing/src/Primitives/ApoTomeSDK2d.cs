@@ -333,7 +333,8 @@ namespace Zenlelio.Micro.Processing.Primitives
         bool useFilter = filterComponents != FourierFilterComponents.None;
 
         object[] dataValues = new object[] { bytesPerPixel, validBitsPerPixel, width, height,
-          useAutoGrating, phases, numberOfImages, epsilon, widefield, normalization, useFilter };
+          useAutoGrating, phases, numberOfImages, epsilon, widefield, normalization, useFilter,
+          gratingPeriod, filterComponents, filterSize };
         // The native setup runs only when this set differs from the one stored after the last
         // successful configuration.
         if (!valueComparer.Equals(dataValues))
@@ -400,7 +401,11 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
           period = double.NaN;
 
-          AIC_CalculatePeriod((void*)rawImage.GetDataBuffer(), out period);
+          ErrorCodes error = AIC_CalculatePeriod((void*)rawImage.GetDataBuffer(), out period);
+          if (error != ErrorCodes.OK)
+          {
+            throw new Exception(error.ToString());
+          }
 
           result = result + period;
         }
