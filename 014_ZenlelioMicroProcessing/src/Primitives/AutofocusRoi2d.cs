@@ -2,7 +2,7 @@
  * Places a fixed-size ROI over the part of an image with the most edge content. Execute first
  * clamps RoiSize to the image. If the ROI then covers the whole image, it returns at once.
  * Otherwise it works in Gray8, converting other input types to a normalized copy first. It runs
- * Sobel into a temporary image, applies a binary Ridler threshold back into the Gray8 buffer, and
+ * Sobel into a temporary image, applies a binary Ridler threshold into a separate Gray8 mask, and
  * opens that result into the temporary image. It then box-filters down the columns and along the
  * rows, and takes the largest row result as the ROI's top-left corner. Temporary images go into a
  * shared array that is disposed in finally.
@@ -108,7 +108,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
 
             // These are slots for temporary images that the finally block disposes. Only the first
-            // two are filled: the normalized copy, if any, and the Sobel image.
+            // three are filled: the normalized copy, if any, the Sobel image and the threshold mask.
             IDisposable[] myDisposables = new IDisposable[5];
             int disposableIndex = 0;
             try
@@ -142,19 +142,20 @@ namespace Zenlelio.Micro.Processing.Primitives
                 RunPrimitive(inp, sobel3, sobel);
                 
                 // The threshold is chosen automatically by the Ridler method and the binary result
-                // is written into inp. From here on inp holds the binary edge mask rather than
-                // intensities.
+                // is written into a separate mask image, so inp keeps its intensities.
+                var mask = new Image2d(inp.Width, inp.Height, inp.PixelType, true);
+                myDisposables[disposableIndex++] = mask;
                 var threshold = new ThresholdAutomatic2d()
                                 {
                                     CreateBinary = true,
                                     Method = ThresholdingMethod.IsoData
                                 };
-                ((ImageProcessingPrimitive2d1In1Out)threshold).Execute(sobel3, inp);
+                ((ImageProcessingPrimitive2d1In1Out)threshold).Execute(sobel3, mask);
 
                 // A single opening with a rectangular element removes set pixels too small to
                 // contain the element, leaving the cleaned mask in sobel3.
                 var opening = GetOpen2d(StructureElement.Square, 1);
-                opening.Execute(inp, sobel3);
+                opening.Execute(mask, sobel3);
 
                 var roi = this.Roi;
                 // This is a vertical sliding average over the given length, applied in place. It
@@ -386,12 +387,13 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                         int yr = 0;
                         // The output row equals the window's top row, so the result is written in
-                        // place. The sum is then updated with the value now stored in row yw and
+                        // place. The sum is then updated with the original value of row yw and
                         // with the pixel averageLength rows further down, while that row exists.
                         for (int yw = 0; yw < height; yw++)
                         {
+                            var old = img[yw][x];
                             img[yr][x] = (byte)(sum / averageLength);
-                            sum -= img[yw][x];
+                            sum -= old;
                             if (yw + averageLength < height)
                             {
                                 sum += img[yw + averageLength][x];
