@@ -311,13 +311,14 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// <summary>
         /// For each interval, solves p'(t) = B + 2C·t + 3D·t² = 0 and keeps the root where p''(t) =
         /// 2C + 6D·t is negative, i.e. a local maximum; if neither root qualifies it falls back to
-        /// the interval start. The result is the mean of these positions over all size−1 intervals.
-        /// Example: B=3, C=0, D=−1 gives root 3 and roots t=1 and t=−1; p''(1) = −6, so
-        /// abscissae[i]+1 is added.
+        /// the interval start. A root outside the interval also falls back to the interval start.
+        /// The result is the candidate position with the highest spline value over all size−1
+        /// intervals. Example: B=3, C=0, D=−1 gives root 3 and roots t=1 and t=−1; p''(1) = −6, so
+        /// abscissae[i]+1 is the candidate.
         /// </summary>
         private unsafe static double GetMaximum(float* abscissae, float* intensities, int size)
         {
-            double zaehler = 0;
+            double zaehler = abscissae[0], peak = double.MinValue;
             var copy = CalculateCubicSplines(abscissae, intensities, size);
 
             fixed (float* pA = copy[0], pB = copy[1], pC = copy[2], pD = copy[3])
@@ -344,13 +345,22 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                     double ax1 = C2 + C6 * x1;
                     double ax2 = C2 + C6 * x2;
-                    // Roots are not restricted to the interval's own width; the chosen t is made
-                    // absolute by adding the interval start dx.
-                    zaehler += ax1 < 0 ? (x1 + dx) : (ax2 < 0 ? (x2 + dx) : dx);
+                    // Roots outside the interval's own width fall back to its start; the chosen t
+                    // is made absolute by adding the interval start dx.
+                    double t = ax1 < 0 ? x1 : (ax2 < 0 ? x2 : 0);
+                    double h = abscissae[i + 1] - dx;
+                    if (!(t >= Math.Min(0, h) && t <= Math.Max(0, h)))
+                        t = 0;
+                    double value = InterA + t * (InterB + t * (InterC + t * InterD));
+                    if (value > peak)
+                    {
+                        peak = value;
+                        zaehler = t + dx;
+                    }
                 }
             }
 
-            return zaehler / (size - 1);
+            return zaehler;
         }
 
         private static void CheckInputs(Image3d[] inputArray, Image3d[] outputArray)
