@@ -3,7 +3,7 @@
  * a plain, a normalized and a list-based normalized variant. Execute checks the pixel types and
  * resizes Output to Input's width, height and border when the sizes differ. It then dispatches on
  * Normalize and on whether List has entries. The ROI is set by the constructors and passed to
- * every variant. The two-image constructor derives the ROI from Input's border and total size. No
+ * every variant. The two-image constructor derives the ROI from Input's border and inner size. No
  * border is requested.
  */
 using System;
@@ -62,10 +62,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 			this.Input = input;
 			this.Input2 = input2;
 			this.Output = output;
-			// The ROI starts at Input's left and top border offsets and spans TotalWidth by
-			// TotalHeight. Example: a left border of 8 and a top border of 4 on a 100 by 50 total
+			// The ROI starts at Input's left and top border offsets and spans Width by
+			// Height. Example: a left border of 8 and a top border of 4 on a 100 by 50 inner
 			// image give (8, 4, 100, 50).
-			roi = new Int32Rect(input.Border.left, input.Border.top, input.TotalWidth, input.TotalHeight);
+			roi = new Int32Rect(input.Border.left, input.Border.top, input.Width, input.Height);
 		}
 
 		public Correlation2dSpatial(Image2d input, Image2d input2, Image2d output, Int32Rect roi)
