@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // transfer slice is read at the same local z as the image slice.
                 DFTDomainNumerics.Convolution(
                     dftImage.GetImage2dDataSlice(z),
-                    transferFunction.GetImage2dDataSlice(z),
+                    transferFunction.GetImage2dDataSlice(z + ((transferFunction.height == 1 && tfIsPolar) ? blockContext.InputBox.Z : 0)),
                     scaleFactor, 
                     regularizationParameter,
                     regularization,
@@ -1253,10 +1253,11 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
             } else {
                 for (int i = 0; i < size; i++) {
-                    // This branch scales first and then conjugates the product, so the factor is
-                    // conj(H * scale).
-                    sts = transfer[i] * scale;
+                    // This branch conjugates the raw transfer value and then scales it, so the
+                    // factor is conj(H) * scale.
+                    sts = transfer[i];
                     sts.Imaginary = -sts.Imaginary;
+                    sts *= scale;
                     Bgr192ComplexFloatPixel temp = new Bgr192ComplexFloatPixel(sts, sts, sts);
                     image[i] *= temp;
                 }
