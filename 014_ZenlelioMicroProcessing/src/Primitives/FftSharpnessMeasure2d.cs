@@ -113,10 +113,10 @@ namespace Zenlelio.Micro.Processing.Primitives
                 var endPosition = System.Math.Min(this.OuterRadius + 1, yBound);
                 var source = Enumerable.Range(0, endPosition).AsParallel();
 
-                // Both halves use the same y*y, so a bottom row at distance y from the last row is
-                // weighted like top row y.
+                // A bottom row at distance y from the last row holds frequency -(y + 1), so it is
+                // weighted with (y + 1) * (y + 1).
                 var innerPlusOuterSums = source.Select(y => this.SumLine(lines[y], y * y, ir2, or2))
-                    .Concat(source.Select(y => this.SumLine(lines[yBound - y], y * y, ir2, or2)));
+                    .Concat(source.Select(y => this.SumLine(lines[yBound - y], (y + 1) * (y + 1), ir2, or2)));
 
                 // A default Sums starts the fold, and the + operator adds the inner and outer
                 // parts separately. Parallel order can change the last bits of the double totals.
