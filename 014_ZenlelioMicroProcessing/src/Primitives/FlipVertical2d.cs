@@ -20,12 +20,22 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override void Execute()
         {
             Input.BeginAccess();
-            Output.BeginAccess();
-
-            ExecuteOnData(Input.Data, Output.Data);
-
-            Input.EndAccess();
-            Output.EndAccess();
+            try
+            {
+                Output.BeginAccess();
+                try
+                {
+                    ExecuteOnData(Input.Data, Output.Data);
+                }
+                finally
+                {
+                    Output.EndAccess();
+                }
+            }
+            finally
+            {
+                Input.EndAccess();
+            }
         }
 
         /// <summary>
