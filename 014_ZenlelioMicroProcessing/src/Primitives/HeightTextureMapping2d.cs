@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
             if (input2.Depth != 1)
             {
-                throw ProcessingExceptionHelper.WrongInputSize(this.ToString(), ImageDimension.Z, input2.Depth, input.Depth, 1);
+                throw ProcessingExceptionHelper.WrongInputSize(this.ToString(), ImageDimension.Z, input2.Depth, 1, 1);
             }
 
         }
