@@ -44,6 +44,10 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         private bool hasNoOutput;
         /// <summary>
+        /// The placeholder output image that Execute created itself, if any.
+        /// </summary>
+        private Image2d noOutputImage;
+        /// <summary>
         /// Non-empty only while a pass is running with a known border. It is set by ExecuteOnData
         /// and the FIR passes, and cleared again when they finish.
         /// </summary>
@@ -153,6 +157,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             // store the border settings for when needed in GetBorder
             currentBorder = inputData.border;
+            try
+            {
 
             // detect the extrema and return he location map in the output image
             if (hasNoOutput && inputData.PixelType == PixelType.Gray32Float)
@@ -173,9 +179,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             else
                 throw new NotImplementedException();
 
-            // Clearing the border makes GetBorder2d compute its own border again on the next
-            // request.
-            currentBorder = Image2dBorder.Empty;
+            }
+            finally
+            {
+                // Clearing the border makes GetBorder2d compute its own border again on the next
+                // request.
+                currentBorder = Image2dBorder.Empty;
+            }
         }
 
         /// <summary>
@@ -184,12 +194,13 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override void Execute()
         {
             // create image on the fly if not yet existing
+            hasNoOutput = Output == null || ReferenceEquals(Output, noOutputImage);
             if (Output == null)
             {
                 // A 0 x 0 Gray8 placeholder gives the data lock and Output.Data something to work
                 // on. The flag then sends ExecuteOnData down the branch that writes into its
                 // input.
-                Output = new Image2d(0, 0, PixelType.Gray8, Image2dBorder.Empty);
+                Output = noOutputImage = new Image2d(0, 0, PixelType.Gray8, Image2dBorder.Empty);
                 hasNoOutput = true;
             }
 
@@ -209,7 +220,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     }
                     finally
                     {
-                        if (smoothedImage != null)
+                        if (smoothedImage != null && !ReferenceEquals(smoothedImage, Input))
                             smoothedImage.Dispose();
                     }
                 }
@@ -220,6 +231,13 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                     // create additional images for smoothing
                     var deltaSigmaImage = CreateGaussPrior(Input, Sigma + DeltaSigma);
+                    // The difference is written into this image below, so the caller's input is
+                    // copied rather than used when Sigma + DeltaSigma is too small to smooth.
+                    if (ReferenceEquals(deltaSigmaImage, Input))
+                    {
+                        deltaSigmaImage = new Image2d();
+                        deltaSigmaImage.InitializeFrom(Input, Image2dInitializeModes.All);
+                    }
                     // deltaSigmaImage holds the wider blur (Sigma + DeltaSigma, 1.9 with the
                     // defaults) and later receives the difference. Because of this, only two
                     // smoothed images exist at the same time.
@@ -232,11 +250,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                             deltaSigmaImage.InflateSize(oneBorder);
 
                         var sigmaImage = CreateGaussPrior(Input, Sigma);
+                        var sigmaInflated = !sigmaImage.Border.IsEmpty;
                         try
                         {
                             // inflate the input image by one pixel if the mid sigma image has a border else
                             // the output before assertion fails
-                            if (!sigmaImage.Border.IsEmpty)
+                            if (sigmaInflated)
                                 sigmaImage.InflateSize(oneBorder);
 
                             // create the difference
@@ -250,7 +269,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                         {
                             // The narrower blur is released as soon as the difference has been
                             // formed.
-                            if (sigmaImage != null)
+                            if (ReferenceEquals(sigmaImage, Input))
+                            {
+                                if (sigmaInflated)
+                                    sigmaImage.DeflateSize(oneBorder);
+                            }
+                            else if (sigmaImage != null)
                                 sigmaImage.Dispose();
                         }
 
