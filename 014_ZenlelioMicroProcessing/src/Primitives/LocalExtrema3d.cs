@@ -112,6 +112,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 RunKernel(inputData, outputData, new KernelFloatByte(LocalExtrema));
             else
             {
+                currentBorder = Image3dBorder.Empty;
                 throw new NotImplementedException();
             }
             currentBorder = Image3dBorder.Empty;
@@ -130,7 +131,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 if (SmoothingPrior == SmoothingPrior.Gaussian)
                 {
-                    using (var smoothedInput = this.CreateGaussPrior(Input, this.Sigma))
+                    using (var smoothedInput = this.CopyIfInput(this.CreateGaussPrior(Input, this.Sigma)))
                     {
                         using (new ImageDataLock(smoothedInput))
                         {
@@ -143,13 +144,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // One extra pixel on every side lets the subtraction also cover the one-pixel
                     // replicate border that each smoothed copy carries.
                     var inflateBorder = new Image3dBorder(1);
-                    using (var smoothedInputHigher = this.CreateGaussPrior(Input, this.Sigma + this.DeltaSigma))
+                    using (var smoothedInputHigher = this.CopyIfInput(this.CreateGaussPrior(Input, this.Sigma + this.DeltaSigma)))
                     {
                         if (!smoothedInputHigher.Border.IsEmpty)
                         {
                             smoothedInputHigher.InflateSize(inflateBorder);
                         }
-                        using (var smoothedInputLower = this.CreateGaussPrior(Input, this.Sigma))
+                        using (var smoothedInputLower = this.CopyIfInput(this.CreateGaussPrior(Input, this.Sigma)))
                         {
                             if (!smoothedInputLower.Border.IsEmpty)
                             {
@@ -178,6 +179,11 @@ namespace Zenlelio.Micro.Processing.Primitives
                 {
                     this.ExecuteOnData(Input.Data, Output.Data);
                 }
+            }
+            if (hasNoOutput)
+            {
+                Output = null;
+                hasNoOutput = false;
             }
         }
 
@@ -353,6 +359,21 @@ namespace Zenlelio.Micro.Processing.Primitives
             // the full data set.
             this.FillBorder(newimage);
             return newimage;
+        }
+
+        private Image3d CopyIfInput(Image3d image)
+        {
+            if (!ReferenceEquals(image, this.Input))
+            {
+                return image;
+            }
+            Image3dBorder border = image.Border;
+            Image3d copy = new Image3d(0, 0, 0, image.PixelType, border);
+            image.InflateSize(border);
+            copy.InitializeFrom(image, Image3dInitializeModes.CopyContent);
+            copy.DeflateSize(border);
+            image.DeflateSize(border);
+            return copy;
         }
 
         private void FillBorder(Image3d image)
