@@ -39,7 +39,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             maximumValue = float.NaN;
         }
 
-        public LocalMaxOrMin3d(Image3d input, Image3d output)
+        public LocalMaxOrMin3d(Image3d input, Image3d output) : this()
         {
             this.Input = input;
             this.Output = output;
