@@ -60,6 +60,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// </summary>
 		public override void Execute()
 		{
+			bool input0Open = false, output0Open = false, input1Open = false, output1Open = false;
 			try
 			{
 				// Empty data stands in for the mask and marker when the arrays hold only one
@@ -67,16 +68,20 @@ namespace Zenlelio.Micro.Processing.Primitives
 				Image2dData mmask = Image2dData.Empty;
 				Image2dData mmarker = Image2dData.Empty;
 				Inputs2d[0].BeginAccess();
+				input0Open = true;
 				Outputs2d[0].BeginAccess();
+				output0Open = true;
 
 				if (Inputs2d.Length > 1)
 				{
 					Inputs2d[1].BeginAccess();
+					input1Open = true;
 					mmask = Inputs2d[1].Data;
 				}
 				if (Outputs2d.Length > 1)
 				{
 					Outputs2d[1].BeginAccess();
+					output1Open = true;
 					mmarker = Outputs2d[1].Data;
 				}
 
@@ -88,6 +93,17 @@ namespace Zenlelio.Micro.Processing.Primitives
 				// receives the original exception and stack trace.
 				Console.WriteLine("MBUtestA Exception");
 				throw;
+			}
+			finally
+			{
+				if (output1Open)
+					Outputs2d[1].EndAccess();
+				if (input1Open)
+					Inputs2d[1].EndAccess();
+				if (output0Open)
+					Outputs2d[0].EndAccess();
+				if (input0Open)
+					Inputs2d[0].EndAccess();
 			}
 		}
 
