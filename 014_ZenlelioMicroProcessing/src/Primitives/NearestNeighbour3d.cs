@@ -94,6 +94,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                         // becomes the left one.
                         if (left < 0) left = right;
                         if (right > inputData.depth - 1) right = left;
+                        left = Math.Min(Math.Max(left, 0), inputData.depth - 1);
+                        right = Math.Min(Math.Max(right, 0), inputData.depth - 1);
 
                         var leftSlice = inputData.GetImage2dDataSlice(left);
                         var rightSlice = inputData.GetImage2dDataSlice(right);
