@@ -342,11 +342,11 @@ namespace Zenlelio.Micro.Processing.Primitives
                     if (polarWidth == width && polarHeight == height)
                         polarHeight = polarWidth;
                     // For a radial half-width of 128, the origin falls at 127.5. The polar height
-                    // becomes the Cartesian Z axis, so Z takes its origin from the polar height
-                    // and its direction from Y.
+                    // becomes the Cartesian Z axis, so Z takes its origin from the centre of the
+                    // polar height, as the inverse conversion does, and its direction from Y.
                     originX = polarWidth - 0.5;
                     originY = polarHeight - 0.5;
-                    originZ = height - 0.5;
+                    originZ = height / 2 - 0.5;
                     directionZ = directionY;
                     TransformType pctTransformType = GetTransformType();
                     switch (pctTransformType)
