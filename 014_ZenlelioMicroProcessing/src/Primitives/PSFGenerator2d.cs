@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             double[] z_array = new double[height];
             // Rows between the tile's first row and the centre of the bounding rect, e.g. bounding
             // height 64 and tile Y 16 give 32 - 16 = 16.
-            int zOffsetInOutput = heightCutAsOutputRect / 2 - TileContext.OutputRect.Y;
+            int zOffsetInOutput = heightCutAsOutputRect / 2 - TileContext.OutputRect.Y * axialOversamplingFactor;
 
             double z = 0.0;
             double focusShift = CompensateFocusShift ? channelParameter.Info.FocusShift : 0;
