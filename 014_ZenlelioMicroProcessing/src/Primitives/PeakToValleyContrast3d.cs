@@ -49,6 +49,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
 
         public PeakToValleyContrast3d(Image3d input, Image3d output)
+            : this()
         {
             this.Input = input;
             this.Output = output;
