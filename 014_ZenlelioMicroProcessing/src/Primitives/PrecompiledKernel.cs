@@ -293,12 +293,12 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
             if (Is16Bit)
             {
-               il.Emit(OpCodes.Conv_I2);
+               il.Emit(OpCodes.Conv_U2);
                il.Emit(OpCodes.Stind_I2);
             }
             else
             {
-               il.Emit(OpCodes.Conv_I1);
+               il.Emit(OpCodes.Conv_U1);
                il.Emit(OpCodes.Stind_I1);
             }
          }
