@@ -123,8 +123,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 		}
 
 		/// <summary>
-		/// Single-threaded Projection(Data): each entry is the sum of its row, read as 16-bit
-		/// samples like the parallel path.
+		/// Single-threaded Projection(Data): each entry is the sum of its row, read as its pixel
+		/// type like the parallel path.
 		/// </summary>
 		private static unsafe float[] Projection(Image2dData imageData)
 		{
@@ -132,11 +132,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 			byte** ppInp = (byte**)imageData.dataLines;
 			for (int j = 0; j < imageData.height; j++)
 			{
-				ushort* pInp = (ushort*)ppInp[j];
 				float sum = 0;
 				for (int i = 0; i < imageData.width; i++)
 				{
-					sum += pInp[i];
+					sum += ReadPixel(ppInp[j], i, imageData.PixelType);
 				}
 
 				arr[j] = sum;
@@ -240,6 +239,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			int threadCount = Environment.ProcessorCount * 2;
 			int stratumSize = ySize / threadCount;
 			byte** ppInp = (byte**)imageData.dataLines;
+			PixelType pixelType = imageData.PixelType;
 
 			Parallel.For(0, threadCount, (iStr, loopState) =>
 			{
@@ -248,13 +248,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 				while(j < endJ)
 				{
-					// Rows are read as ushort samples and added into that row's entry, which
+					// Rows are read as their pixel type and added into that row's entry, which
 					// starts at zero from the allocation.
-					ushort* pInp = (ushort*)ppInp[j];
-					int i = xSize;
-
-					while(i --> 0)
-						pProj[j] += *pInp++;
+					for (int i = 0; i < xSize; i++)
+						pProj[j] += ReadPixel(ppInp[j], i, pixelType);
 					
 					j += 1;
 				}
@@ -310,6 +307,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 					float yz = (float)m[1, 3];
 
 					byte** ppInp = (byte**)imageData.dataLines;
+					PixelType pixelType = imageData.PixelType;
 					Parallel.For(0, threadCount, (int iStr, ParallelLoopState loopState) =>
 					{
 						int j = stratumSize * iStr;
@@ -337,12 +335,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 								{
 									if(xp >= 0 && xp < xSize & yp >= 0 && yp < ySize)
 									{
-										ushort* pInpm = (ushort*)ppInp[ym] + xm;
-										float Imm = *pInpm++;
-										float Ipm = (float)*pInpm;
-										pInpm = (ushort*)ppInp[yp] + xm;
-										float Imp = (float)*pInpm++;
-										float Ipp = (float)*pInpm;
+										float Imm = ReadPixel(ppInp[ym], xm, pixelType);
+										float Ipm = ReadPixel(ppInp[ym], xp, pixelType);
+										float Imp = ReadPixel(ppInp[yp], xm, pixelType);
+										float Ipp = ReadPixel(ppInp[yp], xp, pixelType);
 
 										ushort* pInpp = (ushort*)ppInp[j] + i;
 										// Bilinear blend: with xd = yd = 0.5 and corners Imm 0,
@@ -354,9 +350,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 									{
 										// If the second corner is out of range, only row ym is
 										// used, and the value is interpolated along x alone.
-										ushort* pInpm = (ushort*)ppInp[ym] + xm;
-										float Imm = *pInpm++;
-										float Ipm = (float)*pInpm;
+										float Imm = ReadPixel(ppInp[ym], xm, pixelType);
+										float Ipm = ReadPixel(ppInp[ym], xp, pixelType);
 
 										ushort* pInpp = (ushort*)ppInp[j] + i;
 										pProj[j] += Imm + xd * (Ipm - Imm);
@@ -370,6 +365,22 @@ namespace Zenlelio.Micro.Processing.Primitives
 						}
 					});
 				}
+			}
+		}
+
+		/// <summary>
+		/// Reads pixel x of a row as its gray pixel type: 8-bit, 16-bit or 32-bit float.
+		/// </summary>
+		private static unsafe float ReadPixel(byte* line, int x, PixelType pixelType)
+		{
+			switch (pixelType)
+			{
+				case PixelType.Gray8:
+					return line[x];
+				case PixelType.Gray32Float:
+					return ((float*)line)[x];
+				default:
+					return ((ushort*)line)[x];
 			}
 		}
 	}
