@@ -294,6 +294,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 			// Clean up
 			imageF.Dispose();
+			imageC.Dispose();
+			imageFResult.Dispose();
 		}
 
 
