@@ -20,12 +20,12 @@ namespace  Zenlelio.Micro.Processing.Primitives
         public override SubsetBounds GetBounds(SubsetBounds referenceBounds)
         {
             // Keeps the reference bounds except for a zero Y start, a zero X start and a width
-            // equal to the total element count of SamplingPathX.
+            // equal to the first-dimension length of SamplingPathX.
             SubsetBounds bounds = referenceBounds.Clone();
             bounds.StartY = 0;
             bounds.StartX = referenceBounds.StartT;
             bounds.StartX = 0;
-            bounds.SizeX = SamplingPathX.Length;
+            bounds.SizeX = SamplingPathX.GetLength(0);
             return bounds;
         }
 
