@@ -154,6 +154,7 @@ namespace Zenlelio.Micro.Processing
 
             IList<IDisposable> allDisposables = new List<IDisposable>();
             ProgressDemoPrimitiveFunction pdpfForPrimitiveFunctionMember = new ProgressDemoPrimitiveFunction();
+            allDisposables.Add(pdpfForPrimitiveFunctionMember);
             Random random = new Random();
             float total = this.Speed * 1.0f / this.SubfunctionCount;
 
@@ -250,6 +251,7 @@ namespace Zenlelio.Micro.Processing
 
             func.IsJobmanagerVisible = false;
             this.RunSubFunction(func);
+            this.currentSubFunction = default(SubFunc);
             // A weight of 0.5 adds 50 percentage points.
             this.accumulatedSubfunctionProgress += 100.0f * weight;
         }
