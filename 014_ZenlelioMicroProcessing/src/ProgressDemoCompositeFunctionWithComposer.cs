@@ -219,6 +219,7 @@ namespace Zenlelio.Micro.Processing
         {
             IList<IDisposable> allDisposables = new List<IDisposable>();
             ProgressDemoPrimitiveFunction pdpfForPrimitiveFunctionMember = new ProgressDemoPrimitiveFunction();
+            allDisposables.Add(pdpfForPrimitiveFunctionMember);
             Random random = new Random();
             // The speed share per step; for example, Speed 5 with 2 steps gives 2.5.
             float total = this.Speed * 1.0f / this.SubfunctionCount;
