@@ -698,7 +698,8 @@ namespace Zenlelio.Micro.Processing
                     Zenlelio.Micro.Processing.Numerics.Matrix m = currentView.Matrix;
 
                     // For landmark, registration and point views, both origins are negated. If the
-                    // two vectors compare unequal, the matrix is re-centred on the input origin;
+                    // two vectors compare unequal, the matrix is re-centred from the input origin
+                    // to the output origin;
                     // otherwise the view matrix is used as it is.
                     if (currentView.Modality == Modality.Landmarks || currentView.Modality == Modality.Registrations || currentView.Modality == Modality.Points)
                     {
@@ -710,7 +711,7 @@ namespace Zenlelio.Micro.Processing
                             origOut *= -1;
 
                             if (origIn != origOut)
-                                affine = new Zenlelio.Micro.Processing.Numerics.Matrix(((double[,])m.GetOriginTransform(origIn, origIn)));
+                                affine = new Zenlelio.Micro.Processing.Numerics.Matrix(((double[,])m.GetOriginTransform(origIn, origOut)));
                         }
 
                         return affine;
