@@ -152,8 +152,8 @@ namespace Zenlelio.Micro.Processing
                     case Regularization.SecondOrder:
                         // Both products are taken before the filter runs. The filter then writes
                         // into the cache image that is reused while kappa stays nonzero.
-                        var CCsdk = ccsdkImage ?? DerivativeOperator(s * CCs, CCsDkImage, false, true);
-                        var CCd2 = ccdImage ?? DerivativeOperator(CCs * CCs, CCDImage, false, true);
+                        var CCsdk = ccsdkImage ?? LaplaceOfLaplaceOfProduct(s, CCs, CCsDkImage);
+                        var CCd2 = ccdImage ?? LaplaceOfLaplaceOfProduct(CCs, CCs, CCDImage);
                         var CCs2 = ccsImage;
                         regResult = (double[])ScalarArithmetic.Execute(Operation.DeltaGammaHhNorm, kappa, s, CCs, CCs2, CCd2, CCsdk);
                         break;
@@ -199,7 +199,7 @@ namespace Zenlelio.Micro.Processing
                         ScalarArithmetic.Execute(Operation.DeltaGammaGGradWithBase, regWeight, ref result, CCs, s, baseGradient);
                         break;
                     case Regularization.SecondOrder:
-                        var sSquare = ccsImage ?? DerivativeOperator(s * s, CCSImage, false, true);
+                        var sSquare = ccsImage ?? LaplaceOfLaplaceOfProduct(s, s, CCSImage);
                         ScalarArithmetic.Execute(Operation.DeltaGammaHhGradWithBase, regWeight, ref result, sSquare, s, baseGradient);
                         break;
                     default:
@@ -239,6 +239,19 @@ namespace Zenlelio.Micro.Processing
                 ScalarArithmetic.Execute(Operation.MultiplyByConstant, -4d, ref result, derivative);
             }
             return derivative;
+        }
+
+        private ImageAccessor LaplaceOfLaplaceOfProduct(ImageAccessor a, ImageAccessor b, ImageAccessor derivative)
+        {
+            ImageAccessor product = a * b;
+            try
+            {
+                return DerivativeOperator(product, derivative, false, true);
+            }
+            finally
+            {
+                product.Dispose();
+            }
         }
 
         /// <summary>
