@@ -100,6 +100,7 @@ namespace Zenlelio.Micro.Processing
         private Vector gradient;
         private double norm;
         private double MSE;
+        private readonly object accumulateLock = new object();
         /// <summary>
         /// Current estimate shared by the whole view loop; the primitives read its Gamma,
         /// MeritFunction replaces it when a trial improves the merit, and the view loop resets or
@@ -393,6 +394,8 @@ namespace Zenlelio.Micro.Processing
 
                     // catch errors thrown by parallelization of PreExecute?Dimension or Execute?Dimension
                     if (LastError is not null) {
+                        DisposePyramid(inputPyramid);
+                        this.PostDeAllocation(new ImageAccessor[] { inputSubset[view - 1], inputSubset[view] }, null);
                         break;
                     }
 
@@ -710,7 +713,7 @@ namespace Zenlelio.Micro.Processing
                     var done = p as Registration2d;
                     // Tiles may run in parallel, so the sums into norm, gradient, MSE and Hessian
                     // are serialised; a tile without a Hessian adds only to the other sums.
-                    lock (gradient) {
+                    lock (accumulateLock) {
                         norm += done.Norm;
                         gradient += done.Gradient;
                         MSE += done.ChiSquared;
@@ -775,7 +778,7 @@ namespace Zenlelio.Micro.Processing
                     var done = p as Registration3d;
                     // Same accumulation as in Execute2d, serialised because blocks may run in
                     // parallel.
-                    lock (gradient) {
+                    lock (accumulateLock) {
                         norm += done.Norm;
                         gradient += done.Gradient;
                         MSE += done.ChiSquared;
