@@ -158,9 +158,9 @@ namespace Zenlelio.Micro.Processing
                             });
                     }
 
-                    // Passes the zero-based index of the scene just finished and resets the
+                    // Passes the number of scenes finished so far and resets the
                     // per-plane tile counter for the next scene.
-                    progressInfo.SetSceneCounterAndClearBlockCount(s - input.Bounds.StartS);
+                    progressInfo.SetSceneCounterAndClearBlockCount(s - input.Bounds.StartS + 1);
 
                     ThrowExceptionCancelledIfFalse(ReportProgress(progressInfo));
                 }
@@ -270,7 +270,7 @@ namespace Zenlelio.Micro.Processing
                     {
                         // for debugging purposes
                         TileCompositor.CreateRenderTask(tile, square, rotationAngleRadBackward, offsetX, offsetY, subBlock,
-                            blocksInTile, blackBackGround, Interpolation, EdgeSmoothing);
+                            blocksInTile, blackBackGround, Interpolation, EdgeSmoothing).Wait();
 
                         // In this branch the tile is passed on at once, in paving order.
                         outputSubBlock(subBlock);
@@ -293,6 +293,8 @@ namespace Zenlelio.Micro.Processing
                         // finishes first and emits it. Memory use is then bounded, but tiles come
                         // out in completion order.
                         var idx = Task.WaitAny(running.Select((x) => x.Item1).ToArray());
+                        if (running[idx].Item1.Status != TaskStatus.RanToCompletion)
+                            Task.WaitAll(running.Select((x) => x.Item1).ToArray());
                         outputSubBlock(running[idx].Item2);
                         running.RemoveAt(idx);
                     }
