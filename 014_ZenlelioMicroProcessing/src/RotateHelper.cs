@@ -482,9 +482,8 @@ namespace Zenlelio.Micro.Processing
             }
             else
             {
-                // With no listed dimension present, exactly one default SubsetBounds is yielded,
-                // not a copy of the input.
-                yield return new SubsetBounds();
+                // With no listed dimension present, exactly one copy of the input is yielded.
+                yield return bounds.Clone();
             }
         }
         #endregion
