@@ -215,6 +215,7 @@ namespace Zenlelio.Micro.Processing
 					}
 					a0 = a1;
 					PhaseAngles[i] = x;
+					reconstruction.InitializeAngles(PhaseAngles, reconstruction.OrderCount);
 				}
 				if (a0 < a1) return a0;
 			}
