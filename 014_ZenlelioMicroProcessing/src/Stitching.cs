@@ -556,7 +556,11 @@ namespace Zenlelio.Micro.Processing
 
                     // Averages over all counted neighbour pairs and rounds to a whole percent; a
                     // tile seen from both sides is counted once per pair.
-                    estimatedOverlap /= count;
+                    if (count > 0)
+                    {
+                        estimatedOverlap /= count;
+                    }
+
                     estimatedOverlap = (float)Math.Round(estimatedOverlap);
                 }
             }
@@ -755,12 +759,6 @@ namespace Zenlelio.Micro.Processing
                 Output.InitializeFrom(Input, ImageInitializeModes.SubBlocks | ImageInitializeModes.Metadata);
             }
 
-            if (SetSearchDepthsAutomatically)
-            {
-                // Overwrites both search depths with values derived from the overlap estimate.
-                DetermineOverlapsAutomatically();
-            }
-
             if (DoDebugging)
             {
                 ImageDocument document = ImageDebugger.AddImageDocumentToContainerArea();
@@ -772,6 +770,12 @@ namespace Zenlelio.Micro.Processing
             // Scaled subblocks are left out, so only unscaled tiles are stitched and counted.
             inputBuffer.SubBlocks.Add(Input.SubBlocks.Where(b => !b.IsScaled));
             inputBuffer.RecalculateBounds();
+
+            if (SetSearchDepthsAutomatically)
+            {
+                // Overwrites both search depths with values derived from the overlap estimate.
+                DetermineOverlapsAutomatically();
+            }
 
             if (Input2 != null)
             {
@@ -872,6 +876,11 @@ namespace Zenlelio.Micro.Processing
                         SubblockUtilities.CleanUpAlreadyMovedFlag(processingInput.SubBlocks);
                     }
                 }
+            }
+
+            if (StitchingMode == StitchingMode.ShadeAndStitchAndFuse)
+            {
+                processingInput.Dispose();
             }
         }
 
@@ -1292,6 +1301,7 @@ namespace Zenlelio.Micro.Processing
             if (numberOfFusionPlanes > 1)
             {
                 outputBuffer.SubBlocks.Add(fusionImage.SubBlocks);
+                ImageUtilities.ClearBuffer(ref fusionImage);
             }
 
             outputBuffer.RecalculateBounds();
