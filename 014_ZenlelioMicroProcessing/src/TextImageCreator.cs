@@ -203,6 +203,8 @@ namespace Zenlelio.Micro.Processing
                         s.AppendFormat("{0}:{1} ", d.ToString(), bounds.GetStart(d));
                 }
                 (g).DrawString(s.ToString(), drawFont, brush, p);
+                brush.Dispose();
+                drawFont.Dispose();
             }
 
             // GDI+ stores 24bpp RGB pixels in memory as blue, green, red, which is why the buffer
@@ -212,6 +214,7 @@ namespace Zenlelio.Micro.Processing
             subImg.CopyPixelsFromBuffer(bounds, Int32Rect.Empty, bmpData.Scan0, bmpData.Stride * bmpData.Height, bmpData.Stride, PixelType.Bgr24, Int32Rect.Empty, Int32Rect.Empty, default(BoundsOrigin));
             // Unlocking only after the copy keeps Scan0 valid for the whole transfer.
             bmp.UnlockBits(bmpData);
+            bmp.Dispose();
         }
 
         protected override void InitializeOutputImageOverride(object referenceImage, object outputImage)
