@@ -654,7 +654,7 @@ namespace Zenlelio.Micro.Processing
 			{
 				return new Number(0, 0);
 			}
-			double fac = par.Info.NormFactor;
+			double fac = par.Info != null ? par.Info.NormFactor : 1;
 
 			Number v = new Number(0, 0);
 			Instrument inst = par.Instrument;
