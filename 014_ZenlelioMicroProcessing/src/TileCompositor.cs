@@ -70,10 +70,11 @@ namespace Zenlelio.Micro.Processing
                     destImage2d.BeginAccess();
                     try
                     {
+                        task.GetAwaiter().GetResult();
                         // The temporary has the same size and pixel type as dest, so copying the
                         // full rectangle from the top-left corner lines the two up pixel for
                         // pixel.
-                        dest.CopyPixelsFromBuffer(new SubsetBounds(0, 0, dest.PixelBounds.SizeX, dest.PixelBounds.SizeY), new Int32Rect(0, 0, dest.PixelBounds.SizeX, dest.PixelBounds.SizeY), destImage2d.GetDataBufferAtOffset(), destImage2d.GetBytesPerLine() * destImage2d.Width, destImage2d.GetBytesPerLine(), destImage2d.PixelType, Int32Rect.Empty, Int32Rect.Empty, BoundsOrigin.TopLeft);
+                        dest.CopyPixelsFromBuffer(new SubsetBounds(0, 0, dest.PixelBounds.SizeX, dest.PixelBounds.SizeY), new Int32Rect(0, 0, dest.PixelBounds.SizeX, dest.PixelBounds.SizeY), destImage2d.GetDataBufferAtOffset(), destImage2d.GetBytesPerLine() * destImage2d.Height, destImage2d.GetBytesPerLine(), destImage2d.PixelType, Int32Rect.Empty, Int32Rect.Empty, BoundsOrigin.TopLeft);
                     }
                     finally
                     {
@@ -132,6 +133,7 @@ namespace Zenlelio.Micro.Processing
             // rotated past its edges does not fit into it.
             Image2d rotatedTileBuffer = new Image2d(unrotatedComposite.Width, unrotatedComposite.Height, pixelType);
             RotateCenter.Execute(unrotatedComposite, rotatedTileBuffer, -angle, interpolation, edgeSmoothing);
+            unrotatedComposite.Dispose();
 
             // Convert.ToInt32 rounds to the nearest integer with ties going to even, so an offset
             // of 2.5 becomes 2 and 3.5 becomes 4. A cast would truncate both toward zero instead.
@@ -139,6 +141,7 @@ namespace Zenlelio.Micro.Processing
             // Copy2dOffseted clips to the overlap, so a negative offset or a buffer larger than
             // dest copies only the part that lands inside dest.
             copy2DOffseted.Execute(rotatedTileBuffer, dest);
+            rotatedTileBuffer.Dispose();
         }
 
         /// <summary>
@@ -219,7 +222,7 @@ namespace Zenlelio.Micro.Processing
 
                 // The whole tile is copied from its top-left corner into the new buffer, which has
                 // exactly the tile's size and pixel type.
-                imageSubBlock.CopyPixelsToBuffer(new SubsetBounds(0, 0, imageSubBlock.PixelBounds.SizeX, imageSubBlock.PixelBounds.SizeY), new Int32Rect(0, 0, imageSubBlock.PixelBounds.SizeX, imageSubBlock.PixelBounds.SizeY), sourceImage2d.GetDataBufferAtOffset(), sourceImage2d.GetBytesPerLine() * sourceImage2d.Width, sourceImage2d.GetBytesPerLine(), sourceImage2d.PixelType, Int32Rect.Empty, Int32Rect.Empty, null, BoundsOrigin.TopLeft);
+                imageSubBlock.CopyPixelsToBuffer(new SubsetBounds(0, 0, imageSubBlock.PixelBounds.SizeX, imageSubBlock.PixelBounds.SizeY), new Int32Rect(0, 0, imageSubBlock.PixelBounds.SizeX, imageSubBlock.PixelBounds.SizeY), sourceImage2d.GetDataBufferAtOffset(), sourceImage2d.GetBytesPerLine() * sourceImage2d.Height, sourceImage2d.GetBytesPerLine(), sourceImage2d.PixelType, Int32Rect.Empty, Int32Rect.Empty, null, BoundsOrigin.TopLeft);
 
                 sourceImage2d.EndAccess();
                 // Marks the image as owned, which selects the branch that disposes it.
