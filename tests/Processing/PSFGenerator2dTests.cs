@@ -96,5 +96,22 @@ namespace Tests.Processing
             // without an X scaling the width is unknown
             Assert.Equal(0, PSFAdaptationHelper.GetTransverseResolutionPixels(psf, new ImageDocument(), 3));
         }
+
+        [Fact]
+        public void AChangeOnAClonedChannelRefreshesTheCloneNotTheOriginal()
+        {
+            TheoreticalPSF psf = DummyPsf();
+            PSFChannelParameter channel = psf.ChannelParameters[0];
+            PSFChannelParameter clone = channel.Clone(psf.Clone());
+            PSFChannelInfo info = clone.Info;
+            int originalChanges = 0;
+            channel.PropertyChanged += (sender, e) => originalChanges++;
+
+            clone.DetectionWavelength = 1.2 * channel.DetectionWavelength;
+
+            // the clone's own Update replaced its info; the original heard nothing
+            Assert.NotSame(info, clone.Info);
+            Assert.Equal(0, originalChanges);
+        }
     }
 }

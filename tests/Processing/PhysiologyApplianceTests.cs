@@ -1,6 +1,9 @@
+using System;
+using CyriTix;
 using Xunit;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Metadata;
+using Zenlelio.Micro.Processing;
 
 namespace Tests.Processing
 {
@@ -26,6 +29,18 @@ namespace Tests.Processing
             Assert.True(loaded.HasPhysiologyMetadata);
             Assert.Equal("ChartViewMode", loaded.PhysiologyMetadata.ViewMode.Mode);
             Assert.Equal("Fixed", loaded.PhysiologyMetadata.ChartSettings.XAxisScalingType);
+        }
+
+        [Fact]
+        public void TwoTimePointsTenSecondsApartAreTenSecondsApartOnAverage()
+        {
+            var document = new ImageDocument();
+            document.Initialize(PixelType.Gray8, new SubsetBounds(0, 0, 2, 2) { StartT = 0, SizeT = 2 });
+            var times = document.Metadata.Information.Image.Dimensions.T;
+            times.StartTime = new DateTime(2020, 1, 1, 10, 0, 0);
+            times.Positions.SetListTryToCompact(new[] { 0.0, 10.0 });
+
+            Assert.Equal(10.0, PhysiologyHelper.GetAverageTimeInterval(document, TimeUnit.s), 6);
         }
     }
 }
