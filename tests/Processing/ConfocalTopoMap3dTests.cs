@@ -69,6 +69,15 @@ namespace Tests.Processing
         }
 
         [Fact]
+        public void MaximumHeightIsTheStagePositionOfTheFocus()
+        {
+            float[,] heights = Run(TopographyMethod.Maximum, TextureMethod.MaximumProjection, out _);
+            for (int y = 0; y < Height; y++)
+                for (int x = 0; x < Width; x++)
+                    Assert.InRange(heights[y, x], Stage[Peak(x)] - 0.3, Stage[Peak(x)] + 0.3);
+        }
+
+        [Fact]
         public void TooFewStagePositionsAreRefused()
         {
             var stack = new Image3d(Width, Height, Depth, PixelType.Gray8, Image3dBorder.Empty);

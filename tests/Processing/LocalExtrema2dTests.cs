@@ -85,5 +85,18 @@ namespace Tests.Processing
             Assert.Equal(2, point[0]);
             Assert.Equal(7, point[1]);
         }
+
+        [Fact]
+        public unsafe void GaussianSmoothingTooNarrowToApplyLeavesTheInputIntact()
+        {
+            var input = MakeImage(1f, (3, 4, 5f));
+            var primitive = new LocalExtrema2d { SmoothingPrior = SmoothingPrior.Gaussian, Sigma = 0.4 };
+
+            byte[,] map = Run(primitive, input);
+
+            Assert.Equal(255, map[4, 3]);
+            using (new ImageDataLock(input))
+                Assert.Equal(5f, ((float*)((IntPtr*)input.GetDataLines())[4])[3]);
+        }
     }
 }
