@@ -82,7 +82,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                 new ProgressDemoPrimitive
                 {
                     Input = this.Input,
-                    CallSubPrimitive = false,
+                    Output = this.Output,
+                    CallSubPrimitive = true,
                     Speed = 20 * Speed,
                     ExecuteSite = new NoProgressExecuteSite(this.ExecuteSite),
                 }.Execute();
