@@ -158,5 +158,25 @@ namespace Tests.Processing
             Assert.Equal(4095, Pixel(sectioned, 5, 5));
             Assert.InRange(Pixel(sectioned, 16, 7), 200 + 70 - 2, 200 + 70 + 2);
         }
+
+        [Fact]
+        public unsafe void TheProjectionProfileOfAnEightBitPhaseImageHoldsItsRowSums()
+        {
+            var image = new Image2d(5, 3, PixelType.Gray8);
+            using (new ImageDataLock(image))
+            {
+                for (int y = 0; y < 3; y++)
+                {
+                    for (int x = 0; x < 5; x++)
+                    {
+                        ((byte**)image.Data.dataLines)[y][x] = (byte)(x + 10 * y);
+                    }
+                }
+            }
+
+            // row y holds 0..4 plus 10 y: its sum is 10 + 50 y
+            float[][] profiles = GratingHelper.GetProjection(new[] { image }, 0.0);
+            Assert.Equal(new[] { 10f, 60f, 110f }, profiles[0]);
+        }
     }
 }
