@@ -448,26 +448,20 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
                 return script;
             }
 
-            var normalizedScript = script;
-
-            // get sub scripts
-            var subScriptStrings = GetSubStrings(script, "\"", "\"");
-
+            // Each quoted sub script is masked by a key while the names are normalized; a script
+            // without quotes is left as it is.
             var subScriptDictionary = new Dictionary<string, string>();
-            if (subScriptStrings != null && subScriptStrings.Count() > 0)
-            {
-                var randomName = DateTime.Now.ToLongTimeString();
-                var number = 0;
-                normalizedScript = Regex.Replace(
-                    normalizedScript,
-                    "\"(.*?)\"",
-                    match =>
-                    {
-                        var key = randomName + "_" + number++;
-                        subScriptDictionary[key] = match.Groups[1].Value;
-                        return "\"" + key + "\"";
-                    });
-            }
+            var randomName = DateTime.Now.ToLongTimeString();
+            var number = 0;
+            var normalizedScript = Regex.Replace(
+                script,
+                "\"(.*?)\"",
+                match =>
+                {
+                    var key = randomName + "_" + number++;
+                    subScriptDictionary[key] = match.Groups[1].Value;
+                    return "\"" + key + "\"";
+                });
 
             for (var observableNameIndex = roisObservableNames.Length - 1;
                  observableNameIndex >= 0;
@@ -489,14 +483,6 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
             }
 
             return normalizedScript;
-        }
-
-        private static IEnumerable<string> GetSubStrings(string input, string start, string end)
-        {
-            var r = new Regex(Regex.Escape(start) + "(.*?)" + Regex.Escape(end));
-            var matches = r.Matches(input);
-            return from Match match in matches 
-                   select match.Groups[1].Value;
         }
 
         /// <summary>
