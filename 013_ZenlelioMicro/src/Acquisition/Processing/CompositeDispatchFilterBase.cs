@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Threading;
 using CyriTix;
 
 namespace Zenlelio.Micro.Acquisition.Processing
@@ -151,15 +150,10 @@ namespace Zenlelio.Micro.Acquisition.Processing
 
             // Another thread may have created this child between the lookup above and taking the
             // lock, so the lookup is repeated while holding it.
-            Monitor.Enter(lockBucketCreation);
-            // retry, maybe somebody was faster
-            if (dispatchbuckets.TryGetValue(projectedBounds.ToString(), out filter))
+            lock (lockBucketCreation)
             {
-                Monitor.Exit(lockBucketCreation);
-            }
-            else
-            {
-                try
+                // retry, maybe somebody was faster
+                if (!dispatchbuckets.TryGetValue(projectedBounds.ToString(), out filter))
                 {
                     filter = CreateNewFilter(projectedBounds);
                     // The child is connected, configured and started before it is added to the
@@ -170,10 +164,6 @@ namespace Zenlelio.Micro.Acquisition.Processing
                     // Finished children are pruned only here, when a new child is created, and while
                     // the creation lock is held.
                     TryToRemoveBuckets();
-                }
-                finally
-                {
-                    Monitor.Exit(lockBucketCreation);
                 }
             }
 
