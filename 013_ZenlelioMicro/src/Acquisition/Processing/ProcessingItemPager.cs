@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             if (task != null)
             {
                 task.Wait();
-                SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref pendingWrites, 0, 0) == 0);
+                SpinWait.SpinUntil(() => Volatile.Read(ref pendingWrites) == 0);
                 task = null;
             }
             // Cleared so that a second Dispose, for example the finalizer after an explicit call,
