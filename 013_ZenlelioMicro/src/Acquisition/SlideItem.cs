@@ -2548,30 +2548,30 @@ namespace Zenlelio.Micro.Acquisition
             {
                 try
                 {
-                    string imagePath = string.Empty;
-
-                    // The scan path is resolved after any rename, so the final container is saved
-                    // under the new name unless ScanImageFile is set.
                     if (!isOpened)
                     {
                         log.ErrorFormat("BuildImageContainer(): source image could not be opened, nothing saved");
                     }
-                    else if (final)
-                    {
-                        imagePath = this.ImageFile(ScanImages.Default);
-
-                        // Metadata and cleanup run before SaveAs. InternalPostProcessing deletes
-                        // the temporary files unless the profile is in debug mode.
-                        this.AddSpecialMetaData(ref newImageDoc);
-                        this.InternalPostProcessing(this.AdaptedProfile2Use.Debug);
-                    }
                     else
                     {
-                        imagePath = this.ImageFile(ScanImages.TempPreview);
-                    }
+                        string imagePath = string.Empty;
 
-                    if (isOpened)
-                    {
+                        // The scan path is resolved after any rename, so the final container is
+                        // saved under the new name unless ScanImageFile is set.
+                        if (final)
+                        {
+                            imagePath = this.ImageFile(ScanImages.Default);
+
+                            // Metadata and cleanup run before SaveAs. InternalPostProcessing
+                            // deletes the temporary files unless the profile is in debug mode.
+                            this.AddSpecialMetaData(ref newImageDoc);
+                            this.InternalPostProcessing(this.AdaptedProfile2Use.Debug);
+                        }
+                        else
+                        {
+                            imagePath = this.ImageFile(ScanImages.TempPreview);
+                        }
+
                         newImageDoc.SaveAs(imagePath);
                     }
 
