@@ -449,7 +449,6 @@ namespace Zenlelio.Micro.Processing
 							this.normalizationInfo.UpdateFactorOffset();
 							this.minMaxMode = false;
 							this.InternalExecute3dAccessor(phaseAccessors, outputImageAccessor, progWeight);
-							this.minMaxMode = false;
 						}
 						else
 						{
