@@ -185,6 +185,13 @@ namespace Zenlelio.Micro.Processing
 
             int newRowIndex;
 
+            // The output column of the same name is looked up once per input column, not per cell.
+            int[] outColumnIndices = new int[numCols];
+            for (int iCol = 0; iCol < numCols; iCol++)
+            {
+                outColumnIndices[iCol] = outTableDoc.Columns.IndexOf(inputTableDoc.Columns[iCol].ColumnName);
+            }
+
             for (int iRow = numRows -1; iRow >= 0 ; iRow--)
             {
                 if (ExecuteSite.CancellationPending)
@@ -202,7 +209,7 @@ namespace Zenlelio.Micro.Processing
                     {
                         // A cell whose SetValue throws is left unwritten, and the copy goes on
                         // with the next column.
-                        outTableDoc.AccessDataView.SetValue(newRowIndex, outTableDoc.Columns.IndexOf(inputTableDoc.Columns[iCol].ColumnName), temp);
+                        outTableDoc.AccessDataView.SetValue(newRowIndex, outColumnIndices[iCol], temp);
                     }
                     catch (Exception e)
                     {
