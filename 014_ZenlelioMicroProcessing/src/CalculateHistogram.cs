@@ -374,7 +374,6 @@ namespace Zenlelio.Micro.Processing
 
             this.ProgressPercentage += 2;
             // count samples for each class
-            int currentColumn = 1;
             double progressOffset = this.ProgressPercentage;
             // Progress left up to 99 divided by every cell scanned; for example at 30 with 2
             // columns of 100 rows, each cell adds (99 − 30) / 200 = 0.345.
@@ -403,8 +402,9 @@ namespace Zenlelio.Micro.Processing
                     }
                 }
 
-                // currentColumn grows for every selected column, so each result lands under its
-                // own caption and a skipped column stays empty; column 0 keeps the class names.
+                // Selected column iColIndex writes to output column iColIndex + 1, so each result
+                // lands under its own caption and a skipped column stays empty; column 0 keeps the
+                // class names.
                 if (!isEmpty)
                 { 
                 // The same class list is reused for every column, so its values are zeroed before
@@ -416,11 +416,10 @@ namespace Zenlelio.Micro.Processing
                 {
                     // Row j of the current result column takes class j's value, which fits the row
                     // order written to the Description column.
-                    myOutputDocument.AccessDataView.SetValue(j, currentColumn, classDef[j].ClassValue);
+                    myOutputDocument.AccessDataView.SetValue(j, iColIndex + 1, classDef[j].ClassValue);
                 }
 
                 }
-                currentColumn += 1;
             }
 
 
