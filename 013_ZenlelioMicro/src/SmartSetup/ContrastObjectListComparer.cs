@@ -51,9 +51,9 @@ namespace Zenlelio.Micro.SmartSetup
 			{
 				return false;
 			}
+			var comparer = EqualityComparer<ChannelContrastObject>.Default;
 			foreach (var item in x)
 			{
-				var comparer = EqualityComparer<ChannelContrastObject>.Default;
 				if (x.Count(i => comparer.Equals(i, item)) != y.Count(i => comparer.Equals(i, item)))
 				{
 					return false;
