@@ -128,18 +128,7 @@ namespace CyriTix.View
         public virtual bool IsViewValid
         {
             get { return isViewValid; }
-            set
-            {
-                if (!value && isRunning)
-                {
-                    invalidatedWhileRunning = true;
-                }
-                if (isViewValid != value)
-                {
-                    isViewValid = value;
-                    OnPropertyChanged("IsViewValid");
-                }
-            }
+            set { SetValid(value); }
         }
 
         protected bool IsRunning
