@@ -258,8 +258,7 @@ namespace Zenlelio.Micro.Processing
                 var input = new[] { inputSubset[i] };
                 // Clamped so that with fewer output pieces the extra inputs reuse the last one: i
                 // = 3 with one output piece gives index 0.
-                var outputIdx = outputSubset == null ? -1 : Math.Min(i, outputSubset.Count - 1);
-                var output = outputSubset == null ? null : new[] { outputSubset[outputIdx] };
+                var output = outputSubset == null ? null : new[] { outputSubset[Math.Min(i, outputSubset.Count - 1)] };
                 composer.ExecuteImageAccessorArray(input, output, weight);
             }
         }
