@@ -145,14 +145,10 @@ namespace Zenlelio.Micro.Processing
                     mxyAveraged.Dispose();
                     map.Dispose();
                 }
-                catch (Exception ex)
+                finally
                 {
-                    var x = ex.Message;
                     primitiveTimingSection.Stop();
-                    throw;
                 }
-
-                primitiveTimingSection.Stop();
             }
         }
 
