@@ -19,22 +19,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override void Execute()
         {
-            Input.BeginAccess();
-            try
+            using (new ImageDataLock(Input))
+            using (new ImageDataLock(Output))
             {
-                Output.BeginAccess();
-                try
-                {
-                    ExecuteOnData(Input.Data, Output.Data);
-                }
-                finally
-                {
-                    Output.EndAccess();
-                }
-            }
-            finally
-            {
-                Input.EndAccess();
+                ExecuteOnData(Input.Data, Output.Data);
             }
         }
 
