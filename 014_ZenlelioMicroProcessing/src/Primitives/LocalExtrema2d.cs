@@ -201,7 +201,6 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // on. The flag then sends ExecuteOnData down the branch that writes into its
                 // input.
                 Output = noOutputImage = new Image2d(0, 0, PixelType.Gray8, Image2dBorder.Empty);
-                hasNoOutput = true;
             }
 
             // lock the data for the neighborhood operator
