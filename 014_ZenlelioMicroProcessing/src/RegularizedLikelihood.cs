@@ -243,14 +243,9 @@ namespace Zenlelio.Micro.Processing
 
         private ImageAccessor LaplaceOfLaplaceOfProduct(ImageAccessor a, ImageAccessor b, ImageAccessor derivative)
         {
-            ImageAccessor product = a * b;
-            try
+            using (ImageAccessor product = a * b)
             {
                 return DerivativeOperator(product, derivative, false, true);
-            }
-            finally
-            {
-                product.Dispose();
             }
         }
 
