@@ -29,15 +29,7 @@ namespace Tests.Acquisition
             filter.PrepareStop();
             filter.Stop(false);
 
-            image.BeginAccess();
-            try
-            {
-                Assert.Equal(0, ((ushort*)((IntPtr*)image.GetDataLines())[1])[3]);
-            }
-            finally
-            {
-                image.EndAccess();
-            }
+            Assert.Equal(0, image.GetPixel(3, 1));
         }
 
         [Fact]
