@@ -1,7 +1,6 @@
-using System;
 using System.Windows;
-using CyriTix;
 using CyriTix.Primitives;
+using Tests.ProcessingPrimitives;
 using Xunit;
 using Zenlelio.Micro.Processing.Primitives;
 
@@ -20,28 +19,17 @@ namespace Tests.Processing
             (byte)(x >= 40 && x < 52 && y >= 10 && y < 30 ? ((x / 2) % 2 == 0 ? 220 : 30) : 100);
 
         [Fact]
-        public unsafe void RoiLiesOnTheStripesAndTheImageIsLeftAsItWas()
+        public void RoiLiesOnTheStripesAndTheImageIsLeftAsItWas()
         {
-            var image = new Image2d(Width, Height, PixelType.Gray8, Image2dBorder.Empty);
-            using (new ImageDataLock(image))
-            {
-                IntPtr* lines = (IntPtr*)image.GetDataLines();
-                for (int y = 0; y < Height; y++)
-                    for (int x = 0; x < Width; x++)
-                        ((byte*)lines[y])[x] = Pixel(x, y);
-            }
+            Image2d image = MorphologyTests.Gray8(Width, Height, Pixel);
 
             Int32Rect roi = AutofocusRoi2d.Find(image, new Size(16, 16));
 
             Assert.InRange(roi.Y, 10, 30 - 16);
             Assert.InRange(roi.X, 52 - 16, 40);
-            using (new ImageDataLock(image))
-            {
-                IntPtr* lines = (IntPtr*)image.GetDataLines();
-                for (int y = 0; y < Height; y++)
-                    for (int x = 0; x < Width; x++)
-                        Assert.Equal(Pixel(x, y), ((byte*)lines[y])[x]);
-            }
+            for (int y = 0; y < Height; y++)
+                for (int x = 0; x < Width; x++)
+                    Assert.Equal(Pixel(x, y), image.GetPixel(x, y));
         }
     }
 }
