@@ -1,6 +1,6 @@
 using System;
-using CyriTix;
 using CyriTix.Primitives;
+using Tests.ProcessingPrimitives;
 using Xunit;
 using Zenlelio.Micro.Processing;
 
@@ -12,23 +12,13 @@ namespace Tests.Processing
     public class GratingInfoTests
     {
         [Fact]
-        public unsafe void APeriodMeasuredWithoutMetadataIsKept()
+        public void APeriodMeasuredWithoutMetadataIsKept()
         {
             var phases = new Image2d[3];
             for (int i = 0; i < phases.Length; i++)
             {
-                phases[i] = new Image2d(64, 64, PixelType.Gray8);
-                using (new ImageDataLock(phases[i]))
-                {
-                    for (int y = 0; y < 64; y++)
-                    {
-                        for (int x = 0; x < 64; x++)
-                        {
-                            // stripes along x, 8 rows a period, shifted by a third of it per phase
-                            ((byte**)phases[i].Data.dataLines)[y][x] = (byte)(100 + 50 * Math.Cos(2 * Math.PI * (y / 8.0 + i / 3.0)));
-                        }
-                    }
-                }
+                // stripes along x, 8 rows a period, shifted by a third of it per phase
+                phases[i] = MorphologyTests.Gray8(64, 64, (x, y) => (byte)(100 + 50 * Math.Cos(2 * Math.PI * (y / 8.0 + i / 3.0))));
             }
 
             var info = new GratingInfo(20, 0, double.NaN);

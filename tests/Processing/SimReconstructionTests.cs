@@ -1,6 +1,7 @@
 using System;
 using CyriTix;
 using CyriTix.Primitives;
+using Tests.ProcessingPrimitives;
 using Xunit;
 using Zenlelio.Micro.Processing;
 using Zenlelio.Micro.Processing.Primitives;
@@ -160,19 +161,9 @@ namespace Tests.Processing
         }
 
         [Fact]
-        public unsafe void TheProjectionProfileOfAnEightBitPhaseImageHoldsItsRowSums()
+        public void TheProjectionProfileOfAnEightBitPhaseImageHoldsItsRowSums()
         {
-            var image = new Image2d(5, 3, PixelType.Gray8);
-            using (new ImageDataLock(image))
-            {
-                for (int y = 0; y < 3; y++)
-                {
-                    for (int x = 0; x < 5; x++)
-                    {
-                        ((byte**)image.Data.dataLines)[y][x] = (byte)(x + 10 * y);
-                    }
-                }
-            }
+            Image2d image = MorphologyTests.Gray8(5, 3, (x, y) => (byte)(x + 10 * y));
 
             // row y holds 0..4 plus 10 y: its sum is 10 + 50 y
             float[][] profiles = GratingHelper.GetProjection(new[] { image }, 0.0);
