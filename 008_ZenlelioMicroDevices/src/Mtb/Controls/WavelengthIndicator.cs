@@ -220,8 +220,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
         // A change to transparent is written at the first low edge of a run of low edges; a change
         // back to alpha 170 is written at the last high edge of a run of high edges.
         if (sortedEmissionAreas[i].Value ? (i == 0 || !sortedEmissionAreas[i - 1].Value) :
-            (sortedEmissionAreas[i].Value != sortedEmissionAreas[Math.Min(i + 1, sortedEmissionAreas.Count - 1)].Value ||
-            i == sortedEmissionAreas.Count - 1))
+            (i == sortedEmissionAreas.Count - 1 || sortedEmissionAreas[i + 1].Value))
         {
           if (sortedEmissionAreas[i].Value)
             linearGradientBrush.GradientStops.Add(new GradientStop(Color.FromArgb(0, 0, 0, 0), sortedEmissionAreas[i].Key));
