@@ -699,7 +699,7 @@ namespace CyriTix.ViewModels
             }
 
             base.RemoveItem(index);
-            this.OnItemsRemoved();
+            this.OnModified();
         }
 
         /// <summary>Removes all items from the collection.</summary>
@@ -711,7 +711,7 @@ namespace CyriTix.ViewModels
             {
                 this.CurrentIndex = -1;
                 base.ClearItems();
-                this.OnItemsRemoved();
+                this.OnModified();
             }
         }
 
@@ -770,12 +770,6 @@ namespace CyriTix.ViewModels
                 default:
                     return int.MaxValue;
             }
-        }
-
-        /// <summary>Called when an item is removed from the collection.</summary>
-        private void OnItemsRemoved()
-        {
-            this.OnModified();
         }
     }
 }
