@@ -620,8 +620,9 @@ namespace CyriTix.ViewModels
         protected override void InsertItem(int index, Point3D item)
         {
             // Angles hold at most three points and lines two, so adding a third point to a line
-            // throws here before the list changes.
-            if (index >= this.GetMaxPoints() || this.Count >= this.GetMaxPoints())
+            // throws here before the list changes. Insert and Add pass an index of at most Count,
+            // so a full list also covers any index past the limit.
+            if (this.Count >= this.GetMaxPoints())
             {
                 throw new ArgumentOutOfRangeException("index");
             }
