@@ -169,16 +169,8 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
       {
         // The previous slave device is unhooked first; otherwise it would keep forwarding its
         // property changes to this view model after the device is replaced.
-        if (this.slaveCameraViewModel != null)
-        {
-          if (this.slaveCameraViewModel.Device != null)
-          {
-            this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
-          }
-
-          this.slaveCameraViewModel.Dispose(true);
-          this.slaveCameraViewModel = null;
-        }
+        this.DisposeSlaveCameraViewModel();
+        this.slaveCameraViewModel = null;
 
         base.Device = value;
         if (this.Device != null && this.Device.SlaveCamera != null)
@@ -4067,12 +4059,7 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
           // The next properties are reset on camera changes and need an update of the component ID, too
           if (this.slaveCameraViewModel == null || this.slaveCameraViewModel.Device.ComponentId != this.Device.SlaveCamera.ComponentId)
           {
-            if (this.slaveCameraViewModel != null)
-            {
-              this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
-              this.slaveCameraViewModel.Dispose(true);
-            }
-
+            this.DisposeSlaveCameraViewModel();
             this.slaveCameraViewModel = new CameraViewModel();
             this.slaveCameraViewModel.masterCameraViewModel = this; // for reference,
             this.slaveCameraViewModel.Device = this.Device.SlaveCamera;
@@ -4083,12 +4070,7 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
         else
         {
           // The next properties are reset on camera changes and need an update of the component ID, too
-          if (this.slaveCameraViewModel != null)
-          {
-            this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
-            this.slaveCameraViewModel.Dispose(true);
-          }
-
+          this.DisposeSlaveCameraViewModel();
           this.slaveCameraViewModel = null;
         }
 
@@ -4267,21 +4249,30 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
           this.activeCameraRefreshOverviewFunction.Completed -= this.RefreshFunction_Completed;
         }
 
-        if (this.slaveCameraViewModel != null)
-        {
-          if (this.slaveCameraViewModel.Device != null)
-          {
-            this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
-          }
-
-          this.slaveCameraViewModel.Dispose(true);
-        }
+        this.DisposeSlaveCameraViewModel();
 
         if (this.Device != null)
         {
           this.Device.CalculateExposureTimeCompleted -= this.Device_CalculateExposureTimeCompleted;
           this.Device.SetWhiteBalanceAutomaticCompleted -= this.Device_WhiteBalanceAutomaticCompleted;
         }
+      }
+    }
+
+    /// <summary>
+    /// Unhooks this view model from the slave device and disposes the slave view model, if there
+    /// is one. The field is left as it is; callers that replace or drop the slave set it.
+    /// </summary>
+    private void DisposeSlaveCameraViewModel()
+    {
+      if (this.slaveCameraViewModel != null)
+      {
+        if (this.slaveCameraViewModel.Device != null)
+        {
+          this.slaveCameraViewModel.Device.PropertyChanged -= this.SlaveCamera_PropertyChanged;
+        }
+
+        this.slaveCameraViewModel.Dispose(true);
       }
     }
 
