@@ -922,9 +922,12 @@ namespace CyriTix.Controls
 					// ColumnCount - 5 value columns are copied. Left columns are read from 1,
 					// because left column 0 holds the position searched by FindClosestValue. When
 					// the picked position has no matching row, the value columns stay empty.
-					for (int i = 0; closestRow >= 0 && i < (this.dataGridRight.Document as TableDocument).ColumnCount - 5; i++)
+					if (closestRow >= 0)
 					{
-						row[i + 5] = this.GetMeasuredValue(closestRow, closestRow, true, i + 1);
+						for (int i = 0; i < (this.dataGridRight.Document as TableDocument).ColumnCount - 5; i++)
+						{
+							row[i + 5] = this.GetMeasuredValue(closestRow, closestRow, true, i + 1);
+						}
 					}
 				}
 				else if (this.chartControl.MeasurementTool.MeasurementType == ChartMeasurementType.Profile)
