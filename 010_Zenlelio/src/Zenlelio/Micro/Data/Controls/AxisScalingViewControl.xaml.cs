@@ -28,9 +28,9 @@ namespace Zenlelio.Micro.Data.Controls
     private ExtendedUserControl newAxisControl = null;
 
     /// <summary>
-    /// Removes this control's handler from the axis it last subscribed to, or null when none.
+    /// The axis this control's handler was last subscribed to, or null when none.
     /// </summary>
-    private System.Action detachActiveAxis = null;
+    private AxisViewModel subscribedAxis = null;
 
     #endregion private section
 
@@ -122,10 +122,10 @@ namespace Zenlelio.Micro.Data.Controls
           }
 
           var chartViewModel = dataDisplayViewModel.ChartViewModel;
-          if (this.detachActiveAxis != null)
+          if (this.subscribedAxis != null)
           {
-            this.detachActiveAxis();
-            this.detachActiveAxis = null;
+            this.subscribedAxis.PropertyChanged -= ActiveAxisViewModel_PropertyChanged;
+            this.subscribedAxis = null;
           }
           if (chartViewModel != null && chartViewModel.ActiveAxisViewModel != null)
           {
@@ -160,8 +160,7 @@ namespace Zenlelio.Micro.Data.Controls
         // rebuilds the editor once.
         cvm.ActiveAxisViewModel.PropertyChanged -= ActiveAxisViewModel_PropertyChanged;
         cvm.ActiveAxisViewModel.PropertyChanged += ActiveAxisViewModel_PropertyChanged;
-        var subscribedAxis = cvm.ActiveAxisViewModel;
-        this.detachActiveAxis = () => subscribedAxis.PropertyChanged -= ActiveAxisViewModel_PropertyChanged;
+        this.subscribedAxis = cvm.ActiveAxisViewModel;
       }
 
       // DateTime takes precedence over axis type: for example DateTime on XAxis gives a disabled
