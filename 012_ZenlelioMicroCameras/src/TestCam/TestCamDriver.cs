@@ -2110,9 +2110,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             stressParameters.AddParameter("CameraImageStreamId", PropertyConverter.GetInvariantStringFromInt32(stressLiveId));
             liveTask = stressCamera.QueueCommand(CameraCommands.StartLiveCommandKey, stressParameters);
             stressCamera.StartTask(liveTask);
-            lock (stressLock) {
-                stressWriter.WriteLine("Queueing Live command");
-            }
+            WriteStressLine("Queueing Live command");
             stressLive = true;
         }
 
@@ -2127,9 +2125,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             }
             stressCamera.StopTask(liveTask);
             liveTask = -1;
-            lock (stressLock) {
-                stressWriter.WriteLine("Stopping Live");
-            }
+            WriteStressLine("Stopping Live");
             stressLive = false;
         }
 
@@ -2140,9 +2136,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             stressParameters.AddParameter(CameraParameterCollection.ExposureTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(stressExposure));
             int taskId = stressCamera.QueueCommand(CameraCommands.SetParametersCommandKey, stressParameters);
             stressCamera.StartTask(taskId);
-            lock (stressLock) {
-                stressWriter.WriteLine("Setting exposure time to {0:F2}ms", stressExposure);
-            }
+            WriteStressLine("Setting exposure time to {0:F2}ms", stressExposure);
         }
 
         private void StressSetFrame() {
@@ -2174,9 +2168,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             stressParameters.AddParameter(CameraParameterCollection.FrameParameterKey, PropertyConverter.GetInvariantStringFromRect(stressFrame));
             taskId = stressCamera.QueueCommand(CameraCommands.SetParametersCommandKey, stressParameters);
             stressCamera.StartTask(taskId);
-            lock (stressLock) {
-                stressWriter.WriteLine("Setting acquisition frame to {{{0},{1},{2},{3}}}", stressFrame.X, stressFrame.Y, stressFrame.Width, stressFrame.Height);
-            }
+            WriteStressLine("Setting acquisition frame to {{{0},{1},{2},{3}}}", stressFrame.X, stressFrame.Y, stressFrame.Width, stressFrame.Height);
         }
 
         private void StressSnap() {
@@ -2189,8 +2181,15 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             stressParameters.AddParameter("CameraImageStreamId", PropertyConverter.GetInvariantStringFromInt32(stressStreamId));
             taskId = stressCamera.QueueCommand(CameraCommands.GetSnapImageCommandKey, stressParameters);
             stressCamera.StartTask(taskId);
+            WriteStressLine("Queueing Snap command");
+        }
+
+        /// <summary>
+        /// Writes one line to the stress log under stressLock, which OnCameraEvent takes as well.
+        /// </summary>
+        private void WriteStressLine(string format, params object[] args) {
             lock (stressLock) {
-                stressWriter.WriteLine("Queueing Snap command");
+                stressWriter.WriteLine(format, args);
             }
         }
 
