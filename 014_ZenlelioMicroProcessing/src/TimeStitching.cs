@@ -348,6 +348,7 @@ namespace Zenlelio.Micro.Processing
             Action<object> processBlocks = taskBlocks =>
             {
                 var blocksForC = (IEnumerable<ImageSubBlock>)taskBlocks;
+                var groupChannel = ((IGrouping<int, ImageSubBlock>)taskBlocks).Key;
                 var newT = minT;
                 var blocksForCT = blocksForC.Where(block => block.Bounds.StartT == newT);
 
@@ -383,7 +384,7 @@ namespace Zenlelio.Micro.Processing
                         // The generated blocks are given the current time and channel so that they
                         // land in the right slot of the output.
                         block.Bounds.StartT = newT;
-                        block.Bounds.StartC = channelIndex;
+                        block.Bounds.StartC = groupChannel;
                     }
 
                     CopyCollapseOrExpand(blocksForCT, outputImage);
@@ -413,7 +414,7 @@ namespace Zenlelio.Micro.Processing
                         // point. That frame may itself be a repeat, so a run of missing frames
                         // keeps showing the last recorded one.
                         blocksForCT = outputImage.SubBlocks.Where(block => block.Bounds.StartT == newT - 1 &&
-                                                                           block.Bounds.StartC == channelIndex);
+                                                                           block.Bounds.StartC == groupChannel);
 
                         // The blocks are re-timed through clones held in a temporary document, not
                         // in place, and the temporary collection is cleared afterwards.
@@ -433,7 +434,7 @@ namespace Zenlelio.Micro.Processing
                     else if (FillMode == FillMode.Black && !blocksForCT.Any())
                     {
                         blocksForCT = outputImage.SubBlocks.Where(block => block.Bounds.StartT == newT - 1 &&
-                                                                           block.Bounds.StartC == blocksForC.Where(block1 => block1.Bounds.StartT == newT).GetBounds().StartC);
+                                                                           block.Bounds.StartC == groupChannel);
 
                         var bx = blocksForCT.GetBounds().SizeX;
                         var by = blocksForCT.GetBounds().SizeY;
@@ -459,7 +460,7 @@ namespace Zenlelio.Micro.Processing
                         foreach (var block in blocksForCT)
                         {
                             block.Bounds.StartT = newT;
-                            block.Bounds.StartC = channelIndex;
+                            block.Bounds.StartC = groupChannel;
                         }
 
                         CopyCollapseOrExpand(blocksForCT, outputImage);
@@ -599,7 +600,7 @@ namespace Zenlelio.Micro.Processing
             }
 
             // Make sure we have enough space for all slices.
-            var totalZ = Math.Max(maxIndex, referenceImageDocument.Bounds.SizeZ);
+            var totalZ = Math.Max(maxIndex + 1, referenceImageDocument.Bounds.SizeZ);
 
             // Create the linear array mapping
             var mapping2 = new Dictionary<IndexPair, int[]>();
@@ -674,8 +675,11 @@ namespace Zenlelio.Micro.Processing
 
                 foreach (var block in blocks)
                 {
-                    outputImage.SubBlocks.Add(block.ShallowClone());
+                    var clone = block.ShallowClone();
+                    clone.Bounds.StartC = OutputChannel(block);
+                    outputImage.SubBlocks.Add(clone);
                 }
+                return;
             }
             else
             {
@@ -705,17 +709,33 @@ namespace Zenlelio.Micro.Processing
 
                     foreach (var block in blocks)
                     {
-                        block.Bounds.StartZ = 0;
-                        outputImage.SubBlocks.Add(block.ShallowClone());
+                        var clone = block.ShallowClone();
+                        clone.Bounds.StartZ = 0;
+                        clone.Bounds.StartC = OutputChannel(block);
+                        outputImage.SubBlocks.Add(clone);
                     }
+                    return;
                 }
             }
 
             foreach (var block in blocks)
             {
-                block.Bounds.StartZ = 0;
-                outputImage.SubBlocks.Add(block.ShallowClone());
+                var clone = block.ShallowClone();
+                clone.Bounds.StartZ = 0;
+                clone.Bounds.StartC = OutputChannel(block);
+                outputImage.SubBlocks.Add(clone);
             }
+        }
+
+        /// <summary>
+        /// Output channel index of a block: input blocks go through the channel map, other blocks
+        /// already carry the output index.
+        /// </summary>
+        private int OutputChannel(ImageSubBlock block)
+        {
+            return channelMapping != null && ((ImageDocument)Input).SubBlocks.Contains(block)
+                ? channelMapping[block.Bounds.StartC]
+                : block.Bounds.StartC;
         }
 
         /// <summary>
@@ -739,7 +759,7 @@ namespace Zenlelio.Micro.Processing
                 };
                 Run(subfunc);
                 ImageSubBlockCollection subout = fusedImage.SubBlocks;
-                subout[0].Bounds.StartC = blocks.GetBounds().StartC;
+                subout[0].Bounds.StartC = OutputChannel(blocks.First());
                 foreach (ImageSubBlock block in subout)
                 {
                     block.Bounds.StartZ = 0;
@@ -767,15 +787,19 @@ namespace Zenlelio.Micro.Processing
             {
                 foreach (var block in blocks)
                 {
-                    block.Bounds.StartZ = 0;
-                    outputImage.SubBlocks.Add(block.ShallowClone());
+                    var clone = block.ShallowClone();
+                    clone.Bounds.StartZ = 0;
+                    clone.Bounds.StartC = OutputChannel(block);
+                    outputImage.SubBlocks.Add(clone);
                 }
             }
             else
             {
                 foreach (var block in blocks)
                 {
-                    outputImage.SubBlocks.Add(block.ShallowClone());
+                    var clone = block.ShallowClone();
+                    clone.Bounds.StartC = OutputChannel(block);
+                    outputImage.SubBlocks.Add(clone);
                 }
             }
             var maxPlanes = blocks.Where(block => block.Bounds.StartZ == maxZ);
@@ -790,7 +814,9 @@ namespace Zenlelio.Micro.Processing
                 var tmpBlock = new ImageDocument();
                 foreach (var block in maxPlanes)
                 {
-                    tmpBlock.SubBlocks.Add(block.ShallowClone());
+                    var clone = block.ShallowClone();
+                    clone.Bounds.StartC = OutputChannel(block);
+                    tmpBlock.SubBlocks.Add(clone);
                 }
                 foreach (var block in tmpBlock.SubBlocks)
                 {
