@@ -112,7 +112,7 @@ namespace Zenlelio.Micro.Processing
 
     /// <summary>
     /// Seeds the tree with the highest-confidence overlap and lets MarkOverlapsNotInSpanningTree
-    /// flag the rest; unflagged overlaps are removed. With no overlaps, sortedOverlaps[0] throws.
+    /// flag the rest; unflagged overlaps are removed. With no overlaps, nothing is changed.
     /// Example: overlaps 0-1 (9), 1-2 (5) and 0-2 (3). 0-1 is the seed, 1-2 adds tile 2, and 0-2 is
     /// removed.
     /// </summary>
@@ -123,6 +123,10 @@ namespace Zenlelio.Micro.Processing
 
       bool[] tilesVisited = new bool[Tiles.Count];
 
+      if (sortedOverlaps.Count == 0)
+      {
+        return;
+      }
       var current = sortedOverlaps[0];
       current.IsPartOfMinimumSpanningTree = true;
       tilesVisited[current.IndexTile1] = true;
@@ -297,6 +301,10 @@ namespace Zenlelio.Micro.Processing
         }
       }
       DiverseExtensions.WaitAll(waitHandles);
+      foreach (ManualResetEvent handle in waitHandles)
+      {
+        handle.Close();
+      }
     }
 
     /// <summary>
@@ -388,10 +396,10 @@ namespace Zenlelio.Micro.Processing
         double middleY = tile.Subblock.Bounds.StartY + tile.Subblock.Bounds.SizeY / 2;
         // The query box is centred on the tile centre and reaches about one tile size on each
         // axis, less a term based on minimumOverlap.
-        Vector lower = new Vector(new double[] { middleX - (tile.Subblock.Bounds.SizeX - 2 * minimumOverlap / 100 * tile.Subblock.Bounds.SizeX),
-          middleY - (tile.Subblock.Bounds.SizeY - 2 * minimumOverlap / 100 * tile.Subblock.Bounds.SizeX) });
-        Vector upper = new Vector(new double[] { middleX + (tile.Subblock.Bounds.SizeX - 2 * minimumOverlap / 100 * tile.Subblock.Bounds.SizeY),
-          middleY + (tile.Subblock.Bounds.SizeY - 2 * minimumOverlap / 100 * tile.Subblock.Bounds.SizeY) });
+        Vector lower = new Vector(new double[] { middleX - (tile.Subblock.Bounds.SizeX - 2 * minimumOverlap / 100.0 * tile.Subblock.Bounds.SizeX),
+          middleY - (tile.Subblock.Bounds.SizeY - 2 * minimumOverlap / 100.0 * tile.Subblock.Bounds.SizeY) });
+        Vector upper = new Vector(new double[] { middleX + (tile.Subblock.Bounds.SizeX - 2 * minimumOverlap / 100.0 * tile.Subblock.Bounds.SizeX),
+          middleY + (tile.Subblock.Bounds.SizeY - 2 * minimumOverlap / 100.0 * tile.Subblock.Bounds.SizeY) });
 
         // for each potentially overlapping tile, compute overlaps
         TransformationTile[] potentialOverlaps = this.kdtree.Range((double[])lower, (double[])upper);
