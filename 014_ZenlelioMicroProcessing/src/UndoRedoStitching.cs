@@ -113,6 +113,7 @@ namespace Zenlelio.Micro.Processing
         {
             // reset the preconditions
             this.WasSomethingChanged = false;
+            this.subblocksToBeRemoved.Clear();
             if (this.Input is ImageDocument)
             {
                 ImageDocument document = this.Input as ImageDocument;
