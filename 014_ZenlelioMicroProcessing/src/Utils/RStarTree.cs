@@ -80,6 +80,7 @@ namespace Zenlelio.Micro.Processing.Utils
         {
             this.branchFactor = branchFactor;
             this.fillFactor = fillFactor;
+            rootNode = new Node();
         }
 
         #endregion
@@ -115,8 +116,8 @@ namespace Zenlelio.Micro.Processing.Utils
         public void DeleteData(Rect r, tType item)
         {
             var path = new Stack<Node>();
-            // The recursive search pushes every node it visits; after a successful removal, the
-            // leaf that lost the entry is on top.
+            // The recursive search keeps only the nodes on the path it is following; after a
+            // successful removal, the leaf that lost the entry is on top.
             DeleteData(r, item, path, GetRootNode());
             if (path.Count != 0)
             {
@@ -249,6 +250,7 @@ namespace Zenlelio.Micro.Processing.Utils
                 }
             }
 
+            path.Pop();
             return false;
         }
 
