@@ -145,13 +145,13 @@ namespace Zenlelio.Micro.Processing.Utils
             {
                 return true;
             }
-            // Also matches r's left edge against other's right edge.
-            if ((r.X <= other.X + MyDoubleEpsilon && r.X >= other.X - MyDoubleEpsilon) || (r.X <= otherRight + MyDoubleEpsilon && r.X >= otherRight - MyDoubleEpsilon))
+            // Also matches r's right edge against other's left edge, or r's left edge against other's right edge.
+            if ((right <= other.X + MyDoubleEpsilon && right >= other.X - MyDoubleEpsilon) || (r.X <= otherRight + MyDoubleEpsilon && r.X >= otherRight - MyDoubleEpsilon))
             {
                 return true;
             }
-            // Matches the top edges or bottom edges within the tolerance.
-            if ((r.Y <= other.Y + MyDoubleEpsilon && r.Y >= other.Y - MyDoubleEpsilon) || (bottom <= otherBottom + MyDoubleEpsilon && bottom >= otherBottom - MyDoubleEpsilon))
+            // Matches r's bottom edge against other's top edge, or r's top edge against other's bottom edge, within the tolerance.
+            if ((bottom <= other.Y + MyDoubleEpsilon && bottom >= other.Y - MyDoubleEpsilon) || (r.Y <= otherBottom + MyDoubleEpsilon && r.Y >= otherBottom - MyDoubleEpsilon))
             {
                 return true;
             }
