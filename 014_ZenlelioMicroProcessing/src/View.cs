@@ -499,7 +499,7 @@ namespace Zenlelio.Micro.Processing
 
                         // Accumulation runs only after matrix is set, because
                         // GetAccumulativeTransform builds on it.
-                        if (Container.IsAccumulative)
+                        if (Container != null && Container.IsAccumulative)
                         {
                             GetAccumulativeTransform();
                         }
@@ -512,7 +512,7 @@ namespace Zenlelio.Micro.Processing
                     // for which GetMatrix returns a default matrix.
                     matrix = GetMatrix(Math.Max(0, index - 1));
 
-                    if (Container.IsAccumulative)
+                    if (Container != null && Container.IsAccumulative)
                     {
                         GetAccumulativeTransform();
                     }
