@@ -312,16 +312,16 @@ namespace Zenlelio.Micro.Processing
 			List<Vector> cPositions = GetZPositionList(cImage);
 			List<Vector> wfPositions = GetZPositionList(wfImage);
 
-			// Keys are two-component vectors of [absolute z, plane index], so both components take
-			// part in the nearest-neighbour search.
-			KDTree<Vector> wfkd = new KDTree<Vector>(2);
+			// Keys are one-component vectors of absolute z, so only z takes part in the
+			// nearest-neighbour search; the stored values keep [absolute z, plane index].
+			KDTree<Vector> wfkd = new KDTree<Vector>(1);
 			foreach (var wfpos in wfPositions)
 			{
 				// Any exception from Insert, such as the one for a repeated z position, skips that
 				// widefield plane, so the tree may hold fewer points than the stack has planes.
 				try
 				{
-					wfkd.Insert(wfpos, wfpos);
+					wfkd.Insert(new Vector(wfpos[0]), wfpos);
 				}
 				catch (Exception)
 				{
@@ -335,7 +335,7 @@ namespace Zenlelio.Micro.Processing
 			{
 				// The two nearest widefield points are returned with nn[0] as the closer one, and
 				// their second component carries back the widefield plane index.
-				var nn = wfkd.Nearest(cpos, 2);
+				var nn = wfkd.Nearest(new Vector(cpos[0]), 2);
 				// cpos is "between" nn[0] and nn[1]
 				var weight = Math.Min(1, (cpos[0] - nn[1][0]) / (nn[0][0] - nn[1][0]));
 				result.Add(new HeightInfo((int)nn[0][1], (int)nn[1][1], weight, cpos[0]));
