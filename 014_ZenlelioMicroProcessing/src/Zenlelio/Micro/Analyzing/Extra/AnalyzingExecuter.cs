@@ -4,8 +4,8 @@
  * or Execute function. A name ending in .Analyzer goes to the analyzer field instead. Every
  * ScriptName assignment bumps a modification counter, and Initialize compares it with the count it
  * last loaded to decide whether to reopen the file, while Execute always reopens it.
- * PropertyChanged subscriptions use a lock-free compare-and-swap loop, and script exceptions are
- * caught and dropped, so callers see no failure.
+ * PropertyChanged subscriptions use a lock-free compare-and-swap loop. Initialize catches and drops
+ * script exceptions, while Execute passes them on to the caller.
  */
 using System;
 using System.IO;
@@ -182,6 +182,7 @@ namespace Zenlelio.Micro.Analyzing.Extra
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             else if (extension == ".Analyzer")
