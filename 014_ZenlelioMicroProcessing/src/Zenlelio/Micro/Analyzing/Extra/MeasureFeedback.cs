@@ -509,6 +509,7 @@ namespace Zenlelio.Micro.Analyzing.Extra
                 }
                 catch (Exception)
                 {
+                    return;
                 }
             }
             else if (extension == ".Analyzer")
@@ -532,9 +533,10 @@ namespace Zenlelio.Micro.Analyzing.Extra
 
                 // The base collection is cleared and refilled with every Regions2d from ap, in
                 // order.
+                Regions2d[] sourceRegions = ap.RegionsCollection.Cast<Regions2d>().ToArray();
                 base.RegionsCollection.Clear();
 
-                foreach (Regions2d regions in ap.RegionsCollection)
+                foreach (Regions2d regions in sourceRegions)
                 {
                     base.RegionsCollection.Add(regions);
                 }
