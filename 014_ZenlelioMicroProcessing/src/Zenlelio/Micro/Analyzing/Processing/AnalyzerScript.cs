@@ -104,6 +104,8 @@ namespace Zenlelio.Micro.Analyzing.Processing
             // The item is looked up by FileName and handed back through PutItem once the script
             // has run.
             Analyzing.Script.PythonScripterItem item = plist.GetItem(this.FileName);
+            try
+            {
             Analyzing.Script.PythonScripter ps = item.PythonScripter;
             if (ps == null)
             {
@@ -114,7 +116,11 @@ namespace Zenlelio.Micro.Analyzing.Processing
             Microsoft.Scripting.Hosting.ScriptScope scope = ps.PythonEngine.Runtime.Globals;
             scope.SetVariable("ap", parameter);
             ps.Execute(this.FunctionName + "(ap)");
-            plist.PutItem(item);
+            }
+            finally
+            {
+                plist.PutItem(item);
+            }
             // Reads the region collection the script left on the parameter; only its first entry
             // is used below.
             Regions2dCollection rc = parameter.RegionsCollection;
