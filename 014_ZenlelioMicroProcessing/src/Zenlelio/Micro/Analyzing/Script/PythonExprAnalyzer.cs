@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using IronPython.Compiler.Ast;
 using Zenlelio.Micro.Analyzing.Regions;
@@ -95,8 +96,8 @@ namespace Zenlelio.Micro.Analyzing.Script
 				type = val.GetType();
 				// Strings become verbatim C# literals, so a = "x" gives @"x". Numbers use
 				// ToString, so a = 3 gives 3.
-				if (type == typeof(string)) valueText += "@\"" + val + "\"";
-				else valueText += val;
+				if (type == typeof(string)) valueText += "@\"" + val.ToString().Replace("\"", "\"\"") + "\"";
+				else valueText += Convert.ToString(val, CultureInfo.InvariantCulture);
 			}
 
 			// 解析したアサイメントのリストを作成する
@@ -132,7 +133,6 @@ namespace Zenlelio.Micro.Analyzing.Script
 					vars.Add(n);
 				}
 			}
-			scripter1.PythonEngine.Runtime.Globals.SetVariable(varName, (object)444);
 
 			return true;
 		}
