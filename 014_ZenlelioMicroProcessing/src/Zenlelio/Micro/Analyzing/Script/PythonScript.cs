@@ -58,9 +58,9 @@ namespace Zenlelio.Micro.Analyzing.Script
 				text = value;
 				string[] separetor = { "\r\n## public section\r\n" };
 				// The marker only matches with CRLF breaks, so a file without it, or with LF only,
-				// becomes entirely public. Three or more parts match no case, and both sections
-				// keep their previous values.
-				string[] textSplit = text.Split(separetor,StringSplitOptions.None);
+				// becomes entirely public. Only the first marker splits; any later marker stays
+				// in the public part.
+				string[] textSplit = text.Split(separetor,2,StringSplitOptions.None);
 				switch (textSplit.Length)
 				{
 					case 0:
