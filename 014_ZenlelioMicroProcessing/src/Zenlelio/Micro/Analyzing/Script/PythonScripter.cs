@@ -162,7 +162,10 @@ namespace Zenlelio.Micro.Analyzing.Script
 		{
 			// Only idle items are dropped; items that are checked out can still be pushed back
 			// later with PutItem.
-			freeList = null;
+			lock (syncObject)
+			{
+				freeList = null;
+			}
 		}
 	}
 	/// <summary>
@@ -367,6 +370,7 @@ namespace Zenlelio.Micro.Analyzing.Script
 
 			Dictionary<string, object> options = new Dictionary<string, object>();
 			options.Add("SearchPaths", externalLibsPath);
+			scriptEngine.SetSearchPaths(externalLibsPath.Split(';'));
 
 			var runtime = Python.CreateRuntime(options);
 			// A fresh scope replaces the previous globals. FeatureManager is the only variable set
@@ -380,6 +384,7 @@ namespace Zenlelio.Micro.Analyzing.Script
 			environmentVariables.Add("App");
 
 			var ipOps = runtime.Operations;
+			runtime.Shutdown();
 			var ctx = HostingHelpers.GetLanguageContext(scriptEngine);
 			var pyctx = ctx as IronPython.Runtime.PythonContext;
 			var options3 = pyctx.Options;
@@ -439,13 +444,15 @@ ZenImage = ZenImageLM
 ";
 
 			// Any failure in the import script, such as an assembly that cannot be found, is
-			// swallowed. The scope then holds only the names imported before the failing line.
+			// written to the trace output and otherwise ignored. The scope then holds only the
+			// names imported before the failing line.
 			try {
 				var source = scriptEngine.CreateScriptSourceFromString(siteFileText, SourceCodeKind.Statements);
 				source.Execute(scriptEngine.Runtime.Globals);
 			}
-			catch
+			catch (Exception ex)
 			{
+				System.Diagnostics.Trace.WriteLine(ex);
 
 			}
 
@@ -626,7 +633,7 @@ ZenImage = ZenImageLM
 					{
 						var value = xx2.InvokeMember("Name", BindingFlags.Public | BindingFlags.Instance
 							| BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, result, new object[] { });
-						var sv = value.ToString();
+						var sv = Convert.ToString(value);
 						if (longFormat)
 							watch = string.Format("{0} {1} ({2})", expression, xx2.ToString(), sv);
 						else
@@ -704,7 +711,7 @@ ZenImage = ZenImageLM
 		public static Int32 GetLineIndexFromCharacterIndex(string text, int charIndex)
 		{
 			Int32 maxLen = text.Length;
-			if (charIndex >= maxLen)
+			if (charIndex > maxLen)
 			{
 				return 0;
 			}
@@ -824,6 +831,8 @@ ZenImage = ZenImageLM
 
 			Int32 charIndexStart = GetCharacterIndexFromLineIndex(text, lineIndex);
 			Int32 charIndexEnd = GetCharacterIndexFromLineIndex(text, lineIndex + 1);
+			if (charIndexEnd <= 0)
+				charIndexEnd = text.Length;
 
 
 			string text1 = text.Substring(0, charIndexStart);
