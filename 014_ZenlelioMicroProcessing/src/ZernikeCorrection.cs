@@ -378,9 +378,10 @@ namespace Zenlelio.Micro.Processing
             }
             catch (Exception ex)
             {
-                // Failures are written to the console and not rethrown, so processing of later
-                // tiles goes on.
+                // Failures are written to the console and then rethrown, so the run stops with
+                // the error.
                 System.Console.WriteLine("ZernikeCorrection.Execute2d failed: "+ex.Message);
+                throw;
             }
         }
 
