@@ -29,6 +29,7 @@ namespace Zenlelio.Micro.Processing
             var invertedInput = new Image2d();
             invertedInput.InitializeFrom(input, default(Image2dInitializeModes));
             invert.Execute(input, invertedInput);
+            input.InflateSize(halfBorder);
 
             // The output is narrowed to the same inner region only for the flip and grown back
             // afterwards, so the copied 50-pixel frame keeps the original pixels.
