@@ -178,10 +178,10 @@ internal class CScaleBMSourceForMovieFrame
         zoom = (xRatio > yRatio ? xRatio : yRatio);
         transInfo.DestWidth = (int)(transInfo.SrcWidth * zoom);
         transInfo.DestHeight = (int)(transInfo.SrcHeight * zoom);
-        // The drawn rectangle starts at the origin instead of being centered, so all the overflow,
-        // 266 columns in the example above, lies past the right or bottom edge.
-        transInfo.DestX = 0;
-        transInfo.DestY = 0;
+        // The drawn rectangle is centered, so the overflow, 266 columns in the example above, is
+        // split evenly between the two opposite edges.
+        transInfo.DestX = (scaleInfo.destWidth - transInfo.DestWidth) / 2;
+        transInfo.DestY = (scaleInfo.destHeight - transInfo.DestHeight) / 2;
 
         transInfo.DestSizeX = scaleInfo.destWidth;
         transInfo.DestSizeY = scaleInfo.destHeight;
