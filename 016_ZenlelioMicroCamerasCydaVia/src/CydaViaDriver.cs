@@ -3087,6 +3087,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
           {
             this.IndicateCameraReadyCondition();
           }
+          int ready = 0;
           using (CameraImageData cameraImageData = cameraImageStream.DataHandle)
           {
             byte* rawPtr = (byte*)cameraImageData.ImageData;
@@ -3097,12 +3098,21 @@ namespace Zenlelio.Micro.Cameras.CydaVia
             while (
               this.IsTaskActive() &&
               (0 ==
-               this.CydaVia_IsFastAcquisitionReady(this.CameraId, ptr,
-                                                   cameraImageStream.Stride * cameraImageStream.Height, true)))
+               (ready = this.CydaVia_IsFastAcquisitionReady(this.CameraId, ptr,
+                                                   cameraImageStream.Stride * cameraImageStream.Height, true))))
             {
               Thread.Sleep(1);
             }
             cameraImageStream.AcquisitionTime = DateTime.UtcNow;
+          }
+
+          // No frame was copied: a negative code throws, and an ended task drops the stream.
+          if (ready <= 0)
+          {
+            this.CheckResult(ready);
+            this.DisposeImage(cameraImageStream);
+            cameraImageStream = null;
+            break;
           }
 
           // Post-processing runs on the driver side with a factor of 1.0 before metadata is
@@ -4073,14 +4083,20 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       // serial, the data size as uint and then the raw bytes. UploadBlackRefData reads them back
       // in that order.
       FileStream file = File.Open(file_name, FileMode.Create);
-      BinaryWriter binaryStream = new BinaryWriter(file);
-      binaryStream.Write("CydaVia black reference data file");
-      binaryStream.Write(0);
-      binaryStream.Write(this.CameraManager.Name);
-      binaryStream.Write(camInfo.Serial);
-      binaryStream.Write((uint)size);
-      binaryStream.Write(data);
-      file.Close();
+      try
+      {
+        BinaryWriter binaryStream = new BinaryWriter(file);
+        binaryStream.Write("CydaVia black reference data file");
+        binaryStream.Write(0);
+        binaryStream.Write(this.CameraManager.Name);
+        binaryStream.Write(camInfo.Serial);
+        binaryStream.Write((uint)size);
+        binaryStream.Write(data);
+      }
+      finally
+      {
+        file.Close();
+      }
     }
 
     /// <summary>
