@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// be loaded before cameras are counted.
         /// </summary>
         [System.Runtime.InteropServices.DllImport("kernel32", EntryPoint = "LoadLibrary")]
-        private static extern uint LoadLibrary(string lpFileName);
+        private static extern IntPtr LoadLibrary(string lpFileName);
 
         /// <summary>
         /// Process bitness cannot change while the process runs, so it is read once; every wrapper
@@ -263,7 +263,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         {
             // Loads the framework DLL that matches the process bitness; a zero handle means it
             // could not be loaded.
-            if (0 == LoadLibrary(is64Bit ? "hrfw64.dll" : "hrfw.dll"))
+            if (IntPtr.Zero == LoadLibrary(is64Bit ? "hrfw64.dll" : "hrfw.dll"))
             {
                 //some dlls were not found
                 return 0;

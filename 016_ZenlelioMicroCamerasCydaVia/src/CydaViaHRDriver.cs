@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// name before any binding call is made; a result of zero means the load failed.
         /// </summary>
         [DllImport("kernel32")]
-        private static extern uint LoadLibrary(string lpFileName);
+        private static extern IntPtr LoadLibrary(string lpFileName);
 
         /// <summary>
         /// Set once per instance from the process bitness. A process can load native code only of
@@ -292,8 +292,8 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// </summary>
         protected internal override int CydaVia_GetNumberofCameras()
         {
-            uint result = LoadLibrary(this.is64Bit ? "mcam64.dll" : "mcam.dll");
-            if (result != 0)
+            IntPtr result = LoadLibrary(this.is64Bit ? "mcam64.dll" : "mcam.dll");
+            if (result != IntPtr.Zero)
             {
                 if (this.is64Bit == false)
                     return DllCydaViaHR.McamGetNumberofCameras();

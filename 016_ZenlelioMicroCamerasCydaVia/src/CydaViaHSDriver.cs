@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// requested; a zero return means the load failed.
         /// </summary>
         [DllImport("kernel32")]
-        private static extern uint LoadLibrary(string lpFileName);
+        private static extern IntPtr LoadLibrary(string lpFileName);
 
         /// <summary>
         /// Taken from the process once per instance and never changed, so every wrapper always
@@ -234,8 +234,8 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// </summary>
         protected internal override int CydaVia_GetNumberofCameras()
         {
-            uint hModule = LoadLibrary(this.is64Bit ? "mcamhs64.dll" : "mcamhs.dll");
-            if (hModule > 0)
+            IntPtr hModule = LoadLibrary(this.is64Bit ? "mcamhs64.dll" : "mcamhs.dll");
+            if (hModule != IntPtr.Zero)
             {
                 return this.is64Bit ? DllCydaViaHS_64.McamGetNumberofCameras() : DllCydaViaHS.McamGetNumberofCameras();
             }

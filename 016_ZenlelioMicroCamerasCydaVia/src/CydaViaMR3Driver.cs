@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// non-zero result as a successful load.
         /// </summary>
         [DllImport("kernel32")]
-        static extern uint LoadLibrary(string lpFileName);
+        static extern IntPtr LoadLibrary(string lpFileName);
 
         /// <summary>
         /// Read once per instance, and then decides on every native call whether the 64-bit
@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         protected internal override int CydaVia_GetNumberofCameras()
         {
             var lib_loaded = LoadLibrary(is64Bit ? "mrfw64.dll" : "mrfw.dll");
-            if (lib_loaded > 0)
+            if (lib_loaded != IntPtr.Zero)
             {
                 return is64Bit ? DllCydaViaMR3_64.McamGetNumberofCameras() : DllCydaViaMR3.McamGetNumberofCameras();
             }

@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// serves only as a presence check before any DllImport entry point is touched.
         /// </summary>
         [DllImport("kernel32", EntryPoint = "LoadLibrary")]
-        static extern uint LoadLibrary(string lpFileName);
+        static extern IntPtr LoadLibrary(string lpFileName);
 
         /// <summary>
         /// The order of the steps matters here. The display name and the callback delegate are set
@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
             // If neither build of the library can be loaded, registration is skipped. Calling the
             // DllImport export first would throw DllNotFoundException, so construction still
             // reaches StartUp without the callback.
-            if (LoadLibrary((is64Bit ? "mrc564.dll" : "mrc5.dll")) != 0)
+            if (LoadLibrary((is64Bit ? "mrc564.dll" : "mrc5.dll")) != IntPtr.Zero)
             {
                 if (is64Bit)
                 {
@@ -217,7 +217,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// </summary>
         protected internal override int CydaVia_GetNumberofCameras()
         {
-            if (LoadLibrary((is64Bit ? "mrc564.dll" : "mrc5.dll")) != 0)
+            if (LoadLibrary((is64Bit ? "mrc564.dll" : "mrc5.dll")) != IntPtr.Zero)
             {
                 if (!this.is64Bit)
                 {

@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
     /// no cameras.
     /// </summary>
     [DllImport("kernel32", EntryPoint = "LoadLibrary")]
-    private static extern uint LoadLibrary(string lpFileName);
+    private static extern IntPtr LoadLibrary(string lpFileName);
 
     /// <summary>
     /// Reflects the bitness of the process, not of the operating system, so a 32-bit process on
@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
     /// </summary>
     protected internal override System.Int32 CydaVia_GetNumberofCameras()
     {
-      if ( LoadLibrary( is64Bit ? "mcammr64.dll" : "mcammr.dll" ) != 0 )
+      if ( LoadLibrary( is64Bit ? "mcammr64.dll" : "mcammr.dll" ) != IntPtr.Zero )
       {
         // Every wrapper below follows this pattern: a 32-bit process calls DllCydaViaMR, a 64-bit
         // process calls DllCydaViaMR_64, and the native status code comes back unchanged.

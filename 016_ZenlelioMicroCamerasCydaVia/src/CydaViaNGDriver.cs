@@ -277,7 +277,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		/// here and never stored.
 		/// </summary>
 		[DllImport("kernel32")]
-		static extern UInt32 LoadLibrary(string fileName);
+		static extern IntPtr LoadLibrary(string fileName);
 
 		#endregion
 
@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		{
 			busresetCallback = new DllCydaVia.BusresetProc(OnBusreset);
 			string libraryName = is64Bit ? "axcam64.dll" : "axcam32.dll";
-			if (LoadLibrary(libraryName) != 0)
+			if (LoadLibrary(libraryName) != IntPtr.Zero)
 			{
 				if (is64Bit)
 				{
@@ -361,7 +361,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		/// </summary>
 		protected internal override int CydaVia_GetNumberofCameras()
 		{
-			if (LoadLibrary((is64Bit ? "axcam64.dll" : "axcam32.dll")) != 0)
+			if (LoadLibrary((is64Bit ? "axcam64.dll" : "axcam32.dll")) != IntPtr.Zero)
 			{
 				if (!is64Bit)
 				{
