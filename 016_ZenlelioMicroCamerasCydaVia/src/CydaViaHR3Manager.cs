@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       private static readonly ILog2 log = Log4NetWrapper.GetLogger(typeof(CydaViaHR3Manager));
       
       [DllImport("kernel32", SetLastError=true)]
-      static extern uint LoadLibrary(string lpFileName);
+      static extern IntPtr LoadLibrary(string lpFileName);
 
       public override bool Initialize()
       {
@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
              string libName = Environment.Is64BitProcess ? "hrfw64.dll" : "hrfw.dll";
              // A failed load returns an empty list without calling the count function, so a
              // machine without this library only ever sees zero cameras.
-             if (LoadLibrary(libName) > 0)
+             if (LoadLibrary(libName) != IntPtr.Zero)
              {
                 iCameraNum = Environment.Is64BitProcess ? DllCydaViaHR3_64.McamGetNumberofCameras() : DllCydaViaHR3.McamGetNumberofCameras();
              }

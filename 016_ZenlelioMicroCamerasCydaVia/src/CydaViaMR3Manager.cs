@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       private static readonly ILog2 log = Log4NetWrapper.GetLogger(typeof(CydaViaMR3Manager));
       
       [DllImport("kernel32", SetLastError=true)]
-      static extern uint LoadLibrary(string lpFileName);
+      static extern IntPtr LoadLibrary(string lpFileName);
 
       /// <summary>
       /// Unlike the sibling managers this one does not poll; an event is accepted only when the
@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
             string libName = Environment.Is64BitProcess ? "mrfw64.dll" : "mrfw.dll";
              // LoadLibrary returns a module handle, so zero means the load failed; the getter then
              // returns an empty list and never calls the native count function.
-             if (LoadLibrary(libName) > 0)
+             if (LoadLibrary(libName) != IntPtr.Zero)
              {
                 iCameraNum = Environment.Is64BitProcess ? DllCydaViaMR3_64.McamGetNumberofCameras() : DllCydaViaMR3.McamGetNumberofCameras();
              }

@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       private static readonly ILog2 log = Log4NetWrapper.GetLogger(typeof(CydaViaMRManager));
       
       [DllImport("kernel32", SetLastError=true)]
-      static extern uint LoadLibrary(string lpFileName);
+      static extern IntPtr LoadLibrary(string lpFileName);
 
       public override bool Initialize()
       {
@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
                 // The DLL name and the wrapper class are chosen by the same
                 // Environment.Is64BitProcess test, so the loaded module and the called functions
                 // always have the same bitness.
-                if (LoadLibrary(libName) > 0)
+                if (LoadLibrary(libName) != IntPtr.Zero)
                 {
                     iCameraNum = Environment.Is64BitProcess ? DllCydaViaMR_64.McamGetNumberofCameras() : DllCydaViaMR.McamGetNumberofCameras();
                 }

@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         private static readonly ILog2 log = Log4NetWrapper.GetLogger(typeof(CydaViaHSManager));
 
         [DllImport("kernel32")]
-        private static extern uint LoadLibrary(string lpFileName);
+        private static extern IntPtr LoadLibrary(string lpFileName);
 
         public override string Description
         {
@@ -59,7 +59,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
                 var dllName = Environment.Is64BitProcess ? "mcamhs64.dll" : "mcamhs.dll";
                 var loaded = LoadLibrary(dllName);
-                if (loaded > 0)
+                if (loaded != IntPtr.Zero)
                 {
                     cameraCount = Environment.Is64BitProcess ? DllCydaViaHS_64.McamGetNumberofCameras() : DllCydaViaHS.McamGetNumberofCameras();
                 }
@@ -113,7 +113,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         private static readonly ILog2 log = Log4NetWrapper.GetLogger(typeof(CydaViaHRManager));
 
         [DllImport("kernel32")]
-        private static extern uint LoadLibrary(string lpFileName);
+        private static extern IntPtr LoadLibrary(string lpFileName);
 
         public override string Description
         {
@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
                 var dllName = Environment.Is64BitProcess ? "mcam64.dll" : "mcam.dll";
                 var loaded = LoadLibrary(dllName);
-                if (loaded > 0)
+                if (loaded != IntPtr.Zero)
                 {
                     cameraCount = Environment.Is64BitProcess ? DllCydaViaHR_64.McamGetNumberofCameras() : DllCydaViaHR.McamGetNumberofCameras();
                 }

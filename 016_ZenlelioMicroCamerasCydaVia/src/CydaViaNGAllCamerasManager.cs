@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         private static readonly ILog2 log = Log4NetWrapper.GetLogger(typeof(CydaViaNGManager));
             
         [DllImport("kernel32", SetLastError=true)]
-        static extern uint LoadLibrary(string lpFileName);
+        static extern IntPtr LoadLibrary(string lpFileName);
     
         /// <summary>
         /// Both flags and all fields below are static, so every manager instance in the process
@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
                 return true; 
             }
 
-            if (LoadLibrary(strLibraryName) > 0)
+            if (LoadLibrary(strLibraryName) != IntPtr.Zero)
             {
                 if (Environment.Is64BitProcess)
                 {

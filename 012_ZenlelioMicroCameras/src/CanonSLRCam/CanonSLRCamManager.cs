@@ -195,12 +195,12 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
         }
 
         [DllImport("kernel32")]
-        private static extern int LoadLibrary(string fileName);
+        private static extern IntPtr LoadLibrary(string fileName);
 
         private static bool IsLibraryPresent()
         {
             // A non-zero module handle means the DLL was found on the search path.
-            return (LoadLibrary("EDSDK.dll") != 0) ? true : false;
+            return (LoadLibrary("EDSDK.dll") != IntPtr.Zero) ? true : false;
         }
 
         /// <summary>
