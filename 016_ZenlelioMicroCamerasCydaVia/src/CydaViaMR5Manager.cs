@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
       private static readonly ILog2 log = Log4NetWrapper.GetLogger(typeof(CydaViaMR5Manager));
       
       [DllImport("kernel32", SetLastError=true)]
-      static extern uint LoadLibrary(string lpFileName);
+      static extern IntPtr LoadLibrary(string lpFileName);
 
       public override bool Initialize()
       {
@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
             string libName = Environment.Is64BitProcess?"mrc564.dll":"mrc5.dll";
             // The library is loaded before the count call so that a missing DLL gives an empty
             // list instead of an exception from the count call.
-            if (LoadLibrary(libName) > 0)
+            if (LoadLibrary(libName) != IntPtr.Zero)
             {
                 iCameraNum = Environment.Is64BitProcess ? DllCydaViaMR5_64.McamGetNumberofCameras() : DllCydaViaMR5.McamGetNumberofCameras();
             }
