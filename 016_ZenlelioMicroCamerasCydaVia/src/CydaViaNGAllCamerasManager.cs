@@ -115,6 +115,10 @@ namespace Zenlelio.Micro.Cameras.CydaVia
             // Routing depends on IdsFor503 having been built by GetCameraIds: an index found in
             // that list is looked up through managerFor503, and any other index goes through
             // managerFor506.
+            if (IdsFor503 == null)
+            {
+                return 0;
+            }
             foreach(int val in IdsFor503)
             {
                 if (cameraIndex == val)
