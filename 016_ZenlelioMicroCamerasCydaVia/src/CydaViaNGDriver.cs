@@ -2230,6 +2230,8 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
 			Thread acquisitionStopChecker = null;
 
+			CheckResult(this.GetCurrentImageDataSize(cameraIndex, ref imgSize));
+
 			if (HWTriggerEnabled == true)
 			{
 				acquisitionEnded = false;
@@ -2237,8 +2239,6 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 				acquisitionStopChecker = new Thread(this.StopAcquisition);
 				acquisitionStopChecker.Start();
 			}
-
-			CheckResult(this.GetCurrentImageDataSize(cameraIndex, ref imgSize));
 
 			if (is64Bit)
 				result = DllCydaViaNG_64.McammAcquisitionEx(cameraIndex, imageAllocated, imgSize, callback, userParam);
@@ -2368,8 +2368,8 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 			// ts only feeds the debug message, showing the elapsed time as minutes, seconds and
 			// milliseconds.
 			DateTime ts = new DateTime();
-			ts = ts.AddTicks((long)((imgHeader.timestamp - firstTimeStampValue) * 10));
-			time = startDateTime.AddTicks((long)((imgHeader.timestamp - firstTimeStampValue) * 10));
+			ts = ts.AddTicks((long)(imgHeader.timestamp - firstTimeStampValue) * 10);
+			time = startDateTime.AddTicks((long)(imgHeader.timestamp - firstTimeStampValue) * 10);
 
 			if (log.IsDebugEnabled)
 			{
@@ -3258,8 +3258,6 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
 					try
 					{
-						FileStream fs = File.Create(wbpath);
-						StreamWriter sw = new StreamWriter(fs);
 						XStorage xs = new XStorage("WhiteBalance");
 						XStorage defaults = new XStorage(Model + ".Default");
 						XStorage wbSfKey = new XStorage(Model + "." + model + "." + rev);
@@ -3274,8 +3272,13 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
 						xs.AddElement(defaults);
 						xs.AddElement(wbSfKey);
-						sw.Write(xs.ToString());
-						sw.Close();
+						string content = xs.ToString();
+						using (FileStream fs = File.Create(wbpath))
+						using (StreamWriter sw = new StreamWriter(fs))
+						{
+							sw.Write(content);
+							sw.Close();
+						}
 					}
 					catch (Exception ex)
 					{
@@ -3462,9 +3465,9 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 			else if (Monitor.TryEnter(locksLiveImage[1]))
 			{
 				NativeMethods.memcpy(imageAllocatedLive[1], img, bytesize);
+				imageAllocatedLiveByteSize[1] = bytesize;
 				liveImageindex[1] = (int)imgHeader.imageNumber;
 				Monitor.Exit(locksLiveImage[1]);
-				imageAllocatedLiveByteSize[1] = bytesize;
 			}
 
 			return 1;
