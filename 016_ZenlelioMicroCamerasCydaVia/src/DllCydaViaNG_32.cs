@@ -138,7 +138,7 @@ public class DllCydaViaNG_32
 
     // Stop the currently executed continuous or multishot acquisition
     [DllImport(CameraDllName, SetLastError = false, CharSet = CharSet.Ansi, ThrowOnUnmappableChar = true)]
-    public static extern int McammStopCurrentAcquisition(long cameraIndex);
+    public static extern int McammStopCurrentAcquisition(int cameraIndex);
 
     // Start a fast acquisition.
     [DllImport(CameraDllName, SetLastError = false, CharSet = CharSet.Ansi, ThrowOnUnmappableChar = true)]
