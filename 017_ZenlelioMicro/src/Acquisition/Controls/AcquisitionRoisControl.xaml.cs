@@ -140,6 +140,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
             Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel Vm = (Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel)((System.Windows.Data.ObjectDataProvider)(object)Zenlelio.Micro.ObjectNamespaceDictionary.Instance["TransactedExperimentViewModel"]).Data;
             System.Windows.Data.CollectionView view = System.Windows.Data.CollectionViewSource.GetDefaultView(Vm.AcquisitionRoisViewModel.RoiElements) as System.Windows.Data.CollectionView;
             Zenlelio.Micro.Graphics.GraphicElement item = view.CurrentItem as Zenlelio.Micro.Graphics.GraphicElement;
+            if (item == null)
+                return;
             // A new brush replaces the stroke on every close, even when the colour was not
             // changed.
             item.Stroke = new SolidColorBrush(popup.Color);
