@@ -46,6 +46,27 @@ namespace Zenlelio.Micro.Acquisition.Controls
             // Subscribing here lets the control pick up the view model whenever it is assigned or
             // replaced after construction.
             DataContextChanged += OnDataContextChanged;
+            SizeChanged += (s, e) => this.Render();
+            this.Loaded += this.OnLoaded;
+            this.Unloaded += this.OnUnloaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (this.alignmentBarViewModel != null)
+            {
+                this.alignmentBarViewModel.AlignmentBarDataChanged -= this.AlignmentBarViewModel_AlignmentBarDataChanged;
+                this.alignmentBarViewModel.AlignmentBarDataChanged += this.AlignmentBarViewModel_AlignmentBarDataChanged;
+            }
+            this.Render();
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (this.alignmentBarViewModel != null)
+            {
+                this.alignmentBarViewModel.AlignmentBarDataChanged -= this.AlignmentBarViewModel_AlignmentBarDataChanged;
+            }
         }
 
         /// <summary>
@@ -101,6 +122,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 this.barBrush = this.TryFindResource("barBrush") as SolidColorBrush;
                 this.borderBrush = this.TryFindResource("borderBrush") as SolidColorBrush;
             }
+
+            this.Render();
         }
 
         /// <summary>
@@ -200,7 +223,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
             Rectangle marker = new Rectangle();
             marker.Width = barWidth;
             marker.Height = canvasHeight;
-            Canvas.SetLeft(marker, xPosScaledBar);
+            Canvas.SetLeft(marker, xPosScaledBar + xCoordOffset);
             Canvas.SetTop(marker, borderThickness);
             marker.Stroke = this.barBrush;
             marker.Fill = this.barBrush;
