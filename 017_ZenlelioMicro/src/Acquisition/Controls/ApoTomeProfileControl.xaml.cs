@@ -1,8 +1,9 @@
 /*
  * Draws a measured profile as a polyline inside a one-unit frame on a canvas. Sample indices are
  * spread across the width, and values from zero to the view model's Range run up the height.
- * Render runs once at initialization and again each time the attached view model raises
- * ProfileDataChanged. OnDataContextChanged keeps one subscription, to the current view model only,
+ * Render runs at initialization, on load, on resize, on a data context change and each time the
+ * attached view model raises ProfileDataChanged. OnDataContextChanged keeps one subscription, to the
+ * current view model only, which is dropped while the control is unloaded,
  * and loads the two brushes from resources. A left click only asks the view model to reset and
  * draws nothing itself.
  */
@@ -36,6 +37,32 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			// The view model and the brushes arrive only through this handler, so until an
 			// ApoTomeProfileViewModel is the data context, Render stops after drawing the frame.
 			this.DataContextChanged += this.OnDataContextChanged;
+			this.Loaded += this.OnLoaded;
+			this.Unloaded += this.OnUnloaded;
+			this.SizeChanged += this.OnSizeChanged;
+		}
+
+		private void OnLoaded(object sender, RoutedEventArgs e)
+		{
+			if(null != this.profileViewModel)
+			{
+				this.profileViewModel.ProfileDataChanged -= this.ProfileViewModel_ProfileDataChanged;
+				this.profileViewModel.ProfileDataChanged += this.ProfileViewModel_ProfileDataChanged;
+			}
+			this.Render();
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs e)
+		{
+			if(null != this.profileViewModel)
+			{
+				this.profileViewModel.ProfileDataChanged -= this.ProfileViewModel_ProfileDataChanged;
+			}
+		}
+
+		private void OnSizeChanged(object sender, SizeChangedEventArgs e)
+		{
+			this.Render();
 		}
 
 		/// <summary>
@@ -97,6 +124,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
 				this.profileBrush = this.TryFindResource("profileBrush") as SolidColorBrush;
 				this.borderBrush = this.TryFindResource("borderBrush") as SolidColorBrush;
 			}
+
+			this.Render();
 		}
 
 		#endregion
@@ -129,7 +158,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 				return;
 			}
 
-			// No render happens here; the control redraws only when the view model raises
+			// No render happens here; the control redraws when the view model raises
 			// ProfileDataChanged.
 			this.profileViewModel.Reset();
 		}
@@ -152,11 +181,11 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
 			double borderThickness = 1d;
 			// The drawing area leaves out the one-unit frame on each side; a 202 by 102 canvas
-			// gives a 200 by 100 area with the origin at (1, 99).
+			// gives a 200 by 100 area with the origin at (1, 101).
 			double actualCanvasWidth = this.canvas.ActualWidth - (2d * borderThickness);
 			double actualCanvasHeight = this.canvas.ActualHeight - (2d * borderThickness);
 			double originX = borderThickness; // x-axis
-			double originY = actualCanvasHeight - borderThickness; // inverted y-axis
+			double originY = actualCanvasHeight + borderThickness; // inverted y-axis
 
 			// If the canvas has not been laid out yet, its actual size is zero and Render stops
 			// here without clearing what is on the canvas.
@@ -198,7 +227,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			int dataCount = profileData.Length;
 
 			// calculate x displacement
-			double deltaX = actualCanvasWidth / dataCount;
+			double deltaX = actualCanvasWidth / (dataCount - 1);
 
 			// calculate y displacement
 			double deltaY = -actualCanvasHeight / profileRange;
@@ -209,9 +238,9 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			profilePolyline.StrokeThickness = 1;
 			for(int i = 0; i < dataCount; i++)
 			{
-				// Each sample takes one slot of width divided by count: with width 200 and 100
-				// samples, sample 99 is at x = 2 * 99 + 1 = 199. With Range 50 and height 100,
-				// deltaY is -2, so a value of 25 lands at y = -2 * 25 + 99 = 49.
+				// Samples run from the left edge to the right edge: with width 200 and 101
+				// samples, sample 100 is at x = 2 * 100 + 1 = 201. With Range 50 and height 100,
+				// deltaY is -2, so a value of 25 lands at y = -2 * 25 + 101 = 51.
 				double dataX = deltaX * i + originX;
 				double dataY = deltaY * profileData[i] + originY;
 				profilePolyline.Points.Add(new Point(dataX, dataY));
