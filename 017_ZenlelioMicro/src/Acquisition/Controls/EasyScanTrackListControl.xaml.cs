@@ -447,7 +447,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 {
                     if (this.multiTrackViewModel.TrackViewModels[i].IsSelected)
                     {
-                        if (i < this.multiTrackViewModel.TrackViewModels.Count - 1)
+                        if (i < this.multiTrackViewModel.TrackViewModels.Count - 1 && (!this.multiTrackViewModel.TrackViewModels[i + 1].IsSelected || items.Any(t => t.Item1 == i + 1)))
                         {
                             items.Add(new Tuple<int, int>(i, i + 1));
                         }
@@ -485,7 +485,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 {
                     if (this.multiTrackViewModel.TrackViewModels[i].IsSelected)
                     {
-                        if (i > 0)
+                        if (i > 0 && (!this.multiTrackViewModel.TrackViewModels[i - 1].IsSelected || items.Any(t => t.Item1 == i - 1)))
                         {
                             items.Add(new Tuple<int, int>(i, i - 1));
                         }
@@ -535,6 +535,10 @@ namespace Zenlelio.Micro.Acquisition.Controls
                                 // creating an adorner.
                                 this.editedListViewItem = this.tracksListView.ItemContainerGenerator.ContainerFromItem(trackViewModel) as ListViewItem; 
                                 this.ShowEditAdorner();
+                                if (this.editAdorner == null)
+                                {
+                                    break;
+                                }
 
                                 // The channel being renamed must be stored before any validation
                                 // runs, because ValidateText excludes this channel from the
