@@ -386,8 +386,9 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
                 // Determine a unique name for the new hardware setting
                 int serial = 1;
-                // The serial is one more than the number of pool entries whose names start with
-                // ActualHardware. For example, with "ActualHardware1 - Before" and
+                // The serial starts at one more than the number of pool entries whose names start
+                // with ActualHardware, and is raised while that name is taken. For example, with
+                // "ActualHardware1 - Before" and
                 // "ActualHardware2 - After" already in the pool, serial becomes 3.
                 foreach (HardwareSetting hardwareSetting in ((HardwareExperimentCollection)ApplicationDocumentManager.Instance.Categories[DocumentCategories.Experiments]).CurrentItem.HardwareSettingsPool)
                 {
@@ -397,6 +398,11 @@ namespace Zenlelio.Micro.Acquisition.Controls
                     {
                         serial++;
                     }
+                }
+
+                while (((HardwareExperimentCollection)ApplicationDocumentManager.Instance.Categories[DocumentCategories.Experiments]).CurrentItem.HardwareSettingsPool.TryFindItemByName("ActualHardware" + serial + " - " + SettingType) != null)
+                {
+                    serial++;
                 }
 
                 // SettingType is added to the name as its enum text, giving for example
