@@ -18,14 +18,37 @@ namespace Zenlelio.Micro.Acquisition.Controls
 	[SupportsAdvancedMode(true)]
    public partial class OcularLightPathControl : ExtendedUserControl
    {
+      private bool _showAllHooked;
+
       public OcularLightPathControl()
       {
          // Registers a callback for ShowAdvancedMode changes on this instance; it is added before
          // InitializeComponent so values applied while the markup loads are seen too.
          DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(AdvancedContainer.ShowAdvancedModeProperty, typeof(ExtendedUserControl));
          dpd.AddValueChanged(this, ThisControl_ShowAllChanged);
+         _showAllHooked = true;
+         Loaded += ThisControl_Loaded;
+         Unloaded += ThisControl_Unloaded;
 
          InitializeComponent();
+      }
+
+      private void ThisControl_Loaded(object sender, RoutedEventArgs e)
+      {
+         if(!_showAllHooked)
+         {
+            DependencyPropertyDescriptor.FromProperty(AdvancedContainer.ShowAdvancedModeProperty, typeof(ExtendedUserControl)).AddValueChanged(this, ThisControl_ShowAllChanged);
+            _showAllHooked = true;
+         }
+      }
+
+      private void ThisControl_Unloaded(object sender, RoutedEventArgs e)
+      {
+         if(_showAllHooked)
+         {
+            DependencyPropertyDescriptor.FromProperty(AdvancedContainer.ShowAdvancedModeProperty, typeof(ExtendedUserControl)).RemoveValueChanged(this, ThisControl_ShowAllChanged);
+            _showAllHooked = false;
+         }
       }
 
       private void ThisControl_ShowAllChanged(object sender, EventArgs e)
