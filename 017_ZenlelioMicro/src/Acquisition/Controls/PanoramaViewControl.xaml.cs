@@ -3,7 +3,8 @@
  * and cached. When a PanoramaDefinitionViewModel becomes the Viewer, the control shares the
  * model's overlay with it, subscribes to the model's events and turns the ruler on. Each load
  * attaches a double-click handler that moves the live navigator, applies an initial zoom, arms a
- * one-shot centering on the live navigator and adds items to the context menu. Model events then
+ * one-shot centering on the live navigator and subscribes to the model again; the first load also
+ * adds items to the context menu. Model events then
  * move the viewport, refresh the histogram binding and update graphics viewports. Eight scroll
  * commands and a hide-title command forward to helpers, and unloading drops the subscriptions.
  */
@@ -40,6 +41,10 @@ namespace Zenlelio.Micro.Acquisition.Controls
         /// Cache for the shared panorama model, filled on the first read of PanoramaViewModel.
         /// </summary>
         private PanoramaViewModel panoramaViewModel = null;
+        /// <summary>
+        /// Set once the context menu items have been appended, so later loads do not add them again.
+        /// </summary>
+        private bool isContextMenuExtended = false;
 		/// <summary>
 		/// Tiny offset subtracted from both origin coordinates in MoveViewport; it starts at 0 and
 		/// is advanced before each use, so the first move uses 0.0000000001.
@@ -278,9 +283,9 @@ namespace Zenlelio.Micro.Acquisition.Controls
         }
 
         /// <summary>
-        /// Runs on every Loaded event: it reattaches the double-click handler, passes 1.5 to the
-        /// helper's initial zoom and arms the one-shot Viewport handler before adding the context
-        /// menu items.
+        /// Runs on every Loaded event: it reattaches the double-click handler and the model
+        /// subscriptions, passes 1.5 to the helper's initial zoom and arms the one-shot Viewport
+        /// handler; the context menu items are added on the first load only.
         /// </summary>
         void OnLoaded(object sender, RoutedEventArgs e)
         {
@@ -289,6 +294,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			this.image2dViewControl.ImageContent.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(this.ImageContent_MouseDoubleClick);
             if (this.InternalViewer != null)
             {
+                this.RegisterPanoramaViewModelEvents();
                 TilesViewControlHelper.SetInitialZoom(1.5, this.InternalViewer);
 				// Removing before adding keeps a single subscription across repeated loads; the
 				// handler removes itself after the first Viewport change, so each load arms
@@ -296,7 +302,11 @@ namespace Zenlelio.Micro.Acquisition.Controls
 				this.InternalViewer.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(this.PanoramaView_PropertyChanged);
 				this.InternalViewer.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(this.PanoramaView_PropertyChanged);
             }
-            this.ExtendImage2dViewContextMenu();
+            if (!this.isContextMenuExtended)
+            {
+                this.ExtendImage2dViewContextMenu();
+                this.isContextMenuExtended = true;
+            }
         }
 
         /// <summary>
