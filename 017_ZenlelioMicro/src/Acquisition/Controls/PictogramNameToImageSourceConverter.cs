@@ -58,7 +58,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
           // binding.
           try
           {
-            image = new BitmapImage(new Uri(picture));
+            image = new BitmapImage(new Uri(Path.GetFullPath(picture)));
           }
           catch (Exception ex)
           {
