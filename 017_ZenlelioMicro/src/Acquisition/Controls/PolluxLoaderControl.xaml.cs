@@ -32,6 +32,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		public PolluxLoaderControl()
 		{
 			InitializeComponent();
+			Unloaded += new RoutedEventHandler(OnUnloaded);
 		}
 		#endregion
 
@@ -43,8 +44,15 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			// Days, hours, minutes, seconds, milliseconds: a tick every 2.2 seconds, so one
 			// on-and-off blink cycle takes 4.4 seconds.
 			timer.Interval = new TimeSpan(0, 0, 0, 2, 200);
+			timer.Tick -= new EventHandler(TimerTick);
 			timer.Tick += new EventHandler(TimerTick);
 			timer.Start();
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs e)
+		{
+			timer.Stop();
+			timer.Tick -= new EventHandler(TimerTick);
 		}
 
 		private void Button_MouseEnter(object sender, MouseEventArgs e)
