@@ -1,7 +1,7 @@
 /*
  * Lets the user edit the image naming rule of the selected scan naming format and import a scan
- * configuration CSV. On load it registers class handlers, so Edit and ItemAdded events from
- * DataCategoryControl reach OnNamingEdit, which acts only for its own controlCustomNaming. That
+ * configuration CSV. On load it adds handlers to controlCustomNaming, so its Edit and ItemAdded
+ * events reach OnNamingEdit, which acts only for its own controlCustomNaming; unload removes them. That
  * handler strips the predefined Axio Scan entries from the application-wide indexed names and puts
  * the format's own entry into that collection. It then opens the naming options window on that
  * entry, and afterwards copies any changed fields back into the format, saves it and reloads all
@@ -47,14 +47,16 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
       //register Edit/Add methods for pollux naming control
-      EventManager.RegisterClassHandler(typeof(Micro.Controls.DataCategoryControl), Micro.Controls.DataCategoryControl.EditEvent, new RoutedEventHandler(OnNamingEdit));
-      // Class handlers fire for every DataCategoryControl instance, not only this control's, which
-      // is why OnNamingEdit filters by sender.
-      EventManager.RegisterClassHandler(typeof(Micro.Controls.DataCategoryControl), Micro.Controls.DataCategoryControl.ItemAddedEvent, new RoutedEventHandler(OnNamingEdit));
+      controlCustomNaming.AddHandler(Micro.Controls.DataCategoryControl.EditEvent, new RoutedEventHandler(OnNamingEdit));
+      // Handlers are attached to this control's own DataCategoryControl; OnNamingEdit still
+      // filters by sender.
+      controlCustomNaming.AddHandler(Micro.Controls.DataCategoryControl.ItemAddedEvent, new RoutedEventHandler(OnNamingEdit));
     }
 
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
+      controlCustomNaming.RemoveHandler(Micro.Controls.DataCategoryControl.EditEvent, new RoutedEventHandler(OnNamingEdit));
+      controlCustomNaming.RemoveHandler(Micro.Controls.DataCategoryControl.ItemAddedEvent, new RoutedEventHandler(OnNamingEdit));
     }
 
     private void OnNamingEdit(object sender, RoutedEventArgs e)
