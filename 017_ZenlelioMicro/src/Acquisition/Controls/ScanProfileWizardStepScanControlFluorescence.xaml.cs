@@ -86,7 +86,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
       {
         UpdateSnapButton();
       }
-      else if (e.PropertyName.Equals("IsAutoFocusRunning", StringComparison.Ordinal))
+      else if (e.PropertyName.Equals("IsAutofocusRunning", StringComparison.Ordinal))
       {
         UpdateAutofocusButton();
       }
