@@ -67,8 +67,9 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 switch (shapePositionType)
                 {
                     case Zenlelio.Micro.Acquisition.Wizards.ShapePositionType.Top:
-                    case Zenlelio.Micro.Acquisition.Wizards.ShapePositionType.Center:
                         return System.Windows.VerticalAlignment.Top;
+                    case Zenlelio.Micro.Acquisition.Wizards.ShapePositionType.Center:
+                        return System.Windows.VerticalAlignment.Center;
                     case Zenlelio.Micro.Acquisition.Wizards.ShapePositionType.Bottom:
                         return System.Windows.VerticalAlignment.Bottom;
                     // Every type not listed above, such as Left or Right with "vertical", is
