@@ -340,8 +340,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		#region Gradient
 		
 		/// <summary>
-		/// Cached slope series, where null means it has to be computed. Only ClearCalibrationChart
-		/// drops it, so showing the gradient again reuses the values from the first computation.
+		/// Cached slope series, where null means it has to be computed. ShowGradient and
+		/// ClearCalibrationChart drop it, so each show computes it from the current points.
 		/// </summary>
 		private SingleColorDataSeries gradientDataSeries;
 		
@@ -354,10 +354,15 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		{
 			// Removing before adding keeps the series from appearing twice when ShowGradient runs
 			// while it is already shown.
+			if (chartable == null || chartable.DataSeriesCollection == null)
+			{
+				ReinitializeChartable();
+			}
 			if (chartable.DataSeriesCollection.Contains(gradientDataSeries))
 			{
 				chartable.DataSeriesCollection.Remove(gradientDataSeries);
 			}
+			InvalidateGradientDataSeries();
             if (gradientDataSeries == null)
             {
                 RecalculateGradientDataSeries();
