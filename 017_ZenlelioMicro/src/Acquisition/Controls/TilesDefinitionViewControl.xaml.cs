@@ -376,6 +376,9 @@ namespace Zenlelio.Micro.Acquisition.Controls
 				// Applies the starting zoom factor of 1.5 through the helper.
 				TilesViewControlHelper.SetInitialZoom(1.5, this.InternalViewer);
 
+				// Restores the tiles model handlers that OnUnloaded removed.
+				this.RegisterTilesViewModelEvents();
+
 				// This subscription is one-shot: the handler removes itself on the first Viewport
 				// change, after centering on the stage.
 				this.InternalViewer.PropertyChanged -= this.TilesDefinitionView_PropertyChanged;
@@ -644,9 +647,12 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 // items keep their previous visibility.
                 var template = TilesViewModel.Template;
                 var visible = (template != null && template.Shapes.Count > 0) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-                this.replicationMenuItemSeparator.Visibility = visible;
-                this.copyForReplicationMenuItem.Visibility = visible;
-                this.pasteReplicationMenuItem.Visibility = visible;
+                if (this.isContextMenuExtended)
+                {
+                    this.replicationMenuItemSeparator.Visibility = visible;
+                    this.copyForReplicationMenuItem.Visibility = visible;
+                    this.pasteReplicationMenuItem.Visibility = visible;
+                }
             }
         }
 
