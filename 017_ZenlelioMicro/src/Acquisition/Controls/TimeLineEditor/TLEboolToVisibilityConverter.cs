@@ -1,7 +1,7 @@
 /*
  * Turns a bound bool into Visible or Collapsed for the timeline editor, but only while the running
  * application's type is exactly ZenApplication. For a null value, or under any other application,
- * it returns false instead.
+ * it returns Collapsed instead.
  */
 using System;
 using System.Windows.Data;
@@ -22,12 +22,12 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 		{
 			if (null == value)
 			{
-				return false;
+				return Visibility.Collapsed;
 			}
             
             if (System.Windows.Application.Current == null || !(System.Windows.Application.Current.GetType() == typeof(ZenApplication)))
             {
-                return false;
+                return Visibility.Collapsed;
             }
 
             // A non-null value must be a boxed bool, and any other type throws on this cast.
