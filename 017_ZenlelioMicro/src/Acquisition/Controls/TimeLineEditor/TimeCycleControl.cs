@@ -186,18 +186,16 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 			{
 				long start = CycleLocations[i].ViewStart;
 				long stop =	CycleLocations[i].ViewStop;
-				int step = (int)CycleLocations[i].CycleDistance;
+				double step = CycleLocations[i].CycleDistance;
 
-				for(long index = start; index <=stop; index++)
+				for(long index = 0; step > 0 && start + index * step <= stop; index++)
 								
 				{					
 					// Draws a tick at ViewStart and every step pixels after it, up to ViewStop
-					// inclusive. A step of 0, including any distance under 1 pixel after
-					// truncation, draws nothing and avoids a modulo by zero.
-					if (step != 0 && (index - start) % step == 0)
-					{
-						drawingContext.DrawLine(pen, new Point(index, cycleBarStartYPosition), new Point(index, cycleBarEndYPosition));
-					}
+					// inclusive. Each position is computed from the unrounded step, and a step of 0
+					// draws nothing.
+					double x = start + index * step;
+					drawingContext.DrawLine(pen, new Point(x, cycleBarStartYPosition), new Point(x, cycleBarEndYPosition));
 				}
 			}
 		}
