@@ -2,7 +2,7 @@
  * Holds the start and stop settings of one timeline block: two offsets, two flags that say whether
  * a condition governs the start or the stop, and the condition texts. The constructor sets both
  * offsets to 0 and both flags to false. The condition texts start empty rather than null. Clone
- * returns a new instance carrying the two offsets and both flags.
+ * returns a new instance carrying the two offsets, both flags and both condition texts.
  */
 namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 {
@@ -64,6 +64,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 				StartExperimentBlockOffset = this.StartExperimentBlockOffset,
 				StopExperimentBlockOffset = this.StopExperimentBlockOffset,
 				StartWithCondition = this.StartWithCondition,
+				StartCondition = this.StartCondition,
+				StopCondition = this.StopCondition,
 				StopWithCondition = this.StopWithCondition				
 			};
 		}
