@@ -52,6 +52,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
         public TimeLineContainer()
             : base()
         {
+            TimeLineControls = new ObservableCollection<TimeLineControl>();
             InitializeComponent();
             // ShowTimeLineControls uses timeLineControlStackPanel, which exists only after
             // OnInitialized has run, so that initialization must be complete by this point.
@@ -266,11 +267,11 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 
             // Preapare time scale
             TimeScaleStackPanel.Children.Clear();
-            // A fresh ruler starts at ViewportOffset 0; the scroll handler sets its offset on the
-            // next scroll change.
+            // A fresh ruler starts at the rows' current horizontal offset; the scroll handler
+            // updates its offset on each later scroll change.
             timeScaleControl = new TimeScaleControl() {
                 Height = TimelineEditorDataType.TimeScaleRectangleHeight, 
-                ViewportOffset = 0, 
+                ViewportOffset = TimelineContainerScrollViewer.HorizontalOffset, 
                 SnapsToDevicePixels = true 
             };
 
@@ -292,7 +293,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             timeCycleStackPanel.Children.Clear();
             timeCycleControl = new TimeCycleControl();
             timeCycleControl.Height = TimelineEditorDataType.TimeCycleRectangleHeight;
-            timeCycleControl.ViewportOffset = 0;
+            timeCycleControl.ViewportOffset = TimelineContainerScrollViewer.HorizontalOffset;
             timeCycleControl.SnapsToDevicePixels = true;
 
             // Add cycle locations
