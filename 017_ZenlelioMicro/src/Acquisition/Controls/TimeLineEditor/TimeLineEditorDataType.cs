@@ -596,8 +596,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                     return;
                 }
                 // Example: gap 69 and an old delay distance of 20 give 49. A secondary phase
-                // starting at 300 in the changed block moves to 349, while one starting at 500 in
-                // a later block moves by the full gap to 569.
+                // starting at 300 in the changed block moves to 349, and one starting at 500 in
+                // a later block moves by the same 49 to 549.
                 double phaseDelayToBlock = BlockGapWidth - phaseDelay;
                 for (int index = 1; index < timelineControlCount; index++)
                 {
@@ -619,8 +619,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                     {
                         if (phaseData.TimelineBlockIndex > startModeChangedPhase.TimelineBlockIndex)
                         {
-                            phaseData.StartExperimentBlockOffset += BlockGapWidth;
-                            phaseData.StopExperimentBlockOffset += BlockGapWidth;
+                            phaseData.StartExperimentBlockOffset += phaseDelayToBlock;
+                            phaseData.StopExperimentBlockOffset += phaseDelayToBlock;
                         }
                         if ((phaseData.TimelineBlockIndex == startModeChangedPhase.TimelineBlockIndex)
                             && (phaseData.StartExperimentBlockOffset >=startModeChangedPhase.StartExperimentBlockOffset))
@@ -1752,13 +1752,12 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                     firstPhaseData.StartOffsetToBlockStart = firstPhaseData.GetPhaseDelayOfPhaseModeAfterDelay();
                     firstPhaseData.StopOffsetToBlockStart = firstPhaseData.Width + firstPhaseData.StartOffsetToBlockStart;
                     int phaseBlockIndex = firstPhaseData.TimelineBlockIndex;
-                    // When the first phase points past the last block, the method returns instead
-                    // of moving to the next timeline, so the remaining secondary timelines are not
-                    // recomputed either. The first phase's own offsets have already been written
-                    // by then.
+                    // When the first phase points past the last block, this timeline is skipped
+                    // and the loop moves on to the next one. The first phase's own offsets have
+                    // already been written by then.
                     if (phaseBlockIndex >= BlockLocations.Count)
                     {
-                        return;
+                        continue;
                     }
                     TimeLinePhaseDataType tempPhaseData = firstPhaseData;
                     for (int phaseIndex = 1; phaseIndex < phaseCount; phaseIndex++)
