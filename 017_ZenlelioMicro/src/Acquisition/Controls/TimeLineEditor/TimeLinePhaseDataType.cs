@@ -545,7 +545,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 
             set
             {
-                if (this.minDuration > 0)
+                if (value > 0)
                 {
                     this.minDuration = value;
                 }
@@ -1881,7 +1881,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             phasePhaseDataType.Width = this.Width;
 
             // At the end of a copying procedure the merge will be done
-            MergeROISetup();
+            phasePhaseDataType.MergeROISetup();
             return phasePhaseDataType;
         }
 
