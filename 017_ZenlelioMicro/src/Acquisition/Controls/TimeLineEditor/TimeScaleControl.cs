@@ -175,6 +175,10 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 double scaleViewStart = this.ScaleLocations[scaleIndex].ViewStart;
                 double scaleViewStop = this.ScaleLocations[scaleIndex].ViewStop;
                 double scaleUnitLength = this.ScaleLocations[scaleIndex].ScaleUnitLength;
+                if (scaleViewStop < scaleViewStart)
+                {
+                    continue;
+                }
 
 
                 //The default indexfactor depends on the scale unit which has units : 100 um,10 um,1 um, 10nm
@@ -190,12 +194,10 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 // remainder of 10.
                 int previousScaleunitIndex = (int)(scaleHideStartViewWidth / scaleUnitLength);
                 double hideStartUnusedViewport = scaleHideStartViewWidth % scaleUnitLength;
-                // Counts unit steps from the hidden unit boundary across the visible part, then
-                // adds one so a trailing partial step still gets a tick. With ViewStop 200,
-                // ViewStart 0, remainder 10 and unit 20, this is 10, then 11, so the loop runs 12
-                // times.
+                // Counts unit steps from the hidden unit boundary across the visible part. With
+                // ViewStop 200, ViewStart 0, remainder 10 and unit 20, this is 10, lowered to 9
+                // below, so the loop runs 10 times.
                 int maxScaleunitIndex = (int)((scaleViewStop- scaleViewStart + hideStartUnusedViewport) / scaleUnitLength);
-                maxScaleunitIndex++;
                 int drawingStartIndex = previousScaleunitIndex;
                 double xPositionInOfAxial = scaleViewStart;
 
@@ -205,6 +207,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 if (hideStartUnusedViewport != 0)
                 {
                     drawingStartIndex++;
+                    maxScaleunitIndex--;
                     xPositionInOfAxial = scaleUnitLength - hideStartUnusedViewport;
                 }
 
