@@ -96,10 +96,10 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
         public TimeSpan ConvertDistanceToTime(double distance, TimeUnitExtended timeLineViewLevel, double unitSize, double cycleDurationMS)
         {
             double timeSpanMilliseconds = ConvertDistanceToMS(distance, timeLineViewLevel, unitSize, cycleDurationMS);
-            // The cast applies before the multiplication, so fractional milliseconds are cut off
-            // before scaling by 10000 ticks per millisecond. For example, 1234.9 ms becomes 1234,
-            // then 12,340,000 ticks.
-            long span = (long)timeSpanMilliseconds * 10000;
+            // The milliseconds are scaled by 10000 ticks per millisecond before rounding to whole
+            // ticks, so fractional milliseconds are kept. For example, 1234.9 ms becomes
+            // 12,349,000 ticks.
+            long span = (long)Math.Round(timeSpanMilliseconds * 10000);
             TimeSpan resultTimespan = new TimeSpan(span);
             return resultTimespan;
         }
