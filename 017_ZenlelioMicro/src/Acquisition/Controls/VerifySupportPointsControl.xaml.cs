@@ -35,6 +35,12 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		/// </summary>
 		private VerifySupportPointsViewModel verifySupportPointsViewModel;
 
+		/// <summary>
+		/// The grid's full column set as first seen, restored before columns are dropped for a
+		/// verify kind.
+		/// </summary>
+		private List<GridViewColumn> allColumns;
+
 		#endregion Private Fields
 
 		#region Construction
@@ -48,6 +54,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			// All wiring to the view model and to the list's selection happens in this handler
 			// rather than in the constructor.
 			this.DataContextChanged += new DependencyPropertyChangedEventHandler(this.VerifySupportPointsControl_DataContextChanged);
+			this.Loaded += new RoutedEventHandler(this.VerifySupportPointsControl_Loaded);
 		}
 
 		#endregion Construction
@@ -91,10 +98,22 @@ namespace Zenlelio.Micro.Acquisition.Controls
 				GridView gridView = this.supportPointsListView.View as GridView;
 				if (gridView != null)
 				{
-					// Removals are never undone, so columns dropped for an earlier DataContext
-					// stay dropped; removing a column that is already gone returns false without
-					// error. For example, LocalSupportPoints keeps the tile region column and
-					// drops name, container and array.
+					// The full column set is restored first, so columns dropped for an earlier
+					// DataContext come back. For example, LocalSupportPoints keeps the tile region
+					// column and drops name, container and array.
+					if (this.allColumns == null)
+					{
+						this.allColumns = new List<GridViewColumn>(gridView.Columns);
+					}
+					else
+					{
+						gridView.Columns.Clear();
+						foreach (GridViewColumn column in this.allColumns)
+						{
+							gridView.Columns.Add(column);
+						}
+					}
+
 					switch (this.verifySupportPointsViewModel.CurrentVerifyKind)
 					{
 						case VerifySupportPointsKind.SingleTileRegion:
@@ -120,6 +139,18 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		}
 
 		/// <summary>
+		/// Re-attaches the handlers detached by OnUnloaded when the control is loaded again.
+		/// </summary>
+		/// <param name="sender">The sender.</param>
+		/// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
+		private void VerifySupportPointsControl_Loaded(object sender, RoutedEventArgs e)
+		{
+			this.DataContextChanged -= this.VerifySupportPointsControl_DataContextChanged;
+			this.DataContextChanged += new DependencyPropertyChangedEventHandler(this.VerifySupportPointsControl_DataContextChanged);
+			this.VerifySupportPointsControl_DataContextChanged(this, new DependencyPropertyChangedEventArgs());
+		}
+
+		/// <summary>
 		/// Called when [unloaded] event.
 		/// </summary>
 		/// <param name="sender">The sender.</param>
@@ -127,7 +158,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		private void OnUnloaded(object sender, RoutedEventArgs e)
 		{
 			// Detaches every handler this control attached, including DataContextChanged, which
-			// only the constructor adds.
+			// is added again when the control is loaded.
 			if (this.verifySupportPointsViewModel != null)
 			{
 				this.verifySupportPointsViewModel.PropertyChanged -= this.VerifySupportPointsViewModel_PropertyChanged;
