@@ -437,6 +437,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                                                     this.IncreaseDuration(ref currentDuration);
                                                 }
 
+                                                focusMapVm.LampPulseDuration = (int)currentDuration;
                                                 continue;
                                             }
                                             else
@@ -508,6 +509,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                                                     this.IncreaseIntensity(ref currentIntensity);
                                                 }
 
+                                                focusMapVm.TLFlashIntensity = currentIntensity;
                                                 continue;
                                             }
                                             else
@@ -798,14 +800,14 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 wizard.CameraViewModel.ResetWhiteBalance();
 
                 log.Debug("Start Measure 1");
-                // Runs the exposure routine on its own thread and blocks until it ends or 15
-                // seconds pass; that routine calls HideProgress, so progress is shown again below.
+                // Runs the exposure routine on its own thread and blocks until it ends; that
+                // routine calls HideProgress, so progress is shown again below.
                 Thread worker1 = new Thread(this.AutoExposureThread);
                 worker1.Name = "ScanProfileWizard AutoExposure";
                 worker1.IsBackground = true;
                 worker1.Priority = ThreadPriority.Normal;
                 worker1.Start(wizard);
-                SpinWait.SpinUntil(() => !worker1.IsAlive, TimeSpan.FromSeconds(15));
+                worker1.Join();
 
                 log.Debug("Start WhiteBalance");
                 wizard.ShowProgress(Localizer.Instance.GetString("ScanProfileWizardCameraControl_AutoExposureAndWbProgress", "Measure and auto white balance running ..."));
@@ -824,7 +826,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 worker1.IsBackground = true;
                 worker1.Priority = ThreadPriority.Normal;
                 worker1.Start(wizard);
-                SpinWait.SpinUntil(() => !worker1.IsAlive, TimeSpan.FromSeconds(15));
+                worker1.Join();
 
                 // Restores the shading state captured before the sequence started.
                 wizard.CameraViewModel.IsShadingReference = initialShadingState;
