@@ -59,8 +59,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
       {
         transactedExperimentViewModel.PropertyChanged += new PropertyChangedEventHandler(TransactedExperimentViewModel_PropertyChanged);
         UpdateLiveButton();
-        // The autofocus button is set only when its running flag later changes.
         UpdateSnapButton();
+        UpdateAutofocusButton();
       }
     }
 

@@ -49,6 +49,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 // change.
                 UpdateLiveButton();
                 UpdateSnapButton();
+                UpdateAutofocusButton();
             }
         }
 
