@@ -42,10 +42,11 @@ namespace Zenlelio.Micro.Acquisition.Controls
             if (transactedExperimentViewModel is not null)
             {
                 transactedExperimentViewModel.PropertyChanged += TransactedExperimentViewModel_PropertyChanged;
-                // Sets live and snap at once; from here on the property-change handler keeps them
-                // current.
+                // Sets live, snap and autofocus at once; from here on the property-change handler
+                // keeps them current.
                 UpdateLiveButton();
                 UpdateSnapButton();
+                UpdateAutofocusButton();
             }
         }
 
