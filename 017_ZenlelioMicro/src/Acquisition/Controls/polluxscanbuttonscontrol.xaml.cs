@@ -67,9 +67,9 @@ namespace Zenlelio.Micro.Acquisition.Controls
          {
             this.polluxScanViewModel.PropertyChanged += this.PolluxScanViewModel_PropertyChanged;
 
-            // Only the preview button is set here; the full-scan button is first set when one of
-            // the running-state properties changes.
+            // Both buttons are set here from the current running state.
             this.UpdatePolluxStartPreviewScanButton();
+            this.UpdatePolluxStartScanButton();
          }
 
          // Removing each handler before adding it keeps exactly one subscription per event,
