@@ -47,10 +47,15 @@ namespace Zenlelio.Micro.Acquisition.Controls
         /// </summary>
         private bool inCaliperCreationState;
         /// <summary>
-        /// Cleared on every accepted press, release and leave; in mouse moves it is treated the
-        /// same as the chart reporting a caliper under the pointer.
+        /// Set by a press in CaliperX mode on an existing caliper and cleared on every other accepted
+        /// press, release and leave; while set, mouse moves with the left button held drag the
+        /// grabbed part of the caliper.
         /// </summary>
         private bool doXCaliperMove;
+        /// <summary>
+        /// Part of the caliper grabbed by the press that started the current caliper drag.
+        /// </summary>
+        private ChartCaliperSensitiveArea caliperMoveArea = ChartCaliperSensitiveArea.None;
         /// <summary>
         /// Origin for drag deltas: each handler subtracts it from the new position and then stores
         /// the new position, so every step passes only the movement since the previous event.
@@ -534,7 +539,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
                         }
                 }
                 refPoint = curPos;
-                doXCaliperMove = false;
+                caliperMoveArea = caliperArea;
+                doXCaliperMove = true;
             }
             else
             {
@@ -614,8 +620,27 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 // move caliper on left button or caliper mode detected
                 else if (doXCaliperMove || currentMode == ChartMeasurementMode.CaliperX)
                 {
-                    // Over a caliper, a move only tracks the reference point; no caliper geometry
-                    // changes here.
+                    // With the left button held after a press on a caliper, the grabbed part is
+                    // moved by the delta since the previous event.
+                    if (e.LeftButton == MouseButtonState.Pressed && doXCaliperMove)
+                    {
+                        bool dummy = false;
+                        switch (caliperMoveArea)
+                        {
+                            case ChartCaliperSensitiveArea.LowArea:
+                                Chart.ProcessXCaliperMove(curPos.X - refPoint.X, 0, ref dummy);
+                                break;
+                            case ChartCaliperSensitiveArea.HighArea:
+                                Chart.ProcessXCaliperMove(0, curPos.X - refPoint.X, ref dummy);
+                                break;
+                            case ChartCaliperSensitiveArea.ConnectorLineArea:
+                                Chart.ProcessXConnectorMove(curPos.Y - refPoint.Y);
+                                break;
+                            case ChartCaliperSensitiveArea.ConnectorCenterArea:
+                                Chart.ProcessXCaliperMove(curPos.X - refPoint.X, curPos.X - refPoint.X, ref dummy);
+                                break;
+                        }
+                    }
                     refPoint = curPos;
                 }
                 // zoomrect
