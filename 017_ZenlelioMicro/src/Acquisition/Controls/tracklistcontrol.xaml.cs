@@ -454,15 +454,18 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 // C D and B, C selected, the pairs are (2,3) then (1,2), giving A B D C and then A
                 // D B C. The track at index Count-1 is never moved.
                 List<Tuple<int, int>> indexList = new List<Tuple<int, int>>();
+                bool blocked = true;
 
                 for (int i = this.multiTrackViewModel.TrackViewModels.Count - 1; i >= 0; --i)
                 {
                     if (this.multiTrackViewModel.TrackViewModels[i].IsSelected &&
-                        i < this.multiTrackViewModel.TrackViewModels.Count - 1)
+                        i < this.multiTrackViewModel.TrackViewModels.Count - 1 && !blocked)
                     {
                         // move selected tracks down by one position
                         indexList.Add(new Tuple<int, int>(i, i + 1));
                     }
+                    else if (!this.multiTrackViewModel.TrackViewModels[i].IsSelected)
+                        blocked = false;
                 }
 
                 foreach (var tuple in indexList)
@@ -482,15 +485,18 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 // with A B C D and B, C selected the pairs (1,0) then (2,1) give B A C D and then
                 // B C A D. The first track never moves.
                 List<Tuple<int, int>> indexList = new List<Tuple<int, int>>();
+                bool blocked = true;
 
                 for (int i = 0; i < this.multiTrackViewModel.TrackViewModels.Count; ++i)
                 {
                     if (this.multiTrackViewModel.TrackViewModels[i].IsSelected &&
-                        i > 0)
+                        i > 0 && !blocked)
                     {
                         // move selected tracks up by one position
                         indexList.Add(new Tuple<int, int>(i, i - 1));
                     }
+                    else if (!this.multiTrackViewModel.TrackViewModels[i].IsSelected)
+                        blocked = false;
                 }
 
                 foreach (var tuple in indexList)
@@ -608,9 +614,12 @@ namespace Zenlelio.Micro.Acquisition.Controls
                                 // ContainerFromItem gives the ListViewItem that displays the
                                 // track, and the adorner is laid over it. ShowEditAdorner returns
                                 // early when there is no such container or no adorner layer.
+                                this.CloseEditAdorner();
                                 this.editedListViewItem = this.tracksListView.ItemContainerGenerator.ContainerFromItem(trackViewModel) as ListViewItem;
 
                                 this.ShowEditAdorner();
+                                if (this.editAdorner == null || this.editAdorner.AdornedElement != this.editedListViewItem)
+                                    break;
 
                                 // The edited channel is stored here, and ValidateText uses it to
                                 // skip this channel when checking for duplicate names.
