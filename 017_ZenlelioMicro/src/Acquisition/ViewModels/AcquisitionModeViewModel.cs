@@ -660,8 +660,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             set
             {
-                // The response handler also writes the backing field directly in its Ok or classic
-                // branch, which bypasses this notification.
+                // Only a change raises HardwareValidationState.
                 if (this.hardwareIsPossible != value)
                 {
                     this.hardwareIsPossible = value;
@@ -2333,8 +2332,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// <returns>For Refresh of live camera settings.</returns>
         private Tuple<TrackSetup, ChannelSetup> GetRefreshOverviewTrack()
         {
-            // Returns null without an experiment, an acquisition block or tracks. Every track and
-            // channel pair whose grabber uses the selected device is collected.
+            // Returns null without an experiment, an acquisition block, tracks or a channel whose
+            // grabber uses the selected device. Every track and channel pair that does is collected.
             if (HardwareExperiment == null)
             {
                 return null;
@@ -2398,7 +2397,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         }
 
                         // last take first
-                        if (result == null)
+                        if (result == null && hits.Count > 0)
                         {
                             result = hits[0];
                         }
@@ -2423,6 +2422,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             }
 
             Tuple<TrackSetup, ChannelSetup> refreshOwner = this.GetRefreshOverviewTrack();
+            if (refreshOwner == null)
+            {
+                return;
+            }
+
             this.refreshOverviewTrack = refreshOwner.Item1;
 
             this.ExecuteHardwareFunction(this.refreshOverviewTrack, refreshOwner.Item2, "Before");
@@ -2751,7 +2755,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     this.ClassicIsPossible = true;
                     this.MixedIsPossible = false;
-                    this.hardwareIsPossible = false;
+                    this.HardwareIsPossible = false;
                     this.SetClassicChecked(true, false);
                 }
                 else
