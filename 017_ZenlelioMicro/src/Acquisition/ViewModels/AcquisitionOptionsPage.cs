@@ -160,7 +160,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     // Dirty is the single page-wide flag that Uninitialize checks; nothing in this
                     // class clears it.
                     this.Dirty = true;
-                    this.OnPropertyChanged("CloseLiveAfterSnap");
+                    this.OnPropertyChanged("IsCloseLiveAfterSnap");
                 }
             }
         }
