@@ -617,7 +617,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				Setup.BleachingComponentId = componentId;
 			}
 
-			if (componentId == null)
+			if (componentId == null || Setup == null)
 			{
 				// Returning here leaves any existing bleaching view model and the availability
 				// flag unchanged.
@@ -744,8 +744,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
 					// Connecting with the bleaching setting is wrapped in the same
 					// deactivate/activate pair as the bleaching source, with its own tag.
-					filterChangerViewModel.Device.ConnectComplete(Setup.BleachingSetting);
-					filterChangerViewModel.Device.IsActivated = true;
+					if (Setup != null)
+					{
+						filterChangerViewModel.Device.ConnectComplete(Setup.BleachingSetting);
+						filterChangerViewModel.Device.IsActivated = true;
+					}
 				}
 				finally
 				{
