@@ -488,6 +488,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       // Stops listening to the current setup and detaches from the device pool. Dispose detaches
       // from the pool as well.
       StopListening(Setup);
+      if (selectedImagingDeviceInstance != null) selectedImagingDeviceInstance.PropertyChanged -= SelectedImagingDeviceInstance_PropertyChanged;
 
       MultiImagingDeviceHelper.Instance.ImagingDevicesPoolChanged -= new NotifyCollectionChangedEventHandler(MultiImagingDeviceHelper_ImagingDevicesPoolChanged);
     }
@@ -787,6 +788,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       {
         // A replaced data grabber setup must be cached again before the camera is looked up from
         // it.
+        SetDataGrabberViewModel();
         SetCameraFrameSetup();
         SetImagingDeviceAvailability();
       }
@@ -800,6 +802,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       {
         // Only the managed path detaches from the pool; the unmanaged path does nothing.
         MultiImagingDeviceHelper.Instance.ImagingDevicesPoolChanged -= new NotifyCollectionChangedEventHandler(MultiImagingDeviceHelper_ImagingDevicesPoolChanged);
+        if (selectedImagingDeviceInstance != null) selectedImagingDeviceInstance.PropertyChanged -= SelectedImagingDeviceInstance_PropertyChanged;
       }
     }
 
