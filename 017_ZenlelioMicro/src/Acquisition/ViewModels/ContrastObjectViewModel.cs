@@ -197,9 +197,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     break;
             }
 
-            // The bar uses the drawing brush, or white when that brush is null or the shared
-            // transparent brush.
-            if (this.drawingBrush == null || this.drawingBrush == Brushes.Transparent)
+            // The bar uses the drawing brush, or white when that brush is null, the shared
+            // transparent brush, or its colour is fully transparent.
+            if (this.drawingBrush == null || this.drawingBrush == Brushes.Transparent || contrastObject.Color.A == 0)
             {
                 this.BarBrush = Brushes.White;
             }
