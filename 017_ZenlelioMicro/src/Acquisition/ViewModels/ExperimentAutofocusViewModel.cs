@@ -1023,12 +1023,14 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
 			if (this.HardwareExperiment == null)
 			{
+				this.OnCameraChanged();
 				return;
 			}
 
 			var acquisitionBlock = this.HardwareExperiment.CurrentExperimentBlock as AcquisitionBlock;
 			if (acquisitionBlock == null)
 			{
+				this.OnCameraChanged();
 				return;
 			}
 
@@ -1057,6 +1059,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				this.camera.PropertyChanged -= this.CameraPropertyChanged;
 				this.camera.PropertyChanged += this.CameraPropertyChanged;
 			}
+
+			this.OnCameraChanged();
 		}
 
 		public void Setup_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -1155,6 +1159,13 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			return null;
 		}
 
+		private void OnCameraChanged()
+		{
+			this.OnPropertyChanged("Camera");
+			this.OnPropertyChanged("MaxFrameSize");
+			this.OnPropertyChanged("OverviewBitmapSource");
+		}
+
 		private void OwnerViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName.Equals("ActiveExperiment", StringComparison.Ordinal))
@@ -1175,14 +1186,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 		{
 			if (this.HardwareExperiment != null)
 			{
-				var acquisitionBlock = this.HardwareExperiment.CurrentExperimentBlock as AcquisitionBlock;
-
 				// HardwareExperiment still returns the old experiment at this point. Listening to
-				// the held strategy stops only when that experiment has an acquisition block and a
-				// strategy is held.
-				if (this.SoftwareAutofocusSetup != null && acquisitionBlock != null && this.localFocusStrategySetup != null)
+				// the held strategy stops whenever a strategy is held.
+				if (this.localFocusStrategySetup != null)
 				{
 					this.StopListening(this.localFocusStrategySetup);
+					this.localFocusStrategySetup = null;
 				}
 			}
 		}
@@ -1209,15 +1218,25 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 					}
 				}
 
-				// The helper is null while the constructor is still running. Its provider receives
-				// the experiment only if the provider already exists; otherwise it is created
-				// later from the owner's current experiment.
-				var helper = this.depthOfFocusHelper;
-				if (helper != null)
-				{
-					helper.HardwareExperiment = this.HardwareExperiment;
-				}
 			}
+			else
+			{
+				this.AutofocusSetup = this.fallbackAutofocusSetup.Value;
+				this.HardwareAutofocusSetup = this.fallbackHardwareAutofocusSetup.Value;
+				this.SoftwareAutofocusSetup = this.fallbackSoftwareAutofocusSetup.Value;
+			}
+
+			// The helper is null while the constructor is still running. Its provider receives
+			// the experiment only if the provider already exists; otherwise it is created
+			// later from the owner's current experiment.
+			var helper = this.depthOfFocusHelper;
+			if (helper != null)
+			{
+				helper.HardwareExperiment = this.HardwareExperiment;
+				helper.InvalidateDepthOfFocus();
+			}
+
+			this.UpdateCamera();
 		}
 
 		private void HardwareExperiment_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -1250,6 +1269,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 						this.StartListening(this.localFocusStrategySetup);
 					}
 				}
+
+				this.UpdateCamera();
 			}
 			else if (e.PropertyName.Equals("AutofocusParameters", StringComparison.Ordinal))
 			{
