@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // areChannelsDisabled is static, so constructing any instance overwrites the value
             // that every instance reads.
             areChannelsDisabled = AcquisitionOptions.IsChannelSupportDeactivated;
-            Options.Instance.PropertyChanged += Options_PropertyChanged;
+            PropertyChangedEventManager.AddHandler(Options.Instance, Options_PropertyChanged, string.Empty);
             this.OwnerViewModel = owner;
             // Removing before adding keeps exactly one handler even if this delegate was attached
             // before.
