@@ -1949,6 +1949,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (cameraPortChangerPositionNameParameter == null)
                 {
                   cameraPortChangerPositionNameParameter = new Parameter("PositionName");
+                  parameterCollection.Add(cameraPortChangerPositionNameParameter);
                 }
                 cameraPortChangerPositionNameParameter.Value = this.CameraPortChangerViewModel.Device.ActualPositionName;
                 break;
@@ -1985,6 +1986,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (reflectorChangerPositionNameParameter == null)
                 {
                   reflectorChangerPositionNameParameter = new Parameter("PositionName");
+                  parameterCollection.Add(reflectorChangerPositionNameParameter);
                 }
                 reflectorChangerPositionNameParameter.Value = this.ReflectorViewModel.Device.ActualPositionName;
                 break;
@@ -2003,6 +2005,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (beamsplitterChangerPositionNameParameter == null)
                 {
                   beamsplitterChangerPositionNameParameter = new Parameter("PositionName");
+                  parameterCollection.Add(beamsplitterChangerPositionNameParameter);
                 }
                 beamsplitterChangerPositionNameParameter.Value = this.BeamsplitterChangerViewModel.Device.ActualPositionName;
                 break;
@@ -2021,6 +2024,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (emissionFilterChangerPositionNameParameter == null)
                 {
                   emissionFilterChangerPositionNameParameter = new Parameter("PositionName");
+                  parameterCollection.Add(emissionFilterChangerPositionNameParameter);
                 }
                 emissionFilterChangerPositionNameParameter.Value =
                   this.EmissionFilterChangerViewModel.Device.ActualPositionName;
@@ -2040,6 +2044,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (excitationFilterChangerPositionNameParameter == null)
                 {
                   excitationFilterChangerPositionNameParameter = new Parameter("PositionName");
+                  parameterCollection.Add(excitationFilterChangerPositionNameParameter);
                 }
                 excitationFilterChangerPositionNameParameter.Value =
                   this.ExcitationFilterChangerViewModel.Device.ActualPositionName;
@@ -2050,6 +2055,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (contrastChangerPositionParameter == null)
                 {
                   contrastChangerPositionParameter = new Parameter("Position");
+                  parameterCollection.Add(contrastChangerPositionParameter);
                 }
                 // The condenser values come from the selected contrast item of the view model
                 // rather than from the device.
@@ -2059,6 +2065,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (contrastChangerPositionNameParameter == null)
                 {
                   contrastChangerPositionNameParameter = new Parameter("PositionName");
+                  parameterCollection.Add(contrastChangerPositionNameParameter);
                 }
                 contrastChangerPositionNameParameter.Value = this.CondenserViewModel.SelectedContrastChangerItem.UniqueName;
                 break;
@@ -2073,9 +2080,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                   if (cameraPortStorage != null)
                   {
                     cameraPortStorage.SetElementValue("PulseDuration", this.PulseGeneratorCameraPulseDuration);
+                    trigger1StorageParameter.Value = cameraPortStorage.Xml;
                   }
-
-                  trigger1StorageParameter.Value = cameraPortStorage.Xml;
                 }
 
                 Parameter trigger2StorageParameter = parameterCollection.Find(this.IsFocusMapSetup ? "Chan4" : "Chan2");
@@ -2086,9 +2092,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                   {
                     transmittedLigthStorage.SetElementValue("PulseDuration", this.LampPulseDuration);
                     transmittedLigthStorage.SetElementValue("PulseDelay", this.LampDelay);
+                    trigger2StorageParameter.Value = transmittedLigthStorage.Xml;
                   }
-
-                  trigger2StorageParameter.Value = transmittedLigthStorage.Xml;
                 }
                 break;
               case "MTBTLShutter":
@@ -2771,8 +2776,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       this.AutoFocus.SoftwareAutofocusParameters.DepthOfFocus = interval;
       if (rangeType == SearchRangeType.Fixed)
       {
-        this.AutoFocus.SoftwareAutofocusParameters.UpperLimit = this.First;
-        this.AutoFocus.SoftwareAutofocusParameters.LowerLimit = this.Last;
+        this.AutoFocus.SoftwareAutofocusParameters.UpperLimit = this.Last;
+        this.AutoFocus.SoftwareAutofocusParameters.LowerLimit = this.First;
       }
       else
       {
