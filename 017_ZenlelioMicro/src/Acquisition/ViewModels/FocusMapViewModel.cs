@@ -2494,7 +2494,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         case FocusPointStrategyTypes.OnionSkinFocusPointStrategy:
         case FocusPointStrategyTypes.FocusPointDensityStrategy:
           this.focusPointStrategyParameter = ObjectToConverters.ObjectToDouble(this.focusPointStrategyParameter, 0.5, true);
-          if (this.focusPointStrategyParameter.ToString() == "NaN" ||
+          if (Double.IsNaN((double)this.focusPointStrategyParameter) ||
             (double)this.focusPointStrategyParameter < 0.0f ||
             (double)this.focusPointStrategyParameter > 1.0d)
           {

@@ -107,10 +107,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     {
                         // The value is converted to a double with 0.5 as the default. NaN, or a
                         // value outside 0 to 1 such as 1.5, is replaced by 0. NaN is caught
-                        // through its string, since numeric comparisons with NaN are always false.
+                        // by Double.IsNaN, since numeric comparisons with NaN are always false.
                         this.focusPointStrategyParameter = Utilities.ObjectToConverters.ObjectToDouble(this.focusPointStrategyParameter, 0.5, true);
 
-                        if (this.focusPointStrategyParameter.ToString() == "NaN"
+                        if (Double.IsNaN((double)this.focusPointStrategyParameter)
                         || (double)this.focusPointStrategyParameter < 0.0
                         || (double)this.focusPointStrategyParameter > 1.0)
                         {
