@@ -218,22 +218,22 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
         /// <summary>
         /// Shows or hides FocusRoi graphic element.
-        /// 1. Synchronize autofocus RoI and auto exposure RoI.
-        /// 2. Synchronize image RoI and auto exposure RoI.
+        /// 1. Synchronize image RoI and auto exposure RoI.
+        /// 2. Synchronize autofocus RoI and auto exposure RoI.
         /// </summary>
         /// <param name="visible"></param>
         public void ShowFocusRoi(bool visible)
         {
-            // Synchronize autofocus RoI with auto exposure RoI
-            // Or Synchronize auto exposure RoI with autofosus RoI.
-            InitializeAutofocusRoi(visible);
-
             // Synchronize autoexposure RoI with image RoI
             // Or Synchronize image RoI with auto exposure RoI.
             InitializeAutoExposureRoi(visible);
-            // The calls run in a fixed order. The autofocus region is converted from the camera's
-            // exposure rectangle as it stands before the next call rewrites it. The exposure
-            // rectangle is then rebuilt from the element or cleared. Last, the element is
+
+            // Synchronize autofocus RoI with auto exposure RoI
+            // Or Synchronize auto exposure RoI with autofosus RoI.
+            InitializeAutofocusRoi(visible);
+            // The calls run in a fixed order. The exposure rectangle is first rebuilt from the
+            // element or cleared. The autofocus region is then converted from the camera's
+            // updated exposure rectangle. Last, the element is
             // realigned only if it has no usable size.
             InitializeImageRoi();
             RoiElement.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
@@ -708,7 +708,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 //// Sets the image roi value as default only when the current 
                 //// image roi dosen't contain any valid roi value, as auto exposure roi
                 ////  is not changed when the view is switched between Image and Acquisition
-                if (roiElement == null || (roiElement.Width < 1.0 && roiElement.Height < 1.0))
+                if (roiElement == null || (roiElement.Width < 1.0 || roiElement.Height < 1.0))
                 {
                     // Set the default ROI if current camera ROI is not existing.
                     if (autoExposureRoi.IsEmpty)
