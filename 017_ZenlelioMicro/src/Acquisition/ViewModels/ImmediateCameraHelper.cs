@@ -3,7 +3,7 @@
  * continuous loop that re-acquires into a single image document, and one-shot snaps. Manual EDF
  * adds two more modes: it fuses each new frame with the previous result, or appends each frame as
  * a new Z slice of a display document. Camera functions run asynchronously and all end in
- * Camera_AcquireSnapImageCompleted, which uses the running flags to decide what each finished
+ * Camera_AcquireSnapImageCompleted, where running flags and the document decide what each finished
  * frame belongs to. Around every programmatic add or close of a document, the document-area
  * handlers are removed and then re-added, and UpdateActiveDocuments rebuilds the bookkeeping.
  * Those handlers are attached only while SetActivity(true) is in force and the hardware context Id
@@ -262,7 +262,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // The four mode blocks below are tested one after another, not as else-if, so a single
             // completion finalizes every mode whose flag is set.
-            if (this.IsSnapRunning)
+            // A frame of the continuous loop leaves the snap running; a failed snap (no document)
+            // still ends it.
+            if (this.IsSnapRunning && (e.ImageDocument == null || e.ImageDocument == this.activeSnapDocument.Document))
             {
                 var options = Options.Instance;
                 // The option is read at completion time, so a change made while the snap was
@@ -381,7 +383,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
             // Continuous acquisition is a loop: every completed frame starts the next function on
             // the same document, unless StopContinuousAcquisition has already cleared the flag.
-            if (this.IsContinuousAcquisitionRunning)
+            // A snap's completion leaves the loop alone, so it does not start a second loop.
+            if (this.IsContinuousAcquisitionRunning && (e.ImageDocument == null || e.ImageDocument == this.activeContinuousSnapDocument.Document))
             {
                 var snapDocument = this.activeContinuousSnapDocument.Document;
                 // Cleared first, so the field only refers to a function when the loop was actually
@@ -1401,7 +1404,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
         private void ActiveContinuousSnapDocumentContainer_Closing(object sender, EventArgs e)
         {
-            (sender as DocumentContainer).Closing -= this.ActiveSnapDocumentContainer_Closing;
+            (sender as DocumentContainer).Closing -= this.ActiveContinuousSnapDocumentContainer_Closing;
 
             // Closing the continuous document's window ends the loop, which also releases the
             // document from the descriptor.
@@ -1423,6 +1426,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     {
                         if (this.InitializeActiveCamera())
                         {
+                            this.activeContinuousSnapDocumentNeedsRestart = false;
+
                             // Mirrors the restart in the completion handler, including setting the
                             // container back to active.
                             this.activeCameraContinuousAcquisitionFunction = this.activeCamera.CreateAcquisitionFunction(this.activeContinuousSnapDocument.Document);
@@ -1889,10 +1894,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         {
             this.CheckThread();
 
-            // The field is cleared before the checks, so after any snap container closes, StopSnap
-            // has no function to cancel.
+            // The field is cleared only when the running snap is cancelled here, so StopSnap can
+            // still cancel it otherwise.
             CameraFunction snapFunction = this.activeCameraSnapFunction;
-            this.activeCameraSnapFunction = null;
 
             if (this.IsSnapRunning && snapFunction != null)
             {
@@ -1903,6 +1907,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     if (sender == DocumentContainerArea.Instance.ContainerFromDocument(this.activeSnapDocument.Document))
                     {
                         snapFunction.Cancel();
+                        this.activeCameraSnapFunction = null;
 
                         (sender as DocumentContainer).Closing -= this.ActiveSnapDocumentContainer_Closing;
 
