@@ -95,6 +95,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     // Stop experiment when the experiment has already been started.
                     ExperimentManager.Instance.StopExperiment();
                 }
+                else
+                {
+                    ExperimentManager.Instance.PropertyChanged -= this.SnapExperimentManager_PropertyChanged;
+                }
             }
         }
 
@@ -272,6 +276,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     // Stop experiment when the experiment has already been started.
                     ExperimentManager.Instance.StopExperiment();
                 }
+                else
+                {
+                    ExperimentManager.Instance.PropertyChanged -= this.ContinuousExperimentManager_PropertyChanged;
+                }
             }
         }
 
@@ -372,6 +380,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     // Stop experiment when the experiment has already been started.
                     ExperimentManager.Instance.StopExperiment();
+                }
+                else
+                {
+                    ExperimentManager.Instance.PropertyChanged -= this.LiveExperimentManager_PropertyChanged;
                 }
             }
         }
