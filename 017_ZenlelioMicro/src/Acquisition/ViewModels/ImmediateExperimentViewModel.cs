@@ -1533,13 +1533,14 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 setLightPathFunction.Cancel();
             }
 
-            if (this.IsAutoExposureRunning)
+            bool wasAutoExposureRunning = this.IsAutoExposureRunning;
+            if (wasAutoExposureRunning)
             {
                 this.activeCameraViewModel.StopCalculateExposureTime();
             }
-            // Records the stop only if auto-exposure is still reported running after the stop
+            // Records the stop only if auto-exposure was reported running before the stop
             // request above.
-            if (Recorder.Instance.IsRecording && this.IsAutoExposureRunning)
+            if (Recorder.Instance.IsRecording && wasAutoExposureRunning)
             {
                 RecordedAction recordedAction = new RecordedAction("StopAutoExposure", RecordedActionType.DeviceAction, AcquisitionDeviceManager.Instance.ActiveImagingDevice);
                 Recorder.Instance.TryRecordAction(recordedAction);
