@@ -110,9 +110,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (this.timer != null && this.isTimerMode && this.isManualEDFRunning)
                 {
                     this.timer.Stop();
-                    // The cast to ushort drops the fraction before conversion, so 2.7 becomes a
-                    // 2-second interval.
-                    this.timer.Interval = TimeSpan.FromSeconds((ushort)this.timerInterval);
+                    // The full value is used, as in StartManualEDF, so 2.7 becomes a
+                    // 2.7-second interval.
+                    this.timer.Interval = TimeSpan.FromSeconds(this.timerInterval);
                     this.timer.Start();
                 }
 
