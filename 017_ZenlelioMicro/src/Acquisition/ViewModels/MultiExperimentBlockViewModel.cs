@@ -276,7 +276,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         }
       }
 
-      if (newSelectedBlockViewModel != null)
+      if (newSelectedBlockViewModel != null && ExperimentBlockViewModels.IndexOf(CurrentExperimentBlockViewModel) >= 0)
       {
         int index = ExperimentBlockViewModels.IndexOf(CurrentExperimentBlockViewModel);
         // Removes by position, which relies on the view model list having the same order as the
