@@ -615,8 +615,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         }
 
         /// <summary>
-        /// Detaches from the owned collection and from the singleton helper; the helper's event
-        /// would otherwise keep this instance reachable.
+        /// Detaches from the owned collection, the singleton helper and the device manager, and
+        /// releases the devices; those events would otherwise keep this instance reachable.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -624,6 +624,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 this.trackViewModels.CollectionChanged -= new NotifyCollectionChangedEventHandler(TrackViewModels_CollectionChanged);
                 MultiImagingDeviceHelper.Instance.PropertyChanged -= new PropertyChangedEventHandler(MultiImagingDeviceHelper_PropertyChanged);
+                DeviceManager.Instance.MicroscopeInitializationStateChanged -= new EventHandler<Zenlelio.Micro.EventArgs<bool>>(DeviceManager_MicroscopeInitializationStateChanged);
+                this.UninitializeDevices();
             }
         }
 
