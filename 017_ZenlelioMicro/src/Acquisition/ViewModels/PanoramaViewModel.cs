@@ -1414,8 +1414,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             if (result)
             {
                 var block = this.HardwareExperiment.CurrentExperimentBlock as AcquisitionBlock;
-                var timeSeries = block.GetDimensionSetup(typeof(TimeSeriesSetup)) as TimeSeriesSetup;
-                var regions = block.GetDimensionSetup(typeof(RegionsSetup)) as RegionsSetup;
+                var timeSeries = block != null ? block.GetDimensionSetup(typeof(TimeSeriesSetup)) as TimeSeriesSetup : null;
+                var regions = block != null ? block.GetDimensionSetup(typeof(RegionsSetup)) as RegionsSetup : null;
                 // The condition groups as IsSegmented OR (block present AND (time series active OR
                 // regions active)), so a segmented experiment always prompts.
                 if (this.HardwareExperiment.IsSegmented || block != null && ((timeSeries != null && timeSeries.IsActivated) || (regions != null && regions.IsActivated)))
@@ -1459,7 +1459,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
                         // The tiles setup is deactivated on every confirmation, even though it was
                         // not part of the condition above.
-                        var tilesSetup = block.GetDimensionSetup(typeof(TilesSetup)) as TilesSetup;
+                        var tilesSetup = block != null ? block.GetDimensionSetup(typeof(TilesSetup)) as TilesSetup : null;
                         if (tilesSetup != null)
                         {
                             tilesSetup.IsActivated = false;
