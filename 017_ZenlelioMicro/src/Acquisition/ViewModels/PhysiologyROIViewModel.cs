@@ -910,9 +910,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				ActivateDynamicsView();
 			}
 
-			// Past the guard IsActivated is true, so this call runs for every manager property
-			// change that reaches this point.
-			if (IsActivated)
+			// A run start also brings the Dynamics view forward; other manager property changes
+			// are handled only by the branches above.
+			if (IsActivated && e.PropertyName.Equals("IsExperimentRunning", StringComparison.Ordinal) && transactedExperimentViewModel.IsExperimentRunning)
 			{
 				ActivateDynamicsView();
 			}
@@ -1057,6 +1057,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				if (lastSetupState.HasValue)
 				{
 					IsActivated = (bool)lastSetupState;
+					lastSetupState = null;
 				}
 			}
 		}
@@ -1638,8 +1639,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
 				toBecalculatedImage.IsConfirmKeepOnCloseRequired = false;
 
-				DocumentContainerArea.Instance.Add(meanImageDocument);
-				DocumentContainerArea.Instance.CloseItem(toBecalculatedImage);
+				if (meanImageDocument != toBecalculatedImage)
+				{
+					DocumentContainerArea.Instance.Add(meanImageDocument);
+					DocumentContainerArea.Instance.CloseItem(toBecalculatedImage);
+				}
 			}
 		}
 
