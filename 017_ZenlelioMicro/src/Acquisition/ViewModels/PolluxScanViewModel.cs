@@ -736,7 +736,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
                 // A loaded tray shows when LoadedTray is above zero; for example 3 gives "Tray 3
                 // loaded" with the fallback format, and zero or below gives "No tray loaded".
-                if (scanManager.SlideScanner != null && scanManager.LoadedTray > 0)
+                if (scanManager != null && scanManager.SlideScanner != null && scanManager.LoadedTray > 0)
                 {
                     loadedTrayInfo = string.Format(Localizer.Instance.GetString("PolluxScanViewModel_LoadedTray", "Tray {0} loaded"), scanManager.LoadedTray);
                 }
@@ -821,7 +821,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // Reads the scanner's slot number of the loaded tray, not the scan manager's
                 // LoadedTray used by LoadedTrayInfo; a tray counts as loaded when that slot is
                 // above zero.
-                return scanManager.SlideScanner != null && scanManager.SlideScanner.ActualSlotNumberOfLoadedTray > 0;
+                return scanManager != null && scanManager.SlideScanner != null && scanManager.SlideScanner.ActualSlotNumberOfLoadedTray > 0;
             }
         }
 
@@ -862,7 +862,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // The slide item stays null unless a tray is loaded and the scanner is at one of the
             // listed positions; it is then passed to the wizard as null.
             SlideItem slideItem = null;
-            int trayNumber = ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTray;
+            int trayNumber = ScanManager.Instance.SlideScanner != null ? ScanManager.Instance.SlideScanner.ActualSlotNumberOfLoadedTray : 0;
             if (trayNumber > 0)
             {
                 switch (ScanManager.Instance.SlideScanner.ActualSlideScannerPosition)
