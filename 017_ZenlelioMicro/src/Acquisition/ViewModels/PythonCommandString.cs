@@ -11,6 +11,7 @@
  */
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using Zenlelio.Micro.Acquisition;
 using Zenlelio.Micro;
@@ -216,7 +217,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             loopPythonScript += spaceString(4) + "#Init variables when experiment block changed." + wrap;
             loopPythonScript += spaceString(4) + "if resetParameterForNewExperimentBlock:" + wrap + InitLoopVarStr(8);
             // Each element is cast with as. A block that is not an AcquisitionBlock therefore
-            // arrives as null, and GetExperimentBlockPythonScript returns an empty string for it.
+            // arrives as null, and GetExperimentBlockPythonScript returns only a pass line for it.
             HardwareExperiment hardwareExperiment = myTimeSeriesViewModel.HardwareExperiment;
             int experimentBlockCount = hardwareExperiment.ExperimentBlocks.Count;
             for (int i = 0; i < experimentBlockCount; i++)
@@ -263,6 +264,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         private int GetMaxTimelineBlockPhaseCountOfExperimentBlock(int experimentBlockIndex, AcquisitionBlock experimentBlock)
         {
             int maxTimelineBlockPhaseCount = 0;
+            if (experimentBlock == null) { return maxTimelineBlockPhaseCount; }
             TimeSeriesSetup timeSeriesSetup = experimentBlock.GetDimensionSetup(typeof(TimeSeriesSetup)) as TimeSeriesSetup;
             ObservableCollection<TimelineBlock> timelineBlocks = GetTLEBlocks(experimentBlockIndex, timeSeriesSetup);
             int timelineBlockCount = timelineBlocks.Count;
@@ -315,6 +317,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         spaceString(spaceNum + 4) + "resetParameterForNewExperimentBlock = True" + wrap +
                         spaceString(spaceNum + 4) + ObservableMapping.ZenService + FeedbackActionsList.ActionsString + "JumpToNextBlock()" + wrap;
                 }
+            }
+            else
+            {
+                script += spaceString(spaceNum) + "pass" + wrap;
             }
             return script;
         }
@@ -376,14 +382,24 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             script += spaceString(spaceNum + 4) + "if currentTimeLineBlockRunning == False:" + wrap;
             if (startTimelineBlockPhase != null)
             {
+                string phaseModeCondition = PhaseModeCommandStr(startTimelineBlockPhase.StartMode, startTimelineBlockPhase.StartROISetup, startTimelineBlockPhase.StartROIParameters, startTimelineBlockPhase.StartOffsetToBlockStartInMS, startTimelineBlockPhaseIndex, spaceNum + 8);
                 string phaseModeScript = spaceString(spaceNum + 8) + "#This timeline block start when: " + wrap;
-                phaseModeScript += PhaseModeCommandStr(startTimelineBlockPhase.StartMode, startTimelineBlockPhase.StartROISetup, startTimelineBlockPhase.StartROIParameters, startTimelineBlockPhase.StartOffsetToBlockStartInMS, startTimelineBlockPhaseIndex, spaceNum + 8);
-                // phaseModeScript always holds its header comment line, so it is never empty here,
-                // and the branch is decided by the offset. A zero offset starts the block at once
+                if (phaseModeCondition.Contains(PythonVarNameTimeDifferenceMs))
+                {
+                    // Delay-style conditions count from the moment this timeline block became current.
+                    phaseModeScript += spaceString(spaceNum + 8) + "if setCurrentTimeLineBlockStartTime == False:" + wrap +
+                        spaceString(spaceNum + 12) + "currentTimelineBlockStartTime = DateTime().Now" + wrap +
+                        spaceString(spaceNum + 12) + "setCurrentTimeLineBlockStartTime = True" + wrap +
+                        spaceString(spaceNum + 8) + "currentTimeLineBlockCheckTime = DateTime().Now" + wrap +
+                        spaceString(spaceNum + 8) + "timeDifference = currentTimeLineBlockCheckTime - currentTimelineBlockStartTime" + wrap +
+                        spaceString(spaceNum + 8) + "timeDifferenceMS = timeDifference.TotalSeconds*1000" + wrap;
+                }
+                phaseModeScript += phaseModeCondition;
+                // A mode that yields no condition, or a zero offset, starts the block at once
                 // at indent +8. Any other offset emits the condition and places the start lines at
                 // +12 beneath it. For an AfterDelay start with offset 3000, this gives if
                 // timeDifferenceMS >= 3000: followed by the state-0 test.
-                if (phaseModeScript == string.Empty || startTimelineBlockPhase.StartOffsetToBlockStartInMS == 0)
+                if (phaseModeCondition == string.Empty || startTimelineBlockPhase.StartOffsetToBlockStartInMS == 0)
                 {
                     script += SetTLEBlockRunningAndPhaseState(spaceNum + 8, startTimelineBlockPhaseIndex);
                 }
@@ -399,7 +415,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 script += SetTLEBlockRunningAndPhaseState(spaceNum + 8, startTimelineBlockPhaseIndex);
             }
             #endregion
-            // On the first running pass the block start time is stamped, and
+            // On the first running pass the block start time is stamped, unless a delay-style
+            // start condition already stamped it, and
             // setCurrentTimeLineBlockStartTime keeps it fixed until TLEBlockStopCommand clears the
             // flag. Elapsed time is then recomputed on every pass; after 2.5 seconds,
             // timeDifferenceMS is 2500.0. All delay-style conditions compare against this
@@ -447,19 +464,19 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 }
                 #endregion
                 #region Record phase start ROI Intensity
-                // Emitted under the state-1 test, so phaseStartIntensityValue is rewritten with
-                // the current ROI average on every pass while the phase is in state 1. The stop
+                // Emitted under the state-1 test while phaseStartIntensityValue is still 0, so
+                // the current ROI average is recorded on the first pass in state 1. The stop
                 // test below reads the value in that same pass.
                 string phaseRecordROIIntensity = RecordStartRIOIntensityString(timelinePhase, j, spaceNum + 12);
                 if (phaseRecordROIIntensity != string.Empty)
                 {
                     script += spaceString(spaceNum + 8) + "#Record the ROI intensity" + wrap;
-                    script += spaceString(spaceNum + 8) + "if timelineBlockPhaseState" + j + " == 1:" + wrap;
+                    script += spaceString(spaceNum + 8) + "if timelineBlockPhaseState" + j + " == 1 and " + PythonVarNamePhaseStartIntensityValuePrefix + j + " == 0:" + wrap;
                     script += phaseRecordROIIntensity;
                 }
                 #endregion
                 #region Record ROI Ratio
-                // Like the intensity record, this rewrites phaseStartRatioValue on every pass
+                // This rewrites phaseStartRatioValue on every pass
                 // while the phase is in state 1.
                 string phaseRecordROIRatio = RecordStartRIORatioString(timelinePhase, j, spaceNum + 12);
                 if (phaseRecordROIRatio != string.Empty)
@@ -514,6 +531,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     stopCommand += (PythonVarNameTimelineBlockPhaseStatePrefix + j) + " == 2 and ";
                 }
+            }
+            if (timelineBlockPhaseCount == 0)
+            {
+                stopCommand += "True:" + wrap;
             }
             // The timeline block guards are separate ifs, not an elif chain. The incremented index
             // therefore lets the next block's guard, and the experiment block exit check, match
@@ -593,7 +614,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             if (phaseMode is TimeLineEditorPhaseModeAfterDelay)
             {
                 TimeLineEditorPhaseModeAfterDelay timeLineEditorPhaseModeAfterDelay = phaseMode as TimeLineEditorPhaseModeAfterDelay;
-                command += spaceString(spaceNum) + "if " + PythonVarNameTimeDifferenceMs + " >= " + offsetToBlockStartInMs + ":" + wrap;
+                command += spaceString(spaceNum) + "if " + PythonVarNameTimeDifferenceMs + " >= " + Convert.ToString(offsetToBlockStartInMs, CultureInfo.InvariantCulture) + ":" + wrap;
             }
             else if (phaseMode is TimeLineEditorPhaseModeOnExperimentStart)
             {
@@ -625,7 +646,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                             }
                         }
                         command += ") / " + roiCollectionCount + ")";
-                        command += spaceString(1) + timeLineEditorPhaseModeOnRatio.MoreThan + spaceString(1) + timeLineEditorPhaseModeOnRatio.Ratio + ":" + wrap;
+                        command += spaceString(1) + timeLineEditorPhaseModeOnRatio.MoreThan + spaceString(1) + Convert.ToString(timeLineEditorPhaseModeOnRatio.Ratio, CultureInfo.InvariantCulture) + ":" + wrap;
 
                     }
                     else if (timelineEditorROIParameters.ROiThresholdSelection == TimelineEditorROIParameters.ThresholdSelection.FirstPastThePost)
@@ -637,7 +658,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         for (int i = 0; i < roiCollectionCount; i++)
                         {
                             command += ObservableMapping.ZenService + ObservableMapping.Analysis + ROIS + GraphicLayerUsage.DetectionOfRegions + "["
-                                + roiCollection[i] + "]." + Ratio + spaceString(1) + timeLineEditorPhaseModeOnRatio.MoreThan + spaceString(1) + timeLineEditorPhaseModeOnRatio.Ratio;
+                                + roiCollection[i] + "]." + Ratio + spaceString(1) + timeLineEditorPhaseModeOnRatio.MoreThan + spaceString(1) + Convert.ToString(timeLineEditorPhaseModeOnRatio.Ratio, CultureInfo.InvariantCulture);
                             if (i != (roiCollectionCount - 1))
                             {
                                 command += " or ";
@@ -677,7 +698,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         // The threshold is relative to the recorded start value. With
                         // phaseStartIntensityValue0 at 200 and Percentage 150, the right side
                         // evaluates to 200 * 150 / 100 = 300.
-                        command = command + spaceString(1) + timeLineEditorPhaseModeOnIntensity.MoreThan + " (" + PythonVarNamePhaseStartIntensityValuePrefix + phaseIndex + " * " + timeLineEditorPhaseModeOnIntensity.Percentage + " / 100):" + wrap;
+                        command = command + spaceString(1) + timeLineEditorPhaseModeOnIntensity.MoreThan + " (" + PythonVarNamePhaseStartIntensityValuePrefix + phaseIndex + " * " + Convert.ToString(timeLineEditorPhaseModeOnIntensity.Percentage, CultureInfo.InvariantCulture) + " / 100):" + wrap;
 
                     }
                     else if (timelineEditorROIParameters.ROiThresholdSelection == TimelineEditorROIParameters.ThresholdSelection.FirstPastThePost)
@@ -689,7 +710,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         for (int i = 0; i < roiCollectionCount; i++)
                         {
                             command += GetROIObservableVar(roiCollection[i], channelIndex, roiMeasurementFeature) + spaceString(1) + timeLineEditorPhaseModeOnIntensity.MoreThan
-                                + " (" + PythonVarNamePhaseStartIntensityValuePrefix + phaseIndex + " * " + timeLineEditorPhaseModeOnIntensity.Percentage + " / 100)";
+                                + " (" + PythonVarNamePhaseStartIntensityValuePrefix + phaseIndex + " * " + Convert.ToString(timeLineEditorPhaseModeOnIntensity.Percentage, CultureInfo.InvariantCulture) + " / 100)";
                             if (i != (roiCollectionCount - 1))
                             {
                                 command += " or ";
@@ -705,7 +726,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // Compares the incubation air heater temperature from the hardware observables
                 // with the configured Temperature.
                 command += spaceString(spaceNum) + "if " + ObservableMapping.ZenService + ObservableMapping.Hardware + PythonVarNameTemperature + spaceString(1) + timeLineEditorPhaseModeOnTemperature.MoreThan
-                    + spaceString(1) + timeLineEditorPhaseModeOnTemperature.Temperature + ":" + wrap;
+                    + spaceString(1) + Convert.ToString(timeLineEditorPhaseModeOnTemperature.Temperature, CultureInfo.InvariantCulture) + ":" + wrap;
             }
             else if (phaseMode is TimeLineEditorPhaseModeOnTrigger)
             {
@@ -717,11 +738,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 // Both neighbour-phase modes use the same block-relative elapsed-time test as
                 // AfterDelay.
-                command += spaceString(spaceNum) + "if " + PythonVarNameTimeDifferenceMs + " >= " + offsetToBlockStartInMs + ":" + wrap;
+                command += spaceString(spaceNum) + "if " + PythonVarNameTimeDifferenceMs + " >= " + Convert.ToString(offsetToBlockStartInMs, CultureInfo.InvariantCulture) + ":" + wrap;
             }
             else if (phaseMode is TimeLineEditorPhaseModeOnPreviousPhaseStop)
             {
-                command += spaceString(spaceNum) + "if " + PythonVarNameTimeDifferenceMs + " >= " + offsetToBlockStartInMs + ":" + wrap;
+                command += spaceString(spaceNum) + "if " + PythonVarNameTimeDifferenceMs + " >= " + Convert.ToString(offsetToBlockStartInMs, CultureInfo.InvariantCulture) + ":" + wrap;
             }
             else if (phaseMode is TimeLineEditorPhaseModeOnExperimentStop)
             {
@@ -894,12 +915,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     double intervalMS = GetIntervalInMS(experimentBlock, timelineEditorActionSetInterval);
                     // For example, an interval of 2 in Seconds is written as
                     // SetTimeSeriesInterval(2000).
-                    command = spaceString(spaceNum) + ObservableMapping.ZenService + FeedbackActionsList.ActionsString + PythonVarNameSetInterval + "(" + intervalMS + ")" + wrap;
+                    command = spaceString(spaceNum) + ObservableMapping.ZenService + FeedbackActionsList.ActionsString + PythonVarNameSetInterval + "(" + Convert.ToString(intervalMS, CultureInfo.InvariantCulture) + ")" + wrap;
                 }
                 else if (timelineEditorAction is TimelineEditorActionAsFastAsPossible)
                 {
                     double intervalMS = myTimeSeriesViewModel.GetCycleTimeMS(experimentBlock);
-                    command = spaceString(spaceNum) + ObservableMapping.ZenService + FeedbackActionsList.ActionsString + PythonVarNameSetInterval + "(" + intervalMS + ")" + wrap;
+                    command = spaceString(spaceNum) + ObservableMapping.ZenService + FeedbackActionsList.ActionsString + PythonVarNameSetInterval + "(" + Convert.ToString(intervalMS, CultureInfo.InvariantCulture) + ")" + wrap;
                 }
                 else if (timelineEditorAction is TimelineEditorActionTrigger)
                 {
