@@ -271,8 +271,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 clonedHardwareExperiment.IsSegmented = false;
                 
                 // Experiment feedback is switched off on the ExperimentFeedbackSetting of
-                // HardwareExperiment, which is created if absent.
-                var feedbackSetting = this.HardwareExperiment.GetOrCreateAdditionalSetting<ExperimentFeedbackSetting>();
+                // the cloned experiment, which is created if absent.
+                var feedbackSetting = clonedHardwareExperiment.GetOrCreateAdditionalSetting<ExperimentFeedbackSetting>();
                 feedbackSetting.UseExperimentFeedback = false;
 
                 var block = (AcquisitionBlock)clonedHardwareExperiment.CurrentExperimentBlock;
