@@ -322,7 +322,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         {
             // With five rows, index 4 gives 4 + 1 >= 5 and the last row cannot move down; index 3
             // can.
-            if (DimensionSubDirectorySelectedIndex + 1 >= DimensionSubDirectorySelectCollection.Count) return false;
+            if (DimensionSubDirectorySelectedIndex < 0 || DimensionSubDirectorySelectedIndex + 1 >= DimensionSubDirectorySelectCollection.Count) return false;
             return true;
         }
 
