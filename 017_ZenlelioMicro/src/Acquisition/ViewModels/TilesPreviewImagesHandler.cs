@@ -404,7 +404,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 					ImageMetadataStore originalMetadata = imageDocument.Metadata.Clone(true);
 
 					// Create a PreviewImageContainer for every scene.
-					for (int sceneIndex = bounds.StartS; sceneIndex < bounds.SizeS; ++sceneIndex)
+					for (int sceneIndex = bounds.StartS; sceneIndex < bounds.StartS + bounds.SizeS; ++sceneIndex)
 					{
 						// Get all image sub blocks belonging to the current scene index.
 						ImageSubBlockCollection sceneImageSubBlocks = imageDocument.SubBlocks.GetSubset(new SubsetBounds { StartS = sceneIndex });
@@ -433,9 +433,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 							previewImage.UpdateMinMaxStagePositions(sceneImageSubBlock);
 						}
 
-						// Every scene document receives the same metadata clone taken before the
-						// loop, not the live metadata of the source file.
-						sceneImageDocument.SetMetadata(originalMetadata);
+						// Every scene document receives its own clone of the metadata taken before
+						// the loop, not the live metadata of the source file.
+						sceneImageDocument.SetMetadata(originalMetadata.Clone(true));
 						// Sub blocks are sorted by scale before the bounds are recalculated,
 						// matching the finalizing step of a running scan.
 						sceneImageDocument.SubBlocks.SortByScale();
