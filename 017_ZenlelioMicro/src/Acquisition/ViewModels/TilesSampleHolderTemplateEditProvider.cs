@@ -99,6 +99,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // Save the template.
                 SaveTemplate(this.TemplatesCollection, viewModel, templateWindow.TemplateName, modifyMode);
             }
+            else
+            {
+                template = null;
+            }
 
             // The data context is cleared before Uninitialize, so the window stops binding to the
             // view model being torn down. The view model then drops its template reference.
@@ -107,8 +111,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             viewModel.Template = null;
             viewModel = null;
 
-            // The created template is returned whatever the dialog result was, including after a
-            // cancel.
+            // The created template is returned only after OK; a cancel gives null.
             return template;
         }
 
