@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 		/// <summary>
 		/// Variable with the localized text "containers".
 		/// </summary>
-		private static readonly string ShapesTextPluralValue = Res.Instance.GetStringFormat("TilesSampleHolderTemplateViewModel_ShapesTextPlural", "container");
+		private static readonly string ShapesTextPluralValue = Res.Instance.GetStringFormat("TilesSampleHolderTemplateViewModel_ShapesTextPlural", "containers");
 
 		/// <summary>
 		/// Variable with the localized text "Rotation".
