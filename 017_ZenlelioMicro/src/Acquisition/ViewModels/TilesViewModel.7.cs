@@ -354,7 +354,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         private void UpdateInterpolationOfAllImageGraphics()
         {
-            if (liveNavigator != null)
+            if (liveNavigator != null && liveNavigator.Data as ImageViewModel != null)
                 (liveNavigator.Data as ImageViewModel).IsInterpolationEnabled = this.IsInterpolationEnabled;
 
             foreach (ImageGraphics imageGraphics in Overlay.ImagesLayer.Elements)
