@@ -366,7 +366,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 // deleting the stored value.
                 if (this.isIntervalValidated && this.validationResults.ContainsKey(this.currentlyActiveBlockId))
                 {
-                    return GetNiceTimeString(TimeSeriesSetup.TimeSpanFromMilliseconds(this.validationResults[this.currentlyActiveBlockId].First), true);
+                    return GetNiceTimeString(GetTimeSpanFromStandardTimeUnit(this.validationResults[this.currentlyActiveBlockId].First, this.validationResults[this.currentlyActiveBlockId].Second), true);
                 }
                 return notAvailable;
 			}
@@ -1210,6 +1210,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                                 transactedExperimentViewModel.TimelineEditorSnapping = true;
                                 transactedExperimentViewModel.StartSnap();
                                 HasROI = true;
+                                transactedExperimentViewModel.PropertyChanged -= transactedExperimentViewModel_PropertyChanged;
                                 transactedExperimentViewModel.PropertyChanged += transactedExperimentViewModel_PropertyChanged;
                                 
                             }
@@ -1250,7 +1251,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     	{
     	    double acquisitionTimeMS = 0;
     	    // Only the first block is measured. With no blocks the result is 0.
-    	    if (this.HardwareExperiment.ExperimentBlocks.Count > 0)
+    	    if (this.HardwareExperiment.ExperimentBlocks.Count > 0 && this.HardwareExperiment.ExperimentBlocks[0] is AcquisitionBlock)
 	        {
                 AcquisitionBlock measuredAcquisitionBlock = this.HardwareExperiment.ExperimentBlocks[0] as AcquisitionBlock;
                 acquisitionTimeMS = GetMinimumDimensionSnapDuration(measuredAcquisitionBlock);
@@ -1334,6 +1335,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 for (int i = 0; i < noOfExperiments; i++)
                 {
                     AcquisitionBlock acquisitionBlock = this.HardwareExperiment.ExperimentBlocks[i] as AcquisitionBlock;
+                    if (acquisitionBlock == null)
+                    {
+                        continue;
+                    }
                     double duration = GetMinimumDimensionSnapDuration(acquisitionBlock);
                     // Zero means that no activated track has an activated camera channel with a
                     // positive exposure time, so the block would acquire nothing.
@@ -2164,29 +2169,29 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
 			if (timeSpan.Days > 0)
 			{
-				stringBuilder.AppendFormat("{0} {1}", timeSpan.Days, unitDays);
+				stringBuilder.AppendFormat(" {0} {1}", timeSpan.Days, unitDays);
 			}
 			if (timeSpan.Hours > 0)
 			{
-				stringBuilder.AppendFormat("{0} {1}", timeSpan.Hours, unitHours);
+				stringBuilder.AppendFormat(" {0} {1}", timeSpan.Hours, unitHours);
 			}
 			if (timeSpan.Minutes > 0)
 			{
-				stringBuilder.AppendFormat("{0} {1}", timeSpan.Minutes, unitMinutes);
+				stringBuilder.AppendFormat(" {0} {1}", timeSpan.Minutes, unitMinutes);
 			}
 			if (timeSpan.Seconds > 0)
 			{
-				stringBuilder.AppendFormat("{0} {1}", timeSpan.Seconds, unitSeconds);
+				stringBuilder.AppendFormat(" {0} {1}", timeSpan.Seconds, unitSeconds);
 			}
 			if (timeSpan.Milliseconds > 0)
 			{
 				if (showMilliseconds)
 				{
-					stringBuilder.AppendFormat("{0} {1}", timeSpan.Milliseconds, unitMilliseconds);
+					stringBuilder.AppendFormat(" {0} {1}", timeSpan.Milliseconds, unitMilliseconds);
 				}
 			}
 
-			return stringBuilder.ToString();
+			return stringBuilder.ToString().TrimStart();
 		}
 
 		private void Options_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -2229,11 +2234,14 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         private void SetMinimumInterval()
         {
             // Turning fast mode on saves the user's interval for this block and replaces it with
-            // the minimum. Turning it off restores the saved interval and zeroes the entry.
+            // the minimum. Turning it off restores the saved interval and removes the entry.
             // Without a saved entry, Interval is left unchanged.
             if (this.IsFastAsPossible)
             {
-                this.intervalBuffers[currentlyActiveBlockId] = Interval;
+                if (!this.intervalBuffers.ContainsKey(currentlyActiveBlockId))
+                {
+                    this.intervalBuffers[currentlyActiveBlockId] = Interval;
+                }
                 Interval = MinInterval;
             }
             else
@@ -2241,7 +2249,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				if (this.intervalBuffers.ContainsKey(this.currentlyActiveBlockId))
                 {
                     Interval = this.intervalBuffers[this.currentlyActiveBlockId];
-                    this.intervalBuffers[this.currentlyActiveBlockId] = 0;
+                    this.intervalBuffers.Remove(this.currentlyActiveBlockId);
                 }
             }
         }
