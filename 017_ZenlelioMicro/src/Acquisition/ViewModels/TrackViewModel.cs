@@ -458,6 +458,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 			}
 
 			MultiImagingDeviceHelper.Instance.PropertyChanged -= MultiImagingDeviceHelper_PropertyChanged;
+			LampHelper.Instance.AllLampInitializationsCompleted -= LampHelper_AllLampInitializationsCompleted;
 
 			if (HardwareExperiment != null && HardwareExperiment.HardwareSettingsPool != null)
 			{
