@@ -960,7 +960,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             Camera camera = this.AcquisitionModeViewModel.GetImagingDevice(referenceChannel.SelectedImagingDevice) as Camera;
             if (camera != null)
             {
-                parameters.CameraParameters = camera.TargetParameterGroup.Find(camera.ComponentId).Clone();
+                ParameterCollection cameraCollection = camera.TargetParameterGroup.Find(camera.ComponentId);
+                parameters.CameraParameters = cameraCollection != null ? cameraCollection.Clone() : null;
                 if (parameters.CameraParameters != null)
                 {
                     Parameter exposureTime = parameters.CameraParameters.Find("ExposureTime");
