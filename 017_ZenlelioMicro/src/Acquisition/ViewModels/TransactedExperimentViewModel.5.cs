@@ -247,6 +247,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // Becomes true only when a snap image was handed to tiles or physiology; it then skips
             // the close-and-reopen pass below.
             bool isPreviewImageHandlerAvailable = false;
+            bool isTilesOrPhysiologySnap = this.isTilesSnap || this.isPhysiologySnap;
 
             if (this.experimentType == ExperimentType.IntervalValidation)
             {
@@ -360,7 +361,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
               // Panorama runs and tiles or physiology snaps add no recent files. Every experiment
               // document in the list is added, including the ones just closed.
-              if (this.isTilesSnap == false && this.IsPanoramaRunning == false && this.isPhysiologySnap == false)
+              if (isTilesOrPhysiologySnap == false && this.IsPanoramaRunning == false)
               {
                 foreach (ImageDocument imageDocument in this.ExperimentImageDocuments)
                 {
@@ -372,7 +373,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // The recorded action carries the current document and the first experiment document's
             // name. The lock is restored only now, so this is the one record the stop path lets
             // through.
-            if (Recorder.Instance.IsRecording && this.experimentType == ExperimentType.Snap)
+            if (Recorder.Instance.IsRecording && this.experimentType == ExperimentType.Snap && this.ExperimentImageDocuments.Count > 0)
             {
               // Parameter StartSnap is required to insert Snap in C# and Python scripts before SaveAs   
               RecordedAction action = new RecordedAction("StartSnap", RecordedActionType.ExperimentExecution, ExperimentManager.Instance.ActiveExperiment);
