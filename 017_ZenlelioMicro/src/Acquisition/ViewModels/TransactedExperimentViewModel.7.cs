@@ -163,9 +163,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         TimeSeriesViewModel.InvalidateMeasurement();
         UpdateTileDimension();
         TriggerContinuousUpdate();
-        // Passes the original event args so TriggerLiveUpdate can see the "CurrentExperimentBlock"
-        // name and restart live when needed.
-        TriggerLiveUpdate(e);
+        // Passes routed args under the "CurrentExperimentBlock" name so TriggerLiveUpdate can
+        // restart live when needed.
+        TriggerLiveUpdate(new RoutedPropertyChangedEventArgs("CurrentExperimentBlock", sender));
 
         // Disk space is recalculated last, after the tile size and segmented state for the new
         // block are set.
@@ -344,7 +344,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
           totalExperimentProgressJob.Message = Localizer.Instance.GetGroupedString("AcquisitionGeneralControl", "ProgressExperimentPreparation", "Experiment Preparation...");
           totalExperimentProgress = double.NaN;
           if (acquisitionBlockProgressJob != null)
+          {
             ApplicationJobManager.Instance.Remove(acquisitionBlockProgressJob);
+            acquisitionBlockProgressJob = null;
+          }
         }
         return;
       }
