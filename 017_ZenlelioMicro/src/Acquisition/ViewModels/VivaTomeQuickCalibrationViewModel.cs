@@ -229,12 +229,15 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             }
 
             // Runs now if the microscope is already initialized; otherwise the state-change
-            // handler starts it, and that handler calls RunCalibrationFunction on every state
-            // change.
-            DeviceManager.Instance.MicroscopeInitializationStateChanged += this.DeviceManagerMicroscopeInitializationStateChanged;
+            // handler starts it once the microscope becomes initialized, and then detaches itself.
+            DeviceManager.Instance.MicroscopeInitializationStateChanged -= this.DeviceManagerMicroscopeInitializationStateChanged;
             if (DeviceManager.Instance.IsMicroscopeInitialized)
             {
                 this.RunCalibrationFunction();
+            }
+            else
+            {
+                DeviceManager.Instance.MicroscopeInitializationStateChanged += this.DeviceManagerMicroscopeInitializationStateChanged;
             }
         }
 
@@ -325,7 +328,11 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 
         private void DeviceManagerMicroscopeInitializationStateChanged(object sender, System.EventArgs e)
         {
-            this.RunCalibrationFunction();
+            if (DeviceManager.Instance.IsMicroscopeInitialized)
+            {
+                DeviceManager.Instance.MicroscopeInitializationStateChanged -= this.DeviceManagerMicroscopeInitializationStateChanged;
+                this.RunCalibrationFunction();
+            }
         }
 
         private void Wrapper_CalibrationStepCompleted(object sender, VivaTomeQuickCalibrationStepCompletedEventArgs e)
