@@ -348,7 +348,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 // Before the focus configuration is known, 0 is returned and the setup is not
                 // touched.
-                if (!IsInitialized)
+                if (!IsInitialized || Setup == null)
                 {
                     return 0;
                 }
@@ -378,7 +378,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         {
             get
             {
-                if (!IsInitialized)
+                if (!IsInitialized || Setup == null)
                 {
                     return 0;
                 }
@@ -506,7 +506,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 // Before the focus configuration is known, the current minimum is returned instead
                 // of reading the setup.
-                if (!IsInitialized)
+                if (!IsInitialized || Setup == null)
                 {
                     return this.MinInterval;
                 }
@@ -815,6 +815,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     if (this.autofocusParameters == null)
                     {
                         LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Warning, autoConfigurationWarningNotPossible));
+                        this.autofocus.Disconnect();
                         return;
                     }
 
@@ -827,6 +828,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     if (referenceChannel == null)
                     {
                         LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Warning, autoConfigurationWarningNotPossible));
+                        this.autofocus.Disconnect();
                         return;
                     }
 
@@ -834,6 +836,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     // method returns without logging anything itself.
                     if (!FocusHelper.CheckAutoFocusPossibility(referenceChannel.SelectedImagingDevice, true))
                     {
+                        this.autofocus.Disconnect();
                         return;
                     }
 
@@ -841,6 +844,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     if (this.trackViewModel == null)
                     {
                         LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Warning, autoConfigurationWarningNotPossible));
+                        this.autofocus.Disconnect();
                         return;
                     }
 
@@ -864,6 +868,10 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     StartAutofocusRun();
                 }
+            }
+            else
+            {
+                this.autofocus.Disconnect();
             }
         }
 
@@ -1304,8 +1312,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         private void Focus_ConfigurationChanged(object sender, EventArgs e)
         {
-            // From this point on, First, Last and Interval read the setup instead of returning
-            // defaults.
+            // From this point on, First, Last and Interval read the setup, once one is loaded,
+            // instead of returning defaults.
             this.IsInitialized = true;
 
             OnPropertyChanged("IsFeatureAvailable");
@@ -1353,7 +1361,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         private void ClipZStackToStepWidth(Focus focus)
         {
-            if (focus == null || !focus.Configuration.IsAvailable)
+            if (focus == null || !focus.Configuration.IsAvailable || this.Setup == null)
             {
                 return;
             }
