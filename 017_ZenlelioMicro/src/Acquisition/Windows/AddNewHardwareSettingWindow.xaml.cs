@@ -66,6 +66,7 @@ namespace Zenlelio.Micro.Acquisition.Windows
 
 				// check if a hardware setting with this name already exists in the experiments pool 
 				// and prompt warning message with the option to replace it
+				bool skipSetting = false;
 				for (int i = experimentsPollCollection.Count - 1; i >= 0; i--)
 				{
 					// Names must match exactly, case included; the loop runs backwards and stops
@@ -87,15 +88,18 @@ namespace Zenlelio.Micro.Acquisition.Windows
 						}
 						else
 						{
-							// No ends the whole method, so neither this setting nor any remaining
-							// selected setting is added.
-							return;
+							// No skips this setting; the remaining selected settings are still
+							// processed.
+							skipSetting = true;
 						}
 
 						break;
 					}
 				}
-				experimentsPollCollection.Add(newHardwareSetting);
+				if (!skipSetting)
+				{
+					experimentsPollCollection.Add(newHardwareSetting);
+				}
 			}
 		}
 
