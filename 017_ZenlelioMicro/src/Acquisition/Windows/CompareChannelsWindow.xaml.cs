@@ -133,6 +133,12 @@ namespace Zenlelio.Micro.Acquisition.Windows
 			this.trackListControl.Dispose();
 			this.DataContextChanged -= this.CompareChannelsWindow_DataContextChanged;
 
+			TransactedExperimentViewModel transactedViewModel = this.DataContext as TransactedExperimentViewModel;
+			if (transactedViewModel != null && transactedViewModel.MultiTrackViewModel != null)
+			{
+				transactedViewModel.MultiTrackViewModel.TracksModified -= this.MultiTrackViewModel_TracksModified;
+			}
+
 			base.OnClosed(e);
 		}
 		/// <summary>
