@@ -411,7 +411,7 @@ namespace Zenlelio.Micro.Acquisition.Windows
     /// Drops with no armed drag data are ignored. The element under the drop point decides the
     /// target: inside a row, that row's favorite is updated; otherwise an ItemsPresenter found
     /// below the hit element marks empty list space, and a new "Empty" button is created and
-    /// appended to take the reference.
+    /// appended to take the reference while the list holds fewer than twenty.
     /// </summary>
     private void OnFavoritesListDrop( object sender, DragEventArgs e )
     {
@@ -449,7 +449,7 @@ namespace Zenlelio.Micro.Acquisition.Windows
       {
         item = this.favoritesListView.ItemContainerGenerator.ItemFromContainer( resultItem ) as Button;
       }
-      else if( resultItemIsNull == true )
+      else if( resultItemIsNull == true && this.favoritesListView.Items.Count < 20 )
       {
         item = HardwareSettingFavoritesManager.CreateSingleButton( Localizer.Instance.GetGroupedString( "SettingFavoritesWindow", "EmptyButtonDefaultName", "Empty" ), string.Empty, string.Empty, Colors.Transparent, false );
         var children = this.favoritesListView.ItemsSource as ObservableCollection<ButtonBase>;
