@@ -33,8 +33,10 @@ namespace Zenlelio.Micro.Acquisition.Windows {
             if (System.Windows.Application.Current == null || System.Windows.Application.Current.GetType() != typeof(ZenApplication)) {
                 return false;
             }
-            // value[1] must be a bool and value[0] a double; any other types make these casts
-            // throw.
+            // value[1] must be a bool and value[0] a double; any other types give UnsetValue.
+            if (!(value[1] is bool) || !(value[0] is double)) {
+                return DependencyProperty.UnsetValue;
+            }
             bool is2Images = (bool)value[1];
             double totallength = (double)value[0];
             GridLength ROIsLength = new GridLength(0d);
@@ -67,6 +69,9 @@ namespace Zenlelio.Micro.Acquisition.Windows {
             if (System.Windows.Application.Current == null || System.Windows.Application.Current.GetType() != typeof(ZenApplication)) {
                 return false;
             }
+            if (!(value[1] is bool) || !(value[0] is double)) {
+                return DependencyProperty.UnsetValue;
+            }
             bool is2Images = (bool)value[1];
             double totallength = (double)value[0];
             GridLength TLELength = new GridLength(0d);
@@ -74,9 +79,9 @@ namespace Zenlelio.Micro.Acquisition.Windows {
                 // Example: a width of 900 gives 900 / 3 * 2 - 100 = 500 with two images, and 900 -
                 // 100 = 800 with one. Together with the ROI column, 100 of the width always stays
                 // unassigned.
-                TLELength = new GridLength((totallength / 3) * 2 - 100d);
+                TLELength = new GridLength(Math.Max(0d, (totallength / 3) * 2 - 100d));
             } else {
-                TLELength = new GridLength(totallength - 100d);
+                TLELength = new GridLength(Math.Max(0d, totallength - 100d));
             }
 
             return TLELength;
