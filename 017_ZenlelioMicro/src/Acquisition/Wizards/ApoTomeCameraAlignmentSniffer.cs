@@ -277,6 +277,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             // Cleared first so every early return leaves the frame marked invalid.
             this.isValid = false;
+            this.error = ApoTomeAlignmentError.OK;
 
             if (this.liveImageDocument == null || this.devices == null || this.devices.ApoTomeHardware == null)
             {
