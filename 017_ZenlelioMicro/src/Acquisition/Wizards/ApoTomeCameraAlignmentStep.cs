@@ -50,6 +50,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // Clearing validity first keeps the previous pass's angle from showing before the new
             // sniffer reports.
             isCameraAngleValid = false;
+            snifferError = default(ApoTomeCameraAlignmentSniffer.ApoTomeAlignmentError);
             OnPropertyChanged(nameof(this.CameraAngleText));
             ParentWizard.SetCameraAutoexposureOff();
             ParentWizard.SetCameraBinningOff();
