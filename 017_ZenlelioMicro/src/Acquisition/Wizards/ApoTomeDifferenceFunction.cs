@@ -126,7 +126,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
             }
 
-            this.Brightness = result/count;
+            if (count > 0)
+                this.Brightness = result/count;
         }
 
         private void ExecuteCoreGehtNicht()
