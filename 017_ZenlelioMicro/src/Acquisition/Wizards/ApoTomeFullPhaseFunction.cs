@@ -180,7 +180,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
             }
             // the last chance to signal that the last value has been send
-            if (this.LastValueSent != null)
+            if (!hasSendLastValue && this.LastValueSent != null)
                 this.LastValueSent(this, EventArgs.Empty);
         }
 
