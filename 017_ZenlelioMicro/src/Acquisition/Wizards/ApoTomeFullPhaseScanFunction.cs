@@ -112,7 +112,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // Trace for 4 runs: 1992, 2092, 1982, 2102. Neighbours differ by 100, 110 and 120
                 // with alternating sign.
                 positions[0] = delta1;
-                positions[1] = delta1 + deltaValue; // vorher einfach delta2
+                if (iRuns > 1)
+                    positions[1] = delta1 + deltaValue; // vorher einfach delta2
                 int sign = -1; // für alle weiteren Signaturen
                 for (i = 2; i < iRuns; i++)
                 {
