@@ -1185,13 +1185,24 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     {
                         // A full scan first reinitializes the histogram over histomin..histomax,
                         // which clears earlier points. It then scans the factory default ±200 in
-                        // steps of 25; a default of 2000 gives 1800..2200. This range is used as
-                        // it stands.
+                        // steps of 25; a default of 2000 gives 1800..2200. The range is shifted to
+                        // stay within 0.._PHASEDELTAMAX, like the histogram window.
                         this.histogramViewModel.Initialize(ApoTomeUtilities.DiagramDataType.Phase, this.histomin, this.histomax);
                         int it = this.fullPhaseFactoryDefault;
                         minimumDeltaPhase = it - 200;
                         maximumDeltaPhase = it + 200;
                         step = 25;
+                        if (minimumDeltaPhase < 0)
+                        {
+                            minimumDeltaPhase = 0;
+                            maximumDeltaPhase = minimumDeltaPhase + 400;
+                        }
+
+                        if (maximumDeltaPhase > _PHASEDELTAMAX)
+                        {
+                            maximumDeltaPhase = _PHASEDELTAMAX;
+                            minimumDeltaPhase = maximumDeltaPhase - 400;
+                        }
                     }
 
                     // A new scan function is created for every scan. Its handlers are removed in
