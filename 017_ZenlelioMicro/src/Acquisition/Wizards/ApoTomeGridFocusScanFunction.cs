@@ -3,8 +3,8 @@
  * at each position. For every position it runs an ApoTomeGridFocusFunction and blocks until that
  * function completes. The first measurement does not advance the position, so MinPosition is
  * measured twice and only the second result is reported. Each reported result raises
- * SharpnessAvailable. Cancellation or a timeout stores an OperationCanceledException in LastError
- * and ends the scan.
+ * SharpnessAvailable. Cancellation stores an OperationCanceledException in LastError and ends the
+ * scan.
  */
 using System;
 using System.Threading;
@@ -19,10 +19,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         #region Private Constants
 
         /// <summary>
-        /// Milliseconds to wait per position. This is less than the two 5000 ms waits of
-        /// ApoTomeGridFocusFunction combined, so a slow position can end the scan here.
+        /// Milliseconds to wait per position. The wait is unbounded because
+        /// ApoTomeGridFocusFunction always completes after its own two 5000 ms waits.
         /// </summary>
-        private const int _TIMEOUT = 5000;
+        private const int _TIMEOUT = Timeout.Infinite;
 
         #endregion Private Constants
 
@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             int position = this.MinPosition;
             // Example: Min 0, Max 10, Step 5 measures 0 (discarded), 0, 5 and 10, giving three
             // events. With StepSize 0 or less the position never passes MaxPosition, so only
-            // cancellation or a timeout ends the loop.
+            // cancellation ends the loop.
             while (position <= this.MaxPosition)
             {
                 // cancel pending
@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // check for timeout
                 if (!signalOK)
                 {
-                    // A timeout aborts the whole scan; positions already reported stay reported.
+                    // Not reached while _TIMEOUT is infinite; a timeout would abort the whole scan.
                     this.LastError = new OperationCanceledException();
                     return;
                 }
