@@ -965,6 +965,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // its completion handler is what first enables the slider and the buttons.
             Action dispatcher_LoadApoTomeGridControl = () =>
             {
+                if (this.isScanning)
+                {
+                    return;
+                }
+
                 this.isScanning = true;
                 this.MoveAndMeasurePositionAt(devicePosition);
 
