@@ -225,6 +225,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             ApplyParametersFunction aTF = Devices.ApoTomeHardware.GetApplyParametersFunction(false);
             aTF.ExecuteAsync();
             OnPropertyChanged("IsMoveGridToStartButtonEnabled");
+            OnPropertyChanged("IsMoveGridToEndButtonEnabled");
         }
 
         private void MoveGridToEndExecuted()
@@ -233,6 +234,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             Devices.ApoTomeHardware.FocusPosition = 256;
             ApplyParametersFunction aTF = Devices.ApoTomeHardware.GetApplyParametersFunction(false);
             aTF.ExecuteAsync();
+            OnPropertyChanged("IsMoveGridToStartButtonEnabled");
             OnPropertyChanged("IsMoveGridToEndButtonEnabled");
         }
 
