@@ -308,9 +308,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             subtraction.Execute();
 
             // check some pixels
-            int cp1 = outputImage.GetPixel(10, 10);
-            int cp2 = outputImage.GetPixel(100, 100);
-            int cp3 = outputImage.GetPixel(200, 200);
+            if (outputImage.SourceRect.Width > 200 && outputImage.SourceRect.Height > 200)
+            {
+                int cp1 = outputImage.GetPixel(10, 10);
+                int cp2 = outputImage.GetPixel(100, 100);
+                int cp3 = outputImage.GetPixel(200, 200);
+            }
 
             // convert image2d to subblock
             ImageSubBlock resultSubBlock = new ImageSubBlock(outputImage.PixelType, outputImage.GetBounds());
