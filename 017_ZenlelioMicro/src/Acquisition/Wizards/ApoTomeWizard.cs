@@ -1253,6 +1253,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 standMagnification = config.StandMagnification;
             }
+            else
+            {
+                return gratingPeriod;
+            }
 
             ApoTomeGrid[] grids = config.Grids;
             double[] linesPerMm = config.GridLinesPerMillimeter;
