@@ -366,6 +366,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // it as it stands.
             var devicesLocalized = Localizer.Instance.GetString("ApoTomeWizard_ErrorMissingDevice", "The following device could not be found: ");
             var microscope = Microscope.Instance;
+            this.lightSources.Clear();
+            this.shutters.Clear();
+            this.cameras.Clear();
 
             if (!microscope.HasDevice("ApoTome"))
             {
