@@ -502,12 +502,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
 		public void StartAutoExposure()
 		{
-			// Each call creates and subscribes a fresh function. The field is set directly, so no
-			// IsAutoExposureRunning change is raised on start. The completion handler raises it
-			// when the run ends.
+			// Each call creates and subscribes a fresh function. The flag is set through its
+			// setter, so the IsAutoExposureRunning change is raised on start. The completion
+			// handler raises it again when the run ends.
 			autoExposureFunction = Devices.Camera.CalculateExposureTimeFunction();
 			autoExposureFunction.Completed += AutoExposureFunction_Completed;
-			isAutoExposureRunning = true;
+			IsAutoExposureRunning = true;
 			autoExposureFunction.ExecuteAsync();
 		}
 
@@ -796,6 +796,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				afterExperimentSetting = new HardwareSetting();
 			}
 
+			beforeTrackSetting = null;
+			afterTrackSetting = null;
 			String beforeTrackHardwareSettingName = selectedTrack.BeforeHardwareSettingName;
 			HardwareSetting beforeTrackHardwareSetting = activeExperiment.HardwareSettingsPool.TryFindItemByName( beforeTrackHardwareSettingName );
 			if( beforeTrackHardwareSetting != null )
