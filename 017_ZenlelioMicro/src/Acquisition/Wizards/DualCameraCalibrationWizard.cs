@@ -175,22 +175,32 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
     /// <summary>
     /// Finds the viewer registered for ImageDualLiveViewModel in the container's view infos. The
-    /// as-cast yields null for a viewer of another type. DocumentContainer must already be set.
+    /// as-cast yields null for a viewer of another type. Yields null while DocumentContainer is unset.
     /// </summary>
     internal ImageDualLiveViewModel ImageDualLiveViewModel
     {
       get
       {
+        if (this.DocumentContainer == null)
+        {
+          return null;
+        }
+
         return this.DocumentContainer.ViewInfos[typeof(ImageDualLiveViewModel)].Viewer as ImageDualLiveViewModel;
       }
     }
 
     /// <summary>
     /// The calibrated flag is always written, but Data is only replaced when a different document
-    /// is passed, so passing the current image just updates the flag.
+    /// is passed, so passing the current image just updates the flag. Without a viewer nothing is set.
     /// </summary>
     internal void SetImage(ImageDocument image, bool isCalibrated)
     {
+      if (this.ImageDualLiveViewModel == null)
+      {
+        return;
+      }
+
       this.ImageDualLiveViewModel.IsCalibrated = isCalibrated;
       if (this.ImageDualLiveViewModel.Data != image)
       {
@@ -505,7 +515,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
           new DualCameraFunctionCalibrationStep(
             this,
             typeof(DualCameraFunctionCalibrationControl),
-            Localizer.Instance.GetString("DualCameraCalibrationWizard_Step1Title", "Calibration"));
+            Localizer.Instance.GetString("DualCameraCalibrationWizard_Step2Title", "Calibration"));
       }
       catch (ArgumentException)
       {
