@@ -443,7 +443,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
         // want to find same filter in scan profile
         foreach (Tuple<ScanExperiments, ChannelSetup, ChannelContrastObject, ObjectiveConfiguration> channelInfoScan in channelInformation) {
           if (channelInfoScan.Item1 == ScanExperiments.ScanTL) {
-            if (channelInfoScan.Item3.Equals(fmContrastObject)) {
+            if (channelInfoScan.Item3 != null && channelInfoScan.Item3.Equals(fmContrastObject)) {
               scanChannelSetup = channelInfoScan.Item2;
               scanContrastObject = channelInfoScan.Item3;
               scanObjectiveConfiguration = channelInfoScan.Item4;
