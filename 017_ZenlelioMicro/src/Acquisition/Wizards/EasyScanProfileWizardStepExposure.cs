@@ -240,6 +240,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         protected override void EndStepCore(WizardStepOptions stepOptions)
         {
+            ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= SlideScannerPositionSettled;
+
             // Undoes the Navigation registration made in ConfigureImageViewControl. The Stage
             // entry stays registered.
             Image2dViewModel img2D = Wizard.GetImage2dView();
