@@ -223,7 +223,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
                 wizard.SelectedCamera = wizard.CameraScan.ComponentId;
                 OnPropertyChanged("FocusMapType");
-                OnPropertyChanged("TriggeredCamera");
+                OnPropertyChanged("UseTriggeredCamera");
             }
         }
                 
@@ -270,7 +270,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         if (channel.IsActivated)
                         {
                             this.coarseCameraFrameSetup = channel.DataGrabberSetup as CameraFrameSetup;
-                            if (this.coarseCameraFrameSetup != null)
+                            if (this.coarseCameraFrameSetup != null && this.coarseCameraFrameSetup.SelectedImagingDevice == wizard.CameraScan.ComponentId)
                             {
                                 this.cameraCoarseParameterCollection.Merge(this.coarseCameraFrameSetup.DeviceParameters);
                             }
@@ -307,6 +307,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             Image2dViewModel viewModel = wizard.GetImage2dView();
             viewModel.OptionsDataContexts.Remove("Navigation");
 
+            ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= SlideScannerPositionSettled;
             wizard.FocusMapViewModel.PropertyChanged -= FocusMapViewModel_PropertyChanged;
             wizard.FocusMapViewModel.AutoFocus.Completed -= new EventHandler<AutofocusFinishedEventArgs>(AutoFocus_Completed);
             wizard.TransactedExperimentVM.AutofocusFinished -= new EventHandler<AutofocusFinishedEventArgs>(TransactedExperimentVM_AutofocusFinished);
@@ -321,6 +322,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 else
                 {
                     wizard.TransactedExperimentVM.StopAutoFocus();
+                    ApplicationOptions.IsLiveAutomaticallyStarted = this.isLiveAutomaticallyStartedBackup;
                 }
             }
             if (wizard.CameraScan != null && wizard.CameraScan.IsLiveRunning)
@@ -339,8 +341,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             wizard.FocusMapViewModel.Experiment = null;
             TransactedExperimentViewModel.ActiveExperiment = null;
 
-            // IsLiveAutomaticallyStarted is not restored here; only the non-triggered path's case
-            // 3 writes it back.
+            // IsLiveAutomaticallyStarted is restored above when a non-triggered run is stopped;
+            // otherwise the non-triggered path's case 3 writes it back.
             ApplicationOptions.IsSnappedAfterAction = this.isSnappedAfterAutoFocusBackup;
         }
 
@@ -554,7 +556,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     if (UseTriggeredCamera)
                     {
                         wizard.FocusMapViewModel.PropertyChanged += FocusMapViewModel_PropertyChanged;
-                        wizard.FocusMapViewModel.Experiment = wizard.WorkScanProfile.FocusMapFineExperiment;
+                        wizard.FocusMapViewModel.Experiment = wizard.WorkScanProfile.FocusMapExperiment;
                     }
                     else
                     {
