@@ -233,7 +233,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			
 			// Moves the objective only when the device is elsewhere, so returning to this step
 			// without a change sends no command. Name and position are both set before Apply.
-			if (this.Wizard.SelectedObjectivePosition != this.ObjectiveViewModel.Device.Position)
+			if (this.ObjectiveViewModel != null && this.Wizard.SelectedObjectivePosition != this.ObjectiveViewModel.Device.Position)
 			{
 				this.ObjectiveViewModel.Device.PositionName = this.Wizard.SelectedObjectivePositionName;
 				this.ObjectiveViewModel.Device.Position = this.Wizard.SelectedObjectivePosition;
@@ -248,7 +248,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		{
 			// On cancel nothing is written back, and the wizard selection and parameter
 			// collections stay as they were.
-			if (!stepOptions.IsCancelPending)
+			if (!stepOptions.IsCancelPending && this.ObjectiveViewModel != null)
 			{
 				// Reads ActualPosition, the position the device reports, so the stored value is
 				// whatever the user left the changer on.
@@ -286,7 +286,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 					// Condenser parameters are written only when the current changer item is an
 					// ObjectiveConfiguration, because its Magnification selects the condenser
 					// position. Otherwise they keep their earlier values.
-					if(objConf != null)
+					if(objConf != null && this.CondenserViewModel != null)
 					{
 						// use lut class, this gives the default position
 						condPos = this.condensorApertureHelper.GetNeededCondensorPosition4Aperture(objConf.Magnification, false);
@@ -345,7 +345,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 						positionNameParameter.Value = this.ObjectiveViewModel.Device.ActualPositionName;
 						
 						// objective LUT and condensor aperture
-						if(objConf != null)
+						if(objConf != null && this.CondenserViewModel != null)
 						{
 	                        // use lut class, this gives the default position
 	                        int condPosFine = this.condensorApertureHelper.GetNeededCondensorPosition4Aperture(objConf.Magnification, this.wizard.WorkScanProfile.UseRACFine);
