@@ -1862,8 +1862,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
             try {
                 // Two save paths. With SaveAs enabled the adapted profile is written under the
                 // typed name in the base file's folder: base folder Profiles and name My.Scan give
-                // Profiles\My plus ScanProfile.Extension, because ChangeExtension replaces what
-                // follows the last dot. Otherwise the adapted values are cloned into the base
+                // Profiles\My.Scan plus ScanProfile.Extension.
+                // Otherwise the adapted values are cloned into the base
                 // profile, which is saved over its own file.
                 ScanProfile profileToSave = this.baseProfile;
                 string name = profileToSave.FileInfo.FullName;
@@ -1872,7 +1872,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                 if (this.saveAsWizardStep.IsSaveAsEnabled) {
                     string path = System.IO.Path.GetDirectoryName(name);
                     name = System.IO.Path.Combine(path, this.saveAsWizardStep.NewProfileName);
-                    name = System.IO.Path.ChangeExtension(name, ScanProfile.Extension);
+                    name = name + ScanProfile.Extension;
 
                     // the profile to save is the one we have adapted
                     profileToSave = this.WorkScanProfile;

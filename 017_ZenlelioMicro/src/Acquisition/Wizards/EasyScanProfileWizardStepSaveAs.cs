@@ -141,7 +141,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		private static bool ExistsProfileWithName(string profileName)
 		{
 			var profileFile = Path.Combine(UserScanProfilesFolder, profileName);
-			profileFile = Path.ChangeExtension(profileFile, ScanProfile.Extension);
+			profileFile = profileFile + ScanProfile.Extension;
 			return File.Exists(profileFile);
 		}
 		
