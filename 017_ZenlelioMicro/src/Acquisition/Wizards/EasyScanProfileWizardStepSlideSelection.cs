@@ -176,6 +176,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		{
 			this.Wizard.PropertyChanged -= Wizard_PropertyChanged;
 			ScanManager.Instance.PropertyChanged -= ScanManager_PropertyChanged;
+			ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= SlideScannerPositionSettled;
 			
 			if (this.Wizard.PreviewImage != null)
 			{
@@ -227,6 +228,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				}
 				else
 				{
+					this.Wizard.SlideData = this.slide;
 					Wizard.StartTempLabelandPreview("Preview", Localizer.Instance.GetString("EasyScanProfileWizardStepSlideSelectionControl_LoadAndPreviewMessage", "Make preview image ..."));
 				}
 			}
