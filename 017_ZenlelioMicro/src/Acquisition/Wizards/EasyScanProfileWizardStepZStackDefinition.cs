@@ -399,7 +399,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             catch (OptimalDistanceException)
             {
                 // An OptimalDistanceException is not treated as fatal; the step continues and the
-                // infinite spacing yields a one-level stack.
+                // spacing already configured in the setup is kept.
                 this.optimalDistance = double.PositiveInfinity;
             }
 
@@ -457,7 +457,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     // the optimal distance.
                     focSetup.First = -totalRange / 2.0f;
                     focSetup.Last = totalRange / 2.0f;
-                    focSetup.Interval = this.optimalDistance;
+                    if (!double.IsInfinity(this.optimalDistance))
+                    {
+                        focSetup.Interval = this.optimalDistance;
+                    }
                 }
                 else if (focSetup != null)
                 {
@@ -476,7 +479,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         // size, using the same centred range as the fluorescence branch.
                         this.FocusSetup.LowerLimit = -totalRange / 2.0f;
                         this.FocusSetup.UpperLimit = totalRange / 2.0f;
-                        this.FocusSetup.StepSize = this.optimalDistance;
+                        if (!double.IsInfinity(this.optimalDistance))
+                        {
+                            this.FocusSetup.StepSize = this.optimalDistance;
+                        }
                     }
                     else
                     {
