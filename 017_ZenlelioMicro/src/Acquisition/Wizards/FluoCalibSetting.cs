@@ -550,11 +550,17 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		/// </summary>
 		public static int CompareBySpectrum(FluoCalibSetting left, FluoCalibSetting right)
 		{
-			if (left.Score == 0 || left.Spectrum == null || left.IsRemoved)
+			bool leftInvalid = left.Score == 0 || left.Spectrum == null || left.IsRemoved;
+			bool rightInvalid = right.Score == 0 || right.Spectrum == null || right.IsRemoved;
+			if (leftInvalid && rightInvalid)
+			{
+				return 0;
+			}
+			if (leftInvalid)
 			{
 				return 1;
 			}
-			if (right.Score == 0 || right.Spectrum == null || right.IsRemoved)
+			if (rightInvalid)
 			{
 				return -1;
 			}
@@ -564,7 +570,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			{
 				return -1;
 			}
-			if (left.Score < right.Score)
+			if (leftLower > rightLower)
 			{
 				return 1;
 			}
@@ -806,7 +812,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		public FluoCalibSettingList RemoveNotUniqueByScore(Comparison<FluoCalibSetting> comparison, string reason)
 		{
 			FluoCalibSettingList settingList = new FluoCalibSettingList(Count);
-			for (int i = 0; i < Count - 1; i++)
+			for (int i = 0; i < Count; i++)
 			{
 				FluoCalibSetting setting1 = this[i];
 				for (int j = i + 1; j < Count; j++)
@@ -815,6 +821,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 					{
 						this[j].IsRemoved = true;
 						this[j].RemoveReason = String.Format(reason, setting1.InstanceNr);
+						i = j;
 					}
 					else
 					{
