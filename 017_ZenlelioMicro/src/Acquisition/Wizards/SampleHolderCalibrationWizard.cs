@@ -815,7 +815,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			// device view models are torn down.
 			base.OnWizardClosing(closeOptions);
 
-			LiveImageDocument doc = camera.LiveImageDocument;
+			LiveImageDocument doc = camera != null ? camera.LiveImageDocument : null;
 
 			if (doc != null && doc.Crosshairs != null)
 			{
@@ -1135,9 +1135,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			ImageViewModel liveViewer = GetLiveViewer();
 			// The status panel is shown only for multi-shape templates, and its data context is
 			// the wizard itself, which exposes the four corner status properties.
-			liveViewer.OptionsVisibilities.RegisterDataContext("CalibrationStatus", isMultiShapeTemplate ? Visibility.Visible : Visibility.Collapsed);
+			if (liveViewer != null)
+			{
+				liveViewer.OptionsVisibilities.RegisterDataContext("CalibrationStatus", isMultiShapeTemplate ? Visibility.Visible : Visibility.Collapsed);
+			}
 
-			if (isMultiShapeTemplate)
+			if (isMultiShapeTemplate && liveViewer != null)
 			{
 				liveViewer.OptionsDataContexts.RegisterDataContext("CalibrationStatus", this);
 			}
@@ -1525,6 +1528,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		{
 			// Looks up the view info registered for the live viewer type. Any viewer of another
 			// type gives null.
+			if (ViewInfos == null)
+				return null;
 			return ViewInfos[typeof(ImageLiveViewModel)].Viewer as ImageLiveViewModel;
 		}
 
@@ -1649,10 +1654,25 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			DisposeDeviceViewModel(stageViewModel);
 			DisposeDeviceViewModel(focusViewModel);
 
-			cameraViewModel.Device = null;
-			objectiveViewModel.Device = null;
-			stageViewModel.Device = null;
-			focusViewModel.Device = null;
+			if (cameraViewModel != null)
+			{
+				cameraViewModel.Device = null;
+			}
+
+			if (objectiveViewModel != null)
+			{
+				objectiveViewModel.Device = null;
+			}
+
+			if (stageViewModel != null)
+			{
+				stageViewModel.Device = null;
+			}
+
+			if (focusViewModel != null)
+			{
+				focusViewModel.Device = null;
+			}
 
 			cameraViewModel = null;
 			objectiveViewModel = null;
