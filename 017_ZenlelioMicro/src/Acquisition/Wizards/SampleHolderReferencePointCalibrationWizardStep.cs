@@ -498,6 +498,12 @@ public partial class ApoTomeCalibrationChartControl : UserControl, System.Window
       }
       else if (e.Property.Name.Equals(ItemsSourceProperty.Name))
       {
+        ObservableCollection<Point> oldSource = e.OldValue as ObservableCollection<Point>;
+        if (oldSource != null)
+        {
+          oldSource.CollectionChanged -= control.ApoTomeCalibrationControl_CollectionChanged;
+        }
+
         control.ItemsSourceChanged();
       }
       else if (e.Property.Name.Equals(MinimumProperty.Name))
