@@ -1338,7 +1338,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     }
                     if (!this.SlideData.OCRResult.Equals(String.Empty))
                     {
-                        information += "OCR:\n" + this.SlideData.OCRResult;
+                        information = (this.SlideData.RecognizedBarcodeInformation.Equals(String.Empty) ? String.Empty : information) + "OCR:\n" + this.SlideData.OCRResult;
                     }
                 }
                 return information;
@@ -1993,7 +1993,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             s1.AppendFormat("{0} mode,\n", tuple.Item2 ? "Offline" : "Online");
             this.OnPropertyChanged("IsOfflineMode");
             IsPreviewImageAvailable = false;
-            s1.AppendFormat("Profile: {0}\n", (tuple.Item3 != null) ? tuple.Item3.Name : slideItem.Profile2Use.Name);
+            s1.AppendFormat("Profile: {0}\n", (tuple.Item3 != null) ? tuple.Item3.Name : ((slideItem != null) ? slideItem.Profile2Use.Name : "no profile given,"));
             log.Info(s1);
             // Without slide data the wizard stops with an error before any profile or camera is
             // touched.
@@ -2369,8 +2369,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // The frame is captured before anything can change it, so finish and close can restore
             // it. The live ROI covers the full maximum frame size.
-            originalCameraFrame = CameraPreview.FrameRectangle;
-            prescanCameraLiveROI = new System.Windows.Rect(((Camera)CameraPreview).MaxFrameSize);
+            if (CameraPreview != null)
+            {
+                originalCameraFrame = CameraPreview.FrameRectangle;
+                prescanCameraLiveROI = new System.Windows.Rect(((Camera)CameraPreview).MaxFrameSize);
+            }
 
             string previewImage = null;
             // The stored tissue detection image is used only when the slide has a name. Otherwise
