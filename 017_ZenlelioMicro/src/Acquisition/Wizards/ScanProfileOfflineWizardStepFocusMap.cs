@@ -575,7 +575,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // Raised last, after the wizard's type, camera collection and selected camera are
                 // all updated.
                 this.OnPropertyChanged("FocusMapType");
-                this.OnPropertyChanged("TriggeredCamera");
+                this.OnPropertyChanged("UseTriggeredCamera");
             }
         } // FocusMapType
 
