@@ -77,12 +77,19 @@ public ScanProfileOfflineWizardStepLabelScan(Zenlelio.Micro.Application.Wizards.
 
     // Lamp parameters of the reflected-light prescan lamp within the label light setting, and from
     // them the "Intensity" parameter this step reads and writes.
-    ParameterCollection pcRLPrescan = hsLamp.Find(ComponentIds.RLPrescanLamp);
+    ParameterCollection pcRLPrescan = (hsLamp != null) ? hsLamp.Find(ComponentIds.RLPrescanLamp) : null;
 
-    this.labelLightIntensity = pcRLPrescan.Find("Intensity");
+    this.labelLightIntensity = (pcRLPrescan != null) ? pcRLPrescan.Find("Intensity") : null;
 
     // take acquisition data to get data grabber and camera setting
     AcquisitionBlock block = preExperiment.ExperimentBlocks[0] as AcquisitionBlock;
+
+    if (block == null)
+    {
+        this.ParentWizard.IsFinishEnabled = false;
+        this.CanMoveToNextStep = true;
+        return;
+    }
 
     // get also all data grabbers for first channel setup of first track
     this.acquisitionModeSetup = block.GetHelperSetup(typeof(AcquisitionModeSetup)) as AcquisitionModeSetup;
@@ -163,7 +170,8 @@ public ScanProfileOfflineWizardStepLabelScan(Zenlelio.Micro.Application.Wizards.
         this.wizscanProfileWizard.CurrentStatusText = Localizer.Instance.GetString("AdvancedScanProfileWizardMainControl_StatusLabelOffline", "Please define settings to capture and interpret the label area.");
         
         // label light on for change
-        this.wizscanProfileWizard.ReflectedLightPrescanLampViewModel.Intensity = this.labelLightIntensity.ToDoubleValue(this.wizscanProfileWizard.WorkScanProfile.LabelLampIntensity);
+        if (this.labelLightIntensity != null)
+            this.wizscanProfileWizard.ReflectedLightPrescanLampViewModel.Intensity = this.labelLightIntensity.ToDoubleValue(this.wizscanProfileWizard.WorkScanProfile.LabelLampIntensity);
     } // BeginStepCore()
 
 
@@ -173,7 +181,8 @@ public ScanProfileOfflineWizardStepLabelScan(Zenlelio.Micro.Application.Wizards.
     /// </summary>
     protected override void EndStepCore(WizardStepOptions stepOptions)
     {
-        this.labelLightIntensity.SetValue(this.wizscanProfileWizard.ReflectedLightPrescanLampViewModel.Intensity);
+        if (this.labelLightIntensity != null)
+            this.labelLightIntensity.SetValue(this.wizscanProfileWizard.ReflectedLightPrescanLampViewModel.Intensity);
 
         // turn light off for change back from single image
         this.wizscanProfileWizard.ReflectedLightPrescanLampViewModel.Intensity = 0.0;
