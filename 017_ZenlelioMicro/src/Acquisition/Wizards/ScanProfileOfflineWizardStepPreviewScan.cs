@@ -252,7 +252,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
       // set up properties in the content control
       if (!this.PrescanMode)
       {
-        this.wizscanProfileWizard.TransmittedLightPrescanLampViewModel.Intensity = this.previewLightIntensity.ToDoubleValue(this.wizscanProfileWizard.WorkScanProfile.PreviewLampIntensity);
+        if (this.previewLightIntensity != null)
+        {
+          this.wizscanProfileWizard.TransmittedLightPrescanLampViewModel.Intensity = this.previewLightIntensity.ToDoubleValue(this.wizscanProfileWizard.WorkScanProfile.PreviewLampIntensity);
+        }
       }
       else
       {
@@ -283,7 +286,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
       // in prescan mode only the coarse focus map experiment data is validated.
       if (!this.PrescanMode)
       {
-        this.previewLightIntensity.SetValue(this.wizscanProfileWizard.TransmittedLightPrescanLampViewModel.Intensity);
+        if (this.previewLightIntensity != null)
+          this.previewLightIntensity.SetValue(this.wizscanProfileWizard.TransmittedLightPrescanLampViewModel.Intensity);
       }
       else
       {
