@@ -437,8 +437,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             { 
                 if (PreviewImage != null)
                 {
-                    // The earlier preview is closed before the new file is read.
+                    // The earlier preview is closed and released before the new file is read.
                     PreviewImage.Close();
+                    this.PreviewImage = null;
                 }
 
                 // open the image / load to preview image
@@ -467,8 +468,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    this.IsPreviewImageAvailable = false;
+                    log.InfoFormat("Preview image '{0}' could not be opened: {1}", previewImage, ex.Message);
                 }
                 finally
                 {
@@ -1021,13 +1024,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // The single tissue-detection step created just above becomes the start step.
             result.InitialWizardStep = this.scanProfileTissueDetectionStepTissueDetection;
-            // Marks the preview as available after startup, whatever SetSlideItem decided.
-            this.IsPreviewImageAvailable = true;
+            // Marks the preview as available after startup only when a preview image was loaded.
+            this.IsPreviewImageAvailable = this.PreviewImage != null;
             this.HelpId = "9064";
             ScanProfileWizardStepTissueDetection.HelpId = this.HelpId;
             
             SetupTissueDetectionSettings();
 
+            this.WorkScanProfile.PropertyChanged -= new PropertyChangedEventHandler(OnWorkScanProfilePropertyChanged);
             this.WorkScanProfile.PropertyChanged +=  
                 new PropertyChangedEventHandler(OnWorkScanProfilePropertyChanged);
             // Removing before adding keeps a single registration of the handler even if
