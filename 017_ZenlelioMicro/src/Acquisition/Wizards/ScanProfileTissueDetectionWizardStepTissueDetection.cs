@@ -384,8 +384,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		private void TissueDetectionSettings_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			// The flag stays raised while this handler runs, so a histogram "High" notification it
-			// triggers is not taken as a manual pick (see the histogram handler); it is lowered at
-			// the end.
+			// triggers is not taken as a manual pick (see the histogram handler); its earlier value
+			// is restored at the end.
+			bool wasTissueDetectionSettingsChangePending = this.isTissueDetectionSettingsChangePending;
 			this.isTissueDetectionSettingsChangePending = true;
 			if (this.Wizard.TissueDetectionLiveUpdate)
 			{
@@ -466,7 +467,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				}
 			}
 
-			this.isTissueDetectionSettingsChangePending = false;
+			this.isTissueDetectionSettingsChangePending = wasTissueDetectionSettingsChangePending;
 		}
 
 		/// <summary>
