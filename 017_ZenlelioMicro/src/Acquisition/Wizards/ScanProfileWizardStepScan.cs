@@ -451,6 +451,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // Validation is skipped on cancel. The handler is removed in both cases.
                 wizscanProfileWizard.ValidateExperimentDataofStep(ScanProfileWizard.PolluxExperimentType.Scan);
             }
+            ScanManager.Instance.SlideScanner.ActualSlideScannerPositionSettled -= SlideScannerPositionSettled;
             wizscanProfileWizard.PropertyChanged -= OnWizscanProfileWizardPropertyChanged;
         }
 
@@ -473,7 +474,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         log.DebugFormat("ScanProfileWizardStepScan: SetNewCamera: store current camera configuration! camera: {0}", camera.Name);
                     }
 
-                    ParameterCollection paramCollection = camera.ActualParameterGroup[0];
+                    ParameterCollection paramCollection = camera.ActualParameterGroup[0].Clone();
                     wizscanProfileWizard.RemoveMetaAndReadOnlyParameters(ref paramCollection);
                     cameraParameterCollection.Merge(paramCollection);
                 }
@@ -493,7 +494,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     {
                         if (cam.ComponentId == otherCamera)
                         {
-                            ParameterCollection newCameraParams = cam.ActualParameterGroup[0];
+                            ParameterCollection newCameraParams = cam.ActualParameterGroup[0].Clone();
                             wizscanProfileWizard.RemoveMetaAndReadOnlyParameters(ref newCameraParams);
                             acquisitionModeSetup.DetectorsParameterGroup.Add(newCameraParams);
                             cameraParameterCollection = acquisitionModeSetup.DetectorsParameterGroup.Find(otherCamera);
