@@ -909,7 +909,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     while (startValue > maxValue)
                     {
                         stepSize /= 2;
-                        startValue = previousValue - stepSize;
+                        startValue = previousValue + stepSize;
                     }
 
                     if (stepSize < stepWidth)
@@ -1427,7 +1427,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             Region2d reg1 = new Region2d();
             reg1.SetLine(xStart, (yCenter - (yCenter / 4)), xW, (yCenter - (yCenter / 4)));
-            SlideScannerWizardHelper.DrawLine(this.cameraImageDocument, "profil2", xStart, (yCenter - (yCenter / 2)), xW, (yCenter - (yCenter / 2)), 4, "", Brushes.Red, 48.0);
+            SlideScannerWizardHelper.DrawLine(this.cameraImageDocument, "profil2", xStart, (yCenter - (yCenter / 4)), xW, (yCenter - (yCenter / 4)), 4, "", Brushes.Red, 48.0);
 
             Region2d reg2 = new Region2d();
             reg2.SetLine(xStart, (yCenter + (yCenter / 4)), xW, (yCenter + (yCenter / 4)));
@@ -1435,9 +1435,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 this.cameraImageDocument, 
                 "profil3", 
                 xStart, 
-                (yCenter + (yCenter / 2)), 
+                (yCenter + (yCenter / 4)), 
                 xW, 
-                (yCenter + (yCenter / 2)), 
+                (yCenter + (yCenter / 4)), 
                 4, 
                 string.Empty, 
                 Brushes.Red, 
@@ -1615,7 +1615,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             this.scalingStep = new SlideScannerScalingStep(this, typeof(Controls.SlideScannerCalibrationScalingStepControl), Localizer.Instance.GetString("SlideScannerCalibrationWizard_StepScalingOrientation", "Scaling calibration"));
             AddStep(this.scalingStep);
 
-            if (this.Devices.FluoCamera != null)
+            if (this.Devices != null && this.Devices.FluoCamera != null)
             {
                 this.shadingStep = new SlideScannerFluoShadingStep(this, typeof(Controls.SlideScannerFlouShadingStepControl), Localizer.Instance.GetString("SlideScannerCalibrationWizard_StepFluoShading", "Fluorescence calibration"));
                 AddStep(shadingStep);
