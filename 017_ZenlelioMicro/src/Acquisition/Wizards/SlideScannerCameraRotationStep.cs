@@ -287,6 +287,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         internal void CheckCameraRotation(double scalingX, double scalingY, double border, int dirX, int dirY, double phi)
         {
+            if (timer != null)
+            {
+                timer.Stop();
+                timer.Tick -= new EventHandler(RotationTimer_Tick);
+            }
             MoveToCenter(scalingX, scalingY, phi, dirX, dirY);
             
             Wizard.ActivateCameraImage(SelectedCamera, true);
@@ -294,6 +299,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             
             double xC;
 
+            movedLeft = 0d;
             // The third output is the target's equal-area diameter in pixels, and it stays 0 if no
             // round target was found.
             MeasureImageL(CameraImageDocument, CameraImageDocument, LiveMeasureMode.CenterWithoutAnnotations,
