@@ -697,10 +697,13 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         }
                         xC = cX;
                         yC = cY;
+                        data.Dispose();
                         coll.Dispose();
                         return true;
                     }
                 }
+                data.Dispose();
+                coll.Dispose();
             }
             // Reached only when no region matched or the image was null; it writes the clean-slide
             // message and returns false with a zero centre.
@@ -953,7 +956,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // the stage starts from the stored circle centre.
                 if (OpticArray.HaveDraftScaling == true)
                 {
-                    Devices.SetExposure(SelectedCamera, DraftScaling.DraftExposure, false);
+                    Devices.SetExposure(Devices.ScanCamera, DraftScaling.DraftExposure, false);
                     Devices.SetLampIntensity(Devices.TlLamp, DraftScaling.DraftIntensity, false);
                     Devices.SetFocus(OpticArray[0].FocusPosition, false);
                     Devices.MoveAbs(Wizard.OpticArray.CircleCenter.Value, false);
