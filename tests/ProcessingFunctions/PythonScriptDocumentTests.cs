@@ -31,5 +31,15 @@ namespace Tests.ProcessingFunctions
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void ALaterMarkerLineStaysInThePublicPart()
+        {
+            var script = new PythonScript();
+            script.Text = "import math\r\n## public section\r\na = 1\r\n## public section\r\nb = 2";
+
+            Assert.Equal("import math", script.TextHidden);
+            Assert.Equal("a = 1\r\n## public section\r\nb = 2", script.TextPublic);
+        }
     }
 }
