@@ -3528,11 +3528,12 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                     newData.DistanceDelayOfPreviousPhase = 0;
                     newData.IsMainTimelinePhase = this.MainTimeLineControl;
 
-                    // The new edges are also written to the dragged control, and that control is
+                    // The new edges are also written to the inserted control, and that control is
                     // placed on the canvas.
-                    timeLineItemControl.StartExperimentBlockOffset = startExperimentBlockOffset;
-                    timeLineItemControl.StopExperimentBlockOffset = stopExperimentBlockOffset;
-                    timeLineItemControl.PlaceOnCanvas();
+                    newCtrl.StartExperimentBlockOffset = startExperimentBlockOffset;
+                    newCtrl.StopExperimentBlockOffset = stopExperimentBlockOffset;
+                    newCtrl.Width = newData.Width;
+                    newCtrl.PlaceOnCanvas();
 
                     // The slot ends where the next phase starts, so a next phase in the same block
                     // now follows with no delay.
@@ -4514,9 +4515,9 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 
                 if (changedControl != null)
                 {
-                    // In this path the flag is shown while the phase is narrower than the
-                    // threshold.
-                    bool buttonVisiable = changedControl.Width < TimelineEditorDataType.TimeLinePhaseShowFlagThreshold;
+                    // As on add and insert, the flag is shown once the phase is at least as wide
+                    // as the threshold.
+                    bool buttonVisiable = changedControl.Width >= TimelineEditorDataType.TimeLinePhaseShowFlagThreshold;
 
                     this.MoveSmallPhaseFlag(changedControl, buttonVisiable);
                 }
