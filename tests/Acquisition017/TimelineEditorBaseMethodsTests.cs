@@ -38,5 +38,15 @@ namespace Tests.Acquisition017
             Assert.Equal(150000.0, TimelineEditorBaseMethods.GetTimeSpanInMs(TimeUnitExtended.min, 2.5, 100));
             Assert.Equal(40.0, TimelineEditorBaseMethods.ConvertMsToOtherTimeType(40, TimeUnitExtended.Cycles, 0));
         }
+
+        // A dragged distance whose duration has a fraction of a millisecond keeps that fraction:
+        // at the ms level with 20 per unit, 24690 is 1234.5 ms.
+        [Fact]
+        public void ADistanceReadsBackAsATimeWithItsFractionOfAMillisecond()
+        {
+            TimeSpan time = new TimelineEditorBaseMethods().ConvertDistanceToTime(24690, TimeUnitExtended.ms, 20, 250);
+
+            Assert.Equal(TimeSpan.FromTicks(12345000), time);
+        }
     }
 }
