@@ -8,7 +8,8 @@ namespace Tests.Acquisition017
 {
     /// <summary>
     /// The ApoTome phase calibration's measurement: the brightness of the difference of two phase
-    /// images is the mean gray value over the ROI, clipped to the image. (The grid focusing's
+    /// images is the mean gray value over the ROI, clipped to the image; the subtraction of two
+    /// phase images runs on images of any size. (The grid focusing's
     /// sharpness needs a camera device, which holds WPF bitmaps and can't be made under Mono.)
     /// </summary>
     public class ApoTomeWizardMeasurementTests
@@ -48,6 +49,20 @@ namespace Tests.Acquisition017
             double clipped;
             Assert.True(new ApoTomeBrightnessCalculator(difference, null, new Int32Rect(6, 4, 5, 5)).GetBrightnessValueDifference(out clipped));
             Assert.Equal(654.5, clipped, 6);
+        }
+
+        [Fact]
+        public void TwoSmallImagesAreSubtractedWithoutError()
+        {
+            ImageDocument first = Gray16(8, 6, (x, y) => 100 * x + y + 50);
+            ImageDocument second = Gray16(8, 6, (x, y) => 50);
+            var output = new ImageDocument();
+
+            var subtraction = new ApoTomeSubtractFunction(first, second, output);
+            subtraction.Execute();
+
+            Assert.Null(subtraction.LastError);
+            Assert.Equal(1, output.SubBlocks.Count);
         }
     }
 }
