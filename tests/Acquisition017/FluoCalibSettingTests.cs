@@ -71,5 +71,28 @@ namespace Tests.Acquisition017
             Assert.Equal(3, st.GetAttributeValue("ReflectorChangerPos", 0));
             Assert.Equal(490, FirstBand(st, "ExcitationFilter").Upper);
         }
+
+        // Pruning a sorted list keeps the first of each run of equal settings and names it in every
+        // later one's reason, and keeps a last setting that differs from the one before.
+        [Fact]
+        public void RemoveNotUniqueByScoreKeepsFirstOfEachRun()
+        {
+            var list = new FluoCalibSettingList();
+            for (int i = 0; i < 4; i++)
+            {
+                FluoCalibSetting setting = SettingForSlide();
+                var cube = new ReflectorConfiguration { Type = ChangerElementType.FluoReflector, Position = 3 };
+                cube.WavelengthAreas.Add(new ReflectorWavelengthArea { ExcitationLow = 450, ExcitationHigh = 490, EmissionLow = 500, EmissionHigh = 550 });
+                setting.AddFilterElement(cube);
+                list.Add(setting);
+            }
+
+            FluoCalibSettingList kept = list.RemoveNotUniqueByScore((a, b) => list.IndexOf(a) > 0 && list.IndexOf(b) > 0 ? 0 : 1, "worse than {0}");
+
+            Assert.Equal(new[] { list[0], list[1] }, kept);
+            string first = Saved(list[1]).GetAttributeValue("InstanceNr", 0).ToString();
+            Assert.Equal("worse than " + first, Saved(list[3]).GetAttributeValue("RemoveReason", ""));
+            Assert.Equal(2, new FluoCalibSettingList(new[] { list[0], list[1] }).RemoveNotUniqueByScore((a, b) => 1, "{0}").Count);
+        }
     }
 }
