@@ -106,16 +106,16 @@ namespace Zenlelio.Micro.Analyzing.Processing
             Analyzing.Script.PythonScripterItem item = plist.GetItem(this.FileName);
             try
             {
-            Analyzing.Script.PythonScripter ps = item.PythonScripter;
-            if (ps == null)
-            {
-                return;
-            }
-            // The script sees the tile as the global "ap"; with FunctionName "AnalyzeTile" the
-            // executed text is "AnalyzeTile(ap)".
-            Microsoft.Scripting.Hosting.ScriptScope scope = ps.PythonEngine.Runtime.Globals;
-            scope.SetVariable("ap", parameter);
-            ps.Execute(this.FunctionName + "(ap)");
+                Analyzing.Script.PythonScripter ps = item.PythonScripter;
+                if (ps == null)
+                {
+                    return;
+                }
+                // The script sees the tile as the global "ap"; with FunctionName "AnalyzeTile" the
+                // executed text is "AnalyzeTile(ap)".
+                Microsoft.Scripting.Hosting.ScriptScope scope = ps.PythonEngine.Runtime.Globals;
+                scope.SetVariable("ap", parameter);
+                ps.Execute(this.FunctionName + "(ap)");
             }
             finally
             {
