@@ -338,7 +338,6 @@ namespace Zenlelio.Micro.Processing
             var total = tsize * blocksByC.Count;
             var current = 0;
 
-            int channelIndex = 0;
             // The output is emptied so that it holds only the blocks written by this run.
             outputImage.SubBlocks.Clear();
 
@@ -477,14 +476,13 @@ namespace Zenlelio.Micro.Processing
                 }
             };
 
-            // The sequential path sets channelIndex before each group. The parallel path runs the
+            // The sequential path runs the groups one after another. The parallel path runs the
             // groups through PLINQ; on failure it cancels and keeps the first inner exception as
             // LastError.
             if (MaxThreadCount == 1)
             {
                 foreach (var blocksForC in blocksByC)
                 {
-                    channelIndex = blocksForC.Key;
                     processBlocks(blocksForC);
                 }
             }
