@@ -2,9 +2,9 @@
  * Keeps the live, snap and autofocus buttons of the fluorescence scan step in step with the
  * running flags of the wizard's TransactedExperimentViewModel. Each load drops the old
  * subscription and takes that view model only when the wizard in DataContext reports fluorescence.
- * It then subscribes and sets the live and snap buttons at once; unloading unsubscribes. Each
- * button switches between a started state with the stop command and an idle state with the start
- * command, both opened by name from ApplicationCommandManager.
+ * It then subscribes and sets the live, snap and autofocus buttons at once; unloading unsubscribes.
+ * Each button switches between a started state with the stop command and an idle state with the
+ * start command, both opened by name from ApplicationCommandManager.
  */
 #region using
 using System;
