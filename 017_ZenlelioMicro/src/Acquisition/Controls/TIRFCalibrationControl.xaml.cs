@@ -352,12 +352,12 @@ namespace Zenlelio.Micro.Acquisition.Controls
 
 		private void ShowGradient()
 		{
-			// Removing before adding keeps the series from appearing twice when ShowGradient runs
-			// while it is already shown.
 			if (chartable == null || chartable.DataSeriesCollection == null)
 			{
 				ReinitializeChartable();
 			}
+			// Removing before adding keeps the series from appearing twice when ShowGradient runs
+			// while it is already shown.
 			if (chartable.DataSeriesCollection.Contains(gradientDataSeries))
 			{
 				chartable.DataSeriesCollection.Remove(gradientDataSeries);
@@ -724,8 +724,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		#region Variables
 
 		/// <summary>
-		/// Stays null until the first point arrives or the chart is cleared; ReinitializeChartable
-		/// replaces it whole rather than emptying it.
+		/// Stays null until the first point arrives, the gradient is shown or the chart is cleared;
+		/// ReinitializeChartable replaces it whole rather than emptying it.
 		/// </summary>
 		private ChartableObject chartable;
 
