@@ -261,7 +261,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             this.CheckThread();
 
             // The four mode blocks below are tested one after another, not as else-if, so a single
-            // completion finalizes every mode whose flag is set.
+            // completion finalizes every mode whose flag is set; the snap and continuous blocks
+            // also need the completion to carry their own document, or none.
             // A frame of the continuous loop leaves the snap running; a failed snap (no document)
             // still ends it.
             if (this.IsSnapRunning && (e.ImageDocument == null || e.ImageDocument == this.activeSnapDocument.Document))
