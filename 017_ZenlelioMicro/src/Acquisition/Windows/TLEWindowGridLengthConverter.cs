@@ -77,8 +77,8 @@ namespace Zenlelio.Micro.Acquisition.Windows {
             GridLength TLELength = new GridLength(0d);
             if (is2Images) {
                 // Example: a width of 900 gives 900 / 3 * 2 - 100 = 500 with two images, and 900 -
-                // 100 = 800 with one. Together with the ROI column, 100 of the width always stays
-                // unassigned.
+                // 100 = 800 with one. Together with the ROI column, 100 of the width stays
+                // unassigned, unless the length would fall below 0; it is then held at 0.
                 TLELength = new GridLength(Math.Max(0d, (totallength / 3) * 2 - 100d));
             } else {
                 TLELength = new GridLength(Math.Max(0d, totallength - 100d));
