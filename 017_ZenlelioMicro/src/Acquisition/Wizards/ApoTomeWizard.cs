@@ -1234,9 +1234,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// <returns>The grating period or 0 in case of an error.</returns>
         internal double GetActualLiveGratingPeriod()
         {
-            // Returns 0 without hardware or camera. Otherwise it passes the stand magnification,
-            // the current grid's line density and the camera's pixel distance to the shared
-            // calculator, which derives the period.
+            // Returns 0 without hardware, camera or configuration. Otherwise it passes the stand
+            // magnification, the current grid's line density and the camera's pixel distance to
+            // the shared calculator, which derives the period.
             double gratingPeriod = 0;
             if ((devices.ApoTomeHardware == null) || (devices.Camera == null))
             {
