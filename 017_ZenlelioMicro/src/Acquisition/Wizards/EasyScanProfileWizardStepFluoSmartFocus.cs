@@ -73,7 +73,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         private bool isSnappedAfterAutoFocusBackup = ApplicationOptions.IsSnappedAfterAction;
         /// <summary>
-        /// Captured only when a non-triggered run starts, and restored in case 3 of that same path.
+        /// Captured only when a non-triggered run starts, and restored in case 3 of that same path,
+        /// or by EndStepCore when that run is stopped.
         /// </summary>
         private bool isLiveAutomaticallyStartedBackup = ApplicationOptions.IsLiveAutomaticallyStarted;
 
