@@ -1133,14 +1133,16 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			}
 
 			ImageViewModel liveViewer = GetLiveViewer();
-			// The status panel is shown only for multi-shape templates, and its data context is
-			// the wizard itself, which exposes the four corner status properties.
-			if (liveViewer != null)
+			if (liveViewer == null)
 			{
-				liveViewer.OptionsVisibilities.RegisterDataContext("CalibrationStatus", isMultiShapeTemplate ? Visibility.Visible : Visibility.Collapsed);
+				return null;
 			}
 
-			if (isMultiShapeTemplate && liveViewer != null)
+			// The status panel is shown only for multi-shape templates, and its data context is
+			// the wizard itself, which exposes the four corner status properties.
+			liveViewer.OptionsVisibilities.RegisterDataContext("CalibrationStatus", isMultiShapeTemplate ? Visibility.Visible : Visibility.Collapsed);
+
+			if (isMultiShapeTemplate)
 			{
 				liveViewer.OptionsDataContexts.RegisterDataContext("CalibrationStatus", this);
 			}
