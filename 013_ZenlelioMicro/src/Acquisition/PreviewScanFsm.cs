@@ -1605,15 +1605,7 @@ namespace Zenlelio.Micro.Acquisition
 			{
 				// On success the input documents are closed first, and then the stitched output
 				// overwrites the prescan image file.
-				var inputs = e.Function.GetInputImages();
-				foreach (var input in inputs)
-				{
-					var input2Close = input as ImageDocument;
-					if (input2Close != null)
-					{
-						input2Close.Close();
-					}
-				}
+				CloseInputDocuments(e.Function);
 
 				// Zlib is the default compression; with JPEG XR post-processing the quality is 100
 				// for lossless, and otherwise it is the profile's lossy compression rate.
@@ -1642,18 +1634,27 @@ namespace Zenlelio.Micro.Acquisition
                     this.slItem.LastError = e.Function.LastError.Message;
                 }
 				log.ErrorFormat("PreviewScanFsm: OnStitchingFunctionCompleted(): error occured: {0}", e.Function.LastError.Message);
-				foreach (var input in e.Function.GetInputImages())
-				{
-					var input2Close = input as ImageDocument;
-					if (input2Close != null)
-					{
-						input2Close.Close();
-					}
-				}
+				CloseInputDocuments(e.Function);
 				this.outputOfflineStitching.Close();
 				this.Trigger(this.eventError, this.storedFsmData);
 			}
         }
+
+		/// <summary>
+		/// Closes each input of the stitching function that is an image document; other inputs
+		/// are left open.
+		/// </summary>
+		private static void CloseInputDocuments(FunctionBase function)
+		{
+			foreach (var input in function.GetInputImages())
+			{
+				var input2Close = input as ImageDocument;
+				if (input2Close != null)
+				{
+					input2Close.Close();
+				}
+			}
+		}
 
 		/// <summary>
 		/// Records the file name of each image an experiment stores, using only ExperimentState
