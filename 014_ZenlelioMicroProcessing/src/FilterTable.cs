@@ -382,11 +382,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // Events are turned back on before the error is raised, because the normal
                 // re-enable at the end of ExecuteCore will not run.
-                bool outFlagIfCatch = false;
-                this.outTableDoc.EnableEvents(true, ref outFlagIfCatch);
-
-                bool inFlagIfCatch = false;
-                this.inputTableDoc.EnableEvents(true, ref inFlagIfCatch);
+                this.RestoreTableEvents();
 
                 throw new TableProcessingException(
                     Localizer.Instance.GetGroupedString(
@@ -454,13 +450,9 @@ namespace Zenlelio.Micro.Processing
                 this.outTableDoc.CopyFrom(tmpTableDoc);
             }
 
-            bool outFlagEnd = false;
             // Turns events back on, balancing the two EnableEvents(false) calls at the top of
             // ExecuteCore.
-            this.outTableDoc.EnableEvents(true, ref outFlagEnd);
-
-            bool inFlagEnd = false;
-            this.inputTableDoc.EnableEvents(true, ref inFlagEnd);
+            this.RestoreTableEvents();
         }
 
         /// <summary>
