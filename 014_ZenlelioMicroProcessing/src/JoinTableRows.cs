@@ -155,6 +155,15 @@ namespace Zenlelio.Micro.Processing
                 // Rows of input 2 are placed below those of input 1: with 3 rows in input 1, row 0 of
                 // input 2 becomes output row 3.
                 int offsetRow = this.inputTableDoc1.RowCount;
+
+                // Each output column that input 1 has reads input 2's column of the same name,
+                // which may stand at another position; the lookup is done once, not for each cell.
+                int[] input2ColumnIndices = new int[this.outTableDoc.ColumnCount];
+                for (int col = 0; col < input2ColumnIndices.Length; ++col)
+                {
+                    input2ColumnIndices[col] = col < this.inputTableDoc1.ColumnCount ? this.inputTableDoc2.Columns.IndexOf(this.inputTableDoc1.Columns[col].ColumnName) : col;
+                }
+
                 for (int row = this.inputTableDoc2.RowCount - 1; row >= 0; --row)
                 {
                     if (ExecuteSite.CancellationPending)
@@ -166,7 +175,7 @@ namespace Zenlelio.Micro.Processing
                     {
                         ExecuteSite.SetProgress(progress++, totalWork, Name + "...");
 
-                        var value = this.inputTableDoc2.AccessDataView.GetValue(row, col < this.inputTableDoc1.ColumnCount ? this.inputTableDoc2.Columns.IndexOf(this.inputTableDoc1.Columns[col].ColumnName) : col);
+                        var value = this.inputTableDoc2.AccessDataView.GetValue(row, input2ColumnIndices[col]);
                         this.outTableDoc.AccessDataView.SetValue(row + offsetRow, col, value);
                     }
                 }
