@@ -704,15 +704,6 @@ namespace Zenlelio.Micro.Processing
                     outBounds.SizeZ = 1;
                     outBounds.StartZ = centerZ;
                     blocks = blocksForCT.Where(b => b.Bounds.StartZ == centerZ);
-
-                    foreach (var block in blocks)
-                    {
-                        var clone = block.ShallowClone();
-                        clone.Bounds.StartZ = 0;
-                        clone.Bounds.StartC = OutputChannel(block);
-                        outputImage.SubBlocks.Add(clone);
-                    }
-                    return;
                 }
             }
 
