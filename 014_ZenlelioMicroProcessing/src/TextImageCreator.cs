@@ -180,11 +180,10 @@ namespace Zenlelio.Micro.Processing
             var bmp = new Bitmap(bounds.SizeX, bounds.SizeY, PixelFormat.Format24bppRgb);
 
             using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp))
+            using (Brush brush = new SolidBrush(Color.Red))
+            using (Font drawFont = new Font("Arial", 15, GraphicsUnit.Pixel))
             {
                 var p = new System.Drawing.Point(10, 100);
-                Brush brush = new SolidBrush(Color.Red);
-
-                Font drawFont = new Font("Arial", 15, GraphicsUnit.Pixel);
                 var s = new StringBuilder();
 
                 // Each channel index moves the text 25 pixels down from y = 100, so channel 2 is
@@ -203,8 +202,6 @@ namespace Zenlelio.Micro.Processing
                         s.AppendFormat("{0}:{1} ", d.ToString(), bounds.GetStart(d));
                 }
                 (g).DrawString(s.ToString(), drawFont, brush, p);
-                brush.Dispose();
-                drawFont.Dispose();
             }
 
             // GDI+ stores 24bpp RGB pixels in memory as blue, green, red, which is why the buffer
