@@ -176,14 +176,7 @@ namespace Zenlelio.Micro.Analyzing.Extra
                 // parameter.
                 scriptScope.SetVariable("ap", ap);
 
-                try
-                {
-                    scripter.Execute("Execute(ap)");
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                scripter.Execute("Execute(ap)");
             }
             else if (extension == ".Analyzer")
             {
