@@ -368,11 +368,8 @@ namespace Zenlelio.Micro.Analyzing.Script
 
 			var externalLibsPath = (appPath + ";" + ProcessingGlobals.Instance.AppRootPath);
 
-			Dictionary<string, object> options = new Dictionary<string, object>();
-			options.Add("SearchPaths", externalLibsPath);
 			scriptEngine.SetSearchPaths(externalLibsPath.Split(';'));
 
-			var runtime = Python.CreateRuntime(options);
 			// A fresh scope replaces the previous globals. FeatureManager is the only variable set
 			// from C# before the import script runs.
 			scriptEngine.Runtime.Globals = scriptEngine.CreateScope();
@@ -383,8 +380,6 @@ namespace Zenlelio.Micro.Analyzing.Script
 			environmentVariables.Add("Docs");
 			environmentVariables.Add("App");
 
-			var ipOps = runtime.Operations;
-			runtime.Shutdown();
 			var ctx = HostingHelpers.GetLanguageContext(scriptEngine);
 			var pyctx = ctx as IronPython.Runtime.PythonContext;
 			var options3 = pyctx.Options;
