@@ -363,10 +363,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 				chartable.DataSeriesCollection.Remove(gradientDataSeries);
 			}
 			InvalidateGradientDataSeries();
-            if (gradientDataSeries == null)
-            {
-                RecalculateGradientDataSeries();
-            }
+            RecalculateGradientDataSeries();
             if (gradientDataSeries != null)
 			{
 				chartable.AddDataSeries(gradientDataSeries);
