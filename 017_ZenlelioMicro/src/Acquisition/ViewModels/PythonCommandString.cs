@@ -387,12 +387,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 if (phaseModeCondition.Contains(PythonVarNameTimeDifferenceMs))
                 {
                     // Delay-style conditions count from the moment this timeline block became current.
-                    phaseModeScript += spaceString(spaceNum + 8) + "if setCurrentTimeLineBlockStartTime == False:" + wrap +
-                        spaceString(spaceNum + 12) + "currentTimelineBlockStartTime = DateTime().Now" + wrap +
-                        spaceString(spaceNum + 12) + "setCurrentTimeLineBlockStartTime = True" + wrap +
-                        spaceString(spaceNum + 8) + "currentTimeLineBlockCheckTime = DateTime().Now" + wrap +
-                        spaceString(spaceNum + 8) + "timeDifference = currentTimeLineBlockCheckTime - currentTimelineBlockStartTime" + wrap +
-                        spaceString(spaceNum + 8) + "timeDifferenceMS = timeDifference.TotalSeconds*1000" + wrap;
+                    phaseModeScript += TLEBlockElapsedTimeCommand(spaceNum + 8);
                 }
                 phaseModeScript += phaseModeCondition;
                 // A mode that yields no condition, or a zero offset, starts the block at once
@@ -421,13 +416,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // flag. Elapsed time is then recomputed on every pass; after 2.5 seconds,
             // timeDifferenceMS is 2500.0. All delay-style conditions compare against this
             // block-relative value.
-            script += spaceString(spaceNum + 4) + "if currentTimeLineBlockRunning == True:" + wrap +
-                spaceString(spaceNum + 8) + "if setCurrentTimeLineBlockStartTime == False:" + wrap +
-                spaceString(spaceNum + 12) + "currentTimelineBlockStartTime = DateTime().Now" + wrap +
-                spaceString(spaceNum + 12) + "setCurrentTimeLineBlockStartTime = True" + wrap;
-            script += spaceString(spaceNum + 8) + "currentTimeLineBlockCheckTime = DateTime().Now" + wrap +
-                spaceString(spaceNum + 8) + "timeDifference = currentTimeLineBlockCheckTime - currentTimelineBlockStartTime" + wrap +
-                spaceString(spaceNum + 8) + "timeDifferenceMS = timeDifference.TotalSeconds*1000" + wrap;
+            script += spaceString(spaceNum + 4) + "if currentTimeLineBlockRunning == True:" + wrap;
+            script += TLEBlockElapsedTimeCommand(spaceNum + 8);
             // Each phase's steps are emitted in the order start, start action, record intensity,
             // record ratio, stop, stop action. Within one pass, a phase can therefore start, run
             // its action and, if its stop condition already holds, stop and run its stop action
@@ -568,6 +558,22 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             script += spaceString(spaceNum) + "markerStr = TimeLinePhaseFeedback.ConvertTimeLinePhaseFeedbackToXml(feedback)" + wrap;
             script += spaceString(spaceNum) + ObservableMapping.ZenService + FeedbackActionsList.ActionsString + "SetMarker(markerStr)" + wrap;
             #endregion
+            return script;
+        }
+
+        /// <summary>
+        /// Stamps the timeline block start time once, until setCurrentTimeLineBlockStartTime is
+        /// cleared, and recomputes timeDifferenceMS, the milliseconds since that start.
+        /// </summary>
+        private string TLEBlockElapsedTimeCommand(int spaceNum)
+        {
+            string script = string.Empty;
+            script += spaceString(spaceNum) + "if setCurrentTimeLineBlockStartTime == False:" + wrap +
+                spaceString(spaceNum + 4) + "currentTimelineBlockStartTime = DateTime().Now" + wrap +
+                spaceString(spaceNum + 4) + "setCurrentTimeLineBlockStartTime = True" + wrap +
+                spaceString(spaceNum) + "currentTimeLineBlockCheckTime = DateTime().Now" + wrap +
+                spaceString(spaceNum) + "timeDifference = currentTimeLineBlockCheckTime - currentTimelineBlockStartTime" + wrap +
+                spaceString(spaceNum) + "timeDifferenceMS = timeDifference.TotalSeconds*1000" + wrap;
             return script;
         }
 
