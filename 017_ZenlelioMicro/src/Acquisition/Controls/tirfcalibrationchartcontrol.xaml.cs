@@ -509,35 +509,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
             }
             else if (currentMode == ChartMeasurementMode.CaliperX)
             {
-                // The low or high line moves one edge, the connector's centre moves both edges by
-                // the same amount, and the connector line moves by the Y delta. On a press refPoint equals curPos,
-                // so all these deltas are 0 here.
-                switch (caliperArea)
-                {
-                    case ChartCaliperSensitiveArea.LowArea:
-                        {
-                            bool dummy = false;
-                            Chart.ProcessXCaliperMove(curPos.X - refPoint.X, 0, ref dummy);
-                            break;
-                        }
-                    case ChartCaliperSensitiveArea.HighArea:
-                        {
-                            bool dummy = false;
-                            Chart.ProcessXCaliperMove(0, curPos.X - refPoint.X, ref dummy);
-                            break;
-                        }
-                    case ChartCaliperSensitiveArea.ConnectorLineArea:
-                        {
-                            Chart.ProcessXConnectorMove(curPos.Y - refPoint.Y);
-                            break;
-                        }
-                    case ChartCaliperSensitiveArea.ConnectorCenterArea:
-                        {
-                            bool isDummy = false;
-                            Chart.ProcessXCaliperMove(curPos.X - refPoint.X, curPos.X - refPoint.X, ref isDummy);
-                            break;
-                        }
-                }
+                // On a press refPoint equals curPos, so all the deltas are 0 here.
+                this.MoveCaliperPart(caliperArea, curPos);
                 refPoint = curPos;
                 caliperMoveArea = caliperArea;
                 doXCaliperMove = true;
@@ -624,22 +597,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                     // moved by the delta since the previous event.
                     if (e.LeftButton == MouseButtonState.Pressed && doXCaliperMove)
                     {
-                        bool dummy = false;
-                        switch (caliperMoveArea)
-                        {
-                            case ChartCaliperSensitiveArea.LowArea:
-                                Chart.ProcessXCaliperMove(curPos.X - refPoint.X, 0, ref dummy);
-                                break;
-                            case ChartCaliperSensitiveArea.HighArea:
-                                Chart.ProcessXCaliperMove(0, curPos.X - refPoint.X, ref dummy);
-                                break;
-                            case ChartCaliperSensitiveArea.ConnectorLineArea:
-                                Chart.ProcessXConnectorMove(curPos.Y - refPoint.Y);
-                                break;
-                            case ChartCaliperSensitiveArea.ConnectorCenterArea:
-                                Chart.ProcessXCaliperMove(curPos.X - refPoint.X, curPos.X - refPoint.X, ref dummy);
-                                break;
-                        }
+                        this.MoveCaliperPart(caliperMoveArea, curPos);
                     }
                     refPoint = curPos;
                 }
@@ -661,6 +619,41 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 }
             }            
             this.InvalidateVisual();
+        }
+
+        /// <summary>
+        /// Moves the given part of the caliper by the delta from refPoint to curPos. The low or
+        /// high line moves one edge, the connector's centre moves both edges by the same amount,
+        /// and the connector line moves by the Y delta.
+        /// </summary>
+        private void MoveCaliperPart(ChartCaliperSensitiveArea area, Point curPos)
+        {
+            switch (area)
+            {
+                case ChartCaliperSensitiveArea.LowArea:
+                    {
+                        bool dummy = false;
+                        Chart.ProcessXCaliperMove(curPos.X - refPoint.X, 0, ref dummy);
+                        break;
+                    }
+                case ChartCaliperSensitiveArea.HighArea:
+                    {
+                        bool dummy = false;
+                        Chart.ProcessXCaliperMove(0, curPos.X - refPoint.X, ref dummy);
+                        break;
+                    }
+                case ChartCaliperSensitiveArea.ConnectorLineArea:
+                    {
+                        Chart.ProcessXConnectorMove(curPos.Y - refPoint.Y);
+                        break;
+                    }
+                case ChartCaliperSensitiveArea.ConnectorCenterArea:
+                    {
+                        bool isDummy = false;
+                        Chart.ProcessXCaliperMove(curPos.X - refPoint.X, curPos.X - refPoint.X, ref isDummy);
+                        break;
+                    }
+            }
         }
 
         /// <summary>
