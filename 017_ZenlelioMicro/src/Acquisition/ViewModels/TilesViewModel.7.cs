@@ -354,8 +354,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         private void UpdateInterpolationOfAllImageGraphics()
         {
-            if (liveNavigator != null && liveNavigator.Data as ImageViewModel != null)
-                (liveNavigator.Data as ImageViewModel).IsInterpolationEnabled = this.IsInterpolationEnabled;
+            if (liveNavigator != null && liveNavigator.Data is ImageViewModel navigatorImageViewModel)
+                navigatorImageViewModel.IsInterpolationEnabled = this.IsInterpolationEnabled;
 
             foreach (ImageGraphics imageGraphics in Overlay.ImagesLayer.Elements)
                 (imageGraphics.Data as ImageViewModel).IsInterpolationEnabled = this.IsInterpolationEnabled;
