@@ -1251,9 +1251,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
     	{
     	    double acquisitionTimeMS = 0;
     	    // Only the first block is measured. With no blocks the result is 0.
-    	    if (this.HardwareExperiment.ExperimentBlocks.Count > 0 && this.HardwareExperiment.ExperimentBlocks[0] is AcquisitionBlock)
+    	    if (this.HardwareExperiment.ExperimentBlocks.Count > 0 && this.HardwareExperiment.ExperimentBlocks[0] is AcquisitionBlock measuredAcquisitionBlock)
 	        {
-                AcquisitionBlock measuredAcquisitionBlock = this.HardwareExperiment.ExperimentBlocks[0] as AcquisitionBlock;
                 acquisitionTimeMS = GetMinimumDimensionSnapDuration(measuredAcquisitionBlock);
 	        }
 		    return acquisitionTimeMS;
