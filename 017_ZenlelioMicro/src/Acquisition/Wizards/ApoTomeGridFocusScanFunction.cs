@@ -16,16 +16,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
     /// </summary>
     public class ApoTomeGridFocusScanFunction : FunctionBase
     {
-        #region Private Constants
-
-        /// <summary>
-        /// Milliseconds to wait per position. The wait is unbounded because
-        /// ApoTomeGridFocusFunction always completes after its own two 5000 ms waits.
-        /// </summary>
-        private const int _TIMEOUT = Timeout.Infinite;
-
-        #endregion Private Constants
-
         #region Private Fields
 
         /// <summary>
@@ -124,16 +114,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // The Completed handler is attached before starting, so a fast completion is not
                 // missed.
                 func.ExecuteAsync();
-                bool signalOK = this.positionEvent.WaitOne(ApoTomeGridFocusScanFunction._TIMEOUT);
+                // The wait is unbounded because ApoTomeGridFocusFunction always completes after
+                // its own two 5000 ms waits.
+                this.positionEvent.WaitOne();
                 func.Completed -= this.GridFocusFunction_Completed;
-
-                // check for timeout
-                if (!signalOK)
-                {
-                    // Not reached while _TIMEOUT is infinite; a timeout would abort the whole scan.
-                    this.LastError = new OperationCanceledException();
-                    return;
-                }
 
                 // ignore first measurement succeeding a grid focus step
                 if (firstMeasurement == true)
