@@ -664,7 +664,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             double yDiffPos = distanceY * Math.Sin(rot) * OpticArray.DirX;
             double xDiffPos = distanceX * Math.Sin(rot) * OpticArray.DirY;
             double xNew = scaling.CalX0 + distanceX * OpticArray.DirX + yDiffPos * OpticArray.DirX;
-            double yNew = scaling.CalY0 + distanceY * OpticArray.DirX - xDiffPos * OpticArray.DirY;
+            double yNew = scaling.CalY0 + distanceY * OpticArray.DirY - xDiffPos * OpticArray.DirY;
             Devices.MoveAbs(xNew, yNew, false);
             SlideScannerWizardHelper.Wait(100);
         }

@@ -349,9 +349,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // The origin is P1 shifted by fixed offsets and corrected with the sine of the
             // rotation, so SlideRotation must be set before these lines. With zero rotation CalX0
-            // is P1.X − 12500·DirX and CalY0 is P1.Y − 2500·DirX.
+            // is P1.X − 12500·DirX and CalY0 is P1.Y − 2500·DirY.
             Scaling.CalX0 = cal0500myX - 12500 *DirX + (Math.Sin(OpticArray.SlideRotation) * 2500 * DirX);
-            Scaling.CalY0 = cal0500myY - 2500 *DirX - (Math.Sin(OpticArray.SlideRotation) * 12500 * DirY);
+            Scaling.CalY0 = cal0500myY - 2500 *DirY - (Math.Sin(OpticArray.SlideRotation) * 12500 * DirY);
 
             SlideScannerWizardHelper.MessageToImage(CameraImageDocument, "P2 X = " + Cal1500MyX.ToString("0.0") + "µm  P2 Y = " + Cal1500MyY.ToString("0.0") + "µm", SlideScannerWizardHelper.MessageType.Info);
             SlideScannerWizardHelper.Wait(100);

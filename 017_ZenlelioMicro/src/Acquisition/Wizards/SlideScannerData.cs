@@ -390,6 +390,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			st.SetAttributeValue("SlideRotation", SlideRotation);
 			st.SetAttributeValue("DirX", DirX);
 			st.SetAttributeValue("DirY", DirY);
+			st.SetAttributeValue("GeomTray", GeomSlide.Item1);
+			st.SetAttributeValue("GeomSlide", GeomSlide.Item2);
+			st.SetAttributeValue("ColorTray", ColorSlide.Item1);
+			st.SetAttributeValue("ColorSlide", ColorSlide.Item2);
 			st.SetAttributeValue("HaveGeomSlide", HaveGeomSlide);
 			st.SetAttributeValue("HavePrepared", HavePrepared);
 			st.SetAttributeValue("HaveDraftScaling", HaveDraftScaling);
@@ -415,7 +419,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		/// <summary>
 		/// Commas become dots first, so "12,5" parses as 12.5 under the invariant culture. The
 		/// pipe-separated fields are taken three at a time (focus, X, Y) for positions 0, 1, 2… and
-		/// the loop stops at the first position with no entry. Example: "0|0|0|12,5|3|-4" gives
+		/// the triple of a position with no entry is skipped. Example: "0|0|0|12,5|3|-4" gives
 		/// position 0 focus 0 and centre (0,0), and position 1 focus 12.5 and centre (3,-4). A null
 		/// argument throws at Replace.
 		/// </summary>
@@ -428,7 +432,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			{
 				var ob = Find(e => e.Objective.Position == pos);
 				if (ob == null)
-					break;
+				{
+					i += 3;
+					continue;
+				}
 
 				double focus = double.Parse(data[i], CultureInfo.InvariantCulture);
 				double x = double.Parse(data[i + 1], CultureInfo.InvariantCulture);
@@ -676,7 +683,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			var yangl = y * Math.Sin(rot) * opar.DirX;
 			var xangl = x * Math.Sin(rot) * opar.DirY;
 			absX = CalX0 - x * opar.DirX - yangl * opar.DirX;
-			absY = CalY0 - y * opar.DirX + xangl * opar.DirY;
+			absY = CalY0 - y * opar.DirY + xangl * opar.DirY;
 
 		}
 
