@@ -670,7 +670,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             double differencey = (diam - actualheight) / 10;
                             string message1 = string.Empty;
                             string message2 = "  error in X: " + differencex.ToString("0.00") + "%   error in Y: " + differencey.ToString("0.00") + "%";
-                            if ((differencex > 1) | (differencey > 1))
+                            if ((Math.Abs(differencex) > 1) | (Math.Abs(differencey) > 1))
                             {
                                 message1 = "Scaling not OK :";
                                 this.StatusMessage = message1 + message2;
