@@ -127,6 +127,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
     private bool RunSaveCalibration() {
       // Scalings are written to the "Scalings" subfolder of this public data folder.
       var appPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.PublicData);
+      bool scalingsSaved = true;
 
       //save Scaling
       if (this.OpticArray.HaveScaling) {
@@ -172,6 +173,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
             ScalingManager.Instance.SaveScaling(scaling, scalingFilename, scalingPath, true);
           } catch (Exception e) {
             Log.ErrorFormat("Save scaling #{0} fails with {1}", i, e);
+            scalingsSaved = false;
           }
         }
 
@@ -207,8 +209,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
 
       SlideScannerWizardHelper.MessageToImage(this.CameraImageDocument, "Calibration was saved", SlideScannerWizardHelper.MessageType.TestOK);
 
-      // Always returns true. Per-objective scaling failures reach only the log.
-      return true;
+      // Returns false if saving the scaling of any objective failed.
+      return scalingsSaved;
     }
     #endregion
   }
