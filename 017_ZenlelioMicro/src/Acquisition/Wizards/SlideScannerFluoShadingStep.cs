@@ -208,9 +208,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // collect all slide position, filter, intensity and exposure data
             GenerateValidSettings();
-            // Builds the dropdown from the first five settings in their default sort order, then
-            // re-sorts by score and prunes, so settings is already reduced before the file is
-            // written below.
+            // Re-sorts by score and flags the pruned settings, then builds the dropdown from the
+            // first five kept ones, so the flags are set before the file is written below.
             SelectBestSettings();
 
             // The generated-settings file sits in the local application data folder and receives
@@ -223,10 +222,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             settings.Sort();
 
             // center slide at halogen light
-            if (settings.Count > 1)
+            if (settings.Count > 0)
             {
-                // The stage is centred on the first slide only when more than one setting exists;
-                // with one or no setting the stage stays where it is.
+                // The stage is centred on the first slide whenever at least one setting exists;
+                // with no setting the stage stays where it is.
                 var slide = settings[0].Slide;
                 Devices.MoveToScanPosition(slide.LoaderPosition, false, false);
                 Devices.FindFluoSlideCenter();
@@ -516,6 +515,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                     if (SlideScannerWizardHelper.Cancel)
                     {
+                        SelectedCamera.AddCalibrationMethod = null;
                         return false;
                     }
 
@@ -555,6 +555,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                     if (SlideScannerWizardHelper.Cancel)
                     {
+                        SelectedCamera.AddCalibrationMethod = null;
                         return false;
                     }
 
@@ -644,9 +645,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         /// <summary>
         /// Builds the list shown to the user: a brightfield entry first, then up to five
-        /// fluorescence settings in the current order of settings. After that it re-sorts by score
-        /// ignoring the lamp and prunes. Because the list is assigned before RemoveNotUniqueByScore
-        /// runs, it can show settings that are no longer in settings.
+        /// fluorescence settings. Before the list is built, settings is re-sorted by score
+        /// ignoring the lamp and pruned, so only the best remaining settings are shown.
         /// </summary>
         public void SelectBestSettings()
         {
@@ -657,11 +657,17 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             var brightField = FluoCalibSetting.CreateBrightfiledSetting(Devices);
             settingNames.Add(new MetadataListItem(brightField, "Brightfield"));
 
+            settings.Sort(FluoCalibSetting.CompareWithScoreIgnoreLamp);
+
+            // Pruning uses the lamp-insensitive comparison and the message format supplied here
+            // for the settings it drops.
+            var kept = settings.RemoveNotUniqueByScore(FluoCalibSetting.CompareIgnoreLamp, "slide worse than {0}");
+
             // At most five entries are taken; with fewer settings all of them are listed, and with
             // none only Brightfield is shown.
-            for (var i = 0; i < Math.Min(5, settings.Count); i++)
+            for (var i = 0; i < Math.Min(5, kept.Count); i++)
             {
-                var s = settings[i];
+                var s = kept[i];
                 string item;
                 // Reflector changer position 0 marks a wheel setup, labelled by the three wheel
                 // positions, for example "Fluorescence 2/1/3 : <lamp name>"; otherwise only the
@@ -682,16 +688,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 settingNames.Add(new MetadataListItem(s, item));
             }
 
-            settings.Sort(FluoCalibSetting.CompareWithScoreIgnoreLamp);
-
             SettingNames = settingNames;
             // Selecting brightfield here moves the hardware to it through the SelectedSetting
             // setter.
             SelectedSetting = brightField;
-
-            // Pruning uses the lamp-insensitive comparison and the message format supplied here
-            // for the settings it drops.
-            settings.RemoveNotUniqueByScore(FluoCalibSetting.CompareIgnoreLamp, "slide worse than {0}");
         }
 
         /// <summary>The settings.</summary>
@@ -716,8 +716,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
             }
 
-            // Default sort order; BeginStepCore relies on this order when SelectBestSettings takes
-            // the first five entries.
+            // Default sort order of the generated list.
             collected.Sort();
             return collected;
         }
