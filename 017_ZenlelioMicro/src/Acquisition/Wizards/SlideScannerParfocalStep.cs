@@ -349,14 +349,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     case (2):
                         this.optic2 = OpticArray[2].Name;
                         this.OnPropertyChanged("Optic2");
-                        this.zpos2 = Math.Round(OpticArray[2].FocusPosition);
+                        this.zpos2 = Math.Round(OpticArray[2].FocusPosition, 1);
                         this.OnPropertyChanged("Zpos2");
                         break;
 
                     case (3):
                         this.optic3 = OpticArray[3].Name;
                         this.OnPropertyChanged("Optic3");
-                        this.zpos3 = Math.Round(OpticArray[3].FocusPosition);
+                        this.zpos3 = Math.Round(OpticArray[3].FocusPosition, 1);
                         this.OnPropertyChanged("Zpos3");
                         break;
 
@@ -468,6 +468,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 if (SlideScannerWizardHelper.Cancel)
                 {
+                    SelectedCamera.AddCalibrationMethod = null;
                     return;
                 }
 
@@ -590,6 +591,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // to the second optic's stored height. This reads OpticArray[1].
             MoveToCalPosition(23000, 3100);
             this.Devices.SetFocus(OpticArray[1].FocusPosition);
+            OpticArray.PropertyChanged -= new PropertyChangedEventHandler(OpticArray_PropertyChanged);
         }
 
         private void MoveToCalPosition(double distanceX, double distanceY)
