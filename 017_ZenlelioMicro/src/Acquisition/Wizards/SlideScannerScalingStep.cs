@@ -374,7 +374,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         ScaleX = sc_X,
                         ScaleY = sc_Y
                     };
-                    isOk = true;
+                    isOk = (i == 0) || isOk;
                 }
                 else
                 {
@@ -391,7 +391,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             Devices.CalcWhiteBalance(Devices.ScanCamera);
             Wizard.MoveToCalPosition(15000, 10000);
 
-            SlideScannerWizardHelper.MessageToImage(CameraImageDocument, @"Geometric Scaling ok", SlideScannerWizardHelper.MessageType.TestOK);
+            if (isOk)
+                SlideScannerWizardHelper.MessageToImage(CameraImageDocument, @"Geometric Scaling ok", SlideScannerWizardHelper.MessageType.TestOK);
 
 
             return isOk;
