@@ -1011,7 +1011,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         internal void CalculateExposureTime(Camera camera)
         {
-            log.Info($"Calculate exposuretime {camera.Name}");
+            log.Info($"Calculate exposuretime {camera?.Name}");
             if (camera != null)
             {
                 var func = camera.CalculateExposureTimeFunction();
@@ -1030,10 +1030,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal void CalculateShadingReference(Camera camera)
         {
             var msg = "Calculate Shading Reference";
-            SlideScannerWizardHelper.MessageToImage(camera.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
-            log.Info($"Calculate Shading Reference {camera.Name}");
+            log.Info($"Calculate Shading Reference {camera?.Name}");
             if (camera != null)
             {
+                SlideScannerWizardHelper.MessageToImage(camera.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
                 var func = camera.DefineShadingReferenceFunction();
                 ExecuteFunction("Shading Reference", func, false, 20);
             }
@@ -1063,8 +1063,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal void CalcWhiteBalance(Camera camera)
         {
             var msg = "Calculate Whitebalance";
-            SlideScannerWizardHelper.MessageToImage(camera.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
-            log.Info($"Calculate Whitebalance  {camera.Name}");
+            if (camera != null)
+            {
+                SlideScannerWizardHelper.MessageToImage(camera.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
+            }
+            log.Info($"Calculate Whitebalance  {camera?.Name}");
             if ((camera != null) && camera.IsWhiteBalanceAvailable)
             {
                 var func = camera.SetWhiteBalanceAutomaticFunction();
@@ -1083,8 +1086,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal void ResetWhiteBalance(Camera camera)
         {
             var msg = "Reset Whitebalance";
-            SlideScannerWizardHelper.MessageToImage(camera.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
-            log.Info($"Reset Whitebalance {camera.Name}");
+            if (camera != null)
+            {
+                SlideScannerWizardHelper.MessageToImage(camera.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
+            }
+            log.Info($"Reset Whitebalance {camera?.Name}");
             if ((camera != null) && camera.IsWhiteBalanceAvailable)
             {
                 camera.ResetWhiteBalance();
@@ -1157,13 +1163,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         internal void ResetCamerasAutoAdjust()
         {
-            if (oldAutoExposureAdjusts == null)
+            var cameras = AvailableCameras;
+            if (oldAutoExposureAdjusts == null || oldAutoExposureAdjusts.Count != cameras.Count)
             {
                 return;
             }
-            for (var i = 0; i < AvailableCameras.Count; i++)
+            for (var i = 0; i < cameras.Count; i++)
             {
-                AvailableCameras[i].Adjust = oldAutoExposureAdjusts[i];
+                cameras[i].Adjust = oldAutoExposureAdjusts[i];
             }
         }
 
@@ -2087,7 +2094,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
 
             // default framerate to safe lamp and camera.
-            SetLiveFramerateLimit(ScanCamera, 8);
+            if (ScanCamera != null)
+            {
+                SetLiveFramerateLimit(ScanCamera, 8);
+            }
 
             initializeResult = InitializeDevices() ?? initializeResult;
 
