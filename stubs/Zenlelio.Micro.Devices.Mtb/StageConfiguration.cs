@@ -12,6 +12,7 @@ namespace Zenlelio.Micro.Devices.Mtb
             MaxContinualSpeedX = 100.0;
             MaxContinualSpeedY = 100.0;
             MaxDeviationX = 0.1;
+            MaxDeviationY = 0.1;
         }
 
         public AxisConfiguration XAxis { get; set; }
@@ -42,6 +43,8 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// Largest distance (micrometers) at which the stage counts as at its target.
         /// </summary>
         public double MaxDeviationX { get; set; }
+
+        public double MaxDeviationY { get; set; }
 
         public string ContinualSpeedUnitX { get; set; }
 

@@ -281,7 +281,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal static void MoveAbs([NotNull] Stage stage, double xPosition, double yPosition, bool async = false)
         {
             if ((Math.Abs(xPosition - stage.PositionX) > stage.Configuration.MaxDeviationX) ||
-             Math.Abs(yPosition - stage.PositionY) > stage.Configuration.MaxDeviationX)
+             Math.Abs(yPosition - stage.PositionY) > stage.Configuration.MaxDeviationY)
             {
                 // Correction
                 if (xPosition > stage.Configuration.MaxPositionX)
@@ -956,7 +956,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 // Clearing the field ensures that a signal arriving after the wait has ended finds
                 // nothing to set.
+                ManualResetEvent done = finished;
                 finished = null;
+                if (done != null)
+                    done.Dispose();
             }
             // A wait ended by the event, a cancel or the predicate returns true here.
             if (ts.TotalMilliseconds > timeoutMsec)
