@@ -1358,7 +1358,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 this.Devices.SetReflectorToTranmittedLight(async);
 
                 // for grabbed images later
-                this.Devices.SetExposure(0.18, async);
+                this.Devices.SetExposure(0.018, async);
 
                 // BeginStepCore restores OpticArray[0].ExposureTime for a prepared step, so the
                 // value stored here becomes the next first-guess exposure.
@@ -1478,13 +1478,15 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             // position leaves the stage 500 to the negative side of its start.
                             this.Devices.MoveRel(-2 * distToCenterX, 0);
                         }
+
+                        continue;
                     }
                     else
                     {
                         // mainly in y direction
                         this.Devices.MoveRel(0, distToCenterY);
-                        // The y branch has no undo of its own. The check after both branches
-                        // handles y.
+                        // The y branch has no undo of its own. The check after the branches
+                        // handles y and is reached only from this branch.
                         SlideScannerWizardHelper.Wait(100);
 
                         // move in y
@@ -1498,9 +1500,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                     // ! last test loop, exit condition, otherwise continuous negativ one move
                     if ((Math.Abs(measuredDistToCenterY) < Math.Abs(distToCenterY)) && (measuredDistToCenterY != 0)) continue;
-                    // This runs after either branch unless the measured y offset shrank and is
-                    // non-zero, in which case continue skips it. With an original y offset of 200
-                    // it moves -400 in y, even when the pass moved in x.
+                    // This runs only after the y branch, unless the measured y offset shrank and
+                    // is non-zero, in which case continue skips it. With an original y offset of
+                    // 200 it moves -400 in y.
                     this.Devices.MoveRel(0, -2 * distToCenterY);
                 }
 
@@ -1675,7 +1677,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         }
 
                         SlideScannerWizardHelper.DrawCircle(outImage, "circle", xCenterPixel, yCenterPixel, diam, diam, false, circleBrush, LineDrawStyle.Solid, 8);
-                        foundObj = true;
                         break;
                     }
                 }
@@ -1795,6 +1796,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     // On cancel the method returns at once with ok still false.
                     if (SlideScannerWizardHelper.Cancel)
                     {
+                        imGrey.Dispose();
+                        a.Dispose();
+                        img1.Dispose();
+                        collection.Dispose();
                         return ok;
                     }
 
@@ -2397,12 +2402,13 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// <param name="e">event arguments</param>
         private void KillEventTimer_Tick(object sender, EventArgs e)
         {
-            // When the wizard is cancelled, only the tick handler is detached; the timer is not
-            // stopped and the stage subscription is left as it is. Otherwise the stage handler is
+            // When the wizard is cancelled, the tick handler is detached and the timer stopped,
+            // and the stage subscription is left as it is. Otherwise the stage handler is
             // removed, the tick handler detached and the timer stopped, so the tick runs once.
             if (SlideScannerWizardHelper.Cancel)
             {
                 this.timer.Tick -= KillEventTimer_Tick;
+                this.timer.Stop();
             }
             else
             {
