@@ -1390,8 +1390,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
         /// <summary>
         /// Finds the camera first. Then, only when a focus map experiment uses RAC, it loads the RL
         /// template's camera parameters once for both focus map experiments. FocusMap receives them
-        /// only when UseRACCoarse is set. FocusMapFine receives whatever was loaded, including when
-        /// only UseRACCoarse caused the load. Scan never receives them.
+        /// only when UseRACCoarse is set, and FocusMapFine only when UseRACFine is set.
+        /// Scan never receives them.
         /// </summary>
         private void AdaptFluorescenseProfileBySmartSetup(ScanProfile profile) {
             var cameraId = GetFluorescenceCameraComponentId();
@@ -1412,7 +1412,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
 
             if (profile.FocusMapFineExperiment != null) {
                 Log.DebugFormat("AdaptFluorescenseProfileBySmartSetup(): Adapting the FocusMapFineExperiment for profile '{0}', UseRACFine = {1}", profile.Name, profile.UseRACFine);
-                var cameraParametersFromTemplate = fallbackCameraParametersForFocusMapExperiments;
+                var cameraParametersFromTemplate = profile.UseRACFine ? fallbackCameraParametersForFocusMapExperiments : null;
                 AdaptExperimentBySmartSetup(profile.FocusMapFineExperiment, ScanExperiments.FocusMapFine, cameraId, cameraParametersFromTemplate);
             }
 
