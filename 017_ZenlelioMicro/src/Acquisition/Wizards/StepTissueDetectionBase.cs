@@ -547,9 +547,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             else
             {
                 // remove old graphic elements from the actual graphic layer
-                foreach (GraphicElement g in this.currentGraphicElements)
+                if (workElementCollection != null)
                 {
-                    workElementCollection.Remove(g);
+                    foreach (GraphicElement g in this.currentGraphicElements)
+                    {
+                        workElementCollection.Remove(g);
+                    }
                 }
 
                 this.currentGraphicElements.Clear();
