@@ -191,6 +191,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         private void InitializeLaserLines()
         {
+            this.laserLines.Clear();
             if (this.isLaserBenchModule)
             {
                 FillLaserBenchLaserLines();
