@@ -106,6 +106,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		private int originalBinning = -1;
 		private int originalColorMode = -1;
 		private bool originalAutoExposure;
+		private bool isCameraPrepared;
 		/// <summary>
 		/// Captured at the end of InitializeHardware; CleanUp moves the reflector changer back to
 		/// this position.
@@ -1088,12 +1089,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				camera.IsAutoExposure = true;
 			}
 
+			isCameraPrepared = true;
 			camera.Apply();
 		}
 
 		/// <summary>
 		/// Returns at once if initialization failed before a camera was found. Otherwise it stops
-		/// live imaging before restoring the saved settings, and commits them with one Apply.
+		/// live imaging and, if the camera was prepared, restores the saved settings and commits
+		/// them with one Apply.
 		/// </summary>
 		private void UninitializeCamera()
 		{
@@ -1103,6 +1106,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			}
 
 			StopCameraLive();
+
+			if ( !isCameraPrepared )
+			{
+				return;
+			}
 
 			camera.FrameRectangle = originalCameraFrame;
 
@@ -1336,7 +1344,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 							activeSuccessor =
 								cameraAdapter.GetLightPath( LightPathType.Observation ).Successors[ 0 ] as Camera;
 
-							if ( activeSuccessor.ComponentId.Equals( activeCamera.ComponentId ) )
+							if ( ( activeSuccessor != null ) &&
+								activeSuccessor.ComponentId.Equals( activeCamera.ComponentId ) )
 							{
 								if ( log.IsDebugEnabled )
 								{
