@@ -233,9 +233,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal bool IsCenterLinePositionInvalid
         {
             // True when the line is further from the frame middle than 20% of the width. For a
-            // 1000-pixel frame, 750 gives |750 − 500| = 250 > 200, so it is invalid, while 650
-            // gives 150 and is accepted.
-            get { return (System.Math.Abs(this.CenterLinePosition - (this.CurrentCameraFrame.Width / 2)) > (this.CurrentCameraFrame.Width * CenterLineDeviationPercentage)); }
+            // 1000-pixel frame at Left 0, 750 gives |750 − 500| = 250 > 200, so it is invalid,
+            // while 650 gives 150 and is accepted.
+            get { return (System.Math.Abs(this.CenterLinePosition - this.CurrentCameraFrame.Left - (this.CurrentCameraFrame.Width / 2)) > (this.CurrentCameraFrame.Width * CenterLineDeviationPercentage)); }
         }
 
         /// <summary>
@@ -765,6 +765,18 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         this.testImage = null;
                     }
 
+                    if (this.fluorescentChartImage != null)
+                    {
+                        this.fluorescentChartImage.Dispose();
+                        this.fluorescentChartImage = null;
+                    }
+
+                    if (this.CalibrationImage != null)
+                    {
+                        this.CalibrationImage.Dispose();
+                        this.CalibrationImage = null;
+                    }
+
                     if (this.calibrationProgressTimer != null)
                     {
                         this.calibrationProgressTimer.Dispose();
@@ -1089,9 +1101,9 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 centerLineManipulationArea = this.CenterLinePosition - liveFrameRectangle.Left;
 
-                // Recenters when the offset leaves the frame's Left to Right span. With Left 0 and
+                // Recenters when the offset leaves the span 0 to Width. With Left 0 and
                 // Width 1376, the initial -1 is below 0, so the line becomes Round(688 + 0) = 688.
-                if (centerLineManipulationArea < liveFrameRectangle.Left || centerLineManipulationArea > liveFrameRectangle.Right)
+                if (centerLineManipulationArea < 0 || centerLineManipulationArea > liveFrameRectangle.Width)
                 {
                     this.CenterLinePosition = Math.Round((liveFrameRectangle.Width / 2) + liveFrameRectangle.Left);
                 }
@@ -1283,15 +1295,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 return true;
             }
 
-            // Semi- and fully motorized changers are never moved here, even if a suitable position
-            // exists.
-            if (this.reflectorChanger.Configuration.Motorization == DeviceConfiguration.MotorizationMode.SemiMotorized ||
-                this.reflectorChanger.Configuration.Motorization == DeviceConfiguration.MotorizationMode.FullyMotorized)
-            {
-                // Motorized switching not allowed
-                return false;
-            }
-
             // Check if actual state of reflector changer would fit.
             ChangerConfiguration changerConfiguration = this.reflectorChanger.Configuration;
             // Changer positions are 1-based and elements 0-based, so position 3 checks element 2;
@@ -1304,6 +1307,15 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 {
                     return true;
                 }
+            }
+
+            // Semi- and fully motorized changers are never moved here, even if a suitable position
+            // exists.
+            if (this.reflectorChanger.Configuration.Motorization == DeviceConfiguration.MotorizationMode.SemiMotorized ||
+                this.reflectorChanger.Configuration.Motorization == DeviceConfiguration.MotorizationMode.FullyMotorized)
+            {
+                // Motorized switching not allowed
+                return false;
             }
 
             // Check all possible positions to see if can we switch to an empty (unmounted) position
