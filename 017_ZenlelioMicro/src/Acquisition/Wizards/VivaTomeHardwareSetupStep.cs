@@ -170,6 +170,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         protected override void BeginStepCore(WizardStepOptions stepOptions)
         {
             base.BeginStepCore(stepOptions);
+            Devices.ObjectiveChanger.PropertyChanged -= ObjectiveChanger_PropertyChanged;
+            Devices.VivaTomeFilterChanger.PropertyChanged -= FilterChanger_PropertyChanged;
+            Devices.ObjectiveChanger.PropertyChanged += ObjectiveChanger_PropertyChanged;
+            Devices.VivaTomeFilterChanger.PropertyChanged += FilterChanger_PropertyChanged;
             // The base StopLive is used, so an IsLiveRunning change is raised along with stopping
             // the camera.
             StopLive();
@@ -186,6 +190,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             // The parameters are gathered before the base end detaches the view models.
             ParentWizard.CalibrationParameters = GatherCalibrationParameters();
+            Devices.ObjectiveChanger.PropertyChanged -= ObjectiveChanger_PropertyChanged;
+            Devices.VivaTomeFilterChanger.PropertyChanged -= FilterChanger_PropertyChanged;
             base.EndStepCore(stepOptions);
         }
 
