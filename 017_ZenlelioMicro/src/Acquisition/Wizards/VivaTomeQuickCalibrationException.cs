@@ -1,7 +1,8 @@
 /*
  * Reports a failed quick calibration and can carry the calibration step it failed at. Only the
- * constructor that takes a step sets one, and every other constructor leaves CalibrationStep at
- * None. Serialization writes the step into the stream alongside the base exception data.
+ * constructor that takes a step sets one and the deserialization constructor restores it; every
+ * other constructor leaves CalibrationStep at None. Serialization writes the step into the stream
+ * alongside the base exception data.
  */
 using System;
 using System.Runtime.Serialization;
@@ -40,7 +41,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
         protected VivaTomeQuickCalibrationException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
-            CalibrationStep = VivaTomeQuickCalibrationStep.None;
+            CalibrationStep = (VivaTomeQuickCalibrationStep)info.GetValue("CalibrationStep", typeof(VivaTomeQuickCalibrationStep));
         }
 
         public VivaTomeQuickCalibrationStep CalibrationStep { get; set; }
