@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         // created is picked up here.
                         Rect frameRectangle = this.Devices.Camera.FrameRectangle;
                         centerLineGraphics.BoundingBox = new Rect(0, 0, frameRectangle.Width, frameRectangle.Height);
-                        centerLineGraphics.X1 = centerLinePosition;
+                        centerLineGraphics.X1 = this.GetRelativePosition(centerLinePosition);
                         centerLineGraphics.LineLength = frameRectangle.Height;
                     }
                     if (centerGridGraphics != null)
@@ -164,7 +164,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         centerGridGraphics.Height = frameRectangle.Height;
                         // Anchors the grid horizontally at the line position, keeping its columns
                         // aligned with the center line.
-                        centerGridGraphics.LockingPositionX = centerLinePosition;
+                        centerGridGraphics.LockingPositionX = this.GetRelativePosition(centerLinePosition);
                     }
                 }
             }
@@ -341,7 +341,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             }
             catch (Exception exception)
             {
-                message = string.Format("ERROR: step {0} threw an exteption: {1}", step.Title, exception.Message);
+                message = string.Format("ERROR: step {0} threw an exteption: {1}", step != null ? step.Title : string.Empty, exception.Message);
                 return false;
             }
             message = string.Empty;
