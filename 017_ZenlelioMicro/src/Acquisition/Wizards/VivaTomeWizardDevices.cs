@@ -197,6 +197,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             // devices below follow the same create-then-ConnectComplete pattern.
             this.vivaTome = DeviceFactory.CreateInstance(ComponentIds.VivaTome) as VivaTomeHardware;
             this.vivaTome.ConnectComplete();
+            this.lightSources.Clear();
+            this.cameras.Clear();
             // Each device id's primary location is looked up. Only emitters with a reflected-light
             // predecessor whose chain leads back to the VivaTome are kept.
             foreach (ComponentId componentId in Microscope.Instance.DeviceIds)
