@@ -78,9 +78,8 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         public VivaTomeWizardStep(WizardBase parentWizard, Type control, string title)
             : base(parentWizard, control, title)
         {
-            // Subscribing here lets the view models follow the device set when it reports a new
-            // light source or camera, through Devices_PropertyChanged.
-            Devices.PropertyChanged += new PropertyChangedEventHandler(Devices_PropertyChanged);
+            // The step works on its wizard's device set; the Devices setter subscribes to it.
+            this.Devices = this.ParentWizard.Devices;
         }
 
         #endregion
@@ -123,7 +122,19 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // HasDevices is raised too because its value derives from this field.
                 if (devices != value)
                 {
+                    if (devices != null)
+                    {
+                        devices.PropertyChanged -= new PropertyChangedEventHandler(Devices_PropertyChanged);
+                    }
+
                     devices = value;
+
+                    // Subscribing to each assigned device set lets the view models follow it when
+                    // it reports a new light source or camera, through Devices_PropertyChanged.
+                    if (devices != null)
+                    {
+                        devices.PropertyChanged += new PropertyChangedEventHandler(Devices_PropertyChanged);
+                    }
                     OnPropertyChanged("Devices");
                     OnPropertyChanged("HasDevices");
                 }
@@ -431,11 +442,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         public void StartAutoExposure()
         {
             // Each call builds a fresh exposure-time function from the camera. The running flag is
-            // set through the field, and AutoExposureFunction_Completed later clears it through
+            // set through the property, and AutoExposureFunction_Completed later clears it through
             // the property and drops the reference.
             autoExposureFunction = Devices.Camera.CalculateExposureTimeFunction();
             autoExposureFunction.Completed += new EventHandler<Micro.FunctionCompletedEventArgs>(AutoExposureFunction_Completed);
-            isAutoExposureRunning = true;
+            IsAutoExposureRunning = true;
             autoExposureFunction.ExecuteAsync();
         }
 
