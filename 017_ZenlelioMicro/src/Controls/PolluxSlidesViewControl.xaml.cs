@@ -1710,9 +1710,9 @@ namespace Zenlelio.Micro.Controls
                     if (File.Exists(fileName))
                     {
                         fileList.Add(fileName);
-                        // The new path replaces every occurrence of the old slide name in the full
-                        // path string.
-                        slide.LabelImageFile = fileName.Replace(slide.Name, newName);
+                        // The new path replaces every occurrence of the old slide name in the file
+                        // name part of the path.
+                        slide.LabelImageFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileName(fileName).Replace(slide.Name, newName));
                     }
 
                     // Rename preview file
@@ -1720,7 +1720,7 @@ namespace Zenlelio.Micro.Controls
                     if (File.Exists(fileName))
                     {
                         fileList.Add(fileName);
-                        slide.PreviewImageFile = fileName.Replace(slide.Name, newName);
+                        slide.PreviewImageFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileName(fileName).Replace(slide.Name, newName));
                     }
 
                     // Delete the third party format file
@@ -1744,7 +1744,7 @@ namespace Zenlelio.Micro.Controls
                     if (File.Exists(fileName))
                     {
                         fileList.Add(fileName);
-                        slide.CoarseFMImageFile = fileName.Replace(slide.Name, newName);
+                        slide.CoarseFMImageFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileName(fileName).Replace(slide.Name, newName));
                     }
 
                     // Each collected file is copied to its new name, and the old file stays on
@@ -1753,7 +1753,7 @@ namespace Zenlelio.Micro.Controls
                     // container is renamed to the new file path.
                     foreach (string file in fileList)
                     {
-                        string newFile = file.Replace(slide.Name, newName);
+                        string newFile = Path.Combine(Path.GetDirectoryName(file), Path.GetFileName(file).Replace(slide.Name, newName));
                         try
                         {
                             File.Copy(file, newFile);
