@@ -230,7 +230,7 @@ namespace Zenlelio.Micro.SmartSetup.Controls
 				else
 				{
 					// Segments of one MultiBar share a slot; each starts at the running sum of
-					// earlier segments' Value, so values 2 and 3 start at 0 and 2.
+					// earlier segments' drawn heights, so heights 2 and 3 start at 0 and 2.
 					int barIndex = 0;
 					foreach (MultiBar bar in BarChart.MultiBars)
 					{
@@ -246,7 +246,7 @@ namespace Zenlelio.Micro.SmartSetup.Controls
 
 							group.Children.Add(barDrawing);
 
-							offset += innerBar.Value;
+							offset += ((RectangleGeometry)barGeometry).Rect.Height;
 						}
 
 						barIndex++;
@@ -479,8 +479,8 @@ namespace Zenlelio.Micro.SmartSetup.Controls
 		}
 
 		/// <summary>
-		/// Covers the whole chart width; its height is ScaleMax measured from ScaleMin, matching
-		/// the scale range when ScaleMin is 0.
+		/// Covers the whole chart width; its height spans the scale range from ScaleMin to
+		/// ScaleMax.
 		/// </summary>
 		private static Geometry CreateBackgroundGeometry(int barCount, BarChart.Placement placement, BarChart.Scale scale)
 		{
@@ -492,7 +492,7 @@ namespace Zenlelio.Micro.SmartSetup.Controls
 			rect.X = 0.0;
 			rect.Y = scale.ScaleMin;
 			rect.Width = placement.CalculateTotalWidth(barCount);
-			rect.Height = scale.ScaleMax;
+			rect.Height = scale.ScaleMax - scale.ScaleMin;
 
 			geometry.Rect = rect;
 
