@@ -623,9 +623,9 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         // Steps up from min while not past max, so the interval must be positive for the loop to
         // end. For 0, 1 and 0.25 the marks are 0, 0.25, 0.5, 0.75 and 1. A max not reached by a
         // whole number of steps is left out: 0, 0.9 and 0.25 stop at 0.75.
-        for (double tick = scaleMin; tick <= scaleMax; tick += scaleInterval)
+        for (int step = 0; scaleMin + step * scaleInterval <= scaleMax + scaleInterval * 1e-9; step++)
         {
-          scaleMarks.Add(tick);
+          scaleMarks.Add(scaleMin + step * scaleInterval);
         }
       }
       /// <summary>
@@ -707,13 +707,9 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
         scaleMarks = new List<double>();
 
-        double mark = scaleMin;
-
-        while (mark <= scaleMax)
+        for (int step = 0; scaleMin + step * scaleInterval <= scaleMax + scaleInterval * 1e-9; step++)
         {
-          scaleMarks.Add(mark);
-
-          mark += scaleInterval;
+          scaleMarks.Add(scaleMin + step * scaleInterval);
         }
 
         return scaleMarks;
