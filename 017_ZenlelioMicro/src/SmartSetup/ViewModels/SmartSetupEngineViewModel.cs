@@ -640,6 +640,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             pathProposals.Clear();
             nodeProposals.Clear();
             deviceProposals.Clear();
+            generalProposal = new GeneralProposalViewModel();
             rulebook.Clear();
             engine.Reset();
 
@@ -726,6 +727,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                 // Any change to the current list resets RatingsCalculated, which also disables
                 // experiment proposals and results until ratings are recalculated.
                 RatingsCalculated = false;
+                ExperimentProposalsCreated = false;
                 ContrastObjectsCreated = true;
             }
         }
@@ -744,6 +746,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             currentContrastObjects.SetData(cos);
             OnPropertyChanged("CurrentContrastObjects");
             RatingsCalculated = false;
+            ExperimentProposalsCreated = false;
             // Stays true only while something remains; for example, removing the last object
             // disables CalculateRatings.
             ContrastObjectsCreated = currentContrastObjects.Items.Count > 0;
@@ -764,7 +767,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
         private bool CreateExperimentProposalsCanExecute()
         {
-            return ratingsCalculated;
+            return ratingsCalculated && selectedCamera != null;
         }
 
         private void CreateExperimentProposalsExecuted()
@@ -804,7 +807,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         {
             // Gated by ratings like experiment proposals, because the results command starts with
             // that step.
-            return ratingsCalculated;
+            return ratingsCalculated && selectedCamera != null;
         }
 
         private void CreateResultsExecuted()
