@@ -340,7 +340,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                 {
                     this.isDualCameraEnabled = newValue;
 
-                    this.OnPropertyChanged("isDualCameraEnabled");
+                    this.OnPropertyChanged("IsDualCameraEnabled");
                 }
 
             }
@@ -877,6 +877,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                 String messageFormatString = Localizer.Instance.GetGroupedString(groupID, localizerID, "Smart Setup could not find an active experiment.");
 
                 LocalEventLog.Instance.Add(new UserInformation(UserInformationType.Error, localized, messageFormatString));
+                return;
             }
 
             SmartProposalViewModel proposalViewModel = proposalViewModels[0];
