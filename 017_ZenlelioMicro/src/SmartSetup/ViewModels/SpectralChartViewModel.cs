@@ -1,7 +1,7 @@
 /*
  * Holds what a spectral chart binds to: a name, a collection of spectrum view models, and flags
- * for showing excitation and emission curves. IsEmpty follows the collection. The first
- * constructor subscribes to CollectionChanged, so any add, remove or reset recomputes it from the
+ * for showing excitation and emission curves. IsEmpty follows the collection. Both
+ * constructors subscribe to CollectionChanged, so any add, remove or reset recomputes it from the
  * count. Each setter raises PropertyChanged so that bound views react.
  */
 using System.Collections.ObjectModel;
@@ -39,6 +39,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             // shared with the caller rather than copied.
             isEmpty = spectra.Count == 0;
             this.spectra = spectra;
+            this.spectra.CollectionChanged += Spectra_CollectionChanged;
         }
 
         // properties
