@@ -179,7 +179,7 @@ namespace Zenlelio.Micro.ViewModels
                 {
                     name = "-" + Localizer.Instance.GetString("ScalingStatusBar_" + this.scalingType.ToString(), this.scalingType.ToString()) + "-";
                 }
-                else if (this.scaling.Name.Contains(Scaling.Extension))
+                else if (this.scaling.Name.EndsWith(Scaling.Extension, StringComparison.Ordinal))
                 {
                     // Drops from the end of the name as many characters as Scaling.Extension has.
                     name = this.scaling.Name.Substring(0, this.scaling.Name.Length - Scaling.Extension.Length);
