@@ -933,6 +933,7 @@ namespace Zenlelio.Micro.Cameras
                     RemoveParameter(GetMaxKey(key));
                     RemoveParameter(GetReadonlyKey(key));
                     RemoveParameter(GetModeKey(key));
+                    RemoveParameter(GetToolTipKey(key));
                     RemoveParameter(GetTypeKey(key));
                     RemoveParameter(GetGuiHintKey(key));
                     RemoveParameter(GetLabelKey(key));
