@@ -627,7 +627,7 @@ namespace Zenlelio.Micro.Cameras
             {
                 // Split always returns at least one piece, so a value written through
                 // ExposureDelay with no ';' reads back here as a one-element array.
-                var values = Value(ExposureDelayParameterKey).Split(';');
+                var values = (Value(ExposureDelayParameterKey) ?? string.Empty).Split(';');
                 var result = new double[values.Length];
                 int i = 0;
                 foreach (var value in values)
@@ -814,7 +814,7 @@ namespace Zenlelio.Micro.Cameras
         {
             get
             {
-                var values = Value(ExposureTimeParameterKey).Split(';');
+                var values = (Value(ExposureTimeParameterKey) ?? string.Empty).Split(';');
                 var result = new double[values.Length];
                 int i = 0;
                 foreach (var value in values)
