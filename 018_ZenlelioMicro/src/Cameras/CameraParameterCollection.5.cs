@@ -1183,7 +1183,10 @@ namespace Zenlelio.Micro.Cameras
                 // The first entry is written before the loop, so a separator is only ever placed
                 // between two entries. For example, {true, false} gives the text for true, then
                 // ';', then the text for false.
-                parameter.Append(PropertyConverter.GetInvariantStringFromBoolean(value[0]));
+                if (value.Length > 0)
+                {
+                    parameter.Append(PropertyConverter.GetInvariantStringFromBoolean(value[0]));
+                }
                 for (int index = 1; index < value.Length; ++index)
                 {
                     parameter.Append(";");
