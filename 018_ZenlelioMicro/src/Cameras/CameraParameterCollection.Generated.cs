@@ -1195,7 +1195,7 @@ namespace Zenlelio.Micro.Cameras
     {
       get
       {
-        return PropertyConverter.GetInt32FromString(Value(CameraParameterCollection.CameraPixelMinimumParameterKey), 65535);
+        return PropertyConverter.GetInt32FromString(Value(CameraParameterCollection.CameraPixelMinimumParameterKey), 0);
       }
       set
       {
