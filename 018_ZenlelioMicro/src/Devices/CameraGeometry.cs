@@ -578,7 +578,7 @@ namespace Zenlelio.Micro.Devices
         /// <summary>
         /// returns a printable string representation of this object.
         /// </summary>
-        public string ToString()
+        public override string ToString()
         {
             return string.Format("w={0};h={1};mf={2};f={3};sf={4};ms={5};ps={6};b={7};p={8};io={9};co={10}",
                 this.width,
