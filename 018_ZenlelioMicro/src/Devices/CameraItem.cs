@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Devices
 		/// <filterpriority>2</filterpriority>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return this.index ^ (this.identifier == null ? 0 : this.identifier.GetHashCode());
 		}
 		#endregion
 
