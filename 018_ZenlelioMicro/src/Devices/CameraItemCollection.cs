@@ -97,7 +97,12 @@ namespace Zenlelio.Micro.Devices
 		/// <filterpriority>2</filterpriority>
 		public override int GetHashCode()
 		{
-            return base.GetHashCode();
+            int hash = Count;
+            foreach (CameraItem item in this)
+            {
+                hash = unchecked(hash * 31 + (item == null ? 0 : item.GetHashCode()));
+            }
+            return hash;
 		}
 
         /// <summary>
