@@ -57,10 +57,11 @@ namespace Zenlelio.Micro.Devices.Cameras
                     if (File.Exists(filePath))
                     {
                         this.dataBlock = new BinaryData();
-                        FileStream fs = File.Open(filePath, FileMode.Open);
-                        // Reads the whole file length from the stream.
-                        this.dataBlock.ReadFromStream(fs, fs.Length);
-                        fs.Close();
+                        using (FileStream fs = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                        {
+                            // Reads the whole file length from the stream.
+                            this.dataBlock.ReadFromStream(fs, fs.Length);
+                        }
                     }
                 }
                 return this.dataBlock;
@@ -98,9 +99,10 @@ namespace Zenlelio.Micro.Devices.Cameras
                 // The image goes into the storage folder derived from fileName plus ".Data";
                 // FileMode.Create overwrites any existing image file there.
                 string filePath = Path.Combine(GetStorageFolder(fileName + ".Data"), fileDataBlock);
-                FileStream fs = File.Open(filePath, FileMode.Create);
-                this.dataBlock.WriteToStream(fs);                
-                fs.Close();
+                using (FileStream fs = File.Open(filePath, FileMode.Create))
+                {
+                    this.dataBlock.WriteToStream(fs);
+                }
             }
         }
         protected override void Dispose(bool disposing)
