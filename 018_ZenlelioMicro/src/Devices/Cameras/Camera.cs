@@ -3727,6 +3727,11 @@ namespace Zenlelio.Micro.Devices.Cameras
             {
                 if (cameraInstance.SlaveRepresentative != null)
                 {
+                    if (slaveCamera != null && slaveCamera != cameraInstance.SlaveRepresentative)
+                    {
+                        slaveCamera.Disconnect();
+                    }
+
                     slaveCamera = new Camera(cameraInstance.SlaveRepresentative.ComponentId);
                 }
                 else
@@ -4270,12 +4275,12 @@ namespace Zenlelio.Micro.Devices.Cameras
         {
             Camera master = this;
 
-            while (master.MasterCamera != null && !master.InstanceId.Equals(this.InstanceId))
+            while (master.MasterCamera != null && !master.MasterCamera.InstanceId.Equals(this.InstanceId))
             {
                 master = master.MasterCamera;
             }
 
-            // Collects this camera and every camera reached through SlaveCamera, then writes the
+            // Collects the top master and every camera reached through SlaveCamera, then writes the
             // chain length to each and applies it. With A→B→C and the call made on A, all three
             // get 3.
             List<Camera> setup = new List<Camera> { master };
