@@ -51,8 +51,8 @@ namespace Zenlelio.Micro.Devices.Cameras
         /// </summary>
         private int imageAccessorBlockIndex;
         /// <summary>
-        /// Manual-reset, so it stays signalled after a run until ExecuteCore resets it at the start
-        /// of the next one.
+        /// Manual-reset, so it stays signalled after a run until PreExecuteOverride resets it at the
+        /// start of the next one.
         /// </summary>
         private ManualResetEvent acquisitionTerminated = new ManualResetEvent(false);
         private CameraFunction dependentFunction;
@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Devices.Cameras
                 subBlock.Initialize(pixelType, Math.Max(1, width), Math.Max(1, height), restrictSharedMemorySizeToMinimum);
                 subBlock.Fill(0);
                 subBlock.Bounds.SizeC = 1;
-                subBlock.Bounds.StartC = imageAccessorBlockIndex;
+                subBlock.Bounds.StartC = this.imageDocument.SubBlocks.Count;
                 this.imageDocument.SubBlocks.Add(subBlock);
             }
             if (newParameters == null)
@@ -183,15 +183,21 @@ namespace Zenlelio.Micro.Devices.Cameras
         }
 
         /// <summary>
-        /// The state handler is subscribed before the request is sent, so a state response that
-        /// arrives right after sending is not missed. Removing before adding keeps a single
-        /// subscription across repeated executions.
+        /// Both handlers are subscribed, and the run state is reset, before the request is sent, so a
+        /// response that arrives right after sending is not missed. Removing before adding keeps a
+        /// single subscription across repeated executions.
         /// </summary>
         protected override void PreExecuteOverride()
         {
             base.PreExecuteOverride();
+            // Clears a signal left from a previous run; without this, WaitAny would return at
+            // once.
+            acquisitionTerminated.Reset();
+            imageAcquisitionData = null;
             DeviceManager.Instance.ServiceResponseAvailable -= DeviceManager_ServiceRequestStateChanged;
             DeviceManager.Instance.ServiceResponseAvailable += DeviceManager_ServiceRequestStateChanged;
+            DeviceManager.Instance.ServiceResponseAvailable -= DeviceManager_ImageAcquisitionUpdated;
+            DeviceManager.Instance.ServiceResponseAvailable += DeviceManager_ImageAcquisitionUpdated;
             if (null != serviceRequest)
             {
                 DeviceManager.Instance.SendServiceRequest(serviceRequest);
@@ -209,16 +215,7 @@ namespace Zenlelio.Micro.Devices.Cameras
                 this.dependentFunction.ExecuteAsync();
             }
 
-            // Clears a signal left from a previous run; without this, WaitAny would return at
-            // once.
-            acquisitionTerminated.Reset();
-
-            imageAcquisitionData = null;
             this.finalDocument = null;
-            DeviceManager.Instance.ServiceResponseAvailable -= DeviceManager_ImageAcquisitionUpdated;
-            // Removing before adding keeps one subscription; the handler is removed again after
-            // the wait.
-            DeviceManager.Instance.ServiceResponseAvailable += DeviceManager_ImageAcquisitionUpdated;
 
             bool userAborted = false;
             // Loops until one handle is signalled; a 500 ms timeout just repeats the wait.
