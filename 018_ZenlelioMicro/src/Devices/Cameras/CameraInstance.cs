@@ -580,10 +580,20 @@ namespace Zenlelio.Micro.Devices.Cameras
                 {
                     // Channel 0's mutex goes to the main field and any other channel's mutex goes
                     // to the slave field.
+                    if (sharedLiveImageMutex != null)
+                    {
+                        sharedLiveImageMutex.Close();
+                    }
+
                     sharedLiveImageMutex = channel.CreateAccessMutex();
                 }
                 else
                 {
+                    if (slaveSharedLiveImageMutex != null)
+                    {
+                        slaveSharedLiveImageMutex.Close();
+                    }
+
                     slaveSharedLiveImageMutex = channel.CreateAccessMutex();
                 }
             }
@@ -712,9 +722,12 @@ namespace Zenlelio.Micro.Devices.Cameras
                 }
 
                 // Re-applies bit ranges for the new pixel type, then restarts the watcher on
-                // channel 0's current handle.
+                // channel 0's current handle while live mode is running.
                 CommitLiveImageFormatChanges();
-                StartWatcher();
+                if (this.IsLiveRunning)
+                {
+                    StartWatcher();
+                }
             }
         }
 
