@@ -107,11 +107,13 @@ namespace Zenlelio.Micro.Devices.Cameras
                     string fileName = Path.Combine(GetStorageFolder(null),"CalibrationImage.dat");
                     if (File.Exists(fileName))
                     {
-                        dataBlock = new BinaryData();
-                        FileStream stream = File.Open(fileName, FileMode.Open);
-                        // Reads the whole file, using the stream length as the byte count.
-                        dataBlock.ReadFromStream(stream, stream.Length);
-                        stream.Close();
+                        BinaryData data = new BinaryData();
+                        using (FileStream stream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                        {
+                            // Reads the whole file, using the stream length as the byte count.
+                            data.ReadFromStream(stream, stream.Length);
+                        }
+                        dataBlock = data;
                     }
                 }
                 return dataBlock;
@@ -153,9 +155,10 @@ namespace Zenlelio.Micro.Devices.Cameras
                 // The target folder comes from the file name with '.Data' appended;
                 // FileMode.Create replaces any image already there.
                 string fileName2 = Path.Combine(this.GetStorageFolder(fileName + ".Data"), "CalibrationImage.dat");
-                System.IO.FileStream stream = File.Open(fileName2, FileMode.Create);
-                this.dataBlock.WriteToStream(stream);
-                stream.Close();
+                using (System.IO.FileStream stream = File.Open(fileName2, FileMode.Create))
+                {
+                    this.dataBlock.WriteToStream(stream);
+                }
             }
 
         }
