@@ -21,12 +21,12 @@ namespace AimImageViewer40 {
         void GetExtractionPalette([InAttribute()] int Channel, [InAttribute()] int Start, [InAttribute()] int Entries, [InAttribute()] ref byte Red, [InAttribute()] ref byte Green, [InAttribute()] ref byte Blue);
         
         /// <summary>
-        /// Here the colour parameters are marked out, the reverse of GetExtractionPalette, so the
-        /// marshaller copies the bytes back to the caller rather than sending them in.
+        /// Here the colour parameters are marked in, as in GetExtractionPalette, so the
+        /// marshaller sends the caller's bytes in as the new palette values.
         /// </summary>
         [DispIdAttribute(5)]
         [MethodImplAttribute(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-        void SetExtractionPalette([InAttribute()] int Channel, [InAttribute()] int Start, [InAttribute()] int Entries, out byte Red, out byte Green, out byte Blue);
+        void SetExtractionPalette([InAttribute()] int Channel, [InAttribute()] int Start, [InAttribute()] int Entries, [InAttribute()] ref byte Red, [InAttribute()] ref byte Green, [InAttribute()] ref byte Blue);
         
         /// <summary>
         /// The getter and setter share DispId 7 because together they form one indexed COM property
