@@ -114,6 +114,7 @@ namespace Zenlelio.Micro.Application
                 if (regKeyAssayBuilder != null)
                 {
                     string assayBuilderPath = regKeyAssayBuilder.GetValue("InstallPath") as string;
+                    regKeyAssayBuilder.Close();
                     if (assayBuilderPath != null)
                     {
                         // InstallPath must name a folder that contains the executable; a key whose
@@ -551,16 +552,18 @@ namespace Zenlelio.Micro.Application
                 return;
             }
 
-            // Up to ten attempts 200 ms apart; any failure clears objGUIClient, which is how
-            // StartAssayBuilder learns that sending failed.
+            // Up to ten attempts 200 ms apart; each failure clears objGUIClient and a later success
+            // restores it, which is how StartAssayBuilder learns that sending failed.
             const int counter = 10;
+            object client = objGUIClient;
             for (int i = 0; i < counter; i++)
             {
                 try
                 {
                     // The mode is passed as the enum value together with the folder path.
                     object[] params_Renamed = { modeType, strDir };
-                    guiClientSendPlate.Invoke(objGUIClient, params_Renamed);
+                    guiClientSendPlate.Invoke(client, params_Renamed);
+                    objGUIClient = client;
                     break;
                 }
                 catch (CommunicationObjectFaultedException cofe)
