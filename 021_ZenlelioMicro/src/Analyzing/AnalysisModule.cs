@@ -43,8 +43,8 @@ namespace Zenlelio.Micro.Analyzing
         }
 
         /// <summary>
-        /// Any exception while creating MeasureFeedback is swallowed, so initialization goes on to
-        /// the GUI setup regardless.
+        /// Any exception while creating MeasureFeedback is traced and not rethrown, so initialization
+        /// goes on to the GUI setup regardless.
         /// </summary>
         private static void InitializeEnvironment()
         {
@@ -55,8 +55,9 @@ namespace Zenlelio.Micro.Analyzing
                     FeatureManager.Instance.MeasureFeedback = new MeasureFeedback();
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                System.Diagnostics.Trace.TraceError("Creating MeasureFeedback failed: " + ex);
             }
         }
 
