@@ -56,8 +56,9 @@ namespace Zenlelio.Micro.Analyzing
                     FeatureManager.Instance.MeasureFeedback = new MeasureFeedback();
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                System.Diagnostics.Trace.TraceError("MeasureFeedback could not be created: {0}", ex);
             }
         }
 
