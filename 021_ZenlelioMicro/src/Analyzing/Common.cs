@@ -214,7 +214,7 @@ namespace Zenlelio.Micro.Analyzing
         }
 
         /// <summary>
-        /// Positive values are truncated; negative ones give -(int)(-val + 1), for example -2.3
+        /// Positive values are truncated; negative ones are rounded down, for example -2.3
         /// gives -3.
         /// </summary>
         public static int D2Ifloor(double val)
@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Analyzing
             if (val >= 0)
                 return (int)val;
             else
-                return -(int)(-val + 1.0);
+                return (int)Math.Floor(val);
         }
 
         /// <summary>
