@@ -110,13 +110,16 @@ namespace Zenlelio.Micro.Analyzing.Controls
             {
                 return this.analyzingExpert;
             }
-            // The frame navigates before listeners are told. A null value fails when FileName is
-            // read, after the field has already been replaced.
+            // The frame navigates before listeners are told. A null value leaves the frame as it
+            // is and only replaces the field.
             set
             {
                 this.analyzingExpert = value;
                
-                framePanel.Navigate(new Uri(this.analyzingExpert.FileName, UriKind.RelativeOrAbsolute));
+                if (this.analyzingExpert != null)
+                {
+                    framePanel.Navigate(new Uri(this.analyzingExpert.FileName, UriKind.RelativeOrAbsolute));
+                }
 
                 this.OnPropertyChanged("AnalyzingExpert");
             }
