@@ -817,7 +817,7 @@ return 3;
                 Measure2dIntensity int8U3 = new Measure2dIntensity(analyzer.Images[3]);
                 Measure2dIntensity int8U4 = new Measure2dIntensity(analyzer.Images[4]);
                 Measure2dIntensity int8U5 = new Measure2dIntensity(analyzer.Images[5]);
-                Measure2dIntensity int32F6 = new Measure2dIntensity(analyzer.Images[8]);
+                Measure2dIntensity int32F6 = new Measure2dIntensity(analyzer.Images[5]);
 
                 this.ShowValue(int8U.IntensityMean());
                 this.ShowValue(int8U1.IntensityMean());
@@ -993,11 +993,12 @@ return 3;
                 Measure2dIntensity dens2 = this.Analyzer.Measure.IntensityCollection["Futsi"];
                 double thrs1 = 200;
 
-                // Only geom1 has its Region reassigned inside the predicate; dens1 and dens2 are
-                // compared with whatever regions they already hold.
+                // All three measures are retargeted to reg before any feature is read.
                 Func<Region2d, bool> condition1 = (Region2d reg) =>
                 {
                     geom1.Region = reg;
+                    dens1.Region = reg;
+                    dens2.Region = reg;
 
                     // With thrs2 at 150, a region of area 250 and perimeter 160 passes the first
                     // two tests, and the mean comparison then decides.
