@@ -37,6 +37,8 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
             this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(FeedbackClassifierBoxControl_IsVisibleChanged);
             AnalyzerDataViewModel.MyFeatureMinMaxCollection.CollectionChanged += new NotifyCollectionChangedEventHandler(MyFeatureMinMaxCollection_CollectionChanged);
+            this.Loaded += new RoutedEventHandler(FeedbackClassifierBoxControl_Loaded);
+            this.Unloaded += new RoutedEventHandler(FeedbackClassifierBoxControl_Unloaded);
             base.DataContext = AnalyzerDataViewModel;
             InitializeComponent();
         }
@@ -53,6 +55,17 @@ namespace Zenlelio.Micro.Analyzing.Controls
          {
              myDataGrid.ItemsSource =  AnalyzerDataViewModel.MyFeatureMinMaxCollection;
          }
+
+        void FeedbackClassifierBoxControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            AnalyzerDataViewModel.MyFeatureMinMaxCollection.CollectionChanged -= new NotifyCollectionChangedEventHandler(MyFeatureMinMaxCollection_CollectionChanged);
+            AnalyzerDataViewModel.MyFeatureMinMaxCollection.CollectionChanged += new NotifyCollectionChangedEventHandler(MyFeatureMinMaxCollection_CollectionChanged);
+        }
+
+        void FeedbackClassifierBoxControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            AnalyzerDataViewModel.MyFeatureMinMaxCollection.CollectionChanged -= new NotifyCollectionChangedEventHandler(MyFeatureMinMaxCollection_CollectionChanged);
+        }
 
         void FeedbackClassifierBoxControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
