@@ -85,6 +85,8 @@ namespace Zenlelio.Micro.Analyzing.Controls
             if (AnalyzerData == null)
                 return;
             AnalyzerData.PropertyChanged += new PropertyChangedEventHandler(measureFeedback_PropertyChanged);
+            this.Loaded += new RoutedEventHandler(FeedbackDataTableControl_Loaded);
+            this.Unloaded += new RoutedEventHandler(FeedbackDataTableControl_Unloaded);
             this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(FeedbackDataTableControl_IsVisibleChanged);
             this.FeatureVectors.CollectionChanged += new NotifyCollectionChangedEventHandler(FeatureVectors_CollectionChanged);
            
@@ -95,6 +97,20 @@ namespace Zenlelio.Micro.Analyzing.Controls
         public Analyzer2dDataViewModel AnalyzerDataViewModel
         {
             get { return FeatureManager.Instance.AnalyzerDataViewModel as Analyzer2dDataViewModel; }
+        }
+
+        private void FeedbackDataTableControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            AnalyzerData.PropertyChanged -= measureFeedback_PropertyChanged;
+            AnalyzerData.PropertyChanged += measureFeedback_PropertyChanged;
+            FeatureVectors.CollectionChanged -= FeatureVectors_CollectionChanged;
+            FeatureVectors.CollectionChanged += FeatureVectors_CollectionChanged;
+        }
+
+        private void FeedbackDataTableControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            AnalyzerData.PropertyChanged -= measureFeedback_PropertyChanged;
+            FeatureVectors.CollectionChanged -= FeatureVectors_CollectionChanged;
         }
 
         void FeedbackDataTableControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -277,9 +293,9 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
 
             var col = e.Column as DataGridTextColumn;
-            // The column's display position is used as the feature index, on the assumption that
-            // it matches the Features[col] binding order.
-            curTableColumn = col.DisplayIndex;
+            // The column's position in the Columns collection is used as the feature index, which
+            // matches the Features[col] binding order.
+            curTableColumn = dg.Columns.IndexOf(col);
             string cn = col.Header.ToString();
             AnalyzerDataViewModel.SelectedTableColumnName = cn;
 
@@ -292,8 +308,8 @@ namespace Zenlelio.Micro.Analyzing.Controls
         {
             ListSortDirection? lsd;
             // The sort cycles through three states per click: unsorted to ascending, ascending to
-            // descending, and descending back to unsorted. Only the clicked column's arrow is set
-            // here.
+            // descending, and descending back to unsorted. The clicked column's arrow is set here
+            // and the other columns' arrows are cleared.
             switch (column.SortDirection)
             {
                 case ListSortDirection.Ascending:
@@ -306,6 +322,11 @@ namespace Zenlelio.Micro.Analyzing.Controls
                     lsd = ListSortDirection.Ascending;
                     break;
             }
+            foreach (DataGridColumn other in dataTable.Columns)
+            {
+                if (other != column)
+                    other.SortDirection = null;
+            }
             column.SortDirection = lsd;
             if (lsd != null)
             {
@@ -313,7 +334,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 // A CustomSort on the default view orders the rows without changing FeatureVectors
                 // itself. Setting it to null restores the collection's own order.
                 var view = (ListCollectionView)CollectionViewSource.GetDefaultView(dataTable.ItemsSource);
-                view.CustomSort = new MySort(lsddd, column);
+                view.CustomSort = new MySort(lsddd, dataTable.Columns.IndexOf(column));
             }
             else
             {
@@ -355,7 +376,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
      {
          public delegate int TwoArgDelegate(FeatureVector arg1, FeatureVector arg2);
          TwoArgDelegate myCompare;
-         public MySort(ListSortDirection direction, DataGridColumn column)
+         public MySort(ListSortDirection direction, int i)
          {
              int dir = 0;
              switch (direction)
@@ -363,7 +384,6 @@ namespace Zenlelio.Micro.Analyzing.Controls
                  case ListSortDirection.Ascending: dir = 1; break;
                  case ListSortDirection.Descending: dir = -1; break;
              }
-             int i = column.DisplayIndex;
              // The index and the direction are captured once, at construction. In an ascending
              // sort, values 2 and 5 compare negative, so 2 comes first; with dir -1 the sign flips
              // and 5 comes first. The Compare cast throws if the view holds anything other than
