@@ -33,6 +33,8 @@ namespace Zenlelio.Micro.Analyzing.Controls
         {
             this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(FeedbackRegionControl_IsVisibleChanged);
             AnalyzerDataViewModel.RegionFeatureCollection.CollectionChanged += new NotifyCollectionChangedEventHandler(RegionFeatureCollection_CollectionChanged);
+            this.Loaded += new RoutedEventHandler(FeedbackRegionControl_Loaded);
+            this.Unloaded += new RoutedEventHandler(FeedbackRegionControl_Unloaded);
             base.DataContext = FeatureManager.Instance.AnalyzerDataViewModel;
             InitializeComponent();
         }
@@ -42,6 +44,17 @@ namespace Zenlelio.Micro.Analyzing.Controls
             get { return FeatureManager.Instance.AnalyzerDataViewModel as Analyzer2dDataViewModel; }
         }
 
+
+        private void FeedbackRegionControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            AnalyzerDataViewModel.RegionFeatureCollection.CollectionChanged -= RegionFeatureCollection_CollectionChanged;
+            AnalyzerDataViewModel.RegionFeatureCollection.CollectionChanged += RegionFeatureCollection_CollectionChanged;
+        }
+
+        private void FeedbackRegionControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            AnalyzerDataViewModel.RegionFeatureCollection.CollectionChanged -= RegionFeatureCollection_CollectionChanged;
+        }
 
         void RegionFeatureCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
