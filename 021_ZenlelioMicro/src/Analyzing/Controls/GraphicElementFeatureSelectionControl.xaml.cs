@@ -140,6 +140,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
       // OnUnloaded removes the ItemsSource value-changed handler that is registered next.
       this.Unloaded += OnUnloaded;
+      this.Loaded += OnLoaded;
 
       // when we assign ItemsSource to to ValidFeaturesList automatically adjust the
       // ValidFeatureNameColumn width
@@ -240,6 +241,12 @@ namespace Zenlelio.Micro.Analyzing.Controls
         this.dragSource = this.selectedFeaturesList;
         this.dragTarget = this.validFeaturesList;
         this.dragData = this.GetSelectedItemsFromSelectedFeatureList();
+      }
+      else
+      {
+        this.dragSource = null;
+        this.dragTarget = null;
+        this.dragData = null;
       }
 
       // Stored in this control's coordinates, the same frame OnPreviewMouseMove measures the drag
@@ -466,6 +473,13 @@ namespace Zenlelio.Micro.Analyzing.Controls
       // removes the handler added in the constructor and the descriptor stops holding this
       // control.
       TypeDescriptor.GetProperties( this.validFeaturesList )["ItemsSource"].RemoveValueChanged( this.validFeaturesList, new EventHandler( this.OnValidFeaturesListItemsSourceChanged ) );
+    }
+
+    private void OnLoaded( object sender, RoutedEventArgs e )
+    {
+      PropertyDescriptor descriptor = TypeDescriptor.GetProperties( this.validFeaturesList )["ItemsSource"];
+      descriptor.RemoveValueChanged( this.validFeaturesList, new EventHandler( this.OnValidFeaturesListItemsSourceChanged ) );
+      descriptor.AddValueChanged( this.validFeaturesList, new EventHandler( this.OnValidFeaturesListItemsSourceChanged ) );
     }
 
     [SuppressMessage( "Microsoft.Usage", "CA1801:ReviewUnusedParameters" )]

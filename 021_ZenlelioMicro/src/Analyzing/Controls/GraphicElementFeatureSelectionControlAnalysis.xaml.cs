@@ -133,6 +133,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             InitializeComponent();
 
             this.Unloaded += OnUnloaded;
+            this.Loaded += OnLoaded;
             // Watches ItemsSource through its property descriptor so that a new source re-fits the
             // name column; the handler is removed in OnUnloaded because the descriptor keeps it
             // referenced.
@@ -245,6 +246,12 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 dragSource = selectedFeaturesList;
                 dragTarget = validFeaturesList;
                 dragData = GetSelectedItemsFromSelectedFeatureList();
+            }
+            else
+            {
+                dragSource = null;
+                dragTarget = null;
+                dragData = null;
             }
 
             // remember the mouse position on left mouse down
@@ -398,6 +405,13 @@ namespace Zenlelio.Micro.Analyzing.Controls
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             System.ComponentModel.TypeDescriptor.GetProperties(validFeaturesList)["ItemsSource"].RemoveValueChanged(validFeaturesList, OnValidFeaturesListItemsSourceChanged);
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            var descriptor = System.ComponentModel.TypeDescriptor.GetProperties(validFeaturesList)["ItemsSource"];
+            descriptor.RemoveValueChanged(validFeaturesList, OnValidFeaturesListItemsSourceChanged);
+            descriptor.AddValueChanged(validFeaturesList, OnValidFeaturesListItemsSourceChanged);
         }
 
         private void OnValidFeaturesListItemsSourceChanged(object sender, EventArgs e)
