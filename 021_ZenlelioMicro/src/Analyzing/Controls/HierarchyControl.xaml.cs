@@ -27,6 +27,10 @@ namespace Zenlelio.Micro.Analyzing.Controls
         /// overwritten on each run, so between runs it holds the images of the latest one.
         /// </summary>
         Zenlelio.Micro.Analyzing.Apl.Analyzer2dParameter para= new Zenlelio.Micro.Analyzing.Apl.Analyzer2dParameter();
+        /// <summary>
+        /// Double parameters whose Value changes are currently watched by aRange_PropertyChanged.
+        /// </summary>
+        List<AnalysisParameterDouble> subscribedRanges = new List<AnalysisParameterDouble>();
         #endregion fields
 
         #region constructors
@@ -113,7 +117,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
             // A fresh parameter object is built here instead of reusing para, so this run shares
             // no parameter state with ExecutePythonCode.
-            var      aNewPara = new Zenlelio.Micro.Analyzing.Apl.Analyzer2dParameter {InputImage =inputImage, InputImageAccessor = inputImageAccessor, DisplayImage = displayImage };
+            var      aNewPara = new Zenlelio.Micro.Analyzing.Apl.Analyzer2dParameter {InputImage =inputImage, InputImageAccessor = inputImageAccessor, DisplayImage = displayImage, DisplayImageAccessor = displayImageAccessor };
 
             MeasureFeedback.ExecuteParallel(aNewPara);
 
@@ -146,6 +150,11 @@ namespace Zenlelio.Micro.Analyzing.Controls
             // control is added per interactive parameter of every region class in the list, in
             // list order.
             this.parameterControls.Children.Clear();
+            foreach (AnalysisParameterDouble oldRange in subscribedRanges)
+            {
+                oldRange.PropertyChanged -= aRange_PropertyChanged;
+            }
+            subscribedRanges.Clear();
             IList<RegionClass> paraList = Root.GetRegionClassList(true, true);
 
             foreach (RegionClass oneClass in paraList)
@@ -173,6 +182,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                             // This subscription is what makes moving a slider re-run the analysis,
                             // through aRange_PropertyChanged.
                             aRange.PropertyChanged += aRange_PropertyChanged;
+                            subscribedRanges.Add(aRange);
                             this.parameterControls.Children.Add(paraControl);
                         }
                         else if (oPara as AnalysisParameterText != null)
