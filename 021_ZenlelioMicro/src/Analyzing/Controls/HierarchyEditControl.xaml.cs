@@ -24,7 +24,12 @@ namespace Zenlelio.Micro.Analyzing.Controls
             // FeatureManager must supply this MeasureFeedback type; otherwise the cast yields null
             // and the subscription below throws.
             this.measureFeedback = FeatureManager.Instance.MeasureFeedback as MeasureFeedback;
-            this.measureFeedback.PropertyChanged += new PropertyChangedEventHandler(measureFeedback_PropertyChanged);
+            this.Loaded += (s, args) =>
+            {
+                this.measureFeedback.PropertyChanged -= new PropertyChangedEventHandler(measureFeedback_PropertyChanged);
+                this.measureFeedback.PropertyChanged += new PropertyChangedEventHandler(measureFeedback_PropertyChanged);
+            };
+            this.Unloaded += (s, args) => this.measureFeedback.PropertyChanged -= new PropertyChangedEventHandler(measureFeedback_PropertyChanged);
 
             InitializeComponent();
         }
