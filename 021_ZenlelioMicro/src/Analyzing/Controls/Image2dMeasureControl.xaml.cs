@@ -183,7 +183,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         {
             // resetting the context menu
             //    Delete / Tabellenspalte über ganze Bildzeilen löschen als unterste Menüstufe ausschalten
-            if (this.dataDisplay.MainGrid.ContextMenu.Items.Count < 3)
+            if (this.dataDisplay.MainGrid.ContextMenu.Items.Count < 5)
                 return;
 
             // The grid stops being an active command target before its menu and bindings are
@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
             // we create the delete command according resetting parameters
             var applicationCommand = new MenuItem();
-            applicationCommand.CommandTarget = this.dataDisplay;
+            applicationCommand.CommandTarget = this.dataDisplay.MainGrid;
             applicationCommand.Command = ApplicationCommands.Delete;
             // The old Delete header text is reused, so the menu label stays the same.
             applicationCommand.Header = menuItemDelete.Header;
