@@ -123,7 +123,8 @@ namespace Zenlelio.Micro.Analyzing.Controls
             if (imageSetting == null)
                 return;
             TreeViewItem tvItem = regionClassTreeView1.ItemContainerGenerator.ContainerFromIndex(0) as TreeViewItem;
-            tvItem.IsSelected = false;
+            if (tvItem != null)
+                tvItem.IsSelected = false;
             imageSetting.ImageAnalysisSetting.RaiseSelectedRegionClassChanged();
         }
 
