@@ -422,7 +422,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             RoutedCommand command = ApplicationCommandManager.Instance.OpenRoutedCommand("DeleteSelectedFeatures");
             if (command != null)
             {
-                command.Execute(this, null);
+                command.Execute(this, this);
             }
         }
 
@@ -462,7 +462,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             RoutedCommand command = ApplicationCommandManager.Instance.OpenRoutedCommand("DeleteSelectedFeatures");
             if (command != null)
             {
-                command.Execute(this, null);
+                command.Execute(this, this);
             }
         }
     }
