@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
       {
         return;
       }
-      AnalyzerData.PropertyChanged += new PropertyChangedEventHandler(measureFeedback_PropertyChanged);
+      AnalyzerData.PropertyChanged -= new PropertyChangedEventHandler(measureFeedback_PropertyChanged);
       this.DataContext = FeatureManager.Instance.AnalyzerDataViewModel;
 
       AnalyzerData.PropertyChanged += new PropertyChangedEventHandler(this.measureFeedback_PropertyChanged);
@@ -98,11 +98,14 @@ namespace Zenlelio.Micro.Analyzing.Controls
       // FeatureManager's Scripter must be a non-null PythonScripter, because the setter
       // dereferences the value immediately.
       PythonScripter = FeatureManager.Instance.Scripter as PythonScripter;
+      AnalyzerData.PropertyChanged -= new PropertyChangedEventHandler(this.measureFeedback_PropertyChanged);
+      AnalyzerData.PropertyChanged += new PropertyChangedEventHandler(this.measureFeedback_PropertyChanged);
     }
 
     private void UserControl_Unloaded(object sender, RoutedEventArgs e)
     {
       var item = dataCategoryControl.SelectedItem;
+      AnalyzerData.PropertyChanged -= new PropertyChangedEventHandler(this.measureFeedback_PropertyChanged);
     }
 
     /// <summary>
