@@ -478,7 +478,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         /// <summary>
         /// Inserts an assignment line built from the slider's current value before the scripter's
         /// selection start and replaces the whole script text with the result. For example, a value
-        /// of 7 inserts "meas1.MeasureGeom.User1=7"; the script is not run here.
+        /// of 7 on the User1 slider inserts "meas1.MeasureGeom.User1=7"; the script is not run here.
         /// </summary>
         void psc_Click(object sender, EventArgs e)
         {
@@ -486,7 +486,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             Int32 value = psc.ParameterValue;
             if (Scripter == null)
                 return;
-            string substitute = string.Format("meas1.MeasureGeom.User1={0}\r\n", value.ToString());
+            string substitute = string.Format("meas1.MeasureGeom.User{0}={1}\r\n", psc.ParameterID, value.ToString());
             string longString = PythonScripter.InsertTextBefore(scripter.TextPublic, substitute, scripter.SelectStart);
             Scripter.SetText(longString);
         }
