@@ -342,7 +342,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                             // Each assignment whose right side calls a plain name registers "Com"
                             // plus that name, so "proc = Gauss()" registers "ComGauss". Calls on a
                             // member, such as "a.b()", are passed over.
-                            foreach (Statement sta1 in xx.Statements)
+                            foreach (Statement sta1 in (xx != null ? xx.Statements : new Statement[] { xst }))
                             {
                                 String yk = sta1.NodeName;
 
