@@ -105,6 +105,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 			// here.
 			InitializeComponent();
 			this.Unloaded +=new RoutedEventHandler(OnUnloaded);
+			this.Loaded += new RoutedEventHandler(OnLoaded);
 
 			System.ComponentModel.PropertyDescriptor pd = System.ComponentModel.TypeDescriptor.GetProperties (validFeaturesList)["ItemsSource"]; 
 			// The ItemsSource descriptor lets the name column re-fit whenever the list gets a new
@@ -186,11 +187,16 @@ namespace Zenlelio.Micro.Analyzing.Controls
 			ListView draggedListView = ExtendedVisualTreeHelper.FindVisualParent (visual, typeof(ListView), false) as ListView;
 
 			// Only the valid list provides drag data; a press on another list's item records the
-			// start point but leaves dragData as it was.
+			// start point and clears the drag data.
 			if (draggedListView == validFeaturesList)
 			{
 				dragSource = validFeaturesList;
 				dragData = GetSelectedItemsFromValidFeatureList ();
+			}
+			else
+			{
+				dragSource = draggedListView;
+				dragData = null;
 			}
 
 			dragStartPoint = new Point? (e.GetPosition (this));
@@ -333,6 +339,13 @@ namespace Zenlelio.Micro.Analyzing.Controls
 			// AddValueChanged holds a strong reference to the handler, so it is removed here so
 			// the descriptor does not keep the control alive.
 			pd.RemoveValueChanged (validFeaturesList, OnValidFeaturesListItemsSourceChanged);
+    }
+
+      private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+			System.ComponentModel.PropertyDescriptor pd = System.ComponentModel.TypeDescriptor.GetProperties (validFeaturesList)["ItemsSource"]; 
+			pd.RemoveValueChanged (validFeaturesList, OnValidFeaturesListItemsSourceChanged);
+			pd.AddValueChanged (validFeaturesList, OnValidFeaturesListItemsSourceChanged);
     }
 
       private void OnValidFeaturesListItemsSourceChanged (object sender, EventArgs e)
