@@ -4,8 +4,8 @@
  * validFeaturesList builds a new MeasurementFeatureInfo from the first selected item and stores it
  * on the view model. A double-click also raises DblClicked so a host window can react. Text typed
  * into the search box is copied into FeatureSearchText, which pushes it to the data context. A
- * value-changed hook on the list's ItemsSource, added in the constructor and removed on Unloaded,
- * refits the name column whenever the list gets a new source.
+ * value-changed hook on the list's ItemsSource, added in the constructor and on Loaded and
+ * removed on Unloaded, refits the name column whenever the list gets a new source.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -34,6 +34,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             InitializeComponent();
 
             Unloaded += OnUnloaded;
+            Loaded += OnLoaded;
 
             // The list raises no event when ItemsSource is replaced, so the property descriptor is
             // used to get that callback; OnUnloaded removes the same handler, and the two calls
@@ -141,6 +142,16 @@ namespace Zenlelio.Micro.Analyzing.Controls
             {
                 command.Execute(this, null);
             }
+        }
+
+        /// <summary>
+        /// Handles the loaded event of the view.
+        /// </summary>
+        private void OnLoaded( object sender, RoutedEventArgs e )
+        {
+            var d = System.ComponentModel.TypeDescriptor.GetProperties( validFeaturesList )["ItemsSource"];
+            d.RemoveValueChanged( validFeaturesList, OnValidFeaturesListItemsSourceChanged );
+            d.AddValueChanged( validFeaturesList, OnValidFeaturesListItemsSourceChanged );
         }
 
         /// <summary>
