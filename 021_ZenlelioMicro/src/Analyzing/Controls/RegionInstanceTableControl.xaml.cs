@@ -43,7 +43,20 @@ namespace Zenlelio.Micro.Analyzing.Controls
         {
             measureFeedback = FeatureManager.Instance.MeasureFeedback as MeasureFeedback;
             this.MeasureFeedback.PropertyChanged += new PropertyChangedEventHandler(measureFeedback_PropertyChanged);
+            this.Loaded += RegionInstanceTableControl_Loaded;
+            this.Unloaded += RegionInstanceTableControl_Unloaded;
             InitializeComponent();
+        }
+
+        private void RegionInstanceTableControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.MeasureFeedback.PropertyChanged -= measureFeedback_PropertyChanged;
+            this.MeasureFeedback.PropertyChanged += measureFeedback_PropertyChanged;
+        }
+
+        private void RegionInstanceTableControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            this.MeasureFeedback.PropertyChanged -= measureFeedback_PropertyChanged;
         }
 
         void measureFeedback_PropertyChanged(object sender, PropertyChangedEventArgs e)
