@@ -250,6 +250,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         {
             // This dereferences PythonScripter, so the owner must set it before the control is
             // loaded.
+            this.PythonScripter.ScriptEngineTextUpdate -= new EventHandler(PythonScripter_ScriptEngineTextUpdate);
             this.PythonScripter.ScriptEngineTextUpdate += new EventHandler(PythonScripter_ScriptEngineTextUpdate);
 
             // Builds the number list and the first tree for any text that was assigned before the
@@ -364,6 +365,10 @@ namespace Zenlelio.Micro.Analyzing.Controls
                             this.TextBox1.Select(cursorPosition + blankCount, 0);
                         }
 
+                    }
+                    else
+                    {
+                        this.TextBox1.Select(change.Offset + change.AddedLength, 0);
                     }
                 }
 
@@ -1266,6 +1271,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             }
 
             ScrollViewer scr = scrollViewer as ScrollViewer;
+            scr.ScrollChanged -= new ScrollChangedEventHandler(sv_ScrollChanged);
             scr.ScrollChanged += new ScrollChangedEventHandler(sv_ScrollChanged);
         }
         /// <summary>
@@ -1933,10 +1939,11 @@ namespace Zenlelio.Micro.Analyzing.Controls
             /// </summary>
             public void Init(int linecount)
             {
-                // The TextBox reports -1 when layout information is not ready; this branch only
-                // resets the count and leaves the items as they are.
+                // The TextBox reports -1 when layout information is not ready; this branch
+                // resets the count and clears the items with it.
                 if (linecount < 0)
                 {
+                    this.Clear();
                     this.CurLineCount = 0;
                 }
                 else if (linecount < CurLineCount)
