@@ -165,6 +165,8 @@ namespace Zenlelio.Micro.Analyzing.Controls
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             scriptEditControlPublic.WatchAdded -= new EventHandler<AddWatchEventArgs>(scriptEditControlPublic_WatchAdded);
+            scriptEditControlPublic.ScriptExecuted -= new EventHandler<EventArgs>(scriptEditControlPublic_ScriptExecuted);
+            this.WatchVariables.WatchVariableChanged -= new PropertyChangedEventHandler(WatchVariables_PropertyChanged);
             // The edited texts are copied back so the scripter holds the latest public and hidden
             // parts after the control goes away.
             PythonScripter.TextPublic = scriptEditControlPublic.Text;
