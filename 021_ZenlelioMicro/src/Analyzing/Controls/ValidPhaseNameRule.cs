@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
             if (s.Length < 1)
                 {
-                ClassViewModel.RaiseImageAnalysisSettingChanged(false);
+                ClassViewModel?.RaiseImageAnalysisSettingChanged(false);
                 string text = Localizer.Instance.GetString("ImageAnalysisWizard_ErrorClassNameMinChar", defaultValue: "Enter too short!");
                 return new ValidationResult(false, text);
                 }
@@ -72,7 +72,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             // name fails.
             if (s.Length > 36)
                 {
-                ClassViewModel.RaiseImageAnalysisSettingChanged(false);
+                ClassViewModel?.RaiseImageAnalysisSettingChanged(false);
                 string text = Localizer.Instance.GetString("ImageAnalysisWizard_ErrorClassNameMaxChar", defaultValue: "Name too long!");
                 return new ValidationResult(false, text);
                 }
@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 return new ValidationResult(false, text);
                 }
 
-            ClassViewModel.RaiseImageAnalysisSettingChanged(true);
+            ClassViewModel?.RaiseImageAnalysisSettingChanged(true);
 
             return new ValidationResult(true, null);
         }
