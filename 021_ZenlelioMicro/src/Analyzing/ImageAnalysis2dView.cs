@@ -400,6 +400,10 @@ namespace Zenlelio.Micro.Analyzing
 		{
 			base.OnDeactivated();
 
+			// A pending overlay rebuild is dropped; the next activation schedules a new one.
+			if (null != dispatcherTimerUpdate)
+				dispatcherTimerUpdate.Stop();
+
 			PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(OnViewPropertyChanged);
 			
 			
@@ -971,7 +975,7 @@ namespace Zenlelio.Micro.Analyzing
 
 					Point offset = new Point((double)ImageAccessorBounds.StartX, (double)ImageAccessorBounds.StartY);
 					RegionClass rc = ImageAnalysisSetting.SelectedRegionClass;
-					if (null != rc)
+					if (null != rc && null != AnalyzerResult)
 					{
 						Regions2d regions = AnalyzerResult.RegionsCollection[rc.Name];
 						if (null != regions)
@@ -1403,6 +1407,9 @@ namespace Zenlelio.Micro.Analyzing
 		{
 			ImageDocument imgDoc = this.Data as ImageDocument;
 			if (null == imgDoc) return;
+
+			if (null == ImageAnalysisSetting)
+				return;
 
 			string docName = imgDoc.Name;
 			string[] docNameSplitted = docName.Split('.');
