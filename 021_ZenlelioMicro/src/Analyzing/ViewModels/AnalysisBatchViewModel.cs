@@ -429,7 +429,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // collection and its Name equals the old file name.
             if (fileInfo != null && this.ImageAnalysisSettingCollection.Contains(fileInfo) && e.OldName == fileInfo.Name)
             {
-                fileInfo.Open(e.FullPath);
+                Update(fileInfo, e.FullPath);
             }
 
             var analysisSetting = this.SelectedRegionClassHierachyItem;
@@ -437,7 +437,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // is not opened twice.
             if (analysisSetting !=  fileInfo && analysisSetting !=  null && analysisSetting.Name ==  e.OldName)
             {
-                analysisSetting.Open(e.FullPath);
+                Update(analysisSetting, e.FullPath);
             }
 
             // Then rebuilds the list and restores the selection by name, as for a create or
