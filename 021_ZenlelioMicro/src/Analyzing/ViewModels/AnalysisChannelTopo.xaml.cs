@@ -156,7 +156,12 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     // SetSelectedIndexFrom methods keep this index in step with the chosen channel
                     // names.
                     int selectedIndex = ImageAnalysisSetting.AdditionalChannelSetting.SelectedIndex;
-                    AnalysisParameters parameters = setting.AdditionalChannelSetting.AdditionalChannelCollection[selectedIndex].Parameters;
+                    AdditionalChannelCollection channelCollection = setting.AdditionalChannelSetting.AdditionalChannelCollection;
+                    if (selectedIndex >= channelCollection.Count)
+                    {
+                        return acvmSetList;
+                    }
+                    AnalysisParameters parameters = channelCollection[selectedIndex].Parameters;
                     if( parameters == null )
                     {
                         return acvmSetList;
