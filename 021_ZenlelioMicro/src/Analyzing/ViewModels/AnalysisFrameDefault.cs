@@ -165,10 +165,10 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             if (circle != null)
             {
                 // The circle is centred on the image and its radius is half the shorter side. For
-                // a 640 by 480 image the centre is (320, 240) and the radius is 240, so the circle
-                // touches the top and bottom edges.
+                // a 640 by 480 image starting at the origin the centre is (320, 240) and the
+                // radius is 240, so the circle touches the top and bottom edges.
                 double radius = (Math.Min(sx, sy) / 2.0);
-                circle.SetCircle(sx / 2.0, sy / 2.0, radius);
+                circle.SetCircle(imageAccessor.Bounds.StartX + sx / 2.0, imageAccessor.Bounds.StartY + sy / 2.0, radius);
             }
         }
 
@@ -459,7 +459,10 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 SubsetBounds subsetBounds = ia.Bounds;
 
                 // Clears all flags on the Edit layer.
-                editLayer.LayerFlags = GraphicLayerFlags.None;
+                if (editLayer != null)
+                {
+                    editLayer.LayerFlags = GraphicLayerFlags.None;
+                }
 
                 {
                     // Each frame element is restyled as a hollow, fully opaque outline whose
