@@ -627,6 +627,8 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             this.Viewer.MouseDown -= 
                 this.Viewer_MouseDownInteractive;
 
+            this.AnalyzerData.ImageAnalysisSetting.PropertyChanged -= this.Rcm_PropertyChanged;
+
             // Read before any reset so Activate can restore the same tool later.
             this.editMethodStatePrev = this.EditMethodState;
             this.operationModePrev = this.Viewer.OperationMode;
@@ -1194,8 +1196,9 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
         private void StartInteractive(EditMethod editMethod)
         {   
-            // Subscribes to the analysis setting so later class changes recolour new shapes; each
-            // call adds another subscription.
+            // Subscribes to the analysis setting so later class changes recolour new shapes;
+            // removing first keeps a single subscription.
+            this.AnalyzerData.ImageAnalysisSetting.PropertyChanged -= this.Rcm_PropertyChanged;
             this.AnalyzerData.ImageAnalysisSetting.PropertyChanged += this.Rcm_PropertyChanged;
             
             this.EditMethodState = editMethod;
