@@ -147,12 +147,16 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         public override void Disconnect()
         {
             // The base call removes the overlay listener of the base viewer. This class then drops
-            // its own click handler and references.
+            // its own click and overlay handlers and references.
             base.Disconnect();
 
             if (Viewer != null)
+            {
                 Viewer.MouseDown -=
                     Viewer_MouseDown;
+                Overlay.PropertyChanged -=
+                    Overlay_PropertyChangedSegmentation;
+            }
             images = null;
 
             AnalysisParameter = null;
@@ -255,6 +259,9 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // ROI in absolute positions
             int ro_x = roi.X;
             int ro_y = roi.Y;
+
+            if (Viewer.CurrentImageAccessor == null)
+                return;
 
             // ImageAccessow offsets
             int ia_x = Viewer.CurrentImageAccessor.Bounds.StartX;
