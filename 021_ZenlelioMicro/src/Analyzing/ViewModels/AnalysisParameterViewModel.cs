@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // includes Locked and Transparent.
             if (this.AnalysisParameter is AnalysisParameterTeachClassifier)
             {
-                if (Viewer.Overlay.ActiveLayer != null)
+                if (Viewer != null && Viewer.Overlay.ActiveLayer != null)
                     Viewer.Overlay.ActiveLayer.LayerFlags =
                         GraphicLayerFlags.Locked |
                         GraphicLayerFlags.Transparent | //Added to make the layer render after graphics of layer -> Graphic layers hide/unhide/redraw the white intensity graphic's.
