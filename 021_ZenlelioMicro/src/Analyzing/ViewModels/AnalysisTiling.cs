@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             get 
             {
-                return this.Viewer as ImageAnalysis2dView;
+                return this.viewer ?? this.Viewer as ImageAnalysis2dView;
             }
 
             set
@@ -240,9 +240,9 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             }
             set
             {
-                // Integer division by TileSizeFactor, so a stored tile size of 1000 gives 200 and
+                // Integer division by TileSizeFactor, so a new tile size of 1000 gives 200 and
                 // 1004 also gives 200.
-                int requestedParticleSize = ImageAnalysisSetting.TileSize / TileSizeFactor;
+                int requestedParticleSize = value / TileSizeFactor;
 
                 if (this.MaxParticleSize > requestedParticleSize)
                 {
@@ -425,6 +425,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             this.Overlay.PropertyChanged -= Overlay_PropertyChanged;
             // Clears the shapes drawn during this step before the viewer gets its shape hits back.
             this.RemoveAllGraphics1();
+            ClassViewModel.GetGraphicLayer(this.ImageViewer).Elements.CollectionChanged -= Start_Elements_CollectionChanged;
             this.ImageViewer.IsNavigatorVisible = false;
             this.ImageViewer.ShapeHitEnable = true;
         }
