@@ -327,6 +327,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // Merges first, so ImageChannels contains whatever additional channels the setting
             // holds once the channel page is left.
             this.MergeAdditionalChannels();
+            this.imageChannelInformation = null;
             this.AnalysisChannelViewModel1.Deactivate();
         }
         #endregion
@@ -890,14 +891,18 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                         this.DeactivateSet(forward);
                         break;
                 }
+            }
+            catch (Exception ex)
+            {
+                // prevent exception
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+            }
+            finally
+            {
                 // Clearing the name and the current step makes every IsActivated check report
                 // false until the next BeginViewModel.
                 stepName = string.Empty;
                 this.ResetCurrentAnalysisStep();
-            }
-            catch
-            {
-                // prevent exception
             }
         }
         #endregion
@@ -1453,6 +1458,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // creates a fresh timer.
             if (this.dispatcherTimerCondition != null)
             {
+                this.dispatcherTimerCondition.Stop();
                 this.dispatcherTimerCondition.Tick -= ConditionEvent;
                 this.dispatcherTimerCondition = null;
             }
@@ -2857,8 +2863,12 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // activation creates a fresh timer.
             if (this.dispatcherTimerMeasure != null)
             {
+                bool measurePending = this.dispatcherTimerMeasure.IsEnabled;
+                this.dispatcherTimerMeasure.Stop();
                 this.dispatcherTimerMeasure.Tick -= MeasureEvent;
                 this.dispatcherTimerMeasure = null;
+                if (measurePending)
+                    Measure();
             }
             this.Viewer.ShapeHitEnable = true;
             this.Viewer.IsMeasurementEnabled = true;
@@ -3258,6 +3268,9 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
         private void DeactivateSegmentation()
         {
+            if (!IsActivatedSegmentation)
+                return;
+
             // The original frame goes back into the setting first, before anything else is torn
             // down.
             ImageAnalysisSetting.MeasureFrame = frameOld;
