@@ -686,7 +686,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                     if (!isExisting)
                     {
-                        features.Add(item);
+                        features.Add(item.Clone() as MeasurementFeatureInfo);
                     }
                 }
 
@@ -702,6 +702,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 // Clears every selected feature, protected ones included, unlike
                 // DeleteSelectedFeatures.
                 selectedFeatures.Features.Clear();
+                SelectedFeaturesCount = selectedFeatures.Features.Count;
             }
         }
 
