@@ -430,7 +430,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             // Nothing happens while either sync direction is already running. This keeps an
             // overlay selection change from re-selecting rows in the middle of this method.
-            if (dataGridViewModel == null || rowSelectionStarted || elementSelectionStarted)
+            if (dataGridViewModel == null || rowSelectionStarted || elementSelectionStarted || measurementsDocumentCreator == null)
             {
                 return;
             }
@@ -522,9 +522,9 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     return;
                 }
 
-                // This single MeasureResult instance is added to every element whose measurement
-                // list lacks the name. Elements that already have the name get its fields copied
-                // instead.
+                // Each element whose measurement list lacks the name gets its own copy of this
+                // MeasureResult. Elements that already have the name get its fields
+                // copied instead.
                 MeasureResult newFeature = new MeasureResult(internalFeatureName, featureHeaderName, featureValue, featureUnit);
                 newFeature.IsUserDefined = true;
                 newFeature.IsDisplayEnabled = true;
@@ -607,7 +607,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                             if (!featureReplaced)
                             {
-                                currentMeasurements.Add(newFeature);
+                                currentMeasurements.Add(newFeature.Clone());
                             }
 
                             // The list is written back even when only existing entries changed, so
