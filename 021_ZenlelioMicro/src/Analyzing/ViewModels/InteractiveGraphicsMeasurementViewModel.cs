@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 		private WeakCollectionChangedEventListener collectionListener;
 		/// <summary>
 		/// Cached by the InteractiveMeasurementRecorder getter on its first successful access and
-		/// not replaced afterwards.
+		/// replaced when the view's document carries a different measurement storage.
 		/// </summary>
 		private InteractiveMeasurementRecorder interactiveMeasurementRecorder;
 		/// <summary>
@@ -150,7 +150,8 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
 				// If the view data is not an ImageDocument, the field stays null and every call
 				// returns null.
-				if (interactiveMeasurementRecorder == null && Overlay.View.Data is ImageDocument)
+				if (Overlay.View.Data is ImageDocument && (interactiveMeasurementRecorder == null ||
+					 interactiveMeasurementRecorder.InteractiveMeasurementStorage != ((ImageDocument)Overlay.View.Data).CustomStorage.StorageItems.Find("InteractiveMeasurementStorage") as InteractiveMeasurementStorage))
 				{
 					ImageDocument document = Overlay.View.Data as ImageDocument;
 					// The lookup by name reuses any measurement storage the document already
