@@ -465,7 +465,10 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // the table.
             if (e.PropertyName == nameof(layers.NewGraphicElementDrawn) && layers.NewGraphicElementDrawn)
             {
-                SetCurrentToolToNext();
+                if (state != ExecutionState.Pause && state != ExecutionState.Undefined)
+                {
+                    SetCurrentToolToNext();
+                }
             }
             else if (e.PropertyName == nameof(layers.SelectedElements))
             {
@@ -643,8 +646,8 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         }
 
         /// <summary>
-        /// Drops view, container and creator, so the next View access rebuilds from the
-        /// then-current document. tableDocument and cachedLayer are not reset here.
+        /// Drops view, container, table and creator, so the next View access rebuilds from the
+        /// then-current document. cachedLayer is not reset here.
         /// </summary>
         private void Uninitialize()
         {
@@ -664,6 +667,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
             view = null;
             documentContainer = null;
+            tableDocument = null;
             measurementsDocumentCreator = null;
         }
 
