@@ -488,6 +488,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     if (this.SelectedElements.Contains(graphicElementInfo))
                     {
                         this.SelectedElements.Remove(graphicElementInfo);
+                        this.CurrentSelection = null;
                     }
                 }
                 else
@@ -821,7 +822,10 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     SelectedElements.Add(graphicElement.Clone() as GraphicElementInfo);
                 }
                 // ... Select the first one
-                CurrentSelection = SelectedElements[this.SelectedElements.Count - this.AvailableElementsSelection.Count];
+                if (this.AvailableElementsSelection.Count > 0)
+                {
+                    CurrentSelection = SelectedElements[this.SelectedElements.Count - this.AvailableElementsSelection.Count];
+                }
             }
         }
 
