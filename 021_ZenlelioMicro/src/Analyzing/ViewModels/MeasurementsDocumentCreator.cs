@@ -607,6 +607,8 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             if( view != null)
             {
+                UnregisterPropertyChangedEvents(View);
+                this.viewReference = null;
                 this.measureLayerUsage = graphicLayerUsage;
                 if (updatable)
                 {
