@@ -412,7 +412,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                             // The value is stored as text formatted with the configured table
                             // decimal places, matching the string column type forced in
                             // SetTableColumns.
-                            featureColumnIndex++; if (measurement.Value != null) featureValues[featureColumnIndex] = ConvertToString(measurement.Value, numberFormat);
+                            featureColumnIndex++; featureValues[featureColumnIndex] = (measurement.Value != null) ? ConvertToString(measurement.Value, numberFormat) : null;
                             featureColumnIndex++; featureValues[featureColumnIndex] = measurement.Unit;
 
                             // tableRowIndex counts only non-null results across all items, and
@@ -485,7 +485,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                         if (measurement != null)
                         {
                             featureValues[1] = measurement.LocalizedName;
-                            if (measurement.Value != null) featureValues[2] = ConvertToString(measurement.Value, numberFormat);
+                            featureValues[2] = (measurement.Value != null) ? ConvertToString(measurement.Value, numberFormat) : null;
                             featureValues[3] = measurement.Unit;
 
                             tableDocument.AccessDataView.AddDataRow(featureValues);
@@ -524,7 +524,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                         if (measurement != null)
                         {
                             featureValues[1] = measurement.LocalizedName;
-                            if (measurement.Value != null) featureValues[2] = ConvertToString(measurement.Value, numberFormat);
+                            featureValues[2] = (measurement.Value != null) ? ConvertToString(measurement.Value, numberFormat) : null;
                             featureValues[3] = measurement.Unit;
 
                             for (int columnIndex = 0; columnIndex < tableDocument.AccessDataView.ColumnCount; columnIndex++)
