@@ -101,7 +101,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             // Selection works on two levels: the current OR block from the outer view, then the
             // current condition from that block's own default view.
-            var minMaxCollection = minmaxCollectionView.CurrentItem as FeatureMinMaxCollection;
+            var minMaxCollection = minmaxCollectionView == null ? null : minmaxCollectionView.CurrentItem as FeatureMinMaxCollection;
             if (minMaxCollection == null)
             {
                 // Nothing is removed when no block is current.
@@ -256,11 +256,10 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                     var newcondition = new FeatureMinMax(availableMeasureMentFeatureInfo, true, 1e-50, true, 0);
 
-                    // Returns instead of skipping, so the loop stops at the first feature already
-                    // in the block; for a selection A, B, C where only B is present, A is added
-                    // and C is not.
+                    // Skips a feature already in the block and goes on with the rest; for a
+                    // selection A, B, C where only B is present, A and C are added.
                     if (minmaxCollection.Collection.Contains(newcondition))
-                        return;
+                        continue;
 
                     if (availableMeasureMentFeatureInfo != null)
                     {
@@ -282,7 +281,11 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             // Only the current OR block is turned into Python code and put on the clipboard as
             // text, not the whole list of blocks.
-            var minmaxCollection = minmaxCollectionView.CurrentItem as FeatureMinMaxCollection;
+            var minmaxCollection = minmaxCollectionView == null ? null : minmaxCollectionView.CurrentItem as FeatureMinMaxCollection;
+            if (minmaxCollection == null)
+            {
+                return;
+            }
             var output = minmaxCollection.GeneratePythonCode();
             Clipboard.SetText(output);
         }
