@@ -19,6 +19,25 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             regions.Save(this.fileName);
         }
 
+        ~UndoItemRegion()
+        {
+            if (this.fileName == null)
+            {
+                return;
+            }
+
+            try
+            {
+                System.IO.File.Delete(this.fileName);
+            }
+            catch (System.IO.IOException)
+            {
+            }
+            catch (System.UnauthorizedAccessException)
+            {
+            }
+        }
+
         /// <summary>
         /// The returned object and the out parameter are the same new instance.
         /// </summary>
