@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.Processing.Controls
             }
             else if (length > 0)
             {
-                this.filterStringText.Text = tmpl.Replace(this.filterStringText.SelectedText, "AND ");
+                this.filterStringText.Text = tmpl.Remove(position, length).Insert(position, "AND ");
             }
 
             // Searches for the keyword from the old caret position and skips its three letters
@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Processing.Controls
             }
             else if (length > 0)
             {
-                this.filterStringText.Text = tmpl.Replace(this.filterStringText.SelectedText, "OR ");
+                this.filterStringText.Text = tmpl.Remove(position, length).Insert(position, "OR ");
             }
             // Skips the two letters and the space after OR. For an empty text, "OR " gives IndexOf
             // 0 and a caret at 3.
@@ -143,7 +143,7 @@ namespace Zenlelio.Micro.Processing.Controls
             }
             else if (length > 0)
             {
-                this.filterStringText.Text = tmpl.Replace(this.filterStringText.SelectedText, "NOT ");
+                this.filterStringText.Text = tmpl.Remove(position, length).Insert(position, "NOT ");
             }
             // Skips NOT and its trailing space, as for AND.
             this.filterStringText.SelectionStart = this.filterStringText.Text.IndexOf("NOT", position) + 4;
@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Processing.Controls
             }
             else if (length > 0)
             {
-                this.filterStringText.Text = tmpl.Replace(this.filterStringText.SelectedText, "CONTAINS \"\"");
+                this.filterStringText.Text = tmpl.Remove(position, length).Insert(position, "CONTAINS \"\"");
             }
 
             // "CONTAINS \"" is ten characters long, so the caret lands between the two quotes.
@@ -199,7 +199,7 @@ namespace Zenlelio.Micro.Processing.Controls
             }
             else if (length > 0)
             {
-                this.filterStringText.Text = tmpl.Replace(this.filterStringText.SelectedText, "BW \"\"");
+                this.filterStringText.Text = tmpl.Remove(position, length).Insert(position, "BW \"\"");
             }
 
             this.filterStringText.SelectionStart = this.filterStringText.Text.IndexOf("BW \"", position) + 4;
@@ -225,7 +225,7 @@ namespace Zenlelio.Micro.Processing.Controls
             }
             else if (length > 0)
             {
-                this.filterStringText.Text = tmpl.Replace(this.filterStringText.SelectedText, "EW \"\"");
+                this.filterStringText.Text = tmpl.Remove(position, length).Insert(position, "EW \"\"");
             }
 
             this.filterStringText.SelectionStart = this.filterStringText.Text.IndexOf("EW \"", position) + 4;
@@ -296,14 +296,14 @@ namespace Zenlelio.Micro.Processing.Controls
             }
             else if (length > 0)
             {
-                this.filterStringText.Text = tmpl.Replace(this.filterStringText.SelectedText, operatorString);
+                this.filterStringText.Text = tmpl.Remove(position, length).Insert(position, operatorString);
             }
 
             // The space is added at the end of the whole text, not directly after the inserted
             // token, so a token inserted in the middle of the text is not followed by a space.
             this.filterStringText.Text += " ";
 
-            this.filterStringText.SelectionStart = this.filterStringText.Text.IndexOf(operatorString, position) + this.filterStringText.Text.Length + 1;
+            this.filterStringText.SelectionStart = this.filterStringText.Text.IndexOf(operatorString, position) + operatorString.Length;
             this.filterStringText.Focus();
         }
 
