@@ -385,7 +385,7 @@ namespace Zenlelio.Micro.Processing.Controls
 		/// <icwd>{3B094713-38FE-4ec9-B76A-EBA0F649D04D}</icwd>
 		public bool NormalizeGraphX
 		{
-			// When true, the vertical gridlines and, outside LogY mode, the curves ignore Zoom and
+			// When true, the vertical gridlines and the curves ignore Zoom and
 			// the horizontal scroll bar, so the abscissa fills the plot width.
 			get { return (bool)GetValue(NormalizeGraphXProperty); }
 			set { SetValue(NormalizeGraphXProperty, value); }
@@ -963,7 +963,7 @@ namespace Zenlelio.Micro.Processing.Controls
 			List<GraphDefinition> graphDefs = this.GraphDefinitionsSource as List<GraphDefinition>;
 			if (graphDefs == null)
 			{
-				return;
+				graphDefs = new List<GraphDefinition>();
 			}
 
 			foreach (var graphDef in graphDefs)
@@ -991,6 +991,7 @@ namespace Zenlelio.Micro.Processing.Controls
 					// Per-axis factor and offset, where a normalised axis uses factor 1 and no
 					// offset; the logarithmic branch uses these.
 					double yScaleFactor = NormalizeGraphY ? 1 : Zoom;
+					double xScaleFactor = NormalizeGraphX ? 1 : Zoom;
 					double xOffsetScaled = NormalizeGraphX ? 0 : xOffset;
 					double yOffsetScaled = NormalizeGraphY ? 0 : yOffset;
 					PointCollection myPoints = new();
@@ -1004,7 +1005,7 @@ namespace Zenlelio.Micro.Processing.Controls
 							double yNew = 0.0;
 
 							double relX = pt0.X / maxX;
-							xNew = (relX * width * yScaleFactor) + xOffsetScaled;
+							xNew = (relX * width * xScaleFactor) + xOffsetScaled;
 
 							// Values below 1, including the closing points at 0, are raised to 1,
 							// which maps to the bottom of the decade scale, so the logarithm is
