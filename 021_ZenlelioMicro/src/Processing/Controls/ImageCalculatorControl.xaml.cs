@@ -154,6 +154,7 @@ namespace Zenlelio.Micro.Processing.Controls
 			if (insertIdx == 0 && selLenght == 0 && formulaTxt.Length > 0)
 			{
 				FormulaTextBox.Text = formulaTxt.Insert(formulaTxt.Length, selectedOp);
+				insertIdx = formulaTxt.Length;
 			}
 			else if(insertIdx == 0 && selLenght == 0 && formulaTxt.Length == 0)
 			{
@@ -171,7 +172,7 @@ namespace Zenlelio.Micro.Processing.Controls
 
 			FormulaTextBox.Text += " ";
 
-			// Puts the caret just before the closing bracket. For "a+bSqrt() " with insertIdx 0,
+			// Puts the caret just before the closing bracket. For "a+bSqrt() " appended at 3,
 			// IndexOf finds 3, and 3 plus 6 minus 1 gives 8, so arguments can be typed straight
 			// in.
 			FormulaTextBox.SelectionStart = FormulaTextBox.Text.IndexOf(selectedOp, insertIdx) + selectedOp.Length - 1;
