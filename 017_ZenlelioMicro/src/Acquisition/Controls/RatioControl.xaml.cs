@@ -23,8 +23,8 @@ namespace Zenlelio.Micro.Acquisition.Controls
   {
     #region Fields
     /// <summary>
-    /// Shared by all instances and created on the first click; between clicks it keeps the target
-    /// and data of whichever button opened it last.
+    /// Shared by all instances and created on the first click; closing it drops the target and
+    /// data of the button that opened it.
     /// </summary>
     private static ChannelColorPopup popup;
     #endregion
@@ -54,6 +54,11 @@ namespace Zenlelio.Micro.Acquisition.Controls
         popup.ChannelColorModes = ChannelColorModes.Palette | ChannelColorModes.Color;
         popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Right;
         popup.IsWeightEnabled = false;
+        popup.Closed += (s, args) =>
+        {
+          popup.PlacementTarget = null;
+          popup.DataContext = null;
+        };
       }
       popup.PlacementTarget = button;
       // With StaysOpen false, WPF closes the popup as soon as the user clicks outside it.

@@ -58,6 +58,11 @@ namespace Zenlelio.Micro.Processing.Controls
                 popup.ChannelColorModes = (ChannelColorModes.Monochrome | ChannelColorModes.Dye | ChannelColorModes.Palette);
                 popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Right;
                 popup.IsWeightEnabled = false;
+                popup.Closed += (s, args) =>
+                {
+                    popup.PlacementTarget = null;
+                    popup.DataContext = null;
+                };
             }
             popup.PlacementTarget = button;
             // With StaysOpen false, a click outside closes the popup.
