@@ -119,6 +119,7 @@ namespace Zenlelio.Micro.Processing.Controls
 					{
 						statisticalOperationComboBox = comboBox;
 						// register PopUp Closing handler
+						comboBox.DropDownClosed -= operationsComboBox_DropDownClosed;
 						comboBox.DropDownClosed += operationsComboBox_DropDownClosed;
 
 						// initialize the CheckBoxes
@@ -338,7 +339,8 @@ namespace Zenlelio.Micro.Processing.Controls
 		{
 			// Rebuilds the boxes when the control enters the visual tree, in addition to the
 			// rebuild on a DataContext change.
-			InitComboBoxCheckBoxes();
+			if (statisticTableFunc != null)
+				InitComboBoxCheckBoxes();
 		}
 
 		#endregion
