@@ -691,6 +691,11 @@ namespace Zenlelio.Micro.Processing.Controls
 			// Callbacks for this property always come from a PhysiologyChartControl, because it is
 			// registered for that type.
 			var ctrl = d as PhysiologyChartControl;
+			var oldViewModel = e.OldValue as PhysiologyViewModels.MeasurementChartViewModel;
+			if (oldViewModel != null && oldViewModel.ChartSettingsViewModel != null)
+			{
+				oldViewModel.ChartSettingsViewModel.PropertyChanged -= ctrl.ChartSettingsViewModel_PropertyChanged;
+			}
 			ctrl.ViewerChanged();
 		}
 		
