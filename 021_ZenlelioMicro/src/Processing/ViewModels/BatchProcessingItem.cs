@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             if (input == null)
             {
                 IList<DocumentBase> documents;
-                if (TryPreLoadDocuments(new[] { infoSet.FullPath }, out documents))
+                if (TryPreLoadDocuments(new[] { infoSet.FullPath }, out documents) && documents.Count > 0)
                 {
                     // Only one file name is passed, so the first document is the input.
                     input = documents[0];
