@@ -128,12 +128,20 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         bool IJobControl.CanCancel
         {
-            get { return currentFunction is IJobControl && ((IJobControl)currentFunction).CanCancel; }
+            get
+            {
+                IJobControl jobControl = currentFunction as IJobControl;
+                return jobControl != null && jobControl.CanCancel;
+            }
         }
 
         bool IJobControl.CanPause
         {
-            get { return currentFunction is IJobControl && ((IJobControl)currentFunction).CanPause; }
+            get
+            {
+                IJobControl jobControl = currentFunction as IJobControl;
+                return jobControl != null && jobControl.CanPause;
+            }
         }
 
         void IJobControl.Cancel()
@@ -214,16 +222,18 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         EventWaitHandle IGetJobHandles.GetIsUnpausedHandle()
         {
-            if (currentFunction != null)
-                return ((IGetJobHandles)currentFunction).GetIsUnpausedHandle();
+            FunctionBase function = currentFunction;
+            if (function != null)
+                return ((IGetJobHandles)function).GetIsUnpausedHandle();
             else
                 return null;
         }
 
         EventWaitHandle IGetJobHandles.GetCancelHandle()
         {
-            if (currentFunction != null)
-                return ((IGetJobHandles)currentFunction).GetCancelHandle();
+            FunctionBase function = currentFunction;
+            if (function != null)
+                return ((IGetJobHandles)function).GetCancelHandle();
             else
                 return null;
         }
@@ -255,7 +265,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             set
             {
                 functionPropertiesVisibility = value;
-                OnPropertyChanged("FunctionPropertiesVisible");
+                OnPropertyChanged("FunctionPropertiesVisibility");
             }
         }
 
@@ -475,7 +485,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         private void MoveBatchItemDownExecuted(object sender)
         {
             int selectedIndex = Items.IndexOf(SelectedBatchProcessingItem);
-            if (Items.Count > selectedIndex + 1)
+            if (selectedIndex >= 0 && Items.Count > selectedIndex + 1)
                 Items.Move(selectedIndex, selectedIndex + 1);
         }
 
@@ -628,6 +638,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         IXStorage xmlData = new Zenlelio.Micro.XStorage();
                         xmlData.Load(file);
 
+                        foreach (var oldItem in Items.ToList())
+                        {
+                            oldItem.Dispose();
+                        }
                         Items.Clear();
                         // The flag is read before the items so that the output-path choice below
                         // follows it. A missing element yields `false` through `FirstOrDefault`.
@@ -841,7 +855,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
             batchableFunction.BatchContext = batchContext;
             // When the check fails, the method returns here with the item already marked `Failed`.
             if (!PrepareForExecution(currentFunction, item))
+            {
+                item.DisposeDoc();
                 return;
+            }
 
             item.InfoSet.State = BatchProcessingResult.Undefined;
             currentFunction.SetInputImages(new IImage[] { (IImage)item.Input });
@@ -992,6 +1009,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     {
                         item.InfoSet.State = BatchProcessingResult.Failed;
                         HandleException(exception);
+                        item.DisposeDoc();
                     }
                     // Cancellation is noticed through the job's `LastError` after the item
                     // returns. The item is marked `Cancelled` and no further items run.
