@@ -213,14 +213,18 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // Because && binds tighter than ||, this branch runs in two cases. One is a
             // SingleBlockImage change to something with no image document behind it while a
             // multi-block image is linked. The other is any property change while SingleBlockImage
-            // resolves to a document with more than one block. Document is then pointed at the
+            // resolves to a document with more than one block, except an outside SingleBlockImage
+            // change to a document other than the linked one, which the switch hands over below.
+            // Document is then pointed at the
             // multi-block image, or at that document if none is linked, and the selection is
             // rebuilt. The per-property handling below is skipped.
             if (e.Property.Name == "SingleBlockImage" &&
                 self.MultiBlockImage != null &&
                 self.SingleBlockImageDocument == null
                 ||
-                self.SingleBlockImageDocument != null && self.SingleBlockImageDocument.Bounds.SizeB > 1)
+                self.SingleBlockImageDocument != null && self.SingleBlockImageDocument.Bounds.SizeB > 1 &&
+                !(e.Property.Name == "SingleBlockImage" && !self.isUpdatingSingleBlockImage &&
+                  self.SingleBlockImageDocument != self.MultiBlockImage))
             {
                 // update outside control
                 if (self.MultiBlockImage != null)
