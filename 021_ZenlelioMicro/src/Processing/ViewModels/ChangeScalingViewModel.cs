@@ -294,6 +294,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             if (dlg.ShowDialog() == true)
             {
+                var oldXUnit = this.Function.XUnit;
+                var oldXScaling = this.Function.XScaling;
+                var oldYUnit = this.Function.YUnit;
+                var oldYScaling = this.Function.YScaling;
+                var oldZUnit = this.Function.ZUnit;
+                var oldZScaling = this.Function.ZScaling;
                 try
                 {
                     var filename = dlg.FileName;
@@ -349,10 +355,19 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         }
                     }
                 }
-                catch { }
+                catch (System.Exception ex)
+                {
+                    this.Function.XUnit = oldXUnit;
+                    this.Function.XScaling = oldXScaling;
+                    this.Function.YUnit = oldYUnit;
+                    this.Function.YScaling = oldYScaling;
+                    this.Function.ZUnit = oldZUnit;
+                    this.Function.ZScaling = oldZScaling;
+                    Zenlelio.Micro.Controls.ExtendedMessageBox.Show(ex.Message);
+                }
 
-                // Any exception while opening or reading the file is discarded. The bindings are
-                // refreshed either way, including after a partial update.
+                // Any exception while opening or reading the file restores the previous scaling
+                // and is reported. The bindings are refreshed either way.
                 RaiseAllPropertiesChanged();
             }
         }
