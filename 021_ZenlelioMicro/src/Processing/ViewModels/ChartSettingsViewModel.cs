@@ -433,7 +433,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 // An item without a Value falls back to the first unit entry, milliseconds as
                 // added in InitializeSettings, and that fallback is stored without notification.
-                if (this.xAxisUnitItem.Value==null)
+                if (this.xAxisUnitItem == null || this.xAxisUnitItem.Value==null)
                 {
                     this.xAxisUnitItem = this.XAxisUnitItems[0];
                 }
