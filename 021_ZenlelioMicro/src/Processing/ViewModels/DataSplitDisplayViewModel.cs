@@ -643,7 +643,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                 if (xAxisMaxValue != double.MinValue)
                 {
-                    ChartSettingsViewModel.XAxisMaxValue = xAxisMaxValue * timeRange.Size;
+                    ChartSettingsViewModel.XAxisMaxValue = xAxisMinValue + xAxisMaxValue * timeRange.Size;
                 }
             }
             else
@@ -914,6 +914,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 else
                 {
                     RatioChartViewModel = lastRatioChartViewModel;
+                    if (!ChartViewModels.Contains(RatioChartViewModel))
+                    {
+                        ChartViewModels.Add(RatioChartViewModel);
+                    }
                 }
             }
             else
@@ -1189,7 +1193,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 }
             }
 
-            UpdateAutoXAxisUnit(ChartSettingsViewModel);
+            if (ChartSettingsViewModel.XAxisUnitType == AxisUnitType.Auto)
+            {
+                UpdateAutoXAxisUnit(ChartSettingsViewModel);
+            }
         }
 
         private void UpdateEventMarkers()
