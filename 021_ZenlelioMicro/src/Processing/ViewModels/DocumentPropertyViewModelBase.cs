@@ -83,6 +83,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     if (!value)
                     {
                         this.ShortName = string.Empty;
+                        this.lastName = null;
                         this.Document = null;
                     }
 
