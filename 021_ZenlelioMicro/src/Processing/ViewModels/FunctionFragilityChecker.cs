@@ -367,7 +367,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 				// Right Alt plus S confirms. An empty condition is accepted so that confirming
 				// removes the entry. A condition that fails to compile shows the first error and
 				// keeps the dialog open.
-				if (e.Key == Key.S && Keyboard.IsKeyDown(Key.RightAlt))
+				if ((e.Key == Key.S || (e.Key == Key.System && e.SystemKey == Key.S)) && Keyboard.IsKeyDown(Key.RightAlt))
 				{
 					var compilerResults = FunctionFragilityChecker.CompileCondition(Condition);
 
