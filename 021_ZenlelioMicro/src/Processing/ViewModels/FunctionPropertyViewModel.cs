@@ -90,9 +90,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
       object defaultValue = Metadata.DefaultValue;
       // A null or wrongly typed default fails IsInstanceOfType, and the value is then set to null.
-      if (PropertyType.IsInstanceOfType(defaultValue) && (Value != defaultValue))
+      if (PropertyType.IsInstanceOfType(defaultValue))
       {
-        Value = defaultValue;
+        if (Value != defaultValue)
+        {
+          Value = defaultValue;
+        }
       }
       else
       {
