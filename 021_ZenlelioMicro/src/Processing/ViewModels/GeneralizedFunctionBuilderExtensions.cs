@@ -292,6 +292,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         a,
                         container = area.ContainerFromDocument(a.img)
                     } into a
+                    where a.container != null
                     select a.container;
 
                 foreach (var item in itemsForClose)
@@ -511,7 +512,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 DocumentBase doc = null;
                 if (output.IsImage())
                 {
-                    var imgDoc = this.GetDocumentFromPool<ImageDocument>();
+                    var imgDoc = this.GetDocumentFromPool<ImageDocument>() ?? new ImageDocument();
                     if (string.IsNullOrEmpty(externalName))
                     {
                         imgDoc.SetDefaultNameForCategory("Function", name, originalName);
@@ -525,7 +526,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 }
                 else if (output.IsTable())
                 {
-                    var tableDoc = this.GetDocumentFromPool<TableDocument>();
+                    var tableDoc = this.GetDocumentFromPool<TableDocument>() ?? new TableDocument();
                     if (string.IsNullOrEmpty(externalName))
                     {
                         tableDoc.SetDefaultNameForCategory("Function", name, originalName);
