@@ -211,11 +211,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 this.ParserErrorMessage = string.Empty;
                 return true;
             }
+            var image1 = new ImageDocument();
+            var image2 = new ImageDocument();
+            ImageDocument subset1 = null;
+            ImageDocument subset2 = null;
             try
             {
                 var exprTree = new ExpressionTree();
-                var image1 = new ImageDocument();
-                var image2 = new ImageDocument();
 				var subfunctionCallCount = 0;
 
                 // Check mode skips all copying, so the images stay empty and the call count stays
@@ -232,8 +234,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
 						// that channel.
 						copyFunc.Input = this.SelectedChannel1 == 0 ?
 							this.Input :
-							this.CreateSubset(
-								this.Input, "C(" + this.selectedChannel1 + ")", ref subfunctionCallCount);
+							(subset1 = this.CreateSubset(
+								this.Input, "C(" + this.selectedChannel1 + ")", ref subfunctionCallCount));
 						this.composer.ExecuteSubFunction(copyFunc, SubfunctionCallProgressWeight);
 						// Clears the first copy's settings before the same function copies the
 						// second image.
@@ -257,7 +259,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 							subsetStr.Append("T(1-").Append(this.firstTImages).Append(")");
 						}
 						copyFunc.Output = image2;
-						copyFunc.Input = subsetStr.Length == 0 ? this.Input2 : this.CreateSubset(this.Input2, subsetStr.ToString(), ref subfunctionCallCount);
+						copyFunc.Input = subsetStr.Length == 0 ? this.Input2 : (subset2 = this.CreateSubset(this.Input2, subsetStr.ToString(), ref subfunctionCallCount));
 						this.composer.ExecuteSubFunction(copyFunc, SubfunctionCallProgressWeight);
 					}
 
@@ -338,6 +340,19 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // the caller.
                 this.parserErrorMessage = pe.Message;
                 return false;
+            }
+            finally
+            {
+                if (subset1 != null)
+                {
+                    subset1.Dispose();
+                }
+                if (subset2 != null)
+                {
+                    subset2.Dispose();
+                }
+                image1.Dispose();
+                image2.Dispose();
             }
         }
 
