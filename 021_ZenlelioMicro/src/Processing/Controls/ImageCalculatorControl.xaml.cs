@@ -145,7 +145,7 @@ namespace Zenlelio.Micro.Processing.Controls
 			int insertIdx = 0;
 			if(imageCalculatorViewModel != null)
 			{
-				insertIdx = imageCalculatorViewModel.InsertIndex;
+				insertIdx = Math.Min(imageCalculatorViewModel.InsertIndex, formulaTxt.Length);
 			}
 			int selLenght = FormulaTextBox.SelectionLength;
 			// A caret at 0 with no selection counts as no chosen place, so the call is appended at

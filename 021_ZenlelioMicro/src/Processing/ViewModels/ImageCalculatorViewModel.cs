@@ -452,10 +452,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // The position is captured before the assignment, so the advance is based on where
                 // the text went, even if notifications raised by the assignment change
                 // InsertIndex.
-                int newInsertIndex = this.insertIndex;
-                // String.Insert needs InsertIndex to be within the current expression length;
-                // otherwise it throws ArgumentOutOfRangeException, which isn't caught here.
-                this.FormulaExpression = this.FormulaExpression.Insert(this.insertIndex, operatorString);
+                int newInsertIndex = Math.Min(this.insertIndex, this.FormulaExpression.Length);
+                // An insertion point past the end of a shorter expression inserts at the end.
+                this.FormulaExpression = this.FormulaExpression.Insert(newInsertIndex, operatorString);
                 // Moving the insertion point past the new text keeps consecutive pieces in order;
                 // for example, "S1+S2" with InsertIndex 2 and "*2" becomes "S1*2+S2" with
                 // InsertIndex 4.
