@@ -768,6 +768,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
 					// ratio options are disabled.
 					IsRatioOptionsEnabled = false;
 				}
+				else
+				{
+					IsRatioOptionsEnabled = true;
+				}
 
 				// Must run before the children are initialized, because they are handed
 				// RatioOptions.Setup, its available channels and its reference image.
@@ -1069,7 +1073,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			// Canceled
 			if (e.Cancelled)
 			{
-				// A cancelled run adds no table and returns before the worker is disposed.
+				// A cancelled run adds no table; the worker is still disposed.
+				this.creationWorker.Dispose();
 				return;
 			}
 
@@ -1117,6 +1122,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
 		private void SaveWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			IsDataSaving = false;
+			if (e.Error != null)
+			{
+				ExtendedMessageBox.Show(e.Error.Message);
+			}
 			(sender as BackgroundWorkerWithProgress).Dispose();
 		}
 
