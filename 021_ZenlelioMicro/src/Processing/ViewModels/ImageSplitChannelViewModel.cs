@@ -644,6 +644,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
             var document = newData as ImageDocument;
             if (document != null)
             {
+                StopListening();
+                image = document;
+                channelCount = ExperimentHelper.GetChannelCount(document);
+                Image2dViewModels.Clear();
                 InitializeInternalViews(document);
             }
         }
