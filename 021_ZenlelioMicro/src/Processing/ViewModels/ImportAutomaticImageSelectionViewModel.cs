@@ -57,6 +57,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         private readonly CommandSink commandSink;
         private string directoryName;
+        private FileListBgWorker currentFileWorker;
+        private System.Threading.SynchronizationContext watcherContext;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ImportAutomaticImageSelectionViewModel"/> class.
@@ -207,6 +209,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 Suffix = string.Empty;
                 EmptyListText = Localizer.Instance.GetString("AutomaticImageSelectionControl_EmptyListTextLoadingFiles", @"Loading files ...");
                 var fileListBgWorker = new FileListBgWorker(Dimensions);
+                currentFileWorker = fileListBgWorker;
                 fileListBgWorker.RunWorkerCompleted += FileWorkerRunWorkerCompleted;
                 fileListBgWorker.ProgressChanged += FileWorkerProgressChanged;
                 // The worker receives the DirectoryInfo as its argument and enumerates the folder
@@ -386,6 +389,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             Files.Clear();
         }
             directory = null;
+            SetDirectoryWatcher();
             Prefix = string.Empty;
             Suffix = string.Empty;
             EmptyListText = string.Empty;
@@ -430,6 +434,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // "img_", dimensions Z (start 1), channel and T (start 0), names DAPI and GFP,
             // multi-channel on: "img_" + "Z1*" + "DAPI|GFP*" + "T0" gives "img_Z1*DAPI|GFP*T0".
             int position = 1;
+            int separatorEnd = -1;
             foreach (AutomaticImageDimension dimension in Dimensions)
             {
                 // The channel dimension is replaced by all channel names joined with "|", with no
@@ -449,6 +454,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     if (position < Dimensions.Count)
                     {
                         previewObject.Append("*");
+                        separatorEnd = previewObject.Length;
                         position++;
                     }
                 }
@@ -463,9 +469,15 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     if (position < Dimensions.Count)
                     {
                         previewObject.Append("*");
+                        separatorEnd = previewObject.Length;
                         position++;
                     }
                 }
+            }
+
+            if (separatorEnd == previewObject.Length)
+            {
+                previewObject.Length--;
             }
 
             // When multi-channel names are set but no channel dimension was detected, the names
@@ -659,6 +671,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         Suffix = string.Empty;
         EmptyListText = Localizer.Instance.GetString("AutomaticImageSelectionControl_EmptyListTextLoadingFiles", @"Loading files ...");
         var fileListBgWorker = new FileListBgWorker(Dimensions);
+        currentFileWorker = fileListBgWorker;
         fileListBgWorker.RunWorkerCompleted += FileWorkerRunWorkerCompleted;
         fileListBgWorker.ProgressChanged += FileWorkerProgressChanged;
         fileListBgWorker.RunWorkerAsync(directory);
@@ -702,7 +715,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             // Lists only the top level of the folder, lazily, and compares the lowercased
             // extension against the list.
-            return info.EnumerateFiles().Where(f => searchPattern.Contains(f.Extension.ToLower()));
+            return info.EnumerateFiles().Where(f => searchPattern.Contains(f.Extension.ToLowerInvariant()));
         }
        
 
@@ -735,6 +748,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     NotifyFilter = NotifyFilters.FileName,
                     IncludeSubdirectories = false
                 };
+                watcherContext = System.Threading.SynchronizationContext.Current;
                 watcher.Renamed += OnFileRenamed;
                 watcher.EnableRaisingEvents = true;
             }
@@ -744,6 +758,18 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             // Lists Directory again when the watcher reports a rename and replaces Files, which
             // raises the Files notification.
+            var context = watcherContext;
+            if (context == null)
+            {
+                ReloadAfterRename();
+                return;
+            }
+            context.Post(state => ReloadAfterRename(), null);
+        }
+
+        private void ReloadAfterRename()
+        {
+            if (Directory == null) return;
             Files = GetFiles(Directory);
         }
 
@@ -766,6 +792,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 bgWorker.RunWorkerCompleted -= FileWorkerRunWorkerCompleted;
                 bgWorker.ProgressChanged -= FileWorkerProgressChanged;
             }
+            if (sender != currentFileWorker) return;
 
             // If DoWork threw, reading e.Result rethrows that error wrapped in a
             // TargetInvocationException.
