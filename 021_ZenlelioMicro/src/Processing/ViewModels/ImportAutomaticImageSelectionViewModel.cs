@@ -349,6 +349,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 {
                     selectedFile = value;
                     OnPropertyChanged("SelectedFile");        
+                    OnPropertyChanged("IsFileSelected");
                 }
             }
         }
@@ -794,8 +795,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
             if (sender != currentFileWorker) return;
 
-            // If DoWork threw, reading e.Result rethrows that error wrapped in a
-            // TargetInvocationException.
+            // A failed listing shows its error instead of reading e.Result, which would rethrow it.
+            if (e.Error != null)
+            {
+                EmptyListText = e.Error.Message;
+                return;
+            }
+
             Files = (ObservableCollection<ImageFileInfo>) e.Result;
             // Order matters: dimensions are detected first, then the prefix is taken from the
             // first file using those dimensions, and DetermineEndIndexes needs both the files and

@@ -55,6 +55,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
         private FileSystemWatcher watcher;
 
         /// <summary>
+        /// Worker of the latest folder listing
+        /// </summary>
+        private FileListBgWorker fileWorker;
+
+        /// <summary>
         /// Prefix
         /// </summary>
         private string prefix;
@@ -282,8 +287,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 if (value != this.directory)
                 {
                     this.directory = value;
-                    // Only a non-null directory starts the listing, raises the notification and
-                    // resets the watcher; a null value just stores the field.
+                    // Only a non-null directory starts the listing and raises the notification; a
+                    // null value drops any pending listing and stops the watcher.
                     if (this.directory != null)
                     {
                         // Clearing the multipage name first sets MultiPageImageFile to null. A
@@ -291,9 +296,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         // selection survives.
                         this.MultiPageImageFileName = null;
                         // Each listing uses a new worker whose completion handler detaches itself.
-                        // If two listings overlap, each completion replaces Files, so the last one
-                        // to finish wins.
+                        // If two listings overlap, only the latest one replaces Files.
                         FileListBgWorker worker = new FileListBgWorker();
+                        this.fileWorker = worker;
                         worker.RunWorkerCompleted += this.FileWorkerRunWorkerCompleted;
                         this.EmptyListText = Zenlelio.Micro.Localizer.Instance.GetString("SequentialImageSelectionControl_EmptyListTextLoadingFiles", "Loading files ...");
                         // The directory goes in as the work argument and is enumerated off the UI
@@ -304,6 +309,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         this.OnPropertyChanged("Directory");
                         // Called after the field is set, because SetDirectoryWatcher reads
                         // Directory to choose the folder to watch.
+                        this.SetDirectoryWatcher();
+                    }
+                    else
+                    {
+                        this.fileWorker = null;
                         this.SetDirectoryWatcher();
                     }
                 }
@@ -390,6 +400,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 {
                     this.selectedFile = value;
                     this.OnPropertyChanged("SelectedFile");
+                    this.OnPropertyChanged("IsFileSelected");
                 }
             }
         }
@@ -460,6 +471,19 @@ namespace Zenlelio.Micro.Processing.ViewModels
             if (worker != null)
             {
                 worker.RunWorkerCompleted -= this.FileWorkerRunWorkerCompleted;
+            }
+
+            // Only the latest listing is applied.
+            if (sender != this.fileWorker)
+            {
+                return;
+            }
+
+            if (e.Error != null)
+            {
+                this.Files.Clear();
+                this.EmptyListText = e.Error.Message;
+                return;
             }
 
             // e.Result is the collection built in FileListBgWorker.OnDoWork; assigning it replaces
@@ -603,6 +627,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // still set on this directory.
             this.MultiPageImageFileName = null;
             FileListBgWorker worker = new FileListBgWorker();
+            this.fileWorker = worker;
             worker.RunWorkerCompleted += this.FileWorkerRunWorkerCompleted;
             this.EmptyListText = Zenlelio.Micro.Localizer.Instance.GetString("SequentialImageSelectionControl_EmptyListTextLoadingFiles", "Loading files ...");
             // Uses the directory field directly; through the command, CanReloadFiles has already
@@ -688,6 +713,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
 
             this.directory = null;
+            this.SetDirectoryWatcher();
             // These go through setters, which notify only on a real change.
             this.IsMultiPageImage = false;
             this.Prefix = string.Empty;
