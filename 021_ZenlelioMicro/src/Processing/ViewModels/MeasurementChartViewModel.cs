@@ -255,6 +255,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     SetDataSeriesValue(ChartData.DataSeriesCollection[xAxisValueSource].Values, time, i);
                     acquisitionTimeSpanDir[i] = measurementData.GetRelativeTimeSpan(i, baseTime);
                 }
+                time = measurementData.GetRelativeTime(currentTimePoint, baseTime);
             }
 
             //record xaxis data 
@@ -330,10 +331,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
 
             // Clamps the start to [0, Count - 1] and the end to [start, Count - 1]. With 10 stored
-            // frames and a range of Start 2, Size 5, start is 2 and end is min(7, 9) = 7. With no
+            // frames and a range of Start 2, Size 5, start is 2 and end is min(6, 9) = 6. With no
             // stored frames both become -1 and neither limit changes.
             int startTime = Math.Min(Math.Max(0, timeRange.Start), (acquisitionTimeSpanDir.Count - 1));
-            int endTime = Math.Max(startTime, Math.Min(timeRange.Start + timeRange.Size, (acquisitionTimeSpanDir.Count - 1)));
+            int endTime = Math.Max(startTime, Math.Min(timeRange.Start + timeRange.Size - 1, (acquisitionTimeSpanDir.Count - 1)));
             // The ContainsKey checks leave a limit unchanged when its frame has no stored
             // TimeSpan.
             if (acquisitionTimeSpanDir.ContainsKey(startTime))
@@ -522,13 +523,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 for (int i = 0; i < itemCount; i++)
                 {
                     DataSeries ds = dataSeriesArray[i];
-                    // The break below means at most one series is removed per ROI per call, the
-                    // first one in collection order whose key ends with the ROI's UniqueName.
+                    // Every series whose key ends with the ROI's UniqueName is removed, one per
+                    // plane.
                     if (ds.Key.EndsWith(roi.UniqueName, StringComparison.Ordinal))
                     {
                         needUpdateChartData = true;
                         ChartData.DataSeriesCollection.Remove(ds);
-                        break;
                     }
                 }
             }
@@ -541,7 +541,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         }
 
         /// <summary>
-        /// Unlike the IList overload, this one collects every key ending with each ROI's
+        /// Like the IList overload, this one handles every key ending with each ROI's
         /// UniqueName, one per plane, then removes by key after the scan. Duplicate keys from
         /// several ROIs are harmless removals.
         /// </summary>
