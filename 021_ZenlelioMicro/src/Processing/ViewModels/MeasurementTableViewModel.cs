@@ -356,7 +356,7 @@ namespace Zenlelio.Micro.Processing.ViewModels {
             if (selectedRois == null
                 || selectedRois.Count < 1
                 || currentTimePoint < 0
-                || currentTimePoint > DataTableAccessView.RowCount
+                || currentTimePoint >= DataTableAccessView.RowCount
                 || IsItemSelectionSuspending) {
                 return;
             }
