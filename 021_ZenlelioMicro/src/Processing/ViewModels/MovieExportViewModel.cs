@@ -850,7 +850,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         // update
         MovieExportSettings.SourceFrameDuration90kHz = 90000d / newValue;
-        OnPropertyChanged("SourceFrameDuration");
+        OnPropertyChanged("SourceUserDefinedFrameRate");
         TriggerUpdateStatistics();
       }
     }
