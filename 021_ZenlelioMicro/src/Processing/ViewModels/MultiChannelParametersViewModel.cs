@@ -407,7 +407,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         // ShowChannelTable to false goes through its setter. That setter re-enters
                         // UpdateChannels and rebuilds the list before this line selects the first
                         // entry.
-                        this.SelectedChannel = this.Channels[0];
+                        this.SelectedChannel = this.Channels.FirstOrDefault();
                     }
                     else
                     {
