@@ -121,8 +121,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // Result carries the finished AsyncMeasurment itself, because its worker builds
                 // RunWorkerCompletedEventArgs with this as the result.
                 var measurementInfo = workerEvent.Result as AsyncMeasurment;
-                // A merge may already have removed this entry from the queue, so it is removed
-                // only if still present.
+                // Removed only if still present.
                 if (this.asyncMeasurements.Contains(measurementInfo))
                 {
                     asyncMeasurements.Remove(measurementInfo);
@@ -318,8 +317,6 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                  // Remove this for next operation
                  operationInfo.Cancel();
-                 // A cancelled entry that is running stops at its next time point; when its
-                 // completion arrives, OnMeasurementCompleted no longer finds it in the queue.
                  this.asyncMeasurements.Remove(operationInfo);
               }
            }
@@ -342,14 +339,14 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </returns>
         private List<AsyncMeasurment> FindExistingOperations(IList<GraphicElement> referenceRois, ImageDimensionRange timeRange, AsyncCallback callback = null)
         {
-           // Collects every queued entry whose time range and callback both equal the new
-           // request's.
+           // Collects every queued entry that is not active and whose time range and callback
+           // both equal the new request's.
            var operationInfos = new List<AsyncMeasurment>();
            foreach (AsyncMeasurment measurementInfo in this.asyncMeasurements)
            {
               // TimeRange uses Equals; the callbacks are compared with the delegate equality
               // operator, so a null callback matches only another null callback.
-              if (measurementInfo.TimeRange.Equals(timeRange) && measurementInfo.Callback == callback)
+              if (measurementInfo.TimeRange.Equals(timeRange) && measurementInfo.Callback == callback && !measurementInfo.IsActive)
               {
                  operationInfos.Add(measurementInfo);
               }
@@ -660,6 +657,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                  // Start measurement
                  int startTimeIndex = timeRange.Start;
+                 int sourceTimeIndex = -1;
                  // Absolute time indexes from Start up to Start + Size - 1.
                  for (
                      int i = startTimeIndex, end = startTimeIndex + timeRange.Size;
@@ -713,10 +711,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     // Measure the channels
                     MeasurementOperator.MeasureChannelsImages(i, channelRange, subBlocksBounds, baseBounds, measureRois);
 
-                    // Background and reference values are measured only at the start index; every
-                    // later point receives copies of them.
-                    if (i == startTimeIndex)
+                    // Background and reference values are measured only at the first measured
+                    // point; every later point receives copies of them.
+                    if (sourceTimeIndex < 0)
                     {
+                        sourceTimeIndex = i;
                         MeasurementOperator.MeasureBackgroundImage(i, channelRange, measureRois);
                         MeasurementOperator.MeasureReferenceImage(i, channelRange, measureRois);
                     }
@@ -724,9 +723,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     {
                         // Set same measure data to save time
                         CopyLastMeasurementValue(MeasurementOperator.MeasurementData.BackgroundImageMeasurementsStorage, 
-                            startTimeIndex, i, channelRange, measureRois);
+                            sourceTimeIndex, i, channelRange, measureRois);
                         CopyLastMeasurementValue(MeasurementOperator.MeasurementData.ReferenceImageMeasurementsStorage, 
-                            startTimeIndex, i, channelRange, measureRois);
+                            sourceTimeIndex, i, channelRange, measureRois);
                     }
 
                     // Fire event to update the chart display for measuring part of data.
@@ -756,7 +755,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         update = true;
                         // Last point off the cadence: with start 0, 25 points and interval 10, i =
                         // 24 gives reset 4, start 20, size 5, so points 20 to 24 are shown.
-                        int reset = i % interval;
+                        int reset = (i - startTimeIndex) % interval;
                         int startIndex = Math.Max(0, i - reset);
 
                         displayRange = new ImageDimensionRange(

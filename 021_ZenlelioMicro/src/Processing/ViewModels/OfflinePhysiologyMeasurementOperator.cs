@@ -3,7 +3,7 @@
  * results in batches. A request captures an AsyncOperation on the calling thread, runs the
  * measurement on a pool thread under a lock, and posts completion back to clear IsUpdatePending.
  * Each time point has its ROIs filtered and is measured across all channels. Background and
- * reference values are measured only at the first time point and copied forward to later ones. A
+ * reference values are measured only at the first measured point and copied to later ones. A
  * progress job reflects the loop and can set the cancel flag, chart updates are raised every few
  * time points, and one table update follows the loop.
  */
@@ -157,6 +157,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 var imageSubsetBounds = this.ImageData.Bounds;
                 int beginIndex = timeRange.Start;
                 int endIndex = beginIndex + timeRange.Size;
+                int sourceIndex = -1;
                 for (int i = beginIndex; i < endIndex; i++)
                 {
                     if (IsMeasurementCancelled) break;
@@ -182,19 +183,20 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     // Measures subset image for all channels.
                     MeasureChannelsImages(i, channelRange, subsetsBounds, imageSubsetBounds, imageSubsetBoundsRois);
 
-                    // Background and reference are measured only at the first time point of the
-                    // range; later points reuse those values.
-                    if (i == beginIndex)
+                    // Background and reference are measured only at the first measured time
+                    // point; later points reuse those values.
+                    if (sourceIndex < 0)
                     {
+                        sourceIndex = i;
                         // Measures first subset image for background & reference images.
                         MeasureBackgroundImage(i, channelRange, imageSubsetBoundsRois);
                         MeasureReferenceImage(i, channelRange, imageSubsetBoundsRois);
                     }
                     else
                     {
-                        // Copies the measurement value at the beginIndex to the current time index.
-                        CopyLastMeasurementValue(this.MeasurementData.BackgroundImageMeasurementsStorage, beginIndex, i, channelRange, imageSubsetBoundsRois);
-                        CopyLastMeasurementValue(this.MeasurementData.ReferenceImageMeasurementsStorage, beginIndex, i, channelRange, imageSubsetBoundsRois);
+                        // Copies the measurement value at the sourceIndex to the current time index.
+                        CopyLastMeasurementValue(this.MeasurementData.BackgroundImageMeasurementsStorage, sourceIndex, i, channelRange, imageSubsetBoundsRois);
+                        CopyLastMeasurementValue(this.MeasurementData.ReferenceImageMeasurementsStorage, sourceIndex, i, channelRange, imageSubsetBoundsRois);
                     }
 
                     bool needUpdateChart = false;

@@ -1188,6 +1188,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                 int rangeStart = timeRange.Start;
                 int rangeEnd = rangeStart + timeRange.Size;
+                int sourceTimePoint = -1;
                 for (int timePoint = rangeStart; timePoint < rangeEnd; timePoint++)
                 {
                     if (this.IsMeasurementCancelled)
@@ -1218,18 +1219,18 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     PhysiologyHelper.RemoveInvalidRois(this.MeasurementData.TimeSeriesMeasurementsStorage.InvalidRois, measureBackgroundRoisNames);
 
                     this.MeasureChannelsImages(timePoint, channelRange, imageSubBlocksBounds, currentBounds, rois);
-                    // Background and reference images are measured only at the first time point of
-                    // the range; every later point gets a copy of the values stored at the range
-                    // start.
-                    if (timePoint == rangeStart)
+                    // Background and reference images are measured only at the first measured time
+                    // point; every later point gets a copy of the values stored there.
+                    if (sourceTimePoint < 0)
                     {
+                        sourceTimePoint = timePoint;
                         this.MeasureBackgroundImage(timePoint, channelRange, rois);
                         this.MeasureReferenceImage(timePoint, channelRange, rois);
                     }
                     else
                     {
-                        this.CopyLastMeasurementValue(this.MeasurementData.BackgroundImageMeasurementsStorage, rangeStart, timePoint, channelRange, rois);
-                        this.CopyLastMeasurementValue(this.MeasurementData.ReferenceImageMeasurementsStorage, rangeStart, timePoint, channelRange, rois);
+                        this.CopyLastMeasurementValue(this.MeasurementData.BackgroundImageMeasurementsStorage, sourceTimePoint, timePoint, channelRange, rois);
+                        this.CopyLastMeasurementValue(this.MeasurementData.ReferenceImageMeasurementsStorage, sourceTimePoint, timePoint, channelRange, rois);
                     }
 
                     bool isUpdated = false;
@@ -1245,7 +1246,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     else if (timePoint == (rangeEnd - 1))
                     {
                         isUpdated = true;
-                        int measuredSubsets = (timePoint % batchSize);
+                        int measuredSubsets = ((timePoint - rangeStart) % batchSize);
                         int start = Math.Max(0, timePoint - measuredSubsets);
                         updateTimeRange = new ImageDimensionRange(ImageDimension.T, start, Math.Max(1, measuredSubsets));
                     }
