@@ -67,8 +67,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
             AsyncOperation updateOperation = AsyncOperationManager.CreateOperation(null);
             var async = new AsyncUpdateMesurementDisplayDelegate(this.UpdateMesurementDisplayAsync);
             // The delegate's BeginInvoke runs UpdateMesurementDisplayAsync on a thread-pool
-            // thread, with no AsyncCallback and no state.
-            async.BeginInvoke(updateOperation, null, null);
+            // thread, with EndInvoke as its AsyncCallback and no state.
+            async.BeginInvoke(updateOperation, async.EndInvoke, null);
         }
 
         protected override void OnRatioReferenceImageChanged()
@@ -86,6 +86,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         private void UpdateMesurementDisplayAsync(AsyncOperation asyncOperation)
         {
+            Exception error = null;
             try
             {
                 // Set on the worker thread and cleared again only in OnDisplayCompleted, on the
@@ -93,12 +94,17 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 IsUpdatePending = true;
                 UpdateMesurementDisplay();
             }
+            catch (Exception ex)
+            {
+                error = ex;
+                LocalEventLog.Instance.Add(LocalEventType.Error, ex);
+            }
             finally
             {
                 // In a finally block so that IsUpdatePending is reset even when
                 // UpdateMesurementDisplay throws; OnDisplayCompleted ignores the event args it
                 // receives.
-                asyncOperation.PostOperationCompleted(OnDisplayCompleted, (object)new RunWorkerCompletedEventArgs(null, null, false));
+                asyncOperation.PostOperationCompleted(OnDisplayCompleted, (object)new RunWorkerCompletedEventArgs(null, error, false));
             }
         }
 
@@ -746,7 +752,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         else
                         {
                             displayRange = new ImageDimensionRange(
-                                ImageDimension.T, Math.Max(0, i - interval), interval);
+                                ImageDimension.T, Math.Max(0, i - interval + 1), interval);
                         }
                     }
                     else if (i == end - 1)

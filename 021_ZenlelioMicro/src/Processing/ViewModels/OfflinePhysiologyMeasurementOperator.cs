@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             AsyncUpdateMesurementDisplayDelegate worker = new AsyncUpdateMesurementDisplayDelegate(UpdateMesurementDisplayAsync);
             // The delegate's BeginInvoke runs UpdateMesurementDisplayAsync on a thread pool
             // thread, and this call returns at once.
-            worker.BeginInvoke(asyncOp, null, null);
+            worker.BeginInvoke(asyncOp, worker.EndInvoke, null);
         }
 
         /// <summary>
@@ -73,8 +73,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
         protected override void OnRatioReferenceImageChanged()
         {
             base.OnRatioReferenceImageChanged();
-            ClearRatioReferenceImageMeasurements();
-            RemeasureRatioReferenceImage();
+            lock (syncObject)
+            {
+                ClearRatioReferenceImageMeasurements();
+                RemeasureRatioReferenceImage();
+            }
         }
 
         private void MakeOfflineMeasurementAsync(IList<Graphics.GraphicElement> referenceRois, 
@@ -202,20 +205,20 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     bool needUpdateChart = false;
                     // The counter is compared before it is incremented. With Start 0 and Size 25,
                     // batches fire when the counter reaches 10 (i=9, start 0, size 10) and 20
-                    // (i=19, start 9, size 10).
+                    // (i=19, start 10, size 10).
                     if (progressPointCount++ % measurementUpdatePointCount == 0)
                     {
                         needUpdateChart = true;
-                        StorageChannelRange = new Imaging.ImageDimensionRange(Imaging.ImageDimension.T, Math.Max(0, i - measurementUpdatePointCount), measurementUpdatePointCount);
+                        StorageChannelRange = new Imaging.ImageDimensionRange(Imaging.ImageDimension.T, Math.Max(0, i - measurementUpdatePointCount + 1), measurementUpdatePointCount);
                     }
                     else if (i == (endIndex - 1))
                     {
                         // The last time point flushes the rest of the batch. For i=24 with a batch
-                        // size of 10, scalar is 4, so the range starts at 20 with size 4; the size
+                        // size of 10, scalar is 5, so the range starts at 20 with size 5; the size
                         // is raised to at least 1.
                         needUpdateChart = true;
-                        var scalar = i % measurementUpdatePointCount;
-                        var start = Math.Max(0, i - scalar);
+                        var scalar = (progressPointCount - 1) % measurementUpdatePointCount;
+                        var start = Math.Max(0, i - scalar + 1);
                         StorageChannelRange = new Imaging.ImageDimensionRange(Imaging.ImageDimension.T, start, Math.Max(1, scalar));
                     }
 
@@ -255,23 +258,32 @@ namespace Zenlelio.Micro.Processing.ViewModels
         }
 
         /// <summary>
-        /// Refreshes the display without taking syncObject, then posts the same completion handler
+        /// Refreshes the display while holding syncObject, then posts the same completion handler
         /// as the measurement.
         /// </summary>
         private void UpdateMesurementDisplayAsync(AsyncOperation asyncOperation)
         {
-            try
+            lock (syncObject)
             {
-                IsUpdatePending = true;
-                UpdateMesurementDisplay();
-            }
-            finally
-            {
-                // Post the event from within the thread that was responsible
-                // for creating the AsyncOperation object so the event is raised 
-                // on the correct thread
-                asyncOperation.PostOperationCompleted(new SendOrPostCallback(OnMeasurementCompleted),
-                                                    new RunWorkerCompletedEventArgs(null, null, false));
+                Exception error = null;
+                try
+                {
+                    IsUpdatePending = true;
+                    UpdateMesurementDisplay();
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                    Diagnostics.LocalEventLog.Instance.Add(Diagnostics.LocalEventType.Error, ex);
+                }
+                finally
+                {
+                    // Post the event from within the thread that was responsible
+                    // for creating the AsyncOperation object so the event is raised 
+                    // on the correct thread
+                    asyncOperation.PostOperationCompleted(new SendOrPostCallback(OnMeasurementCompleted),
+                                                        new RunWorkerCompletedEventArgs(null, error, false));
+                }
             }
         }
 
