@@ -1237,18 +1237,18 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     // measRuns starts at 1 and is incremented after the test, so every
                     // batchSize-th point posts an update. With 25 points the batch is 10:
                     // timePoint 9 posts start 0 size 10, and the last point, 24, posts start 20
-                    // size 4.
+                    // size 5.
                     if ((measRuns++ % batchSize) == 0)
                     {
                         isUpdated = true;
-                        updateTimeRange = new ImageDimensionRange(ImageDimension.T, Math.Max(0, timePoint - batchSize), batchSize);
+                        updateTimeRange = new ImageDimensionRange(ImageDimension.T, Math.Max(0, timePoint - batchSize + 1), batchSize);
                     }
                     else if (timePoint == (rangeEnd - 1))
                     {
                         isUpdated = true;
                         int measuredSubsets = ((timePoint - rangeStart) % batchSize);
                         int start = Math.Max(0, timePoint - measuredSubsets);
-                        updateTimeRange = new ImageDimensionRange(ImageDimension.T, start, Math.Max(1, measuredSubsets));
+                        updateTimeRange = new ImageDimensionRange(ImageDimension.T, start, measuredSubsets + 1);
                     }
 
                     if (isUpdated)
