@@ -285,7 +285,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             double ry = pointRadius * ((ratio > 1) ? ratio : 1);
 
             // ellipse with white outline to identify locations
-            EllipseGraphics eg = GetEllipseGraphics(layer.Elements, Color.FromRgb(255, 255, 255), LineDrawStyle.Solid, point.ToString() + String.Format(" {0:g2}", pointRadius));
+            EllipseGraphics eg = GetEllipseGraphics(layer.Elements, Color.FromRgb(255, 255, 255), LineDrawStyle.Solid, point.ToString() + String.Format(" {0:g2}", pointRadius) + " marker");
             eg.SetEllipse(point[0], point[1], rx, ry);
 
             // ellipse representing the proximity measurement
@@ -498,12 +498,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
 
             /// <summary>
-            /// True only while both counters are below 3, so it turns false once all three
-            /// projections are done, even with extrema searches still pending.
+            /// True while either counter is below 3, so it stays true until all three projections
+            /// and all three extrema searches are done.
             /// </summary>
             public bool IsRunning
             {
-                get { return orthoViewCompletedCounter < 3 && localExtremaCompletedCounter < 3; }
+                get { return orthoViewCompletedCounter < 3 || localExtremaCompletedCounter < 3; }
             }
 
             /// <summary>
