@@ -760,9 +760,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 displaySetting.Channels[c].IsSelected = true;
             }
-            ImageAccessor imageAccessor = this.ImageData.CreateAccessor(currentBounds);
-            DataSourceHelper.GetFocusPosition(imageAccessor, this.MeasurementData.ExtraFeatureMeasurementsStorage.FeatureMeasurements);
-            DataSourceHelper.GetIncubationTemperature(imageAccessor, this.MeasurementData.ExtraFeatureMeasurementsStorage.FeatureMeasurements);
+            using (ImageAccessor imageAccessor = this.ImageData.CreateAccessor(currentBounds))
+            {
+                DataSourceHelper.GetFocusPosition(imageAccessor, this.MeasurementData.ExtraFeatureMeasurementsStorage.FeatureMeasurements);
+                DataSourceHelper.GetIncubationTemperature(imageAccessor, this.MeasurementData.ExtraFeatureMeasurementsStorage.FeatureMeasurements);
+            }
             this.FillExtraMeasurements();
 
             for (int c = start; c < end; c++)

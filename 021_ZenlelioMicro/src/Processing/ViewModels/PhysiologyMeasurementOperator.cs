@@ -1303,10 +1303,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
             catch (Exception error)
             {
-                // Any exception while building columns or rows ends the work here, and the table
-                // with the rows added so far is still returned, with no error signalled to the
-                // caller.
-                string msg = error.Message;
+                // Any exception while building columns or rows ends the work here; it is logged,
+                // and the partial table is dropped and null is returned.
+                LocalEventLog.Instance.Add(LocalEventType.Error, error);
+                timingSection.Stop();
+                return null;
             }
             
             timingSection.Stop();
@@ -1555,10 +1556,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 SubsetBounds bounds = totalBounds.Clone();
                 bounds.StartT = timeInd;
                 bounds.SizeT = 1;
-                ImageAccessor accessor = this.measurementData.ImageData.CreateAccessor(bounds);
-                foreach (var key in featureKeys)
+                using (ImageAccessor accessor = this.measurementData.ImageData.CreateAccessor(bounds))
                 {
-                    DataSourceHelper.GetData(accessor, key, this.measurementData.ExtraFeatureMeasurementsStorage.FeatureMeasurements);
+                    foreach (var key in featureKeys)
+                    {
+                        DataSourceHelper.GetData(accessor, key, this.measurementData.ExtraFeatureMeasurementsStorage.FeatureMeasurements);
+                    }
                 }
             }
 
