@@ -353,7 +353,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
             catch (Exception exc)
             {
-                exc.Message.ToString();
+                LocalEventLog.Instance.Add(LocalEventType.Error, $@"Exception Measurement Storage Load {storageName} : {exc.Message}");
             }
         }
 
