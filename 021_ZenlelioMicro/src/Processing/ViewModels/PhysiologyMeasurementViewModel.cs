@@ -510,6 +510,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			else
 			{
 				IsRecalculationEnabled = true;
+				subsetRoisStorage = null;
 
 				// For an image reopened after an experiment, or the file the experiment is
 				// writing, the stored nodes are copied into the document's metadata. A node whose
@@ -877,6 +878,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 					// "b.sdt", the second throws, and none of the storages are filled.
 					if (!String.IsNullOrEmpty(commonSDTFilePath) && !String.Equals(sdtFilePath, commonSDTFilePath))
 					{
+						section.Stop();
 						throw new ExportImageWriterException(
 							"Inconsistant storage of the Physiology measurements!");
 					}
@@ -890,6 +892,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			                           commonSDTFilePath);
 			if (string.IsNullOrEmpty(commonSDTFilePath))
 			{
+				section.Stop();
 				return;
 			}
 
@@ -909,6 +912,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
 			if (!File.Exists(commonSDTFilePath))
 			{
+				section.Stop();
 				return;
 			}
 			try
@@ -932,7 +936,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
 					File.Delete(commonSDTFilePath);
 				}
 			}
-			catch { }
+			catch (Exception exception)
+			{
+				ExtendedMessageBox.Show(exception.Message);
+			}
 
 			section.Stop();
 		}
@@ -1020,7 +1027,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
 		public void PhysiologyChartDeleteSeriesAndROI()
 		{
 			// Deletes through the overlay command.
-			ActiveOverlay.Command.Delete();
+			var overlay = ActiveOverlay;
+			if (overlay != null)
+			{
+				overlay.Command.Delete();
+			}
 		}
 
 		public void PhysiologyChartCopySettings(Object chartControlViewer)
