@@ -273,10 +273,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
       else
       {
         // Runs after the previous execution however it ended; if the token is cancelled before
-        // this continuation starts, it is cancelled without running.
+        // this continuation starts, DelayedExecute returns without executing.
         previewTask = previewTask.ContinueWith(
             oldTask => DelayedExecute(preview, token),
-            token,
+            CancellationToken.None,
             TaskContinuationOptions.None,
             TaskScheduler.Default);
       }
