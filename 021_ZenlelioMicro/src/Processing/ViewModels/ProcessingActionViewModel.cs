@@ -155,10 +155,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
 				case "IsInSingleMode":
 				case "IsInBatchMode":
 				case "ActiveViewModel":
-					// The accessor's own event args are passed on, and ApplyButtonText is raised
-					// as well, because the text depends on the mode.
+					// The accessor's own event args are passed on, and ApplyButtonText and
+					// ApplyButtonCommand are raised as well, because both depend on the mode.
 					OnPropertyChanged(e);
 					OnPropertyChanged("ApplyButtonText");
+					OnPropertyChanged("ApplyButtonCommand");
 					break;
 			}
 		}
