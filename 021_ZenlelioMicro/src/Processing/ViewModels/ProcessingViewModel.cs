@@ -724,10 +724,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
             this.Preview.DeactivatePreview();
             this.SuspendPropertyChanged = true;
 
-            // The value is dereferenced here, so it must not be null. For an unavailable item, the
-            // previous selection and view model stay, and only the recent view's current item is
-            // refreshed.
-            if (value.IsAvailable)
+            // For a null or unavailable item, the previous selection and view model stay, and only
+            // the recent view's current item is refreshed.
+            if (value != null && value.IsAvailable)
             {
                 // The outgoing item's parameters, inputs and outputs are saved onto that item
                 // before the field changes, so InitializeFunction can restore them when the item
