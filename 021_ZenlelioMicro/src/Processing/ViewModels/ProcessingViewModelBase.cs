@@ -211,7 +211,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         }
         public PreviewViewModel Preview
         {
-            get { return this.FunctionViewModel.Preview; }
+            get { return this.FunctionViewModel != null ? this.FunctionViewModel.Preview : null; }
         }
 
         public bool IsBatchControlEnabled
