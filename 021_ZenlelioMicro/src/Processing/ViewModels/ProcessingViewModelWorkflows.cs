@@ -155,6 +155,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // Reuse path: the current parameters of SelectedFunction are copied into the
                 // recorded instance instead of creating a new clone.
                 standaloneFunction = lastRunFunctionInstance;
+                isLastInstanceRunning = true;
                 ((ImageProcessingFunction)SelectedFunction).CloneParameters(standaloneFunction, true, true);
             }
             else
@@ -165,6 +166,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 if (lastRunFunctionInstance == null)
                 {
                     lastRunFunctionInstance = standaloneFunction;
+                    isLastInstanceRunning = true;
                 }
             }
 
@@ -212,6 +214,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // Forgets the reused instance, so the next run clones from the newly selected
             // function.
             lastRunFunctionInstance = null;
+            isLastInstanceRunning = false;
         }
 
         private void SetCompletedEventHandler(FunctionBase function)
@@ -274,12 +277,16 @@ namespace Zenlelio.Micro.Processing.ViewModels
             var storage = new XStorage(key);
 
             // Saving to the storage and loading from it copies the parameters used by the run back
-            // into SelectedFunction, but only when SelectedFunction implements IXPersistable.
+            // into SelectedFunction, but only when SelectedFunction implements IXPersistable and
+            // is still the function that ran.
             function.SaveToXml(storage);
+
+            var selectedFunction = SelectedFunction as ImageProcessingFunction;
+            bool isFromSelectedFunction = selectedFunction != null && selectedFunction.Key == function.Key;
 
             var ipf = SelectedFunction as IXPersistable;
 
-            if (ipf != null)
+            if (ipf != null && isFromSelectedFunction)
             {
                 ipf.LoadFromXml(storage);
             }
@@ -331,12 +338,18 @@ namespace Zenlelio.Micro.Processing.ViewModels
             if (function == lastRunFunctionInstance)
             {
                 // When the completed instance is the recorded one, only the flag is reset.
-                // Otherwise the completed instance becomes the recorded one for the next run.
+                // Otherwise a run of the still selected function becomes the recorded one.
                 isLastInstanceRunning = false;
                 return;
             }
 
+            if (!isFromSelectedFunction)
+            {
+                return;
+            }
+
             lastRunFunctionInstance = function;
+            isLastInstanceRunning = false;
         }
 
         private void ActiveFunction_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
