@@ -552,9 +552,12 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             // The guard keeps each index listed once, even when this is called for a frame that is
             // already recorded.
-            if (!availableRatioImageTimeIndexes.Contains(timeIndex))
+            lock (syncObject)
             {
-                availableRatioImageTimeIndexes.Add(timeIndex);
+                if (!availableRatioImageTimeIndexes.Contains(timeIndex))
+                {
+                    availableRatioImageTimeIndexes.Add(timeIndex);
+                }
             }
             // set the TagRatioIsCalculated marker
             var bounds = RatioImage.Bounds.Clone();
@@ -725,7 +728,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // Centres the window on timeIndex by integer halving, shifts it back near the end and
             // clamps it at 0. For example, with SizeT 20 and AverageFrame 4, timeIndex 10 gives 8,
             // timeIndex 19 gives 16 and timeIndex 1 gives 0.
-            int startT = ImageData.Bounds.SizeT < timeIndex + RatioSetup.AverageFrame / 2 ? ImageData.Bounds.SizeT - RatioSetup.AverageFrame : timeIndex - RatioSetup.AverageFrame / 2;
+            int startT = ImageData.Bounds.SizeT < timeIndex + RatioSetup.AverageFrame - RatioSetup.AverageFrame / 2 ? ImageData.Bounds.SizeT - RatioSetup.AverageFrame : timeIndex - RatioSetup.AverageFrame / 2;
             startT = Math.Max(0, startT); // not before start time
             return CalculateAverageImage(ImageData, channelId, startT);
         }
