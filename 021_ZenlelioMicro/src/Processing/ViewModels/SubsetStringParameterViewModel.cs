@@ -72,6 +72,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 this.calculateIsOutputEmpty = new InterruptableBackgroundWorker<bool?>(
                     ct => createSubset.IsOutputEmpty(ct),
                     result => this.IsOutputEmpty = result);
+                this.StartCalculateOutputTask();
             }
         }
         #endregion
@@ -296,10 +297,10 @@ namespace Zenlelio.Micro.Processing.ViewModels
             // The worker only exists for CreateSubset functions.
             if (!(this.calculateIsOutputEmpty is null))
             {
-                // Writes the field rather than the property, so no notification fires yet. Because
+                // Goes through the property, so the view shows the calculating state. Because
                 // the field is now null, the finished result always differs from it: a true result
                 // following an earlier true still makes the setter raise its three notifications.
-                this.isOutputEmpty = null;
+                this.IsOutputEmpty = null;
                 this.calculateIsOutputEmpty.Restart();
             }
         }
@@ -370,8 +371,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // also ends as Canceled.
                 var task = System.Threading.Tasks.Task.Factory.StartNew(() => this.doWork(token), token);
                 // The continuation runs for every outcome, including cancellation and faults, and
-                // always on the captured UI scheduler, which is why Finish passes VerifyAccess.
-                task.ContinueWith(this.Finish, this.fromCurrentSynchronizationContext);
+                // always on the captured UI scheduler, which is why Finish passes VerifyAccess. A
+                // run that a later Restart has cancelled never reaches Finish.
+                task.ContinueWith(t => { if (!token.IsCancellationRequested) { this.Finish(t); } }, this.fromCurrentSynchronizationContext);
             }
 
             /// <summary>
