@@ -229,8 +229,20 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
             set
             {
-                // A null value is ignored, so the stored view reference is never cleared here.
-                if (!(value is null))
+                // A null value clears the stored view reference and stops tracking the overlay.
+                if (value is null)
+                {
+                    if (this.imageViewReference is null)
+                        return;
+
+                    this.imageViewReference = null;
+                    this.Overlay = null;
+                    this.UpdateGraphicElementStuff();
+
+                    this.OnPropertyChanged("ImageView");
+                    this.OnPropertyChanged("HaveImage2dView");
+                }
+                else
                 {
                     if (this.ImageView == value)
                         return;
@@ -763,9 +775,9 @@ namespace Zenlelio.Micro.Processing.ViewModels
                                 case ImageDimension.C:
                                     for (var i = 0; i < displaySetting.Channels.Count; i++)
                                     {
-                                        // Channel indexes are tested against positions in the
-                                        // de-duplicated channel list.
-                                        displaySetting.Channels[i].IsSelected = dimensionSubset.IndexSubset.IsValidIndex(i);
+                                        // Channel indexes are tested against every position of the
+                                        // channel's name in the full channel list.
+                                        displaySetting.Channels[i].IsSelected = this.channelsMap[displaySetting.Channels[i].Name].Any(p => dimensionSubset.IndexSubset.IsValidIndex(p - 1));
                                     }
                                     break;
                                 case ImageDimension.X:
@@ -1074,8 +1086,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 this.ImageDimensionCollection.Clear();
             }
 
-            if (this.GraphicLayer != null && this.GraphicLayer.Elements != null)
-                this.GraphicLayer.Elements.CollectionChanged -= this.Elements_CollectionChanged;
+            this.GraphicLayer = null;
 
             // SetDefaultValues below must cope with the channel setting already being null.
             this.displaySetting = null;
@@ -1197,27 +1208,30 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 count++;
             }
 
-            // The default path selects and makes available every listed channel.
+            // The default path selects and makes available every listed channel within the
+            // image's channel range.
             if (!showChannelsSelectionAsInImage)
             {
                 // select everything under selected items -> show all
                 for (int i = 0; i < this.DisplaySetting.Channels.Count; i++)
                 {
-                    this.DisplaySetting.Channels[i].IsSelected = true;
-                    this.DisplaySetting.Channels[i].IsAvailable = true;
+                    var available = this.IsChannelAvailable(channelSettings, this.DisplaySetting.Channels[i].Name);
+                    this.DisplaySetting.Channels[i].IsSelected = available;
+                    this.DisplaySetting.Channels[i].IsAvailable = available;
                 }
             }
             else
             {
+                var selectedNames = new HashSet<string>(channelSettings.Where(cs => cs.IsSelected).Select(cs => cs.Name));
                 for (int i = 0; i < this.DisplaySetting.Channels.Count; i++)
                 {
                     this.DisplaySetting.Channels[i].IsSelected = false;
-                    this.DisplaySetting.Channels[i].IsAvailable = true;
+                    this.DisplaySetting.Channels[i].IsAvailable = this.IsChannelAvailable(channelSettings, this.DisplaySetting.Channels[i].Name);
                 }
 
                 foreach (var chSetting in channelSettings)
                 {
-                    if (chSetting.IsSelected)
+                    if (selectedNames.Contains(chSetting.Name))
                     {
                         var selected = this.DisplaySetting.Channels.Where(ch => ch.Name == chSetting.Name).ToList();
                         // A name selected in any of its duplicates selects its single entry in the
@@ -1241,6 +1255,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
             this.OnPropertyChanged("ShowXYRangeValues");
 
             return;
+        }
+
+        private bool IsChannelAvailable(ChannelSettingCollection channelSettings, string name)
+        {
+            // Outside a wrapper every channel is available; inside one, a name is available when
+            // any of its channels lies within the wrapper's C range.
+            return !(this.Image is ImageDocumentWrapper) || channelSettings.Any(cs => cs.Name == name && cs.IsAvailable);
         }
 
         private void Elements_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
