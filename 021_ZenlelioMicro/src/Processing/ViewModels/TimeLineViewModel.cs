@@ -265,6 +265,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 return;
             }
 
+            this.RegisterSelectorPropertyChangedEvents();
+
             if (ExperimentHelper.IsExperimentRunning(imageDocument))
             {
                 // Removing before adding keeps a single subscription when Initialize is called
@@ -1671,6 +1673,27 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     }
 
                     selector.IsEnabled = selector.IsSelected;
+                }
+            }
+        }
+
+        private void RegisterSelectorPropertyChangedEvents()
+        {
+            if (this.channelItemSelectors != null)
+            {
+                foreach (MetadataListItemSelector selector in this.channelItemSelectors)
+                {
+                    selector.PropertyChanged -= this.OnChannelItemSelectorPropertyChanged;
+                    selector.PropertyChanged += this.OnChannelItemSelectorPropertyChanged;
+                }
+            }
+
+            if (this.sourceItemSelectors != null)
+            {
+                foreach (MetadataListItemSelector selector in this.sourceItemSelectors)
+                {
+                    selector.PropertyChanged -= this.OnSourceItemSelectorPropertyChanged;
+                    selector.PropertyChanged += this.OnSourceItemSelectorPropertyChanged;
                 }
             }
         }
