@@ -42,7 +42,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 				if (value != activeFunctionControlSource) {
 					activeFunctionControlSource = value;
 					if (PropertyChanged != null) {
-						PropertyChanged(this, new PropertyChangedEventArgs("ActiveFunctionControlSource"));
+						PropertyChanged(this, new PropertyChangedEventArgs("FunctionParametersControlSource"));
 					}
 				}
 			}
