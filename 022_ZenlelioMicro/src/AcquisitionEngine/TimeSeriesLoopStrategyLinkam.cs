@@ -117,8 +117,8 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 // roughly 6 s, before the difference drops below Eps.
                 if (Math.Abs(this.Temperature - this.targetTemperature) >= Eps)
                 {
-                    this.Temperature += this.changeRate * Math.Sign(this.targetTemperature -
-                        this.Temperature);
+                    this.Temperature += Math.Min(this.changeRate, Math.Abs(this.targetTemperature -
+                        this.Temperature)) * Math.Sign(this.targetTemperature - this.Temperature);
                     OnCurrentValueChanged("Temperature");
                 }
                 else
@@ -176,16 +176,17 @@ namespace Zenlelio.Micro.AcquisitionEngine
         /// Set on the service-request thread and cleared in PreAfterSettingAction once the done
         /// response has been sent.
         /// </summary>
-        private bool manualSnapRequested;
+        private volatile bool manualSnapRequested;
         private LinkamRampData ramp;
         private TimeSeriesData timeSeries;
         private TempSeriesData tempSeries;
         private Mode mode;
         private bool isHeating;
         private bool isLimitReached;
+        private volatile bool isRampStarted;
         private bool isPaused;
         /// <summary>
-        /// Increased on each Resume and subtracted from the time held at the limit.
+        /// Increased on each Resume after the limit is reached and subtracted from the time held at the limit.
         /// </summary>
         private double totalPausedTimeInMinutes;
         private DateTime pauseStart;
@@ -312,7 +313,10 @@ namespace Zenlelio.Micro.AcquisitionEngine
             this.isPaused = false;
             // Example: a 3-minute pause adds 3.0 to the total, which delays the end of the hold by
             // 3 minutes.
-            this.totalPausedTimeInMinutes += DateTime.Now.Subtract(this.pauseStart).TotalMinutes;
+            if (this.limitReachedDate.HasValue)
+            {
+                this.totalPausedTimeInMinutes += DateTime.Now.Subtract(this.pauseStart).TotalMinutes;
+            }
             Log.DebugFormat("Resume(): total pause time: {0} minutes", this.totalPausedTimeInMinutes);
             Log.DebugFormat("Resume(): Set ramp limit as temperature target (with ramp rate)");
             // Always retargets the ramp limit at the ramp rate, whatever the mode.
@@ -333,6 +337,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
             // at 20 °C a limit of 80 means heating and a limit of 5 means cooling.
             this.isHeating = ramp.Limit > simulation.Temperature;
             simulation.SetTemperatureAsync(this.ramp.Limit, this.ramp.Rate);
+            this.isRampStarted = true;
             return null;
         }
 
@@ -426,9 +431,9 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 // PreBeforeSettingAction. The flag makes PreAfterSettingAction send the done
                 // response.
                 Context.ExperimentRequest.Command.CommandMode = ExperimentCommand.CommandModeType.Stop;
+                this.manualSnapRequested = true;
                 Context.ExperimentChanged.Set();
                 this.snap.Set();
-                this.manualSnapRequested = true;
                 Log.DebugFormat("ServiceManager_ServiceRequestAvailable() Got manual request -> Snap");
             }
         }
@@ -465,7 +470,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
             }
 
             // Check for the temperature limit (in both heating or cooling mode) 
-            if (!this.isLimitReached)
+            if (!this.isLimitReached && this.isRampStarted)
             {
                 // Latches: once the simulation reports the target, later changes to its flag do
                 // not clear isLimitReached.
