@@ -32,8 +32,9 @@ namespace Zenlelio.Micro.AcquisitionFeedback
         private ExperimentContext context;
         /// <summary>
         /// Read on timer threads to decide which values to write; each id is added at most once.
+        /// A changed list is set as a new list, so a tick never reads a list while it changes.
         /// </summary>
-        private List<string> observedIds = new List<string>();
+        private volatile List<string> observedIds = new List<string>();
 
         private EnvironmentFeedbackSource()
         {
@@ -144,7 +145,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
                 {
                     if (!this.observedIds.Contains(observable.Id))
                     {
-                        this.observedIds.Add(observable.Id);
+                        this.observedIds = new List<string>(this.observedIds) { observable.Id };
                     }
 
                     if (this.environmentTimer == null)
@@ -165,7 +166,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
                 {
                     if (!this.observedIds.Contains(observable.Id))
                     {
-                        this.observedIds.Add(observable.Id);
+                        this.observedIds = new List<string>(this.observedIds) { observable.Id };
                     }
 
                     if (this.environmentMillisecondTimer == null)
@@ -210,7 +211,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
                 this.environmentMillisecondTimer = null;
             }
 
-            this.observedIds.Clear();
+            this.observedIds = new List<string>();
         }
 
         private static double GetFreeDiskSpaceInMBytes(ExperimentContext context)
