@@ -10,6 +10,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -71,6 +72,12 @@ namespace Zenlelio.Micro.AcquisitionFeedback
         /// later scripts; cleared whenever scripts are prepared again or observation stops.
         /// </summary>
         private ScriptScope scope;
+
+        /// <summary>
+        /// Serializes script runs so that the pre, loop and post scripts never share the scope at
+        /// the same time.
+        /// </summary>
+        private readonly object scriptLock = new object();
 
         private Dictionary<string, FeedbackObservable> observables;
         private HardwareExperiment experiment;
@@ -293,8 +300,8 @@ namespace Zenlelio.Micro.AcquisitionFeedback
 
         public bool SetObservableValue(string observableId, DateTime value)
         {
-            // DateTime.ToString() without arguments formats with the current thread culture.
-            return SetObservableValue(observableId, value.ToString());
+            // The invariant culture keeps the stored text the same on every machine.
+            return SetObservableValue(observableId, value.ToString(CultureInfo.InvariantCulture));
         }
 
         public void RunScript(bool isImmediateScriptRunForced)
@@ -353,9 +360,13 @@ namespace Zenlelio.Micro.AcquisitionFeedback
                 }
             }
 
-            // Both events are reset so the next StartObservation begins with no pending signal.
-            newScriptRun.Reset();
-            scriptRunCancelled.Reset();
+            // Both events are reset once no worker remains, so the next StartObservation begins
+            // with no pending signal; a worker still busy keeps its cancel signal.
+            if (scriptWorkerTask == null)
+            {
+                newScriptRun.Reset();
+                scriptRunCancelled.Reset();
+            }
 
             Observables.Clear();
             experiment = null;
@@ -380,12 +391,13 @@ namespace Zenlelio.Micro.AcquisitionFeedback
             {
                 try
                 {
-                    // Any failure is swallowed and leaves the engine null, so a later call tries
+                    // Any failure is logged and leaves the engine null, so a later call tries
                     // again and script runs are skipped in the meantime.
                     pythonEngine = Python.CreateEngine();
                 }
-                catch
+                catch (Exception ex)
                 {
+                    userLog.WarnFormat("The experiment feedback script engine could not be created:\n{0}", ex.Message);
                 }
             }
 
@@ -642,32 +654,37 @@ ParameterNames = Zenlelio.Micro.Devices.ParameterConstants
                 return;
             }
 
-            // The scope is created on the first run and exposes the library to scripts under the
-            // name ZenService.
-            if (scope == null)
+            lock (scriptLock)
             {
-                scope = pythonEngine.CreateScope();
-                scope.SetVariable("ZenService", feedbackLibrary);
-            }
+                // The scope is created on the first run and exposes the library to scripts under the
+                // name ZenService.
+                if (scope == null)
+                {
+                    scope = pythonEngine.CreateScope();
+                    scope.SetVariable("ZenService", feedbackLibrary);
+                }
 
-            try
-            {
-                // The script source is built from the text on every run; AutoDetect lets the
-                // engine choose how to parse it.
-                var source = pythonEngine.CreateScriptSourceFromString(pythonCode,
-                   SourceCodeKind.AutoDetect);
-                source.Execute(scope);
-            }
-            catch (Exception ex)
-            {
-                userLog.WarnFormat("The experiment feedback script has a runtime error:\n{0}", ex.Message);
-            }
+                var changedObservables = observables.Values.Where(o => o.HasChanged).ToList();
 
-            // Change flags are cleared after every run, whether it succeeded or failed, so the
-            // next run only sees changes set after this one.
-            foreach (var pair in observables)
-            {
-                pair.Value.HasChanged = false;
+                try
+                {
+                    // The script source is built from the text on every run; AutoDetect lets the
+                    // engine choose how to parse it.
+                    var source = pythonEngine.CreateScriptSourceFromString(pythonCode,
+                       SourceCodeKind.AutoDetect);
+                    source.Execute(scope);
+                }
+                catch (Exception ex)
+                {
+                    userLog.WarnFormat("The experiment feedback script has a runtime error:\n{0}", ex.Message);
+                }
+
+                // Flags set before the run are cleared after it, whether it succeeded or failed, so
+                // the next run sees changes set since this one started.
+                foreach (var observable in changedObservables)
+                {
+                    observable.HasChanged = false;
+                }
             }
         }
 
