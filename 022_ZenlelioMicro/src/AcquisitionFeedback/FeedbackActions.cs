@@ -349,7 +349,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
         public void SetExposureTime(int channelIndex, double exposureTimeInMs)
         {
             // This form always targets track 1.
-            this.SetExposureTime(channelIndex, 1, exposureTimeInMs);
+            this.SetExposureTime(1, channelIndex, exposureTimeInMs);
         }
 
         public void SetExposureTime(int trackIndex, int channelIndex, double exposureTimeInMs)
