@@ -63,9 +63,9 @@ namespace Zenlelio.Micro.AcquisitionFeedback
 			}
 			set
 			{
-				// Compares the new value with PreviousValue using object reference equality; on a
+				// Compares the new value with the current value using object equality; on a
 				// match only HasChanged is cleared, and both stored values stay as they are.
-				if (value == PreviousValue)
+				if (Equals(value, this.value))
 				{
 					HasChanged = false;
 					return;
