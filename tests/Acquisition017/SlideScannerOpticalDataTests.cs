@@ -43,7 +43,7 @@ namespace Tests.Acquisition017
         }
 
         // The stand's parfocality string gives focus and centre per objective position, commas as
-        // decimal points, and stops at the first position no objective has.
+        // decimal points, and skips the triple of a position no objective has.
         [Fact]
         public void ParfocalStringSetsFocusAndCentrePerPosition()
         {
@@ -56,6 +56,21 @@ namespace Tests.Acquisition017
             Assert.Equal(7, array[0].CenterY);
             Assert.Equal(12.5, array[1].FocusPosition);
             Assert.Equal(-4, array[1].CenterY);
+        }
+
+        // An empty objective position in the middle of the string (written as 0|0|0) doesn't keep
+        // the objectives behind it from getting their values.
+        [Fact]
+        public void ParfocalStringReachesObjectivesBehindAnEmptyPosition()
+        {
+            var array = new SlideScannerOpticalArray();
+            array.LoadFromXml(XStorage.Parse(Stored.Replace("Position=\"1\"", "Position=\"2\"")));
+
+            array.ParseMtbParfocalString("5|6|7|0|0|0|12,5|3|-4");
+
+            Assert.Equal(5, array[0].FocusPosition);
+            Assert.Equal(12.5, array[1].FocusPosition);
+            Assert.Equal(3, array[1].CenterX);
         }
     }
 }
