@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Devices;
@@ -30,6 +31,29 @@ namespace Tests.Devices
             second.RefreshComponentIdAndPropertyListFromCurrent(false);
 
             Assert.False(second.ComponentIdAndPropertyValuesListEquals(first));
+        }
+
+        // A stored black reference's image is read while another reader (a camera driver) holds
+        // the file open for reading.
+        [Fact]
+        public void BlackReferenceImageIsReadWhileAnotherReaderHasTheFileOpen()
+        {
+            var document = new BlackReferenceDocument();
+            string folder = Path.Combine(Path.GetTempPath(), document.DocumentType + ".Data");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "CalibrationImage.dat");
+            File.WriteAllBytes(file, new byte[] { 1, 2, 3, 4 });
+            try
+            {
+                using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    Assert.Equal(4, document.DataBlock.Length);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
     }
 }
