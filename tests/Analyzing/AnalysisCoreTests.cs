@@ -11,8 +11,9 @@ namespace Tests.Analyzing
 {
     /// <summary>
     /// Analysis settings, tiling and the pixel classifier: a cloned step is saved like the loaded
-    /// one, a tile hull is clipped to a clip rectangle that does not start at the origin, and fuzzy
-    /// c-means learns separate centres for more than three classes.
+    /// one, a tile hull is clipped to a clip rectangle that does not start at the origin, a particle
+    /// size that raises the tile size is kept, and fuzzy c-means learns separate centres for more
+    /// than three classes.
     /// </summary>
     public class AnalysisCoreTests
     {
@@ -39,6 +40,43 @@ namespace Tests.Analyzing
             var result = (Int32Rect)inflate.Invoke(null, new object[] { new Int32Rect(120, 120, 10, 10), clip, 5 });
 
             Assert.Equal(new Int32Rect(115, 115, 20, 20), result);
+        }
+
+        /// <summary>
+        /// In an application domain of its own, as InteractiveMeasurementTests: in the test host's
+        /// domain an earlier test has left the viewer type of AnalysisTiling's field unloadable.
+        /// </summary>
+        [Fact]
+        public void TileSizeRaisedForAParticleSizeKeepsThatParticleSize()
+        {
+            AppDomain domain = AppDomain.CreateDomain("AnalysisCoreTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                ((TilingRun)domain.CreateInstanceAndUnwrap(typeof(TilingRun).Assembly.FullName, typeof(TilingRun).FullName)).Run();
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        public sealed class TilingRun : MarshalByRefObject
+        {
+            public void Run()
+            {
+                var setting = new Zenlelio.Micro.Analyzing.Regions.ImageAnalysisSetting
+                {
+                    TilingMode = Zenlelio.Micro.Analyzing.Regions.ImageAnalysisTilingMode.Tiling,
+                    TileSize = 1000,
+                };
+                var tiling = new Zenlelio.Micro.Analyzing.ViewModels.AnalysisTiling { ImageAnalysisSetting = setting };
+
+                // Five times 300 is more than the tile size of 1000, so the tile size goes to 1500.
+                tiling.MaxParticleSize = 300;
+
+                Assert.Equal(1500, tiling.TileSize);
+                Assert.Equal(300, tiling.MaxParticleSize);
+            }
         }
 
         [Fact]
