@@ -341,7 +341,7 @@ namespace Zenlelio.Micro.Processing.Controls
             }
             bool isAndMode = (bool)RBtnAndMode.IsChecked;
             TxtAndOrString.Text = TxtAndOrString.Text.TrimEnd();
-            string[] arrAndOrValues = TxtAndOrString.Text.Split(' ');
+            string[] arrAndOrValues = TxtAndOrString.Text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (TxtAndOrString.Text.Length > 0)
             {
                 for (int i = 0; i < arrAndOrValues.Length; i++)
