@@ -956,10 +956,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 // Clearing the field ensures that a signal arriving after the wait has ended finds
                 // nothing to set.
-                ManualResetEvent done = finished;
                 finished = null;
-                if (done != null)
-                    done.Dispose();
             }
             // A wait ended by the event, a cancel or the predicate returns true here.
             if (ts.TotalMilliseconds > timeoutMsec)
