@@ -1063,10 +1063,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal void CalcWhiteBalance(Camera camera)
         {
             var msg = "Calculate Whitebalance";
-            if (camera != null)
-            {
-                SlideScannerWizardHelper.MessageToImage(camera.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
-            }
+            SlideScannerWizardHelper.MessageToImage(camera?.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
             log.Info($"Calculate Whitebalance  {camera?.Name}");
             if ((camera != null) && camera.IsWhiteBalanceAvailable)
             {
@@ -1086,10 +1083,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         internal void ResetWhiteBalance(Camera camera)
         {
             var msg = "Reset Whitebalance";
-            if (camera != null)
-            {
-                SlideScannerWizardHelper.MessageToImage(camera.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
-            }
+            SlideScannerWizardHelper.MessageToImage(camera?.LiveImageDocument, msg, SlideScannerWizardHelper.MessageType.Info);
             log.Info($"Reset Whitebalance {camera?.Name}");
             if ((camera != null) && camera.IsWhiteBalanceAvailable)
             {
