@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                 return this.analyzingExpert;
             }
             // The frame navigates before listeners are told. A null value leaves the frame as it
-            // is and only replaces the field.
+            // is, and listeners are still told.
             set
             {
                 this.analyzingExpert = value;
