@@ -84,7 +84,6 @@ namespace Zenlelio.Micro.Analyzing.Controls
       {
         return;
       }
-      AnalyzerData.PropertyChanged -= new PropertyChangedEventHandler(measureFeedback_PropertyChanged);
       this.DataContext = FeatureManager.Instance.AnalyzerDataViewModel;
 
       AnalyzerData.PropertyChanged += new PropertyChangedEventHandler(this.measureFeedback_PropertyChanged);
