@@ -1468,9 +1468,6 @@ namespace Zenlelio.Micro.Analyzing
 
 
 			// Now...fill tables with data...
-			ImageAnalysisSetting ias = ImageAnalysisSetting;
-			if (null == ias)
-				return;
 
 			// Both destination tables are filled from the image document in one call while their
 			// events are off.
