@@ -90,14 +90,11 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
       object defaultValue = Metadata.DefaultValue;
       // A null or wrongly typed default fails IsInstanceOfType, and the value is then set to null.
-      if (PropertyType.IsInstanceOfType(defaultValue))
+      if (PropertyType.IsInstanceOfType(defaultValue) && (Value != defaultValue))
       {
-        if (Value != defaultValue)
-        {
-          Value = defaultValue;
-        }
+        Value = defaultValue;
       }
-      else
+      else if (!PropertyType.IsInstanceOfType(defaultValue))
       {
         Value = null;
       }
