@@ -86,7 +86,6 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         private void UpdateMesurementDisplayAsync(AsyncOperation asyncOperation)
         {
-            Exception error = null;
             try
             {
                 // Set on the worker thread and cleared again only in OnDisplayCompleted, on the
@@ -96,7 +95,6 @@ namespace Zenlelio.Micro.Processing.ViewModels
             }
             catch (Exception ex)
             {
-                error = ex;
                 LocalEventLog.Instance.Add(LocalEventType.Error, ex);
             }
             finally
@@ -104,7 +102,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // In a finally block so that IsUpdatePending is reset even when
                 // UpdateMesurementDisplay throws; OnDisplayCompleted ignores the event args it
                 // receives.
-                asyncOperation.PostOperationCompleted(OnDisplayCompleted, (object)new RunWorkerCompletedEventArgs(null, error, false));
+                asyncOperation.PostOperationCompleted(OnDisplayCompleted, (object)new RunWorkerCompletedEventArgs(null, null, false));
             }
         }
 
