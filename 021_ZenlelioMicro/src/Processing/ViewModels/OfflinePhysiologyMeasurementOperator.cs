@@ -265,7 +265,6 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             lock (syncObject)
             {
-                Exception error = null;
                 try
                 {
                     IsUpdatePending = true;
@@ -273,7 +272,6 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    error = ex;
                     Diagnostics.LocalEventLog.Instance.Add(Diagnostics.LocalEventType.Error, ex);
                 }
                 finally
@@ -282,7 +280,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     // for creating the AsyncOperation object so the event is raised 
                     // on the correct thread
                     asyncOperation.PostOperationCompleted(new SendOrPostCallback(OnMeasurementCompleted),
-                                                        new RunWorkerCompletedEventArgs(null, error, false));
+                                                        new RunWorkerCompletedEventArgs(null, null, false));
                 }
             }
         }
