@@ -353,7 +353,7 @@ namespace Zenlelio.Micro.Processing
 
                 if (blocksForCT.Any())
                 {
-                    CopyCollapseOrExpand(blocksForCT, outputImage);
+                    CopyCollapseOrExpand(blocksForCT, outputImage, groupChannel);
                 }
                 else
                 {
@@ -386,7 +386,7 @@ namespace Zenlelio.Micro.Processing
                         block.Bounds.StartC = groupChannel;
                     }
 
-                    CopyCollapseOrExpand(blocksForCT, outputImage);
+                    CopyCollapseOrExpand(blocksForCT, outputImage, groupChannel);
                 }
 
                 newT = minT + 1;
@@ -405,7 +405,7 @@ namespace Zenlelio.Micro.Processing
 
                     if (blocksForCT.Any())
                     {
-                        CopyCollapseOrExpand(blocksForCT, outputImage);
+                        CopyCollapseOrExpand(blocksForCT, outputImage, groupChannel);
                     }
                     else if (FillMode == FillMode.PreviousState && !blocksForCT.Any())
                     {
@@ -462,7 +462,7 @@ namespace Zenlelio.Micro.Processing
                             block.Bounds.StartC = groupChannel;
                         }
 
-                        CopyCollapseOrExpand(blocksForCT, outputImage);
+                        CopyCollapseOrExpand(blocksForCT, outputImage, groupChannel);
                     }
 
                     // The counter is shared by all channel tasks. The percentage uses integer
@@ -641,7 +641,7 @@ namespace Zenlelio.Micro.Processing
         /// output dimension and reduced to a single time point.
         /// </summary>
         private void CopyCollapseOrExpand(IEnumerable<ImageSubBlock> blocksForCT,
-            ImageDocument outputImage)
+            ImageDocument outputImage, int outputChannel)
         {
             var blocks = blocksForCT;
             var outBounds = blocks.GetBounds();
@@ -667,14 +667,14 @@ namespace Zenlelio.Micro.Processing
                 // from the output depth.
                 if (outputImage.Bounds.IsZStack && outBounds.SizeZ != outputImage.Bounds.SizeZ)
                 {
-                    Expand(blocks, outBounds, outputImage);
+                    Expand(blocks, outBounds, outputImage, outputChannel);
                     return;
                 }
 
                 foreach (var block in blocks)
                 {
                     var clone = block.ShallowClone();
-                    clone.Bounds.StartC = OutputChannel(block);
+                    clone.Bounds.StartC = outputChannel;
                     outputImage.SubBlocks.Add(clone);
                 }
                 return;
@@ -683,7 +683,7 @@ namespace Zenlelio.Micro.Processing
             {
                 if (outBounds.IsZStack && ZHandling == ZHandling.CollapseEDF)
                 {
-                    CollapseEDF(blocks, outBounds, outputImage);
+                    CollapseEDF(blocks, outBounds, outputImage, outputChannel);
                     return;
                 }
 
@@ -711,20 +711,9 @@ namespace Zenlelio.Micro.Processing
             {
                 var clone = block.ShallowClone();
                 clone.Bounds.StartZ = 0;
-                clone.Bounds.StartC = OutputChannel(block);
+                clone.Bounds.StartC = outputChannel;
                 outputImage.SubBlocks.Add(clone);
             }
-        }
-
-        /// <summary>
-        /// Output channel index of a block: input blocks go through the channel map, other blocks
-        /// already carry the output index.
-        /// </summary>
-        private int OutputChannel(ImageSubBlock block)
-        {
-            return channelMapping != null && ((ImageDocument)Input).SubBlocks.Contains(block)
-                ? channelMapping[block.Bounds.StartC]
-                : block.Bounds.StartC;
         }
 
         /// <summary>
@@ -732,7 +721,7 @@ namespace Zenlelio.Micro.Processing
         /// temporary document, gives the first fused block the frame's channel index, and copies
         /// the results to the output at Z 0. The temporary document is closed and disposed.
         /// </summary>
-        private void CollapseEDF(IEnumerable<ImageSubBlock> blocks, SubsetBounds bounds, ImageDocument outputImage)
+        private void CollapseEDF(IEnumerable<ImageSubBlock> blocks, SubsetBounds bounds, ImageDocument outputImage, int outputChannel)
         {
             // The predicate runs Contains on the block sequence, a linear search for each block
             // tested.
@@ -748,7 +737,7 @@ namespace Zenlelio.Micro.Processing
                 };
                 Run(subfunc);
                 ImageSubBlockCollection subout = fusedImage.SubBlocks;
-                subout[0].Bounds.StartC = OutputChannel(blocks.First());
+                subout[0].Bounds.StartC = outputChannel;
                 foreach (ImageSubBlock block in subout)
                 {
                     block.Bounds.StartZ = 0;
@@ -766,7 +755,7 @@ namespace Zenlelio.Micro.Processing
         /// plane 2.
         /// </summary>
         private void Expand(IEnumerable<ImageSubBlock> blocks, SubsetBounds bounds,
-            ImageDocument outputImage)
+            ImageDocument outputImage, int outputChannel)
         {
             int specSizeZ = bounds.SizeZ;
             int maxZ = bounds.StartZ + bounds.SizeZ - 1;
@@ -778,7 +767,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     var clone = block.ShallowClone();
                     clone.Bounds.StartZ = 0;
-                    clone.Bounds.StartC = OutputChannel(block);
+                    clone.Bounds.StartC = outputChannel;
                     outputImage.SubBlocks.Add(clone);
                 }
             }
@@ -787,7 +776,7 @@ namespace Zenlelio.Micro.Processing
                 foreach (var block in blocks)
                 {
                     var clone = block.ShallowClone();
-                    clone.Bounds.StartC = OutputChannel(block);
+                    clone.Bounds.StartC = outputChannel;
                     outputImage.SubBlocks.Add(clone);
                 }
             }
@@ -804,7 +793,7 @@ namespace Zenlelio.Micro.Processing
                 foreach (var block in maxPlanes)
                 {
                     var clone = block.ShallowClone();
-                    clone.Bounds.StartC = OutputChannel(block);
+                    clone.Bounds.StartC = outputChannel;
                     tmpBlock.SubBlocks.Add(clone);
                 }
                 foreach (var block in tmpBlock.SubBlocks)
