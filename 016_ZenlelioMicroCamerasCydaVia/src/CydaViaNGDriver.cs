@@ -3277,7 +3277,6 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 						using (StreamWriter sw = new StreamWriter(fs))
 						{
 							sw.Write(content);
-							sw.Close();
 						}
 					}
 					catch (Exception ex)
