@@ -900,19 +900,18 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				{
 					isChannelSettingMerged = false;
 				}
+
+				// A run start also brings the Dynamics view forward.
+				if (IsActivated && transactedExperimentViewModel.IsExperimentRunning)
+				{
+					ActivateDynamicsView();
+				}
 			}
 			else if (e.PropertyName.Equals("FullImageName", StringComparison.Ordinal))
 			{
 				ActivateDynamicsView();
 			}
 			else if (e.PropertyName.Equals("ChannelCount", StringComparison.Ordinal) && transactedExperimentViewModel.IsExperimentRunning && (sender as ExperimentManager).ChannelCount > 0)
-			{
-				ActivateDynamicsView();
-			}
-
-			// A run start also brings the Dynamics view forward; other manager property changes
-			// are handled only by the branches above.
-			if (IsActivated && e.PropertyName.Equals("IsExperimentRunning", StringComparison.Ordinal) && transactedExperimentViewModel.IsExperimentRunning)
 			{
 				ActivateDynamicsView();
 			}
