@@ -276,9 +276,9 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         }
       }
 
-      if (newSelectedBlockViewModel != null && ExperimentBlockViewModels.IndexOf(CurrentExperimentBlockViewModel) >= 0)
+      int index = ExperimentBlockViewModels.IndexOf(CurrentExperimentBlockViewModel);
+      if (newSelectedBlockViewModel != null && index >= 0)
       {
-        int index = ExperimentBlockViewModels.IndexOf(CurrentExperimentBlockViewModel);
         // Removes by position, which relies on the view model list having the same order as the
         // experiment's block list.
         HardwareExperiment.ExperimentBlocks.RemoveAt(index);
