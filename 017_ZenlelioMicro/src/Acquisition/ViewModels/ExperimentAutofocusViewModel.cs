@@ -43,6 +43,8 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 		public ExperimentAutofocusViewModel(TransactedExperimentViewModel owner)
 		{
 			// Init
+			// Through HardwareExperiment this also loads the setups and resolves the
+			// reference-channel camera of the active experiment.
 			this.OwnerViewModel = owner;
 
 			// The focus handlers are attached before ConnectComplete, so any property,
@@ -95,10 +97,6 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 					this.ActivateExperimentModification("ExperimentAutofocusViewModel.Constructor");
 				}
 			}
-
-			// Resolves the reference-channel camera for the experiment picked up through
-			// OwnerViewModel. With no experiment or no acquisition block the camera stays null.
-			this.UpdateCamera();
 
 			try
 			{
