@@ -1184,25 +1184,13 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     if (this.proceedCommand == ProceedMode.ScanFull)
                     {
                         // A full scan first reinitializes the histogram over histomin..histomax,
-                        // which clears earlier points. It then scans the factory default ±200 in
-                        // steps of 25; a default of 2000 gives 1800..2200. The range is shifted to
-                        // stay within 0.._PHASEDELTAMAX, like the histogram window.
+                        // which clears earlier points. It then scans that same window, the factory
+                        // default ±200 shifted to stay within 0.._PHASEDELTAMAX, in steps of 25; a
+                        // default of 2000 gives 1800..2200.
                         this.histogramViewModel.Initialize(ApoTomeUtilities.DiagramDataType.Phase, this.histomin, this.histomax);
-                        int it = this.fullPhaseFactoryDefault;
-                        minimumDeltaPhase = it - 200;
-                        maximumDeltaPhase = it + 200;
+                        minimumDeltaPhase = this.histomin;
+                        maximumDeltaPhase = this.histomax;
                         step = 25;
-                        if (minimumDeltaPhase < 0)
-                        {
-                            minimumDeltaPhase = 0;
-                            maximumDeltaPhase = minimumDeltaPhase + 400;
-                        }
-
-                        if (maximumDeltaPhase > _PHASEDELTAMAX)
-                        {
-                            maximumDeltaPhase = _PHASEDELTAMAX;
-                            minimumDeltaPhase = maximumDeltaPhase - 400;
-                        }
                     }
 
                     // A new scan function is created for every scan. Its handlers are removed in
