@@ -619,14 +619,10 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         this.scaleMax = scaleMax;
         this.scaleInterval = scaleInterval;
 
-        scaleMarks = new List<double>();
         // Steps up from min while not past max, so the interval must be positive for the loop to
         // end. For 0, 1 and 0.25 the marks are 0, 0.25, 0.5, 0.75 and 1. A max not reached by a
         // whole number of steps is left out: 0, 0.9 and 0.25 stop at 0.75.
-        for (int step = 0; scaleMin + step * scaleInterval <= scaleMax + scaleInterval * 1e-9; step++)
-        {
-          scaleMarks.Add(scaleMin + step * scaleInterval);
-        }
+        scaleMarks = CalculateScaleMarks();
       }
       /// <summary>
       /// The caller's list is kept as is and is not checked against min and max.
