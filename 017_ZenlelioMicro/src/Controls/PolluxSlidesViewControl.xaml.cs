@@ -1705,14 +1705,16 @@ namespace Zenlelio.Micro.Controls
                     // name before any copy is made.
                     var fileList = new System.Collections.Generic.List<string>();
 
+                    // The new path replaces every occurrence of the old slide name in the file
+                    // name part of the path.
+                    string RenamedPath(string path) => Path.Combine(Path.GetDirectoryName(path), Path.GetFileName(path).Replace(slide.Name, newName));
+
                     // Rename label file
                     string fileName = slide.ImageFile(ScanImages.Label);
                     if (File.Exists(fileName))
                     {
                         fileList.Add(fileName);
-                        // The new path replaces every occurrence of the old slide name in the file
-                        // name part of the path.
-                        slide.LabelImageFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileName(fileName).Replace(slide.Name, newName));
+                        slide.LabelImageFile = RenamedPath(fileName);
                     }
 
                     // Rename preview file
@@ -1720,7 +1722,7 @@ namespace Zenlelio.Micro.Controls
                     if (File.Exists(fileName))
                     {
                         fileList.Add(fileName);
-                        slide.PreviewImageFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileName(fileName).Replace(slide.Name, newName));
+                        slide.PreviewImageFile = RenamedPath(fileName);
                     }
 
                     // Delete the third party format file
@@ -1744,7 +1746,7 @@ namespace Zenlelio.Micro.Controls
                     if (File.Exists(fileName))
                     {
                         fileList.Add(fileName);
-                        slide.CoarseFMImageFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileName(fileName).Replace(slide.Name, newName));
+                        slide.CoarseFMImageFile = RenamedPath(fileName);
                     }
 
                     // Each collected file is copied to its new name, and the old file stays on
@@ -1753,7 +1755,7 @@ namespace Zenlelio.Micro.Controls
                     // container is renamed to the new file path.
                     foreach (string file in fileList)
                     {
-                        string newFile = Path.Combine(Path.GetDirectoryName(file), Path.GetFileName(file).Replace(slide.Name, newName));
+                        string newFile = RenamedPath(file);
                         try
                         {
                             File.Copy(file, newFile);
