@@ -148,15 +148,14 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 					return null;
 				}
 
+				ImageDocument document = Overlay.View.Data as ImageDocument;
+				// The lookup by name reuses any measurement storage the document already
+				// carries, so measurements accumulate in one place per document.
+				InteractiveMeasurementStorage storage = document == null ? null : document.CustomStorage.StorageItems.Find("InteractiveMeasurementStorage") as InteractiveMeasurementStorage;
 				// If the view data is not an ImageDocument, the field stays null and every call
 				// returns null.
-				if (Overlay.View.Data is ImageDocument && (interactiveMeasurementRecorder == null ||
-					 interactiveMeasurementRecorder.InteractiveMeasurementStorage != ((ImageDocument)Overlay.View.Data).CustomStorage.StorageItems.Find("InteractiveMeasurementStorage") as InteractiveMeasurementStorage))
+				if (document != null && (interactiveMeasurementRecorder == null || interactiveMeasurementRecorder.InteractiveMeasurementStorage != storage))
 				{
-					ImageDocument document = Overlay.View.Data as ImageDocument;
-					// The lookup by name reuses any measurement storage the document already
-					// carries, so measurements accumulate in one place per document.
-					InteractiveMeasurementStorage storage = document.CustomStorage.StorageItems.Find("InteractiveMeasurementStorage") as InteractiveMeasurementStorage;
 					if (storage == null)
 					{
 						// A new storage is added to the document first and then initialized from
