@@ -214,12 +214,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     else if (i == (endIndex - 1))
                     {
                         // The last time point flushes the rest of the batch. For i=24 with a batch
-                        // size of 10, scalar is 5, so the range starts at 20 with size 5; the size
-                        // is raised to at least 1.
+                        // size of 10, scalar is 5, so the range starts at 20 with size 5; scalar is
+                        // never 0 here, as a count that is a multiple of the batch size took the
+                        // branch above.
                         needUpdateChart = true;
                         var scalar = (progressPointCount - 1) % measurementUpdatePointCount;
                         var start = Math.Max(0, i - scalar + 1);
-                        StorageChannelRange = new Imaging.ImageDimensionRange(Imaging.ImageDimension.T, start, Math.Max(1, scalar));
+                        StorageChannelRange = new Imaging.ImageDimensionRange(Imaging.ImageDimension.T, start, scalar);
                     }
 
                     if (needUpdateChart)
