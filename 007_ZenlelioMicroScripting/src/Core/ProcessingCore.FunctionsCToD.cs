@@ -80,13 +80,12 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>A new image document that contains the result.</returns>
         public ImageDocument Close(ImageDocument input, Primitives.StructureElement structureElement = Primitives.StructureElement.Square, int count = 1, bool binary = false)
         {
-            // Input and Output are assigned through ImageProcessingFunction2In1Out, and the
-            // morphology settings through MorphologyBasics. Casting to a base type selects that
-            // type's member, so each assignment reaches the base property even if Close declares a
-            // member with the same name. Only the first input slot is filled by this method.
+            // Input and Output are inherited from ImageProcessingFunction2In1Out, and the
+            // morphology settings from MorphologyBasics. Only the first input slot is filled by
+            // this method.
             using (var function = new Close())
             {
-                ((ImageProcessingFunction2In1Out)function).Input = input;
+                function.Input = input;
                 // The output document is created before the try so that the catch below can
                 // dispose it. It is created after Input is set, so an exception while setting
                 // Input leaves no document to clean up.
@@ -96,10 +95,10 @@ namespace Zenlelio.Micro.Scripting.Core
                 // therefore releases the output.
                 try
                 {
-                    ((ImageProcessingFunction2In1Out)function).Output = output;
-                    ((MorphologyBasics)function).StructureElement = structureElement;
-                    ((MorphologyBasics)function).Count = count;
-                    ((MorphologyBasics)function).Binary = binary;
+                    function.Output = output;
+                    function.StructureElement = structureElement;
+                    function.Count = count;
+                    function.Binary = binary;
                     // The structure element defaults to Square, count to 1 and binary to false, so
                     // a call passing only input runs with those values.
                     Execute(function);
@@ -145,13 +144,13 @@ namespace Zenlelio.Micro.Scripting.Core
             // set directly on ColocalizationExtract.
             using (var function = new ColocalizationExtract())
             {
-                ((MultiDimensionalIPFunction1In1Out)function).Input = input;
+                function.Input = input;
                 // As in the other calls, the output exists only from here on, so a failure while
                 // assigning Input does not need the catch.
                 var output = new ImageDocument();
                 try
                 {
-                    ((MultiDimensionalIPFunction1In1Out)function).Output = output;
+                    function.Output = output;
                     // Both index parameters default to 0, so a call passing only input uses the
                     // same value for horizontal and vertical. The thresholds default to 1200 each,
                     // the quadrant to BackGround and the third dimension to None.
@@ -160,8 +159,8 @@ namespace Zenlelio.Micro.Scripting.Core
                     function.Quadrant = quadrant;
                     function.ThresholdHorizontal = thresholdHorizontal;
                     function.ThresholdVertical = thresholdVertical;
-                    ((MultiDimensionalIPFunction)function).Dimension3rd = dimension3rd;
-                    // All six settings, including Dimension3rd set through the base type, are in
+                    function.Dimension3rd = dimension3rd;
+                    // All six settings, including Dimension3rd of the base type, are in
                     // place before this single run.
                     Execute(function);
 
@@ -208,7 +207,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 function.IndexVertical = indexVertical;
                 function.ThresholdHorizontal = thresholdHorizontal;
                 function.ThresholdVertical = thresholdVertical;
-                ((MultiDimensionalIPFunction)function).Dimension3rd = dimension3rd;
+                function.Dimension3rd = dimension3rd;
                 // Any result stays with the function or its input, and this method reports only
                 // failure.
                 Execute(function);
@@ -241,13 +240,13 @@ namespace Zenlelio.Micro.Scripting.Core
             // defaults to 2. A call passing only input hands exactly those values to the function.
             using (var function = new ColorBalance())
             {
-                ((ImageProcessingFunction1In1Out)function).Input = input;
+                function.Input = input;
                 // Input is assigned before the output document exists; the output is attached
                 // through ImageProcessingFunction1In1Out inside the try.
                 var output = new ImageDocument();
                 try
                 {
-                    ((ImageProcessingFunction1In1Out)function).Output = output;
+                    function.Output = output;
                     // Each shadows, midtones and highlights argument is copied to the property of
                     // the same name, so callers must keep the parameter order. Swapping two int
                     // arguments still compiles but changes a different property.
@@ -293,11 +292,11 @@ namespace Zenlelio.Micro.Scripting.Core
             // creates is ColorConversion.
             using (var function = new ColorConversion())
             {
-                ((ImageProcessingFunction1In1Out)function).Input = input;
+                function.Input = input;
                 var output = new ImageDocument();
                 try
                 {
-                    ((ImageProcessingFunction1In1Out)function).Output = output;
+                    function.Output = output;
                     // Model defaults to RGB, so a call with only input passes RGB to the function.
                     function.Model = model;
                     Execute(function);
@@ -333,12 +332,12 @@ namespace Zenlelio.Micro.Scripting.Core
             // A failure while assigning either input therefore leaves no output to dispose.
             using (var function = new Combine())
             {
-                ((ImageProcessingFunction2In1Out)function).Input = input;
-                ((ImageProcessingFunction2In1Out)function).Input2 = input2;
+                function.Input = input;
+                function.Input2 = input2;
                 var output = new ImageDocument();
                 try
                 {
-                    ((ImageProcessingFunction2In1Out)function).Output = output;
+                    function.Output = output;
                     // With the defaults, factor1 = 0.5, factor2 = 0.5 and offset = 0 are passed.
                     // How these values are applied to pixels is decided by Combine, not here.
                     function.Factor1 = factor1;
@@ -509,18 +508,18 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>A new image document that contains the result.</returns>
         public ImageDocument Concat(ImageDocument input, ImageDocument input2, ImageDimension concatenationDimension = ImageDimension.C)
         {
-            // Input, Input2 and Output are set through ConcatBase, while ConcatenationDimension is
+            // Input, Input2 and Output come from ConcatBase, while ConcatenationDimension is
             // set on Concat itself. The dimension defaults to C.
             using (var function = new Concat())
             {
-                ((ConcatBase)function).Input = input;
-                ((ConcatBase)function).Input2 = input2;
+                function.Input = input;
+                function.Input2 = input2;
                 // Created after both inputs are assigned, so only failures from this point onward
                 // need the catch.
                 var output = new ImageDocument();
                 try
                 {
-                    ((ConcatBase)function).Output = output;
+                    function.Output = output;
                     function.ConcatenationDimension = concatenationDimension;
                     Execute(function);
 
@@ -616,11 +615,11 @@ namespace Zenlelio.Micro.Scripting.Core
             // are set directly on Delineate.
             using (var function = new Delineate())
             {
-                ((ImageProcessingFunction1In1Out)function).Input = input;
+                function.Input = input;
                 var output = new ImageDocument();
                 try
                 {
-                    ((ImageProcessingFunction1In1Out)function).Output = output;
+                    function.Output = output;
                     // Defaults are threshold = 0 and size = 3; neither value is range-checked in
                     // this method.
                     function.Threshold = threshold;
@@ -654,11 +653,11 @@ namespace Zenlelio.Micro.Scripting.Core
             // Haar.
             using (var function = new Denoise())
             {
-                ((ImageProcessingFunction1In1Out)function).Input = input;
+                function.Input = input;
                 var output = new ImageDocument();
                 try
                 {
-                    ((ImageProcessingFunction1In1Out)function).Output = output;
+                    function.Output = output;
                     function.Method = method;
                     Execute(function);
 
@@ -688,19 +687,19 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>A new image document that contains the result.</returns>
         public ImageDocument Dilate(ImageDocument input, Primitives.StructureElement structureElement = Primitives.StructureElement.Square, int count = 1, bool binary = false)
         {
-            // Same setup as Close, differing only in the function type created: the image slots go
-            // through ImageProcessingFunction2In1Out and the settings through MorphologyBasics,
+            // Same setup as Close, differing only in the function type created: the image slots come
+            // from ImageProcessingFunction2In1Out and the settings from MorphologyBasics,
             // with the same defaults.
             using (var function = new Dilate())
             {
-                ((ImageProcessingFunction2In1Out)function).Input = input;
+                function.Input = input;
                 var output = new ImageDocument();
                 try
                 {
-                    ((ImageProcessingFunction2In1Out)function).Output = output;
-                    ((MorphologyBasics)function).StructureElement = structureElement;
-                    ((MorphologyBasics)function).Count = count;
-                    ((MorphologyBasics)function).Binary = binary;
+                    function.Output = output;
+                    function.StructureElement = structureElement;
+                    function.Count = count;
+                    function.Binary = binary;
                     Execute(function);
 
                     if (function.LastError != null)
@@ -764,12 +763,12 @@ namespace Zenlelio.Micro.Scripting.Core
             // passed as given.
             using (var function = new Division())
             {
-                ((ImageProcessingFunction2In1Out)function).Input = input;
-                ((ImageProcessingFunction2In1Out)function).Input2 = input2;
+                function.Input = input;
+                function.Input2 = input2;
                 var output = new ImageDocument();
                 try
                 {
-                    ((ImageProcessingFunction2In1Out)function).Output = output;
+                    function.Output = output;
                     function.Factor = factor;
                     Execute(function);
 
@@ -828,12 +827,12 @@ namespace Zenlelio.Micro.Scripting.Core
             // keeps whatever parameter values it starts with.
             using (var function = new DyadicBoolean())
             {
-                ((ImageProcessingFunction2In1Out)function).Input = input;
-                ((ImageProcessingFunction2In1Out)function).Input2 = input2;
+                function.Input = input;
+                function.Input2 = input2;
                 var output = new ImageDocument();
                 try
                 {
-                    ((ImageProcessingFunction2In1Out)function).Output = output;
+                    function.Output = output;
                     Execute(function);
 
                     if (function.LastError != null)
