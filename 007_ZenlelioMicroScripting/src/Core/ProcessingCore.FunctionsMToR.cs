@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				{
 					// The result is delivered through this object: the method returns this same
 					// document, so it has to be bound as output before Execute runs.
-					tmpMedian.Output = doc as IImage;
+					tmpMedian.Output = doc;
 
 					((Zenlelio.Micro.Processing.Rank)tmpMedian).KernelSize = kernelSize;
 
@@ -140,12 +140,12 @@ namespace Zenlelio.Micro.Scripting.Core
 				{
 					// The four settings below are copied from the arguments without any range
 					// check here, so an invalid size is left to the function to deal with.
-					tmpMedian.Output = doc as IImage;
+					tmpMedian.Output = doc;
 
 					((Zenlelio.Micro.Processing.Rank)tmpMedian).KernelSizeX = kernelSizeX;
 					((Zenlelio.Micro.Processing.Rank)tmpMedian).KernelSizeY = kernelSizeY;
 					((Zenlelio.Micro.Processing.Rank)tmpMedian).KernelSize3rd = kernelSize3rd;
-					((MultiDimensionalIPFunction)tmpMedian).Dimension3rd = dimension3rd;
+					tmpMedian.Dimension3rd = dimension3rd;
 
 					// Runs with the per-axis sizes and Dimension3rd set above; the outcome check
 					// that follows is identical to the single-size overload.
@@ -213,7 +213,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				try
 				{
 					// No settings follow the output binding, so Execute runs right after it.
-					tmpMinimum.Output = doc as IImage;
+					tmpMinimum.Output = doc;
 
 
 					Execute(tmpMinimum);
@@ -274,10 +274,10 @@ namespace Zenlelio.Micro.Scripting.Core
 				{
 					// With only an input given, Mode is Both and Dimension3rd is Z; both
 					// values are passed through unchanged.
-					tmpMirror.Output = doc as IImage;
+					tmpMirror.Output = doc;
 
 					((Zenlelio.Micro.Processing.Mirror)tmpMirror).Mode = mode;
-					((MultiDimensionalIPFunction)tmpMirror).Dimension3rd = dimension3rd;
+					tmpMirror.Dimension3rd = dimension3rd;
 
 					// Mode and Dimension3rd must already be set at this point, as this is the only
 					// run of the function.
@@ -432,7 +432,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				{
 					// Bound before the cast and setting below, so the output is already attached
 					// when the Factor setting is written.
-					tmpMultiplication.Output = doc as IImage;
+					tmpMultiplication.Output = doc;
 
 					((Zenlelio.Micro.Processing.Multiplication)tmpMultiplication).Factor = factor;
 
@@ -492,7 +492,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				{
 					// The new document is bound as output before Operand is set and before the
 					// run.
-					tmpMultiplyConstant.Output = doc as IImage;
+					tmpMultiplyConstant.Output = doc;
 
 					((Zenlelio.Micro.Processing.MonadicArithmetic)tmpMultiplyConstant).Operand = operand;
 
@@ -552,7 +552,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				var doc = new ImageDocument();
 				try
 				{
-					tmpNegation.Output = doc as IImage;
+					tmpNegation.Output = doc;
 
 					((Zenlelio.Micro.Processing.MonadicArithmetic)tmpNegation).Operand = operand;
 
@@ -610,7 +610,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				{
 					// The noise result is delivered through this new document, not through the
 					// input.
-					tmpNoise.Output = doc as IImage;
+					tmpNoise.Output = doc;
 
 					((Zenlelio.Micro.Processing.Noise)tmpNoise).Seed = seed;
 
@@ -669,7 +669,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				var doc = new ImageDocument();
 				try
 				{
-					tmpNoiseVariate.Output = doc as IImage;
+					tmpNoiseVariate.Output = doc;
 
 					((Zenlelio.Micro.Processing.NoiseVariate)tmpNoiseVariate).SignalToNoiseRatio = signalToNoiseRatio;
 					((Zenlelio.Micro.Processing.NoiseVariate)tmpNoiseVariate).Distribution = distribution;
@@ -771,7 +771,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				{
 					// The result goes to this new document, which is returned only when LastError
 					// stays null.
-					tmpOpen.Output = doc as IImage;
+					tmpOpen.Output = doc;
 
 					((Zenlelio.Micro.Processing.MorphologyBasics)tmpOpen).StructureElement = structureElement;
 					((Zenlelio.Micro.Processing.MorphologyBasics)tmpOpen).Count = count;
@@ -833,7 +833,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				var doc = new ImageDocument();
 				try
 				{
-					tmpOr.Output = doc as IImage;
+					tmpOr.Output = doc;
 
 
 					// Runs the Or function on both bound inputs, writing into the new document.
@@ -898,7 +898,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				try
 				{
 					// A single result document is bound for the view.
-					tmpOrthoView.Output = doc as IImage;
+					tmpOrthoView.Output = doc;
 
 					((Zenlelio.Micro.Processing.OrthoView)tmpOrthoView).ViewDirection = viewDirection;
 					((Zenlelio.Micro.Processing.OrthoView)tmpOrthoView).Start = start;
@@ -959,7 +959,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				var doc = new ImageDocument();
 				try
 				{
-					tmpPolarToCartesian.Output = doc as IImage;
+					tmpPolarToCartesian.Output = doc;
 
 					((Zenlelio.Micro.Processing.PolarToCartesian)tmpPolarToCartesian).Interpolation = interpolation;
 
@@ -1034,13 +1034,13 @@ namespace Zenlelio.Micro.Scripting.Core
 				{
 					// The new document is bound before the four Pyramid settings and Dimension3rd
 					// are written.
-					tmpPyramid.Output = doc as IImage;
+					tmpPyramid.Output = doc;
 
 					((Zenlelio.Micro.Processing.Pyramid)tmpPyramid).DecimationFilter = decimationFilter;
 					((Zenlelio.Micro.Processing.Pyramid)tmpPyramid).Levels = levels;
 					((Zenlelio.Micro.Processing.Pyramid)tmpPyramid).PadPower2 = padPower2;
 					((Zenlelio.Micro.Processing.Pyramid)tmpPyramid).Sigma = sigma;
-					((MultiDimensionalIPFunction)tmpPyramid).Dimension3rd = dimension3rd;
+					tmpPyramid.Dimension3rd = dimension3rd;
 
 					// Runs after all five settings are in place.
 					Execute(tmpPyramid);
@@ -1093,8 +1093,8 @@ namespace Zenlelio.Micro.Scripting.Core
 			int kernelSizeX = 3, int kernelSizeY = 3, int kernelSize3rd = 3,
 			ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.Z)
 		{
-			// Created as the concrete Rank type, so its settings are assigned directly without
-			// casts; only Dimension3rd still goes through the MultiDimensionalIPFunction cast.
+			// Created as the concrete Rank type, so its settings, Dimension3rd among them, are
+			// assigned directly without casts.
 			var tmpRank = new Rank();
 			try
 			{
@@ -1103,7 +1103,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				var doc = new ImageDocument();
 				try
 				{
-					tmpRank.Output = doc as IImage;
+					tmpRank.Output = doc;
 
 					// rankValue and the sizes are independent settings and nothing here checks
 					// that one fits the other; for example, a rankValue of 12 with a 3 by 3 kernel
@@ -1112,7 +1112,7 @@ namespace Zenlelio.Micro.Scripting.Core
 					tmpRank.KernelSizeX = kernelSizeX;
 					tmpRank.KernelSizeY = kernelSizeY;
 					tmpRank.KernelSize3rd = kernelSize3rd;
-					((MultiDimensionalIPFunction)tmpRank).Dimension3rd = dimension3rd;
+					tmpRank.Dimension3rd = dimension3rd;
 
 					// Runs with the rank, the three sizes and the third dimension all set.
 					Execute(tmpRank);
@@ -1169,7 +1169,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				var doc = new ImageDocument();
 				try
 				{
-					tmpRank.Output = doc as IImage;
+					tmpRank.Output = doc;
 
 					tmpRank.RankValue = rankValue;
 					// Only KernelSize is written here; the per-axis sizes used by the other
