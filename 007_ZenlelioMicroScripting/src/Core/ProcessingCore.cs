@@ -144,10 +144,9 @@ namespace Zenlelio.Micro.Scripting.Core
 				properties.Add("HasCancelButton", true);
 
 				// The payload is an object array holding the control list first and the property
-				// dictionary second, sent with the "ShowWindow" command under the function key;
-				// the casts do not change the values.
+				// dictionary second, sent with the "ShowWindow" command under the function key.
 				InteractiveScriptingRequest requestInteractiveScriptingWindow =
-				    new InteractiveScriptingRequest(function.Key, "ShowWindow", new object[] { (List<InteractiveScriptingControl>)lscontrols, (Dictionary<string, object>)properties });
+				    new InteractiveScriptingRequest(function.Key, "ShowWindow", new object[] { lscontrols, properties });
 
 				// The run follows this request directly; an empty control list afterwards is
 				// treated as cancellation.
@@ -515,7 +514,7 @@ namespace Zenlelio.Micro.Scripting.Core
             properties.Add("HasOkButton", true);
             properties.Add("HasCancelButton", true);
             InteractiveScriptingRequest requestInteractiveScriptingWindow =
-            new InteractiveScriptingRequest(function.Key, "ShowWindow", new object[] { (List<InteractiveScriptingControl>)controls, (Dictionary<string, object>)properties });
+            new InteractiveScriptingRequest(function.Key, "ShowWindow", new object[] { controls, properties });
             // ProcessRequest is called before the run, and the controls list is checked right
             // after it returns.
             InteractiveScriptingProvider.Instance.ProcessRequest(requestInteractiveScriptingWindow);
