@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.Cameras
         TaskProgressPercent p = new TaskProgressPercent(0, 0);
         p.LoadFromXml(document,
                       documentElement);
-        progress = (ITaskProgress)p;
+        progress = p;
       }
       else if (documentElement.Name == "TaskProgressIndeterminate")
       {
@@ -46,14 +46,14 @@ namespace Zenlelio.Micro.Cameras
           new TaskProgressIndeterminate();
         p.LoadFromXml(document,
                       documentElement);
-        progress = (ITaskProgress)p;
+        progress = p;
       }
       else if (documentElement.Name == "TaskProgressTimer")
       {
         TaskProgressTimer p = new TaskProgressTimer(0);
         p.LoadFromXml(document,
                       documentElement);
-        progress = (ITaskProgress)p;
+        progress = p;
       }
 
       // A root name other than the three listed returns null rather than throwing.
@@ -72,20 +72,17 @@ namespace Zenlelio.Micro.Cameras
       IXmlDomPersistable xmlPersistable = null;
       if (progress is TaskProgressPercent)
       {
-        xmlPersistable = (TaskProgressPercent)progress as
-          TaskProgressPercent;
+        xmlPersistable = (TaskProgressPercent)progress;
         rootElement = document.CreateElement("TaskProgressPercent");
       }
       else if (progress is TaskProgressIndeterminate)
       {
-        xmlPersistable = (TaskProgressIndeterminate)progress as
-          TaskProgressIndeterminate;
+        xmlPersistable = (TaskProgressIndeterminate)progress;
         rootElement = document.CreateElement("TaskProgressIndeterminate");
       }
       else if (progress is TaskProgressTimer)
       {
-        xmlPersistable = (TaskProgressTimer)progress as
-          TaskProgressTimer;
+        xmlPersistable = (TaskProgressTimer)progress;
         rootElement = document.CreateElement("TaskProgressTimer");
       }
 
