@@ -81,7 +81,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             initSettings.SetValue(sectionName, "TileRegionSetupMode", PropertyConverter.GetInvariantStringFromEnum(tileRegionSetupMode));
             initSettings.SetValue(sectionName, "SingleTileRegionSetupMode", PropertyConverter.GetInvariantStringFromEnum(singleTileRegionSetupMode));
             initSettings.SetValue(sectionName, "ArrayDistributionInfo_Bias", PropertyConverter.GetInvariantStringFromDouble(ArrayDistributionInfo.Bias, 2));
-            initSettings.SetValue(sectionName, "ArrayDistributionInfo_Count", (long)ArrayDistributionInfo.Count);
+            initSettings.SetValue(sectionName, "ArrayDistributionInfo_Count", ArrayDistributionInfo.Count);
             initSettings.SetValue(sectionName, "ArrayDistributionInfo_Coverage", PropertyConverter.GetInvariantStringFromDouble(ArrayDistributionInfo.Coverage, 2));
             initSettings.SetValue(sectionName, "ArrayDistributionInfo_IsRandom", ArrayDistributionInfo.IsRandom);
             // This key is written from the property, while loading assigns the backing field.
@@ -874,7 +874,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// <exclude />
         double? ProvideCurrentZPosition()
         {
-            return (Focus != null) ? (double?)Focus.ActualPosition : null;
+            return (Focus != null) ? Focus.ActualPosition : null;
         }
         
         /// <exclude />
