@@ -288,7 +288,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                 {
                     postponedAfterSettings.Merge(GetMergedHardwareSetting(hardwareExperiment, liveTrackSetup, null, "After", false), true);
                     stopLiveAutomatismRequest = new ServiceRequest("StopLivePostponedSettingRequest",
-                        "ApplyParameterCollectionsSync", (IXPersistable)postponedAfterSettings.ParameterCollections.Clone());
+                        "ApplyParameterCollectionsSync", postponedAfterSettings.ParameterCollections.Clone());
                     postponedAfterSettings.Clear();
                 }
                 else
@@ -298,7 +298,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                     HardwareSetting hardwareSettings = GetMergedHardwareSetting(hardwareExperiment, liveTrackSetup, null, "After", false);
                     stopLiveAutomatismRequest = new ServiceRequest("StopLivePostponedSettingRequest",
                         "ApplyParameterCollectionsSync",
-                        (IXPersistable)hardwareSettings.ParameterCollections);
+                        hardwareSettings.ParameterCollections);
                 }
             }
 
