@@ -382,14 +382,14 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // free space minus the safety margin from GetDiskSpaceSafety. Example: 10 GB written,
             // 30 GB free, 2 GB margin gives 10 / 38, about 26 percent.
             if (currentImageDocument != null && NativeMethods.GetDiskFreeSpaceEx(currentImageDocument.FileInfo.DirectoryName, out freeBytesAvailable, out totalBytes, out totalFreeBytes))
-              currentProgress = (double)currentImageDocument.Size / ((double)freeBytesAvailable + (double)currentImageDocument.Size - GetDiskSpaceSafety(totalBytes));
+              currentProgress = (double)currentImageDocument.Size / ((double)freeBytesAvailable + currentImageDocument.Size - GetDiskSpaceSafety(totalBytes));
           }
           else if (timeDimension != null && timeDimension.DurationUnit == TimeUnitExtended.Unknown)
           {
             // With no duration unit the fraction is images acquired over images expected; a zero
             // count keeps the default.
             if (ExperimentManager.Instance.ImagesCount > 0)
-              currentProgress = (double)ExperimentManager.Instance.ImagesAcquired / (double)ExperimentManager.Instance.ImagesCount;
+              currentProgress = (double)ExperimentManager.Instance.ImagesAcquired / ExperimentManager.Instance.ImagesCount;
           }
           else if (timeDimension != null)
           {
@@ -398,7 +398,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
               double durationInMs = TimeSeriesViewModel.GetTimeSpanFromExtendedTimeUnit(timeDimension.Duration, timeDimension.DurationUnit).TotalMilliseconds;
 
               if (durationInMs > 0)
-                currentProgress = (double)ExperimentManager.Instance.ElapsedTime / durationInMs;
+                currentProgress = ExperimentManager.Instance.ElapsedTime / durationInMs;
           }
         }
       }
@@ -410,7 +410,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         // plus 0.25 × 0.5, so 37.5 percent overall and 50 percent for the block. With a single
         // block the base stays 0.01.
         if (ExperimentManager.Instance.TotalAcquisitionBlockCount > 1)
-          currentTotalProgress = (double)(ExperimentManager.Instance.TotalAcquisitionBlockCurrent - 1) / (double)ExperimentManager.Instance.TotalAcquisitionBlockCount;
+          currentTotalProgress = (double)(ExperimentManager.Instance.TotalAcquisitionBlockCurrent - 1) / ExperimentManager.Instance.TotalAcquisitionBlockCount;
 
         // Both values are kept between 1 and 99, so the bars never show empty or complete while
         // running.
@@ -523,7 +523,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       lock (lockUpdateLiveParametersGroup)
       {
         DeviceManager.Instance.SendServiceRequest(new ServiceRequest("TransactedUpdateLiveTimer", "ApplyParameterCollectionsAsync",
-          (IXPersistable)updateLiveParametersGroup.Clone()));
+          updateLiveParametersGroup.Clone()));
         updateLiveParametersGroup.Clear();
       }
       // Stopping makes each batch send once; the next merged change restarts the timer.
