@@ -342,7 +342,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // here.
             set
             {
-                TransactedExperimentViewModel.ActiveExperiment = (DocumentBase)value;
+                TransactedExperimentViewModel.ActiveExperiment = value;
             }
         }
 
