@@ -173,8 +173,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 count = dict.Count;
             }
 
-            string text = string.Format("ProcessingItemCollectManager - Waiting for {0} pyramid tiles.", count);
-            return text;
+            return string.Format("ProcessingItemCollectManager - Waiting for {0} pyramid tiles.", count);
         }
 
         /// <summary>
