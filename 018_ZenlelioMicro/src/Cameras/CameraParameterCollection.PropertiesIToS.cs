@@ -1270,8 +1270,7 @@ namespace Zenlelio.Micro.Cameras
                 // This is read-only and splits the same text that ShadingReferenceId returns. For
                 // example, "A;B" gives ["A", "B"]. Parts are not trimmed and empty parts are kept,
                 // so "A;;B" gives three entries with an empty middle one.
-                string[] values = Value(ShadingReferenceIdParameterKey).Split(new char[] { ';' });
-                return values;
+                return Value(ShadingReferenceIdParameterKey).Split(new char[] { ';' });
             }
         }
 
