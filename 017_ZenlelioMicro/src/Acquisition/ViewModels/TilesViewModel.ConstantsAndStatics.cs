@@ -79,7 +79,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         {
             // Columns and rows are both bounded to the inclusive range 1 to 2000. These are static
             // getters so that bindings can read the limits without an instance.
-            get { return 1; }
+            get { return DefaultMinTileRegionColumns; }
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         public static int MaxTileRegionColumns
         {
-            get { return 2000; }
+            get { return DefaultMaxTileRegionColumns; }
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         public static int MinTileRegionRows
         {
-            get { return 1; }
+            get { return DefaultMinTileRegionRows; }
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         public static int MaxTileRegionRows
         {
-            get { return 2000; }
+            get { return DefaultMaxTileRegionRows; }
         }
 
         /// <summary>
