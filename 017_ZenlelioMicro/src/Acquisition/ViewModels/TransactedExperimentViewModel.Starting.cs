@@ -537,12 +537,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 		public void StartLive()
 		{
 			Log.Debug("StartLive()");
-			// flag keeps the recorder's previous lock state, so it can be put back after
-			// continuous and preview scan have been stopped under the lock.
-			bool flag = false;
+			// wasRecorderLocked keeps the recorder's previous lock state, so it can be put back
+			// after continuous and preview scan have been stopped under the lock.
+			bool wasRecorderLocked = false;
 			if (Recorder.Instance.IsRecording && !IsPanoramaRunning)
 			{
-				flag = Recorder.Instance.IsLocked;
+				wasRecorderLocked = Recorder.Instance.IsLocked;
 				Recorder.Instance.IsLocked = true;
 			}
 			try
@@ -556,7 +556,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 				// even when a stop throws.
 				if (Recorder.Instance.IsRecording)
 				{
-					Recorder.Instance.IsLocked = flag;
+					Recorder.Instance.IsLocked = wasRecorderLocked;
 				}
 			}
 			liveChannelViewModel = MultiTrackViewModel.GetLiveCameraChannel();
@@ -705,17 +705,17 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 						// is looked at. For example, with tracks 0 to 2 where only 2 is
 						// deactivated, just track 1's after-setting is taken, and the loop stops
 						// at track 1 even if its name is empty.
-						for (int num = multiTrackSetup.Tracks.Count - 1; num >= 0; num--)
+						for (int trackIndex = multiTrackSetup.Tracks.Count - 1; trackIndex >= 0; trackIndex--)
 						{
-							if (multiTrackSetup.Tracks[num].IsActivated)
+							if (multiTrackSetup.Tracks[trackIndex].IsActivated)
 							{
-								if (string.IsNullOrEmpty(multiTrackSetup.Tracks[num].AfterHardwareSettingName))
+								if (string.IsNullOrEmpty(multiTrackSetup.Tracks[trackIndex].AfterHardwareSettingName))
 								{
 									break;
 								}
-								hardwareSetting.Merge(HardwareExperimentFactory.GetHardwareSetting(snapExperiment, multiTrackSetup.Tracks[num].AfterHardwareSettingName), merge: true);
-								HardwareExperimentFactory.RemoveHardwareSetting(snapExperiment, multiTrackSetup.Tracks[num].AfterHardwareSettingName);
-								multiTrackSetup.Tracks[num].AfterHardwareSettingName = string.Empty;
+								hardwareSetting.Merge(HardwareExperimentFactory.GetHardwareSetting(snapExperiment, multiTrackSetup.Tracks[trackIndex].AfterHardwareSettingName), merge: true);
+								HardwareExperimentFactory.RemoveHardwareSetting(snapExperiment, multiTrackSetup.Tracks[trackIndex].AfterHardwareSettingName);
+								multiTrackSetup.Tracks[trackIndex].AfterHardwareSettingName = string.Empty;
 								break;
 							}
 						}
