@@ -56,8 +56,8 @@ public partial class AimRemainingOperationsControl : UserControl
 
         // Walks up the visual tree, so this only finds a frame after the control has been loaded
         // into one.
-        var pFw = VisualTreeHelperEx.FindVisualParent(root, typeof(Zenlelio.Micro.Controls.WindowFrame));
-        if (!(pFw is Zenlelio.Micro.Controls.WindowFrame win)) {
+        var parentFrame = VisualTreeHelperEx.FindVisualParent(root, typeof(Zenlelio.Micro.Controls.WindowFrame));
+        if (!(parentFrame is Zenlelio.Micro.Controls.WindowFrame win)) {
 			return;
 		}
         win.Close();
