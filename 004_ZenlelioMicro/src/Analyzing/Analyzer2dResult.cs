@@ -886,7 +886,7 @@ namespace Zenlelio.Micro.Analyzing
                Regions2d regionsCollection = regions[regionClassID];
                if (regionsCollection == null)
                {
-                  regionsCollection = new Regions2d(rc.Name, (int)rii.RegionClassID);
+                  regionsCollection = new Regions2d(rc.Name, rii.RegionClassID);
                   regions[regionClassID] = regionsCollection;
                   this.RegionsCollection.Add(regionsCollection); 
                }
