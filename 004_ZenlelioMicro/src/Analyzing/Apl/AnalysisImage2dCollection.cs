@@ -424,7 +424,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
     /// </summary>
     internal Image2d Add(string name, Image2d image)
     {
-      IImage2dExtensions primitive = image as IImage2dExtensions;
+      IImage2dExtensions primitive = image;
       if (primitive != null)
       {
         primitive.Name = name;
@@ -507,7 +507,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
       // Subscribes only after the base insertion succeeds, so a failed insert leaves no handler
       // attached.
       base.InsertItem(index, item);
-      INotifyPropertyChanged entry = item as INotifyPropertyChanged;
+      INotifyPropertyChanged entry = item;
       if (entry != null)
       {
         entry.PropertyChanged += this.PropertyChanged1;
@@ -518,7 +518,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
     {
       // The item is read before base.RemoveItem, while the index still points at it.
       Image2d item = this[index];
-      INotifyPropertyChanged entry = item as INotifyPropertyChanged;
+      INotifyPropertyChanged entry = item;
       if (entry != null)
       {
         entry.PropertyChanged -= this.PropertyChanged1;
@@ -531,7 +531,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
     {
       foreach (Image2d item in this)
       {
-        INotifyPropertyChanged entry = item as INotifyPropertyChanged;
+        INotifyPropertyChanged entry = item;
         if (entry != null)
         {
           entry.PropertyChanged -= this.PropertyChanged1;
@@ -546,13 +546,13 @@ namespace Zenlelio.Micro.Analyzing.Apl
       // Moves the subscription from the replaced item to the new one, keeping exactly one
       // PropertyChanged1 handler per contained item.
       Image2d currentItem = this[index];
-      INotifyPropertyChanged entry = currentItem as INotifyPropertyChanged;
+      INotifyPropertyChanged entry = currentItem;
       if (entry != null)
       {
         entry.PropertyChanged -= this.PropertyChanged1;
       }
 
-      INotifyPropertyChanged newEntry = item as INotifyPropertyChanged;
+      INotifyPropertyChanged newEntry = item;
 
       if (newEntry != null)
       {
