@@ -274,19 +274,19 @@ namespace Zenlelio.Micro.Analyzing
     /// </summary>
     public void SaveToXml(IXStorage st)
     {
-      st.SetAttributeValue("Name", (object)this.Name);
-      st.SetAttributeValue("MeasureUnitType", (object)this.MeasureUnitType.ToString());
-      st.SetAttributeValue("LocalizedName", (object)this.NameLocalized);
-      st.SetAttributeValue("UnitText", (object)this.UnitText);
-      st.SetAttributeValue("HelpID", (object)this.HelpID);
-      st.SetAttributeValue("HierarchyName", (object)this.HierarchyName);
-      st.SetAttributeValue("LocalizedHierarchyName", (object)this.HierarchyNameLocalized);
-      st.SetAttributeValue("IconSource", (object)this.IconSource);
-      st.SetAttributeValue("HierarchyIconSource", (object)this.HierarchyIconSource);
-      st.SetAttributeValue("Valid", (object)Zenlelio.Micro.Utilities.PropertyConverter.GetInvariantStringFromBoolean(this.valid));
-      st.SetAttributeValue("FeatureGroup", (object)Zenlelio.Micro.Utilities.PropertyConverter.GetInvariantStringFromEnum<FeatureGroup>(this.FeatureGroup));
-      st.SetAttributeValue("ReturnValueType", (object)this.ReturnValueType);
-      st.SetAttributeValue("NeedNoRegions", (object)this.NeedNoRegions);
+      st.SetAttributeValue("Name", this.Name);
+      st.SetAttributeValue("MeasureUnitType", this.MeasureUnitType.ToString());
+      st.SetAttributeValue("LocalizedName", this.NameLocalized);
+      st.SetAttributeValue("UnitText", this.UnitText);
+      st.SetAttributeValue("HelpID", this.HelpID);
+      st.SetAttributeValue("HierarchyName", this.HierarchyName);
+      st.SetAttributeValue("LocalizedHierarchyName", this.HierarchyNameLocalized);
+      st.SetAttributeValue("IconSource", this.IconSource);
+      st.SetAttributeValue("HierarchyIconSource", this.HierarchyIconSource);
+      st.SetAttributeValue("Valid", Zenlelio.Micro.Utilities.PropertyConverter.GetInvariantStringFromBoolean(this.valid));
+      st.SetAttributeValue("FeatureGroup", Zenlelio.Micro.Utilities.PropertyConverter.GetInvariantStringFromEnum<FeatureGroup>(this.FeatureGroup));
+      st.SetAttributeValue("ReturnValueType", this.ReturnValueType);
+      st.SetAttributeValue("NeedNoRegions", this.NeedNoRegions);
     }
 
     protected void OnPropertyChanged(string name)
