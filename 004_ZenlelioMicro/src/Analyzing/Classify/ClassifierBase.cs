@@ -229,7 +229,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 			{
                 // Each row is copied into one reused column vector of FeatureCount values before
                 // it is handed to Classify.
-                pRow.Copy((MyVector)pFeatures[nRow]);
+                pRow.Copy(pFeatures[nRow]);
 				int nClassIndex;
 				int nErr = Classify( pRow, out nClassIndex );
 				if (nErr < 0) return nErr;
@@ -270,7 +270,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
         public virtual void Transform(VectorCol feats, VectorCol transfeats)
         {
             transfeats.Initialize(FeatureCount);
-            transfeats.Copy((MyVector)feats);
+            transfeats.Copy(feats);
         }
 
         public int TransformSigmoid(MyMatrixCollection pMatrices)
