@@ -40,8 +40,8 @@ namespace Zenlelio.Micro.Analyzing.Classify
 
         void IXPersistable.SaveToXml(IXStorage st)
         {
-            st.SetAttributeValue("ClassID", (object)ClassID);
-            st.SetAttributeValue("ClassName", (object)ClassName);
+            st.SetAttributeValue("ClassID", ClassID);
+            st.SetAttributeValue("ClassName", ClassName);
             SaveToXmlCore(st);
         }
 
