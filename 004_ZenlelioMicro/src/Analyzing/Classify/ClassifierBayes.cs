@@ -320,7 +320,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 
             for (int nClass = 0; nClass < nClasses; nClass++)
             {
-                ClassifierBayesPart ccp = (ClassifierBayesPart)ClassPartBayes(nClass);
+                ClassifierBayesPart ccp = ClassPartBayes(nClass);
                 if (ccp==null)
                 {
                     return Fail(EMeas_InternalClassifier);
@@ -382,7 +382,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 
             for (int nRow = 0; nRow < nRows; nRow++)
             {        
-                pRow.Copy((MyVector)pFeatures[nRow]);
+                pRow.Copy(pFeatures[nRow]);
 
  				int iClass = 0;
 
@@ -400,7 +400,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 
                 for (int nClass = 0; nClass < nClasses; nClass++)
                 {
-                    ClassifierBayesPart ccp = (ClassifierBayesPart) ClassPartBayes(nClass);
+                    ClassifierBayesPart ccp = ClassPartBayes(nClass);
                     if (ccp == null)
                     {
                         return Fail(EMeas_InternalClassifier);
