@@ -232,12 +232,12 @@ namespace Zenlelio.Micro.Analyzing.Classify
         /// </summary>
         public void LoadFromXml(IXStorage st)
         {
-            st.LoadElementData("Classifier", this.Means as MyMatrix);
+            st.LoadElementData("Classifier", this.Means);
         }
 
         public void SaveToXml(IXStorage st)
         {
-            st.SaveAddElementData("Classifier", this.Means as MyMatrix);
+            st.SaveAddElementData("Classifier", this.Means);
         }
     }
 }
