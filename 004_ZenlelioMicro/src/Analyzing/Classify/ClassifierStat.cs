@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
             else
             {
                 transfeats.Initialize(FeatureCount);
-                transfeats.Copy((MyVector)feats);
+                transfeats.Copy(feats);
             }
         }
 
@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
             {
                 // Builds a diagonal of 1/sqrt(lambda) by inverting and then taking the square
                 // root.
-                MatrixDiag pDiag = new MatrixDiag((MyVector)pEVal);
+                MatrixDiag pDiag = new MatrixDiag(pEVal);
                 pDiag.Inverse();
                 pDiag.Sqrt();
                 Trans.Initialize(FeatureCount, FeatureCount);
@@ -104,7 +104,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
                 for (int i = 0; i < index; i++)
                 {
                     // Row i of Trans takes the eigen row of the i-th largest eigenvalue.
-                    Trans[i].Copy((MyVector)SW[indices[i]]);
+                    Trans[i].Copy(SW[indices[i]]);
                 }
             }
             else
@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
 
             //1. re-normalization:
             MyMatrix pSWnorm = SW;
-            MatrixDiag pDiag = new MatrixDiag((MyVector)pEVal);
+            MatrixDiag pDiag = new MatrixDiag(pEVal);
             pDiag.Inverse();
             pDiag.Sqrt();
             MyMatrix pNorm = pSWnorm*pDiag;
@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
             int i = 0;
             for (i = 0; i < ClassCount; i++)
             {
-                ((List<VectorRow>)pMyMatrix).Add(ClassifierPart(i).Mean);
+                pMyMatrix.Add(ClassifierPart(i).Mean);
             }
             //3. Scatter matrix.
             MyMatrix pMat = new MyMatrix(FeatureCount, FeatureCount);
@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.Analyzing.Classify
                 // eigenvalue.
                 for (i = 0; i < index2; i++)
                 {
-                    Trans[i].Copy((MyVector)T[indices[i]]);
+                    Trans[i].Copy(T[indices[i]]);
                 }
             }
             else
