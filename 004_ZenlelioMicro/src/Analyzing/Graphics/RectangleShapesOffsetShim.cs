@@ -30,22 +30,22 @@ namespace Zenlelio.Micro.Analyzing.Graphics
         {
             // Colour and flag values are read through IFilledOutlineShapes, so the wrapped object
             // must implement that interface as well or these getters throw InvalidCastException.
-            get { return ((IFilledOutlineShapes)this.RectangleShapes).DrawColor; }
+            get { return this.RectangleShapes.DrawColor; }
         }
 
         public bool DrawOutline
         {
-            get { return ((IFilledOutlineShapes)this.RectangleShapes).DrawOutline; }
+            get { return this.RectangleShapes.DrawOutline; }
         }
 
         public System.Windows.Media.Color FillColor
         {
-            get { return ((IFilledOutlineShapes)this.RectangleShapes).FillColor; }
+            get { return this.RectangleShapes.FillColor; }
         }
 
         public bool DrawFilled
         {
-            get { return ((IFilledOutlineShapes)this.RectangleShapes).DrawFilled; }
+            get { return this.RectangleShapes.DrawFilled; }
         }
     }
 }
