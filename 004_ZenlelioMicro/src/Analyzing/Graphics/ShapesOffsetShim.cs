@@ -146,23 +146,23 @@ namespace Zenlelio.Micro.Analyzing.Graphics
         {
             get
             {
-                return ((IFilledOutlineShapes)PolygonShapes).DrawColor;
+                return PolygonShapes.DrawColor;
             }
         }
 
         public bool DrawOutline
         {
-            get { return ((IFilledOutlineShapes)PolygonShapes).DrawOutline; }
+            get { return PolygonShapes.DrawOutline; }
         }
 
         public System.Windows.Media.Color FillColor
         {
-            get { return ((IFilledOutlineShapes)PolygonShapes).FillColor; }
+            get { return PolygonShapes.FillColor; }
         }
 
         public bool DrawFilled
         {
-            get { return ((IFilledOutlineShapes)PolygonShapes).DrawFilled; }
+            get { return PolygonShapes.DrawFilled; }
         }
 
         /// <summary>
@@ -238,23 +238,23 @@ namespace Zenlelio.Micro.Analyzing.Graphics
         {
             get
             {
-                return ((IFilledOutlineShapes)CrackRegionShapes).DrawColor;
+                return CrackRegionShapes.DrawColor;
             }
         }
 
         public bool DrawOutline
         {
-            get { return ((IFilledOutlineShapes)CrackRegionShapes).DrawOutline; }
+            get { return CrackRegionShapes.DrawOutline; }
         }
 
         public System.Windows.Media.Color FillColor
         {
-            get { return ((IFilledOutlineShapes)CrackRegionShapes).FillColor; }
+            get { return CrackRegionShapes.FillColor; }
         }
 
         public bool DrawFilled
         {
-            get { return ((IFilledOutlineShapes)CrackRegionShapes).DrawFilled; }
+            get { return CrackRegionShapes.DrawFilled; }
         }
 
         private ICrackRegionShapes CrackRegionShapes
@@ -290,23 +290,23 @@ namespace Zenlelio.Micro.Analyzing.Graphics
         {
             get
             {
-                return ((IFilledOutlineShapes)CircleShapes).DrawColor;
+                return CircleShapes.DrawColor;
             }
         }
 
         public bool DrawOutline
         {
-            get { return ((IFilledOutlineShapes)CircleShapes).DrawOutline; }
+            get { return CircleShapes.DrawOutline; }
         }
 
         public System.Windows.Media.Color FillColor
         {
-            get { return ((IFilledOutlineShapes)CircleShapes).FillColor; }
+            get { return CircleShapes.FillColor; }
         }
 
         public bool DrawFilled
         {
-            get { return ((IFilledOutlineShapes)CircleShapes).DrawFilled; }
+            get { return CircleShapes.DrawFilled; }
         }
 
         private ICircleShapes CircleShapes
