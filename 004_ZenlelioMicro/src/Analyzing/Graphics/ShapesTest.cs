@@ -604,7 +604,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
                 // The box spans startX − width to startX + width horizontally and startY to startY
                 // + 2·width vertically, so width 50 at (50,50) gives Rect(0, 50, 100, 100).
                 boundingBox = new Rect(
-                        startX - (float)width,
+                        startX - width,
                         startY,
                         2 * width,
                         2 * width);
