@@ -40,22 +40,22 @@ namespace Zenlelio.Micro.Analyzing.Graphics
         {
             // The fill and outline members also need the wrapped object to implement
             // IFilledOutlineShapes, or the cast throws InvalidCastException.
-            get { return ((IFilledOutlineShapes)this.TextShapes).DrawColor; }
+            get { return this.TextShapes.DrawColor; }
         }
 
         public bool DrawOutline
         {
-            get { return ((IFilledOutlineShapes)this.TextShapes).DrawOutline; }
+            get { return this.TextShapes.DrawOutline; }
         }
 
         public System.Windows.Media.Color FillColor
         {
-            get { return ((IFilledOutlineShapes)this.TextShapes).FillColor; }
+            get { return this.TextShapes.FillColor; }
         }
 
         public bool DrawFilled
         {
-            get { return ((IFilledOutlineShapes)this.TextShapes).DrawFilled; }
+            get { return this.TextShapes.DrawFilled; }
         }
 
         /// <summary>
