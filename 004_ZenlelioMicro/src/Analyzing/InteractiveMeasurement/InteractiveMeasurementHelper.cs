@@ -164,7 +164,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             {
                 // The cast throws InvalidCastException if the document's metadata is not an
                 // ImageMetadataNodeStore.
-                result = FindElement(((ImageMetadataNodeStore)imageDocument.Metadata).Layers, elementUniqueName);
+                result = FindElement(imageDocument.Metadata.Layers, elementUniqueName);
                 if (result == null)
                 {
                     result = FindElement(imageDocument.Metadata.MetadataNodes, elementUniqueName);
@@ -209,7 +209,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 GraphicElement element;
                 foreach (ImageMetadataNode node in metadataNodes)
                 {
-                    element = FindElement(((ImageMetadataNodeStore)node).Layers, elementUniqueName);
+                    element = FindElement(node.Layers, elementUniqueName);
                     if (element != null)
                     {
                         return element;
@@ -652,7 +652,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 
             // The scene check runs only when the first test passed, and it casts the Container to
             // IImage to read IsMultiScene.
-            if (result && imageAccessor.Container != null && ((IImage)imageAccessor.Container).Bounds.IsMultiScene)
+            if (result && imageAccessor.Container != null && (imageAccessor.Container).Bounds.IsMultiScene)
             {
                 IList<int> intersctedDims = GetImageDimensionIntersection(imageAccessor, rect, ImageDimension.S);
                 if (intersctedDims == null || intersctedDims.Count < 1)
@@ -737,7 +737,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 result = false;
             }
 
-            if (result && imageAccessor.Container != null && ((IImage)imageAccessor.Container).Bounds.IsMultiScene)
+            if (result && imageAccessor.Container != null && (imageAccessor.Container).Bounds.IsMultiScene)
             {
                 IList<int> intersctedDims = GetImageDimensionIntersection(imageAccessor, element, ImageDimension.S);
                 if (intersctedDims == null || intersctedDims.Count < 1)
