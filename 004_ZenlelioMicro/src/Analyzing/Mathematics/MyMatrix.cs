@@ -1084,7 +1084,7 @@ namespace Zenlelio.Micro.Analyzing.Mathematics
                     }
                     this[ic][jc] = s;
                 }
-            return Div((double)rows);
+            return Div(rows);
         }
         /// <summary>
         /// Column-wise minimum and maximum over all rows; with no rows the vectors keep their start
@@ -1334,7 +1334,7 @@ namespace Zenlelio.Micro.Analyzing.Mathematics
                         if (A[i][i] != 0)
                             w = A[j][i]/A[i][i];
                         else w = A[j][i]/(A[i][i] + POSMIN2);
-                        A[j][i] = (float)0;
+                        A[j][i] = 0;
                         for (int iit = i + 1; iit < ColumnCount; iit++)
                         {
                             A[j][iit] -= w*A[i][iit];
