@@ -555,7 +555,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
         /// </summary>
         string GetDocumentName(ImageAccessor imageAccessor)
         {
-            IGetData getData = imageAccessor as IGetData;
+            IGetData getData = imageAccessor;
             return getData != null ? GetStringData(getData, "DocumentName") : string.Empty;
         }
 
@@ -620,7 +620,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             if (imageAccessor == null)
                 return;
 
-            IGetData getData = imageAccessor as IGetData;
+            IGetData getData = imageAccessor;
             SubsetBounds bounds = imageAccessor.Bounds;
 
             // Cleared first, so a container that isn't an ImageDocument keeps no channel map from
@@ -670,7 +670,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             if (imageAccessor == null || string.IsNullOrEmpty(dataName))
                 return;
 
-            IGetData getData = imageAccessor as IGetData;
+            IGetData getData = imageAccessor;
             SubsetBounds bounds = imageAccessor.Bounds;
 
             // Each recognised name refreshes only its own field and unknown names are ignored; the
