@@ -691,7 +691,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          // running count only equals the half.
          if (cumul > median)
          {
-           return (double)h;
+           return h;
          }
        }
      }
@@ -2229,7 +2229,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
          uint val_Count = histogram[val];
          if (val_Count != 0)
          {
-           sum0 += (Int64)val_Count;
+           sum0 += val_Count;
          }
        }
      }
@@ -2241,7 +2241,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement;
    {
      // The upper edges are inclusive, so a point with x equal to Width or y equal to Height counts
      // as inside.
-     if (x < 0 || y < 0 || x > (double)Image.Width || y > (double)Image.Height)
+     if (x < 0 || y < 0 || x > Image.Width || y > Image.Height)
      {
        return false;
      }
