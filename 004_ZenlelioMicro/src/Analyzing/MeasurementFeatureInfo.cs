@@ -1060,7 +1060,7 @@ namespace Zenlelio.Micro.Analyzing
                 // Iterates over every child element. Each known name is read back by name from
                 // item rather than from element; unknown names are kept in storage. IsUserDefined
                 // is skipped because it was read above.
-                foreach (IXStorage element in item.GetElements((string)null))
+                foreach (IXStorage element in item.GetElements(null))
                 {
                     switch (element.Name)
                     {
@@ -1208,7 +1208,7 @@ namespace Zenlelio.Micro.Analyzing
 
                 // Appends the unrecognised elements kept during loading, so they survive a
                 // load/save round trip.
-                foreach (IXStorage e in storage.GetElements((string)null))
+                foreach (IXStorage e in storage.GetElements(null))
                 {
                     item.SetElement(e);
                 }
