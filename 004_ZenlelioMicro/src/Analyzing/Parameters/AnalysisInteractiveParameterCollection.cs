@@ -109,7 +109,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
 			{
 				// Gets the reflected types marked as interactive parameters; their attribute Key
 				// is compared with each element's Source.
-				var list = ((SortedDictionary<string, TypeInformation>)AssemblyAttributeReflector.Instance.GetTypesForAttribute(typeof(AnalysisInteractiveParameterAttribute))).Values;
+				var list = AssemblyAttributeReflector.Instance.GetTypesForAttribute(typeof(AnalysisInteractiveParameterAttribute)).Values;
 
 				for( int i = 0; i < params1.Length; i++ )
 				{
