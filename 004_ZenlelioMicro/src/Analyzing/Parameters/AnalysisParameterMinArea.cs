@@ -125,7 +125,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
                 tableDiff = diff - 100;
                 tableGap = TableSize - 100;
                 double delta = (double)tableDiff / (double)tableGap;
-                tableValue = (double)diff;
+                tableValue = diff;
                 for (int v = TableSize - 1; v >= 100; --v)
                 {
                     // Adding 0.5 before the cast rounds the positive running value to the nearest
