@@ -358,7 +358,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         {
             base.InsertItem(index, item);
 
-            INotifyPropertyChanged inpc = item as INotifyPropertyChanged;
+            INotifyPropertyChanged inpc = item;
             if (inpc != null)
             {
                 inpc.PropertyChanged += ItemPropertyChanged;
@@ -368,7 +368,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         protected override void RemoveItem(int index)
         {
             AnalysisParameterBase item = this[index];
-            INotifyPropertyChanged inpc = item as INotifyPropertyChanged;
+            INotifyPropertyChanged inpc = item;
             if (inpc != null)
             {
                 inpc.PropertyChanged -= ItemPropertyChanged;
@@ -380,7 +380,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         {
             foreach (AnalysisParameterBase item in this)
             {
-                INotifyPropertyChanged inpc = item as INotifyPropertyChanged;
+                INotifyPropertyChanged inpc = item;
                 if (inpc != null)
                 {
                     inpc.PropertyChanged -= ItemPropertyChanged;
@@ -392,12 +392,12 @@ namespace Zenlelio.Micro.Analyzing.Parameters
         protected override void SetItem(int index, AnalysisParameterBase item)
         {
             AnalysisParameterBase previousItem = this[index];
-            INotifyPropertyChanged inpc = previousItem as INotifyPropertyChanged;
+            INotifyPropertyChanged inpc = previousItem;
             if (inpc != null)
             {
                 inpc.PropertyChanged -= ItemPropertyChanged;
             }
-            inpc = item as INotifyPropertyChanged;
+            inpc = item;
             if (inpc != null)
             {
                 inpc.PropertyChanged += ItemPropertyChanged;
