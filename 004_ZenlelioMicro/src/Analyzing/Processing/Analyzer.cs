@@ -429,7 +429,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
                         // The Annotation layer is created if it is missing and emptied first, so
                         // repeated runs replace the frame outline instead of adding more copies.
-                        var annotationLayer = ((ImageMetadataNodeStore)this.InputDocument.Metadata).Layers.EnsureLayer("Annotation");
+                        var annotationLayer = this.InputDocument.Metadata.Layers.EnsureLayer("Annotation");
                         annotationLayer.Elements.Clear();
 
                         foreach (var element in frame.GraphicLayer.Elements)
