@@ -174,7 +174,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 			CyriTix.ImageAccessor maskImageAccessor = null;
 			if (maskImageDocument != null)
 			{
-				CyriTix.SubsetBounds bounds = imageAccessor.Bounds.Clone() as CyriTix.SubsetBounds;
+				CyriTix.SubsetBounds bounds = imageAccessor.Bounds.Clone();
 				bounds.SetSize(CyriTix.ImageDimension.C, maskImageDocument.Bounds.SizeC);
 				maskImageAccessor = maskImageDocument.CreateAccessor(bounds);
 			}
