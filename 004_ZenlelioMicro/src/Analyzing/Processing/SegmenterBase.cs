@@ -271,7 +271,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 return null;
             }
 
-            Imaging.View.ChannelSettingCollection channels = ds.Channels as Imaging.View.ChannelSettingCollection;
+            Imaging.View.ChannelSettingCollection channels = ds.Channels;
             if (channels == null)
             {
                 return null;
@@ -425,7 +425,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 // pixel type.
                 if (this.ImageDocument.Metadata.Information.Image.Dimensions.HasChannels)
                 {
-                    var dimChan = (DimensionChannelMetadata)this.ImageDocument.Metadata.Information.Image.Dimensions.Channels[0];
+                    var dimChan = this.ImageDocument.Metadata.Information.Image.Dimensions.Channels[0];
                     this.ValidBitsPerPixel = dimChan.ComponentBitCount;
                 }
                 else
