@@ -779,23 +779,23 @@ namespace Zenlelio.Micro.Analyzing.Processing
                         // LowpassIpp, e.g. the default size 3 uses LowpassIpp.
                         if (para.SmoothSize > 5)
                         {
-                            ii.Lowpass((Image2d)imin, (Image2d)imout, para.SmoothSize, 1);
+                            ii.Lowpass(imin, imout, para.SmoothSize, 1);
                         }
                         else
                         {
-                            ii.LowpassIpp((Image2d)imin, (Image2d)imout, para.SmoothSize, 1);
+                            ii.LowpassIpp(imin, imout, para.SmoothSize, 1);
                         }
 
                     }
                     else
                     {
-                        ii.Lowpass((Image2d)imin, (Image2d)imout, para.SmoothSize, 1);
+                        ii.Lowpass(imin, imout, para.SmoothSize, 1);
                     }
 
                     break;
                 case "Gauss":
                     // Gauss uses only the sigma; the kernel size is not passed.
-                    ii.Gauss((Image2d)imin, (Image2d)imout, para.SmoothSigma);
+                    ii.Gauss(imin, imout, para.SmoothSigma);
 
                     break;
                 case "Median":
@@ -804,11 +804,11 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     // filled from MedianKernelSize.
                     if (isIpp)
                     {
-                        ii.MedianIpp((Image2d)imin, (Image2d)imout, para.SmoothSize);
+                        ii.MedianIpp(imin, imout, para.SmoothSize);
                     }
                     else
                     {
-                        ii.Median((Image2d)imin, (Image2d)imout, para.SmoothSize);
+                        ii.Median(imin, imout, para.SmoothSize);
                     }
                     break;
             }
@@ -824,10 +824,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
             switch (para.EdgerType)
             {
                 case "Delineate":
-                    ii.Delineate((Image2d)imin, (Image2d)imout, para.DelineateThreshold, para.DelineateSize);
+                    ii.Delineate(imin, imout, para.DelineateThreshold, para.DelineateSize);
                     break;
                 case "UnsharpMasking":
-                    ii.UnsharpMasking((Image2d)imin, (Image2d)imout, para.UnsharpRadius, para.UnsharpStrength);
+                    ii.UnsharpMasking(imin, imout, para.UnsharpRadius, para.UnsharpStrength);
                     break;
             }
         }
