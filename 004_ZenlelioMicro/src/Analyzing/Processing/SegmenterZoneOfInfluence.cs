@@ -57,9 +57,9 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
             // Each call adds a child under the named parent and returns the child, so after the
             // second call rootTemplate refers to the single-class template, not the collection.
-            rootTemplate = ias.AddRegionClassTemplate("RootTemplate", sources, 11, Color.FromRgb((byte)(180 + 00), (byte)(0 + 00), (byte)(0 + 00)));
+            rootTemplate = ias.AddRegionClassTemplate("RootTemplate", sources, 11, Color.FromRgb(180 + 00, 0 + 00, 0 + 00));
             rootTemplate.RegionClassType = RegionClassType.Collection;
-            rootTemplate = ias.AddRegionClassTemplate(sources, source, 12, Color.FromRgb((byte)(255 + 0), (byte)(0 + 0), (byte)(0 + 0)));
+            rootTemplate = ias.AddRegionClassTemplate(sources, source, 12, Color.FromRgb(255 + 0, 0 + 0, 0 + 0));
             rootTemplate.RegionClassType = RegionClassType.Single;
 
             SegmenterClassBuiltinDefault sourceSegmenter = new SegmenterClassBuiltinDefault();
