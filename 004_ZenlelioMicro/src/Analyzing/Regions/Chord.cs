@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             double stdev;
             // The count is passed as a double together with the integer sum and sum of squares.
             // Only the standard deviation is returned, and the mean is discarded.
-            Calc.MeanStd(out dmean, out stdev, (double)imax, lenSum, lenSumSquare);
+            Calc.MeanStd(out dmean, out stdev, imax, lenSum, lenSumSquare);
             return stdev;
         }
         /// <summary>
