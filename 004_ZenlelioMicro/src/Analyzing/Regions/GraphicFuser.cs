@@ -193,14 +193,14 @@ namespace Zenlelio.Micro.Analyzing.Regions
       geometryGroup1.Children.Add(geometry2);
       geometryGroup1.Children.Add(geometry3);
       geometryGroup1.Children.Add(geometry4);
-      CombinedGeometry combinedGeometry1 = new CombinedGeometry(GeometryCombineMode.Union, geometry1, geometry2, (Transform)null);
-      combinedGeometry1 = new CombinedGeometry(GeometryCombineMode.Union, combinedGeometry1, geometry3, (Transform)null);
-      combinedGeometry1 = new CombinedGeometry(GeometryCombineMode.Union, combinedGeometry1, geometry4, (Transform)null);
+      CombinedGeometry combinedGeometry1 = new CombinedGeometry(GeometryCombineMode.Union, geometry1, geometry2, null);
+      combinedGeometry1 = new CombinedGeometry(GeometryCombineMode.Union, combinedGeometry1, geometry3, null);
+      combinedGeometry1 = new CombinedGeometry(GeometryCombineMode.Union, combinedGeometry1, geometry4, null);
 
       // The two ellipses are centred 400000 apart with radius 30000, so they don't touch and their
       // union is expected to hold two separate figures.
-      EllipseGeometry eg1 = new EllipseGeometry(new Point((double)(ri - 200000), (double)ri), (double)ri, (double)ri);
-      EllipseGeometry eg2 = new EllipseGeometry(new Point((double)(ri + 200000), (double)ri), (double)ri, (double)ri);
+      EllipseGeometry eg1 = new EllipseGeometry(new Point(ri - 200000, ri), ri, ri);
+      EllipseGeometry eg2 = new EllipseGeometry(new Point(ri + 200000, ri), ri, ri);
       PathGeometry pg1 = Geometry.Combine(eg1, eg2, GeometryCombineMode.Union, null);
       Rect rect = pg1.GetRenderBounds(new Pen());
       var pathFigureCollection1 = pg1.Figures;
