@@ -1809,7 +1809,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
     {
         if (!this.AnalysisStepCollection.Contains(AnalyzerStepType.TilingSetup.ToString()))
         {
-            for (int i = 0; i < (int)this.AnalysisStepCollection.Count; i++)
+            for (int i = 0; i < this.AnalysisStepCollection.Count; i++)
             {
                 if (this.AnalysisStepCollection[i].Name == AnalyzerStepType.Class.ToString())
                 {
@@ -2231,7 +2231,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         List<SortItem1> items = new List<SortItem1>();
         foreach (RegionClass item in rcs)
         {
-            items.Add(new SortItem1((long)item.ID));
+            items.Add(new SortItem1(item.ID));
         }
         items.Add(new SortItem1(255));
         if (items[0].Key == 0)
@@ -2621,7 +2621,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 case "AnalysisStepCollection":
                     stx.LoadElementData(this.AnalysisStepCollection);
                     // A leading Start step in the file is dropped.
-                    if ((int)this.AnalysisStepCollection.Count > 0)
+                    if (this.AnalysisStepCollection.Count > 0)
                     {
                         if (this.AnalysisStepCollection[0].Name == AnalyzerStepType.Start.ToString())
                         {
