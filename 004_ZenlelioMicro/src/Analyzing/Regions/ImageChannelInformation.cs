@@ -122,7 +122,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
             // The cast requires the document's metadata to be an ImageMetadataNodeStore; any other
             // type throws InvalidCastException rather than yielding an empty list.
-            DisplaySetting dp = ((ImageMetadataNodeStore)imageDocument.Metadata).DisplaySetting;
+            DisplaySetting dp = imageDocument.Metadata.DisplaySetting;
             if (dp == null)
                 return list;
 
