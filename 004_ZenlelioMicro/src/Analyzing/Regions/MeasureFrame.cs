@@ -613,7 +613,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 // Reads the field rather than the property, so no empty layer is created; the
                 // result is true only for a layer with exactly one element that is a
                 // CircleGraphics.
-                GraphicLayer layer = graphicLayer as GraphicLayer;
+                GraphicLayer layer = graphicLayer;
                 if (layer == null)
                 {
                     return false;
@@ -683,7 +683,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         public void MaximizeFrame(double width, double height)
         {
             // Uses the field directly, so a frame whose layer was never created stays unchanged.
-            GraphicLayer layer = graphicLayer as GraphicLayer;
+            GraphicLayer layer = graphicLayer;
             if (layer == null)
             {
                 return;
@@ -728,7 +728,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         public void MaximizeFrame1(double width, double height)
         {
-            GraphicLayer layer = graphicLayer as GraphicLayer;
+            GraphicLayer layer = graphicLayer;
             if (layer == null)
             {
                 return;
@@ -1007,7 +1007,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             Copy1(src);
             // The layer is cloned, and assigning it through the property bumps the region counter
             // so the copy rebuilds its own Regions.
-            this.GraphicLayer = src.GraphicLayer.Clone() as GraphicLayer;
+            this.GraphicLayer = src.GraphicLayer.Clone();
         }
 
         /// <summary>
@@ -1270,7 +1270,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                             Int32Rect roi = this.Roi;
                             int diameter = roi.Width;
                             int height = this.Roi.Height;
-                            double radiusDouble = (double)Math.Min(diameter, height) / 2.0;
+                            double radiusDouble = Math.Min(diameter, height) / 2.0;
 
                             double xc = diameter / 2.0;
                             double yc = height / 2.0;
