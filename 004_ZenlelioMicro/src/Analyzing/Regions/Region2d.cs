@@ -2926,7 +2926,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 			get {
 				switch (CrackCountPacked) {
 				case 1:
-					return (UInt32)GetCrackPacked (0);
+					return GetCrackPacked (0);
 				
 				case 2:
 					return (((UInt32)GetCrackPacked (1)) << 16) | GetCrackPacked (0);
@@ -5536,7 +5536,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 			int x2 = i % 8;
 			while (n3-- != 0) {
 				
-				uint x3 = (uint)cracks [bip++];
+				uint x3 = cracks [bip++];
 				
 				int x4 = 4;
 				while ((x4--) != 0) {
@@ -5616,7 +5616,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 			}
 			
 			if (x2 != 0) {
-				uint x3 = (uint)(cracks [bip]);
+				uint x3 = cracks [bip];
 				int n5 = x2;
 				while (n5-- != 0) {
 					uint x5 = x3 & 3;
@@ -6398,10 +6398,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
 				Int64 area;
 				int fcfp = ichain;
-				int x0 = (int)lastPoint.X;
-				int y0 = (int)lastPoint.Y;
-				int dixpy0 = (int)(x0 - y0);
-				int sxpy0 = (int)(x0 + y0);
+				int x0 = lastPoint.X;
+				int y0 = lastPoint.Y;
+				int dixpy0 = x0 - y0;
+				int sxpy0 = x0 + y0;
 				
 				while ((chain = chains [ichain++]) != ChainEnd) {
 					ChainCode chain2 = chain;
