@@ -1191,7 +1191,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     // reg1.
                     if (calcOverlap)
                     {
-                        double ovlap = (double)overlaps.ids[i].count / area;
+                        double ovlap = overlaps.ids[i].count / area;
                         if (ovlap < overlap)
                         {
                             continue;
@@ -1343,7 +1343,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 return 0;
             }   // area <= 0
 
-            double v = (double)overlaps.ids[maxIndex].count / area;
+            double v = overlaps.ids[maxIndex].count / area;
             if (v < overlap)
             {
                 return 0;
