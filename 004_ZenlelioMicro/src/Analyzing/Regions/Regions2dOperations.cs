@@ -1132,7 +1132,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                                 // The clone is taken from the reversed reg2 and reversed again, so
                                 // the added copy has the crack order reg2 had on entry, with the
                                 // same class.
-                                Region2d reg3 = reg2.Clone() as Region2d;
+                                Region2d reg3 = reg2.Clone();
                                 reg3.ReverseCracks();    // reset
                                 reg3.Class = newId;
                                 regs1.Add(reg3);
