@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Analyzing.Regions {
         // itself and arms the statistics skip, while known classes receive nothing.
         foreach (Region2dInstance region2dInstance1 in ricsrc)
         {
-          Region2dInstance region2dInstance2 = (Region2dInstance) null;
+          Region2dInstance region2dInstance2 = null;
           foreach (Region2dInstance region2dInstance3 in this.RegionInstanceCollection)
           {
             if (region2dInstance3.RegionClass.ID == region2dInstance1.RegionClass.ID)
@@ -225,7 +225,7 @@ namespace Zenlelio.Micro.Analyzing.Regions {
       }
       foreach (Region2dInstance region2dInstance1 in ricsrc)
       {
-        Region2dInstance region2dInstance2 = (Region2dInstance) null;
+        Region2dInstance region2dInstance2 = null;
         foreach (Region2dInstance region2dInstance3 in this.RegionInstanceCollection)
         {
           if (region2dInstance3.RegionClass.ID == region2dInstance1.RegionClass.ID)
