@@ -19,16 +19,16 @@ namespace Zenlelio.Micro.Analyzing.Regions
             // NullReferenceException.
             switch (densPrepareCode)
             {
-                case ((DensPrepareCode)(DensPrepareCode.Calc1All)):
+                case DensPrepareCode.Calc1All:
                     tracer = new TracerDensBase<ChordDens1All>();
                     break;
-                case ((DensPrepareCode)(DensPrepareCode.Calc1Sum01)):
+                case DensPrepareCode.Calc1Sum01:
                     tracer = new TracerDensBase<ChordDens1Sum01>();
                     break;
-                case ((DensPrepareCode)(DensPrepareCode.Calc1Sum012)):
+                case DensPrepareCode.Calc1Sum012:
                     tracer = new TracerDensBase<ChordDens1Sum012>();
                     break;
-                case ((DensPrepareCode)(DensPrepareCode.Calc1MinMax)):
+                case DensPrepareCode.Calc1MinMax:
                     tracer = new TracerDensBase<ChordDens1MinMax>();
                     break;
             }
