@@ -51,7 +51,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                 int xli = chordsCurLine[1].X;
                 Curxl = 0;
                 int curCode = 0;
-                CurPearl = (TracerPearl)CurPearl.Next;
+                CurPearl = CurPearl.Next;
                 while ((iChord <= curChordCount) || (iChordPrevLine <= chordsPrevLineCount))
                 {
                     if (xro > xli)
