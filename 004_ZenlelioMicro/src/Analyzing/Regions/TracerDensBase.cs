@@ -197,7 +197,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             int nch = 0, i, widthRight;
             if (chords[nch] == null)
             {
-                chords[nch] = ((TChordDens1)(System.Activator.CreateInstance<TChordDens1>()));
+                chords[nch] = System.Activator.CreateInstance<TChordDens1>();
             }
 
             chords[nch].Init();
@@ -224,14 +224,14 @@ namespace Zenlelio.Micro.Analyzing.Regions
                             nch++;
                             if (chords[nch] == null)
                             {
-                                chords[nch] = ((TChordDens1)(System.Activator.CreateInstance<TChordDens1>()));
+                                chords[nch] = System.Activator.CreateInstance<TChordDens1>();
                             }
 
                             chords[nch].X = i;
                             chords[nch].Init();
                             prevChordIsWhite = isWhite;
                         }
-                        chords[nch].Inc(((byte)(lineDens[i])));
+                        chords[nch].Inc(lineDens[i]);
                     }
                 }
                 else
@@ -245,7 +245,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                             nch++;
                             if (chords[nch] == null)
                             {
-                                chords[nch] = ((TChordDens1)(System.Activator.CreateInstance<TChordDens1>()));
+                                chords[nch] = System.Activator.CreateInstance<TChordDens1>();
                             }
 
                             chords[nch].X = i;
@@ -260,10 +260,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
                         {
                             if (chords[nch] == null)
                             {
-                                chords[nch] = ((TChordDens1)(System.Activator.CreateInstance<TChordDens1>()));
+                                chords[nch] = System.Activator.CreateInstance<TChordDens1>();
                             }
 
-                            chords[nch].Inc(((byte)(lineDens[i])));
+                            chords[nch].Inc(lineDens[i]);
                         }
                     }
                 }
@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     nch++;
                     if (chords[nch] == null)
                     {
-                        chords[nch] = ((TChordDens1)(System.Activator.CreateInstance<TChordDens1>()));
+                        chords[nch] = System.Activator.CreateInstance<TChordDens1>();
                     }
 
                     chords[nch].X = i;
@@ -287,7 +287,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             nch++;
             if (chords[nch] == null)
             {
-                chords[nch] = ((TChordDens1)(System.Activator.CreateInstance<TChordDens1>()));
+                chords[nch] = System.Activator.CreateInstance<TChordDens1>();
             }
 
             chords[nch].X = int.MaxValue;
@@ -312,7 +312,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         private int Trace1<TChordDens1>(ImageAccessor maskImage) where TChordDens1 : ChordDens, new()
         {
             Image2d image2d = new Image2d();
-            image2d.InitializeFrom(maskImage, ((System.Windows.Int32Rect)(System.Windows.Int32Rect.Empty)), ((Image2dBorder)(Image2dBorder.Empty)), ((Image2dInitializeModes)(Image2dInitializeModes.CopyContent)), ((PixelType)(PixelType.Gray8)));
+            image2d.InitializeFrom(maskImage, System.Windows.Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, PixelType.Gray8);
             return (Trace1<TChordDens1>(image2d));
         }
 
