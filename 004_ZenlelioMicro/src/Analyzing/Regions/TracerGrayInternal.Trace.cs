@@ -52,7 +52,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
                     int grayC = traceBorder;
                     Curxl = 0;
                     curxl2 = 0;
-                    CurPearl = (TracerPearl)CurPearl.Next;
+                    CurPearl = CurPearl.Next;
                     while ((iChord < curChordCount) || (iChordPrevLine < chordsPrevLineCount))
                     {
                         bool above = xro <= xli;
