@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         public override int Trace(ImageAccessor maskImage)
         {
             Image2d image2d = new Image2d();
-            image2d.InitializeFrom(maskImage, ((System.Windows.Int32Rect)(System.Windows.Int32Rect.Empty)), ((Image2dBorder)(Image2dBorder.Empty)), ((Image2dInitializeModes)(Image2dInitializeModes.CopyContent)), ((PixelType)(PixelType.Gray8)));
+            image2d.InitializeFrom(maskImage, System.Windows.Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, PixelType.Gray8);
             return (Trace(image2d));
         }
 
@@ -114,26 +114,26 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private int Code1()
         {
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             int n = CurrentStartX - Curxl;
             while ((n--) != 0)
             {
-                ExtendArcTL(((TracerPearl)(CurPearl)));
+                ExtendArcTL(CurPearl);
             }
 
-            TracerPearl tp = ((TracerPearl)(CurPearl.Next));
+            TracerPearl tp = CurPearl.Next;
             n = CurrentStartX - curxl2;
             while (((n = n - 1)) != 0)
             {
-                ExtendArcHR(((TracerPearl)(tp)));
+                ExtendArcHR(tp);
             }
 
-            ExtendArcTU(((TracerPearl)(tp.Next)));
-            ConcatArc(ContourType.Object, ((TracerPearl)(CurPearl)));
-            ExtendArcHR(((TracerPearl)(CurPearl.Next)));
+            ExtendArcTU(tp.Next);
+            ConcatArc(ContourType.Object, CurPearl);
+            ExtendArcHR(CurPearl.Next);
             curxl2 = CurrentStartX;
             CreateArc(CrackCode.S);
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             Curxl = CurrentStartX;
             return (1);
         }
@@ -144,16 +144,16 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private int Code3()
         {
-            TracerPearl tp = ((TracerPearl)(CurPearl.Next.Next));
+            TracerPearl tp = CurPearl.Next.Next;
             int n = CurrentStartX - curxl2;
             while (((n = n - 1)) != 0)
             {
-                ExtendArcHR(((TracerPearl)(tp)));
+                ExtendArcHR(tp);
             }
 
-            ExtendArcTU(((TracerPearl)(tp.Next)));
-            ConcatArc(ContourType.Object, ((TracerPearl)(CurPearl.Next)));
-            ExtendArcHR(((TracerPearl)(CurPearl.Next.Next)));
+            ExtendArcTU(tp.Next);
+            ConcatArc(ContourType.Object, CurPearl.Next);
+            ExtendArcHR(CurPearl.Next.Next);
             curxl2 = CurrentStartX;
             return (3);
         }
@@ -164,10 +164,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private int Code4()
         {
-            CurPearl = ((TracerPearl)(CurPearl.Next));
-            ExtendArcTU(((TracerPearl)(CurPearl)));
-            CurPearl = ((TracerPearl)(CurPearl.Next));
-            ExtendArcHD(((TracerPearl)(CurPearl)));
+            CurPearl = CurPearl.Next;
+            ExtendArcTU(CurPearl);
+            CurPearl = CurPearl.Next;
+            ExtendArcHD(CurPearl);
             return (4);
         }
 
@@ -177,24 +177,24 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private int Code5()
         {
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             int n = CurrentStartX - Curxl;
             while ((n--) != 0)
             {
-                ExtendArcTL(((TracerPearl)(CurPearl)));
+                ExtendArcTL(CurPearl);
             }
 
-            TracerPearl tp = ((TracerPearl)(CurPearl.Next));
+            TracerPearl tp = CurPearl.Next;
             n = CurrentStartX - curxl2;
             while (((n = n - 1)) != 0)
             {
-                ExtendArcHR(((TracerPearl)(tp)));
+                ExtendArcHR(tp);
             }
 
-            ExtendArcTU(((TracerPearl)(tp.Next)));
-            ConcatArc(ContourType.Object, ((TracerPearl)(CurPearl)));
-            CurPearl = ((TracerPearl)(CurPearl.Next));
-            ExtendArcHD(((TracerPearl)(CurPearl)));
+            ExtendArcTU(tp.Next);
+            ConcatArc(ContourType.Object, CurPearl);
+            CurPearl = CurPearl.Next;
+            ExtendArcHD(CurPearl);
 
             return (5);
         }
@@ -205,23 +205,23 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private int Code7()
         {
-            TracerPearl tp = ((TracerPearl)(CurPearl.Next.Next));
+            TracerPearl tp = CurPearl.Next.Next;
             int n = CurrentStartX - curxl2;
             while (((n = n - 1)) != 0)
             {
-                ExtendArcHR(((TracerPearl)(tp)));
+                ExtendArcHR(tp);
             }
 
-            ExtendArcTU(((TracerPearl)(tp.Next)));
-            ConcatArc(ContourType.Object, ((TracerPearl)(CurPearl.Next)));
-            TracerPearl tp2 = ((TracerPearl)(CurPearl.Next));
+            ExtendArcTU(tp.Next);
+            ConcatArc(ContourType.Object, CurPearl.Next);
+            TracerPearl tp2 = CurPearl.Next;
             n = CurrentStartX - Curxl;
             while ((n--) != 0)
             {
-                ExtendArcTL(((TracerPearl)(tp2)));
+                ExtendArcTL(tp2);
             }
 
-            ConcatArc(ContourType.Hole, ((TracerPearl)(CurPearl)));
+            ConcatArc(ContourType.Hole, CurPearl);
             return (7);
         }
 
@@ -231,12 +231,12 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private int Code10()
         {
-            CurPearl = ((TracerPearl)(CurPearl.Next));
-            ExtendArcTU(((TracerPearl)(CurPearl)));
-            ExtendArcHR(((TracerPearl)(CurPearl.Next)));
+            CurPearl = CurPearl.Next;
+            ExtendArcTU(CurPearl);
+            ExtendArcHR(CurPearl.Next);
             curxl2 = CurrentStartX;
             CreateArc(CrackCode.S);
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             Curxl = CurrentStartX;
             return (10);
         }
@@ -247,9 +247,9 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private int Code11()
         {
-            ExtendArcTU(((TracerPearl)(CurPearl.Next)));
+            ExtendArcTU(CurPearl.Next);
             Curxl = CurrentStartX;
-            ExtendArcHR(((TracerPearl)(CurPearl.Next.Next)));
+            ExtendArcHR(CurPearl.Next.Next);
             curxl2 = CurrentStartX;
             return (11);
         }
@@ -259,15 +259,15 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private int Code12()
         {
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             int n = CurrentStartX - Curxl;
             while ((n--) != 0)
             {
-                ExtendArcTL(((TracerPearl)(CurPearl)));
+                ExtendArcTL(CurPearl);
             }
 
             CreateArc(CrackCode.S);
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             Curxl = CurrentStartX;
             return (12);
         }
@@ -277,21 +277,21 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         private int Code13()
         {
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             int n = CurrentStartX - Curxl;
             while ((n--) != 0)
             {
-                ExtendArcTL(((TracerPearl)(CurPearl)));
+                ExtendArcTL(CurPearl);
             }
 
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             n = CurrentStartX - curxl2;
             while (((n = n - 1)) != 0)
             {
-                ExtendArcHR(((TracerPearl)(CurPearl)));
+                ExtendArcHR(CurPearl);
             }
 
-            ExtendArcHD(((TracerPearl)(CurPearl)));
+            ExtendArcHD(CurPearl);
 
             return (13);
         }
@@ -302,10 +302,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
         private int Code14()
         {
             CreateArc(CrackCode.E);
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             curxl2 = CurrentStartX;
             CreateArc(CrackCode.S);
-            CurPearl = ((TracerPearl)(CurPearl.Next));
+            CurPearl = CurPearl.Next;
             Curxl = CurrentStartX;
             return (14);
         }
