@@ -181,7 +181,7 @@ namespace CyriTix.Primitives {
         /// pixels give 1000 by 1000 before correction.
         /// </summary>
         public AnalysisImageTileCollection(Image2dTileMode type, Int32Rect roi, long maximumPixelCount) {
-            int value = (int)Math.Sqrt((double)maximumPixelCount);
+            int value = (int)Math.Sqrt(maximumPixelCount);
             this.Initialize(type, roi.X, roi.Y, roi.Width, roi.Height, value, value,false);
         }
 
@@ -190,7 +190,7 @@ namespace CyriTix.Primitives {
         /// callers request equal tile sizes.
         /// </summary>
         public AnalysisImageTileCollection(Image2dTileMode type, ImageAccessor imageAccessor, long maximumPixelCount, bool equalTileSizes = false) {
-            int value = (int)Math.Sqrt((double)maximumPixelCount);
+            int value = (int)Math.Sqrt(maximumPixelCount);
             this.Initialize(type, imageAccessor.Bounds.StartX, imageAccessor.Bounds.StartY, imageAccessor.Bounds.SizeX, imageAccessor.Bounds.SizeY, value, value, equalTileSizes);
         }
         
@@ -349,7 +349,7 @@ namespace CyriTix.Primitives {
         /// Treats tileSize as a pixel count and uses its truncated square root as the side.
         /// </summary>
         internal void Initialize(Image2dTileMode type, int left, int top, int width, int height, int tileSize) {
-            int value = (int)Math.Sqrt((double)tileSize);
+            int value = (int)Math.Sqrt(tileSize);
             this.Initialize(type, left, top, width, height, value, value, false);
         }
         //returns an optimized tileSize for the given RoiSize
@@ -471,7 +471,7 @@ namespace CyriTix.Primitives {
         /// Returns null when y * CountX + x is at or past the tile count.
         /// </summary>
         public AnalysisImageTile GetTile(int x, int y) {
-            int val = (int)(y * CountX + x);
+            int val = y * CountX + x;
             if (Count <= val)
                 return null;
             return accessTiles[val];
