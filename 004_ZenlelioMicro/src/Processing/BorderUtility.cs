@@ -36,12 +36,12 @@ namespace Zenlelio.Micro.Processing
             // BorderMode.Mirror is shown to users as "Reflection".
             MetadataListItemCollection itemList2d = new MetadataListItemCollection(new object[] { BorderMode.None, "None", BorderMode.Zero, "Zero", BorderMode.Reflect, "Reflection", BorderMode.GrayMax, "GrayMax", BorderMode.GrayMean, "GrayMean", BorderMode.CosineMean, "CosineMean", BorderMode.CosineZero, "CosineZero" });
 
-            ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("ShowTiles", null, true, ShowAllMode.ShowAlways));
-            ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("BorderMode", itemList2d, BorderMode.Reflect, ShowAllMode.ShowAlways));
-            ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("Left", new RangeMetadata(0, 512, 1), 30, ShowAllMode.ShowAlways));
-            ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("Top", new RangeMetadata(0, 512, 1), 30, ShowAllMode.ShowAlways));
-            ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("Right", new RangeMetadata(0, 512, 1), 30, ShowAllMode.ShowAlways));
-            ((FunctionMetadataDictionary)Metadata).Add(new FunctionPropertyMetadata("Bottom", new RangeMetadata(0, 512, 1), 30, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("ShowTiles", null, true, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("BorderMode", itemList2d, BorderMode.Reflect, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("Left", new RangeMetadata(0, 512, 1), 30, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("Top", new RangeMetadata(0, 512, 1), 30, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("Right", new RangeMetadata(0, 512, 1), 30, ShowAllMode.ShowAlways));
+            Metadata.Add(new FunctionPropertyMetadata("Bottom", new RangeMetadata(0, 512, 1), 30, ShowAllMode.ShowAlways));
             // The two third-dimension margins use the same 0–512 range and default of 30 as the 2D
             // margins, but they are registered through MetadataAdd3rd rather than added directly.
             MetadataAdd3rd("Front3rd", new RangeMetadata(0, 512, 1), 30, ShowAllMode.ShowAlways, false);
