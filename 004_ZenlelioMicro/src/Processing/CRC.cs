@@ -67,7 +67,7 @@ namespace Zenlelio.Micro.Processing
             get
             {
                 // Holds a meaningful value only after Execute has completed; it is read-only.
-                return (double)crcValue;
+                return crcValue;
             }
         }
 
