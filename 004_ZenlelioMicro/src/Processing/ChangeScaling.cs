@@ -470,7 +470,7 @@ public sealed class ChangeScaling : FunctionBase, IBatchableFunction, IXPersista
 
         // Input is already typed as ImageDocument, so document is null only when Input is null; in
         // that case all three originals keep their previous values.
-        ImageDocument document = Input as ImageDocument;
+        ImageDocument document = Input;
 
         if (document != null)
         {
