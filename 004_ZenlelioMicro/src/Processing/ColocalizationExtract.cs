@@ -215,11 +215,11 @@ namespace Zenlelio.Micro.Processing
                 bounds.SizeC = 1;
                 outputImageDocument.Initialize(PixelType.Bgr24, bounds);
 
-                ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting = new DisplaySetting();
-                ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting.Channels.Add(new ChannelSetting());
-                ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting.Channels[0].ColorMode = ChannelColorModes.UserColor;
-                ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting.ShowChannelColors = false;
-                ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting.MergeChannels = false; // it's already in BGR
+                outputImageDocument.Metadata.DisplaySetting = new DisplaySetting();
+                outputImageDocument.Metadata.DisplaySetting.Channels.Add(new ChannelSetting());
+                outputImageDocument.Metadata.DisplaySetting.Channels[0].ColorMode = ChannelColorModes.UserColor;
+                outputImageDocument.Metadata.DisplaySetting.ShowChannelColors = false;
+                outputImageDocument.Metadata.DisplaySetting.MergeChannels = false; // it's already in BGR
             }
             else
             {
@@ -232,7 +232,7 @@ namespace Zenlelio.Micro.Processing
 
                 var displaySetting = new DisplaySetting();
 
-                foreach (var channelSetting in ((ImageMetadataNodeStore)referenceImageDocument.Metadata).DisplaySetting.Channels)
+                foreach (var channelSetting in referenceImageDocument.Metadata.DisplaySetting.Channels)
                 {
                     if (channelSetting.IsSelected)
                     {
@@ -240,7 +240,7 @@ namespace Zenlelio.Micro.Processing
                     }
                 }
 
-                ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting = displaySetting;
+                outputImageDocument.Metadata.DisplaySetting = displaySetting;
             }
         }
 
