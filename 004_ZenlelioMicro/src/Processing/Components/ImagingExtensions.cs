@@ -219,7 +219,7 @@ namespace Zenlelio.Micro.Processing.Components
 
             // Typing the null literal as SubsetBounds fixes which CreateAccessor instance method
             // the call binds to, and passes no bounds at all.
-            return image.CreateAccessor((SubsetBounds)null);
+            return image.CreateAccessor(null);
         }
 
         /// <summary>
