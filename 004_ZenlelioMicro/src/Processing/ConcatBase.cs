@@ -352,7 +352,7 @@ namespace Zenlelio.Micro.Processing
 				return doc.PixelType;
 			if (pixelTypes.Skip(1).Any())
 				return null;
-			return doc.PixelType == pixelTypes.First() ? doc.PixelType : (PixelType?)null;
+			return doc.PixelType == pixelTypes.First() ? doc.PixelType : null;
 		}
 
 		static bool IsUnscaled(ImageSubBlock b)
