@@ -30,10 +30,10 @@ namespace Zenlelio.Micro.Processing
 		public CoordinateLookup(int size, int lowerBound)
 		{
 			lookupArray = new int[size];
-			this.lowerBound = (int)lowerBound;
+			this.lowerBound = lowerBound;
 			// The inner size assumes equal bounds on both sides: size 20 with lowerBound 4 gives
 			// 20 - 8 = 12.
-			this.innerSize = size - (int)(lowerBound << 1);
+			this.innerSize = size - (lowerBound << 1);
 		}
 		
 		/// <summary>
@@ -51,8 +51,8 @@ namespace Zenlelio.Micro.Processing
 		public CoordinateLookup(int size, int lowerBound, int innerSize)
 		{
 			lookupArray = new int[size];
-			this.lowerBound = (int)lowerBound;
-			this.innerSize = (int)innerSize;
+			this.lowerBound = lowerBound;
+			this.innerSize = innerSize;
 		}
 		
 		private int[] lookupArray;
