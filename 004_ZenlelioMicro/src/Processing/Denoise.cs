@@ -516,7 +516,7 @@ namespace Zenlelio.Micro.Processing
 					finally
 					{
 						if (imageDataLock != null)
-							((IDisposable)imageDataLock).Dispose();
+							imageDataLock.Dispose();
 					}
 				}
 				finally
@@ -602,7 +602,7 @@ namespace Zenlelio.Micro.Processing
 					finally
 					{
 						if (imageDataLock != null)
-							((IDisposable)imageDataLock).Dispose();
+							imageDataLock.Dispose();
 					}
 				}
 				finally
@@ -665,7 +665,7 @@ namespace Zenlelio.Micro.Processing
 					// Take the absolute value before sorting the array
 					for (int a = 0; a < dsize; a++)
 					{
-						extractedValues[a] = (float)Math.Abs(extractedValues[a]);
+						extractedValues[a] = Math.Abs(extractedValues[a]);
 					}
 
 					// Sort the wavelet array
