@@ -337,7 +337,7 @@ namespace Zenlelio.Micro.Processing
             // On success the handle is closed, disposed and cleared here; if an exception leaves
             // this method early, the handle stays set and Dispose closes it later.
             this.LibTiff.Close();
-            ((IDisposable)this.LibTiff).Dispose();
+            this.LibTiff.Dispose();
             this.LibTiff = null;
         }
 
@@ -511,7 +511,7 @@ namespace Zenlelio.Micro.Processing
             LibTiff.SetField(Tifftag.YRESOLUTION, 1);
             LibTiff.SetField(Tifftag.RESOLUTIONUNIT, 1);
             LibTiff.SetField(Tifftag.COMPRESSION, 1);
-            LibTiff.SetField(Tifftag.IMAGEDESCRIPTION, new byte[] { (byte)0 });
+            LibTiff.SetField(Tifftag.IMAGEDESCRIPTION, new byte[] { 0 });
         }
 
         /// <summary>
@@ -587,7 +587,7 @@ namespace Zenlelio.Micro.Processing
                     {
                         // Progress is reported before each tile is fetched and again after it is
                         // written, both times against the estimated total.
-                        addInfoEx.SetProgress((double)currentTile, tilesInImage, null);
+                        addInfoEx.SetProgress(currentTile, tilesInImage, null);
 
                         // At the right and bottom edges the requested rectangle may extend past
                         // the image; the tile size is taken from the bitmap GetTileFunc returns,
@@ -603,7 +603,7 @@ namespace Zenlelio.Micro.Processing
                         if (cancelFlag)
                             break;
 
-                        addInfoEx.SetProgress((double)currentTile, tilesInImage, null);
+                        addInfoEx.SetProgress(currentTile, tilesInImage, null);
                     };
                     if (cancelFlag) break;
                 }
@@ -626,7 +626,7 @@ namespace Zenlelio.Micro.Processing
                     if (cancelFlag)
                         break;
 
-                    addInfoEx.SetProgress((double)currentStrip, stripsInImage, null);
+                    addInfoEx.SetProgress(currentStrip, stripsInImage, null);
 
                     // Always full width; the last request may reach past the bottom row, and the
                     // strip's real height comes from the returned bitmap.
