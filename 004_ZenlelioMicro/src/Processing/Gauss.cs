@@ -503,7 +503,7 @@ namespace Zenlelio.Micro.Processing
         {
             // A new primitive is created on every call; multidimensional input gets Gauss3d, and
             // all other input gets Gauss2d.
-            return IsMultiDimensional ? new Gauss3d(UseCPP) : (ImageProcessingPrimitive)new Gauss2d(UseCPP);
+            return IsMultiDimensional ? new Gauss3d(UseCPP) : new Gauss2d(UseCPP);
         }
         #endregion
 
