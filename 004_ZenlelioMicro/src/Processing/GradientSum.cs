@@ -250,7 +250,7 @@ namespace Zenlelio.Micro.Processing
 
             // Example: TotalLoopCount 2 and plane splitting with SizeM 3 give 1/(2*3) = 1/6 per
             // part; without plane splitting the share is 1/2.
-            globalWeights = 1d / (double)(TotalLoopCount * (partMode == ImageSubsetSplitMode.ByPlanes ? inputImageAccessorArray[0].Bounds.SizeM : 1));
+            globalWeights = 1d / (TotalLoopCount * (partMode == ImageSubsetSplitMode.ByPlanes ? inputImageAccessorArray[0].Bounds.SizeM : 1));
 
             var parts = inputImageAccessorArray[0].GetImageAccessorCollection(partMode, ProcessingDimension);
             var outparts = outputImageAccessorArray[0].GetImageAccessorCollection(partMode, ProcessingDimension);
@@ -300,7 +300,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The first run gives the primitive the channel's chosen mode; the rerun gives it -1
             // cast to NormalizeMode together with the gathered range.
-            NormalizeMode selectedNormalizeMode = pass == 0 ? (NormalizeMode)Normalization : (NormalizeMode)(-1);
+            NormalizeMode selectedNormalizeMode = pass == 0 ? Normalization : (NormalizeMode)(-1);
 
             float normMaxValue = float.MinValue;
             float normMinValue = float.MaxValue;
@@ -337,7 +337,7 @@ namespace Zenlelio.Micro.Processing
         {
             // In Auto mode on integer input each call reports half the share, for example 1/12
             // instead of 1/6, so the two runs of an Auto channel on integer input add up to one share.
-            double wf = ((NormalizeMode)Normalization == NormalizeMode.Auto && PixelHelper.GetIsInteger(Input.PixelType)) ? globalWeights / 2.0 : globalWeights;
+            double wf = (Normalization == NormalizeMode.Auto && PixelHelper.GetIsInteger(Input.PixelType)) ? globalWeights / 2.0 : globalWeights;
             // The composer runs the base per-part processing, which ends in Execute2d or
             // Execute3d, and weights its progress by wf.
             this.composer.ExecuteDelegateFunction(base.ExecuteImageAccessorArray, inputImageAccessorArray, outputImageAccessorArray, wf);
