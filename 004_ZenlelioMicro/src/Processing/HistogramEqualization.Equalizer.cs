@@ -91,7 +91,7 @@ namespace Zenlelio.Micro.Processing
                                     byte* dst = outLines[y];
                                     for (int i = 0; i < count; i++)
                                     {
-                                        dst[i] = (byte)lookupTable[Math.Min((int)src[i], last)];
+                                        dst[i] = (byte)lookupTable[Math.Min(src[i], last)];
                                     }
                                 }
                                 break;
@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Processing
                                     ushort* dst = (ushort*)outLines[y];
                                     for (int i = 0; i < count; i++)
                                     {
-                                        dst[i] = (ushort)lookupTable[Math.Min((int)src[i], last)];
+                                        dst[i] = (ushort)lookupTable[Math.Min(src[i], last)];
                                     }
                                 }
                                 break;
