@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Processing
       primitive.Lightness = Lightness;
       primitive.ExecuteSite = ExecuteSite;
       
-      ((ImageProcessingPrimitive)primitive).Execute();
+      primitive.Execute();
     }
 
     #endregion
