@@ -663,10 +663,10 @@ namespace Zenlelio.Micro.Processing
                 SubsetBounds bounds = expInfo.ImageAccessor.Bounds.Clone();
                 bounds.StartC = expInfo.ChannelsEnabledInfo.GetFirstEnabledChannelNo();
                 bounds.SizeC = 1;
-                bounds.StartX = (int)rect.X;
-                bounds.StartY = (int)rect.Y;
-                bounds.SizeX = (int)rect.Width;
-                bounds.SizeY = (int)rect.Height;
+                bounds.StartX = rect.X;
+                bounds.StartY = rect.Y;
+                bounds.SizeX = rect.Width;
+                bounds.SizeY = rect.Height;
                 ImageSubBlockCollection imgSubBlocks = expInfo.ImageAccessor.GetSubBlocksCoveringBounds(bounds, 1, null);
 
                 if (imgSubBlocks != null)
@@ -680,7 +680,7 @@ namespace Zenlelio.Micro.Processing
 
             // The new accessor restricts only X and Y to the ROI; the other dimensions come from
             // the item's accessor.
-            processSingleImgInfo.ImageAccessor = expInfo.ImageAccessor.CreateAccessor(new SubsetBounds((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height));
+            processSingleImgInfo.ImageAccessor = expInfo.ImageAccessor.CreateAccessor(new SubsetBounds(rect.X, rect.Y, rect.Width, rect.Height));
             processSingleImgInfo.MIndex = expInfo.ROIList[index].MIndex;
             processSingleImgInfo.DisplaySettings = expInfo.DisplaySettings;
 
@@ -2478,7 +2478,7 @@ namespace Zenlelio.Micro.Processing
             double zoom = ExportUtilities.CalcZoom(ExportUtilities.GetInt32RectFromImageAccessor(info.ImageAccessor), Options);
             try
                 {
-                bitmapSource = info.ImageAccessor.GetBitmapSource((SubsetBounds)null, info.DisplaySettings, zoom);
+                bitmapSource = info.ImageAccessor.GetBitmapSource(null, info.DisplaySettings, zoom);
                 }
             catch (ArgumentOutOfRangeException)
                 {
