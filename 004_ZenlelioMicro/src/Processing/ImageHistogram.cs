@@ -215,7 +215,7 @@ namespace Zenlelio.Micro.Processing
                 // Both axes use the square root of the size ratio, so the pixel count lands near
                 // the limit. For example, 4,000,000 pixels with a limit of 1,000,000 gives a scale
                 // of 0.5 per axis and about 1,000,000 pixels.
-                double scale = Math.Sqrt((double)this.maximum2dDataSize) / Math.Sqrt((double)input.Bounds.GetTotalSize());
+                double scale = Math.Sqrt(this.maximum2dDataSize) / Math.Sqrt(input.Bounds.GetTotalSize());
                 Resample resample = new Resample();
                 resample.Input = input;
                 resample.ScaleX = scale;
