@@ -91,7 +91,7 @@ namespace Zenlelio.Micro.Processing.Import
                 // Pixels with high byte 0 use the low byte times mult instead.
                 if (pixels8Bit[i] > 0)
                 {
-                    var doubleByte_2 = (int)pixels8Bit[i] << 8;
+                    var doubleByte_2 = pixels8Bit[i] << 8;
                     pixelValue = ((doubleByte_1 + doubleByte_2) / highByteMax) - offset;
                 }
 
