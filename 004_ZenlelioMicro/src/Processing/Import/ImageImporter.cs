@@ -474,7 +474,7 @@ namespace Zenlelio.Micro.Processing.Import
             // always null.
             if (this.ProgressChanged != null)
             {
-                this.ProgressChanged(this, new ProgressChangedEventArgs(progressPrecentage, (object)null));
+                this.ProgressChanged(this, new ProgressChangedEventArgs(progressPrecentage, null));
             }
         }
 
@@ -616,7 +616,7 @@ namespace Zenlelio.Micro.Processing.Import
             if (info.HasDimension(ImageDimension.T))
             {
                 // Reads the time index from the file name into the block's time start.
-                block.Bounds.StartT = (int)info.GetDimensionIndex(ImageDimension.T).GetValueOrDefault();
+                block.Bounds.StartT = info.GetDimensionIndex(ImageDimension.T).GetValueOrDefault();
 
                 // that's a workaround to overcome different date locale problems
                 if (this.metaData.ContainsKey(ZviTagIds.Acq_StartTime))
@@ -636,7 +636,7 @@ namespace Zenlelio.Micro.Processing.Import
 
             if (info.HasDimension(ImageDimension.Z))
             {
-                block.Bounds.StartZ = (int)info.GetDimensionIndex(ImageDimension.Z).GetValueOrDefault();
+                block.Bounds.StartZ = info.GetDimensionIndex(ImageDimension.Z).GetValueOrDefault();
 
                 // The focus position is the slice index times the stack interval, matching the
                 // focus tag written in PostProcessing.
@@ -645,17 +645,17 @@ namespace Zenlelio.Micro.Processing.Import
 
             if (info.HasDimension(ImageDimension.C))
             {
-                block.Bounds.StartC = (int)info.GetDimensionIndex(ImageDimension.C).GetValueOrDefault();
+                block.Bounds.StartC = info.GetDimensionIndex(ImageDimension.C).GetValueOrDefault();
             }
 
             if (info.HasDimension(ImageDimension.M))
             {
-                block.Bounds.StartM = (int)info.GetDimensionIndex(ImageDimension.M).GetValueOrDefault();
+                block.Bounds.StartM = info.GetDimensionIndex(ImageDimension.M).GetValueOrDefault();
             }
 
             if (info.HasDimension(ImageDimension.S))
             {
-                block.Bounds.StartS = (int)info.GetDimensionIndex(ImageDimension.S).GetValueOrDefault();
+                block.Bounds.StartS = info.GetDimensionIndex(ImageDimension.S).GetValueOrDefault();
 
                 // Stage coordinates are copied only when the scene index has a matching configured
                 // position; a scene beyond the list keeps no stage position.
