@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Processing.Import
       // to succeed; the output sits in a ChannelSetting element, which LoadFromXml looks up by the
       // same name.
       var stor = st.AddElement(@"ChannelSetting");
-      ((CyriTix.DataMapping)this.ChannelSetting).SaveToXml(stor);
+      this.ChannelSetting.SaveToXml(stor);
     }
 
     #endregion Methods 
