@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing
 
         protected override ImageProcessingPrimitive GetPrimitive()
         {
-            return IsMultiDimensional ? (ImageProcessingPrimitive)Get3dPrimitive() : Get2dPrimitive();
+            return IsMultiDimensional ? Get3dPrimitive() : Get2dPrimitive();
         }
 
         private Matrix MakeMirrorMat()
