@@ -515,7 +515,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         int MaximalBorderSize( int tileSize, double ratio )
         {
-            double bigSide = Math.Sqrt( (double)tileSize );
+            double bigSide = Math.Sqrt( tileSize );
             double diff = bigSide * (Math.Sqrt( ratio ) - 1.0) / 2.0;
             return (int)Math.Ceiling( diff ); // Round up so we get at least the amount needed
         }
