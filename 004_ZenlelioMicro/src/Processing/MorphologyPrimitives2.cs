@@ -134,8 +134,8 @@ namespace Zenlelio.Micro.Processing
 
             // Assiging switchAttributes is not useful for the Thinning operator, so the Prune and Converge attributes are
             // switched. That means, the Converge property is listed before Prune on UI
-            var tempPruning = (int)this.Metadata["Prune"].Id;
-            var tempConverge = (int)this.Metadata["Converge"].Id;
+            var tempPruning = this.Metadata["Prune"].Id;
+            var tempConverge = this.Metadata["Converge"].Id;
             this.Metadata["Prune"].Id = tempConverge;
             this.Metadata["Converge"].Id = tempPruning;
 
