@@ -66,8 +66,8 @@ namespace Zenlelio.Micro.Processing
             if(ChannelProcessingMode == ChannelProcessingMode.CopyChannel)
             {
                 CopyImageFlat copyImageFlat = new CopyImageFlat();
-                (copyImageFlat as ImageProcessingFunction1In1Out).Input = inputImageAccessorArray[0];
-                (copyImageFlat as ImageProcessingFunction1In1Out).Output = outputImageAccessorArray[0];
+                copyImageFlat.Input = inputImageAccessorArray[0];
+                copyImageFlat.Output = outputImageAccessorArray[0];
                 this.RunSubFunction(copyImageFlat);
                 return;
             }
