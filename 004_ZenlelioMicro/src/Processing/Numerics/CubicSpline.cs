@@ -517,7 +517,7 @@ namespace Zenlelio.Micro.Processing.Numerics
             // Fills the positions 0, 1, …, size − 1 used when no abscissae are given.
             double[] defaultAbscissae = new double[size];
             for (int i = 0; i < size; i++)
-                defaultAbscissae[i] = (double)i;
+                defaultAbscissae[i] = i;
 
             return defaultAbscissae;
         }
