@@ -175,8 +175,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             // 10, so X becomes 190 and Width becomes 120 before clipping to OutputBoundingRect.
             if (overlapWeight != 0.0)
             {
-                int borderX = (int)((double)tileContext.OutputRect.Width * overlapWeight + 0.5);
-                int borderY = (int)((double)tileContext.OutputRect.Height * overlapWeight + 0.5);
+                int borderX = (int)(tileContext.OutputRect.Width * overlapWeight + 0.5);
+                int borderY = (int)(tileContext.OutputRect.Height * overlapWeight + 0.5);
                 Int32Rect enlargedOutputRect = tileContext.OutputRect;
                 enlargedOutputRect.X -= borderX;
                 enlargedOutputRect.Y -= borderY;
@@ -210,13 +210,13 @@ namespace Zenlelio.Micro.Processing.Primitives
         public void TransformTileContext(TileContext tileContext)
         {
             // Transform corners of output rect by Affine matrix
-            double left = (double)tileContext.OutputRect.X - 0.5;
+            double left = tileContext.OutputRect.X - 0.5;
             // The ±0.5 moves each corner from a pixel centre to the outer pixel edge, so the
             // transformed quad covers whole pixels. Example: X 10 and Width 20 give left 9.5 and
             // right 30.5.
-            double top = (double)tileContext.OutputRect.Y - 0.5;
-            double right = (double)(tileContext.OutputRect.X + tileContext.OutputRect.Width) + 0.5;
-            double bottom = (double)(tileContext.OutputRect.Y + tileContext.OutputRect.Height) + 0.5;
+            double top = tileContext.OutputRect.Y - 0.5;
+            double right = (tileContext.OutputRect.X + tileContext.OutputRect.Width) + 0.5;
+            double bottom = (tileContext.OutputRect.Y + tileContext.OutputRect.Height) + 0.5;
             var v = new double[][,]
                     {
                         new double[,] {{left},{top},{1}},
@@ -236,13 +236,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 var v1 = new double[,]
                 {
-                    {0.5 * (double)tileContext.InputBoundingRect.Width},
-                    {0.5 * (double)tileContext.InputBoundingRect.Height}
+                    {0.5 * tileContext.InputBoundingRect.Width},
+                    {0.5 * tileContext.InputBoundingRect.Height}
                 };
                 var v2 = new double[,]
                 {
-                    {0.5 * (double)tileContext.OutputBoundingRect.Width},
-                    {0.5 * (double)tileContext.OutputBoundingRect.Height}
+                    {0.5 * tileContext.OutputBoundingRect.Width},
+                    {0.5 * tileContext.OutputBoundingRect.Height}
                 };
                 m = m.GetOriginTransform((Matrix)v1, (Matrix)v2);
             }
@@ -292,13 +292,13 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 var v1 = new double[,]
                 {
-                    {0.5 * (double)tileContext.InputBoundingRect.Width},
-                    {0.5 * (double)tileContext.InputBoundingRect.Height}
+                    {0.5 * tileContext.InputBoundingRect.Width},
+                    {0.5 * tileContext.InputBoundingRect.Height}
                 };
                 var v2 = new double[,]
                 {
-                    {0.5 * (double)tileContext.OutputBoundingRect.Width},
-                    {0.5 * (double)tileContext.OutputBoundingRect.Height}
+                    {0.5 * tileContext.OutputBoundingRect.Width},
+                    {0.5 * tileContext.OutputBoundingRect.Height}
                 };
                 m = m.GetOriginTransform((Matrix)v1, (Matrix)v2);
             }
