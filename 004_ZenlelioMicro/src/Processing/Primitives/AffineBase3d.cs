@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public double[,] Matrix
         {
             get { return (double[,])matrix; }
-            set { matrix = (double[,])value; }
+            set { matrix = value; }
         }
         public Interpolation Interpolation
         {
@@ -310,7 +310,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             double[,] b2 ={{-blockContext.OutputBox.X},
 		                 {-blockContext.OutputBox.Y},
 				         {-blockContext.OutputBox.Z}};
-            matrix = (modifiedMatrix.GetOriginTransform(a2, b2)) as Matrix;
+            matrix = modifiedMatrix.GetOriginTransform(a2, b2);
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     {
                         var inputBox = new[,] { { 0 }, { 0 }, { 0.5 * currentSize } };
                         var outputBox = new[,] { { 0 }, { 0 }, { 0.5 * destinationSize } };
-                        locMatrix = locMatrix.GetOriginTransform(inputBox, outputBox) as Matrix;
+                        locMatrix = locMatrix.GetOriginTransform(inputBox, outputBox);
                     }
 
                     var dims = metadataStore.Information.Image.Dimensions;
@@ -539,7 +539,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             int r = kernelSize / 2;
             while (counter < kernelSize)
             {
-                double rectHelp = 0.54 - 0.46 * System.Math.Cos(2 * System.Math.PI * (double)counter / (kernelSize - 1));
+                double rectHelp = 0.54 - 0.46 * System.Math.Cos(2 * System.Math.PI * counter / (kernelSize - 1));
                 double x = System.Math.PI * r;
                 sum += pKern[counter] = x == 0 ? (float)scale : (float)(rectHelp * System.Math.Sin(scale * x) / x);
                 ++counter;
