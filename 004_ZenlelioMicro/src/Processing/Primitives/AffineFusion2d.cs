@@ -126,17 +126,17 @@ namespace Zenlelio.Micro.Processing.Primitives
 				switch (typeName)
 				{
 					case "Gray8Pixel":
-						return new float[3] { (float)((Gray8Pixel)data).Value, (float)((Gray8Pixel)data).Value, (float)((Gray8Pixel)data).Value };
+						return new float[3] { ((Gray8Pixel)data).Value, ((Gray8Pixel)data).Value, ((Gray8Pixel)data).Value };
 					case "Gray16Pixel":
-						return new float[3] { (float)((Gray16Pixel)data).Value, (float)((Gray16Pixel)data).Value, (float)((Gray16Pixel)data).Value };
+						return new float[3] { ((Gray16Pixel)data).Value, ((Gray16Pixel)data).Value, ((Gray16Pixel)data).Value };
 					case "Gray32FloatPixel":
-						return new float[3] { (float)((Gray32FloatPixel)data).Value, (float)((Gray32FloatPixel)data).Value, (float)((Gray32FloatPixel)data).Value };
+						return new float[3] { ((Gray32FloatPixel)data).Value, ((Gray32FloatPixel)data).Value, ((Gray32FloatPixel)data).Value };
 					case "Bgr24Pixel":
-						return new float[3] { (float)((Bgr24Pixel)data).Blue, ((Bgr24Pixel)data).Green, ((Bgr24Pixel)data).Red };
+						return new float[3] { ((Bgr24Pixel)data).Blue, ((Bgr24Pixel)data).Green, ((Bgr24Pixel)data).Red };
 					case "Bgr48Pixel":
-						return new float[3] { (float)((Bgr48Pixel)data).Blue, (float)((Bgr48Pixel)data).Green, (float)((Bgr48Pixel)data).Red };
+						return new float[3] { ((Bgr48Pixel)data).Blue, ((Bgr48Pixel)data).Green, ((Bgr48Pixel)data).Red };
 					case "Bgr96FloatPixel":
-						return new float[3] { (float)((Bgr96FloatPixel)data).Blue, (float)((Bgr96FloatPixel)data).Green, (float)((Bgr96FloatPixel)data).Red };
+						return new float[3] { ((Bgr96FloatPixel)data).Blue, ((Bgr96FloatPixel)data).Green, ((Bgr96FloatPixel)data).Red };
 					case "Byte":
 					case "UInt16":
 					case "Single":
