@@ -46,15 +46,15 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Scaling GetScaling(ImageDocument referenceImage)
         {
-            Scaling scaling = (Scaling)referenceImage.Metadata.Scaling.Clone();
+            Scaling scaling = referenceImage.Metadata.Scaling.Clone();
 
             // Y becomes a percentage axis with one step per row. With 361 entries the step is
             // 1/360, the origin sits at row 180, and Direction -1 runs the axis downward.
             PercentageUnitItem yItem = new PercentageUnitItem(1.0 / (this.cosTheta.Length - 1));
 
-            scaling["Y"] = (UnitItem)yItem;
+            scaling["Y"] = yItem;
 
-            scaling["Y"].Origin = (Double)(this.cosTheta.Length - 1) / 2.0;
+            scaling["Y"].Origin = (this.cosTheta.Length - 1) / 2.0;
             scaling["Y"].Direction = -1;
 
             return scaling;
@@ -67,7 +67,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             // The radius is the half-diagonal, rounded. Example: 200x100 gives dx=100 and dy=50,
             // so sqrt(12500)=111.8, which rounds to 112 columns.
-            int radius = (int)(Math.Sqrt((double)(dx * dx + dy * dy)) + 0.5);
+            int radius = (int)(Math.Sqrt(dx * dx + dy * dy) + 0.5);
             SubsetBounds outputBounds = referenceImage.Bounds.Clone();
             outputBounds.SizeY = this.cosTheta.Length;
             outputBounds.SizeX = radius;
