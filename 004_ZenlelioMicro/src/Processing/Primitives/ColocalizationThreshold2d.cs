@@ -322,12 +322,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                         // is maxHorizontal. Example: with a = 2.414 and b = −121.4, maxHorizontal
                         // 200 gives 361.4, above maxVertical 250, so the start is (250 + 121.4) /
                         // 2.414 ≈ 153.9.
-                        double startingValue = maxHorizontal * aDouble + bDouble > maxVertical ? (maxVertical - bDouble) / aDouble : (double)maxHorizontal;
+                        double startingValue = maxHorizontal * aDouble + bDouble > maxVertical ? (maxVertical - bDouble) / aDouble : maxHorizontal;
                         // Mirror rule at the low end. With the same line and minHorizontal 10, the
                         // line gives −97.3, below minVertical 5, so the end is (5 + 121.4) / 2.414
                         // ≈ 52.4. With a = 0.414 and b = 50.3, the line gives 54.4 at
                         // minHorizontal 10, above minVertical 5, so the end stays 10.
-                        double endingValue = minHorizontal * aDouble + bDouble < minVertical ? (minVertical - bDouble) / aDouble : (double)minHorizontal;
+                        double endingValue = minHorizontal * aDouble + bDouble < minVertical ? (minVertical - bDouble) / aDouble : minHorizontal;
 
                         // Divides the stretch of line inside the box into 200 equal steps; for
                         // example, a start of 153.9 and an end of 52.4 give a step of about 0.51.
@@ -691,8 +691,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                         // Example of a start that stays at maxHorizontal: with a = 0.414, b = 50.3
                         // and maxHorizontal 40,000, the line gives about 16,610, under maxVertical
                         // 30,000, so the sweep starts at 40,000.
-                        double startingValue = maxHorizontal * aDouble + bDouble > maxVertical ? (maxVertical - bDouble) / aDouble : (double)maxHorizontal;
-                        double endingValue = minHorizontal * aDouble + bDouble < minVertical ? (minVertical - bDouble) / aDouble : (double)minHorizontal;
+                        double startingValue = maxHorizontal * aDouble + bDouble > maxVertical ? (maxVertical - bDouble) / aDouble : maxHorizontal;
+                        double endingValue = minHorizontal * aDouble + bDouble < minVertical ? (minVertical - bDouble) / aDouble : minHorizontal;
 
                         // Example: a start of 40,000 and an end of 500 give a step of 197.5
                         // intensity levels, and the resulting thresholds are only as fine as that
