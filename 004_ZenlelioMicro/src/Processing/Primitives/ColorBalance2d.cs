@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 // Rising ramp: 0.075 at level 0, 0.575 at level 16, then flattening towards 1.075
                 // at high levels.
-                float val0 = 1.075f - 1.0f / ((((float) (i)) / 16.0f) + 1.0f);
+                float val0 = 1.075f - 1.0f / ((i / 16.0f) + 1.0f);
                 // Parabola that is 0.667 at middle and falls to about zero at both ends of the
                 // range.
                 float val2 = 0.667f * (1.0f - ((i - middle) / middle) * ((i - middle) / middle));
