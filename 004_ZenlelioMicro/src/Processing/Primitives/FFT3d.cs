@@ -375,7 +375,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       Zenlelio.Micro.Metadata.ImageMetadataStore metadata = FFTHelpers.GetMetaData(referenceImage);
       if (metadata != null)
       {
-        metadata = (Zenlelio.Micro.Metadata.ImageMetadataStore)metadata.Clone();
+        metadata = metadata.Clone();
 
         // Bounds come from either an ImageDocument or an ImageAccessor; the forward cases read
         // SizeX from them.
@@ -622,9 +622,9 @@ namespace Zenlelio.Micro.Processing.Primitives
           }
           // Inverse results take their origins from the start positions of the reference bounds,
           // and Y gets a direction of 1.
-          scaling["X"].Origin = (double)referenceImage.Bounds.StartX;
-          scaling["Y"].Origin = (double)referenceImage.Bounds.StartY;
-          scaling["Z"].Origin = (double)referenceImage.Bounds.StartZ;
+          scaling["X"].Origin = referenceImage.Bounds.StartX;
+          scaling["Y"].Origin = referenceImage.Bounds.StartY;
+          scaling["Z"].Origin = referenceImage.Bounds.StartZ;
           scaling["Y"].Direction = 1;
           break;
         default:
