@@ -150,9 +150,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
         for (int j = 0; j < kernelSizeY; j++)
         {
-          rows[j] = (byte*)inputRows[j];
+          rows[j] = inputRows[j];
         }
-        kernel(rows, (byte*)outputLine, inputData.width, kernelSizeX, kernelSizeY, list);
+        kernel(rows, outputLine, inputData.width, kernelSizeX, kernelSizeY, list);
       });
     }
 
@@ -167,7 +167,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         }
         for (int j = 0; j < kernelSizeY; j++)
         {
-          rows[j] = (byte*)inputRows[j];
+          rows[j] = inputRows[j];
         }
         kernel(rows, (float*)outputLine, inputData.width, kernelSizeX, kernelSizeY, list);
       });
@@ -203,7 +203,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
           rows[j] = (float*)inputRows[j];
         }
-        kernel(rows, (byte*)outputLine, inputData.width, kernelSizeX, kernelSizeY, list);
+        kernel(rows, outputLine, inputData.width, kernelSizeX, kernelSizeY, list);
       });
     }
 
@@ -265,22 +265,22 @@ namespace Zenlelio.Micro.Processing.Primitives
     /// </summary>
     protected unsafe void RunKernelX(Image2dData inputData, Image2dData outputData, KernelByteSeparable kernel, params object[] list)
     {
-      RunSeparable(inputData, outputData, true, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((byte*)inputLine, (byte*)outputLine, size, kernelSize, list));
+      RunSeparable(inputData, outputData, true, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel(inputLine, outputLine, size, kernelSize, list));
     }
 
     protected unsafe void RunKernelY(Image2dData inputData, Image2dData outputData, KernelByteSeparable kernel, params object[] list)
     {
-      RunSeparable(inputData, outputData, false, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((byte*)inputLine, (byte*)outputLine, size, kernelSize, list));
+      RunSeparable(inputData, outputData, false, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel(inputLine, outputLine, size, kernelSize, list));
     }
 
     protected unsafe void RunKernelX(Image2dData inputData, Image2dData outputData, KernelByteFloatSeparable kernel, params object[] list)
     {
-      RunSeparable(inputData, outputData, true, sizeof(byte), sizeof(float), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((byte*)inputLine, (float*)outputLine, size, kernelSize, list));
+      RunSeparable(inputData, outputData, true, sizeof(byte), sizeof(float), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel(inputLine, (float*)outputLine, size, kernelSize, list));
     }
 
     protected unsafe void RunKernelY(Image2dData inputData, Image2dData outputData, KernelByteFloatSeparable kernel, params object[] list)
     {
-      RunSeparable(inputData, outputData, false, sizeof(byte), sizeof(float), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((byte*)inputLine, (float*)outputLine, size, kernelSize, list));
+      RunSeparable(inputData, outputData, false, sizeof(byte), sizeof(float), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel(inputLine, (float*)outputLine, size, kernelSize, list));
     }
 
     protected unsafe void RunKernelX(Image2dData inputData, Image2dData outputData, KernelComplexSeparable kernel, params object[] list)
@@ -305,12 +305,12 @@ namespace Zenlelio.Micro.Processing.Primitives
 
     protected unsafe void RunKernelX(Image2dData inputData, Image2dData outputData, KernelFloatByteSeparable kernel, params object[] list)
     {
-      RunSeparable(inputData, outputData, true, sizeof(float), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((float*)inputLine, (byte*)outputLine, size, kernelSize, list));
+      RunSeparable(inputData, outputData, true, sizeof(float), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((float*)inputLine, outputLine, size, kernelSize, list));
     }
 
     protected unsafe void RunKernelY(Image2dData inputData, Image2dData outputData, KernelFloatByteSeparable kernel, params object[] list)
     {
-      RunSeparable(inputData, outputData, false, sizeof(float), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((float*)inputLine, (byte*)outputLine, size, kernelSize, list));
+      RunSeparable(inputData, outputData, false, sizeof(float), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((float*)inputLine, outputLine, size, kernelSize, list));
     }
 
     protected unsafe void RunKernelX(Image2dData inputData, Image2dData outputData, KernelFloatWordSeparable kernel, params object[] list)
