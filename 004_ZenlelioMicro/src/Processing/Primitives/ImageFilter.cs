@@ -196,10 +196,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 				{
 					for (int j = 0; j < kernelSizeY; j++)
 					{
-						rows[k, j] = (byte*)inputRows[k, j];
+						rows[k, j] = inputRows[k, j];
 					}
 				}
-				kernel(rows, (byte*)outputLine, inputData.width, kernelSizeX, kernelSizeY, kernelSizeZ, list);
+				kernel(rows, outputLine, inputData.width, kernelSizeX, kernelSizeY, kernelSizeZ, list);
 			});
 		}
 
@@ -239,7 +239,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 						rows[k, j] = (float*)inputRows[k, j];
 					}
 				}
-				kernel(rows, (byte*)outputLine, inputData.width, kernelSizeX, kernelSizeY, kernelSizeZ, list);
+				kernel(rows, outputLine, inputData.width, kernelSizeX, kernelSizeY, kernelSizeZ, list);
 			});
 		}
 
@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 		/// </summary>
 		protected unsafe void RunKernelX(Image3dData inputData, Image3dData outputData, KernelByteSeparable kernel, params object[] list)
 		{
-			this.RunSeparable(inputData, outputData, 0, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((byte*)inputLine, (byte*)outputLine, size, kernelSize, list));
+			this.RunSeparable(inputData, outputData, 0, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel(inputLine, outputLine, size, kernelSize, list));
 		}
 
 		protected unsafe void RunKernelX(Image3dData imageData, KernelByteSeparable kernel, params object[] list)
@@ -300,7 +300,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 		protected unsafe void RunKernelY(Image3dData inputData, Image3dData outputData, KernelByteSeparable kernel, params object[] list)
 		{
-			this.RunSeparable(inputData, outputData, 1, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((byte*)inputLine, (byte*)outputLine, size, kernelSize, list));
+			this.RunSeparable(inputData, outputData, 1, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel(inputLine, outputLine, size, kernelSize, list));
 		}
 
 		protected unsafe void RunKernelY(Image3dData imageData, KernelByteSeparable kernel, params object[] list)
@@ -310,7 +310,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 		protected unsafe void RunKernelZ(Image3dData inputData, Image3dData outputData, KernelByteSeparable kernel, params object[] list)
 		{
-			this.RunSeparable(inputData, outputData, 2, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel((byte*)inputLine, (byte*)outputLine, size, kernelSize, list));
+			this.RunSeparable(inputData, outputData, 2, sizeof(byte), sizeof(byte), (byte* inputLine, byte* outputLine, int size, int kernelSize) => kernel(inputLine, outputLine, size, kernelSize, list));
 		}
 
 		protected unsafe void RunKernelZ(Image3dData imageData, KernelByteSeparable kernel, params object[] list)
