@@ -3220,7 +3220,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
                 for(int i = 0; i < 3; i++)
                 {
-                    int wordcount = (int)update.PackedLineUpdateCount[i];
+                    int wordcount = update.PackedLineUpdateCount[i];
                     uint mask = update.PackedLineUpdateMask[i];
                     while(wordcount-- > 0)
                     {
