@@ -131,7 +131,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       // levels, never inside one.
       ExecuteSite.CheckCancel();
 
-      ExecuteSite.SetProgress((double)act, (double)max, null);
+      ExecuteSite.SetProgress(act, max, null);
     }
 
     /// <summary>
