@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 Image2dData stratumOutput = outputData.GetLineStratumData(top, bottom - top);
                 // Each strip gets its own instance with the raw kernel sizes, the normalization and
                 // UseCpp copied, so strips filter as the non-parallel run does.
-                Lowpass2d primitive = new Lowpass2d() { kernelSizeX = (int)this.kernelSizeX, kernelSizeY = (int)this.kernelSizeY, normZ = this.normZ, UseCpp = this.UseCpp };
+                Lowpass2d primitive = new Lowpass2d() { kernelSizeX = this.kernelSizeX, kernelSizeY = this.kernelSizeY, normZ = this.normZ, UseCpp = this.UseCpp };
 
 
                 primitive.ExecuteOnData(stratumInput, stratumOutput);
@@ -426,8 +426,8 @@ namespace Zenlelio.Micro.Processing.Primitives
         private Lowpass2d GetCPPPrimitive()
         {
             Lowpass2d lowpass2d = (Lowpass2d)new InvokeAssembly("CppLowpass2d", false).GetInstance();
-            lowpass2d.KernelSizeX = (int)this.kernelSizeX;
-            lowpass2d.KernelSizeY = (int)this.kernelSizeY;
+            lowpass2d.KernelSizeX = this.kernelSizeX;
+            lowpass2d.KernelSizeY = this.kernelSizeY;
             lowpass2d.normZ = this.normZ;
             lowpass2d.ExecuteSite = base.ExecuteSite;
             return lowpass2d;
