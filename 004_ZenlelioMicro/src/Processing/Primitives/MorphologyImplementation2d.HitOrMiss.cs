@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 if (bitCountTable16 == null)
                 {
-                    var size = (int)1 << 16;
+                    var size = 1 << 16;
                     bitCountTable16 = new byte[size];
 
                     for (var value = 0; value < size; ++value)
