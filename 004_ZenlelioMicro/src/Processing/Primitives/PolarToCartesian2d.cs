@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Scaling GetScaling(ImageDocument referenceImage)
         {
-            Scaling scaling = (Scaling)referenceImage.Metadata.Scaling.Clone();
+            Scaling scaling = referenceImage.Metadata.Scaling.Clone();
 
             // Copying X onto Y gives the square output the same scale on both axes.
             scaling["Y"] = scaling["X"].Clone();
