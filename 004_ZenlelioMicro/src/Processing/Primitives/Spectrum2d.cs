@@ -268,9 +268,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 			// Because && short-circuits, the CommonMetadataStore casts are reached only for
 			// documents whose subtype is "PSF"; metadata of another type would throw
 			// InvalidCastException there.
-			if ((referenceImage.DocumentSubType == "PSF") && ((CommonMetadataStore)referenceImage.Metadata).Information.Processing.PSF.HasType)
+			if ((referenceImage.DocumentSubType == "PSF") && referenceImage.Metadata.Information.Processing.PSF.HasType)
 			{
-				var st = ((CommonMetadataStore)referenceImage.Metadata).Information.Processing.PSF.Type;
+				var st = referenceImage.Metadata.Information.Processing.PSF.Type;
 				bool bBoundaryConditionsSet = ((st & Processing.PsfTypes.BoundaryConditionsSet) != 0);
 				if (bBoundaryConditionsSet)
 				{
