@@ -157,7 +157,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             }
             if (imageAccessor.PixelType == PixelType.Gray64ComplexFloat)
                 return new Gray64ComplexFloatPixel(maxReal);
-            return imageAccessor.PixelType == PixelType.Bgr192ComplexFloat ? new Bgr192ComplexFloatPixel(maxReal, maxRealGreen, maxRealRed) : (object)null;
+            return imageAccessor.PixelType == PixelType.Bgr192ComplexFloat ? new Bgr192ComplexFloatPixel(maxReal, maxRealGreen, maxRealRed) : null;
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         public override Scaling GetScaling(ImageDocument referenceImage)
         {
-            Scaling scaling = ((ImageMetadataNodeStore)referenceImage.Metadata).Scaling.Clone();
+            Scaling scaling = referenceImage.Metadata.Scaling.Clone();
             if ((ProcessingDimension & ProcessingDimensions.X) != ProcessingDimensions.None)
             {
                 double origin = referenceImage.Bounds.SizeX;
@@ -235,7 +235,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override CyriTix.View.DisplaySetting GetDisplaySetting(
           ImageDocument referenceImage)
         {
-            CyriTix.View.DisplaySetting displaySetting = ((ImageMetadataNodeStore)referenceImage.Metadata).DisplaySetting.Clone();
+            CyriTix.View.DisplaySetting displaySetting = referenceImage.Metadata.DisplaySetting.Clone();
             // Data mapping is reset to the range 0 to 1 for the new spectrum values.
             displaySetting.ResetDataMapping(0.0, 1.0);
             return displaySetting;
