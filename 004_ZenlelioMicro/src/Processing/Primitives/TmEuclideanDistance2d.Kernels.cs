@@ -16,7 +16,7 @@ namespace Zenlelio.Micro.Processing.Primitives
       /// <summary>
       /// Squared distances at or above this float stand for uint.MaxValue, the unknown marker.
       /// </summary>
-      private const float Unknown = (float)uint.MaxValue;
+      private const float Unknown = uint.MaxValue;
 
       /// <summary>
       /// distance = min(distance, independent) for every pixel of the tile.
