@@ -608,9 +608,9 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             public void OutputValues(out UInt32 label0Val, out UInt32 decisionFalseVal, out UInt32 decisionTrueVal)
             {
-                label0Val = (UInt32)(label0 == 0 ? 0 : 0xffffffff);
-                decisionFalseVal = (UInt32)(decisionFalse == 0 ? 0 : 0xffffffff);
-                decisionTrueVal = (UInt32)(decisionTrue == 0 ? 0 : 0xffffffff);
+                label0Val = label0 == 0 ? 0 : 0xffffffff;
+                decisionFalseVal = decisionFalse == 0 ? 0 : 0xffffffff;
+                decisionTrueVal = decisionTrue == 0 ? 0 : 0xffffffff;
             }
 
         }
