@@ -169,14 +169,14 @@ namespace Zenlelio.Micro.Processing.Primitives
             if (!Stationary)
             {
                 // Downsampling 
-                outputWidth = ((ProcessingDimension & ProcessingDimensions.X) != 0) ? Math.Max(1, outputWidth >> (int)Level) : outputWidth;
+                outputWidth = ((ProcessingDimension & ProcessingDimensions.X) != 0) ? Math.Max(1, outputWidth >> Level) : outputWidth;
                 // Decimated output halves every processed axis Level times, clamped to 1, e.g. 512
                 // columns at level 2 give 128; stationary output instead splits only the height
                 // among AllLevels.
-                outputHeight = ((ProcessingDimension & ProcessingDimensions.Y) != 0) ? Math.Max(1, outputHeight >> (int)Level) : outputHeight;
+                outputHeight = ((ProcessingDimension & ProcessingDimensions.Y) != 0) ? Math.Max(1, outputHeight >> Level) : outputHeight;
             }
             else
-                outputHeight /= (int)AllLevels;
+                outputHeight /= AllLevels;
 
             // The reference is taken before AdjustSizes, so it reports the unadjusted tile size
             // while the lookup tables are built for the adjusted one.
