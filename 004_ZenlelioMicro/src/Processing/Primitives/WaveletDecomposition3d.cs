@@ -191,15 +191,15 @@ namespace Zenlelio.Micro.Processing.Primitives
             if (!Stationary)
             {
                 // Downsampling 
-                outputWidth = ((ProcessingDimension & ProcessingDimensions.X) != 0) ? Math.Max(1, outputWidth >> (int)Level) : outputWidth;
-                outputHeight = ((ProcessingDimension & ProcessingDimensions.Y) != 0) ? Math.Max(1, outputHeight >> (int)Level) : outputHeight;
+                outputWidth = ((ProcessingDimension & ProcessingDimensions.X) != 0) ? Math.Max(1, outputWidth >> Level) : outputWidth;
+                outputHeight = ((ProcessingDimension & ProcessingDimensions.Y) != 0) ? Math.Max(1, outputHeight >> Level) : outputHeight;
                 // Decimated output halves every processed axis, depth included, Level times and
                 // clamps to 1, e.g. 32 slices at level 3 give 4; stationary output splits only the
                 // height among AllLevels and leaves depth as is.
-                outputDepth = ((ProcessingDimension & ProcessingDimensions.Z) != 0) ? Math.Max(1, outputDepth >> (int)Level) : outputDepth;
+                outputDepth = ((ProcessingDimension & ProcessingDimensions.Z) != 0) ? Math.Max(1, outputDepth >> Level) : outputDepth;
             }
             else
-                outputHeight /= (int)AllLevels;
+                outputHeight /= AllLevels;
 
             // The reference is taken before AdjustSizes, so callers see the unadjusted block size
             // while the lookups use the adjusted sizes.
