@@ -181,7 +181,7 @@ namespace Zenlelio.Micro.Processing
         protected override ImageProcessingPrimitive GetPrimitive()
         {
             // Chooses by IsMultiDimensional, whereas UpdateLevelsMetadata chooses by Dimension3rd.
-            return IsMultiDimensional ? (ImageProcessingPrimitive)Get3dPrimitive() : (ImageProcessingPrimitive)Get2dPrimitive();
+            return IsMultiDimensional ? (ImageProcessingPrimitive)Get3dPrimitive() : Get2dPrimitive();
         }
 
         #region 2d execution
