@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Processing
 
 		public static GraphicLayerCollection GetGraphicLayersForBounds(ImageDocument imageDocument, SubsetBounds bounds)
 		{
-			GraphicLayerCollection imageLayers = ((ImageMetadataNodeStore)imageDocument.Metadata).Layers;
+			GraphicLayerCollection imageLayers = imageDocument.Metadata.Layers;
 			GraphicLayerCollection subsetLayers = GetLayersForSubsetBounds(imageDocument, bounds);
 			if (imageLayers != null)
 			{
@@ -65,9 +65,9 @@ namespace Zenlelio.Micro.Processing
 			// With no layers, nothing is measured or updated.
 			if (layers == null)
 				return layers;
-			FeatureMeasurer.Measure(imageAccessor, layers, ((ImageMetadataNodeStore)imageAccessor.Metadata).DisplaySetting);
+			FeatureMeasurer.Measure(imageAccessor, layers, imageAccessor.Metadata.DisplaySetting);
 			GraphicsHelper.UpdateDataFrom(layers, imageAccessor);
-			if ((object)imageAccessor != null && (object)imageAccessor.FirstPixelSubBlock != null)
+			if (imageAccessor != null && imageAccessor.FirstPixelSubBlock != null)
 			{
 				// Layer bounds are updated from the bounds of the accessor's first pixel sub-block
 				// only.
