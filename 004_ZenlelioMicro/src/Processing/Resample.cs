@@ -221,7 +221,7 @@ namespace Zenlelio.Micro.Processing
             // without touching the input.
             if (ForceSizes)
             {
-                ImageProcessingPrimitive primitive = (Dimension3rd == ThirdProcessingDimension.S) ? (ImageProcessingPrimitive)Get2dPrimitive() : Get3dPrimitive();
+                ImageProcessingPrimitive primitive = (Dimension3rd == ThirdProcessingDimension.S) ? Get2dPrimitive() : Get3dPrimitive();
                 return primitive.GetBounds(referenceImageAccessor.Bounds);
             }
             return referenceImageAccessor.Bounds.Clone();
@@ -464,7 +464,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Chooses by IsMultiDimensional, while GetOutputBounds chooses by Dimension3rd, so the
             // two may choose differently.
-            return (IsMultiDimensional) ? (ImageProcessingPrimitive)Get3dPrimitive() : Get2dPrimitive();
+            return (IsMultiDimensional) ? Get3dPrimitive() : Get2dPrimitive();
         }
 
         #region Helper Methods
