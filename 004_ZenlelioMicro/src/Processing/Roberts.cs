@@ -248,7 +248,7 @@ namespace Zenlelio.Micro.Processing
 
             // Example: TotalLoopCount 4 and plane splitting with SizeM 2 give 1/(4*2) = 1/8 per
             // part; otherwise 1/4.
-            globalWeights = 1d / (double)(TotalLoopCount * (partMode == ImageSubsetSplitMode.ByPlanes ? inputImageAccessorArray[0].Bounds.SizeM : 1));
+            globalWeights = 1d / (TotalLoopCount * (partMode == ImageSubsetSplitMode.ByPlanes ? inputImageAccessorArray[0].Bounds.SizeM : 1));
 
             var parts = inputImageAccessorArray[0].GetImageAccessorCollection(partMode, ProcessingDimension);
             var outparts = outputImageAccessorArray[0].GetImageAccessorCollection(partMode, ProcessingDimension);
@@ -296,7 +296,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The first run uses the channel's own mode; the rerun uses -1 cast to NormalizeMode
             // along with the gathered range.
-            NormalizeMode selectedNormalizeMode = pass == 0 ? (NormalizeMode)Normalization : (NormalizeMode)(-1);
+            NormalizeMode selectedNormalizeMode = pass == 0 ? Normalization : (NormalizeMode)(-1);
 
             float normMaxValue = float.MinValue;
             float normMinValue = float.MaxValue;
@@ -332,7 +332,7 @@ namespace Zenlelio.Micro.Processing
         {
             // On integer input, Auto channels report half the share per call, e.g. 1/16 instead
             // of 1/8, since they are processed in both runs.
-            double wf = ((NormalizeMode)Normalization == NormalizeMode.Auto && PixelHelper.GetIsInteger(Input.PixelType)) ? globalWeights / 2.0 : globalWeights;
+            double wf = (Normalization == NormalizeMode.Auto && PixelHelper.GetIsInteger(Input.PixelType)) ? globalWeights / 2.0 : globalWeights;
             // The composer runs the base per-part processing, which reaches Execute2d or
             // Execute3d, weighting progress by wf.
             this.composer.ExecuteDelegateFunction(base.ExecuteImageAccessorArray, inputImageAccessorArray, outputImageAccessorArray, wf);
