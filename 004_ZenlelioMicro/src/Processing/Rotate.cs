@@ -101,8 +101,8 @@ namespace Zenlelio.Micro.Processing
             this.Dimension3rd = ThirdProcessingDimension.None;
 
             //Set values to old default values aferwards...
-            this.ForceSizes = (bool)Metadata["ForceSizes"].GetDefaultValue<bool>();
-            this.Interpolation = (Numerics.Interpolation)Metadata["Interpolation"].GetDefaultValue<Numerics.Interpolation>();
+            this.ForceSizes = Metadata["ForceSizes"].GetDefaultValue<bool>();
+            this.Interpolation = Metadata["Interpolation"].GetDefaultValue<Numerics.Interpolation>();
 
             this.CenterX = (double)Metadata["CenterX"].GetDefaultValue<double>();
             this.CenterY = (double)Metadata["CenterY"].GetDefaultValue<double>();
@@ -534,7 +534,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The choice between 3D and 2D follows the same IsMultiDimensional test as
             // TransformMatrix, so the primitive and the document matrix always agree.
-            return IsMultiDimensional ? (ImageProcessingPrimitive)Get3dPrimitive() : Get2dPrimitive();
+            return IsMultiDimensional ? Get3dPrimitive() : Get2dPrimitive();
         }
 
         /// <summary>
