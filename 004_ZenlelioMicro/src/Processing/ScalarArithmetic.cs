@@ -261,7 +261,7 @@ namespace Zenlelio.Micro.Processing
                     case Operation.DeltaGammaGNorm:
                     case Operation.DeltaGammaHhNorm:
                     case Operation.Norm:
-                        scalarArithmetic2d.Execute(inputs2d, (Image2d[])null);
+                        scalarArithmetic2d.Execute(inputs2d, null);
                         output = scalarArithmetic2d.ScalarResult;
                         // For Norm, output receives the raw 2D result while the returned value is
                         // its square root.
