@@ -50,7 +50,7 @@ namespace Zenlelio.Micro.Processing
 					this.total = value;
 					// The per-step weight is computed once here, so Total must be set before
 					// GetPercentage is called.
-					this.weight = 100.0 / (double)value;
+					this.weight = 100.0 / value;
 				}
 			}
 			public string GetMessage()
@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Processing
 			public int GetPercentage()
 			{
 				// Current 4 with Total 10 gives 4 * 10.0 = 40 percent.
-				return (int)((double)this.Current * this.weight);
+				return (int)(this.Current * this.weight);
 			}
 		}
 		[LocalizedEnum(GroupKey = "BackgroundMode")]
@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Processing
 			ImageDocument imageDocument = this.Input;
 			// The maximum factor is half the shorter input side, so a 2000 x 1000 input allows at
 			// most 500.
-			double maximum = (imageDocument == null) ? DefaultMaxShrinkingFactor : (0.5 * (double)Math.Min(imageDocument.Bounds.SizeX, imageDocument.Bounds.SizeY));
+			double maximum = (imageDocument == null) ? DefaultMaxShrinkingFactor : (0.5 * Math.Min(imageDocument.Bounds.SizeX, imageDocument.Bounds.SizeY));
 			RangeMetadata valueMetadata = base.Metadata.GetValueMetadata<RangeMetadata>("InverseScale");
 			valueMetadata.Maximum = maximum;
 		}
@@ -247,8 +247,8 @@ namespace Zenlelio.Micro.Processing
 			SubsetBounds subsetBounds = this.Input.Bounds.Clone();
 			subsetBounds.StartX = 0;
 			subsetBounds.StartY = 0;
-			subsetBounds.SizeX = (int)Math.Ceiling((double)subsetBounds.SizeX * this.Scale);
-			subsetBounds.SizeY = (int)Math.Ceiling((double)subsetBounds.SizeY * this.Scale);
+			subsetBounds.SizeX = (int)Math.Ceiling(subsetBounds.SizeX * this.Scale);
+			subsetBounds.SizeY = (int)Math.Ceiling(subsetBounds.SizeY * this.Scale);
 			FixedSizeTilingStrategy fixedSizeTilingStrategy = new FixedSizeTilingStrategy(LinearTileSize, LinearTileSize);
 			ImageDocument outputDocument = this.Output;
 			outputDocument.SubBlocks.Clear();
@@ -375,10 +375,10 @@ namespace Zenlelio.Micro.Processing
 		{
 			SubsetBounds subsetBounds = b.Clone(true);
 			double linearShrinkingFactor = this.LinearShrinkingFactor;
-			subsetBounds.SizeX = Shrink.Round((double)b.SizeX * linearShrinkingFactor);
-			subsetBounds.SizeY = Shrink.Round((double)b.SizeY * linearShrinkingFactor);
-			subsetBounds.StartX = Shrink.Round((double)(b.StartX - this.OutputX) * linearShrinkingFactor) + this.InputX;
-			subsetBounds.StartY = Shrink.Round((double)(b.StartY - this.OutputY) * linearShrinkingFactor) + this.InputY;
+			subsetBounds.SizeX = Shrink.Round(b.SizeX * linearShrinkingFactor);
+			subsetBounds.SizeY = Shrink.Round(b.SizeY * linearShrinkingFactor);
+			subsetBounds.StartX = Shrink.Round((b.StartX - this.OutputX) * linearShrinkingFactor) + this.InputX;
+			subsetBounds.StartY = Shrink.Round((b.StartY - this.OutputY) * linearShrinkingFactor) + this.InputY;
 			return subsetBounds;
 		}
 		/// <summary>
@@ -390,10 +390,10 @@ namespace Zenlelio.Micro.Processing
 		{
 			SubsetBounds subsetBounds = b.Clone(true);
 			double scale = this.Scale;
-			subsetBounds.SizeX = Shrink.Ceil((double)b.SizeX * scale);
-			subsetBounds.SizeY = Shrink.Ceil((double)b.SizeY * scale);
-			subsetBounds.StartX = Shrink.Floor((double)(b.StartX - this.InputX) * scale) + this.OutputX;
-			subsetBounds.StartY = Shrink.Floor((double)(b.StartY - this.InputY) * scale) + this.OutputY;
+			subsetBounds.SizeX = Shrink.Ceil(b.SizeX * scale);
+			subsetBounds.SizeY = Shrink.Ceil(b.SizeY * scale);
+			subsetBounds.StartX = Shrink.Floor((b.StartX - this.InputX) * scale) + this.OutputX;
+			subsetBounds.StartY = Shrink.Floor((b.StartY - this.InputY) * scale) + this.OutputY;
 			return subsetBounds;
 		}
 		private void PerformDataChecks()
