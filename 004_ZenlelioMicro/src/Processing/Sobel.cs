@@ -250,7 +250,7 @@ namespace Zenlelio.Micro.Processing
                 // range 0 to 1; other channels keep the mapping set by the base call.
                 if ((normalization == NormalizeMode.Auto) && (mode == ChannelProcessingMode.SkipChannel))
                 {
-                    ((DataMapping)displaySetting.Channels[i]).Reset(minValue, maxValue);
+                    displaySetting.Channels[i].Reset(minValue, maxValue);
                 }
             }
         }
