@@ -240,9 +240,9 @@ namespace Zenlelio.Micro.Processing
         {
             ImageProcessingPrimitive primitive = GetPrimitive();
             outputImageDocument.SetMetadata(inputImageDocument.Metadata.Clone());
-            ((ImageMetadataNodeStore)outputImageDocument.Metadata).Scaling = primitive.GetScaling(inputImageDocument);
+            outputImageDocument.Metadata.Scaling = primitive.GetScaling(inputImageDocument);
             ProcessingDFTMetadata dftParameter = FFTHelpers.GetDFTParameter(inputImageDocument);
-            ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting = primitive.GetDisplaySetting(inputImageDocument);
+            outputImageDocument.Metadata.DisplaySetting = primitive.GetDisplaySetting(inputImageDocument);
             // None keeps the input's own pixel type. Every other mode returns to the reference
             // image's pixel type.
             outPixelType = SpectrumMode != SpectrumKind.None ? dftParameter.RefPixelType.Value : inputImageDocument.PixelType;
@@ -265,7 +265,7 @@ namespace Zenlelio.Micro.Processing
                 outputImageDocument.SubBlocks.Clear();
                 outputImageDocument.InitializeFrom(inputImageDocument, outPixelType, outBounds, false);
             }
-            ((ImageMetadataNodeStore)outputImageDocument.Metadata).DisplaySetting = primitive.GetDisplaySetting(inputImageDocument);
+            outputImageDocument.Metadata.DisplaySetting = primitive.GetDisplaySetting(inputImageDocument);
         }
 
         protected override void PreExecute2d(TileContext tileContext)
@@ -294,9 +294,9 @@ namespace Zenlelio.Micro.Processing
             // pass 2.
             primitive.TilingDimension = !UseTiling ? ProcessingDimensions.XY : (pass == 1 ? ProcessingDimensions.X : ProcessingDimensions.Y);
             primitive.TileContext = tileContext;
-            ((ImageProcessingPrimitive)primitive).ExecuteSite = ExecuteSite;
+            primitive.ExecuteSite = ExecuteSite;
             primitive.Execute(input, output);
-            ((ImageProcessingPrimitive)primitive).ExecuteSite = null;
+            primitive.ExecuteSite = null;
         }
 
         protected override void Execute3d(Image3d input, Image3d output, BlockContext blockContext)
@@ -307,16 +307,16 @@ namespace Zenlelio.Micro.Processing
             // Tiled passes 1, 2 and 3 map to X, Y and Z.
             primitive.TilingDimension = !UseTiling ? ProcessingDimensions.XYZ : (pass == 1 ? ProcessingDimensions.X : (pass == 2 ? ProcessingDimensions.Y : ProcessingDimensions.Z));
             primitive.BlockContext = blockContext;
-            ((ImageProcessingPrimitive)primitive).ExecuteSite = ExecuteSite;
+            primitive.ExecuteSite = ExecuteSite;
             primitive.Execute(input, output);
-            ((ImageProcessingPrimitive)primitive).ExecuteSite = null;
+            primitive.ExecuteSite = null;
         }
 
         /// <summary>
         /// The chosen primitive also supplies scaling, bounds and display settings during output
         /// initialisation.
         /// </summary>
-        protected override ImageProcessingPrimitive GetPrimitive() => IsMultiDimensional ? (ImageProcessingPrimitive)Get3dPrimitive() : (ImageProcessingPrimitive)Get2dPrimitive();
+        protected override ImageProcessingPrimitive GetPrimitive() => IsMultiDimensional ? (ImageProcessingPrimitive)Get3dPrimitive() : Get2dPrimitive();
 
         private Zenlelio.Micro.Processing.Primitives.Spectrum2d Get2dPrimitive()
         {
