@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Processing
 		{
 			// Asks a new primitive instance which pixel types it accepts, so the function and the
 			// primitive always agree.
-			return ((ImageProcessingPrimitive)new WhiteBalanceCorrection2d()).SupportsInputPixelType(pixelType);
+			return new WhiteBalanceCorrection2d().SupportsInputPixelType(pixelType);
 		}
 		protected override void Execute2d(Image2d input, Image2d output, TileContext tileContext)
 		{
@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Processing
 		public WhiteBalanceCorrection()
 		{
 			this.TileMode = Image2dTileMode.RandomAccessTileMode;
-			((FunctionMetadataDictionary)this.Metadata).Add(new FunctionPropertyMetadata("TemperatureDelta", new RangeMetadata(-300, 300, 1, 10), 0, ShowAllMode.ShowNever));
+			this.Metadata.Add(new FunctionPropertyMetadata("TemperatureDelta", new RangeMetadata(-300, 300, 1, 10), 0, ShowAllMode.ShowNever));
 			this.CanProcessInplace = true;
 		}
 
