@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.Processing
             int inputBytesPerPixel = (input.PixelType == PixelType.Gray16) ? 2 : 1;
             int outputBytesPerPixel = (output.PixelType == PixelType.Gray16) ? 2 : 1;
             int additionalBytesPerPixel = this.primitive.AdditionalMemoryRequiredInBytesPerPixel();
-            long bytesPerPixel = (long)(inputBytesPerPixel + outputBytesPerPixel + additionalBytesPerPixel);
+            long bytesPerPixel = inputBytesPerPixel + outputBytesPerPixel + additionalBytesPerPixel;
             // For example, a 1000x1000 image with Gray16 input and output plus 4 additional bytes
             // gives 8 bytes per pixel, or 8,000,000 bytes; the run then needs at least 16,000,000
             // bytes available.
