@@ -98,13 +98,13 @@ namespace Zenlelio.Micro.Reflection
       // A missing or empty attribute leaves the current value in place rather than clearing it. A
       // name that Type.GetType cannot resolve makes it return null, so an unknown name does set
       // the property to null.
-      string typeName = storage.GetAttributeValue("Type", (string)null);
+      string typeName = storage.GetAttributeValue("Type", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.Type = Type.GetType(typeName);
       }
 
-      typeName = storage.GetAttributeValue("ControlType", (string)null);
+      typeName = storage.GetAttributeValue("ControlType", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.ControlType = Type.GetType(typeName);
