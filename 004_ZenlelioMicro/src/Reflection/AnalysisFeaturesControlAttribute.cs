@@ -101,13 +101,13 @@ namespace Zenlelio.Micro.Reflection
 
       // An empty or missing value keeps the current type. A name that cannot be resolved still
       // assigns null, because Type.GetType returns null in that case.
-      string typeName = storage.GetAttributeValue("Type", (string)null);
+      string typeName = storage.GetAttributeValue("Type", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.Type = Type.GetType(typeName);
       }
 
-      typeName = storage.GetAttributeValue("ControlType", (string)null);
+      typeName = storage.GetAttributeValue("ControlType", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.ControlType = Type.GetType(typeName);
