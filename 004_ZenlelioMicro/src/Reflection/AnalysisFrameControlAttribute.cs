@@ -100,13 +100,13 @@ namespace Zenlelio.Micro.Reflection
 
       // A missing or empty name keeps the existing type. An unresolvable name replaces it with
       // null, since Type.GetType returns null on failure.
-      string typeName = storage.GetAttributeValue("Type", (string)null);
+      string typeName = storage.GetAttributeValue("Type", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.Type = Type.GetType(typeName);
       }
 
-      typeName = storage.GetAttributeValue("ControlType", (string)null);
+      typeName = storage.GetAttributeValue("ControlType", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.ControlType = Type.GetType(typeName);
