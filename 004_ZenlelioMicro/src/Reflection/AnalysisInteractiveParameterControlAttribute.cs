@@ -100,13 +100,13 @@ namespace Zenlelio.Micro.Reflection
 
       // When the attribute is missing or empty, the current type is kept. When the name does not
       // resolve, Type.GetType returns null and the property becomes null.
-      string typeName = storage.GetAttributeValue("Type", (string)null);
+      string typeName = storage.GetAttributeValue("Type", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.Type = Type.GetType(typeName);
       }
 
-      typeName = storage.GetAttributeValue("ControlType", (string)null);
+      typeName = storage.GetAttributeValue("ControlType", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.ControlType = Type.GetType(typeName);
