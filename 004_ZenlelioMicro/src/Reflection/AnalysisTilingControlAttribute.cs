@@ -99,13 +99,13 @@ namespace Zenlelio.Micro.Reflection
 
       // A missing or empty name keeps the current type. A name that fails to resolve sets null,
       // since Type.GetType returns null in that case.
-      string typeName = storage.GetAttributeValue("Type", (string)null);
+      string typeName = storage.GetAttributeValue("Type", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.Type = Type.GetType(typeName);
       }
 
-      typeName = storage.GetAttributeValue("ControlType", (string)null);
+      typeName = storage.GetAttributeValue("ControlType", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.ControlType = Type.GetType(typeName);
