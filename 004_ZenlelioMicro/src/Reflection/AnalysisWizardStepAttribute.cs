@@ -110,13 +110,13 @@ namespace Zenlelio.Micro.Reflection
       // Type and ControlType, which are kept when their attributes are absent or empty. An
       // unresolvable type name still sets null.
       this.Name = storage.GetAttributeValue("Name", string.Empty);
-      string typeName = storage.GetAttributeValue("Type", (string)null);
+      string typeName = storage.GetAttributeValue("Type", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.Type = Type.GetType(typeName);
       }
 
-      typeName = storage.GetAttributeValue("ControlType", (string)null);
+      typeName = storage.GetAttributeValue("ControlType", null);
       if (!string.IsNullOrEmpty(typeName))
       {
         this.ControlType = Type.GetType(typeName);
