@@ -479,8 +479,7 @@ namespace Zenlelio.Micro.Analyzing
         /// </summary>
         public static int GetByteCount()
         {
-            int count = sizeof(int) + sizeof(int);
-            return count;
+            return sizeof(int) + sizeof(int);
         }
 
         // Method in.
