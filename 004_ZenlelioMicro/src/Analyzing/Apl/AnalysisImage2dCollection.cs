@@ -399,8 +399,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
 
     public Image2d[] AddImages(string imageNameBase, ImageAccessor imageAccessor)
     {
-        Image2d [] collection = AddImagesArray (imageNameBase, imageAccessor, PixelHelper.GetComponentPixelType (imageAccessor.PixelType));
-        return collection;
+        return AddImagesArray (imageNameBase, imageAccessor, PixelHelper.GetComponentPixelType (imageAccessor.PixelType));
     }
 
     /// <summary>
