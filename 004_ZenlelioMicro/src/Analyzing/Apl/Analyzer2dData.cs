@@ -325,26 +325,22 @@ namespace Zenlelio.Micro.Analyzing.Apl
 
     public Image2d AddImage(string name, ImageAccessor imageAccessor, ImageComponent component)
     {
-      Image2d image = Images.Add(name, imageAccessor, component);
-      return image;
+      return Images.Add(name, imageAccessor, component);
     }
 
     public Image2d[] AddImages(string imageNameBase, ImageAccessor imageAccessor)
     {
-      Image2d[] image = Images.AddImages(imageNameBase, imageAccessor);
-      return image;
+      return Images.AddImages(imageNameBase, imageAccessor);
     }
 
     public Image2d AddImageRGB(string name, ImageAccessor imageAccessor)
     {
-      Image2d image = Images.AddRGB(name, imageAccessor);
-      return image;
+      return Images.AddRGB(name, imageAccessor);
     }
 
     public Image2d AddImage(string name, ImageAccessor imageAccessor)
     {
-      Image2d image = Images.Add(name, imageAccessor);
-      return image;
+      return Images.Add(name, imageAccessor);
     }
 
     public Image2d AddImage()
@@ -364,14 +360,12 @@ namespace Zenlelio.Micro.Analyzing.Apl
 
     public Image2d AddImage(ImageAccessor imageAccessor, ImageComponent component)
     {
-      Image2d image = Images.Add(imageAccessor, component);
-      return image;
+      return Images.Add(imageAccessor, component);
     }
 
     public Image2d AddImage(ImageAccessor imageAccessor)
     {
-      Image2d image = Images.Add(imageAccessor);
-      return image;
+      return Images.Add(imageAccessor);
     }
 
     /// <summary>
@@ -435,26 +429,22 @@ namespace Zenlelio.Micro.Analyzing.Apl
     /// </summary>
     public static ImageDocument GetImageDocument(Image2d image)
     {
-      ImageDocument imageDoc = Image2dCollectionHelper.GetImageDocument(image);
-      return imageDoc;
+      return Image2dCollectionHelper.GetImageDocument(image);
     }
 
     public static ImageDocument GetImageDocument(Image2d image, ImageDocument imageDoc)
     {
-      ImageDocument imgDoc = Image2dCollectionHelper.GetImageDocument(image, imageDoc);
-      return imgDoc;
+      return Image2dCollectionHelper.GetImageDocument(image, imageDoc);
     }
 
     public static ImageDocument GetImageDocument(Image2d image0, Image2d image1, Image2d image2, ImageDocument imageDoc)
     {
-      ImageDocument imgDoc = Image2dCollectionHelper.GetImageDocument(image0, image1, image2, imageDoc);
-      return imgDoc;
+      return Image2dCollectionHelper.GetImageDocument(image0, image1, image2, imageDoc);
     }
 
     public static ImageAccessor GetImageAccessor(Image2d image, ImageAccessor imageAccessor)
     {
-      ImageAccessor imgAccess = Image2dCollectionHelper.GetImageAccessor(image, imageAccessor);
-      return imgAccess;
+      return Image2dCollectionHelper.GetImageAccessor(image, imageAccessor);
     }
 
     protected void OnPropertyChanged(string info)
