@@ -112,8 +112,7 @@ namespace Zenlelio.Micro.Analyzing
       // stored.
       get
       {
-        var name = MeasurementFeatureInfo.LocalizeToolTip(this.Name);
-        return name;
+        return MeasurementFeatureInfo.LocalizeToolTip(this.Name);
       }
     }
 
