@@ -871,15 +871,13 @@ namespace Zenlelio.Micro.Analyzing
                 }
             }
 
-            string srcString = sb.ToString();
-            return srcString;
+            return sb.ToString();
         }
 
         private static string GetExpressionKey(Measure2d meas, GraphicElementCollection ges)
         {
             var ExprDictionary = new Dictionary<String, Int32>();
-            String srcString = GetExpressionKey(meas, ges, ExprDictionary);
-            return srcString;
+            return GetExpressionKey(meas, ges, ExprDictionary);
         }
     }
 }
