@@ -659,8 +659,7 @@ namespace Zenlelio.Micro.Analyzing
 }
 ";
             stringBuilder.Append(codeTempo5);
-            string code = stringBuilder.ToString();
-            return code;
+            return stringBuilder.ToString();
         }
     }
 }
