@@ -41,8 +41,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
                     return new Point(curRegion.StartX, curRegion.StartY);
                 }
 
-                Point p = new Point();
-                return p;
+                return new Point();
             }
         }
 
