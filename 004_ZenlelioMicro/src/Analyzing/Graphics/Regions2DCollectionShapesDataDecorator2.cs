@@ -129,8 +129,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
             {
                 return null;
             }
-            Region2d curRegion = reg[regId.RegionIndex];
-            return curRegion;
+            return reg[regId.RegionIndex];
         }
 
         /// <summary>
