@@ -23,8 +23,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
         public static Rect CalcBoundingBoxPointShape(Point position, double size)
         {
             double semiSize = size / 2.0;
-            Rect boundingBox = new Rect(position.X - semiSize, position.Y - semiSize, size, size);
-            return boundingBox;
+            return new Rect(position.X - semiSize, position.Y - semiSize, size, size);
         }
 
         public static Rect CalcBoundingBox(IPointShape pointShape)
@@ -38,8 +37,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
         /// </summary>
         public static Rect CalcBoundingBoxCircle(Point center, double radius)
         {
-            Rect boundingBox = new Rect(center.X - radius, center.Y - radius, radius * 2, radius * 2);
-            return boundingBox;
+            return new Rect(center.X - radius, center.Y - radius, radius * 2, radius * 2);
         }
 
         public static Rect CalcBoundingBox(ICircleShape circleShape)
@@ -50,8 +48,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
 
         public static Rect CalcBoundingBox(IRectangleShape rectangleShape)
         {
-            Rect boundingBox = new Rect(rectangleShape.TopLeft.X, rectangleShape.TopLeft.Y, rectangleShape.Width, rectangleShape.Height);
-            return boundingBox;
+            return new Rect(rectangleShape.TopLeft.X, rectangleShape.TopLeft.Y, rectangleShape.Width, rectangleShape.Height);
         }
 
         public static Rect CalcBoundingBoxLine(Point start, Point end)
@@ -64,8 +61,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
 
         public static Rect CalcBoundingBoxRectangle(Point topLeft, int width, int height)
         {
-            Rect boundingBox = new Rect(topLeft.X, topLeft.Y, width, height);
-            return boundingBox;
+            return new Rect(topLeft.X, topLeft.Y, width, height);
         }
 
         public static Rect CalcBoundingBoxPolygon(IEnumerable<Point> points)
@@ -90,8 +86,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
                     top = p.Y;
             }
 
-            Rect boundingBox = new Rect(left, top, right - left, bottom - top);
-            return boundingBox;
+            return new Rect(left, top, right - left, bottom - top);
         }
 
 
