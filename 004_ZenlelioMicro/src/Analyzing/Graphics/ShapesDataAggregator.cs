@@ -87,8 +87,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
 
             private static IShapes EmbedIntoOffsetShim(IShapes shapes, Point offset)
             {
-                IShapes shim = ShapesOffsetShimBase.CreateOffsetShim(shapes, offset);
-                return shim;
+                return ShapesOffsetShimBase.CreateOffsetShim(shapes, offset);
             }
 
 
