@@ -297,8 +297,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement {
 
 			// Measure the maximum position
 			measurer.IntensityMaximum();
-			Point pos = measurer.IntensityMaximumPos();
-			return pos;
+			return measurer.IntensityMaximumPos();
 		}
 
 		/// <summary>
