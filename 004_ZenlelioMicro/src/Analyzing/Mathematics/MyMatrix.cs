@@ -77,8 +77,7 @@ namespace Zenlelio.Micro.Analyzing.Mathematics
             VectorCol vector = new VectorCol(src.RowCount);
             Householder(v, src, vector, 1);
             vector.s();
-            VectorCol result = TQL(v, vector, src, 1);
-            return result;
+            return TQL(v, vector, src, 1);
         }
         /// <summary>
         /// Same path as EigenVectorSym, but with flag 0 no transformation is accumulated;
