@@ -37,8 +37,7 @@ namespace Zenlelio.Micro.Analyzing.Mathematics {
         }
 
         public VectorRow T() {
-            var row = new VectorRow(this);
-            return row;
+            return new VectorRow(this);
         }
 
         // c = (A x b).x
