@@ -48,8 +48,7 @@ namespace Zenlelio.Micro.Analyzing.Mathematics {
 
         #region Vecotr operations
         public VectorCol T() {
-            var col = new VectorCol((double[])this.Values);
-            return col;
+            return new VectorCol((double[])this.Values);
         }
 
         /// <summary>
