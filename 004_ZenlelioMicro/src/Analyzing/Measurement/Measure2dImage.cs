@@ -235,8 +235,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                 if (Region != null)
                 {
                     string rcName = setting.GetRegionClassName(Region.Class);
-                    string icName = setting.GetRegionClassImageChannelName(rcName);
-                    return icName;
+                    return setting.GetRegionClassImageChannelName(rcName);
                 }
 
                 // Without a Region, the first part of the class with that id supplies the name; a
@@ -250,8 +249,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                 RegionClass firstPart = rc.Parts[0];
                 if (firstPart == null) return string.Empty;
 
-                string imageChannelName = firstPart.ImageChannelName;
-                return imageChannelName;
+                return firstPart.ImageChannelName;
             }
             return string.Empty;
         }
