@@ -236,8 +236,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
     {
         public IFeatureWriter AddTableWriter(RegionClass rc)
         {
-            IFeatureWriter fw = new FeatureWriterDummy();
-            return fw;
+            return new FeatureWriterDummy();
         }
 
     }
@@ -274,8 +273,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             features.InitializeHeader(rc.Features, scaling, intensityUnits);
             featureVectorsCollection.Add(features);
 
-            IFeatureWriter fw = new FeatureWriterFeatureVectors(features);
-            return fw;
+            return new FeatureWriterFeatureVectors(features);
         }
 
     }
@@ -293,8 +291,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 
         public IFeatureWriter AddTableWriter(RegionClass rc)
         {
-            IFeatureWriter fw = new FeatureWriterFile(null, 0);
-            return fw;
+            return new FeatureWriterFile(null, 0);
         }
 
     }
@@ -347,8 +344,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 
             dataTableCollection.Add(td);
 
-            IFeatureWriter fw = new FeatureWriterTableDocument(td);
-            return fw;
+            return new FeatureWriterTableDocument(td);
         }
     }
 
@@ -372,8 +368,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                 if (fdi.IsDisplayEnabled)
                     annoCount++;
 
-            IFeatureWriter fw = new ShapeWriterRegionInstance(rc.DrawFeatures.Features.Count, annoCount);
-            return fw;
+            return new ShapeWriterRegionInstance(rc.DrawFeatures.Features.Count, annoCount);
         }
 
     }
