@@ -84,8 +84,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
 						if( pos >= 0 )
 							defaultText = nameText.Substring(pos + 1);
 
-						var s = Localizer.Instance.GetString(nameText, defaultText);
-						return s;
+						return Localizer.Instance.GetString(nameText, defaultText);
 					}
 				}
 				return name;
