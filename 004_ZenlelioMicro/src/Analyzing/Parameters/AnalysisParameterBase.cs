@@ -93,8 +93,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
                     {
                         path = s.Substring(pos + 1);
                     }
-                    var str = Localizer.Instance.GetString(s, path);
-                    return str;
+                    return Localizer.Instance.GetString(s, path);
                 }
                 return name;
             }
