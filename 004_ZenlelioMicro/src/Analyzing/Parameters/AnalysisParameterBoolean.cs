@@ -73,8 +73,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
 
         public override string ToString()
         {
-            string text = string.Format("Boolean: {0}", Value);
-            return text;
+            return string.Format("Boolean: {0}", Value);
         }
 
         public void Copy(AnalysisParameterBoolean src)
