@@ -299,8 +299,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
 
         public override string ToString()
         {
-            string text = string.Format("MinArea: [{0} - {1}] ({2})", Minimum, Maximum, Value);
-            return text;
+            return string.Format("MinArea: [{0} - {1}] ({2})", Minimum, Maximum, Value);
         }
         #endregion
 
