@@ -110,8 +110,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
     /// <summary/>
     public string GeneratePythonCode()
     {
-      var s = string.Format ( "p1.Set.Add( AttributeSetItem(\"{0}\",{1}))\r\n", this.Name, this.ID );
-      return s;
+      return string.Format ( "p1.Set.Add( AttributeSetItem(\"{0}\",{1}))\r\n", this.Name, this.ID );
     }
     #endregion
 
