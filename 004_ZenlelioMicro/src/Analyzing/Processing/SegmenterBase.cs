@@ -284,8 +284,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
             {
                 return null;
             }
-            ImageAccessor ima = imageAccessorsC[index];
-            return ima;
+            return imageAccessorsC[index];
         }
 
         /// <summary>
