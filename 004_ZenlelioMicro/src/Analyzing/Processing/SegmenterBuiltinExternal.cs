@@ -67,8 +67,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         /// </summary>
         public override SegmentReturnPara Segment(Analyzer2dParameter ap, bool interactive)
         {
-            SegmentReturnPara sp = new SegmentReturnPara();
-            return sp;
+            return new SegmentReturnPara();
         }
     }
 }
