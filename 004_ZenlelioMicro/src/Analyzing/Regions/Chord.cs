@@ -94,8 +94,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 lenSum += chords[ix].Length;
             }
-            double mean = (double)lenSum / imax;
-            return mean;
+            return (double)lenSum / imax;
         }
         /// <summary>
         /// Stdev of length of chord in the Chord[]
