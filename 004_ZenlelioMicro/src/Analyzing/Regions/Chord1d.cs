@@ -234,8 +234,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
         public override string ToString()
         {
-            string str = string.Format("y={0}  x={1}-{2}", Y, XStart, XEnd);
-            return str;
+            return string.Format("y={0}  x={1}-{2}", Y, XStart, XEnd);
         }
     }
 }
