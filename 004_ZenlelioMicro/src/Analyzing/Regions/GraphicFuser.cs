@@ -228,8 +228,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
       PointCollection pc1 = new PointCollection(points);
       pls1.Points = pc1;
       pf1.Segments.Add(pls1);
-      PathGeometry pg1 = new PathGeometry() { FillRule = FillRule.EvenOdd, Figures = { pf1 } };
-      return pg1;
+      return new PathGeometry() { FillRule = FillRule.EvenOdd, Figures = { pf1 } };
     }
   }
 }
