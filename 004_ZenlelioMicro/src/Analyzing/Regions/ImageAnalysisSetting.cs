@@ -819,8 +819,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
     {
         get
         {
-            TypesCollection collection = AssemblyAttributeReflector.Instance.GetTypesForAttribute(typeof(SegmenterClassAttribute));
-            return collection;
+            return AssemblyAttributeReflector.Instance.GetTypesForAttribute(typeof(SegmenterClassAttribute));
         }
     }
 
@@ -979,14 +978,12 @@ namespace Zenlelio.Micro.Analyzing.Regions
     /// </summary>
     public RegionClass GetRegionClass(string className)
     {
-        RegionClass rc = RegionClass.GetRegionClass(this.Root, className);
-        return rc;
+        return RegionClass.GetRegionClass(this.Root, className);
     }
 
     public RegionClass GetRegionClass(int classID)
     {
-        RegionClass rc = RegionClass.GetRegionClass(this.Root, classID);
-        return rc;
+        return RegionClass.GetRegionClass(this.Root, classID);
     }
 
     public IList<RegionClass> GetRegionClassList(bool allRegionClasses = true, bool topDown = true)
@@ -1190,14 +1187,12 @@ namespace Zenlelio.Micro.Analyzing.Regions
             return null;
         }
 
-        RegionClassColorMapper mapper = new RegionClassColorMapper(this.Root, rc);
-        return mapper;
+        return new RegionClassColorMapper(this.Root, rc);
     }
 
     public RegionClassColorMapper GetColorMapper()
     {
-        RegionClassColorMapper mapper = new RegionClassColorMapper(this.Root, this.Root);
-        return mapper;
+        return new RegionClassColorMapper(this.Root, this.Root);
     }
 
     /// <summary>
