@@ -17,8 +17,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 
         protected override ImageAnalysisSetting CreateNewItemCore()
         {
-            ImageAnalysisSetting newItem = new ImageAnalysisSetting(BuiltinAnalysisSettingType.Default, false);
-            return newItem;
+            return new ImageAnalysisSetting(BuiltinAnalysisSettingType.Default, false);
         }
 
         /// <summary>
