@@ -834,8 +834,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             bool wrongDensImageChannelNames;
             bool wrongMaskImageChannelNames;
 
-            bool isCheckOk = PhaseChannelCheck(ias, imageChannels, maskImageDocument, out wrongDensImageChannelNames, out wrongMaskImageChannelNames);
-            return isCheckOk;
+            return PhaseChannelCheck(ias, imageChannels, maskImageDocument, out wrongDensImageChannelNames, out wrongMaskImageChannelNames);
         }//PhaseChannelCheck
 
         /// <summary>
@@ -1459,8 +1458,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 return null;
             }
-            ChannelSettingCollection channelSettingCollection = displaySetting.Channels;
-            return channelSettingCollection;
+            return displaySetting.Channels;
         }//GetChannelSettingCollection
 
         /// <summary>
