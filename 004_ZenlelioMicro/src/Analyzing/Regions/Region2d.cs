@@ -2989,8 +2989,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 			// １６ビット（2bit4方向DIVIDED８）
 			int n = crackCount / PackedCracksPerInteger;
 			int l = crackCount % PackedCracksPerInteger;
-			int m = l != 0 ? n + 1 : n;
-			return m;
+			return l != 0 ? n + 1 : n;
 		}
 		
 		/// <summary>
@@ -3286,8 +3285,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 		/// </summary>
 		internal static CrackCode ReverseCrack (CrackCode code)
 		{
-			CrackCode dir = (CrackCode)((byte)(((byte)code + 2) & 3));
-			return dir;
+			return (CrackCode)((byte)(((byte)code + 2) & 3));
 		}
 
 		// 逃げた先が始点だということを除けば、クラックは始点の符号を１８０度反転するだけで逆流する。
