@@ -1571,8 +1571,7 @@ namespace Zenlelio.Micro.Analyzing.Regions {
                 }
             }
 
-            var rt = sb.ToString();
-            return rt;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -1697,8 +1696,7 @@ namespace Zenlelio.Micro.Analyzing.Regions {
             // All shape writes are placed after all feature writes, whatever order the features
             // had in the list.
             sb.Append(shapeSb);
-            var rt = sb.ToString();
-            return rt;
+            return sb.ToString();
         }
 
         /// <summary>
