@@ -195,8 +195,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// <param name="item">The regions.</param>
         public Regions2d Add(Regions2d item)
         {
-            Regions2d xitem = this.AddOrReplace(item);
-            return xitem;
+            return this.AddOrReplace(item);
         }
 
         /// <summary>
