@@ -637,8 +637,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             {
                 return null;
             }
-            Region2d dilResult = regions[0];
-            return dilResult;
+            return regions[0];
         }
         /// <summary>
         /// Rebuilds the region's chords from its polygon outline before applying the small dilation
