@@ -244,8 +244,7 @@ namespace Zenlelio.Micro.Analyzing
 
         public MeasurementFeatureInfo FindFeature(string featureName)
         {
-            MeasurementFeatureInfo measurementExpressionInfo = Features.Find(featureName);
-            return measurementExpressionInfo;
+            return Features.Find(featureName);
         }
 
 
@@ -275,8 +274,7 @@ namespace Zenlelio.Micro.Analyzing
                 }
             }
 
-            string expression = sb.ToString();
-            return expression;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -384,8 +382,7 @@ namespace Zenlelio.Micro.Analyzing
 
             if (availableFeatures != null && availableFeatures.Contains(featureName))
             {
-                AvailableMeasurementFeatureInfo availableFeatureInfo = availableFeatures[featureName];
-                return availableFeatureInfo;
+                return availableFeatures[featureName];
             }
 
             return null;
