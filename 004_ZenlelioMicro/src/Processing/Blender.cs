@@ -532,8 +532,7 @@ namespace Zenlelio.Micro.Processing
         return 1.0f;
       }
 
-      float weight = (float)(weightsX[x] * weightsY[y]);
-      return weight;
+      return (float)(weightsX[x] * weightsY[y]);
     }
 
     /// <summary>
