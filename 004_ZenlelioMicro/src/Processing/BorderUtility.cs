@@ -146,8 +146,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         protected override Image2dBorder GetBorder2d()
         {
-            Image2dBorder border = new Image2dBorder(Left, Top, Right, Bottom, BorderMode);
-            return border;
+            return new Image2dBorder(Left, Top, Right, Bottom, BorderMode);
         }
 
         /// <summary>
@@ -156,8 +155,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         protected override Image3dBorder GetBorder3d()
         {
-            Image3dBorder border = new Image3dBorder(Left, Top, Front3rd, Right, Bottom, Back3rd, BorderMode);
-            return border;
+            return new Image3dBorder(Left, Top, Front3rd, Right, Bottom, Back3rd, BorderMode);
         }
 
         protected override ImageProcessingPrimitive GetPrimitive()
