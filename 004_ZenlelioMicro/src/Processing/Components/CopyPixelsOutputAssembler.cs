@@ -66,8 +66,7 @@ namespace Zenlelio.Micro.Processing.Components {
       }
 
       public static CopyPixelsOutputAssembler GetOutputAssembler(ImageAccessor target, bool disposeImage2ds) {
-         var oa = disposeImage2ds ? new FastDisposeCopyPixelsOutputAssembler(target) : new CopyPixelsOutputAssembler(target);
-         return oa;
+         return disposeImage2ds ? new FastDisposeCopyPixelsOutputAssembler(target) : new CopyPixelsOutputAssembler(target);
       }
 
       public static CopyPixelsOutputAssembler GetOutputAssembler(ImageAccessor target, bool disposeImage2ds, ThirdProcessingDimension thirdProcessingDimension) {
