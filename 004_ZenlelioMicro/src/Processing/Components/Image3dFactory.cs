@@ -340,8 +340,7 @@ namespace Zenlelio.Micro.Processing.Components
     /// </summary>
     public IImageXd CreateImage(int width, int height, int depth, PixelType pixelType, Image3dBorder border)
     {
-      var image = this.CreateImageCore(width, height, depth, pixelType, border);
-      return image;
+      return this.CreateImageCore(width, height, depth, pixelType, border);
     }
 
     /// <summary>
