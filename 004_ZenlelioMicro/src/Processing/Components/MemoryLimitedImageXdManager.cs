@@ -325,8 +325,7 @@ namespace Zenlelio.Micro.Processing.Components
 			// amount 1000, 1500 must be free.
 			Double minThresh = Math.Min(this.memoryManager.LowMemorySituationThreshold, amount);
 			Double avail = this.memoryManager.GetAvailablePhysicalOrVirtualMemory() - minThresh;
-			Boolean bEnough = amount <= avail;
-			return bEnough;
+			return amount <= avail;
 		}
 
 		#endregion
