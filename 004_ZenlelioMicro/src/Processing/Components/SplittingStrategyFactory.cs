@@ -72,8 +72,7 @@ namespace Zenlelio.Micro.Processing.Components
 			// check, or its constructor throws ArgumentOutOfRangeException.
 			if (thirdProcessingDimension != ThirdProcessingDimension.None)
 			{
-				var strategy = new SubblockSplittingStrategy3d(thirdProcessingDimension.ToImageDimension());
-				return strategy;
+				return new SubblockSplittingStrategy3d(thirdProcessingDimension.ToImageDimension());
 			}
 
 			return new SubblockSplittingStrategy2d();
