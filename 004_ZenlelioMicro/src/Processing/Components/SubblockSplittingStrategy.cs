@@ -41,8 +41,7 @@ namespace Zenlelio.Micro.Processing.Components
 				throw new ArgumentNullException("image");
 			}
 
-			var result = image.Split2dBySubBlocks(this.IntersectingBounds, this.Scale, this.ScaleAccuracy);
-			return result;
+			return image.Split2dBySubBlocks(this.IntersectingBounds, this.Scale, this.ScaleAccuracy);
 		}
 	}
 
@@ -83,8 +82,7 @@ namespace Zenlelio.Micro.Processing.Components
 				throw new ArgumentNullException("image");
 			}
 
-			var result = image.Split3dBySubBlocks(this.ThirdProcessingDimension, this.IntersectingBounds ?? image.Bounds, this.Scale, this.ScaleAccuracy);
-			return result;
+			return image.Split3dBySubBlocks(this.ThirdProcessingDimension, this.IntersectingBounds ?? image.Bounds, this.Scale, this.ScaleAccuracy);
 		}
 	}
 }
