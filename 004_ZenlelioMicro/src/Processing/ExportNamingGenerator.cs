@@ -158,8 +158,7 @@ namespace Zenlelio.Micro.Processing
                 baseFile = "info.xml";
             }
 
-            string full = Path.Combine(this.CompletePath, baseFile);
-            return full;
+            return Path.Combine(this.CompletePath, baseFile);
         }
 
         /// <summary>
@@ -180,8 +179,7 @@ namespace Zenlelio.Micro.Processing
                 baseFile = "meta.xml";
             }
 
-            string full = Path.Combine(this.CompletePath, baseFile);
-            return full;
+            return Path.Combine(this.CompletePath, baseFile);
         }
 
         /// <summary>
