@@ -210,8 +210,7 @@ namespace Zenlelio.Micro.Processing
 
         protected override object CloneCore()
         {
-            MovieExportSettings settings = new MovieExportSettings(this);
-            return settings;
+            return new MovieExportSettings(this);
         }
 
         /// <summary>
