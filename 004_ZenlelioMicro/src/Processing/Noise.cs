@@ -102,14 +102,12 @@ namespace Zenlelio.Micro.Processing
 
     private Noise2D GetPrimitive2D()
     {
-      Noise2D noise2D = new Noise2D(rand);
-      return noise2D;
+      return new Noise2D(rand);
     }
 
     private Noise3D GetPrimitive3D()
     {
-      Noise3D noise3D = new Noise3D(rand);
-      return noise3D;
+      return new Noise3D(rand);
     }
     #endregion
   }
