@@ -924,8 +924,7 @@ namespace Zenlelio.Micro.Processing.Numerics
     // Without vectorial weights there is nothing to scale, so all three terms are 0.
     if( t0 == null || t1 == null || t2 == null )
     {
-     double[] tmp = new double[3];
-     return tmp;
+     return new double[3];
     }
     // x is sin θ here; only index 0 of t0..t2 is read, the single entry left by the last one-node
     // argument-cache call.
