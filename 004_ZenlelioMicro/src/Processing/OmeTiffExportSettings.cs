@@ -84,8 +84,7 @@ namespace Zenlelio.Micro.Processing
 
         protected override object CloneCore()
         {
-            OmeTiffExportSettings settings = new OmeTiffExportSettings(this);
-            return settings;
+            return new OmeTiffExportSettings(this);
         }
 
         /// <summary>
