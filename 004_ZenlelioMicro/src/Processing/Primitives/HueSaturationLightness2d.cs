@@ -218,8 +218,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 m[0, 2] = 1d;
                 var q = m.Clone();
                 q.Inverse();
-                var b = m * matrix * q;
-                return b;
+                return m * matrix * q;
             }
 
             private static Matrix XRotateMatrix(double rs, double rc)
