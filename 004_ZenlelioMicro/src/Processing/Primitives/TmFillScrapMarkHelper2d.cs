@@ -62,8 +62,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public static LabelFunction FuncFillHoles()
         {
-            LabelFunction funcFillHoles = new LabelFunction(LabelApp.FillHoles);
-            return funcFillHoles;
+            return new LabelFunction(LabelApp.FillHoles);
         }
 
         /// <summary>
@@ -227,8 +226,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             public long GetLongAttribute( uint label)
             {
-                long result =  longattributes[label];
-                return result;
+                return longattributes[label];
             }
 
             /// <summary>
@@ -1559,8 +1557,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 public int TileIndicesToTileIdentifier(int tileIndexX, int tileIndexY)
                 {
-                    int tileidentifier = tileIndexY * TileCountX + tileIndexX;
-                    return tileidentifier;
+                    return tileIndexY * TileCountX + tileIndexX;
                 }
             }
 
