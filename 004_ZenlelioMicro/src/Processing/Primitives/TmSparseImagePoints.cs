@@ -1052,8 +1052,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// <returns></returns>
         private bool HasHorizontalNeighbours(int x, ref int startIndex)
         {
-            bool neighbours = this.HasHorizontalNeighboursFast(x, ref startIndex);
-            return neighbours;
+            return this.HasHorizontalNeighboursFast(x, ref startIndex);
         }
 
         private bool HasHorizontalNeighboursFast(int x, ref int startIndex)
@@ -1123,8 +1122,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         private int GetPointIndex(int x, int y, out int lineIndex)
         {
-            int pointIndex = this.GetPointIndexFast(x, y, out lineIndex);
-            return pointIndex;
+            return this.GetPointIndexFast(x, y, out lineIndex);
         }
 
         private int GetPointIndexFast(int x, int y, out int lineIndex)
@@ -1212,8 +1210,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// <returns></returns>
         private int GetLineIndex(int y)
         {
-            int lineIndex = this.GetLineIndexFast(y);
-            return lineIndex;
+            return this.GetLineIndexFast(y);
         }
 
         private int GetLineIndexFast(int y)
