@@ -112,8 +112,7 @@ namespace Zenlelio.Micro.Processing
 
 		public object Clone()
 		{
-			object obj = CloneCore();
-			return obj;
+			return CloneCore();
 		}
 
 		/// <summary>
@@ -128,8 +127,7 @@ namespace Zenlelio.Micro.Processing
 
 		protected object CloneCore()
 		{
-			ZviExportSettings other = new ZviExportSettings(this);
-			return other;
+			return new ZviExportSettings(this);
 		}
 
 		#endregion ICloneable Members
