@@ -1123,7 +1123,7 @@ namespace Zenlelio.Micro.Analyzing
 				featureHierarchiesDocument.Open(featureHierarchiesDocumentFileName);
 
 				// Verify that the documents contains the same number of FeatureHierarchy as the available FeatureGroups groups
-				bool flag = false;
+				bool mismatch = false;
 
 				// The stored hierarchies are accepted only when their count equals the number of
 				// interactive groups and every stored value equals the Name of some group. Group
@@ -1131,7 +1131,7 @@ namespace Zenlelio.Micro.Analyzing
 				// test. Only the interactive groups are compared, not the other category groups.
 				if (featureHierarchiesDocument.FeatureHierarchies.Count != availableFeaturesGroups.Count)
 				{
-					flag = true;
+					mismatch = true;
 				}
 				else
 				{
@@ -1149,13 +1149,13 @@ namespace Zenlelio.Micro.Analyzing
 
 						if (!exist)
 						{
-							flag = true;
+							mismatch = true;
 							break;
 						}
 					}
 				}
 
-				if (flag)
+				if (mismatch)
 				{
 					// On a mismatch the hierarchies are set to null and the document is saved back
 					// to the same file, whatever IsPersistenceEnabled returns.
