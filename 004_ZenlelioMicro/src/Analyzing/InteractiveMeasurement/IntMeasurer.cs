@@ -458,10 +458,10 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement {
 							continue;
 						}
 
-						bool flag = block.CopyPixelsToBuffer(bounds, Int32Rect.Empty, buffer, bufferSize, stride,
+						bool copied = block.CopyPixelsToBuffer(bounds, Int32Rect.Empty, buffer, bufferSize, stride,
 															pixelType, rect, clipRect, dataMapping, BoundsOrigin.Start);
 
-						if (flag) {
+						if (copied) {
 							count++;
 						}
 					}
