@@ -399,8 +399,8 @@ namespace Zenlelio.Micro.Analyzing
             byte[] bytes = reader.ReadBytes(FixedSize);
             if (bytes.Length < FixedSize)
                 throw new EndOfStreamException();
-            int num = BitConverter.ToInt32(bytes, IndexCount);
-            for (int i = 0; i < num; i++)
+            int count = BitConverter.ToInt32(bytes, IndexCount);
+            for (int i = 0; i < count; i++)
             {
                 DataVectorsCollection dataCollection = new DataVectorsCollection();
                 dataCollection.Read(reader);
