@@ -66,9 +66,9 @@ namespace Zenlelio.Micro.Analyzing
       if (bytes.Length < FixedSize)
         throw new EndOfStreamException();
 
-      int num = BitConverter.ToInt32(bytes, IndexCount);
+      int count = BitConverter.ToInt32(bytes, IndexCount);
 
-      for (int i = 0; i < num; i++)
+      for (int i = 0; i < count; i++)
       {
         DataVectorDescription description = new DataVectorDescription();
         description.Read(reader);
