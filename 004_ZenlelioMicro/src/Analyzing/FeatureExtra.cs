@@ -40,10 +40,10 @@ namespace Zenlelio.Micro.Analyzing
             IList<AvailableMeasurementFeatureInfo> results = new List<AvailableMeasurementFeatureInfo>();
 
             // Il numero delle features.
-            var num = System.Math.Min(names.Count, unitTypes.Count);
+            var count = System.Math.Min(names.Count, unitTypes.Count);
 
             // Inserisce le features nell'elenco.
-            for (var i = 0; i < num; i++)
+            for (var i = 0; i < count; i++)
             {
                 results.Add(new AvailableMeasurementFeatureInfo(names[i], FeatureGroup.None, FeatureHierarchy.User, unitTypes[i], string.Empty, null));
             }
