@@ -636,8 +636,8 @@ namespace Zenlelio.Micro.Processing.Numerics
 			double sum = 0;
 			// Only the shorter length is used and extra components are ignored: [1, 2, 3]·[4, 5] =
 			// 4 + 10 = 14.
-			int num = Math.Min(other.Length, this.Length);
-			for (int i = 0; i < num; i++)
+			int count = Math.Min(other.Length, this.Length);
+			for (int i = 0; i < count; i++)
 			{
 				double a = vector[i];
 				double b = other.vector[i];
