@@ -53,12 +53,12 @@ namespace Zenlelio.Micro.Analyzing.Regions {
         if (item == sts)
         { 
           var Color = item.Color;
-          int num = 1;
+          int pending = 1;
           items.Push(item);
-          // num counts the subtree nodes still on the stack. They sit above the other pending
+          // pending counts the subtree nodes still on the stack. They sit above the other pending
           // items, so only the selected class and its descendants are recoloured. For example, a
           // selected class with two leaf parts pops three items.
-          while (num-- != 0)
+          while (pending-- != 0)
           {
             item = items.Pop();
             classMap[item.ID] = item.Color;
@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Analyzing.Regions {
             foreach (RegionClass rchild in item.Parts)
             {
               items.Push(rchild);
-              num++;
+              pending++;
             }
           }
         }
