@@ -149,11 +149,11 @@ namespace Zenlelio.Micro.Analyzing.Regions {
           string name = rc.Name;
           if (!this.currentIDs.ContainsKey(name))
             this.currentIDs[name] = 1;
-          int num1 = this.currentIDs[name];
+          int nextIndex = this.currentIDs[name];
           for (int index = 0; index < rc.Regions.Count; ++index)
           {
             Micro.Analyzing.Regions.Region2d region2d = rc.Regions[index];
-            region2d.Index = num1++;
+            region2d.Index = nextIndex++;
           }  
           this.currentIDs[name] = this.currentIDs[name] + rc.Count;
         }
