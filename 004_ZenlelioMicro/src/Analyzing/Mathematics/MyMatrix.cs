@@ -509,17 +509,17 @@ namespace Zenlelio.Micro.Analyzing.Mathematics
         /// </summary>
         private static double Pythag(double a, double b)
         {
-            double num = Math.Abs(a);
-            double num2 = Math.Abs(b);
-            if (num > num2)
+            double absA = Math.Abs(a);
+            double absB = Math.Abs(b);
+            if (absA > absB)
             {
-                return (num * Math.Sqrt(1.0 + Sqr(num2 / num)));
+                return (absA * Math.Sqrt(1.0 + Sqr(absB / absA)));
             }
-            if (num2 == 0.0)
+            if (absB == 0.0)
             {
                 return 0.0;
             }
-            return (num2 * Math.Sqrt(1.0 + Sqr(num / num2)));
+            return (absB * Math.Sqrt(1.0 + Sqr(absA / absB)));
         }
         /// <summary>
         /// Magnitude of a with the sign of b, but b = 0 counts as negative: Sign(3,0) = -3.
