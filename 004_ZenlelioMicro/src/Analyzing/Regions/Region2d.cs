@@ -5243,40 +5243,40 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				
 				int x5 = nonNegativeHeightDividedByTwo;
 				
-				// num and num2 are the squared half-axes and num3 is the error term of an integer
-				// ellipse walk.
-				long num = nonNegativeWidthDividedByTwo * nonNegativeWidthDividedByTwo;
-				long num2 = nonNegativeHeightDividedByTwo * nonNegativeHeightDividedByTwo;
-				long num3 = num2 - (2 * nonNegativeHeightDividedByTwo - 1) * num;
+				// halfWidthSquared and halfHeightSquared are the squared half-axes and error is the error
+				// term of an integer ellipse walk.
+				long halfWidthSquared = nonNegativeWidthDividedByTwo * nonNegativeWidthDividedByTwo;
+				long halfHeightSquared = nonNegativeHeightDividedByTwo * nonNegativeHeightDividedByTwo;
+				long error = halfHeightSquared - (2 * nonNegativeHeightDividedByTwo - 1) * halfWidthSquared;
 				
 				int x6 = 0;
 				
-				long num4;
+				long doubledError1;
 				// The first walk only counts E steps, x6, without writing anything.
 				do {
-					num4 = 2L * num3;
-					if (num4 < (2 * x4 + 1) * num2) {
+					doubledError1 = 2L * error;
+					if (doubledError1 < (2 * x4 + 1) * halfHeightSquared) {
 						x4++;
-						num3 += (2 * x4 + 1) * num2;
+						error += (2 * x4 + 1) * halfHeightSquared;
 						x6++;
 					}
-					if (num4 > -(2 * x5 - 1) * num) {
+					if (doubledError1 > -(2 * x5 - 1) * halfWidthSquared) {
 						x5--;
-						num3 -= (2 * x5 - 1) * num;
+						error -= (2 * x5 - 1) * halfWidthSquared;
 						break;
 					}
 				} while (x5 >= 0);
 				
-				long num5;
+				long doubledError2;
 				do {
-					num5 = 2L * num3;
-					if (num5 < (2 * x4 + 1) * num2) {
+					doubledError2 = 2L * error;
+					if (doubledError2 < (2 * x4 + 1) * halfHeightSquared) {
 						x4++;
-						num3 += (2 * x4 + 1) * num2;
+						error += (2 * x4 + 1) * halfHeightSquared;
 					}
-					if (num5 > -(2 * x5 - 1) * num) {
+					if (doubledError2 > -(2 * x5 - 1) * halfWidthSquared) {
 						x5--;
-						num3 -= (2 * x5 - 1) * num;
+						error -= (2 * x5 - 1) * halfWidthSquared;
 					}
 				} while (x5 >= 0);
 				
@@ -5291,22 +5291,22 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				
 				x5 = nonNegativeHeightDividedByTwo;
 				
-				num3 = num2 - (2 * nonNegativeHeightDividedByTwo - 1) * num;
+				error = halfHeightSquared - (2 * nonNegativeHeightDividedByTwo - 1) * halfWidthSquared;
 				
 				int x7 = 0;
 				
-				long num6;
+				long doubledError3;
 				do {
-					num6 = 2L * num3;
-					if (num6 < (2 * x4 + 1) * num2) {
+					doubledError3 = 2L * error;
+					if (doubledError3 < (2 * x4 + 1) * halfHeightSquared) {
 						x4 ++;
-						num3 += (2 * x4 + 1) * num2;
+						error += (2 * x4 + 1) * halfHeightSquared;
 						x7 ++;
 						cracks[i6++] = CrackCode.E;
 					}
-					if (num6 > -(2 * x5 - 1) * num) {
+					if (doubledError3 > -(2 * x5 - 1) * halfWidthSquared) {
 						x5 --;
-						num3 -= (2 * x5 - 1) * num;
+						error -= (2 * x5 - 1) * halfWidthSquared;
 						for (int i7 = x7; i7 < x6; i7++) {
 							cracks [i6++] = CrackCode.E;
 						}
@@ -5316,17 +5316,17 @@ namespace Zenlelio.Micro.Analyzing.Regions
 					}
 				} while (x5 >= 0);
 				
-				long num7;
+				long doubledError4;
 				do {
-					num7 = 2L * num3;
-					if (num7 < (2 * x4 + 1) * num2) {
+					doubledError4 = 2L * error;
+					if (doubledError4 < (2 * x4 + 1) * halfHeightSquared) {
 						x4++;
-						num3 += (2 * x4 + 1) * num2;
+						error += (2 * x4 + 1) * halfHeightSquared;
 						cracks[i6++] = CrackCode.E;
 					}
-					if (num7 > -(2 * x5 - 1) * num) {
+					if (doubledError4 > -(2 * x5 - 1) * halfWidthSquared) {
 						x5--;
-						num3 -= (2 * x5 - 1) * num;
+						error -= (2 * x5 - 1) * halfWidthSquared;
 						if (x5 >= 0) {
 							cracks[i6++] = CrackCode.N;
 						}
@@ -5369,10 +5369,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				// skipped E run to the end.
 				x4 = 0;
 				
-				int num8 = x7 + x0;
+				int sourceIndex = x7 + x0;
 				
 				for (int i = x7; i < startXRightPlusTop; i++) {
-					cracks[x4++] = cracks[num8++];
+					cracks[x4++] = cracks[sourceIndex++];
 				}
 				
 				if (remainderY != 0) {
@@ -5380,7 +5380,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				}
         
 				for (int i = 0; i < startXRightPlusTop; i++) {
-					cracks[x4++] = cracks[num8++];
+					cracks[x4++] = cracks[sourceIndex++];
 				}
 				
 				if (remainderX != 0) {
@@ -5388,7 +5388,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				}
 				
 				for (int i = 0; i < startXRightPlusTop; i++) {
-					cracks[x4++] = cracks[num8++];
+					cracks[x4++] = cracks[sourceIndex++];
 				}
 				
 				if (remainderY != 0) {
@@ -5396,7 +5396,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				}
 				
 				for (int i = 0; i < startXRightPlusTop; i++) {
-					cracks[x4++] = cracks[num8++];
+					cracks[x4++] = cracks[sourceIndex++];
 				}
 				
 				if (remainderX != 0) {
