@@ -102,8 +102,8 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // SigmaValue exceeds length/4 in integer division, which is 64 for 8-bit. For
                 // example, 5x5 with sigma 80 goes linear, while sigma 40 or a 13x13 window uses
                 // the histogram kernel.
-                bool flag = (inputData.PixelType != PixelType.Gray8) ? true : ((Math.Sqrt(this.KernelSizeX * this.KernelSizeY) < 13.0) && (this.SigmaValue > (length / 4)));
-                // With a Dimension other than XY, the 2D kernels and flag are not used. The X pass
+                bool useLinearKernel = (inputData.PixelType != PixelType.Gray8) ? true : ((Math.Sqrt(this.KernelSizeX * this.KernelSizeY) < 13.0) && (this.SigmaValue > (length / 4)));
+                // With a Dimension other than XY, the 2D kernels and useLinearKernel are not used. The X pass
                 // runs before the Y pass, and a value with neither bit set writes nothing.
                 if (this.Dimension != ProcessingDimensions.XY)
                 {
@@ -149,7 +149,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 switch (inputData.PixelType)
                 {
                     case PixelType.Gray8:
-                        if (flag)
+                        if (useLinearKernel)
                         {
                             this.RunKernel(inputData, outputData, new KernelByte(Sigma2d.SigmaFuncLinear), this.SigmaValue, length);
                         }
@@ -162,7 +162,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         break;
 
                     case PixelType.Gray16:
-                        if (flag)
+                        if (useLinearKernel)
                         {
                             this.RunKernel(inputData, outputData, new KernelWord(Sigma2d.SigmaFuncLinear), this.SigmaValue, length);
                         }
