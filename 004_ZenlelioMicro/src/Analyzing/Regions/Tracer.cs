@@ -382,7 +382,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
 				cracks[index++] = cr.code;
 				cr = cr.next;
 			}
-			cracks[index] = (CrackCode)255;	// end mark
+			cracks[index] = Region2d.CrackEnd;	// end mark
 			crackCount = this.curCrackCount;
 		}
 
