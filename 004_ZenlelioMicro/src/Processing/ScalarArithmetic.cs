@@ -402,7 +402,7 @@ namespace Zenlelio.Micro.Processing
 
             foreach (object input in inputs)
             {
-                PixelType pixelType = (PixelType)0;
+                PixelType pixelType = PixelType.Gray8;
 
                 if (input is ImageAccessor)
                 {
@@ -449,7 +449,7 @@ namespace Zenlelio.Micro.Processing
 
             foreach (object input in inputs)
             {
-                PixelType pixelType = (PixelType)0;
+                PixelType pixelType = PixelType.Gray8;
 
                 if (input is ImageAccessor)
                 {
