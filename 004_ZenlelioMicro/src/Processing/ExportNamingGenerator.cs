@@ -217,8 +217,7 @@ namespace Zenlelio.Micro.Processing
                 return 1;
             }
 
-            int log10 = 1 + (int)Math.Log10(maxNumber);
-            return log10;
+            return 1 + (int)Math.Log10(maxNumber);
         }
 
         /// <summary>
