@@ -137,11 +137,11 @@ namespace Zenlelio.Micro.Analyzing.Parameters
     {
       base.InsertItem(index, item);
 
-      var n = item as INotifyPropertyChanged;
+      var notifier = item as INotifyPropertyChanged;
 
-      if (n != null)
+      if (notifier != null)
       {
-        n.PropertyChanged += ItemPropertyChanged;
+        notifier.PropertyChanged += ItemPropertyChanged;
       }
     }
 
@@ -151,11 +151,11 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       // Read before base.RemoveItem, while the index still refers to the outgoing item.
       AnalysisParameters item = this[index];
 
-      var n = item as INotifyPropertyChanged;
+      var notifier = item as INotifyPropertyChanged;
 
-      if (n != null)
+      if (notifier != null)
       {
-        n.PropertyChanged -= ItemPropertyChanged;
+        notifier.PropertyChanged -= ItemPropertyChanged;
       }
 
 
@@ -169,11 +169,11 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       // nothing.
       foreach (AnalysisParameters item in this)
       {
-        var n = item as INotifyPropertyChanged;
+        var notifier = item as INotifyPropertyChanged;
 
-        if (n != null)
+        if (notifier != null)
         {
-            n.PropertyChanged -= ItemPropertyChanged;
+            notifier.PropertyChanged -= ItemPropertyChanged;
         }
 
       }
@@ -187,18 +187,18 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       // item stops reporting.
       AnalysisParameters oldItem = this[index];
 
-      var n = oldItem as INotifyPropertyChanged;
+      var oldNotifier = oldItem as INotifyPropertyChanged;
 
-      if (n != null)
+      if (oldNotifier != null)
       {
-        n.PropertyChanged -= ItemPropertyChanged;
+        oldNotifier.PropertyChanged -= ItemPropertyChanged;
       }
 
-      var n1 = item as INotifyPropertyChanged;
+      var newNotifier = item as INotifyPropertyChanged;
 
-      if (n1 != null)
+      if (newNotifier != null)
       {
-        n1.PropertyChanged += ItemPropertyChanged;
+        newNotifier.PropertyChanged += ItemPropertyChanged;
       }
 
       base.SetItem(index, item);
