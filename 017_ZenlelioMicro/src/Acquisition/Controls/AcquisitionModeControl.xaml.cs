@@ -489,7 +489,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                     }
 
                     // The parameter is returned as given, not converted to a Thickness here.
-                    return (hasBufferActivated) ? (object)parameter : new Thickness { Left = 0, Right = 0, Top = 0, Bottom = 0 };
+                    return (hasBufferActivated) ? parameter : new Thickness { Left = 0, Right = 0, Top = 0, Bottom = 0 };
                 }
                 catch (Exception)
                 {
