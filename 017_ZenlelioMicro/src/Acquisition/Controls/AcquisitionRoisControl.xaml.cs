@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 		/// </summary>
 		public Object SelectedElements
 		{
-			get { return (Object)GetValue(SelectedElementsProperty); }
+			get { return GetValue(SelectedElementsProperty); }
 			set { SetValue(SelectedElementsProperty, value); }
 		}
 
@@ -108,7 +108,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
             popup.PlacementTarget = btn;
             // The view model comes from a global ObjectNamespaceDictionary entry holding an
             // ObjectDataProvider, not from this control's DataContext.
-            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel Vm = (Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel)((System.Windows.Data.ObjectDataProvider)(object)Zenlelio.Micro.ObjectNamespaceDictionary.Instance["TransactedExperimentViewModel"]).Data;
+            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel Vm = (Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel)((System.Windows.Data.ObjectDataProvider)Zenlelio.Micro.ObjectNamespaceDictionary.Instance["TransactedExperimentViewModel"]).Data;
             System.Windows.Data.CollectionView view = System.Windows.Data.CollectionViewSource.GetDefaultView(Vm.AcquisitionRoisViewModel.RoiElements) as System.Windows.Data.CollectionView;
             // The popup is seeded from the current item of the RoiElements default view, not from
             // SelectedElements.
@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
 			if (btn == null)
 				return;
 
-            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel Vm = (Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel)((System.Windows.Data.ObjectDataProvider)(object)Zenlelio.Micro.ObjectNamespaceDictionary.Instance["TransactedExperimentViewModel"]).Data;
+            Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel Vm = (Zenlelio.Micro.Acquisition.ViewModels.TransactedExperimentViewModel)((System.Windows.Data.ObjectDataProvider)Zenlelio.Micro.ObjectNamespaceDictionary.Instance["TransactedExperimentViewModel"]).Data;
             System.Windows.Data.CollectionView view = System.Windows.Data.CollectionViewSource.GetDefaultView(Vm.AcquisitionRoisViewModel.RoiElements) as System.Windows.Data.CollectionView;
             Zenlelio.Micro.Graphics.GraphicElement item = view.CurrentItem as Zenlelio.Micro.Graphics.GraphicElement;
             if (item == null)
