@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
                 }
             }
 
-            TIRFOffsetCalibrationView viewer = CalibrationView as TIRFOffsetCalibrationView;
+            TIRFOffsetCalibrationView viewer = CalibrationView;
             if (viewer != null)
             {
                 // Brings the options visibility in line with the current calibration flag before
@@ -138,7 +138,7 @@ namespace Zenlelio.Micro.Acquisition.Controls
             }
             this.tirfSlider = null;
 
-            TIRFOffsetCalibrationView viewer = CalibrationView as TIRFOffsetCalibrationView;
+            TIRFOffsetCalibrationView viewer = CalibrationView;
             if (viewer != null)
             {
                 viewer.CalibrationDocumentChanging -= CalibrationView_CalibrationDocumentChanging;
