@@ -4612,7 +4612,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             var me = FindAllTimeLineControlsInsidePanel(walker);
             foreach (var timechartControl in me)
             {
-                var aControl = timechartControl as TimeLineControl;
+                var aControl = timechartControl;
                 if (aControl != null)
                 {
                     // While another track is pushing widths it is marked as the instigator. Its
@@ -4641,7 +4641,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 this.IsSynchInstigator = true;
                 foreach (var timechartControl in me)
                 {
-                    var aControl = timechartControl as TimeLineControl;
+                    var aControl = timechartControl;
                     if (aControl != null && aControl != this)
                     {
                         aControl.SynchWidth = largeWidth;
