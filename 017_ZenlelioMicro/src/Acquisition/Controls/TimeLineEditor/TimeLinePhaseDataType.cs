@@ -1814,8 +1814,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             // The ROI setups and parameters are copied through their Clone methods rather than
             // shared. The parameters setter also updates the clone's intensity, threshold, channel
             // and layer indexes, and the layer setter merges the clone's ROI setups.
-            phasePhaseDataType.StartROISetup = (PhysiologyROISetup)((SetupBase)this.StartROISetup).Clone();
-            phasePhaseDataType.StopROISetup = (PhysiologyROISetup)((SetupBase)this.StopROISetup).Clone();
+            phasePhaseDataType.StartROISetup = (PhysiologyROISetup)this.StartROISetup.Clone();
+            phasePhaseDataType.StopROISetup = (PhysiologyROISetup)this.StopROISetup.Clone();
             phasePhaseDataType.StartROIParameters = (TimelineEditorROIParameters)this.StartROIParameters.Clone();
             phasePhaseDataType.StopROIParameters = (TimelineEditorROIParameters)this.StopROIParameters.Clone();
             
