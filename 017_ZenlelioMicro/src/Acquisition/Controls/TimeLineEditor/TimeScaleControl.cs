@@ -228,7 +228,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                             else
                             {
                                 System.Windows.Media.Pen scaleMarkPen =
-                                    new System.Windows.Media.Pen((System.Windows.Media.Brush)TimelineEditorDataType.TimelineScaleLayer1Brush, TimelineEditorDataType.TimeScaleTicksThickness);
+                                    new System.Windows.Media.Pen(TimelineEditorDataType.TimelineScaleLayer1Brush, TimelineEditorDataType.TimeScaleTicksThickness);
                                 drawingContext.DrawLine(scaleMarkPen,
                                     new System.Windows.Point(xPositionInOfAxial, smallScaleBarStartYPosition),
                                     new System.Windows.Point(xPositionInOfAxial, scaleBarEndYPosition));
@@ -236,7 +236,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                         }
                         else //middle mark
                         {
-                            System.Windows.Media.Pen scaleMarkPen = new System.Windows.Media.Pen((System.Windows.Media.Brush)TimelineEditorDataType.TimelineScaleLayer1Brush, TimelineEditorDataType.TimeScaleTicksThickness);
+                            System.Windows.Media.Pen scaleMarkPen = new System.Windows.Media.Pen(TimelineEditorDataType.TimelineScaleLayer1Brush, TimelineEditorDataType.TimeScaleTicksThickness);
                             System.Windows.Media.SolidColorBrush textBrush = TimelineEditorDataType.TimelineScaleText1Brush;
 
                             drawingContext.DrawLine(scaleMarkPen,
@@ -256,7 +256,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                         if (index == scaleViewStart && scaleIndex == 0)
                         {
                             System.Windows.Media.Pen scaleMarkPen =
-                                new System.Windows.Media.Pen((System.Windows.Media.Brush)TimelineEditorDataType.TimelineScaleLayer2Brush, TimelineEditorDataType.TimeScaleTicksThickness);
+                                new System.Windows.Media.Pen(TimelineEditorDataType.TimelineScaleLayer2Brush, TimelineEditorDataType.TimeScaleTicksThickness);
                             System.Windows.Media.SolidColorBrush textBrush = TimelineEditorDataType.TimelineScaleText2Brush;
 
                             drawingContext.DrawLine(scaleMarkPen,
@@ -267,7 +267,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                         else
                         {
                             System.Windows.Media.Pen scaleMarkPen = new System.Windows.Media.Pen(
-                                (System.Windows.Media.Brush)TimelineEditorDataType.TimelineScaleLayer1Brush, TimelineEditorDataType.TimeScaleTicksThickness);
+                                TimelineEditorDataType.TimelineScaleLayer1Brush, TimelineEditorDataType.TimeScaleTicksThickness);
                             System.Windows.Media.SolidColorBrush textBrush = TimelineEditorDataType.TimelineScaleText1Brush;
 
                             drawingContext.DrawLine(scaleMarkPen,
@@ -283,7 +283,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                     if (index == maxScaleunitIndex)
                     {
                         System.Windows.Media.Pen scaleMarkPen = new System.Windows.Media.Pen(
-                            (System.Windows.Media.Brush)TimelineEditorDataType.TimelineScaleLayer2Brush, TimelineEditorDataType.TimeScaleTicksThickness);
+                            TimelineEditorDataType.TimelineScaleLayer2Brush, TimelineEditorDataType.TimeScaleTicksThickness);
                         System.Windows.Media.SolidColorBrush textBrush = TimelineEditorDataType.TimelineScaleText2Brush;
                         drawingContext.DrawLine(scaleMarkPen,
                             new System.Windows.Point(xPositionInOfAxial, largeScaleBarStartYPosition),
@@ -310,7 +310,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 scaleText.ToString(System.Globalization.CultureInfo.CurrentUICulture),
                 System.Globalization.CultureInfo.CurrentUICulture, System.Windows.FlowDirection.LeftToRight,
                 typeface2,
-                this.FontSize, (System.Windows.Media.Brush)textBrush);
+                this.FontSize, textBrush);
             drawingContext.DrawText(formattedText,
                 new System.Windows.Point(xpoint, 0));
         }
