@@ -371,53 +371,53 @@ namespace Zenlelio.Micro.Acquisition.Controls
             Chart = new TIRFCalibrationChart(Rect.Empty);
 
             // remove existing event handlers
-            ((ChartAxis)Chart.XAxis).PropertyChanged -= new PropertyChangedEventHandler(XAxis_PropertyChanged);
-            ((ChartAxis)Chart.YAxis).PropertyChanged -= new PropertyChangedEventHandler(YAxis_PropertyChanged);
-            ((Chart)Chart).PropertyChanged -= new PropertyChangedEventHandler(Chart_PropertyChanged);
+            Chart.XAxis.PropertyChanged -= new PropertyChangedEventHandler(XAxis_PropertyChanged);
+            Chart.YAxis.PropertyChanged -= new PropertyChangedEventHandler(YAxis_PropertyChanged);
+            Chart.PropertyChanged -= new PropertyChangedEventHandler(Chart_PropertyChanged);
 
             // chart parameters
-            ((Chart)Chart).ShowLegend = true;
-            ((Chart)Chart).LegendPosition = LegendPosition.Right;
+            Chart.ShowLegend = true;
+            Chart.LegendPosition = LegendPosition.Right;
 
             // X axis
-            ((ChartAxis)Chart.XAxis).DrawAxis = true;
-            ((ChartAxis)Chart.XAxis).AxisAutoFixTickSettings = true;
-            ((ChartAxis)Chart.XAxis).AxisDecimalPlaces = 2;
-            ((ChartAxis)Chart.XAxis).AxisAutoFixDecimalPlaces = true;
-            ((ChartAxis)Chart.XAxis).AxisAutoFixPlottingRange = true;
+            Chart.XAxis.DrawAxis = true;
+            Chart.XAxis.AxisAutoFixTickSettings = true;
+            Chart.XAxis.AxisDecimalPlaces = 2;
+            Chart.XAxis.AxisAutoFixDecimalPlaces = true;
+            Chart.XAxis.AxisAutoFixPlottingRange = true;
 
             // ticks: grid lines
-            ((ChartAxis)Chart.XAxis).AxisShowMajorTicks = true;
-            ((ChartAxis)Chart.XAxis).AxisShowMinorTicks = false;
-            ((ChartAxis)Chart.XAxis).MajorTickMarkType = TickDrawType.Markup;               
-            ((ChartAxis)Chart.XAxis).AxisShowMajorGrid = true;
-            ((ChartAxis)Chart.XAxis).AxisShowMinorGrid = false;
+            Chart.XAxis.AxisShowMajorTicks = true;
+            Chart.XAxis.AxisShowMinorTicks = false;
+            Chart.XAxis.MajorTickMarkType = TickDrawType.Markup;               
+            Chart.XAxis.AxisShowMajorGrid = true;
+            Chart.XAxis.AxisShowMinorGrid = false;
 
-            ((ChartAxis)Chart.XAxis).LogarithmBase = 10;
-            ((ChartAxis)Chart.XAxis).AxisCaptionText = "Distance";
+            Chart.XAxis.LogarithmBase = 10;
+            Chart.XAxis.AxisCaptionText = "Distance";
 
-            ((ChartAxis)Chart.XAxis).PropertyChanged += new PropertyChangedEventHandler(XAxis_PropertyChanged);
+            Chart.XAxis.PropertyChanged += new PropertyChangedEventHandler(XAxis_PropertyChanged);
 
             //Y axis
-            ((ChartAxis)Chart.YAxis).DrawAxis = true;
-            ((ChartAxis)Chart.YAxis).AxisAutoFixTickSettings = true;
-            ((ChartAxis)Chart.YAxis).AxisAutoFixDecimalPlaces = true;
+            Chart.YAxis.DrawAxis = true;
+            Chart.YAxis.AxisAutoFixTickSettings = true;
+            Chart.YAxis.AxisAutoFixDecimalPlaces = true;
 
             // ticks: grid lines
-            ((ChartAxis)Chart.YAxis).AxisShowMajorTicks = true;
-            ((ChartAxis)Chart.YAxis).MajorTickMarkType = TickDrawType.Markup;
-            ((ChartAxis)Chart.YAxis).AxisShowMinorTicks = false;
-            ((ChartAxis)Chart.YAxis).AxisShowMajorGrid = true;
-            ((ChartAxis)Chart.YAxis).AxisShowMinorGrid = false;            
+            Chart.YAxis.AxisShowMajorTicks = true;
+            Chart.YAxis.MajorTickMarkType = TickDrawType.Markup;
+            Chart.YAxis.AxisShowMinorTicks = false;
+            Chart.YAxis.AxisShowMajorGrid = true;
+            Chart.YAxis.AxisShowMinorGrid = false;            
 
-            ((ChartAxis)Chart.YAxis).AxisAutoFixPlottingRange = true;
+            Chart.YAxis.AxisAutoFixPlottingRange = true;
 
-            ((ChartAxis)Chart.YAxis).LogarithmBase = 10;
-            ((ChartAxis)Chart.YAxis).AxisCaptionText = "Intensity"; 
+            Chart.YAxis.LogarithmBase = 10;
+            Chart.YAxis.AxisCaptionText = "Intensity"; 
             
-            ((ChartAxis)Chart.YAxis).PropertyChanged += new PropertyChangedEventHandler(YAxis_PropertyChanged);
+            Chart.YAxis.PropertyChanged += new PropertyChangedEventHandler(YAxis_PropertyChanged);
 
-            ((Chart)Chart).PropertyChanged += new PropertyChangedEventHandler(Chart_PropertyChanged);
+            Chart.PropertyChanged += new PropertyChangedEventHandler(Chart_PropertyChanged);
         }
 
         /// <summary>
