@@ -511,7 +511,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
       {
          // The experiment view model is fetched from the shared namespace dictionary, where it is
          // held as the Data of an ObjectDataProvider.
-         var transactedExperimentViewModel = (TransactedExperimentViewModel)((ObjectDataProvider)(object)ObjectNamespaceDictionary.Instance["TransactedExperimentViewModel"]).Data;
+         var transactedExperimentViewModel = (TransactedExperimentViewModel)((ObjectDataProvider)ObjectNamespaceDictionary.Instance["TransactedExperimentViewModel"]).Data;
         // Live is started only when automatic start is on, the caller has not already started it,
         // and it is not running.
         if (TransactedExperimentViewModel.IsLiveAutomaticallyStarted && !isLiveAlreadyStarted && !transactedExperimentViewModel.IsLiveRunning)
