@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             // Assumes the document manager's experiment category is a
             // HardwareExperimentCollection; any other type makes this cast throw.
             HardwareExperimentCollection experiments = (HardwareExperimentCollection)ApplicationDocumentManager.Instance.Categories[DocumentCategories.Experiments];
-            IDocumentCollection docCollection = experiments as IDocumentCollection;
+            IDocumentCollection docCollection = experiments;
 
             // find databases in the experiment pool
             DocumentInfoCollection dbInfos = docCollection.FindDataFiles(FindFileModes.None);
