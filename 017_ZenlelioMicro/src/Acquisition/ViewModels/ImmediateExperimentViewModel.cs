@@ -193,7 +193,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             }
             HardwareInitializationProgress.Instance.EnsureProgress();
 
-            ((ObservableCollection<ImagingDevice>)AcquisitionDeviceManager.Instance.ImagingDevices).CollectionChanged += new NotifyCollectionChangedEventHandler(ImmediateImagingDevices_CollectionChanged);
+            AcquisitionDeviceManager.Instance.ImagingDevices.CollectionChanged += new NotifyCollectionChangedEventHandler(ImmediateImagingDevices_CollectionChanged);
             // The handler mirrors the manager's active device into SelectedImagingDevice, so
             // selection changes made elsewhere reach this tab.
             AcquisitionDeviceManager.Instance.ActiveImagingDeviceChanged += new EventHandler(Microscope_ActiveImagingDeviceChanged);
@@ -224,7 +224,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             this.hardwareContext = new HardwareContext(this);
             this.hardwareContext.Id = "Immediate";
             this.hardwareContext.ActiveImagingDevice = AcquisitionDeviceManager.Instance.ActiveImagingDevice;
-            ((HardwareContextViewModel)HardwareContextViewModel.Instance).UpdateActiveContext();
+            HardwareContextViewModel.Instance.UpdateActiveContext();
         }
 
         #endregion Constructor
