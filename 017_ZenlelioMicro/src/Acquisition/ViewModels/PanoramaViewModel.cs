@@ -944,7 +944,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             else
             {
                 // Update existing tile image
-                imageDocument = (((ImageGraphics)this.currentTileImageGraphics).Data as Image2dViewModel).Data as ImageDocument;
+                imageDocument = (this.currentTileImageGraphics.Data as Image2dViewModel).Data as ImageDocument;
             }
 
             // For an existing tile the document is taken back out of the graphic through its
