@@ -91,7 +91,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             if (imageGraphics != null)
             {
                 imageGraphics.Opacity = 1;
-                ((Micro.Graphics.RectangleGraphics)imageGraphics).SetRectangle(originalImageRectangle.X, originalImageRectangle.Y, originalImageRectangle.Width, originalImageRectangle.Height);
+                imageGraphics.SetRectangle(originalImageRectangle.X, originalImageRectangle.Y, originalImageRectangle.Width, originalImageRectangle.Height);
                 imageGraphics.IsRenderingOnViewportChangeEnabled = originalViewportRenderingEnabled;
             }
 
@@ -125,7 +125,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             {
                 // Each step scales by 0.5^(1/10), about 0.933. Ten steps multiply to 0.5, which
                 // undoes the factor of 2 applied in RunAnimation.
-                var scale = Math.Pow(0.5, 1.0 / (double)Phase2Ticks);
+                var scale = Math.Pow(0.5, 1.0 / Phase2Ticks);
                 imageGraphics.Transform(new ScaleTransform(scale, scale, imageGraphics.CenterX, imageGraphics.CenterY));
                 if (ticksCounter == Phase1and2Ticks)
                     animationTimer.Interval = TimeSpan.FromMilliseconds(Phase3Interval);
