@@ -1808,7 +1808,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
 						{
 							// Free bytes divided by bytes per time point, rounded down. For
 							// example, 50 GB free at 200 MB per time point gives 250 cycles.
-							int possibleCycles = (int)Math.Floor((double)drive.AvailableFreeSpace / requiredSpacePerTimepoint);
+							int possibleCycles = (int)Math.Floor(drive.AvailableFreeSpace / requiredSpacePerTimepoint);
 							this.timeString = possibleCycles + (possibleCycles == 1 ? informationCycle : informationCycles);
 							break;
 						}
