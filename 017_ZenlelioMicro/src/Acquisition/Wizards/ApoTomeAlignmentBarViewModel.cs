@@ -60,10 +60,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     AlignmentBarDataChanged(this, EventArgs.Empty);
                 } else
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         AlignmentBarDataChanged(this, EventArgs.Empty);
-                    }));
+                    });
                 }
             }
         }
@@ -164,10 +164,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
                 else
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         FocusBarDataChanged(this, EventArgs.Empty);
-                    }));
+                    });
                 }
             }
         }
