@@ -134,7 +134,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				profileGraphics1.X2 = imageRoi.X + imageRoi.Width;
 				profileGraphics1.Y1 = (imageRoi.Y + imageRoi.Height / 2);
 				profileGraphics1.Y2 = profileGraphics1.Y1;
-				profileGraphics1.StrokeThickness = (double)imageRoi.Height;
+				profileGraphics1.StrokeThickness = imageRoi.Height;
 			}
 			else
 			{
@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				profileGraphics1.Y2 = imageRoi.Y + imageRoi.Height;
 				profileGraphics1.X1 = (imageRoi.X + imageRoi.Width / 2);
 				profileGraphics1.X2 = profileGraphics1.X1;
-				profileGraphics1.StrokeThickness = (double)imageRoi.Width;
+				profileGraphics1.StrokeThickness = imageRoi.Width;
 			}
 
 			// first graph
@@ -317,7 +317,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				profileGraphics1.Y2 = this.evalRect.Y + this.evalRect.Height;
 				profileGraphics1.X1 = (this.evalRect.X + this.evalRect.Width / 2);
 				profileGraphics1.X2 = profileGraphics1.X1;
-				profileGraphics1.StrokeThickness = (double)this.evalRect.Width;
+				profileGraphics1.StrokeThickness = this.evalRect.Width;
 			}
 			else
 			{
@@ -325,7 +325,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				profileGraphics1.X2 = this.evalRect.X + this.evalRect.Width;
 				profileGraphics1.Y1 = (this.evalRect.Y + this.evalRect.Height / 2);
 				profileGraphics1.Y2 = profileGraphics1.Y1;
-				profileGraphics1.StrokeThickness = (double)this.evalRect.Height;
+				profileGraphics1.StrokeThickness = this.evalRect.Height;
 			}
 
 			// prepare profile analyzer
