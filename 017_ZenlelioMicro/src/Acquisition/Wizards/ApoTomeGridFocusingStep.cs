@@ -354,7 +354,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // This is a truncating cast, not the rounding the setters use, so 127.9 becomes 127.
             this.devicePosition = (int)position;
-            this.histogramViewModel.Initialize(ApoTomeUtilities.DiagramDataType.Grid, 1, (int)256);
+            this.histogramViewModel.Initialize(ApoTomeUtilities.DiagramDataType.Grid, 1, 256);
 
             // This subscription is removed in EndStepCore, so re-entering the step does not stack
             // handlers.
