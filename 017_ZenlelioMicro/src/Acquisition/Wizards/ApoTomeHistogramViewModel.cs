@@ -182,10 +182,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
                 else
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         HistogramDataChanged(this, EventArgs.Empty);
-                    }));
+                    });
                 }
             }
         }
