@@ -103,10 +103,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
                 else
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         ProfileDataChanged(this, EventArgs.Empty);
-                    }));
+                    });
                 }
             }
         }
