@@ -301,7 +301,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 j = LeftBnd;
                 while (j < RightBnd)
                 {
-                    Sum += (((int)src[R]) - ((int)src[L]));
+                    Sum += (src[R] - src[L]);
                     // Integer division truncates; a mean of bytes never exceeds 255, so the cast
                     // back to byte cannot wrap.
                     dst[j] = (byte)(Sum / N);
@@ -692,7 +692,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     Sum = 0;
                     for (i = 0; i < N; i++)
                     {
-                        Sum += (float)src[i];
+                        Sum += src[i];
                     }
                     dst[j] = Sum / N;
                     j++;
@@ -725,7 +725,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     Sum = 0;
                     for (i = N; i < Length; i++)
                     {
-                        Sum += (float)src[i];
+                        Sum += src[i];
                     }
                     dst[j] = Sum / Right;
                     j++;
