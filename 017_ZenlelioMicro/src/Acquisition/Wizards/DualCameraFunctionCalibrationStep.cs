@@ -637,7 +637,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             this.CalibrationStatus = newStatus;
             if (newStatus == DualCameraCalibrationExecutionStatus.Successful)
             {
-                this.ImageSize = new System.Windows.Size((double)size.Width, (double)size.Height);
+                this.ImageSize = new System.Windows.Size(size.Width, size.Height);
             }
             else
             {
