@@ -1618,7 +1618,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                                 if (lengthscaleSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.Variance) {
                                     lengthscaleSystemDefault = (int)wrapper.Metadata.DefaultValue;
                                 }
-                                wrapper.Metadata.DefaultValue = (int)3;
+                                wrapper.Metadata.DefaultValue = 3;
                             }
                             else if (lengthscaleSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.Variance) {
                                 wrapper.Metadata.DefaultValue = lengthscaleSystemDefault;
@@ -1633,7 +1633,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
                                 if (smoothingSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.Variance) {
                                     smoothingSystemDefault = (int)wrapper.Metadata.DefaultValue;
                                 }
-                                wrapper.Metadata.DefaultValue = (int)3;
+                                wrapper.Metadata.DefaultValue = 3;
                             }
                             else if (smoothingSystemDefault == -1 && commonData.Edf_Method == ExtendedFocusMethod.Variance) {
                                 wrapper.Metadata.DefaultValue = smoothingSystemDefault;
