@@ -14,17 +14,17 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		{
 			InstanceNr = st.GetAttributeValue("InstanceNr", InstanceNr);
 			double score = st.GetAttributeValue("Score", Double.NaN);
-			Score = Double.IsNaN(score) ? (double?)null : score;
+			Score = Double.IsNaN(score) ? null : score;
 			IsRemoved = st.GetAttributeValue("IsRemoved", false);
-			RemoveReason = st.GetAttributeValue("RemoveReason", (string)null);
+			RemoveReason = st.GetAttributeValue("RemoveReason", null);
 
 			IsCombinedReflector = st.GetAttributeValue("IsCombinedReflector", false);
-			string slideName = st.GetAttributeValue("SlideName", (string)null);
+			string slideName = st.GetAttributeValue("SlideName", null);
 			if (slideName != null)
 			{
 				Slide = new FluoCalibSlide(slideName)
 				{
-					Dye = st.GetAttributeValue("SlideDye", (string)null),
+					Dye = st.GetAttributeValue("SlideDye", null),
 					IsBleaching = st.GetAttributeValue("IsBleaching", false)
 				};
 			}
