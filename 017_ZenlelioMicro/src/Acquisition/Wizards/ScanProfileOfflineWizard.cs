@@ -1662,7 +1662,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     imageDocument.Open(previewImage, imageOpeningOptions);
                     // The clone becomes PreviewImage, which also clears the navigation thumbnail.
                     // The opened document itself is always closed in the finally block.
-                    this.PreviewImage = (ImageDocument)imageDocument.Clone();
+                    this.PreviewImage = imageDocument.Clone();
 
                     IsPreviewImageAvailable = true;
                     foreach (GraphicLayer graphicLayer in PreviewImage.Metadata.Layers)
@@ -2131,7 +2131,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     // tile regions are cleared. Every other case uses the prescan ROI rectangle.
                     if (SlideData.AdaptedProfile2Use.MakePrescanPreview && SlideData.SlideProcessingState >= SlideState.Slide_Preview_InWork && SlideData.SlideProcessingState < SlideState.Slide_Scan_InWork)
                     {
-                        SlideData.ProcessSlideTissueDetectionData((SubsetBounds)null);
+                        SlideData.ProcessSlideTissueDetectionData(null);
                         SlideData.TileRegions.Clear();
                     }
                     else
@@ -2372,7 +2372,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             if (CameraPreview != null)
             {
                 originalCameraFrame = CameraPreview.FrameRectangle;
-                prescanCameraLiveROI = new System.Windows.Rect(((Camera)CameraPreview).MaxFrameSize);
+                prescanCameraLiveROI = new System.Windows.Rect(CameraPreview.MaxFrameSize);
             }
 
             string previewImage = null;
@@ -2423,7 +2423,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                         }
                         else if (String.Compare(singleFunctionParameterViewModel.Name, "Method") == 0)
                         {
-                            singleFunctionParameterViewModel.Value = (ExtendedFocusMethod)commonData.Edf_Method;
+                            singleFunctionParameterViewModel.Value = commonData.Edf_Method;
                         }
                         else if (String.Compare(singleFunctionParameterViewModel.Name, "StackAlignment") == 0 || String.Compare(singleFunctionParameterViewModel.Name, "EDFZStackAlignment") == 0)
                         {
