@@ -371,7 +371,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             // Nothing is stored unless the camera view model's device is a Camera; in that case
             // the validation at the end is skipped too.
-            Camera currentCamera = this.wizscanProfileWizard.CameraViewModel.Device as Camera;
+            Camera currentCamera = this.wizscanProfileWizard.CameraViewModel.Device;
 
             if (currentCamera != null)
             {
@@ -452,7 +452,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             TransactedExperimentViewModel.ActiveExperiment = null;
 
             // then extract the "HardwareBefore" for the actual experiment hardwaresettings
-            HardwareSetting hsBeforeExperiment = this.CurrentExperiment.HardwareSettingsPool.TryFindItemByName("HardwareBefore") as HardwareSetting;
+            HardwareSetting hsBeforeExperiment = this.CurrentExperiment.HardwareSettingsPool.TryFindItemByName("HardwareBefore");
             HardwareSetting hsBefore;
 
             // When a "HardwareBefore" setting exists and the experiment's before-setting has
@@ -462,7 +462,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             {
                 if (!CurrentExperiment.BeforeHardwareSettingName.Equals("HardwareBefore"))
                 {
-                    hsBefore = this.CurrentExperiment.HardwareSettingsPool.TryFindItemByName(this.CurrentExperiment.BeforeHardwareSettingName) as HardwareSetting;
+                    hsBefore = this.CurrentExperiment.HardwareSettingsPool.TryFindItemByName(this.CurrentExperiment.BeforeHardwareSettingName);
 
                     if (hsBefore != null)
                     {
