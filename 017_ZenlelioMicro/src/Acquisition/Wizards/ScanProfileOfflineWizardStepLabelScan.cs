@@ -73,7 +73,7 @@ public ScanProfileOfflineWizardStepLabelScan(Zenlelio.Micro.Application.Wizards.
     HardwareExperiment preExperiment = this.wizscanProfileWizard.WorkScanProfile.PreScanExperiment;
 
     // get light configuration from pre-experiment
-    HardwareSetting hsLamp = preExperiment.HardwareSettingsPool.TryFindItemByName("Preview_LabelLight") as HardwareSetting;
+    HardwareSetting hsLamp = preExperiment.HardwareSettingsPool.TryFindItemByName("Preview_LabelLight");
 
     // Lamp parameters of the reflected-light prescan lamp within the label light setting, and from
     // them the "Intensity" parameter this step reads and writes.
