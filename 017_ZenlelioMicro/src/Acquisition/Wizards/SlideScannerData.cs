@@ -426,7 +426,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 		public void ParseMtbParfocalString(string mtb)
 		{
 			mtb = mtb.Replace(',', '.');
-			String[] data = mtb.Split('|') as string[];
+			String[] data = mtb.Split('|');
 			int i = 0;
 			for (int pos = 0; i < data.Length; ++pos)
 			{
