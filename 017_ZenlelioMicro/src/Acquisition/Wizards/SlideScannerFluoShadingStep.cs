@@ -895,7 +895,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// </summary>
         private IEnumerable<FluoCalibSlide> AllSlides()
         {
-            foreach (var slide in (Wizard as SlideScannerCalibrationWizard).FluoSlideList)
+            foreach (var slide in Wizard.FluoSlideList)
             {
                 yield return slide;
             }
