@@ -611,7 +611,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 // Linear interpolation of the zero between the two samples. For example, i20 4,
                 // d20 -2, index 5 and d21 2 give z = 4 + (-2)*(-1)/4 = 4.5.
-                double z = (double)i20 + d20 * (((double)i20 - (double)index) / (d21 - d20));
+                double z = i20 + d20 * (((double)i20 - index) / (d21 - d20));
 
 
                 int iz1 = (int)z;
@@ -619,7 +619,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 // The filter derivative is interpolated at z the same way. Because z lies in [i20,
                 // index), iz2 never exceeds index.
-                double d1z = der1[iz1] + (der1[iz2] - der1[iz1]) * (z - (double)iz1);
+                double d1z = der1[iz1] + (der1[iz2] - der1[iz1]) * (z - iz1);
 
                 d20 = d21;
                 i20 = index;
