@@ -233,7 +233,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 string mes;
                 var size = image.SubBlocks.Bounds.SizeX;
                 // The font scales with image width: 1600 px gives 30, and 3200 px gives 60.
-                int fontSize = (int)(size * 30 / 1600);
+                int fontSize = size * 30 / 1600;
                 var forGCol = System.Windows.Media.Brushes.Lime;
                 var backGCol = System.Windows.Media.Brushes.Transparent;
                 if (image != null)
