@@ -314,7 +314,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
       {
         // Reads the wavelength from the selected line's device configuration and lifts it to a
         // nullable value, so "no selection" comes back as null instead of a number.
-        return selectedLaserLineViewModel != null ? (double?)selectedLaserLineViewModel.Device.Configuration.Wavelength : null;
+        return selectedLaserLineViewModel != null ? selectedLaserLineViewModel.Device.Configuration.Wavelength : null;
       }
 
       /// <summary>
@@ -928,7 +928,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
       {
         // Same null-lifting as in the module helper: no selection yields null instead of a
         // wavelength.
-        return selectedLaserLineViewModel != null ? (double?)selectedLaserLineViewModel.Device.Configuration.Wavelength : null;
+        return selectedLaserLineViewModel != null ? selectedLaserLineViewModel.Device.Configuration.Wavelength : null;
       }
 
       /// <summary>
