@@ -1056,7 +1056,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				// The allocator call is marshalled to the WPF application's dispatcher, and this
 				// thread blocks until it returns; a running Application is required. The object
 				// result is cast to bool, and a failed cast counts as not activated.
-				result = (bool)Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Func<HardwareContext, bool>)delegate(HardwareContext x)
+				result = (bool)Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, delegate(HardwareContext x)
 				{
 					return HardwareAllocator.Instance.TryActivate(x);
 				}, this.hardwareContext);
@@ -1078,7 +1078,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 			{
 				// Released on the dispatcher just like activation, then disposed and cleared, so
 				// this runs at most once per instance and later calls do nothing.
-				Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action<HardwareContext>)delegate(HardwareContext x)
+				Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, delegate(HardwareContext x)
 				{
 					HardwareAllocator.Instance.Release(x);
 				}, this.hardwareContext);
