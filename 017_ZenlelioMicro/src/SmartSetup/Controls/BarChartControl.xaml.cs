@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.SmartSetup.Controls
 			double deltaX3 = toMaxX - toMinX;
 
 			// scale
-			double direction = (int)Orientation == (int)BarChart.Orientation.Upwards ? -1 : +1;
+			double direction = Orientation == BarChart.Orientation.Upwards ? -1 : +1;
 			// With ScaleMin 0, ScaleMax 100 and height 50, Upwards gives scaleX2 -0.5, so 100
 			// lands at -50; layout drops a LayoutTransform's translation and repositions the
 			// flipped bounds, leaving the zero line at the bottom.
@@ -346,7 +346,7 @@ namespace Zenlelio.Micro.SmartSetup.Controls
 
 		public static readonly DependencyProperty BarChartProperty =
 		DependencyProperty.Register("BarChart", typeof(Zenlelio.Micro.SmartSetup.ViewModels.BarChart), typeof(BarChartControl),
-		new FrameworkPropertyMetadata((Object)null, FrameworkPropertyMetadataOptions.AffectsRender, OnBarChartChanged));
+		new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender, OnBarChartChanged));
 
 		static void OnBarChartChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
 		{
