@@ -57,12 +57,12 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
             {
                 spectra.Add(new SpectrumDrawing(null,
                                                 new System.Windows.Media.Pen(Brushes.White, 0.33),
-                                                                             (IList<System.Windows.Point>)referenceSpectrum));
+                                                                             referenceSpectrum));
             }
 
             spectra.Add(new SpectrumDrawing(Brushes.White,
                                             null,
-                                            (IList<System.Windows.Point>)spectrum));
+                                            spectrum));
             intensity = spectrum.Integrate();
             referenceIntensity = referenceSpectrum.Integrate();
             // Same zero guard as the band constructor: a reference that integrates to zero leaves
