@@ -381,8 +381,8 @@ namespace CyriTix
 			if (this.crosshairs != null)
 			{
 				// The centre is half the image bounds, so 1920 by 1200 gives (960, 600).
-				this.crosshairs.CenterX = (double)(base.Bounds.SizeX / 2);
-				this.crosshairs.CenterY = (double)(base.Bounds.SizeY / 2);
+				this.crosshairs.CenterX = base.Bounds.SizeX / 2;
+				this.crosshairs.CenterY = base.Bounds.SizeY / 2;
 			}
 		}
 	}
