@@ -201,8 +201,8 @@ namespace Zenlelio.Micro.Devices
         protected virtual void LoadFromXml(IXStorage storage)
         {
             this.DocumentType = storage.GetElementValue("DocumentType", this.DocumentType);
-            this.ComponentIdPosition = storage.GetElementValue("ComponentIdPosition", (string)null);
-            this.deviceName = storage.GetElementValue("DeviceName", (string)null);
+            this.ComponentIdPosition = storage.GetElementValue("ComponentIdPosition", null);
+            this.deviceName = storage.GetElementValue("DeviceName", null);
             this.componentIdAndPropertyList.Clear();
             foreach (IXStorage entry in storage.GetElements("ComponentIdAndProperty"))
             {
@@ -212,10 +212,10 @@ namespace Zenlelio.Micro.Devices
             this.componentIdAndPropertyValues.Clear();
             foreach (IXStorage entry in storage.GetElements("ComponentIdAndPropertyValue"))
             {
-                string name = entry.GetAttributeValue("Name", (string)null);
+                string name = entry.GetAttributeValue("Name", null);
                 if (name != null)
                 {
-                    this.componentIdAndPropertyValues[name] = entry.GetAttributeValue("Value", (string)null);
+                    this.componentIdAndPropertyValues[name] = entry.GetAttributeValue("Value", null);
                 }
             }
         }
