@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Cameras.Primitives
         protected override void LoadFromXml(IXStorage storage)
         {
             base.LoadFromXml(storage);
-            string text = storage.GetAttributeValue("Registration", (string)null);
+            string text = storage.GetAttributeValue("Registration", null);
             if (!string.IsNullOrEmpty(text))
             {
                 string[] parts = text.Split(',');
