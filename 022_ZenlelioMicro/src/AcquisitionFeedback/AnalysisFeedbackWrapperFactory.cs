@@ -61,7 +61,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
         public static AnalysisFeedbackWrapperFactory Create(bool withDotValue = false)
         {
             return withDotValue
-                    ? (AnalysisFeedbackWrapperFactory)new AnalysisFeedbackWrapperFactoryWithDotValue()
+                    ? new AnalysisFeedbackWrapperFactoryWithDotValue()
                     : new AnalysisFeedbackWrapperFactoryWithoutDotValue();
         }
 
