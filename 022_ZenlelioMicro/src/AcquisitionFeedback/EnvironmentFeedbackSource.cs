@@ -73,37 +73,37 @@ namespace Zenlelio.Micro.AcquisitionFeedback
             // always cleared. Each branch reads DateTime.Now separately.
             if (observable.Id == ObservableMapping.CurrentTimeHour)
             {
-                observable.Value = (int)DateTime.Now.Hour;
+                observable.Value = DateTime.Now.Hour;
                 observable.PreviousValue = 0;
             }
             else if (observable.Id == ObservableMapping.CurrentTimeMinute)
             {
-                observable.Value = (int)DateTime.Now.Minute;
+                observable.Value = DateTime.Now.Minute;
                 observable.PreviousValue = 0;
             }
             else if (observable.Id == ObservableMapping.CurrentTimeSecond)
             {
-                observable.Value = (int)DateTime.Now.Second;
+                observable.Value = DateTime.Now.Second;
                 observable.PreviousValue = 0;
             }
             else if (observable.Id == ObservableMapping.CurrentTimeMillisecond)
             {
-                observable.Value = (int)DateTime.Now.Millisecond;
+                observable.Value = DateTime.Now.Millisecond;
                 observable.PreviousValue = 0;
             }
             else if (observable.Id == ObservableMapping.CurrentDateYear)
             {
-                observable.Value = (int)DateTime.Now.Year;
+                observable.Value = DateTime.Now.Year;
                 observable.PreviousValue = 0;
             }
             else if (observable.Id == ObservableMapping.CurrentDateMonth)
             {
-                observable.Value = (int)DateTime.Now.Month;
+                observable.Value = DateTime.Now.Month;
                 observable.PreviousValue = 0;
             }
             else if (observable.Id == ObservableMapping.CurrentDateDay)
             {
-                observable.Value = (int)DateTime.Now.Day;
+                observable.Value = DateTime.Now.Day;
                 observable.PreviousValue = 0;
             }
             else if (observable.Id == ObservableMapping.FreeDiskSpaceInMBytes)
@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.AcquisitionFeedback
             Win32.NativeMethods.GetDiskFreeSpaceEx(context.StorageHelper.FolderName, out availableBytes, out totalBytes, out freeBytes);
             // Integer division runs before the cast, so the result is whole MiB: 5,000,000,000 /
             // 1,048,576 gives 4768, and the .37 is dropped.
-            return (double)(availableBytes / (1024 * 1024));
+            return availableBytes / (1024 * 1024);
         }
 
         private void EnvironmentTimer_Elapsed(object sender, EventArgs e)
