@@ -108,8 +108,8 @@ namespace Zenlelio.Micro.AcquisitionFeedback
                 // times are milliseconds since the block start and since the experiment start; for
                 // example, a block begun 2.5 s ago gives ElapsedTime 2500.
                 experimentState.CustomMarker = markerText;
-                experimentState.ElapsedTime = (long)(int)DateTime.UtcNow.Subtract(this.context.AcquistionBlockStart).TotalMilliseconds; // add elapsed time
-                experimentState.TotalElapsedTime = (long)(int)DateTime.UtcNow.Subtract(this.context.ExperimentStart).TotalMilliseconds;
+                experimentState.ElapsedTime = (int)DateTime.UtcNow.Subtract(this.context.AcquistionBlockStart).TotalMilliseconds; // add elapsed time
+                experimentState.TotalElapsedTime = (int)DateTime.UtcNow.Subtract(this.context.ExperimentStart).TotalMilliseconds;
 
                 ServiceManager.Instance.TakeResponseAsync(new ResponseTask(null, "ExperimentState", experimentState));
             }
@@ -374,13 +374,13 @@ namespace Zenlelio.Micro.AcquisitionFeedback
                 throw new ArgumentOutOfRangeException("TrackIndex", "The provided track/channel index is not available in multi tracks collection of running acquisition block!");
             }
             
-            TrackData track = mtd.Tracks[trackIndex - 1] as TrackData;
+            TrackData track = mtd.Tracks[trackIndex - 1];
             if (channelIndex < 1 || channelIndex > track.Channels.Count)
             {
                 throw new ArgumentOutOfRangeException("Channelndex", "The provided channel index is not available in channels collection of specified track!");
             }
 
-            ChannelData channel = track.Channels[channelIndex - 1] as ChannelData;
+            ChannelData channel = track.Channels[channelIndex - 1];
             // If the channel has no ExposureTime parameter, nothing is changed or logged.
             // Otherwise the value is written into the block's parameter object, and no hardware
             // request is sent from here.
