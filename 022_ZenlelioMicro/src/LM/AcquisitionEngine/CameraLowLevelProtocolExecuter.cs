@@ -537,7 +537,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                 // Context must be the acquisition engine's Context type, otherwise this cast
                 // throws InvalidCastException.
-                this.experimentStateHelper = ((Zenlelio.Micro.AcquisitionEngine.Context)Context).Get<ExperimentStateHelper>();
+                this.experimentStateHelper = Context.Get<ExperimentStateHelper>();
 
                 // The flag, the error object and the wait handle are all prepared before the
                 // camera starts, because Finished, Error or InitialCameraReady may fire as soon as
@@ -848,7 +848,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 this.continuousAcquisitionStarting = false;
 
                 // Any positive LostFrames value makes Stop add a user error and return false.
-                var lostFrames = ((IHardwareComponent)this.camera).GetParameter("LostFrames");
+                var lostFrames = this.camera.GetParameter("LostFrames");
                 
                 if (lostFrames != null && Convert.ToDouble(lostFrames.Value) > 0)
                 {
