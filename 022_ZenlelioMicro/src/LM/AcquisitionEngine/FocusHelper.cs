@@ -351,7 +351,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                         // First set the autofocus data so that the devices validate all needed parameters
                         this.AdaptAutofocusData(strategyMode);
-                        Log.DebugFormat("AutofocusDeviceInfo(): Software autofocus SearchRangeType = {0}", softwareAutofocusParameters != null ? (object)softwareAutofocusParameters.SearchRangeType : null);
+                        Log.DebugFormat("AutofocusDeviceInfo(): Software autofocus SearchRangeType = {0}", softwareAutofocusParameters != null ? softwareAutofocusParameters.SearchRangeType : null);
 
                         HardwareAutofocusParameters adaptedHardwareAutofocusParameters = null;
                         // When the hardware autofocus is neither used by the strategy nor by the
