@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (actionList != null)
             {
                 HighLevelProtocolList list = actionList is ActionManager.ActionProtocolParallel
-                    ? (HighLevelProtocolList)new HighLevelProtocolParallel(this.Context)
+                    ? new HighLevelProtocolParallel(this.Context)
                     : new HighLevelProtocolSerial(this.Context);
                 foreach (ActionManager.ActionProtocolEntry child in actionList.Entries)
                 {
