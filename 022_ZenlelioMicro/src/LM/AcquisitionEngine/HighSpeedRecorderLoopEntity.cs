@@ -176,7 +176,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 {
                     foreach (TypeInformation info in strategyTypes.Values)
                     {
-                        PlugInAttribute pl = info.Attribute as PlugInAttribute;
+                        PlugInAttribute pl = info.Attribute;
                         if (pl == null)
                             continue;
 
@@ -755,11 +755,11 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             if (byteSize < kilobyte)
                 result = string.Format("{0} bytes", byteSize);
             else if (byteSize < megabyte)
-                result = string.Format("{0:F2} Kb", (double)byteSize / (double)kilobyte);
+                result = string.Format("{0:F2} Kb", byteSize / (double)kilobyte);
             else if (byteSize < gigabyte)
-                result = string.Format("{0:F2} Mb", (double)byteSize / (double)megabyte);
+                result = string.Format("{0:F2} Mb", byteSize / (double)megabyte);
             else
-                result = string.Format("{0:F2} Gb", (double)byteSize / (double)gigabyte);
+                result = string.Format("{0:F2} Gb", byteSize / (double)gigabyte);
 
             return result;
         }
