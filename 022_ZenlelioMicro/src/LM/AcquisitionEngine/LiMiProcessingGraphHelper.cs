@@ -278,7 +278,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             var simActive = false;
             // The search stops at the first acquisition block with an activated ApoTome phase
             // setup. SIM then overrides any subtype taken from the ImageType tag.
-            foreach (var experimentBlock in ((HardwareExperiment)this.Context.Experiment).ExperimentBlocks)
+            foreach (var experimentBlock in this.Context.Experiment.ExperimentBlocks)
             {
                 var block = experimentBlock as AcquisitionBlock;
                 if (block != null)
