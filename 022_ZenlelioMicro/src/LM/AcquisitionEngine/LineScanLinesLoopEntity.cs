@@ -1936,7 +1936,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                             // false result is only logged.
                             var graphHelper = Context.ProcessingGraphHelper as LiMiProcessingGraphHelper;
                             if (graphHelper.AddFrame(imageId, Context.ExperimentState.Clone() as ExperimentStateData, Context.ExperimentState,
-                                  supportpoint.X, supportpoint.Y, supportpoint.Z, null, (IDataGrabberComponent)cameraComponent, null))
+                                  supportpoint.X, supportpoint.Y, supportpoint.Z, null, cameraComponent, null))
                             {
                                 images2Store++;
 
