@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 FocusActionEventMetadata.FocusActionResult result = success ? FocusActionEventMetadata.FocusActionResult.Success : FocusActionEventMetadata.FocusActionResult.Failure;
 
                 double posPost = ( HardwareManager.Instance.HardwareComponentById( "MTBFocus" ) as MtbFocus ).GetPosition();
-                ( (Zenlelio.Micro.AcquisitionEngine.Context)this.Context ).Get<FocusHelper>().WriteFocusActionEvent( FocusActionEventMetadata.FocusActionType.DefiniteFocusInitialize, result, posPre, posPost, null /* no deviation */, watch.Elapsed.TotalSeconds, time, null, true );
+                this.Context.Get<FocusHelper>().WriteFocusActionEvent( FocusActionEventMetadata.FocusActionType.DefiniteFocusInitialize, result, posPre, posPost, null /* no deviation */, watch.Elapsed.TotalSeconds, time, null, true );
 
                 // A failed initialization is only logged. The reply below is still sent, so the
                 // sender learns that the call completed, not that it succeeded.
@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // A stabilization run reports the stabilizer's current deviation in micrometres,
                 // whereas the initialization event passes no deviation.
                 var deviation = this.focusStabilizer.Component.GetDeviation( "µm" );
-                ( (Zenlelio.Micro.AcquisitionEngine.Context)this.Context ).Get<FocusHelper>().WriteFocusActionEvent( FocusActionEventMetadata.FocusActionType.DefiniteFocusStabilize, result, posPre, posPost, deviation, watch.Elapsed.TotalSeconds, time, null, true );
+                this.Context.Get<FocusHelper>().WriteFocusActionEvent( FocusActionEventMetadata.FocusActionType.DefiniteFocusStabilize, result, posPre, posPost, deviation, watch.Elapsed.TotalSeconds, time, null, true );
 
                 // On failure with the axis in reference mode, the axis is moved back to its stored
                 // reference position. Reference mode is switched off only for the move and
