@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 return;
             }
 
-            if (((HardwareExperiment)this.Context.Experiment).RunMode.HasFlag(ExperimentRunMode.CreateDocument))
+            if (this.Context.Experiment.RunMode.HasFlag(ExperimentRunMode.CreateDocument))
             {
                 // Step - 1: Find out whether there are any channel setups (NOT CHANNEL GROUPS!) with a different order
 
@@ -262,7 +262,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     {
                         foreach (var channel in track.Channels)
                         {
-                            if (channel.IsActivated && ((HardwareExperiment)this.Context.Experiment).RunMode.HasFlag(ExperimentRunMode.CreateDocument))
+                            if (channel.IsActivated && this.Context.Experiment.RunMode.HasFlag(ExperimentRunMode.CreateDocument))
                             {
                                 this.ImageSubBlocks.Add(new ImageSubBlock());
                             }
