@@ -183,7 +183,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 {
                     // Update HardwareManager after finish of acquisition block execution.
                     Zenlelio.Micro.Hardware.HardwareManager.Instance.IsSilent = false;
-                    Zenlelio.Micro.Hardware.HardwareManager.Instance.UpdateClientWithFullHardwareSetting((Zenlelio.Micro.Hardware.RequestBase)this.Request);
+                    Zenlelio.Micro.Hardware.HardwareManager.Instance.UpdateClientWithFullHardwareSetting(this.Request);
                 }
             }
 
@@ -935,7 +935,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 if (ldi != null && !fastPerfromFailedWithProtcolGenerationProblem)
                 {
                     ldi.MessageType = UserInformationType.Info;
-                    ServiceManager.Instance.TakeUserInformationAsync((Zenlelio.Micro.Hardware.RequestBase)Context.ExperimentRequest, ldi);
+                    ServiceManager.Instance.TakeUserInformationAsync(Context.ExperimentRequest, ldi);
                 }
 
 
@@ -944,7 +944,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
                 if (udi != null && !fastPerfromFailedWithProtcolGenerationProblem)
                 {
-                    ServiceManager.Instance.TakeUserInformationAsync((Zenlelio.Micro.Hardware.RequestBase)Context.ExperimentRequest, udi);
+                    ServiceManager.Instance.TakeUserInformationAsync(Context.ExperimentRequest, udi);
                 }
             }
 
