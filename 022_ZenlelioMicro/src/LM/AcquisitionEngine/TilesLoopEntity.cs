@@ -484,7 +484,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                              focus,
                                              new Zenlelio.Micro.ParameterCollection(
                                                  Zenlelio.Micro.ComponentId.FromString(
-                                                 ((Zenlelio.Micro.Hardware.HardwareComponent)focus).ComponentId),
+                                                 focus.ComponentId),
                                                                                  new Zenlelio.Micro.Parameter("IsReferenceMode", true)), false, true));
                     }
 
