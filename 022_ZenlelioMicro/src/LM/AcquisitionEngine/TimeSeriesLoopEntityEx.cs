@@ -85,7 +85,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // from zero, otherwise the total continues from the experiment's current value.
             if (AcquisitionBlock.TimeSeriesData() != null)
             {
-                if (((HardwareExperiment)Experiment).RunMode.HasFlag(ExperimentRunMode.Resumed))
+                if (Experiment.RunMode.HasFlag(ExperimentRunMode.Resumed))
                 {
                     timeIndexOffset = 0;
                 }
@@ -333,7 +333,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                                 {
                                     copyImage.AssignFrom(currentImage);
                                     CameraImageStreamPool.Instance.EndPush(LiMiStorageHelper.DelayedImageWriteQueueId);
-                                    (Context.ProcessingGraphHelper as LiMiProcessingGraphHelper).AddFrame(queueID, Context.ExperimentState.Clone() as ExperimentStateData, Context.ExperimentState, null, null, null, null, (IDataGrabberComponent)camera, null);
+                                    (Context.ProcessingGraphHelper as LiMiProcessingGraphHelper).AddFrame(queueID, Context.ExperimentState.Clone() as ExperimentStateData, Context.ExperimentState, null, null, null, null, camera, null);
                                 }
 
                                 image.EndAccess();
