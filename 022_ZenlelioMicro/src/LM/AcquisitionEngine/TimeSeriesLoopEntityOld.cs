@@ -419,7 +419,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 this.focusHelper.SetRequestStateForTimeSeriesLoop(protocol, 0);
 
                 // Add the pre-settings.
-                protocol.Add(ActionManager.Instance.PerformExperimentAction((Zenlelio.Micro.ParameterCollectionGroup)null, true).Second);
+                protocol.Add(ActionManager.Instance.PerformExperimentAction(null, true).Second);
 
                 // ... all experiment setups ...
                 HighLevelProtocolSerial innerProtocol = new HighLevelProtocolSerial(Context);
