@@ -415,8 +415,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             {
                 // A new brush is built on every read, so it always reflects the current Color, and
                 // changing the returned brush never changes this phase's Color.
-                SolidColorBrush tempBrush = new SolidColorBrush(this.Color);
-                return tempBrush;
+                return new SolidColorBrush(this.Color);
             }
         }
 
