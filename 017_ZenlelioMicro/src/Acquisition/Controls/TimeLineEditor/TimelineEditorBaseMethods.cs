@@ -100,8 +100,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             // ticks, so fractional milliseconds are kept. For example, 1234.9 ms becomes
             // 12,349,000 ticks.
             long span = (long)Math.Round(timeSpanMilliseconds * 10000);
-            TimeSpan resultTimespan = new TimeSpan(span);
-            return resultTimespan;
+            return new TimeSpan(span);
         }
 
         /// <summary>
