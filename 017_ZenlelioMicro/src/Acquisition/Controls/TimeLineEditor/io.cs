@@ -456,8 +456,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
         public double CalculateLeftPosition()
         {
             double offset = (double)GetValue(TimeLineControlStartOffsetProperty);
-            double result = StartExperimentBlockOffset - offset;
-            return result;
+            return StartExperimentBlockOffset - offset;
         }
 
         /// <summary>
