@@ -966,8 +966,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         private double GetDelayInMS(AcquisitionBlock experimentBlock, TimeLineEditorPhaseModeAfterDelay timeLineEditorPhaseModeAfterDelay)
         {
-            double time = ConvertTimeUnitToMs(experimentBlock, timeLineEditorPhaseModeAfterDelay.DelayUnitLevel, timeLineEditorPhaseModeAfterDelay.Delay);
-            return time;
+            return ConvertTimeUnitToMs(experimentBlock, timeLineEditorPhaseModeAfterDelay.DelayUnitLevel, timeLineEditorPhaseModeAfterDelay.Delay);
         }
 
         /// <summary>
@@ -975,8 +974,7 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         private double GetIntervalInMS(AcquisitionBlock experimentBlock, TimelineEditorActionSetInterval timelineEditorActionSetInterval)
         {
-            double time = ConvertTimeUnitToMs(experimentBlock, timelineEditorActionSetInterval.Unit, timelineEditorActionSetInterval.Interval);
-            return time;
+            return ConvertTimeUnitToMs(experimentBlock, timelineEditorActionSetInterval.Unit, timelineEditorActionSetInterval.Interval);
         }
 
         /// <summary>
