@@ -233,8 +233,7 @@ namespace Zenlelio.Micro.Acquisition.Windows
         private ImageAnalysisSetting GetSelectedImageAnalysisSetting()
         {
             IEnumerable<ImageAnalysisSetting> imageAnalysisSettingEnumerable = analysisSettingSelector.SelectedItem as IEnumerable<ImageAnalysisSetting>;
-            ImageAnalysisSetting script = imageAnalysisSettingEnumerable == null ? null : imageAnalysisSettingEnumerable.Single();
-            return script;
+            return imageAnalysisSettingEnumerable == null ? null : imageAnalysisSettingEnumerable.Single();
         }
 
         /// <summary>
