@@ -236,8 +236,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 				return Int32Rect.Empty;
 			}
 
-			Int32Rect rectUse = new Int32Rect(xLeft, yTop, width, height);
-			return rectUse;
+			return new Int32Rect(xLeft, yTop, width, height);
 		}
 		
 		private bool InInsideRect(Int32Rect rectImage, Int32Rect rectRoi)
