@@ -885,8 +885,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             calibration.RefreshComponentIdAndPropertyListFromCurrent(false);
 
-            bool added = CalibrationManager.Instance.AddCalibration(calibration, true);
-            return added;
+            return CalibrationManager.Instance.AddCalibration(calibration, true);
         }
 
         /// <summary>
