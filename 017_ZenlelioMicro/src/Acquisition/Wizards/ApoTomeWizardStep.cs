@@ -862,8 +862,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
 		private ParameterCollectionGroup GatherCalibrationParameters()
 		{
-			ParameterCollectionGroup calibrationParameters = new ParameterCollectionGroup();
-			return calibrationParameters;
+			return new ParameterCollectionGroup();
 		}
 
 		private void FindCalibrationChannels()
