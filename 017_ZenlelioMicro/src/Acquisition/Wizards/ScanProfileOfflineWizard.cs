@@ -1033,8 +1033,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             get
             {
-                string result = string.Empty;
-                return result;
+                return string.Empty;
             }
         }
 
@@ -1395,8 +1394,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             DimensionSetup setFocusDimen = block.GetDimensionSetup(typeof(LineScanSetup));
                             if (setFocusDimen != null)
                             {
-                                double offset = ((LineScanSetup)setFocusDimen).FmapMagicOffset;
-                                return offset;
+                                return ((LineScanSetup)setFocusDimen).FmapMagicOffset;
                             }
                         }
                     }
