@@ -2467,8 +2467,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             DimensionSetup lsetup = acqBlock.GetDimensionSetup(typeof(LineScanSetup));
                             if (lsetup != null)
                             {
-                                double fmoffset = ((LineScanSetup)lsetup).FmapMagicOffset;
-                                return fmoffset;
+                                return ((LineScanSetup)lsetup).FmapMagicOffset;
                             }
                         }
                     }
