@@ -417,8 +417,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 // After InitializeHardware sorts the array, index 0 is the lowest magnification.
                 // If LoadOpticalData has replaced the array, it is whatever entry the file stored
                 // first.
-                double startMag = OpticArray[0].Magnification;
-                return startMag;
+                return OpticArray[0].Magnification;
             }
         }
 
