@@ -989,8 +989,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         {
             var scale = magnification / 2.5;
 
-            double dist = 300 / scale;
-            return dist;
+            return 300 / scale;
         }
 
         /// <summary>
