@@ -202,8 +202,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards {
             // Puts the decision and the option on indented lines below the base message, using
             // their ToString output. Invariant culture keeps the layout independent of the UI
             // language.
-            string message = string.Format(CultureInfo.InvariantCulture, "{0}\n    {1}\n    {2}", baseMessage, decision, option);
-            return message;
+            return string.Format(CultureInfo.InvariantCulture, "{0}\n    {1}\n    {2}", baseMessage, decision, option);
         }
 
         /// <summary>
