@@ -166,8 +166,7 @@ namespace Zenlelio.Micro.SmartSetup.Controls
 				0.0, scaleX2,
 				translationX, translationX2);
 
-			MatrixTransform transformation = new MatrixTransform(matrix);
-			return transformation;
+			return new MatrixTransform(matrix);
 		}
 
 		/// <summary>
