@@ -417,8 +417,7 @@ namespace Zenlelio.Micro.SmartSetup.Controls
         offsetX,
         offsetY);
 
-      var transformationMatrix = new MatrixTransform(matrix);
-      return transformationMatrix;
+      return new MatrixTransform(matrix);
     }
   }
 }
