@@ -589,8 +589,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                     }
                 }
             }
-            BarChart barChart = new BarChart(bars);
-            return barChart;
+            return new BarChart(bars);
         }
 
         /// <summary>
@@ -702,8 +701,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
                     }
                 }
             }
-            BarChart barChart = new BarChart(multiBars);
-            return barChart;
+            return new BarChart(multiBars);
         }
 
         /// <summary>
@@ -719,8 +717,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
 
             bars.Add(new Bar(speedEfficiency, brush));
 
-            BarChart barChart = new BarChart(bars);
-            return barChart;
+            return new BarChart(bars);
         }
 
         /// <summary>
