@@ -984,8 +984,7 @@ namespace Zenlelio.Micro.Devices.Cameras
             get
             {
                 // Returns an empty string when no calibration id has been reported.
-                string value = GetParameterValue(actualParameters, "DualCameraCalibrationId", string.Empty);
-                return value;
+                return GetParameterValue(actualParameters, "DualCameraCalibrationId", string.Empty);
             }
             set { SetParameterValue(targetParameters, "DualCameraCalibrationId", value); }
         }
@@ -3205,8 +3204,7 @@ namespace Zenlelio.Micro.Devices.Cameras
         {
             // Tracked and reported through AcquireSnapImageCompleted only. No dedicated completion
             // event is attached.
-            CameraFunction function = CreateFunction("ResetCameraParameters", DeviceId, ComponentId);
-            return function;
+            return CreateFunction("ResetCameraParameters", DeviceId, ComponentId);
         }
 
         /// <summary>
