@@ -280,8 +280,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 cameraPositionList.Add(ComponentIds.HalfPupilAngleChanger, new Parameter("Position", angleChangerPosition.Value));
             }
 
-            Pair<bool, ActionProtocolEntry> halfPupilProtocol = ActionManager.Instance.PerformExperimentAction(cameraPositionList, isProtocolMode, executionMode);
-            return halfPupilProtocol;
+            return ActionManager.Instance.PerformExperimentAction(cameraPositionList, isProtocolMode, executionMode);
         }
     }
 }
