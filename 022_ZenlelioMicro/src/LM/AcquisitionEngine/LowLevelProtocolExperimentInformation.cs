@@ -292,8 +292,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// </summary>
         public ILowLevelProtocolInformation GetComponentInformation(string componentId)
         {
-            LowLevelProtocolComponentInformation component = GetComponentInformationEx(componentId);
-            return component;
+            return GetComponentInformationEx(componentId);
         }
 
         /// <summary>
