@@ -303,8 +303,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                 // Not a specific fast command
                 default:
                     // Any other key goes to the base class, and its result is returned directly.
-                    bool result = base.ExecuteFastMessage(dataKey, data);
-                    return result;
+                    return base.ExecuteFastMessage(dataKey, data);
                 }
             }
             catch (Exception e)
