@@ -460,8 +460,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
         /// <returns>Returns true if the mode could be stopped, otherwise false.</returns>
         private bool StopRingBufferMode()
         {
-            bool ok = MtbSutterLambdaDGController.StopTriggerBufferMode(true);
-            return ok;
+            return MtbSutterLambdaDGController.StopTriggerBufferMode(true);
         }
 
         #endregion ILowLevelProtocolExecuter Methods
