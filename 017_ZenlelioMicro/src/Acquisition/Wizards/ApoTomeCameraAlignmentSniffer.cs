@@ -125,7 +125,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         /// Backing delegate for AlignmentAngleAvailable. It is replaced atomically by the accessors
         /// below and invoked in LiveImageDocument_DataChanged.
         /// </summary>
-        private EventHandler<ApoTomeCameraAlignmentEventArgs> go;
+        private EventHandler<ApoTomeCameraAlignmentEventArgs> alignmentAngleAvailable;
 
         /// <summary>
         /// Constructor.
@@ -164,14 +164,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             add
             {
                 EventHandler<ApoTomeCameraAlignmentEventArgs> comparand;
-                EventHandler<ApoTomeCameraAlignmentEventArgs> go = this.go;
+                EventHandler<ApoTomeCameraAlignmentEventArgs> current = this.alignmentAngleAvailable;
                 do
                 {
-                    comparand = go;
-                    EventHandler<ApoTomeCameraAlignmentEventArgs> value2 = (EventHandler<ApoTomeCameraAlignmentEventArgs>)Delegate.Combine(comparand, value);
-                    go = System.Threading.Interlocked.CompareExchange<EventHandler<ApoTomeCameraAlignmentEventArgs>>(ref this.go, value2, comparand);
+                    comparand = current;
+                    EventHandler<ApoTomeCameraAlignmentEventArgs> updated = (EventHandler<ApoTomeCameraAlignmentEventArgs>)Delegate.Combine(comparand, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<ApoTomeCameraAlignmentEventArgs>>(ref this.alignmentAngleAvailable, updated, comparand);
                 }
-                while (go != comparand);
+                while (current != comparand);
             }
 
             // Same compare-and-swap retry loop as add, with Delegate.Remove building the new
@@ -179,14 +179,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             remove
             {
                 EventHandler<ApoTomeCameraAlignmentEventArgs> comparand;
-                EventHandler<ApoTomeCameraAlignmentEventArgs> go = this.go;
+                EventHandler<ApoTomeCameraAlignmentEventArgs> current = this.alignmentAngleAvailable;
                 do
                 {
-                    comparand = go;
-                    EventHandler<ApoTomeCameraAlignmentEventArgs> value2 = (EventHandler<ApoTomeCameraAlignmentEventArgs>)Delegate.Remove(comparand, value);
-                    go = System.Threading.Interlocked.CompareExchange<EventHandler<ApoTomeCameraAlignmentEventArgs>>(ref this.go, value2, comparand);
+                    comparand = current;
+                    EventHandler<ApoTomeCameraAlignmentEventArgs> updated = (EventHandler<ApoTomeCameraAlignmentEventArgs>)Delegate.Remove(comparand, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<ApoTomeCameraAlignmentEventArgs>>(ref this.alignmentAngleAvailable, updated, comparand);
                 }
-                while (go != comparand);
+                while (current != comparand);
             }
         }
 
@@ -258,14 +258,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // Subscribers always receive the current error code. On an invalid frame the line and
             // angle still hold the values left by the last valid frame.
-            if (this.go != null)
+            if (this.alignmentAngleAvailable != null)
             {
                 Point line_start = new Point(this.line.X1, this.line.Y1);
                 Point line_end = new Point(this.line.X2, this.line.Y2);
                 Point rect_start = this.firstRectangleStart;
                 Point rect_end = this.firstRectangleEnd;
                 // The error enum is passed as its int value, so OK arrives as 0 and Analyzer as 6.
-                this.go(this, new ApoTomeCameraAlignmentEventArgs(this.angle, this.isValid, (int)this.error, line_start, line_end, rect_start, rect_end));
+                this.alignmentAngleAvailable(this, new ApoTomeCameraAlignmentEventArgs(this.angle, this.isValid, (int)this.error, line_start, line_end, rect_start, rect_end));
             }
 
             // The lock is released only after subscribers return, so frames that arrive while a
