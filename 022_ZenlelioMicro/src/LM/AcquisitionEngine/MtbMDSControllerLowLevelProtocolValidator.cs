@@ -56,33 +56,33 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             if (aotf1 != null)
             {
-                var val = LowLevelProtocolDispatcher.GetValidator(aotf1) as MtbMultiChannelAOTFLowLevelProtocolValidator;
-                if (val != null)
+                var aotfValidator = LowLevelProtocolDispatcher.GetValidator(aotf1) as MtbMultiChannelAOTFLowLevelProtocolValidator;
+                if (aotfValidator != null)
                 {
                     // A mode from the AOTF validator is taken over only if it is not
                     // SoftwareTrigger and compares lower than the current value in the enum's
                     // order, so SoftwareTrigger from an AOTF never overrides HardwareTrigger.
-                    if (val.CalculatedTriggerMode != ExperimentTriggerMode.Software &&
-                        val.CalculatedTriggerMode < validatedTriggerMode)
+                    if (aotfValidator.CalculatedTriggerMode != ExperimentTriggerMode.Software &&
+                        aotfValidator.CalculatedTriggerMode < validatedTriggerMode)
                     {
-                        validatedTriggerMode = val.CalculatedTriggerMode;
-                        validatedTriggerModeReason = val.ReasonForTriggerMode;
+                        validatedTriggerMode = aotfValidator.CalculatedTriggerMode;
+                        validatedTriggerModeReason = aotfValidator.ReasonForTriggerMode;
                     }
                 }
             }
 
             if (aotf2 != null)
             {
-                var val = LowLevelProtocolDispatcher.GetValidator(aotf2) as MtbMultiChannelAOTFLowLevelProtocolValidator;
-                if (val != null)
+                var aotfValidator = LowLevelProtocolDispatcher.GetValidator(aotf2) as MtbMultiChannelAOTFLowLevelProtocolValidator;
+                if (aotfValidator != null)
                 {
                     // The second AOTF is compared against the value left by the first, so the
                     // lower of the two wins, and on a tie the first one's reason stays.
-                    if (val.CalculatedTriggerMode != ExperimentTriggerMode.Software &&
-                        val.CalculatedTriggerMode < validatedTriggerMode)
+                    if (aotfValidator.CalculatedTriggerMode != ExperimentTriggerMode.Software &&
+                        aotfValidator.CalculatedTriggerMode < validatedTriggerMode)
                     {
-                        validatedTriggerMode = val.CalculatedTriggerMode;
-                        validatedTriggerModeReason = val.ReasonForTriggerMode;
+                        validatedTriggerMode = aotfValidator.CalculatedTriggerMode;
+                        validatedTriggerModeReason = aotfValidator.ReasonForTriggerMode;
                     }
                 }
             }
