@@ -31,14 +31,14 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels {
         /// </summary>
         public override string Name {
             get {
-                int num = this.Proposal.ParameterCollections.Count;
-                if (num == 0) {
+                int collectionCount = this.Proposal.ParameterCollections.Count;
+                if (collectionCount == 0) {
                     return string.Format("{0}", this.DeviceName);
                 }
-                else if (num == 1 && this.Proposal.ParameterCollections[0].Count == 0) {
+                else if (collectionCount == 1 && this.Proposal.ParameterCollections[0].Count == 0) {
                     return string.Format("{0}", this.DeviceName);
                 }
-                return string.Format("{0} ({1})", this.DeviceName, num);
+                return string.Format("{0} ({1})", this.DeviceName, collectionCount);
             }
         }
         
