@@ -415,7 +415,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
 
             // ExperimentState.TracksCurrent is overridden while the action entries are generated
             // and restored further down, so it keeps its previous value once this method returns.
-            int temp = this.Context.ExperimentState.TracksCurrent;
+            int savedTracksCurrent = this.Context.ExperimentState.TracksCurrent;
 
             // Insert start bleaching marker
             bleachingProtocol.Entries.Add(new HighLevelProtocolMarker(this.Context, HighLevelProtocolMarker.MarkerType.BeginBleaching));
@@ -449,7 +449,7 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
             // them forms one bleaching section.
             bleachingProtocol.Entries.Add(new HighLevelProtocolMarker(this.Context, HighLevelProtocolMarker.MarkerType.EndBleaching));
 
-            this.Context.ExperimentState.TracksCurrent = temp;
+            this.Context.ExperimentState.TracksCurrent = savedTracksCurrent;
 
             // With repetition, two branches run for every time point. Branch A bleaches when
             // IndexT equals firstIndex + 1 or when FRAPCounter is a multiple of Repetition. Branch
