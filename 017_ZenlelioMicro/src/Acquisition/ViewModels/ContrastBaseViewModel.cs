@@ -349,14 +349,14 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
             }
 
             // get item
-            ChannelContrastObject item2 = item as ChannelContrastObject;
-            if (item2 == null)
+            ChannelContrastObject contrastObject = item as ChannelContrastObject;
+            if (contrastObject == null)
             {
                 return false;
             }
 
             // check if contrast Object name contains the filter string
-            if (item2.Name.IndexOf(this.filterString, StringComparison.OrdinalIgnoreCase) >= 0)
+            if (contrastObject.Name.IndexOf(this.filterString, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return true;
             }
