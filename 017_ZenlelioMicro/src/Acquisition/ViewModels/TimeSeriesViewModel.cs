@@ -1541,21 +1541,21 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
                         timeSeriesSetup.Duration,
                         timeSeriesSetup.DurationUnit);
                     double duration = durationFromExtendedTimeUnit.TotalMilliseconds;
-                    double temp = GetTimeSpanFromStandardTimeUnit(timeSeriesSetup.Interval, timeSeriesSetup.IntervalUnit).
+                    double period = GetTimeSpanFromStandardTimeUnit(timeSeriesSetup.Interval, timeSeriesSetup.IntervalUnit).
                         TotalMilliseconds;
-                    double number2 = GetMinimumDimensionSnapDuration(acquisitionBlock);
+                    double snapDuration = GetMinimumDimensionSnapDuration(acquisitionBlock);
                     // A cycle cannot be shorter than the acquisition itself, so the larger of the
                     // interval and the snap time is used as the period.
-                    temp = temp > number2 ? temp : number2;
-                    if (temp > 0)
+                    period = period > snapDuration ? period : snapDuration;
+                    if (period > 0)
                     {
                         // For example, 10000 ms at a 3000 ms period gives floor 3, then 4 because
                         // of the remainder, then 5 for the starting point. With 9000 ms the
                         // remainder is 0, which gives 3 and then 4. A period equal to or longer
                         // than the duration gives 1.
-                        timePointCount = (int)Math.Floor(duration / temp);
-                        timePointCount = ((duration % temp) == 0) ? timePointCount : timePointCount + 1;
-                        if (temp < duration)
+                        timePointCount = (int)Math.Floor(duration / period);
+                        timePointCount = ((duration % period) == 0) ? timePointCount : timePointCount + 1;
+                        if (period < duration)
                         {
                             ++timePointCount;
                         }
