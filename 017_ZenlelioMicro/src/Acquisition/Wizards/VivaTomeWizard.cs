@@ -49,11 +49,11 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         private const GraphicLayerUsage CenterLineUsage = GraphicLayerUsage.InfoHigh;
         private const GraphicLayerUsage CenterGridUsage = GraphicLayerUsage.Default;
         /// <summary>
-        /// Layer flags given as raw integer casts; they are OR-ed into the layer's existing flags,
-        /// so flags already set on that layer are kept.
+        /// Layer flags; they are OR-ed into the layer's existing flags, so flags already set on
+        /// that layer are kept.
         /// </summary>
-        private const GraphicLayerFlags CenterLineLayerFlags = (GraphicLayerFlags)410;
-        private const GraphicLayerFlags CenterGridLayerFlags = (GraphicLayerFlags)254;
+        private const GraphicLayerFlags CenterLineLayerFlags = GraphicLayerFlags.ElementsNoCreate | GraphicLayerFlags.ElementsNoResize | GraphicLayerFlags.ElementsNoRemove | GraphicLayerFlags.ElementsNoRotate | GraphicLayerFlags.NoPersist;
+        private const GraphicLayerFlags CenterGridLayerFlags = GraphicLayerFlags.ElementsNoAction;
         #endregion
 
         #region Fields
