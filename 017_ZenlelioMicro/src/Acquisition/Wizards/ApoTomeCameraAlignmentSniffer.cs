@@ -439,21 +439,21 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             for (int i = 0; i < _MAXRECTANGLES; ++i)
             {
-                LineGraphics dummy = new LineGraphics();
+                LineGraphics profileLine = new LineGraphics();
                 int center_x = (int)(first + 0.5);
                 // center_y is the profile's upper end (start row minus height), and top holds the
                 // same column as center_x, so the line is vertical at x = center_x.
                 int center_y = (int)(currentFoundLineStartY - height + 0.5);
                 int top = center_x;
                 int bottom = center_y + extendedHeight;
-                dummy.X1 = center_x;
-                dummy.Y1 = center_y;
-                dummy.X2 = top;
-                dummy.Y2 = bottom;
+                profileLine.X1 = center_x;
+                profileLine.Y1 = center_y;
+                profileLine.X2 = top;
+                profileLine.Y2 = bottom;
 
                 // Stops with Outside once the recentred profile reaches within 1 px of the top or
                 // bottom edge. This can happen as the trace drifts along a steep bar.
-                if (dummy.Y1 <= 1 || dummy.Y2 + 1 >= this.imageSizeY)
+                if (profileLine.Y1 <= 1 || profileLine.Y2 + 1 >= this.imageSizeY)
                 {
                     this.error = ApoTomeAlignmentError.Outside;
                     break;
@@ -461,12 +461,12 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 // The stroke thickness makes the profile a band one period wide instead of a
                 // single pixel column.
-                dummy.StrokeThickness = width;
+                profileLine.StrokeThickness = width;
 
                 ImageAnalyzer analyzer = new ImageAnalyzer()
                 {
                     ImageDocument = this.liveImageDocument,
-                    ProfileGraphicElement = dummy,
+                    ProfileGraphicElement = profileLine,
                     PixelDistance = 1,
                     ImageAccessorBounds = this.liveImageDocument.Bounds
                 };
@@ -526,16 +526,16 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 else if (findBarCount > 1)
                 {
                     int indexBest = 0;
-                    double tmpd = findBarResult[0] + dummy.Y1;
-                    double tmpd2 = Math.Abs(tmpd - currentFoundLineStartY);
+                    double barPosition = findBarResult[0] + profileLine.Y1;
+                    double bestDistance = Math.Abs(barPosition - currentFoundLineStartY);
                     for (int fb = 1; fb < findBarCount; ++fb)
                     {
-                        tmpd = findBarResult[fb] + dummy.Y1;
+                        barPosition = findBarResult[fb] + profileLine.Y1;
 
-                        if (Math.Abs(tmpd - currentFoundLineStartY) < tmpd2)
+                        if (Math.Abs(barPosition - currentFoundLineStartY) < bestDistance)
                         {
                             indexBest = fb;
-                            tmpd2 = Math.Abs(tmpd - currentFoundLineStartY);
+                            bestDistance = Math.Abs(barPosition - currentFoundLineStartY);
                         }
                     }
 
@@ -547,7 +547,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
                 this.positionX[i] = first;
                 // Converts the profile offset to an image row by adding the profile's start row.
-                this.positionY[i] = findBarResult[0] + dummy.Y1;
+                this.positionY[i] = findBarResult[0] + profileLine.Y1;
 
                 if (i >= 1)
                 {
@@ -636,7 +636,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             for (int i = 0; i < _MAXRECTANGLES; ++i)
             {
-                LineGraphics dummy = new LineGraphics();
+                LineGraphics profileLine = new LineGraphics();
                 int center_x = (int)(first + 0.5);
                 // The names are swapped here. center_x holds the strip's row and center_y the
                 // profile's left column, so the assignments below build a horizontal line at row
@@ -644,25 +644,25 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 int center_y = (int)(currentFoundLineStartX - width + 0.5);
                 int top = center_x;
                 int bottom = center_y + extendedWidth;
-                dummy.X1 = center_y;
-                dummy.Y1 = center_x;
-                dummy.X2 = bottom;
-                dummy.Y2 = top;
+                profileLine.X1 = center_y;
+                profileLine.Y1 = center_x;
+                profileLine.X2 = bottom;
+                profileLine.Y2 = top;
 
                 // Stops with Outside once the recentred profile comes within 1 px of the left or
                 // right edge.
-                if (dummy.X1 <= 1 || dummy.X2 + 1 >= this.imageSizeX)
+                if (profileLine.X1 <= 1 || profileLine.X2 + 1 >= this.imageSizeX)
                 {
                     this.error = ApoTomeAlignmentError.Outside;
                     break;
                 }
 
-                dummy.StrokeThickness = height;
+                profileLine.StrokeThickness = height;
 
                 ImageAnalyzer analyzer = new ImageAnalyzer()
                 {
                     ImageDocument = this.liveImageDocument,
-                    ProfileGraphicElement = dummy,
+                    ProfileGraphicElement = profileLine,
                     PixelDistance = 1,
                     ImageAccessorBounds = this.liveImageDocument.Bounds
                 };
@@ -717,15 +717,15 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 else if (findBarCount > 1)
                 {
                     int indexBest = 0;
-                    double tmpd = findBarResult[0] + dummy.X1;
-                    double tmpd2 = Math.Abs(tmpd - currentFoundLineStartX);
+                    double barPosition = findBarResult[0] + profileLine.X1;
+                    double bestDistance = Math.Abs(barPosition - currentFoundLineStartX);
                     for (int fb = 1; fb < findBarCount; ++fb)
                     {
-                        tmpd = findBarResult[fb] + dummy.X1;
-                        if (Math.Abs(tmpd - currentFoundLineStartX) < tmpd2)
+                        barPosition = findBarResult[fb] + profileLine.X1;
+                        if (Math.Abs(barPosition - currentFoundLineStartX) < bestDistance)
                         {
                             indexBest = fb;
-                            tmpd2 = Math.Abs(tmpd - currentFoundLineStartX);
+                            bestDistance = Math.Abs(barPosition - currentFoundLineStartX);
                         }
                     }
 
@@ -736,7 +736,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 }
 
                 // Converts the profile offset to an image column by adding the profile's left end.
-                this.positionX[i] = findBarResult[0] + dummy.X1;
+                this.positionX[i] = findBarResult[0] + profileLine.X1;
                 this.positionY[i] = first;
 
                 if (i >= 1)
