@@ -702,8 +702,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 // the template, including the hidden adorner control while a drag is in progress.
                 if (this.Children[i] is TimeLinePhaseControl)
                 {
-                    var tmp = (this.Children[i] as TimeLinePhaseControl);
-                    tmp.ContentTemplate = dataTemplate;
+                    var phaseControl = (this.Children[i] as TimeLinePhaseControl);
+                    phaseControl.ContentTemplate = dataTemplate;
                 }
             }
         }
