@@ -64,9 +64,9 @@ namespace CyriTix.Controls
 		/// The defaults (255, 0, 0) agree with Color's default Colors.Red and with the bitmap the
 		/// constructor builds, so the control starts consistent.
 		/// </summary>
-		public static readonly DependencyProperty RedProperty = DependencyProperty.Register( "Red", typeof( int ), typeof( ColorSelectorControl ), new UIPropertyMetadata( (int)255 ) );
-		public static readonly DependencyProperty GreenProperty = DependencyProperty.Register( "Green", typeof( int ), typeof( ColorSelectorControl ), new UIPropertyMetadata( (int)0 ) );
-		public static readonly DependencyProperty BlueProperty = DependencyProperty.Register( "Blue", typeof( int ), typeof( ColorSelectorControl ), new UIPropertyMetadata( (int)0 ) );
+		public static readonly DependencyProperty RedProperty = DependencyProperty.Register( "Red", typeof( int ), typeof( ColorSelectorControl ), new UIPropertyMetadata( 255 ) );
+		public static readonly DependencyProperty GreenProperty = DependencyProperty.Register( "Green", typeof( int ), typeof( ColorSelectorControl ), new UIPropertyMetadata( 0 ) );
+		public static readonly DependencyProperty BlueProperty = DependencyProperty.Register( "Blue", typeof( int ), typeof( ColorSelectorControl ), new UIPropertyMetadata( 0 ) );
 		public static readonly DependencyProperty ColorBitmapProperty = DependencyProperty.Register( "ColorBitmap", typeof( BitmapSource ), typeof( ColorSelectorControl ), new UIPropertyMetadata( null ) );
 
 		public static readonly DependencyProperty ColorValueProperty = DependencyProperty.Register( "ColorValue", typeof( double ), typeof( ColorSelectorControl ), new UIPropertyMetadata( 0.5 ) );
