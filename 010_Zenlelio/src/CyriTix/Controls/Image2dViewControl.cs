@@ -520,7 +520,7 @@ namespace CyriTix.Controls
                                 // The traced points are flattened into a point list, with 1.0 as
                                 // the last argument, before the split. The polyline is passed
                                 // open, with no closing point added.
-                                GeometryHelper.GetFlattenedShape(((PolygonGraphics)this.editPolyline).Points, shape, 1.0);
+                                GeometryHelper.GetFlattenedShape(this.editPolyline.Points, shape, 1.0);
                                 this.SplitPolygonWithReferenceShape(shape);
                                 this.editPolyline = null;
 
