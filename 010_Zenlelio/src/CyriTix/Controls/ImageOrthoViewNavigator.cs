@@ -98,7 +98,7 @@ namespace CyriTix.Controls
           DependencyProperty.Register("Document",
             typeof(object),
             typeof(ImageOrthoViewNavigator),
-            new UIPropertyMetadata((PropertyChangedCallback)null));
+            new UIPropertyMetadata(null));
 
         /// <summary>
         /// Drives every refresh. WPF runs ModificationId_Changed only when the value really
@@ -113,13 +113,13 @@ namespace CyriTix.Controls
 
         public Object Document
         {
-            get { return (Object)GetValue(DocumentProperty); }
+            get { return GetValue(DocumentProperty); }
             set { SetValue(DocumentProperty, value); }
         }
 
         public Object Viewer
         {
-            get { return (Object)GetValue(ViewerProperty); }
+            get { return GetValue(ViewerProperty); }
             set { SetValue(ViewerProperty, value); }
         }
 
