@@ -503,7 +503,7 @@ namespace CyriTix.Controls
                 return;
             }
 
-			LayersViewModel layerVM = this.InternalViewer.Overlay as LayersViewModel;
+			LayersViewModel layerVM = this.InternalViewer.Overlay;
 
 			// Only annotation layers are handled, and the method returns when there are none.
 			GraphicLayerCollection layers = layerVM.Layers.FindLayers(GraphicLayerUsage.Annotation.ToString());
@@ -515,11 +515,11 @@ namespace CyriTix.Controls
 			GraphicElementCollection graphicElements;
 			foreach (GraphicLayer graphicLayer in layers)
 			{
-				graphicElements = graphicLayer.Elements as GraphicElementCollection;
+				graphicElements = graphicLayer.Elements;
 				// Graphics are adjusted only while the viewer is active.
 				if (graphicElements != null && this.InternalViewer.IsActive == true)
 				{
-					foreach (GraphicElement graphic in graphicElements as GraphicElementCollection)
+					foreach (GraphicElement graphic in graphicElements)
 					{
 						// A graphic added since the last recording gets its outside state saved
 						// now, so RestoreLastState can put it back. Its saved measurement
@@ -575,15 +575,15 @@ namespace CyriTix.Controls
 		/// </summary>
 		private void ShowHideProfileLine(bool visible)
 		{
-			LayersViewModel layerVM = this.InternalViewer.Overlay as LayersViewModel;
+			LayersViewModel layerVM = this.InternalViewer.Overlay;
 
 			for (int i = 0; i < layerVM.Layers.Count; i++)
 			{
-				GraphicElementCollection graphicElements = layerVM.Layers[i].Elements as GraphicElementCollection;
+				GraphicElementCollection graphicElements = layerVM.Layers[i].Elements;
 
 				if (graphicElements != null)
 				{
-					foreach (GraphicElement graphic in graphicElements as GraphicElementCollection)
+					foreach (GraphicElement graphic in graphicElements)
 					{
 						ProfileGraphics profileGraphics = graphic as ProfileGraphics;
 						if (profileGraphics != null)
@@ -610,7 +610,7 @@ namespace CyriTix.Controls
 		{
 			// The first selected graphic that passes the tool filter and is still in the overlay
 			// becomes the selected profile.
-			LayersViewModel layerVM = this.InternalViewer.Overlay as LayersViewModel;
+			LayersViewModel layerVM = this.InternalViewer.Overlay;
 
 			GraphicElement selectedElement = null;
 			GraphicElementCollection elementList = new GraphicElementCollection();
@@ -1037,7 +1037,7 @@ namespace CyriTix.Controls
 			DataTableAccessView tableView = (this.dataGridLeft.Document as TableDocument).AccessDataView;
 			return isPicker
 				? tableView.GetValue(rowLow, column)
-				: (object)((double)tableView.GetValue(rowHigh, column) - (double)tableView.GetValue(rowLow, column));
+				: ((double)tableView.GetValue(rowHigh, column) - (double)tableView.GetValue(rowLow, column));
 		}
 
 		/// <summary>
@@ -1187,7 +1187,7 @@ namespace CyriTix.Controls
 			// UpdateLayout above makes the new brushes and sizes take effect before the caller
 			// reads ActualWidth and ActualHeight. VisualChart mode captures chartGrid, which holds
 			// both the chart and the image pane; every other mode captures the chart alone.
-			FrameworkElement visChartView = this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.CurrentView) ? this.chartGrid : (FrameworkElement)this.chartControl;
+			FrameworkElement visChartView = this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.CurrentView) ? this.chartGrid : this.chartControl;
 			return visChartView;
 		}
 
@@ -1213,11 +1213,11 @@ namespace CyriTix.Controls
 			// recording and restoring methods iterate.
 			GraphicElementCollection elements = new GraphicElementCollection();
 
-			LayersViewModel layerVM = this.InternalViewer.Overlay as LayersViewModel;
+			LayersViewModel layerVM = this.InternalViewer.Overlay;
 			GraphicLayerCollection layers = layerVM.Layers.FindLayers(GraphicLayerUsage.Annotation.ToString());
 			if (layers != null)
 			{
-				foreach (GraphicLayer graphicLayer in layers as GraphicLayerCollection)
+				foreach (GraphicLayer graphicLayer in layers)
 				{
 					graphicLayer.Elements.CopyTo(elements);
 				}
@@ -1239,7 +1239,7 @@ namespace CyriTix.Controls
 			GraphicElementCollection elements = this.GetAnnotationElements();
 
 			// record last element state
-			foreach (GraphicElement graphic in elements as GraphicElementCollection)
+			foreach (GraphicElement graphic in elements)
 			{
 				this.lastElementsState[graphic] = new GraphicElementState();
 				this.lastElementsState[graphic].Visibility = graphic.Visibility;
@@ -1264,7 +1264,7 @@ namespace CyriTix.Controls
 			GraphicElementCollection elements = this.GetAnnotationElements();
 
 			// record current element state
-			foreach (GraphicElement graphic in elements as GraphicElementCollection)
+			foreach (GraphicElement graphic in elements)
 			{
 				this.currentElementsState[graphic] = new GraphicElementState();
 				this.currentElementsState[graphic].CanMeasureEnable = graphic.CanMeasureEnable;
@@ -1301,7 +1301,7 @@ namespace CyriTix.Controls
 			// measurement turned off and keeps its visibility and protection.
 			GraphicElementCollection elements = this.GetAnnotationElements();
 
-			foreach (GraphicElement graphic in elements as GraphicElementCollection)
+			foreach (GraphicElement graphic in elements)
 			{
 				if (this.currentElementsState.ContainsKey(graphic))
 				{
