@@ -346,11 +346,11 @@ namespace CyriTix.Controls
                 // One-byte pixels use their only byte, four-byte pixels use the second byte and
                 // other sizes use the first; dividing by 255 keeps the height in [0, 1].
                 if (bytesPerPixel == 1)
-                    return (double)pixel[0] / 255.0;
+                    return pixel[0] / 255.0;
                 else if (bytesPerPixel == 4)
-                    return (double)pixel[1] / 255.0;
+                    return pixel[1] / 255.0;
                 else
-                    return (double)pixel[0] / 255.0;
+                    return pixel[0] / 255.0;
             }
 
             return 0.0;
@@ -381,9 +381,9 @@ namespace CyriTix.Controls
             {
                 for (int i = 0; i < source.Length; i += 3)
                 {
-                    double redVal = (double)source[i];
-                    double greenVal = (double)source[i + 1];
-                    double blueVal = (double)source[i + 2];
+                    double redVal = source[i];
+                    double greenVal = source[i + 1];
+                    double blueVal = source[i + 2];
 
                     // The bytes are averaged and truncated, so channel order does not matter: 255,
                     // 255, 254 stores 254.
@@ -398,7 +398,7 @@ namespace CyriTix.Controls
                 {
                     // Samples are read big-endian, and the scaling keeps only the high byte.
                     // Example: 0x12, 0x34 is 4660, which scales to 18.2 and is stored as 18.
-                    double grayVal = ((int)source[i] * 256 + source[i + 1]);
+                    double grayVal = (source[i] * 256 + source[i + 1]);
                     double scaleVal = ((double)grayVal * 256.0) / 65536.0;
 
                     destination[j++] = (byte)scaleVal;
@@ -411,13 +411,13 @@ namespace CyriTix.Controls
                 {
                     // Each channel is scaled the same way as in the 16-bit gray case, and the
                     // three are then averaged and truncated.
-                    double redVal = ((int)source[i] * 256 + source[i + 1]);
+                    double redVal = (source[i] * 256 + source[i + 1]);
                     double scaleRedVal = ((double)redVal * 256.0) / 65536.0;
 
-                    double greenVal = ((int)source[i + 2] * 256 + source[i + 3]);
+                    double greenVal = (source[i + 2] * 256 + source[i + 3]);
                     double scaleGreenVal = ((double)greenVal * 256.0) / 65536.0;
 
-                    double blueVal = ((int)source[i + 4] * 256 + source[i + 5]);
+                    double blueVal = (source[i + 4] * 256 + source[i + 5]);
                     double scaleBlueVal = ((double)blueVal * 256.0) / 65536.0;
 
                     double grayLevel = (scaleRedVal + scaleGreenVal + scaleBlueVal) / 3;
