@@ -102,8 +102,8 @@ namespace CyriTix.Controls
             int maxLength = xarraLength > yarraLength ? xarraLength : yarraLength;
             // The longer side is normalised to 1 and the aspect ratio kept: a 300×200 array gives
             // scaleX 1 and scaleY 0.667.
-            var scaleX = (double)xarraLength / (double)maxLength;
-            var scaleY = (double)yarraLength / (double)maxLength;
+            var scaleX = (double)xarraLength / maxLength;
+            var scaleY = (double)yarraLength / maxLength;
 
             // xmax and ymax turn an index into a 0–1 fraction; being doubles, x / xmax divides in
             // floating point rather than truncating.
@@ -288,8 +288,8 @@ namespace CyriTix.Controls
 
             //Model automaical scaling factor 
             int maxLength = xarraLength > yarraLength ? xarraLength : yarraLength;
-            var scaleX = (double)xarraLength / (double)maxLength;
-            var scaleY = (double)yarraLength / (double)maxLength;
+            var scaleX = (double)xarraLength / maxLength;
+            var scaleY = (double)yarraLength / maxLength;
 
             double xmax = xarraLength - 1;
             double ymax = yarraLength - 1;
@@ -713,8 +713,8 @@ namespace CyriTix.Controls
 
             //Model automaical scaling factor 
             int maxLength = xarraLength > yarraLength ? xarraLength : yarraLength;
-            var scaleX = (double)xarraLength / (double)maxLength;
-            var scaleY = (double)yarraLength / (double)maxLength;
+            var scaleX = (double)xarraLength / maxLength;
+            var scaleY = (double)yarraLength / maxLength;
 
             double xmax = xarraLength - 1;
             double ymax = yarraLength - 1;
@@ -876,8 +876,8 @@ namespace CyriTix.Controls
 
             //Model automaical scaling factor 
             int maxLength = xarraLength > yarraLength ? xarraLength : yarraLength;
-            var scaleX = (double)xarraLength / (double)maxLength;
-            var scaleY = (double)yarraLength / (double)maxLength;
+            var scaleX = (double)xarraLength / maxLength;
+            var scaleY = (double)yarraLength / maxLength;
 
             double xmax = xarraLength - 1;
             double ymax = yarraLength - 1;
@@ -994,8 +994,8 @@ namespace CyriTix.Controls
             // The scale relates the grid size to the array's longer side, so the grid spans its
             // full unit width only when bitmapWidth equals that side; a 512-wide grid on a
             // 1024-long array gives scaleX 0.5.
-            var scaleX = (double)bitmapWidth / (double)maxLength;
-            var scaleY = (double)bitmapHeight / (double)maxLength;
+            var scaleX = (double)bitmapWidth / maxLength;
+            var scaleY = (double)bitmapHeight / maxLength;
 
             var p = new Point3D[bitmapWidth, bitmapHeight];
 
@@ -1136,8 +1136,8 @@ namespace CyriTix.Controls
 
                 //Model automaical scaling factor 
                 int maxLength = xarraLength > yarraLength ? xarraLength : yarraLength;
-                var scaleX = (double)xarraLength / (double)maxLength;
-                var scaleY = (double)yarraLength / (double)maxLength;
+                var scaleX = (double)xarraLength / maxLength;
+                var scaleY = (double)yarraLength / maxLength;
 
                 double xmax = xarraLength - 1;
                 double ymax = yarraLength - 1;
