@@ -255,7 +255,7 @@ namespace CyriTix.Controls
                 }
                 else if (bytesPerPixel == 4)
                 {
-                    return (int)color[1];
+                    return color[1];
                 }
                 else
                 {
@@ -288,7 +288,7 @@ namespace CyriTix.Controls
         {
             int width = this.heightBitmapSource.PixelWidth;
             int height = this.heightBitmapSource.PixelHeight;
-            double p = (double)height / (double)width;
+            double p = (double)height / width;
             double u = (x + 0.5) * width;
             double v = height - ((y + 0.5 * p) * height / p);
             return new Point(u, v);
