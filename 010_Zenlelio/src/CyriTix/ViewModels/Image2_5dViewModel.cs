@@ -631,7 +631,7 @@ namespace CyriTix.ViewModels {
 			set {
 				// Comparison and storage both truncate to int. With 337 stored, assigning 337.9
 				// counts as no change, while assigning 338.2 stores 338 and notifies.
-				if ((int)maxGuidePlaneX != (int)value) {
+				if (maxGuidePlaneX != (int)value) {
 					maxGuidePlaneX = (int)value;
 					OnPropertyChanged("MaxGuidePlaneX");
 				}
@@ -645,7 +645,7 @@ namespace CyriTix.ViewModels {
 		public double MaxGuidePlaneY {
 			get { return maxGuidePlaneY; }
 			set {
-				if ((int)maxGuidePlaneY != (int)value) {
+				if (maxGuidePlaneY != (int)value) {
 					maxGuidePlaneY = (int)value;
 					OnPropertyChanged("MaxGuidePlaneY");
 				}
@@ -2107,7 +2107,7 @@ namespace CyriTix.ViewModels {
 			// The longest side sets the downscale factor. A 2000-pixel side gives 0.5 in surface
 			// or grid mode (limit 1000) and 0.2 in filled or profiles mode (limit 400); images at
 			// or under the limit keep the factor 1.
-			double maxSize = Math.Max((double)accRender.Bounds.SizeX, (double)accRender.Bounds.SizeY);
+			double maxSize = Math.Max(accRender.Bounds.SizeX, accRender.Bounds.SizeY);
 
 			if (maxSize == 0.0) {
 				// A zero-sized image produces no mesh, and the previous one stays.
@@ -2184,7 +2184,7 @@ namespace CyriTix.ViewModels {
 					if (maxPixelValue < val) {
 						maxPixelValue = val;
 					}
-					imageYXZ[x, y] = (double)val;
+					imageYXZ[x, y] = val;
 				}
 			}
 
@@ -2379,8 +2379,8 @@ namespace CyriTix.ViewModels {
 			// keeps the aspect ratio. A 400 × 200 image gives X in -0.5..0.5 and Y in -0.25..0.25,
 			// with Y flipped so row 0 is at the top.
 			int xMax = lengthX > lengthY ? lengthX : lengthY;
-			double xMaxRatio = (double)lengthX / (double)xMax;
-			double yMaxRatio = (double)lengthY / (double)xMax;
+			double xMaxRatio = (double)lengthX / xMax;
+			double yMaxRatio = (double)lengthY / xMax;
 
 			double maxX = lengthX - 1;
 			double maxY = lengthY - 1;
@@ -2400,7 +2400,7 @@ namespace CyriTix.ViewModels {
 				for (int m = 0; m < lengthX; m += deltaAlongX) {
 					p = new Point3D(m, n, imageYXZ[m, n]);
 
-					p.X = (((double)m / maxX) - 0.5) * xMaxRatio;
+					p.X = ((m / maxX) - 0.5) * xMaxRatio;
 					p.Y = ((((double)maxY - n) / maxY) - 0.5) * yMaxRatio;
 					p.Z = (imageYXZ[m, n] / (maxPixelValue * 2));
 
@@ -2671,7 +2671,7 @@ namespace CyriTix.ViewModels {
 
 			// The distance between profile lines is a percentage of the image height: factor 7 and
 			// 400 rows give 28.
-			double floatSteps = Math.Max(1.0, (profileWidthFactor * (double)lengthY) / 100.0);
+			double floatSteps = Math.Max(1.0, (profileWidthFactor * lengthY) / 100.0);
 			double mq = 0; // number of columns in the grid
 			double nq = 0; // number of rows in the grid
 
@@ -2699,8 +2699,8 @@ namespace CyriTix.ViewModels {
 			Int32Collection TriangleIndices = new Int32Collection((int)((mq - 1.0) * nq * 6.0));
 
 			int xMax = lengthX > lengthY ? lengthX : lengthY;
-			double xMaxRatio = ((double)lengthX / (double)xMax);
-			double yMaxRatio = ((double)lengthY / (double)xMax);
+			double xMaxRatio = ((double)lengthX / xMax);
+			double yMaxRatio = ((double)lengthY / xMax);
 
 			double maxX = lengthX - 1;
 			double maxY = lengthY - 1;
@@ -2718,7 +2718,7 @@ namespace CyriTix.ViewModels {
 				double stepAlongX = 1;
 				for (int m = 0; m < lengthX; m += (int)stepAlongX) {
 					Point3D topPoint = new Point3D(
-							(((double)m / maxX) - 0.5) * xMaxRatio,
+							((m / maxX) - 0.5) * xMaxRatio,
 							(((maxY - n) / maxY) - 0.5) * yMaxRatio,
 							(imageYXZ[m, n] / (maxPixelValue * 2)));
 
@@ -2809,7 +2809,7 @@ namespace CyriTix.ViewModels {
 			
 			// Works like the horizontal builder with the axes swapped. Lines run along Y at an X
 			// spacing of profileWidthFactor percent of the width, and every line samples each row.
-			double floatSteps = Math.Max(1.0, (profileWidthFactor * (double)lengthX) / 100.0);
+			double floatSteps = Math.Max(1.0, (profileWidthFactor * lengthX) / 100.0);
 			double mq = 0; // number of columns in the grid
 			double nq = 0; // number of rows in the grid
 			
@@ -2837,8 +2837,8 @@ namespace CyriTix.ViewModels {
 			Int32Collection TriangleIndices = new Int32Collection((int)((nq - 1.0) * mq * 6.0));
 
 			int xMax = lengthX > lengthY ? lengthX : lengthY;
-			double xMaxRatio = ((double)lengthX / (double)xMax);
-			double yMaxRatio = ((double)lengthY / (double)xMax);
+			double xMaxRatio = ((double)lengthX / xMax);
+			double yMaxRatio = ((double)lengthY / xMax);
 			
 			double maxX = lengthX - 1;
 			double maxY = lengthY - 1;
@@ -2942,8 +2942,8 @@ namespace CyriTix.ViewModels {
 
 			double startx = 0.0, endx = 0.0, mqz = 0.0, starty = 0.0, endy = 0.0;
 			int xMax = lengthX > lengthY ? lengthX : lengthY;
-			double xMaxRatio = ((double)lengthX / (double)xMax);
-			double yMaxRatio = ((double)lengthY / (double)xMax);
+			double xMaxRatio = ((double)lengthX / xMax);
+			double yMaxRatio = ((double)lengthY / xMax);
 
 			double maxX = lengthX - 1;
 			double maxY = lengthY - 1;
@@ -3167,8 +3167,8 @@ namespace CyriTix.ViewModels {
 			Int32Collection TriangleIndices = new Int32Collection(MaxTriangleIndices2);
 
 			int xMax = lengthX > lengthY ? lengthX : lengthY;
-			double xMaxRatio = (double)lengthX / (double)xMax;
-			double yMaxRatio = (double)lengthY / (double)xMax;
+			double xMaxRatio = (double)lengthX / xMax;
+			double yMaxRatio = (double)lengthY / xMax;
 
 			double maxX = lengthX - 1;
 			double maxY = lengthY - 1;
@@ -3323,8 +3323,8 @@ namespace CyriTix.ViewModels {
 			Int32Collection TriangleIndices = new Int32Collection(MaxTriangleIndices2);
 
 			int xMax = imageYLength > imageXLength ? imageYLength : imageXLength;
-			double xMaxRatio = (double)imageYLength / (double)xMax;
-			double yMaxRatio = (double)imageXLength / (double)xMax;
+			double xMaxRatio = (double)imageYLength / xMax;
+			double yMaxRatio = (double)imageXLength / xMax;
 
 			double imageXMax = imageYLength - 1;
 			double imageYMax = imageXLength - 1;
