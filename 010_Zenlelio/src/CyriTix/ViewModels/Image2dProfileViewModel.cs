@@ -1342,8 +1342,8 @@ namespace CyriTix.ViewModels
             // Used only to reach the parent folder of the chosen file.
             DirectoryInfo directory = new DirectoryInfo(saveFileDialog.FileName);
 
-            string path = (string)(directory.Parent.FullName);
-            string tableName = (string)saveFileDialog.SafeFileName;
+            string path = directory.Parent.FullName;
+            string tableName = saveFileDialog.SafeFileName;
 
             ImageDocument document = (ImageDocument)this.Data;
             if (document == null)
@@ -1709,7 +1709,7 @@ namespace CyriTix.ViewModels
 
                 // Starts with null bounds. AnalyzeImage sets ImageAccessorBounds before every
                 // analysis.
-                imageAnalyzer = new ImageAnalyzer((SubsetBounds)null);
+                imageAnalyzer = new ImageAnalyzer(null);
                 imageAnalyzer.ImageDocument = Data as ImageDocument;
             }
 
