@@ -1151,7 +1151,7 @@ namespace CyriTix.ViewModels
 				this.scatterPlotViewer.Overlay.Layers.Clear();
 				// The scatter pane shows only the output's first graphics layer, without a ruler
 				// and in Normal mode, so drags set the thresholds.
-				this.scatterPlotViewer.Overlay.Layers.Add(((ImageDocument)image).Metadata.Layers[0]);
+				this.scatterPlotViewer.Overlay.Layers.Add(image.Metadata.Layers[0]);
 				this.scatterPlotViewer.IsRulerVisible = false;
 				this.scatterPlotViewer.OperationMode = ViewOperationModes.Normal;
 				this.OnPropertyChanged("ScatterPlotView");
