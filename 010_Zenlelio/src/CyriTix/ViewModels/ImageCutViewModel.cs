@@ -312,7 +312,7 @@ namespace CyriTix.ViewModels
                 // DisplaySetting. Raising a change for this property is therefore enough to
                 // re-render with new display mapping.
                 var accessor = this.cutDocument.CreateAccessor();
-                return accessor.GetBitmapSource((SubsetBounds)null, this.DisplaySetting, 1d);
+                return accessor.GetBitmapSource(null, this.DisplaySetting, 1d);
             }
         }
 
