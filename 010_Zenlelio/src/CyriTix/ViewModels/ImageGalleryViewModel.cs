@@ -2677,7 +2677,7 @@ namespace CyriTix.ViewModels
                 // The hints value is boxed to Enum to call HasFlag. A structure change
                 // re-evaluates the bounds and, when the changed bounds map to a single cell, asks
                 // for that cell to be scrolled into view.
-                if (((Enum)hints).HasFlag(DataChangeHints.Structure))
+                if (hints.HasFlag(DataChangeHints.Structure))
                 {
                     OnBoundsChanged();
 
@@ -2698,7 +2698,7 @@ namespace CyriTix.ViewModels
                 }
 
                 // New pixel data invalidates every cached thumbnail.
-                if (((Enum)hints).HasFlag(DataChangeHints.NewData))
+                if (hints.HasFlag(DataChangeHints.NewData))
                 {
                     visualCache.Clear();
                     InvalidateVisual();
@@ -2977,7 +2977,7 @@ namespace CyriTix.ViewModels
                     itemsPerRow = 1;
                 }
 
-                int numberOfRows = (int)((double)itemCount / (double)itemsPerRow - 0.5);
+                int numberOfRows = (int)((double)itemCount / itemsPerRow - 0.5);
                 if (numberOfRows < 1)
                 {
                     // At least one row has to exist
