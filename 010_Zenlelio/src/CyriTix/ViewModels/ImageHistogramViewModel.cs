@@ -757,7 +757,7 @@ namespace CyriTix.ViewModels
             {
                 if (this.maxIntensity != 0.0)
                 {
-                    return (double)this.lowerThreshold / (double)this.maxIntensity;
+                    return (double)this.lowerThreshold / this.maxIntensity;
                 }
                 else
                 {
@@ -850,7 +850,7 @@ namespace CyriTix.ViewModels
             {
                 if (this.maxIntensity != 0.0)
                 {
-                    return (double)this.upperThreshold / (double)this.maxIntensity;
+                    return (double)this.upperThreshold / this.maxIntensity;
                 }
                 else
                 {
@@ -2508,7 +2508,7 @@ namespace CyriTix.ViewModels
                             {
                                 if (isRelativeFrequency)
                                 {
-                                    yDataSeries.Values.Add((double)this.frequencyValuesRel[channelNumber, i]);
+                                    yDataSeries.Values.Add(this.frequencyValuesRel[channelNumber, i]);
                                 }
                                 else
                                 {
@@ -2569,7 +2569,7 @@ namespace CyriTix.ViewModels
                                 {
                                     if (isRelativeFrequency)
                                     {
-                                        yDataSeries.Values.Add((double)this.frequencyValuesRel[channelNumber, j]);
+                                        yDataSeries.Values.Add(this.frequencyValuesRel[channelNumber, j]);
                                     }
                                     else
                                     {
@@ -4556,7 +4556,7 @@ namespace CyriTix.ViewModels
                             // Linear walk: offset / round(binSize) gives the class and the
                             // remainder; size 4 and offset 9 give class 2, remainder 1.
                             currentIntensity += 1;
-                            classOfCurrentValue = Math.DivRem((int)currentIntensity, (int)Math.Round(logIntensity), out remainder);
+                            classOfCurrentValue = Math.DivRem(currentIntensity, (int)Math.Round(logIntensity), out remainder);
                         }
 
                         // Stops after the last intensity step or when the class index would pass
@@ -4676,7 +4676,7 @@ namespace CyriTix.ViewModels
                     {
                         for (int k = 0; k < classCountLoc; k++)
                         {
-                            relValuesLoc[i - 1, k] = Math.Round(((double)absValuesLoc[i - 1, k] / (double)inRangeCountLoc[i - 1] * 100.0), 2);
+                            relValuesLoc[i - 1, k] = Math.Round(((double)absValuesLoc[i - 1, k] / inRangeCountLoc[i - 1] * 100.0), 2);
                         }
                     }
                 }
@@ -4970,7 +4970,7 @@ namespace CyriTix.ViewModels
                 SubsetBounds subsetBounds = this.CurrentImageAccessor.Bounds.Clone();
 
                 //In case it is multichannel image, get the bounds for the current channel
-                if (((IImage)this.CurrentImageAccessor.Container).Bounds.IsMultiChannel)
+                if (this.CurrentImageAccessor.Container.Bounds.IsMultiChannel)
                 {
                     int currentChannelIndex = this.DisplaySetting.Channels.IndexOf(this.DisplaySetting.SelectedChannel);
                     if (currentChannelIndex < 0)
