@@ -1130,14 +1130,14 @@ namespace CyriTix.ViewModels
                     // Columns of the Y-Z pane run from the last Z plane backwards and are divided
                     // by the Z stretch. For example, SizeZ 20, StartZ 0, ScaleZ 4 and left 10 give
                     // 10/4 + 0.5 = 3, so z = 19 - 3 = 16.
-                    z = currentBounds.StartZ + currentBounds.SizeZ - 1 - (int)((double)left / this.ScaleZ + 0.5);
+                    z = currentBounds.StartZ + currentBounds.SizeZ - 1 - (int)(left / this.ScaleZ + 0.5);
                     break;
                 case 1:
                     x = currentBounds.StartX + left;
                     y = this.cutPositionY;
                     // Rows of the X-Z pane run forward in Z. With ScaleZ 4, top 10 rounds to 3, so
                     // z = StartZ + 3.
-                    z = currentBounds.StartZ + (int)((double)top / this.ScaleZ + 0.5);
+                    z = currentBounds.StartZ + (int)(top / this.ScaleZ + 0.5);
                     break;
                 case 2:
                     x = currentBounds.StartX + left;
@@ -1610,10 +1610,10 @@ namespace CyriTix.ViewModels
                         progress = progressBase * currentCSectionCount / totalCSectionCount;
                         break;
                     case ImageDimension.Y:
-                        progress = progressBase * (1.0 + (double)currentCSectionCount / (double)totalCSectionCount);
+                        progress = progressBase * (1.0 + (double)currentCSectionCount / totalCSectionCount);
                         break;
                     case ImageDimension.Z:
-                        progress = progressBase * (2.0 + (double)currentCSectionCount / (double)totalCSectionCount);
+                        progress = progressBase * (2.0 + (double)currentCSectionCount / totalCSectionCount);
                         break;
                 }
             }
@@ -3204,7 +3204,7 @@ namespace CyriTix.ViewModels
                 OrthoCutLineGraphics zRect = new OrthoCutLineGraphics();
                 // Mirrored like the line. For example, SizeZScaled 40, index 4 and scale 2 give 40
                 // - 1 - 8 = 31.
-                zRect.StartX = cutXStart.X + this.SizeZScaled - 1.0 - (int)((double)indexZ * this.ScaleZ + 0.5);
+                zRect.StartX = cutXStart.X + this.SizeZScaled - 1.0 - (int)(indexZ * this.ScaleZ + 0.5);
                 zRect.StartY = cutXStart.Y;
                 // The band width is stretched like the pane. For example, width 3 at scale 2.5
                 // rounds to 8.
@@ -3284,7 +3284,7 @@ namespace CyriTix.ViewModels
                 OrthoCutLineGraphics yRect = new OrthoCutLineGraphics();
                 yRect.StartX = cutYStart.X;
                 // The Z band position and width are stretched and rounded like the pane.
-                yRect.StartY = cutYStart.Y + (int)((double)indexZ * this.ScaleZ + 0.5);
+                yRect.StartY = cutYStart.Y + (int)(indexZ * this.ScaleZ + 0.5);
                 yRect.CutLineWidth = (int)(this.cutWidthZ * this.ScaleZ + 0.5);
                 yRect.Length = realBounds.SizeX;
                 yRect.Orientation = Orientation.Horizontal;
