@@ -2716,7 +2716,7 @@ namespace CyriTix.ViewModels
               // from the data source, and sized by scale.
               textBoxGraphics.CopyRenderPropertiesFrom(graphicElement);
               textBoxGraphics.Text = graphicElement.DataSourceText;
-              ((GraphicElement)textBoxGraphics).DataSource = null;
+              textBoxGraphics.DataSource = null;
 
               textBoxGraphics.Left = roi.X + (graphicElement.Bounds.Left - subBounds.StartX) * scale;
               textBoxGraphics.Top = roi.Y + (graphicElement.Bounds.Top - subBounds.StartY) * scale;
