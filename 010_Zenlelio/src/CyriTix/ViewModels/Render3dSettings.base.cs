@@ -1022,7 +1022,7 @@ namespace CyriTix.ViewModels
                 {
                     case BoundsXmlElementName:
                         var loadedBounds = new SubsetBounds();
-                        ((IXPersistable)loadedBounds).ReadXmlContent(reader);
+                        loadedBounds.ReadXmlContent(reader);
                         // An empty Bounds element leaves the current bounds untouched; otherwise
                         // the merged result still passes through the Bounds setter, which clips it
                         // to ImageBounds.
