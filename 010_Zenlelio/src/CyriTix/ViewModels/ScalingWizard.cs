@@ -1176,7 +1176,7 @@ namespace CyriTix.ViewModels
             // long when the profile code reads it through typed pixel pointers.
             int lastDimension = bounds * pixelBytes;
             var pixels = new byte[lastDimension * hsize];
-            imageAccessor.CopyPixelsToArray(imageAccessor.Bounds, System.Windows.Int32Rect.Empty, pixels, lastDimension, 0, imageAccessor.PixelType, System.Windows.Int32Rect.Empty, System.Windows.Int32Rect.Empty, (DataMapping)null, BoundsOrigin.TopLeft);
+            imageAccessor.CopyPixelsToArray(imageAccessor.Bounds, System.Windows.Int32Rect.Empty, pixels, lastDimension, 0, imageAccessor.PixelType, System.Windows.Int32Rect.Empty, System.Windows.Int32Rect.Empty, null, BoundsOrigin.TopLeft);
 
             // angleX has to be set here, before either rectangle is built.
             this.angleX = CalculateAngle(primaryLine.X1, primaryLine.Y1, primaryLine.X2, primaryLine.Y2);
