@@ -129,7 +129,7 @@ namespace Zenlelio.Micro.Controls
 
       // Writes through ItemsSource when it is an IList, otherwise through Items; an ItemsSource
       // that is not an IList leaves the list unchanged.
-      var source = (this.DataGridOwner.ItemsSource != null) ? (this.DataGridOwner.ItemsSource as IList) : (IList)this.DataGridOwner.Items;
+      var source = (this.DataGridOwner.ItemsSource != null) ? (this.DataGridOwner.ItemsSource as IList) : this.DataGridOwner.Items;
       if (source != null)
       {
         source[index] = value;
