@@ -389,7 +389,7 @@ namespace Zenlelio.Micro.Controls
         {
             if (this.ActiveFunction != null)
             {
-                IJobControl jobControl = this.ActiveFunction as IJobControl;
+                IJobControl jobControl = this.ActiveFunction;
                 // The function's IsPauseRequested flag decides whether this click pauses or
                 // resumes, and the button label flips between Pause and Continue to match.
                 if (!ActiveFunction.IsPauseRequested)
