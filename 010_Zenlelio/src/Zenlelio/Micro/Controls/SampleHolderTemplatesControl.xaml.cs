@@ -179,7 +179,7 @@ namespace Zenlelio.Micro.Controls
 
 			if (this.templatesViewModel != null && this.templatesViewModel.SelectedEditProvider != null)
 			{
-				this.templateImageArea.Child = this.templatesViewModel.SelectedEditProvider.CreateEditControl() as UIElement;
+				this.templateImageArea.Child = this.templatesViewModel.SelectedEditProvider.CreateEditControl();
 
 				if (this.templateImageArea.Child is FrameworkElement editFrameworkElement)
 				{
