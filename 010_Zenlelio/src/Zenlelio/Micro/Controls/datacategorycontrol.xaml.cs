@@ -1874,7 +1874,7 @@ namespace Zenlelio.Micro.Controls
       // When the rename fails, nothing else changes.
       if (op.Execute())
       {
-        ((IList)iDocumentCollection).Remove(this.GetSelectedDocument());
+        iDocumentCollection.Remove(this.GetSelectedDocument());
         // The old document object has just been removed from the collection, cast to IList for
         // that; a new one is opened from the renamed file.
         var newDocument = iDocumentCollection.Open(fileName);
@@ -2004,7 +2004,7 @@ namespace Zenlelio.Micro.Controls
       {
         if (this.ItemsSource is IDocumentCollection iDocumentCollection)
         {
-          ((IList)iDocumentCollection).Remove(doc);
+          iDocumentCollection.Remove(doc);
         }
 
         this.RefreshItems();
