@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Controls
                 // If no folder is stored yet and the application environment exists, the user data
                 // folder joined with the display setting subfolder is stored under the same option
                 // key. The dialog is then shown with that key, so later runs find the value.
-                string sDocumentPath = Options.Instance.GetValue("DisplaySettingPath", (string)null);
+                string sDocumentPath = Options.Instance.GetValue("DisplaySettingPath", null);
                 if (String.IsNullOrEmpty(sDocumentPath) && ApplicationEnvironment.Instance != null)
                 {
                     sDocumentPath = Path.Combine(ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserData), 
