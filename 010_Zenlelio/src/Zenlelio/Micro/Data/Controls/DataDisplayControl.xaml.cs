@@ -485,13 +485,13 @@ namespace Zenlelio.Micro.Data.Controls
                 // LoadChartSettings.
                 this.InternalViewer.Save(this.InternalViewer.ChartConfigFileName);
 
-                (this.InternalViewer as BindableBase).PropertyChanged -=
+                this.InternalViewer.PropertyChanged -=
                     new System.ComponentModel.PropertyChangedEventHandler(DataDisplayViewModel_PropertyChanged);
 
                 // The chart view model is checked for null before it is unsubscribed.
                 if (this.InternalViewer.ChartViewModel != null)
                 {
-                    (this.InternalViewer.ChartViewModel as BindableBase).PropertyChanged -=
+                    this.InternalViewer.ChartViewModel.PropertyChanged -=
                         new System.ComponentModel.PropertyChangedEventHandler(ChartViewModel_PropertyChanged);
                 }
 
@@ -503,7 +503,7 @@ namespace Zenlelio.Micro.Data.Controls
 
                     if (tableDocument != null)
                     {
-                        (tableDocument as BindableBase).PropertyChanged -= this.tableDocumentHandler;
+                        tableDocument.PropertyChanged -= this.tableDocumentHandler;
                     }
                 }
 
@@ -527,9 +527,9 @@ namespace Zenlelio.Micro.Data.Controls
                 return;
 
             // Register event on table
-            (tableDoc as BindableBase).PropertyChanged -= this.tableDocumentHandler;
-            this.tableDocumentHandler = WeakEventHandler.Wrap<PropertyChangedEventHandler>(TableDocument_PropertyChanged, (eh) => { (tableDoc as BindableBase).PropertyChanged -= eh; });
-            (tableDoc as BindableBase).PropertyChanged += this.tableDocumentHandler;
+            tableDoc.PropertyChanged -= this.tableDocumentHandler;
+            this.tableDocumentHandler = WeakEventHandler.Wrap<PropertyChangedEventHandler>(TableDocument_PropertyChanged, (eh) => { tableDoc.PropertyChanged -= eh; });
+            tableDoc.PropertyChanged += this.tableDocumentHandler;
 
             //Make tablename for *.czchs file based on selected original datafile
             var dataFileDoc = tableDoc as DocumentBase;
@@ -609,10 +609,10 @@ namespace Zenlelio.Micro.Data.Controls
                 // Turns the stored sort order and sort column key into the matching list items so
                 // the selections show them.
                 viewer.ChartViewModel.SortingOrderListItem = viewer.ChartViewModel.SortingOrderListItems.GetAtValue(
-                   (object)viewer.ChartViewModel.SortingOrder);
+                   viewer.ChartViewModel.SortingOrder);
 
                 viewer.ChartViewModel.SortingOrderColumnListItem = viewer.ChartViewModel.SortingOrderColumnListItems.GetAtValue(
-                  (object)viewer.ChartViewModel.SortingOrderColumnKey);
+                  viewer.ChartViewModel.SortingOrderColumnKey);
 
                 // The active collection is cleared and refilled with each item, then applied and
                 // the brushes updated from it.
