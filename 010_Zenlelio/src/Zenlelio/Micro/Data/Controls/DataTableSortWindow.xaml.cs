@@ -180,7 +180,7 @@ namespace Zenlelio.Micro.Data.Controls
 				// to have been generated.
 				listBoxItem = ((ListBoxItem)(this.thisDataTableSort.listbox.ItemContainerGenerator.ContainerFromIndex(i)));
 				border = (Border)VisualTreeHelper.GetChild(listBoxItem, 0);
-				cell = (ContentPresenter)VisualTreeHelper.GetChild((Border)border, 0);
+				cell = (ContentPresenter)VisualTreeHelper.GetChild(border, 0);
 				dataTemplate = cell.ContentTemplate;
 
 				dataTemplate.FindName("sortLabel", cell);
