@@ -457,7 +457,7 @@ namespace Zenlelio.Micro.Data.Controls
             {
                 // AM/PM designator
                 if (selectedPartIndex >= 0 && selectedPartIndex < parts.Count && parts[selectedPartIndex].PartType == DateTimePartType.AMPM)
-                    this.ChangeAmPm((char)e.Text[0]);
+                    this.ChangeAmPm(e.Text[0]);
             }
 
             // Marking all other text handled keeps typed characters from reaching anything else
