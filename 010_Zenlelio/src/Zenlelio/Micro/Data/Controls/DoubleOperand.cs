@@ -39,7 +39,7 @@ namespace Zenlelio.Micro.Data.Controls
          }
          else if (obj is TableColumnOperand)
          {
-            return (BaseOperand)obj.AddLeftOperation(this);
+            return obj.AddLeftOperation(this);
          }
 
          throw new ArgumentException("Undefined '+' operation for right operand " + obj.GetValue().ToString());
@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Data.Controls
          {
             // Subtracting a column is rewritten as negating the column and adding this number: 10
             // - [3, 4] becomes [-3, -4] + 10, giving [7, 6]. The column is negated in place.
-            return obj.UnaryMinusOperation() + (BaseOperand)this;
+            return obj.UnaryMinusOperation() + this;
          }
 
          throw new ArgumentException("Undefined '-' operation for right operand " + obj.GetValue().ToString());
