@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Data.Controls
                     // The PropertyName is matched against column keys; ApplySort writes each
                     // header's ColumnKey as PropertyName, so a sort set here is found again on the
                     // next load.
-                    filterItem.SelectedColumn = (this.DataContext as ExtendedDataGridControl).FindColumnByKey((string)sortDescriptionCollection[i].PropertyName);
+                    filterItem.SelectedColumn = (this.DataContext as ExtendedDataGridControl).FindColumnByKey(sortDescriptionCollection[i].PropertyName);
                     this.tableSortItems.Add(filterItem);
                     // SortState drives the row template, whose DataTrigger checks the Descending
                     // radio button when SortState is Descending; otherwise the Ascending button
