@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.Data.Controls
         #region Accessors
         public static object GetValue(DependencyObject obj)
         {
-            return (object)obj.GetValue(ValueProperty);
+            return obj.GetValue(ValueProperty);
         }
 
         public static void SetValue(DependencyObject obj, object value)
@@ -226,7 +226,7 @@ namespace Zenlelio.Micro.Data.Controls
                     }
                     // Writing Value fires ValueChangedCallback, which copies the number back into
                     // the text.
-                    MaskedTextBoxBehavior.SetValue(tb, GetMask(tb) == TextBoxMaskType.Any ? (object)tb.Text : Convert.ToDouble(tb.Text));
+                    MaskedTextBoxBehavior.SetValue(tb, GetMask(tb) == TextBoxMaskType.Any ? tb.Text : Convert.ToDouble(tb.Text));
                 }
                 else
                 {
@@ -256,7 +256,7 @@ namespace Zenlelio.Micro.Data.Controls
                         {
                             tb.Text = valValue;
                         }
-                        MaskedTextBoxBehavior.SetValue(tb, GetMask(tb) == TextBoxMaskType.Any ? (object)tb.Text : Convert.ToDouble(tb.Text));
+                        MaskedTextBoxBehavior.SetValue(tb, GetMask(tb) == TextBoxMaskType.Any ? tb.Text : Convert.ToDouble(tb.Text));
                     }
                     else
                     {
