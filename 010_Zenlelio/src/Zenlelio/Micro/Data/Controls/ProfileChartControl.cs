@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Data.Controls
 		/// </summary>
 		public object ChartData
 		{
-			get { return (object)GetValue(ChartDataProperty); }
+			get { return GetValue(ChartDataProperty); }
 			set
 			{
 				SetValue(ChartDataProperty, value);
