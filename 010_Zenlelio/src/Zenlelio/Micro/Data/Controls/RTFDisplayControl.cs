@@ -456,7 +456,7 @@ namespace Zenlelio.Micro.Data.Controls
                 ms.Seek(0, SeekOrigin.Begin);
                 FlowDocument temp = XamlReader.Load(ms) as FlowDocument;
 #pragma warning disable 612, 618
-                (((ViewerBase)InternalViewer).Data as RichTextFormatDocument).RTFFlowDocument = temp;
+                (InternalViewer.Data as RichTextFormatDocument).RTFFlowDocument = temp;
 #pragma warning restore 612, 618
             }
             switch (e.PropertyName)
@@ -663,14 +663,14 @@ namespace Zenlelio.Micro.Data.Controls
             if (!e.PropertyName.Equals("Data") && !e.PropertyName.Equals("CurrentViewName") && !e.PropertyName.Equals("IsActive"))
             {
 #pragma warning disable 612, 618
-                ((((ViewerBase)InternalViewer).Data as RichTextFormatDocument)).IsModified = true;
+                ((InternalViewer.Data as RichTextFormatDocument)).IsModified = true;
 #pragma warning restore 612, 618
                 MemoryStream ms = new MemoryStream();
                 XamlWriter.Save(this.Doc, ms);
                 ms.Seek(0, SeekOrigin.Begin);
                 FlowDocument temp = XamlReader.Load(ms) as FlowDocument;
 #pragma warning disable 612, 618
-                (((ViewerBase)InternalViewer).Data as RichTextFormatDocument).RTFFlowDocument = temp;
+                (InternalViewer.Data as RichTextFormatDocument).RTFFlowDocument = temp;
                 
 #pragma warning restore 612, 618
                 InternalViewer.RTB = richTextBox;
@@ -807,7 +807,7 @@ namespace Zenlelio.Micro.Data.Controls
                     bool bold = paragraph.Inlines.FirstInline.FontWeight.Equals(FontWeights.Bold);
                     bool italic = paragraph.Inlines.FirstInline.FontStyle.Equals(FontStyles.Italic);
                     double indent = Convert.ToDouble(paragraph.TextIndent);
-                    TextDecorationCollection underLine = (TextDecorationCollection)paragraph.Inlines.FirstInline.TextDecorations;
+                    TextDecorationCollection underLine = paragraph.Inlines.FirstInline.TextDecorations;
                     // The underline flag starts true when the reference inline has any decoration.
                     bool underLineCheck = underLine.Count > 0;
 
