@@ -155,7 +155,7 @@ namespace Zenlelio.Micro.Data.ViewModels
 
                         if (format == null || format == "{0}")
                             format = "um";
-                        return ((UnitItem)DistanceUnitItem.FromMicrometers((double)value)).GetFormattedValue(format, null, CultureInfo.CurrentUICulture).Text;
+                        return DistanceUnitItem.FromMicrometers((double)value).GetFormattedValue(format, null, CultureInfo.CurrentUICulture).Text;
                     }
                     else
                     {
