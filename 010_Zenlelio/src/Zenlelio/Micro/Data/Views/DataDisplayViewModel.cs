@@ -959,7 +959,7 @@ namespace Zenlelio.Micro.Data.Views
                         else
                         {
                             dataSeries = new SingleColorDataSeries();
-                            (dataSeries as SingleColorDataSeries).Color = (Brush)this.dataGridViewModel.DataTableConfigView.Columns[columnName].ColumnColor.CloneCurrentValue();
+                            (dataSeries as SingleColorDataSeries).Color = this.dataGridViewModel.DataTableConfigView.Columns[columnName].ColumnColor.CloneCurrentValue();
                             (dataSeries as SingleColorDataSeries).Color.Opacity = 0.5;
                         }
 
