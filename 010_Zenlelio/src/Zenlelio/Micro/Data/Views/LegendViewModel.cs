@@ -160,7 +160,7 @@ namespace Zenlelio.Micro.Data.Views
 				if (legendPosition != value)
 				{
 					legendPosition = value;
-					LegendPositionItem = (MetadataListItem)legendPositionItems.GetAtValue(value);
+					LegendPositionItem = legendPositionItems.GetAtValue(value);
 					// Free placement (CustomMove) has no fixed area size to choose.
 					if (legendPosition != LegendPosition.CustomMove)
 						CanFixedLegendAreaSize = true;
