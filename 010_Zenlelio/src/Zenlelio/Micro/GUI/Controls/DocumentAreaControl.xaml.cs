@@ -1139,7 +1139,7 @@ namespace Zenlelio.Micro.GUI.Controls
 
             // Runs on every drag-over event, with the pointer measured against the main window, so
             // the adorner keeps following the pointer wherever it is over this control.
-            UpdateDragAdornerLocation(e.GetPosition((Window)System.Windows.Application.Current.MainWindow));
+            UpdateDragAdornerLocation(e.GetPosition(System.Windows.Application.Current.MainWindow));
 
         }
 
