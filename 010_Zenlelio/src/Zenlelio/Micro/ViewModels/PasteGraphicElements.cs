@@ -161,16 +161,16 @@ namespace Zenlelio.Micro.ViewModels
 
                     //ensure the elements are in the visible so they can be seen and moved
                     if (element.Bounds.Left < layersViewModel.View.Viewport.Left)
-                        (element as GraphicElement).CenterX += layersViewModel.View.Viewport.Left - element.Bounds.Left;
+                        element.CenterX += layersViewModel.View.Viewport.Left - element.Bounds.Left;
                     if (element.Bounds.Bottom < layersViewModel.View.Viewport.Top) // we deal with inverted top/bottom(screen coord system)
-                        (element as GraphicElement).CenterY += layersViewModel.View.Viewport.Top - element.Bounds.Top;
+                        element.CenterY += layersViewModel.View.Viewport.Top - element.Bounds.Top;
                     // Like the left-edge check above, each check shifts the center by the
                     // overshoot; e.g. Viewport.Right 800 and Bounds.Right 850 subtract 50 from
                     // CenterX, so the right edge lands on 800.
                     if (element.Bounds.Right > layersViewModel.View.Viewport.Right)
-                        (element as GraphicElement).CenterX -= element.Bounds.Right - layersViewModel.View.Viewport.Right;
+                        element.CenterX -= element.Bounds.Right - layersViewModel.View.Viewport.Right;
                     if (element.Bounds.Top > layersViewModel.View.Viewport.Bottom)
-                        (element as GraphicElement).CenterY -= element.Bounds.Bottom - layersViewModel.View.Viewport.Bottom;
+                        element.CenterY -= element.Bounds.Bottom - layersViewModel.View.Viewport.Bottom;
 
                     // Up to 100 placement attempts; each scans for a same-category element with
                     // bounds equal within 0.001 and, on a hit, shifts the new element and tries
