@@ -544,7 +544,7 @@ namespace Zenlelio.Micro.ViewModels
 
 			// Subset overlay follows the combined value: any nonzero value turns it on, and
 			// through its setter this also switches Overlay.LayersSource.
-			if ((int)overlayDimension != 0)
+			if (overlayDimension != 0)
 				IsSubsetOverlayEnabled = true;
 			else
 				IsSubsetOverlayEnabled = false;
