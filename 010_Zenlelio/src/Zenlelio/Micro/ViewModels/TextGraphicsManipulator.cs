@@ -128,8 +128,8 @@ namespace Zenlelio.Micro.ViewModels
       // starts from the box as shown; whole-box moves go straight to the base.
       if( index != TotalPositionHandle && graphicElementText != null )
       {
-        ( (RectangleGraphics)this.textGraphics ).Width = this.textGraphics.Bounds.Width;
-        ( (RectangleGraphics)this.textGraphics ).Height = this.textGraphics.Bounds.Height;
+        this.textGraphics.Width = this.textGraphics.Bounds.Width;
+        this.textGraphics.Height = this.textGraphics.Bounds.Height;
         graphicElementText.PositionType = GraphicElementText.TextPositionType.Custom;
       }
       base.MoveHandleCore( handle, dragStartPoint, dx, dy );
