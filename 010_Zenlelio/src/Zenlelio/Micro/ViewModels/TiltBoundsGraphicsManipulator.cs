@@ -113,7 +113,7 @@ namespace Zenlelio.Micro.ViewModels
                     // same delta.
                     foreach (var gElement in tiltBoundsGraphics.ReferenceLines)
                     {
-                        var line = gElement as LineGraphics;
+                        var line = gElement;
                         if (line != null)
                         {
                             line.X1 += dx;
