@@ -101,7 +101,7 @@ namespace Zenlelio.Micro.AIM
             base.Initialize(rootPath, appKey);
 
             RegisterCommands();
-            distributor = ((ZisApplicationContext)ObbevikApplication.Current).ServiceDistributor;
+            distributor = ObbevikApplication.Current.ServiceDistributor;
             if (distributor == null)
                 throw new NullReferenceException("errorUnexpected");
             // Each creator is registered under its own InstanceType, which is the name later
