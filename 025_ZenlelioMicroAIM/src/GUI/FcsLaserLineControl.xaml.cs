@@ -33,7 +33,7 @@ namespace Zenlelio.Micro.AIM.GUI
         {
             // Typed as object so any data context can be passed to the laser symbol part; the
             // change callback is empty, so setting it triggers nothing here beyond bindings.
-            get { return (object)GetValue(DataContextLaserSymbolProperty); }
+            get { return GetValue(DataContextLaserSymbolProperty); }
             set { SetValue(DataContextLaserSymbolProperty, value); }
         }
         #endregion
@@ -56,7 +56,7 @@ namespace Zenlelio.Micro.AIM.GUI
         {
             // Accepts any object as the wavelength data context; its change callback does nothing,
             // so only XAML bindings react.
-            get { return (object)GetValue(DataContextWavelengthProperty); }
+            get { return GetValue(DataContextWavelengthProperty); }
             set { SetValue(DataContextWavelengthProperty, value); }
         }
         #endregion
@@ -79,7 +79,7 @@ namespace Zenlelio.Micro.AIM.GUI
         {
             // Separate from DataContextWavelength so the tunable wavelength part can bind to its
             // own source; changes have no code-side effect.
-            get { return (object)GetValue(DataContextWavelengthTunableProperty); }
+            get { return GetValue(DataContextWavelengthTunableProperty); }
             set { SetValue(DataContextWavelengthTunableProperty, value); }
         }
         #endregion
@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.AIM.GUI
         {
             // Data context for the slider part, of any type; the empty callback means updates
             // reach it only through bindings.
-            get { return (object)GetValue(DataContextSliderProperty); }
+            get { return GetValue(DataContextSliderProperty); }
             set { SetValue(DataContextSliderProperty, value); }
         }
         #endregion
