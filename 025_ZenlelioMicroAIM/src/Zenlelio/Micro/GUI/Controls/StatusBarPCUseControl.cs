@@ -21,9 +21,9 @@ namespace Zenlelio.Micro.GUI.Controls
 		{
 			// The data sources are looked up by name before InitializeComponent, so bindings
 			// created in XAML can use them.
-			status_CPUUsage = (Zenlelio.Micro.App.ObbevikApplication.Current as ZisApplicationContext).ObjectNamespace["StatusBar.CPUUsage"] as IZisDataSource;
-			status_FreeHD =  (Zenlelio.Micro.App.ObbevikApplication.Current as ZisApplicationContext).ObjectNamespace["StatusBar.FreeHD"] as IZisDataSource;
-			status_FreeRam =  (Zenlelio.Micro.App.ObbevikApplication.Current as ZisApplicationContext).ObjectNamespace["StatusBar.FreeRam"] as IZisDataSource;
+			status_CPUUsage = Zenlelio.Micro.App.ObbevikApplication.Current.ObjectNamespace["StatusBar.CPUUsage"] as IZisDataSource;
+			status_FreeHD =  Zenlelio.Micro.App.ObbevikApplication.Current.ObjectNamespace["StatusBar.FreeHD"] as IZisDataSource;
+			status_FreeRam =  Zenlelio.Micro.App.ObbevikApplication.Current.ObjectNamespace["StatusBar.FreeRam"] as IZisDataSource;
 			
 			this.InitializeComponent();
 
