@@ -39,7 +39,7 @@ class ZisUiImageDocumentWindowCreator : IZisWindowCreator
         // The document binds against the provider itself, not the object it wraps.
         doc.DataContext = dataSourceProvider;
         
-        (ZisApplication.Current as Zenlelio.Micro.App.ZisApplicationContext).Documents.Add(doc);
+        ZisApplication.Current.Documents.Add(doc);
 
         // The document is already in the application's Documents collection when returned.
         return doc;
