@@ -74,13 +74,13 @@ namespace Zenlelio.Micro.Controls
                     SolidColorBrush brush = this.contentControl.Background as SolidColorBrush;
                     if( brush != null )
                     {
-                        ( viewer as IAimFcsDisplayDiagram ).BackgroundColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( ( int )1, ( int )brush.Color.R, ( int )brush.Color.G, ( int )brush.Color.B ) );
+                        ( viewer as IAimFcsDisplayDiagram ).BackgroundColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( 1, brush.Color.R, brush.Color.G, brush.Color.B ) );
                     }
 
                     brush = this.contentControl.Foreground as SolidColorBrush;
                     if( brush != null )
                     {
-                        ( viewer as IAimFcsDisplayDiagram ).ScaleAxisColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( ( int )1, ( int )brush.Color.R, ( int )brush.Color.G, ( int )brush.Color.B ) );
+                        ( viewer as IAimFcsDisplayDiagram ).ScaleAxisColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( 1, brush.Color.R, brush.Color.G, brush.Color.B ) );
                     }
 
                     ( viewer as IAimFcsDisplayDiagram ).Create( ( int )hwndParent.Handle );
@@ -97,13 +97,13 @@ namespace Zenlelio.Micro.Controls
                         SolidColorBrush brush = this.contentControl.Background as SolidColorBrush;
                         if( brush != null )
                         {
-                            ( viewer as IAimFcsDisplayTable ).BackgroundColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( ( int )1, ( int )brush.Color.R, ( int )brush.Color.G, ( int )brush.Color.B ) );
+                            ( viewer as IAimFcsDisplayTable ).BackgroundColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( 1, brush.Color.R, brush.Color.G, brush.Color.B ) );
                         }
 
                         brush = this.contentControl.Foreground as SolidColorBrush;
                         if( brush != null )
                         {
-                            ( viewer as IAimFcsDisplayTable ).TextColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( ( int )1, ( int )brush.Color.R, ( int )brush.Color.G, ( int )brush.Color.B ) );
+                            ( viewer as IAimFcsDisplayTable ).TextColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( 1, brush.Color.R, brush.Color.G, brush.Color.B ) );
                         }
 
                         ( viewer as IAimFcsDisplayTable ).Create( ( int )hwndParent.Handle );
@@ -126,7 +126,7 @@ namespace Zenlelio.Micro.Controls
                         SolidColorBrush brush = this.contentControl.Background as SolidColorBrush;
                         if( brush != null )
                         {
-                            ( viewer as IAimFcsDisplayFitParameters ).BackgroundColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( ( int )1, ( int )brush.Color.R, ( int )brush.Color.G, ( int )brush.Color.B ) );
+                            ( viewer as IAimFcsDisplayFitParameters ).BackgroundColor = ( uint )ColorTranslator.ToOle( System.Drawing.Color.FromArgb( 1, brush.Color.R, brush.Color.G, brush.Color.B ) );
                         }
                     }
                 }
