@@ -49,7 +49,7 @@ namespace Zenlelio.Micro.CoreControls
         public Visibility EnabledCheckBoxVisibility {get { return (Visibility)this.GetValue(EnabledCheckBoxVisibilityProperty); } set { this.SetValue(EnabledCheckBoxVisibilityProperty, value); OnPropertyChanged("EnabledCheckBoxVisibility", value); }}
         public bool IsUsed { get { return (bool)this.GetValue(IsUsedProperty); } set { this.SetValue(IsUsedProperty, value); OnPropertyChanged("IsUsed", value); } }
 
-        public object TitleIcon { get { return (object)this.GetValue(TitleIconProperty); } set { this.SetValue(TitleIconProperty, value); OnPropertyChanged("TitleIcon", value); } }
+        public object TitleIcon { get { return this.GetValue(TitleIconProperty); } set { this.SetValue(TitleIconProperty, value); OnPropertyChanged("TitleIcon", value); } }
 
         // implementation of INotifyPropertyChanged interface
         // link
