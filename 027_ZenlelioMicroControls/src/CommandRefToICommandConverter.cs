@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Controls
 
             // The cast fails unless the current application is a ZisApplicationContext; a
             // name missing from RoutedCommands fails as its indexer does.
-            return ((ZisApplicationContext)ObbevikApplication.Current).RoutedCommands[value.ToString()];
+            return ObbevikApplication.Current.RoutedCommands[value.ToString()];
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
