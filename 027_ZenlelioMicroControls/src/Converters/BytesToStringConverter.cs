@@ -37,17 +37,17 @@ namespace Zenlelio.Micro.Controls.Converters
                 Double s = byteText / (1024.0 * 1024 * 1024 * 1024);
                 resultText = s.ToString("N2") + " TB";
             }
-            else if (byteText >= (Double)(1024 * 1024 * 1024))
+            else if (byteText >= (1024 * 1024 * 1024))
             {
                 Double s = byteText / (1024 * 1024 * 1024);
                 resultText = s.ToString("N1") + " GB";
             }
-            else if (byteText >= (Double)(1024 * 1024))
+            else if (byteText >= (1024 * 1024))
             {
                 Double s = byteText / (1024 * 1024);
                 resultText = s.ToString("N0") + " MB";
             }
-            else if (byteText >= (Double)(1024))
+            else if (byteText >= 1024)
             {
                 // Sizes from 1024 bytes up show whole kB, e.g. 1536 bytes gives "2 kB" after N0
                 // rounding.
