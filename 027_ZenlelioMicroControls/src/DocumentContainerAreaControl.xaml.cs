@@ -58,17 +58,17 @@ namespace Zenlelio.Micro.Controls
 
 			// Containers 1 to 3 are bound to collections 1 to 3 in this order. UpdateCurrentFocus
 			// relies on this order through the view positions.
-			this.documentContainerControl1.ItemsSource = ((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay.DocumentContainerCollection1;
+			this.documentContainerControl1.ItemsSource = ZisApplication.Current.DocumentManager.DocumentDisplay.DocumentContainerCollection1;
 			this.documentContainerControl1.ThumbnailPreviewMode = ThumbnailPreviewMode;
 			this.documentContainerControl1.PreviewMouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(documentContainerControl_PreviewMouseLeftButtonDown);
-			this.documentContainerControl2.ItemsSource = ((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay.DocumentContainerCollection2;
+			this.documentContainerControl2.ItemsSource = ZisApplication.Current.DocumentManager.DocumentDisplay.DocumentContainerCollection2;
 			this.documentContainerControl2.ThumbnailPreviewMode = ThumbnailPreviewMode;
 			this.documentContainerControl2.PreviewMouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(documentContainerControl_PreviewMouseLeftButtonDown);
-			this.documentContainerControl3.ItemsSource = ((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay.DocumentContainerCollection3;
+			this.documentContainerControl3.ItemsSource = ZisApplication.Current.DocumentManager.DocumentDisplay.DocumentContainerCollection3;
 			this.documentContainerControl3.ThumbnailPreviewMode = ThumbnailPreviewMode;
 			this.documentContainerControl3.PreviewMouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(documentContainerControl_PreviewMouseLeftButtonDown);
 
-            ICollectionView cv = CollectionViewSource.GetDefaultView(((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay);
+            ICollectionView cv = CollectionViewSource.GetDefaultView(ZisApplication.Current.DocumentManager.DocumentDisplay);
             if (cv != null)
                 cv.CurrentChanged += new EventHandler(collectionView_CurrentChanged);
 
@@ -141,7 +141,7 @@ namespace Zenlelio.Micro.Controls
 			multiBinding.Bindings.Add(hasItemsBinding3);
 			BindingOperations.SetBinding(this.collapseButton, VisibilityProperty, multiBinding);
 
-			((ZisApplicationContext)ZisApplication.Current).DocumentManager.OpenDocuments.CurrentChanged += new EventHandler(OpenDocuments_CurrentChanged);
+			ZisApplication.Current.DocumentManager.OpenDocuments.CurrentChanged += new EventHandler(OpenDocuments_CurrentChanged);
         }
 
 		/// <summary>
@@ -153,33 +153,33 @@ namespace Zenlelio.Micro.Controls
 		{
 			DocumentContainerControl currentDocumentContainerControl = null;
 			foreach (DocumentContainer container in documentContainerControl1.Items)
-				if (container.Document.Equals(((ZisApplicationContext)ZisApplication.Current).DocumentManager.OpenDocuments.CurrentItem))
+				if (container.Document.Equals(ZisApplication.Current.DocumentManager.OpenDocuments.CurrentItem))
 				{
 					currentDocumentContainerControl = documentContainerControl1;
 					if (container.DocumentControl != null)
-						((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay.DocumentContainerCollection1.DocumentOptions = ((DocumentControl)container.DocumentControl).CurrentDocumentOptions;
+						ZisApplication.Current.DocumentManager.DocumentDisplay.DocumentContainerCollection1.DocumentOptions = ((DocumentControl)container.DocumentControl).CurrentDocumentOptions;
 					break;
 				}
 
 			if (currentDocumentContainerControl == null)
 			{
 				foreach (DocumentContainer container in documentContainerControl2.Items)
-					if (container.Document.Equals(((ZisApplicationContext)ZisApplication.Current).DocumentManager.OpenDocuments.CurrentItem))
+					if (container.Document.Equals(ZisApplication.Current.DocumentManager.OpenDocuments.CurrentItem))
 					{
 						currentDocumentContainerControl = documentContainerControl2;
 						if (container.DocumentControl != null)
-							((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay.DocumentContainerCollection2.DocumentOptions = ((DocumentControl)container.DocumentControl).CurrentDocumentOptions;
+							ZisApplication.Current.DocumentManager.DocumentDisplay.DocumentContainerCollection2.DocumentOptions = ((DocumentControl)container.DocumentControl).CurrentDocumentOptions;
 						break;
 					}
 
 				if (currentDocumentContainerControl == null)
 				{
 					foreach (DocumentContainer container in documentContainerControl3.Items)
-						if (container.Document.Equals(((ZisApplicationContext)ZisApplication.Current).DocumentManager.OpenDocuments.CurrentItem))
+						if (container.Document.Equals(ZisApplication.Current.DocumentManager.OpenDocuments.CurrentItem))
 						{
 							currentDocumentContainerControl = documentContainerControl3;
 							if (container.DocumentControl != null)
-								((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay.DocumentContainerCollection3.DocumentOptions = ((DocumentControl)container.DocumentControl).CurrentDocumentOptions;
+								ZisApplication.Current.DocumentManager.DocumentDisplay.DocumentContainerCollection3.DocumentOptions = ((DocumentControl)container.DocumentControl).CurrentDocumentOptions;
 							break;
 						}
 				}
@@ -190,12 +190,12 @@ namespace Zenlelio.Micro.Controls
 			if (currentDocumentContainerControl != null)
 				UpdateDocumentFocus(currentDocumentContainerControl);
 			else
-				((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay.CurrentDocumentContainerCollection.DocumentOptions = null;
+				ZisApplication.Current.DocumentManager.DocumentDisplay.CurrentDocumentContainerCollection.DocumentOptions = null;
 		}
 
 		internal void UpdateCurrentFocus()
 		{
-			ICollectionView cv = CollectionViewSource.GetDefaultView(((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay);
+			ICollectionView cv = CollectionViewSource.GetDefaultView(ZisApplication.Current.DocumentManager.DocumentDisplay);
 			if (cv == null) return;
 
 			DocumentContainerControl currentDocumentContainerControl = null;
@@ -346,7 +346,7 @@ namespace Zenlelio.Micro.Controls
 			if (currentDocumentContainerControl != null)
 			{
 				currentDocumentContainerControl.HasDocumentFocus = true;
-				ICollectionView cv = CollectionViewSource.GetDefaultView(((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay);
+				ICollectionView cv = CollectionViewSource.GetDefaultView(ZisApplication.Current.DocumentManager.DocumentDisplay);
 				if (cv != null)
 					cv.MoveCurrentTo(currentDocumentContainerControl.ItemsSource);
 
@@ -354,10 +354,10 @@ namespace Zenlelio.Micro.Controls
 				if (cvContainer != null)
 				{
 					DocumentContainer documentContainer = cvContainer.CurrentItem as DocumentContainer;
-					((ZisApplicationContext)ZisApplication.Current).DocumentManager.OpenDocuments.CurrentItem = documentContainer != null ? documentContainer.Document : null;
+					ZisApplication.Current.DocumentManager.OpenDocuments.CurrentItem = documentContainer != null ? documentContainer.Document : null;
 
 					// Keeps the single-mode options area pointed at the newly focused container.
-					CurrentViewOptions = ((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay.CurrentDocumentContainerCollection.DocumentOptions;
+					CurrentViewOptions = ZisApplication.Current.DocumentManager.DocumentDisplay.CurrentDocumentContainerCollection.DocumentOptions;
 				}
 			}
 		}
@@ -637,7 +637,7 @@ namespace Zenlelio.Micro.Controls
 				// height scaled by workspace zoom. For example, height 120 at zoom 1.5 gives a
 				// bottom margin of -180. Before the first layout, ActualHeight is 0, so 300 is
 				// used instead.
-				newMargin.Bottom = -((documentOptionsControl1.ActualHeight == 0 ? 300 : documentOptionsControl1.ActualHeight) * ((ZisApplicationContext)ZisApplication.Current).Options.WorkspaceZoom);
+				newMargin.Bottom = -((documentOptionsControl1.ActualHeight == 0 ? 300 : documentOptionsControl1.ActualHeight) * ZisApplication.Current.Options.WorkspaceZoom);
 
 				ThicknessAnimation animation = new ThicknessAnimation(collapseAreaMargin, newMargin, new Duration(new TimeSpan(0, 0, 0, 0, 400)));
 				Storyboard.SetTargetProperty(animation, new PropertyPath(Control.MarginProperty));
@@ -776,7 +776,7 @@ namespace Zenlelio.Micro.Controls
 
 				// CurrentViewOptions is seeded at once, so the area shows the current options
 				// before the next focus change.
-				CurrentViewOptions = ((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay.CurrentDocumentContainerCollection.DocumentOptions;
+				CurrentViewOptions = ZisApplication.Current.DocumentManager.DocumentDisplay.CurrentDocumentContainerCollection.DocumentOptions;
 			}
 		}
 
