@@ -101,10 +101,10 @@ namespace Zenlelio.Micro.Controls {
                 // SelectedItem changed
                 DocumentContainer newContainer = e.AddedItems[0] as DocumentContainer;
                 if (newContainer != null) {
-                    ((ZisApplicationContext)ZisApplication.Current).DocumentManager.OpenDocuments.CurrentItem = newContainer.Document;
+                    ZisApplication.Current.DocumentManager.OpenDocuments.CurrentItem = newContainer.Document;
                 }
             } else {
-                ((ZisApplicationContext)ZisApplication.Current).DocumentManager.OpenDocuments.CurrentItem = null;
+                ZisApplication.Current.DocumentManager.OpenDocuments.CurrentItem = null;
             }
 
             // Any change of tab closes the gallery before the base class handles the selection.
@@ -297,7 +297,7 @@ namespace Zenlelio.Micro.Controls {
             } else {
                 // The control is hidden before its document is removed and the container disposed.
                 dc.DocumentControl.Visibility = Visibility.Collapsed;
-                ((ZisApplicationContext)ZisApplication.Current).DocumentManager.OpenDocuments.Remove(dc.Document);
+                ZisApplication.Current.DocumentManager.OpenDocuments.Remove(dc.Document);
                 dc.Dispose();
             }
         }
