@@ -106,7 +106,7 @@ namespace Zenlelio.Micro.Controls
 		/// </summary>
 		public Object Document
 		{
-			get { return (Object)GetValue(DocumentProperty); }
+			get { return GetValue(DocumentProperty); }
 			set { SetValue(DocumentProperty, value); }
 		}
 
@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Controls
 
 			MeasTime meas = new MeasTime();
 
-			UIConfiguration uiConfig = ((ZisApplicationContext)ZisApplication.Current).UIConfiguration;
+			UIConfiguration uiConfig = ZisApplication.Current.UIConfiguration;
 			// Throws if the configuration has no "Image" template.
 			UIDocumentWindowTemplate template = uiConfig.DocumentWindowTemplates["Image"];
 
@@ -258,7 +258,7 @@ namespace Zenlelio.Micro.Controls
 		/// </summary>
 		internal void UpdateDocumentOptions()
 		{
-			foreach (DocumentContainerCollection collection in ((ZisApplicationContext)ZisApplication.Current).DocumentManager.DocumentDisplay)
+			foreach (DocumentContainerCollection collection in ZisApplication.Current.DocumentManager.DocumentDisplay)
 			{
 				foreach (DocumentContainer container in collection)
 				{
