@@ -85,19 +85,19 @@ namespace Zenlelio.Micro.Controls
                 }
                 if (itemsPanel != null)
                 {
-                    itemsPanel.Rows = (int)Rows;
+                    itemsPanel.Rows = Rows;
                 }
 
                 Zenlelio.Micro.Controls.ZisCarrierHorizontalTextPanel horzTextPanel = this.Template.FindName("HorzTextPanel", this) as Zenlelio.Micro.Controls.ZisCarrierHorizontalTextPanel;
                 if (horzTextPanel != null)
                 {
-                    horzTextPanel.Columns = (int)Columns;
+                    horzTextPanel.Columns = Columns;
                 }
 
                 Zenlelio.Micro.Controls.ZisCarrierVerticalTextPanel vertTextPanel = this.Template.FindName("VertTextPanel", this) as Zenlelio.Micro.Controls.ZisCarrierVerticalTextPanel;
                 if (vertTextPanel != null)
                 {
-                    vertTextPanel.Rows = (int)Rows;
+                    vertTextPanel.Rows = Rows;
                 }
             }
         }
@@ -110,7 +110,7 @@ namespace Zenlelio.Micro.Controls
             Zenlelio.Micro.Controls.ZisCarrierHorizontalTextPanel horzTextPanel = this.Template.FindName("HorzTextPanel", this) as Zenlelio.Micro.Controls.ZisCarrierHorizontalTextPanel;
             if (horzTextPanel != null)
             {
-                horzTextPanel.Columns = (int)Columns;
+                horzTextPanel.Columns = Columns;
             }
         }
         private void OnVertPanelLoaded(object sender, RoutedEventArgs e)
@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Controls
             Zenlelio.Micro.Controls.ZisCarrierVerticalTextPanel vertTextPanel = this.Template.FindName("VertTextPanel", this) as Zenlelio.Micro.Controls.ZisCarrierVerticalTextPanel;
             if (vertTextPanel != null)
             {
-                vertTextPanel.Rows = (int)Rows;
+                vertTextPanel.Rows = Rows;
             }
         }
         /// <summary>
