@@ -222,7 +222,7 @@ namespace Zenlelio.Micro.Controls
 
         public static readonly DependencyProperty SpeedProperty =
             DependencyProperty.Register("Speed", typeof(double), typeof(FocusNavigator),
-            new FrameworkPropertyMetadata((double)0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         public double Speed
         {
             get { return (double)GetValue(SpeedProperty); }
@@ -234,7 +234,7 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         public static readonly DependencyProperty DirectionProperty =
             DependencyProperty.Register("Direction", typeof(double), typeof(FocusNavigator),
-            new FrameworkPropertyMetadata((double)0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         /// <summary>
         /// Das Vorzeichen bestimmt die Bewegungsrichtung
         /// </summary>
@@ -254,7 +254,7 @@ namespace Zenlelio.Micro.Controls
 
         public static readonly DependencyProperty AngleProperty =
             DependencyProperty.Register("Angle", typeof(double), typeof(FocusNavigator),
-            new FrameworkPropertyMetadata((double)0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         /// <summary>
         /// Angle.
         /// </summary>
@@ -269,7 +269,7 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         public static readonly DependencyProperty IsMovingProperty =
             DependencyProperty.Register("IsMoving", typeof(bool), typeof(FocusNavigator),
-            new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         /// <summary>
         /// Gibt an, ob ein Button gedrückt wird und somit die Achse bewegen
         /// soll.
@@ -285,7 +285,7 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         public static readonly DependencyProperty IsHighSpeedProperty =
             DependencyProperty.Register("IsHighSpeed", typeof(bool), typeof(FocusNavigator),
-            new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         /// <summary>
         /// Wechselt zwischen schnell und langsamer Bewegung (wenn Button gedrückt ist.
         /// </summary>
@@ -300,7 +300,7 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         public static readonly DependencyProperty IsSnapToTickEnabledProperty =
             DependencyProperty.Register("IsSnapToTickEnabled", typeof(bool), typeof(FocusNavigator),
-            new UIPropertyMetadata((bool)false));
+            new UIPropertyMetadata(false));
         /// <summary>
         /// Bestimmt, ob beim Draggen des Schiebers (Thumb) feste Werte eingezogen werden.
         /// 
