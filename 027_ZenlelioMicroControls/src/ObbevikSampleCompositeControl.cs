@@ -27,7 +27,7 @@ namespace Zenlelio.Micro.Controls
         /// </summary>
         static ObbevikSampleCompositeControl()
         {
-            ((ZisApplicationContext)ObbevikApplication.Current).ObjectNamespace.RegisterDataContext("SampleControlViewModel", viewModel);
+            ObbevikApplication.Current.ObjectNamespace.RegisterDataContext("SampleControlViewModel", viewModel);
         }
         
         /// <summary>
