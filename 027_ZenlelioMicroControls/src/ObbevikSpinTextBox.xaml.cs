@@ -53,7 +53,7 @@ namespace Zenlelio.Micro.Controls
 
         public static readonly DependencyProperty LargeChangeProperty =
             DependencyProperty.Register("LargeChange", typeof(double), typeof(ObbevikSpinTextBox),
-                new UIPropertyMetadata((double)10.0));
+                new UIPropertyMetadata(10.0));
 
         #endregion
 
@@ -166,7 +166,7 @@ namespace Zenlelio.Micro.Controls
 
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register("Value", typeof(double), typeof(ObbevikSpinTextBox),
-                new UIPropertyMetadata((double)0.0, new PropertyChangedCallback(ValueChanged)));
+                new UIPropertyMetadata(0.0, new PropertyChangedCallback(ValueChanged)));
 
         public double Value
         {
