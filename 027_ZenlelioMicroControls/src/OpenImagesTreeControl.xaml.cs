@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.Controls
             ObbevikDocument doc = treeView.SelectedItem as ObbevikDocument;
             if(doc != null)
             {
-                DocumentContainerCollection docCollection = ((ZisApplicationContext)ZisApplication.Current).
+                DocumentContainerCollection docCollection = ZisApplication.Current.
                 DocumentManager.DocumentDisplay.CurrentDocumentContainerCollection;
 
                 // Matches by reference equality and does not stop at the first hit, so if several
