@@ -577,7 +577,7 @@ namespace Zenlelio.Micro.Controls
             #region 更改拖拽区域里的拖拽鼠标形状
             // This must come before UpdateGripCursors, which assigns CircleCursor to the rotate
             // grip.
-            CircleCursor = Zenlelio.Micro.Controls.Util.CursorResource.Instance["Circle"] as Cursor;
+            CircleCursor = Zenlelio.Micro.Controls.Util.CursorResource.Instance["Circle"];
 
             UpdateStyle();
             UpdateGripCursors();
