@@ -43,8 +43,8 @@ namespace Zenlelio.Micro.Controls {
             ObbevikDocument document = container.Document;
             if (document == null) { return; }
             // Documents whose type has no window template get no thumbnail.
-            if (!((ZisApplicationContext)ZisApplication.Current).UIConfiguration.DocumentWindowTemplates.Contains(document.DocumentType)) { return; }
-            UIDocumentWindowTemplate template = ((ZisApplicationContext)ZisApplication.Current).UIConfiguration.DocumentWindowTemplates[document.DocumentType];
+            if (!ZisApplication.Current.UIConfiguration.DocumentWindowTemplates.Contains(document.DocumentType)) { return; }
+            UIDocumentWindowTemplate template = ZisApplication.Current.UIConfiguration.DocumentWindowTemplates[document.DocumentType];
             if (template == null) { return; }
 
             // Falls back to the stock ThumbnailControl when the template's Thumbnail source yields
