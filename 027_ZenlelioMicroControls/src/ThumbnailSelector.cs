@@ -28,11 +28,11 @@ namespace Zenlelio.Micro.Controls
             }
 
             // get DocumentWindowTemplate of ObbevikDocument
-            if (((ZisApplicationContext)ObbevikApplication.Current).UIConfiguration.DocumentWindowTemplates.Contains(document.DocumentType) == false)
+            if (ObbevikApplication.Current.UIConfiguration.DocumentWindowTemplates.Contains(document.DocumentType) == false)
             {
                 return null;
             }
-            UIDocumentWindowTemplate documenttemplate = ((ZisApplicationContext)ObbevikApplication.Current).UIConfiguration.DocumentWindowTemplates[document.DocumentType];
+            UIDocumentWindowTemplate documenttemplate = ObbevikApplication.Current.UIConfiguration.DocumentWindowTemplates[document.DocumentType];
             if (documenttemplate == null)
             {
                 return null;
