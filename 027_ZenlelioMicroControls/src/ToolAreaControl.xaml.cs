@@ -133,7 +133,7 @@ namespace Zenlelio.Micro.Controls
             if (UiToolArea == null)
                 return;
 
-            ZisApplicationContext zisApplicationContext = (ZisApplicationContext)ZisApplication.Current;
+            ZisApplicationContext zisApplicationContext = ZisApplication.Current;
             bool useTabsInToolArea = zisApplicationContext.Options.GetOption("UseTabsInToolArea", false);
 
             // The local uiToolArea shadows the field, so this.uiToolArea is needed here to read
