@@ -429,7 +429,7 @@ namespace Zenlelio.Micro.Controls
         {
             if (supportsAdvancedModeAttributeCollection == null)
             {
-                supportsAdvancedModeAttributeCollection = ((ZisApplicationContext)ZisApplication.Current).AssemblyAttributeReflector.GetSupportsAdvancedModeAttributeCollection();
+                supportsAdvancedModeAttributeCollection = ZisApplication.Current.AssemblyAttributeReflector.GetSupportsAdvancedModeAttributeCollection();
                 if (supportsAdvancedModeAttributeCollection == null)
                     return Visibility.Collapsed;
             }
@@ -452,7 +452,7 @@ namespace Zenlelio.Micro.Controls
         {
             if (supportsUsedAttributeCollection == null)
             {
-                supportsUsedAttributeCollection = ((ZisApplicationContext)ZisApplication.Current).AssemblyAttributeReflector.GetSupportsUsedAttributeCollection();
+                supportsUsedAttributeCollection = ZisApplication.Current.AssemblyAttributeReflector.GetSupportsUsedAttributeCollection();
                 if (supportsUsedAttributeCollection == null)
                     return Visibility.Collapsed;
             }
