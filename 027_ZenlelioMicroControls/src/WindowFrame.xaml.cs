@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.Controls
         /// Read at construction time, so ZisApplication.Current must already be a
         /// ZisApplicationContext or the cast throws.
         /// </summary>
-        private Profile profile = ((ZisApplicationContext)ZisApplication.Current).Profile;
+        private Profile profile = ZisApplication.Current.Profile;
         private string key;
 
         public WindowFrame()
