@@ -359,7 +359,7 @@ namespace Zenlelio.Micro.UI.Configuration
                                     panel.HorizontalAlignment = HorizontalAlignment.Center;
 
                                     if (vectorIcon == null)
-                                        vectorIcon = new Image() { Width = 16, Source = (BitmapSource)bmp };
+                                        vectorIcon = new Image() { Width = 16, Source = bmp };
 
                                     var text = new TextBlock() { Height = 16, Margin = new Thickness(2, 2, 2, 0) };
                                     text.Text = uiCommand.Header;
