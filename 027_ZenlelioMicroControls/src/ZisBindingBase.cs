@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Controls
         {
             get
             {
-                return ((ZisApplicationContext)ZisApplication.Current).ObjectNamespace;
+                return ZisApplication.Current.ObjectNamespace;
             }
         }
 
@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.Controls
         {
             get
             {
-                return ((ZisApplicationContext)ZisApplication.Current).ObjectNamespace;
+                return ZisApplication.Current.ObjectNamespace;
             }
         }
         #endregion
