@@ -170,7 +170,7 @@ namespace Zenlelio.Micro.Controls
 		/// </summary>
 		public Object ToggleButtonContent
 		{
-			get { return (Object)GetValue(ZisChannelDisplayControl.ToggleButtonContentProperty); }
+			get { return GetValue(ZisChannelDisplayControl.ToggleButtonContentProperty); }
 			set
 			{ 
 				SetValue(ZisChannelDisplayControl.ToggleButtonContentProperty, value);
