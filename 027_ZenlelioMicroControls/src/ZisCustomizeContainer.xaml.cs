@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.Controls
             newTheme.EditableElements.Add(new ZisThemeElement(newTheme.Name, "ZisWindowTitleRolloverBackgroundBrush"));
             #endregion
             // addd new theme toi entry
-            ((ZisApplicationContext)ZisApplication.Current).Themes.Add(newTheme);
+            ZisApplication.Current.Themes.Add(newTheme);
         }
 
         private void OnRename(object sender, RoutedEventArgs e)
@@ -124,19 +124,19 @@ namespace Zenlelio.Micro.Controls
             }
             #region rename
             // The position is remembered so the renamed theme is reinserted in the same place.
-            index = ((ZisApplicationContext)ZisApplication.Current).Themes.IndexOf(currentTheme);
+            index = ZisApplication.Current.Themes.IndexOf(currentTheme);
             if (index < 0)
             {
                 return;
             }
             // Remove and Insert, not just assigning Name, so the list raises collection changes
             // and shows the new name; selection is lost in the process.
-            if (((ZisApplicationContext)ZisApplication.Current).Themes.Remove(currentTheme) == false)
+            if (ZisApplication.Current.Themes.Remove(currentTheme) == false)
             {
                 return;
             }
             currentTheme.Name = getText.Text;
-            ((ZisApplicationContext)ZisApplication.Current).Themes.Insert(index, currentTheme);
+            ZisApplication.Current.Themes.Insert(index, currentTheme);
             #endregion
         }
         private void OnDelete(object sender, RoutedEventArgs e)
