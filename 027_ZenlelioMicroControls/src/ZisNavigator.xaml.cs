@@ -61,7 +61,7 @@ namespace Zenlelio.Micro.Controls
         {
             get
             {
-                return (object)GetValue(DataProperty);
+                return GetValue(DataProperty);
             }
             set
             {
