@@ -1078,7 +1078,7 @@ namespace Zenlelio.Micro.Controls
 
                     if (j == 0)
                     {
-                        ScaleLine(x1, (lineTop - intSize), (int)x2, lineTop, ScaleColor, ScaleArea, 1);
+                        ScaleLine(x1, (lineTop - intSize), x2, lineTop, ScaleColor, ScaleArea, 1);
                     }
 
                     if (bText)
