@@ -177,14 +177,14 @@ namespace Zenlelio.Micro.Controls
       {
         if(ShowTabItems)
         {
-          for(int i = 0; i < (int)Items.Count; i++)
+          for(int i = 0; i < Items.Count; i++)
           {
             ZisTabItem item = Items[i] as ZisTabItem;
             // Only the first hidden selected tab is handled. The outer loop ends after one
             // reselection.
             if(item != null && item.Visibility != Visibility.Visible && item.IsSelected == true)
             {
-              for(int j = 0; j < (int)Items.Count; j++)
+              for(int j = 0; j < Items.Count; j++)
               {
                 ZisTabItem tempItem = Items[j] as ZisTabItem ;
                 if(tempItem != null && tempItem.Visibility == Visibility.Visible)
