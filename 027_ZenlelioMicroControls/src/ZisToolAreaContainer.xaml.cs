@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Controls
             get { return (bool)(GetValue(AutoSizeModeProperty)); }
             set
             {
-                SetValue(AutoSizeModeProperty, (object)value);
+                SetValue(AutoSizeModeProperty, value);
                 foreach (ObbevikToolArea toolArea in Children)
 	            {
                     toolArea.AutoSizeMode = AutoSizeMode;
@@ -138,7 +138,7 @@ namespace Zenlelio.Micro.Controls
                             if (toolWindowOrGroup.Visibility == Visibility.Visible)
                             {
                                 toolWindowOrGroup.Prev = last;
-                                last = toolWindowOrGroup as ObbevikToolGroup;
+                                last = toolWindowOrGroup;
                                 if (first != null)
                                 {
                                     first.Next = last;
@@ -301,7 +301,7 @@ namespace Zenlelio.Micro.Controls
                 inAnimation = false;
             }
             double parentFactor = CalcParentScale();
-            double factor = (double)(Children.Count) / (double)(Children.Count + lMaxColumnsToRemove);
+            double factor = (double)(Children.Count) / (Children.Count + lMaxColumnsToRemove);
 
             if (Children.Count > 0)
             {
@@ -479,11 +479,11 @@ namespace Zenlelio.Micro.Controls
             {
                 if (o is FrameworkElement)
                 {
-                    if ((o as FrameworkElement).LayoutTransform != null)
+                    if (o.LayoutTransform != null)
                     {
-                        if ((o as FrameworkElement).LayoutTransform is ScaleTransform)
+                        if (o.LayoutTransform is ScaleTransform)
                         {
-                            ScaleTransform t = (o as FrameworkElement).LayoutTransform as ScaleTransform;
+                            ScaleTransform t = o.LayoutTransform as ScaleTransform;
                             parentFactor *= t.ScaleX;
                         }
                     }
@@ -523,7 +523,7 @@ namespace Zenlelio.Micro.Controls
 
                 // Example: with Children.Count 2 this gives 1.5, so the width goes 760 -> 1140. It
                 // divides by zero when there are no children.
-                double factor = (double)(Children.Count + 1) / (double)(Children.Count);
+                double factor = (double)(Children.Count + 1) / Children.Count;
 
                 if (externFactor != 0)
                 {
@@ -873,7 +873,7 @@ namespace Zenlelio.Micro.Controls
                 // iteration animates.
                 for (int i = 0; i < Children.Count - lastNumberColumns; i++)
                 {
-                    AddColumn((double)Children.Count / (double)lastNumberColumns, true);
+                    AddColumn((double)Children.Count / lastNumberColumns, true);
                 }
             }
         }
@@ -885,7 +885,7 @@ namespace Zenlelio.Micro.Controls
         public void SaveColumns(long index)
         {
             string typeName = this.GetType().ToString() + index.ToString();
-            ((ZisApplicationContext)ZisApplication.Current).CurrentUserProfile.Set(typeName, "Columns", Children.Count);
+            ZisApplication.Current.CurrentUserProfile.Set(typeName, "Columns", Children.Count);
 
             // Need to wirte out: Columns , Per Columns: ZisToolgroups::PanelIndex
             foreach (ObbevikToolArea toolArea in Children)
@@ -901,7 +901,7 @@ namespace Zenlelio.Micro.Controls
                     if (header != null)
                     {
                         string key = header.Key;
-                        ((ZisApplicationContext)ZisApplication.Current).CurrentUserProfile.Set(subKey, key, (int)toolGroup.PanelIndex);
+                        ZisApplication.Current.CurrentUserProfile.Set(subKey, key, (int)toolGroup.PanelIndex);
                     }
 
                     //save the position, size and maximized state of the toolgroup
@@ -920,12 +920,12 @@ namespace Zenlelio.Micro.Controls
         {
             FloatAllToolWindowsBack(false);
 
-            if (!((ZisApplicationContext)ZisApplication.Current).Options.GetOption("RestoreToolWindows", true))
+            if (!ZisApplication.Current.Options.GetOption("RestoreToolWindows", true))
             {
                 return;
             }
 
-            int columns = ((ZisApplicationContext)ZisApplication.Current).CurrentUserProfile.GetInt(GetType().ToString() + index.ToString(), "Columns",-1);
+            int columns = ZisApplication.Current.CurrentUserProfile.GetInt(GetType().ToString() + index.ToString(), "Columns",-1);
 
 
 
@@ -967,7 +967,7 @@ namespace Zenlelio.Micro.Controls
                             if (key == "")
                                 destinationIndex = 0;
                             else
-                                destinationIndex = ((ZisApplicationContext)ZisApplication.Current).CurrentUserProfile.GetInt(GetType().ToString() + index.ToString(), key, 0);
+                                destinationIndex = ZisApplication.Current.CurrentUserProfile.GetInt(GetType().ToString() + index.ToString(), key, 0);
 
                         }
                         // Groups whose saved column is at or beyond the column count stay in the
