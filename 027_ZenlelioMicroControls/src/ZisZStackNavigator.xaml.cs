@@ -327,7 +327,7 @@ namespace Zenlelio.Micro.Controls
         private void OnMouseMove(object sender, MouseEventArgs e)
         {
             bool resetCursor = false;
-            Point pos = e.GetPosition(this as IInputElement);
+            Point pos = e.GetPosition(this);
             pCur = pos;
             HitTestResult hit = System.Windows.Media.VisualTreeHelper.HitTest(this, pos);
             if (hit != null)
@@ -379,7 +379,7 @@ namespace Zenlelio.Micro.Controls
 
         private void OnMouseDown(object sender, MouseButtonEventArgs e)
         {
-            Point pos = e.GetPosition(this as IInputElement);
+            Point pos = e.GetPosition(this);
             pStart = pos;
             // Capture keeps move and up events coming when the pointer leaves the control
             // mid-drag.
