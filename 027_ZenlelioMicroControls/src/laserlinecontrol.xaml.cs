@@ -14,19 +14,19 @@ namespace Zenlelio.Micro.Controls
         /// wavelength and slider can draw on different view models rather than one DataContext.
         /// </summary>
         public static readonly DependencyProperty DataContextLaserSymbolProperty =
-                   DependencyProperty.Register("DataContextLaserSymbol", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata((PropertyChangedCallback)null));
+                   DependencyProperty.Register("DataContextLaserSymbol", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata(null));
 
         public static readonly DependencyProperty DataContextCheckBoxProperty =
-                   DependencyProperty.Register("DataContextCheckBox", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata((PropertyChangedCallback)null));
+                   DependencyProperty.Register("DataContextCheckBox", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata(null));
 
         public static readonly DependencyProperty DataContextWavelengthProperty =
-                   DependencyProperty.Register("DataContextWavelength", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata((PropertyChangedCallback)null));
+                   DependencyProperty.Register("DataContextWavelength", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata(null));
 
         public static readonly DependencyProperty DataContextWavelengthTunableProperty =
-                   DependencyProperty.Register("DataContextWavelengthTunable", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata((PropertyChangedCallback)null));
+                   DependencyProperty.Register("DataContextWavelengthTunable", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata(null));
 
         public static readonly DependencyProperty DataContextSliderProperty =
-                   DependencyProperty.Register("DataContextSlider", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata((PropertyChangedCallback)null));
+                   DependencyProperty.Register("DataContextSlider", typeof(object), typeof(LaserlineControl), new UIPropertyMetadata(null));
 
         /// <summary>
         /// These sources are not set here; callers must assign them for the parts to show data.
