@@ -422,8 +422,7 @@ public class AngleMeasurementTool : TopoMeasurementTool
             var angle = Vector3D.AngleBetween(v1, v2);
             var angle2 = Vector3D.AngleBetween(v2, new Vector3D(0, 0, 1));
 
-            var position = Position2 - Position1;
-            return position;
+            return Position2 - Position1;
         }
     }
 
@@ -431,8 +430,7 @@ public class AngleMeasurementTool : TopoMeasurementTool
     {
         get
         {
-            var position = Position2 - Position1;
-            return position;
+            return Position2 - Position1;
         }
     }
     #endregion
