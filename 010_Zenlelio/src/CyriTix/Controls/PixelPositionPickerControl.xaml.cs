@@ -167,8 +167,7 @@ namespace CyriTix.Controls
             // Returns null when the view's DataContext is not a ViewInfo, which
             // PickPixelPositionFrom treats as no usable view.
             var viewInfo = image2DViewControl.DataContext as ViewInfo;
-            var image2dViewModel = viewInfo == null ? null : (Image2dViewModel)viewInfo.Viewer;
-            return image2dViewModel;
+            return viewInfo == null ? null : (Image2dViewModel)viewInfo.Viewer;
         }
 
         /// <summary>
