@@ -108,8 +108,7 @@ namespace CyriTix.ViewModels
                 return string.Empty;
             }
 
-            string returnValue = storage.Value.ToString();
-            return returnValue;
+            return storage.Value.ToString();
         }
 
         public bool SetValue(string parameterName, string newParameterValue) {
