@@ -4984,8 +4984,7 @@ namespace CyriTix.ViewModels
                     subsetBounds.SizeC = 1;
                 }
 
-                ImageAccessor imageAccessor = this.CurrentImageAccessor.CreateAccessor(subsetBounds);
-                return imageAccessor;
+                return this.CurrentImageAccessor.CreateAccessor(subsetBounds);
             }
             else if (imageDocument != null)
             {
