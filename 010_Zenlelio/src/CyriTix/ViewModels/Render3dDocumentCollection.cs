@@ -42,8 +42,7 @@ namespace CyriTix.ViewModels
                 // Without a current application context, the bare subfolder name is returned, and
                 // the file system resolves it against the process's working directory.
                 var rootPath = ApplicationContext.Current == null ? null : Zenlelio.Micro.ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.UserDocuments);
-                var folder = rootPath == null ? ((IDocumentCollection)this).SubFolder : Path.Combine(rootPath, ((IDocumentCollection)this).SubFolder);
-                return folder;
+                return rootPath == null ? ((IDocumentCollection)this).SubFolder : Path.Combine(rootPath, ((IDocumentCollection)this).SubFolder);
             }
         }
 
