@@ -1168,8 +1168,7 @@ namespace CyriTix.ViewModels
         private Color GetBackgroundColor(Render3dMode mode)
         {
             var family = mode.GetFamily();
-            var result = background.IsValueCreated && background.Value.ContainsKey(family) ? background.Value[family] : family.GetDefaultColor();
-            return result;
+            return background.IsValueCreated && background.Value.ContainsKey(family) ? background.Value[family] : family.GetDefaultColor();
         }
 
         private void ReadDepthCoding(XmlReader reader)
