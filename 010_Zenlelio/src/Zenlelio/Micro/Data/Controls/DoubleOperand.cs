@@ -132,8 +132,7 @@ namespace Zenlelio.Micro.Data.Controls
 
       public override BaseOperand CreateCopy()
       {
-         DoubleOperand returnOperand = new DoubleOperand(this.GetDoubleValue());
-         return returnOperand;
+         return new DoubleOperand(this.GetDoubleValue());
       }
    }
 }
