@@ -81,8 +81,7 @@ namespace Zenlelio.Micro.Data.Controls
 
       public override BaseOperand CreateCopy()
       {
-         StringOperand returnOperand = new StringOperand(this.GetStringValue());
-         return returnOperand;
+         return new StringOperand(this.GetStringValue());
       }
    }
 }
