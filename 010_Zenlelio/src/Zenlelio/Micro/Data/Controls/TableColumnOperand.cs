@@ -392,8 +392,7 @@ namespace Zenlelio.Micro.Data.Controls
          {
             return new TableColumnOperand(resultList != null ? (object[])resultList.Clone() : null);
          }
-         TableColumnOperand returnOperand = new TableColumnOperand(sourceTableAcc, GetIndexValue());
-         return returnOperand;
+         return new TableColumnOperand(sourceTableAcc, GetIndexValue());
       }
    }
 }
