@@ -3949,8 +3949,7 @@ namespace Zenlelio.Micro.Data.Views
                     }
                 }
 
-				BitmapSource bs = bi.CreateAccessor().GetBitmapSource(bi.Bounds, bi.Metadata.DisplaySetting, ratio);
-                return bs;
+                return bi.CreateAccessor().GetBitmapSource(bi.Bounds, bi.Metadata.DisplaySetting, ratio);
             }
             VisibleImage = false;
             return null;
