@@ -55,8 +55,7 @@ namespace Zenlelio.Micro.Controls
         {
             double range = Maximum - Minimum;
             double yrange = System.Math.Abs(maximumTransform.Y - minimumTransform.Y);
-            double res = minimumTransform.Y - ((z - Minimum) * yrange / range);
-            return res;
+            return minimumTransform.Y - ((z - Minimum) * yrange / range);
         }
         /// <summary>
         /// Inverse of ZPositionToY: with the defaults, y = 105 gives (200 - 105) / 1.9 + 0 = 50.
@@ -65,8 +64,7 @@ namespace Zenlelio.Micro.Controls
         {
             double range = Maximum - Minimum;
             double yrange = System.Math.Abs(maximumTransform.Y - minimumTransform.Y);
-            double res = ((minimumTransform.Y - y) / (yrange / range)) + Minimum;
-            return res;
+            return ((minimumTransform.Y - y) / (yrange / range)) + Minimum;
         }
 
         // Transform the current values into positions
