@@ -205,7 +205,7 @@ namespace Zenlelio.Micro.Data.Views
                 return;
             }
             DrawingVisual drawingVisual = hitTestResult.VisualHit as DrawingVisual;
-            int num = this.visualCollection.IndexOf(drawingVisual);
+            int visualIndex = this.visualCollection.IndexOf(drawingVisual);
             // Colour strips take no clicks.
             if (this.rulerMode == DataTableRuler.RulerMode.ColumnColors) {
                 return;
@@ -215,21 +215,21 @@ namespace Zenlelio.Micro.Data.Views
                 // A double click on a row's bottom handle fits that row's height. Example with R =
                 // 10 and RowPositon = 20: index 23 gives 23 - 20 - 1 + 20 = 22, the third visible
                 // row.
-                if (num > 2 * rowsCount && num <= 3 * rowsCount && e.ClickCount == 2) {
-                    this.selectedRow = num - 2 * rowsCount - 1 + this.dataGridViewModel.RowPositon;
+                if (visualIndex > 2 * rowsCount && visualIndex <= 3 * rowsCount && e.ClickCount == 2) {
+                    this.selectedRow = visualIndex - 2 * rowsCount - 1 + this.dataGridViewModel.RowPositon;
                     this.dataGridViewModel.RowFitToHeight(this.selectedRow);
                     return;
                 }
                 // This negated test sends every press except one on a header cell of a selectable
                 // grid into the branches inside. Header-cell presses skip it and reach the
                 // selection at the end of this block.
-                if (num <= rowsCount || num > 2 * rowsCount || !this.dataGridViewModel.Selectable) {
-                    // A press on a row's hit area selects row num - 1 + RowPositon, with column -1
+                if (visualIndex <= rowsCount || visualIndex > 2 * rowsCount || !this.dataGridViewModel.Selectable) {
+                    // A press on a row's hit area selects row visualIndex - 1 + RowPositon, with column -1
                     // meaning the whole row. The ruler is redrawn so the header cell shows the
                     // selection.
-                    if (num >= 1 && num <= rowsCount && this.dataGridViewModel.Selectable) {
+                    if (visualIndex >= 1 && visualIndex <= rowsCount && this.dataGridViewModel.Selectable) {
                         this.selectWhileMoving = true;
-                        this.dataGridViewModel.CalculateSelectedItems(-1, num + this.dataGridViewModel.RowPositon - 1, null, ref this.selectWhileMoving);
+                        this.dataGridViewModel.CalculateSelectedItems(-1, visualIndex + this.dataGridViewModel.RowPositon - 1, null, ref this.selectWhileMoving);
                         if (this.visualCollection.Count > 0) {
                             this.visualCollection.Clear();
                         }
@@ -238,15 +238,15 @@ namespace Zenlelio.Micro.Data.Views
                     }
                     // A single press on a row handle only records the row, because the
                     // double-click case above has already returned.
-                    if (num > 2 * rowsCount && num <= 3 * rowsCount) {
-                        this.selectedRow = num - 2 * rowsCount - 1 + this.dataGridViewModel.RowPositon;
+                    if (visualIndex > 2 * rowsCount && visualIndex <= 3 * rowsCount) {
+                        this.selectedRow = visualIndex - 2 * rowsCount - 1 + this.dataGridViewModel.RowPositon;
                     }
                     return;
                 }
                 // A press on a row header cell subtracts R to map index R+1..2R back to visible
                 // row 0..R-1 before adding RowPositon.
                 this.selectWhileMoving = true;
-                this.dataGridViewModel.CalculateSelectedItems(-1, num - rowsCount + this.dataGridViewModel.RowPositon - 1, null, ref this.selectWhileMoving);
+                this.dataGridViewModel.CalculateSelectedItems(-1, visualIndex - rowsCount + this.dataGridViewModel.RowPositon - 1, null, ref this.selectWhileMoving);
                 if (this.visualCollection.Count > 0) {
                     this.visualCollection.Clear();
                 }
@@ -259,41 +259,41 @@ namespace Zenlelio.Micro.Data.Views
                 // These checks run only while no column handle has been pressed. Once
                 // selectedColumnName is set, presses go straight to caption sorting.
                 if (string.IsNullOrEmpty(this.selectedColumnName)) {
-                    // A double click on a right-edge handle gives num - 2n in 1..n, so the column
+                    // A double click on a right-edge handle gives visualIndex - 2n in 1..n, so the column
                     // to fit is one to the left of that count. Example with n = 4: index 10 gives
                     // 2, which fits column 1.
-                    if (num > this.dataGridViewModel.ColumnCount * 2 && num <= 3 * this.dataGridViewModel.ColumnCount && e.ClickCount == 2) {
-                        int num2 = num - this.dataGridViewModel.ColumnCount * 2;
-                        string columnName = this.dataGridViewModel.ColumnCollection[num2 - 1].ColumnName;
+                    if (visualIndex > this.dataGridViewModel.ColumnCount * 2 && visualIndex <= 3 * this.dataGridViewModel.ColumnCount && e.ClickCount == 2) {
+                        int edgeNumber = visualIndex - this.dataGridViewModel.ColumnCount * 2;
+                        string columnName = this.dataGridViewModel.ColumnCollection[edgeNumber - 1].ColumnName;
                         this.dataGridViewModel.ColumnFitToWidth(columnName);
                         return;
                     }
                     // A press on a letter cell selects the whole column. The first argument is the
                     // column's position among all configured column keys, not its visible index,
                     // and -1 stands for all rows.
-                    if (num < this.dataGridViewModel.ColumnCount * 2 && num >= this.dataGridViewModel.ColumnCount && this.dataGridViewModel.Selectable) {
+                    if (visualIndex < this.dataGridViewModel.ColumnCount * 2 && visualIndex >= this.dataGridViewModel.ColumnCount && this.dataGridViewModel.Selectable) {
                         this.selectWhileMoving = true;
-                        this.dataGridViewModel.CalculateSelectedItems(this.dataGridViewModel.DataTableConfigView.GetColumnKeys().IndexOf(this.dataGridViewModel.ColumnCollection[num - this.dataGridViewModel.ColumnCount].ColumnName), -1, this.dataGridViewModel.ColumnCollection[num - this.dataGridViewModel.ColumnCount].ColumnName, ref this.selectWhileMoving);
+                        this.dataGridViewModel.CalculateSelectedItems(this.dataGridViewModel.DataTableConfigView.GetColumnKeys().IndexOf(this.dataGridViewModel.ColumnCollection[visualIndex - this.dataGridViewModel.ColumnCount].ColumnName), -1, this.dataGridViewModel.ColumnCollection[visualIndex - this.dataGridViewModel.ColumnCount].ColumnName, ref this.selectWhileMoving);
                         if (this.visualCollection.Count > 0) {
                             this.visualCollection.Clear();
                         }
                         this.CreateHorizontalTableRuler(this.visualCollection);
                         return;
-                    } else if (num >= this.dataGridViewModel.ColumnCount * 2 + 1 && num < 3 * this.dataGridViewModel.ColumnCount + 1) {
-                        this.selectedColumnName = this.dataGridViewModel.ColumnCollection[num - this.dataGridViewModel.ColumnCount * 2 - 1].ColumnName;
+                    } else if (visualIndex >= this.dataGridViewModel.ColumnCount * 2 + 1 && visualIndex < 3 * this.dataGridViewModel.ColumnCount + 1) {
+                        this.selectedColumnName = this.dataGridViewModel.ColumnCollection[visualIndex - this.dataGridViewModel.ColumnCount * 2 - 1].ColumnName;
                         return;
                     }
                 }
                 // Only captions sort; any other index ends here.
-                if (num >= this.dataGridViewModel.ColumnCount) {
+                if (visualIndex >= this.dataGridViewModel.ColumnCount) {
                     return;
                 }
-                string columnName2 = this.dataGridViewModel.ColumnCollection[num].ColumnName;
+                string sortColumnName = this.dataGridViewModel.ColumnCollection[visualIndex].ColumnName;
                 string direction = null;
                 // Clicking the column sorted last toggles its direction, and any other column
                 // starts ascending. The view's Sort string takes the form "Name ASC", which
                 // DrawArrowForSort later splits apart.
-                if (columnName2.Equals(this.dataGridViewModel.LastSortedColumnName)) {
+                if (sortColumnName.Equals(this.dataGridViewModel.LastSortedColumnName)) {
                     if (this.dataGridViewModel.LastDirectionSort.Equals("ASC")) {
                         direction = "DESC";
                     } else {
@@ -302,8 +302,8 @@ namespace Zenlelio.Micro.Data.Views
                 } else {
                     direction = "ASC";
                 }
-                this.dataGridViewModel.DataTableAccessView.Sort = columnName2 + " " + direction;
-                this.dataGridViewModel.LastSortedColumnName = columnName2;
+                this.dataGridViewModel.DataTableAccessView.Sort = sortColumnName + " " + direction;
+                this.dataGridViewModel.LastSortedColumnName = sortColumnName;
                 this.dataGridViewModel.LastDirectionSort = direction;
                 // Emptying the previous hover makes DrawArrowForSort skip its preview branch, so
                 // right after a click the caption shows the applied direction in gray.
@@ -332,7 +332,7 @@ namespace Zenlelio.Micro.Data.Views
                 return;
             }
             DrawingVisual drawingVisual = hitTestResult.VisualHit as DrawingVisual;
-            int num = this.visualCollection.IndexOf(drawingVisual);
+            int visualIndex = this.visualCollection.IndexOf(drawingVisual);
             if (this.rulerMode == DataTableRuler.RulerMode.ColumnColors) {
                 return;
             }
@@ -341,22 +341,22 @@ namespace Zenlelio.Micro.Data.Views
                 // begun on press. Both ranges map to the same absolute row index.
                 if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed) {
                     int rowsCount = this.dataGridViewModel.RowsCount;
-                    if (num > 0 && num <= rowsCount && this.dataGridViewModel.Selectable) {
-                        this.dataGridViewModel.UpdateSelectionOnMoving(new DataTableItem(num - 1 + this.dataGridViewModel.RowPositon, null), this.selectWhileMoving);
+                    if (visualIndex > 0 && visualIndex <= rowsCount && this.dataGridViewModel.Selectable) {
+                        this.dataGridViewModel.UpdateSelectionOnMoving(new DataTableItem(visualIndex - 1 + this.dataGridViewModel.RowPositon, null), this.selectWhileMoving);
                         if (this.visualCollection.Count > 0) {
                             this.visualCollection.Clear();
                         }
                         this.CreateVerticalTableRuler(this.visualCollection);
                     }
-                    if (num > rowsCount && num <= 2 * rowsCount && this.dataGridViewModel.Selectable) {
-                        this.dataGridViewModel.UpdateSelectionOnMoving(new DataTableItem(num - 1 - rowsCount + this.dataGridViewModel.RowPositon, null), this.selectWhileMoving);
+                    if (visualIndex > rowsCount && visualIndex <= 2 * rowsCount && this.dataGridViewModel.Selectable) {
+                        this.dataGridViewModel.UpdateSelectionOnMoving(new DataTableItem(visualIndex - 1 - rowsCount + this.dataGridViewModel.RowPositon, null), this.selectWhileMoving);
                         if (this.visualCollection.Count > 0) {
                             this.visualCollection.Clear();
                         }
                         this.CreateVerticalTableRuler(this.visualCollection);
                         return;
                     }
-                } else if (num > 2 * this.dataGridViewModel.RowsCount && num <= 3 * this.dataGridViewModel.RowsCount) {
+                } else if (visualIndex > 2 * this.dataGridViewModel.RowsCount && visualIndex <= 3 * this.dataGridViewModel.RowsCount) {
                     this.Cursor = System.Windows.Input.Cursors.SizeNS;
                     return;
                 } else {
@@ -374,14 +374,14 @@ namespace Zenlelio.Micro.Data.Views
                 this.columnHeaderToolTip.Content = string.Empty;
                 // Dragging over a caption or a letter cell extends a column selection. Indexes
                 // n..2n-1 fold back onto 0..n-1, so both header rows mean the same column.
-                if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed && num < this.dataGridViewModel.ColumnCount * 2) {
-                    int num2 = num;
-                    if (num >= this.dataGridViewModel.ColumnCount) {
-                        num2 = num - this.dataGridViewModel.ColumnCount;
+                if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed && visualIndex < this.dataGridViewModel.ColumnCount * 2) {
+                    int columnIndex = visualIndex;
+                    if (visualIndex >= this.dataGridViewModel.ColumnCount) {
+                        columnIndex = visualIndex - this.dataGridViewModel.ColumnCount;
                     }
                     // The selection item carries the column's index among all configured keys, -1
                     // for the row, and the column name.
-                    this.dataGridViewModel.UpdateSelectionOnMoving(new DataTableItem(this.dataGridViewModel.DataTableConfigView.GetColumnKeys().IndexOf(this.dataGridViewModel.ColumnCollection[num2].ColumnName), -1, this.dataGridViewModel.ColumnCollection[num2].ColumnName), this.selectWhileMoving);
+                    this.dataGridViewModel.UpdateSelectionOnMoving(new DataTableItem(this.dataGridViewModel.DataTableConfigView.GetColumnKeys().IndexOf(this.dataGridViewModel.ColumnCollection[columnIndex].ColumnName), -1, this.dataGridViewModel.ColumnCollection[columnIndex].ColumnName), this.selectWhileMoving);
                     if (this.visualCollection.Count > 0) {
                         this.visualCollection.Clear();
                     }
@@ -391,7 +391,7 @@ namespace Zenlelio.Micro.Data.Views
                         return;
                     }
                     return;
-                } else if (num > this.dataGridViewModel.ColumnCount * 2 && num < 3 * this.dataGridViewModel.ColumnCount + 1) {
+                } else if (visualIndex > this.dataGridViewModel.ColumnCount * 2 && visualIndex < 3 * this.dataGridViewModel.ColumnCount + 1) {
                     this.Cursor = System.Windows.Input.Cursors.SizeWE;
                 } else {
                     // Elsewhere, SizeWE is kept only while a column handle press is held during a
@@ -405,8 +405,8 @@ namespace Zenlelio.Micro.Data.Views
                 // Hovering a caption records it. When a different column is the sorted one,
                 // previousHeaderMouseOver takes the sorted name, which enables the preview arrow
                 // once the pointer comes back to the sorted caption.
-                if (num < this.dataGridViewModel.ColumnCount) {
-                    string columnName = this.dataGridViewModel.ColumnCollection[num].ColumnName;
+                if (visualIndex < this.dataGridViewModel.ColumnCount) {
+                    string columnName = this.dataGridViewModel.ColumnCollection[visualIndex].ColumnName;
                     this.lastHeaderMouseOver = columnName;
                     if (this.dataGridViewModel.LastSortedColumnName != string.Empty && !this.dataGridViewModel.LastSortedColumnName.Equals(columnName) && this.lastHeaderMouseOver != null) {
                         this.previousHeaderMouseOver = this.dataGridViewModel.LastSortedColumnName;
@@ -422,39 +422,39 @@ namespace Zenlelio.Micro.Data.Views
                 // as cut off. Example: a left-aligned column at X = 100, width 80, no scroll: the
                 // text starts at 105, so a 90-wide caption ends at 195, past the edge at 180, and
                 // the tooltip opens.
-                if (num < this.dataGridViewModel.ColumnCount || num < this.dataGridViewModel.ColumnCount * 2) {
-                    int num3 = num;
-                    if (num >= this.dataGridViewModel.ColumnCount) {
-                        num3 = num - this.dataGridViewModel.ColumnCount;
+                if (visualIndex < this.dataGridViewModel.ColumnCount || visualIndex < this.dataGridViewModel.ColumnCount * 2) {
+                    int columnIndex = visualIndex;
+                    if (visualIndex >= this.dataGridViewModel.ColumnCount) {
+                        columnIndex = visualIndex - this.dataGridViewModel.ColumnCount;
                     }
-                    // num3 must also be a valid ColumnCollection index, and that collection can
+                    // columnIndex must also be a valid ColumnCollection index, and that collection can
                     // hold fewer entries than ColumnCount.
-                    if (num3 >= 0 && num3 < this.dataGridViewModel.ColumnCollection.Count) {
+                    if (columnIndex >= 0 && columnIndex < this.dataGridViewModel.ColumnCollection.Count) {
                         double left = this.dataGridViewModel.Viewport.Left;
-                        FormattedText formattedText = new FormattedText(this.dataGridViewModel.ColumnCollection[num3].Caption.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, this.dataGridViewModel.TypeFace, this.dataGridViewModel.RulerFontSize, this.dataGridViewModel.TextBrush);
+                        FormattedText formattedText = new FormattedText(this.dataGridViewModel.ColumnCollection[columnIndex].Caption.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, this.dataGridViewModel.TypeFace, this.dataGridViewModel.RulerFontSize, this.dataGridViewModel.TextBrush);
                         double textWidth = formattedText.Width;
                         // Uses the same width rule as the drawn caption: the column width minus 28
                         // * Zoom, but never below 28 * Zoom.
-                        formattedText.MaxTextWidth = ((this.dataGridViewModel.ColumnCollection[num3].Rectangle.Width <= 28.0 * this.dataGridViewModel.Zoom) ? (28.0 * this.dataGridViewModel.Zoom) : (this.dataGridViewModel.ColumnCollection[num3].Rectangle.Width - 28.0 * this.dataGridViewModel.Zoom));
-                        double num4 = 0.0;
-                        if (this.dataGridViewModel.ColumnCollection[num3].Alignment == HorizontalAlignment.Left) {
-                            num4 = this.dataGridViewModel.ColumnCollection[num3].Rectangle.X - left + 5.0;
+                        formattedText.MaxTextWidth = ((this.dataGridViewModel.ColumnCollection[columnIndex].Rectangle.Width <= 28.0 * this.dataGridViewModel.Zoom) ? (28.0 * this.dataGridViewModel.Zoom) : (this.dataGridViewModel.ColumnCollection[columnIndex].Rectangle.Width - 28.0 * this.dataGridViewModel.Zoom));
+                        double textLeft = 0.0;
+                        if (this.dataGridViewModel.ColumnCollection[columnIndex].Alignment == HorizontalAlignment.Left) {
+                            textLeft = this.dataGridViewModel.ColumnCollection[columnIndex].Rectangle.X - left + 5.0;
                         } else {
-                            if (this.dataGridViewModel.ColumnCollection[num3].Alignment == HorizontalAlignment.Center) {
-                                num4 = this.dataGridViewModel.ColumnCollection[num3].Rectangle.X - left + this.dataGridViewModel.ColumnCollection[num3].Rectangle.Width / 2.0 - formattedText.Width / 2.0;
+                            if (this.dataGridViewModel.ColumnCollection[columnIndex].Alignment == HorizontalAlignment.Center) {
+                                textLeft = this.dataGridViewModel.ColumnCollection[columnIndex].Rectangle.X - left + this.dataGridViewModel.ColumnCollection[columnIndex].Rectangle.Width / 2.0 - formattedText.Width / 2.0;
                             } else {
-                                if (this.dataGridViewModel.ColumnCollection[num3].Alignment == HorizontalAlignment.Right) {
-                                    num4 = this.dataGridViewModel.ColumnCollection[num3].Rectangle.TopRight.X - left - formattedText.Width - 5.0;
+                                if (this.dataGridViewModel.ColumnCollection[columnIndex].Alignment == HorizontalAlignment.Right) {
+                                    textLeft = this.dataGridViewModel.ColumnCollection[columnIndex].Rectangle.TopRight.X - left - formattedText.Width - 5.0;
                                 }
                             }
                         }
-                        if (num4 + textWidth >= this.dataGridViewModel.ColumnCollection[num3].Rectangle.TopRight.X - left) {
+                        if (textLeft + textWidth >= this.dataGridViewModel.ColumnCollection[columnIndex].Rectangle.TopRight.X - left) {
                             this.columnHeaderToolTip.Visibility = Visibility.Visible;
                             // A 1 by 1 rectangle at the pointer makes the tooltip open beside the
                             // cursor.
                             this.columnHeaderToolTip.PlacementRectangle = new Rect(position, new Size(1.0, 1.0));
                             this.columnHeaderToolTip.IsOpen = true;
-                            this.columnHeaderToolTip.Content = this.dataGridViewModel.ColumnCollection[num3].Caption;
+                            this.columnHeaderToolTip.Content = this.dataGridViewModel.ColumnCollection[columnIndex].Caption;
                         }
                     }
                 }
@@ -494,43 +494,43 @@ namespace Zenlelio.Micro.Data.Views
                 return;
             }
             DrawingVisual drawingVisual = hitTestResult.VisualHit as DrawingVisual;
-            int num = this.visualCollection.IndexOf(drawingVisual);
+            int visualIndex = this.visualCollection.IndexOf(drawingVisual);
             if (this.rulerMode == DataTableRuler.RulerMode.Horizontal) {
                 // A right press on a caption or letter cell names its column. Emptying
                 // previousHeaderMouseOver also drops the sort preview for the next redraw.
-                if (num < this.dataGridViewModel.ColumnCount * 2) {
-                    int num2 = num;
-                    if (num >= this.dataGridViewModel.ColumnCount) {
-                        num2 = num - this.dataGridViewModel.ColumnCount;
+                if (visualIndex < this.dataGridViewModel.ColumnCount * 2) {
+                    int columnIndex = visualIndex;
+                    if (visualIndex >= this.dataGridViewModel.ColumnCount) {
+                        columnIndex = visualIndex - this.dataGridViewModel.ColumnCount;
                     }
-                    this.dataGridViewModel.LastSelectedColumnName = this.dataGridViewModel.ColumnCollection[num2].ColumnName;
+                    this.dataGridViewModel.LastSelectedColumnName = this.dataGridViewModel.ColumnCollection[columnIndex].ColumnName;
                     this.previousHeaderMouseOver = string.Empty;
                 }
                 if (this.dataGridViewModel.EnableTableManipulation) {
-                    // On an edge handle, num - 2n counts edges from the left: 0 for the first
+                    // On an edge handle, visualIndex - 2n counts edges from the left: 0 for the first
                     // column's left edge and k + 1 for the right edge of column k. The insert
                     // index is that count plus ColumnPositon, and the column left of the edge is
                     // named, or none at the far left. Example: n = 5, ColumnPositon = 3: the right
                     // edge of column 2 is index 13, which gives count 3, insert index 6 and column
                     // 2's name.
-                    if (num >= this.dataGridViewModel.ColumnCount * 2 && num < 3 * this.dataGridViewModel.ColumnCount + 1) {
-                        int num3 = num - this.dataGridViewModel.ColumnCount * 2;
-                        this.dataGridViewModel.IndexOfInsertColumn = num3 + this.dataGridViewModel.ColumnPositon;
-                        if (num3 == 0) {
+                    if (visualIndex >= this.dataGridViewModel.ColumnCount * 2 && visualIndex < 3 * this.dataGridViewModel.ColumnCount + 1) {
+                        int edgeNumber = visualIndex - this.dataGridViewModel.ColumnCount * 2;
+                        this.dataGridViewModel.IndexOfInsertColumn = edgeNumber + this.dataGridViewModel.ColumnPositon;
+                        if (edgeNumber == 0) {
                             this.dataGridViewModel.LastSelectedColumnName = null;
                         } else {
-                            this.dataGridViewModel.LastSelectedColumnName = this.dataGridViewModel.ColumnCollection[num3 - 1].ColumnName;
+                            this.dataGridViewModel.LastSelectedColumnName = this.dataGridViewModel.ColumnCollection[edgeNumber - 1].ColumnName;
                         }
                     } else {
                         // On a caption or letter cell, the insert index is the column's own
                         // visible index plus ColumnPositon.
-                        int num4;
-                        if (num >= 0 && num < this.dataGridViewModel.ColumnCount) {
-                            num4 = num;
+                        int columnIndex;
+                        if (visualIndex >= 0 && visualIndex < this.dataGridViewModel.ColumnCount) {
+                            columnIndex = visualIndex;
                         } else {
-                            num4 = num - this.dataGridViewModel.ColumnCount;
+                            columnIndex = visualIndex - this.dataGridViewModel.ColumnCount;
                         }
-                        this.dataGridViewModel.IndexOfInsertColumn = num4 + this.dataGridViewModel.ColumnPositon;
+                        this.dataGridViewModel.IndexOfInsertColumn = columnIndex + this.dataGridViewModel.ColumnPositon;
                     }
                 }
             } else {
@@ -538,17 +538,17 @@ namespace Zenlelio.Micro.Data.Views
                     int rowsCount = this.dataGridViewModel.RowsCount;
                     // On a row handle, the insert index is the absolute row the handle belongs to,
                     // computed as in the left-button handler.
-                    if (num > 2 * rowsCount && num <= 3 * rowsCount) {
-                        this.dataGridViewModel.IndexOfInsertRow = num - 2 * rowsCount - 1 + this.dataGridViewModel.RowPositon;
+                    if (visualIndex > 2 * rowsCount && visualIndex <= 3 * rowsCount) {
+                        this.dataGridViewModel.IndexOfInsertRow = visualIndex - 2 * rowsCount - 1 + this.dataGridViewModel.RowPositon;
                         return;
                     }
-                    if (num >= 1 && num <= rowsCount) {
-                        this.dataGridViewModel.IndexOfInsertRow = num - 2 + this.dataGridViewModel.RowPositon;
+                    if (visualIndex >= 1 && visualIndex <= rowsCount) {
+                        this.dataGridViewModel.IndexOfInsertRow = visualIndex - 2 + this.dataGridViewModel.RowPositon;
                         return;
                     }
                     // The remaining indexes, the header cells and index 0, subtract R + 2 and add
                     // RowPositon.
-                    this.dataGridViewModel.IndexOfInsertRow = num - rowsCount - 2 + this.dataGridViewModel.RowPositon;
+                    this.dataGridViewModel.IndexOfInsertRow = visualIndex - rowsCount - 2 + this.dataGridViewModel.RowPositon;
                     return;
                 } else {
                     return;
@@ -587,13 +587,13 @@ namespace Zenlelio.Micro.Data.Views
         /// </summary>
         private static void InternalDrawArrowGeometry(StreamGeometryContext context, double x1, double y1, double x2, double y2)
         {
-            double num = Math.Atan2(y1 - y2, x1 - x2);
-            double num2 = Math.Sin(num);
-            double num3 = Math.Cos(num);
+            double angle = Math.Atan2(y1 - y2, x1 - x2);
+            double sinAngle = Math.Sin(angle);
+            double cosAngle = Math.Cos(angle);
             Point startPoint = new Point(x1, y1);
             Point point = new Point(x2, y2);
-            Point point2 = new Point(x2 + 2.0 * num3 - 2.0 * num2, y2 + 2.0 * num2 + 2.0 * num3);
-            Point point3 = new Point(x2 + 2.0 * num3 + 2.0 * num2, y2 - (2.0 * num3 - 2.0 * num2));
+            Point point2 = new Point(x2 + 2.0 * cosAngle - 2.0 * sinAngle, y2 + 2.0 * sinAngle + 2.0 * cosAngle);
+            Point point3 = new Point(x2 + 2.0 * cosAngle + 2.0 * sinAngle, y2 - (2.0 * cosAngle - 2.0 * sinAngle));
             context.BeginFigure(startPoint, true, false);
             context.LineTo(point, true, true);
             context.LineTo(point2, true, true);
@@ -636,28 +636,28 @@ namespace Zenlelio.Micro.Data.Views
                 // last token is the direction and the rest, rejoined with single spaces, is the
                 // column name. Example: "Unit Price DESC" gives name "Unit Price" and direction
                 // DESC.
-                string[] array = sort.Split(new char[] {
+                string[] sortKeys = sort.Split(new char[] {
                     ','
                 }, StringSplitOptions.RemoveEmptyEntries);
                 using (StreamGeometryContext streamGeometryContext2 = streamGeometry.Open()) {
-                    string[] array2 = array;
-                    for (int i = 0; i < array2.Length; i++) {
-                        string text = array2[i];
-                        string[] array3 = text.Split(new char[] {
+                    string[] keys = sortKeys;
+                    for (int i = 0; i < keys.Length; i++) {
+                        string sortKey = keys[i];
+                        string[] sortKeyParts = sortKey.Split(new char[] {
                             ' '
                         }, StringSplitOptions.RemoveEmptyEntries);
-                        string text2 = string.Empty;
-                        for (int j = 0; j < array3.Length - 1; j++) {
-                            text2 = text2 + array3[j] + " ";
+                        string sortColumnName = string.Empty;
+                        for (int j = 0; j < sortKeyParts.Length - 1; j++) {
+                            sortColumnName = sortColumnName + sortKeyParts[j] + " ";
                         }
-                        text2 = text2.TrimEnd(new char[0]);
-                        if (text2.Equals(columnName)) {
+                        sortColumnName = sortColumnName.TrimEnd(new char[0]);
+                        if (sortColumnName.Equals(columnName)) {
                             // Replaces the caller's pen through the ref parameter, so applied-sort
                             // arrows are gray while preview and hover arrows stay white.
                             arrowPen = new Pen(Brushes.Gray, 1.0);
                             // DESC swaps the ends so the head lands on p2 and points down. ASC
                             // keeps the upward arrow.
-                            if (array3[array3.Length - 1].Equals("DESC")) {
+                            if (sortKeyParts[sortKeyParts.Length - 1].Equals("DESC")) {
                                 Point point2 = default(Point);
                                 point2 = p1;
                                 p1 = p2;
@@ -710,47 +710,47 @@ namespace Zenlelio.Micro.Data.Views
             if (this.dataGridViewModel.ColumnCollection != null && this.dataGridViewModel.ColumnCount > 0) {
                 Rect viewport = this.dataGridViewModel.Viewport;
                 double left = viewport.Left;
-                // num is the smaller of the two counts, so every ColumnCollection index used here
+                // drawnColumnCount is the smaller of the two counts, so every ColumnCollection index used here
                 // is in range.
-                int num = Math.Min(this.dataGridViewModel.ColumnCollection.Count, this.dataGridViewModel.ColumnCount);
+                int drawnColumnCount = Math.Min(this.dataGridViewModel.ColumnCollection.Count, this.dataGridViewModel.ColumnCount);
                 Typeface typeFace = this.dataGridViewModel.TypeFace;
                 double rulerFontSize = this.dataGridViewModel.RulerFontSize;
                 SolidColorBrush textBrush = this.dataGridViewModel.TextBrush;
-                double num2 = this.dataGridViewModel.HeaderRectangleDimension;
-                for (int i = 0; i < num; i++) {
+                double letterRowHeight = this.dataGridViewModel.HeaderRectangleDimension;
+                for (int i = 0; i < drawnColumnCount; i++) {
                     DrawingVisual drawingVisual = new DrawingVisual();
                     DrawingContext drawingContext = drawingVisual.RenderOpen();
                     FormattedText formattedText = new FormattedText(this.dataGridViewModel.ColumnCollection[i].Caption.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeFace, rulerFontSize, textBrush);
-                    double num3;
+                    double captionWidth;
                     // The caption width leaves 28 * Zoom for padding and the arrow, with a floor
                     // of 28 * Zoom. Example at Zoom 1: a 100-wide column allows 72, and a 20-wide
                     // column still allows 28.
                     if (this.dataGridViewModel.ColumnCollection[i].Rectangle.Width <= 28.0 * this.dataGridViewModel.Zoom) {
-                        num3 = 28.0 * this.dataGridViewModel.Zoom;
+                        captionWidth = 28.0 * this.dataGridViewModel.Zoom;
                     } else {
-                        num3 = this.dataGridViewModel.ColumnCollection[i].Rectangle.Width - 28.0 * this.dataGridViewModel.Zoom;
+                        captionWidth = this.dataGridViewModel.ColumnCollection[i].Rectangle.Width - 28.0 * this.dataGridViewModel.Zoom;
                     }
-                    double maxTextWidth = num3;
+                    double maxTextWidth = captionWidth;
                     // The text sits 5 above the ruler's bottom, or above the letter row when that
                     // row is shown. MaxTextHeight shrinks by the same letter-row height so the
                     // caption keeps clear of that row.
-                    double num4 = base.Height - 5.0 - formattedText.Height;
+                    double captionTop = base.Height - 5.0 - formattedText.Height;
                     formattedText.MaxTextWidth = maxTextWidth;
                     formattedText.MaxTextHeight = base.Height - 5.0 * this.dataGridViewModel.Zoom;
                     if (this.dataGridViewModel.ShowColumnRowHeader) {
-                        num4 -= num2;
-                        formattedText.MaxTextHeight -= num2;
+                        captionTop -= letterRowHeight;
+                        formattedText.MaxTextHeight -= letterRowHeight;
                     }
                     // Left and right alignment keep 5 of padding from the edge. Centered text is
                     // placed using its measured width.
                     if (this.dataGridViewModel.ColumnCollection[i].Alignment == HorizontalAlignment.Left) {
-                        drawingContext.DrawText(formattedText, new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - left + 5.0, num4));
+                        drawingContext.DrawText(formattedText, new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - left + 5.0, captionTop));
                     } else {
                         if (this.dataGridViewModel.ColumnCollection[i].Alignment == HorizontalAlignment.Center) {
-                            drawingContext.DrawText(formattedText, new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - left + this.dataGridViewModel.ColumnCollection[i].Rectangle.Width / 2.0 - formattedText.Width / 2.0, num4));
+                            drawingContext.DrawText(formattedText, new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - left + this.dataGridViewModel.ColumnCollection[i].Rectangle.Width / 2.0 - formattedText.Width / 2.0, captionTop));
                         } else {
                             if (this.dataGridViewModel.ColumnCollection[i].Alignment == HorizontalAlignment.Right) {
-                                drawingContext.DrawText(formattedText, new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopRight.X - left - formattedText.Width - 5.0, num4));
+                                drawingContext.DrawText(formattedText, new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopRight.X - left - formattedText.Width - 5.0, captionTop));
                             }
                         }
                     }
@@ -759,25 +759,25 @@ namespace Zenlelio.Micro.Data.Views
                     drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - left, 0.0), new Size(this.dataGridViewModel.ColumnCollection[i].Rectangle.Width, base.Height)));
                     // Draws a separator at each column's left edge, plus one more at the last
                     // column's right edge to close the final column.
-                    drawingContext.DrawLine(this.dataGridViewModel.HeadersLinesSeparatorPen, new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopLeft.X - left, num4), new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopLeft.X - left, num4 + formattedText.Height));
-                    if (i + 1 == num) {
-                        drawingContext.DrawLine(this.dataGridViewModel.HeadersLinesSeparatorPen, new Point(this.dataGridViewModel.ColumnCollection[num - 1].Rectangle.TopRight.X - left, num4), new Point(this.dataGridViewModel.ColumnCollection[num - 1].Rectangle.TopRight.X - left, num4 + formattedText.Height));
+                    drawingContext.DrawLine(this.dataGridViewModel.HeadersLinesSeparatorPen, new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopLeft.X - left, captionTop), new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopLeft.X - left, captionTop + formattedText.Height));
+                    if (i + 1 == drawnColumnCount) {
+                        drawingContext.DrawLine(this.dataGridViewModel.HeadersLinesSeparatorPen, new Point(this.dataGridViewModel.ColumnCollection[drawnColumnCount - 1].Rectangle.TopRight.X - left, captionTop), new Point(this.dataGridViewModel.ColumnCollection[drawnColumnCount - 1].Rectangle.TopRight.X - left, captionTop + formattedText.Height));
                     }
-                    Point point;
-                    Point point2;
+                    Point arrowTop;
+                    Point arrowBottom;
                     // The arrow sits 8 inside the right edge, or 8 inside the left edge for
                     // right-aligned captions whose text occupies the right side.
                     if (this.dataGridViewModel.ColumnCollection[i].Alignment != HorizontalAlignment.Right) {
-                        point = new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopRight.X - left - 8.0, num4);
-                        point2 = new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopRight.X - left - 8.0, num4 + formattedText.Height);
+                        arrowTop = new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopRight.X - left - 8.0, captionTop);
+                        arrowBottom = new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.TopRight.X - left - 8.0, captionTop + formattedText.Height);
                     } else {
-                        point = new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - left + 8.0, num4);
-                        point2 = new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - left + 8.0, num4 + formattedText.Height);
+                        arrowTop = new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - left + 8.0, captionTop);
+                        arrowBottom = new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - left + 8.0, captionTop + formattedText.Height);
                     }
                     // White by default. DrawArrowForSort can replace it with gray through the ref
                     // argument.
                     Pen pen = new Pen(Brushes.White, 1.0);
-                    StreamGeometry streamGeometry = this.DrawArrowForSort(point, point2, this.dataGridViewModel.ColumnCollection[i].ColumnName, ref pen);
+                    StreamGeometry streamGeometry = this.DrawArrowForSort(arrowTop, arrowBottom, this.dataGridViewModel.ColumnCollection[i].ColumnName, ref pen);
                     streamGeometry.Freeze();
                     drawingContext.DrawGeometry(null, pen, streamGeometry);
                     drawingContext.Close();
@@ -788,47 +788,47 @@ namespace Zenlelio.Micro.Data.Views
                 if (!this.dataGridViewModel.ShowColumnRowHeader) {
                     return;
                 }
-                // Half the line thickness offsets the guidelines so borders snap to pixels. num6
+                // Half the line thickness offsets the guidelines so borders snap to pixels. letterRowTop
                 // is the top of the letter row inside the header.
-                double num5 = this.dataGridViewModel.LinesPen.Thickness / 2.0;
-                double num6 = this.dataGridViewModel.HeaderHeight - this.dataGridViewModel.HeaderRectangleDimension;
-                num = Math.Min(this.dataGridViewModel.ColumnCollection.Count, this.dataGridViewModel.ColumnCount);
-                for (int j = 0; j < num; j++) {
+                double halfLineThickness = this.dataGridViewModel.LinesPen.Thickness / 2.0;
+                double letterRowTop = this.dataGridViewModel.HeaderHeight - this.dataGridViewModel.HeaderRectangleDimension;
+                drawnColumnCount = Math.Min(this.dataGridViewModel.ColumnCollection.Count, this.dataGridViewModel.ColumnCount);
+                for (int j = 0; j < drawnColumnCount; j++) {
                     DrawingVisual drawingVisual2 = new DrawingVisual();
                     DrawingContext drawingContext2 = drawingVisual2.RenderOpen();
-                    bool flag = false;
+                    bool isSelected = false;
                     string columnName = this.dataGridViewModel.ColumnCollection[j].ColumnName;
                     // A Select value above -1 on the configured column marks the letter cell as
                     // selected.
                     if (this.dataGridViewModel.DataTableConfigView.Columns[columnName].Select > -1) {
-                        flag = true;
+                        isSelected = true;
                     }
-                    Rect rect = new Rect(new Point(this.dataGridViewModel.ColumnCollection[j].Rectangle.X - Math.Round(left), num6 - num5), new Size(this.dataGridViewModel.ColumnCollection[j].Rectangle.Width, num2));
+                    Rect rect = new Rect(new Point(this.dataGridViewModel.ColumnCollection[j].Rectangle.X - Math.Round(left), letterRowTop - halfLineThickness), new Size(this.dataGridViewModel.ColumnCollection[j].Rectangle.Width, letterRowHeight));
                     GuidelineSet guidelineSet = new GuidelineSet();
-                    guidelineSet.GuidelinesX.Add(rect.Left + num5);
-                    guidelineSet.GuidelinesX.Add(rect.Right + num5);
-                    guidelineSet.GuidelinesY.Add(rect.Top + num5);
-                    guidelineSet.GuidelinesY.Add(rect.Bottom + num5);
+                    guidelineSet.GuidelinesX.Add(rect.Left + halfLineThickness);
+                    guidelineSet.GuidelinesX.Add(rect.Right + halfLineThickness);
+                    guidelineSet.GuidelinesY.Add(rect.Top + halfLineThickness);
+                    guidelineSet.GuidelinesY.Add(rect.Bottom + halfLineThickness);
                     drawingContext2.PushGuidelineSet(guidelineSet);
-                    if (flag) {
+                    if (isSelected) {
                         drawingContext2.DrawRectangle(this.dataGridViewModel.HorizontalHeadersCellBrushSelected, this.dataGridViewModel.LinesPen, rect);
                     } else {
                         drawingContext2.DrawRectangle(this.dataGridViewModel.HorizontalHeadersCellBrush, this.dataGridViewModel.LinesPen, rect);
                     }
                     FormattedText formattedText2 = new FormattedText(this.dataGridViewModel.DataTableConfigView.Columns[columnName].ColumnLetter, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, this.dataGridViewModel.TypeFace, this.dataGridViewModel.RulerFontSize - 2.0, this.dataGridViewModel.TextBrush);
-                    double num7;
+                    double letterMaxWidth;
                     // Uses the same 28 margin as captions but without Zoom. The letter uses a font
                     // 2 points smaller and is centered both ways in the cell.
                     if (this.dataGridViewModel.ColumnCollection[j].Rectangle.Width <= 28.0) {
-                        num7 = 28.0;
+                        letterMaxWidth = 28.0;
                     } else {
-                        num7 = this.dataGridViewModel.ColumnCollection[j].Rectangle.Width - 28.0;
+                        letterMaxWidth = this.dataGridViewModel.ColumnCollection[j].Rectangle.Width - 28.0;
                     }
-                    double maxTextWidth2 = num7;
+                    double maxTextWidth2 = letterMaxWidth;
                     formattedText2.MaxTextWidth = maxTextWidth2;
-                    formattedText2.MaxTextHeight = num2 - 2.0;
-                    double num8 = base.Height - num2 + (num2 - formattedText2.Height) / 2.0;
-                    drawingContext2.DrawText(formattedText2, new Point(this.dataGridViewModel.ColumnCollection[j].Rectangle.X - left + this.dataGridViewModel.ColumnCollection[j].Rectangle.Width / 2.0 - formattedText2.Width / 2.0, num8));
+                    formattedText2.MaxTextHeight = letterRowHeight - 2.0;
+                    double letterTop = base.Height - letterRowHeight + (letterRowHeight - formattedText2.Height) / 2.0;
+                    drawingContext2.DrawText(formattedText2, new Point(this.dataGridViewModel.ColumnCollection[j].Rectangle.X - left + this.dataGridViewModel.ColumnCollection[j].Rectangle.Width / 2.0 - formattedText2.Width / 2.0, letterTop));
                     drawingContext2.Pop();
                     drawingContext2.Close();
                     vc.Add(drawingVisual2);
@@ -838,17 +838,17 @@ namespace Zenlelio.Micro.Data.Views
                 if (this.dataGridViewModel.ColumnCollection.Count > 0) {
                     DrawingVisual drawingVisual3 = new DrawingVisual();
                     DrawingContext drawingContext3 = drawingVisual3.RenderOpen();
-                    drawingContext3.DrawLine(new Pen(Brushes.Transparent, 6.0), new Point(this.dataGridViewModel.ColumnCollection[0].Rectangle.TopLeft.X - left, num6), new Point(this.dataGridViewModel.ColumnCollection[0].Rectangle.TopLeft.X - left, base.Height - 1.0));
+                    drawingContext3.DrawLine(new Pen(Brushes.Transparent, 6.0), new Point(this.dataGridViewModel.ColumnCollection[0].Rectangle.TopLeft.X - left, letterRowTop), new Point(this.dataGridViewModel.ColumnCollection[0].Rectangle.TopLeft.X - left, base.Height - 1.0));
                     drawingContext3.Close();
                     vc.Add(drawingVisual3);
                 }
                 // Indexes 2n+1..3n put the same handle on each column's right edge. A double click
                 // on it fits the column, a right click uses it as an insert position and hovering
                 // turns the cursor into SizeWE.
-                for (int k = 0; k < num; k++) {
+                for (int k = 0; k < drawnColumnCount; k++) {
                     DrawingVisual drawingVisual4 = new DrawingVisual();
                     DrawingContext drawingContext4 = drawingVisual4.RenderOpen();
-                    drawingContext4.DrawLine(new Pen(Brushes.Transparent, 6.0), new Point(this.dataGridViewModel.ColumnCollection[k].Rectangle.TopRight.X - left, num6), new Point(this.dataGridViewModel.ColumnCollection[k].Rectangle.TopRight.X - left, base.Height - 1.0));
+                    drawingContext4.DrawLine(new Pen(Brushes.Transparent, 6.0), new Point(this.dataGridViewModel.ColumnCollection[k].Rectangle.TopRight.X - left, letterRowTop), new Point(this.dataGridViewModel.ColumnCollection[k].Rectangle.TopRight.X - left, base.Height - 1.0));
                     drawingContext4.Close();
                     vc.Add(drawingVisual4);
                 }
@@ -863,39 +863,39 @@ namespace Zenlelio.Micro.Data.Views
             if (this.dataGridViewModel.ColumnCollection != null && this.dataGridViewModel.ColumnCount > 0) {
                 // The guideline offset is zero for the fills, which are shifted by 0.5 and
                 // narrowed by 1 instead. It becomes half the line thickness before the line loop.
-                double num = 0.0;
+                double guidelineOffset = 0.0;
                 Rect viewport = this.dataGridViewModel.Viewport;
                 double left = viewport.Left;
-                int num2 = Math.Min(this.dataGridViewModel.ColumnCollection.Count, this.dataGridViewModel.ColumnCount);
-                for (int i = 0; i < num2; i++) {
+                int drawnColumnCount = Math.Min(this.dataGridViewModel.ColumnCollection.Count, this.dataGridViewModel.ColumnCount);
+                for (int i = 0; i < drawnColumnCount; i++) {
                     DrawingVisual drawingVisual = new DrawingVisual();
                     DrawingContext drawingContext = drawingVisual.RenderOpen();
                     // Math.Round on the scroll offset keeps the strips on whole-pixel positions as
                     // the grid scrolls.
                     Rect rect = new Rect(new Point(this.dataGridViewModel.ColumnCollection[i].Rectangle.X - Math.Round(left) + 0.5, 0.0), new Size(this.dataGridViewModel.ColumnCollection[i].Rectangle.Width - 1.0, base.Height));
                     GuidelineSet guidelineSet = new GuidelineSet();
-                    guidelineSet.GuidelinesX.Add(rect.Left + num);
-                    guidelineSet.GuidelinesX.Add(rect.Right + num);
-                    guidelineSet.GuidelinesY.Add(rect.Top + num);
-                    guidelineSet.GuidelinesY.Add(rect.Bottom + num);
+                    guidelineSet.GuidelinesX.Add(rect.Left + guidelineOffset);
+                    guidelineSet.GuidelinesX.Add(rect.Right + guidelineOffset);
+                    guidelineSet.GuidelinesY.Add(rect.Top + guidelineOffset);
+                    guidelineSet.GuidelinesY.Add(rect.Bottom + guidelineOffset);
                     drawingContext.PushGuidelineSet(guidelineSet);
                     drawingContext.DrawRectangle(this.dataGridViewModel.ColumnCollection[i].ColumnColor, null, rect);
                     drawingContext.Pop();
                     drawingContext.Close();
                     vc.Add(drawingVisual);
                 }
-                num = this.dataGridViewModel.LinesPen.Thickness / 2.0;
-                for (int j = 0; j < num2; j++) {
+                guidelineOffset = this.dataGridViewModel.LinesPen.Thickness / 2.0;
+                for (int j = 0; j < drawnColumnCount; j++) {
                     DrawingVisual drawingVisual2 = new DrawingVisual();
                     DrawingContext drawingContext2 = drawingVisual2.RenderOpen();
                     Point point = new Point(this.dataGridViewModel.ColumnCollection[j].Rectangle.X - Math.Round(left), 0.0);
                     Point point2 = new Point(this.dataGridViewModel.ColumnCollection[j].Rectangle.X - Math.Round(left), base.Height);
                     drawingContext2.DrawLine(new Pen(Brushes.Transparent, 6.0), point, point2);
                     GuidelineSet guidelineSet2 = new GuidelineSet();
-                    guidelineSet2.GuidelinesX.Add(point.X + num);
-                    guidelineSet2.GuidelinesX.Add(point2.X + num);
-                    guidelineSet2.GuidelinesY.Add(point.Y + num);
-                    guidelineSet2.GuidelinesY.Add(point2.Y + num);
+                    guidelineSet2.GuidelinesX.Add(point.X + guidelineOffset);
+                    guidelineSet2.GuidelinesX.Add(point2.X + guidelineOffset);
+                    guidelineSet2.GuidelinesY.Add(point.Y + guidelineOffset);
+                    guidelineSet2.GuidelinesY.Add(point2.Y + guidelineOffset);
                     drawingContext2.PushGuidelineSet(guidelineSet2);
                     drawingContext2.DrawLine(this.dataGridViewModel.LinesPen, point, point2);
                     drawingContext2.Pop();
@@ -920,60 +920,60 @@ namespace Zenlelio.Micro.Data.Views
             }
             DrawingVisual drawingVisual = new DrawingVisual();
             DrawingContext drawingContext = drawingVisual.RenderOpen();
-            double num = this.dataGridViewModel.LinesPen.Thickness / 2.0;
+            double halfLineThickness = this.dataGridViewModel.LinesPen.Thickness / 2.0;
             // With no columns, only an empty visual is added, which keeps index 0 occupied.
             if (this.dataGridViewModel.ColumnCount == 0) {
                 drawingContext.Close();
                 vc.Add(drawingVisual);
                 return;
             }
-            double num2 = 0.0;
-            int num3 = 0;
+            double rowY = 0.0;
+            int lineIndex = 0;
             int rowsCount = this.dataGridViewModel.RowsCount;
             Rect viewport = this.dataGridViewModel.Viewport;
             double top = viewport.Top;
-            double num4 = this.dataGridViewModel.HeaderRectangleDimension;
+            double headerCellWidth = this.dataGridViewModel.HeaderRectangleDimension;
             Typeface typeFace = this.dataGridViewModel.TypeFace;
             Brush textBrush = this.dataGridViewModel.TextBrush;
             double rulerFontSize = this.dataGridViewModel.RulerFontSize;
             int rowPositon = this.dataGridViewModel.RowPositon;
             // Right padding for the numbers is 5, plus the header cell width when header cells are
             // drawn beside them.
-            double num5 = 5.0;
+            double numberPadding = 5.0;
             if (this.dataGridViewModel.ShowColumnRowHeader) {
-                num5 += num4;
+                numberPadding += headerCellWidth;
             }
             for (int i = rowPositon; i < rowPositon + rowsCount; i++) {
-                // Lines and rows advance together. If there are fewer lines than rows, num2 keeps
+                // Lines and rows advance together. If there are fewer lines than rows, rowY keeps
                 // the last line's y for the remaining rows.
-                if (num3 < this.dataGridViewModel.HorizontalLineCollection.Count) {
-                    Point startPoint = this.dataGridViewModel.HorizontalLineCollection[num3].StartPoint;
-                    num2 = startPoint.Y - top;
-                    num3++;
+                if (lineIndex < this.dataGridViewModel.HorizontalLineCollection.Count) {
+                    Point startPoint = this.dataGridViewModel.HorizontalLineCollection[lineIndex].StartPoint;
+                    rowY = startPoint.Y - top;
+                    lineIndex++;
                 }
                 FormattedText formattedText = new FormattedText((i + 1).ToString(), System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, typeFace, rulerFontSize, textBrush);
                 // The line's y is the row's bottom, so the number is centered by moving up half of
                 // the row height plus the text height. Example: a line at 40, row height 20 and
                 // text height 12 give a top of 24, centered in the row from 20 to 40. Displayed
                 // numbers are 1-based.
-                drawingContext.DrawText(formattedText, new Point(this.dataGridViewModel.WidthOfVerticalRuler - formattedText.Width - num5, num2 - (this.dataGridViewModel.GetRowHeight(i) + formattedText.Height) / 2.0));
+                drawingContext.DrawText(formattedText, new Point(this.dataGridViewModel.WidthOfVerticalRuler - formattedText.Width - numberPadding, rowY - (this.dataGridViewModel.GetRowHeight(i) + formattedText.Height) / 2.0));
             }
             // The bottom separator goes 4 below the last row's line, rounded, and is clamped to
             // half a pixel above the viewport's floored height. The top separator sits half a line
             // thickness down.
             if (this.dataGridViewModel.HorizontalLineCollection.Count > 0) {
-                num2 += 4.0;
-                num2 = Math.Round(num2);
-                if (num2 > this.dataGridViewModel.Viewport.Height) {
-                    num2 = Math.Floor(this.dataGridViewModel.Viewport.Height) - 0.5;
+                rowY += 4.0;
+                rowY = Math.Round(rowY);
+                if (rowY > this.dataGridViewModel.Viewport.Height) {
+                    rowY = Math.Floor(this.dataGridViewModel.Viewport.Height) - 0.5;
                 }
-                drawingContext.DrawLine(this.dataGridViewModel.HeadersLinesSeparatorPen, new Point(0.0, num), new Point(this.dataGridViewModel.ShowColumnRowHeader ? (base.Width - num4 - 5.0) : (base.Width - 5.0), num));
-                drawingContext.DrawLine(this.dataGridViewModel.HeadersLinesSeparatorPen, new Point(0.0, num2), new Point(this.dataGridViewModel.ShowColumnRowHeader ? (base.Width - num4 - 5.0) : (base.Width - 5.0), num2));
+                drawingContext.DrawLine(this.dataGridViewModel.HeadersLinesSeparatorPen, new Point(0.0, halfLineThickness), new Point(this.dataGridViewModel.ShowColumnRowHeader ? (base.Width - headerCellWidth - 5.0) : (base.Width - 5.0), halfLineThickness));
+                drawingContext.DrawLine(this.dataGridViewModel.HeadersLinesSeparatorPen, new Point(0.0, rowY), new Point(this.dataGridViewModel.ShowColumnRowHeader ? (base.Width - headerCellWidth - 5.0) : (base.Width - 5.0), rowY));
                 drawingContext.Close();
                 vc.Add(drawingVisual);
             }
-            num2 = 0.0;
-            num3 = 0;
+            rowY = 0.0;
+            lineIndex = 0;
             // Hit rectangles span from each row's top, which is its line minus its height, across
             // the width left of the header cells. The loop returns as soon as the row index passes
             // the configured row count, which also skips the header cells and handles.
@@ -981,50 +981,50 @@ namespace Zenlelio.Micro.Data.Views
                 if (j >= this.dataGridViewModel.DataTableConfigView.Rows.Count) {
                     return;
                 }
-                if (num3 < this.dataGridViewModel.HorizontalLineCollection.Count) {
-                    Point startPoint2 = this.dataGridViewModel.HorizontalLineCollection[num3].StartPoint;
-                    num2 = startPoint2.Y - this.dataGridViewModel.GetRowHeight(j) - top;
-                    num3++;
+                if (lineIndex < this.dataGridViewModel.HorizontalLineCollection.Count) {
+                    Point startPoint2 = this.dataGridViewModel.HorizontalLineCollection[lineIndex].StartPoint;
+                    rowY = startPoint2.Y - this.dataGridViewModel.GetRowHeight(j) - top;
+                    lineIndex++;
                 }
                 drawingVisual = new DrawingVisual();
                 drawingContext = drawingVisual.RenderOpen();
-                drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(new Point(0.0, num2), new Size(this.dataGridViewModel.ShowColumnRowHeader ? (base.Width - num4) : base.Width, this.dataGridViewModel.GetRowHeight(j))));
+                drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(new Point(0.0, rowY), new Size(this.dataGridViewModel.ShowColumnRowHeader ? (base.Width - headerCellWidth) : base.Width, this.dataGridViewModel.GetRowHeight(j))));
                 drawingContext.Close();
                 vc.Add(drawingVisual);
             }
             if (!this.dataGridViewModel.ShowColumnRowHeader) {
                 return;
             }
-            num2 = 0.0;
-            num3 = 0;
-            Point point = new Point(base.Width - num4 - 1.0, num2);
-            Size size = new Size(num4, 0.0);
+            rowY = 0.0;
+            lineIndex = 0;
+            Point point = new Point(base.Width - headerCellWidth - 1.0, rowY);
+            Size size = new Size(headerCellWidth, 0.0);
             for (int k = rowPositon; k < rowPositon + rowsCount; k++) {
-                if (num3 < this.dataGridViewModel.HorizontalLineCollection.Count) {
-                    Point startPoint3 = this.dataGridViewModel.HorizontalLineCollection[num3].StartPoint;
-                    num2 = startPoint3.Y - top - this.dataGridViewModel.GetRowHeight(k);
-                    num3++;
+                if (lineIndex < this.dataGridViewModel.HorizontalLineCollection.Count) {
+                    Point startPoint3 = this.dataGridViewModel.HorizontalLineCollection[lineIndex].StartPoint;
+                    rowY = startPoint3.Y - top - this.dataGridViewModel.GetRowHeight(k);
+                    lineIndex++;
                 }
                 drawingVisual = new DrawingVisual();
                 drawingContext = drawingVisual.RenderOpen();
-                bool flag = false;
+                bool isSelected = false;
                 // A row's header cell is drawn selected when any of its columns is selected.
-                flag = this.dataGridViewModel.DataTableConfigView.Rows[k].IsAnyColumnSelected;
+                isSelected = this.dataGridViewModel.DataTableConfigView.Rows[k].IsAnyColumnSelected;
                 // A cell starting exactly at 0 is moved down half a line thickness so its top
                 // border is not cut off.
-                if (num2 == 0.0) {
-                    num2 += num;
+                if (rowY == 0.0) {
+                    rowY += halfLineThickness;
                 }
-                point.Y = num2;
+                point.Y = rowY;
                 size.Height = this.dataGridViewModel.GetRowHeight(k);
                 Rect rect = new Rect(point, size);
                 GuidelineSet guidelineSet = new GuidelineSet();
-                guidelineSet.GuidelinesX.Add(rect.Left + num);
-                guidelineSet.GuidelinesX.Add(rect.Right + num);
-                guidelineSet.GuidelinesY.Add(rect.Top + num);
-                guidelineSet.GuidelinesY.Add(rect.Bottom + num);
+                guidelineSet.GuidelinesX.Add(rect.Left + halfLineThickness);
+                guidelineSet.GuidelinesX.Add(rect.Right + halfLineThickness);
+                guidelineSet.GuidelinesY.Add(rect.Top + halfLineThickness);
+                guidelineSet.GuidelinesY.Add(rect.Bottom + halfLineThickness);
                 drawingContext.PushGuidelineSet(guidelineSet);
-                if (flag) {
+                if (isSelected) {
                     drawingContext.DrawRectangle(this.dataGridViewModel.VerticalHeadersCellBrushSelected, this.dataGridViewModel.LinesPen, rect);
                 } else {
                     drawingContext.DrawRectangle(this.dataGridViewModel.VerticalHeadersCellBrush, this.dataGridViewModel.LinesPen, rect);
@@ -1033,19 +1033,19 @@ namespace Zenlelio.Micro.Data.Views
                 drawingContext.Close();
                 vc.Add(drawingVisual);
             }
-            num2 = 0.0;
-            num3 = 0;
+            rowY = 0.0;
+            lineIndex = 0;
             // Handles are 6-high transparent lines along each row's bottom across the header cell.
             // The mouse handlers use them for fitting, the resize cursor and insert positions.
             for (int l = rowPositon; l < rowPositon + rowsCount; l++) {
-                if (num3 < this.dataGridViewModel.HorizontalLineCollection.Count) {
-                    Point startPoint4 = this.dataGridViewModel.HorizontalLineCollection[num3].StartPoint;
-                    num2 = startPoint4.Y - top;
-                    num3++;
+                if (lineIndex < this.dataGridViewModel.HorizontalLineCollection.Count) {
+                    Point startPoint4 = this.dataGridViewModel.HorizontalLineCollection[lineIndex].StartPoint;
+                    rowY = startPoint4.Y - top;
+                    lineIndex++;
                 }
                 drawingVisual = new DrawingVisual();
                 drawingContext = drawingVisual.RenderOpen();
-                drawingContext.DrawLine(new Pen(Brushes.Transparent, 6.0), new Point(base.Width - num4 - 1.0, num2), new Point(base.Width, num2));
+                drawingContext.DrawLine(new Pen(Brushes.Transparent, 6.0), new Point(base.Width - headerCellWidth - 1.0, rowY), new Point(base.Width, rowY));
                 drawingContext.Close();
                 vc.Add(drawingVisual);
             }
