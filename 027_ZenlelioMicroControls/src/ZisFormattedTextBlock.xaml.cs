@@ -140,8 +140,8 @@ namespace Zenlelio.Micro.Controls
                         Canvas.SetTop(tb, 0);
 
                         var endposi = this.Text.IndexOf('$', i + 1);
-                        var text1 = this.Text.Substring(spacenum + 1, endposi - spacenum - 1);
-                        tb.Text = text1;
+                        var columnText = this.Text.Substring(spacenum + 1, endposi - spacenum - 1);
+                        tb.Text = columnText;
 
                         canvas.Children.Add(tb);
                         // Stops just before the '$', so the loop's increment lands on it and the
@@ -197,7 +197,7 @@ namespace Zenlelio.Micro.Controls
 
                         // Only the one character after the closing '@' is used; the text between
                         // the two '@' is ignored.
-                        var text2 = this.Text.Substring(spacenum + 1, 1);
+                        var raisedCharacter = this.Text.Substring(spacenum + 1, 1);
 
                         tb = new TextBlock();
                         tb.FontFamily = this.FontFamily;
@@ -220,7 +220,7 @@ namespace Zenlelio.Micro.Controls
                         // character.
                         Canvas.SetTop(tb, 5);
                         tb.Height = 20;
-                        tb.Text = text2;
+                        tb.Text = raisedCharacter;
 
                         canvas.Children.Add(tb);
                         // Skips the closing '@' and the character already used.
