@@ -443,10 +443,10 @@ namespace CyriTix.ViewModels
                     // The Zoom attribute is read while the reader is still on the Start element,
                     // before the rotation reads it; when the attribute is missing, the current
                     // zoom is kept.
-                    var str = reader.GetAttribute( "Zoom" );
-                    if ( str != null )
+                    var startZoomText = reader.GetAttribute( "Zoom" );
+                    if ( startZoomText != null )
                     {
-                        this.StartZoom = XmlConvert.ToDouble( str );
+                        this.StartZoom = XmlConvert.ToDouble( startZoomText );
                     }
                     // Reads straight into the field, bypassing the RotationStart setter, so the
                     // notifications are raised here by hand.
@@ -458,10 +458,10 @@ namespace CyriTix.ViewModels
                 }
                 else if ( reader.IsStartElement( "Stop", SeriesXmlNamespace ) )
                 {
-                    var str2 = reader.GetAttribute( "Zoom" );
-                    if ( str2 != null )
+                    var stopZoomText = reader.GetAttribute( "Zoom" );
+                    if ( stopZoomText != null )
                     {
-                        this.StopZoom = XmlConvert.ToDouble( str2 );
+                        this.StopZoom = XmlConvert.ToDouble( stopZoomText );
                     }
                     this.stop.ReadXml( reader );
                     this.OnPropertyChanged( "RotationStop" );
