@@ -368,9 +368,9 @@ namespace CyriTix.ViewModels
                 // TurnAroundZ depending on the plane's orthogonal axis.
                 if ( reader.IsStartElement( "RotationSeries", SeriesXmlNamespace ) )
                 {
-                    var str = reader.GetAttribute( "InvariantPlane" );
+                    var planeText = reader.GetAttribute( "InvariantPlane" );
                     ImagePlane plane;
-                    if ( str != null && Enum.TryParse( str, out plane ) )
+                    if ( planeText != null && Enum.TryParse( planeText, out plane ) )
                     {
                         switch ( plane )
                         {
