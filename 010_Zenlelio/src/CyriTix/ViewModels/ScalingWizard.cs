@@ -1160,12 +1160,11 @@ namespace CyriTix.ViewModels
                 return;
             }
 
-            var bounds = imageAccessor.Bounds.SizeX;
-            var hsize = imageAccessor.Bounds.SizeY;
-            // bounds holds the image width and hsize its height; an empty image returns before any
-            // buffer is allocated.
-            int num = bounds * hsize;
-            if (num <= 0)
+            var width = imageAccessor.Bounds.SizeX;
+            var height = imageAccessor.Bounds.SizeY;
+            // An empty image returns before any buffer is allocated.
+            int pixelCount = width * height;
+            if (pixelCount <= 0)
             {
                 return;
             }
@@ -1174,8 +1173,8 @@ namespace CyriTix.ViewModels
             int pixelBytes = PixelHelper.GetBytesPerPixel(pixeltype);
             // Each buffer row has width × bytes-per-pixel bytes, so a row is exactly width pixels
             // long when the profile code reads it through typed pixel pointers.
-            int lastDimension = bounds * pixelBytes;
-            var pixels = new byte[lastDimension * hsize];
+            int lastDimension = width * pixelBytes;
+            var pixels = new byte[lastDimension * height];
             imageAccessor.CopyPixelsToArray(imageAccessor.Bounds, System.Windows.Int32Rect.Empty, pixels, lastDimension, 0, imageAccessor.PixelType, System.Windows.Int32Rect.Empty, System.Windows.Int32Rect.Empty, null, BoundsOrigin.TopLeft);
 
             // angleX has to be set here, before either rectangle is built.
@@ -1184,7 +1183,7 @@ namespace CyriTix.ViewModels
 
             // Analyse returns 0 on success, 1 for too little contrast and 2 for no complete
             // alternating dark-bright pattern.
-            var analysis = this.Analyse(pixels, pixeltype, bounds, hsize, region);
+            var analysis = this.Analyse(pixels, pixeltype, width, height, region);
             if (analysis != 0)
             {
                 return;
@@ -1194,12 +1193,12 @@ namespace CyriTix.ViewModels
             var retangleStart = this.InitializeRetangle(primaryLine.X1, primaryLine.Y1);
             // Each end point gets its own square aligned with the line, and the candidate nearest
             // to the original end point is chosen.
-            var startPoints = this.FindEdgePoints(pixels, pixeltype, bounds, hsize, retangleStart);
+            var startPoints = this.FindEdgePoints(pixels, pixeltype, width, height, retangleStart);
             var nearestStartPoint = ExtractNearest(new Point(primaryLine.X1, primaryLine.Y1), startPoints);
 
             //second retangle
             var retangleEnd = this.InitializeRetangle(primaryLine.X2, primaryLine.Y2);
-            var edgePoints = this.FindEdgePoints(pixels, pixeltype, bounds, hsize, retangleEnd);
+            var edgePoints = this.FindEdgePoints(pixels, pixeltype, width, height, retangleEnd);
             var nearestEndPoint = ExtractNearest(new Point(primaryLine.X2, primaryLine.Y2), edgePoints);
 
             // ExtractNearest returns (0,0) when no candidate exists, so (0,0) means the point is
