@@ -1377,7 +1377,7 @@ namespace Zenlelio.Micro.Data.Controls
             {
                 // Starting from true means the first condition's result passes straight through
                 // when it is joined with AND or has no operation.
-                bool flag = true;
+                bool accepted = true;
 
                 for (int i = 0; i < filterItems.Count; i++)
                 {
@@ -1435,7 +1435,7 @@ namespace Zenlelio.Micro.Data.Controls
                             itemStringValue = property.GetValue(item, null).ToString();
                         }
                         
-                        bool tempFlag = true;
+                        bool conditionMet = true;
 
                         //Double value || string value
                         switch (Operators)
@@ -1447,16 +1447,16 @@ namespace Zenlelio.Micro.Data.Controls
                             case "equal":
 
                                 if (property.PropertyType == typeof(System.Int32) || property.PropertyType == typeof(double))
-                                    tempFlag = (itemDoubleValue == Convert.ToDouble(value2));
-                                else tempFlag = (itemStringValue.Equals(value2.ToString()));
+                                    conditionMet = (itemDoubleValue == Convert.ToDouble(value2));
+                                else conditionMet = (itemStringValue.Equals(value2.ToString()));
                                 break;
 
                             case "bigger":
-                                tempFlag = (itemDoubleValue > Convert.ToDouble(value2));
+                                conditionMet = (itemDoubleValue > Convert.ToDouble(value2));
                                 break;
 
                             case "smaller":
-                                tempFlag = (itemDoubleValue < Convert.ToDouble(value2));
+                                conditionMet = (itemDoubleValue < Convert.ToDouble(value2));
                                 break;
 
                             case "between":
@@ -1469,15 +1469,15 @@ namespace Zenlelio.Micro.Data.Controls
                                 }
                                 else
                                 {
-                                    tempFlag = false;
+                                    conditionMet = false;
                                     break;
                                 }
                             case "contains":
-                                tempFlag = (itemStringValue.Contains(value2.ToString()));
+                                conditionMet = (itemStringValue.Contains(value2.ToString()));
                                 break;
 
                             case "not equal":
-                                tempFlag = ( !itemStringValue.Equals(value2.ToString()));
+                                conditionMet = ( !itemStringValue.Equals(value2.ToString()));
                                 break;
                         }
 
@@ -1486,16 +1486,16 @@ namespace Zenlelio.Micro.Data.Controls
                         // && false = false, then false || true = true, then true && false = false.
                         if (logicalOperation == null || logicalOperation.Equals("AND"))
                         {
-                            flag = flag && tempFlag;
+                            accepted = accepted && conditionMet;
                         }
                         else
                         {
-                            flag = flag || tempFlag;
+                            accepted = accepted || conditionMet;
                         }
                     }
                 }
 
-                return flag;
+                return accepted;
             };
         }
 
