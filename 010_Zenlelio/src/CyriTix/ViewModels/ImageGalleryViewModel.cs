@@ -416,14 +416,14 @@ namespace CyriTix.ViewModels
 
                 // A miss registers an item with only key and extent; the caller fills in Bounds,
                 // Scale and Bitmap right after.
-                var val = new VisualCacheItem();
-                val.Key = key;
-                val.Extent = requiredExtent;
-                cacheItems.Add(val);
+                var newItem = new VisualCacheItem();
+                newItem.Key = key;
+                newItem.Extent = requiredExtent;
+                cacheItems.Add(newItem);
 
-                val.LastAccess = System.DateTime.UtcNow;
+                newItem.LastAccess = System.DateTime.UtcNow;
 
-                return val;
+                return newItem;
             }
 
             #endregion //Private
