@@ -543,14 +543,14 @@ namespace Zenlelio.Micro.Controls
                         continue;
                     }
 
-                    object[] array = p.GetCustomAttributes(false);
+                    object[] attributes = p.GetCustomAttributes(false);
 
-                    if (array == null || array.Length < 1)
+                    if (attributes == null || attributes.Length < 1)
                     {
                         continue;
                     }
 
-                    foreach (object o in array)
+                    foreach (object o in attributes)
                     {
                         FunctionPropertyAttribute attr = o as FunctionPropertyAttribute;
 
