@@ -1405,11 +1405,11 @@ namespace CyriTix.ViewModels
             bool upPattern = vSum > ((vMin + vMax) / 2.0);
 
             // Thresholds for the differenciation between high and low
-            var high = vMin + ((vMax - vMin) * 0.45);
-            // high sits at 45% of the range and low at 55%. Values between them keep the previous
+            var darkThreshold = vMin + ((vMax - vMin) * 0.45);
+            // darkThreshold sits at 45% of the range and brightThreshold at 55%. Values between them keep the previous
             // state, so noise near the middle does not flip it. For a range of 20 to 220, values
             // below 110 count as dark and values above 130 as bright.
-            var low = vMin + ((vMax - vMin) * 0.55);
+            var brightThreshold = vMin + ((vMax - vMin) * 0.55);
 
             // parameters
             // smallest, greatest extension:
@@ -1429,17 +1429,17 @@ namespace CyriTix.ViewModels
             for (int i = 0; i < function.Length; i++)
             {
                 double val = function[i];
-                int flag = 0;
-                if (val < high)
+                int state = 0;
+                if (val < darkThreshold)
                 {
-                    flag = -1;
+                    state = -1;
                 }
-                else if (val > low)
+                else if (val > brightThreshold)
                 {
-                    flag = 1;
+                    state = 1;
                 }
 
-                if ((edge < 0) && (flag > 0))
+                if ((edge < 0) && (state > 0))
                 {
                     // first up flank
                     if ((indexHigh >= 0) && (indexLow >= 0))
@@ -1470,7 +1470,7 @@ namespace CyriTix.ViewModels
                     indexLow = i;
                 }
 
-                if ((edge > 0) && (flag < 0))
+                if ((edge > 0) && (state < 0))
                 {
                     // first down flank
                     if ((indexHigh >= 0) && (indexLow >= 0))
@@ -1501,9 +1501,9 @@ namespace CyriTix.ViewModels
                     indexHigh = i;
                 }
 
-                if (flag != 0)
+                if (state != 0)
                 {
-                    edge = flag;
+                    edge = state;
                 }
             }
 
