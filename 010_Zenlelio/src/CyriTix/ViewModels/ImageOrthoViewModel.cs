@@ -1273,8 +1273,7 @@ namespace CyriTix.ViewModels
                 double xFactor = viewportWindow.Width / extent.Width;
                 double yFactor = viewportWindow.Height / extent.Height;
 
-                double maxFactor = Math.Min(xFactor, yFactor);
-                return maxFactor;
+                return Math.Min(xFactor, yFactor);
             }
                 
             // An empty extent, before any bounds are known, keeps zoom at 1.
