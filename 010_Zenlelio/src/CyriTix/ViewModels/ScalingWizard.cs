@@ -1957,9 +1957,9 @@ namespace CyriTix.ViewModels
         /// interpolates each crossing position linearly. The second argument, read at that
         /// position, decides whether the crossing is a maximum or a minimum of the profile, and
         /// Valid keeps only those standing out from their surroundings by at least autoThreshold.
-        /// num returns the number of positions kept, or -1 with a null result.
+        /// foundCount returns the number of positions kept, or -1 with a null result.
         /// </summary>
-        private double[] FindZero(double[] function, double[] firstDerivative, double[] secondDerivative, int dimension, ref int num)
+        private double[] FindZero(double[] function, double[] secondDerivative, double[] firstDerivative, int dimension, ref int foundCount)
         {
             double[] found = new double[dimension];
             int i;
@@ -1973,42 +1973,42 @@ namespace CyriTix.ViewModels
             double maxpos = -1;
 
             // last not null
-            double firstd = secondDerivative[0];
+            double previousSample = firstDerivative[0];
             // rplus means the next crossing expected is to a positive value, and rminus to a
             // negative one. A first sample of 0 sets both, so the first non-zero sample counts as
             // a crossing at index 0, which Valid rejects because its window would start left of 0.
             int lastindex = 0;
 
             // r positive
-            bool rplus = firstd <= 0;
+            bool rplus = previousSample <= 0;
 
             // r negative
-            bool rminus = firstd >= 0;
+            bool rminus = previousSample >= 0;
 
             // determine second derivative
             // find zeros for each linear section by interpolation
             for (i = 1; i < dimension; i++)
             {
-                double secondd = secondDerivative[i];
+                double sample = firstDerivative[i];
 
                 // false signs but first derivative not 0
-                if (secondd != 0)
+                if (sample != 0)
                 {
                     // Zero samples are skipped without moving lastindex, so a run of zeros is
                     // bridged by interpolating between the non-zero values on either side.
-                    if (rplus && (secondd > 0))
+                    if (rplus && (sample > 0))
                     {
                         rminus = true;
                         rplus = false;
                     }
-                    else if (rminus && (secondd < 0))
+                    else if (rminus && (sample < 0))
                     {
                         rminus = false;
                         rplus = true;
                     }
                     else
                     {
-                        firstd = secondd;
+                        previousSample = sample;
                         lastindex = i;
                         continue;
                     }
@@ -2017,12 +2017,12 @@ namespace CyriTix.ViewModels
                     // -1) / 4 = 10.5. Because the signs are opposite, the position lies strictly
                     // between the two indices, so intern + 1 never passes i and stays inside the
                     // array.
-                    double index = lastindex + ((firstd * (lastindex - i)) / (secondd - firstd));
+                    double index = lastindex + ((previousSample * (lastindex - i)) / (sample - previousSample));
                     int intern = (int)index;
                     int intern1 = intern + 1;
-                    double derivalue = firstDerivative[intern] + ((firstDerivative[intern1] - firstDerivative[intern]) * (index - intern));
+                    double derivalue = secondDerivative[intern] + ((secondDerivative[intern1] - secondDerivative[intern]) * (index - intern));
 
-                    firstd = secondd;
+                    previousSample = sample;
                     lastindex = i;
 
                     // at this position, the function derivative is zero
@@ -2058,16 +2058,16 @@ namespace CyriTix.ViewModels
             // set return value
             if (anzfound <= 0)
             {
-                num = -1;
+                foundCount = -1;
                 return null;
             }
 
-            if (num < 0)
+            if (foundCount < 0)
             {
                 found[0] = maxpos;
             }
 
-            num = anzfound;
+            foundCount = anzfound;
             return found;
         }
 
