@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         public override int Trace(ImageAccessor maskImage)
         {
             Image2d image2d = new Image2d();
-            image2d.InitializeFrom(maskImage, ((System.Windows.Int32Rect)(System.Windows.Int32Rect.Empty)), ((Image2dBorder)(Image2dBorder.Empty)), ((Image2dInitializeModes)(Image2dInitializeModes.CopyContent)), ((PixelType)(PixelType.Gray8)));
+            image2d.InitializeFrom(maskImage, System.Windows.Int32Rect.Empty, Image2dBorder.Empty, Image2dInitializeModes.CopyContent, PixelType.Gray8);
             return Trace(image2d);
         }
 
@@ -100,7 +100,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         protected override void OutRegionCB()
         {
-            AddChild(CurrentID, ((TracerPearl)(CurPearl)));
+            AddChild(CurrentID, CurPearl);
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             int n = CurrentStartX - Curxl;
             while ((n--) != 0)
             {
-                ExtendArcTL(((TracerPearl)(CurPearl)));
+                ExtendArcTL(CurPearl);
             }
 
             return 2;
@@ -140,7 +140,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         protected int Code4()
         {
-            ExtendArcHR(((TracerPearl)(CurPearl.Next)));
+            ExtendArcHR(CurPearl.Next);
             Curxl = CurrentStartX;
             return 4;
         }
@@ -152,7 +152,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         protected int Code5()
         {
             CurPearl = ((TPearl)(CurPearl.Next));
-            ExtendArcHD(((TracerPearl)(CurPearl)));
+            ExtendArcHD(CurPearl);
             return 5;
         }
 
@@ -167,10 +167,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
             int n = CurrentStartX - Curxl;
             while ((n--) != 0)
             {
-                ExtendArcTL(((TracerPearl)(CurPearl)));
+                ExtendArcTL(CurPearl);
             }
 
-            ExtendArcHR(((TracerPearl)(CurPearl.Next)));
+            ExtendArcHR(CurPearl.Next);
             Curxl = CurrentStartX;
             return (6);
         }
@@ -181,14 +181,14 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         protected int Code6_8()
         {
-            TracerPearl tp = ((TracerPearl)(CurPearl.Next));
+            TracerPearl tp = CurPearl.Next;
             int n = CurrentStartX - Curxl;
             while ((n--) != 0)
             {
-                ExtendArcTL(((TracerPearl)(tp)));
+                ExtendArcTL(tp);
             }
 
-            ConcatArc(ContourType.Hole, ((TracerPearl)(CurPearl)));
+            ConcatArc(ContourType.Hole, CurPearl);
             CreateArc(CrackCode.E);
             CurPearl = ((TPearl)(CurPearl.Next));
             Curxl = CurrentStartX;
@@ -201,14 +201,14 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         protected int Code7()
         {
-            TracerPearl tp = ((TracerPearl)(CurPearl.Next));
+            TracerPearl tp = CurPearl.Next;
             int n = CurrentStartX - Curxl;
             while ((n--) != 0)
             {
-                ExtendArcTL(((TracerPearl)(tp)));
+                ExtendArcTL(tp);
             }
 
-            ConcatArc(ContourType.Hole, ((TracerPearl)(CurPearl)));
+            ConcatArc(ContourType.Hole, CurPearl);
             return (7);
         }
 
@@ -219,15 +219,15 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         protected int Code8()
         {
-            TracerPearl tp = ((TracerPearl)(CurPearl.Next));
+            TracerPearl tp = CurPearl.Next;
             int n = (CurrentStartX - Curxl);
             while (((n = n - 1)) != 0)
             {
-                ExtendArcHR(((TracerPearl)(tp)));
+                ExtendArcHR(tp);
             }
 
-            ExtendArcTU(((TracerPearl)(tp.Next)));
-            ConcatArc(ContourType.Object, ((TracerPearl)(CurPearl)));
+            ExtendArcTU(tp.Next);
+            ConcatArc(ContourType.Object, CurPearl);
             return (8);
         }
 
@@ -237,15 +237,15 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         protected int Code9_4()
         {
-            TracerPearl tp = ((TracerPearl)(CurPearl.Next));
+            TracerPearl tp = CurPearl.Next;
             int n = (CurrentStartX - Curxl);
             while (((n = n - 1)) != 0)
             {
-                ExtendArcHR(((TracerPearl)(tp)));
+                ExtendArcHR(tp);
             }
 
-            ExtendArcTU(((TracerPearl)(tp.Next)));
-            ConcatArc(ContourType.Object, ((TracerPearl)(CurPearl)));
+            ExtendArcTU(tp.Next);
+            ConcatArc(ContourType.Object, CurPearl);
             CreateArc(CrackCode.S);
             CurPearl = ((TPearl)(CurPearl.Next));
             Curxl = CurrentStartX;
@@ -262,11 +262,11 @@ namespace Zenlelio.Micro.Analyzing.Regions
             int n = (CurrentStartX - Curxl);
             while (((n = n - 1)) != 0)
             {
-                ExtendArcHR(((TracerPearl)(CurPearl)));
+                ExtendArcHR(CurPearl);
             }
 
-            ExtendArcHD(((TracerPearl)(CurPearl)));
-            ExtendArcTU(((TracerPearl)(CurPearl.Next)));
+            ExtendArcHD(CurPearl);
+            ExtendArcTU(CurPearl.Next);
             Curxl = CurrentStartX;
             return (9);
         }
@@ -277,7 +277,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         protected int Code10()
         {
             CurPearl = ((TPearl)(CurPearl.Next));
-            ExtendArcTU(((TracerPearl)(CurPearl)));
+            ExtendArcTU(CurPearl);
             return 10;
         }
 
@@ -287,7 +287,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
         /// </summary>
         protected int Code11()
         {
-            ExtendArcTU(((TracerPearl)(CurPearl.Next)));
+            ExtendArcTU(CurPearl.Next);
             Curxl = CurrentStartX;
             return (11);
         }
@@ -302,10 +302,10 @@ namespace Zenlelio.Micro.Analyzing.Regions
             int n = (CurrentStartX - Curxl);
             while (((n = n - 1)) != 0)
             {
-                ExtendArcHR(((TracerPearl)(CurPearl)));
+                ExtendArcHR(CurPearl);
             }
 
-            ExtendArcHD(((TracerPearl)(CurPearl)));
+            ExtendArcHD(CurPearl);
             return 13;
         }
 
@@ -341,7 +341,7 @@ namespace Zenlelio.Micro.Analyzing.Regions
             int curCode;
             // The ring starts as one pearl pointing to itself. CurPearl steps from this anchor at
             // every line, and the anchor must be alone again at the end.
-            CurPearl = ((TPearl)(GetPearl()));
+            CurPearl = GetPearl();
             CurPearl.Next = CurPearl;
             while (!line2Chorder.IsEnd)
             {
