@@ -131,7 +131,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
     {
       // This counts pixel columns, while BoundWidthP uses the vertex span max minus min, so the
       // two need not agree.
-      return ScaleX * (double)Region.BoundWidth;
+      return ScaleX * Region.BoundWidth;
     }
 
     [Feature(FeatureGroup.Measure, FeatureHierarchy.Polygon, MeasureUnitType.GeomUnit, "Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.OverlayHorizontalRange", true)]
@@ -158,7 +158,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
     [Feature(FeatureGroup.Measure, FeatureHierarchy.Geometric, MeasureUnitType.GeomUnit, "Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.OverlayVerticalRange", true)]
     public double BoundHeight()
     {
-      return ScaleY * (double)Region.BoundHeight;
+      return ScaleY * Region.BoundHeight;
     }
 
     [Feature(FeatureGroup.Measure, FeatureHierarchy.Polygon, MeasureUnitType.GeomUnit, "Zenlelio.Micro.Resources;Zenlelio.Micro.Resources.Icons.OverlayVerticalRange", true)]
@@ -659,14 +659,14 @@ namespace Zenlelio.Micro.Analyzing.Measurement
       }
       // c1 to c4 and g1, g2 form the 2 by 2 linear system c1 x0 + c2 y0 = g1 and c3 x0 + c4 y0 =
       // g2 for the centre. c3 equals c2 because the matrix is symmetric.
-      double c1 = 2 * (sumx * sumx - (double)npoints * sumx2);
-      double c2 = 2 * (sumx * sumy - (double)npoints * sumxy);
+      double c1 = 2 * (sumx * sumx - npoints * sumx2);
+      double c2 = 2 * (sumx * sumy - npoints * sumxy);
       double c3 = c2;
-      double c4 = 2 * (sumy * sumy - (double)npoints * sumy2);
-      double g1 = sumx2 * sumx - (double)npoints * sumx3
-          + sumx * sumy2 - (double)npoints * sumxy2;
-      double g2 = sumx2 * sumy - (double)npoints * sumx2y
-          + sumy * sumy2 - (double)npoints * sumy3;
+      double c4 = 2 * (sumy * sumy - npoints * sumy2);
+      double g1 = sumx2 * sumx - npoints * sumx3
+          + sumx * sumy2 - npoints * sumxy2;
+      double g2 = sumx2 * sumy - npoints * sumx2y
+          + sumy * sumy2 - npoints * sumy3;
 
       // d is the determinant, and it is 0 for collinear points. (0,0), (1,0), (2,0) make c2 and c4
       // exactly zero, and the method then returns all zeros instead of dividing.
@@ -683,8 +683,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement
       // The radius is the root mean square distance from the centre, expanded as sum x^2 - 2 x0
       // sum x + n x0^2 plus the same terms in y, divided by n. For (1,0), (0,1), (-1,0), (0,-1)
       // the centre is (0,0) and the radius sqrt(4/4) = 1.
-      radius = Math.Sqrt((sumx2 - 2 * sumx * x0 + (double)npoints * x0 * x0
-          + sumy2 - 2 * sumy * y0 + (double)npoints * y0 * y0) / npoints);
+      radius = Math.Sqrt((sumx2 - 2 * sumx * x0 + npoints * x0 * x0
+          + sumy2 - 2 * sumy * y0 + npoints * y0 * y0) / npoints);
       xc = x0;
       yc = y0;
 
@@ -749,14 +749,14 @@ namespace Zenlelio.Micro.Analyzing.Measurement
       }
       // Same equations as the Point32 overload; a change to either fit has to be copied to the
       // other for the two to keep agreeing.
-      double c1 = 2 * (sumx * sumx - (double)npoints * sumx2);
-      double c2 = 2 * (sumx * sumy - (double)npoints * sumxy);
+      double c1 = 2 * (sumx * sumx - npoints * sumx2);
+      double c2 = 2 * (sumx * sumy - npoints * sumxy);
       double c3 = c2;
-      double c4 = 2 * (sumy * sumy - (double)npoints * sumy2);
-      double g1 = sumx2 * sumx - (double)npoints * sumx3
-          + sumx * sumy2 - (double)npoints * sumxy2;
-      double g2 = sumx2 * sumy - (double)npoints * sumx2y
-          + sumy * sumy2 - (double)npoints * sumy3;
+      double c4 = 2 * (sumy * sumy - npoints * sumy2);
+      double g1 = sumx2 * sumx - npoints * sumx3
+          + sumx * sumy2 - npoints * sumxy2;
+      double g2 = sumx2 * sumy - npoints * sumx2y
+          + sumy * sumy2 - npoints * sumy3;
 
       double d = c1 * c4 - c3 * c2;
       if (d == 0)
@@ -767,8 +767,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 
       double x0 = (g1 * c4 - g2 * c2) / d;
       double y0 = (c1 * g2 - c3 * g1) / d;
-      radius = Math.Sqrt((sumx2 - 2 * sumx * x0 + (double)npoints * x0 * x0
-          + sumy2 - 2 * sumy * y0 + (double)npoints * y0 * y0) / npoints);
+      radius = Math.Sqrt((sumx2 - 2 * sumx * x0 + npoints * x0 * x0
+          + sumy2 - 2 * sumy * y0 + npoints * y0 * y0) / npoints);
       xc = x0;
       yc = y0;
 
