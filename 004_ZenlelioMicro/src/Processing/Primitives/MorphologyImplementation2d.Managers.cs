@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 switch (PixelType)
                 {
                     case PixelType.Gray8:
-                        rewritable2dBuffer = new ReWritable2dBuffer(TemporaryMemory, PixelTypeInt.Gray8Int, (int)height, (int)width, (int)border, (void**)Input.dataLines);
+                        rewritable2dBuffer = new ReWritable2dBuffer(TemporaryMemory, PixelTypeInt.Gray8Int, height, width, border, (void**)Input.dataLines);
                         inputEmbdPtr = new EmbdPPtr8((byte**)Input.dataLines);
                         outputEmbdPtr = new EmbdPPtr8((byte**)Output.dataLines);
                         localEmbdPtr0 = new EmbdPtr8();
@@ -184,7 +184,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         break;
 
                     case PixelType.Gray16:
-                        rewritable2dBuffer = new ReWritable2dBuffer(TemporaryMemory, PixelTypeInt.Gray16Int, (int)height, (int)width, (int)border, (void**)Input.dataLines);
+                        rewritable2dBuffer = new ReWritable2dBuffer(TemporaryMemory, PixelTypeInt.Gray16Int, height, width, border, (void**)Input.dataLines);
                         inputEmbdPtr = new EmbdPPtr16((ushort**)Input.dataLines);
                         outputEmbdPtr = new EmbdPPtr16((ushort**)Output.dataLines);
                         localEmbdPtr0 = new EmbdPtr16();
@@ -193,7 +193,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         break;
 
                     case PixelType.Gray32:
-                        rewritable2dBuffer = new ReWritable2dBuffer(TemporaryMemory, PixelTypeInt.Float32Int, (int)height, (int)width, (int)border, (void**)Input.dataLines);
+                        rewritable2dBuffer = new ReWritable2dBuffer(TemporaryMemory, PixelTypeInt.Float32Int, height, width, border, (void**)Input.dataLines);
                         inputEmbdPtr = new EmbdPPtrFloat((float**)Input.dataLines);
                         outputEmbdPtr = new EmbdPPtrFloat((float**)Output.dataLines);
                         localEmbdPtr0 = new EmbdPtrFloat();
@@ -237,7 +237,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // its argument and writes back into it; the buffer holds the opening by then.
                     case "TopHatWhite":
                         {
-                            CopyLines(inputEmbdPtr, outputEmbdPtr, (int)width, (int)height);
+                            CopyLines(inputEmbdPtr, outputEmbdPtr, width, height);
                             IterateOneStructureElementSweep(Count, false, structElementCode, geometry, rewritable2dBuffer, localEmbdPtr255, lineCallBack);
                             IterateOneStructureElementSweep(Count, true, structElementCode, geometry, rewritable2dBuffer, localEmbdPtr0, lineCallBack);
 
@@ -248,7 +248,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     // Same pattern as TopHatWhite with the closing, combined in the opposite
                     // direction by SubtractArgumentFromResult.
                     case "TopHatBlack":
-                        CopyLines(inputEmbdPtr, outputEmbdPtr, (int)width, (int)height);
+                        CopyLines(inputEmbdPtr, outputEmbdPtr, width, height);
                         IterateOneStructureElementSweep(Count, true, structElementCode, geometry, rewritable2dBuffer, localEmbdPtr0, lineCallBack);
                         IterateOneStructureElementSweep(Count, false, structElementCode, geometry, rewritable2dBuffer, localEmbdPtr255, lineCallBack);
                         rewritable2dBuffer.SubtractArgumentFromResult(outputEmbdPtr, outputEmbdPtr);
@@ -542,9 +542,9 @@ namespace Zenlelio.Micro.Processing.Primitives
                 // process Size maybe zero (Morphology)
                 PackImage(width, height, packedHeight, PixelType, (void**)Input.dataLines, border, (uint**)packedLines);
 
-                var rewritable2dBuffer = new ReWritable2dBuffer(TemporaryMemory, PixelTypeInt.PackedBinInt, (int)packedHeight, (int)widthInWords, packedLines);
+                var rewritable2dBuffer = new ReWritable2dBuffer(TemporaryMemory, PixelTypeInt.PackedBinInt, packedHeight, widthInWords, packedLines);
                 // Six auxiliary packed lines of the packed width, handed to every sweep.
-                var auxiliaryLines = AllocateAuxiliaryLines(TemporaryMemory, (int)(widthInWords), 6);
+                var auxiliaryLines = AllocateAuxiliaryLines(TemporaryMemory, widthInWords, 6);
                 var unpackedImage = (EmbdPtr)null;
                 // Output is wrapped with the input's pixel type. Any other type leaves
                 // unpackedImage null.
