@@ -413,17 +413,17 @@ namespace Zenlelio.Micro.Processing.Primitives
                 {
                     bool obj = false;
                     bool result;
-                    { System.Threading.Monitor.Enter((object)(this), ref obj);
+                    { System.Threading.Monitor.Enter(this, ref obj);
                     try { result = hasActiveTileData; }
-                    finally { if (obj) { System.Threading.Monitor.Exit((object)this); } } }
+                    finally { if (obj) { System.Threading.Monitor.Exit(this); } } }
                     return result;
                 }
                 set
                 {
                     bool obj = false;
-                    { System.Threading.Monitor.Enter((object)(this), ref obj);
+                    { System.Threading.Monitor.Enter(this, ref obj);
                     try { hasActiveTileData = value; }
-                    finally { if (obj) { System.Threading.Monitor.Exit((object)this); } } }
+                    finally { if (obj) { System.Threading.Monitor.Exit(this); } } }
                 }
             }
 
@@ -433,17 +433,17 @@ namespace Zenlelio.Micro.Processing.Primitives
                 {
                     bool obj = false;
                     bool result;
-                    { System.Threading.Monitor.Enter((object)(this), ref obj);
+                    { System.Threading.Monitor.Enter(this, ref obj);
                     try { result = successfulSingleImage; }
-                    finally { if (obj) { System.Threading.Monitor.Exit((object)this); } } }
+                    finally { if (obj) { System.Threading.Monitor.Exit(this); } } }
                     return result;
                 }
                 set
                 {
                     bool obj = false;
-                    { System.Threading.Monitor.Enter((object)(this), ref obj);
+                    { System.Threading.Monitor.Enter(this, ref obj);
                     try { successfulSingleImage = value; }
-                    finally { if (obj) { System.Threading.Monitor.Exit((object)this); } } }
+                    finally { if (obj) { System.Threading.Monitor.Exit(this); } } }
                 }
             }
 
@@ -458,7 +458,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool result;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     if (!HasActiveTileData || localTileDataArray == null)
                         result = false;
                     else
@@ -480,7 +480,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
                 return result;
             }
@@ -494,7 +494,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     if (localTileDataArray != null)
                     {
                         for (int i = 0; i < tileCountX; ++i)
@@ -508,7 +508,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -522,7 +522,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     if (localTileDataArray != null)
                     {
                         flags = new bool[tileCountX, tileCountY];
@@ -537,7 +537,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
                 return flags;
             }
@@ -551,7 +551,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     if (localTileData != null)
                     {
@@ -560,7 +560,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -572,7 +572,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     if (localTileData != null)
                     {
@@ -581,7 +581,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -594,13 +594,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool result;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     result = localTileData != null && localTileData.IsConverged;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
                 return result;
             }
@@ -614,7 +614,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     foreach (ushort[] point in maximumPoints)
                     {
@@ -635,7 +635,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -648,7 +648,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     if (localTileData != null)
                     {
@@ -658,7 +658,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -671,7 +671,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     if (localTileData != null)
                     {
@@ -680,7 +680,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -695,7 +695,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool result;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     for (int i = 0; i < tileCountY; ++i)
                     {
                         for (int j = 0; j < tileCountX; ++j)
@@ -708,7 +708,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
                 return result;
             }
@@ -723,13 +723,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     result = localTileData.TopPointsOfLastLeap;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
                 return result;
             }
@@ -742,13 +742,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     localTileData.TopPointsOfLastLeap = topPoints;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -762,13 +762,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     return localTileData == null ? null : localTileData.PlateauPoints;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -777,13 +777,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     return localTileData == null ? null : localTileData.BigsidePoints;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -792,13 +792,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     return localTileData == null ? null : localTileData.MaximumPoints;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -811,7 +811,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     sizeX = sizeY = 0;
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     if (localTileData != null)
@@ -822,7 +822,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -831,13 +831,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bool obj = false;
                 try
                 {
-                    System.Threading.Monitor.Enter((object)(this), ref obj);
+                    System.Threading.Monitor.Enter(this, ref obj);
                     countX = tileCountX;
                     countY = tileCountY;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit((object)this); }
+                    if (obj) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
