@@ -411,19 +411,19 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 get
                 {
-                    bool obj = false;
+                    bool lockTaken = false;
                     bool result;
-                    { System.Threading.Monitor.Enter(this, ref obj);
+                    { System.Threading.Monitor.Enter(this, ref lockTaken);
                     try { result = hasActiveTileData; }
-                    finally { if (obj) { System.Threading.Monitor.Exit(this); } } }
+                    finally { if (lockTaken) { System.Threading.Monitor.Exit(this); } } }
                     return result;
                 }
                 set
                 {
-                    bool obj = false;
-                    { System.Threading.Monitor.Enter(this, ref obj);
+                    bool lockTaken = false;
+                    { System.Threading.Monitor.Enter(this, ref lockTaken);
                     try { hasActiveTileData = value; }
-                    finally { if (obj) { System.Threading.Monitor.Exit(this); } } }
+                    finally { if (lockTaken) { System.Threading.Monitor.Exit(this); } } }
                 }
             }
 
@@ -431,19 +431,19 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 get
                 {
-                    bool obj = false;
+                    bool lockTaken = false;
                     bool result;
-                    { System.Threading.Monitor.Enter(this, ref obj);
+                    { System.Threading.Monitor.Enter(this, ref lockTaken);
                     try { result = successfulSingleImage; }
-                    finally { if (obj) { System.Threading.Monitor.Exit(this); } } }
+                    finally { if (lockTaken) { System.Threading.Monitor.Exit(this); } } }
                     return result;
                 }
                 set
                 {
-                    bool obj = false;
-                    { System.Threading.Monitor.Enter(this, ref obj);
+                    bool lockTaken = false;
+                    { System.Threading.Monitor.Enter(this, ref lockTaken);
                     try { successfulSingleImage = value; }
-                    finally { if (obj) { System.Threading.Monitor.Exit(this); } } }
+                    finally { if (lockTaken) { System.Threading.Monitor.Exit(this); } } }
                 }
             }
 
@@ -454,11 +454,11 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public bool AreAllTilesConverged()
             {
-                bool obj = false;
+                bool lockTaken = false;
                 bool result;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     if (!HasActiveTileData || localTileDataArray == null)
                         result = false;
                     else
@@ -480,7 +480,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
                 return result;
             }
@@ -491,10 +491,10 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public void ClearConvergedForAllTiles()
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     if (localTileDataArray != null)
                     {
                         for (int i = 0; i < tileCountX; ++i)
@@ -508,7 +508,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -519,10 +519,10 @@ namespace Zenlelio.Micro.Processing.Primitives
             public bool[,] ConvergedFlagsOfAllTiles()
             {
                 bool[,] flags = null;
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     if (localTileDataArray != null)
                     {
                         flags = new bool[tileCountX, tileCountY];
@@ -537,7 +537,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
                 return flags;
             }
@@ -548,10 +548,10 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public void SetTileAsConverged(TileContext tileContext)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     if (localTileData != null)
                     {
@@ -560,7 +560,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -569,10 +569,10 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public void PutTileConvergedFlag(bool converged, TileContext tileContext)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     if (localTileData != null)
                     {
@@ -581,7 +581,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -590,17 +590,17 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public bool IsTileAlreadyConverged(TileContext tileContext)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 bool result;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     result = localTileData != null && localTileData.IsConverged;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
                 return result;
             }
@@ -611,10 +611,10 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public void AppendMaximumAndPlateuPointsToTile(TileContext tileContext, List<ushort[]> maximumPoints, List<ushort[]> plateauPoints, List<ushort[]> bigsidePoints, List<ushort[]> debugSavedUpperPoints)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     foreach (ushort[] point in maximumPoints)
                     {
@@ -635,7 +635,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -645,10 +645,10 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public void ReplaceMaximumAndPlateuPointsOfTile(int tileIndexX, int tileIndexY, List<ushort[]> maximumPoints, List<ushort[]> plateauPoints)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     if (localTileData != null)
                     {
@@ -658,7 +658,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -668,10 +668,10 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public void SetAreThereAnyMarkedPoints(int tileIndexX, int tileIndexY, bool flag)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     if (localTileData != null)
                     {
@@ -680,7 +680,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -691,11 +691,11 @@ namespace Zenlelio.Micro.Processing.Primitives
             public bool AreThereStillMarkedPointsInAnyTile()
             {
                 bool or = false;
-                bool obj = false;
+                bool lockTaken = false;
                 bool result;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     for (int i = 0; i < tileCountY; ++i)
                     {
                         for (int j = 0; j < tileCountX; ++j)
@@ -708,7 +708,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
                 return result;
             }
@@ -720,16 +720,16 @@ namespace Zenlelio.Micro.Processing.Primitives
             public ushort[] GetTopPointsOfPreviousLeap(TileContext tileContext)
             {
                 ushort[] result = null;
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     result = localTileData.TopPointsOfLastLeap;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
                 return result;
             }
@@ -739,16 +739,16 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public void SetTopPointsOfPreviousLeap(TileContext tileContext, ushort[] topPoints)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileContext);
                     localTileData.TopPointsOfLastLeap = topPoints;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -759,46 +759,46 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public List<ushort[]> GetPlateauPoints(int tileIndexX, int tileIndexY)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     return localTileData == null ? null : localTileData.PlateauPoints;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
             public List<ushort[]> GetBigsidePoints(int tileIndexX, int tileIndexY)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     return localTileData == null ? null : localTileData.BigsidePoints;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
             public List<ushort[]> GetMaximumPoints(int tileIndexX, int tileIndexY)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     return localTileData == null ? null : localTileData.MaximumPoints;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
@@ -808,10 +808,10 @@ namespace Zenlelio.Micro.Processing.Primitives
             /// </summary>
             public void GetTileSize(int tileIndexX, int tileIndexY, out int sizeX, out int sizeY)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     sizeX = sizeY = 0;
                     LocalTileData localTileData = AccessLocalTileData(tileIndexX, tileIndexY);
                     if (localTileData != null)
@@ -822,22 +822,22 @@ namespace Zenlelio.Micro.Processing.Primitives
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
             public void GetTileCount(out int countX, out int countY)
             {
-                bool obj = false;
+                bool lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(this, ref obj);
+                    System.Threading.Monitor.Enter(this, ref lockTaken);
                     countX = tileCountX;
                     countY = tileCountY;
                 }
                 finally
                 {
-                    if (obj) { System.Threading.Monitor.Exit(this); }
+                    if (lockTaken) { System.Threading.Monitor.Exit(this); }
                 }
             }
 
