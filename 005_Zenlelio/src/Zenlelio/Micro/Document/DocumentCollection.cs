@@ -638,7 +638,7 @@ namespace Zenlelio.Micro.Document
               // A handler owned by another thread is queued on its dispatcher and gets Reset
               // instead of e. By the time it runs, the indices in e may no longer fit the
               // collection.
-              dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => handler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))));
+              dispatcher.BeginInvoke(DispatcherPriority.DataBind, () => handler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)));
               continue;
             }
           }
