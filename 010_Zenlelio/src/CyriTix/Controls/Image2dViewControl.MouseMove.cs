@@ -147,7 +147,7 @@ namespace CyriTix.Controls
                                             GraphicElementCollection copyElements = new GraphicElementCollection();
                                             GraphicElementCollection movingElements = new GraphicElementCollection();
 
-                                            foreach (GraphicElement ge in (GraphicElementCollection)this.InternalViewer.Overlay.SelectedElements)
+                                            foreach (GraphicElement ge in this.InternalViewer.Overlay.SelectedElements)
                                             {
                                                 // Skips selected elements that can no longer be
                                                 // found in the overlay.
@@ -206,7 +206,7 @@ namespace CyriTix.Controls
 
                                                 // Refreshes the copies' data from the current image
                                                 // accessor before the GUI is synchronized.
-                                                GraphicsHelper.UpdateDataFrom(copyElements, (Zenlelio.Micro.Interfaces.IGetData)this.InternalViewer.CurrentImageAccessor);
+                                                GraphicsHelper.UpdateDataFrom(copyElements, this.InternalViewer.CurrentImageAccessor);
                                                 this.SynchronizeGUIWithSelectedElements();
                                                 // Resets the drag origin to this point, so the
                                                 // manipulator's drag starts here and not at the
