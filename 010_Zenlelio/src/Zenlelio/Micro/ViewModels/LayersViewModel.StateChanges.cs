@@ -113,7 +113,7 @@ namespace Zenlelio.Micro.ViewModels
                 // Length is division count times division size times zoom, divided by the unit
                 // value. For example, 10 divisions of 5 at zoom 2 with a unit value of 4 give 10 *
                 // 5 * 2 / 4 = 25.
-                horizontalBar.Length = ((double)DivCount) * smallDivSidesize * this.View.Zoom / unit.Value;
+                horizontalBar.Length = DivCount * smallDivSidesize * this.View.Zoom / unit.Value;
                 // Keeps Y2 as the anchor and moves Y1, so the bar spans exactly Length.
                 horizontalBar.Y1 = horizontalBar.Y2 - horizontalBar.Length;
             }      
@@ -124,7 +124,7 @@ namespace Zenlelio.Micro.ViewModels
                 var unit = this.View.Scaling["X"].FormattedValue;
                 RulerHelper.SetScaleBarDistance(this.View.Viewport.Width, imageSize, unit.Value, this.View.Zoom, fontSize, ref smallDivSidesize, ref DivCount, ref smallDivCount, ref nPowerTen);
 
-                verticalBar.Length = ((double)DivCount) * smallDivSidesize * this.View.Zoom / unit.Value;
+                verticalBar.Length = DivCount * smallDivSidesize * this.View.Zoom / unit.Value;
 
 
                 // When both bars exist, the vertical bar's Y1 and Y2 are both set to the
