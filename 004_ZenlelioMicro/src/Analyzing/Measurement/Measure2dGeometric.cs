@@ -169,8 +169,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 		{
 			// Not cached: every X-chord feature asks Region again, unlike the Y-chord features,
 			// which go through GetYChords and its cache.
-			Chord[] chs = Region.GetChords();
-			return chs;
+			return Region.GetChords();
 		}
 
 		#endregion
