@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Analyzing.Measurement
 {
     public partial class Measure2dGeometric : Measure2dBase
     {
-        private int feretCount = 128;
+        private int feretCount = FeretCountDefault;
         private int fourierCount = 8;
 
         #region GeomCache members
@@ -575,8 +575,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement
             public const int RungsOrientationMaxCount = 32;
 
             int sampleWidth2;
-            int[,] px = new int[RungsOrientationMaxCount, 51];
-            int[,] py = new int[RungsOrientationMaxCount, 51];
+            int[,] px = new int[RungsOrientationMaxCount, PolygonSampleWidthMax];
+            int[,] py = new int[RungsOrientationMaxCount, PolygonSampleWidthMax];
             double[] sin = new double[RungsOrientationMaxCount];
             double[] cos = new double[RungsOrientationMaxCount];
 
