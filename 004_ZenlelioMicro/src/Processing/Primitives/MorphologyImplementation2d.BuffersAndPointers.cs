@@ -380,7 +380,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         private class TemporaryMemory
         {
-            private Image2d[] additionalImages = new Image2d[10];
+            private Image2d[] additionalImages = new Image2d[MaximalNumberOfImages];
             private const int MaximalNumberOfImages = 10;
             private int nextImageIndex;
 
