@@ -375,12 +375,12 @@ namespace Zenlelio.Micro.Analyzing.Measurement
                 // compute the sum of products of (dx/dr)*cos(2*PI*ri/T)
                 double t = fwi * currperim / perimp;
                 double t2 = fwi * nextperim / perimp;
-                double temp = Math.Cos(t2) - Math.Cos(t);
-                sum1 += dx * temp;
-                sum3 += dy * temp;
-                double temp2 = Math.Sin(t2) - Math.Sin(t);
-                sum2 += dx * temp2;
-                sum4 += dy * temp2;
+                double cosDifference = Math.Cos(t2) - Math.Cos(t);
+                sum1 += dx * cosDifference;
+                sum3 += dy * cosDifference;
+                double sinDifference = Math.Sin(t2) - Math.Sin(t);
+                sum2 += dx * sinDifference;
+                sum4 += dy * sinDifference;
 
                 // The following edge's length is read before currperim advances; on the last pass
                 // this is the one-ahead read noted above.
