@@ -95,9 +95,7 @@ namespace CyriTix.Controls {
 					var frameworkElement = graphicElementsControl.ItemContainerGenerator.ContainerFromItem(graphicElement) as FrameworkElement;
 
 					if (frameworkElement != null && VisualTreeHelper.GetChildrenCount(frameworkElement) > 0) {
-						var ghost = VisualTreeHelper.GetChild(frameworkElement, 0) as IGraphicElementHost;
-
-						return ghost;
+						return VisualTreeHelper.GetChild(frameworkElement, 0) as IGraphicElementHost;
 					}
 				}
 			}
