@@ -1223,10 +1223,10 @@ namespace Zenlelio.Micro.ViewModels
 			{
 				return null;
 			}
-			var tmpImageDocument = imageAccessor.Container as ImageDocument;
+			var imageDocument = imageAccessor.Container as ImageDocument;
 			// EnsureLayer yields a layer for the usage. An empty name is filled with the usage
 			// string, e.g. "DefaultDrawingLayer".
-			var oldActiveLayer = tmpImageDocument.Metadata.Layers.EnsureLayer(newActiveLayerUsage);
+			var oldActiveLayer = imageDocument.Metadata.Layers.EnsureLayer(newActiveLayerUsage);
 			if ( string.IsNullOrEmpty(oldActiveLayer.Name) )
 			{
 				oldActiveLayer.Name = newActiveLayerUsage;
@@ -1236,7 +1236,7 @@ namespace Zenlelio.Micro.ViewModels
 				ActiveLayer = oldActiveLayer;
 			}
 			// Returns the document's own layer collection, not a copy made here.
-			var layerCollection = tmpImageDocument.Metadata.Layers;
+			var layerCollection = imageDocument.Metadata.Layers;
 			if ( updateActiveLayer )
 			{
 				ActiveLayer.Active = true;
@@ -1252,11 +1252,11 @@ namespace Zenlelio.Micro.ViewModels
 			{
 				return null;
 			}
-			var tmpImageDocument = imageAccessor.Container as ImageDocument;
+			var imageDocument = imageAccessor.Container as ImageDocument;
 			GraphicLayerCollection subsetLayerCollection = null;
 			// Nodes come from the accessor's bounds. Every node that has layers contributes them
 			// to a new collection built here.
-			var metadataNodeCollection = tmpImageDocument.Metadata.MetadataNodes.GetSubset(imageAccessor.Bounds);
+			var metadataNodeCollection = imageDocument.Metadata.MetadataNodes.GetSubset(imageAccessor.Bounds);
 			GraphicLayer subsetLayer = null;
 			foreach ( ImageMetadataNode currentMetadataNode in metadataNodeCollection )
 			{
@@ -1285,7 +1285,7 @@ namespace Zenlelio.Micro.ViewModels
 				// and given a layer of the requested usage. This creation runs only when
 				// createNewSubsetLayers is true.
 				var newNode = new ImageMetadataNode(imageAccessor.Bounds);
-				tmpImageDocument.Metadata.MetadataNodes.Add(newNode);
+				imageDocument.Metadata.MetadataNodes.Add(newNode);
 				subsetLayer = newNode.Layers.EnsureLayer(newActiveLayerUsage);
 				if ( subsetLayerCollection is null )
 				{
