@@ -625,7 +625,7 @@ namespace Zenlelio.Micro.Scripting.Core
 			if (!interactive)
 			{
 				// Set image name
-                specifiedExperiment.ImageName = this.GetImageName(name.Substring(0, name.Length - 6)) as string;
+                specifiedExperiment.ImageName = this.GetImageName(name.Substring(0, name.Length - 6));
 
 				// Start experiment execution.
                 if (!ExperimentManager.Instance.StartExperiment(specifiedExperiment))
@@ -912,7 +912,7 @@ namespace Zenlelio.Micro.Scripting.Core
 				}
 				// The returned image wraps the camera's live document in both routes. A failed
 				// interactive request is not detected here.
-				return new ZenImage((ImageDocument)camera.LiveImageDocument);
+				return new ZenImage(camera.LiveImageDocument);
 			}
 			return null;
 		}
