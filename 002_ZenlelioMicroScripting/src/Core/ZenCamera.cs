@@ -80,7 +80,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 ZenDevicesLM.ApplySync(camera);
                 if (camera.cameraSetting != null)
                 {
-                    ((Zenlelio.Micro.BindableObject)camera.cameraSetting).SetModified();
+                    camera.cameraSetting.SetModified();
                 }
             }
         }
@@ -108,7 +108,7 @@ namespace Zenlelio.Micro.Scripting.Core
                         ZenDevicesLM.ApplySync(camera);
                         if (camera.cameraSetting != null)
                         {
-                            ((Zenlelio.Micro.BindableObject)camera.cameraSetting).SetModified();
+                            camera.cameraSetting.SetModified();
                         }
                         break;
                     }
@@ -136,7 +136,7 @@ namespace Zenlelio.Micro.Scripting.Core
                     ZenDevicesLM.ApplySync(camera);
                     if (camera.cameraSetting != null)
                     {
-                        ((Zenlelio.Micro.BindableObject)camera.cameraSetting).SetModified();
+                        camera.cameraSetting.SetModified();
                     }
                 }
             }
