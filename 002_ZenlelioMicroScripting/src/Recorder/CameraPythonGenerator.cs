@@ -148,9 +148,9 @@ namespace Zenlelio.Micro.Scripting.Recorder
                         string cameraStatement = " = ZenCameraSetting()";
                         bool applyFlag = true;
                         if (cameraSetting != null && cameraSetting.cameraSetting != null &&
-                            ((System.Collections.ICollection)ApplicationDocumentManager.Instance.Categories["CameraSetting"]).Count > 0)
+                            ApplicationDocumentManager.Instance.Categories["CameraSetting"].Count > 0)
                         {
-                            cameraSettingName = ((DocumentBase)cameraSetting.cameraSetting).Name;
+                            cameraSettingName = cameraSetting.cameraSetting.Name;
                             cameraStatement = " = Zen.Acquisition.ActiveCamera.ReadCameraSetting()";
                             applyFlag = false;
                         }
