@@ -78,7 +78,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 				if (recordedClass == string.Empty)
 				{
 					// try to get it as metadata
-					recordedClass = (string)AssemblyAttributeReflector.GetPlugInMetadata(generator, "RecordedClass");
+					recordedClass = AssemblyAttributeReflector.GetPlugInMetadata(generator, "RecordedClass");
 				}
 
 				// can't get recorded class by either method extending from genbase or with metadata
@@ -466,7 +466,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 					// The new TableDocument is created only to supply a name for a fresh DataTable
 					// variable. The table itself is produced in the script by MeasureToTable.
 					var tableDocument = new TableDocument();
-					string tableDocumentVariable = this.GetNewVariableName(((DocumentBase)tableDocument).Name, "DataTable", tableDocument);
+					string tableDocumentVariable = this.GetNewVariableName(tableDocument.Name, "DataTable", tableDocument);
 					// The result is added to the document list so that later script lines can
 					// refer to it. The last line carries no trailing newline.
 					codelines = codelines + tableDocumentVariable + " = Zen.Measurement.MeasureToTable(" + selectedDocumentVariable + ")" + Environment.NewLine + "Zen.Application.Documents.Add(" + tableDocumentVariable + ")";
@@ -843,7 +843,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 					if (string.IsNullOrEmpty(tempVariable))
 					{
 						tempVariable = this.GetNewVariableName(element.Name, element.Category.Replace("Graphics", string.Empty));
-						if (((ImageMetadataNodeStore)((ImageDocument)document).Metadata).Layers.GetAllElements().Contains(element))
+						if (((ImageDocument)document).Metadata.Layers.GetAllElements().Contains(element))
 						{
 							codelines = codelines + tempVariable + " = " + selectedDocument + ".Graphics.GetById('" + element.DisplayId + "')" + Environment.NewLine;
 						}
@@ -1839,7 +1839,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 				{
 					int inputParametersCount = 0;
 					var method = functionDetails[2] as MethodInfo;
-					if (method != (MethodInfo)null)
+					if (method != null)
 					{
 						// The per-channel path is taken only when the function is in multi-channel
 						// mode and a setting class exists to hold the channel values.
@@ -2233,7 +2233,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 
 			//  search for function, start in ZenProcessing class and its properties
 			Type type = typeof(Zenlelio.Micro.Scripting.Core.ZenProcessing);
-			if (type != (Type)null)
+			if (type != null)
 			{
 				foreach (PropertyInfo info in type.GetProperties())
 				{
@@ -2242,7 +2242,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 					method = parametersType[1] as MethodInfo;
 					// A match directly on the top-level property's type is preferred over its
 					// nested properties.
-					if (method != (MethodInfo)null)
+					if (method != null)
 					{
 						prefix = prefix + info.Name + ".";
 						break;
@@ -2253,7 +2253,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 						parametersType = this.GetFunctionDetailsFromProperty(info2, functionName);
 						propertyList = parametersType[0] as string;
 						method = parametersType[1] as MethodInfo;
-						if (method != (MethodInfo)null)
+						if (method != null)
 						{
 							prefix = prefix + info.Name + "." + info2.Name + ".";
 							break;
@@ -2310,7 +2310,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 								settingFound = true;
 								break;
 							}
-							else if (inheritType.BaseType == (Type)null)
+							else if (inheritType.BaseType == null)
 							{
 								break;
 							}
