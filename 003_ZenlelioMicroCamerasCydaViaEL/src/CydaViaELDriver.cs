@@ -473,7 +473,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
           int hardwareGainGreenHysteresis = cameraHardware.GetNearestGainFactor(100 * hwGainslidewithoutcc.Green, false);
           int hardwareGainBlueHysteresis = cameraHardware.GetNearestGainFactor(100 * hwGainslidewithoutcc.Blue, false);
 
-          cameraHardware.WhiteBalanceValues = new CameraWhiteBalanceValues((double)hardwareGainRedHysteresis, (double)hardwareGainGreenHysteresis, (double)hardwareGainBlueHysteresis);
+          cameraHardware.WhiteBalanceValues = new CameraWhiteBalanceValues(hardwareGainRedHysteresis, hardwareGainGreenHysteresis, hardwareGainBlueHysteresis);
           var hwGainsAfterCalculation = cameraHardware.WhiteBalanceValues;
 
           // Software factors cover the rest: the requested values divided by the read-back
