@@ -378,7 +378,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // type. The casts turn Offset and Auto into the plain double and bool that the
                 // overload expects.
                 return ShadingCorrection(input, shadingReference, GeneratedScriptingEnumConverter.ToScriptingEnum(function.Mode),
-                                         (double)function.Offset, (bool)function.Auto, interactive);
+                                         (double)function.Offset, function.Auto, interactive);
             }
         }
 
