@@ -152,7 +152,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // base-class member even if AddConstant declares its own member of that name. The
                 // value becomes the explicit operand of the full overload, which then either
                 // applies it or opens a dialog preset with it.
-                return AddConstant(input, ((Zenlelio.Micro.Processing.MonadicArithmetic)function).Operand, interactive);
+                return AddConstant(input, function.Operand, interactive);
             }
         }
 
@@ -704,7 +704,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // As with AddConstant, Operand is read through MonadicArithmetic; the value is
                 // forwarded along with the caller's interactive flag, so a dialog, if requested,
                 // opens preset with it.
-                return Inversion(input, ((Zenlelio.Micro.Processing.MonadicArithmetic)function).Operand, interactive);
+                return Inversion(input, function.Operand, interactive);
             }            
         }
 
@@ -1057,7 +1057,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // Operand is read through MonadicArithmetic and forwarded. Example trace: a stored
                 // operand of 1.5 makes MultiplyConstant(img) equal to MultiplyConstant(img, 1.5,
                 // false).
-                return MultiplyConstant(input, ((Zenlelio.Micro.Processing.MonadicArithmetic)function).Operand, interactive);
+                return MultiplyConstant(input, function.Operand, interactive);
             }
         }
 
@@ -1147,7 +1147,7 @@ namespace Zenlelio.Micro.Scripting.Core
 
                 // Operand is read through MonadicArithmetic and forwarded with the caller's flag,
                 // so with interactive true the dialog opens preset with the stored value.
-                return Negation(input, ((Zenlelio.Micro.Processing.MonadicArithmetic)function).Operand, interactive);
+                return Negation(input, function.Operand, interactive);
             }
         }
 
