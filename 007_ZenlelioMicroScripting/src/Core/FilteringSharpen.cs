@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // then the explicit arguments. Because the arguments are written last, they win
                 // over the stored settings.
                 var iPFunction = new Delineate();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
                 iPFunction.UpdateMetadata();
 
                 //Initialzie function with the last used parameter settings
@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Scripting.Core
             var iPFunction = new Zenlelio.Micro.Processing.Delineate();
             try
             {
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new EnhanceContour();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
                 iPFunction.UpdateMetadata();
 
                 //Initialzie function with the last used parameter settings
@@ -156,7 +156,7 @@ namespace Zenlelio.Micro.Scripting.Core
             var iPFunction = new Zenlelio.Micro.Processing.EnhanceContour();
             try
             {
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -180,7 +180,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new Delineate();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
                 iPFunction.UpdateMetadata();
 
                 // With a settings object, no last used parameters are loaded; the dialog receives
@@ -204,7 +204,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new EnhanceContour();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
                 iPFunction.UpdateMetadata();
 
                 // Tells InteractiveFunctionExecute which base enum type belongs to each
