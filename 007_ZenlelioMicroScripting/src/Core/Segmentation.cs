@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // Input is assigned before the last used settings are loaded, and the script's
                 // values are written after them, so the dialog opens with Sigma, Threshold and
                 // ProcessTiles as given.
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -79,7 +79,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new Canny();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Scripting.Core
             var iPFunction = new Zenlelio.Micro.Processing.Canny();
             try
             {
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -144,7 +144,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new Marr();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 // Mode is converted from ZenContourMode to ContourMode by member name: ToString
                 // gives the name and Enum.Parse looks it up. Enum.Parse throws ArgumentException
@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new Marr();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 iPFunction.Mode = (ContourMode)Enum.Parse(typeof(ContourMode), mode.ToString());
 
@@ -206,7 +206,7 @@ namespace Zenlelio.Micro.Scripting.Core
             var iPFunction = new Zenlelio.Micro.Processing.Marr();
             try
             {
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -246,7 +246,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new RegionGrowing();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Scripting.Core
             var iPFunction = new RegionGrowing();
             try
             {
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -333,7 +333,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new Threshold();
-                iPFunction.Input = (CyriTix.IImage)input.Core;
+                iPFunction.Input = input.Core;
                 // UpdateMetadata runs before the last used settings are loaded, as it does in
                 // every thresholding function in this class.
                 iPFunction.UpdateMetadata();
@@ -418,7 +418,7 @@ namespace Zenlelio.Micro.Scripting.Core
             var iPFunction = new Zenlelio.Micro.Processing.Threshold();
             try
             {
-                iPFunction.Input = (CyriTix.IImage)input.Core;
+                iPFunction.Input = input.Core;
                 iPFunction.UpdateMetadata();
 
                 //Initialzie function with the last used parameter settings
@@ -448,7 +448,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new ThresholdAutomatic();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
                 iPFunction.UpdateMetadata();
 
                 //Initialzie function with the last used parameter settings
@@ -495,7 +495,7 @@ namespace Zenlelio.Micro.Scripting.Core
             var iPFunction = new ThresholdAutomatic();
             try
             {
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
                 iPFunction.UpdateMetadata();
 
                 //Initialzie function with the last used parameter settings
@@ -527,7 +527,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new ThresholdDynamic();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
                 iPFunction.UpdateMetadata();
 
                 //Initialzie function with the last used parameter settings
@@ -573,7 +573,7 @@ namespace Zenlelio.Micro.Scripting.Core
             var iPFunction = new ThresholdDynamic();
             try
             {
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
                 iPFunction.UpdateMetadata();
 
                 //Initialzie function with the last used parameter settings
@@ -603,7 +603,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new Valleys();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -630,7 +630,7 @@ namespace Zenlelio.Micro.Scripting.Core
             if (interactive)
             {
                 var iPFunction = new Valleys();
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
@@ -662,7 +662,7 @@ namespace Zenlelio.Micro.Scripting.Core
             var iPFunction = new Zenlelio.Micro.Processing.Valleys();
             try
             {
-                iPFunction.Input = (IImage)input.Core;
+                iPFunction.Input = input.Core;
 
                 //Initialzie function with the last used parameter settings
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(iPFunction);
