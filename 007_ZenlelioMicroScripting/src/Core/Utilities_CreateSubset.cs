@@ -41,10 +41,10 @@ namespace Zenlelio.Micro.Scripting.Core
         // The 2D view control needs the image's document container. When the image is not yet in
         // any container, a new one is created and registered with the container area, so the view
         // always receives one.
-        DocumentContainer imageContainer = DocumentContainerArea.Instance.ContainerFromDocument((DocumentBase)input.Core);
+        DocumentContainer imageContainer = DocumentContainerArea.Instance.ContainerFromDocument(input.Core);
         if (imageContainer == null)
         {
-          imageContainer = new DocumentContainer((DocumentBase)input.Core);
+          imageContainer = new DocumentContainer(input.Core);
           DocumentContainerArea.Instance.Add(imageContainer);
         }
 
