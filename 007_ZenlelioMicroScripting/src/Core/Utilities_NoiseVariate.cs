@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.Scripting.Core
       {
         // The cast to object fixes at compile time which core NoiseVariate overload is bound: the
         // one that takes the settings as an object.
-        return new ZenImage(ZenProcessing.ProcessingCore.NoiseVariate(input.Core, (object)parameter));
+        return new ZenImage(ZenProcessing.ProcessingCore.NoiseVariate(input.Core, parameter));
       }
     }
 
