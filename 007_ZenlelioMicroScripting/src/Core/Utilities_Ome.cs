@@ -506,10 +506,10 @@ namespace Zenlelio.Micro.Scripting.Core
       {
         // A 2D view needs the image's document container. One is created and registered when the
         // image has none yet.
-        var imageContainer = DocumentContainerArea.Instance.ContainerFromDocument((DocumentBase)input.Core);
+        var imageContainer = DocumentContainerArea.Instance.ContainerFromDocument(input.Core);
         if (imageContainer == null)
         {
-          imageContainer = new DocumentContainer((DocumentBase)input.Core);
+          imageContainer = new DocumentContainer(input.Core);
           DocumentContainerArea.Instance.Add(imageContainer);
         }
 
