@@ -552,7 +552,7 @@ namespace Zenlelio.Micro.Scripting
             // ArgumentException.
             ComponentId componentId = new ComponentId(componentIdString);
 
-            ParameterCollection collection = hardwareSetting.Find(componentId) as ParameterCollection;
+            ParameterCollection collection = hardwareSetting.Find(componentId);
             if(null==collection)
             {
                 throw new ArgumentException("Component '" + componentIdString + "' not exist.");
@@ -586,7 +586,7 @@ namespace Zenlelio.Micro.Scripting
             ComponentId componentId = new ComponentId(componentIdString);
             // Sets the collection-level flag that IsActivated reports; unknown components raise
             // ArgumentException.
-            ParameterCollection collection = hardwareSetting.Find(componentId) as ParameterCollection;
+            ParameterCollection collection = hardwareSetting.Find(componentId);
             if (null == collection)
             {
                 throw new ArgumentException("Component '" + componentIdString + "' not exist.");
@@ -606,7 +606,7 @@ namespace Zenlelio.Micro.Scripting
                 {
                     // Each collection is fetched again by its id through GetActualParameters
                     // before its parameters are changed.
-                    ParameterCollection collection = hardwareSetting.Find(item.Id) as ParameterCollection;
+                    ParameterCollection collection = hardwareSetting.Find(item.Id);
                     if (collection != null)
                     {
                         foreach (Parameter parameterItem in collection)
