@@ -148,7 +148,7 @@ namespace Zenlelio.Micro.Scripting
             }
             set
             {
-                base.Core = (ImageDocument)value;
+                base.Core = value;
             }
         }
         /// <summary>
