@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Devices.ApoTome
         {
             base.LoadFromXml(storage);
             double value;
-            this.focusPosition = double.TryParse(storage.GetElementValue("FocusPosition", (string)null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0.0;
+            this.focusPosition = double.TryParse(storage.GetElementValue("FocusPosition", null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0.0;
         }
 
         protected override void SaveToXml(IXStorage storage)
