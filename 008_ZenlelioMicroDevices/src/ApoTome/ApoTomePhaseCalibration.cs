@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Devices.ApoTome
         {
             base.LoadFromXml(storage);
             double value;
-            this.fullPhase = double.TryParse(storage.GetElementValue("FullPhase", (string)null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0.0;
+            this.fullPhase = double.TryParse(storage.GetElementValue("FullPhase", null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0.0;
         }
 
         protected override void SaveToXml(IXStorage storage)
