@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.Windows
       this.Control = new ApoTomeControl();
       this.Control.Uid = "ApoTome_ApoTomePopup_WindowUid";
       this.ViewModel = new ApoTomeViewModel();
-      this.Attach((object) new ApoTomeHardware());
+      this.Attach(new ApoTomeHardware());
       base.InitializeWindow();
     }
 
