@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.Windows
       this.Control = new ApoTomeProcessingControl();
       this.Control.Uid = "ApoTomeProcessing_ApoTomeProcessingPopup_WindowUid";
       this.ViewModel = new ApoTomeProcessingViewModel();
-      this.Attach((object) new ApoTomeProcessing());
+      this.Attach(new ApoTomeProcessing());
       base.InitializeWindow();
     }
 
