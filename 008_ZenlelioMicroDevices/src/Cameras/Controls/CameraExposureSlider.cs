@@ -431,7 +431,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
 
 		public static readonly DependencyProperty IsValueEnabledProperty =
 			DependencyProperty.Register("IsValueEnabled", typeof(bool), typeof(CameraExposureSlider),
-			new FrameworkPropertyMetadata((bool)true));
+			new FrameworkPropertyMetadata(true));
 
 		private static readonly DependencyProperty ValueFactorProperty =
 			DependencyProperty.Register("ValueFactor", typeof(double), typeof(CameraExposureSlider),
@@ -626,7 +626,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
 			}
 			else
 			{
-				val[0] = (double)0.001;
+				val[0] = 0.001;
 			}
 			return val;
 		}
