@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       }
       set
       {
-        this.SetValue(CameraAcquisitionROIControl.FrameSelectionRectProperty, (object) value);
+        this.SetValue(CameraAcquisitionROIControl.FrameSelectionRectProperty, value);
       }
     }
 
@@ -53,7 +53,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       }
       set
       {
-        this.SetValue(CameraAcquisitionROIControl.FrameMaxSelectionRectProperty, (object) value);
+        this.SetValue(CameraAcquisitionROIControl.FrameMaxSelectionRectProperty, value);
       }
     }
 
@@ -65,15 +65,15 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       }
       set
       {
-        this.SetValue(CameraAcquisitionROIControl.ShowImagePropertiesProperty, (object) value);
+        this.SetValue(CameraAcquisitionROIControl.ShowImagePropertiesProperty, value);
       }
     }
 
     static CameraAcquisitionROIControl()
     {
-      CameraAcquisitionROIControl.FrameSelectionRectProperty = DependencyProperty.Register("FrameSelectionRect", typeof (System.Windows.Rect), typeof (CameraAcquisitionROIControl), new UIPropertyMetadata((object) new System.Windows.Rect(0.0, 0.0, 0.0, 0.0), new PropertyChangedCallback(CameraAcquisitionROIControl.FrameRect_Changed)));
-      CameraAcquisitionROIControl.FrameMaxSelectionRectProperty = DependencyProperty.Register("FrameMaxSelectionRect", typeof (System.Windows.Rect), typeof (CameraAcquisitionROIControl), new UIPropertyMetadata((object) new System.Windows.Rect(0.0, 0.0, 0.0, 0.0)));
-      CameraAcquisitionROIControl.ShowImagePropertiesProperty = DependencyProperty.Register("ShowImageProperties", typeof (bool), typeof (CameraAcquisitionROIControl), new UIPropertyMetadata((object) true));
+      CameraAcquisitionROIControl.FrameSelectionRectProperty = DependencyProperty.Register("FrameSelectionRect", typeof (System.Windows.Rect), typeof (CameraAcquisitionROIControl), new UIPropertyMetadata(new System.Windows.Rect(0.0, 0.0, 0.0, 0.0), new PropertyChangedCallback(CameraAcquisitionROIControl.FrameRect_Changed)));
+      CameraAcquisitionROIControl.FrameMaxSelectionRectProperty = DependencyProperty.Register("FrameMaxSelectionRect", typeof (System.Windows.Rect), typeof (CameraAcquisitionROIControl), new UIPropertyMetadata(new System.Windows.Rect(0.0, 0.0, 0.0, 0.0)));
+      CameraAcquisitionROIControl.ShowImagePropertiesProperty = DependencyProperty.Register("ShowImageProperties", typeof (bool), typeof (CameraAcquisitionROIControl), new UIPropertyMetadata(true));
     }
 
     public CameraAcquisitionROIControl()
@@ -82,9 +82,9 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       this.DataContextChanged += new DependencyPropertyChangedEventHandler(this.CameraAcquisitionROIControl_DataContextChanged);
       this.navigatorControl.FrameRectChanged += new RoutedEventHandler(this.NavigatorControl_FrameRectChanged);
       this.Loaded += new RoutedEventHandler(this.OnLoaded);
-      if (this.panel.TryFindResource((object) "ViewM") != null)
+      if (this.panel.TryFindResource("ViewM") != null)
       {
-        this.viewModel = this.panel.Resources[(object) "ViewM"] as CameraAcquisitionROIViewModel;
+        this.viewModel = this.panel.Resources["ViewM"] as CameraAcquisitionROIViewModel;
         if (this.viewModel != null)
           this.viewModel.ControlROI = this;
       }
@@ -168,14 +168,14 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       if (dataContext != null && dataContext.PredefinedFrameItems.Count > 0)
       {
         Binding binding1 = new Binding("PredefinedFrameItems");
-        binding1.Source = (object) dataContext;
+        binding1.Source = dataContext;
         binding1.Converter = new MaxFrameRectToPredefinedSizesConverter();
         this.contextMenuSizes.SetBinding(ItemsControl.ItemsSourceProperty, binding1);
       }
       else
       {
         Binding binding1 = new Binding("FrameMaxSelectionRect.Size");
-        binding1.Source = (object) this;
+        binding1.Source = this;
         binding1.Converter = new MaxFrameRectToPredefinedSizesConverter();
         this.contextMenuSizes.SetBinding(ItemsControl.ItemsSourceProperty, binding1);
       }
@@ -205,7 +205,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       this.DataContextChanged += new DependencyPropertyChangedEventHandler(this.CameraAcquisitionROIControl_DataContextChanged);
       this.navigatorControl.FrameRectChanged -= new RoutedEventHandler(this.NavigatorControl_FrameRectChanged);
       this.navigatorControl.FrameRectChanged += new RoutedEventHandler(this.NavigatorControl_FrameRectChanged);
-      this.CameraAcquisitionROIControl_DataContextChanged((object) this, new DependencyPropertyChangedEventArgs());
+      this.CameraAcquisitionROIControl_DataContextChanged(this, new DependencyPropertyChangedEventArgs());
     }
 
     private void OnUnloaded(object sender, RoutedEventArgs e)
