@@ -15,7 +15,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
     {
       System.Windows.Size size = (System.Windows.Size) value;
       // A parameter of "200" with a size of 2000 x 1000 gives 200 / 2 = 100.
-      return (object) (double.Parse(parameter as string) / (size.Width / size.Height));
+      return double.Parse(parameter as string) / (size.Width / size.Height);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
