@@ -44,9 +44,9 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
           }
           // Both sides must be strictly larger, so a 2048 x 2048 frame lists no second 2048
           // square.
-          if (width > (double) num && height > (double) num)
+          if (width > num && height > num)
           {
-            System.Windows.Size size2 = new System.Windows.Size((double) num, (double) num);
+            System.Windows.Size size2 = new System.Windows.Size(num, num);
             observableCollection.Add(MaxFrameRectToPredefinedSizesConverter.SizeToString(size2));
           }
           if (num == 2048 && flag1)
@@ -64,10 +64,10 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
           // Each item's Identifier is parsed to a rectangle, with Rect.Empty passed as the
           // fallback; only its width and height are listed.
           System.Windows.Rect rect = PropertyConverter.GetRectFromString(cameraItem.Identifier, System.Windows.Rect.Empty);
-          observableCollection.Add(string.Concat((object) rect.Width, (object) " x ", (object) rect.Height));
+          observableCollection.Add(string.Concat(rect.Width, " x ", rect.Height));
         }
       }
-      return (object) observableCollection;
+      return observableCollection;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
 
     private static string SizeToString(System.Windows.Size size)
     {
-      return string.Concat((object) size.Width, (object) " x ", (object) size.Height);
+      return string.Concat(size.Width, " x ", size.Height);
     }
   }
 }
