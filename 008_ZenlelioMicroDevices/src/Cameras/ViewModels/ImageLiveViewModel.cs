@@ -47,7 +47,7 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
                 if (imageDocument == null)
                     return isCrosshairVisible;
 
-                var layers = ((ImageMetadataNodeStore)imageDocument.Metadata).Layers.FindLayers("Preview");
+                var layers = imageDocument.Metadata.Layers.FindLayers("Preview");
                 if (layers == null)
                     return isCrosshairVisible;
 
@@ -72,7 +72,7 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
                 var imageDocument = Data as ImageDocument;
                 if (imageDocument != null)
                 {
-                    var layers = ((ImageMetadataNodeStore)imageDocument.Metadata).Layers.FindLayers("Preview");
+                    var layers = imageDocument.Metadata.Layers.FindLayers("Preview");
                     if (layers != null)
                     {
                         var found = false;
@@ -297,7 +297,7 @@ namespace Zenlelio.Micro.Devices.Cameras.ViewModels
             var liveDocument = Data as LiveImageDocument;
             if (liveDocument != null)
             {
-                ((ImageMetadataNodeStore)liveDocument.Metadata).Scaling = Scaling;
+                liveDocument.Metadata.Scaling = Scaling;
             }
 
             // The scaling lookups for the log message run only when debug logging is enabled.
