@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.Devices.Controls
 			{
 				// The null as string cast selects the string-typed GetValue overload, and null is
 				// the default passed in when no value has been stored under "CalibrationManager".
-				return InitializationSettings.Instance.GetValue ("CalibrationManager", "SelectedCategory", null as string);
+				return InitializationSettings.Instance.GetValue ("CalibrationManager", "SelectedCategory", null);
 			}
 
 			set
