@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
     {
       // Resolves the ItemsControl that generated this container; the resource lookup starts there
       // and climbs the element tree to the application resources.
-      FrameworkElement targetUIElement = ItemsControl.ItemsControlFromItemContainer(container) as FrameworkElement;
+      FrameworkElement targetUIElement = ItemsControl.ItemsControlFromItemContainer(container);
 
       if (item is ReflectorConfiguration)
         return (Style)targetUIElement.FindResource("reflectorItemListBoxItemStyle");
