@@ -123,16 +123,16 @@ namespace Zenlelio.Micro.Devices.Mtb
         protected override void LoadFromXml(IXStorage storage)
         {
             base.LoadFromXml(storage);
-            this.offset = ParseDouble(storage.GetElementValue("Offset", (string)null));
-            this.lowerPupilBorder = ParseDouble(storage.GetElementValue("LowerPupilBorder", (string)null));
-            this.upperPupilBorder = ParseDouble(storage.GetElementValue("UpperPupilBorder", (string)null));
-            this.laserWavelength = ParseDouble(storage.GetElementValue("LaserWavelength", (string)null));
-            this.filterset = storage.GetElementValue("Filterset", (string)null);
+            this.offset = ParseDouble(storage.GetElementValue("Offset", null));
+            this.lowerPupilBorder = ParseDouble(storage.GetElementValue("LowerPupilBorder", null));
+            this.upperPupilBorder = ParseDouble(storage.GetElementValue("UpperPupilBorder", null));
+            this.laserWavelength = ParseDouble(storage.GetElementValue("LaserWavelength", null));
+            this.filterset = storage.GetElementValue("Filterset", null);
             this.isManuallyCalibrated = storage.GetElementValue("IsManuallyCalibrated", "false") == "true";
             this.calibrationPoints.Clear();
             foreach (IXStorage point in storage.GetElements("CalibrationPoint"))
             {
-                this.calibrationPoints.Add(new Point(ParseDouble(point.GetAttributeValue("X", (string)null)), ParseDouble(point.GetAttributeValue("Y", (string)null))));
+                this.calibrationPoints.Add(new Point(ParseDouble(point.GetAttributeValue("X", null)), ParseDouble(point.GetAttributeValue("Y", null))));
             }
 
             this.isModified = false;
