@@ -1003,14 +1003,14 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
         {
             // The setup's camera becomes null when no imaging device is active.
             SoftwareAutofocusSetup.ActiveCamera = AcquisitionDeviceManager.Instance.ActiveImagingDevice == null
-                ? (ComponentId)null
+                ? null
                 : AcquisitionDeviceManager.Instance.ActiveImagingDevice.ComponentId;
 
             var localDepthOfFocusHelper = depthOfFocusHelper;
             // The helper is told about the new camera only when one exists; its setter forwards it
             // only once the provider has been created, and otherwise the provider takes the camera
             // from the setup when it is first built.
-            if (localDepthOfFocusHelper != null && SoftwareAutofocusSetup.ActiveCamera != (ComponentId)null)
+            if (localDepthOfFocusHelper != null && SoftwareAutofocusSetup.ActiveCamera != null)
                 localDepthOfFocusHelper.ActiveCamera = SoftwareAutofocusSetup.ActiveCamera.Id;
 
             // The handler moves from the old camera to the new one, so overview updates come only
@@ -1172,7 +1172,7 @@ namespace Zenlelio.Micro.Devices.Mtb.ViewModels
             {
                 // Without an active camera nothing is computed; the stored value stays and the
                 // next read tries again.
-                if (Setup.ActiveCamera == (ComponentId)null)
+                if (Setup.ActiveCamera == null)
                     return;
 
                 OptimalDistanceException exception = null;
