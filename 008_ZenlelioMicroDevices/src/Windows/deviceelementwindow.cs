@@ -47,13 +47,13 @@ namespace Zenlelio.Micro.Devices.Windows
       // must set both first; the control must be set too, since its Uid is assigned unchecked.
       if (this.viewModel == null || this.viewModel.Device == null)
         return;
-      this.DataContext = (object) this.viewModel;
+      this.DataContext = this.viewModel;
       // A component id "X" gives the window Uid "DeviceElement_X_WindowUid" and the content Uid
       // "DeviceElement_X_ContentUid".
       this.Name = this.ViewModel.Device.ComponentId.Id;
       this.Uid = "DeviceElement_" + this.Name + "_WindowUid";
       this.control.Uid = "DeviceElement_" + this.Name + "_ContentUid";
-      this.Content = (object) this.control;
+      this.Content = this.control;
       this.Description = this.viewModel.LightPathButtonInformation.PopupHeadline;
       this.AdvancedModeVisibility = this.viewModel.LightPathButtonInformation.AdvancedModeVisibility;
       this.IsManualWarningShown = this.viewModel.LightPathButtonInformation.ShowManualWarningMessage;
@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Devices.Windows
       // The warning symbol stays live through a binding to the view model's IsWarningShown rather
       // than a one-time copy.
       System.Windows.Data.Binding binding = new System.Windows.Data.Binding();
-      binding.Source = (object) this.ViewModel;
+      binding.Source = this.ViewModel;
       binding.Path = new System.Windows.PropertyPath("IsWarningShown", new object[0]);
       this.SetBinding(ElementWindow.IsWarningSymbolShownProperty, binding);
     }
@@ -135,10 +135,10 @@ namespace Zenlelio.Micro.Devices.Windows
       }
       if (this.control != null)
       {
-        this.control.DataContext = (object) null;
+        this.control.DataContext = null;
         this.control = null;
       }
-      this.Content = (object) null;
+      this.Content = null;
     }
 
     protected virtual void Device_ConfigurationChanged(object sender, EventArgs e)
