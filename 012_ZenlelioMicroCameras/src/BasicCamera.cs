@@ -1467,7 +1467,7 @@ namespace Zenlelio.Micro.Cameras
             parameters.SetReadonly("ValidPixelMaximum", true);
             // Read-only maximum pixel value for snaps. InitializeCameraStream copies it into every
             // image.
-            parameters.ValidPixelMaximum = (int)this.GetMaximumPixelValue(parameters, false);
+            parameters.ValidPixelMaximum = this.GetMaximumPixelValue(parameters, false);
         }
 
         /// <summary>
@@ -3672,7 +3672,7 @@ namespace Zenlelio.Micro.Cameras
                         green = 0;
                         blue = 0;
                         this.GetCameraBias(parametersHdr, ref red, ref green, ref blue);
-                        math2d.SetBias((uint)red, (uint)green, (uint)blue);
+                        math2d.SetBias(red, green, blue);
                         if (Log4NetWrapperBase.IsFullLoggingLevelEnabled)
                         {
                             log.InfoFormat("{0}.GetHDRImage - color bias r={1}, g={2}, b={3}",
@@ -3683,7 +3683,7 @@ namespace Zenlelio.Micro.Cameras
                     {
                         gray = 0;
                         this.GetCameraBias(parametersHdr, ref gray);
-                        math2d.SetBias((uint)gray);
+                        math2d.SetBias(gray);
                         if (Log4NetWrapperBase.IsFullLoggingLevelEnabled)
                         {
                             log.InfoFormat("{0}.GetHDRImage - gray bias {1}", this.UniqueName, gray);
@@ -4415,7 +4415,7 @@ namespace Zenlelio.Micro.Cameras
             image.PixelType = pixelType;
             image.ValidBits = validBits;
             // The bias follows GetCameraBias precedence and is 0 when no source exists.
-            image.CameraBias = (int)this.GetBias(parameters);
+            image.CameraBias = this.GetBias(parameters);
             image.CameraPixelAccuracy = parameters.CameraPixelAccuracy;
 
             image.CameraPixelMaximum = parameters.CameraPixelMaximum;
