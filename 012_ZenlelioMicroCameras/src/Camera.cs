@@ -3015,7 +3015,7 @@ namespace Zenlelio.Micro.Cameras
             mergedParameters.MergeExistingParameters(parameters);
             this.ValidateParameters(mergedParameters);
 
-            return memorySize / (long)mergedParameters.ImageByteSize;
+            return memorySize / mergedParameters.ImageByteSize;
         }
 
         /// <summary>
@@ -3031,7 +3031,7 @@ namespace Zenlelio.Micro.Cameras
             mergedParameters.MergeExistingParameters(parameters);
             this.ValidateParameters(mergedParameters);
 
-            return (long)mergedParameters.ImageByteSize * (long)mergedParameters.SequenceCount;
+            return (long)mergedParameters.ImageByteSize * mergedParameters.SequenceCount;
         }
 
         /// <summary>Get Timeout for camera operation</summary>
@@ -4380,7 +4380,7 @@ namespace Zenlelio.Micro.Cameras
                         eventParameters.AddParameter("ImageId", PropertyConverter.GetInvariantStringFromInt32(data.CameraImageStreamId));
                 }
 
-                CameraEventData cameraEventData = new CameraEventData(this.currentTask, (ITaskProgress)null, genericData);
+                CameraEventData cameraEventData = new CameraEventData(this.currentTask, null, genericData);
                 this.events.IssueCameraEvent(this, eventName, eventParameters, cameraEventData);
             }
         }
@@ -4568,7 +4568,7 @@ namespace Zenlelio.Micro.Cameras
 
             if (this.events.HasEvent("ParametersChanged"))
             {
-                CameraEventData data = new CameraEventData(null, (ITaskProgress)null, args);
+                CameraEventData data = new CameraEventData(null, null, args);
                 this.events.IssueCameraEvent(this, "ParametersChanged", null, data);
             }
         }
