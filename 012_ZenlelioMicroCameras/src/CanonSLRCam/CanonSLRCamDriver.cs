@@ -787,7 +787,7 @@ namespace Zenlelio.Micro.Cameras.CanonSLRCam
             var pixelSize = new System.Windows.Size(0.0, 0.0);
             if (pixelWidth > 0)
             {
-                pixelSize = new System.Windows.Size(sensorWidth * 1e3 / (double)pixelWidth, sensorHeight * 1e3 / (double)pixelHeight);
+                pixelSize = new System.Windows.Size(sensorWidth * 1e3 / pixelWidth, sensorHeight * 1e3 / pixelHeight);
             }
 
             // Sub-frames are not supported, so both the maximum frame and the current frame are
