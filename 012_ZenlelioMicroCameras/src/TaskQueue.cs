@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.Cameras
 
                 // Returns the head of the active list, which is the highest-priority active task,
                 // without removing it.
-                return (Task) active[0];
+                return active[0];
             }
         }
 
@@ -119,7 +119,7 @@ namespace Zenlelio.Micro.Cameras
                 // if we were not provided a task, return the first task
                 if (task == null)
                 {
-                    return (Task) active[0];
+                    return active[0];
                 }
             
                 // start 1 less than the end since we provide the successor
@@ -127,9 +127,9 @@ namespace Zenlelio.Micro.Cameras
                 // we want to return null
                 for (int i=0; i < active.Count-1; i++)
                 {
-                    if ((Task) active[i] == task)
+                    if (active[i] == task)
                     {
-                        return (Task) active[i+1];
+                        return active[i+1];
                     }
                 }
             }
