@@ -1501,7 +1501,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                     dataFrame.Y = index;
                     dataParameters.SetValue("ScanDataFrame", PropertyConverter.GetInvariantStringFromRect(dataFrame));
                     // Each row gets its own pooled image, initialized as a single line.
-                    CameraImageStream dataStream = PrepareImage() as CameraImageStream;
+                    CameraImageStream dataStream = PrepareImage();
                     dataStream.Initialize(image.Width, 1, image.PixelType);
                     dataStream.Image2d.BeginAccess();
                     try {
@@ -1607,7 +1607,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
 					if (count <= 20) {
 						this.SetSequenceProgress(index, count);
 					} else {
-                        double progress = (double)index / (double)count;
+                        double progress = (double)index / count;
 						if (progress - previousProgess >= 0.05) {
 							this.SetSequenceProgress(index, count);
 							previousProgess = progress;
@@ -1679,7 +1679,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             DisplayFreeMemory("PerformSequenceAcquisition", "before sequence allocation");
             // Multiplied as long because the product can exceed Int32. For example, 2 MB frames *
             // 10000 frames is about 20 GB.
-            long sequenceSize = (long)parameters.ImageByteSize * (long)numSequences;
+            long sequenceSize = (long)parameters.ImageByteSize * numSequences;
             // Despite its name, this holds a frame count: half the number of frames that fit in
             // free memory. For example, 8 GB free with 2 MB frames gives 2048. A larger count only
             // logs a warning.
@@ -2274,7 +2274,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             liveCount = 0;
             StressStopLive();
             stressCamera.RemoveEventListener(null, this);
-            int runtime = (int)timer.Elapsed.Seconds; //to make sure I use seconds
+            int runtime = timer.Elapsed.Seconds; //to make sure I use seconds
             // The summary gives whole seconds, the operation count and the number of images
             // counted by OnCameraEvent.
             lock (stressLock) {
@@ -2538,7 +2538,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                                     subBlock.Bounds.SetStart(ImageDimension.Z, 1);
                                     subBlock.Bounds.SetSize(ImageDimension.Z, 1);
                                     sourceImage.CopyPixelsToSubBlock(subBlock, Int32Rect.Empty);
-                                    subBlock.DoMemoryOperation(new MemoryOperation(AccessReferenceMemory), pixelType, 0L, (long)sourceImage.BufferSize, sourceImage.BufferSize, MemoryAccessFlags.Read);
+                                    subBlock.DoMemoryOperation(new MemoryOperation(AccessReferenceMemory), pixelType, 0L, sourceImage.BufferSize, sourceImage.BufferSize, MemoryAccessFlags.Read);
                                     image.SubBlocks.Add(subBlock);
 
                                     if (reference.UseLinearGainReference) {
@@ -2734,7 +2734,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 }
                 // Each result is the total milliseconds divided by the iteration count, giving the
                 // time per operation.
-                elapsedTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+                elapsedTime = copyTimer.ElapsedMilliseconds / 100.0;
                 sw.WriteLine("Copy - ImageSubBlock.CopyPixelsFromBuffer performed in {0:F2}ms", elapsedTime);
             }
             using (ImageDataLock imageDataLock = new ImageDataLock(cis.Image2d, processedImage.Image2d)) {
@@ -2745,7 +2745,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 for (int i = 0; i < 100; ++i) {
                     copy2d.Execute();
                 }
-                elapsedTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+                elapsedTime = copyTimer.ElapsedMilliseconds / 100.0;
                 sw.WriteLine("Copy - full frame Copy2d.Execute performed in {0:F2}ms", elapsedTime);
             }
             using (ImageDataLock imageDataLock = new ImageDataLock(cis.Image2d, processedImage.Image2d)) {
@@ -2761,7 +2761,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                         copyTimer.Restart();
                     }
                 }
-                elapsedTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+                elapsedTime = copyTimer.ElapsedMilliseconds / 100.0;
                 sw.WriteLine("Copy - full frame ippiCopy performed in {0:F2}ms", elapsedTime);
             }
             using (ImageDataLock imageDataLock = new ImageDataLock(cis.Image2d, processedImage.Image2d)) {
@@ -2772,7 +2772,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 for (int i = 0; i < 100; ++i) {
                     NativeMethods.memcpy(destinationData, sourceData, imageBufferSize);
                 }
-                elapsedTime = ((double)copyTimer.ElapsedMilliseconds / 100.0);
+                elapsedTime = (copyTimer.ElapsedMilliseconds / 100.0);
                 sw.WriteLine("Copy - full frame memcpy performed in {0:F2}ms", elapsedTime);
             }
             copyTimer.Restart();
@@ -2782,7 +2782,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
             // Average cost of re-initializing processedImage. Later loops re-initialize on every
             // pass and subtract this value, for example 450 ms over 100 passes minus 1.5 ms gives
             // 3.0 ms.
-            double zopyTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+            double zopyTime = copyTimer.ElapsedMilliseconds / 100.0;
             sw.WriteLine("Copy - CameraImageStream.InitializeFrom performed in {0:F2}ms", zopyTime);
 
             double copyProgress = 0.13;
@@ -2796,7 +2796,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 processedImage.InitializeFrom(cis.Image2d, cis.PixelType, parameters.ValidBits, false);
                 processedImage.ApplyMappingTable(cameraLut.Table);
             }
-            double lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0 - zopyTime;
+            double lutTime = copyTimer.ElapsedMilliseconds / 100.0 - zopyTime;
             sw.WriteLine("LUT - CameraImageStream.ApplyMappingTable performed in {0:F2}ms", lutTime);
             runningTotal += copyProgress + 0.63;
             SetProgress(runningTotal, scaleUp);
@@ -2810,7 +2810,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                     processedImage.InitializeFrom(cis.Image2d, cis.PixelType, parameters.ValidBits, false);
                     colorManagement.ConvertToProfile(processedImage.Image2d, "*srgb", "*srgb");
                 }
-                lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0 - zopyTime;
+                lutTime = copyTimer.ElapsedMilliseconds / 100.0 - zopyTime;
                 sw.WriteLine("ColorProfile - ColorManagement.ConvertToProfile performed in {0:F2}ms", lutTime);
             }
             runningTotal += copyProgress + 1.3;
@@ -2826,7 +2826,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 changeOrientation.NewOrientation = ImageOrientation.Flip;
                 changeOrientation.Execute(cis.Image2d, processedImage.Image2d);
             }
-            lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+            lutTime = copyTimer.ElapsedMilliseconds / 100.0;
             sw.WriteLine("Orientation - CameraImageStream.RealizeOrientation(FLIP) performed in {0:F2}ms", lutTime);
             copyTimer.Restart();
             for (int i = 0; i < 100; ++i) {
@@ -2834,7 +2834,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 changeOrientation.NewOrientation = ImageOrientation.Reverse;
                 changeOrientation.Execute(cis.Image2d, processedImage.Image2d);
             }
-            lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+            lutTime = copyTimer.ElapsedMilliseconds / 100.0;
             sw.WriteLine("Orientation - CameraImageStream.RealizeOrientation(REVERSE) performed in {0:F2}ms", lutTime);
             copyTimer.Restart();
             for (int i = 0; i < 100; ++i) {
@@ -2842,7 +2842,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 changeOrientation.NewOrientation = ImageOrientation.FlipReverse;
                 changeOrientation.Execute(cis.Image2d, processedImage.Image2d);
             }
-            lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+            lutTime = copyTimer.ElapsedMilliseconds / 100.0;
             sw.WriteLine("Orientation - CameraImageStream.RealizeOrientation(FLIPREVERSE) performed in {0:F2}ms", lutTime);
             copyTimer.Restart();
             for (int i = 0; i < 100; ++i) {
@@ -2850,7 +2850,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 changeOrientation.NewOrientation = ImageOrientation.Rotate;
                 changeOrientation.Execute(cis.Image2d, processedImage.Image2d);
             }
-            lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+            lutTime = copyTimer.ElapsedMilliseconds / 100.0;
             sw.WriteLine("Orientation - CameraImageStream.RealizeOrientation(ROTATE) performed in {0:F2}ms", lutTime);
             copyTimer.Restart();
             for (int i = 0; i < 100; ++i) {
@@ -2858,7 +2858,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 changeOrientation.NewOrientation = ImageOrientation.FlipReverseRotate;
                 changeOrientation.Execute(cis.Image2d, processedImage.Image2d);
             }
-            lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+            lutTime = copyTimer.ElapsedMilliseconds / 100.0;
             sw.WriteLine("Orientation - CameraImageStream.RealizeOrientation(FLIPREVERSEROTATE) performed in {0:F2}ms", lutTime);
             copyTimer.Restart();
             for (int i = 0; i < 100; ++i) {
@@ -2866,7 +2866,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 changeOrientation.NewOrientation = ImageOrientation.ReverseRotate;
                 changeOrientation.Execute(cis.Image2d, processedImage.Image2d);
             }
-            lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0;
+            lutTime = copyTimer.ElapsedMilliseconds / 100.0;
             sw.WriteLine("Orientation - CameraImageStream.RealizeOrientation(REVERSEROTATE) performed in {0:F2}ms", lutTime);
             runningTotal += 4.03;
             SetProgress(runningTotal, scaleUp);
@@ -2902,7 +2902,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                             copyTimer.Restart();
                         }
                     }
-                    lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0 - zopyTime;
+                    lutTime = copyTimer.ElapsedMilliseconds / 100.0 - zopyTime;
                     sw.WriteLine("BlackReference - bad pixel and reference correction performed in {0:F2}ms", lutTime);
                 }
             }
@@ -2923,7 +2923,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                             copyTimer.Restart();
                         }
                     }
-                    lutTime = (double)copyTimer.ElapsedMilliseconds / 100.0 - zopyTime;
+                    lutTime = copyTimer.ElapsedMilliseconds / 100.0 - zopyTime;
                     sw.WriteLine("ShadingReference - reference correction performed in {0:F2}ms", lutTime);
                 }
             }
@@ -2938,7 +2938,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 removeNoise2d.Input = processedImage.Image2d;
                 removeNoise2d.Execute();
             }
-            lutTime = (double)copyTimer.ElapsedMilliseconds / 10.0 - zopyTime;
+            lutTime = copyTimer.ElapsedMilliseconds / 10.0 - zopyTime;
             sw.WriteLine("RemoveNoise - noise removal performed in {0:F2}ms", lutTime);
             runningTotal += copyProgress + 14.5;
             SetProgress(runningTotal, scaleUp);
@@ -2954,7 +2954,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 unsharpImage.Output = processedImage.Image2d;
                 unsharpImage.Execute();
             }
-            lutTime = (double)copyTimer.ElapsedMilliseconds / 10.0 - zopyTime;
+            lutTime = copyTimer.ElapsedMilliseconds / 10.0 - zopyTime;
             sw.WriteLine("UnsharpMask - sharpen performed in {0:F2}ms", lutTime);
             SetProgress(scaleUp, scaleUp);
             sw.WriteLine("Done - timing test performed in {0}s", (int)operationTimer.Elapsed.TotalSeconds);
