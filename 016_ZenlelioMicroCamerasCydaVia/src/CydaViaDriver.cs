@@ -431,7 +431,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
               // Negative codes are compared by absolute value, so a result of -ABORTERR ends the
               // loop as an abort. Any other negative code is only logged and polling goes on until
               // a frame arrives or the task ends.
-              if ((int)DllCydaVia.ErrorType.ABORTERR == (int)Math.Abs(res))
+              if ((int)DllCydaVia.ErrorType.ABORTERR == Math.Abs(res))
               {
                 throw new CameraOperationAbortedException();
               }
@@ -1883,7 +1883,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
     {
       // The default relative intensity is the binning factor. GetLiveExposureScaling divides the
       // snap value by the live value: snap binning 1 and live binning 4 give 0.25.
-      return (double)this.GetBinningValueByMode(resolutionModeIndex, binningFactor);
+      return this.GetBinningValueByMode(resolutionModeIndex, binningFactor);
     }
 
     /// <summary>
