@@ -3026,10 +3026,10 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 			parameters.SetLabelInSection(FrameTimeParameterKey, CameraParameterCollection.AcquireSectionKey(), "Frame time (ms)");
 			parameters.SetGuiHint(FrameTimeParameterKey, GuiHintType.Text);
 			parameters.SetEnabled(FrameTimeParameterKey, true);
-			parameters.SetValue(FrameTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble((double)0));
-			parameters.SetDefaultValue(FrameTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble((double)0));
-			parameters.SetMinimum(FrameTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble((double)0));
-			parameters.SetMaximum(FrameTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble((double)5000));
+			parameters.SetValue(FrameTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(0));
+			parameters.SetDefaultValue(FrameTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(0));
+			parameters.SetMinimum(FrameTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(0));
+			parameters.SetMaximum(FrameTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(5000));
 			parameters.SetMode(FrameTimeParameterKey, ParameterMode.Normal);
 
 			//This Parameter returns the readout
@@ -3040,10 +3040,10 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 			parameters.SetLabelInSection(ReadoutTimeParameterKey, CameraParameterCollection.AcquireSectionKey(), "Readout time(ms)");
 			parameters.SetGuiHint(ReadoutTimeParameterKey, GuiHintType.Label);
 			parameters.SetEnabled(ReadoutTimeParameterKey, false);
-			parameters.SetValue(ReadoutTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble((double)0));
-			parameters.SetDefaultValue(ReadoutTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble((double)0));
-			parameters.SetMinimum(ReadoutTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble((double)0));
-			parameters.SetMaximum(ReadoutTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble((double)1000));
+			parameters.SetValue(ReadoutTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(0));
+			parameters.SetDefaultValue(ReadoutTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(0));
+			parameters.SetMinimum(ReadoutTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(0));
+			parameters.SetMaximum(ReadoutTimeParameterKey, PropertyConverter.GetInvariantStringFromDouble(1000));
 			parameters.SetReadonly(ReadoutTimeParameterKey, true);
 
 			// These port capabilities decide whether the readout mode and readout port parameters
@@ -3131,7 +3131,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 
 			// Offers Off, Linear and Bilinear. The parameter is created with 0, but both it and
 			// the camera are then set to 1, which is also the default.
-			CameraParameterCollection.CreateStandardParameter(parameters, TileAdjustmentParameterKey, (int)0, adjustList);
+			CameraParameterCollection.CreateStandardParameter(parameters, TileAdjustmentParameterKey, 0, adjustList);
 			parameters.SetGuiHint(TileAdjustmentParameterKey, GuiHintType.ComboBox);
 			parameters.SetEnabled(TileAdjustmentParameterKey, true);
 			parameters.SetValue(TileAdjustmentParameterKey, PropertyConverter.GetInvariantStringFromInt32(1));
@@ -3165,7 +3165,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 							 ref minTemp, ref maxTemp));
 			CheckResult(this.CydaVia_ResetTargetTemperature(CameraId));
 			this.CheckResult(CydaVia_GetTargetTemperature(CameraId, ref ttemp));
-			parameters.TargetTemperature = (double)ttemp;
+			parameters.TargetTemperature = ttemp;
 			parameters.SetReadonly("TargetTemperature", false);
 			parameters.SetGuiHint("TargetTemperature", GuiHintType.Text);
 			parameters.SetMinimum("TargetTemperature", PropertyConverter.GetInvariantStringFromDouble(minTemp));
@@ -3630,7 +3630,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		private double GetMaxLiveDualCamFrameRate(CameraParameterCollection parameters)
 		{
 			double framerate = maxLiveDualCamFrameRate;
-			double by2DiagFactor = ((double)currentBinning * (double)currentBinning * ((double)parameters.MaxFrame.Width / (double)parameters.Frame.Width) * ((double)parameters.MaxFrame.Height / (double)parameters.Frame.Height)) - 1;
+			double by2DiagFactor = ((double)currentBinning * currentBinning * ((double)parameters.MaxFrame.Width / (double)parameters.Frame.Width) * ((double)parameters.MaxFrame.Height / (double)parameters.Frame.Height)) - 1;
 			double numViewsCurrent = by2DiagFactor / 4 + 1;
 			framerate = Math.Min(numViewsCurrent * framerate, 20);
 			return framerate;
