@@ -797,7 +797,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
 
             // If the image is not in any document container the method returns here, and the
             // viewer is neither disposed nor cleared.
-            DocumentContainer documentContainer = DocumentContainerArea.Instance.ContainerFromDocument(this.WizardParameter.ImageDocument) as DocumentContainer;
+            DocumentContainer documentContainer = DocumentContainerArea.Instance.ContainerFromDocument(this.WizardParameter.ImageDocument);
             if (documentContainer == null)
             {
                 return;
