@@ -156,7 +156,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             {
                 // Reading Functions first also creates Analyzer, so the function groups and
                 // Analyzer always refer to the same analyzer object.
-                get { return this.functions ?? (this.functions = new Analyzer2dFunctions((Analyzer2dData)this.Analyzer)); }
+                get { return this.functions ?? (this.functions = new Analyzer2dFunctions(this.Analyzer)); }
             }
 
             /// <summary>
