@@ -897,7 +897,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
       // character's width and, from the height below, zero height.
       maxNameLength *= aText.Width;
 
-      listBox.ItemsSource = ( IEnumerable )selectedItems;
+      listBox.ItemsSource = selectedItems;
 
       listBox.UpdateLayout();
 
