@@ -713,7 +713,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             // perform the offset on the adorners and not on the floating windows since
             // a window can never go outside the desktop area, while an adorner can be 
             // positioned where ever it wants
-            Point position = TranslatePoint(moveTo, (UIElement)dragAdorner.AdornedElement);
+            Point position = TranslatePoint(moveTo, dragAdorner.AdornedElement);
             dragAdorner.SetOffsets(position.X, position.Y);
         }
 
