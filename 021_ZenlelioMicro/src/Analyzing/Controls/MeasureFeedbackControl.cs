@@ -234,7 +234,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         {
             DataGrid grid = sender as DataGrid;
 
-            double width = grid.ActualWidth / (double)grid.Columns.Count;
+            double width = grid.ActualWidth / grid.Columns.Count;
             for (int i = 0; i < grid.Columns.Count; i++)
             {
                 grid.Columns[i].Width = width;
@@ -410,7 +410,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             // Parameter sliders are built only when the data holds a Measure2d. Otherwise the
             // method stops after the variable sliders and the previous parameter sliders stay in
             // place.
-            Measure2d meas = AnalyzerData.Measure as Measure2d;
+            Measure2d meas = AnalyzerData.Measure;
             if (meas == null)
                 return;
 
@@ -496,7 +496,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
         /// </summary>
         void psc_ValueChanged(object sender, ParameterSliderEventArgs e)
         {
-            Measure2d meas = AnalyzerData.Measure as Measure2d;
+            Measure2d meas = AnalyzerData.Measure;
             if (meas == null)
                 return;
 
@@ -622,7 +622,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             region = new Region2d();
             region.SetRectangle(100, 100, 100, 100);
 
-            Measure2d m = new Measure2d() as Measure2d;
+            Measure2d m = new Measure2d();
             m.Region = region;
 
             m.Geometric.Area();
