@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
                     int rowCount = tableDocument.Rows.Count;
                     for (int row = 0; row < rowCount; row++)
                     {
-                        DataTableRowView dataTableRowView = dataTableRows[row] as DataTableRowView;
+                        DataTableRowView dataTableRowView = dataTableRows[row];
                         if (dataTableRowView != null)
                         {
                             int id = (int)dataTableRowView.DataTableRow[indexId];
