@@ -117,7 +117,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             // keep a backup of the original condition
             classViewModel.PushUndoCondition();
 
-            (ObjectNamespaceDictionary.Instance as Dictionary<string, object>).Remove("RegionConditionViewModel");
+            ObjectNamespaceDictionary.Instance.Remove("RegionConditionViewModel");
             // The entry is removed from the namespace dictionary just before this read. If the
             // lookup does not give an ObjectDataProvider holding a RegionConditionViewModel, the
             // dialog is not shown and no result is applied.
