@@ -810,7 +810,7 @@ namespace Zenlelio.Micro.Analyzing
 			// The drawing offset is the result's image offset plus the accessor's start. Example:
 			// an ImageOffset of (10, 5) with bounds starting at (100, 200) gives an offset of
 			// (110, 205).
-			Point offset2 = new Point((double)imgAccessor.Bounds.StartX, (double)imgAccessor.Bounds.StartY);
+			Point offset2 = new Point(imgAccessor.Bounds.StartX, imgAccessor.Bounds.StartY);
 			Point offset = new Point(offset1.X + offset2.X, offset1.Y + offset2.Y);
 
 			if (regionLayer.Elements.Count > 0)
@@ -838,8 +838,8 @@ namespace Zenlelio.Micro.Analyzing
 					UpdateShowShapes();
 					
 					// Measuring takes place in image coordinates.
-					sg.ContainerViewport = new Rect((double)imgAccessor.Bounds.StartX, (double)imgAccessor.Bounds.StartY,
-						(double)imgAccessor.Bounds.SizeX, (double)imgAccessor.Bounds.SizeY);
+					sg.ContainerViewport = new Rect(imgAccessor.Bounds.StartX, imgAccessor.Bounds.StartY,
+						imgAccessor.Bounds.SizeX, imgAccessor.Bounds.SizeY);
 				}
 			}
 			
@@ -973,7 +973,7 @@ namespace Zenlelio.Micro.Analyzing
 				{
 					UpdateMeasurementData(classid, id);
 
-					Point offset = new Point((double)ImageAccessorBounds.StartX, (double)ImageAccessorBounds.StartY);
+					Point offset = new Point(ImageAccessorBounds.StartX, ImageAccessorBounds.StartY);
 					RegionClass rc = ImageAnalysisSetting.SelectedRegionClass;
 					if (null != rc && null != AnalyzerResult)
 					{
@@ -1017,8 +1017,8 @@ namespace Zenlelio.Micro.Analyzing
 					if (null == imgAccessor)
 						return;
 
-					sg.ContainerViewport = new Rect((double)imgAccessor.Bounds.StartX, (double)imgAccessor.Bounds.StartY,
-						(double)imgAccessor.Bounds.SizeX, (double)imgAccessor.Bounds.SizeY);
+					sg.ContainerViewport = new Rect(imgAccessor.Bounds.StartX, imgAccessor.Bounds.StartY,
+						imgAccessor.Bounds.SizeX, imgAccessor.Bounds.SizeY);
 				}
 
 				// Select the hit shape...
