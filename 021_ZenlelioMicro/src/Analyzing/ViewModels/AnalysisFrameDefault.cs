@@ -407,7 +407,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
                 foreach (var v in layer.Elements)
                 {
-                    var ge = v as GraphicElement;
+                    var ge = v;
                     if (ge != null)
                     {
                         var rect = ge.Bounds;
@@ -471,7 +471,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     // trigger it.
                     foreach (var v in this.MeasureFrame.GraphicLayer.Elements)
                     {
-                        GraphicElement ge = v as GraphicElement;
+                        GraphicElement ge = v;
                         ge.PropertyChanged -= Frame_ge_PropertyChanged;
                         ge.PropertyChanged += Frame_ge_PropertyChanged;
 
@@ -533,7 +533,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {
                 foreach (var v in this.MeasureFrame.GraphicLayer.Elements)
                 {
-                    GraphicElement ge = v as GraphicElement;
+                    GraphicElement ge = v;
                     ge.PropertyChanged -= Frame_ge_PropertyChanged;
                 }
             }
@@ -620,7 +620,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
             foreach (var v in layer.Elements)
             {
-                GraphicElement ge = v as GraphicElement;
+                GraphicElement ge = v;
                 ge.Transform(tt);
             }
         }
