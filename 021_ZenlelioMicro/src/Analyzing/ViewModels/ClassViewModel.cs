@@ -3201,7 +3201,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 {
                     // With MaxDisplaySize 2000 the minimum zoom is 1500 / 2000 = 0.75, and the
                     // viewer is set to that zoom.
-                    double newMinZoom1 = ControlWidth / (double)maxDisplaySize;
+                    double newMinZoom1 = ControlWidth / maxDisplaySize;
                     oldMinZoomSegmentation = newMinZoom1;
                     oldMaxZoomSegmentation = Viewer.MaxZoom;
                     oldViewPortOriginSegmentation = new Point(0, 0);
@@ -3232,7 +3232,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                 // recorded.
                 if (sizeX > maxDisplaySize)
                 {
-                    double minZoom = ControlWidth / (double)maxDisplaySize;
+                    double minZoom = ControlWidth / maxDisplaySize;
                     Viewer.SetZoomRange(minZoom, oldMaxZoomSegmentation);
                     if (oldZoomSegmentation > 0)
                         Viewer.Zoom = minZoom;
@@ -3660,7 +3660,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             // The new setting is named "Setting", made current, saved at once into the settings
             // folder, and recorded as the last one used. Nothing happens if the collection cannot
             // create an item.
-            ImageAnalysisSetting newItem = ImageAnalysisSettingCollection.CreateNewItem() as ImageAnalysisSetting;
+            ImageAnalysisSetting newItem = ImageAnalysisSettingCollection.CreateNewItem();
             if (newItem == null)
                 return;
 
