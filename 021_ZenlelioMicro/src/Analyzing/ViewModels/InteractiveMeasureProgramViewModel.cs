@@ -500,7 +500,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                         graphicElementInfo = GetGraphicElementInfoFromSelectedFeature(featureInfo);
                         if (graphicElementInfo != null)
                         {
-                            graphicElementInfo.SelectedFeatures.Features.Remove(featureInfo as MeasurementFeatureInfo);
+                            graphicElementInfo.SelectedFeatures.Features.Remove(featureInfo);
                         }
                     }
                 }
