@@ -45,12 +45,12 @@ namespace CyriTix.Controls
     public Visibility PageVisibility
     {
       get => (Visibility) this.GetValue(ApoTomeDisplayOptionsControl.PageVisibilityProperty);
-      set => this.SetValue(ApoTomeDisplayOptionsControl.PageVisibilityProperty, (object) value);
+      set => this.SetValue(ApoTomeDisplayOptionsControl.PageVisibilityProperty, value);
     }
 
     public void OnViewerPluginChanged(object newValue)
     {
-      string str = (string) null;
+      string str = null;
       if (newValue != null)
         str = newValue.GetType().Name;
       // Matches on the simple type name alone, so namespace is ignored and a subclass with another
@@ -65,7 +65,7 @@ namespace CyriTix.Controls
       else
       {
         this.PageVisibility = Visibility.Collapsed;
-        this.ActiveViewerPlugin = (object) null;
+        this.ActiveViewerPlugin = null;
       }
     }
 
