@@ -45,12 +45,12 @@ namespace CyriTix.Controls
     public Visibility PageVisibility
     {
       get => (Visibility) this.GetValue(DFTDisplayOptionsControl.PageVisibilityProperty);
-      set => this.SetValue(DFTDisplayOptionsControl.PageVisibilityProperty, (object) value);
+      set => this.SetValue(DFTDisplayOptionsControl.PageVisibilityProperty, value);
     }
 
     public void OnViewerPluginChanged(object newValue)
     {
-      string str = (string) null;
+      string str = null;
       if (newValue != null)
         str = newValue.GetType().Name;
       // The comparison uses the runtime type's simple name; a null plugin gives a null name and
@@ -65,7 +65,7 @@ namespace CyriTix.Controls
         // Collapsing happens before ActiveViewerPlugin is cleared, mirroring the match branch's
         // order, so the panel is never visible without a plugin.
         this.PageVisibility = Visibility.Collapsed;
-        this.ActiveViewerPlugin = (object) null;
+        this.ActiveViewerPlugin = null;
       }
     }
 
