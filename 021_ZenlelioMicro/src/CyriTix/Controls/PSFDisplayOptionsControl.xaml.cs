@@ -45,12 +45,12 @@ namespace CyriTix.Controls
     public Visibility PageVisibility
     {
       get => (Visibility) this.GetValue(PSFDisplayOptionsControl.PageVisibilityProperty);
-      set => this.SetValue(PSFDisplayOptionsControl.PageVisibilityProperty, (object) value);
+      set => this.SetValue(PSFDisplayOptionsControl.PageVisibilityProperty, value);
     }
 
     public void OnViewerPluginChanged(object newValue)
     {
-      string str = (string) null;
+      string str = null;
       if (newValue != null)
         str = newValue.GetType().Name;
       // Only the type's simple name is compared, so the namespace does not matter; a null plugin
@@ -65,7 +65,7 @@ namespace CyriTix.Controls
       else
       {
         this.PageVisibility = Visibility.Collapsed;
-        this.ActiveViewerPlugin = (object) null;
+        this.ActiveViewerPlugin = null;
       }
     }
 
