@@ -44,12 +44,12 @@ namespace CyriTix.Controls
     public Visibility PageVisibility
     {
       get => (Visibility) this.GetValue(SIMDisplayOptionsControl.PageVisibilityProperty);
-      set => this.SetValue(SIMDisplayOptionsControl.PageVisibilityProperty, (object) value);
+      set => this.SetValue(SIMDisplayOptionsControl.PageVisibilityProperty, value);
     }
 
     public void OnViewerPluginChanged(object newValue)
     {
-      string str = (string) null;
+      string str = null;
       if (newValue != null)
         str = newValue.GetType().Name;
       // Matching is on the simple type name; null input yields a null name and goes to the else
@@ -64,7 +64,7 @@ namespace CyriTix.Controls
       else
       {
         this.PageVisibility = Visibility.Collapsed;
-        this.ActiveViewerPlugin = (object) null;
+        this.ActiveViewerPlugin = null;
       }
     }
 
