@@ -26,7 +26,7 @@ namespace CyriTix.Controls
     public VivaTomeParameterViewModel VivaTomeParameterViewModel
     {
       get => (VivaTomeParameterViewModel) this.GetValue(VivaTomeDisplayOptionsControl.VivaTomeParameterViewModelProperty);
-      set => this.SetValue(VivaTomeDisplayOptionsControl.VivaTomeParameterViewModelProperty, (object) value);
+      set => this.SetValue(VivaTomeDisplayOptionsControl.VivaTomeParameterViewModelProperty, value);
     }
 
     private void VivaTomeDisplayOptionsControl_DataContextChanged(
