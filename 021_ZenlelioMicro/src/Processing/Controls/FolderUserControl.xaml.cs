@@ -84,7 +84,7 @@ namespace Zenlelio.Micro.Processing.Controls
       dlg.SelectedPath = FolderName;
       // A null dialog result counts as false, so FolderName changes only after a confirmed
       // selection.
-      if ((bool)dlg.ShowDialog().GetValueOrDefault())
+      if (dlg.ShowDialog().GetValueOrDefault())
       {
         FolderName = dlg.SelectedPath;
       }
