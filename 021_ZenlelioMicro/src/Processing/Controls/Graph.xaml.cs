@@ -691,15 +691,15 @@ namespace Zenlelio.Micro.Processing.Controls
 
 					if (NormalizeGraphX)
 					{
-						curX = Math.Round(((double)i / (double)this.MaxGraphX) * width);
+						curX = Math.Round(((double)i / this.MaxGraphX) * width);
 					}
 					else
 					{
-						curX = Math.Round(((double)i / (double)this.MaxGraphX) * width);
+						curX = Math.Round(((double)i / this.MaxGraphX) * width);
 						// The data position is scaled by Zoom and shifted by xOffset. With width
 						// 400, MaxGraphX 255, Zoom 2 and offset -200, i = 100 lands at
 						// round(100/255*800 - 200) = 114.
-						curX = Math.Round(((double)i / (double)this.MaxGraphX) * width * Zoom + xOffset);
+						curX = Math.Round(((double)i / this.MaxGraphX) * width * Zoom + xOffset);
 					}
 
 					bool lineVisibleX = false;
@@ -753,7 +753,7 @@ namespace Zenlelio.Micro.Processing.Controls
 				}
 				else
 				{
-					curX = Math.Round(((double)width) * Zoom + xOffset);
+					curX = Math.Round(width * Zoom + xOffset);
 				}
 				if (curX >= 0 && curX <= width)
 				{
@@ -786,7 +786,7 @@ namespace Zenlelio.Micro.Processing.Controls
 						// Decade i sits at fraction i / logPoints up from the bottom: for
 						// MaxGraphY 1000 and a 300 pixel plot at Zoom 1, 10 lies at y 200 and 100
 						// at y 100.
-						curY = ((1 - ((double)i / logPoints)) * height * yScaleFactor) + yOffsetScaled;
+						curY = ((1 - (i / logPoints)) * height * yScaleFactor) + yOffsetScaled;
 						// draw horizontal grid line
 
 						if (curY >= 0 && curY <= height && i != 0)
@@ -810,7 +810,7 @@ namespace Zenlelio.Micro.Processing.Controls
 								// textY keeps the label position without the scroll offset. After
 								// the loops it holds the value for the last labelled line, and it
 								// decides how far the MaxGraphY label is moved.
-								textY = Math.Round((1 - ((double)i / logPoints)) * height * Zoom);
+								textY = Math.Round((1 - (i / logPoints)) * height * Zoom);
 								string headerText = logValue.ToString(CultureInfo.CurrentUICulture);
 								FormattedText textLine = new(headerText, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface(this.FontFamily, this.FontStyle, this.FontWeight, this.FontStretch), 9, this.Foreground);
 								// Same 270 degree placement as the vertical header: the label ends
@@ -883,14 +883,14 @@ namespace Zenlelio.Micro.Processing.Controls
 
 						if (NormalizeGraphY)
 						{
-							curY = Math.Round(((double)i / (double)this.MaxGraphY) * height);
+							curY = Math.Round(((double)i / this.MaxGraphY) * height);
 						}
 						else
 						{
 							// i / MaxGraphY is the downward fraction, so i = MaxGraphY lands on
 							// the bottom edge at Zoom 1. The label prints MaxGraphY - i, the data
 							// value of that line.
-							curY = Math.Round(((double)i / (double)this.MaxGraphY) * height * Zoom + yOffset);
+							curY = Math.Round(((double)i / this.MaxGraphY) * height * Zoom + yOffset);
 						}
 
 						bool lineVisibleY = false;
@@ -912,7 +912,7 @@ namespace Zenlelio.Micro.Processing.Controls
 						{
 							if (this.IsScaleEnabled == true)
 							{
-								textY = Math.Round(((double)i / (double)this.MaxGraphY) * height * Zoom);
+								textY = Math.Round(((double)i / this.MaxGraphY) * height * Zoom);
 								string headerText = (MaxGraphY - i).ToString(CultureInfo.CurrentUICulture);
 								FormattedText textLine = new(headerText, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface(this.FontFamily, this.FontStyle, this.FontWeight, this.FontStretch), 9, this.Foreground);
 								// Rotated like the other vertical labels: it ends at x 25, centred
