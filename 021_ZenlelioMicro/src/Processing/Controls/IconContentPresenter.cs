@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.Processing.Controls
     public string IconSource
     {
       get => (string) this.GetValue(IconContentPresenter.IconSourceProperty);
-      set => this.SetValue(IconContentPresenter.IconSourceProperty, (object) value);
+      set => this.SetValue(IconContentPresenter.IconSourceProperty, value);
     }
 
     private static void IconSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
