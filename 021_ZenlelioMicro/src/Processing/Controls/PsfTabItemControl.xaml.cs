@@ -160,7 +160,7 @@ namespace Zenlelio.Micro.Processing.Controls
                     {
                         foreach (MetadataListItem p in viewModel.PsfContext.ImmersionListItems)
                         {
-                            if (viewModel.PsfContext.ImmersionSelection == (object)p.Value)
+                            if (viewModel.PsfContext.ImmersionSelection == p.Value)
                             {
                                 (sender as ComboBox).SelectedItem = p;
                             }
