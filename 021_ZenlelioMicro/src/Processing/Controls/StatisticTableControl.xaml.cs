@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Processing.Controls
 			// The display strings follow the same order as values. The CheckBoxes are created by
 			// walking this collection, and the PropertyChanged handler indexes them by the same
 			// position, so the two orders must stay aligned.
-			statistics.AddItems((Array)values
+			statistics.AddItems(values
 				, new string[] { 
 					"@StatisticalParameters_minParam|minimum",  
 					"@StatisticalParameters_maxParam|maximum",  
