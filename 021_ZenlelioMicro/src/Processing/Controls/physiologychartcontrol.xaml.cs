@@ -90,13 +90,13 @@ namespace Zenlelio.Micro.Processing.Controls
 		/// These defaults are what InitChart copies onto the axes at construction. Only the X
 		/// caption falls back to "Time" there when it is empty.
 		/// </summary>
-		public static readonly DependencyProperty YAxisLeftCaptionProperty = DependencyProperty.Register("YAxisLeftCaption", typeof(string), typeof(PhysiologyChartControl), new UIPropertyMetadata((string)"Intensity",
+		public static readonly DependencyProperty YAxisLeftCaptionProperty = DependencyProperty.Register("YAxisLeftCaption", typeof(string), typeof(PhysiologyChartControl), new UIPropertyMetadata("Intensity",
 			new PropertyChangedCallback(DependencyProperty_Changed)));
 
-		public static readonly DependencyProperty YAxisRightCaptionProperty = DependencyProperty.Register("YAxisRightCaption", typeof(string), typeof(PhysiologyChartControl), new UIPropertyMetadata((string)"Temperature",
+		public static readonly DependencyProperty YAxisRightCaptionProperty = DependencyProperty.Register("YAxisRightCaption", typeof(string), typeof(PhysiologyChartControl), new UIPropertyMetadata("Temperature",
 			new PropertyChangedCallback(DependencyProperty_Changed)));
 
-		public static readonly DependencyProperty XAxisCaptionProperty = DependencyProperty.Register("XAxisCaption", typeof(string), typeof(PhysiologyChartControl), new UIPropertyMetadata((string)"Time",
+		public static readonly DependencyProperty XAxisCaptionProperty = DependencyProperty.Register("XAxisCaption", typeof(string), typeof(PhysiologyChartControl), new UIPropertyMetadata("Time",
 			new PropertyChangedCallback(DependencyProperty_Changed)));
 		
 		/// <summary>
@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Processing.Controls
 		/// </summary>
 		public object ChartData
 		{
-			get { return (object)GetValue(ChartDataProperty); }
+			get { return GetValue(ChartDataProperty); }
 			set
 			{
 				SetValue(ChartDataProperty, value);
@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Processing.Controls
         		
 		public object Viewer
 		{
-			get { return (object)GetValue(ViewerProperty); }
+			get { return GetValue(ViewerProperty); }
 			set
 			{
 				SetValue(ViewerProperty, value);				
@@ -850,15 +850,15 @@ namespace Zenlelio.Micro.Processing.Controls
 						// dropped.
 						if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.XAxisBottomArea)
 						{
-							this.Chart.XAxis.MajorTick = (double)chartSettingViewModel.TickSettingMajor;
+							this.Chart.XAxis.MajorTick = chartSettingViewModel.TickSettingMajor;
 						}
 						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YAxisLeftArea)
 						{
-							this.Chart.YAxisLeft.MajorTick = (double)chartSettingViewModel.TickSettingMajor;
+							this.Chart.YAxisLeft.MajorTick = chartSettingViewModel.TickSettingMajor;
 						}
 						else if (chartSettingViewModel.SelectedChartArea == ChartsData.ChartSensitiveArea.YAxisRightArea)
 						{
-							this.Chart.YAxisRight.MajorTick = (double)chartSettingViewModel.TickSettingMajor;
+							this.Chart.YAxisRight.MajorTick = chartSettingViewModel.TickSettingMajor;
 						}
 					}
 					break;
@@ -1431,7 +1431,7 @@ namespace Zenlelio.Micro.Processing.Controls
 				{
 					Chart.TimelinePhysiology.PropertyChanged -= TimelinePhysiology_PropertyChanged;
 				}
-				Chart.TimelinePhysiology = new ChartsData.ChartPhysiologyTimeline((ChartsData.ChartAxis)Chart.XAxis, TimeLinePosition);
+				Chart.TimelinePhysiology = new ChartsData.ChartPhysiologyTimeline(Chart.XAxis, TimeLinePosition);
 				Chart.TimelinePhysiology.PropertyChanged += TimelinePhysiology_PropertyChanged;
 			}
 			else
