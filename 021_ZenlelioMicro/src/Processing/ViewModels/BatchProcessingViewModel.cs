@@ -130,7 +130,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             get
             {
-                IJobControl jobControl = currentFunction as IJobControl;
+                IJobControl jobControl = currentFunction;
                 return jobControl != null && jobControl.CanCancel;
             }
         }
@@ -139,28 +139,28 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             get
             {
-                IJobControl jobControl = currentFunction as IJobControl;
+                IJobControl jobControl = currentFunction;
                 return jobControl != null && jobControl.CanPause;
             }
         }
 
         void IJobControl.Cancel()
         {
-            IJobControl jobControl = currentFunction as IJobControl;
+            IJobControl jobControl = currentFunction;
             if (jobControl != null)
                 jobControl.Cancel();
         }
 
         void IJobControl.Pause()
         {
-            IJobControl jobControl = currentFunction as IJobControl;
+            IJobControl jobControl = currentFunction;
             if (jobControl != null)
                 jobControl.Pause();
         }
 
         void IJobControl.Resume()
         {
-            IJobControl jobControl = currentFunction as IJobControl;
+            IJobControl jobControl = currentFunction;
             if (jobControl != null)
                 jobControl.Resume();
         }
@@ -180,7 +180,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         ProgressInfo IGetProgressInfo.GetProgressInfo()
         {
             ProgressInfo info;
-            IGetProgressInfo progressInfo = currentFunction as IGetProgressInfo;
+            IGetProgressInfo progressInfo = currentFunction;
             if (progressInfo != null)
             {
                 ProgressInfo currentFunctionInfo = progressInfo.GetProgressInfo();
@@ -862,7 +862,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             item.InfoSet.State = BatchProcessingResult.Undefined;
             currentFunction.SetInputImages(new IImage[] { (IImage)item.Input });
-            ((IXPersistable)batchableFunction).LoadFromXml(item.FnParamStorage);
+            batchableFunction.LoadFromXml(item.FnParamStorage);
             // The context is assigned again after the parameters are loaded, so execution uses
             // this item's context whatever `LoadFromXml` may have set.
             batchableFunction.BatchContext = batchContext;
@@ -1258,7 +1258,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 viewModel.PropertyChanged -= OnFcnViewModelPropertyChanged;
                 viewModel.ResetFunctionParameters();
                 viewModel.SetInput(item.Input as ImageDocument);
-                ((IXPersistable)viewModel).LoadFromXml(item.ParameterStorage);
+                viewModel.LoadFromXml(item.ParameterStorage);
                 viewModel.BatchContext = new BatchInfoBlock(relaysetLocal, batchStoreGlobal, item.InfoSet.OutputStoragePath);
                 viewModel.ConsistencyInfo = item.InfoSet.ConsistencyInfo;
                 viewModel.PropertyChanged += OnFcnViewModelPropertyChanged;
@@ -1586,8 +1586,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                 IXStorage batchItemStorage = currentBatchProcessingItem.ParameterStorage;
                 IXStorage functionStorage = currentBatchProcessingItem.FnParamStorage;
-                string funcKey = ((IGetFunction)currentViewModel).GetFunction().Key;
-                ((IXPersistable)currentViewModel).SaveToXml(batchItemStorage);
+                string funcKey = currentViewModel.GetFunction().Key;
+                currentViewModel.SaveToXml(batchItemStorage);
                 batchItemStorage.SetAttributeValue("Function", funcKey);
                 functionStorage.SetAttributeValue("Function", funcKey);
                 Clipboard.SetText(batchItemStorage.ToString());
@@ -1654,7 +1654,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         var result = viewModel.MergeAndApplyParameters(xml);
                         mergeSuccessful = mergeSuccessful && result;
                         
-                        ((IXPersistable)viewModel).SaveToXml(item.ParameterStorage);
+                        viewModel.SaveToXml(item.ParameterStorage);
                     }
 
                     if (!mergeSuccessful)
