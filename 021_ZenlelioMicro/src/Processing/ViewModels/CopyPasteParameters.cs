@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 				return false;
 			}
 
-			if (storage.GetAttributeValue("Function", (string)null) == function.Key)
+			if (storage.GetAttributeValue("Function", null) == function.Key)
 			{
 				return true;
 			}
