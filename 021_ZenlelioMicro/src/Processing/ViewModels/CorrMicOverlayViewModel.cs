@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
 		public FunctionBase GetFunction()
 		{
-			return (this.Function as FunctionBase) ?? this.overlay;
+			return this.Function ?? this.overlay;
 		}
 	}
 }
