@@ -467,7 +467,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         IXStorage featureMeasurementsStorage = roiFeaturesMeasurementsStorage.AddElement("FeatureMeasurements");
                         featureMeasurementsStorage.SetAttributeValue("FeatureName", featureName);
 
-                        MeasureResult measureResult = (MeasureResult)measureResultsDir[featureName];
+                        MeasureResult measureResult = measureResultsDir[featureName];
                         MeasureResult finalMeasureResult = new MeasureResult(featureName, ((double)measureResult.Value) + value2, null);
                         ValuesCollection featureMeasurementsValuesCollection = new ValuesCollection();
                         // Every time point gets the same value, so each series is a flat line of
@@ -770,7 +770,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                     foreach (string featureName in FeatureNames)
                     {
-                        MeasureResult measureResult = (MeasureResult)measureResultsDir[featureName];
+                        MeasureResult measureResult = measureResultsDir[featureName];
                         MeasureResult finalMeasureResult = new MeasureResult(featureName, ((double)measureResult.Value) + value2, null);
                         for (int timePoint = 0; timePoint < TotalTimeRangeSize; timePoint++)
                         {
