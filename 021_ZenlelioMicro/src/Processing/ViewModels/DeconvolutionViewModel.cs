@@ -4083,7 +4083,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
           else
           {
             return new System.Windows.Media.SolidColorBrush(
-              new System.Windows.Media.Color() { A = (byte)255, R = (byte)133, G = (byte)140, B = (byte)157 });
+              new System.Windows.Media.Color() { A = 255, R = 133, G = 140, B = 157 });
           }
         }
       }
