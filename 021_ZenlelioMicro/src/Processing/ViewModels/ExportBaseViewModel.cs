@@ -311,7 +311,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
         FunctionBase IGetFunction.GetFunction()
         {
-            return (FunctionBase)Function;
+            return Function;
         }
 
         bool IBatchableFunction.MergeAndApplyParameters(Zenlelio.Micro.IXStorage parameters)
