@@ -436,7 +436,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     // The variant is chosen once, from the function current at first access. A
                     // later change to a multichannel function keeps the old type until Reset
                     // clears it.
-                    parameterViewModel = IsMultiChannel ? new MultiChannelParametersViewModel(this) as object : new FunctionParametersViewModel(this) as object;
+                    parameterViewModel = IsMultiChannel ? new MultiChannelParametersViewModel(this) : new FunctionParametersViewModel(this);
                 }
 
                 return parameterViewModel;
