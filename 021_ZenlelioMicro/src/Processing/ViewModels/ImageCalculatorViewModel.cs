@@ -223,7 +223,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 ChannelSetting csChannelAll = new ChannelSetting();
                 csChannelAll.Name = "All";
                 csChannelAll.Color = System.Windows.Media.Colors.Transparent;
-                cslist.Add((ChannelSetting)csChannelAll);
+                cslist.Add(csChannelAll);
                 ImageDocument imdoc = this.Function.Input as ImageDocument;
                 foreach (ChannelSetting cs in imdoc.Metadata.DisplaySetting.Channels)
                 {
@@ -267,7 +267,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 ChannelSetting csChannelAll = new ChannelSetting();
                 csChannelAll.Name = "All";
                 csChannelAll.Color = System.Windows.Media.Colors.Transparent;
-                cslist.Add((ChannelSetting)csChannelAll);
+                cslist.Add(csChannelAll);
                 ImageDocument imdoc = this.Function.Input2 as ImageDocument;
                 foreach (ChannelSetting cs in imdoc.Metadata.DisplaySetting.Channels)
                 {
