@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // In a finally block so that IsUpdatePending is reset even when
                 // UpdateMesurementDisplay throws; OnDisplayCompleted ignores the event args it
                 // receives.
-                asyncOperation.PostOperationCompleted(OnDisplayCompleted, (object)new RunWorkerCompletedEventArgs(null, null, false));
+                asyncOperation.PostOperationCompleted(OnDisplayCompleted, new RunWorkerCompletedEventArgs(null, null, false));
             }
         }
 
