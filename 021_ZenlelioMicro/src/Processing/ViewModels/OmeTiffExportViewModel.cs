@@ -226,7 +226,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             get
             {
-                var omeTiffExport = Function as OmeTiffExport;
+                var omeTiffExport = Function;
                 if (omeTiffExport == null)
                     return null;
                 return omeTiffExport.OmeTiffExportSettings;
