@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             // Reads the function's input through its one-input base type; this is the image that
             // Execute projects.
-            get { return ((ImageProcessingFunction1In1Out)this.Function).Input; }
+            get { return this.Function.Input; }
         }
 
         /// <summary>
