@@ -327,7 +327,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     // execute TimeStitching with default settings
                     var timeStitching = new TimeStitching();
 
-                    ((ImageProcessingFunction1In1Out)timeStitching).Input = newImageDocument;
+                    timeStitching.Input = newImageDocument;
 
                     // recommended since TimeStitching is an ImageProcessinFunction with an ImageDocument
                     // as an input, use the PyramidHandler.AttachTo() method to connect it
@@ -338,14 +338,14 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     var resultDocument = new ImageDocument();
                     // The new document is named under the "Function" category from the function's
                     // Key and the source document's name.
-                    resultDocument.SetDefaultNameForCategory("Function", ((FunctionBase)timeStitching).Key, newImageDocument.Name);
+                    resultDocument.SetDefaultNameForCategory("Function", timeStitching.Key, newImageDocument.Name);
 
                     // The result is added to the document area before it becomes the Output.
                     // ExecuteAsync is started only after Input, pyramid attachment and Output are
                     // all in place.
                     DocumentContainerArea.Instance.Add(resultDocument, true);
 
-                    ((ImageProcessingFunction1In1Out)timeStitching).Output = resultDocument;
+                    timeStitching.Output = resultDocument;
 
                     timeStitching.ExecuteAsync();
                 }
