@@ -75,7 +75,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             // The cast gives both branches of the conditional operator the common type
             // ProcessingViewModelBase.
-            get { return IsInSingleMode ? (ProcessingViewModelBase) ProcessingViewModel : BatchProcessingViewModel; }
+            get { return IsInSingleMode ? ProcessingViewModel : BatchProcessingViewModel; }
         }
 
         /// <summary>
