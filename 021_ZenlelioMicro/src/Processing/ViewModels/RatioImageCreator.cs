@@ -441,7 +441,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     return false;
                 }
                 var backgroundValues = PhysiologyMeasurementAccessor.GetBackgroundValues(timeIndex);
-                int channelId = (int)PhysiologyMeasurementAccessor.GetChannelId(RatioSetup.SelectedReferenceIdChannel1);
+                int channelId = PhysiologyMeasurementAccessor.GetChannelId(RatioSetup.SelectedReferenceIdChannel1);
                 // A reference image with fewer than two time points is the fixed second input,
                 // read at its own start time. Otherwise the second input averages up to
                 // AverageFrame frames of the same channel around timeIndex.
@@ -468,7 +468,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     Input2 = imageAccessorRatio2,
                     Output = imageAccessorResult,
                     OutputPixelType = PixelType.Gray32Float,
-                    Threshold1 = (float)(RatioSetup.IsOptionalThreshold ? RatioSetup.OptionalThresholdChannel1 : 0)
+                    Threshold1 = RatioSetup.IsOptionalThreshold ? RatioSetup.OptionalThresholdChannel1 : 0
                 };
                 imageRatio.Execute();
                 timingSectionRatio.Stop();
@@ -518,8 +518,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
                     Input2 = imageAccessorRatio2,
                     Output = imageAccessorResult,
                     OutputPixelType = PixelType.Gray32Float,
-                    Threshold1 = (float)(RatioSetup.IsOptionalThreshold ? RatioSetup.OptionalThresholdChannel1 : 0),
-                    Threshold2 = (float)(RatioSetup.IsOptionalThreshold ? RatioSetup.OptionalThresholdChannel2 : 0)
+                    Threshold1 = RatioSetup.IsOptionalThreshold ? RatioSetup.OptionalThresholdChannel1 : 0,
+                    Threshold2 = RatioSetup.IsOptionalThreshold ? RatioSetup.OptionalThresholdChannel2 : 0
                 };
                 imageRatio.Execute();
                 timingSection.Stop();
@@ -670,7 +670,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             {
                 return null;
             }
-            var bounds = (SubsetBounds)imageDocument.Bounds.Clone();
+            var bounds = imageDocument.Bounds.Clone();
             // T and C are narrowed only when the document has those dimensions, so a document
             // without a time or channel axis is accessed as a whole.
             if (bounds.ValidT)
@@ -682,7 +682,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             if (bounds.ValidC)
             {
                 // channel specified
-                bounds.StartC = (int)channelId;
+                bounds.StartC = channelId;
                 bounds.SizeC = 1;
             }
             return imageDocument.CreateAccessor(bounds);
@@ -694,7 +694,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         private ImageAccessor CalculateAverageImage(ImageDocument imageDocument, int channelId, int startT)
         {
             // create temp image
-            var bounds = (SubsetBounds)imageDocument.Bounds.Clone();
+            var bounds = imageDocument.Bounds.Clone();
             
             // The start is clamped to the last frame and the span to at most AverageFrame frames;
             // for example SizeT 10, AverageFrame 4 and startT 3 average frames 3 to 6.
@@ -705,7 +705,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
             var inputImageAccessorAverage = imageDocument.CreateAccessor(bounds);
 
-            var boundsOutput = (SubsetBounds)bounds.Clone();
+            var boundsOutput = bounds.Clone();
             // The result is held in a new one-frame temporary document at T 0, kept apart from the
             // source and ratio images.
             boundsOutput.StartT = 0;
