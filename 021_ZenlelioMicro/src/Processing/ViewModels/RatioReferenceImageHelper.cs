@@ -112,7 +112,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                 // The total frame count (e.g. 20 for a 20-frame series) and a factor of 1 are
                 // passed to TimeAverage with a target of the same bounds.
-                int index_mean = (int)(imageDocument.Bounds.SizeT);
+                int index_mean = imageDocument.Bounds.SizeT;
                 float factor = 1.0f;
 
                 TimeAverage.Execute(imageDocument, averageImage, index_mean, factor);
