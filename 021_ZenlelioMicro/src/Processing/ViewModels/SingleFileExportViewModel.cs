@@ -295,7 +295,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             get
             {
-                var singleFileExport = Function as SingleFileExport;
+                var singleFileExport = Function;
                 if (singleFileExport == null)
                     return null;
 
