@@ -113,7 +113,7 @@ namespace HelixToolkit.Wpf
             var direction = this.ToWorld(this.Position + this.Direction) - this.ToWorld(this.Position);
             var normal = Vector3D.CrossProduct(Vector3D.CrossProduct(direction, camera.LookDirection), direction);
             var hit = this.GetHitPlanePoint(position, this.ToWorld(this.Position), normal);
-            return hit.HasValue ? this.ToLocal(hit.Value) : (Point3D?)null;
+            return hit.HasValue ? this.ToLocal(hit.Value) : null;
         }
 
         private static void DimensionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
