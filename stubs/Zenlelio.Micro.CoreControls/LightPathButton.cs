@@ -40,7 +40,7 @@ namespace Zenlelio.Micro.CoreControls
 
         public object Header
         {
-            get { return (object)GetValue(HeaderProperty); }
+            get { return GetValue(HeaderProperty); }
             set { SetValue(HeaderProperty, value); }
         }
 
