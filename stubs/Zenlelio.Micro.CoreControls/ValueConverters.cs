@@ -31,7 +31,7 @@ namespace Zenlelio.Micro.CoreControls
 
         /// <summary>A Color becomes a SolidColorBrush.</summary>
         public static readonly IValueConverter ColorToBrush =
-            new Converter(v => v is Color ? new SolidColorBrush((Color)v) : null, v => v is SolidColorBrush ? (object)((SolidColorBrush)v).Color : null);
+            new Converter(v => v is Color ? new SolidColorBrush((Color)v) : null, v => v is SolidColorBrush ? ((SolidColorBrush)v).Color : null);
 
         /// <summary>A wavelength in nm becomes the brush of its spectral colour (grey outside 380-780 nm).</summary>
         public static readonly IValueConverter WavelengthToBrush =
@@ -144,7 +144,7 @@ namespace Zenlelio.Micro.CoreControls
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             {
                 bool match = string.Equals(System.Convert.ToString(value, culture), System.Convert.ToString(parameter, culture));
-                return toBoolean ? (object)match : (match ? Visibility.Visible : Visibility.Hidden);
+                return toBoolean ? match : (match ? Visibility.Visible : Visibility.Hidden);
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -166,7 +166,7 @@ namespace Zenlelio.Micro.CoreControls
             public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
             {
                 bool all = values != null && values.All(v => Equals(v, true));
-                return toVisibility ? (object)(all ? Visibility.Visible : Visibility.Collapsed) : all;
+                return toVisibility ? (all ? Visibility.Visible : Visibility.Collapsed) : all;
             }
 
             public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
