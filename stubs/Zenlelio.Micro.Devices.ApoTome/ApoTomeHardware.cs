@@ -26,17 +26,17 @@ namespace Zenlelio.Micro.Devices.ApoTome
 
         public ApoTomeStatus ActualStatus
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "Status", (string)null), ActualIsCalibrated ? ApoTomeStatus.Calibrated : ApoTomeStatus.NotCalibrated); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "Status", null), ActualIsCalibrated ? ApoTomeStatus.Calibrated : ApoTomeStatus.NotCalibrated); }
         }
 
         public ApoTomeGrid ActualRecommendedGrid
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "RecommendedGrid", (string)null), ApoTomeGrid.Undefined); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "RecommendedGrid", null), ApoTomeGrid.Undefined); }
         }
 
         public ApoTomeHardwareVersion ActualHardwareVersion
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "HardwareVersion", (string)null), ApoTomeHardwareVersion.AT2); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "HardwareVersion", null), ApoTomeHardwareVersion.AT2); }
         }
 
         /// <summary>
@@ -54,13 +54,13 @@ namespace Zenlelio.Micro.Devices.ApoTome
 
         public ApoTomeGrid Grid
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "ApoTomeGrid", (string)null), ActualGrid); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "ApoTomeGrid", null), ActualGrid); }
             set { SetParameterValue(TargetParameters, "ApoTomeGrid", value.ToString()); }
         }
 
         public ApoTomeGrid ActualGrid
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "ApoTomeGrid", (string)null), ApoTomeGrid.Undefined); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "ApoTomeGrid", null), ApoTomeGrid.Undefined); }
         }
 
         public bool AutomaticGridControl
@@ -77,13 +77,13 @@ namespace Zenlelio.Micro.Devices.ApoTome
         /// <summary> What the unit does while a calibration wizard runs (the positions are driven directly in the calibration modes). </summary>
         public ApoTomeCalibrationMode CalibrationMode
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "CalibrationMode", (string)null), ActualCalibrationMode); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "CalibrationMode", null), ActualCalibrationMode); }
             set { SetParameterValue(TargetParameters, "CalibrationMode", value.ToString()); }
         }
 
         public ApoTomeCalibrationMode ActualCalibrationMode
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "CalibrationMode", (string)null), ApoTomeCalibrationMode.Normal); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "CalibrationMode", null), ApoTomeCalibrationMode.Normal); }
         }
 
         /// <summary> Phase (grid shift) position in motor steps. </summary>
