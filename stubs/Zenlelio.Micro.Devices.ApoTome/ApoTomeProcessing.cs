@@ -22,24 +22,24 @@ namespace Zenlelio.Micro.Devices.ApoTome
 
         public ApoTomeAcquisitionMode LiveMode
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "LiveMode", (string)null), ActualLiveMode); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "LiveMode", null), ActualLiveMode); }
             set { SetParameterValue(TargetParameters, "LiveMode", value.ToString()); }
         }
 
         public ApoTomeAcquisitionMode ActualLiveMode
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "LiveMode", (string)null), ApoTomeAcquisitionMode.Grid); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "LiveMode", null), ApoTomeAcquisitionMode.Grid); }
         }
 
         public ApoTomeAcquisitionMode AcquisitionMode
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "AcquisitionMode", (string)null), ActualAcquisitionMode); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "AcquisitionMode", null), ActualAcquisitionMode); }
             set { SetParameterValue(TargetParameters, "AcquisitionMode", value.ToString()); }
         }
 
         public ApoTomeAcquisitionMode ActualAcquisitionMode
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "AcquisitionMode", (string)null), ApoTomeAcquisitionMode.Grid); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "AcquisitionMode", null), ApoTomeAcquisitionMode.Grid); }
         }
 
         public int PhaseCount
@@ -55,13 +55,13 @@ namespace Zenlelio.Micro.Devices.ApoTome
 
         public ApoTomeFilter Filter
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "Filter", (string)null), ActualFilter); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "Filter", null), ActualFilter); }
             set { SetParameterValue(TargetParameters, "Filter", value.ToString()); }
         }
 
         public ApoTomeFilter ActualFilter
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "Filter", (string)null), ApoTomeFilter.Off); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "Filter", null), ApoTomeFilter.Off); }
         }
 
         public string GenericCamera
