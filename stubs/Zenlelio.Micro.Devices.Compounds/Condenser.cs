@@ -64,7 +64,7 @@ namespace Zenlelio.Micro.Devices.Compounds
             {
                 string text = GetParameterValue(TargetParameters, "IsFrontLensSwungIn", GetParameterValue(ActualParameters, "IsFrontLensSwungIn", string.Empty));
                 bool value;
-                return bool.TryParse(text, out value) ? value : (bool?)null;
+                return bool.TryParse(text, out value) ? value : null;
             }
 
             set { SetParameterValue(TargetParameters, "IsFrontLensSwungIn", value.HasValue ? value.Value.ToString() : string.Empty); }
