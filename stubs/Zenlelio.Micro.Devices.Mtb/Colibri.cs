@@ -127,13 +127,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// </summary>
         public ColibriMode LampMode
         {
-            get { return GetMode(GetParameterValue(TargetParameters, "LampMode", (string)null), ActualLampMode); }
+            get { return GetMode(GetParameterValue(TargetParameters, "LampMode", null), ActualLampMode); }
             set { SetParameterValue(TargetParameters, "LampMode", value.ToString()); }
         }
 
         public ColibriMode ActualLampMode
         {
-            get { return GetMode(GetParameterValue(ActualParameters, "LampMode", (string)null), ColibriMode.LampMode); }
+            get { return GetMode(GetParameterValue(ActualParameters, "LampMode", null), ColibriMode.LampMode); }
         }
 
         /// <summary>
