@@ -24,7 +24,7 @@ namespace Zenlelio.Micro.Devices.Mtb
                 if (autofocusParameters == null)
                 {
                     autofocusParameters = new HardwareAutofocusParameters(
-                        name => GetParameterValue(TargetParameters, name, GetParameterValue(ActualParameters, name, (string)null)),
+                        name => GetParameterValue(TargetParameters, name, GetParameterValue(ActualParameters, name, null)),
                         (name, value) => SetParameterValue(TargetParameters, name, value));
                 }
 
@@ -37,7 +37,7 @@ namespace Zenlelio.Micro.Devices.Mtb
             get
             {
                 AutofocusStatus status;
-                string text = GetParameterValue(ActualParameters, "Status", (string)null);
+                string text = GetParameterValue(ActualParameters, "Status", null);
                 return text != null && System.Enum.TryParse(text, out status) ? status : AutofocusStatus.Standby;
             }
         }
