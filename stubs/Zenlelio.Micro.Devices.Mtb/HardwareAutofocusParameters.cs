@@ -47,8 +47,8 @@ namespace Zenlelio.Micro.Devices.Mtb
         {
             Period = st.GetElementValue("Period", Period);
             MountingAngle = st.GetElementValue("MountingAngle", MountingAngle);
-            OperationMode = Parse(st.GetElementValue("OperationMode", (string)null), OperationMode);
-            SpecimenType = Parse(st.GetElementValue("SpecimenType", (string)null), SpecimenType);
+            OperationMode = Parse(st.GetElementValue("OperationMode", null), OperationMode);
+            SpecimenType = Parse(st.GetElementValue("SpecimenType", null), SpecimenType);
         }
 
         void IXPersistable.SaveToXml(IXStorage st)
