@@ -39,13 +39,13 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// </summary>
         public LampMode LampMode
         {
-            get { return ParseMode(GetParameterValue(TargetParameters, "LampMode", (string)null), ActualLampMode); }
+            get { return ParseMode(GetParameterValue(TargetParameters, "LampMode", null), ActualLampMode); }
             set { SetParameterValue(TargetParameters, "LampMode", value.ToString()); }
         }
 
         public LampMode ActualLampMode
         {
-            get { return ParseMode(GetParameterValue(ActualParameters, "LampMode", (string)null), LampMode.Off); }
+            get { return ParseMode(GetParameterValue(ActualParameters, "LampMode", null), LampMode.Off); }
         }
 
         /// <summary>
