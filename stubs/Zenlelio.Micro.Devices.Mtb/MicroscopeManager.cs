@@ -28,35 +28,35 @@ namespace Zenlelio.Micro.Devices.Mtb
 
         public ContrastManagerContrastMethods ContrastManagerContrastMethod
         {
-            get { return GetEnum(GetParameterValue(TargetParameters, "ContrastManagerContrastMethod", (string)null), ActualContrastManagerContrastMethod); }
+            get { return GetEnum(GetParameterValue(TargetParameters, "ContrastManagerContrastMethod", null), ActualContrastManagerContrastMethod); }
             set { SetParameterValue(TargetParameters, "ContrastManagerContrastMethod", value.ToString()); }
         }
 
         public ContrastManagerContrastMethods ActualContrastManagerContrastMethod
         {
-            get { return GetEnum(GetParameterValue(ActualParameters, "ContrastManagerContrastMethod", (string)null), ContrastManagerContrastMethods.Unknown); }
+            get { return GetEnum(GetParameterValue(ActualParameters, "ContrastManagerContrastMethod", null), ContrastManagerContrastMethods.Unknown); }
         }
 
         public ContrastManagerModes ContrastManagerMode
         {
-            get { return GetEnum(GetParameterValue(TargetParameters, "ContrastManagerMode", (string)null), ActualContrastManagerMode); }
+            get { return GetEnum(GetParameterValue(TargetParameters, "ContrastManagerMode", null), ActualContrastManagerMode); }
             set { SetParameterValue(TargetParameters, "ContrastManagerMode", value.ToString()); }
         }
 
         public ContrastManagerModes ActualContrastManagerMode
         {
-            get { return GetEnum(GetParameterValue(ActualParameters, "ContrastManagerMode", (string)null), ContrastManagerModes.Off); }
+            get { return GetEnum(GetParameterValue(ActualParameters, "ContrastManagerMode", null), ContrastManagerModes.Off); }
         }
 
         public LightManagerModes LightManagerMode
         {
-            get { return GetEnum(GetParameterValue(TargetParameters, "LightManagerMode", (string)null), ActualLightManagerMode); }
+            get { return GetEnum(GetParameterValue(TargetParameters, "LightManagerMode", null), ActualLightManagerMode); }
             set { SetParameterValue(TargetParameters, "LightManagerMode", value.ToString()); }
         }
 
         public LightManagerModes ActualLightManagerMode
         {
-            get { return GetEnum(GetParameterValue(ActualParameters, "LightManagerMode", (string)null), LightManagerModes.Off); }
+            get { return GetEnum(GetParameterValue(ActualParameters, "LightManagerMode", null), LightManagerModes.Off); }
         }
 
         public bool IsCondenserFocusing
