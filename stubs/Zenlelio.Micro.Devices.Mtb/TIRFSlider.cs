@@ -61,7 +61,7 @@ namespace Zenlelio.Micro.Devices.Mtb
 
         public AngleSection TIRFAngleSection
         {
-            get { return GetSection(GetParameterValue(TargetParameters, "TIRFAngleSection", (string)null), ActualTIRFAngleSection); }
+            get { return GetSection(GetParameterValue(TargetParameters, "TIRFAngleSection", null), ActualTIRFAngleSection); }
             set { SetParameterValue(TargetParameters, "TIRFAngleSection", value.ToString()); }
         }
 
@@ -70,7 +70,7 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// </summary>
         public AngleSection ActualTIRFAngleSection
         {
-            get { return GetSection(GetParameterValue(ActualParameters, "TIRFAngleSection", (string)null), SectionOf(ActualTIRFAngle)); }
+            get { return GetSection(GetParameterValue(ActualParameters, "TIRFAngleSection", null), SectionOf(ActualTIRFAngle)); }
         }
 
         /// <summary>
