@@ -48,7 +48,7 @@ namespace Zenlelio.Micro.Devices.Mtb
         /// </summary>
         public SlideScannerTrayWorkingState ActualWorkingState(int trayPosition)
         {
-            string text = GetParameterValue(ActualParameters, WorkingStateName(trayPosition), (string)null);
+            string text = GetParameterValue(ActualParameters, WorkingStateName(trayPosition), null);
             SlideScannerTrayWorkingState state;
             return text != null && System.Enum.TryParse(text, out state) ? state : SlideScannerTrayWorkingState.Uncertain;
         }
