@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Devices.MtbRt
         internal PortMode GetPortValue(string parameterName, bool actual, PortMode defaultValue)
         {
             PortMode mode;
-            string actualText = GetParameterValue(ActualParameters, parameterName, (string)null);
+            string actualText = GetParameterValue(ActualParameters, parameterName, null);
             string text = actual ? actualText : GetParameterValue(TargetParameters, parameterName, actualText);
             return text != null && Enum.TryParse(text, out mode) ? mode : defaultValue;
         }
