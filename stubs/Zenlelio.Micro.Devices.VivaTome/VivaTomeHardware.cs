@@ -29,7 +29,7 @@ namespace Zenlelio.Micro.Devices.VivaTome
 
         public VivaTomeStatus ActualDeviceStatus
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "DeviceStatus", (string)null), VivaTomeStatus.Ok); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "DeviceStatus", null), VivaTomeStatus.Ok); }
         }
 
         public bool ActualIsRecommendedGridSelected
@@ -45,35 +45,35 @@ namespace Zenlelio.Micro.Devices.VivaTome
 
         public VivaTomeLedMode ButtonIlluminationMode
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "ButtonIlluminationMode", (string)null), ActualButtonIlluminationMode); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "ButtonIlluminationMode", null), ActualButtonIlluminationMode); }
             set { SetParameterValue(TargetParameters, "ButtonIlluminationMode", value.ToString()); }
         }
 
         public VivaTomeLedMode ActualButtonIlluminationMode
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "ButtonIlluminationMode", (string)null), VivaTomeLedMode.On); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "ButtonIlluminationMode", null), VivaTomeLedMode.On); }
         }
 
         public VivaTomeImageProcessingMode LiveProcessingMode
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "LiveProcessingMode", (string)null), ActualLiveProcessingMode); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "LiveProcessingMode", null), ActualLiveProcessingMode); }
             set { SetParameterValue(TargetParameters, "LiveProcessingMode", value.ToString()); }
         }
 
         public VivaTomeImageProcessingMode ActualLiveProcessingMode
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "LiveProcessingMode", (string)null), VivaTomeImageProcessingMode.Raw); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "LiveProcessingMode", null), VivaTomeImageProcessingMode.Raw); }
         }
 
         public VivaTomeImageProcessingMode AcquisitionProcessingMode
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "AcquisitionProcessingMode", (string)null), ActualAcquisitionProcessingMode); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "AcquisitionProcessingMode", null), ActualAcquisitionProcessingMode); }
             set { SetParameterValue(TargetParameters, "AcquisitionProcessingMode", value.ToString()); }
         }
 
         public VivaTomeImageProcessingMode ActualAcquisitionProcessingMode
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "AcquisitionProcessingMode", (string)null), VivaTomeImageProcessingMode.Raw); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "AcquisitionProcessingMode", null), VivaTomeImageProcessingMode.Raw); }
         }
 
         /// <summary>
