@@ -33,7 +33,7 @@ namespace Zenlelio.Micro.Devices.VivaTome2
 
         public VivaTome2Status ActualStatus
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "Status", (string)null), ActualIsCalibrated ? VivaTome2Status.Calibrated : VivaTome2Status.NotCalibrated); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "Status", null), ActualIsCalibrated ? VivaTome2Status.Calibrated : VivaTome2Status.NotCalibrated); }
         }
 
         /// <summary>
@@ -41,18 +41,18 @@ namespace Zenlelio.Micro.Devices.VivaTome2
         /// </summary>
         public VivaTome2Grid ActualRecommendedGrid
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "RecommendedGrid", (string)null), VivaTome2Grid.Undefined); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "RecommendedGrid", null), VivaTome2Grid.Undefined); }
         }
 
         public VivaTome2Grid Grid
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "Grid", (string)null), ActualGrid); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "Grid", null), ActualGrid); }
             set { SetParameterValue(TargetParameters, "Grid", value.ToString()); }
         }
 
         public VivaTome2Grid ActualGrid
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "Grid", (string)null), VivaTome2Grid.Undefined); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "Grid", null), VivaTome2Grid.Undefined); }
         }
 
         public bool DeviceSwitchedOff
