@@ -19,24 +19,24 @@ namespace Zenlelio.Micro.Devices.VivaTome2
 
         public VivaTome2AcquisitionMode LiveMode
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "LiveMode", (string)null), ActualLiveMode); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "LiveMode", null), ActualLiveMode); }
             set { SetParameterValue(TargetParameters, "LiveMode", value.ToString()); }
         }
 
         public VivaTome2AcquisitionMode ActualLiveMode
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "LiveMode", (string)null), VivaTome2AcquisitionMode.StandardTransmitted); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "LiveMode", null), VivaTome2AcquisitionMode.StandardTransmitted); }
         }
 
         public VivaTome2AcquisitionMode AcquisitionMode
         {
-            get { return ParseEnum(GetParameterValue(TargetParameters, "AcquisitionMode", (string)null), ActualAcquisitionMode); }
+            get { return ParseEnum(GetParameterValue(TargetParameters, "AcquisitionMode", null), ActualAcquisitionMode); }
             set { SetParameterValue(TargetParameters, "AcquisitionMode", value.ToString()); }
         }
 
         public VivaTome2AcquisitionMode ActualAcquisitionMode
         {
-            get { return ParseEnum(GetParameterValue(ActualParameters, "AcquisitionMode", (string)null), VivaTome2AcquisitionMode.StandardTransmitted); }
+            get { return ParseEnum(GetParameterValue(ActualParameters, "AcquisitionMode", null), VivaTome2AcquisitionMode.StandardTransmitted); }
         }
 
         public int AveragingCount
