@@ -467,28 +467,28 @@ namespace Zenlelio.Micro.Devices
         protected static double GetParameterValue(ParameterCollection parameters, string name, double defaultValue)
         {
             double value;
-            string text = GetParameterValue(parameters, name, (string)null);
+            string text = GetParameterValue(parameters, name, null);
             return text != null && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
         }
 
         protected static int GetParameterValue(ParameterCollection parameters, string name, int defaultValue)
         {
             int value;
-            string text = GetParameterValue(parameters, name, (string)null);
+            string text = GetParameterValue(parameters, name, null);
             return text != null && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
         }
 
         protected static long GetParameterValue(ParameterCollection parameters, string name, long defaultValue)
         {
             long value;
-            string text = GetParameterValue(parameters, name, (string)null);
+            string text = GetParameterValue(parameters, name, null);
             return text != null && long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
         }
 
         protected static T GetEnumParameterValue<T>(ParameterCollection parameters, string name, T defaultValue)
             where T : struct
         {
-            string text = GetParameterValue(parameters, name, (string)null);
+            string text = GetParameterValue(parameters, name, null);
             T value;
             return text != null && Enum.TryParse(text, out value) ? value : defaultValue;
         }
