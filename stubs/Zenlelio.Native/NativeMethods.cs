@@ -41,7 +41,7 @@ namespace Zenlelio.Native
 
         internal static void TIFFSetErrorHandler(int handler)
         {
-            Tiff.SetErrorHandler(handler == TiffHandler ? (TiffErrorHandler)new MessageHandler() : new SilentHandler());
+            Tiff.SetErrorHandler(handler == TiffHandler ? new MessageHandler() : new SilentHandler());
         }
 
         internal static void TIFFSetWarningHandler(int handler)
