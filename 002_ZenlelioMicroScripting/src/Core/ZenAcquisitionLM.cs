@@ -129,8 +129,7 @@ namespace Zenlelio.Micro.Scripting.Core
         {
             // Always takes the interactive route, so live mode is started through the "StartLive"
             // request rather than on the camera directly.
-            ZenImage result = this.StartLiveInternal(true);
-            return result;
+            return this.StartLiveInternal(true);
         }
 
         /// <summary>
@@ -245,8 +244,7 @@ namespace Zenlelio.Micro.Scripting.Core
         {
             // Passes false for addToDocumentsCollection, so this overload behaves like
             // AcquireImage(false).
-            ZenImage result = StartSnapInternal(false, true);
-            return result;
+            return StartSnapInternal(false, true);
         }
 
         /// <summary>
@@ -254,8 +252,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// </summary>
         public ZenImage AcquireImage(bool addToDocumentsCollection)
         {
-            ZenImage result = StartSnapInternal(addToDocumentsCollection, true);
-            return result;
+            return StartSnapInternal(addToDocumentsCollection, true);
         }
 
         /// <summary>
