@@ -193,8 +193,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 					string recordedClassName = baseType.ToString();
 					if (this.codeGenerators.ContainsKey(recordedClassName))
 					{
-						string code = this.codeGenerators[recordedClassName].GenerateCode(action);
-						return code;
+						return this.codeGenerators[recordedClassName].GenerateCode(action);
 					}
 				}
 			}
@@ -2354,8 +2353,7 @@ namespace Zenlelio.Micro.Scripting.Recorder
 			{
 				if (property.Name == "Name")
 				{
-					string value = (string)property.GetValue(item, null);
-					return value;
+					return (string)property.GetValue(item, null);
 				}
 			}
 
