@@ -508,8 +508,7 @@ namespace Zenlelio.Micro.Scripting
         {
             // Null means no such channel, no such property, or a property whose value is null; the
             // caller cannot tell these apart.
-            object value = this.FindParameter(channelIdString, parameterName);
-            return value;
+            return this.FindParameter(channelIdString, parameterName);
         }
 
         /// <summary>
