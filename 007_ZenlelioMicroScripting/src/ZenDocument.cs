@@ -296,13 +296,11 @@ namespace Zenlelio.Micro.Scripting
             // ZenDocument that wraps the given core.
             if (documentBase is ImageDocument)
             {
-                ZenImage image = new ZenImage(documentBase as ImageDocument);
-                return image;
+                return new ZenImage(documentBase as ImageDocument);
             }
             else if (documentBase is TableDocument)
             {
-                ZenTable table = new ZenTable(documentBase as TableDocument);
-                return table;
+                return new ZenTable(documentBase as TableDocument);
             }
 
             return new ZenDocument(documentBase);
