@@ -104,8 +104,7 @@ namespace Zenlelio.Micro.Devices.ApoTome.ViewModels
                 if (Device == null)
                     return string.Empty;
 
-                String r = Localizer.Instance.GetString("ApoTomeControl_DeviceName", "ApoTome");
-                return r;
+                return Localizer.Instance.GetString("ApoTomeControl_DeviceName", "ApoTome");
             }
         }
 
