@@ -91,8 +91,7 @@ namespace Zenlelio.Micro.Devices.VivaTome2.ViewModels
 
                 // The second argument is the text returned when the key has no localized entry.
                 // Device_PropertyChanged raises Header again on live and acquisition mode changes.
-                var result = Localizer.Instance.GetString("VivaTome2Control_DeviceName", "VivaTome2");
-                return result;
+                return Localizer.Instance.GetString("VivaTome2Control_DeviceName", "VivaTome2");
             }
         }
 
