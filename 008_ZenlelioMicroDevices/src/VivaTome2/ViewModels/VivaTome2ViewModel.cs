@@ -121,8 +121,7 @@ namespace Zenlelio.Micro.Devices.VivaTome2.ViewModels
                 }
                 else
                 {
-                    var message = Localizer.Instance.GetString("VivaTome2Control_DeviceName", "VivaTome2");
-                    return message;
+                    return Localizer.Instance.GetString("VivaTome2Control_DeviceName", "VivaTome2");
                 }
             }
         }
@@ -230,8 +229,7 @@ namespace Zenlelio.Micro.Devices.VivaTome2.ViewModels
 
                 // The literal applies while statuses is empty, that is, before
                 // UpdateStatusMessages has run with a device.
-                string result = statuses.ContainsKey(actStatus) ? statuses[actStatus].MetaData.Text : "Status unknown";
-                return result;
+                return statuses.ContainsKey(actStatus) ? statuses[actStatus].MetaData.Text : "Status unknown";
             }
         }
 
