@@ -78,8 +78,7 @@ namespace Zenlelio.Micro.Cameras.TestCam
             // rejected.
             if (id < maxCameras)
             {
-                TestCamDriver camera = new TestCamDriver(id, this);
-                return camera;
+                return new TestCamDriver(id, this);
             }
             else
             {
