@@ -31,8 +31,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             get
             {
                 // Returns null when the step belongs to a different wizard type.
-                var wizard = ParentWizard as AnalysisWizard1;
-                return wizard;
+                return ParentWizard as AnalysisWizard1;
             }
         }
 
