@@ -28,8 +28,7 @@ namespace Zenlelio.Micro.Analyzing.Controls
             get
             {
                 // Yields null when the DataContext is unset or is not a ClassViewModel.
-                var viewModel = DataContext as ClassViewModel;
-                return viewModel;
+                return DataContext as ClassViewModel;
             }
         }
 
