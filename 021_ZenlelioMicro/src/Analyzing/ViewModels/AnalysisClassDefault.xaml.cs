@@ -52,8 +52,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
         {
             get
             {
-                Image2dViewModel viewer = Viewer as Image2dViewModel;
-                return viewer;
+                return Viewer as Image2dViewModel;
             }
         }
 
