@@ -495,8 +495,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {
                 var rc = this.SelectedRegionClass;
                 // Null when no region class is selected.
-                string value = (rc == null) ? null : rc.Name;
-                return value;
+                return (rc == null) ? null : rc.Name;
             }
         }
 
@@ -506,8 +505,7 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             {
                 var rc = this.SelectedRegionClass;
                 // Falls back to 0 when no region class is selected.
-                int value = (rc == null) ? 0 : rc.ID;
-                return value;
+                return (rc == null) ? 0 : rc.ID;
             }
         }
         #endregion
