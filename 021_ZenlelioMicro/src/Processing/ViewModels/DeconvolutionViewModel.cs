@@ -110,8 +110,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
     IConsistencyInfo IBatchableFunction.CheckConsistency()
     {
-      var info = Function.CheckConsistency();
-      return info;
+      return Function.CheckConsistency();
     }
 
     bool IBatchableFunction.MergeAndApplyParameters(IXStorage parameters)
