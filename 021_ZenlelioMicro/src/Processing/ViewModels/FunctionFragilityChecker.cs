@@ -254,8 +254,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 		internal static CompilerResults CompileCondition(string condition)
 		{
 			string expr = FunctionFragilityConditionAnalyzerCodeString.Replace("#condition#", condition);
-			CompilerResults result = ExpressionCompiler.Compile(expr, string.Empty, false);
-			return result;
+			return ExpressionCompiler.Compile(expr, string.Empty, false);
 		}
 
 		#endregion
