@@ -466,8 +466,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             var activeToolAreaItem = ConfigurationManager.Instance.UIConfiguration.LeftToolArea.CurrentItem;
             // True only when the left tool area's current item is named "Processing"; having no
             // current item gives false.
-            var result = activeToolAreaItem != null && activeToolAreaItem.Name == SettingsId;
-            return result;
+            return activeToolAreaItem != null && activeToolAreaItem.Name == SettingsId;
         }
 
         private void LoadInitializationSettings(IInitializationSettingsService settings)
