@@ -289,8 +289,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         private static ImageDocument GetImageDocumentForQuickExport(RoutedEventArgs e)
         {
-            var document = DocumentContainerArea.Instance.CurrentDocument as ImageDocument;
-            return document;
+            return DocumentContainerArea.Instance.CurrentDocument as ImageDocument;
         }
 
         private static void QuickExport(object sender, ExecutedRoutedEventArgs e)
@@ -374,8 +373,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         {
             var visual = e.OriginalSource as FrameworkElement;
             var viewInfo = visual != null ? visual.DataContext as ViewInfo : null;
-            var imageDocument = viewInfo != null ? viewInfo.Document as ImageDocument : null;
-            return imageDocument;
+            return viewInfo != null ? viewInfo.Document as ImageDocument : null;
         }
 
         #endregion
