@@ -1008,8 +1008,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                // FunctionManager is asked first. Only when it returns null does
                // Helpers.ObjectFromSource get the string, and a result that is not a FunctionBase
                // becomes null through the as cast.
-               var load = FunctionManager.Instance.CreateFunctionInstance(functionString) ?? Helpers.ObjectFromSource(functionString) as FunctionBase;
-                return load;
+               return FunctionManager.Instance.CreateFunctionInstance(functionString) ?? Helpers.ObjectFromSource(functionString) as FunctionBase;
             }
 
             /// <summary>Instantiates the function and the associated function view model.</summary>
@@ -1023,8 +1022,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // from the view model.
                 var functionString = value.Value as string;
                 var viewModelString = value.DataContext;
-                var ret = this.InstantiateFunctionAndViewModel(functionString, viewModelString, ref functionViewModel);
-                return ret;
+                return this.InstantiateFunctionAndViewModel(functionString, viewModelString, ref functionViewModel);
             }
 
             /// <summary>Gets the default function view model.</summary>
