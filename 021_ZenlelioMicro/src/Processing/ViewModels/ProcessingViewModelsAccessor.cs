@@ -138,8 +138,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
             if (withElementName != null)
             {
                 // Null is also returned when the provider's Data holds an object of another type.
-                var data = withElementName.Data as ProcessingViewModelsAccessor;
-                return data;
+                return withElementName.Data as ProcessingViewModelsAccessor;
             }
 
             return null;
