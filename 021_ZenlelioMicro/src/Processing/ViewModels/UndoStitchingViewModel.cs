@@ -75,8 +75,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
 			// Accepts either storage that nests the values under a "FunctionParameters" element or
 			// storage that holds them directly.
 			IXStorage functionParams = parameters.GetElement("FunctionParameters") ?? parameters;
-			bool result = Function.MergeAndApplyParameters(functionParams);
-			return result;
+			return Function.MergeAndApplyParameters(functionParams);
 		}
 
 		void IBatchableFunctionViewModel.ResetFunctionParameters()
