@@ -104,13 +104,13 @@ namespace Zenlelio.Micro.Devices.Windows
       this.ShowIVDDWarningMessage = this.viewModel.LightPathButtonInformation.ShowIVDDWarningMessage;
       // An unencoded motorization shows the manual warning and symbol, and an encoded one shows
       // the encoded symbol; any other mode clears all three.
-      bool flag1 = this.ViewModel.Device.Configuration.Motorization == DeviceConfiguration.MotorizationMode.Unencoded;
-      this.IsManualWarningShown = flag1;
-      this.IsManualSymbolShown = flag1;
-      bool flag2 = this.ViewModel.Device.Configuration.Motorization == DeviceConfiguration.MotorizationMode.Encoded;
-      this.IsEncodedSymbolShown = flag2;
-      bool flag3 = this.ViewModel.Device.Configuration.IsBroken;
-      this.IsBrokenSymbolShown = flag3;
+      bool isUnencoded = this.ViewModel.Device.Configuration.Motorization == DeviceConfiguration.MotorizationMode.Unencoded;
+      this.IsManualWarningShown = isUnencoded;
+      this.IsManualSymbolShown = isUnencoded;
+      bool isEncoded = this.ViewModel.Device.Configuration.Motorization == DeviceConfiguration.MotorizationMode.Encoded;
+      this.IsEncodedSymbolShown = isEncoded;
+      bool isBroken = this.ViewModel.Device.Configuration.IsBroken;
+      this.IsBrokenSymbolShown = isBroken;
       // The warning symbol stays live through a binding to the view model's IsWarningShown rather
       // than a one-time copy.
       System.Windows.Data.Binding binding = new System.Windows.Data.Binding();
