@@ -24,37 +24,37 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
         // A value that is neither a collection nor a Size makes this cast throw.
         System.Windows.Size size1 = (System.Windows.Size) value;
         observableCollection.Add(MaxFrameRectToPredefinedSizesConverter.SizeToString(size1));
-        int num = 2048;
+        int side = 2048;
         double width = size1.Width;
         double height = size1.Height;
-        bool flag1 = false;
-        bool flag2 = false;
+        bool fitsFullHD = false;
+        bool fits2752x1080 = false;
         if (size1.Width >= 1920.0 && size1.Height >= 1080.0)
-          flag1 = true;
+          fitsFullHD = true;
         if (size1.Width == 2752.0 && size1.Height >= 1080.0)
-          flag2 = true;
-        // num runs 2048, 1024, 512, 256, 128. A 2752 x 2208 frame gives 2752 x 2208, 2752 x 1080,
+          fits2752x1080 = true;
+        // side runs 2048, 1024, 512, 256, 128. A 2752 x 2208 frame gives 2752 x 2208, 2752 x 1080,
         // 2048 x 2048, 1920 x 1080, then the squares 1024 x 1024 down to 128 x 128.
         for (int index = 0; index < 5; ++index)
         {
-          if (num == 2048 && flag2)
+          if (side == 2048 && fits2752x1080)
           {
             System.Windows.Size size2 = new System.Windows.Size(2752.0, 1080.0);
             observableCollection.Add(MaxFrameRectToPredefinedSizesConverter.SizeToString(size2));
           }
           // Both sides must be strictly larger, so a 2048 x 2048 frame lists no second 2048
           // square.
-          if (width > num && height > num)
+          if (width > side && height > side)
           {
-            System.Windows.Size size2 = new System.Windows.Size(num, num);
+            System.Windows.Size size2 = new System.Windows.Size(side, side);
             observableCollection.Add(MaxFrameRectToPredefinedSizesConverter.SizeToString(size2));
           }
-          if (num == 2048 && flag1)
+          if (side == 2048 && fitsFullHD)
           {
             System.Windows.Size size2 = new System.Windows.Size(1920.0, 1080.0);
             observableCollection.Add(MaxFrameRectToPredefinedSizesConverter.SizeToString(size2));
           }
-          num >>= 1;
+          side >>= 1;
         }
       }
       else
