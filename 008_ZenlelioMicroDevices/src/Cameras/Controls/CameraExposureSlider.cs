@@ -272,14 +272,14 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
 			{
 				return value;
 			}
-			long num4 = (long)Math.Floor((double)((value - origin) / step));
-			double d = origin + (num4 * step);
-			double num2 = d + step;
-			if (Math.Abs((double)(value - d)) < Math.Abs((double)(value - num2)))
+			long stepCount = (long)Math.Floor((double)((value - origin) / step));
+			double lower = origin + (stepCount * step);
+			double upper = lower + step;
+			if (Math.Abs((double)(value - lower)) < Math.Abs((double)(value - upper)))
 			{
-				return d;
+				return lower;
 			}
-			return num2;
+			return upper;
 		}
 
 		/// <summary>
