@@ -110,19 +110,19 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       MenuItem menuItem = e.OriginalSource as MenuItem;
       if (menuItem == null)
         return;
-      string str = menuItem.DataContext as string;
-      if (string.IsNullOrEmpty(str))
+      string sizeText = menuItem.DataContext as string;
+      if (string.IsNullOrEmpty(sizeText))
         return;
-      string[] strArray1 = str.Split('x');
-      if (strArray1.Length != 2)
+      string[] sizeParts = sizeText.Split('x');
+      if (sizeParts.Length != 2)
         return;
-      double num1 = int.Parse(strArray1[0].Trim());
-      double num2 = int.Parse(strArray1[1].Trim());
+      double width = int.Parse(sizeParts[0].Trim());
+      double height = int.Parse(sizeParts[1].Trim());
       if (this.navigatorControl.FrameRect == System.Windows.Rect.Empty)
         return;
-      double x = this.navigatorControl.FrameLimitationRect.Left + (this.navigatorControl.FrameLimitationRect.Width - num1) / 2.0;
-      double y = this.navigatorControl.FrameLimitationRect.Top + (this.navigatorControl.FrameLimitationRect.Height - num2) / 2.0;
-      this.navigatorControl.FrameRect = new System.Windows.Rect(x, y, num1, num2);
+      double x = this.navigatorControl.FrameLimitationRect.Left + (this.navigatorControl.FrameLimitationRect.Width - width) / 2.0;
+      double y = this.navigatorControl.FrameLimitationRect.Top + (this.navigatorControl.FrameLimitationRect.Height - height) / 2.0;
+      this.navigatorControl.FrameRect = new System.Windows.Rect(x, y, width, height);
     }
 
     private void MaximizeButton_Click(object sender, RoutedEventArgs e)
