@@ -72,9 +72,9 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
         // This shifts the rectangle left by whatever it overhangs the right edge. With a maximum
         // rectangle of X 0 and width 2048, an X of 1500 and a new width of 1000 give 452, so X
         // becomes 1048.
-        double num = x1 + value - this.ControlROI.FrameMaxSelectionRect.Width - this.ControlROI.FrameMaxSelectionRect.X;
-        if (num > 0.0)
-          x2 = x1 - num;
+        double overhang = x1 + value - this.ControlROI.FrameMaxSelectionRect.Width - this.ControlROI.FrameMaxSelectionRect.X;
+        if (overhang > 0.0)
+          x2 = x1 - overhang;
         this.rectangle = new System.Windows.Rect(x2, this.rectangle.Top, value, this.rectangle.Height);
         this.rectWidth = value;
         this.ControlROI.FrameSelectionRect = this.rectangle;
@@ -101,9 +101,9 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
         double y2 = y1;
         // Same as RectWidth, but vertical: an overhang past the bottom edge moves the top up by
         // that amount.
-        double num = y1 + value - this.ControlROI.FrameMaxSelectionRect.Height - this.ControlROI.FrameMaxSelectionRect.Y;
-        if (num > 0.0)
-          y2 = y1 - num;
+        double overhang = y1 + value - this.ControlROI.FrameMaxSelectionRect.Height - this.ControlROI.FrameMaxSelectionRect.Y;
+        if (overhang > 0.0)
+          y2 = y1 - overhang;
         this.rectangle = new System.Windows.Rect(this.rectangle.Left, y2, this.rectangle.Width, value);
         this.rectHeight = value;
         this.ControlROI.FrameSelectionRect = this.rectangle;
@@ -132,9 +132,9 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
         // Moving the left edge shrinks the width instead of shifting the rectangle. With a maximum
         // width of 2048, a width of 1000 and a new left of 1500 give 452, so the width becomes
         // 548.
-        double num = currentWidth + value - this.ControlROI.FrameMaxSelectionRect.Width - this.ControlROI.FrameMaxSelectionRect.X;
-        if (num > 0.0)
-          width = currentWidth - num;
+        double overhang = currentWidth + value - this.ControlROI.FrameMaxSelectionRect.Width - this.ControlROI.FrameMaxSelectionRect.X;
+        if (overhang > 0.0)
+          width = currentWidth - overhang;
         this.rectangle = new System.Windows.Rect(value, this.rectangle.Y, width, this.rectangle.Height);
         this.ControlROI.FrameSelectionRect = this.rectangle;
         this.rectLeft = value;
@@ -161,9 +161,9 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
         double height = currentHeight;
         // Moving the top edge shrinks the height by any overhang past the bottom of the maximum
         // rectangle.
-        double num = currentHeight + value - this.ControlROI.FrameMaxSelectionRect.Height - this.ControlROI.FrameMaxSelectionRect.Y;
-        if (num > 0.0)
-          height = currentHeight - num;
+        double overhang = currentHeight + value - this.ControlROI.FrameMaxSelectionRect.Height - this.ControlROI.FrameMaxSelectionRect.Y;
+        if (overhang > 0.0)
+          height = currentHeight - overhang;
         this.rectangle = new System.Windows.Rect(this.rectangle.X, value, this.rectangle.Width, height);
         this.ControlROI.FrameSelectionRect = this.rectangle;
         this.rectTop = value;
