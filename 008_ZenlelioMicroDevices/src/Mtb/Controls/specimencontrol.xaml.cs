@@ -26,16 +26,16 @@ namespace Zenlelio.Micro.Devices.Mtb.Controls
 
         private void Item_DoubleClick(object sender, MouseButtonEventArgs e)
         {
-            ObservableCollection<ChannelContrastObject> col0 =
+            ObservableCollection<ChannelContrastObject> selectedContrasts =
                 this.selectedChannelContrastsListView.ItemsSource as ObservableCollection<ChannelContrastObject>;
             ListBoxItem item = sender as ListBoxItem;
-            ChannelContrastObject obj0 = item.Content as ChannelContrastObject;
-            if (obj0 != null)
+            ChannelContrastObject contrast = item.Content as ChannelContrastObject;
+            if (contrast != null)
             {
                 // Contains guards against duplicates: double-clicking a contrast that is already
                 // selected leaves the collection unchanged.
-                if (!col0.Contains(obj0))
-                    col0.Add(obj0);
+                if (!selectedContrasts.Contains(contrast))
+                    selectedContrasts.Add(contrast);
             }
         }
 
