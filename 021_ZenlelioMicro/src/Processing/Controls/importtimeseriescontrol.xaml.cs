@@ -197,8 +197,8 @@ namespace Zenlelio.Micro.Processing.Controls
         /// </summary>
         private void UpdateDuration()
         {
-            double num = this.intervalSpinTextBoxBasic.IsVisible ? this.intervalSpinTextBoxBasic.Value : this.intervalSpinTextBoxAdvanced.Value;
-            this.durationSpinTextBox.Value = (num / this.GetTimeFaktor((TimeUnit)this.intervalTimeUnitComboBoxBasic.SelectedItem, (TimeUnit)this.durationTimeUnitComboBox.SelectedItem, TargetValue.Duration)) * (this.pointsSpinTextBox.Value - 1.0);
+            double interval = this.intervalSpinTextBoxBasic.IsVisible ? this.intervalSpinTextBoxBasic.Value : this.intervalSpinTextBoxAdvanced.Value;
+            this.durationSpinTextBox.Value = (interval / this.GetTimeFaktor((TimeUnit)this.intervalTimeUnitComboBoxBasic.SelectedItem, (TimeUnit)this.durationTimeUnitComboBox.SelectedItem, TargetValue.Duration)) * (this.pointsSpinTextBox.Value - 1.0);
         }
 
         /// <summary>
@@ -211,55 +211,55 @@ namespace Zenlelio.Micro.Processing.Controls
         private double GetTimeFaktor(TimeUnit source, TimeUnit target, TargetValue targetValue)
         {
             int index = this.timeUnits.IndexOf(source);
-            int num2 = this.timeUnits.IndexOf(target);
-            double num3 = 1.0;
-            if (index != num2)
+            int targetIndex = this.timeUnits.IndexOf(target);
+            double factor = 1.0;
+            if (index != targetIndex)
             {
                 // Swapping makes the walk always run from the smaller-index unit towards the
-                // larger one. index and num2 keep the original positions for the inversion below.
-                if (num2 < index)
+                // larger one. index and targetIndex keep the original positions for the inversion below.
+                if (targetIndex < index)
                 {
                     TimeUnit unit = source;
                     source = target;
                     target = unit;
                 }
-                bool flag = false;
+                bool inWalk = false;
                 foreach (DictionaryEntry entry in this.timeValueUnits)
                 {
-                    if (flag)
+                    if (inWalk)
                     {
                         if (entry.Key.Equals(target))
                         {
                             break;
                         }
-                        num3 *= (int)entry.Value;
+                        factor *= (int)entry.Value;
                     }
                     // The source's own entry is multiplied in and starts the walk. It is tested
-                    // after the flag branch so that entry isn't counted twice.
+                    // after the inWalk branch so that entry isn't counted twice.
                     if (entry.Key.Equals(source))
                     {
-                        num3 *= (int)entry.Value;
-                        flag = true;
+                        factor *= (int)entry.Value;
+                        inWalk = true;
                     }
                 }
             }
             switch (targetValue)
             {
                 case TargetValue.Interval:
-                    if (num2 > index)
+                    if (targetIndex > index)
                     {
-                        num3 = 1.0 / num3;
+                        factor = 1.0 / factor;
                     }
                     break;
 
                 case TargetValue.Duration:
-                    if (num2 < index)
+                    if (targetIndex < index)
                     {
-                        num3 = 1.0 / num3;
+                        factor = 1.0 / factor;
                     }
                     break;
             }
-            return num3;
+            return factor;
         }
 
         private void ExtendedUserControl_Loaded(object sender, RoutedEventArgs e)
