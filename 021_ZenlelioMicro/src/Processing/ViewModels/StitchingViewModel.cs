@@ -232,13 +232,13 @@ namespace Zenlelio.Micro.Processing.ViewModels
                 // whether any remain; for example, with M of size 20, Z of size 1 and T of size 5,
                 // two are counted and T remains, so the result is true.
                 ImageDimension[] dimensions = Image.Bounds.GetContainedDimensions();
-                int num = 0;
+                int ignoredCount = 0;
                 foreach(var dimension in dimensions)
                 {
                     if ((dimension == ImageDimension.M) || (Image.Bounds.GetSize(dimension) <= 1))
-                        num++;
+                        ignoredCount++;
                 }
-                return (dimensions.Length - num > 0);
+                return (dimensions.Length - ignoredCount > 0);
             }
         }
 
