@@ -36,10 +36,10 @@ namespace Zenlelio.Micro.Scripting.Core
             	
                 // The cast yields null for an item that is not an ObjectiveConfiguration, and that
                 // case falls through to 1.
-                var obj = Changer.CurrentChangerItem as ObjectiveConfiguration;
-                if (obj != null && obj.IsMounted)
+                var objective = Changer.CurrentChangerItem as ObjectiveConfiguration;
+                if (objective != null && objective.IsMounted)
                 {
-                    return obj.Magnification;
+                    return objective.Magnification;
                 }
                 return 1;
             }
@@ -53,10 +53,10 @@ namespace Zenlelio.Micro.Scripting.Core
         public double GetMagnificationByPosition(int position)
         {
             // Same fallback to 1, for a position chosen by the caller instead of the current one.
-            var obj = Changer.GetChangerItemByPosition(position) as ObjectiveConfiguration;
-            if (obj != null && obj.IsMounted)
+            var objective = Changer.GetChangerItemByPosition(position) as ObjectiveConfiguration;
+            if (objective != null && objective.IsMounted)
             {
-                return obj.Magnification;
+                return objective.Magnification;
             }
             return 1;
         }
