@@ -35,10 +35,10 @@ namespace Zenlelio.Micro.Scripting.Core
             {
                 // The cast yields null for an item that is not an OptovarConfiguration, and that
                 // case falls through to 1.
-                var obj = this.Changer.CurrentChangerItem as OptovarConfiguration;
-                if (obj != null && obj.IsMounted)
+                var optovar = this.Changer.CurrentChangerItem as OptovarConfiguration;
+                if (optovar != null && optovar.IsMounted)
                 {
-                    return obj.Magnification;
+                    return optovar.Magnification;
                 }
                 return 1;
             }
@@ -52,10 +52,10 @@ namespace Zenlelio.Micro.Scripting.Core
         public double GetMagnificationByPosition(int position)
         {
             // Same fallback to 1, for a position chosen by the caller instead of the current one.
-            var obj = this.Changer.GetChangerItemByPosition(position) as OptovarConfiguration;
-            if (obj != null && obj.IsMounted)
+            var optovar = this.Changer.GetChangerItemByPosition(position) as OptovarConfiguration;
+            if (optovar != null && optovar.IsMounted)
             {
-                return obj.Magnification;
+                return optovar.Magnification;
             }
             return 1;
         }
