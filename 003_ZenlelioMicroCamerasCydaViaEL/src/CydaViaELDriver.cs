@@ -675,7 +675,7 @@ namespace Zenlelio.Micro.Cameras.CydaViaEL
     /// <summary>
     /// The image orientation last validated in ValidateParameters for live or snapping.
     /// </summary>
-    private ImageOrientation lastValidatedImageOrientation = (ImageOrientation)4;
+    private ImageOrientation lastValidatedImageOrientation = ImageOrientation.Rotate;
 
     /// <summary>
     /// The storage place for an exception which may get thrown in the streaming thread
