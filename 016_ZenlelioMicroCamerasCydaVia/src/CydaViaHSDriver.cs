@@ -75,11 +75,11 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         }
 
         /// <summary>
-        /// A fixed decoder id cast to ZisRawCompression, the same for mono and color cameras.
+        /// A fixed decoder id, the same for mono and color cameras.
         /// </summary>
         protected override ZisRawCompression GetRawImageDecoderId()
         {
-            return (ZisRawCompression)502;
+            return ZisRawCompression.CydaViaHSRawImageGraph;
         }
 
         /// <summary>
