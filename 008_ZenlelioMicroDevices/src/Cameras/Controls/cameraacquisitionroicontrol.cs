@@ -167,17 +167,17 @@ namespace Zenlelio.Micro.Devices.Cameras.Controls
       CameraViewModel dataContext = this.DataContext as CameraViewModel;
       if (dataContext != null && dataContext.PredefinedFrameItems.Count > 0)
       {
-        Binding binding1 = new Binding("PredefinedFrameItems");
-        binding1.Source = dataContext;
-        binding1.Converter = new MaxFrameRectToPredefinedSizesConverter();
-        this.contextMenuSizes.SetBinding(ItemsControl.ItemsSourceProperty, binding1);
+        Binding sizesBinding = new Binding("PredefinedFrameItems");
+        sizesBinding.Source = dataContext;
+        sizesBinding.Converter = new MaxFrameRectToPredefinedSizesConverter();
+        this.contextMenuSizes.SetBinding(ItemsControl.ItemsSourceProperty, sizesBinding);
       }
       else
       {
-        Binding binding1 = new Binding("FrameMaxSelectionRect.Size");
-        binding1.Source = this;
-        binding1.Converter = new MaxFrameRectToPredefinedSizesConverter();
-        this.contextMenuSizes.SetBinding(ItemsControl.ItemsSourceProperty, binding1);
+        Binding sizesBinding = new Binding("FrameMaxSelectionRect.Size");
+        sizesBinding.Source = this;
+        sizesBinding.Converter = new MaxFrameRectToPredefinedSizesConverter();
+        this.contextMenuSizes.SetBinding(ItemsControl.ItemsSourceProperty, sizesBinding);
       }
     }
 
