@@ -71,10 +71,10 @@ namespace Zenlelio.Micro.Scripting.Core
             // The name matches with or without the extension. For example, "Blue" finds a document
             // named "Blue" or "Blue" plus the extension. The first match wins, and null is
             // returned when nothing matches.
-            string name2 = name + CameraSetting.Extension;
+            string nameWithExtension = name + CameraSetting.Extension;
             foreach (CameraSetting setting in ApplicationDocumentManager.Instance.Categories["CameraSetting"])
             {
-                if (setting.Name == name || setting.Name == name2)
+                if (setting.Name == name || setting.Name == nameWithExtension)
                 {
                     return new ZenCameraSetting(setting.SettingsToSave, setting.Name);
                 }
