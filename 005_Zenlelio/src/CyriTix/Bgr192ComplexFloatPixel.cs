@@ -714,7 +714,7 @@ namespace CyriTix
             // This uses the same log-magnitude sum as ToByte, but with 65535 as the full scale
             // instead of 255, and the cast to ushort is not clamped here.
             Bgr96FloatPixel castedPixel = this.LogAbs();
-            return (ushort)((float)UInt16.MaxValue * ((castedPixel.Blue + castedPixel.Green + castedPixel.Red) / 3f) * 4.0E-2f);
+            return (ushort)(UInt16.MaxValue * ((castedPixel.Blue + castedPixel.Green + castedPixel.Red) / 3f) * 4.0E-2f);
         }
 
         /// <summary>
