@@ -567,10 +567,10 @@ namespace CyriTix
                     Single[] cData3 = intensityData;
                     for (Int32 i = 0; i < BinCount; i++)
                     {
-                        cData0[i] = (Single)histogram0[i];
-                        cData1[i] = (Single)histogram1[i];
-                        cData2[i] = (Single)histogram2[i];
-                        cData3[i] = (Single)histogram0[i];
+                        cData0[i] = histogram0[i];
+                        cData1[i] = histogram1[i];
+                        cData2[i] = histogram2[i];
+                        cData3[i] = histogram0[i];
                     }
                 }
                 else
@@ -584,7 +584,7 @@ namespace CyriTix
                         Single[] cData0 = componentData[0];
                         for (Int32 i = 0; i < BinCount; i++)
                         {
-                            cData0[i] = (Single)histogram0[i];
+                            cData0[i] = histogram0[i];
                         }
                     }
                 }
