@@ -53,7 +53,7 @@ namespace CyriTix.Codecs
             for (int imageIndex = 0; imageIndex < imageCount; ++imageIndex)
             {
                 // compute the indices of the other dimensions from the image index
-                int number = (int)imageIndex;
+                int number = imageIndex;
                 // Mixed-radix decomposition from the largest multiplier down. For example, with
                 // multipliers 1 and 3, image 4 gives T = 4 / 3 = 1 with remainder 1, so Z = 1
                 // (each plus its start).
