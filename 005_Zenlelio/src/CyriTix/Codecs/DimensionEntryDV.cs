@@ -73,7 +73,7 @@ namespace CyriTix.Codecs
         }
 
         // For example, Size 1024 with StoredSize 256 gives 4.0.
-        return ((double)this.Size / (double)this.StoredSize);
+        return ((double)this.Size / this.StoredSize);
       }
     }
 
