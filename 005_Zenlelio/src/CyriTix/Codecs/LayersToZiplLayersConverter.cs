@@ -697,7 +697,7 @@ namespace CyriTix.Codecs
                                     // for the fill style.
                                     foreach (PolygonGraphics child in multipolygon.Children)
                                     {
-                                        PolygonGraphics polygon = child as PolygonGraphics;
+                                        PolygonGraphics polygon = child;
                                         if (polygon != null) 
                                         {
                                             ZiplShape pgon = new ZiplShape();
@@ -937,8 +937,8 @@ namespace CyriTix.Codecs
                         // only one marker type and one location. So when both ends have different
                         // non-zero markers, only the begin marker survives, under the First
                         // location.
-                        if ((int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle) == 0 &&
-                            (int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineEndStyle) == 0)
+                        if (ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle) == 0 &&
+                            ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineEndStyle) == 0)
                         {
                             ziplShape.MarkerLocation = (int)ZiplShape.ZiplMarkerLocation.None;
                             ziplShape.MarkerType = (int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle);
@@ -948,7 +948,7 @@ namespace CyriTix.Codecs
                             ziplShape.MarkerLocation = (int)ZiplShape.ZiplMarkerLocation.Two;
                             ziplShape.MarkerType = (int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle);
                         }
-                        else if ((int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle) == 0)
+                        else if (ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle) == 0)
                         {
                             ziplShape.MarkerLocation = (int)ZiplShape.ZiplMarkerLocation.Second;
                             ziplShape.MarkerType = (int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineEndStyle);
