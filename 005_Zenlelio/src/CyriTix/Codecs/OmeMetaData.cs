@@ -193,7 +193,7 @@ namespace CyriTix.Codecs
 		{
 			// Returns null when no RGB flags were supplied; otherwise channelNo must index the
 			// flag list or List indexing throws.
-			return (isRgb != null) ? (bool?)isRgb[channelNo] : null;
+			return (isRgb != null) ? isRgb[channelNo] : null;
 		}
 
 		/// <summary>
@@ -338,7 +338,7 @@ namespace CyriTix.Codecs
 			// The nullable wrapper is ignored by the serializer and maps null onto the Specified
 			// flag, so a value is only written out when the flag is true. The same pattern is used
 			// for the properties below.
-			get { return IlluminationTypeSpecified ? illuminationTypeField : (OmeChannelIlluminationType?)null; }
+			get { return IlluminationTypeSpecified ? illuminationTypeField : null; }
 			set
 			{
 				if (value.HasValue)
@@ -367,7 +367,7 @@ namespace CyriTix.Codecs
 		[XmlIgnore]
 		public float? PinholeSize
 		{
-			get { return PinholeSizeSpecified ? pinholeSizeField : (float?)null; }
+			get { return PinholeSizeSpecified ? pinholeSizeField : null; }
 			set
 			{
 				if (value.HasValue)
@@ -394,7 +394,7 @@ namespace CyriTix.Codecs
 		[XmlIgnore]
 		public OmeChannelAcquisitionMode? AcquisitionMode
 		{
-			get { return AcquisitionModeSpecified ? acquisitionModeField : (OmeChannelAcquisitionMode?)null; }
+			get { return AcquisitionModeSpecified ? acquisitionModeField : null; }
 			set
 			{
 				if (value.HasValue)
@@ -421,7 +421,7 @@ namespace CyriTix.Codecs
 		[XmlIgnore]
 		public OmeChannelContrastMethod? ContrastMethod
 		{
-			get { return ContrastMethodSpecified ? contrastMethodField : (OmeChannelContrastMethod?)null; }
+			get { return ContrastMethodSpecified ? contrastMethodField : null; }
 			set
 			{
 				if (value.HasValue)
@@ -448,7 +448,7 @@ namespace CyriTix.Codecs
 		[XmlIgnore]
 		public int? ExcitationWavelength
 		{
-			get { return ExcitationWavelengthSpecified ? excitationWavelengthField : (int?)null; }
+			get { return ExcitationWavelengthSpecified ? excitationWavelengthField : null; }
 			set
 			{
 				if (value.HasValue)
@@ -475,7 +475,7 @@ namespace CyriTix.Codecs
 		[XmlIgnore]
 		public int? EmissionWavelength
 		{
-			get { return EmissionWavelengthSpecified ? emissionWavelengthField : (int?)null; }
+			get { return EmissionWavelengthSpecified ? emissionWavelengthField : null; }
 			set
 			{
 				if (value.HasValue)
@@ -556,7 +556,7 @@ namespace CyriTix.Codecs
 		{
 			// Color packs red in bits 16-23, green in 8-15 and blue in 0-7; the byte casts drop
 			// the higher bits, so 0x00FF8000 gives R=255, G=128, B=0.
-			return ColorSpecified ? (System.Windows.Media.Color?)System.Windows.Media.Color.FromRgb((Byte)(Color >> 16), (Byte)(Color >> 8), (Byte)Color) : null;
+			return ColorSpecified ? System.Windows.Media.Color.FromRgb((Byte)(Color >> 16), (Byte)(Color >> 8), (Byte)Color) : null;
 		}
 	}
 
