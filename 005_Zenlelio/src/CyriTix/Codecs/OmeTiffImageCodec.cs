@@ -266,7 +266,7 @@ namespace CyriTix.Codecs {
                 // Without usable RGB flags, every channel is treated as non-RGB. This needs SizeC
                 // to be set, because .Value throws when it is null.
                 if(!pixels.IsRgbInfoValid) {
-                    pixels = new OmePixelsEx((OmePixels)pixels, Enumerable.Repeat<bool>(false, pixels.SizeC.Value));
+                    pixels = new OmePixelsEx(pixels, Enumerable.Repeat<bool>(false, pixels.SizeC.Value));
                 }
             }
             else {
@@ -430,15 +430,15 @@ namespace CyriTix.Codecs {
                 imageDocument.Metadata.Scaling[ImageDimension.X] = DistanceUnitItem.FromMicrometers(x);
                 imageDocument.Metadata.Scaling[ImageDimension.Y] = DistanceUnitItem.FromMicrometers(y);
 
-                imageDocument.Metadata.Scaling[ImageDimension.X].DefaultUnitFormat = (string)"µm";
-                imageDocument.Metadata.Scaling[ImageDimension.Y].DefaultUnitFormat = (string)"µm";
+                imageDocument.Metadata.Scaling[ImageDimension.X].DefaultUnitFormat = "µm";
+                imageDocument.Metadata.Scaling[ImageDimension.Y].DefaultUnitFormat = "µm";
             }
 
             if(pixels.PhysicalSizeZ != null && !Single.IsNaN(pixels.PhysicalSizeZ.Value)) {
                 z = Math.Round((double)pixels.PhysicalSizeZ.Value, 5);
 
                 imageDocument.Metadata.Scaling[ImageDimension.Z] = DistanceUnitItem.FromMicrometers(z);
-                imageDocument.Metadata.Scaling[ImageDimension.Z].DefaultUnitFormat = (string)"µm";
+                imageDocument.Metadata.Scaling[ImageDimension.Z].DefaultUnitFormat = "µm";
             }
         }
 
