@@ -106,7 +106,7 @@ namespace CyriTix.Codecs
       var mdata = new byte[FixedSize1];
       var msw = new BinaryWriter(new MemoryStream(mdata));
       msw.Seek(0, SeekOrigin.Begin);
-      msw.Write((long)data.Length); // the length of the binary data
+      msw.Write(data.Length); // the length of the binary data
 
       stream.Write(mdata, 0, mdata.Length);
 
