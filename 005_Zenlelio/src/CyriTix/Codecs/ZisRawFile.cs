@@ -707,7 +707,7 @@ namespace CyriTix.Codecs
       }
 
       var segment = this.FindAttachmentSegment(attachment.Name) ?? new AttachmentSegment();
-      this.WriteAttachment((object)segment, attachment);
+      this.WriteAttachment(segment, attachment);
     }
 
     public void WriteAttachment(object attachmentHandle, BinaryData attachment)
@@ -905,7 +905,7 @@ namespace CyriTix.Codecs
       else
       {
         segment = new AttachmentSegment();
-        this.WriteAttachment((object)segment, attachment);
+        this.WriteAttachment(segment, attachment);
       }
     }
 
