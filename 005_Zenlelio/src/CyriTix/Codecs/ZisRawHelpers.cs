@@ -109,7 +109,7 @@ namespace CyriTix.Codecs
             byte* bytePointer = (byte*)bytes;
             // The last byte is always zeroed first, so the buffer stays zero-terminated even when
             // the text fills or overflows it; bufferSize must be at least 1.
-            bytePointer[bufferSize - 1] = (byte)0;
+            bytePointer[bufferSize - 1] = 0;
 
             for (int i = 0; i < byteArray.Length; ++i)
             {
@@ -126,7 +126,7 @@ namespace CyriTix.Codecs
 
             if (byteArray.Length < bufferSize - 1)
             {
-                bytePointer[byteArray.Length] = (byte)0;
+                bytePointer[byteArray.Length] = 0;
             }
         }
 
