@@ -1845,22 +1845,22 @@ namespace CyriTix
          // current or default values for missing entries.
          if (this.low != DefaultLow)
          {
-            st.SetElementValue("Low", (object)this.low);
+            st.SetElementValue("Low", this.low);
          }
 
          if (this.high != DefaultHigh)
          {
-            st.SetElementValue("High", (object)this.high);
+            st.SetElementValue("High", this.high);
          }
 
          if (this.gamma != DefaultGamma)
          {
-            st.SetElementValue("Gamma", (object)this.gamma);
+            st.SetElementValue("Gamma", this.gamma);
          }
 
          if (this.isAutoApplyEnabled != false)
          {
-            st.SetElementValue("IsAutoApplyEnabled", (object)this.isAutoApplyEnabled);
+            st.SetElementValue("IsAutoApplyEnabled", this.isAutoApplyEnabled);
          }
 
          if (this.autoApplyMode != DefaultAutoMode)
@@ -1870,17 +1870,17 @@ namespace CyriTix
 
          if (this.lowerBestFitThreshold != DefaultLowerBestFitThreshold)
          {
-            st.SetElementValue("LowerBestFitThreshold", (object)this.lowerBestFitThreshold);
+            st.SetElementValue("LowerBestFitThreshold", this.lowerBestFitThreshold);
          }
 
          if (this.upperBestFitThreshold != DefaultUpperBestFitThreshold)
          {
-            st.SetElementValue("UpperBestFitThreshold", (object)this.upperBestFitThreshold);
+            st.SetElementValue("UpperBestFitThreshold", this.upperBestFitThreshold);
          }
 
          if (this.acquisitionBitDepth != 0)
          {
-            st.SetElementValue("BitCountRange", (object)this.acquisitionBitDepth);
+            st.SetElementValue("BitCountRange", this.acquisitionBitDepth);
          }
 
          if (this.isSplineMode)
