@@ -130,7 +130,7 @@ namespace CyriTix
         /// GetHashCode
         public override int GetHashCode()
         {
-            return (int)(Value);
+            return Value;
         }
     }
 }
