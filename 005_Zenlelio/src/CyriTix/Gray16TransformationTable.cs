@@ -79,7 +79,7 @@ namespace CyriTix
                 // the span is not empty.
                 for (i = 0; i <= int_low; i++)
                 {
-                    lookup[i] = (ushort)(0);
+                    lookup[i] = 0;
                 }
             }
 
