@@ -79,7 +79,7 @@ namespace CyriTix
             {
                 for (i = 0; i <= int_low; i++)
                 {
-                    lookup[i] = (byte)(0);
+                    lookup[i] = 0;
                 }
             }
 
@@ -87,7 +87,7 @@ namespace CyriTix
             for (i = (int)int_high; i<256;
             i++)
             {
-                lookup[i] = (byte)(255);
+                lookup[i] = 255;
             }
 
             // Any remaining entries keep the array's default of 0.
