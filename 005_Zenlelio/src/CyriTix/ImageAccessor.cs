@@ -2272,7 +2272,7 @@ namespace CyriTix
                 return DateTime.MinValue;
             }
 
-            object value = storage.GetElementValue("ImageBaseTime" + id, (string)null);
+            object value = storage.GetElementValue("ImageBaseTime" + id, null);
             if (value is DateTime)
             {
                 return (DateTime)value;
@@ -2307,7 +2307,7 @@ namespace CyriTix
                 return double.NaN;
             }
 
-            object value = storage.GetElementValue("ImageBaseFocusPosition" + id, (string)null);
+            object value = storage.GetElementValue("ImageBaseFocusPosition" + id, null);
             if (value is double)
             {
                 return (double)value;
