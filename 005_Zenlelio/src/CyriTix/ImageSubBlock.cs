@@ -782,9 +782,9 @@ namespace CyriTix
                 // width 512 over logical width 2048 gives 0.25.
                 if (this.PixelBounds.SizeX > this.PixelBounds.SizeY)
                 {
-                    return (double)this.PixelBounds.SizeX / (double)this.logicalBounds.SizeX;
+                    return (double)this.PixelBounds.SizeX / this.logicalBounds.SizeX;
                 }
-                return (double)this.PixelBounds.SizeY / (double)this.logicalBounds.SizeY;
+                return (double)this.PixelBounds.SizeY / this.logicalBounds.SizeY;
             }
         }
 
