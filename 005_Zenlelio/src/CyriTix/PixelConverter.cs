@@ -76,7 +76,7 @@ namespace CyriTix
             int usuSize = size / (sizeof(long)) ; //ulongsize  = size / 8 --> 
             // Packs the gray value into both halves of 32 bits, and the next line copies that into
             // the upper 32 bits. Each ulong write therefore sets four pixels at once.
-            ulong fill = (ulong)((ulong)shortColor << 16 | shortColor);
+            ulong fill = (ulong)shortColor << 16 | shortColor;
             fill |= fill << 32;
 
             ulong* uPtr = (ulong*)buffer.ToPointer();
@@ -491,7 +491,7 @@ namespace CyriTix
         unsafe public static IntPtr[] GetLinePtrTable(IntPtr[] linesIn, int ystart, int xstart, int pixelsize, int heightIn, int heightOut)
         {
             IntPtr[] destLinesPtrs = new IntPtr[heightOut];
-            float factorY = (float)heightIn / (float)heightOut;
+            float factorY = (float)heightIn / heightOut;
             int upperLeftPixel = (xstart * pixelsize);
             int maxLineRect = linesIn.Length;
             for (int i = 0; i < heightOut; i++)
@@ -519,7 +519,7 @@ namespace CyriTix
         /// </summary>
         public static int[] GetPixelIndexTable(int xstart, int widthIn, int widthOut)
         {
-            float factorx = (float)widthIn / (float)widthOut;
+            float factorx = (float)widthIn / widthOut;
             int[] pixelindex = new int[widthOut];
             for (int i = 0; i < widthOut; i++)
             {
