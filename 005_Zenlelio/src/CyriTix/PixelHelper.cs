@@ -80,7 +80,7 @@ namespace CyriTix
                     return 65535.0;
                 case PixelType.Gray32Float:
                     // The float limit is widened to double, where it is exact.
-                    return (double) float.MaxValue;
+                    return float.MaxValue;
                 case PixelType.Gray32:
                     return uint.MaxValue;
                 case PixelType.Bgr24:
