@@ -135,7 +135,7 @@ using CyriTix.Primitives;
             public Gray32FloatPixel ToGray32FloatPixel()
             {
                 // Keeps the value on the range 0..255 that Gray32FloatPixel.ToByte expects.
-                return new Gray32FloatPixel((float)this.Value);
+                return new Gray32FloatPixel(this.Value);
             }
 
             /// <summary>
