@@ -592,7 +592,7 @@ namespace CyriTix.Primitives
         /// Initializes a new instance of the <see cref="Image2d"/> class.
         /// </summary>
         public Image2d() :
-            this((string)null)
+            this(null)
         {
         }
 
@@ -617,7 +617,7 @@ namespace CyriTix.Primitives
         /// <param name="height">The height.</param>
         /// <param name="pixelType">Type of the pixel.</param>
         public Image2d(int width, int height, PixelType pixelType) :
-           this((string)null)
+           this(null)
         {
             this.Initialize(width, height, pixelType);
         }
@@ -643,7 +643,7 @@ namespace CyriTix.Primitives
         /// <param name="pixelType">Type of the pixel.</param>
         /// <param name="border">The border.</param>
         public Image2d(int width, int height, PixelType pixelType, Image2dBorder border) :
-           this((string)null)
+           this(null)
         {
             this.Initialize(width, height, pixelType, border);
         }
@@ -1769,7 +1769,7 @@ namespace CyriTix.Primitives
                                 this.dataBuffer,
                                 this.BufferSize,
                                 this.PixelType,
-                                (int)((CyriTix.Gray8Pixel)pixel).Value);
+                                ((CyriTix.Gray8Pixel)pixel).Value);
                             break;
                         }
                     case @"Gray16Pixel":
@@ -1778,7 +1778,7 @@ namespace CyriTix.Primitives
                                 this.dataBuffer,
                                 this.BufferSize,
                                 this.PixelType,
-                                (int)((CyriTix.Gray16Pixel)pixel).Value);
+                                ((CyriTix.Gray16Pixel)pixel).Value);
                             break;
                         }
                     case @"Gray32FloatPixel":
@@ -1807,9 +1807,9 @@ namespace CyriTix.Primitives
                                 this.dataBuffer,
                                 this.BufferSize,
                                 this.PixelType,
-                                (int)((CyriTix.Bgra32Pixel)pixel).Red,
-                                (int)((CyriTix.Bgra32Pixel)pixel).Green,
-                                (int)((CyriTix.Bgra32Pixel)pixel).Blue);
+                                ((CyriTix.Bgra32Pixel)pixel).Red,
+                                ((CyriTix.Bgra32Pixel)pixel).Green,
+                                ((CyriTix.Bgra32Pixel)pixel).Blue);
                             break;
                         }
                     case @"Bgr24Pixel":
@@ -1818,9 +1818,9 @@ namespace CyriTix.Primitives
                                 this.dataBuffer,
                                 this.BufferSize,
                                 this.PixelType,
-                                (int)((CyriTix.Bgr24Pixel)pixel).Red,
-                                (int)((CyriTix.Bgr24Pixel)pixel).Green,
-                                (int)((CyriTix.Bgr24Pixel)pixel).Blue);
+                                ((CyriTix.Bgr24Pixel)pixel).Red,
+                                ((CyriTix.Bgr24Pixel)pixel).Green,
+                                ((CyriTix.Bgr24Pixel)pixel).Blue);
                             break;
                         }
                     case @"Bgr48Pixel":
@@ -1829,9 +1829,9 @@ namespace CyriTix.Primitives
                                 this.dataBuffer,
                                 this.BufferSize,
                                 this.PixelType,
-                                (int)((CyriTix.Bgr48Pixel)pixel).Red,
-                                (int)((CyriTix.Bgr48Pixel)pixel).Green,
-                                (int)((CyriTix.Bgr48Pixel)pixel).Blue);
+                                ((CyriTix.Bgr48Pixel)pixel).Red,
+                                ((CyriTix.Bgr48Pixel)pixel).Green,
+                                ((CyriTix.Bgr48Pixel)pixel).Blue);
                             break;
                         }
                     case @"Bgr96FloatPixel":
@@ -2721,7 +2721,7 @@ namespace CyriTix.Primitives
             // arithmetic could wrap. Example: at one byte per pixel, 50000 x 50000 is
             // 2,500,000,000 bytes, above int.MaxValue (2,147,483,647), and is rejected. A negative
             // product is rejected too.
-            long potentialSizeInBytes = (long)(initRect.Width + border.TotalWidth) * (long)(initRect.Height + border.TotalHeight) * (long)(CyriTix.PixelHelper.GetBytesPerPixel(pixelType));
+            long potentialSizeInBytes = (long)(initRect.Width + border.TotalWidth) * (initRect.Height + border.TotalHeight) * CyriTix.PixelHelper.GetBytesPerPixel(pixelType);
             if (potentialSizeInBytes < 0 || potentialSizeInBytes > int.MaxValue)
             {
                 throw new System.ArgumentOutOfRangeException(@"initRect", string.Format(@"Memory usage (would be {0:N0} bytes) is limited to 32 Bit integer range  ({1:N0}) ", potentialSizeInBytes, int.MaxValue));
