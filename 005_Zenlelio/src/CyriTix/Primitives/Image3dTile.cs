@@ -448,7 +448,7 @@ namespace CyriTix.Primitives
         {
             // The List enumerator is a struct and the cast boxes it. Enumeration runs over the
             // live list and throws if the list changes meanwhile.
-            return (IEnumerator<Image3dTile>)accessTiles.GetEnumerator();
+            return accessTiles.GetEnumerator();
         }
 
         #endregion
@@ -457,7 +457,7 @@ namespace CyriTix.Primitives
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return (System.Collections.IEnumerator)accessTiles.GetEnumerator(); ;
+            return accessTiles.GetEnumerator(); ;
         }
 
         #endregion
