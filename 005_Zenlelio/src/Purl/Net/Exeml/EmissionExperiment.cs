@@ -16,7 +16,7 @@ namespace Purl.Net.Exeml {
         }
 
         public EmissionExperiment(EmissionExperiment experiment)
-          : base((Experiment)experiment) {
+          : base(experiment) {
             if (experiment == null) throw new ArgumentNullException("experiment");
             // Copied directly, so no notification fires and an unset NaN wavelength carries over
             // to the copy.
