@@ -18,7 +18,7 @@ namespace Purl.Net.Exeml {
         }
 
         public ExcitationExperiment(ExcitationExperiment experiment)
-          : base((Experiment)experiment) {
+          : base(experiment) {
             if (experiment == null) throw new ArgumentNullException("experiment");
             // Field copied without the setter, so NaN survives and no event fires.
             this.wavelengthField = experiment.wavelengthField;
