@@ -44,7 +44,7 @@ namespace Purl.Net.Exeml {
                     handler2 = handler1;
                     NotifyCollectionChangedEventHandler handler3 = (NotifyCollectionChangedEventHandler)Delegate.Combine(handler2, value);
                     handler1 = Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, handler3, handler2);
-                } while ((object)handler1 != (object)handler2);
+                } while ((object)handler1 != handler2);
             }
             remove {
                 NotifyCollectionChangedEventHandler handler1 = this.collectionChanged;
@@ -53,7 +53,7 @@ namespace Purl.Net.Exeml {
                     handler2 = handler1;
                     NotifyCollectionChangedEventHandler handler3 = (NotifyCollectionChangedEventHandler)Delegate.Remove(handler2, value);
                     handler1 = Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, handler3, handler2);
-                } while ((object)handler1 != (object)handler2);
+                } while ((object)handler1 != handler2);
             }
         }
 
@@ -65,7 +65,7 @@ namespace Purl.Net.Exeml {
                     handler2 = handler1;
                     PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)Delegate.Combine(handler2, value);
                     handler1 = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, handler3, handler2);
-                } while ((object)handler1 != (object)handler2);
+                } while ((object)handler1 != handler2);
             }
             remove {
                 PropertyChangedEventHandler handler1 = this.propertyChanged;
@@ -74,7 +74,7 @@ namespace Purl.Net.Exeml {
                     handler2 = handler1;
                     PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)Delegate.Remove(handler2, value);
                     handler1 = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, handler3, handler2);
-                } while ((object)handler1 != (object)handler2);
+                } while ((object)handler1 != handler2);
             }
         }
 
