@@ -218,7 +218,7 @@ namespace Purl.Net.Exeml
     /// <returns>If both instances are equal in type and value.</returns>
     public override bool Equals(object obj)
     {
-      if (obj == (object)this)
+      if (obj == this)
         return true;
 
       return this.Equals(obj as Name);
@@ -229,7 +229,7 @@ namespace Purl.Net.Exeml
     /// <returns>If both instances are equal in type and value.</returns>
     public bool Equals(Name name)
     {
-      if (name == (object)this)
+      if (name == this)
         return true;
 
       // Comparison is ordinal and case-sensitive on both strings; "IUPAC" and "iupac" are
