@@ -89,7 +89,7 @@ namespace Purl.Net.Exeml
 				var n = value;
 				// Reference comparison on purpose: an equal but different metadata object must
 				// still be rewired to the change handler.
-				if ((object)o != (object)n)
+				if ((object)o != n)
 				{
 					// Frozen objects are not subscribed to, so they are not unsubscribed from
 					// either.
