@@ -219,7 +219,7 @@ namespace Purl.Net.Exeml
 		/// <returns>Returns a boolean value indicating whether the objects are equal.</returns>
 		public bool Equals( ExemlProperty property )
 		{
-			return ( (object) property == this ) ||
+			return ( property == this ) ||
 				( null != property ) &&
 				property.Name == this.Name &&
 				property.Value == this.Value &&
