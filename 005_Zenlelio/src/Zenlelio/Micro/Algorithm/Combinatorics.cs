@@ -115,7 +115,7 @@ namespace Zenlelio.Micro.Algorithm
 
             // After step i the value equals C(n,i), a whole number. Example C(5,2): 5 · (4/2) =
             // 10.
-            double result = (double)n;
+            double result = n;
 
             for (double i = 2.0; i <= k; i++)
             {
@@ -157,7 +157,7 @@ namespace Zenlelio.Micro.Algorithm
             }
 
             // Example: n=2, k=3 gives 8.
-            double result = Math.Pow((double)n, (double)k);
+            double result = Math.Pow(n, k);
 
             // Convert double to long
             // + 0.5 prevents floating point errors
