@@ -117,32 +117,32 @@ namespace Zenlelio.Micro.App
 
         public void Set(string section, string name, bool value)
         {
-            Set(section, name, (object)value, (ConfigNode)null);
+            Set(section, name, value, null);
         }
 
         public void Set(string section, string name, int value)
         {
-            Set(section, name, (object)value, (ConfigNode)null);
+            Set(section, name, value, null);
         }
 
         public void Set(string section, string name, long value)
         {
-            Set(section, name, (object)value, (ConfigNode)null);
+            Set(section, name, value, null);
         }
 
         public void Set(string section, string name, double value)
         {
-            Set(section, name, (object)value, (ConfigNode)null);
+            Set(section, name, value, null);
         }
 
         public void Set(string section, string name, string value)
         {
-            Set(section, name, (object)value, (ConfigNode)null);
+            Set(section, name, value, null);
         }
 
         public void Set(string section, string name, ConfigNode value)
         {
-            Set(section, name, (object)null, value);
+            Set(section, name, null, value);
         }
 
         /// <summary>
