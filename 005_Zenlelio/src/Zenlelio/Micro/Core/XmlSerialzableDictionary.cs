@@ -22,7 +22,7 @@ namespace Zenlelio.Micro.Core
         {
             if (Contains(key))
             {
-                return (ConfigNode)this[key];
+                return this[key];
             }
             return null;
         }
