@@ -1265,7 +1265,7 @@ namespace Zenlelio.Micro.Data
       // and 7 values gives 2.
       if (axisValuesOffset > 1)
       {
-        double val = (double)(this.MajorValues.Count - 1) / (double)axisValuesOffset;
+        double val = (double)(this.MajorValues.Count - 1) / axisValuesOffset;
         count = Math.Min(Math.Max((int)Math.Ceiling(val), 1), this.MajorValues.Count);
 
       }
