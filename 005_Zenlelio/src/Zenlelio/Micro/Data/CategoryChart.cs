@@ -542,7 +542,7 @@ namespace Zenlelio.Micro.Data
             this.SelectedGrouping = PropertyConverter.GetEnumFromString<ChartDataGrouping>(st.GetElementValue("SelectedGrouping", "Interleaved"), ChartDataGrouping.Interleaved);
             // Setting PlotType can rebuild all plot settings from the data. Loading it before the
             // saved plots are read means the saved plots then replace that rebuild.
-            this.PlotType = PropertyConverter.GetEnumFromString<CategoryPlotType>(st.GetElementValue("PlotType", (string)null), CategoryPlotType.Bar);
+            this.PlotType = PropertyConverter.GetEnumFromString<CategoryPlotType>(st.GetElementValue("PlotType", null), CategoryPlotType.Bar);
             this.categoryCount = st.GetElementValue("CategoryCount", 0);
 
             // PlotsettingCollection
@@ -1858,7 +1858,7 @@ namespace Zenlelio.Micro.Data
             int length = items.Count;
             // Sifting starts at the last parent, (length - 2) / 2, and works back to the root.
             // This is the standard bottom-up heap build. For 7 items it starts at index 2.
-            for (int i = (int)(length - 2) / 2; i >= 0; i--)
+            for (int i = (length - 2) / 2; i >= 0; i--)
             {
                 CategoryChart.InsertSpecial(items[i], ref items, i, length - 1, isAscending);
             }
@@ -2155,7 +2155,7 @@ namespace Zenlelio.Micro.Data
                 {
                     for (int i = 1; i <= this.yAxisLeft.ScaleInfo.MaxValueCount; i++)
                     {
-                        vals.Add((object)i);
+                        vals.Add(i);
                     }
                 }
                 else if (this.ChartDataSeriesCollection.Contains(this.XAxisValueFrom))
@@ -2181,7 +2181,7 @@ namespace Zenlelio.Micro.Data
                 {
                     for (int i = 1; i <= maxLength; i++)
                     {
-                        vals.Add((object)i);
+                        vals.Add(i);
                     }
                 }
                 else if (this.ChartDataSeriesCollection.Contains(this.XAxisValueFrom))
@@ -2364,7 +2364,7 @@ namespace Zenlelio.Micro.Data
                                 // else branch that normally closes a group.
                                 if (j >= bi.Count - 1 && bItem != null)
                                 {
-                                    BarItem item = new BarItem(bItem.ItemRect, bItem.ItemValueX, (double)(val / counter), bItem.ItemKey, bItem.ItemSettingsID);
+                                    BarItem item = new BarItem(bItem.ItemRect, bItem.ItemValueX, val / counter, bItem.ItemKey, bItem.ItemSettingsID);
                                     items.Add(item);
                                 }
                             }
@@ -2373,7 +2373,7 @@ namespace Zenlelio.Micro.Data
                                 // The first item past the group closes it. The break leaves the
                                 // next group to the outer loop, which advances k by the group size
                                 // at its end.
-                                BarItem item = new BarItem(bItem.ItemRect, bItem.ItemValueX, (double)(val / counter), bItem.ItemKey, bItem.ItemSettingsID);
+                                BarItem item = new BarItem(bItem.ItemRect, bItem.ItemValueX, val / counter, bItem.ItemKey, bItem.ItemSettingsID);
                                 items.Add(item);
 
                                 counter = 0;
@@ -2645,13 +2645,13 @@ namespace Zenlelio.Micro.Data
 
                             if (j >= bps.Items.Count - 1 && bItem != null)
                             {
-                                BarItem item = new BarItem(bItem.ItemRect, bItem.ItemValueX, (double)(sum / counter), bItem.ItemKey, bItem.ItemSettingsID);
+                                BarItem item = new BarItem(bItem.ItemRect, bItem.ItemValueX, sum / counter, bItem.ItemKey, bItem.ItemSettingsID);
                                 items.Add(item);
                             }
                         }
                         else if (bItem != null)
                         {
-                            BarItem item = new BarItem(bItem.ItemRect, bItem.ItemValueX, (double)(sum / counter), bItem.ItemKey, bItem.ItemSettingsID);
+                            BarItem item = new BarItem(bItem.ItemRect, bItem.ItemValueX, sum / counter, bItem.ItemKey, bItem.ItemSettingsID);
                             items.Add(item);
 
                             counter = 0;
@@ -4985,7 +4985,7 @@ namespace Zenlelio.Micro.Data
                     // The step is rounded half up. For example, 30 categories with room for 8
                     // labels gives 30 / 8 = 3.75, and (int)(3.75 + 0.5) = 4, so every 4 categories
                     // share one label.
-                    double result = (double)this.xAxisBottom.AxisMajorValues.Count / (double)Math.Max(numberOfLabels, 1);
+                    double result = (double)this.xAxisBottom.AxisMajorValues.Count / Math.Max(numberOfLabels, 1);
                     labelOffsetBot = (int)(result + 0.5);
                 }
             }
@@ -5005,7 +5005,7 @@ namespace Zenlelio.Micro.Data
 
                 if (numberOfLabels < this.xAxisTop.AxisMajorValues.Count)
                 {
-                    double result = (double)this.xAxisTop.AxisMajorValues.Count / (double)Math.Max(numberOfLabels, 1);
+                    double result = (double)this.xAxisTop.AxisMajorValues.Count / Math.Max(numberOfLabels, 1);
                     labelOffsetTop = (int)(result + 0.5);
                 }
             }
