@@ -2060,7 +2060,7 @@ namespace Zenlelio.Micro.Data
             this.AdaptLegendWidth = st.GetElementValue("AdaptLegendWidth", true);
             this.CanCustom = st.GetElementValue("CanCustom", true);
             this.CanZoomRectangle = st.GetElementValue("CanZoomRectangle", true);
-            this.ChartAreaFillStyle = (FillStyle)PropertyConverter.GetEnumFromString<FillStyle>(st.GetElementValue("ChartAreaFillStyle", "None"), FillStyle.None);
+            this.ChartAreaFillStyle = PropertyConverter.GetEnumFromString<FillStyle>(st.GetElementValue("ChartAreaFillStyle", "None"), FillStyle.None);
 
             IXStorage xstorage_CompleteChartArea = st.GetElement("CompleteChartArea");
             if (xstorage_CompleteChartArea != null)
@@ -2092,7 +2092,7 @@ namespace Zenlelio.Micro.Data
             }
 
             this.LegendAreaSizePercent = st.GetElementValue("LegendAreaSizePercent", 0);
-            this.LegendPosition = (LegendPosition)PropertyConverter.GetEnumFromString<LegendPosition>(st.GetElementValue("LegendPosition", "Bottom"), LegendPosition.Bottom);
+            this.LegendPosition = PropertyConverter.GetEnumFromString<LegendPosition>(st.GetElementValue("LegendPosition", "Bottom"), LegendPosition.Bottom);
             this.LoadFromSettingsFile = st.GetElementValue("LoadFromSettingsFile", true);
 
             IXStorage xstorage_PlottingArea = st.GetElement("PlottingArea");
@@ -2105,7 +2105,7 @@ namespace Zenlelio.Micro.Data
                 this.PlottingArea = new Rect(l, t, w, h);
             }
 
-            this.SelectedChartType = (ChartType)PropertyConverter.GetEnumFromString<ChartType>(st.GetElementValue("ChartType", "CategoryBar"), ChartType.CategoryBar);
+            this.SelectedChartType = PropertyConverter.GetEnumFromString<ChartType>(st.GetElementValue("ChartType", "CategoryBar"), ChartType.CategoryBar);
             this.ShowLegend = st.GetElementValue("ShowLegend", true);
             this.VisibleImage = st.GetElementValue("VisibleImage", true);
             this.ChartAreaColor = PropertyConverter.GetBrushFromInvariantString(st.GetElementValue("ChartAreaColor", "White"), Brushes.White);
@@ -2122,7 +2122,7 @@ namespace Zenlelio.Micro.Data
 
             this.InitialCustomLegendMode = st.GetElementValue("InitialCustomLegendMode", true);
             this.ChartSizeChangedOnSplitterDrag = st.GetElementValue("ChartSizeChangedOnSplitterDrag", true);
-            this.ChartOrganization = (SectionChartType)PropertyConverter.GetEnumFromString<SectionChartType>(st.GetElementValue("ChartOrganization", "ClassicSectionChart"), SectionChartType.ClassicSectionChart);
+            this.ChartOrganization = PropertyConverter.GetEnumFromString<SectionChartType>(st.GetElementValue("ChartOrganization", "ClassicSectionChart"), SectionChartType.ClassicSectionChart);
             this.LegendItemsRearranged = st.GetElementValue("LegendItemsRearranged", true);
             this.IsFixedLegendAreaSize = st.GetElementValue("IsFixedLegendAreaSize", true);
             IXStorage xstorage_TypefaceFont = st.GetElement("ChartTypefaceFont");
