@@ -317,7 +317,7 @@ namespace Zenlelio.Micro.Data
             set { 
                 // The casts force a reference comparison. Assigning the same instance after
                 // changing it in place therefore raises no event and recomputes nothing.
-                if ((object)axisLabelsTypefaceFont != (object)value)
+                if ((object)axisLabelsTypefaceFont != value)
                 {
                     axisLabelsTypefaceFont = value;
                     OnPropertyChanged("AxisLabelsTypefaceFont");
@@ -337,7 +337,7 @@ namespace Zenlelio.Micro.Data
             set { 
                 // Reference comparison, as for the label font. Caption font changes never
                 // recompute ticks.
-                if ((object)axisCaptionTypefaceFont != (object)value)
+                if ((object)axisCaptionTypefaceFont != value)
                 {
                     axisCaptionTypefaceFont = value;
                     OnPropertyChanged("AxisCaptionTypefaceFont");
