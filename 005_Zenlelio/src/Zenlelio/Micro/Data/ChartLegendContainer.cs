@@ -402,11 +402,11 @@ namespace Zenlelio.Micro.Data
             // size.
             for (int x = 0; x < legendLines.Count; x++)
             {
-                ChartLegendLine line = (ChartLegendLine)legendLines[x];
+                ChartLegendLine line = legendLines[x];
 
                 for (int y = 0; y < line.Legends.Count; y++)
                 {
-                    ChartLegendItem item = (ChartLegendItem)line.Legends[y];
+                    ChartLegendItem item = line.Legends[y];
                     if (item.MaxTextWidth > maxWidth)
                     {
                         maxLine = x;
@@ -417,7 +417,7 @@ namespace Zenlelio.Micro.Data
             }
             if (maxWidth > size)
             {
-                ChartLegendItem item = (ChartLegendItem)legendLines[maxLine].Legends[maxItem];
+                ChartLegendItem item = legendLines[maxLine].Legends[maxItem];
                 double fontsize = item.TypefaceFont.FontSize;
                 // The font shrinks by one point per step until the widest text fits or no smaller
                 // positive size remains. The stored size is the size that was last measured.
@@ -617,10 +617,10 @@ namespace Zenlelio.Micro.Data
             if (completeAvailableLegendAreaStorage != null)
             {
                 // Missing or unreadable values are read as 0.
-                double left = PropertyConverter.GetDoubleFromInvariantString(completeAvailableLegendAreaStorage.GetElementValue("Left", "0"), (double)0);
-                double top = PropertyConverter.GetDoubleFromInvariantString(completeAvailableLegendAreaStorage.GetElementValue("Top", "0"), (double)0);
-                double width = PropertyConverter.GetDoubleFromInvariantString(completeAvailableLegendAreaStorage.GetElementValue("Width", "0"), (double)0);
-                double height = PropertyConverter.GetDoubleFromInvariantString(completeAvailableLegendAreaStorage.GetElementValue("Height", "0"), (double)0);
+                double left = PropertyConverter.GetDoubleFromInvariantString(completeAvailableLegendAreaStorage.GetElementValue("Left", "0"), 0);
+                double top = PropertyConverter.GetDoubleFromInvariantString(completeAvailableLegendAreaStorage.GetElementValue("Top", "0"), 0);
+                double width = PropertyConverter.GetDoubleFromInvariantString(completeAvailableLegendAreaStorage.GetElementValue("Width", "0"), 0);
+                double height = PropertyConverter.GetDoubleFromInvariantString(completeAvailableLegendAreaStorage.GetElementValue("Height", "0"), 0);
 
                 // This assignment goes through the property, so it only takes effect while the
                 // current area is still the default Rect.
@@ -640,10 +640,10 @@ namespace Zenlelio.Micro.Data
             IXStorage marginStorage = st.GetElement("Margins");
             if (marginStorage != null)
             {
-                double left = PropertyConverter.GetDoubleFromInvariantString(marginStorage.GetElementValue("Left", "0"), (double)0);
-                double top = PropertyConverter.GetDoubleFromInvariantString(marginStorage.GetElementValue("Top", "0"), (double)0);
-                double right = PropertyConverter.GetDoubleFromInvariantString(marginStorage.GetElementValue("Right", "0"), (double)0);
-                double bottom = PropertyConverter.GetDoubleFromInvariantString(marginStorage.GetElementValue("Bottom", "0"), (double)0);
+                double left = PropertyConverter.GetDoubleFromInvariantString(marginStorage.GetElementValue("Left", "0"), 0);
+                double top = PropertyConverter.GetDoubleFromInvariantString(marginStorage.GetElementValue("Top", "0"), 0);
+                double right = PropertyConverter.GetDoubleFromInvariantString(marginStorage.GetElementValue("Right", "0"), 0);
+                double bottom = PropertyConverter.GetDoubleFromInvariantString(marginStorage.GetElementValue("Bottom", "0"), 0);
 
                 this.Margins = new Thickness(left, top, right, bottom);
             }
