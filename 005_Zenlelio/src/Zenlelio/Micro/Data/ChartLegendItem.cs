@@ -283,7 +283,7 @@ namespace Zenlelio.Micro.Data
 
             IXStorage typefaceFontStorage = st.AddElement("TypefaceFont");       //取得文字字体
             if (typefaceFontStorage != null)
-                (typefaceFontStorage as IXStorage).SaveElementData(this.TypefaceFont);
+                typefaceFontStorage.SaveElementData(this.TypefaceFont);
 
             st.SetElementValue("Text", this.Text);
 
