@@ -158,18 +158,18 @@ namespace Zenlelio.Micro.Data
             this.markersToolTip.VerticalOffset = 10;
            
             markerBrush = new LinearGradientBrush(new GradientStopCollection(new GradientStop[] {
-                new GradientStop(Color.FromArgb((byte)255,(byte)173,(byte)178,(byte)189),0),
-                new GradientStop(Color.FromArgb((byte)255,(byte)133,(byte)140,(byte)157),0.1),
-                new GradientStop(Color.FromArgb((byte)255,(byte)107,(byte)115,(byte)136),0.49),
-                new GradientStop(Color.FromArgb((byte)255,(byte)94,(byte)102,(byte)123),0.50),
-                new GradientStop(Color.FromArgb((byte)255,(byte)94,(byte)102,(byte)123),1),
+                new GradientStop(Color.FromArgb(255,173,178,189),0),
+                new GradientStop(Color.FromArgb(255,133,140,157),0.1),
+                new GradientStop(Color.FromArgb(255,107,115,136),0.49),
+                new GradientStop(Color.FromArgb(255,94,102,123),0.50),
+                new GradientStop(Color.FromArgb(255,94,102,123),1),
                 
             }), new Point(0d, 0d), new Point(0d, 1d));
             // The brush is frozen after its opacity is set, because a frozen brush cannot be
             // changed later.
             markerBrush.Opacity = markerBrushOpacity;
             markerBrush.Freeze();
-            markerPen = new Pen(new SolidColorBrush(Color.FromArgb((byte)255, (byte)133, (byte)140, (byte)157)), strokeThickness);
+            markerPen = new Pen(new SolidColorBrush(Color.FromArgb(255, 133, 140, 157)), strokeThickness);
             markerPen.Freeze();
         }
 
