@@ -1527,7 +1527,7 @@ namespace Zenlelio.Micro.Data
 
 			// Bits per component times component count, e.g. 8 bits and three components give "24
 			// Bit".
-			int bitDepth = componentBitCount * (int)PixelHelper.GetComponentCount(pixelType);
+			int bitDepth = componentBitCount * PixelHelper.GetComponentCount(pixelType);
 			return bitDepth.ToString(CultureInfo.CurrentCulture) + " " + Localizer.Instance.GetString("DataSourceAccessor_Bit", "Bit");
 		}
 
