@@ -610,7 +610,7 @@ namespace Zenlelio.Micro.Data
                                 continue;
                             }
 
-                            ptCollection.Add(new Point((double)itemXValue, itemYValue));
+                            ptCollection.Add(new Point(itemXValue, itemYValue));
 
                             // The marker is placed at the stored point, whose X has been truncated
                             // to a whole column.
@@ -719,7 +719,7 @@ namespace Zenlelio.Micro.Data
                                 continue;
                             }
 
-                            ptCollection.Add(new Point((double)itemXValue, itemYValue));
+                            ptCollection.Add(new Point(itemXValue, itemYValue));
 
                             pt = ptCollection[arraySize];
                             arraySize++;
@@ -830,7 +830,7 @@ namespace Zenlelio.Micro.Data
                                 continue;
                             }
 
-                            ptCollection.Add(new Point((double)itemXValue, itemYValue));
+                            ptCollection.Add(new Point(itemXValue, itemYValue));
 
                             pt = ptCollection[arraySize];
                             arraySize++;
@@ -1320,7 +1320,7 @@ namespace Zenlelio.Micro.Data
                             continue;
                         }
 
-                        ptCollection.Add(new Point((double)itemXValue, itemYValue));
+                        ptCollection.Add(new Point(itemXValue, itemYValue));
 
                         pt1 = ptCollection[arraySize];
 
@@ -1471,7 +1471,7 @@ namespace Zenlelio.Micro.Data
                             continue;
                         }
 
-                        ptCollection.Add(new Point((double)itemXValue, itemYValue));
+                        ptCollection.Add(new Point(itemXValue, itemYValue));
 
                         pt = ptCollection[arraySize];
 
@@ -2570,7 +2570,7 @@ namespace Zenlelio.Micro.Data
                     double vx = Utilities.PropertyConverter.GetDoubleFromInvariantString(xData.GetElementValue("ValueX", "0.0"), 0);
                     // A point saved with no value comes back with a null Y, as it was saved.
                     string vyText = xData.GetElementValue("ValueY", string.Empty);
-                    object vy = string.IsNullOrEmpty(vyText) ? null : (object)Utilities.PropertyConverter.GetDoubleFromInvariantString(vyText, 0);
+                    object vy = string.IsNullOrEmpty(vyText) ? null : Utilities.PropertyConverter.GetDoubleFromInvariantString(vyText, 0);
 
                     LineItem lItem = new LineItem(pt, vx, vy);
                     this.items.Add(lItem);
