@@ -2148,7 +2148,7 @@ namespace Zenlelio.Micro.Data
                     SolidColorBrush solidColour = seriesBrushClone as SolidColorBrush;
 
                     System.Windows.Media.Color colour = solidColour.Color;
-                    System.Drawing.Color penColour = System.Drawing.Color.FromArgb((int)colour.A, (int)solidColour.Color.R, (int)solidColour.Color.G, (int)solidColour.Color.B);
+                    System.Drawing.Color penColour = System.Drawing.Color.FromArgb(colour.A, solidColour.Color.R, solidColour.Color.G, solidColour.Color.B);
 
                     System.Drawing.Pen pen = new System.Drawing.Pen(penColour, (float)strokeThickness);
                     pen.StartCap = System.Drawing.Drawing2D.LineCap.Round;
