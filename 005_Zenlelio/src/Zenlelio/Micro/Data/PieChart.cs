@@ -274,7 +274,7 @@ namespace Zenlelio.Micro.Data
                  // appear on top with handles.
                  if (settings.Visible == false || settings.Selected == true) continue;
                  pieBrush = Chart.CreateFillAppearance(legendBrush, Brushes.Transparent, settings.SliceFillStyle);
-                 dc.DrawGeometry(pieBrush, new Pen((Brush)Brushes.Black, 1), slice.SliceGeometry);
+                 dc.DrawGeometry(pieBrush, new Pen(Brushes.Black, 1), slice.SliceGeometry);
                 this.DrawSliceText(dc, slice, settings);
             
                     
@@ -1050,7 +1050,7 @@ namespace Zenlelio.Micro.Data
                     settings.SliceColor = mds.ColorSchema[index];
                     Brush brush = settings.SliceColor;
                     // get a clone brush
-                    settings.SliceColor = (Brush)brush.CloneCurrentValue();
+                    settings.SliceColor = brush.CloneCurrentValue();
                     // Each slice gets its own copy of the scheme brush at half opacity, frozen so
                     // it can be shared without being changed.
                     settings.SliceColor.Opacity = 0.5;
