@@ -712,13 +712,13 @@ namespace Zenlelio.Micro.Data {
             this.name = st.GetElementValue("Name", string.Empty);
             this.visible = st.GetElementValue("Visible", true);
             this.selected = st.GetElementValue("Selected", false);
-            this.axis = PropertyConverter.GetEnumFromString<AxisLinePosition>(st.GetElementValue("Axis", (string) null), AxisLinePosition.Left);
+            this.axis = PropertyConverter.GetEnumFromString<AxisLinePosition>(st.GetElementValue("Axis", null), AxisLinePosition.Left);
             this.showPercent = st.GetElementValue("ShowPercent", false);
             // When the element is absent, this loads AboveHorizontal, which differs from the
             // field's initial AboveVertical. SelectedSeriesTextDirection likewise loads
             // InsideHorizontal instead of InsideVertical.
-            this.selectedTextDirection = PropertyConverter.GetEnumFromString<ValuesTextPosition>(st.GetElementValue("SelectedTextDirection", (string) null), ValuesTextPosition.AboveHorizontal);
-            this.selectedSeriesTextDirection = PropertyConverter.GetEnumFromString<SeriesValuesTextPosition>(st.GetElementValue("SelectedSeriesTextDirection", (string) null), SeriesValuesTextPosition.InsideHorizontal);
+            this.selectedTextDirection = PropertyConverter.GetEnumFromString<ValuesTextPosition>(st.GetElementValue("SelectedTextDirection", null), ValuesTextPosition.AboveHorizontal);
+            this.selectedSeriesTextDirection = PropertyConverter.GetEnumFromString<SeriesValuesTextPosition>(st.GetElementValue("SelectedSeriesTextDirection", null), SeriesValuesTextPosition.InsideHorizontal);
             this.autoFixDecimalPlaces = st.GetElementValue("AutoFixDecimalPlaces", true);
             this.decimalPlaces = st.GetElementValue("DecimalPlaces", 3);
             // The element name is spelled "ValuesWithZeroes" and must stay identical to the name
