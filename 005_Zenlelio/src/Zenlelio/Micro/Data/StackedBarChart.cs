@@ -1597,7 +1597,7 @@ namespace Zenlelio.Micro.Data
                 if (ChartDataSeriesCollection.Count > 1 && ds.Key.Equals(XAxisValueFrom)) continue;
 
                 BarPlotSettings bps = new BarPlotSettings();
-                PlotSettings ps = bps as PlotSettings;
+                PlotSettings ps = bps;
                 ps.ChartType = ChartType.StackedBar;
 
 				SingleColorDataSeries scds = ds as SingleColorDataSeries;
