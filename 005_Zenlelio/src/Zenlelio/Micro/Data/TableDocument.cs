@@ -1295,7 +1295,7 @@ namespace Zenlelio.Micro.Data
                             if (RowCells.Length > iColcounter) continue;
                             foreach (string RowCell in RowCells)
                             {
-                                string a = (string)RowCell;
+                                string a = RowCell;
                                 object b = null;
                                 b = a;
                                 row[iD++] = b;
@@ -1845,7 +1845,7 @@ namespace Zenlelio.Micro.Data
                 FileStream fStream;
                 // FileMode.Create truncates any existing file before anything is written, so a
                 // failed write leaves a partial file.
-                fStream = System.IO.File.Open((string)fileName, FileMode.Create);
+                fStream = System.IO.File.Open(fileName, FileMode.Create);
                 using (StreamWriter writer = new StreamWriter(fStream, Encoding.UTF8))
                 {
                     retval = _saveCSV1(writer);
