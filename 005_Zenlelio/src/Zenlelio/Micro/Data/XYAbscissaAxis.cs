@@ -132,7 +132,7 @@ namespace Zenlelio.Micro.Data
                         if (this.ScaleType == ChartScaleType.Linear)
                         {
                             // for linear
-                            posX = this.MajorTicks[i].EndPoint.X + ((double)j * stepY);
+                            posX = this.MajorTicks[i].EndPoint.X + (j * stepY);
                         }
                         else
                         {
