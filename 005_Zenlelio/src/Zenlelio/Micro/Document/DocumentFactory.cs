@@ -25,7 +25,7 @@ namespace Zenlelio.Micro.Document
             {
                 if (this.documentAttributesCollection == null)
                 {
-                    this.documentAttributesCollection = (TypesCollection)ZisApplication.Current.AssemblyAttributeReflector.GetDocumentAttributeCollection();
+                    this.documentAttributesCollection = ZisApplication.Current.AssemblyAttributeReflector.GetDocumentAttributeCollection();
                 }
 
                 return this.documentAttributesCollection;
