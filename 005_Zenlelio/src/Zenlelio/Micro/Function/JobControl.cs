@@ -317,7 +317,7 @@ namespace Zenlelio.Micro.Jobs
                 // NaN marks indeterminate progress; the remaining time is then null as well.
                 double? percentComplete = this.IsProgressIndeterminate ? double.NaN : this.ProgressPercentage;
                 var startTime = this.StartTimeUtc;
-                TimeSpan? expectedTimeLeft = this.IsProgressIndeterminate || this.ProgressPercentage < double.Epsilon ? (TimeSpan?) null : this.ExpectedRemainingTime;
+                TimeSpan? expectedTimeLeft = this.IsProgressIndeterminate || this.ProgressPercentage < double.Epsilon ? null : this.ExpectedRemainingTime;
                 var message = this.ProgressMessage;
                 return new ProgressInfo(percentComplete, message, startTime, expectedTimeLeft, this.LastError);
             }
