@@ -353,9 +353,9 @@ left + width / 2, top + height + Y);
             // The pen thickness is divided by the render scale, so the crosshair stays at the same
             // on-screen width at any zoom.
             drawingContext.DrawGeometry(GetFillBrush(),
-GetLinePen(this.HairlineThickness / renderContext.Scale), (System.Windows.Media.Geometry)Cross);
+GetLinePen(this.HairlineThickness / renderContext.Scale), Cross);
             drawingContext.DrawGeometry(GetFillBrush(),
-GetLinePen(this.HairlineThickness / renderContext.Scale), (System.Windows.Media.Geometry)Cross2);
+GetLinePen(this.HairlineThickness / renderContext.Scale), Cross2);
 
             if (IsRotationEnable)
             {
