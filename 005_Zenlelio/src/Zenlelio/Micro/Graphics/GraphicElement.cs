@@ -1499,7 +1499,7 @@ namespace Zenlelio.Micro.Graphics
             double size = handleSize;
             Geometry geometry = orientation == GeometryOrientation.Point
                 ? new EllipseGeometry(point, size / 2, size / 2)
-                : (Geometry)new RectangleGeometry(new Rect(point.X - size / 2, point.Y - size / 2, size, size));
+                : new RectangleGeometry(new Rect(point.X - size / 2, point.Y - size / 2, size, size));
             geometry.Freeze();
             return geometry;
         }
@@ -1565,14 +1565,14 @@ namespace Zenlelio.Micro.Graphics
             strokeZoomWithImage = st.GetElementValue("StrokeZoomWithImage", strokeZoomWithImage);
             fontSize = st.GetElementValue("FontSize", fontSize);
             opacity = st.GetElementValue("Opacity", opacity);
-            stroke = ParseBrush(st.GetElementValue("Stroke", (string)null), stroke);
-            fill = ParseBrush(st.GetElementValue("Fill", (string)null), fill);
-            foreground = ParseBrush(st.GetElementValue("Foreground", (string)null), foreground);
-            fillStyle = ParseEnum(st.GetElementValue("FillStyle", (string)null), fillStyle);
-            lineDrawStyle = ParseEnum(st.GetElementValue("LineDrawStyle", (string)null), lineDrawStyle);
-            lineBeginStyle = ParseEnum(st.GetElementValue("LineBeginStyle", (string)null), lineBeginStyle);
-            lineEndStyle = ParseEnum(st.GetElementValue("LineEndStyle", (string)null), lineEndStyle);
-            string family = st.GetElementValue("FontFamily", (string)null);
+            stroke = ParseBrush(st.GetElementValue("Stroke", null), stroke);
+            fill = ParseBrush(st.GetElementValue("Fill", null), fill);
+            foreground = ParseBrush(st.GetElementValue("Foreground", null), foreground);
+            fillStyle = ParseEnum(st.GetElementValue("FillStyle", null), fillStyle);
+            lineDrawStyle = ParseEnum(st.GetElementValue("LineDrawStyle", null), lineDrawStyle);
+            lineBeginStyle = ParseEnum(st.GetElementValue("LineBeginStyle", null), lineBeginStyle);
+            lineEndStyle = ParseEnum(st.GetElementValue("LineEndStyle", null), lineEndStyle);
+            string family = st.GetElementValue("FontFamily", null);
             if (!string.IsNullOrEmpty(family))
             {
                 fontFamily = new FontFamily(family);
