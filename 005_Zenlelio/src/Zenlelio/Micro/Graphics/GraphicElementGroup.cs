@@ -112,12 +112,12 @@ namespace Zenlelio.Micro.Graphics
                     {
                         childGeometry = childGeometry.Clone();
                         // Replaces any transform the child geometry already had.
-                        childGeometry.Transform = (Transform)rotation;
+                        childGeometry.Transform = rotation;
                         childGeometry.Freeze();
                     }
                     else
                     {
-                        childGeometry.Transform = (Transform)rotation;
+                        childGeometry.Transform = rotation;
                     }
                 }
                 group.Children.Add(childGeometry);
