@@ -658,7 +658,7 @@ namespace Zenlelio.Micro.Graphics
         {
             foreach (var layer in this)
             {
-                IVisualizeGraphicElement element = layer as IVisualizeGraphicElement;
+                IVisualizeGraphicElement element = layer;
                 if (element != null)
                 {
                     element.Render(drawingContext, renderContext);
