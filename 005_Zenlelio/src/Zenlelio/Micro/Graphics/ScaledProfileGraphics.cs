@@ -128,7 +128,7 @@ namespace Zenlelio.Micro.Graphics
             // The tick count is how many labels of the full length's text width fit across, with
             // half a character of padding and 5 % spacing. The result is clamped to between 2 and
             // 50 below.
-            int numberOfMajorTicks = (int)(scaleLengthInPixels / (((double)labelText.Length+ 0.5) * (textDraw.GetWidth("A")) * 1.05));
+            int numberOfMajorTicks = (int)(scaleLengthInPixels / ((labelText.Length+ 0.5) * (textDraw.GetWidth("A")) * 1.05));
 
             if (numberOfMajorTicks > 50) numberOfMajorTicks = 50;
             if (numberOfMajorTicks < 2) numberOfMajorTicks = 2;
