@@ -40,8 +40,8 @@ namespace Zenlelio.Micro
     void IXPersistable.SaveToXml(IXStorage st)
     {
       // These element names must match the ones read in LoadFromXml.
-      st.SaveAddElementData("InitialState", (IXPersistable) this.InitialState);
-      st.SaveAddElementData("ChangedParameters", (IXPersistable) this.ChangedParameters);
+      st.SaveAddElementData("InitialState", this.InitialState);
+      st.SaveAddElementData("ChangedParameters", this.ChangedParameters);
     }
   }
 }
