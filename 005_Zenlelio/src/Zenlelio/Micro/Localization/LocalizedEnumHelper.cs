@@ -102,7 +102,7 @@ namespace Zenlelio.Micro.Localization
         /// <returns>Text string.</returns>
         public static string GetTextFromEnum(Enum enumeratedConstant)
         {
-            return LocalizedEnumHelper.GetTextFromEnum(enumeratedConstant, null, (string)null, null);
+            return LocalizedEnumHelper.GetTextFromEnum(enumeratedConstant, null, null, null);
         }
 
         /// <summary>
