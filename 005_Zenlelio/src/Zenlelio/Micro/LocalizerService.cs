@@ -130,7 +130,7 @@ namespace Zenlelio.Micro
                     var enumerator = cultureEntries.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
-                        if ((object)CultureInfo.InvariantCulture != enumerator.Key)
+                        if (CultureInfo.InvariantCulture != enumerator.Key)
                         {
                             CultureInfo cultureInfo = enumerator.Key as CultureInfo;
 
