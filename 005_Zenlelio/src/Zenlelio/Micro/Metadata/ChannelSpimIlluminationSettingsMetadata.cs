@@ -46,7 +46,7 @@ namespace Zenlelio.Micro.Metadata
 		/// </summary>
 		public string BeamType
 		{
-			get { return GetValue("BeamType", (string)null); }
+			get { return GetValue("BeamType", null); }
 			set { SetValue("BeamType", value); }
 		}
 
