@@ -124,7 +124,7 @@ namespace Zenlelio.Micro.Metadata
                 binaryWriter.Write(data.Length * sizeof(double) + 4);
                 // The element count comes next, then the raw doubles in order, each written as 8
                 // bytes.
-                binaryWriter.Write((int)data.Length);
+                binaryWriter.Write(data.Length);
                 foreach (var pos in data)
                 {
                     var num = (double)pos;
