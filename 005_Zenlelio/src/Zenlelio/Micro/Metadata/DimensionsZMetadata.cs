@@ -95,7 +95,7 @@ namespace Zenlelio.Micro.Metadata
         {
             get
             {
-                return GetValue("ZDriveMode", (string)null);
+                return GetValue("ZDriveMode", null);
             }
             set
             {
@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Metadata
                 // Same layout as the time stamps: byte count (8 per double plus 4), then count,
                 // then the doubles; 10 planes give 84.
                 binaryWriter.Write(data.Length * sizeof(double) + 4);
-                binaryWriter.Write((int)data.Length);
+                binaryWriter.Write(data.Length);
                 foreach (var pos in data)
                 {
                     var num = (double)pos;
