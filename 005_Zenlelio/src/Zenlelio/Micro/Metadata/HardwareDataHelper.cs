@@ -350,10 +350,10 @@ namespace Zenlelio.Micro.Metadata {
                 for (subsetBounds.StartC = startChannel; subsetBounds.StartC <= endChannel; ++subsetBounds.StartC) {
                     var nodeColl = imageDocument.Metadata.MetadataNodes.GetExactSubset(subsetBounds);
                     if (nodeColl != null && nodeColl.Count > 0) {
-                        retVal.Add((ImageMetadataNodeStore)nodeColl[0]);
+                        retVal.Add(nodeColl[0]);
                     }
                     else {
-                        retVal.Add((ImageMetadataNodeStore)imageDocument.Metadata);
+                        retVal.Add(imageDocument.Metadata);
                     }
                 }
             }
