@@ -1125,7 +1125,7 @@ namespace Zenlelio.Micro.Metadata
             // When an element is present, the stored text is converted, and the default applies
             // only inside the conversion. An absent element gives null, meaning "use the parent
             // value"; it does not give the default.
-            get { return HasProcessingDimension ? this.Storage.GetConvertedElementValue("ProcessingDimension", DefaultIPProcessingDimension) : (ProcessingDimensions?)null; }
+            get { return HasProcessingDimension ? this.Storage.GetConvertedElementValue("ProcessingDimension", DefaultIPProcessingDimension) : null; }
             set
             {
                 if (value.HasValue)
@@ -1156,7 +1156,7 @@ namespace Zenlelio.Micro.Metadata
         /// <value>one of <see cref="ThirdProcessingDimension" />. Null value instead means "parent" or assumes <see cref="ThirdProcessingDimension.None" />.</value>
         public ThirdProcessingDimension? ThirdDimension
         {
-            get { return HasThirdDimension ? this.Storage.GetConvertedElementValue("ThirdDimension", ThirdProcessingDimension.None) : (ThirdProcessingDimension?)null; }
+            get { return HasThirdDimension ? this.Storage.GetConvertedElementValue("ThirdDimension", ThirdProcessingDimension.None) : null; }
             set
             {
                 if (value.HasValue)
@@ -1185,7 +1185,7 @@ namespace Zenlelio.Micro.Metadata
         /// <value>one of <see cref="Imaging.PixelType" />. Null value instead means "parent" or <see cref="Imaging.PixelType.Gray8" />.</value>
         public Imaging.PixelType? RefPixelType
         {
-            get { return HasRefPixelType ? this.Storage.GetConvertedElementValue("RefPixelType", DefaultRefPixelType) : (Imaging.PixelType?)null; }
+            get { return HasRefPixelType ? this.Storage.GetConvertedElementValue("RefPixelType", DefaultRefPixelType) : null; }
             set
             {
                 if (value.HasValue)
@@ -1214,7 +1214,7 @@ namespace Zenlelio.Micro.Metadata
         /// <value>one of <see cref="Imaging.ImageSubsetSplitMode" />. Null value instead means "parent" or <see cref="Imaging.ImageSubsetSplitMode.ByDimensionality" />.</value>
         public Imaging.ImageSubsetSplitMode? RefSplitMode
         {
-            get { return HasRefSplitMode ? this.Storage.GetConvertedElementValue("RefSplitMode", DefaultRefSubsetSplitMode) : (Imaging.ImageSubsetSplitMode?)null; }
+            get { return HasRefSplitMode ? this.Storage.GetConvertedElementValue("RefSplitMode", DefaultRefSubsetSplitMode) : null; }
             set
             {
                 if (value.HasValue)
@@ -1243,7 +1243,7 @@ namespace Zenlelio.Micro.Metadata
         /// <value>one of <see cref="DftWindowMode" />. Null value instead means "parent" or <see cref="DftWindowMode.Rectangular" />.</value>
         public DftWindowMode? WindowMode
         {
-            get { return HasWindowMode ? this.Storage.GetConvertedElementValue("WindowMode", DefaultDFTWindowMode) : (DftWindowMode?)null; }
+            get { return HasWindowMode ? this.Storage.GetConvertedElementValue("WindowMode", DefaultDFTWindowMode) : null; }
             set
             {
                 if (value.HasValue)
@@ -1274,7 +1274,7 @@ namespace Zenlelio.Micro.Metadata
         {
             // BlockShift uses GetValue rather than the element conversion used for the enum
             // properties, but both are gated by the same HasElement check.
-            get { return this.HasBlockShift ? this.GetValue("BlockShift", DefaultBlockShift) : (Boolean?)null; }
+            get { return this.HasBlockShift ? this.GetValue("BlockShift", DefaultBlockShift) : null; }
             set
             {
                 if (value.HasValue)
@@ -1303,7 +1303,7 @@ namespace Zenlelio.Micro.Metadata
         /// <value>Non negative number. Null value instead means "parent" or "width of image being processed".</value>
         public int? RefWidth
         {
-            get { return this.HasRefWidth ? this.GetValue("RefWidth", DefaultRefWidth) : (int?)null; }
+            get { return this.HasRefWidth ? this.GetValue("RefWidth", DefaultRefWidth) : null; }
             set
             {
                 if (value.HasValue)
