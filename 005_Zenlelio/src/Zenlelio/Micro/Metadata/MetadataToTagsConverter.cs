@@ -66,7 +66,7 @@ namespace Zenlelio.Micro.Metadata {
                 SetTagValue(zviTags, ZviTagIds.MultiChannelName            , channelSetting.Name);
                 // Packs the colour as R in the low byte, then G, then B, e.g. R 255, G 0, B 128
                 // gives 0x8000FF.
-                int color = (int) (channelSetting.Color.R | (channelSetting.Color.G << 8) | (channelSetting.Color.B << 16));
+                int color = channelSetting.Color.R | (channelSetting.Color.G << 8) | (channelSetting.Color.B << 16);
                 SetTagValue(zviTags, ZviTagIds.MultiChannelColor           , color);
                 SetTagValue(zviTags, ZviTagIds.MultiChannelWeight          , channelSetting.Weight);
 
