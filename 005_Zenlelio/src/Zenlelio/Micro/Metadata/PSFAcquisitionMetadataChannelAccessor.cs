@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Metadata
             string mode = this.channel.HasAcquisitionMode ? this.channel.AcquisitionMode : null;
             if (string.IsNullOrEmpty(mode))
             {
-                return this.channel.HasSpimIlluminationSettings || this.channel.HasSpimDetectionSettings ? Instrument.SPIMMicroscope : (Instrument?)null;
+                return this.channel.HasSpimIlluminationSettings || this.channel.HasSpimDetectionSettings ? Instrument.SPIMMicroscope : null;
             }
 
             if (Contains(mode, "SPIM") || Contains(mode, "LightSheet"))
