@@ -570,7 +570,7 @@ namespace Zenlelio.Micro.Metadata
 						paramStorage = Storage.AddElement("MultiviewParameter");
 					}
 
-					var mvp = new MultiviewParameter((object)value);
+					var mvp = new MultiviewParameter(value);
 					mvp.SaveToXml(paramStorage);
 				}
 			}
