@@ -1527,18 +1527,18 @@ namespace Zenlelio.Micro.Metadata
 
             // 0xFFFFFF (white) is the default and marks a channel with no color of its own; see
             // the gray mode below.
-            int rgbColor = GetTagValue(zviTags, ZviTagIds.MultiChannelColor, (int)0xFFFFFF);    // see DisplaychannelConstant.NegativeRGB);
+            int rgbColor = GetTagValue(zviTags, ZviTagIds.MultiChannelColor, 0xFFFFFF);    // see DisplaychannelConstant.NegativeRGB);
             // The tag packs the color as 0x00BBGGRR, so red is the low byte: 0x0000FF gives R=255,
             // G=0, B=0, and 0x00FF00 gives pure green.
             channelSetting.Color = System.Windows.Media.Color.FromRgb((byte)(rgbColor & 0xFF), (byte)((rgbColor & 0xFF00) >> 8), (byte)((rgbColor & 0xFF0000) >> 16));
             // White is not copied to the dimension channel or the original color, so an uncolored
             // channel leaves those unset.
-            if (rgbColor != (int)0xFFFFFF)
+            if (rgbColor != 0xFFFFFF)
             {
                 dimensionChannel.Color = channelSetting.Color;
                 channelSetting.OriginalColor = channelSetting.Color;
             }
-            channelSetting.ColorMode = rgbColor == (int)0xFFFFFF ? ChannelColorModes.None : ChannelColorModes.Custom;
+            channelSetting.ColorMode = rgbColor == 0xFFFFFF ? ChannelColorModes.None : ChannelColorModes.Custom;
             channelSetting.Weight = GetTagValue(zviTags, ZviTagIds.MultiChannelWeight, 1.0);
 
             double exposureTime = GetTagValue(zviTags, ZviTagIds.CameraExposureTimeValue, double.NaN);
