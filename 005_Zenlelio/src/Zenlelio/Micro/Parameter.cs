@@ -188,7 +188,7 @@ namespace Zenlelio.Micro
 			{
 				string s = GetMetadataValue("Maximum");
 				// Null when the entry is missing or holds null.
-				return s == null ? (double?) null : XmlConvert.ToDouble(s);
+				return s == null ? null : XmlConvert.ToDouble(s);
 			}
 			set
 			{
@@ -213,7 +213,7 @@ namespace Zenlelio.Micro
 			get
 			{
 				string s = GetMetadataValue("Minimum");
-				return s == null ? (double?) null : XmlConvert.ToDouble(s);
+				return s == null ? null : XmlConvert.ToDouble(s);
 			}
 			set
 			{
@@ -235,7 +235,7 @@ namespace Zenlelio.Micro
 			get
 			{
 				string s = GetMetadataValue("SmallChange");
-				return s == null ? (double?) null : XmlConvert.ToDouble(s);
+				return s == null ? null : XmlConvert.ToDouble(s);
 			}
 			set
 			{
@@ -257,7 +257,7 @@ namespace Zenlelio.Micro
 			get
 			{
 				string s = GetMetadataValue("LargeChange");
-				return s == null ? (double?) null : XmlConvert.ToDouble(s);
+				return s == null ? null : XmlConvert.ToDouble(s);
 			}
 			set
 			{
@@ -934,7 +934,7 @@ namespace Zenlelio.Micro
 					// Unrecognised status text maps to Unknown.
 					case "Status":
 						{
-							string statusString = st.GetAttributeValue(name, (string)null);
+							string statusString = st.GetAttributeValue(name, null);
 							if (statusString != null)
 							{
 								this.Status = StringToStatus(statusString);
