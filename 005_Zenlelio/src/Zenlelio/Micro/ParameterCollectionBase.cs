@@ -37,10 +37,10 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          NotifyCollectionChangedEventHandler changedEventHandler2 = (NotifyCollectionChangedEventHandler) Delegate.Combine((Delegate) changedEventHandler, (Delegate) value);
+          NotifyCollectionChangedEventHandler changedEventHandler2 = (NotifyCollectionChangedEventHandler) Delegate.Combine(changedEventHandler, value);
           comparand = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, changedEventHandler2, changedEventHandler);
         }
-        while ((object) comparand != (object) changedEventHandler);
+        while ((object) comparand != changedEventHandler);
       }
       remove
       {
@@ -49,10 +49,10 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          NotifyCollectionChangedEventHandler changedEventHandler2 = (NotifyCollectionChangedEventHandler) Delegate.Remove((Delegate) changedEventHandler, (Delegate) value);
+          NotifyCollectionChangedEventHandler changedEventHandler2 = (NotifyCollectionChangedEventHandler) Delegate.Remove(changedEventHandler, value);
           comparand = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, changedEventHandler2, changedEventHandler);
         }
-        while ((object) comparand != (object) changedEventHandler);
+        while ((object) comparand != changedEventHandler);
       }
     }
     public event PropertyChangedEventHandler PropertyChanged
@@ -64,10 +64,10 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Combine((Delegate) changedEventHandler, (Delegate) value);
+          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Combine(changedEventHandler, value);
           comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, changedEventHandler2, changedEventHandler);
         }
-        while ((object) comparand != (object) changedEventHandler);
+        while ((object) comparand != changedEventHandler);
       }
       remove
       {
@@ -76,10 +76,10 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Remove((Delegate) changedEventHandler, (Delegate) value);
+          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Remove(changedEventHandler, value);
           comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, changedEventHandler2, changedEventHandler);
         }
-        while ((object) comparand != (object) changedEventHandler);
+        while ((object) comparand != changedEventHandler);
       }
     }
     public event EventHandler<ValueChangedEventArgs> ParameterValueChanged
@@ -91,10 +91,10 @@ namespace Zenlelio.Micro
         do
         {
           eventHandler = comparand;
-          EventHandler<ValueChangedEventArgs> eventHandler2 = (EventHandler<ValueChangedEventArgs>) Delegate.Combine((Delegate) eventHandler, (Delegate) value);
+          EventHandler<ValueChangedEventArgs> eventHandler2 = (EventHandler<ValueChangedEventArgs>) Delegate.Combine(eventHandler, value);
           comparand = System.Threading.Interlocked.CompareExchange<EventHandler<ValueChangedEventArgs>>(ref this.parameterValueChanged, eventHandler2, eventHandler);
         }
-        while ((object) comparand != (object) eventHandler);
+        while ((object) comparand != eventHandler);
       }
       remove
       {
@@ -103,10 +103,10 @@ namespace Zenlelio.Micro
         do
         {
           eventHandler = comparand;
-          EventHandler<ValueChangedEventArgs> eventHandler2 = (EventHandler<ValueChangedEventArgs>) Delegate.Remove((Delegate) eventHandler, (Delegate) value);
+          EventHandler<ValueChangedEventArgs> eventHandler2 = (EventHandler<ValueChangedEventArgs>) Delegate.Remove(eventHandler, value);
           comparand = System.Threading.Interlocked.CompareExchange<EventHandler<ValueChangedEventArgs>>(ref this.parameterValueChanged, eventHandler2, eventHandler);
         }
-        while ((object) comparand != (object) eventHandler);
+        while ((object) comparand != eventHandler);
       }
     }
     /// <summary>
@@ -173,7 +173,7 @@ namespace Zenlelio.Micro
       if (eventHandler == null)
         return;
       // Raised on demand whatever the event-freeze state and whether or not the value changed.
-      eventHandler((object) this, new ValueChangedEventArgs(parameter.Name, parameter.Value));
+      eventHandler(this, new ValueChangedEventArgs(parameter.Name, parameter.Value));
     }
     void IPropertyChangedHandler.OnObservedObjectPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
@@ -185,7 +185,7 @@ namespace Zenlelio.Micro
         EventHandler<ValueChangedEventArgs> eventHandler = this.parameterValueChanged;
         IParameter parameter = sender as IParameter;
         if (parameter != null && eventHandler != null)
-          eventHandler((object) this, new ValueChangedEventArgs(parameter.Name, parameter.Value));
+          eventHandler(this, new ValueChangedEventArgs(parameter.Name, parameter.Value));
       }
       // Every item property change, Value included, is then forwarded through PropertyChanged with
       // the item as the original source.
@@ -208,11 +208,11 @@ namespace Zenlelio.Micro
       // This runs before the null test, so a frozen collection throws InvalidOperationException
       // even for null input.
       this.WritePreamble();
-      if ((object) otherParameter == null)
+      if (otherParameter == null)
         throw new ArgumentNullException("otherParameter");
-      IParameter parameter = (IParameter) this.Find(otherParameter.Name);
+      IParameter parameter = this.Find(otherParameter.Name);
       if (parameter != null)
-        parameter.Merge((IParameter) otherParameter);
+        parameter.Merge(otherParameter);
       else
         this.Add(otherParameter.Clone() as T);
     }
@@ -223,7 +223,7 @@ namespace Zenlelio.Micro
     public T Open(string name)
     {
       T obj = this.Find(name);
-      if ((object) obj == null)
+      if (obj == null)
       {
         obj = this.CreateItemInstance(name);
         this.Add(obj);
@@ -255,7 +255,7 @@ namespace Zenlelio.Micro
       // tell them apart.
       if (string.IsNullOrWhiteSpace(name))
         throw new ArgumentException("name");
-      IParameter parameter = (IParameter) this.Find(name);
+      IParameter parameter = this.Find(name);
       if (parameter != null)
         return parameter.Value;
       else
@@ -278,7 +278,7 @@ namespace Zenlelio.Micro
       IParameter parameter = sender as IParameter;
       if (parameter == null)
         return;
-      this.OnPropertyChanged(e.PropertyName, (object) parameter, (object) null);
+      this.OnPropertyChanged(e.PropertyName, parameter, null);
     }
     /// <summary>
     /// Called after every insert, remove, replace and clear. Does nothing here.
@@ -302,7 +302,7 @@ namespace Zenlelio.Micro
       this.UpdateActivationState();
       // An item added while routing is off is not observed until routing is switched on.
       if (this.IsEventRoutingEnabled)
-        this.StartListening((INotifyPropertyChanged) item);
+        this.StartListening(item);
       // Nothing is queued while events are frozen, so changes made in that period are never
       // announced.
       if (this.areEventsFrozen)
@@ -310,14 +310,14 @@ namespace Zenlelio.Micro
       // "Count" and "Item[]" are the property names data bindings watch for collection changes.
       this.OnPropertyChanged("Count");
       this.OnPropertyChanged("Item[]");
-      this.OnCollectionChanged(NotifyCollectionChangedAction.Add, (object) item, index);
+      this.OnCollectionChanged(NotifyCollectionChangedAction.Add, item, index);
     }
     protected override void ClearItems()
     {
       this.WritePreamble();
       this.CheckReentrancy();
       foreach (T obj in this)
-        this.StopListening((INotifyPropertyChanged) obj);
+        this.StopListening(obj);
       base.ClearItems();
       this.UpdateActivationState();
       if (this.areEventsFrozen)
@@ -336,14 +336,14 @@ namespace Zenlelio.Micro
       this.UpdateActivationState();
       // Unsubscribes whatever the routing state, since removing a handler that was never attached
       // has no effect.
-      this.StopListening((INotifyPropertyChanged) obj);
+      this.StopListening(obj);
       if (this.areEventsFrozen)
         return;
       this.OnPropertyChanged("Count");
       this.OnPropertyChanged("Item[]");
       if (this.collectionChanged == null)
         return;
-      this.OnCollectionChanged(NotifyCollectionChangedAction.Remove, (object) obj, index);
+      this.OnCollectionChanged(NotifyCollectionChangedAction.Remove, obj, index);
     }
     protected override void SetItem(int index, T item)
     {
@@ -351,17 +351,17 @@ namespace Zenlelio.Micro
       this.CheckReentrancy();
       T obj = this[index];
       // The replaced item is detached before the swap, so it stops forwarding its changes.
-      this.StopListening((INotifyPropertyChanged) obj);
+      this.StopListening(obj);
       base.SetItem(index, item);
       this.UpdateActivationState();
       if (this.isEventRoutingEnabled)
-        this.StartListening((INotifyPropertyChanged) item);
+        this.StartListening(item);
       if (this.areEventsFrozen)
         return;
       this.OnPropertyChanged("Item[]");
       if (this.collectionChanged == null)
         return;
-      this.OnCollectionChanged(NotifyCollectionChangedAction.Replace, (object) obj, (object) item, index);
+      this.OnCollectionChanged(NotifyCollectionChangedAction.Replace, obj, item, index);
     }
     protected abstract T CreateItemInstance(string name);
     protected void OnPropertyChanged(string propertyName, object originalSource, object userState)
@@ -372,7 +372,7 @@ namespace Zenlelio.Micro
       if (changedEventHandler == null)
         return;
       // Wrapping the arguments lets listeners tell which item raised the change.
-      changedEventHandler((object) this, (PropertyChangedEventArgs) new RoutedPropertyChangedEventArgs(propertyName, originalSource, userState));
+      changedEventHandler(this, new RoutedPropertyChangedEventArgs(propertyName, originalSource, userState));
     }
     protected virtual void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
     {
@@ -381,7 +381,7 @@ namespace Zenlelio.Micro
       NotifyCollectionChangedEventHandler changedEventHandler = this.collectionChanged;
       if (changedEventHandler == null)
         return;
-      changedEventHandler((object) this, e);
+      changedEventHandler(this, e);
     }
     protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
     {
@@ -390,7 +390,7 @@ namespace Zenlelio.Micro
       PropertyChangedEventHandler changedEventHandler = this.propertyChanged;
       if (changedEventHandler == null)
         return;
-      changedEventHandler((object) this, e);
+      changedEventHandler(this, e);
     }
     protected void OnPropertyChanged(string name)
     {
@@ -399,7 +399,7 @@ namespace Zenlelio.Micro
       PropertyChangedEventHandler changedEventHandler = this.propertyChanged;
       if (changedEventHandler == null)
         return;
-      changedEventHandler((object) this, new PropertyChangedEventArgs(name));
+      changedEventHandler(this, new PropertyChangedEventArgs(name));
     }
     protected void WritePreamble()
     {
@@ -415,7 +415,7 @@ namespace Zenlelio.Micro
       NotifyCollectionChangedEventHandler changedEventHandler = this.collectionChanged;
       if (changedEventHandler == null)
         return;
-      changedEventHandler((object) this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+      changedEventHandler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
     }
     private void OnCollectionChanged(NotifyCollectionChangedAction action, object oldItem, object newItem, int index)
     {
@@ -426,7 +426,7 @@ namespace Zenlelio.Micro
         return;
       // This method takes old before new, but the framework constructor takes new before old, so
       // the arguments are passed in swapped order.
-      changedEventHandler((object) this, new NotifyCollectionChangedEventArgs(action, newItem, oldItem, index));
+      changedEventHandler(this, new NotifyCollectionChangedEventArgs(action, newItem, oldItem, index));
     }
     private void OnCollectionChanged(NotifyCollectionChangedAction action, object item, int index)
     {
@@ -435,7 +435,7 @@ namespace Zenlelio.Micro
       NotifyCollectionChangedEventHandler changedEventHandler = this.collectionChanged;
       if (changedEventHandler == null)
         return;
-      changedEventHandler((object) this, new NotifyCollectionChangedEventArgs(action, item, index));
+      changedEventHandler(this, new NotifyCollectionChangedEventArgs(action, item, index));
     }
     private void CheckReentrancy()
     {
@@ -445,9 +445,9 @@ namespace Zenlelio.Micro
       foreach (T obj in this)
       {
         if (this.IsEventRoutingEnabled)
-          this.StartListening((INotifyPropertyChanged) obj);
+          this.StartListening(obj);
         else
-          this.StopListening((INotifyPropertyChanged) obj);
+          this.StopListening(obj);
       }
     }
     private void StartListening(INotifyPropertyChanged source)
