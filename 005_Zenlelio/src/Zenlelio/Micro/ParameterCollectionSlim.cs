@@ -34,12 +34,12 @@ namespace Zenlelio.Micro
       this.WritePreamble();
       // Keeps the current name when the storage has no Name attribute.
       this.Name = st.GetAttributeValue("Name", this.Name);
-      foreach (IXStorage xstorage in st.GetElements((string) null))
+      foreach (IXStorage xstorage in st.GetElements(null))
       {
         // Open reuses an existing parameter with that name, so loading into a filled collection
         // updates matching items and keeps the rest.
         ParameterSlim parameterSlim = this.Open(xstorage.Name);
-        xstorage.LoadElementData((IXPersistable) parameterSlim);
+        xstorage.LoadElementData(parameterSlim);
       }
     }
     protected override void SaveToXmlCore(IXStorage st)
@@ -48,7 +48,7 @@ namespace Zenlelio.Micro
       // Each element is named after its parameter, and LoadFromXmlCore reads that name back as the
       // key.
       foreach (IParameter parameter in this)
-        st.SaveAddElementData(parameter.Name, (IXPersistable) parameter);
+        st.SaveAddElementData(parameter.Name, parameter);
     }
   }
 }
