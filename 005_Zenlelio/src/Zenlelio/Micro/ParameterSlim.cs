@@ -46,10 +46,10 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Combine((Delegate) changedEventHandler, (Delegate) value);
+          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Combine(changedEventHandler, value);
           comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, changedEventHandler2, changedEventHandler);
         }
-        while ((object) comparand != (object) changedEventHandler);
+        while ((object) comparand != changedEventHandler);
       }
       remove
       {
@@ -58,10 +58,10 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Remove((Delegate) changedEventHandler, (Delegate) value);
+          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Remove(changedEventHandler, value);
           comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, changedEventHandler2, changedEventHandler);
         }
-        while ((object) comparand != (object) changedEventHandler);
+        while ((object) comparand != changedEventHandler);
       }
     }
     public string Name
@@ -144,14 +144,14 @@ namespace Zenlelio.Micro
     }
     IParameter IParameter.Clone()
     {
-      return (IParameter) this.Clone();
+      return this.Clone();
     }
     protected void OnPropertyChanged(string name)
     {
       PropertyChangedEventHandler changedEventHandler = this.propertyChanged;
       if (this.isFrozen || this.areEventsFrozen || changedEventHandler == null)
         return;
-      changedEventHandler((object) this, new PropertyChangedEventArgs(name));
+      changedEventHandler(this, new PropertyChangedEventArgs(name));
     }
     protected void OnSetValue(string value)
     {
@@ -164,7 +164,7 @@ namespace Zenlelio.Micro
       // The field is set directly, so no IsDirty notification goes with the Value one.
       this.isDirty = true;
       if (!this.areEventsFrozen && this.propertyChanged != null)
-        this.propertyChanged((object) this, ParameterSlim.ValueEventArgs);
+        this.propertyChanged(this, ParameterSlim.ValueEventArgs);
     }
     private void WritePreamble()
     {
