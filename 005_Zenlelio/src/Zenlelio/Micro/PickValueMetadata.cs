@@ -25,7 +25,7 @@ namespace Zenlelio.Micro
                     PropertyChangedEventHandler upcoming = (PropertyChangedEventHandler)System.Delegate.Combine(current, value);
                     initial = Interlocked.CompareExchange(ref this.propertyChanged, upcoming, current);
                 }
-                while ((object)initial != (object)current);
+                while ((object)initial != current);
             }
 
             remove
@@ -40,7 +40,7 @@ namespace Zenlelio.Micro
                     PropertyChangedEventHandler upcoming = (PropertyChangedEventHandler)System.Delegate.Remove(current, value);
                     initial = Interlocked.CompareExchange(ref this.propertyChanged, upcoming, current);
                 }
-                while ((object)initial != (object)current);
+                while ((object)initial != current);
             }
         }
 
