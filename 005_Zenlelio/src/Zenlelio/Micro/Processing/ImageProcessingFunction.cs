@@ -2452,7 +2452,7 @@ namespace Zenlelio.Micro.Processing
             // the key so it becomes a valid element name.
             XStorage storage = new XStorage(XmlConvert.EncodeName(this.Key.Replace(" ", string.Empty)));
             this.SaveToXml(storage);
-            targetFunction.LoadFromXml((IXStorage)storage);
+            targetFunction.LoadFromXml(storage);
         }
 
         /// <summary>
