@@ -90,10 +90,10 @@ namespace Zenlelio.Micro.Processing.Internal
          try
          {
             // calculate maximum pixels per tile based on reference rect for even distribution
-            long numProcesorPixels = (long)context.TilingReferenceRect.Width * (long)context.TilingReferenceRect.Height / Environment.ProcessorCount;
+            long numProcesorPixels = (long)context.TilingReferenceRect.Width * context.TilingReferenceRect.Height / Environment.ProcessorCount;
             // Tile size is the smaller of the configured maximum and an equal share per processor,
             // e.g. 4000x3000 on 8 cores gives 1,500,000 pixels unless MaxPixelsPerTile is lower.
-            int numOptimalPixelsPerTile = (int)Math.Min( (long)context.MaxPixelsPerTile, numProcesorPixels );
+            int numOptimalPixelsPerTile = (int)Math.Min( context.MaxPixelsPerTile, numProcesorPixels );
             // use at least 2048 pixels per tile
             numOptimalPixelsPerTile = Math.Max( 2048, numOptimalPixelsPerTile );
 
