@@ -89,10 +89,10 @@ namespace Zenlelio.Micro.Processing.Internal
          try
          {
             // calculate maximum voxels per block based on reference box for even distribution
-            long numProcesorVoxels = (long)context.TilingReferenceBox.Width * (long)context.TilingReferenceBox.Height * (long)context.TilingReferenceBox.Depth / Environment.ProcessorCount;
+            long numProcesorVoxels = (long)context.TilingReferenceBox.Width * context.TilingReferenceBox.Height * context.TilingReferenceBox.Depth / Environment.ProcessorCount;
             // Block size is the smaller of the configured maximum and an equal share of the box
             // per processor, e.g. 512x512x64 on 8 cores gives 2,097,152 voxels.
-            int numOptimalVoxelsPerBlock = (int)Math.Min( (long)context.MaxVoxelsPerBlock, numProcesorVoxels );
+            int numOptimalVoxelsPerBlock = (int)Math.Min( context.MaxVoxelsPerBlock, numProcesorVoxels );
             // use at least 4096 voxels per block
             numOptimalVoxelsPerBlock = Math.Max( 4096, numOptimalVoxelsPerBlock );
 
