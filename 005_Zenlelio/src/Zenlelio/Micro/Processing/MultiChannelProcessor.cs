@@ -483,7 +483,7 @@ namespace Zenlelio.Micro.Processing
                                                  reference.Bounds, // use inputImageDocument which might be bigger than the image document with only subset
                                                  reference.Bounds.GetContainedDimensions(false),
                                                  0,
-                                                 (ImageDimension[])null,
+                                                 null,
                                                  subsetInfo.IsIndexValid,
                                                  true);
 
