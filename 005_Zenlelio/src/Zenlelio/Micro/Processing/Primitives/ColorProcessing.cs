@@ -62,9 +62,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             double fRed, fGrn, fBlu, fHue, fSat, fLum, fMax, fMin, fDelta;
 
-            fRed = (double)red * BytePixelScale;
-            fGrn = (double)grn * BytePixelScale;
-            fBlu = (double)blu * BytePixelScale;
+            fRed = red * BytePixelScale;
+            fGrn = grn * BytePixelScale;
+            fBlu = blu * BytePixelScale;
 
             fMax = Math.Max(fRed, Math.Max(fGrn, fBlu));
             fMin = Math.Min(fRed, Math.Min(fGrn, fBlu));
@@ -119,9 +119,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             double fRed, fGrn, fBlu, fHue, fSat, fLum, fMax, fMin, fDelta;
 
-            fRed = (double)red * WordPixelScale;
-            fGrn = (double)grn * WordPixelScale;
-            fBlu = (double)blu * WordPixelScale;
+            fRed = red * WordPixelScale;
+            fGrn = grn * WordPixelScale;
+            fBlu = blu * WordPixelScale;
 
             fMax = Math.Max(fRed, Math.Max(fGrn, fBlu));
             fMin = Math.Min(fRed, Math.Min(fGrn, fBlu));
@@ -210,9 +210,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             double fRed, fGrn, fBlu, fHue, fSat, fLum, fMax, fMin, fDelta;
 
-            fRed = (double)red * WordPixelScale;
-            fGrn = (double)grn * WordPixelScale;
-            fBlu = (double)blu * WordPixelScale;
+            fRed = red * WordPixelScale;
+            fGrn = grn * WordPixelScale;
+            fBlu = blu * WordPixelScale;
 
             fMax = Math.Max(fRed, Math.Max(fGrn, fBlu));
             fMin = Math.Min(fRed, Math.Min(fGrn, fBlu));
