@@ -410,7 +410,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             if (size > 1)
             {
                 // For values −1 and 1: correction = 2/1, var = 2, stdev ≈ 1.414.
-                double correction = (double)size / (double)(size - 1);
+                double correction = (double)size / (size - 1);
 
                 var = d2 * correction;
                 stdev = Math.Sqrt(var);
