@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 		public double Count
 		{
-			get { return (this.isValid ? (double)this.size : double.NaN); }
+			get { return (this.isValid ? this.size : double.NaN); }
 		}
 
 		/// <summary>
@@ -180,8 +180,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 								max[0] = pixel;
 							}
 
-							sum1[0] += (double)pixel;
-							sum2[0] += (double)pixelSquared;
+							sum1[0] += pixel;
+							sum2[0] += pixelSquared;
 							sum3[0] += pixelSquared * pixel;
 							sum4[0] += pixelSquared * pixelSquared;
 						}
@@ -213,8 +213,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 									max[j] = pixel;
 								}
 
-								sum1[j] += (double)pixel;
-								sum2[j] += (double)pixelSquared;
+								sum1[j] += pixel;
+								sum2[j] += pixelSquared;
 								sum3[j] += pixelSquared * pixel;
 								sum4[j] += pixelSquared * pixelSquared;
 							}
@@ -251,8 +251,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 								max[0] = pixel;
 							}
 
-							sum1[0] += (double)pixel;
-							sum2[0] += (double)pixelSquared;
+							sum1[0] += pixel;
+							sum2[0] += pixelSquared;
 							sum3[0] += pixelSquared * pixel;
 							sum4[0] += pixelSquared * pixelSquared;
 						}
@@ -277,8 +277,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 								max[0] = pixel;
 							}
 
-							sum1[0] += (double)pixel;
-							sum2[0] += (double)pixelSquared;
+							sum1[0] += pixel;
+							sum2[0] += pixelSquared;
 							sum3[0] += pixelSquared * pixel;
 							sum4[0] += pixelSquared * pixelSquared;
 						}
@@ -309,8 +309,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 									max[j] = pixel;
 								}
 
-								sum1[j] += (double)pixel;
-								sum2[j] += (double)pixelSquared;
+								sum1[j] += pixel;
+								sum2[j] += pixelSquared;
 								sum3[j] += pixelSquared * pixel;
 								sum4[j] += pixelSquared * pixelSquared;
 							}
@@ -339,8 +339,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 									max[j] = pixel;
 								}
 
-								sum1[j] += (double)pixel;
-								sum2[j] += (double)pixelSquared;
+								sum1[j] += pixel;
+								sum2[j] += pixelSquared;
 								sum3[j] += pixelSquared * pixel;
 								sum4[j] += pixelSquared * pixelSquared;
 							}
@@ -378,8 +378,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 								max[0] = pixel;
 							}
 
-							sum1[0] += (double)pixel;
-							sum2[0] += (double)pixelSquared;
+							sum1[0] += pixel;
+							sum2[0] += pixelSquared;
 							sum3[0] += pixelSquared * pixel;
 							sum4[0] += pixelSquared * pixelSquared;
 						}
@@ -408,8 +408,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 									max[j] = pixel;
 								}
 
-								sum1[j] += (double)pixel;
-								sum2[j] += (double)pixelSquared;
+								sum1[j] += pixel;
+								sum2[j] += pixelSquared;
 								sum3[j] += pixelSquared * pixel;
 								sum4[j] += pixelSquared * pixelSquared;
 							}
@@ -446,8 +446,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 									max[j] = pixel;
 								}
 
-								sum1[j] += (double)pixel;
-								sum2[j] += (double)pixelSquared;
+								sum1[j] += pixel;
+								sum2[j] += pixelSquared;
 								sum3[j] += pixelSquared * pixel;
 								sum4[j] += pixelSquared * pixelSquared;
 							}
@@ -476,8 +476,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 									max[j] = pixel;
 								}
 
-								sum1[j] += (double)pixel;
-								sum2[j] += (double)pixelSquared;
+								sum1[j] += pixel;
+								sum2[j] += pixelSquared;
 								sum3[j] += pixelSquared * pixel;
 								sum4[j] += pixelSquared * pixelSquared;
 							}
@@ -554,7 +554,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 				return;
 			}
 
-			double size = (double)this.size;
+			double size = this.size;
 
 			// These are the raw moments E[x], E[x²], E[x³] and E[x⁴].
 			double mean = sum1 / size;
@@ -626,8 +626,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 
 				this.sum1 += (double)value * x;
 				this.sum2 += (double)value * x * x;
-				this.sum3 += (double)value * Math.Pow(x, 3);
-				this.sum4 += (double)value * Math.Pow(x, 4);
+				this.sum3 += value * Math.Pow(x, 3);
+				this.sum4 += value * Math.Pow(x, 4);
 			}
 
 			// now go to calculation
