@@ -159,7 +159,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 ThresholdMode = (UnsharpMaskThresholdMode)xsto.GetElementValue("ThresholdMode", (int)UnsharpMaskThresholdMode.Binary);
                 Strength = xsto.GetElementValue("Strength", 1.0);
                 // The Radius setter clamps the stored value to 1..MaxRadius.
-                Radius = (int)xsto.GetElementValue("Radius", 2);
+                Radius = xsto.GetElementValue("Radius", 2);
                 LowThreshold = xsto.GetElementValue("LowThreshold", 0.0);
                 HighThreshold = xsto.GetElementValue("HighThreshold", 100.0);
                 AutoContrastTolerance = xsto.GetElementValue("AutoContrastTolerance", 1.0);
@@ -768,7 +768,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     {
                         case PixelType.Gray8:
                         case PixelType.Gray16:
-                            diff = (double)((double)imageOutStat2.RedMax - (double)imageOutStat2.RedMin);
+                            diff = (double)((double)imageOutStat2.RedMax - imageOutStat2.RedMin);
                             // A flat output (max equal to min) keeps gain 1 to avoid dividing by
                             // zero.
                             if (diff > 0.0)
@@ -776,22 +776,22 @@ namespace Zenlelio.Micro.Processing.Primitives
                                 // Gain maps the output span onto the input span, and the offset
                                 // then aligns the minima. For example, input 10..200 and output
                                 // 0..230 give gain 190/230 ≈ 0.826 and offset 10.
-                                gain = ((double)this.imageInStats.RedMax - (double)this.imageInStats.RedMin) / diff;
+                                gain = ((double)this.imageInStats.RedMax - this.imageInStats.RedMin) / diff;
                             }
                             // Adding 0.5 before truncation rounds the scaled minimum to the
                             // nearest integer for nonnegative values.
-                            offset = this.imageInStats.RedMin - (int)((gain * (double)imageOutStat2.RedMin) + 0.5);
+                            offset = this.imageInStats.RedMin - (int)((gain * imageOutStat2.RedMin) + 0.5);
                             break;
                         case PixelType.Bgr24:
                         case PixelType.Bgr48:
                             if (IntensityOnly())
                             {
-                                diff = (double)((double)imageOutStat2.RedMax - (double)imageOutStat2.RedMin);
+                                diff = (double)((double)imageOutStat2.RedMax - imageOutStat2.RedMin);
                                 if (diff > 0.0)
                                 {
-                                    gain = ((double)this.imageInStats.RedMax - (double)this.imageInStats.RedMin) / diff;
+                                    gain = ((double)this.imageInStats.RedMax - this.imageInStats.RedMin) / diff;
                                 }
-                                offset = this.imageInStats.RedMin - (int)((gain * (double)imageOutStat2.RedMin) + 0.5);
+                                offset = this.imageInStats.RedMin - (int)((gain * imageOutStat2.RedMin) + 0.5);
                             }
                             else
                             {
@@ -800,12 +800,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                                 ushort ovMin = Math.Min(imageOutStat2.RedMin, Math.Min(imageOutStat2.GreenMin, imageOutStat2.BlueMin));
                                 ushort ovMax = Math.Max(imageOutStat2.RedMax, Math.Max(imageOutStat2.GreenMax, imageOutStat2.BlueMax));
 
-                                diff = (double)((double)ovMax - (double)ovMin);
+                                diff = (double)((double)ovMax - ovMin);
                                 if (diff > 0.0)
                                 {
-                                    gain = ((double)ivMax - (double)ivMin) / diff;
+                                    gain = ((double)ivMax - ivMin) / diff;
                                 }
-                                offset = ivMin - (int)((gain * (double)ovMin) + 0.5);
+                                offset = ivMin - (int)((gain * ovMin) + 0.5);
                             }
                             break;
                     }
@@ -847,7 +847,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 for (int j = 0; j < num; j++)
                 {
-                    thresholdFactor[i + j] = (double)((count - j - 1)) / (double)count;
+                    thresholdFactor[i + j] = (double)((count - j - 1)) / count;
                 }
                 i += num;
             }
@@ -867,7 +867,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 for (int j = 0; j < num; j++)
                 {
-                    thresholdFactor[i + j] = (double)((count - j - 1)) / (double)count;
+                    thresholdFactor[i + j] = (double)((count - j - 1)) / count;
                 }
                 i += num;
             }
@@ -926,7 +926,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     {
                         // Below minThreshold the gain is weighted by the factor table instead of
                         // being cut off completely.
-                        double myGainB = (gain * thresholdFactor[(int)difference]);
+                        double myGainB = (gain * thresholdFactor[difference]);
                         newValue = stretchOffset + ((inPixel) * (myGainB + 1.0) - ((blurPixel) * myGainB));
                     }
                     else if (difference > maxThreshold)
@@ -934,7 +934,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         double myGainB = (gain * maxThreshold / difference);
                         // Above maxThreshold the result is blended between the capped gain and the
                         // full gain by the factor table; a factor of 0 leaves the plain cap.
-                        double myGainC = myGainB + (gain - myGainB) * thresholdFactor[(int)difference];
+                        double myGainC = myGainB + (gain - myGainB) * thresholdFactor[difference];
                         newValue = stretchOffset + ((inPixel) * (myGainC + 1.0) - ((blurPixel) * myGainC));
                     }
                     else
