@@ -855,7 +855,7 @@ namespace Zenlelio.Micro.Processing
 				// A document this function already holds a lock on is skipped, so calling this
 				// twice, or listing the same document under two inputs, never asks for a second
 				// lock from the same owner. Inputs that resolve to no document are ignored.
-				if (doc != null && !doc.DocumentLocks.Any(documentLock => documentLock.Owner == (object)function))
+				if (doc != null && !doc.DocumentLocks.Any(documentLock => documentLock.Owner == function))
 				{
 					var docLock = doc.BeginUpdate(function, function.ToString(), lockInfo);
 					if (docLock != null)
