@@ -370,7 +370,7 @@ namespace Zenlelio.Micro.Processing
         protected override void LoadFromXmlCore(IXStorage storage)
         {
             // A missing or empty value keeps the current folder.
-            string targetFolder = storage.GetElementValue("TargetFolder", (string)null);
+            string targetFolder = storage.GetElementValue("TargetFolder", null);
             if (!string.IsNullOrEmpty(targetFolder)) TargetFolder = new DirectoryInfo(targetFolder);
 
             // Any stored text other than "Group", including a missing value, loads as Single.
