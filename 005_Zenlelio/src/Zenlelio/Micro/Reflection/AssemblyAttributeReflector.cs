@@ -250,7 +250,7 @@ namespace Zenlelio.Micro.Reflection
                     var plugInTypes = GetTypesForAttribute(typeof(PlugInAttribute));
                     foreach (TypeInformation info in plugInTypes.Values)
                     {
-                        var attribute = info.Attribute as PlugInAttribute;
+                        var attribute = info.Attribute;
                         if (attribute != null)
                         {
                             string key_ = attribute.ContractName;
@@ -385,7 +385,7 @@ namespace Zenlelio.Micro.Reflection
             if (types != null)
                 foreach (TypeInformation info in types.Values)
                 {
-                    var attribute = info.Attribute as PlugInAttribute;
+                    var attribute = info.Attribute;
                     // The cast assumes every entry in the contract map holds a PlugInAttribute.
                     // This is true because the map is filled only from PlugInAttribute entries.
                     if (key == attribute.Key)
@@ -515,7 +515,7 @@ namespace Zenlelio.Micro.Reflection
                 {
                     foreach (TypeInformation info in types.Values)
                     {
-                        var attribute = info.Attribute as PlugInAttribute;
+                        var attribute = info.Attribute;
                         if (attribute != null && attribute.Key == elements[i].Name)
                         {
                             Type type = info.GetTypeInstance();
@@ -546,7 +546,7 @@ namespace Zenlelio.Micro.Reflection
             {
                 foreach (TypeInformation info in types.Values)
                 {
-                    var attribute = info.Attribute as PlugInAttribute;
+                    var attribute = info.Attribute;
                     if (attribute != null && info.TypeName == data.GetType().FullName)
                     {
                         targetStorage.SaveAddElementData(attribute.Key, data);
@@ -1066,10 +1066,10 @@ namespace Zenlelio.Micro.Reflection
             void IXPersistable.LoadFromXml(IXStorage st) {
                 if (st.HasAttributes) {
                     AssemblyFileName = st.GetAttributeValue("AssemblyFileName", AssemblyFileName);
-                    var sGuid = st.GetAttributeValue("Guid", (string)null);
+                    var sGuid = st.GetAttributeValue("Guid", null);
                     if (!string.IsNullOrEmpty(sGuid))
                         guid = new Guid(sGuid);
-                    sGuid = st.GetAttributeValue("ManifestResourceNames", (string)null);
+                    sGuid = st.GetAttributeValue("ManifestResourceNames", null);
                     if (!string.IsNullOrEmpty(sGuid))
                         manifestResourceNames = PropertyConverter.GetStringCollectionFromString(sGuid, manifestResourceNames);
                 }
