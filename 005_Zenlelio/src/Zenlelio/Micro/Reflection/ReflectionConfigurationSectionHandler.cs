@@ -399,7 +399,7 @@ namespace Zenlelio.Micro.Reflection
 
             // A missing or empty attribute leaves Devices unchanged, and after the internal
             // constructor that means null.
-            string devices = st.GetAttributeValue("Devices", (string)null);
+            string devices = st.GetAttributeValue("Devices", null);
             if (!string.IsNullOrEmpty(devices))
             {
                 this.Devices = Zenlelio.Micro.Utilities.PropertyConverter.GetStringCollectionFromString(devices, new System.Collections.Specialized.StringCollection());
@@ -505,7 +505,7 @@ namespace Zenlelio.Micro.Reflection
             
             this.Device = st.GetAttributeValue("Device", this.Device);
             
-            string devices = st.GetAttributeValue("Devices", (string)null);
+            string devices = st.GetAttributeValue("Devices", null);
             if (!string.IsNullOrEmpty(devices))
             {
                 this.Devices = Zenlelio.Micro.Utilities.PropertyConverter.GetStringCollectionFromString(devices, new System.Collections.Specialized.StringCollection());
@@ -845,7 +845,7 @@ namespace Zenlelio.Micro.Reflection
 
             if (this.IsCustom)
             {
-                storage.SetAttributeValue("IsCustom", (object)this.IsCustom);
+                storage.SetAttributeValue("IsCustom", this.IsCustom);
             }
         }
 
@@ -979,7 +979,7 @@ namespace Zenlelio.Micro.Reflection
 
             if (this.IsSupported)
             {
-                st.SetAttributeValue("IsSupported", (object)this.IsSupported);
+                st.SetAttributeValue("IsSupported", this.IsSupported);
             }
         }
     }
@@ -1147,7 +1147,7 @@ namespace Zenlelio.Micro.Reflection
 
             if (this.IsCalibrationWizard != false)
             {
-                storage.SetAttributeValue("IsCalibrationWizard", (object)this.IsCalibrationWizard);
+                storage.SetAttributeValue("IsCalibrationWizard", this.IsCalibrationWizard);
             }
 
             // Calibration is the default and is not written. Loading keeps the current value,
