@@ -63,7 +63,7 @@ namespace Zenlelio.Micro.Reflection
         {
             base.OnLoadFromXml(storage);
 
-            this.viewerTypeString = storage.GetAttributeValue("ViewerType", (string)null);
+            this.viewerTypeString = storage.GetAttributeValue("ViewerType", null);
         }
     }
 }
