@@ -220,7 +220,7 @@ namespace Zenlelio.Micro.Security
       isDeletable = st.GetAttributeValue("IsDeletable", isDeletable);
       sid = st.GetAttributeValue("SID", sid);
 
-      string usersToken = st.GetAttributeValue("Users", (string)null);
+      string usersToken = st.GetAttributeValue("Users", null);
       if (!string.IsNullOrEmpty(usersToken))
       {
         // Empty entries from stray commas are skipped, and ids that cannot be parsed are dropped
@@ -260,7 +260,7 @@ namespace Zenlelio.Micro.Security
       // False is not written, since it is the default when the attribute is missing on load.
       if (isDeletable)
       {
-        st.SetAttributeValue("IsDeletable", (object)isDeletable);
+        st.SetAttributeValue("IsDeletable", isDeletable);
       }
 
       if (!string.IsNullOrEmpty(sid))
