@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.UI.Configuration
     [Serializable()]
     public class UIToolBarItem : FrameworkElement, IObbevikConfigure
     {
-        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(UIToolBarItem), new UIPropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(UIToolBarItem), new UIPropertyMetadata(null));
 
         [NonSerialized()]
         private ConfigNode configNode = new ConfigNode();
