@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Utilities
 			get
 				{
 				Bucket bucket;
-				return buckets.TryGetValue(key, out bucket) ? (IEnumerable <TItem>)bucket : Enumerable.Empty <TItem>();
+				return buckets.TryGetValue(key, out bucket) ? bucket : Enumerable.Empty <TItem>();
 				}
 			}
 		#endregion // Properties
@@ -163,7 +163,7 @@ namespace Zenlelio.Micro.Utilities
 
 	IEnumerator <IGrouping <TKey, TItem>> IEnumerable <IGrouping <TKey, TItem>>.GetEnumerator()
 		{
-		return (IEnumerator <IGrouping <TKey, TItem>>)this.buckets.Values.GetEnumerator();
+		return this.buckets.Values.GetEnumerator();
 		}
 
 	IEnumerator IEnumerable.GetEnumerator()
