@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Utilities
             Options options = Options.Instance;
             if (string.IsNullOrEmpty(dialog.InitialDirectory))
             {
-                string folder = options.GetValue(folderOptionKey, (string)null);
+                string folder = options.GetValue(folderOptionKey, null);
                 if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
                 {
                     dialog.InitialDirectory = folder;
