@@ -227,10 +227,10 @@ public static class Int32RectExtensions
         if (r.IsEmpty) return Int32Rect.Empty;
 
         return new Int32Rect(
-            (int)Math.Ceiling((double)r.X * scaleX),
-            (int)Math.Ceiling((double)r.Y * scaleY),
-            (int)Math.Ceiling((double)r.Width * scaleX),
-            (int)Math.Ceiling((double)r.Height * scaleY));
+            (int)Math.Ceiling(r.X * scaleX),
+            (int)Math.Ceiling(r.Y * scaleY),
+            (int)Math.Ceiling(r.Width * scaleX),
+            (int)Math.Ceiling(r.Height * scaleY));
     }
 
     /// <summary>
@@ -248,10 +248,10 @@ public static class Int32RectExtensions
         if (r.IsEmpty) return Int32Rect.Empty;
 
         return new Int32Rect(
-            (int)Math.Floor((double)r.X * scaleX),
-            (int)Math.Floor((double)r.Y * scaleY),
-            (int)Math.Floor((double)r.Width * scaleX),
-            (int)Math.Floor((double)r.Height * scaleY));
+            (int)Math.Floor(r.X * scaleX),
+            (int)Math.Floor(r.Y * scaleY),
+            (int)Math.Floor(r.Width * scaleX),
+            (int)Math.Floor(r.Height * scaleY));
     }
 
     /// <summary>
