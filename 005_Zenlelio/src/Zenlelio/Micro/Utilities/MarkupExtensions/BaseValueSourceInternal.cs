@@ -10,30 +10,30 @@ namespace Zenlelio.Micro.Utilities.MarkupExtensions
         /// The numeric order is the priority order: a higher value wins over a lower one, so
         /// inserting or renumbering members changes which value source takes precedence.
         /// </summary>
-        Unknown = (short)0,
+        Unknown = 0,
         /// <summary>
         /// 依赖对象的属性值，该值是某个属性的状态元数据属性（属性元数据属性）的结果
         /// </summary>
-        Default = (short)1,
-        Inherited = (short)2,
-        ThemeStyle = (short)3,
-        ThemeStyleTrigger = (short)4,
-        Style = (short)5,
-        TemplateTrigger = (short)6,
-        StyleTrigger = (short)7,
-        ImplicitReference = (short)8,
+        Default = 1,
+        Inherited = 2,
+        ThemeStyle = 3,
+        ThemeStyleTrigger = 4,
+        Style = 5,
+        TemplateTrigger = 6,
+        StyleTrigger = 7,
+        ImplicitReference = 8,
         /// <summary>
         /// 该值来自模板用法的指定属性，从中提供值
         /// </summary>
-        ParentTemplate = (short)9,
+        ParentTemplate = 9,
         /// <summary>
         /// 该值来自模板使用的触发属性，从中提供值
         /// </summary>
-        ParentTemplateTrigger = (short)10,
+        ParentTemplateTrigger = 10,
         /// <summary>
         /// Local is the highest value, so a locally set value outranks every style, theme and
         /// template source listed above.
         /// </summary>
-        Local = (short)11
+        Local = 11
     }
 }
