@@ -1238,7 +1238,7 @@ public static class PropertyConverter
     /// <param name="value">if set to <c>true</c> [value].</param>
     public static string GetInvariantStringFromBoolean(this bool value)
     {
-        return ((string)CachedBooleanConverter.ConvertToInvariantString(value)).ToLowerInvariant();
+        return CachedBooleanConverter.ConvertToInvariantString(value).ToLowerInvariant();
     }
 
     /// <summary>
@@ -1268,7 +1268,7 @@ public static class PropertyConverter
 
     public static string GetInvariantStringFromDouble(this double value, int digits)
     {
-        return (string)CachedDoubleConverter.ConvertToInvariantString(Math.Round(value, digits));
+        return CachedDoubleConverter.ConvertToInvariantString(Math.Round(value, digits));
     }
 
     /// <summary>
@@ -1378,7 +1378,7 @@ public static class PropertyConverter
     /// <param name="value">The value.</param>
     public static string GetInvariantStringFromInt32(this int value)
     {
-        return (string)CachedInt32Converter.ConvertToInvariantString(value);
+        return CachedInt32Converter.ConvertToInvariantString(value);
     }
 
     /// <summary>
@@ -1472,7 +1472,7 @@ public static class PropertyConverter
     public static string GetInvariantStringFromColor(this Color value)
     {
         var target = Color.FromArgb(value.A, value.R, value.G, value.B);
-        return (string)ColorCache.CachedColorConverter.ConvertToInvariantString(
+        return ColorCache.CachedColorConverter.ConvertToInvariantString(
             target);
     }
 
@@ -1484,7 +1484,7 @@ public static class PropertyConverter
         }
         var conv = new PointCollectionConverter();
 
-        return (string)conv.ConvertToInvariantString(value);
+        return conv.ConvertToInvariantString(value);
     }
     
     public static string GetInvariantStringFromPointCollection(ObservableCollection<Point> value)
@@ -1500,7 +1500,7 @@ public static class PropertyConverter
             target.Add(point);
         }
 
-        return (string)conv.ConvertToInvariantString(target);
+        return conv.ConvertToInvariantString(target);
     }
 
     public static string GetInvariantStringFromPointCollection(ObservablePointCollection value)
@@ -1511,7 +1511,7 @@ public static class PropertyConverter
         }
 
         var converter = new ObservablePointCollectionConverter();
-        return (string)converter.ConvertToInvariantString(value);
+        return converter.ConvertToInvariantString(value);
     }
     
     public static string GetInvariantStringFromPointCollection(ObservablePointCollection value, int digits)
@@ -1522,7 +1522,7 @@ public static class PropertyConverter
         }
 
         var converter = new ObservablePointCollectionConverter { Digits = digits };
-        return (string)converter.ConvertToInvariantString(value);
+        return converter.ConvertToInvariantString(value);
     }
     
     public static string GetInvariantStringFromPointCollection(IList<Point> value, int? digits = null)
