@@ -271,7 +271,7 @@ public static class RectangleExtensions
     {
         // Widening before multiplying keeps large images from overflowing Int32: 50000 × 50000 =
         // 2.5e9.
-        return (Int64)r.Width * (Int64)r.Height;
+        return (Int64)r.Width * r.Height;
     }
 
 
