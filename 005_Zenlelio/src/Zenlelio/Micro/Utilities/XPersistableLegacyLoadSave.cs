@@ -61,7 +61,7 @@ namespace Zenlelio.Micro.Utilities
             TypesCollection types = AssemblyAttributeReflector.Instance.GetTypesForPlugIn("XPersistableLegacyLoadSave");
             foreach (var pair in types)
             {
-                PlugInAttribute plugIn = pair.Value.Attribute as PlugInAttribute;
+                PlugInAttribute plugIn = pair.Value.Attribute;
                 if( plugIn == null )
                     continue;
 
