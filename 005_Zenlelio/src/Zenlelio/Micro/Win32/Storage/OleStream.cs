@@ -67,7 +67,7 @@ namespace Zenlelio.Micro.Win32.Storage
 				System.Runtime.InteropServices.ComTypes.STATSTG sts;
 				COMStream.Stat(out sts, (int)NativeMethods.ULBehavior.STATFLAG_NONAME);
 
-				return (long)sts.cbSize;
+				return sts.cbSize;
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace Zenlelio.Micro.Win32.Storage
 				int i;
 
 				int* pCB = &i;
-				COMStream.Write(buffer, (int)buffer.Length, new IntPtr(pCB));
+				COMStream.Write(buffer, buffer.Length, new IntPtr(pCB));
 
 				return i;
 			}
@@ -500,7 +500,7 @@ namespace Zenlelio.Micro.Win32.Storage
 				result = 0;
                 break;
 			case (short)VARTYPE.VT_I2:
-				result = (int)ReadI2();
+				result = ReadI2();
                 break;
 			case (short)VARTYPE.VT_NULL:
 				result = ReadI2();
@@ -536,7 +536,7 @@ namespace Zenlelio.Micro.Win32.Storage
                 }
 				break;
 			case (short)VARTYPE.VT_EMPTY:
-				result = ( double )0;
+				result = 0;
                 break;
 			case (short)VARTYPE.VT_I4:
 				result = ReadI4();
@@ -551,7 +551,7 @@ namespace Zenlelio.Micro.Win32.Storage
 			case (short)VARTYPE.VT_DISPATCH:
 			case (short)VARTYPE.VT_UNKNOWN:
 				ReadSerializedObject();
-				result = ( double )0;
+				result = 0;
                 break;
 			case (short)VARTYPE.VT_I2:
 				result = ReadI2();
@@ -641,19 +641,19 @@ namespace Zenlelio.Micro.Win32.Storage
 				obj = asDate;
 				break;
 			case (short)VARTYPE.VT_R8:
-				obj = (double)(ReadR8());
+				obj = ReadR8();
 				break;
 			case (short)VARTYPE.VT_BOOL:
-				obj = (bool)(ReadBool());
+				obj = ReadBool();
 				break;
 			case (short)VARTYPE.VT_STORED_OBJECT:
-				obj = (string)ReadBSTR();
+				obj = ReadBSTR();
 				break;
 			case (short)VARTYPE.VT_BLOB_OBJECT:
 				rowsetCLSIDSize = ReadI4();
 				int read;
 				byte[] rowsetCLSID = Read((int)rowsetCLSIDSize, out read);
-				obj = (byte[])rowsetCLSID;
+				obj = rowsetCLSID;
 				break;
 			case (short)VARTYPE.VT_EMPTY:
 				obj = null;
@@ -1052,7 +1052,7 @@ namespace Zenlelio.Micro.Win32.Storage
 			int result;
 			if (string.IsNullOrEmpty(s))
 			{
-				result = WriteI4((int)2);
+				result = WriteI4(2);
 			}
 			else
 			{
