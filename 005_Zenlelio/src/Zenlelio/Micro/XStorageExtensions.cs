@@ -1218,7 +1218,7 @@ namespace Zenlelio.Micro
     {
       // The element text is resolved through Type.GetType. The result is null when the name does
       // not resolve to a loadable type.
-      var elem = st.GetElementValue(name, (string)null);
+      var elem = st.GetElementValue(name, null);
       return elem != null ? ConvertString2Type(elem) : defaultValue;
     }
 
