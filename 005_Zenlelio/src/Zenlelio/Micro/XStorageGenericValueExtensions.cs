@@ -13,7 +13,7 @@ namespace Zenlelio.Micro
         /// </summary>
         public static string GetElementValue(this IXStorage st, string name)
         {
-            return st.GetElementValue(name, (string)null);
+            return st.GetElementValue(name, null);
         }
 
         /// <summary>
@@ -48,13 +48,13 @@ namespace Zenlelio.Micro
             }
             else if (typeof(T).IsEnum)
             {
-                string text = st.GetAttributeValue(name, (string)null);
+                string text = st.GetAttributeValue(name, null);
                 value = string.IsNullOrEmpty(text) ? defaultValue : Enum.Parse(typeof(T), text, true);
             }
             else
             {
                 // Other types are read from the text, in the invariant culture.
-                string text = st.GetAttributeValue(name, (string)null);
+                string text = st.GetAttributeValue(name, null);
                 value = string.IsNullOrEmpty(text) ? defaultValue : Convert.ChangeType(text, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
 
@@ -140,13 +140,13 @@ namespace Zenlelio.Micro
             }
             else if (typeof(T).IsEnum)
             {
-                string text = st.GetElementValue(name, (string)null);
+                string text = st.GetElementValue(name, null);
                 value = string.IsNullOrEmpty(text) ? defaultValue : Enum.Parse(typeof(T), text, true);
             }
             else
             {
                 // Other types are read from the text, in the invariant culture.
-                string text = st.GetElementValue(name, (string)null);
+                string text = st.GetElementValue(name, null);
                 value = string.IsNullOrEmpty(text) ? defaultValue : Convert.ChangeType(text, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
 
