@@ -138,8 +138,7 @@ namespace CyriTix.Codecs
             // Read is repeated until length bytes arrive or the stream ends; any bytes not filled
             // stay zero in the returned stream.
             ZisRawSegment.ReadFully(stream, bytes);
-            MemoryStream result = new MemoryStream(bytes);
-            return result;
+            return new MemoryStream(bytes);
         }
 
         //-----------------------------------------------------
