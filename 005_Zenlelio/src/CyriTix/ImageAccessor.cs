@@ -86,8 +86,7 @@ namespace CyriTix
         public FrameworkElement GetVisual(SubsetBounds bounds, DisplaySetting displaySetting, double scale)
         {
             BitmapSource image = GetBitmapSource(bounds, displaySetting, scale);
-            var result = new Image { Source = image };
-            return result;
+            return new Image { Source = image };
         }
 
         /// <summary>
@@ -257,8 +256,7 @@ namespace CyriTix
                 displaySetting = Container != null ? Container.Metadata.DisplaySetting : new DisplaySetting();
             }
 
-            BitmapSource result = displaySetting.GetBitmapSource(this, bounds, scale);
-            return result;
+            return displaySetting.GetBitmapSource(this, bounds, scale);
         }
 
 
@@ -2845,8 +2843,7 @@ namespace CyriTix
         /// </returns>
         public override string ToString()
         {
-            var result = this.GetHashCode().ToString() + ": " + localBounds.ToString();
-            return result;
+            return this.GetHashCode().ToString() + ": " + localBounds.ToString();
         }
 
         /// <summary>
