@@ -103,8 +103,7 @@ namespace CyriTix
       // A missing attribute, or one that cannot be parsed, reads as false.
       if (val != null)
       {
-        bool b = PropertyConverter.GetBooleanFromString(val.ToString(), false);
-        return b;
+        return PropertyConverter.GetBooleanFromString(val.ToString(), false);
       }
       return false;
     }
