@@ -666,8 +666,7 @@ namespace CyriTix.View
 
 				// An absent unit element reads as an empty string; the setter creates the storage
 				// node on first write.
-				string result = this.channelUnit.GetElementValue("UnitI", string.Empty);
-				return result;
+				return this.channelUnit.GetElementValue("UnitI", string.Empty);
 			}
 
 			set
