@@ -1413,8 +1413,7 @@ namespace Zenlelio.Micro.Data
         public virtual double CalculateMinimumNeededSize()
         {
             // The base axis needs no room; derived axes override this.
-            double retVal = 0.0;
-            return retVal;
+            return 0.0;
         }
 
         /// <summary>
