@@ -785,8 +785,7 @@ namespace Zenlelio.Micro.Data
 			Pair<string, string> formatData = GetSuggestedDistanceUnitAndFormat(unitItem);
 			string unitString = formatData.First;
 			string formatString = formatData.Second;
-			FormattedValue result = unitItem.GetFormattedValue(unitString, formatString, CultureInfo.CurrentCulture);
-			return result;
+			return unitItem.GetFormattedValue(unitString, formatString, CultureInfo.CurrentCulture);
 		}
 
 		/// <summary>
@@ -1502,8 +1501,7 @@ namespace Zenlelio.Micro.Data
 			string unitStringY = GetSuggestedDistanceUnitWithMicronsAsMinimum(unitItemY);
 			FormattedValue valueX = unitItemX.GetFormattedValue(unitStringX, "N2", CultureInfo.CurrentCulture);
 			FormattedValue valueY = unitItemY.GetFormattedValue(unitStringY, "N2", CultureInfo.CurrentCulture);
-			string result = valueX + " x " + valueY;
-			return result;
+			return valueX + " x " + valueY;
 		}
 
 		private static string GetImageBitDepth(ImageDocument document)
