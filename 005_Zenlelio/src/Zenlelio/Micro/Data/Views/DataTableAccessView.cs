@@ -1403,8 +1403,7 @@ namespace Zenlelio.Micro.Data.Views
             }
             else
             {
-                TableDocument t = table.Copy();
-                return t;
+                return table.Copy();
             }
 
         }
@@ -1439,8 +1438,7 @@ namespace Zenlelio.Micro.Data.Views
             }
             else
             {
-                TableDocument t = table.Copy();
-                return t;
+                return table.Copy();
             }
 
         }
