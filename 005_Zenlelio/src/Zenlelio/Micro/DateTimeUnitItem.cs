@@ -116,8 +116,7 @@ namespace Zenlelio.Micro
 
         protected override MetadataListItemCollection GetAvailableUnitFormatsCore()
         {
-            MetadataListItemCollection list = new MetadataListItemCollection();
-            return list;
+            return new MetadataListItemCollection();
         }
 
         #endregion UnitItem overrides
