@@ -90,8 +90,7 @@ namespace Zenlelio.Micro.Diagnostics
       // Returns null when the provider or the logger creation service is missing instead of
       // throwing.
       var creatorService = asp?.TryGetService<ICreateILoggerService>();
-      var result = creatorService?.GetLogger(this.ownerType);
-      return result;
+      return creatorService?.GetLogger(this.ownerType);
     }
   }
 }
