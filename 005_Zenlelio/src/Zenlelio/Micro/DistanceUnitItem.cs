@@ -229,8 +229,7 @@ namespace Zenlelio.Micro
 
         public static DistanceUnitItem FromMeters(double meters)
         {
-            DistanceUnitItem item = new DistanceUnitItem(meters);
-            return item;
+            return new DistanceUnitItem(meters);
         }
 
         /// <summary>
@@ -238,69 +237,58 @@ namespace Zenlelio.Micro
         /// </summary>
         public static DistanceUnitItem FromPerMeters(double perMeters)
         {
-            DistanceUnitItem item = new DistanceUnitItem(perMeters, true);
-            return item;
+            return new DistanceUnitItem(perMeters, true);
         }
 
         public static DistanceUnitItem FromCentimeters(double centimeters)
         {
-            DistanceUnitItem item = new DistanceUnitItem(centimeters * 0.01);
-            return item;
+            return new DistanceUnitItem(centimeters * 0.01);
         }
 
         public static DistanceUnitItem FromMillimeters(double millimeters)
         {
-            DistanceUnitItem item = new DistanceUnitItem(millimeters * 0.001);
-            return item;
+            return new DistanceUnitItem(millimeters * 0.001);
         }
 
         public static DistanceUnitItem FromPerMillimeters(double perMillimeters)
         {
             // Per-millimeter scales up to per-meter: 2 mm⁻¹ is 2000 m⁻¹.
-            DistanceUnitItem item = new DistanceUnitItem(perMillimeters * 1000.0, true);
-            return item;
+            return new DistanceUnitItem(perMillimeters * 1000.0, true);
         }
 
         public static DistanceUnitItem FromMicrometers(double micrometers)
         {
-            DistanceUnitItem item = new DistanceUnitItem(micrometers * 0.000001);
-            return item;
+            return new DistanceUnitItem(micrometers * 0.000001);
         }
 
         public static DistanceUnitItem FromPerMicrometers(double perMicrometers)
         {
-            DistanceUnitItem item = new DistanceUnitItem(perMicrometers * 1000000.0, true);
-            return item;
+            return new DistanceUnitItem(perMicrometers * 1000000.0, true);
         }
 
         public static DistanceUnitItem FromNanometers(double nanometers)
         {
-            DistanceUnitItem item = new DistanceUnitItem(nanometers * 1E-9);
-            return item;
+            return new DistanceUnitItem(nanometers * 1E-9);
         }
 
         public static DistanceUnitItem FromPicometers(double picometers)
         {
-            DistanceUnitItem item = new DistanceUnitItem(picometers * 1E-12);
-            return item;
+            return new DistanceUnitItem(picometers * 1E-12);
         }
 
         public static DistanceUnitItem FromPerNanometers(double perNanometers)
         {
-            DistanceUnitItem item = new DistanceUnitItem(perNanometers * 1E+9, true);
-            return item;
+            return new DistanceUnitItem(perNanometers * 1E+9, true);
         }
 
         public static DistanceUnitItem FromInches(double inches)
         {
-            DistanceUnitItem item = new DistanceUnitItem(inches / InchesPerMeter);
-            return item;
+            return new DistanceUnitItem(inches / InchesPerMeter);
         }
 
         public static DistanceUnitItem FromMils(double mils)
         {
-            DistanceUnitItem item = new DistanceUnitItem(mils / MilsPerMeter);
-            return item;
+            return new DistanceUnitItem(mils / MilsPerMeter);
         }
 
         /// <summary>
