@@ -312,8 +312,7 @@ namespace Zenlelio.Micro
       
         internal virtual FunctionMetadataDictionary CreateMetadataOverride()
         {
-            var result = new FunctionMetadataDictionary(this);
-            return result;
+            return new FunctionMetadataDictionary(this);
         }
 
         public virtual ProgressInfo GetProgressInfo()
