@@ -794,8 +794,7 @@ namespace Zenlelio.Micro.Graphics
                 }
             }
 
-            double returnValue = (newValue * Math.Pow(10, stepsUp)) / Math.Pow(10, stepsDown);
-            return returnValue;
+            return (newValue * Math.Pow(10, stepsUp)) / Math.Pow(10, stepsDown);
         }
 
         #endregion
