@@ -945,8 +945,7 @@ namespace Zenlelio.Micro.Metadata {
                 return null;
             }
 
-            var retVal = imgDoc.Metadata.DisplaySetting.Channels[channelIndex];
-            return retVal;
+            return imgDoc.Metadata.DisplaySetting.Channels[channelIndex];
         }
     }
 }
