@@ -135,8 +135,7 @@ namespace Zenlelio.Micro
         {
             get
             {
-                var item = Find(id);
-                return item;
+                return Find(id);
             }
         }
 
