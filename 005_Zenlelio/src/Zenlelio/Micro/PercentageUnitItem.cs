@@ -26,8 +26,7 @@ namespace Zenlelio.Micro
 
         public static PercentageUnitItem FromValue(double percent)
         {
-            PercentageUnitItem item = new PercentageUnitItem(percent);
-            return item;
+            return new PercentageUnitItem(percent);
         }
 
         /// <summary>
@@ -36,8 +35,7 @@ namespace Zenlelio.Micro
         /// </summary>
         public static PercentageUnitItem FromRatio(double value, double maxValue)
         {
-            PercentageUnitItem item = new PercentageUnitItem(value / maxValue * 100);
-            return item;
+            return new PercentageUnitItem(value / maxValue * 100);
         }
 
         public override string ToString()
