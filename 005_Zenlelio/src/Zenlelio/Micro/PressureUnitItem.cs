@@ -79,20 +79,17 @@ namespace Zenlelio.Micro
 
         public static PressureUnitItem FromPascals(double pascals)
         {
-            PressureUnitItem item = new PressureUnitItem(pascals);
-            return item;
+            return new PressureUnitItem(pascals);
         }
 
         public static PressureUnitItem FromTorr(double torr)
         {
-            PressureUnitItem item = new PressureUnitItem(torr * PaInTorr);
-            return item;
+            return new PressureUnitItem(torr * PaInTorr);
         }
 
         public static PressureUnitItem FromMillibar(double millibar)
         {
-            PressureUnitItem item = new PressureUnitItem(millibar * PaInMillibar);
-            return item;
+            return new PressureUnitItem(millibar * PaInMillibar);
         }
 
         public override string ToString()
