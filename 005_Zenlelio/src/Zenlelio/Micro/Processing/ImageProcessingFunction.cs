@@ -1468,8 +1468,7 @@ namespace Zenlelio.Micro.Processing
             var documentBounds = wrapper == null || wrapper.WrappedDocument == null ? null : wrapper.WrappedDocument.Bounds;
 
             SubsetBounds subsetBounds = documentBounds ?? image.Bounds;
-            int result = subsetBounds == null ? 1 : subsetBounds.SizeC;
-            return result;
+            return subsetBounds == null ? 1 : subsetBounds.SizeC;
         }
 
         /// <summary>
