@@ -26,8 +26,7 @@ namespace Zenlelio.Micro.Processing
 		{
 			string message = Localizer.Instance.GetString ( "ImageProcessingException_MissingFunction", "No image processing function selected." );
 			// No function name is known when no function was supplied, so an empty name is used.
-			ImageProcessingException result = new ImageProcessingException ( string.Empty, message );
-			return result;
+			return new ImageProcessingException ( string.Empty, message );
 		}
 
 		/// <summary>
@@ -290,8 +289,7 @@ namespace Zenlelio.Micro.Processing
 			string message = Localizer.Instance.GetString ( "ImageProcessingException_InputAndOutputMayNotBeTheSameImage", "The function cannot handle the case that input and output image are the same. Please use a different output image." );
 			// Same text as the overload above, but with a caller-supplied output index and image
 			// name and no details.
-			ImageProcessingException result = new ImageProcessingOutputException ( index, functionOrPrimitive, message, null, imageName );
-			return result;
+			return new ImageProcessingOutputException ( index, functionOrPrimitive, message, null, imageName );
 		}
 
 		/// <summary>
