@@ -106,8 +106,7 @@ namespace Zenlelio.Micro.Reflection
     {
       // Always builds new plug-in instances and does not store them, so repeated calls never share
       // objects.
-      var result = new PlugInCache<T>(plugInHostKey, includeNotSupported);
-      return result;
+      return new PlugInCache<T>(plugInHostKey, includeNotSupported);
     }
 
     #region Data
