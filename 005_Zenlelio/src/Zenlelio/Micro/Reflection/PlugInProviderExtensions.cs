@@ -91,8 +91,7 @@ namespace Zenlelio.Micro.Reflection
                 // key.
                 if (attr.IsOfKey(key))
                 {
-                    T t = plugInProvider.CreatePlugInInstance<T>(selectedPlugIn, args);
-                    return t;
+                    return plugInProvider.CreatePlugInInstance<T>(selectedPlugIn, args);
                 }
             }
 
