@@ -32,8 +32,7 @@ namespace Zenlelio.Micro.Resources
             // Keys are cleaned first so callers may pass dotted ids directly.
             var asMadeValidId = MakeValidLocalizeId(localizeId);
             // Looks up under the current UI culture; returns null when no key matches.
-            var str = rm.GetString(asMadeValidId, CultureInfo.CurrentUICulture);
-            return str;
+            return rm.GetString(asMadeValidId, CultureInfo.CurrentUICulture);
         }
 
         /// <summary>
