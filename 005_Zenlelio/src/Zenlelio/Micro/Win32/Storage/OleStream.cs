@@ -235,8 +235,7 @@ namespace Zenlelio.Micro.Win32.Storage
 		{
 			byte[] buffer = new byte[2];
 			Read(buffer, 2);
-			short value = BitConverter.ToInt16(buffer, 0);
-			return value;
+			return BitConverter.ToInt16(buffer, 0);
 		}
 
 		/// <summary>
@@ -247,8 +246,7 @@ namespace Zenlelio.Micro.Win32.Storage
 		{
 			byte[] buffer = new byte[2];
 			Read(buffer, 2);
-			bool value = BitConverter.ToBoolean(buffer, 0);
-			return value;
+			return BitConverter.ToBoolean(buffer, 0);
 		}
 
 		/// <summary>
@@ -376,8 +374,7 @@ namespace Zenlelio.Micro.Win32.Storage
 		/// <returns>written bytes</returns>
 		public int WriteI2(short i2)
 		{
-			int result = Write(BitConverter.GetBytes(i2));
-			return result;
+			return Write(BitConverter.GetBytes(i2));
 		}
 
 		/// <summary>
@@ -388,8 +385,7 @@ namespace Zenlelio.Micro.Win32.Storage
 		public int WriteBool(bool b)
 		{
 			short crit2 = b ? (short)-1 : (short)0;
-			int result = Write(BitConverter.GetBytes(crit2));
-			return result;
+			return Write(BitConverter.GetBytes(crit2));
 		}
 
 		/// <summary>
@@ -399,8 +395,7 @@ namespace Zenlelio.Micro.Win32.Storage
 		/// <returns>written bytes</returns>
 		public int WriteR8(double d)
 		{
-			int result = Write(BitConverter.GetBytes(d));
-			return result;
+			return Write(BitConverter.GetBytes(d));
 		}
 
 		/// <summary>
@@ -420,8 +415,7 @@ namespace Zenlelio.Micro.Win32.Storage
 		/// <returns>written bytes</returns>
 		public int WriteI4(int i4)
 		{
-			int result = Write(BitConverter.GetBytes(i4));
-			return result;
+			return Write(BitConverter.GetBytes(i4));
 		}
 
 		/// <summary>
@@ -606,8 +600,7 @@ namespace Zenlelio.Micro.Win32.Storage
 		/// <returns></returns>
 		public byte[] ReadBinaryToken()
 		{
-			byte[] result = (byte[])ReadObjectToken();
-			return result;
+			return (byte[])ReadObjectToken();
 		}
 
 		/// <summary>
