@@ -547,8 +547,7 @@ namespace Zenlelio.Micro
             string value = GetElementValue(name);
             // Empty or missing gives the default; otherwise PropertyConverter is given the default
             // for values it cannot read.
-            DateTime ret = string.IsNullOrEmpty(value) ? defaultValue : PropertyConverter.GetDateTimeFromRoundTripFormatString(value, defaultValue);
-            return ret;
+            return string.IsNullOrEmpty(value) ? defaultValue : PropertyConverter.GetDateTimeFromRoundTripFormatString(value, defaultValue);
         }
 
         /// <summary>
