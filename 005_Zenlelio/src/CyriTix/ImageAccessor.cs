@@ -149,9 +149,9 @@ namespace CyriTix
 
                 foreach (int index in channels)
                 {
-                    ChannelSetting setting2 = setting.Channels[index];
+                    ChannelSetting channelSetting = setting.Channels[index];
                     ImageAccessor accessor2 = accessor;
-                    setting2.SetCurrentImageAccessor(accessor2);
+                    channelSetting.SetCurrentImageAccessor(accessor2);
                     setting.Channels[index].IsSelected = true;
                     setting.Channels[index].IsAvailable = true;
                 }
@@ -3638,10 +3638,10 @@ namespace CyriTix
                 return privateSubBlocks;
             }
 
-            var container2 = Container;
-            if (container2 != null)
+            var container = Container;
+            if (container != null)
             {
-                return container2.SubBlocks;
+                return container.SubBlocks;
             }
 
             // Remark: Do not return a null object to avoid null checks elsewhere.
