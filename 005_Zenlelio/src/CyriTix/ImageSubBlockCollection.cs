@@ -224,13 +224,13 @@ namespace CyriTix
             {
                 if (current.Bounds.GetValid(dimension))
                 {
-                    int num = current.Bounds.GetStart(dimension);
-                    if (num >= start)
+                    int blockStart = current.Bounds.GetStart(dimension);
+                    if (blockStart >= start)
                     {
-                        int num2 = current.Bounds.GetSize(dimension);
-                        // The first test can never be true once num >= start; in effect blocks are
+                        int blockSize = current.Bounds.GetSize(dimension);
+                        // The first test can never be true once blockStart >= start; in effect blocks are
                         // kept only if they start at or after start + size.
-                        if (num + num2 < start || num >= start + size)
+                        if (blockStart + blockSize < start || blockStart >= start + size)
                         {
                             items.Add(current);
                         }
