@@ -1075,27 +1075,27 @@ namespace CyriTix
 			{
 				// X and Y always count as 2 even when they are invalid. M is never counted, and a
 				// dimension adds one only when valid with size above 1.
-				int num = 2;
+				int dimensionCount = 2;
 				if (validZ && sizeZ > 1)
-					num++;
+					dimensionCount++;
 				if (validC && sizeC > 1)
-					num++;
+					dimensionCount++;
 				if (validT && sizeT > 1)
-					num++;
+					dimensionCount++;
 				if (validS && sizeS > 1)
-					num++;
+					dimensionCount++;
 				if (validR && sizeR > 1)
-					num++;
+					dimensionCount++;
 				if (validI && sizeI > 1)
-					num++;
+					dimensionCount++;
 				if (validH && sizeH > 1)
-					num++;
+					dimensionCount++;
 				if (validB && sizeB > 1)
-					num++;
+					dimensionCount++;
 				if (validV && sizeV > 1)
-					num++;
+					dimensionCount++;
 
-				return num;
+				return dimensionCount;
 			}
 		}
 
