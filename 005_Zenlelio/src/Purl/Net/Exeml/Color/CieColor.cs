@@ -44,37 +44,37 @@ namespace Purl.Net.Exeml.Color
             {
                 throw new ArgumentNullException("colorMatch");
             }
-            // lambda2, lambda3 and num4 accumulate the spectrum weighted by columns 0, 1 and 2 of
+            // sumX, sumY and sumZ accumulate the spectrum weighted by columns 0, 1 and 2 of
             // colorMatch. The spectrum is sampled at lambda1, lambda1 + lambdaStep and so on, one
             // sample per row. colorMatch needs at least three columns. The step is never
             // multiplied in because the result is a ratio, so a constant factor cancels out.
-            double lambda2 = 0;
-            double lambda3 = 0;
-            double num4 = 0;
+            double sumX = 0;
+            double sumY = 0;
+            double sumZ = 0;
             double distance = lambda1;
-            long num6 = colorMatch.GetLength(0);
-            for (long i = 0; i < num6; i += 1)
+            long rowCount = colorMatch.GetLength(0);
+            for (long i = 0; i < rowCount; i += 1)
             {
                 // Sample positions grow by repeated addition. A step that is not exact in binary
                 // accumulates small rounding drift, while the default 5.0 stays exact.
-                double num7 = spectrum.Invoke(distance);
-                lambda2 += num7 * colorMatch[((int)i), 0];
-                lambda3 += num7 * colorMatch[((int)i), 1];
-                num4 += num7 * colorMatch[((int)i), 2];
+                double intensity = spectrum.Invoke(distance);
+                sumX += intensity * colorMatch[((int)i), 0];
+                sumY += intensity * colorMatch[((int)i), 1];
+                sumZ += intensity * colorMatch[((int)i), 2];
                 distance += lambdaStep;
             }
-            double num8 = (lambda2 + lambda3) + num4;
+            double total = (sumX + sumY) + sumZ;
             // A near-zero total, such as an all-dark spectrum, would divide by zero. The threshold
             // is about a hundred times the smallest denormal double. The sums are reset to equal
             // values instead, giving x = y = 1/3.
-            if (Math.Abs(num8) < 4.94E-322)
+            if (Math.Abs(total) < 4.94E-322)
             {
-                num4 = (lambda3 = (lambda2 = 1.0));
-                num8 = 3.0;
+                sumZ = (sumY = (sumX = 1.0));
+                total = 3.0;
             }
             // Example: sums of 1, 2 and 1 give x = 0.25 and y = 0.5, so ChromaticityZ = 0.25.
-            this.xx = (float)(lambda2 / num8);
-            this.yy = (float)(lambda3 / num8);
+            this.xx = (float)(sumX / total);
+            this.yy = (float)(sumY / total);
         }
 
         #region Properties
