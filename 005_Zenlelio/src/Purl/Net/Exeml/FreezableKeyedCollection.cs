@@ -38,43 +38,43 @@ namespace Purl.Net.Exeml {
                 // Lock-free subscription: delegates are immutable, so a combined delegate is built
                 // and swapped in with CompareExchange, retrying if another thread changed the
                 // field in between. No subscription is lost under concurrent add or remove.
-                NotifyCollectionChangedEventHandler handler1 = this.collectionChanged;
-                NotifyCollectionChangedEventHandler handler2;
+                NotifyCollectionChangedEventHandler current = this.collectionChanged;
+                NotifyCollectionChangedEventHandler expected;
                 do {
-                    handler2 = handler1;
-                    NotifyCollectionChangedEventHandler handler3 = (NotifyCollectionChangedEventHandler)Delegate.Combine(handler2, value);
-                    handler1 = Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, handler3, handler2);
-                } while ((object)handler1 != handler2);
+                    expected = current;
+                    NotifyCollectionChangedEventHandler updated = (NotifyCollectionChangedEventHandler)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, updated, expected);
+                } while ((object)current != expected);
             }
             remove {
-                NotifyCollectionChangedEventHandler handler1 = this.collectionChanged;
-                NotifyCollectionChangedEventHandler handler2;
+                NotifyCollectionChangedEventHandler current = this.collectionChanged;
+                NotifyCollectionChangedEventHandler expected;
                 do {
-                    handler2 = handler1;
-                    NotifyCollectionChangedEventHandler handler3 = (NotifyCollectionChangedEventHandler)Delegate.Remove(handler2, value);
-                    handler1 = Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, handler3, handler2);
-                } while ((object)handler1 != handler2);
+                    expected = current;
+                    NotifyCollectionChangedEventHandler updated = (NotifyCollectionChangedEventHandler)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, updated, expected);
+                } while ((object)current != expected);
             }
         }
 
         public event PropertyChangedEventHandler PropertyChanged {
             add {
-                PropertyChangedEventHandler handler1 = this.propertyChanged;
-                PropertyChangedEventHandler handler2;
+                PropertyChangedEventHandler current = this.propertyChanged;
+                PropertyChangedEventHandler expected;
                 do {
-                    handler2 = handler1;
-                    PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)Delegate.Combine(handler2, value);
-                    handler1 = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, handler3, handler2);
-                } while ((object)handler1 != handler2);
+                    expected = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updated, expected);
+                } while ((object)current != expected);
             }
             remove {
-                PropertyChangedEventHandler handler1 = this.propertyChanged;
-                PropertyChangedEventHandler handler2;
+                PropertyChangedEventHandler current = this.propertyChanged;
+                PropertyChangedEventHandler expected;
                 do {
-                    handler2 = handler1;
-                    PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)Delegate.Remove(handler2, value);
-                    handler1 = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, handler3, handler2);
-                } while ((object)handler1 != handler2);
+                    expected = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updated, expected);
+                } while ((object)current != expected);
             }
         }
 
