@@ -633,7 +633,7 @@ namespace Zenlelio.Micro.Data
     /// </summary>
     public bool HitTest(Point pt, ref ChartCaliperSensitiveArea sensArea)
     {
-      bool flag = false;
+      bool isHit = false;
       sensArea = ChartCaliperSensitiveArea.None;
       if (MeasurementType == ChartMeasurementType.ChartCaliperX)
       {
@@ -647,7 +647,7 @@ namespace Zenlelio.Micro.Data
           if (pt.Y >= ReferentAxis.StartPoint.Y - Length && pt.Y <= ReferentAxis.StartPoint.Y)
           {
             sensArea = ChartCaliperSensitiveArea.LowArea;
-            flag = true;
+            isHit = true;
           }
         }
         else if (pt.X >= highPos - 2 && pt.X <= highPos + 2)
@@ -655,7 +655,7 @@ namespace Zenlelio.Micro.Data
           if (pt.Y >= ReferentAxis.StartPoint.Y - Length && pt.Y <= ReferentAxis.StartPoint.Y)
           {
             sensArea = ChartCaliperSensitiveArea.HighArea;
-            flag = true;
+            isHit = true;
           }
         }
         else if (pt.Y >= yPos - 2 && pt.Y <= yPos + 2)
@@ -663,12 +663,12 @@ namespace Zenlelio.Micro.Data
           if (pt.X >= midPos - 3 && pt.X <= midPos + 3)
           {
             sensArea = ChartCaliperSensitiveArea.ConnectorCenterArea;
-            flag = true;
+            isHit = true;
           }
           else if (pt.X >= lowPos && pt.X <= highPos)
           {
             sensArea = ChartCaliperSensitiveArea.ConnectorLineArea;
-            flag = true;
+            isHit = true;
           }
         }
       }
@@ -686,7 +686,7 @@ namespace Zenlelio.Micro.Data
           if (pt.X <= ReferentAxis.StartPoint.X + Length && pt.X >= ReferentAxis.StartPoint.X)
           {
             sensArea = ChartCaliperSensitiveArea.LowArea;
-            flag = true;
+            isHit = true;
           }
         }
         else if (pt.Y >= highPos - 2 && pt.Y <= highPos + 2)
@@ -694,7 +694,7 @@ namespace Zenlelio.Micro.Data
           if (pt.X <= ReferentAxis.StartPoint.X + Length && pt.X >= ReferentAxis.StartPoint.X)
           {
             sensArea = ChartCaliperSensitiveArea.HighArea;
-            flag = true;
+            isHit = true;
           }
         }
         else if (pt.X >= xPos - 2 && pt.X <= xPos + 2)
@@ -702,17 +702,17 @@ namespace Zenlelio.Micro.Data
           if (pt.Y >= midPos - 3 && pt.Y <= midPos + 3)
           {
             sensArea = ChartCaliperSensitiveArea.ConnectorCenterArea;
-            flag = true;
+            isHit = true;
           }
           else if (pt.Y >= highPos && pt.Y <= lowPos)
           {
             sensArea = ChartCaliperSensitiveArea.ConnectorLineArea;
-            flag = true;
+            isHit = true;
           }
         }
 
       }
-      return flag;
+      return isHit;
     }
   }
 }
