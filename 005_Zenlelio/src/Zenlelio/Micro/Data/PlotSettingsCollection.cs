@@ -37,14 +37,14 @@ namespace Zenlelio.Micro.Data
             // is empty. For example, 2.0 and 2.0 give 2.0, while 2.0 and 3.0 give null.
             // object.Equals compares boxed values by value.
             object val = null; 
-            bool flag = true;
+            bool isFirst = true;
             foreach (PlotSettings ps in this)
             {
                 var temp = ps.GetValue(propertyName);
-                if (flag)
+                if (isFirst)
                 {
                     val = temp;
-                    flag = false;
+                    isFirst = false;
                 }
                 else if (!object.Equals(val, temp))
                     return null;
