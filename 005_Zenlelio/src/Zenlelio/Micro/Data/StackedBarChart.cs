@@ -1172,7 +1172,7 @@ namespace Zenlelio.Micro.Data
             }
 
 
-            FormattedText text1 = new FormattedText(text,System.Globalization.CultureInfo.CurrentCulture,FlowDirection.LeftToRight, ChartTypefaceFont.Typeface, this.ChartTypefaceFont.FontSize, seriesColor);
+            FormattedText formattedText = new FormattedText(text,System.Globalization.CultureInfo.CurrentCulture,FlowDirection.LeftToRight, ChartTypefaceFont.Typeface, this.ChartTypefaceFont.FontSize, seriesColor);
             Point pt = new Point();
             Rect rect = new Rect();
 
@@ -1185,65 +1185,65 @@ namespace Zenlelio.Micro.Data
             {
                 case SeriesValuesTextPosition.InsideHorizontal:
                     {
-                        text1.SetForegroundBrush(new SolidColorBrush(foreColor));
-                        pt = new Point(item.ItemRect.Left + item.ItemRect.Width / 2.0 - text1.Width / 2.0,
-                        item.ItemRect.Top + item.ItemRect.Height / 2.0 - text1.Height / 2.0);
+                        formattedText.SetForegroundBrush(new SolidColorBrush(foreColor));
+                        pt = new Point(item.ItemRect.Left + item.ItemRect.Width / 2.0 - formattedText.Width / 2.0,
+                        item.ItemRect.Top + item.ItemRect.Height / 2.0 - formattedText.Height / 2.0);
 
-                        rect = new Rect(new Point(pt.X, pt.Y), new Size(text1.Width, text1.Height));
+                        rect = new Rect(new Point(pt.X, pt.Y), new Size(formattedText.Width, formattedText.Height));
                         // The text box is tested after the pan is applied, so labels outside the
                         // visible plotting area are dropped rather than clipped.
                         rect.Offset(PanTransform.X, PanTransform.Y);
 
                         if (PlottingArea.Contains(rect))
                         {
-                            dc.DrawText(text1, new Point(pt.X, pt.Y));
+                            dc.DrawText(formattedText, new Point(pt.X, pt.Y));
                         }
                         break;
                     }
                 case SeriesValuesTextPosition.InsideVertical:
                     {
-                        text1.SetForegroundBrush(new SolidColorBrush(foreColor));
-                        pt = new Point(item.ItemRect.Left + item.ItemRect.Width / 2.0 - text1.Height / 2.0, item.ItemRect.Top + item.ItemRect.Height / 2.0 - text1.Width / 2.0);
-                        rect = new Rect(new Point(pt.X, pt.Y), new Size(text1.Height, text1.Width));
+                        formattedText.SetForegroundBrush(new SolidColorBrush(foreColor));
+                        pt = new Point(item.ItemRect.Left + item.ItemRect.Width / 2.0 - formattedText.Height / 2.0, item.ItemRect.Top + item.ItemRect.Height / 2.0 - formattedText.Width / 2.0);
+                        rect = new Rect(new Point(pt.X, pt.Y), new Size(formattedText.Height, formattedText.Width));
                         
                         // Rotating by 270 degrees about pt draws the text upwards. pt is moved
                         // down by the text width so the rotated text lands in the measured box.
-                        pt.Y += text1.Width;
+                        pt.Y += formattedText.Width;
                         rect.Offset(PanTransform.X, PanTransform.Y);
 
                         if (PlottingArea.Contains(rect))
                         { 
                             dc.PushTransform(new System.Windows.Media.RotateTransform(270, pt.X, pt.Y));
-                            dc.DrawText(text1, new Point(pt.X, pt.Y));
+                            dc.DrawText(formattedText, new Point(pt.X, pt.Y));
                             dc.Pop();
                         }
                         break;
                     }
                 case SeriesValuesTextPosition.OutsideLeftCenter:
                     {
-                        text1.SetForegroundBrush(System.Windows.Media.Brushes.White);
-                        pt = new Point(item.ItemRect.Left - (text1.Width + 10), item.ItemRect.Top + item.ItemRect.Height / 2.0 - text1.Height / 2.0);
+                        formattedText.SetForegroundBrush(System.Windows.Media.Brushes.White);
+                        pt = new Point(item.ItemRect.Left - (formattedText.Width + 10), item.ItemRect.Top + item.ItemRect.Height / 2.0 - formattedText.Height / 2.0);
 
-                        rect = new Rect(new Point(pt.X, pt.Y), new Size(text1.Width, text1.Height));
+                        rect = new Rect(new Point(pt.X, pt.Y), new Size(formattedText.Width, formattedText.Height));
                         rect.Offset(PanTransform.X, PanTransform.Y);
 
                         if (PlottingArea.Contains(rect))
                         {
-                            dc.DrawText(text1, new Point(pt.X, pt.Y));
+                            dc.DrawText(formattedText, new Point(pt.X, pt.Y));
                         }
                         break;
                     }
                 case SeriesValuesTextPosition.OutsideRightCenter:
                     {
-                        text1.SetForegroundBrush(System.Windows.Media.Brushes.White);
-                        pt = new Point(item.ItemRect.Right + 2, item.ItemRect.Top + item.ItemRect.Height / 2.0-text1.Height/2.0);
+                        formattedText.SetForegroundBrush(System.Windows.Media.Brushes.White);
+                        pt = new Point(item.ItemRect.Right + 2, item.ItemRect.Top + item.ItemRect.Height / 2.0-formattedText.Height/2.0);
 
-                        rect = new Rect(new Point(pt.X, pt.Y), new Size(text1.Width, text1.Height));
+                        rect = new Rect(new Point(pt.X, pt.Y), new Size(formattedText.Width, formattedText.Height));
                         rect.Offset(PanTransform.X, PanTransform.Y);
 
                         if (PlottingArea.Contains(rect))
                         {
-                            dc.DrawText(text1, new Point(pt.X, pt.Y));
+                            dc.DrawText(formattedText, new Point(pt.X, pt.Y));
                         }
                         break;
                     }
