@@ -1759,10 +1759,10 @@ namespace Zenlelio.Micro.Data
                                                 // maybe the datetime was saved as number
                                                 try
                                                 {
-                                                    double num = Convert.ToDouble(cell);
-                                                    num = Math.Max(num, DateTime.MinValue.ToOADate());
-                                                    num = Math.Min(num, DateTime.MaxValue.ToOADate());
-                                                    DateTime newDateTime = DateTime.FromOADate(num);
+                                                    double oaDate = Convert.ToDouble(cell);
+                                                    oaDate = Math.Max(oaDate, DateTime.MinValue.ToOADate());
+                                                    oaDate = Math.Min(oaDate, DateTime.MaxValue.ToOADate());
+                                                    DateTime newDateTime = DateTime.FromOADate(oaDate);
                                                     pfRowCell = newDateTime;
                                                 }
                                                 catch
