@@ -190,30 +190,30 @@ namespace Zenlelio.Micro.Graphics
         {
             if (endPoints == null || endPoints.Count < 1 || controlPoints == null)
                 return;
-            int num = endPoints.Count;
-            double[] xValues = new double[num];
-            double[] yValues = new double[num];
+            int pointCount = endPoints.Count;
+            double[] xValues = new double[pointCount];
+            double[] yValues = new double[pointCount];
             // Row 0 is the sub-diagonal, row 1 the main diagonal and row 2 the super-diagonal of
             // the tridiagonal system, in the layout TriagonalElimination expects.
-            double[,] matrix = new double[3, num];
+            double[,] matrix = new double[3, pointCount];
             int i;
-            for (i = 0; i < num; i++)
+            for (i = 0; i < pointCount; i++)
             {
                 xValues[i] = endPoints[i].X;
                 yValues[i] = endPoints[i].Y;
             }
             int j;
-            for (j = 0; j < num - 1; j++)
+            for (j = 0; j < pointCount - 1; j++)
             {
                 matrix[0, j] = 3.0;
             }
             int k;
-            for (k = 0; k < num - 2; k++)
+            for (k = 0; k < pointCount - 2; k++)
             {
                 matrix[1, k + 1] = 12.0;
             }
             int m;
-            for (m = 0; m < num - 2; m++)
+            for (m = 0; m < pointCount - 2; m++)
             {
                 // Copies the sub-diagonal values (3.0) into the super-diagonal for the interior
                 // rows, making the interior rows symmetric as 3, 12, 3.
@@ -224,35 +224,35 @@ namespace Zenlelio.Micro.Graphics
             matrix[0, 0] = 0;
             matrix[1, 0] = 2;
             matrix[2, 0] = 1;
-            matrix[0, num - 1] = 1;
-            matrix[1, num - 1] = 2;
-            matrix[2, num - 1] = 0;
+            matrix[0, pointCount - 1] = 1;
+            matrix[1, pointCount - 1] = 2;
+            matrix[2, pointCount - 1] = 0;
             int n;
-            for (n = 0; n < num - 2; n++)
+            for (n = 0; n < pointCount - 2; n++)
             {
                 xValues[n + 1] *= 18.0;
                 yValues[n + 1] *= 18.0;
             }
             xValues[0] *= 3.0;
             yValues[0] *= 3.0;
-            xValues[num - 1] *= 3.0;
-            yValues[num - 1] *= 3.0;
+            xValues[pointCount - 1] *= 3.0;
+            yValues[pointCount - 1] *= 3.0;
             // Layout: end point q goes at index 3q, and its two inner control points go at 3q + 1
             // and 3q + 2. For 3 end points this is 7 entries: E0 C C E1 C C E2, that is
-            // 3 * num - 2.
-            Point[] points = new Point[3 * num - 2];
+            // 3 * pointCount - 2.
+            Point[] points = new Point[3 * pointCount - 2];
             // The matrix is decomposed in place by the x call (true) and reused by the y call
             // (false), so the order of these two calls must not change.
-            if (TriagonalElimination(num, matrix, xValues, true) && TriagonalElimination(num, matrix, yValues, false))
+            if (TriagonalElimination(pointCount, matrix, xValues, true) && TriagonalElimination(pointCount, matrix, yValues, false))
             {
                 int q;
-                for (q = 0; q < num; q++)
+                for (q = 0; q < pointCount; q++)
                 {
                     points[3 * q] = endPoints[q];
                 }
 
                 int c = 0;
-                for (; c < num - 1; c++)
+                for (; c < pointCount - 1; c++)
                 {
                     // The solved values are used as curve derivatives at each end point. The
                     // control points split each span into thirds, weighted 2:1 toward the nearer
@@ -262,9 +262,9 @@ namespace Zenlelio.Micro.Graphics
                 }
             }
             int r;
-            // The number of entries added is always 3 * num - 2, whether or not elimination
+            // The number of entries added is always 3 * pointCount - 2, whether or not elimination
             // succeeded.
-            for (r = 0; r < 3 * num - 2; r++)
+            for (r = 0; r < 3 * pointCount - 2; r++)
             {
                 controlPoints.Add(points[r]);
             }
