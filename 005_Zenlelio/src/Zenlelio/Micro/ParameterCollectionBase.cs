@@ -37,8 +37,8 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          NotifyCollectionChangedEventHandler changedEventHandler2 = (NotifyCollectionChangedEventHandler) Delegate.Combine(changedEventHandler, value);
-          comparand = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, changedEventHandler2, changedEventHandler);
+          NotifyCollectionChangedEventHandler updatedHandler = (NotifyCollectionChangedEventHandler) Delegate.Combine(changedEventHandler, value);
+          comparand = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, updatedHandler, changedEventHandler);
         }
         while ((object) comparand != changedEventHandler);
       }
@@ -49,8 +49,8 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          NotifyCollectionChangedEventHandler changedEventHandler2 = (NotifyCollectionChangedEventHandler) Delegate.Remove(changedEventHandler, value);
-          comparand = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, changedEventHandler2, changedEventHandler);
+          NotifyCollectionChangedEventHandler updatedHandler = (NotifyCollectionChangedEventHandler) Delegate.Remove(changedEventHandler, value);
+          comparand = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.collectionChanged, updatedHandler, changedEventHandler);
         }
         while ((object) comparand != changedEventHandler);
       }
@@ -64,8 +64,8 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Combine(changedEventHandler, value);
-          comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, changedEventHandler2, changedEventHandler);
+          PropertyChangedEventHandler updatedHandler = (PropertyChangedEventHandler) Delegate.Combine(changedEventHandler, value);
+          comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updatedHandler, changedEventHandler);
         }
         while ((object) comparand != changedEventHandler);
       }
@@ -76,8 +76,8 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Remove(changedEventHandler, value);
-          comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, changedEventHandler2, changedEventHandler);
+          PropertyChangedEventHandler updatedHandler = (PropertyChangedEventHandler) Delegate.Remove(changedEventHandler, value);
+          comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updatedHandler, changedEventHandler);
         }
         while ((object) comparand != changedEventHandler);
       }
@@ -91,8 +91,8 @@ namespace Zenlelio.Micro
         do
         {
           eventHandler = comparand;
-          EventHandler<ValueChangedEventArgs> eventHandler2 = (EventHandler<ValueChangedEventArgs>) Delegate.Combine(eventHandler, value);
-          comparand = System.Threading.Interlocked.CompareExchange<EventHandler<ValueChangedEventArgs>>(ref this.parameterValueChanged, eventHandler2, eventHandler);
+          EventHandler<ValueChangedEventArgs> updatedHandler = (EventHandler<ValueChangedEventArgs>) Delegate.Combine(eventHandler, value);
+          comparand = System.Threading.Interlocked.CompareExchange<EventHandler<ValueChangedEventArgs>>(ref this.parameterValueChanged, updatedHandler, eventHandler);
         }
         while ((object) comparand != eventHandler);
       }
@@ -103,8 +103,8 @@ namespace Zenlelio.Micro
         do
         {
           eventHandler = comparand;
-          EventHandler<ValueChangedEventArgs> eventHandler2 = (EventHandler<ValueChangedEventArgs>) Delegate.Remove(eventHandler, value);
-          comparand = System.Threading.Interlocked.CompareExchange<EventHandler<ValueChangedEventArgs>>(ref this.parameterValueChanged, eventHandler2, eventHandler);
+          EventHandler<ValueChangedEventArgs> updatedHandler = (EventHandler<ValueChangedEventArgs>) Delegate.Remove(eventHandler, value);
+          comparand = System.Threading.Interlocked.CompareExchange<EventHandler<ValueChangedEventArgs>>(ref this.parameterValueChanged, updatedHandler, eventHandler);
         }
         while ((object) comparand != eventHandler);
       }

@@ -46,8 +46,8 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Combine(changedEventHandler, value);
-          comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, changedEventHandler2, changedEventHandler);
+          PropertyChangedEventHandler updatedHandler = (PropertyChangedEventHandler) Delegate.Combine(changedEventHandler, value);
+          comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updatedHandler, changedEventHandler);
         }
         while ((object) comparand != changedEventHandler);
       }
@@ -58,8 +58,8 @@ namespace Zenlelio.Micro
         do
         {
           changedEventHandler = comparand;
-          PropertyChangedEventHandler changedEventHandler2 = (PropertyChangedEventHandler) Delegate.Remove(changedEventHandler, value);
-          comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, changedEventHandler2, changedEventHandler);
+          PropertyChangedEventHandler updatedHandler = (PropertyChangedEventHandler) Delegate.Remove(changedEventHandler, value);
+          comparand = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updatedHandler, changedEventHandler);
         }
         while ((object) comparand != changedEventHandler);
       }
