@@ -945,8 +945,7 @@ namespace CyriTix
             subBounds = bounds.Clone();
          }
 
-         var accessor = currentImageAccessor.CreateAccessor(subBounds);
-         return accessor;
+         return currentImageAccessor.CreateAccessor(subBounds);
       }
 
       /// <summary>
