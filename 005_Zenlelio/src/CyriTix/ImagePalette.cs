@@ -216,8 +216,7 @@ namespace CyriTix
             {
                 colors.Add(Color.FromArgb(255, items[i].Red, items[i].Green, items[i].Blue));
             }
-            var wpfPalette = new BitmapPalette(colors);
-            return wpfPalette;
+            return new BitmapPalette(colors);
         }
         /// <summary>
         /// Rotates the mapping of 8-bit values to RGB color values by the given <paramref name="delta"/> steps.
