@@ -151,8 +151,7 @@ namespace CyriTix.Primitives
 		{
 			// The image is cloned too, so the copy does not share the buffer with this instance.
 			Image2d clonedImage2d = Image2d.Clone();
-			Image2dBasedMemoryUnit clone = new Image2dBasedMemoryUnit(clonedImage2d);
-			return clone;
+			return new Image2dBasedMemoryUnit(clonedImage2d);
 		}
 
 		/// <summary>
