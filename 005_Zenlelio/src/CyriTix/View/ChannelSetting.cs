@@ -590,8 +590,7 @@ namespace CyriTix.View
 					return this.GetNoneBrush();
 				}
 
-				VisualBrush vb = new VisualBrush(new System.Windows.Controls.Image { Source = this.ColorStrip, Stretch = Stretch.Fill });
-				return vb;
+				return new VisualBrush(new System.Windows.Controls.Image { Source = this.ColorStrip, Stretch = Stretch.Fill });
 			}
 		}
 
