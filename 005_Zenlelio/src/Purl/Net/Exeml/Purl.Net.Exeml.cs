@@ -539,8 +539,7 @@ namespace Purl.Net.Exeml
 				s => s.EndsWith(resource));
 			if (name == null)
 				throw new ArgumentException("Resource not found: " + resource, "resource");
-			var stream = assembly.GetManifestResourceStream(name);
-			return stream;
+			return assembly.GetManifestResourceStream(name);
 		}
 
 		private static void Cat(string resource, string path)
