@@ -200,8 +200,7 @@ namespace Purl.Net.Exeml
     /// <returns>A new WavelengthRange that is a copy of this instance.</returns>
     public override ExemlFreezable Clone()
     {
-      WavelengthRange copy = new WavelengthRange(this.From, this.To);
-      return copy;
+      return new WavelengthRange(this.From, this.To);
     }
 
     /// <summary>Writes the XML representation of this instance element to the writer.</summary>
