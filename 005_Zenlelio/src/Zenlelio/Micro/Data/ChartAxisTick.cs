@@ -32,8 +32,7 @@ namespace Zenlelio.Micro.Data
     /// </summary>
     public object Clone()
     {
-      ChartAxisTick newTick = new ChartAxisTick(this.StartPoint, this.EndPoint);
-      return newTick;
+      return new ChartAxisTick(this.StartPoint, this.EndPoint);
     }
     #endregion
   }
