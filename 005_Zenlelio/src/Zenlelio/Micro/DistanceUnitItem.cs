@@ -411,8 +411,7 @@ namespace Zenlelio.Micro
 
         protected override UnitItem CloneCore()
         {
-            DistanceUnitItem distanceUnit = new DistanceUnitItem(meters);
-            return distanceUnit;
+            return new DistanceUnitItem(meters);
         }
 
         protected override void MergeCore(UnitItem other)
