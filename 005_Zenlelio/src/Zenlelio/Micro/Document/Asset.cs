@@ -617,8 +617,7 @@ namespace Zenlelio.Micro.Document
 		/// </summary>
 		public Stream? GetContent()
 		{
-			var stream = Provider.GetContent(this);
-			return stream;
+			return Provider.GetContent(this);
 		}
 
 		/// <summary>
