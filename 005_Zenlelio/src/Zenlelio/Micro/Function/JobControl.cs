@@ -751,8 +751,7 @@ namespace Zenlelio.Micro.Jobs
 
         private IWorkerJob TryGetActiveJob()
         {
-            IWorkerJob job = this.WorkerJob;
-            return job;
+            return this.WorkerJob;
         }
 
 
