@@ -106,8 +106,7 @@ namespace Zenlelio.Micro
     public ParameterSlim Clone()
     {
       // The copy starts unfrozen, not dirty and without subscribers.
-      ParameterSlim parameterSlim = new ParameterSlim(this.Name, this.Value);
-      return parameterSlim;
+      return new ParameterSlim(this.Name, this.Value);
     }
     public void Freeze()
     {
