@@ -110,8 +110,7 @@ namespace Zenlelio.Micro
 
         protected override UnitItem CloneCore()
         {
-            PressureUnitItem pressureUnit = new PressureUnitItem(pascals);
-            return pressureUnit;
+            return new PressureUnitItem(pascals);
         }
 
         protected override void MergeCore(UnitItem other)
