@@ -293,8 +293,7 @@ namespace Zenlelio.Micro.Reflection
                 if (types == null)
                     return null;
 
-                var info = types.FindKey(key);
-                return info;
+                return types.FindKey(key);
             }
         }
 
