@@ -101,8 +101,7 @@ namespace Zenlelio.Micro.Utilities
 
         private CommandProxy GetProxy(ICommand command)
         {
-            CommandProxy proxy = this.proxies[command];
-            return proxy;
+            return this.proxies[command];
         }
 
         private void RegisterProxy(CommandProxy proxy)
