@@ -38,8 +38,7 @@ namespace Zenlelio.Micro.Utilities
 		{
 			string assemblyName = assembly.GetName().Name;
 			string s = string.Format("{0};component/Resources/{1}", assemblyName, key);
-			var uri = new Uri(s, UriKind.RelativeOrAbsolute);
-			return uri;
+			return new Uri(s, UriKind.RelativeOrAbsolute);
 		}
 	}
 }
