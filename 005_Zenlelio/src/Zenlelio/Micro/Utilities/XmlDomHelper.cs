@@ -113,8 +113,7 @@ public static class XmlDomHelper
 
                 element.SaveToXml(doc, rootElement);
                 doc.AppendChild(rootElement);
-                var innerXml = doc.InnerXml;
-                return innerXml;
+                return doc.InnerXml;
             }
         }
 
