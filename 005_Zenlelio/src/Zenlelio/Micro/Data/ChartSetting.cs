@@ -455,18 +455,18 @@ namespace Zenlelio.Micro.Data
                 if (chartType == ChartType.CategoryBar || chartType == ChartType.CategoryLine || chartType == ChartType.StackedBar
                   || chartType == ChartType.XYPlot)
                 {
-                    object obj = PropertyCollection["BottomXAxis"];
-                    if (obj != null)
+                    object axisSettings = PropertyCollection["BottomXAxis"];
+                    if (axisSettings != null)
                     {
                         IXStorage labelSettings = generalChartSettingStorage.AddElement("BottomXAxis");
-                        labelSettings.SaveElementData(obj as IXPersistable);
+                        labelSettings.SaveElementData(axisSettings as IXPersistable);
                     }
 
-                    obj = PropertyCollection["LeftYAxis"];
-                    if (obj != null)
+                    axisSettings = PropertyCollection["LeftYAxis"];
+                    if (axisSettings != null)
                     {
                         IXStorage labelSettings = generalChartSettingStorage.AddElement("LeftYAxis");
-                        labelSettings.SaveElementData(obj as IXPersistable);
+                        labelSettings.SaveElementData(axisSettings as IXPersistable);
                     }
                 }
 
@@ -474,18 +474,18 @@ namespace Zenlelio.Micro.Data
                 if (chartType == ChartType.CategoryBar || chartType == ChartType.CategoryLine
               || chartType == ChartType.XYPlot)
                 {
-                    object obj = PropertyCollection["TopXAxis"];
-                    if (obj != null)
+                    object axisSettings = PropertyCollection["TopXAxis"];
+                    if (axisSettings != null)
                     {
                         IXStorage labelSettings = generalChartSettingStorage.AddElement("TopXAxis");
-                        labelSettings.SaveElementData(obj as IXPersistable);
+                        labelSettings.SaveElementData(axisSettings as IXPersistable);
                     }
 
-                    obj = PropertyCollection["RightYAxis"];
-                    if (obj != null)
+                    axisSettings = PropertyCollection["RightYAxis"];
+                    if (axisSettings != null)
                     {
                         IXStorage labelSettings = generalChartSettingStorage.AddElement("RightYAxis");
-                        labelSettings.SaveElementData(obj as IXPersistable);
+                        labelSettings.SaveElementData(axisSettings as IXPersistable);
                     }
                 }
             }
