@@ -1524,7 +1524,7 @@ namespace Zenlelio.Micro.Data
         private void PhysiologyChart_SelectionChanged(object sender, ChartSelectionChangedEventArgs e)
         {
             ChartSensitiveArea type = e.Type;
-            object obj = e.Selection;
+            object selection = e.Selection;
             Key pressedKey = e.PressedKey;
 
             bool isKeyCtrl = false;
@@ -1556,7 +1556,7 @@ namespace Zenlelio.Micro.Data
             SelectedSensitiveArea = ChartSensitiveArea.None;
             if (type == ChartSensitiveArea.SeriesArea)
             {
-                PlotSettings selectedPlotSetting = (PlotSettings)obj;
+                PlotSettings selectedPlotSetting = (PlotSettings)selection;
                 string keyName = selectedPlotSetting.Key;
 
                 selKey = keyName;
