@@ -223,12 +223,12 @@ namespace Zenlelio.Micro.Diagnostics
 					result.IsMicrosoftTest = items[j].IsMicrosoftTest;
 					result.TesterTypeInformation = items[j].TesterTypeInformation;
 
-					object obj = null;
+					object testInstance = null;
 					try
 					{
 						if (result.TesterTypeInformation != null)
 						{
-							obj = result.TesterTypeInformation.CreateInstance();
+							testInstance = result.TesterTypeInformation.CreateInstance();
 						}
 					}
 					catch (Exception ex)
@@ -239,27 +239,27 @@ namespace Zenlelio.Micro.Diagnostics
 					{
 						// If no instance was created, the entry is still replaced with a
 						// NotStarted result that carries a message.
-						if (obj == null)
+						if (testInstance == null)
 						{
 							items[j] = result;
 							result.Message = result.Message ?? ("Cannot load " + result.TesterTypeInformation.TypeName);
 						}
 					}
 
-					if (obj != null)
+					if (testInstance != null)
 					{
 						// The timing covers only the test calls, including the awaited tester run,
 						// not the creation of the instance.
 						Stopwatch watch = Stopwatch.StartNew();
-						var methods = obj.GetType().GetMethods();
+						var methods = testInstance.GetType().GetMethods();
 
 						if (items[j].IsMicrosoftTest)
 						{
-							InvokeMsUnitTest(obj, methods, result);
+							InvokeMsUnitTest(testInstance, methods, result);
 						}
 						else
 						{
-							var tester = obj as TesterBase;
+							var tester = testInstance as TesterBase;
 							// An object that is neither a Microsoft test nor a TesterBase is timed
 							// and verified but never run.
 							if (tester != null)
