@@ -959,8 +959,8 @@ namespace CyriTix
                         // When the next landing bin is past the end, the rest of the bins copy
                         // bin0's value because there is no right-hand value to interpolate toward.
                         if (bin1 < bins.Length)
-                            bins[i] = (Single)((((Single)(bin1 - i)) * bins[bin0] +
-                                                ((Single)(i - bin0)) * bins[bin1]) / distance);
+                            bins[i] = ((bin1 - i) * bins[bin0] +
+                                                (i - bin0) * bins[bin1]) / distance;
                         else
                             bins[i] = bins[bin0];
                     }
