@@ -2648,19 +2648,19 @@ namespace Zenlelio.Micro.Graphics
             foreach (PolygonGraphics candidatePolygon in candidatePolygons)
             {
                 IList<Point> points = candidatePolygon.Points;
-                bool flag = true;
+                bool allPointsInside = true;
                 foreach (Point point in points)
                 {
                     // A vertex that equals a reference vertex exactly counts as inside. Otherwise
                     // the reference fill must contain it.
                     if (!referenceShapePoints.Contains(point) && !referenceGeometry.FillContains(point))
                     {
-                        flag = false;
+                        allPointsInside = false;
                         break;
                     }
                 }
 
-                if (!flag)
+                if (!allPointsInside)
                 {
                     MultiPolygonGraphics multiPolygonGraphics = candidatePolygon as MultiPolygonGraphics;
                     if (multiPolygonGraphics != null)
@@ -2692,9 +2692,9 @@ namespace Zenlelio.Micro.Graphics
             {
                 // A candidate is kept when at least one of its vertices lies outside the reference
                 // fill.
-                bool flag = Contains(referenceGeometry, candidatePolygon.GetPoints());
+                bool isContained = Contains(referenceGeometry, candidatePolygon.GetPoints());
 
-                if (!flag)
+                if (!isContained)
                 {
                     MultiPolygonGraphics multiPolygonGraphics = candidatePolygon as MultiPolygonGraphics;
                     if (multiPolygonGraphics != null)
@@ -2771,7 +2771,7 @@ namespace Zenlelio.Micro.Graphics
                         tempRemoveList.Add(newPolygons[j]);
                         IList<Point> tempPoints = listPoints[j];
 
-                        bool flag = false; // 确定下一个多边形是否在当前多边形内部
+                        bool liesInHole = false; // 确定下一个多边形是否在当前多边形内部
                         foreach (Geometry geo in childrenGeometries)
                         {
                             bool innerFlag = true;
@@ -2787,11 +2787,11 @@ namespace Zenlelio.Micro.Graphics
                             }
                             if (innerFlag)
                             {
-                                flag = true;
+                                liesInHole = true;
                                 break;
                             }
                         }
-                        if (flag)
+                        if (liesInHole)
                         {
                             mpg.Children.Add(new PolygonGraphics() { Points = new ObservablePointCollection(newPolygons[j].GetPoints()) });
                         }
