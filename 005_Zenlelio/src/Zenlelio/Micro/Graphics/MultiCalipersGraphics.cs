@@ -769,7 +769,7 @@ namespace Zenlelio.Micro.Graphics
         /// </summary>
         protected override void EnableAnnotationTextCore(bool enable)
         {
-            bool flag = false;
+            bool hasAnnotationText = false;
             int index = 0;
             // index ends at the first text whose name contains "Annotation", or at Count when none
             // is found. In that case the text added below lands at exactly that index.
@@ -777,7 +777,7 @@ namespace Zenlelio.Micro.Graphics
             {
                 if (item.Name.Contains("Annotation"))
                 {
-                    flag = true;
+                    hasAnnotationText = true;
                     break;
                 }
                 else
@@ -785,7 +785,7 @@ namespace Zenlelio.Micro.Graphics
             }
             if (this.IsAnnotationVisible)
             {
-                if (!flag)
+                if (!hasAnnotationText)
                 {
                     GraphicElementText annotationText = new GraphicElementText("Annotation", this);
                     annotationText.PositionType = GraphicElementText.TextPositionType.AlignPosition;
@@ -800,7 +800,7 @@ namespace Zenlelio.Micro.Graphics
                 }
                 TextCollection[index].TextFormat = "[a]";
             }
-            else if (flag)
+            else if (hasAnnotationText)
             {
                 TextCollection[index].TextFormat = string.Empty;
             }
