@@ -269,9 +269,9 @@ namespace Zenlelio.Micro
     {
       foreach (T obj in this)
         obj.FreezeEvents(freeze);
-      bool flag = this.areEventsFrozen;
+      bool wasFrozen = this.areEventsFrozen;
       this.areEventsFrozen = freeze;
-      return flag;
+      return wasFrozen;
     }
     protected virtual void OnObservedObjectPropertyChangedCore(object sender, PropertyChangedEventArgs e)
     {

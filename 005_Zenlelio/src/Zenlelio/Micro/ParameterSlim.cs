@@ -129,9 +129,9 @@ namespace Zenlelio.Micro
     public bool FreezeEvents(bool freeze)
     {
       // Returns the previous state so the caller can restore it afterwards.
-      bool flag = this.areEventsFrozen;
+      bool wasFrozen = this.areEventsFrozen;
       this.areEventsFrozen = freeze;
-      return flag;
+      return wasFrozen;
     }
     void IParameter.Merge(IParameter other)
     {
