@@ -279,45 +279,45 @@ namespace Zenlelio.Micro.Graphics
         {
             if (endPoints == null || endPoints.Count < 1 || controlPoints == null)
                 return;
-            int num = endPoints.Count;
+            int pointCount = endPoints.Count;
             // One extra slot lets index l + 1 wrap to the first solution when the last span is
             // computed below.
-            double[] xValues = new double[num + 1];
-            double[] yValues = new double[num + 1];
+            double[] xValues = new double[pointCount + 1];
+            double[] yValues = new double[pointCount + 1];
             // Rows 1 to 3 hold the cyclic sub, main and super diagonals. Rows 0 and 4 are working
             // space that CyclicTriagonalElimination fills for the corner terms.
-            double[,] matrix = new double[5, num];
+            double[,] matrix = new double[5, pointCount];
             int i;
-            for (i = 0; i < num; i++)
+            for (i = 0; i < pointCount; i++)
             {
                 xValues[i] = endPoints[i].X * 18.0;
                 yValues[i] = endPoints[i].Y * 18.0;
             }
             int j;
-            for (j = 0; j < num; j++)
+            for (j = 0; j < pointCount; j++)
             {
                 matrix[1, j] = 3.0;
                 matrix[2, j] = 12.0;
                 matrix[3, j] = 3.0;
             }
-            // 3 * num + 1 entries: every span, including the closing span from the last end point
+            // 3 * pointCount + 1 entries: every span, including the closing span from the last end point
             // back to the first, plus the first end point repeated at the end.
-            Point[] points = new Point[3 * num + 1];
-            if (CyclicTriagonalElimination(num, matrix, xValues, true) && CyclicTriagonalElimination(num, matrix, yValues, false))
+            Point[] points = new Point[3 * pointCount + 1];
+            if (CyclicTriagonalElimination(pointCount, matrix, xValues, true) && CyclicTriagonalElimination(pointCount, matrix, yValues, false))
             {
                 int k;
-                for (k = 0; k < num; k++)
+                for (k = 0; k < pointCount; k++)
                 {
                     points[3 * k] = endPoints[k];
                 }
-                points[3 * num] = endPoints[0];
-                // Wraps the solution so that the last span (l = num - 1) bends toward the first
+                points[3 * pointCount] = endPoints[0];
+                // Wraps the solution so that the last span (l = pointCount - 1) bends toward the first
                 // end point.
-                xValues[num] = xValues[0];
-                yValues[num] = yValues[0];
+                xValues[pointCount] = xValues[0];
+                yValues[pointCount] = yValues[0];
 
                 int l = 0;
-                for (; l < num; l++)
+                for (; l < pointCount; l++)
                 {
                     points[3 * l + 1] = new Point((xValues[l + 1] + 2.0 * xValues[l]) / 3.0, (yValues[l + 1] + 2.0 * yValues[l]) / 3.0);
                     points[3 * l + 2] = new Point((2.0 * xValues[l + 1] + xValues[l]) / 3.0, (2.0 * yValues[l + 1] + yValues[l]) / 3.0);
@@ -2620,9 +2620,9 @@ namespace Zenlelio.Micro.Graphics
                 // For a closed list the wrap-around index adds the closing edge, which is a
                 // zero-length edge when the first and last points are equal. Zero-length edges are
                 // skipped below.
-                int num = (isClosed) ? polygonPoints.Count : polygonPoints.Count - 1;
+                int edgeCount = (isClosed) ? polygonPoints.Count : polygonPoints.Count - 1;
 
-                for (int i = 0; i < num; ++i)
+                for (int i = 0; i < edgeCount; ++i)
                 {
                     Point point1 = polygonPoints[i];
                     Point point2 = polygonPoints[(i + 1) % polygonPoints.Count];
