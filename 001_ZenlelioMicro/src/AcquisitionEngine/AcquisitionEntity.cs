@@ -263,8 +263,8 @@ namespace Zenlelio.Micro.AcquisitionEngine
             // DateTime.UtcNow, so those starts have to be UTC; a block started 1500.7 ms ago gives
             // ElapsedTime 1500, because the double is truncated to int before being widened to
             // long.
-            this.Context.ExperimentState.ElapsedTime = (long)(int)DateTime.UtcNow.Subtract(this.Context.AcquistionBlockStart).TotalMilliseconds;
-            this.Context.ExperimentState.TotalElapsedTime = (long)(int)DateTime.UtcNow.Subtract(this.Context.ExperimentStart).TotalMilliseconds;
+            this.Context.ExperimentState.ElapsedTime = (int)DateTime.UtcNow.Subtract(this.Context.AcquistionBlockStart).TotalMilliseconds;
+            this.Context.ExperimentState.TotalElapsedTime = (int)DateTime.UtcNow.Subtract(this.Context.ExperimentStart).TotalMilliseconds;
             // The times are refreshed on every call, but while Paused an unforced call sends only
             // when the current block's RunMode has the EventOnPause flag; a forced call, or a call
             // in any other state, always sends a clone of the state to the controller.
