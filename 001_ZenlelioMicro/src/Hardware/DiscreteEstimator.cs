@@ -102,8 +102,8 @@ namespace Zenlelio.Micro.Hardware
             // becomes 1250000-1210000=40000.
             if (this.IsInitialized)
             {
-                this.Mean = alpha * (double)time + (1.0 - alpha) * this.Mean;
-                this.Mean2 = alpha * (double)time * (double)time + (1.0 - alpha) * this.Mean2;
+                this.Mean = alpha * time + (1.0 - alpha) * this.Mean;
+                this.Mean2 = alpha * time * time + (1.0 - alpha) * this.Mean2;
                 this.Variance = this.Mean2 - this.Mean * this.Mean;
                 this.N = this.N + 1;
             }
@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.Hardware
             {
                 // The first sample sets the statistics directly, so the first estimate equals that
                 // measurement with zero variance.
-                this.Mean = (double)time;
+                this.Mean = time;
                 this.Mean2 = time * time;
                 this.Variance = 0.0;
                 this.IsInitialized = true;
