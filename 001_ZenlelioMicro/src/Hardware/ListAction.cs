@@ -259,7 +259,7 @@ namespace Zenlelio.Micro.Hardware
             else
             {
               handeList.Add(apof.Component.WaitHandle);
-              corspondingActions.Add(apof as ActionBase);
+              corspondingActions.Add(apof);
             }
 
             // determine the biggest timeout, -1 means infinite
@@ -437,7 +437,7 @@ namespace Zenlelio.Micro.Hardware
             else
             {
               handeList.Add(apof.Component.WaitHandle);
-              corspondingActions.Add(apof as ActionBase);
+              corspondingActions.Add(apof);
             }
           }
         }
