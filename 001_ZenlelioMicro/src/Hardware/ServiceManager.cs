@@ -646,7 +646,7 @@ namespace Zenlelio.Micro.Hardware
                 {
                     foreach (TypeInformation typeInfo in types.Values)
                     {
-                        var attribute = typeInfo.Attribute as PlugInAttribute;
+                        var attribute = typeInfo.Attribute;
                         if (attribute != null)
                         {
                             if (string.IsNullOrEmpty(initializeServiceData.ExperimentControllers) || controllerNames.Contains(typeInfo.Type.FullName))
