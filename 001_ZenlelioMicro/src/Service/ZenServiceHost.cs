@@ -38,7 +38,7 @@ namespace Zenlelio.Micro.Service
 
 		public void Open()
 		{
-			Log.Debug((object)"Open()");
+			Log.Debug("Open()");
 			Host = new System.ServiceModel.ServiceHost(typeof(ZenService));
 			Host.Closed += Host_Closed;
 			Host.Closing += Host_Closing;
@@ -62,14 +62,14 @@ namespace Zenlelio.Micro.Service
 			}
 			catch (CommunicationException ex)
 			{
-				Log.ErrorFormat("Open(): Caught an exception: {0}", (object)ex);
+				Log.ErrorFormat("Open(): Caught an exception: {0}", ex);
 				Host.Abort();
 			}
 		}
 
 		public void Close()
 		{
-			Log.Debug((object)"Close()");
+			Log.Debug("Close()");
 			if (Host != null)
 			{
 				try
@@ -78,7 +78,7 @@ namespace Zenlelio.Micro.Service
 				}
 				catch (CommunicationException ex)
 				{
-					Log.ErrorFormat("Close(): Caught an exception: {0}", (object)ex);
+					Log.ErrorFormat("Close(): Caught an exception: {0}", ex);
 					Host.Abort();
 				}
 			}
@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.Service
             private static readonly ILog2 Logger = Log4NetWrapper.GetLogger(typeof(ZENServiceErrorHandler));
             public bool HandleError(Exception ex)
             {
-                Logger.ErrorFormat("HandleError: {0}", (object)ex.Message);
+                Logger.ErrorFormat("HandleError: {0}", ex.Message);
                 // Returning false leaves WCF's default error processing in place; this handler
                 // only logs the message.
                 return false;
