@@ -241,7 +241,7 @@ namespace Zenlelio.Micro.Acquisition
       // this setup; a null setting stays null in the clone and is created on its first read there.
       if( this.bleachingComponentId != null )
       {
-        bleachingSetup.BleachingComponentId = (ComponentId)this.bleachingComponentId.Clone();
+        bleachingSetup.BleachingComponentId = this.bleachingComponentId.Clone();
       }
 
       if( this.bleachingSetting != null )
