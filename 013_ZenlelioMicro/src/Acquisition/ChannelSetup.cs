@@ -579,7 +579,7 @@ namespace Zenlelio.Micro.Acquisition
                         {
                             foreach (var typeInformation in plugInCollection.Values)
                             {
-                                PlugInAttribute plugIn = typeInformation.Attribute as PlugInAttribute;
+                                PlugInAttribute plugIn = typeInformation.Attribute;
                                 if ((plugIn != null) && (plugIn.Key == actualDataGrabberSetups[i].Name))
                                 {
                                     Type type = typeInformation.GetTypeInstance();
@@ -754,7 +754,7 @@ namespace Zenlelio.Micro.Acquisition
                 {
                     foreach (var typeInformation in plugInCollection.Values)
                     {
-                        PlugInAttribute plugIn = typeInformation.Attribute as PlugInAttribute;
+                        PlugInAttribute plugIn = typeInformation.Attribute;
                         if ((plugIn != null) && (typeInformation.TypeName == this.dataGrabberSetup.GetType().FullName))
                         {
                             dataGrabberSetupMap.SaveAddElementData(plugIn.Key, dataGrabberSetup);
