@@ -451,7 +451,7 @@ namespace Zenlelio.Micro.Acquisition
       // Id.
       if( !ComponentId.IsNullOrEmpty( this.SelectedImagingDevice ) )
       {
-        setup.SelectedImagingDevice = (ComponentId)this.SelectedImagingDevice.Clone();
+        setup.SelectedImagingDevice = this.SelectedImagingDevice.Clone();
       }
 
       return setup;
