@@ -307,7 +307,7 @@ namespace Zenlelio.Micro.Acquisition
       if (analysisScriptStorage != null)
       {
         // AnalysisScript objects aren't stored on disk, so we'll have to determine where it really lies and load the object ourselves
-        string scriptName = analysisScriptStorage.GetAttributeValue("Name", (string)null);
+        string scriptName = analysisScriptStorage.GetAttributeValue("Name", null);
         // The setting's data is read from the element itself; when the Name attribute is present,
         // it replaces whatever name the loaded data carried.
         script = analysisScriptStorage.LoadElementData<ImageAnalysisSetting>();
