@@ -248,11 +248,11 @@ namespace Zenlelio.Micro.Acquisition
         {
             // Saving writes the backing fields as they are, with no clamping or notification. The
             // values are boxed to object for the storage call.
-            st.SetElementValue("IsStartWithEnabled", (object)this.isStartWithEnabled);
-            st.SetElementValue("IsMainIntervalEnabled", (object)this.isMainIntervalEnabled);
-            st.SetElementValue("IsSubIntervalEnabled", (object)this.isSubIntervalEnabled);
-            st.SetElementValue("MainInterval", (object)this.mainInterval);
-            st.SetElementValue("SubInterval", (object)this.subInterval);
+            st.SetElementValue("IsStartWithEnabled", this.isStartWithEnabled);
+            st.SetElementValue("IsMainIntervalEnabled", this.isMainIntervalEnabled);
+            st.SetElementValue("IsSubIntervalEnabled", this.isSubIntervalEnabled);
+            st.SetElementValue("MainInterval", this.mainInterval);
+            st.SetElementValue("SubInterval", this.subInterval);
         }
 
         #endregion
