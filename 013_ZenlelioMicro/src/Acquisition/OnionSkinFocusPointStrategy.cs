@@ -358,7 +358,7 @@ namespace Zenlelio.Micro.Acquisition
          OnionPoint currentOnionPoint = null;
 
          // determine wanted number of points
-         double actualDensity = (double)this.MaxNumberOfPoints / (double)totalLengthOfBorder;
+         double actualDensity = (double)this.MaxNumberOfPoints / totalLengthOfBorder;
          actualDensity = Math.Min(actualDensity, this.Density);
          // This works out to min(MaxNumberOfPoints, Density * tiles), rounded. With 400 tiles,
          // Density 0.05 and a maximum of 24, the ratio 24 / 400 = 0.06 is capped to 0.05, which
