@@ -313,12 +313,12 @@ namespace Zenlelio.Micro.Acquisition
                 {
                 case WaistDirection.Horizontal:
                     {
-                    var res = (double)(Outline) / (double)(Height);
+                    var res = (double)(Outline) / Height;
                     return res;
                     }
                 case WaistDirection.Vertical:
                     {
-                    var res = (double)(Outline) / (double)(Width);
+                    var res = (double)(Outline) / Width;
                     return res;
                     }
                 default:
@@ -502,7 +502,7 @@ namespace Zenlelio.Micro.Acquisition
             double bestScore = Int32.MinValue;
             int bestPosition = -1;
             // The integer division happens first: maxDelta 120 gives 2.0, and maxDelta 40 gives 0.
-            double maxDeltaD = (double)((maxDelta / 50));
+            double maxDeltaD = maxDelta / 50;
 
             for (i = start; i < end; i++)
                 {
@@ -525,11 +525,11 @@ namespace Zenlelio.Micro.Acquisition
                     // quote2 favours balanced cuts: it is 1 while seenStart lies within a quarter
                     // of the half-count from the middle, and it falls towards 0.25 at the ends.
                     // Example: sumPixel 800 and seenStart 200 give 1.25 - 200/400 = 0.75.
-                    var quote2 = Math.Min(1.0, 1.25 - (double)(Math.Abs((sumPixel / 2) - seenStart)) / (double)(sumPixel / 2));
+                    var quote2 = Math.Min(1.0, 1.25 - (double)(Math.Abs((sumPixel / 2) - seenStart)) / (sumPixel / 2));
                     // quote3 rewards a slot that is narrow compared with the widest one: with
                     // maxDelta 100, delta 40 and no curvature it is 0.6666 * 60 / 120 = 0.33.
                     var quote3 = 0.6666 * (firstDelta / 8.0 + secondDelta / 16.0 + thirdDelta / 16.0 - searchPixel + maxDelta) /
-                        (double)(maxDelta + 20);
+                        (maxDelta + 20);
                     var quote1 = quote3 * Math.Min(quote2, quote);
                     // The best value is clamped to at least 0, so once any slot in range is scored
                     // it no longer stays negative, and a later slot replaces it only with a
