@@ -948,7 +948,7 @@ namespace Zenlelio.Micro.Acquisition
             
             // The internal state shows either coarse RAC or plain prescan acquisition, depending
             // on the adapted profile.
-            this.slItem.SlideInternalProcesingState = (InternalSlideProcessingState)(this.slItem.AdaptedProfile2Use.UseRACCoarse ? InternalSlideProcessingState.State_RAC : InternalSlideProcessingState.State_PrescanAcquisition);
+            this.slItem.SlideInternalProcesingState = this.slItem.AdaptedProfile2Use.UseRACCoarse ? InternalSlideProcessingState.State_RAC : InternalSlideProcessingState.State_PrescanAcquisition;
 
 			ExperimentManager.Instance.PropertyChanged -= new PropertyChangedEventHandler(ExperimentManager_PropertyChanged);
 			ExperimentManager.Instance.PropertyChanged += new PropertyChangedEventHandler(ExperimentManager_PropertyChanged);
@@ -1367,7 +1367,7 @@ namespace Zenlelio.Micro.Acquisition
 			// Reacts to four properties: the end of an experiment, a pause, a new image count and
 			// progress requests. The end of an experiment is what moves the machine on after every
 			// run.
-			FsmData data = (FsmData)this.storedFsmData;
+			FsmData data = this.storedFsmData;
 
 			if (e.PropertyName.Equals("IsExperimentRunning", StringComparison.Ordinal))
 			{
