@@ -79,7 +79,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 			if (alreadyCoveredArea == 0)
 				return 0.0;
 			var rectQueryArea = rectQuery.Width * rectQuery.Height;
-			var ret = Math.Min((double)alreadyCoveredArea / (double)rectQueryArea, 1.0);
+			var ret = Math.Min((double)alreadyCoveredArea / rectQueryArea, 1.0);
 			// A result within about 2.2e-16 of 1 becomes exactly 1, so the caller's test for >=
 			// 1.0 succeeds.
 			if (Math.Abs(ret - 1.0) <= 2.220446049250313e-16)
@@ -162,64 +162,64 @@ namespace Zenlelio.Micro.Acquisition.Processing
 				if (rA.Y > rB.Y)
 				{
 					// fully above
-					var r1 = new System.Drawing.Rectangle((int)rB.X, (int)rB.Y, (int)rB.Width, (int)rA.Y - (int)rB.Y);
+					var r1 = new System.Drawing.Rectangle(rB.X, rB.Y, rB.Width, rA.Y - rB.Y);
 					ret.Add(r1);
 				}
 				if (rB.Y + rB.Height > rA.Y + rA.Height)
 				{
 					// fully lower
-					var r1 = new System.Drawing.Rectangle((int)rB.X, (int)rA.Y + (int)rA.Height, (int)rB.Width, (int)rB.Y + (int)rB.Height - (int)rA.Y - (int)rA.Height);
+					var r1 = new System.Drawing.Rectangle(rB.X, rA.Y + rA.Height, rB.Width, rB.Y + rB.Height - rA.Y - rA.Height);
 					ret.Add(r1);
 				}
 				// cut rB in two pieces - over and under rA - rA is wider and rB has to be cut at the sides.
 			}
 			else if (rB.X < rA.X && rB.X + rB.Width <= rA.X + rA.Width)
 			{
-				var r1 = new System.Drawing.Rectangle((int)rB.X, (int)rB.Y, (int)rA.X - (int)rB.X, (int)rB.Height);
+				var r1 = new System.Drawing.Rectangle(rB.X, rB.Y, rA.X - rB.X, rB.Height);
 				ret.Add(r1);
 				if (rB.Y < rA.Y)
 				{
-					var r2 = new System.Drawing.Rectangle((int)rA.X, (int)rB.Y, (int)rB.X + (int)rB.Width - (int)rA.X, (int)rA.Y - (int)rB.Y);
+					var r2 = new System.Drawing.Rectangle(rA.X, rB.Y, rB.X + rB.Width - rA.X, rA.Y - rB.Y);
 					ret.Add(r2);
 				}
 				if (rB.Y + rB.Height > rA.Y + rA.Height)
 				{
-					var r2 = new System.Drawing.Rectangle((int)rA.X, (int)rA.Y + (int)rA.Height, (int)rB.X + (int)rB.Width - (int)rA.X, (int)rB.Y + (int)rB.Height - (int)rA.Y - (int)rA.Height);
+					var r2 = new System.Drawing.Rectangle(rA.X, rA.Y + rA.Height, rB.X + rB.Width - rA.X, rB.Y + rB.Height - rA.Y - rA.Height);
 					ret.Add(r2);
 				}
 			}
 			else if (rB.X >= rA.X && rB.X + rB.Width > rA.X + rA.Width)
 			{
-				var r1 = new System.Drawing.Rectangle((int)rA.X + (int)rA.Width, (int)rB.Y, (int)rB.X + (int)rB.Width - (int)rA.X - (int)rA.Width, (int)rB.Height);
+				var r1 = new System.Drawing.Rectangle(rA.X + rA.Width, rB.Y, rB.X + rB.Width - rA.X - rA.Width, rB.Height);
 				ret.Add(r1);
 
 				if (rB.Y < rA.Y)
 				{
-					var r2 = new System.Drawing.Rectangle((int)rB.X, (int)rB.Y, (int)rA.X + (int)rA.Width - (int)rB.X, (int)rA.Y - (int)rB.Y);
+					var r2 = new System.Drawing.Rectangle(rB.X, rB.Y, rA.X + rA.Width - rB.X, rA.Y - rB.Y);
 					ret.Add(r2);
 				}
 				if (rB.Y + rB.Height > rA.Y + rA.Height)
 				{
-					var r2 = new System.Drawing.Rectangle((int)rB.X, (int)rA.Y + (int)rA.Height, (int)rA.X + (int)rA.Width - (int)rB.X, (int)rB.Y + (int)rB.Height - (int)rA.Y - (int)rA.Height);
+					var r2 = new System.Drawing.Rectangle(rB.X, rA.Y + rA.Height, rA.X + rA.Width - rB.X, rB.Y + rB.Height - rA.Y - rA.Height);
 					ret.Add(r2);
 				}
 			}
 			else if (rB.X <= rA.X && rB.X + rB.Width >= rA.X + rA.Width) // ATTENTION includes the "same" case.
 			{
-				var r1 = new System.Drawing.Rectangle((int)rB.X, (int)rB.Y, (int)rA.X - (int)rB.X, (int)rB.Height);
-				var r2 = new System.Drawing.Rectangle((int)rA.X + (int)rA.Width, (int)rB.Y, (int)rB.X + (int)rB.Width - (int)rA.X - (int)rA.Width, (int)rB.Height);
+				var r1 = new System.Drawing.Rectangle(rB.X, rB.Y, rA.X - rB.X, rB.Height);
+				var r2 = new System.Drawing.Rectangle(rA.X + rA.Width, rB.Y, rB.X + rB.Width - rA.X - rA.Width, rB.Height);
 				ret.Add(r1);
 				ret.Add(r2);
 				if (rA.Y > rB.Y)
 				{
 					// fully above
-					var r3 = new System.Drawing.Rectangle((int)rA.X, (int)rB.Y, (int)rA.Width, (int)rA.Y - (int)rB.Y);
+					var r3 = new System.Drawing.Rectangle(rA.X, rB.Y, rA.Width, rA.Y - rB.Y);
 					ret.Add(r3);
 				}
 				else if (rA.Y + rA.Height > rB.Y && rA.Y + rA.Height < rB.Y + rB.Height) // avoid ret empty result. Sensless dist.
 				{
 					// fully lower
-					var r3 = new System.Drawing.Rectangle((int)rA.X, (int)rA.Y + (int)rA.Height, (int)rA.Width, (int)rB.Y + (int)rB.Height - (int)rA.Y - (int)rA.Height);
+					var r3 = new System.Drawing.Rectangle(rA.X, rA.Y + rA.Height, rA.Width, rB.Y + rB.Height - rA.Y - rA.Height);
 					ret.Add(r3);
 				}
 				// cut rB in three pieces - one before and one after rA - rB is wider and rA has to be cut at the sides.
