@@ -219,7 +219,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             base.LoadFromXmlCore(st);
             // A missing or blank element selects Wavelets. Any other text must be accepted by
             // Enum.Parse, such as the name SaveToXmlCore writes, or loading throws.
-            var s = st.GetElementValue(FusionMethodXmlElementName, null as string);
+            var s = st.GetElementValue(FusionMethodXmlElementName, null);
             FusionMethod = string.IsNullOrWhiteSpace(s)
                 ? ExtendedFocusMethod.Wavelets
                 : (ExtendedFocusMethod)Enum.Parse(typeof(ExtendedFocusMethod), s);
