@@ -655,7 +655,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             }
 
             // make measuring block
-            ImageSubBlock measureBlock = ((ImageSubBlock)dataItem.DataBlock).Clone();
+            ImageSubBlock measureBlock = dataItem.DataBlock.Clone();
 
             // Logged before the origin is reset, so the message shows the block's original X and Y
             // offset and size.
@@ -678,7 +678,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // each image is treated independently and no mosaic graphics is supported.
             measureBlock.Bounds.StartY = 0;
 
-            ImageAccessor image = measureBlock.CreateAccessor((SubsetBounds)null);
+            ImageAccessor image = measureBlock.CreateAccessor(null);
 
             // currentBounds keeps this frame's bounds for the lookups that follow in
             // FeedbackResultsToObservables; its StartT selects the time point for ratios and
