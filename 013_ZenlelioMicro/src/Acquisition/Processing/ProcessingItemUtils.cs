@@ -188,7 +188,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             long size = processingItem.DataBlock.GetStoredSizeInBytes();
             // The buffer size is passed on as an int, so a block of, for example, 3 GB is rejected
             // with ArgumentException.
-            if (size > (long)int.MaxValue)
+            if (size > int.MaxValue)
                 throw new ArgumentException("DataBlock too large.");
 
             int bufferSize = (int)size;
