@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                         byte** linePtr = (byte**)image.GetDataLines();
                         Action<int> action = (y) =>
                         {
-                            byte* plane = (byte*)linePtr[y];
+                            byte* plane = linePtr[y];
                             int remaining = pixels;
                             while (remaining-- > 0)
                             {
@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                         ushort** linePtr = (ushort**)image.GetDataLines();
                         Action<int> action = (y) =>
                         {
-                            ushort* plane = (ushort*)linePtr[y];
+                            ushort* plane = linePtr[y];
                             int remaining = pixels;
                             while (remaining-- > 0)
                             {
