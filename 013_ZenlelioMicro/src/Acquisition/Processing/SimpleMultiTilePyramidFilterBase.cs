@@ -466,12 +466,12 @@ namespace Zenlelio.Micro.Acquisition.Processing
                             new TileUtils.DeltasForCameraRotation(stitchCalibration.CameraRotationMax, cameraImageWidth, cameraImageHeight, overlapX, overlapY).ToString());
          }
 
-         return tilePixelPositions.Select((Func<TilePositionInfo, TilePositionInfo>) ((tile) =>
+         return tilePixelPositions.Select((tile) =>
                                                                 new TilePositionInfo(
                                                                   CalculateEnlargedRectangle(tile, stitchCalibration, anchorTileColumn, anchorTileRow,
                                                                                              anchorTilePosX, anchorTilePosY,
                                                                                              cameraImageWidth, cameraImageHeight, overlapX, overlapY),
-                                                                  tile.Location, tile.ScanIndex))).ToList();
+                                                                  tile.Location, tile.ScanIndex)).ToList();
       }
 
       /// <summary>
