@@ -2438,8 +2438,8 @@ namespace Zenlelio.Micro.Acquisition.Processing
 			int differenceX = maxPosX - minPosX;
 			int differenceY = maxPosY - minPosY;
 
-			double xMeasure = (double) differenceX/(double) tileWidth;
-			double yMeasure = (double) differenceY/(double) tileHeight;
+			double xMeasure = (double) differenceX/tileWidth;
+			double yMeasure = (double) differenceY/tileHeight;
 
 			double xThreshold = 0.005;
 			double yThreshold = 0.004166666666666667;
