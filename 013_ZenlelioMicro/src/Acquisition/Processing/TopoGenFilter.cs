@@ -303,7 +303,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             var functionParameters = st.GetElement(XmlSerializationNames.VitroTopographyIPFunctionParametersName);
             // The element is stored as a clone. A missing element resets the parameters to null,
             // so loaded settings never carry over from an earlier load.
-            FunctionParameters = functionParameters == null ? null : (IXStorage)functionParameters.Clone();
+            FunctionParameters = functionParameters == null ? null : functionParameters.Clone();
         }
 
         protected override void SaveToXmlCore(IXStorage st)
