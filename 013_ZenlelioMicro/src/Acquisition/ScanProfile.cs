@@ -2098,7 +2098,7 @@ namespace Zenlelio.Micro.Acquisition
                 if (fileSink.IsCompressWithJpegXr)
                 {
                     fileSink.IsJpegXrLossless = scanProfileCommonData.PostProcessJpgXRLossLessCompression;
-                    fileSink.JpegXrQualityLevel = (double)scanProfileCommonData.PostProcessJpgXRLossyCompressionRate;
+                    fileSink.JpegXrQualityLevel = scanProfileCommonData.PostProcessJpgXRLossyCompressionRate;
                     if (log.IsDebugEnabled)
                     {
                         log.DebugFormat("EnsureScanProcessingGraph(): JpgXR {0} ", fileSink.IsCompressWithJpegXr ? "enabled" : "disabled");
