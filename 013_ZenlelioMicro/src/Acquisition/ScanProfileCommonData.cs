@@ -1517,10 +1517,10 @@ namespace Zenlelio.Micro.Acquisition {
                     BarcodeSettings_ExpectedBarcodesCount = settings.GetElementValue("ExpectedBarcodesCount", 5);
                     // The enum is read back from text. The enum argument is the value used when
                     // the element is missing or does not convert.
-                    BarcodeSettings_QuietZoneSize = settings.GetElementValue("QuietZoneSize", (string)null).GetEnumFromString(QuietZoneSizeEnum.Normal);
+                    BarcodeSettings_QuietZoneSize = settings.GetElementValue("QuietZoneSize", null).GetEnumFromString(QuietZoneSizeEnum.Normal);
                     // The threshold mode is written to the field, not the property, so its two
                     // change notifications are not raised during loading.
-                    barcodeSettings_ThresholdMode = settings.GetElementValue("ThresholdMode", (string)null).GetEnumFromString(BarcodeRecognitionThresholdMode.Step);
+                    barcodeSettings_ThresholdMode = settings.GetElementValue("ThresholdMode", null).GetEnumFromString(BarcodeRecognitionThresholdMode.Step);
                     barcodeSettings_ThresholdLevel = settings.GetElementValue("ThresholdLevel", 128);
                     barcodeSettings_ThresholdCount = settings.GetElementValue("ThresholdCount", 8);
                     barcodeSettings_ThresholdStep = settings.GetElementValue("ThresholdStep", 8);
@@ -1554,10 +1554,10 @@ namespace Zenlelio.Micro.Acquisition {
                 {
                     // The OCR enums are read as text. Each falls back to the same value the
                     // constructor uses.
-                    ocrTextType = settings.GetElementValue("TextType", (string)null).GetEnumFromString(OCRTextType.PlainText);
-                    ocrCharSetMode = settings.GetElementValue("CharsetMode", (string)null).GetEnumFromString(OCRCharsetMode.DefaultCharSet);
-                    ocrCaseRecognitionMode = settings.GetElementValue("CaseRecognitionMode", (string)null).GetEnumFromString(OCRCaseRecognitionMode.DefaultCaseSet);
-                    ocrInterWordSpaceSize = settings.GetElementValue("InterWordSpaceSize", (string)null).GetEnumFromString(OCRInterWordSpaceSize.Normal);
+                    ocrTextType = settings.GetElementValue("TextType", null).GetEnumFromString(OCRTextType.PlainText);
+                    ocrCharSetMode = settings.GetElementValue("CharsetMode", null).GetEnumFromString(OCRCharsetMode.DefaultCharSet);
+                    ocrCaseRecognitionMode = settings.GetElementValue("CaseRecognitionMode", null).GetEnumFromString(OCRCaseRecognitionMode.DefaultCaseSet);
+                    ocrInterWordSpaceSize = settings.GetElementValue("InterWordSpaceSize", null).GetEnumFromString(OCRInterWordSpaceSize.Normal);
                     ocrUseDictionary = settings.GetElementValue("UseDictionary", false);
                     ocrReadItalic = settings.GetElementValue("ReadItalic", false);
                     ocrMinTextLineLength = settings.GetElementValue("MinimumTextLineLength", 20);
@@ -1588,13 +1588,13 @@ namespace Zenlelio.Micro.Acquisition {
                     // mode becomes Automatic.
                     if (tissueDetectionConfig.HasElement("TissueDetectionMode"))
                         //This is necessary for the backward compatibility of threshold-based experiment files
-                        TissueDetectionMode = tissueDetectionConfig.GetElementValue("TissueDetectionMode", (string)null).GetEnumFromString(TissueDetectionModes.Automatic);
+                        TissueDetectionMode = tissueDetectionConfig.GetElementValue("TissueDetectionMode", null).GetEnumFromString(TissueDetectionModes.Automatic);
                     // A missing method keeps ThresholdBased. A present but unconvertible method
                     // becomes MarkerRecognition.
                     if (tissueDetectionConfig.HasElement("TissueDetectionMethod"))
-                        TissueDetectionMethod = tissueDetectionConfig.GetElementValue("TissueDetectionMethod", (string)null).GetEnumFromString(TissueDetectionMethods.MarkerRecognition);
+                        TissueDetectionMethod = tissueDetectionConfig.GetElementValue("TissueDetectionMethod", null).GetEnumFromString(TissueDetectionMethods.MarkerRecognition);
                     if (tissueDetectionConfig.HasElement("TDFluorescenceThresholdBase")) {
-                        TdFluoThresholdBasedBase = tissueDetectionConfig.GetElementValue("TDFluorescenceThresholdBase", (string)null)
+                        TdFluoThresholdBasedBase = tissueDetectionConfig.GetElementValue("TDFluorescenceThresholdBase", null)
                             .GetEnumFromString(TDFluoThresholdBase.Preview);
                     }
                     if (tissueDetectionConfig.HasElement("TissueDetectionSettings"))
@@ -1606,7 +1606,7 @@ namespace Zenlelio.Micro.Acquisition {
                             // values below. SaveToXml writes both into one node in the same way.
                             tissueDetectionSettings.LoadFromXml(settings);
                             //Hole Array Mode
-                            elementType = settings.GetElementValue("TissueDetectionElementType", (string)null).GetEnumFromString(TissueDetectionElementType.Circle);
+                            elementType = settings.GetElementValue("TissueDetectionElementType", null).GetEnumFromString(TissueDetectionElementType.Circle);
                             radius = settings.GetElementValue("Radius", 100);
                             width = settings.GetElementValue("Width", 100);
                             hight = settings.GetElementValue("Height", 100);
