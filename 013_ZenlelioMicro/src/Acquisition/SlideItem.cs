@@ -1006,7 +1006,7 @@ namespace Zenlelio.Micro.Acquisition
             // Only the first layer's elements are cleared; the layer collection itself is kept.
             if (this.PreviewGraphicLayerCollection.Count > 0)
             {
-                GraphicLayer glayer = this.PreviewGraphicLayerCollection[0] as GraphicLayer;
+                GraphicLayer glayer = this.PreviewGraphicLayerCollection[0];
                 if (glayer != null)
                 {
                     glayer.Elements.Clear();
