@@ -321,7 +321,7 @@ namespace Zenlelio.Micro.Acquisition
             }
             else
             {
-                horsontalScore = 1 - Math.Min(1.0, (double)region.Height / (double)region.Width);
+                horsontalScore = 1 - Math.Min(1.0, (double)region.Height / region.Width);
             }
 
             // vertical ratio should be the best (yes sometimes it is a vertical slide ok
@@ -333,7 +333,7 @@ namespace Zenlelio.Micro.Acquisition
             }
             else
             {
-                verticalScore = 1 - Math.Min(1.0, (double)region.Width / (double)region.Height);
+                verticalScore = 1 - Math.Min(1.0, (double)region.Width / region.Height);
             }
             // The same usable area as in CalcRegionScore, used as a box for the centre test and as
             // the reference area for toBigScore.
@@ -456,7 +456,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // The parent's children average weighted by its pixel count, the parent side of the
             // blend below.
-            double weightedScores = parent.childrenScore * (double)parent.region.Pixel.Count;
+            double weightedScores = parent.childrenScore * parent.region.Pixel.Count;
             if (parent.region.Children.Count == 0)
             {
                 // A root without children keeps its own regionScore.
