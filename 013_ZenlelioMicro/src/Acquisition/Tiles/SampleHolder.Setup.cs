@@ -232,7 +232,7 @@ namespace Zenlelio.Micro.Acquisition
                 }
             }
 
-            foreach (TileRegion region in e.Action == NotifyCollectionChangedAction.Reset ? (System.Collections.IList)TileRegions : e.NewItems ?? new TileRegion[0])
+            foreach (TileRegion region in e.Action == NotifyCollectionChangedAction.Reset ? TileRegions : e.NewItems ?? new TileRegion[0])
             {
                 region.SupportPoints.CollectionChanged += OnSupportPointsChanged;
             }
@@ -271,7 +271,7 @@ namespace Zenlelio.Micro.Acquisition
                 }
             }
 
-            foreach (SingleTileRegionArray array in e.Action == NotifyCollectionChangedAction.Reset ? (System.Collections.IList)SingleTileRegionArrays : e.NewItems ?? new SingleTileRegionArray[0])
+            foreach (SingleTileRegionArray array in e.Action == NotifyCollectionChangedAction.Reset ? SingleTileRegionArrays : e.NewItems ?? new SingleTileRegionArray[0])
             {
                 array.Filled += OnArrayFilled;
                 array.SingleTileRegions.CollectionChanged += OnArrayItemsChanged;
