@@ -631,7 +631,7 @@ namespace Zenlelio.Micro.Acquisition
             {
                 // Channel property names get a "Channel_" prefix; for example, a channel raising
                 // "Name" reaches track listeners as "Channel_Name".
-                this.OnRoutedPropertyChanged("Channel_" + ((PropertyChangedEventArgs)re).PropertyName, re.OriginalSource, re.UserState);
+                this.OnRoutedPropertyChanged("Channel_" + re.PropertyName, re.OriginalSource, re.UserState);
             }
             else
             {
@@ -771,7 +771,7 @@ namespace Zenlelio.Micro.Acquisition
             var list = AssemblyAttributeReflector.Instance.GetTypesForPlugIn(typeof(TrackDetectionModeSetup));
             foreach (TypeInformation typeInfo in list.Values)
             {
-                PlugInAttribute typeInfoAttr = typeInfo.Attribute as PlugInAttribute;
+                PlugInAttribute typeInfoAttr = typeInfo.Attribute;
                 if (typeInfoAttr != null)
                 {
                     if (!string.IsNullOrEmpty(typeInfoAttr.Key))
