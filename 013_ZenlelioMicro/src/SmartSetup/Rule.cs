@@ -256,7 +256,7 @@ namespace Zenlelio.Micro.SmartSetup
                Predicate = Rule<T>.ConditionFromName(st3.Name);
                if (Predicate != null)
                {
-                  ((IXPersistable)Predicate).LoadFromXml(st3);
+                  Predicate.LoadFromXml(st3);
                }
             }
          }
@@ -271,7 +271,7 @@ namespace Zenlelio.Micro.SmartSetup
                Consequent = Rule<T>.ActionFromName(st3.Name);
                if (Consequent != null)
                {
-                  ((IXPersistable)Consequent).LoadFromXml(st3);
+                  Consequent.LoadFromXml(st3);
                }
             }
          }
@@ -286,7 +286,7 @@ namespace Zenlelio.Micro.SmartSetup
                Alternative = Rule<T>.ActionFromName(st3.Name);
                if (Alternative != null)
                {
-                  ((IXPersistable)Alternative).LoadFromXml(st3);
+                  Alternative.LoadFromXml(st3);
                }
             }
          }
@@ -304,19 +304,19 @@ namespace Zenlelio.Micro.SmartSetup
          {
             IXStorage st2 = st.AddElement("Predicate");
             st2.SaveElementData(Rule<T>.NameFromCondition(predicate),
-               (IXPersistable)predicate);
+               predicate);
          }
          if (consequent != null)
          {
             IXStorage st2 = st.AddElement("Consequent");
             st2.SaveElementData(Rule<T>.NameFromAction(consequent),
-               (IXPersistable)consequent);
+               consequent);
          }
          if (alternative != null)
          {
             IXStorage st2 = st.AddElement("Alternative");
             st2.SaveElementData(Rule<T>.NameFromAction(alternative),
-               (IXPersistable)alternative);
+               alternative);
          }
       }
 
