@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.SmartSetup
             IRuleAction<T> action = Rule<T>.ActionFromName(st1.Name);
             if (action != null)
             {
-               ((IXPersistable)action).LoadFromXml(st1);
+               action.LoadFromXml(st1);
                actions.Add(action);
             }
          }
@@ -82,7 +82,7 @@ namespace Zenlelio.Micro.SmartSetup
          foreach (IRuleAction<T> action in actions)
          {
             st.SaveAddElementData(Rule<T>.NameFromAction(action),
-               (IXPersistable)action);
+               action);
          }
       }
 
