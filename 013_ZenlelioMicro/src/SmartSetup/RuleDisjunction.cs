@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.SmartSetup
             IRuleCondition<T> condition = Rule<T>.ConditionFromName(st1.Name);
             if (condition != null)
             {
-               ((IXPersistable)condition).LoadFromXml(st1);
+               condition.LoadFromXml(st1);
                conditions.Add(condition);
             }
          }
@@ -91,7 +91,7 @@ namespace Zenlelio.Micro.SmartSetup
          foreach (IRuleCondition<T> condition in conditions)
          {
             st.SaveAddElementData(Rule<T>.NameFromCondition(condition),
-               (IXPersistable)condition);
+               condition);
          }
       }
 
