@@ -144,8 +144,8 @@ namespace Zenlelio.Micro.SmartSetup
 			{
 				foreach (var kvp in TrackProposals)
 				{
-					List<ChannelContrastObject> ctxObjects = kvp.Key as List<ChannelContrastObject>;
-					Dictionary<List<ChannelContrastObject>, TrackProposal> trackProposals = kvp.Value as Dictionary<List<ChannelContrastObject>, TrackProposal>;
+					List<ChannelContrastObject> ctxObjects = kvp.Key;
+					Dictionary<List<ChannelContrastObject>, TrackProposal> trackProposals = kvp.Value;
 
 					// Is the contrast object list valid
 					if (ctxObjects.Contains(ptChannelContrastObject))
@@ -154,8 +154,8 @@ namespace Zenlelio.Micro.SmartSetup
 						// own target list contain the current contrast object.
 						foreach (var kvp2 in trackProposals)
 						{
-							List<ChannelContrastObject> tempObjects = kvp2.Key as List<ChannelContrastObject>;
-							TrackProposal trackProposal = kvp2.Value as TrackProposal;
+							List<ChannelContrastObject> tempObjects = kvp2.Key;
+							TrackProposal trackProposal = kvp2.Value;
 
 							// Is the contrast object list valid
 							if (tempObjects.Contains(ptChannelContrastObject))
