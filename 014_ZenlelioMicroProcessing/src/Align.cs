@@ -478,7 +478,7 @@ namespace Zenlelio.Micro.Processing
 
                 InputBounds = Input.Bounds.Clone();
                 OutputBounds = Output.Bounds.Clone();
-                var views = TransformableItemsCollection.SelectMany(item => (IEnumerable<View>)item).ToArray();
+                var views = TransformableItemsCollection.SelectMany(item => item).ToArray();
                 if (views.Any())
                 {
                     // The worst view decides: the default tile size is divided by the largest
