@@ -31,17 +31,17 @@ namespace Zenlelio.Micro.Processing
                 ApoTomeProcessingMode.Widefield, "@ApoTomeProcessingMode_Widefield|Widefield",
                 ApoTomeProcessingMode.RawData, "@ApoTomeProcessingMode_RawData|RawData");
             Metadata["ProcessingMode"] = new FunctionPropertyMetadata("ProcessingMode", valueData, ApoTomeProcessingMode.Sectioned, ShowAllMode.ShowNever);
-            (Metadata["SectionedOrder"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
+            Metadata["SectionedOrder"].ShowAll = ShowAllMode.ShowAlways;
 
-            (Metadata["SABCEpsilon"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
-            (Metadata["SaturationThreshold"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
+            Metadata["SABCEpsilon"].ShowAll = ShowAllMode.ShowAlways;
+            Metadata["SaturationThreshold"].ShowAll = ShowAllMode.ShowAlways;
 
             // Filter stands in for editing UseGratingFilter, FilterSize and FilterComponents
             // directly; PreExecuteOverride maps it onto those three properties.
             Metadata.Add(new FunctionPropertyMetadata("Filter", MetadataListItemCollection.ForEnum(typeof(ApoTomeFilter), "ApoTomeFilter"), ApoTomeFilter.Off, ShowAllMode.ShowNever));
-            (Metadata["UseGratingFilter"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
-            (Metadata["FilterComponents"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
-            (Metadata["FilterSize"] as FunctionPropertyMetadata).ShowAll = ShowAllMode.ShowAlways;
+            Metadata["UseGratingFilter"].ShowAll = ShowAllMode.ShowAlways;
+            Metadata["FilterComponents"].ShowAll = ShowAllMode.ShowAlways;
+            Metadata["FilterSize"].ShowAll = ShowAllMode.ShowAlways;
 
             // Normalization is narrowed in the same way to Clip and Auto, defaulting to Clip.
             Metadata.Remove("Normalization");
