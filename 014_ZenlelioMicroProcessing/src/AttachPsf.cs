@@ -188,7 +188,7 @@ namespace Zenlelio.Micro.Processing
             }
             // When the element is absent, the current Channel is passed as the default and kept.
             Channel = st.GetElementValue ("Channel", Channel);
-            var psf = st.GetElementValue ("PsfFile", (string)null);
+            var psf = st.GetElementValue ("PsfFile", null);
 
             // A missing or empty path leaves PsfFile unchanged. Otherwise a new FileInfo is always
             // assigned, which sets psfFileChanged.
