@@ -321,7 +321,7 @@ namespace Zenlelio.Micro.Processing
         /// <inheritdoc/>
         protected override void LoadFromXmlCore(IXStorage storage)
         {
-            string path = storage.GetElementValue("InputFolder", (string)null);
+            string path = storage.GetElementValue("InputFolder", null);
             // A missing or empty path leaves the current folder unchanged.
             if (!string.IsNullOrEmpty(path))
             {
