@@ -53,7 +53,7 @@ namespace Zenlelio.Micro.Processing
                 border2.Top = Math.Max(0, (zh - b.SizeY) / 2);
                 // The bottom border takes the remainder after the top, so an odd extra height puts
                 // the extra row at the bottom, just as the right border does for width.
-                border2.Bottom = Math.Max(0, zh - b.SizeY - (int)border2.Top);
+                border2.Bottom = Math.Max(0, zh - b.SizeY - border2.Top);
                 border2.Mode = BorderMode.Zero;
 
                 // new 2d image
