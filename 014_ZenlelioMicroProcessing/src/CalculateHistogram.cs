@@ -667,7 +667,7 @@ namespace Zenlelio.Micro.Processing
                 if (inDataTable.TableConfigView.Columns[arrColumnIndices[i] - 1].ColumnUnit != null)
                 {
                     desc += "[";
-                        desc += (string)inDataTable.TableConfigView.Columns[arrColumnIndices[i] - 1].ColumnUnit;
+                        desc += inDataTable.TableConfigView.Columns[arrColumnIndices[i] - 1].ColumnUnit;
                     desc += "]";
                 }
                 desc += " )";
