@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Processing
             base.PreExecuteOverride();
 
             // Do not process planes.
-            if (this.ProcessingDimension != ImageDimension.C && (int)this.ProcessingDimension != 0)
+            if (this.ProcessingDimension != ImageDimension.C && this.ProcessingDimension != 0)
             {
                 // Any processing dimension other than the channel index or the zero value is
                 // rejected with an input-size error.
