@@ -338,7 +338,7 @@ namespace Zenlelio.Micro.Processing
         outDTAccessView.SetValue(row, 0, result);
 
         // Report progression to app host
-        ExecuteSite.SetProgress((double)prog++, tabRows, this.Name + "...");
+        ExecuteSite.SetProgress(prog++, tabRows, this.Name + "...");
       } // finish calculation
 
       if (doc1Ref || doc2Ref)
