@@ -326,7 +326,7 @@ namespace Zenlelio.Micro.Processing
       // ExecuteSite is lent to the primitive for the call and cleared afterwards, so the
       // short-lived primitive holds no reference to it.
       primitive.ExecuteSite = this.ExecuteSite;
-      primitive.Execute((Image2d)inputs2d[0], (Image2d)outputs2d[0]);
+      primitive.Execute(inputs2d[0], outputs2d[0]);
       primitive.ExecuteSite = null;
     }
     
