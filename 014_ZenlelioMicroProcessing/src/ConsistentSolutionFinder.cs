@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private static double GetDiagonalAngle(int sizeY, int sizeX)
         {
-            return 360d / (2 * Math.PI) * Math.Atan((float)sizeY / (float)sizeX); 
+            return 360d / (2 * Math.PI) * Math.Atan((float)sizeY / sizeX); 
         }
 
         /// <summary>
