@@ -264,17 +264,17 @@ namespace Zenlelio.Micro.Processing
 					SubsetBounds bounds = ((ImageDocument)this.Input).Bounds;
 					Vector vector = new Vector(new double[]
 					{
-						(double)bounds.SizeX,
-						(double)bounds.SizeY,
-						(double)bounds.GetSize(base.ProcessingDimension)
+						bounds.SizeX,
+						bounds.SizeY,
+						bounds.GetSize(base.ProcessingDimension)
 					});
 					// The trigger compares the raw sizes, but the factor is computed from the
 					// corrected sizes. Example with a correction of 1 on every axis, sizes 2048,
 					// 2048 and 100, and SizeLimit 512: num = 512 / 2048 = 0.25. The correction
 					// becomes 0.25, IsoScale is multiplied by 4, and scaling is switched on.
-					if ((double)this.SizeLimit < vector.Max())
+					if (this.SizeLimit < vector.Max())
 					{
-						double num = (double)this.SizeLimit / (vector * this.isoCorrectionScale).Max();
+						double num = this.SizeLimit / (vector * this.isoCorrectionScale).Max();
 						this.isoCorrectionScale *= num;
 						this.isoScale /= num;
 						this.needsIsoScaling = true;
