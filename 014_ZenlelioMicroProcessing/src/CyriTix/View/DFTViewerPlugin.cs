@@ -194,7 +194,7 @@ namespace CyriTix.View
                 SubsetBounds thmViewBounds = viewImage.Bounds.Clone();
                 thmViewBounds.SizeX = System.Math.Min(10000, thmViewBounds.SizeX);
                 thmViewBounds.SizeY = System.Math.Min(10000, thmViewBounds.SizeY);
-                System.Windows.Media.Imaging.BitmapSource res = viewImage.CreateAccessor().GetBitmapSource(thmViewBounds, ((ImageMetadataNodeStore)viewImage.Metadata).DisplaySetting, (double)size / (double)(System.Math.Max(thmViewBounds.SizeX, thmViewBounds.SizeY)));
+                System.Windows.Media.Imaging.BitmapSource res = viewImage.CreateAccessor().GetBitmapSource(thmViewBounds, viewImage.Metadata.DisplaySetting, (double)size / System.Math.Max(thmViewBounds.SizeX, thmViewBounds.SizeY));
                 isViewValid = false;
                 viewImage = null;
                 return res;
