@@ -194,7 +194,7 @@ namespace CyriTix.View
     public override System.Windows.Size ChangeExtent( System.Windows.Size originalSize )
     {
       if( ViewImage != null )
-        return new System.Windows.Size( (double)ViewImage.Bounds.SizeX, (double)ViewImage.Bounds.SizeY );
+        return new System.Windows.Size( ViewImage.Bounds.SizeX, ViewImage.Bounds.SizeY );
 
       return base.ChangeExtent( originalSize );
     }
@@ -238,7 +238,7 @@ namespace CyriTix.View
         // 512 x 256 view with size 128 gets the factor 128 / 512 = 0.25.
         bounds.SizeX = System.Math.Min( s_MaximumThumbnailSize, bounds.SizeX );
         bounds.SizeY = System.Math.Min( s_MaximumThumbnailSize, bounds.SizeY );
-        var bitmap = ViewImage.CreateAccessor().GetBitmapSource( bounds, ViewImage.Metadata.DisplaySetting, (double)size / (double)( System.Math.Max( bounds.SizeX, bounds.SizeY ) ) );
+        var bitmap = ViewImage.CreateAccessor().GetBitmapSource( bounds, ViewImage.Metadata.DisplaySetting, (double)size / System.Math.Max( bounds.SizeX, bounds.SizeY ) );
         // The view is then discarded and marked invalid, so the next render request for the main
         // view computes it afresh.
         isViewValid = false;
