@@ -355,7 +355,7 @@ namespace CyriTix.View
 				viewBounds.SizeY = Math.Min(10000, viewBounds.SizeY);
 				// The scale maps the longer side onto the requested thumbnail size. For example,
 				// size 256 on a 2048 x 1024 view gives 256 / 2048 = 0.125.
-				return viewDocument.CreateAccessor().GetBitmapSource(viewBounds, displaySetting, (double)size / (double)Math.Max(viewBounds.SizeX, viewBounds.SizeY));
+				return viewDocument.CreateAccessor().GetBitmapSource(viewBounds, displaySetting, (double)size / Math.Max(viewBounds.SizeX, viewBounds.SizeY));
 			}
 			return null;
 		}
