@@ -504,18 +504,18 @@ namespace Zenlelio.Micro.Processing
             // From the second level on, the accumulated full-resolution translation is divided by
             // the current factor to express it in the units of this level. Example: a translation
             // of 16 at factor 4 becomes 4.
-            Matrix scaledEst = (Matrix)curM.Clone(); // estimation for actual level
+            Matrix scaledEst = curM.Clone(); // estimation for actual level
             scaledEst[0, 3] = scaledEst[0, 3] / half;
             scaledEst[1, 3] = scaledEst[1, 3] / half;
             scaledEst[2, 3] = scaledEst[2, 3] / half;
-            this.estMatrix = (Matrix)scaledEst.Clone();
+            this.estMatrix = scaledEst.Clone();
           }
 
           ImageAccessor[] inputForComposer = new ImageAccessor[2] { pyramidReference[level], pyramidComparison[level] };
           // The composer runs the flow estimation for this level pair; afterwards estMatrix is
           // read as the estimate for this level.
           this.composer.ExecuteImageAccessorArray(inputForComposer, null, this.progWeight);
-          Matrix upM = (Matrix)this.estMatrix.Clone(); // estimation matrix on upper level
+          Matrix upM = this.estMatrix.Clone(); // estimation matrix on upper level
           // Scales this level's translation back to full resolution before composing; only column
           // 3 is scaled, so the rotation part is the same at every level.
           upM[0, 3] = upM[0, 3] * half;
@@ -541,7 +541,7 @@ namespace Zenlelio.Micro.Processing
         // The third extent comes from ProcessingDimension, which is used in the 3D case of
         // GetReferencePyramid.
         Vector sz = new Vector(new double[] { inputSubset[count].Bounds.SizeX, inputSubset[count].Bounds.SizeY, inputSubset[count].Bounds.GetSize(this.ProcessingDimension) });
-        if (!RegistrationHelper.CheckDataIntersection(sz, (Matrix)curM.Clone()))
+        if (!RegistrationHelper.CheckDataIntersection(sz, curM.Clone()))
         {
           // The image index is added to the key so that the warning identifies which image in the
           // series failed.
@@ -559,7 +559,7 @@ namespace Zenlelio.Micro.Processing
           // relative to the first image. Example: image 3 gets M3·M2·M1.
           if (count == 1)
           {
-            preM = (Matrix)curM.Clone();
+            preM = curM.Clone();
           }
           else
           {
