@@ -186,10 +186,10 @@ namespace Zenlelio.Micro.Processing
                 // output 0 are kept.
                 if (!resultDocument.Metadata.MetadataNodes.Contains(sourceNode.Bounds))
                 {
-                    resultDocument.Metadata.MetadataNodes.Add((ImageMetadataNode)sourceNode.Clone());
+                    resultDocument.Metadata.MetadataNodes.Add(sourceNode.Clone());
                 }
             }
-            ((CommonMetadataStore)resultDocument.Metadata).Information.Processing.SIM.ElnerioCenterValue = elnerioInfo.CenterX;
+            resultDocument.Metadata.Information.Processing.SIM.ElnerioCenterValue = elnerioInfo.CenterX;
             base.PostExecuteOverride();
         }
     }
