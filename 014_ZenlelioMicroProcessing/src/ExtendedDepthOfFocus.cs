@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Processing {
       bounds.SetSize(ImageDimension.Z, 1);
       // The metadata is cloned before RemoveZ so the input keeps its Z information; the cast
       // throws InvalidCastException if the clone is not an ImageMetadataStore.
-      var metadataStore = (ImageMetadataStore)referenceImage.Metadata.Clone();
+      var metadataStore = referenceImage.Metadata.Clone();
       RemoveZ(metadataStore);
       outputImage.Initialize(referenceImage.PixelType, bounds);
       outputImage.SetMetadata(metadataStore);
