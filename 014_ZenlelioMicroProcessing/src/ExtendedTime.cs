@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.Processing
 
             // The check runs after the base pre-execution, so it tests the processing dimension as
             // set there.
-            if (this.ProcessingDimension != ImageDimension.T && ((int)this.ProcessingDimension) != 0)
+            if (this.ProcessingDimension != ImageDimension.T && this.ProcessingDimension != 0)
             {
                 throw ProcessingExceptionHelper.WrongInputSize(this.ToString(), ImageDimension.T, 1, "> 1", 0);
             }
