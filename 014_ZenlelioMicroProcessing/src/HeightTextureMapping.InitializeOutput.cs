@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing
                 var inputDocument = Input as ImageDocument;
                 if (inputDocument != null)
                 {
-                    document.SetMetadata((Zenlelio.Micro.Metadata.ImageMetadataStore)inputDocument.Metadata.Clone());
+                    document.SetMetadata(inputDocument.Metadata.Clone());
                 }
             }
         }
