@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.Processing
                         using (var addFunc = new Addition())
                         {
                             addFunc.Input = (ImageDocument)GetValue();
-                            addFunc.Input2 = (ImageDocument)((BaseOperand)obj).GetValue();
+                            addFunc.Input2 = (ImageDocument)obj.GetValue();
                             // The result overwrites the left image, and the right image is only
                             // read.
                             addFunc.Output = addFunc.Input;
@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Processing
                             acFunc.Output = (ImageDocument)GetValue();
                             // The subtraction is done by adding the negated constant, so "img-10"
                             // runs AddConstant with an operand of -10.
-                            acFunc.Operand = -((double)((BaseOperand)obj).GetValue());
+                            acFunc.Operand = -((double)obj.GetValue());
 
                             Execute(acFunc, 1.0, 0);
                         }
@@ -168,7 +168,7 @@ namespace Zenlelio.Micro.Processing
                         using (var subFunc = new Subtraction())
                         {
                             subFunc.Input = (ImageDocument)GetValue();
-                            subFunc.Input2 = (ImageDocument)((BaseOperand)obj).GetValue();
+                            subFunc.Input2 = (ImageDocument)obj.GetValue();
                             subFunc.Output = subFunc.Input;
                             subFunc.Normalization = ExpressionTree.Environment.AbsoluteValues
                                 ? NormalizeMode.Clip
@@ -265,7 +265,7 @@ namespace Zenlelio.Micro.Processing
                         using (var multFunc = new Multiplication())
                         {
                             multFunc.Input = (ImageDocument)GetValue();
-                            multFunc.Input2 = (ImageDocument)((BaseOperand)obj).GetValue();
+                            multFunc.Input2 = (ImageDocument)obj.GetValue();
                             multFunc.Output = multFunc.Input;
 
                             Execute(multFunc, 1.0, 0);
@@ -315,7 +315,7 @@ namespace Zenlelio.Micro.Processing
                         using (var divFunc = new Division())
                         {
                             divFunc.Input = (ImageDocument)GetValue();
-                            divFunc.Input2 = (ImageDocument)((BaseOperand)obj).GetValue();
+                            divFunc.Input2 = (ImageDocument)obj.GetValue();
                             divFunc.Output = divFunc.Input;
 
                             Execute(divFunc, 1.0, 0);
