@@ -208,7 +208,7 @@ namespace Zenlelio.Micro.Processing
             {
                 // The direct cast throws InvalidCastException if the metadata is not a
                 // CommonMetadataStore.
-                var pm = ((CommonMetadataStore)doc.Metadata).Information.Processing;
+                var pm = doc.Metadata.Information.Processing;
 
                 // Multiview parameters are written only when absent; if they already exist, the
                 // collection is not used for them.
