@@ -367,7 +367,7 @@ namespace Zenlelio.Micro.Processing
             int maxRows = Math.Max(inputTableDoc1.RowCount, inputTableDoc2.RowCount);
 
             // Progress counts single cells, each cell copied in the loops below adding one step.
-            int total = (int)maxRows * (columnIndices1.Count + columnIndices2.Count);
+            int total = maxRows * (columnIndices1.Count + columnIndices2.Count);
             int currentProgress = 0;
 
             // Copy values in the input tables1 and input table2 to the output table rows
