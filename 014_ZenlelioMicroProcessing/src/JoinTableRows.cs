@@ -30,7 +30,7 @@ namespace Zenlelio.Micro.Processing
         {
             Metadata.Add(new FunctionPropertyMetadata("InputTable1"));
             Metadata.Add(new FunctionPropertyMetadata("InputTable2"));
-            Metadata.Add(new FunctionPropertyMetadata("OutputTable", (IValueMetaData)null, null));
+            Metadata.Add(new FunctionPropertyMetadata("OutputTable", null, null));
         }
 
         [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
