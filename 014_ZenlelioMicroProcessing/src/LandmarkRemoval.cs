@@ -281,7 +281,7 @@ namespace Zenlelio.Micro.Processing
 		protected override void ExecuteImageAccessor3d(ImageAccessor inputImageAccessor, ImageAccessor outputImageAccessor)
 		{
 			// Each pass gets half of this view's share of 0.3; with 3 loops that is 0.05 per pass.
-			double portion = 0.3 / (double)base.TotalLoopCount / 2;
+			double portion = 0.3 / base.TotalLoopCount / 2;
 			if (inputImageAccessor.Container != null)
 			{
 				UnitItem scaleX = inputImageAccessor.Container.Metadata.Scaling["X"];
