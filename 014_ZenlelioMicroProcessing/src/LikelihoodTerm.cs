@@ -138,10 +138,10 @@ namespace Zenlelio.Micro.Processing
       {
         case Likelihood.Poisson:
           // The value is evaluated from g and the kss passed in, not from the cached kssImage.
-          return (double)ScalarArithmetic.Execute(Operation.PoissonProductionLikelihood, (int)1, g, kss);
+          return (double)ScalarArithmetic.Execute(Operation.PoissonProductionLikelihood, 1, g, kss);
 
         case Likelihood.Gauss:
-          return (double)ScalarArithmetic.Execute(Operation.GaussProductionLikelihood, (int)1, g, kss);
+          return (double)ScalarArithmetic.Execute(Operation.GaussProductionLikelihood, 1, g, kss);
 
         default:
           throw new NotImplementedException();
