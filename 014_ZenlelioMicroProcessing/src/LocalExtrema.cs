@@ -785,8 +785,7 @@ namespace Zenlelio.Micro.Processing
             // 4-6 and 6-10, and with fewer points than processors the last range covers all of
             // them.
             int stratumSize = points.Length / Environment.ProcessorCount;
-            System.Threading.Tasks.Parallel.For(0, Environment.ProcessorCount, (Action<int, System.Threading.Tasks.ParallelLoopState>)
-            (
+            System.Threading.Tasks.Parallel.For(0, Environment.ProcessorCount,
                 (i, loopState) =>
                 {
                     int start = i * stratumSize;
@@ -824,7 +823,7 @@ namespace Zenlelio.Micro.Processing
                             lsqErr = tmpLstSqErr;
                     }
                 }
-            ));
+            );
 
             // With no points, lsqErr keeps double.MaxValue, so the discrete point is always added.
             if (lsqErr > tolerance)
