@@ -294,7 +294,7 @@ namespace Zenlelio.Micro.Processing
             // create primitive
             Zenlelio.Micro.Processing.Primitives.LocalMaxOrMin3d primitive = this.GetPrimitive();
             // run primitive
-            this.ExecuteSite.SetProgress((double)this.CurrentLoopIndex, (double)this.TotalLoopCount, "LocalMaxOrMin");
+            this.ExecuteSite.SetProgress(this.CurrentLoopIndex, this.TotalLoopCount, "LocalMaxOrMin");
 
             // A new primitive is built for each block, so the settings are read afresh and no
             // primitive state is carried from one block to the next.
