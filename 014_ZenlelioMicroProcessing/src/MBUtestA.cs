@@ -905,9 +905,9 @@ public class MBUtestA : ImageProcessingFunction
 	/// </summary>
 	void SetTileSizeAndThreadCount(int sel)
 	{	switch (sel % 10)
-		{	case 0: base.TileSize = (int)(100*100); break;
+		{	case 0: base.TileSize = 100*100; break;
 			case 1: base.TileSize = 64000; break;
-			default: base.TileSize = (int)(1000*1000); break;
+			default: base.TileSize = 1000*1000; break;
 		}
 		base.MaxThreadCount = 1 + sel/10;
 	}
