@@ -498,7 +498,7 @@ namespace Zenlelio.Micro.Processing
             // run primitive
             primitive.Execute(input3d[0], output3d[0], output3d[1]);
             // Progress is reported after the block has finished, using the base's loop counters.
-            this.ExecuteSite.SetProgress((double)this.CurrentLoopIndex, (double)this.TotalLoopCount, "MaxContrastHeightMap");
+            this.ExecuteSite.SetProgress(this.CurrentLoopIndex, this.TotalLoopCount, "MaxContrastHeightMap");
 
             // set min max
             if (primitive.MinimumValue < this.minimumValue)
