@@ -405,7 +405,7 @@ namespace Zenlelio.Micro.Processing
 			fusionTransform.Input = temp;
 
 			// The cast reaches the fusion transform's own metadata rather than this function's.
-			MetadataListItemCollection itemColl = ((ImageProcessingFunction)fusionTransform).Metadata.GetValueMetadata<MetadataListItemCollection>("RegisterDimension");
+			MetadataListItemCollection itemColl = fusionTransform.Metadata.GetValueMetadata<MetadataListItemCollection>("RegisterDimension");
 
             // An empty list hides the RegisterDimension setting instead of showing it with no
             // choices.
@@ -432,7 +432,7 @@ namespace Zenlelio.Micro.Processing
 				{
 					foreach (MetadataListItem item in allItemColl)
 					{
-                        if (((PreRegisterMethods)(object)item.Value & PreRegisterMethods.HardwareRotation) == 0)
+                        if (((PreRegisterMethods)item.Value & PreRegisterMethods.HardwareRotation) == 0)
 							itemColl.Add(item);
 					}
 				}
