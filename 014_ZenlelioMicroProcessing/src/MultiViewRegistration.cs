@@ -284,8 +284,8 @@ namespace Zenlelio.Micro.Processing
                         {
                             var inputBounds = inputPyramid[i].Bounds;
                             if (new Vector(
-                                    (double)inputBounds.SizeX,
-                                    (double)inputBounds.SizeY,
+                                    inputBounds.SizeX,
+                                    inputBounds.SizeY,
                                     inputBounds.GetSize(this.ProcessingDimension)).Max() < 150.0)
                             {
                                 input = inputPyramid[i];
@@ -1657,7 +1657,7 @@ namespace Zenlelio.Micro.Processing
         {
             get
             {
-                return (IImage)this.InputImages.GetItemSafe(0);
+                return this.InputImages.GetItemSafe(0);
             }
 
             set
