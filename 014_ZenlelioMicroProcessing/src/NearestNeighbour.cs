@@ -570,7 +570,7 @@ namespace Zenlelio.Micro.Processing
 				// Maximum is SizeZ / 2 - 1 in integer division, so 10 planes allow 4 neighbours
 				// and 3 planes allow 0.
 				this.Metadata.GetValueMetadata<RangeMetadata>(
-					"NumberOfNeighbours").Maximum = (double)(imageDocument.Bounds.SizeZ / 2 - 1);
+					"NumberOfNeighbours").Maximum = imageDocument.Bounds.SizeZ / 2 - 1;
 			}
 		}
 		#endregion
