@@ -118,7 +118,7 @@ namespace Zenlelio.Micro.Processing
             // Registers the default as polar PSF; the next line copies that default into the
             // property so field and metadata agree.
             this.Metadata.Add(new FunctionPropertyMetadata("DestinationType", valList, PsfTypes.Psf | PsfTypes.Polar, ShowAllMode.ShowAlways) { });
-            this.DestinationType = (PsfTypes)this.Metadata["DestinationType"].GetDefaultValue<PsfTypes>();
+            this.DestinationType = this.Metadata["DestinationType"].GetDefaultValue<PsfTypes>();
 
             valList = new MetadataListItemCollection(new Object[] {
                 PsfDimension.Cube, "@PSFDimension_ThreeDimensional|3D",
@@ -128,7 +128,7 @@ namespace Zenlelio.Micro.Processing
             });
             // Same pattern for the dimension, with Cube as the default.
             this.Metadata.Add(new FunctionPropertyMetadata("Dimension", valList, PsfDimension.Cube, ShowAllMode.ShowAlways) { });
-            this.Dimension = (PsfDimension)this.Metadata["Dimension"].GetDefaultValue<PsfDimension>();
+            this.Dimension = this.Metadata["Dimension"].GetDefaultValue<PsfDimension>();
 
             this.Metadata.Add(new FunctionPropertyMetadata("AddCircularizationMargin"));
 
@@ -1539,9 +1539,9 @@ namespace Zenlelio.Micro.Processing
                     output2d.Clear(0);
                 }
 
-                ((ImageProcessingPrimitive)copy).ExecuteSite = base.ExecuteSite;
+                copy.ExecuteSite = base.ExecuteSite;
                 copy.Execute(input2d, output2d);
-                ((ImageProcessingPrimitive)copy).ExecuteSite = null;
+                copy.ExecuteSite = null;
             }
 
             /// <summary>
