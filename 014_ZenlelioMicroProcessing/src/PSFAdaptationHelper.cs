@@ -532,7 +532,7 @@ namespace Zenlelio.Micro.Processing
         // IsPSFValid.
         psfDoc.DocumentSubType = "PSF";
         psfDoc.Metadata.Information.Processing.PSF.Type = PsfTypes.SingleSpatial;
-        return needsAccessor ? psfDoc.CreateAccessor() : (IImage)psfDoc;
+        return needsAccessor ? psfDoc.CreateAccessor() : psfDoc;
       }
 
       return !needsAccessor ? image : (image as CyriTix.ImageDocument).CreateAccessor();
