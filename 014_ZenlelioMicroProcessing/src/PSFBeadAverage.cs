@@ -416,11 +416,11 @@ namespace Zenlelio.Micro.Processing
                                         return;
                                     }
 
-                                Vector curPoint = (Vector)points[j];
+                                Vector curPoint = points[j];
                                 // Asks for the two nearest entries and takes index 1 as the
                                 // closest other point. A duplicate point therefore has distance 0
                                 // and is never accepted.
-                                Vector nearestPoint = (Vector)((object[])kd.Nearest(curPoint, 2))[1];
+                                Vector nearestPoint = (Vector)kd.Nearest(curPoint, 2)[1];
                                 var dist = (curPoint - nearestPoint).Norm();
                                 if (dist > thr1)
                                 {
