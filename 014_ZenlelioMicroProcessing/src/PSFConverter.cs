@@ -466,7 +466,7 @@ namespace Zenlelio.Micro.Processing
             if (image is ImageDocument)
             {
                 var doc = image as ImageDocument;
-                var psf = ((CommonMetadataStore)doc.Metadata).Information.Processing.PSF;
+                var psf = doc.Metadata.Information.Processing.PSF;
                 // The metadata flag is compared with true, so a missing value counts as not
                 // expanded; non-document inputs also give false.
                 bool ce = psf.ComplexExpansion == true;
