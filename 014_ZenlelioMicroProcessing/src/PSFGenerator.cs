@@ -131,7 +131,7 @@ namespace Zenlelio.Micro.Processing
             CanRoiProcessing = false;
             // Type and ExtendThreshold are auto-properties, so their metadata defaults have to be
             // copied in here; otherwise they would keep the CLR defaults of zero.
-            this.Type = (PsfTypes)this.Metadata["Type"].GetDefaultValue<PsfTypes>();
+            this.Type = this.Metadata["Type"].GetDefaultValue<PsfTypes>();
             ExtendThreshold = this.Metadata["ExtendThreshold"].GetDefaultValue<double>();
             FuseMultiviewPSF = true;
             theoreticalPsf.CreateDebugDummyPSF();
@@ -1013,7 +1013,7 @@ namespace Zenlelio.Micro.Processing
                 OrthogonalMultiplication multiplication = new OrthogonalMultiplication
                 {
                     Input = converter.Output,
-                    Input2 = ((MultiDimensionalIPFunction1In1Out)section).Output,
+                    Input2 = section.Output,
                     Output = Output
                 };
                 composer.ExecuteSubFunction(multiplication, progWeight);
