@@ -1112,9 +1112,9 @@ namespace Zenlelio.Micro.Processing
             // Optional values are set only where they apply: pinhole size for SpotScanning,
             // condenser NA for Experimental illumination, light-sheet NA for ConfocalLineScanning;
             // otherwise they are null.
-            psfParameters.Channels[idx].PinholeSize = ins == Instrument.SpotScanning ? (double?)ChannelParameters[idx].PinholeSize : null;
-            psfParameters.Channels[idx].NACondenser = vrg == Illumination.Experimental ? (double?)ChannelParameters[idx].NACondensor : null;
-            psfParameters.Channels[idx].NALightSheet = ins == Instrument.ConfocalLineScanning ? (double?)ChannelParameters[idx].NALightSheet : null;
+            psfParameters.Channels[idx].PinholeSize = ins == Instrument.SpotScanning ? ChannelParameters[idx].PinholeSize : null;
+            psfParameters.Channels[idx].NACondenser = vrg == Illumination.Experimental ? ChannelParameters[idx].NACondensor : null;
+            psfParameters.Channels[idx].NALightSheet = ins == Instrument.ConfocalLineScanning ? ChannelParameters[idx].NALightSheet : null;
             psfParameters.Channels[idx].SetMultiviewParameter(ChannelParameters[idx].MultiviewParameter);
 
             return psfParameters;
@@ -1183,9 +1183,9 @@ namespace Zenlelio.Micro.Processing
                 psfParameters.Channels[idx].Source = ChannelParameters[idx].Source;
                 // Same rules as in the single-channel overload: each optional value is filled only
                 // for its matching instrument or illumination and is null otherwise.
-                psfParameters.Channels[idx].PinholeSize= ins ==  Instrument.SpotScanning ? (double?)ChannelParameters[idx].PinholeSize : null;
-                psfParameters.Channels[idx].NACondenser= vrg == Illumination.Experimental ? (double?)ChannelParameters[idx].NACondensor : null;
-                psfParameters.Channels[idx].NALightSheet = ins == Instrument.ConfocalLineScanning ? (double?)ChannelParameters[idx].NALightSheet : null;
+                psfParameters.Channels[idx].PinholeSize= ins ==  Instrument.SpotScanning ? ChannelParameters[idx].PinholeSize : null;
+                psfParameters.Channels[idx].NACondenser= vrg == Illumination.Experimental ? ChannelParameters[idx].NACondensor : null;
+                psfParameters.Channels[idx].NALightSheet = ins == Instrument.ConfocalLineScanning ? ChannelParameters[idx].NALightSheet : null;
                 psfParameters.Channels[idx].SetMultiviewParameter(ChannelParameters[idx].MultiviewParameter);
             }
 
