@@ -202,7 +202,7 @@ namespace Zenlelio.Micro.Processing
         {
             // The name must match a key exactly, with case respected. An unknown name gives an
             // index of -1, and reading Values at that index throws.
-            var funcType = (Type)funcList.Values[funcList.IndexOfKey(functionName)];
+            var funcType = funcList.Values[funcList.IndexOfKey(functionName)];
             var atrib = (ExpressionCalculationFunctionAttribute)System.Attribute.GetCustomAttribute(funcType, typeof(ExpressionCalculationFunctionAttribute));
 
             if (atrib != null)
