@@ -43,7 +43,7 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(this.rowRegionPropertyMetadata);
             Metadata.Add(this.dataRegionPropertyMetadata);
 
-            Metadata.Add(new FunctionPropertyMetadata("OutputTable", (IValueMetaData)null, null));
+            Metadata.Add(new FunctionPropertyMetadata("OutputTable", null, null));
         }
 
         [FunctionProperty(FunctionPropertyCategories.PrimaryInputImage)]
