@@ -459,7 +459,7 @@ namespace Zenlelio.Micro.Processing
             // The consensus set is used only if it holds at least inlierRatio of all pairs and
             // more than numDim of them; otherwise every pair is kept. Example: with 50 pairs and
             // ratio 0.8, 42 inliers (0.84) are returned, while 38 (0.76) gives back all 50.
-            if (((double)maxDataset.Count / (double)pairs.Count) >= inlierRatio)
+            if (((double)maxDataset.Count / pairs.Count) >= inlierRatio)
             {
                 if (maxDataset.Count > numDim)
                     return maxDataset;
