@@ -150,7 +150,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                                     CreateBinary = true,
                                     Method = ThresholdingMethod.IsoData
                                 };
-                ((ImageProcessingPrimitive2d1In1Out)threshold).Execute(sobel3, mask);
+                threshold.Execute(sobel3, mask);
 
                 // A single opening with a rectangular element removes set pixels too small to
                 // contain the element, leaving the cleaned mask in sobel3.
