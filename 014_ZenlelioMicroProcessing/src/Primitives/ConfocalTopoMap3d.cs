@@ -218,7 +218,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                                 if (localTexture > texture)
                                     texture = (ushort)data[k];
                             }
-                            pTexture[i] = (ushort)(texture);
+                            pTexture[i] = texture;
                         }
                     }
                     if (site != null && j == 0)
