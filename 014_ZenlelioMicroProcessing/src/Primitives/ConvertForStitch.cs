@@ -302,12 +302,12 @@ namespace Zenlelio.Micro.Processing.Primitives
                 case PixelType.Gray16:
                     // Example: PixelOffset 0.01 gives round(655.35) = 655 on Gray16 and
                     // round(2.55) = 3 on Gray8.
-                    offset = Math.Round(this.PixelOffset * (double)ushort.MaxValue);
+                    offset = Math.Round(this.PixelOffset * ushort.MaxValue);
                     if (offset < 0) offset = 0;
                     else if (offset > ushort.MaxValue) offset = ushort.MaxValue;
                     break;
                 case PixelType.Gray8:
-                    offset = Math.Round(this.PixelOffset * (double)(byte.MaxValue));
+                    offset = Math.Round(this.PixelOffset * byte.MaxValue);
                     if (offset < 0) offset = 0;
                     else if (offset > byte.MaxValue) offset = byte.MaxValue;
                     break;
