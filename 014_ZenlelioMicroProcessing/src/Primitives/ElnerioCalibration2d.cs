@@ -62,7 +62,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public ElnerioCalibrationInfo(int calibrationCenterX, SubsetBounds inputBounds, SubsetBounds calibrationBounds)
         {
             // adapt y-size (if necessary)
-            ScaleY = (double)inputBounds.SizeY / (double)calibrationBounds.SizeY;
+            ScaleY = (double)inputBounds.SizeY / calibrationBounds.SizeY;
             if (ScaleY != 1.0)
             {
                 // The centre is rounded to nearest after scaling.
@@ -77,7 +77,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             CenterX = calibrationCenterX > 0 ? calibrationCenterX : halfWidth;
             MidWidth = Math.Min(CenterX, Math.Max(0, fullWidth - CenterX));
-            ScaleX = (double)MidWidth / (double)calibrationBounds.SizeX;
+            ScaleX = (double)MidWidth / calibrationBounds.SizeX;
             DxRight = Math.Max(0, 2 * (halfWidth - CenterX));
             DxLeft = Math.Max(0, 2 * (CenterX - halfWidth));
 
