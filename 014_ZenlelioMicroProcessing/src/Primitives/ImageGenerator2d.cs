@@ -96,7 +96,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 												float f, int dimension)
 		{
 			var sinOfSize = new float[size];
-			double t = 2 * Math.PI / (double)size;
+			double t = 2 * Math.PI / size;
 			double tt = 0;
 			// A tiny phase shift keeps the sine off exactly 0 at the first sample, so Checker
 			// starts at +1 instead of −1.
@@ -131,10 +131,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 					case ImageGeneratorPattern.RampHorizontal:
 						// Along dimension 0 this is tttt shifted by one step: size 5 gives −0.5,
 						// 0, 0.5, 1, 1.5. Along the other dimension it is a constant 1.
-						sinOfSize[ii] = dimension == 0 ? (float)(tttt + pitchForRamp) : (float)1;
+						sinOfSize[ii] = dimension == 0 ? (float)(tttt + pitchForRamp) : 1;
 						break;
 					case ImageGeneratorPattern.RampVertical:
-						sinOfSize[ii] = dimension == 1 ? (float)(tttt + pitchForRamp) : (float)1;
+						sinOfSize[ii] = dimension == 1 ? (float)(tttt + pitchForRamp) : 1;
 						break;
 					case ImageGeneratorPattern.Ramp:
 						// f picks the ramp shape. At 8 it rises as ii/size (size 4 gives 0, 0.25,
