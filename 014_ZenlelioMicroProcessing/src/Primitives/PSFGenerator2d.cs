@@ -154,7 +154,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // Traced for both HDCS orientations, the row at zOffsetInOutput gets z equal to the
             // channel focus shift (zero when compensation is off), while the sign flips below
             // reverse the direction in which z runs along the rows.
-            z = ((double)zOffsetInOutput) * axialScale + focusShift;
+            z = zOffsetInOutput * axialScale + focusShift;
             axialScale = (PSF.Orientation == ZStackOrientation.PrimarySightHDCS) ? (axialScale) : (-axialScale);
             z = (PSF.Orientation == ZStackOrientation.PrimarySightHDCS) ? (-z) : (z);
             for (int i = 0; i < height; i++)
@@ -245,11 +245,11 @@ namespace Zenlelio.Micro.Processing.Primitives
             DistanceUnitItem x = new DistanceUnitItem((PSF.TransverseScale * 1E-6));
             DistanceUnitItem z = new DistanceUnitItem(PSF.AxialScale * 1E-6);
 
-            double sizeX = (double)referenceImage.Bounds.SizeX;
-            double sizeY = (double)referenceImage.Bounds.SizeY;
+            double sizeX = referenceImage.Bounds.SizeX;
+            double sizeY = referenceImage.Bounds.SizeY;
             // Origin comes out the same for odd and even heights, e.g. SizeY 5 gives 2 + 0.5 = 2.5
             // and SizeY 6 gives 3 - 0.5 = 2.5.
-            double offset = (double)(referenceImage.Bounds.SizeY % 2) - 0.5;
+            double offset = (referenceImage.Bounds.SizeY % 2) - 0.5;
             // The Y axis runs reversed for TransmittedLightHDCS and Unknown and forward for every
             // other orientation.
             int direction = (PSF.Orientation == ZStackOrientation.TransmittedLightHDCS || PSF.Orientation == ZStackOrientation.Unknown) ? -1 : 1;
@@ -416,7 +416,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
             byte r, g, b;
             WavelengthToRgb.Calculate(stretch, out r, out g, out b);
-            System.Windows.Media.Color color = new System.Windows.Media.Color { R = r, G = g, B = b, A = (byte)255 };
+            System.Windows.Media.Color color = new System.Windows.Media.Color { R = r, G = g, B = b, A = 255 };
 
             return color;
         }
