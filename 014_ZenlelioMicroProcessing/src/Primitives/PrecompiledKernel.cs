@@ -76,7 +76,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // process that builds the kernel.
             il.Emit(OpCodes.Ldarg_0);
             il.Emit(OpCodes.Ldarg_3);
-            il.Emit(OpCodes.Ldc_I4, (int)(-KernelWidth / 2 + i));
+            il.Emit(OpCodes.Ldc_I4, -KernelWidth / 2 + i);
             il.Emit(OpCodes.Add);
             if (sizeof(byte*) == 4)
                il.Emit(OpCodes.Ldc_I4_2);
@@ -89,7 +89,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             // tripled as x + 2x for three components. Example with 16-bit RGB and column 9: 9 << 1
             // = 18, 18 + 36 = 54 bytes, which is 9 pixels of 6 bytes.
             il.Emit(OpCodes.Ldarg_2);
-            il.Emit(OpCodes.Ldc_I4, (int)(-KernelHeight / 2));
+            il.Emit(OpCodes.Ldc_I4, -KernelHeight / 2);
             il.Emit(OpCodes.Add);
             if (Is16Bit)
             {
