@@ -176,7 +176,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         Triple t = new Triple {
                             X = rx,
                             Y = ry,
-                            R = (int) (Math.Sqrt(ryxy) / ((double) binning))
+                            R = (int) (Math.Sqrt(ryxy) / binning)
                         };
                         yield return t;
                     }
