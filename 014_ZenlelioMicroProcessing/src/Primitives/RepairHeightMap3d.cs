@@ -28,7 +28,7 @@ namespace Zenlelio.Micro.Processing.Primitives {
           var executionSite = new ExecutionSiteHelper(
             ExecuteSite,
             "Repair topography ...",
-            (int)(4 * InputArray[1].Height)
+            4 * InputArray[1].Height
           );
           // image 2d-data of slices
           var inputSlice0 = InputArray[0].Data.GetImage2dDataSlice(0);
