@@ -116,7 +116,7 @@ namespace Zenlelio.Micro.Processing
             SubsetBounds bounds = inputBounds.Clone();
             // Uses the shorter half-extent plus one, divided by the binning with integer division.
             // For 512 by 256 with binning 2 this gives min(257, 129) / 2 = 64 bins.
-            bounds.SetSize(ImageDimension.X, Math.Min((int) ((inputBounds.SizeX / 2) + 1), (int) ((inputBounds.SizeY / 2) + 1)) / this.Binning);
+            bounds.SetSize(ImageDimension.X, Math.Min((inputBounds.SizeX / 2) + 1, (inputBounds.SizeY / 2) + 1) / this.Binning);
             // With no third dimension, the whole block gives a single output row at Y = 0.
             if (this.Dimension3rd == ThirdProcessingDimension.None)
             {
@@ -162,7 +162,7 @@ namespace Zenlelio.Micro.Processing
                 ImageAccessor[] accessorArray = subblockSplittingStrategy2d.Split(this.Input.CreateAccessor()).ToArray<ImageAccessor>();
                 // Progress rises once per block before that block is processed. With four blocks
                 // it reads 25, 50, 75 and then 100 while the last block is still running.
-                double progressStep = 100.0 / ((double) accessorArray.Length);
+                double progressStep = 100.0 / accessorArray.Length;
                 double progress = 0.0;
                 foreach (ImageAccessor accessor in accessorArray)
                 {
@@ -218,7 +218,7 @@ namespace Zenlelio.Micro.Processing
             {
                 for (int i = 0; i < this.Output.Bounds.SizeC; i++)
                 {
-                    ChannelSetting setting = ((ImageMetadataNodeStore) image.Metadata).DisplaySetting.Channels[i];
+                    ChannelSetting setting = image.Metadata.DisplaySetting.Channels[i];
                     SubsetBounds bounds = new SubsetBounds();
                     bounds.StartC = i;
                     ImageAccessor accessor = image.CreateAccessor(bounds);
