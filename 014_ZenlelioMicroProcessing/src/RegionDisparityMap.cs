@@ -354,7 +354,7 @@ namespace Zenlelio.Micro.Processing
 
                             // Ignore transform here as output gets rejected by disparity map anyway.
                             this.rigidRegistration.Input = subset.Output;
-                            ((ImageProcessingFunction)this.rigidRegistration).UseDirtyHandling = false;
+                            this.rigidRegistration.UseDirtyHandling = false;
                             // The same registration instance runs once per tile on the new subset,
                             // with dirty handling turned off just above.
                             this.composer.ExecuteSubFunction(this.rigidRegistration, executeFraction);
@@ -368,7 +368,7 @@ namespace Zenlelio.Micro.Processing
                             this.disparityMap.RegistrationItems = this.rigidRegistration.RegistrationItems;
                             this.disparityMap.RegisterDimension = RegisterDimension;                            
                             this.disparityMap.Dimension3rd = Dimension3rd;
-                            ((ImageProcessingFunction)this.disparityMap).UseDirtyHandling = false;
+                            this.disparityMap.UseDirtyHandling = false;
                             this.composer.ExecuteSubFunction(this.disparityMap, executeFraction);
 
                             // With one tile, all loops run only once, so this ends the work
