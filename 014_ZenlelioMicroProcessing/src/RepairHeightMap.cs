@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Processing {
       // from an earlier initialization remains.
       outputImageDocument.SubBlocks.Clear();
       outputImageDocument.Metadata.Clear();
-      ((ImageMetadataNodeStore)outputImageDocument.Metadata).Appliances.Clear();
+      outputImageDocument.Metadata.Appliances.Clear();
       var outputImageTopo = new TopographyAccessor();
       outputImageTopo.Attach(outputImageDocument);
       // The texture goes to channel 0 and the height map to channel 1, matching outputs3d[0] and
@@ -92,10 +92,10 @@ namespace Zenlelio.Micro.Processing {
       outputImageTopo.AddHeightMap(PixelType.Gray16, new SubsetBounds(outputSubBounds.SizeX, outputSubBounds.SizeY) { StartC = 1 });
       outputImageDocument.DocumentSubType = "Topography";
       // The scaling is cloned before Z is removed, so the reference keeps its Z scaling.
-      var scaling = ((ImageMetadataNodeStore)referenceImageDocument.Metadata).Scaling.Clone();
+      var scaling = referenceImageDocument.Metadata.Scaling.Clone();
       if (scaling.Items.Contains("Z"))
         scaling.Items.Remove("Z");
-      ((ImageMetadataNodeStore)outputImageDocument.Metadata).Scaling = scaling;
+      outputImageDocument.Metadata.Scaling = scaling;
     }
 
     protected override void Execute3d(Image3d[] inputs3d, Image3d[] outputs3d, BlockContext blockContext) {
