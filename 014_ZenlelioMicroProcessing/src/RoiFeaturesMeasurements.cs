@@ -65,7 +65,7 @@ namespace Zenlelio.Micro.Processing {
             foreach (IXStorage elt in elements) {
                // The null default means an element without a RoiKey attribute is skipped, as is
                // one with an empty key.
-               string roiKey = elt.GetAttributeValue("RoiKey", (string)null);
+               string roiKey = elt.GetAttributeValue("RoiKey", null);
 
                if (!string.IsNullOrEmpty(roiKey)) {
                   // A missing display name is stored as an empty string, never as null.
