@@ -1724,7 +1724,7 @@ namespace Zenlelio.Micro.Processing
 
             public static bool IsTiled(IImageContainer imageDocument)
             {
-                SubsetBounds bounds = ((IImage)imageDocument).Bounds;
+                SubsetBounds bounds = imageDocument.Bounds;
                 // A valid M range of more than one position counts as tiled right away.
                 if (bounds.SizeM > 1 && bounds.ValidM)
                 {
