@@ -483,7 +483,7 @@ namespace Zenlelio.Micro.Processing
 
             private void CheckCancel()
             {
-                ((IFunctionExecuteSite)owner).CheckCancel();
+                owner.CheckCancel();
             }
 
             [NotNull]
