@@ -764,7 +764,7 @@ namespace Zenlelio.Micro.Processing
 		{
 			// The helpers are copied together with their distributions; the MofZ copy keeps its
 			// cached values, while the PolarConvolution copy starts empty.
-			TheoreticalPSF psf = new TheoreticalPSF(this as PSFParameter);
+			TheoreticalPSF psf = new TheoreticalPSF(this);
 			if (this.polarConvolution != null)
 			{
 				psf.polarConvolution = this.polarConvolution.Clone();
