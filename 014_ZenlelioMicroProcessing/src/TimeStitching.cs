@@ -242,7 +242,7 @@ namespace Zenlelio.Micro.Processing
             ImageDocument outputImageDocument)
         {
             var subsetBounds = referenceImageDocument.Bounds.Clone();
-            var inputChannels = ((ImageMetadataNodeStore)referenceImageDocument.Metadata).DisplaySetting.Channels
+            var inputChannels = referenceImageDocument.Metadata.DisplaySetting.Channels
                                 .Select(c => c.Name).Distinct().ToList();
             subsetBounds.StartC = 0;
             subsetBounds.SizeC = inputChannels.Count();
@@ -263,7 +263,7 @@ namespace Zenlelio.Micro.Processing
                     throw new InvalidOperationException("Function is already running.");
                 }
 
-                DisplaySetting displaySetting = ((ImageMetadataNodeStore)referenceImageDocument.Metadata).DisplaySetting.Clone();
+                DisplaySetting displaySetting = referenceImageDocument.Metadata.DisplaySetting.Clone();
 
                 // Example with names [A, B, A]: the map becomes [0, 1, 0]. The third entry is
                 // removed from the cloned display channels, and inIndex-- keeps the loop on the
