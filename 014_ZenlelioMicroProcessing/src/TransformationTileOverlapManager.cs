@@ -65,7 +65,7 @@ namespace Zenlelio.Micro.Processing
     /// </summary>
     private void ReduceOverlaps(StitchingOverlapMode stitchingOverlaps)
     {
-      double diagonalAngle = 180 / Math.PI * Math.Atan((float)Tiles[0].Subblock.Bounds.SizeY / (float)Tiles[0].Subblock.Bounds.SizeX);
+      double diagonalAngle = 180 / Math.PI * Math.Atan((float)Tiles[0].Subblock.Bounds.SizeY / Tiles[0].Subblock.Bounds.SizeX);
       switch (stitchingOverlaps)
       {
         case StitchingOverlapMode.NoCorners:
