@@ -265,7 +265,7 @@ namespace Zenlelio.Micro.Processing
                 for (inRowIndex = 0; inRowIndex < inputTableDoc.Columns.Count; inRowIndex++)
                 {             
                     outTable.AccessDataView.SetValue(outRowIndex++, 0, inputTableDoc.Columns[inRowIndex].Caption);
-                    ExecuteSite.SetProgress(currentProgress++, (double)totalProgress, Name + "...");
+                    ExecuteSite.SetProgress(currentProgress++, totalProgress, Name + "...");
                 }
             }
 
@@ -289,7 +289,7 @@ namespace Zenlelio.Micro.Processing
                         // The position in the selected columns is passed as the first index and
                         // the position in the selected rows as the second, which swaps the axes.
                         outTable.AccessDataView.SetValue(outColIndex, outRowIndex, obj);
-                        ExecuteSite.SetProgress(currentProgress++, (double)totalProgress, Name + "...");
+                        ExecuteSite.SetProgress(currentProgress++, totalProgress, Name + "...");
                     }                    
                 }
             }
