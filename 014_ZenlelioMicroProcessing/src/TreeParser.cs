@@ -636,12 +636,12 @@ namespace Zenlelio.Micro.Processing
                     // whether a right child was parsed.
                     retVal = isBinaryOp
                         ? leftVal.AddOperation(rightVal)
-                        : (BaseOperand)leftVal.UnaryPlusOperation();
+                        : leftVal.UnaryPlusOperation();
                     break;
                 case "-":
                     retVal = isBinaryOp
                         ? leftVal.SubOperation(rightVal)
-                        : (BaseOperand)leftVal.UnaryMinusOperation();
+                        : leftVal.UnaryMinusOperation();
                     break;
                 case "( )":
                     // A bracket group returns its inner value unchanged.
