@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.Analyzing.Script
 		protected override bool CanOpenCore(string fileName)
 		{
 			// The extension is lower-cased first, so "Script.PY" is accepted too.
-			string ext = ((string)(Path.GetExtension(fileName).ToLower()));
+			string ext = Path.GetExtension(fileName).ToLower();
 			switch(ext){
 				case PythonScript.Extension:
 					return true;
@@ -103,7 +103,7 @@ namespace Zenlelio.Micro.Analyzing.Script
 
 		protected override bool CanSaveAsCore(string fileName)
 		{
-			string ext = ((string)(Path.GetExtension(fileName).ToLower()));
+			string ext = Path.GetExtension(fileName).ToLower();
 			switch(ext){
 				case PythonScript.Extension:
 					return true;
