@@ -103,7 +103,7 @@ internal partial class CLibTiffRead : ILibTiffRead
 
         for (uint row = 0; row < height; row++)
         {
-            void* lineBuffer = (void*)((byte*)readInfo.PtrBuffer.ToPointer() + readInfo.LineStride * (int)row);
+            void* lineBuffer = (byte*)readInfo.PtrBuffer.ToPointer() + readInfo.LineStride * (int)row;
             NativeMethods.TIFFReadScanline(pTiff, lineBuffer, row, 0);
         }
     }
@@ -163,7 +163,7 @@ internal partial class CLibTiffRead : ILibTiffRead
     public virtual unsafe int? GetFieldAsInt(int tag)
     {
         FieldValue[] value = NativeMethods.TIFFGetField(this.pTiff, tag);
-        return value == null ? (int?)null : value[0].ToInt();
+        return value == null ? null : value[0].ToInt();
     }
 
     /// <summary>
