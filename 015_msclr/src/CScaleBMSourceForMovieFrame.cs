@@ -126,7 +126,7 @@ internal class CScaleBMSourceForMovieFrame
         double zoom;
         int height, wZoom, wHeight, wWidth;
         double yRatio, xRatio, destW;
-        destW = (double)(scaleInfo.destWidth);
+        destW = scaleInfo.destWidth;
         xRatio = destW / scaleInfo.source.PixelWidth;
         yRatio = (double)(scaleInfo.destHeight) / scaleInfo.source.PixelHeight;
         zoom = (xRatio < yRatio ? xRatio : yRatio);
@@ -171,9 +171,9 @@ internal class CScaleBMSourceForMovieFrame
 
         double zoom;
         double xRatio, yRatio, destW, destH;
-        destW = (double)(scaleInfo.destWidth);
+        destW = scaleInfo.destWidth;
         xRatio = destW / scaleInfo.source.PixelWidth;
-        destH = (double)(scaleInfo.destHeight);
+        destH = scaleInfo.destHeight;
         yRatio = destH / scaleInfo.source.PixelHeight;
         zoom = (xRatio > yRatio ? xRatio : yRatio);
         transInfo.DestWidth = (int)(transInfo.SrcWidth * zoom);
