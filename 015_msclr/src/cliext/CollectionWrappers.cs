@@ -77,7 +77,7 @@ namespace cliext
         /// </summary>
         public void swap(EnumerableWrapper _Right)
         {
-            if ((object)this != (object)_Right)
+            if (this != _Right)
             {
                 IEnumerable temp = _Mycont;
                 _Mycont = _Right._Mycont;
@@ -183,7 +183,7 @@ namespace cliext
 
         public void swap(CollectionWrapper _Right)
         {
-            if ((object)this != (object)_Right)
+            if (this != _Right)
             {
                 ICollection temp = _Mycont;
                 _Mycont = _Right._Mycont;
@@ -266,7 +266,7 @@ namespace cliext
         {
             // The dictionary's enumerator is used as a plain IEnumerator, so Current yields
             // DictionaryEntry values that carry both key and value.
-            iterator = new DictionaryIterator(_Mycont, (IEnumerator)_Mycont.GetEnumerator());
+            iterator = new DictionaryIterator(_Mycont, _Mycont.GetEnumerator());
         }
 
         public void end(ref DictionaryIterator iterator)
@@ -281,7 +281,7 @@ namespace cliext
 
         public void swap(DictionaryWrapper _Right)
         {
-            if ((object)this != (object)_Right)
+            if (this != _Right)
             {
                 IDictionary temp = _Mycont;
                 _Mycont = _Right._Mycont;
