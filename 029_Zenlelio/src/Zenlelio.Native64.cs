@@ -778,7 +778,7 @@ internal partial class Module1 {
             *vpp = null;
         }
         if (vp != null) {
-            long bytes = (long)n;
+            long bytes = n;
             *vpp = _TIFFmalloc(bytes);
             if (*vpp != null) {
                 _TIFFmemcpy(*vpp, vp, bytes);
@@ -793,7 +793,7 @@ internal partial class Module1 {
             *cpp = null;
         }
         if (cp != null) {
-            long bytes = (long)n;
+            long bytes = n;
             *cpp = (sbyte*)_TIFFmalloc(bytes);
             if (*cpp != null) {
                 _TIFFmemcpy(*cpp, cp, bytes);
@@ -807,8 +807,8 @@ internal partial class Module1 {
             *wpp = null;
         }
         if (wp != null) {
-            long bytes = (long)n * 2L;
-            if (bytes / 2L == (long)n) {
+            long bytes = n * 2L;
+            if (bytes / 2L == n) {
                 *wpp = (ushort*)_TIFFmalloc(bytes);
             }
             if (*wpp != null) {
@@ -823,8 +823,8 @@ internal partial class Module1 {
             *lpp = null;
         }
         if (lp != null) {
-            long bytes = (long)n * 8L;
-            if (bytes / 8L == (long)n) {
+            long bytes = n * 8L;
+            if (bytes / 8L == n) {
                 *lpp = (ulong*)_TIFFmalloc(bytes);
             }
             if (*lpp != null) {
@@ -839,8 +839,8 @@ internal partial class Module1 {
             *fpp = null;
         }
         if (fp != null) {
-            long bytes = (long)n * 4L;
-            if (bytes / 4L == (long)n) {
+            long bytes = n * 4L;
+            if (bytes / 4L == n) {
                 *fpp = (float*)_TIFFmalloc(bytes);
             }
             if (*fpp != null) {
@@ -855,8 +855,8 @@ internal partial class Module1 {
             *dpp = null;
         }
         if (dp != null) {
-            long bytes = (long)n * 8L;
-            if (bytes / 8L == (long)n) {
+            long bytes = n * 8L;
+            if (bytes / 8L == n) {
                 *dpp = (double*)_TIFFmalloc(bytes);
             }
             if (*dpp != null) {
@@ -1220,7 +1220,7 @@ internal partial class Module1 {
         delete(*(void**)holder);
     }
     internal static unsafe void DeleteOwNode(std.ow* list, std.ov* _Pnode) {
-        delete((void*)_Pnode);
+        delete(_Pnode);
     }
     internal static unsafe std.oy* InitOyIterator(std.oy* iterator, std.ov* _Pnode, std.ox* _Plist) {
         *(std.ov**)iterator = _Pnode;
@@ -1244,7 +1244,7 @@ internal partial class Module1 {
         return null;
     }
     internal static unsafe void DeleteOoNode(std.oo* list, std.ov* _Newnode) {
-        delete((void*)_Newnode);
+        delete(_Newnode);
     }
     internal static unsafe _AMMediaType* My_CreateMediaType(_AMMediaType* pSrc) {
         // 88 must equal the size of _AMMediaType in this 64-bit build. The block comes from
@@ -1262,7 +1262,7 @@ internal partial class Module1 {
             // The format block and other owned members are released before the struct itself,
             // because they would be unreachable once the struct is freed. A null pmt does nothing.
             My_FreeMediaType(pmt);
-            CoTaskMemFree((void*)pmt);
+            CoTaskMemFree(pmt);
         }
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -1358,7 +1358,7 @@ internal partial class Module1 {
                 constructed = true;
             } finally {
                 if (!constructed) {
-                    delete((void*)memory);
+                    delete(memory);
                 }
             }
             // ddj is published only after construction finished. There is no lock around the null
@@ -1405,7 +1405,7 @@ internal partial class Module1 {
     }
     [System.Security.SecuritySafeCritical]
     internal static unsafe int KeepCookieAlive(void* cookie) {
-        System.GC.KeepAlive((object)int.MaxValue);
+        System.GC.KeepAlive(int.MaxValue);
         return 0;
     }
     [System.Security.SecuritySafeCritical]
@@ -1551,7 +1551,7 @@ internal partial class Module1 {
     internal static unsafe SampleArgs* AllocateStateHandle(SampleArgs* state) {
         // A normal GCHandle with no target is created. Its raw value is stored in the first
         // pointer slot of state, and later SetStateMessage calls only change the target.
-        System.IntPtr handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+        System.IntPtr handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
         *(void**)state = handle.ToPointer();
         return state;
     }
