@@ -52,7 +52,7 @@ namespace cliext
 
         public object container()
         {
-            return (object)this._Mycont;
+            return this._Mycont;
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace cliext
             SizedContainer container = this._Mycont;
             // Comparing iterators from different containers, or from a detached iterator, throws
             // ArgumentException instead of returning false.
-            if (container != null && object.ReferenceEquals((object)container, _Right.container()))
+            if (container != null && object.ReferenceEquals(container, _Right.container()))
             {
                 // Offset iterators have no node, so a right-hand iterator reporting a node never
                 // compares equal.
@@ -132,7 +132,7 @@ namespace cliext
         public int distance(IRandomAccessIterator<object> _Right)
         {
             SizedContainer container = this._Mycont;
-            if (container != null && object.ReferenceEquals((object)container, _Right.container()))
+            if (container != null && object.ReferenceEquals(container, _Right.container()))
                 return this._Myoffset - _Right.get_bias();
             throw new ArgumentException();
         }
@@ -141,7 +141,7 @@ namespace cliext
         public bool less_than(IRandomAccessIterator<object> _Right)
         {
             SizedContainer container = this._Mycont;
-            if (container != null && object.ReferenceEquals((object)container, _Right.container()))
+            if (container != null && object.ReferenceEquals(container, _Right.container()))
                 return this._Myoffset < _Right.get_bias();
             throw new ArgumentException();
         }
@@ -172,7 +172,7 @@ namespace cliext
 
         object IBaseIterator<object>.get_node()
         {
-            return (object)null;
+            return null;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -183,7 +183,7 @@ namespace cliext
 
         object IBaseIterator<object>.container()
         {
-            return (object)this._Mycont;
+            return this._Mycont;
         }
 
         void IBaseIterator<object>.next()
