@@ -53,8 +53,7 @@ namespace Zenlelio.Micro.Extensions.ImageJ
             var dataProvider = ObjectNamespaceDictionary.Instance[ImageJProcessingViewModelKey] as ObjectDataProvider;
             if (dataProvider != null)
             {
-                var processingViewModel = dataProvider.Data as ProcessingViewModel;
-                return processingViewModel;
+                return dataProvider.Data as ProcessingViewModel;
             }
 
             return null;
