@@ -84,8 +84,7 @@ namespace Zenlelio.Micro.Acquisition
             // runs every component again. AsOrdered puts all points of the first strategy before
             // those of the second, and a point chosen by several strategies appears once per
             // strategy.
-            var points = ComponentStrategies.AsParallel().AsOrdered().SelectMany(s => s.CalculateFocusPoints(tileRegions, tileSize));
-            return points;
+            return ComponentStrategies.AsParallel().AsOrdered().SelectMany(s => s.CalculateFocusPoints(tileRegions, tileSize));
         }
 
         /// <summary>
