@@ -116,8 +116,7 @@ namespace Zenlelio.Micro.Acquisition
 
             // Regions are thinned in parallel, AsOrdered keeps the output grouped in region order,
             // and ToArray forces all the work to finish before returning.
-            var points = r2.AsParallel().AsOrdered().SelectMany(r => GetPoints(r.TilePositions, tileSize, r.NumPoints)).ToArray();
-            return points;
+            return r2.AsParallel().AsOrdered().SelectMany(r => GetPoints(r.TilePositions, tileSize, r.NumPoints)).ToArray();
         }
 
         /// <summary>
