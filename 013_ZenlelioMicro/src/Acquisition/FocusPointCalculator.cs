@@ -396,8 +396,7 @@ namespace Zenlelio.Micro.Acquisition {
 			// The single rectangle and size pair is passed as a one-element array to the shared
 			// helper that derives the maximum tile dimension.
 			var image = new Pair<Rect, Size>(scaledImageRectangle, scaledMaxImageSize);
-			var dimension = TilesHelper.CalculateMaximumTileDimensionFromRectSizeFrames(new[] { image });
-			return dimension;
+			return TilesHelper.CalculateMaximumTileDimensionFromRectSizeFrames(new[] { image });
 		}
 
 
