@@ -313,13 +313,11 @@ namespace Zenlelio.Micro.Acquisition
                 {
                 case WaistDirection.Horizontal:
                     {
-                    var res = (double)(Outline) / Height;
-                    return res;
+                    return (double)(Outline) / Height;
                     }
                 case WaistDirection.Vertical:
                     {
-                    var res = (double)(Outline) / Width;
-                    return res;
+                    return (double)(Outline) / Width;
                     }
                 default:
                     {
