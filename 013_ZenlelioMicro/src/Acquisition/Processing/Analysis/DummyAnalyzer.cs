@@ -58,8 +58,7 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
             {
                 // A region class and feature pair outside the setting's available observables is
                 // not in the dictionary and throws KeyNotFoundException.
-                double result = this.resultDictionary[AnalysisObservableName.ConstructObservableName(regionClass, feature)];
-                return result;
+                return this.resultDictionary[AnalysisObservableName.ConstructObservableName(regionClass, feature)];
             }
         }
     }
