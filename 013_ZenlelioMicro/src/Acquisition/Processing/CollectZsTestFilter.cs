@@ -47,8 +47,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             RowCol op = item.ItemTags.TileLocation;
             // Must match the keys from CreateDependencyMapping. An item whose StartZ lies outside
             // 0..9 yields a key that is not in that list.
-            Tuple<int, int, int> tileID = Tuple.Create(op.Row, item.ItemTags.TileLocation.Column, item.Bounds.StartZ);
-            return tileID;
+            return Tuple.Create(op.Row, item.ItemTags.TileLocation.Column, item.Bounds.StartZ);
         }
 
         protected override IEnumerable<Tuple<int, int, int>> CreateDependencyMapping(IProcessingItem dataItem)
