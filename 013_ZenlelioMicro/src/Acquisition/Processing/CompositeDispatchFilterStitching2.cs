@@ -588,8 +588,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             {
                 return int.MaxValue;
             }
-            int result = (int)(MaxMemoryInBytes / GetSizeOfOneCameraImage());
-            return result;
+            return (int)(MaxMemoryInBytes / GetSizeOfOneCameraImage());
         }
 
         /// <summary>
