@@ -52,8 +52,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         {
             bool multipleZ = items != null && items.Select(x => x.Bounds.StartZ).Distinct().Skip(1).Any();
             // Null input is returned as is, without calling the base transform.
-            var ret = multipleZ ? base.Process(items, token) : items;
-            return ret;
+            return multipleZ ? base.Process(items, token) : items;
         }
 
         [Conditional("DEBUG")]
