@@ -46,8 +46,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         public bool TryRemove(int indexS, int indexM)
         {
             IGetPositionForVitroZStack getPosition;
-            var success = store.TryRemove(new Key(indexS, indexM), out getPosition);
-            return success;
+            return store.TryRemove(new Key(indexS, indexM), out getPosition);
         }
     }
 
