@@ -126,8 +126,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 function.ExecuteAsync();
                 WaitForCompletion(function, token);
 
-                var items = ProcessingItemFactory.CreateProcessingItems(output.SubBlocks);
-                return items;
+                return ProcessingItemFactory.CreateProcessingItems(output.SubBlocks);
             }
         }
     }
