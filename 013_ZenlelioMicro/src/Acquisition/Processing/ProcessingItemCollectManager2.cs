@@ -334,8 +334,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // through the list.
             IList<IProcessingItem> processingItems = nextResult.GetListOfProcessingItems();
             Interlocked.Add(ref heldTilesCount, -processingItems.Count);
-            CompletedTileResult<TPyramidTileId> completedResult = new CompletedTileResult<TPyramidTileId>(nextResult.PyramidTileId, processingItems);
-			return completedResult;
+            return new CompletedTileResult<TPyramidTileId>(nextResult.PyramidTileId, processingItems);
 		}
 
 		/// <summary>
