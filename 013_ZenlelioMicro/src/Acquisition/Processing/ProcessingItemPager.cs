@@ -179,8 +179,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
                 }
                 // Turning the bytes back into an object is left to the derived class, which must
                 // read the same layout its GetHeaderData and CopyData wrote.
-                var reconstructedImage = ReconstructObject(headerBytes, dataBytes);
-                return reconstructedImage;
+                return ReconstructObject(headerBytes, dataBytes);
             }
             catch (IOException) { return null; }
         }
