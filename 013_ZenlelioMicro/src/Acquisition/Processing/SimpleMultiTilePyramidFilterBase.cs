@@ -662,8 +662,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
          var tilePositionsPixel = BaseUtils.TileRegionToPixelBasedRectangles(this.TileRegion, TotalMagnification, ImagePixelDistance);
          TilePositionInfo anchorTile = tilePositionsPixel.FirstOrDefault();
 
-         int numberOfPixelsForPurge = PurgeAfterNRows * anchorTile.Rectangle.Height;
-         return numberOfPixelsForPurge;
+         return PurgeAfterNRows * anchorTile.Rectangle.Height;
       }
 
 
