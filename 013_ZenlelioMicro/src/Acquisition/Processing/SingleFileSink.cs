@@ -102,8 +102,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             string fileExtension = GetFileExtension();
             // The file name is the storage suffix of the item's bounds followed by the extension
             // of the configured type.
-            string fileName = string.Format("{0}.{1}", dataItem.Bounds.GetStorageSuffix(true, null), fileExtension);
-            return fileName;
+            return string.Format("{0}.{1}", dataItem.Bounds.GetStorageSuffix(true, null), fileExtension);
         }
 
         private string GetFileExtension()
