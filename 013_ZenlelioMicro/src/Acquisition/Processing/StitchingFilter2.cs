@@ -1211,8 +1211,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 		{
 			if (environment != null)
 			{
-				int maxNoItemsHeld = environment.DetermineMaxNumberOfProcessingItemsHeld(this);
-				return maxNoItemsHeld;
+				return environment.DetermineMaxNumberOfProcessingItemsHeld(this);
 			}
 			return 0;
 		}
@@ -2447,8 +2446,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
 			double xQualityMeasure = Math.Min(1.0, xMeasure/xThreshold);
 			double yQualityMeasure = Math.Min(1.0, yMeasure/yThreshold);
 
-			double qualityMeasure = 1.0 - Math.Max(xQualityMeasure, yQualityMeasure);
-			return qualityMeasure;
+			return 1.0 - Math.Max(xQualityMeasure, yQualityMeasure);
 		}
 
 		/// <summary>
