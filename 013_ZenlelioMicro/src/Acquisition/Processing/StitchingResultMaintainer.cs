@@ -42,8 +42,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
         {
             // TryAdd returns false for a cell that is already present and keeps the first stored
             // position.
-            bool r = tileList.TryAdd(new RowCol(row, column), new TileInfo(positionX, positionY));
-            return r;
+            return tileList.TryAdd(new RowCol(row, column), new TileInfo(positionX, positionY));
         }
 
         public bool GetStitchedTile(int column, int row, out int positionX, out int positionY)
