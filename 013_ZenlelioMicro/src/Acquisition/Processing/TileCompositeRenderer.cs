@@ -371,8 +371,7 @@ namespace Zenlelio.Micro.Acquisition.Processing
             // given.
             -- dstPyrLevel;
             Size scaledRoiSize = new Size(dstRoi.Width >> dstPyrLevel, dstRoi.Height >> dstPyrLevel);
-            Rectangle scaledRoi = new Rectangle(dstRoi.Location, scaledRoiSize);
-            return scaledRoi;
+            return new Rectangle(dstRoi.Location, scaledRoiSize);
         }
 
         private static Image2d CreateImage2d(int width, int height, PixelType pixelType, BackgroundFillType bgrndHandling)
