@@ -326,8 +326,7 @@ namespace Zenlelio.Micro.Acquisition
                     pixels[++i] = 0x00; // Alpha
                 }
             }
-            BitmapSource bitmap = BitmapSource.Create(width, height, 96, 96, pf, null, pixels, stride);
-            return bitmap;
+            return BitmapSource.Create(width, height, 96, 96, pf, null, pixels, stride);
         }
 
         #endregion
@@ -556,8 +555,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             get
             {
-                string info = "Tray on Position : " + this.slideOnFramePos.ToString();
-                return info;
+                return "Tray on Position : " + this.slideOnFramePos.ToString();
             }
         }
 
