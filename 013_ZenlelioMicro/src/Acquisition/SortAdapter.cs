@@ -122,8 +122,7 @@ namespace Zenlelio.Micro.Acquisition
             Dictionary<PixelRegion, SortAdapter> tree = DistributeScore(splitted, total);
             // A leaf is selected when its totalScore exceeds 0.5; the tuple holds the joined
             // selected regions first and the rejected leaves second.
-            Ts selected = SelectAndJoin(tree, r => r.totalScore > 0.5);
-            return selected;
+            return SelectAndJoin(tree, r => r.totalScore > 0.5);
         }
 
         /// <summary>
@@ -258,8 +257,7 @@ namespace Zenlelio.Micro.Acquisition
             // The score falls linearly with centre distance: size 40 gives halfSize 20, so
             // distance 20 scores 1, 40 scores 0.5 and 60 or more scores 0.
             double distFactor = (dist - halfSize) / markerSize;
-            double score = ClipToScore(1 - distFactor);
-            return score;
+            return ClipToScore(1 - distFactor);
         }
 
         private void EvaluateBorderPoints()
