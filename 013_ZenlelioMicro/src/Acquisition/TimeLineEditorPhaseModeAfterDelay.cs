@@ -63,8 +63,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // DisplayName is copied explicitly, replacing the localized name that the constructor
             // just set with the source's name.
-            var retVal = new TimeLineEditorPhaseModeAfterDelay{Delay = delay, DisplayName = DisplayName, DelayUnitLevel = delayUnitLevel};
-            return retVal;
+            return new TimeLineEditorPhaseModeAfterDelay{Delay = delay, DisplayName = DisplayName, DelayUnitLevel = delayUnitLevel};
         }
 
         protected override void LoadFromXmlCore(IXStorage st)
