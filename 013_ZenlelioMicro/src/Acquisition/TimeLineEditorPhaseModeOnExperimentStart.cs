@@ -38,8 +38,7 @@ namespace Zenlelio.Micro.Acquisition
 
         public override object Clone()
         {
-            var retVal = new TimeLineEditorPhaseModeOnExperimentStart{DigitalIn = digitalIn};
-            return retVal;
+            return new TimeLineEditorPhaseModeOnExperimentStart{DigitalIn = digitalIn};
         }
 
         protected override void LoadFromXmlCore(IXStorage st)
