@@ -43,8 +43,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // The copy passes through the same setter, so a source with no name yields a clone
             // with none.
-            var retVal = new TimeLineEditorPhaseModeOnExperimentStop{DigitalIn = digitalIn};
-            return retVal;
+            return new TimeLineEditorPhaseModeOnExperimentStop{DigitalIn = digitalIn};
         }
 
         protected override void LoadFromXmlCore(IXStorage st)
