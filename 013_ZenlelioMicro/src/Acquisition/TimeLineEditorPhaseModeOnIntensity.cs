@@ -82,8 +82,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // MoreThan and Percentage are read through their properties, so a source whose
             // comparison was never set gives the clone <.
-            var retVal = new TimeLineEditorPhaseModeOnIntensity{DigitalIn = digitalIn, MoreThan = MoreThan, Percentage = Percentage};
-            return retVal;
+            return new TimeLineEditorPhaseModeOnIntensity{DigitalIn = digitalIn, MoreThan = MoreThan, Percentage = Percentage};
         }
 
         protected override void LoadFromXmlCore(IXStorage st)
