@@ -41,8 +41,7 @@ namespace Zenlelio.Micro.Acquisition
 
         public override object Clone()
         {
-            var retVal = new TimeLineEditorPhaseModeOnNextPhaseStart{DigitalIn = digitalIn};
-            return retVal;
+            return new TimeLineEditorPhaseModeOnNextPhaseStart{DigitalIn = digitalIn};
         }
 
         protected override void LoadFromXmlCore(IXStorage st)
