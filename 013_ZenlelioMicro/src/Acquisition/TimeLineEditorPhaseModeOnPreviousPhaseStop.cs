@@ -43,8 +43,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // The setter's filter applies here as well, so copying from an instance without a name
             // leaves the clone's name null.
-            var retVal = new TimeLineEditorPhaseModeOnPreviousPhaseStop{DigitalIn = digitalIn};
-            return retVal;
+            return new TimeLineEditorPhaseModeOnPreviousPhaseStop{DigitalIn = digitalIn};
         }
 
         protected override void LoadFromXmlCore(IXStorage st)
