@@ -871,8 +871,7 @@ namespace Zenlelio.Micro.Acquisition
             // this scrapped mask.
             functionsI2I.Scrap(outImg2D2, scpImg2D, 0, minRegionSize, false);
             functionsI2I.FillHoles(scpImg2D, filImg2D);
-            Regions2d orgRegCol = SelectAllRegions(scpImg2D);
-            return orgRegCol;
+            return SelectAllRegions(scpImg2D);
         }
 
         private Regions2d ExtractSampleMarkers(ImageDocument slideImage)
@@ -916,8 +915,7 @@ namespace Zenlelio.Micro.Acquisition
             outImg2DHol = functionsI2I.Scrap(outImg2DHol, 0, minRegionSize, false);
 
             // create list of regions within the holes image
-            Regions2d orgRegCol = SelectAllRegions(outImg2DHol);
-            return orgRegCol;
+            return SelectAllRegions(outImg2DHol);
         }
 
         /// <summary>
@@ -954,8 +952,7 @@ namespace Zenlelio.Micro.Acquisition
         internal static ImageAccessor GetImageAccessorFrom(ImageDocument imageDoc, int subIndex)
         {
             var acImageDoc2Ds = imageDoc.CreateAccessor().Split2d();
-            ImageAccessor accImage2dComplex = acImageDoc2Ds[subIndex];
-            return accImage2dComplex;
+            return acImageDoc2Ds[subIndex];
         }
 
         /// <summary>
