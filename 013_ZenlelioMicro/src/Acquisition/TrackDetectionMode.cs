@@ -221,8 +221,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // Every value is fixed by the constructor, so a fresh instance is a full copy and
             // compares equal to the source as long as the source's Name is still WF.
-            var ret = new WfTrackDetectionMode();
-            return ret;
+            return new WfTrackDetectionMode();
         }
 
         #endregion cloneable
