@@ -25,8 +25,7 @@ namespace Zenlelio.Micro.Acquisition
         {
             // No SetClone call is made, so the copy starts from constructor defaults rather than
             // from this instance's base values.
-            WfTrackDetectionModeSetup clone = new WfTrackDetectionModeSetup();
-            return clone;
+            return new WfTrackDetectionModeSetup();
         }
 
         #endregion methods
