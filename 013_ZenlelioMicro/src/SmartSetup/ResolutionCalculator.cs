@@ -227,8 +227,7 @@ namespace Zenlelio.Micro.SmartSetup
                 // Converts nm to µm and applies λ / (2 NA): 550 nm at NA 0.75 gives 0.55 / 1.5 ≈
                 // 0.367 µm.
                 var lambda = this.Wavelength / 1000.0;
-                double objectiveResolutionInMicrometers = lambda / (2.0 * this.ObjectiveNumericalAperture);
-                return objectiveResolutionInMicrometers;
+                return lambda / (2.0 * this.ObjectiveNumericalAperture);
             }
         }
 
@@ -243,8 +242,7 @@ namespace Zenlelio.Micro.SmartSetup
                 // magnification, then halved so that two pixels span one resolvable distance:
                 // 0.367 µm × 40 × 1 / 2 ≈ 7.33 µm.
                 double imageScale = this.ObjectiveMagnification * this.AdapterMagnification;
-                double requiredPixelSizeInMicrometers = (this.ObjectiveResolutionInMicrometers * imageScale) / 2.0;
-                return requiredPixelSizeInMicrometers;
+                return (this.ObjectiveResolutionInMicrometers * imageScale) / 2.0;
             }
         }
 
