@@ -33,8 +33,7 @@ namespace Zenlelio.Micro.SmartSetup
       public RuleAction<T> Create(string key, params RuleVariable[] list)
       {
          RuleAction<T> action = items[key];
-         RuleAction<T> item = new RuleAction<T>(action, list);
-         return item;
+         return new RuleAction<T>(action, list);
       }
 
       /// <summary>
@@ -44,8 +43,7 @@ namespace Zenlelio.Micro.SmartSetup
          params RuleVariable[] list)
       {
          RuleAction<T> action = items[key];
-         RuleAction<T> item = new RuleAction<T>(action, true, list);
-         return item;
+         return new RuleAction<T>(action, true, list);
       }
 
       #endregion
