@@ -33,8 +33,7 @@ namespace Zenlelio.Micro.SmartSetup
       public RuleCondition<T> Create(string key, params RuleVariable[] list)
       {
          RuleCondition<T> condition = items[key];
-         RuleCondition<T> item = new RuleCondition<T>(condition, list);
-         return item;
+         return new RuleCondition<T>(condition, list);
       }
 
       /// <summary>
