@@ -305,8 +305,7 @@ namespace Zenlelio.Micro.SmartSetup
             if (trackSetup.Channels.Count > 0)
             {
                 var channelSetup = trackSetup.Channels[0];
-                string srcDyeName = channelSetup.SelectedChannelContrastObject.Name;
-                return srcDyeName;
+                return channelSetup.SelectedChannelContrastObject.Name;
             }
             return null;
         }
