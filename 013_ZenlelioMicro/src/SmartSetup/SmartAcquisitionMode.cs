@@ -319,8 +319,7 @@ namespace Zenlelio.Micro.SmartSetup
 
             // One fixed average wavelength is used for every camera and channel.
             const double averageWavelength = 550;
-            ResolutionCalculator resolutionCalculator = new ResolutionCalculator(averageWavelength, objective, cameraAdapterConfiguration, camera);
-            return resolutionCalculator;
+            return new ResolutionCalculator(averageWavelength, objective, cameraAdapterConfiguration, camera);
         }
 
         protected virtual void LoadFromXmlCore(IXStorage st)
