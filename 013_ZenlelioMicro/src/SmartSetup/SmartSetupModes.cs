@@ -61,8 +61,7 @@ namespace Zenlelio.Micro.SmartSetup
 		{
 			var commonApplicationDataPath = ApplicationEnvironment.Instance.GetFolderPath(SpecialFolder.CommonApplicationDataUser);
 			var persistenceFileName = string.Format("{0}_{1}.{2}", PersistenceFileName, PersistenceFileVersion, PersistenceFileExtension);
-			var persistenceFilePath = Path.Combine(commonApplicationDataPath, persistenceFileName);
-			return persistenceFilePath;
+			return Path.Combine(commonApplicationDataPath, persistenceFileName);
 		}
 
 		/// <summary>
