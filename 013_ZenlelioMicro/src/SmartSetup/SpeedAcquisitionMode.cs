@@ -216,8 +216,7 @@ namespace Zenlelio.Micro.SmartSetup
 			var model = componentId.Secondary;
 			if (cameraModelSpecificEMGain.ContainsKey(model))
 			{
-				var value = cameraModelSpecificEMGain[model];
-				return value;
+				return cameraModelSpecificEMGain[model];
 			}
 			return double.NaN;
 		}
