@@ -194,8 +194,7 @@ namespace Zenlelio.Micro.SmartSetup
                 return null;
             }
 
-            StupidProposal stupidProposal = new StupidProposal(bestProposal, activeContrastObjects, generalProposal);
-            return stupidProposal;
+            return new StupidProposal(bestProposal, activeContrastObjects, generalProposal);
         }
 
         /// <summary>
@@ -233,8 +232,7 @@ namespace Zenlelio.Micro.SmartSetup
                 return null;
             }
 
-            StupidProposal stupidProposal = new StupidProposal(bestProposal, activeContrastObjects, generalProposal);
-            return stupidProposal;
+            return new StupidProposal(bestProposal, activeContrastObjects, generalProposal);
         }
 
         /// <summary>
