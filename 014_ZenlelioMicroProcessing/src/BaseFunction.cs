@@ -79,8 +79,7 @@ namespace Zenlelio.Micro.Processing
 
             try
             {
-                var retVal = CalculateCore();
-                return retVal;
+                return CalculateCore();
             }
             finally
             {
