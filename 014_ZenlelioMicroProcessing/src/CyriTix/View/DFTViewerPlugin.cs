@@ -154,8 +154,7 @@ namespace CyriTix.View
         {
             if (viewImage != null)
             {
-                System.Windows.Size size = new System.Windows.Size(viewImage.Bounds.SizeX, viewImage.Bounds.SizeY);
-                return size;
+                return new System.Windows.Size(viewImage.Bounds.SizeX, viewImage.Bounds.SizeY);
             }
             return originalSize;
         }
