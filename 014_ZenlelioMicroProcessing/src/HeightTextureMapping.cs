@@ -197,8 +197,7 @@ namespace Zenlelio.Micro.Processing
                 clusterStrategy = factory.WithAutoCropping(clusterStrategy);
                 var clusters = clusterStrategy.Split(inputAccessor);
 
-                var result = clusters.Select(img => GetOutputBounds(img.Bounds));
-                return result;
+                return clusters.Select(img => GetOutputBounds(img.Bounds));
             }
 
             void ProcessAtomicImage(ImageAccessor inputSplit)
