@@ -101,8 +101,7 @@ namespace Zenlelio.Micro.Processing
                 vbottom = extra >> 1;
                 vtop = extra - vbottom;
             }
-            Image3dBorder margin = new Image3dBorder(0, 0, vbottom, 0, 0, vtop);
-            return margin;
+            return new Image3dBorder(0, 0, vbottom, 0, 0, vtop);
         }
 
         /// <summary>
@@ -190,8 +189,7 @@ namespace Zenlelio.Micro.Processing
             // Sorting by start Z lists the front padding, the original planes and the back padding
             // in depth order.
             subsBlocks.Add(subs.OrderBy(ix));
-            ImageAccessor ret = new ImageAccessor(subsBlocks, newb);
-            return ret;
+            return new ImageAccessor(subsBlocks, newb);
         }
 
         /// <summary>
@@ -202,8 +200,7 @@ namespace Zenlelio.Micro.Processing
         {
             var subs = image.GetSubBlocks(null);
             var xreference = subs.GetSubset(reference.Bounds);
-            ImageAccessor ret = new ImageAccessor(xreference, reference.Bounds);
-            return ret;
+            return new ImageAccessor(xreference, reference.Bounds);
         }
     }
 }
