@@ -882,8 +882,7 @@ public class MBUtestA : ImageProcessingFunction
 	int MaximalBorderSize(int tileSize1)
     {	double side = Math.Sqrt(tileSize1);
 		double sideDraft = Math.Sqrt((1+fractionOfTileSizeForBorder));
-		int border = Math.Max((int)((side * (sideDraft - 1))/2), 1);
-		return border;
+		return Math.Max((int)((side * (sideDraft - 1))/2), 1);
 	}
 
 	/// <summary>
