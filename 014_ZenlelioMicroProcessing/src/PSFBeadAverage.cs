@@ -584,8 +584,7 @@ namespace Zenlelio.Micro.Processing
 
             // Cloned before returning, because the next projection reruns the same LocalExtrema
             // instance.
-            var locPositions = ItemsCoreExtensions.Clone(LocalExtrema.FilterExtremaLocationsArray(this.localExtremaFrontal.ExtremaLocations, 0.02, true, 2));
-            return locPositions;
+            return ItemsCoreExtensions.Clone(LocalExtrema.FilterExtremaLocationsArray(this.localExtremaFrontal.ExtremaLocations, 0.02, true, 2));
         }
 
         private List<Vector[]> GetBeadLocationsFromProjections(IImage image, double progWeigth)
