@@ -469,8 +469,7 @@ namespace Zenlelio.Micro.Processing
                 var psf = doc.Metadata.Information.Processing.PSF;
                 // The metadata flag is compared with true, so a missing value counts as not
                 // expanded; non-document inputs also give false.
-                bool ce = psf.ComplexExpansion == true;
-                return ce;
+                return psf.ComplexExpansion == true;
             }
             return false;
         }
