@@ -1436,8 +1436,7 @@ namespace Zenlelio.Micro.Processing
                 return null;
             }
 
-            var accessor = imageDocument.CreateAccessor(subBlock.Bounds);
-            return accessor;
+            return imageDocument.CreateAccessor(subBlock.Bounds);
         }
 
         /// <summary>
