@@ -71,8 +71,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         {
             // Adds one pixel on every side, filled by BorderMode.Repeat, so each pixel can read its
             // direct neighbours.
-            Image2dBorder border = new Image2dBorder(1, BorderMode.Repeat);
-            return border;
+            return new Image2dBorder(1, BorderMode.Repeat);
         }
     }
 }
