@@ -79,8 +79,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 			// NaN is handled like 0, giving plain row sums without resampling.
 			if (double.IsNaN(angle) || angle == 0)
 			{
-				var arr = useTpl ? ExecuteOnDataParallel(imageData) : Projection(imageData);
-				return arr;
+				return useTpl ? ExecuteOnDataParallel(imageData) : Projection(imageData);
 			}
 			else
 			{
