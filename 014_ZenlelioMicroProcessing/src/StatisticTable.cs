@@ -1148,8 +1148,7 @@ namespace Zenlelio.Micro.Processing
             // calculate a_n and an_1
             Double a_n = Convert.ToDouble(accessView.GetValue(n, columnIndex));
             Double an_1 = Convert.ToDouble(accessView.GetValue(n + 1, columnIndex));
-            Double quartile25 = a_n + (m * (an_1 - a_n)) / 4;
-            return quartile25;
+            return a_n + (m * (an_1 - a_n)) / 4;
         }
 
         /// <summary>
@@ -1191,8 +1190,7 @@ namespace Zenlelio.Micro.Processing
             // m is the remainder in quarters; for 6 values, 5 / 4 gives n = 1 and m = 1, so the
             // result is a[1] + (a[2] - a[1]) / 4. For 9 values m is 0 and the result is exactly
             // a[2].
-            Double quartile25 = a_n + (m * (an_1 - a_n)) / 4;
-            return quartile25;
+            return a_n + (m * (an_1 - a_n)) / 4;
         }
 
 
@@ -1228,8 +1226,7 @@ namespace Zenlelio.Micro.Processing
             // calculate a_n and an_1
             Double a_n = Convert.ToDouble(accessView.GetValue(n, columnIndex));
             Double an_1 = Convert.ToDouble(accessView.GetValue(n + 1, columnIndex));
-            Double quartile50 = a_n + (m * (an_1 - a_n)) / 2;
-            return quartile50;
+            return a_n + (m * (an_1 - a_n)) / 2;
         }
 
         /// <summary>
@@ -1266,8 +1263,7 @@ namespace Zenlelio.Micro.Processing
             Double an_1 = arrDataValues[n + 1];
             // For 4 values, n = 1 and m = 1, giving the midpoint of a[1] and a[2]; for 5 values, m
             // = 0 and a[2] is returned.
-            Double quartile50 = a_n + (m * (an_1 - a_n)) / 2;
-            return quartile50;
+            return a_n + (m * (an_1 - a_n)) / 2;
         }
 
         /// <summary>
@@ -1302,8 +1298,7 @@ namespace Zenlelio.Micro.Processing
             // calculate a_n and an_1
             Double a_n = Convert.ToDouble(accessView.GetValue(n, columnIndex));
             Double an_1 = Convert.ToDouble(accessView.GetValue(n + 1, columnIndex));
-            Double quartile75 = a_n + (m * (an_1 - a_n)) / 4;
-            return quartile75;
+            return a_n + (m * (an_1 - a_n)) / 4;
         }
 
         /// <summary>
@@ -1341,8 +1336,7 @@ namespace Zenlelio.Micro.Processing
             Double an_1 = arrDataValues[n + 1];
             // For 6 values, 3 * 5 = 15 gives n = 3 and m = 3, so the result is a[3] + 3 * (a[4] -
             // a[3]) / 4.
-            Double quartile75 = a_n + (m * (an_1 - a_n)) / 4;
-            return quartile75;
+            return a_n + (m * (an_1 - a_n)) / 4;
         }
 
 
@@ -1379,8 +1373,7 @@ namespace Zenlelio.Micro.Processing
             // calculate a_n and an_1
             Double a_n = Convert.ToDouble(accessView.GetValue(n, columnIndex));
             Double an_1 = Convert.ToDouble(accessView.GetValue(n + 1, columnIndex));
-            Double percentileX = a_n + (m * (an_1 - a_n)) / 100;
-            return percentileX;
+            return a_n + (m * (an_1 - a_n)) / 100;
         }
 
 
@@ -1422,8 +1415,7 @@ namespace Zenlelio.Micro.Processing
             // For 6 values and percentile 90, 5 * 90 = 450 gives n = 4 and m = 50, so the result
             // is the midpoint of a[4] and a[5]; for 11 values and percentile 10, m = 0 and a[1] is
             // returned.
-            Double percentileX = a_n + (m * (an_1 - a_n)) / 100;
-            return percentileX;
+            return a_n + (m * (an_1 - a_n)) / 100;
         }
 
 
