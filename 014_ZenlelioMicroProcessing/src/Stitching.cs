@@ -1150,8 +1150,7 @@ namespace Zenlelio.Micro.Processing
             // = 64, so stitching gets 20/64, about 0.31. The copy share follows the shading weight
             // and is 0 when shading is off.
             float progressSum = 1 + shadingWeight + calculationWeight + fusionWeight + 1 + (shadingWeight / 10);
-            ProgressWeights progressWeights = new ProgressWeights { Shading = shadingWeight / progressSum, Stitching = calculationWeight / progressSum, Fusion = fusionWeight / progressSum, Copy = (shadingWeight / 10) / progressSum };
-            return progressWeights;
+            return new ProgressWeights { Shading = shadingWeight / progressSum, Stitching = calculationWeight / progressSum, Fusion = fusionWeight / progressSum, Copy = (shadingWeight / 10) / progressSum };
         }
 
         private ImageDocument PreProcessInput(ImageDocument input, IList<SubsetBounds> stitchingPlanes, StitchingMode mode, ProgressWeights progressWeights)
