@@ -106,8 +106,7 @@ namespace Zenlelio.Micro.Processing
         {
             // StartNew already schedules the work, so the task is queued or running by the time it
             // is returned.
-            Task task = Task.Factory.StartNew(() => Render5(rect, rectDestRoi, angle, offsetX, offsetY, dest, subBlocks, blackBackGround, interpolation, edgeSmoothing));
-            return task;
+            return Task.Factory.StartNew(() => Render5(rect, rectDestRoi, angle, offsetX, offsetY, dest, subBlocks, blackBackGround, interpolation, edgeSmoothing));
         }
 
         /// <summary>
