@@ -764,8 +764,7 @@ ZenImage = ZenImageLM
 				return 0;
 			}
 
-			Int32 lineIndex = GetLineIndexFromCharacterIndex(text, pos);
-			return lineIndex;
+			return GetLineIndexFromCharacterIndex(text, pos);
 		}
 
 		public static string DeleteTextBetween(string text, string textStart, string textEnd)
@@ -850,8 +849,7 @@ ZenImage = ZenImageLM
 				var charIndexE = GetCharacterIndexFromLineIndex(TextPublic, SelectEndLine + 1);
 				if (charIndexE <= 0)
 					charIndexE = TextPublic.Length;
-				var slct = TextPublic.Substring(charIndexS, charIndexE - charIndexS);
-				return slct;
+				return TextPublic.Substring(charIndexS, charIndexE - charIndexS);
 			}
 		}
 
