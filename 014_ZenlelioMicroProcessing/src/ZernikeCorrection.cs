@@ -446,8 +446,7 @@ namespace Zenlelio.Micro.Processing
         {
             // Returns a primitive with default settings; Execute2d assigns all parameters before
             // executing it.
-            ZernikeCorrection2d primitive = new ZernikeCorrection2d();
-            return primitive;
+            return new ZernikeCorrection2d();
         }
         #endregion
     }
