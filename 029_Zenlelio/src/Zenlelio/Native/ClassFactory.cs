@@ -29,14 +29,12 @@ namespace Zenlelio.Native
         /// </summary>
         public static IOpenLibTiff CreateLibTIFF()
         {
-            COpenLibTiff tiff = COpenLibTiff.GetLibTiffOpen();
-            return tiff;
+            return COpenLibTiff.GetLibTiffOpen();
         }
 
         public static ICracks2Polygon CreateCracks2Polygon()
         {
-            CCrack2Polygon poly = CCrack2Polygon.GetInstance();
-            return poly;
+            return CCrack2Polygon.GetInstance();
         }
 
 
@@ -45,8 +43,7 @@ namespace Zenlelio.Native
          */
         public static IOpenGpsExporter CreateOpenGpsExporter()
         {
-            COpenGpsExporter exporter = COpenGpsExporter.GetInstance();
-            return exporter;
+            return COpenGpsExporter.GetInstance();
         }
     }
 }
