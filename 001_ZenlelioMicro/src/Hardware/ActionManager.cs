@@ -673,20 +673,20 @@ namespace Zenlelio.Micro.Hardware
                 }
                 for (var index2 = 0; index2 < keys2.Count; ++index2)
                 {
-                    var flag = false;
+                    var found = false;
                     var index3 = 0;
-                    while (index3 < keys1.Count && !flag)
+                    while (index3 < keys1.Count && !found)
                     {
                         if (keys2[index2] == keys1[index3])
                         {
-                            flag = true;
+                            found = true;
                         }
                         ++index3;
                     }
                     // Keys are strings, so they are turned back into component ids before Remove
                     // and Find.
                     var componentId = ComponentId.FromString(keys2[index2]);
-                    if (flag)
+                    if (found)
                     {
                         // The older collection is removed and the newer one added, so the replaced
                         // component moves to the end of the group.
