@@ -102,9 +102,9 @@ namespace Zenlelio.Micro.Acquisition
             var r2 = regions.Select(region =>
             {
                 int remainder;
-                var num = Math.DivRem(NumberOfPoints * region.Count, totalTiles, out remainder);
-                totalPoints += num;
-                return new Region { NumPoints = num, TilePositions = region, Remainder = remainder };
+                var numPoints = Math.DivRem(NumberOfPoints * region.Count, totalTiles, out remainder);
+                totalPoints += numPoints;
+                return new Region { NumPoints = numPoints, TilePositions = region, Remainder = remainder };
             }).ToArray();
             // The points lost to rounding go one each to the regions with the largest remainders;
             // OrderByDescending is stable, so ties favour earlier regions. In the example, the
