@@ -104,11 +104,11 @@ namespace Zenlelio.Micro.Acquisition.Processing
             while (true)
             {
                 // mosaicregions: region tiles
-                List<Rectangle> list2 = BuildLayer(roiInput, mosaicregions, 1 << options.ExtraAlignment + i + 1, p1, options);
-                masterlist.Add(list2);
-                mosaicregions = list2;
+                List<Rectangle> layer = BuildLayer(roiInput, mosaicregions, 1 << options.ExtraAlignment + i + 1, p1, options);
+                masterlist.Add(layer);
+                mosaicregions = layer;
                 p1 *= 2;
-                if (list2.Count == 1)
+                if (layer.Count == 1)
                 {   // top tile in pyramid reached
                     break;
                 }
@@ -139,18 +139,18 @@ namespace Zenlelio.Micro.Acquisition.Processing
             int layerLoop = 0;
             while (true)
             {
-                List<Rectangle> list2 = BuildLayer2(layerRoi, 1 << layerLoop + 1, mosaicregions, layerTileSize, buildMode);
+                List<Rectangle> layer = BuildLayer2(layerRoi, 1 << layerLoop + 1, mosaicregions, layerTileSize, buildMode);
 
-                pyramidrectlist.Add(list2);
-                mosaicregions = list2;				// use this next layer to generate the next successive layer
+                pyramidrectlist.Add(layer);
+                mosaicregions = layer;				// use this next layer to generate the next successive layer
                 layerTileSize *= 2;					// twice as big as next layer
 
                 // The next level's envelope is the union of the rectangles kept here, so the tile
                 // grid origin follows those rectangles rather than the original envelope.
-                // Aggregate runs before the count test; an empty list2 yields the default
+                // Aggregate runs before the count test; an empty layer yields the default
                 // rectangle.
-                layerRoi = list2.DefaultIfEmpty().Aggregate(Rectangle.Union);
-                if (list2.Count <= 1)
+                layerRoi = layer.DefaultIfEmpty().Aggregate(Rectangle.Union);
+                if (layer.Count <= 1)
                 {	// top tile in pyramid reached
                     break;
                 }
