@@ -79,9 +79,9 @@ namespace Zenlelio.Micro.Processing
 			{
 				return;
 			}
-			foreach (MeasureResult current in measureResults)
+			foreach (MeasureResult measureResult in measureResults)
 			{
-				this.AddMeasurementValue(current, channelKey, roiKey, timePoint);
+				this.AddMeasurementValue(measureResult, channelKey, roiKey, timePoint);
 			}
 		}
 
@@ -91,9 +91,9 @@ namespace Zenlelio.Micro.Processing
 			{
 				return;
 			}
-			foreach (MeasureResult current in measureResults)
+			foreach (MeasureResult measureResult in measureResults)
 			{
-				this.AddMeasurementValue(current, channelKey, roiKey, roiDisplayName, timePoint);
+				this.AddMeasurementValue(measureResult, channelKey, roiKey, roiDisplayName, timePoint);
 			}
 		}
 
@@ -106,14 +106,14 @@ namespace Zenlelio.Micro.Processing
 			// A series that did not exist before is first filled with timePoint zeros, so the new
 			// value lands exactly at index timePoint; for example, timePoint 3 gives 0, 0, 0,
 			// value.
-			bool flag = false;
+			bool isNewSeries = false;
 			ValuesCollection featureMeasurements = this.GetFeatureMeasurements(channelKey, roiKey, featureKey);
 			if (featureMeasurements == null)
 			{
-				flag = true;
+				isNewSeries = true;
 			}
 			ValuesCollection valuesCollection = this.AddFeatureMeasurements(channelKey, roiKey, featureKey);
-			if (flag)
+			if (isNewSeries)
 			{
 				ChannelRoisMeasurementsStorage.InitializeValues(valuesCollection, timePoint, 0.0);
 			}
@@ -123,14 +123,14 @@ namespace Zenlelio.Micro.Processing
 			// to index timePoint.
 			if (valuesCollection.Count <= timePoint)
 			{
-				int num = valuesCollection.Count - 1;
-				if (num >= 0)
+				int lastIndex = valuesCollection.Count - 1;
+				if (lastIndex >= 0)
 				{
-					int i = num + 1;
-					object value = valuesCollection[num];
+					int i = lastIndex + 1;
+					object lastValue = valuesCollection[lastIndex];
 					while (i++ < timePoint)
 					{
-						valuesCollection.Add(value);
+						valuesCollection.Add(lastValue);
 					}
 				}
 				valuesCollection.Add(measurementValue);
@@ -147,14 +147,14 @@ namespace Zenlelio.Micro.Processing
 				return;
 			}
 			string name = measureResult.Name;
-			bool flag = false;
+			bool isNewSeries = false;
 			ValuesCollection featureMeasurements = this.GetFeatureMeasurements(channelKey, roiKey, name);
 			if (featureMeasurements == null)
 			{
-				flag = true;
+				isNewSeries = true;
 			}
 			ValuesCollection valuesCollection = this.AddFeatureMeasurements(channelKey, roiKey, name);
-			if (flag)
+			if (isNewSeries)
 			{
 				ChannelRoisMeasurementsStorage.InitializeValues(valuesCollection, timePoint, 0.0);
 			}
@@ -175,29 +175,29 @@ namespace Zenlelio.Micro.Processing
 				return;
 			}
 			string name = measureResult.Name;
-			bool flag = false;
+			bool isNewSeries = false;
 			ValuesCollection featureMeasurements = this.GetFeatureMeasurements(channelKey, roiKey, name);
 			if (featureMeasurements == null)
 			{
-				flag = true;
+				isNewSeries = true;
 			}
 			// Same as the object overload, except that a newly created ROI entry also receives
 			// roiDisplayName.
 			ValuesCollection valuesCollection = this.AddFeatureMeasurements(channelKey, roiKey, roiDisplayName, name);
-			if (flag)
+			if (isNewSeries)
 			{
 				ChannelRoisMeasurementsStorage.InitializeValues(valuesCollection, timePoint, 0.0);
 			}
 			if (valuesCollection.Count <= timePoint)
 			{
-				int num = valuesCollection.Count - 1;
-				if (num >= 0)
+				int lastIndex = valuesCollection.Count - 1;
+				if (lastIndex >= 0)
 				{
-					int i = num + 1;
-					object value = valuesCollection[num];
+					int i = lastIndex + 1;
+					object lastValue = valuesCollection[lastIndex];
 					while (i++ < timePoint)
 					{
-						valuesCollection.Add(value);
+						valuesCollection.Add(lastValue);
 					}
 				}
 				valuesCollection.Add(measureResult.Value);
@@ -230,9 +230,9 @@ namespace Zenlelio.Micro.Processing
 			if (featureMeasurements != null)
 			{
 				// Values are appended to the caller's collection, which is not cleared first.
-				foreach (object current in featureMeasurements)
+				foreach (object value in featureMeasurements)
 				{
-					measurementValues.Add(current);
+					measurementValues.Add(value);
 				}
 			}
 		}
@@ -250,13 +250,13 @@ namespace Zenlelio.Micro.Processing
 			}
 			// start is raised to 0 and end is lowered to Count, and end is exclusive; with 4
 			// values, start -2 and end 10 copy indices 0 to 3.
-			int num = Math.Max(0, start);
-			int num2 = Math.Min(end, featureMeasurements.Count);
-			if (num >= featureMeasurements.Count)
+			int first = Math.Max(0, start);
+			int stop = Math.Min(end, featureMeasurements.Count);
+			if (first >= featureMeasurements.Count)
 			{
 				return;
 			}
-			for (int i = num; i < num2; i++)
+			for (int i = first; i < stop; i++)
 			{
 				measurementValues.Add(featureMeasurements[i]);
 			}
@@ -270,12 +270,12 @@ namespace Zenlelio.Micro.Processing
 				// Channel keys are zero-based but the prefix is one-based. For channelKey 0 and
 				// feature Mean, both Mean and Channel_1.Mean match, and the first match in
 				// dictionary order is returned.
-				int num = channelKey + 1;
-				foreach (string current in roiFeaturesMeasurements.Keys)
+				int channelNumber = channelKey + 1;
+				foreach (string key in roiFeaturesMeasurements.Keys)
 				{
-					if (string.Equals(featureKey, current, StringComparison.Ordinal) || (current.StartsWith("Channel_" + num, StringComparison.Ordinal) && current.EndsWith("." + featureKey, StringComparison.Ordinal)))
+					if (string.Equals(featureKey, key, StringComparison.Ordinal) || (key.StartsWith("Channel_" + channelNumber, StringComparison.Ordinal) && key.EndsWith("." + featureKey, StringComparison.Ordinal)))
 					{
-						return roiFeaturesMeasurements[current];
+						return roiFeaturesMeasurements[key];
 					}
 				}
 			}
@@ -290,28 +290,28 @@ namespace Zenlelio.Micro.Processing
 			}
 			// Smallest series length of the feature over every channel and ROI, using the first
 			// matching key in each ROI; int.MaxValue means nothing matched and is returned as 0.
-			int num = 2147483647;
-			foreach (int current in this.channelRoisMeasurements.Keys)
+			int minSize = 2147483647;
+			foreach (int channelKey in this.channelRoisMeasurements.Keys)
 			{
-				int num2 = current + 1;
-				RoiFeaturesMeasurements roiFeaturesMeasurements = this.channelRoisMeasurements[current];
-				foreach (string current2 in roiFeaturesMeasurements.Keys)
+				int channelNumber = channelKey + 1;
+				RoiFeaturesMeasurements roiFeaturesMeasurements = this.channelRoisMeasurements[channelKey];
+				foreach (string roiKey in roiFeaturesMeasurements.Keys)
 				{
-					foreach (string current3 in roiFeaturesMeasurements[current2].Keys)
+					foreach (string key in roiFeaturesMeasurements[roiKey].Keys)
 					{
-						if (string.Equals(featureKey, current3, StringComparison.Ordinal) || (current3.StartsWith("Channel_" + num2, StringComparison.Ordinal) && current3.EndsWith("." + featureKey, StringComparison.Ordinal)))
+						if (string.Equals(featureKey, key, StringComparison.Ordinal) || (key.StartsWith("Channel_" + channelNumber, StringComparison.Ordinal) && key.EndsWith("." + featureKey, StringComparison.Ordinal)))
 						{
-							num = Math.Min(num, roiFeaturesMeasurements[current2][current3].Count);
+							minSize = Math.Min(minSize, roiFeaturesMeasurements[roiKey][key].Count);
 							break;
 						}
 					}
 				}
 			}
-			if (num == 2147483647)
+			if (minSize == 2147483647)
 			{
 				return 0;
 			}
-			return num;
+			return minSize;
 		}
 
 		public int GetMaxMeasurementsListSize(string featureKey)
@@ -322,28 +322,28 @@ namespace Zenlelio.Micro.Processing
 			}
 			// Same search as the minimum but keeps the largest length; int.MinValue means nothing
 			// matched and is returned as 0.
-			int num = -2147483648;
-			foreach (int current in this.channelRoisMeasurements.Keys)
+			int maxSize = -2147483648;
+			foreach (int channelKey in this.channelRoisMeasurements.Keys)
 			{
-				int num2 = current + 1;
-				RoiFeaturesMeasurements roiFeaturesMeasurements = this.channelRoisMeasurements[current];
-				foreach (string current2 in roiFeaturesMeasurements.Keys)
+				int channelNumber = channelKey + 1;
+				RoiFeaturesMeasurements roiFeaturesMeasurements = this.channelRoisMeasurements[channelKey];
+				foreach (string roiKey in roiFeaturesMeasurements.Keys)
 				{
-					foreach (string current3 in roiFeaturesMeasurements[current2].Keys)
+					foreach (string key in roiFeaturesMeasurements[roiKey].Keys)
 					{
-						if (string.Equals(featureKey, current3, StringComparison.Ordinal) || (current3.StartsWith("Channel_" + num2, StringComparison.Ordinal) && current3.EndsWith("." + featureKey, StringComparison.Ordinal)))
+						if (string.Equals(featureKey, key, StringComparison.Ordinal) || (key.StartsWith("Channel_" + channelNumber, StringComparison.Ordinal) && key.EndsWith("." + featureKey, StringComparison.Ordinal)))
 						{
-							num = Math.Max(num, roiFeaturesMeasurements[current2][current3].Count);
+							maxSize = Math.Max(maxSize, roiFeaturesMeasurements[roiKey][key].Count);
 							break;
 						}
 					}
 				}
 			}
-			if (num == -2147483648)
+			if (maxSize == -2147483648)
 			{
 				return 0;
 			}
-			return num;
+			return maxSize;
 		}
 
 		public void LoadFromXml(IXStorage st)
@@ -390,9 +390,9 @@ namespace Zenlelio.Micro.Processing
 		{
 			// Adds the ROI entry to every channel that already exists, without creating new
 			// channels.
-			foreach (int current in this.ChannelRoisMeasurements.Keys)
+			foreach (int channelKey in this.ChannelRoisMeasurements.Keys)
 			{
-				this.AddRoiFeaturesMeasurements(current, roiKey);
+				this.AddRoiFeaturesMeasurements(channelKey, roiKey);
 			}
 		}
 
