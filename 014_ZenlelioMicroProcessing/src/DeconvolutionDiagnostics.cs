@@ -415,10 +415,10 @@ namespace Zenlelio.Micro.Processing
                         var text = new FormattedText(val.ToString(), Zenlelio.Micro.Localizer.CurrentUICulture, System.Windows.FlowDirection.LeftToRight, new Typeface("Times New Roman"), 8, Brushes.White);
                         // Labels of two or more digits within 5 units of the right edge shift a
                         // further 5 units left so they stay inside the drawing area.
-                        var num = Math.Abs(width - x) < 5 && val > 9 ? -5 : 0; // fix for clipping warning on last element
+                        var labelShift = Math.Abs(width - x) < 5 && val > 9 ? -5 : 0; // fix for clipping warning on last element
                         // Each label starts 2 units left of its tick and 2 units below the bottom
                         // edge.
-                        var geom = text.BuildGeometry(new Point(x - 2 + num, height + 2));
+                        var geom = text.BuildGeometry(new Point(x - 2 + labelShift, height + 2));
                         geom.Freeze();
                         group.Children.Add(geom);
                         // Each tick is a separate 5-unit stroke rising from the bottom edge into
