@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.Processing
         /// </summary>
         private bool FusionMatchesTotalBounds()
         {
-            bool flag = true;
+            bool matches = true;
             if (FusionRoiBounds != null && Input != null)
             {
                 var inputBounds = new CyriTix.SubsetBounds(Input.Bounds.StartX, Input.Bounds.StartY, Input.Bounds.SizeX, Input.Bounds.SizeY);
@@ -96,12 +96,12 @@ namespace Zenlelio.Micro.Processing
                     var fusionBounds = new CyriTix.SubsetBounds(subsetBounds.StartX, subsetBounds.StartY, subsetBounds.SizeX, subsetBounds.SizeY);
                     if (!fusionBounds.Matches(inputBounds))
                     {
-                        flag = false;
+                        matches = false;
                         break;
                     }
                 }
             }
-            return flag;
+            return matches;
         }
     }
 }
