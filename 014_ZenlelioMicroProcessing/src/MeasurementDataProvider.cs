@@ -622,7 +622,7 @@ namespace Zenlelio.Micro.Processing
 				return 0;
 			}
 			double value = 0;
-			int num = 0;
+			int count = 0;
 			// Invalid background ROIs and ROIs with no value are skipped. Example: values 100 and
 			// 120 plus one missing give (100 + 120) / 2 = 110.
 			foreach (var roi in this.BackgroundRoisNames)
@@ -635,14 +635,14 @@ namespace Zenlelio.Micro.Processing
 				if (meanValue != null)
 				{
 					value += (double)meanValue;
-					num += 1;
+					count += 1;
 				}
 			}
-			// If nothing contributed, num stays 0 and the method returns 0 instead of dividing by
+			// If nothing contributed, count stays 0 and the method returns 0 instead of dividing by
 			// zero.
-			if (num != 0)
+			if (count != 0)
 			{
-				value = value / num;
+				value = value / count;
 			}
 			return value;
 		}
