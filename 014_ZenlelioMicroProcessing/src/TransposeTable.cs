@@ -443,8 +443,8 @@ namespace Zenlelio.Micro.Processing
                     try
                     {
                         // Unparseable single tokens are skipped without notice.
-                        int num = Convert.ToInt32(splits[i]);
-                        arrRowIndices.Add(num);
+                        int rowIndex = Convert.ToInt32(splits[i]);
+                        arrRowIndices.Add(rowIndex);
                     }
                     catch (Exception)
                     {
