@@ -698,9 +698,9 @@ ZenImage = ZenImageLM
 		public static string InsertTextBefore(string text, string textInsert, int charIndex)
 		{
 			// charIndex must lie between 0 and the text length, or Substring throws.
-			string text1 = text.Substring(0, charIndex);
-			string text2 = text.Substring(charIndex);
-			return text1 + textInsert + text2;
+			string before = text.Substring(0, charIndex);
+			string after = text.Substring(charIndex);
+			return before + textInsert + after;
 		}
 
 		public static Int32 GetLineIndexFromCharacterIndex(string text, int charIndex)
@@ -791,9 +791,9 @@ ZenImage = ZenImageLM
 			Int32 charIndexEnd = GetCharacterIndexFromLineIndex(text, lineIndexEnd);
 
 			// Expects lineIndexEnd at or after lineIndexStart.
-			string text1 = text.Substring(0, charIndexStart);
-			string text2 = text.Substring(charIndexEnd);
-			return text1 + text2;
+			string before = text.Substring(0, charIndexStart);
+			string after = text.Substring(charIndexEnd);
+			return before + after;
 		}
 
 		public static string InsertText(string text, string textInsert, int lineIndex)
@@ -807,9 +807,9 @@ ZenImage = ZenImageLM
 			// beginning.
 			Int32 charIndex = GetCharacterIndexFromLineIndex(text, lineIndex);
 
-			string text1 = text.Substring(0, charIndex);
-			string text2 = text.Substring(charIndex);
-			return text1 + textInsert + text2;
+			string before = text.Substring(0, charIndex);
+			string after = text.Substring(charIndex);
+			return before + textInsert + after;
 		}
 		public static string SubstituteText(string text, string textInsert, int lineIndex, int charofs)
 		{
@@ -829,9 +829,9 @@ ZenImage = ZenImageLM
 				charIndexEnd = text.Length;
 
 
-			string text1 = text.Substring(0, charIndexStart);
-			string text2 = text.Substring(charIndexEnd);
-			return text1 + textInsert + text2;
+			string before = text.Substring(0, charIndexStart);
+			string after = text.Substring(charIndexEnd);
+			return before + textInsert + after;
 		}
 		#endregion
 
