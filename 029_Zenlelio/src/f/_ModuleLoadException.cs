@@ -82,27 +82,27 @@ namespace f
 
         public override string ToString()
         {
-            string str1;
-            string str2;
+            string nestedText;
+            string innerText;
             if ( this.InnerException != null )
             {
-                str2 = this.InnerException.ToString();
+                innerText = this.InnerException.ToString();
             }
             else
             {
-                str2 = String.Empty;
+                innerText = String.Empty;
             }
             if ( this.NestedException != null )
             {
-                str1 = this.NestedException.ToString();
+                nestedText = this.NestedException.ToString();
             }
             else
             {
-                str1 = String.Empty;
+                nestedText = String.Empty;
             }
             // Missing parts print as empty text, so the format never receives null. Placeholders
             // are: type, message, primary exception, nested exception.
-            return String.Format( formatString, new object[] { this.GetType(), ( this.Message == null ) ? String.Empty : this.Message, ( str2 == null ) ? String.Empty : str2, ( str1 == null ) ? String.Empty : str1 } );
+            return String.Format( formatString, new object[] { this.GetType(), ( this.Message == null ) ? String.Empty : this.Message, ( innerText == null ) ? String.Empty : innerText, ( nestedText == null ) ? String.Empty : nestedText } );
         }
 
         [SecurityCritical]
