@@ -21,7 +21,7 @@ using Zenlelio.Micro.Reflection;
 namespace Zenlelio.Micro.Extensions.ImageJ
 {
     [Function("ImageJFunction", "This function calls a remove ImageJ processing function.")]
-    [ImageProcessing(0, 1, 0, 1, (AffectedImageParts)17, CanProcessMultiBlockImages = false)]
+    [ImageProcessing(0, 1, 0, 1, AffectedImageParts.Pixels | AffectedImageParts.ImageStructure, CanProcessMultiBlockImages = false)]
     public abstract class ImageJFunction<T> : FunctionBase, IXPersistable, ICloneable, IDynamicMetadata
         where T : ImageJRoutineBase, new()
     {
