@@ -26,7 +26,7 @@ namespace Zenlelio.Micro.Processing
 	public class BasicCameraGraphDecoder : BasicRawImageDecoder
 	{
 		/// <summary>Identifier used in image data header.</summary>
-		public const ZisRawCompression DecoderId = (ZisRawCompression)1001;
+		public const ZisRawCompression DecoderId = ZisRawCompression.BasicCamerFilterGraphProcessing;
 
 		private static ILog2 log = Log4NetWrapper.GetLogger(typeof(BasicCameraGraphDecoder));
 
