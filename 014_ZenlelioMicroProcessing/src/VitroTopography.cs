@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.Processing
 		/// <summary>
 		/// Composite image used to create texture map
 		/// </summary>
-		[FunctionProperty((FunctionPropertyCategories)4, 1)]
+		[FunctionProperty(FunctionPropertyCategories.InputImage, 1)]
 		public IImage CompositeZStack
 		{
 			get { return this.InputImages.GetItemSafe(1); }
