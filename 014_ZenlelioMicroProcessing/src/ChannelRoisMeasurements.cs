@@ -20,8 +20,8 @@ namespace Zenlelio.Micro.Processing
 					IXStorage xStorage = array[i];
 					// int.MinValue is the default for a missing ChannelKey, and elements that get
 					// it are skipped.
-					int attributeValue = xStorage.GetAttributeValue("ChannelKey", -2147483648);
-					if (attributeValue != -2147483648)
+					int attributeValue = xStorage.GetAttributeValue("ChannelKey", int.MinValue);
+					if (attributeValue != int.MinValue)
 					{
 						if (!base.ContainsKey(attributeValue))
 						{
