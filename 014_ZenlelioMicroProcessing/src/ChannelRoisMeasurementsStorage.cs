@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.Processing
 			}
 			// Smallest series length of the feature over every channel and ROI, using the first
 			// matching key in each ROI; int.MaxValue means nothing matched and is returned as 0.
-			int minSize = 2147483647;
+			int minSize = int.MaxValue;
 			foreach (int channelKey in this.channelRoisMeasurements.Keys)
 			{
 				int channelNumber = channelKey + 1;
@@ -307,7 +307,7 @@ namespace Zenlelio.Micro.Processing
 					}
 				}
 			}
-			if (minSize == 2147483647)
+			if (minSize == int.MaxValue)
 			{
 				return 0;
 			}
@@ -322,7 +322,7 @@ namespace Zenlelio.Micro.Processing
 			}
 			// Same search as the minimum but keeps the largest length; int.MinValue means nothing
 			// matched and is returned as 0.
-			int maxSize = -2147483648;
+			int maxSize = int.MinValue;
 			foreach (int channelKey in this.channelRoisMeasurements.Keys)
 			{
 				int channelNumber = channelKey + 1;
@@ -339,7 +339,7 @@ namespace Zenlelio.Micro.Processing
 					}
 				}
 			}
-			if (maxSize == -2147483648)
+			if (maxSize == int.MinValue)
 			{
 				return 0;
 			}
