@@ -34,19 +34,19 @@ namespace Zenlelio.Micro.Processing
 			{
 				return;
 			}
-			string attributeValue = st.GetAttributeValue("Index", string.Empty);
-			int[] array = null;
-			if (!string.IsNullOrEmpty(attributeValue))
+			string indexText = st.GetAttributeValue("Index", string.Empty);
+			int[] keys = null;
+			if (!string.IsNullOrEmpty(indexText))
 			{
-				array = PropertyConverter.GetInt32ArrayFromInvariantString(attributeValue);
+				keys = PropertyConverter.GetInt32ArrayFromInvariantString(indexText);
 			}
-			string attributeValue2 = st.GetAttributeValue("DateTime", string.Empty);
-			IList<string> list = null;
-			if (!string.IsNullOrEmpty(attributeValue2))
+			string dateTimeText = st.GetAttributeValue("DateTime", string.Empty);
+			IList<string> dateTexts = null;
+			if (!string.IsNullOrEmpty(dateTimeText))
 			{
-				list = PropertyConverter.GetStringListFromString(attributeValue2, null);
+				dateTexts = PropertyConverter.GetStringListFromString(dateTimeText, null);
 			}
-			if (array == null || list == null || array.Length != list.Count)
+			if (keys == null || dateTexts == null || keys.Length != dateTexts.Count)
 			{
 				return;
 			}
@@ -58,13 +58,13 @@ namespace Zenlelio.Micro.Processing
 			// value is skipped, so unparsable times are dropped while the other entries still
 			// load.
 			DateTime utcNow = DateTime.UtcNow;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < keys.Length; i++)
 			{
-				DateTime dateTimeFromRoundTripFormatString = PropertyConverter.GetDateTimeFromRoundTripFormatString(list[i], utcNow);
-				if (dateTimeFromRoundTripFormatString != utcNow)
+				DateTime dateTime = PropertyConverter.GetDateTimeFromRoundTripFormatString(dateTexts[i], utcNow);
+				if (dateTime != utcNow)
 				{
 					// Indexer assignment means a repeated index keeps the last time read for it.
-					this.AcquisitionTimeDir[array[i]] = dateTimeFromRoundTripFormatString;
+					this.AcquisitionTimeDir[keys[i]] = dateTime;
 				}
 			}
 		}
@@ -75,20 +75,19 @@ namespace Zenlelio.Micro.Processing
 			{
 				return;
 			}
-			int[] array = new int[this.AcquisitionTimeDir.Keys.Count];
+			int[] keys = new int[this.AcquisitionTimeDir.Keys.Count];
 			// Keys are copied once so the Index string and the DateTime list are built in the same
 			// order and stay paired by position.
-			this.AcquisitionTimeDir.Keys.CopyTo(array, 0);
-			string invariantStringFromInt32Array = PropertyConverter.GetInvariantStringFromInt32Array(array);
-			List<string> list = new List<string>();
-			int[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			this.AcquisitionTimeDir.Keys.CopyTo(keys, 0);
+			string indexText = PropertyConverter.GetInvariantStringFromInt32Array(keys);
+			List<string> dateTexts = new List<string>();
+			for (int i = 0; i < keys.Length; i++)
 			{
-				int key = array2[i];
-				list.Add(PropertyConverter.GetRoundTripFormatStringFromDateTime(this.AcquisitionTimeDir[key]));
+				int key = keys[i];
+				dateTexts.Add(PropertyConverter.GetRoundTripFormatStringFromDateTime(this.AcquisitionTimeDir[key]));
 			}
-			st.SetAttributeValue("Index", invariantStringFromInt32Array);
-			st.SetAttributeValue("DateTime", PropertyConverter.GetInvariantStringFromStringList(list));
+			st.SetAttributeValue("Index", indexText);
+			st.SetAttributeValue("DateTime", PropertyConverter.GetInvariantStringFromStringList(dateTexts));
 		}
 	}
 }
