@@ -14,10 +14,9 @@ namespace Zenlelio.Micro.Processing
 			IXStorage[] elements = st.GetElements("ChannelRoisMeasurements");
 			if (elements != null)
 			{
-				IXStorage[] array = elements;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < elements.Length; i++)
 				{
-					IXStorage xStorage = array[i];
+					IXStorage xStorage = elements[i];
 					// int.MinValue is the default for a missing ChannelKey, and elements that get
 					// it are skipped.
 					int attributeValue = xStorage.GetAttributeValue("ChannelKey", int.MinValue);
@@ -35,11 +34,11 @@ namespace Zenlelio.Micro.Processing
 
 		public void SaveToXml(IXStorage st)
 		{
-			foreach (int num in base.Keys)
+			foreach (int channelKey in base.Keys)
 			{
 				IXStorage xStorage = st.AddElement("ChannelRoisMeasurements");
-				xStorage.SetAttributeValue("ChannelKey", num);
-				base[num].SaveToXml(xStorage);
+				xStorage.SetAttributeValue("ChannelKey", channelKey);
+				base[channelKey].SaveToXml(xStorage);
 			}
 		}
 
