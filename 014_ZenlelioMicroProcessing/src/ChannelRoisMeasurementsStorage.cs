@@ -540,22 +540,22 @@ namespace Zenlelio.Micro.Processing
 			{
 				return;
 			}
-			foreach (ImageMetadataNode current in imageDocument.Metadata.MetadataNodes)
+			foreach (ImageMetadataNode node in imageDocument.Metadata.MetadataNodes)
 			{
-				if (current.HasLayers)
+				if (node.HasLayers)
 				{
-					foreach (GraphicLayer current2 in current.Layers)
+					foreach (GraphicLayer layer in node.Layers)
 					{
 						// Elements are copied into a separate collection first, so removing them
 						// from the layer does not change the collection being enumerated.
 						GraphicElementCollection graphicElementCollection = new GraphicElementCollection();
-						current2.Elements.CopyTo(graphicElementCollection);
-						foreach (GraphicElement current3 in 
+						layer.Elements.CopyTo(graphicElementCollection);
+						foreach (GraphicElement invalidElement in 
 							from element in graphicElementCollection
 							where this.InvalidRois.Contains(element.UniqueName)
 							select element)
 						{
-							current2.Elements.Remove(current3);
+							layer.Elements.Remove(invalidElement);
 						}
 					}
 				}
@@ -568,19 +568,18 @@ namespace Zenlelio.Micro.Processing
 			{
 				return;
 			}
-			foreach (int current in this.ChannelRoisMeasurements.Keys)
+			foreach (int channelKey in this.ChannelRoisMeasurements.Keys)
 			{
 				// ROI keys are copied to an array for the same reason before entries are removed
 				// from the channel's dictionary.
-				string[] array = new string[this.ChannelRoisMeasurements[current].Keys.Count];
-				this.ChannelRoisMeasurements[current].Keys.CopyTo(array, 0);
-				string[] array2 = array;
-				foreach (string current2 in 
-					from roiKey in array2
+				string[] roiKeys = new string[this.ChannelRoisMeasurements[channelKey].Keys.Count];
+				this.ChannelRoisMeasurements[channelKey].Keys.CopyTo(roiKeys, 0);
+				foreach (string invalidRoiKey in 
+					from roiKey in roiKeys
 					where this.InvalidRois.Contains(roiKey)
 					select roiKey)
 				{
-					this.ChannelRoisMeasurements[current].Remove(current2);
+					this.ChannelRoisMeasurements[channelKey].Remove(invalidRoiKey);
 				}
 			}
 		}
