@@ -355,10 +355,10 @@ namespace Zenlelio.Micro.Processing
                 // With the ref lockTaken form of Enter, Exit runs only if the lock was really
                 // acquired, even when Enter itself fails.
                 var lockTaken = false;
-                var obj = default(object);
+                var lockedObject = default(object);
                 try
                 {
-                    System.Threading.Monitor.Enter(obj = syncObject, ref lockTaken);
+                    System.Threading.Monitor.Enter(lockedObject = syncObject, ref lockTaken);
                     // The shared lock is held for the whole stack, so Unloader cannot release data
                     // while it is being loaded; loading stops at the first cancellation it sees.
                     foreach (var subBlock in stack)
@@ -375,7 +375,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     if (lockTaken)
                     {
-                        System.Threading.Monitor.Exit(obj);
+                        System.Threading.Monitor.Exit(lockedObject);
                     }
                 }
             }
@@ -598,10 +598,10 @@ namespace Zenlelio.Micro.Processing
             private void UnloadCore([NotNull]IEnumerable<ImageSubBlock> stack, CancellationToken token)
             {
                 var lockTaken = false;
-                var obj = default(object);
+                var lockedObject = default(object);
                 try
                 {
-                    System.Threading.Monitor.Enter(obj = syncObject, ref lockTaken);
+                    System.Threading.Monitor.Enter(lockedObject = syncObject, ref lockTaken);
                     // Stops at the first cancellation it sees; the lock is released in every case.
                     foreach (var subBlock in stack)
                     {
@@ -617,7 +617,7 @@ namespace Zenlelio.Micro.Processing
                 {
                     if (lockTaken)
                     {
-                        System.Threading.Monitor.Exit(obj);
+                        System.Threading.Monitor.Exit(lockedObject);
                     }
                 }
             }
