@@ -55,9 +55,9 @@ namespace Zenlelio.Micro.Service
                 // The dispatcher collection is filled while the host opens, so handlers are
                 // attached only after Host.Open returns.
                 var channels = Host.ChannelDispatchers;
-				foreach (ChannelDispatcher current in channels)
+				foreach (ChannelDispatcher dispatcher in channels)
 				{
-					current.ErrorHandlers.Add(errorHandler);
+					dispatcher.ErrorHandlers.Add(errorHandler);
 				}
 			}
 			catch (CommunicationException ex)
