@@ -767,11 +767,11 @@ namespace Zenlelio.Micro.Acquisition.Processing.Analysis
                 // current names unchanged.
                 if (collection != null)
                 {
-                    var list = st.OpenElement(name);
+                    var listElement = st.OpenElement(name);
 
                     foreach (string item in collection)
                     {
-                        list.AddElementValue(ItemXmlElementName, item);
+                        listElement.AddElementValue(ItemXmlElementName, item);
                     }
                 }
             }
