@@ -24,9 +24,9 @@ namespace Zenlelio.Micro.Processing
 
 		public void SaveToXml(IXStorage st)
 		{
-			foreach (CustomEventMarker current in this)
+			foreach (CustomEventMarker marker in this)
 			{
-				st.SaveAddElementData("Marker", current);
+				st.SaveAddElementData("Marker", marker);
 			}
 		}
 
