@@ -261,11 +261,11 @@ namespace Zenlelio.Micro.Processing
 
             SubsetBounds ContainerSelector(ImageSubBlock b) => b.Bounds;
             IEqualityComparer<SubsetBounds> comparer2 = new BoundsStartEqualityComparer(dimension);
-            var array = originalSubBlocks.ToLookup(ContainerSelector, comparer2);
+            var groups = originalSubBlocks.ToLookup(ContainerSelector, comparer2);
 
             // Each group is ordered by the bounds of its first sub-block.
             SubsetBounds LookResultSelector(IGrouping<SubsetBounds, ImageSubBlock> group) => group.First().Bounds;
-            var ordered = array.OrderBy(LookResultSelector, comparer);
+            var ordered = groups.OrderBy(LookResultSelector, comparer);
             return ordered.ToArray<IEnumerable<ImageSubBlock>>();
         }
         
