@@ -82,18 +82,18 @@ namespace Zenlelio.Micro.Processing
             Metadata.Add(new FunctionPropertyMetadata("IsotropicOutput"));
             Metadata.Add(new FunctionPropertyMetadata("UseLandmarkRemoval"));
             Metadata.Add(new FunctionPropertyMetadata("DiagnosticInfo"));
-            foreach (var keyValuePair2 in lmrkRemoval.Metadata)
+            foreach (var keyValuePair in lmrkRemoval.Metadata)
             {
-                if (!Metadata.ContainsKey(keyValuePair2.Key))
+                if (!Metadata.ContainsKey(keyValuePair.Key))
                 {
-                    Metadata.Add(keyValuePair2.Value);
+                    Metadata.Add(keyValuePair.Value);
                 }
             }
-            foreach (var keyValuePair3 in registration.Metadata)
+            foreach (var keyValuePair in registration.Metadata)
             {
-                if (!Metadata.ContainsKey(keyValuePair3.Key))
+                if (!Metadata.ContainsKey(keyValuePair.Key))
                 {
-                    Metadata.Add(keyValuePair3.Value);
+                    Metadata.Add(keyValuePair.Value);
                 }
             }
             // These lookups rely on the merges above having added the keys. The metadata default
