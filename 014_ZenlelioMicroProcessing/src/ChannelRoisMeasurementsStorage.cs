@@ -209,15 +209,12 @@ namespace Zenlelio.Micro.Processing
 		public object GetMeasurementValue(int channelKey, string roiKey, string featureKey, int timePoint)
 		{
 			ValuesCollection featureMeasurements = this.GetFeatureMeasurements(channelKey, roiKey, featureKey);
-			object result;
 			// Returns null when the feature is missing or timePoint is out of range.
 			if (featureMeasurements != null && timePoint >= 0 && timePoint < featureMeasurements.Count)
 			{
-				result = featureMeasurements[timePoint];
-				return result;
+				return featureMeasurements[timePoint];
 			}
-			result = null;
-			return result;
+			return null;
 		}
 
 		public void GetMeasurementValues(int channelKey, string roiKey, string featureKey, ObservableCollection<object> measurementValues)
