@@ -2112,7 +2112,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                 // substring, returned without PreparePerform. If nothing matches, the error goes
                 // to the user log and null is returned. At the top level, that null leads to the
                 // "No acquisition entity available" failure.
-                var pixelSourceEntityType = pixelSourceEntityTypes.Values.FirstOrDefault(t => t.Attribute is PlugInAttribute && t.Attribute.Key.Contains(setupName));
+                var pixelSourceEntityType = pixelSourceEntityTypes.Values.FirstOrDefault(t => t.Attribute != null && t.Attribute.Key.Contains(setupName));
                 if (pixelSourceEntityType != null)
                 {
                     PixelSourceEntity pixelSourceEntity = pixelSourceEntityType.CreateInstance() as PixelSourceEntity;
