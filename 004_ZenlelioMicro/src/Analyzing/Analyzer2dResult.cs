@@ -886,7 +886,7 @@ namespace Zenlelio.Micro.Analyzing
                Regions2d regionsCollection = regions[regionClassID];
                if (regionsCollection == null)
                {
-                  regionsCollection = new Regions2d(rc.Name, rii.RegionClassID);
+                  regionsCollection = new Regions2d(rc.Name, regionClassID);
                   regions[regionClassID] = regionsCollection;
                   this.RegionsCollection.Add(regionsCollection); 
                }
