@@ -28,8 +28,8 @@ namespace Zenlelio.Micro.Analyzing.Graphics
 
         public System.Windows.Media.Color DrawColor
         {
-            // Colour and flag values are read through IFilledOutlineShapes, so the wrapped object
-            // must implement that interface as well or these getters throw InvalidCastException.
+            // Colour and flag values come from the wrapped object's IFilledOutlineShapes members,
+            // which IRectangleShapes includes.
             get { return this.RectangleShapes.DrawColor; }
         }
 
