@@ -38,8 +38,8 @@ namespace Zenlelio.Micro.Analyzing.Graphics
 
         public System.Windows.Media.Color DrawColor
         {
-            // The fill and outline members also need the wrapped object to implement
-            // IFilledOutlineShapes, or the cast throws InvalidCastException.
+            // The fill and outline members come from IFilledOutlineShapes, which ITextShapes
+            // includes.
             get { return this.TextShapes.DrawColor; }
         }
 
