@@ -119,9 +119,8 @@ namespace Zenlelio.Micro.Analyzing.Graphics
     }
 
     /// <summary>
-    /// Exposes polygon shapes together with the filled-outline colors and flags. Those fill and
-    /// outline reads require the wrapped object to also implement IFilledOutlineShapes; otherwise
-    /// each read throws InvalidCastException.
+    /// Exposes polygon shapes together with the filled-outline colors and flags, which come from
+    /// the IFilledOutlineShapes members that IPolygonShapes includes.
     /// </summary>
     class PolygonShapesOffsetShim : ShapesOffsetShimBase, IPolygonShapes, IFilledOutlineShapes
     {
@@ -215,8 +214,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
     }
 
     /// <summary>
-    /// Uses the same forwarding pattern as the polygon wrapper, for crack region shapes. Fill and
-    /// outline reads need the wrapped object to implement IFilledOutlineShapes.
+    /// Uses the same forwarding pattern as the polygon wrapper, for crack region shapes.
     /// </summary>
     class CrackRegionShapesOffsetShim : ShapesOffsetShimBase, ICrackRegionShapes, IFilledOutlineShapes
     {
@@ -268,8 +266,7 @@ namespace Zenlelio.Micro.Analyzing.Graphics
     }
 
     /// <summary>
-    /// Circle shapes are forwarded the same way, with the same IFilledOutlineShapes requirement for
-    /// fill and outline reads.
+    /// Circle shapes are forwarded the same way.
     /// </summary>
     class CircleShapesOffsetShim : ShapesOffsetShimBase, ICircleShapes, IFilledOutlineShapes
     {
