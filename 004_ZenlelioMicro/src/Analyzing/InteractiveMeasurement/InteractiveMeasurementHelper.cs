@@ -162,8 +162,6 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
 
             if (imageDocument != null)
             {
-                // The cast throws InvalidCastException if the document's metadata is not an
-                // ImageMetadataNodeStore.
                 result = FindElement(imageDocument.Metadata.Layers, elementUniqueName);
                 if (result == null)
                 {
@@ -650,9 +648,9 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 result = false;
             }
 
-            // The scene check runs only when the first test passed, and it casts the Container to
-            // IImage to read IsMultiScene.
-            if (result && imageAccessor.Container != null && (imageAccessor.Container).Bounds.IsMultiScene)
+            // The scene check runs only when the first test passed, and it reads IsMultiScene from
+            // the Container's bounds.
+            if (result && imageAccessor.Container != null && imageAccessor.Container.Bounds.IsMultiScene)
             {
                 IList<int> intersctedDims = GetImageDimensionIntersection(imageAccessor, rect, ImageDimension.S);
                 if (intersctedDims == null || intersctedDims.Count < 1)
@@ -737,7 +735,7 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
                 result = false;
             }
 
-            if (result && imageAccessor.Container != null && (imageAccessor.Container).Bounds.IsMultiScene)
+            if (result && imageAccessor.Container != null && imageAccessor.Container.Bounds.IsMultiScene)
             {
                 IList<int> intersctedDims = GetImageDimensionIntersection(imageAccessor, element, ImageDimension.S);
                 if (intersctedDims == null || intersctedDims.Count < 1)
