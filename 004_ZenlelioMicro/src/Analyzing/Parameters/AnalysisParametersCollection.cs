@@ -137,7 +137,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
     {
       base.InsertItem(index, item);
 
-      var notifier = item as INotifyPropertyChanged;
+      INotifyPropertyChanged notifier = item;
 
       if (notifier != null)
       {
@@ -151,7 +151,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       // Read before base.RemoveItem, while the index still refers to the outgoing item.
       AnalysisParameters item = this[index];
 
-      var notifier = item as INotifyPropertyChanged;
+      INotifyPropertyChanged notifier = item;
 
       if (notifier != null)
       {
@@ -169,7 +169,7 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       // nothing.
       foreach (AnalysisParameters item in this)
       {
-        var notifier = item as INotifyPropertyChanged;
+        INotifyPropertyChanged notifier = item;
 
         if (notifier != null)
         {
@@ -187,14 +187,14 @@ namespace Zenlelio.Micro.Analyzing.Parameters
       // item stops reporting.
       AnalysisParameters oldItem = this[index];
 
-      var oldNotifier = oldItem as INotifyPropertyChanged;
+      INotifyPropertyChanged oldNotifier = oldItem;
 
       if (oldNotifier != null)
       {
         oldNotifier.PropertyChanged -= ItemPropertyChanged;
       }
 
-      var newNotifier = item as INotifyPropertyChanged;
+      INotifyPropertyChanged newNotifier = item;
 
       if (newNotifier != null)
       {
