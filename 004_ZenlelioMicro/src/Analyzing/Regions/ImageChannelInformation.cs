@@ -120,8 +120,6 @@ namespace Zenlelio.Micro.Analyzing.Regions
             if (imageDocument == null)
                 return list;
 
-            // The cast requires the document's metadata to be an ImageMetadataNodeStore; any other
-            // type throws InvalidCastException rather than yielding an empty list.
             DisplaySetting dp = imageDocument.Metadata.DisplaySetting;
             if (dp == null)
                 return list;
