@@ -217,8 +217,7 @@ namespace Zenlelio.Micro.Processing.Components
             if (image == null)
                 throw new ArgumentNullException("image");
 
-            // Typing the null literal as SubsetBounds fixes which CreateAccessor instance method
-            // the call binds to, and passes no bounds at all.
+            // The instance method is called with no bounds at all.
             return image.CreateAccessor(null);
         }
 
