@@ -60,9 +60,7 @@ namespace Zenlelio.Micro.Processing.Import
 
     public void SaveToXml(IXStorage st)
     {
-      // The ChannelSetting is saved through its DataMapping type, so it must be one for the cast
-      // to succeed; the output sits in a ChannelSetting element, which LoadFromXml looks up by the
-      // same name.
+      // The output sits in a ChannelSetting element, which LoadFromXml looks up by the same name.
       var stor = st.AddElement(@"ChannelSetting");
       this.ChannelSetting.SaveToXml(stor);
     }
