@@ -62,12 +62,12 @@ namespace Zenlelio.Micro.Processing.Primitives
         #region Properties (6)
 
         /// <summary>
-        /// Converts to and from the Matrix field through its explicit casts, so callers work with
-        /// plain 3×4 arrays.
+        /// Converts to and from the Matrix field through its implicit conversions, so callers work
+        /// with plain 3×4 arrays.
         /// </summary>
         public double[,] Matrix
         {
-            get { return (double[,])matrix; }
+            get { return matrix; }
             set { matrix = value; }
         }
         public Interpolation Interpolation
