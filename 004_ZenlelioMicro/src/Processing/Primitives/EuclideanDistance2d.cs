@@ -234,12 +234,12 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         private byte SqrtByte(long value, double normalize)
         {
-            return (byte)Math.Min(255, normalize * (Math.Sqrt(value)));
+            return (byte)Math.Min(255, normalize * Math.Sqrt(value));
         }
 
         private byte SqrtByte(long value)
         {
-            return (byte)Math.Min(255, (Math.Sqrt(value)));
+            return (byte)Math.Min(255, Math.Sqrt(value));
         }
 
         /// <summary>
@@ -247,12 +247,12 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         private ushort SqrtWord(long value, double normalize)
         {
-            return (ushort)Math.Min(65535, normalize * (Math.Sqrt(value)));
+            return (ushort)Math.Min(65535, normalize * Math.Sqrt(value));
         }
 
         private ushort SqrtWord(long value)
         {
-            return (ushort)Math.Min(65535, (Math.Sqrt(value)));
+            return (ushort)Math.Min(65535, Math.Sqrt(value));
         }
 
         /// <summary>
@@ -260,12 +260,12 @@ namespace Zenlelio.Micro.Processing.Primitives
         /// </summary>
         private float SqrtFloat(long value, double normalize)
         {
-            return (float)((normalize) * (Math.Sqrt(value)));
+            return (float)(normalize * Math.Sqrt(value));
         }
 
         private float SqrtFloat(long value)
         {
-            return (float)(Math.Sqrt(value));
+            return (float)Math.Sqrt(value);
         }
 
         /// <summary>
