@@ -114,7 +114,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override Boolean SupportsInputPixelType(PixelType pixelType)
         {
-            return (pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16);
+            return pixelType == PixelType.Gray32Float || pixelType == PixelType.Gray8 || pixelType == PixelType.Gray16;
         }
 
         public override Image3dBorder GetBorder3d()
