@@ -265,9 +265,8 @@ namespace Zenlelio.Micro.Processing.Primitives
 			// BoundaryConditionsSet bit, and it only matters in the non-Y branch below.
 			bool bPointUnit = false;
 
-			// Because && short-circuits, the CommonMetadataStore casts are reached only for
-			// documents whose subtype is "PSF"; metadata of another type would throw
-			// InvalidCastException there.
+			// Because && short-circuits, the PSF metadata is read only for documents whose subtype
+			// is "PSF".
 			if ((referenceImage.DocumentSubType == "PSF") && referenceImage.Metadata.Information.Processing.PSF.HasType)
 			{
 				var st = referenceImage.Metadata.Information.Processing.PSF.Type;
