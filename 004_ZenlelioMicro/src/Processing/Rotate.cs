@@ -104,13 +104,13 @@ namespace Zenlelio.Micro.Processing
             this.ForceSizes = Metadata["ForceSizes"].GetDefaultValue<bool>();
             this.Interpolation = Metadata["Interpolation"].GetDefaultValue<Numerics.Interpolation>();
 
-            this.CenterX = (double)Metadata["CenterX"].GetDefaultValue<double>();
-            this.CenterY = (double)Metadata["CenterY"].GetDefaultValue<double>();
-            this.Center3rd = (double)Metadata["Center3rd"].GetDefaultValue<double>();
+            this.CenterX = Metadata["CenterX"].GetDefaultValue<double>();
+            this.CenterY = Metadata["CenterY"].GetDefaultValue<double>();
+            this.Center3rd = Metadata["Center3rd"].GetDefaultValue<double>();
 
-            this.AngleX = (double)Metadata["AngleX"].GetDefaultValue<double>();
-            this.AngleY = (double)Metadata["AngleY"].GetDefaultValue<double>();
-            this.Angle = (double)Metadata["Angle"].GetDefaultValue<double>();
+            this.AngleX = Metadata["AngleX"].GetDefaultValue<double>();
+            this.AngleY = Metadata["AngleY"].GetDefaultValue<double>();
+            this.Angle = Metadata["Angle"].GetDefaultValue<double>();
             UpdateRotateUI();
         }
 
