@@ -695,9 +695,8 @@ namespace CyriTix.Codecs
                                     // after the switch. Children share the parent's rotation
                                     // transform and take their style from the child itself, except
                                     // for the fill style.
-                                    foreach (PolygonGraphics child in multipolygon.Children)
+                                    foreach (PolygonGraphics polygon in multipolygon.Children)
                                     {
-                                        PolygonGraphics polygon = child;
                                         if (polygon != null) 
                                         {
                                             ZiplShape pgon = new ZiplShape();
@@ -937,26 +936,27 @@ namespace CyriTix.Codecs
                         // only one marker type and one location. So when both ends have different
                         // non-zero markers, only the begin marker survives, under the First
                         // location.
-                        if (ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle) == 0 &&
-                            ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineEndStyle) == 0)
+                        var beginMarker = ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle);
+                        var endMarker = ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineEndStyle);
+                        if (beginMarker == 0 && endMarker == 0)
                         {
                             ziplShape.MarkerLocation = (int)ZiplShape.ZiplMarkerLocation.None;
-                            ziplShape.MarkerType = (int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle);
+                            ziplShape.MarkerType = (int)beginMarker;
                         }
-                        else if (ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle) == ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineEndStyle))
+                        else if (beginMarker == endMarker)
                         {
                             ziplShape.MarkerLocation = (int)ZiplShape.ZiplMarkerLocation.Two;
-                            ziplShape.MarkerType = (int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle);
+                            ziplShape.MarkerType = (int)beginMarker;
                         }
-                        else if (ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle) == 0)
+                        else if (beginMarker == 0)
                         {
                             ziplShape.MarkerLocation = (int)ZiplShape.ZiplMarkerLocation.Second;
-                            ziplShape.MarkerType = (int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineEndStyle);
+                            ziplShape.MarkerType = (int)endMarker;
                         }
                         else
                         {
                             ziplShape.MarkerLocation = (int)ZiplShape.ZiplMarkerLocation.First;
-                            ziplShape.MarkerType = (int)ZiplGraphicsMapper.ZiplMarkerTypeFromLineEndingsStyle(element.LineBeginStyle);
+                            ziplShape.MarkerType = (int)beginMarker;
                         }
                         
                         // Only the text element registered under "Custom" is carried over. Text
