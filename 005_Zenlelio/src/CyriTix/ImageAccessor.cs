@@ -150,10 +150,9 @@ namespace CyriTix
                 foreach (int index in channels)
                 {
                     ChannelSetting channelSetting = setting.Channels[index];
-                    ImageAccessor accessor2 = accessor;
-                    channelSetting.SetCurrentImageAccessor(accessor2);
-                    setting.Channels[index].IsSelected = true;
-                    setting.Channels[index].IsAvailable = true;
+                    channelSetting.SetCurrentImageAccessor(accessor);
+                    channelSetting.IsSelected = true;
+                    channelSetting.IsAvailable = true;
                 }
             }
 
