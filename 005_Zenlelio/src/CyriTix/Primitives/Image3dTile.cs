@@ -446,8 +446,8 @@ namespace CyriTix.Primitives
         /// <returns></returns>
         public IEnumerator<Image3dTile> GetEnumerator()
         {
-            // The List enumerator is a struct and the cast boxes it. Enumeration runs over the
-            // live list and throws if the list changes meanwhile.
+            // The List enumerator is a struct and returning it as the interface boxes it.
+            // Enumeration runs over the live list and throws if the list changes meanwhile.
             return accessTiles.GetEnumerator();
         }
 
@@ -457,7 +457,7 @@ namespace CyriTix.Primitives
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return accessTiles.GetEnumerator(); ;
+            return accessTiles.GetEnumerator();
         }
 
         #endregion
