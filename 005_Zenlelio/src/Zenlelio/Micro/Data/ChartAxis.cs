@@ -315,7 +315,7 @@ namespace Zenlelio.Micro.Data
         {
             get { return axisLabelsTypefaceFont; }
             set { 
-                // The casts force a reference comparison. Assigning the same instance after
+                // The cast forces a reference comparison. Assigning the same instance after
                 // changing it in place therefore raises no event and recomputes nothing.
                 if ((object)axisLabelsTypefaceFont != value)
                 {
