@@ -1295,10 +1295,7 @@ namespace Zenlelio.Micro.Data
                             if (RowCells.Length > iColcounter) continue;
                             foreach (string RowCell in RowCells)
                             {
-                                string a = RowCell;
-                                object b = null;
-                                b = a;
-                                row[iD++] = b;
+                                row[iD++] = RowCell;
                             }
                             // The limit is checked before the add, so at most maxRow rows are
                             // kept. The first row over the limit stops the import.
