@@ -768,7 +768,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     {
                         case PixelType.Gray8:
                         case PixelType.Gray16:
-                            diff = (double)((double)imageOutStat2.RedMax - imageOutStat2.RedMin);
+                            diff = (double)imageOutStat2.RedMax - imageOutStat2.RedMin;
                             // A flat output (max equal to min) keeps gain 1 to avoid dividing by
                             // zero.
                             if (diff > 0.0)
@@ -786,7 +786,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                         case PixelType.Bgr48:
                             if (IntensityOnly())
                             {
-                                diff = (double)((double)imageOutStat2.RedMax - imageOutStat2.RedMin);
+                                diff = (double)imageOutStat2.RedMax - imageOutStat2.RedMin;
                                 if (diff > 0.0)
                                 {
                                     gain = ((double)this.imageInStats.RedMax - this.imageInStats.RedMin) / diff;
@@ -800,7 +800,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                                 ushort ovMin = Math.Min(imageOutStat2.RedMin, Math.Min(imageOutStat2.GreenMin, imageOutStat2.BlueMin));
                                 ushort ovMax = Math.Max(imageOutStat2.RedMax, Math.Max(imageOutStat2.GreenMax, imageOutStat2.BlueMax));
 
-                                diff = (double)((double)ovMax - ovMin);
+                                diff = (double)ovMax - ovMin;
                                 if (diff > 0.0)
                                 {
                                     gain = ((double)ivMax - ivMin) / diff;
@@ -847,7 +847,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 for (int j = 0; j < num; j++)
                 {
-                    thresholdFactor[i + j] = (double)((count - j - 1)) / count;
+                    thresholdFactor[i + j] = (double)(count - j - 1) / count;
                 }
                 i += num;
             }
@@ -867,7 +867,7 @@ namespace Zenlelio.Micro.Processing.Primitives
             {
                 for (int j = 0; j < num; j++)
                 {
-                    thresholdFactor[i + j] = (double)((count - j - 1)) / count;
+                    thresholdFactor[i + j] = (double)(count - j - 1) / count;
                 }
                 i += num;
             }
