@@ -385,8 +385,8 @@ namespace Zenlelio.Micro.Reflection
                 foreach (TypeInformation info in types.Values)
                 {
                     var attribute = info.Attribute;
-                    // The cast assumes every entry in the contract map holds a PlugInAttribute.
-                    // This is true because the map is filled only from PlugInAttribute entries.
+                    // No null check: every entry in the contract map holds a PlugInAttribute,
+                    // because the map is filled only from PlugInAttribute entries.
                     if (key == attribute.Key)
                         return info.CreateInstance(args) as T;
                 }
