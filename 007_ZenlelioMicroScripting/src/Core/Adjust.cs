@@ -375,10 +375,9 @@ namespace Zenlelio.Micro.Scripting.Core
                 function.Input2 = shadingReference == null ? null : shadingReference.Core;
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(function);
                 // Mode goes back through ToScriptingEnum so it matches the scripting parameter
-                // type. The casts turn Offset and Auto into the plain double and bool that the
-                // overload expects.
+                // type; Offset and Auto are already the double and bool that the overload expects.
                 return ShadingCorrection(input, shadingReference, GeneratedScriptingEnumConverter.ToScriptingEnum(function.Mode),
-                                         (double)function.Offset, function.Auto, interactive);
+                                         function.Offset, function.Auto, interactive);
             }
         }
 
