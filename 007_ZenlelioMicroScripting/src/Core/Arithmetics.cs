@@ -148,10 +148,8 @@ namespace Zenlelio.Micro.Scripting.Core
                 // function type; the probe is then only read, never executed.
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(function);
 
-                // Operand is read through the MonadicArithmetic type, so lookup binds to the
-                // base-class member even if AddConstant declares its own member of that name. The
-                // value becomes the explicit operand of the full overload, which then either
-                // applies it or opens a dialog preset with it.
+                // Operand, inherited from MonadicArithmetic, becomes the explicit operand of the
+                // full overload, which then either applies it or opens a dialog preset with it.
                 return AddConstant(input, function.Operand, interactive);
             }
         }
@@ -701,7 +699,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // Loads the last stored Inversion parameters into the probe.
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(function);
 
-                // As with AddConstant, Operand is read through MonadicArithmetic; the value is
+                // As with AddConstant, Operand comes from MonadicArithmetic; the value is
                 // forwarded along with the caller's interactive flag, so a dialog, if requested,
                 // opens preset with it.
                 return Inversion(input, function.Operand, interactive);
@@ -1054,7 +1052,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // Loads the last stored MultiplyConstant parameters into the probe.
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(function);
 
-                // Operand is read through MonadicArithmetic and forwarded. Example trace: a stored
+                // Operand comes from MonadicArithmetic and is forwarded. Example trace: a stored
                 // operand of 1.5 makes MultiplyConstant(img) equal to MultiplyConstant(img, 1.5,
                 // false).
                 return MultiplyConstant(input, function.Operand, interactive);
@@ -1145,7 +1143,7 @@ namespace Zenlelio.Micro.Scripting.Core
                 // Loads the last stored Negation parameters into the probe.
                 ZenProcessing.ProcessingCore.InitializeWithLastParameters(function);
 
-                // Operand is read through MonadicArithmetic and forwarded with the caller's flag,
+                // Operand comes from MonadicArithmetic and is forwarded with the caller's flag,
                 // so with interactive true the dialog opens preset with the stored value.
                 return Negation(input, function.Operand, interactive);
             }
