@@ -139,9 +139,9 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>A new image document that contains the result.</returns>
         public ImageDocument ColocalizationExtract(ImageDocument input, int indexHorizontal = 0, int indexVertical = 0, Primitives.Quadrants quadrant = Primitives.Quadrants.BackGround, int thresholdHorizontal = 1200, int thresholdVertical = 1200, ThirdProcessingDimension dimension3rd = ThirdProcessingDimension.None)
         {
-            // Input, Output and Dimension3rd are set through the MultiDimensionalIPFunction1In1Out
-            // and MultiDimensionalIPFunction types. The index, quadrant and threshold settings are
-            // set directly on ColocalizationExtract.
+            // Input, Output and Dimension3rd come from the MultiDimensionalIPFunction1In1Out and
+            // MultiDimensionalIPFunction types. The index, quadrant and threshold settings are
+            // declared on ColocalizationExtract itself.
             using (var function = new ColocalizationExtract())
             {
                 function.Input = input;
@@ -242,7 +242,7 @@ namespace Zenlelio.Micro.Scripting.Core
             {
                 function.Input = input;
                 // Input is assigned before the output document exists; the output is attached
-                // through ImageProcessingFunction1In1Out inside the try.
+                // inside the try.
                 var output = new ImageDocument();
                 try
                 {
@@ -328,7 +328,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>A new image document that contains the result.</returns>
         public ImageDocument Combine(ImageDocument input, ImageDocument input2, double factor1 = 0.5, double factor2 = 0.5, double offset = 0)
         {
-            // Both inputs are set through ImageProcessingFunction2In1Out before the output exists.
+            // Both inputs are set before the output exists.
             // A failure while assigning either input therefore leaves no output to dispose.
             using (var function = new Combine())
             {
@@ -611,8 +611,8 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>A new image document that contains the result.</returns>
         public ImageDocument Delineate(ImageDocument input, int threshold = 0, int size = 3)
         {
-            // Input and Output go through ImageProcessingFunction1In1Out, while Threshold and Size
-            // are set directly on Delineate.
+            // Input and Output come from ImageProcessingFunction1In1Out, while Threshold and Size
+            // are declared on Delineate itself.
             using (var function = new Delineate())
             {
                 function.Input = input;
@@ -723,8 +723,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>A new image document that contains the result.</returns>
         public ImageDocument Distance(ImageDocument input)
         {
-            // Input and Output are set directly on Distance without a cast, and no parameters are
-            // assigned before Execute.
+            // Only Input and Output are set; no parameters are assigned before Execute.
             using (var function = new Distance())
             {
                 function.Input = input;
@@ -759,8 +758,7 @@ namespace Zenlelio.Micro.Scripting.Core
         /// <returns>A new image document that contains the result.</returns>
         public ImageDocument Division(ImageDocument input, ImageDocument input2, double factor = 1)
         {
-            // Both inputs go through ImageProcessingFunction2In1Out; factor defaults to 1 and is
-            // passed as given.
+            // Factor defaults to 1 and is passed as given.
             using (var function = new Division())
             {
                 function.Input = input;
