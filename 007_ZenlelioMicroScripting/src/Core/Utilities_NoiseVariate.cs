@@ -125,8 +125,7 @@ namespace Zenlelio.Micro.Scripting.Core
       }
       else
       {
-        // The cast to object fixes at compile time which core NoiseVariate overload is bound: the
-        // one that takes the settings as an object.
+        // Binds the core NoiseVariate overload that takes the settings as an object.
         return new ZenImage(ZenProcessing.ProcessingCore.NoiseVariate(input.Core, parameter));
       }
     }
