@@ -42,8 +42,8 @@ namespace Zenlelio.Micro.Devices.Controls
 		{
 			get
 			{
-				// The null as string cast selects the string-typed GetValue overload, and null is
-				// the default passed in when no value has been stored under "CalibrationManager".
+				// null is the default passed in when no value has been stored under
+				// "CalibrationManager".
 				return InitializationSettings.Instance.GetValue ("CalibrationManager", "SelectedCategory", null);
 			}
 
