@@ -1875,8 +1875,8 @@ namespace Zenlelio.Micro.Controls
       if (op.Execute())
       {
         iDocumentCollection.Remove(this.GetSelectedDocument());
-        // The old document object has just been removed from the collection, cast to IList for
-        // that; a new one is opened from the renamed file.
+        // The old document object has just been removed from the collection; a new one is opened
+        // from the renamed file.
         var newDocument = iDocumentCollection.Open(fileName);
         var isLocked = false;
         if (Recorder.Instance.IsRecording)
