@@ -663,7 +663,7 @@ namespace Zenlelio.Micro.Data.Controls
             if (!e.PropertyName.Equals("Data") && !e.PropertyName.Equals("CurrentViewName") && !e.PropertyName.Equals("IsActive"))
             {
 #pragma warning disable 612, 618
-                ((InternalViewer.Data as RichTextFormatDocument)).IsModified = true;
+                (InternalViewer.Data as RichTextFormatDocument).IsModified = true;
 #pragma warning restore 612, 618
                 MemoryStream ms = new MemoryStream();
                 XamlWriter.Save(this.Doc, ms);
