@@ -2772,7 +2772,7 @@ namespace Zenlelio.Micro.Cameras.TestCam {
                 for (int i = 0; i < 100; ++i) {
                     NativeMethods.memcpy(destinationData, sourceData, imageBufferSize);
                 }
-                elapsedTime = (copyTimer.ElapsedMilliseconds / 100.0);
+                elapsedTime = copyTimer.ElapsedMilliseconds / 100.0;
                 sw.WriteLine("Copy - full frame memcpy performed in {0:F2}ms", elapsedTime);
             }
             copyTimer.Restart();
