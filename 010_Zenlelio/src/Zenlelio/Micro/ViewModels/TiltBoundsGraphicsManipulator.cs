@@ -111,9 +111,8 @@ namespace Zenlelio.Micro.ViewModels
                 {
                     // Moving the whole element offsets both ends of every reference line by the
                     // same delta.
-                    foreach (var gElement in tiltBoundsGraphics.ReferenceLines)
+                    foreach (var line in tiltBoundsGraphics.ReferenceLines)
                     {
-                        var line = gElement;
                         if (line != null)
                         {
                             line.X1 += dx;
