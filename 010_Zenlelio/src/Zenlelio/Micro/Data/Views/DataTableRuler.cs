@@ -640,9 +640,8 @@ namespace Zenlelio.Micro.Data.Views
                     ','
                 }, StringSplitOptions.RemoveEmptyEntries);
                 using (StreamGeometryContext streamGeometryContext2 = streamGeometry.Open()) {
-                    string[] keys = sortKeys;
-                    for (int i = 0; i < keys.Length; i++) {
-                        string sortKey = keys[i];
+                    for (int i = 0; i < sortKeys.Length; i++) {
+                        string sortKey = sortKeys[i];
                         string[] sortKeyParts = sortKey.Split(new char[] {
                             ' '
                         }, StringSplitOptions.RemoveEmptyEntries);
@@ -730,12 +729,11 @@ namespace Zenlelio.Micro.Data.Views
                     } else {
                         captionWidth = this.dataGridViewModel.ColumnCollection[i].Rectangle.Width - 28.0 * this.dataGridViewModel.Zoom;
                     }
-                    double maxTextWidth = captionWidth;
                     // The text sits 5 above the ruler's bottom, or above the letter row when that
                     // row is shown. MaxTextHeight shrinks by the same letter-row height so the
                     // caption keeps clear of that row.
                     double captionTop = base.Height - 5.0 - formattedText.Height;
-                    formattedText.MaxTextWidth = maxTextWidth;
+                    formattedText.MaxTextWidth = captionWidth;
                     formattedText.MaxTextHeight = base.Height - 5.0 * this.dataGridViewModel.Zoom;
                     if (this.dataGridViewModel.ShowColumnRowHeader) {
                         captionTop -= letterRowHeight;
@@ -792,7 +790,6 @@ namespace Zenlelio.Micro.Data.Views
                 // is the top of the letter row inside the header.
                 double halfLineThickness = this.dataGridViewModel.LinesPen.Thickness / 2.0;
                 double letterRowTop = this.dataGridViewModel.HeaderHeight - this.dataGridViewModel.HeaderRectangleDimension;
-                drawnColumnCount = Math.Min(this.dataGridViewModel.ColumnCollection.Count, this.dataGridViewModel.ColumnCount);
                 for (int j = 0; j < drawnColumnCount; j++) {
                     DrawingVisual drawingVisual2 = new DrawingVisual();
                     DrawingContext drawingContext2 = drawingVisual2.RenderOpen();
@@ -824,8 +821,7 @@ namespace Zenlelio.Micro.Data.Views
                     } else {
                         letterMaxWidth = this.dataGridViewModel.ColumnCollection[j].Rectangle.Width - 28.0;
                     }
-                    double maxTextWidth2 = letterMaxWidth;
-                    formattedText2.MaxTextWidth = maxTextWidth2;
+                    formattedText2.MaxTextWidth = letterMaxWidth;
                     formattedText2.MaxTextHeight = letterRowHeight - 2.0;
                     double letterTop = base.Height - letterRowHeight + (letterRowHeight - formattedText2.Height) / 2.0;
                     drawingContext2.DrawText(formattedText2, new Point(this.dataGridViewModel.ColumnCollection[j].Rectangle.X - left + this.dataGridViewModel.ColumnCollection[j].Rectangle.Width / 2.0 - formattedText2.Width / 2.0, letterTop));
@@ -1007,9 +1003,8 @@ namespace Zenlelio.Micro.Data.Views
                 }
                 drawingVisual = new DrawingVisual();
                 drawingContext = drawingVisual.RenderOpen();
-                bool isSelected = false;
                 // A row's header cell is drawn selected when any of its columns is selected.
-                isSelected = this.dataGridViewModel.DataTableConfigView.Rows[k].IsAnyColumnSelected;
+                bool isSelected = this.dataGridViewModel.DataTableConfigView.Rows[k].IsAnyColumnSelected;
                 // A cell starting exactly at 0 is moved down half a line thickness so its top
                 // border is not cut off.
                 if (rowY == 0.0) {
