@@ -224,9 +224,9 @@ namespace Zenlelio.Micro.Data.Views
                 // grid into the branches inside. Header-cell presses skip it and reach the
                 // selection at the end of this block.
                 if (visualIndex <= rowsCount || visualIndex > 2 * rowsCount || !this.dataGridViewModel.Selectable) {
-                    // A press on a row's hit area selects row visualIndex - 1 + RowPositon, with column -1
-                    // meaning the whole row. The ruler is redrawn so the header cell shows the
-                    // selection.
+                    // A press on a row's hit area selects row visualIndex - 1 + RowPositon, with
+                    // column -1 meaning the whole row. The ruler is redrawn so the header cell shows
+                    // the selection.
                     if (visualIndex >= 1 && visualIndex <= rowsCount && this.dataGridViewModel.Selectable) {
                         this.selectWhileMoving = true;
                         this.dataGridViewModel.CalculateSelectedItems(-1, visualIndex + this.dataGridViewModel.RowPositon - 1, null, ref this.selectWhileMoving);
@@ -259,9 +259,9 @@ namespace Zenlelio.Micro.Data.Views
                 // These checks run only while no column handle has been pressed. Once
                 // selectedColumnName is set, presses go straight to caption sorting.
                 if (string.IsNullOrEmpty(this.selectedColumnName)) {
-                    // A double click on a right-edge handle gives visualIndex - 2n in 1..n, so the column
-                    // to fit is one to the left of that count. Example with n = 4: index 10 gives
-                    // 2, which fits column 1.
+                    // A double click on a right-edge handle gives visualIndex - 2n in 1..n, so the
+                    // column to fit is one to the left of that count. Example with n = 4: index 10
+                    // gives 2, which fits column 1.
                     if (visualIndex > this.dataGridViewModel.ColumnCount * 2 && visualIndex <= 3 * this.dataGridViewModel.ColumnCount && e.ClickCount == 2) {
                         int edgeNumber = visualIndex - this.dataGridViewModel.ColumnCount * 2;
                         string columnName = this.dataGridViewModel.ColumnCollection[edgeNumber - 1].ColumnName;
@@ -427,8 +427,8 @@ namespace Zenlelio.Micro.Data.Views
                     if (visualIndex >= this.dataGridViewModel.ColumnCount) {
                         columnIndex = visualIndex - this.dataGridViewModel.ColumnCount;
                     }
-                    // columnIndex must also be a valid ColumnCollection index, and that collection can
-                    // hold fewer entries than ColumnCount.
+                    // columnIndex must also be a valid ColumnCollection index, and that collection
+                    // can hold fewer entries than ColumnCount.
                     if (columnIndex >= 0 && columnIndex < this.dataGridViewModel.ColumnCollection.Count) {
                         double left = this.dataGridViewModel.Viewport.Left;
                         FormattedText formattedText = new FormattedText(this.dataGridViewModel.ColumnCollection[columnIndex].Caption.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, this.dataGridViewModel.TypeFace, this.dataGridViewModel.RulerFontSize, this.dataGridViewModel.TextBrush);
@@ -507,8 +507,8 @@ namespace Zenlelio.Micro.Data.Views
                     this.previousHeaderMouseOver = string.Empty;
                 }
                 if (this.dataGridViewModel.EnableTableManipulation) {
-                    // On an edge handle, visualIndex - 2n counts edges from the left: 0 for the first
-                    // column's left edge and k + 1 for the right edge of column k. The insert
+                    // On an edge handle, visualIndex - 2n counts edges from the left: 0 for the
+                    // first column's left edge and k + 1 for the right edge of column k. The insert
                     // index is that count plus ColumnPositon, and the column left of the edge is
                     // named, or none at the far left. Example: n = 5, ColumnPositon = 3: the right
                     // edge of column 2 is index 13, which gives count 3, insert index 6 and column
@@ -709,8 +709,8 @@ namespace Zenlelio.Micro.Data.Views
             if (this.dataGridViewModel.ColumnCollection != null && this.dataGridViewModel.ColumnCount > 0) {
                 Rect viewport = this.dataGridViewModel.Viewport;
                 double left = viewport.Left;
-                // drawnColumnCount is the smaller of the two counts, so every ColumnCollection index used here
-                // is in range.
+                // drawnColumnCount is the smaller of the two counts, so every ColumnCollection index
+                // used here is in range.
                 int drawnColumnCount = Math.Min(this.dataGridViewModel.ColumnCollection.Count, this.dataGridViewModel.ColumnCount);
                 Typeface typeFace = this.dataGridViewModel.TypeFace;
                 double rulerFontSize = this.dataGridViewModel.RulerFontSize;
@@ -786,8 +786,8 @@ namespace Zenlelio.Micro.Data.Views
                 if (!this.dataGridViewModel.ShowColumnRowHeader) {
                     return;
                 }
-                // Half the line thickness offsets the guidelines so borders snap to pixels. letterRowTop
-                // is the top of the letter row inside the header.
+                // Half the line thickness offsets the guidelines so borders snap to pixels.
+                // letterRowTop is the top of the letter row inside the header.
                 double halfLineThickness = this.dataGridViewModel.LinesPen.Thickness / 2.0;
                 double letterRowTop = this.dataGridViewModel.HeaderHeight - this.dataGridViewModel.HeaderRectangleDimension;
                 for (int j = 0; j < drawnColumnCount; j++) {
