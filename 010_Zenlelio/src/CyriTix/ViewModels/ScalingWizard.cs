@@ -1406,9 +1406,9 @@ namespace CyriTix.ViewModels
 
             // Thresholds for the differenciation between high and low
             var darkThreshold = vMin + ((vMax - vMin) * 0.45);
-            // darkThreshold sits at 45% of the range and brightThreshold at 55%. Values between them keep the previous
-            // state, so noise near the middle does not flip it. For a range of 20 to 220, values
-            // below 110 count as dark and values above 130 as bright.
+            // darkThreshold sits at 45% of the range and brightThreshold at 55%. Values between
+            // them keep the previous state, so noise near the middle does not flip it. For a range
+            // of 20 to 220, values below 110 count as dark and values above 130 as bright.
             var brightThreshold = vMin + ((vMax - vMin) * 0.55);
 
             // parameters
