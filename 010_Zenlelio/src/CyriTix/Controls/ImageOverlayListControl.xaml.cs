@@ -202,7 +202,7 @@ namespace CyriTix.Controls
                     this.handled = true;
 
                     //If a high percentage of the elements is selected, them its faster to select all and deselect the relevant ones.
-                    if (selectedElements.Count > (this.overlayListView.Items.Count / 2))
+                    if (selectedElements.Count > this.overlayListView.Items.Count / 2)
                     {
                         // The threshold uses integer division. With 10 rows, 6 selected elements
                         // gives 6 > 5, so all rows are selected and the other 4 are cleared. With
