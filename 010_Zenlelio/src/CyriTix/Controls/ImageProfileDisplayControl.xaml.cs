@@ -1187,8 +1187,7 @@ namespace CyriTix.Controls
 			// UpdateLayout above makes the new brushes and sizes take effect before the caller
 			// reads ActualWidth and ActualHeight. VisualChart mode captures chartGrid, which holds
 			// both the chart and the image pane; every other mode captures the chart alone.
-			FrameworkElement visChartView = this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.CurrentView) ? this.chartGrid : this.chartControl;
-			return visChartView;
+			return this.InternalViewer.CreateImageFromProfile.Equals(ImageCreationMode.CurrentView) ? this.chartGrid : this.chartControl;
 		}
 
 		/// <summary>
