@@ -532,11 +532,9 @@ namespace Zenlelio.Micro.Data.Controls
             tableDoc.PropertyChanged += this.tableDocumentHandler;
 
             //Make tablename for *.czchs file based on selected original datafile
-            var dataFileDoc = tableDoc as DocumentBase;
-
             // A document not backed by a file gets no settings file name, so InitViewerProperties
             // falls back to defaults.
-            if (dataFileDoc.FileInfo == null)
+            if (tableDoc.FileInfo == null)
             {
                 this.InternalViewer.ChartConfigFileName = null;
                 return;
@@ -544,8 +542,8 @@ namespace Zenlelio.Micro.Data.Controls
 
             // Cuts the extension off the full path and adds ".czchs"; for a path ending
             // "run1.csv", 4 characters are removed and it ends "run1.czchs".
-            string ext = dataFileDoc.FileInfo.Extension;
-            string oldfilename = dataFileDoc.FileInfo.FullName;
+            string ext = tableDoc.FileInfo.Extension;
+            string oldfilename = tableDoc.FileInfo.FullName;
             int idxofdot = oldfilename.Length - ext.Length;
             string noextfilename = oldfilename.Substring(0, idxofdot);
             this.InternalViewer.ChartConfigFileName = noextfilename + ".czchs";
