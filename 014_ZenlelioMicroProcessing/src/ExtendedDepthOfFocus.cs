@@ -206,8 +206,7 @@ namespace Zenlelio.Micro.Processing {
       // size.
       var bounds = referenceBounds.Clone();
       bounds.SetSize(ImageDimension.Z, 1);
-      // The metadata is cloned before RemoveZ so the input keeps its Z information; the cast
-      // throws InvalidCastException if the clone is not an ImageMetadataStore.
+      // The metadata is cloned before RemoveZ so the input keeps its Z information.
       var metadataStore = referenceImage.Metadata.Clone();
       RemoveZ(metadataStore);
       outputImage.Initialize(referenceImage.PixelType, bounds);
