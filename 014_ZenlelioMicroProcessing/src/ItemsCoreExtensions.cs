@@ -206,8 +206,6 @@ namespace Zenlelio.Micro.Processing
             var doc = image as ImageDocument;
             if (doc != null)
             {
-                // The direct cast throws InvalidCastException if the metadata is not a
-                // CommonMetadataStore.
                 var pm = doc.Metadata.Information.Processing;
 
                 // Multiview parameters are written only when absent; if they already exist, the
