@@ -404,7 +404,7 @@ namespace Zenlelio.Micro.Processing
 			fusionTransform.UpdateMetadata();
 			fusionTransform.Input = temp;
 
-			// The cast reaches the fusion transform's own metadata rather than this function's.
+			// The list is read from the fusion transform's own metadata, not from this function's.
 			MetadataListItemCollection itemColl = fusionTransform.Metadata.GetValueMetadata<MetadataListItemCollection>("RegisterDimension");
 
             // An empty list hides the RegisterDimension setting instead of showing it with no
