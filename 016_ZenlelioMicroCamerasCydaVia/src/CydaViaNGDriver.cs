@@ -3630,7 +3630,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 		private double GetMaxLiveDualCamFrameRate(CameraParameterCollection parameters)
 		{
 			double framerate = maxLiveDualCamFrameRate;
-			double by2DiagFactor = ((double)currentBinning * currentBinning * ((double)parameters.MaxFrame.Width / (double)parameters.Frame.Width) * ((double)parameters.MaxFrame.Height / (double)parameters.Frame.Height)) - 1;
+			double by2DiagFactor = ((double)currentBinning * currentBinning * (parameters.MaxFrame.Width / parameters.Frame.Width) * (parameters.MaxFrame.Height / parameters.Frame.Height)) - 1;
 			double numViewsCurrent = by2DiagFactor / 4 + 1;
 			framerate = Math.Min(numViewsCurrent * framerate, 20);
 			return framerate;
