@@ -194,7 +194,7 @@ namespace Zenlelio.Micro.Processing
         protected override void ExecuteImageAccessorCollection(ImageAccessorCollection inputSubset, ImageAccessorCollection outputSubset)
         {
             // Weighting for the progress meter, needed because of the two-pass processing order.
-            progressWeights = 1.0f / (2.0) / (double)(SubSetCount * (inputSubset.Count + 1.0));
+            progressWeights = 1.0f / 2.0 / (SubSetCount * (inputSubset.Count + 1.0));
 
             // Example for progressWeights: with 2 subsets and 3 inputs per subset it is 1 / 2 / (2
             // × 4) = 0.0625.
