@@ -628,31 +628,21 @@ namespace Zenlelio.Micro.Acquisition.Controls
         /// </summary>
         private void MoveCaliperPart(ChartCaliperSensitiveArea area, Point curPos)
         {
+            bool dummy = false;
             switch (area)
             {
                 case ChartCaliperSensitiveArea.LowArea:
-                    {
-                        bool dummy = false;
-                        Chart.ProcessXCaliperMove(curPos.X - refPoint.X, 0, ref dummy);
-                        break;
-                    }
+                    Chart.ProcessXCaliperMove(curPos.X - refPoint.X, 0, ref dummy);
+                    break;
                 case ChartCaliperSensitiveArea.HighArea:
-                    {
-                        bool dummy = false;
-                        Chart.ProcessXCaliperMove(0, curPos.X - refPoint.X, ref dummy);
-                        break;
-                    }
+                    Chart.ProcessXCaliperMove(0, curPos.X - refPoint.X, ref dummy);
+                    break;
                 case ChartCaliperSensitiveArea.ConnectorLineArea:
-                    {
-                        Chart.ProcessXConnectorMove(curPos.Y - refPoint.Y);
-                        break;
-                    }
+                    Chart.ProcessXConnectorMove(curPos.Y - refPoint.Y);
+                    break;
                 case ChartCaliperSensitiveArea.ConnectorCenterArea:
-                    {
-                        bool isDummy = false;
-                        Chart.ProcessXCaliperMove(curPos.X - refPoint.X, curPos.X - refPoint.X, ref isDummy);
-                        break;
-                    }
+                    Chart.ProcessXCaliperMove(curPos.X - refPoint.X, curPos.X - refPoint.X, ref dummy);
+                    break;
             }
         }
 
