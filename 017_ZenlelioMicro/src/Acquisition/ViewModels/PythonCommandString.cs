@@ -567,14 +567,12 @@ namespace Zenlelio.Micro.Acquisition.ViewModels
         /// </summary>
         private string TLEBlockElapsedTimeCommand(int spaceNum)
         {
-            string script = string.Empty;
-            script += spaceString(spaceNum) + "if setCurrentTimeLineBlockStartTime == False:" + wrap +
+            return spaceString(spaceNum) + "if setCurrentTimeLineBlockStartTime == False:" + wrap +
                 spaceString(spaceNum + 4) + "currentTimelineBlockStartTime = DateTime().Now" + wrap +
                 spaceString(spaceNum + 4) + "setCurrentTimeLineBlockStartTime = True" + wrap +
                 spaceString(spaceNum) + "currentTimeLineBlockCheckTime = DateTime().Now" + wrap +
                 spaceString(spaceNum) + "timeDifference = currentTimeLineBlockCheckTime - currentTimelineBlockStartTime" + wrap +
                 spaceString(spaceNum) + "timeDifferenceMS = timeDifference.TotalSeconds*1000" + wrap;
-            return script;
         }
 
         /// <summary>
