@@ -700,9 +700,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             {
                 // Child 0 is the grid canvas and fails this type test. Only phase controls receive
                 // the template, including the hidden adorner control while a drag is in progress.
-                if (this.Children[i] is TimeLinePhaseControl)
+                if (this.Children[i] is TimeLinePhaseControl phaseControl)
                 {
-                    var phaseControl = (this.Children[i] as TimeLinePhaseControl);
                     phaseControl.ContentTemplate = dataTemplate;
                 }
             }
