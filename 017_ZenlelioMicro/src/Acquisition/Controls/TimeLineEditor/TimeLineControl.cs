@@ -4609,9 +4609,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             var noSync = false;
             var largeWidth = this.GetMyWidth();
             var me = FindAllTimeLineControlsInsidePanel(walker);
-            foreach (var timechartControl in me)
+            foreach (var aControl in me)
             {
-                var aControl = timechartControl;
                 if (aControl != null)
                 {
                     // While another track is pushing widths it is marked as the instigator. Its
@@ -4638,9 +4637,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
                 // in siblings do not start a second sync. It is cleared afterwards so later calls
                 // can sync again.
                 this.IsSynchInstigator = true;
-                foreach (var timechartControl in me)
+                foreach (var aControl in me)
                 {
-                    var aControl = timechartControl;
                     if (aControl != null && aControl != this)
                     {
                         aControl.SynchWidth = largeWidth;
