@@ -106,12 +106,7 @@ namespace Zenlelio.Micro.Processing
 			// A series that did not exist before is first filled with timePoint zeros, so the new
 			// value lands exactly at index timePoint; for example, timePoint 3 gives 0, 0, 0,
 			// value.
-			bool isNewSeries = false;
-			ValuesCollection featureMeasurements = this.GetFeatureMeasurements(channelKey, roiKey, featureKey);
-			if (featureMeasurements == null)
-			{
-				isNewSeries = true;
-			}
+			bool isNewSeries = this.GetFeatureMeasurements(channelKey, roiKey, featureKey) == null;
 			ValuesCollection valuesCollection = this.AddFeatureMeasurements(channelKey, roiKey, featureKey);
 			if (isNewSeries)
 			{
@@ -147,12 +142,7 @@ namespace Zenlelio.Micro.Processing
 				return;
 			}
 			string name = measureResult.Name;
-			bool isNewSeries = false;
-			ValuesCollection featureMeasurements = this.GetFeatureMeasurements(channelKey, roiKey, name);
-			if (featureMeasurements == null)
-			{
-				isNewSeries = true;
-			}
+			bool isNewSeries = this.GetFeatureMeasurements(channelKey, roiKey, name) == null;
 			ValuesCollection valuesCollection = this.AddFeatureMeasurements(channelKey, roiKey, name);
 			if (isNewSeries)
 			{
@@ -175,12 +165,7 @@ namespace Zenlelio.Micro.Processing
 				return;
 			}
 			string name = measureResult.Name;
-			bool isNewSeries = false;
-			ValuesCollection featureMeasurements = this.GetFeatureMeasurements(channelKey, roiKey, name);
-			if (featureMeasurements == null)
-			{
-				isNewSeries = true;
-			}
+			bool isNewSeries = this.GetFeatureMeasurements(channelKey, roiKey, name) == null;
 			// Same as the object overload, except that a newly created ROI entry also receives
 			// roiDisplayName.
 			ValuesCollection valuesCollection = this.AddFeatureMeasurements(channelKey, roiKey, roiDisplayName, name);
