@@ -352,13 +352,8 @@ namespace Zenlelio.Micro.Processing
 
             private void LoadCore([NotNull]IEnumerable<ImageSubBlock> stack, CancellationToken token)
             {
-                // With the ref lockTaken form of Enter, Exit runs only if the lock was really
-                // acquired, even when Enter itself fails.
-                var lockTaken = false;
-                var lockedObject = default(object);
-                try
+                lock (syncObject)
                 {
-                    System.Threading.Monitor.Enter(lockedObject = syncObject, ref lockTaken);
                     // The shared lock is held for the whole stack, so Unloader cannot release data
                     // while it is being loaded; loading stops at the first cancellation it sees.
                     foreach (var subBlock in stack)
@@ -369,13 +364,6 @@ namespace Zenlelio.Micro.Processing
                         }
 
                         subBlock.BeginImageDataAccess();
-                    }
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        System.Threading.Monitor.Exit(lockedObject);
                     }
                 }
             }
@@ -597,11 +585,8 @@ namespace Zenlelio.Micro.Processing
 
             private void UnloadCore([NotNull]IEnumerable<ImageSubBlock> stack, CancellationToken token)
             {
-                var lockTaken = false;
-                var lockedObject = default(object);
-                try
+                lock (syncObject)
                 {
-                    System.Threading.Monitor.Enter(lockedObject = syncObject, ref lockTaken);
                     // Stops at the first cancellation it sees; the lock is released in every case.
                     foreach (var subBlock in stack)
                     {
@@ -611,13 +596,6 @@ namespace Zenlelio.Micro.Processing
                         }
 
                         subBlock.MakeSpace(2);
-                    }
-                }
-                finally
-                {
-                    if (lockTaken)
-                    {
-                        System.Threading.Monitor.Exit(lockedObject);
                     }
                 }
             }
