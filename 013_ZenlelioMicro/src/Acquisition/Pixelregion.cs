@@ -313,11 +313,11 @@ namespace Zenlelio.Micro.Acquisition
                 {
                 case WaistDirection.Horizontal:
                     {
-                    return (double)(Outline) / Height;
+                    return (double)Outline / Height;
                     }
                 case WaistDirection.Vertical:
                     {
-                    return (double)(Outline) / Width;
+                    return (double)Outline / Width;
                     }
                 default:
                     {
@@ -523,7 +523,7 @@ namespace Zenlelio.Micro.Acquisition
                     // quote2 favours balanced cuts: it is 1 while seenStart lies within a quarter
                     // of the half-count from the middle, and it falls towards 0.25 at the ends.
                     // Example: sumPixel 800 and seenStart 200 give 1.25 - 200/400 = 0.75.
-                    var quote2 = Math.Min(1.0, 1.25 - (double)(Math.Abs((sumPixel / 2) - seenStart)) / (sumPixel / 2));
+                    var quote2 = Math.Min(1.0, 1.25 - (double)Math.Abs((sumPixel / 2) - seenStart) / (sumPixel / 2));
                     // quote3 rewards a slot that is narrow compared with the widest one: with
                     // maxDelta 100, delta 40 and no curvature it is 0.6666 * 60 / 120 = 0.33.
                     var quote3 = 0.6666 * (firstDelta / 8.0 + secondDelta / 16.0 + thirdDelta / 16.0 - searchPixel + maxDelta) /
