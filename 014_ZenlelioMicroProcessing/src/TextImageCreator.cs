@@ -201,7 +201,7 @@ namespace Zenlelio.Micro.Processing
                     if (bounds.Contains(d))
                         s.AppendFormat("{0}:{1} ", d.ToString(), bounds.GetStart(d));
                 }
-                (g).DrawString(s.ToString(), drawFont, brush, p);
+                g.DrawString(s.ToString(), drawFont, brush, p);
             }
 
             // GDI+ stores 24bpp RGB pixels in memory as blue, green, red, which is why the buffer
