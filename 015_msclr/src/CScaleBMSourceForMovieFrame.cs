@@ -128,7 +128,7 @@ internal class CScaleBMSourceForMovieFrame
         double yRatio, xRatio, destW;
         destW = scaleInfo.destWidth;
         xRatio = destW / scaleInfo.source.PixelWidth;
-        yRatio = (double)(scaleInfo.destHeight) / scaleInfo.source.PixelHeight;
+        yRatio = (double)scaleInfo.destHeight / scaleInfo.source.PixelHeight;
         zoom = (xRatio < yRatio ? xRatio : yRatio);
         wZoom = (int)(transInfo.SrcWidth * zoom);
         int wZoomstep1 = (scaleInfo.destWidth);
