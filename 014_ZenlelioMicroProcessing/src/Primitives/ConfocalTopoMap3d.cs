@@ -216,7 +216,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                             {
                                 ushort localTexture = (ushort)data[k];
                                 if (localTexture > texture)
-                                    texture = (ushort)data[k];
+                                    texture = localTexture;
                             }
                             pTexture[i] = texture;
                         }
