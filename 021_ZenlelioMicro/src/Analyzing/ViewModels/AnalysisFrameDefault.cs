@@ -405,9 +405,8 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     return false;
                 }
 
-                foreach (var v in layer.Elements)
+                foreach (var ge in layer.Elements)
                 {
-                    var ge = v;
                     if (ge != null)
                     {
                         var rect = ge.Bounds;
@@ -469,9 +468,8 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
                     // stroke does not scale with zoom, then added to the region class layer. The
                     // collection handler is attached only further down, so these additions do not
                     // trigger it.
-                    foreach (var v in this.MeasureFrame.GraphicLayer.Elements)
+                    foreach (GraphicElement ge in this.MeasureFrame.GraphicLayer.Elements)
                     {
-                        GraphicElement ge = v;
                         ge.PropertyChanged -= Frame_ge_PropertyChanged;
                         ge.PropertyChanged += Frame_ge_PropertyChanged;
 
@@ -531,9 +529,8 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
 
             if (this.MeasureFrame != null)
             {
-                foreach (var v in this.MeasureFrame.GraphicLayer.Elements)
+                foreach (GraphicElement ge in this.MeasureFrame.GraphicLayer.Elements)
                 {
-                    GraphicElement ge = v;
                     ge.PropertyChanged -= Frame_ge_PropertyChanged;
                 }
             }
@@ -618,9 +615,8 @@ namespace Zenlelio.Micro.Analyzing.ViewModels
             }
             TranslateTransform tt = new TranslateTransform(sx, sy);
 
-            foreach (var v in layer.Elements)
+            foreach (GraphicElement ge in layer.Elements)
             {
-                GraphicElement ge = v;
                 ge.Transform(tt);
             }
         }
