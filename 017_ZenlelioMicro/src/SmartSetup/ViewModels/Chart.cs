@@ -619,9 +619,7 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         this.scaleMax = scaleMax;
         this.scaleInterval = scaleInterval;
 
-        // Steps up from min while not past max, so the interval must be positive for the loop to
-        // end. For 0, 1 and 0.25 the marks are 0, 0.25, 0.5, 0.75 and 1. A max not reached by a
-        // whole number of steps is left out: 0, 0.9 and 0.25 stop at 0.75.
+        // The marks step up from min to max by the interval; see CalculateScaleMarks.
         scaleMarks = CalculateScaleMarks();
       }
       /// <summary>
@@ -695,7 +693,10 @@ namespace Zenlelio.Micro.SmartSetup.ViewModels
         return height;
       }
       /// <summary>
-      /// Same stepping as the interval constructor, with the same need for a positive interval.
+      /// Steps up from min while not past max by more than a billionth of the interval (so
+      /// rounding does not drop max), and the interval must be positive for the loop to end. For
+      /// 0, 1 and 0.25 the marks are 0, 0.25, 0.5, 0.75 and 1. A max not reached by a
+      /// whole number of steps is left out: 0, 0.9 and 0.25 stop at 0.75.
       /// </summary>
       private List<double> CalculateScaleMarks()
       {
