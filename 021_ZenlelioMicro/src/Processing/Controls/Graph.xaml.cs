@@ -695,7 +695,6 @@ namespace Zenlelio.Micro.Processing.Controls
 					}
 					else
 					{
-						curX = Math.Round(((double)i / this.MaxGraphX) * width);
 						// The data position is scaled by Zoom and shifted by xOffset. With width
 						// 400, MaxGraphX 255, Zoom 2 and offset -200, i = 100 lands at
 						// round(100/255*800 - 200) = 114.
