@@ -236,39 +236,36 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                 int fontSize = size * 30 / 1600;
                 var forGCol = System.Windows.Media.Brushes.Lime;
                 var backGCol = System.Windows.Media.Brushes.Transparent;
-                if (image != null)
+                // The type picks the prefix text and its colours. Info writes spaces over the
+                // prefix box, which clears an earlier status word.
+                switch (type)
                 {
-                    // The type picks the prefix text and its colours. Info writes spaces over the
-                    // prefix box, which clears an earlier status word.
-                    switch (type)
-                    {
-                        case MessageType.Info:
-                            mes = "           ";
-                            DrawText(image, "StatusToImage", 0, 0, fontSize, forGCol, System.Windows.Media.Brushes.Transparent, mes);
-                            break;
-                        case MessageType.TestOK:
-                            mes = "Step  OK : ";
-                            DrawText(image, "StatusToImage", 0, 0, fontSize, System.Windows.Media.Brushes.Blue, System.Windows.Media.Brushes.LimeGreen, mes);
-                            break;
-                        case MessageType.TestNotOk:
-                            mes = "Step Not OK : ";
-                            DrawText(image, "StatusToImage", 0, 0, fontSize, System.Windows.Media.Brushes.Blue, System.Windows.Media.Brushes.Red, mes);
-                            break;
-                        case MessageType.Start:
-                            mes = "Start : ";
-                            DrawText(image, "StatusToImage", 0, 0, fontSize, forGCol, System.Windows.Media.Brushes.WhiteSmoke, mes);
-                            break;
-                        default:
-                            break;
-                    }
-
-
-                    // The message is placed at a fixed x of 260 px, whatever the font size.
-                    DrawText(image, "MessageToImage", 260, 0, fontSize, forGCol, backGCol, message);
-                    // Wait(0) runs one dispatcher pass so the annotation shows before the caller
-                    // goes on.
-                    Wait(0);
+                    case MessageType.Info:
+                        mes = "           ";
+                        DrawText(image, "StatusToImage", 0, 0, fontSize, forGCol, System.Windows.Media.Brushes.Transparent, mes);
+                        break;
+                    case MessageType.TestOK:
+                        mes = "Step  OK : ";
+                        DrawText(image, "StatusToImage", 0, 0, fontSize, System.Windows.Media.Brushes.Blue, System.Windows.Media.Brushes.LimeGreen, mes);
+                        break;
+                    case MessageType.TestNotOk:
+                        mes = "Step Not OK : ";
+                        DrawText(image, "StatusToImage", 0, 0, fontSize, System.Windows.Media.Brushes.Blue, System.Windows.Media.Brushes.Red, mes);
+                        break;
+                    case MessageType.Start:
+                        mes = "Start : ";
+                        DrawText(image, "StatusToImage", 0, 0, fontSize, forGCol, System.Windows.Media.Brushes.WhiteSmoke, mes);
+                        break;
+                    default:
+                        break;
                 }
+
+
+                // The message is placed at a fixed x of 260 px, whatever the font size.
+                DrawText(image, "MessageToImage", 260, 0, fontSize, forGCol, backGCol, message);
+                // Wait(0) runs one dispatcher pass so the annotation shows before the caller
+                // goes on.
+                Wait(0);
             }
         }
 
