@@ -121,11 +121,6 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         private double[] positionX = new double[_MAXRECTANGLES];
         private double[] positionY = new double[_MAXRECTANGLES];
         private double[] angles = new double[_MAXRECTANGLES];
-        /// <summary>
-        /// Backing delegate for AlignmentAngleAvailable. It is replaced atomically by the accessors
-        /// below and invoked in LiveImageDocument_DataChanged.
-        /// </summary>
-        private EventHandler<ApoTomeCameraAlignmentEventArgs> alignmentAngleAvailable;
 
         /// <summary>
         /// Constructor.
@@ -154,41 +149,10 @@ namespace Zenlelio.Micro.Acquisition.Wizards
         }
 
         /// <summary>
-        /// AlignmentAngleAvailable event.
+        /// AlignmentAngleAvailable event, raised in LiveImageDocument_DataChanged. As a field-like
+        /// event it subscribes and unsubscribes lock-free, so no concurrent subscription is lost.
         /// </summary>
-        public event EventHandler<ApoTomeCameraAlignmentEventArgs> AlignmentAngleAvailable
-        {
-            // Lock-free subscribe. It builds the combined delegate from a snapshot and stores it
-            // only if the field still equals that snapshot, and otherwise retries with the value
-            // another thread wrote, so no concurrent subscription is lost.
-            add
-            {
-                EventHandler<ApoTomeCameraAlignmentEventArgs> comparand;
-                EventHandler<ApoTomeCameraAlignmentEventArgs> current = this.alignmentAngleAvailable;
-                do
-                {
-                    comparand = current;
-                    EventHandler<ApoTomeCameraAlignmentEventArgs> updated = (EventHandler<ApoTomeCameraAlignmentEventArgs>)Delegate.Combine(comparand, value);
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<ApoTomeCameraAlignmentEventArgs>>(ref this.alignmentAngleAvailable, updated, comparand);
-                }
-                while (current != comparand);
-            }
-
-            // Same compare-and-swap retry loop as add, with Delegate.Remove building the new
-            // value.
-            remove
-            {
-                EventHandler<ApoTomeCameraAlignmentEventArgs> comparand;
-                EventHandler<ApoTomeCameraAlignmentEventArgs> current = this.alignmentAngleAvailable;
-                do
-                {
-                    comparand = current;
-                    EventHandler<ApoTomeCameraAlignmentEventArgs> updated = (EventHandler<ApoTomeCameraAlignmentEventArgs>)Delegate.Remove(comparand, value);
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<ApoTomeCameraAlignmentEventArgs>>(ref this.alignmentAngleAvailable, updated, comparand);
-                }
-                while (current != comparand);
-            }
-        }
+        public event EventHandler<ApoTomeCameraAlignmentEventArgs> AlignmentAngleAvailable;
 
         /// <summary>
         /// Gets/sets FocusRoi.
@@ -258,14 +222,14 @@ namespace Zenlelio.Micro.Acquisition.Wizards
 
             // Subscribers always receive the current error code. On an invalid frame the line and
             // angle still hold the values left by the last valid frame.
-            if (this.alignmentAngleAvailable != null)
+            if (this.AlignmentAngleAvailable != null)
             {
                 Point line_start = new Point(this.line.X1, this.line.Y1);
                 Point line_end = new Point(this.line.X2, this.line.Y2);
                 Point rect_start = this.firstRectangleStart;
                 Point rect_end = this.firstRectangleEnd;
                 // The error enum is passed as its int value, so OK arrives as 0 and Analyzer as 6.
-                this.alignmentAngleAvailable(this, new ApoTomeCameraAlignmentEventArgs(this.angle, this.isValid, (int)this.error, line_start, line_end, rect_start, rect_end));
+                this.AlignmentAngleAvailable(this, new ApoTomeCameraAlignmentEventArgs(this.angle, this.isValid, (int)this.error, line_start, line_end, rect_start, rect_end));
             }
 
             // The lock is released only after subscribers return, so frames that arrive while a
