@@ -255,7 +255,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                     if (null != dimDim)
                     {
                         MultiTrackSetup multiSetup = dimDim as MultiTrackSetup;
-                        channelSetupRAC = (multiSetup.Tracks[0]).Channels[0];
+                        channelSetupRAC = multiSetup.Tracks[0].Channels[0];
                     }
                 }
             }
@@ -336,7 +336,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
             if (null != dimension)
             {
                 MultiTrackSetup multiSetup = dimension as MultiTrackSetup;
-                channelSetup = (multiSetup.Tracks[0]).Channels[0];
+                channelSetup = multiSetup.Tracks[0].Channels[0];
                 if (null != channelSetup)
                 {
                     cameraPreviewFrameSetup = channelSetup.DataGrabberSetup as CameraFrameSetup;
@@ -1321,7 +1321,7 @@ namespace Zenlelio.Micro.Acquisition.Wizards
                             {
                                 if (null == channelSetupRAC)
                                 {
-                                    channelSetupRAC = (multiSetup.Tracks[0]).Channels[0];
+                                    channelSetupRAC = multiSetup.Tracks[0].Channels[0];
                                 }
                             }
 
