@@ -210,14 +210,15 @@ namespace Zenlelio.Micro.Processing.Controls
         /// </summary>
         private double GetTimeFaktor(TimeUnit source, TimeUnit target, TargetValue targetValue)
         {
-            int index = this.timeUnits.IndexOf(source);
+            int sourceIndex = this.timeUnits.IndexOf(source);
             int targetIndex = this.timeUnits.IndexOf(target);
             double factor = 1.0;
-            if (index != targetIndex)
+            if (sourceIndex != targetIndex)
             {
                 // Swapping makes the walk always run from the smaller-index unit towards the
-                // larger one. index and targetIndex keep the original positions for the inversion below.
-                if (targetIndex < index)
+                // larger one. sourceIndex and targetIndex keep the original positions for the
+                // inversion below.
+                if (targetIndex < sourceIndex)
                 {
                     TimeUnit unit = source;
                     source = target;
@@ -246,14 +247,14 @@ namespace Zenlelio.Micro.Processing.Controls
             switch (targetValue)
             {
                 case TargetValue.Interval:
-                    if (targetIndex > index)
+                    if (targetIndex > sourceIndex)
                     {
                         factor = 1.0 / factor;
                     }
                     break;
 
                 case TargetValue.Duration:
-                    if (targetIndex < index)
+                    if (targetIndex < sourceIndex)
                     {
                         factor = 1.0 / factor;
                     }
