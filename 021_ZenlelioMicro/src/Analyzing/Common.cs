@@ -214,15 +214,11 @@ namespace Zenlelio.Micro.Analyzing
         }
 
         /// <summary>
-        /// Positive values are truncated; negative ones are rounded down, for example -2.3
-        /// gives -3.
+        /// Rounds down, which for positive values is truncation: 2.7 gives 2 and -2.3 gives -3.
         /// </summary>
         public static int D2Ifloor(double val)
         {
-            if (val >= 0)
-                return (int)val;
-            else
-                return (int)Math.Floor(val);
+            return (int)Math.Floor(val);
         }
 
         /// <summary>
