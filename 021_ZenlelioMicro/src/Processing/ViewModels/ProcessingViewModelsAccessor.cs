@@ -73,8 +73,6 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         public ProcessingViewModelBase ActiveViewModel
         {
-            // The cast gives both branches of the conditional operator the common type
-            // ProcessingViewModelBase.
             get { return IsInSingleMode ? ProcessingViewModel : BatchProcessingViewModel; }
         }
 
