@@ -159,8 +159,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         /// </summary>
         public IImage Image
         {
-            // Reads the function's input through its one-input base type; this is the image that
-            // Execute projects.
+            // The function's input; this is the image that Execute projects.
             get { return this.Function.Input; }
         }
 
