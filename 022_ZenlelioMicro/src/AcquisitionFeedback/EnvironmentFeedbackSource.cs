@@ -220,8 +220,8 @@ namespace Zenlelio.Micro.AcquisitionFeedback
             // The out arguments follow the Win32 order: bytes free to the caller, total bytes,
             // total free bytes. Only the first is used.
             Win32.NativeMethods.GetDiskFreeSpaceEx(context.StorageHelper.FolderName, out availableBytes, out totalBytes, out freeBytes);
-            // Integer division runs before the cast, so the result is whole MiB: 5,000,000,000 /
-            // 1,048,576 gives 4768, and the .37 is dropped.
+            // Integer division runs before the conversion to double, so the result is whole MiB:
+            // 5,000,000,000 / 1,048,576 gives 4768, and the .37 is dropped.
             return availableBytes / (1024 * 1024);
         }
 
