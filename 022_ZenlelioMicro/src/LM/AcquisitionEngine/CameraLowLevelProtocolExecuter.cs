@@ -535,8 +535,6 @@ namespace Zenlelio.Micro.LM.AcquisitionEngine
                     }
                 }
 
-                // Context must be the acquisition engine's Context type, otherwise this cast
-                // throws InvalidCastException.
                 this.experimentStateHelper = Context.Get<ExperimentStateHelper>();
 
                 // The flag, the error object and the wait handle are all prepared before the
