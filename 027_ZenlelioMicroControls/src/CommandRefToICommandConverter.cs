@@ -16,8 +16,7 @@ namespace Zenlelio.Micro.Controls
             if (value.GetType() != typeof(string))
                 return null;
 
-            // The cast fails unless the current application is a ZisApplicationContext; a
-            // name missing from RoutedCommands fails as its indexer does.
+            // A name missing from RoutedCommands fails as its indexer does.
             return ObbevikApplication.Current.RoutedCommands[value.ToString()];
         }
 
