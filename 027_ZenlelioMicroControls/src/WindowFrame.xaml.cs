@@ -14,8 +14,7 @@ namespace Zenlelio.Micro.Controls
     public partial class WindowFrame : Window, IZisUIObject
     {
         /// <summary>
-        /// Read at construction time, so ZisApplication.Current must already be a
-        /// ZisApplicationContext or the cast throws.
+        /// Read once, at construction time.
         /// </summary>
         private Profile profile = ZisApplication.Current.Profile;
         private string key;
