@@ -10,8 +10,7 @@ namespace Zenlelio.Micro.Controls
     {
         #region props
         /// <summary>
-        /// Casts the current application to its context type; any other application type makes this
-        /// throw.
+        /// The object namespace of the current application.
         /// </summary>
         public static ObjectNamespace ObjectNamespace
          
