@@ -219,8 +219,8 @@ namespace Zenlelio.Micro.Processing.ViewModels
         #region Private Helpers
 
         /// <summary>
-        /// Returns null when Function is not an OmeTiffExport. The properties above use the result
-        /// without a check, so they rely on Function being one.
+        /// Returns null only when Function is null. The properties above use the result without a
+        /// check.
         /// </summary>
         private OmeTiffExportSettings OmeTiffExportSettings
         {
