@@ -288,8 +288,7 @@ namespace Zenlelio.Micro.Processing.ViewModels
         #region Overrides
 
         /// <summary>
-        /// Returns null when Function is not a SingleFileExport. The properties use the result
-        /// unchecked, so they rely on Function being one.
+        /// Returns null only when Function is null. The properties use the result unchecked.
         /// </summary>
         private SingleFileExportSettings FileExportSettings
         {
