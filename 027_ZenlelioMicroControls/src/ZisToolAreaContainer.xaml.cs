@@ -477,22 +477,11 @@ namespace Zenlelio.Micro.Controls
 
             while (o != null)
             {
-                if (o is FrameworkElement)
+                if (o.LayoutTransform is ScaleTransform t)
                 {
-                    if (o.LayoutTransform != null)
-                    {
-                        if (o.LayoutTransform is ScaleTransform)
-                        {
-                            ScaleTransform t = o.LayoutTransform as ScaleTransform;
-                            parentFactor *= t.ScaleX;
-                        }
-                    }
-                    o = o.Parent as FrameworkElement;
+                    parentFactor *= t.ScaleX;
                 }
-                else
-                {
-                    o = null;
-                }
+                o = o.Parent as FrameworkElement;
             }
 
             return parentFactor;
