@@ -237,10 +237,6 @@ namespace Zenlelio.Micro.Processing.ViewModels
 
                     this.imageViewReference = null;
                     this.Overlay = null;
-                    this.UpdateGraphicElementStuff();
-
-                    this.OnPropertyChanged("ImageView");
-                    this.OnPropertyChanged("HaveImage2dView");
                 }
                 else
                 {
@@ -248,13 +244,14 @@ namespace Zenlelio.Micro.Processing.ViewModels
                         return;
 
                     this.imageViewReference = new WeakReference(value);
-                    // Re-resolves the processing layer, overlay and rectangle from the new view
-                    // before the notifications go out.
-                    this.UpdateGraphicElementStuff();
-
-                    this.OnPropertyChanged("ImageView");
-                    this.OnPropertyChanged("HaveImage2dView");
                 }
+
+                // Re-resolves the processing layer, overlay and rectangle from the new view
+                // before the notifications go out.
+                this.UpdateGraphicElementStuff();
+
+                this.OnPropertyChanged("ImageView");
+                this.OnPropertyChanged("HaveImage2dView");
             }
         }
 
