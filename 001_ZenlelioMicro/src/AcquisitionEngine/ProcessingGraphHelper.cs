@@ -403,8 +403,8 @@ namespace Zenlelio.Micro.AcquisitionEngine
                     }
 
                     // Checks the command mode and then sleeps 1000 ms until the graph is no longer
-                    // overloaded, or until the mode reads Stop or Pause once the interrupt has
-                    // taken effect.
+                    // overloaded, or until the mode reads Stop, or Resume when the paused
+                    // experiment was resumed meanwhile.
                     do
                     {
                         lock (this.parent.Context.UpdatedExperimentRequestLock)
@@ -415,7 +415,7 @@ namespace Zenlelio.Micro.AcquisitionEngine
                                 return false;
                             }
 
-                            if (this.parent.Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Pause)
+                            if (this.parent.Context.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Resume)
                             {
                                 break;
                             }
