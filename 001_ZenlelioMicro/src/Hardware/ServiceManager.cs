@@ -664,10 +664,9 @@ namespace Zenlelio.Micro.Hardware
                                     controller.ActiveExperimentChanged += ExperimentController_ExperimentChanged;
                                     experimentControllers.Add(controller);
                                 }
-                                // break leaves the loop after the first matching plug-in type,
-                                // whether or not its instance could be created, so each call adds
-                                // at most one controller.
-                                break;
+                                // continue goes on to the next plug-in type, whether or not this
+                                // instance could be created, so each listed controller is added.
+                                continue;
                             }
                         }
                     }
