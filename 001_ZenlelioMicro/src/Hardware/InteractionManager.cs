@@ -329,10 +329,10 @@ namespace Zenlelio.Micro.Hardware
           if (containsTriggeringComponentId)
             components.Add(component);
         }
-
-        if (components.Count > 0)
-          ServiceManager.Instance.TakeBackgroundTask(new ImmediateInteractionTask(components));
       }
+
+      if (components.Count > 0)
+        ServiceManager.Instance.TakeBackgroundTask(new ImmediateInteractionTask(components));
     }
 
     private void ServiceManager_ExperimentChanged(object sender, ExperimentChangedEventArgs e)
