@@ -2,9 +2,9 @@
  * Learns how long a move takes between two named positions under a given mode. For each route it
  * keeps an exponentially weighted mean, a mean of squares and a variance, and it stores the route
  * as XML attributes. DiscreteEstimatorCollection keys each route by the mode, from and to strings
- * joined together. TravelTimeEstimator creates an entry on first use and calls Update with every
- * measured duration. Loading from storage marks an estimator as initialized, so new samples are
- * smoothed into the loaded values instead of replacing them.
+ * joined with NUL separators. TravelTimeEstimator creates an entry on first use and calls Update
+ * with every measured duration. Loading from storage marks an estimator as initialized, so new
+ * samples are smoothed into the loaded values instead of replacing them.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -215,9 +215,9 @@ namespace Zenlelio.Micro.Hardware
             {
                 throw new NullReferenceException();
             }
-            // The key is plain concatenation: mode "fast", from "a" and to "b" give "fastab".
-            // TravelTimeEstimator builds the same string to find entries.
-            return item.Mode + item.From + item.To;
+            // The parts are joined with NUL separators, so from "1" and to "12" and from "11" and
+            // to "2" stay two routes. TravelTimeEstimator builds the same string to find entries.
+            return item.Mode + "\0" + item.From + "\0" + item.To;
         }
     }
     #endregion	

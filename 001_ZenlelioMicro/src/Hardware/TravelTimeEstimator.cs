@@ -212,7 +212,7 @@ namespace Zenlelio.Micro.Hardware
 
             // This must match DiscreteEstimatorCollection.GetKeyForItem, which joins Mode, From
             // and To in the same order.
-            string key = mode + from + to2;
+            string key = mode + "\0" + from + "\0" + to2;
             
             if (!this.discreteEstimators.Contains(key))
             {
