@@ -392,7 +392,7 @@ namespace Zenlelio.Micro.Scripting
                         }
                         else
                         {
-                            if (parameter.IsReadOnly)
+                            if (parameter != null && parameter.IsReadOnly)
                             {
                                 throw new ArgumentException("Parameter '" + parameterName + "' is readonly.");
                             }
