@@ -36,6 +36,8 @@ namespace Tests.Service
                 Assert.Equal("Finalized", states[states.Length - 1]);
                 // The tray adds its experiment rows (Stop, Pause, Resume, Jump to) on a Start change.
                 Assert.True(run.StartAnnounced);
+                // The stand's ready state reports the versions of the loaded sub-hardware managers.
+                Assert.Contains("Microscope stand-in", run.HardwareVersion);
 
                 var file = new ZisRawFileSet();
                 file.Open(imageName);
@@ -91,17 +93,23 @@ namespace Tests.Service
         /// </summary>
         /// <summary>
         /// Sends Initialize Service as the tray does and waits for the stand (the microscope stand-in) to report;
-        /// responses that keep coming without it end the wait after a minute.
+        /// responses that keep coming without it end the wait after a minute. Returns the stand's state (null without one).
         /// </summary>
-        internal static void InitializeServiceAndWaitForTheStand(BlockingCollection<ServiceResponse> responses)
+        internal static ServiceRequestState InitializeServiceAndWaitForTheStand(BlockingCollection<ServiceResponse> responses)
         {
             var initData = new InitializeServiceData { LanguageId = "en-US", SubHardwareManagers = string.Empty };
             ServiceManager.Instance.TakeServiceRequest(new ServiceRequest("ZENService", "InitializeService", initData));
             ServiceResponse response;
             DateTime waitEnd = DateTime.UtcNow.AddMinutes(1);
-            while (DateTime.UtcNow < waitEnd && responses.TryTake(out response, 30000) && !(response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope"))
+            while (DateTime.UtcNow < waitEnd && responses.TryTake(out response, 30000))
             {
+                if (response.Id == "ServiceRequestState" && response.GetPayload<ServiceRequestState>().ComponentId == "Microscope")
+                {
+                    return response.GetPayload<ServiceRequestState>();
+                }
             }
+
+            return null;
         }
 
         public sealed class ServiceRun : MarshalByRefObject
@@ -110,6 +118,9 @@ namespace Tests.Service
             public int[] FrameSize { get; private set; }
 
             public bool StartAnnounced { get; private set; }
+
+            /// <summary>The hardware version that the stand's ready state reported.</summary>
+            public string HardwareVersion { get; private set; }
 
             /// <summary>
             /// Runs one block with one channel on the test camera; with timePoints above 0 inside a
@@ -125,7 +136,7 @@ namespace Tests.Service
                 ServiceManager.Instance.ExperimentChanged += (s, e) => StartAnnounced |= e.ExperimentRequest.Command.CommandMode == ExperimentCommand.CommandModeType.Start;
                 try
                 {
-                    InitializeServiceAndWaitForTheStand(responses);
+                    HardwareVersion = InitializeServiceAndWaitForTheStand(responses)?.Information?.HardwareVersion;
 
                     // One block, one track, one channel: a single image from the test camera.
                     var contrast = new ChannelContrastObject("TL", "TL", IlluminationType.Transmitted, ContrastManagerContrastMethods.TransmittedLightBrightfield, ContrastTypes.Unknown);

@@ -308,11 +308,11 @@ namespace Zenlelio.Micro.Hardware
         {
           if (string.IsNullOrEmpty(result))
           {
-            result = moduleManager.Error;
+            result = moduleManager.Version;
           }
           else
           {
-            result += ", " + moduleManager.Error;
+            result += ", " + moduleManager.Version;
           }
         }
         
