@@ -286,7 +286,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
 
     /// <summary>
     /// Linear search by name that returns the first matching position; a name that matches nothing
-    /// also yields 0.
+    /// yields -1.
     /// </summary>
     public int GetImageIndex (string name) {
         int count = Count;
@@ -296,7 +296,7 @@ namespace Zenlelio.Micro.Analyzing.Apl
                 return i;
         }
 
-        return 0;
+        return -1;
     }
 
     /// <summary>
