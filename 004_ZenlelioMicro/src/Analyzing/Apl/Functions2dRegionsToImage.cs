@@ -551,7 +551,6 @@ namespace Zenlelio.Micro.Analyzing.Apl
 		{
 			List<Image2d> ins;
 			List<Image2d> outs;
-			string image;
 			Image2d[] usedInImages;
 			Image2d[] usedOutImages;
 			Image2d sizeImage;
@@ -588,12 +587,13 @@ namespace Zenlelio.Micro.Analyzing.Apl
 					}
 				}
 			}
-			// A non-null condition text is compiled against the measurement context Measure before
-			// the processor is initialized.
-			if (condition != null)
+			// A non-empty condition text is compiled against the measurement context Measure before
+			// the processor is initialized, and only the regions it accepts are handed on.
+			if (!string.IsNullOrEmpty(condition))
 			{
-				image = Zenlelio.Micro.Analyzing.Expression.Expression.GenerateProgram(Measure, condition);
-				Zenlelio.Micro.Analyzing.Expression.Expression.GetInstance(image);
+				Regions2d regsCondition = new Regions2d(string.Empty, 0);
+				Measure2dOperations.FilterAppend(Measure, regsIn, regsCondition, condition);
+				regsIn = regsCondition;
 			}
 			usedInImages = ins.ToArray();
 			usedOutImages = outs.ToArray();
