@@ -436,11 +436,12 @@ namespace Zenlelio.Micro.Analyzing.Classify
         #region XML methods
 
         /// <summary>
-        /// Rebuilds the part list from every ClassifierParts element, creating a
-        /// ClassifierBayesPart for each one, which reads its saved data.
+        /// Reads the feature count and rebuilds the part list from every ClassifierParts element,
+        /// creating a ClassifierBayesPart for each one, which reads its saved data.
         /// </summary>
         void IXPersistable.LoadFromXml(IXStorage st)
         {
+			FeatureCount = st.GetAttributeValue("FeatureCount", 0);
 			ClassifierParts.Clear();
             IXStorage[] elements = st.GetElements("ClassifierParts");
 
@@ -454,12 +455,13 @@ namespace Zenlelio.Micro.Analyzing.Classify
         }
 
   		/// <summary>
-  		/// Clears the node, then writes each part as a ClassifierParts element; each part adds its
-  		/// own Mean, and Bayes parts also add Cov.
+  		/// Clears the node and writes the feature count, then each part as a ClassifierParts
+  		/// element; each part adds its own Mean, and Bayes parts also add Cov and Factor.
   		/// </summary>
   		void IXPersistable.SaveToXml(IXStorage st)
         {
             st.RemoveNodes();
+            st.SetAttributeValue("FeatureCount", FeatureCount);
 
             foreach (ClassifierBasePart pPart in ClassifierParts)
             {

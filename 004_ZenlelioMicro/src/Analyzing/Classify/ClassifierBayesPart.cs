@@ -29,15 +29,16 @@ namespace Zenlelio.Micro.Analyzing.Classify
         protected override void LoadFromXmlCore(IXStorage st)
          {
             base.LoadFromXmlCore(st);
-			// Only the matrix is read and written, under the Cov element; Factor has no XML entry
-			// here.
+			// The matrix is read and written under the Cov element, and Factor as an attribute.
 			st.LoadElementData("Cov", InvCov);
+			Factor = st.GetAttributeValue("Factor", 0.0);
         }
 
         protected override void SaveToXmlCore(IXStorage st)
         {
             base.SaveToXmlCore(st);
 			st.SaveAddElementData("Cov", InvCov);
+			st.SetAttributeValue("Factor", Factor);
         }
         #endregion
 	}
