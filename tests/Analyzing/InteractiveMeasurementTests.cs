@@ -56,9 +56,39 @@ namespace Tests.Analyzing
 
                 FeatureMeasurer.MeasureLowCostPath(image.CreateAccessor(), new Point(0, 0), new Point(7.6, 5.6), path);
 
-                // The path's points lie one past their pixels, so pixel (7, 5) is given as (8, 6).
+                // The end point rounds to (8, 6), past the image; the path ends at its last pixel.
                 Assert.NotEmpty(path);
-                Assert.Equal(new Point(8, 6), path[path.Count - 1]);
+                Assert.Equal(new Point(7, 5), path[path.Count - 1]);
+            }
+        }
+
+        [Fact]
+        public void ALowCostPathEndsAtItsEndPoint()
+        {
+            AppDomain domain = AppDomain.CreateDomain("InteractiveMeasurementTests", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                ((LowCostPathToEndPointRun)domain.CreateInstanceAndUnwrap(typeof(LowCostPathToEndPointRun).Assembly.FullName, typeof(LowCostPathToEndPointRun).FullName)).Run();
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        public sealed class LowCostPathToEndPointRun : MarshalByRefObject
+        {
+            public void Run()
+            {
+                var image = new ImageDocument();
+                image.Initialize(PixelType.Gray8, 8, 6);
+                var path = new List<Point>();
+
+                FeatureMeasurer.MeasureLowCostPath(image.CreateAccessor(), new Point(1, 1), new Point(4, 3), path);
+
+                // The start pixel is left out, and the last point is the end point's pixel.
+                Assert.NotEmpty(path);
+                Assert.Equal(new Point(4, 3), path[path.Count - 1]);
             }
         }
     }

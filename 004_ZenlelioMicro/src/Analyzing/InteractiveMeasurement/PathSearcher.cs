@@ -256,9 +256,9 @@ namespace Zenlelio.Micro.Analyzing.InteractiveMeasurement
             for (int i = pathPixels.Count - 1; i >= 0; --i)
             {
                 LinkedPixel pixel = pathPixels[i];
-                // Array indices are converted back to image coordinates with an extra 1 added:
-                // pixel (3, 4) with origin (10, 20) becomes (14, 25).
-                pathPoints.Add(new Point(pixel.X + this.inputImageRect.X + 1, pixel.Y + this.inputImageRect.Y + 1));
+                // Array indices are converted back to image coordinates by adding the origin:
+                // pixel (3, 4) with origin (10, 20) becomes (13, 24).
+                pathPoints.Add(new Point(pixel.X + this.inputImageRect.X, pixel.Y + this.inputImageRect.Y));
             }
         }
 
