@@ -45,5 +45,15 @@ namespace Tests.Analyzing
             rangeClone.Accumulate(8.0);
             Assert.Equal(5.0, rangeClone.GetValue(), 12);
         }
+
+        [Fact]
+        public void SecondOrderSumAddsTheSquaresOfTheValues()
+        {
+            var sum2 = new MeasureStatisticSum2();
+            sum2.Accumulate(3.0);
+            sum2.Accumulate(4.0);
+
+            Assert.Equal(25.0, sum2.GetValue(), 12);
+        }
     }
 }

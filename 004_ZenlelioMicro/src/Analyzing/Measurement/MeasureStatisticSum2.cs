@@ -1,7 +1,6 @@
 /*
- * Adds up accumulated values into sum2 and returns the total. Values are added unchanged, so a
- * caller that wants a sum of squares must pass squared values. Totals are merged in only from
- * other MeasureStatisticSum2 instances.
+ * Adds up the squares of accumulated values into sum2 and returns the total. Totals are merged in
+ * only from other MeasureStatisticSum2 instances.
  */
 using System.Diagnostics;
 
@@ -61,8 +60,8 @@ namespace Zenlelio.Micro.Analyzing.Measurement
       /// <param name="value">Value to accumulate.</param>
       public override void Accumulate(double value)
       {
-        // Accumulating 3 and 4 gives 7, not 25, because no squaring happens here.
-        this.sum2 += value;
+        // Accumulating 3 and 4 gives 9 + 16 = 25.
+        this.sum2 += value * value;
       }
 
       /// <summary>
