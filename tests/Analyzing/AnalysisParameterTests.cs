@@ -1,3 +1,5 @@
+using IronPython.Hosting;
+using IronPython.Runtime.Types;
 using Xunit;
 using Zenlelio.Micro;
 using Zenlelio.Micro.Analyzing;
@@ -11,6 +13,14 @@ namespace Tests.Analyzing
     /// </summary>
     public class AnalysisParameterTests
     {
+        /// <summary>
+        /// The rc of a generated script: a region class's parameters.
+        /// </summary>
+        public class RegionClassStandIn
+        {
+            public AnalysisParameters Parameters { get; } = new AnalysisParameters();
+        }
+
         [Fact]
         public void ColourThresholdKeepsTheSecondComponentsRange()
         {
@@ -41,6 +51,23 @@ namespace Tests.Analyzing
             loaded.LoadFromXmlFeatures(st);
 
             Assert.Equal(typeof(double), Assert.Single(loaded).ReturnValueType);
+        }
+
+        [Fact]
+        public void PythonCodeOfAnInteractiveTextParameterRuns()
+        {
+            var parameter = new AnalysisParameterText("Note") { Text = "abc", IsInteractive = true };
+            var rc = new RegionClassStandIn();
+            var engine = Python.CreateEngine();
+            var scope = engine.CreateScope();
+            scope.SetVariable("AnalysisParameterText", DynamicHelpers.GetPythonTypeFromType(typeof(AnalysisParameterText)));
+            scope.SetVariable("rc", rc);
+
+            engine.Execute(parameter.GeneratePythonCode(), scope);
+
+            var added = Assert.IsType<AnalysisParameterText>(rc.Parameters["Note"]);
+            Assert.Equal("abc", added.Text);
+            Assert.True(added.IsInteractive);
         }
     }
 }

@@ -93,13 +93,13 @@ namespace Zenlelio.Micro.Analyzing.Parameters
     /// <returns>Python serialized version of this instance.</returns>
     public override string GeneratePythonCode()
     {
-      // These are the same lines as the C# version, without semicolons and without the type in the
-      // assignment.
+      // These are the same lines as the C# version, without semicolons, without the type in the
+      // assignment and with Python's True.
       string s = string.Format("p1=AnalysisParameterText(\"{0}\")\r\n", this.Key);
       s += string.Format("p1.Text = \"{0}\"\r\n", this.Text);
       if (this.IsInteractive == true)
       {
-        s += string.Format("p1.IsInteractive = true\r\n");
+        s += string.Format("p1.IsInteractive = True\r\n");
       }
 
       s += string.Format("rc.Parameters.Add(p1)\r\n");
