@@ -1,9 +1,9 @@
 /*
  * Treats WPF Point values as 2D vectors: sums, differences, division by a scalar, dot product,
  * lengths, midpoints, distances and the squared distance from a point to a line. Overloads taking
- * ref Point update the caller's point and also return its new value; the by-value overloads return
- * a new Point. Test runs a fixed set of checks over these helpers. It returns 0 when all of them
- * pass and 1 at the first failure.
+ * ref Point update the caller's point and also return its new value (Rotate returns nothing); the
+ * by-value overloads return a new Point. Test runs a fixed set of checks over these helpers. It
+ * returns 0 when all of them pass and 1 at the first failure.
  */
 using System;
 using System.Windows;
@@ -176,15 +176,15 @@ namespace Zenlelio.Micro.Analyzing
       p1.Y = p1.Y * sy;
     }
 
-    public static void Rotate(Point p1, double cx, double cy, double alpha)
+    public static void Rotate(ref Point p1, double cx, double cy, double alpha)
     {
       double c = Math.Cos(alpha);
       double s = Math.Sin(alpha);
 
-      Rotate(p1, cx, cy, c, s);
+      Rotate(ref p1, cx, cy, c, s);
     }
 
-    public static void Rotate(Point p1, double cx, double cy, double c, double s)
+    public static void Rotate(ref Point p1, double cx, double cy, double c, double s)
     {
       // Rotate to around the origin
       // The screen coordinate system is left haded.
