@@ -30,5 +30,15 @@ namespace Tests.Analyzing
             Assert.Equal(1.0, point.X, 12);
             Assert.Equal(0.0, point.Y, 12);
         }
+
+        [Fact]
+        public void TranslatingAndResizingAPointChangeTheCallersPoint()
+        {
+            var moved = (Point)Call("Translate", new Point(2.0, 1.0), 3.0, 4.0)[0];
+            var resized = (Point)Call("Resize", new Point(2.0, 1.0), 3.0, 4.0)[0];
+
+            Assert.Equal(new Point(5.0, 5.0), moved);
+            Assert.Equal(new Point(6.0, 4.0), resized);
+        }
     }
 }

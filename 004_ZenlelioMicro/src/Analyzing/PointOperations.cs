@@ -1,9 +1,9 @@
 /*
  * Treats WPF Point values as 2D vectors: sums, differences, division by a scalar, dot product,
  * lengths, midpoints, distances and the squared distance from a point to a line. Overloads taking
- * ref Point update the caller's point and also return its new value (Rotate returns nothing); the
- * by-value overloads return a new Point. Test runs a fixed set of checks over these helpers. It
- * returns 0 when all of them pass and 1 at the first failure.
+ * ref Point update the caller's point and also return its new value (Translate, Resize and Rotate
+ * return nothing); the by-value overloads return a new Point. Test runs a fixed set of checks over
+ * these helpers. It returns 0 when all of them pass and 1 at the first failure.
  */
 using System;
 using System.Windows;
@@ -164,13 +164,13 @@ namespace Zenlelio.Micro.Analyzing
       return d;
     }
 
-    public static void Translate(Point p1, double dx, double dy)
+    public static void Translate(ref Point p1, double dx, double dy)
     {
       p1.X = p1.X + dx;
       p1.Y = p1.Y + dy;
     }
 
-    public static void Resize(Point p1, double sx, double sy)
+    public static void Resize(ref Point p1, double sx, double sy)
     {
       p1.X = p1.X * sx;
       p1.Y = p1.Y * sy;
