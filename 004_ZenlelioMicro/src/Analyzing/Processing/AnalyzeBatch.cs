@@ -248,12 +248,12 @@ namespace Zenlelio.Micro.Analyzing.Processing
                                 analyzer.Execute();
                             }
 
-                            // Saving writes the embedded results into the opened file. Any fault
-                            // recorded by the analyzer is raised only after this save, and the
-                            // finally block closes the document in every case.
-                            finalImageDocument.Save();
-
+                            // Any fault recorded by the analyzer is raised before the save, so
+                            // only a clean run writes the embedded results into the opened file;
+                            // the finally block closes the document in every case.
                             ProcessingExceptionHelper.ThrowIfFaulted("AnalyzeBatch", analyzer);
+
+                            finalImageDocument.Save();
                         }
                         catch (Exception)
                         {
