@@ -292,6 +292,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 img.RaiseDataChanged();
                 img.IsModified = true;
             });
+            this.outputImages.Clear();
         }
 
         /// <summary>
@@ -411,8 +412,9 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 this.ExecuteImageAccessor1(inputSubList, outputSubList);
             }
 
+            // Only the inputs are released here: the outputs stay listed until PostExecuteOverride
+            // has announced their new pixels.
             this.inputImages.Clear();
-            this.outputImages.Clear();
         }
 
         /// <summary>
