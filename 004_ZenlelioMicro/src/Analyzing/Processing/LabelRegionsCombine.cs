@@ -55,7 +55,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
     /// <summary>
     /// Filled by AreImagePresent at the start of ExecuteCore with only the documents the expression
-    /// names, and cleared again on every path after that.
+    /// names; the outputs of a full run are cleared once PostExecuteOverride has announced them.
     /// </summary>
     private List<ImageDocument> inputImages = new List<ImageDocument>();
     private List<ImageDocument> outputImages = new List<ImageDocument>();
@@ -275,6 +275,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
         img.RaiseDataChanged();
         img.IsModified=true;
       });
+      outputImages.Clear();
     }
 
     protected override void ExecuteCore()
@@ -375,8 +376,9 @@ namespace Zenlelio.Micro.Analyzing.Processing
         }
         this.ExecuteImageAccessor1(input1Sub, output1Sub);
       }
+      // Only the inputs are released here: the outputs stay listed until PostExecuteOverride has
+      // announced their new pixels.
       inputImages.Clear();
-      outputImages.Clear();
     }
 
     private void ExecuteImageAccessor1(List<ImageAccessor> inputSubList,
