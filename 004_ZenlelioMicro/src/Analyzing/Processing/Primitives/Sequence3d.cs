@@ -3,12 +3,14 @@
  * entry, that step reads Input and writes Output directly. With more, Input is grown by the
  * collection's border and a working image is created from it. Each step reads one of the two
  * images and writes the other, and the references swap after every step. Before it runs, each step
- * shrinks both images by its own border. The property supplies an empty collection when none was
- * set, and the collection answers border and pixel-type queries.
+ * shrinks both images by its own border. The result of the last step is copied to Output. The
+ * property supplies an empty collection when none was set, and the collection answers border and
+ * pixel-type queries.
  */
 using System.ComponentModel;
 using CyriTix;
 using CyriTix.Primitives;
+using Zenlelio.Micro.Processing.Primitives;
 
 namespace Zenlelio.Micro.Analyzing.Processing.Primitives
 {
@@ -112,8 +114,13 @@ namespace Zenlelio.Micro.Analyzing.Processing.Primitives
                 Common.Swap(ref i1, ref i2);
             }
 
-            // After the loop, i1 refers to the image the last step wrote.
+            // After the loop, i1 refers to the image the last step wrote, now of the output's
+            // size; its slices are copied into Output's.
             i1.BeginAccess();
+            for (int z = 0; z < i1.Depth; z++)
+            {
+                new Copy2d().Execute(i1[z], Output[z]);
+            }
             i1.EndAccess();
         }
 
