@@ -568,8 +568,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
                         break;
                     case SegmentSourceTypes.PaletteBackground:
                         // There is no image for this mode
+                        analyzerData.Images.DeflateImages(particleSize);
                         return;
                     default:
+                        analyzerData.Images.DeflateImages(particleSize);
                         return;
                 }
 
@@ -610,6 +612,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
                 // added earlier stay empty.
                 if (!scp.ThresholdHistogramParameter.IsSegmentationValid)
                 {
+                    analyzerData.Images.DeflateImages(particleSize);
                     return;
                 }
 
@@ -673,8 +676,10 @@ namespace Zenlelio.Micro.Analyzing.Processing
                         break;
                     case SegmentSourceTypes.PaletteBackground:
                         // There is no image for this mode
+                        analyzerData.Images.DeflateImages(particleSize);
                         return;
                     default:
+                        analyzerData.Images.DeflateImages(particleSize);
                         return;
                 }
 
@@ -695,6 +700,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
                 if (!scp.ThresholdHistogramParameter.IsSegmentationValid)
                 {
+                    analyzerData.Images.DeflateImages(particleSize);
                     return;
                 }
 
