@@ -177,12 +177,16 @@ namespace Zenlelio.Micro.Analyzing.Processing
 				#endregion
 
 				// Images are inflated by the particle size before any filtering; the matching
-				// DeflateImages call comes after classification.
+				// DeflateImages call comes after classification, or before an early return.
 				analyzerData.Images.InflateImages(particleSize);
 
 				// Other source types stop here, after the images have been registered but before
 				// they are filled.
-				if (rc.SegmentSourceType != SegmentSourceTypes.ImageChannel) return;
+				if (rc.SegmentSourceType != SegmentSourceTypes.ImageChannel)
+				{
+					analyzerData.Images.DeflateImages(particleSize);
+					return;
+				}
 
 				#region Smooth
 				if (s.MustSmooth)
@@ -208,7 +212,11 @@ namespace Zenlelio.Micro.Analyzing.Processing
 				#region Segment static
 				// When the histogram parameter reports an invalid segmentation, no regions are
 				// traced.
-				if (!s.ThresholdHistogramParameter.IsSegmentationValid) return;
+				if (!s.ThresholdHistogramParameter.IsSegmentationValid)
+				{
+					analyzerData.Images.DeflateImages(particleSize);
+					return;
+				}
 
 				double lowerThresholdR, upperThresholdR;
 				double lowerThresholdG, upperThresholdG;
@@ -245,7 +253,11 @@ namespace Zenlelio.Micro.Analyzing.Processing
 
 				analyzerData.Images.InflateImages(particleSize);
 
-				if (rc.SegmentSourceType != SegmentSourceTypes.ImageChannel) return;
+				if (rc.SegmentSourceType != SegmentSourceTypes.ImageChannel)
+				{
+					analyzerData.Images.DeflateImages(particleSize);
+					return;
+				}
 
 				#region Smooth
 				if (s.MustSmooth)
@@ -262,7 +274,11 @@ namespace Zenlelio.Micro.Analyzing.Processing
 				#endregion
 
 				#region Segment static N
-				if (!s.ThresholdHistogramParameter.IsSegmentationValid) return;
+				if (!s.ThresholdHistogramParameter.IsSegmentationValid)
+				{
+					analyzerData.Images.DeflateImages(particleSize);
+					return;
+				}
 
 				double lowerThresholdN, upperThresholdN;
 				segmentReturnPara.Thresholds = s.ThresholdHistogramParameter.GetThresholds(segmentImageN, out lowerThresholdN, out upperThresholdN, currentRegionClass != null && rc.ID == currentRegionClass.ID);
