@@ -167,14 +167,9 @@ namespace Zenlelio.Micro.Analyzing.Processing
                     ringClass = iset.GetRegionClass("ring");
                     if (ringClass != null)
                     {
-                        // Falls back to 10 when the ring class has no integer parameter under that
-                        // key.
-                        int thickness = 10;
-                        AnalysisParameterInteger parameterThickness = ringClass.Parameters["Integer1"] as AnalysisParameterInteger;
-                        if (parameterThickness != null)
-                        {
-                            thickness = parameterThickness.Value;
-                        }
+                        // The band width is the thickness the proc read from this class's
+                        // parameters.
+                        int thickness = s.Thickness;
 
                         analyzerData.Images.InflateImages(1);
                         // Clearing and then drawing the objects at 255 turns imDist into a binary
