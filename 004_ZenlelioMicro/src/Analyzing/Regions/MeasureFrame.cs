@@ -1156,16 +1156,16 @@ namespace Zenlelio.Micro.Analyzing.Regions
             // support for Sequential Ordered PostImage with inside only (this is pretty common case, many applications like decomminution after grayscale scanning) - for other modes this one kidns of take several times longer than precalculate all data and do standard per image operation.
             if (this.IsFrameInsideOnly)
             {
-                // Only Inside mode with regions can run on the fly; IsWholeImage runs Graphics2Roi
-                // first, so the region count is current.
+                // Only Inside mode on the whole image can run on the fly (PostWholeImageInside);
+                // IsWholeImage runs Graphics2Roi first, so the region count is current.
                 if (this.IsWholeImage)
                 {
-                    this.CanProcessOnTheFly = false;
+                    this.CanProcessOnTheFly = true;
                 }
                 else
                 {
                     // Cf. WiperMeasure::makeProcesssCanBeStartedDuringScanning(), default, complement etc.
-                    this.CanProcessOnTheFly = true;
+                    this.CanProcessOnTheFly = false;
                 }
             }
             else
