@@ -1,5 +1,5 @@
 /*
- * Keeps or removes whole regions of a binary or 8-bit image, depending on marker pixels in a
+ * Keeps or removes whole regions of a binary, 8- or 16-bit image, depending on marker pixels in a
  * second image. Execute locks input, marker and output and passes the SelectMarked flag to the
  * static ExecuteOnData. ExecuteOnData checks pixel type and sizes and leaves the region work to
  * FillScrapHelper2d.HelperForMarkObj.
@@ -72,9 +72,9 @@ namespace Zenlelio.Micro.Processing.Primitives
         public static void ExecuteOnData(Image2dData inputData, Image2dData markerData, Image2dData outputData, bool
             selectMarked)
         {
-            // ExecuteOnData accepts only Binary and GrayU8 input and throws ArgumentException for
-            // every other type, GrayU16 included.
-            if (inputData.PixelType != PixelType.Binary && inputData.PixelType != PixelType.Gray8)
+            // ExecuteOnData accepts only Binary, GrayU8 and GrayU16 input and throws
+            // ArgumentException for every other type.
+            if (inputData.PixelType != PixelType.Binary && inputData.PixelType != PixelType.Gray8 && inputData.PixelType != PixelType.Gray16)
             {
                 throw new ArgumentException("InvalidPixelType", "inputData");
             }
