@@ -82,9 +82,7 @@ namespace Zenlelio.Micro.Processing.Primitives
 
         public override bool SupportsInputPixelType(PixelType pixelType)
         {
-            return pixelType == PixelType.Gray16
-                || pixelType == PixelType.Gray8
-                || pixelType == PixelType.Gray32Float;
+            return pixelType == PixelType.Gray32Float;
         }
     }
 }
