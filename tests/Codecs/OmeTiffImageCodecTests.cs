@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -201,6 +202,23 @@ namespace Tests.Codecs
                 byte[] pixels = Pixels(document);
                 int stride = document.SubBlocks[0].Stride;
                 Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, new[] { pixels[0], pixels[1], pixels[2], pixels[stride], pixels[stride + 1], pixels[stride + 2] });
+            }
+        }
+
+        [Fact]
+        public void PixelsWrittenIntoADecodedBlockOutliveMakeSpace()
+        {
+            string path = Write("gray.ome.tif", 1, 1, new byte[] { 1, 2, 3, 4, 5, 6 });
+
+            using (var document = new ImageDocument())
+            {
+                document.Open(path);
+                var subBlock = document.SubBlocks[0];
+                long size = subBlock.BeginImageDataAccess().Length;
+                subBlock.ReadPixelsFromStream(new MemoryStream(Enumerable.Repeat((byte)9, (int)size).ToArray()), size);
+                subBlock.MakeSpace();
+
+                Assert.Equal(9, Marshal.ReadByte(subBlock.BeginImageDataAccess().GetPtr()));
             }
         }
 

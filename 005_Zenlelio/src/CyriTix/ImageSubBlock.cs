@@ -2196,9 +2196,9 @@ namespace CyriTix
                 }
                 bool reloadable = false;
                 bool swappable = false;
-                // Data that has a decoder can be dropped and decoded again. Without a decoder,
-                // only dirty data is swapped out. Clean data without a decoder is kept.
-                if (this.decoder != null)
+                // Clean data that has a decoder can be dropped and decoded again. Dirty data is
+                // swapped out. Clean data without a decoder is kept.
+                if (this.decoder != null && !this.isDirty)
                 {
                     reloadable = true;
                 }
@@ -2342,7 +2342,7 @@ namespace CyriTix
             {
                 return;
             }
-            if (this.decoder != null)
+            if (this.decoder != null && !this.isDirty)
             {
                 this.TryDisposeImageData();
             }
