@@ -240,8 +240,11 @@ namespace CyriTix
                         items.Add(current);
                     }
                 }
+                else
+                {
+                    items.Add(current);
+                }
             }
-            // Blocks not valid in the dimension fall into neither branch and are dropped here.
             Clear();
             Add(items);
             this.InvalidateCaches();
