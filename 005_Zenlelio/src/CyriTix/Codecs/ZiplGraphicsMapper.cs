@@ -33,6 +33,9 @@ namespace CyriTix.Codecs
         {
             switch (zviFillStyle)
             {
+                case ZiplFillStyle.Solid:
+                    return Zenlelio.Micro.Graphics.FillStyle.Solid;
+
                 case ZiplFillStyle.None:
                     return Zenlelio.Micro.Graphics.FillStyle.None;
 
@@ -55,8 +58,7 @@ namespace CyriTix.Codecs
                     return Zenlelio.Micro.Graphics.FillStyle.DiagonalCross;
             }
 
-            // Solid (0) has no case above, so a solid fill read from a file comes back as None, as
-            // does any unlisted or out-of-range code. A later save then writes code 1, not 0.
+            // Any unlisted or out-of-range code comes back as None.
             return Zenlelio.Micro.Graphics.FillStyle.None;
         }
 
@@ -64,6 +66,9 @@ namespace CyriTix.Codecs
         {
             switch (fillStyle)
             {
+                case Zenlelio.Micro.Graphics.FillStyle.Solid:
+                    return ZiplFillStyle.Solid;
+
                 case Zenlelio.Micro.Graphics.FillStyle.None:
                     return ZiplFillStyle.None;
 
@@ -86,8 +91,8 @@ namespace CyriTix.Codecs
                     return ZiplFillStyle.DiagCross;
             }
 
-            // Solid is never produced here, so a round trip can only keep the seven listed pairs
-            // unchanged; every other fill style is written as None.
+            // A round trip keeps the eight listed pairs unchanged; every other fill style is
+            // written as None.
             return ZiplFillStyle.None;
         }
 
