@@ -85,7 +85,7 @@ public static class Spline
             diffX0 = h;
             h = points[c1 + 2].X - points[c1 + 1].X;
 
-            // Calculate distance to next point and avoid zero division
+            // Calculate distance to next point (the x order check above rules out zero division)
             diffY0 = dy;
             dy = points[c1 + 2].Y - points[c1 + 1].Y;
 
@@ -98,18 +98,6 @@ public static class Spline
             {
                 M[c1 + 1, c1] = h;
                 M[c1, c1 + 1] = h;
-            }
-
-            // The widths are clamped only for the division below, after the matrix entries above
-            // have used the real widths.
-            if (Math.Abs(diffX0) < 0.001)
-            {
-                diffX0 = 0.001;
-            }
-
-            if (Math.Abs(h) < 0.001)
-            {
-                h = 0.001;
             }
 
             // The right-hand side is 3·(slope right − slope left). With slopes 2 and 1 this gives
