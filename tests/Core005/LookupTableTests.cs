@@ -14,5 +14,15 @@ namespace Tests.Core005
             Assert.Equal(0, table.GetRed(0));
             Assert.Equal(short.MaxValue, table.GetRed(255));
         }
+
+        [Fact]
+        public void FindPassesOverATableWithoutAName()
+        {
+            var grey = new LookupTable();
+            grey.InitializeGrey(256);
+            var tables = new LookupTableCollection { grey };
+
+            Assert.Null(tables.Find("Fire"));
+        }
     }
 }

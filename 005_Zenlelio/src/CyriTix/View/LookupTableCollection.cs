@@ -13,7 +13,7 @@ namespace CyriTix.View
         {
             foreach (var lut in this)
             { 
-                if (lut.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase))
+                if (string.Equals(lut.Name, name, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return lut;
                 }
