@@ -84,12 +84,11 @@ namespace Zenlelio.Micro.App {
     public void Update() {
       // The memory figures are divided by 1048576 (2^20) and rounded down to whole megabytes, e.g.
       // 2,147,483,648 bytes gives "2048 MB".
-      API.MEMORYSTATUS status = new API.MEMORYSTATUS();
-      API.GlobalMemoryStatus(status);
-      uint tmpMemory;
-      tmpMemory = status.dwTotalPhys / 1048576;
+      MemoryInfo status = new MemoryInfo();
+      long tmpMemory;
+      tmpMemory = status.TotalPhysicalMemory / 1048576;
       totalPhysicalMemory.Data = tmpMemory.ToString() + " MB";
-      tmpMemory = status.dwAvailPhys / 1048576;
+      tmpMemory = status.AvailablePhysicalMemory / 1048576;
       availablePhysicalMemory.Data = tmpMemory.ToString() + " MB";
 
       String sTotalDiskSpace = null;
