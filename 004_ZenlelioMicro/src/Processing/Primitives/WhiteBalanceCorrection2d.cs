@@ -101,6 +101,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 bullseyeRed = bullseyeRed / refInt;
                 bullseyeGreen = bullseyeGreen / refInt;
 
+                Copy2d.Execute(inputData, outputData);
                 var apply = new ApplyLookUpTable2d
                 {
                     Input = base.Output,
