@@ -46,12 +46,10 @@ namespace Zenlelio.Micro.Document {
         /// it couldn't load that document.
         /// </returns>
         public ObbevikDocument OpenDocument(string fileName) {
-            // A document the factory cannot create is still added as null and returned as null;
-            // one that fails to load is not added.
+            // A document the factory cannot create, or one that fails to load, is not added.
             ObbevikDocument doc = ObbevikApplication.Current.DocumentManager.DocumentFactory.CreateDocumentFromFile(fileName);
-            if (doc != null)
-                if (!doc.Load(fileName))
-                    return null;
+            if (doc == null || !doc.Load(fileName))
+                return null;
 
             // Here DocumentOpened fires before the document joins the collection, unlike Add.
             if (doc != null && DocumentOpened != null) {
