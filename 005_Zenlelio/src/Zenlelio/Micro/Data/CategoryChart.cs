@@ -1967,6 +1967,7 @@ namespace Zenlelio.Micro.Data
                         if (child1Value > child2Value)
                         {
                             child++;
+                            child1Value = child2Value;
                         }
                     }
 
