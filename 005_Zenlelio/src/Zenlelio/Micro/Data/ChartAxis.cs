@@ -1655,9 +1655,9 @@ namespace Zenlelio.Micro.Data
             axis.showAxisLabels = this.showAxisLabels;
             axis.startPoint = new Point(this.startPoint.X, this.startPoint.Y);
 
-            // The target gets a new default ScaleInfo rather than this axis's ranges, so its scale
-            // data stays default until RecalcScaleInfo runs on it.
-            axis.scaleInfo = (new ScaleInfo()).Clone() as ScaleInfo;
+            // The target gets its own copy of this axis's ScaleInfo (a default one if this axis
+            // has none yet), so it maps values as this axis does.
+            axis.scaleInfo = (this.scaleInfo ?? new ScaleInfo()).Clone() as ScaleInfo;
             axis.plotSettingsCollection = new PlotSettingsCollection();
             // Each plot settings object is cloned, so later edits to one axis's plots leave the
             // other axis's plots alone.
