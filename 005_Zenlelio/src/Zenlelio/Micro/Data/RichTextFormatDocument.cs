@@ -292,7 +292,7 @@ namespace Zenlelio.Micro.Data
 
                     using ( var stream = new MemoryStream( System.Text.Encoding.Default.GetBytes( Text ) ) )
 					{
-						textRange.Load( stream, DataFormats.Text );
+						textRange.Load( stream, DataFormats.Rtf );
 						using ( MemoryStream xstream = new MemoryStream() )
 						{
 							textRange.Save( xstream, DataFormats.Text );
