@@ -225,12 +225,11 @@ namespace Zenlelio.Micro.Processing.Components
             var firstTransformedBounds = this.CoreTransform(globalInputBounds);
             if (!firstTransformedBounds.Matches(globalTransformedBounds, SubsetComparisonMode.Start))
             {
-                // newDeltaBounds refers to the passed globalTransformedBounds object itself, so
-                // the subtraction below changes the caller's object, and that object is then kept
-                // as the delta. Example: if the core function places the first output at X 0 but
-                // the requested output starts at X 200, the delta holds X 200. Every later
-                // Transform then shifts its result by 200 in X.
-                newDeltaBounds = globalTransformedBounds;
+                // newDeltaBounds is a copy of the passed globalTransformedBounds, so the
+                // subtraction below leaves the caller's object as it was. Example: if the core
+                // function places the first output at X 0 but the requested output starts at X 200,
+                // the delta holds X 200. Every later Transform then shifts its result by 200 in X.
+                newDeltaBounds = globalTransformedBounds.Clone();
 
                 // The following adjustment is needed to support specifying an output subset. If no
                 // subset is specified, globalInputBounds and globalTransformedBounds should have an
