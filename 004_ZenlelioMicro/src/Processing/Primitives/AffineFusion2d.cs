@@ -306,9 +306,10 @@ namespace Zenlelio.Micro.Processing.Primitives
 				return;
 			}
 
-			// Average keeps the input type because sums are normalized later. Max uses Double for
-			// Double input, Bgr_96_Float for colour input and Gray32Float otherwise.
-			PixelType outputPixelType = FusionMethod == ProjectionMethod.Average ? input.PixelType : (input.PixelType == PixelType.Double ? PixelType.Double : (PixelHelper.GetIsColor(input.PixelType) ? PixelType.Bgr96Float : PixelType.Gray32Float));
+			// Average keeps a float input type because WeightFusedData normalizes the sums later
+			// as floats. Max, and Average of integer input, use Double for Double input,
+			// Bgr_96_Float for colour input and Gray32Float otherwise.
+			PixelType outputPixelType = FusionMethod == ProjectionMethod.Average && !PixelHelper.GetIsInteger(input.PixelType) ? input.PixelType : (input.PixelType == PixelType.Double ? PixelType.Double : (PixelHelper.GetIsColor(input.PixelType) ? PixelType.Bgr96Float : PixelType.Gray32Float));
 			int width = this.TileContext.OutputRect.Width;
 			int height = this.TileContext.OutputRect.Height;
 
