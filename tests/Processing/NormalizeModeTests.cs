@@ -101,6 +101,19 @@ namespace Tests.Processing
         }
 
         [Fact]
+        public void EnhanceContour3dColourKernelReadsTheNeighbourRowsAtTheCentrePixel()
+        {
+            // (1, 0, 1) lies next to the spot along y: 7 * 0 less the six neighbours is -10,
+            // which ShiftClip stores as 117; (2, 0, 1) has no spot among its neighbours.
+            var output = new Image3d(3, 3, 3, PixelType.Bgr24, Image3dBorder.Empty);
+            new EnhanceContour3d(NormalizeMode.ShiftClip) { Strength = 1 }.Execute(Spot(PixelType.Bgr24), output);
+
+            output.BeginAccess();
+            Assert.Equal(117, output.GetValueInt(1, 0, 1));
+            Assert.Equal(127, output.GetValueInt(2, 0, 1));
+        }
+
+        [Fact]
         public void Roberts3dAutoGathersTheRangeOfTheMagnitudes()
         {
             // The cube at (1, 1, 1) and the one at (0, 0, 0) hold the 10 on a space diagonal; the

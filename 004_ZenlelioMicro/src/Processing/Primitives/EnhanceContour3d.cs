@@ -157,7 +157,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             int vXMid = (strength - 1) * 6 + 7;
             // [1,1] is the centre row; in it, i + 3 is the current sample, and i and i + 6 are the
             // same channel one pixel to each side, three interleaved samples apart. The four other
-            // neighbour rows are each read at index i.
+            // neighbour rows are each read at index i + 3, above, below, in front of and behind
+            // the current sample.
             byte* pInp00 = p3Inp[0, 1];
             byte* pInp10 = p3Inp[1, 0];
             byte* pInp11 = p3Inp[1, 1];
@@ -169,8 +170,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             for (int i = 0; i < sizeX * 3; i++)
             {
                 int v = mid * (
-                    pInp00[i] +
-                    pInp10[i] + pInp12[i] + pInp21[i] + 
+                    pInp00[i + 3] +
+                    pInp10[i + 3] + pInp12[i + 3] + pInp21[i + 3] + 
                     pInp11[i] + pInp11[i + 6]) +
                     vXMid * pInp11[i + 3];
 
@@ -240,8 +241,8 @@ namespace Zenlelio.Micro.Processing.Primitives
             for (int i = 0; i < sizeX * 3; i++)
             {
                 int v = mid * (
-                    pInp00[i] +
-                    pInp10[i] + pInp12[i] + pInp21[i] +
+                    pInp00[i + 3] +
+                    pInp10[i + 3] + pInp12[i + 3] + pInp21[i + 3] +
                     pInp11[i] + pInp11[i + 6]) +
                     vXMid * pInp11[i + 3];
 
