@@ -21,7 +21,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 WriteSample(outLine, x, c, imageOut.PixelType, value));
         }
 
-        // Follows the standard definition: weighted average of the transformed input into the output, the weights image holding the weight sum so far.
+        // Follows the standard definition: weighted sum of the transformed input into the output, the weights image holding the weight sum so far (AffineFusion2d.WeightFusedData divides by it).
         private unsafe void FusionTransformAverage(Image2dData imageIn, Image2dData weights, Image2dData imageOut, Blender blender)
         {
             double[] wx = blender.WeightsX;
@@ -38,8 +38,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     float* weightSum = (float*)weightLines[CurrentLine] + x;
                     float old = ReadSample(outLine, x, c, imageOut.PixelType);
                     float total = *weightSum + w;
-                    if (total > 0)
-                        WriteSample(outLine, x, c, imageOut.PixelType, (old * *weightSum + value * w) / total);
+                    WriteSample(outLine, x, c, imageOut.PixelType, old + value * w);
                     if (c == Channels(imageOut.PixelType) - 1)
                         *weightSum = total;
                 });

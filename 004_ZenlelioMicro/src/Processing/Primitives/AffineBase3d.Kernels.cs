@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                 AffineBase2d.WriteSample(outLine, x, c, imageOut.PixelType, value));
         }
 
-        // Follows the standard definition: weighted average of the transformed input into the output, the weights volume holding the weight sum so far.
+        // Follows the standard definition: weighted sum of the transformed input into the output, the weights volume holding the weight sum so far (AffineFusion3d.WeightFusedData divides by it).
         public unsafe void FusionTransformAverage(Image3dData imageIn, Image3dData weights, Image3dData imageOut, Blender blender)
         {
             double[] wx = blender.WeightsX;
@@ -38,8 +38,7 @@ namespace Zenlelio.Micro.Processing.Primitives
                     float* weightSum = (float*)((byte**)weights.GetImage2dDataSlice(z).dataLines)[y] + x;
                     float old = AffineBase2d.ReadSample(outLine, x, c, imageOut.PixelType);
                     float total = *weightSum + w;
-                    if (total > 0)
-                        AffineBase2d.WriteSample(outLine, x, c, imageOut.PixelType, (old * *weightSum + value * w) / total);
+                    AffineBase2d.WriteSample(outLine, x, c, imageOut.PixelType, old + value * w);
                     if (c == channels - 1)
                         *weightSum = total;
                 });

@@ -93,12 +93,13 @@ namespace Zenlelio.Micro.Processing.Primitives
                 return;
             
             // create output
-            PixelType targetPixelType = FusionMethod == ProjectionMethod.Average ? input.PixelType :
+            PixelType targetPixelType = FusionMethod == ProjectionMethod.Average ? (!PixelHelper.GetIsInteger(input.PixelType) ? input.PixelType : (PixelHelper.GetIsColor(input.PixelType) ? PixelType.Bgr96Float : PixelType.Gray32Float)) :
                 (input.PixelType == PixelType.Gray16 ? PixelType.Gray16 : (PixelHelper.GetIsColor(input.PixelType) ? PixelType.Char : PixelType.Integer));
 
-            // Average keeps the input pixel type. Maximum keeps Word, maps color types to Char and
-            // maps all others to Integer, so a Float input fused by maximum gives an Integer
-            // output.
+            // Average keeps a float input type and maps integer types to Bgr96Float or
+            // Gray32Float, because WeightFusedData normalizes the sums as floats. Maximum keeps
+            // Word, maps color types to Char and maps all others to Integer, so a Float input
+            // fused by maximum gives an Integer output.
             OutputArray[0].Initialize(BlockContext.OutputBox.Width, BlockContext.OutputBox.Height, BlockContext.OutputBox.Depth,
                 targetPixelType, Image3dBorder.Empty);
 
