@@ -1,11 +1,11 @@
 /*
  * Segments adaptively by comparing each plane against a smoothed copy of itself. For every 2D
  * plane, a colour input is first converted to a single-component image. The plane is then smoothed
- * with a square lowpass kernel into an 8-bit buffer, and the inherited threshold step receives the
- * original plane and the smoothed plane together. Execute2d subtracts the two into the smoothed
- * plane, and the base class then applies Threshold, which is stored as the high threshold of all
- * three channels. A composer that exists only during ExecuteCore runs these steps and spreads
- * progress across them.
+ * with a square lowpass kernel into a buffer of its own pixel type, and the inherited threshold step
+ * receives the original plane and the smoothed plane together. Execute2d subtracts the two into the
+ * smoothed plane, and the base class then applies Threshold to that difference, which is stored as
+ * the high threshold of all three channels. A composer that exists only during ExecuteCore runs these
+ * steps and spreads progress across them.
  */
 using System;
 using System.Collections.Generic;
@@ -211,8 +211,9 @@ namespace Zenlelio.Micro.Processing
                     lowpass.Input = input;
                 }
 
-                // The smoothed image is always 8-bit single-component, whatever the input type.
-                var output = ImageAccessor.CreateStandaloneInstance(input.Bounds, PixelType.Gray8);
+                // The smoothed image takes the pixel type of the plane it smooths, so it keeps that
+                // range and the subtraction below reads both planes alike.
+                var output = ImageAccessor.CreateStandaloneInstance(input.Bounds, lowpass.Input.PixelType);
 
                 resources.AddRange(output.GetAllSubBlocks());
 
@@ -241,7 +242,9 @@ namespace Zenlelio.Micro.Processing
             // grey values.
             new DyadicArithmetic2d(inputs2d[1], inputs2d[0], inputs2d[1]) { Operation = DyadicArithmeticMode.Subtraction }.Execute();
 
-            base.Execute2d(inputs2d, outputs2d, tileContext);
+            // The threshold tests its first plane and writes the second's values, so the
+            // difference goes first and the original second.
+            base.Execute2d(new[] { inputs2d[1], inputs2d[0] }, outputs2d, tileContext);
         }
 
         #endregion
