@@ -22,6 +22,8 @@ namespace Tests.ProcessingFunctions
             using (var accessor = input.CreateAccessor())
                 Assert.True(pixelType == PixelType.Gray16
                     ? accessor.CopyPixelsFromArray(Array.ConvertAll(pixels, v => (short)v), pixelType)
+                    : pixelType == PixelType.Bgr24
+                    ? accessor.CopyPixelsFromArray(Grey(pixels), pixelType)
                     : accessor.CopyPixelsFromArray(pixels, pixelType));
             var output = new ImageDocument();
             var function = new ThresholdDynamic { Input = input, Output = output, KernelSize = 5, CreateBinary = true, Threshold = threshold };
@@ -30,6 +32,15 @@ namespace Tests.ProcessingFunctions
             var result = new byte[Width * Height];
             Marshal.Copy(output.SubBlocks[0].BeginImageDataAccess().GetPtr(), result, 0, result.Length);
             return result;
+        }
+
+        // Blue, green and red all of a pixel's grey value.
+        private static byte[] Grey(float[] pixels)
+        {
+            var bgr = new byte[3 * pixels.Length];
+            for (int i = 0; i < bgr.Length; i++)
+                bgr[i] = (byte)pixels[i / 3];
+            return bgr;
         }
 
         private static float[] Square(float inside, float outside)
@@ -58,6 +69,16 @@ namespace Tests.ProcessingFunctions
             Assert.Equal(255, kept[12 * Width + 10]);
             Assert.Equal(0, kept[12 * Width + 15]);
             Assert.Equal(0, kept[2 * Width + 2]);
+            Assert.Equal(0, kept[12 * Width + 9]);
+        }
+
+        [Fact]
+        public void AColourImageIsSegmentedLikeItsGreyValues()
+        {
+            byte[] kept = Segment(PixelType.Bgr24, Square(200, 50), 0);
+            Assert.Equal(255, kept[12 * Width + 10]);
+            Assert.Equal(255, kept[12 * Width + 15]);
+            Assert.Equal(255, kept[2 * Width + 2]);
             Assert.Equal(0, kept[12 * Width + 9]);
         }
     }

@@ -2,7 +2,7 @@
  * Segments adaptively by comparing each plane against a smoothed copy of itself. For every 2D
  * plane, a colour input is first converted to a single-component image. The plane is then smoothed
  * with a square lowpass kernel into a buffer of its own pixel type, and the inherited threshold step
- * receives the original plane and the smoothed plane together. Execute2d subtracts the two into the
+ * receives that plane and the smoothed plane together. Execute2d subtracts the two into the
  * smoothed plane, and the base class then applies Threshold to that difference, which is stored as
  * the high threshold of all three channels. A composer that exists only during ExecuteCore runs these
  * steps and spreads progress across them.
@@ -226,8 +226,9 @@ namespace Zenlelio.Micro.Processing
                 composer.ExecuteSubFunction(lowpass, weight);
 
                 // The base step receives two inputs, which arrive in Execute2d as inputs2d[0]
-                // (original) and inputs2d[1] (smoothed).
-                composer.ExecuteDelegateFunction(base.ExecuteImageAccessor2dArray, new[] { input, output }, outputImageAccessorArray, weight);
+                // (the plane that was smoothed, the converted one for colour input) and
+                // inputs2d[1] (smoothed).
+                composer.ExecuteDelegateFunction(base.ExecuteImageAccessor2dArray, new[] { (ImageAccessor)lowpass.Input, output }, outputImageAccessorArray, weight);
             }
             finally
             {
