@@ -51,5 +51,17 @@ namespace Tests.Core005
             Assert.False(function.Ran);
             Assert.IsType<InvalidOperationException>(function.LastError);
         }
+
+        [Fact]
+        public void ExecuteSiteCanPauseWhileRunningAndResumeWhilePaused()
+        {
+            var pause = new PauseTokenSource();
+            var site = new FunctionExecuteSite(System.Threading.CancellationToken.None, pause.Token);
+            Assert.True(site.CanPause && !site.CanResume);
+
+            pause.Pause();
+
+            Assert.True(site.CanResume && !site.CanPause);
+        }
     }
 }

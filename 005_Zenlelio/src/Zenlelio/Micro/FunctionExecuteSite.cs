@@ -144,14 +144,14 @@ namespace Zenlelio.Micro
         public virtual bool CanPause
         {
             [DebuggerStepThrough]
-            get { return pauseToken.IsPauseRequested; }
+            get { return !pauseToken.IsPauseRequested; }
         }
 
         /// <inheritdoc />
         public virtual bool CanResume
         {
             [DebuggerStepThrough]
-            get { return !pauseToken.IsPauseRequested; }
+            get { return pauseToken.IsPauseRequested; }
         }
 
         /// <inheritdoc />
