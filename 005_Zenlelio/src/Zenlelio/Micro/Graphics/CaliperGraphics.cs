@@ -291,9 +291,9 @@ namespace Zenlelio.Micro.Graphics
         if (this.points != value)
         {
           this.points = value;
-          // Count must be 4 to 6, yet indices 4 and 5 are read below, so only a 6-point list fully
-          // rebuilds the lines. Any other count stores the list but leaves the lines unchanged.
-          if (this.points != null && this.points.Count >= 4 && this.points.Count <= 6)
+          // Indices 0 to 5 are read below, so only a 6-point list rebuilds the lines. Any other
+          // count stores the list but leaves the lines unchanged.
+          if (this.points != null && this.points.Count == 6)
           {
             this.BaseLine1 = new LineGraphics();
             this.BaseLine2 = new LineGraphics();
