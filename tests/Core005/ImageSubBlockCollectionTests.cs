@@ -1,6 +1,7 @@
 using CyriTix;
 using Xunit;
 using Zenlelio.Micro;
+using Zenlelio.Micro.Processing;
 
 namespace Tests.Core005
 {
@@ -21,6 +22,21 @@ namespace Tests.Core005
             blocks.RemoveItems(ImageDimension.C, 1, 1);
 
             Assert.Same(plain, Assert.Single(blocks));
+        }
+
+        private class PreparedCopy : CopyImageFlat
+        {
+            public void Prepare() => this.PreExecuteOverride();
+        }
+
+        [Fact]
+        public void OutputBlocksBeyondAShorterInputArePreparedWithoutAReference()
+        {
+            var copy = new PreparedCopy { DisableDataChecks = true };
+            copy.Input = new ImageSubBlockCollection { new ImageSubBlock(PixelType.Gray8, 2, 2) };
+            copy.Output = new ImageSubBlockCollection { new ImageSubBlock(PixelType.Gray8, 2, 2), new ImageSubBlock(PixelType.Gray8, 2, 2) };
+
+            Assert.Null(Record.Exception(() => copy.Prepare()));
         }
     }
 }

@@ -1689,7 +1689,7 @@ namespace Zenlelio.Micro.Processing
             ImageSubBlock outputImageSubBlock = outputImage as ImageSubBlock;
             if (outputImageSubBlock != null)
             {
-                if (outputImageSubBlock != referenceImageSubBlock)
+                if (referenceImageSubBlock != null && outputImageSubBlock != referenceImageSubBlock)
                 {
                     outputImageSubBlock.InitializeFrom(referenceImageSubBlock, ImageSubBlockInitializeModes.Bounds | ImageSubBlockInitializeModes.Metadata);
                 }
@@ -2126,7 +2126,7 @@ namespace Zenlelio.Micro.Processing
             for (int outputIndex = 0; outputIndex < outputCount; outputIndex++)
             {
                 ImageSubBlock output = outputsAsImageSubBlock[outputIndex];
-                if (inputCount > 0)
+                if (inputCount > 0 && inputsAsImageSubBlock != null)
                 {
                     ImageSubBlock reference = inputsAsImageSubBlock[0];
                     if (outputIndex == 0 && reference != null && this.roiExterior == RoiExterior.Mean)
@@ -2337,6 +2337,7 @@ namespace Zenlelio.Micro.Processing
                             // Once any input has run out of blocks, the remaining blocks are
                             // initialized without a reference.
                             inputSubBlocks = null;
+                            break;
                         }
                     }
                 }
