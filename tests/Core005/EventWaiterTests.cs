@@ -52,5 +52,17 @@ namespace Tests.Core005
 
             Assert.True(result.TimedOut);
         }
+
+        [Fact]
+        public void EventArgsAreThoseOfTheEventThatMetTheCondition()
+        {
+            EventArgs match = new EventArgs();
+            var waiter = EventWaiterFactory.Create(args => { this.Raised(this, match); this.Raised(this, EventArgs.Empty); },
+                h => this.Raised += h, h => this.Raised -= h, e => e == match);
+
+            var result = waiter.SetUpAndWait(TimeSpan.FromSeconds(5));
+
+            Assert.Same(match, result.EventArgs);
+        }
     }
 }

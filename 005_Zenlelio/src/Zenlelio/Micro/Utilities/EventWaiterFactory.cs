@@ -1535,19 +1535,17 @@ namespace Zenlelio.Micro.Utilities
                     {
                         try
                         {
-                            // EventArgs is stored for every event, including ones that fail the
-                            // condition. After a timeout it therefore holds the last rejected
-                            // event, or stays unset if no event arrived. Events raised after the
-                            // wait ends but before the handler is unregistered overwrite it as
-                            // well.
-                            result.EventArgs = eventArgs;
-
                             // A null condition means any event ends the wait. Otherwise the
                             // condition runs on each event until it returns true. Nothing here
                             // resets the signal, so later events that fail the condition do not
                             // undo it.
                             if (condition == null || condition(eventArgs))
                             {
+                                // EventArgs is stored only for an event that satisfies the
+                                // condition, so a rejected event never replaces it, and it stays
+                                // unset after a timeout. A satisfying event raised after the wait
+                                // ends but before the handler is unregistered overwrites it.
+                                result.EventArgs = eventArgs;
                                 eventRaised.Set();
                             }
                         }
