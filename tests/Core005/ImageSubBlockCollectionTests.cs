@@ -38,5 +38,23 @@ namespace Tests.Core005
 
             Assert.Null(Record.Exception(() => copy.Prepare()));
         }
+
+        [Fact]
+        public void CopyOfASubBlockCollectionFillsEveryOutputBlock()
+        {
+            var input = new ImageSubBlockCollection { new ImageSubBlock(PixelType.Gray8, 2, 2), new ImageSubBlock(PixelType.Gray8, 2, 2) };
+            input[0].Fill(7f);
+            input[1].Fill(7f);
+            var output = new ImageSubBlockCollection { new ImageSubBlock(PixelType.Gray8, 2, 2), new ImageSubBlock(PixelType.Gray8, 2, 2) };
+            var copy = new CopyImageFlat { Input = input, Output = output };
+
+            copy.Execute();
+
+            Assert.Same(output, copy.Output);
+            var pixels = new System.IO.MemoryStream();
+            output[0].WritePixelsToStream(pixels);
+            output[1].WritePixelsToStream(pixels);
+            Assert.Equal(new byte[] { 7, 7, 7, 7, 7, 7, 7, 7 }, pixels.ToArray());
+        }
     }
 }

@@ -2352,6 +2352,13 @@ namespace Zenlelio.Micro.Processing
                     this.InitializeOutputs(inputSubBlocks, outputSubBlocks);
                 }
             }
+
+            // The sub block pass writes each block into its output's place; the collections go
+            // back there.
+            for (int outputIndex = 0; outputSubBlocks != null && outputIndex < outputSubBlocks.Length; outputIndex++)
+            {
+                this.outputImages[outputIndex] = outputsAsImageSubBlockCollection[outputIndex];
+            }
         }
 
         #endregion
