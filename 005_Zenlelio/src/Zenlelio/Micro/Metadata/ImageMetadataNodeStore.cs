@@ -221,24 +221,12 @@ namespace Zenlelio.Micro.Metadata
         {
             base.SaveToXmlCore(st);
 
-            // Unlike the other stores, an empty child is skipped rather than removed, so an
-            // element that is already in the storage is kept.
-            if (HasScaling)
-            {
-                st.SaveElementData("Scaling", this.scaling);
-            }
-            if (HasDisplaySetting)
-            {
-                st.SaveElementData("DisplaySetting", this.displaySetting);
-            }
-            if (HasLayers)
-            {
-                st.SaveElementData("Layers", this.layers);
-            }
-            if (HasAppliances)
-            {
-                st.SaveElementData("Appliances", this.appliances);
-            }
+            // As in the other stores, an empty child has its element removed, so an element that
+            // is already in the storage does not come back on the next load.
+            st.SaveElementDataOrRemoveElement("Scaling", this.scaling, HasScaling);
+            st.SaveElementDataOrRemoveElement("DisplaySetting", this.displaySetting, HasDisplaySetting);
+            st.SaveElementDataOrRemoveElement("Layers", this.layers, HasLayers);
+            st.SaveElementDataOrRemoveElement("Appliances", this.appliances, HasAppliances);
         }
 
         protected override void FreezeEventsCore(Boolean freeze)
