@@ -9,14 +9,12 @@ namespace Zenlelio.Micro.Metadata
     public class InstrumentOTFMetadata : InstrumentMetadataStore
     {
         /// <summary>
-        /// Immersion type.
+        /// Correction type.
         /// </summary>
         public string Correction
         {
-            // Both this property and Immersion read and write the same "Immersion" key, so setting
-            // either one changes what the other returns.
-            get { return GetValue("Immersion", string.Empty); }
-            set { SetValue("Immersion", value); }
+            get { return GetValue("Correction", string.Empty); }
+            set { SetValue("Correction", value); }
         }
 
         public string Immersion
