@@ -46,9 +46,6 @@ namespace Zenlelio.Micro.Helper
       if (finished == null)
         finished = forEver;
 
-      // Clears any earlier signal, so only a Set made after this point ends the wait.
-      finished.Reset();
-
       int timeOut;
       // Example: 0 or -5 gives 60000 ms, and 5 gives 5000 ms.
       if (timeoutSeconds <= 0)
