@@ -244,13 +244,13 @@ namespace CyriTix.Controls
                 if (prohibitMove && prohibitSize) { element.EditFlags = GraphicEditFlags.NoEdit; }
                 else if (!prohibitMove && prohibitSize)
                 {
-                    element.EditFlags = GraphicEditFlags.ProhibitMove;
+                    element.EditFlags = GraphicEditFlags.AnywherePosition;
                 }
                 else if (prohibitMove && !prohibitSize)
                 {
-                    element.EditFlags = GraphicEditFlags.ProhibitSize;
+                    element.EditFlags = GraphicEditFlags.AnywhereSize;
                 }
-                else { element.EditFlags = GraphicEditFlags.ProhibitMove | GraphicEditFlags.ProhibitSize; }
+                else { element.EditFlags = GraphicEditFlags.AnywherePosition | GraphicEditFlags.AnywhereSize; }
             }
 
         }
