@@ -399,10 +399,10 @@ namespace CyriTix.Controls
 
         void OnArrangedDocumentsCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            // An addition rebuilds the whole canvas, which keeps the active layer last. A removal
-            // of exactly one item only drops that item's control. Any other action, such as Reset,
-            // Replace, Move or a multi-item removal, leaves the canvas unchanged.
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            // An addition, a replacement or a Reset rebuilds the whole canvas, which keeps the
+            // active layer last. A removal of exactly one item only drops that item's control. Any
+            // other action, such as Move or a multi-item removal, leaves the canvas unchanged.
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace || e.Action == NotifyCollectionChangedAction.Reset)
             {
                 RefillGrid();
             }
