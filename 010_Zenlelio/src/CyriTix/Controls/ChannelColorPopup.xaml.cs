@@ -164,14 +164,14 @@ namespace CyriTix.Controls
                 case ChannelColorModes.Default:
                     {
                         // Which page a Default mode gets depends on usedAsStandardColorChooser;
-                        // while it is false, StandardChannelColorPage is shown.
+                        // while it is false, DefaultChannelColorPage is shown.
                         if (this.usedAsStandardColorChooser)
                         {
-                            this.selectorControl.Content = new DefaultChannelColorPage();
+                            this.selectorControl.Content = new StandardChannelColorPage();
                         }
                         else
                         {
-                            this.selectorControl.Content = new StandardChannelColorPage();
+                            this.selectorControl.Content = new DefaultChannelColorPage();
                         }
                     }
                     break;
