@@ -83,10 +83,10 @@ namespace CyriTix.ViewModels
         {
             get
             {
-                // Selects every document holding an Image2_5dRotationSeries, with the same
-                // deferred filtering as OverTime.
+                // Selects every document holding an Image2_5dRotationSeries around the x-axis, with
+                // the same deferred filtering as OverTime.
                 return from doc in this
-                       where doc.Series is Image2_5dRotationSeries
+                       where doc.Series is Image2_5dRotationSeries && ((Image2_5dRotationSeries)doc.Series).Axis == ImageDimension.X
                        select doc;
             }
         }
@@ -101,7 +101,7 @@ namespace CyriTix.ViewModels
             get
             {
                 return from doc in this
-                       where doc.Series is Image2_5dRotationSeries
+                       where doc.Series is Image2_5dRotationSeries && ((Image2_5dRotationSeries)doc.Series).Axis == ImageDimension.Z
                        select doc;
             }
         }
