@@ -222,7 +222,7 @@ namespace CyriTix.ViewModels
         private RelayCommand rotateLabelRightCommand;
         /// <summary>
         /// Backing delegates for the custom MouseDown, MouseDoubleClick, MouseUp, MouseMove,
-        /// MouseLeave and KeyDown events. The public On* input methods invoke them with the view
+        /// MouseLeave, KeyDown and KeyUp events. The public On* input methods invoke them with the view
         /// point and the WPF event data, and do nothing when no handler is attached.
         /// </summary>
         private ViewMouseButtonEventHandler MouseDownInternalEventHandler;
@@ -231,6 +231,7 @@ namespace CyriTix.ViewModels
         private ViewMouseEventHandler MouseMoveInternalEventHandler;
         private ViewMouseEventHandler MouseLeaveInternalEventHandler;
         private ViewKeyEventHandler KeyDownInternalEventHandler;
+        private ViewKeyEventHandler KeyUpInternalEventHandler;
 
         /// <summary>
         /// Initializes a new instance of the ImageViewModel class.
@@ -353,6 +354,22 @@ namespace CyriTix.ViewModels
             remove
             {
                 this.KeyDownInternalEventHandler -= value;
+            }
+        }
+
+        /// <summary>
+        /// Occurs when the user releases a key upon the image area.
+        /// </summary>
+        public event ViewKeyEventHandler KeyUp
+        {
+            add
+            {
+                this.KeyUpInternalEventHandler += value;
+            }
+
+            remove
+            {
+                this.KeyUpInternalEventHandler -= value;
             }
         }
 
@@ -2675,9 +2692,9 @@ namespace CyriTix.ViewModels
         /// </param>
         public virtual void OnKeyUp(Point p, KeyEventArgs e)
         {
-            if (this.KeyDownInternalEventHandler != null)
+            if (this.KeyUpInternalEventHandler != null)
             {
-                this.KeyDownInternalEventHandler(p, e);
+                this.KeyUpInternalEventHandler(p, e);
             }
         }
 
