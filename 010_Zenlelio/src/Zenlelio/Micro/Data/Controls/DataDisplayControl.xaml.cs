@@ -148,8 +148,8 @@ namespace Zenlelio.Micro.Data.Controls
 
         protected override void OnViewerChanged(Zenlelio.Micro.ViewerBase oldValue, Zenlelio.Micro.ViewerBase newValue)
         {
-            // The cast means the old viewer must be a DataDisplayViewModel or null.
-            var oldDataDisplayViewModel = (DataDisplayViewModel)oldValue;
+            // Any other viewer, or none, leaves nothing to unsubscribe.
+            var oldDataDisplayViewModel = oldValue as DataDisplayViewModel;
 
             if (oldDataDisplayViewModel != null)
             {
@@ -158,6 +158,10 @@ namespace Zenlelio.Micro.Data.Controls
                 StopListening(oldDataDisplayViewModel);
                 StopListening(oldDataDisplayViewModel.ChartViewModel);
             }
+
+            // A null or non-display viewer has no chart or grid view models to hand on.
+            if (this.InternalViewer == null)
+                return;
 
             // The child controls must get their view models before the listener starts, so a
             // notification always finds them wired.
