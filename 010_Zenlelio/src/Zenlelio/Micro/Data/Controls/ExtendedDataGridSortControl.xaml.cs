@@ -4,7 +4,7 @@
  * list from the grid's current SortDescriptions, or one blank rule when there are none. Add and
  * Delete keep "Then by" on every rule after the first and the + button on the last rule only.
  * Apply clears the grid's sort and rebuilds it from the rules in list order. Rows select
- * themselves on mouse-down, and the per-row handlers rely on that.
+ * themselves on mouse-down, and the Delete handler relies on that.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -291,9 +291,9 @@ namespace Zenlelio.Micro.Data.Controls
         /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
         private void ToggleButtonASC_Checked(object sender, RoutedEventArgs e)
         {
-            // Records the choice on the selected rule; the clicked row is the selected one because
-            // ListBoxItem_OnPreviewMouseDown ran first.
-            this.tableSortItems[this.listbox.SelectedIndex].SortState = SortToggleButtonState.Asc;
+            // Records the choice on the rule of the button's own row, which is its data context,
+            // whether the row is selected or not.
+            ((ExtendedDataGridFilterItem)((FrameworkElement)sender).DataContext).SortState = SortToggleButtonState.Asc;
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Zenlelio.Micro.Data.Controls
         private void ToggleButtonDESC_Checked(object sender, RoutedEventArgs e)
         {
             // SortState feeds the template's DataTrigger that keeps the Descending button checked.
-            this.tableSortItems[this.listbox.SelectedIndex].SortState = SortToggleButtonState.Desc;
+            ((ExtendedDataGridFilterItem)((FrameworkElement)sender).DataContext).SortState = SortToggleButtonState.Desc;
         }
         
         /// <summary>
