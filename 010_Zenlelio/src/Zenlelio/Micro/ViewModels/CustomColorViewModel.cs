@@ -357,9 +357,10 @@ namespace Zenlelio.Micro.ViewModels
             return;
 
         string customColors = Options.Instance.GetValue("CustomColors", String.Empty);
-        // The stored format is "color:name;" per slot. Pieces without a colon, such as the empty
-        // piece after the last semicolon, are skipped without using a slot, so valid entries fill
-        // the slots from the first one onward.
+        // The stored format is "color:name;" per slot, with "&" and ";" in the name written as
+        // "&amp;" and "&semi;"; the name is everything after the first colon. Pieces without a
+        // colon, such as the empty piece after the last semicolon, are skipped without using a
+        // slot, so valid entries fill the slots from the first one onward.
         var entries = customColors.Split(';');
         int index = 0;
         foreach (var entry in entries)
@@ -367,11 +368,11 @@ namespace Zenlelio.Micro.ViewModels
             if (index >= ItemCount)
                 break;
 
-            var strs = entry.Split(':');
+            var strs = entry.Split(new[] { ':' }, 2);
             if (strs.Length > 1)
             {
                 items[index].Color = (Color)ColorConverter.ConvertFromString(strs[0]);
-                items[index].Text = strs[1];
+                items[index].Text = strs[1].Replace("&semi;", ";").Replace("&amp;", "&");
                 index++;
             }
         }
@@ -384,7 +385,7 @@ namespace Zenlelio.Micro.ViewModels
             // Writes all sixteen slots, each ending in a semicolon, in the format LoadSettings
             // reads.
             string name = item.Text == Localizer.Instance.GetString("CustomChannelColorListBox_NameThisColor", "Name this color") ? "Name this color" : item.Text;
-            builder.AppendFormat("{0}:{1};", item.Color.GetInvariantStringFromColor(), name);
+            builder.AppendFormat("{0}:{1};", item.Color.GetInvariantStringFromColor(), name.Replace("&", "&amp;").Replace(";", "&semi;"));
         }
 
         Options.Instance.SetValue("CustomColors", builder.ToString());
