@@ -1,10 +1,10 @@
 /*
  * Places and moves a single-point marker. In drawing mode a left press creates a drag handle, and
  * the next mouse-up puts the marker at the release point and ends drawing at once, so one click
- * draws it; mouse moves in between change nothing. In edit mode each move shifts the marker by the
- * offset since the last move through MoveHandleCore, and the container shows the handle's cursor
- * until release. CurrentDragStartPoint advances after each move so that offsets are never applied
- * twice.
+ * draws it; mouse moves in between change nothing. In edit mode each move between press and
+ * release shifts the marker by the offset since the last move through MoveHandleCore, and the
+ * container shows the handle's cursor until release. CurrentDragStartPoint advances after each
+ * move so that offsets are never applied twice.
  */
 namespace Zenlelio.Micro.ViewModels
 {
@@ -120,7 +120,9 @@ namespace Zenlelio.Micro.ViewModels
                     // Drawing ignores movement; the marker's position is set only on mouse-up.
                     break;
                 case GraphicOperationMode.EditGraphics:
-                    if (null != this.CurrentDragHandle)
+                    // The handle kept after a click without movement drags nothing once the button
+                    // is released.
+                    if (null != this.CurrentDragHandle && this.IsCaptured)
                     {
                         // Only context 0 goes through GetHandleMoveStep, which receives dx and dy
                         // by reference before the move.
