@@ -250,10 +250,10 @@ namespace Zenlelio.Micro.ViewModels
                         case 0:
                         case 1:
                             // Modes 0 and 1 replace the endpoints MoveHandle produced with the two
-                            // points ParallelLinePoint derives from the old line and
-                            // dragStartPoint. During a drag, dragStartPoint is the cursor position
-                            // from the previous move.
-                            GeometryHelper.ParallelLinePoint(lineGeometry.StartPoint, lineGeometry.EndPoint, dragStartPoint,
+                            // points ParallelLinePoint derives from the old line and the pointer
+                            // position this step reaches: dragStartPoint, the cursor position from
+                            // the previous move, advanced by the delta.
+                            GeometryHelper.ParallelLinePoint(lineGeometry.StartPoint, lineGeometry.EndPoint, new Point(dragStartPoint.X + dx, dragStartPoint.Y + dy),
                                                              out baseLineP1, out baseLineP2);
 
                             normalLine.X1 = baseLineP1.X;
