@@ -3,8 +3,9 @@
  * The constructor keeps only the real difference, so elements present in both sets are left alone.
  * Removed elements are grouped into private cache layers, each tied by a dictionary to the live
  * layer that held them. When they all come from one layer, the added elements are cached against
- * that same live layer. Execute removes the cached old elements and restores the new ones through
- * the view model, and Undo does the reverse in mirrored order.
+ * that same live layer, otherwise under the active layer's usage. Execute removes the cached old
+ * elements and restores the new ones through the view model, and Undo does the reverse in mirrored
+ * order.
  */
 using System.Collections.Generic;
 using System.Windows;
@@ -192,14 +193,24 @@ namespace Zenlelio.Micro.ViewModels
 
             // Groups the removed elements by the live layer that holds them.
             CacheElements(this.oldElements, cachedOldLayers, oldLayersReference);
-            // New elements are cached only here, when all removed elements came from exactly one
-            // layer; they get a cache layer of that usage mapped to the same live layer, so the
-            // replacement happens in place.
+            // When all removed elements came from exactly one layer, the new elements get a cache
+            // layer of that usage mapped to the same live layer, so the replacement happens in
+            // place.
             if (cachedOldLayers.Count == 1)
             {
                 //we will only replace in one layer but we will add graphic elements to the layers where the new graphic elements should be added
                 GraphicLayer graphicLayer = cachedNewLayers.EnsureLayer(cachedOldLayers[0].Usage);
                 newLayersReference.Add(graphicLayer, oldLayersReference[cachedOldLayers[0]]);
+                foreach (var element in this.newElements)
+                {
+                    graphicLayer.Elements.Add(element);
+                }
+            }
+            else if (target is LayersViewModel layersViewModel)
+            {
+                // No old elements, or old ones from several layers: the new elements get an
+                // unmapped cache layer of the active layer's usage, which Execute restores by usage.
+                GraphicLayer graphicLayer = cachedNewLayers.EnsureLayer(layersViewModel.ActiveLayer.Usage);
                 foreach (var element in this.newElements)
                 {
                     graphicLayer.Elements.Add(element);
