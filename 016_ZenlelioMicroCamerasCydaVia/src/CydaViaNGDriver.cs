@@ -1454,7 +1454,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 			}
 		}
 
-		protected internal int CydaVia_CreateImageDataBuffer(ref UInt32 buffer, int length)
+		protected internal int CydaVia_CreateImageDataBuffer(ref IntPtr buffer, int length)
 		{
 			if (!is64Bit)
 			{
@@ -1466,7 +1466,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
 			}
 		}
 
-		protected internal int CydaVia_DeleteImageDataBuffer(ref UInt32 buffer)
+		protected internal int CydaVia_DeleteImageDataBuffer(ref IntPtr buffer)
 		{
 			if (!is64Bit)
 			{

@@ -382,11 +382,11 @@ public class DllCydaViaNG_32
 
     // Get a raw media buffer from the driver
     [DllImport(CameraDllName, SetLastError = false, CharSet = CharSet.Ansi, ThrowOnUnmappableChar = true)]
-    public static extern int McammCreateImageDataBuffer(ref uint buffer, int length);
+    public static extern int McammCreateImageDataBuffer(ref IntPtr buffer, int length);
 
     // Delete a raw media buffer from the driver
     [DllImport(CameraDllName, SetLastError = false, CharSet = CharSet.Ansi, ThrowOnUnmappableChar = true)]
-    public static extern int McammDeleteImageDataBuffer(ref uint buffer);
+    public static extern int McammDeleteImageDataBuffer(ref IntPtr buffer);
 
     // Sets the delay between different types of operations.
     [DllImport(CameraDllName, SetLastError = false, CharSet = CharSet.Ansi, ThrowOnUnmappableChar = true)]

@@ -1050,7 +1050,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// <param name="length">The length.</param>
         /// <returns></returns>
         [DllImport(CameraDllName)]
-        public static extern int McammCreateImageDataBuffer(ref uint buffer, int length);
+        public static extern int McammCreateImageDataBuffer(ref IntPtr buffer, int length);
 
 
         #endregion
@@ -1063,7 +1063,7 @@ namespace Zenlelio.Micro.Cameras.CydaVia
         /// <param name="buffer">The buffer.</param>
         /// <returns></returns>
         [DllImport(CameraDllName)]
-        public static extern int McammDeleteImageDataBuffer(ref uint buffer);
+        public static extern int McammDeleteImageDataBuffer(ref IntPtr buffer);
 
 
         #endregion
