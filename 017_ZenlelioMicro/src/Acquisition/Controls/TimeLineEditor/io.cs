@@ -461,8 +461,8 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
 
         /// <summary>
         /// Applies the offsets to layout. A zero width, for example when stop is not after start,
-        /// leaves the last width in place, and a negative left leaves the last Canvas.Left in
-        /// place, so a block that begins before the visible start is not moved.
+        /// leaves the last width in place. A negative left is applied too, so a block that begins
+        /// before the visible start shifts with the axis and reaches into the canvas from the left.
         /// </summary>
         public void PlaceOnCanvas()
         {
@@ -473,10 +473,7 @@ namespace Zenlelio.Micro.Acquisition.Controls.TimeLineEditor
             }
 
             double left = CalculateLeftPosition();
-            if (left >= 0)
-            {
-                Canvas.SetLeft(this, left);
-            }
+            Canvas.SetLeft(this, left);
         }
 
         /// <summary>
