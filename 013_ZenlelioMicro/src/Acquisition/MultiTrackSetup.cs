@@ -183,16 +183,17 @@ namespace Zenlelio.Micro.Acquisition
 
         public override ImageDimensionRange GetExpectedRange()
         {
-            // The upper bound is the number of activated channels in all tracks. Example: two
-            // tracks, each with two activated channels, give (C, 0, 4).
+            // The upper bound is the number of activated channels in all activated tracks.
+            // Example: two activated tracks, each with two activated channels, give (C, 0, 4).
             return new ImageDimensionRange(ImageDimension.C, 0, GetActiveChannels().Count());
         }
 
         public IEnumerable<ChannelSetup> GetActiveChannels()
         {
-            // The query is lazy and reads Tracks again on each enumeration. Unlike Validate, it
-            // does not check whether a track is activated.
+            // The query is lazy and reads Tracks again on each enumeration. Like Validate, it
+            // counts only channels of activated tracks.
             return from t in this.Tracks
+                   where t.IsActivated
                    from c in t.Channels
                    where c.IsActivated
                    select c;
