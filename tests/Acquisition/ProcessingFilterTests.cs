@@ -33,6 +33,15 @@ namespace Tests.Acquisition
         }
 
         [Fact]
+        public void AStartWithoutExpectedBoundsLeavesTheFilterStoppedSoTheBoundsCanBeSetAfter()
+        {
+            var filter = new EdfFilter("Edf");
+            Assert.Throws<InvalidOperationException>(() => filter.PrepareStart());
+
+            filter.ExpectedBounds = new SubsetBounds();
+        }
+
+        [Fact]
         public void TheStitchingMemoryCapIsReadBackFromTheStoredSettings()
         {
             var st = new XStorage("Filter");

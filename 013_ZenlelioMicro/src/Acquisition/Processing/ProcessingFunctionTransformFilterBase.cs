@@ -309,14 +309,14 @@ namespace Zenlelio.Micro.Acquisition.Processing
             
             lock (this.stateLock)
             {
-                this.SafeState = ProcessingFilterState.Starting;
-
-                // A start without bounds fails here, before any grouper or cancellation source is
-                // created.
+                // A start without bounds fails here, before the state leaves Stopped and before
+                // any grouper or cancellation source is created.
                 if (this.expectedBounds == null)
 				{
                     throw new InvalidOperationException("No expected range.");
 				}
+
+                this.SafeState = ProcessingFilterState.Starting;
 
                 // Read once per start, so the derived class's value is fixed into the grouper for
                 // the whole run.
