@@ -2723,40 +2723,44 @@ namespace Zenlelio.Micro.Acquisition
         void IXPersistable.LoadFromXml(IXStorage st)
         {
             AddModificationBlocker("ScanProfile.LoadFromXml");
-
-            IXStorage commonDataStorage = st.GetElement("ScanProfileCommonData");
-            if (commonDataStorage != null)
+            try
             {
-                XPersistableExtensions.LoadFromXml(scanProfileCommonData, commonDataStorage);
-            }
+                IXStorage commonDataStorage = st.GetElement("ScanProfileCommonData");
+                if (commonDataStorage != null)
+                {
+                    XPersistableExtensions.LoadFromXml(scanProfileCommonData, commonDataStorage);
+                }
 
-            IXStorage prescanStorage = st.GetElement("PrescanExperiment");
-            if (prescanStorage != null)
+                IXStorage prescanStorage = st.GetElement("PrescanExperiment");
+                if (prescanStorage != null)
+                {
+                    XPersistableExtensions.LoadFromXml(preScanExperiment, prescanStorage);
+                }
+
+                IXStorage scanStorage = st.GetElement("ScanExperiment");
+                if (scanStorage != null)
+                {
+                    XPersistableExtensions.LoadFromXml(scanExperiment, scanStorage);
+                    EnableScanProcessingGraph(scanExperiment, ScanExperiments.ScanTL, false);
+                }
+
+                IXStorage focusMapStorage = st.GetElement("FocusMapExperiment");
+                if (focusMapStorage != null)
+                {
+                    XPersistableExtensions.LoadFromXml(focusMapExperiment, focusMapStorage);
+                    EnableScanProcessingGraph(focusMapExperiment, ScanExperiments.PreScan, MakePrescanPreview);
+                }
+
+                IXStorage focusMapFineStorage = st.GetElement("FocusMapFineExperiment");
+                if (focusMapFineStorage != null)
+                {
+                    XPersistableExtensions.LoadFromXml(focusMapFineExperiment, focusMapFineStorage);
+                }
+            }
+            finally
             {
-                XPersistableExtensions.LoadFromXml(preScanExperiment, prescanStorage);
+                RemoveModificationBlocker("ScanProfile.LoadFromXml");
             }
-
-            IXStorage scanStorage = st.GetElement("ScanExperiment");
-            if (scanStorage != null)
-            {
-                XPersistableExtensions.LoadFromXml(scanExperiment, scanStorage);
-                EnableScanProcessingGraph(scanExperiment, ScanExperiments.ScanTL, false);
-            }
-
-            IXStorage focusMapStorage = st.GetElement("FocusMapExperiment");
-            if (focusMapStorage != null)
-            {
-                XPersistableExtensions.LoadFromXml(focusMapExperiment, focusMapStorage);
-                EnableScanProcessingGraph(focusMapExperiment, ScanExperiments.PreScan, MakePrescanPreview);
-            }
-
-            IXStorage focusMapFineStorage = st.GetElement("FocusMapFineExperiment");
-            if (focusMapFineStorage != null)
-            {
-                XPersistableExtensions.LoadFromXml(focusMapFineExperiment, focusMapFineStorage);
-            }
-
-            RemoveModificationBlocker("ScanProfile.LoadFromXml");
         }
 
         /// <summary>
