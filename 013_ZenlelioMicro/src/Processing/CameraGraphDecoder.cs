@@ -209,43 +209,43 @@ namespace Zenlelio.Micro.Processing
 						}
 					}
 				}
-			}
-			finally
-			{
-				// Releases the segment map even when output formatting or black reference setup
-				// throws.
-				if (segmentMap != null)
+				// shading filter configuration
+				RawShadingReferenceFilter shadingFilter = dp.FilterGraph.TryGetFilter<RawShadingReferenceFilter>("ShadingFilter");
+				if (shadingFilter != null)
 				{
-					segmentMap.Dispose();
-				}
-			}
-			// shading filter configuration
-			RawShadingReferenceFilter shadingFilter = dp.FilterGraph.TryGetFilter<RawShadingReferenceFilter>("ShadingFilter");
-			if (shadingFilter != null)
-			{
-				shadingFilter.IsActive = false;
-				// Shading needs the enabled flag, a ShadingReference object in the parameters and
-				// a ShadingReferenceImage segment; without any of them the filter stays off.
-				if (dp.ShadingReferenceEnabled && segmentMap != null)
-				{
-					CameraShadingReference shading = dp.ShadingReference;
-					if (shading != null)
+					shadingFilter.IsActive = false;
+					// Shading needs the enabled flag, a ShadingReference object in the parameters and
+					// a ShadingReferenceImage segment; without any of them the filter stays off.
+					if (dp.ShadingReferenceEnabled && segmentMap != null)
 					{
-						SegmentedBinaryData.SegmentEntry? shadingDataSegmentMaybe = segmentMap.FindSegment((int)ZisDataSegmentType.ShadingReferenceImage);
-						if (shadingDataSegmentMaybe != null)
+						CameraShadingReference shading = dp.ShadingReference;
+						if (shading != null)
 						{
-							// Get segment entry
-							SegmentedBinaryData.SegmentEntry shadingDataSegment = shadingDataSegmentMaybe.Value;
-							// Copy shading data
-							if (shading.CopyCorrectionData(shadingDataSegment.SegmentPtr, shadingDataSegment.SegmentSize,
-								output.PixelType))
+							SegmentedBinaryData.SegmentEntry? shadingDataSegmentMaybe = segmentMap.FindSegment((int)ZisDataSegmentType.ShadingReferenceImage);
+							if (shadingDataSegmentMaybe != null)
 							{
-								shadingFilter.Geometry = dp.Geometry;
-								shadingFilter.ShadingReference = shading;
-								shadingFilter.IsActive = true;
+								// Get segment entry
+								SegmentedBinaryData.SegmentEntry shadingDataSegment = shadingDataSegmentMaybe.Value;
+								// Copy shading data
+								if (shading.CopyCorrectionData(shadingDataSegment.SegmentPtr, shadingDataSegment.SegmentSize,
+									output.PixelType))
+								{
+									shadingFilter.Geometry = dp.Geometry;
+									shadingFilter.ShadingReference = shading;
+									shadingFilter.IsActive = true;
+								}
 							}
 						}
 					}
+				}
+			}
+			finally
+			{
+				// Releases the segment map even when output formatting or the black or shading
+				// reference setup throws, and only after the shading data has been copied.
+				if (segmentMap != null)
+				{
+					segmentMap.Dispose();
 				}
 			}
 			// noise filter configuration
