@@ -170,7 +170,7 @@ namespace Zenlelio.Micro.SmartSetup
 				{
 					string componentId = action.GetValue("ComponentId");
 					string uniqueName = action.GetValue("UniqueName");
-					var changer = proposal.GetDevice(componentId) as Changer;
+					var changer = proposal.HasDevice(componentId) ? proposal.GetDevice(componentId) as Changer : null;
 					// A missing component, a component that is not a changer, or an unknown
 					// element name makes the action do nothing instead of failing.
 					if (changer == null)
