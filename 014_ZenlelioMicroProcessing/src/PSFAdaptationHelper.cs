@@ -710,11 +710,11 @@ namespace Zenlelio.Micro.Processing
       {
         TheoreticalPSF psf = psfObj as TheoreticalPSF;
 
-        // In the TheoreticalPSF branch, any channel that is not in multiview observation, or that
-        // uses 2PM or SPIM, demands a full 3D PSF.
+        // In the TheoreticalPSF branch, as in the document branch, any channel in multiview
+        // observation, or that uses 2PM or SPIM, demands a full 3D PSF.
         foreach( PSFChannelParameter channel in psf.ChannelParameters )
         {
-          if( channel.ObservationMode != ObservationModes.MultiView ||
+          if( channel.ObservationMode == ObservationModes.MultiView ||
               channel.Instrument == Instrument._2PM ||
               channel.Instrument == Instrument.SPIMMicroscope )
           {

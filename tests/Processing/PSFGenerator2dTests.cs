@@ -113,5 +113,13 @@ namespace Tests.Processing
             Assert.NotSame(info, clone.Info);
             Assert.Equal(0, originalChanges);
         }
+
+        [Fact]
+        public void OnlyAMultiviewChannelRequiresAFull3dPsf()
+        {
+            TheoreticalPSF psf = DummyPsf();
+            Assert.Equal(ObservationModes.SingleView, psf.ChannelParameters[0].ObservationMode);
+            Assert.False(PSFAdaptationHelper.RequireFull3dPsf(psf));
+        }
     }
 }
