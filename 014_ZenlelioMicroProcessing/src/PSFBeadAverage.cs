@@ -424,19 +424,19 @@ namespace Zenlelio.Micro.Processing
                                 var dist = (curPoint - nearestPoint).Norm();
                                 if (dist > thr1)
                                 {
-                                    if (!thrPoints.Contains(curPoint))
+                                    // The check and the addition from parallel iterations are
+                                    // serialised, with the list itself as the lock object.
+                                    System.Threading.Monitor.Enter(thrPoints);
+                                    try
                                     {
-                                        // Additions from parallel iterations are serialised, with
-                                        // the list itself as the lock object.
-                                        System.Threading.Monitor.Enter(thrPoints);
-                                        try
+                                        if (!thrPoints.Contains(curPoint))
                                         {
                                             thrPoints.Add(curPoint);
                                         }
-                                        finally
-                                        {
-                                            System.Threading.Monitor.Exit(thrPoints);
-                                        }
+                                    }
+                                    finally
+                                    {
+                                        System.Threading.Monitor.Exit(thrPoints);
                                     }
                                 }
                             }
