@@ -175,7 +175,7 @@ namespace Zenlelio.Micro.Processing
         /// <returns>The primitive.</returns>
         protected override ImageProcessingPrimitive GetPrimitive()
         {
-            return new TopoMap3d() { Pass = TopoMapExecutionMode.MapTopography };
+            return new TopoMap3d() { Pass = TopoMapExecutionMode.MapTopography, TopoMapMethod = this.topoMap.TopoMapMethod, Levels = this.topoMap.Levels };
         }
     }
 }

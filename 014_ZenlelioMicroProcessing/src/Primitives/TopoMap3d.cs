@@ -134,7 +134,7 @@ namespace Zenlelio.Micro.Processing.Primitives
         public override void Execute()
         {
             // The wavelet algorithms and subband filtering are accepted (TopoMap and ContentFusion
-            // run Wavelets, the default); any other value throws before any work starts.
+            // pass their method, Wavelets by default); any other value throws before any work starts.
             switch (TopoMapMethod)
             {
                 case TopoMapAlgorithm.Wavelets:
