@@ -53,12 +53,12 @@ namespace Zenlelio.Micro.Processing
         private int pass;
         private float roiThreshold;
         /// <summary>
-        /// Reset to the current output tile rectangle in ExecuteImageAccessor2dArray; Int32Rect is
+        /// Reset to empty in ExecuteImageAccessor2dArray before each tile is measured; Int32Rect is
         /// a struct, so each Blender keeps a copy of the value at construction.
         /// </summary>
         private Int32Rect cutRect;
         /// <summary>
-        /// The current subset's inputs in pass 1, indexed in step with matrices and blenders so
+        /// The current subset's inputs, indexed in pass 1 in step with matrices and blenders so
         /// that input i is warped by matrix i and blended by blender i.
         /// </summary>
         private ImageAccessorCollection inputImageAccessors;
@@ -198,15 +198,16 @@ namespace Zenlelio.Micro.Processing
 
             // Example for progressWeights: with 2 subsets and 3 inputs per subset it is 1 / 2 / (2
             // × 4) = 0.0625.
+
+            // Kept for PreExecute2d and Execute2d, which read the whole subset for every
+            // output tile, and PreExecute2d for every measured tile of pass 0.
+            inputImageAccessors = inputSubset;
             if (pass == 0)
             {
                 ExecuteImageAccessorCollection_Pass0(inputSubset, outputSubset);
             }
             else
             {
-                // Kept for PreExecute2d and Execute2d, which read the whole subset for every
-                // output tile.
-                inputImageAccessors = inputSubset;
                 ExecuteImageAccessorCollection_Pass1(outputSubset);
             }
         }
@@ -356,15 +357,14 @@ namespace Zenlelio.Micro.Processing
                 }
 
                 // cut rectangle for blender init
-                cutRect = new Int32Rect(outputImageAccessorArray[0].Bounds.StartX,
-                                        outputImageAccessorArray[0].Bounds.StartY,
-                                        outputImageAccessorArray[0].Bounds.SizeX,
-                                        outputImageAccessorArray[0].Bounds.SizeY);
+                cutRect = Int32Rect.Empty;
                 var bounds = inputImageAccessorArray[0].Bounds;
                 if (blenders.Items.Length < index)
                 {
-                    // The blender receives the overlap width, the input tile size and the current
-                    // cutRect.
+                    // The measuring run with no outputs leaves the union of the tile's inscribed
+                    // usable rectangles in cutRect, through Execute2d; the blender receives the
+                    // overlap width, the input tile size and that cutRect.
+                    base.ExecuteImageAccessor2dArray(inputImageAccessorArray, null);
                     blenders.Add(new Blender(blendingOverlap, bounds.SizeX, bounds.SizeY, cutRect, false));
                 }                
             }
