@@ -36,8 +36,8 @@ namespace Zenlelio.Micro.Processing{
     /// </summary>
     Imaging.ImageDocument imageDocument;
     /// <summary>
-    /// Tolerances used by Matches; LoadFromXml swaps in a default list while comparing and puts
-    /// this one back only when InitialStore is set.
+    /// Tolerances used by Matches; LoadFromXml swaps in a default list while comparing and then
+    /// puts this one back.
     /// </summary>
     XPersistableComparer.ConstrainingElements constraintList;
 
@@ -434,8 +434,7 @@ namespace Zenlelio.Micro.Processing{
       }
 
       // The comparison uses the default tolerances, plus a flagged PSFSource element for non-PSF
-      // documents. The caller's list is restored only inside the InitialStore branch; without
-      // InitialStore the default list stays in place.
+      // documents. The caller's list is restored after the InitialStore branch.
       var psfParam = constraintList;
       constraintList = GetDefaultConstraintList( false );
       if( imageDocument.DocumentSubType != RootNode){
@@ -449,7 +448,6 @@ namespace Zenlelio.Micro.Processing{
       // tolerance clears IsMetadataModified and any difference sets it.
       if( this.InitialStore != null ) {
         var equalState = this.Matches(this.InitialStore);
-        constraintList = psfParam;
 
         if( equalState == true) {
           imageDocument.IsMetadataModified = false;
@@ -457,6 +455,7 @@ namespace Zenlelio.Micro.Processing{
           imageDocument.IsMetadataModified = true;
         }
       }
+      constraintList = psfParam;
     }
 
     /// <summary>

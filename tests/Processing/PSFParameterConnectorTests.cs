@@ -22,5 +22,18 @@ namespace Tests.Processing
 
             Assert.Equal(1.33, document.Metadata.Information.Processing.PSF.EmbeddingIndex.Value, 6);
         }
+
+        [Fact]
+        public void LoadingChannelsWithoutAnInitialStoreKeepsTheCallersTolerances()
+        {
+            var document = new ImageDocument();
+            document.Initialize(PixelType.Gray8, new SubsetBounds(0, 0, 4, 4));
+            var tolerances = new XPersistableComparer.ConstrainingElements();
+            var connector = new PSFParameterConnector(document, tolerances);
+
+            connector.LoadFromXml(XStorage.Parse("<PSF><Channels><c0 /></Channels></PSF>"));
+
+            Assert.Same(tolerances, connector.Constraints);
+        }
     }
 }
