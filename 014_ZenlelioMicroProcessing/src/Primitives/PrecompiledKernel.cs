@@ -54,7 +54,8 @@ namespace Zenlelio.Micro.Processing.Primitives
          ILGenerator il = method.GetILGenerator();
 
          // Locals 0 to 2 are the per-component accumulators, local 3 is the moving sample pointer,
-         // t2 flags that any component fell below zero and t3 that any exceeded the maximum.
+         // t2 flags that the current component fell below zero and t3 that it exceeded the
+         // maximum.
          il.DeclareLocal(typeof(double));
          il.DeclareLocal(typeof(double));
          il.DeclareLocal(typeof(double));
@@ -177,15 +178,15 @@ namespace Zenlelio.Micro.Processing.Primitives
 
          int max = Is16Bit ? 65535 : 255;
 
-         il.Emit(OpCodes.Ldc_I4_0);
-         il.Emit(OpCodes.Stloc, t2);
-         il.Emit(OpCodes.Ldc_I4_0);
-         il.Emit(OpCodes.Stloc, t3);
-
          // Each accumulator becomes sum * factor + offset; two copies feed the below-zero and
-         // above-max tests and the third is stored back.
+         // above-max tests and the third is stored back, then clamped by them.
          for (int k = 0; k < NumberOfComponentsPerColor; k++)
          {
+            il.Emit(OpCodes.Ldc_I4_0);
+            il.Emit(OpCodes.Stloc, t2);
+            il.Emit(OpCodes.Ldc_I4_0);
+            il.Emit(OpCodes.Stloc, t3);
+
             switch (k)
             {
                case 0:
@@ -230,36 +231,27 @@ namespace Zenlelio.Micro.Processing.Primitives
                   il.Emit(OpCodes.Stloc_2);
                   break;
             }
-         }
-         {
-            // Clamping acts on all components together: any overflow sets all three accumulators
-            // to max, and any underflow then sets them all to 0, so underflow wins. Example with
-            // 8-bit RGB results (300, 100, -5): both flags are set and the pixel is written as (0,
-            // 0, 0).
-            Label l1 = il.DefineLabel();
-            Label l2 = il.DefineLabel();
-            il.Emit(OpCodes.Ldloc, t3);
-            il.Emit(OpCodes.Ldc_I4_0);
-            il.Emit(OpCodes.Beq_S, l2);
-            il.Emit(OpCodes.Ldc_R8, (double)max);
-            il.Emit(OpCodes.Dup);
-            il.Emit(OpCodes.Dup);
-            il.Emit(OpCodes.Stloc_0);
-            il.Emit(OpCodes.Stloc_1);
-            il.Emit(OpCodes.Stloc_2);
+            {
+               // Clamping acts on each component alone: an overflow sets this accumulator to max
+               // and an underflow sets it to 0. Example with 8-bit RGB results (300, 100, -5):
+               // the pixel is written as (255, 100, 0).
+               l1 = il.DefineLabel();
+               l2 = il.DefineLabel();
+               il.Emit(OpCodes.Ldloc, t3);
+               il.Emit(OpCodes.Ldc_I4_0);
+               il.Emit(OpCodes.Beq_S, l2);
+               il.Emit(OpCodes.Ldc_R8, (double)max);
+               il.Emit(OpCodes.Stloc_S, (byte)k);
 
-            il.MarkLabel(l2);
-            il.Emit(OpCodes.Ldloc, t2);
-            il.Emit(OpCodes.Ldc_I4_0);
-            il.Emit(OpCodes.Beq_S, l1);
-            il.Emit(OpCodes.Ldc_R8, (double)0.0);
-            il.Emit(OpCodes.Dup);
-            il.Emit(OpCodes.Dup);
-            il.Emit(OpCodes.Stloc_0);
-            il.Emit(OpCodes.Stloc_1);
-            il.Emit(OpCodes.Stloc_2);
+               il.MarkLabel(l2);
+               il.Emit(OpCodes.Ldloc, t2);
+               il.Emit(OpCodes.Ldc_I4_0);
+               il.Emit(OpCodes.Beq_S, l1);
+               il.Emit(OpCodes.Ldc_R8, (double)0.0);
+               il.Emit(OpCodes.Stloc_S, (byte)k);
 
-            il.MarkLabel(l1);
+               il.MarkLabel(l1);
+            }
          }
          // Component k goes to pOut plus k samples; the double is converted to a 16- or 8-bit
          // integer, which drops the fraction rather than rounding it.
