@@ -932,9 +932,9 @@ namespace Zenlelio.Micro.Processing
         /// <returns>The minimum value of data column.</returns>
         private static double CalculateMin(double[] arrDataValues, int rowCount)
         {
-            // Scans the first rowCount values and reads element 0 first, so the array must hold at
-            // least one value.
-            double min = arrDataValues[0];
+            // Scans the first rowCount values, starting from element 0; -1 is the result for an
+            // empty column.
+            double min = rowCount > 0 ? arrDataValues[0] : -1;
             for (int rowIndex = 1; rowIndex < rowCount; rowIndex++)
             {
                 if (arrDataValues[rowIndex] < min)
@@ -953,7 +953,7 @@ namespace Zenlelio.Micro.Processing
         /// <returns>The maximum value of data column.</returns>
         private static double CalculateMax(double[] arrDataValues, int rowCount)
         {
-            double max = arrDataValues[0];
+            double max = rowCount > 0 ? arrDataValues[0] : -1;
             for (int rowIndex = 1; rowIndex < rowCount; rowIndex++)
             {
                 if (arrDataValues[rowIndex] > max)
