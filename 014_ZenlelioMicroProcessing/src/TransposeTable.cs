@@ -253,8 +253,8 @@ namespace Zenlelio.Micro.Processing
             // copy the column captions of the input into the first output column
             int outRowIndex, inRowIndex;
             // A leading 0 in the row list requests the captions, and each input column caption
-            // goes into the next row of output column 0.
-            if (arrRowIndices[0] == 0)
+            // goes into the next row of output column 0; an empty row list requests nothing.
+            if (arrRowIndices.Count > 0 && arrRowIndices[0] == 0)
             {
                 if (ExecuteSite.CancellationPending)
                 {
