@@ -1,10 +1,10 @@
 /*
  * Runs a chosen function of a Python script on each tile of an 8-bit grayscale image and tags the
- * region set the script returns with that tile's position. ExecuteImageAccessor2d clears the
- * shared region collection and stops if FileName does not exist; otherwise the base class calls
- * Execute2d once per tile. Each tile's pixels, including its padded border, are copied into a
- * standalone accessor. That accessor is placed in the script's global scope as "ap", and the named
- * function is then called on it.
+ * region set the script returns with that tile's position before adding it to the shared region
+ * collection. ExecuteImageAccessor2d clears that collection and stops if FileName does not exist;
+ * otherwise the base class calls Execute2d once per tile. Each tile's pixels, including its
+ * padded border, are copied into a standalone accessor. That accessor is placed in the script's
+ * global scope as "ap", and the named function is then called on it.
  */
 using System;
 using System.Linq;
@@ -142,6 +142,11 @@ namespace Zenlelio.Micro.Analyzing.Processing
             r.TileIndexY = tileContext.IndexY;
             r.TileCountX = tileContext.CountX;
             r.TileCountY = tileContext.CountY;
+            // Tiles run on up to MaxThreadCount threads, so the shared collection is locked.
+            lock (this.regions)
+            {
+                this.regions.Add(r);
+            }
             Analyzing.Measurement.Measure2dGeometric geometric = new Analyzing.Measurement.Measure2dGeometric();
             geometric.SetImageSize(imageAccessorInput);
         }
