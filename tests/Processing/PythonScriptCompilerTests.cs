@@ -35,5 +35,14 @@ namespace Tests.Processing
             Assert.Contains("!x", code.Replace(" ", string.Empty));
             Assert.Contains("f(x,y)", code.Replace(" ", string.Empty));
         }
+
+        [Fact]
+        public void ScriptMainHoldsItsInstanceMembersInAnInstanceClass()
+        {
+            string code = Python2CSharpCompiler.Compile(Parse("def f():\n    return 1\nf()\n"));
+
+            Assert.Contains("public void Main()", code);
+            Assert.DoesNotContain("static class", code);
+        }
     }
 }

@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.Analyzing.Script
                 programText = "\r\n" +
                 "namespace Zenlelio.Micro.Analyzing.Script\r\n" +
                 "{\r\n" +
-                "    public static class ScriptMain\r\n" +
+                "    public class ScriptMain\r\n" +
                 "    {\r\n";
 
                 // A body that is not a SuiteStatement becomes null here, and Gen(null) matches
@@ -188,7 +188,7 @@ namespace Zenlelio.Micro.Analyzing.Script
                 programText += "\r\n" +
                 "namespace Zenlelio.Micro.Analyzing.Script\r\n" +
                 "{\r\n" +
-                 "    public static class ScriptMain\r\n" +
+                 "    public class ScriptMain\r\n" +
                 "    {\r\n" +
                 "        public void Main()\r\n" +
                  "        {   \r\n";
