@@ -44,5 +44,13 @@ namespace Tests.Processing
             Assert.Contains("public void Main()", code);
             Assert.DoesNotContain("static class", code);
         }
+
+        [Fact]
+        public void BareReturnBecomesReturnNullAndKeepsThePreviousStatement()
+        {
+            string code = Python2CSharpCompiler.Compile(Parse("def f():\n    g()\n    return\n"));
+
+            Assert.Contains("g();returnnull;", code.Replace("\n", string.Empty).Replace(" ", string.Empty));
+        }
     }
 }

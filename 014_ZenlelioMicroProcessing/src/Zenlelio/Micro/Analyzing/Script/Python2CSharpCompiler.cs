@@ -1151,8 +1151,9 @@ namespace Zenlelio.Micro.Analyzing.Script
 
             public override void PostWalk(ReturnStatement node)
             {
-                // Pops the returned expression, so return x + 1 becomes return x + 1;.
-                var code = Pop().Text;
+                // Pops the returned expression, so return x + 1 becomes return x + 1;. A bare
+                // return pushed no expression and becomes return null;, as Python's None.
+                var code = node.Expression != null ? Pop().Text : "null";
                 var result = string.Format("return {0};\n", code);
 
                 Push(node, result);

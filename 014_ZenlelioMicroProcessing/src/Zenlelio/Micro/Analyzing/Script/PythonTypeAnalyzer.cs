@@ -1252,11 +1252,12 @@ namespace Zenlelio.Micro.Analyzing.Script
         }
 
         /// <summary>
-        /// Emits the popped expression after "return".
+        /// Emits the popped expression after "return"; a bare return pushed no expression and
+        /// returns null, as Python's None.
         /// </summary>
         public override void PostWalk(ReturnStatement node)
         {
-            string text0 = Pop().Text;
+            string text0 = node.Expression != null ? Pop().Text : "null";
             string result = String.Format("return {0};\n", text0);
             Push(node, result);
         }
