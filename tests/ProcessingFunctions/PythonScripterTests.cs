@@ -26,7 +26,8 @@ namespace Tests.ProcessingFunctions
         [Fact]
         public void RegionsThatTheTileScriptReturnsAreCollected()
         {
-            // AnalyzerScript (internal) runs the script's AnalyzeTile on each tile.
+            // AnalyzerScript (internal) runs the script's AnalyzeTile on each tile; MeasureFeedback
+            // runs it with no output image.
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".py");
             File.WriteAllText(file, "def AnalyzeTile(ap):\r\n    ap.RegionsCollection.Add('found')\r\n## public section\r\n");
             FeatureManager.Instance.ProcList = new PythonScripterItems();
@@ -36,7 +37,6 @@ namespace Tests.ProcessingFunctions
             Type type = typeof(PythonScripterItems).Assembly.GetType("Zenlelio.Micro.Analyzing.Processing.AnalyzerScript", true);
             object function = Activator.CreateInstance(type, true);
             type.GetProperty("Input").SetValue(function, document);
-            type.GetProperty("Output").SetValue(function, new ImageDocument());
             type.GetProperty("FileName").SetValue(function, file);
             type.GetMethod("Execute", Type.EmptyTypes).Invoke(function, null);
             File.Delete(file);

@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.Analyzing.Processing
     [Function("Analyze1", "Bltpriz.")]
     class AnalyzerScript : Zenlelio.Micro.Processing.ImageProcessingFunction1In1Out
     {
-        public AnalyzerScript()
+        public AnalyzerScript() : base(true, false)
         {
 
             TileMode = Image2dTileMode.Padding;
